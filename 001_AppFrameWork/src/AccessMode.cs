@@ -1,0 +1,7 @@
+namespace AppFrameWork
+{
+    public enum AccessMode
+    {
+        NO_LOCK = 0
+    }
+}

@@ -1,0 +1,9 @@
+namespace MiveFen
+{
+    /// <summary>
+    /// Holds no members.
+    /// </summary>
+    internal class HelperClass
+    {
+    }
+}

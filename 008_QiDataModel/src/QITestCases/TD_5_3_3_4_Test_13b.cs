@@ -1,0 +1,323 @@
+using AppFrameWork;
+using TeldeVio;
+using TeldeVio.BitStreamMessages;
+using System;
+using System.Collections.Generic;
+
+
+namespace QiDataModel.QITestCases
+{
+    /// <summary>
+    /// Test 13(b): drives the tester through ping and identification/configuration with a
+    /// configuration count field of 0, then checks packets, T_start and Tcountlow.
+    /// </summary>
+    public class TD_5_3_3_4_Test_13b : iTestCase
+    {
+        #region Constructor
+        public TD_5_3_3_4_Test_13b()
+        {
+            m_ObjComm = QI_TesterCommCfg.GetTesterCommCfgObject();
+            _qivalidation = new List<QIvalidationhelper>();
+        }
+        public TestCaseDetails testCase
+        {
+
+            get
+            {
+                return testObj;
+            }
+            set
+            {
+                testObj = value;
+            }
+        }
+        public QI_TesterCommCfg ObjComm
+        {
+            get
+            {
+                return m_ObjComm;
+            }
+            set
+            {
+                m_ObjComm = value;
+            }
+        }
+        public List<QIvalidationhelper> qIvalidationhelpers
+        {
+            get
+            {
+                return _qivalidation;
+            }
+            set
+            {
+                _qivalidation = value;
+            }
+        }
+
+        private QI_TesterCommCfg m_ObjComm = null;
+        private TestCaseDetails testObj = null;
+
+        private List<QIvalidationhelper> _qivalidation = null;
+        #endregion COnstructusion
+        #region Test case
+        /// <summary>
+        /// Always returns false; the outcome is recorded only in testCase.TestResultObject.
+        /// Stop_Service runs whether or not the test was selected.
+        /// </summary>
+        public bool ExecuteTestcase()
+        {
+            bool result = false;
+            // Start_Service is called before the selection check, so the service is started and
+            // stopped even for tests that are not selected.
+            m_ObjComm.Start_Service(testObj.TestId, null, false, 95);
+
+            if (testCase.TestResultObject.m_IsSelected == true)
+            {
+                string strInfotext = "Monitor Picoscope application and measure Tcountlow to 50% stable value of BSUT .," + Environment.NewLine
+                  + "Update Measured values.";
+                string TestSetupMessage = "Updated Measured Tcountlow Time";
+
+                // In manual mode this stays 0 and is passed on as Tcountlow, so Subtest8 sees 0 s
+                // and falls outside the 201-239 ms window.
+                double dTCountLowTime = 0;
+                m_ObjComm.WaitFor(500);
+
+                // Selects the extended-identification scenario; 13(c) differs here and in the
+                // expected configuration count.
+                m_ObjComm.StartTestCase((int)Section5TestCaseNumber.Power_transfer_Phase, (int)Unit_Test_list.Power_transmitter_ping_phase__Entering_into_Identification_and_Configuration_phase__Extended_Identification_phase, CoilType.WPC, false, true, true);
+
+                m_ObjComm.Pol_UserInteractions(TestAction.SetupInitialDevice, CoilType.WPC, true, true);
+                m_ObjComm.WaitFor(500);
+                // Only a successful start leads to waiting for messages; the captured messages are
+                // still collected below if the start fails.
+                bool bResult = m_ObjComm.Pol_UserInteractions(TestAction.StartTest, CoilType.WPC, true, true);  //Start test
+
+                if (bResult)
+                {
+                    if (ModuleHelper.IsManualMode == true)
+                    {
+                        FWAppObj.FWHost.ShowMessage(strInfotext, testObj.TestCaseEnum.ToString());
+                    }
+                    else
+                    {
+                        // Automatic mode blocks here until the Configuration status message is met
+                        // or the three-minute limit passes.
+                        m_ObjComm.waitforvalidMsgs(10, m_ObjComm.QITimingParameters._3_MinutesDelay, m_ObjComm.iFWmsupdateCount, AddStatusMsgs13b());
+                    }
+
+                    if (ModuleHelper.IsSkip_testCase)
+                    {
+                        testCase.TestResultObject.UpdateTestResult(TestResult.NotQualified);
+                        testCase.TestResultObject.UpdateTestDesc("Testcase is skipped", (int)TestDescription.informationDescription);
+                    }
+                }
+
+                // Appended on every run, but validation always reads index 0, so a second run on
+                // the same instance validates the first capture.
+                qIvalidationhelpers.Add(new QIvalidationhelper(m_ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE));
+                if (ModuleHelper.IsManualMode == true)
+                {
+                    QITestResult TestResultObj = testCase.TestResultObject;
+                    ValidateSubtest3(TestResultObj, qIvalidationhelpers[(int)0], dTCountLowTime);
+                }
+            }
+
+            m_ObjComm.Stop_Service(testObj.TestId);
+            return result;
+        }
+        #endregion
+        #region Validation
+        /// <summary>
+        /// Validates only in automatic mode; manual mode already validated inside ExecuteTestcase.
+        /// </summary>
+        public bool ValidateTest()
+        {
+            bool result = false;
+            if (ModuleHelper.IsManualMode == false)
+            {
+                if (qIvalidationhelpers.Count > 0)
+                {
+                    QITestResult TestResultObj = testCase.TestResultObject;
+                    // A NotQualified result here comes from the skip path, so it is reported as
+                    // NotTested instead of being validated.
+                    if (TestResultObj.TestResult == TestResult.NotQualified)
+                    {
+                        TestResultObj.TestResult = TestResult.NotTested;
+                    }
+                    else
+                        ValidateSubtest3(TestResultObj, qIvalidationhelpers[(int)0], -1);
+                }
+                else
+                {
+                    testCase.TestResultObject.UpdateTestResult(TestResult.NotExecuted);
+                    testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", (int)TestDescription.errorDescription);
+                }
+            }
+
+            return result;
+        }
+
+        /// <summary>
+        /// Builds the eight subtests and adds each to testobj. Tcountlow is used only in manual
+        /// mode; -1 means it is measured from the capture. The return value is always false.
+        /// </summary>
+        public bool ValidateSubtest3(QITestResult testobj, QIvalidationhelper QipktData, double Tcountlow = -1)
+        {
+            bool truncated = false;
+
+            QITestResult Subtest1 = new QITestResult("5.3.3.4_#13(b)(1.a) : Initiate Tester message at 40mS after BSUT initiate Digital Ping", (int)ComplianceSubtestEnum.Step1);
+            QITestResult Subtest2 = new QITestResult("5.3.3.4_#13(b)(1.b) : 11 bit Preamble checking", (int)ComplianceSubtestEnum.Step2);
+            QITestResult Subtest3 = new QITestResult("5.3.3.4_#13(b)(1.c) : Signal strength packet as first packet", (int)ComplianceSubtestEnum.Step3);
+            QITestResult Subtest4 = new QITestResult("5.3.3.4_#13(b)(1.d) : Verifying Identification Packet", (int)ComplianceSubtestEnum.Step4);
+            QITestResult Subtest5 = new QITestResult("5.3.3.4_#13(b)(1.e) : Verifying PowerControl Holdoff time Packet", (int)ComplianceSubtestEnum.Step5);
+            QITestResult Subtest6 = new QITestResult("5.3.3.4_#13(b)(1.f) : Verifying Configuration Packet", (int)ComplianceSubtestEnum.Step6);
+            QITestResult Subtest7 = new QITestResult("5.3.3.4_#13(b)(1.g) : Verify Time Tstart", (int)ComplianceSubtestEnum.Step7);
+            QITestResult Subtest8 = new QITestResult("5.3.3.4_#13(b)(3) : Verify time T_Packettiming", (int)ComplianceSubtestEnum.step_3);
+
+            QIMsg DigitalPing = null, Signalstrength = null, Identification = null, PowerTermination = null;
+
+            // Requires the capture to reach an identification/configuration phase; without it,
+            // only Subtest1 is reported as not executed.
+            QIPhaseControl temp = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Iden_and_Config, 0, 3);
+            if (temp != null)
+            {
+                // Steps back to the ping phase that led to that identification phase, so the ping
+                // checks use the same attempt.
+                temp = m_ObjComm.objhelper.GetPreviousQIPhase(QipktData.QIPhaseControl, Phase_Type.Pinging, temp.index);
+
+                DigitalPing = m_ObjComm.objhelper.GetExpectedPacketfromPhase(temp, MsgType.Digital_Ping, 1);
+
+                // Expects the tester's first message 40 ms after the digital ping, with the 0.25
+                // tolerance passed to the helper.
+                m_ObjComm.objhelper.ValidatepingPhase(Subtest1, temp, 40, 0.25);
+                testobj.AddTest(Subtest1);
+                Signalstrength = ObjComm.objhelper.GetExpectedPacketfromPhase(temp, MsgType.Signal_Strength, 1);
+                if (Signalstrength != null)
+                {
+                    ModuleHelper.Map_TestResult_Index_Timing(Subtest3, Signalstrength.GlobalPktIndex, Signalstrength.dStartTime, Signalstrength.dStopTime);
+                    Subtest3.UpdateTestResult(TestResult.Qualified);
+                }
+                else
+                {
+                    Subtest3.UpdateTestResult(TestResult.NotExecuted);
+                    Subtest3.UpdateTestDesc("Tester Could not sent Signal Strength message, verify setup and re-run.", (int)TestDescription.errorDescription);
+                }
+                //Identification and configuration Phase
+                temp = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Iden_and_Config, temp.index, 0);
+                Identification = m_ObjComm.objhelper.GetExpectedPacketfromPhase(temp, MsgType.Identification, 1);
+
+                //preamble
+
+                m_ObjComm.objhelper.ValidatePreamble(Subtest2, temp, (int)PreambleList.Strength_mS_signal_packet);
+                testobj.AddTest(Subtest2);
+                testobj.AddTest(Subtest3);
+
+                m_ObjComm.objhelper.VerifyIdentificationPacket(Subtest4, ObjComm.objhelper.GetExpectedPacketfromPhase(temp, MsgType.Identification, 1));
+                // The 100 is the expected hold-off value handed to the helper.
+                m_ObjComm.objhelper.VerifyPowerControlHoldOffPacket(Subtest5, ObjComm.objhelper.GetExpectedPacketfromPhase(temp, MsgType.Power_Control_Hold_Off, 1), 100);
+                // A count field of 0 is expected, matching the status message this test waits for.
+                m_ObjComm.objhelper.VerifyConfigurationPacket(Subtest6, ObjComm.objhelper.GetExpectedPacketfromPhase(temp, MsgType.Configuration, 1), 0);
+                testobj.AddTest(Subtest4);
+                testobj.AddTest(Subtest5);
+                testobj.AddTest(Subtest6);
+                //Verify time between signal strength packet and configuration packet
+
+                if (Identification != null && Signalstrength != null)
+                {
+                    // T_start is in seconds, from the end of the signal strength packet to the
+                    // identification header; for example, 0.0150 s passes and 0.0153 s does not.
+                    double dStart = Identification.dStartheaderTime - Signalstrength.dStopTime;
+
+                    // An out-of-window T_start is marked NotExecuted, not NotQualified.
+                    if ((dStart < 0.01475) || (dStart > 0.01525))
+                        Subtest7.UpdateTestResult(TestResult.NotExecuted);
+                    else
+                        Subtest7.UpdateTestResult(TestResult.Qualified);
+
+
+                    Subtest7.UpdateTestDesc("Measured T_start between Signal Strength to Configuration packet is :" + ModuleHelper.FormatTime(dStart, Units.millisecond) + " Limit [14.75ms ~ 15.25ms]");
+                    ModuleHelper.Map_TestResult_Index_Timing(Subtest7, Signalstrength.GlobalPktIndex, Signalstrength.dStopTime, Identification.dStartheaderTime);
+                    testobj.AddTest(Subtest7);
+                }
+                else
+                {
+                    Subtest7.UpdateTestResult(TestResult.NotExecuted);
+                    Subtest7.UpdateTestDesc("TPR unable to send Identification or configuration packet, verify setup and re-run again.", (int)TestDescription.errorDescription);
+                    testobj.AddTest(Subtest7);
+                }
+
+                // Searches for termination after the identification phase found above.
+                temp = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Power_Termination, temp.index, 0);
+                if (temp != null)
+                {
+                    double pingduration = 0;
+
+                    PowerTermination = ObjComm.objhelper.GetExpectedPacketfromPhase(temp, MsgType.Power_Termination, 1);
+                    if (ModuleHelper.IsManualMode == true)
+                    {
+                        pingduration = Tcountlow;
+                    }
+                    else
+                    {
+                        // Measured from the digital ping up to the 50% stable point before power
+                        // termination.
+                        pingduration = ObjComm.objhelper.Get50perStabletime(DigitalPing, PowerTermination);
+
+                    }
+
+                    // The window is in seconds and half-open: 0.201 s passes, 0.239 s fails.
+                    if (pingduration >= .201 && pingduration < .239)
+                    {
+                        Subtest8.UpdateTestResult(TestResult.Qualified);
+                    }
+                    else
+                    {
+                        Subtest8.UpdateTestResult(TestResult.NotQualified);
+                    }
+
+                    Subtest8.UpdateTestDesc(" Time interval (Tcountlow) of AC signal is " + ModuleHelper.FormatTime(pingduration, Units.millisecond) + "Limit [201ms ~ 239ms]");
+                    // This dereferences DigitalPing and PowerTermination without a null check, so
+                    // both packets must be present in the capture.
+                    ModuleHelper.Map_TestResult_Index_Timing(Subtest8, DigitalPing.GlobalPktIndex, DigitalPing.dStartTime, PowerTermination.dStopTime);
+
+                    m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Tcountlow", DigitalPing.dStartTime.ToString(), pingduration.ToString(), Measurement_Unit.s, "None"));
+                    testobj.AddTest(Subtest8);
+                }
+                else
+                {
+                    Subtest8.UpdateTestResult(TestResult.NotQualified);
+                    Subtest8.UpdateTestDesc("BSUT could not terminate power.", (int)TestDescription.errorDescription);
+                    testobj.AddTest(Subtest8);
+                }
+            }
+            else
+            {
+                Subtest1.UpdateTestResult(TestResult.NotExecuted);
+                Subtest1.UpdateTestDesc("BSUT could not enter into Identificaiton and Configuration Phase, verify setup and re-run", (int)TestDescription.errorDescription);
+                testobj.AddTest(Subtest1);
+                return truncated;
+            }
+
+
+            return truncated;
+        }
+        #endregion
+        #region
+        /// <summary>
+        /// Waits for one Configuration message from the tester; this is the completion condition
+        /// for waitforvalidMsgs.
+        /// </summary>
+        public StatusMessage AddStatusMsgs13b()
+        {
+            List<StatusMessageElement> listElement = new List<StatusMessageElement>();
+            StatusMessageElement obj = new StatusMessageElement(MsgType.Configuration, false, 1);
+            obj.strReceivedExpData = "Tester sent Configuration message with count field 0.";
+            obj.strNotreceivedExpData = "Tester yet to send Configuration message, please adjust the coil !";
+
+            listElement.Add(obj);
+
+            return new StatusMessage(listElement, 3);
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,224 @@
+using System;
+using System.Collections.Generic;
+using System.Windows.Forms;
+using AppFrameWork;
+using TelroTra;
+using TeldeVio;
+
+namespace QiDataModel.QITestCases
+{
+    /// <summary>
+    /// Negotiation test 20, subtest 1. This checks a WPID packet after a general request, and
+    /// applies only to a WPC profile.
+    /// </summary>
+    public class TD_5_3_4_5_Test_MP_TX_SYSCTRL_NEG_WPID_TC1 : iTestCase
+    {
+        private QI_TesterCommCfg m_ObjComm = null;
+
+        #region passing object to the QI testcase classes
+
+        private TestCaseDetails testObj = null;
+
+        private List<QIvalidationhelper> _qivalidation = null;
+
+        public TestCaseDetails testCase
+        {
+            get { return testObj; }
+            set { testObj = value; }
+        }
+
+        public QI_TesterCommCfg ObjComm
+        {
+            get { return m_ObjComm; }
+            set { m_ObjComm = value; }
+        }
+
+
+        public List<QIvalidationhelper> qIvalidationhelpers
+        {
+            get { return _qivalidation; }
+            set { _qivalidation = value; }
+        }
+
+        #endregion
+
+        public TD_5_3_4_5_Test_MP_TX_SYSCTRL_NEG_WPID_TC1()
+        {
+            m_ObjComm = QI_TesterCommCfg.GetTesterCommCfgObject();
+            _qivalidation = new List<QIvalidationhelper>();
+        }
+
+        #region iQITestCases members
+
+        public bool ExecuteTestcase()
+        {
+            var isabort = false;
+
+            // Base-profile devices skip capture and get OBSERVATION, and ValidateTest then leaves
+            // that result as it is.
+            if (QIHelper._dutProfile == DutProfile.WPC)
+            {
+                ObjComm.Start_Service(testObj.TestId);
+
+                var testcoil = CoilType.LargeCoil;
+                // A potential power of 6 or less, after the int cast, selects the small coil, for
+                // example 5.9 becomes 5, which gives the small coil.
+                if ((int) ModuleHelper.potentialPower <= 6)
+                    testcoil = CoilType.SmallCoil;
+                if (testCase.TestResultObject.m_IsSelected)
+                {
+                    ObjComm.StartTestCase(testcasenumber: 20, subtestnumber: 1, testcoil, plotgraph: true,
+                                          pingRequest: true, rhomissioncus: true);
+                    // Advanced OCP starts on the default coil but stops on the chosen test coil.
+                    ObjComm.Pol_UserInteractions(TestAction.StartAdvancedOCPtest, CoilType.Default, true, true);
+                    ObjComm.Pol_UserInteractions(TestAction.StoppingAdvancedOCPtest, testcoil, true, true);
+                    ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._5_MinutesDelay, ObjComm.iFWmsupdateCount,
+                                             AddStatusMsgs1());
+
+                    if (ModuleHelper.IsSkip_testCase != false)
+                    {
+                        testCase.TestResultObject.UpdateTestResult(TestResult.SKIP);
+                        testCase.TestResultObject.UpdateTestDesc("Testcase is skipped");
+                    }
+
+                    qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE,
+                                                                   testcoil));
+                }
+                ObjComm.Stop_Service(testObj.TestId);
+            }
+            else
+            {
+                testObj.TestResultObject.UpdateTestResult(TestResult.OBSERVATION);
+                testObj.TestResultObject.UpdateTestDesc(
+                                                        "Test case is not Applicable to Base Power Profile BSUT's.");
+            }
+            return isabort;
+        }
+
+        public bool ValidateTest()
+        {
+            var isabort = false;
+            try
+            {
+                // An empty capture list with an OBSERVATION result means the profile was not
+                // applicable, so it is not marked INVALID.
+                if (qIvalidationhelpers.Count > 0)
+                {
+                    var testobj = testCase.TestResultObject; //update test result
+                    if (testobj.TestResult == TestResult.SKIP)
+                        testobj.TestResult = TestResult.Information;
+                    else
+                        ValidateSubtest1(testobj, qIvalidationhelpers[0]);
+                }
+                else if (testCase.TestResultObject.TestResult != TestResult.OBSERVATION)
+                {
+                    testCase.TestResultObject.UpdateTestResult(TestResult.INVALID);
+                    testCase.TestResultObject.UpdateTestDesc(
+                                                             "Could not capture complete messages, verify setup and re-run");
+                }
+            }
+            catch (Exception ex)
+            {
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
+            }
+            return isabort;
+        }
+
+        #endregion
+
+        /// <summary>
+        /// Sub-results are added in order Negotiation, then General request, then WPID. sub2 is
+        /// added only on the success path or with INVALID.
+        /// </summary>
+        public bool ValidateSubtest1(QITestResult testobj, QIvalidationhelper qiPktdata)
+        {
+            var isabort = false;
+            var sub1 = new QITestResult("5.3.4.5: Verify Negotiation Phase", 1);
+            var sub2 = new QITestResult("5.3.4.5: Verify General request packet", 2);
+            var sub3 = new QITestResult("5.3.4.5: Verify WPID packet (0x54)", 3);
+
+            var qiphasecontrol = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qiPktdata.QIPhaseControl,
+                                                                                     Phase_Type.Negotiation,
+                                                                                     MsgType.MSG_GEN_REQ);
+
+            if (qiphasecontrol != null)
+            {
+                sub1.UpdateTestResult(TestResult.OBSERVATION);
+                testobj.AddTest(sub1);
+
+                // ValidateGeneralRequest fills sub2 before the checks below decide whether it is
+                // reported.
+                ObjComm.objhelper.ValidateGeneralRequest(qiphasecontrol, sub2, MsgType.MSG_GEN_REQ);
+
+                var genrequestmsgs = ObjComm.objhelper.GetGeneralRequestmsgs(qiphasecontrol);
+                // Index 1 is read, so at least two general request messages are required.
+                if (genrequestmsgs.Count > 1)
+                {
+                    if (genrequestmsgs[1].msgType == MsgType.MSG_GEN_REQ)
+                    {
+                        testobj.AddTest(sub2);
+
+                        var qiMsgElement = ObjComm.objhelper.GetQIdecodedElement(genrequestmsgs[1].iMsgElements,
+                                                                                 MsgDecodedEnum.BSUT);
+                        var msgtype = MsgType.MSG_COILPARAMS;
+                        // A BSUT parameter value of 0 selects MSG_RESINTFD as the message
+                        // ValidateWPID pairs with the small WPID, and any other value selects coil
+                        // parameters.
+                        if (qiMsgElement.ParamValue == 0)
+                            msgtype = MsgType.MSG_RESINTFD;
+
+                        ObjComm.objhelper.ValidateWPID(qiphasecontrol, sub3, msgtype, MsgType.MSG_WPID_SMALL);
+                        testobj.AddTest(sub3);
+                    }
+                    else
+                    {
+                        sub2.UpdateTestResult(TestResult.INVALID);
+                        sub2.UpdateTestDesc(
+                                            "BSUT not responded with Power_Transmitter_Capability Message.");
+                        testobj.AddTest(sub2);
+                    }
+                }
+                else
+                {
+                    sub2.UpdateTestResult(TestResult.INVALID);
+                    sub2.UpdateTestDesc(
+                                        "BSUT not responded for General request Message.");
+                    testobj.AddTest(sub2);
+                }
+            }
+            else
+            {
+                sub1.UpdateTestResult(TestResult.INVALID);
+                sub1.UpdateTestDesc(
+                                    "BSUT could not entered into Negotiation Phase with expected messages.");
+                testobj.AddTest(sub1);
+            }
+            return isabort;
+        }
+
+        /// <summary>
+        /// Two status elements, the general request and then WPID small, created with true and 2,
+        /// with 2 passed as the count.
+        /// </summary>
+        public StatusMessage AddStatusMsgs1()
+        {
+            var sMsgList = new List<StatusMessageElement>();
+            var smsg1 =
+                new StatusMessageElement(MsgType.MSG_GENERAL_REQ);
+            smsg1.strReceivedExpData = "Tester sent General Request data packet.";
+            smsg1.strNotreceivedExpData = "Tester yet to send General Request data packet, please adjust the coil!";
+
+            sMsgList.Add(smsg1);
+
+            var smsg2 =
+                new StatusMessageElement(MsgType.MSG_WPID_SMALL, true, 2);
+            smsg2.strReceivedExpData = "Tester sent WPID(0x54) data packet.";
+            smsg2.strNotreceivedExpData = "Tester yet to send WPID(0x54) data packet, please adjust the coil!";
+            sMsgList.Add(smsg2);
+
+            var _sMsg = new StatusMessage(sMsgList, 2);
+
+            return _sMsg;
+        }
+    }
+}

@@ -1,0 +1,217 @@
+using System;
+using System.Collections.Generic;
+using System.Windows.Forms;
+using AppFrameWork;
+using TelroTra;
+using TeldeVio;
+
+namespace QiDataModel.QITestCases
+{
+    /// <summary>
+    /// Negotiation test 20, subtest 2, the same flow as subtest 1 but checking the large WPID
+    /// packet.
+    /// </summary>
+    public class TD_5_3_4_5_Test_MP_TX_SYSCTRL_NEG_WPID_TC2 : iTestCase
+    {
+        private QI_TesterCommCfg m_ObjComm = null;
+
+        #region passing object to the QI testcase classes
+
+        private TestCaseDetails testObj = null;
+
+        private List<QIvalidationhelper> _qivalidation = null;
+
+        public TestCaseDetails testCase
+        {
+            get { return testObj; }
+            set { testObj = value; }
+        }
+
+        public QI_TesterCommCfg ObjComm
+        {
+            get { return m_ObjComm; }
+            set { m_ObjComm = value; }
+        }
+
+
+        public List<QIvalidationhelper> qIvalidationhelpers
+        {
+            get { return _qivalidation; }
+            set { _qivalidation = value; }
+        }
+
+        #endregion
+
+        public TD_5_3_4_5_Test_MP_TX_SYSCTRL_NEG_WPID_TC2()
+        {
+            m_ObjComm = QI_TesterCommCfg.GetTesterCommCfgObject();
+            _qivalidation = new List<QIvalidationhelper>();
+        }
+
+        #region iQITestCases members
+
+        public bool ExecuteTestcase()
+        {
+            var isabort = false;
+            // Base-profile devices skip capture and get OBSERVATION, which ValidateTest preserves.
+            if (QIHelper._dutProfile == DutProfile.WPC)
+            {
+                ObjComm.Start_Service(testObj.TestId);
+
+                var testcoil = CoilType.LargeCoil;
+                // Potential power is truncated to int, so 6.9 becomes 6 and selects the small
+                // coil.
+                if ((int) ModuleHelper.potentialPower <= 6)
+                    testcoil = CoilType.SmallCoil;
+                if (testCase.TestResultObject.m_IsSelected)
+                {
+                    ObjComm.StartTestCase(testcasenumber: 20, subtestnumber: 2, testcoil, plotgraph: true,
+                                          pingRequest: true, rhomissioncus: true);
+                    // Advanced OCP starts on the default coil and stops on the chosen test coil.
+                    ObjComm.Pol_UserInteractions(TestAction.StartAdvancedOCPtest, CoilType.Default, true, true);
+                    ObjComm.Pol_UserInteractions(TestAction.StoppingAdvancedOCPtest, testcoil, true, true);
+                    ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._5_MinutesDelay, ObjComm.iFWmsupdateCount,
+                                             AddStatusMsgs2());
+
+                    if (ModuleHelper.IsSkip_testCase != false)
+                    {
+                        testCase.TestResultObject.UpdateTestResult(TestResult.SKIP);
+                        testCase.TestResultObject.UpdateTestDesc("Testcase is skipped");
+                    }
+
+                    qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE,
+                                                                   testcoil));
+                }
+                ObjComm.Stop_Service(testObj.TestId);
+            }
+            else
+            {
+                testObj.TestResultObject.UpdateTestResult(TestResult.OBSERVATION);
+                testObj.TestResultObject.UpdateTestDesc(
+                                                        "Test case is not Applicable to Base Power Profile BSUT's.");
+            }
+            return isabort;
+        }
+
+        public bool ValidateTest()
+        {
+            var isabort = false;
+            try
+            {
+                // An empty list with OBSERVATION means the profile was not applicable, so the
+                // result is not overwritten with INVALID.
+                if (qIvalidationhelpers.Count > 0)
+                {
+                    var testobj = testCase.TestResultObject; //update test result
+                    if (testobj.TestResult == TestResult.SKIP)
+                        testobj.TestResult = TestResult.Information;
+                    else
+                        ValidateSubtest2(testobj, qIvalidationhelpers[0]);
+                }
+                else if (testCase.TestResultObject.TestResult != TestResult.OBSERVATION)
+                {
+                    testCase.TestResultObject.UpdateTestResult(TestResult.INVALID);
+                    testCase.TestResultObject.UpdateTestDesc(
+                                                             "Could not capture complete messages, verify setup and re-run");
+                }
+            }
+            catch (Exception ex)
+            {
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
+            }
+            return isabort;
+        }
+
+        #endregion
+
+        /// <summary>
+        /// Unlike subtest 1, sub2 is added right after ValidateGeneralRequest, so the failure
+        /// branches below add sub2 a second time.
+        /// </summary>
+        public bool ValidateSubtest2(QITestResult testobj, QIvalidationhelper qiPktdata)
+        {
+            var isabort = false;
+            var sub1 = new QITestResult("Verify Negotiation Phase", 1);
+            var sub2 = new QITestResult("Verify General request packet", 2);
+            var sub3 = new QITestResult("Verify WPID packet (0x55)", 3);
+
+            var qiphasecontrol = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qiPktdata.QIPhaseControl,
+                                                                                     Phase_Type.Negotiation,
+                                                                                     MsgType.MSG_GEN_REQ);
+            if (qiphasecontrol != null)
+            {
+                sub1.UpdateTestResult(TestResult.OBSERVATION);
+                testobj.AddTest(sub1);
+
+                ObjComm.objhelper.ValidateGeneralRequest(qiphasecontrol, sub2, MsgType.MSG_GEN_REQ);
+                testobj.AddTest(sub2);
+
+                var genrequestmsgs = ObjComm.objhelper.GetGeneralRequestmsgs(qiphasecontrol);
+                // Index 1 is read, so at least two general request messages must be present.
+                if (genrequestmsgs.Count > 1)
+                {
+                    if (genrequestmsgs[1].msgType == MsgType.MSG_GEN_REQ)
+                    {
+                        var qiMsgElement = ObjComm.objhelper.GetQIdecodedElement(genrequestmsgs[1].iMsgElements,
+                                                                                 MsgDecodedEnum.BSUT);
+                        var msgtype = MsgType.MSG_PWR_RECV_STATUS;
+                        // A BSUT parameter value of 0 pairs the large WPID with MSG_RESINTFD, and
+                        // any other value pairs it with power receiver status.
+                        if (qiMsgElement.ParamValue == 0)
+                            msgtype = MsgType.MSG_RESINTFD;
+
+                        ObjComm.objhelper.ValidateWPID(qiphasecontrol, sub3, msgtype, MsgType.MSG_WPID_LARGE);
+                        testobj.AddTest(sub3);
+                    }
+                    else
+                    {
+                        sub2.UpdateTestResult(TestResult.INVALID);
+                        sub2.UpdateTestDesc(
+                                            "BSUT not responded with Power_Transmitter_Capability Message.");
+                        testobj.AddTest(sub2);
+                    }
+                }
+                else
+                {
+                    sub2.UpdateTestResult(TestResult.INVALID);
+                    sub2.UpdateTestDesc(
+                                        "BSUT not responded for General request Message.");
+                    testobj.AddTest(sub2);
+                }
+            }
+            else
+            {
+                sub1.UpdateTestResult(TestResult.INVALID);
+                sub1.UpdateTestDesc(
+                                    "BSUT could not entered into Negotiation Phase with expected messages.");
+                testobj.AddTest(sub1);
+            }
+            return isabort;
+        }
+
+        /// <summary>
+        /// Status elements are the general request, then WPID large built with true and 2, with a
+        /// count of 2.
+        /// </summary>
+        public StatusMessage AddStatusMsgs2()
+        {
+            var sMsgList = new List<StatusMessageElement>();
+            var smsg1 =
+                new StatusMessageElement(MsgType.MSG_GENERAL_REQ);
+            smsg1.strReceivedExpData = "Tester sent General Request data packet.";
+            smsg1.strNotreceivedExpData = "Tester yet to send General Request data packet, please adjust the coil!";
+
+            sMsgList.Add(smsg1);
+
+            var smsg2 =
+                new StatusMessageElement(MsgType.MSG_WPID_LARGE, true, 2);
+            smsg2.strReceivedExpData = "Tester sent WPID(0x55) data packet.";
+            smsg2.strNotreceivedExpData = "Tester yet to send WPID(0x55) data packet, please adjust the coil!";
+            sMsgList.Add(smsg2);
+
+            var _sMsg = new StatusMessage(sMsgList, 2);
+
+            return _sMsg;
+        }
+    }
+}

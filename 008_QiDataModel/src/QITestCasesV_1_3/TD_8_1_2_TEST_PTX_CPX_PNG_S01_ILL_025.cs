@@ -1,0 +1,188 @@
+using AppFrameWork;
+using TeldeVio;
+using QiDataModel.QITestCases;
+using QiDataModel.QITestCasesV_2_0_1;
+using QiDataModel.QITestCasesV_2_0_1.AdditionalTestCasesV_1_4_Changes;
+using System;
+using System.Collections.Generic;
+
+
+namespace QiDataModel.QITestCasesV_1_3
+{
+    /// <summary>
+    /// Runs one ping-phase case on coil 1: the tester sends a single Proprietary/4 packet with a
+    /// random four-byte payload, and the charger's reaction is then checked.
+    /// </summary>
+    class TD_8_1_2_TEST_PTX_CPX_PNG_S01_ILL_025 : iTestCase
+    {
+        private QI_TesterCommCfg m_ObjComm = null;
+        private TestCaseDetails testObj = null;
+
+        public TestCaseDetails testCase
+        {
+            get
+            {
+                return this.testObj;
+            }
+            set
+            {
+                this.testObj = value;
+            }
+        }
+        public QI_TesterCommCfg ObjComm
+        {
+            get
+            {
+                return this.m_ObjComm;
+            }
+            set
+            {
+                this.m_ObjComm = value;
+            }
+        }
+
+        private List<QIvalidationhelper> _qivalidation = null;
+        public List<QIvalidationhelper> qIvalidationhelpers
+        {
+            get
+            {
+                return _qivalidation;
+            }
+            set
+            {
+                _qivalidation = value;
+            }
+        }
+
+        private List<byte> payload = new List<byte>();
+
+        /// <summary>
+        /// The tester link comes from a shared factory, and the helper list starts empty, so
+        /// ValidateTest reports an incomplete run when ExecuteTestcase has not captured anything.
+        /// </summary>
+        public TD_8_1_2_TEST_PTX_CPX_PNG_S01_ILL_025()
+        {
+            this.m_ObjComm = QI_TesterCommCfg.GetTesterCommCfgObject();
+            this._qivalidation = new List<QIvalidationhelper>();
+        }
+
+        #region Pseudocode
+
+        public bool ExecuteTestcase()
+        {
+            bool retval = false;
+
+            //+++start monitor service markers+++
+            ObjComm.Start_Service(testCase.TestId.ToString());
+
+
+            //---Start of TD_8_1_2_TEST_PTX_CPX_PNG_S01_ILL_025---
+            if (testCase.TestResultObject.m_IsSelected == true)
+            {
+                //start test case
+                payload = ObjComm.objhelper.getrandomData(4);
+                // The input bytes are the packet header followed by the payload. For a payload of
+                // four bytes, the list is five bytes long: the NEG_PROP4 header, then payload
+                // bytes 0 to 3.
+                List<byte> getinputparams = new List<byte>();
+                getinputparams.Add((byte)MsgType.NEG_PROP4);
+                getinputparams.AddRange(payload);
+
+                // This case uses mode 2 with the fourth flag false. The ILL_022 and ILL_023
+                // variants pass 1 and true.
+                ObjComm.StartTestCase_V_1_3(2, CoilType.Coil1,
+                    SectionID.TEST_PTX_CPX_PNG_S01, false, true, getinputparams, false, -1, true);
+
+                // START has to come before TEST. The 500 ms wait between them gives the charger
+                // time to begin pinging before the TX blocks are evaluated.
+                ObjComm.Pol_UserInteractions(TestAction.START, CoilType.Coil1, true, true);
+
+                //wait for 500 ms before evaluating TX blocks
+                ObjComm.WaitFor(500);
+
+                //Evaluate pinging
+                ObjComm.Pol_UserInteractions(TestAction.TEST, CoilType.Coil1, true, true);
+
+                // This blocks for up to the one-minute timing parameter until the status message
+                // below reports the packet as sent.
+                ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
+
+                // Only one helper is ever added per run, and ValidateTest reads only index 0.
+                this.qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.Coil1));
+
+            }
+            //---End of TD_8_1_2_TEST_PTX_CPX_PNG_S01_ILL_025---
+
+            //+++end monitor service markers+++
+            ObjComm.Stop_Service(testCase.TestId.ToString());
+
+            return retval;
+        }
+
+        /// <summary>
+        /// Automatic validation happens only when manual mode is off. In manual mode this returns
+        /// false and leaves the result untouched.
+        /// </summary>
+        public bool ValidateTest()
+        {
+            bool retVal = false;
+            if (ModuleHelper.IsManualMode == false)
+            {
+                if (this.qIvalidationhelpers.Count > 0)
+                {
+                    // Validate812 writes the verdict into TestResultObject. The line after it then
+                    // commits that stored result.
+                    retVal = ValidateTest(testCase.TestResultObject, this.qIvalidationhelpers[0]);
+                    testCase.TestResultObject.UpdateTestResult(testCase.TestResultObject.TestResult);
+                }
+                else
+                {
+                    testCase.TestResultObject.UpdateTestResult(TestResult.TestRunIncomplete);
+                    testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun");
+                }
+            }
+            return retVal;
+        }
+
+        /// <summary>
+        /// The outcome is carried by the side effects of Validate812, not by the returned value.
+        /// Any exception is logged and is not rethrown.
+        /// </summary>
+        public bool ValidateTest(QITestResult qITest, QIvalidationhelper qIvalidationhelper)
+        {
+            bool retVal = false;
+
+            try
+            {
+                QITestResult PROP4 = new QITestResult("TD_8_1_2 : Verify Proprietary 4 packet");
+                QITestResult TTERM = new QITestResult("TD_8_1_2 : Verify T-terminate", 1);
+
+                double _inconclusive = 0;
+
+                //Check if Proprietary 4 message received
+                ObjComm.objhelper.Validate812(qIvalidationhelper, testCase.TestResultObject, MsgType.NEG_PROP4);
+            }
+            catch (Exception ex)
+            {
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.DebugInfo, this.testCase.TestId + " --> ValidateTest()" + ex);
+            }
+            return retVal;
+
+        }
+
+        #endregion
+
+        #region StatusMessage
+        /// <summary>
+        /// The packet is expected once, decoded as OK_MSG. The text strings are what the operator
+        /// sees while waiting.
+        /// </summary>
+        public StatusMessage AddStatusMsgs()
+        {
+            List<StatusMessageElement> statusMessage = new List<StatusMessageElement>();
+            statusMessage.Add(new StatusMessageElement(MsgType.NEG_PROP4, false, 1, MsgDecodedEnum.OK_MSG) { strReceivedExpData = "Tester sent Proprietary/4 packet.", strNotreceivedExpData = "Tester yet to send Proprietary/4 packet!" });
+            return new StatusMessage(statusMessage, 1);
+        }
+        #endregion
+    }
+}

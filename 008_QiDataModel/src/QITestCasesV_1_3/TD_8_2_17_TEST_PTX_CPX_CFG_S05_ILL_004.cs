@@ -1,0 +1,247 @@
+using System;
+using System.Collections.Generic;
+using AppFrameWork;
+using TeldeVio;
+using QiDataModel.QITestCases;
+
+namespace QiDataModel.QITestCasesV_1_3
+{
+    /// <summary>
+    /// Test case that injects an illegal SRQ/gp packet right after the configuration packet, then
+    /// checks where it landed, how fast the base station ends power, and the configuration packet
+    /// itself.
+    /// </summary>
+    class TD_8_2_17_TEST_PTX_CPX_CFG_S05_ILL_004:iTestCase
+    {
+        private QI_TesterCommCfg m_ObjComm = null;
+        private TestCaseDetails testObj = null;
+        List<QIvalidationhelper> _qivalidation = null;
+
+        public TestCaseDetails testCase
+        {
+            get { return testObj; }
+            set { testObj = value; }
+        }
+
+        public QI_TesterCommCfg ObjComm
+        {
+            get { return m_ObjComm; }
+            set { m_ObjComm = value; }
+        }
+        public List<QIvalidationhelper> qIvalidationhelpers
+        {
+            get { return _qivalidation; }
+            set { _qivalidation = value; }
+        }
+
+        public TD_8_2_17_TEST_PTX_CPX_CFG_S05_ILL_004()
+        {
+            m_ObjComm = QI_TesterCommCfg.GetTesterCommCfgObject();
+            _qivalidation = new List<QIvalidationhelper>();
+        }
+
+        public bool ExecuteTestcase()
+        {
+            bool bRes = false;
+            // Start_Service is always paired with Stop_Service below, even when the case is not
+            // selected, so the tester service is never left running.
+            ObjComm.Start_Service(testCase.TestId, null, false);
+
+            if (testCase.TestResultObject.m_IsSelected)
+            {
+                // The list created here is replaced straight away by the bytes from
+                // EnumDecodeV_1_3; only that returned list reaches the tester.
+                List<byte> lilleegalByes = new List<byte>();
+                lilleegalByes = ObjComm.EnumDecodeV_1_3(AdditionalTestcasesEnum_V_1_3.Illegal_SRQ_GP);
+                // The illegal bytes go in with the start command, so the tester can send them
+                // itself in the power phase instead of this code timing them.
+                ObjComm.StartTestCase_V_1_3(17, CoilType.PrimaryCoil, SectionID.Power_InBand, false, true, lilleegalByes, minPower: 0);
+                ObjComm.Pol_UserInteractions(TestAction.StartPower_Without_SignalReset, CoilType.PrimaryCoil);
+                // The 500 ms pause sits between starting power and waiting for signal strength;
+                // shortening it changes what the second interaction sees.
+                ObjComm.WaitFor(500);
+                ObjComm.Pol_UserInteractions(TestAction.Wait_For_Signal_Strength, CoilType.PrimaryCoil);
+                // Blocks until both status messages from AddStatusMsgs are seen or the one minute
+                // delay runs out; the capture is taken either way.
+                ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
+                // Only the first helper is ever validated, so running this method twice adds a
+                // second capture that ValidateTest never reads.
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PrimaryCoil));
+
+            }
+            ObjComm.Stop_Service(testCase.TestId, null, false);
+            // bRes is never set, so this method always returns false.
+            return bRes;
+        }
+        public bool ValidateTest()
+        {
+            bool bRes = false;
+            // In manual mode nothing is validated and the stored result is left as it is.
+            if (!ModuleHelper.IsManualMode)
+            {
+                if (qIvalidationhelpers.Count > 0)
+                {
+                    bRes = ValidateTest(testCase.TestResultObject, qIvalidationhelpers[0]);
+                    // Writes the overall result back through UpdateTestResult after the sub-tests
+                    // have been added by the call above.
+                    testCase.TestResultObject.UpdateTestResult(testCase.TestResultObject.TestResult);
+                }
+                else {
+                    // An empty helper list means ExecuteTestcase captured nothing, for example
+                    // because the case was not selected.
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL_To_Capture);
+                    testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
+                }
+            }
+         
+            return bRes;
+        }
+        public bool ValidateTest(QITestResult qITest, QIvalidationhelper qIvalidationhelper)
+        {
+            // bRes is never set, so this method always returns false whatever the sub-results are.
+            bool bRes = false;
+            try
+            {
+
+                QITestResult testValidation = new QITestResult("TD_8_2_17 : Verify SRQ/gp packet", 1);
+                QITestResult TestValidation1 = new QITestResult("TD_8_2_17 : Measure T_terminate", 2);
+                QITestResult TestValidation2 = new QITestResult("TD_8_2_17 : Verify Configuration Packet", 3);
+              
+                double Tterm = 0;
+                // Searches from phase index 0 for the first power phase; its index also bounds the
+                // identification search and the later power-transfer search.
+                QIPhaseControl power_tx_qiPhaseControl1 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_InBand, 0, 1, MsgType.CommonMsgs);
+                if (power_tx_qiPhaseControl1 != null)
+                {
+                    // The packet found here is the illegal SRQ/gp packet and is also the start
+                    // point for the T_terminate measurement.
+                    QIMsg pkt81 = ObjComm.objhelper.GetExpectedPacketfromPhase(power_tx_qiPhaseControl1, MsgType.SpecificRequest_PTX, 1);
+                    if (pkt81 != null)
+                    {
+                        // Looks back from the power phase, so only a configuration packet sent
+                        // before the illegal packet is considered.
+                        QIPhaseControl idn_qiPhaseControl = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.Identification, power_tx_qiPhaseControl1.index);
+
+                        if (idn_qiPhaseControl != null)
+                        {
+                            QIMsg idnPkt = ObjComm.objhelper.GetExpectedPacketfromPhase(idn_qiPhaseControl, MsgType.ConfigurationPacket, 1);
+                            if (idnPkt != null)
+                            {
+                                QIMsgElement req_specific = ObjComm.objhelper.GetQIdecodedElement(pkt81.iMsgElements, MsgDecodedEnum.Request_For_Specific_Request_PTX);
+                                // Only a decoded request of 1 counts; the message prints the raw
+                                // value in hex.
+                                if (req_specific.DecodedVal == 1)
+                                {
+                                    testValidation.UpdateTestResult(TestResult.Manual);
+                                    testValidation.UpdateTestDesc("Tester sent SRQ data packet with request as " + req_specific.ParamValue.ToString("X"));
+
+                                }
+                                else
+                                {
+                                    testValidation.UpdateTestResult(TestResult.FAIL_To_Capture);
+                                    testValidation.UpdateTestDesc("Tester sent SRQ data packet with request as " + req_specific.ParamValue.ToString("X") + ", expected is 1");
+
+                                }
+                                // Takes the message just after the configuration packet; the next
+                                // check passes only if it has the same type as the illegal packet.
+                                QIMsg cfgPkt = ObjComm.objhelper.GetImmediateQImsg(qIvalidationhelper.qIMsgs, idnPkt, true, MsgDecodedEnum.tempEnm);
+                                // No null check is made here; if no message follows, the exception
+                                // is caught below and no later sub-test is added.
+                                ModuleHelper.Map_TestResult_Index_Timing(testValidation, cfgPkt.GlobalPktIndex, cfgPkt.dStartTime, cfgPkt.dStopTime);
+                                // Both outcomes record Manual or FAIL_To_Capture, never PASS, so
+                                // this step always needs human review.
+                                if (cfgPkt.msgType == pkt81.msgType)
+                                {
+                                    testValidation.UpdateTestResult(TestResult.Manual);
+                                    testValidation.UpdateTestDesc("SRQ packet is sent next immediate to CFG packet");
+                                    qITest.AddTest(testValidation);
+                                }
+                                else
+                                {
+                                    testValidation.UpdateTestResult(TestResult.FAIL_To_Capture);
+                                    testValidation.UpdateTestDesc("SRQ packet is not sent next immediate to CFG packet, Verify the setup and rerun");
+                                    qITest.AddTest(testValidation);
+                                }
+                                QIPhaseControl power_tx_qiPhaseControl2 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer, power_tx_qiPhaseControl1.index, 1, MsgType.CommonMsgs);
+                                if (power_tx_qiPhaseControl2 != null)
+                                {
+
+                                    QIMsg endPowerPkt = ObjComm.objhelper.GetExpectedPacketfromPhase(power_tx_qiPhaseControl2, MsgType.EndPower, 1);
+                                    // The end power packet is not null-checked; GetT_terminate
+                                    // receives it as found.
+                                    ObjComm.objhelper.GetT_terminate(TestValidation1, endPowerPkt, pkt81);
+                                    qITest.AddTest(TestValidation1);
+                                }
+                                else
+                                {
+                                    // The message quotes a 28 ms limit, but this branch fails
+                                    // without measuring any time.
+                                    TestValidation1.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
+                                    TestValidation1.UpdateTestResult(TestResult.FAIL);
+                                    qITest.AddTest(TestValidation1);
+                                }
+
+                                // BSUT should be in config mode.
+                                ObjComm.objhelper.VerifyConfigurationPacket(TestValidation2, idnPkt, -1, -1, 0);
+                                qITest.AddTest(TestValidation2);
+                            }
+                            else
+                            {
+                                TestValidation2.UpdateTestResult(TestResult.FAIL_To_Capture);
+                                TestValidation2.UpdateTestDesc("Tester unable to send CFG packet, verify the set up and rerun.");
+                                qITest.AddTest(TestValidation2);
+                            }
+
+                        }
+                        else {
+                            TestValidation2.UpdateTestResult(TestResult.FAIL_To_Capture);
+                            TestValidation2.UpdateTestDesc("BSUT unable to enter configuration phase, Verify the setup and rerun");
+                            qITest.AddTest(TestValidation2);
+                        }
+                    }
+                    else
+                    {
+                        testValidation.UpdateTestResult(TestResult.FAIL_To_Capture);
+                        testValidation.UpdateTestDesc("Tester unable to send SRQ/gp packet");
+                        qITest.AddTest(testValidation);
+                    }
+                }
+                else
+                {
+                    // No power phase was captured, so the capture is checked as a termination
+                    // without power, using the SRQ packet length.
+                    ObjComm.objhelper.ValidateIllegalPacketsTermination_Neg(testValidation, qIvalidationhelper,
+                            EnumHelper.GetMsgLengthfromEnum(MsgType.SpecificRequest_PTX));
+                    qITest.AddTest(testValidation);
+
+                }
+
+            }
+            catch (Exception ex)
+            {
+                // Any exception stops validation; sub-tests added before it stay in the result.
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + "--> ValidateTest()" + ex?.ToString());
+            }
+
+            return bRes;
+        }
+
+        public StatusMessage AddStatusMsgs()
+        {
+            List<StatusMessageElement> Elments = new List<StatusMessageElement>();
+            // Index 1 and 2 set the order the two packets are expected in: configuration first,
+            // then the illegal packet.
+            StatusMessageElement currentsElement = new StatusMessageElement(MsgType.ConfigurationPacket, false, 1, MsgDecodedEnum.tempEnm);
+            currentsElement.strReceivedExpData = "Tester sent Configuration packet.";
+            currentsElement.strNotreceivedExpData = "Tester yet to send configuration packet, please adjust the coil!";
+            Elments.Add(currentsElement);
+            StatusMessageElement currentElment = new StatusMessageElement(MsgType.SpecificRequest_PTX, false, 2, MsgDecodedEnum.tempEnm);
+            currentElment.strReceivedExpData = "Tester sent Specific Request data packet.";
+            currentElment.strNotreceivedExpData = "Tester yet to send Specific Request data packet, please adjust the coil!";
+            Elments.Add(currentElment);
+            // The 2 matches the two elements added above.
+            return new StatusMessage(Elments, 2);
+        }
+
+    }
+}

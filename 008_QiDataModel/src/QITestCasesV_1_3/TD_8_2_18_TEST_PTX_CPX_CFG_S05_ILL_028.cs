@@ -1,0 +1,197 @@
+using System;
+using System.Collections.Generic;
+using AppFrameWork;
+using TeldeVio;
+
+namespace QiDataModel.QITestCasesV_1_3
+{
+    /// <summary>
+    /// Test case that injects a DSR/poll packet as the illegal packet around the configuration
+    /// phase, then checks termination timing and the configuration packet the tester sent.
+    /// </summary>
+    class TD_8_2_18_TEST_PTX_CPX_CFG_S05_ILL_028 : QITestCases.iTestCase
+    {
+        public TestCaseDetails testCase { get { return testObj; } set { testObj = value; } }
+        public QI_TesterCommCfg ObjComm { get { return m_ObjComm; } set { m_ObjComm = value; } }
+        public List<QIvalidationhelper> qIvalidationhelpers { get { return _qivalidation; } set { _qivalidation = value; } }
+        private QI_TesterCommCfg m_ObjComm = null;
+        private TestCaseDetails testObj = null;
+        private List<QIvalidationhelper> _qivalidation = null;
+
+        public TD_8_2_18_TEST_PTX_CPX_CFG_S05_ILL_028()
+        {
+            m_ObjComm = QI_TesterCommCfg.GetTesterCommCfgObject();
+            _qivalidation = new List<QIvalidationhelper>();
+        }
+
+        public bool ExecuteTestcase()
+        {
+            bool bResult = false;
+            // Stop_Service runs whether or not the case is selected, so Start_Service is always
+            // paired with it.
+            ObjComm.Start_Service(testCase.TestId);
+
+            if (testCase.TestResultObject.m_IsSelected)
+            {
+                List<byte> payload = new List<byte>();
+                // The decoded enum bytes come first, then 0x33 is appended as the last payload
+                // byte; the order matters to StartTestCase_V_1_3.
+                payload = ObjComm.EnumDecodeV_1_3(AdditionalTestcasesEnum_V_1_3.DSR);
+                payload.Add(0x33);
+                ObjComm.StartTestCase_V_1_3(18, CoilType.PTX_V1_3, SectionID.Section_8, false, true, payload);
+                ObjComm.Pol_UserInteractions(TestAction.IllegalData1, CoilType.PTX_V1_3, true, true);
+                // The 500 ms pause separates the illegal-data interaction from the response
+                // interaction.
+                ObjComm.WaitFor(500);
+                ObjComm.Pol_UserInteractions(TestAction.Response, CoilType.PTX_V1_3, true, true);
+                // Waits up to one minute for the status messages built by AddStatusMsgs before the
+                // capture is taken.
+                ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
+                // Exactly one helper is added per run; ValidateTest reads only index 0.
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PTX_V1_3));
+            }
+            ObjComm.Stop_Service(testCase.TestId);
+            return bResult;
+        }
+        public bool ValidateTest()
+        {
+            bool bResult = false;
+
+            // In manual mode nothing is validated and the result is left as it is.
+            if (!ModuleHelper.IsManualMode)
+            {
+                if (qIvalidationhelpers.Count > 0)
+                {
+                    bResult = ValidateTest(testCase.TestResultObject, qIvalidationhelpers[0]);
+                    // Re-applies the result already set on the object.
+                    testCase.TestResultObject.UpdateTestResult(testCase.TestResultObject.TestResult);
+                }
+                else
+                {
+                    testCase.TestResultObject.UpdateTestResult(TestResult.INVALID);
+                    testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
+                }
+            }
+            return bResult;
+        }
+
+        /// <summary>
+        /// Builds up to three subresults: packet check, T_terminate and configuration packet. Every
+        /// path returns false; outcomes are reported only through qITest. Any exception is logged
+        /// and swallowed, so subresults added before it stay recorded.
+        /// </summary>
+        public bool ValidateTest(QITestResult qITest, QIvalidationhelper qIvalidationhelper)
+        {
+            bool bResult = false;
+            try
+            {
+                QITestResult TestCaserslt = new QITestResult("TD_8_2_18 : Verify DSR/poll packet", 1);
+                QITestResult TestCaserslt1 = new QITestResult("TD_8_2_18 : Measure T_terminate", 2);
+                QITestResult TestCaserslt2 = new QITestResult("TD_8_2_18 : Verify Configuration Packet", 3);
+                // Searches from phase index 0 for the first illegal-packet phase.
+                QIPhaseControl qIPhaseControl_ = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.illegalpacket1, 0, 1);
+                if (qIPhaseControl_ != null)
+                {
+                    QIMsg qiMessage = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControl_, MsgType.Poll, 1);
+                    if (qiMessage != null)
+                    {
+                        // Set to PASS once the poll packet is found; the adjacency check below may
+                        // overwrite it with INVALID.
+                        TestCaserslt.UpdateTestResult(TestResult.PASS);
+                        // Looks backwards from the illegal phase for the configuration phase, so
+                        // only a configuration that preceded the injection counts.
+                        QIPhaseControl qIPhaseControl = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.Configuration, qIPhaseControl_.index);
+                        if (qIPhaseControl != null)
+                        {
+                            QIMsg qiMessage_Active = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControl, MsgType.PT1, 1);
+                            if (qiMessage_Active != null)
+                            {
+                                // The packet immediately after the configuration packet must have
+                                // the poll type; otherwise the injection was mistimed.
+                                QIMsg qiMsg = ObjComm.objhelper.GetImmediateQImsg(qIvalidationhelper.qIMsgs, qiMessage_Active);
+                                // qiMsg is not null-checked; if no packet follows, the exception
+                                // is caught and logged below.
+                                ModuleHelper.Map_TestResult_Index_Timing(TestCaserslt, qiMsg.GlobalPktIndex, qiMsg.dStartTime, qiMsg.dStopTime);
+                                if (qiMsg.msgType == qiMessage.msgType)
+                                {
+                                    TestCaserslt.UpdateTestResult(TestResult.PASS);
+                                    TestCaserslt.UpdateTestDesc("DSR packet is sent next after to CFG packet at " + ModuleHelper.FormatTime(qiMessage.dStartTime, Units.microsecond));
+                                    qITest.AddTest(TestCaserslt);
+                                }
+                                else
+                                {
+                                    TestCaserslt.UpdateTestResult(TestResult.INVALID);
+                                    TestCaserslt.UpdateTestDesc("DSR packet is not sent next after to CFG packet, Verify the setup and rerun");
+                                    qITest.AddTest(TestCaserslt);
+                                }
+                                // The power-transfer phase is searched for from the illegal phase
+                                // onward.
+                                QIPhaseControl qiphasetemp = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer, qIPhaseControl_.index, 1);
+                                if (qiphasetemp != null)
+                                {
+                                    // dummyMsg may be null if no LOC packet is found;
+                                    // GetT_terminate receives it as is.
+                                    QIMsg dummyMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(qiphasetemp, MsgType.LOC, 1);
+                                    ObjComm.objhelper.GetT_terminate(TestCaserslt1, dummyMsg, qiMessage);
+                                    qITest.AddTest(TestCaserslt1);
+                                }
+                                else
+                                {
+                                    TestCaserslt1.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
+                                    TestCaserslt1.UpdateTestResult(TestResult.FAIL);
+                                    qITest.AddTest(TestCaserslt1);
+                                }
+
+                                // Runs whatever the outcome of the T_terminate check.
+                                ObjComm.objhelper.VerifyConfigurationPacket(TestCaserslt2, qiMessage_Active);
+                                qITest.AddTest(TestCaserslt2);
+                            }
+                            else
+                            {
+                                TestCaserslt2.UpdateTestResult(TestResult.INVALID);
+                                TestCaserslt2.UpdateTestDesc("Tester unable to send CFG packet , verify the set up and rerun.");
+                                qITest.AddTest(TestCaserslt2);
+                            }
+                        }
+                        else
+                        {
+                            TestCaserslt2.UpdateTestResult(TestResult.INVALID);
+                            TestCaserslt2.UpdateTestDesc("BSUT unable to enter configuration phase, Verify the setup and rerun");
+                            qITest.AddTest(TestCaserslt2);
+                        }
+                    }
+                    else
+                    {
+                        TestCaserslt.UpdateTestResult(TestResult.INVALID);
+                        TestCaserslt.UpdateTestDesc("Tester unable to send DSR/poll packet");
+                        qITest.AddTest(TestCaserslt);
+                    }
+                }
+                else
+                {
+                    ObjComm.objhelper.ValidateIllegalPacketsTermination_Neg(TestCaserslt, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.Poll));
+                    qITest.AddTest(TestCaserslt);
+                }
+            }
+            catch (Exception ex)
+            {
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + ex);
+            }
+            return bResult;
+        }
+
+        public StatusMessage AddStatusMsgs()
+        {
+            List<StatusMessageElement> lsmsg = new List<StatusMessageElement>();
+            // Element order sets the expected sequence: the configuration packet first, then the
+            // DSR/poll packet.
+            StatusMessageElement ste_One = new StatusMessageElement(MsgType.PT1, false, 1) { strReceivedExpData = "Tester sent Configuration packet.", strNotreceivedExpData = "Tester yet to send configuration packet, please adjust the coil!" };
+            lsmsg.Add(ste_One);
+            StatusMessageElement ste_Two = new StatusMessageElement(MsgType.Poll, false, 2) { strReceivedExpData = "Tester sent DSR data packet.", strNotreceivedExpData = "Tester yet to send DSR data packet, please adjust the coil!" };
+            lsmsg.Add(ste_Two);
+            // The count 2 matches the two elements above.
+            StatusMessage sm = new StatusMessage(lsmsg, 2);
+            return sm;
+        }
+    }
+}

@@ -1,0 +1,178 @@
+namespace QiDataModel.QITestCasesV_1_3
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Windows.Forms;
+    using AppFrameWork;
+    using TelroTra;
+    using QiDataModel.QITestCases;
+
+
+    /// <summary>
+    /// One test case that makes the tester send a Prop/3 packet during power transfer and then
+    /// measures how fast the charger ends power transfer.
+    /// </summary>
+    internal class TD_8_2_2_TEST_PTX_CPX_CFG_S02_ILL_024 : iTestCase
+    {
+        private QI_TesterCommCfg m_ObjComm = null;
+        public TestCaseDetails testCase
+        {
+            get { return this.testObj; }
+            set { this.testObj = value; }
+        }
+        private TestCaseDetails testObj = null;
+        public QI_TesterCommCfg ObjComm
+        {
+            get { return this.m_ObjComm; }
+            set { this.m_ObjComm = value; }
+        }
+        private List<QIvalidationhelper> _qivalidation = null;
+        public List<QIvalidationhelper> qIvalidationhelpers
+        {
+            get { return this._qivalidation; }
+            set { this._qivalidation = value; }
+        }
+        private List<byte> payload = new List<byte>();
+        public TD_8_2_2_TEST_PTX_CPX_CFG_S02_ILL_024()
+        {
+            m_ObjComm = QI_TesterCommCfg.GetTesterCommCfgObject();
+            _qivalidation = new List<QIvalidationhelper>();
+           
+        }
+        public bool ExecuteTestcase()
+        {
+            bool retVal = false;
+            // Capture runs from here to Stop_Service, so the traffic from both power-transfer
+            // actions below falls inside one recording.
+            ObjComm.Start_Service(testCase.TestId.ToString(), null, false, 95);
+            if (testCase.TestResultObject.m_IsSelected)
+            {
+                //(verify this through ETP)  This proprietary command is called PROP/3
+                payload = ObjComm.objhelper.UpdatePayload(56);
+                List<byte> testcasepayload = new List<byte> { 0x38 };
+                testcasepayload.AddRange(payload);
+                //Tester Configuration & ETP commands
+                ObjComm.StartTestCase_V_1_3(2, CoilType.PrimaryCoil, TeldeVio.SectionID.ERR_HANDLING_CFG, false, true, testcasepayload, false, -1, true, 0, false, false, -1);
+
+                //BSUT Has been configured to Wait for Tester to start power transfer, Tester send message through ETP Prop/3 to EPP
+                ObjComm.Pol_UserInteractions(TeldeVio.TestAction.StartPT, CoilType.PrimaryCoil, true, true);
+                // Power transfer stays on for 500 ms, which gives the charger time to receive
+                // Prop/3 and react before the tester stops power transfer.
+                ObjComm.WaitFor(500);
+                ObjComm.Pol_UserInteractions(TeldeVio.TestAction.StopPT, CoilType.PrimaryCoil, true, true);
+                // This waits up to one minute for the Prop/3 status message. The capture is stored
+                // even if the message never arrives.
+                ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PrimaryCoil));
+
+            }
+            ObjComm.Stop_Service(testCase.TestId.ToString());
+
+            return retVal;
+        }
+        public bool ValidateTest()
+        {
+            bool retVal = false;
+
+            if (!ModuleHelper.IsManualMode)
+            {
+                if (qIvalidationhelpers.Count > 0)
+                {
+                    retVal = ValidateTest(testCase.TestResultObject, qIvalidationhelpers[0]);
+                    testCase.TestResultObject.UpdateTestResult((TestResult)testCase.TestResultObject.TestResult);
+                }
+                else
+                {
+                    testCase.TestResultObject.UpdateTestResult(TestResult.COMPLETE_INC);
+                    testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", -1);
+                }
+
+            }
+            return retVal;
+        }
+
+        /// <summary>
+        /// Builds the Prop/3 subtest and the T_terminate subtest from one capture. Exceptions are
+        /// only logged, so any subtests already added stay in the report.
+        /// </summary>
+        public bool ValidateTest(QITestResult qITest, QIvalidationhelper qIvalidationhelper)
+        {
+            bool retVal = false;
+            try
+            {
+                QITestResult QIsubtest1 = new QITestResult("TD_8_2_2 : Verify Proprietary/3 packet", 1);
+                QITestResult QIsubtest2 = new QITestResult("TD_8_2_2 : Measure T_terminate");
+                double NoOfTimesPktSent = 0;
+                // The Prop/3 packet is looked for in the first power-control phase.
+                var propprog = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, TeldeVio.Phase_Type.PWR_CTRL, 0);
+
+                if (propprog != null)
+                {
+                    var numpkt = ObjComm.objhelper.GetExpectedPacketfromPhase(propprog, TeldeVio.MsgType.PROP_3);
+                    if (numpkt != null)
+                    {
+                        ModuleHelper.Map_TestResult_Index_Timing(QIsubtest1, numpkt.GlobalPktIndex, numpkt.dStartTime, numpkt.dStopTime);
+                        QIsubtest1.UpdateTestResult(TestResult.PASS);
+                        QIsubtest1.UpdateTestDesc("Tester sent Prop/3 packet at " + ModuleHelper.FormatTime(numpkt.dStartTime, Units.micro), -1);
+
+                       
+
+                        qITest.AddTest(QIsubtest1);
+
+                        // The detach search starts from the power-control phase found above.
+                        var befattach = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, TeldeVio.Phase_Type.WLP_ACTIVE, propprog.index, 1);
+
+                        if (befattach != null)
+                        {
+                            var detachpkt = ObjComm.objhelper.GetExpectedPacketfromPhase(befattach, TeldeVio.MsgType.WLP_ADV_SIG_STR, 1);
+                            ObjComm.objhelper.GetT_terminate(QIsubtest2, detachpkt, numpkt);
+                            qITest.AddTest(QIsubtest2);
+                        }
+                        else
+                        {
+                            // When no later WLP phase exists, the charger is taken not to have
+                            // ended power transfer, and this is recorded as a failure.
+                            QIsubtest2.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms", -1);
+                            QIsubtest2.UpdateTestResult(TestResult.FAIL);
+                            qITest.AddTest(QIsubtest2);
+                        }
+                       
+                    }
+                    else
+                    {
+                        QIsubtest1.UpdateTestResult(TestResult.COMPLETE_INC);
+                        QIsubtest1.UpdateTestDesc("Tester failed to send Proprietary packet,Verify the setup and rerun", -1);
+                        qITest.AddTest(QIsubtest1);
+                    }
+                }
+                else
+                {
+
+
+                    // With no power-control phase in the capture, termination is checked by the
+                    // packet length of Prop/3 instead.
+                    ObjComm.objhelper.ValidateIllegalPacketsTermination_ID(QIsubtest1, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(TeldeVio.MsgType.PROP_3));
+                    qITest.AddTest(QIsubtest1);
+                }
+                
+            }
+            catch (Exception ex)
+            {
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.GENERAL_ERROR_INFO, testCase.TestId + " --> ValidateTest()" + ex);
+            }
+            return retVal;
+        }
+
+        public StatusMessage AddStatusMsgs()
+        {
+            //Test validation for capturing, decoding and validating the received packets
+            List<StatusMessageElement> statusmsgs = new List<StatusMessageElement>();
+            StatusMessageElement sme1 = new StatusMessageElement(TeldeVio.MsgType.PROP_3, false, 1, TeldeVio.MsgDecodedEnum.Incorrect_Power_Profile);
+
+            sme1.strReceivedExpData = "Tester sent Prop/3 data packet.";
+            sme1.strNotreceivedExpData = "Tester yet to send Prop/3 data packet, please adjust the coil!";
+            statusmsgs.Add(sme1);
+            return new StatusMessage(statusmsgs, 1);
+        }
+    }
+}

@@ -1,0 +1,220 @@
+#region Using directives
+using AppFrameWork;
+using TeldeVio;
+using TelroTra;
+using System;
+using System.Collections.Generic;
+using System.Drawing.Imaging;
+using System.Resources;
+using System.Windows.Forms;
+using System.Management;
+using System.IO.Ports;
+using System.Linq;
+using Microsoft.CSharp;
+using System.IO.Compression;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using System.Xml.XPath;
+using MigraDoc.DocumentObjectModel;
+using PelvoTec;
+using QiDataModel.QITestCases;
+#endregion
+namespace QiDataModel.QITestCasesV_1_3
+{
+    /// <summary>
+    /// Test case that makes the tester send an illegal WPID high packet, then checks that the
+    /// transmitter under test stops power transfer and measures T_terminate.
+    /// </summary>
+    class TD_8_2_2_TEST_PTX_CPX_CFG_S02_ILL_029 : iTestCase
+    {
+        #region Private variables
+        private QI_TesterCommCfg m_ObjComm = null;
+        public QI_TesterCommCfg ObjComm
+        {
+            get { return m_ObjComm; }
+            set { m_ObjComm = value; }
+        }
+        private TestCaseDetails testObj = null;
+        public TestCaseDetails testCase
+        {
+            get { return testObj; }
+            set { testObj = value; }
+        }
+
+        private List<QIvalidationhelper> _qivalidation = null;
+        public List<QIvalidationhelper> qIvalidationhelpers
+        {
+            get { return _qivalidation; }
+            set { _qivalidation = value; }
+        }
+
+
+
+        #endregion
+
+        public TD_8_2_2_TEST_PTX_CPX_CFG_S02_ILL_029()
+        {
+            m_ObjComm = QI_TesterCommCfg.GetTesterCommCfgObject(false);
+            _qivalidation = new List<QIvalidationhelper>();
+        }
+
+        /// <summary>
+        /// Method is the place where we need to create the test case specific data.  This is being called when a test case is 
+        /// selected from the TestSelection. 
+        /// </summary>
+        public bool ExecuteTestcase()
+        {
+            bool retval = false;
+            ObjComm.Start_Service(testCase.TestId.ToString(), null, false, 95);
+
+            if (testCase.TestResultObject.m_IsSelected)
+            {
+                List<byte> payload = new List<byte>();
+                // The illegal WPID high packet comes from the shared enum decoder, not from bytes
+                // built in this class.
+                payload = ObjComm.EnumDecodeV_1_3(AdditionalTestcasesEnum_V_1_3.Illegal_WPID_HI, -1);
+                ObjComm.StartTestCase_V_1_3(2, CoilType.Primary, SectionID.Phase7, false, true, payload);
+                // The coil power is switched on before the BSUT output, and the 500 ms wait lets
+                // the link settle between the two steps.
+                ObjComm.Pol_UserInteractions(TestAction.ControlCoilPower, CoilType.Primary); // "On"
+                ObjComm.WaitFor(500); //500
+                ObjComm.Pol_UserInteractions(TestAction.ControlBsutOutputPower, CoilType.Primary); // "On"
+                // This blocks for up to the one-minute delay until the WPID high packet is seen.
+                // The capture is taken afterwards whether or not it arrived.
+                ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.Primary));
+            }
+
+            ObjComm.Stop_Service(testCase.TestId.ToString(), null, false);
+            return retval;
+        }
+
+        /// <summary>
+        /// Results are written only in automatic mode. An empty capture list is reported as
+        /// NotExecuted, because nothing was exchanged with the BSUT.
+        /// </summary>
+        public bool ValidateTest()
+        {
+            bool retval = false;
+            if (!ModuleHelper.IsManualMode)
+            {
+                if (qIvalidationhelpers.Count > 0)
+                {
+                    retval = ValidateTest(testCase.TestResultObject, qIvalidationhelpers[0]);
+                    testCase.TestResultObject.UpdateTestResult(testCase.TestResultObject.TestResult);
+                }
+                else
+                {
+                    testCase.TestResultObject.UpdateTestResult(TestResult.NotExecuted);
+                    testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
+                }
+            }
+            return retval;
+        }
+
+        /// <summary>
+        /// Always returns false, so callers have to read the outcome from qITest and not from the
+        /// return value.
+        /// </summary>
+        public bool ValidateTest(QITestResult qITest, QIvalidationhelper qIvalidationhelper)
+        {
+            bool retval = false;
+            try
+            {
+                QITestResult WPID_ValidationResult = new QITestResult("TD_8_2_2 : Verify WPID packet", 1);
+                QITestResult TterminateLessthan3 = new QITestResult("TD_8_2_2 : Measure T_terminate");
+
+                //Validating WPID packet for non-compliance
+                QIPhaseControl Id_Phase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.IdentificationInformation, 0);
+                if (Id_Phase != null)
+                {
+                    QIMsg QIMsgWPID = ObjComm.objhelper.GetExpectedPacketfromPhase(Id_Phase, MsgType.WirelessPowerId);
+                    if (QIMsgWPID != null)
+                    {
+                        ModuleHelper.Map_TestResult_Index_Timing(WPID_ValidationResult, QIMsgWPID.GlobalPktIndex, QIMsgWPID.dStartTime, QIMsgWPID.dStopTime);
+                        QIMsgElement incorrectWPID = ObjComm.objhelper.GetQIdecodedElement(QIMsgWPID.iMsgElements, MsgDecodedEnum.WPID);
+                        QIMsgElement CRC = ObjComm.objhelper.GetQIdecodedElement(QIMsgWPID.iMsgElements, MsgDecodedEnum.CRC);
+                        // The packet counts as sent only when both the decoded WPID value and the
+                        // CRC equal these exact constants. Any other values mean the tester did
+                        // not send the intended illegal packet, so the result is NotExecuted. The
+                        // non-short-circuit & still evaluates both operands, and either element
+                        // being null would throw into the catch.
+                        if (incorrectWPID.ParamValue == 2330273 & CRC.ParamValue == 21446)
+                        {
+                            WPID_ValidationResult.UpdateTestResult(TestResult.Passed);
+                            WPID_ValidationResult.UpdateTestDesc("Tester sent WPID data packet is " + incorrectWPID.ParamValue.ToString() + " at " + ModuleHelper.FormatTime(QIMsgWPID.dStartTime, Units.Miiliseconds));
+                            WPID_ValidationResult.UpdateTestDesc("Tester sent WPID packet With CRC value " + CRC.ParamValue.ToString());
+                            qITest.AddTest(WPID_ValidationResult);
+                        }
+
+                        else
+                        {
+                            // The termination check below still runs even when the packet content
+                            // did not match.
+                            WPID_ValidationResult.UpdateTestResult(TestResult.NotExecuted);
+                            WPID_ValidationResult.UpdateTestDesc("Tester sent WPID data packet is " + incorrectWPID.ParamValue.ToString() + " at " + ModuleHelper.FormatTime(QIMsgWPID.dStartTime, Units.Miiliseconds));
+                            WPID_ValidationResult.UpdateTestDesc("Tester sent WPID packet With CRC value " + CRC.ParamValue.ToString());
+                            qITest.AddTest(WPID_ValidationResult);
+                        }
+
+
+
+
+                        // Checking whether BSUT has detectef the termination request with in 28ms.
+                        QIPhaseControl PTx_detachFAIL = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.CheckForResponse, Id_Phase.index, 1, inValidPhases: MsgType.None | MsgType.V_1_3_None);
+                        // The search starts after the identification phase index and skips None
+                        // phases, so only a response to the illegal packet is counted.
+                        if (PTx_detachFAIL != null)
+                        {
+                            QIMsg Termreq = ObjComm.objhelper.GetExpectedPacketfromPhase(PTx_detachFAIL, MsgType.V_1_3_Data_TerminationReq, 1);
+                            ObjComm.objhelper.GetT_terminate(TterminateLessthan3, Termreq, QIMsgWPID);
+                            qITest.AddTest(TterminateLessthan3);
+                        }
+                        else
+                        {
+                            // Without a response phase, the transmitter is taken to have kept
+                            // powering, so this subtest fails.
+                            TterminateLessthan3.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
+                            TterminateLessthan3.UpdateTestResult(TestResult.Failed);
+                            qITest.AddTest(TterminateLessthan3);
+                        }
+                    }
+
+                    else
+                    {
+                        WPID_ValidationResult.UpdateTestResult(TestResult.NotExecuted);
+                        WPID_ValidationResult.UpdateTestDesc("Tester failed to send WPID packet,Verify the setup and rerun");
+                        qITest.AddTest(WPID_ValidationResult);
+                    }
+                }
+                else
+                {
+                    // Without an identification phase, the shared helper checks for termination
+                    // using the WPID packet length.
+                    ObjComm.objhelper.ValidateIllegalPacketsTermination_ID(WPID_ValidationResult, qIvalidationhelper, MsgType.WirelessPowerId.GetMsgLengthfromEnum());
+                    qITest.AddTest(WPID_ValidationResult);
+                }
+                    
+            }
+            catch (Exception e)
+            {
+                // Any exception is only logged. Subtests added before the throw stay in qITest.
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, (testCase.TestId + " --> ValidateTest()" + e));
+            }
+
+            return retval;
+        }
+
+        public StatusMessage AddStatusMsgs()
+        {
+            List<StatusMessageElement> msgList = new List<StatusMessageElement>();
+            StatusMessageElement msg;
+            msg = new StatusMessageElement(MsgType.WirelessPowerId, false, 1,
+                                        (MsgDecodedEnum.Identification_Information));
+            msg.strReceivedExpData = "Tester sent WPID/hi data packet.";
+            msg.strNotreceivedExpData = "Tester yet to send WPID/hi data packet, please adjust the coil!";
+            msgList.Add(msg);
+            return new StatusMessage(msgList);
+        }
+    }
+}

@@ -1,0 +1,213 @@
+using System;
+using System.Collections.Generic;
+using TeldeVio;
+using TelroTra;
+using QiDataModel.QITestCases;
+using AppFrameWork;
+
+namespace QiDataModel.QITestCasesV_1_3
+{
+    /// <summary>
+    /// Simulate BSUT Transmitting ADT/6o Data Packet
+    /// </summary>
+    class TD_8_2_6_TEST_PTX_CPX_CFG_S03_ILL_035 : iTestCase
+    {
+        public TestCaseDetails testCase
+        {
+            get
+            {
+                return testObj;
+            }
+
+            set
+            {
+                testObj = value;
+            }
+        }
+        private QI_TesterCommCfg m_ObjComm = null;
+        private TestCaseDetails testObj = null;
+        public QI_TesterCommCfg ObjComm
+        {
+            get
+            {
+                return m_ObjComm;
+            }
+            set
+            {
+                m_ObjComm = value;
+            }
+        }
+        private List<QIvalidationhelper> _qivalidation = null;
+        public List<QIvalidationhelper> qIvalidationhelpers
+        {
+            get
+            {
+                return _qivalidation;
+            }
+
+            set
+            {
+                _qivalidation = value;
+            }
+        }
+        private List<byte> payload = new List<byte>();
+        public TD_8_2_6_TEST_PTX_CPX_CFG_S03_ILL_035()
+        {
+            m_ObjComm = QI_TesterCommCfg.GetTesterCommCfgObject(false);
+            _qivalidation = new List<QIvalidationhelper>();
+        }
+        public bool ExecuteTestcase()
+        {
+            bool retval = false;
+            // The service is started and stopped whether or not the test is selected, so an
+            // unselected test still brackets an empty session.
+            ObjComm.Start_Service(testCase.TestId.ToString(), null, false, (int)TestResultSummary.MSGS_NOT_RECEIVED_BSUT_LESS_0);
+            // Only a selected test captures messages; an unselected one leaves the helper list
+            // empty, which ValidateTest later reports as not performed.
+            if (testCase.TestResultObject.m_IsSelected)
+            {
+                payload = ObjComm.objhelper.UpdatePayload(103);
+                // The packet sent is the message type byte followed by the payload returned for
+                // this case; the header byte must stay first.
+                List<byte> PktContent = new List<byte>()
+                {
+                    (byte)MsgType.AUTHENTICATION_6
+                };
+                PktContent.AddRange(payload);
+                ObjComm.StartTestCase_V_1_3(6, CoilType.CoilA, (TeldeVio.SectionID)8, false, true, PktContent, false, -1, true, 0, false, false);
+                ObjComm.Pol_UserInteractions(TeldeVio.TestAction.START, CoilType.CoilA, true, true);
+                // The 500 ms pause comes between the start request and the wait action, so the two
+                // interactions are never issued back to back.
+                ObjComm.WaitFor(500);
+                ObjComm.Pol_UserInteractions(TeldeVio.TestAction.WAIT);
+                ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, (int)ObjComm.iFWmsupdateCount, AddStatusMsgs());
+                // Only the first helper is validated later, so a second run on the same instance
+                // adds a capture that is never checked.
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.CoilA));
+            }
+            ObjComm.Stop_Service(testCase.TestId.ToString(), null, false);
+            // Always returns false; the outcome is carried in the test result object, not in this
+            // value.
+            return retval;
+        }
+        public bool ValidateTest()
+        {
+            bool retval = false;
+            // In manual mode nothing is validated and the stored result is left untouched.
+            if (!ModuleHelper.IsManualMode)
+            {
+                if (qIvalidationhelpers.Count > 0)
+                {
+                    retval = ValidateTest(testCase.TestResultObject, qIvalidationhelpers[0]);
+                    // Re-applies the result the per-step checks left on the object, so the summary
+                    // reflects the added sub-tests.
+                    testCase.TestResultObject.UpdateTestResult(testCase.TestResultObject.TestResult);
+                }
+                else
+                {
+                    testCase.TestResultObject.UpdateTestResult(TestResult.NOT_PERFORMED);
+                    testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
+
+                }
+            }
+            return retval;
+        }
+        /// <summary>
+        /// Checks run in a fixed order: the configuration phase must be found before the illegal
+        /// packet phase is searched from its index, and that phase before the post-illegal phase. A
+        /// missing earlier phase skips every later check.
+        /// </summary>
+        public bool ValidateTest(QITestResult qITest, QIvalidationhelper qIvalidationhelper)
+        {
+            bool retval = false;
+            try
+            {
+                QITestResult QItItest = new QITestResult("TD_8_2_6 : Verify ADT/6o packet", 1);
+                QITestResult QIExtValidate = new QITestResult("TD_8_2_6 : Verify Ext bit field", 2);
+                QITestResult QITterminate = new QITestResult("TD_8_2_6 : Measure T_terminate", 3);
+                double startTimeoffset = 0;
+                QIPhaseControl QIConfig_Phase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.QI_ENTER_CONFIGURATION_PHASE, 0, 1, MsgType.POWER_TRANSMITTER);
+                if (QIConfig_Phase != null)
+                {
+                    // When no illegal packet phase follows configuration, the device may have
+                    // stopped power at once; that case is judged by the termination check in the
+                    // else branch rather than marked as not performed.
+                    QIPhaseControl QICP_illegalPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.ILLEGAL_PACKET_PHASE, QIConfig_Phase.index, 1, MsgType.AUTHENTICATION_6);
+                    if (QICP_illegalPhase != null)
+                    {
+                        QIMsg QImsg = ObjComm.objhelper.GetExpectedPacketfromPhase(QICP_illegalPhase, MsgType.AUTHENTICATION_6, 1);
+                        if (QImsg != null)
+                        {
+                            ModuleHelper.Map_TestResult_Index_Timing(QItItest, QImsg.GlobalPktIndex, QImsg.dStartTime, QImsg.dStopTime);
+                            QItItest.UpdateTestResult(TestResult.PASS);
+                            QItItest.UpdateTestDesc("Tester sent ADT/6o data packet at " + ModuleHelper.FormatTime(QImsg.dStartTime, Units.ms));
+                            qITest.AddTest(QItItest);
+
+                            // The identification packet is taken from the configuration phase, not
+                            // the illegal packet phase.
+                            QIMsg QImsgA = ObjComm.objhelper.GetExpectedPacketfromPhase(QIConfig_Phase, MsgType.IDENTIFICATION, 1);
+                            ObjComm.objhelper.VerifyIdentificationPacket(QIExtValidate, QImsgA, 1);
+                            qITest.AddTest(QIExtValidate);
+
+                            QIPhaseControl QIPostillegalPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.POST_ILLEGAL_PACKET_PHASE, QICP_illegalPhase.index, 1, MsgType.POWER_TRANSMITTER);
+                            if (QIPostillegalPhase != null)
+                            {
+                                QIMsg QImsgend = ObjComm.objhelper.GetExpectedPacketfromPhase(QIPostillegalPhase, MsgType.END_POWER_TRANSFER, 1);
+                                // The termination time is measured from the illegal packet the
+                                // tester sent to the end-power-transfer packet.
+                                ObjComm.objhelper.GetT_terminate(QITterminate, QImsgend, QImsg);
+                                qITest.AddTest(QITterminate);
+
+                            }
+                            else
+                            {
+                                // No post-illegal phase means no end-power-transfer was seen,
+                                // which is recorded as a failure of the timing step.
+                                QITterminate.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
+                                QITterminate.UpdateTestResult(TestResult.FAIL);
+                                qITest.AddTest(QITterminate);
+                            }
+                        }
+                        else
+                        {
+                            QItItest.UpdateTestResult(TestResult.NOT_PERFORMED);
+                            QItItest.UpdateTestDesc("Tester unable to send ADT/6o packet, Verify the setup and rerun");
+                            qITest.AddTest(QItItest);
+                        }
+                    }
+                    else
+                    {
+                        ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(QItItest, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.AUTHENTICATION_6));
+                        qITest.AddTest(QItItest);
+                    }
+                }
+                else
+                {
+                    QItItest.UpdateTestResult(TestResult.NOT_PERFORMED);
+                    QItItest.UpdateTestDesc("BSUT unable to enter configuration phase, Verify the setup and rerun");
+                    qITest.AddTest(QItItest);
+                }
+            }
+            catch (Exception ex)
+            {
+                // Any exception is only logged; sub-tests added before it stay in the result and
+                // the method still returns false.
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.WRITE_DEBUG, testCase.TestId + " --> ValidateTest()" + ex);
+            }
+            return retval;
+
+        }
+
+        public StatusMessage AddStatusMsgs()
+        {
+            List<StatusMessageElement> smelements = new List<StatusMessageElement>();
+
+            StatusMessageElement smelement = new StatusMessageElement(MsgType.AUTHENTICATION_6, false, 1, MsgDecodedEnum.NOT_APPLICABLE);
+            smelement.strReceivedExpData = "Tester sent ADT/6o data packet.";
+            smelement.strNotreceivedExpData = "Tester yet to send ADT/6o data packet, please adjust the coil!";
+            smelements.Add(smelement);
+
+            return new StatusMessage(smelements, 1);
+        }
+    }
+}

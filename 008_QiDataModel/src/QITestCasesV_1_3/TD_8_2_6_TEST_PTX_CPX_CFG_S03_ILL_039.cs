@@ -1,0 +1,211 @@
+using System;
+using System.Collections.Generic;
+using TeldeVio;
+using AppFrameWork;
+using QiDataModel.QITestCases;
+
+namespace QiDataModel.QITestCasesV_1_3
+{
+    class TD_8_2_6_TEST_PTX_CPX_CFG_S03_ILL_039 : iTestCase
+    {
+        private QI_TesterCommCfg m_ObjComm = null;
+        private TestCaseDetails testObj = null;
+        private List<QIvalidationhelper> _qivalidation = null;
+        private List<byte> payload = new List<byte>();
+        public TestCaseDetails testCase
+        {
+            get
+            {
+                return this.testObj;
+            }
+            set
+            {
+                this.testObj = value;
+            }
+
+        }
+        public QI_TesterCommCfg ObjComm
+        {
+            get
+            {
+                return this.m_ObjComm;
+            }
+            set
+            {
+                // The Ext bit, T_terminate and setup checks below all depend on the capture that
+                // ExecuteTestcase stored in qIvalidationhelpers.
+                this.m_ObjComm = value;
+            }
+
+        }
+        public List<QIvalidationhelper> qIvalidationhelpers
+        {
+            get
+            {
+                return _qivalidation;
+            }
+            set
+            {
+                _qivalidation = value;
+            }
+        }
+
+        public TD_8_2_6_TEST_PTX_CPX_CFG_S03_ILL_039()
+        {
+            this.m_ObjComm = QI_TesterCommCfg.GetTesterCommCfgObject();
+            _qivalidation = new List<QIvalidationhelper>();
+        }
+        /// <summary>
+        /// Runs one capture. The illegal packet is handed to the tester up front, so the tester
+        /// sends it during configuration without further steps here. Stop_Service also runs when
+        /// the case is not selected, but an exception thrown inside the block skips it.
+        /// </summary>
+        public bool ExecuteTestcase()
+        {
+            bool retResult = false;
+            ObjComm.Start_Service(testCase.TestId.ToString());
+
+            if (testCase.TestResultObject.m_IsSelected)
+            {
+
+                // The header passed to UpdatePayload must match the first byte of testpacket, or
+                // the tester sends a body that does not fit its header.
+                payload = ObjComm.objhelper.UpdatePayload(0x77);
+
+                // Header byte first, then the payload, to form the full packet the tester sends.
+                List<byte> testpacket = new List<byte> { 0x77 };
+                testpacket.AddRange(payload);
+
+                ObjComm.StartTestCase_V_1_3(6, CoilType.PTx, SectionID.PTx_Tester_To_BSUT, false, true, testpacket);
+                ObjComm.Pol_UserInteractions(TestAction.EstablishPower_11_Members_MultipleCheck, CoilType.PTx);
+                // Gives the charger 500 ms to settle between establishing power and the coil
+                // position prompt.
+                ObjComm.WaitFor(500);
+                ObjComm.Pol_UserInteractions(TestAction.CorrectPosition_2_MemberMultipleCheck, CoilType.PTx);
+                ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
+                // ValidateTest reads only the first entry, so a second run on the same object adds
+                // a capture that is never checked.
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PTx));
+            }
+            ObjComm.Stop_Service(testCase.TestId.ToString());
+            return retResult;
+        }
+        /// <summary>
+        /// Validates only in Run-all mode. In manual mode the result is left untouched and false is
+        /// returned.
+        /// </summary>
+        public bool ValidateTest()
+        {
+            bool retResult = false;
+            if (!ModuleHelper.IsManualMode)
+            {  //Enable for ValidateTest during Run all mode
+                if (qIvalidationhelpers.Count > 0)
+                {
+                    retResult = ValidateTest(testCase.TestResultObject, qIvalidationhelpers[0]);
+                    testCase.TestResultObject.UpdateTestResult(testCase.TestResultObject.TestResult);
+                }
+                else
+                {
+                    testCase.TestResultObject.UpdateTestResult(TestResult.WRONG_SETUP);
+                    testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
+                }
+            }
+            return retResult;
+        }
+        /// <summary>
+        /// Adds up to three numbered sub-results to qITest: packet sent (1), Ext bit (2),
+        /// T_terminate (3). The exception handler only logs, so sub-results added before a failure
+        /// stay in qITest.
+        /// </summary>
+        public bool ValidateTest(QITestResult qITest, QIvalidationhelper qIvalidationhelper)
+        {
+            bool retResult = false;
+            try
+            {
+
+
+                QITestResult qiprop7 = new QITestResult("TD_8_2_6 : Verify ADT/7o packet", 1);
+                QITestResult qiExtbit = new QITestResult("TD_8_2_6 : Verify Ext bit field", 2);
+                QITestResult qiTerminate = new QITestResult("TD_8_2_6 : Measure T_terminate", 3);
+
+                QIPhaseControl phase1 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.QI_PHASE_I_HANDSHAKE, 0, 1, MsgType.QI_BSUT_POWER_TRANSFER_PHASE_RESULT);
+                if (phase1 != null)
+                {
+                    // The search starts at phase1.index, so only a configuration phase after the
+                    // handshake that carries the illegal packet counts.
+                    QIPhaseControl phase2 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.QI_PHASE_II_CF_AC_PROVIDER, phase1.index, 1, MsgType.TEST_PTX_CPX_CFG_S03_ILL_039);
+                    if (phase2 != null)
+                    {
+                        QIMsg followPkt = ObjComm.objhelper.GetExpectedPacketfromPhase(phase2, MsgType.TEST_PTX_CPX_CFG_S03_ILL_039, 1);
+                        if (followPkt != null)
+                        {
+                            ModuleHelper.Map_TestResult_Index_Timing(qiprop7, followPkt.GlobalPktIndex, followPkt.dStartTime, followPkt.dStopTime);
+                            qiprop7.UpdateTestResult(TestResult.PASS);
+                            qiprop7.UpdateTestDesc("Tester sent ADT/7o data packet at " + ModuleHelper.FormatTime(followPkt.dStartTime, Units.Micro));
+                            qITest.AddTest(qiprop7);
+
+                            // The Ext bit is read from the identification packet of the handshake
+                            // phase, not from the illegal packet.
+                            QIMsg oIQIDMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(phase1, MsgType.QI_IDENTIFICATION_PACKET, 1);
+                            ObjComm.objhelper.VerifyIdentificationPacket(qiExtbit, oIQIDMsg, 1);
+                            qITest.AddTest(qiExtbit);
+
+                            // The search starts at phase2.index, so only a termination after the
+                            // illegal packet is timed.
+                            QIPhaseControl phase7 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.QI_PHASE_VII_TERMINATE, phase2.index, 1, MsgType.QI_BSUT_POWER_TRANSFER_PHASE_RESULT);
+                            if (phase7 != null)
+                            {
+
+                                QIMsg TerminatePkt = ObjComm.objhelper.GetExpectedPacketfromPhase(phase7, MsgType.QI_BSUT_POWER_LOSS_OR_REMOVAL, 1);
+                                // T_terminate is measured from the illegal packet (followPkt) to
+                                // the power-loss packet.
+                                ObjComm.objhelper.GetT_terminate(qiTerminate, TerminatePkt, followPkt);
+                                qITest.AddTest(qiTerminate);
+                            }
+                            else
+                            {
+                                qiTerminate.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
+                                qiTerminate.UpdateTestResult(TestResult.FAIL);
+                                qITest.AddTest(qiTerminate);
+                            }
+                        }
+                        else
+                        {
+                            qiprop7.UpdateTestResult(TestResult.WRONG_SETUP);
+                            qiprop7.UpdateTestDesc("Tester unable to send ADT/7o packet, Verify the setup and rerun");
+                            qITest.AddTest(qiprop7);
+                        }
+                    }
+                    else
+                    {
+                        ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(qiprop7, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.TEST_PTX_CPX_CFG_S03_ILL_039));
+                        qITest.AddTest(qiprop7);
+                    }
+                }
+                else
+                {
+                    qiprop7.UpdateTestResult(TestResult.WRONG_SETUP);
+                    qiprop7.UpdateTestDesc("BSUT unable to enter configuration phase, Verify the setup and rerun");
+                    qITest.AddTest(qiprop7);
+                }
+            }
+            catch (Exception ex)
+            {
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.error, testCase.TestId + " --> ValidateTest()" + ex);
+            }
+            return retResult;
+        }
+        /// <summary>
+        /// The capture wait ends once the tester reports that it has sent the illegal packet.
+        /// </summary>
+        public StatusMessage AddStatusMsgs()
+        {
+            List<StatusMessageElement> lstStatusMsgs = new List<StatusMessageElement>();
+            StatusMessageElement qistatus = new StatusMessageElement(MsgType.TEST_PTX_CPX_CFG_S03_ILL_039, false, 1, MsgDecodedEnum.LEN, null);
+            qistatus.strReceivedExpData = "Tester sent ADT/7o data packet.";
+            qistatus.strNotreceivedExpData = "Tester yet to send ADT/7o data packet, please adjust the coil!";
+            lstStatusMsgs.Add(qistatus);
+            return new StatusMessage(lstStatusMsgs, 1);
+        }
+    }
+}

@@ -1,0 +1,159 @@
+using AppFrameWork;
+using TeldeVio;
+using System;
+using System.Collections.Generic;
+
+namespace QiDataModel.QITestCasesV_1_3
+{
+    /// <summary>
+    /// Same flow as the other cases, but injects a Prop/8 packet.
+    /// </summary>
+    class TD_8_2_6_TEST_PTX_CPX_CFG_S03_ILL_041 : QiDataModel.QITestCases.iTestCase
+    {
+        QI_TesterCommCfg m_ObjComm = null;
+        public TestCaseDetails testCase { get { return testObj; } set { testObj = value; } }
+        TestCaseDetails testObj = null;
+        public QI_TesterCommCfg ObjComm { get { return m_ObjComm; } set { m_ObjComm = value; } }
+        List<QIvalidationhelper> _qivalidation = null;
+        public List<QIvalidationhelper> qIvalidationhelpers { get { return _qivalidation; } set { _qivalidation = value; } }
+        List<byte> payload = new List<byte>();
+        public TD_8_2_6_TEST_PTX_CPX_CFG_S03_ILL_041()
+        {
+            m_ObjComm = QI_TesterCommCfg.GetTesterCommCfgObject(false);
+            _qivalidation = new List<QIvalidationhelper>();
+        }
+
+        public bool ExecuteTestcase()
+        {
+            bool retvalue = false;
+            // Start_Service always runs, so Stop_Service at the end is never skipped.
+            ObjComm.Start_Service(testCase.TestId.ToString(), null, false);
+            if (testCase.TestResultObject.m_IsSelected)
+            {
+
+                // The PROP_8 header is followed by its payload, and both must refer to PROP_8.
+                payload = ObjComm.objhelper.UpdatePayload((int)MsgType.PROP_8);
+                List<byte> _proprietaryPkts = new List<byte>();
+                _proprietaryPkts.Add((byte)MsgType.PROP_8);
+                _proprietaryPkts.AddRange(payload);
+                ObjComm.StartTestCase_V_1_3(6, CoilType.BPP, SectionID.S03_Config_Packet, false, true, _proprietaryPkts, false, -1, true, 0, false, false);
+                ObjComm.Pol_UserInteractions(TestAction.Populate_and_Start_Test, CoilType.BPP);
+                ObjComm.WaitFor(500);
+                ObjComm.Pol_UserInteractions(TestAction.ADC_Calibration, CoilType.BPP);
+                // Waits up to one minute for confirmation that Prop/8 was sent.
+                ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.BPP));
+            }
+
+            ObjComm.Stop_Service(testCase.TestId.ToString(), null, false);
+            return retvalue;
+        }
+
+        public bool ValidateTest()
+        {
+            bool retvalue = false;
+            if (!QiDataModel.QITestCasesV_1_3.ModuleHelper.IsManualMode)
+            {
+                // Only the first captured helper is validated.
+                if (qIvalidationhelpers.Count > 0)
+                {
+                    retvalue = ValidateTest(testCase.TestResultObject, qIvalidationhelpers[0]);
+                    testCase.TestResultObject.UpdateTestResult(testCase.TestResultObject.TestResult);
+                }
+                else
+                {
+                    testCase.TestResultObject.UpdateTestResult(TestResult.Could_Not_Test);
+                    testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
+                }
+            }
+
+
+            return retvalue;
+        }
+
+        /// <summary>
+        /// The result is conveyed through the qITest sub-results; the return value is always false.
+        /// </summary>
+        public bool ValidateTest(QITestResult qITest, QIvalidationhelper qIvalidationhelper)
+        {
+            bool retvalue = false;
+            try
+            {
+                QITestResult Byte1Configuration = new QITestResult("TD_8_2_6 : Verify Prop/8 packet", 1);
+                QITestResult icSpecifictbytes = new QITestResult("TD_8_2_6 : Verify Ext bit field", 2);
+                QITestResult T_terminate = new QITestResult("TD_8_2_6 : Measure T_terminate", 3);
+                //Common verification
+                double tterminate = 0.0;
+                // Searches for the ID phase from index 0, with ECHO as the not-available
+                // transaction type.
+                QIPhaseControl _packetsequence = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.ID_Packet, 0, NOT_AVAILABLE_TXN:(int)MsgType.ECHO);
+                if (_packetsequence != null)
+                {
+                    QIMsg pkt09 = ObjComm.objhelper.GetExpectedPacketfromPhase(_packetsequence, MsgType.PROP_8);
+                    if (pkt09 != null)
+                    {
+                        ModuleHelper.Map_TestResult_Index_Timing(Byte1Configuration, pkt09.GlobalPktIndex, pkt09.dStartTime, pkt09.dStopTime);
+                        Byte1Configuration.UpdateTestResult(TestResult.Pass);
+                        Byte1Configuration.UpdateTestDesc("Tester sent Prop/8 data packet at " + ModuleHelper.FormatTime(pkt09.dStartTime, Units.Miliseconds));
+                        qITest.AddTest(Byte1Configuration);
+
+                        QIMsg IDpkt = ObjComm.objhelper.GetExpectedPacketfromPhase(_packetsequence, MsgType.IDENT);
+                        // Checks the identification packet's extension bit field against IDPkt01.
+                        ObjComm.objhelper.VerifyIdentificationPacket(icSpecifictbytes, IDpkt, (uint)(uint)(packetextfield.IDPkt01));
+                        qITest.AddTest(icSpecifictbytes);
+
+                        int NCDindex = _packetsequence.index;
+                        // The detachment is looked up only after the ID phase index.
+                        QIPhaseControl Detachment = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Detachment,NCDindex);
+                        if (Detachment != null)
+                        {
+                            QIMsg PktB0 = ObjComm.objhelper.GetExpectedPacketfromPhase(Detachment, MsgType.PKT_0XBO);
+                            // The measurement runs from the Prop/8 packet to the 0xB0 packet.
+                            ObjComm.objhelper.GetT_terminate(T_terminate, PktB0, pkt09);
+                            qITest.AddTest(T_terminate);
+                        }
+                        else
+                        {
+                            // No detachment is reported as T_terminate above 28 ms.
+                            T_terminate.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
+                            T_terminate.UpdateTestResult(TestResult.Fail);
+                            qITest.AddTest(T_terminate);
+                        }
+                    }
+                    else
+                    {
+                        Byte1Configuration.UpdateTestResult(TestResult.Could_Not_Test);
+                        Byte1Configuration.UpdateTestDesc("Tester unable to send Prop/8 packet, Verify the setup and rerun");
+                        qITest.AddTest(Byte1Configuration);
+                    }
+                }
+                else
+                {
+                    // Without an ID phase, termination is judged against the Prop/8 packet length.
+                    ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(Byte1Configuration, qIvalidationhelper, MsgType.PROP_8.GetMsgLengthfromEnum());
+                    qITest.AddTest(Byte1Configuration);
+                }
+            }
+            catch (Exception ee)
+            {
+                FWAppObj.FWHost.WriteToDebugLogger(AppFrameWork.DebugModeType.Default, testCase.TestId + " --> ValidateTest()" + ee);
+            }
+            return retvalue;
+        }
+        /// <summary>
+        /// Operator prompts shown while waiting for the Prop/8 packet.
+        /// </summary>
+        public StatusMessage AddStatusMsgs()
+        {
+            List<StatusMessageElement> _lstMsgs = new List<StatusMessageElement>();
+            StatusMessageElement phasementioned;
+            phasementioned = new StatusMessageElement(MsgType.PROP_8, decodetype: MsgDecodedEnum.MSBtoLSB);
+            phasementioned.strReceivedExpData = "Tester sent Prop/8 data packet.";
+            phasementioned.strNotreceivedExpData = "Tester yet to send Prop/8 data packet, please adjust the coil!";
+            _lstMsgs.Add(phasementioned);
+            StatusMessage stmessages = new StatusMessage(_lstMsgs);
+            return stmessages;
+        }
+
+    }
+}

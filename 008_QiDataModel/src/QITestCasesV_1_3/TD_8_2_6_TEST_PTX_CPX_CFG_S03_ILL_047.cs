@@ -1,0 +1,297 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+
+using AppFrameWork;
+using TeldeVio;
+using QiDataModel.QITestCases;
+
+namespace QiDataModel.QITestCasesV_1_3
+{
+    class TD_8_2_6_TEST_PTX_CPX_CFG_S03_ILL_047 : iTestCase
+    {
+        /// <summary>
+        /// This is the lifetime of the object
+        /// Gor QI test cases use the enhanced test case object
+        /// </summary>
+        public TestCaseDetails testCase
+        {
+            get
+            {
+                return testObj;
+            }
+            set
+            {
+                testObj = value;
+            }
+        }
+
+        /// <summary>
+        /// This the lifetime of the object.
+        /// All the QI test cases use the enhanced comm object. This is just a getter method
+        /// </summary>
+        public QI_TesterCommCfg ObjComm
+        {
+            get
+            {
+                return m_ObjComm;
+            }
+            set
+            {
+                m_ObjComm = value;
+            }
+        }
+
+        /// <summary>
+        /// These are the list of messages that we got during the execution of the test case. In this case we have only one test
+        /// case that we target to run for the QIbase. we do not run for any other case
+        /// so we will have only one entry here always 
+        /// </summary>
+        public List<QIvalidationhelper> qIvalidationhelpers
+        {
+            get
+            {
+                return _qivalidation;
+            }
+            set
+            {
+                _qivalidation = value;
+            }
+        }
+
+        //============================================================
+
+        #region "Global Variables for current test case"
+
+        /// <summary>
+        /// This is the member pointing to the enhanced comm object
+        /// </summary>
+        QI_TesterCommCfg m_ObjComm = null;
+
+        /// <summary>
+        /// This is the testcase determined to run using the test suite and test profile selected
+        /// this object will be provided by AppFWK and it will have information regarding command
+        /// and instructions for the current test execution
+        /// </summary>
+        TestCaseDetails testObj = null;
+
+        /// <summary>
+        /// This is the member object that stores the list of packets that we receive during the 
+        /// test case run. In this case only one test run will be executed, hence an entry of 
+        /// message per test case
+        /// </summary>
+        List<QIvalidationhelper> _qivalidation = null;
+
+        #endregion
+
+        //============================================================
+
+        /// <summary>
+        /// This is the member variable that stores the list of random reserved packet from the library
+        /// </summary>
+        List<MsgType> randomPacket = new List<MsgType>();
+
+        /// <summary>
+        /// This is the constructor for the test case implementation
+        /// </summary>
+        public TD_8_2_6_TEST_PTX_CPX_CFG_S03_ILL_047()
+            : base()
+        {
+            m_ObjComm = QI_TesterCommCfg.GetTesterCommCfgObject();
+            _qivalidation = new List<QIvalidationhelper>();
+        }
+
+        /// <summary>
+        /// This is the method that will be called by the Testcase manager of the app FWK to execute the 
+        /// testcase. The testcase manager will call this method on the object. 
+        /// </summary>
+        /// <returns></returns>
+        public bool ExecuteTestcase()
+        {
+            bool retVal = false;
+
+            try
+            {
+                ObjComm.Start_Service(testCase.TestId.ToString(), null);
+
+                if (testCase.TestResultObject.m_IsSelected)
+                {
+                    List<byte> RandomPacket_PayLoad = new List<byte>();
+
+                    // The reserved type is drawn at run time, so each run may send a different
+                    // packet; this list is kept in a field because validation and the status
+                    // message must look for the same type that was sent.
+                    randomPacket = ObjComm.objhelper.getRandomReservedPacket();
+                    // The first byte of the board data is the header (the reserved message type),
+                    // and the payload bytes from UpdatePayload for that header follow it.
+                    RandomPacket_PayLoad.Add((byte)randomPacket.First());
+                    RandomPacket_PayLoad.AddRange(ObjComm.objhelper.UpdatePayload((byte)randomPacket.First()));
+
+                    // Configuration is not sent and expected messages are collected, so the
+                    // captured trace can be checked in ValidateTest.
+                    ObjComm.StartTestCase_V_1_3(
+                      6,
+                      CoilType.PTx,
+                      SectionID.A7,
+                      m_blsendCfg: false, m_blget_ExpMsgs: true,
+                      m_BoardData: RandomPacket_PayLoad);
+
+                    // The coil is moved near, held for 500 ms, then moved close, so the receiver
+                    // starts identification while the tester has the packet queued.
+                    ObjComm.Pol_UserInteractions(TestAction.MoveNear, CoilType.PTx);
+                    ObjComm.WaitFor(500);
+                    ObjComm.Pol_UserInteractions(TestAction.MoveClose, CoilType.PTx);
+                    // This blocks for up to one minute until the status message built from the
+                    // reserved type is seen or the wait ends.
+                    ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
+
+                    // Only one helper is added per run, and ValidateTest reads only index zero.
+                    qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PTx));
+                }
+
+                // Stop_Service runs even when the case is not selected, but it is skipped if
+                // anything above throws, because the catch block is empty.
+                ObjComm.Stop_Service(testCase.TestId.ToString(), null);
+            }
+            catch (Exception ex)
+            {
+
+            }
+
+            // This always returns false; the outcome is reported through TestResultObject.
+            return retVal;
+        }
+
+        /// <summary>
+        /// This is the method that validates the test once the test execution is completed
+        /// This method will be called by the Test case manager to validate the properties after
+        /// the functional test call is completed.
+        /// No action required unless some additional assertion is required based on information that the test 
+        /// suite can not provide. 
+        /// </summary>
+        /// <returns></returns>
+        public bool ValidateTest()
+        {
+            bool retVal = false;
+            // In manual mode nothing is validated and false is returned.
+            if (!ModuleHelper.IsManualMode)
+            {
+                if (qIvalidationhelpers.Count > 0)
+                {
+                    retVal = ValidateTest(testCase.TestResultObject, qIvalidationhelpers[0]);
+                    // This writes the overall result back so that sub-tests added by the overload
+                    // are reflected in it.
+                    testCase.TestResultObject.UpdateTestResult(testCase.TestResultObject.TestResult);
+                }
+                else
+                {
+                    testCase.TestResultObject.UpdateTestResult(TestResult.UnableToVerify);
+                    testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
+                }
+            }
+            return retVal;
+        }
+
+        /// <summary>
+        /// This the method that finally validates the entire testcase. This is the method that has to be 
+        /// implemented by the test case implmentation for the test to be self certified. This method will 
+        /// be called by the Validate test method
+        /// </summary>
+        /// <param name="qIvalidationhelper"></param>
+        /// <returns></returns>
+        public bool ValidateTest(QITestResult qITest, QIvalidationhelper qIvalidationhelper)
+        {
+            bool retVal = false;
+
+            try
+            {
+                QITestResult Manual_Reserved_Packet = new QITestResult("TD_8_2_6 : Verify Reserved packet", 1);
+                QITestResult Manual_Ext_BitField = new QITestResult("TD_8_2_6 : Verify Ext bit field", 2);
+                QITestResult Manual_T_Terminate = new QITestResult("TD_8_2_6 : Measure T_terminate", 3);
+                double T_terminate = 0;
+
+                // The search looks for the listen-for-ID phase from index zero; if it is not
+                // found, the packet likely ended the exchange early, so the else branch checks
+                // termination instead.
+                QIPhaseControl qipc = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.ListenForIDTestPhase, 0, 2, MsgType.QI_COMM_MSG_TYPE_ID_LISTEN_FOR_ID_TERMINATE);
+                if (qipc != null)
+                {
+                    // This uses randomPacket, so it relies on ExecuteTestcase having run first on
+                    // the same object; an empty list throws here and the error is only logged.
+                    QIMsg msg = ObjComm.objhelper.GetExpectedPacketfromPhase(qipc, randomPacket.First());
+                    if (msg != null)
+                    {
+                        ModuleHelper.Map_TestResult_Index_Timing(Manual_Reserved_Packet, msg.GlobalPktIndex, msg.dStartTime, msg.dStopTime);
+                        Manual_Reserved_Packet.UpdateTestResult(TestResult.Pass);
+                        Manual_Reserved_Packet.UpdateTestDesc("Tester sent Reserved data packet at " + ModuleHelper.FormatTime(msg.dStartTime, Units.TimeUs));
+                        qITest.AddTest(Manual_Reserved_Packet);
+
+                        // extmsg may be null if no ID packet was captured, so
+                        // VerifyIdentificationPacket has to handle that case.
+                        QIMsg extmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(qipc, MsgType.ID);
+                        ObjComm.objhelper.VerifyIdentificationPacket(Manual_Ext_BitField, extmsg);
+                        qITest.AddTest(Manual_Ext_BitField);
+
+                        // The termination search starts at the index of the listen phase so that
+                        // an earlier termination ping is not matched.
+                        QIPhaseControl qiTerminationPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.TerminationPing, qipc.index, 1, MsgType.QI_COMM_MSG_TYPE_ID_LISTEN_FOR_ID_TERMINATE);
+                        if (qiTerminationPhase != null)
+                        {
+                            QIMsg terminateMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(qiTerminationPhase, MsgType.TERMINATION);
+                            // T_terminate is measured from the reserved packet, not from the ID
+                            // packet.
+                            T_terminate = ObjComm.objhelper.GetT_terminate(Manual_T_Terminate, terminateMsg, msg);
+                            qITest.AddTest(Manual_T_Terminate);
+                        }
+                        else
+                        {
+                            // Finding no termination phase is counted as a failure to detach.
+                            Manual_T_Terminate.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
+                            Manual_T_Terminate.UpdateTestResult(TestResult.Fail);
+                            qITest.AddTest(Manual_T_Terminate);
+                        }
+                    }
+                    else
+                    {
+                        Manual_Reserved_Packet.UpdateTestResult(TestResult.UnableToVerify);
+                        Manual_Reserved_Packet.UpdateTestDesc("Tester unable to send Reserved packet, Verify the setup and rerun");
+                        qITest.AddTest(Manual_Reserved_Packet);
+                    }
+                }
+                else
+                {
+                    // The message length of the reserved type is passed so that the helper can
+                    // judge how the packet was terminated.
+                    ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(Manual_Reserved_Packet, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(randomPacket.First()));
+                    qITest.AddTest(Manual_Reserved_Packet);
+                }
+            }
+            catch (Exception ex)
+            {
+                // Exceptions are logged only; the sub-tests added so far are kept and the method
+                // returns false.
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + ex);
+            }
+            return retVal;
+        }
+
+        /// <summary>
+        /// This is the method that adds the status message with disired result to be updated in the UI
+        /// </summary>
+        /// <returns></returns>
+        public StatusMessage AddStatusMsgs()
+        {
+            List<StatusMessageElement> ele = new List<StatusMessageElement>();
+            // The element is expected to show up as INVALID_MSG, because a reserved header is one
+            // the decoder does not recognise.
+            StatusMessageElement sme = new StatusMessageElement(randomPacket.First(), false, 1, MsgDecodedEnum.INVALID_MSG);
+
+            sme.strReceivedExpData = "Tester sent Reserved data packet.";
+            sme.strNotreceivedExpData = "Tester yet to send Reserved data packet, please adjust the coil!";
+            ele.Add(sme);
+
+            return new StatusMessage(ele, 1);
+        }
+    }
+}

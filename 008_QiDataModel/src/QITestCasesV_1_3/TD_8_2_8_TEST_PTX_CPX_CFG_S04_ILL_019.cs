@@ -1,0 +1,203 @@
+using System;
+using System.Collections.Generic;
+using System.Windows.Forms;
+using System.Runtime.CompilerServices;
+using AppFrameWork;
+using TeldeVio;
+using TelroTra;
+using QiDataModel.QITestCases;
+using System.Xml.Linq;
+
+
+namespace QiDataModel.QITestCasesV_1_3
+{
+    /// <summary>
+    /// Test case that has the tester send an ADT/4e packet during configuration in section S4 and
+    /// measures how fast the transmitter ends power transfer.
+    /// </summary>
+    class TD_8_2_8_TEST_PTX_CPX_CFG_S04_ILL_019 : iTestCase
+
+    {
+        #region Properties
+        private QI_TesterCommCfg m_ObjComm = null;
+        private TestCaseDetails testObj = null;
+        private List<QIvalidationhelper> _qivalidation = null;
+        public TestCaseDetails testCase
+        {
+            get
+            {
+                return testObj;
+            }
+            set
+            {
+                testObj = value;
+            }
+        }
+
+        public QI_TesterCommCfg ObjComm
+        {
+            get
+            {
+                return m_ObjComm;
+            }
+            set
+            {
+                m_ObjComm = value;
+            }
+        }
+
+
+        public List<QIvalidationhelper> qIvalidationhelpers
+        {
+            get
+            {
+                return _qivalidation;
+            }
+
+            set
+            {
+                _qivalidation = value;
+            }
+        }
+
+
+        #endregion
+
+        #region Variables
+
+        List<byte> payload = new List<byte>();
+        #endregion
+
+        #region Start of the constructor
+        public TD_8_2_8_TEST_PTX_CPX_CFG_S04_ILL_019()
+        {
+            m_ObjComm = QI_TesterCommCfg.GetTesterCommCfgObject();
+            _qivalidation = new List<QIvalidationhelper>();
+        }
+        #endregion
+
+
+        public bool ExecuteTestcase()
+        {
+            bool retValue = false;
+            ObjComm.Start_Service(testCase.TestId.ToString());
+
+            if (testCase.TestResultObject.m_IsSelected)
+            {
+                // Header 70 both selects the payload and is the first byte sent, so the two must
+                // change together.
+                payload = ObjComm.objhelper.UpdatePayload(70);
+                List<byte> EXID_p = new List<byte>() { (byte)(70) };
+                EXID_p.AddRange(payload);
+                // The packet list goes in as the illegal data sent during section S4, and the wait
+                // has no timeout.
+                ObjComm.StartTestCase_V_1_3((int)timer.No_Timeout, CoilType.A10mm, SectionID.S4, false, true, EXID_p, false, -1, true, (int)delay.NO_DELAY);
+                ObjComm.Pol_UserInteractions(TestAction.Remove, CoilType.A10mm, true, true);
+                ObjComm.WaitFor(500);
+                ObjComm.Pol_UserInteractions(TestAction.Place, CoilType.A10mm, true, true);
+                // The status prompt asks the operator to adjust the coil until an ADT/4e packet is
+                // seen, or the one-minute limit runs out.
+                ObjComm.waitforvalidMsgs((int)GeneralTimeout.OneSec, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.A10mm));
+            }
+            ObjComm.Stop_Service(testCase.TestId.ToString());
+            return retValue;
+        }
+
+        public bool ValidateTest()
+        {
+            bool retValue = false;
+            if (!ModuleHelper.IsManualMode)
+            {
+                if (qIvalidationhelpers.Count > 0)
+                {
+                    retValue = ValidateTest(testCase.TestResultObject, qIvalidationhelpers[0]);
+                    testCase.TestResultObject.UpdateTestResult(testCase.TestResultObject.TestResult);
+                }
+                else
+                {
+                    testCase.TestResultObject.UpdateTestResult(TestResult.UnDefined);
+                    testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
+                }
+            }
+            return retValue;
+        }
+
+        public bool ValidateTest(QITestResult qITest, QIvalidationhelper qIvalidationhelper)
+        {
+            bool retValue = false;
+            try
+            {
+                QITestResult qit1 = new QITestResult("TD_8_2_8 : Verify ADT/4e packet", 1);
+                QITestResult qit2 = new QITestResult("TD_8_2_8 : Measure T_terminate", 2);
+                double T_Terminate = 0;
+                // The phase search begins at index 0, so the first demodulation phase in the
+                // capture is the one used.
+                QIPhaseControl qphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.DEMODULATION_PHASE, 0, 1, MsgType.QI_VALIDATION_CFG);
+                if (qphase != null)
+                {
+                    QIMsg qimsg = ObjComm.objhelper.GetExpectedPacketfromPhase(qphase, MsgType.ADT_4E, 1);
+                    if (qimsg != null)
+                    {
+                        ModuleHelper.Map_TestResult_Index_Timing(qit1, qimsg.GlobalPktIndex, qimsg.dStartTime, qimsg.dStopTime); ;
+                        // The packet's contents are not checked here, so its presence alone is
+                        // recorded as a manual pass.
+                        qit1.UpdateTestResult(TestResult.ManualPass);
+                        qit1.UpdateTestDesc("Tester sent ADT/4e data packet at " + ModuleHelper.FormatTime(qimsg.dStartTime), -1);
+                        qITest.AddTest(qit1);
+
+                        QIPhaseControl qphase1 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PARAMETER_CONFIGURATION_PHASE, qphase.index, 1, MsgType.QI_VALIDATION_CFG);
+                        if (qphase1!=null)
+                        {
+                            QIMsg qimsg1 = ObjComm.objhelper.GetExpectedPacketfromPhase(qphase1, MsgType.PROPRIETARY1_ACK, 1);
+                            // If the configuration phase has no acknowledge packet, a null is
+                            // passed on and the helper decides how to handle it.
+                            ObjComm.objhelper.GetT_terminate(qit2, qimsg1, qimsg);
+                            
+                            qITest.AddTest(qit2);
+                        }
+                        else
+                        {
+                            // A missing configuration phase after the illegal packet counts as a
+                            // failure to end power in time.
+                            qit2.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
+                            qit2.UpdateTestResult(TestResult.Fail);
+                            qITest.AddTest(qit2);
+                        }
+                    }
+                    else
+                    {
+                        qit1.UpdateTestResult(TestResult.UnDefined);
+                        qit1.UpdateTestDesc("Tester unable to send ADT/4e packet,Verify the setup and rerun", -1);
+                        qITest.AddTest(qit1);
+                    }
+                }
+                else
+                {
+                    // This fallback uses the ADT/4e message length to find the illegal packet in
+                    // the capture.
+                    ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(qit1, qIvalidationhelper, (MsgType.ADT_4E).GetMsgLengthfromEnum());
+                    qITest.AddTest(qit1);
+                }
+
+            }
+            catch (Exception e)
+            {
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Log, testCase.TestId + " --> ValidateTest()" + e);
+            }
+            return retValue;
+        }
+
+        public StatusMessage AddStatusMsgs()
+        {
+            List<StatusMessageElement> message = new List<StatusMessageElement>();
+            StatusMessageElement statusMessageElement = new StatusMessageElement(MsgType.ADT_4E);
+            statusMessageElement.strReceivedExpData = "Tester sent ADT/4e data packet.";
+            statusMessageElement.strNotreceivedExpData = "Tester yet to send ADT/4e data packet, please adjust the coil!";
+            message.Add(statusMessageElement);
+
+            return new StatusMessage(message, 1);
+        }
+
+    }
+}

@@ -1,0 +1,212 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using AppFrameWork;
+using TelroTra;
+using TeldeVio;
+using QiDataModel.QITestCases;
+namespace QiDataModel.QITestCasesV_1_3
+{
+    /// <summary>
+    /// Same flow as the other EPT cases, with the tester sending EPT/bf.
+    /// </summary>
+    class TD_8_3_3_TEST_PTX_CPX_NEG_S07_EPT_007 : iTestCase
+    {
+        private QI_TesterCommCfg m_ObjComm = null;
+        private TestCaseDetails testObj = null;
+        private List<QIvalidationhelper> _qivalidation = null;
+
+        public TestCaseDetails testCase
+        {
+            get { return testObj; }
+            set { testObj = value; }
+        }
+
+        public QI_TesterCommCfg ObjComm
+        {
+            get { return m_ObjComm; }
+            set { m_ObjComm = value; }
+        }
+
+        public List<QIvalidationhelper> qIvalidationhelpers
+        {
+            get
+            {
+                return _qivalidation;
+            }
+
+            set
+            {
+                _qivalidation = value;
+            }
+        }
+
+        public TD_8_3_3_TEST_PTX_CPX_NEG_S07_EPT_007()
+        {
+            m_ObjComm = QI_TesterCommCfg.GetTesterCommCfgObject(false);
+            _qivalidation = new List<QIvalidationhelper>();
+        }
+
+        public bool ExecuteTestcase()
+        {
+            bool bRes = false;
+            ObjComm.Start_Service(testCase.TestId.ToString(), null, false, 95);
+            if (testCase.TestResultObject.m_IsSelected)
+            {
+                List<byte> bEPTdata = new List<byte>();
+                // This enum selects the EPT payload; the rest of the execution matches the sibling
+                // cases.
+                bEPTdata = ObjComm.EnumDecodeV_1_3(AdditionalTestcasesEnum_V_1_3.EPT_BF);
+                ObjComm.StartTestCase_V_1_3(3, CoilType.HPP, SectionID.CUSTOM_8_3_3, false, true, bEPTdata);
+                ObjComm.Pol_UserInteractions(TestAction.ACTION_PLACE_COIL_ON_INTERFACE_SIGNALING, CoilType.LPP);
+                ObjComm.WaitFor(500);
+                ObjComm.Pol_UserInteractions(TestAction.ACTION_REMOVE_COIL, CoilType.HPP);
+                ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
+                // One capture is stored per run; only index 0 is validated.
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.HPP));
+            }
+            ObjComm.Stop_Service(testCase.TestId.ToString());
+            return bRes;
+        }
+
+        /// <summary>
+        /// Returns false in every path; the outcome is stored in TestResultObject.
+        /// </summary>
+        public bool ValidateTest()
+        {
+            bool bRes = false;
+            if (!ModuleHelper.IsManualMode)
+            {
+                if (qIvalidationhelpers.Count > 0)
+                {
+                    bRes = ValidateTest(testCase.TestResultObject, qIvalidationhelpers[0]);
+                    testCase.TestResultObject.UpdateTestResult(testCase.TestResultObject.TestResult);
+                }
+                else
+                {
+                    testCase.TestResultObject.UpdateTestResult(TestResult.UNSUPPORTED);
+                    testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun");
+                }
+            }
+            return bRes;
+        }
+
+        public bool ValidateTest(QITestResult qITest, QIvalidationhelper qIvalidationhelper)
+        {
+            bool bRes = false;
+            try
+            {
+                QITestResult testcase1 = new QITestResult("TD_8_3_3 : Verify EPT/bf packet", 1);
+
+                QITestResult testcase2 = new QITestResult("TD_8_3_3 : Verify T-terminate", 2);
+
+                QITestResult testcase3 = new QITestResult("TD_8_3_3 : Verify consecutive EPT packets", 3);
+
+
+
+                // The EPT phase is the FREE_APT phase before the first FREE_PT phase; without a
+                // FREE_PT phase, the second FREE_APT phase (index 1) is used.
+                TeldeVio.QIPhaseControl ActualQiphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, TeldeVio.Phase_Type.FREE_PT, 0, 0, TeldeVio.MsgType.REGULATIONS);
+                if (ActualQiphase == null)
+                    ActualQiphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, TeldeVio.Phase_Type.FREE_APT, 1, 0, TeldeVio.MsgType.REGULATIONS);
+                else
+                    ActualQiphase = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, TeldeVio.Phase_Type.FREE_APT, ActualQiphase.index);
+
+                if (ActualQiphase != null)
+                {
+                    QIMsg msg = ObjComm.objhelper.GetExpectedPacketfromPhase(ActualQiphase, TeldeVio.MsgType.EndPowerTrnsf, 0);
+                    if (msg != null)
+                    {
+                        QIMsgElement decodedmsgelmt = ObjComm.objhelper.GetQIdecodedElement(msg.iMsgElements, TeldeVio.MsgDecodedEnum.EndPowerTransfer);
+                        // Timing is recorded before the code check, so it is kept even on
+                        // mismatch.
+                        ModuleHelper.Map_TestResult_Index_Timing(testcase1, msg.GlobalPktIndex, msg.dStartTime, msg.dStopTime);
+                        // Unlike the sibling cases, a missing decoded element gives UNSUPPORTED
+                        // instead of an exception; 6 is the expected code.
+                        if (decodedmsgelmt != null && decodedmsgelmt.ParamValue == 6)
+                        {
+                            testcase1.UpdateTestResult(TestResult.PASS);
+                            testcase1.UpdateTestDesc("Tester sent EPT/bf data packet at " + ModuleHelper.FormatTime(msg.dStartTime, Units.ms));
+                        }
+                        else
+                        {
+                            testcase1.UpdateTestResult(TestResult.UNSUPPORTED);
+                            testcase1.UpdateTestDesc("Tester unable to send EPT/bf data packet.");
+                        }
+                        qITest.AddTest(testcase1);
+
+                        // Every EPT in the phase feeds the repeat check; the last one is used to
+                        // time T-terminate.
+                        List<QIMsg> Packets = ActualQiphase.qIMsgs.FindAll(x => (x.msgType == MsgType.EndPowerTrnsf));
+                        if (Packets.Count > 0)
+                        {
+                            msg = Enumerable.Last<QIMsg>(Packets);
+                        }
+                        else
+                        {
+                            msg = null;
+                        }
+                        ObjComm.objhelper.UpdateConsecutivePacketsDescription(testcase3, Packets);
+                        // 60 and 20 are the spacing limits for consecutive EPTs.
+                        ObjComm.objhelper.ValidateConsecutivePacketTiming(testcase3, Packets, 60, 20);
+                        qITest.AddTest(testcase3);
+
+                        // If no FREE_DOCK phase follows the EPT phase, sub-result 2 is set to
+                        // FAIL.
+                        QIPhaseControl FD_phase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, TeldeVio.Phase_Type.FREE_DOCK, ActualQiphase.index, 1, TeldeVio.MsgType.REGULATIONS);
+                        if (FD_phase != null)
+                        {
+                            QIMsg MTPpkt = ObjComm.objhelper.GetExpectedPacketfromPhase(FD_phase, MsgType.MultipleTimePriceMessage, 1);
+                            ObjComm.objhelper.GetT_terminate(testcase2, MTPpkt, msg);
+                            qITest.AddTest(testcase2);
+                        }
+                        else
+                        {
+                            // The 28 ms figure is text only, with no comparison behind it.
+                            testcase2.UpdateTestDesc("BSUT failed to detach , Tterminate > 28ms");
+                            testcase2.UpdateTestResult(TestResult.FAIL);
+                            qITest.AddTest(testcase2);
+                        }
+                    }
+                    else
+                    {
+                        testcase1.UpdateTestResult(TestResult.UNSUPPORTED);
+                        testcase1.UpdateTestDesc("Tester failed to send EPT packet,Verify the setup and re run");
+                        qITest.AddTest(testcase1);
+                    }
+                }
+                else
+                {
+
+                    testcase1.UpdateTestDesc("Tester failed to send EPT packet,Verify the setup and re run");
+                    testcase1.UpdateTestResult(TestResult.UNSUPPORTED);
+                    qITest.AddTest(testcase1);
+                }
+
+
+
+            }
+            catch (Exception ex)
+            {
+                // Only logged; a partial set of sub-results may remain.
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Prefix, testCase.TestId + " --> ValidateTest()" + ex);
+            }
+            return bRes;
+        }
+
+
+
+        /// <summary>
+        /// The capture wait is satisfied by one EPT packet.
+        /// </summary>
+        public StatusMessage AddStatusMsgs()
+        {
+            List<StatusMessageElement> requiredStatusMsg = new List<StatusMessageElement>();
+            StatusMessageElement coilPowerMsgStatusElement1 = new StatusMessageElement(MsgType.EndPowerTrnsf, false, 1, MsgDecodedEnum.EndPowerTransferPacket);
+            coilPowerMsgStatusElement1.strReceivedExpData = "Tester sent EPT data packet.";
+            coilPowerMsgStatusElement1.strNotreceivedExpData = "Tester yet to send EPT data packet, please adjust the coil!";
+            requiredStatusMsg.Add(coilPowerMsgStatusElement1);
+            return new StatusMessage(requiredStatusMsg, 1);
+        }
+    }
+}

@@ -1,0 +1,287 @@
+using System;
+using System.Collections.Generic;
+using TeldeVio;
+using AppFrameWork;
+using QiDataModel.QITestCases;
+
+namespace QiDataModel.QITestCasesV_1_3
+{
+    /// <summary>
+    /// TD_8_3_6_TEST_PTX_CPX_NEG_S07_RES_001:Verify that BSUT sends out FOD packet with command FOD/qf dd dd
+    /// </summary>
+    class TD_8_3_6_TEST_PTX_CPX_NEG_S07_RES_001 : iTestCase
+    {
+        #region - Private Variables -
+
+        private QI_TesterCommCfg m_ObjComm = null;
+
+        private TestCaseDetails testObj = null;
+
+        private List<QIvalidationhelper> _qivalidation = null;
+
+        #endregion - End of Private Variables -
+
+        #region - Public Properties -
+
+        /// <summary>
+        /// Represents the test case details
+        /// </summary>
+        public TestCaseDetails testCase
+        {
+            get
+            {
+                return testObj;
+            }
+            set
+            {
+                testObj = value;
+            }
+        }
+        public QI_TesterCommCfg ObjComm
+        {
+            get
+            {
+                return m_ObjComm;
+            }
+            set
+            {
+                m_ObjComm = value;
+            }
+        }
+
+
+        public List<QIvalidationhelper> qIvalidationhelpers
+        {
+            get
+            {
+                return _qivalidation;
+            }
+            set
+            {
+                _qivalidation = value;
+            }
+        }
+
+
+        #endregion - End of Public Properties -
+
+        #region - Constructor -
+
+        /// <summary>
+        /// default constructor
+        /// </summary>
+        public TD_8_3_6_TEST_PTX_CPX_NEG_S07_RES_001()
+        {
+            m_ObjComm = QI_TesterCommCfg.GetTesterCommCfgObject(false);
+            _qivalidation = new List<QIvalidationhelper>();
+
+        }
+
+        #endregion - End of Constructor -
+
+        #region - Public Methods -
+
+
+        /// <summary>
+        /// Executes the actions on Test Case and Manual setup
+        /// </summary>
+        public bool ExecuteTestcase()
+        {
+            bool result = false;
+            // Stop_Service runs unconditionally at the end, keeping it paired with this start.
+            ObjComm.Start_Service(testCase.TestId.ToString());
+            if (testCase.TestResultObject.m_IsSelected)
+            {
+                List<byte> customdata = new List<byte>();
+                // The payload is the enum bytes followed by the two appended below.
+                customdata = ObjComm.EnumDecodeV_1_3(AdditionalTestcasesEnum_V_1_3.FOD, -1);
+                // The second byte, 0x9C, is the value the validator searches for in the
+                // negotiation phase. This case differs there from the FOD/2 and FOD/3 cases.
+                customdata.Add(0xFC);
+                customdata.Add(0x9C);
+                // The class value is cast to serve as the coil type as well.
+                ObjComm.StartTestCase_V_1_3((byte)PowerRxOperatingClasses.PowerRxClass6_19W_30W, (AppFrameWork.CoilType)PowerRxOperatingClasses.PowerRxClass6_19W_30W, SectionID.PTx_843_40_to_870_365W, customData: customdata);
+                ObjComm.Pol_UserInteractions(TestAction.ResetsBSS, CoilType.Coil1, AutoClosePopUp: true);
+                // The 500 ms pause separates the reset from the start of the test.
+                ObjComm.WaitFor(500);
+                ObjComm.Pol_UserInteractions(TestAction.StartQiTest, CoilType.Coil6, AutoClosePopUp: true);
+                // Waits for the status condition below, then takes the captured messages as one
+                // set.
+                ObjComm.waitforvalidMsgs(10, 180, ObjComm.iFWmsupdateCount, AddStatusMsgs());
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.Coil6));
+            }
+            ObjComm.Stop_Service(testCase.TestId.ToString());
+            // Always false; the verdict lives in the recorded result objects.
+            return result;
+        }
+
+
+        /// <summary>
+        /// validate the test case
+        /// </summary>
+        /// <returns></returns>
+        public bool ValidateTest()
+        {
+            bool result = false;
+
+            if (!ModuleHelper.IsManualMode)
+            {
+                if (qIvalidationhelpers.Count > 0)
+                {
+                    // Only the first capture is validated.
+                    result = ValidateTest(testCase.TestResultObject, qIvalidationhelpers[0]);
+                    // Reapplies the aggregate result once subtests exist.
+                    testCase.TestResultObject.UpdateTestResult(testCase.TestResultObject.TestResult);
+                }
+                else
+                {
+                    // No capture means nothing to judge, so the case becomes an error.
+                    testCase.TestResultObject.UpdateTestResult(TestResult.Error);
+                    testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
+                }
+            }
+
+            return result;
+        }
+
+        #endregion - End of Public Methods -
+
+        #region - Private Methods -
+
+        /// <summary>
+        /// validate the captured messages
+        /// </summary>
+        /// <returns></returns>
+        public bool ValidateTest(QITestResult qITest, QIvalidationhelper qIvalidationhelper)
+        {
+            bool result = false;
+            try
+            {
+                //Creating subtest steps and initializing with test result
+                QITestResult TestResult1 = new QITestResult("TD_8_3_6 : Verify Negotiation Phase", 1);
+                QITestResult TestResult2 = new QITestResult("TD_8_3_6 : Verify FOD packet", 2);
+                QITestResult TestResult3 = new QITestResult("TD_8_3_6 : Verify the Response of FOD packet", 3);
+
+                //3) checking for FOD/qf packet
+                QIPhaseControl NegotiationPhase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Neg_Phase, MsgType.SpecificReq, 0x9C, MsgDecodedEnum.RAW_MSG_BYTES, false);
+                if (NegotiationPhase != null)
+                {
+                    TestResult1.UpdateTestResult(TestResult.Pass);
+                    qITest.AddTest(TestResult1);
+                    //Verify FOD/qf  Packet
+                    QIMsg receivedExpIDpktSig = ObjComm.objhelper.GetExpectedQIMessage(NegotiationPhase.qIMsgs, MsgType.ReceivedPowerPkt, MsgDecodedEnum.sigStrength, 2);
+                    QIMsg objFODpktSignal = null;
+                    if (receivedExpIDpktSig != null)
+                    {
+                        // Only the next message after that anchor counts.
+                        QIMsg SpecificReqpktSig = ObjComm.objhelper.GetImmediateQImsg(NegotiationPhase.qIMsgs, receivedExpIDpktSig, true, MsgDecodedEnum.sigStrength);
+                        //ReceivedPowerPkt followed by SpecificReq
+                        if ((SpecificReqpktSig != null) && SpecificReqpktSig.msgType == MsgType.SpecificReq)
+                        {
+                            QIMsgElement third_octet = ObjComm.objhelper.GetQIdecodedElement(SpecificReqpktSig.iMsgElements, MsgDecodedEnum.FODThirdOctet);
+                            QIMsgElement SecondOcte = ObjComm.objhelper.GetQIdecodedElement(SpecificReqpktSig.iMsgElements, MsgDecodedEnum.FirstOctet);
+
+                            // Expects third octet 0 with first octet 0x3F. The step description
+                            // reports the first octet, unlike the FOD/2 and FOD/3 cases.
+                            if ((third_octet.DecodedVal == 0) && (SecondOcte.DecodedVal == 0x3F))
+                            {
+                                //assigning FOD packet for further verification.
+                                objFODpktSignal = SpecificReqpktSig;
+
+                                TestResult2.UpdateTestDesc("Tester sent FOD/qf data packet is with payload as 0x" + SecondOcte.ParamValue.ToString("X") + " observed at " + ModuleHelper.FormatTime(SpecificReqpktSig.dStartTime, Units.milliSec));
+                                TestResult2.UpdateTestDesc("FOD/qf is sent next immediate to SRQ/rpr packet");
+                                // This case records the stop time as the end, so the step spans
+                                // the whole packet.
+                                ModuleHelper.Map_TestResult_Index_Timing(TestResult2, objFODpktSignal.GlobalPktIndex, objFODpktSignal.dStartTime, objFODpktSignal.dStopTime);
+                            }
+                            else
+                            {
+                                TestResult2.UpdateTestResult(TestResult.Error);
+                                TestResult2.UpdateTestDesc("FOD/qf is not sent next immediate to SRQ/rpr packet");
+                            }
+
+                        }
+                        else //SpecificReq not found after SRQ/rpr
+                        {
+                            TestResult2.UpdateTestResult(TestResult.Error);
+                            TestResult2.UpdateTestDesc("FOD/qf is not sent next immediate to SRQ/rpr packet");
+                        }
+                        qITest.AddTest(TestResult2);
+                        //FOD/qf Timing etc
+
+                        if (objFODpktSignal != null)
+                        {
+                            // Verify FOD packet
+                            this.ObjComm.objhelper.VerifyFODPacket(TestResult2, objFODpktSignal, 0x3F, 0, 0x9C);
+
+                            // Judged only after a matched FOD packet; otherwise step 3 is an
+                            // error.
+                            QIMsg ResponseToFOD = ObjComm.objhelper.GetQImessageResponse(qIvalidationhelper.qIMsgs, objFODpktSignal, MsgDecodedEnum.MaximumPowerMessage);
+                            if (ResponseToFOD != null)
+                            {
+                                // The verdict is inverted from FOD/2 and FOD/3: invalid or fixed
+                                // slew passes, while max power or power loss fails. Other types
+                                // leave the result unchanged.
+                                if (ResponseToFOD.msgType == MsgType.InValidPkt || ResponseToFOD.msgType == MsgType.FixedSlewReq)
+                                    TestResult3.UpdateTestResult(TestResult.Pass);
+                                else if (ResponseToFOD.msgType == MsgType.MaxPowerMsg || ResponseToFOD.msgType == MsgType.PowerLossMsg)
+                                    TestResult3.UpdateTestResult(TestResult.Fail);
+                                TestResult3.UpdateTestDesc("Response for FOD packet is " + ResponseToFOD.msgType.ToString());
+                                ModuleHelper.Map_TestResult_Index_Timing(TestResult3, ResponseToFOD.GlobalPktIndex, ResponseToFOD.dStartTime, ResponseToFOD.dStopTime);
+                            }
+                            else
+                            {
+                                //ResponseToFOD Not Found
+                                //Inconclusive
+                                TestResult3.UpdateTestResult(TestResult.Error);
+                                // A missing response is inconclusive and recorded as an error.
+                                TestResult3.UpdateTestDesc("No response was generated for FOD packet, verify the setup and rerun");
+
+                            }
+                        }
+                        else
+                        {
+                            TestResult3.UpdateTestDesc("Tester unable to send FOD/qf packet ,Verify the setup and rerun");
+                            TestResult3.UpdateTestResult(TestResult.Error);
+                        }
+                        qITest.AddTest(TestResult3);
+                    }
+                    else
+                    {
+                        TestResult2.UpdateTestDesc("Tester unable to send Specific request packet,Verify the set up and rerun");
+                        TestResult2.UpdateTestResult(TestResult.Error);
+                        qITest.AddTest(TestResult2);
+                    }
+                }
+                else
+                {
+                    TestResult1.UpdateTestDesc("BSUT could not enter into negotiation Phase with expected packet,Verify the setup and rerun");
+                    TestResult1.UpdateTestResult(TestResult.Error);
+                    qITest.AddTest(TestResult1);
+                }
+            }
+            catch (Exception ex)
+            {
+                // This log uses TestId where the other cases use TestCaseEnum; steps added before
+                // the exception remain.
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ErrorMode, testCase.TestId + " --> ValidateTest()" + ex);
+            }
+            return result;
+        }
+
+
+        #endregion - End of Private Methods -
+
+
+        public StatusMessage AddStatusMsgs()
+        {
+            List<StatusMessageElement> smes = new List<StatusMessageElement>();
+            // The wait ends once one specific request is seen.
+            StatusMessageElement sme = new StatusMessageElement(MsgType.SpecificReq, false, 1, MsgDecodedEnum.MaximumPowerMessage);
+            sme.strReceivedExpData = "Tester sent FOD data packet.";
+            sme.strNotreceivedExpData = "Tester yet to send FOD data packet, please adjust the coil!";
+            smes.Add(sme);
+            return new StatusMessage(smes, 1);
+        }
+    }
+}

@@ -1,0 +1,243 @@
+using AppFrameWork;
+using TeldeVio;
+using System;
+using System.Collections.Generic;
+using QiDataModel;
+using QiDataModel.QITestCases;
+
+namespace QiDataModel.QITestCasesV_1_3
+{
+    /// <summary>
+    /// Same flow as SQX_036 but injects a proprietary 0x68 packet, captured as type6.
+    /// </summary>
+    internal class TD_8_3_9_TEST_PTX_CPX_NEG_S07_SQX_037 : iTestCase
+    {
+        #region Variable
+
+        QI_TesterCommCfg m_ObjComm = null;
+        TestCaseDetails testObj = null;
+        private List<QIvalidationhelper> _qivalidation = null;
+
+        #endregion
+
+        #region Property
+
+        public TestCaseDetails testCase
+        {
+            get
+            {
+                return testObj;
+            }
+            set
+            {
+                testObj = value;
+            }
+        }
+
+        public QI_TesterCommCfg ObjComm
+        {
+            get
+            {
+                return m_ObjComm;
+            }
+            set
+            {
+                m_ObjComm = value;
+            }
+        }
+
+        public List<QIvalidationhelper> qIvalidationhelpers
+        {
+            get
+            {
+                return _qivalidation;
+            }
+            set
+            {
+                _qivalidation = value;
+            }
+        }
+        #endregion
+
+        #region Method
+        public TD_8_3_9_TEST_PTX_CPX_NEG_S07_SQX_037()
+        {
+            m_ObjComm = QI_TesterCommCfg.GetTesterCommCfgObject();
+            _qivalidation = new List<QIvalidationhelper>();
+        }
+
+        public bool ExecuteTestcase()
+        {
+            bool bRetVal = false;
+            ObjComm.Start_Service(testCase.TestId);
+            if (testCase.TestResultObject.m_IsSelected)
+            {
+
+                #region SQX_037
+
+                // The header byte 0x68 is followed by the bytes UpdatePayload derives from it; the
+                // status text in AddStatusMsgs names the same byte.
+                List<byte> payload = new List<byte> { 0x68 };
+                payload.AddRange(ObjComm.objhelper.UpdatePayload(0x68));
+                ObjComm.StartTestCase_V_1_3(9, CoilType.Ping, SectionID.Alligator, false, true,
+                    payload, false, -1, true,0,false,false);
+                ObjComm.Pol_UserInteractions(TestAction.AdjustCoilForRxToTestCoil, CoilType.Primary, true, true);
+                ObjComm.WaitFor(500);
+                ObjComm.Pol_UserInteractions(TestAction.AdjustCoilForTestToRxCoil, CoilType.Ping, true, true);
+                ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.Ping));
+                #endregion
+
+            }
+            ObjComm.Stop_Service(testCase.TestId);
+            return bRetVal;
+        }
+
+        public bool ValidateTest()
+        {
+            bool bResult = false;
+            if (!ModuleHelper.IsManualMode)
+            {
+                if (qIvalidationhelpers.Count > 0)
+                {
+                    bResult = ValidateTest(testCase.TestResultObject, qIvalidationhelpers[0]);
+                    testCase.TestResultObject.UpdateTestResult(testCase.TestResultObject.TestResult);
+                }
+                else
+                {
+                    testCase.TestResultObject.UpdateTestResult(TestResult.Failed);
+                    testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
+                }
+            }
+            return bResult;
+        }
+
+        /// <summary>
+        /// Method to validate particular test case result.
+        /// </summary>
+        /// <param name="qITest">Test result to update</param>
+        public bool ValidateTest(QITestResult qITest, QIvalidationhelper qIvalidationhelper)
+        {
+            bool bRetVal = false;
+            try
+            {
+                #region TD_8_3_9 
+
+                QITestResult qtest_1 = new QITestResult("TD_8_3_9 : Verify Proprietary/6 packet", 1);
+                QITestResult qtest_2 = new QITestResult("TD_8_3_9 : Verify the Response of Proprietary/6 packet", 2);
+                QIMsg sQIMsg_1 = null;
+                // Any type6 packet preceded by an ep command is accepted; its content is not
+                // checked.
+                var Listcfg = qIvalidationhelper.qIMsgs.FindAll(x => x.msgType == MsgType.type6);
+                foreach (QIMsg _QIMsg in Listcfg)
+                {
+                    QIMsg QImsg = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.ep, MsgCategory.cmd,
+                        0, _QIMsg.iMsgInd);
+                    if (QImsg?.msgType == MsgType.ep)
+                    {
+                        sQIMsg_1 = _QIMsg;
+                        break;
+                    }
+                }
+
+                if (sQIMsg_1 != null)
+                {
+                    // Sub-test 1 passes once a type6 packet after ep is found, regardless of the
+                    // ep message text added below.
+                    qtest_1.UpdateTestResult(TestResult.Passed);
+
+                    qtest_1.UpdateTestDesc("Tester sent Proprietary/6 data packet at " + ModuleHelper.FormatTime(sQIMsg_1.dStartTime, Units.ms));
+
+                    QIMsg qIMsg = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.ep, MsgCategory.cmd,
+                            0, sQIMsg_1.iMsgInd);
+
+                    if (qIMsg.msgType == MsgType.ep)
+                        qtest_1.UpdateTestDesc("Proprietary/6 data packet is sent next immediate to CFG/ep packet");
+                    else
+                        qtest_1.UpdateTestDesc("Proprietary/6 data packet is not sent next immediate to CFG/ep packet");
+
+                    ModuleHelper.Map_TestResult_Index_Timing(qtest_1, sQIMsg_1.GlobalPktIndex, sQIMsg_1.dStartTime, sQIMsg_1.dStopTime);
+                    qITest.AddTest(qtest_1);
+
+                    if (sQIMsg_1 != null)
+                    {
+                        //Check Response for Proprietary 6
+                        QIMsg response = ObjComm.objhelper.GetQImessageResponse(qIvalidationhelper.qIMsgs, sQIMsg_1,
+                            MsgDecodedEnum.MsgValue);
+                        if (response != null)
+                        {
+                            // Only type4 passes; ack, idle and nack give a warning; anything else
+                            // fails.
+                            if (response.msgType == MsgType.type4)
+                                qtest_2.UpdateTestResult(TestResult.Passed);
+                            else if (response.msgType == MsgType.ack || response.msgType == MsgType.idle
+                                || response.msgType == MsgType.nack)
+                                qtest_2.UpdateTestResult(TestResult.PassedWithWarning);
+                            else
+                                qtest_2.UpdateTestResult(TestResult.Failed);
+
+                            qtest_2.UpdateTestDesc("Response for Proprietary/6 packet is " + response.msgType);
+
+                            ModuleHelper.Map_TestResult_Index_Timing(qtest_2, response.GlobalPktIndex, response.dStartTime, response.dStopTime);
+
+                        }
+                        else
+                        {
+                            qtest_2.UpdateTestResult(TestResult.Failed);
+                            qtest_2.UpdateTestDesc("No response was generated for Proprietary/6 packet, verify the setup and rerun");
+                        }
+                    }
+                    else
+                    {
+                        qtest_2.UpdateTestDesc("Tester unable to send Proprietary/6 packet ,Verify the setup and rerun");
+                        qtest_2.UpdateTestResult(TestResult.Failed);
+                    }
+                    qITest.AddTest(qtest_2);
+                }
+                else
+                {
+                    qtest_1.UpdateTestDesc("Tester unable to send Proprietary/6 data packet next immediate to CFG/ep packet, " +
+                        "Verfy the setup and rerun.");
+                    qtest_1.UpdateTestResult(TestResult.Failed);
+                    qITest.AddTest(qtest_1);
+                }
+                #endregion
+            }
+            catch (Exception exp)
+            {
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + exp);
+            }
+
+            return bRetVal;
+        }
+
+        /// <summary>
+        /// Waits for one type6 packet; keep the 0x68 in the text in step with ExecuteTestcase.
+        /// </summary>
+        public StatusMessage AddStatusMsgs()
+        {
+            List<StatusMessageElement> List_StatusMessageElement = new List<StatusMessageElement>();
+
+            StatusMessageElement statusMsg = new StatusMessageElement(MsgType.type6, IsSpy: false, Type: 1, MsgDecodedEnum.MsgValue,
+                null);
+
+            string strStatusMessage = "";
+
+            strStatusMessage = "Tester sent Proprietary 0x68 data packet.";
+
+            statusMsg.strReceivedExpData = strStatusMessage;
+
+            strStatusMessage = "Tester yet to send Proprietary 0x68 data packet, please adjust the coil!";
+
+            statusMsg.strNotreceivedExpData = strStatusMessage;
+
+            List_StatusMessageElement.Add(statusMsg);
+
+            return new StatusMessage(List_StatusMessageElement, 1);
+        }
+
+        #endregion
+
+
+    }
+}

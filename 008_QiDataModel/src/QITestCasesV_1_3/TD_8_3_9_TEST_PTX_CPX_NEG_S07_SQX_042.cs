@@ -1,0 +1,245 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using AppFrameWork;
+using TeldeVio;
+using TelroTra;
+using QiDataModel.QITestCases;
+using static AppFrameWork.FWAppObj;
+namespace QiDataModel.QITestCasesV_1_3
+{
+    /// <summary>
+    /// Test case that injects proprietary packet 0xE2 after CFG/ep, expecting an ACK. It mirrors
+    /// the 0xC4 case apart from the header byte and message type.
+    /// </summary>
+    class TD_8_3_9_TEST_PTX_CPX_NEG_S07_SQX_042 : iTestCase
+    {
+        #region Object Declaration
+        private QI_TesterCommCfg m_ObjComm = null;
+        private TestCaseDetails testObj = null;
+        private List<QIvalidationhelper> _qivalidation = null;
+        #endregion Object Declaration
+
+        #region Constructor
+
+        public TD_8_3_9_TEST_PTX_CPX_NEG_S07_SQX_042()
+        {
+            m_ObjComm = QI_TesterCommCfg.GetTesterCommCfgObject(false);
+            _qivalidation = new List<QIvalidationhelper>();
+
+        }
+
+
+        #endregion Constructor
+
+        #region Properties
+
+        public TelroTra.TestCaseDetails testCase
+        {
+            get
+            {
+                return testObj;
+            }
+            set
+            {
+                testObj = value;
+            }
+        }
+
+        /// <summary>
+        /// This propert is used to access the communication object from the test case object.
+        /// Don't modify/change this property declaration
+        /// </summary>
+        public QI_TesterCommCfg ObjComm
+        {
+            get
+            {
+                return m_ObjComm;
+            }
+            set
+            {
+                m_ObjComm = value;
+            }
+        }
+
+        /// <summary>
+        /// This property will be used for the test case validation
+        /// </summary>
+        public List<QIvalidationhelper> qIvalidationhelpers
+        {
+            get
+            {
+                return _qivalidation;
+            }
+            set
+            {
+                _qivalidation = value;
+            }
+        }
+        #endregion Properties
+
+        #region Public Methods
+        /// <summary>
+        /// Main hook point. This method will be called by the host application to start testcase execution
+        /// </summary>
+        /// <returns></returns>
+        public bool ExecuteTestcase()
+        {
+            bool retval = false;
+            ObjComm.Start_Service(testCase.TestId.ToString());
+            if (testCase.TestResultObject.m_IsSelected)
+            {
+
+                // Header 0xE2 first, then the bytes UpdatePayload builds for it. Detection relies
+                // on MsgType.Proprietary_226 matching this header.
+                List<byte> payload = new List<byte>() { 0xE2 };                  
+                payload.AddRange(ObjComm.objhelper.UpdatePayload(0xE2));
+                ObjComm.StartTestCase_V_1_3(9, CoilType.COIL_TX, SectionID.QI_CERT_LOG_SECTION_15, false, true, payload);                                         
+                ObjComm.Pol_UserInteractions(TeldeVio.TestAction.PLACE_DUT_CENTER, AppFrameWork.CoilType.POWER_TX, true, true);  // After executing Test case prompt the user- move DUT19 from center                          
+                ObjComm.WaitFor(500);
+                ObjComm.Pol_UserInteractions(TeldeVio.TestAction.VERIFY_ALLLEDS_ON, CoilType.COIL_TX);
+                // Waits up to one minute for a Proprietary_226 packet, then keeps the capture
+                // regardless.
+                ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, iFWmsupdateCount: ObjComm.iFWmsupdateCount, statusMessage: AddStatusMsgs());
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.COIL_TX));
+            }
+            ObjComm.Stop_Service(testCase.TestId.ToString());
+            return retval;
+        }
+        /// <summary>
+        /// Once execute will call the Validate from to check if the test is pass/fail
+        /// </summary>
+        /// <returns> returns true, if test is pass else false</returns>
+        public bool ValidateTest()
+        {
+            bool retval = false;
+            if (!ModuleHelper.IsManualMode)
+            {
+                if (qIvalidationhelpers.Count > 0)
+                {
+                    // Only the first capture is validated, and the aggregate result is re-applied
+                    // from the sub-results.
+                    retval = ValidateTest(testCase.TestResultObject, qIvalidationhelpers[0]);
+                    testCase.TestResultObject.UpdateTestResult(testCase.TestResultObject.TestResult);
+                }
+                else
+                {
+                    testCase.TestResultObject.UpdateTestResult(TestResult.Failed);
+                    testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
+                }
+            }
+            return retval;
+        }
+        /// <summary>
+        /// This method used to validate the all the mesg in case
+        /// </summary>
+        /// <param name="qITest"></param>
+        /// <param name="qIvalidationhelpers">this is latest list to validate the execution test case messages</param>
+        /// <returns></returns>
+        public bool ValidateTest(QITestResult qITest, QIvalidationhelper qIvalidationhelper)
+        {
+            // retval stays false, so the outcome is carried only by qITest.
+            bool retval = false;
+            try
+            {
+                QITestResult qITest1 = new QITestResult("TD_8_3_9 : Verify Proprietary/20 packet", 1);
+                QITestResult qITest2 = new QITestResult("TD_8_3_9 : Verify the Response of Proprietary/20 packet", 2);
+                QIMsg m_msg = null;
+
+                // Only the first Proprietary_226 packet preceded by a CFG/ep packet is graded.
+                List<QIMsg> qIMsgs = qIvalidationhelper.qIMsgs.FindAll(x => x.msgType == MsgType.Proprietary_226);
+                foreach (var prop in qIMsgs)
+                {
+                    QIMsg m_CFG = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.EXTENDED_CONFIGURATION, MsgCategory.SIGNAL, 0, prop.iMsgInd);
+                    if (m_CFG != null && m_CFG.msgType == MsgType.EXTENDED_CONFIGURATION)
+                    {
+                        m_msg = prop;
+                        break;
+                    }
+                }
+                if ((m_msg != null))
+                {
+                        // The send check passes on presence after CFG/ep alone. Payload bytes are
+                        // not checked.
+                        qITest1.UpdateTestResult(TestResult.Passed);
+                        qITest1.UpdateTestDesc("Tester sent Proprietary/20 data packet at " + ModuleHelper.FormatTime(m_msg.dStartTime));
+
+                    QIMsg m_CFGMsg = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.EXTENDED_CONFIGURATION, MsgCategory.SIGNAL, 0, m_msg.iMsgInd);
+                    // The lookup is not null-checked. It relies on the loop's earlier success for
+                    // the same index, and failures fall to the catch.
+                    if (m_CFGMsg.msgType == MsgType.EXTENDED_CONFIGURATION)
+                        qITest1.UpdateTestDesc("Proprietary/20 data packet is sent next immediate to CFG/ep packet");
+                    else
+                        qITest1.UpdateTestDesc("Proprietary/20 data packet is not sent next immediate to CFG/ep packet");
+                    ModuleHelper.Map_TestResult_Index_Timing(qITest1, m_msg.GlobalPktIndex, m_msg.dStartTime, m_msg.dStopTime);
+                    qITest.AddTest(qITest1);
+
+                    if (m_msg != null)
+                    {
+                        // The reply is matched by request/response ID.
+                        QIMsg qIMsgResponse = ObjComm.objhelper.GetQImessageResponse(qIvalidationhelper.qIMsgs, m_msg, MsgDecodedEnum.REQUEST_RESPONSE_ID);
+                        if (qIMsgResponse != null)
+                        {
+                            // ACK passes, and NAK, PING or ND are not-tested. Any other reply type
+                            // fails.
+                            if (qIMsgResponse.msgType == MsgType.IPP_ACK)
+                                qITest2.UpdateTestResult(TestResult.Passed);
+                            else if (qIMsgResponse.msgType == MsgType.PING || qIMsgResponse.msgType == MsgType.IPP_NAK || qIMsgResponse.msgType == MsgType.IPP_SUSPECT)
+                                qITest2.UpdateTestResult(TestResult.NotTested);
+                            else
+                                qITest2.UpdateTestResult(TestResult.Failed);
+
+                            qITest2.UpdateTestDesc("Response for Proprietary/20 packet is " + qIMsgResponse.msgType.ToString());
+                            ModuleHelper.Map_TestResult_Index_Timing(qITest2, qIMsgResponse.GlobalPktIndex, qIMsgResponse.dStartTime, qIMsgResponse.dStopTime);
+                        }
+                        else
+                        {
+                            qITest2.UpdateTestResult(TestResult.Failed);
+                            qITest2.UpdateTestDesc("No response was generated for Proprietary/20 packet, verify the setup and rerun");
+                        }
+                    }
+                    else
+                    {
+                        qITest2.UpdateTestDesc("Tester unable to send Proprietary/20 packet ,Verify the setup and rerun");
+                        qITest2.UpdateTestResult(TestResult.Failed);
+
+                    }
+                    qITest.AddTest(qITest2);
+                }
+                else
+                {
+                    // Only the failed send check is reported when no qualifying packet exists.
+                    qITest1.UpdateTestDesc("Tester unable to send Proprietary/20 data packet next immediate to CFG/ep packet, Verfy the setup and rerun.");
+                    qITest1.UpdateTestResult(TestResult.Failed);
+                    qITest.AddTest(qITest1);
+                }
+            }
+            catch (Exception ex)
+            {
+                // Exceptions are logged and swallowed, so partial results stay in place.
+                FWAppObj.FWHost.WriteToDebugLogger(AppFrameWork.DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + ex);
+            }
+            return retval;
+        }
+
+        /// <summary>
+        /// this method is used to remove the status messages and forced some messages that has issue.
+        /// User can have their own logic to collect the data. Once all the packets are collected, PE will automatically stop
+        /// the sniffer and this method will not be called
+        /// </summary>
+        /// <param name="ObjQMsgs"></param>
+        /// <returns></returns>
+        public StatusMessage AddStatusMsgs()
+        {
+            List<StatusMessageElement> Status = new List<StatusMessageElement>();
+            // Collection watches for one Proprietary_226 packet with its request/response ID
+            // decoded.
+            StatusMessageElement Propriy20 = new StatusMessageElement(MsgType.Proprietary_226, false, 1, MsgDecodedEnum.REQUEST_RESPONSE_ID);  //status,count,part,decode
+            Propriy20.strReceivedExpData = "Tester sent Proprietary 0xE2 data packet.";
+            Propriy20.strNotreceivedExpData = "Tester yet to send Proprietary 0xE2 data packet, please adjust the coil!";
+            Status.Add(Propriy20);
+            return new StatusMessage(Status);
+        }
+        #endregion Public Methods
+    }
+}

@@ -1,0 +1,224 @@
+using AppFrameWork;
+using TeldeVio;
+using QiDataModel.QITestCases;
+using System;
+using System.Collections.Generic;
+
+namespace QiDataModel.QITestCasesV_1_3
+{
+    /// <summary>
+    /// Test case that has the tester send a request packet whose request field is 0xFD and expects
+    /// a NACK. ExecuteTestcase must run before ValidateTest.
+    /// </summary>
+    class TD_8_3_9_TEST_PTX_CPX_NEG_S07_SQX_022 : iTestCase
+    {
+        private QI_TesterCommCfg m_ObjComm = null;
+        private TestCaseDetails testObj = null;
+        public TestCaseDetails testCase { get => testObj; set => testObj = value; }
+        private List<QIvalidationhelper> _qivalidation = null;
+        public QI_TesterCommCfg ObjComm
+        {
+            get
+            {
+                return m_ObjComm;
+            }
+            set
+            {
+                m_ObjComm = value;
+            }
+        }
+        public List<QIvalidationhelper> qIvalidationhelpers
+        {
+            get
+            {
+                return _qivalidation;
+            }
+
+            set
+            {
+                _qivalidation = value;
+            }
+        }
+
+        public TD_8_3_9_TEST_PTX_CPX_NEG_S07_SQX_022()
+        {
+            m_ObjComm = QI_TesterCommCfg.GetTesterCommCfgObject();
+            _qivalidation = new List<QIvalidationhelper>();
+        }
+
+        #region execute
+
+        /// <summary>
+        /// Always returns false; the verdict comes from ValidateTest.
+        /// </summary>
+        public bool ExecuteTestcase()
+        {
+            bool retval = false;
+            ObjComm.Start_Service(testCase.TestId.ToString());
+
+            if (testCase.TestResultObject.m_IsSelected)
+            {
+                List<byte> ipdata = new List<byte>();
+                // Payload order: SRQ header bytes, then the request field 0xFD, then one random
+                // data byte.
+                ipdata = ObjComm.EnumDecodeV_1_3(AdditionalTestcasesEnum_V_1_3.SRQ);
+                ipdata.Add(0xFD);
+                ipdata.Add(ObjComm.objhelper.getrandomData(1)[0]);
+
+                ObjComm.StartTestCase_V_1_3((int)SectionTimeouts.CFG_Window, CoilType.LONGCOIL, SectionID.SECTIONFORQI13, false, true, ipdata);
+                // Removing the receiver and placing it on the long coil after 500 ms makes it run
+                // configuration again, so the armed packet goes out in the CFG window.
+                ObjComm.Pol_UserInteractions(TestAction.REMOVE, CoilType.TESTERCOIL, true, true);
+                ObjComm.WaitFor(500);
+                ObjComm.Pol_UserInteractions(TestAction.PLACE, CoilType.LONGCOIL, true, true);
+
+
+                // Waits for up to 10 valid messages or one minute, prompting the operator until an
+                // SRQ is seen.
+                ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
+
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.LONGCOIL));
+            }
+            ObjComm.Stop_Service(testCase.TestId.ToString());
+
+            return retval;
+        }
+
+        #endregion execute
+
+        #region Validte 
+        public bool ValidateTest()
+        {
+            bool retval = false;
+            if (!ModuleHelper.IsManualMode)
+            {
+                if (qIvalidationhelpers.Count > 0)
+                {
+                    // Only the first capture is validated, and the returned flag is always false.
+                    retval = ValidateTest(testCase.TestResultObject, qIvalidationhelpers[0]);
+                    testCase.TestResultObject.UpdateTestResult(testCase.TestResultObject.TestResult);
+                }
+                else
+                {
+                    testCase.TestResultObject.UpdateTestResult(TestResult.INCONCLUSIVE);
+                    testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
+                }
+            }
+            return retval;
+        }
+
+        /// <summary>
+        /// validates if response for the packets is NACK
+        /// </summary>
+        public bool ValidateTest(QITestResult qITest, QIvalidationhelper qIvalidationhelper)
+        {
+            bool retval = false;
+            try
+            {
+                QITestResult vtstres_1 = new QITestResult("TD_8_3_9 : Verify Specific Request/Prop packet", 1);
+                QITestResult vtstres_2 = new QITestResult("TD_8_3_9 : Verify the Response of Specific Request/Prop packet", 2);
+
+                QIMsg sreqmsg = null;
+                // Uses the first SRQ carrying 0xFD whose directly preceding message is CFG; later
+                // matches are ignored.
+                var sreqmsgs = qIvalidationhelper.qIMsgs.FindAll(x => x.msgType == MsgType.SRQ_1_3);
+                foreach (var msg in sreqmsgs)
+                {
+                    QIMsgElement qibitmsg = ObjComm.objhelper.GetQIdecodedElement(msg.iMsgElements, MsgDecodedEnum.SrqData);
+                    if (qibitmsg.DecodedVal == 0xFD)
+                    {
+                        QIMsg cfgmsg = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.CFG, MsgCategory.BASE, 0, msg.iMsgInd);
+                        if (cfgmsg != null && cfgmsg.msgType == MsgType.CFG)
+                        {
+                            sreqmsg = msg;
+                            break;
+                        }
+                    }
+                }
+
+                if (sreqmsg != null)
+                {
+                    QIMsgElement qibitmsg = ObjComm.objhelper.GetQIdecodedElement(sreqmsg.iMsgElements, MsgDecodedEnum.SrqData);
+                    // Always true, since the loop only picks 0xFD, so the INCONCLUSIVE branch is
+                    // not reached.
+                    if (qibitmsg.DecodedVal == 0xFD)
+                    {
+                        vtstres_1.UpdateTestResult(TestResult.PASS);
+                        vtstres_1.UpdateTestDesc("Tester sent SRQ/prop data packet with request field as 0x" + qibitmsg.ParamValue.ToString("X") + " at " + ModuleHelper.FormatTime(sreqmsg.dStartTime, Units.MICRO));
+                    }
+                    else
+                    {
+                        vtstres_1.UpdateTestResult(TestResult.INCONCLUSIVE);
+                        vtstres_1.UpdateTestDesc("Tester unable to send SRQ/prop data packet");
+                    }
+                    ModuleHelper.Map_TestResult_Index_Timing(vtstres_1, sreqmsg.GlobalPktIndex, sreqmsg.dStartTime, sreqmsg.dStopTime);
+                    QIMsg prevtmsg = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.CFG, MsgCategory.BASE, 0, sreqmsg.iMsgInd);
+                    // prevtmsg is dereferenced without a null check. An exception here is only
+                    // logged, and no sub-result is added.
+                    if (prevtmsg.msgType == MsgType.CFG)
+                        vtstres_1.UpdateTestDesc("SRQ/prop data packet is sent next immediate to CFG/ep packet");
+                    else
+                        vtstres_1.UpdateTestDesc("SRQ/prop data packet is not sent next immediate to CFG/ep packet");
+                    qITest.AddTest(vtstres_1);
+                    // Always true here; the else branch is not reached.
+                    if (sreqmsg != null)
+                    {
+                        QIMsg responsemsg = ObjComm.objhelper.GetQImessageResponse(qIvalidationhelper.qIMsgs, sreqmsg);
+                        if (responsemsg != null)
+                        {
+                            // NACK passes; ACK, CR and XCR mean the request was accepted and fail;
+                            // any other reply is inconclusive.
+                            if (responsemsg.msgType == MsgType.NACK)
+                                vtstres_2.UpdateTestResult(TestResult.PASS);
+                            else if (responsemsg.msgType == MsgType.ACK || responsemsg.msgType == MsgType.CR || responsemsg.msgType == MsgType.XCR)
+                                vtstres_2.UpdateTestResult(TestResult.FAIL);
+                            else
+                                vtstres_2.UpdateTestResult(TestResult.INCONCLUSIVE);
+
+                            vtstres_2.UpdateTestDesc("Response for SRQ/prop packet is " + responsemsg.msgType);
+                            ModuleHelper.Map_TestResult_Index_Timing(vtstres_2, responsemsg.GlobalPktIndex, responsemsg.dStartTime, responsemsg.dStopTime);
+                        }
+                        else
+                        {
+                            vtstres_2.UpdateTestResult(TestResult.INCONCLUSIVE);
+                            vtstres_2.UpdateTestDesc("No response was generated for SRQ/prop packet, verify the setup and rerun");
+                        }
+                    }
+                    else
+
+                    {
+                        vtstres_2.UpdateTestDesc("Tester unable to send SRQ/prop packet ,Verify the setup and rerun");
+                        vtstres_2.UpdateTestResult(TestResult.INCONCLUSIVE);
+                    }
+                    qITest.AddTest(vtstres_2);
+                }
+                else
+                {
+                    vtstres_1.UpdateTestDesc("Tester unable to send SRQ/prop data packet next immediate to CFG/ep packet, Verfy the setup and rerun.");
+                    vtstres_1.UpdateTestResult(TestResult.INCONCLUSIVE);
+                    qITest.AddTest(vtstres_1);
+                }
+            }
+            catch (Exception ex)
+            {
+                // Exceptions are logged only, and the case keeps whatever sub-results were added
+                // earlier.
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.DEBUGMODE_CASE, testCase.TestId + "  --> ValidateTest()" + ex);
+            }
+            return retval;
+        }
+
+        public StatusMessage AddStatusMsgs()
+        {
+            List<StatusMessageElement> lstmsgtelem = new List<StatusMessageElement>();
+            StatusMessageElement stelem = new StatusMessageElement(MsgType.SRQ_1_3);
+
+            stelem.strReceivedExpData = "Tester sent SRQ/Prop data packet.";
+            stelem.strNotreceivedExpData = "Tester yet to send SRQ/Prop data packet, please adjust the coil!";
+            lstmsgtelem.Add(stelem);
+            // Expects one SRQ_1_3 message.
+            return new StatusMessage(lstmsgtelem, 1);
+        }
+        #endregion Validte 
+    }
+}

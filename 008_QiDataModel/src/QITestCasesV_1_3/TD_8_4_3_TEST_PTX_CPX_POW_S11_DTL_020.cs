@@ -1,0 +1,290 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using AppFrameWork;
+using TelroTra;
+using TeldeVio;
+using QiDataModel.QITestCases;
+
+namespace QiDataModel.QITestCasesV_1_3
+{
+    /// <summary>
+    /// Test case that injects a proprietary packet during power transfer, looks for the RP, CE,
+    /// packet sequence four times and grades the charger's reply to each injected packet.
+    /// </summary>
+    internal class TD_8_4_3_TEST_PTX_CPX_POW_S11_DTL_020 : iTestCase
+    {
+        #region Private data members
+        private QI_TesterCommCfg m_ObjComm = null;
+        private TestCaseDetails testObj = null;
+        private List<QIvalidationhelper> _qivalidation = null;
+        private List<Byte> payload = new List<byte>();
+        #endregion Private data members
+        #region Public Properties
+
+        public TestCaseDetails testCase { get { return testObj; } set { testObj = value; } }
+        public QI_TesterCommCfg ObjComm { get { return m_ObjComm; } set { m_ObjComm = value; } }
+        public List<QIvalidationhelper> qIvalidationhelpers { get { return _qivalidation; } set { _qivalidation = value; } }
+        #endregion Public Properties
+
+        #region constructor
+        public TD_8_4_3_TEST_PTX_CPX_POW_S11_DTL_020()
+        {
+            m_ObjComm = QI_TesterCommCfg.GetTesterCommCfgObject(false);
+            _qivalidation = new List<QIvalidationhelper>();
+        }
+        #endregion constructor
+
+        #region Public methods
+
+        /// <summary>
+        /// Captures traffic only when the test is selected; the service is stopped on both paths,
+        /// so a deselected test still starts and stops it.
+        /// </summary>
+        public bool ExecuteTestcase()
+        {
+
+            bool retVal = false;
+
+            ObjComm.Start_Service(testCase.TestId, null,
+            false, 95);
+
+            if (testCase.TestResultObject.m_IsSelected)
+            {
+                // The packet byte 0x67 goes first and the payload from UpdatePayload follows, so
+                // alist is that byte plus the payload, one byte longer than payload.
+                payload = ObjComm.objhelper.UpdatePayload(0x67);
+                List<Byte> alist = new List<byte>() { 0x67 };
+                alist.AddRange(payload.ToList());
+
+                CoilType objtype = CoilType.BRIVATRAResonant5Pole;
+                ObjComm.StartTestCase_V_1_3((int)QIPhaseType.PowerTransfer, objtype, SectionID.S11, true,
+                    true, alist,
+                    false, -1, true, 0, false, false, -1);
+                // The coil prompt comes after StartTestCase_V_1_3 and before the wait, so the
+                // injected list is already set when the user places the coil.
+                ObjComm.Pol_UserInteractions(TestAction.Place_Coil, CoilType.BrivatraResonant, true, true);
+                ObjComm.WaitFor(500, null, false, 0);
+                ObjComm.Pol_UserInteractions(TestAction.Observe_Insert_Msgs, objtype, true, true);
+                // Blocks until the messages in AddStatusMsgs are seen or the two-minute limit runs
+                // out; whatever was captured is stored either way.
+                ObjComm.waitforvalidMsgs(10, (int)ObjComm.QITimingParameters._2_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
+                // One helper is added per run; ValidateTest reads only the first one.
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(),
+                    ComplianceSubtestEnum.NONE, objtype));
+            }
+
+            ObjComm.Stop_Service(testCase.TestId, null, false);
+
+            return retVal;
+        }
+
+        /// <summary>
+        /// In manual mode this returns false and leaves the result untouched. With no captured
+        /// helper, the case is failed with a rerun hint instead.
+        /// </summary>
+        public bool ValidateTest()
+        {
+            bool retVal = false;
+            if (ModuleHelper.IsManualMode)
+                return retVal;
+            if (qIvalidationhelpers.Count > 0)
+            {
+                retVal = ValidateTest(testCase.TestResultObject, qIvalidationhelpers[0]);
+                // Writes back the overall result as it stands after the sub-results were added.
+                testCase.TestResultObject.UpdateTestResult(testCase.TestResultObject.TestResult);
+            }
+            else
+            {
+                testCase.TestResultObject.UpdateTestResult(TestResult.FWFailed);
+                testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
+            }
+            return retVal;
+        }
+
+        /// <summary>
+        /// Adds graded sub-results to qITest in report order: phase (1), injected packet (2), then
+        /// a sequence (3) and response (4) pair for each of the four attempts.
+        /// </summary>
+        public bool ValidateTest(QITestResult qITest, QIvalidationhelper qIvalidationhelper)
+        {
+
+            bool retVal = false;
+            try
+            {
+                QITestResult testPackage = new QITestResult(TestCaseDetails.TestIdValues.TD_8_4_3 + " : Verify Power Transfer Phase", 1);
+                QITestResult testPackageACK = new QITestResult(TestCaseDetails.TestIdValues.TD_8_4_3 + " : Verify ADT/6o Packet", 2);
+                QITestResult testPackageResponse = new QITestResult(TestCaseDetails.TestIdValues.TD_8_4_3 + " : Verify Inserted Packet sequence", 3);
+                QITestResult testPackageResult = new QITestResult(TestCaseDetails.TestIdValues.TD_8_4_3 + " : Verify Response of ADT/6o Packet", 4);
+
+                // This call only checks that a power-transfer phase holding the injected packet
+                // exists; the phase actually graded is the one GetMaxPhaseMsgs returns.
+                QIPhaseControl QIphaseControl = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl,
+                    Phase_Type.PowerTransfer, MsgType.PTx_CPx_POW_S11_DTL, -1, MsgDecodedEnum.ADT_msgtype, false);
+
+                if (QIphaseControl != null)
+                {
+                    QIphaseControl = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper,
+                        Phase_Type.PowerTransfer, MsgType.PTx_CPx_POW_S11_DTL);
+                    testPackage.UpdateTestResult(TestResult.FWPassed);
+
+                    qITest.AddTest(testPackage);
+
+                    // The last argument 1 asks for the first injected packet in that phase.
+                    QIMsg qIPack = ObjComm.objhelper.GetExpectedPacketfromPhase(QIphaseControl,
+                        MsgType.PTx_CPx_POW_S11_DTL, 1);
+
+                    if (qIPack != null)
+                    {
+                        testPackageACK.UpdateTestResult(TestResult.FWPassed);
+                        testPackageACK.UpdateTestDesc("Tester sent ADT/6o packet at " + ModuleHelper.FormatTime(qIPack.dStartTime));
+                        ModuleHelper.Map_TestResult_Index_Timing(testPackageACK, qIPack.GlobalPktIndex, qIPack.dStartTime, qIPack.dStopTime);
+                        qITest.AddTest(testPackageACK);
+
+                        // Each attempt must match these three types in this order; the length
+                        // check below compares against this list's count.
+                        List<MsgType> msgSeq = new List<MsgType>() { MsgType.RP, MsgType.CE, MsgType.PTx_CPx_POW_S11_DTL };
+                        List<int> index = null;
+                        for (int i = 0; i < 4; i++)
+                        {
+                            // i selects which occurrence of the sequence to fetch (0 to 3), so the
+                            // four attempts are graded separately. index is filled for use in the
+                            // check below.
+                            List<QIMsg> qItem = ObjComm.objhelper.GetQImsgSequencefromList(QIphaseControl.qIMsgs, msgSeq, out index, i, true);
+                            // Fresh results are made for each attempt, so the ones built above the
+                            // loop are never added while the loop runs.
+                            testPackageResponse = new QITestResult(TestCaseDetails.TestIdValues.TD_8_4_3 + " : Verify " + ModuleHelper.nthDescription(i + 1) + " Inserted Packet sequence", 3);
+                            testPackageResult = new QITestResult(TestCaseDetails.TestIdValues.TD_8_4_3 + " : Verify Response of " + ModuleHelper.nthDescription(i + 1) + " ADT/6o Packet", 4);
+
+                            // The ?. makes a null sequence count as a mismatch, so it goes to the
+                            // failing branch without an exception.
+                            if (qItem?.Count == msgSeq.Count)
+                            {
+                                if (qItem[0].msgType == MsgType.RP)
+                                {
+                                    // The RP reason is graded first; the index check below can
+                                    // overwrite that result and description.
+                                    QIMsgElement element = ObjComm.objhelper.GetQIdecodedElement((qItem[0]).iMsgElements, MsgDecodedEnum.RP_Reason_Val);
+                                    ModuleHelper.Map_TestResult_Index_Timing(testPackageResponse, qItem[0].GlobalPktIndex, qItem[0].dStartTime, qItem[0].dStopTime);
+                                    if (element.ParamValue == 0x00)
+                                    {
+                                        testPackageResponse.UpdateTestResult(TestResult.FWPassed);
+                                        testPackageResponse.UpdateTestDesc("Tester sent RP/0 in the sequence, at " + ModuleHelper.FormatTime(qItem.First().dStartTime));
+                                    }
+                                    else
+                                    {
+                                        testPackageResponse.UpdateTestResult(TestResult.FWFailed);
+                                        testPackageResponse.UpdateTestDesc("Tester sent RP/" + element.DecodedVal + " in the sequence, at " + ModuleHelper.FormatTime(qItem.First().dStartTime));
+                                    }
+                                }
+
+                                // When index holds more than one entry, the sequence is failed;
+                                // otherwise the pass overwrites any RP reason failure set above.
+                                if (index.Count > 1)
+                                {
+                                    testPackageResponse.UpdateTestResult(TestResult.FWFailed);
+                                    testPackageResponse.UpdateTestDesc("Tester failed to send the sequence of packets i.e, RP/0 CE ADT/6o");
+                                }
+                                else
+                                {
+                                    testPackageResponse.UpdateTestResult(TestResult.FWPassed);
+                                    testPackageResponse.UpdateTestDesc("Tester sent the sequence of packets i.e, RP/0 CE ADT/6o at " + ModuleHelper.FormatTime(qItem.First().dStartTime));
+                                    ModuleHelper.Map_TestResult_Index_Timing(testPackageResponse, qItem[0].GlobalPktIndex, qItem[0].dStartTime, qItem[0].dStopTime);
+                                }
+
+                                // The response is looked up from the injected packet within the
+                                // matched sequence, not from the first packet found in the phase.
+                                QIMsg expValue = qItem.Find(x => x.msgType == MsgType.PTx_CPx_POW_S11_DTL);
+
+                                if (expValue != null)
+                                {
+
+                                    QIMsg respPacket = ObjComm.objhelper.GetQImessageResponse(QIphaseControl.qIMsgs, expValue, MsgDecodedEnum.ADT_msgtype);
+                                    if (respPacket != null)
+                                    {
+                                        // ACK or RER_Reason_9 counts as a pass. Any other type
+                                        // keeps the result as constructed, but the description and
+                                        // timing are still recorded.
+                                        if (respPacket.msgType == MsgType.ACK || respPacket.msgType == MsgType.RER_Reason_9)
+                                            testPackageResult.UpdateTestResult(TestResult.FWPassed);
+                                        else if (respPacket.msgType == MsgType.Timeout || respPacket.msgType == MsgType.NAK)
+                                            testPackageResult.UpdateTestResult(default(TestResult));
+                                        testPackageResult.UpdateTestDesc("BSUT generated " + respPacket.msgType.ToString() + " response for ADT/6o packetat at" + ModuleHelper.FormatTime(respPacket.dStartTime));
+                                        ModuleHelper.Map_TestResult_Index_Timing(testPackageResult, respPacket.GlobalPktIndex, respPacket.dStartTime, respPacket.dStopTime);
+                                    }
+                                    else
+                                    {
+                                        testPackageResult.UpdateTestResult(TestResult.FWFailed);
+                                        testPackageResult.UpdateTestDesc("No Response is observed for ADT/6o packet at " + ModuleHelper.FormatTime(expValue.dStartTime));
+                                    }
+
+                                }
+
+                            }
+                            else
+                            {
+                                // With no full sequence, both results of this attempt fail, so the
+                                // report always holds four pairs.
+                                testPackageResponse.UpdateTestResult(TestResult.FWFailed);
+                                testPackageResponse.UpdateTestDesc("Tester failed to send the sequence of packets i.e, RP/0 CE ADT/6o for " + ModuleHelper.nthDescription(i + 1) + " time.");
+                                testPackageResult.UpdateTestResult(TestResult.FWFailed);
+                            }
+
+                            qITest.AddTest(testPackageResponse);
+                            qITest.AddTest(testPackageResult);
+                        }
+
+
+                    }
+                    else
+                    {
+
+                        testPackageACK.UpdateTestResult(TestResult.FWFailed);
+
+                        testPackageACK.UpdateTestDesc("Tester unable to send ADT/6o data packet.");
+
+                        qITest.AddTest(testPackageACK);
+                    }
+                }
+                else
+                {
+                    testPackage.UpdateTestResult(TestResult.FWFailed);
+                    testPackage.UpdateTestDesc("Tester unable to send ADT/6o data packet.");
+                    qITest.AddTest(testPackage);
+                }
+            }
+            catch (Exception ex)
+            {
+                FWAppObj.FWHost.WriteToDebugLogger(default(DebugModeType), testCase.TestId + "--> ValidateTest()" + ex?.ToString());
+            }
+
+
+            return retVal;
+        }
+
+        /// <summary>
+        /// Progress prompts shown while waiting: the first element tracks CE (communication up),
+        /// the second tracks the injected packet, numbered 1 and 2.
+        /// </summary>
+        public StatusMessage AddStatusMsgs()
+        {
+            List<StatusMessageElement> statusMsglst = new List<StatusMessageElement>
+            {
+                new StatusMessageElement(MsgType.CE, false, 1, MsgDecodedEnum.ADT_msgtype)
+                {
+                    strReceivedExpData = "Tester establishes Communication with BSUT.",
+                    strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!"
+                },
+                new StatusMessageElement(MsgType.PTx_CPx_POW_S11_DTL, false, 2, MsgDecodedEnum.ADT_msgtype)
+                {
+                    strReceivedExpData = "Tester sent ADT/6o data packet.",
+                    strNotreceivedExpData = "Tester yet to send ADT/6o, please adjust the coil!"
+                }
+            };
+            return new StatusMessage(statusMsglst, 2);
+        }
+
+
+        #endregion Public methods
+    }
+}

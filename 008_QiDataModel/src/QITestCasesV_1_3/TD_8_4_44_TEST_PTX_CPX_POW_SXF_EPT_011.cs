@@ -1,0 +1,315 @@
+namespace QiDataModel.QITestCasesV_1_3
+{
+    #region USING DIRECTIVES
+
+    using System;
+    using System.Collections.Generic;
+    using System.Linq;
+
+
+    using AppFrameWork;
+    using TeldeVio;
+    using QiDataModel.QITestCases;
+    #endregion
+
+    /// <summary>
+    /// TD_8_4_44_TEST_PTX_CPX_POW_SXF_EPT_011
+    /// </summary>
+    class TD_8_4_44_TEST_PTX_CPX_POW_SXF_EPT_011 : iTestCase
+    {
+        #region PRIVATE VARIABLE.
+
+
+        private QI_TesterCommCfg m_ObjComm = null;
+        #endregion
+
+        #region  INTERFACE TO LOAD QI TEST LIB
+        public TestCaseDetails testCase
+        {
+            get { return testObj; }
+            set { testObj = value; }
+        }
+
+        public QI_TesterCommCfg ObjComm
+        {
+            get { return m_ObjComm; }
+            set { m_ObjComm = value; }
+        }
+
+        private TestCaseDetails testObj = null;
+        private List<QIvalidationhelper> _qivalidation = null;
+
+        public List<QIvalidationhelper> qIvalidationhelpers
+        {
+            get
+            {
+                return _qivalidation;
+            }
+            set
+            {
+                _qivalidation = value;
+            }
+        }
+        public TD_8_4_44_TEST_PTX_CPX_POW_SXF_EPT_011()
+        {
+            m_ObjComm = QI_TesterCommCfg.GetTesterCommCfgObject(false);
+            _qivalidation = new List<QIvalidationhelper>();
+        }
+        #endregion
+
+        public bool ExecuteTestcase()
+        {
+            bool bstatus = false;
+
+            ObjComm.Start_Service(testCase.TestId.ToString());
+
+            if (testCase.TestResultObject.m_IsSelected)
+            {
+                List<byte> lstre4g = new List<byte>();
+                // Reason code list for EPT/nfc; the end power packet must then carry code 13.
+                lstre4g = ObjComm.EnumDecodeV_1_3(AdditionalTestcasesEnum_V_1_3.EPT_NFC, -1);
+
+                // Ping is disabled, so the end of power transfer must come from the tester sending
+                // lstre4g.
+                ObjComm.StartTestCase_V_1_3(44, CoilType.Primary, SectionID.TwoPtOne, enableWaitEvent: false, PwrRequirement: true, lstEPTValues: lstre4g,
+                    IsDynamicEPT: false, samples: -1, IsConstantLimit: true, MaxPwrDistErr: 5, OnlyReset: false, IsEnablePING: false, Gpio_CollabrationVal: -1);
+
+                ObjComm.Pol_UserInteractions(TestAction.Stop, CoilType.Primary);
+
+                ObjComm.WaitFor(500);
+
+                ObjComm.Pol_UserInteractions(TestAction.Power, CoilType.Primary);
+
+                // Waits at most 60 seconds for the end power packet and shows the EPT/nfc status
+                // text.
+                ObjComm.waitforvalidMsgs_8_4_44Testcases(passthreshold: 10, waitseconds: 60, updateCounter: ObjComm.iFWmsupdateCount, statusMessage: AddStatusMsgs());
+
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.Primary));
+            }
+            ObjComm.Stop_Service(testCase.TestId.ToString());
+
+            return bstatus;
+        }
+
+        #region VALIDATE ENGINE.
+
+        public bool ValidateTest()
+        {
+            bool bstatus = false;
+
+            if (!ModuleHelper.IsManualMode)
+            {
+                if (qIvalidationhelpers.Count > 0)
+                {
+                    // Only the first capture is validated.
+                    bstatus = ValidateTest(testCase.TestResultObject, qIvalidationhelpers[0]);
+                    testCase.TestResultObject.UpdateTestResult(testCase.TestResultObject.TestResult);
+                }
+                else
+                {
+                    testCase.TestResultObject.UpdateTestResult(TestResult.ERROR);
+                    testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", -1);
+                }
+            }
+            return bstatus;
+        }
+
+
+        /// <summary>
+        /// Same three subresults as the EPT/if test; exceptions are logged and leave partial
+        /// results.
+        /// </summary>
+        public bool ValidateTest(QITestResult qITest, QIvalidationhelper qIvalidationhelper)
+        {
+            bool bstatus = false;
+
+            try
+            {
+                QITestResult qITestpktresult = new QITestResult("TD_8_4_44 : Verify EPT/nfc packet",(int)enQITestSubSectionID.OVERALL);
+                QITestResult qITestPingResult = new QITestResult("TD_8_4_44 : Measure T_nextping",(int)enQITestSubSectionID.GENERICRESULT);
+                QITestResult qITestShutdownResult = new QITestResult("TD_8_4_44 : Measure Shutdown time",(int)enQITestSubSectionID.WARNING);
+                double Tnextping = 0.0;
+
+                // get end power tranfer phase
+                QIPhaseControl phase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer, 0, 0, MsgType.END_POWER);
+
+                if (phase != null)
+                {
+                    // get last end pkt
+                    QIMsg cmphkt = phase.qIMsgs.FindAll(x => x.msgType == MsgType.END_POWER).Last();
+
+                    if (cmphkt != null)
+                    {
+
+                        QIMsgElement objmsgelemt = ObjComm.objhelper.GetQIdecodedElement(cmphkt.iMsgElements, MsgDecodedEnum.End_Power_Code);
+
+                        ModuleHelper.Map_TestResult_Index_Timing(qITestpktresult, cmphkt.GlobalPktIndex, cmphkt.dStartTime, cmphkt.dStartTime);
+
+                        // Code 13 is the only reason code accepted as EPT/nfc.
+                        if (objmsgelemt.ParamValue == 13)
+                        {
+                            qITestpktresult.UpdateTestResult(TestResult.PASS);
+                            qITestpktresult.UpdateTestDesc("Tester sent EPT/nfc data packet at " + ModuleHelper.FormatTime(cmphkt.dStartTime, Units.mSec), -1);
+
+                        }
+                        else
+                        {
+                            qITestpktresult.UpdateTestResult(TestResult.ERROR);
+                            qITestpktresult.UpdateTestDesc("Tester unable to send EPT/nfc data packet", -1);
+                        }
+
+                        qITest.AddTest(qITestpktresult);
+
+                        QIPhaseControl phase2 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.V02toVrectMin, phase.index, 0, MsgType.NONE);
+
+                        if (phase2 != null)
+                        {
+                            QIMsg qimsgShutdown = phase2.qIMsgs.Find(x => x.msgType == MsgType.CFG);
+                            // A detach phase without a CFG packet makes qimsgShutdown null and
+                            // this throws.
+                            QIMsg prevpowerststus = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.POWER_STATUS, MsgCategory.RECEIVED, 0, qimsgShutdown.iMsgInd);
+                            double result = qimsgShutdown.dStartTime;
+                            double? result2 = prevpowerststus?.dStartTime;
+
+                            // A gap over 60 s is an error; a missing power status gives null and
+                            // passes.
+                            double? Tgap2 = result - result2;
+                            double MAX_Tshutdowntime = 60;
+
+                            if (Tgap2.GetValueOrDefault() > MAX_Tshutdowntime && Tgap2 != null)
+                            {
+                                qITestShutdownResult.UpdateTestDesc("BSUT failed to detach within 1min after the start of CFG packet", -1);
+                                qITestShutdownResult.UpdateTestResult(TestResult.ERROR);
+
+                            }
+                            else
+                            {
+                                qITestShutdownResult.UpdateTestResult(TestResult.PASS);
+                                qITestShutdownResult.UpdateTestDesc("BSUT detached within 1min after the start of CFG packet.", -1);
+                            }
+
+
+                            if (prevpowerststus != null)
+                                ModuleHelper.Map_TestResult_Index_Timing(qITestShutdownResult, prevpowerststus.GlobalPktIndex, prevpowerststus.dStartTime, prevpowerststus.dStartTime);
+
+                            qITest.AddTest(qITestShutdownResult);
+                        }
+                        else
+                        {
+                            qITestShutdownResult.UpdateTestResult(TestResult.FAIL);
+                            qITestShutdownResult.UpdateTestDesc("Power transmitter failed to detach", -1);
+                            qITest.AddTest(qITestShutdownResult);
+                        }
+
+
+                        // Verify cross over voltage
+                        QIPhaseControl phasecrossover = ObjComm.objhelper.GetExpectedQIphasewithCrossOverVoltage(qIvalidationhelper.QIPhaseControl,
+                                                                                                                Phase_Type.CrossOverDetection, phase.index, 1,
+                                                                                                                MsgType.SS, 0.025, 2.8);
+
+                        if (phasecrossover != null)
+                        {
+                            // get ss pkt
+                            QIMsg cmphkt2 = ObjComm.objhelper.GetExpectedPacketfromPhase(phasecrossover, MsgType.SS, 0);
+
+                            // Example: stop at 5.000 s and SS at 5.020 s give 20 ms, below the 32
+                            // ms limit, a fail.
+                            Tnextping = cmphkt2.dStartTime - cmphkt.dStopTime;
+
+                            if (Tnextping >= 0.032)
+                                qITestPingResult.UpdateTestResult(TestResult.PASS);
+                            else
+                                qITestPingResult.UpdateTestResult(TestResult.FAIL);
+
+                            qITestPingResult.UpdateTestDesc("Measured T_nextping is " + ModuleHelper.FormatTime(Tnextping, Units.mSec) + ", Limit : >=32ms", -1);
+
+                            ModuleHelper.Map_TestResult_Index_Timing(qITestPingResult, cmphkt2.GlobalPktIndex, cmphkt2.dStartTime, cmphkt2.dStartTime);
+                        }
+                        else
+                        {
+                            if (phase2 != null)
+                            {
+                                double Tnextpinggap = -1;
+                                // Seconds from the raw timestamp, which counts in units of 1e-8 s.
+                                double RTstoptime = (double)AppFrameWork.FWAppObj.FWHost.RTDataManager.RTDataStore_Rect.Last().TimeStamp / 100000000;
+
+                                var lastasssertion = qIvalidationhelper.FWassersionMsgs.Find(x => x.testStatus == TestStatus.READY);
+
+                                if (lastasssertion != null)
+                                {
+                                    // Algebraically equal to the READY assertion start minus the
+                                    // stop of the end power packet.
+                                    Tnextpinggap = RTstoptime - (RTstoptime - lastasssertion.dStartTime) - cmphkt.dStopTime;
+                                }
+                                else
+                                {
+                                    Tnextpinggap = RTstoptime - cmphkt.dStopTime;
+                                }
+
+                                if (Tnextpinggap >= 0.032)
+                                {
+                                    qITestPingResult.UpdateTestResult(TestResult.PASS);
+                                    qITestPingResult.UpdateTestDesc("T_nextping is > 32ms",-1);
+                                }
+                                else
+                                {
+                                    qITestPingResult.UpdateTestResult(TestResult.ERROR);
+                                    qITestPingResult.UpdateTestDesc("BSUT could not enter next ping with 4V(pk-pk) after last EPT packet",-1);
+                                }
+
+                                ModuleHelper.Map_TestResult_Index_Timing(qITestPingResult, cmphkt.GlobalPktIndex, cmphkt.dStartTime, cmphkt.dStartTime);
+
+                            }
+                            else
+                            {
+                                qITestPingResult.UpdateTestResult(TestResult.FAIL);
+                                qITestPingResult.UpdateTestDesc("Power transmitter failed to detach", -1);
+                            }
+                        }
+                        qITest.AddTest(qITestPingResult);
+                    }
+                    else
+                    {
+                        qITestpktresult.UpdateTestResult(TestResult.ERROR);
+                        qITestpktresult.UpdateTestDesc("Tester unable to send End power packet, Verify the setup and re run.", -1);
+                        qITest.AddTest(qITestpktresult);
+                    }
+                }
+                else
+                {
+                    // Reported as ERROR because the tester, not the device under test, did not
+                    // produce the packet.
+                    qITestpktresult.UpdateTestDesc("Tester unable to send End power packet, Verify the setup and re run.", -1);
+                    qITestpktresult.UpdateTestResult(TestResult.ERROR);
+                    qITest.AddTest(qITestpktresult);
+
+                }
+            }
+            catch (Exception ex)
+            {
+                AppFrameWork.FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Runmode, testCase.TestId + " --> ValidateTest()" + ex);
+            }
+
+            return bstatus;
+        }
+
+
+        /// <summary>
+        /// Adding Status messages for TD_8_4_44_TEST_PTX_CPX_POW_SXF_EPT_011
+        /// </summary>
+        /// <returns></returns>
+        public StatusMessage AddStatusMsgs()
+        {
+            List<StatusMessageElement> lststatusmsgs = new List<StatusMessageElement>();
+
+            StatusMessageElement statusmes = new StatusMessageElement(MsgType.END_POWER, false, 1,
+                                                                      MsgDecodedEnum.NONE, null);
+            statusmes.strReceivedExpData = "Tester sent EPT/nfc data packet.";
+            statusmes.strNotreceivedExpData = "Tester yet to send EPT/nfc data packet, please adjust the coil!";
+            lststatusmsgs.Add(statusmes);
+
+            return new StatusMessage(lststatusmsgs, 1);
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,293 @@
+using AppFrameWork;
+using TeldeVio;
+using QiControllerLib;
+using QiDataModel.QITestCases;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace QiDataModel.QITestCasesV_1_3
+{
+    /// <summary>
+    /// Test case that loops one extended proprietary packet with the payload byte 0 (the EPT/null
+    /// variant). It then checks the packet type, the spacing between consecutive packets and how
+    /// long the station takes to cut power.
+    /// </summary>
+    class TD_8_4_4_TEST_PTX_CPX_POW_S11_EPT_001 : iTestCase
+    {
+        private QI_TesterCommCfg m_ObjComm = null;
+
+        public TD_8_4_4_TEST_PTX_CPX_POW_S11_EPT_001()
+        {
+            // The comm object is shared, and this is the one the test drives. The setter below can
+            // replace it before ExecuteTestcase runs.
+            m_ObjComm = QI_TesterCommCfg.GetTesterCommCfgObject(false);
+
+            _qivalidation = new List<QIvalidationhelper>();
+        }
+
+        private TestCaseDetails testObj = null;
+
+        /// <summary>
+        /// Retrieves or sets TestCase Details
+        /// </summary>
+        public TestCaseDetails testCase
+        { get { return testObj; } set { testObj = value; } }
+
+        /// <summary>
+        /// Retrieves or Sets TelroTra object
+        /// </summary>
+        public QI_TesterCommCfg ObjComm
+        {
+            get
+            {
+                return m_ObjComm;
+            }
+            set
+            {
+                m_ObjComm = value;
+            }
+        }
+
+        private List<QIvalidationhelper> _qivalidation = null;
+
+        /// <summary>
+        /// Retrieves or Sets QIvalidationhelper 
+        /// </summary>
+        public List<QIvalidationhelper> qIvalidationhelpers { get { return _qivalidation; } set { _qivalidation = value; } }
+
+        /// <summary>
+        /// Executes Testcase
+        /// </summary>
+        /// <returns></returns>
+        public bool ExecuteTestcase()
+        {
+            bool m_bRetFlag = false;
+
+            // Start_Service is paired with Stop_Service at the end of this method, and both run
+            // whether or not the case is selected.
+            ObjComm.Start_Service(testCase.TestId, null, false, 95);
+
+            if (testCase.TestResultObject.m_IsSelected)
+            {
+                List<QiPacket> packets = new List<QiPacket>();
+
+                QiPacket p1 = new QiPacket(5.0, (byte)0, (byte)(Header_Types.ext_proprietary), 0x00, false, false);
+                // The payload byte 0 selects EPT/null. ValidateTest expects EPP_header.NULL to
+                // match it.
+                p1.payload = new List<byte>() { (byte)0 };
+                p1.PreambleCount = 0;
+                packets.Add(p1);
+
+                ObjComm.objTester.ClearPrevTestCase();
+                // The loop is set up before StartTestCase_V_1_3, so the packet is already queued
+                // when the operator places the coil.
+                ObjComm.objTester.LoopPacketwithTimer(false, default(ModeFieldValues), packets);
+
+                ObjComm.StartTestCase_V_1_3(51, AppFrameWork.CoilType.WPC, SectionID.Section_10, false, false, null, false, -1, true, 0, false, false, -1);
+                // The operator removes and then replaces the coil, which forces a fresh power
+                // transfer for the capture.
+                ObjComm.Pol_UserInteractions(TestAction.Remove_Coil, AppFrameWork.CoilType.WPC, true, true);
+                ObjComm.WaitFor(500);
+                ObjComm.Pol_UserInteractions(TestAction.Place_Coil_BSUT, AppFrameWork.CoilType.WPC, true, true);
+                // Waits up to one minute for the FSK ACK and the two ext_proprietary packets
+                // listed in AddStatusMsgs.
+                ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, AppFrameWork.CoilType.WPC));
+            }
+            ObjComm.Stop_Service(testCase.TestId, null, false);
+
+            return m_bRetFlag;
+        }
+
+        /// <summary>
+        /// Validates Testcase
+        /// </summary>
+        /// <returns></returns>
+        public bool ValidateTest()
+        {
+            bool m_bRetFlag = false;
+
+            // In manual mode no automatic verdict is written, and the method returns false.
+            if (!ModuleHelper.IsManualMode)
+            {
+                if (qIvalidationhelpers.Count > 0)
+                {
+                    m_bRetFlag = ValidateTest(testCase.TestResultObject, qIvalidationhelpers[0]);
+
+                    testCase.TestResultObject.UpdateTestResult(testCase.TestResultObject.TestResult);
+                }
+                else
+                {
+                    // With no capture, the case is marked Invalid instead of failed.
+                    testCase.TestResultObject.UpdateTestResult(TestResult.Invalid);
+                    testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", -1);
+                }
+            }
+            return m_bRetFlag;
+        }
+
+        /// <summary>
+        /// Validates Testcase
+        /// </summary>
+        /// <param name="qITest">QITestResult</param>
+        /// <param name="qIvalidationhelper">QIvalidationhelper</param>
+        /// <returns></returns>
+        public bool ValidateTest(QITestResult qITest, QIvalidationhelper qIvalidationhelper)
+        {
+            bool m_bRetFlag = false;
+
+            try
+            {
+
+                QITestResult m_EPT_null_test = new QITestResult("TD_8_4_4 : Verify EPT/null packet", 1);
+                QITestResult m_EPT_t_terminate_test = new QITestResult("TD_8_4_4 : Verify T-terminate", 2);
+                QITestResult m_EPT_Timing_test = new QITestResult("TD_8_4_4 : Measure timing of EPT/null packet", 3);
+
+                double prevsampletime = 0.00f;
+
+                // Looks for the FOD verification phase that holds the ext_proprietary exchange. If
+                // it is absent, every later check is skipped.
+                QIPhaseControl EPT = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.FODVerification, 0, 5, MsgType.ext_proprietary);
+
+                if (EPT != null)
+                {
+                    // An FSK ACK must be present before the packet type is judged.
+                    QIMsg answertoctrlsignalpacket = ObjComm.objhelper.GetExpectedPacketfromPhase(EPT, MsgType.FSK_ACK, 1);
+                    if (answertoctrlsignalpacket != null)
+                    {
+                        QIMsg ExtProprietaryPacket = ObjComm.objhelper.GetExpectedPacketfromPhase(EPT, MsgType.ext_proprietary, 0);
+                        if (ExtProprietaryPacket != null)
+                        {
+                            QIMsgElement qIMsgElement_ExtProp = ObjComm.objhelper.GetQIdecodedElement(ExtProprietaryPacket.iMsgElements, MsgDecodedEnum.EPP_header);
+
+                            ModuleHelper.Map_TestResult_Index_Timing(m_EPT_null_test, ExtProprietaryPacket.GlobalPktIndex, ExtProprietaryPacket.dStartTime, ExtProprietaryPacket.dStopTime);
+
+                            // The decoded EPP header must equal NULL to match the payload byte 0.
+                            if (qIMsgElement_ExtProp.ParamValue == (int)EPP_header.NULL)
+                            {
+                                m_EPT_null_test.UpdateTestResult(TestResult.Pass);
+                                m_EPT_null_test.UpdateTestDesc("Tester sent EPT/null data packet at " + ModuleHelper.FormatTime(ExtProprietaryPacket.dStartTime, Units.Time), -1);
+                            }
+                            else
+                            {
+                                m_EPT_null_test.UpdateTestResult(TestResult.Invalid);
+                                m_EPT_null_test.UpdateTestDesc("Tester unable to send EPT/null data packet at " + ModuleHelper.FormatTime(ExtProprietaryPacket.dStartTime, Units.Time), -1);
+                            }
+                            qITest.AddTest(m_EPT_null_test);
+
+                            // This collects every ext_proprietary packet in the phase, in capture
+                            // order. The last one becomes the reference for T-terminate.
+                            List<QIMsg> EPTpackets3_consecutive = EPT.qIMsgs.FindAll(x => x.msgType == MsgType.ext_proprietary);
+                            if (EPTpackets3_consecutive.Count > 0)
+                                ExtProprietaryPacket = EPTpackets3_consecutive.Last();
+                            else
+                                ExtProprietaryPacket = null;
+
+                            m_EPT_Timing_test.UpdateTestDesc("Tester sent " + EPTpackets3_consecutive.Count.ToString() + " consecutive EPT packets.", -1);
+                            // Checks the gap between each pair of consecutive packets against the
+                            // limits 5000.00 and 3000.00. Here the first packet is mapped after
+                            // this check instead of before it.
+                            ObjComm.objhelper.ValidateConsecutivePacketTiming(m_EPT_Timing_test, EPTpackets3_consecutive, 5000.00, 3000.00);
+                            ModuleHelper.Map_TestResult_Index_Timing(m_EPT_Timing_test, EPTpackets3_consecutive.First().GlobalPktIndex, EPTpackets3_consecutive.First().dStartTime, EPTpackets3_consecutive.First().dStopTime);
+                            qITest.AddTest(m_EPT_Timing_test);
+
+
+                            // Searches for the Phase Three ID07 message after the EPT phase, which
+                            // marks the point where the station ends power.
+                            QIPhaseControl curQIPhase_ID070007 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PhaseThree, EPT.index, 1, MsgType.ID07_Expected);
+                            if (curQIPhase_ID070007 != null)
+                            {
+                                QIMsg ID07Expectedmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(curQIPhase_ID070007, MsgType.ID07_Actual, 1);
+                                // T-terminate is measured from the last EPT packet to the ID07
+                                // message.
+                                ObjComm.objhelper.GetT_terminate(m_EPT_t_terminate_test, ID07Expectedmsg, ExtProprietaryPacket);
+                                QIMsg prevmsgBackpowerAction = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.ID16_Actual, MsgCategory.CommunicationsMessage, 0, ID07Expectedmsg.iMsgInd);
+
+                                double timeid070007 = ID07Expectedmsg.dStartTime;
+                                double? timeprevbackpower = prevmsgBackpowerAction?.dStartTime;
+
+                                // If no earlier ID16 message is found, diff is null, the
+                                // comparison is false, and the result is left to GetT_terminate.
+                                // Example: an ID07 message at 75.0 and an ID16 message at 10.0
+                                // give a diff of 65, which is over 60, so the result becomes
+                                // Invalid.
+                                double? diff = timeid070007 - timeprevbackpower;
+                                double expected = 60.00;
+
+                                if (diff > expected)
+                                {
+                                    m_EPT_t_terminate_test.UpdateTestDesc("BSUT failed to detach within 1min after the start of CFG packet", -1);
+                                    m_EPT_t_terminate_test.UpdateTestResult(TestResult.Invalid);
+                                    if (prevmsgBackpowerAction != null)
+                                        ModuleHelper.Map_TestResult_Index_Timing(m_EPT_t_terminate_test, ID07Expectedmsg.GlobalPktIndex, ID07Expectedmsg.dStartTime, prevmsgBackpowerAction.dStartTime);
+                                }
+
+                                qITest.AddTest(m_EPT_t_terminate_test);
+                            }
+                            else
+                            {
+                                // With no ID07 phase, the station never cut power, so T-terminate
+                                // is Invalid.
+                                m_EPT_t_terminate_test.UpdateTestDesc("BSUT didn't removed power signal", -1);
+                                m_EPT_t_terminate_test.UpdateTestResult(TestResult.Invalid);
+                                qITest.AddTest(m_EPT_t_terminate_test);
+
+                            }
+                        }
+                        else
+                        {
+                            m_EPT_null_test.UpdateTestResult(TestResult.Invalid);
+                            m_EPT_null_test.UpdateTestDesc("Tester unable to send EPT packets,Verify the setup and re run", -1);
+                            qITest.AddTest(m_EPT_null_test);
+                        }
+                    }
+                    else
+                    {
+                        m_EPT_null_test.UpdateTestDesc("Tester unable to send EPT packets,Verify the setup and re run", -1);
+                        m_EPT_null_test.UpdateTestResult(TestResult.Invalid);
+                        qITest.AddTest(m_EPT_null_test);
+                    }
+
+                }
+                else
+                {
+                    m_EPT_null_test.UpdateTestDesc("Tester unable to send EPT packets , verify the setup and re run", -1);
+                    m_EPT_null_test.UpdateTestResult(TestResult.Invalid);
+                    qITest.AddTest(m_EPT_null_test);
+                }
+
+
+            }
+            catch (Exception ex)
+            {
+
+                // Any exception is only logged, and the sub-tests added so far stay in qITest.
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> " + "ValidateTest()" + ex?.ToString());
+            }
+
+            return m_bRetFlag;
+        }
+
+        /// <summary>
+        /// These are the messages waitforvalidMsgs waits on: one FSK ACK, then two ext_proprietary
+        /// packets. Each has a prompt for when it is still missing.
+        /// </summary>
+        public StatusMessage AddStatusMsgs()
+        {
+            List<StatusMessageElement> expMessages3 = new List<StatusMessageElement>();
+
+            StatusMessageElement expMesg15 = new StatusMessageElement(MsgType.FSK_ACK, negative: false, 1, MsgDecodedEnum.FSKAckSignalFrequency);
+            expMesg15.strReceivedExpData = "Tester establishes Communication with BSUT.";
+            expMesg15.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
+            expMessages3.Add(expMesg15);
+
+            StatusMessageElement expMesg14 = new StatusMessageElement(MsgType.ext_proprietary, negative: false, 2);
+            expMesg14.strReceivedExpData = "Tester sent EPT/null data packet.";
+            expMesg14.strNotreceivedExpData = "Tester yet to send EPT/null, please adjust the coil!";
+            expMessages3.Add(expMesg14);
+
+            return new StatusMessage(expMessages3, 2);
+        }
+    }
+}

@@ -1,0 +1,263 @@
+#region Using Directives
+
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml.Serialization;
+using System.Windows.Forms;
+using QiDataModel.Reports;
+using QiDataModel.QITestCases;
+using TeldeVio;
+using AppFrameWork;
+
+#endregion
+
+namespace QiDataModel.QITestCasesV_1_3
+{
+    /// <summary>
+    /// Same procedure as the ADT/4o case, but it sends and checks ADT/5e packets instead.
+    /// </summary>
+    class TD_8_4_5_TEST_PTX_CPX_POW_S11_ILL_023 : iTestCase
+    {
+
+        #region member fields
+
+        public TestCaseDetails testCase
+        {
+            get { return testObj; }
+            set { this.testObj = value; }
+        }
+        public QI_TesterCommCfg ObjComm
+        {
+            get { return m_ObjComm; }
+            set { this.m_ObjComm = value; }
+        }
+
+        public List<QIvalidationhelper> qIvalidationhelpers
+        {
+            get { return _qivalidation; }
+            set { _qivalidation = value; }
+        }
+
+        private QI_TesterCommCfg m_ObjComm = null;
+        private TestCaseDetails testObj = null;
+        private List<QIvalidationhelper> _qivalidation = null;
+        #endregion
+
+        public TD_8_4_5_TEST_PTX_CPX_POW_S11_ILL_023()
+        {
+            m_ObjComm = QI_TesterCommCfg.GetTesterCommCfgObject();
+            _qivalidation = new List<QIvalidationhelper>();
+           
+        }
+
+        public bool ExecuteTestcase()
+        {
+            bool flag_return = false;
+            ObjComm.Start_Service(testCase.TestId);
+
+            if(testCase.TestResultObject.m_IsSelected)
+            {
+                // update packets
+                List<QiPacket> lstout = new List<QiPacket>();
+                // Single looping packet with header 0x56. The payload comes from the helper for
+                // the same header, and random payload bytes are enabled.
+                QiPacket pkt = new QiPacket(5, 0x00, 0x56, 0x00, false, false);
+                pkt.payload = new List<byte>();
+                pkt.payload.AddRange(ObjComm.objhelper.UpdatePayload(0x56));
+                pkt.PreambleCount = 0;
+                pkt.enableRandomPayload = true;
+                lstout.Add(pkt);
+                // Clears the previous test case so that only this ADT/5e loop gets transmitted.
+                ObjComm.objTester.ClearPrevTestCase();
+                ObjComm.objTester.LoopPacketwithTimer(false, ModeFieldValues.NONE, lstout);
+
+                ObjComm.StartTestCase_V_1_3(51, CoilType.Power_Transmitter, SectionID.PTx_ECCompatibilityTest_S11);
+                // Start the experiment 
+                ObjComm.Pol_UserInteractions(TestAction.StartExperiment, CoilType.Power_Transmitter);
+                ObjComm.WaitFor(500);
+                ObjComm.Pol_UserInteractions(TestAction.StopExperiment, CoilType.Power_Transmitter);
+                // Waits until CE and ADT/5e both appear, or until the three-minute delay runs out.
+                ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._3_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
+                // ValidateTest reads only the first entry of this list.
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs()));
+                
+            }
+            ObjComm.Stop_Service(testCase.TestId);
+            // Always returns false. The outcome is recorded in TestResultObject instead.
+            return flag_return;
+        }
+        public bool ValidateTest()
+        {
+            bool flag_return = false;
+            // Validation is skipped entirely in manual mode.
+            if (!ModuleHelper.IsManualMode)
+            {
+                if (qIvalidationhelpers.Count > 0)
+                {
+                    flag_return = ValidateTest(testCase.TestResultObject, qIvalidationhelpers[0]);
+                    testCase.TestResultObject.UpdateTestResult(testCase.TestResultObject.TestResult);
+                }
+                else
+                {
+                    testCase.TestResultObject.UpdateTestResult(TestResult.Fail);
+                    testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", -1);
+                }
+            }
+            return flag_return;
+        }
+        public bool ValidateTest(QITestResult qITest, QIvalidationhelper qIvalidationhelper)
+        {
+
+            /*Test Steps 
+             1. Coil B removed from testing proximity.
+             2. Coil A places and centers on coil B on interface surface.
+             3.Coil A receives Identification and Configuration packet from coil B. Wait 5s after receiving Configuration packet from coil B.
+             4.Coil A transmits Control Error Packet for the following conditions: ADT/5e
+                 *a.Repeat for 5s
+             */
+            bool flag_return = false;
+            try
+            {
+
+                QITestResult CE_PKT_TR = new QITestResult("TD_8_4_5 : Verify Control Error packet", 1);
+                QITestResult AP_PKT_TR = new QITestResult("TD_8_4_5 : Verify ADT/5e packet", 2);
+                QITestResult T_terminate_TR = new QITestResult("TD_8_4_5 : Verify T-terminate", 3);
+
+
+                QIPhaseControl _PowerTransfer;
+
+                // Looks for a Power Transfer phase from index 0 with a limit of 20. When none is
+                // found, only a failed CE item is recorded.
+                _PowerTransfer = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer, 0, 20);
+                if (_PowerTransfer != null)
+                {
+                    QIMsg CE = ObjComm.objhelper.GetExpectedPacketfromPhase(_PowerTransfer, MsgType.CE, 1);
+                    if (CE != null)
+                    {
+                        ModuleHelper.Map_TestResult_Index_Timing(CE_PKT_TR, CE.GlobalPktIndex, CE.dStartTime, CE.dStartTime);
+                        CE_PKT_TR.UpdateTestResult(TestResult.Pass);
+
+                        qITest.AddTest(CE_PKT_TR);
+                        QIMsg Illegal_pkt = ObjComm.objhelper.GetExpectedPacketfromPhase(_PowerTransfer, MsgType.ADTFor5e, 1);
+                        if (Illegal_pkt != null)
+                        {
+                            ModuleHelper.Map_TestResult_Index_Timing(AP_PKT_TR, Illegal_pkt.GlobalPktIndex, Illegal_pkt.dStartTime, Illegal_pkt.dStartTime);
+                            // The first ADT/5e must start after CE + 2 and before CE + 8, with
+                            // both bounds exclusive. For example, with CE at 50, a start of 52
+                            // fails and 53 passes.
+                            if (Illegal_pkt.dStartTime < CE.dStartTime + 8 && Illegal_pkt.dStartTime > CE.dStartTime + 2)
+                                AP_PKT_TR.UpdateTestResult(TestResult.Pass);
+                            else
+                                AP_PKT_TR.UpdateTestResult(TestResult.Fail);
+
+                            AP_PKT_TR.UpdateTestDesc("Tester sent ADT/5e packet at " + ModuleHelper.FormatTime(Illegal_pkt.dStartTime, Units.mSec) + " Limits[ " + ModuleHelper.FormatTime(CE.dStartTime + 2, Units.mSec) + "~" + ModuleHelper.FormatTime(CE.dStartTime + 8, Units.mSec) + " ]", -1);
+
+                            // Every ADT/5e in the phase is counted. The last one anchors the TSTR
+                            // search and the T-terminate measurement.
+                            List<QIMsg> msgpackets = _PowerTransfer.qIMsgs.FindAll(x => x.msgType == MsgType.ADTFor5e);
+                            if (msgpackets.Count > 0)
+                                Illegal_pkt = msgpackets.Last();
+                            else
+                                Illegal_pkt = null;
+                            AP_PKT_TR.UpdateTestDesc("Tester sent " + msgpackets.Count + " consecutive ADT/5e packets.", -1);
+                            // Check for AP timing with first and last packets and verify with list of ADT/5e packets
+                            ObjComm.objhelper.ValidateConsecutivePacketTiming(AP_PKT_TR, msgpackets, 5 * 1000, 3 * 1000);
+                            qITest.AddTest(AP_PKT_TR);
+
+
+                            // Searches the full capture for the first TSTR after the last ADT/5e,
+                            // across phase boundaries.
+                            QIMsg T_terminate = qIvalidationhelper.qIMsgs.Find(x => (UInt16)x.msgType == (UInt16)MsgDecodedEnum.TSTR && x.dStartTime > Illegal_pkt.dStartTime);
+                            if (T_terminate != null)
+                            {
+                                ObjComm.objhelper.GetT_terminate(T_terminate_TR, T_terminate, Illegal_pkt);
+                                /// T_Term time Validation ///
+                                QIMsg PreviousMsg = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.CFG, MsgCategory.Receive, 0, T_terminate.iMsgInd);
+
+                                // Uses the most recent received CFG before the TSTR. When there is
+                                // none, the nullable difference makes this check pass silently.
+                                if ((T_terminate.dStartTime - PreviousMsg?.dStartTime) > 60)
+                                {
+                                    T_terminate_TR.UpdateTestDesc("BSUT failed to detach within 1min after the start of CFG packet", -1);
+                                    T_terminate_TR.UpdateTestResult(TestResult.Fail);
+                                }
+
+                                qITest.AddTest(T_terminate_TR);
+                            }
+                            else
+                            {
+                                // Without a later TSTR, the transmitter is treated as never
+                                // removing power.
+                                T_terminate_TR.UpdateTestDesc("BSUT didn't removed power signal", -1);
+                                T_terminate_TR.UpdateTestResult(TestResult.Fail);
+                                qITest.AddTest(T_terminate_TR);
+                            }
+                        }
+                        else
+                        {
+                            // When no ADT/5e was decoded, the phase's final message stands in for
+                            // the CE reference.
+                            CE = _PowerTransfer.qIMsgs.Last();
+                            QIPhaseControl PTA;
+                            // The Error Recovery phase is searched from the Power Transfer index
+                            // onward, with a limit of 1.
+                            PTA = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Error_Recovery, _PowerTransfer.index, 1);
+                            if (PTA != null)
+                            {
+                                QIMsg T_terminate = ObjComm.objhelper.GetExpectedPacketfromPhase(PTA, MsgType.TSTR, 1);
+
+                                // Passes the expected ADT/5e length so the termination check can
+                                // account for the undecoded packet's duration.
+                                ObjComm.objhelper.ValidateIllegalPacketsTermination_PT(T_terminate_TR, CE, T_terminate, EnumHelper.GetMsgLengthfromEnum(MsgType.ADTFor5e));
+                            }
+                            else
+                            {
+                                T_terminate_TR.UpdateTestDesc("BSUT didn't removed power signal", -1);
+                                T_terminate_TR.UpdateTestResult(TestResult.Fail);
+                            }
+                            qITest.AddTest(T_terminate_TR);
+                        }
+                    }
+                    else
+                    {
+                        CE_PKT_TR.UpdateTestDesc("Tester unable to send CE packets with ADT/5e,Verify the setup and re run", -1);
+                        CE_PKT_TR.UpdateTestResult(TestResult.Fail);
+                        qITest.AddTest(CE_PKT_TR);
+                    }
+                }
+                else
+                {
+                    CE_PKT_TR.UpdateTestDesc("BSUT could not enter into Power Transfer phase with ADT/5e,Verify the setup and re run", -1);
+                    CE_PKT_TR.UpdateTestResult(TestResult.Fail);
+                    qITest.AddTest(CE_PKT_TR);
+                }
+            }
+            catch (Exception ex)
+            {
+                // Exceptions are logged only. Results added before the failure remain, and false
+                // is returned.
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + "--> ValidateTest()" + ex);
+            }
+            return flag_return;
+        }
+
+        /// <summary>
+        /// Two status items are shown during capture: CE first, then ADT/5e.
+        /// </summary>
+        public StatusMessage AddStatusMsgs()
+        {
+            List<StatusMessageElement> statuslist = new List<StatusMessageElement>();
+            StatusMessageElement Statusbox1 = new StatusMessageElement(MsgType.CE, false, 1);
+            Statusbox1.strReceivedExpData = "Tester establishes Communication with BSUT.";
+            Statusbox1.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
+            statuslist.Add(Statusbox1);
+            StatusMessageElement Statusbox2 = new StatusMessageElement(MsgType.ADTFor5e, false, 2);
+            Statusbox2.strReceivedExpData = "Tester sent ADT/5e data packet.";
+            Statusbox2.strNotreceivedExpData = "Tester yet to send ADT/5e data packet, please adjust the coil!";
+            statuslist.Add(Statusbox2);
+            return new StatusMessage(statuslist, statuslist.Count);
+        }
+
+    }
+}

@@ -1,0 +1,10 @@
+using AppFrameWork;
+using TeldeVio;
+using static AppFrameWork.IDS;
+
+namespace QiDataModel
+{
+    public partial class QI_Helper
+    {
+    }
+}
