@@ -1,0 +1,7 @@
+namespace RunScripts
+{
+    public static class Program
+    {
+        public static void Main() => new DebugValueUpdate().Run();
+    }
+}
