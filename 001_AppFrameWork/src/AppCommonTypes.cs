@@ -249,7 +249,7 @@ namespace AppFrameWork
         QI_V1_3_EPP5 = 4,
         [Description("Qi-V1.3_EPP")]
         QI_V1_3_EPP = 5,
-        NONE = 6
-
+        NONE = 6,
+        C2_IC_UNKNOWN = 7
     }
 }

@@ -3,7 +3,6 @@ using System.Globalization;
 using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using Microsoft.Win32;
-using AppDataProcessing.L08SubFrameWork;
 
 namespace AppFrameWork
 {

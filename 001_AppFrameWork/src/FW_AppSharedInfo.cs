@@ -1,4 +1,3 @@
-using DevComponents.DotNetBar;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -188,7 +187,7 @@ namespace AppFrameWork
                                 if (_mProperties.ContainsKey(key))
                                     UpdateProperty(key, enumvalue);
                                 else
-                                    AddProperty(key, appprop[key].PropertyValue, enumvalue, enumvalue);
+                                    AddProperty(key, appprop[key].ValueDataType, enumvalue, enumvalue);
                             }
                             else
                             {

@@ -1,6 +1,4 @@
 using AppFrameWork;
-using DevComponents.DotNetBar;
-using FWExtension;
 using Newtonsoft.Json;
 
 using System;

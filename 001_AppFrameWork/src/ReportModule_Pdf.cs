@@ -1,12 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using MigraDoc.DocumentObjectModel;
-using MigraDoc.DocumentObjectModel.Tables;
-using MigraDoc.DocumentObjectModel.Shapes;
-using MigraDoc.Rendering;
-using PdfSharp.Drawing;
-using PdfSharp.Pdf;
+using MigraDocCore.DocumentObjectModel;
+using MigraDocCore.DocumentObjectModel.Tables;
+using MigraDocCore.DocumentObjectModel.Shapes;
+using MigraDocCore.Rendering;
+using PdfSharpCore.Drawing;
+using PdfSharpCore.Pdf;
+using MigraDocCore.DocumentObjectModel.MigraDoc.DocumentObjectModel.Shapes;
+using PdfSharpCore.Utils;
+using SixLabors.ImageSharp.PixelFormats;
 using System.Reflection;
 using System.Resources;
 using System.IO;
@@ -72,9 +75,15 @@ namespace AppFrameWork
         /// <summary>
         /// Constructor will intialise PDF document to store test results  
         /// </summary>
-        public  ReportModule_PDF(Host host,MigraDoc.DocumentObjectModel.Orientation pageOrientation = MigraDoc.DocumentObjectModel.Orientation.Portrait)
+        public  ReportModule_PDF(Host host,MigraDocCore.DocumentObjectModel.Orientation pageOrientation = MigraDocCore.DocumentObjectModel.Orientation.Portrait)
         {
             m_Host = host;
+            // MigraDocCore loads images through ImageSource; it is given the ImageSharp loader once,
+            if (ImageSource.ImageSourceImpl == null)
+                ImageSource.ImageSourceImpl = new ImageSharpImageSource<Rgba32>();
+            // and the font families the report names are resolved by ReportFontResolver.
+            if (!(PdfSharpCore.Fonts.GlobalFontSettings.FontResolver is ReportFontResolver))
+                PdfSharpCore.Fonts.GlobalFontSettings.FontResolver = new ReportFontResolver();
             m_PdfDoc = new Document();
             m_DocSection = m_PdfDoc.AddSection();
             m_TextFont = "Arial";
@@ -83,7 +92,7 @@ namespace AppFrameWork
             m_FontSize_SubTitle = 13;
             m_FontSize_TableHead = 12;
             m_FontSize_Text = 11;
-            if (pageOrientation == MigraDoc.DocumentObjectModel.Orientation.Portrait)
+            if (pageOrientation == MigraDocCore.DocumentObjectModel.Orientation.Portrait)
             {
                 A4_WIDTH *= 0.8;
                 A4_HEIGHT *= 0.95;
@@ -183,7 +192,7 @@ namespace AppFrameWork
 
 
 
-        public bool Add_ParameterValuePair(string parameter, string value, MigraDoc.DocumentObjectModel.Color colour)
+        public bool Add_ParameterValuePair(string parameter, string value, MigraDocCore.DocumentObjectModel.Color colour)
         {
             bool success = true;
             try
@@ -218,7 +227,7 @@ namespace AppFrameWork
             return success;
         }
 
-        public bool Add_ParameterValuePairNOk9(string parameter, string value, MigraDoc.DocumentObjectModel.Color colour)
+        public bool Add_ParameterValuePairNOk9(string parameter, string value, MigraDocCore.DocumentObjectModel.Color colour)
         {
             bool success = true;
             try
@@ -255,7 +264,7 @@ namespace AppFrameWork
         // SingleLineTable  ////////////////////////////////////
         //  value - text to add, one row per line
         //  colour
-        public bool Add_SingleLineTable(string value, MigraDoc.DocumentObjectModel.Color colour, string resultOfTest = "", int TextSize = 11, bool divline = false)
+        public bool Add_SingleLineTable(string value, MigraDocCore.DocumentObjectModel.Color colour, string resultOfTest = "", int TextSize = 11, bool divline = false)
         {
             bool retVal = true;
             try
@@ -392,7 +401,7 @@ namespace AppFrameWork
                 // than as a failure.
                 if (System.IO.File.Exists(objImage.ImagePath))
                 {
-                    Image image = row1.Cells[0].AddImage(objImage.ImagePath);
+                    Image image = row1.Cells[0].AddImage(ImageSource.FromFile(objImage.ImagePath));
                     row1.Cells[0].VerticalAlignment = VerticalAlignment.Center;
                     row1.Cells[0].Format.Alignment = ParagraphAlignment.Left;
 
@@ -474,7 +483,7 @@ namespace AppFrameWork
             {
                 // The left logo is fixed at 30 pt high. Its width is the 20 % side column less
                 // 39.75 pt. A missing file just leaves the cell empty.
-                Image image = row.Cells[0].AddImage(headerInfo.ImagePathLeft);
+                Image image = row.Cells[0].AddImage(ImageSource.FromFile(headerInfo.ImagePathLeft));
                 row.Cells[0].VerticalAlignment = VerticalAlignment.Top;
                 row.Cells[0].Format.Alignment = ParagraphAlignment.Left;
                 image.Width = (Unit)(ColumnWidth - 39.75);
@@ -489,7 +498,7 @@ namespace AppFrameWork
 
             if (System.IO.File.Exists(headerInfo.ImagePathRight))
             {
-                Image image = row.Cells[2].AddImage(headerInfo.ImagePathRight);
+                Image image = row.Cells[2].AddImage(ImageSource.FromFile(headerInfo.ImagePathRight));
                 row.Cells[2].Format.Alignment = ParagraphAlignment.Center;
                 row.Cells[2].VerticalAlignment = VerticalAlignment.Center;
                 image.Width = (Unit)(ColumnWidth - 5);
@@ -651,7 +660,7 @@ namespace AppFrameWork
                     if (bLeftDummyRows)
                         cellCount++;
                     List<string> rowData = tableContent[iCnt];
-                    int dataSize = rowData.Count; MigraDoc.DocumentObjectModel.Color rowColor = Colors.Black;
+                    int dataSize = rowData.Count; MigraDocCore.DocumentObjectModel.Color rowColor = Colors.Black;
                     // With isColorColumnAdded, a row with more than two entries treats its last
                     // entry as a flag and does not print it. A flag of "1" colours the row red.
                     // Rows with two or fewer entries print every entry, in black.
@@ -678,7 +687,7 @@ namespace AppFrameWork
                         if (tableInfo != null)
                             if (iCnt != tableContent.Count - 1)
                             {
-                                row.Cells[cellCount].Borders.Bottom.Visible = tableInfo.row.Borders.Visible;
+                                row.Cells[cellCount].Borders.Bottom.Visible = tableInfo.row.Borders.Bottom.Visible;
                             }
                         row.Format.Font.Color = rowColor;
                     }

@@ -1,0 +1,152 @@
+using System;
+using System.Collections;
+using System.IO;
+using AppFrameWork;
+using Xunit;
+
+namespace Tests
+{
+    public class P001Tests
+    {
+        private static string NewTempFolder()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "P001_" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            return folder + Path.DirectorySeparatorChar;
+        }
+
+        private static Host GetHost()
+        {
+            if (FWAppObj.FWHost == null)
+                FWAppObj.FWHost = new Host();
+            return FWAppObj.FWHost;
+        }
+
+        [Fact]
+        public void PropertyBagSavesAndLoadsItsJsonFile()
+        {
+            // The bag's tables are static and a new Host resets them: the Host is made first.
+            GetHost();
+            string folder = NewTempFolder();
+            PropertyBag bag = new PropertyBag(folder);
+            bag._LoadProperyFile();
+            bag.AddProperty(PropertyItem.RG_Manufacturer, typeof(string), "ACME", "");
+            bag.AddProperty(PropertyItem.WRITE_TIME_DELAY, typeof(int), 250, 0);
+            bag.AddProperty(PropertyItem.TC_QI_Configuration, typeof(DutProfile), DutProfile.EPP, DutProfile.BPP);
+            bag.UpdateProperty(PropertyItem.WRITE_TIME_DELAY, 300);
+
+            PropertyBag reloaded = new PropertyBag(folder);
+            reloaded.AddProperty(PropertyItem.TC_QI_Configuration, typeof(DutProfile), DutProfile.BPP, DutProfile.BPP);
+            reloaded._LoadProperyFile();
+
+            Assert.Equal("ACME", reloaded.GetPropertyValue(PropertyItem.RG_Manufacturer));
+            Assert.Equal(300, reloaded.GetPropertyValue(PropertyItem.WRITE_TIME_DELAY));
+            Assert.Equal(DutProfile.EPP, reloaded.GetPropertyValue(PropertyItem.TC_QI_Configuration));
+        }
+
+        [Fact]
+        public void UpdatingAPropertyWithAnotherTypeIsRefused()
+        {
+            GetHost();
+            PropertyBag bag = new PropertyBag(NewTempFolder());
+            bag._LoadProperyFile();
+            bag.AddProperty(PropertyItem.READ_TIME_DELAY, typeof(double), 1.5, 0.0);
+
+            Assert.Throws<Exception>(() => bag.UpdateProperty(PropertyItem.READ_TIME_DELAY, 2));
+            Assert.Throws<Exception>(() => bag.GetPropertyValue(PropertyItem.RG_Remarks));
+        }
+
+        [Fact]
+        public void EnumHelperReadsTheCoilAttributes()
+        {
+            Assert.Equal("12", EnumHelper.GetCoilVoltageFromEnum(CoilType.TPR_MP1B));
+            Assert.Equal("60ohms", EnumHelper.GetCoilModulationFromEnum(CoilType.TPR_MP1B));
+            Assert.Equal("96", EnumHelper.GetCoilLoadFromEnum(CoilType.TPR_MP1B));
+            Assert.Equal("9.6", EnumHelper.GetPTPhaseLoadFromEnum(CoilType.TPR_MP1B));
+            Assert.Equal("150:175", EnumHelper.GetRpOffsetFromEnum(CoilType.TPR_1F));
+            // An alias reads the attributes of the member it names; a coil without them gives null.
+            Assert.Equal("5", EnumHelper.GetCoilVoltageFromEnum(CoilType.TPR5));
+            Assert.Null(EnumHelper.GetCoilVoltageFromEnum(CoilType.TPR_2));
+            Assert.Equal(CoilType.TPR_THERMAL_15W, "TPR_THERMAL_15W".GetEnumFromDescription<CoilType>());
+            Assert.Equal("Quavilor PPDE V1.1", EnumHelper.GetEnumDescription(QIAppMode.APP_MOI_PPDE_1_1));
+            Assert.Equal("PASS", TestResult.Passed.GetEnumDescription());
+        }
+
+        [Fact]
+        public void AppModeGroupsFallInsideTheRangesTheEngineRoutesOn()
+        {
+            foreach (QIAppMode mode in new[] { QIAppMode.APP_MOI_CERTIFIED_MODE, QIAppMode.APP_MOI_1_2_4_PTRX_BEACON_MODE, QIAppMode.APP_ALL_V1_2_Only_1F_TX })
+                Assert.InRange(mode, QIAppMode.LPP, QIAppMode.EPP);
+            foreach (QIAppMode mode in new[] { QIAppMode.APP_PTC_1_3_ALL_MODE, QIAppMode.APP_CTS_V1_3_BPP, QIAppMode.APP_CTS_V1_3_EPP, QIAppMode.APP_CTS_V1_3_COMMON })
+                Assert.InRange(mode, QIAppMode.BrivatraMoi, QIAppMode.Brivatra_1_3_COMMON);
+            foreach (QIAppMode mode in new[] { QIAppMode.APP_STATIC_LD_1_3_ALL_MODE, QIAppMode.APP_STATIC_LD_1_3_BPP, QIAppMode.APP_STATIC_LD_1_3_COMMON })
+                Assert.InRange(mode, QIAppMode.Brivatra_Main_Resonance, QIAppMode.Brivatra_Hight_freq_disturb);
+            // The five certifications offered to the user are the values 1 to 15.
+            foreach (QIAppMode mode in new[] { QIAppMode.APP_MOI_1_2_4_ONLY_MODE, QIAppMode.APP_PTC_v1_3, QIAppMode.APP_MOI_1_3_3, QIAppMode.APP_MOI_PPDE_1_1, QIAppMode.APP_MOI_PPDE_2_0 })
+                Assert.InRange((int)mode, 1, 15);
+            Assert.Equal(QIAppMode.APP_MOI_PPDE_1_1, QIAppMode.Quavilor_PP_DE);
+        }
+
+        [Fact]
+        public void ResultsKeeperKeepsTablesAndTheirRows()
+        {
+            string folder = NewTempFolder();
+            ResultsKeeper keeper = new ResultsKeeper(null);
+            ResultsTable table = new ResultsTable("Packets", "Packet List", null, false, 0);
+            table.RefFileName = folder + "Packets.tbl";
+            keeper.AddTable(table);
+            Assert.True(keeper.AddTableColumnMetaData("Packets", new ResultsColumnMetaData("Index", "Index", true, false, ResultsTableField.NUMERIC, 20)));
+            Assert.True(keeper.AddTableColumnMetaData("Packets", new ResultsColumnMetaData("Header", "Header", true, false, ResultsTableField.TEXT)));
+            Assert.False(keeper.AddTableColumnMetaData("NoSuchTable", new ResultsColumnMetaData("X", "X", true, false, ResultsTableField.TEXT)));
+
+            IResultsTable packets = keeper.GetTable("Packets");
+            packets.AddRowData(new ArrayList { 0, "0x01" });
+            packets.AddRowData(new ArrayList { 1, "0x51" });
+
+            Assert.Equal(2, packets.GetTotalRows());
+            Assert.Equal("0x51", keeper.GetTable("Packets").GetTableRow(1)[1]);
+            Assert.Null(keeper.GetTable("Unknown"));
+
+            keeper.ClearResults();
+            Assert.Null(keeper.GetTable("Packets"));
+            ResultsTable readBack = new ResultsTable(folder + "Packets.tbl", "Packets", null, true, 0);
+            Assert.Equal(2, readBack.GetTotalRows());
+            Assert.Equal("0x01", readBack.GetTableRow(0)[1]);
+        }
+
+        [Fact]
+        public void WaveformFileIsWrittenAndReadBackThroughTheFactory()
+        {
+            Host host = GetHost();
+            string path = NewTempFolder() + "capture.gwfm";
+            BRIVATRAWfm writer = new BRIVATRAWfm(path, true, BRIVATRAWfmType.ScopeWaveForm);
+            // Channel 11 is a temperature channel: its codes are hundredths of a degree.
+            writer.m_WfmHeader.ChannelNumber = (short)MeasurementChannels.Temperature_Channel1;
+            writer.ADCSampleRateTicks = 100;
+            int[] codes = { 2500, 2510, 2520, 2530, 2540, 2550 };
+            Assert.True(writer.AddPoints(codes, codes.Length, 0));
+            Assert.True(writer.CloseWriteFile());
+
+            // The reader finds the header length at byte 27 and the samples after it.
+            byte[] file = File.ReadAllBytes(path);
+            Assert.Equal(BRIVATRAWfmHeader.HEADER_LENGTH, BitConverter.ToInt16(file, 27));
+            Assert.Equal(BRIVATRAWfmHeader.HEADER_LENGTH + 2 * codes.Length, file.Length);
+
+            ISignal signal = host.SignalClassFactory.GetSignalObject(path);
+            Assert.IsType<BRIVATRAWfm>(signal);
+            Assert.True(signal.ReadWaveform());
+            Assert.Equal(codes.Length, signal.RecordLength);
+            Assert.Equal(1E-6, signal.SampleRate, 12);
+            Assert.Equal(25.0, signal.GetSafeData(0), 6);
+            Assert.Equal(25.4, signal.GetSafeData(4), 6);
+        }
+
+        [Fact]
+        public void FactoryRefusesAFileWithoutTheWaveformSignature()
+        {
+            string path = NewTempFolder() + "notes.wfm";
+            File.WriteAllText(path, "not a waveform");
+            Assert.Throws<NotSupportedException>(() => new SignalClassFactory().GetSignalObject(path));
+        }
+    }
+}
