@@ -5,7 +5,7 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Cors;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
-using Swashbuckle.AspNetCore.Swagger;
+using Microsoft.OpenApi.Models;
 using System.IO;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
@@ -54,10 +54,11 @@ namespace C3WebApp
 			app.UseStaticFiles();
 
 			// Serves that folder under "/Report" with caching disabled, so a browser reloading a
-			// report always gets the freshly written file.
+			// report always gets the freshly written file. The provider needs a rooted path, which
+			// a drive-letter path is not under Mono (there it names a folder in the working folder).
 			app.UseStaticFiles(new StaticFileOptions()
 			{
-				FileProvider = new PhysicalFileProvider(path),
+				FileProvider = new PhysicalFileProvider(Path.GetFullPath(path)),
 				RequestPath = new PathString("/Report"),
 				OnPrepareResponse = context =>
 				{
@@ -112,12 +113,12 @@ namespace C3WebApp
 			// Register the Swagger generator, defining one or more Swagger documents
 			services.AddSwaggerGen(c =>
 			{
-				c.SwaggerDoc("v0.1", new Info
+				c.SwaggerDoc("v0.1", new OpenApiInfo
 				{
 					Title = "C3 Web API",
 					Description = "GRL C3 QI Application Web API",
 					Version = "0.1",
-					Contact = new Contact { Email = "support@vendor.example", Name = "Example Test Labs", Url = "https://vendor.example/usb-QI-c3/" }
+					Contact = new OpenApiContact { Email = "support@vendor.example", Name = "Example Test Labs", Url = new Uri("https://vendor.example/usb-QI-c3/") }
 				});
 
 				// Both XML documentation files must exist beside the executable, or Swagger

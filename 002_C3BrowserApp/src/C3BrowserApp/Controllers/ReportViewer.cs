@@ -1,5 +1,4 @@
 using C3WebApp.Helpers;
-using TeldeVio.Helpers;
 using Microsoft.AspNetCore.Cors;
 using Microsoft.AspNetCore.Mvc;
 using System;

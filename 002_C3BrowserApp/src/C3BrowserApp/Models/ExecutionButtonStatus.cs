@@ -30,7 +30,7 @@ namespace C3BrowserApp.Models
         /// Copies each flag one to one from the model even though the names differ, so a new flag
         /// must be mapped on both sides here. A null mmodel throws.
         /// </summary>
-        public ExecutionButtonStatus(EnableButtonModel mmodel)
+        public ExecutionButtonStatus(ButtonClickHelper mmodel)
         {
             this.FodStartTestCaseInProgress = mmodel.FODStartTestCase;
             this.FodStartCaptureInProgress = mmodel.StartCapture;

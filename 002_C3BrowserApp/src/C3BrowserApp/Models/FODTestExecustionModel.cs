@@ -1,5 +1,4 @@
 using TeldeVio;
-using TeldeVio.QiLib;
 namespace C3BrowserApp.Models
 {
     /// <summary>

@@ -13,16 +13,13 @@ using AppFrameWork;
 using AppFrameWork.C3MoiConfigurations;
 
 using QiDataModel;
-using QiDataModel.Utilities;
 using QiDataModel.QITestCases;
-using QiDataModel.Migration;
 
 using C3BrowserApp.Controllers;
 using C3BrowserApp.Models;
 using C3WebApp.Helpers;
 
 using TeldeVio;
-using AppFrameWork.Utility;
 using System.Windows.Forms;
 using System.Security.Cryptography.X509Certificates;
 using System.IO.Compression;

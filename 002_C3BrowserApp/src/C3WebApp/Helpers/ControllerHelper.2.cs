@@ -1,17 +1,12 @@
-using GRLAuthLibrary.Packets.AuthChallenge;
 using System;
 using C3WebApp.Models;
 using System.Collections.Generic;
 using System.IO;
-using C3WebApp.Models.EMModel;
-using TeldeVio.Helper;
 using AppFrameWork;
 using System.Linq;
 using TeldeVio;
 using QiDataModel;
 using System.Drawing;
-using static QiDataModel.RebootandPayloadConfiguration;
-using static QiDataModel.FODTestConfiguration;
 using static QiDataModel.ModuleHelper;
 
 namespace C3WebApp.Helpers

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using GRLAuthLibrary;
 using TeldeVio;
 
 namespace C3WebApp.Helpers
@@ -17,11 +16,11 @@ namespace C3WebApp.Helpers
 		{
 			List<byte> retVal;
 			ConvertASN1Bytes cvt = new ConvertASN1Bytes();
-			GRLAuthASN1Decoder decoder;
+			AuthASN1Decoder decoder;
 
 			// Parsing starts at offset 0 of the stored raw bytes, so m_RawData must begin with the
 			// outer certificate element.
-			decoder = new GRLAuthASN1Decoder(manufacturerCA.m_RawData.ToArray(),0);
+			decoder = new AuthASN1Decoder(manufacturerCA.m_RawData.ToArray(),0);
 			AuthTree authTree = new AuthTree();		
 
 			// The root node is filled from the decoder before UpdateAuthTree walks the children,
@@ -33,7 +32,7 @@ namespace C3WebApp.Helpers
 			// IsTreeEnd is taken from IsConstructed as it stands; the two names are kept paired as
 			// the decoder reports them.
 			authTree.IsTreeEnd = decoder.IsConstructed;
-			GRLAuthASN1Decoder.UpdateAuthTree(decoder, authTree);
+			AuthASN1Decoder.UpdateAuthTree(decoder, authTree);
 
 			// cert1 is reused for every field below; each block reads the current stored value,
 			// the submitted value and the field's tag, offset and length from it.

@@ -1,7 +1,6 @@
 using C3WebApp.Models;
 using System.Collections.Generic;
 using System.Linq;
-using BRIVATRAAuthLibrary;
 using TeldeVio;
 using Newtonsoft.Json;
 
@@ -20,7 +19,7 @@ namespace C3WebApp.Helpers
             var Encode = new ConvertASN1Bytes();
             // Decoding starts at offset 0 of the stored raw certificate, so the field offsets used
             // below are taken from the same byte source.
-            var dCert = new BRIVATRAAuthASN1Decoder(ProductCA.m_RawData.ToArray(), 0);
+            var dCert = new AuthASN1Decoder(ProductCA.m_RawData.ToArray(), 0);
             var tree = new AuthTree()
             {
                 Header = dCert.GetHeader(),
@@ -32,7 +31,7 @@ namespace C3WebApp.Helpers
             // The tree must be filled out from the decoder before any field is saved into it,
             // since every save below writes into this tree and the result is read from its
             // RawData.
-            BRIVATRAAuthASN1Decoder.UpdateAuthTree(dCert, tree);
+            AuthASN1Decoder.UpdateAuthTree(dCert, tree);
             // Find returns null when no field has this name. The comparison below is
             // null-conditional, but the encode step inside the block dereferences decodedField, so
             // the block needs a field to be present.

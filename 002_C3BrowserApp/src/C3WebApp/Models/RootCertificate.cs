@@ -1,8 +1,4 @@
 using AppFrameWork;
-using TeldeVio.DataModel;
-using TeldeVio.Helpers;
-using TeldeVio.Manager;
-using TeldeVio.Manager.gui;
 
 namespace C3WebApp.Models
 {

@@ -2,17 +2,17 @@ using System;
 
 namespace PacketModuleLib
 {
-    class AuxilaryDataControl
+    public class AuxiliaryDataControl
     {
         byte[] m_AuxilaryDataControlPacketObj;
-        public byte[] GetAuxilaryDataControlPayload
+        public byte[] GetAuxiliaryDataControlPayload
         {
             get
             {
                 return m_AuxilaryDataControlPacketObj;
             }
         }
-        public AuxilaryDataControl()
+        public AuxiliaryDataControl()
         {
             m_AuxilaryDataControlPacketObj = new byte[2];
         }
@@ -34,6 +34,10 @@ namespace PacketModuleLib
             byte b0 = (byte)((iBit_Param >> 8) & 0x07);
             m_AuxilaryDataControlPacketObj[0] = (byte)(m_AuxilaryDataControlPacketObj[0] | b0);
             return true;
+        }
+        public void ClearPayloadData()
+        {
+            m_AuxilaryDataControlPacketObj = new byte[2];
         }
     }
 }
