@@ -1,6 +1,5 @@
 using AppFrameWork;
 using TeldeVio;
-using Qi_Controller;
 using System;
 using System.Collections.Generic;
 using System.Linq;

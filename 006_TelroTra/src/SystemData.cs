@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using AppFrameWork;
 using TelroTra.SysData.Data;
-using TeldeVio.SystemData;
 
 namespace TelroTra
 {
@@ -112,7 +111,7 @@ namespace TelroTra
             int index = 0;
             try
             {
-                for (int offset = m_ReadOffset; offset < m_RawData.Count && index < length; offset++, index++)
+                for (int offset = m_ReadOffset + 1; offset < m_RawData.Count && index < length; offset++, index++)
                 {
                     m_ReadOffset++;
                     buffer[index] = m_RawData[offset];
@@ -488,6 +487,8 @@ namespace TelroTra
             }
             catch (Exception ex)
             {
+                // A read past the end of the image (no further block marker) ends decoding too.
+                Continue = false;
                 FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.DebugError, "C2SystemData : DecodeBlock()" + ex);
             }
             return Continue;

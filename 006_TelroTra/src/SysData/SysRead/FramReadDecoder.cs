@@ -8,14 +8,9 @@ using System.Windows;
 
 
 using TelroTra.SysData.Data;
-using AppFrameWork.Utillity;
 
 using TelroTra.SysData.SysRead;
-using TelroTra.SysData.SysWrite;
 using AppFrameWork;
-using TeldeVio.Data.CalibDataSheet;
-using TeldeVio.Control.HwCtrl;
-using TeldeVio.Control.HwUtill;
 
 namespace TelroTra.SysData.SysRead
 {

@@ -1,0 +1,178 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using AppFrameWork;
+using TelroTra;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// Qi_Controller over its link against a loopback peer that answers READ_VERSION, READ_SERIAL
+    /// and READ_FRAM in the documented framing. The link is static, so these tests share one
+    /// collection.
+    /// </summary>
+    [Collection("C3 controller link")]
+    public class P006ControllerLinkTests
+    {
+        static void EnsureHost()
+        {
+            if (FWAppObj.FWHost == null)
+                FWAppObj.FWHost = new Host();
+        }
+
+        static void U16(List<byte> b, int v) { b.Add((byte)v); b.Add((byte)(v >> 8)); }
+
+        /// <summary>Base board image: system details, manufacturing, calibration, temporary licence.</summary>
+        static byte[] FramImage(bool endMarker = true)
+        {
+            List<byte> b = new List<byte> { 0x0A, 0x0A, 0, 0 };
+            b.AddRange(new byte[] { 0x0A, 0x0A, 0 });              // SYSTEM_DETAILS
+            b.Add(3);                                                // FRAM revision
+            U16(b, 4711);                                            // serial
+            byte[] idn = new byte[50];
+            Encoding.ASCII.GetBytes("QI-TESTER").CopyTo(idn, 0);
+            b.AddRange(idn);
+            U16(b, 11); b.Add(1);                                    // SOM
+            U16(b, 12); b.Add(2);                                    // base board
+            U16(b, 13); b.Add(3);                                    // e-load
+            U16(b, 14); b.Add(4);                                    // noise board
+            U16(b, 0);                                               // licence
+            U16(b, 5);                                               // usage
+            b.Add((byte)';');
+            b.AddRange(new byte[] { 0x0A, 0x0A, 1, 6 }); U16(b, 2024); b.Add(0); b.Add((byte)';');
+            b.AddRange(new byte[] { 0x0A, 0x0A, 2, 15, 3 }); U16(b, 2025);
+            b.AddRange(new byte[] { 15, 3 }); U16(b, 2026);
+            byte[] name = new byte[20];
+            Encoding.ASCII.GetBytes("LAB").CopyTo(name, 0);
+            b.AddRange(name);
+            b.Add((byte)';');
+            b.AddRange(new byte[] { 0x0A, 0x0A, 11 });               // TEMPORARY_LICENSE
+            U16(b, 0);
+            b.AddRange(new byte[] { 1, 2 }); U16(b, 2025);
+            b.AddRange(new byte[] { 3, 4 }); U16(b, 2026);
+            b.AddRange(new byte[] { 5, 6 }); U16(b, 2025);
+            b.AddRange(new byte[20]);
+            b.Add((byte)';');
+            if (endMarker)
+                b.AddRange(new byte[] { 0x0A, 0x0A, 0xFF });         // end of image
+            b[2] = (byte)b.Count; b[3] = (byte)(b.Count >> 8);
+            return b.ToArray();
+        }
+
+        /// <summary>Answers requests until the client closes.</summary>
+        static TcpListener StartPeer(byte[] fram)
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Thread t = new Thread(() =>
+            {
+                try
+                {
+                    using (TcpClient client = listener.AcceptTcpClient())
+                    {
+                        NetworkStream s = client.GetStream();
+                        BinaryReader r = new BinaryReader(s);
+                        while (true)
+                        {
+                            byte start = r.ReadByte();
+                            byte cmd = r.ReadByte();
+                            uint len = r.ReadUInt32();
+                            r.ReadBytes((int)len);
+                            byte[] answer;
+                            byte status = 0;
+                            if (cmd == 0x10) answer = Encoding.ASCII.GetBytes("FW=1.2.3;FPGA=4.5");
+                            else if (cmd == 0x11) answer = Encoding.ASCII.GetBytes("4711.7");
+                            else if (cmd == 0x12) answer = fram;
+                            else { answer = new byte[0]; status = 1; }
+                            List<byte> resp = new List<byte> { 0x5A, cmd, start == 0xA5 ? status : (byte)2 };
+                            resp.AddRange(BitConverter.GetBytes((uint)answer.Length));
+                            resp.AddRange(answer);
+                            s.Write(resp.ToArray(), 0, resp.Count);
+                        }
+                    }
+                }
+                catch (Exception) { }
+            });
+            t.IsBackground = true;
+            t.Start();
+            return listener;
+        }
+
+        [Fact]
+        public void VersionsSerialAndSystemDataAreReadOverTheLink()
+        {
+            EnsureHost();
+            TcpListener peer = StartPeer(FramImage());
+            try
+            {
+                Assert.True(Qi_Controller.EthernetCommunication.Connect("127.0.0.1", ((IPEndPoint)peer.LocalEndpoint).Port));
+                Qi_Controller controller = new Qi_Controller();
+                Assert.True(controller.ReadControllerVersion());
+                Assert.Equal("1.2.3", Qi_Controller.FwVersion);
+                Assert.Equal("4.5", Qi_Controller.FpgaVersion);
+                Assert.Equal("4711.7", controller.GetControllerSerialNo());
+
+                SystemData sys = new SystemData();
+                Assert.True(sys.LoadSysDataFromFRAM());
+                Assert.Equal(3, sys.FRAMRev);
+                Assert.Equal(4711, sys.Systemdata.SysSerialNumber);
+                Assert.Equal("QI-TESTER", sys.Systemdata.IDN);
+                Assert.Equal(13, sys.Systemdata.ELoad_SerialNumber);
+                Assert.Equal(0, sys.Systemdata.License);
+                Assert.Equal(5, sys.Systemdata.Usage);
+                Assert.Equal(new DateTime(2024, 6, 1), sys.Systemdata.Manufacturing_Date);
+                Assert.Equal(new DateTime(2025, 3, 15), sys.Systemdata.Calibration_Date);
+                Assert.Equal(new DateTime(2026, 3, 15), sys.Systemdata.Calibration_Due);
+                Assert.Equal("LAB", sys.Systemdata.NAME);
+                Assert.Equal(0, sys.Systemdata.TEMP_LICENSE);
+                Assert.Equal(3, sys.Systemdata.License_End_Date);
+                Assert.Equal(4, sys.Systemdata.License_End_Month);
+                Assert.Equal(2026, sys.Systemdata.License_End_Year);
+            }
+            finally
+            {
+                Qi_Controller.EthernetCommunication.Disconnect();
+                peer.Stop();
+            }
+        }
+
+        [Fact]
+        public void AnImageEndingAfterItsLastBlockIsDecoded()
+        {
+            EnsureHost();
+            TcpListener peer = StartPeer(FramImage(false));
+            try
+            {
+                Assert.True(Qi_Controller.EthernetCommunication.Connect("127.0.0.1", ((IPEndPoint)peer.LocalEndpoint).Port));
+                SystemData sys = new SystemData();
+                Assert.True(sys.LoadSysDataFromFRAM());
+                Assert.Equal(2026, sys.Systemdata.License_End_Year);
+            }
+            finally
+            {
+                Qi_Controller.EthernetCommunication.Disconnect();
+                peer.Stop();
+            }
+        }
+
+        [Fact]
+        public void AClosedPortFailsCleanly()
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+
+            DateTime start = DateTime.Now;
+            Assert.False(Qi_Controller.EthernetCommunication.Connect("127.0.0.1", port));
+            Assert.True((DateTime.Now - start).TotalMilliseconds < Qi_Controller.EthernetCommunication.ConnectTimeout_ms + 1000);
+            Assert.False(Qi_Controller.EthernetCommunication.IsConnected);
+            Assert.Equal(new byte[12], new Qi_Controller().ReadDMAData(DMAList.DMA0_QiPacketStream, "test"));
+        }
+    }
+}
