@@ -1,4 +1,4 @@
-using Migr = MigraDoc.DocumentObjectModel;
+using Migr = MigraDocCore.DocumentObjectModel;
 using System;
 using System.Drawing;
 using System.Linq;
@@ -39,7 +39,7 @@ namespace QiDataModel
                 splStrSerialNoTxt = ModuleHelper.RemoveSpecialCharacters(StrSerialNoTxt);
 
 
-                C3MoiConfigurations.QIConfiguration QIjson = FWAppObj.FWHost.PropertyBag.GetPropertyValue(PropertyItem.QISystemModel);
+                AppFrameWork.C3MoiConfigurations.QIConfiguration QIjson = FWAppObj.FWHost.PropertyBag.GetPropertyValue(PropertyItem.QISystemModel);
 
                 // The file name uses the cleaned manufacturer and model strings, so those fields
                 // must be cleaned first. The name has no timestamp, so a second run for the same

@@ -5,23 +5,21 @@ using System.IO;
 using System.Linq;
 using System.Management;
 using System.Reflection;
-using MigraDoc.DocumentObjectModel;
-using MigraDoc.DocumentObjectModel.Shapes.Charts;
-using PdfSharp.Charting;
+using MigraDocCore.DocumentObjectModel;
+using MigraDocCore.DocumentObjectModel.Shapes.Charts;
 using System.Deployment.Internal;
 using Newtonsoft.Json;
 using System.Runtime.CompilerServices;
 using System.Net.NetworkInformation;
 using System.Security.Policy;
 using System.Xml.Linq;
-using MigraDoc.DocumentObjectModel.Tables;
+using MigraDocCore.DocumentObjectModel.Tables;
 using Microsoft.Win32;
-using Microsoft.WindowsAPICodePack.Dialogs;
 using AppFrameWork;
 using TeldeVio;
 using TelroTra;
-using MigraDoc.Rendering;
-using MigraDoc.DocumentObjectModel.Fields;
+using MigraDocCore.Rendering;
+using MigraDocCore.DocumentObjectModel.Fields;
 using System.IO.Ports;
 
 namespace QiDataModel
@@ -67,7 +65,7 @@ namespace QiDataModel
                     Directory.CreateDirectory(HostRef.AppDataFolder + "Report\\");
                 }
                 AppFrameWork.pdfInfoClass objpdfInfoClass = new AppFrameWork.pdfInfoClass();
-                ReportModule_PDF objReportModule_PDF = new ReportModule_PDF(HostRef, MigraDoc.DocumentObjectModel.Orientation.Portrait);
+                ReportModule_PDF objReportModule_PDF = new ReportModule_PDF(HostRef, MigraDocCore.DocumentObjectModel.Orientation.Portrait);
                 objReportModule_PDF.SetLinespacing(1);
                 objReportModule_PDF.SetTextFontSize(8);
                 objReportModule_PDF.SetTableHeaderFontSize(35);

@@ -7,19 +7,12 @@ using AppFrameWork;
 using AppFrameWork.C3MoiConfigurations;
 using PelvoTec;
 using TeldeVio;
-using MigraDoc.DocumentObjectModel;
+using MigraDocCore.DocumentObjectModel;
 
 namespace QiDataModel
 {
-    public class BRIVATRA_Report_Module
+    public partial class BRIVATRA_Report_Module
     {
-        IResultsTable propTable;
-        Host HostRef;
-
-        public string StrManufactureTxt, StrModalNoTxt, StrSerialNoTxt;
-        public string splStrManufactureTxt, splStrModalNoTxt, splStrSerialNoTxt;
-        public string StrTestLabTxt, StrRemarksTxt, StrTestEngTxt, StrEmail, StrphoneNumber, StrTrasnmitterType;
-        public string mFileName;
         /// <summary>
         /// Builds the parent summary PDF and returns true, or false when any step throws; a failure
         /// is logged rather than rethrown. timeStamp is not read in this method. The target path is

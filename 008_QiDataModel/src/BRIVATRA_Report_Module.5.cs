@@ -2,7 +2,7 @@ using AppFrameWork;
 using AppFrameWork.C3MoiConfigurations;
 using TelroTra;
 using TeldeVio;
-using MigraDoc.DocumentObjectModel;
+using MigraDocCore.DocumentObjectModel;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -57,7 +57,7 @@ namespace QiDataModel
 
                 pdfInfoClass pdfInfoObj = new pdfInfoClass();
 
-                ReportModule_PDF RMObj = new ReportModule_PDF(HostRef, MigraDoc.DocumentObjectModel.Orientation.Portrait);
+                ReportModule_PDF RMObj = new ReportModule_PDF(HostRef, MigraDocCore.DocumentObjectModel.Orientation.Portrait);
 
                 RMObj.SetLinespacing(1);
                 RMObj.SetTextFontSize(8);
@@ -77,7 +77,7 @@ namespace QiDataModel
                 header.Date = System.DateTime.Now.ToLongDateString() + " : " + System.DateTime.Now.ToLongTimeString();
                 RMObj.AddHeaderInfo(header);
 
-                MigraDoc.DocumentObjectModel.ParagraphFormat Style1 = new ParagraphFormat();
+                MigraDocCore.DocumentObjectModel.ParagraphFormat Style1 = new ParagraphFormat();
                 Style1.Font.Underline = Underline.None;
                 Style1.Font.Bold = false;
                 Style1.Font.Size = 15;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using System.Text.RegularExpressions;
-using MigraDoc.DocumentObjectModel;
 using AppFrameWork;
 using TeldeVio;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections;
 using System.Text;
 using AppFrameWork;
-using BrivatraQiController;
 using System.IO;
 using System.Text.RegularExpressions;
 using System.Windows.Forms.VisualStyles;

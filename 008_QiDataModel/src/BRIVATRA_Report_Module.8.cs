@@ -2,15 +2,11 @@ namespace QiDataModel
 {
     using AppFrameWork;
     using TeldeVio;
-    using TeldeVio.Module;
     using System;
     using System.Collections;
     using System.Collections.Generic;
     using System.IO;
     using System.IO.Compression;
-    using Word = Microsoft.Office.Interop.Word;
-    using MigraDoc.DocumentObjectModel;
-    using MigraDoc.Rendering;
     using System.Linq;
     using Newtonsoft.Json;
     using AppFrameWork.C3MoiConfigurations;

@@ -1,5 +1,4 @@
 using System;
-using System.Drawing.Imaging;
 using System.Windows.Forms;
 using AppFrameWork;
 using AppFrameWork.C3MoiConfigurations;

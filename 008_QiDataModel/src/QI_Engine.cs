@@ -4,8 +4,6 @@ using System.IO;
 using AppFrameWork;
 using AppFrameWork.Properties;
 using AppFrameWork.C3MoiConfigurations;
-using MigraDoc.DocumentObjectModel;
-using MigraDoc.DocumentObjectModel.Shapes;
 using System;
 using PelvoTec;
 using PelvoTec.DataPoints;
@@ -1152,7 +1150,7 @@ namespace QiDataModel
             objtesterComm.objTester.UserDef_QFValue(false, 20);
             objtesterComm.objTester.UserDef_RFValue(false, 90);
             objtesterComm.objTester.ForceRPPMode(false, QIHelper.RP_Mode);
-            objtesterComm.objTester.ConfigureReceivedPowerOffsetVal(false, 0, true, 0.0);
+            objtesterComm.objTester.ConfigureReceivedPowerOffsetVal(false, 0, true, 0);
             if (QIHelper.IsFullLoadResistanceApplied)
             {
                 objtesterComm.objTester.FullLoadResistance(false, 0);
@@ -1396,6 +1394,7 @@ namespace QiDataModel
                     foreach (QIAppMode key in ModuleHelper.AllMoiTestList.Keys)
                     {
                         ModuleHelper.SelectedTestCaseList = ModuleHelper.AllMoiTestList[key];
+                        objtesterComm.QIappActiveCTS = EnumHelper.GetEnumDescription(key);
                         // The engine is picked from the range the QIAppMode key falls in, so enum
                         // order decides the routing. A key outside every range runs nothing but is
                         // still added to the summary.

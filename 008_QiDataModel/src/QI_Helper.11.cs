@@ -1,6 +1,5 @@
 using AppFrameWork;
 using TeldeVio;
-using static AppFrameWork.IDS;
 
 namespace QiDataModel
 {

@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using TeldeVio;
-using MigraDoc.DocumentObjectModel;
 using AppFrameWork;
 using System.Diagnostics.Eventing.Reader;
-using Util;
 
 namespace QiDataModel
 {
@@ -219,7 +217,7 @@ namespace QiDataModel
     /// sample above that level near the stop message's end. If no samples are returned, it falls
     /// back to the raw interval between the messages.
     /// </summary>
-    public double Get50perStabletime(QIMsg Startmsg, QIMsg stopmsg,bool isheaderStart,bool isEndofPacket=false)
+    public double Get50perStabletime(QIMsg Startmsg, QIMsg stopmsg,bool isheaderStart = false,bool isEndofPacket=false)
         {
             double ireturnTime = -1;
             double imsgStart = Startmsg.dStartTime;
@@ -404,7 +402,7 @@ namespace QiDataModel
         /// the voltage just before that packet is within tolerance of dRectifedVoltage, and warns
         /// otherwise. Only that first zero packet is judged.
         /// </summary>
-        public bool ValidateControlErrormsg(QITestResult Qitestobj, List<QIMsg> qIMsgs, double dRectifedVoltage, int controlpacketInd, double itolerancePercentage = 1,bool IsEPP=false)
+        public bool ValidateControlErrormsg(QITestResult Qitestobj, List<QIMsg> qIMsgs, double dRectifedVoltage, int controlpacketInd = 0, double itolerancePercentage = 1,bool IsEPP=false)
         {
             bool bReturn = false;
             try

@@ -115,7 +115,7 @@ namespace QiDataModel
         public AssersionMsg ValidateLoad(QITestResult qITest, List<iMsg> QiPktData, double startload, double stopload = -1, CoilType coil = CoilType.A11)
         {
             AssersionMsg retVal = null;
-            AssersionMsg startloadmsg = GetloadMessage(QiPktData, startload);
+            AssersionMsg startloadmsg = GetloadMessage(QiPktData, startload, EloadMode.CR);
             if (startloadmsg != null)
             {
                 retVal = startloadmsg;
@@ -128,7 +128,7 @@ namespace QiDataModel
                 // and leaves the start-load Pass in place.
                 if (stopload > 0)
                 {
-                    AssersionMsg stopload_msg = GetloadMessage(QiPktData, stopload);
+                    AssersionMsg stopload_msg = GetloadMessage(QiPktData, stopload, EloadMode.CR);
                     if (stopload_msg != null)
                     {
                         qITest.UpdateTestResult(TestResult.Pass);

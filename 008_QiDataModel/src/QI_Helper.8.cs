@@ -3,16 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using AppFrameWork;
 using System.Windows.Forms;
-using src = QiDataModel.Properties;
 
 using System.Runtime.Serialization.Formatters.Binary;
 
 
 using TeldeVio;
-using MigraDoc.DocumentObjectModel;
-using MigraDoc.DocumentObjectModel.Tables;
-using MigraDoc.DocumentObjectModel.Shapes;
-using MigraDoc.DocumentObjectModel.Shapes.Charts;
 using System.Net.Sockets;
 using System.Management;
 

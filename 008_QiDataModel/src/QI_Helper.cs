@@ -3,7 +3,7 @@ using TeldeVio;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static TeldeVio.ModuleHelper;
+using static QiDataModel.ModuleHelper;
 
 namespace QiDataModel
 {
@@ -184,7 +184,7 @@ namespace QiDataModel
             return Iassersionmsg;
         }
 
-        public QIMsg GetQImessage(List<QIMsg> msgList, bool Istestermsg, MsgType msgType, MsgCategory msgCategory, int icount, int istartind)
+        public QIMsg GetQImessage(List<QIMsg> msgList, bool Istestermsg, MsgType msgType, MsgCategory msgCategory, int icount = 0, int istartind = 0)
         {
             QIMsg qIMsg = null;
             int Icountind = 0;

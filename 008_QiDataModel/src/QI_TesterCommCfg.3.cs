@@ -383,7 +383,7 @@ namespace QiDataModel
             objTester.StartTestCase(itestId, iSubtestId, coilType, SetPotentialPowerVal, ClearTestBeforeStart, enableCoilSelection);
         }
 
-        public void StartTestCase_V_1_3(int itestId, CoilType coilType, SectionID ID, bool SetPotentialPowerVal = false, bool ClearTestBeforeStart = true, List<byte> AdditionalBytes = null, bool ISconfigmorethan1packet = false, int packetcount = -1, bool enableCoilSelection = true, int testStopTimer = 0, bool enableRandomDataPayload = false, bool FastFSK = false, int subTestID = -1)
+        public void StartTestCase_V_1_3(int itestId, CoilType coilType, SectionID ID = SectionID.NONE, bool SetPotentialPowerVal = false, bool ClearTestBeforeStart = true, List<byte> AdditionalBytes = null, bool ISconfigmorethan1packet = false, int packetcount = -1, bool enableCoilSelection = true, int testStopTimer = 0, bool enableRandomDataPayload = false, bool FastFSK = false, int subTestID = -1)
         {
             if (ModuleHelper.ForceStoptestCase)
                 return;

@@ -10,7 +10,6 @@ using QiDataModel;
 using System.Text.RegularExpressions;
 using System.Timers;
 using System.Threading;
-using ControllerHardware;
 using Timer = System.Timers.Timer;
 namespace QiDataModel
 {
@@ -585,7 +584,7 @@ namespace QiDataModel
                         }
                         // An empty trace location defaults to the .grltrace path built from the
                         // underscored test ID.
-                        if (testobj.GRLPlotTraceLoc == "") testobj.GRLPlotTraceLoc = ModuleHelper.DirSignalPath + m_testID + ".grltrace";
+                        if (testobj.BRIVATRAPlotTraceLoc == "") testobj.BRIVATRAPlotTraceLoc = ModuleHelper.DirSignalPath + m_testID + ".grltrace";
                         UpdateTestReport(testobj);
                     }
 

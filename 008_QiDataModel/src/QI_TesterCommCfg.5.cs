@@ -12,11 +12,8 @@ namespace QiDataModel
     using System.Collections.Concurrent;
     using System.Threading;
     using System.IO;
-    using MigraDoc.DocumentObjectModel;
     using System.Xml.Linq;
-    using QIHostDataModule;
     using Newtonsoft.Json;
-    using QiHtmlReport;
     using System.IO.Compression;
     using System.Drawing;
 
@@ -292,7 +289,7 @@ namespace QiDataModel
                 // it.
                 FWAppObj.FWHost.UIMessage.IsValid = false;
                 FWAppObj.FWHost.UIMessage.Message = "";
-                dialog = FWAppObj.FWHost.UIMessageResponse.ResponseButton;
+                dialog = (DialogResult)FWAppObj.FWHost.UIMessageResponse.ResponseButton;
             }
             catch (Exception)
             {
@@ -410,7 +407,7 @@ namespace QiDataModel
                 }
                 FWAppObj.FWHost.UIMessage.IsValid = false;
                 FWAppObj.FWHost.UIMessage.Message = "";
-                dialog = FWAppObj.FWHost.UIMessageResponse.ResponseButton;
+                dialog = (DialogResult)FWAppObj.FWHost.UIMessageResponse.ResponseButton;
             }
             catch (Exception ex)
             {

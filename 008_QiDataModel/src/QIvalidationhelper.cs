@@ -2,9 +2,6 @@ using AppFrameWork;
 using TeldeVio;
 using System.Collections.Generic;
 using System.Linq;
-using Win64.PelvoTecTableAdapters;
-using static TeldeVio.SystemCommMap;
-using TeldeVio.GRLQiModulelib;
 
 namespace QiDataModel
 {
@@ -20,7 +17,7 @@ namespace QiDataModel
         /// Numbers the messages in place and splits them by category; when the list is empty every
         /// list stays empty and coil and subtest keep their defaults.
         /// </summary>
-        public QIvalidationhelper(List<iMsg> qimessages, ComplianceSubtestEnum Subtstenum, CoilType coil = CoilType.DD15)
+        public QIvalidationhelper(List<iMsg> qimessages, ComplianceSubtestEnum Subtstenum = ComplianceSubtestEnum.NONE, CoilType coil = CoilType.DD15)
         {
             int Qimsgindex = 0, allmsgindex = 0, FWmsgindex = 0;
             // Resets the shared phase counter before the phases are rebuilt.

@@ -466,6 +466,13 @@ namespace QiDataModel
     [Serializable]
     public class QITestResult
     {
+        /// <summary>
+        /// Result values as the older test cases name them: pass, fail, and not conclusive.
+        /// </summary>
+        public const TestResult QI_RESULT_PASS = TestResult.PASS;
+        public const TestResult QI_RESULT_FAIL = TestResult.FAIL;
+        public const TestResult QI_RESULT_NC = TestResult.INCONCLUSIVE;
+
         public void SetTestResultUpdatePriority(TestValidationPriority val)
         {
             m_TestResultPriorityType = val;
@@ -562,6 +569,10 @@ namespace QiDataModel
             Init(testName, testInd);
         }
 
+        public QITestResult(string testName, uint testInd) : this(testName, (int)testInd)
+        {
+        }
+
         public QITestResult(TestValidationPriority tstValidationPriority = TestValidationPriority.TYPE1_DEFAULT)
         {
             Init("", 0);
@@ -643,6 +654,17 @@ namespace QiDataModel
         /// Only failures are recorded, so SecTestResult stays NotSupported until a secondary check
         /// fails.
         /// </summary>
+        /// <summary>
+        /// Links this result to the packet that proves it: the packet index (protocol marker) and
+        /// the capture times (signal markers).
+        /// </summary>
+        public void Map_TestResult_Index_Timing(int globalPktIndex, double startTime, double stopTime)
+        {
+            ProtCaptureIndex = globalPktIndex;
+            dStartCapTime = startTime;
+            dStopCapTime = stopTime;
+        }
+
         private void UpdateSecTestResult(TestResult res)
         {
             if (res == TestResult.Fail)

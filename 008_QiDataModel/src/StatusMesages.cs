@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using TeldeVio;
 
 namespace QiDataModel
@@ -47,6 +48,14 @@ namespace QiDataModel
         {
             StatWindowElements = statelementmsgs;
             TotalnumberofSteps = TestcompleteSteps;
+        }
+
+        /// <summary>
+        /// Without a step total, the highest step id of the elements is the number of steps.
+        /// </summary>
+        public StatusMessage(List<StatusMessageElement> statelementmsgs)
+            : this(statelementmsgs, statelementmsgs.Count == 0 ? 0 : statelementmsgs.Max(x => x.StepID))
+        {
         }
     }
 }

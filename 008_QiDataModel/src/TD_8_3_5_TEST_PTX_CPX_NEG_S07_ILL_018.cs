@@ -77,7 +77,7 @@ namespace QiDataModel
             {
                 bool exeTemp = false;
                 // The service is stopped at the end even when the test is not selected.
-                ObjComm.Start_Service(testCase.TestId.ToString(), null, UseExternalPower: false, 95);
+                ObjComm.Start_Service(testCase.TestId.ToString(), null, false, 95);
 
 
                 if (testCase.TestResultObject.m_IsSelected)
@@ -97,16 +97,16 @@ namespace QiDataModel
                         5,
                         CoilType.Ltx,
                         SectionID.Section_9,
-                        testRespectiveGPVal: false,
-                        selectRandomTestSectionID: false,
-                        payload: datapayload,
-                        findSectionForPayload: false,
-                        testSubids: -1,
-                        iTXsupport: true,
-                        testDescriptionId: 0,
-                        isDigitalping: false,
-                        isPingadjust: false,
-                        adtpacketsize:-1);
+                        false,
+                        false,
+                        datapayload,
+                        false,
+                        -1,
+                        true,
+                        0,
+                        false,
+                        false,
+                        -1);
 
                     //Timing for pkt2pkt for ADT packet payload length to the current packet payload length
                     ObjComm.objTester.Configurable_PacketTOPacket_timing(78 - (int)ObjComm.QITimingParameters.ADT_6_Pkt_length);

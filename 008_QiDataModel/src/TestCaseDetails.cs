@@ -18,6 +18,14 @@ namespace QiDataModel
     public class TestCaseDetails
     {
         /// <summary>
+        /// Test ids of the specification, as the test cases print them in result names.
+        /// </summary>
+        public static class TestIdValues
+        {
+            public const string TD_8_4_3 = "TD_8_4_3";
+        }
+
+        /// <summary>
         /// This is a public field, so it is saved and restored with the other fields.
         /// </summary>
         public QIAppMode MoiEnumValue = QIAppMode.MOBILE_CHARGING;

@@ -9,17 +9,12 @@ using System;
 using System.Collections.Generic;
 using TeldeVio;
 
-using DataAccess;
 
-using QiController;
 
 using Newtonsoft.Json;
 using AppFrameWork;
 using System.Windows.Forms;
 
-using TeldeVio.Services;
-using TeldeVio.DataModel;
-using TeldeVio.DataModel.QiController;
 namespace QiDataModel.QITestCases
 {
     /// <summary>

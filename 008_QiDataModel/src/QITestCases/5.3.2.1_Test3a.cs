@@ -6,17 +6,12 @@ using System.Linq;
 using System.Threading;
 using TeldeVio;
 
-using DataAccess;
 
-using QiController;
 
 using Newtonsoft.Json;
 using AppFrameWork;
 using System.Windows.Forms;
 
-using TeldeVio.Services;
-using TeldeVio.DataModel;
-using TeldeVio.DataModel.QiController;
 namespace QiDataModel.QITestCases
 {
     /// <summary>
@@ -66,7 +61,7 @@ namespace QiDataModel.QITestCases
                     // A short TurnON, a 500 ms wait, then TurnOFF. The TurnOFF reply decides
                     // whether anything is captured or validated. If it returns false, the case
                     // ends with no sub-results.
-                    ObjComm.StartTestCase(DetectionStart: 6, LoadStart: 1, CoilType: CoilType.CoilA11, SendPing: false);
+                    ObjComm.StartTestCase(6, 1, CoilType.CoilA11, false);
                     ObjComm.Pol_UserInteractions(TestAction.TurnON);
                     ObjComm.WaitFor(500, null, false, ObjComm.iFWmsupdateCount);
                     bool msgvisible = ObjComm.Pol_UserInteractions(TestAction.TurnOFF);
@@ -81,7 +76,7 @@ namespace QiDataModel.QITestCases
                         }
                         else
                         {
-                            ObjComm.waitforvalidMsgs(10, timeout: ObjComm.QITimingParameters._2_MinutesDelay, iFWmsupdateCOunt: ObjComm.iFWmsupdateCount, AddStatusMsgs());
+                            ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._2_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
                             // A null result means no frequency assertion has arrived yet. The
                             // operator is asked to reseat the coil, and the capture waits once
                             // more. There is no further retry after that, and ValidateTest grades
@@ -92,7 +87,7 @@ namespace QiDataModel.QITestCases
                                    MessageBoxButtons.OK, MessageBoxIcon.Asterisk,
                                    MessageBoxDefaultButton.Button1,
                                    MessageBoxOptions.DefaultDesktopOnly, true, null);
-                                ObjComm.waitforvalidMsgs(10, timeout: ObjComm.QITimingParameters._2_MinutesDelay, iFWmsupdateCOunt: ObjComm.iFWmsupdateCount, AddStatusMsgs());
+                                ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._2_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
 
                             }
                         }
@@ -361,7 +356,7 @@ namespace QiDataModel.QITestCases
             List<StatusMessageElement> statusMessageElements = new List<StatusMessageElement>();
             // The single status element that the capture waits for is the power echo message, and
             // its prompt text is shown to the operator while waiting.
-            StatusMessageElement statusMessageElement = new StatusMessageElement(MsgType.NEGOTIATION_N_POWER_ECHO_BCK, true, 3, dtype: MsgDecodedEnum.ConfigCheck);
+            StatusMessageElement statusMessageElement = new StatusMessageElement(MsgType.NEGOTIATION_N_POWER_ECHO_BCK, true, 3, MsgDecodedEnum.ConfigCheck);
             statusMessageElement.strReceivedExpData = "Tester measured Operating Frequency.";
             statusMessageElement.strNotreceivedExpData = "Tester yet to measure Operating Frequency, please adjust the coil !";
             statusMessageElements.Add(statusMessageElement);

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using TeldeVio;
 using AppFrameWork;
-using GRLHW;
-using static QiDataModel.QITestCases.LoadPatterns;
 
 namespace QiDataModel.QITestCases
 {

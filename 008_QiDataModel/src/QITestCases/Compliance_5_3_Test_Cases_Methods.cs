@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using AppFrameWork;
+using TeldeVio;
 namespace QiDataModel.QITestCases
 {
 	public class TD_5_3_2_3_Test_5 : iTestCase

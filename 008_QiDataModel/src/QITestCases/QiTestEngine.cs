@@ -2,13 +2,10 @@ using System;
 using System.Linq;
 
 
-using DataAccess;
 
-using OctopusController;
 
 using Newtonsoft.Json;
 using System.Reflection;
-using CivilCASProxy;
 using Microsoft.Win32;
 using TeldeVio;
 using AppFrameWork;

@@ -1,6 +1,5 @@
 using AppFrameWork;
 using TeldeVio;
-using PicoscopeControl;
 using System;
 using System.Collections.Generic;
 using System.IO;

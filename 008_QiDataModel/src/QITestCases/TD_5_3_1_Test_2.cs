@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using QiDataModel;
-using QiDataModel.Helpers;
 using AppFrameWork;
 using TeldeVio;
 using System.Windows.Forms;

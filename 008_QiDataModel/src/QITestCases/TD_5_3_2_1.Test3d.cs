@@ -1,6 +1,5 @@
 using AppFrameWork;
 using TeldeVio;
-using Plot2DHelper;
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;

@@ -540,8 +540,8 @@ namespace QiDataModel.QITestCases
                             double dtimemeasured = qIMsgs[index + 1].dStopTime - qIMsgs[index].dStartTime;
                             if (dtimemeasured >= 0.042)
                             {
-                                drectvtg = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)RTChart.Rectified_Voltage, qIMsgs[index].dStopTime + QITimingParameters._40ms, QITimingParameters._1ms);
-                                dmeasuredTime = qIMsgs[index].dStopTime + QITimingParameters._40ms;
+                                drectvtg = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)RTChart.Rectified_Voltage, qIMsgs[index].dStopTime + QIProtocolTimeParams._40ms, QIProtocolTimeParams._1ms);
+                                dmeasuredTime = qIMsgs[index].dStopTime + QIProtocolTimeParams._40ms;
                                 break;
                             }
                         }

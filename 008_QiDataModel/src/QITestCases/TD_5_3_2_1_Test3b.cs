@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using AppFrameWork;
 using TeldeVio;
-using TabControlApp.QI_User_Controls;
 using static System.Net.Mime.MediaTypeNames;
 
 namespace QiDataModel.QITestCases

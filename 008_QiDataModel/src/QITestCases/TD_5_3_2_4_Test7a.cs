@@ -1,15 +1,10 @@
 using System;
 using System.Collections.Generic;
-using Communication_Package;
 using System.Windows.Forms;
 using TeldeVio;
 using AppFrameWork;
 using System.Threading;
-using static GrlQiController;
-using static QiController;
 using Newtonsoft.Json;
-using QiDataModel.Source.QITestCases.Qi_TestCases_5_2_1;
-using Communication_Package.DataTransferObj;
 namespace QiDataModel.QITestCases
 {
     /// <summary>

@@ -4,7 +4,6 @@ using System.Linq;
 using AppFrameWork;
 using TeldeVio;
 using System.Threading;
-using QiDataModel.QITestCaseDbTableAdapters;
 using TelroTra;
 
 using System.Windows.Forms;

@@ -4,7 +4,6 @@ using System.Threading;
 
 using TeldeVio;
 using AppFrameWork;
-using static QiDataModel.QIPSdsgncheck;
 
 namespace QiDataModel.QITestCases
 {

@@ -1,6 +1,5 @@
 using AppFrameWork;
 using TeldeVio;
-using TeldeVio.BitStreamMessages;
 using System;
 using System.Collections.Generic;
 

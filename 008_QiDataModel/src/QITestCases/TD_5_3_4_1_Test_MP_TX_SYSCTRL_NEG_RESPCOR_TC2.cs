@@ -1,5 +1,4 @@
 using TeldeVio;
-using TeldeVioV2;
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;

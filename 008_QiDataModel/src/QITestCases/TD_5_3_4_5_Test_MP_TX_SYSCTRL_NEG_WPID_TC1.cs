@@ -67,8 +67,8 @@ namespace QiDataModel.QITestCases
                     testcoil = CoilType.SmallCoil;
                 if (testCase.TestResultObject.m_IsSelected)
                 {
-                    ObjComm.StartTestCase(testcasenumber: 20, subtestnumber: 1, testcoil, plotgraph: true,
-                                          pingRequest: true, rhomissioncus: true);
+                    ObjComm.StartTestCase(20, 1, testcoil, true,
+                                          true, true);
                     // Advanced OCP starts on the default coil but stops on the chosen test coil.
                     ObjComm.Pol_UserInteractions(TestAction.StartAdvancedOCPtest, CoilType.Default, true, true);
                     ObjComm.Pol_UserInteractions(TestAction.StoppingAdvancedOCPtest, testcoil, true, true);

@@ -66,8 +66,8 @@ namespace QiDataModel.QITestCases
                     testcoil = CoilType.SmallCoil;
                 if (testCase.TestResultObject.m_IsSelected)
                 {
-                    ObjComm.StartTestCase(testcasenumber: 20, subtestnumber: 3, testcoil, plotgraph: true,
-                                          pingRequest: true, rhomissioncus: true);
+                    ObjComm.StartTestCase(20, 3, testcoil, true,
+                                          true, true);
                     // Advanced OCP starts on the default coil and stops on the selected test coil.
                     ObjComm.Pol_UserInteractions(TestAction.StartAdvancedOCPtest, CoilType.Default, true, true);
                     ObjComm.Pol_UserInteractions(TestAction.StoppingAdvancedOCPtest, testcoil, true, true);

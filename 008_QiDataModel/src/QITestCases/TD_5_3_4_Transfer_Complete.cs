@@ -1,10 +1,7 @@
 using AppFrameWork;
-using MigraDoc.DocumentObjectModel.Tables;
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using QiDataModel.Reporting;
-using QiDataModel.ExportLibrary;
 using System.CodeDom;
 using TeldeVio;
 

@@ -9,13 +9,7 @@ using TelroTra;
 using TeldeVio;
 using Microsoft.Win32;
 using System.Threading;
-using MigraDoc.DocumentObjectModel.Visitors;
-using MigraDoc.DocumentObjectModel.Shapes;
-using MigraDoc.DocumentObjectModel.Tables;
-using MigraDoc.DocumentObjectModel;
 using System.Drawing.Imaging;
-using MigraDoc.Rendering.Printing;
-using MigraDoc.Rendering;
 
 namespace QiDataModel.QITestCases
 {

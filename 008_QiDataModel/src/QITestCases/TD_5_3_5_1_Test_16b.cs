@@ -70,8 +70,8 @@ namespace QiDataModel.QITestCases
                            Environment.NewLine + "Update PASS if enters. else FAIL" + Environment.NewLine;
                 // The tester is configured with the default coil and no plot, with a ping request
                 // before the operator steps that follow.
-                ObjComm.StartTestCase(testcasenumber: 21, subtestnumber: 3, CoilType.Default, plotgraph: false,
-                                      pingRequest: true, rhomissioncus: true);
+                ObjComm.StartTestCase(21, 3, CoilType.Default, false,
+                                      true, true);
                 ObjComm.Pol_UserInteractions(TestAction.StartAdvancedOCPtest, CoilType.Default, true, true);
 
                 // Keeps the start and stop of the advanced OCP test 500 apart on the tester's

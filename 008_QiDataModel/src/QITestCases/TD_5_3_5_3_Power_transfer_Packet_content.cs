@@ -1,5 +1,4 @@
 using AppFrameWork;
-using QiCtlrObject;
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;

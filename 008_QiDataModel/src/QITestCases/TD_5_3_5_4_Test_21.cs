@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using QI_Compliance_SDK_NS;
 using AppFrameWork;
 using TeldeVio;
 using System.Windows.Forms;

@@ -50,9 +50,9 @@ namespace QiDataModel.QITestCases
                 TestCoilEnum = CoilType.FST15_TESTCOIL; //Default UT Coil
                 if (testCase.TestResultObject.m_IsSelected == true)
                 {
-                    this.m_ObjComm.StartTestCase(24, 7, TestCoilEnum, IsPreloadRequired: true);
-                    this.m_ObjComm.Pol_UserInteractions(TestAction.Test_Loadcontrol, CoilType.HST1_TESTCOIL, isProceed: true, isTerminated: true);
-                    this.m_ObjComm.Pol_UserInteractions(TestAction.Place_UT, TestCoilEnum, isProceed: true, isTerminated: true);
+                    this.m_ObjComm.StartTestCase(24, 7, TestCoilEnum, true);
+                    this.m_ObjComm.Pol_UserInteractions(TestAction.Test_Loadcontrol, CoilType.HST1_TESTCOIL, true, true);
+                    this.m_ObjComm.Pol_UserInteractions(TestAction.Place_UT, TestCoilEnum, true, true);
                     // Waits up to three minutes for the status message from AddStatusMsgsTC2a. Its
                     // text reports whether the tester has reached the power transfer phase.
                     this.m_ObjComm.waitforvalidMsgs(10, this.m_ObjComm.QITimingParameters._3_MinutesDelay, this.m_ObjComm.iFWmsupdateCount, AddStatusMsgsTC2a());
@@ -151,7 +151,7 @@ namespace QiDataModel.QITestCases
                     // could pick up a packet from a different session.
                     QIPhaseControl HCCommunicationsPhase = m_ObjComm.objhelper.GetPreviousQIPhase(QipktData.QIPhaseControl, Phase_Type.HARDCOMMUNICATIONSPHASE, qiCommunicationPhase.index);
                     var message = m_ObjComm.objhelper.GetExpectedPacketfromPhase(HCCommunicationsPhase, MsgType.Sig_Strength, 1);
-                    if (m_ObjComm.objhelper.ValidateBSUT_PTC(testResult1, QipktData.QIPhaseControl, 12, 0, onlyColdStart: true))
+                    if (m_ObjComm.objhelper.ValidateBSUT_PTC(testResult1, QipktData.QIPhaseControl, 12, 0, true))
                         testResult1.UpdateTestResult(TestResult.Passed);
                     else
                         testResult1.UpdateTestResult(TestResult.InCompleteData);
@@ -167,7 +167,7 @@ namespace QiDataModel.QITestCases
                     // The configuration phase is searched from the hard-communications phase that
                     // came before the -60 control error. The identification and configuration
                     // packets checked below therefore belong to that same session.
-                    var Qiphase = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.CONFIGURATIONPHASE, HCCommunicationsPhase.index, 0, msgType: MsgType.HexaDecimal_SIG);
+                    var Qiphase = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.CONFIGURATIONPHASE, HCCommunicationsPhase.index, 0, MsgType.HexaDecimal_SIG);
                     var expectedmsgtypes = new List<MsgType>() { MsgType.ID, MsgType.Pwr_Ctrl_HoldOff, MsgType.Conf_msg };
                     // The identification, hold-off and configuration packets are checked only when
                     // the configuration phase holds all three in the expected order, with a start

@@ -139,7 +139,7 @@ namespace QiDataModel.QITestCases
                 mgs.AddRange(new MsgType[] { MsgType.IDENTIFICATION, MsgType.CONFIGURATION });
                 // Identification and Configuration are checked with a limit of 15 and no
                 // start-time check. The packet rows are added only when this phase check succeeds.
-                if (m_ObjComm.objhelper.ValidateIdentificationAndConfigurationPhase(tr_6, objHelper, mgs, 15, bIsStartTimeValidation: false, Accuracyval: 0.25))
+                if (m_ObjComm.objhelper.ValidateIdentificationAndConfigurationPhase(tr_6, objHelper, mgs, 15, false, 0.25))
                 {
                     msgIdt = m_ObjComm.objhelper.GetExpectedPacketfromPhase(objHelper, MsgType.IDENTIFICATION, 1);
                     msgConfig = m_ObjComm.objhelper.GetExpectedPacketfromPhase(objHelper, MsgType.CONFIGURATION, 1);

@@ -52,7 +52,7 @@ namespace QiDataModel.QITestCases
                         }
                         // The coil type is stored with the captured messages so validation can
                         // refer to the coil that was used.
-                        qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.Test_MP_TX_SYSCTRL_POWXFER_RENEG_TC1,CoilEnum: ctype));
+                        qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.Test_MP_TX_SYSCTRL_POWXFER_RENEG_TC1,ctype));
                         ObjComm.Stop_Service(testObj.TestId, null, false);
                     }
                 }  

@@ -1,11 +1,8 @@
 using AppFrameWork;
-using MigraDoc.DocumentObjectModel.Tables;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
-using QiDataModel.Reporting;
-using QiDataModel.ExportLibrary;
 using System.CodeDom;
 using TeldeVio;
 

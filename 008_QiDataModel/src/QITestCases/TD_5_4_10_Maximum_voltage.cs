@@ -39,7 +39,7 @@ namespace QiDataModel.QITestCases
                         ObjComm.Pol_UserInteractions(TestAction.PLACE_NEW_COIL, CoilType.NONSPECIFIC, true);
                         ObjComm.Pol_UserInteractions(TestAction.REMOVE_COIL, CoilType.EXTENDED_7_13_1, true);
                         ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._5_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
-                        qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.Test_ptx_pow_ovp_epp, CoilEnum: CoilType.EXTENDED_7_13_1));
+                        qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.Test_ptx_pow_ovp_epp, CoilType.EXTENDED_7_13_1));
                         ObjComm.Stop_Service(testCase.TestId, null, false);
                     }
                     else

@@ -3,11 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using TeldeVio;
 using System.Windows.Forms;
-using Seltevel;
 using AppFrameWork;
 using System.Threading;
-using SfyPhssRepo;
-using BrivatraBreLib;
 
 namespace QiDataModel.QITestCases      
 {

@@ -7,7 +7,6 @@ using AppFrameWork;
 using TeldeVio;
 
 using TelroTra;
-using GrlQi.QIConfigurationSetup;
 
 namespace QiDataModel.QITestCases
 {

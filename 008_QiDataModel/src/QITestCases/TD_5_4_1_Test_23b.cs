@@ -1,12 +1,10 @@
-using GrlQiController;
 using TeldeVio;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using AppFrameWork;
-using GrlQiControllerHelper;
-using static ModuleHelper;
+using static QiDataModel.ModuleHelper;
 using CoilType = AppFrameWork.CoilType;
 
 namespace QiDataModel.QITestCases
@@ -366,22 +364,22 @@ namespace QiDataModel.QITestCases
         {
             List<StatusMessageElement> ListStatusmsg = new List<StatusMessageElement>();
 
-            StatusMessageElement XID = new StatusMessageElement(MsgType.Command, false, Msgmgsprefix: 1, ParameterEnumType: MsgDecodedEnum.swap);
+            StatusMessageElement XID = new StatusMessageElement(MsgType.Command, false, 1, MsgDecodedEnum.swap);
             XID.strReceivedExpData = "Tester established Communication with BSUT.";
             XID.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             ListStatusmsg.Add(XID);
 
-            StatusMessageElement Pwr_16 = new StatusMessageElement(MsgType.FWAssertion, true, Msgmgsprefix: 2, ParameterEnumType: MsgDecodedEnum.swap);
+            StatusMessageElement Pwr_16 = new StatusMessageElement(MsgType.FWAssertion, true, 2, MsgDecodedEnum.swap);
             Pwr_16.EloadinOhms = 16;
             Pwr_16.strReceivedExpData = "Tester draws Load of 16 ohms.";
             ListStatusmsg.Add(Pwr_16);
 
-            StatusMessageElement Pwr_87 = new StatusMessageElement(MsgType.FWAssertion, true, Msgmgsprefix: 3, ParameterEnumType: MsgDecodedEnum.swap);
+            StatusMessageElement Pwr_87 = new StatusMessageElement(MsgType.FWAssertion, true, 3, MsgDecodedEnum.swap);
             Pwr_87.EloadinOhms = 8.7;
             Pwr_87.strReceivedExpData = "Tester draws Load of 8.7 ohms, Monitor power signal for 120S.";
             ListStatusmsg.Add(Pwr_87);
 
-            return new StatusMessage(ListStatusmsg, iCompletcount: 3);
+            return new StatusMessage(ListStatusmsg, 3);
         }
 
     }

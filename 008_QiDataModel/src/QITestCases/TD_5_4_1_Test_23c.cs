@@ -1,12 +1,10 @@
-using GrlQiController;
 using TeldeVio;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using AppFrameWork;
-using GrlQiControllerHelper;
-using static ModuleHelper;
+using static QiDataModel.ModuleHelper;
 using CoilType = AppFrameWork.CoilType;
 
 namespace QiDataModel.QITestCases
@@ -367,32 +365,32 @@ namespace QiDataModel.QITestCases
 
             List<StatusMessageElement> ListStatusmsg = new List<StatusMessageElement>();
 
-            StatusMessageElement XID = new StatusMessageElement(MsgType.Command, false, Msgmgsprefix: 1, ParameterEnumType: MsgDecodedEnum.swap);
+            StatusMessageElement XID = new StatusMessageElement(MsgType.Command, false, 1, MsgDecodedEnum.swap);
             XID.strReceivedExpData = "Tester established Communication with BSUT.";
             XID.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             ListStatusmsg.Add(XID);
 
-            StatusMessageElement Pwr_64 = new StatusMessageElement(MsgType.FWAssertion, true, Msgmgsprefix: 2, ParameterEnumType: MsgDecodedEnum.swap);
+            StatusMessageElement Pwr_64 = new StatusMessageElement(MsgType.FWAssertion, true, 2, MsgDecodedEnum.swap);
             Pwr_64.EloadinOhms = 64;
             Pwr_64.strReceivedExpData = "Tester draws Load of 64 ohms.";
             ListStatusmsg.Add(Pwr_64);
 
-            StatusMessageElement Pwr_32 = new StatusMessageElement(MsgType.FWAssertion, true, Msgmgsprefix: 3, ParameterEnumType: MsgDecodedEnum.swap);
+            StatusMessageElement Pwr_32 = new StatusMessageElement(MsgType.FWAssertion, true, 3, MsgDecodedEnum.swap);
             Pwr_32.EloadinOhms = 32;
             Pwr_32.strReceivedExpData = "Tester draws Load of 32 ohms.";
             ListStatusmsg.Add(Pwr_32);
 
-            StatusMessageElement Pwr_16 = new StatusMessageElement(MsgType.FWAssertion, true, Msgmgsprefix: 4, ParameterEnumType: MsgDecodedEnum.swap);
+            StatusMessageElement Pwr_16 = new StatusMessageElement(MsgType.FWAssertion, true, 4, MsgDecodedEnum.swap);
             Pwr_16.EloadinOhms = 16;
             Pwr_16.strReceivedExpData = "Tester draws Load of 16 ohms.";
             ListStatusmsg.Add(Pwr_16);
 
-            StatusMessageElement Pwr_10 = new StatusMessageElement(MsgType.FWAssertion, true, Msgmgsprefix: 5, ParameterEnumType: MsgDecodedEnum.swap);
+            StatusMessageElement Pwr_10 = new StatusMessageElement(MsgType.FWAssertion, true, 5, MsgDecodedEnum.swap);
             Pwr_10.EloadinOhms = 10;
             Pwr_10.strReceivedExpData = "Tester draws Load of 10 ohms, Monitor power signal for 120S.";
             ListStatusmsg.Add(Pwr_10);
 
-            return new StatusMessage(ListStatusmsg, iCompletcount: 5);
+            return new StatusMessage(ListStatusmsg, 5);
         }
 
     }

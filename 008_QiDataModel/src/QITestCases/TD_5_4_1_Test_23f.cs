@@ -1,8 +1,5 @@
 using AppFrameWork;
-using BrivatraQiController;
 using TeldeVio;
-using MigraDoc.DocumentObjectModel;
-using MigraDoc.DocumentObjectModel.Tables;
 using QiDataModel;
 using System;
 using System.Collections.Generic;

@@ -98,7 +98,7 @@ namespace QiDataModel.QITestCases
                         m_ObjComm.Pol_UserInteractions(TestAction.SEND_QUIT, CoilType.MP1B, true, true);
 
                         // WaitForMessage method will block all the messages / packets received from FW, and BSUT must send valid PROP: Renegotiate or SEND POWER within default timer i.e 300s
-                        m_ObjComm.waitforvalidMsgs(MandatoryValidPacketsCount: 10, maxtime: m_ObjComm.QITimingParameters._5_MinutesDelay, iFWMessageCount: m_ObjComm.iFWmsupdateCount, PerdiocUpdates: AddStatusMsgs_MP1B());
+                        m_ObjComm.waitforvalidMsgs(10, m_ObjComm.QITimingParameters._5_MinutesDelay, m_ObjComm.iFWmsupdateCount, AddStatusMsgs_MP1B());
                         if (ModuleHelper.IsSkip_testCase)
                         {
                             testCase.TestResultObject.UpdateTestResult(TestResult.Skipped);

@@ -1,6 +1,5 @@
 using AppFrameWork;
 using TeldeVio;
-using TeldeVio.Helpers;
 using QiDataModel;
 using QiDataModel.QITestCases;
 using System;

@@ -3,12 +3,6 @@ using TeldeVio;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static QiDataModel.QITestCases.TD_4_3_2_Tx_Id_Config_Exchange_Phase_TC1;
-using static QiDataModel.QITestCases.TD_4_3_3_Potential_Power_Phase_TC1;
-using static QiDataModel.QITestCases.TD_4_3_4_Calibration_Phase_TC1;
-using static QiDataModel.QITestCases.TD_5_2_2_POWER_RESPONSE_TIME_8W_TC1;
-using static QiDataModel.QITestCases.TD_5_3_1_Guaranteed_Power_Q_F_8W_TC1;
-using static QiDataModel.QITestCases.TD_5_4_2_Guaranteed_Power_8W_TC1;
 
 namespace QiDataModel.QITestCases
 {

@@ -459,7 +459,7 @@ namespace QiDataModel.QITestCases
         public StatusMessage AddStatusMsgs_A()
         {
             List<StatusMessageElement> statusmessageelement = new List<StatusMessageElement>();
-            StatusMessageElement e1 = new StatusMessageElement(MsgType.ControlError, false, 1, convertedmsg: MsgDecodedEnum.Type1ControlError_CommunicationsEstablished);
+            StatusMessageElement e1 = new StatusMessageElement(MsgType.ControlError, false, 1, MsgDecodedEnum.Type1ControlError_CommunicationsEstablished);
             e1.strReceivedExpData = "Tester established Communication with BSUT.";
             e1.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             statusmessageelement.Add(e1);
@@ -467,19 +467,19 @@ namespace QiDataModel.QITestCases
 
             // Each load element reuses the communications-established decoded type. The ohm value
             // is set in EloadinOhms.
-            StatusMessageElement e2 = new StatusMessageElement(MsgType.eLoadmessage, true, 2, convertedmsg: MsgDecodedEnum.Type1ControlError_CommunicationsEstablished);
+            StatusMessageElement e2 = new StatusMessageElement(MsgType.eLoadmessage, true, 2, MsgDecodedEnum.Type1ControlError_CommunicationsEstablished);
             e2.EloadinOhms = 16;
             e2.strReceivedExpData = "Tester draws Load of 16 ohms.";
             statusmessageelement.Add(e2);
 
 
-            StatusMessageElement e3 = new StatusMessageElement(MsgType.eLoadmessage, true, 3, convertedmsg: MsgDecodedEnum.Type1ControlError_CommunicationsEstablished);
+            StatusMessageElement e3 = new StatusMessageElement(MsgType.eLoadmessage, true, 3, MsgDecodedEnum.Type1ControlError_CommunicationsEstablished);
             e3.EloadinOhms = 8;
             e3.strReceivedExpData = "Tester draws Load of 8 ohms.";
             statusmessageelement.Add(e3);
 
 
-            StatusMessageElement e4 = new StatusMessageElement(MsgType.eLoadmessage, true, 4, convertedmsg: MsgDecodedEnum.Type1ControlError_CommunicationsEstablished);
+            StatusMessageElement e4 = new StatusMessageElement(MsgType.eLoadmessage, true, 4, MsgDecodedEnum.Type1ControlError_CommunicationsEstablished);
             e4.EloadinOhms = 3.5;
             e4.strReceivedExpData = "Tester draws Load of 3.5 ohms, Monitor power signal and temperature for 1 hour.";
             statusmessageelement.Add(e4);

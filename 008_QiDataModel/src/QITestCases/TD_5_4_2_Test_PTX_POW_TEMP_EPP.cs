@@ -325,7 +325,7 @@ namespace QiDataModel.QITestCases
         public StatusMessage AddStatusMsgs_A()
         {
             List<StatusMessageElement> statusmessageelement = new List<StatusMessageElement>();
-            StatusMessageElement e1 = new StatusMessageElement(MsgType.ControlError, false, 1, convertedmsg: MsgDecodedEnum.Type1ControlError_CommunicationsEstablished);
+            StatusMessageElement e1 = new StatusMessageElement(MsgType.ControlError, false, 1, MsgDecodedEnum.Type1ControlError_CommunicationsEstablished);
             e1.strReceivedExpData = "Tester established Communication with BSUT.";
             e1.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             statusmessageelement.Add(e1);

@@ -9,7 +9,7 @@ using System.Windows.Forms;
 
 namespace QiDataModel.QITestCases
 {
-    public class TD_5_4_3_1_Test_25c_Third_Part : AppFrameWork.iTestCase
+    public class TD_5_4_3_1_Test_25c_Third_Part : QiDataModel.QITestCases.iTestCase
     {
         #region
         private QI_TesterCommCfg m_ObjComm = null;

@@ -3,12 +3,9 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Threading;
 using System.Linq;
-using Brivatra.Qi.Controller;
-using Brivatra.Qi.Tester.Controller;
-using Brivatra.Qi.Tester.Controller.Communication;
-using Brivatra.Qi.Report;
 using AppFrameWork;
 using TeldeVio;
+using TelroTra;
 
 namespace QiDataModel.QITestCases
 {
@@ -312,7 +309,7 @@ namespace QiDataModel.QITestCases
 
                 Qi_Controller.mConfigFODtesttimeDuration_mS = 600;
                 /*CFW-8.3.8_FOD*/
-                ObjComm.StartTestCase(projectType: 29, intialtestType: 1, CoilType.ModeTPR, false, false, false);
+                ObjComm.StartTestCase(29, 1, CoilType.ModeTPR, false, false, false);
 
                 //Place sample !
                 m_ObjComm.ShowMessage_Place_and_remove("Place TPR#5 Coil on base Station along with FOD and click Ok.", ModuleHelper.AppName,

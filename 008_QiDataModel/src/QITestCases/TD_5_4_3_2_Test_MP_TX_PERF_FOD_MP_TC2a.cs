@@ -8,7 +8,6 @@ using AppFrameWork;
 using TeldeVio;
 using QiDataModel;
 using TelroTra;
-using QiDataModel.UserDefinedObjects;
 
 namespace QiDataModel.QITestCases
 {
@@ -80,14 +79,14 @@ namespace QiDataModel.QITestCases
                 #region TestCase Implementation
                 // The temperature stream must be on before RunFODtestCase, which returns false
                 // without it. It is switched off again after the run.
-                FW_AppObj.FWHost.RTDataManager.TemperatureStreamEnable = true;
+                FWAppObj.FWHost.RTDataManager.TemperatureStreamEnable = true;
 
                 QIHelper.IsFODTestEnabled = true;
-                DialogResult dr = FW_AppObj.FWHost.ShowMessage("Please connect the Ambient temperature measuring probe to Channel-1 and FOD to Channel-2 of thermomux.", ModuleHelper.AppName, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Asterisk, System.Windows.Forms.MessageBoxDefaultButton.Button1, System.Windows.Forms.MessageBoxOptions.DefaultDesktopOnly, true, null, false);
+                DialogResult dr = FWAppObj.FWHost.ShowMessage("Please connect the Ambient temperature measuring probe to Channel-1 and FOD to Channel-2 of thermomux.", ModuleHelper.AppName, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Asterisk, System.Windows.Forms.MessageBoxDefaultButton.Button1, System.Windows.Forms.MessageBoxOptions.DefaultDesktopOnly, true, null, false);
 
                 if (testCase.TestResultObject.m_IsSelected)
                 {
-                    WebUIMessageReply wmr = FW_AppObj.FWHost.ShowMessage("Please place TPR#MP3 on BSUT along with centered FOD and 2mm spacer in between.", "", "", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Asterisk, System.Windows.Forms.MessageBoxDefaultButton.Button1);
+                    WebUIMessageReply wmr = FWAppObj.FWHost.ShowMessage("Please place TPR#MP3 on BSUT along with centered FOD and 2mm spacer in between.", "", "", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Asterisk, System.Windows.Forms.MessageBoxDefaultButton.Button1);
                     if (wmr.ResponseButton == ResponseButton.OK)
                     {
                         ModuleHelper.IsSkip_testCase = false;
@@ -98,12 +97,12 @@ namespace QiDataModel.QITestCases
                         RunFOD(FODMaxCurrent, testCase.TestResultObject, 60, CoilType.CoilTypeFODGrade2);
                     }
                 }
-                FW_AppObj.FWHost.RTDataManager.TemperatureStreamEnable = false;
+                FWAppObj.FWHost.RTDataManager.TemperatureStreamEnable = false;
                 #endregion
 
                 #region if results returned ok
                 // The tester's load is returned to on/off mode only when a thermomux is connected.
-                if ((Boolean)FW_AppObj.FWHost.PropertyBag.GetPropertyValue(PropertyItem.IsThermoMUXConnected))
+                if ((Boolean)FWAppObj.FWHost.PropertyBag.GetPropertyValue(PropertyItem.IsThermoMUXConnected))
                 {
                     ObjComm.objTester.ControlFODtestCaseLoad(EloadMode.eOnOff);
                 }
@@ -130,7 +129,7 @@ namespace QiDataModel.QITestCases
             catch (Exception ex)
             {
                 // Failures are only logged, and the method always returns false.
-                FW_AppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + ex);
             }
         return retstate;
         }
@@ -267,7 +266,7 @@ namespace QiDataModel.QITestCases
             {
                 // Any exception is logged and the result is left as it was. The method returns
                 // false on every path.
-                FW_AppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + ex);
             }
             return retValue;
         }
@@ -284,7 +283,7 @@ namespace QiDataModel.QITestCases
             if (ModuleHelper.ForceStoptestCase)
                 return false;
             if (ModuleHelper.IsSkip_testCase) return false;
-            FW_AppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "FOD test case : Start: Max current: " + dmaxcurrent_mA + " mA");
+            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "FOD test case : Start: Max current: " + dmaxcurrent_mA + " mA");
             List<MeasurementChannels> lstChannel = new List<MeasurementChannels>();
             lstChannel.Add(MeasurementChannels.InputCurrent);
             lstChannel.Add(MeasurementChannels.InputPower);
@@ -292,13 +291,13 @@ namespace QiDataModel.QITestCases
             lstChannel.Add(MeasurementChannels.OutputPower);
             lstChannel.Add(MeasurementChannels.Temperature);
             lstChannel.Add(MeasurementChannels.Temperature2);
-            FW_AppObj.FWHost.RTDataManager.ResetDataManager();
+            FWAppObj.FWHost.RTDataManager.ResetDataManager();
             ObjComm.Start_Service((testCase.TestId + icount.ToString()), lstChannel, true, 95);
             // If either the temperature stream or the temperature data is missing, the method
             // returns false, and RunFOD reports that the thermomux data is unavailable.
-            if (FW_AppObj.FWHost.RTDataManager.TemperatureStreamEnable)
+            if (FWAppObj.FWHost.RTDataManager.TemperatureStreamEnable)
             {
-                if (FW_AppObj.FWHost.RTDataManager.TemperatureDataEnabled)
+                if (FWAppObj.FWHost.RTDataManager.TemperatureDataEnabled)
                 {
                     retValue = true;
                     //Force Remove Coil
@@ -336,7 +335,7 @@ namespace QiDataModel.QITestCases
 
                     // Peak tracking runs only while the object is on the charger. The peak is read
                     // after tracking stops.
-                    FW_AppObj.FWHost.RTDataManager.EnableTempMaxValue = true;
+                    FWAppObj.FWHost.RTDataManager.EnableTempMaxValue = true;
 
                     
                     ObjComm.waitforvalidMsgsFOD_FOD_NAK_Skip(10, ObjComm.QITimingParameters._10_MinutesDelay, iFWmsgCount, AddStatusMsgs(),maxTemp, 60);
@@ -360,8 +359,8 @@ namespace QiDataModel.QITestCases
                         // confirmed during the first wait.
                         ObjComm.waitforvalidMsgsFOD_FOD_NAK_Skip(10, itimeLeft + 10, iFWmsgCount, null, maxTemp, 60);
                     }
-                    FW_AppObj.FWHost.RTDataManager.EnableTempMaxValue = false;
-                    double dmaxtemp = FW_AppObj.FWHost.RTDataManager.MaxTemperatureValue;
+                    FWAppObj.FWHost.RTDataManager.EnableTempMaxValue = false;
+                    double dmaxtemp = FWAppObj.FWHost.RTDataManager.MaxTemperatureValue;
                     itempvalues.Add(icount, dmaxtemp);
                     AssersionMsg fm = ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.ActEPTByFodTemperature);
                     AssersionMsg fm2 = ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.ATPowerTransferStarted);
@@ -443,7 +442,7 @@ namespace QiDataModel.QITestCases
             DialogResult dr = DialogResult.Cancel;
             // The thermomux is switched on if needed, so temperature data is available while the
             // object cools.
-            if (!FW_AppObj.FWHost.RTDataManager.TemperatureDataEnabled)
+            if (!FWAppObj.FWHost.RTDataManager.TemperatureDataEnabled)
                 ObjComm.objTester.ConfigureThermoMux(true);
 
             dr = ObjComm.ShowMessageFODTestCases("Power Transmitter removed Power Signal at " + cutOffCurrent.ToString("#0.###") + " mA \nClick OK once FOD reaches Ambient Temperature or Click Cancel to skip this test Case" + System.Environment.NewLine, ModuleHelper.AppName, MessageBoxButtons.OKCancel, System.Windows.Forms.MessageBoxIcon.Asterisk);

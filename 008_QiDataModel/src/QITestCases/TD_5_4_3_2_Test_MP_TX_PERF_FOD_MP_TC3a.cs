@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using TeldeVio;
 using AppFrameWork;
-using AppFrameWork.RemoteCertification;
 using System;
 using System.Linq;
 using System.Windows.Forms;
@@ -291,7 +290,7 @@ namespace QiDataModel.QITestCases
                     Thread.Sleep(20);
                     ObjComm.objTester.ConfigureRectifiedVolt(dRectifiedVoltage_mV);
                     ObjComm.objTester.ConfigureMaximumLoad(dmaxcurrent_mA);
-                    ObjComm.objTester.ConfigureMinimumLoad(MinCurrent_mA: 50);
+                    ObjComm.objTester.ConfigureMinimumLoad(50);
                     QIHelper.IsFODTestEnabled = true;
                     // FOD test timing must be set before StartTestCase, which starts the run with
                     // the configured loads.
@@ -306,7 +305,7 @@ namespace QiDataModel.QITestCases
                     // Max temperature tracking is enabled only after the coil and FOD are placed,
                     // so readings taken while handling the coil do not count.
                     FWAppObj.FWHost.RTDataManager.EnableTempMaxValue = true;
-                    ObjComm.waitforvalidMsgsFOD_FOD_NAK_Skip(maxDigitalPings: 10, timeout_mS: ObjComm.QITimingParameters._10_MinutesDelay, iFWmsgCount, AddStatusMsgs(), maxTemp);
+                    ObjComm.waitforvalidMsgsFOD_FOD_NAK_Skip(10, ObjComm.QITimingParameters._10_MinutesDelay, iFWmsgCount, AddStatusMsgs(), maxTemp);
 
                     // If the first wait ended in FOD_ACTIVE with no failure, no inconclusive
                     // result and no over-temperature, the transfer is still running. A second wait
@@ -325,7 +324,7 @@ namespace QiDataModel.QITestCases
                         if (lastpingtimeduration < ObjComm.QITimingParameters._10_MinutesDelay)
                             icounts = ObjComm.QITimingParameters._10_MinutesDelay - (int)lastpingtimeduration;
 
-                        ObjComm.waitforvalidMsgsFOD_FOD_NAK_Skip(maxDigitalPings: 10, timeout_mS: icounts + 10, iFWmsgCount, null, maxTemp);
+                        ObjComm.waitforvalidMsgsFOD_FOD_NAK_Skip(10, icounts + 10, iFWmsgCount, null, maxTemp);
                     }
 
                     FWAppObj.FWHost.RTDataManager.EnableTempMaxValue = false;
@@ -424,11 +423,11 @@ namespace QiDataModel.QITestCases
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> statusMessageElements = new List<StatusMessageElement>();
-            StatusMessageElement statusMessageElement1 = new StatusMessageElement(MsgType.START_STREAM_SRV, false, expectedMsgCount: 1, MsgDecodedEnum.FOD_Detection_Testcase, null);
+            StatusMessageElement statusMessageElement1 = new StatusMessageElement(MsgType.START_STREAM_SRV, false, 1, MsgDecodedEnum.FOD_Detection_Testcase, null);
             statusMessageElement1.strReceivedExpData = "Tester established Communication with BSUT.";
             statusMessageElement1.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             statusMessageElements.Add(statusMessageElement1);
-            return new StatusMessage(statusMessageElements, testStatus: 1);
+            return new StatusMessage(statusMessageElements, 1);
         }
 
         public TestCaseDetails testCase { get => testObj; set => testObj = value; }

@@ -1,7 +1,4 @@
 using AppFrameWork;
-using MessagePopup;
-using QiDataModel.ExceptionHandler;
-using QiDataModel.HelperClases;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using TeldeVio;
@@ -112,7 +109,7 @@ namespace QiDataModel.QITestCases
 
             return bRetVal;
         }
-        public bool RunFOD(int dmaxcurrent_mA, AppFrameWork.QITestResult qITestResult, int maxtemp, CoilType coil)
+        public bool RunFOD(int dmaxcurrent_mA, QiDataModel.QITestResult qITestResult, int maxtemp, CoilType coil)
         {
             bool bRetVal = false;
             try

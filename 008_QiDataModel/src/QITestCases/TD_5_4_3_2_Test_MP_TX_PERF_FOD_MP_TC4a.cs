@@ -12,28 +12,28 @@ namespace QiDataModel.QITestCases
 {
     public class TD_5_4_3_2_Test_MP_TX_PERF_FOD_MP_TC4a:iTestCase
     {
-        private global::TeldeVio.QI_TesterCommCfg m_ObjComm = null;
-        private global::AppFrameWork.TestCaseDetails testObj = null;
+        private global::QiDataModel.QI_TesterCommCfg m_ObjComm = null;
+        private global::QiDataModel.TestCaseDetails testObj = null;
         private List<QIvalidationhelper> _qivalidation = null;
         private Dictionary<int, double> itempvalues = new Dictionary<int, double>();
         int icount = 0;
         int iFWmsgCount = 0;
 
         #region Public Properties
-        public global::AppFrameWork.TestCaseDetails testCase
+        public global::QiDataModel.TestCaseDetails testCase
         {
             get { return testObj; }
             set { testObj = value; }
         }
 
-        public global::TeldeVio.QI_TesterCommCfg ObjComm { get => m_ObjComm; set => m_ObjComm = value; }
+        public global::QiDataModel.QI_TesterCommCfg ObjComm { get => m_ObjComm; set => m_ObjComm = value; }
 
         public List<QIvalidationhelper> qIvalidationhelpers { get => _qivalidation; set => _qivalidation = value; }
         #endregion
 
         public TD_5_4_3_2_Test_MP_TX_PERF_FOD_MP_TC4a()
         {
-            m_ObjComm = TeldeVio.QI_TesterCommCfg.GetTesterCommCfgObject(false);
+            m_ObjComm = QiDataModel.QI_TesterCommCfg.GetTesterCommCfgObject(false);
             _qivalidation = new List<QIvalidationhelper>();
 
         }

@@ -2,10 +2,6 @@ using AppFrameWork;
 using TeldeVio;
 using TelroTra;
 
-using MigraDoc.DocumentObjectModel.Tables;
-using MigraDoc.DocumentObjectModel;
-using MigraDoc.Rendering;
-using MigraDoc.DocumentObjectModel.Fields;
 using System;
 
 using System.Collections.Generic;
@@ -14,9 +10,7 @@ using System.Linq;
 using System.Windows.Forms;
 using System.Threading;
 using System.Management;
-using System.Data.SqlClient;
 using System.Xml.XPath;
-using QiDataModel.RTTest_MP;
 using Newtonsoft.Json;
 
 

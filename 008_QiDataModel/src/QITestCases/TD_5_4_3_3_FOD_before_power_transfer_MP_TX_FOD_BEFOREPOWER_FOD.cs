@@ -59,9 +59,9 @@ namespace QiDataModel.QITestCases
                         // The coil that is on the station is removed, and after 500 ms the test
                         // coil is placed, so each absent-object case starts from a fresh
                         // placement.
-                        ObjComm.Pol_UserInteractions(TestAction.RemoveCoil, CoilType.BSUT_SPEC_277_MM, StandbyAndSendSS: true);
+                        ObjComm.Pol_UserInteractions(TestAction.RemoveCoil, CoilType.BSUT_SPEC_277_MM, true);
                         ObjComm.WaitFor(500, null, true);
-                        ObjComm.Pol_UserInteractions(TestAction.PlaceCoil, m_CoilType1, StandbyAndSendSS: true);
+                        ObjComm.Pol_UserInteractions(TestAction.PlaceCoil, m_CoilType1, true);
                         ObjComm.StartTestCase((ushort)ReportTypeEnum.TD_5_4_3_3_FOD_before_power_transfer, 1, m_CoilType1);
                         // The absent-object cases wait up to two minutes for ten valid messages.
                         // The present-object cases below wait up to ten minutes because the
@@ -77,9 +77,9 @@ namespace QiDataModel.QITestCases
                         ObjComm.objTester.ConfigureRefQ_Factor(false, 10); // Configure Ref-Q factor to 1.0
                         ObjComm.objTester.ConfigureReceivedPowerOffsetVal(true, (int)(115));
                         ObjComm.objTester.negotiateGuarenteedPowerbasedonPotentialPower(true);
-                        ObjComm.Pol_UserInteractions(TestAction.RemoveCoil, CoilType.BSUT_SPEC_277_MM, StandbyAndSendSS: true);
+                        ObjComm.Pol_UserInteractions(TestAction.RemoveCoil, CoilType.BSUT_SPEC_277_MM, true);
                         ObjComm.WaitFor(500, null, true);
-                        ObjComm.Pol_UserInteractions(TestAction.PlaceCoil, m_CoilType1, StandbyAndSendSS: true);
+                        ObjComm.Pol_UserInteractions(TestAction.PlaceCoil, m_CoilType1, true);
                         ObjComm.StartTestCase((ushort)ReportTypeEnum.TD_5_4_3_3_FOD_before_power_transfer, 1, CoilType.ALIGNMENT_10_DISK);
                         ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._2_MinutesDelay, ObjComm.iFWmsupdateCount);
                         qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.Test_MP_TX_FOD_BEFOREPOWER_FO_ABSENT_TC1a, CoilType.BSUT_SPEC_277_MM));
@@ -807,9 +807,9 @@ namespace QiDataModel.QITestCases
                 FWAppObj.FWHost.RTDataManager.EnableTempMaxValue = false;
                 double tempvalue = FWAppObj.FWHost.RTDataManager.MaxTemperatureValue;
                 itempvalues.Add(tempvalue);
-                ObjComm.Pol_UserInteractions(TestAction.RemoveCoil, CoilType.BSUT_SPEC_277_MM, StandbyAndSendSS: true);
+                ObjComm.Pol_UserInteractions(TestAction.RemoveCoil, CoilType.BSUT_SPEC_277_MM, true);
                 ObjComm.WaitFor(500, null, false);
-                ObjComm.Pol_UserInteractions(TestAction.PlaceCoil, coil, StandbyAndSendSS: true);
+                ObjComm.Pol_UserInteractions(TestAction.PlaceCoil, coil, true);
                 ObjComm.waitforvalidMsgs(60, ObjComm.QITimingParameters._10_MinutesDelay, ObjComm.iFWmsupdateCount);
                 // itempvalues is a field and is never cleared, so the maximum spans every call on
                 // this instance. For example, peaks of 41.2 and 39.8 give 41.2.
@@ -846,9 +846,9 @@ namespace QiDataModel.QITestCases
                 FWAppObj.FWHost.RTDataManager.EnableTempMaxValue = false;
                 double tempvalue = FWAppObj.FWHost.RTDataManager.MaxTemperatureValue;
                 itempvalues.Add(tempvalue);
-                ObjComm.Pol_UserInteractions(TestAction.RemoveCoil, CoilType.BSUT_SPEC_277_MM, StandbyAndSendSS: true);
+                ObjComm.Pol_UserInteractions(TestAction.RemoveCoil, CoilType.BSUT_SPEC_277_MM, true);
                 ObjComm.WaitFor(500, null, false);
-                ObjComm.Pol_UserInteractions(TestAction.PlaceCoil, coil, StandbyAndSendSS: true);
+                ObjComm.Pol_UserInteractions(TestAction.PlaceCoil, coil, true);
                 ObjComm.waitforvalidMsgs(60, ObjComm.QITimingParameters._10_MinutesDelay, ObjComm.iFWmsupdateCount);
                 double maxvalue = itempvalues.Max();
                 if (maxvalue < maxtemp)

@@ -16,7 +16,7 @@ namespace QiDataModel.QITestCases
     public class TD_5_4_3_3_Test_MP_TX_FOD_BEFOREPOWER_FO_ABSENT_TC1a : iTestCase
     {
         public TestCaseDetails testCase { get { return testObj; } set { testObj = value; } }
-        public TeldeVio.QI_TesterCommCfg ObjComm { get { return m_ObjComm; } set { m_ObjComm = value; } }
+        public QiDataModel.QI_TesterCommCfg ObjComm { get { return m_ObjComm; } set { m_ObjComm = value; } }
         public List<QIvalidationhelper> qIvalidationhelpers { get { return _qivalidation; } set { _qivalidation = value; } }
 
         QI_TesterCommCfg m_ObjComm = null;
@@ -46,14 +46,14 @@ namespace QiDataModel.QITestCases
 					ObjComm.objTester.ClearPrevTestCase();
 					ObjComm.objTester.CoilSelection(cointype, selectaccessorytype: true);
 					ObjComm.objTester.ConfigureRefQ_Factor(false,10);
-					ObjComm.StartTestCase(etestSequence: 31, EnableMpp: 1, nCoil: cointype, enableSpacer: true, enable3p5WSpacer: false, enable4p5W: false);
+					ObjComm.StartTestCase(31, 1, cointype, true, false, false);
 					ObjComm.objTester.ConfigureReceivedPowerOffsetVal(true, 115, true);
 					ObjComm.WaitFor(500);
                     m_ObjComm.ShowMessage_Place_and_remove("Place TPR#MP3 Coil along with 1.5mm spacer without FOD on the base Station and click Ok.", ModuleHelper.AppName);
                     // Enabled after the operator places the coil, just before capture, so
                     // negotiation uses the potential power.
                     ObjComm.objTester.negotiateGuarenteedPowerbasedonPotentialPower(true);
-                    ObjComm.waitforvalidMsgs(timeoutDelay: 10, curruntTimePollingCnt: ObjComm.QITimingParameters._2_MinutesDelay, lowestmsgsupdatecount: ObjComm.iFWmsupdateCount, statusMessage: AddStatusMsgs());
+                    ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._2_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
                     // Only one helper is stored per run; ValidateTest reads index 0 only.
                     qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.BaseStation));
                 }
@@ -116,13 +116,13 @@ namespace QiDataModel.QITestCases
             QITestResult guaranteepotentialrespverify = new QITestResult("TD_5_4_3_3 : Verify Guaranteed Power is negotiated to potential power", 4);
             // Power transfer entry is matched at entry step 10 via the holdoff packet; negotiation
             // is then taken as the phase preceding it.
-            QIPhaseControl qphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer , details: 0, actualphaseentrystep: 10, (MsgType)MsgType.ConfigurationpowerControlHoldoffpacket);
+            QIPhaseControl qphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer , 0, 10, (MsgType)MsgType.ConfigurationpowerControlHoldoffpacket);
             if (qphase != null)
             {
                 potpower.UpdateTestResult(TestResult.Pass);
                 qitest.AddTest(potpower);
 
-                QIPhaseControl Negotiationphase = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation, indexreference: qphase.index);
+                QIPhaseControl Negotiationphase = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation, qphase.index);
                 if (Negotiationphase != null)
                 {
                     Negotiation.UpdateTestResult(TestResult.Pass);
@@ -196,7 +196,7 @@ namespace QiDataModel.QITestCases
             qIStatusMessageElements.Add(message);
 
             // Only the communication element is tracked, so a count of 1 ends the wait.
-            return new StatusMessage(qIStatusMessageElements, lowestCurrruntCountsgsRcved: 1);
+            return new StatusMessage(qIStatusMessageElements, 1);
         }
     }
 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using AppFrameWork;
 using TeldeVio;
 using System.Windows.Forms;
-using TeldeVio.QiTypes;
 
 namespace QiDataModel.QITestCases
 {
@@ -111,7 +110,7 @@ namespace QiDataModel.QITestCases
             QITestResult currtestres4 = new QITestResult("TD_5_4_3_3 : Verify timing of power signal removal", 4);
 
             // This call passes the extra arguments 0 and 10, which TC1 and TC1a do not pass.
-            var expectedQIPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.FOD_NegotiationPhase, 0, 10, qvalidationInput: TeldeVio.MsgType.FOD_NEeg);
+            var expectedQIPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.FOD_NegotiationPhase, 0, 10, TeldeVio.MsgType.FOD_NEeg);
             if (expectedQIPhase != null)
             {
                 currtestres1.UpdateTestResult(TestResult.PASS);
@@ -146,7 +145,7 @@ namespace QiDataModel.QITestCases
                             ModuleHelper.Map_TestResult_Index_Timing(currtestres3, SRQ_Resp.GlobalPktIndex, SRQ_Resp.dStartTime, SRQ_Resp.dStopTime);
                             qitest.AddTest(currtestres3);
 
-                            var TurnOffphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.TurnOffFODPingPhase,qIchildofparent:expectedQIPhase.index,qvalidationInput:MsgType.FOD_NEeg );
+                            var TurnOffphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.TurnOffFODPingPhase,expectedQIPhase.index,MsgType.FOD_NEeg );
                             if (TurnOffphase != null)
                             {
                                 var removePowermsg = ObjComm.objhelper.GetExpectedPacketfromPhase(TurnOffphase, MsgType.EPTmsg, 1);

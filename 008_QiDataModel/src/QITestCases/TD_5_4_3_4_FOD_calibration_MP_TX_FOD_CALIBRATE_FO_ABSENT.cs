@@ -1,7 +1,6 @@
 using AppFrameWork;
 using TeldeVio;
 using TelroTra;
-using MigraDoc.DocumentObjectModel;
 using System.Collections.Generic;
 
 

@@ -3,11 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using TeldeVio;
 using System.Windows.Forms;
-using Seltevel;
 using AppFrameWork;
-using SfyPhssRepo;
-using MigraDoc.DocumentObjectModel.Fields;
-using BrivatraBreLib;
 
 namespace QiDataModel.QITestCases
 {

@@ -17,7 +17,7 @@ namespace QiDataModel.QITestCases
     public class TD_5_4_3_4_Test_MP_TX_FOD_CALIBRATE_FO_ABSENT_TC1a : iTestCase
     {
         public TestCaseDetails testCase { get { return testObj; } set { testObj = value; } }
-        public TeldeVio.QI_TesterCommCfg ObjComm { get { return m_ObjComm; } set { m_ObjComm = value; } }
+        public QiDataModel.QI_TesterCommCfg ObjComm { get { return m_ObjComm; } set { m_ObjComm = value; } }
         public List<QIvalidationhelper> qIvalidationhelpers { get { return _qivalidation; } set { _qivalidation = value; } }
 
         QI_TesterCommCfg m_ObjComm = null;
@@ -48,7 +48,7 @@ namespace QiDataModel.QITestCases
                     ObjComm.objTester.ConfigureRefQ_Factor(false,10);
 					// Sequence 32 with MPP enabled at 2 drives the calibration variant; the other
 					// two cases in this folder use sequence 31 with MPP at 1.
-					ObjComm.StartTestCase(etestSequence: 32, EnableMpp: 2, nCoil: CoilType.ExtPT, enableSpacer: true, enable3p5WSpacer: false, enable4p5W: false);
+					ObjComm.StartTestCase(32, 2, CoilType.ExtPT, true, false, false);
 					m_ObjComm.ShowMessage_Place_and_remove("Place TPR#MP3 Coil along with 1.5mm spacer on the base Station and click Ok.", ModuleHelper.AppName);
                     ObjComm.Pol_UserInteractions(TestAction.CheckEntryintoPhase, CoilType.BaseStation, false);
 					ObjComm.WaitFor(500);
@@ -63,7 +63,7 @@ namespace QiDataModel.QITestCases
 					// Waits up to the five minute polling count, longer than the two minutes used
 					// by the before-power cases, because calibration and power transfer must both
 					// be reached.
-					ObjComm.waitforvalidMsgs(timeoutDelay: 10, curruntTimePollingCnt: ObjComm.QITimingParameters._5_MinutesDelay, lowestmsgsupdatecount: ObjComm.iFWmsupdateCount, statusMessage: AddStatusMsgs());
+					ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._5_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
 					// Only one helper is stored per run; ValidateTest reads index 0 only.
 					qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.ExtPT));
 					ObjComm.Stop_Service(testCase.TestId, null);
@@ -133,7 +133,7 @@ namespace QiDataModel.QITestCases
             // directly.
             QIPhaseControl qCalibratePhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelpers.QIPhaseControl, Phase_Type.PowerTransfer, 0, 0, (MsgType)MsgType.ConfigurationpowerControlHoldoffpacket);
             if (qCalibratePhase != null)
-                qPhase = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelpers.QIPhaseControl, Phase_Type.Calibration, indexreference: qCalibratePhase.index);
+                qPhase = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelpers.QIPhaseControl, Phase_Type.Calibration, qCalibratePhase.index);
             else
                     qPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelpers.QIPhaseControl, Phase_Type.Calibration, 0, 0, (MsgType)MsgType.ConfigurationpowerControlHoldoffpacket);
                     if (qPhase != null)
@@ -185,13 +185,13 @@ namespace QiDataModel.QITestCases
                         // dStopTime.
                         if (dAvgTime < 10)
                         {
-                            ECHO_TIMING.UpdateTestDesc("Response time from RPP with mode 1 to responnse of RPP with mode 2 is " + ModuleHelper.FormatTime(dAvgTime,units: Units.MilliSeconds) + "Secs");
+                            ECHO_TIMING.UpdateTestDesc("Response time from RPP with mode 1 to responnse of RPP with mode 2 is " + ModuleHelper.FormatTime(dAvgTime,Units.MilliSeconds) + "Secs");
                             ECHO_TIMING.UpdateTestResult(TestResult.Pass);
                             qITest.AddTest(ECHO_TIMING);
                         }
                         else
                         {
-                            ECHO_TIMING.UpdateTestDesc("Response time from RPP with mode 1 to responnse of RPP with mode 2 is " + ModuleHelper.FormatTime(dAvgTime, units: Units.MilliSeconds) + "Secs");
+                            ECHO_TIMING.UpdateTestDesc("Response time from RPP with mode 1 to responnse of RPP with mode 2 is " + ModuleHelper.FormatTime(dAvgTime, Units.MilliSeconds) + "Secs");
                             ECHO_TIMING.UpdateTestResult(TestResult.Fail);
                             qITest.AddTest(ECHO_TIMING);
                         }
@@ -211,7 +211,7 @@ namespace QiDataModel.QITestCases
                 }
 				//GUARANTEED_POWER
 				//Added to verify Guaranteed Power to be negotiated to Potential Power
-				QIPhaseControl qPT_Calibration_To_PT_Invalid_RPMode_2_phase_before_power_Transfer_CalibrationPhase_Check1_10 = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelpers.QIPhaseControl, Phase_Type.Negotiation, indexreference: qPhase.index);
+				QIPhaseControl qPT_Calibration_To_PT_Invalid_RPMode_2_phase_before_power_Transfer_CalibrationPhase_Check1_10 = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelpers.QIPhaseControl, Phase_Type.Negotiation, qPhase.index);
 				if (qPT_Calibration_To_PT_Invalid_RPMode_2_phase_before_power_Transfer_CalibrationPhase_Check1_10 != null)
 				{
 					ObjComm.objhelper.ValidateGuarenteedPowerNegotiatedtoPotentialPower(GUARANTEED_POWER, qPT_Calibration_To_PT_Invalid_RPMode_2_phase_before_power_Transfer_CalibrationPhase_Check1_10);
@@ -250,7 +250,7 @@ namespace QiDataModel.QITestCases
 
             // Two status elements are tracked, communication and RP packet, so the wait needs a
             // count of 2.
-            return new StatusMessage(qIStatusMessageElements, lowestCurrruntCountsgsRcved: 2);
+            return new StatusMessage(qIStatusMessageElements, 2);
         }
     }
 }

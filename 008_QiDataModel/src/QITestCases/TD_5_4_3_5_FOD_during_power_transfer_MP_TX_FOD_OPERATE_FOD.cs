@@ -273,7 +273,7 @@ namespace QiDataModel.QITestCases
         /// Critical-position run: it repeats until power transfer stops at least 600 time units
         /// after PTC ended, and only then rates the run by peak temperature.
         /// </summary>
-        public Boolean Run_5_4_3_5_CRIT(TeldeVio.QITestResult qITestResult, CoilType coiltype)
+        public Boolean Run_5_4_3_5_CRIT(QiDataModel.QITestResult qITestResult, CoilType coiltype)
         {
             bool blResult = false;
             if (coiltype == CoilType.LoadOnlyTX)
@@ -343,7 +343,7 @@ namespace QiDataModel.QITestCases
         /// Reaction run that rates by peak temperature alone: both branches below apply the same
         /// test, below 80, whether or not the stop messages arrived.
         /// </summary>
-        public Boolean Run_5_4_3_5_REACT(TeldeVio.QITestResult qITestResult, CoilType coilType)
+        public Boolean Run_5_4_3_5_REACT(QiDataModel.QITestResult qITestResult, CoilType coilType)
         {
             bool blResult = false;
             if (coilType == CoilType.LoadOnlyTX)
@@ -407,7 +407,7 @@ namespace QiDataModel.QITestCases
             /// and no result. Below 3 W it uses 45 and at 3 or more it uses 30, the opposite order
             /// from the other helpers.
             /// </summary>
-            public Boolean Run_5_4_3_5_RESPSUP(TeldeVio.QITestResult qITestResult, CoilType coilType)
+            public Boolean Run_5_4_3_5_RESPSUP(QiDataModel.QITestResult qITestResult, CoilType coilType)
             {
             bool blResult = false;
             if (coilType == CoilType.LoadOnlyTX)
@@ -425,7 +425,7 @@ namespace QiDataModel.QITestCases
         /// <summary>
         /// Only sets the offset and disables the Q-factor reference; no result is recorded.
         /// </summary>
-        public Boolean Run_5_4_3_5_ENDPOW(TeldeVio.QITestResult qITestResult, CoilType coilType) 
+        public Boolean Run_5_4_3_5_ENDPOW(QiDataModel.QITestResult qITestResult, CoilType coilType) 
             
         {
             bool blResult = false;

@@ -79,7 +79,7 @@ namespace QiDataModel.QITestCases
                     // Starts tester case 35 on the default coil in user-defined mode; the case
                     // number is what differs between the four user-interface tests, so it must
                     // match this class.
-                    ObjComm.StartTestCase(35, (int)CoilType.PTXDefaultCoil, (CoilType)CoilType.PTXDefaultCoil, substitutionactive: false, forUserdefined: true);
+                    ObjComm.StartTestCase(35, (int)CoilType.PTXDefaultCoil, (CoilType)CoilType.PTXDefaultCoil, false, true);
                     // The two prompts run in this order: place the coil, then confirm, before
                     // capture begins.
                     ObjComm.Pol_UserInteractions(TestAction.PlaceCorrectly, CoilType.PTXDefaultCoil);

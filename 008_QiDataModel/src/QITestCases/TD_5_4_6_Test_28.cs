@@ -4,10 +4,6 @@ using System.Linq;
 using TeldeVio;
 using AppFrameWork;
 using TelroTra;
-using MigraDoc.DocumentObjectModel;
-using MigraDoc.DocumentObjectModel.Shapes;
-using MigraDoc.DocumentObjectModel.Tables;
-using MigraDoc.DocumentObjectModel.Shapes.Charts;
 
 namespace QiDataModel.QITestCases
 {

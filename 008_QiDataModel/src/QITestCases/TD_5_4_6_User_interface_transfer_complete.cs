@@ -77,7 +77,7 @@ namespace QiDataModel.QITestCases
                     ObjComm.Start_Service(testCase.TestId);
                     // Tester case 36; only the case number differs from the other user-interface
                     // tests.
-                    ObjComm.StartTestCase(36, (int)CoilType.PTXDefaultCoil, (CoilType)CoilType.PTXDefaultCoil, substitutionactive: false, forUserdefined: true);
+                    ObjComm.StartTestCase(36, (int)CoilType.PTXDefaultCoil, (CoilType)CoilType.PTXDefaultCoil, false, true);
                     ObjComm.Pol_UserInteractions(TestAction.PlaceCorrectly, CoilType.PTXDefaultCoil);
                     ObjComm.Pol_UserInteractions(TestAction.Confirm, CoilType.PTXDefaultCoil);
                     // Waits up to three minutes for both status elements, the data packet and the
@@ -199,7 +199,7 @@ namespace QiDataModel.QITestCases
                     
                     
                     // Packet type 1 is passed for the transfer-complete case; 5.4.7 passes 2.
-                    m_ObjComm.objhelper.VerifyEndPowerTransferPacket(Test5_4_6_3_1b, objPacketEnd, Packetype: 1);
+                    m_ObjComm.objhelper.VerifyEndPowerTransferPacket(Test5_4_6_3_1b, objPacketEnd, 1);
 
                     // Regulation is checked against 4.2 V on the whole captured phase set.
                     if (m_ObjComm.objhelper.ValidateBSUT_PTC(Test5_4_6_3_1, qIvalidationhelpers[0].QIPhaseControl, 4.2, 2))

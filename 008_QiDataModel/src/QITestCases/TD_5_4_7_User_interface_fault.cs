@@ -80,7 +80,7 @@ namespace QiDataModel.QITestCases
                     ObjComm.Start_Service(testCase.TestId);
                     // Tester case 37; this is the only start argument that differs from the other
                     // user-interface tests.
-                    ObjComm.StartTestCase(37, (int)CoilType.PTXDefaultCoil, (CoilType)CoilType.PTXDefaultCoil, substitutionactive: false, forUserdefined: true);
+                    ObjComm.StartTestCase(37, (int)CoilType.PTXDefaultCoil, (CoilType)CoilType.PTXDefaultCoil, false, true);
                     ObjComm.Pol_UserInteractions(TestAction.PlaceCorrectly, CoilType.PTXDefaultCoil);
                     ObjComm.Pol_UserInteractions(TestAction.Confirm, CoilType.PTXDefaultCoil);
                     // Waits up to three minutes for both the data packet and the end power
@@ -191,7 +191,7 @@ namespace QiDataModel.QITestCases
 
                     // Packet type 2 is passed for the fault case, where the step expects end power
                     // transfer code 0x02.
-                    m_ObjComm.objhelper.VerifyEndPowerTransferPacket(Test5_4_7_3_1b, ObjComm.objhelper.GetExpectedPacketfromPhase(qiPTC, MsgType.EndPowerTransferPacket), Packetype: 2);
+                    m_ObjComm.objhelper.VerifyEndPowerTransferPacket(Test5_4_7_3_1b, ObjComm.objhelper.GetExpectedPacketfromPhase(qiPTC, MsgType.EndPowerTransferPacket), 2);
 
                     // Forward search from the power transfer index without waiting; null means no
                     // removal detection phase.

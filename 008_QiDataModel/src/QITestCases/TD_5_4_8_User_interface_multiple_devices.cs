@@ -77,7 +77,7 @@ namespace QiDataModel.QITestCases
                     ObjComm.Start_Service(testCase.TestId);
                     // Tester case 38; the only other difference from the sibling tests is the
                     // longer wait below.
-                    ObjComm.StartTestCase(38, (int)CoilType.PTXDefaultCoil, (CoilType)CoilType.PTXDefaultCoil, substitutionactive: false, forUserdefined: true);
+                    ObjComm.StartTestCase(38, (int)CoilType.PTXDefaultCoil, (CoilType)CoilType.PTXDefaultCoil, false, true);
                     ObjComm.Pol_UserInteractions(TestAction.PlaceCorrectly, CoilType.PTXDefaultCoil);
                     ObjComm.Pol_UserInteractions(TestAction.Confirm, CoilType.PTXDefaultCoil);
                     // Uses the five-minute timing parameter instead of three, for the longer

@@ -43,7 +43,7 @@ namespace QiDataModel.QITestCases
             {
                 //Start FW App service thread to capture/analyst Proto messages
                 m_ObjComm.Start_Service(testCase.TestId.ToString(),
-                                        IsMFiEnabled: false);
+                                        false);
 
                 // When the test is not selected, no coil runs, but the service started above is
                 // still stopped at the end.

@@ -104,15 +104,15 @@ namespace QiDataModel.QITestCases
 
 
                         // Index 1 with the primary coil selects the tester setup for this case.
-                        ObjComm.StartTestCase_V_1_3(iInd: 1, stOut: CoilType.PRIMARY);
+                        ObjComm.StartTestCase_V_1_3(1, CoilType.PRIMARY);
                         ObjComm.WaitFor(500);
                         //wait for the bsut to detect the pwm signal     
-                        ObjComm.Pol_UserInteractions(action: TestAction.DIGITALPING_ACTION, sType: CoilType.CHARGING_ELEMENT, bMessageBox: true, bOkCancel: true);
+                        ObjComm.Pol_UserInteractions(TestAction.DIGITALPING_ACTION, CoilType.CHARGING_ELEMENT, true, true);
                         // The wait runs alongside the status check from AddStatusMsgs. That check
                         // shows the operator whether a rectified voltage message has arrived yet.
-                        ObjComm.WaitFor(500, iFWmsupdateCount: ObjComm.iFWmsupdateCount, AddStatusMsgs: AddStatusMsgs());
+                        ObjComm.WaitFor(500, ObjComm.iFWmsupdateCount, AddStatusMsgs());
                         //poll again after some gap and verify the PWM enter into digital ping.
-                        var bretry = ObjComm.Pol_UserInteractions(action: TestAction.ENTERED_INTO_POWER_TRNFR_PHASE, sType: CoilType.PRIMARY, bMessageBox: true, bOkCancel: true);
+                        var bretry = ObjComm.Pol_UserInteractions(TestAction.ENTERED_INTO_POWER_TRNFR_PHASE, CoilType.PRIMARY, true, true);
                         //check for the expcted messages if not patch by PT monitring application. Then move on with FW measurements.
                         if (bretry)
                         {

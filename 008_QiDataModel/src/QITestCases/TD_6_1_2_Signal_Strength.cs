@@ -151,7 +151,7 @@ namespace QiDataModel.QITestCases
                         m_ObjComm.objhelper.validateTimingbetweenMsgs(qiT_SigStrtTime, dsPacket, qIMsgsent_freq, 0.018, true);
                         // Up to 18 unknown messages are tolerated in the identification and
                         // configuration phase.
-                        m_ObjComm.objhelper.ValidateIdentificationAndConfigurationPhase(qiT_SigStrtTime, idphase, new List<MsgType>() { MsgType.Data_EPT_for_Configuration_QOI_Auth_levels_DDD, MsgType.Configuration }, unknownmssgs: 18);
+                        m_ObjComm.objhelper.ValidateIdentificationAndConfigurationPhase(qiT_SigStrtTime, idphase, new List<MsgType>() { MsgType.Data_EPT_for_Configuration_QOI_Auth_levels_DDD, MsgType.Configuration }, 18);
                         qITest.AddTest(qiT_SigStrtTime);
                         double iOPf =- 1 ;
                         double dt = -1;

@@ -96,14 +96,14 @@ namespace QiDataModel.QITestCases
                         if (testCase.TestResultObject.m_IsSelected)
                         {
                             // Index 4 with the secondary coil selects this case's tester setup.
-                            ObjComm.StartTestCase_V_1_3(iInd: 4, stOut: cTestcoilType);
+                            ObjComm.StartTestCase_V_1_3(4, cTestcoilType);
 
-                            ObjComm.Pol_UserInteractions(action: TestAction.DIGITALPING_ACTION, sType: cTestcoilType, bMessageBox: true, bOkCancel: true);
+                            ObjComm.Pol_UserInteractions(TestAction.DIGITALPING_ACTION, cTestcoilType, true, true);
                             ObjComm.WaitFor(500);
-                            ObjComm.Pol_UserInteractions(action: TestAction.ENTERED_INTO_POWER_TRNFR_PHASE, sType: cTestcoilType, bMessageBox: true, bOkCancel: true);
+                            ObjComm.Pol_UserInteractions(TestAction.ENTERED_INTO_POWER_TRNFR_PHASE, cTestcoilType, true, true);
                             // The wait needs both an ID packet and a firmware rectified voltage
                             // message, as set up in AddStatusMsgs.
-                            ObjComm.waitforvalidMsgs(10, 30, iFWmsupdateCount: ObjComm.iFWmsupdateCount, AddStatusMsgs());
+                            ObjComm.waitforvalidMsgs(10, 30, ObjComm.iFWmsupdateCount, AddStatusMsgs());
                             //collect the packet info from the FW for validation
                             qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, cTestcoilType));
 

@@ -1,11 +1,7 @@
 using System.Collections.Generic;
-using GrlQiController;
 using TeldeVio;
 using AppFrameWork;
-using MiscLib;
 using System.Windows.Forms;
-using TeldeVio.Measurement;
-using GRLquiHWMessaging;
 using System.Threading;
 namespace QiDataModel.QITestCases
 {
@@ -23,7 +19,7 @@ namespace QiDataModel.QITestCases
         #endregion
 
         #region Property member
-        public TeldeVio.TestCaseDetails testCase
+        public QiDataModel.TestCaseDetails testCase
         {
             get { return testObj; }
             set { testObj = value; }
@@ -78,7 +74,7 @@ namespace QiDataModel.QITestCases
                     // the PTU step, which restores the setup.
                     ObjComm.Pol_UserInteractions(TestAction.InstructionWithoutRestore, AppFrameWork.CoilType.MP_BSUT, true);
                     ObjComm.WaitFor(500);
-                    ObjComm.Pol_UserInteractions(TestAction.InstructionWithRestore, AppFrameWork.CoilType.MP_PTU_Class3, DispInstFlag: true);
+                    ObjComm.Pol_UserInteractions(TestAction.InstructionWithRestore, AppFrameWork.CoilType.MP_PTU_Class3, true);
 
                     // Blocks until the status messages from AddStatusMsgs are seen or the wait
                     // ends. Only then are the collected messages copied into the helper.

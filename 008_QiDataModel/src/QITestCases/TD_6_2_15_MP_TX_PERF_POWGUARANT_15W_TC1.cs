@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using AppFrameWork;
+using TeldeVio;
 
 namespace QiDataModel.QITestCases
 {
@@ -9,18 +11,18 @@ namespace QiDataModel.QITestCases
     /// each step, the control error packets between steps, and the rectified voltage at the final
     /// load.
     /// </summary>
-    class TD_6_2_15_MP_TX_PERF_POWGUARANT_15W_TC1 : TeldeVio.iTestCase
+    class TD_6_2_15_MP_TX_PERF_POWGUARANT_15W_TC1 : QiDataModel.QITestCases.iTestCase
     {
-        public TeldeVio.TestCaseDetails testCase { get { return testObj; } set { testObj = value; } }
+        public QiDataModel.TestCaseDetails testCase { get { return testObj; } set { testObj = value; } }
         public QiDataModel.QI_TesterCommCfg ObjComm { get { return m_ObjComm; } set { m_ObjComm = value; } }
         private QiDataModel.QI_TesterCommCfg m_ObjComm = null;
-        private TeldeVio.TestCaseDetails testObj = null;
-        public List<TeldeVio.QIvalidationhelper> qIvalidationhelpers { get { return _qivalidation; } set { _qivalidation = value; } }
-        private List<TeldeVio.QIvalidationhelper> _qivalidation = null;
+        private QiDataModel.TestCaseDetails testObj = null;
+        public List<QiDataModel.QIvalidationhelper> qIvalidationhelpers { get { return _qivalidation; } set { _qivalidation = value; } }
+        private List<QiDataModel.QIvalidationhelper> _qivalidation = null;
         public TD_6_2_15_MP_TX_PERF_POWGUARANT_15W_TC1()
         {
             m_ObjComm = QiDataModel.QI_TesterCommCfg.GetTesterCommCfgObject();
-            _qivalidation = new List<TeldeVio.QIvalidationhelper>();
+            _qivalidation = new List<QiDataModel.QIvalidationhelper>();
         }
         /// <summary>
         /// Captures the raw packet stream for one run. All grading is left to ValidateTest, which
@@ -44,7 +46,7 @@ namespace QiDataModel.QITestCases
                     // the load sequence itself depends on the selection.
                     if (testCase.TestResultObject.m_IsSelected)
                     {
-                        m_ObjComm.StartTestCase_V_1_3(15, _ctype, TeldeVio.SectionID.Sec6, true, true, isbufferenabled: true);
+                        m_ObjComm.StartTestCase_V_1_3(15, _ctype, TeldeVio.SectionID.Sec6, true, true, true);
 
                         // The tester coil must be switched to TPR_MP1B before the transmitter
                         // check. The 500 ms wait lets the switch settle before VERIFY_TX5A runs.
@@ -56,7 +58,7 @@ namespace QiDataModel.QITestCases
                         // become the data that is graded.
                         m_ObjComm.waitforvalidMsgs(10, m_ObjComm.QITimingParameters._5_MinutesDelay, m_ObjComm.iFWmsupdateCount, AddStatusMsgs_MP1B());
                         // Only one helper is ever added, and ValidateTest reads index 0 only.
-                        qIvalidationhelpers.Add(new TeldeVio.QIvalidationhelper(m_ObjComm.Getupdatedmsgs(), TeldeVio.ComplianceSubtestEnum.NONE, _ctype));
+                        qIvalidationhelpers.Add(new QiDataModel.QIvalidationhelper(m_ObjComm.Getupdatedmsgs(), TeldeVio.ComplianceSubtestEnum.NONE, _ctype));
                     }
 
                     m_ObjComm.Stop_Service(testObj.TestId, null, false);
@@ -103,35 +105,35 @@ namespace QiDataModel.QITestCases
             return isSkipped;
         }
 
-        public bool ValidateSubtestEPP2( TeldeVio.QITestResult testobj, TeldeVio.QIvalidationhelper QiPktData)
+        public bool ValidateSubtestEPP2( QiDataModel.QITestResult testobj, QiDataModel.QIvalidationhelper QiPktData)
         {
             bool isskipped = false;
             // The second argument is the step number shown in the report. Steps 1 to 23 are unique
             // and must stay in step with the order of the checks.
-            TeldeVio.QITestResult PTCH = new TeldeVio.QITestResult("TD 6_2_15 : Establish_Communication_with_BSUT_and_Regulate_Vr(12V) ", 1);
-            TeldeVio.QITestResult Apply192Ohms = new TeldeVio.QITestResult("TD 6_2_15 : Set TPR to 192ohms Load ", 2);
-            TeldeVio.QITestResult Apply96Ohms = new TeldeVio.QITestResult("TD 6_2_15 : Set TPR to 96ohms Load", 3);
-            TeldeVio.QITestResult Apply82Ohms = new TeldeVio.QITestResult("TD 6_2_15 : Set TPR to 82ohms Load", 4);
-            TeldeVio.QITestResult Apply42Ohms = new TeldeVio.QITestResult("TD 6_2_15 : Set TPR to 42ohms Load", 5);
-            TeldeVio.QITestResult Apply27Ohms = new TeldeVio.QITestResult("TD 6_2_15 : Set TPR to 27ohms Load", 6);
-            TeldeVio.QITestResult Apply20Ohms = new TeldeVio.QITestResult("TD 6_2_15 : Set TPR to 20ohms Load", 7);
-            TeldeVio.QITestResult Apply16Ohms = new TeldeVio.QITestResult("TD 6_2_15 : Set TPR to 16ohms Load", 8);
-            TeldeVio.QITestResult Apply13Ohms = new TeldeVio.QITestResult("TD 6_2_15 : Set TPR to 13ohms Load", 9);
-            TeldeVio.QITestResult Apply11Ohms = new TeldeVio.QITestResult("TD 6_2_15 : Set TPR to 11ohms Load", 10);
-            TeldeVio.QITestResult Apply96OHms = new TeldeVio.QITestResult("TD 6_2_15 : Set TPR to 9.6ohms Load", 11);
+            QiDataModel.QITestResult PTCH = new QiDataModel.QITestResult("TD 6_2_15 : Establish_Communication_with_BSUT_and_Regulate_Vr(12V) ", 1);
+            QiDataModel.QITestResult Apply192Ohms = new QiDataModel.QITestResult("TD 6_2_15 : Set TPR to 192ohms Load ", 2);
+            QiDataModel.QITestResult Apply96Ohms = new QiDataModel.QITestResult("TD 6_2_15 : Set TPR to 96ohms Load", 3);
+            QiDataModel.QITestResult Apply82Ohms = new QiDataModel.QITestResult("TD 6_2_15 : Set TPR to 82ohms Load", 4);
+            QiDataModel.QITestResult Apply42Ohms = new QiDataModel.QITestResult("TD 6_2_15 : Set TPR to 42ohms Load", 5);
+            QiDataModel.QITestResult Apply27Ohms = new QiDataModel.QITestResult("TD 6_2_15 : Set TPR to 27ohms Load", 6);
+            QiDataModel.QITestResult Apply20Ohms = new QiDataModel.QITestResult("TD 6_2_15 : Set TPR to 20ohms Load", 7);
+            QiDataModel.QITestResult Apply16Ohms = new QiDataModel.QITestResult("TD 6_2_15 : Set TPR to 16ohms Load", 8);
+            QiDataModel.QITestResult Apply13Ohms = new QiDataModel.QITestResult("TD 6_2_15 : Set TPR to 13ohms Load", 9);
+            QiDataModel.QITestResult Apply11Ohms = new QiDataModel.QITestResult("TD 6_2_15 : Set TPR to 11ohms Load", 10);
+            QiDataModel.QITestResult Apply96OHms = new QiDataModel.QITestResult("TD 6_2_15 : Set TPR to 9.6ohms Load", 11);
 
-            TeldeVio.QITestResult Vrmeasured = new TeldeVio.QITestResult("TD 6_2_15 : Measure rectified voltage Vr", 12);
-            TeldeVio.QITestResult CEbetween192and96 = new TeldeVio.QITestResult("TD 6_2_15 :Verify control error packets", 13);
-            TeldeVio.QITestResult CEbetween96and82 = new TeldeVio.QITestResult("TD 6_2_15 :Verify control error packets", 14);
-            TeldeVio.QITestResult CEbetween82and42 = new TeldeVio.QITestResult("TD 6_2_15 :Verify control error packets", 15);
-            TeldeVio.QITestResult CEbetween42and27 = new TeldeVio.QITestResult("TD 6_2_15 :Verify control error packets", 16);
-            TeldeVio.QITestResult CEbetween27and20 = new TeldeVio.QITestResult("TD 6_2_15 :Verify control error packets", 17);
-            TeldeVio.QITestResult CEbetween20and16 = new TeldeVio.QITestResult("TD 6_2_15 :Verify control error packets", 18);
-            TeldeVio.QITestResult CEbetween16and13 = new TeldeVio.QITestResult("TD 6_2_15 :Verify control error packets", 19);
-            TeldeVio.QITestResult CEbetween13and11 = new TeldeVio.QITestResult("TD 6_2_15 :Verify control error packets", 20);
-            TeldeVio.QITestResult CEbetween11and96 = new TeldeVio.QITestResult("TD 6_2_15 :Verify control error packets", 21);
-            TeldeVio.QITestResult CE10after96 = new TeldeVio.QITestResult("TD 6_2_15 :Verify control error packets after applying 9.6 ohms", 22);
-            TeldeVio.QITestResult CEbefore192 = new TeldeVio.QITestResult("TD 6_2_15 :Verify control error packets before applying 192 ohms", 23);
+            QiDataModel.QITestResult Vrmeasured = new QiDataModel.QITestResult("TD 6_2_15 : Measure rectified voltage Vr", 12);
+            QiDataModel.QITestResult CEbetween192and96 = new QiDataModel.QITestResult("TD 6_2_15 :Verify control error packets", 13);
+            QiDataModel.QITestResult CEbetween96and82 = new QiDataModel.QITestResult("TD 6_2_15 :Verify control error packets", 14);
+            QiDataModel.QITestResult CEbetween82and42 = new QiDataModel.QITestResult("TD 6_2_15 :Verify control error packets", 15);
+            QiDataModel.QITestResult CEbetween42and27 = new QiDataModel.QITestResult("TD 6_2_15 :Verify control error packets", 16);
+            QiDataModel.QITestResult CEbetween27and20 = new QiDataModel.QITestResult("TD 6_2_15 :Verify control error packets", 17);
+            QiDataModel.QITestResult CEbetween20and16 = new QiDataModel.QITestResult("TD 6_2_15 :Verify control error packets", 18);
+            QiDataModel.QITestResult CEbetween16and13 = new QiDataModel.QITestResult("TD 6_2_15 :Verify control error packets", 19);
+            QiDataModel.QITestResult CEbetween13and11 = new QiDataModel.QITestResult("TD 6_2_15 :Verify control error packets", 20);
+            QiDataModel.QITestResult CEbetween11and96 = new QiDataModel.QITestResult("TD 6_2_15 :Verify control error packets", 21);
+            QiDataModel.QITestResult CE10after96 = new QiDataModel.QITestResult("TD 6_2_15 :Verify control error packets after applying 9.6 ohms", 22);
+            QiDataModel.QITestResult CEbefore192 = new QiDataModel.QITestResult("TD 6_2_15 :Verify control error packets before applying 192 ohms", 23);
 
 
             // Communication must be established with Vr regulated near 12.0 V before anything else
@@ -726,7 +728,7 @@ namespace QiDataModel.QITestCases
         /// contains the Endload step. The list is empty when there is no such step or phase.
         /// dmonitortime is not read here.
         /// </summary>
-        public List<TeldeVio.iMsg> GetAppropiatePhasepackets(TeldeVio.QIvalidationhelper QiPktData, double Endload,double dmonitortime)
+        public List<TeldeVio.iMsg> GetAppropiatePhasepackets(QiDataModel.QIvalidationhelper QiPktData, double Endload,double dmonitortime)
         {
             List<TeldeVio.iMsg> qigarenteedpowermsgs = new List<TeldeVio.iMsg>();
             var stidx = 0;
@@ -779,77 +781,77 @@ namespace QiDataModel.QITestCases
         /// Builds the ordered list of events the capture waits for: a ping, then each load from 192
         /// to 9.6 ohms. The sequence numbers 1 to 11 must match this order.
         /// </summary>
-        public TeldeVio.StatusMessage AddStatusMsgs_MP1B()
+        public QiDataModel.StatusMessage AddStatusMsgs_MP1B()
         {
-            List<TeldeVio.StatusMessageElement> stsmsgs = new List<TeldeVio.StatusMessageElement>();
+            List<QiDataModel.StatusMessageElement> stsmsgs = new List<QiDataModel.StatusMessageElement>();
             //1.Ping
-            TeldeVio.StatusMessageElement Tester_PingMessage = new TeldeVio.StatusMessageElement(TeldeVio.MsgType.NEG_CONTROL_ERROR_MSG, false, 1, TeldeVio.MsgDecodedEnum.Ping);
+            QiDataModel.StatusMessageElement Tester_PingMessage = new QiDataModel.StatusMessageElement(TeldeVio.MsgType.NEG_CONTROL_ERROR_MSG, false, 1, TeldeVio.MsgDecodedEnum.Ping);
             Tester_PingMessage.strReceivedExpData = "Tester established Communication with BSUT.";
             Tester_PingMessage.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             stsmsgs.Add(Tester_PingMessage);
             //2.192 ohms
-            TeldeVio.StatusMessageElement T192ohms = new TeldeVio.StatusMessageElement(TeldeVio.MsgType.ASSERT_CHANGE_RESISTANCE, true, 2, TeldeVio.MsgDecodedEnum.Ping);
+            QiDataModel.StatusMessageElement T192ohms = new QiDataModel.StatusMessageElement(TeldeVio.MsgType.ASSERT_CHANGE_RESISTANCE, true, 2, TeldeVio.MsgDecodedEnum.Ping);
             // EloadinOhms must equal the loads looked up during validation, including 9.6 rather
             // than 9.6 rounded.
             T192ohms.EloadinOhms = 192;
             T192ohms.strReceivedExpData = "Tester draws Load of 192 ohms.";
             stsmsgs.Add(T192ohms);
             //3.96 ohms
-            TeldeVio.StatusMessageElement T96ohms = new TeldeVio.StatusMessageElement(TeldeVio.MsgType.ASSERT_CHANGE_RESISTANCE, true, 3, TeldeVio.MsgDecodedEnum.Ping);
+            QiDataModel.StatusMessageElement T96ohms = new QiDataModel.StatusMessageElement(TeldeVio.MsgType.ASSERT_CHANGE_RESISTANCE, true, 3, TeldeVio.MsgDecodedEnum.Ping);
             T96ohms.EloadinOhms = 96;
             T96ohms.strReceivedExpData = "Tester draws Load of 96 ohms.";
             stsmsgs.Add(T96ohms);
 
             //4.82 ohms
-            TeldeVio.StatusMessageElement T82ohms = new TeldeVio.StatusMessageElement(TeldeVio.MsgType.ASSERT_CHANGE_RESISTANCE, true, 4, TeldeVio.MsgDecodedEnum.Ping);
+            QiDataModel.StatusMessageElement T82ohms = new QiDataModel.StatusMessageElement(TeldeVio.MsgType.ASSERT_CHANGE_RESISTANCE, true, 4, TeldeVio.MsgDecodedEnum.Ping);
             T82ohms.EloadinOhms = 82;
             T82ohms.strReceivedExpData = "Tester draws Load of 82 ohms.";
             stsmsgs.Add(T82ohms);
 
             //5.42 ohms
-            TeldeVio.StatusMessageElement T42ohms = new TeldeVio.StatusMessageElement(TeldeVio.MsgType.ASSERT_CHANGE_RESISTANCE, true, 5, TeldeVio.MsgDecodedEnum.Ping);
+            QiDataModel.StatusMessageElement T42ohms = new QiDataModel.StatusMessageElement(TeldeVio.MsgType.ASSERT_CHANGE_RESISTANCE, true, 5, TeldeVio.MsgDecodedEnum.Ping);
             T42ohms.EloadinOhms = 42;
             T42ohms.strReceivedExpData = "Tester draws Load of 42 ohms.";
             stsmsgs.Add(T42ohms);
 
             //6.27 ohms
-            TeldeVio.StatusMessageElement T27ohms = new TeldeVio.StatusMessageElement(TeldeVio.MsgType.ASSERT_CHANGE_RESISTANCE, true, 6, TeldeVio.MsgDecodedEnum.Ping);
+            QiDataModel.StatusMessageElement T27ohms = new QiDataModel.StatusMessageElement(TeldeVio.MsgType.ASSERT_CHANGE_RESISTANCE, true, 6, TeldeVio.MsgDecodedEnum.Ping);
             T27ohms.EloadinOhms = 27;
             T27ohms.strReceivedExpData = "Tester draws Load of 27 ohms.";
             stsmsgs.Add(T27ohms);
 
             //7.20 ohms
-            TeldeVio.StatusMessageElement T20ohms = new TeldeVio.StatusMessageElement(TeldeVio.MsgType.ASSERT_CHANGE_RESISTANCE, true, 7, TeldeVio.MsgDecodedEnum.Ping);
+            QiDataModel.StatusMessageElement T20ohms = new QiDataModel.StatusMessageElement(TeldeVio.MsgType.ASSERT_CHANGE_RESISTANCE, true, 7, TeldeVio.MsgDecodedEnum.Ping);
             T20ohms.EloadinOhms = 20;
             T20ohms.strReceivedExpData = "Tester draws Load of 20 ohms.";
             stsmsgs.Add(T20ohms);
 
             //8.16 ohms
-            TeldeVio.StatusMessageElement T16ohms = new TeldeVio.StatusMessageElement(TeldeVio.MsgType.ASSERT_CHANGE_RESISTANCE, true, 8, TeldeVio.MsgDecodedEnum.Ping);
+            QiDataModel.StatusMessageElement T16ohms = new QiDataModel.StatusMessageElement(TeldeVio.MsgType.ASSERT_CHANGE_RESISTANCE, true, 8, TeldeVio.MsgDecodedEnum.Ping);
             T16ohms.EloadinOhms = 16;
             T16ohms.strReceivedExpData = "Tester draws Load of 16 ohms.";
             stsmsgs.Add(T16ohms);
 
             //9.13 ohms
-            TeldeVio.StatusMessageElement T13ohms = new TeldeVio.StatusMessageElement(TeldeVio.MsgType.ASSERT_CHANGE_RESISTANCE, true, 9, TeldeVio.MsgDecodedEnum.Ping);
+            QiDataModel.StatusMessageElement T13ohms = new QiDataModel.StatusMessageElement(TeldeVio.MsgType.ASSERT_CHANGE_RESISTANCE, true, 9, TeldeVio.MsgDecodedEnum.Ping);
             T13ohms.EloadinOhms = 13;
             T13ohms.strReceivedExpData = "Tester draws Load of 13 ohms.";
             stsmsgs.Add(T13ohms);
 
             //10.11ohms
-            TeldeVio.StatusMessageElement T11ohms = new TeldeVio.StatusMessageElement(TeldeVio.MsgType.ASSERT_CHANGE_RESISTANCE, true, 10, TeldeVio.MsgDecodedEnum.Ping);
+            QiDataModel.StatusMessageElement T11ohms = new QiDataModel.StatusMessageElement(TeldeVio.MsgType.ASSERT_CHANGE_RESISTANCE, true, 10, TeldeVio.MsgDecodedEnum.Ping);
             T11ohms.EloadinOhms = 11;
             T11ohms.strReceivedExpData = "Tester draws Load of 11 ohms.";
             stsmsgs.Add(T11ohms);
 
             //11.9.6ohms
-            TeldeVio.StatusMessageElement T9_6ohms = new TeldeVio.StatusMessageElement(TeldeVio.MsgType.ASSERT_CHANGE_RESISTANCE, true, 11, TeldeVio.MsgDecodedEnum.Ping);
+            QiDataModel.StatusMessageElement T9_6ohms = new QiDataModel.StatusMessageElement(TeldeVio.MsgType.ASSERT_CHANGE_RESISTANCE, true, 11, TeldeVio.MsgDecodedEnum.Ping);
             T9_6ohms.EloadinOhms = 9.6;
             T9_6ohms.strReceivedExpData = "Tester draws Load of 9.6 ohms, Monitor power signal for 120S.";
             stsmsgs.Add(T9_6ohms);
 
             // The count passed equals the number of entries, so all 11 events are expected.
-            return new TeldeVio.StatusMessage(stsmsgs, stsmsgs.Count);
+            return new QiDataModel.StatusMessage(stsmsgs, stsmsgs.Count);
         }
 
     }

@@ -2,6 +2,7 @@ using AppFrameWork;
 using QiDataModel;
 using System.Collections.Generic;
 using System.Linq;
+using TeldeVio;
 
 namespace QiDataModel.QITestCases
 {
@@ -39,7 +40,7 @@ namespace QiDataModel.QITestCases
                     //Used to differentiate different Testcases, each testcase has one CoilType
                     TestcaseCoil = CoilType.sCoilType33W;
                     // Enter into power transfer phase with VOUT=12V 
-                    ObjComm.StartTestCase_V_1_3(16, TestcaseCoil, TeldeVio.SectionID.SEC_VALIDATION, bEnableDataSocketInformations: true);
+                    ObjComm.StartTestCase_V_1_3(16, TestcaseCoil, TeldeVio.SectionID.SEC_VALIDATION, true);
                     // A VerifyResult interaction is raised on the power coil and followed by a 500
                     // wait before the test coil is validated.
                     ObjComm.Pol_UserInteractions(TeldeVio.TestAction.VerifyResult, AppFrameWork.CoilType.PowerCoil);
@@ -108,7 +109,7 @@ namespace QiDataModel.QITestCases
 
             // A power transfer phase must hold at least 10 messages before any step is judged.
             // Without it the whole case is NotTested rather than Fail.
-            TeldeVio.QIPhaseControl testphase = ObjComm.objhelper.GetExpectedQIphase(QiPktData.QIPhaseControl, TeldeVio.Phase_Type.PowerTransferPhase, iMinExpectedTimeinms: 0, iMsgcountExpected: 10);
+            TeldeVio.QIPhaseControl testphase = ObjComm.objhelper.GetExpectedQIphase(QiPktData.QIPhaseControl, TeldeVio.Phase_Type.PowerTransferPhase, 0, 10);
 
             if (testphase != null)
             {
@@ -121,7 +122,7 @@ namespace QiDataModel.QITestCases
                     // The load steps search a second view of the same phase that needs 70
                     // messages. That is enough to span all the load changes and the control error
                     // packets between them.
-                    TeldeVio.QIPhaseControl testphase1 = m_ObjComm.objhelper.GetExpectedQIphase(QiPktData.QIPhaseControl, TeldeVio.Phase_Type.PowerTransferPhase, iMinExpectedTimeinms: 0, iMsgcountExpected: 70);
+                    TeldeVio.QIPhaseControl testphase1 = m_ObjComm.objhelper.GetExpectedQIphase(QiPktData.QIPhaseControl, TeldeVio.Phase_Type.PowerTransferPhase, 0, 70);
 
                     if (testphase1 != null)
                     {
@@ -477,54 +478,54 @@ namespace QiDataModel.QITestCases
 
             // Identify Device Presence specified by TeldeVio.MsgType - basically this is a scenario, when we got signal srtrenth packet
             //Expected message count is "1", because when we see Signal strength packet in the 1 st second post power up, msg count will be 1
-            StatusMessageElement _msg1 = new StatusMessageElement(TeldeVio.MsgType.SignalStrength, bMsgCount_Exact_Expected: false, _step: 1);
+            StatusMessageElement _msg1 = new StatusMessageElement(TeldeVio.MsgType.SignalStrength, false, 1);
             _msg1.strReceivedExpData = "Tester established Communication with BSUT.";
             _msg1.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             _Msgs.Add(_msg1);
 
             // From step 2 on, the second argument requires the exact expected count for each load
             // response.
-            StatusMessageElement _msg2 = new StatusMessageElement(TeldeVio.MsgType.Responding_to_Load_msg, true, _step: 2);
+            StatusMessageElement _msg2 = new StatusMessageElement(TeldeVio.MsgType.Responding_to_Load_msg, true, 2);
             _msg2.EloadinOhms = 240;
             _msg2.strReceivedExpData = "Tester draws Load of 240 ohms.";
             _Msgs.Add(_msg2);
 
-            StatusMessageElement _msg3 = new StatusMessageElement(TeldeVio.MsgType.Responding_to_Load_msg, true, _step: 3);
+            StatusMessageElement _msg3 = new StatusMessageElement(TeldeVio.MsgType.Responding_to_Load_msg, true, 3);
             _msg3.EloadinOhms = 120;
             _msg3.strReceivedExpData = "Tester draws Load of 120 ohms.";
             _Msgs.Add(_msg3);
 
-            StatusMessageElement _msg4 = new StatusMessageElement(TeldeVio.MsgType.Responding_to_Load_msg, true, _step: 4);
+            StatusMessageElement _msg4 = new StatusMessageElement(TeldeVio.MsgType.Responding_to_Load_msg, true, 4);
             _msg4.EloadinOhms = 82;
             _msg4.strReceivedExpData = "Tester draws Load of 82 ohms.";
             _Msgs.Add(_msg4);
 
-            StatusMessageElement _msg5 = new StatusMessageElement(TeldeVio.MsgType.Responding_to_Load_msg, true, _step: 5);
+            StatusMessageElement _msg5 = new StatusMessageElement(TeldeVio.MsgType.Responding_to_Load_msg, true, 5);
             _msg5.EloadinOhms = 42;
             _msg5.strReceivedExpData = "Tester draws Load of 42 ohms.";
             _Msgs.Add(_msg5);
 
-            StatusMessageElement _msg6 = new StatusMessageElement(TeldeVio.MsgType.Responding_to_Load_msg, true, _step: 6);
+            StatusMessageElement _msg6 = new StatusMessageElement(TeldeVio.MsgType.Responding_to_Load_msg, true, 6);
             _msg6.EloadinOhms = 27;
             _msg6.strReceivedExpData = "Tester draws Load of 27 ohms.";
             _Msgs.Add(_msg6);
 
-            StatusMessageElement _msg7 = new StatusMessageElement(TeldeVio.MsgType.Responding_to_Load_msg, true, _step: 7);
+            StatusMessageElement _msg7 = new StatusMessageElement(TeldeVio.MsgType.Responding_to_Load_msg, true, 7);
             _msg7.EloadinOhms = 20;
             _msg7.strReceivedExpData = "Tester draws Load of 20 ohms.";
             _Msgs.Add(_msg7);
 
-            StatusMessageElement _msg8 = new StatusMessageElement(TeldeVio.MsgType.Responding_to_Load_msg, true, _step: 8);
+            StatusMessageElement _msg8 = new StatusMessageElement(TeldeVio.MsgType.Responding_to_Load_msg, true, 8);
             _msg8.EloadinOhms = 16;
             _msg8.strReceivedExpData = "Tester draws Load of 16 ohms.";
             _Msgs.Add(_msg8);
 
-            StatusMessageElement _msg9 = new StatusMessageElement(TeldeVio.MsgType.Responding_to_Load_msg, true, _step: 9);
+            StatusMessageElement _msg9 = new StatusMessageElement(TeldeVio.MsgType.Responding_to_Load_msg, true, 9);
             _msg9.EloadinOhms = 14.4;
             _msg9.strReceivedExpData = "Tester draws Load of 14.4 ohms.";
             _Msgs.Add(_msg9);
 
-            StatusMessageElement _msg10 = new StatusMessageElement(TeldeVio.MsgType.Responding_to_Load_msg, true, _step: 10);
+            StatusMessageElement _msg10 = new StatusMessageElement(TeldeVio.MsgType.Responding_to_Load_msg, true, 10);
             _msg10.EloadinOhms = 12;
             // The last step also asks the operator to monitor the power signal for 120 s.
             _msg10.strReceivedExpData = "Tester draws Load of 12 ohms, Monitor power signal for 120S.";

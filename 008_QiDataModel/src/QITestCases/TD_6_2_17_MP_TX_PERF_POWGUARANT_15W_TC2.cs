@@ -4,7 +4,6 @@ using System.Linq;
 using AppFrameWork;
 using System.Windows.Forms;
 using TeldeVio;
-using ControllerLibrary;
 
 
 namespace QiDataModel.QITestCases

@@ -1,12 +1,8 @@
 using AppFrameWork;
 using TeldeVio;
-using QiCapture;
-using QiMessageEvent;
-using QiMessages;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static QiCapture.QIvalidationhelper.Exceptions;
 
 namespace QiDataModel.QITestCases
 {

@@ -75,13 +75,13 @@ namespace QiDataModel.QITestCases
                 ObjComm.StartTestCase_V_1_3(20,
                   CoilType.WPC6765Coil,
                     SectionID.eZ,
-                    BasePreference: false);
+                    false);
 
                 // The voltage clamp runs on the default coil and then the coil under test is
                 // restored after 500 ms.
-                ObjComm.Pol_UserInteractions(pTestAction: TestAction.VoltageCLamp, pCoilType: CoilType.DefaultCoil);
+                ObjComm.Pol_UserInteractions(TestAction.VoltageCLamp, CoilType.DefaultCoil);
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(pCoilType: CoilType.WPC6765Coil);
+                ObjComm.Pol_UserInteractions(CoilType.WPC6765Coil);
 
                 double iWaitTimeInMilliSeconds = 60;
 
@@ -132,7 +132,7 @@ namespace QiDataModel.QITestCases
 
             // Finds the power transfer phase in which the 820 ohm load is expected; null means
             // power transfer was never reached, and the test is reported as incomplete.
-            QIPhaseControl objQIphaseControl = m_ObjComm.objhelper.GetExpectedQIphaseWithLoad(QiPktData, Phase_Type.PowerTransfer, TR_SetTPRto2400ohms: 820.0);
+            QIPhaseControl objQIphaseControl = m_ObjComm.objhelper.GetExpectedQIphaseWithLoad(QiPktData, Phase_Type.PowerTransfer, 820.0);
             if (objQIphaseControl != null)
             {
                 pinglassTR.UpdateTestResult(TestResult.Pass);

@@ -74,14 +74,14 @@ namespace QiDataModel.QITestCases
                 ObjComm.StartTestCase_V_1_3(21,
                    CoilType.BSSCoil,
                     SectionID.eZ,
-                    setPotentialpower: true,
-                    setBackgroundElements: true);
+                    true,
+                    true);
 
                 // The voltage clamp action runs on the default coil, then the 500 ms wait comes
                 // before the coil is switched back to the one under test.
-                ObjComm.Pol_UserInteractions(pTestAction: TestAction.VoltageCLamp, pCoilType: CoilType.DefaultCoil);
+                ObjComm.Pol_UserInteractions(TestAction.VoltageCLamp, CoilType.DefaultCoil);
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(pCoilType: CoilType.BSSCoil);
+                ObjComm.Pol_UserInteractions(CoilType.BSSCoil);
 
                 double iWaitTimeInMilliSeconds = 60;
                 /*
@@ -144,7 +144,7 @@ namespace QiDataModel.QITestCases
 
             // Finds the power transfer phase in which a 2400 ohm load is expected; null means
             // power transfer was never reached, and the whole test is reported as incomplete.
-            QIPhaseControl objQIphaseControl = m_ObjComm.objhelper.GetExpectedQIphaseWithLoad(QiPktData, Phase_Type.PowerTransfer, TR_SetTPRto2400ohms: 2400.0);
+            QIPhaseControl objQIphaseControl = m_ObjComm.objhelper.GetExpectedQIphaseWithLoad(QiPktData, Phase_Type.PowerTransfer, 2400.0);
             if (objQIphaseControl != null)
             {
                 pinglassTR.UpdateTestResult(TestResult.Pass);
@@ -199,7 +199,7 @@ namespace QiDataModel.QITestCases
 
                     // The 2.4K ohm assertion is looked up with the first load passed as loadset,
                     // so it is tied to the load that was applied before it.
-                    AssersionMsg asr2400ohms = m_ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, 2400.0, loadset: FirstLoad_Status_Msg);
+                    AssersionMsg asr2400ohms = m_ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, 2400.0, FirstLoad_Status_Msg);
                     if (asr2400ohms != null)
                     {
                         TR_SetTPRto2400ohms.UpdateTestResult(TestResult.Pass);

@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using AppFrameWork;
 using TeldeVio;
-using QiController;
-using QITester;
 
 namespace QiDataModel.QITestCases
 {

@@ -73,7 +73,7 @@ namespace QiDataModel.QITestCases
               
                 // The start-up arguments are passed as they stand. The section given is 6_3_2
                 // while the class is 6_2_3, and WaitSTP is true.
-                this.ObjComm.StartTestCase_V_1_3(3, coilType, SectionID.Section_6_3_2, false, WaitSTP: true, null, false, -1, true, 0, false, false, -1);
+                this.ObjComm.StartTestCase_V_1_3(3, coilType, SectionID.Section_6_3_2, false, true, null, false, -1, true, 0, false, false, -1);
 
                 // Capture starts with a different coil type from the TPR_1B used to stop it and to
                 // tag the results.

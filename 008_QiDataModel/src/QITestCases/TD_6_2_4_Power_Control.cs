@@ -2,7 +2,6 @@ using AppFrameWork;
 using TelroTra;
 using TeldeVio;
 using QiDataModel.QITestCases;
-using QiDataModel.QITestCases.QI_1_3;
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;

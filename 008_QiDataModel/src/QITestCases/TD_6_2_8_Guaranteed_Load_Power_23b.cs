@@ -4,8 +4,6 @@ using System.Linq;
 using TeldeVio;
 using AppFrameWork;
 using System.IO;
-using TeldeVio.QiAssertionParamClasses;
-using TeldeVio.Assertions;
 using Newtonsoft.Json.Linq;
 
 namespace QiDataModel.QITestCases

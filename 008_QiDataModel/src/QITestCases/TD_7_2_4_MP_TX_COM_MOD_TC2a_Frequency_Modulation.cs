@@ -6,7 +6,6 @@ using QiDataModel;
 using TeldeVio;
 using System.Windows.Forms;
 using System.IO;
-using DynaQ;
 
 namespace QiDataModel.QITestCases
 {

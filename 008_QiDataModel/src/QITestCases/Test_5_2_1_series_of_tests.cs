@@ -3,14 +3,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
-using QILogHelpers;
-using QIDebugReport;
 using System.Windows.Forms;
 using AppFrameWork;
-using QIAutomateControl;
 using System.Threading;
-using static AppFrameWork.__ApplicationAssembly;
-using static QIDebugReport.DebugRpt;
 using static TeldeVio.QIHelper;
 
 namespace QiDataModel.QITestCases

@@ -232,7 +232,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             // recorded; Stop_Service after the try block runs even when an
                             // exception is swallowed.
                             ObjComm.Start_Service(testCase.TestId, m2, true, 1000);
-                            ObjComm.StartTestCase_V_1_3(COpt: 2, ctype: coilType, @for: SectionID.Section_2, ApplyUserSetResonanceCapacitor: true, ApplySSTestSpecifiedProtocol: true, touSettings: null, MsgHandShkReq: false, do_False: -1, ObjectDetectionBehaviour: true, LPref: 0, FastTest: false, Optimum: false, _01wClass: -1);
+                            ObjComm.StartTestCase_V_1_3(2, coilType, SectionID.Section_2, true, true, null, false, -1, true, 0, false, false, -1);
 
                             ObjComm.Pol_UserInteractions(TestAction.TestAction_O, CoilType.CoilType_A11, true, true);
 

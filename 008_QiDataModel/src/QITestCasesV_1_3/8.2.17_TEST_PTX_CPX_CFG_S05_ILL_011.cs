@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using AppFrameWork;
 using TeldeVio;
 using QiDataModel.QITestCases;
-using static QiDataModel.QITestCases.LoadPatterns;
 
 namespace QiDataModel.QITestCasesV_1_3
 {
@@ -70,7 +69,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 bytlstrp.Add(0x12);
                 // The tester sends this RP packet when the ping phase stops, which forces
                 // renegotiation.
-                ObjComm.StartTestCase_V_1_3(17, CoilType.WPC_Coil_3,SectionID.Ping_Phase, skipVrpulseTime: true, StopAtipnPingphase: bytlstrp,testingTPTX_CPTX: true);
+                ObjComm.StartTestCase_V_1_3(17, CoilType.WPC_Coil_3,SectionID.Ping_Phase, true, bytlstrp,true);
                 ObjComm.Pol_UserInteractions(TestAction.Measure_at__Reverseactivepoint, CoilType.WPC_Coil_3);
                 // The short pause lets the coil settle before the operator is asked to confirm the
                 // setup.
@@ -193,7 +192,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 #region Verify A.1
                                 // The -1 arguments are passed to VerifyConfigurationPacket for
                                 // both checked values.
-                                ObjComm.objhelper.VerifyConfigurationPacket(qITest4, qicfgs, -1, N_Neg_Power_Transmitter: -1);
+                                ObjComm.objhelper.VerifyConfigurationPacket(qITest4, qicfgs, -1, -1);
                                 qITest.AddTest(qITest4);
                                 #endregion
 

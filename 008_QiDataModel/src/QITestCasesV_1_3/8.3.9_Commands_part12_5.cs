@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using TelroTra;
 using TeldeVio;
-using QcController;
-using QITest;
-using QcCommStackWrapper;
 using AppFrameWork;
 using QiDataModel.QITestCases;
 

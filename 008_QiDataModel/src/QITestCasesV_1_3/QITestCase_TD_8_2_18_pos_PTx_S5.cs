@@ -218,7 +218,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                                 // The configuration packet is checked with start mode 1 in every
                                 // case, whatever the mode of the illegal packet that follows it.
-                                ObjComm.objhelper.VerifyConfigurationPacket(_qiTestSubtestSendCfg, cfpmsg, expectedStartMode: 1);
+                                ObjComm.objhelper.VerifyConfigurationPacket(_qiTestSubtestSendCfg, cfpmsg, 1);
                                 qITest.AddTest(_qiTestSubtestSendCfg);
                             }
                             else
@@ -487,7 +487,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                                 // The configuration packet is checked with start mode 1 here too,
                                 // even though this case sends the received-power packet in mode 0.
-                                ObjComm.objhelper.VerifyConfigurationPacket(_qiTestSubtestSendCfg, cfpmsg, expectedStartMode: 1);
+                                ObjComm.objhelper.VerifyConfigurationPacket(_qiTestSubtestSendCfg, cfpmsg, 1);
                                 qITest.AddTest(_qiTestSubtestSendCfg);
                             }
                             else
@@ -760,7 +760,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                     qITest.AddTest(_qiTestSubtestT_Terminate);
                                 }
 
-                                ObjComm.objhelper.VerifyConfigurationPacket(_qiTestSubtestSendCfg, cfpmsg, expectedStartMode: 1);
+                                ObjComm.objhelper.VerifyConfigurationPacket(_qiTestSubtestSendCfg, cfpmsg, 1);
                                 qITest.AddTest(_qiTestSubtestSendCfg);
                             }
                             else

@@ -187,7 +187,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     QITestResult testResult = new QITestResult("5_2_1 : Measure V(r) of DC signal", 1);
 
                     #region measure Vr of the Rectified voltage.
-                    QIMsg PowertransferEstablished = ObjComm.objhelper.GetQImessage(qIMsgs, message: MsgType.RS3, category: MsgCategory.NONE, index: 0, skip: 0);
+                    QIMsg PowertransferEstablished = ObjComm.objhelper.GetQImessage(qIMsgs, MsgType.RS3, MsgCategory.NONE, 0, 0);
                     if (PowertransferEstablished != null)
                     {
                         // Expects 4.2 V with 0.1 V tolerance; the pass band below is 4.1 to 4.3 V.
@@ -385,22 +385,22 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> msgs = new List<StatusMessageElement>();
 
-            StatusMessageElement st1 = new StatusMessageElement(MsgType.RS3, false, 1, responseOffSet: MsgDecodedEnum.SiQ_Response);
+            StatusMessageElement st1 = new StatusMessageElement(MsgType.RS3, false, 1, MsgDecodedEnum.SiQ_Response);
             st1.strReceivedExpData = "Tester established Communication with BSUT.";
             st1.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             msgs.Add(st1);
 
-            StatusMessageElement st2 = new StatusMessageElement(MsgType.GeneralRequest, true, 2, responseOffSet: MsgDecodedEnum.SiQ_Response);
+            StatusMessageElement st2 = new StatusMessageElement(MsgType.GeneralRequest, true, 2, MsgDecodedEnum.SiQ_Response);
             st2.EloadinOhms = 16;
             st2.strReceivedExpData = "Tester draws Load of 16 ohms.";
             msgs.Add(st2);
 
-            StatusMessageElement st3 = new StatusMessageElement(MsgType.GeneralRequest, true, 3, responseOffSet: MsgDecodedEnum.SiQ_Response);
+            StatusMessageElement st3 = new StatusMessageElement(MsgType.GeneralRequest, true, 3, MsgDecodedEnum.SiQ_Response);
             st3.EloadinOhms = 8;
             st3.strReceivedExpData = "Tester draws Load of 8 ohms.";
             msgs.Add(st3);
 
-            StatusMessageElement st4 = new StatusMessageElement(MsgType.GeneralRequest, true, 4, responseOffSet: MsgDecodedEnum.SiQ_Response);
+            StatusMessageElement st4 = new StatusMessageElement(MsgType.GeneralRequest, true, 4, MsgDecodedEnum.SiQ_Response);
             st4.EloadinOhms = 3.5;
             st4.strReceivedExpData = "Tester draws Load of 3.5 ohms, Monitor power signal and temperature for 1 hour.";
             msgs.Add(st4);

@@ -2,7 +2,6 @@ using AppFrameWork;
 using TeldeVio;
 using System;
 using System.Collections.Generic;
-using static QiDataModel.QitestCasesV_1_3;
 
 
 namespace QiDataModel.QITestCasesV_1_3

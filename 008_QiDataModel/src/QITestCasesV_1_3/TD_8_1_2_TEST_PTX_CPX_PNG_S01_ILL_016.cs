@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using AppFrameWork;
 using TeldeVio;
 using QiDataModel.QITestCases;
-using QIDataModelV_1_3;
-using QIDataModelV_1_3.QITestCases;
 
 namespace QiDataModel.QITestCasesV_1_3
 {

@@ -1,8 +1,6 @@
 using AppFrameWork;
 using TeldeVio;
 using QiDataModel.QITestCases;
-using QiDataModel.QITestCasesV_2_0_1;
-using QiDataModel.QITestCasesV_2_0_1.AdditionalTestCasesV_1_4_Changes;
 using System;
 using System.Collections.Generic;
 

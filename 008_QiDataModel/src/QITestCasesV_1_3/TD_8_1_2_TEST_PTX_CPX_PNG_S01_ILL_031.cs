@@ -1,12 +1,8 @@
-using AppInterface;
 using AppFrameWork;
-using Devices;
 using System;
 using System.Collections.Generic;
 using TeldeVio;
-using BrivatraWLCLib;
 using QiDataModel.QITestCases;
-using BrivatraWLCController;
 
 
 namespace QiDataModel.QITestCasesV_1_3
@@ -167,7 +163,7 @@ namespace QiDataModel.QITestCasesV_1_3
             try
             {
                 QITestResult tm4internal = new QITestResult("TD_8_1_2 : Verify Proprietary/5 packet");
-                QITestResult terminate = new QITestResult("TD_8_1_2 : Verify T-terminate", compulsory: 1);
+                QITestResult terminate = new QITestResult("TD_8_1_2 : Verify T-terminate", 1);
                 ObjComm.objhelper.Validate812(qIvalidationhelper, testCase.TestResultObject, MsgType.PROPRIETARY_5, -1, MsgDecodedEnum.MSG_OK);
             }
             catch (Exception ex)

@@ -1,12 +1,8 @@
-using AppInterface;
 using AppFrameWork;
-using Devices;
 using System;
 using System.Collections.Generic;
 using TeldeVio;
-using BrivatraWLCLib;
 using QiDataModel.QITestCases;
-using BrivatraWLCController;
 
 
 namespace QiDataModel.QITestCasesV_1_3
@@ -167,7 +163,7 @@ namespace QiDataModel.QITestCasesV_1_3
             try
             {
                 QITestResult tm4internal = new QITestResult("TD_8_1_2 : Verify Auxiliary Data Transport 6 even packet");
-                QITestResult terminate = new QITestResult("TD_8_1_2 : Verify T-terminate", compulsory: 1);
+                QITestResult terminate = new QITestResult("TD_8_1_2 : Verify T-terminate", 1);
                 ObjComm.objhelper.Validate812(qIvalidationhelper, testCase.TestResultObject, MsgType.AUX_DATA_TRANSPORT_6e, -1, MsgDecodedEnum.MSG_OK);
             }
             catch (Exception ex)

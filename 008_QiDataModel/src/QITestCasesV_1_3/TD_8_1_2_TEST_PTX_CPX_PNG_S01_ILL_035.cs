@@ -6,7 +6,6 @@ using TelroTra;
 using QiDataModel.QITestCases;
 using QiDataModel;
 using System.Xml.Serialization;
-using MigraDoc.DocumentObjectModel;
 
 namespace QiDataModel.QITestCasesV_1_3
 {

@@ -5,7 +5,6 @@ using System.Linq;
 using QiDataModel;
 using AppFrameWork;
 using QiDataModel.QITestCases;
-using QIDataModelV_1_3.QITestCases;
 using QiDataModel.QITestCasesV_1_3;
 
 namespace QiDataModel.QITestCasesV_1_3

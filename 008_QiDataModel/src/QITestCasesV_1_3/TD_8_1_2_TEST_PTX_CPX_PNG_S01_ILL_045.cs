@@ -4,7 +4,6 @@ using AppFrameWork;
 using TeldeVio;
 using QiDataModel.QITestCases;
 using QiDataModel.QITestCasesV_1_3;
-using QIDataModelV_1_3.QITestCases;
 using System.Linq;
 
 

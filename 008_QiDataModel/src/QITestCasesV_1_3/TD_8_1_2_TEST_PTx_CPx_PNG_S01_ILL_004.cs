@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using TeldeVio;
 using TelroTra;
-using HelperNS;
 using System.Windows.Forms;
 using QiDataModel;
 using QiDataModel.QITestCases;

@@ -4,7 +4,6 @@ using System.Linq;
 
 using TeldeVio;
 using TelroTra;
-using HelperNS;
 using System.Windows.Forms;
 using QiDataModel;
 using QiDataModel.QITestCases;

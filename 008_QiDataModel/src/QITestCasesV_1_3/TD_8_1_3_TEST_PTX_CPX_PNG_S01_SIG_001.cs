@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using AppFrameWork;
-using QiDataModel.QIAnalysisV_1_3;
-using QiHWCommLib;
 using TeldeVio;
 using QiDataModel.QITestCases;
-using static QiDataModel.QITestCasesV_1_3.ModuleHelper;
+using static QiDataModel.ModuleHelper;
 
 namespace QiDataModel.QITestCasesV_1_3
 {

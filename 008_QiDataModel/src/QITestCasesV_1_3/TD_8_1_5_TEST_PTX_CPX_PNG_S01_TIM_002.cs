@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ModuleErrors;
-using ACE.WBCNTR;
 using System.Windows.Forms;
 using AppFrameWork;
 using TelroTra;

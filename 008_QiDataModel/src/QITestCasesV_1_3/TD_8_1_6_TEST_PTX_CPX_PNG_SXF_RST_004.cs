@@ -4,7 +4,6 @@ using TeldeVio;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static QiDataModel.QitestCasesV_1_3;
 
 namespace QiDataModel.QITestCasesV_1_3
 {

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using AppFrameWork;
-using QiDataModel.QIAnalysisV_1_3;
-using QiHWCommLib;
 using QiDataModel.QITestCases;
 using TeldeVio;
 namespace QiDataModel.QITestCasesV_1_3

@@ -59,7 +59,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 // observing a second CE.
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._2_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
 
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, coiltype: CoilType.Tx_Pad));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.Tx_Pad));
             }
             ObjComm.Stop_Service(testCase.TestId.ToString());
             return _IsPass;

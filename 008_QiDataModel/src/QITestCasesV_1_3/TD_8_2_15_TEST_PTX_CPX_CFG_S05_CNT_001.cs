@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using AppFrameWork;
+using TeldeVio;
 
 
 namespace QiDataModel.QITestCasesV_1_3
@@ -37,7 +39,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
         public TD_8_2_15_TEST_PTX_CPX_CFG_S05_CNT_001()
         {
-            m_ObjComm = QI_TesterCommCfg.GetTesterCommCfgObject(save: false);
+            m_ObjComm = QI_TesterCommCfg.GetTesterCommCfgObject(false);
             _qivalidation = new List<QIvalidationhelper>();
         }
 
@@ -46,19 +48,19 @@ namespace QiDataModel.QITestCasesV_1_3
             bool bstatus = false;
             // Start_Service is paired with Stop_Service, which runs even when the test is not
             // selected.
-            ObjComm.Start_Service(Convert.ToString(testCase.TestId), null, save: false, reject_type: 95);
+            ObjComm.Start_Service(Convert.ToString(testCase.TestId), null, false, 95);
             if (testCase.TestResultObject.m_IsSelected)
             {
                 // No payload is sent here, so iSequenceCount is -1 and bEmoperation is false.
-                ObjComm.StartTestCase_V_1_3(testCase_TestId: 15, testCase_CoilType: AppFrameWork.CoilType.Primary, testCase_TestSection: TeldeVio.SectionID.S05, bother_coil: false, bEnableStartTimeValidation: true, parameter: null, bEmoperation: false, iSequenceCount: -1, bLargedatarequest: true, ipkgtype: 0, bLproperityrequest: false, bSequence: false, ipwr_mw: -1);
-                ObjComm.Pol_UserInteractions(TeldeVio.TestAction.Remove, AppFrameWork.CoilType.Primary, bbuzzer: true, bloadrelease: true);
+                ObjComm.StartTestCase_V_1_3(15, AppFrameWork.CoilType.Primary, TeldeVio.SectionID.S05, false, true, null, false, -1, true, 0, false, false, -1);
+                ObjComm.Pol_UserInteractions(TeldeVio.TestAction.Remove, AppFrameWork.CoilType.Primary, true, true);
                 // Keeps the receiver off the coil for 500 ms between the remove and place prompts.
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TeldeVio.TestAction.Place, AppFrameWork.CoilType.Primary, bbuzzer: true, bloadrelease: true);
+                ObjComm.Pol_UserInteractions(TeldeVio.TestAction.Place, AppFrameWork.CoilType.Primary, true, true);
                 ObjComm.waitforvalidMsgs(10, 180, ObjComm.iFWmsupdateCount, AddStatusMsgs());
                 qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, AppFrameWork.CoilType.Primary));
             }
-            ObjComm.Stop_Service(Convert.ToString(testCase.TestId), null, save: false);
+            ObjComm.Stop_Service(Convert.ToString(testCase.TestId), null, false);
             return bstatus;
         }
 

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using AppFrameWork;
+using TeldeVio;
 
 namespace QiDataModel.QITestCasesV_1_3
 {
@@ -44,7 +46,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
         public TD_8_2_16_TEST_PTX_CPX_CFG_S05_CNT_002()
         {
-            m_ObjComm = QI_TesterCommCfg.GetTesterCommCfgObject(save: false);
+            m_ObjComm = QI_TesterCommCfg.GetTesterCommCfgObject(false);
             _qivalidation = new List<QIvalidationhelper>();
         }
 
@@ -53,7 +55,7 @@ namespace QiDataModel.QITestCasesV_1_3
             bool bstatus = false;
             // Start_Service is paired with Stop_Service at the end, which runs whether or not the
             // test is selected.
-            ObjComm.Start_Service(Convert.ToString(testCase.TestId), null, save: false, reject_type: 95);
+            ObjComm.Start_Service(Convert.ToString(testCase.TestId), null, false, 95);
             List<byte> payls = new List<byte>();
 
             // Two of each kind are drawn so First and Last can give the four distinct slots of the
@@ -84,19 +86,19 @@ namespace QiDataModel.QITestCasesV_1_3
             if (testCase.TestResultObject.m_IsSelected)
             {
                 // iSequenceCount is 4 because payls carries four header-length-payload groups.
-                ObjComm.StartTestCase_V_1_3(testCase_TestId: 16, testCase_CoilType: AppFrameWork.CoilType.Primary, testCase_TestSection: TeldeVio.SectionID.S05, bother_coil: false, bEnableStartTimeValidation: true, parameter: payls, bEmoperation: true, iSequenceCount: 4, bLargedatarequest: true, ipkgtype: 0, bLproperityrequest: false, bSequence: false, ipwr_mw: -1);
-                ObjComm.Pol_UserInteractions(TeldeVio.TestAction.Remove, AppFrameWork.CoilType.Primary, bbuzzer: true, bloadrelease: true);
+                ObjComm.StartTestCase_V_1_3(16, AppFrameWork.CoilType.Primary, TeldeVio.SectionID.S05, false, true, payls, true, 4, true, 0, false, false, -1);
+                ObjComm.Pol_UserInteractions(TeldeVio.TestAction.Remove, AppFrameWork.CoilType.Primary, true, true);
                 // Keeps the receiver off the coil for 500 ms between the remove and place prompts
                 // so the transmitter sees a real removal.
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TeldeVio.TestAction.Place, AppFrameWork.CoilType.Primary, bbuzzer: true, bloadrelease: true);
+                ObjComm.Pol_UserInteractions(TeldeVio.TestAction.Place, AppFrameWork.CoilType.Primary, true, true);
                 // Waits for the packets listed by AddStatusMsgs, with the operator prompts shown
                 // while any is still missing.
                 ObjComm.waitforvalidMsgs(10, 180, ObjComm.iFWmsupdateCount, AddStatusMsgs());
                 // Only one capture is added per run; ValidateTest reads index 0.
                 qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, AppFrameWork.CoilType.Primary));
             }
-            ObjComm.Stop_Service(Convert.ToString(testCase.TestId), null, save: false);
+            ObjComm.Stop_Service(Convert.ToString(testCase.TestId), null, false);
             return bstatus;
         }
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using TeldeVio;
 using AppFrameWork;
-using ModuleLoader;
 using TelroTra;
 
 using QiDataModel.QITestCases;
@@ -76,7 +75,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // Unlike the DSR case, no extra byte is appended; the decoded test-case bytes
                 // alone drive the illegal GRQ.
-                lsENcodeDecodeVal = ObjComm.EnumDecodeV_1_3(TeldeVio.AdditionalTestcasesEnum_V_1_3.Illegal_GRQ_CAP);
+                lsENcodeDecodeVal = ObjComm.EnumDecodeV_1_3(QiDataModel.AdditionalTestcasesEnum_V_1_3.Illegal_GRQ_CAP);
 
                 ObjComm.StartTestCase_V_1_3(
                     17,

@@ -199,7 +199,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                     qITest.AddTest(qITestSubtest3);
                                 }
                                 // negotiation_value 0 here, unlike 1 in the ADC and ADT cases.
-                                ObjComm.objhelper.VerifyConfigurationPacket(qITestSubtest4, CFGPacket, negotiation_value: 0);
+                                ObjComm.objhelper.VerifyConfigurationPacket(qITestSubtest4, CFGPacket, 0);
                                 qITest.AddTest(qITestSubtest4);
 
                             }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using TeldeVio;
 using AppFrameWork;
-using ModuleLoader;
 using TelroTra;
 
 using QiDataModel.QITestCases;
@@ -73,7 +72,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 List<byte> lsENcodeDecodeVal = new List<byte>();
 
-                lsENcodeDecodeVal = ObjComm.EnumDecodeV_1_3(TeldeVio.AdditionalTestcasesEnum_V_1_3.DSR);
+                lsENcodeDecodeVal = ObjComm.EnumDecodeV_1_3(QiDataModel.AdditionalTestcasesEnum_V_1_3.DSR);
 
                 // The DSR request value is appended after the decoded test-case bytes, so the
                 // tester sends exactly this DSR payload; ValidateTest later checks the captured

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using TeldeVio;
 using AppFrameWork;
-using ModuleLoader;
 using TelroTra;
 
 using QiDataModel.QITestCases;
@@ -73,7 +72,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 List<byte> lsENcodeDecodeVal = new List<byte>();
 
-                lsENcodeDecodeVal = ObjComm.EnumDecodeV_1_3(TeldeVio.AdditionalTestcasesEnum_V_1_3.Illegal_NEGO);
+                lsENcodeDecodeVal = ObjComm.EnumDecodeV_1_3(QiDataModel.AdditionalTestcasesEnum_V_1_3.Illegal_NEGO);
 
                 ObjComm.StartTestCase_V_1_3(
                     17,

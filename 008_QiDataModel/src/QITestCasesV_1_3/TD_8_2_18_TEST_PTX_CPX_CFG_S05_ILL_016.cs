@@ -76,7 +76,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // Only one capture is added per run, and ValidateTest reads index 0, so an extra
                 // Add from a repeated run would be ignored.
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, coiltype: CoilType.Tx_Pad));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.Tx_Pad));
             }
             ObjComm.Stop_Service(testCase.TestId);
             return _IsPass;
@@ -130,15 +130,15 @@ namespace QiDataModel.QITestCasesV_1_3
                 QIPhaseControl PTxcnfg1_Analysis = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Configuration_Phase, expected_index: (int)PhaseIndex.FIRST_PHASE, expected_phaseNumber: 1);
                 if (PTxcnfg1_Analysis != null)
                 {
-                    QIMsg SRQ_1 = ObjComm.objhelper.GetExpectedPacketfromPhase(PTxcnfg1_Analysis, MsgType.SRQ, expectedPacketNumber: 1);
+                    QIMsg SRQ_1 = ObjComm.objhelper.GetExpectedPacketfromPhase(PTxcnfg1_Analysis, MsgType.SRQ, 1);
                     if (SRQ_1 != null)
                     {
                         // CFG_1 is searched for in the ping phase just before the configuration
                         // phase, not in the configuration phase itself.
-                        QIPhaseControl prevphase = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.Ping_Phase, last_index: PTxcnfg1_Analysis.index);
+                        QIPhaseControl prevphase = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.Ping_Phase, PTxcnfg1_Analysis.index);
                         if (prevphase != null)
                         {
-                            QIMsg CFG_1 = ObjComm.objhelper.GetExpectedPacketfromPhase(prevphase, MsgType.CFG, expectedPacketNumber: 1);
+                            QIMsg CFG_1 = ObjComm.objhelper.GetExpectedPacketfromPhase(prevphase, MsgType.CFG, 1);
                             if (CFG_1 != null)
                             {
                                 //(3)	Verify that the SRQ data packet is sent immediately after the CFG packet.
@@ -163,10 +163,10 @@ namespace QiDataModel.QITestCasesV_1_3
 
 
                                 //(6)  Calculate T_terminate between two adjacent start modulation(SRQ) and the end of SRQ packet.
-                                QIPhaseControl CFGphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, expected_index: PTxcnfg1_Analysis.index, expected_phaseNumber: 1);
+                                QIPhaseControl CFGphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, PTxcnfg1_Analysis.index, 1);
                                 if (CFGphase != null)
                                 {
-                                    QIMsg CE = ObjComm.objhelper.GetExpectedPacketfromPhase(CFGphase, MsgType.CE, expectedPacketNumber: 1);
+                                    QIMsg CE = ObjComm.objhelper.GetExpectedPacketfromPhase(CFGphase, MsgType.CE, 1);
                                     ObjComm.objhelper.GetT_terminate(qITest2, CE, SRQ_1);
                                     qITest.AddTest(qITest2);
                                 }

@@ -61,7 +61,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
 
                 // ValidateTest reads only the first stored capture.
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, coiltype: CoilType.Tx_Pad));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.Tx_Pad));
             }
             ObjComm.Stop_Service(testCase.TestId);
             return _IsPass;
@@ -104,15 +104,15 @@ namespace QiDataModel.QITestCasesV_1_3
                 QIPhaseControl PTxcnfg1_Analysis = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Configuration_Phase, expected_index: (int)PhaseIndex.FIRST_PHASE, expected_phaseNumber: 1);
                 if (PTxcnfg1_Analysis != null)
                 {
-                    QIMsg GRQ_1 = ObjComm.objhelper.GetExpectedPacketfromPhase(PTxcnfg1_Analysis, MsgType.GRQ, expectedPacketNumber: 1);
+                    QIMsg GRQ_1 = ObjComm.objhelper.GetExpectedPacketfromPhase(PTxcnfg1_Analysis, MsgType.GRQ, 1);
                     if (GRQ_1 != null)
                     {
                         // CFG_1 comes from the ping phase just before the first configuration
                         // phase.
-                        QIPhaseControl prevphase = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.Ping_Phase, last_index: PTxcnfg1_Analysis.index);
+                        QIPhaseControl prevphase = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.Ping_Phase, PTxcnfg1_Analysis.index);
                         if (prevphase != null)
                         {
-                            QIMsg CFG_1 = ObjComm.objhelper.GetExpectedPacketfromPhase(prevphase, MsgType.CFG, expectedPacketNumber: 1);
+                            QIMsg CFG_1 = ObjComm.objhelper.GetExpectedPacketfromPhase(prevphase, MsgType.CFG, 1);
                             if (CFG_1 != null)
                             {
                                 // The requested packet must be the capability packet (0x31).
@@ -153,10 +153,10 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // When the transmitter terminates as expected there is no power
                                 // transfer phase. When one is present, T_terminate runs from GRQ_1
                                 // to its first CE.
-                                QIPhaseControl CFGphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, expected_index: PTxcnfg1_Analysis.index, expected_phaseNumber: 1);
+                                QIPhaseControl CFGphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, PTxcnfg1_Analysis.index, 1);
                                 if (CFGphase != null)
                                 {
-                                    QIMsg CE = ObjComm.objhelper.GetExpectedPacketfromPhase(CFGphase, MsgType.CE, expectedPacketNumber: 1);
+                                    QIMsg CE = ObjComm.objhelper.GetExpectedPacketfromPhase(CFGphase, MsgType.CE, 1);
                                     ObjComm.objhelper.GetT_terminate(qITest2, CE, GRQ_1);
                                     qITest.AddTest(qITest2);
                                 }

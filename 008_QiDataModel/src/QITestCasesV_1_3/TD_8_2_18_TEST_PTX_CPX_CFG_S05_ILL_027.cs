@@ -167,7 +167,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                     qITestSubtest3.UpdateTestResult(TestResult.Failed);
                                     qITest.AddTest(qITestSubtest3);
                                 }
-                                ObjComm.objhelper.VerifyConfigurationPacket(qITestSubtest4, CFGPacket, negotiation_value: 1);
+                                ObjComm.objhelper.VerifyConfigurationPacket(qITestSubtest4, CFGPacket, 1);
                                 qITest.AddTest(qITestSubtest4);
 
                             }

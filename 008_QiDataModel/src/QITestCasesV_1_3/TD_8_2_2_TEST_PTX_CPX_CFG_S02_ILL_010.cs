@@ -4,8 +4,6 @@ using System.Linq;
 
 using TeldeVio;
 using AppFrameWork;
-using AppFrameWork.Modules;
-using FWCommInterface;
 using System.Windows;
 using TelroTra;
 using System.Windows.Forms;

@@ -220,7 +220,7 @@ namespace QiDataModel.QITestCasesV_1_3
             });
 
             // Flag 0x01 ends the wait once the FOD status packet is seen.
-            return (new StatusMessage(SetsMsgs, FlagExitonMsgMatch: 0x01));
+            return (new StatusMessage(SetsMsgs, 0x01));
         }
 
     }

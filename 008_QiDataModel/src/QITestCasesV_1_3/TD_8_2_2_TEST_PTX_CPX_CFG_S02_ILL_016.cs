@@ -206,7 +206,7 @@ namespace QiDataModel.QITestCasesV_1_3
             });
 
             // Flag 0x01 ends the wait once the ADC/auth packet is seen.
-            return (new StatusMessage(SetsMsgs, FlagExitonMsgMatch: 0x01));
+            return (new StatusMessage(SetsMsgs, 0x01));
         }
 
     }

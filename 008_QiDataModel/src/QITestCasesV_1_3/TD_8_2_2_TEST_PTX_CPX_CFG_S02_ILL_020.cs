@@ -232,7 +232,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
             // Flag 0x01 lets the wait end as soon as the expected packet is seen, instead of
             // running the full one-minute timeout.
-            return (new StatusMessage(SetsMsgs, FlagExitonMsgMatch: 0x01));
+            return (new StatusMessage(SetsMsgs, 0x01));
         }
 
     }

@@ -1,3 +1,4 @@
+using TeldeVio;
 namespace QiDataModel.QITestCasesV_1_3
 {
     using System;

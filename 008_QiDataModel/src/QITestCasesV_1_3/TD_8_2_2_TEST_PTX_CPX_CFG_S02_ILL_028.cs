@@ -15,7 +15,6 @@ using System.IO.Compression;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Xml.XPath;
-using MigraDoc.DocumentObjectModel;
 using PelvoTec;
 using QiDataModel.QITestCases;
 #endregion
@@ -140,7 +139,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                         // The search starts after the negotiation phase index and skips None
                         // phases, so only a response to the illegal packet is counted.
-                        QIPhaseControl ptx_cfgFail = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.CheckForResponse, NeocationPhase_CFG2.index, 1, inValidPhases: MsgType.None | MsgType.V_1_3_None);
+                        QIPhaseControl ptx_cfgFail = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.CheckForResponse, NeocationPhase_CFG2.index, 1, MsgType.None | MsgType.V_1_3_None);
                         if (ptx_cfgFail != null)
                         {
                             QIMsg Termreq = ObjComm.objhelper.GetExpectedPacketfromPhase(ptx_cfgFail, MsgType.V_1_3_Data_TerminationReq, 1);

@@ -15,7 +15,6 @@ using System.IO.Compression;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Xml.XPath;
-using MigraDoc.DocumentObjectModel;
 using PelvoTec;
 using QiDataModel.QITestCases;
 #endregion
@@ -160,7 +159,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
 
                         // Checking whether BSUT has detectef the termination request with in 28ms.
-                        QIPhaseControl PTx_detachFAIL = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.CheckForResponse, Id_Phase.index, 1, inValidPhases: MsgType.None | MsgType.V_1_3_None);
+                        QIPhaseControl PTx_detachFAIL = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.CheckForResponse, Id_Phase.index, 1, MsgType.None | MsgType.V_1_3_None);
                         // The search starts after the identification phase index and skips None
                         // phases, so only a response to the illegal packet is counted.
                         if (PTx_detachFAIL != null)

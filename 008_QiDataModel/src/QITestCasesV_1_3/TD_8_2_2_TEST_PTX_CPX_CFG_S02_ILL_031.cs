@@ -140,7 +140,7 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> statusMessageElements = new List<StatusMessageElement>();
-            statusMessageElements.Add(new StatusMessageElement(MsgType.AuxiliaryDataTransport5Even, false, PTx: (int)CoilType.PTxCoil, MsgDecodedEnum.QiMsgMax, null)
+            statusMessageElements.Add(new StatusMessageElement(MsgType.AuxiliaryDataTransport5Even, false, (int)CoilType.PTxCoil, MsgDecodedEnum.QiMsgMax, null)
             {
                 strReceivedExpData = "Tester sent ADT/5e data packet.",
                 strNotreceivedExpData = "Tester yet to send ADT/5e data packet, please adjust the coil!"

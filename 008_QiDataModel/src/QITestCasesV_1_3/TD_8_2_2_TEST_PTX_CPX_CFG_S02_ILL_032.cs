@@ -15,7 +15,6 @@ using System.IO.Compression;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Xml.XPath;
-using MigraDoc.DocumentObjectModel;
 using PelvoTec;
 using QiDataModel.QITestCases;
 #endregion
@@ -144,7 +143,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         // The search starts after the negotiation phase index and skips None
                         // phases, so a response that comes before the illegal packet is never
                         // counted.
-                        QIPhaseControl ptx_cfgFail = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.CheckForResponse, ADTdetect.index, 1, inValidPhases: MsgType.None | MsgType.V_1_3_None); //TERM Detect
+                        QIPhaseControl ptx_cfgFail = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.CheckForResponse, ADTdetect.index, 1, MsgType.None | MsgType.V_1_3_None); //TERM Detect
                         if (ptx_cfgFail != null)
                         {
                             QIMsg Termreq = ObjComm.objhelper.GetExpectedPacketfromPhase(ptx_cfgFail, MsgType.V_1_3_Data_TerminationReq, 1);

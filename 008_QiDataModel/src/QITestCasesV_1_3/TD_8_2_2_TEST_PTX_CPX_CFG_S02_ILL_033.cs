@@ -139,7 +139,7 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> statusMessageElements = new List<StatusMessageElement>();
-            statusMessageElements.Add(new StatusMessageElement(MsgType.Proprietary5, false, PTx: (int)CoilType.PTxCoil, MsgDecodedEnum.QiMsgMax, null)
+            statusMessageElements.Add(new StatusMessageElement(MsgType.Proprietary5, false, (int)CoilType.PTxCoil, MsgDecodedEnum.QiMsgMax, null)
             {
                 strReceivedExpData = "Tester sent Prop/5 data packet.",
                 strNotreceivedExpData = "Tester yet to send Prop/5 data packet, please adjust the coil!"

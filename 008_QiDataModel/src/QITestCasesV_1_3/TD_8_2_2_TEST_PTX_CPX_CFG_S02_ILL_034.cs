@@ -143,7 +143,7 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> statusMessageElements = new List<StatusMessageElement>();
-            statusMessageElements.Add(new StatusMessageElement(MsgType.AuxiliaryDataTransport6Even, false, PTx: (int)CoilType.PTxCoil, MsgDecodedEnum.QiMsgMax, null)
+            statusMessageElements.Add(new StatusMessageElement(MsgType.AuxiliaryDataTransport6Even, false, (int)CoilType.PTxCoil, MsgDecodedEnum.QiMsgMax, null)
             {
                 strReceivedExpData = "Tester sent ADT/6e data packet.",
                 strNotreceivedExpData = "Tester yet to send ADT/6e data packet, please adjust the coil!"

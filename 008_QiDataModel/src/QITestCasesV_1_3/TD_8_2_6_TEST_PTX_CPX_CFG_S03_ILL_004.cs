@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using AppFrameWork;
 using TeldeVio;
 using Newtonsoft.Json;
-using QIDataModel.ComplianceForms;
 using QiDataModel.QITestCases;
-using QiStandards;
 
 namespace QiDataModel.QITestCasesV_1_3
 {

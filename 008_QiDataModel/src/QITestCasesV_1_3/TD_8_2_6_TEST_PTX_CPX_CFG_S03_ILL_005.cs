@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using AppFrameWork;
 using TeldeVio;
-using QIDataModel.ComplianceForms;
 using QiDataModel.QITestCases;
-using QiStandards;
 
 namespace QiDataModel.QITestCasesV_1_3
 {

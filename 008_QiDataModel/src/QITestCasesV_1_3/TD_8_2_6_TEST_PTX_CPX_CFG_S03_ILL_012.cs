@@ -247,7 +247,7 @@ namespace QiDataModel.QITestCasesV_1_3
             List<StatusMessageElement> lststatusmsg = new List<StatusMessageElement>();
             // A single non-NAK'd Prop/1e packet ends the wait.
             StatusMessageElement stsmsg = new StatusMessageElement(MsgType.PROP_1E,
-                                                IsNAK: false, 1, MsgDecodedEnum.USER_ACTION, null);
+                                                false, 1, MsgDecodedEnum.USER_ACTION, null);
 
 
             stsmsg.strReceivedExpData = "Tester sent Prop/1e data packet.";

@@ -253,7 +253,7 @@ namespace QiDataModel.QITestCasesV_1_3
             List<StatusMessageElement> lststatusmsg = new List<StatusMessageElement>();
             // Waits for a single non-NAK'd Prop/1o packet.
             StatusMessageElement stsmsg = new StatusMessageElement(MsgType.PROP_1O,
-                                                IsNAK: false, 1, MsgDecodedEnum.USER_ACTION, null);
+                                                false, 1, MsgDecodedEnum.USER_ACTION, null);
 
 
             stsmsg.strReceivedExpData = "Tester sent Prop/1o data packet.";

@@ -278,7 +278,7 @@ namespace QiDataModel.QITestCasesV_1_3
             List<StatusMessageElement> lststatusmsg = new List<StatusMessageElement>();
             // One status element waits for a non-NAK'd SRQ packet.
             StatusMessageElement stsmsg = new StatusMessageElement(MsgType.SRQ,
-                                                IsNAK: false, 1, MsgDecodedEnum.USER_ACTION, null);
+                                                false, 1, MsgDecodedEnum.USER_ACTION, null);
 
 
             stsmsg.strReceivedExpData = "Tester sent SRQ/gp data packet.";

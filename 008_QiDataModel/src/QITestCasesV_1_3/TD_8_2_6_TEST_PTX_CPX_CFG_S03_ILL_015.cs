@@ -290,7 +290,7 @@ namespace QiDataModel.QITestCasesV_1_3
             // NAK.
             List<StatusMessageElement> lststatusmsg = new List<StatusMessageElement>();
             StatusMessageElement stsmsg = new StatusMessageElement(MsgType.FOD_QF,
-                                                IsNAK: false, 1, MsgDecodedEnum.USER_ACTION, null);
+                                                false, 1, MsgDecodedEnum.USER_ACTION, null);
 
 
             stsmsg.strReceivedExpData = "Tester sent FOD/qf data packet.";

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using AppFrameWork;
-using QIBSControllerLib;
 using System.IO;
 using System.Reflection;
 using System.Resources;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using AppFrameWork;
 using TeldeVio;
 using QiDataModel.QITestCases;
-using QiDataModel.QICommCfg.V_1_3;
 
 namespace QiDataModel.QITestCasesV_1_3
 {
@@ -53,7 +52,7 @@ namespace QiDataModel.QITestCasesV_1_3
             if (testCase.TestResultObject.m_IsSelected)
             {
                 // Header byte first, then the Prop/2o payload built by UpdatePayload.
-                payload = ObjComm.objhelper.UpdatePayload((UInt16)MsgType.Prop_2o); //adjust total length
+                payload = ObjComm.objhelper.UpdatePayload((byte)MsgType.Prop_2o); //adjust total length
                 //1. start the test case in table 5.6. only exception is, this function needs to be set to "bPowerTransferPTU false" always.
                 List<byte> msgtype=new List<Byte>(){(byte)MsgType.Prop_2o};
                 msgtype.AddRange(payload);

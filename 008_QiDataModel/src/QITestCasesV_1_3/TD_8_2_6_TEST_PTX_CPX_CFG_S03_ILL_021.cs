@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using AppFrameWork;
 using TeldeVio;
 using QiDataModel.QITestCases;
-using QiDataModel.QICommCfg.V_1_3;
 
 namespace QiDataModel.QITestCasesV_1_3
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using AppFrameWork;
 using TeldeVio;
 using QiDataModel.QITestCases;
-using QiDataModel.QICommCfg.V_1_3;
 
 namespace QiDataModel.QITestCasesV_1_3
 {
@@ -62,7 +61,7 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 // The header byte goes first and the payload follows, so the packet reaches the
                 // tester as the message type and then its body.
-                payload = ObjComm.objhelper.UpdatePayload((UInt16)MsgType.ADT_3o); //adjust total length
+                payload = ObjComm.objhelper.UpdatePayload((byte)MsgType.ADT_3o); //adjust total length
                 //1. start the test case in table 5.6. only exception is, this function needs to be set to "bPowerTransferPTU false" always.
                 List<byte> msgtype = new List<Byte>() { (byte)MsgType.ADT_3o };
                 msgtype.AddRange(payload);

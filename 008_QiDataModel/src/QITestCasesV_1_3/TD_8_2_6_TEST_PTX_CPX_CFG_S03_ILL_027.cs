@@ -1,5 +1,4 @@
 using AppFrameWork;
-using TelroTra.CommClasses;
 using TeldeVio;
 using QiDataModel.QITestCases;
 using System;
@@ -162,12 +161,12 @@ namespace QiDataModel.QITestCasesV_1_3
                 // Unlike the other cases, this looks for the identification phase with package
                 // cycle 2, and Prop/4 is then read from that same phase and not from a separate
                 // configuration phase.
-                QIPhaseControl ExpectedConfigphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.ID_phase, 0, PkgCycle: 2);
+                QIPhaseControl ExpectedConfigphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.ID_phase, 0, 2);
                 if (ExpectedConfigphase != null)
                 {
                     // Prop/4 is expected inside the identification phase found above; a null
                     // result means the tester did not send the packet.
-                    QIMsg Msg_PropEvt = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpectedConfigphase, MsgType.PropEvenType4, PkgCycle: 1);
+                    QIMsg Msg_PropEvt = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpectedConfigphase, MsgType.PropEvenType4, 1);
                     if (Msg_PropEvt != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(Testcheck_PropEvent, Msg_PropEvt.GlobalPktIndex, Msg_PropEvt.dStartTime, Msg_PropEvt.dStopTime);
@@ -177,16 +176,16 @@ namespace QiDataModel.QITestCasesV_1_3
                         qITest.AddTest(Testcheck_PropEvent);
 
 
-                        QIMsg Msg_Id_packet = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpectedConfigphase, MsgType.Identification, PkgCycle: 1);
+                        QIMsg Msg_Id_packet = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpectedConfigphase, MsgType.Identification, 1);
                         ObjComm.objhelper.VerifyIdentificationPacket(Testcheck_ExtBit, Msg_Id_packet, 1);
                         qITest.AddTest(Testcheck_ExtBit);
 
                         // The power transfer search starts at the identification phase index,
                         // because Prop/4 has no phase of its own.
-                        QIPhaseControl actualterminatephase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_phase, ExpectedConfigphase.index, PkgCycle: 1);
+                        QIPhaseControl actualterminatephase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_phase, ExpectedConfigphase.index, 1);
                         if (actualterminatephase != null)
                         {
-                            QIMsg Ioutterminatephase = ObjComm.objhelper.GetExpectedPacketfromPhase(actualterminatephase, MsgType.I_out, PkgCycle: 1);
+                            QIMsg Ioutterminatephase = ObjComm.objhelper.GetExpectedPacketfromPhase(actualterminatephase, MsgType.I_out, 1);
                             ObjComm.objhelper.GetT_terminate(Testcheck_Terminatedetection, Ioutterminatephase, Msg_PropEvt);
                             qITest.AddTest(Testcheck_Terminatedetection);
                         }

@@ -1,5 +1,4 @@
 using AppFrameWork;
-using TelroTra.CommClasses;
 using TeldeVio;
 using QiDataModel.QITestCases;
 using System;
@@ -161,7 +160,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 #region To retrieve start time of WPID packet
 
-                QIPhaseControl ExpectedConfigphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.ID_phase, 0, PkgCycle: 1);
+                QIPhaseControl ExpectedConfigphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.ID_phase, 0, 1);
                 if (ExpectedConfigphase != null)
                 {
                     // WPID/hi is searched in the negotiation phase starting at the identification
@@ -169,7 +168,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     QIPhaseControl ExpectedWPIDphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_phase, ExpectedConfigphase.index, 1, MsgType.WPID_hi);
                     if (ExpectedWPIDphase != null)
                     {
-                        QIMsg Msg_PropEvt = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpectedWPIDphase, MsgType.WPID_hi, PkgCycle: 1);
+                        QIMsg Msg_PropEvt = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpectedWPIDphase, MsgType.WPID_hi, 1);
                         if (Msg_PropEvt != null)
                         {
                             ModuleHelper.Map_TestResult_Index_Timing(Test_WPID, Msg_PropEvt.GlobalPktIndex, Msg_PropEvt.dStartTime, Msg_PropEvt.dStopTime);
@@ -198,16 +197,16 @@ namespace QiDataModel.QITestCasesV_1_3
                                 qITest.AddTest(Test_WPID);
                             }
                             #endregion
-                            QIMsg Msg_Id_packet = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpectedConfigphase, MsgType.Identification, PkgCycle: 1);
+                            QIMsg Msg_Id_packet = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpectedConfigphase, MsgType.Identification, 1);
                             ObjComm.objhelper.VerifyIdentificationPacket(Testcheck_ExtBit, Msg_Id_packet, 1);
                             qITest.AddTest(Testcheck_ExtBit);
 
                             // The termination is timed only against a power transfer phase that
                             // follows the WPID phase.
-                            QIPhaseControl actualterminatephase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_phase, ExpectedWPIDphase.index, PkgCycle: 1);
+                            QIPhaseControl actualterminatephase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_phase, ExpectedWPIDphase.index, 1);
                             if (actualterminatephase != null)
                             {
-                                QIMsg Ioutterminatephase = ObjComm.objhelper.GetExpectedPacketfromPhase(actualterminatephase, MsgType.I_out, PkgCycle: 1);
+                                QIMsg Ioutterminatephase = ObjComm.objhelper.GetExpectedPacketfromPhase(actualterminatephase, MsgType.I_out, 1);
                                 ObjComm.objhelper.GetT_terminate(Testcheck_Terminatedetection, Ioutterminatephase, Msg_PropEvt);
                                 qITest.AddTest(Testcheck_Terminatedetection);
                             }

@@ -1,5 +1,4 @@
 using AppFrameWork;
-using TelroTra.CommClasses;
 using TeldeVio;
 using QiDataModel.QITestCases;
 using System;
@@ -164,7 +163,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 #region To retrieve start time of WPID packet
 
-                QIPhaseControl ExpectedConfigphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.ID_phase, 0, PkgCycle: 1);
+                QIPhaseControl ExpectedConfigphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.ID_phase, 0, 1);
                 if (ExpectedConfigphase != null)
                 {
                     // WPID/lo is looked for in the negotiation phase, not in the configuration
@@ -172,7 +171,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     QIPhaseControl ExpectedWPIDphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_phase, ExpectedConfigphase.index, 1, MsgType.WPID_lo);
                     if (ExpectedWPIDphase != null)
                     {
-                        QIMsg Msg_PropEvt = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpectedWPIDphase, MsgType.WPID_lo, PkgCycle: 1);
+                        QIMsg Msg_PropEvt = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpectedWPIDphase, MsgType.WPID_lo, 1);
                         if (Msg_PropEvt != null)
                         {
                             ModuleHelper.Map_TestResult_Index_Timing(Test, Msg_PropEvt.GlobalPktIndex, Msg_PropEvt.dStartTime, Msg_PropEvt.dStopTime);
@@ -201,16 +200,16 @@ namespace QiDataModel.QITestCasesV_1_3
                                 qITest.AddTest(Test);
                             }
                             #endregion
-                            QIMsg Msg_Id_packet = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpectedConfigphase, MsgType.Identification, PkgCycle: 1);
+                            QIMsg Msg_Id_packet = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpectedConfigphase, MsgType.Identification, 1);
                             ObjComm.objhelper.VerifyIdentificationPacket(Testcheck_ExtBit, Msg_Id_packet, 1);
                             qITest.AddTest(Testcheck_ExtBit);
 
                             // Only a power transfer phase after the WPID phase index counts for
                             // the termination timing.
-                            QIPhaseControl actualterminatephase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_phase, ExpectedWPIDphase.index, PkgCycle: 1);
+                            QIPhaseControl actualterminatephase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_phase, ExpectedWPIDphase.index, 1);
                             if (actualterminatephase != null)
                             {
-                                QIMsg Ioutterminatephase = ObjComm.objhelper.GetExpectedPacketfromPhase(actualterminatephase, MsgType.I_out, PkgCycle: 1);
+                                QIMsg Ioutterminatephase = ObjComm.objhelper.GetExpectedPacketfromPhase(actualterminatephase, MsgType.I_out, 1);
                                 ObjComm.objhelper.GetT_terminate(Testcheck_Terminatedetection, Ioutterminatephase, Msg_PropEvt);
                                 qITest.AddTest(Testcheck_Terminatedetection);
                             }

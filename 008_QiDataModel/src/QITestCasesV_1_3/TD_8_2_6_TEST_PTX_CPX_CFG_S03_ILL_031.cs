@@ -1,6 +1,5 @@
 using AppFrameWork;
 using TeldeVio;
-using TelroTra.CommClasses;
 using QiDataModel.QITestCases;
 using System;
 using System.Collections.Generic;
@@ -173,7 +172,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // The search for the identification phase starts at packet index 0; the
                 // configuration phase is then searched only from this phase's index onward.
-                QIPhaseControl ExpectedConfigphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.ID_phase, 0, PkgCycle: 1);
+                QIPhaseControl ExpectedConfigphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.ID_phase, 0, 1);
                 if (ExpectedConfigphase != null)
                 {
                     // If no configuration phase holding ADT/5e is found, the transmitter may have
@@ -182,7 +181,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     QIPhaseControl ExpectedADTphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Config_phase, ExpectedConfigphase.index, 1, MsgType.ADTEvenType5);
                     if (ExpectedADTphase != null)
                     {
-                        QIMsg Msg_ADTEvt = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpectedADTphase, MsgType.ADTEvenType5, PkgCycle: 1);
+                        QIMsg Msg_ADTEvt = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpectedADTphase, MsgType.ADTEvenType5, 1);
                         if (Msg_ADTEvt != null)
                         {
                             ModuleHelper.Map_TestResult_Index_Timing(Testcheck_ADTEvent, Msg_ADTEvt.GlobalPktIndex, Msg_ADTEvt.dStartTime, Msg_ADTEvt.dStopTime);
@@ -194,17 +193,17 @@ namespace QiDataModel.QITestCasesV_1_3
 
                             // The identification packet is taken from the identification phase,
                             // not from the ADT phase, and the Ext bit check relies on that.
-                            QIMsg Msg_Id_packet = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpectedConfigphase, MsgType.Identification, PkgCycle: 1);
+                            QIMsg Msg_Id_packet = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpectedConfigphase, MsgType.Identification, 1);
                             ObjComm.objhelper.VerifyIdentificationPacket(Testcheck_ExtBit, Msg_Id_packet, 1);
                             qITest.AddTest(Testcheck_ExtBit);
 
                             // The power transfer phase is searched from the ADT phase index, so
                             // only a phase that comes after the illegal packet counts toward
                             // T_terminate.
-                            QIPhaseControl actualterminatephase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_phase, ExpectedADTphase.index, PkgCycle: 1);
+                            QIPhaseControl actualterminatephase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_phase, ExpectedADTphase.index, 1);
                             if (actualterminatephase != null)
                             {
-                                QIMsg Ioutterminatephase = ObjComm.objhelper.GetExpectedPacketfromPhase(actualterminatephase, MsgType.I_out, PkgCycle: 1);
+                                QIMsg Ioutterminatephase = ObjComm.objhelper.GetExpectedPacketfromPhase(actualterminatephase, MsgType.I_out, 1);
                                 // T_terminate is measured from the ADT/5e packet to the I_out
                                 // packet of that later phase.
                                 ObjComm.objhelper.GetT_terminate(Testcheck_Terminatedetection, Ioutterminatephase, Msg_ADTEvt);

@@ -52,7 +52,7 @@ namespace QiDataModel.QITestCasesV_1_3
         public bool ValidateTest()
         {
             bool retvalue = false;
-            if (!QiDataModel.QITestCasesV_1_3.ModuleHelper.IsManualMode)
+            if (!QiDataModel.ModuleHelper.IsManualMode)
             {
                 // An empty list yields Could_Not_Test, and only index 0 is validated.
                 if (qIvalidationhelpers.Count > 0)
@@ -86,7 +86,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 double tterminate = 0.0;
                 // Looks for the ID phase from index 0, using ECHO as the not-available transaction
                 // type.
-                QIPhaseControl _packetsequence = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.ID_Packet, 0, NOT_AVAILABLE_TXN:(int)MsgType.ECHO);
+                QIPhaseControl _packetsequence = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.ID_Packet, 0, (int)MsgType.ECHO);
                 if (_packetsequence != null)
                 {
                     QIMsg pkt07 = ObjComm.objhelper.GetExpectedPacketfromPhase(_packetsequence, MsgType.PROP_7);
@@ -149,7 +149,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> _lstMsgs = new List<StatusMessageElement>();
             StatusMessageElement phasementioned;
-            phasementioned = new StatusMessageElement(MsgType.PROP_7, decodetype: MsgDecodedEnum.MSBtoLSB);
+            phasementioned = new StatusMessageElement(MsgType.PROP_7, MsgDecodedEnum.MSBtoLSB);
             phasementioned.strReceivedExpData = "Tester sent Prop/7 data packet.";
             phasementioned.strNotreceivedExpData = "Tester yet to send Prop/7 data packet, please adjust the coil!";
             _lstMsgs.Add(phasementioned);

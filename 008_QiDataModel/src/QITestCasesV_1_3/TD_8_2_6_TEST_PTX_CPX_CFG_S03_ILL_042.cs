@@ -55,7 +55,7 @@ namespace QiDataModel.QITestCasesV_1_3
         public bool ValidateTest()
         {
             bool retvalue = false;
-            if (!QiDataModel.QITestCasesV_1_3.ModuleHelper.IsManualMode)
+            if (!QiDataModel.ModuleHelper.IsManualMode)
             {
                 // Count 0 means the case was not selected or the capture failed, and the result
                 // becomes Could_Not_Test.
@@ -91,7 +91,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 double tterminate = 0.0;
                 // Finds the identification phase starting at index 0, with ECHO as the
                 // not-available transaction type.
-                QIPhaseControl _packetsequence = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.ID_Packet, 0, NOT_AVAILABLE_TXN:(int)MsgType.ECHO);
+                QIPhaseControl _packetsequence = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.ID_Packet, 0, (int)MsgType.ECHO);
                 if (_packetsequence != null)
                 {
                     QIMsg pkt04 = ObjComm.objhelper.GetExpectedPacketfromPhase(_packetsequence, MsgType.PROP12);
@@ -155,7 +155,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> _lstMsgs = new List<StatusMessageElement>();
             StatusMessageElement phasementioned;
-            phasementioned = new StatusMessageElement(MsgType.PROP12, decodetype: MsgDecodedEnum.MSBtoLSB);
+            phasementioned = new StatusMessageElement(MsgType.PROP12, MsgDecodedEnum.MSBtoLSB);
             phasementioned.strReceivedExpData = "Tester sent Prop/12 data packet.";
             phasementioned.strNotreceivedExpData = "Tester yet to send Prop/12 data packet, please adjust the coil!";
             _lstMsgs.Add(phasementioned);

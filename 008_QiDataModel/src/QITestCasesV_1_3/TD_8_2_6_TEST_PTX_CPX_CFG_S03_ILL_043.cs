@@ -63,7 +63,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             bool retvalue = false;
             // In manual mode nothing is evaluated here and false is returned.
-            if (!QiDataModel.QITestCasesV_1_3.ModuleHelper.IsManualMode)
+            if (!QiDataModel.ModuleHelper.IsManualMode)
             {
                 if (qIvalidationhelpers.Count > 0)
                 {
@@ -100,7 +100,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 double tterminate = 0.0;
                 // Looks for the identification phase from index 0; ECHO is passed as the
                 // not-available transaction type.
-                QIPhaseControl _packetsequence = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.ID_Packet, 0, NOT_AVAILABLE_TXN:(int)MsgType.ECHO);
+                QIPhaseControl _packetsequence = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.ID_Packet, 0, (int)MsgType.ECHO);
                 // With no ID phase, the power transfer is judged against the illegal-packet
                 // length.
                 if (_packetsequence != null)
@@ -167,7 +167,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> _lstMsgs = new List<StatusMessageElement>();
             StatusMessageElement phasementioned;
-            phasementioned = new StatusMessageElement(MsgType.PROP16, decodetype: MsgDecodedEnum.MSBtoLSB);
+            phasementioned = new StatusMessageElement(MsgType.PROP16, MsgDecodedEnum.MSBtoLSB);
             phasementioned.strReceivedExpData = "Tester sent Prop/16 data packet.";
             phasementioned.strNotreceivedExpData = "Tester yet to send Prop/16 data packet, please adjust the coil!";
             _lstMsgs.Add(phasementioned);

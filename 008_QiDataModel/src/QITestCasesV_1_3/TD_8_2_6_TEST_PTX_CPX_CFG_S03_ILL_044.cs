@@ -126,8 +126,8 @@ namespace QiDataModel.QITestCasesV_1_3
                     6,
                     CoilType.PTx,
                     SectionID.A7,
-                    m_blsendCfg: false, m_blget_ExpMsgs: true,
-                    m_BoardData: prop);
+                    false, true,
+                    prop);
 
                 // The order is near, a 500 ms wait, then close, so the packet goes out during
                 // identification.

@@ -132,8 +132,8 @@ namespace QiDataModel.QITestCasesV_1_3
                       6,
                       CoilType.PTx,
                       SectionID.A7,
-                      m_blsendCfg: false, m_blget_ExpMsgs: true,
-                      m_BoardData: RandomPacket_PayLoad);
+                      false, true,
+                      RandomPacket_PayLoad);
 
                     // The order is near, a 500 ms wait, then close, so the packet is sent while
                     // the receiver identifies.

@@ -127,8 +127,8 @@ namespace QiDataModel.QITestCasesV_1_3
                       6,
                       CoilType.PTx,
                       SectionID.A7,
-                      m_blsendCfg: false, m_blget_ExpMsgs: true,
-                      m_BoardData: RandomPacket_PayLoad);
+                      false, true,
+                      RandomPacket_PayLoad);
 
                     ObjComm.Pol_UserInteractions(TestAction.MoveNear, CoilType.PTx);
                     ObjComm.WaitFor(500);

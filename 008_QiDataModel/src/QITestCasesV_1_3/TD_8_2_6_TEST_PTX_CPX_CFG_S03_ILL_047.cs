@@ -134,8 +134,8 @@ namespace QiDataModel.QITestCasesV_1_3
                       6,
                       CoilType.PTx,
                       SectionID.A7,
-                      m_blsendCfg: false, m_blget_ExpMsgs: true,
-                      m_BoardData: RandomPacket_PayLoad);
+                      false, true,
+                      RandomPacket_PayLoad);
 
                     // The coil is moved near, held for 500 ms, then moved close, so the receiver
                     // starts identification while the tester has the packet queued.

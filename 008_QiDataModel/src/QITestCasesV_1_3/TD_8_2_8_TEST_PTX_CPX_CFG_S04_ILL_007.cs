@@ -141,7 +141,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 Phase_Type type = Phase_Type.Power_Transfer_Phase;
                 // Only the TX_TYPE1 profile looks for the plain power transfer phase; every other
                 // profile looks for the extended request phase.
-                if (TeldeVio.QIHelper._dutProfile != TeldeVio.DutProfile.TX_TYPE1)
+                if (TeldeVio.QIHelper._dutProfile != DutProfile.TX_TYPE1)
                 {
                     type = Phase_Type.Power_Transfer_Req_Ext;
                 }

@@ -2,6 +2,7 @@ using AppFrameWork;
 using QiDataModel.QITestCases;
 using System;
 using System.Collections.Generic;
+using TeldeVio;
 
 namespace QiDataModel.QITestCasesV_1_3
 {

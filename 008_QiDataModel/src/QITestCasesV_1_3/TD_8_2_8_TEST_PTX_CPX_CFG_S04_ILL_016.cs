@@ -124,8 +124,8 @@ namespace QiDataModel.QITestCasesV_1_3
             bool bresult = false;
             try
             {
-                QITestResult QSRPPkt = new QITestResult("TD_8_2_8 : Verify Received power packet", sequenceID: 1);
-                QITestResult QSTmintun = new QITestResult("TD_8_2_8 : Measure T_terminate", sequenceID: 2);
+                QITestResult QSRPPkt = new QITestResult("TD_8_2_8 : Verify Received power packet", 1);
+                QITestResult QSTmintun = new QITestResult("TD_8_2_8 : Measure T_terminate", 2);
                 double dTmintun = 0;
                 // The search for the termination phase starts from phase index 0 in the received
                 // messages. If there is none, the shared illegal-packet handler decides instead.

@@ -79,7 +79,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             bool bSuccess = false;
 
-            if (!AppFrameWork.ModuleHelper.IsManualMode)
+            if (!QiDataModel.ModuleHelper.IsManualMode)
             {
                 if (qIvalidationhelpers.Count > 0)
                 {

@@ -147,13 +147,13 @@ namespace QiDataModel.QITestCasesV_1_3
                     // This is the negotiation phase found before power transfer, where the base's
                     // reply to WPID should appear.
                     QIPhaseControl NextPhase = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl,
-                       include: Phase_Type.NegotiationPhase, index: expPhase.index);
+                       Phase_Type.NegotiationPhase, expPhase.index);
                     if (NextPhase != null)
                     {
                         // Searches the configuration phase before the negotiation phase to find
                         // the CFG packet that WPID has to follow right away.
                         QIPhaseControl prevnegophase = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl,
-                                                              include: Phase_Type.ConfigurationPhase, index: NextPhase.index);
+                                                              Phase_Type.ConfigurationPhase, NextPhase.index);
 
 
                         QIMsg expCFG = ObjComm.objhelper.GetExpectedPacketfromPhase(prevnegophase, MsgType.CFG_enum, 1);

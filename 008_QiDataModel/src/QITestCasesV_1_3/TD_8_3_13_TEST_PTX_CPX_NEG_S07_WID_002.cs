@@ -154,13 +154,13 @@ namespace QiDataModel.QITestCasesV_1_3
                     // Despite its name, this is the negotiation phase found before the power
                     // transfer phase; the response to WPID is searched only inside it.
                     QIPhaseControl NextPhase = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl,
-                       include: Phase_Type.NegotiationPhase, index: expPhase.index);
+                       Phase_Type.NegotiationPhase, expPhase.index);
                     if (NextPhase != null)
                     {
                         // The configuration phase before that negotiation holds the CFG packet;
                         // WPID must be the very next known packet after it.
                         QIPhaseControl prevnegophase = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl,
-                                                              include: Phase_Type.ConfigurationPhase, index: NextPhase.index);
+                                                              Phase_Type.ConfigurationPhase, NextPhase.index);
 
 
                         QIMsg expCFG = ObjComm.objhelper.GetExpectedPacketfromPhase(prevnegophase, MsgType.CFG_enum, 1);

@@ -1,8 +1,6 @@
 using AppFrameWork;
 using TeldeVio;
-using TeldeVio.QI_BaseLib.BaseSystemClasses;
 using QiDataModel.QITestCases;
-using QiDataModel.QITestCasesHelper;
 using System;
 using System.Collections.Generic;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using AppFrameWork;
-using HWDataAccess;
 using TeldeVio;
 using System.Windows.Forms;
 using QiDataModel.QITestCases;

@@ -63,9 +63,9 @@ namespace QiDataModel.QITestCasesV_1_3
                     ObjComm.Pol_UserInteractions(TestAction.UserAction_Remove, CoilType.HCP_Coil, true);
                     // Waits on the status message from AddStatusMsgs, which watches for the chosen
                     // proprietary packet type.
-                    ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, timeOutMilliSecs: ObjComm.iFWmsupdateCount, StatusMessageNeeded: AddStatusMsgs());
+                    ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
 
-                    qIvalidationhelpers.Add(new QIvalidationhelper(qIMsgsFinal: ObjComm.Getupdatedmsgs()));
+                    qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs()));
                 }
                 else
                 {
@@ -152,7 +152,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     {
                         // The response is searched in the full capture and matched against the
                         // chosen proprietary packet.
-                        QIMsg qiCaliBResMsg = ObjComm.objhelper.GetQImessageResponse(messages: qIvalidationhelper.qIMsgs, mainMessage: qiCaliBrationMsg, resMDenum: MsgDecodedEnum.Byte_3_Request_Field_Value);
+                        QIMsg qiCaliBResMsg = ObjComm.objhelper.GetQImessageResponse(qIvalidationhelper.qIMsgs, qiCaliBrationMsg, MsgDecodedEnum.Byte_3_Request_Field_Value);
                         if (qiCaliBResMsg != null)
                         {
                             // NAK passes and ACK, ACK_Complete or ATN fail. Unlike the SRP case,
@@ -203,10 +203,10 @@ namespace QiDataModel.QITestCasesV_1_3
 
             // RandomProp must already hold the chosen header. If the list is empty, First throws
             // InvalidOperationException.
-            StatusMessageElement statusMsg = new StatusMessageElement(eMessage: (MsgType)RandomProp.First(),
-                                                                      isResponse: false,
-                                                                      occurrence: 1,
-                                                                      eexpected: MsgDecodedEnum.Byte_4_Request_Field_Value);
+            StatusMessageElement statusMsg = new StatusMessageElement((MsgType)RandomProp.First(),
+                                                                      false,
+                                                                      1,
+                                                                      MsgDecodedEnum.Byte_4_Request_Field_Value);
             statusMsg.strReceivedExpData = $"Tester sent {(MsgType)RandomProp.First()} data packet.";
             statusMsg.strNotreceivedExpData = $"Tester yet to send {(MsgType)RandomProp.First()} data packet, please adjust the coil!";
             statusMsgElements.Add(statusMsg);

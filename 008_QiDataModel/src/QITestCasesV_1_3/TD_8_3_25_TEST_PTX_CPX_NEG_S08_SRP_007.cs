@@ -82,10 +82,10 @@ namespace QiDataModel.QITestCasesV_1_3
                     ObjComm.Pol_UserInteractions(TestAction.UserAction_Remove, CoilType.HCP_Coil, true);
                     // Waits until the status message from AddStatusMsgs is met or the timeout
                     // expires, then collects what was captured.
-                    ObjComm.waitforvalidMsgs(timeOutMilliSecs: ObjComm.iFWmsupdateCount, StatusMessageNeeded: AddStatusMsgs());
+                    ObjComm.waitforvalidMsgs(ObjComm.iFWmsupdateCount, AddStatusMsgs());
 
                     // Only one capture is added per run, and ValidateTest reads only element 0.
-                    qIvalidationhelpers.Add(new QIvalidationhelper(qIMsgsFinal: ObjComm.Getupdatedmsgs()));
+                    qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs()));
                 }
             }
             else
@@ -146,7 +146,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 QIPhaseControl qiCurrentPhaseNegotiation;
                 // Picks the negotiation phase that contains SRQ_rpr messages. If none is found,
                 // only the negotiation sub-result is reported, as Test_Error.
-                qiCurrentPhaseNegotiation = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper: qIvalidationhelper, phaseTypeLegacy: Phase_Type.Negotiation, requiredMessage: MsgType.SRQ_rpr);
+                qiCurrentPhaseNegotiation = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper: qIvalidationhelper, Phase_Type.Negotiation, MsgType.SRQ_rpr);
 
                 if (qiCurrentPhaseNegotiation != null)
                 {
@@ -164,19 +164,19 @@ namespace QiDataModel.QITestCasesV_1_3
                     QIMsg lastInsertedpktProp11 = null;
                     // Confirms that at least one SRQ/rpr with a request field exists in the phase
                     // before the individual lookups start.
-                    expectedQImessageInsert1 = ObjComm.objhelper.GetExpectedQIMessage(msgs: qiCurrentPhaseNegotiation.qIMsgs, messageType: MsgType.SRQ_rpr, Eex: MsgDecodedEnum.Byte_4_Request_Field_Value, tolerance: 2.0);
+                    expectedQImessageInsert1 = ObjComm.objhelper.GetExpectedQIMessage(qiCurrentPhaseNegotiation.qIMsgs, MsgType.SRQ_rpr, MsgDecodedEnum.Byte_4_Request_Field_Value, 2.0);
                     if (expectedQImessageInsert1 != null)
                     {
                         // Finds the last SRQ/rpr in the phase whose request field equals the first
                         // reserved value sent. Because of the nesting, packet n is only checked
                         // when packets 1 to n-1 were all found.
-                        lastInsertedpktNfc = ObjComm.objhelper.GetExpectedLastQIMessage(messages: qiCurrentPhaseNegotiation.qIMsgs, messageType: MsgType.SRQ_rpr, Eex: MsgDecodedEnum.Byte_4_Request_Field_Value, val2Chk: randomSrqReservedHeaders[0], tolerance: -1);
+                        lastInsertedpktNfc = ObjComm.objhelper.GetExpectedLastQIMessage(qiCurrentPhaseNegotiation.qIMsgs, MsgType.SRQ_rpr, MsgDecodedEnum.Byte_4_Request_Field_Value, randomSrqReservedHeaders[0], -1);
                         // A miss at any depth sets both the sequence and inserted-packet
                         // sub-results to Test_Error, and the remaining packets are not examined.
                         if (lastInsertedpktNfc != null && lastInsertedpktNfc.msgType == MsgType.SRQ_rpr)
                         {
                             //Reserved for futurre use request fild values
-                            QIMsgElement ReservedReq1 = ObjComm.objhelper.GetQIdecodedElement(message: lastInsertedpktNfc.iMsgElements, mdEnum: MsgDecodedEnum.Byte_4_Request_Field_Value);
+                            QIMsgElement ReservedReq1 = ObjComm.objhelper.GetQIdecodedElement(lastInsertedpktNfc.iMsgElements, MsgDecodedEnum.Byte_4_Request_Field_Value);
                             if (ReservedReq1.DecodedVal >= 0 && ReservedReq1.DecodedVal <= 6 && ReservedReq1.DecodedVal >= 240 && ReservedReq1.DecodedVal <= 255)
                             {
                                 qITestResult.UpdateTestResult(TestResult.Test_Error);
@@ -187,7 +187,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             }
                             qITestResult.UpdateTestDesc("Tester sent SRQ data packet with request field as 0x" + ReservedReq1.ParamValue.ToString("X") + " at " + ModuleHelper.FormatTime(lastInsertedpktNfc.dStartTime, Units.Milli_Sec));
                             //validating Response
-                            QIMsg Prop1Response = ObjComm.objhelper.GetQImessageResponse(messages: qIvalidationhelper.qIMsgs, mainMessage: lastInsertedpktNfc, resMDenum: MsgDecodedEnum.Byte_3_Request_Field_Value);
+                            QIMsg Prop1Response = ObjComm.objhelper.GetQImessageResponse(qIvalidationhelper.qIMsgs, lastInsertedpktNfc, MsgDecodedEnum.Byte_3_Request_Field_Value);
                             if (Prop1Response != null)
                             {
                                 // Only NAK passes. ACK, ACK_Complete and ATN fail, and any other
@@ -212,11 +212,11 @@ namespace QiDataModel.QITestCasesV_1_3
                             }
                             // Second reserved value. Index 1 is valid because getRandomSrqRequest
                             // was asked for four values.
-                            lastInsertedpktNfc1 = ObjComm.objhelper.GetExpectedLastQIMessage(messages: qiCurrentPhaseNegotiation.qIMsgs, messageType: MsgType.SRQ_rpr, Eex: MsgDecodedEnum.Byte_4_Request_Field_Value, val2Chk: randomSrqReservedHeaders[1], tolerance: -1);
+                            lastInsertedpktNfc1 = ObjComm.objhelper.GetExpectedLastQIMessage(qiCurrentPhaseNegotiation.qIMsgs, MsgType.SRQ_rpr, MsgDecodedEnum.Byte_4_Request_Field_Value, randomSrqReservedHeaders[1], -1);
                             if (lastInsertedpktNfc1 != null && lastInsertedpktNfc1.msgType == MsgType.SRQ_rpr)
                             {
                                 //Reserved for futurre use request fild values
-                                ReservedReq1 = ObjComm.objhelper.GetQIdecodedElement(message: lastInsertedpktNfc1.iMsgElements, mdEnum: MsgDecodedEnum.Byte_4_Request_Field_Value);
+                                ReservedReq1 = ObjComm.objhelper.GetQIdecodedElement(lastInsertedpktNfc1.iMsgElements, MsgDecodedEnum.Byte_4_Request_Field_Value);
                                 if (ReservedReq1.DecodedVal >= 0 && ReservedReq1.DecodedVal <= 6 && ReservedReq1.DecodedVal >= 240 && ReservedReq1.DecodedVal <= 255)
                                 {
                                     qITestResult.UpdateTestResult(TestResult.Test_Error);
@@ -226,7 +226,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                     qITestResult.UpdateTestResult(TestResult.Passed);
                                 }
                                 qITestResult.UpdateTestDesc("Tester sent SRQ data packet with request field as 0x" + ReservedReq1.ParamValue.ToString("X") + " at " + ModuleHelper.FormatTime(lastInsertedpktNfc1.dStartTime, Units.Milli_Sec));
-                                Prop1Response = ObjComm.objhelper.GetQImessageResponse(messages: qIvalidationhelper.qIMsgs, mainMessage: lastInsertedpktNfc1, resMDenum: MsgDecodedEnum.Byte_3_Request_Field_Value);
+                                Prop1Response = ObjComm.objhelper.GetQImessageResponse(qIvalidationhelper.qIMsgs, lastInsertedpktNfc1, MsgDecodedEnum.Byte_3_Request_Field_Value);
                                 if (Prop1Response != null)
                                 {
                                     if (Prop1Response.msgType == MsgType.NAK)
@@ -247,11 +247,11 @@ namespace QiDataModel.QITestCasesV_1_3
                                     qITestResponseResult.UpdateTestDesc("No response was generated for SRQ_2 packet, verify the setup and rerun");
                                 }
                                 // Third reserved value, reported as SRQ_3.
-                                lastInsertedpktProp = ObjComm.objhelper.GetExpectedLastQIMessage(messages: qiCurrentPhaseNegotiation.qIMsgs, messageType: MsgType.SRQ_rpr, Eex: MsgDecodedEnum.Byte_4_Request_Field_Value, val2Chk: randomSrqReservedHeaders[2], tolerance: -1);
+                                lastInsertedpktProp = ObjComm.objhelper.GetExpectedLastQIMessage(qiCurrentPhaseNegotiation.qIMsgs, MsgType.SRQ_rpr, MsgDecodedEnum.Byte_4_Request_Field_Value, randomSrqReservedHeaders[2], -1);
                                 if (lastInsertedpktProp != null && lastInsertedpktProp.msgType == MsgType.SRQ_rpr)
                                 {
                                     //Reserved for futurre use request fild values
-                                    ReservedReq1 = ObjComm.objhelper.GetQIdecodedElement(message: lastInsertedpktProp.iMsgElements, mdEnum: MsgDecodedEnum.Byte_4_Request_Field_Value);
+                                    ReservedReq1 = ObjComm.objhelper.GetQIdecodedElement(lastInsertedpktProp.iMsgElements, MsgDecodedEnum.Byte_4_Request_Field_Value);
                                     if (ReservedReq1.DecodedVal >= 0 && ReservedReq1.DecodedVal <= 6 && ReservedReq1.DecodedVal >= 240 && ReservedReq1.DecodedVal <= 255)
                                     {
                                         qITestResult.UpdateTestResult(TestResult.Test_Error);
@@ -261,7 +261,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                         qITestResult.UpdateTestResult(TestResult.Passed);
                                     }
                                     qITestResult.UpdateTestDesc("Tester sent SRQ data packet with request field as 0x" + ReservedReq1.ParamValue.ToString("X") + " at " + ModuleHelper.FormatTime(lastInsertedpktProp.dStartTime, Units.Milli_Sec));
-                                    Prop1Response = ObjComm.objhelper.GetQImessageResponse(messages: qIvalidationhelper.qIMsgs, mainMessage: lastInsertedpktProp, resMDenum: MsgDecodedEnum.Byte_3_Request_Field_Value);
+                                    Prop1Response = ObjComm.objhelper.GetQImessageResponse(qIvalidationhelper.qIMsgs, lastInsertedpktProp, MsgDecodedEnum.Byte_3_Request_Field_Value);
                                     if (Prop1Response != null)
                                     {
                                         if (Prop1Response.msgType == MsgType.NAK)
@@ -279,11 +279,11 @@ namespace QiDataModel.QITestCasesV_1_3
                                     }
 
                                     // Fourth and last reserved value, reported as SRQ_4.
-                                    lastInsertedpktProp1 = ObjComm.objhelper.GetExpectedLastQIMessage(messages: qiCurrentPhaseNegotiation.qIMsgs, messageType: MsgType.SRQ_rpr, Eex: MsgDecodedEnum.Byte_4_Request_Field_Value, val2Chk: randomSrqReservedHeaders[3], tolerance: -1);
+                                    lastInsertedpktProp1 = ObjComm.objhelper.GetExpectedLastQIMessage(qiCurrentPhaseNegotiation.qIMsgs, MsgType.SRQ_rpr, MsgDecodedEnum.Byte_4_Request_Field_Value, randomSrqReservedHeaders[3], -1);
                                     if (lastInsertedpktProp1 != null && lastInsertedpktProp1.msgType == MsgType.SRQ_rpr)
                                     {
                                         //Reserved for futurre use request fild values
-                                        ReservedReq1 = ObjComm.objhelper.GetQIdecodedElement(message: lastInsertedpktProp1.iMsgElements, mdEnum: MsgDecodedEnum.Byte_4_Request_Field_Value);
+                                        ReservedReq1 = ObjComm.objhelper.GetQIdecodedElement(lastInsertedpktProp1.iMsgElements, MsgDecodedEnum.Byte_4_Request_Field_Value);
                                         if (ReservedReq1.DecodedVal >= 0 && ReservedReq1.DecodedVal <= 6 && ReservedReq1.DecodedVal >= 240 && ReservedReq1.DecodedVal <= 255)
                                         {
                                             qITestResult.UpdateTestResult(TestResult.Test_Error);
@@ -293,7 +293,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                             qITestResult.UpdateTestResult(TestResult.Passed);
                                         }
                                         qITestResult.UpdateTestDesc("Tester sent SRQ data packet with request field as 0x" + ReservedReq1.ParamValue.ToString("X") + " at " + ModuleHelper.FormatTime(lastInsertedpktProp1.dStartTime, Units.Milli_Sec));
-                                        Prop1Response = ObjComm.objhelper.GetQImessageResponse(messages: qIvalidationhelper.qIMsgs, mainMessage: lastInsertedpktProp1, resMDenum: MsgDecodedEnum.Byte_3_Request_Field_Value);
+                                        Prop1Response = ObjComm.objhelper.GetQImessageResponse(qIvalidationhelper.qIMsgs, lastInsertedpktProp1, MsgDecodedEnum.Byte_3_Request_Field_Value);
                                         if (Prop1Response != null)
                                         {
                                             if (Prop1Response.msgType == MsgType.NAK)
@@ -311,10 +311,10 @@ namespace QiDataModel.QITestCasesV_1_3
                                         }
                                         // From here the lookups switch to the proprietary headers,
                                         // which were inserted after the four reserved packets.
-                                        lastInsertedpktProp2 = ObjComm.objhelper.GetExpectedLastQIMessage(messages: qiCurrentPhaseNegotiation.qIMsgs, messageType: MsgType.SRQ_rpr, Eex: MsgDecodedEnum.Byte_4_Request_Field_Value, val2Chk: randomSrqPropHeaders[0], tolerance: -1);
+                                        lastInsertedpktProp2 = ObjComm.objhelper.GetExpectedLastQIMessage(qiCurrentPhaseNegotiation.qIMsgs, MsgType.SRQ_rpr, MsgDecodedEnum.Byte_4_Request_Field_Value, randomSrqPropHeaders[0], -1);
                                         if (lastInsertedpktProp2 != null && lastInsertedpktProp2.msgType == MsgType.SRQ_rpr)
                                         {
-                                            ReservedReq1 = ObjComm.objhelper.GetQIdecodedElement(message: lastInsertedpktProp2.iMsgElements, mdEnum: MsgDecodedEnum.Byte_4_Request_Field_Value);
+                                            ReservedReq1 = ObjComm.objhelper.GetQIdecodedElement(lastInsertedpktProp2.iMsgElements, MsgDecodedEnum.Byte_4_Request_Field_Value);
                                             // A proprietary request field is expected in the range
                                             // 240 to 255. Any other decoded value means the tester
                                             // did not send the intended packet, so the result is
@@ -328,7 +328,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                                 qITestResult.UpdateTestResult(TestResult.Test_Error);
                                             }
                                             qITestResult.UpdateTestDesc("Tester sent SRQ data packet with request field as 0x" + ReservedReq1.ParamValue.ToString("X") + " at " + ModuleHelper.FormatTime(lastInsertedpktProp2.dStartTime, Units.Milli_Sec));
-                                            Prop1Response = ObjComm.objhelper.GetQImessageResponse(messages: qIvalidationhelper.qIMsgs, mainMessage: lastInsertedpktProp2, resMDenum: MsgDecodedEnum.Byte_3_Request_Field_Value);
+                                            Prop1Response = ObjComm.objhelper.GetQImessageResponse(qIvalidationhelper.qIMsgs, lastInsertedpktProp2, MsgDecodedEnum.Byte_3_Request_Field_Value);
                                             if (Prop1Response != null)
                                             {
                                                 if (Prop1Response.msgType == MsgType.NAK)
@@ -347,10 +347,10 @@ namespace QiDataModel.QITestCasesV_1_3
 
                                             // Second proprietary header, the last of the six
                                             // inserted packets.
-                                            lastInsertedpktProp11 = ObjComm.objhelper.GetExpectedLastQIMessage(messages: qiCurrentPhaseNegotiation.qIMsgs, messageType: MsgType.SRQ_rpr, Eex: MsgDecodedEnum.Byte_4_Request_Field_Value, val2Chk: randomSrqPropHeaders[1], tolerance: -1);
+                                            lastInsertedpktProp11 = ObjComm.objhelper.GetExpectedLastQIMessage(qiCurrentPhaseNegotiation.qIMsgs, MsgType.SRQ_rpr, MsgDecodedEnum.Byte_4_Request_Field_Value, randomSrqPropHeaders[1], -1);
                                             if (lastInsertedpktProp11 != null && lastInsertedpktProp11.msgType == MsgType.SRQ_rpr)
                                             {
-                                                ReservedReq1 = ObjComm.objhelper.GetQIdecodedElement(message: lastInsertedpktProp11.iMsgElements, mdEnum: MsgDecodedEnum.Byte_4_Request_Field_Value);
+                                                ReservedReq1 = ObjComm.objhelper.GetQIdecodedElement(lastInsertedpktProp11.iMsgElements, MsgDecodedEnum.Byte_4_Request_Field_Value);
                                                 if (ReservedReq1.DecodedVal >= 240 && ReservedReq1.DecodedVal <= 255)
                                                 {
                                                     qITestResult.UpdateTestResult(TestResult.Passed);
@@ -373,7 +373,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                                     qITestResult.UpdateTestResult(TestResult.Test_Error);
                                                 }
                                                 qITestResult.UpdateTestDesc("Tester sent SRQ data packet with request field as 0x" + ReservedReq1.ParamValue.ToString("X") + " at " + ModuleHelper.FormatTime(lastInsertedpktProp11.dStartTime, Units.Milli_Sec));
-                                                Prop1Response = ObjComm.objhelper.GetQImessageResponse(messages: qIvalidationhelper.qIMsgs, mainMessage: lastInsertedpktProp11, resMDenum: MsgDecodedEnum.Byte_3_Request_Field_Value);
+                                                Prop1Response = ObjComm.objhelper.GetQImessageResponse(qIvalidationhelper.qIMsgs, lastInsertedpktProp11, MsgDecodedEnum.Byte_3_Request_Field_Value);
                                                 if (Prop1Response != null)
                                                 {
                                                     if (Prop1Response.msgType == MsgType.NAK)
@@ -483,10 +483,10 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> statusMsgElements = new List<StatusMessageElement>();
 
-            StatusMessageElement statusMsg = new StatusMessageElement(eMessage: MsgType.SRQ_rpr,
-                                                                      isResponse: false,
-                                                                      occurrence: 1,
-                                                                      eexpected: MsgDecodedEnum.Byte_3_Request_Field_Value);
+            StatusMessageElement statusMsg = new StatusMessageElement(MsgType.SRQ_rpr,
+                                                                      false,
+                                                                      1,
+                                                                      MsgDecodedEnum.Byte_3_Request_Field_Value);
             statusMsg.strReceivedExpData = "Tester sent sequence of SRQ data packets.";
             statusMsg.strNotreceivedExpData = "Tester yet to send sequence of SRQ data packets, please adjust the coil!";
             statusMsgElements.Add(statusMsg);

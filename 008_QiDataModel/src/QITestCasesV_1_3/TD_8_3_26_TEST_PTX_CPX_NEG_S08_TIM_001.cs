@@ -4,8 +4,6 @@ using System.Windows.Forms;
 using TeldeVio;
 using TelroTra;
 using AppFrameWork;
-using DataController;
-using Qi_ConformanceTool;
 using QiDataModel.QITestCases;
 
 namespace QiDataModel.QITestCasesV_1_3

@@ -69,7 +69,7 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 // No extended data is passed, unlike the EPT tests; test id 2 selects the abort
                 // scenario.
-                ObjComm.StartTestCase_V_1_3(2, AppFrameWork.CoilType.PhaETXControlValve, TeldeVio.SectionID.CPX, isNack: true, algnedToMaxPower: true);
+                ObjComm.StartTestCase_V_1_3(2, AppFrameWork.CoilType.PhaETXControlValve, TeldeVio.SectionID.CPX, true, true);
                 //interactive mode
 
                 ObjComm.Pol_UserInteractions(TeldeVio.TestAction.Interact_WithUser, AppFrameWork.CoilType.Ref128, true, true);

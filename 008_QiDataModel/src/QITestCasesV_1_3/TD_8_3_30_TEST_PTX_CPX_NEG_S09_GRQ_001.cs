@@ -181,7 +181,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     {
                         // This searches back from the candidate's index for the nearest strict
                         // APT_LPT_REQ.
-                        QIMsg APT = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.APT_LPT_REQ, desiredMsgCategory: MsgCategory.Strict, 0, GRQMsgs.iMsgInd);
+                        QIMsg APT = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.APT_LPT_REQ, MsgCategory.Strict, 0, GRQMsgs.iMsgInd);
 
                         if (APT != null && APT.msgType == MsgType.APT_LPT_REQ)
                         {
@@ -206,7 +206,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                     // The lookup is repeated only to choose the order description for the GRQ
                     // subtest.
-                    QIMsg pre_APT = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.APT_LPT_REQ, desiredMsgCategory: MsgCategory.Strict, 0, GrqMsg.iMsgInd);
+                    QIMsg pre_APT = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.APT_LPT_REQ, MsgCategory.Strict, 0, GrqMsg.iMsgInd);
 
                     if (pre_APT.msgType == MsgType.APT_LPT_REQ)
                         test2.UpdateTestDesc("GRQ/null data packet is sent next immediate to SRQ/rpr packet");
@@ -275,7 +275,7 @@ namespace QiDataModel.QITestCasesV_1_3
             List<StatusMessageElement> messageElements = new List<StatusMessageElement>();
 
             // One Shared message is awaited, with validate set to false.
-            StatusMessageElement GRQ_1 = new StatusMessageElement(MessageType: MsgType.Shared, validate: false, num: 1, MsgDecodedEnum: MsgDecodedEnum.Status);
+            StatusMessageElement GRQ_1 = new StatusMessageElement(MsgType.Shared, false, 1, MsgDecodedEnum.Status);
 
             GRQ_1.strReceivedExpData = "Tester sent GRQ/null data packet.";
 

@@ -185,7 +185,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     {
                         // This searches back from the candidate's index for the nearest strict
                         // APT_LPT_REQ.
-                        QIMsg nextQI = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.APT_LPT_REQ, desiredMsgCategory: MsgCategory.Strict, 0, GRQmsgs.iMsgInd);
+                        QIMsg nextQI = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.APT_LPT_REQ, MsgCategory.Strict, 0, GRQmsgs.iMsgInd);
 
                         if (nextQI != null && nextQI.msgType == MsgType.APT_LPT_REQ)
                         {
@@ -211,7 +211,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                     // The same backward lookup is run again only to choose which order description
                     // to add to the GRQ subtest.
-                    QIMsg preDemandRstMsg1 = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.APT_LPT_REQ, desiredMsgCategory: MsgCategory.Strict, 0, GrqMsg.iMsgInd);
+                    QIMsg preDemandRstMsg1 = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.APT_LPT_REQ, MsgCategory.Strict, 0, GrqMsg.iMsgInd);
                     if (preDemandRstMsg1.msgType == MsgType.APT_LPT_REQ)
                         test.UpdateTestDesc("GRQ/id data packet is sent next immediate to SRQ/rpr packet");
                     else
@@ -280,7 +280,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
             // One Shared message is awaited, with validate set to false. The two strings below are
             // shown to the user while waiting.
-            StatusMessageElement GRQ_1 = new StatusMessageElement(MessageType: MsgType.Shared, validate: false, num: 1, MsgDecodedEnum: MsgDecodedEnum.Status);
+            StatusMessageElement GRQ_1 = new StatusMessageElement(MsgType.Shared, false, 1, MsgDecodedEnum.Status);
 
             GRQ_1.strReceivedExpData = "Tester sent GRQ/ID data packet.";
 

@@ -4,13 +4,9 @@ using System.Collections.Generic;
 
 using AppFrameWork;
 using TeldeVio;
-using QiControllerLib;
-using QiLib;
 using QiDataModel.QITestCases;
 using QiDataModel;
 using QiDataModel.QITestCasesV_1_3;
-using HWDataSet;
-using MigraDoc.DocumentObjectModel;
 
 namespace QiDataModel.QITestCasesV_1_3
 {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using AppFrameWork;
 using TelroTra;
 using TeldeVio;
-using QIDefinitions;
 
 namespace QiDataModel.QITestCasesV_1_3
 {

@@ -70,7 +70,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 // EPT_NULL drives the tester to send the null code that the ParamValue == 0 check
                 // expects.
                 encode = ObjComm.EnumDecodeV_1_3(AdditionalTestcasesEnum_V_1_3.EPT_NULL);
-                ObjComm.StartTestCase_V_1_3(3, AppFrameWork.CoilType.PhaETXControlValve, TeldeVio.SectionID.CPX,  isNack: true,algnedToMaxPower: true, hostextendedData: encode);
+                ObjComm.StartTestCase_V_1_3(3, AppFrameWork.CoilType.PhaETXControlValve, TeldeVio.SectionID.CPX,  true,true, encode);
                 //interactive mode
                 ObjComm.Pol_UserInteractions(TeldeVio.TestAction.Interact_WithUser, AppFrameWork.CoilType.Ref128, true, true);
                 // Wait for user adjusting to Phase-B coil

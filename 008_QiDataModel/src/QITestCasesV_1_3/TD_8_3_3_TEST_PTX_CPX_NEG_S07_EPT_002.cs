@@ -75,7 +75,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 // The extended data selects the cc variant of the EPT request; the _001 test sends
                 // EPT_NULL instead, and the check at ParamValue == 1 depends on this choice.
                 encode = ObjComm.EnumDecodeV_1_3(AdditionalTestcasesEnum_V_1_3.EPT_CC);
-                ObjComm.StartTestCase_V_1_3(iTestID: 3, testedCoilType: AppFrameWork.CoilType.PhaETXControlValve, testedSectionID: TeldeVio.SectionID.CPX,  isNack: true,algnedToMaxPower: true, hostextendedData: encode);
+                ObjComm.StartTestCase_V_1_3(3, AppFrameWork.CoilType.PhaETXControlValve, TeldeVio.SectionID.CPX,  true,true, encode);
                 //interactive mode
                 ObjComm.Pol_UserInteractions(TeldeVio.TestAction.Interact_WithUser, AppFrameWork.CoilType.Ref128, true, true);
                 // Wait for user adjusting to Phase-B coil

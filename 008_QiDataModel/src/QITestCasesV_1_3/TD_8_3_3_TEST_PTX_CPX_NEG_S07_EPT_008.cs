@@ -53,7 +53,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 // The capture is started before the load is applied, so the packets sent after
                 // ApplyLoad are recorded. Here the selector 3 and the encoded EPT request go in
                 // together.
-                ObjComm.StartTestCase_V_1_3(3, CoilType.Type_A11, SectionID.Section_9, bWaitOnAct: false, PerformQuickValidationAfterCompletion: true, EPD: sEPD);
+                ObjComm.StartTestCase_V_1_3(3, CoilType.Type_A11, SectionID.Section_9, false, true, sEPD);
                 ObjComm.Pol_UserInteractions(TestAction.ApplyLoad);
                 // The load stays applied for 500 ms before it is removed.
                 ObjComm.WaitFor(500);

@@ -52,7 +52,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 sEPD = ObjComm.EnumDecodeV_1_3(AdditionalTestcasesEnum_V_1_3.EPT_RST);
                 // The EPT_RST bytes go with selector 3. The load is then applied for 500 ms and
                 // removed.
-                ObjComm.StartTestCase_V_1_3(3, CoilType.Type_A11, SectionID.Section_9, bWaitOnAct: false, PerformQuickValidationAfterCompletion: true, EPD: sEPD);
+                ObjComm.StartTestCase_V_1_3(3, CoilType.Type_A11, SectionID.Section_9, false, true, sEPD);
                 ObjComm.Pol_UserInteractions(TestAction.ApplyLoad);
                 ObjComm.WaitFor(500);
                 ObjComm.Pol_UserInteractions(TestAction.RemoveLoad, CoilType.Type_A11);

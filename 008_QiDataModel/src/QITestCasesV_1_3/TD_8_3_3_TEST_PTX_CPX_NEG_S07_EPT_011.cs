@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using TeldeVio;
 using QiDataModel.QITestCases;
+using AppFrameWork;
 
 namespace QiDataModel.QITestCasesV_1_3
 {
@@ -46,7 +47,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 // from AddStatusMsgs are seen or the wait runs out.
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
                 // Only one capture is ever added, and ValidateTest reads element 0 alone.
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, ctrltype: AppFrameWork.CoilType.Nominal));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, AppFrameWork.CoilType.Nominal));
             }
             ObjComm.Stop_Service(testCase.TestId.ToString());
             // Always false; the outcome is carried in testCase.TestResultObject, not in this
@@ -87,12 +88,12 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult rep_test = new QITestResult("TD_8_3_3 : Verify EPT/rep packet", 1);
                 QITestResult T_terminate = new QITestResult("TD_8_3_3 : Verify T-terminate", 2);
                 QITestResult Consecutive_EPT = new QITestResult("TD_8_3_3 : Verify consecutive EPT packets", 3);
-                QIPhaseControl Negotiation_phase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, IDTestMsg: MsgType.EPT);
+                QIPhaseControl Negotiation_phase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, MsgType.EPT);
                 // If no negotiation phase holds an EPT, the first power transfer phase holding one
                 // is used instead. If a negotiation phase is found, the power transfer phase
                 // before it is used.
                 if (Negotiation_phase == null)
-                    Negotiation_phase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 1, IDTestMsg: MsgType.EPT);
+                    Negotiation_phase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 1, MsgType.EPT);
                 else
                     Negotiation_phase = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, Negotiation_phase.index);
                 if (Negotiation_phase != null)

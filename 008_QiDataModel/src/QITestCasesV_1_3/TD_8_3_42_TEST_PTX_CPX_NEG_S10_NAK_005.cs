@@ -1,4 +1,3 @@
-using ACRConsole;
 using AppFrameWork;
 using TeldeVio;
 using System;

@@ -4,8 +4,6 @@ using AppFrameWork;
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using IW_PowerCtrl_Comm;
-using IW_PowerCtrl_forms;
 using static QiDataModel.ModuleHelper;
 
 namespace QiDataModel.QITestCasesV_1_3
@@ -82,8 +80,8 @@ namespace QiDataModel.QITestCasesV_1_3
             bool testStatus = false;
             try
             {                
-                QITestResult _test_01 = new QITestResult("TD_8_3_4 : Verify Second Control error packet", stepNo: 1);
-                QITestResult _test_02 = new QITestResult("TD_8_3_4 : Verify Sequence of packet", stepNo: 2);               
+                QITestResult _test_01 = new QITestResult("TD_8_3_4 : Verify Second Control error packet", 1);
+                QITestResult _test_02 = new QITestResult("TD_8_3_4 : Verify Sequence of packet", 2);               
 
                 // Looks for the second Service_Request phase (occurrence 2) from index 0, which
                 // marks the two control error packets the tester sent.

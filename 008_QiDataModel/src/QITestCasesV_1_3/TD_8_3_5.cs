@@ -65,7 +65,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 // Previous tester state is cleared first, so that leftover configuration is not
                 // carried into this run.
                 ObjComm.objTester.ClearPrevTestCase();
-                ObjComm.StartTestCase_V_1_3(5, CoilType.Approved, SectionID.PTx8_3, customCoil: false, augInd: false, AugInfo: tmpillegalpkt);
+                ObjComm.StartTestCase_V_1_3(5, CoilType.Approved, SectionID.PTx8_3, false, false, tmpillegalpkt);
                 // Sets the packet-to-packet spacing to 78 minus the NEGO packet length. For
                 // example, a packet length of 20 gives a setting of 58, so that packet start to
                 // packet start stays near 78.
@@ -309,7 +309,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 List<byte> tmpillegalpkt = new List<byte>() { 0x76 };
                 tmpillegalpkt.AddRange(ObjComm.objhelper.UpdatePayload(0x76));
                 ObjComm.objTester.ClearPrevTestCase();
-                ObjComm.StartTestCase_V_1_3(5, CoilType.Approved, SectionID.PTx8_3, customCoil: false, augInd: false, AugInfo: tmpillegalpkt);
+                ObjComm.StartTestCase_V_1_3(5, CoilType.Approved, SectionID.PTx8_3, false, false, tmpillegalpkt);
                 // Uses the same 78 spacing target as the NEGO test, minus the length of the ADT/7
                 // packet.
                 ObjComm.objTester.Configurable_PacketTOPacket_timing(78 - (int)ObjComm.QITimingParameters.ADT_7_Pkt_length);

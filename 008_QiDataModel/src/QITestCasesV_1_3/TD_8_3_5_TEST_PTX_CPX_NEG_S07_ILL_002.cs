@@ -56,12 +56,12 @@ namespace QiDataModel.QITestCasesV_1_3
                 // StartTestCase_V_1_3.
                 Msgs = ObjComm.EnumDecodeV_1_3(AdditionalTestcasesEnum_V_1_3.Illegal_CHS);
                 ObjComm.objTester.ClearPrevTestCase();
-                ObjComm.StartTestCase_V_1_3(Protocol: 5, Coiltype: CoilType.TX2, SectionID: SectionID.Tester, UseQ: false, AddPTNs: false
-                   , ExtendedMsgs_ByteArray: Msgs, AddMsgsAtStart: false);
+                ObjComm.StartTestCase_V_1_3(5, CoilType.TX2, SectionID.Tester, false, false
+                   , Msgs, false);
                 // The gap is 78 minus the CHS packet length, which keeps the gap plus the packet
                 // at 78.
                 ObjComm.objTester.Configurable_PacketTOPacket_timing(78 - (int)ObjComm.QITimingParameters.CHS_Pkt_length);
-                ObjComm.Pol_UserInteractions(action: TestAction.DPT, removecoil: CoilType.TX1);
+                ObjComm.Pol_UserInteractions(TestAction.DPT, CoilType.TX1);
                 // Waits 500 ms between removing TX1 and placing TX2, so the transmitter sees a
                 // detach before the new placement.
                 ObjComm.WaitFor(500);
@@ -274,11 +274,11 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> ExpectedMsg = new List<StatusMessageElement>();
             StatusMessageElement msg = new StatusMessageElement(
-                            Message: MsgType.CS,
-                            NotDetectMsg: false,
-                            _iMsgcount: 1,
-                            QIMsgElement: MsgDecodedEnum.NONE,
-                            MessageElementValue: null
+                            MsgType.CS,
+                            false,
+                            1,
+                            MsgDecodedEnum.NONE,
+                            null
                             );
             msg.strReceivedExpData = "Tester sent CHS data packet.";
             msg.strNotreceivedExpData = "Tester yet to send CHS data packet, please adjust the coil!";

@@ -58,12 +58,12 @@ namespace QiDataModel.QITestCasesV_1_3
                 // to StartTestCase_V_1_3. This order keeps the clear step from dropping them.
                 Msgs = ObjComm.EnumDecodeV_1_3(AdditionalTestcasesEnum_V_1_3.Illegal_PCH);
                 ObjComm.objTester.ClearPrevTestCase();
-                ObjComm.StartTestCase_V_1_3(Protocol: 5, Coiltype: CoilType.TX2, SectionID: SectionID.Tester, UseQ: false, AddPTNs: false
-                   , ExtendedMsgs_ByteArray: Msgs, AddMsgsAtStart: false);
+                ObjComm.StartTestCase_V_1_3(5, CoilType.TX2, SectionID.Tester, false, false
+                   , Msgs, false);
                 // The argument is 78 minus the PCH packet length, so the gap plus the packet stays
                 // at 78. For example, a PCH length of 20 gives a gap of 58.
                 ObjComm.objTester.Configurable_PacketTOPacket_timing(78 - (int)ObjComm.QITimingParameters.PCH_Pkt_length);
-                ObjComm.Pol_UserInteractions(action: TestAction.DPT, removecoil: CoilType.TX1);
+                ObjComm.Pol_UserInteractions(TestAction.DPT, CoilType.TX1);
                 // Waits 500 ms between removing TX1 and placing TX2, so the transmitter sees a
                 // detach before the new placement.
                 ObjComm.WaitFor(500);
@@ -307,11 +307,11 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> ExpectedMsg = new List<StatusMessageElement>();
             StatusMessageElement msg = new StatusMessageElement(
-                            Message: MsgType.PCH,
-                            NotDetectMsg: false,
-                            _iMsgcount: 1,
-                            QIMsgElement: MsgDecodedEnum.NONE,
-                            MessageElementValue: null
+                            MsgType.PCH,
+                            false,
+                            1,
+                            MsgDecodedEnum.NONE,
+                            null
                             );
             msg.strReceivedExpData = "Tester sent PCH data packet.";
             msg.strNotreceivedExpData = "Tester yet to send PCH data packet, please adjust the coil!";

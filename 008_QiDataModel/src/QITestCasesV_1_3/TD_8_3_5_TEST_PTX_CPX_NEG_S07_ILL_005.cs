@@ -6,8 +6,6 @@ using System.Linq;
 using System.IO;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using IW_PowerCtrl_Comm;
-using IW_PowerCtrl_forms;
 using static QiDataModel.ModuleHelper;
 
 namespace QiDataModel.QITestCasesV_1_3
@@ -76,14 +74,14 @@ namespace QiDataModel.QITestCasesV_1_3
             bool testStatus = false;
             try
             {
-                 QITestResult _test_01 = new QITestResult("TD_8_3_5 : Verify Data Stream Response packet", stepNo: 1);
-                 QITestResult _test_02 = new QITestResult("TD_8_3_5 : Measure T_terminate", stepNo: 2);
-                 QITestResult _test_03 = new QITestResult("TD_8_3_5 : Verify SRQ/GP packet", stepNo: 3);
-                 QITestResult _test_04 = new QITestResult("TD_8_3_5 : Verify timing of consecutive DSR packets", stepNo: 4);                
+                 QITestResult _test_01 = new QITestResult("TD_8_3_5 : Verify Data Stream Response packet", 1);
+                 QITestResult _test_02 = new QITestResult("TD_8_3_5 : Measure T_terminate", 2);
+                 QITestResult _test_03 = new QITestResult("TD_8_3_5 : Verify SRQ/GP packet", 3);
+                 QITestResult _test_04 = new QITestResult("TD_8_3_5 : Verify timing of consecutive DSR packets", 4);                
 
 
                 // Uses the first Negotiation phase in the capture.
-                QIPhaseControl negobeginQIPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation, 0, OccurenceNo: 0);
+                QIPhaseControl negobeginQIPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation, 0, 0);
                 if (negobeginQIPhase!=null)
                 {
                     QIMsg dsrQImsg = ObjComm.objhelper.GetExpectedPacketfromPhase(negobeginQIPhase, MsgType.DSR, 1);
@@ -110,7 +108,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                         qITest.AddTest(_test_04);
 
-                        QIPhaseControl goodQIPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Good, negobeginQIPhase.index, OccurenceNo: 1);
+                        QIPhaseControl goodQIPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Good, negobeginQIPhase.index, 1);
                         if(goodQIPhase!=null)
                         {
                             QIMsg detachQIMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(goodQIPhase, MsgType.Detach, 1);

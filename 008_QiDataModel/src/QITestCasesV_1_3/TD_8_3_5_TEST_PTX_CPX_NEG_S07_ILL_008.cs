@@ -5,8 +5,6 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using IW_PowerCtrl_Comm;
-using IW_PowerCtrl_forms;
 using static QiDataModel.ModuleHelper;
 
 namespace QiDataModel.QITestCasesV_1_3
@@ -80,15 +78,15 @@ namespace QiDataModel.QITestCasesV_1_3
             bool testStatus = false;
             try
             {
-                QITestResult _test_01 = new QITestResult("TD_8_3_5 : Verify Auxiliary Data Control packet", stepNo: 1);
-                QITestResult _test_02 = new QITestResult("TD_8_3_5 : Measure T_terminate", stepNo: 2);
-                QITestResult _test_03 = new QITestResult("TD_8_3_5 : Verify SRQ/GP packet", stepNo: 3);
-                QITestResult _test_04 = new QITestResult("TD_8_3_5 : Verify timing of consecutive ADC packets", stepNo: 4);
+                QITestResult _test_01 = new QITestResult("TD_8_3_5 : Verify Auxiliary Data Control packet", 1);
+                QITestResult _test_02 = new QITestResult("TD_8_3_5 : Measure T_terminate", 2);
+                QITestResult _test_03 = new QITestResult("TD_8_3_5 : Verify SRQ/GP packet", 3);
+                QITestResult _test_04 = new QITestResult("TD_8_3_5 : Verify timing of consecutive ADC packets", 4);
 
 
                 // Uses the first Negotiation phase (occurrence 0) counted from the start of the
                 // capture.
-                QIPhaseControl negobeginQIPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation, 0, OccurenceNo: 0);
+                QIPhaseControl negobeginQIPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation, 0, 0);
                 if (negobeginQIPhase != null)
                 {
                     QIMsg adcQImsg = ObjComm.objhelper.GetExpectedPacketfromPhase(negobeginQIPhase, MsgType.ADC, 1);
@@ -120,7 +118,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                         // A Good phase after negotiation is where the detach is expected; if none
                         // is found, step 2 fails as no termination.
-                        QIPhaseControl goodQIPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Good, negobeginQIPhase.index, OccurenceNo: 1);
+                        QIPhaseControl goodQIPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Good, negobeginQIPhase.index, 1);
                         if (goodQIPhase != null)
                         {
                             QIMsg detachQIMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(goodQIPhase, MsgType.Detach, 1);

@@ -1,7 +1,6 @@
 namespace QiDataModel.QITestCasesV_1_3
 {
     using AppFrameWork;
-    using BrivatraQiController;
     using TeldeVio;
     using QiDataModel.QITestCases;
     using QiDataModel.QITestCasesV_1_3;
@@ -43,7 +42,7 @@ namespace QiDataModel.QITestCasesV_1_3
         public TD_8_3_5_TEST_PTX_CPX_NEG_S07_ILL_010()
         {
             // Comm configuration comes from the shared factory without importing a file.
-            m_ObjComm = QI_TesterCommCfg.GetTesterCommCfgObject(IfImportFile: false);
+            m_ObjComm = QI_TesterCommCfg.GetTesterCommCfgObject(false);
             _qivalidation = new List<QIvalidationhelper>();
         }
 
@@ -61,27 +60,27 @@ namespace QiDataModel.QITestCasesV_1_3
                 List<byte> TestPacketsCnt = new List<byte>() { 0x27 };
 
                 // Payload for the tester packets
-                TestPacketsCnt.AddRange(ObjComm.objhelper.UpdatePayload(msgType: 0x27));
+                TestPacketsCnt.AddRange(ObjComm.objhelper.UpdatePayload(0x27));
 
                 // Configuring tester to start testcase
                 ObjComm.objTester.ClearPrevTestCase();
 
                 // Configuring tester to start testcase with BF rating class 5
-                ObjComm.StartTestCase_V_1_3(5, CoilType.PTx_BPP, SectionID.BPP_PRx_load, IgnoreExtReq: false, IgnoreIocReq: false, TestPacketList: TestPacketsCnt, AbortCurrentPhase: true, CustomControlError: -1);
+                ObjComm.StartTestCase_V_1_3(5, CoilType.PTx_BPP, SectionID.BPP_PRx_load, false, false, TestPacketsCnt, true, -1);
 
                 // Timing constraint to configure tester to send packets back to back
                 ObjComm.objTester.Configurable_PacketTOPacket_timing(testsetp_ms: 78 - (int)ObjComm.QITimingParameters.ADT_2_Pkt_length);
 
                 // Polling the user for coil placement
-                ObjComm.Pol_UserInteractions(action: TestAction.Coil_Off, currentTesterCoilType: CoilType.PRx_BPP);
+                ObjComm.Pol_UserInteractions(TestAction.Coil_Off, CoilType.PRx_BPP);
                 // The pause lets the coil change settle between removing the receiver coil and
                 // placing the transmitter coil.
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(action: TestAction.Coil_On, currentTesterCoilType: CoilType.PTx_BPP);
+                ObjComm.Pol_UserInteractions(TestAction.Coil_On, CoilType.PTx_BPP);
 
 
                 // Starting thread to start the timer to caaptrue all messages for 1minute
-                ObjComm.waitforvalidMsgs(10, timevalue: ObjComm.QITimingParameters._1_MinutesDelay, iUpdCnt: ObjComm.iFWmsupdateCount, obj: AddStatusMsgs());
+                ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
 
                 // Only the first helper is validated, so each run adds exactly one capture.
                 qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PTx_BPP));
@@ -141,7 +140,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 if (CurQIphase != null)
                 {
-                    QIMsg Tx_AuxMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(CurQIphase, PacketType: MsgType.Auxillary_Data_Transport_2o, FilterPacketCnt: 1);
+                    QIMsg Tx_AuxMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(CurQIphase, MsgType.Auxillary_Data_Transport_2o, 1);
 
                     if (Tx_AuxMsg != null)
                     {
@@ -177,14 +176,14 @@ namespace QiDataModel.QITestCasesV_1_3
 
                         if (CurT_TermQIphase != null)
                         {
-                            QIMsg Tterm = ObjComm.objhelper.GetExpectedPacketfromPhase(CurT_TermQIphase, PacketType: MsgType.ReversedPowerTermination);
+                            QIMsg Tterm = ObjComm.objhelper.GetExpectedPacketfromPhase(CurT_TermQIphase, MsgType.ReversedPowerTermination);
                             // Tterm may be null here if the phase holds no termination packet; the
                             // next line reads Tterm.iMsgInd, which would then throw and end
                             // validation in the catch below.
                             ObjComm.objhelper.GetT_terminate(T_terminate, Tterm, Tx_AuxMsg);
 
                             //Check for 1Minute detach afterwards, refer D-PFT-CITRH PP52
-                            QIMsg FinalCFGpkt = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, PktType: MsgType.CONFIGURATION, FilerMsgCategory: MsgCategory.COMMON_PACKETS, FilterPktCnt: 0, iCurIndex: Tterm.iMsgInd);
+                            QIMsg FinalCFGpkt = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.CONFIGURATION, MsgCategory.COMMON_PACKETS, 0, Tterm.iMsgInd);
                             // A null CFG packet makes the lifted subtraction null and the
                             // comparison false, so no failure is recorded; the threshold is in
                             // seconds, for example 75 s between CFG and termination exceeds 60.

@@ -1,6 +1,5 @@
 using AppFrameWork;
 using TeldeVio;
-using Pnp_App_Code.MessageClasses;
 using QiDataModel.QITestCases;
 using System;
 using System.Collections.Generic;

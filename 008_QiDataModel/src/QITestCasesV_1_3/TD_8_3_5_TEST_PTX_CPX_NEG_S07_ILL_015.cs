@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using System.Linq;
 using AppFrameWork;
 using TeldeVio;
-using static AppFrameWork.HostProxy;
 
 namespace QiDataModel.QITestCasesV_1_3
 {
@@ -61,7 +60,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 ObjComm.Pol_UserInteractions(TestAction.MakeCoilAndDeviceInteract, CoilType.CoilType_6_78mm);
                 // Waits up to one minute for a CFG packet. The capture is stored whether or not
                 // one arrived.
-                ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, _statusmsg: AddStatusMsgs());
+                ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
                 qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.CoilType_6_78mm));
             }
             ObjComm.Stop_Service(testCase.TestId.ToString());
@@ -173,7 +172,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // This may find the injected CFG packet itself. If none is found,
                                 // the null difference makes the comparison false and no FAIL is
                                 // raised.
-                                QIMsg qiDetcPhone = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.CFG_Pkt_P_8_type_81, MsgCategory.Transmitter, minum: 0,  iMsgIndex: qiChargeStatus.iMsgInd);
+                                QIMsg qiDetcPhone = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.CFG_Pkt_P_8_type_81, MsgCategory.Transmitter, 0,  qiChargeStatus.iMsgInd);
                                 var iterminatetime = qiChargeStatus.dStartTime - qiDetcPhone?.dStartTime;
                                 var maxterminalTime = 60;
 

@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using System.Linq;
 using AppFrameWork;
 using TeldeVio;
-using static AppFrameWork.HostProxy;
 
 namespace QiDataModel.QITestCasesV_1_3
 {
@@ -72,7 +71,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 ObjComm.Pol_UserInteractions(TestAction.MakeCoilAndDeviceInteract, CoilType.CoilType_6_78mm);
                 // Waits up to one minute for the ADT/7o packet listed in AddStatusMsgs. Whatever
                 // was captured is stored even if the wait times out.
-                ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, _statusmsg: AddStatusMsgs());
+                ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
                 
                 // Only the first helper is read during validation, so repeated executions without
                 // clearing this list leave later captures unused.
@@ -175,7 +174,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             // transmitter CFG packet. If none is found, qiDetcPhone is null, the
                             // subtraction gives null and the comparison is false, so no FAIL is
                             // raised.
-                            QIMsg qiDetcPhone = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.CFG_Pkt_P_8_type_81, MsgCategory.Transmitter, minum: 0, iMsgIndex: qiChargeStatus.iMsgInd);
+                            QIMsg qiDetcPhone = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.CFG_Pkt_P_8_type_81, MsgCategory.Transmitter, 0, qiChargeStatus.iMsgInd);
                             var iterminatetime = qiChargeStatus.dStartTime - qiDetcPhone?.dStartTime;
                             var maxterminalTime = 60;
 

@@ -101,10 +101,10 @@ namespace QiDataModel.QITestCasesV_1_3
                 customdata.Add(0x9C);
                 // The class value is cast to serve as the coil type as well.
                 ObjComm.StartTestCase_V_1_3((byte)PowerRxOperatingClasses.PowerRxClass6_19W_30W, (AppFrameWork.CoilType)PowerRxOperatingClasses.PowerRxClass6_19W_30W, SectionID.PTx_843_40_to_870_365W, customData: customdata);
-                ObjComm.Pol_UserInteractions(TestAction.ResetsBSS, CoilType.Coil1, AutoClosePopUp: true);
+                ObjComm.Pol_UserInteractions(TestAction.ResetsBSS, CoilType.Coil1, true);
                 // The 500 ms pause separates the reset from the start of the test.
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TestAction.StartQiTest, CoilType.Coil6, AutoClosePopUp: true);
+                ObjComm.Pol_UserInteractions(TestAction.StartQiTest, CoilType.Coil6, true);
                 // Waits for the status condition below, then takes the captured messages as one
                 // set.
                 ObjComm.waitforvalidMsgs(10, 180, ObjComm.iFWmsupdateCount, AddStatusMsgs());

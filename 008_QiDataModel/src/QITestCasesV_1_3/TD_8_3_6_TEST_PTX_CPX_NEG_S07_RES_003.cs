@@ -105,11 +105,11 @@ namespace QiDataModel.QITestCasesV_1_3
                 // The power class value is also cast to a coil type here, so both arguments carry
                 // the same number.
                 ObjComm.StartTestCase_V_1_3((byte)PowerRxOperatingClasses.PowerRxClass6_19W_30W, (AppFrameWork.CoilType)PowerRxOperatingClasses.PowerRxClass6_19W_30W, SectionID.PTx_843_40_to_870_365W, customData: customdata);
-                ObjComm.Pol_UserInteractions(TestAction.ResetsBSS, CoilType.Coil1, AutoClosePopUp: true);
+                ObjComm.Pol_UserInteractions(TestAction.ResetsBSS, CoilType.Coil1, true);
                 // The 500 ms pause separates the reset from the test start, so the transmitter is
                 // back in a known state before the second interaction.
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TestAction.StartQiTest, CoilType.Coil6, AutoClosePopUp: true);
+                ObjComm.Pol_UserInteractions(TestAction.StartQiTest, CoilType.Coil6, true);
                 // Blocks until the status message below is satisfied or the limits run out. The
                 // captured messages are then taken once, as a single validation set.
                 ObjComm.waitforvalidMsgs(10, 180, ObjComm.iFWmsupdateCount, AddStatusMsgs());

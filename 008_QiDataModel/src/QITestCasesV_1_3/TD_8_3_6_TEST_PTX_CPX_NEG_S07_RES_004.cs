@@ -103,11 +103,11 @@ namespace QiDataModel.QITestCasesV_1_3
                 customdata.Add(0x39);
                 // The power class value doubles as the coil type through a cast.
                 ObjComm.StartTestCase_V_1_3((byte)PowerRxOperatingClasses.PowerRxClass6_19W_30W, (AppFrameWork.CoilType)PowerRxOperatingClasses.PowerRxClass6_19W_30W, SectionID.PTx_843_40_to_870_365W ,customData: customdata);
-                ObjComm.Pol_UserInteractions(TestAction.ResetsBSS, CoilType.Coil1, AutoClosePopUp: true);
+                ObjComm.Pol_UserInteractions(TestAction.ResetsBSS, CoilType.Coil1, true);
                 // The 500 ms gap lets the reset finish before the test is started on the other
                 // coil.
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TestAction.StartQiTest, CoilType.Coil6, AutoClosePopUp: true);
+                ObjComm.Pol_UserInteractions(TestAction.StartQiTest, CoilType.Coil6, true);
                 // Waits for the status condition below, then captures the messages once for
                 // validation.
                 ObjComm.waitforvalidMsgs(10, 180, ObjComm.iFWmsupdateCount, AddStatusMsgs());

@@ -292,7 +292,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
             // One APT_LPT_REQ carrying Attributes_xmit_power_target is awaited, with validate set
             // to false. This matches the phase lookup in ValidateTest.
-            StatusMessageElement SRQrepQI = new StatusMessageElement(MessageType: MsgType.APT_LPT_REQ, validate: false, num: 1, MsgDecodedEnum: MsgDecodedEnum.Attributes_xmit_power_target);
+            StatusMessageElement SRQrepQI = new StatusMessageElement(MsgType.APT_LPT_REQ, false, 1, MsgDecodedEnum.Attributes_xmit_power_target);
 
             SRQrepQI.strReceivedExpData = "Tester sent SRQ/RePing data packet.";
 

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using AppFrameWork;
-using QiDataModel.QIAnalysisV_1_3;
-using QiHWCommLib;
 using TeldeVio;
 using QiDataModel.QITestCases;
 namespace QiDataModel.QITestCasesV_1_3

@@ -90,7 +90,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 List_TestData1.Add(0x31);//invalid payload
                 // The tester is set to expect a rejection, so the transmitter's refusal counts as
                 // a normal outcome of the run.
-                ObjComm.StartTestCase_V_1_3(9, CoilType.CoilType_6_78Mhz, SectionID.RX_SIDE_PART_1A, validation: false, SSPPassiveFailureTest: true, TestData1: List_TestData1, expectException: true);
+                ObjComm.StartTestCase_V_1_3(9, CoilType.CoilType_6_78Mhz, SectionID.RX_SIDE_PART_1A, false, true, List_TestData1, true);
 
 
 

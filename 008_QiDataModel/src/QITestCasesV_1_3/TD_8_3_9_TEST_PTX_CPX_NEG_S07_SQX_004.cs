@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using QiDataModel.QITestCases;
-using QiDataModel.QITestCasesV_1_2;
 using TeldeVio;
 using AppFrameWork;
 
@@ -66,7 +65,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 // must match what the tester firmware reads.
                 enableCFGStrp.Add(0x03);
                 enableCFGStrp.Add(0x04);
-                ObjComm.StartTestCase_V_1_3(Coil_Size_Num: 09, _GIfWCoilType: CoilType.GIFW_A11, _section: SectionID.VII8_3_9, _EnableEventLogger: false, _SetQiLog: true, customTestArray: enableCFGStrp);
+                ObjComm.StartTestCase_V_1_3(09, CoilType.GIFW_A11, SectionID.VII8_3_9, false, true, enableCFGStrp);
 
                 // PLACE_DUT uses A11 while the remaining calls use GIFW_A11.
                 ObjComm.Pol_UserInteractions(TestAction.PLACE_DUT, CoilType.A11, true, true);
@@ -135,7 +134,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     if (QISrqPktevndata != null && QISrqPktevndata.DecodedVal == 0x03 && FskClearCode != null && FskClearCode.DecodedVal == 0x01)
                     {
 
-                        var QIPreSrq = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.CFG_S, MsgCategory.POWER_CONTROL, iMsgInd: PktObj.iMsgInd);
+                        var QIPreSrq = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.CFG_S, MsgCategory.POWER_CONTROL, PktObj.iMsgInd);
                         if (QIPreSrq != null && QIPreSrq.msgType == MsgType.CFG_S)
                         {
                             SrqPkt = PktObj;
@@ -162,7 +161,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     }
                     // Links subtest 1 to the SR packet's index and timing in the capture.
                     ModuleHelper.Map_TestResult_Index_Timing(QITest_Req_Rsp1, SrqPkt.GlobalPktIndex, SrqPkt.dStartTime, SrqPkt.dStopTime);
-                    var QIPktSrq = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.CFG_S, MsgCategory.POWER_CONTROL, iMsgInd: SrqPkt.iMsgInd);
+                    var QIPktSrq = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.CFG_S, MsgCategory.POWER_CONTROL, SrqPkt.iMsgInd);
                     if (QIPktSrq.msgType == MsgType.CFG_S)//Tester Sent SRQ packet right after cfg/S
                         QITest_Req_Rsp1.UpdateTestDesc("SRQ/fsk data packet is sent next immediate to CFG/ep packet");
                     else

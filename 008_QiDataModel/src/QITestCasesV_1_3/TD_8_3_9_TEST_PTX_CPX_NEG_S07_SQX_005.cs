@@ -36,7 +36,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
         #region Properties
 
-        public TelroTra.TestCaseDetails testCase
+        public QiDataModel.TestCaseDetails testCase
         {
             get
             {
@@ -111,7 +111,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 // Waits up to one minute for the status element from AddStatusMsgs to be seen. The
                 // captured list is stored even if it times out, so validation decides pass or
                 // fail.
-                ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, iFWmsupdateCount: ObjComm.iFWmsupdateCount, statusMessage: AddStatusMsgs());
+                ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
                 qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.COIL_TX));
             }
             ObjComm.Stop_Service(testCase.TestId.ToString());

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using TelroTra;
 using TeldeVio;
-using TeldeVio.Helper;
 using System.Windows.Forms;
 using AppFrameWork;
 using QiDataModel.QITestCases;
@@ -75,7 +74,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 iErrorBytes.Add(ObjComm.objhelper.getrandomData(1)[0]);
                 // The prepared bytes go in as proprietary data, so the tester sends them in place
                 // of its usual packet after configuration.
-                ObjComm.StartTestCase_V_1_3(9, CoilType.Tx, SectionID.New, payloaded: true, istxpowered: true, ipropdata: iErrorBytes);
+                ObjComm.StartTestCase_V_1_3(9, CoilType.Tx, SectionID.New, true, true, iErrorBytes);
                 ObjComm.Pol_UserInteractions(TestAction.Adjustment_PlaceRx, CoilType.Rx);
                 ObjComm.WaitFor(500);
                 ObjComm.Pol_UserInteractions(TestAction.RemoveObject, CoilType.Tx);

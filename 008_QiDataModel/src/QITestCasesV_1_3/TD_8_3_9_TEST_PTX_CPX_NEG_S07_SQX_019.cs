@@ -99,7 +99,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 List_TestData1.Add(ObjComm.objhelper.getrandomData(1)[0]);
                 // expectException and SSPPassiveFailureTest mark this run as one where a rejection
                 // is the wanted outcome, so a refusal is not treated as a setup fault.
-                ObjComm.StartTestCase_V_1_3(9, CoilType.CoilType_6_78Mhz, SectionID.RX_SIDE_PART_1A, validation: false, SSPPassiveFailureTest: true, TestData1: List_TestData1, expectException: true);
+                ObjComm.StartTestCase_V_1_3(9, CoilType.CoilType_6_78Mhz, SectionID.RX_SIDE_PART_1A, false, true, List_TestData1, true);
 
 
                 // Lifting and re-placing the receiver forces a fresh power-up, so the

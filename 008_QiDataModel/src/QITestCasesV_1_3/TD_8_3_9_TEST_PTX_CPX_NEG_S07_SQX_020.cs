@@ -92,7 +92,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 List_TestData1.Add(ObjComm.objhelper.getrandomData(1)[0]);
                 // The rejection is the expected response here, so the tester is told to expect an
                 // exception rather than stopping on it.
-                ObjComm.StartTestCase_V_1_3(9, CoilType.CoilType_6_78Mhz, SectionID.RX_SIDE_PART_1A, validation: false, SSPPassiveFailureTest: true, TestData1: List_TestData1, expectException: true);
+                ObjComm.StartTestCase_V_1_3(9, CoilType.CoilType_6_78Mhz, SectionID.RX_SIDE_PART_1A, false, true, List_TestData1, true);
 
 
 

@@ -4,9 +4,7 @@ using System.Web;
 using System.Windows.Forms;
 using AppFrameWork;
 using QiDataModel.QITestCases;
-using QIController;
 using TeldeVio;
-using static QiDataModel.QIEnum;
 namespace QiDataModel.QITestCasesV_1_3
 {
     /// <summary>
@@ -39,8 +37,8 @@ namespace QiDataModel.QITestCasesV_1_3
                 bytelist = ObjComm.EnumDecodeV_1_3(QIEnum.AdditionalTestcasesEnum_V_1_3.FOD);
                 bytelist.Add(0x01);
                 bytelist.Add(0x6f);
-                ObjComm.StartTestCase_V_1_3(9, CoilType.PRI, SectionID.CfgSentPwrTransferPhase_Idle, chkboxAlterFODActiveID: true,
-                    msgelementtobeAlteredList: bytelist);
+                ObjComm.StartTestCase_V_1_3(9, CoilType.PRI, SectionID.CfgSentPwrTransferPhase_Idle, true,
+                    bytelist);
                 ObjComm.Pol_UserInteractions(TestAction.TestStart_PlaceCoil, CoilType.NONE);
                 // The coil is placed, then after a 500 ms hold it is removed. The wait lasts until
                 // an FOD packet is reported or one minute passes.

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using QiDataModel.QITestCases;
-using QiDataModel.QITestCasesV_1_2;
 using TeldeVio;
 using AppFrameWork;
 
@@ -67,7 +66,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 List<byte> PayloadCfg = new List<byte> { 0x28 };
                 PayloadCfg.AddRange(ObjComm.objhelper.UpdatePayload(0x28));
 
-                ObjComm.StartTestCase_V_1_3(Coil_Size_Num: 09, _GIfWCoilType: CoilType.GIFW_A11, _section: SectionID.VII8_3_9, _EnableEventLogger: false, _SetQiLog: true, customTestArray: PayloadCfg);
+                ObjComm.StartTestCase_V_1_3(09, CoilType.GIFW_A11, SectionID.VII8_3_9, false, true, PayloadCfg);
 
                 // PLACE_DUT takes the plain A11 coil type, while the other calls take GIFW_A11.
                 ObjComm.Pol_UserInteractions(TestAction.PLACE_DUT, CoilType.A11, true, true);
@@ -137,7 +136,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 List<QIMsg> LstPropPkt = qIvalidationhelper.qIMsgs.FindAll(x => x.msgType == MsgType.PROP_s9);
                 foreach (QIMsg PktObj in LstPropPkt)
                 {
-                    var QIPropPkt = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.CFG_S, MsgCategory.POWER_CONTROL, iMsgInd: PktObj.iMsgInd);
+                    var QIPropPkt = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.CFG_S, MsgCategory.POWER_CONTROL, PktObj.iMsgInd);
                     if (QIPropPkt != null && QIPropPkt.msgType == MsgType.CFG_S)
                     {
                         PropPkt = PktObj;
@@ -149,7 +148,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     QITest_Req_Rsp1.UpdateTestResult(TestResult.PASS);
                     QITest_Req_Rsp1.UpdateTestDesc("Tester sent Proprietary/2e data packet at " + ModuleHelper.FormatTime(PropPkt.dStartTime, Units.MILLISEC_HHMMSSFFF));
-                    var QIPropPktPkt = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.CFG_S, MsgCategory.POWER_CONTROL, iMsgInd: PropPkt.iMsgInd);
+                    var QIPropPktPkt = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.CFG_S, MsgCategory.POWER_CONTROL, PropPkt.iMsgInd);
                     // This lookup repeats the one from the loop above, so only the "next
                     // immediate" text can be reached here.
                     if (QIPropPktPkt.msgType == MsgType.CFG_S)//Tester Sent proprietary packet right after cfg/S

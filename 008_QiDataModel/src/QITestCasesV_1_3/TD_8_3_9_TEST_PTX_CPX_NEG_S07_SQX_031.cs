@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using QiDataModel.QITestCases;
-using QiDataModel.QITestCasesV_1_2;
 using TeldeVio;
 using AppFrameWork;
 
@@ -64,7 +63,7 @@ namespace QiDataModel.QITestCasesV_1_3
 				List<byte> PayloadCfg = new List<byte> { 0x29 };
 				PayloadCfg.AddRange(ObjComm.objhelper.UpdatePayload(0x29));
 
-				ObjComm.StartTestCase_V_1_3(Coil_Size_Num: 09, _GIfWCoilType: CoilType.GIFW_A11, _section: SectionID.VII8_3_9, _EnableEventLogger: false, _SetQiLog: true, customTestArray: PayloadCfg);
+				ObjComm.StartTestCase_V_1_3(09, CoilType.GIFW_A11, SectionID.VII8_3_9, false, true, PayloadCfg);
 
 				ObjComm.Pol_UserInteractions(TestAction.PLACE_DUT, CoilType.A11, true, true);
 				ObjComm.WaitFor(500);
@@ -124,7 +123,7 @@ namespace QiDataModel.QITestCasesV_1_3
 				List<QIMsg> LstPropPkt = qIvalidationhelper.qIMsgs.FindAll(x => x.msgType == MsgType.PROP_s29);
 				foreach (QIMsg PktObj in LstPropPkt)
 				{
-					var QIPropPkt = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.CFG_S, MsgCategory.POWER_CONTROL, iMsgInd: PktObj.iMsgInd);
+					var QIPropPkt = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.CFG_S, MsgCategory.POWER_CONTROL, PktObj.iMsgInd);
 					if (QIPropPkt != null && QIPropPkt.msgType == MsgType.CFG_S)
 					{
 						PropPkt = PktObj;
@@ -136,7 +135,7 @@ namespace QiDataModel.QITestCasesV_1_3
 				{
 					QITest_Req_Rsp1.UpdateTestResult(TestResult.PASS);
 					QITest_Req_Rsp1.UpdateTestDesc("Tester sent Proprietary/2o data packet at " + ModuleHelper.FormatTime(PropPkt.dStartTime, Units.MILLISEC_HHMMSSFFF));
-					var QIPropPktPkt = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.CFG_S, MsgCategory.POWER_CONTROL, iMsgInd: PropPkt.iMsgInd);
+					var QIPropPktPkt = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.CFG_S, MsgCategory.POWER_CONTROL, PropPkt.iMsgInd);
 					if (QIPropPktPkt.msgType == MsgType.CFG_S)//Tester Sent proprietary packet right after cfg/S
 						QITest_Req_Rsp1.UpdateTestDesc("Proprietary/2o data packet is sent next immediate to CFG/ep packet");
 					else

@@ -256,7 +256,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> List_StatusMessageElement = new List<StatusMessageElement>();
 
-            StatusMessageElement statusMsg = new StatusMessageElement(MsgType.cfg, IsSpy: false, Type: 1, MsgDecodedEnum.MsgValue,
+            StatusMessageElement statusMsg = new StatusMessageElement(MsgType.cfg, false, 1, MsgDecodedEnum.MsgValue,
                 null);
 
             string strStatusMessage = "";

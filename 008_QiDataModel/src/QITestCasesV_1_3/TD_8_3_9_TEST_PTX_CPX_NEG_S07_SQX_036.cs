@@ -217,7 +217,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> List_StatusMessageElement = new List<StatusMessageElement>();
 
-            StatusMessageElement statusMsg = new StatusMessageElement(MsgType.type5, IsSpy: false, Type: 1, MsgDecodedEnum.MsgValue,
+            StatusMessageElement statusMsg = new StatusMessageElement(MsgType.type5, false, 1, MsgDecodedEnum.MsgValue,
                 null);
 
             string strStatusMessage = "";

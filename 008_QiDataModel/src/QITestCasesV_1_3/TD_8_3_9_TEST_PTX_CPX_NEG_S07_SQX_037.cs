@@ -218,7 +218,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> List_StatusMessageElement = new List<StatusMessageElement>();
 
-            StatusMessageElement statusMsg = new StatusMessageElement(MsgType.type6, IsSpy: false, Type: 1, MsgDecodedEnum.MsgValue,
+            StatusMessageElement statusMsg = new StatusMessageElement(MsgType.type6, false, 1, MsgDecodedEnum.MsgValue,
                 null);
 
             string strStatusMessage = "";

@@ -34,7 +34,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
         #region Properties
 
-        public TelroTra.TestCaseDetails testCase
+        public QiDataModel.TestCaseDetails testCase
         {
             get
             {
@@ -100,7 +100,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 ObjComm.Pol_UserInteractions(TeldeVio.TestAction.VERIFY_ALLLEDS_ON, CoilType.COIL_TX);
                 // Waits up to one minute for a Proprietary_226 packet, then keeps the capture
                 // regardless.
-                ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, iFWmsupdateCount: ObjComm.iFWmsupdateCount, statusMessage: AddStatusMsgs());
+                ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
                 qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.COIL_TX));
             }
             ObjComm.Stop_Service(testCase.TestId.ToString());

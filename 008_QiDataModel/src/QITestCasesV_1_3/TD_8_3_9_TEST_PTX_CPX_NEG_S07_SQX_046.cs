@@ -1,14 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Windows;
-using AppBldUIFramework;
 using AppFrameWork;
 using TeldeVio;
-using QiDataModel.QITestCities;
-using QiDataModel.QITestCities.QIv1_3Additions;
-using QiDataModel.QITestCities.SpecificQiTestCasess;
 using QiDataModel.QITestCases;
-using SharedConfigTypes;
 
 namespace QiDataModel.QITestCasesV_1_3
 {

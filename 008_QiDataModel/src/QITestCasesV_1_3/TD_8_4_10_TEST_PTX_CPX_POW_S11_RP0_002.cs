@@ -55,10 +55,10 @@ namespace QiDataModel.QITestCasesV_1_3
 
             if (testCase.TestResultObject.m_IsSelected == true)
             {   //Send TD_8_4_10 Start Test notification!!
-                ObjComm.StartTestCase_V_1_3(testcaseid: 10, ctype: CoilType.COIL4, sect: SectionID.Two);
-                ObjComm.Pol_UserInteractions(testAction: TestAction.InsertCoil, ctype: CoilType.COIL1, bUserResp: true, bmanResp: true);
+                ObjComm.StartTestCase_V_1_3(10, CoilType.COIL4, SectionID.Two);
+                ObjComm.Pol_UserInteractions(TestAction.InsertCoil, CoilType.COIL1, true, true);
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(testAction: TestAction.RemoveCoil, ctype: CoilType.COIL4, bUserResp: true, bmanResp: true);
+                ObjComm.Pol_UserInteractions(TestAction.RemoveCoil, CoilType.COIL4, true, true);
                 // Waits with a literal 180 where cases 11 and 12 use the two-minute parameter.
                 ObjComm.waitforvalidMsgs(10, 180, ObjComm.iFWmsupdateCount, AddStatusMsgs());
                 qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.COIL4));
@@ -93,9 +93,9 @@ namespace QiDataModel.QITestCasesV_1_3
             bool isSuccess = false;
             try
             {
-                QITestResult QiValidate1 = new QITestResult($"TD_8_4_10 : Verify Power Transfer Phase", testSeqId: 1);
-                QITestResult QitestResRP0 = new QITestResult($"TD_8_4_10 : Verify RP/0 packets", testSeqId: 2);
-                QITestResult QitestT_RxRP0 = new QITestResult($"TD_8_4_10 : Verify T_received for RP/0 packets", testSeqId: 3);
+                QITestResult QiValidate1 = new QITestResult($"TD_8_4_10 : Verify Power Transfer Phase", 1);
+                QITestResult QitestResRP0 = new QITestResult($"TD_8_4_10 : Verify RP/0 packets", 2);
+                QITestResult QitestT_RxRP0 = new QITestResult($"TD_8_4_10 : Verify T_received for RP/0 packets", 3);
 
 
                 // Passes 0, 0 and an RP message type to the phase lookup, so entry is judged by
@@ -123,7 +123,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     if (QI0tmlst.Count > 1)
                     {
                         QitestResRP0.UpdateTestResult(TestResult.WARNING);
-                        QitestResRP0.UpdateTestDesc($"Tester sent " + QI0tmlst.Count.ToString() + " RP/0 packets", absindex: -1);
+                        QitestResRP0.UpdateTestDesc($"Tester sent " + QI0tmlst.Count.ToString() + " RP/0 packets", -1);
                         for (int i = 0; i < QI0tmlst.Count - 1; i++)
                         {
                             // Accepted gaps lie strictly between 23.994 and 24.016. For example,
@@ -135,22 +135,22 @@ namespace QiDataModel.QITestCasesV_1_3
                             else
                                 QitestT_RxRP0.UpdateTestResult(TestResult.FAIL);
 
-                            QitestT_RxRP0.UpdateTestDesc($"Measured T_received is " + ModuleHelper.FormatTime(T_Rx, Units.MILLI_SEC) + " observed at " + ModuleHelper.FormatTime(QI0tmlst[i].dStartTime , Units.MILLI_SEC), absindex: -1);
+                            QitestT_RxRP0.UpdateTestDesc($"Measured T_received is " + ModuleHelper.FormatTime(T_Rx, Units.MILLI_SEC) + " observed at " + ModuleHelper.FormatTime(QI0tmlst[i].dStartTime , Units.MILLI_SEC), -1);
                         }
                     }
 
                     else if (QI0tmlst.Count == 1)
                     {
                         QitestResRP0.UpdateTestResult(TestResult.PASS);
-                        QitestResRP0.UpdateTestDesc($"Tester sent one RP/0 packet", absindex: -1);
+                        QitestResRP0.UpdateTestDesc($"Tester sent one RP/0 packet", -1);
                         QitestT_RxRP0.UpdateTestResult(TestResult.PASS);
-                        QitestT_RxRP0.UpdateTestDesc($"Tester sent only one RP/0 packet", absindex: -1);
+                        QitestT_RxRP0.UpdateTestDesc($"Tester sent only one RP/0 packet", -1);
                     }
 
                     else
                     {
                         QitestResRP0.UpdateTestResult(TestResult.FAIL);
-                        QitestResRP0.UpdateTestDesc($"Tester unable to send RP/0 packets.", absindex: -1);
+                        QitestResRP0.UpdateTestDesc($"Tester unable to send RP/0 packets.", -1);
                         // With no RP/0 packets, both sub-results fail, and the timing result has
                         // no description.
                         QitestT_RxRP0.UpdateTestResult(TestResult.FAIL);
@@ -161,7 +161,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    QiValidate1.UpdateTestDesc($"BSUT couldnot enter Power Transfer Phase with atleast 1 RP Packet..", absindex: -1);
+                    QiValidate1.UpdateTestDesc($"BSUT couldnot enter Power Transfer Phase with atleast 1 RP Packet..", -1);
                     QiValidate1.UpdateTestResult(TestResult.FAIL);
                     qITest.AddTest(QiValidate1);
                 }

@@ -59,9 +59,9 @@ namespace QiDataModel.QITestCasesV_1_3
                 // Unlike cases 9, 10 and 12, this call passes two extra flags, true and false,
                 // positionally.
                 ObjComm.StartTestCase_V_1_3(11, CoilType.COIL4, SectionID.Two, true, false);
-                ObjComm.Pol_UserInteractions(testAction: TestAction.InsertCoil, ctype: CoilType.COIL1, bUserResp: true, bmanResp: true);
+                ObjComm.Pol_UserInteractions(TestAction.InsertCoil, CoilType.COIL1, true, true);
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(testAction: TestAction.RemoveCoil, ctype: CoilType.COIL4, bUserResp: true, bmanResp: true);
+                ObjComm.Pol_UserInteractions(TestAction.RemoveCoil, CoilType.COIL4, true, true);
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._2_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
                 qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.COIL4));
 
@@ -99,9 +99,9 @@ namespace QiDataModel.QITestCasesV_1_3
             bool isSuccess = false;
             try
             {
-                QITestResult QiValidate1 = new QITestResult($"TD_8_4_11 : Verify Power Transfer Phase", testSeqId: 1);
-                QITestResult QitestResRP4 = new QITestResult($"TD_8_4_11 : Verify RP/4 packet", testSeqId: 2);
-                QITestResult QitestT_RxRP = new QITestResult($"TD_8_4_11 : Verify Response for RP/4 packets", testSeqId: 3);
+                QITestResult QiValidate1 = new QITestResult($"TD_8_4_11 : Verify Power Transfer Phase", 1);
+                QITestResult QitestResRP4 = new QITestResult($"TD_8_4_11 : Verify RP/4 packet", 2);
+                QITestResult QitestT_RxRP = new QITestResult($"TD_8_4_11 : Verify Response for RP/4 packets", 3);
 
 
                 // Uses 0 and 10 with PowerTransfer. There is no count check here because the
@@ -123,7 +123,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         if (t.DecodedVal == (double)ReceivedPower.RP0)
                         {
                             QitestResRP4.UpdateTestResult(TestResult.FAIL);
-                            QitestResRP4.UpdateTestDesc($"Tester sent RP/0 packet at" + ModuleHelper.FormatTime(qIMsg.dStartTime, Units.MILLI_SEC), absindex: -1);
+                            QitestResRP4.UpdateTestDesc($"Tester sent RP/0 packet at" + ModuleHelper.FormatTime(qIMsg.dStartTime, Units.MILLI_SEC), -1);
                         }
 
                         else if (t.DecodedVal == (double)ReceivedPower.RP4)
@@ -136,7 +136,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     if (QI4tmlst.Count>=15)
                     {
                         QitestResRP4.UpdateTestResult(TestResult.PASS);
-                        QitestResRP4.UpdateTestDesc($"tester sent " + QI4tmlst.Count.ToString() + " RP/4 packets", absindex: -1);
+                        QitestResRP4.UpdateTestDesc($"tester sent " + QI4tmlst.Count.ToString() + " RP/4 packets", -1);
                         qITest.AddTest(QitestResRP4);
 
                         // Trims the list to exactly the first 15. For example, with 22 packets, 7
@@ -154,14 +154,14 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // Results are overwritten per packet, so the last of the 15
                                 // decides the final timing/response verdict.
                                 QitestT_RxRP.UpdateTestResult(TestResult.PASS);
-                                QitestT_RxRP.UpdateTestDesc($"No response is observed for RP/4 packet at "+ModuleHelper.FormatTime(qIMsg.dStartTime, Units.MILLI_SEC), absindex: -1);
+                                QitestT_RxRP.UpdateTestDesc($"No response is observed for RP/4 packet at "+ModuleHelper.FormatTime(qIMsg.dStartTime, Units.MILLI_SEC), -1);
 
                             }
 
                             else
                             {
                                 QitestT_RxRP.UpdateTestResult(TestResult.WARNING);
-                                QitestT_RxRP.UpdateTestDesc($"Response obtained for RP/4 packet at " + ModuleHelper.FormatTime(qIMsg.dStartTime,Units.MILLI_SEC) + " is " + cstat.msgType.ToString(), absindex: -1);
+                                QitestT_RxRP.UpdateTestDesc($"Response obtained for RP/4 packet at " + ModuleHelper.FormatTime(qIMsg.dStartTime,Units.MILLI_SEC) + " is " + cstat.msgType.ToString(), -1);
                             }
                         }
                         qITest.AddTest(QitestT_RxRP);
@@ -169,14 +169,14 @@ namespace QiDataModel.QITestCasesV_1_3
                     else
                     {
                         QitestResRP4.UpdateTestResult(TestResult.WARNING);
-                        QitestResRP4.UpdateTestDesc($"Tester unable to send atleast 15 RP4 data packets", absindex: -1);
+                        QitestResRP4.UpdateTestDesc($"Tester unable to send atleast 15 RP4 data packets", -1);
                         qITest.AddTest(QitestResRP4);
                     }
 
                 }
                 else
                 {
-                    QiValidate1.UpdateTestDesc($"BSUT unable to enter into Power Transfer phase with 15 RP packets..", absindex: -1);
+                    QiValidate1.UpdateTestDesc($"BSUT unable to enter into Power Transfer phase with 15 RP packets..", -1);
                     QiValidate1.UpdateTestResult(TestResult.FAIL);
                     qITest.AddTest(QiValidate1);
                 }

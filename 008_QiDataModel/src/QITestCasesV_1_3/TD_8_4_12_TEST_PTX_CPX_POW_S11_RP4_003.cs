@@ -62,12 +62,12 @@ namespace QiDataModel.QITestCasesV_1_3
             if (testCase.TestResultObject.m_IsSelected == true)
             {
                 //Send TD_8_4_12 Start Test notification!!
-                ObjComm.StartTestCase_V_1_3(testcaseid: 12, ctype: CoilType.COIL4, sect: SectionID.Two);
+                ObjComm.StartTestCase_V_1_3(12, CoilType.COIL4, SectionID.Two);
                 // The operator is asked to insert coil 1 and then remove coil 4, with a 500 ms
                 // pause between the prompts.
-                ObjComm.Pol_UserInteractions(testAction: TestAction.InsertCoil, ctype: CoilType.COIL1, bUserResp: true, bmanResp: true);
+                ObjComm.Pol_UserInteractions(TestAction.InsertCoil, CoilType.COIL1, true, true);
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(testAction: TestAction.RemoveCoil, ctype: CoilType.COIL4, bUserResp: true, bmanResp: true);
+                ObjComm.Pol_UserInteractions(TestAction.RemoveCoil, CoilType.COIL4, true, true);
                 // Waits up to the two-minute timing parameter for the status messages built in
                 // AddStatusMsgs; whatever was captured by then is stored, complete or not.
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._2_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
@@ -113,9 +113,9 @@ namespace QiDataModel.QITestCasesV_1_3
             bool isSuccess = false;
             try
             {
-                QITestResult QiValidate1 = new QITestResult($"TD_8_4_12 : Verify Power Transfer Phase", testSeqId: 1);
-                QITestResult QitestResRP4 = new QITestResult($"TD_8_4_12 : Verify RP/4 packet", testSeqId: 2);
-                QITestResult QitestT_RxRP = new QITestResult($"TD_8_4_12 : Verify T received for RP/4 packets", testSeqId: 3);
+                QITestResult QiValidate1 = new QITestResult($"TD_8_4_12 : Verify Power Transfer Phase", 1);
+                QITestResult QitestResRP4 = new QITestResult($"TD_8_4_12 : Verify RP/4 packet", 2);
+                QITestResult QitestT_RxRP = new QITestResult($"TD_8_4_12 : Verify T received for RP/4 packets", 3);
 
                 if (qIvalidationhelpers.Count > 0)
                 {
@@ -143,7 +143,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             if (t.DecodedVal == (double)ReceivedPower.RP0)
                             {
                                 QitestResRP4.UpdateTestResult(TestResult.FAIL);
-                                QitestResRP4.UpdateTestDesc($"RP/0 packet is observed at" + ModuleHelper.FormatTime(qIMsg.dStartTime, Units.MILLI_SEC), absindex: -1);
+                                QitestResRP4.UpdateTestDesc($"RP/0 packet is observed at" + ModuleHelper.FormatTime(qIMsg.dStartTime, Units.MILLI_SEC), -1);
                             }
 
                             else if (t.DecodedVal == (double)ReceivedPower.RP4)
@@ -157,7 +157,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         if (QI4tmlst.Count > 1)
                         {
                             QitestResRP4.UpdateTestResult(TestResult.PASS);
-                            QitestResRP4.UpdateTestDesc($"tester sent " + QI4tmlst.Count.ToString() + " RP/4 packets", absindex: -1);
+                            QitestResRP4.UpdateTestDesc($"tester sent " + QI4tmlst.Count.ToString() + " RP/4 packets", -1);
                             qITest.AddTest(QitestResRP4);
 
                             double T_Rx = 0.0;
@@ -174,13 +174,13 @@ namespace QiDataModel.QITestCasesV_1_3
                                     // decides PASS or FAIL, while each one adds a description
                                     // line.
                                     QitestT_RxRP.UpdateTestResult(TestResult.PASS);
-                                    QitestT_RxRP.UpdateTestDesc($"Measured T_received at " + ModuleHelper.FormatTime(QI4tmlst[i].dStartTime, Units.MILLI_SEC) + " is " + ModuleHelper.FormatTime(T_Rx, Units.MILLI_SEC) + "Limits[7.957S ~ 7.977S]", absindex: -1);
+                                    QitestT_RxRP.UpdateTestDesc($"Measured T_received at " + ModuleHelper.FormatTime(QI4tmlst[i].dStartTime, Units.MILLI_SEC) + " is " + ModuleHelper.FormatTime(T_Rx, Units.MILLI_SEC) + "Limits[7.957S ~ 7.977S]", -1);
 
                                 }
                                 else
                                 {
                                     QitestT_RxRP.UpdateTestResult(TestResult.FAIL);
-                                    QitestT_RxRP.UpdateTestDesc($"Measured T_received at " + ModuleHelper.FormatTime(QI4tmlst[i].dStartTime, Units.MILLI_SEC) + " is " + ModuleHelper.FormatTime(T_Rx, Units.MILLI_SEC) + "Limits[7.957S ~ 7.977S]", absindex: -1);
+                                    QitestT_RxRP.UpdateTestDesc($"Measured T_received at " + ModuleHelper.FormatTime(QI4tmlst[i].dStartTime, Units.MILLI_SEC) + " is " + ModuleHelper.FormatTime(T_Rx, Units.MILLI_SEC) + "Limits[7.957S ~ 7.977S]", -1);
                                 }
                             }
                             qITest.AddTest(QitestT_RxRP);
@@ -190,14 +190,14 @@ namespace QiDataModel.QITestCasesV_1_3
                             // Fewer than two RP/4 packets only gives a warning, and no timing
                             // sub-result is added.
                             QitestResRP4.UpdateTestResult(TestResult.WARNING);
-                            QitestResRP4.UpdateTestDesc($"Tester unable to send 2 RP4 data packets", absindex: -1);
+                            QitestResRP4.UpdateTestDesc($"Tester unable to send 2 RP4 data packets", -1);
                             qITest.AddTest(QitestResRP4);
                         }
 
                     }
                     else
                     {
-                        QiValidate1.UpdateTestDesc($"BSUT couldnot enter into Power Transfer phase with two RP data packets..", absindex: -1);
+                        QiValidate1.UpdateTestDesc($"BSUT couldnot enter into Power Transfer phase with two RP data packets..", -1);
                         QiValidate1.UpdateTestResult(TestResult.FAIL);
                         qITest.AddTest(QiValidate1);
                     }
@@ -206,7 +206,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
                     QiValidate1.UpdateTestResult(TestResult.FAIL);
-                    QiValidate1.UpdateTestDesc($"Could not capture complete messages, verify setup and re-run", absindex: -1);
+                    QiValidate1.UpdateTestDesc($"Could not capture complete messages, verify setup and re-run", -1);
                     qITest.AddTest(QiValidate1);
                 }
             }

@@ -2,10 +2,8 @@
 using System;
 using AppFrameWork;
 using TeldeVio;
-using QIDataBuilder_Module;
 using QiDataModel;
 using QiDataModel.QITestCases;
-using QiDataModel.Qi_TesterCommCfg;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using System.ComponentModel;
@@ -71,7 +69,7 @@ namespace QiDataModel.QITestCasesV_1_3
             if (testCase.TestResultObject.m_IsSelected == true)
             {
                 // 24th Aug 2021 : v_1.3 comp changes
-                ObjComm.StartTestCase_V_1_3(iTC: 51, iCoil: CoilType.MPP1, boolISSR0BSUT: false);
+                ObjComm.StartTestCase_V_1_3(51, CoilType.MPP1, false);
                 // User action is to place appropriate coil on Cradle.
                 ObjComm.Pol_UserInteractions(TestAction.PlaceCoilOnCradle, CoilType.MPP1);
 

@@ -3,7 +3,6 @@ using AppFrameWork;
 using TeldeVio;
 using QiDataModel;
 using QiDataModel.QITestCases;
-using QiDataModel.Qi_TesterCommCfg;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -71,7 +70,7 @@ namespace QiDataModel.QITestCasesV_1_3
             if (testCase.TestResultObject.m_IsSelected == true)
             {
                 // 24th Aug 2021 : v_1.3 comp changes
-                ObjComm.StartTestCase_V_1_3(iTC: 15, iCoil: CoilType.MPP1, boolISSR0BSUT: false);
+                ObjComm.StartTestCase_V_1_3(15, CoilType.MPP1, false);
                 // User action is to place appropriate coil on Cradle.
                 ObjComm.Pol_UserInteractions(TestAction.PlaceCoilOnCradle, CoilType.MPP1);
 

@@ -1,6 +1,5 @@
 using AppFrameWork;
 using TeldeVio;
-using QiDataModel.PrimaryRepositories;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,3 @@
-using QiDataModel.PrimaryRepositories;
 using System.Collections.Generic;
 using System.Linq;
 using AppFrameWork;

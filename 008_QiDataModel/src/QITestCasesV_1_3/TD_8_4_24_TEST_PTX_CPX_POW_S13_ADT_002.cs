@@ -3,7 +3,7 @@ using System.Linq;
 using AppFrameWork;
 using TeldeVio;
 using QiDataModel.QITestCases;
-using ModuleHelper=AppFrameWork.ModuleHelper;
+using ModuleHelper=QiDataModel.ModuleHelper;
 
 namespace QiDataModel.QITestCasesV_1_3
 {

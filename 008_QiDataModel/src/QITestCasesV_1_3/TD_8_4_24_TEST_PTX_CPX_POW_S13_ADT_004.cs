@@ -52,7 +52,7 @@ namespace QiDataModel.QITestCasesV_1_3 {
                 ObjComm.objTester.ClearPrevTestCase();
                 // The loop is armed before the test case starts so the tester can send ADT/2o as
                 // soon as power transfer is reached.
-                ObjComm.objTester.LoopPacketwithTimer(enable: true, ModeFieldValues.NonNegotiated, pkts);
+                ObjComm.objTester.LoopPacketwithTimer(true, ModeFieldValues.NonNegotiated, pkts);
                 ObjComm.StartTestCase_V_1_3(52, Tester6thCoil, SectionID.PowerControl, true, false, null);
                 // The coil is set and the starting coil removed only after the session is started,
                 // with a 500 ms pause between the two steps.

@@ -50,7 +50,7 @@ namespace QiDataModel.QITestCasesV_1_3 {
                 ObjComm.objTester.ClearPrevTestCase();
                 // The loop is armed before the test case starts so the tester can send ADT/3e as
                 // soon as power transfer is reached.
-                ObjComm.objTester.LoopPacketwithTimer(enable: true, ModeFieldValues.NonNegotiated, pkts);
+                ObjComm.objTester.LoopPacketwithTimer(true, ModeFieldValues.NonNegotiated, pkts);
                 ObjComm.StartTestCase_V_1_3(52, Tester6thCoil, SectionID.PowerControl, true, false, null);
                 ObjComm.Pol_UserInteractions(TestAction.SetCoil, CoilType.tpr_1a, true, true);
                 ObjComm.WaitFor(500);

@@ -98,7 +98,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 ObjComm.WaitFor(500);
                 // The coil is placed, then removed after 500 ms with a wait shown in the GUI, so
                 // the capture covers a fresh start from placement.
-                ObjComm.Pol_UserInteractions(TestAction.RemoveCoilFromPad, selectedCoilSize, guiShowWait: true);
+                ObjComm.Pol_UserInteractions(TestAction.RemoveCoilFromPad, selectedCoilSize, true);
                 // Blocks until both status messages from AddStatusMsgs are seen or the two-minute
                 // limit runs out.
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._2_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());

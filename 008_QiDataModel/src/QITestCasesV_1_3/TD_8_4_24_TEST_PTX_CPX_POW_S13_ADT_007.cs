@@ -97,7 +97,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 ObjComm.WaitFor(500);
                 // The coil is placed, then removed after 500 ms, so the capture begins from a
                 // fresh placement.
-                ObjComm.Pol_UserInteractions(TestAction.RemoveCoilFromPad, selectedCoilSize, guiShowWait: true);
+                ObjComm.Pol_UserInteractions(TestAction.RemoveCoilFromPad, selectedCoilSize, true);
                 // Waits until both status messages are seen or two minutes pass.
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._2_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
 

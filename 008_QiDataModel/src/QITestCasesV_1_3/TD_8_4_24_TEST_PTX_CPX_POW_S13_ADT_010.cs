@@ -141,7 +141,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 // The first lookup only confirms that a power transfer phase holding the looped
                 // packet exists; the next line replaces it with the phase that holds the most
                 // messages.
-                QIPhaseControl qiPhaseControl = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer, expectedMsgType: MsgType.PROP_EPP_END_POWER_TRANSFER_RX);
+                QIPhaseControl qiPhaseControl = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer, MsgType.PROP_EPP_END_POWER_TRANSFER_RX);
 
                 if (qiPhaseControl != null)
                 {
@@ -154,7 +154,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                     if (qiMSG != null)
                     {
-                        QIMsg packetsent = ObjComm.objhelper.GetQImessage(qIvalidationhelper.qIMsgs, true, MsgType.PROP_EPP_END_POWER_TRANSFER_RX, msgCategory: MsgCategory.CHAPS, iMsgInd: qiMSG.iMsgInd);
+                        QIMsg packetsent = ObjComm.objhelper.GetQImessage(qIvalidationhelper.qIMsgs, true, MsgType.PROP_EPP_END_POWER_TRANSFER_RX, msgCategory: MsgCategory.CHAPS, qiMSG.iMsgInd);
 
                         if (packetsent!=null)
                         {
@@ -186,7 +186,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             // result.
                             for (int i = 0; i < 4; i++)
                             {
-                                ObjComm.objhelper.validateTimingbetweenMsgs(qiuT_S11_TA, qIMsgs[i], qIMsgs[i + 1], expectedStartBetweenTime: 3);
+                                ObjComm.objhelper.validateTimingbetweenMsgs(qiuT_S11_TA, qIMsgs[i], qIMsgs[i + 1], 3);
                                 // A fresh result is created for each packet, so up to four
                                 // response entries are added, one per packet.
                                 qiuT_S12_TA = new QITestResult("TD_8_4_24 : Verify Response of ADT/5o packet", 3);

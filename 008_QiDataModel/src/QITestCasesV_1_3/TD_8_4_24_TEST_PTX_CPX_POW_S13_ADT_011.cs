@@ -129,7 +129,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult qiuT_S11_TA = new QITestResult("TD_8_4_24 : Verify ADT/6e packet", 2);
                 QITestResult qiuT_S12_TA = null;
                 QITestResult qiuT_S13_TA = new QITestResult("TD_8_4_24 : Verify ADT/6e response packets timing", 4);
-                QIPhaseControl qiPhaseControl = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer, expectedMsgType: MsgType.PROP_EPP_TX_ADJUSTMENTS);
+                QIPhaseControl qiPhaseControl = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer, MsgType.PROP_EPP_TX_ADJUSTMENTS);
 
                 if (qiPhaseControl != null)
                 {
@@ -144,7 +144,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                     if (qiMSG != null)
                     {
-                        QIMsg packetsent = ObjComm.objhelper.GetQImessage(qIvalidationhelper.qIMsgs, true, MsgType.PROP_EPP_TX_ADJUSTMENTS, msgCategory: MsgCategory.CHAPS, iMsgInd: qiMSG.iMsgInd);
+                        QIMsg packetsent = ObjComm.objhelper.GetQImessage(qIvalidationhelper.qIMsgs, true, MsgType.PROP_EPP_TX_ADJUSTMENTS, msgCategory: MsgCategory.CHAPS, qiMSG.iMsgInd);
 
                         if (packetsent!=null)
                         {
@@ -173,7 +173,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             for (int i = 0; i < 5; i++)
                             {
                                 if (i != 4)
-                                    ObjComm.objhelper.validateTimingbetweenMsgs(qiuT_S11_TA, qIMsgs[i], qIMsgs[i + 1], expectedStartBetweenTime: 3);
+                                    ObjComm.objhelper.validateTimingbetweenMsgs(qiuT_S11_TA, qIMsgs[i], qIMsgs[i + 1], 3);
                                 // A new result is created for each packet, giving five response
                                 // entries.
                                 qiuT_S12_TA = new QITestResult("TD_8_4_24 : Verify Response of ADT/6e packet", 3);

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using TeldeVio;
 using AppFrameWork;
-using QiDataModel.QIChargingphases_V_1_3;
 
 namespace QiDataModel.QITestCasesV_1_3
 {
@@ -36,7 +35,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
         public TD_8_4_27_TEST_PTX_CPX_POW_S13_CAL_003()
         {
-            m_ObjComm = QI_TesterCommCfg.GetTesterCommCfgObject(optHelper: false);
+            m_ObjComm = QI_TesterCommCfg.GetTesterCommCfgObject(false);
             _qivalidation = new List<QIvalidationhelper>();
         }
 
@@ -50,9 +49,9 @@ namespace QiDataModel.QITestCasesV_1_3
                 // Case number 27 is passed to the tester firmware to select the behaviour being
                 // tested.
                 ObjComm.StartTestCase_V_1_3(27, CoilType.Tester_Coil, SectionID.PROTECTION_MITIGATION_OPERATING_MODE_NEGOTIATION);
-                ObjComm.Pol_UserInteractions(TestAction.PLACE, CoilType.BSS, waitforBSS: true, waitforFSK: true);
+                ObjComm.Pol_UserInteractions(TestAction.PLACE, CoilType.BSS, true, true);
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TestAction.REMOVE, CoilType.Tester_Coil, waitforBSS: true, waitforFSK: true);
+                ObjComm.Pol_UserInteractions(TestAction.REMOVE, CoilType.Tester_Coil, true, true);
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._2_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
                 qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.Tester_Coil));
             }
@@ -182,7 +181,7 @@ namespace QiDataModel.QITestCasesV_1_3
             _element2.strNotreceivedExpData = "Tester yet to send RP/2 data packet, please adjust the coil!";
             
             ObjMessagetoDisplay.Add(_element2);
-            return new StatusMessage(ObjMessagetoDisplay, expelementsArepercount: ObjMessagetoDisplay.Count);
+            return new StatusMessage(ObjMessagetoDisplay, ObjMessagetoDisplay.Count);
         }
     }
 }

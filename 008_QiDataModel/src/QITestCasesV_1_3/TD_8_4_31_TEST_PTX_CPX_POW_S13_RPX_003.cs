@@ -4,7 +4,6 @@ using QiDataModel;
 using QiDataModel.QITestCases;
 using TeldeVio;
 using AppFrameWork;
-using QiDataModel.ComUtility;
 using QiDataModel.QITestCasesV_1_3;
 namespace QiDataModel.QITestCasesV_1_3
 {

@@ -3,7 +3,6 @@ using System;
 using System.Linq;
 using AppFrameWork;
 using TeldeVio;
-using BrivatraCommons;
 using System.Windows.Forms;
 using QiDataModel.QITestCases;
 

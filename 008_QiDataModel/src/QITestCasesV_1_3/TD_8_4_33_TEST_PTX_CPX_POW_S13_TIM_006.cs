@@ -50,7 +50,7 @@ namespace QiDataModel.QITestCasesV_1_3
         /// </summary>
         public TD_8_4_33_TEST_PTX_CPX_POW_S13_TIM_006()
         {
-            m_ObjComm = QITestCases.QI_TesterCommCfg.GetTesterCommCfgObject();
+            m_ObjComm = QI_TesterCommCfg.GetTesterCommCfgObject();
             _qivalidation = new List<QIvalidationhelper>();
         }
 
@@ -73,10 +73,10 @@ namespace QiDataModel.QITestCasesV_1_3
                 ADT2o.AddRange(ObjComm.objhelper.UpdatePayload((byte)MsgType.EPP_ADT2O));
                 CoilType coilType = CoilType.CoilType1;
                 ObjComm.StartTestCase_V_1_3(ModuleInfo.PTx_EPP_TestCase_Version_1_3, coilType, SectionID.Section_13, notifyTesterStatus: true, validateTesterCapturedMsg: true, ADT2o);
-                ObjComm.Pol_UserInteractions(TestAction.StartTest, CoilType.CoilType1, inputWait: true);
+                ObjComm.Pol_UserInteractions(TestAction.StartTest, CoilType.CoilType1, true);
                 // 5 Times Within 2min sending
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TestAction.AcceptTest, coilType, inputWait: true);
+                ObjComm.Pol_UserInteractions(TestAction.AcceptTest, coilType, true);
                 // Waits up to the two-minute delay for the captured messages that AddStatusMsgs
                 // describes; a capture that ends short still produces a helper below, and
                 // ValidateTest reports the gaps.

@@ -67,9 +67,9 @@ namespace QiDataModel.QITestCasesV_1_3
                 // the captured messages, so all three must stay in step.
                 CoilType coilType = CoilType.LbHPA1427;
 
-                ObjComm.StartTestCase_V_1_3(currActivePower: 3, replacedType: coilType,
-                    configinfo: SectionID.PING, extendedping: true, addFODdelay: true, userInsertedpkts: ADT_5o,
-                    changeStrength: false, numeroustd: -1, expmsginitFW: true, insertERPmessages: 0);
+                ObjComm.StartTestCase_V_1_3(3, coilType,
+                    SectionID.PING, true, true, ADT_5o,
+                    false, -1, true, 0);
 
                 /*	3. Move coil of BSUT away from Testbed such that test result shows Power Transfer Phase is not
 		        reached(Test Force Step 1) */
@@ -277,11 +277,11 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> messages = new List<StatusMessageElement>();
-            StatusMessageElement strElement = new StatusMessageElement(MsgType.PING, step: 1);
+            StatusMessageElement strElement = new StatusMessageElement(MsgType.PING, 1);
             strElement.strReceivedExpData = "Tester establishes Communication with BSUT.";
             strElement.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             messages.Add(strElement);
-            StatusMessageElement strElement1 = new StatusMessageElement(MsgType.ADT_2, step: 2);
+            StatusMessageElement strElement1 = new StatusMessageElement(MsgType.ADT_2, 2);
             strElement1.strReceivedExpData = "Tester sent ADT/5o data packet.";
             strElement1.strNotreceivedExpData = "Tester yet to send ADT/5o data packet, please adjust the coil!";
             messages.Add(strElement1);

@@ -2,7 +2,6 @@ using AppFrameWork;
 using TeldeVio;
 using Newtonsoft.Json;
 using QiDataModel.QITestCases;
-using QiDataModel.QITestCasesV_1_3.PositionAndMisalignment;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -59,7 +58,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
 
             // Start TestCase.
-            m_ObjComm.Start_Service(testId: testCase.TestId);
+            m_ObjComm.Start_Service(testCase.TestId);
             // if user selects Testcase to execute
             if (testCase.TestResultObject.m_IsSelected)
             {
@@ -73,9 +72,9 @@ namespace QiDataModel.QITestCasesV_1_3
                 // Capture stops after three captures. Every other option is fixed here, so the
                 // validation below relies on section 13, the Spec_3b primary coil and the data
                 // message inserted above.
-                m_ObjComm.StartTestCase_V_1_3(maxcaptureCount: 3, targetCoil: cT, section: SectionID.SECTION_13,
-                                              stopCaptureAtMax: true, IsDataMsg: true, ModifiedData: Msg_103, 
-                                              IsOutOfrange: false, pktPosition: -1, true, 0, checkCoil: false, onlyConfig: false);
+                m_ObjComm.StartTestCase_V_1_3(3, cT, SectionID.SECTION_13,
+                                              true, true, Msg_103, 
+                                              false, -1, true, 0, false, false);
                 //  ping coil
                 m_ObjComm.Pol_UserInteractions(TestAction.PING, CoilType.Priamry_Tx_Coil);
                 // Hard Coded delaye added to wait for agreed Params, capture complete.
@@ -84,13 +83,13 @@ namespace QiDataModel.QITestCasesV_1_3
                 m_ObjComm.Pol_UserInteractions(TestAction.TUT_DETECT, cT);
 
                 // instead of waiting for static data, validate for expected messages
-                m_ObjComm.waitforvalidMsgs(Delay: 10, timeout: m_ObjComm.QITimingParameters._2_MinutesDelay, 
-                                        iUpdateCount: m_ObjComm.iFWmsupdateCount, msgs: AddStatusMsgs());
+                m_ObjComm.waitforvalidMsgs(10, m_ObjComm.QITimingParameters._2_MinutesDelay, 
+                                        m_ObjComm.iFWmsupdateCount, AddStatusMsgs());
 
                 // Only the captured messages are stored here. Phase and timing checks happen later
                 // in ValidateTest, so nothing runs against the device at that point.
-                qIvalidationhelpers.Add(new QIvalidationhelper(qIMsgs: m_ObjComm.Getupdatedmsgs(),
-                                                               subtestType: ComplianceSubtestEnum.NONE, targetCoil: cT));
+                qIvalidationhelpers.Add(new QIvalidationhelper(m_ObjComm.Getupdatedmsgs(),
+                                                               ComplianceSubtestEnum.NONE, cT));
             }
 
             // Runs whether or not the test was selected, so the service never stays open after
@@ -151,9 +150,9 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 QITestResult qITResponseResults = new QITestResult("TD_8_4_33 : Verify ADT/6e response packets timing", 5);
                 // Filterout message and response window
-                QIPhaseControl qIphase_inactive_digital_ping = m_ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(QIPhaseControl: qIvalidationhelper.QIPhaseControl,
-                                                                                                                      phase: Phase_Type.POWER_TRANSFER, msgType: MsgType.VSN_102, msgIndex: -1, 
-                                                                                                                      fnValidate: MsgDecodedEnum.VALIDATION_PASSED, IsInserted: false);
+                QIPhaseControl qIphase_inactive_digital_ping = m_ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl,
+                                                                                                                      Phase_Type.POWER_TRANSFER, msgType: MsgType.VSN_102, -1, 
+                                                                                                                      MsgDecodedEnum.VALIDATION_PASSED, false);
 
                 // A null phase means no validated ADT/6e packet was found in power transfer. In
                 // that case only the phase result is added, as FAIL.
@@ -196,7 +195,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             List<QIMsg> qIMsgSeq = m_ObjComm.objhelper.GetQImsgSequencefromList(qIphase_inactive_digital_ping.qIMsgs,
                                                                                                 qIDefaultExpectedSequence,
                                                                                                 out qIPvtExpectedSequence,
-                                                                                                itt: j, true);
+                                                                                                j, true);
 
                             // New result objects are made on each pass, so every occurrence is
                             // reported separately (first, second, and so on) and keeps the same

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using AppFrameWork;
-using MigraDoc.DocumentObjectModel;
 using TeldeVio;
-using DotNetMatrix;
 using QiDataModel.QITestCases;
 
 namespace QiDataModel.QITestCasesV_1_3

@@ -5,9 +5,6 @@ using System.Linq;
 using AppFrameWork;
 using TelroTra;
 using QiDataModel.QITestCases;
-using TeldeVio.QiNegoPacketProtocol;
-using TeldeVio.HelperClasses;
-using TeldeVio.IProtocolObserverDispatcher;
 namespace QiDataModel.QITestCasesV_1_3
 {
     /// <summary>

@@ -2,7 +2,6 @@ using AppFrameWork;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ControlPanelLibrary;
 using TeldeVio;
 
 namespace QiDataModel.QITestCasesV_1_3
@@ -149,7 +148,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 var qITest_AdcProp_Resp = new QITestResult("TD_8_4_3 : Verify Response of ADC/prop Packet", 4);
                 // This only confirms that a PT phase holding an ADC/Prop packet exists. The next
                 // line replaces it with the PT phase that has the most ADC/Prop messages.
-                var ptPT_phase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.PT, MsgType.ADC_Prop, decodedEnum: MsgDecodedEnum.Encoded_Data);
+                var ptPT_phase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.PT, MsgType.ADC_Prop, MsgDecodedEnum.Encoded_Data);
                 if (ptPT_phase != null)
                 {
                     ptPT_phase = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.PT, MsgType.ADC_Prop);
@@ -233,7 +232,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 var ADC_Pkt = matchingPkts.Find(x => x.msgType == MsgType.ADC_Prop);
                                 if (ADC_Pkt != null)
                                 {
-                                    var pkt = ObjComm.objhelper.GetQImessageResponse(ptPT_phase.qIMsgs, ADC_Pkt, respDecodedEnum: MsgDecodedEnum.Encoded_Data);
+                                    var pkt = ObjComm.objhelper.GetQImessageResponse(ptPT_phase.qIMsgs, ADC_Pkt, MsgDecodedEnum.Encoded_Data);
 
                                     // Only a PT or End Power Signal reply passes. Any other
                                     // captured reply fails, and no reply gives NotCaptured.

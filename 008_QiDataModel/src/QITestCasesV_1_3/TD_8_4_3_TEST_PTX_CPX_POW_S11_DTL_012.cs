@@ -4,7 +4,6 @@ using System.Linq;
 using AppFrameWork;
 using TeldeVio;
 using QiDataModel.QITestCases;
-using QiDataModel.QiControllerModule;
 using QiDataModel;
 namespace QiDataModel.QITestCasesV_1_3
 {

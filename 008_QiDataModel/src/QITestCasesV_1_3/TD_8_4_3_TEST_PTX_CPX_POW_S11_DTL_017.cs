@@ -1,7 +1,5 @@
 using AppFrameWork;
 using TeldeVio;
-using BrivatraQiLop;
-using MigraDoc.DocumentObjectModel;
 using Newtonsoft.Json;
 using QiDataModel.QITestCases;
 using System;

@@ -1,6 +1,5 @@
 using AppFrameWork;
 using TeldeVio;
-using TeldeVio.DataModel;
 using QiDataModel.QITestCases;
 using System.Collections.Generic;
 using System.Linq;

@@ -15,17 +15,17 @@ namespace QiDataModel.QITestCasesV_1_3
     /// </summary>
     class TD_8_4_3_TEST_PTX_CPX_POW_S11_DTL_027 : iTestCase
     {
-        private TestFramwork.QI_TesterCommCfg m_ObjComm = null;
-        private TestData.TestCaseDetails testObj = null;
+        private QI_TesterCommCfg m_ObjComm = null;
+        private TestCaseDetails testObj = null;
         private List<QIvalidationhelper> _qivalidation = null;
 
-        public TestData.TestCaseDetails testCase
+        public TestCaseDetails testCase
         {
             get { return testObj; }
             set { testObj = value; }
         }
 
-        public TestFramwork.QI_TesterCommCfg ObjComm
+        public QI_TesterCommCfg ObjComm
         {
             get { return m_ObjComm; }
             set { m_ObjComm = value; }
@@ -40,7 +40,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
         public TD_8_4_3_TEST_PTX_CPX_POW_S11_DTL_027()
         {
-            m_ObjComm = TestFramwork.QI_TesterCommCfg.GetTesterCommCfgObject(false);
+            m_ObjComm = QI_TesterCommCfg.GetTesterCommCfgObject(false);
             _qivalidation = new List<QIvalidationhelper>();
         }
 

@@ -146,10 +146,10 @@ namespace QiDataModel.QITestCasesV_1_3
                 QIMsg qIMsgPROP;
                 QIMsg objqimessageResponse;
                 //Initialisation
-                qITPower = new QITestResult("TD_8_4_3 : Verify Power Transfer Phase", step: 1);
-                qITPropPkt = new QITestResult("TD_8_4_3 : Verify Proprietary 0x84 Packet", step: 2);
-                qISequencePkt = new QITestResult("TD_8_4_3 : Verify Inserted Packet sequence", step: 3);
-                qIResponsePkt = new QITestResult("TD_8_4_3 : Verify Response of Proprietary 0x84 Packet", step: 4);
+                qITPower = new QITestResult("TD_8_4_3 : Verify Power Transfer Phase", 1);
+                qITPropPkt = new QITestResult("TD_8_4_3 : Verify Proprietary 0x84 Packet", 2);
+                qISequencePkt = new QITestResult("TD_8_4_3 : Verify Inserted Packet sequence", 3);
+                qIResponsePkt = new QITestResult("TD_8_4_3 : Verify Response of Proprietary 0x84 Packet", 4);
                 objPower = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer);
                 if (objPower != null)
                 {
@@ -169,7 +169,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         for (j = 0; j < 4; j++)
                         {
                             msgSequence = ObjComm.objhelper.GetQImsgSequencefromList(objPower.qIMsgs, msglist, out message, j);
-                            qISequencePkt = new QITestResult("TD_8_4_3 : Verify Inserted Packet sequence", step: 3);
+                            qISequencePkt = new QITestResult("TD_8_4_3 : Verify Inserted Packet sequence", 3);
                             // A null sequence or a partial match shorter than the three expected
                             // types counts as a miss for this pass.
                             if (msgSequence?.Count == msglist.Count)
@@ -211,7 +211,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                     objqimessageResponse = ObjComm.objhelper.GetQImessageResponse(objPower.qIMsgs, qIMsgPROP, MsgDecodedEnum.PacketErrorResponseCode);
                                     // If no PROP packet is found, the step-4 object from an
                                     // earlier pass is added again at line 453.
-                                    qIResponsePkt = new QITestResult("TD_8_4_3 : Verify Response of Proprietary 0x84 Packet", step: 4);
+                                    qIResponsePkt = new QITestResult("TD_8_4_3 : Verify Response of Proprietary 0x84 Packet", 4);
                                     if (objqimessageResponse != null)
                                     {
                                         // ACK passes and NAK is only don't-care. Any other reply

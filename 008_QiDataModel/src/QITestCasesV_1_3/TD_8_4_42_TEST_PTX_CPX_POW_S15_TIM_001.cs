@@ -4,9 +4,6 @@ using System.Collections.Generic;
 using AppFrameWork;
 using TelroTra;
 using QiDataModel.QITestCases;
-using TeldeVio.QiNegoPacketProtocol;
-using TeldeVio.HelperClasses;
-using TeldeVio.IProtocolObserverDispatcher;
 
 namespace QiDataModel.QITestCasesV_1_3
 {

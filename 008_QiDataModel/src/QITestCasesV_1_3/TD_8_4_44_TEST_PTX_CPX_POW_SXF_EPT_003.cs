@@ -159,7 +159,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             // Finds the last PT value packet sent before the end-power packet. EP
                             // is dereferenced here without a check, so a missing end-power packet
                             // throws into the catch.
-                            var PreEP = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.PT_VALUE_PACKET, MsgCategory.MSG_TX, msgCategoryValue: 0, index: EP.iMsgInd);
+                            var PreEP = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.PT_VALUE_PACKET, MsgCategory.MSG_TX, 0, EP.iMsgInd);
                             ModuleHelper.Map_TestResult_Index_Timing(TestResult_Shutdowntime, PreEP.GlobalPktIndex, EP.dStartTime, PreEP.dStartTime);
 
                             var QI_DiffEPT_Cfgpacket = EP.dStartTime;

@@ -154,7 +154,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             var EP = EPTqiphase.qIMsgs.Find(x => x.msgType == MsgType.SXFEND_PWR_PACKET);
                             // EP is used without a null check, so a missing end-power packet
                             // throws into the catch and no shutdown result is added.
-                            var PreEP = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.PT_VALUE_PACKET, MsgCategory.MSG_TX, msgCategoryValue: 0, index: EP.iMsgInd);
+                            var PreEP = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.PT_VALUE_PACKET, MsgCategory.MSG_TX, 0, EP.iMsgInd);
                             ModuleHelper.Map_TestResult_Index_Timing(TestResult_Shutdowntime, PreEP.GlobalPktIndex, EP.dStartTime, PreEP.dStartTime);
 
                             var QI_DiffEPT_Cfgpacket = EP.dStartTime;

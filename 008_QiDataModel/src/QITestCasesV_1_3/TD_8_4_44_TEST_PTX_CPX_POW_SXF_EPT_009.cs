@@ -1,6 +1,5 @@
 using AppFrameWork;
 using TeldeVio;
-using TeldeVio.modules.qinbfskme.objects;
 using QiDataModel.QITestCases;
 using System;
 using System.Collections.Generic;

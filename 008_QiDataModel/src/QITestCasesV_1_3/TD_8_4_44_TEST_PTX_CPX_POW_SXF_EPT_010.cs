@@ -74,8 +74,8 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // Test 44 on the primary coil with ping disabled, so the tester itself must end
                 // power with the reason in lstre4g.
-                ObjComm.StartTestCase_V_1_3(44, CoilType.Primary, SectionID.TwoPtOne, enableWaitEvent: false, PwrRequirement: true, lstEPTValues: lstre4g,
-                    IsDynamicEPT: false, samples: -1, IsConstantLimit: true, MaxPwrDistErr: 5, OnlyReset: false, IsEnablePING: false, Gpio_CollabrationVal: -1);
+                ObjComm.StartTestCase_V_1_3(44, CoilType.Primary, SectionID.TwoPtOne, false, true, lstre4g,
+                    false, -1, true, 5, false, false, -1);
                 // Stop, a 500 ms pause and then Power restart the coil so the capture starts from
                 // a fresh power transfer.
                 ObjComm.Pol_UserInteractions(TestAction.Stop, CoilType.Primary);

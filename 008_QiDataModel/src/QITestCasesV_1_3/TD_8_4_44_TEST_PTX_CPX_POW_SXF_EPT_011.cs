@@ -71,8 +71,8 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // Ping is disabled, so the end of power transfer must come from the tester sending
                 // lstre4g.
-                ObjComm.StartTestCase_V_1_3(44, CoilType.Primary, SectionID.TwoPtOne, enableWaitEvent: false, PwrRequirement: true, lstEPTValues: lstre4g,
-                    IsDynamicEPT: false, samples: -1, IsConstantLimit: true, MaxPwrDistErr: 5, OnlyReset: false, IsEnablePING: false, Gpio_CollabrationVal: -1);
+                ObjComm.StartTestCase_V_1_3(44, CoilType.Primary, SectionID.TwoPtOne, false, true, lstre4g,
+                    false, -1, true, 5, false, false, -1);
 
                 ObjComm.Pol_UserInteractions(TestAction.Stop, CoilType.Primary);
 

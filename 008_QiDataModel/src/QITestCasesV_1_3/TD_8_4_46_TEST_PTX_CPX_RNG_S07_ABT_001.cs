@@ -294,7 +294,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 double avgdiff = 0, standarddeviation = 0, standarddeviation_mod = 0;
 
-                qISignalLane.GetFrequencyModulationDepth(Check_Thresh: -15, out avgdiff, out standarddeviation, out standarddeviation_mod);
+                qISignalLane.GetFrequencyModulationDepth(-15, out avgdiff, out standarddeviation, out standarddeviation_mod);
 
                 // A difference between -5 and 5 ns means no modulation was detected. This returns
                 // false without grading.

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using AppFrameWork;
-using AppFrameWork.QiDataStructures;
 
 using TeldeVio;
 using QiDataModel.QITestCases;

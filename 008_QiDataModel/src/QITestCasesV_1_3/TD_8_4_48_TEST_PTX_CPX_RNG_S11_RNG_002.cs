@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using AppInterface;
 using AppFrameWork;
 using TeldeVio;
 using TelroTra;

@@ -1,6 +1,5 @@
 using AppFrameWork;
 using TeldeVio;
-using QiControllerLib;
 using QiDataModel.QITestCases;
 using System;
 using System.Collections.Generic;
@@ -279,12 +278,12 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> expMessages3 = new List<StatusMessageElement>();
 
-            StatusMessageElement expMesg15 = new StatusMessageElement(MsgType.FSK_ACK, negative: false, 1, MsgDecodedEnum.FSKAckSignalFrequency);
+            StatusMessageElement expMesg15 = new StatusMessageElement(MsgType.FSK_ACK, false, 1, MsgDecodedEnum.FSKAckSignalFrequency);
             expMesg15.strReceivedExpData = "Tester establishes Communication with BSUT.";
             expMesg15.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             expMessages3.Add(expMesg15);
 
-            StatusMessageElement expMesg14 = new StatusMessageElement(MsgType.ext_proprietary, negative: false, 2);
+            StatusMessageElement expMesg14 = new StatusMessageElement(MsgType.ext_proprietary, false, 2);
             expMesg14.strReceivedExpData = "Tester sent EPT/CC data packet.";
             expMesg14.strNotreceivedExpData = "Tester yet to send EPT/CC, please adjust the coil!";
             expMessages3.Add(expMesg14);

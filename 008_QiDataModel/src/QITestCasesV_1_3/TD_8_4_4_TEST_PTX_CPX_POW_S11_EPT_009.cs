@@ -78,7 +78,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 ObjComm.objTester.LoopPacketwithTimer(false, ModeFieldValues.Static, lstNumPackets);
                 //start TestCase
                 ObjComm.StartTestCase_V_1_3(51,
-                coilType: CoilType.Primary, section: SectionID.All_Test_Cases);
+                coilType: CoilType.Primary, SectionID.All_Test_Cases);
 
                 //POL will send the user message to place the power rx on primary coil
                 ObjComm.Pol_UserInteractions(TestAction.Pause, CoilType.Primary);

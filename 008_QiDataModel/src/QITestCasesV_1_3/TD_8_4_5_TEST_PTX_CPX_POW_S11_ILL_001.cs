@@ -2,7 +2,6 @@ using AppFrameWork;
 using TeldeVio;
 using Microsoft.Win32;
 using QiDataModel.QITestCases;
-using QIPhaseControl_GRL;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -4,7 +4,6 @@ using System.Linq;
 using AppFrameWork;
 using TeldeVio;
 using QiDataModel.QITestCases;
-using static QiDataModel.QI_NameSpace_Helper;
 
 namespace QiDataModel.QITestCasesV_1_3
 {

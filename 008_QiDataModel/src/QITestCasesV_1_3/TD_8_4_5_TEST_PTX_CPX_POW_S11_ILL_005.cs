@@ -2,13 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using QiDataModel.QITestCases;
-using QiDataModel.QIConst;
 using TeldeVio;
-using BrivatraQiController;
 using AppFrameWork;
-using System.Printing;
-using QiDataModel.QIWindow_DataModelLayer;
-using QiDataModel.QIWindow_DataModelLayer.Reporting;
 using System.Xml.Linq;
 using System.Windows;
 
@@ -79,7 +74,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 // Waits up to the three-minute delay for the CE and FOD status items from
                 // AddStatusMsgs.
                 ObjComm.waitforvalidMsgs(Convert.ToInt32(10), ObjComm.QITimingParameters._3_MinutesDelay, ObjComm.iFWmsupdateCount,
-                    addStatusMsgs: AddStatusMsgs());
+                    AddStatusMsgs());
                 qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE));
             }
             ObjComm.Stop_Service(testCase.TestId);
@@ -196,8 +191,8 @@ namespace QiDataModel.QITestCasesV_1_3
                                     ObjComm.objhelper.GetT_terminate(testPhase3, uut_power_xfer, Illegal_pkt);
                                     // The drop gap is measured from the latest tester CFG before
                                     // the marker, not from the FOD. A null result sets no FAIL.
-                                    QIMsg prev_Packet = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, qi_msg: MsgType.CFG,
-                                    msgCat: MsgCategory.TESTER_PKTs, iInstance: 0, iStartIndex: uut_power_xfer.iMsgInd);
+                                    QIMsg prev_Packet = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, MsgType.CFG,
+                                    MsgCategory.TESTER_PKTs, 0, uut_power_xfer.iMsgInd);
                                     double? dTerminateTime = uut_power_xfer.dStartTime - prev_Packet?.dStartTime;
                                     // 30 * 2 = 60; only a gap strictly above 60 fails.
                                     double dPacketMinTime = 30 * 2;

@@ -2,13 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using QiDataModel.QITestCases;
-using QiDataModel.QIConst;
 using TeldeVio;
-using BrivatraQiController;
 using AppFrameWork;
-using System.Printing;
-using QiDataModel.QIWindow_DataModelLayer;
-using QiDataModel.QIWindow_DataModelLayer.Reporting;
 using System.Windows;
 
 namespace QiDataModel.QITestCasesV_1_3
@@ -103,7 +98,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 // Waits up to the three-minute delay for the CE and CFG status items from
                 // AddStatusMsgs. This covers the one-minute drop window with margin.
                 ObjComm.waitforvalidMsgs(Convert.ToInt32(10), ObjComm.QITimingParameters._3_MinutesDelay, ObjComm.iFWmsupdateCount,
-                    addStatusMsgs: AddStatusMsgs());
+                    AddStatusMsgs());
                 // One helper is stored per run; a second run appends another entry, but validation
                 // still uses index 0.
                 qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE));
@@ -212,8 +207,8 @@ namespace QiDataModel.QITestCasesV_1_3
                                 if (uut_power_xfer != null)
                                 {
                                     ObjComm.objhelper.GetT_terminate(testPhase3, uut_power_xfer, Illegal_pkt);
-                                    QIMsg prev_Packet = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, qi_msg: MsgType.CFG,
-                                    msgCat: MsgCategory.TESTER_PKTs, iInstance: 0, iStartIndex: uut_power_xfer.iMsgInd);
+                                    QIMsg prev_Packet = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, MsgType.CFG,
+                                    MsgCategory.TESTER_PKTs, 0, uut_power_xfer.iMsgInd);
                                     // The gap is measured from the most recent tester CFG before
                                     // the drop marker. If none is found, the result is null and
                                     // the check below sets no FAIL.

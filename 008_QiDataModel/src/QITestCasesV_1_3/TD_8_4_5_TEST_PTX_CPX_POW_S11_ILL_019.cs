@@ -5,7 +5,6 @@ using System.Linq;
 
 using TeldeVio;
 using AppFrameWork;
-using QIInfra;
 
 using System.IO;
 
@@ -133,7 +132,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // This looks for the phase that carries the power-transfer traffic, starting at
                 // phase index 0. Null means the base station never reached that phase.
-                QIPhaseControl QI_Power_test = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Actual_phase, ind: 0, expcount: 20, looking_for: MsgType.CHPC);
+                QIPhaseControl QI_Power_test = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Actual_phase, 0, 20, MsgType.CHPC);
 
                 if (QI_Power_test != null)
                 {
@@ -206,7 +205,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             // the reference for the termination check. The variable name no longer
                             // matches its content.
                             CE_msg = QI_Power_test.qIMsgs.Last();
-                            QIPhaseControl QI_Power_Stop_pkt = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Stop, ind: QI_Power_test.index, expcount: 1, looking_for: MsgType.CHPC);
+                            QIPhaseControl QI_Power_Stop_pkt = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Stop, QI_Power_test.index, 1, MsgType.CHPC);
                             if (QI_Power_Stop_pkt != null)
                             {
 

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
 using System.Windows.Forms;
-using QiDataModel.Reports;
 using QiDataModel.QITestCases;
 using TeldeVio;
 using AppFrameWork;

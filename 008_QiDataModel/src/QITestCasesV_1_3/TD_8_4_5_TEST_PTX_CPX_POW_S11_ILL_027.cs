@@ -65,7 +65,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 ObjComm.objTester.LoopPacketwithTimer(false, ModeFieldValues.eUpTo15Watts, pkts);
                 // Capture starts only after the packet loop has been armed, so the illegal packets
                 // are already queued when the session begins.
-                ObjComm.StartTestCase_V_1_3(starttime: 51, _CoilType: CoilType.LowPower, _sectionID: SectionID.SECTION_ID_10);
+                ObjComm.StartTestCase_V_1_3(51, CoilType.LowPower, SectionID.SECTION_ID_10);
                 ObjComm.Pol_UserInteractions(TestAction.In_Close_Proximity);
                 ObjComm.WaitFor(500);
                 ObjComm.Pol_UserInteractions(TestAction.Do_not_re_position_coil);
@@ -245,13 +245,13 @@ namespace QiDataModel.QITestCasesV_1_3
        public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> TempStatusmsg = new List<StatusMessageElement>();
-            StatusMessageElement ele_1 = new StatusMessageElement(eMsgType: MsgType.Control_Error, isUpdated: false,index: 1)
+            StatusMessageElement ele_1 = new StatusMessageElement(MsgType.Control_Error, false,1)
             {
                 strReceivedExpData = "Tester establishes Communication with BSUT.",
                 strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!",
             };
             TempStatusmsg.Add(ele_1);
-            StatusMessageElement ele_2 = new StatusMessageElement(eMsgType: MsgType.Illegal_Packet_7E, isUpdated: false, index: 2)
+            StatusMessageElement ele_2 = new StatusMessageElement(MsgType.Illegal_Packet_7E, false, 2)
             {
                 strReceivedExpData = "Tester sent ADT/7e data packet.",
                 strNotreceivedExpData = "Tester yet to send ADT/7e data packet, please adjust the coil!",

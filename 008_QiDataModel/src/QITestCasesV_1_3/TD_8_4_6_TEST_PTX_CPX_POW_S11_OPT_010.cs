@@ -128,7 +128,7 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 // Looks for the power transfer phase holding 0x78 packets; if it is missing, only
                 // the control error sub-result is reported, as failed.
-                QIPhaseControl qIPhaseControl_1 = this.ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer, msgIdx: 0, pocket_count: 0, msgType: MsgType.PROP_0X78);
+                QIPhaseControl qIPhaseControl_1 = this.ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer, 0, 0, MsgType.PROP_0X78);
                 if (qIPhaseControl_1 != null)
                 {
                     QIMsg QI_Ctrlerr_Temp = this.ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControl_1, MsgType.CTRL_ERR, 1);

@@ -129,7 +129,7 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 // A null phase means no power transfer with 0x84 packets was seen, and only the
                 // control error result is reported as failed.
-                QIPhaseControl qIPhaseControl_1 = this.ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer, msgIdx: 0, pocket_count: 0, msgType: MsgType.PROP_0X84);
+                QIPhaseControl qIPhaseControl_1 = this.ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer, 0, 0, MsgType.PROP_0X84);
                 if (qIPhaseControl_1 != null)
                 {
                     QIMsg QI_Ctrlerr_Temp = this.ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControl_1, MsgType.CTRL_ERR, 1);

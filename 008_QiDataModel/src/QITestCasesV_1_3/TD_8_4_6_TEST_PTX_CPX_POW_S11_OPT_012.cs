@@ -136,7 +136,7 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 // Finds the power transfer phase that holds the 0xA4 packets; null means nothing
                 // past this point can be measured.
-                QIPhaseControl qIPhaseControl_1 = this.ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer, msgIdx: 0, pocket_count: 0, msgType: MsgType.PROP_0XA4);
+                QIPhaseControl qIPhaseControl_1 = this.ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer, 0, 0, MsgType.PROP_0XA4);
                 if (qIPhaseControl_1 != null)
                 {
                     QIMsg QI_Ctrlerr_Temp = this.ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControl_1, MsgType.CTRL_ERR, 1);

@@ -33,7 +33,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
 
             // Uses a fixed modulation value of 95 instead of the coil-based lookup.
-            ObjComm.Start_Service(testCase.TestId, null, wrapWithDataStartBurst: false, packetModType: 95);
+            ObjComm.Start_Service(testCase.TestId, null, false, 95);
             if (testCase.TestResultObject.m_IsSelected)
             {
                 List<QiPacket> qiPackets = new List<QiPacket>();
@@ -48,10 +48,10 @@ namespace QiDataModel.QITestCasesV_1_3
                 // The packet is queued before the test starts, so it is ready once power transfer
                 // begins.
                 ObjComm.objTester.LoopPacketwithTimer(repeat: false, ModeFieldValues.Forward, qiPackets);
-                ObjComm.StartTestCase_V_1_3(6, CoilType.WPC_Coil, SectionID.NONE, isCustompingsequence: false, isDigPingwithoutextpwr: false, testGettingStarted: null);
-                ObjComm.Pol_UserInteractions(TestAction.Coil_Cleanup, CoilType.WPC_Coil, pollFWD: true, pollRev: true);
+                ObjComm.StartTestCase_V_1_3(6, CoilType.WPC_Coil, SectionID.NONE, false, false, null);
+                ObjComm.Pol_UserInteractions(TestAction.Coil_Cleanup, CoilType.WPC_Coil, true, true);
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TestAction.Remove_Coupling, CoilType.WPC_Coil, pollFWD: true, pollRev: true);
+                ObjComm.Pol_UserInteractions(TestAction.Remove_Coupling, CoilType.WPC_Coil, true, true);
                 // Waits for the two status elements from AddStatusMsgs, then takes the capture for
                 // validation.
                 ObjComm.waitforvalidMsgs(10, 180, ObjComm.iFWmsupdateCount, this.AddStatusMsgs());

@@ -54,10 +54,10 @@ namespace QiDataModel.QITestCasesV_1_3
                 // The packet is queued before the test starts, so it is ready once power transfer
                 // begins.
                 ObjComm.objTester.LoopPacketwithTimer(repeat: false, ModeFieldValues.Forward, qiPackets);
-                ObjComm.StartTestCase_V_1_3(6, CoilType.WPC_Coil, SectionID.NONE, isCustompingsequence: false, isDigPingwithoutextpwr: false, testGettingStarted: null);
-                ObjComm.Pol_UserInteractions(TestAction.Coil_Cleanup, ModuleHelper.GetCoiltype(), pollFWD: true, pollRev: true);
+                ObjComm.StartTestCase_V_1_3(6, CoilType.WPC_Coil, SectionID.NONE, false, false, null);
+                ObjComm.Pol_UserInteractions(TestAction.Coil_Cleanup, ModuleHelper.GetCoiltype(), true, true);
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TestAction.Remove_Coupling, ModuleHelper.GetCoiltype(), pollFWD: true, pollRev: true);
+                ObjComm.Pol_UserInteractions(TestAction.Remove_Coupling, ModuleHelper.GetCoiltype(), true, true);
                 // Waits for the two status elements from AddStatusMsgs; the capture taken
                 // afterwards is what ValidateTest reads.
                 ObjComm.waitforvalidMsgs(10, 180, ObjComm.iFWmsupdateCount, this.AddStatusMsgs());

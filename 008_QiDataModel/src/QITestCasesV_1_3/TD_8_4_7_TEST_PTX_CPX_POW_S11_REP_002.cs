@@ -394,17 +394,17 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> stat = new List<StatusMessageElement>();
             StatusMessageElement msgsValidat;
-            msgsValidat = new StatusMessageElement(MsgType.CE, isSequenceImplement: false, 1, MsgDecodedEnum.R_STAT);
+            msgsValidat = new StatusMessageElement(MsgType.CE, false, 1, MsgDecodedEnum.R_STAT);
             msgsValidat.strReceivedExpData = "Tester establishes Communication with BSUT.";
             msgsValidat.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             stat.Add(msgsValidat);
 
-            msgsValidat = new StatusMessageElement(MsgType.SRQ, isSequenceImplement: false, 2, MsgDecodedEnum.ReceiverSTAT, value: 5);
+            msgsValidat = new StatusMessageElement(MsgType.SRQ, false, 2, MsgDecodedEnum.ReceiverSTAT, 5);
             msgsValidat.strReceivedExpData = "Tester sent SRQ/rep data packet.";
             msgsValidat.strNotreceivedExpData = "Tester yet to send SRQ/rep data packet, please adjust the coil!";
             stat.Add(msgsValidat);
 
-            msgsValidat = new StatusMessageElement(MsgType.EPT, isSequenceImplement: false, 3, MsgDecodedEnum.ID, value: 0x0C);
+            msgsValidat = new StatusMessageElement(MsgType.EPT, false, 3, MsgDecodedEnum.ID, 0x0C);
             msgsValidat.strReceivedExpData = "Tester sent EPT/rep data packet.";
             msgsValidat.strNotreceivedExpData = "Tester yet to send EPT/rep data packet, please adjust the coil!";
             stat.Add(msgsValidat);

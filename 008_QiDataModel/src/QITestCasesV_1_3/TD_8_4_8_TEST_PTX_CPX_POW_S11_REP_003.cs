@@ -5,7 +5,6 @@ using System.Linq;
 
 using AppFrameWork;
 using TeldeVio;
-using CtrlQiLib;
 using QiDataModel.QITestCases;
 
 namespace QiDataModel.QITestCasesV_1_3
@@ -197,7 +196,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         SendSRQrep = ObjComm.objhelper.GetExpectedQIMessage(SelectionPhase.qIMsgs, MsgType.MSG_CTRL_DATA_PACKET, MsgDecodedEnum.MSG_CATEGORY_VALS, 2.0);
                         if (SendSRQrep != null)
                         {
-                            SendSRQrep = ObjComm.objhelper.GetExpectedLastQIMessage(SelectionPhase.qIMsgs, MsgType.MSG_CTRL_DATA_PACKET, MsgDecodedEnum.MSG_CATEGORY_VALS, timerSec: 5.0, ExpVal: -1);
+                            SendSRQrep = ObjComm.objhelper.GetExpectedLastQIMessage(SelectionPhase.qIMsgs, MsgType.MSG_CTRL_DATA_PACKET, MsgDecodedEnum.MSG_CATEGORY_VALS, 5.0, -1);
 
                             if (SendSRQrep != null)
                             {
@@ -413,7 +412,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         NegoPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.SELECTION_PHASE, nextPhasecnt, 0, MsgType.MSG_CTRL_DATA_PACKET);
                         if (NegoPhase != null)
                         {
-                            qiMsgCE0 = ObjComm.objhelper.GetExpectedLastQIMessage(NegoPhase.qIMsgs, MsgType.MSG_CTRL_DATA_PACKET, MsgDecodedEnum.MSG_CATEGORY_VALS, timerSec: 5.0);
+                            qiMsgCE0 = ObjComm.objhelper.GetExpectedLastQIMessage(NegoPhase.qIMsgs, MsgType.MSG_CTRL_DATA_PACKET, MsgDecodedEnum.MSG_CATEGORY_VALS, 5.0);
                             if (qiMsgCE0 != null)
                             {
                                 NextMsg = ObjComm.objhelper.GetImmediateQImsg(NegoPhase.qIMsgs, qiMsgCE0, false, MsgDecodedEnum.MSG_NXT_ACKNAK);

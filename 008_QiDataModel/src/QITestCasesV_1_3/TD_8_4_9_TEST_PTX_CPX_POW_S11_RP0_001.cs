@@ -56,10 +56,10 @@ namespace QiDataModel.QITestCasesV_1_3
 
             if (testCase.TestResultObject.m_IsSelected == true)
             {   //Send TD_8_4_9 Start Test notification!!
-                ObjComm.StartTestCase_V_1_3(testcaseid: 9, ctype: CoilType.COIL4, sect: SectionID.Two);
-                ObjComm.Pol_UserInteractions(testAction: TestAction.InsertCoil, ctype: CoilType.COIL1, bUserResp: true, bmanResp: true);
+                ObjComm.StartTestCase_V_1_3(9, CoilType.COIL4, SectionID.Two);
+                ObjComm.Pol_UserInteractions(TestAction.InsertCoil, CoilType.COIL1, true, true);
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(testAction: TestAction.RemoveCoil, ctype: CoilType.COIL4, bUserResp: true, bmanResp: true);
+                ObjComm.Pol_UserInteractions(TestAction.RemoveCoil, CoilType.COIL4, true, true);
                 ObjComm.waitforvalidMsgs(10, 180, ObjComm.iFWmsupdateCount, AddStatusMsgs());
                 qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.COIL4));
 
@@ -93,9 +93,9 @@ namespace QiDataModel.QITestCasesV_1_3
             bool isSuccess = false;
             try
             {
-                QITestResult QiValidate1 = new QITestResult($"TD_8_4_9 : Verify Power Transfer Phase", testSeqId: 1);
-                QITestResult QitestResRP0 = new QITestResult($"TD_8_4_9 : Verify RP/0 packets", testSeqId: 2);
-                QITestResult QitestT_RxRP0 = new QITestResult($"TD_8_4_9 : Verify T_received for RP/0 packets", testSeqId: 3);
+                QITestResult QiValidate1 = new QITestResult($"TD_8_4_9 : Verify Power Transfer Phase", 1);
+                QITestResult QitestResRP0 = new QITestResult($"TD_8_4_9 : Verify RP/0 packets", 2);
+                QITestResult QitestT_RxRP0 = new QITestResult($"TD_8_4_9 : Verify T_received for RP/0 packets", 3);
 
 
                 // A null phase is reported as not staying in power transfer for at least 8
@@ -122,7 +122,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     if (QI0tmlst.Count == 1)
                     {
                         QitestResRP0.UpdateTestResult(TestResult.WARNING);
-                        QitestResRP0.UpdateTestDesc($"Tester sent one RP/0 packet.", absindex: -1);
+                        QitestResRP0.UpdateTestDesc($"Tester sent one RP/0 packet.", -1);
                         // Links the sub-result to the first RP/0 packet's index and start time, so
                         // the report can point at it.
                         ModuleHelper.Map_TestResult_Index_Timing(QitestResRP0, QI0tmlst.First().GlobalPktIndex, QI0tmlst.First().dStartTime, QI0tmlst.First().dStartTime);
@@ -132,7 +132,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     else if (QI0tmlst.Count > 1)
                     {
                         QitestResRP0.UpdateTestResult(TestResult.PASS);
-                        QitestResRP0.UpdateTestDesc($"Tester sent " + QI0tmlst.Count.ToString() + " RP/0 packets", absindex: -1);
+                        QitestResRP0.UpdateTestDesc($"Tester sent " + QI0tmlst.Count.ToString() + " RP/0 packets", -1);
 
                         ModuleHelper.Map_TestResult_Index_Timing(QitestResRP0, QI0tmlst.First().GlobalPktIndex, QI0tmlst.First().dStartTime, QI0tmlst.First().dStartTime);
 
@@ -147,7 +147,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 QitestT_RxRP0.UpdateTestResult(TestResult.PASS);
                             else
                                 QitestT_RxRP0.UpdateTestResult(TestResult.FAIL);
-                            QitestT_RxRP0.UpdateTestDesc($"Measured T_received is " + ModuleHelper.FormatTime(T_Rx, Units.MILLI_SEC) + " observed at " + ModuleHelper.FormatTime(QI0tmlst[i].dStartTime, Units.MILLI_SEC) + "Limits[7.957S ~ 7.977S]", absindex: -1);
+                            QitestT_RxRP0.UpdateTestDesc($"Measured T_received is " + ModuleHelper.FormatTime(T_Rx, Units.MILLI_SEC) + " observed at " + ModuleHelper.FormatTime(QI0tmlst[i].dStartTime, Units.MILLI_SEC) + "Limits[7.957S ~ 7.977S]", -1);
                         }
                         qITest.AddTest(QitestResRP0);
                         qITest.AddTest(QitestT_RxRP0);
@@ -158,7 +158,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         // No RP/0 packets fails only the packet check, and the timing sub-result
                         // is never added.
                         QitestResRP0.UpdateTestResult(TestResult.FAIL);
-                        QitestResRP0.UpdateTestDesc($"Tester unable to send RP/0 packets.", absindex: -1);
+                        QitestResRP0.UpdateTestDesc($"Tester unable to send RP/0 packets.", -1);
                         qITest.AddTest(QitestResRP0);
                     }
 
@@ -166,7 +166,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
                     QiValidate1.UpdateTestResult(TestResult.FAIL);
-                    QiValidate1.UpdateTestDesc($"BSUT failed to be in PT phase atleast 8 seconds.", absindex: -1);
+                    QiValidate1.UpdateTestDesc($"BSUT failed to be in PT phase atleast 8 seconds.", -1);
                     qITest.AddTest(QiValidate1);
                 }
 

@@ -5,7 +5,7 @@ using System.Reflection;
 using System.Windows.Forms;
 using AppFrameWork;
 using TeldeVio;
-using DOCUMENT = MigraDoc.DocumentObjectModel.Document;
+using DOCUMENT = MigraDocCore.DocumentObjectModel.Document;
 using TelroTra;
 using QiDataModel.QITestCases;
 using QiDataModel.QITestCasesV_1_3_3.NFC;

@@ -138,7 +138,7 @@ namespace QiDataModel.QITestCasesV_1_3_3
             }
             catch (Exception e)
             {
-                Host.FWHost.WriteToDebugLogger(DebugModeType.LOG, testCase.TestCaseEnum.ToString() + " --> ValidateTest()" + e);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.LOG, testCase.TestCaseEnum.ToString() + " --> ValidateTest()" + e);
             }
             return functionReturnValue;
         }

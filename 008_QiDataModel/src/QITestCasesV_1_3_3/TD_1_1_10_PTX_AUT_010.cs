@@ -41,8 +41,8 @@ namespace QiDataModel.QITestCasesV_1_3_3
             if (this.testCase.TestResultObject.m_IsSelected)
             {
                 this.ObjComm.objTester.CoilSelection(CoilType.RefAT, false);
-                this.ObjComm.StartTestCase_V_1_3(3, CoilType.RefAT, SectionID.AUTH_SECTION, blnSigstrength: true,
-                                   isConnectTx: true);
+                this.ObjComm.StartTestCase_V_1_3(3, CoilType.RefAT, SectionID.AUTH_SECTION, true,
+                                   true);
                 this.ObjComm.Pol_UserInteractions(TestAction.RemoveToken);
                 this.ObjComm.WaitFor(500);
                 this.ObjComm.Pol_UserInteractions(TestAction.PlaceToken, CoilType.RefAT);

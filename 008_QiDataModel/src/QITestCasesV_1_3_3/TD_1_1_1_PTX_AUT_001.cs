@@ -40,8 +40,8 @@ namespace QiDataModel.QITestCasesV_1_3_3
                 this.ObjComm.objTester.CoilSelection(CoilType.RefAT, false);
                 // Asks for 8 where the leaf tests ask for 3, and uses the general waitforvalidMsgs
                 // instead of the 133 authentication variant.
-                this.ObjComm.StartTestCase_V_1_3(8, CoilType.RefAT, SectionID.AUTH_SECTION, blnSigstrength: true,
-                                    isConnectTx: true);
+                this.ObjComm.StartTestCase_V_1_3(8, CoilType.RefAT, SectionID.AUTH_SECTION, true,
+                                    true);
                 this.ObjComm.Pol_UserInteractions(TestAction.RemoveToken);
                 this.ObjComm.WaitFor(500);
                 this.ObjComm.Pol_UserInteractions(TestAction.PlaceToken, CoilType.RefAT);

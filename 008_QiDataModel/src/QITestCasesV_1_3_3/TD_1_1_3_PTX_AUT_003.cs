@@ -61,11 +61,11 @@ namespace QiDataModel.QITestCasesV_1_3_3
                 // The coil is selected before StartTestCase_V_1_3 so that the test starts on
                 // Coil2.
                 _ = ObjComm.objTester.CoilSelection(CoilType.Coil2);
-                _ = ObjComm.StartTestCase_V_1_3(3, CoilType.Coil2);
+                ObjComm.StartTestCase_V_1_3(3, CoilType.Coil2);
                 _ = ObjComm.Pol_UserInteractions(TestAction.EnablePowerTransfer, CoilType.Coil1);
                 // Waits 500 between enabling power transfer and asking for the receiver to be
                 // placed, so the two prompts happen in that order.
-                _ = ObjComm.WaitFor(500, null);
+                ObjComm.WaitFor(500, null);
                 _ = ObjComm.Pol_UserInteractions(TestAction.PlaceRx, CoilType.Coil2);
 
                 // Blocks until authentication messages arrive or the ten-minute delay passes. The
@@ -78,7 +78,7 @@ namespace QiDataModel.QITestCasesV_1_3_3
 
             // Stopped after the capture so that AuthMsgList holds the messages that ValidateTest
             // reads.
-            _ = ObjComm.Stop_Service(testCase.TestId.ToString());
+            ObjComm.Stop_Service(testCase.TestId.ToString());
 
             return retVal;
         }
@@ -94,12 +94,12 @@ namespace QiDataModel.QITestCasesV_1_3_3
                 bRetVal = ValidateTest(testCase.TestResultObject, qIvalidationhelpers[0]);
                 // Passes back the test's own current result, so the status the detailed validation
                 // set is kept.
-                _ = testCase.TestResultObject.UpdateTestResult(testCase.TestResultObject.TestResult);
+                testCase.TestResultObject.UpdateTestResult(testCase.TestResultObject.TestResult);
             }
             else if (testCase.TestResultObject.TestResult != TestResult.Pass)
             {
-                _ = testCase.TestResultObject.UpdateTestResult(TestResult.Failed);
-                _ = testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun");
+                testCase.TestResultObject.UpdateTestResult(TestResult.Failed);
+                testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun");
             }
             return bRetVal;
         }
@@ -154,29 +154,29 @@ namespace QiDataModel.QITestCasesV_1_3_3
                             MsgDecodedEnum.Product_Unit_Cert
                         };
 
-                        _ = ObjComm.objhelper.validateAuthenticationCertificateFields(ValidateAuthCertData_1, _ManufacturerCACert, _ProductCACert, certFieldsList);
+                        ObjComm.objhelper.validateAuthenticationCertificateFields(ValidateAuthCertData_1, _ManufacturerCACert, _ProductCACert, certFieldsList);
                     }
                     else
                     {
-                        _ = ValidateAuthCertData_1.UpdateTestResult(TestResult.NoResponse);
-                        _ = ValidateAuthCertData_1.UpdateTestDesc(("Tester unable to find Certificate " + count));
+                        ValidateAuthCertData_1.UpdateTestResult(TestResult.NoResponse);
+                        ValidateAuthCertData_1.UpdateTestDesc(("Tester unable to find Certificate " + count));
                     }
 
                     // Only a result still at ReceiveData is promoted to Pass. A status set by the
                     // helper or the missing-message branch is kept.
                     if (ValidateAuthCertData_1.TestResult == TestResult.ReceiveData)
                     {
-                        _ = ValidateAuthCertData_1.UpdateTestResult(TestResult.Pass);
-                        _ = ValidateAuthCertData_1.UpdateTestDesc("Leaf certificate of the certificate chain contains the correct ASN.1 DER encoding for a X.509 certificate with version 3 structure");
+                        ValidateAuthCertData_1.UpdateTestResult(TestResult.Pass);
+                        ValidateAuthCertData_1.UpdateTestDesc("Leaf certificate of the certificate chain contains the correct ASN.1 DER encoding for a X.509 certificate with version 3 structure");
                     }
-                    _ = qITest.AddTest(ValidateAuthCertData_1);
+                    qITest.AddTest(ValidateAuthCertData_1);
                 }
             }
             catch (Exception ex)
             {
                 // Exceptions are logged and not rethrown. Sub-results already added stay in the
                 // report.
-                _ = FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Standard, testCase.TestCaseEnum.ToString() + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Standard, testCase.TestCaseEnum.ToString() + " --> ValidateTest()" + ex);
             }
             return bRetVal;
         }
@@ -236,21 +236,21 @@ namespace QiDataModel.QITestCasesV_1_3_3
                     // Any length byte other than 0x81 or 0x82 fails, including the short form.
                     if (!bValid)
                     {
-                        _ = qITest.UpdateTestResult(TestResult.Fail);
-                        _ = qITest.UpdateTestDesc("The first two bytes of Certificate does not contain 0x30, 0x82");
+                        qITest.UpdateTestResult(TestResult.Fail);
+                        qITest.UpdateTestDesc("The first two bytes of Certificate does not contain 0x30, 0x82");
                     }
                     else
                     {
-                        _ = qITest.UpdateTestResult(TestResult.Pass);
-                        _ = qITest.UpdateTestDesc("The first two bytes of Certificate contain 0x" + data.ToString("X").PadLeft(2, '0').ToUpper()
+                        qITest.UpdateTestResult(TestResult.Pass);
+                        qITest.UpdateTestDesc("The first two bytes of Certificate contain 0x" + data.ToString("X").PadLeft(2, '0').ToUpper()
                                                                                     + ", 0x" + data1.ToString("X").PadLeft(2, '0').ToUpper());
                     }
                    
                 }
                 else
                 {
-                    _ = qITest.UpdateTestResult(TestResult.Fail);
-                    _ = qITest.UpdateTestDesc("The first two bytes of Certificate does not contain 0x30 or 0x31");
+                    qITest.UpdateTestResult(TestResult.Fail);
+                    qITest.UpdateTestDesc("The first two bytes of Certificate does not contain 0x30 or 0x31");
                 }
             }
 

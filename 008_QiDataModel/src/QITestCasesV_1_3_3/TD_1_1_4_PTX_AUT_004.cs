@@ -60,9 +60,9 @@ namespace QiDataModel.QITestCasesV_1_3_3
             {
                 // The coil is selected before the test starts so that the capture runs on Coil2.
                 _ = ObjComm.objTester.CoilSelection(CoilType.Coil2);
-                _ = ObjComm.StartTestCase_V_1_3(3, CoilType.Coil2);
+                ObjComm.StartTestCase_V_1_3(3, CoilType.Coil2);
                 _ = ObjComm.Pol_UserInteractions(TestAction.EnablePowerTransfer, CoilType.Coil1);
-                _ = ObjComm.WaitFor(500, null);
+                ObjComm.WaitFor(500, null);
                 _ = ObjComm.Pol_UserInteractions(TestAction.PlaceRx, CoilType.Coil2);
 
                 // Blocks until authentication messages arrive or the ten-minute delay passes. No
@@ -73,7 +73,7 @@ namespace QiDataModel.QITestCasesV_1_3_3
 
             }
 
-            _ = ObjComm.Stop_Service(testCase.TestId.ToString());
+            ObjComm.Stop_Service(testCase.TestId.ToString());
 
             return retVal;
         }
@@ -89,12 +89,12 @@ namespace QiDataModel.QITestCasesV_1_3_3
                 bRetVal = ValidateTest(testCase.TestResultObject, qIvalidationhelpers[0]);
                 // Re-applies the current result, so the status the detailed validation set is
                 // kept.
-                _ = testCase.TestResultObject.UpdateTestResult(testCase.TestResultObject.TestResult);
+                testCase.TestResultObject.UpdateTestResult(testCase.TestResultObject.TestResult);
             }
             else if (testCase.TestResultObject.TestResult != TestResult.Pass)
             {
-                _ = testCase.TestResultObject.UpdateTestResult(TestResult.Failed);
-                _ = testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun");
+                testCase.TestResultObject.UpdateTestResult(TestResult.Failed);
+                testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun");
             }
             return bRetVal;
         }
@@ -154,33 +154,33 @@ namespace QiDataModel.QITestCasesV_1_3_3
                             MsgDecodedEnum.Leaf_Public_Key
                         };
 
-                        _ = ObjComm.objhelper.validateAuthenticationCertificateFields(ValidateAuthCertData_1, _ManufacturerCACert, _ProductCACert, certFieldsList);
+                        ObjComm.objhelper.validateAuthenticationCertificateFields(ValidateAuthCertData_1, _ManufacturerCACert, _ProductCACert, certFieldsList);
                     }
                     else
                     {
-                        _ = ValidateAuthCertData_1.UpdateTestResult(TestResult.NoResponse);
-                        _ = ValidateAuthCertData_1.UpdateTestDesc(("Tester unable to find Certificate " + count));
+                        ValidateAuthCertData_1.UpdateTestResult(TestResult.NoResponse);
+                        ValidateAuthCertData_1.UpdateTestDesc(("Tester unable to find Certificate " + count));
                     }
 
                     // Only a result the helper left at ReceiveData becomes Pass. Each
                     // UpdateTestDesc call adds one of the three checked properties to the report.
                     if (ValidateAuthCertData_1.TestResult == TestResult.ReceiveData)
                     {
-                        _ = ValidateAuthCertData_1.UpdateTestResult(TestResult.Pass);
-                        _ = ValidateAuthCertData_1.UpdateTestDesc("Leaf Certificates Signature is ECDSA-SHA256");
-                        _ = ValidateAuthCertData_1.UpdateTestDesc("Leaf Certificates ECC public key specified with NISTp256");
-                        _ = ValidateAuthCertData_1.UpdateTestDesc("Leaf Certificates specifier for X.509version 3 certificate");
+                        ValidateAuthCertData_1.UpdateTestResult(TestResult.Pass);
+                        ValidateAuthCertData_1.UpdateTestDesc("Leaf Certificates Signature is ECDSA-SHA256");
+                        ValidateAuthCertData_1.UpdateTestDesc("Leaf Certificates ECC public key specified with NISTp256");
+                        ValidateAuthCertData_1.UpdateTestDesc("Leaf Certificates specifier for X.509version 3 certificate");
                     }
                     // Added whatever the outcome, so a missing or failing certificate still
                     // appears in the report.
-                    _ = qITest.AddTest(ValidateAuthCertData_1);
+                    qITest.AddTest(ValidateAuthCertData_1);
                 }
             }
             catch (Exception ex)
             {
                 // Exceptions are logged only. Sub-results added before the failure stay in the
                 // report.
-                _ = FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Standard, testCase.TestCaseEnum.ToString() + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Standard, testCase.TestCaseEnum.ToString() + " --> ValidateTest()" + ex);
             }
             return bRetVal;
         }
@@ -239,21 +239,21 @@ namespace QiDataModel.QITestCasesV_1_3_3
                     // A length byte other than 0x81 or 0x82 is recorded as Fail.
                     if (!bValid)
                     {
-                        _ = qITest.UpdateTestResult(TestResult.Fail);
-                        _ = qITest.UpdateTestDesc("The first two bytes of Certificate does not contain 0x30, 0x82");
+                        qITest.UpdateTestResult(TestResult.Fail);
+                        qITest.UpdateTestDesc("The first two bytes of Certificate does not contain 0x30, 0x82");
                     }
                     else
                     {
-                        _ = qITest.UpdateTestResult(TestResult.Pass);
-                        _ = qITest.UpdateTestDesc("The first two bytes of Certificate contain 0x" + data.ToString("X").PadLeft(2, '0').ToUpper()
+                        qITest.UpdateTestResult(TestResult.Pass);
+                        qITest.UpdateTestDesc("The first two bytes of Certificate contain 0x" + data.ToString("X").PadLeft(2, '0').ToUpper()
                                                                                     + ", 0x" + data1.ToString("X").PadLeft(2, '0').ToUpper());
                     }
                    
                 }
                 else
                 {
-                    _ = qITest.UpdateTestResult(TestResult.Fail);
-                    _ = qITest.UpdateTestDesc("The first two bytes of Certificate does not contain 0x30 or 0x31");
+                    qITest.UpdateTestResult(TestResult.Fail);
+                    qITest.UpdateTestDesc("The first two bytes of Certificate does not contain 0x30 or 0x31");
                 }
             }
 

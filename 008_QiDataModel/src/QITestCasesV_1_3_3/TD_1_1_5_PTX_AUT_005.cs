@@ -60,9 +60,9 @@ namespace QiDataModel.QITestCasesV_1_3_3
             {
                 // The coil is selected before the test starts so that the capture runs on Coil2.
                 _ = ObjComm.objTester.CoilSelection(CoilType.Coil2);
-                _ = ObjComm.StartTestCase_V_1_3(3, CoilType.Coil2);
+                ObjComm.StartTestCase_V_1_3(3, CoilType.Coil2);
                 _ = ObjComm.Pol_UserInteractions(TestAction.EnablePowerTransfer, CoilType.Coil1);
-                _ = ObjComm.WaitFor(500, null);
+                ObjComm.WaitFor(500, null);
                 _ = ObjComm.Pol_UserInteractions(TestAction.PlaceRx, CoilType.Coil2);
 
                 // Waits up to the ten-minute delay for authentication messages. No status elements
@@ -73,7 +73,7 @@ namespace QiDataModel.QITestCasesV_1_3_3
 
             }
 
-            _ = ObjComm.Stop_Service(testCase.TestId.ToString());
+            ObjComm.Stop_Service(testCase.TestId.ToString());
 
             return retVal;
         }
@@ -89,12 +89,12 @@ namespace QiDataModel.QITestCasesV_1_3_3
                 bRetVal = ValidateTest(testCase.TestResultObject, qIvalidationhelpers[0]);
                 // Re-applies the current result, so the status the detailed validation set is
                 // kept.
-                _ = testCase.TestResultObject.UpdateTestResult(testCase.TestResultObject.TestResult);
+                testCase.TestResultObject.UpdateTestResult(testCase.TestResultObject.TestResult);
             }
             else if (testCase.TestResultObject.TestResult != TestResult.Pass)
             {
-                _ = testCase.TestResultObject.UpdateTestResult(TestResult.Failed);
-                _ = testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun");
+                testCase.TestResultObject.UpdateTestResult(TestResult.Failed);
+                testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun");
             }
             return bRetVal;
         }
@@ -153,7 +153,7 @@ namespace QiDataModel.QITestCasesV_1_3_3
                             MsgDecodedEnum.Product_Unit_Serial_Num
                         };
 
-                        _ = ObjComm.objhelper.validateAuthenticationCertificateFields(ValidateAuthCertData_1, _ManufacturerCACert, _ProductCACert, certFieldsList);
+                        ObjComm.objhelper.validateAuthenticationCertificateFields(ValidateAuthCertData_1, _ManufacturerCACert, _ProductCACert, certFieldsList);
                         // Find returns null if the helper produced no serial field. The exception
                         // that follows is caught and logged below.
                         string serial_Number = (_ProductCACert.certificateFields.Find(x => x.FieldName == MsgDecodedEnum.Product_Unit_Serial_Num).DecodedData);
@@ -180,35 +180,35 @@ namespace QiDataModel.QITestCasesV_1_3_3
                             // Zero fails. Any value from 1 upward passes.
                             if (uSerialNum >= 0x1 && (uSerialNum <= 0xFFFFFFFFFFFFFFFF))
                             {
-                                _ = ValidateAuthCertData_1.UpdateTestResult(TestResult.Pass);
-                                _ = ValidateAuthCertData_1.UpdateTestDesc("Received Leaf Certificate's Serial Number is 0x" + uSerialNum.ToString("X"));
+                                ValidateAuthCertData_1.UpdateTestResult(TestResult.Pass);
+                                ValidateAuthCertData_1.UpdateTestDesc("Received Leaf Certificate's Serial Number is 0x" + uSerialNum.ToString("X"));
                             }
                             else
                             {
-                                _ = ValidateAuthCertData_1.UpdateTestResult(TestResult.Fail);
-                                _ = ValidateAuthCertData_1.UpdateTestDesc("Received Leaf Certificate's Serial Number is 0x" + uSerialNum.ToString("X"));
+                                ValidateAuthCertData_1.UpdateTestResult(TestResult.Fail);
+                                ValidateAuthCertData_1.UpdateTestDesc("Received Leaf Certificate's Serial Number is 0x" + uSerialNum.ToString("X"));
                             }
                         }
                         else
                         {
-                            _ = ValidateAuthCertData_1.UpdateTestResult(TestResult.Fail);
-                            _ = ValidateAuthCertData_1.UpdateTestDesc("Received Leaf Certificate's Serial Number is " + serial_Number);
+                            ValidateAuthCertData_1.UpdateTestResult(TestResult.Fail);
+                            ValidateAuthCertData_1.UpdateTestDesc("Received Leaf Certificate's Serial Number is " + serial_Number);
                         }
                     }
                     else
                     {
-                        _ = ValidateAuthCertData_1.UpdateTestResult(TestResult.NoResponse);
-                        _ = ValidateAuthCertData_1.UpdateTestDesc(("Tester unable to find Certificate " + count));
+                        ValidateAuthCertData_1.UpdateTestResult(TestResult.NoResponse);
+                        ValidateAuthCertData_1.UpdateTestDesc(("Tester unable to find Certificate " + count));
                     }
 
                     // Only a result still at ReceiveData becomes Pass here. The serial checks
                     // above normally set Pass or Fail already.
                     if (ValidateAuthCertData_1.TestResult == TestResult.ReceiveData)
                     {
-                        _ = ValidateAuthCertData_1.UpdateTestResult(TestResult.Pass);
-                        _ = ValidateAuthCertData_1.UpdateTestDesc("Leaf certificate Serial Number is positive");
+                        ValidateAuthCertData_1.UpdateTestResult(TestResult.Pass);
+                        ValidateAuthCertData_1.UpdateTestDesc("Leaf certificate Serial Number is positive");
                     }
-                    _ = qITest.AddTest(ValidateAuthCertData_1);
+                    qITest.AddTest(ValidateAuthCertData_1);
                 }
                 // Compares only when at least two certificate messages were captured. The check
                 // uses ordinal string equality on the decoded text, so "01" and "1" would count as
@@ -217,19 +217,19 @@ namespace QiDataModel.QITestCasesV_1_3_3
                 {
                     if (!Certificate_Serial_1.Equals(Certificate_Serial_2))
                     {
-                        _ = Compare_Serial_Number.UpdateTestResult(TestResult.Pass);
-                        _ = Compare_Serial_Number.UpdateTestDesc("Serial Numbers in certificates are different");
+                        Compare_Serial_Number.UpdateTestResult(TestResult.Pass);
+                        Compare_Serial_Number.UpdateTestDesc("Serial Numbers in certificates are different");
                     }
                     else
                     {
-                        _ = Compare_Serial_Number.UpdateTestResult(TestResult.Fail);
-                        _ = Compare_Serial_Number.UpdateTestDesc("Serial Numbers in Certificates are same");
+                        Compare_Serial_Number.UpdateTestResult(TestResult.Fail);
+                        Compare_Serial_Number.UpdateTestDesc("Serial Numbers in Certificates are same");
                     }
                 }
                 else
                 {
-                    _ = Compare_Serial_Number.UpdateTestResult(TestResult.NoResponse);
-                    _ = Compare_Serial_Number.UpdateTestDesc("Tester unable to find two Certificates");
+                    Compare_Serial_Number.UpdateTestResult(TestResult.NoResponse);
+                    Compare_Serial_Number.UpdateTestDesc("Tester unable to find two Certificates");
                 }
                 // Added after the per-certificate results, so it appears last in the report.
                 qITest.AddTest(Compare_Serial_Number);
@@ -238,15 +238,15 @@ namespace QiDataModel.QITestCasesV_1_3_3
                // sub-results are added.
                if(qITest.TestResult == TestResult.ReceiveData)
                 {
-                    _ = qITest.UpdateTestResult(TestResult.Pass);
-                    _ = qITest.UpdateTestDesc("Leaf certificates Serial numbers are unique and positive");
+                    qITest.UpdateTestResult(TestResult.Pass);
+                    qITest.UpdateTestDesc("Leaf certificates Serial numbers are unique and positive");
                 }
             }
             catch (Exception ex)
             {
                 // Exceptions, including a missing serial field or a parse overflow, are logged and
                 // not rethrown. Sub-results added earlier stay in the report.
-                _ = FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Standard, testCase.TestCaseEnum.ToString() + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Standard, testCase.TestCaseEnum.ToString() + " --> ValidateTest()" + ex);
             }
             return bRetVal;
         }
@@ -305,21 +305,21 @@ namespace QiDataModel.QITestCasesV_1_3_3
                     // Length forms other than 0x81 or 0x82 are recorded as Fail.
                     if (!bValid)
                     {
-                        _ = qITest.UpdateTestResult(TestResult.Fail);
-                        _ = qITest.UpdateTestDesc("The first two bytes of Certificate does not contain 0x30, 0x82");
+                        qITest.UpdateTestResult(TestResult.Fail);
+                        qITest.UpdateTestDesc("The first two bytes of Certificate does not contain 0x30, 0x82");
                     }
                     else
                     {
-                        _ = qITest.UpdateTestResult(TestResult.Pass);
-                        _ = qITest.UpdateTestDesc("The first two bytes of Certificate contain 0x" + data.ToString("X").PadLeft(2, '0').ToUpper()
+                        qITest.UpdateTestResult(TestResult.Pass);
+                        qITest.UpdateTestDesc("The first two bytes of Certificate contain 0x" + data.ToString("X").PadLeft(2, '0').ToUpper()
                                                                                     + ", 0x" + data1.ToString("X").PadLeft(2, '0').ToUpper());
                     }
                    
                 }
                 else
                 {
-                    _ = qITest.UpdateTestResult(TestResult.Fail);
-                    _ = qITest.UpdateTestDesc("The first two bytes of Certificate does not contain 0x30 or 0x31");
+                    qITest.UpdateTestResult(TestResult.Fail);
+                    qITest.UpdateTestDesc("The first two bytes of Certificate does not contain 0x30 or 0x31");
                 }
             }
 

@@ -42,8 +42,8 @@ namespace QiDataModel.QITestCasesV_1_3_3
             if (this.testCase.TestResultObject.m_IsSelected)
             {
                 this.ObjComm.objTester.CoilSelection(CoilType.RefAT, false);
-                this.ObjComm.StartTestCase_V_1_3(3, CoilType.RefAT, SectionID.AUTH_SECTION, blnSigstrength: true,
-                                  isConnectTx: true);
+                this.ObjComm.StartTestCase_V_1_3(3, CoilType.RefAT, SectionID.AUTH_SECTION, true,
+                                  true);
                 // The token is removed, then placed back after a 500 ms wait, so the transmitter
                 // starts a fresh session that the capture can record.
                 this.ObjComm.Pol_UserInteractions(TestAction.RemoveToken);

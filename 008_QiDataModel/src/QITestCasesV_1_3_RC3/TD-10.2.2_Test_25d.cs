@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using QiDataModel.ValidationHelper;
-using QiDataModel.ValidationHelpers;
 using System.Windows.Forms;
 using TeldeVio;
 using AppFrameWork;

@@ -13,12 +13,12 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
     public class TD_10_2_2_Test_25c : QiDataModel.QITestCases.iTestCase
     {
 
-        public QITestCasesV_1_3_RC3.TestCaseDetails testCase
+        public TestCaseDetails testCase
         {
             get { return testObj; }
             set { testObj = value; }
         }
-        public TelroTra.QI_TesterCommCfg ObjComm
+        public QiDataModel.QI_TesterCommCfg ObjComm
         {
             get { return m_ObjComm; }
 

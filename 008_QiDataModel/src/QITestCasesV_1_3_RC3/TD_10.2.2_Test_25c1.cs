@@ -10,7 +10,6 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
     using System.Threading;
     using System.Windows.Forms;
     using TeldeVio;
-    using Brivatra.QiController;
     using TelroTra;
 
 
@@ -222,7 +221,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                     FWAppObj.FWHost.RTDataManager.EnableTempMaxValue = true;
                     TeldeVio.QIHelper.IsFODTestEnabled = true;
                     TelroTra.Qi_Controller.mConfigFODtesttimeDuration_mS = 600;
-                    ObjComm.StartTestCase_V_1_3(2, CoilType.TPR1DirectSpacer5, SectionID.FSK, storeQIdata: false, doPauseTransferSigFiles: false, null, isoverload: false, -1, false, 0);
+                    ObjComm.StartTestCase_V_1_3(2, CoilType.TPR1DirectSpacer5, SectionID.FSK, false, false, null, false, -1, false, 0);
                     m_ObjComm.ShowMessage_Place_and_remove("Place the Coil on base Station along with FOD and click Ok.", ModuleHelper.AppName, MessageBoxButtons.OK, false);
                     ObjComm.waitforvalidMsgsFOD(10, ObjComm.QITimingParameters._10_MinutesDelay, this.iFWmsgCount, AddStatusMsgs_A(), maxTemp);
                     // The second wait runs only when the link is still in negotiation with no FAIL

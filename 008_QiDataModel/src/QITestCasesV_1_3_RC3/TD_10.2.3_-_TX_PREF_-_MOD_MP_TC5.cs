@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using GrlQiToolHelper;
 using TeldeVio;
 using AppFrameWork;
 using TelroTra;

@@ -5,11 +5,8 @@ using TeldeVio;
 using System.Collections.Generic;
 using System.Linq;
 using QiDataModel.QITestCases;
-using MigraDoc.DocumentObjectModel.Visitors;
 using System.Windows.Forms;
-using QiControllerLib.HAT_Methods;
 using System.IO.Ports;
-using MigraDoc.DocumentObjectModel;
 
 namespace QiDataModel.QITestCasesV_1_3_RC3
 {

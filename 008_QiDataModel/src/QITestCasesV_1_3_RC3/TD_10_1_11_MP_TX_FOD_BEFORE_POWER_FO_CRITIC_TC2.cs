@@ -1,6 +1,5 @@
 using AppFrameWork;
 using TeldeVio;
-using QITestManager.StatusMessages;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -46,14 +45,14 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             {
                 iFWmsgCount = 0;
                 FWAppObj.FWHost.RTDataManager.TemperatureStreamEnable = true;
-                var dialogResult = FWAppObj.FWHost.ShowMessage("Please connect the Ambient temperature measuring probe to Channel-1 and FOD to Channel-2 of thermomux.", Module.ModuleHelper.AppName, MessageBoxButtons.OK, MessageBoxIcon.Information,
+                var dialogResult = FWAppObj.FWHost.ShowMessage("Please connect the Ambient temperature measuring probe to Channel-1 and FOD to Channel-2 of thermomux.", QiDataModel.ModuleHelper.AppName, MessageBoxButtons.OK, MessageBoxIcon.Information,
                     System.Windows.Forms.MessageBoxDefaultButton.Button1, System.Windows.Forms.MessageBoxOptions.DefaultDesktopOnly, true, null, false);
                 // If the test is not selected, no service is started and only the SRQ teardown
                 // below runs.
                 if (testCase.TestResultObject.m_IsSelected == true)
                 {
 
-                    dialogResult = FWAppObj.FWHost.ShowMessage("Place the TPR#MP4 simultaneously with the Foreign Object(RFO#4) on the Power Transmitter then click Ok.", Module.ModuleHelper.AppName, MessageBoxButtons.OK, MessageBoxIcon.Information,
+                    dialogResult = FWAppObj.FWHost.ShowMessage("Place the TPR#MP4 simultaneously with the Foreign Object(RFO#4) on the Power Transmitter then click Ok.", QiDataModel.ModuleHelper.AppName, MessageBoxButtons.OK, MessageBoxIcon.Information,
                     System.Windows.Forms.MessageBoxDefaultButton.Button1, System.Windows.Forms.MessageBoxOptions.DefaultDesktopOnly, true, null, false);
 
                     if (dialogResult == DialogResult.OK)
@@ -80,7 +79,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 iFWmsgCount = ObjComm.m_StrmSrv.FWAserMsgList.Count;
                                 iQimsgCount = ObjComm.m_StrmSrv.QiMsgList.Count;
 
-                                Module.ModuleHelper.IsSkip_testCase = false;
+                                QiDataModel.ModuleHelper.IsSkip_testCase = false;
                                 ///RUN_Load() will return true is Modulehelper.IsSkip_testcase variable is set.
                                 while (RUN_Load(testCase.TestResultObject, AppFrameWork.CoilType.MP4_LOAD_Coil, 60) != true)
                                 {
@@ -143,7 +142,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             // covered. If the packets already span the window, waitTime is 0 and only a 10-unit
             // wait runs.
             if (!flag && ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.NOT
-                && !Module.ModuleHelper.fodReachedMaxTemp
+                && !QiDataModel.ModuleHelper.fodReachedMaxTemp
                 && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.DUT_NAK) == null)
             {
                 var notMsgs = ObjComm.m_StrmSrv.QiMsgList.FindAll(x => x.msgType == MsgType.NOT);
@@ -164,18 +163,18 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             dCurrents.Add(temp);
             QITestResult itest = new QITestResult("FOD Temperature check");
             
-            Module.ModuleHelper.IsTestcasesavin = false;
+            QiDataModel.ModuleHelper.IsTestcasesavin = false;
             // The temperature-limit stop takes precedence over a force stop or skip. The flag is
             // cleared here so that it does not fail the next test.
-            if (Module.ModuleHelper.fodReachedMaxTemp)
+            if (QiDataModel.ModuleHelper.fodReachedMaxTemp)
             {
-                Module.ModuleHelper.fodReachedMaxTemp = false;
+                QiDataModel.ModuleHelper.fodReachedMaxTemp = false;
                 qITestResult.UpdateTestResult(TestResult.FAIL);
                 qITestResult.UpdateTestDesc("Tester Force stopped Testcase due to reading high temperature (" + dCurrents.Max() + "°C)");
                 return true;
             }
 
-            if (Module.ModuleHelper.ForceStoptestCase)
+            if (QiDataModel.ModuleHelper.ForceStoptestCase)
             {
                 qITestResult.UpdateTestDesc("User Force stopped the testcase.");
                 qITestResult.UpdateTestResult(TestResult.NOT_COMPLETED);
@@ -183,7 +182,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                 return true;
             }
 
-            if (Module.ModuleHelper.IsSkip_testCase)
+            if (QiDataModel.ModuleHelper.IsSkip_testCase)
             {
                 qITestResult.UpdateTestDesc("User Skipped the testcase.");
                 qITestResult.UpdateTestResult(TestResult.NOT_COMPLETED);
@@ -300,7 +299,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             if (!FWAppObj.FWHost.RTDataManager.TemperatureDataEnabled)
                 ObjComm.objTester.ConfigureThermoMux(true);
             dialogResult = this.ObjComm.ShowMessageFODTestCases("Power Transmitter removed Power Signal at " + cutOffCurrent.ToString("#0.###") + " mA \n" +
-                "Click OK once FOD reaches Ambient Temperature or Click Cancel to skip this test Case" + System.Environment.NewLine, Module.ModuleHelper.AppName, MessageBoxButtons.OKCancel, MessageBoxIcon.Asterisk);
+                "Click OK once FOD reaches Ambient Temperature or Click Cancel to skip this test Case" + System.Environment.NewLine, QiDataModel.ModuleHelper.AppName, MessageBoxButtons.OKCancel, MessageBoxIcon.Asterisk);
             return dialogResult;
         }
         public bool findCriticalPosition(QITestResult qITestResult)
@@ -318,7 +317,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             ObjComm.objTester.ConfigSRQMP(true, 5);
             ObjComm.objTester.ConfigSRQGP(true, 5);
             this.ObjComm.StartTestCase_V_1_3(11, AppFrameWork.CoilType.MP4_LOAD_Coil, SectionID.Section_2, false, false, null, false, -1, false);
-            Module.ModuleHelper.IsTestcasesavin = false;
+            QiDataModel.ModuleHelper.IsTestcasesavin = false;
             ObjComm.objTester.rPMultiRangeOffset(true, new List<int>() { 300, 300, 300 },
                         new List<double>() { 0.0, 0.0, 0.0 });
             // 16200 is the same resistance that the first load pass computes from MaxLoad.
@@ -328,14 +327,14 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
            
             // Force stop and skip are checked before the wait result. Either one returns false, so
             // ExecuteTestcase skips the load phase and only stops the service.
-            if (Module.ModuleHelper.ForceStoptestCase)
+            if (QiDataModel.ModuleHelper.ForceStoptestCase)
             {
                 qITestResult.UpdateTestDesc("User Force stopped the testcase.");
                 qITestResult.UpdateTestResult(TestResult.NOT_COMPLETED);
                 return result;
             }
 
-            if (Module.ModuleHelper.IsSkip_testCase)
+            if (QiDataModel.ModuleHelper.IsSkip_testCase)
             {
                 qITestResult.UpdateTestDesc("User Skipped the testcase.");
                 qITestResult.UpdateTestResult(TestResult.NOT_COMPLETED);

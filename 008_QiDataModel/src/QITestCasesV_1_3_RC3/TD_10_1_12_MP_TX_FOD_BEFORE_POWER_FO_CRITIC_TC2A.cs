@@ -1,7 +1,6 @@
 using AppFrameWork;
 using TeldeVio;
 using TelroTra;
-using QIvalidationdata;
 using QiDataModel.QITestCases;
 using System;
 using System.Collections.Generic;

@@ -163,7 +163,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             // findCriticalPosition, and each 50 mA drop raises it (1283.333 gives 7012).
             ObjComm.objTester.FullLoadResistance(true, (int)((9000.0 / MaxLoad) * 1000));
 
-            bool validmsg = ObjComm.waitforvalidMsgsFOD_PrePower(10, ObjComm.QITimingParameters._10_MinutesDelay, iFWmsgCount, iQimsgCount, AddStatusMsgs_A(), respWaitTime: 600, maxtemp: maxtemp);
+            bool validmsg = ObjComm.waitforvalidMsgsFOD_PrePower(10, ObjComm.QITimingParameters._10_MinutesDelay, iFWmsgCount, iQimsgCount, AddStatusMsgs_A(), 600, maxtemp);
             // Only retried when the last packet is an ID40, the object has not hit its temperature
             // limit and no misalignment failure was reported; the retry waits just for the part of
             // the ten-minute window not yet covered by ID40 packets.
@@ -179,7 +179,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                 if (ACC < ObjComm.QITimingParameters._10_MinutesDelay)
                     rec = ObjComm.QITimingParameters._10_MinutesDelay - (int)ACC;
 
-                validmsg = ObjComm.waitforvalidMsgsFOD_PrePower(10, rec + 10, iFWmsgCount, iQimsgCount, AddStatusMsgs_A(), respWaitTime: rec, maxtemp: maxtemp);
+                validmsg = ObjComm.waitforvalidMsgsFOD_PrePower(10, rec + 10, iFWmsgCount, iQimsgCount, AddStatusMsgs_A(), rec, maxtemp);
 
             }
             double maxTemp = FWAppObj.FWHost.RTDataManager.MaxTemperatureValue;
@@ -341,7 +341,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             ObjComm.objTester.ConfigSRQMP(true, 12);
             ObjComm.objTester.ConfigSRQGP(true, 12);
 
-            ObjComm.StartTestCase_V_1_3(13, CoilType.RFO4, SectionID.MP_OPTIONAL_FEATURES, isRC3: false);
+            ObjComm.StartTestCase_V_1_3(13, CoilType.RFO4, SectionID.MP_OPTIONAL_FEATURES, false);
             ModuleHelper.IsTestcasesavin = false;
 
             // Sets range-dependent received-power offsets: 0 at 300 and -1 at 500 and 750.

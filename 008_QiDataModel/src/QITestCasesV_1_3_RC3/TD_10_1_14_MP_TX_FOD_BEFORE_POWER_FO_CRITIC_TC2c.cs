@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using AppFrameWork;
 using TeldeVio;
 using QiDataModel.QITestCases;
-using QiDataModel.Protocol;
 
 namespace QiDataModel.QITestCasesV_1_3_RC3
 {

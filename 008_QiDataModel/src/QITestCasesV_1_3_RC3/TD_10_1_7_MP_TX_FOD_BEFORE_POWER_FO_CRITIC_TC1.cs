@@ -2,10 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
-using brivatraDisplayTempData;
 using TeldeVio;
-using BrivatraCtrlLib;
-using BrivatraCtrlLib.ModuleRkOnly;
 using AppFrameWork;
 using QiDataModel.QITestCases;
 

@@ -1,16 +1,12 @@
 using AppFrameWork;
 using TelroTra;
 using TeldeVio;
-using MigraDoc.DocumentObjectModel;
-using MigraDoc.DocumentObjectModel.Tables;
-using MigraDoc.Rendering;
 using Newtonsoft.Json;
 using QiDataModel.QITestCases;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization.Json;
-using QiDataModel.V_1_3.QiConstants;
 using System.Windows.Forms;
 
 namespace QiDataModel.QITestCasesV_1_3_RC3

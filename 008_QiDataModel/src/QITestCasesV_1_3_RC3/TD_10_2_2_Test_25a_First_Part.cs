@@ -209,7 +209,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                 FWAppObj.FWHost.RTDataManager.EnableTempMaxValue = true;
                 QIHelper.IsFODTestEnabled = true;
                 Qi_Controller.mConfigFODtesttimeDuration_mS = 600;
-                ObjComm.StartTestCase_V_1_3(id: 1, CoilType.QiUndefined, SectionID.NA, SilentMode: false, false, null);
+                ObjComm.StartTestCase_V_1_3(1, CoilType.QiUndefined, SectionID.NA, false, false, null);
                 m_ObjComm.ShowMessage_Place_and_remove("Place the Coil on base Station along with FOD and click Ok.", ModuleHelper.AppName, MessageBoxButtons.OK, false);
                 // This waits for status messages for up to the same 550 s window used in the
                 // duration checks.

@@ -407,7 +407,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             m_msg.strReceivedExpData = "Tester established Communication with BSUT.";
             m_msg.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             _list.Add(m_msg);
-            return new StatusMessage(_list, TestID: 1);
+            return new StatusMessage(_list, 1);
         }
         #endregion 
     }

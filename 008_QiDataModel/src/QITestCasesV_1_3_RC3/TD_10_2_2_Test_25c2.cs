@@ -1,24 +1,15 @@
 using AppFrameWork;
-using BrivatraDefinitions;
 using TelroTra;
 using TeldeVio;
-using QC;
-using QiDataModel.DataModelAdapter;
 using QiDataModel.QITestCases;
-using QiDataModel.QITestCases.COMP_SyncWait;
-using QiSystemController.ControllerCmds;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
-using MigraDoc.DocumentObjectModel;
-using MigraDoc.Rendering;
-using MigraDoc.DocumentObjectModel.Tables;
 using System.Xml.Serialization;
 using System.Runtime.CompilerServices;
-using moduleimports = QiDataModel.QITestCases.ModuleHelper;
-using QiDataModel.EnhancedTestCasesv1_3_RC3;
+using moduleimports = QiDataModel.ModuleHelper;
 
 namespace QiDataModel.QITestCasesV_1_3_RC3
 {

@@ -1,13 +1,11 @@
 using AppFrameWork;
 using TeldeVio;
-using QIAutomationParserLib;
 using QiDataModel.QITestCases;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
-using static QIAutomationParserLib.QIScriptParserHelper;
 
 namespace QiDataModel.QITestCasesV_1_3_RC3
 {

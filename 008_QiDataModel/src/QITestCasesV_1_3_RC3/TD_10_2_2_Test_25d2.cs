@@ -4,6 +4,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
+using AppFrameWork;
+using TeldeVio;
 
 namespace QiDataModel.QITestCasesV_1_3_RC3
 {

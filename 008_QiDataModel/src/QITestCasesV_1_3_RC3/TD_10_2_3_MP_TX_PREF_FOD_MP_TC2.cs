@@ -8,7 +8,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Linq;
-using QiDataModel.QITestCaseV_1_3;
 
 namespace QiDataModel.QITestCasesV_1_3_RC3
 {
@@ -53,7 +52,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                 DialogResult thermsetup = FWAppObj.FWHost.ShowMessage("Please connect the Ambient temperature measuring probe to Channel-1 and FOD to Channel-2 of thermomux.", ModuleHelper.AppName,
                                             MessageBoxButtons.OK, MessageBoxIcon.Information,
                                             MessageBoxDefaultButton.Button1, MessageBoxOptions.DefaultDesktopOnly,
-                                                                    showHelp: true);
+                                                                    true);
                 // Nothing runs, and no validation data is stored, unless the test is selected and
                 // the operator confirms the spacer. ValidateTest with a helper relies on that
                 // stored data.
@@ -128,15 +127,15 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                 // Max-value tracking is turned on just before the wait and turned off right after
                 // the peak is read, so the peak covers only this run.
                 FWAppObj.FWHost.RTDataManager.EnableTempMaxValue = true;
-                ObjComm.StartTestCase_V_1_3(testcaseid: 3, coilType: CoilType.TPR_7
-                    , qiSectionID: TeldeVio.SectionID._15_6
-                    , fodsetup: true
-                    , IsNoFod: false, null
-                    , IQ_Phase_running: false
-                    , CommandType: -1, fullpower: false,
-                    minExpLoadVoltage: 0
-                    , checkfoldback: false
-                    , fostep2: false, ping_Count: -1);
+                ObjComm.StartTestCase_V_1_3(3, coilType: CoilType.TPR_7
+                    , TeldeVio.SectionID._15_6
+                    , true
+                    , false, null
+                    , false
+                    , -1, false,
+                    0
+                    , false
+                    , false, -1);
                 // Load resistance is 5000 / MaxLoad * 1000, so MaxLoad 1000 gives 5000 and MaxLoad
                 // 400 gives 12500. The load gets lighter as MaxLoad falls, and the division needs
                 // MaxLoad to stay non-zero.

@@ -1,7 +1,5 @@
 using AppFrameWork;
 using TeldeVio;
-using TeldeVio.ComplianceHelper;
-using QiController;
 using QiDataModel.QITestCases;
 using System;
 using System.Collections.Generic;

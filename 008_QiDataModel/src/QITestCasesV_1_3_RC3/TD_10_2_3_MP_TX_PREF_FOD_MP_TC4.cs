@@ -1,9 +1,6 @@
 using AppFrameWork;
 using TeldeVio;
 using QiDataModel.QITestCases;
-using QiDataModel.TestCase;
-using QiDataModel.TestCaseHelper;
-using QiDataModel.TestCaseHelper.ProtocolFeatures;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -148,7 +145,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                 m_ObjComm.objTester.FullLoadResistance(true, (int)((5000.0 / MaxLoad) * 1000.0));
                 // The wait has a 10-minute timeout, a 600-second monitoring time and the 60 °C
                 // limit from ExecuteTestcase. It returns true when power was removed under load.
-                bool brun = m_ObjComm.waitforvalidMsgsFOD_FOD_NAK_Skip(10, m_ObjComm.QITimingParameters._10_MinutesDelay, 0, AddStatusMsgs(), maxtemp:maxtemp,Tempmonitortime:600);
+                bool brun = m_ObjComm.waitforvalidMsgsFOD_FOD_NAK_Skip(10, m_ObjComm.QITimingParameters._10_MinutesDelay, 0, AddStatusMsgs(), maxtemp,600);
                 double MaxTemp = FWAppObj.FWHost.RTDataManager.MaxTemperatureValue;
                 List<double> listMaxtemp = new List<double>();
                 FWAppObj.FWHost.RTDataManager.EnableTempMaxValue = false;
@@ -309,12 +306,12 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
 
             // A Control Error from the BSUT is taken as proof that communication was established.
             // One instance is enough.
-            StatusMessageElement Statusmsg = new StatusMessageElement(msgtype: MsgType.Control_Error, blnavail: false, instance: 1, msgDecode: MsgDecodedEnum.Message_Type_Signal);
+            StatusMessageElement Statusmsg = new StatusMessageElement(MsgType.Control_Error, false, 1, MsgDecodedEnum.Message_Type_Signal);
             Statusmsg.strReceivedExpData = "Tester established Communication with BSUT.";
             Statusmsg.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             stmsg.Add(Statusmsg);
 
-            return new StatusMessage(stmsg, instances: 1);
+            return new StatusMessage(stmsg, 1);
         }
         
         #endregion

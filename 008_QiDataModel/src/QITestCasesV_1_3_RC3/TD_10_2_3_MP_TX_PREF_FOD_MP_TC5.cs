@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
-using ErrorHandler;
 using AppFrameWork;
 using TeldeVio;
 
@@ -104,7 +103,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                 // Peak tracking is turned on before the load is started and turned off right after
                 // reading the peak, so the value covers only this run.
                 FWAppObj.FWHost.RTDataManager.EnableTempMaxValue = true;
-                ObjComm.StartTestCase_V_1_3(3, CoilType.RX_TPR7_Application, SectionID.ApplicationX, loadTransients: true);
+                ObjComm.StartTestCase_V_1_3(3, CoilType.RX_TPR7_Application, SectionID.ApplicationX, true);
                 // Load resistance is 5,000,000 / MaxLoad, so it rises as MaxLoad falls. With 1000
                 // it gives 5000, with 950 it gives 5263, and with 400 it gives 12500.
                 ObjComm.objTester.FullLoadResistance(true, (int)(5000.00 / MaxLoad * 1000.00d));

@@ -2,7 +2,6 @@ using AppFrameWork;
 using TelroTra;
 using TeldeVio;
 using QiDataModel.QITestCases;
-using QIHelpers;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -213,8 +212,8 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                 System.Threading.Thread.Sleep(30);
                 ObjComm.objTester.CoilSelection(CoilType.TPR_7);
                 System.Threading.Thread.Sleep(20);
-                ObjComm.objTester.ConfigureRefQ_Factor(enabletofixedq: true, refQfactor: 10);
-                ObjComm.objTester.ConfigureResonanse_Freq(enablefixedFres: false, RefFres: 2);
+                ObjComm.objTester.ConfigureRefQ_Factor(true, refQfactor: 10);
+                ObjComm.objTester.ConfigureResonanse_Freq(false, 2);
                 // The requested current is the maximum load for this pass, so each retry applies
                 // the lowered value.
                 ObjComm.objTester.ConfigureMaximumLoad(minsendpocurrent: dmaxcurrent_mA, minsendpowver: 1);

@@ -8,7 +8,6 @@ using QiDataModel.QITestCases;
 using QiDataModel.QITestCasesV_1_3_RC3;
 
 using System.Windows.Forms;
-using AppFrameWork.Communication;
 using TelroTra;
 using TeldeVio;
 

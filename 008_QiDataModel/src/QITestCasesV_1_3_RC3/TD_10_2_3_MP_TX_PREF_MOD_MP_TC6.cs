@@ -1,9 +1,7 @@
 using AppFrameWork;
 using TelroTra;
 using TeldeVio;
-using QiComplianceTestEngine;
 using QiDataModel.QITestCases;
-using Services;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,6 +1,5 @@
 using AppFrameWork;
 using TeldeVio;
-using QiDataModel.Calibration;
 using QiDataModel.QITestCases;
 using System;
 using System.Collections.Generic;
@@ -8,7 +7,6 @@ using System.IO.Ports;
 using System.Linq;
 using System.Management;
 using System.Windows.Forms;
-using static TeldeVio.QIEnumsList;
 
 namespace QiDataModel.QITestCasesV_1_3_RC3
 {
@@ -30,7 +28,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                 m_ObjComm = value;
             }
         }
-        public QITestCases.TestCaseDetails testCase
+        public TestCaseDetails testCase
         {
             get
             {
@@ -311,7 +309,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> statusMessageElements = new List<StatusMessageElement>();
-            StatusMessageElement ele2 = new StatusMessageElement(MsgType.EPT, false, exSequence: 1, MsgDecodedEnum.EPT_Code);
+            StatusMessageElement ele2 = new StatusMessageElement(MsgType.EPT, false, 1, MsgDecodedEnum.EPT_Code);
             ele2.strReceivedExpData = "Tester established Communication with BSUT.";
             ele2.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             statusMessageElements.Add(ele2);
@@ -339,7 +337,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             // Uses the helper added by ExecuteTestcase, not the parameter. Index 0 throws if
             // ExecuteTestcase never added one.
             List<QIMsg> lqx = qIvalidationhelpers[0].qIMsgs;
-            QITestResult testResult = new QITestResult("TD_10_2_4 : Verify FOD data packets", compliance: 1);
+            QITestResult testResult = new QITestResult("TD_10_2_4 : Verify FOD data packets", 1);
             QIProtocolTimeParams tm = new QIProtocolTimeParams();
             if (lqx.Count > 0)
             {

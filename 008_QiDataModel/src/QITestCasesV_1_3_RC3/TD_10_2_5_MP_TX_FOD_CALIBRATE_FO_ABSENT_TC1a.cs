@@ -7,8 +7,6 @@ using System.Windows.Forms;
 using System.Net.Sockets;
 using TelroTra;
 using Newtonsoft.Json;
-using static TeldeVio.QIMinLib;
-using static TelroTra.CustomEnums;
 using QiDataModel.QITestCases;
 namespace QiDataModel.QITestCasesV_1_3_RC3
 {

@@ -1,6 +1,5 @@
 using AppFrameWork;
 using TeldeVio;
-using QiDataModel.ICS_1._1_1;
 using QiDataModel.QITestCases;
 using System;
 using System.Linq;

@@ -558,7 +558,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
         public StatusMessage AddStatusMsgs_A()
         {
             List<StatusMessageElement> _statusMessageElements = new List<StatusMessageElement>();
-            _statusMessageElements.Add(new StatusMessageElement(MsgType.CONTROL_ERR, false, expectedcount: 1, msgDecodedEnum: MsgDecodedEnum.PWR_2_RND_6_01, PktIndex: null) { strReceivedExpData = "Tester established Communication with BSUT.", strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!" });
+            _statusMessageElements.Add(new StatusMessageElement(MsgType.CONTROL_ERR, false, 1, msgDecodedEnum: MsgDecodedEnum.PWR_2_RND_6_01, null) { strReceivedExpData = "Tester established Communication with BSUT.", strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!" });
             return new StatusMessage(_statusMessageElements, 1);
         }
     }

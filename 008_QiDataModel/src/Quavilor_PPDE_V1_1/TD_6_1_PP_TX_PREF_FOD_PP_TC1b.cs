@@ -238,7 +238,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
             List<MeasurementChannels> dmmChannelList = new List<MeasurementChannels>() { MeasurementChannels.InVoltage, MeasurementChannels.InCurrent, MeasurementChannels.OutVoltage, MeasurementChannels.OutCurrent, MeasurementChannels.Thermocouple_1, MeasurementChannels.Thermocouple_2 };
 
             FWAppObj.FWHost.RTDataManager.ResetDataManager();
-            ObjComm.Start_Service(TestId: testCase.TestId + icount.ToString(), _channels: dmmChannelList);
+            ObjComm.Start_Service(testCase.TestId + icount.ToString(), dmmChannelList);
 
             // A run only counts as executed when both the temperature stream and the thermomux
             // data are live. Otherwise false is returned, and RunFOD aborts with a thermomux
@@ -344,7 +344,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
             ModuleHelper.IsTestcasesavin = false;
             // The service is stopped on every path that gets past the early returns, including
             // when no temperature data was available.
-            ObjComm.Stop_Service(TestId: testCase.TestId + icount.ToString());
+            ObjComm.Stop_Service(testCase.TestId + icount.ToString());
 
             return bexecutestatus;
         }
@@ -369,7 +369,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
             {
                 // The last capture was saved under TestId plus the run counter. Renaming it back
                 // to the plain TestId gives the kept capture a stable name.
-                ObjComm.ChangeLastSignalCapturename(TestId: testObj.TestId + icount.ToString(), testObj.TestId);
+                ObjComm.ChangeLastSignalCapturename(testObj.TestId + icount.ToString(), testObj.TestId);
                 if (qIvalidationhelpers.Count > 0)
                 {
                     bexecutestatus = ValidateTest1(testCase.TestResultObject, qIvalidationhelpers[0]);
@@ -409,7 +409,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                 {
                     // The first check requires regulation to 5 V within a deviation of 5 over the
                     // whole protection phase. The later sub-checks only run if this passes.
-                    ObjComm.objhelper.validateVR(qITestResult, CE_MSGS.qIMsgs, 5, acceptableDeviation: 5);
+                    ObjComm.objhelper.validateVR(qITestResult, CE_MSGS.qIMsgs, 5, 5);
                     qITest.AddTest(qITestResult);
                     if (qITestResult.TestResult == TestResult.Pass)
                     {
@@ -480,7 +480,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                                     qITest.AddTest(qITestResult5);
                                     // The 10 V regulation is judged only on packets from PP_SET to
                                     // the end of the protection phase.
-                                    ObjComm.objhelper.validateVR(qITestResult6, CE_MSGS.qIMsgs.FindAll(x => x.dStartTime >= Prop28062C.dStartTime && x.dStartTime <= CE_MSGS.qIMsgs.Last().dStartTime), 10, acceptableDeviation: 5);
+                                    ObjComm.objhelper.validateVR(qITestResult6, CE_MSGS.qIMsgs.FindAll(x => x.dStartTime >= Prop28062C.dStartTime && x.dStartTime <= CE_MSGS.qIMsgs.Last().dStartTime), 10, 5);
                                     qITest.AddTest(qITestResult6);
                                 }
                                 else

@@ -6,7 +6,6 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
     using AppFrameWork;
 
     using QiDataModel.QITestCases;
-    using SharedCode;
     using TelroTra;
     using TeldeVio;
     using System.Windows.Forms;

@@ -295,7 +295,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                             double ExpVR_PPO = (indata.DecodedVal * 2.0) / 12.0;
                             double ExpVR_PPO_5per = ExpVR_PPO * 5 / 100.0;
 
-                            var qitest_PTMR_PPO = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelpers[0].QIPhaseControl, Phase_Type.POWER_TRANSFER, request: MsgType.PRPP_PTMRStatus);
+                            var qitest_PTMR_PPO = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelpers[0].QIPhaseControl, Phase_Type.POWER_TRANSFER, MsgType.PRPP_PTMRStatus);
                             if (qitest_PTMR_PPO != null)
                             {
                                 List<QIMsg> ceMsgs = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(qitest_PTMR_PPO.qIMsgs, MsgType.CONTROL_ERROR);
@@ -379,11 +379,11 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                     QITestResult qITest10 = new QITestResult("TD_6_3 : Regulate to 10V", 7);
                     // The sequence is looked up in the power transfer phase that contains a start
                     // of packet request, using temperature 50.
-                    var qIPhase_CE = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelpers[0].QIPhaseControl, Phase_Type.POWER_TRANSFER, temperature: 50, request: MsgType.START_OF_PACKET);
+                    var qIPhase_CE = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelpers[0].QIPhaseControl, Phase_Type.POWER_TRANSFER, 50, MsgType.START_OF_PACKET);
                     if (qIPhase_CE != null)//check phase is not null
                     {
 
-                        ObjComm.objhelper.validateVR(qITest4, qIPhase_CE.qIMsgs, 5, 5, includeUpdateTestResult: true);
+                        ObjComm.objhelper.validateVR(qITest4, qIPhase_CE.qIMsgs, 5, 5, true);
 
                         qITest.AddTest(qITest4);
 
@@ -455,7 +455,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                                         // packet to the end of the phase.
                                         ObjComm.objhelper.validateVR(qITest10, qIPhase_CE.qIMsgs.FindAll(x => x.dStartTime >= POR2806.dStartTime && x.dStartTime <= qIPhase_CE.qIMsgs.Last().dStartTime)
                                         , 10, 5
-                                        , includeUpdateTestResult: true);
+                                        , true);
                                         qITest.AddTest(qITest10);
                                     }
                                     else

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using AppFrameWork;
+using TeldeVio;
 
 namespace QiDataModel.QITestCasesV_1_3_3.AuthenticationErrorCases
 {

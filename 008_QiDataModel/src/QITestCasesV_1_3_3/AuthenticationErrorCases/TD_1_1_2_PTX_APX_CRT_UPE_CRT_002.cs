@@ -44,9 +44,9 @@ namespace QiDataModel.QITestCasesV_1_3_3.AuthenticationErrorCases
             if (testCase.TestResultObject.m_IsSelected)
             {
                 ObjComm.objTester.CoilSelection(CoilType.Mutual, false);
-                ObjComm.StartTestCase_V_1_3((int)TestMode.QiSleep, CoilType.Mutual, SectionID.Sect_6_6_2, defaultcharperiod: false, waitinstate: true,
-                                        wocdurationperiod: null, atp_Type: false, iatpduration: -1, blnFDPactive: true, iForeignValue: 0,
-                                        intrduceOD: false, IntSSPeriodOutOfBnds: false, iNFC_multiplepkts: 2);
+                ObjComm.StartTestCase_V_1_3((int)TestMode.QiSleep, CoilType.Mutual, SectionID.Sect_6_6_2, false, true,
+                                        null, false, -1, true, 0,
+                                        false, false, 2);
                 // Here caching is enabled before the first user interaction, one step earlier than
                 // in DIG_001.
                 ObjComm.objTester.EnableCaching(true);

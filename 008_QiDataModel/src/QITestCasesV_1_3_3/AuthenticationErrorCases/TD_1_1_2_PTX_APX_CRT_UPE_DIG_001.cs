@@ -48,9 +48,9 @@ namespace QiDataModel.QITestCasesV_1_3_3.AuthenticationErrorCases
                 // The mutual coil is selected before the test starts, matching the CoilType given
                 // to StartTestCase_V_1_3.
                 ObjComm.objTester.CoilSelection(CoilType.Mutual, false);
-                ObjComm.StartTestCase_V_1_3((int)TestMode.QiSleep, CoilType.Mutual, SectionID.Sect_6_6_2, defaultcharperiod: false, waitinstate: true,
-                                        wocdurationperiod: null, atp_Type: false, iatpduration: -1, blnFDPactive: true, iForeignValue: 0,
-                                        intrduceOD: false, IntSSPeriodOutOfBnds: false, iNFC_multiplepkts: 1);
+                ObjComm.StartTestCase_V_1_3((int)TestMode.QiSleep, CoilType.Mutual, SectionID.Sect_6_6_2, false, true,
+                                        null, false, -1, true, 0,
+                                        false, false, 1);
                 ObjComm.Pol_UserInteractions(TestAction.TestSupport_3, CoilType.Single);
                 // Caching is enabled for the whole capture window and switched off again after the
                 // messages are collected.

@@ -61,7 +61,7 @@ namespace QiDataModel.QITestCasesV_1_3_3.NFC
                 // ValidateTest then reports ERROR unless it is already PASS.
                 if (testCase.TestResultObject.m_IsSelected == true)
                 {
-                    ObjComm.StartTestCase_V_1_3(1, CoilType.Tx10Ref, SectionID.Section_14, IsTestPassVoltage: true);
+                    ObjComm.StartTestCase_V_1_3(1, CoilType.Tx10Ref, SectionID.Section_14, true);
 
                     ObjComm.Pol_UserInteractions(TestAction.DC_MeasurementPrompt, CoilType.Rx10D, true, true);
                     // The 500 ms pause sits between the Rx10D prompt and the Tx10Ref measurement,
@@ -71,8 +71,8 @@ namespace QiDataModel.QITestCasesV_1_3_3.NFC
 
                     // Waits for the two packets listed in AddStatusMsgs, bounded by the two-minute
                     // timing parameter.
-                    ObjComm.waitforvalidMsgs(secs_to_wait: 10,To_ms:ObjComm.QITimingParameters._2_MinutesDelay,
-                        Count: ObjComm.iFWmsupdateCount, addStatusMsg: AddStatusMsgs());
+                    ObjComm.waitforvalidMsgs(10,ObjComm.QITimingParameters._2_MinutesDelay,
+                        ObjComm.iFWmsupdateCount, AddStatusMsgs());
                     // Only one helper is added per run, and ValidateTest reads just index 0.
                     qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.Tx10Ref));
                 }

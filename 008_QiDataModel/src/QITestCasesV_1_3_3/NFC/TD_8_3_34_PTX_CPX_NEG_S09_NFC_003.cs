@@ -55,7 +55,7 @@ namespace QiDataModel.QITestCasesV_1_3_3.NFC
             {
                 if (testCase.TestResultObject.m_IsSelected == true)
                 {
-                    ObjComm.StartTestCase_V_1_3(1, CoilType.Tx10Ref, SectionID.Section_14, IsTestPassVoltage: true);
+                    ObjComm.StartTestCase_V_1_3(1, CoilType.Tx10Ref, SectionID.Section_14, true);
 
                     ObjComm.Pol_UserInteractions(TestAction.DC_MeasurementPrompt, CoilType.Rx10D, true, true);
                     ObjComm.WaitFor(500);
@@ -65,9 +65,9 @@ namespace QiDataModel.QITestCasesV_1_3_3.NFC
                     // Unlike the no-tag case, the third argument is false here.
                     ObjComm.Pol_UserInteractions(TestAction.DC_Measurement, CoilType.Tx10Ref, false, true);
 
-                    ObjComm.waitforvalidMsgs(secs_to_wait: 10, 
-                        To_ms: ObjComm.QITimingParameters._2_MinutesDelay, 
-                        Count: ObjComm.iFWmsupdateCount, addStatusMsg: AddStatusMsgs());
+                    ObjComm.waitforvalidMsgs(10, 
+                        ObjComm.QITimingParameters._2_MinutesDelay, 
+                        ObjComm.iFWmsupdateCount, AddStatusMsgs());
                     // ValidateTest reads only index 0 of this list.
                     qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.Tx10Ref));
                 }

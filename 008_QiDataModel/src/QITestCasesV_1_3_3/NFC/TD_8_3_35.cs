@@ -1,11 +1,9 @@
 using PelvoTec;
-using QiDataModel.TestCaseDetailsV_1_3_3;
 using System;
 using System.Collections.Generic;
 using AppFrameWork;
 using TeldeVio;
 using System.Windows.Forms;
-using QiDataModel.TestCaseDetails;
 using QiDataModel.QITestCases;
 
 namespace QiDataModel.QITestCasesV_1_3_3.NFC
@@ -55,16 +53,16 @@ namespace QiDataModel.QITestCasesV_1_3_3.NFC
                 // Yes captures nothing, and ValidateTest then reports INV.
                 if (testCase.TestResultObject.m_IsSelected)
                 {
-                    ObjComm.StartTestCase_V_1_3(powerTransferPhaseCharacterisation: true, coilFunc: CoilType.NONE, targetSection: SectionID.WPC_QI_1_2_EXT);
+                    ObjComm.StartTestCase_V_1_3(true, CoilType.NONE, SectionID.WPC_QI_1_2_EXT);
                     // The calibration coil is cleared and the code waits 500 ms before the
                     // operator prompt, so the pad starts empty when the tags and coil are placed.
-                    ObjComm.Pol_UserInteractions(testAction: TestAction.ClearObject, CoilType.PRU_CAL_COIL);
+                    ObjComm.Pol_UserInteractions(TestAction.ClearObject, CoilType.PRU_CAL_COIL);
                     ObjComm.WaitFor(500);
                     FWAppObj.FWHost.ShowMessage("Place the Coil along with Two NFC-A Reference Tags centered with coil on BSUT and click ok", ModuleHelper.AppName,
                              MessageBoxButtons.OK, MessageBoxIcon.Information, MessageBoxDefaultButton.Button1, MessageBoxOptions.DefaultDesktopOnly);
                     // The placement is signalled only after the operator confirms with OK. The
                     // capture that follows relates to the placed tags.
-                    ObjComm.Pol_UserInteractions(testAction: TestAction.PlaceObject, CoilType.NONE, false);
+                    ObjComm.Pol_UserInteractions(TestAction.PlaceObject, CoilType.NONE, false);
                     // Capture waits up to the two-minute delay for the status messages built by
                     // AddStatusMsgs, so the GRQ and XCAP packets can be expected in the captured
                     // list.
@@ -285,14 +283,14 @@ namespace QiDataModel.QITestCasesV_1_3_3.NFC
             {
                 if (testCase.TestResultObject.m_IsSelected)
                 {
-                    ObjComm.StartTestCase_V_1_3(powerTransferPhaseCharacterisation: true, coilFunc: CoilType.NONE, targetSection: SectionID.WPC_QI_1_2_EXT);
-                    ObjComm.Pol_UserInteractions(testAction: TestAction.ClearObject, CoilType.PRU_CAL_COIL);
+                    ObjComm.StartTestCase_V_1_3(true, CoilType.NONE, SectionID.WPC_QI_1_2_EXT);
+                    ObjComm.Pol_UserInteractions(TestAction.ClearObject, CoilType.PRU_CAL_COIL);
                     ObjComm.WaitFor(500);
                     // The only step that differs from NFC_007 is the tag set: NFC-A together with
                     // NFC-B.
                     FWAppObj.FWHost.ShowMessage("Place the Coil along with NFC-A & NFC-B Reference Tags centered with coil on BSUT and click ok", ModuleHelper.AppName,
                              MessageBoxButtons.OK, MessageBoxIcon.Information, MessageBoxDefaultButton.Button1, MessageBoxOptions.DefaultDesktopOnly);
-                    ObjComm.Pol_UserInteractions(testAction: TestAction.PlaceObject, CoilType.NONE, false);
+                    ObjComm.Pol_UserInteractions(TestAction.PlaceObject, CoilType.NONE, false);
                     ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._2_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
                     qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs()));
                 }

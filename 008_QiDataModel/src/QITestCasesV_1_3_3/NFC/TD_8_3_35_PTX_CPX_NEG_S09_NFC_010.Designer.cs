@@ -2,8 +2,6 @@ namespace QiDataModel.QITestCasesV_1_3_3.NFC
 {
     using AppFrameWork;
     using TeldeVio;
-    using QiDataModel.QICommHelper;
-    using QiDataModel.QICommHelper.HelperClasses;
     using QiDataModel.QITestCases;
     using System;
     using System.Collections.Generic;

@@ -52,9 +52,9 @@ namespace QiDataModel.QITestCasesV_1_3_3.NFC
                 // helper.
                 if (testCase.TestResultObject.m_IsSelected)
                 {
-                    ObjComm.StartTestCase_V_1_3(2, CoilType.Mutual, SectionID.Sect_8_3_12, defaultcharperiod: true, waitinstate: true,
-                       wocdurationperiod: null, atp_Type: false, iatpduration: -1, blnFDPactive: true, iForeignValue: 0, intrduceOD: false,
-                       IntSSPeriodOutOfBnds: false, iNFC_multiplepkts: -1);
+                    ObjComm.StartTestCase_V_1_3(2, CoilType.Mutual, SectionID.Sect_8_3_12, true, true,
+                       null, false, -1, true, 0, false,
+                       false, -1);
                     ObjComm.Pol_UserInteractions(TestAction.TestSupport_3, CoilType.Single);
                     ObjComm.WaitFor(500);
                     ObjComm.Pol_UserInteractions(TestAction.TestSupport_2, CoilType.Single);
@@ -179,15 +179,15 @@ namespace QiDataModel.QITestCasesV_1_3_3.NFC
 
 
                                     //Verify TPS -> value should be 1
-                                    ObjComm.objhelper.VerifyXCAP(qITest5, qIRxMsg, TPS: 1);
+                                    ObjComm.objhelper.VerifyXCAP(qITest5, qIRxMsg, 1);
                                     qITest.AddTest(qITest5);
 
                                     //Verify TDE -> value should be 1
-                                    ObjComm.objhelper.VerifyXCAP(qITest6, qIRxMsg, TDE: 1);
+                                    ObjComm.objhelper.VerifyXCAP(qITest6, qIRxMsg, 1);
                                     qITest.AddTest(qITest6);
 
                                     //Verify TDS -> value should be 0
-                                    ObjComm.objhelper.VerifyXCAP(qITest7, qIRxMsg, TDS: 0);
+                                    ObjComm.objhelper.VerifyXCAP(qITest7, qIRxMsg, 0);
                                     qITest.AddTest(qITest7);
 
 
@@ -266,19 +266,19 @@ namespace QiDataModel.QITestCasesV_1_3_3.NFC
         {
             List<StatusMessageElement> lstExpmsgs = new List<StatusMessageElement>();
             //QI PHase 2
-            StatusMessageElement ePT = new StatusMessageElement(MsgType.EPT, false, 1, param: MsgDecodedEnum.DecodedXCAP);
+            StatusMessageElement ePT = new StatusMessageElement(MsgType.EPT, false, 1, MsgDecodedEnum.DecodedXCAP);
             ePT.strReceivedExpData = "Tester sent EPT/ptxnfc packet.";
             ePT.strNotreceivedExpData = "Tester yet to send EPT/ptxnfc packet!";
             lstExpmsgs.Add(ePT);
 
             //QiExtdPhase 
-            StatusMessageElement eGRQcap = new StatusMessageElement(MsgType.GRPMSG, false, 2, param: MsgDecodedEnum.DecodedXCAP);
+            StatusMessageElement eGRQcap = new StatusMessageElement(MsgType.GRPMSG, false, 2, MsgDecodedEnum.DecodedXCAP);
             eGRQcap.strReceivedExpData = "Tester sent GRQ/xcap packet.";
             eGRQcap.strNotreceivedExpData = "Tester yet to send GRQ/xcap packet!";
             lstExpmsgs.Add(eGRQcap);
 
 
-            StatusMessageElement eXCAP = new StatusMessageElement(MsgType.XCAP, false, 3, param: MsgDecodedEnum.DecodedXCAP);
+            StatusMessageElement eXCAP = new StatusMessageElement(MsgType.XCAP, false, 3, MsgDecodedEnum.DecodedXCAP);
             eXCAP.strReceivedExpData = "BSUT sent XCAP packet.";
             eXCAP.strNotreceivedExpData = "BSUT yet to send XCAP packet!";
             lstExpmsgs.Add(eXCAP);

@@ -3,13 +3,9 @@ using System.Collections.Generic;
 using AppFrameWork;
 using TeldeVio;
 using System.Windows.Forms;
-using QiDataModel.QiCommInfra;
 using QiDataModel.QITestCases;
 
-using QiController.Helper;
-using QiController.Qi;
 
-using QiController.v_1_3;
 using QiDataModel.QITestCasesV_1_3_D4.InPowerTransferTests;
 
 namespace QiDataModel.QITestCasesV_1_3_D4.InPowerTransferTests

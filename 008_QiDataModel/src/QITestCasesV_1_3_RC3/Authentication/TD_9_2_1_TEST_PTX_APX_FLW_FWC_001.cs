@@ -1,7 +1,4 @@
-using BrivatraComplianceLib.TestCases;
 using TeldeVio;
-using MigraDoc.DocumentObjectModel;
-using BrivatraComplianceLib;
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;

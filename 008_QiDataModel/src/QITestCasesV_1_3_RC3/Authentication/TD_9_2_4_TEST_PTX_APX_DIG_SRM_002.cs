@@ -71,7 +71,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.Authentication
                 if (testCase.TestResultObject.m_IsSelected)
                 {
                     ObjComm.objTester.CoilSelection(CoilType.PTX_2_0_CUSTOM, false);
-                    ObjComm.StartTestCase_V_1_3(iFProtocol_Version:1, iInitCoilUsage:CoilType.PTX_2_0_CUSTOM, selectsectionID:SectionID._Qi_Auth,iisSetAllFODparam:false);
+                    ObjComm.StartTestCase_V_1_3(1, CoilType.PTX_2_0_CUSTOM, SectionID._Qi_Auth,false);
 
                     // Caching is enabled and mask 15 (all four slots) is set before the coil is
                     // applied, so the first captured exchange includes GET_DIGESTS with that mask.

@@ -75,7 +75,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.Authentication
                 if (testCase.TestResultObject.m_IsSelected)
                 {
                     ObjComm.objTester.CoilSelection(CoilType.PTX_2_0_CUSTOM, false);
-                    ObjComm.StartTestCase_V_1_3(iFProtocol_Version:1, iInitCoilUsage:CoilType.PTX_2_0_CUSTOM, selectsectionID:SectionID._Qi_Auth,iisSetAllFODparam:false);
+                    ObjComm.StartTestCase_V_1_3(1, CoilType.PTX_2_0_CUSTOM, SectionID._Qi_Auth,false);
 
                     // Caching is turned on before the coil is applied so that the exchange
                     // captured from the first placement already uses it; it is turned off again

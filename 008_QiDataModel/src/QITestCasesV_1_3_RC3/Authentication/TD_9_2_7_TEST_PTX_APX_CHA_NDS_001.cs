@@ -4,7 +4,6 @@ using AppFrameWork;
 using System.Windows.Forms;
 using TeldeVio;
 using QiDataModel.QITestCases;
-using QiDataModel.QITestCasesV_1_3_RC2;
 
 namespace QiDataModel.QITestCasesV_1_3_RC3.Authentication
 

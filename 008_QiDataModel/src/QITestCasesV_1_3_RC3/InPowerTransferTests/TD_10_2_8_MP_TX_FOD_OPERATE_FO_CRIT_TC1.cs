@@ -125,8 +125,8 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.InPowerTransferTests
         {
             List<StatusMessageElement> listStatMsgEle = new List<StatusMessageElement>();
             listStatMsgEle.Add(new StatusMessageElement(MsgType.MSG_TYPE_STATUS, false,
-                                    changeObservePhase: 1, MsgDecoded: MsgDecodedEnum.STATUS_MODE,
-                                    changeValueInSeconds: null)
+                                    1, MsgDecodedEnum.STATUS_MODE,
+                                    null)
             {
                 strReceivedExpData = "Tester established Communication with BSUT.",
                 strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!"
@@ -162,7 +162,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.InPowerTransferTests
             if (FWAppObj.FWHost.RTDataManager.TemperatureStreamEnable == true && FWAppObj.FWHost.RTDataManager.TemperatureDataEnabled == true)
             {
                 ObjComm.objTester.ClearPrevTestCase();
-                ObjComm.objTester.CoilSelection(coiltype, usePowerCapabilities: true);
+                ObjComm.objTester.CoilSelection(coiltype, true);
                 ObjComm.objTester.ConfigureRefQ_Factor(true,10);
                 ObjComm.objTester.ConfigureResonanse_Freq(false, 2);
                 ObjComm.objTester.negotiateGuarenteedPowerbasedonPotentialPower(true);

@@ -105,7 +105,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PowerTransferPhase
             QITestResult PTxstatus = new QITestResult("TD 8_4_39 : Validate Power transfer phase", 1);
             QITestResult Getcertstatus = new QITestResult("TD 8_4_39 : Validate GET_CERTIFICATE", 2);
             QITestResult Adtstatus = new QITestResult("TD 8_4_39 : Validate logged ADT Header and data content", 3);
-            TeldeVio.AuthenticationHelper AuthenticationHelper = new AuthenticationHelper();
+            AuthenticationHelper AuthenticationHelper = new AuthenticationHelper();
             // A null result means the expected power transfer phase was not found in the capture.
             // No authentication check is attempted then.
             QIPhaseControl EPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Phase_Type3, 0, 0, (MsgType)65331);

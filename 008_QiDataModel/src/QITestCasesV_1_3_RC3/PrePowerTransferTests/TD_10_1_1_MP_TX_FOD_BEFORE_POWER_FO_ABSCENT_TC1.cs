@@ -6,7 +6,6 @@ using TelroTra;
 using TeldeVio;
 using QiDataModel;
 using QiDataModel.QITestCases;
-using QIOperatingFrequency;
 
 namespace QiDataModel.QITestCasesV_1_3_RC3.PrePowerTransferTests
 {

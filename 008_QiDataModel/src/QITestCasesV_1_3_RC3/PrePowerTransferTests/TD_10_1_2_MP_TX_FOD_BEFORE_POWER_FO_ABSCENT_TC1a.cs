@@ -270,11 +270,11 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PrePowerTransferTests
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> statusMessageElements = new List<StatusMessageElement>();
-            StatusMessageElement statusMessageElement1 = new StatusMessageElement(MsgType.FOD, isDpktCount: false, 1);
+            StatusMessageElement statusMessageElement1 = new StatusMessageElement(MsgType.FOD, false, 1);
             statusMessageElement1.strReceivedExpData = "Tester sent FOD data packet.";
             statusMessageElement1.strNotreceivedExpData = "Tester yet to send FOD data packet, please adjust the coil";
             statusMessageElements.Add(statusMessageElement1);
-            StatusMessageElement statusMessageElement2 = new StatusMessageElement(MsgType.SIG, isDpktCount: false, 2);
+            StatusMessageElement statusMessageElement2 = new StatusMessageElement(MsgType.SIG, false, 2);
             statusMessageElement2.strReceivedExpData = "Tester established Communication with BSUT.";
             statusMessageElement2.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             statusMessageElements.Add(statusMessageElement2);

@@ -269,7 +269,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PrePowerTransferTests
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> statusMessageElements = new List<StatusMessageElement>();
-            StatusMessageElement statusMessageElement1 = new StatusMessageElement(MsgType.FOD, isDpktCount: false, 1);
+            StatusMessageElement statusMessageElement1 = new StatusMessageElement(MsgType.FOD, false, 1);
             statusMessageElement1.strReceivedExpData = "Tester sent FOD data packet.";
             statusMessageElement1.strNotreceivedExpData = "Tester yet to send FOD data packet, please adjust the coil";
             statusMessageElements.Add(statusMessageElement1);

@@ -1,7 +1,6 @@
 using AppFrameWork;
 using TelroTra;
 using TeldeVio;
-using MigraDoc.DocumentObjectModel;
 using QiDataModel.QITestCases;
 using System;
 using System.Collections.Generic;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using AppFrameWork;
-using DataModels.QuavilorPPDEV2_0.TestCases;
 using TeldeVio;
 using QiDataModel.QITestCases;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using AppFrameWork;
 using TeldeVio;
-using TeldeVio.DataModels;
 using QiDataModel.QITestCases;
 
 namespace QiDataModel.QuavilorPPDEV2_0.ErrorCheck
@@ -59,7 +58,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.ErrorCheck
                 ObjComm.Pol_UserInteractions(TestAction.Test_Stop, CoilType.TX_OTP);
                 // This waits for the messages listed by AddStatusMsgs. The 60 and 1200 arguments
                 // bound the wait; their units are defined by waitforvalidMsgs.
-                ObjComm.waitforvalidMsgs(60, Convert.ToUInt16(1200), updatecount: ObjComm.iFWmsupdateCount, statusMessage: AddStatusMsgs());
+                ObjComm.waitforvalidMsgs(60, Convert.ToUInt16(1200), ObjComm.iFWmsupdateCount, AddStatusMsgs());
                 qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE,
                     CoilType.TX_OTP));
             }
@@ -535,7 +534,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.ErrorCheck
                                                 // transferring power again, and that marks recovery
                                                 // from error mode.
                                                 var msgPwtranstime = ObjComm.objhelper.GetQImessage(qIvalidationhelper.qIMsgs,
-                                                    true, MsgType.ControlError, MsgCategory.Communication, startindex: msgEndPow.iMsgInd);
+                                                    true, MsgType.ControlError, MsgCategory.Communication, msgEndPow.iMsgInd);
 
                                                 if (msgPwtranstime != null)
                                                 {

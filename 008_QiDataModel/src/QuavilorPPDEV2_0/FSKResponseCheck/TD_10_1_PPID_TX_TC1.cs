@@ -4,7 +4,6 @@ using QiDataModel.QITestCases;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static QiDataModel.QIMsg_Log_Analyzer;
 
 namespace QiDataModel.QuavilorPPDEV2_0.FSKResponseCheck
 {

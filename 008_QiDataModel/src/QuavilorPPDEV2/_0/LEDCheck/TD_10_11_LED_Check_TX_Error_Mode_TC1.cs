@@ -2,7 +2,6 @@ using AppFrameWork;
 using TeldeVio;
 using QiDataModel.QITestCases;
 using QiDataModel.QuavilorPPDEV2_0;
-using QiDataModel.WPC_1._2_1.Common;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -4,8 +4,6 @@ using QiDataModel.QITestCases;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static TeldeVio.Globallib;
-using static TeldeVio.NormalPkts;
 
 namespace QiDataModel.QuavilorPPDEV2._0.PowerCheck
 {
@@ -142,7 +140,7 @@ namespace QiDataModel.QuavilorPPDEV2._0.PowerCheck
                     // Checks the regulated voltage against 5.5 in the phase messages, with 5 and
                     // counting passed through unchanged. The rest of the sequence runs only when
                     // this sub-result passes. On failure, nothing more is added.
-                    ObjComm.objhelper.validateVR(lqitestResult, qiphasectrl.qIMsgs, 5.5, 5, counting: true);
+                    ObjComm.objhelper.validateVR(lqitestResult, qiphasectrl.qIMsgs, 5.5, 5, true);
                     qITest.AddTest(lqitestResult);
 
                     if (lqitestResult.TestResult == TestResult.eTestPass)

@@ -1,0 +1,220 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using AppFrameWork;
+using QiDataModel;
+using QiDataModel.QITestCases;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The test engine as the program creates it: QI_Engine sets up the host, ModuleHelper and
+    /// the tester link; the test tables then name the classes the group engines run.
+    /// </summary>
+    public class P008EngineTests
+    {
+        private static readonly object m_Lock = new object();
+        private static QI_Engine m_Engine;
+
+        private static void CreateEngine()
+        {
+            lock (m_Lock)
+            {
+                if (m_Engine == null)
+                    m_Engine = new QI_Engine();
+            }
+        }
+
+        public static IEnumerable<object[]> Tables()
+        {
+            yield return new object[] { "C3Tests" };
+            yield return new object[] { "C3Tests_V1_3" };
+            yield return new object[] { "C3Tests_V1_3_3" };
+            yield return new object[] { "PpdeTests" };
+            yield return new object[] { "Ppde_2_0Tests" };
+        }
+
+        private static Dictionary<QIAppMode, List<TestCaseDetails>> GetTable(string name)
+        {
+            switch (name)
+            {
+                case "C3Tests": return ModuleHelper.Get_All_C3Tests(true);
+                case "C3Tests_V1_3": return ModuleHelper.Get_All_C3Tests_V1_3(true);
+                case "C3Tests_V1_3_3": return ModuleHelper.Get_All_C3Tests_V1_3_3(true);
+                case "PpdeTests": return ModuleHelper.Get_All_PpdeTests(true);
+                default: return ModuleHelper.Get_All_Ppde_2_0Tests(true);
+            }
+        }
+
+        [Theory]
+        [MemberData(nameof(Tables))]
+        public void EveryRowOfATableResolvesToItsTestCaseClassByName(string table)
+        {
+            CreateEngine();
+            List<TestCaseDetails> rows = GetTable(table).SelectMany(x => x.Value).ToList();
+            Assert.NotEmpty(rows);
+
+            Type[] types = typeof(QI_Engine).Assembly.GetTypes();
+            foreach (TestCaseDetails row in rows)
+            {
+                // The engines look the class up exactly like this.
+                Type type = types.FirstOrDefault(t => t.Name == row.TestCaseEnum.ToString());
+                Assert.True(type != null, row.TestCaseEnum + " has no class");
+                Assert.True(typeof(iTestCase).IsAssignableFrom(type), type.Name + " is no test case");
+                Assert.Equal(row.TestCaseEnum.ToString(), row.TestId);
+                Assert.Equal(EnumHelper.GetEnumDescription(row.TestCaseEnum), row.DisplayName);
+            }
+            Assert.Equal(rows.Count, rows.Select(x => x.DisplayName).Distinct().Count());
+        }
+
+        [Fact]
+        public void TablesTogetherListEveryBuiltTestCaseClassOnce()
+        {
+            CreateEngine();
+            List<string> listed = Tables().SelectMany(t => GetTable((string)t[0]).SelectMany(x => x.Value))
+                .Select(x => x.TestCaseEnum.ToString()).ToList();
+            List<string> classes = typeof(QI_Engine).Assembly.GetTypes()
+                .Where(t => t.IsClass && !t.IsAbstract && typeof(iTestCase).IsAssignableFrom(t)).Select(t => t.Name).ToList();
+
+            Assert.Equal(listed.Count, listed.Distinct().Count());
+            Assert.Equal(classes.OrderBy(x => x), listed.OrderBy(x => x));
+        }
+
+        [Fact]
+        public void EachTableIsKeyedByModesItsEngineIsChosenFor()
+        {
+            CreateEngine();
+            // QI_Engine.RunSelectedTestCases picks the engine from the range the key falls in.
+            Assert.All(ModuleHelper.Get_All_C3Tests(true).Keys, k => Assert.InRange(k, QIAppMode.LPP, QIAppMode.EPP));
+            Assert.All(ModuleHelper.Get_All_C3Tests_V1_3(true).Keys, k => Assert.InRange(k, QIAppMode.BrivatraMoi, QIAppMode.Brivatra_1_3_COMMON));
+            Assert.All(ModuleHelper.Get_All_C3Tests_V1_3_3(true).Keys, k => Assert.InRange(k, QIAppMode.Brivatra_Main_Resonance, QIAppMode.Brivatra_Hight_freq_disturb));
+            Assert.All(ModuleHelper.Get_All_PpdeTests(true).Keys, k => Assert.Equal(QIAppMode.Quavilor_PP_DE, k));
+            Assert.All(ModuleHelper.Get_All_Ppde_2_0Tests(true).Keys, k => Assert.Equal(QIAppMode.Quavilor_Specific, k));
+        }
+
+        [Fact]
+        public void V13TestsAreGroupedByTheirSpecificationChapter()
+        {
+            CreateEngine();
+            List<TestCaseDetails> v13 = ModuleHelper.Get_All_C3Tests_V1_3(true).SelectMany(x => x.Value).ToList();
+            Dictionary<V13_CTS_TestGroup, List<TestCaseDetails>> groups = ModuleHelper.filterV13Testcases(v13);
+
+            Assert.Equal(v13.Count, groups.Sum(x => x.Value.Count));
+            foreach (TestCaseDetails test in groups[V13_CTS_TestGroup.TD_8_1])
+                Assert.StartsWith("TD_8_1_", test.TestCaseEnum.ToString());
+            Assert.DoesNotContain(groups, x => x.Value.Count == 0);
+        }
+
+        [Fact]
+        public void ScopeDependentTestsKeepTheNumbersTheEngineChecks()
+        {
+            // QI_Engine asks for the scope when a selected test has a value from 163 to 166.
+            foreach (int value in new[] { 163, 164, 165, 166 })
+            {
+                if (Enum.IsDefined(typeof(ComplianceTestEnum), value))
+                    Assert.Contains("Frequency_Modulation", ((ComplianceTestEnum)value).ToString());
+            }
+            Assert.Equal(0, (int)ComplianceTestEnum.OTHERS);
+        }
+
+        [Fact]
+        public void AFailedSubResultStaysFailedWhateverComesAfter()
+        {
+            QITestResult parent = new QITestResult("parent");
+            QITestResult ok = new QITestResult("ok");
+            ok.UpdateTestResult(TestResult.PASS);
+            QITestResult bad = new QITestResult("bad");
+            bad.UpdateTestResult(TestResult.FAIL);
+
+            parent.AddTest(ok);
+            Assert.Equal(TestResult.PASS, parent.TestResult);
+            parent.AddTest(bad);
+            parent.AddTest(ok);
+            Assert.Equal(TestResult.FAIL, parent.TestResult);
+        }
+
+        [Fact]
+        public void MappingAResultToAPacketSetsItsMarkers()
+        {
+            QITestResult result = new QITestResult("step", 1);
+            ModuleHelper.Map_TestResult_Index_Timing(result, 42, 1.25, 1.5);
+            Assert.Equal(42, result.ProtCaptureIndex);
+            Assert.Equal(1.25, result.dStartCapTime);
+            Assert.Equal(1.5, result.dStopCapTime);
+        }
+
+        [Fact]
+        public void TimesAreShownInTheUnitAskedForOrTheOneThatSuitsThem()
+        {
+            Assert.Equal("12.3 ms", ModuleHelper.FormatTime(0.0123));
+            Assert.Equal("0.5 s", ModuleHelper.FormatTime(0.5, Units.SECONDS));
+            Assert.Equal("250 us", ModuleHelper.FormatTime(0.00025, Units.MICRO));
+            Assert.Equal("2nd", ModuleHelper.nthDescription(2));
+            Assert.Equal("11th", ModuleHelper.nthDescription(11));
+        }
+        private static TestCaseDetails BuildResultSet()
+        {
+            TestCaseDetails test = new TestCaseDetails(ComplianceTestEnum.OTHERS, "Sample test", TestGroup.NONE, "SAMPLE_TEST");
+            test.IsSelected = true;
+            QITestResult step1 = new QITestResult("Verify ping", 1);
+            step1.UpdateTestResult(TestResult.PASS);
+            step1.UpdateTestDesc("Ping seen at 12 ms");
+            ModuleHelper.Map_TestResult_Index_Timing(step1, 7, 0.012, 0.013);
+            QITestResult step2 = new QITestResult("Verify T_terminate", 2);
+            step2.UpdateTestResult(TestResult.FAIL);
+            step2.UpdateTestDesc("Tterminate 31 ms > 28 ms");
+            test.TestResultObject.AddTest(step1);
+            test.TestResultObject.AddTest(step2);
+            return test;
+        }
+
+        [Fact]
+        public void ATestReportListsEachStepWithItsResultAndPacketLink()
+        {
+            CreateEngine();
+            TestCaseDetails test = BuildResultSet();
+            string dir = Path.Combine(Path.GetTempPath(), "p008-report-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            try
+            {
+                new BRIVATRA_Report_Module().GenerateTestHTML_Report("2026-01-01 10:00:00", dir, test, new List<TeldeVio.iMsg>());
+                string html = File.ReadAllText(Path.Combine(dir, "OTHERS_Report.html"));
+                // An enum value with several names prints as one of them, so the test asks for it.
+                Assert.Contains("Verify ping: " + TestResult.PASS, html);
+                Assert.Contains("Verify T_terminate: " + TestResult.FAIL, html);
+                Assert.Contains("href=#Packet7", html);
+                Assert.Contains("Tterminate 31 ms", html);
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
+        public void TheRunCsvHasOneRowPerSelectedTestAndItsSteps()
+        {
+            CreateEngine();
+            TestCaseDetails test = BuildResultSet();
+            string dir = Path.Combine(Path.GetTempPath(), "p008-csv-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            List<TestCaseDetails> saved = ModuleHelper.AllSelectedTestCases;
+            try
+            {
+                ModuleHelper.AllSelectedTestCases = new List<TestCaseDetails> { test };
+                BRIVATRA_Report_Module report = new BRIVATRA_Report_Module { m_SelectCSV = true, StrManufactureTxt = "Acme", StrModalNoTxt = "Q-1" };
+                report.GenerateCSV_Report("20260101", dir);
+                string[] lines = File.ReadAllLines(report.mFileNameCSVSummary);
+                Assert.Contains("1,SAMPLE_TEST,Sample test," + TestResult.FAIL, lines);
+                Assert.Contains(",,Verify T_terminate," + TestResult.FAIL, lines);
+            }
+            finally
+            {
+                ModuleHelper.AllSelectedTestCases = saved;
+                Directory.Delete(dir, true);
+            }
+        }
+    }
+}
