@@ -10,20 +10,27 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The test engine as the program creates it: QI_Engine sets up the host, ModuleHelper and
-    /// the tester link; the test tables then name the classes the group engines run.
+    /// The test engine set up as QI_Engine does it (host, ModuleHelper, tester link); the test
+    /// tables then name the classes the group engines run.
     /// </summary>
     public class P008EngineTests
     {
         private static readonly object m_Lock = new object();
-        private static QI_Engine m_Engine;
+        private static QI_TesterCommCfg m_TesterComm;
 
+        /// <summary>
+        /// The start-up steps of QI_Engine's constructor: the host, ModuleHelper, the tester link.
+        /// </summary>
         private static void CreateEngine()
         {
             lock (m_Lock)
             {
-                if (m_Engine == null)
-                    m_Engine = new QI_Engine();
+                if (m_TesterComm == null)
+                {
+                    FWAppObj.FWHost = new Host("");
+                    ModuleHelper.Initialize(FWAppObj.FWHost);
+                    m_TesterComm = QI_TesterCommCfg.GetTesterCommCfgObject(true);
+                }
             }
         }
 
@@ -56,7 +63,7 @@ namespace Tests
             List<TestCaseDetails> rows = GetTable(table).SelectMany(x => x.Value).ToList();
             Assert.NotEmpty(rows);
 
-            Type[] types = typeof(QI_Engine).Assembly.GetTypes();
+            Type[] types = typeof(ModuleHelper).Assembly.GetTypes();
             foreach (TestCaseDetails row in rows)
             {
                 // The engines look the class up exactly like this.
@@ -75,7 +82,7 @@ namespace Tests
             CreateEngine();
             List<string> listed = Tables().SelectMany(t => GetTable((string)t[0]).SelectMany(x => x.Value))
                 .Select(x => x.TestCaseEnum.ToString()).ToList();
-            List<string> classes = typeof(QI_Engine).Assembly.GetTypes()
+            List<string> classes = typeof(ModuleHelper).Assembly.GetTypes()
                 .Where(t => t.IsClass && !t.IsAbstract && typeof(iTestCase).IsAssignableFrom(t)).Select(t => t.Name).ToList();
 
             Assert.Equal(listed.Count, listed.Distinct().Count());

@@ -53,6 +53,7 @@ namespace TeldeVio
         RespChipSignature = 45,
         SELECT_CERTIFICATE_CHAIN = 46,
         SELECTED_SLOTS = 47,
-        SendDigest = 48
+        SendDigest = 48,
+        Auth_Pkt_00 = 49
     }
 }

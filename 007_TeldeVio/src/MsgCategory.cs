@@ -159,6 +159,7 @@ namespace TeldeVio
         WPC = 151,
         WPC_ASK = 152,
         WPC_FSK = 153,
-        WPCResponse = 154
+        WPCResponse = 154,
+        PQ_POR = 155
     }
 }

@@ -984,6 +984,9 @@ namespace TeldeVio
         XCAP_TPx_PRE_SRC_ON = 976,
         xcap_WTS = 977,
         ZeroBit = 978,
-        μWatts = 979
+        μWatts = 979,
+        PTx_CHP_Signed_PTx_ChallengeValue_0x71 = 980,
+        SI_ID_LSW_0x4D = 981,
+        SI_ID_MSW_0x4E = 982
     }
 }

@@ -213,6 +213,9 @@ namespace QiDataModel
         [Description("TD 5.4.3.1 Test_25d_First_Part")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_5_4_3_1_Test_25d_First_Part = 116,
+        [Description("TD 5.4.3.1 Test_25d_Second_Part")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_5_4_3_1_Test_25d_Second_Part = 117,
         [Description("TD 5.4.3.1 Test_25d_Third_Part")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_5_4_3_1_Test_25d_Third_Part = 118,
@@ -624,9 +627,18 @@ namespace QiDataModel
         [Description("TD 8.2.6 TEST_PTX_CPX_CFG_S03_ILL_007")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_2_6_TEST_PTX_CPX_CFG_S03_ILL_007 = 348,
+        [Description("TD 8.2.6 TEST_PTX_CPX_CFG_S03_ILL_020")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_2_6_TEST_PTX_CPX_CFG_S03_ILL_020 = 361,
         [Description("TD 8.2.6 TEST_PTX_CPX_CFG_S03_ILL_021")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_2_6_TEST_PTX_CPX_CFG_S03_ILL_021 = 362,
+        [Description("TD 8.2.6 TEST_PTX_CPX_CFG_S03_ILL_022")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_2_6_TEST_PTX_CPX_CFG_S03_ILL_022 = 363,
+        [Description("TD 8.2.6 TEST_PTX_CPX_CFG_S03_ILL_023")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_2_6_TEST_PTX_CPX_CFG_S03_ILL_023 = 364,
         [Description("TD 8.2.6 TEST_PTX_CPX_CFG_S03_ILL_024")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_2_6_TEST_PTX_CPX_CFG_S03_ILL_024 = 365,
@@ -1614,6 +1626,12 @@ namespace QiDataModel
         [Description("TD 1.1.8 PTX_AUT_008")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_1_1_8_PTX_AUT_008 = 903,
+        [Description("TD 1.1.9 PTX_AUT_009")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_1_1_9_PTX_AUT_009 = 904,
+        [Description("TD 1.1.10 PTX_AUT_010")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_1_1_10_PTX_AUT_010 = 905,
         [Description("TD 8.3.32 PTX_CPX_NEG_S09_NFC_001")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_3_32_PTX_CPX_NEG_S09_NFC_001 = 906,

@@ -616,7 +616,7 @@ namespace QiDataModel
 
                         if (PktAssertion != null)
                         {
-                            AuthMsg Auth00Response = m_StrmSrv.AuthMsgList.Find(x => x.AuthMsgType == (AuthenticationMsgType)(-1));
+                            AuthMsg Auth00Response = m_StrmSrv.AuthMsgList.Find(x => x.AuthMsgType == AuthenticationMsgType.Auth_Pkt_00);
 
                             if (Auth00Response != null)
                             {
@@ -633,7 +633,7 @@ namespace QiDataModel
                                     // The signed challenge value and both halves of the ID are
                                     // read from the same response. A missing element would throw,
                                     // and the catch block would log it.
-                                    bool bRetCheck = cEngine.VerifyQuavilorChipSignature(ExtensionMethods.GetMsgElement(Auth00Response.msgElements, (MsgDecodedEnum)(-1)).PayloadBytes, ExtensionMethods.GetMsgElement(Auth00Response.msgElements, (MsgDecodedEnum)(-2)).PayloadBytes, ExtensionMethods.GetMsgElement(Auth00Response.msgElements, (MsgDecodedEnum)(-3)).PayloadBytes);
+                                    bool bRetCheck = cEngine.VerifyQuavilorChipSignature(ExtensionMethods.GetMsgElement(Auth00Response.msgElements, MsgDecodedEnum.PTx_CHP_Signed_PTx_ChallengeValue_0x71).PayloadBytes, ExtensionMethods.GetMsgElement(Auth00Response.msgElements, MsgDecodedEnum.SI_ID_LSW_0x4D).PayloadBytes, ExtensionMethods.GetMsgElement(Auth00Response.msgElements, MsgDecodedEnum.SI_ID_MSW_0x4E).PayloadBytes);
                                     if (bRetCheck == false)
                                     {
                                         UpdateChpSignFailure = true;
@@ -752,7 +752,7 @@ namespace QiDataModel
                     // The match needs at least three payload bytes equal to the listed sequence in
                     // order, so shorter packets are skipped without an index error.
                     if (IsFOInsertPopupRequired)
-                        if (QiMsgList.Find(x => x.msgCategory == (MsgCategory)(-1) && x.PktByteList.Count >= 3 && (x.PktByteList[0] == 0x28 && x.PktByteList[1] == 0x06 && x.PktByteList[2] == 0x2C)) != null)
+                        if (QiMsgList.Find(x => x.msgCategory == MsgCategory.PQ_POR && x.PktByteList.Count >= 3 && (x.PktByteList[0] == 0x28 && x.PktByteList[1] == 0x06 && x.PktByteList[2] == 0x2C)) != null)
                         {
                             FWAppObj.FWHost.ShowMessage("Please Insert the Foreign Object into the centered position.", null, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Asterisk, System.Windows.Forms.MessageBoxDefaultButton.Button1, System.Windows.Forms.MessageBoxOptions.DefaultDesktopOnly, true, null, false);
                             // Ends the wait once the operator has been asked, even if no assertion

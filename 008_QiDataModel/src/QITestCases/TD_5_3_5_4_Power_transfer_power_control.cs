@@ -1007,7 +1007,7 @@ namespace QiDataModel.QITestCases
             QIMsg tempobj4 = null;
             // Below 15 the sub-test is marked NotTested with a reason. In that branch testResult1
             // is not added to testobj, so the reason appears only on that object.
-            if (TelroTra.Qi_Helper.PotentialPowerValue >= 15)
+            if (ModuleHelper.PotentialPowerValue >= 15)
             {
                 //identification and Configuration phase
                 QIPhaseControl PHobj = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.PowerTransfer, 0, 3);
@@ -1309,7 +1309,7 @@ namespace QiDataModel.QITestCases
             QIMsg tempobj2 = null;
             QIMsg tempobj3 = null;
             QIMsg tempobj4 = null;
-            if (TelroTra.Qi_Helper.PotentialPowerValue >= 15)
+            if (ModuleHelper.PotentialPowerValue >= 15)
             {
                 //identification and Configuration phase
                 QIPhaseControl PHobj = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.PowerTransfer, 0, 3);

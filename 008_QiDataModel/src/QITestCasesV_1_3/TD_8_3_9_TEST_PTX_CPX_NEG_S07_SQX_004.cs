@@ -76,7 +76,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
                 // Validation reads only qIvalidationhelpers[0].
                 qIvalidationhelpers.Add(new QIvalidationhelper
-                                        (ObjComm.Getupdatedmsgs(), AppFrameWork.ComplianceSubtestEnum.NONE
+                                        (ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE
                                         , CoilType.GIFW_A11));
             }
 

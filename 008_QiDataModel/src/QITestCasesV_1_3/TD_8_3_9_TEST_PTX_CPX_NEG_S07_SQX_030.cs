@@ -79,7 +79,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
                 // Only one helper is added per run, and ValidateTest reads index 0.
                 qIvalidationhelpers.Add(new QIvalidationhelper
-                                        (ObjComm.Getupdatedmsgs(), AppFrameWork.ComplianceSubtestEnum.NONE
+                                        (ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE
                                         , CoilType.GIFW_A11));
             }
 

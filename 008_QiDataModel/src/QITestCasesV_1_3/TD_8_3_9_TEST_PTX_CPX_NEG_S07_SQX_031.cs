@@ -72,7 +72,7 @@ namespace QiDataModel.QITestCasesV_1_3
 				// times out.
 				ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
 				qIvalidationhelpers.Add(new QIvalidationhelper
-										(ObjComm.Getupdatedmsgs(), AppFrameWork.ComplianceSubtestEnum.NONE
+										(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE
 										, CoilType.GIFW_A11));
 			}
 

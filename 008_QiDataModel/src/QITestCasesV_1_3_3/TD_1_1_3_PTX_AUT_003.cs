@@ -142,11 +142,11 @@ namespace QiDataModel.QITestCasesV_1_3_3
                         // message, and the helper then checks the listed fields against both.
                         QIMsgElement certificateElement = ObjComm.objhelper.GetQIdecodedElement(authMsg.msgElements, MsgDecodedEnum.Manufacturer_CA_Cert);
                         ManufacturerCACert _ManufacturerCACert = new ManufacturerCACert();
-                        _ = _ManufacturerCACert.UpdateCertificateFields(certificateElement.PayloadBytes);
+                        _ManufacturerCACert.UpdateCertificateFields(certificateElement.PayloadBytes);
 
                         certificateElement = ObjComm.objhelper.GetQIdecodedElement(authMsg.msgElements, MsgDecodedEnum.Product_CA_Cert);
                         ProductCACert _ProductCACert = new ProductCACert();
-                        _ = _ProductCACert.UpdateCertificateFields(certificateElement.PayloadBytes);
+                        _ProductCACert.UpdateCertificateFields(certificateElement.PayloadBytes);
 
                         // The only field checked here is the Product Unit certificate.
                         List<MsgDecodedEnum> certFieldsList = new List<MsgDecodedEnum>

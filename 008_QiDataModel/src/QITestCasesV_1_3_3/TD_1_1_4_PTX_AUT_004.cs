@@ -139,11 +139,11 @@ namespace QiDataModel.QITestCasesV_1_3_3
                         // message and are given to the helper together.
                         QIMsgElement certificateElement = ObjComm.objhelper.GetQIdecodedElement(authMsg.msgElements, MsgDecodedEnum.Manufacturer_CA_Cert);
                         ManufacturerCACert _ManufacturerCACert = new ManufacturerCACert();
-                        _ = _ManufacturerCACert.UpdateCertificateFields(certificateElement.PayloadBytes);
+                        _ManufacturerCACert.UpdateCertificateFields(certificateElement.PayloadBytes);
 
                         certificateElement = ObjComm.objhelper.GetQIdecodedElement(authMsg.msgElements, MsgDecodedEnum.Product_CA_Cert);
                         ProductCACert _ProductCACert = new ProductCACert();
-                        _ = _ProductCACert.UpdateCertificateFields(certificateElement.PayloadBytes);
+                        _ProductCACert.UpdateCertificateFields(certificateElement.PayloadBytes);
 
                         // The three fields the helper checks for this test: the certificate
                         // itself, its signature algorithm ID and the leaf public key.
