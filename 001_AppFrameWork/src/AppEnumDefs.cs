@@ -367,7 +367,9 @@ namespace AppFrameWork
         UnKnown = 73,
         Unknown = UnKnown,
         WPC = 74,
-        WPC_BaseProfile = 75
+        WPC_BaseProfile = 75,
+        BPP_PTx = BPP,
+        TX_TYPE1 = 76
     }
 
     /// <summary>
@@ -1180,7 +1182,9 @@ namespace AppFrameWork
         xBPP = 678,
         Z43_2mm = 679,
         Z43_4mm = 680,
-        Z43_6mm = 681
+        Z43_6mm = 681,
+        D_BTm_S = 682,
+        D_Btp = 683
     }
 
     /// <summary>

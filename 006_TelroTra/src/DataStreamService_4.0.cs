@@ -46,8 +46,8 @@ namespace TelroTra
         #endregion
 
         /// <summary>
-        /// The timer is stopped while decoding so that decodes do not overlap, then restarted.
-        /// Exceptions here are ignored.
+        /// Decodes the queued Qi packet records and ADC words. The timer is stopped while decoding
+        /// so that decodes do not overlap, then restarted. Exceptions here are ignored.
         /// </summary>
         private void DecodeQIPacketsTimerElapse(object source, System.Timers.ElapsedEventArgs e)
         {
@@ -59,6 +59,9 @@ namespace TelroTra
                 {
                     m_objStreamerData.DecodeCClineData();
                 }
+                // The ADC words queued by the DMA readers are decoded into the data manager's
+                // stores on the same tick.
+                FWAppObj.FWHost.RTDataManager.OnADCDecodeTimerElapsed(source, e);
                 if (QIpackettimer != null)
                     QIpackettimer.Start();
             }

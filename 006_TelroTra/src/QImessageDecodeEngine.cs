@@ -33,16 +33,20 @@ namespace TelroTra
     ///   bytes 6-7   TestAction value
     ///   bytes 8-9   TestStatus value
     ///   bytes 10-11 value: the e-load value, operating frequency (kHz), rectified voltage or
-    ///               authentication type/status, as the message type's name says (Load, Freq,
-    ///               Volt, Auth)
+    ///               authentication type/status, as the message type's name says (Auth, Freq,
+    ///               Volt or LoadCheck: rectified voltage; Resistance: e-load in resistance mode,
+    ///               ohms; other Load: e-load in constant current mode, mA)
     ///   processed-info bit1 = TEST_ACTION marker; its description is the TestAction name, or
-    ///   the TestStatus name when the action is NONE.
+    ///   the TestStatus name when the action is NONE. In MsgList a marker is a QIMsg of category
+    ///   TEST_ACTION; other assertions have category FW_Assert.
     ///   An assertion takes the stop time of the packet decoded before it.
     ///
     /// Tester event record (no packet, e.g. a ping), first word 0x00040000:
     ///   bytes 4-11 start time, 12-19 stop time, 20-21 message type (MsgType value), 22-23 value.
-    ///   It is listed with the packets (QIMsg without packet bytes); a ping event starts a ping
-    ///   phase.
+    ///   It is listed with the packets (QIMsg without packet bytes); an analog ping event starts
+    ///   a selection phase, another ping event a ping phase. A rectified voltage event carries
+    ///   the tester's control error value as its Rect_Voltage element (the rectified voltage
+    ///   itself is measured on the ADC).
     ///
     /// Other first words (the controller's filler 0x00FF0000) carry no message.
     ///
@@ -150,7 +154,8 @@ namespace TelroTra
                 byte header = msg.PktByteList[0];
                 msg.msgType = (MsgType)header;
                 msg.Checksum = msg.PktByteList[count - 1];
-                msg.msgCategory = MsgCategory.QIPacket;
+                // A packet of the DUT (the transmitter) answers the tester's packets.
+                msg.msgCategory = msg.IsTesterMsg ? MsgCategory.QIPacket : MsgCategory.Response;
                 DecodeElements(msg, header, msg.PktByteList.GetRange(1, count - 2));
                 msg.iMsgElements.Add(Element(MsgDecodedEnum.CRC, msg.Checksum));
                 UpdatePhase(header);
@@ -171,7 +176,11 @@ namespace TelroTra
             msg.msgCategory = MsgCategory.TESTER;
             msg.IsTesterMsg = true;
             msg.MsgDesc = msg.msgType.ToString();
-            if (NameHas(msg.msgType, "PING"))
+            if (NameHas(msg.msgType, "RECTIFIEDVOLTAGE"))
+                msg.iMsgElements.Add(Element(MsgDecodedEnum.Rect_Voltage, raw[22] | (raw[23] << 8)));
+            if (NameHas(msg.msgType, "ANALOG"))
+                m_CurrentPhase = Phase_Type.Selection;
+            else if (NameHas(msg.msgType, "PING"))
                 m_CurrentPhase = Phase_Type.Ping_Phase;
             msg.phaseType = m_CurrentPhase;
             return msg;
@@ -219,6 +228,7 @@ namespace TelroTra
                     if (payload.Count > 1)
                         msg.iMsgElements.Add(Element(MsgDecodedEnum.srq_req_value, payload[1]));
                     break;
+                case 0x28: msg.iMsgElements.Add(Element(MsgDecodedEnum.Rx_START_PP_TX, payload[0])); break; // proprietary: request code (PPDE 0x0C = PP_TX)
                 case 0x31:
                     msg.iMsgElements.Add(Element(MsgDecodedEnum.RP_MODE, payload[0] & 0x07));
                     if (payload.Count > 2)
@@ -358,7 +368,7 @@ namespace TelroTra
             }
             else
             {
-                msg.msgCategory = MsgCategory.ASSERTION;
+                msg.msgCategory = MsgCategory.FW_Assert;
                 msg.MsgDesc = msg.msgType.ToString();
                 if (NameHas(msg.msgType, "AUTH"))
                 {
@@ -367,10 +377,18 @@ namespace TelroTra
                 }
                 else if (NameHas(msg.msgType, "FREQ"))
                     msg.F_operatingFreq_KHz = value;
-                else if (NameHas(msg.msgType, "LOAD"))
-                    msg.EloadValue = value;
-                else if (NameHas(msg.msgType, "VOLT"))
+                else if (NameHas(msg.msgType, "VOLT") || NameHas(msg.msgType, "LOADCHECK"))
                     msg.RectVoltofSS = value;
+                else if (NameHas(msg.msgType, "RESISTANCE"))
+                {
+                    msg.EloadValue = value;
+                    msg.eloadMode = EloadMode.RESISTANCE;
+                }
+                else if (NameHas(msg.msgType, "LOAD"))
+                {
+                    msg.EloadValue = value;
+                    msg.eloadMode = EloadMode.ConstantCurrent;
+                }
             }
             return msg;
         }
@@ -381,7 +399,20 @@ namespace TelroTra
             msg.GlobalPktIndex = m_GlobalIndex++;
             msg.iSubtestmsgind = m_SubtestIndex++;
             FWAssersionList.Add(msg);
-            MsgList.Add(msg);
+            MsgList.Add(ListEntry(msg));
+        }
+
+        /// <summary>
+        /// A TEST_ACTION marker is listed among the assertions (polled for its action and status)
+        /// and, in the message stream, as a message of its own between the packets (the test's
+        /// capture is cut at the markers); a controller assertion is listed as it is.
+        /// </summary>
+        static iMsg ListEntry(AssersionMsg msg)
+        {
+            if (msg.msgCategory != MsgCategory.TEST_ACTION)
+                return msg;
+            return new QIMsg { msgCategory = MsgCategory.TEST_ACTION, msgType = msg.msgType, MsgDesc = msg.MsgDesc, dStartTime = msg.dStartTime, dStartheaderTime = msg.dStartTime,
+                dStopTime = msg.dStopTime, phaseType = msg.phaseType, IsTesterMsg = true, iMsgInd = msg.iMsgInd, GlobalPktIndex = msg.GlobalPktIndex, iSubtestmsgind = msg.iSubtestmsgind };
         }
 
         /// <summary>
@@ -395,7 +426,7 @@ namespace TelroTra
                 ResetLists();
                 QImsgList.AddRange(qiMsgs);
                 FWAssersionList.AddRange(assertions);
-                MsgList.AddRange(qiMsgs.Cast<iMsg>().Concat(assertions).OrderBy(x => x.dStartTime));
+                MsgList.AddRange(qiMsgs.Cast<iMsg>().Concat(assertions.Select(ListEntry)).OrderBy(x => x.dStartTime));
                 foreach (QIMsg msg in qiMsgs)
                 {
                     AddToPhase(msg);

@@ -369,7 +369,7 @@ namespace TelroTra
             }
             bool calibRead = CalibrationHelper.BoardCaliData.LoadSysDataFromFRAM();
             if (FWAppObj.FWHost != null && FWAppObj.FWHost.RTDataManager != null)
-                FWAppObj.FWHost.RTDataManager.IsValidCalibrationDataRead = calibRead;
+                FWAppObj.FWHost.RTDataManager.IsValidCalibrationDataRead = calibRead && CalibrationHelper.BoardCaliData.ADC_BANK_CalData.Count > 0;
             return FwVersion.Length > 0;
         }
 

@@ -1,7 +1,8 @@
 namespace TeldeVio
 {
     /// <summary>
-    /// Kinds of authentication message (AuthMsg.AuthMsgType).
+    /// Kinds of authentication message (AuthMsg.AuthMsgType). D1, D3, D11 and D13 name the
+    /// digests, certificate, challenge and challenge-auth messages.
     /// </summary>
     public enum AuthenticationMsgType
     {
@@ -23,10 +24,10 @@ namespace TeldeVio
         Challenge = 15,
         CHALLENGE_AUTH = 16,
         Challenge_Auth = 17,
-        D1 = 18,
-        D11 = 19,
-        D13 = 20,
-        D3 = 21,
+        D1 = DIGESTS,
+        D11 = CHALLENGE,
+        D13 = CHALLENGE_AUTH,
+        D3 = CERTIFICATE,
         DIGEST = 22,
         DIGESTS = 23,
         FINAL_AUTH_REQ = 24,

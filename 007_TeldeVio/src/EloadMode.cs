@@ -1,7 +1,8 @@
 namespace TeldeVio
 {
     /// <summary>
-    /// Modes of the controller's electronic load (AssersionMsg.eloadMode).
+    /// Modes of the controller's electronic load (AssersionMsg.eloadMode). The spellings of one
+    /// mode (constant current, resistance, constant voltage, constant power) are aliases.
     /// </summary>
     public enum EloadMode
     {
@@ -11,29 +12,29 @@ namespace TeldeVio
         APPLY = 3,
         Apply = 4,
         Auto_Rcovery = 5,
-        CC = 6,
-        CC_SET_MODE = 7,
+        CC = ConstantCurrent,
+        CC_SET_MODE = ConstantCurrent,
         ChangedTo = 8,
         CNSTNT = 9,
-        Consantcurrentmode = 10,
+        Consantcurrentmode = ConstantCurrent,
         Constant = 11,
-        CONSTANT_CURRENT = 12,
-        Constant_Current = 13,
+        CONSTANT_CURRENT = ConstantCurrent,
+        Constant_Current = ConstantCurrent,
         Constant_Power = 14,
         Constant_Voltage = 15,
         ConstantCurrent = 16,
         ConstantImpedance = 17,
-        ConstantResistance = 18,
+        ConstantResistance = RESISTANCE,
         Controller = 19,
-        CR = 20,
-        CR_SET_MODE = 21,
+        CR = RESISTANCE,
+        CR_SET_MODE = RESISTANCE,
         CutLoad = 22,
-        CV = 23,
-        CW = 24,
+        CV = Constant_Voltage,
+        CW = Constant_Power,
         DC_mode = 25,
         DirectPowerMode = 26,
         Dispatch = 27,
-        eCC = 28,
+        eCC = ConstantCurrent,
         ECM = 29,
         eCPL = 30,
         eLoad = 31,
@@ -55,8 +56,8 @@ namespace TeldeVio
         Increased_Load_Step = 47,
         LoadC = 48,
         LoadControlOn = 49,
-        LoadCurrent = 50,
-        LOADOHMS = 51,
+        LoadCurrent = ConstantCurrent,
+        LOADOHMS = RESISTANCE,
         loadReleased = 52,
         LOADSWITCH_DISABLE = 53,
         ManualMode = 54,
@@ -76,9 +77,9 @@ namespace TeldeVio
         NtcStarts = 68,
         OFF = 69,
         off = 70,
-        ohm = 71,
-        OhmicLoadMode = 72,
-        Ohms = 73,
+        ohm = RESISTANCE,
+        OhmicLoadMode = RESISTANCE,
+        Ohms = RESISTANCE,
         ON = 74,
         OPERATING_MODE = 75,
         Percentage = 76,
@@ -88,9 +89,9 @@ namespace TeldeVio
         RD170 = 80,
         Reducuced = 81,
         RESISTANCE = 82,
-        Resistance = 83,
-        Resistive = 84,
-        RESISTIVEMODE = 85,
+        Resistance = RESISTANCE,
+        Resistive = RESISTANCE,
+        RESISTIVEMODE = RESISTANCE,
         ResistorThresHoldMode = 86,
         ResonanceDesc = 87,
         RPPmultiplier = 88,
@@ -110,6 +111,6 @@ namespace TeldeVio
         Transition = 102,
         Upper = 103,
         Verifyload = 104,
-        WATTS = 105
+        WATTS = Constant_Power
     }
 }

@@ -2,6 +2,8 @@ namespace TeldeVio
 {
     /// <summary>
     /// Category of a decoded message (QI packet, controller assertion, test action, ...).
+    /// The spellings of "controller assertion" are one category (FW_Assert); WPC names the
+    /// same: the controller's assertions of the WPC test specification.
     /// </summary>
     public enum MsgCategory
     {
@@ -15,14 +17,14 @@ namespace TeldeVio
         App = 7,
         ASK = 8,
         ASR = 9,
-        ASSERSION = 10,
-        AssersionMessages = 11,
-        AssersionMsg = 12,
-        Assersions = 13,
-        ASSERTION = 14,
-        Assertion = 15,
+        ASSERSION = FW_Assert,
+        AssersionMessages = FW_Assert,
+        AssersionMsg = FW_Assert,
+        Assersions = FW_Assert,
+        ASSERTION = FW_Assert,
+        Assertion = FW_Assert,
         ASSERTION_PING = 16,
-        AssertionMsg = 17,
+        AssertionMsg = FW_Assert,
         Authentication = 18,
         BASE = 19,
         BASELINE = 20,
@@ -60,7 +62,7 @@ namespace TeldeVio
         ExtPkt = 52,
         FDO_Proprietary = 53,
         FW_Assert = 54,
-        FW_ASSERTIONS = 55,
+        FW_ASSERTIONS = FW_Assert,
         Fwm = 56,
         FWMessage = 57,
         GeneralQi = 58,
@@ -156,7 +158,7 @@ namespace TeldeVio
         TYPE_1_Bsut_To_Ptx = 148,
         UnSpecified = 149,
         WIRELESSPWRMGMT = 150,
-        WPC = 151,
+        WPC = FW_Assert,
         WPC_ASK = 152,
         WPC_FSK = 153,
         WPCResponse = 154,

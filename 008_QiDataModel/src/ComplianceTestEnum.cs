@@ -54,15 +54,30 @@ namespace QiDataModel
         [Description("TD 5.3.3.1 Test8a")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_5_3_3_1_Test8a = 28,
+        [Description("TD 5.3.3.1 Test8b")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_5_3_3_1_Test8b = 29,
+        [Description("TD 5.3.3.1 Test8c")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_5_3_3_1_Test8c = 30,
+        [Description("TD 5.3.3.2 Identification_and_configuration_Packet_timing")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_5_3_3_2_Identification_and_configuration_Packet_timing = 32,
         [Description("TD 5.3.3.2 Test_9")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_5_3_3_2_Test_9 = 33,
         [Description("TD 5.3.3.2 Test_10")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_5_3_3_2_Test_10 = 34,
+        [Description("TD 5.3.3.3 Identification_and_configuration_communication_error")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_5_3_3_3_Identification_and_configuration_communication_error = 35,
         [Description("TD 5.3.3.3 Test_11")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_5_3_3_3_Test_11 = 36,
+        [Description("TD 5.3.3.4 Identification_and_configuration_Packet_content")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_5_3_3_4_Identification_and_configuration_Packet_content = 37,
         [Description("TD 5.3.3.4 Test_12")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_5_3_3_4_Test_12 = 38,
@@ -114,6 +129,15 @@ namespace QiDataModel
         [Description("TD 5.3.4.5 Negotiation_Wireless_Power_ID_MP_TX_SYSCTRL_NEG_WPID")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_5_3_4_5_Negotiation_Wireless_Power_ID_MP_TX_SYSCTRL_NEG_WPID = 59,
+        [Description("TD 5.3.4.5 Test_MP_TX_SYSCTRL_NEG_WPID_TC1")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_5_3_4_5_Test_MP_TX_SYSCTRL_NEG_WPID_TC1 = 60,
+        [Description("TD 5.3.4.5 Test_MP_TX_SYSCTRL_NEG_WPID_TC2")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_5_3_4_5_Test_MP_TX_SYSCTRL_NEG_WPID_TC2 = 61,
+        [Description("TD 5.3.4.5 Test_MP_TX_SYSCTRL_NEG_WPID_TC3")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_5_3_4_5_Test_MP_TX_SYSCTRL_NEG_WPID_TC3 = 62,
         [Description("TD 5.3.4 Transfer_Complete")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_5_3_4_Transfer_Complete = 65,
@@ -156,9 +180,18 @@ namespace QiDataModel
         [Description("TD 5.3.5.4 Test_MP_TX_SYSCTRL_POWXFER_LDSTP_TC2")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_5_3_5_4_Test_MP_TX_SYSCTRL_POWXFER_LDSTP_TC2 = 82,
+        [Description("TD 5.3.5.5 Power_transfer_termination")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_5_3_5_5_Power_transfer_termination = 84,
         [Description("TD 5.3.5.5 Test_22")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_5_3_5_5_Test_22 = 85,
+        [Description("TD 5.3.5.6 Power_transfer_renegotiation_MP_TX_SYSCTRL_POWXFER_RENEG")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_5_3_5_6_Power_transfer_renegotiation_MP_TX_SYSCTRL_POWXFER_RENEG = 86,
+        [Description("TD 5.3.5.6 Test_MP_TX_SYSCTRL_POWXFER_RENEG_TC1")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_5_3_5_6_Test_MP_TX_SYSCTRL_POWXFER_RENEG_TC1 = 87,
         [Description("TD 5.3.5 Fault")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_5_3_5_Fault = 88,
@@ -180,6 +213,9 @@ namespace QiDataModel
         [Description("TD 5.4.1 Test_MP_TX_PERF_POWGUARANT_12W_TC1")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_5_4_1_Test_MP_TX_PERF_POWGUARANT_12W_TC1 = 100,
+        [Description("TD 5.4.1 Test_MP_TX_PERF_POWGUARANT_15W_TC2")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_5_4_1_Test_MP_TX_PERF_POWGUARANT_15W_TC2 = 102,
         [Description("TD 5.4.2 Test_24")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_5_4_2_Test_24 = 103,
@@ -228,6 +264,12 @@ namespace QiDataModel
         [Description("TD 5.4.3.2 Test_MP_TX_PERF_FOD_MP_TC1a")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_5_4_3_2_Test_MP_TX_PERF_FOD_MP_TC1a = 121,
+        [Description("TD 5.4.3.2 Test_MP_TX_PERF_FOD_MP_TC2")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_5_4_3_2_Test_MP_TX_PERF_FOD_MP_TC2 = 122,
+        [Description("TD 5.4.3.2 Test_MP_TX_PERF_FOD_MP_TC2a")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_5_4_3_2_Test_MP_TX_PERF_FOD_MP_TC2a = 123,
         [Description("TD 5.4.3.2 Test_MP_TX_PERF_FOD_MP_TC3a")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_5_4_3_2_Test_MP_TX_PERF_FOD_MP_TC3a = 125,
@@ -240,6 +282,9 @@ namespace QiDataModel
         [Description("TD 5.4.3.2 Test_MP_TX_PERF_FOD_MP_TC5")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_5_4_3_2_Test_MP_TX_PERF_FOD_MP_TC5 = 128,
+        [Description("TD 5.4.3.2 Test_MP_TX_PERF_FOD_MP_TC6")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_5_4_3_2_Test_MP_TX_PERF_FOD_MP_TC6 = 130,
         [Description("TD 5.4.3.2 Test_MP_TX_PERF_FOD_MP_TC6a")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_5_4_3_2_Test_MP_TX_PERF_FOD_MP_TC6a = 131,
@@ -249,6 +294,15 @@ namespace QiDataModel
         [Description("TD 5.4.3.3 Test_MP_TX_FOD_BEFOREPOWER_FO_CRITIC_TC1a")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_5_4_3_3_Test_MP_TX_FOD_BEFOREPOWER_FO_CRITIC_TC1a = 136,
+        [Description("TD 5.4.3.3 Test_MP_TX_FOD_BEFOREPOWER_FO_PRESENT_TC1")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_5_4_3_3_Test_MP_TX_FOD_BEFOREPOWER_FO_PRESENT_TC1 = 137,
+        [Description("TD 5.4.3.3 Test_MP_TX_FOD_BEFOREPOWER_FO_PRESENT_TC1a")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_5_4_3_3_Test_MP_TX_FOD_BEFOREPOWER_FO_PRESENT_TC1a = 138,
+        [Description("TD 5.4.3.3 Test_MP_TX_FOD_BEFOREPOWER_FO_PRESENT_TC2")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_5_4_3_3_Test_MP_TX_FOD_BEFOREPOWER_FO_PRESENT_TC2 = 139,
         [Description("TD 5.4.3.3 Test_MP_TX_FOD_BEFOREPOWER_FO_PRESENT_TC2a")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_5_4_3_3_Test_MP_TX_FOD_BEFOREPOWER_FO_PRESENT_TC2a = 140,
@@ -264,12 +318,21 @@ namespace QiDataModel
         [Description("TD 5.4.3.5 FOD_during_power_transfer_MP_TX_FOD_OPERATE_FOD")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_5_4_3_5_FOD_during_power_transfer_MP_TX_FOD_OPERATE_FOD = 144,
+        [Description("TD 5.4.3.5 Test_MP_TX_FOD_OPERATE_FOD_ENDPOW_TC1")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_5_4_3_5_Test_MP_TX_FOD_OPERATE_FOD_ENDPOW_TC1 = 145,
         [Description("TD 5.4.3.5 Test_MP_TX_FOD_OPERATE_FOD_REACT_TC1")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_5_4_3_5_Test_MP_TX_FOD_OPERATE_FOD_REACT_TC1 = 147,
         [Description("TD 5.4.3.5 Test_MP_TX_FOD_OPERATE_FOD_REACT_TC1a")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_5_4_3_5_Test_MP_TX_FOD_OPERATE_FOD_REACT_TC1a = 148,
+        [Description("TD 5.4.3.5 Test_MP_TX_FOD_OPERATE_FOD_RESPSUP_TC1")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_5_4_3_5_Test_MP_TX_FOD_OPERATE_FOD_RESPSUP_TC1 = 149,
+        [Description("TD 5.4.3.5 Test_MP_TX_FOD_OPERATE_FOD_RESPSUP_TC1a")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_5_4_3_5_Test_MP_TX_FOD_OPERATE_FOD_RESPSUP_TC1a = 150,
         [Description("TD 5.4.3.5 Test_MP_TX_FOD_OPERATE_FO_CRIT_TC1")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_5_4_3_5_Test_MP_TX_FOD_OPERATE_FO_CRIT_TC1 = 151,
@@ -297,6 +360,9 @@ namespace QiDataModel
         [Description("TD 7.2.1 MP_TX_COM_MOD_TC1_Frequency_Modulation")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_7_2_1_MP_TX_COM_MOD_TC1_Frequency_Modulation = 163,
+        [Description("TD 7.2.2 MP_TX_COM_MOD_TC1a_Frequency_Modulation")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_7_2_2_MP_TX_COM_MOD_TC1a_Frequency_Modulation = 164,
         [Description("TD 7.2.3 MP_TX_COM_MOD_TC2_Frequency_Modulation")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_7_2_3_MP_TX_COM_MOD_TC2_Frequency_Modulation = 165,
@@ -306,6 +372,9 @@ namespace QiDataModel
         [Description("TD 5.4.9 Test_31")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_5_4_9_Test_31 = 167,
+        [Description("TD 5.4.10 Maximum_voltage")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_5_4_10_Maximum_voltage = 169,
         [Description("TD 5.4.10 Test_PTX_POW_OVP_EPP")]
         [DefaultValue(SupportedPowerProfile.EPP_Only)]
         TD_5_4_10_Test_PTX_POW_OVP_EPP = 170,
@@ -354,6 +423,12 @@ namespace QiDataModel
         [Description("TD 6.2.13 Guaranteed_Load_Power_23f")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_6_2_13_Guaranteed_Load_Power_23f = 194,
+        [Description("TD 6.2.15 MP_TX_PERF_POWGUARANT_15W_TC1")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_6_2_15_MP_TX_PERF_POWGUARANT_15W_TC1 = 198,
+        [Description("TD 6.2.16 MP_TXPERF_POWGUARANT_12W_TC1")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_6_2_16_MP_TXPERF_POWGUARANT_12W_TC1 = 199,
         [Description("TD 6.2.21 PTX_POW_OVP_EPP_3_OverVoltage_Protection")]
         [DefaultValue(SupportedPowerProfile.EPP_Only)]
         TD_6_2_21_PTX_POW_OVP_EPP_3_OverVoltage_Protection = 207,
@@ -411,6 +486,18 @@ namespace QiDataModel
         [Description("TD 8.1.2 TEST_PTX_CPX_PNG_S01_ILL_008")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_1_2_TEST_PTX_CPX_PNG_S01_ILL_008 = 238,
+        [Description("TD 8.1.2 TEST_PTX_CPX_PNG_S01_ILL_009")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_1_2_TEST_PTX_CPX_PNG_S01_ILL_009 = 239,
+        [Description("TD 8.1.2 TEST_PTX_CPX_PNG_S01_ILL_010")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_1_2_TEST_PTX_CPX_PNG_S01_ILL_010 = 240,
+        [Description("TD 8.1.2 TEST_PTX_CPX_PNG_S01_ILL_011")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_1_2_TEST_PTX_CPX_PNG_S01_ILL_011 = 241,
+        [Description("TD 8.1.2 TEST_PTX_CPX_PNG_S01_ILL_012")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_1_2_TEST_PTX_CPX_PNG_S01_ILL_012 = 242,
         [Description("TD 8.1.2 TEST_PTX_CPX_PNG_S01_ILL_014")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_1_2_TEST_PTX_CPX_PNG_S01_ILL_014 = 244,
@@ -426,6 +513,12 @@ namespace QiDataModel
         [Description("TD 8.1.2 TEST_PTX_CPX_PNG_S01_ILL_020")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_1_2_TEST_PTX_CPX_PNG_S01_ILL_020 = 250,
+        [Description("TD 8.1.2 TEST_PTX_CPX_PNG_S01_ILL_021")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_1_2_TEST_PTX_CPX_PNG_S01_ILL_021 = 251,
+        [Description("TD 8.1.2 TEST_PTX_CPX_PNG_S01_ILL_022")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_1_2_TEST_PTX_CPX_PNG_S01_ILL_022 = 252,
         [Description("TD 8.1.2 TEST_PTX_CPX_PNG_S01_ILL_023")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_1_2_TEST_PTX_CPX_PNG_S01_ILL_023 = 253,
@@ -480,6 +573,15 @@ namespace QiDataModel
         [Description("TD 8.1.2 TEST_PTX_CPX_PNG_S01_ILL_040")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_1_2_TEST_PTX_CPX_PNG_S01_ILL_040 = 270,
+        [Description("TD 8.1.2 TEST_PTX_CPX_PNG_S01_ILL_041")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_1_2_TEST_PTX_CPX_PNG_S01_ILL_041 = 271,
+        [Description("TD 8.1.2 TEST_PTX_CPX_PNG_S01_ILL_042")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_1_2_TEST_PTX_CPX_PNG_S01_ILL_042 = 272,
+        [Description("TD 8.1.2 TEST_PTX_CPX_PNG_S01_ILL_043")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_1_2_TEST_PTX_CPX_PNG_S01_ILL_043 = 273,
         [Description("TD 8.1.2 TEST_PTX_CPX_PNG_S01_ILL_044")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_1_2_TEST_PTX_CPX_PNG_S01_ILL_044 = 274,
@@ -522,6 +624,12 @@ namespace QiDataModel
         [Description("TD 8.2.2 TEST_PTX_CPX_CFG_S02_ILL_007")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_2_2_TEST_PTX_CPX_CFG_S02_ILL_007 = 293,
+        [Description("TD 8.2.2 TEST_PTX_CPX_CFG_S02_ILL_012")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_2_2_TEST_PTX_CPX_CFG_S02_ILL_012 = 298,
+        [Description("TD 8.2.2 TEST_PTX_CPX_CFG_S02_ILL_013")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_2_2_TEST_PTX_CPX_CFG_S02_ILL_013 = 299,
         [Description("TD 8.2.2 TEST_PTX_CPX_CFG_S02_ILL_014")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_2_2_TEST_PTX_CPX_CFG_S02_ILL_014 = 300,
@@ -531,9 +639,27 @@ namespace QiDataModel
         [Description("TD 8.2.2 TEST_PTX_CPX_CFG_S02_ILL_016")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_2_2_TEST_PTX_CPX_CFG_S02_ILL_016 = 302,
+        [Description("TD 8.2.2 TEST_PTX_CPX_CFG_S02_ILL_017")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_2_2_TEST_PTX_CPX_CFG_S02_ILL_017 = 303,
+        [Description("TD 8.2.2 TEST_PTX_CPX_CFG_S02_ILL_018")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_2_2_TEST_PTX_CPX_CFG_S02_ILL_018 = 304,
+        [Description("TD 8.2.2 TEST_PTX_CPX_CFG_S02_ILL_019")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_2_2_TEST_PTX_CPX_CFG_S02_ILL_019 = 305,
         [Description("TD 8.2.2 TEST_PTX_CPX_CFG_S02_ILL_020")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_2_2_TEST_PTX_CPX_CFG_S02_ILL_020 = 306,
+        [Description("TD 8.2.2 TEST_PTX_CPX_CFG_S02_ILL_021")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_2_2_TEST_PTX_CPX_CFG_S02_ILL_021 = 307,
+        [Description("TD 8.2.2 TEST_PTX_CPX_CFG_S02_ILL_022")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_2_2_TEST_PTX_CPX_CFG_S02_ILL_022 = 308,
+        [Description("TD 8.2.2 TEST_PTX_CPX_CFG_S02_ILL_023")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_2_2_TEST_PTX_CPX_CFG_S02_ILL_023 = 309,
         [Description("TD 8.2.2 TEST_PTX_CPX_CFG_S02_ILL_024")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_2_2_TEST_PTX_CPX_CFG_S02_ILL_024 = 310,
@@ -567,12 +693,24 @@ namespace QiDataModel
         [Description("TD 8.2.2 TEST_PTX_CPX_CFG_S02_ILL_034")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_2_2_TEST_PTX_CPX_CFG_S02_ILL_034 = 320,
+        [Description("TD 8.2.2 TEST_PTX_CPX_CFG_S02_ILL_035")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_2_2_TEST_PTX_CPX_CFG_S02_ILL_035 = 321,
         [Description("TD 8.2.2 TEST_PTX_CPX_CFG_S02_ILL_036")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_2_2_TEST_PTX_CPX_CFG_S02_ILL_036 = 322,
+        [Description("TD 8.2.2 TEST_PTX_CPX_CFG_S02_ILL_037")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_2_2_TEST_PTX_CPX_CFG_S02_ILL_037 = 323,
+        [Description("TD 8.2.2 TEST_PTX_CPX_CFG_S02_ILL_038")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_2_2_TEST_PTX_CPX_CFG_S02_ILL_038 = 324,
         [Description("TD 8.2.2 TEST_PTX_CPX_CFG_S02_ILL_039")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_2_2_TEST_PTX_CPX_CFG_S02_ILL_039 = 325,
+        [Description("TD 8.2.2 TEST_PTX_CPX_CFG_S02_ILL_040")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_2_2_TEST_PTX_CPX_CFG_S02_ILL_040 = 326,
         [Description("TD 8.2.2 TEST_PTX_CPX_CFG_S02_ILL_041")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_2_2_TEST_PTX_CPX_CFG_S02_ILL_041 = 327,
@@ -594,6 +732,9 @@ namespace QiDataModel
         [Description("TD 8.2.2 TEST_PTX_CPX_CFG_S02_ILL_048")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_2_2_TEST_PTX_CPX_CFG_S02_ILL_048 = 334,
+        [Description("TD 8.2.5 TEST_PTX_CPX_CFG_S02_VMC_001")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_2_5_TEST_PTX_CPX_CFG_S02_VMC_001 = 337,
         [Description("TD 8.2.5 TEST_PTX_CPX_CFG_S02_VMC_002")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_2_5_TEST_PTX_CPX_CFG_S02_VMC_002 = 338,
@@ -627,6 +768,9 @@ namespace QiDataModel
         [Description("TD 8.2.6 TEST_PTX_CPX_CFG_S03_ILL_007")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_2_6_TEST_PTX_CPX_CFG_S03_ILL_007 = 348,
+        [Description("TD 8.2.6 TEST_PTX_CPX_CFG_S03_ILL_016")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_2_6_TEST_PTX_CPX_CFG_S03_ILL_016 = 357,
         [Description("TD 8.2.6 TEST_PTX_CPX_CFG_S03_ILL_020")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_2_6_TEST_PTX_CPX_CFG_S03_ILL_020 = 361,
@@ -648,9 +792,33 @@ namespace QiDataModel
         [Description("TD 8.2.6 TEST_PTX_CPX_CFG_S03_ILL_026")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_2_6_TEST_PTX_CPX_CFG_S03_ILL_026 = 367,
+        [Description("TD 8.2.6 TEST_PTX_CPX_CFG_S03_ILL_027")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_2_6_TEST_PTX_CPX_CFG_S03_ILL_027 = 368,
         [Description("TD 8.2.6 TEST_PTX_CPX_CFG_S03_ILL_028")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_2_6_TEST_PTX_CPX_CFG_S03_ILL_028 = 369,
+        [Description("TD 8.2.6 TEST_PTX_CPX_CFG_S03_ILL_029")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_2_6_TEST_PTX_CPX_CFG_S03_ILL_029 = 370,
+        [Description("TD 8.2.6 TEST_PTX_CPX_CFG_S03_ILL_030")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_2_6_TEST_PTX_CPX_CFG_S03_ILL_030 = 371,
+        [Description("TD 8.2.6 TEST_PTX_CPX_CFG_S03_ILL_031")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_2_6_TEST_PTX_CPX_CFG_S03_ILL_031 = 372,
+        [Description("TD 8.2.6 TEST_PTX_CPX_CFG_S03_ILL_032")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_2_6_TEST_PTX_CPX_CFG_S03_ILL_032 = 373,
+        [Description("TD 8.2.6 TEST_PTX_CPX_CFG_S03_ILL_033")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_2_6_TEST_PTX_CPX_CFG_S03_ILL_033 = 374,
+        [Description("TD 8.2.6 TEST_PTX_CPX_CFG_S03_ILL_034")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_2_6_TEST_PTX_CPX_CFG_S03_ILL_034 = 375,
+        [Description("TD 8.2.6 TEST_PTX_CPX_CFG_S03_ILL_035")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_2_6_TEST_PTX_CPX_CFG_S03_ILL_035 = 376,
         [Description("TD 8.2.6 TEST_PTX_CPX_CFG_S03_ILL_036")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_2_6_TEST_PTX_CPX_CFG_S03_ILL_036 = 377,
@@ -666,6 +834,15 @@ namespace QiDataModel
         [Description("TD 8.2.6 TEST_PTX_CPX_CFG_S03_ILL_044")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_2_6_TEST_PTX_CPX_CFG_S03_ILL_044 = 385,
+        [Description("TD 8.2.6 TEST_PTX_CPX_CFG_S03_ILL_045")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_2_6_TEST_PTX_CPX_CFG_S03_ILL_045 = 386,
+        [Description("TD 8.2.6 TEST_PTX_CPX_CFG_S03_ILL_046")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_2_6_TEST_PTX_CPX_CFG_S03_ILL_046 = 387,
+        [Description("TD 8.2.6 TEST_PTX_CPX_CFG_S03_ILL_047")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_2_6_TEST_PTX_CPX_CFG_S03_ILL_047 = 388,
         [Description("TD 8.2.7 TEST_PTX_CPX_CFG_S03_XID_001")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_2_7_TEST_PTX_CPX_CFG_S03_XID_001 = 390,
@@ -687,6 +864,9 @@ namespace QiDataModel
         [Description("TD 8.2.8 TEST_PTX_CPX_CFG_S04_ILL_006")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_2_8_TEST_PTX_CPX_CFG_S04_ILL_006 = 396,
+        [Description("TD 8.2.8 TEST_PTX_CPX_CFG_S04_ILL_007")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_2_8_TEST_PTX_CPX_CFG_S04_ILL_007 = 397,
         [Description("TD 8.2.8 TEST_PTX_CPX_CFG_S04_ILL_008")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_2_8_TEST_PTX_CPX_CFG_S04_ILL_008 = 398,
@@ -738,6 +918,15 @@ namespace QiDataModel
         [Description("TD 8.2.17 TEST_PTX_CPX_CFG_S05_ILL_003")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_2_17_TEST_PTX_CPX_CFG_S05_ILL_003 = 430,
+        [Description("TD 8.2.17 TEST_PTX_CPX_CFG_S05_ILL_004")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_2_17_TEST_PTX_CPX_CFG_S05_ILL_004 = 431,
+        [Description("TD 8.2.17 TEST_PTX_CPX_CFG_S05_ILL_005")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_2_17_TEST_PTX_CPX_CFG_S05_ILL_005 = 432,
+        [Description("TD 8.2.17 TEST_PTX_CPX_CFG_S05_ILL_006")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_2_17_TEST_PTX_CPX_CFG_S05_ILL_006 = 433,
         [Description("TD 8.2.17 TEST_PTX_CPX_CFG_S05_ILL_007")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_2_17_TEST_PTX_CPX_CFG_S05_ILL_007 = 434,
@@ -750,9 +939,24 @@ namespace QiDataModel
         [Description("TD 8.2.17 TEST_PTX_CPX_CFG_S05_ILL_010")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_2_17_TEST_PTX_CPX_CFG_S05_ILL_010 = 437,
+        [Description("TD 8.2.17 TEST_PTX_CPX_CFG_S05_ILL_011")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_2_17_TEST_PTX_CPX_CFG_S05_ILL_011 = 438,
         [Description("TD 8.2.17 TEST_PTX_CPX_CFG_S05_ILL_014")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_2_17_TEST_PTX_CPX_CFG_S05_ILL_014 = 441,
+        [Description("TD 8.2.17 TEST_PTX_CPX_CFG_S05_ILL_015")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_2_17_TEST_PTX_CPX_CFG_S05_ILL_015 = 442,
+        [Description("TD 8.2.18 TEST_PTX_CPX_CFG_S05_ILL_018")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_2_18_TEST_PTX_CPX_CFG_S05_ILL_018 = 446,
+        [Description("TD 8.2.18 TEST_PTX_CPX_CFG_S05_ILL_019")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_2_18_TEST_PTX_CPX_CFG_S05_ILL_019 = 447,
+        [Description("TD 8.2.18 TEST_PTX_CPX_CFG_S05_ILL_020")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_2_18_TEST_PTX_CPX_CFG_S05_ILL_020 = 448,
         [Description("TD 8.2.18 TEST_PTX_CPX_CFG_S05_ILL_021")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_2_18_TEST_PTX_CPX_CFG_S05_ILL_021 = 449,
@@ -792,6 +996,9 @@ namespace QiDataModel
         [Description("TD 8.3.3 TEST_PTX_CPX_NEG_S07_EPT_002")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_3_3_TEST_PTX_CPX_NEG_S07_EPT_002 = 462,
+        [Description("TD 8.3.3 TEST_PTX_CPX_NEG_S07_EPT_003")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_3_3_TEST_PTX_CPX_NEG_S07_EPT_003 = 463,
         [Description("TD 8.3.3 TEST_PTX_CPX_NEG_S07_EPT_005")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_3_3_TEST_PTX_CPX_NEG_S07_EPT_005 = 465,
@@ -810,6 +1017,12 @@ namespace QiDataModel
         [Description("TD 8.3.3 TEST_PTX_CPX_NEG_S07_EPT_010")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_3_3_TEST_PTX_CPX_NEG_S07_EPT_010 = 470,
+        [Description("TD 8.3.3 TEST_PTX_CPX_NEG_S07_EPT_011")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_3_3_TEST_PTX_CPX_NEG_S07_EPT_011 = 471,
+        [Description("TD 8.3.3 TEST_PTX_CPX_NEG_S07_EPT_012")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_3_3_TEST_PTX_CPX_NEG_S07_EPT_012 = 472,
         [Description("TD 8.3.4 TEST_PTX_CPX_NEG_S07_FOD_001")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_3_4_TEST_PTX_CPX_NEG_S07_FOD_001 = 475,
@@ -855,6 +1068,18 @@ namespace QiDataModel
         [Description("TD 8.3.5 TEST_PTX_CPX_NEG_S07_ILL_014")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_3_5_TEST_PTX_CPX_NEG_S07_ILL_014 = 489,
+        [Description("TD 8.3.5 TEST_PTX_CPX_NEG_S07_ILL_016")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_3_5_TEST_PTX_CPX_NEG_S07_ILL_016 = 491,
+        [Description("TD 8.3.5 TEST_PTX_CPX_NEG_S07_ILL_017")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_3_5_TEST_PTX_CPX_NEG_S07_ILL_017 = 492,
+        [Description("TD 8.3.5 TEST_PTX_CPX_NEG_S07_ILL_018")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_3_5_TEST_PTX_CPX_NEG_S07_ILL_018 = 493,
+        [Description("TD 8.3.5 TEST_PTX_CPX_NEG_S07_ILL_019")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_3_5_TEST_PTX_CPX_NEG_S07_ILL_019 = 494,
         [Description("TD 8.3.5 TEST_PTX_CPX_NEG_S07_ILL_020")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_3_5_TEST_PTX_CPX_NEG_S07_ILL_020 = 495,
@@ -930,6 +1155,15 @@ namespace QiDataModel
         [Description("TD 8.3.9 TEST_PTX_CPX_NEG_S07_SQX_020")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_3_9_TEST_PTX_CPX_NEG_S07_SQX_020 = 528,
+        [Description("TD 8.3.9 TEST_PTX_CPX_NEG_S07_SQX_021")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_3_9_TEST_PTX_CPX_NEG_S07_SQX_021 = 529,
+        [Description("TD 8.3.9 TEST_PTX_CPX_NEG_S07_SQX_022")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_3_9_TEST_PTX_CPX_NEG_S07_SQX_022 = 530,
+        [Description("TD 8.3.9 TEST_PTX_CPX_NEG_S07_SQX_023")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_3_9_TEST_PTX_CPX_NEG_S07_SQX_023 = 531,
         [Description("TD 8.3.9 TEST_PTX_CPX_NEG_S07_SQX_027")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_3_9_TEST_PTX_CPX_NEG_S07_SQX_027 = 535,
@@ -939,6 +1173,15 @@ namespace QiDataModel
         [Description("TD 8.3.9 TEST_PTX_CPX_NEG_S07_SQX_029")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_3_9_TEST_PTX_CPX_NEG_S07_SQX_029 = 537,
+        [Description("TD 8.3.9 TEST_PTX_CPX_NEG_S07_SQX_032")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_3_9_TEST_PTX_CPX_NEG_S07_SQX_032 = 540,
+        [Description("TD 8.3.9 TEST_PTX_CPX_NEG_S07_SQX_033")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_3_9_TEST_PTX_CPX_NEG_S07_SQX_033 = 541,
+        [Description("TD 8.3.9 TEST_PTX_CPX_NEG_S07_SQX_034")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_3_9_TEST_PTX_CPX_NEG_S07_SQX_034 = 542,
         [Description("TD 8.3.9 TEST_PTX_CPX_NEG_S07_SQX_035")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_3_9_TEST_PTX_CPX_NEG_S07_SQX_035 = 543,
@@ -1017,6 +1260,12 @@ namespace QiDataModel
         [Description("TD 8.3.21 TEST_PTX_CPX_NEG_S08_REP_002")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_3_21_TEST_PTX_CPX_NEG_S08_REP_002 = 570,
+        [Description("TD 8.3.22 TEST_PTX_CPX_NEG_S08_RNP_001")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_3_22_TEST_PTX_CPX_NEG_S08_RNP_001 = 571,
+        [Description("TD 8.3.22 TEST_PTX_CPX_NEG_S08_RNP_002")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_3_22_TEST_PTX_CPX_NEG_S08_RNP_002 = 572,
         [Description("TD 8.3.22 TEST_PTX_CPX_NEG_S08_RNP_005")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_3_22_TEST_PTX_CPX_NEG_S08_RNP_005 = 575,
@@ -1089,9 +1338,51 @@ namespace QiDataModel
         [Description("TD 8.4.2 TEST_PTX_CPX_POW_S11_CEX_002")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_4_2_TEST_PTX_CPX_POW_S11_CEX_002 = 610,
+        [Description("TD 8.4.3 TEST_PTX_CPX_POW_S11_DTL_001")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_4_3_TEST_PTX_CPX_POW_S11_DTL_001 = 611,
         [Description("TD 8.4.3 TEST_PTX_CPX_POW_S11_DTL_002")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_4_3_TEST_PTX_CPX_POW_S11_DTL_002 = 612,
+        [Description("TD 8.4.3 TEST_PTX_CPX_POW_S11_DTL_003")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_4_3_TEST_PTX_CPX_POW_S11_DTL_003 = 613,
+        [Description("TD 8.4.3 TEST_PTX_CPX_POW_S11_DTL_004")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_4_3_TEST_PTX_CPX_POW_S11_DTL_004 = 614,
+        [Description("TD 8.4.3 TEST_PTX_CPX_POW_S11_DTL_005")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_4_3_TEST_PTX_CPX_POW_S11_DTL_005 = 615,
+        [Description("TD 8.4.3 TEST_PTX_CPX_POW_S11_DTL_006")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_4_3_TEST_PTX_CPX_POW_S11_DTL_006 = 616,
+        [Description("TD 8.4.3 TEST_PTX_CPX_POW_S11_DTL_007")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_4_3_TEST_PTX_CPX_POW_S11_DTL_007 = 617,
+        [Description("TD 8.4.3 TEST_PTX_CPX_POW_S11_DTL_008")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_4_3_TEST_PTX_CPX_POW_S11_DTL_008 = 618,
+        [Description("TD 8.4.3 TEST_PTX_CPX_POW_S11_DTL_009")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_4_3_TEST_PTX_CPX_POW_S11_DTL_009 = 619,
+        [Description("TD 8.4.3 TEST_PTX_CPX_POW_S11_DTL_010")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_4_3_TEST_PTX_CPX_POW_S11_DTL_010 = 620,
+        [Description("TD 8.4.3 TEST_PTX_CPX_POW_S11_DTL_011")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_4_3_TEST_PTX_CPX_POW_S11_DTL_011 = 621,
+        [Description("TD 8.4.3 TEST_PTX_CPX_POW_S11_DTL_012")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_4_3_TEST_PTX_CPX_POW_S11_DTL_012 = 622,
+        [Description("TD 8.4.3 TEST_PTX_CPX_POW_S11_DTL_013")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_4_3_TEST_PTX_CPX_POW_S11_DTL_013 = 623,
+        [Description("TD 8.4.3 TEST_PTX_CPX_POW_S11_DTL_014")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_4_3_TEST_PTX_CPX_POW_S11_DTL_014 = 624,
+        [Description("TD 8.4.3 TEST_PTX_CPX_POW_S11_DTL_015")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_4_3_TEST_PTX_CPX_POW_S11_DTL_015 = 625,
         [Description("TD 8.4.3 TEST_PTX_CPX_POW_S11_DTL_016")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_4_3_TEST_PTX_CPX_POW_S11_DTL_016 = 626,
@@ -1104,9 +1395,18 @@ namespace QiDataModel
         [Description("TD 8.4.3 TEST_PTX_CPX_POW_S11_DTL_019")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_4_3_TEST_PTX_CPX_POW_S11_DTL_019 = 629,
+        [Description("TD 8.4.3 TEST_PTX_CPX_POW_S11_DTL_020")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_4_3_TEST_PTX_CPX_POW_S11_DTL_020 = 630,
+        [Description("TD 8.4.3 TEST_PTX_CPX_POW_S11_DTL_021")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_4_3_TEST_PTX_CPX_POW_S11_DTL_021 = 631,
         [Description("TD 8.4.3 TEST_PTX_CPX_POW_S11_DTL_022")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_4_3_TEST_PTX_CPX_POW_S11_DTL_022 = 632,
+        [Description("TD 8.4.3 TEST_PTX_CPX_POW_S11_DTL_023")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_4_3_TEST_PTX_CPX_POW_S11_DTL_023 = 633,
         [Description("TD 8.4.3 TEST_PTX_CPX_POW_S11_DTL_024")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_4_3_TEST_PTX_CPX_POW_S11_DTL_024 = 634,
@@ -1134,6 +1434,9 @@ namespace QiDataModel
         [Description("TD 8.4.3 TEST_PTX_CPX_POW_S11_DTL_034")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_4_3_TEST_PTX_CPX_POW_S11_DTL_034 = 644,
+        [Description("TD 8.4.3 TEST_PTX_CPX_POW_S11_DTL_035")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_4_3_TEST_PTX_CPX_POW_S11_DTL_035 = 645,
         [Description("TD 8.4.4 TEST_PTX_CPX_POW_S11_EPT_007")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_4_4_TEST_PTX_CPX_POW_S11_EPT_007 = 652,
@@ -1143,6 +1446,15 @@ namespace QiDataModel
         [Description("TD 8.4.4 TEST_PTX_CPX_POW_S11_EPT_009")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_4_4_TEST_PTX_CPX_POW_S11_EPT_009 = 654,
+        [Description("TD 8.4.4 TEST_PTX_CPX_POW_S11_EPT_010")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_4_4_TEST_PTX_CPX_POW_S11_EPT_010 = 655,
+        [Description("TD 8.4.4 TEST_PTX_CPX_POW_S11_EPT_011")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_4_4_TEST_PTX_CPX_POW_S11_EPT_011 = 656,
+        [Description("TD 8.4.4 TEST_PTX_CPX_POW_S11_EPT_012")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_4_4_TEST_PTX_CPX_POW_S11_EPT_012 = 657,
         [Description("TD 8.4.4 TEST_PTX_CPX_POW_S11_EPT_013")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_4_4_TEST_PTX_CPX_POW_S11_EPT_013 = 658,
@@ -1155,6 +1467,12 @@ namespace QiDataModel
         [Description("TD 8.4.5 TEST_PTX_CPX_POW_S11_ILL_002")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_4_5_TEST_PTX_CPX_POW_S11_ILL_002 = 661,
+        [Description("TD 8.4.5 TEST_PTX_CPX_POW_S11_ILL_003")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_4_5_TEST_PTX_CPX_POW_S11_ILL_003 = 662,
+        [Description("TD 8.4.5 TEST_PTX_CPX_POW_S11_ILL_004")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_4_5_TEST_PTX_CPX_POW_S11_ILL_004 = 663,
         [Description("TD 8.4.5 TEST_PTX_CPX_POW_S11_ILL_007")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_4_5_TEST_PTX_CPX_POW_S11_ILL_007 = 666,
@@ -1164,6 +1482,9 @@ namespace QiDataModel
         [Description("TD 8.4.5 TEST_PTX_CPX_POW_S11_ILL_009")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_4_5_TEST_PTX_CPX_POW_S11_ILL_009 = 668,
+        [Description("TD 8.4.5 TEST_PTX_CPX_POW_S11_ILL_010")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_4_5_TEST_PTX_CPX_POW_S11_ILL_010 = 669,
         [Description("TD 8.4.5 TEST_PTX_CPX_POW_S11_ILL_011")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_4_5_TEST_PTX_CPX_POW_S11_ILL_011 = 670,
@@ -1173,6 +1494,12 @@ namespace QiDataModel
         [Description("TD 8.4.5 TEST_PTX_CPX_POW_S11_ILL_018")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_4_5_TEST_PTX_CPX_POW_S11_ILL_018 = 677,
+        [Description("TD 8.4.5 TEST_PTX_CPX_POW_S11_ILL_020")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_4_5_TEST_PTX_CPX_POW_S11_ILL_020 = 679,
+        [Description("TD 8.4.5 TEST_PTX_CPX_POW_S11_ILL_021")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_4_5_TEST_PTX_CPX_POW_S11_ILL_021 = 680,
         [Description("TD 8.4.5 TEST_PTX_CPX_POW_S11_ILL_022")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_4_5_TEST_PTX_CPX_POW_S11_ILL_022 = 681,
@@ -1245,6 +1572,27 @@ namespace QiDataModel
         [Description("TD 8.4.8 TEST_PTX_CPX_POW_S11_REP_003")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_4_8_TEST_PTX_CPX_POW_S11_REP_003 = 707,
+        [Description("TD 8.4.9 TEST_PTX_CPX_POW_S11_RP0_001")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_4_9_TEST_PTX_CPX_POW_S11_RP0_001 = 708,
+        [Description("TD 8.4.10 TEST_PTX_CPX_POW_S11_RP0_002")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_4_10_TEST_PTX_CPX_POW_S11_RP0_002 = 709,
+        [Description("TD 8.4.11 TEST_PTX_CPX_POW_S11_RP4_001")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_4_11_TEST_PTX_CPX_POW_S11_RP4_001 = 710,
+        [Description("TD 8.4.12 TEST_PTX_CPX_POW_S11_RP4_003")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_4_12_TEST_PTX_CPX_POW_S11_RP4_003 = 711,
+        [Description("TD 8.4.13 TEST_PTX_CPX_POW_S11_RP4_004")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_4_13_TEST_PTX_CPX_POW_S11_RP4_004 = 712,
+        [Description("TD 8.4.14 TEST_PTX_CPX_POW_S11_RP8_001")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_4_14_TEST_PTX_CPX_POW_S11_RP8_001 = 713,
+        [Description("TD 8.4.15 TEST_PTX_CPX_POW_S11_RP8_002")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_4_15_TEST_PTX_CPX_POW_S11_RP8_002 = 714,
         [Description("TD 8.4.20 TEST_PTX_CPX_POW_S12_TELDENO_001")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_4_20_TEST_PTX_CPX_POW_S12_TELDENO_001 = 719,
@@ -1272,6 +1620,12 @@ namespace QiDataModel
         [Description("TD 8.4.28 TEST_PTX_CPX_POW_S13_RP0_001")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_4_28_TEST_PTX_CPX_POW_S13_RP0_001 = 740,
+        [Description("TD 8.4.29 TEST_PTX_CPX_POW_S13_RP1_001")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_4_29_TEST_PTX_CPX_POW_S13_RP1_001 = 741,
+        [Description("TD 8.4.30 TEST_PTX_CPX_POW_S13_RP2_001")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_4_30_TEST_PTX_CPX_POW_S13_RP2_001 = 742,
         [Description("TD 8.4.31 TEST_PTX_CPX_POW_S13_RPX_001")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_4_31_TEST_PTX_CPX_POW_S13_RPX_001 = 743,
@@ -1290,6 +1644,18 @@ namespace QiDataModel
         [Description("TD 8.4.33 TEST_PTX_CPX_POW_S13_TIM_008")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_4_33_TEST_PTX_CPX_POW_S13_TIM_008 = 754,
+        [Description("TD 8.4.33 TEST_PTX_CPX_POW_S13_TIM_009")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_4_33_TEST_PTX_CPX_POW_S13_TIM_009 = 755,
+        [Description("TD 8.4.33 TEST_PTX_CPX_POW_S13_TIM_010")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_4_33_TEST_PTX_CPX_POW_S13_TIM_010 = 756,
+        [Description("TD 8.4.33 TEST_PTX_CPX_POW_S13_TIM_011")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_4_33_TEST_PTX_CPX_POW_S13_TIM_011 = 757,
+        [Description("TD 8.4.33 TEST_PTX_CPX_POW_S13_TIM_012")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_4_33_TEST_PTX_CPX_POW_S13_TIM_012 = 758,
         [Description("TD 8.4.33 TEST_PTX_CPX_POW_S13_TIM_013")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_4_33_TEST_PTX_CPX_POW_S13_TIM_013 = 759,
@@ -1323,6 +1689,12 @@ namespace QiDataModel
         [Description("TD 8.4.43 TEST_PTX_CPX_POW_S15_TIM_002")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_4_43_TEST_PTX_CPX_POW_S15_TIM_002 = 772,
+        [Description("TD 8.4.44 TEST_PTX_CPX_POW_SXF_EPT_001")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_4_44_TEST_PTX_CPX_POW_SXF_EPT_001 = 773,
+        [Description("TD 8.4.44 TEST_PTX_CPX_POW_SXF_EPT_002")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_4_44_TEST_PTX_CPX_POW_SXF_EPT_002 = 774,
         [Description("TD 8.4.44 TEST_PTX_CPX_POW_SXF_EPT_003")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_4_44_TEST_PTX_CPX_POW_SXF_EPT_003 = 775,
@@ -1374,6 +1746,9 @@ namespace QiDataModel
         [Description("TD 9.2.1 TEST_PTX_APX_FLW_FWC_001")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_9_2_1_TEST_PTX_APX_FLW_FWC_001 = 798,
+        [Description("TD 9.2.1 TEST_PTX_APX_FLW_SFX_001")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_9_2_1_TEST_PTX_APX_FLW_SFX_001 = 799,
         [Description("TD 9.2.2 TEST_PTX_APX_DIG_APV_001")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_9_2_2_TEST_PTX_APX_DIG_APV_001 = 800,
@@ -1446,6 +1821,9 @@ namespace QiDataModel
         [Description("TD 10.2.2 Test_25c2")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_10_2_2_Test_25c2 = 835,
+        [Description("TD 10.2.2 Test_25c_Third_Part")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_10_2_2_Test_25c_Third_Part = 838,
         [Description("TD 10.2.2 Test_25d")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_10_2_2_Test_25d = 839,
@@ -1455,6 +1833,9 @@ namespace QiDataModel
         [Description("TD 10.2.2 Test_25d2")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_10_2_2_Test_25d2 = 841,
+        [Description("TD 10.2.2 Test_25d_First_Part")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_10_2_2_Test_25d_First_Part = 842,
         [Description("TD 10.2.2 Test_25d_Second_Part")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_10_2_2_Test_25d_Second_Part = 843,
@@ -1503,6 +1884,9 @@ namespace QiDataModel
         [Description("TD 10.2.4 MP_TX_PREF_FOD_MP_TC3a")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_10_2_4_MP_TX_PREF_FOD_MP_TC3a = 859,
+        [Description("TD 10.2.4 MP_TX_PREF_FOD_MP_TC4a")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_10_2_4_MP_TX_PREF_FOD_MP_TC4a = 860,
         [Description("TD 10.2.4 MP_TX_PREF_FOD_MP_TC5a")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_10_2_4_MP_TX_PREF_FOD_MP_TC5a = 861,
@@ -1644,6 +2028,12 @@ namespace QiDataModel
         [Description("TD 8.3.34 PTX_CPX_NEG_S09_NFC_004")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_3_34_PTX_CPX_NEG_S09_NFC_004 = 909,
+        [Description("TD 8.3.34 PTX_CPX_NEG_S09_NFC_005")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_3_34_PTX_CPX_NEG_S09_NFC_005 = 910,
+        [Description("TD 8.3.34 PTX_CPX_NEG_S09_NFC_006")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_3_34_PTX_CPX_NEG_S09_NFC_006 = 911,
         [Description("TD 8.3.35 PTX_CPX_NEG_S09_NFC_009")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_3_35_PTX_CPX_NEG_S09_NFC_009 = 914,
@@ -1671,12 +2061,27 @@ namespace QiDataModel
         [Description("TD 6.1 PP_TX_PREF_FOD_PP_TC1d")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_6_1_PP_TX_PREF_FOD_PP_TC1d = 926,
+        [Description("TD 6.3 PP_TX_POW_TEMP")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_6_3_PP_TX_POW_TEMP = 929,
+        [Description("TD 10.1 PPID_TX_TC1")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_10_1_PPID_TX_TC1 = 930,
+        [Description("TD 10.2 Authentication_sequence_check_PP_TX_AUTH_FLOW")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_10_2_Authentication_sequence_check_PP_TX_AUTH_FLOW = 931,
+        [Description("TD 10.4 ADC_Data_Packets_Check_PP_TC_AUTH_ADC")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_10_4_ADC_Data_Packets_Check_PP_TC_AUTH_ADC = 933,
         [Description("TD 10.5 Authentication_Packet_Sequence_Check_PP_TX_AUTH_DTS")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_10_5_Authentication_Packet_Sequence_Check_PP_TX_AUTH_DTS = 934,
         [Description("TD 10.8 Error_Check_TX_FOD_TC1")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_10_8_Error_Check_TX_FOD_TC1 = 937,
+        [Description("TD 10.9 Error_Check_TX_OTP_TC2")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_10_9_Error_Check_TX_OTP_TC2 = 938,
         [Description("TD 10.11 LED_Check_TX_Error_Mode_TC1")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_10_11_LED_Check_TX_Error_Mode_TC1 = 940,

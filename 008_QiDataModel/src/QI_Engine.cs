@@ -1779,7 +1779,7 @@ namespace QiDataModel
         /// </summary>
         public void RunUnitTestCases()
         {
-            string strTempFile = FWAppObj.FWHost.AppDataFolder + "Report" + @"\UnitTestFiles\AutomationUnitTesting";
+            string strTempFile = (FWAppObj.FWHost.AppDataFolder + "Report" + @"\UnitTestFiles\AutomationUnitTesting").Replace('\\', Path.DirectorySeparatorChar);
             try
             {
                 TestCaseDetails firstobjtest = null;
@@ -1813,27 +1813,27 @@ namespace QiDataModel
                                 List<AssersionMsg> lstAssersionMsgs = new List<AssersionMsg>();
 
                                 string[] subfiles = Directory.GetFiles(subfolder[j]);
-                                if (subfiles.Contains(subfolder[j] + @"\_Assertionmsgs.json"))
+                                if (subfiles.Contains(Path.Combine(subfolder[j], "_Assertionmsgs.json")))
                                 {
-                                    using (StreamReader r = new StreamReader(subfolder[j] + "\\_Assertionmsgs.json"))
+                                    using (StreamReader r = new StreamReader(Path.Combine(subfolder[j], "_Assertionmsgs.json")))
                                     {
                                         string json = r.ReadToEnd();
                                         lstAssersionMsgs = JsonConvert.DeserializeObject<List<AssersionMsg>>(json);
                                     }
                                 }
 
-                                if (subfiles.Contains(subfolder[j] + @"\_QImsgs.json"))
+                                if (subfiles.Contains(Path.Combine(subfolder[j], "_QImsgs.json")))
                                 {
-                                    using (StreamReader r = new StreamReader(subfolder[j] + "\\_QImsgs.json"))
+                                    using (StreamReader r = new StreamReader(Path.Combine(subfolder[j], "_QImsgs.json")))
                                     {
                                         string json = r.ReadToEnd();
                                         lstQImsgs = JsonConvert.DeserializeObject<List<QIMsg>>(json);
                                     }
                                 }
 
-                                if (subfiles.Contains(subfolder[j] + @"\RTDCoilChunk.json"))
+                                if (subfiles.Contains(Path.Combine(subfolder[j], "RTDCoilChunk.json")))
                                 {
-                                    using (StreamReader r = new StreamReader(subfolder[j] + "\\RTDCoilChunk.json"))
+                                    using (StreamReader r = new StreamReader(Path.Combine(subfolder[j], "RTDCoilChunk.json")))
                                     {
                                         string json = r.ReadToEnd();
                                         FWAppObj.FWHost.RTDataManager.RTDataStore_Coil.Clear();
@@ -1846,9 +1846,9 @@ namespace QiDataModel
                                     }
                                 }
 
-                                if (subfiles.Contains(subfolder[j] + @"\RTDRectChunk.json"))
+                                if (subfiles.Contains(Path.Combine(subfolder[j], "RTDRectChunk.json")))
                                 {
-                                    using (StreamReader r = new StreamReader(subfolder[j] + "\\RTDRectChunk.json"))
+                                    using (StreamReader r = new StreamReader(Path.Combine(subfolder[j], "RTDRectChunk.json")))
                                     {
                                         string json = r.ReadToEnd();
                                         FWAppObj.FWHost.RTDataManager.RTDataStore_Rect.Clear();
@@ -1859,9 +1859,9 @@ namespace QiDataModel
                                     }
                                 }
 
-                                if (subfiles.Contains(subfolder[j] + @"\RTDTempChunk.json"))
+                                if (subfiles.Contains(Path.Combine(subfolder[j], "RTDTempChunk.json")))
                                 {
-                                    using (StreamReader r = new StreamReader(subfolder[j] + "\\RTDTempChunk.json"))
+                                    using (StreamReader r = new StreamReader(Path.Combine(subfolder[j], "RTDTempChunk.json")))
                                     {
                                         string json = r.ReadToEnd();
                                         FWAppObj.FWHost.RTDataManager.RTDataStore_Temp.Clear();
@@ -1871,9 +1871,9 @@ namespace QiDataModel
                                     }
                                 }
 
-                                if (subfiles.Contains(subfolder[j] + @"\Modifications.json"))
+                                if (subfiles.Contains(Path.Combine(subfolder[j], "Modifications.json")))
                                 {
-                                    using (StreamReader r = new StreamReader(subfolder[j] + "\\Modifications.json"))
+                                    using (StreamReader r = new StreamReader(Path.Combine(subfolder[j], "Modifications.json")))
                                     {
                                         string json = r.ReadToEnd();
                                         var multipleresults = new UnitTestcaseResult();
@@ -1898,6 +1898,8 @@ namespace QiDataModel
                                     objtesterComm.m_StrmSrv.m_objStreamerData.objpdDecode.ResetMsgList();
 
                                 ModuleHelper.IsSkip_testCase = false;
+                                // The loaded messages are the whole capture: it is read from its start.
+                                objtesterComm.AllmsgCount = 0;
 
                                 var _iTestCaseobj = (iTestCase)Activator.CreateInstance(classtype);
                                 _iTestCaseobj.ObjComm = objtesterComm;

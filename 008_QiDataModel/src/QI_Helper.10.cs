@@ -216,7 +216,7 @@ namespace QiDataModel {
         /// <summary>
         /// Description     :   Function to geneate random number based on the input provided
         /// </summary>
-        public List<byte> UpdatePayload(byte header) {
+        public List<byte> UpdatePayload(int header) {
 
             List<byte> NewPayload = new List<byte>();
             // Headers not listed below leave the count at 0, so the payload comes back empty.
@@ -382,7 +382,7 @@ namespace QiDataModel {
             return NewList;
         }
 
-        public List<MsgType> getRandomReservedPacket(int numofElementsTobeinList) {
+        public List<MsgType> getRandomReservedPacket(int numofElementsTobeinList = 1) {
             List<MsgType> reservedPackets = new List<MsgType>() { MsgType.Reserved_E4, MsgType.Reserved_E5, MsgType.Reserved_E6, MsgType.Reserved_E7, MsgType.Reserved_E8, MsgType.Reserved_E9, MsgType.Reserved_EA,
                 MsgType.Reserved_EB, MsgType.Reserved_EC, MsgType.Reserved_ED, MsgType.Reserved_EE, MsgType.Reserved_EF, MsgType.Reserved_F0, MsgType.Reserved_F1, MsgType.Reserved_F2 };
             List<MsgType> NewList = new List<MsgType>();

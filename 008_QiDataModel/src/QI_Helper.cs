@@ -75,7 +75,7 @@ namespace QiDataModel
             return Iassersionmsg;
         }
 
-        public AssersionMsg GetloadMessageIn_mA(List<AssersionMsg> imsglist, double startload_mA, double endload_mA, EloadMode eloadMode, int stopInd = -1)
+        public AssersionMsg GetloadMessageIn_mA(List<AssersionMsg> imsglist, double startload_mA, double endload_mA, EloadMode eloadMode = EloadMode.ConstantCurrent, int stopInd = -1)
         {
             AssersionMsg Iassersionmsg = null;
             try
@@ -111,7 +111,7 @@ namespace QiDataModel
             return Iassersionmsg;
         }
 
-        public AssersionMsg Get_ExactloadMessageIn_mA(List<AssersionMsg> imsglist, double load_mA, EloadMode eloadMode, int stopInd = -1, int msgOccurenceInd = 0)
+        public AssersionMsg Get_ExactloadMessageIn_mA(List<AssersionMsg> imsglist, double load_mA, EloadMode eloadMode = EloadMode.ConstantCurrent, int stopInd = -1, int msgOccurenceInd = 0)
         {
             AssersionMsg Iassersionmsg = null;
             try

@@ -420,8 +420,6 @@ namespace QiDataModel
                     QiTestInfo = new Testinformation();
                     if (testobj != null)
                     {
-                        UdpateTestObjDatatoTestInfoObj(testobj);
-                        UpdateToolConfiguration(testobj, 64, 16, 5, "Positive",0,EnumHelper.GetRpOffsetFromEnum(testobj.TestResultObject.TestCoilType), 1000);
 						// Dots in the test ID become underscores for file and folder names. For
 						// example, "1.2.3" becomes "1_2_3", giving "1_2_3.grltrace".
 						m_testID = testobj.TestId.Replace('.', '_');
@@ -433,6 +431,10 @@ namespace QiDataModel
                         ModuleHelper.PresentExecuTestEnum = testobj.TestCaseEnum;
                         QIHelper.CurrentTestID = testobj.TestId;
                         QIHelper.CurrentTestIDForOfflineLoading = testobj.TestId;
+                        // The report's test and tool details come last: a coil without tool
+                        // attributes fails there, after the running test is known.
+                        UdpateTestObjDatatoTestInfoObj(testobj);
+                        UpdateToolConfiguration(testobj, 64, 16, 5, "Positive",0,EnumHelper.GetRpOffsetFromEnum(testobj.TestResultObject.TestCoilType), 1000);
                     }
                     FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.AppToDebugDataPath, "");
                     FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.AppToDebugDataPath, "---------------------------------------------------------------------------------------------------------");

@@ -173,7 +173,7 @@ namespace QiDataModel.QITestCases
                 // This moves to the next PhaseStart after the ping phase, where the preamble and
                 // the identification packet are expected.
                 PingPhase = m_ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelpers[0].QIPhaseControl, Phase_Type.PhaseStart, PingPhase.index, 0);
-                m_ObjComm.objhelper.ValidatePreamble(qiResult_1, PingPhase);
+                m_ObjComm.objhelper.ValidatePreamble(qiResult_1, PingPhase, 11);
                 testobj.AddTest(qiResult_1);
                 testobj.AddTest(qiResult_2);
 
@@ -263,7 +263,7 @@ namespace QiDataModel.QITestCases
                             qiResult_2.UpdateTestResult(TestResult.Failed);
                             qiResult_2.UpdateTestDesc("Tester Could not sent Signal Strength message, verify setup and re-run.");
                         }
-                        m_ObjComm.objhelper.ValidatePreamble(qiResult_1, PingPhase);
+                        m_ObjComm.objhelper.ValidatePreamble(qiResult_1, PingPhase, 11);
                         testobj.AddTest(qiResult_1);
                         testobj.AddTest(qiResult_2);
                         PingPhase = m_ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelpers[0].QIPhaseControl, Phase_Type.PingPhase, PingPhase.index, 0);

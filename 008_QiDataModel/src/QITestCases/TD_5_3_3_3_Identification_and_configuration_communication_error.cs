@@ -155,7 +155,7 @@ namespace QiDataModel.QITestCases
                 }
                 PingPhase = m_ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelpers[0].QIPhaseControl, Phase_Type.PhaseStart, PingPhase.index, 0);
 
-                m_ObjComm.objhelper.ValidatePreamble(qiResult_1, PingPhase);
+                m_ObjComm.objhelper.ValidatePreamble(qiResult_1, PingPhase, 11);
                 testobj.AddTest(qiResult_1);
                 testobj.AddTest(qiResult_2);
 

@@ -434,7 +434,7 @@ namespace QiDataModel.QITestCases
                 testobj.AddTest(TP_5_3_3_4_1_e_05);
                 testobj.AddTest(TP_5_3_3_4_1_f_06);
                 //.g) Start Timing
-                ObjComm.objhelper.validateTimingbetweenMsgs(TP_5_3_3_4_1_g_07, SignalStr, cfgmsg);
+                ObjComm.objhelper.validateTimingbetweenMsgs(TP_5_3_3_4_1_g_07, SignalStr, cfgmsg, 0.015);
                 testobj.AddTest(TP_5_3_3_4_1_g_07);
 
                 //move to next phase
@@ -510,7 +510,7 @@ namespace QiDataModel.QITestCases
                     testobj.AddTest(TP_5_3_3_4_1_d_04);
                     testobj.AddTest(TP_5_3_3_4_1_e_05);
                     //.g) Start Timing
-                    ObjComm.objhelper.validateTimingbetweenMsgs(TP_5_3_3_4_1_g_07, SignalStr, cfgmsg);
+                    ObjComm.objhelper.validateTimingbetweenMsgs(TP_5_3_3_4_1_g_07, SignalStr, cfgmsg, 0.015);
                     testobj.AddTest(TP_5_3_3_4_1_g_07);
                     //move to next phase
                     ExpPhase_1 = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Renegotiation_Time, ExpPhase_1.index, 0);
@@ -612,21 +612,21 @@ namespace QiDataModel.QITestCases
   
                 ObjComm.objhelper.VerifyIdentificationPacket(TP_5_3_3_4_1_d_04, st_cfgmsg);
                 //check the timing between signal strength and identification
-                ObjComm.objhelper.validateTimingbetweenMsgs(TP_5_3_3_4_1_d_04, st_SignalStr, st_cfgmsg);
+                ObjComm.objhelper.validateTimingbetweenMsgs(TP_5_3_3_4_1_d_04, st_SignalStr, st_cfgmsg, 0.015);
                 //(.e)(60, 212 and 210) POWER_CONTROL_HOLD-OFF
                 ObjComm.objhelper.VerifyPowerControlHoldOffPacket(TP_5_3_3_4_1_e_05, st_Holdoffmsg, 0);
                 //check the timing between identification and power control hold off 
-                ObjComm.objhelper.validateTimingbetweenMsgs(TP_5_3_3_4_1_e_05, st_cfgmsg, st_Holdoffmsg);
+                ObjComm.objhelper.validateTimingbetweenMsgs(TP_5_3_3_4_1_e_05, st_cfgmsg, st_Holdoffmsg, 0.015);
                 //(.f)
                 ObjComm.objhelper.VerifyConfigurationPacket(TP_5_3_3_4_1_f_06, st_Configmsg, 1, -1, -1, -1, -1, -1, -1, -1);
                 // The hold-off to configuration timing is recorded under the hold-off item, so
                 // item e carries two timing checks besides the value check.
-                ObjComm.objhelper.validateTimingbetweenMsgs(TP_5_3_3_4_1_e_05, st_Holdoffmsg, st_Configmsg);
+                ObjComm.objhelper.validateTimingbetweenMsgs(TP_5_3_3_4_1_e_05, st_Holdoffmsg, st_Configmsg, 0.015);
                 testobj.AddTest(TP_5_3_3_4_1_d_04);
                 testobj.AddTest(TP_5_3_3_4_1_e_05);
                 testobj.AddTest(TP_5_3_3_4_1_f_06);
                 //.g) Start Timing
-                ObjComm.objhelper.validateTimingbetweenMsgs(TP_5_3_3_4_1_g_07, st_SignalStr, st_cfgmsg);
+                ObjComm.objhelper.validateTimingbetweenMsgs(TP_5_3_3_4_1_g_07, st_SignalStr, st_cfgmsg, 0.015);
                 testobj.AddTest(TP_5_3_3_4_1_g_07);
                 //move to next phase
                 ExpPhase_1 = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Renegotiation_Time, ExpPhase_1.index, 0);
@@ -698,7 +698,7 @@ namespace QiDataModel.QITestCases
                     testobj.AddTest(TP_5_3_3_4_1_d_04);
                     testobj.AddTest(TP_5_3_3_4_1_e_05);
                     //.g) Start Timing
-                    ObjComm.objhelper.validateTimingbetweenMsgs(TP_5_3_3_4_1_g_07, st_SignalStr, st_cfgmsg);
+                    ObjComm.objhelper.validateTimingbetweenMsgs(TP_5_3_3_4_1_g_07, st_SignalStr, st_cfgmsg, 0.015);
                     testobj.AddTest(TP_5_3_3_4_1_g_07);
                     //move to next phase
                     ExpPhase_1 = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Renegotiation_Time, ExpPhase_1.index, 0);

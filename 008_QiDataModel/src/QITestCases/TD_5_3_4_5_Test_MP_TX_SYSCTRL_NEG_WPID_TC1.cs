@@ -148,9 +148,9 @@ namespace QiDataModel.QITestCases
 
                 // ValidateGeneralRequest fills sub2 before the checks below decide whether it is
                 // reported.
-                ObjComm.objhelper.ValidateGeneralRequest(qiphasecontrol, sub2, MsgType.MSG_GEN_REQ);
+                ObjComm.objhelper.ValidateGeneralRequest(qiphasecontrol, sub2, MsgType.MSG_GEN_REQ, 0x31);
 
-                var genrequestmsgs = ObjComm.objhelper.GetGeneralRequestmsgs(qiphasecontrol);
+                var genrequestmsgs = ObjComm.objhelper.GetGeneralRequestmsgs(qiphasecontrol, 0x31);
                 // Index 1 is read, so at least two general request messages are required.
                 if (genrequestmsgs.Count > 1)
                 {

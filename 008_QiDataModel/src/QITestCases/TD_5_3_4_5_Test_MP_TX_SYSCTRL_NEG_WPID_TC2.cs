@@ -143,10 +143,10 @@ namespace QiDataModel.QITestCases
                 sub1.UpdateTestResult(TestResult.OBSERVATION);
                 testobj.AddTest(sub1);
 
-                ObjComm.objhelper.ValidateGeneralRequest(qiphasecontrol, sub2, MsgType.MSG_GEN_REQ);
+                ObjComm.objhelper.ValidateGeneralRequest(qiphasecontrol, sub2, MsgType.MSG_GEN_REQ, 0x31);
                 testobj.AddTest(sub2);
 
-                var genrequestmsgs = ObjComm.objhelper.GetGeneralRequestmsgs(qiphasecontrol);
+                var genrequestmsgs = ObjComm.objhelper.GetGeneralRequestmsgs(qiphasecontrol, 0x31);
                 // Index 1 is read, so at least two general request messages must be present.
                 if (genrequestmsgs.Count > 1)
                 {

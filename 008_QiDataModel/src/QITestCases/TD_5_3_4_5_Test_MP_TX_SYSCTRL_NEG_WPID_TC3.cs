@@ -146,10 +146,10 @@ namespace QiDataModel.QITestCases
                 sub1.UpdateTestResult(TestResult.OBSERVATION);
                 testobj.AddTest(sub1);
 
-                ObjComm.objhelper.ValidateGeneralRequest(qiphasecontrol, sub2, MsgType.MSG_GEN_REQ);
+                ObjComm.objhelper.ValidateGeneralRequest(qiphasecontrol, sub2, MsgType.MSG_GEN_REQ, 0x31);
                 testobj.AddTest(sub2);
 
-                var genrequestmsgs = ObjComm.objhelper.GetGeneralRequestmsgs(qiphasecontrol);
+                var genrequestmsgs = ObjComm.objhelper.GetGeneralRequestmsgs(qiphasecontrol, 0x31);
                 // The element at index 1 is used, so two or more general request messages are
                 // required.
                 if (genrequestmsgs.Count > 1)

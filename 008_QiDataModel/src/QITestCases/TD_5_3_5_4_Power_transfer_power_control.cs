@@ -464,7 +464,7 @@ namespace QiDataModel.QITestCases
                         // positions are passed over.
                         if (controlErrormsg1 != null && QipktData.qIMsgs[i].GlobalPktIndex == controlErrormsg1.GlobalPktIndex)
                         {
-                            controlErrormsg2 = ObjComm.objhelper.GetControlErrormsgwithvalue(QipktData.qIMsgs, i);
+                            controlErrormsg2 = ObjComm.objhelper.GetControlErrormsgwithvalue(QipktData.qIMsgs, i, 0);
                             // If the next message has the same type as the found packet, the two
                             // are treated as adjacent control errors and the search stops.
                             // Otherwise both are re-fetched starting one position later, and the
@@ -472,13 +472,13 @@ namespace QiDataModel.QITestCases
                             if (QipktData.qIMsgs[i + 1].msgType == controlErrormsg2.msgType)
                             {
                                 controlErrormsg1 = ObjComm.objhelper.GetControlErrormsgwithvalue(QipktData.qIMsgs, i, 60);
-                                controlErrormsg2 = ObjComm.objhelper.GetControlErrormsgwithvalue(QipktData.qIMsgs, i + 1);
+                                controlErrormsg2 = ObjComm.objhelper.GetControlErrormsgwithvalue(QipktData.qIMsgs, i + 1, 0);
                                 break;
                             }
                             else
                             {
                                 controlErrormsg1 = ObjComm.objhelper.GetControlErrormsgwithvalue(QipktData.qIMsgs, i + 1, 60);
-                                controlErrormsg2 = ObjComm.objhelper.GetControlErrormsgwithvalue(QipktData.qIMsgs, i);
+                                controlErrormsg2 = ObjComm.objhelper.GetControlErrormsgwithvalue(QipktData.qIMsgs, i, 0);
                             }
                         }
                         else
@@ -763,13 +763,13 @@ namespace QiDataModel.QITestCases
                             if (QipktData.qIMsgs[i + 1].msgType == controlErrormsg2.msgType)
                             {
                                 controlErrormsg1 = ObjComm.objhelper.GetControlErrormsgwithvalue(QipktData.qIMsgs, i, 60);
-                                controlErrormsg2 = ObjComm.objhelper.GetControlErrormsgwithvalue(QipktData.qIMsgs, i + 1);
+                                controlErrormsg2 = ObjComm.objhelper.GetControlErrormsgwithvalue(QipktData.qIMsgs, i + 1, 0);
                                 break;
                             }
                             else
                             {
                                 controlErrormsg1 = ObjComm.objhelper.GetControlErrormsgwithvalue(QipktData.qIMsgs, i + 1, 60);
-                                controlErrormsg2 = ObjComm.objhelper.GetControlErrormsgwithvalue(QipktData.qIMsgs, i);
+                                controlErrormsg2 = ObjComm.objhelper.GetControlErrormsgwithvalue(QipktData.qIMsgs, i, 0);
                             }
                         }
                         else
@@ -905,13 +905,13 @@ namespace QiDataModel.QITestCases
                         if (QipktData.qIMsgs[i + 1].msgType == controlErrormsg2.msgType)
                         {
                             controlErrormsg1 = ObjComm.objhelper.GetControlErrormsgwithvalue(QipktData.qIMsgs, i, 60);
-                            controlErrormsg2 = ObjComm.objhelper.GetControlErrormsgwithvalue(QipktData.qIMsgs, i + 1);
+                            controlErrormsg2 = ObjComm.objhelper.GetControlErrormsgwithvalue(QipktData.qIMsgs, i + 1, 0);
                             break;
                         }
                         else
                         {
                             controlErrormsg1 = ObjComm.objhelper.GetControlErrormsgwithvalue(QipktData.qIMsgs, i + 1, 60);
-                            controlErrormsg2 = ObjComm.objhelper.GetControlErrormsgwithvalue(QipktData.qIMsgs, i);
+                            controlErrormsg2 = ObjComm.objhelper.GetControlErrormsgwithvalue(QipktData.qIMsgs, i, 0);
                         }
                     }
                     else
@@ -1057,13 +1057,13 @@ namespace QiDataModel.QITestCases
                             if (QipktData.qIMsgs[i + 1].msgType == controlErrormsg2.msgType)
                             {
                                 controlErrormsg1 = ObjComm.objhelper.GetControlErrormsgwithvalue(QipktData.qIMsgs, i, 60);
-                                controlErrormsg2 = ObjComm.objhelper.GetControlErrormsgwithvalue(QipktData.qIMsgs, i + 1);
+                                controlErrormsg2 = ObjComm.objhelper.GetControlErrormsgwithvalue(QipktData.qIMsgs, i + 1, 0);
                                 break;
                             }
                             else
                             {
                                 controlErrormsg1 = ObjComm.objhelper.GetControlErrormsgwithvalue(QipktData.qIMsgs, i + 1, 60);
-                                controlErrormsg2 = ObjComm.objhelper.GetControlErrormsgwithvalue(QipktData.qIMsgs, i);
+                                controlErrormsg2 = ObjComm.objhelper.GetControlErrormsgwithvalue(QipktData.qIMsgs, i, 0);
                             }
                         }
                         else
@@ -1212,13 +1212,13 @@ namespace QiDataModel.QITestCases
                         if (QipktData.qIMsgs[i + 1].msgType == controlErrormsg2.msgType)
                         {
                             controlErrormsg1 = ObjComm.objhelper.GetControlErrormsgwithvalue(QipktData.qIMsgs, i, -60);
-                            controlErrormsg2 = ObjComm.objhelper.GetControlErrormsgwithvalue(QipktData.qIMsgs, i + 1);
+                            controlErrormsg2 = ObjComm.objhelper.GetControlErrormsgwithvalue(QipktData.qIMsgs, i + 1, 0);
                             break;
                         }
                         else
                         {
                             controlErrormsg1 = ObjComm.objhelper.GetControlErrormsgwithvalue(QipktData.qIMsgs, i + 1, -60);
-                            controlErrormsg2 = ObjComm.objhelper.GetControlErrormsgwithvalue(QipktData.qIMsgs, i);
+                            controlErrormsg2 = ObjComm.objhelper.GetControlErrormsgwithvalue(QipktData.qIMsgs, i, 0);
                         }
                     }
                     else
@@ -1360,13 +1360,13 @@ namespace QiDataModel.QITestCases
                             if (QipktData.qIMsgs[i + 1].msgType == controlErrormsg2.msgType)
                             {
                                 controlErrormsg1 = ObjComm.objhelper.GetControlErrormsgwithvalue(QipktData.qIMsgs, i, -60);
-                                controlErrormsg2 = ObjComm.objhelper.GetControlErrormsgwithvalue(QipktData.qIMsgs, i + 1);
+                                controlErrormsg2 = ObjComm.objhelper.GetControlErrormsgwithvalue(QipktData.qIMsgs, i + 1, 0);
                                 break;
                             }
                             else
                             {
                                 controlErrormsg1 = ObjComm.objhelper.GetControlErrormsgwithvalue(QipktData.qIMsgs, i + 1, -60);
-                                controlErrormsg2 = ObjComm.objhelper.GetControlErrormsgwithvalue(QipktData.qIMsgs, i);
+                                controlErrormsg2 = ObjComm.objhelper.GetControlErrormsgwithvalue(QipktData.qIMsgs, i, 0);
                             }
                         }
                         else

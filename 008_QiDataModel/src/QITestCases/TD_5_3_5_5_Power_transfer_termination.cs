@@ -191,7 +191,7 @@ namespace QiDataModel.QITestCases
             Expctmsg_1.strReceivedExpData = "Tester sent End_Power_Transfer Message";
             Expctmsg_1.strNotreceivedExpData = "Tester yet to send End_Power_Transfer message, please adjust the coil !";
             Msgs.Add(Expctmsg_1);
-            return new StatusMessage(Msgs, (int)MessageType.INFORMATION);
+            return new StatusMessage(Msgs);
         }
     }
 }

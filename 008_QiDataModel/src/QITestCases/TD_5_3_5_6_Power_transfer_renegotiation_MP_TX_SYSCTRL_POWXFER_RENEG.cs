@@ -35,7 +35,7 @@ namespace QiDataModel.QITestCases
                         // Both branches pick the same coil, so potentialPower does not change the
                         // choice here.
                         CoilType ctype = CoilType.EXTENDED_7_13_1;
-                        if (ModuleHelper.potentialPower <= 6)
+                        if ((int)ModuleHelper.potentialPower <= 6)
                             ctype = CoilType.EXTENDED_7_13_1;
                         ObjComm.StartTestCase(26, 1, ctype, false, true);
                         // Placement asks for any coil, while removal names the extended coil that

@@ -53,7 +53,7 @@ namespace QiDataModel.QITestCases
                     // otherwise ValA2. The same value is passed to the start, evaluation and
                     // validation-helper calls so they all agree.
                     CoilType selectedCoiltype = CoilType.ValA2;
-                    if (ModuleHelper.potentialPower>6)
+                    if ((int)ModuleHelper.potentialPower>6)
                     {
                         selectedCoiltype = CoilType.ValA9;
                     }

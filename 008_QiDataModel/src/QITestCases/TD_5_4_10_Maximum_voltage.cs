@@ -94,7 +94,7 @@ namespace QiDataModel.QITestCases
                 testobj.AddTest(tr_1);
                 // The load-switch assertion is matched by its 820 ohm value. It must equal the
                 // EloadinOhms value in AddStatusMsgs.
-                AssersionMsg msg = m_ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, 820);
+                AssersionMsg msg = m_ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, 820, EloadMode.Resistance);
                 if (msg != null)
                 {
                     // The averages are sampled 1 s after the load switch over a 0.5 s window.

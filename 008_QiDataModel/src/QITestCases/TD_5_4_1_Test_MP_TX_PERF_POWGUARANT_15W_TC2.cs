@@ -54,7 +54,7 @@ namespace QiDataModel.QITestCases
             {
                 // Only a potential power of 7 or more runs the test; below that the case is marked
                 // passed with a not-applicable note, and no packets are captured.
-                if (ModuleHelper.potentialPower >= 7)
+                if ((int)ModuleHelper.potentialPower >= 7)
                 {
                     // The operator has to place the spacer before the service starts, because the
                     // capture that follows depends on this coil geometry.

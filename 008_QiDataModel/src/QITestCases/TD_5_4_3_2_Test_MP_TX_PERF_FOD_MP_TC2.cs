@@ -67,7 +67,7 @@ namespace QiDataModel.QITestCases
                 // Turn off temperature streaming once the run ends. If the door is reported open,
                 // the electronic load is returned to normal-run mode.
                 FWAppObj.FWHost.RTDataManager.TemperatureStreamEnable = false;
-                if (FWAppObj.FWHost.PropertyBag.GetPropertyValue(PropertyItem.IsBRIVATRADoorOpen))
+                if (FWAppObj.FWHost.PropertyBag.GetPropertyValue(AppFrameWork.PropertyItem.IsBRIVATRADoorOpen))
                     ObjComm.objTester.ControlFODtestCaseLoad(EloadMode.Normalrun);
             }
             else
@@ -277,7 +277,7 @@ namespace QiDataModel.QITestCases
                 // Following tests enter FOD test case 
                 Qi_Controller.mConfigFODtesttimeDuration_mS = 600;
                 ObjComm.StartTestCase(29, 1, coil, true, false, false);     // Start Power Transfer
-                ObjComm.objTester.ConfigureReceivedPowerOffsetVal(false, 335, true, 0.0);
+                ObjComm.objTester.ConfigureReceivedPowerOffsetVal(false, 335, true, 0);
                 m_ObjComm.ShowMessage_Place_and_remove("Place the Coil on base Station along with FOD and click Ok.", ModuleHelper.AppName, MessageBoxButtons.OK, false);
 
                 // Peak-temperature tracking is enabled only between power-up and the end of the

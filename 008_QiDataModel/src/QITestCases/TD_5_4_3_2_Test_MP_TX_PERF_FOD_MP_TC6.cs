@@ -270,7 +270,7 @@ namespace QiDataModel.QITestCases
                 Qi_Controller.mConfigFODtesttimeDuration_mS = 600;
                 ObjComm.StartTestCase(29, 1, coil, true, false,false);
                 ObjComm.objTester.ConfigureReceivedPowerOffsetVal(false, 335, true, 0);
-                m_ObjComm.ShowMessage_Place_and_remove("Place the Coil on base Station along with FOD and click Ok.", false);
+                m_ObjComm.ShowMessage_Place_and_remove("Place the Coil on base Station along with FOD and click Ok.", IscoilRemovepop_up: false);
                 // Peak tracking is switched on only after the receiver is placed, so readings
                 // taken while the coil was off the pad are not counted.
                 FWAppObj.FWHost.RTDataManager.EnableTempMaxValue = true;

@@ -132,7 +132,7 @@ namespace QiDataModel.QITestCases
             QITestResult currtestres3 = new QITestResult("TD_5_4_3_3 : Verify timing of power signal removal", 3);
 
 
-            var expectedQIPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.FOD_NegotiationPhase, TeldeVio.MsgType.FOD_NEeg);
+            var expectedQIPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.FOD_NegotiationPhase, ExpectedmsginPhase: TeldeVio.MsgType.FOD_NEeg);
             if (expectedQIPhase != null)
             {
                 currtestres1.UpdateTestResult(TestResult.PASS);
@@ -161,7 +161,7 @@ namespace QiDataModel.QITestCases
                         double TurnOff_delta = 0;
                         // The turn-off phase is searched only as a child of the negotiation phase
                         // found above.
-                        var TurnOffphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl,Phase_Type.TurnOffFODPingPhase,expectedQIPhase.index,MsgType.FOD_NEeg);
+                        var TurnOffphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl,Phase_Type.TurnOffFODPingPhase,expectedQIPhase.index, ExpectedmsginPhase: MsgType.FOD_NEeg);
                         if (TurnOffphase != null)
                         {
                             var removePowermsg = ObjComm.objhelper.GetExpectedPacketfromPhase(TurnOffphase, MsgType.EPTmsg, 1);

@@ -121,7 +121,7 @@ namespace QiDataModel.QITestCases
             QITestResult currtestres3 = new QITestResult("TD_5_4_3_3 : Verify timing of power signal removal", 3);
             QITestResult currtestres4 = new QITestResult("Verify Guaranteed Power is negotiated to potential power", 4);
 
-            var expectedQIPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.FOD_NegotiationPhase,TeldeVio.MsgType.FOD_NEeg);
+            var expectedQIPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.FOD_NegotiationPhase, ExpectedmsginPhase: TeldeVio.MsgType.FOD_NEeg);
             if (expectedQIPhase != null)
             {
                 currtestres1.UpdateTestResult(TestResult.PASS);
@@ -146,7 +146,7 @@ namespace QiDataModel.QITestCases
                             qitest.AddTest(currtestres2);
                         }
                         double TurnOff_delta = 0;
-                        var TurnOffphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.TurnOffFODPingPhase, expectedQIPhase.index, MsgType.FOD_NEeg);
+                        var TurnOffphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.TurnOffFODPingPhase, expectedQIPhase.index, ExpectedmsginPhase: MsgType.FOD_NEeg);
                         if (TurnOffphase != null)
                         {
                             var removePowermsg = ObjComm.objhelper.GetExpectedPacketfromPhase(TurnOffphase, MsgType.EPTmsg, 1);

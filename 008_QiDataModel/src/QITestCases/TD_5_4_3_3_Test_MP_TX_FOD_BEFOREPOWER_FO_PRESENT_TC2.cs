@@ -145,7 +145,7 @@ namespace QiDataModel.QITestCases
                             ModuleHelper.Map_TestResult_Index_Timing(currtestres3, SRQ_Resp.GlobalPktIndex, SRQ_Resp.dStartTime, SRQ_Resp.dStopTime);
                             qitest.AddTest(currtestres3);
 
-                            var TurnOffphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.TurnOffFODPingPhase,expectedQIPhase.index,MsgType.FOD_NEeg );
+                            var TurnOffphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.TurnOffFODPingPhase,expectedQIPhase.index, ExpectedmsginPhase: MsgType.FOD_NEeg );
                             if (TurnOffphase != null)
                             {
                                 var removePowermsg = ObjComm.objhelper.GetExpectedPacketfromPhase(TurnOffphase, MsgType.EPTmsg, 1);

@@ -106,7 +106,7 @@ namespace QiDataModel.QITestCases
                     ObjComm.Pol_UserInteractions(TestAction.SET_TEST_COIL, COIL, true, true); // place coil
 
                     // Configure Received Power as 15W + Offset
-                    ObjComm.objTester.ConfigureReceivedPowerOffsetVal(true, 15, true, 0.0);
+                    ObjComm.objTester.ConfigureReceivedPowerOffsetVal(true, 15, true, 0);
 
                     //to allow bspmp phase and some power transfer phase
                     ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._3_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
@@ -214,7 +214,7 @@ namespace QiDataModel.QITestCases
                 QITestResult1.UpdateTestDesc("BSUT entered into Power Transfer Phase");
                 qITest.AddTest(QITestResult1);
 
-                List<QIMsg> qIMsgs = m_ObjComm.objhelper.GetListOfSimilarPacketsinPhase(qIPowerTransfercase1.qIMsgs, MsgType.MSG_RP, false);
+                List<QIMsg> qIMsgs = m_ObjComm.objhelper.GetListOfSimilarPacketsinPhase(qIPowerTransfercase1.qIMsgs, MsgType.MSG_RP);
 
 
                 List<QIMsg> qIMsgsRP4 = new List<QIMsg>();
@@ -306,7 +306,7 @@ namespace QiDataModel.QITestCases
                 }
 
                 //verifying Digital Ping
-                QIPhaseControl qIDigPing = m_ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.BSP_MP, qIPowerTransfercase1.index, 0, MsgType.MSG_DID_PING_AFTER_ENDPWR, false);
+                QIPhaseControl qIDigPing = m_ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.BSP_MP, qIPowerTransfercase1.index, 0, MsgType.MSG_DID_PING_AFTER_ENDPWR);
 
                 if (qIDigPing != null)
                 {

@@ -76,7 +76,7 @@ namespace QiDataModel.QITestCases
                     QIHelper.isFODWithNoLoadRamp = true;
                     ModuleHelper.IsSkip_testCase = false;
                     ObjComm.objTester.CoilSelection(type, true);
-                    ObjComm.objTester.ConfigureRefQ_Factor(false, 10.0);
+                    ObjComm.objTester.ConfigureRefQ_Factor(false, 10);
                     // Forces the received-power mode to 0x04; it is switched back off after
                     // Stop_Service, so a later case does not inherit it.
                     ObjComm.objTester.ForceRPPMode(true, 0x04);

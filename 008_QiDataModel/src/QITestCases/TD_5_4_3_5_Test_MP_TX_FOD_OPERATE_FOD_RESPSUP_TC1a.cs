@@ -230,7 +230,7 @@ namespace QiDataModel.QITestCases
                 QITestResult1.UpdateTestDesc("BSUT entered into Power Transfer Phase");
                 qITest.AddTest(QITestResult1);
 
-                List<QIMsg> qIMsgs = m_ObjComm.objhelper.GetListOfSimilarPacketsinPhase(qIPowerTransfer.qIMsgs, MsgType.MSG_RP, false);
+                List<QIMsg> qIMsgs = m_ObjComm.objhelper.GetListOfSimilarPacketsinPhase(qIPowerTransfer.qIMsgs, MsgType.MSG_RP);
 
                 List<QIMsg> qIMsgsRP4 = new List<QIMsg>();
                 foreach (var qIMsg in qIMsgs)

@@ -67,7 +67,7 @@ namespace QiDataModel.QITestCases
             {
                 // Devices below this potential power level are failed outright, and no capture is
                 // recorded.
-                if (ModuleHelper.potentialPower >= 3)
+                if ((int)ModuleHelper.potentialPower >= 3)
                 {
                     ObjComm.StartTestCase_V_1_3((int)EtestPowerlevel.MP1_8W, CoilType.REF_COIL_A9, SectionID.ONE, false, true);
                     ObjComm.Pol_UserInteractions(TeldeVio.TestAction.ACTION_ASK_OPERATOR_TO_MOVE_RX_COIL_SLOWLY_TOWARDS_TX_COIL, CoilType.REF_COIL_A11, true);

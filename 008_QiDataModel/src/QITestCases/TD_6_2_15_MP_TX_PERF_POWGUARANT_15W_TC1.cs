@@ -46,7 +46,7 @@ namespace QiDataModel.QITestCases
                     // the load sequence itself depends on the selection.
                     if (testCase.TestResultObject.m_IsSelected)
                     {
-                        m_ObjComm.StartTestCase_V_1_3(15, _ctype, TeldeVio.SectionID.Sec6, true, true, true);
+                        m_ObjComm.StartTestCase_V_1_3(15, _ctype, TeldeVio.SectionID.Sec6, true, true, enableCoilSelection: true);
 
                         // The tester coil must be switched to TPR_MP1B before the transmitter
                         // check. The 500 ms wait lets the switch settle before VERIFY_TX5A runs.

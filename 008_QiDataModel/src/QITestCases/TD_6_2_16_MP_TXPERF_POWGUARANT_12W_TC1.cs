@@ -35,7 +35,7 @@ namespace QiDataModel.QITestCases
             {
                 CoilType TestcaseCoil = CoilType.PowerCoil;
                 // if potential power is greater than or equals 12W, then only we can conduct the testcase
-                if (ModuleHelper.potentialPower >= 5)
+                if ((int)ModuleHelper.potentialPower >= 5)
                 {
                     //Used to differentiate different Testcases, each testcase has one CoilType
                     TestcaseCoil = CoilType.sCoilType33W;
@@ -127,7 +127,7 @@ namespace QiDataModel.QITestCases
                     if (testphase1 != null)
                     {
                         // Set TPR to 192 ohms
-                        TeldeVio.AssersionMsg _msg1 = ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, 192d);
+                        TeldeVio.AssersionMsg _msg1 = ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, 192d, TeldeVio.EloadMode.Stop);
 
                         // A missing load message fails only this step. The remaining steps are
                         // still looked up and reported.

@@ -44,7 +44,7 @@ namespace QiDataModel.QITestCases
             {
                 // Transmitters whose potential power is below 5 skip the run and are marked PASS.
                 // The helper list stays empty, and ValidateTest then keeps this PASS.
-                if (ModuleHelper.potentialPower >= 5)
+                if ((int)ModuleHelper.potentialPower >= 5)
                 {
                     // Start_Service and Stop_Service bracket the whole run. Stop_Service is
                     // reached even when the test case is not selected.

@@ -54,7 +54,7 @@ namespace QiDataModel.QITestCases
             {
                 // Only BSUTs reporting a potential power of at least 7 run the load sequence;
                 // others are marked CONDITIONALLY_PASSED without a capture.
-                if (ModuleHelper.potentialPower >= 7)
+                if ((int)ModuleHelper.potentialPower >= 7)
                 {
                     FWAppObj.FWHost.ShowMessage("This Test case requires both TPR#MP3 coil and 1.5mm Spacer, Please keep 1.5mm spacer in between TPR#MP3 coil and BSUT");
 

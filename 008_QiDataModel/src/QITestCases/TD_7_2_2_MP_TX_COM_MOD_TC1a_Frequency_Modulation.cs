@@ -66,7 +66,7 @@ namespace QiDataModel.QITestCases
             Boolean bResult = false;
             // Runs only for EPP with potential power of at least 7; BPP and lower-power EPP are
             // marked NA, so validation adds no results.
-            if (QIHelper._dutProfile == DutProfile.EPP  && ModuleHelper.potentialPower >= 7)
+            if (QIHelper._dutProfile == DutProfile.EPP  && (int)ModuleHelper.potentialPower >= 7)
             {
                 if (testCase.TestResultObject.m_IsSelected)
                 {

@@ -69,7 +69,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 bytlstrp.Add(0x12);
                 // The tester sends this RP packet when the ping phase stops, which forces
                 // renegotiation.
-                ObjComm.StartTestCase_V_1_3(17, CoilType.WPC_Coil_3,SectionID.Ping_Phase, true, bytlstrp,true);
+                ObjComm.StartTestCase_V_1_3(17, CoilType.WPC_Coil_3,SectionID.Ping_Phase, true, true, bytlstrp,true);
                 ObjComm.Pol_UserInteractions(TestAction.Measure_at__Reverseactivepoint, CoilType.WPC_Coil_3);
                 // The short pause lets the coil settle before the operator is asked to confirm the
                 // setup.

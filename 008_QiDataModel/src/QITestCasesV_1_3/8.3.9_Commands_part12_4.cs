@@ -56,18 +56,18 @@ namespace QiDataModel.QITestCasesV_1_3
                 lstPayLoad.AddRange(ObjComm.objhelper.UpdatePayload((int)MsgType.Proprietary_0x06));
                 // The last argument carries the packet that the tester injects during the Power
                 // Control section on coil D_BTm_S.
-                ObjComm.StartTestCase_V_1_3(9, Protocol_1_3.BPP_CommonDefines.CoilType.D_BTm_S, SectionID.Power_Control_Section, false, true, lstPayLoad);
-                ObjComm.Pol_UserInteractions(TestAction.WAIT, Protocol_1_3.BPP_CommonDefines.CoilType.D_Btp, true);
+                ObjComm.StartTestCase_V_1_3(9, CoilType.D_BTm_S, SectionID.Power_Control_Section, false, true, lstPayLoad);
+                ObjComm.Pol_UserInteractions(TestAction.WAIT, CoilType.D_Btp, true);
                 // This pause of 500 lets the wait step settle before a new session starts, so the
                 // capture begins in a fresh session.
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TestAction.START_NEW_SESSION, Protocol_1_3.BPP_CommonDefines.CoilType.D_BTm_S);
+                ObjComm.Pol_UserInteractions(TestAction.START_NEW_SESSION, CoilType.D_BTm_S);
                 // This waits up to one minute for the expected Proprietary_0x06 message that
                 // AddStatusMsgs names.
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
                 // Only one helper is added per run, and ValidateTest reads only index 0. If the
                 // test is not selected, the list stays empty and validation records a FAIL.
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, Protocol_1_3.BPP_CommonDefines.CoilType.D_BTm_S));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.D_BTm_S));
             }
             //Stop Service after completion of TestCase
             ObjComm.Stop_Service(testCase.TestId.ToString());

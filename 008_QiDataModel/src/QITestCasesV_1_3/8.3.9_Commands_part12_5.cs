@@ -52,17 +52,17 @@ namespace QiDataModel.QITestCasesV_1_3
                 List<byte> lstPayLoad = new List<byte>() { 0x48 };
                 lstPayLoad.AddRange(ObjComm.objhelper.UpdatePayload((int)MsgType.Proprietary_0x08));
                 // The injected packet is sent during the Power Control section on coil D_BTm_S.
-                ObjComm.StartTestCase_V_1_3(9, Protocol_1_3.BPP_CommonDefines.CoilType.D_BTm_S, SectionID.Power_Control_Section, false, true, lstPayLoad);
-                ObjComm.Pol_UserInteractions(TestAction.WAIT, Protocol_1_3.BPP_CommonDefines.CoilType.D_Btp, true);
+                ObjComm.StartTestCase_V_1_3(9, CoilType.D_BTm_S, SectionID.Power_Control_Section, false, true, lstPayLoad);
+                ObjComm.Pol_UserInteractions(TestAction.WAIT, CoilType.D_Btp, true);
                 // This pause of 500 comes before the new session so the capture starts from a
                 // fresh session.
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TestAction.START_NEW_SESSION, Protocol_1_3.BPP_CommonDefines.CoilType.D_BTm_S);
+                ObjComm.Pol_UserInteractions(TestAction.START_NEW_SESSION, CoilType.D_BTm_S);
                 // This waits up to one minute for Proprietary_0x08, as AddStatusMsgs lists.
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
                 // Only one capture is kept. If the test is not selected, validation sees an empty
                 // list and fails.
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, Protocol_1_3.BPP_CommonDefines.CoilType.D_BTm_S));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.D_BTm_S));
             }
             //Stop Service after completion of TestCase
             ObjComm.Stop_Service(testCase.TestId.ToString());

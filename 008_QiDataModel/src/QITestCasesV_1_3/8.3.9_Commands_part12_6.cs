@@ -54,16 +54,16 @@ namespace QiDataModel.QITestCasesV_1_3
                 lstPayLoad = ObjComm.EnumDecodeV_1_3(AdditionalTestcasesEnum_V_1_3.Illegal_WPID_HI);
                 // The identity packet is injected during the Power Control section on coil
                 // D_BTm_S.
-                ObjComm.StartTestCase_V_1_3(9, Protocol_1_3.BPP_CommonDefines.CoilType.D_BTm_S, SectionID.Power_Control_Section, false, true, lstPayLoad);
-                ObjComm.Pol_UserInteractions(TestAction.WAIT, Protocol_1_3.BPP_CommonDefines.CoilType.D_Btp, true);
+                ObjComm.StartTestCase_V_1_3(9, CoilType.D_BTm_S, SectionID.Power_Control_Section, false, true, lstPayLoad);
+                ObjComm.Pol_UserInteractions(TestAction.WAIT, CoilType.D_Btp, true);
                 // This pause of 500 comes before the new session so the capture starts fresh.
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TestAction.START_NEW_SESSION, Protocol_1_3.BPP_CommonDefines.CoilType.D_BTm_S);
+                ObjComm.Pol_UserInteractions(TestAction.START_NEW_SESSION, CoilType.D_BTm_S);
                 // This waits up to one minute for a Power_Transmitter_ID message.
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
                 // One capture per run. ValidateTest reads only the first, and an empty list leads
                 // to FAIL.
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, Protocol_1_3.BPP_CommonDefines.CoilType.D_BTm_S));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.D_BTm_S));
             }
             //Stop Service after completion of TestCase
             ObjComm.Stop_Service(testCase.TestId.ToString());

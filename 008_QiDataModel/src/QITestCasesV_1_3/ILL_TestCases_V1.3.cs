@@ -325,7 +325,7 @@ namespace QiDataModel.QITestCasesV_1_3
             n1.strNotreceivedExpData = "Tester yet to send ADT/3o data packet, please adjust the coil!";
             masters.Add(n1);
 
-            return new StatusMessage(masters, (int)Symbols.DoubleBullet);
+            return new StatusMessage(masters);
         }
         #endregion Methods
     }
@@ -594,7 +594,7 @@ namespace QiDataModel.QITestCasesV_1_3
             n1.strNotreceivedExpData = "Tester yet to send ADT/4e data packet, please adjust the coil!";
             masters.Add(n1);
 
-            return new StatusMessage(masters, (int)Symbols.DoubleBullet);
+            return new StatusMessage(masters);
         }
         #endregion Methods
     }

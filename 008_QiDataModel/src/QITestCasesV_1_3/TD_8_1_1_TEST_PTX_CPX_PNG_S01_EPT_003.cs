@@ -80,7 +80,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 ObjComm.Pol_UserInteractions(TestAction.CousreofActionInPowerTransfer, CoilType.TX_A11);
 
                 // Half a second separates the course-of-action step from the maximum loading step.
-                ObjComm.WaitFor(ObjComm.QITimingParameters._500_Milliseconds, "");
+                ObjComm.WaitFor(ObjComm.QITimingParameters._500_Milliseconds);
 
                 ObjComm.Pol_UserInteractions(TestAction.MaximumLoadingScenario,
                    AppFrameWork.CoilType.TX_A11);

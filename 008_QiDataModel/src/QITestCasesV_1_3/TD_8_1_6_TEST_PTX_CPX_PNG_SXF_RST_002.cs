@@ -88,7 +88,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 ObjComm.Pol_UserInteractions(TestAction.CousreofActionInPowerTransfer,
                        AppFrameWork.CoilType.TX_A11);
 
-                ObjComm.WaitFor(ObjComm.QITimingParameters._500_Milliseconds, "");
+                ObjComm.WaitFor(ObjComm.QITimingParameters._500_Milliseconds);
 
                 ObjComm.Pol_UserInteractions(TestAction.MaximumLoadingScenario,
                    AppFrameWork.CoilType.TX_A11);

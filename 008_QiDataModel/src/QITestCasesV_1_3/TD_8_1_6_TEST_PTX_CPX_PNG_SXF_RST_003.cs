@@ -83,7 +83,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // Half a second lets the course-of-action step settle before the load changes to
                 // the maximum loading scenario.
-                ObjComm.WaitFor(ObjComm.QITimingParameters._500_Milliseconds, "");
+                ObjComm.WaitFor(ObjComm.QITimingParameters._500_Milliseconds);
 
                 ObjComm.Pol_UserInteractions(TestAction.MaximumLoadingScenario,
                    AppFrameWork.CoilType.TX_Standard);

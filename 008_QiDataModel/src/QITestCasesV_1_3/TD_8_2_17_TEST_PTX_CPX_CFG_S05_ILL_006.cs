@@ -50,7 +50,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 lilleegalByes = ObjComm.EnumDecodeV_1_3(AdditionalTestcasesEnum_V_1_3.Illegal_WPID_HI);
                 // The illegal bytes go in with the start command, so the tester can send them
                 // itself in the power phase instead of this code timing them.
-                ObjComm.StartTestCase_V_1_3(17, CoilType.PrimaryCoil, SectionID.Power_InBand, false, true, lilleegalByes, 0);
+                ObjComm.StartTestCase_V_1_3(17, CoilType.PrimaryCoil, SectionID.Power_InBand, false, true, lilleegalByes, false);
                 ObjComm.Pol_UserInteractions(TestAction.StartPower_Without_SignalReset, CoilType.PrimaryCoil);
                 // The 500 ms pause sits between starting power and waiting for signal strength;
                 // shortening it changes what the second interaction sees.

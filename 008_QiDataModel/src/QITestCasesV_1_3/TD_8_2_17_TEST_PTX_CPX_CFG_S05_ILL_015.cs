@@ -139,7 +139,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 Phase_Type _ptype = Phase_Type.CONFIG;
                 // A BPP transmitter never leaves configuration, so the NEGOTIATE packet is looked
                 // for in the configuration phase; other profiles put it in a negotiation phase.
-                if (QIHelper._dutProfile != DUTProfile.BPP_PTx)
+                if (QIHelper._dutProfile != DutProfile.BPP_PTx)
                     _ptype = Phase_Type.NEGOTIATION;
 
                 _pwrphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, _ptype, 0, 1);

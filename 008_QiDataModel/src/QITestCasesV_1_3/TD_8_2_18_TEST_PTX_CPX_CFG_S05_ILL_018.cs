@@ -80,7 +80,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // Waits up to one minute for the configuration and SRQ packets listed in
                 // AddStatusMsgs.
-                ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs(), false);
+                ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
                 qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.EPP057));
             }
 

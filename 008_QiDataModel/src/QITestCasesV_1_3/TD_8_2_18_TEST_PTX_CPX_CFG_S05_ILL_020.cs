@@ -83,7 +83,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // Waits up to one minute for the configuration and the data packet named in
                 // AddStatusMsgs, then stores the capture for ValidateTest.
-                ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs(), false);
+                ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
                 qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.EPP057));
             }
 

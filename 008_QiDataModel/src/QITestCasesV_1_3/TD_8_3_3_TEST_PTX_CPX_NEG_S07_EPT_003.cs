@@ -81,11 +81,11 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult EPT_if_test = new QITestResult("TD_8_3_3 : Verify EPT/if packet", 1);
                 QITestResult T_terminate = new QITestResult("TD_8_3_3 : Verify T-terminate", 2);
                 QITestResult Consecutive_EPT = new QITestResult("TD_8_3_3 : Verify consecutive EPT packets", 3);
-                QIPhaseControl Negotiation_phase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, MsgType.EPT);
+                QIPhaseControl Negotiation_phase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, ExpectedmsginPhase: MsgType.EPT);
                 // If no negotiation phase holds an EPT, the first power transfer phase holding one
                 // is used. If one is found, the power transfer phase before it is used.
                 if (Negotiation_phase == null)
-                    Negotiation_phase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 1, MsgType.EPT);
+                    Negotiation_phase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 1, ExpectedmsginPhase: MsgType.EPT);
                 else
                     Negotiation_phase = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, Negotiation_phase.index);
                 if (Negotiation_phase != null)

@@ -134,7 +134,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     if (QISrqPktevndata != null && QISrqPktevndata.DecodedVal == 0x03 && FskClearCode != null && FskClearCode.DecodedVal == 0x01)
                     {
 
-                        var QIPreSrq = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.CFG_S, MsgCategory.POWER_CONTROL, PktObj.iMsgInd);
+                        var QIPreSrq = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.CFG_S, MsgCategory.POWER_CONTROL, 0, PktObj.iMsgInd);
                         if (QIPreSrq != null && QIPreSrq.msgType == MsgType.CFG_S)
                         {
                             SrqPkt = PktObj;
@@ -161,7 +161,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     }
                     // Links subtest 1 to the SR packet's index and timing in the capture.
                     ModuleHelper.Map_TestResult_Index_Timing(QITest_Req_Rsp1, SrqPkt.GlobalPktIndex, SrqPkt.dStartTime, SrqPkt.dStopTime);
-                    var QIPktSrq = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.CFG_S, MsgCategory.POWER_CONTROL, SrqPkt.iMsgInd);
+                    var QIPktSrq = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.CFG_S, MsgCategory.POWER_CONTROL, 0, SrqPkt.iMsgInd);
                     if (QIPktSrq.msgType == MsgType.CFG_S)//Tester Sent SRQ packet right after cfg/S
                         QITest_Req_Rsp1.UpdateTestDesc("SRQ/fsk data packet is sent next immediate to CFG/ep packet");
                     else

@@ -41,7 +41,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 bytelist.Add(ObjComm.objhelper.getrandomData(1)[0]);
                 // With the FOD alteration enabled, the altered packet goes out in the idle
                 // power-transfer section once the configuration packet has been sent.
-                ObjComm.StartTestCase_V_1_3(9, CoilType.PRI, SectionID.CfgSentPwrTransferPhase_Idle, true, bytelist);
+                ObjComm.StartTestCase_V_1_3(9, CoilType.PRI, SectionID.CfgSentPwrTransferPhase_Idle, true, true, bytelist);
                 ObjComm.Pol_UserInteractions(TestAction.TestStart_PlaceCoil, CoilType.NONE);
                 // The coil is placed, then after a 500 ms hold the tester is told to remove it.
                 // Capture continues until the status messages report an SRQ/prop packet or one

@@ -37,7 +37,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 bytelist = ObjComm.EnumDecodeV_1_3(QIEnum.AdditionalTestcasesEnum_V_1_3.FOD);
                 bytelist.Add(0x01);
                 bytelist.Add(0x6f);
-                ObjComm.StartTestCase_V_1_3(9, CoilType.PRI, SectionID.CfgSentPwrTransferPhase_Idle, true,
+                ObjComm.StartTestCase_V_1_3(9, CoilType.PRI, SectionID.CfgSentPwrTransferPhase_Idle, true, true,
                     bytelist);
                 ObjComm.Pol_UserInteractions(TestAction.TestStart_PlaceCoil, CoilType.NONE);
                 // The coil is placed, then after a 500 ms hold it is removed. The wait lasts until

@@ -136,7 +136,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 List<QIMsg> LstPropPkt = qIvalidationhelper.qIMsgs.FindAll(x => x.msgType == MsgType.PROP_s9);
                 foreach (QIMsg PktObj in LstPropPkt)
                 {
-                    var QIPropPkt = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.CFG_S, MsgCategory.POWER_CONTROL, PktObj.iMsgInd);
+                    var QIPropPkt = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.CFG_S, MsgCategory.POWER_CONTROL, 0, PktObj.iMsgInd);
                     if (QIPropPkt != null && QIPropPkt.msgType == MsgType.CFG_S)
                     {
                         PropPkt = PktObj;
@@ -148,7 +148,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     QITest_Req_Rsp1.UpdateTestResult(TestResult.PASS);
                     QITest_Req_Rsp1.UpdateTestDesc("Tester sent Proprietary/2e data packet at " + ModuleHelper.FormatTime(PropPkt.dStartTime, Units.MILLISEC_HHMMSSFFF));
-                    var QIPropPktPkt = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.CFG_S, MsgCategory.POWER_CONTROL, PropPkt.iMsgInd);
+                    var QIPropPktPkt = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.CFG_S, MsgCategory.POWER_CONTROL, 0, PropPkt.iMsgInd);
                     // This lookup repeats the one from the loop above, so only the "next
                     // immediate" text can be reached here.
                     if (QIPropPktPkt.msgType == MsgType.CFG_S)//Tester Sent proprietary packet right after cfg/S

@@ -71,7 +71,7 @@ namespace QiDataModel.QITestCasesV_1_3
             if (testCase.TestResultObject.m_IsSelected == true)
             {
                 // 24th Aug 2021 : v_1.3 comp changes
-                ObjComm.StartTestCase_V_1_3(13, CoilType.MPP_Mid_Power_EPP2, false);
+                ObjComm.StartTestCase_V_1_3(13, CoilType.MPP_Mid_Power_EPP2, SetPotentialPowerVal: false);
                 // User action is to place appropriate coil on Cradle.
                 ObjComm.Pol_UserInteractions(TestAction.PlaceCoilOnCradle, CoilType.MPP1);
 

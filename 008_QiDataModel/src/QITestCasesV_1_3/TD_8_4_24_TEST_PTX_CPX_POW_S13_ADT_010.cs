@@ -141,7 +141,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 // The first lookup only confirms that a power transfer phase holding the looped
                 // packet exists; the next line replaces it with the phase that holds the most
                 // messages.
-                QIPhaseControl qiPhaseControl = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer, MsgType.PROP_EPP_END_POWER_TRANSFER_RX);
+                QIPhaseControl qiPhaseControl = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer, ExpectedmsginPhase: MsgType.PROP_EPP_END_POWER_TRANSFER_RX);
 
                 if (qiPhaseControl != null)
                 {

@@ -129,7 +129,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult qiuT_S11_TA = new QITestResult("TD_8_4_24 : Verify ADT/6e packet", 2);
                 QITestResult qiuT_S12_TA = null;
                 QITestResult qiuT_S13_TA = new QITestResult("TD_8_4_24 : Verify ADT/6e response packets timing", 4);
-                QIPhaseControl qiPhaseControl = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer, MsgType.PROP_EPP_TX_ADJUSTMENTS);
+                QIPhaseControl qiPhaseControl = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer, ExpectedmsginPhase: MsgType.PROP_EPP_TX_ADJUSTMENTS);
 
                 if (qiPhaseControl != null)
                 {

@@ -31,7 +31,7 @@ namespace QiDataModel.QITestCasesV_1_3
             ObjComm.Start_Service(testCase.TestId);
             if (testCase.TestResultObject.m_IsSelected)
             {
-                ObjComm.StartTestCase_V_1_3(52, CoilType.WPC_Adaptive_Power_Coil,  true);
+                ObjComm.StartTestCase_V_1_3(52, CoilType.WPC_Adaptive_Power_Coil,  SetPotentialPowerVal: true);
                 ObjComm.Pol_UserInteractions(TestAction.Place_Coil, CoilType.WPC_NormalFilling);
                 ObjComm.WaitFor(500);
                 ObjComm.Pol_UserInteractions(TestAction.Press_ButtonA_Pulsate_TLED, CoilType.WPC_Adaptive_Power_Coil, true);

@@ -33,7 +33,7 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 // triggerCalibration is what makes the tester send RP/2 packets; without it the
                 // calibration phase this check needs is never reached.
-                ObjComm.StartTestCase_V_1_3(52, CoilType.WPC_Adaptive_Power_Coil, true);
+                ObjComm.StartTestCase_V_1_3(52, CoilType.WPC_Adaptive_Power_Coil, SetPotentialPowerVal: true);
                 ObjComm.Pol_UserInteractions(TestAction.Place_Coil, CoilType.WPC_NormalFilling);
                 ObjComm.WaitFor(500);
                 ObjComm.Pol_UserInteractions(TestAction.Press_ButtonA_Pulsate_TLED, CoilType.WPC_Adaptive_Power_Coil, true);

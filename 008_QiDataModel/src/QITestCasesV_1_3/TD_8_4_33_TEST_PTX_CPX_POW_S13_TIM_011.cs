@@ -276,11 +276,11 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> messages = new List<StatusMessageElement>();
-            StatusMessageElement strElement = new StatusMessageElement(MsgType.PING,1);
+            StatusMessageElement strElement = new StatusMessageElement(MsgType.PING, stepid: 1);
             strElement.strReceivedExpData = "Tester establishes Communication with BSUT.";
             strElement.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             messages.Add(strElement);
-            StatusMessageElement strElement1 = new StatusMessageElement(MsgType.ADT, 2);
+            StatusMessageElement strElement1 = new StatusMessageElement(MsgType.ADT, stepid: 2);
             strElement1.strReceivedExpData = "Tester sent ADT/5e data packet.";
             strElement1.strNotreceivedExpData = "Tester yet to send ADT/5e data packet, please adjust the coil!";
             messages.Add(strElement1);

@@ -188,7 +188,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             MsgType.ControlError,
                             MsgType.CoilTuningRequest
                         };
-                        List<QIMsg> lst_qimsg2 = null;
+                        List<MsgType> lst_qimsg2 = null;
                         // Four passes, one for each expected insertion. j is passed as the
                         // occurrence index to the sequence search, and j + 1 names the attempt in
                         // the descriptions.

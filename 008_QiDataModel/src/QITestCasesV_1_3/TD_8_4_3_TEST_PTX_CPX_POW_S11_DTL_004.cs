@@ -147,7 +147,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             MsgType.ControlError,
                             MsgType.CoilTuningRequest
                         };
-                        List<QIMsg> lst_qimsg2 = null;
+                        List<MsgType> lst_qimsg2 = null;
                         // Four passes, one for each expected RP, CE, ADC/rst insertion. j is the
                         // occurrence index passed to the search.
                         for (int j = 0; j < 4; j++)

@@ -148,7 +148,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 var qITest_AdcProp_Resp = new QITestResult("TD_8_4_3 : Verify Response of ADC/prop Packet", 4);
                 // This only confirms that a PT phase holding an ADC/Prop packet exists. The next
                 // line replaces it with the PT phase that has the most ADC/Prop messages.
-                var ptPT_phase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.PT, MsgType.ADC_Prop, MsgDecodedEnum.Encoded_Data);
+                var ptPT_phase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.PT, MsgType.ADC_Prop, msgDecodedEnum: MsgDecodedEnum.Encoded_Data);
                 if (ptPT_phase != null)
                 {
                     ptPT_phase = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.PT, MsgType.ADC_Prop);

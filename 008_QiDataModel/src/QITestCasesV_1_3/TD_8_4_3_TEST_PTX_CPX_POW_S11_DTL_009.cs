@@ -67,7 +67,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 CoilType testeCoil = CoilType.Subject_3;
 
 
-                ObjComm.StartTestCase_V_1_3((uint)Phase_Type.Power_Transfer_Phase,
+                ObjComm.StartTestCase_V_1_3(3,
                     testeCoil, SectionID.Source_Capabilities_Phase, true,
                     true, FodPacket);
 

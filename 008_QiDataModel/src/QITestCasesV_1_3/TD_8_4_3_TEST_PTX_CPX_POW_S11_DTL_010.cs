@@ -60,7 +60,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 CoilType coilType = CoilType.QiStaticLoadCoil_5W;
                 // The tester is set up to begin in the power transfer phase with the static load
                 // coil and the payload built above.
-                ObjComm.StartTestCase_V_1_3((byte)Phase_Type.Power_Transfer, coilType, SectionID.IndividualTestSections, true, true, messagePayload);
+                ObjComm.StartTestCase_V_1_3(3, coilType, SectionID.IndividualTestSections, true, true, messagePayload);
 
                 // Stopping with no load, waiting 500 ms and then restarting with the test coil
                 // makes the capture begin from a fresh power-up.
@@ -146,7 +146,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         ModuleHelper.Map_TestResult_Index_Timing(verifyADT1oPacket, ADT_1o_Packet.GlobalPktIndex, ADT_1o_Packet.dStartTime, ADT_1o_Packet.dStopTime);
                         qITest.AddTest(verifyADT1oPacket);
                         List<MsgType> expectedMsgsFlow = new List<MsgType>() { MsgType.ReceivedPower, MsgType.ControlError, MsgType.ADT_ApproxDistance };
-                        List<QIMsg> actualMsgsFlow = null;
+                        List<MsgType> actualMsgsFlow = null;
 
                         // Four iterations, one for each repetition of the inserted packet. The
                         // index i selects which occurrence of the sequence

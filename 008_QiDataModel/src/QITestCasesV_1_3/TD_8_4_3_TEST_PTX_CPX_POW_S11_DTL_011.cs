@@ -57,7 +57,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 List<byte> messagePayload = new List<byte>() {  0x26 };
                 messagePayload.AddRange(payload);
                 CoilType coilType = CoilType.QiStaticLoadCoil_5W;
-                ObjComm.StartTestCase_V_1_3((byte)Phase_Type.Power_Transfer, coilType, SectionID.IndividualTestSections, true, true, messagePayload);
+                ObjComm.StartTestCase_V_1_3(3, coilType, SectionID.IndividualTestSections, true, true, messagePayload);
 
                 // Stopping with no load, waiting 500 ms and then restarting with the test coil
                 // makes the capture begin from a fresh power-up.
@@ -137,7 +137,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         ModuleHelper.Map_TestResult_Index_Timing(verifyADT2ePacket, ADT_1o_Packet.GlobalPktIndex, ADT_1o_Packet.dStartTime, ADT_1o_Packet.dStopTime);
                         qITest.AddTest(verifyADT2ePacket);
                         List<MsgType> expectedMsgsFlow = new List<MsgType>() { MsgType.ReceivedPower, MsgType.ControlError, MsgType.ADT_2e };
-                        List<QIMsg> actualMsgsFlow = null;
+                        List<MsgType> actualMsgsFlow = null;
 
                         // One iteration for each of the four repetitions. The index i picks which
                         // occurrence of the sequence is returned.

@@ -135,7 +135,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         List<MsgType> exptpackets = new List<MsgType>() { MsgType.RP, MsgType.CE, MsgType.ADT_3e };
 
                         //hold the outputof sequenced packets
-                        List<List<MsgType>> obslstpkts = null;
+                        List<MsgType> obslstpkts = null;
 
                         // Four occurrences are checked. The index i selects the i-th RP, CE,
                         // ADT/3e sequence, and each pass adds its own pair of result rows, so the

@@ -48,7 +48,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 // This blocks until the required message count arrives or the two-minute limit
                 // runs out. The CE and ADT/3o status messages tell the operator to adjust the coil
                 // while waiting.
-                ObjComm.waitforvalidMsgs(ObjComm.QITimingParameters._2_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
+                ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._2_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
                 // Only the first helper is validated later, so a second run on the same instance
                 // adds one that is never checked.
                 qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, ctype));

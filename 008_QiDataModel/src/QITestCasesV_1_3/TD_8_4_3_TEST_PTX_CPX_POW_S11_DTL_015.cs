@@ -47,7 +47,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 ObjComm.Pol_UserInteractions(TestAction.REQUIRED_CONFIG, ctype);
                 // This waits for the required message count or until two minutes pass. The CE and
                 // ADT/4e status messages guide the operator's coil placement meanwhile.
-                ObjComm.waitforvalidMsgs(ObjComm.QITimingParameters._2_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
+                ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._2_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
                 // Only the first helper is validated, so a repeated run on this instance adds
                 // helpers that are never checked.
                 qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, ctype));

@@ -58,7 +58,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 alist.AddRange(payload.ToList());
 
                 CoilType objtype = CoilType.BRIVATRAResonant5Pole;
-                ObjComm.StartTestCase_V_1_3((int)QIPhaseType.PowerTransfer, objtype, SectionID.S11, true,
+                ObjComm.StartTestCase_V_1_3(3, objtype, SectionID.S11, true,
                     true, alist,
                     false, -1, true, 0, false, false, -1);
                 // The coil prompt comes after StartTestCase_V_1_3 and before the wait, so the
@@ -144,7 +144,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         // Each attempt must match these three types in this order; the length
                         // check below compares against this list's count.
                         List<MsgType> msgSeq = new List<MsgType>() { MsgType.RP, MsgType.CE, MsgType.PTx_CPx_POW_S11_DTL };
-                        List<int> index = null;
+                        List<MsgType> index = null;
                         for (int i = 0; i < 4; i++)
                         {
                             // i selects which occurrence of the sequence to fetch (0 to 3), so the

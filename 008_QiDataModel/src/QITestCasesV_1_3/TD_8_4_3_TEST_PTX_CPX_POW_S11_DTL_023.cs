@@ -176,7 +176,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             
                             List<MsgType> lstMsgType = new List<MsgType>() { MsgType.Rpp, MsgType.Sa, MsgType.Prop_0x18 };
 
-                            List<QIMsg> dupseqPacket = null;
+                            List<MsgType> dupseqPacket = null;
 
                             // Checks four occurrences of the RP, Sa, PROP sequence, adding test3
                             // and test4 for each, so up to eight sub-results come from this loop.

@@ -111,7 +111,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult qITest4 = new QITestResult("TD_8_4_3 : Verify Response of Proprietary 0x58 Packet", 4);
 
                 // Checking if BSUT entered into Power Transfer Phase.
-                QIPhaseControl ptxEphseControl = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, MsgType.PCH_V1_3);
+                QIPhaseControl ptxEphseControl = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, ExpectedmsginPhase: MsgType.PCH_V1_3);
                 // Every later check searches only the packets of this power transfer phase.
                 // Without it, only the failed step 1 is reported.
                 if (ptxEphseControl != null)

@@ -186,7 +186,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         // status messages and result text call this RP/0 CE PROP.
                         List<MsgType> lstMsgType = new List<MsgType>() { MsgType.Rpp, MsgType.Sa, MsgType.Prop };
 
-                        List<QIMsg> dupseqPacket = null;
+                        List<MsgType> dupseqPacket = null;
 
                         // Four occurrences of the sequence are checked, each adding its own test3
                         // and test4 entries, so up to eight sub-results come from this loop.

@@ -53,7 +53,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 // payload on each repetition.
                 QiPacket preamble = new QiPacket(5.0, 0, (byte)MsgType.XID, 0, false);
                 preamble.payload = new List<byte>();
-                preamble.payload.AddRange(ObjComm.objhelper.UpdatePayload((uint)MsgType.XID));
+                preamble.payload.AddRange(ObjComm.objhelper.UpdatePayload((byte)MsgType.XID));
                 preamble.PreambleCount = 0;
                 preamble.enableRandomPayload = true;
                 gridEntryPackets.Add(preamble);

@@ -69,7 +69,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             bool IsExeCute = false;
             // Only MP profile transmitters with a potential power of at least 7 run this case; all
             // others are marked not applicable.
-            if (ModuleHelper.potentialPower >= 7 && QIHelper._dutProfile == DutProfile.MP)
+            if ((int)ModuleHelper.potentialPower >= 7 && QIHelper._dutProfile == DutProfile.MP)
             {
                 iFWmsgCount = 0;
 

@@ -128,7 +128,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                 // the resistance.
                 ObjComm.objTester.FullLoadResistance(true, (int)(12000 / MaxLoad * 1000));
                bool isResetocurred = ObjComm.waitforvalidMsgsFOD_FOD_NAK_Skip(10, 
-                    QITimingParameters._10_MinutesDelay, 0, AddStatusMsgs(), 600, maxtemp);
+                    ObjComm.QITimingParameters._10_MinutesDelay, 0, AddStatusMsgs(), 600, maxtemp);
                 // The maximum temperature is read before EnableTempMaxValue is turned off, so the
                 // value covers the whole load interval just applied.
                 Double currmaxTemp = FWAppObj.FWHost.RTDataManager.MaxTemperatureValue;

@@ -295,7 +295,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                             double ExpVR_PPO = (indata.DecodedVal * 2.0) / 12.0;
                             double ExpVR_PPO_5per = ExpVR_PPO * 5 / 100.0;
 
-                            var qitest_PTMR_PPO = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelpers[0].QIPhaseControl, Phase_Type.POWER_TRANSFER, MsgType.PRPP_PTMRStatus);
+                            var qitest_PTMR_PPO = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelpers[0].QIPhaseControl, Phase_Type.POWER_TRANSFER, ExpectedmsginPhase: MsgType.PRPP_PTMRStatus);
                             if (qitest_PTMR_PPO != null)
                             {
                                 List<QIMsg> ceMsgs = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(qitest_PTMR_PPO.qIMsgs, MsgType.CONTROL_ERROR);
@@ -379,7 +379,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                     QITestResult qITest10 = new QITestResult("TD_6_3 : Regulate to 10V", 7);
                     // The sequence is looked up in the power transfer phase that contains a start
                     // of packet request, using temperature 50.
-                    var qIPhase_CE = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelpers[0].QIPhaseControl, Phase_Type.POWER_TRANSFER, 50, MsgType.START_OF_PACKET);
+                    var qIPhase_CE = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelpers[0].QIPhaseControl, Phase_Type.POWER_TRANSFER, 50, ExpectedmsginPhase: MsgType.START_OF_PACKET);
                     if (qIPhase_CE != null)//check phase is not null
                     {
 

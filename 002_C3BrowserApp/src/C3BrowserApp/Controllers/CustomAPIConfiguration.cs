@@ -26,7 +26,7 @@ namespace C3BrowserApp.Controllers
         private readonly PropertyBag _propertyBag = ControllerHelper.PropertyBag;
 
         [HttpPut("PutCustomPacketSequenceConfiguration")]
-        public void PutCustomPacketSequenceConfiguration(int enable, List<QiPacket> pktList, CustomPhaseType phase_Type)
+        public void PutCustomPacketSequenceConfiguration(int enable, List<QiPacket> pktList, Phase_Type phase_Type)
         {
             // The arguments passed in are ignored. A fixed ID/Config sequence and a fixed Power
             // Transfer sequence are always sent.

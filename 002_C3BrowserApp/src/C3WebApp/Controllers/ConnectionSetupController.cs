@@ -75,6 +75,13 @@ namespace C3WebApp.Controllers
                     connectionSetupInfo.LicenseInfo.Add(new LicenseInfo(license.Key.ToString(), license.Value));
             }
 
+            // A tester that answered makes the host ready to run tests (PostTestListToExecute
+            // requires INITIALIZED); one that did not takes that back.
+            if (connected)
+                FWAppObj.FWHost.HostState = HostState.INITIALIZED;
+            else if (FWAppObj.FWHost.HostState == HostState.INITIALIZED)
+                FWAppObj.FWHost.HostState = HostState.READY;
+
             // The address moves to the end of the history; when the tester answered it becomes
             // the only active entry.
             List<C3AddressModel> history = GetIPAddressHistoryProperty();

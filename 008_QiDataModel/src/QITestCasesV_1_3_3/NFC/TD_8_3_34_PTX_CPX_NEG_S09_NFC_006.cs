@@ -67,7 +67,7 @@ namespace QiDataModel.QITestCasesV_1_3_3.NFC
                 // no helper.
                 if (testCase.TestResultObject.m_IsSelected)
                 {
-                    ObjComm.StartTestCase_V_1_3(1, CoilType.FatMaxRx, SectionID.NFC, true, true, false, default);
+                    ObjComm.StartTestCase_V_1_3(1, CoilType.FatMaxRx, SectionID.NFC, true, true, null, false, default);
 
                     // The frequency is set on the mutualKitTx coil, unlike the FatMaxRx coil used
                     // elsewhere in this case.

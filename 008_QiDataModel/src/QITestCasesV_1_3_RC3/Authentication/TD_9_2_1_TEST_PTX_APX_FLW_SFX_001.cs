@@ -76,7 +76,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.Authentication
                     // No caching or slot mask is set here, unlike the digest cases, so the run
                     // exercises the flow without GET_DIGESTS.
                     ObjComm.objTester.CoilSelection(CoilType.PTX_2_0_CUSTOM, false);
-                    ObjComm.StartTestCase_V_1_3(iFProtocol_Version:1, iInitCoilUsage:CoilType.PTX_2_0_CUSTOM, selectsectionID:SectionID._Qi_Auth,iisSetAllFODparam:false);
+                    ObjComm.StartTestCase_V_1_3(1, CoilType.PTX_2_0_CUSTOM, SectionID._Qi_Auth,false);
                     #region Apply Coil
                     // Lift, wait 500 ms, then reapply, which forces a new session to be captured.
                     ObjComm.Pol_UserInteractions(TestAction.Apply_Coil_lift, CoilType.BSUT_2_0, true, true);

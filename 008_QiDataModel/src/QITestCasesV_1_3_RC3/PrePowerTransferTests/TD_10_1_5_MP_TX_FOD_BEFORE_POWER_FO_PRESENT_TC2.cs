@@ -69,7 +69,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PrePowerTransferTests
                         ObjComm.StartTestCase_V_1_3(5, coilType, SectionID.S10, true, false, null, false, -1, false, 0, false, false, -1);
                         // The received power offset is configured after the test case starts,
                         // whereas TC1a configures its offsets through a multi-range call.
-                        ObjComm.objTester.ConfigureReceivedPowerOffsetVal(false, 300, true, 0.0);
+                        ObjComm.objTester.ConfigureReceivedPowerOffsetVal(false, 300, true, 0);
                         ObjComm.waitforvalidMsgs(60, 300, ObjComm.iFWmsupdateCount, AddStatusMsgs());
                         qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, coilType));
                     }
