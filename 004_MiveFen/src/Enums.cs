@@ -81,7 +81,16 @@ namespace MiveFen
     {
         READY,
         BUSY,
-        ERROR
+        ERROR,
+        BusyInRunmode = 3,
+        CaptureData = 4,
+        Connected = 5,
+        Done = 6,
+        EXECUTING = 7,
+        IDLE = 8,
+        INITIALIZED = 9,
+        Running = 10,
+        WaitingInRunmode = 11
     }
 
     /// <summary>
@@ -114,6 +123,11 @@ namespace MiveFen
     {
         CONNECTED = 0,
         DISCONNECTED,
+        ESTABLISHED = CONNECTED,
+        EIS_CONNECTED = CONNECTED,
+        EIS_DISCONNECTED = DISCONNECTED,
+        FAILED = 2,
+        Idle = 3
     }
 
     /// <summary>

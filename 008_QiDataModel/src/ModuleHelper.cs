@@ -162,7 +162,11 @@ namespace QiDataModel
         {
             try
             {
-                bool connected = Qi_Controller.EthernetCommunication.Connect(ipAddress);
+                // The controller's port is the C2_HWPort setting when it holds one, else 5002.
+                int port;
+                if (!int.TryParse(FWAppObj.FWHost.PropertyBag.GetPropertyValue(PropertyItem.C2_HWPort) as string, out port))
+                    port = Qi_Controller.EthernetCommunication.DefaultPort;
+                bool connected = Qi_Controller.EthernetCommunication.Connect(ipAddress, port);
                 FWAppObj.FWHost.EthernetConnectionStatus = connected ? EthernetConnectionState.ESTABLISHED : EthernetConnectionState.DISCONNECTED;
             }
             catch (Exception ex)
@@ -170,6 +174,70 @@ namespace QiDataModel
                 FWAppObj.FWHost.EthernetConnectionStatus = EthernetConnectionState.DISCONNECTED;
                 FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "ModuleHelper -> InitHWCommunication()" + ex);
             }
+        }
+
+        /// <summary>
+        /// Load ramp of the custom mode (PutLoadRamp): the e-load steps the load between
+        /// minLoad_mA and maxLoad_mA every stepTime_mS by the step the caller put in
+        /// Qi_Controller.mFODStepSize_mA (stepLoad_mA); the temperatures stream meanwhile.
+        /// GetLoadRampStop undoes it.
+        /// </summary>
+        public static void LoadRamp(int maxLoad_mA, int minLoad_mA, int stepTime_mS, int stepLoad_mA)
+        {
+            Qi_Controller tester = QI_TesterCommCfg.GetTesterCommCfgObject().objTester;
+            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Tester, string.Format("Load ramp : Start: {0} mA to {1} mA, step {2} mA every {3} ms", minLoad_mA, maxLoad_mA, stepLoad_mA, stepTime_mS));
+            btnClickHelper.LoadRamp = true;
+            FWAppObj.FWHost.RTDataManager.TemperatureStreamEnable = true;
+            QIHelper.IsFODTestEnabled = true;
+            QIHelper.IsLoadHandleEnabled = true;
+            QIHelper.FODtestCoilSelect = QIHelper.SelectedcoilTypeinFW;
+            tester.ConfigureMaximumLoad(maxLoad_mA);
+            tester.ConfigureMinimumLoad(minLoad_mA);
+            tester.LoadRampMode(true);
+            Qi_Controller.mConfigFODtesttimeDuration_mS = stepTime_mS;
+            tester.ControlFODtestCaseLoad(EloadMode.Increased_Load_Step);
+            Qi_Controller.mConfigFODtesttimeDuration_mS = 600;
+        }
+
+        /// <summary>
+        /// Manual FOD run (PutFodTestExecutionStart): starts the capture service
+        /// "FODtestCaseManualExecution" with the coil and temperature channels, selects the coil and
+        /// lets the e-load ramp between minLoad_mA and maxLoad_mA (step in
+        /// Qi_Controller.mFODStepSize_mA, one step per stepTime_mS) with the temperatures streaming.
+        /// The run goes on until GetFodTestExecutionStop stops the service and undoes each setting.
+        /// </summary>
+        public static void FODtestCase(bool enableFODStopAssertion, int maxLoad_mA, int minLoad_mA, int stepTime_mS, bool enableTemperature, int testDuration,
+            bool negotiateGPfromPP, CoilType coil, int[] testCaseKey, int deltaP, int deltaP5W, int deltaP10W, int deltaQ, bool configSRQ, int resFreq,
+            string testCaseLabel, double pEst)
+        {
+            QI_TesterCommCfg objComm = QI_TesterCommCfg.GetTesterCommCfgObject();
+            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Tester, string.Format("FOD test case : Start: {0} ({1}) coil {2}, load {3}..{4} mA, duration {5}, dP {6}, dP5W {7}, dP10W {8}, dQ {9}, fres {10}, PEst {11}",
+                testCaseLabel, testCaseKey == null ? "" : string.Join(".", testCaseKey), coil, minLoad_mA, maxLoad_mA, testDuration, deltaP, deltaP5W, deltaP10W, deltaQ, resFreq, pEst));
+            btnClickHelper.FODStartTestCase = true;
+            List<MeasurementChannels> channels = new List<MeasurementChannels> {
+                MeasurementChannels.CH3_V_COIL, MeasurementChannels.CH4_I_COIL, MeasurementChannels.CH1_I_IN,
+                MeasurementChannels.CH2_V_RECT, MeasurementChannels.CH8_COIL_TEMP, MeasurementChannels.CH9_BSUT_TEMP };
+            objComm.Start_Service("FODtestCaseManualExecution", channels, enableTemperature, 95);
+            // Start_Service clears the FOD flags of the previous test; this run sets them again.
+            FWAppObj.FWHost.RTDataManager.TemperatureStreamEnable = enableTemperature;
+            QIHelper.IsFODTestEnabled = true;
+            QIHelper.IsLoadHandleEnabled = true;
+            QIHelper.FODtestCoilSelect = coil;
+            QIHelper.FODtestCaseDecode = QIHelper._dutProfile;
+            objComm.objTester.CoilSelection(coil, true);
+            objComm.objTester.ConfigureMaximumLoad(maxLoad_mA);
+            objComm.objTester.ConfigureMinimumLoad(minLoad_mA);
+            objComm.objTester.Set_FOD_STOP_AssertionMessage(enableFODStopAssertion);
+            if (negotiateGPfromPP)
+                objComm.objTester.negotiateGuarenteedPowerbasedonPotentialPower(true);
+            if (configSRQ)
+            {
+                objComm.objTester.ConfigSRQGP(true, PotentialPowerValue);
+                objComm.objTester.ConfigSRQMP(true, PotentialPowerValue);
+            }
+            Qi_Controller.mConfigFODtesttimeDuration_mS = stepTime_mS;
+            objComm.objTester.ControlFODtestCaseLoad(EloadMode.FOD);
+            Qi_Controller.mConfigFODtesttimeDuration_mS = 600;
         }
 
         #region Formatting

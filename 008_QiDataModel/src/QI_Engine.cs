@@ -143,7 +143,7 @@ namespace QiDataModel
                 FWAppObj.FWHost.PropertyBag.UpdateProperty(PropertyItem.C2_Serial, strC2Serial);
                 FWAppObj.FWHost.PropertyBag.UpdateProperty(PropertyItem.C2_Calibration, FWAppObj.FWHost.RTDataManager.IsValidCalibrationDataRead);
                 FWAppObj.FWHost.PropertyBag.UpdateProperty(PropertyItem.C2_HWIP, C2IpAddress);
-                FWAppObj.FWHost.PropertyBag.UpdateProperty(PropertyItem.C2_HWPort, "5002");
+                FWAppObj.FWHost.PropertyBag.UpdateProperty(PropertyItem.C2_HWPort, Qi_Controller.EthernetCommunication.Port.ToString());
 
                 // These dates come from BoardCaliData even when calibration was not read. In that
                 // case they show whatever values that object holds.
@@ -2072,6 +2072,13 @@ namespace QiDataModel
                 m_Host.PropertyBag.AddProperty(new Property(PropertyItem.RP_Mode, typeof(bool), false, false));
                 m_Host.PropertyBag.AddProperty(new Property(PropertyItem.Disable_Calibration_Timeout, typeof(bool), false, false));
                 m_Host.PropertyBag.AddProperty(new Property(PropertyItem.Back_2_Ping_even_during_report, typeof(bool), true, true));
+                m_Host.PropertyBag.AddProperty(new Property(PropertyItem.ExecutionLogFile, typeof(bool), false, false));
+                m_Host.PropertyBag.AddProperty(new Property(PropertyItem.EloadFirmwareVersion, typeof(double), 0.0, 0.0));
+                m_Host.PropertyBag.AddProperty(new Property(PropertyItem.IS_EPP10, typeof(bool), false, false));
+                m_Host.PropertyBag.AddProperty(new Property(PropertyItem.SELECTED_CERTIFICATION, typeof(QIAppMode), QIHelper.QIAppmode, QIHelper.QIAppmode));
+                m_Host.PropertyBag.AddProperty(new Property(PropertyItem.QI_CONFIGURATIONS, typeof(QIConfiguration), new QIConfiguration(), new QIConfiguration()));
+                m_Host.PropertyBag.AddProperty(new Property(PropertyItem.SELECTED_THERMOCOUPLE, typeof(Dictionary<ThermoMuxChannel, int>), new Dictionary<ThermoMuxChannel, int>(), new Dictionary<ThermoMuxChannel, int>()));
+                m_Host.PropertyBag.AddProperty(new Property(PropertyItem.BROKEN_LOAD2, typeof(bool), false, false));
             }
             catch (System.Exception ex)
             {

@@ -280,7 +280,9 @@ namespace C3ControllerStandIn
         private static void AddWord(List<byte> data, int channel, int value)
         {
             value = Math.Max(0, Math.Min(4095, value));
-            int word = (channel << 12) | value;
+            // Samples carry their channel in bits 15-13; the timestamp words, channel 15, in bits
+            // 15-12 (their top three bits 111 tell them apart).
+            int word = channel == 15 ? (channel << 12) | value : (channel << 13) | value;
             data.Add((byte)(word & 0xFF));
             data.Add((byte)(word >> 8));
         }

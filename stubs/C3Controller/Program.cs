@@ -59,12 +59,13 @@
 //   word0 0x00000000  assertion / TEST_ACTION marker, 12 bytes (the reader appends the coil type):
 //                     bytes 4-5 MsgType, 6-7 TestAction, 8-9 TestStatus, 10-11 value.
 //                     processed-info bit1 = TEST_ACTION marker.
-//   word0 0x00040000  tester event (the engine does not decode it yet): bytes 4-11 start stamp,
+//   word0 0x00040000  tester event (a QIMsg without packet bytes): bytes 4-11 start stamp,
 //                     12-19 stop stamp, 20-21 MsgType, 22-23 value.
 //   word0 0x00FF0000  filler: bytes 4-11 stamp (now); no message. Sent after every batch of
 //                     records, because a record's marker is only found once a byte follows it.
 //
-// DMA1 (coil) and DMA2 (rectified) chunks: 16-bit LE words, bits 15-12 channel, 11-0 value.
+// DMA1 (coil) and DMA2 (rectified) chunks: 16-bit LE words, bits 15-13 channel, 12-0 value
+// (timestamp words: bits 15-12 = 15, 11-0 value).
 // Each chunk starts with a timestamp (four words with channel 15, 12 bits each, low bits first:
 // 48 bits of 10 ns ticks), then frames of channel 0 and channel 1 samples every 24 (DMA1: coil
 // voltage and current, sines) or 105 (DMA2: rectified voltage and current) ticks x (subsampling

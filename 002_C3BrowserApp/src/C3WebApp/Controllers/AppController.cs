@@ -125,10 +125,13 @@ namespace C3WebApp.Controllers
         {
             if (string.IsNullOrEmpty(name) || name.Trim() == "." || name.Trim() == "..")
                 return false;
-            // Path separators are among the invalid file name characters, so an accepted name
-            // cannot reach outside the folder it is created in.
-            return name.IndexOfAny(Path.GetInvalidFileNameChars()) < 0;
+            // The folder path is a Windows path; Mono's invalid file name characters are only '/'
+            // and NUL, so the Windows ones (with the separator '\') are checked as well and an
+            // accepted name cannot reach outside the folder it is created in.
+            return name.IndexOfAny(Path.GetInvalidFileNameChars()) < 0 && name.IndexOfAny(WindowsInvalidNameChars) < 0;
         }
+
+        private static readonly char[] WindowsInvalidNameChars = "<>:\"/\\|?*".ToCharArray();
 
         [HttpGet("GetDebugLogs")]
         public async Task<ActionResult> GetDebugLogs()

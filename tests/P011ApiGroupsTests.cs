@@ -1,0 +1,176 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Reflection;
+using AppFrameWork;
+using MiveFen;
+using Newtonsoft.Json.Linq;
+using QiDataModel;
+using TelroTra;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The API groups of issue 11 through the in-process server (P002Server, free loopback port),
+    /// the client library and the console pointed at it, and ModuleHelper against the controller
+    /// stand-in on a free loopback port.
+    /// </summary>
+    [Collection("C3 controller link")]
+    public class P011ApiGroupsTests
+    {
+        /// <summary>The client's base address is fixed to the program's port 3003; point it at the test server.</summary>
+        static BrivatraC3Controller Client()
+        {
+            P002Server.Start();
+            BrivatraC3Controller client = new BrivatraC3Controller();
+            typeof(BrivatraC3Controller).GetField("strUlr", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(client, P002Server.BaseAddress + "api/");
+            return client;
+        }
+
+        static Process StartStandIn(out int port)
+        {
+            port = P002Server.FreePort();
+            string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "C3ControllerStandIn.exe");
+            Process p = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" --port " + port)
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+            });
+            Assert.Contains("listening", p.StandardOutput.ReadLine() ?? "");
+            return p;
+        }
+
+        [Fact]
+        public void UtilitiesAnswerAndAnInvalidProjectFolderNameIsIgnored()
+        {
+            Assert.False(string.IsNullOrEmpty(P002Server.Get("api/App/GetSoftwareVersion")));
+            Assert.StartsWith("v", P002Server.Get("api/App/GetURLVersionExtension"));
+
+            P002Server.Put("api/App/PutProjectFolderName/P011Project", "");
+            Assert.Equal("P011Project", ModuleHelper.Foldername);
+            P002Server.Put("api/App/PutProjectFolderName/bad%3Cname", "");
+            P002Server.Put("api/App/PutProjectFolderName/..%5C..%5Cout", "");
+            Assert.Equal("P011Project", ModuleHelper.Foldername);
+
+            P002Server.Put("api/App/PutApplicationActiveStatus/false", "");
+            Assert.False(FWAppObj.FWHost.IsApplicationActive);
+            P002Server.Put("api/App/PutApplicationActiveStatus/true", "");
+            Assert.True(FWAppObj.FWHost.IsApplicationActive);
+        }
+
+        [Fact]
+        public void PlotRoutesAnswerWithoutACapture()
+        {
+            Assert.StartsWith("[", P002Server.Get("api/Plot/GetChannelList"));
+            Assert.Equal("[]", P002Server.Get("api/Plot/GetAuthenticationMessages"));
+            Assert.StartsWith("[", P002Server.Get("api/Plot/GetFilteredPackets"));
+            Assert.Contains("\"", P002Server.Get("api/Plot/GetFileReadStatus"));
+        }
+
+        static string Post(string path, object body)
+        {
+            P002Server.Start();
+            using (WebClient c = new WebClient())
+            {
+                c.Headers[HttpRequestHeader.ContentType] = "application/json";
+                return c.UploadString(P002Server.BaseAddress + path, "POST", Newtonsoft.Json.JsonConvert.SerializeObject(body));
+            }
+        }
+
+        static T AuthSample<T>(string name) => (T)typeof(P002AuthenticationApiTests).GetField(name, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+
+        [Fact]
+        public void AuthenticationPanelValidatesTheChainAndTheChallengeAndRejectsABadSignature()
+        {
+            List<byte> chain = AuthSample<List<byte>>("Chain");
+            string chainHex = BitConverter.ToString(chain.ToArray()).Replace("-", " ");
+            string root = AuthSample<string>("RootHex");
+            JObject cert = JObject.Parse(Post("api/AuthenticationPanel/certbytes", new { CertBytes = chainHex, WPCCCertBytes = root }));
+            Assert.Equal("PASS", (string)cert["rootCertificate"]["certificateStatus"]["result"]);
+            Assert.False(string.IsNullOrEmpty((string)cert["certificateDigest"]));
+
+            byte[] tampered = chain.ToArray();
+            tampered[tampered.Length - 5] ^= 0x01;
+            cert = JObject.Parse(Post("api/AuthenticationPanel/certbytes", new { CertBytes = BitConverter.ToString(tampered).Replace("-", " "), WPCCCertBytes = root }));
+            Assert.NotEqual("PASS", (string)cert["rootCertificate"]["certificateStatus"]["result"]);
+
+            List<byte> nonce = AuthSample<List<byte>>("Nonce");
+            string challenge = BitConverter.ToString(AuthSample<List<byte>>("ChallengeAuth").ToArray()).Replace("-", " ");
+            JObject ok = JObject.Parse(Post("api/AuthenticationPanel/validatechallengeauth", new { CertBytes = chainHex, Nonce = BitConverter.ToString(nonce.ToArray()).Replace("-", " "), ChallengeAuth = challenge }));
+            Assert.Equal("PASS", (string)ok["validationResult"]["result"]);
+            nonce = nonce.ToList();
+            nonce[0] = 0xFF;
+            JObject bad = JObject.Parse(Post("api/AuthenticationPanel/validatechallengeauth", new { CertBytes = chainHex, Nonce = BitConverter.ToString(nonce.ToArray()).Replace("-", " "), ChallengeAuth = challenge }));
+            Assert.Equal("FAIL", (string)bad["validationResult"]["result"]);
+        }
+
+        [Fact]
+        public void ClientCallsReachTheirRoutesAndTheConsoleUpdatesTheDebugValues()
+        {
+            BrivatraC3Controller client = Client();
+            StatusModel status = client.ControllerStatus();
+            Assert.NotNull(status);
+            Assert.Equal(1, client.GetAPIstate());
+            Assert.Equal(0, client.SetAPIMode(true));
+            Assert.Equal(1, client.SetAPIMode(false));
+
+            RunScripts.DebugValueUpdate console = new RunScripts.DebugValueUpdate();
+            typeof(RunScripts.DebugValueUpdate).GetField("teldeVio", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(console, client);
+            TextReader stdin = Console.In;
+            try
+            {
+                Console.SetIn(new StringReader("ReadFW true;QIADC true;packetRaw false\n"));
+                console.Run();
+            }
+            finally
+            {
+                Console.SetIn(stdin);
+            }
+            Assert.True(Qi_Controller.EthernetCommunication.m_DebugRead);
+            Assert.True(Qi_Controller.EthernetCommunication.m_DebugRead_QIPkts);
+            Assert.False(QImessageDecodeEngine.m_LogBMCDecoded);
+        }
+
+        [Fact]
+        public void LoadRampConfiguresTheControllerAndSetsTheRampFlags()
+        {
+            P002Server.Start();
+            int port;
+            Process standIn = StartStandIn(out port);
+            try
+            {
+                Assert.True(Qi_Controller.EthernetCommunication.Connect("127.0.0.1", port));
+                Qi_Controller.mFODStepSize_mA = 50;
+                ModuleHelper.LoadRamp(1000, 100, 500, 50);
+                Qi_Controller.mFODStepSize_mA = 10;
+
+                uint value;
+                Assert.True(Qi_Controller.EthernetCommunication.ReadReg(Qi_Controller.REG_LOAD_RAMP_MODE, out value));
+                Assert.Equal(0x80000000u, value);
+                Assert.True(Qi_Controller.EthernetCommunication.ReadReg(Qi_Controller.REG_MAXIMUM_LOAD, out value));
+                Assert.Equal(1000u, value & 0xFFFF);
+                // e-load mode (u16), step (u32), step time (u32)
+                byte[] fod = Qi_Controller.EthernetCommunication.ReadBlock(Qi_Controller.REG_FOD_LOAD_CONTROL);
+                Assert.Equal(50, BitConverter.ToInt32(fod, 2));
+                Assert.Equal(500, BitConverter.ToInt32(fod, 6));
+                Assert.True(TeldeVio.QIHelper.IsLoadHandleEnabled);
+                Assert.True(ModuleHelper.btnClickHelper.LoadRamp);
+                Assert.Equal(600, Qi_Controller.mConfigFODtesttimeDuration_mS);
+            }
+            finally
+            {
+                TeldeVio.QIHelper.IsLoadHandleEnabled = false;
+                TeldeVio.QIHelper.IsFODTestEnabled = false;
+                ModuleHelper.btnClickHelper.LoadRamp = false;
+                Qi_Controller.EthernetCommunication.Disconnect();
+                standIn.Kill();
+                standIn.WaitForExit();
+            }
+        }
+    }
+}
