@@ -1,0 +1,370 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+using AppFrameWork;
+using C3WebApp.Helpers;
+using QiDataModel;
+using TelroTra;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The job "run test cases" on the engine the program creates (ControllerHelper's QI_Engine),
+    /// connected through InitializeC2HWComm to the C3 controller stand-in, which runs as a child
+    /// process on the controller's fixed port 5002 and plays one scenario of stubs/C3Controller.
+    /// </summary>
+    public static class P010Run
+    {
+        static int s_Port;
+
+        /// <summary>The stand-in with a scenario; the names the scenario uses get their current
+        /// enum values as "code" lines, so the stand-in's table can never be out of step.</summary>
+        public static Process StartStandIn(string scenario)
+        {
+            s_Port = Qi_Controller.EthernetCommunication.DefaultPort;
+            Assert.False(PortInUse(s_Port), "port 5002 is taken; stop the stand-in running there");
+            string dir = AppDomain.CurrentDomain.BaseDirectory;
+            string text = File.ReadAllText(Path.Combine(dir, "scenarios", scenario + ".txt"));
+            StringBuilder codes = new StringBuilder();
+            foreach (Match m in Regex.Matches(text, @"^\s*t=\d+\s+(?:every=\d+\s+count=\d+\s+)?(action|assert|event)\s+(\w+)(.*)$", RegexOptions.Multiline))
+            {
+                if (m.Groups[1].Value == "action")
+                {
+                    AddCode(codes, typeof(TeldeVio.TestAction), m.Groups[2].Value);
+                    AddCode(codes, typeof(TeldeVio.TestStatus), m.Groups[2].Value);
+                }
+                else
+                    AddCode(codes, typeof(TeldeVio.MsgType), m.Groups[2].Value);
+                foreach (Match o in Regex.Matches(m.Groups[3].Value, @"(action|status)=(\w+)"))
+                    AddCode(codes, o.Groups[1].Value == "action" ? typeof(TeldeVio.TestAction) : typeof(TeldeVio.TestStatus), o.Groups[2].Value);
+            }
+            AddCode(codes, typeof(QiDataModel.AssertionMsgType), "GENERATE_TEST_RISING_EDGE_ON_TRIG_EXT_OUTPUT", "MsgType");
+            string file = Path.Combine(Path.GetTempPath(), "p010-" + Guid.NewGuid().ToString("N") + ".txt");
+            File.WriteAllText(file, codes + text);
+            var psi = new ProcessStartInfo("mono", "\"" + Path.Combine(dir, "C3ControllerStandIn.exe") + "\" --port " + s_Port + " \"" + file + "\"")
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+            };
+            Process p = Process.Start(psi);
+            string line = p.StandardOutput.ReadLine();
+            Assert.Contains("listening", line ?? p.StandardError.ReadToEnd());
+            return p;
+        }
+
+        static bool PortInUse(int port)
+        {
+            try
+            {
+                using (TcpClient c = new TcpClient())
+                {
+                    c.Connect(IPAddress.Loopback, port);
+                    return true;
+                }
+            }
+            catch (SocketException)
+            {
+                return false;
+            }
+        }
+
+        static void AddCode(StringBuilder codes, Type table, string name, string tableName = null)
+        {
+            if (Enum.IsDefined(table, name))
+                codes.AppendLine("code " + (tableName ?? table.Name) + " " + name + " " + Convert.ToInt32(Enum.Parse(table, name)));
+        }
+
+        public static void Stop(Process standIn)
+        {
+            Qi_Controller.EthernetCommunication.Disconnect();
+            try { standIn.Kill(); } catch (InvalidOperationException) { }
+            standIn.WaitForExit(5000);
+        }
+
+        /// <summary>The program's engine, connected to the stand-in as ConnectionSetup does it.</summary>
+        public static QI_Engine Connect()
+        {
+            ControllerHelper unused = ControllerHelper.GetControllerHelper;
+            QI_Engine engine = ControllerHelper.C2Engine;
+            engine.InitializeC2HWComm("127.0.0.1", true);
+            Assert.Equal(EthernetConnectionState.ESTABLISHED, FWAppObj.FWHost.EthernetConnectionStatus);
+            FWAppObj.FWHost.HostState = HostState.INITIALIZED;
+            return engine;
+        }
+
+        /// <summary>The test's row of the program's test tables.</summary>
+        public static KeyValuePair<QIAppMode, TestCaseDetails> Row(ComplianceTestEnum test)
+        {
+            foreach (var table in new[] { ModuleHelper.Get_All_C3Tests(true), ModuleHelper.Get_All_C3Tests_V1_3(true), ModuleHelper.Get_All_C3Tests_V1_3_3(true), ModuleHelper.Get_All_PpdeTests(true), ModuleHelper.Get_All_Ppde_2_0Tests(true) })
+                foreach (var pair in table)
+                    foreach (TestCaseDetails row in pair.Value)
+                        if (row.TestCaseEnum == test)
+                            return new KeyValuePair<QIAppMode, TestCaseDetails>(pair.Key, row);
+            throw new InvalidOperationException(test + " is in no test table");
+        }
+
+        /// <summary>
+        /// Selects the test as PostTestListToExecute does, runs it and waits (bounded) for the run
+        /// to end. whileRunning is called every 100 ms until then.
+        /// </summary>
+        public static TestCaseDetails Run(QI_Engine engine, ComplianceTestEnum test, int timeoutSecs, Func<bool> whileRunning = null)
+        {
+            var row = Row(test);
+            row.Value.TestResultObject.m_IsSelected = true;
+            row.Value.IsSelected = true;
+            ModuleHelper.isTestConfigExecution = false;
+            ModuleHelper.AllMoiTestList.Clear();
+            ModuleHelper.AllMoiTestList.Add(row.Key, new List<TestCaseDetails> { row.Value });
+            engine.UpdateStaticVariable_MOI_Report_Details();
+            // No message of an earlier run may be taken for one of this run.
+            engine.objtesterComm.m_StrmSrv.m_objStreamerData.objpdDecode.ResetMsgList();
+            engine.ExecuteTestCases(0);
+            Stopwatch sw = Stopwatch.StartNew();
+            Thread.Sleep(200);
+            while (FWAppObj.FWHost.HostState == HostState.EXECUTING && sw.Elapsed.TotalSeconds < timeoutSecs)
+            {
+                if (whileRunning != null && !whileRunning())
+                    whileRunning = null;
+                Thread.Sleep(100);
+            }
+            Assert.True(FWAppObj.FWHost.HostState != HostState.EXECUTING, test + " still running after " + timeoutSecs + " s");
+            return row.Value;
+        }
+
+        /// <summary>True once the running test's controller reported the action.</summary>
+        public static bool Seen(ComplianceTestEnum test, TeldeVio.TestAction action)
+        {
+            return TeldeVio.QIHelper.CurrentTestID == test.ToString() && ControllerHelper.C2Engine.objtesterComm.m_StrmSrv.FWAserMsgList.ToList().Exists(x => x.testAction == action);
+        }
+
+        /// <summary>Answers the prompt on screen as PUT api/App/PutMessageBoxResponse does.</summary>
+        public static void Answer(ResponseButton button)
+        {
+            FWAppObj.FWHost.UIMessage.IsValid = false;
+            FWAppObj.FWHost.UIMessageResponse.ResponseButton = button;
+            FWAppObj.FWHost.UIMessageResponse.HasResponse = true;
+        }
+
+        public static string Describe(TestCaseDetails test)
+        {
+            return test.TestCaseEnum + ": " + test.TestResultObject.TestResult + " / " + string.Join(" | ", Steps(test.TestResultObject));
+        }
+
+        static IEnumerable<string> Steps(QITestResult result)
+        {
+            yield return result.TestName + "=" + result.TestResult + " " + result.TestDesc;
+            foreach (QITestResult sub in result.TestList)
+                foreach (string s in Steps(sub))
+                    yield return s;
+        }
+    }
+
+    [Collection("C3 controller link")]
+    public class P010TestRunTests
+    {
+        static TestCaseDetails RunWith(string scenario, ComplianceTestEnum test, int timeoutSecs, Func<bool> whileRunning = null)
+        {
+            Process standIn = P010Run.StartStandIn(scenario);
+            try
+            {
+                return P010Run.Run(P010Run.Connect(), test, timeoutSecs, whileRunning);
+            }
+            finally
+            {
+                P010Run.Stop(standIn);
+            }
+        }
+
+        [Fact]
+        public void V13InjectionCasePassesWhenTheDutTerminatesInTimeAndFailsWhenItCutsPowerEarly()
+        {
+            TestCaseDetails pass = RunWith("TD_8_1_2_TEST_PTX_CPX_PNG_S01_ILL_040_pass", ComplianceTestEnum.TD_8_1_2_TEST_PTX_CPX_PNG_S01_ILL_040, 90);
+            Assert.True(pass.TestResultObject.TestResult == TestResult.PASS, P010Run.Describe(pass));
+            Assert.Contains("Measured Tterminate is 12 ms", P010Run.Describe(pass));
+            TestCaseDetails fail = RunWith("TD_8_1_2_TEST_PTX_CPX_PNG_S01_ILL_040_fail", ComplianceTestEnum.TD_8_1_2_TEST_PTX_CPX_PNG_S01_ILL_040, 90);
+            Assert.True(fail.TestResultObject.TestResult == TestResult.FAIL, P010Run.Describe(fail));
+            Assert.Contains("BSUT removed power signal abruptly", P010Run.Describe(fail));
+        }
+
+        [Fact]
+        public void V124ChargingCaseIsGradedFromThePowerTransferPhase()
+        {
+            TestCaseDetails test = RunWith("TD_5_4_5_Test_27_pass", ComplianceTestEnum.TD_5_4_5_Test_27, 90);
+            // The power transfer phase with received power packets is found; the regulation
+            // check then needs a selection - ping - PTC_Detect sequence, which no decoded stream
+            // has yet, so the result is FAIL (see the report of issue 10).
+            Assert.Contains(test.TestResultObject.TestList, x => x.TestName.Contains("Verify Power transfer") && x.TestResult == TestResult.Verify);
+            Assert.True(test.TestResultObject.TestResult == TestResult.FAIL, P010Run.Describe(test));
+        }
+
+        [Fact]
+        public void V133AuthenticationCaseRunsThroughItsSequence()
+        {
+            TestCaseDetails test = RunWith("TD_1_1_1_PTX_APX_CRT_APV_001_pass", ComplianceTestEnum.TD_1_1_1_PTX_APX_CRT_APV_001, 120);
+            // The case grades nothing of its own (its ValidateTest is empty) and its table entry
+            // asks for no signal strength check, so it stays ungraded; it ran its whole sequence.
+            Assert.Contains(ControllerHelper.C2Engine.objtesterComm.m_StrmSrv.FWAserMsgList, x => x.testStatus == TeldeVio.TestStatus.PASSED);
+            Assert.True(test.TestResultObject.TestResult == TestResult.NotTested, P010Run.Describe(test));
+        }
+
+        [Fact]
+        public void PpdeCasePassesWhenTheDutAnswersInTimeAndFailsWhenItDoesNot()
+        {
+            TestCaseDetails pass = RunWith("TD_5_2_PP_TX_PT_PT_TC1_pass", ComplianceTestEnum.TD_5_2_PP_TX_PT_PT_TC1, 150);
+            Assert.True(pass.TestResultObject.TestResult == TestResult.PASS, P010Run.Describe(pass));
+            TestCaseDetails fail = RunWith("TD_5_2_PP_TX_PT_PT_TC1_fail", ComplianceTestEnum.TD_5_2_PP_TX_PT_PT_TC1, 150);
+            Assert.True(fail.TestResultObject.TestResult == TestResult.FAIL, P010Run.Describe(fail));
+            Assert.Contains("no response for PP_TX", P010Run.Describe(fail));
+        }
+
+        [Fact]
+        public void APromptBlocksTheTestUntilTheOperatorAnswersIt()
+        {
+            string seen = null;
+            TestCaseDetails test = RunWith("generic_ping_id_cfg_pt", ComplianceTestEnum.TD_5_1_1_Magnet_presence_check, 60, () =>
+            {
+                if (!FWAppObj.FWHost.UIMessage.IsValid || FWAppObj.FWHost.UIMessageResponse.HasResponse)
+                    return true;
+                // The prompt stays up until it is answered, as GET api/App/GetMessageBox shows it.
+                seen = FWAppObj.FWHost.UIMessage.Message;
+                Thread.Sleep(700);
+                Assert.True(FWAppObj.FWHost.UIMessage.IsValid);
+                FWAppObj.FWHost.UIMessageResponse.SelectedComboBoxValue = "FAIL";
+                P010Run.Answer(ResponseButton.OK_YES);
+                return false;
+            });
+            Assert.Contains("magnetic", seen);
+            Assert.True(test.TestResultObject.TestResult == TestResult.FAIL, P010Run.Describe(test));
+        }
+
+        [Fact]
+        public void SkipEndsTheWaitAndMarksTheTestSkipped()
+        {
+            Stopwatch sw = Stopwatch.StartNew();
+            TestCaseDetails test = RunWith("TD_5_4_5_Test_27_pass", ComplianceTestEnum.TD_5_4_5_Test_27, 60, () =>
+            {
+                if (!P010Run.Seen(ComplianceTestEnum.TD_5_4_5_Test_27, TeldeVio.TestAction.ClickButton_AddCoil))
+                    return true;
+                ModuleHelper.IsSkip_testCase = true;   // PUT api/TestConfiguration/PutSkipTestCase
+                return false;
+            });
+            Assert.True(test.TestResultObject.TestResult == TestResult.Skip, P010Run.Describe(test));
+            Assert.True(sw.Elapsed.TotalSeconds < 10, "skip took " + sw.Elapsed);
+        }
+
+        [Fact]
+        public void StopEndsTheRunAndFailsTheRunningTest()
+        {
+            Stopwatch sw = Stopwatch.StartNew();
+            TestCaseDetails test = RunWith("TD_8_1_2_TEST_PTX_CPX_PNG_S01_ILL_040_pass", ComplianceTestEnum.TD_8_1_2_TEST_PTX_CPX_PNG_S01_ILL_040, 60, () =>
+            {
+                if (!P010Run.Seen(ComplianceTestEnum.TD_8_1_2_TEST_PTX_CPX_PNG_S01_ILL_040, TeldeVio.TestAction.Start))
+                    return true;
+                ControllerHelper.C2Engine.StopTestExecution();   // GET api/TestConfiguration/StopTestExecution
+                return false;
+            });
+            Assert.Equal(HostState.IDLE, FWAppObj.FWHost.HostState);
+            Assert.True(test.TestResultObject.TestResult == TestResult.FAIL, P010Run.Describe(test));
+            Assert.True(sw.Elapsed.TotalSeconds < 10, "stop took " + sw.Elapsed);
+        }
+
+        /// <summary>
+        /// The validator (QI_Engine.RunUnitTestCases) grades saved message files again with the
+        /// test's own validation: the capture of a live run as it is, and a copy with the DUT's
+        /// pings taken out, whose Modifications.json expects FAIL.
+        /// </summary>
+        [Fact]
+        public void TheValidatorGradesSavedMessageFilesWithTheTestsValidation()
+        {
+            ComplianceTestEnum id = ComplianceTestEnum.TD_8_1_2_TEST_PTX_CPX_PNG_S01_ILL_040;
+            TestCaseDetails live = RunWith("TD_8_1_2_TEST_PTX_CPX_PNG_S01_ILL_040_pass", id, 90);
+            Assert.True(live.TestResultObject.TestResult == TestResult.PASS, P010Run.Describe(live));
+
+            QI_Engine engine = ControllerHelper.C2Engine;
+            engine.objtesterComm.m_StrmSrv.m_objStreamerData.objpdDecode.JSONfileforPackets("P010");
+            string unit = (FWAppObj.FWHost.AppDataFolder + "Report\\UnitTestFiles\\").Replace('\\', Path.DirectorySeparatorChar);
+            string root = Path.Combine(unit, "AutomationUnitTesting");
+            if (Directory.Exists(root))
+                Directory.Delete(root, true);
+            string asIs = Directory.CreateDirectory(Path.Combine(root, "P010", id + "-1")).FullName;
+            string noPing = Directory.CreateDirectory(Path.Combine(root, "P010", id + "-2")).FullName;
+            foreach (string dir in new[] { asIs, noPing })
+                File.Copy(Path.Combine(unit, "P010", "_Assertionmsgs.json"), Path.Combine(dir, "_Assertionmsgs.json"));
+            File.Copy(Path.Combine(unit, "P010", "_QImsgs.json"), Path.Combine(asIs, "_QImsgs.json"));
+            Newtonsoft.Json.Linq.JArray msgs = Newtonsoft.Json.Linq.JArray.Parse(File.ReadAllText(Path.Combine(unit, "P010", "_QImsgs.json")));
+            int pings = msgs.Count;
+            foreach (var m in msgs.Where(x => (int)x["msgType"] == (int)TeldeVio.MsgType.PING_DETECT).ToList())
+                m.Remove();
+            Assert.True(pings - msgs.Count == 3, "pings in the capture: " + (pings - msgs.Count));
+            File.WriteAllText(Path.Combine(noPing, "_QImsgs.json"), msgs.ToString());
+            File.WriteAllText(Path.Combine(noPing, "Modifications.json"), Newtonsoft.Json.JsonConvert.SerializeObject(new UnitTestcaseResult { Result = TestResult.FAIL, StrModifiedData = "DUT pings removed" }));
+
+            engine.RunUnitTestCases();
+
+            string report = Directory.GetFiles(root, "UnitTestReport_*.html").Single();
+            string html = File.ReadAllText(report);
+            Assert.Contains("DUT pings removed", html);
+            Assert.Contains(">" + TestResult.FAIL + "<", html);
+            Assert.Contains(">" + TestResult.PASS + "<", html);
+        }
+
+        /// <summary>
+        /// One run as a user makes it through the API: connect, post the test list, answer the
+        /// test's prompt (GetMessageBox / PutMessageBoxResponse), follow GetAppState to the end.
+        /// </summary>
+        [Fact]
+        public void ARunThroughTheApiAsksTheOperatorAndRecordsTheAnswer()
+        {
+            Process standIn = P010Run.StartStandIn("generic_ping_id_cfg_pt");
+            try
+            {
+                P002Server.Start();
+                Newtonsoft.Json.Linq.JObject info = Newtonsoft.Json.Linq.JObject.Parse(P002Server.Get("api/ConnectionSetup/127.0.0.1"));
+                Assert.Equal("Connected", (string)info["testerStatus"]);
+                TestCaseDetails row = P010Run.Row(ComplianceTestEnum.TD_5_1_1_Magnet_presence_check).Value;
+                using (WebClient c = new WebClient())
+                {
+                    c.Headers[HttpRequestHeader.ContentType] = "application/json";
+                    c.UploadString(P002Server.BaseAddress + "api/TestConfiguration/PostTestListToExecute/0/false", "POST",
+                        Newtonsoft.Json.JsonConvert.SerializeObject(new[] { row.TestResultObject.TestName }));
+                }
+                Stopwatch sw = Stopwatch.StartNew();
+                Newtonsoft.Json.Linq.JObject box = null;
+                while (sw.Elapsed.TotalSeconds < 30)
+                {
+                    box = Newtonsoft.Json.Linq.JObject.Parse(P002Server.Get("api/App/GetMessageBox"));
+                    if ((bool)box["isValid"])
+                        break;
+                    Thread.Sleep(200);
+                }
+                Assert.Contains("magnetic", (string)box["message"]);
+                Assert.Equal("EXECUTING", (string)Newtonsoft.Json.Linq.JObject.Parse(P002Server.Get("api/App/GetAppState"))["appState"]);
+                P002Server.Put("api/App/PutMessageBoxResponse", "{\"responseButton\":\"OK_YES\",\"selectedComboBoxValue\":\"PASS\"}");
+                string state = null;
+                while (sw.Elapsed.TotalSeconds < 60)
+                {
+                    state = (string)Newtonsoft.Json.Linq.JObject.Parse(P002Server.Get("api/App/GetAppState"))["appState"];
+                    if (state != "EXECUTING")
+                        break;
+                    Thread.Sleep(200);
+                }
+                Assert.Equal("IDLE", state);
+                TestCaseDetails ran = ModuleHelper.AllMoiTestList.Values.SelectMany(x => x).Single();
+                Assert.True(ran.TestResultObject.TestResult == TestResult.PASS, P010Run.Describe(ran));
+            }
+            finally
+            {
+                P010Run.Stop(standIn);
+            }
+        }
+    }
+}
