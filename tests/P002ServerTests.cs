@@ -94,10 +94,12 @@ namespace Tests
             Assert.Equal(16, C3WebApp.Helpers.ControllerHelper.GetbytesFromString(P002Server.Get("api/AuthenticationPanel/random-nonce").Trim('"')).Count);
             Assert.StartsWith("[", P002Server.Get("api/Plot/GetCCLinePackets?stopTime=0&lastPacketIndex=0"));
             Assert.StartsWith("{", P002Server.Get("api/ReportViewer/GetJsonFilesTree"));
+            Assert.Equal(5, JArray.Parse(P002Server.Get("api/TestConfiguration/GetAppModeList")).Count);
+            Assert.Equal("<5W", (string)JObject.Parse(P002Server.Get("api/CustomAPIConfiguration/GetTxCoil")).GetValue("Selected_PP_Value", StringComparison.OrdinalIgnoreCase));
 
             JObject swagger = JObject.Parse(P002Server.Get("swagger/v0.1/swagger.json"));
             string paths = string.Join(" ", ((JObject)swagger["paths"]).Properties().Select(p => p.Name));
-            foreach (string controller in new[] { "App", "Plot", "ReportViewer", "AuthenticationPanel", "ConnectionSetup" })
+            foreach (string controller in new[] { "App", "Plot", "ReportViewer", "AuthenticationPanel", "ConnectionSetup", "TestConfiguration", "CustomAPIConfiguration" })
                 Assert.Contains("/api/" + controller + "/", paths);
         }
 

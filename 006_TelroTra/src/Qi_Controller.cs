@@ -368,6 +368,10 @@ namespace TelroTra
                 else if (kv[0].Trim() == "FPGA") FpgaVersion = kv[1].Trim();
             }
             bool calibRead = CalibrationHelper.BoardCaliData.LoadSysDataFromFRAM();
+            // The licences are the ones the controller's FRAM reports; nothing else grants one.
+            SysData.SysInfo sys = CalibrationHelper.BoardCaliData.Systemdata;
+            QIHelper.LicenseInfo.UpdateLicense(sys.License);
+            QIHelper.LicenseInfo.UpdateTemporaryLicense(sys.TEMP_LICENSE, sys.License_End_Date, sys.License_End_Month, sys.License_End_Year);
             if (FWAppObj.FWHost != null && FWAppObj.FWHost.RTDataManager != null)
                 FWAppObj.FWHost.RTDataManager.IsValidCalibrationDataRead = calibRead && CalibrationHelper.BoardCaliData.ADC_BANK_CalData.Count > 0;
             return FwVersion.Length > 0;
