@@ -1,7 +1,7 @@
 #!/bin/sh
 # Starts the C3BrowserApp server under Mono from the repository root (listens on :3003,
 # Swagger UI at /swagger). First registers the .NET Framework release in Mono's registry,
-# which Program.Main checks. Windows paths of the code (C:\GRL\...) become folders of that
+# which Program.Main checks. Windows paths of the code (C:\...) become folders of that
 # name in the working folder. MONO_IOMAP is not set: Mono 6.8 no longer maps paths for file
 # and folder creation, and with it set Path.GetFullPath turns the backslashes of a rooted
 # path into separators, so the report folder served at /Report would not be found.

@@ -41,7 +41,7 @@ namespace Tests
             {
                 if (s_host == null)
                 {
-                    // The program writes its C:\GRL\... and C:\BRIVATRA\... folders into the
+                    // The program writes its C:\... folders into the
                     // working folder; a fresh one per run keeps them out of the test folder (with
                     // MONO_IOMAP=all, Mono 6.8 creates them with backslashes in their names but
                     // looks them up with separators, and its file watchers and directory scans
@@ -49,7 +49,7 @@ namespace Tests
                     string workDir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "P002-" + Guid.NewGuid().ToString("N"))).FullName;
                     Environment.CurrentDirectory = workDir;
                     // Startup serves its report folder through a provider that needs the mapped
-                    // form of the path (C:/GRL/...). Under the test host Mono does not create a
+                    // form of the path (C:/...). Under the test host Mono does not create a
                     // path with a drive-like "C:" part, so mkdir makes it.
                     Process.Start("mkdir", "-p C:/GRL/GRL-WP-TPR-C3/Report/CurrentReport").WaitForExit();
                     int port = FreePort();
