@@ -79,7 +79,7 @@ namespace QiDataModel
                     #endregion 
                     #endregion
                     #region Testcase loopup
-                    ObjComm.Start_Service(testObj.TestId, null, false, 95); //loop up
+                    ObjComm.Start_Service(testObj.TestId, null, false, SignalImgEnum.InitialDetectionImg_Emulator); //loop up
                     #endregion
                     #region Instructions string
                     // Vr1, Vr2 and their messages are never read in this case; instr and Vr1_msg

@@ -69,7 +69,7 @@ namespace QiDataModel
                     #endregion 
                      #endregion
                     #region Testcase loopup
-                    ObjComm.Start_Service(testObj.TestId, null, false, 95); //loop up
+                    ObjComm.Start_Service(testObj.TestId, null, false, SignalImgEnum.InitialDetectionImg_Emulator); //loop up
                     #endregion
                     #region Instructions string
                     // Vr1, Vr2 and Vr2_msg are unused here; instr and Vr1_msg are replaced when

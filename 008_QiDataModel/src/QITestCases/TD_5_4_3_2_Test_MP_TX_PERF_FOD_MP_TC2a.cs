@@ -322,7 +322,7 @@ namespace QiDataModel.QITestCases
 
                     
 
-                    ObjComm.StartTestCase(29,1,coil, true, false, false);
+                    ObjComm.StartTestCase((int)TestLoadMode.eMPPConstantLoad,1,coil, true, false, false);
                     // The offset depends on the potential power: 705 is used above 10 and 470
                     // otherwise.
                     if(ModuleHelper.PotentialPowerValue >10)

@@ -81,7 +81,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // The tester gets the buffer before the daughter card starts, so the packet is
                 // ready when power control starts.
-                ObjComm.StartTestCase_V_1_3(2, CoilType.PRIMARY_CHARGING_COIL, SectionID.POWER_CONTROL, false, true, byteBuffer, false, -1, true, 0, false, false, -1);
+                ObjComm.StartTestCase_V_1_3((int)TestPhaseStep.COMM_START, CoilType.PRIMARY_CHARGING_COIL, SectionID.POWER_CONTROL, false, true, byteBuffer, false, -1, true, 0, false, false, -1);
 
                 ObjComm.Pol_UserInteractions(TestAction.START_DAUGHTERCARD, CoilType.PRIMARY_CHARGING_COIL, true, true);
 

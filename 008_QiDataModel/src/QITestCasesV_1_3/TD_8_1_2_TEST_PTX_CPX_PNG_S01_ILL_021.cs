@@ -84,7 +84,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // The tester is armed with the buffer before the daughter card starts, so the
                 // packet can go out once power control begins.
-                ObjComm.StartTestCase_V_1_3(2, CoilType.PRIMARY_CHARGING_COIL, SectionID.POWER_CONTROL, false, true, byteBuffer, false, -1, true, 0, false, false, -1);
+                ObjComm.StartTestCase_V_1_3((int)TestPhaseStep.COMM_START, CoilType.PRIMARY_CHARGING_COIL, SectionID.POWER_CONTROL, false, true, byteBuffer, false, -1, true, 0, false, false, -1);
 
                 ObjComm.Pol_UserInteractions(TestAction.START_DAUGHTERCARD, CoilType.PRIMARY_CHARGING_COIL, true, true);
 

@@ -131,7 +131,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // Sends the prepared packet through the test coil driver of the TPR_MP1 coil. The
                 // next calls then drive the user through the detach and attach steps.
-                ObjComm.StartTestCase_V_1_3( 2, CoilType.TPR_MP1, SectionID.Tester, false, true, msg);
+                ObjComm.StartTestCase_V_1_3( (int)eFWenabledrivers.Testcoil_Driver, CoilType.TPR_MP1, SectionID.Tester, false, true, msg);
                 // The user detaches, and there is a 500 ms pause before attach. This gives the
                 // charger a fresh session in which the queued packet is sent.
                 ObjComm.Pol_UserInteractions(TestAction.Detach, CoilType.TPR_MP1, true);
@@ -408,7 +408,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 List<byte> msg = new List<byte>() { (byte)MsgType.ADT_3e };
                 msg.AddRange(payload);
 
-                ObjComm.StartTestCase_V_1_3( 2, CoilType.TPR_MP1, SectionID.Tester, false, true, msg);
+                ObjComm.StartTestCase_V_1_3( (int)eFWenabledrivers.Testcoil_Driver, CoilType.TPR_MP1, SectionID.Tester, false, true, msg);
                 ObjComm.Pol_UserInteractions(TestAction.Detach, CoilType.TPR_MP1, true);
                 ObjComm.WaitFor(500, null, false);
 
@@ -674,7 +674,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 msg=ObjComm.EnumDecodeV_1_3(AdditionalTestcasesEnum_V_1_3.Illegal_RP, -1);
                 // The decoded bytes are sent as they are, with no separate type byte added in
                 // front, unlike the ADT and Prop cases.
-                ObjComm.StartTestCase_V_1_3( 2, CoilType.TPR_MP1, SectionID.Tester, false, true, msg);
+                ObjComm.StartTestCase_V_1_3( (int)eFWenabledrivers.Testcoil_Driver, CoilType.TPR_MP1, SectionID.Tester, false, true, msg);
                 ObjComm.Pol_UserInteractions(TestAction.Detach, CoilType.TPR_MP1, true);
                 ObjComm.WaitFor(500, null, false);
 
@@ -948,7 +948,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 List<byte> msg = new List<byte>() { (byte)MsgType.Proprietary_2e };
                 msg.AddRange(payload);
 
-                ObjComm.StartTestCase_V_1_3( 2, CoilType.TPR_MP1, SectionID.Tester, false, true, msg);
+                ObjComm.StartTestCase_V_1_3( (int)eFWenabledrivers.Testcoil_Driver, CoilType.TPR_MP1, SectionID.Tester, false, true, msg);
                 ObjComm.Pol_UserInteractions(TestAction.Detach, CoilType.TPR_MP1, true);
                 // A 500 ms pause between detach and attach so that a new session starts with the
                 // queued packet.

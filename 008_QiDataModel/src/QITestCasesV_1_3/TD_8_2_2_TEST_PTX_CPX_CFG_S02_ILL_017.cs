@@ -64,7 +64,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 tmp.AddRange(payload);
                 // Calibration is passed as the foreign-object type, so the illegal packet is
                 // injected in the calibration phase.
-                ObjComm.StartTestCase_V_1_3(2, CoilType.Primary, SectionID.Power_Transfer, false, true, tmp);
+                ObjComm.StartTestCase_V_1_3((int)ForeignObjType.Calibration, CoilType.Primary, SectionID.Power_Transfer, false, true, tmp);
                 ObjComm.Pol_UserInteractions(TestAction.iStartTest, CoilType.Primary, true, true);
                 // Gives the exchange 500 ms to take place between start and stop; a shorter wait
                 // can end the run before the packet goes out.

@@ -60,7 +60,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 payload = ObjComm.objhelper.UpdatePayload(0x27);
                 List<byte> tmp = new List<byte>() { 0X27 };
                 tmp.AddRange(payload);
-                ObjComm.StartTestCase_V_1_3(2, CoilType.Primary, SectionID.Power_Transfer, false, true, tmp);
+                ObjComm.StartTestCase_V_1_3((int)ForeignObjType.Calibration, CoilType.Primary, SectionID.Power_Transfer, false, true, tmp);
                 ObjComm.Pol_UserInteractions(TestAction.iStartTest, CoilType.Primary, true, true);
                 // Gives the exchange 500 ms between start and stop; less can end the run before
                 // the packet is sent.

@@ -68,7 +68,7 @@ namespace QiDataModel.QITestCasesV_1_3
         public bool ExecuteTestcase()
         {
             bool result = false;
-            ObjComm.Start_Service(testCase.TestId.ToString(), null, false, 95);
+            ObjComm.Start_Service(testCase.TestId.ToString(), null, false, QITestCaseTimeOut.global);
             if (testCase.TestResultObject.m_IsSelected)
             {
                 // The header byte 0x77 is passed to UpdatePayload and also placed first in the
@@ -78,7 +78,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 adt.AddRange(payload);
                 // The built packet is handed to the tester here; the trigger steps below only run
                 // after the test case has been started.
-                ObjComm.StartTestCase_V_1_3(2, AppFrameWork.CoilType.ILC, SectionID.S02_Layer3_Driver_Fail, false, true, adt, false, -1, true, 0, false, false, -1);
+                ObjComm.StartTestCase_V_1_3(LPEnum.ILP, AppFrameWork.CoilType.ILC, SectionID.S02_Layer3_Driver_Fail, false, true, adt, false, -1, true, 0, false, false, -1);
                 // The trigger is held for 500 ms and then removed. Dropping the removal leaves the
                 // trigger asserted while messages are collected.
                 ObjComm.Pol_UserInteractions(TestAction.TriggerDetected, CoilType.ILC);

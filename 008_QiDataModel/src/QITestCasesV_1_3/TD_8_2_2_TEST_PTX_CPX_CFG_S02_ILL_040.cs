@@ -67,14 +67,14 @@ namespace QiDataModel.QITestCasesV_1_3
         public bool ExecuteTestcase()
         {
             bool result = false;
-            ObjComm.Start_Service(testCase.TestId.ToString(), null, false, 95);
+            ObjComm.Start_Service(testCase.TestId.ToString(), null, false, QITestCaseTimeOut.global);
             if (testCase.TestResultObject.m_IsSelected)
             {
                 // Unlike the ADT cases, the header comes from EnumDecodeV_1_3, and the payload
                 // built for 0x81 is appended after it.
                 List<byte> XID = ObjComm.EnumDecodeV_1_3(AdditionalTestcasesEnum_V_1_3.XID, -1);
                 XID.AddRange(ObjComm.objhelper.UpdatePayload(0x81));
-                ObjComm.StartTestCase_V_1_3(2, AppFrameWork.CoilType.ILC, SectionID.S02_Layer3_Driver_Fail, false, true, XID, false, -1, true, 0, false, false, -1);
+                ObjComm.StartTestCase_V_1_3(LPEnum.ILP, AppFrameWork.CoilType.ILC, SectionID.S02_Layer3_Driver_Fail, false, true, XID, false, -1, true, 0, false, false, -1);
                 // The trigger is held for 500 ms and then removed. Dropping the removal leaves the
                 // trigger asserted while messages are collected.
                 ObjComm.Pol_UserInteractions(TestAction.TriggerDetected, CoilType.ILC);

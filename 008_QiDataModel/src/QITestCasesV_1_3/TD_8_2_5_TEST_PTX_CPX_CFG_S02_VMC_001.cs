@@ -103,7 +103,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 listCFGpkt.AddRange(payload2bytes);
 
-                ObjComm.StartTestCase_V_1_3(5, CoilType.WPC_Type_A, SectionID.QECH, false, true, listCFGpkt);
+                ObjComm.StartTestCase_V_1_3((int)LPP_QI_Tester.TesterTestCasesV_1_3.TD_8_2_5, CoilType.WPC_Type_A, SectionID.QECH, false, true, listCFGpkt);
 
                 ObjComm.Pol_UserInteractions(TestAction._CheckAndProceed, CoilType.WPC_Type_A, true, true);
 

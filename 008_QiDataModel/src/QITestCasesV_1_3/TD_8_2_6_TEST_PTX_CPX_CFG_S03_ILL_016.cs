@@ -68,7 +68,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 List<byte> UnexpecpktBytes = new List<byte>();
                 UnexpecpktBytes = ObjComm.EnumDecodeV_1_3(AdditionalTestcasesEnum_V_1_3.Illegal_ADC_AUTH);
                 //Single Packet is Set
-                ObjComm.StartTestCase_V_1_3(6, CoilType.PTx, TeldeVio.SectionID.Sid8_TestFixture, false, true, UnexpecpktBytes, false, -1, true, 0, false, false, -1);
+                ObjComm.StartTestCase_V_1_3((int)(PingType.DPing), CoilType.PTx, TeldeVio.SectionID.Sid8_TestFixture, false, true, UnexpecpktBytes, false, -1, true, 0, false, false, -1);
                 //Place Coil Detection
                 ObjComm.Pol_UserInteractions(TestAction.PlaceCoil, CoilType.PTx, true, true);
                 

@@ -109,7 +109,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 payload = ObjComm.objhelper.UpdatePayload((byte)MsgType.PropEvenType4);
                 List<byte> EncodedData = new List<byte>() { (byte)MsgType.PropEvenType4 };
                 EncodedData.AddRange(payload);
-                ObjComm.StartTestCase_V_1_3(6, CoilType.dcPrimaryCoil, SectionID.TPSSectionID, false, true,
+                ObjComm.StartTestCase_V_1_3((int)CommonPowerLevel.dcDselPower15W, CoilType.dcPrimaryCoil, SectionID.TPSSectionID, false, true,
                                        EncodedData, false, -1, true, 0, false);
                 ObjComm.Pol_UserInteractions(TestAction.Ystart, CoilType.dcPrimaryCoil);
                 ObjComm.WaitFor(500);

@@ -103,7 +103,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 // line above is replaced here.
                 EncodedData = ObjComm.EnumDecodeV_1_3(AdditionalTestcasesEnum_V_1_3.Illegal_WPID_HI);
                                 
-                ObjComm.StartTestCase_V_1_3(6, CoilType.dcPrimaryCoil, SectionID.TPSSectionID, false, true,
+                ObjComm.StartTestCase_V_1_3((int)CommonPowerLevel.dcDselPower15W, CoilType.dcPrimaryCoil, SectionID.TPSSectionID, false, true,
                                       EncodedData, false, -1, true, 0, false);
                 ObjComm.Pol_UserInteractions(TestAction.Ystart, CoilType.dcPrimaryCoil);
                 ObjComm.WaitFor(500);

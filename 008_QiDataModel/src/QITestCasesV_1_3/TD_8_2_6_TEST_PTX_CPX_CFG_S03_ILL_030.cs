@@ -106,7 +106,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // Same 15 W primary coil setup as the other illegal packet cases; only EncodedData
                 // differs.
-                ObjComm.StartTestCase_V_1_3(6, CoilType.dcPrimaryCoil, SectionID.TPSSectionID, false, true,
+                ObjComm.StartTestCase_V_1_3((int)CommonPowerLevel.dcDselPower15W, CoilType.dcPrimaryCoil, SectionID.TPSSectionID, false, true,
                                       EncodedData, false, -1, true, 0, false);
                 ObjComm.Pol_UserInteractions(TestAction.Ystart, CoilType.dcPrimaryCoil);
                 ObjComm.WaitFor(500);

@@ -111,7 +111,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 EncodedData.AddRange(payload);
                 // The packet is sent at the 15 W level on the primary coil; EncodedData is handed
                 // over here, so any change to the packet must be made before this call.
-                ObjComm.StartTestCase_V_1_3(6, CoilType.dcPrimaryCoil, SectionID.TPSSectionID, false, true,
+                ObjComm.StartTestCase_V_1_3((int)CommonPowerLevel.dcDselPower15W, CoilType.dcPrimaryCoil, SectionID.TPSSectionID, false, true,
                                     EncodedData, false, -1, true, 0, false);
                 ObjComm.Pol_UserInteractions(TestAction.Ystart, CoilType.dcPrimaryCoil);
                 // Ystart and Ystop are half a second apart; the capture that follows depends on

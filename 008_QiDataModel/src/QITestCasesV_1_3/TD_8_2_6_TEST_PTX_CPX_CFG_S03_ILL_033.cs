@@ -61,7 +61,7 @@ namespace QiDataModel.QITestCasesV_1_3
             bool retval = false;
             // The service is started and stopped whether or not the test is selected, so an
             // unselected test still brackets an empty session.
-            ObjComm.Start_Service(testCase.TestId.ToString(), null, false, 95);
+            ObjComm.Start_Service(testCase.TestId.ToString(), null, false, (int)TestResultSummary.MSGS_NOT_RECEIVED_BSUT_LESS_0);
             // Only a selected test captures messages; an unselected one leaves the helper list
             // empty, which ValidateTest later reports as not performed.
             if (testCase.TestResultObject.m_IsSelected)

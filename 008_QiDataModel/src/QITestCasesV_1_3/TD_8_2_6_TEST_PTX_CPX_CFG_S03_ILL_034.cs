@@ -59,7 +59,7 @@ namespace QiDataModel.QITestCasesV_1_3
         public bool ExecuteTestcase()
         {
             bool retval = false;
-            ObjComm.Start_Service(testCase.TestId.ToString(), null, false, 95);
+            ObjComm.Start_Service(testCase.TestId.ToString(), null, false, (int)TestResultSummary.MSGS_NOT_RECEIVED_BSUT_LESS_0);
             // Only a selected test captures messages; an unselected one leaves the helper list
             // empty, which ValidateTest later reports as not performed.
             if (testCase.TestResultObject.m_IsSelected)

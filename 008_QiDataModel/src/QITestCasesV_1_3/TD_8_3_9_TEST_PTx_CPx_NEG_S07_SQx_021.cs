@@ -73,7 +73,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // The packet is armed to go out within the configuration window on the long coil,
                 // before the coil swap below.
-                ObjComm.StartTestCase_V_1_3(9, CoilType.LONGCOIL, SectionID.SECTIONFORQI13, false, true, ipdata);
+                ObjComm.StartTestCase_V_1_3((int)SectionTimeouts.CFG_Window, CoilType.LONGCOIL, SectionID.SECTIONFORQI13, false, true, ipdata);
                 // The receiver is taken off the tester coil and put on the long coil after the 500
                 // ms pause, so it powers up again and passes through configuration, where the
                 // armed packet is sent.

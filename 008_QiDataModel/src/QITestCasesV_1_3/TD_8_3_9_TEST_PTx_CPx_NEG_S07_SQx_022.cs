@@ -65,7 +65,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 ipdata.Add(0xFD);
                 ipdata.Add(ObjComm.objhelper.getrandomData(1)[0]);
 
-                ObjComm.StartTestCase_V_1_3(9, CoilType.LONGCOIL, SectionID.SECTIONFORQI13, false, true, ipdata);
+                ObjComm.StartTestCase_V_1_3((int)SectionTimeouts.CFG_Window, CoilType.LONGCOIL, SectionID.SECTIONFORQI13, false, true, ipdata);
                 // Removing the receiver and placing it on the long coil after 500 ms makes it run
                 // configuration again, so the armed packet goes out in the CFG window.
                 ObjComm.Pol_UserInteractions(TestAction.REMOVE, CoilType.TESTERCOIL, true, true);

@@ -65,7 +65,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 ipdata.Add(0xFE);
                 ipdata.Add(ObjComm.objhelper.getrandomData(1)[0]);
 
-                ObjComm.StartTestCase_V_1_3(9, CoilType.LONGCOIL, SectionID.SECTIONFORQI13, false, true, ipdata);
+                ObjComm.StartTestCase_V_1_3((int)SectionTimeouts.CFG_Window, CoilType.LONGCOIL, SectionID.SECTIONFORQI13, false, true, ipdata);
                 // The coil swap with a 500 ms gap forces a new configuration phase, during which
                 // the armed packet is sent.
                 ObjComm.Pol_UserInteractions(TestAction.REMOVE, CoilType.TESTERCOIL, true, true);

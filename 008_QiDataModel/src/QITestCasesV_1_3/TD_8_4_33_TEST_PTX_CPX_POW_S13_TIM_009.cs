@@ -71,7 +71,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 CoilType coiltype= CoilType.MCEL1;
                 // The coil type chosen here is passed to capture and recorded with the validation
                 // data, so changing it here changes both.
-                ObjComm.StartTestCase_V_1_3(3,coiltype, SectionID.Baseline_1_3, true, true, adt_4e);
+                ObjComm.StartTestCase_V_1_3(QI_UI_Options.LPP,coiltype, SectionID.Baseline_1_3, true, true, adt_4e);
                 // Decoding is enabled on the TPR_1A coil before capture starts, and the 500 ms
                 // wait below gives the tester time to apply it.
                 ObjComm.Pol_UserInteractions(TestAction.UA_Decode_and_Validate_Messages, CoilType.TPR_1A, true, true);

@@ -70,7 +70,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 ADT_4o.AddRange(ObjComm.objhelper.UpdatePayload((byte)MsgType.ADT_o));
                 CoilType coiltype = CoilType.MCEL1;
                 // The coil type set here is used for both capture and the stored validation data.
-                ObjComm.StartTestCase_V_1_3(3,coiltype, SectionID.Baseline_1_3, true, true, ADT_4o);
+                ObjComm.StartTestCase_V_1_3(QI_UI_Options.LPP,coiltype, SectionID.Baseline_1_3, true, true, ADT_4o);
                 ObjComm.Pol_UserInteractions(TestAction.UA_Decode_and_Validate_Messages, CoilType.TPR_1A, true, true);
                 ObjComm.WaitFor(500);
                 ObjComm.Pol_UserInteractions(TestAction.UA_Capture_Messages_from_device,coiltype, true, true);//Start Capture messages and move the coil

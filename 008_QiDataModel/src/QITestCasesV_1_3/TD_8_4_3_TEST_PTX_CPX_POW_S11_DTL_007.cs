@@ -84,7 +84,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 // random data byte, so a ch_data list is always three bytes long.
                 ch_data.AddRange(data);
                 CoilType coiltype = CoilType.Tester_Default_Coil;
-                ObjComm.StartTestCase_V_1_3(3, coiltype, SectionID.DTL, true, true, ch_data);
+                ObjComm.StartTestCase_V_1_3(TestMode_Type.Power_Transfer_Test, coiltype, SectionID.DTL, true, true, ch_data);
                 // The remove step, the 500 ms wait and the place step happen in this order so the
                 // transmitter sees a fresh placement and starts power transfer with the inserted
                 // packets.

@@ -80,7 +80,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 ch_data.Add(header);
                 ch_data.AddRange(data);
                 CoilType coiltype = CoilType.Tester_Default_Coil;
-                ObjComm.StartTestCase_V_1_3(3, coiltype, SectionID.DTL, true, true, ch_data);
+                ObjComm.StartTestCase_V_1_3(TestMode_Type.Power_Transfer_Test, coiltype, SectionID.DTL, true, true, ch_data);
                 ObjComm.Pol_UserInteractions(TestAction.Remove_Coil, CoilType.Manual_Coil, true, true);
                 ObjComm.WaitFor(500);
                 // Removing and replacing the coil with a 500 ms gap restarts power transfer, so

@@ -58,7 +58,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 alist.AddRange(payload.ToList());
 
                 CoilType objtype = CoilType.BRIVATRAResonant5Pole;
-                ObjComm.StartTestCase_V_1_3(3, objtype, SectionID.S11, true,
+                ObjComm.StartTestCase_V_1_3((int)QIPhaseType.PowerTransfer, objtype, SectionID.S11, true,
                     true, alist,
                     false, -1, true, 0, false, false, -1);
                 // The coil prompt comes after StartTestCase_V_1_3 and before the wait, so the

@@ -39,7 +39,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 var b = ObjComm.EnumDecodeV_1_3(AdditionalTestcasesEnum_V_1_3.EPT_CC);
                 // The last argument, 5, differs from the 330 used by the "internal fault" variant,
                 // whose next-ping limit is 300 s against 7 s here.
-                ObjComm.StartTestCase_V_1_3(44, CoilType.TX, SectionID.SECTION_8_4_44, false, true, b, false, -1, true, 5);
+                ObjComm.StartTestCase_V_1_3((int)ProtectedTestCaseID_V_1_3.TD_8_4_44___PTx_CPx___POW___SxF___EPT__Power_Transmitter_End_of_Power_Transfer, CoilType.TX, SectionID.SECTION_8_4_44, false, true, b, false, -1, true, 5);
                 ObjComm.Pol_UserInteractions(TestAction.START_ALIGN_OR_INTERACT, CoilType.TX);
                 // The 500 ms pause sits between starting and stopping alignment; the capture wait
                 // below only begins once alignment has stopped.

@@ -37,7 +37,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 var b = ObjComm.EnumDecodeV_1_3(AdditionalTestcasesEnum_V_1_3.EPT_OT);
                 // The last argument, 330, goes with the 300 s next-ping limit; the "charge
                 // complete" variant passes 5.
-                ObjComm.StartTestCase_V_1_3(44, CoilType.TX, SectionID.SECTION_8_4_44, false, true, b, false, -1, true, 330);
+                ObjComm.StartTestCase_V_1_3((int)ProtectedTestCaseID_V_1_3.TD_8_4_44___PTx_CPx___POW___SxF___EPT__Power_Transmitter_End_of_Power_Transfer, CoilType.TX, SectionID.SECTION_8_4_44, false, true, b, false, -1, true, 330);
                 ObjComm.Pol_UserInteractions(TestAction.START_ALIGN_OR_INTERACT, CoilType.TX);
                 ObjComm.WaitFor(500);
                 ObjComm.Pol_UserInteractions(TestAction.STOP_ALIGN, CoilType.TX);

@@ -80,7 +80,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 // The packet is queued before StartTestCase_V_1_3 so it is ready when
                 // communication begins.
                 ObjComm.objTester.LoopPacketwithTimer(false, ModeFieldValues.ModeO, sendPackets);
-                ObjComm.StartTestCase_V_1_3(51, CoilType.WPC, SectionID.PTX_SS_8_4_4_4, false, false);
+                ObjComm.StartTestCase_V_1_3((int)PowerLevelCapabilities.CPX, CoilType.WPC, SectionID.PTX_SS_8_4_4_4, false, false);
                 ObjComm.Pol_UserInteractions(TestAction.ApplyLoad_BPP, CoilType.WPC);
                 // The load is applied for 500 ms and then removed, in this order.
                 ObjComm.WaitFor(500);

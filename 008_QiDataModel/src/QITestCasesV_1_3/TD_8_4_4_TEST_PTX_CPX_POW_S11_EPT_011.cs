@@ -76,7 +76,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 // The packet is queued before the test case starts, so it is ready when
                 // communication begins.
                 ObjComm.objTester.LoopPacketwithTimer(false, ModeFieldValues.ModeO, sendPackets);
-                ObjComm.StartTestCase_V_1_3(51, CoilType.WPC, SectionID.PTX_SS_8_4_4_4, false, false);
+                ObjComm.StartTestCase_V_1_3((int)PowerLevelCapabilities.CPX, CoilType.WPC, SectionID.PTX_SS_8_4_4_4, false, false);
                 ObjComm.Pol_UserInteractions(TestAction.ApplyLoad_BPP, CoilType.WPC);
                 ObjComm.WaitFor(500);
                 ObjComm.Pol_UserInteractions(TestAction.RemoveLoad_BPP, CoilType.WPC);

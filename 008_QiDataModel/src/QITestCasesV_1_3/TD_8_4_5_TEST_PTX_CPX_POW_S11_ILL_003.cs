@@ -68,7 +68,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 // appear in this capture.
                 ObjComm.objTester.ClearPrevTestCase();
                 ObjComm.objTester.LoopPacketwithTimer(false, ModeFieldValues.ReceiveData, qIPackets);
-                ObjComm.StartTestCase_V_1_3(51, CoilType.TX, SectionID.TS_8_4_5, false, false, null, false, -1, true);
+                ObjComm.StartTestCase_V_1_3((int)QiCaseID.ILC_1, CoilType.TX, SectionID.TS_8_4_5, false, false, null, false, -1, true);
                 ObjComm.Pol_UserInteractions(TestAction.OBJPTM, CoilType.TX, true);
                 ObjComm.WaitFor(500);
                 ObjComm.Pol_UserInteractions(TestAction.OBJ_DET, CoilType.TX, true);

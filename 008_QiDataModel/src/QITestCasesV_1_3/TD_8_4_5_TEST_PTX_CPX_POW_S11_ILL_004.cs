@@ -74,7 +74,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 // The loop has to be armed before the test case starts, so the packet is ready
                 // when power transfer begins.
                 ObjComm.objTester.LoopPacketwithTimer(false, ModeFieldValues.ReceiveData, qIPackets);
-                ObjComm.StartTestCase_V_1_3(51, CoilType.TX, SectionID.TS_8_4_5, false, false, null, false, -1, true);
+                ObjComm.StartTestCase_V_1_3((int)QiCaseID.ILC_1, CoilType.TX, SectionID.TS_8_4_5, false, false, null, false, -1, true);
                 ObjComm.Pol_UserInteractions(TestAction.OBJPTM, CoilType.TX, true);
                 // Gives the tester 500 ms after the first interaction before it runs object
                 // detection.

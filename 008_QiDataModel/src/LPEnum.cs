@@ -1,0 +1,10 @@
+namespace QiDataModel
+{
+    /// <summary>
+    /// Test ids passed to StartTestCase_V_1_3 by the 8.2.2 configuration cases; the value is the one the sibling 8.2.2 cases pass.
+    /// </summary>
+    public static class LPEnum
+    {
+        public const int ILP = 2;
+    }
+}

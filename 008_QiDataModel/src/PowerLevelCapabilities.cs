@@ -1,0 +1,10 @@
+namespace QiDataModel
+{
+    /// <summary>
+    /// Test ids passed to StartTestCase_V_1_3 by the 8.4.4 power-transfer cases; the value is the one the sibling 8.4 cases pass.
+    /// </summary>
+    public enum PowerLevelCapabilities
+    {
+        CPX = 51,
+    }
+}
