@@ -2124,5 +2124,113 @@ namespace QiDataModel
         [Description("TD 6 2 35 2W Neg Pwr Adj TC2")]
         [DefaultValue(SupportedPowerProfile.NONE)]
         TD_6_2_35_2W_Neg_Pwr_Adj_TC2 = 953,
+        [Description("TD 8.3.9 TEST_PTX_CPX_NEG_S07_SQX_024")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_3_9_TEST_PTX_CPX_NEG_S07_SQX_024 = 954,
+        [Description("TD 8.3.9 TEST_PTX_CPX_NEG_S07_SQX_025")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_3_9_TEST_PTX_CPX_NEG_S07_SQX_025 = 955,
+        [Description("TD 8.3.9 TEST_PTX_CPX_NEG_S07_SQX_026")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_3_9_TEST_PTX_CPX_NEG_S07_SQX_026 = 956,
+        [Description("TD 8.2.3 TEST_PTX_CPX_CFG_S02_TIM_001")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_2_3_TEST_PTX_CPX_CFG_S02_TIM_001 = 957,
+        [Description("TD 8.2.4 TEST_PTX_CPX_CFG_S02_TIM_002")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_2_4_TEST_PTX_CPX_CFG_S02_TIM_002 = 958,
+        [Description("TD 8.2.6 TEST_PTX_CPX_CFG_S03_ILL_017")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_2_6_TEST_PTX_CPX_CFG_S03_ILL_017 = 959,
+        [Description("TD 8.2.6 TEST_PTX_CPX_CFG_S03_ILL_018")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_2_6_TEST_PTX_CPX_CFG_S03_ILL_018 = 960,
+        [Description("TD 8.4.31 TEST_PTX_CPX_POW_S13_RPX_002")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_4_31_TEST_PTX_CPX_POW_S13_RPX_002 = 961,
+        [Description("TD 8.4.31 TEST_PTX_CPX_POW_S13_RPX_003")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_4_31_TEST_PTX_CPX_POW_S13_RPX_003 = 962,
+        [Description("TD 8.4.31 TEST_PTX_CPX_POW_S13_RPX_004")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_4_31_TEST_PTX_CPX_POW_S13_RPX_004 = 963,
+        [Description("TD 8.1.1 TEST_PTX_CPX_PNG_S01_EPT_001")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_1_1_TEST_PTX_CPX_PNG_S01_EPT_001 = 964,
+        [Description("TD 8.1.1 TEST_PTX_CPX_PNG_S01_EPT_002")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_1_1_TEST_PTX_CPX_PNG_S01_EPT_002 = 965,
+        [Description("TD 8.1.1 TEST_PTX_CPX_PNG_S01_EPT_003")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_1_1_TEST_PTX_CPX_PNG_S01_EPT_003 = 966,
+        [Description("TD 8.4.24 TEST_PTX_CPX_POW_S13_ADT_001")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_4_24_TEST_PTX_CPX_POW_S13_ADT_001 = 967,
+        [Description("TD 8.4.24 TEST_PTX_CPX_POW_S13_ADT_014")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_4_24_TEST_PTX_CPX_POW_S13_ADT_014 = 968,
+        [Description("TD 8.4.24 TEST_PTX_CPX_POW_S13_ADT_012")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_4_24_TEST_PTX_CPX_POW_S13_ADT_012 = 969,
+        [Description("TD 8.4.24 TEST_PTX_CPX_POW_S13_ADT_013")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_4_24_TEST_PTX_CPX_POW_S13_ADT_013 = 970,
+        [Description("TD 8.4.32 TEST_PTX_CPX_POW_S13_TIM_001")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_4_32_TEST_PTX_CPX_POW_S13_TIM_001 = 971,
+        [Description("TD 8.4.45 TEST_PTX_CPX_POW_SXF_NR3_010")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_4_45_TEST_PTX_CPX_POW_SXF_NR3_010 = 972,
+        [Description("TD 8.3.29 TEST_PTX_CPX_NEG_S09_CAP_001")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_3_29_TEST_PTX_CPX_NEG_S09_CAP_001 = 973,
+        [Description("TD 8.3.34 TEST_PTX_CPX_NEG_S10_ACK_001")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_3_34_TEST_PTX_CPX_NEG_S10_ACK_001 = 974,
+        [Description("TD 8.3.20 TEST_PTX_CPX_NEG_S08_RCS_001")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_3_20_TEST_PTX_CPX_NEG_S08_RCS_001 = 975,
+        [Description("TD 8.3.8 TEST_PTX_CPX_NEG_S07_RPR_001")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_3_8_TEST_PTX_CPX_NEG_S07_RPR_001 = 976,
+        [Description("TD 10.2.2 Test_25b_Second_Part")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_10_2_2_Test_25b_Second_Part = 977,
+        [Description("TD 10.2.2 Test_25b_Third_Part")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_10_2_2_Test_25b_Third_Part = 978,
+        [Description("TD 10.1.4 MP_TX_FOD_BEFORE_POWER_FO_PRESENT_TC1a")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_10_1_4_MP_TX_FOD_BEFORE_POWER_FO_PRESENT_TC1a = 979,
+        [Description("TD 10.1.5 MP_TX_FOD_BEFORE_POWER_FO_PRESENT_TC2")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_10_1_5_MP_TX_FOD_BEFORE_POWER_FO_PRESENT_TC2 = 980,
+        [Description("TD 8.2.19 TEST_PTX_CPX_CFG_S06_EPX_001")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_2_19_TEST_PTX_CPX_CFG_S06_EPX_001 = 981,
+        [Description("TD 8.2.8 TEST_PTX_CPX_CFG_S04_ILL_010")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_2_8_TEST_PTX_CPX_CFG_S04_ILL_010 = 982,
+        [Description("TD 8.4.37 TEST_PTX_CPX_POW_S15_ADC_001")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_4_37_TEST_PTX_CPX_POW_S15_ADC_001 = 983,
+        [Description("TD 8.4.38 TEST_PTX_CPX_POW_S15_ADT_001")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_4_38_TEST_PTX_CPX_POW_S15_ADT_001 = 984,
+        [Description("TD 8.3.19 TEST_PTX_CPX_NEG_S08_GPX_005")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_3_19_TEST_PTX_CPX_NEG_S08_GPX_005 = 985,
+        [Description("TD 8.2.8 TEST_PTX_CPX_CFG_S04_ILL_018")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_2_8_TEST_PTX_CPX_CFG_S04_ILL_018 = 986,
+        [Description("TD 8.2.8 TEST_PTX_CPX_CFG_S04_ILL_019")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_2_8_TEST_PTX_CPX_CFG_S04_ILL_019 = 987,
+        [Description("TD 8.2.8 TEST_PTX_CPX_CFG_S04_ILL_020")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_2_8_TEST_PTX_CPX_CFG_S04_ILL_020 = 988,
+        [Description("TD 8.2.8 TEST_PTX_CPX_CFG_S04_ILL_021")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_2_8_TEST_PTX_CPX_CFG_S04_ILL_021 = 989,
     }
 }

@@ -78,7 +78,7 @@ namespace QiDataModel.QITestCasesV_1_3
             ObjComm.Start_Service(testCase.TestId.ToString());
             if (testCase.TestResultObject.m_IsSelected)
             {
-                ObjComm.StartTestCase_V_1_3((uint)LPP_QI_Tester.TesterTestCasesV_1_3.TD_8_2_3, CoilType.WPC_Type_A, SectionID.QECH, false, true);
+                ObjComm.StartTestCase_V_1_3((int)LPP_QI_Tester.TesterTestCasesV_1_3.TD_8_2_3, CoilType.WPC_Type_A, SectionID.QECH, false, true);
 
                 ObjComm.Pol_UserInteractions(TestAction._CheckAndProceed, CoilType.WPC_Type_A, true, true);
 

@@ -77,7 +77,7 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 // Unlike TD_8_2_5, no packet bytes are passed, so the tester sends its default
                 // sequence.
-                ObjComm.StartTestCase_V_1_3((uint)LPP_QI_Tester.TesterTestCasesV_1_3.TD_8_2_4, CoilType.WPC_Type_A, SectionID.QECH, false, true);
+                ObjComm.StartTestCase_V_1_3((int)LPP_QI_Tester.TesterTestCasesV_1_3.TD_8_2_4, CoilType.WPC_Type_A, SectionID.QECH, false, true);
 
                 ObjComm.Pol_UserInteractions(TestAction._CheckAndProceed, CoilType.WPC_Type_A, true, true);
 

@@ -66,7 +66,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 List<byte> update = new List<byte>() { (byte)(QIComplianceV_1_3.ADT_2o) };
                 update.AddRange(payload);
                 //Single Packet is Set
-                ObjComm.StartTestCase_V_1_3((uint)(PingType.DPing), CoilType.PTx, TeldeVio.SectionID.Sid8_TestFixture, false, true, update, false, -1, true, 0, false, false, -1);
+                ObjComm.StartTestCase_V_1_3((int)(PingType.DPing), CoilType.PTx, TeldeVio.SectionID.Sid8_TestFixture, false, true, update, false, -1, true, 0, false, false, -1);
                 //Place Coil Detection
                 ObjComm.Pol_UserInteractions(TestAction.PlaceCoil, CoilType.PTx, true, true);
                 

@@ -34,7 +34,7 @@ namespace QiDataModel.QITestCasesV_1_3
             if (testCase.TestResultObject.m_IsSelected == true)
             {
                 List<byte> bytelist = new List<byte>();
-                bytelist = ObjComm.EnumDecodeV_1_3(QIEnum.AdditionalTestcasesEnum_V_1_3.SRQ);
+                bytelist = ObjComm.EnumDecodeV_1_3(AdditionalTestcasesEnum_V_1_3.SRQ);
                 // The list is the message selector followed by the field values to alter. Here the
                 // request field is 0xFF and the next byte is random on each run.
                 bytelist.Add(0xff);

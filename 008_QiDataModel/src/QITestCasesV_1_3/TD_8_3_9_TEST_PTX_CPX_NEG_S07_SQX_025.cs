@@ -34,7 +34,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 List<byte> bytelist = new List<byte>();
                 // Both field values here are fixed, unlike the random byte used in checks 024 and
                 // 026.
-                bytelist = ObjComm.EnumDecodeV_1_3(QIEnum.AdditionalTestcasesEnum_V_1_3.FOD);
+                bytelist = ObjComm.EnumDecodeV_1_3(AdditionalTestcasesEnum_V_1_3.FOD);
                 bytelist.Add(0x01);
                 bytelist.Add(0x6f);
                 ObjComm.StartTestCase_V_1_3(9, CoilType.PRI, SectionID.CfgSentPwrTransferPhase_Idle, true, true,

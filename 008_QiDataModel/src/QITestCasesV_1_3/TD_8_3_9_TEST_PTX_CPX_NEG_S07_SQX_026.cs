@@ -32,12 +32,12 @@ namespace QiDataModel.QITestCasesV_1_3
             if (testCase.TestResultObject.m_IsSelected == true)
             {
                 List<byte> bytelist = new List<byte>();
-                bytelist = ObjComm.EnumDecodeV_1_3(QIEnum.AdditionalTestcasesEnum_V_1_3.FOD);
+                bytelist = ObjComm.EnumDecodeV_1_3(AdditionalTestcasesEnum_V_1_3.FOD);
                 // Request is 0x02. The following byte is random on each run, so the version field
                 // is not checked.
                 bytelist.Add(0x02);
                 bytelist.Add(ObjComm.objhelper.getrandomData(1)[0]);
-                ObjComm.StartTestCase_V_1_3(9, CoilType.PRI, SectionID.CfgSentPwrTransferPhase_Idle, true, bytelist);
+                ObjComm.StartTestCase_V_1_3(9, CoilType.PRI, SectionID.CfgSentPwrTransferPhase_Idle, true, true, bytelist);
                 ObjComm.Pol_UserInteractions(TestAction.TestStart_PlaceCoil, CoilType.NONE);
                 // The coil is placed, then after a 500 ms hold it is removed. The wait lasts until
                 // an FOD packet is reported or one minute passes.
