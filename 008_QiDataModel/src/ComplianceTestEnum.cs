@@ -2232,5 +2232,26 @@ namespace QiDataModel
         [Description("TD 8.2.8 TEST_PTX_CPX_CFG_S04_ILL_021")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_2_8_TEST_PTX_CPX_CFG_S04_ILL_021 = 989,
+        [Description("TD 8.1.1 TEST_PTX_CPX_PNG_S01_EPT_000")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_1_1_TEST_PTX_CPX_PNG_S01_EPT_000 = 990,
+        [Description("TD 8.1.2 TEST_PTX_CPX_PNG_S01_ILL_016")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_1_2_TEST_PTX_CPX_PNG_S01_ILL_016 = 991,
+        [Description("TD 5.4.3.3 FOD_before_power_transfer_MP_TX_FOD_BEFOREPOWER_FOD")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_5_4_3_3_FOD_before_power_transfer_MP_TX_FOD_BEFOREPOWER_FOD = 992,
+        [Description("TD 5.4.1 Test_23d")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_5_4_1_Test_23d = 993,
+        [Description("TD 5.4.1 Test_23e")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_5_4_1_Test_23e = 994,
+        [Description("TD 5.4.1 Guaranteed_power")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_5_4_1_Guaranteed_power = 995,
+        [Description("TD 10.1.12 MP_TX_FOD_BEFORE_POWER_FO_CRITIC_TC2a")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_10_1_12_MP_TX_FOD_BEFORE_POWER_FO_CRITIC_TC2a = 996,
     }
 }
