@@ -2253,5 +2253,23 @@ namespace QiDataModel
         [Description("TD 10.1.12 MP_TX_FOD_BEFORE_POWER_FO_CRITIC_TC2a")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_10_1_12_MP_TX_FOD_BEFORE_POWER_FO_CRITIC_TC2a = 996,
+        [Description("TD 8.4.44 TEST_PTX_CPX_POW_SXF_EPT_008")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_4_44_TEST_PTX_CPX_POW_SXF_EPT_008 = 997,
+        [Description("TD 8.4.44 TEST_PTX_CPX_POW_SXF_EPT_009")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_4_44_TEST_PTX_CPX_POW_SXF_EPT_009 = 998,
+        [Description("TD 8.4.44 TEST_PTX_CPX_POW_SXF_EPT_010")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_4_44_TEST_PTX_CPX_POW_SXF_EPT_010 = 999,
+        [Description("TD 8.4.44 TEST_PTX_CPX_POW_SXF_EPT_011")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_4_44_TEST_PTX_CPX_POW_SXF_EPT_011 = 1000,
+        [Description("TD 6.2.18 PTX_POW_OVP_BPP_Maximum_Power")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_6_2_18_PTX_POW_OVP_BPP_Maximum_Power = 1001,
+        [Description("TD 6.2.19 PTX_POW_OVP_EPP_Maximum_Power")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_6_2_19_PTX_POW_OVP_EPP_Maximum_Power = 1002,
     }
 }
