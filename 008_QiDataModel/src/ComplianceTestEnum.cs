@@ -2271,5 +2271,20 @@ namespace QiDataModel
         [Description("TD 6.2.19 PTX_POW_OVP_EPP_Maximum_Power")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_6_2_19_PTX_POW_OVP_EPP_Maximum_Power = 1002,
+        [Description("TD 5.3.2.4 Test6")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_5_3_2_4_Test6 = 1003,
+        [Description("TD 5.3.3.1 Test8d")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_5_3_3_1_Test8d = 1004,
+        [Description("TD 8.3.9 TEST_PTX_CPX_NEG_S07_SQX_008")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_3_9_TEST_PTX_CPX_NEG_S07_SQX_008 = 1005,
+        [Description("TD 8.3.9 TEST_PTX_CPX_NEG_S07_SQX_009")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_3_9_TEST_PTX_CPX_NEG_S07_SQX_009 = 1006,
+        [Description("TD 8.3.9 TEST_PTX_CPX_NEG_S07_SQX_010")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_3_9_TEST_PTX_CPX_NEG_S07_SQX_010 = 1007,
     }
 }
