@@ -2286,5 +2286,20 @@ namespace QiDataModel
         [Description("TD 8.3.9 TEST_PTX_CPX_NEG_S07_SQX_010")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_3_9_TEST_PTX_CPX_NEG_S07_SQX_010 = 1007,
+        [Description("TD 10.2.3 MP_TX_PREF_MOD_MP_TC2")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_10_2_3_MP_TX_PREF_MOD_MP_TC2 = 1008,
+        [Description("TD 8.4.5 TEST_PTX_CPX_POW_S11_ILL_005")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_4_5_TEST_PTX_CPX_POW_S11_ILL_005 = 1009,
+        [Description("TD 8.4.5 TEST_PTX_CPX_POW_S11_ILL_006")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_4_5_TEST_PTX_CPX_POW_S11_ILL_006 = 1010,
+        [Description("TD 8.4.24 TEST_PTX_CPX_POW_S13_ADT_008")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_4_24_TEST_PTX_CPX_POW_S13_ADT_008 = 1011,
+        [Description("TD 8.4.24 TEST_PTX_CPX_POW_S13_ADT_009")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_4_24_TEST_PTX_CPX_POW_S13_ADT_009 = 1012,
     }
 }

@@ -191,7 +191,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                     ObjComm.objhelper.GetT_terminate(testPhase3, uut_power_xfer, Illegal_pkt);
                                     // The drop gap is measured from the latest tester CFG before
                                     // the marker, not from the FOD. A null result sets no FAIL.
-                                    QIMsg prev_Packet = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, MsgType.CFG,
+                                    QIMsg prev_Packet = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, true, MsgType.CFG,
                                     MsgCategory.TESTER_PKTs, 0, uut_power_xfer.iMsgInd);
                                     double? dTerminateTime = uut_power_xfer.dStartTime - prev_Packet?.dStartTime;
                                     // 30 * 2 = 60; only a gap strictly above 60 fails.

@@ -207,7 +207,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 if (uut_power_xfer != null)
                                 {
                                     ObjComm.objhelper.GetT_terminate(testPhase3, uut_power_xfer, Illegal_pkt);
-                                    QIMsg prev_Packet = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, MsgType.CFG,
+                                    QIMsg prev_Packet = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, true, MsgType.CFG,
                                     MsgCategory.TESTER_PKTs, 0, uut_power_xfer.iMsgInd);
                                     // The gap is measured from the most recent tester CFG before
                                     // the drop marker. If none is found, the result is null and
