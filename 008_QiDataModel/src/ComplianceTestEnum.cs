@@ -2301,5 +2301,20 @@ namespace QiDataModel
         [Description("TD 8.4.24 TEST_PTX_CPX_POW_S13_ADT_009")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_4_24_TEST_PTX_CPX_POW_S13_ADT_009 = 1012,
+        [Description("TD 5.3.4.3 Test_MP_TX_SYSCTRL_NEG_RMPOW_TC2")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_5_3_4_3_Test_MP_TX_SYSCTRL_NEG_RMPOW_TC2 = 1013,
+        [Description("TD 5.3.4.5 Test_MP_TX_SYSCTRL_NEG_WPID_TC4")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_5_3_4_5_Test_MP_TX_SYSCTRL_NEG_WPID_TC4 = 1014,
+        [Description("TD 5.3.4.5 Test_MP_TX_SYSCTRL_NEG_WPID_TC5")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_5_3_4_5_Test_MP_TX_SYSCTRL_NEG_WPID_TC5 = 1015,
+        [Description("TD 8.3.5 TEST_PTX_CPX_NEG_S07_ILL_015")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_3_5_TEST_PTX_CPX_NEG_S07_ILL_015 = 1016,
+        [Description("TD 8.3.5 TEST_PTX_CPX_NEG_S07_ILL_022")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_3_5_TEST_PTX_CPX_NEG_S07_ILL_022 = 1017,
     }
 }
