@@ -2316,5 +2316,14 @@ namespace QiDataModel
         [Description("TD 8.3.5 TEST_PTX_CPX_NEG_S07_ILL_022")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_3_5_TEST_PTX_CPX_NEG_S07_ILL_022 = 1017,
+        [Description("TD 8.2.2 TEST_PTX_CPX_CFG_S02_ILL_009")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_2_2_TEST_PTX_CPX_CFG_S02_ILL_009 = 1018,
+        [Description("TD 8.2.2 TEST_PTX_CPX_CFG_S02_ILL_010")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_2_2_TEST_PTX_CPX_CFG_S02_ILL_010 = 1019,
+        [Description("TD 8.2.2 TEST_PTX_CPX_CFG_S02_ILL_011")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_2_2_TEST_PTX_CPX_CFG_S02_ILL_011 = 1020,
     }
 }
