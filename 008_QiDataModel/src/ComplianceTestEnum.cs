@@ -2325,5 +2325,8 @@ namespace QiDataModel
         [Description("TD 8.2.2 TEST_PTX_CPX_CFG_S02_ILL_011")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_2_2_TEST_PTX_CPX_CFG_S02_ILL_011 = 1020,
+        [Description("TD 5.4.4 User_interface_object_placed")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_5_4_4_User_interface_object_placed = 1021,
     }
 }

@@ -123,6 +123,7 @@ namespace QiDataModel
             ComplianceTestEnum.TD_5_4_3_5_Test_MP_TX_FOD_OPERATE_FO_CRIT_TC1,
             ComplianceTestEnum.TD_5_4_3_5_Test_MP_TX_FOD_OPERATE_FO_CRIT_TC1a,
             ComplianceTestEnum.TD_5_4_4_Test_26,
+            ComplianceTestEnum.TD_5_4_4_User_interface_object_placed,
             ComplianceTestEnum.TD_5_4_5_Test_27,
             ComplianceTestEnum.TD_5_4_6_Test_28,
             ComplianceTestEnum.TD_5_4_7_Test_29,
