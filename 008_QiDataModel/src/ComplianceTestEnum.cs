@@ -2328,5 +2328,14 @@ namespace QiDataModel
         [Description("TD 5.4.4 User_interface_object_placed")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_5_4_4_User_interface_object_placed = 1021,
+        [Description("TD 5.3.2.1 Digital_Ping_Power_Signal_characteristics")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_5_3_2_1_Digital_Ping_Power_Signal_characteristics = 1022,
+        [Description("TD 5.3.5.4 Test_MP_TX_SYSCTRL_POWXFER_LDSTP_TC2b")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_5_3_5_4_Test_MP_TX_SYSCTRL_POWXFER_LDSTP_TC2b = 1023,
+        [Description("TD 5.3.5.4 Test_20a")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_5_3_5_4_Test_20a = 1024,
     }
 }
