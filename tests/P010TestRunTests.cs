@@ -196,14 +196,15 @@ namespace Tests
         }
 
         [Fact]
-        public void V124ChargingCaseIsGradedFromThePowerTransferPhase()
+        public void V124ChargingCasePassesWhenVrIsRegulatedTo42VAndFailsWhenItIsNot()
         {
-            TestCaseDetails test = RunWith("TD_5_4_5_Test_27_pass", ComplianceTestEnum.TD_5_4_5_Test_27, 90);
-            // The power transfer phase with received power packets is found; the regulation
-            // check then needs a selection - ping - PTC_Detect sequence, which no decoded stream
-            // has yet, so the result is FAIL (see the report of issue 10).
-            Assert.Contains(test.TestResultObject.TestList, x => x.TestName.Contains("Verify Power transfer") && x.TestResult == TestResult.Verify);
-            Assert.True(test.TestResultObject.TestResult == TestResult.FAIL, P010Run.Describe(test));
+            // The case grades its passed checks Verify (see the report of issue 10: Verify is PASS).
+            TestCaseDetails pass = RunWith("TD_5_4_5_Test_27_pass", ComplianceTestEnum.TD_5_4_5_Test_27, 90);
+            Assert.True(pass.TestResultObject.TestResult == TestResult.Verify, P010Run.Describe(pass));
+            Assert.Contains("Measured regulated Voltage is 4.2", P010Run.Describe(pass));
+            TestCaseDetails fail = RunWith("TD_5_4_5_Test_27_fail", ComplianceTestEnum.TD_5_4_5_Test_27, 90);
+            Assert.True(fail.TestResultObject.TestResult == TestResult.FAIL, P010Run.Describe(fail));
+            Assert.Contains(fail.TestResultObject.TestList, x => x.TestName.Contains("Regulate_Vr(4.2V)") && x.TestResult == TestResult.FAIL);
         }
 
         [Fact]

@@ -44,7 +44,8 @@ namespace TelroTra
     /// Tester event record (no packet, e.g. a ping), first word 0x00040000:
     ///   bytes 4-11 start time, 12-19 stop time, 20-21 message type (MsgType value), 22-23 value.
     ///   It is listed with the packets (QIMsg without packet bytes); an analog ping event starts
-    ///   a selection phase, another ping event a ping phase. A rectified voltage event carries
+    ///   a selection phase, another ping event a ping phase, a phase transition event
+    ///   (PhaseTransitionInd) the phase its value names. A rectified voltage event carries
     ///   the tester's control error value as its Rect_Voltage element (the rectified voltage
     ///   itself is measured on the ADC).
     ///
@@ -182,6 +183,8 @@ namespace TelroTra
                 m_CurrentPhase = Phase_Type.Selection;
             else if (NameHas(msg.msgType, "PING"))
                 m_CurrentPhase = Phase_Type.Ping_Phase;
+            else if (msg.msgType == MsgType.PhaseTransitionInd)
+                m_CurrentPhase = (Phase_Type)(raw[22] | (raw[23] << 8));
             msg.phaseType = m_CurrentPhase;
             return msg;
         }

@@ -271,7 +271,7 @@ namespace TeldeVio
         End_Power_Code = 265,
         END_POWER_TRANSFER = 266,
         END_POWER_TRANSFER_COMMAND = 267,
-        End_Power_Transfer_Payload = 268,
+        End_Power_Transfer_Payload = EndPowerTransferCode,
         End_Power_TransferCode = 269,
         EndNegotiation = 270,
         ENDOFNEGOTIATION = 271,
