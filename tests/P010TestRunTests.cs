@@ -208,6 +208,22 @@ namespace Tests
         }
 
         [Fact]
+        public void V13NegotiationCasePassesWhenTheDutKeepsPowerAfterANegConfiguration()
+        {
+            TestCaseDetails test = RunWith("TD_8_3_2_TEST_PTX_CPX_NEG_S07_ABT_002_pass", ComplianceTestEnum.TD_8_3_2_TEST_PTX_CPX_NEG_S07_ABT_002, 90);
+            Assert.True(test.TestResultObject.TestResult == TestResult.PASS, P010Run.Describe(test));
+            Assert.Contains("NEG bit as 1", P010Run.Describe(test));
+        }
+
+        [Fact]
+        public void V13PowerTransferCasePassesWhenThePhaseHoldsOneControlError()
+        {
+            TestCaseDetails test = RunWith("TD_8_4_2_TEST_PTX_CPX_POW_S11_CEX_002_pass", ComplianceTestEnum.TD_8_4_2_TEST_PTX_CPX_POW_S11_CEX_002, 90);
+            Assert.True(test.TestResultObject.TestResult == TestResult.PASS, P010Run.Describe(test));
+            Assert.Contains("unable to send 2 Control error packet", P010Run.Describe(test));
+        }
+
+        [Fact]
         public void V133AuthenticationCaseRunsThroughItsSequence()
         {
             TestCaseDetails test = RunWith("TD_1_1_1_PTX_APX_CRT_APV_001_pass", ComplianceTestEnum.TD_1_1_1_PTX_APX_CRT_APV_001, 120);

@@ -232,6 +232,10 @@ namespace TelroTra
                         msg.iMsgElements.Add(Element(MsgDecodedEnum.srq_req_value, payload[1]));
                     break;
                 case 0x28: msg.iMsgElements.Add(Element(MsgDecodedEnum.Rx_START_PP_TX, payload[0])); break; // proprietary: request code (PPDE 0x0C = PP_TX)
+                case 0x51:
+                    if (payload.Count > 4)
+                        msg.iMsgElements.Add(Element(MsgDecodedEnum.NEG, payload[4] >> 7));   // configuration: Neg bit (B4 bit 7)
+                    break;
                 case 0x31:
                     msg.iMsgElements.Add(Element(MsgDecodedEnum.RP_MODE, payload[0] & 0x07));
                     if (payload.Count > 2)

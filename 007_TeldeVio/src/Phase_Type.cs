@@ -153,7 +153,7 @@ namespace TeldeVio
         IDENTIFICATION_CONFIGURATION_PHASE = 143,
         Identification_D5B_IsPresent = 144,
         IDENTIFICATION_PHASE = 145,
-        Identification_Phase = 146,
+        Identification_Phase = Identification_and_Configuration,
         IdentificationAndConfiguration = 147,
         Identificationandconfiguration = Identification_and_Configuration,
         IdentificationAndConfigurationPhase = 149,
