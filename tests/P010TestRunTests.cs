@@ -224,6 +224,13 @@ namespace Tests
         }
 
         [Fact]
+        public void Ppde20CasePassesWhenTheDutAnswersPptxAndPpid()
+        {
+            TestCaseDetails test = RunWith("TD_10_1_PPID_TX_TC1_pass", ComplianceTestEnum.TD_10_1_PPID_TX_TC1, 150);
+            Assert.True(test.TestResultObject.TestResult == TestResult.PASS, P010Run.Describe(test));
+        }
+
+        [Fact]
         public void V133AuthenticationCaseRunsThroughItsSequence()
         {
             TestCaseDetails test = RunWith("TD_1_1_1_PTX_APX_CRT_APV_001_pass", ComplianceTestEnum.TD_1_1_1_PTX_APX_CRT_APV_001, 120);

@@ -158,8 +158,11 @@ namespace TelroTra
                 // A packet of the DUT (the transmitter) answers the tester's packets.
                 msg.msgCategory = msg.IsTesterMsg ? MsgCategory.QIPacket : MsgCategory.Response;
                 DecodeElements(msg, header, msg.PktByteList.GetRange(1, count - 2));
+                if (!msg.IsTesterMsg && count == 3)
+                    DecodePpdeResponse(msg, header, msg.PktByteList[1]);
                 msg.iMsgElements.Add(Element(MsgDecodedEnum.CRC, msg.Checksum));
-                UpdatePhase(header);
+                if (msg.IsTesterMsg)
+                    UpdatePhase(header);
             }
             msg.phaseType = m_CurrentPhase;
             msg.MsgDesc = msg.msgType.ToString();
@@ -248,6 +251,20 @@ namespace TelroTra
                         msg.iMsgElements.Add(Element(MsgDecodedEnum.BasicDeviceIdentifier, ((uint)payload[3] << 24) | ((uint)payload[4] << 16) | ((uint)payload[5] << 8) | payload[6]));
                     break;
             }
+        }
+
+        /// <summary>
+        /// A PPDE response of the DUT is a code and a value, the PC: 0x01 0xB0 answers Request_PPID,
+        /// 0x02 0x01 Request_PPTX, 0x0A 0x96 the PP_SET request.
+        /// </summary>
+        static void DecodePpdeResponse(QIMsg msg, byte code, byte value)
+        {
+            if (code == 0x01)
+                msg.iMsgElements.Add(Element(MsgDecodedEnum.Power_Profile_Definition_Request_PC, value));
+            else if (code == 0x02)
+                msg.iMsgElements.Add(Element(MsgDecodedEnum.Power_Profile_Power_Control_Request_PC, value));
+            else if (code == 0x0A)
+                msg.iMsgElements.Add(Element(MsgDecodedEnum.Power_Profile_Session_Parameters_Request_PC, value));
         }
 
         /// <summary>

@@ -676,7 +676,7 @@ namespace TeldeVio
         PROPRIETARY = 670,
         proprietary = 671,
         Proprietary12 = 672,
-        Proprietary_0x28 = 673,
+        Proprietary_0x28 = Rx_START_PP_TX,
         PROPRIETARY_2o_0x29 = 674,
         Proprietary_Opcode = 675,
         PROPRIETARY_REQUEST = 676,
