@@ -196,14 +196,39 @@ namespace Tests
         }
 
         [Fact]
-        public void V124ChargingCaseIsGradedFromThePowerTransferPhase()
+        public void V124ChargingCasePassesWhenVrIsRegulatedTo42VAndFailsWhenItIsNot()
         {
-            TestCaseDetails test = RunWith("TD_5_4_5_Test_27_pass", ComplianceTestEnum.TD_5_4_5_Test_27, 90);
-            // The power transfer phase with received power packets is found; the regulation
-            // check then needs a selection - ping - PTC_Detect sequence, which no decoded stream
-            // has yet, so the result is FAIL (see the report of issue 10).
-            Assert.Contains(test.TestResultObject.TestList, x => x.TestName.Contains("Verify Power transfer") && x.TestResult == TestResult.Verify);
-            Assert.True(test.TestResultObject.TestResult == TestResult.FAIL, P010Run.Describe(test));
+            // Verify is the grade this case gives its passed checks; TestResult keeps it apart from
+            // PASS (see the report of issue 10).
+            TestCaseDetails pass = RunWith("TD_5_4_5_Test_27_pass", ComplianceTestEnum.TD_5_4_5_Test_27, 90);
+            Assert.True(pass.TestResultObject.TestResult == TestResult.Verify, P010Run.Describe(pass));
+            Assert.Contains("Measured regulated Voltage is 4.2", P010Run.Describe(pass));
+            TestCaseDetails fail = RunWith("TD_5_4_5_Test_27_fail", ComplianceTestEnum.TD_5_4_5_Test_27, 90);
+            Assert.True(fail.TestResultObject.TestResult == TestResult.FAIL, P010Run.Describe(fail));
+            Assert.Contains(fail.TestResultObject.TestList, x => x.TestName.Contains("Regulate_Vr(4.2V)") && x.TestResult == TestResult.FAIL);
+        }
+
+        [Fact]
+        public void V13NegotiationCasePassesWhenTheDutKeepsPowerAfterANegConfiguration()
+        {
+            TestCaseDetails test = RunWith("TD_8_3_2_TEST_PTX_CPX_NEG_S07_ABT_002_pass", ComplianceTestEnum.TD_8_3_2_TEST_PTX_CPX_NEG_S07_ABT_002, 90);
+            Assert.True(test.TestResultObject.TestResult == TestResult.PASS, P010Run.Describe(test));
+            Assert.Contains("NEG bit as 1", P010Run.Describe(test));
+        }
+
+        [Fact]
+        public void V13PowerTransferCasePassesWhenThePhaseHoldsOneControlError()
+        {
+            TestCaseDetails test = RunWith("TD_8_4_2_TEST_PTX_CPX_POW_S11_CEX_002_pass", ComplianceTestEnum.TD_8_4_2_TEST_PTX_CPX_POW_S11_CEX_002, 90);
+            Assert.True(test.TestResultObject.TestResult == TestResult.PASS, P010Run.Describe(test));
+            Assert.Contains("unable to send 2 Control error packet", P010Run.Describe(test));
+        }
+
+        [Fact]
+        public void Ppde20CasePassesWhenTheDutAnswersPptxAndPpid()
+        {
+            TestCaseDetails test = RunWith("TD_10_1_PPID_TX_TC1_pass", ComplianceTestEnum.TD_10_1_PPID_TX_TC1, 150);
+            Assert.True(test.TestResultObject.TestResult == TestResult.PASS, P010Run.Describe(test));
         }
 
         [Fact]

@@ -44,7 +44,8 @@ namespace TelroTra
     /// Tester event record (no packet, e.g. a ping), first word 0x00040000:
     ///   bytes 4-11 start time, 12-19 stop time, 20-21 message type (MsgType value), 22-23 value.
     ///   It is listed with the packets (QIMsg without packet bytes); an analog ping event starts
-    ///   a selection phase, another ping event a ping phase. A rectified voltage event carries
+    ///   a selection phase, another ping event a ping phase, a phase transition event
+    ///   (PhaseTransitionInd) the phase its value names. A rectified voltage event carries
     ///   the tester's control error value as its Rect_Voltage element (the rectified voltage
     ///   itself is measured on the ADC).
     ///
@@ -157,8 +158,11 @@ namespace TelroTra
                 // A packet of the DUT (the transmitter) answers the tester's packets.
                 msg.msgCategory = msg.IsTesterMsg ? MsgCategory.QIPacket : MsgCategory.Response;
                 DecodeElements(msg, header, msg.PktByteList.GetRange(1, count - 2));
+                if (!msg.IsTesterMsg && count == 3)
+                    DecodePpdeResponse(msg, header, msg.PktByteList[1]);
                 msg.iMsgElements.Add(Element(MsgDecodedEnum.CRC, msg.Checksum));
-                UpdatePhase(header);
+                if (msg.IsTesterMsg)
+                    UpdatePhase(header);
             }
             msg.phaseType = m_CurrentPhase;
             msg.MsgDesc = msg.msgType.ToString();
@@ -182,6 +186,8 @@ namespace TelroTra
                 m_CurrentPhase = Phase_Type.Selection;
             else if (NameHas(msg.msgType, "PING"))
                 m_CurrentPhase = Phase_Type.Ping_Phase;
+            else if (msg.msgType == MsgType.PhaseTransitionInd)
+                m_CurrentPhase = (Phase_Type)(raw[22] | (raw[23] << 8));
             msg.phaseType = m_CurrentPhase;
             return msg;
         }
@@ -229,6 +235,10 @@ namespace TelroTra
                         msg.iMsgElements.Add(Element(MsgDecodedEnum.srq_req_value, payload[1]));
                     break;
                 case 0x28: msg.iMsgElements.Add(Element(MsgDecodedEnum.Rx_START_PP_TX, payload[0])); break; // proprietary: request code (PPDE 0x0C = PP_TX)
+                case 0x51:
+                    if (payload.Count > 4)
+                        msg.iMsgElements.Add(Element(MsgDecodedEnum.NEG, payload[4] >> 7));   // configuration: Neg bit (B4 bit 7)
+                    break;
                 case 0x31:
                     msg.iMsgElements.Add(Element(MsgDecodedEnum.RP_MODE, payload[0] & 0x07));
                     if (payload.Count > 2)
@@ -241,6 +251,20 @@ namespace TelroTra
                         msg.iMsgElements.Add(Element(MsgDecodedEnum.BasicDeviceIdentifier, ((uint)payload[3] << 24) | ((uint)payload[4] << 16) | ((uint)payload[5] << 8) | payload[6]));
                     break;
             }
+        }
+
+        /// <summary>
+        /// A PPDE response of the DUT is a code and a value, the PC: 0x01 0xB0 answers Request_PPID,
+        /// 0x02 0x01 Request_PPTX, 0x0A 0x96 the PP_SET request.
+        /// </summary>
+        static void DecodePpdeResponse(QIMsg msg, byte code, byte value)
+        {
+            if (code == 0x01)
+                msg.iMsgElements.Add(Element(MsgDecodedEnum.Power_Profile_Definition_Request_PC, value));
+            else if (code == 0x02)
+                msg.iMsgElements.Add(Element(MsgDecodedEnum.Power_Profile_Power_Control_Request_PC, value));
+            else if (code == 0x0A)
+                msg.iMsgElements.Add(Element(MsgDecodedEnum.Power_Profile_Session_Parameters_Request_PC, value));
         }
 
         /// <summary>
