@@ -27,10 +27,10 @@ namespace Tests
 
         /// <summary>The stand-in with a scenario; the names the scenario uses get their current
         /// enum values as "code" lines, so the stand-in's table can never be out of step.</summary>
-        public static Process StartStandIn(string scenario)
+        public static Process StartStandIn(string scenario, int port = Qi_Controller.EthernetCommunication.DefaultPort)
         {
-            s_Port = Qi_Controller.EthernetCommunication.DefaultPort;
-            Assert.False(PortInUse(s_Port), "port 5002 is taken; stop the stand-in running there");
+            s_Port = port;
+            Assert.False(PortInUse(s_Port), "port " + port + " is taken; stop the stand-in running there");
             string dir = AppDomain.CurrentDomain.BaseDirectory;
             string text = File.ReadAllText(Path.Combine(dir, "scenarios", scenario + ".txt"));
             StringBuilder codes = new StringBuilder();
@@ -95,6 +95,8 @@ namespace Tests
         {
             ControllerHelper unused = ControllerHelper.GetControllerHelper;
             QI_Engine engine = ControllerHelper.C2Engine;
+            // The port the stand-in listens on (other tests of the collection set other ports).
+            FWAppObj.FWHost.PropertyBag.UpdateProperty(PropertyItem.C2_HWPort, s_Port.ToString());
             engine.InitializeC2HWComm("127.0.0.1", true);
             Assert.Equal(EthernetConnectionState.ESTABLISHED, FWAppObj.FWHost.EthernetConnectionStatus);
             FWAppObj.FWHost.HostState = HostState.INITIALIZED;

@@ -137,6 +137,35 @@ namespace Tests
         }
 
         [Fact]
+        public void StartCaptureStreamsTheScenarioIntoTheCCLinePackets()
+        {
+            BrivatraC3Controller client = Client();
+            int port = P002Server.FreePort();
+            FWAppObj.FWHost.PropertyBag.UpdateProperty(PropertyItem.C2_HWPort, port.ToString());
+            Process standIn = P010Run.StartStandIn("generic_ping_id_cfg_pt", port);
+            try
+            {
+                Assert.Equal("Connected", client.Initialize("127.0.0.1").TesterStatus);
+                client.StartCapture();
+                // The scenario's identification packet (v1.3, manufacturer 0x005A), checksum 0x39.
+                CClinePacket id = null;
+                Stopwatch sw = Stopwatch.StartNew();
+                while (id == null && sw.Elapsed.TotalSeconds < 20)
+                {
+                    System.Threading.Thread.Sleep(200);
+                    id = client.GetAllQIMessages(true).Find(p => p.Header_Payload.sRawData == "71 13 00 5A 00 00 00 01 39");
+                }
+                client.StopCapture();
+                Assert.NotNull(id);
+                Assert.True(id.IsTesterPkt);
+            }
+            finally
+            {
+                P010Run.Stop(standIn);
+            }
+        }
+
+        [Fact]
         public void LoadRampConfiguresTheControllerAndSetsTheRampFlags()
         {
             P002Server.Start();

@@ -290,6 +290,24 @@ namespace TelroTra
             MsgList.Add(msg);
             AddToPhase(msg);
             AddToAuth(msg);
+            AddToPacketStore(msg, msg.IsTesterMsg, msg.PktByteList, false);
+        }
+
+        /// <summary>
+        /// Hands a decoded message on to the data manager's packet store, which the plot's packet
+        /// list (GetCCLinePackets) and the sniffer read. Store and message count start over
+        /// together when the streamer starts, so the global index is the place in the store.
+        /// </summary>
+        static void AddToPacketStore(iMsg msg, bool isTester, List<byte> bytes, bool isAssertion)
+        {
+            if (FWAppObj.FWHost == null || FWAppObj.FWHost.RTDataManager == null)
+                return;
+            string raw = bytes == null ? "" : BitConverter.ToString(bytes.ToArray()).Replace("-", " ");
+            HeaderElement header = new HeaderElement { sFieldType = msg.msgCategory.ToString(), sRawData = raw, sDecodedValue = msg.MsgDesc, sDescription = msg.phaseType.ToString() };
+            foreach (QIMsgElement e in msg.iMsgElements)
+                header.Childelement.Add(new HeaderElement { sFieldType = e.ElementDes, sRawData = e.ParamValue.ToString(), sDecodedValue = e.DecodedVal.ToString(System.Globalization.CultureInfo.InvariantCulture) });
+            long start = (long)Math.Round(msg.dStartTime / CLOCK_TICK_TIME), stop = (long)Math.Round(msg.dStopTime / CLOCK_TICK_TIME);
+            FWAppObj.FWHost.RTDataManager.AddQIMsgPkt(new QIPktData(msg.GlobalPktIndex, start, stop, isTester, msg.MsgDesc, msg.msgCategory.ToString(), raw, header, isAssertion, null, null), false);
         }
 
         void AddToPhase(QIMsg msg)
@@ -400,6 +418,7 @@ namespace TelroTra
             msg.iSubtestmsgind = m_SubtestIndex++;
             FWAssersionList.Add(msg);
             MsgList.Add(ListEntry(msg));
+            AddToPacketStore(msg, true, null, true);
         }
 
         /// <summary>

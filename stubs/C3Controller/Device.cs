@@ -20,6 +20,10 @@ namespace C3ControllerStandIn
         private const long CoilTicksPerSample = 24;        // DMA1 base interval, x (subsampling + 1)
         private const long RectTicksPerSample = 105;       // DMA2 base interval, x (subsampling + 1)
         private const int DefaultSubsampling = 100;
+        // A capture (DMA0 switched on while no test section runs) plays the scenario from this
+        // long after the switch-on; a test run starts its section well within it (CLEAR_TEST,
+        // START_TEST), which drops the capture before it has sent anything.
+        private const long CaptureHoldOffMs = 1000;
 
         private readonly Scenario m_Scenario;
         private readonly Stopwatch m_Clock = Stopwatch.StartNew();
@@ -33,6 +37,7 @@ namespace C3ControllerStandIn
         private long m_ClockOrigin;
         private bool m_TestStarted;
         private bool m_TestCleared;
+        private bool m_Capture;
         private long m_TestStartTick;
         private int m_NextItem;
 
@@ -98,6 +103,7 @@ namespace C3ControllerStandIn
                     if (p.Length < 2) { status = 2; return new byte[0]; }
                     m_TestStarted = true;
                     m_TestCleared = false;
+                    m_Capture = false;
                     m_TestStartTick = Now();
                     m_NextItem = 0;
                     Console.WriteLine("START_TEST section " + BitConverter.ToUInt16(p, 0) + " (" + (p.Length - 2) + " argument bytes)");
@@ -130,6 +136,12 @@ namespace C3ControllerStandIn
                 for (int d = 1; d <= 2; d++)
                     if ((rising & (1u << d)) != 0)
                         ResetDma(d);
+                if ((rising & 1u) != 0 && !m_TestStarted)
+                {
+                    m_Capture = true;
+                    m_TestStartTick = Now() + CaptureHoldOffMs * TicksPerMs;
+                    m_NextItem = 0;
+                }
             }
             else if (reg == REG_QI_TIMESTAMP_CTRL && value == 2)
             {
@@ -163,6 +175,7 @@ namespace C3ControllerStandIn
         private void ClearTest()
         {
             m_TestStarted = false;
+            m_Capture = false;
             m_NextItem = m_Scenario.Items.Count;
             m_Dma0.Clear();
         }
@@ -181,7 +194,7 @@ namespace C3ControllerStandIn
         /// <summary>Moves the scenario items that have ended by now into the DMA0 byte queue.</summary>
         private void Pump()
         {
-            if (!m_TestStarted)
+            if (!m_TestStarted && !m_Capture)
                 return;
             long now = Now();
             bool added = false;

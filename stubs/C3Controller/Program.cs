@@ -19,6 +19,8 @@
 //        nothing is pending or the stream is off). Register 0x0001: bit0 DMA0, bit1 DMA1, bit2 DMA2.
 //   0x21 RESET_DMA dma u8    0x22 READ_TEMPS -> count u8, count x float32 (ambient first)
 //   0x30 START_TEST section u16, args -> plays the scenario from its start into DMA0
+//        (a capture, DMA0 switched on while no test section runs, plays it from 1 s after the
+//        switch-on; CLEAR_TEST or START_TEST before then drops it)
 //   0x31 TEST_STATUS -> u8, a TeldeVio.TestStatus value: READY (122) before any test or after a
 //        reset, TEST_RUNNING (152) while items remain, TEST_ENDED (147) when all are played,
 //        ABORTED (2) after CLEAR_TEST. Register 0x0002 = 2 restarts the time stamp counter.
