@@ -166,6 +166,35 @@ namespace Tests
         }
 
         [Fact]
+        public void ReadCertificateVerifiesTheChainAndTheChallengeTheControllerCaptured()
+        {
+            int port = P002Server.FreePort();
+            P002Server.Start();
+            FWAppObj.FWHost.PropertyBag.UpdateProperty(PropertyItem.C2_HWPort, port.ToString());
+            Process standIn = P010Run.StartStandIn("certificate_read_chain", port);
+            try
+            {
+                Assert.Equal("Connected", (string)JObject.Parse(P002Server.Get("api/ConnectionSetup/127.0.0.1"))["testerStatus"]);
+                System.Threading.Tasks.Task<string> read = System.Threading.Tasks.Task.Run(() => P002Server.Get("api/TestConfiguration/GetReadCertificate?Dutname=P011"));
+                // The route asks the operator to replace the coil.
+                Stopwatch sw = Stopwatch.StartNew();
+                while (!P002Server.Get("api/App/GetMessageBox").Contains("Read Certificates") && sw.Elapsed.TotalSeconds < 30)
+                    System.Threading.Thread.Sleep(200);
+                P002Server.Put("api/App/PutMessageBoxResponse", "{\"responseButton\":\"OK_YES\"}");
+                JObject cert = JObject.Parse(read.Result);
+                Assert.True((bool)cert.GetValue("CCvalidSigned", StringComparison.OrdinalIgnoreCase));
+                Assert.True((bool)cert.GetValue("IsChallengeSigValid", StringComparison.OrdinalIgnoreCase));
+                // The TBS and hash routes read the same captured messages.
+                Assert.StartsWith("41 0x", P002Server.Get("api/TestConfiguration/GetTBSCalculationBytes"));
+                Assert.Equal(32, P002Server.Get("api/TestConfiguration/GetCertificateChainHashBytes").Split(' ').Length);
+            }
+            finally
+            {
+                P010Run.Stop(standIn);
+            }
+        }
+
+        [Fact]
         public void LoadRampConfiguresTheControllerAndSetsTheRampFlags()
         {
             P002Server.Start();
