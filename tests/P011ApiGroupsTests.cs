@@ -166,6 +166,49 @@ namespace Tests
         }
 
         [Fact]
+        public void ASavedCaptureLoadsBackAndPlotsAChannel()
+        {
+            BrivatraC3Controller client = Client();
+            int port = P002Server.FreePort();
+            FWAppObj.FWHost.PropertyBag.UpdateProperty(PropertyItem.C2_HWPort, port.ToString());
+            Process standIn = P010Run.StartStandIn("generic_ping_id_cfg_pt", port);
+            try
+            {
+                Assert.Equal("Connected", client.Initialize("127.0.0.1").TesterStatus);
+                // The plot page polls the file status, which starts the plot's data store.
+                P002Server.Get("api/Plot/GetFileReadStatus");
+                client.StartCapture();
+                Stopwatch sw = Stopwatch.StartNew();
+                while (client.GetAllQIMessages(true).Count < 5 && sw.Elapsed.TotalSeconds < 20)
+                    System.Threading.Thread.Sleep(200);
+                // Stopping the capture saves it as the capture's trace file.
+                client.StopCapture();
+            }
+            finally
+            {
+                P010Run.Stop(standIn);
+            }
+            // The saved file goes back as the plot page uploads one.
+            string trace = (ModuleHelper.DirSignalPath + "QiSignalCapture.grltrace").Replace('\\', Path.DirectorySeparatorChar);
+            using (var http = new System.Net.Http.HttpClient())
+            using (var form = new System.Net.Http.MultipartFormDataContent())
+            {
+                form.Add(new System.Net.Http.ByteArrayContent(File.ReadAllBytes(trace)), "WaveformFile", "capture.grltrace");
+                Assert.True(http.PutAsync(P002Server.BaseAddress + "api/Plot/PutWaveformFile", form).Result.IsSuccessStatusCode);
+            }
+            JArray channels = JArray.Parse(P002Server.Get("api/Plot/GetChannelList"));
+            Assert.Contains(0, channels.Select(c => (int)c));
+            // The start time is given in seconds, the stop time in 10 ns ticks.
+            double start = double.Parse(P002Server.Get("api/Plot/GetWaveformStartTime"), System.Globalization.CultureInfo.InvariantCulture);
+            double stop = double.Parse(P002Server.Get("api/Plot/GetWaveformStopTime"), System.Globalization.CultureInfo.InvariantCulture) * 1e-8;
+            JObject plot = JObject.Parse(P002Server.Get(string.Format(System.Globalization.CultureInfo.InvariantCulture,
+                "api/Plot/GetPlotData?startTime={0}&stopTime={1}&numberOfSamples=100&channelNumber=0", start, stop)));
+            // Channel 0 is the coil voltage: the stand-in's sine.
+            List<double> values = plot["displayDataChunk"].Select(v => (double)v).ToList();
+            Assert.True(values.Count > 10 && values.Max() > 1 && values.Min() < -1, plot.ToString());
+        }
+
+        [Fact]
         public void ReadCertificateVerifiesTheChainAndTheChallengeTheControllerCaptured()
         {
             int port = P002Server.FreePort();

@@ -120,12 +120,22 @@ namespace PelvoTec
             PacketData.Clear();
         }
 
+        /// <summary>
+        /// The path with the platform's separator, so that directory and file calls agree where
+        /// '\\' is not a separator.
+        /// </summary>
+        static string NativePath(string path)
+        {
+            return path.Replace('\\', Path.DirectorySeparatorChar);
+        }
+
         public bool SaveTrace(string folderName, string toBeSavedFileName, string strCopyfiles = "")
         {
             bool bStatus = false;
             ZipArchive archive = null;
             try
             {
+                folderName = NativePath(folderName);
                 m_StopAddPoints = true;
                 // create directory
                 if (!Directory.Exists(folderName))
@@ -135,7 +145,7 @@ namespace PelvoTec
 
                 if (Directory.Exists(folderName))
                 {
-                    string fName = folderName + "\\" + toBeSavedFileName;
+                    string fName = NativePath(folderName + "\\" + toBeSavedFileName);
                     if (Path.GetExtension(fName) != ".grltrace")
                     {
                         fName = fName + ".grltrace";
@@ -164,13 +174,13 @@ namespace PelvoTec
                         }
                         if (strCopyfiles=="")
                         {
-                            string dir2 = FWAppObj.FWHost.AppDataFolder + @"SignalFiles\mdata.gdat";
+                            string dir2 = NativePath(FWAppObj.FWHost.AppDataFolder + @"SignalFiles\mdata.gdat");
                             if (File.Exists(dir2))
                             {
                                 archive.CreateEntryFromFile(dir2, Path.GetFileName(dir2));
                                 File.Delete(dir2);
                             }
-                            string dir3 = FWAppObj.FWHost.AppDataFolder + @"SignalFiles\pktdata.gpkt";
+                            string dir3 = NativePath(FWAppObj.FWHost.AppDataFolder + @"SignalFiles\pktdata.gpkt");
                             if (File.Exists(dir3))
                             {
                                 archive.CreateEntryFromFile(dir3, Path.GetFileName(dir3));
@@ -181,8 +191,8 @@ namespace PelvoTec
                             {
                                 DataStream ds = _chData[chNo];
                                 ds.Close();
-                                string rawFileName = ds.RawFileName;
-                                string savedFileName = folderName + "\\" + chNo.ToString() + "_DS.bin";
+                                string rawFileName = NativePath(ds.RawFileName);
+                                string savedFileName = NativePath(folderName + "\\" + chNo.ToString() + "_DS.bin");
                                 using (Stream output = new FileStream(savedFileName, FileMode.Create, FileAccess.ReadWrite))
                                 {
                                     formatter.Serialize(output, ds);
@@ -282,6 +292,7 @@ namespace PelvoTec
                 SignalLoadstate = HostState.Idle;
                 CClinePktLoadstate = HostState.Idle;
                 errorMsg = "SUCCESS";
+                fileName = NativePath(fileName);
                 m_StopAddPoints = true;
                 string ext = Path.GetExtension(fileName);
                 if (ext != ".grltrace")
@@ -292,7 +303,7 @@ namespace PelvoTec
                     return false;
                 }
 
-                string toFolder = AppFrameWork.FWAppObj.FWHost.AppDataFolder + @"SignalFiles\Temp";
+                string toFolder = NativePath(AppFrameWork.FWAppObj.FWHost.AppDataFolder + @"SignalFiles\Temp");
 
                 // close any existing file streams
                 CloseFileSteamer();
@@ -317,7 +328,7 @@ namespace PelvoTec
 
                 if (Directory.Exists(toFolder))
                 {
-                    string fileNamePacketData = toFolder + "\\CClineData.bin";
+                    string fileNamePacketData = NativePath(toFolder + "\\CClineData.bin");
                     IFormatter formatter = new BinaryFormatter();
                     string[] chFolders = Directory.GetFiles(toFolder, "*_DS.bin");
                     string[] rawFiles = Directory.GetFiles(toFolder, "*_DF_*");

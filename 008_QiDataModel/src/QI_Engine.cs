@@ -1536,7 +1536,7 @@ namespace QiDataModel
         {
             ModuleHelper.GRLplot.reloadSavedTrace(strFilepath);
 
-            string folderlocation = FWAppObj.FWHost.AppDataFolder + "SignalFiles" + "\\Temp";
+            string folderlocation = (FWAppObj.FWHost.AppDataFolder + "SignalFiles" + "\\Temp").Replace('\\', Path.DirectorySeparatorChar);
             string[] files = Directory.GetFiles(folderlocation, "*.json*");
             if (files.Length > 0)
             {

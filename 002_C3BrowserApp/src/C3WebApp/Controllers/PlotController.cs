@@ -229,7 +229,7 @@ namespace C3WebApp.Controllers
         public async Task<ActionResult> WaveformFilePut(IFormFile WaveformFile)
         {
             ModuleHelper.clearTestResultsForLoadTrace = false;
-            string saveDir = Path.Combine(FWAppObj.FWHost.AppDataFolder, "SignalFiles");
+            string saveDir = Path.Combine(FWAppObj.FWHost.AppDataFolder, "SignalFiles").Replace('\\', Path.DirectorySeparatorChar);
             ModuleHelper.TestObj_Waveform = null;
             string singlaFileName = Path.Combine(saveDir, "SignalFile.grltrace");
             if (!(FWAppObj.FWHost.HostState == HostState.Busy))
