@@ -227,9 +227,11 @@ namespace Tests
                 JObject cert = JObject.Parse(read.Result);
                 Assert.True((bool)cert.GetValue("CCvalidSigned", StringComparison.OrdinalIgnoreCase));
                 Assert.True((bool)cert.GetValue("IsChallengeSigValid", StringComparison.OrdinalIgnoreCase));
-                // The TBS and hash routes read the same captured messages.
+                // The DIGESTS response carries the chain's hash, which the hash route computes.
+                string hash = P002Server.Get("api/TestConfiguration/GetCertificateChainHashBytes");
+                Assert.Equal(32, hash.Split(' ').Length);
+                Assert.Equal(hash.Replace(" 0x", "-") + "\n", (string)cert.GetValue("Digest", StringComparison.OrdinalIgnoreCase));
                 Assert.StartsWith("41 0x", P002Server.Get("api/TestConfiguration/GetTBSCalculationBytes"));
-                Assert.Equal(32, P002Server.Get("api/TestConfiguration/GetCertificateChainHashBytes").Split(' ').Length);
             }
             finally
             {

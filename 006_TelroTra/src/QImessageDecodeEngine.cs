@@ -342,6 +342,14 @@ namespace TelroTra
                 m_CurrentAuth.Payload.AddRange(msg.PktByteList.GetRange(1, msg.PktByteList.Count - 2));
             if (m_CurrentAuth.Payload.Count > 0)
                 m_CurrentAuth.AuthMsgType = GetAuthType(m_CurrentAuth.Payload[0]);
+            // DIGESTS: header, slot mask, then one 32-byte digest per populated slot.
+            if (m_CurrentAuth.AuthMsgType == AuthenticationMsgType.DIGESTS && m_CurrentAuth.Payload.Count > 2)
+            {
+                QIMsgElement hash = Element(MsgDecodedEnum.AUTH_MESSAGE_HASH, 0);
+                hash.PayloadBytes = m_CurrentAuth.Payload.GetRange(2, m_CurrentAuth.Payload.Count - 2);
+                m_CurrentAuth.msgElements.RemoveAll(x => x.msgDecoded == MsgDecodedEnum.AUTH_MESSAGE_HASH);
+                m_CurrentAuth.msgElements.Add(hash);
+            }
         }
 
         /// <summary>

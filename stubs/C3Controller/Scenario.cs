@@ -1,5 +1,6 @@
 // Stand-in for the C3 test controller device: reads the scenario file (format in Program.cs) that
-// the stand-in plays into its Qi packet stream when a test section is started.
+// the stand-in plays into its Qi packet stream when a test section is started (or a capture
+// switches the stream on).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
