@@ -192,6 +192,8 @@ namespace Tests
             TestCaseDetails pass = RunWith("TD_8_1_2_TEST_PTX_CPX_PNG_S01_ILL_040_pass", ComplianceTestEnum.TD_8_1_2_TEST_PTX_CPX_PNG_S01_ILL_040, 90);
             Assert.True(pass.TestResultObject.TestResult == TestResult.PASS, P010Run.Describe(pass));
             Assert.Contains("Measured Tterminate is 12 ms", P010Run.Describe(pass));
+            // The run switches the stream on before it starts its section: the scenario plays once.
+            Assert.Single(ControllerHelper.C2Engine.objtesterComm.m_StrmSrv.FWAserMsgList.ToList(), x => x.testAction == TeldeVio.TestAction.START);
             TestCaseDetails fail = RunWith("TD_8_1_2_TEST_PTX_CPX_PNG_S01_ILL_040_fail", ComplianceTestEnum.TD_8_1_2_TEST_PTX_CPX_PNG_S01_ILL_040, 90);
             Assert.True(fail.TestResultObject.TestResult == TestResult.FAIL, P010Run.Describe(fail));
             Assert.Contains("BSUT removed power signal abruptly", P010Run.Describe(fail));
