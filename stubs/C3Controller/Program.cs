@@ -166,6 +166,9 @@ namespace C3ControllerStandIn
                             return;
                         byte status;
                         byte[] answer;
+                        // The device hands over an ADC block (DMA1/DMA2) about every 10 ms.
+                        if (cmd == 0x20 && len == 5 && (payload[0] == 1 || payload[0] == 2))
+                            Thread.Sleep(10);
                         lock (device)
                             answer = device.Handle(cmd, payload, out status);
                         byte[] resp = new byte[7 + answer.Length];
