@@ -426,10 +426,9 @@ namespace QiDataModel
                     // is open it holds the file, and the document could not be written.
                     sw.Close();
                     brivatraReportHtml.CreateHtmlDoc(strCurrentReportFile);
-                    // File.Copy is called without the overwrite flag, so it throws if a file of
-                    // the same name already exists in CurrentReportFolder. It runs in finally,
-                    // outside the catch, so that exception reaches the caller.
-                    File.Copy(ModuleHelper.CurrentReportFilePath , Path.Combine(ModuleHelper.CurrentReportFolder, Path.GetFileName(strCurrentReportFile)));
+                    // A copy from an earlier run of the same name is overwritten; a throw here
+                    // would reach the caller and stop the rest of its report set.
+                    File.Copy(ModuleHelper.CurrentReportFilePath , Path.Combine(ModuleHelper.CurrentReportFolder, Path.GetFileName(strCurrentReportFile)), true);
                 }
             }
         }

@@ -401,12 +401,11 @@ namespace QiDataModel
                     // report.
                     HTMLFilePointer.Close();
                     rh.CreateHtmlDoc(HtmlFileName);
-                   // File.Copy without an overwrite flag throws if a file with this name already
-                   // exists in CurrentReportFolder. Because this runs in the finally block, that
-                   // exception, or one from CreateHtmlDoc, leaves the method and is not logged by
-                   // the catch above.
+                   // A copy from an earlier run of the same name is overwritten. Because this
+                   // runs in the finally block, an exception from CreateHtmlDoc or the copy
+                   // leaves the method and is not logged by the catch above.
                    File.Copy(ModuleHelper.CurrentReportFilePath, Path.Combine(ModuleHelper.CurrentReportFolder,
-                                        Path.GetFileName(HtmlFileName)));
+                                        Path.GetFileName(HtmlFileName)), true);
                 }
             }
 

@@ -31,7 +31,7 @@ namespace QiDataModel
                 splStrSerialNoTxt = ModuleHelper.RemoveSpecialCharacters(StrSerialNoTxt);
                 // The file name uses the manufacturer and model with special characters removed,
                 // so two devices with the same manufacturer and model write to the same path.
-                string Filepath = (folderLocation + "\\" + splStrManufactureTxt + "_" + splStrModalNoTxt + "_BRIVATRA_C3_Report.json");
+                string Filepath = Path.Combine(folderLocation, splStrManufactureTxt + "_" + splStrModalNoTxt + "_BRIVATRA_C3_Report.json");
                 testreport.TestLab.LabName = FWAppObj.FWHost.PropertyBag.GetPropertyValue(PropertyItem.TestLaboRATORYNameMOI);
                 testreport.TestLab.LabLocation = FWAppObj.FWHost.PropertyBag.GetPropertyValue(PropertyItem.TestLaboRATORYLoCATIONMOI);
                 testreport.TestLab.LabManager = FWAppObj.FWHost.PropertyBag.GetPropertyValue(PropertyItem.TestLaboRATORYMANAGERMOI);
@@ -164,7 +164,7 @@ namespace QiDataModel
             if (!System.IO.Directory.Exists(folderLocation))
                 System.IO.Directory.CreateDirectory(folderLocation);
 
-            using (StreamWriter sw = new StreamWriter(folderLocation + "\\" + Testinfo.TestId + "_Reslts.json", false))
+            using (StreamWriter sw = new StreamWriter(Path.Combine(folderLocation, Testinfo.TestId + "_Reslts.json"), false))
             {
                 sw.WriteLine(JsonConvert.SerializeObject(Testinfo));
             }
@@ -185,7 +185,7 @@ namespace QiDataModel
                 splStrManufactureTxt = ModuleHelper.RemoveSpecialCharacters(StrManufactureTxt);
                 splStrModalNoTxt = ModuleHelper.RemoveSpecialCharacters(StrModalNoTxt);
                 splStrSerialNoTxt = ModuleHelper.RemoveSpecialCharacters(StrSerialNoTxt);
-                string Filepath = (folderLocation + "\\" + splStrManufactureTxt + "_" + splStrModalNoTxt + "_BRIVATRA_C3_Report.json");
+                string Filepath = Path.Combine(folderLocation, splStrManufactureTxt + "_" + splStrModalNoTxt + "_BRIVATRA_C3_Report.json");
                 testreport.TestLab.LabName = FWAppObj.FWHost.PropertyBag.GetPropertyValue(PropertyItem.TestLaboRATORYNameMOI);
                 testreport.TestLab.LabLocation = FWAppObj.FWHost.PropertyBag.GetPropertyValue(PropertyItem.TestLaboRATORYLoCATIONMOI);
                 testreport.TestLab.LabManager = FWAppObj.FWHost.PropertyBag.GetPropertyValue(PropertyItem.TestLaboRATORYMANAGERMOI);

@@ -18,7 +18,7 @@ namespace C3BrowserApp.Controllers
         [HttpGet("GetJsonFilesTree")]
         public JsonReportViewer GetJsonFilesTree()
         {
-			var jsonPath = @"C:\GRL\GRL-WP-TPR-C3\Report";
+			var jsonPath = ReportFolder;
 			return ControllerHelper.allJsonPaths_Generic(jsonPath, 0);
 		}
 		[HttpPost("PostJsonFilePath")]
@@ -31,7 +31,8 @@ namespace C3BrowserApp.Controllers
 			return ControllerHelper.passJsonContent(jsonPaths);
 		}
 
-		private const string ReportFolder = @"C:\GRL\GRL-WP-TPR-C3\Report";
+		// The folder the report module writes to (ModuleHelper.Initialize).
+		private static string ReportFolder => AppFrameWork.FWAppObj.FWHost.AppDataFolder + "Report";
 
 		/// <summary>
 		/// Accepts a path only if, resolved against the report folder, it stays inside it;

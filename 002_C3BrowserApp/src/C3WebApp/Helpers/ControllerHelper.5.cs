@@ -196,7 +196,7 @@ namespace C3WebApp.Helpers
                     // somewhere in its text; this is a substring test, not a JSON parse. Any file
                     // missing one gets the fixed message instead, so the output keeps one entry
                     // per existing path in input order.
-                    if (jsonContent.Contains("TestLab") && jsonContent.Contains("TestExecutionDetails") && jsonContent.Contains("ReportRemark") && jsonContent.Contains("DutInfo") && jsonContent.Contains("TestingScope") && jsonContent.Contains("DigitalSignatureInfo") && jsonContent.Contains("TestToolInfo"))
+                    if (jsonContent.Contains("testLabInformation") && jsonContent.Contains("testExecutionInformation") && jsonContent.Contains("reportRemark") && jsonContent.Contains("dutInformation") && jsonContent.Contains("testingScope") && jsonContent.Contains("digitalSignatureInformation") && jsonContent.Contains("testToolInformation"))
                     {
                         jsonP.Add(jsonContent);
                     }
