@@ -278,29 +278,42 @@ namespace Tests
         }
 
         /// <summary>
-        /// The validator (QI_Engine.RunUnitTestCases) grades saved message files again with the
-        /// test's own validation: the capture of a live run as it is, and a copy with the DUT's
-        /// pings taken out, whose Modifications.json expects FAIL.
+        /// The validator (QI_Engine.RunUnitTestCases) grades the message files a live run saved
+        /// (under the Enable_UnitTest_Data setting) again with the test's own validation: the
+        /// capture as it is, and a copy with the DUT's pings taken out, whose Modifications.json
+        /// expects FAIL.
         /// </summary>
         [Fact]
         public void TheValidatorGradesSavedMessageFilesWithTheTestsValidation()
         {
             ComplianceTestEnum id = ComplianceTestEnum.TD_8_1_2_TEST_PTX_CPX_PNG_S01_ILL_040;
-            TestCaseDetails live = RunWith("TD_8_1_2_TEST_PTX_CPX_PNG_S01_ILL_040_pass", id, 90);
+            ControllerHelper unused = ControllerHelper.GetControllerHelper;
+            string unit = (FWAppObj.FWHost.AppDataFolder + "Report\\UnitTestFiles\\").Replace('\\', Path.DirectorySeparatorChar);
+            if (Directory.Exists(Path.Combine(unit, id.ToString())))
+                Directory.Delete(Path.Combine(unit, id.ToString()), true);
+            // The setting under which a run saves each test's messages for the validator.
+            FWAppObj.FWHost.PropertyBag.UpdateProperty(PropertyItem.Enable_UnitTest_Data, true);
+            TestCaseDetails live;
+            try
+            {
+                live = RunWith("TD_8_1_2_TEST_PTX_CPX_PNG_S01_ILL_040_pass", id, 90);
+            }
+            finally
+            {
+                FWAppObj.FWHost.PropertyBag.UpdateProperty(PropertyItem.Enable_UnitTest_Data, false);
+            }
             Assert.True(live.TestResultObject.TestResult == TestResult.PASS, P010Run.Describe(live));
 
             QI_Engine engine = ControllerHelper.C2Engine;
-            engine.objtesterComm.m_StrmSrv.m_objStreamerData.objpdDecode.JSONfileforPackets("P010");
-            string unit = (FWAppObj.FWHost.AppDataFolder + "Report\\UnitTestFiles\\").Replace('\\', Path.DirectorySeparatorChar);
             string root = Path.Combine(unit, "AutomationUnitTesting");
             if (Directory.Exists(root))
                 Directory.Delete(root, true);
             string asIs = Directory.CreateDirectory(Path.Combine(root, "P010", id + "-1")).FullName;
             string noPing = Directory.CreateDirectory(Path.Combine(root, "P010", id + "-2")).FullName;
             foreach (string dir in new[] { asIs, noPing })
-                File.Copy(Path.Combine(unit, "P010", "_Assertionmsgs.json"), Path.Combine(dir, "_Assertionmsgs.json"));
-            File.Copy(Path.Combine(unit, "P010", "_QImsgs.json"), Path.Combine(asIs, "_QImsgs.json"));
-            Newtonsoft.Json.Linq.JArray msgs = Newtonsoft.Json.Linq.JArray.Parse(File.ReadAllText(Path.Combine(unit, "P010", "_QImsgs.json")));
+                File.Copy(Path.Combine(unit, id.ToString(), "_Assertionmsgs.json"), Path.Combine(dir, "_Assertionmsgs.json"));
+            File.Copy(Path.Combine(unit, id.ToString(), "_QImsgs.json"), Path.Combine(asIs, "_QImsgs.json"));
+            Newtonsoft.Json.Linq.JArray msgs = Newtonsoft.Json.Linq.JArray.Parse(File.ReadAllText(Path.Combine(unit, id.ToString(), "_QImsgs.json")));
             int pings = msgs.Count;
             foreach (var m in msgs.Where(x => (int)x["msgType"] == (int)TeldeVio.MsgType.PING_DETECT).ToList())
                 m.Remove();

@@ -1094,6 +1094,8 @@ namespace QiDataModel
                 QIHelper.EnableMaxpowerProp_UI = config.isMaximumPowerEnabled;
                 QIHelper.Guaranteedpower_UI = config.guaranteedPower;
                 QIHelper.MaxpowerProp_UI = config.maximumPower;
+                // The streamer saves each test's messages for the validator when this is on.
+                QIHelper.EnableUnitTestCaseData = FWAppObj.FWHost.PropertyBag.GetPropertyValue(PropertyItem.Enable_UnitTest_Data);
                 // The timeout override is only sent for app modes in the Brivatra range, and only
                 // when the option is on.
                 if (QIHelper.disableCalibrationPhaseTimeout && (QIHelper.QIAppmode >= QIAppMode.BrivatraMoi && QIHelper.QIAppmode <= QIAppMode.Brivatra_1_3_COMMON))
