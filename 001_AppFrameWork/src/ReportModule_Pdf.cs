@@ -748,7 +748,7 @@ namespace AppFrameWork
                 XGraphics graphics = XGraphics.FromPdfPage(pdfDocument.PdfDocument.Pages[i]);
                 XBrush brush = new XSolidBrush(XColor.FromArgb(50, 255, 255, 255));
                 graphics.DrawRectangle(brush, new XRect());
-                XImage image = XImage.FromFile(System.IO.Directory.GetParent(System.Reflection.Assembly.GetExecutingAssembly().Location)?.ToString() + "\\AppLogo.png");
+                XImage image = XImage.FromFile(System.IO.Path.Combine(System.IO.Directory.GetParent(System.Reflection.Assembly.GetExecutingAssembly().Location)?.ToString(), "AppLogo.png"));
                 graphics.DrawImage(image, 150, 350, 300, 165);
                 graphics.Dispose();
             }
