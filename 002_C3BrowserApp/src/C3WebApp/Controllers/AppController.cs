@@ -66,7 +66,7 @@ namespace C3WebApp.Controllers
 
                 // The Eload firmware is written only when the controller reports a version older
                 // than the one bundled with the application.
-                if (FWAppObj.FWHost.PropertyBag.GetPropertyValue(PropertyItem.EloadFirmwareVersion) < ModuleHelper.EloadVersion)
+                if (FWAppObj.FWHost.PropertyBag.GetPropertyValue(PropertyItem.C2_EloadFWVersion) < ModuleHelper.EloadVersion)
                     isEloadFwUpdated = ControllerHelper.FirmwareUpdateManager.UpdateEloadFw();
                 else
                     FWAppObj.FWHost.ShowMessage("Latest Eload Firmware version " + string.Format("{0:0.0}", ModuleHelper.EloadVersion) + " is already available in controller.",
