@@ -31,11 +31,11 @@ namespace Tests
             return client;
         }
 
-        static Process StartStandIn(out int port)
+        static Process StartStandIn(out int port, string scenario = "")
         {
             port = P002Server.FreePort();
             string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "C3ControllerStandIn.exe");
-            Process p = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" --port " + port)
+            Process p = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" --port " + port + " " + scenario)
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
@@ -79,6 +79,16 @@ namespace Tests
             {
                 c.Headers[HttpRequestHeader.ContentType] = "application/json";
                 return c.UploadString(P002Server.BaseAddress + path, "POST", Newtonsoft.Json.JsonConvert.SerializeObject(body));
+            }
+        }
+
+        static string Put(string path, string json)
+        {
+            P002Server.Start();
+            using (WebClient c = new WebClient())
+            {
+                c.Headers[HttpRequestHeader.ContentType] = "application/json";
+                return c.UploadString(P002Server.BaseAddress + path, "PUT", json);
             }
         }
 
@@ -170,6 +180,96 @@ namespace Tests
                 Qi_Controller.EthernetCommunication.Disconnect();
                 standIn.Kill();
                 standIn.WaitForExit();
+            }
+        }
+
+        /// <summary>Starts the stand-in with the given scenario lines and connects the server to it through api/ConnectionSetup.</summary>
+        static Process ConnectServer(string scenarioLines)
+        {
+            P002Server.Start();
+            string scenario = Path.GetTempFileName();
+            File.WriteAllText(scenario, scenarioLines);
+            int port;
+            Process standIn = StartStandIn(out port, "\"" + scenario + "\"");
+            FWAppObj.FWHost.PropertyBag.UpdateProperty(PropertyItem.C2_HWPort, port.ToString());
+            Assert.Equal("Connected", (string)JObject.Parse(P002Server.Get("api/ConnectionSetup/127.0.0.1"))["testerStatus"]);
+            return standIn;
+        }
+
+        static void Disconnect(Process standIn)
+        {
+            Qi_Controller.EthernetCommunication.Disconnect();
+            standIn.Kill();
+            standIn.WaitForExit();
+        }
+
+        [Fact]
+        public void ManualControlSetsTheControllerAndReadsBackWhatItReports()
+        {
+            // Signal strength, received power (mW), coil voltage and current (mV, mA).
+            Process standIn = ConnectServer("reg 0x0040 87\nreg 0x0041 12500\nreg 0x0080 5200\nreg 0x0081 250\n");
+            try
+            {
+                P002Server.Put("api/CustomAPIConfiguration/PutSetVoltageValues", "{\"ThresholdVolatge\":600,\"UnderVoltageLimit\":1100,\"OverVoltageDcLimit\":0,\"CoilVolatge\":5000}");
+                P002Server.Put("api/CustomAPIConfiguration/PutSetELoad?loadValue=0.5&IsCRMode=false", "");
+                uint value;
+                Assert.True(Qi_Controller.EthernetCommunication.ReadReg(Qi_Controller.REG_PING_THRESHOLD, out value));
+                Assert.Equal(600u, value);
+                Assert.True(Qi_Controller.EthernetCommunication.ReadReg(Qi_Controller.REG_SET_RECTIFIED_VOLTAGE, out value));
+                Assert.Equal(0x80000000u | 5000u, value);
+                // e-load (u8), mode (u16), value (u32)
+                byte[] eload = Qi_Controller.EthernetCommunication.ReadBlock(Qi_Controller.REG_SET_ELOAD);
+                Assert.Equal((int)TeldeVio.EloadMode.CC_SET_MODE, BitConverter.ToUInt16(eload, 1));
+                Assert.Equal(500, BitConverter.ToInt32(eload, 3));
+
+                Assert.Equal("12.5", P002Server.Get("api/CustomAPIConfiguration/GetReceivedPowerValue"));
+                Assert.Equal(87, (int)JObject.Parse(P002Server.Get("api/CustomAPIConfiguration/GetReadSignalstrength"))["signalStrengthValue"]);
+                JObject readings = JObject.Parse(P002Server.Get("api/CustomAPIConfiguration/GetRxCoilRectifiedReadings"));
+                Assert.Equal(5.2, (double)readings["rectifiedVoltage"]);
+                Assert.Equal(1.3, (double)readings["rxPower"]);
+            }
+            finally
+            {
+                Disconnect(standIn);
+            }
+        }
+
+        [Fact]
+        public void FodRunConfiguresTheLoadAndTheTemperatureRoutesReadTheThermoMux()
+        {
+            // Cold junction, then channel 1 (ambient) and channel 2 (coil).
+            // The runner loads a shadow copy of TelroTra; Mono looks for the TC-08 stand-in beside it.
+            string shadow = Path.GetDirectoryName(typeof(ThermoMuxLogger).Assembly.Location);
+            if (!File.Exists(Path.Combine(shadow, "libusbtc08.so")))
+                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "libusbtc08.so"), Path.Combine(shadow, "libusbtc08.so"));
+            string temps = Path.GetTempFileName();
+            File.WriteAllText(temps, "20.0 24.5 37.25");
+            Environment.SetEnvironmentVariable("USBTC08_TEMPS", temps);
+            Process standIn = ConnectServer("");
+            try
+            {
+                JObject selected = JObject.Parse(Put("api/TestConfiguration/PutCurrentTemperatureReadings", "{\"ThermoMuxChannel1\":1,\"ThermoMuxChannel2\":1}"));
+                Assert.Equal(37.25, (double)selected["ThermoMuxChannel2"]);
+
+                P002Server.Put("api/TestConfiguration/PutFodTestExecutionStart", "{\"selectedCoil\":\"Coil_1\",\"MaxLoad\":\"1000\",\"MinLoad\":\"100\",\"RampLoad\":\"50\",\"TestDuration\":\"10\"}");
+                uint value;
+                Assert.True(Qi_Controller.EthernetCommunication.ReadReg(Qi_Controller.REG_MAXIMUM_LOAD, out value));
+                Assert.Equal(1000u, value & 0xFFFF);
+                // e-load mode (u16), step (u32), step time (u32)
+                byte[] fod = Qi_Controller.EthernetCommunication.ReadBlock(Qi_Controller.REG_FOD_LOAD_CONTROL);
+                Assert.Equal((int)TeldeVio.EloadMode.FOD, BitConverter.ToUInt16(fod, 0));
+                Assert.Equal(50, BitConverter.ToInt32(fod, 2));
+                P002Server.Get("api/TestConfiguration/GetFodTestExecutionStop");
+
+                JObject t = JObject.Parse(P002Server.Get("api/TestConfiguration/GetAmbientandCoilTemperatures"));
+                Assert.Equal(24.5, (double)t["ambientTemp"]);
+                Assert.Equal(37.25, (double)t["coilTemp"]);
+                Assert.Equal(37.25, (double)t["maxTemp"]);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("USBTC08_TEMPS", null);
+                Disconnect(standIn);
             }
         }
     }

@@ -813,6 +813,7 @@ namespace TelroTra
         {
             uint value;
             EthernetCommunication.ReadReg(REG_SIGNAL_STRENGTH, out value);
+            QIHelper.SignalStrengthvalue = (int)value;
             if (mDebugSSvalue && FWAppObj.FWHost != null)
                 FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Info, "Qi_Controller : Signal strength " + value);
             return (int)value;
