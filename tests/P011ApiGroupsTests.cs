@@ -272,5 +272,50 @@ namespace Tests
                 Disconnect(standIn);
             }
         }
+
+        [Fact]
+        public void FirmwareUpdateFlashesTheEloadOnlyWhenTheControllerReportsAnOlderVersionAndPowerCyclesAfterAFailedUpdate()
+        {
+            // The controller reports e-load firmware 1.2; the program's bundled one is 1.5.
+            Process standIn = ConnectServer("reg 0x0043 0x0102\n");
+            double bundled = ModuleHelper.EloadVersion;
+            ModuleHelper.EloadVersion = 1.5;
+            try
+            {
+                System.Threading.Tasks.Task<string> update = System.Threading.Tasks.Task.Run(() => P002Server.Get("api/App/GetUpdateFirmware"));
+                List<string> prompts = new List<string>();
+                int last = 0;
+                Stopwatch sw = Stopwatch.StartNew();
+                while (!update.IsCompleted && sw.Elapsed < TimeSpan.FromSeconds(60))
+                {
+                    System.Threading.Thread.Sleep(100);
+                    // Read in process: a GET api/App/GetMessageBox that races with the creation of a
+                    // prompt marks the new prompt invalid.
+                    WebUIMessage box = FWAppObj.FWHost.UIMessage;
+                    if (box == null || !box.IsValid || box.Index == last)
+                        continue;
+                    last = box.Index;
+                    prompts.Add(box.Message);
+                    // The prompt is published before its reply is reset.
+                    System.Threading.Thread.Sleep(100);
+                    // Cancel the choice of the e-load's serial port: the update fails and the
+                    // operator is asked to power cycle.
+                    P002Server.Put("api/App/PutMessageBoxResponse", box.Message.Contains("select eload's COM port") ? "{\"responseButton\":\"Cancel\"}" : "{\"responseButton\":\"OK\"}");
+                }
+                Assert.True(update.Wait(TimeSpan.FromSeconds(5)), string.Join(" | ", prompts));
+                // No controller SD card here; the e-load update starts because 1.2 < 1.5.
+                Assert.Contains(prompts, m => m.StartsWith("Unable to access the controller"));
+                Assert.Contains(prompts, m => m.StartsWith("Eload firmware update failed"));
+                Assert.DoesNotContain(prompts, m => m.Contains("is already available"));
+                uint value;
+                Assert.True(Qi_Controller.EthernetCommunication.ReadReg(Qi_Controller.REG_CONTROLLER_CONFIGURATION, out value));
+                Assert.Equal((uint)ControllerConfigEnum.REBOOT, value);
+            }
+            finally
+            {
+                ModuleHelper.EloadVersion = bundled;
+                Disconnect(standIn);
+            }
+        }
     }
 }
