@@ -341,10 +341,6 @@ namespace Tests
         public void FodRunConfiguresTheLoadAndTheTemperatureRoutesReadTheThermoMux()
         {
             // Cold junction, then channel 1 (ambient) and channel 2 (coil).
-            // The runner loads a shadow copy of TelroTra; Mono looks for the TC-08 stand-in beside it.
-            string shadow = Path.GetDirectoryName(typeof(ThermoMuxLogger).Assembly.Location);
-            if (!File.Exists(Path.Combine(shadow, "libusbtc08.so")))
-                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "libusbtc08.so"), Path.Combine(shadow, "libusbtc08.so"));
             string temps = Path.GetTempFileName();
             File.WriteAllText(temps, "20.0 24.5 37.25");
             Environment.SetEnvironmentVariable("USBTC08_TEMPS", temps);
@@ -362,6 +358,13 @@ namespace Tests
                 byte[] fod = Qi_Controller.EthernetCommunication.ReadBlock(Qi_Controller.REG_FOD_LOAD_CONTROL);
                 Assert.Equal((int)TeldeVio.EloadMode.FOD, BitConverter.ToUInt16(fod, 0));
                 Assert.Equal(50, BitConverter.ToInt32(fod, 2));
+                // While the run streams, the temperature routes read the thermo mux too.
+                Stopwatch running = Stopwatch.StartNew();
+                while ((double)JObject.Parse(P002Server.Get("api/TestConfiguration/GetAmbientandCoilTemperatures"))["coilTemp"] != 37.25)
+                {
+                    Assert.True(running.Elapsed < TimeSpan.FromSeconds(10), "no temperatures while the FOD run streams");
+                    System.Threading.Thread.Sleep(200);
+                }
                 P002Server.Get("api/TestConfiguration/GetFodTestExecutionStop");
 
                 JObject t = JObject.Parse(P002Server.Get("api/TestConfiguration/GetAmbientandCoilTemperatures"));

@@ -216,7 +216,8 @@ namespace QiDataModel
             btnClickHelper.FODStartTestCase = true;
             List<MeasurementChannels> channels = new List<MeasurementChannels> {
                 MeasurementChannels.CH3_V_COIL, MeasurementChannels.CH4_I_COIL, MeasurementChannels.CH1_I_IN,
-                MeasurementChannels.CH2_V_RECT, MeasurementChannels.CH8_COIL_TEMP, MeasurementChannels.CH9_BSUT_TEMP };
+                MeasurementChannels.CH2_V_RECT, MeasurementChannels.CH8_COIL_TEMP, MeasurementChannels.CH9_BSUT_TEMP,
+                MeasurementChannels.Tmperature_Sensor_Ambient, MeasurementChannels.Tmperature_Sensor_Coil };
             objComm.Start_Service("FODtestCaseManualExecution", channels, enableTemperature, 95);
             // Start_Service clears the FOD flags of the previous test; this run sets them again.
             FWAppObj.FWHost.RTDataManager.TemperatureStreamEnable = enableTemperature;

@@ -2075,6 +2075,7 @@ namespace QiDataModel
                 m_Host.PropertyBag.AddProperty(new Property(PropertyItem.Disable_Calibration_Timeout, typeof(bool), false, false));
                 m_Host.PropertyBag.AddProperty(new Property(PropertyItem.Back_2_Ping_even_during_report, typeof(bool), true, true));
                 m_Host.PropertyBag.AddProperty(new Property(PropertyItem.ExecutionLogFile, typeof(bool), false, false));
+                m_Host.PropertyBag.AddProperty(new Property(PropertyItem.Enable_UnitTest_Data, typeof(bool), false, false));
                 m_Host.PropertyBag.AddProperty(new Property(PropertyItem.IS_EPP10, typeof(bool), false, false));
                 m_Host.PropertyBag.AddProperty(new Property(PropertyItem.SELECTED_CERTIFICATION, typeof(QIAppMode), QIHelper.QIAppmode, QIHelper.QIAppmode));
                 m_Host.PropertyBag.AddProperty(new Property(PropertyItem.QI_CONFIGURATIONS, typeof(QIConfiguration), new QIConfiguration(), new QIConfiguration()));
@@ -2108,10 +2109,6 @@ namespace QiDataModel
                 m_Host.PropertyBag.AddProperty(new Property(PropertyItem.EloadCalibrationExpDate, typeof(long), 0L, 0L));
                 m_Host.PropertyBag.AddProperty(new Property(PropertyItem.Eload_last_calib, typeof(long), 0L, 0L));
                 m_Host.PropertyBag.AddProperty(new Property(PropertyItem.Eload_calib_validity, typeof(long), 0L, 0L));
-                m_Host.PropertyBag.AddProperty(new Property(PropertyItem.QI_CONFIGURATION, typeof(QIConfiguration), new QIConfiguration(), new QIConfiguration()));
-                m_Host.PropertyBag.AddProperty(new Property(PropertyItem.QIConfig, typeof(QIConfiguration), new QIConfiguration(), new QIConfiguration()));
-                m_Host.PropertyBag.AddProperty(new Property(PropertyItem.QIConfigurattions, typeof(QIConfiguration), new QIConfiguration(), new QIConfiguration()));
-                m_Host.PropertyBag.AddProperty(new Property(PropertyItem.QISystemModel, typeof(QIConfiguration), new QIConfiguration(), new QIConfiguration()));
                 m_Host.PropertyBag.AddProperty(new Property(PropertyItem.InvalidTimeStampLogCompleteData, typeof(bool), false, false));
                 m_Host.PropertyBag.AddProperty(new Property(PropertyItem.ChangeLoadAsPerTestCase, typeof(bool), false, false));
                 m_Host.PropertyBag.AddProperty(new Property(PropertyItem.DebugMode, typeof(bool), false, false));
