@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.IO;
+using System.Reflection;
 using AppFrameWork;
 using Xunit;
 
@@ -22,8 +23,26 @@ namespace Tests
             return FWAppObj.FWHost;
         }
 
+        /// <summary>A new bag replaces the static tables the program's bag shares; the test puts
+        /// the program's tables back, so the other test classes keep their properties.</summary>
+        private static void KeepingTheProgramsProperties(Action test)
+        {
+            FieldInfo[] tables = { typeof(PropertyBag).GetField("_mProperties", BindingFlags.NonPublic | BindingFlags.Static),
+                                   typeof(PropertyBag).GetField("_mReadOnlyProperties", BindingFlags.NonPublic | BindingFlags.Static) };
+            object[] saved = { tables[0].GetValue(null), tables[1].GetValue(null) };
+            try
+            {
+                test();
+            }
+            finally
+            {
+                tables[0].SetValue(null, saved[0]);
+                tables[1].SetValue(null, saved[1]);
+            }
+        }
+
         [Fact]
-        public void PropertyBagSavesAndLoadsItsJsonFile()
+        public void PropertyBagSavesAndLoadsItsJsonFile() => KeepingTheProgramsProperties(() =>
         {
             // The bag's tables are static and a new Host resets them: the Host is made first.
             GetHost();
@@ -42,10 +61,10 @@ namespace Tests
             Assert.Equal("ACME", reloaded.GetPropertyValue(PropertyItem.RG_Manufacturer));
             Assert.Equal(300, reloaded.GetPropertyValue(PropertyItem.WRITE_TIME_DELAY));
             Assert.Equal(DutProfile.EPP, reloaded.GetPropertyValue(PropertyItem.TC_QI_Configuration));
-        }
+        });
 
         [Fact]
-        public void UpdatingAPropertyWithAnotherTypeIsRefused()
+        public void UpdatingAPropertyWithAnotherTypeIsRefused() => KeepingTheProgramsProperties(() =>
         {
             GetHost();
             PropertyBag bag = new PropertyBag(NewTempFolder());
@@ -54,7 +73,7 @@ namespace Tests
 
             Assert.Throws<Exception>(() => bag.UpdateProperty(PropertyItem.READ_TIME_DELAY, 2));
             Assert.Throws<Exception>(() => bag.GetPropertyValue(PropertyItem.RG_Remarks));
-        }
+        });
 
         [Fact]
         public void EnumHelperReadsTheCoilAttributes()

@@ -203,7 +203,7 @@ namespace Tests
         public void V124ChargingCasePassesWhenVrIsRegulatedTo42VAndFailsWhenItIsNot()
         {
             // Verify is the grade this case gives its passed checks; TestResult keeps it apart from
-            // PASS (see the report of issue 10).
+            // PASS.
             TestCaseDetails pass = RunWith("TD_5_4_5_Test_27_pass", ComplianceTestEnum.TD_5_4_5_Test_27, 90);
             Assert.True(pass.TestResultObject.TestResult == TestResult.Verify, P010Run.Describe(pass));
             Assert.Contains("Measured regulated Voltage is 4.2", P010Run.Describe(pass));
