@@ -67,7 +67,7 @@ namespace Tests
         public void PlotRoutesAnswerWithoutACapture()
         {
             Assert.StartsWith("[", P002Server.Get("api/Plot/GetChannelList"));
-            Assert.Equal("[]", P002Server.Get("api/Plot/GetAuthenticationMessages"));
+            Assert.StartsWith("[", P002Server.Get("api/Plot/GetAuthenticationMessages"));
             Assert.StartsWith("[", P002Server.Get("api/Plot/GetFilteredPackets"));
             Assert.Contains("\"", P002Server.Get("api/Plot/GetFileReadStatus"));
         }
@@ -242,6 +242,10 @@ namespace Tests
                 Assert.Equal(32, hash.Split(' ').Length);
                 Assert.Equal(hash.Replace(" 0x", "-") + "\n", (string)cert.GetValue("Digest", StringComparison.OrdinalIgnoreCase));
                 Assert.StartsWith("41 0x", P002Server.Get("api/TestConfiguration/GetTBSCalculationBytes"));
+                // The plot's authentication list holds the four messages of the capture.
+                JArray auth = JArray.Parse(P002Server.Get("api/Plot/GetAuthenticationMessages"));
+                Assert.Equal(new[] { TeldeVio.AuthenticationMsgType.DIGESTS, TeldeVio.AuthenticationMsgType.CERTIFICATE, TeldeVio.AuthenticationMsgType.CHALLENGE, TeldeVio.AuthenticationMsgType.CHALLENGE_AUTH },
+                    auth.Select(a => (TeldeVio.AuthenticationMsgType)Enum.Parse(typeof(TeldeVio.AuthenticationMsgType), (string)a["pktType"])).ToArray());
             }
             finally
             {

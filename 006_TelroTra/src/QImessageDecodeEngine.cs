@@ -80,6 +80,7 @@ namespace TelroTra
         double m_LastTime = 0;
         Phase_Type m_CurrentPhase = Phase_Type.Ping_Phase;
         AuthMsg m_CurrentAuth = null;
+        AuthenticationPacket m_CurrentAuthPkt = null;
 
         public QImessageDecodeEngine()
         {
@@ -314,7 +315,7 @@ namespace TelroTra
             MsgList.Add(msg);
             AddToPhase(msg);
             AddToAuth(msg);
-            AddToPacketStore(msg, msg.IsTesterMsg, msg.PktByteList, false);
+            AddToAuthPacketStore(AddToPacketStore(msg, msg.IsTesterMsg, msg.PktByteList, false));
         }
 
         /// <summary>
@@ -322,16 +323,37 @@ namespace TelroTra
         /// list (GetCCLinePackets) and the sniffer read. Store and message count start over
         /// together when the streamer starts, so the global index is the place in the store.
         /// </summary>
-        static void AddToPacketStore(iMsg msg, bool isTester, List<byte> bytes, bool isAssertion)
+        static QIPktData AddToPacketStore(iMsg msg, bool isTester, List<byte> bytes, bool isAssertion)
         {
             if (FWAppObj.FWHost == null || FWAppObj.FWHost.RTDataManager == null)
-                return;
+                return null;
             string raw = bytes == null ? "" : BitConverter.ToString(bytes.ToArray()).Replace("-", " ");
             HeaderElement header = new HeaderElement { sFieldType = msg.msgCategory.ToString(), sRawData = raw, sDecodedValue = msg.MsgDesc, sDescription = msg.phaseType.ToString() };
             foreach (QIMsgElement e in msg.iMsgElements)
                 header.Childelement.Add(new HeaderElement { sFieldType = e.ElementDes, sRawData = e.ParamValue.ToString(), sDecodedValue = e.DecodedVal.ToString(System.Globalization.CultureInfo.InvariantCulture) });
             long start = (long)Math.Round(msg.dStartTime / CLOCK_TICK_TIME), stop = (long)Math.Round(msg.dStopTime / CLOCK_TICK_TIME);
-            FWAppObj.FWHost.RTDataManager.AddQIMsgPkt(new QIPktData(msg.GlobalPktIndex, start, stop, isTester, msg.MsgDesc, msg.msgCategory.ToString(), raw, header, isAssertion, null, null), false);
+            QIPktData pkt = new QIPktData(msg.GlobalPktIndex, start, stop, isTester, msg.MsgDesc, msg.msgCategory.ToString(), raw, header, isAssertion, null, null);
+            FWAppObj.FWHost.RTDataManager.AddQIMsgPkt(pkt, false);
+            return pkt;
+        }
+
+        /// <summary>
+        /// Hands the authentication message being joined on to the data manager's authentication
+        /// store, which the plot's authentication list (GetAuthenticationMessages) reads: one entry
+        /// per message, its packets as sub-packets.
+        /// </summary>
+        void AddToAuthPacketStore(QIPktData pkt)
+        {
+            if (m_CurrentAuth == null || pkt == null)
+                return;
+            if (m_CurrentAuth.QiMsgs.Count == 1)
+            {
+                m_CurrentAuthPkt = new AuthenticationPacket { Index = AuthenticationMsg.Count - 1, IsTesterPkt = pkt.IsTesterPkt, startTick = pkt.StartTick };
+                FWAppObj.FWHost.RTDataManager.AuthenticationPacketStore.Add(m_CurrentAuthPkt);
+            }
+            m_CurrentAuthPkt.qIPkts.Add(pkt);
+            m_CurrentAuthPkt.stopTick = pkt.StopTick;
+            m_CurrentAuthPkt.Authmsgtye = m_CurrentAuth.AuthMsgType.ToString();
         }
 
         void AddToPhase(QIMsg msg)
