@@ -193,6 +193,8 @@ namespace Tests
                     System.Threading.Thread.Sleep(200);
                 // Stopping the capture saves it as the capture's trace file.
                 client.StopCapture();
+                // The packets shown after the load come from the file, as in a server started afresh.
+                FWAppObj.FWHost.RTDataManager.ResetDataManager();
             }
             finally
             {
@@ -216,6 +218,11 @@ namespace Tests
             // Channel 0 is the coil voltage: the stand-in's sine.
             List<double> values = plot["displayDataChunk"].Select(v => (double)v).ToList();
             Assert.True(values.Count > 10 && values.Max() > 1 && values.Min() < -1, plot.ToString());
+            // The packets of the capture came back with it: the identification packet.
+            Assert.Contains("71 13 00 5A 00 00 00 01 39", P002Server.Get("api/Plot/GetCCLinePackets?stopTime=0&lastPacketIndex=0"));
+            // The packet filter picks one packet type.
+            JArray filtered = JArray.Parse(P002Server.Get("api/Plot/GetFilteredPackets?Filteredpacket=ID_PACKET"));
+            Assert.True(filtered.Count == 1 && (string)filtered[0]["pktType"] == "ID_PACKET", filtered.ToString());
         }
 
         [Fact]

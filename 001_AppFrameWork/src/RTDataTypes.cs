@@ -82,6 +82,7 @@ namespace AppFrameWork
     /// <summary>
     /// Time from a packet to its neighbouring Qi packet: the neighbour's index and the difference in ticks.
     /// </summary>
+    [System.Serializable]
     public class PacketTimeDifference
     {
         public int index;
@@ -91,6 +92,7 @@ namespace AppFrameWork
     /// <summary>
     /// A decoded header or payload field of a packet, with its sub-fields.
     /// </summary>
+    [System.Serializable]
     public class HeaderElement
     {
         public string sBitIndex = "";

@@ -187,6 +187,13 @@ namespace PelvoTec
                                 File.Delete(dir3);
                             }
 
+                            // The packets, which LoadTrace reads back from CClineData.bin.
+                            string pktFileName = NativePath(folderName + "\\CClineData.bin");
+                            using (Stream output = new FileStream(pktFileName, FileMode.Create, FileAccess.ReadWrite))
+                                formatter.Serialize(output, PacketData.Values.ToList());
+                            archive.CreateEntryFromFile(pktFileName, Path.GetFileName(pktFileName));
+                            File.Delete(pktFileName);
+
                             foreach (int chNo in _chData.Keys)
                             {
                                 DataStream ds = _chData[chNo];
@@ -340,10 +347,13 @@ namespace PelvoTec
                         {
                             List<AppFrameWork.QIPktData> dataPackets = (List<AppFrameWork.QIPktData>)formatter.Deserialize(stream);
                             PacketData.Clear();
+                            // The packet list (GetCCLinePackets) reads the data manager's store.
+                            FWAppObj.FWHost.RTDataManager.RTCCLinePktStore.Clear();
                             for (int i = 0; i < dataPackets.Count; i++)
                             {
                                 if (!PacketData.ContainsKey(i))
                                     PacketData.Add(i, dataPackets[i]);
+                                FWAppObj.FWHost.RTDataManager.AddQIMsgPkt(dataPackets[i], true);
                             }
 
                             string dir2 = FWAppObj.FWHost.AppDataFolder + @"SignalFiles\mdata.gdat";
