@@ -223,6 +223,9 @@ namespace Tests
             // The packet filter picks one packet type.
             JArray filtered = JArray.Parse(P002Server.Get("api/Plot/GetFilteredPackets?Filteredpacket=ID_PACKET"));
             Assert.True(filtered.Count == 1 && (string)filtered[0]["pktType"] == "ID_PACKET", filtered.ToString());
+            // The loaded trace downloads again as a zip holding the packets (a zip names its entries in plain text).
+            using (WebClient c = new WebClient())
+                Assert.Contains("CClineData.bin", System.Text.Encoding.ASCII.GetString(c.DownloadData(P002Server.BaseAddress + "api/Plot/GetSaveTraceFile")));
         }
 
         [Fact]

@@ -226,7 +226,7 @@ namespace PelvoTec
                         }
                         else
                         {
-                            string[] filesInSignalFolder = Directory.GetFiles(strCopyfiles);
+                            string[] filesInSignalFolder = Directory.GetFiles(NativePath(strCopyfiles));
                             try
                             {
                                 for (int i = 0; i < filesInSignalFolder.Length; i++)

@@ -125,7 +125,8 @@ namespace C3WebApp.Controllers
             ControllerHelper.C2Engine.SaveCaptureFile(ModuleHelper.SavedTracePath, signalFiles, strcopy);
          
             string zipFile = Path.Combine(ModuleHelper.SavedTracePath, signalFiles);
-            string path = Path.Combine(Directory.GetCurrentDirectory(), "wwwroot", zipFile + ".grltrace");
+            // Where SaveTrace wrote it; on Windows Path.Combine gave this same rooted path.
+            string path = (zipFile + ".grltrace").Replace('\\', Path.DirectorySeparatorChar);
             MemoryStream memStream = new MemoryStream();
             using (FileStream stream = new FileStream(path, FileMode.Open))
             {
