@@ -67,7 +67,7 @@ namespace Tests
         public void PlotRoutesAnswerWithoutACapture()
         {
             Assert.StartsWith("[", P002Server.Get("api/Plot/GetChannelList"));
-            Assert.Equal("[]", P002Server.Get("api/Plot/GetAuthenticationMessages"));
+            Assert.StartsWith("[", P002Server.Get("api/Plot/GetAuthenticationMessages"));
             Assert.StartsWith("[", P002Server.Get("api/Plot/GetFilteredPackets"));
             Assert.Contains("\"", P002Server.Get("api/Plot/GetFileReadStatus"));
         }
@@ -193,6 +193,8 @@ namespace Tests
                     System.Threading.Thread.Sleep(200);
                 // Stopping the capture saves it as the capture's trace file.
                 client.StopCapture();
+                // The packets shown after the load come from the file, as in a server started afresh.
+                FWAppObj.FWHost.RTDataManager.ResetDataManager();
             }
             finally
             {
@@ -216,6 +218,14 @@ namespace Tests
             // Channel 0 is the coil voltage: the stand-in's sine.
             List<double> values = plot["displayDataChunk"].Select(v => (double)v).ToList();
             Assert.True(values.Count > 10 && values.Max() > 1 && values.Min() < -1, plot.ToString());
+            // The packets of the capture came back with it: the identification packet.
+            Assert.Contains("71 13 00 5A 00 00 00 01 39", P002Server.Get("api/Plot/GetCCLinePackets?stopTime=0&lastPacketIndex=0"));
+            // The packet filter picks one packet type.
+            JArray filtered = JArray.Parse(P002Server.Get("api/Plot/GetFilteredPackets?Filteredpacket=ID_PACKET"));
+            Assert.True(filtered.Count == 1 && (string)filtered[0]["pktType"] == "ID_PACKET", filtered.ToString());
+            // The loaded trace downloads again as a zip holding the packets (a zip names its entries in plain text).
+            using (WebClient c = new WebClient())
+                Assert.Contains("CClineData.bin", System.Text.Encoding.ASCII.GetString(c.DownloadData(P002Server.BaseAddress + "api/Plot/GetSaveTraceFile")));
         }
 
         [Fact]
@@ -242,6 +252,10 @@ namespace Tests
                 Assert.Equal(32, hash.Split(' ').Length);
                 Assert.Equal(hash.Replace(" 0x", "-") + "\n", (string)cert.GetValue("Digest", StringComparison.OrdinalIgnoreCase));
                 Assert.StartsWith("41 0x", P002Server.Get("api/TestConfiguration/GetTBSCalculationBytes"));
+                // The plot's authentication list holds the four messages of the capture.
+                JArray auth = JArray.Parse(P002Server.Get("api/Plot/GetAuthenticationMessages"));
+                Assert.Equal(new[] { TeldeVio.AuthenticationMsgType.DIGESTS, TeldeVio.AuthenticationMsgType.CERTIFICATE, TeldeVio.AuthenticationMsgType.CHALLENGE, TeldeVio.AuthenticationMsgType.CHALLENGE_AUTH },
+                    auth.Select(a => (TeldeVio.AuthenticationMsgType)Enum.Parse(typeof(TeldeVio.AuthenticationMsgType), (string)a["pktType"])).ToArray());
             }
             finally
             {
