@@ -162,6 +162,8 @@ namespace Tests
                 Assert.Equal("INITIALIZED", (string)state["appState"]);
                 Assert.Equal("ESTABLISHED", (string)state["connectionState"]);
                 Assert.Contains("127.0.0.1", P002Server.Get("api/ConnectionSetup/GetIPAddressHistory"));
+                // Without a licence no test group is listed.
+                Assert.Empty(JArray.Parse(P002Server.Get("api/TestConfiguration/GetTestCaseList/EPP")));
             }
             finally
             {
