@@ -229,6 +229,24 @@ namespace Tests
         }
 
         [Fact]
+        public void V13FodCasePassesWhenTheDutKeepsPowerAMinuteAtTheTargetLoadAndFailsWhenItDoesNot()
+        {
+            // The case asks the operator to remove, then to place the coil: each prompt is answered.
+            Func<bool> answer = () =>
+            {
+                if (FWAppObj.FWHost.UIMessage.IsValid && !FWAppObj.FWHost.UIMessageResponse.HasResponse)
+                    P010Run.Answer(ResponseButton.OK_YES);
+                return true;
+            };
+            TestCaseDetails fail = RunWith("TD_10_2_1_Test_25_fail", ComplianceTestEnum.TD_10_2_1_Test_25, 60, answer);
+            Assert.True(fail.TestResultObject.TestResult == TestResult.FAIL, P010Run.Describe(fail));
+            Assert.Contains("removed power signal unexpectedly with in 1 min", P010Run.Describe(fail));
+            TestCaseDetails pass = RunWith("TD_10_2_1_Test_25_pass", ComplianceTestEnum.TD_10_2_1_Test_25, 120, answer);
+            Assert.True(pass.TestResultObject.TestResult == TestResult.PASS, P010Run.Describe(pass));
+            Assert.Contains("does not remove the Power Signal", P010Run.Describe(pass));
+        }
+
+        [Fact]
         public void Ppde20CasePassesWhenTheDutAnswersPptxAndPpid()
         {
             TestCaseDetails test = RunWith("TD_10_1_PPID_TX_TC1_pass", ComplianceTestEnum.TD_10_1_PPID_TX_TC1, 150);
