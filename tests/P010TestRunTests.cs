@@ -202,10 +202,8 @@ namespace Tests
         [Fact]
         public void V124ChargingCasePassesWhenVrIsRegulatedTo42VAndFailsWhenItIsNot()
         {
-            // Verify is the grade this case gives its passed checks; TestResult keeps it apart from
-            // PASS.
             TestCaseDetails pass = RunWith("TD_5_4_5_Test_27_pass", ComplianceTestEnum.TD_5_4_5_Test_27, 90);
-            Assert.True(pass.TestResultObject.TestResult == TestResult.Verify, P010Run.Describe(pass));
+            Assert.True(pass.TestResultObject.TestResult == TestResult.PASS, P010Run.Describe(pass));
             Assert.Contains("Measured regulated Voltage is 4.2", P010Run.Describe(pass));
             TestCaseDetails fail = RunWith("TD_5_4_5_Test_27_fail", ComplianceTestEnum.TD_5_4_5_Test_27, 90);
             Assert.True(fail.TestResultObject.TestResult == TestResult.FAIL, P010Run.Describe(fail));

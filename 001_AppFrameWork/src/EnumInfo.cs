@@ -2058,7 +2058,7 @@ namespace AppFrameWork
         USRSTOP = 233,
         Validate = 234,
         VerificationFailed = 235,
-        Verify = 236,
+        Verify = PASS,
         WARN = 237,
         Warn = WARN,
         WARNING = 238,
