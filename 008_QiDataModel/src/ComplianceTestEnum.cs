@@ -2337,5 +2337,17 @@ namespace QiDataModel
         [Description("TD 5.3.5.4 Test_20a")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_5_3_5_4_Test_20a = 1024,
+        [Description("TD 5.2.1 Thermal_Performance_of_5W")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_5_2_1_Thermal_Performance_of_5W = 1025,
+        [Description("TD 8.2.2 TEST_PTX_CPX_CFG_S02_ILL_008")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_2_2_TEST_PTX_CPX_CFG_S02_ILL_008 = 1026,
+        [Description("TD 8.3.25 TEST_PTX_CPX_NEG_S08_SRP_007")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_3_25_TEST_PTX_CPX_NEG_S08_SRP_007 = 1027,
+        [Description("TD 8.4.36 TEST_PTX_CPX_POW_S14_ACK_001")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_4_36_TEST_PTX_CPX_POW_S14_ACK_001 = 1028,
     }
 }

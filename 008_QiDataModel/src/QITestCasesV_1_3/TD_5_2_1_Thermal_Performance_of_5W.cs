@@ -187,7 +187,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     QITestResult testResult = new QITestResult("5_2_1 : Measure V(r) of DC signal", 1);
 
                     #region measure Vr of the Rectified voltage.
-                    QIMsg PowertransferEstablished = ObjComm.objhelper.GetQImessage(qIMsgs, MsgType.RS3, MsgCategory.NONE, 0, 0);
+                    QIMsg PowertransferEstablished = ObjComm.objhelper.GetQImessage(qIMsgs, true, MsgType.RS3, MsgCategory.NONE, 0, 0);
                     if (PowertransferEstablished != null)
                     {
                         // Expects 4.2 V with 0.1 V tolerance; the pass band below is 4.1 to 4.3 V.

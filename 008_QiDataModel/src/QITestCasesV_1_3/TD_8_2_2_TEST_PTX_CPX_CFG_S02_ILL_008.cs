@@ -107,7 +107,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // Only the Mobile profile looks in the digital ping phase. Every other profile
                 // looks in the analog ping phase, so the later phase index depends on the profile.
-                if (QIHelper._dutProfile != DUTProfile.Mobile)
+                if (QIHelper._dutProfile != DutProfile.MOBILE)
                     phase = Phase_Type.PTX_Analog_Ping_Phase;
 
                 QIPhaseControl Phase3 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, phase);

@@ -82,7 +82,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     ObjComm.Pol_UserInteractions(TestAction.UserAction_Remove, CoilType.HCP_Coil, true);
                     // Waits until the status message from AddStatusMsgs is met or the timeout
                     // expires, then collects what was captured.
-                    ObjComm.waitforvalidMsgs(ObjComm.iFWmsupdateCount, AddStatusMsgs());
+                    ObjComm.waitforvalidMsgs(10, 180, ObjComm.iFWmsupdateCount, AddStatusMsgs());
 
                     // Only one capture is added per run, and ValidateTest reads only element 0.
                     qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs()));

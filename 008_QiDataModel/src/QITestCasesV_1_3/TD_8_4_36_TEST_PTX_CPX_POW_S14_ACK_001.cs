@@ -102,7 +102,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult respID = new QITestResult("TD_8_4_36 : Verify Response of NEGO packet", 3);
                 // Called without a phase type or range, unlike the DSR tests; the phase it returns
                 // is treated as power transfer.
-                QIPhaseControl qIPhase_PT = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl);
+                QIPhaseControl qIPhase_PT = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer);
                 if (qIPhase_PT != null)
                 {
                     qiPhase_PT.UpdateTestResult(TestResult.PASSED);
