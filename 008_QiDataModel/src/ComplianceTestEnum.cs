@@ -2349,5 +2349,8 @@ namespace QiDataModel
         [Description("TD 8.4.36 TEST_PTX_CPX_POW_S14_ACK_001")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_4_36_TEST_PTX_CPX_POW_S14_ACK_001 = 1028,
+        [Description("TD 8.1.6 TEST_PTX_CPX_PNG_SXF_RST_002")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_1_6_TEST_PTX_CPX_PNG_SXF_RST_002 = 1029,
     }
 }

@@ -227,6 +227,7 @@ namespace QiDataModel
             ComplianceTestEnum.TD_8_1_4_TEST_PTX_CPX_PNG_S01_TIM_001,
             ComplianceTestEnum.TD_8_1_5_TEST_PTX_CPX_PNG_S01_TIM_002,
             ComplianceTestEnum.TD_8_1_6_TEST_PTX_CPX_PNG_SXF_RST_001,
+            ComplianceTestEnum.TD_8_1_6_TEST_PTX_CPX_PNG_SXF_RST_002,
             ComplianceTestEnum.TD_8_1_6_TEST_PTX_CPX_PNG_SXF_RST_004,
             ComplianceTestEnum.TD_8_1_6_TEST_PTX_CPX_PNG_SXF_RST_005,
             ComplianceTestEnum.TD_8_2_2_TEST_PTX_CPX_CFG_S02_ILL_004,
