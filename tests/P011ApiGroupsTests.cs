@@ -150,9 +150,7 @@ namespace Tests
         public void StartCaptureStreamsTheScenarioIntoTheCCLinePackets()
         {
             BrivatraC3Controller client = Client();
-            int port = P002Server.FreePort();
-            FWAppObj.FWHost.PropertyBag.UpdateProperty(PropertyItem.C2_HWPort, port.ToString());
-            Process standIn = P010Run.StartStandIn("generic_ping_id_cfg_pt", port);
+            Process standIn = StartScenario("generic_ping_id_cfg_pt");
             try
             {
                 Assert.Equal("Connected", client.Initialize("127.0.0.1").TesterStatus);
@@ -179,9 +177,7 @@ namespace Tests
         public void ASavedCaptureLoadsBackAndPlotsAChannel()
         {
             BrivatraC3Controller client = Client();
-            int port = P002Server.FreePort();
-            FWAppObj.FWHost.PropertyBag.UpdateProperty(PropertyItem.C2_HWPort, port.ToString());
-            Process standIn = P010Run.StartStandIn("generic_ping_id_cfg_pt", port);
+            Process standIn = StartScenario("generic_ping_id_cfg_pt");
             try
             {
                 Assert.Equal("Connected", client.Initialize("127.0.0.1").TesterStatus);
@@ -231,10 +227,8 @@ namespace Tests
         [Fact]
         public void ReadCertificateVerifiesTheChainAndTheChallengeTheControllerCaptured()
         {
-            int port = P002Server.FreePort();
             P002Server.Start();
-            FWAppObj.FWHost.PropertyBag.UpdateProperty(PropertyItem.C2_HWPort, port.ToString());
-            Process standIn = P010Run.StartStandIn("certificate_read_chain", port);
+            Process standIn = StartScenario("certificate_read_chain");
             try
             {
                 Assert.Equal("Connected", (string)JObject.Parse(P002Server.Get("api/ConnectionSetup/127.0.0.1"))["testerStatus"]);
@@ -301,6 +295,15 @@ namespace Tests
         }
 
         /// <summary>Starts the stand-in with the given scenario lines and connects the server to it through api/ConnectionSetup.</summary>
+        /// <summary>The stand-in with one of the scenario files, on a free port the program's
+        /// settings point at.</summary>
+        static Process StartScenario(string scenario)
+        {
+            int port = P002Server.FreePort();
+            FWAppObj.FWHost.PropertyBag.UpdateProperty(PropertyItem.C2_HWPort, port.ToString());
+            return P010Run.StartStandIn(scenario, port);
+        }
+
         static Process ConnectServer(string scenarioLines)
         {
             P002Server.Start();

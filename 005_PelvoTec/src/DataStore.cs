@@ -120,22 +120,13 @@ namespace PelvoTec
             PacketData.Clear();
         }
 
-        /// <summary>
-        /// The path with the platform's separator, so that directory and file calls agree where
-        /// '\\' is not a separator.
-        /// </summary>
-        static string NativePath(string path)
-        {
-            return path.Replace('\\', Path.DirectorySeparatorChar);
-        }
-
         public bool SaveTrace(string folderName, string toBeSavedFileName, string strCopyfiles = "")
         {
             bool bStatus = false;
             ZipArchive archive = null;
             try
             {
-                folderName = NativePath(folderName);
+                folderName = FileBuffer.NativePath(folderName);
                 m_StopAddPoints = true;
                 // create directory
                 if (!Directory.Exists(folderName))
@@ -145,7 +136,7 @@ namespace PelvoTec
 
                 if (Directory.Exists(folderName))
                 {
-                    string fName = NativePath(folderName + "\\" + toBeSavedFileName);
+                    string fName = FileBuffer.NativePath(folderName + "\\" + toBeSavedFileName);
                     if (Path.GetExtension(fName) != ".grltrace")
                     {
                         fName = fName + ".grltrace";
@@ -174,13 +165,13 @@ namespace PelvoTec
                         }
                         if (strCopyfiles=="")
                         {
-                            string dir2 = NativePath(FWAppObj.FWHost.AppDataFolder + @"SignalFiles\mdata.gdat");
+                            string dir2 = FileBuffer.NativePath(FWAppObj.FWHost.AppDataFolder + @"SignalFiles\mdata.gdat");
                             if (File.Exists(dir2))
                             {
                                 archive.CreateEntryFromFile(dir2, Path.GetFileName(dir2));
                                 File.Delete(dir2);
                             }
-                            string dir3 = NativePath(FWAppObj.FWHost.AppDataFolder + @"SignalFiles\pktdata.gpkt");
+                            string dir3 = FileBuffer.NativePath(FWAppObj.FWHost.AppDataFolder + @"SignalFiles\pktdata.gpkt");
                             if (File.Exists(dir3))
                             {
                                 archive.CreateEntryFromFile(dir3, Path.GetFileName(dir3));
@@ -188,7 +179,7 @@ namespace PelvoTec
                             }
 
                             // The packets, which LoadTrace reads back from CClineData.bin.
-                            string pktFileName = NativePath(folderName + "\\CClineData.bin");
+                            string pktFileName = FileBuffer.NativePath(folderName + "\\CClineData.bin");
                             using (Stream output = new FileStream(pktFileName, FileMode.Create, FileAccess.ReadWrite))
                                 formatter.Serialize(output, PacketData.Values.ToList());
                             archive.CreateEntryFromFile(pktFileName, Path.GetFileName(pktFileName));
@@ -198,8 +189,8 @@ namespace PelvoTec
                             {
                                 DataStream ds = _chData[chNo];
                                 ds.Close();
-                                string rawFileName = NativePath(ds.RawFileName);
-                                string savedFileName = NativePath(folderName + "\\" + chNo.ToString() + "_DS.bin");
+                                string rawFileName = FileBuffer.NativePath(ds.RawFileName);
+                                string savedFileName = FileBuffer.NativePath(folderName + "\\" + chNo.ToString() + "_DS.bin");
                                 using (Stream output = new FileStream(savedFileName, FileMode.Create, FileAccess.ReadWrite))
                                 {
                                     formatter.Serialize(output, ds);
@@ -226,7 +217,7 @@ namespace PelvoTec
                         }
                         else
                         {
-                            string[] filesInSignalFolder = Directory.GetFiles(NativePath(strCopyfiles));
+                            string[] filesInSignalFolder = Directory.GetFiles(FileBuffer.NativePath(strCopyfiles));
                             try
                             {
                                 for (int i = 0; i < filesInSignalFolder.Length; i++)
@@ -299,7 +290,7 @@ namespace PelvoTec
                 SignalLoadstate = HostState.Idle;
                 CClinePktLoadstate = HostState.Idle;
                 errorMsg = "SUCCESS";
-                fileName = NativePath(fileName);
+                fileName = FileBuffer.NativePath(fileName);
                 m_StopAddPoints = true;
                 string ext = Path.GetExtension(fileName);
                 if (ext != ".grltrace")
@@ -310,7 +301,7 @@ namespace PelvoTec
                     return false;
                 }
 
-                string toFolder = NativePath(AppFrameWork.FWAppObj.FWHost.AppDataFolder + @"SignalFiles\Temp");
+                string toFolder = FileBuffer.NativePath(AppFrameWork.FWAppObj.FWHost.AppDataFolder + @"SignalFiles\Temp");
 
                 // close any existing file streams
                 CloseFileSteamer();
@@ -335,7 +326,7 @@ namespace PelvoTec
 
                 if (Directory.Exists(toFolder))
                 {
-                    string fileNamePacketData = NativePath(toFolder + "\\CClineData.bin");
+                    string fileNamePacketData = FileBuffer.NativePath(toFolder + "\\CClineData.bin");
                     IFormatter formatter = new BinaryFormatter();
                     string[] chFolders = Directory.GetFiles(toFolder, "*_DS.bin");
                     string[] rawFiles = Directory.GetFiles(toFolder, "*_DF_*");

@@ -69,7 +69,7 @@ namespace PelvoTec
         /// The path with the platform's separator, so that directory and file calls agree where
         /// '\\' is not a separator.
         /// </summary>
-        static string NativePath(string path)
+        internal static string NativePath(string path)
         {
             return path.Replace('\\', Path.DirectorySeparatorChar);
         }
