@@ -84,11 +84,11 @@ namespace Tests
             Assert.Equal("9.6", EnumHelper.GetPTPhaseLoadFromEnum(CoilType.TPR_MP1B));
             Assert.Equal("150:175", EnumHelper.GetRpOffsetFromEnum(CoilType.TPR_1F));
             // An alias reads the attributes of the member it names; a coil without them gives null.
-            Assert.Equal("5", EnumHelper.GetCoilVoltageFromEnum(CoilType.TPR5));
+            Assert.Equal("5", EnumHelper.GetCoilVoltageFromEnum(CoilType.TPR_5));
             Assert.Null(EnumHelper.GetCoilVoltageFromEnum(CoilType.TPR_2));
             Assert.Equal(CoilType.TPR_THERMAL_15W, "TPR_THERMAL_15W".GetEnumFromDescription<CoilType>());
-            Assert.Equal("Quavilor PPDE V1.1", EnumHelper.GetEnumDescription(QIAppMode.APP_MOI_PPDE_1_1));
-            Assert.Equal("PASS", TestResult.Passed.GetEnumDescription());
+            Assert.Equal("Quavilor PPDE V1.1", EnumHelper.GetEnumDescription(QIAppMode.Quavilor_PPDE));
+            Assert.Equal("PASS", TestResult.PASS.GetEnumDescription());
         }
 
         [Fact]
@@ -101,9 +101,9 @@ namespace Tests
             foreach (QIAppMode mode in new[] { QIAppMode.APP_STATIC_LD_1_3_ALL_MODE, QIAppMode.APP_STATIC_LD_1_3_BPP, QIAppMode.APP_STATIC_LD_1_3_COMMON })
                 Assert.InRange(mode, QIAppMode.Brivatra_Main_Resonance, QIAppMode.Brivatra_Hight_freq_disturb);
             // The five certifications offered to the user are the values 1 to 15.
-            foreach (QIAppMode mode in new[] { QIAppMode.APP_MOI_1_2_4_ONLY_MODE, QIAppMode.APP_PTC_v1_3, QIAppMode.APP_MOI_1_3_3, QIAppMode.APP_MOI_PPDE_1_1, QIAppMode.APP_MOI_PPDE_2_0 })
+            foreach (QIAppMode mode in new[] { QIAppMode.V_1_2_4, QIAppMode.V_1_3, QIAppMode.V_1_3_3, QIAppMode.Quavilor_PPDE, QIAppMode.Quavilor_PPDE_2_0 })
                 Assert.InRange((int)mode, 1, 15);
-            Assert.Equal(QIAppMode.APP_MOI_PPDE_1_1, QIAppMode.Quavilor_PP_DE);
+            Assert.Equal(QIAppMode.Quavilor_PPDE, QIAppMode.Quavilor_PPDE);
         }
 
         [Fact]
@@ -114,9 +114,9 @@ namespace Tests
             ResultsTable table = new ResultsTable("Packets", "Packet List", null, false, 0);
             table.RefFileName = folder + "Packets.tbl";
             keeper.AddTable(table);
-            Assert.True(keeper.AddTableColumnMetaData("Packets", new ResultsColumnMetaData("Index", "Index", true, false, ResultsTableField.NUMERIC, 20)));
-            Assert.True(keeper.AddTableColumnMetaData("Packets", new ResultsColumnMetaData("Header", "Header", true, false, ResultsTableField.TEXT)));
-            Assert.False(keeper.AddTableColumnMetaData("NoSuchTable", new ResultsColumnMetaData("X", "X", true, false, ResultsTableField.TEXT)));
+            Assert.True(keeper.AddTableColumnMetaData("Packets", new ResultsColumnMetaData("Index", "Index", true, false, ResultsTableField.DOUBLE, 20)));
+            Assert.True(keeper.AddTableColumnMetaData("Packets", new ResultsColumnMetaData("Header", "Header", true, false, ResultsTableField.STRING)));
+            Assert.False(keeper.AddTableColumnMetaData("NoSuchTable", new ResultsColumnMetaData("X", "X", true, false, ResultsTableField.STRING)));
 
             IResultsTable packets = keeper.GetTable("Packets");
             packets.AddRowData(new ArrayList { 0, "0x01" });

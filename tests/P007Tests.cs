@@ -16,13 +16,13 @@ namespace Tests
         }
 
         [Theory]
-        [InlineData(MsgType.SIGSTRENGTH, 0x01, 16.5)]
-        [InlineData(MsgType.Control_Error, 0x03, 16.5)]
-        [InlineData(MsgType.CONFIG_PACKET, 0x51, 38.5)]
-        [InlineData(MsgType.RP, 0x31, 27.5)]
-        [InlineData(MsgType.XID, 0x81, 55.0)]
+        [InlineData(MsgType.SignalStrength, 0x01, 16.5)]
+        [InlineData(MsgType.ControlError, 0x03, 16.5)]
+        [InlineData(MsgType.Configuration, 0x51, 38.5)]
+        [InlineData(MsgType.ReceivedPower, 0x31, 27.5)]
+        [InlineData(MsgType.ExtendedIdentificationPacket, 0x81, 55.0)]
         [InlineData(MsgType.CTLERRPKT_0x41, 0x41, 33.0)]
-        [InlineData(MsgType.ADT_4O, 0x47, 33.0)]
+        [InlineData(MsgType.ADT_4o, 0x47, 33.0)]
         [InlineData(MsgType.Reserved_E8, 0xE8, 132.0)]
         public void SpellingsOfAPacketShareItsHeaderAndDuration(MsgType type, int header, double durationMs)
         {
@@ -33,7 +33,7 @@ namespace Tests
         [Fact]
         public void AdtDescriptionGivesTheDataLengthAtItsFifthCharacter()
         {
-            Assert.Equal('3', EnumHelper.GetEnumDescription(MsgType.ADT_37)[4]);
+            Assert.Equal('3', EnumHelper.GetEnumDescription(MsgType.ADT_3o)[4]);
         }
 
         [Fact]
@@ -42,14 +42,14 @@ namespace Tests
             try
             {
                 QIHelper.LicenseInfo.ResetLicense();
-                Assert.False(QIHelper.IsLicenseValid(C3_hardwareLicense.PTC_1_3));
+                Assert.False(QIHelper.IsLicenseValid(C3_hardwareLicense.QI_V1_3_BPP));
 
-                QIHelper.LicenseInfo.UpdateLicense((int)C3_hardwareLicense.PTC_1_3);
-                Assert.True(QIHelper.IsLicenseValid(C3_hardwareLicense.PTC_1_3));
-                Assert.False(QIHelper.IsLicenseValid(C3_hardwareLicense.PPDE_2_0));
+                QIHelper.LicenseInfo.UpdateLicense((int)C3_hardwareLicense.QI_V1_3_BPP);
+                Assert.True(QIHelper.IsLicenseValid(C3_hardwareLicense.QI_V1_3_BPP));
+                Assert.False(QIHelper.IsLicenseValid(C3_hardwareLicense.Quavilor_PPDE_V2_0));
 
                 QIHelper.LicenseInfo.UpdateLicense(0);
-                Assert.False(QIHelper.IsLicenseValid(C3_hardwareLicense.PTC_1_3));
+                Assert.False(QIHelper.IsLicenseValid(C3_hardwareLicense.QI_V1_3_BPP));
             }
             finally
             {
@@ -63,12 +63,12 @@ namespace Tests
             try
             {
                 QIHelper.LicenseInfo.ResetLicense();
-                QIHelper.LicenseInfo.UpdateTemporaryLicense((int)C3_hardwareLicense.PPDE_1_1, 1, 1, 2001);
-                Assert.False(QIHelper.IsLicenseValid(C3_hardwareLicense.PPDE_1_1));
+                QIHelper.LicenseInfo.UpdateTemporaryLicense((int)C3_hardwareLicense.Quavilor_V1_1_PPDE, 1, 1, 2001);
+                Assert.False(QIHelper.IsLicenseValid(C3_hardwareLicense.Quavilor_V1_1_PPDE));
 
-                QIHelper.LicenseInfo.UpdateTemporaryLicense((int)C3_hardwareLicense.PPDE_1_1, 1, 1, System.DateTime.Now.Year + 1);
-                Assert.True(QIHelper.IsLicenseValid(C3_hardwareLicense.PPDE_1_1));
-                Assert.False(QIHelper.IsLicenseValid(C3_hardwareLicense.PTC_1_2_4));
+                QIHelper.LicenseInfo.UpdateTemporaryLicense((int)C3_hardwareLicense.Quavilor_V1_1_PPDE, 1, 1, System.DateTime.Now.Year + 1);
+                Assert.True(QIHelper.IsLicenseValid(C3_hardwareLicense.Quavilor_V1_1_PPDE));
+                Assert.False(QIHelper.IsLicenseValid(C3_hardwareLicense.QI_V1_2_4_BPP));
             }
             finally
             {

@@ -97,8 +97,8 @@ namespace Tests
             Assert.All(ModuleHelper.Get_All_C3Tests(true).Keys, k => Assert.InRange(k, QIAppMode.LPP, QIAppMode.EPP));
             Assert.All(ModuleHelper.Get_All_C3Tests_V1_3(true).Keys, k => Assert.InRange(k, QIAppMode.BrivatraMoi, QIAppMode.Brivatra_1_3_COMMON));
             Assert.All(ModuleHelper.Get_All_C3Tests_V1_3_3(true).Keys, k => Assert.InRange(k, QIAppMode.Brivatra_Main_Resonance, QIAppMode.Brivatra_Hight_freq_disturb));
-            Assert.All(ModuleHelper.Get_All_PpdeTests(true).Keys, k => Assert.Equal(QIAppMode.Quavilor_PP_DE, k));
-            Assert.All(ModuleHelper.Get_All_Ppde_2_0Tests(true).Keys, k => Assert.Equal(QIAppMode.Quavilor_Specific, k));
+            Assert.All(ModuleHelper.Get_All_PpdeTests(true).Keys, k => Assert.Equal(QIAppMode.Quavilor_PPDE, k));
+            Assert.All(ModuleHelper.Get_All_Ppde_2_0Tests(true).Keys, k => Assert.Equal(QIAppMode.Quavilor_PPDE_2_0, k));
         }
 
         [Fact]

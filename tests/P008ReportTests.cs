@@ -65,7 +65,7 @@ namespace Tests
 
             // The report files are named after the DUT's manufacturer and model.
             PropertyBag bag = FWAppObj.FWHost.PropertyBag;
-            string name = ModuleHelper.RemoveSpecialCharacters(bag.GetPropertyValue(PropertyItem.ManufactureName)) + "_" +
+            string name = ModuleHelper.RemoveSpecialCharacters(bag.GetPropertyValue(PropertyItem.MANUFACTURE_NAME)) + "_" +
                 ModuleHelper.RemoveSpecialCharacters(bag.GetPropertyValue(PropertyItem.DUTModelNo)) + "_BRIVATRA_C3_";
             foreach (string pdf in new[] { run + "\\" + name + "Report.pdf", run + "\\" + name + "Report_Final.pdf", ModuleHelper.ParentReprtFolder + "\\" + name + "Final_Report.pdf" })
                 Assert.StartsWith("%PDF", File.ReadAllText(pdf));

@@ -98,7 +98,7 @@ namespace Tests
             // The port the stand-in listens on (other tests of the collection set other ports).
             FWAppObj.FWHost.PropertyBag.UpdateProperty(PropertyItem.C2_HWPort, s_Port.ToString());
             engine.InitializeC2HWComm("127.0.0.1", true);
-            Assert.Equal(EthernetConnectionState.ESTABLISHED, FWAppObj.FWHost.EthernetConnectionStatus);
+            Assert.Equal(EthernetConnectionState.CONNECTED, FWAppObj.FWHost.EthernetConnectionStatus);
             FWAppObj.FWHost.HostState = HostState.INITIALIZED;
             return engine;
         }
@@ -233,7 +233,7 @@ namespace Tests
             Func<bool> answer = () =>
             {
                 if (FWAppObj.FWHost.UIMessage.IsValid && !FWAppObj.FWHost.UIMessageResponse.HasResponse)
-                    P010Run.Answer(ResponseButton.OK_YES);
+                    P010Run.Answer(ResponseButton.OK);
                 return true;
             };
             TestCaseDetails fail = RunWith("TD_10_2_1_Test_25_fail", ComplianceTestEnum.TD_10_2_1_Test_25, 60, answer);
@@ -258,7 +258,7 @@ namespace Tests
             // The case grades nothing of its own (its ValidateTest is empty) and its table entry
             // asks for no signal strength check, so it stays ungraded; it ran its whole sequence.
             Assert.Contains(ControllerHelper.C2Engine.objtesterComm.m_StrmSrv.FWAserMsgList, x => x.testStatus == TeldeVio.TestStatus.PASSED);
-            Assert.True(test.TestResultObject.TestResult == TestResult.NotTested, P010Run.Describe(test));
+            Assert.True(test.TestResultObject.TestResult == TestResult.NOT_TESTED, P010Run.Describe(test));
         }
 
         [Fact]
@@ -284,7 +284,7 @@ namespace Tests
                 Thread.Sleep(700);
                 Assert.True(FWAppObj.FWHost.UIMessage.IsValid);
                 FWAppObj.FWHost.UIMessageResponse.SelectedComboBoxValue = "FAIL";
-                P010Run.Answer(ResponseButton.OK_YES);
+                P010Run.Answer(ResponseButton.OK);
                 return false;
             });
             Assert.Contains("magnetic", seen);
@@ -302,7 +302,7 @@ namespace Tests
                 ModuleHelper.IsSkip_testCase = true;   // PUT api/TestConfiguration/PutSkipTestCase
                 return false;
             });
-            Assert.True(test.TestResultObject.TestResult == TestResult.Skip, P010Run.Describe(test));
+            Assert.True(test.TestResultObject.TestResult == TestResult.SKIPPED, P010Run.Describe(test));
             Assert.True(sw.Elapsed.TotalSeconds < 10, "skip took " + sw.Elapsed);
         }
 

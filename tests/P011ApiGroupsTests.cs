@@ -339,7 +339,7 @@ namespace Tests
                 Assert.Equal(0x80000000u | 5000u, value);
                 // e-load (u8), mode (u16), value (u32)
                 byte[] eload = Qi_Controller.EthernetCommunication.ReadBlock(Qi_Controller.REG_SET_ELOAD);
-                Assert.Equal((int)TeldeVio.EloadMode.CC_SET_MODE, BitConverter.ToUInt16(eload, 1));
+                Assert.Equal((int)TeldeVio.EloadMode.ConstantCurrent, BitConverter.ToUInt16(eload, 1));
                 Assert.Equal(500, BitConverter.ToInt32(eload, 3));
 
                 Assert.Equal("12.5", P002Server.Get("api/CustomAPIConfiguration/GetReceivedPowerValue"));

@@ -8,6 +8,5 @@ namespace AppFrameWork
     public enum FieldSeries
     {
         Analog2 = 2,
-        Combined = Analog2
     }
 }

@@ -144,8 +144,6 @@ namespace PacketModuleLib
     public enum SpecificRequestFieldReserved
     {
         GP_Reserved = 6,
-        FSK_Reserved = GP_Reserved,
-        MP_Reserved = GP_Reserved,
     }
 
     /// <summary>
@@ -160,9 +158,6 @@ namespace PacketModuleLib
         Depth_2bit,
         RequestedLoadPower,
         Reserved_b7_0,
-        Reserved_b7_6 = Reserved_b7_0,
-        Reserved_b7_3 = Reserved_b7_0,
-        Recalib_Reserved = Reserved_b7_0,
         Re_ping_Delay_Val = 6,
         New_RefPower,
         No_Of_Cycles,

@@ -123,9 +123,6 @@ namespace MiveFen
     {
         CONNECTED = 0,
         DISCONNECTED,
-        ESTABLISHED = CONNECTED,
-        EIS_CONNECTED = CONNECTED,
-        EIS_DISCONNECTED = DISCONNECTED,
         FAILED = 2,
         Idle = 3
     }

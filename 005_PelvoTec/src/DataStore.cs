@@ -21,8 +21,8 @@ namespace PelvoTec
         private List<Int32> _ChannelList = null;
         private Boolean MinTimeSacleUpdated = false;
 
-        public AppFrameWork.HostState SignalLoadstate = HostState.Idle;
-        public AppFrameWork.HostState CClinePktLoadstate = HostState.Idle;
+        public AppFrameWork.HostState SignalLoadstate = HostState.IDLE;
+        public AppFrameWork.HostState CClinePktLoadstate = HostState.IDLE;
 
         private Boolean m_StopAddPoints = false;
         private int debugCount = 0;
@@ -32,7 +32,7 @@ namespace PelvoTec
             {
                 if (!FWAppObj.FWHost.RTDataManager.TemperatureStreamEnable)
                 {
-                    if (FWAppObj.FWHost.HostState == HostState.Idle)
+                    if (FWAppObj.FWHost.HostState == HostState.IDLE)
                         return _ChannelList;
                     _ChannelList = _chData.Keys.ToList();
                     _ChannelList.Sort();
@@ -55,7 +55,7 @@ namespace PelvoTec
             }
             catch (System.Exception Ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "PLOT::DataStore Initialize ::" + Ex.ToString());
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "PLOT::DataStore Initialize ::" + Ex.ToString());
             }
 
         }
@@ -211,7 +211,7 @@ namespace PelvoTec
                                 }
                                 catch (System.Exception exz)
                                 {
-                                    FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "Critical ! PLOT::DataStore SaveTrace :: Error when creating zip file"+exz.ToString());
+                                    FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "Critical ! PLOT::DataStore SaveTrace :: Error when creating zip file"+exz.ToString());
                                 }
                             }
                         }
@@ -274,7 +274,7 @@ namespace PelvoTec
             {
                 if (archive != null)
                     archive.Dispose();
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "PLOT::DataStore SaveTrace ::" + Ex.ToString());
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "PLOT::DataStore SaveTrace ::" + Ex.ToString());
                 bStatus = false;
             }
             m_StopAddPoints = false;
@@ -287,8 +287,8 @@ namespace PelvoTec
             IsCClinebin = false;
             try
             {
-                SignalLoadstate = HostState.Idle;
-                CClinePktLoadstate = HostState.Idle;
+                SignalLoadstate = HostState.IDLE;
+                CClinePktLoadstate = HostState.IDLE;
                 errorMsg = "SUCCESS";
                 fileName = FileBuffer.NativePath(fileName);
                 m_StopAddPoints = true;
@@ -296,8 +296,8 @@ namespace PelvoTec
                 if (ext != ".grltrace")
                 {
                     errorMsg = "Not a valid file";
-                    SignalLoadstate = HostState.Error;
-                    CClinePktLoadstate = HostState.Error;
+                    SignalLoadstate = HostState.ERROR;
+                    CClinePktLoadstate = HostState.ERROR;
                     return false;
                 }
 
@@ -314,8 +314,8 @@ namespace PelvoTec
                 if (!File.Exists(fileName))
                 {
                     errorMsg = "File Not Found: " + fileName;
-                    SignalLoadstate = HostState.Error;
-                    CClinePktLoadstate = HostState.Error;
+                    SignalLoadstate = HostState.ERROR;
+                    CClinePktLoadstate = HostState.ERROR;
                     return false;
                 }
                 using (ZipArchive zip = ZipFile.Open(fileName, ZipArchiveMode.Read))
@@ -413,14 +413,14 @@ namespace PelvoTec
             {
                 status = false;
                 errorMsg = "Unknown Error, Could not load the trace file";
-                SignalLoadstate = HostState.Error;
+                SignalLoadstate = HostState.ERROR;
                 foreach (int key in _chData.Keys)
                 {
                     _chData[key].m_Buffer0.Close();
                 }
-                SignalLoadstate = HostState.Error;
-                CClinePktLoadstate = HostState.Error;
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "PLOT::DataStore LoadTrace ::" + Ex.ToString());
+                SignalLoadstate = HostState.ERROR;
+                CClinePktLoadstate = HostState.ERROR;
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "PLOT::DataStore LoadTrace ::" + Ex.ToString());
             }
             m_StopAddPoints = false;
             return status;
@@ -432,15 +432,15 @@ namespace PelvoTec
             Errormsg = "";
             try
             {
-                SignalLoadstate = HostState.Idle;
+                SignalLoadstate = HostState.IDLE;
                 Errormsg = "SUCCESS";
                 m_StopAddPoints = true;
                 string ext = Path.GetExtension(foldername);
                 if (ext != ".grltrace")
                 {
                     Errormsg = "Not a valid file";
-                    SignalLoadstate = HostState.Error;
-                    CClinePktLoadstate = HostState.Error;
+                    SignalLoadstate = HostState.ERROR;
+                    CClinePktLoadstate = HostState.ERROR;
                     return false;
                 }
 
@@ -458,8 +458,8 @@ namespace PelvoTec
                 if (!File.Exists(foldername))
                 {
                     Errormsg = "File Not Found: " + foldername;
-                    SignalLoadstate = HostState.Error;
-                    CClinePktLoadstate = HostState.Error;
+                    SignalLoadstate = HostState.ERROR;
+                    CClinePktLoadstate = HostState.ERROR;
                     return false;
                 }
                 using (ZipArchive zip = ZipFile.Open(foldername, ZipArchiveMode.Read))
@@ -521,7 +521,7 @@ namespace PelvoTec
             }
             catch (System.Exception)
             {
-                SignalLoadstate = HostState.Error;
+                SignalLoadstate = HostState.ERROR;
             }
             return status;
         }
@@ -714,7 +714,7 @@ namespace PelvoTec
             catch (System.Exception Ex)
             {
                 strFilePathName = "";
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "PLOT::DataStore LoadTrace ::" + Ex.ToString());
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "PLOT::DataStore LoadTrace ::" + Ex.ToString());
             }
             return strFilePathName;
         }
@@ -775,7 +775,7 @@ namespace PelvoTec
             }
             catch (System.Exception Ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "PLOT:: AddRawDataPoints ::" + Ex.ToString());
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "PLOT:: AddRawDataPoints ::" + Ex.ToString());
             }
         }
 
@@ -969,7 +969,7 @@ namespace PelvoTec
             }
             catch (System.Exception Ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "PLOT::Close File streamer ::" + Ex.ToString());
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "PLOT::Close File streamer ::" + Ex.ToString());
             }
 
         }

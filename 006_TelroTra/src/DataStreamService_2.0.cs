@@ -14,7 +14,7 @@ namespace TelroTra
         {
             try
             {
-                FWAppObj.FWHost.WriteToDebugLogger(AppFrameWork.DebugModeType.Info, "C3Lib: WorkerThread_DMA_AC_ADC(): " + TeldeVio.HelperC2Lib.GetTime_CPU());
+                FWAppObj.FWHost.WriteToDebugLogger(AppFrameWork.DebugModeType.INFO, "C3Lib: WorkerThread_DMA_AC_ADC(): " + TeldeVio.HelperC2Lib.GetTime_CPU());
                 CoilADCState = StreamerThreadState.BUSY;
                 // Non-short-circuit OR: the loop continues while either stop is unset or data
                 // remains. While TriggerADC is false it spins without sleeping.
@@ -33,7 +33,7 @@ namespace TelroTra
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(AppFrameWork.DebugModeType.Info, "C3Lib : WorkerThread_DMA_AC_ADC() -> ", ex);
+                FWAppObj.FWHost.WriteToDebugLogger(AppFrameWork.DebugModeType.INFO, "C3Lib : WorkerThread_DMA_AC_ADC() -> ", ex);
             }
         }
 
@@ -45,7 +45,7 @@ namespace TelroTra
         {
             try
             {
-                FWAppObj.FWHost.WriteToDebugLogger(AppFrameWork.DebugModeType.Info, "C3Lib: WorkerThread_DMA2_DC_ADC(): " + TeldeVio.HelperC2Lib.GetTime_CPU());
+                FWAppObj.FWHost.WriteToDebugLogger(AppFrameWork.DebugModeType.INFO, "C3Lib: WorkerThread_DMA2_DC_ADC(): " + TeldeVio.HelperC2Lib.GetTime_CPU());
                 RectifiedADCState = StreamerThreadState.BUSY;
                 while (!(m_StopStreamer) | !m_IsDMA2_DC_ADCStreamEmpty)
                 {
@@ -60,7 +60,7 @@ namespace TelroTra
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(AppFrameWork.DebugModeType.Info, "C3Lib : WorkerThread_DMA2_DC_ADC() -> ", ex);
+                FWAppObj.FWHost.WriteToDebugLogger(AppFrameWork.DebugModeType.INFO, "C3Lib : WorkerThread_DMA2_DC_ADC() -> ", ex);
             }
         }
 
@@ -76,7 +76,7 @@ namespace TelroTra
 
             try
             {
-                FWAppObj.FWHost.WriteToDebugLogger(AppFrameWork.DebugModeType.Info, "C3Lib: WorkerThreadTemperature(): " + TeldeVio.HelperC2Lib.GetTime_CPU());
+                FWAppObj.FWHost.WriteToDebugLogger(AppFrameWork.DebugModeType.INFO, "C3Lib: WorkerThreadTemperature(): " + TeldeVio.HelperC2Lib.GetTime_CPU());
                 if (FWAppObj.FWHost.RTDataManager.TemperatureDataEnabled && FWAppObj.FWHost.RTDataManager.TemperatureStreamEnable)
                 {
                     while (!(m_StopStreamer) | !m_IsDMA_AC_ADCStreamEmpty)
@@ -93,7 +93,7 @@ namespace TelroTra
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(AppFrameWork.DebugModeType.Info, "C3Lib : WorkerThread_DMA3_Temperature() -> ", ex);
+                FWAppObj.FWHost.WriteToDebugLogger(AppFrameWork.DebugModeType.INFO, "C3Lib : WorkerThread_DMA3_Temperature() -> ", ex);
             }
 
         }
@@ -111,7 +111,7 @@ namespace TelroTra
             try
             {
 
-                FWAppObj.FWHost.WriteToDebugLogger(AppFrameWork.DebugModeType.Info, "C3Lib: WorkerThreadCCline(): " + TeldeVio.HelperC2Lib.GetTime_CPU());
+                FWAppObj.FWHost.WriteToDebugLogger(AppFrameWork.DebugModeType.INFO, "C3Lib: WorkerThreadCCline(): " + TeldeVio.HelperC2Lib.GetTime_CPU());
                 QIMsgADCState = StreamerThreadState.BUSY;
                 QIpackettimer = new System.Timers.Timer(200);
                 QIpackettimer.Elapsed += DecodeQIPacketsTimerElapse;
@@ -131,7 +131,7 @@ namespace TelroTra
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(AppFrameWork.DebugModeType.Info, "C3Lib : WorkerThread() -> ", ex);
+                FWAppObj.FWHost.WriteToDebugLogger(AppFrameWork.DebugModeType.INFO, "C3Lib : WorkerThread() -> ", ex);
             }
         }
 
@@ -161,7 +161,7 @@ namespace TelroTra
 
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(AppFrameWork.DebugModeType.Info, "DataStreamService-> WaitFor()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(AppFrameWork.DebugModeType.INFO, "DataStreamService-> WaitFor()" + ex);
             }
         }
 

@@ -146,7 +146,7 @@ namespace TelroTra
                 retVal = false;
                 // The log text names another class; on failure the remaining configuration steps
                 // are skipped.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Info, "PD3_CTS_Factory-> ConfigStreamer()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFO, "PD3_CTS_Factory-> ConfigStreamer()" + ex);
             }
             return retVal;
         }
@@ -174,12 +174,12 @@ namespace TelroTra
                 ResetBoard();
                 FWAppObj.FWHost.RTDataManager.ResetDataManager();
                 ConfigStreamer();
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Info, "C3Lib: StartStreamer(): " + HelperC2Lib.GetTime_CPU());
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFO, "C3Lib: StartStreamer(): " + HelperC2Lib.GetTime_CPU());
 
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Info, "DataStreamService : InitDataStreamService() -> ", ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFO, "DataStreamService : InitDataStreamService() -> ", ex);
             }
         }
         /// <summary>
@@ -242,7 +242,7 @@ namespace TelroTra
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Info, "Read service : ConfigureFile() -> ", ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFO, "Read service : ConfigureFile() -> ", ex);
             }
         }
         #endregion
@@ -276,7 +276,7 @@ namespace TelroTra
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Info, "Read service : StartStreamer() -> ", ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFO, "Read service : StartStreamer() -> ", ex);
             }
         }
         private void StartStreamer(string testname, ADC_Configuration ADCChnlList, int SubSamplingRatio)
@@ -305,7 +305,7 @@ namespace TelroTra
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Info, "Read service : StartStreamer() -> ", ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFO, "Read service : StartStreamer() -> ", ex);
             }
         }
 
@@ -368,7 +368,7 @@ namespace TelroTra
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Info, "Read service : StartDataRead() -> ", ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFO, "Read service : StartDataRead() -> ", ex);
             }
 
         }
@@ -443,7 +443,7 @@ namespace TelroTra
                             // then cancels it.
                             m_ACADCthread.Abort();
                             m_ACADCthread = null;
-                            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Info, "m_LSADCthread: thread Aborted()");
+                            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFO, "m_LSADCthread: thread Aborted()");
                             CoilADCState = StreamerThreadState.STOP;
                         }
                         catch (ThreadAbortException)
@@ -457,7 +457,7 @@ namespace TelroTra
                         {
                             m_QImsgthread.Abort();
                             m_QImsgthread = null;
-                            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Info, "m_QImsgthread: thread Aborted()");
+                            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFO, "m_QImsgthread: thread Aborted()");
                             QIMsgADCState = StreamerThreadState.STOP;
                         }
                         catch (ThreadAbortException)
@@ -471,7 +471,7 @@ namespace TelroTra
                         {
                             m_DCDMAthread.Abort();
                             m_DCDMAthread = null;
-                            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Info, "m_Qdthread: thread Aborted()");
+                            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFO, "m_Qdthread: thread Aborted()");
                             RectifiedADCState = StreamerThreadState.STOP;
                         }
                         catch (ThreadAbortException)
@@ -486,7 +486,7 @@ namespace TelroTra
                         {
                             m_Tempthread.Abort();
                             m_Tempthread = null;
-                            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Info, "m_Tempthread: thread Aborted()");
+                            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFO, "m_Tempthread: thread Aborted()");
                             TempThermoMuxState = StreamerThreadState.STOP;
                         }
                         catch (ThreadAbortException)
@@ -496,7 +496,7 @@ namespace TelroTra
                     }
                     // Hardware stop commands are sent only over a live connection; otherwise only
                     // the local threads are stopped.
-                    if (FWAppObj.FWHost.EthernetConnectionStatus == EthernetConnectionState.Connected)
+                    if (FWAppObj.FWHost.EthernetConnectionStatus == EthernetConnectionState.CONNECTED)
                     {
                         m_objTester.ConfigQIPktStreamMsg_StartStop(false, true);
                         m_objTester.Configure_Temp_Sensor_ADC(false, false);//initial state
@@ -517,7 +517,7 @@ namespace TelroTra
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Info, "DataStreamService : StopStreamer() -> ", ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFO, "DataStreamService : StopStreamer() -> ", ex);
             }
             WriteDataIntoFile();
 
@@ -568,19 +568,19 @@ namespace TelroTra
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Info, "DataStreamService : SafeAbortAllThreads() -> ", ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFO, "DataStreamService : SafeAbortAllThreads() -> ", ex);
             }
         }
         /// <summary>
         /// Saves the raw Qi bytes and the data manager's channel data. JSON dumps are written only
         /// when unit-test data is enabled. The chToSave parameter is not used.
         /// </summary>
-        void WriteDataIntoFile(MeasurementChannels chToSave = MeasurementChannels.None)
+        void WriteDataIntoFile(MeasurementChannels chToSave = MeasurementChannels.NONE)
         {
             try
             {
                 m_objStreamerData.WriteRawBytesToFile();
-                FWAppObj.FWHost.RTDataManager.TransferDataToFile(MeasurementChannels.None);
+                FWAppObj.FWHost.RTDataManager.TransferDataToFile(MeasurementChannels.NONE);
                 if (QIHelper.EnableUnitTestCaseData)
                 {
                     FWAppObj.FWHost.RTDataManager.RTdataChunksToJsonFile(m_Testname);
@@ -589,7 +589,7 @@ namespace TelroTra
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Info, "DataStreamService : StopStreamer() -> ", ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFO, "DataStreamService : StopStreamer() -> ", ex);
             }
         }
         System.Timers.Timer m_SendLSADCStopTimer;

@@ -35,7 +35,7 @@ namespace TelroTra
             catch (Exception ex)
             {
                 retVal = false;
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Info, "DMADataFactory : ReadCCLineData() -> ", ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFO, "DMADataFactory : ReadCCLineData() -> ", ex);
 
             }
 

@@ -40,7 +40,7 @@ namespace TelroTra
                             data += byteArray[i].ToString("X").ToUpper().PadLeft(2, '0') + ",";
                         }
                         {
-                            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Info, data);
+                            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFO, data);
 
                         }
                     }
@@ -120,7 +120,7 @@ namespace TelroTra
                     {
                         data += byteArray[i].ToString("X").ToUpper().PadLeft(2, '0') + ",";
                     }
-                    FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Info, data);
+                    FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFO, data);
                 }
 
                 int int_TimeStampA = byteArray[1];

@@ -115,7 +115,7 @@ namespace TelroTra
                 return;
             uint kind = (uint)(raw[0] | (raw[1] << 8) | (raw[2] << 16) | (raw[3] << 24));
             if (m_LogBMCDecoded && FWAppObj.FWHost != null)
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Info, "QImessageDecodeEngine: record 0x" + record.ProcessedInfo.ToString("X2") + " : " + BitConverter.ToString(raw.ToArray()));
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFO, "QImessageDecodeEngine: record 0x" + record.ProcessedInfo.ToString("X2") + " : " + BitConverter.ToString(raw.ToArray()));
             if (kind == QI_PACKET_RECORD && raw.Count >= 24)
                 AddPacket(DecodePacket(record));
             else if (kind == ASSERTION_RECORD && raw.Count >= 12)

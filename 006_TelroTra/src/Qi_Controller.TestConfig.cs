@@ -758,7 +758,7 @@ namespace TelroTra
         public bool WriteReg(byte[] bytes, string caption)
         {
             if (EthernetCommunication.m_DebugWrite && FWAppObj.FWHost != null)
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Info, "Qi_Controller : " + caption + " : " + BitConverter.ToString(bytes ?? new byte[0]));
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFO, "Qi_Controller : " + caption + " : " + BitConverter.ToString(bytes ?? new byte[0]));
             return EthernetCommunication.WriteBlock(REG_CUSTOM_BYTES, bytes);
         }
 
@@ -815,7 +815,7 @@ namespace TelroTra
             EthernetCommunication.ReadReg(REG_SIGNAL_STRENGTH, out value);
             QIHelper.SignalStrengthvalue = (int)value;
             if (mDebugSSvalue && FWAppObj.FWHost != null)
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Info, "Qi_Controller : Signal strength " + value);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFO, "Qi_Controller : Signal strength " + value);
             return (int)value;
         }
         #endregion

@@ -264,7 +264,7 @@ namespace TelroTra
             static void Log(string text)
             {
                 if (FWAppObj.FWHost != null)
-                    FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Info, text);
+                    FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFO, text);
             }
         }
 
@@ -345,7 +345,7 @@ namespace TelroTra
         static void LogError(string where, Exception ex)
         {
             if (FWAppObj.FWHost != null)
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "Qi_Controller : " + where + " -> " + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "Qi_Controller : " + where + " -> " + ex);
         }
         #endregion
 

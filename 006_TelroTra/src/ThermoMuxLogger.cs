@@ -105,7 +105,7 @@ namespace TelroTra
             }
             catch (Exception exc)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "ThermoMuxLogger-> ConnectMux()" + exc);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "ThermoMuxLogger-> ConnectMux()" + exc);
             }
             return retVal;
         }
@@ -121,14 +121,14 @@ namespace TelroTra
                     Thread.Sleep(3000);
                     Int16 result = (Int16)USBTC08Imports.Imports.TC08Stop(_handle);
                     Thread.Sleep(1000);
-                    FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Info, "ThermoMuxLogger Stopped");
+                    FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFO, "ThermoMuxLogger Stopped");
                     FWAppObj.FWHost.RTDataManager.TemperatureDataEnabled = false;
                     FWAppObj.FWHost.RTDataManager.TemperatureStreamEnable = false;
                 }
             }
             catch (Exception exc)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "ThermoMuxLogger-> CloseMux()" + exc);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "ThermoMuxLogger-> CloseMux()" + exc);
             }
 
             // Always returns false, even after a stop.
@@ -147,14 +147,14 @@ namespace TelroTra
                     Int16 result = (Int16)USBTC08Imports.Imports.TC08SetChannel(_handle, (Int16)_ConfiguredChannels[c], TC_TYPE_K);
                     if (!(result == PICO_OK))
                     {
-                        FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "ThermoMuxLogger-> Unable to set Channels- " + c);
+                        FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "ThermoMuxLogger-> Unable to set Channels- " + c);
                         retVal = false;
                     }
                 }
             }
             catch (Exception exc)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "ThermoMuxLogger-> SetChannels()" + exc);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "ThermoMuxLogger-> SetChannels()" + exc);
             }
             return retVal;
         }
@@ -182,12 +182,12 @@ namespace TelroTra
                 {
                     SetChannels();
                     Thread.Sleep(200);
-                    FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "ThermoMuxLogger-> Configuration entered");
+                    FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "ThermoMuxLogger-> Configuration entered");
                 }
             }
             catch (Exception exc)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "ThermoMuxLogger-> SetChannels()" + exc);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "ThermoMuxLogger-> SetChannels()" + exc);
             }
             return retVal;
         }
@@ -256,7 +256,7 @@ namespace TelroTra
             }
             catch (Exception exc)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "ThermoMux-> GetTemperatureValues() " + exc);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "ThermoMux-> GetTemperatureValues() " + exc);
             }
             return _temperaturRawVals;
         }
@@ -295,7 +295,7 @@ namespace TelroTra
             }
             catch (Exception exc)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "ThermoMux-> GetTemperatureByteValues() " + exc);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "ThermoMux-> GetTemperatureByteValues() " + exc);
             }
             return _temperaturRawValsInByteFormat;
         }
@@ -342,7 +342,7 @@ namespace TelroTra
             }
             catch (Exception exc)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "ThermoMux-> GetTemperatureVals() " + exc);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "ThermoMux-> GetTemperatureVals() " + exc);
             }
             return tempVals;
         }
@@ -375,7 +375,7 @@ namespace TelroTra
             }
             catch (Exception exc)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "ThermoMux-> GetCurrentTempVales() " + exc);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "ThermoMux-> GetCurrentTempVales() " + exc);
             }
             return _Vals;
         }
@@ -412,7 +412,7 @@ namespace TelroTra
             if (!OpenThermomuxExtered)
             {
                 USBTC08Imports.Imports.TC08CloseUnit(_handle);
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Info, "ThermoMux CloseThermoMux() Entered - " + _handle);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFO, "ThermoMux CloseThermoMux() Entered - " + _handle);
                 _handle = 0;
                 Thread.Sleep(100);
                 FWAppObj.FWHost.RTDataManager.TemperatureDataEnabled = false;
@@ -444,7 +444,7 @@ namespace TelroTra
         }
         private void DeviceInsertedEvent(object sender, EventArrivedEventArgs e)
         {
-            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Info, "ThermoMux DeviceInsertedEvent() Entered, handle: - " + _handle);
+            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFO, "ThermoMux DeviceInsertedEvent() Entered, handle: - " + _handle);
         }
         private void DeviceRemovedEvent(object sender, EventArrivedEventArgs e)
         {
@@ -452,7 +452,7 @@ namespace TelroTra
             // keeps its handle.
             if (!OpenThermomuxExtered)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Info, "ThermoMux DeviceRemovedEvent() Entered, handle: - " + _handle);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFO, "ThermoMux DeviceRemovedEvent() Entered, handle: - " + _handle);
                 USBTC08Imports.Imports.TC08CloseUnit(_handle);
                 _handle = 0;
                 FWAppObj.FWHost.RTDataManager.TemperatureDataEnabled = false;

@@ -11,7 +11,7 @@ namespace TeldeVio
     public class C2LicenseMod
     {
         public C2_hardwareLicense moduleType = C2_hardwareLicense.C2_IC_UNKNOWN;
-        public LicenseType licType = LicenseType.LTYPE_UNDEFINED;
+        public LicenseType licType = LicenseType.UNLICENSED;
         public C2LicenseMod(C2_hardwareLicense mod, LicenseType type)
         {
             moduleType=mod;
@@ -46,7 +46,7 @@ namespace TeldeVio
         /// </summary>
         public C2LicenseMod GetLicenseMod(C2_hardwareLicense licMod)
         {
-            C2LicenseMod RetMod=new C2LicenseMod(C2_hardwareLicense.C2_IC_UNKNOWN,LicenseType.LTYPE_UNDEFINED);
+            C2LicenseMod RetMod=new C2LicenseMod(C2_hardwareLicense.C2_IC_UNKNOWN,LicenseType.UNLICENSED);
             if (LicenseList.ContainsKey(licMod))
                 RetMod = LicenseList[licMod];
             return RetMod;
@@ -61,9 +61,9 @@ namespace TeldeVio
             bool ValRet = false;
             if (LicenseList.ContainsKey(licMod))
             {
-                if(LicenseList[licMod].licType==LicenseType.LTYPE_VALID)
+                if(LicenseList[licMod].licType==LicenseType.PERM)
                     ValRet = true;
-                if (LicenseList[licMod].licType == LicenseType.LTYPE_DEMO)
+                if (LicenseList[licMod].licType == LicenseType.DEMO)
                     ValRet = true;
             }
             return ValRet;
@@ -118,7 +118,7 @@ namespace TeldeVio
         {
             foreach (KeyValuePair<C2_hardwareLicense, C2LicenseMod> pair in LicenseList)
             {
-                pair.Value.licType = LicenseType.LTYPE_UNDEFINED;
+                pair.Value.licType = LicenseType.UNLICENSED;
             }
         }
 
@@ -130,15 +130,15 @@ namespace TeldeVio
         {
             foreach (KeyValuePair<C2_hardwareLicense, C2LicenseMod> pair in LicenseList)
             {
-                if (pair.Value.licType == LicenseType.LTYPE_DEMO)
+                if (pair.Value.licType == LicenseType.DEMO)
                 {
-                    pair.Value.licType = LicenseType.LTYPE_UNDEFINED;
+                    pair.Value.licType = LicenseType.UNLICENSED;
                     DateTime dt = DateTime.Now;
                     int result = DateTime.Compare(dt, LicStopDate);
                     if(result<0)
-                        pair.Value.licType = LicenseType.LTYPE_DEMO;
+                        pair.Value.licType = LicenseType.DEMO;
                     else
-                        pair.Value.licType = LicenseType.LTYPE_UNDEFINED;
+                        pair.Value.licType = LicenseType.UNLICENSED;
                 }
             }
         }

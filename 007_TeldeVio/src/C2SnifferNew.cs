@@ -75,7 +75,7 @@ namespace TeldeVio
                 }
                 catch (Exception ex)
                 {
-                    FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "C2SnifferNew : FeedLoop() - " + ex.ToString());
+                    FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "C2SnifferNew : FeedLoop() - " + ex.ToString());
                 }
                 Thread.Sleep(FEED_INTERVAL_MS);
             }
@@ -202,7 +202,7 @@ namespace TeldeVio
                 bool isCClinebin;
                 bool result = m_DataStore.LoadTrace(strflename, out errorMsg, out isCClinebin);
                 if (!result)
-                    FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "C2SnifferNew : ReloadSavedTrace() - " + errorMsg);
+                    FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "C2SnifferNew : ReloadSavedTrace() - " + errorMsg);
                 return result;
             }
         }

@@ -41,7 +41,7 @@ namespace TeldeVio
         {
             C3LicenseList.Clear();
             foreach (C3_hardwareLicense mod in Modules())
-                C3LicenseList[mod] = LicenseType.LTYPE_UNDEFINED;
+                C3LicenseList[mod] = LicenseType.UNLICENSED;
         }
 
         /// <summary>
@@ -51,7 +51,7 @@ namespace TeldeVio
         public void UpdateLicense(int licenseBits)
         {
             foreach (C3_hardwareLicense mod in Modules())
-                C3LicenseList[mod] = ((licenseBits & (int)mod) != 0) ? LicenseType.LTYPE_VALID : LicenseType.LTYPE_UNDEFINED;
+                C3LicenseList[mod] = ((licenseBits & (int)mod) != 0) ? LicenseType.PERM : LicenseType.UNLICENSED;
         }
 
         /// <summary>
@@ -70,8 +70,8 @@ namespace TeldeVio
             }
             foreach (C3_hardwareLicense mod in Modules())
             {
-                if ((tempLicenseBits & (int)mod) != 0 && C3LicenseList[mod] != LicenseType.LTYPE_VALID)
-                    C3LicenseList[mod] = (DateTime.Now < TempLicStopDate) ? LicenseType.LTYPE_DEMO : LicenseType.LTYPE_UNDEFINED;
+                if ((tempLicenseBits & (int)mod) != 0 && C3LicenseList[mod] != LicenseType.PERM)
+                    C3LicenseList[mod] = (DateTime.Now < TempLicStopDate) ? LicenseType.DEMO : LicenseType.UNLICENSED;
             }
         }
 
@@ -83,9 +83,9 @@ namespace TeldeVio
             LicenseType type;
             if (!C3LicenseList.TryGetValue(module, out type))
                 return false;
-            if (type == LicenseType.LTYPE_VALID)
+            if (type == LicenseType.PERM)
                 return true;
-            return type == LicenseType.LTYPE_DEMO && DateTime.Now < TempLicStopDate;
+            return type == LicenseType.DEMO && DateTime.Now < TempLicStopDate;
         }
     }
 }

@@ -117,10 +117,5 @@ namespace TeldeVio
         Test_ptx_pow_ovp_epp2 = 109,
         Test_ptx_pow_ovp_epp3 = 110,
         TPR4_SUB = 111,
-        DEFAULT = NONE,
-        step_3 = Step3,
-        SubTest1 = Step1,
-        SubTest2 = Step2,
-        SubTest3 = Step3
     }
 }

@@ -41,12 +41,5 @@ namespace TeldeVio
         REV_CURRENT_MODE = 31,
         Static = 32,
         UnknownMode = 33,
-        Mode_0 = _0,
-        MODE0 = _0,
-        ModeO = _0,
-        _0b000000 = _0,
-        None = NONE,
-        none = NONE,
-        NULL = NONE
     }
 }

@@ -86,8 +86,8 @@ namespace TeldeVio
 
         // Custom mode (packets the tester sends as a receiver).
         public static bool EnabledCustomMode = false;
-        public static CustomModeVersion CustomVer = CustomModeVersion.Ver_1_2;
-        public static ModeFieldValues Custom_SelectedRpModeVal = ModeFieldValues.Mode_0;
+        public static CustomModeVersion CustomVer = CustomModeVersion.V_1_2_4;
+        public static ModeFieldValues Custom_SelectedRpModeVal = ModeFieldValues._0;
         public static bool CustomEnableRetryControl = false;
         public static double PotentialPowerValue = 0;
         public static int Guaranteedpower_UI = 5;

@@ -7,7 +7,6 @@ namespace TeldeVio
     public enum GeneralRequest
     {
         _Null = -1,
-        Null_Message = _Null,
         DEFERRED_DEFAULT_PMIN = 0,
         EchoPwrControl,
         End_Calib,
@@ -34,15 +33,9 @@ namespace TeldeVio
     public enum SpecificRequest
     {
         _Null = -1,
-        Null = _Null,
-        NONE = _Null,
-        None = _Null,
-        Null_Message = _Null,
         END_NEGOTIATION = 0x00,
         GUARANTEED_POWER = 0x01,
-        Guaranteed_Power = GUARANTEED_POWER,
         RECEIVED_POWER_PACKET_TYPE = 0x02,
-        RPP = RECEIVED_POWER_PACKET_TYPE,
         FSK_PARAMETERS = 0x03,
         MAXIMUM_POWER = 0x04,
         Reserved = 0x08,

@@ -7,9 +7,7 @@ namespace TeldeVio
     {
         UNKNOWN = -1,
         BYTE_0 = 0,
-        Byte0 = BYTE_0,
         Byte1 = 1,
-        _1 = Byte1
     }
 
     /// <summary>

@@ -39,7 +39,7 @@ namespace QiDataModel
                 splStrSerialNoTxt = ModuleHelper.RemoveSpecialCharacters(StrSerialNoTxt);
 
 
-                AppFrameWork.C3MoiConfigurations.QIConfiguration QIjson = FWAppObj.FWHost.PropertyBag.GetPropertyValue(PropertyItem.QISystemModel);
+                AppFrameWork.C3MoiConfigurations.QIConfiguration QIjson = FWAppObj.FWHost.PropertyBag.GetPropertyValue(PropertyItem.QIConfigurationData);
 
                 // The file name uses the cleaned manufacturer and model strings, so those fields
                 // must be cleaned first. The name has no timestamp, so a second run for the same
@@ -227,13 +227,13 @@ namespace QiDataModel
                 // GetTestResultCount counts all tests.
                 for (int i = 0; i < allTests.Count; i++)
                 {
-                    if (allTests[i].TestResultObject.TestResult == TestResult.Pass)
+                    if (allTests[i].TestResultObject.TestResult == TestResult.PASS)
                         PassedTestList.Add(allTests[i]);
-                    else if (allTests[i].TestResultObject.TestResult == TestResult.Fail)
+                    else if (allTests[i].TestResultObject.TestResult == TestResult.FAIL)
                         FailedTestList.Add(allTests[i]);
-                    else if (allTests[i].TestResultObject.TestResult == TestResult.Incomplete)
+                    else if (allTests[i].TestResultObject.TestResult == TestResult.INCOMPLETE)
                         InconclusiveTestList.Add(allTests[i]);
-                    else if (allTests[i].TestResultObject.TestResult == TestResult.NotRun)
+                    else if (allTests[i].TestResultObject.TestResult == TestResult.NOT_RUN)
                         NotRunTestList.Add(allTests[i]);
 
                 }

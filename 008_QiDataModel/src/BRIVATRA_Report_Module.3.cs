@@ -52,7 +52,7 @@ namespace QiDataModel
 
                 // objQIConfiguration supplies the Qi id and the 2.5W and multi-TX flags on the
                 // form. If it is null, the first of those reads throws and ends in the catch.
-                AppFrameWork.C3MoiConfigurations.QIConfiguration objQIConfiguration = FWAppObj.FWHost.PropertyBag.GetPropertyValue(PropertyItem.QIConfigurattions);
+                AppFrameWork.C3MoiConfigurations.QIConfiguration objQIConfiguration = FWAppObj.FWHost.PropertyBag.GetPropertyValue(PropertyItem.QIConfigurationData);
 
                 // Special characters are stripped from manufacturer and model so they are valid in
                 // a file name. Two runs for the same manufacturer and model write to the same
@@ -108,9 +108,9 @@ namespace QiDataModel
                 string qi13Coverage = "";
                 // Qi13Extended is reported under the Qi 1.3 row. Any other mode leaves both
                 // coverage rows blank.
-                if (TeldeVio.QIHelper.QIAppmode == QIAppMode.Qi124)
+                if (TeldeVio.QIHelper.QIAppmode == QIAppMode.V_1_2_4)
                     qi124Coverage = "100";
-                else if (TeldeVio.QIHelper.QIAppmode == QIAppMode.Qi13)
+                else if (TeldeVio.QIHelper.QIAppmode == QIAppMode.V_1_3)
                     qi13Coverage = "100";
                 else if (TeldeVio.QIHelper.QIAppmode == QIAppMode.Qi13Extended)
                     qi13Coverage = "100";
@@ -211,23 +211,23 @@ namespace QiDataModel
                 // can add up to fewer than AllTestCount.
                 for (int i = 0; i < allTests.Count; i++)
                 {
-                    if (allTests[i].TestResultObject.TestResult == TestResult.TEST_PASS)
+                    if (allTests[i].TestResultObject.TestResult == TestResult.PASS)
                     {
                         passTests.Add(allTests[i]);
                         passTestResults = passTestResults + allTests[i].TestId + "\n";
                     }
 
-                    if (allTests[i].TestResultObject.TestResult == TestResult.TEST_FAIL)
+                    if (allTests[i].TestResultObject.TestResult == TestResult.FAIL)
                     {
                         failTests.Add(allTests[i]);
                         failTestResults = failTestResults + allTests[i].TestId + "\n";
                     }
-                    if (allTests[i].TestResultObject.TestResult == TestResult.TEST_INCONCLUSIVE)
+                    if (allTests[i].TestResultObject.TestResult == TestResult.INCONCLUSIVE)
                     {
                         inconclusiveTests.Add(allTests[i]);
                         inconclusiveTestResults = inconclusiveTestResults + allTests[i].TestId + "\n";
                     }
-                    if (allTests[i].TestResultObject.TestResult == TestResult.TEST_NOT_RUN)
+                    if (allTests[i].TestResultObject.TestResult == TestResult.NOT_RUN)
                     {
                         notRunTests.Add(allTests[i]);
                         notRunTestResults = notRunTestResults + allTests[i].TestId + "\n";

@@ -33,7 +33,7 @@ namespace QiDataModel
                 splStrModalNoTxt = ModuleHelper.RemoveSpecialCharacters(StrModalNoTxt);
                 splStrSerialNoTxt = ModuleHelper.RemoveSpecialCharacters(StrSerialNoTxt);
 
-                QIConfiguration QIconfig = (QIConfiguration)FWAppObj.FWHost.PropertyBag.GetPropertyValue(PropertyItem.QIConfig);
+                QIConfiguration QIconfig = (QIConfiguration)FWAppObj.FWHost.PropertyBag.GetPropertyValue(PropertyItem.QIConfigurationData);
                 // Special characters are stripped first so the manufacturer and model text can be
                 // used in the file name. Two sessions with the same manufacturer and model write
                 // to the same path.
@@ -271,13 +271,13 @@ namespace QiDataModel
                 {
                     // Tests are bucketed by outcome while keeping their original order within each
                     // bucket.
-                    if (testsCaseDetails[cou].TestResultObject.TestResult == TestResult.Passed)
+                    if (testsCaseDetails[cou].TestResultObject.TestResult == TestResult.PASS)
                         testResultDetailsListPassed.Add(testsCaseDetails[cou]);
-                    else if (testsCaseDetails[cou].TestResultObject.TestResult == TestResult.Failed)
+                    else if (testsCaseDetails[cou].TestResultObject.TestResult == TestResult.FAIL)
                         testResultDetailsListFailed.Add(testsCaseDetails[cou]);
-                    else if (testsCaseDetails[cou].TestResultObject.TestResult == TestResult.Inconclusive)
+                    else if (testsCaseDetails[cou].TestResultObject.TestResult == TestResult.INCONCLUSIVE)
                         testResultDetailsListNoResult.Add(testsCaseDetails[cou]);
-                    else if (testsCaseDetails[cou].TestResultObject.TestResult == TestResult.NotRun)
+                    else if (testsCaseDetails[cou].TestResultObject.TestResult == TestResult.NOT_RUN)
                         testResultDetailsListNotRun.Add(testsCaseDetails[cou]);
                 }
 

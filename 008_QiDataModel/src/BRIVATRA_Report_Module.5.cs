@@ -42,7 +42,7 @@ namespace QiDataModel
                 this.splStrManufactureTxt = ModuleHelper.RemoveSpecialCharacters(StrManufactureTxt);
                 this.splStrModalNoTxt = ModuleHelper.RemoveSpecialCharacters(StrModalNoTxt);
                 this.splStrSerialNoTxt = ModuleHelper.RemoveSpecialCharacters(StrSerialNoTxt);
-                QIConfiguration objqiConfiguration = FWAppObj.FWHost.PropertyBag.GetPropertyValue(PropertyItem.QI_CONFIGURATION);
+                QIConfiguration objqiConfiguration = FWAppObj.FWHost.PropertyBag.GetPropertyValue(PropertyItem.QIConfigurationData);
                 string FileName = folderLocation + "\\" + this.splStrManufactureTxt + "_" + this.splStrModalNoTxt + "_BRIVATRA_C3_Final_Report.pdf";
                 // mFileName holds the PDF path even when saving fails afterwards.
                 this.mFileName = FileName;
@@ -227,22 +227,22 @@ namespace QiDataModel
                 // though it may still count in the totals.
                 for (int i = 0; i < testCaseDetailsList.Count; i++)
                 {
-                    if (testCaseDetailsList[i].TestResultObject.TestResult == TestResult.TestSuccessful)
+                    if (testCaseDetailsList[i].TestResultObject.TestResult == TestResult.PASS)
                     {
                         PassedIds.Add(testCaseDetailsList[i]);
                         strPassedTests = strPassedTests + testCaseDetailsList[i].TestId + "\n";
                     }
-                    if (testCaseDetailsList[i].TestResultObject.TestResult == TestResult.TestFailed)
+                    if (testCaseDetailsList[i].TestResultObject.TestResult == TestResult.FAIL)
                     {
                         failedIds.Add(testCaseDetailsList[i]);
                         strFailedTests = strFailedTests + testCaseDetailsList[i].TestId + "\n";
                     }
-                    if (testCaseDetailsList[i].TestResultObject.TestResult == TestResult.Inconclusive)
+                    if (testCaseDetailsList[i].TestResultObject.TestResult == TestResult.INCONCLUSIVE)
                     {
                         inconclusiveIds.Add(testCaseDetailsList[i]);
                         strInconclusiveTests = strInconclusiveTests + testCaseDetailsList[i].TestId + "\n";
                     }
-                    if (testCaseDetailsList[i].TestResultObject.TestResult == TestResult.NotRun)
+                    if (testCaseDetailsList[i].TestResultObject.TestResult == TestResult.NOT_RUN)
                     {
                         notRunIds.Add(testCaseDetailsList[i]);
                         strNotRunTests = strNotRunTests + testCaseDetailsList[i].TestId + "\n";

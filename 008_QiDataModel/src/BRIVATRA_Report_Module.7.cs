@@ -337,7 +337,7 @@ namespace QiDataModel
                         string headdetail = AddSpace(htm.ObjhtmlTitleAndLinkDetail.HeadDetailData, 0);
                         // Tests that were not executed get no anchor, so their summary links lead
                         // nowhere in the detail table.
-                        if (htm.ObjhtmlTitleAndLinkDetail.TestResultDetails != TestResult.NotExecuted)
+                        if (htm.ObjhtmlTitleAndLinkDetail.TestResultDetails != TestResult.NOT_EXECUTED)
                         {
                             appendHrefLink = headdetail + " <a style=\"FONT-SIZE: 10pt;FONT-WEIGHT: bold; \"  name=" + htm.ObjhtmlTitleAndLinkDetail.Linkdatavalue +
                                             " href=#";
@@ -391,7 +391,7 @@ namespace QiDataModel
                 {
                     // An exception stops the remaining tables from being built. The finally block
                     // still writes the document with whatever tables were added up to that point.
-                    HostRef.WriteToDebugLogger(DebugModeType.Error, "BRIVATRA_Report_Module : GenerateHTML_Report() - ", ex);
+                    HostRef.WriteToDebugLogger(DebugModeType.ERROR, "BRIVATRA_Report_Module : GenerateHTML_Report() - ", ex);
                 }
                 finally
                 {
@@ -429,13 +429,13 @@ namespace QiDataModel
             {
                 if (testCaselst[i].TestResultObject.m_IsSelected)
                     iSelectCnt++;
-                if (testCaselst[i].TestResultObject.TestResult == TestResult.Pass)
+                if (testCaselst[i].TestResultObject.TestResult == TestResult.PASS)
                     iPassCount++;
-                else if (testCaselst[i].TestResultObject.TestResult== TestResult.Fail)
+                else if (testCaselst[i].TestResultObject.TestResult== TestResult.FAIL)
                     iFailCount++;
-                else if (testCaselst[i].TestResultObject.TestResult == TestResult.Inconclusive)
+                else if (testCaselst[i].TestResultObject.TestResult == TestResult.INCONCLUSIVE)
                     iInconclusiveCount++;
-                else if (testCaselst[i].TestResultObject.TestResult == TestResult.NotExecuted)
+                else if (testCaselst[i].TestResultObject.TestResult == TestResult.NOT_EXECUTED)
                     iNotExecuted++;
             }
             
@@ -450,11 +450,11 @@ namespace QiDataModel
             int iTestLstCnt = -1;
             if(selectedAppMode == QIAppMode.QiV1)
                 iTestLstCnt = ModuleHelper.TotalTestCaseCount;
-            else if(selectedAppMode == QIAppMode.QiV13 )
+            else if(selectedAppMode == QIAppMode.V_1_3 )
                 iTestLstCnt = ModuleHelper.TotalTestCaseCountV13;
-			else if(selectedAppMode == QIAppMode.QiPpDeV11)
+			else if(selectedAppMode == QIAppMode.Quavilor_PPDE)
                 iTestLstCnt = ModuleHelper.TotalTestCaseCountPpdeV11;
-			else if(selectedAppMode == QIAppMode.QiPpDeV2_0)
+			else if(selectedAppMode == QIAppMode.Quavilor_PPDE_2_0)
                 iTestLstCnt = ModuleHelper.TotalTestCaseCountPpdeV2_0;
 			else if(selectedAppMode == QIAppMode.QiHybridV1_3_3)
                 iTestLstCnt = ModuleHelper.TotalTestCaseCountV133;

@@ -50,10 +50,10 @@ namespace QiDataModel
                 testreport.TestExecutionDetails.TestScope = testscope.ToArray();
                 if (ModuleHelper.AllSelectedTestCases != null)
                 {
-                    int PassCount = ModuleHelper.AllSelectedTestCases.Count(x => x.TestResultObject.TestResult == TestResult.Passed);
-                    int FailCount = ModuleHelper.AllSelectedTestCases.Count(x => x.TestResultObject.TestResult == TestResult.Failed);
-                    int InconclusiveCount = ModuleHelper.AllSelectedTestCases.Count(x => x.TestResultObject.TestResult == TestResult.Inconclusive);
-                    int NotRun = ModuleHelper.AllSelectedTestCases.Count(x => x.TestResultObject.TestResult == TestResult.NotRun);
+                    int PassCount = ModuleHelper.AllSelectedTestCases.Count(x => x.TestResultObject.TestResult == TestResult.PASS);
+                    int FailCount = ModuleHelper.AllSelectedTestCases.Count(x => x.TestResultObject.TestResult == TestResult.FAIL);
+                    int InconclusiveCount = ModuleHelper.AllSelectedTestCases.Count(x => x.TestResultObject.TestResult == TestResult.INCONCLUSIVE);
+                    int NotRun = ModuleHelper.AllSelectedTestCases.Count(x => x.TestResultObject.TestResult == TestResult.NOT_RUN);
                     // Example: 3 passed, 1 failed, 0 inconclusive and 2 not run give "Pass: 3,
                     // Fail: 1, Inconclusive: 0, Not Run: 2". Results in other states are not
                     // counted.
@@ -66,7 +66,7 @@ namespace QiDataModel
                 testreport.TestExecutionDetails.SpecVersion = EnumHelper.GetEnumDescription(QIHelper.QI_Spec_Version);
                 testreport.ReportRemark = FWAppObj.FWHost.PropertyBag.GetPropertyValue(PropertyItem.renarkMOI);
 
-                QIConfiguration MOIconfigobject = FWAppObj.FWHost.PropertyBag.GetPropertyValue(PropertyItem.QI_Configuration);
+                QIConfiguration MOIconfigobject = FWAppObj.FWHost.PropertyBag.GetPropertyValue(PropertyItem.QIConfigurationData);
 
  
                 testreport.DutInfo.DuTType = "PTx";
@@ -150,7 +150,7 @@ namespace QiDataModel
             {
                 // Any failure is logged, not rethrown. The caller cannot tell whether the report
                 // file was written.
-                HostRef.WriteToDebugLogger(DebugModeType.Error, "BRIVATRA_Report_Module : GenerateJSON_Report() - ", e);
+                HostRef.WriteToDebugLogger(DebugModeType.ERROR, "BRIVATRA_Report_Module : GenerateJSON_Report() - ", e);
             }
         }
 
@@ -205,10 +205,10 @@ namespace QiDataModel
                 testreport.TestExecutionDetails.TestScope = testscope.ToArray();
                 if (ModuleHelper.SelectedTestCaseList != null)
                 {
-                    int PassCount = ModuleHelper.resultsKeeper.Count(x => x.updatedTestCaseDetails.TestResultObject.TestResult == TestResult.Passed);
-                    int FailCount = ModuleHelper.resultsKeeper.Count(x => x.updatedTestCaseDetails.TestResultObject.TestResult == TestResult.Failed);
-                    int InconclusiveCount = ModuleHelper.resultsKeeper.Count(x => x.updatedTestCaseDetails.TestResultObject.TestResult == TestResult.Inconclusive);
-                    int NotRun = ModuleHelper.resultsKeeper.Count(x => x.updatedTestCaseDetails.TestResultObject.TestResult == TestResult.NotRun);
+                    int PassCount = ModuleHelper.resultsKeeper.Count(x => x.updatedTestCaseDetails.TestResultObject.TestResult == TestResult.PASS);
+                    int FailCount = ModuleHelper.resultsKeeper.Count(x => x.updatedTestCaseDetails.TestResultObject.TestResult == TestResult.FAIL);
+                    int InconclusiveCount = ModuleHelper.resultsKeeper.Count(x => x.updatedTestCaseDetails.TestResultObject.TestResult == TestResult.INCONCLUSIVE);
+                    int NotRun = ModuleHelper.resultsKeeper.Count(x => x.updatedTestCaseDetails.TestResultObject.TestResult == TestResult.NOT_RUN);
                     string count = $"Pass: {PassCount}, Fail: {FailCount}, Inconclusive: {InconclusiveCount}, Not Run: {NotRun}";
                     testreport.TestExecutionDetails.TestResult = count;
                 }
@@ -217,7 +217,7 @@ namespace QiDataModel
                 testreport.TestExecutionDetails.SpecVersion = EnumHelper.GetEnumDescription(QIHelper.QI_Spec_Version);
                 testreport.ReportRemark = FWAppObj.FWHost.PropertyBag.GetPropertyValue(PropertyItem.renarkMOI);
 
-                QIConfiguration MOIconfigobject = FWAppObj.FWHost.PropertyBag.GetPropertyValue(PropertyItem.QI_Configuration);
+                QIConfiguration MOIconfigobject = FWAppObj.FWHost.PropertyBag.GetPropertyValue(PropertyItem.QIConfigurationData);
 
 
                 testreport.DutInfo.DuTType = "PTx";
@@ -282,7 +282,7 @@ namespace QiDataModel
             }
             catch (Exception e)
             {
-                HostRef.WriteToDebugLogger(DebugModeType.Error, "BRIVATRA_Report_Module : GenerateJSON_Report() - ", e);
+                HostRef.WriteToDebugLogger(DebugModeType.ERROR, "BRIVATRA_Report_Module : GenerateJSON_Report() - ", e);
             }
         }
 
@@ -422,7 +422,7 @@ namespace QiDataModel
             }
             catch (Exception e)
             {
-                HostRef.WriteToDebugLogger(DebugModeType.Error, "BRIVATRA_Report_Module : GenerateCSVfileIndividual() - ", e);
+                HostRef.WriteToDebugLogger(DebugModeType.ERROR, "BRIVATRA_Report_Module : GenerateCSVfileIndividual() - ", e);
             }
         }
 
@@ -440,7 +440,7 @@ namespace QiDataModel
             }
             catch (Exception e)
             {
-                HostRef.WriteToDebugLogger(DebugModeType.Error, "BRIVATRA_Report_Module : GenerateTestcaseobject() - ", e);
+                HostRef.WriteToDebugLogger(DebugModeType.ERROR, "BRIVATRA_Report_Module : GenerateTestcaseobject() - ", e);
             }
         }
 

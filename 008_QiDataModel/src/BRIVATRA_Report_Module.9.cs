@@ -17,7 +17,7 @@ namespace QiDataModel
     public class HtmlLineDetail
     {
         public string LineDetail = "";
-        public TestResult TestResultDetails = TestResult.NotExecuted;
+        public TestResult TestResultDetails = TestResult.NOT_EXECUTED;
         public string LinkDataValue = "null";
         public string LinkDisplayString = "";
 
@@ -38,7 +38,7 @@ namespace QiDataModel
     {
         public string HeadDetailData = "";
         public string HeadResultData = "";
-        public TestResult TestResultDetails = TestResult.NotExecuted;
+        public TestResult TestResultDetails = TestResult.NOT_EXECUTED;
         public string Linkdatavalue = "";
         public string Linktargetvalue = "";
     }
@@ -184,7 +184,7 @@ namespace QiDataModel
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "BRIVATRA_Report_Module : GenerateTestHTML_Report() - ", ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "BRIVATRA_Report_Module : GenerateTestHTML_Report() - ", ex);
             }
         }
 
@@ -207,7 +207,7 @@ namespace QiDataModel
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "BRIVATRA_Report_Module : CopyPacketLog() - ", ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "BRIVATRA_Report_Module : CopyPacketLog() - ", ex);
             }
         }
 
@@ -234,7 +234,7 @@ namespace QiDataModel
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "BRIVATRA_Report_Module : CopyWfmTestCaseFiles() - ", ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "BRIVATRA_Report_Module : CopyWfmTestCaseFiles() - ", ex);
             }
         }
 
@@ -273,7 +273,7 @@ namespace QiDataModel
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "BRIVATRA_Report_Module : GenerateCSV_Report() - ", ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "BRIVATRA_Report_Module : GenerateCSV_Report() - ", ex);
             }
         }
 
@@ -301,7 +301,7 @@ namespace QiDataModel
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "BRIVATRA_Report_Module : CopyDebugLogger() - ", ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "BRIVATRA_Report_Module : CopyDebugLogger() - ", ex);
             }
         }
 
@@ -369,7 +369,7 @@ namespace QiDataModel
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "BRIVATRA_Report_Module : GenerateHTMLReportforUnitCase() - ", ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "BRIVATRA_Report_Module : GenerateHTMLReportforUnitCase() - ", ex);
             }
         }
     }

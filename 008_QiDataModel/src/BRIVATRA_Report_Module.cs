@@ -113,11 +113,11 @@ namespace QiDataModel
                 m_iSelectedPktIndex = 0;
                 m_IsPacketSelected = false;
 
-                StrManufactureTxt = FWAppObj.FWHost.PropertyBag.GetPropertyValue(PropertyItem.ManufactureName);
+                StrManufactureTxt = FWAppObj.FWHost.PropertyBag.GetPropertyValue(PropertyItem.MANUFACTURE_NAME);
                 StrModalNoTxt = FWAppObj.FWHost.PropertyBag.GetPropertyValue(PropertyItem.DUTModelNo);
                 StrRemarksTxt = FWAppObj.FWHost.PropertyBag.GetPropertyValue(PropertyItem.Remarks);
-                StrSerialNoTxt = FWAppObj.FWHost.PropertyBag.GetPropertyValue(PropertyItem.DUTSerialNumber);
-                StrTestEngTxt = FWAppObj.FWHost.PropertyBag.GetPropertyValue(PropertyItem.TestEngineerName);
+                StrSerialNoTxt = FWAppObj.FWHost.PropertyBag.GetPropertyValue(PropertyItem.DUT_SerialNumber);
+                StrTestEngTxt = FWAppObj.FWHost.PropertyBag.GetPropertyValue(PropertyItem.TESTENGINEER_NAME);
                 StrTestLabTxt = FWAppObj.FWHost.PropertyBag.GetPropertyValue(PropertyItem.Testlaboratory);
                 StrTestLabManager = FWAppObj.FWHost.PropertyBag.GetPropertyValue(PropertyItem.TestLabManager);
                 StrTestLabLocation = FWAppObj.FWHost.PropertyBag.GetPropertyValue(PropertyItem.Location);
@@ -125,7 +125,7 @@ namespace QiDataModel
                 StrphoneNumber = FWAppObj.FWHost.PropertyBag.GetPropertyValue(PropertyItem.PhoneNumber);
                 // Every report detail is reread from the shared property bag on each call, so
                 // edits made in the settings store show up in the next report.
-                QIConfiguration transmiterTypeObj = FWAppObj.FWHost.PropertyBag.GetPropertyValue(PropertyItem.QIConfiguration);
+                QIConfiguration transmiterTypeObj = FWAppObj.FWHost.PropertyBag.GetPropertyValue(PropertyItem.QIConfigurationData);
                 // A missing QIConfiguration leaves the transmitter type null rather than "X", so
                 // report code reading it must handle null.
                 StrTrasnmitterType = transmiterTypeObj?.TransmitterType ?? null;
@@ -135,7 +135,7 @@ namespace QiDataModel
             {
                 // HostRef is only set if the constructor succeeded; if it failed, this logging
                 // call throws from inside the catch block.
-                HostRef.WriteToDebugLogger(DebugModeType.Error, "BRIVATRA_Report_Module : UpdateInputProperties() - ", ex);
+                HostRef.WriteToDebugLogger(DebugModeType.ERROR, "BRIVATRA_Report_Module : UpdateInputProperties() - ", ex);
             }
 
             return false;

@@ -108,7 +108,7 @@ namespace QiDataModel
 
             catch (Exception exn)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "USB-PD : C2_XML_Report_Generation : GenerateXMLReport() -> ", exn);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "USB-PD : C2_XML_Report_Generation : GenerateXMLReport() -> ", exn);
             }
         }
 
@@ -129,7 +129,7 @@ namespace QiDataModel
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "USB-PD : C2_XML_Report_Generation : GetSelectedTestList() -> ", ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "USB-PD : C2_XML_Report_Generation : GetSelectedTestList() -> ", ex);
             }
         }
 
@@ -160,7 +160,7 @@ namespace QiDataModel
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "USB-PD : C2_XML_Report_Generation : UpdateTestResults() -> ", ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "USB-PD : C2_XML_Report_Generation : UpdateTestResults() -> ", ex);
             }
 
             return lstSections;
@@ -191,23 +191,23 @@ namespace QiDataModel
                 // a Fail or an Abort replaces it. From any other state, each test simply
                 // overwrites it, so the last test decides the score. For example, Pass then
                 // Warning gives Warning.
-                TestResult tstGrpResult = TestResult.NotTested;
+                TestResult tstGrpResult = TestResult.NOT_TESTED;
 
                 for (int k = 0; k < lstPDTstResult.Count; k++)
                 {
                     TestCaseDetails testCase = lstPDTstResult[k];
                     TestCaseDetails tstCaseCollection = new TestCaseDetails();
 
-                    if (tstGrpResult == TestResult.Abort)
+                    if (tstGrpResult == TestResult.ABORT)
                     {
-                        if (tstGrpResult == TestResult.Fail)
+                        if (tstGrpResult == TestResult.FAIL)
                         {
                             tstGrpResult = testCase.TestResultObject.TestResult;
                         }
                     }
                     else if (tstGrpResult == TestResult.ProgressAdvisory)
                     {
-                        if ((testCase.TestResultObject.TestResult == TestResult.Fail) || (testCase.TestResultObject.TestResult == TestResult.Abort))
+                        if ((testCase.TestResultObject.TestResult == TestResult.FAIL) || (testCase.TestResultObject.TestResult == TestResult.ABORT))
                         {
                             tstGrpResult = testCase.TestResultObject.TestResult;
                         }
@@ -246,16 +246,16 @@ namespace QiDataModel
                     tstnode.Attributes.Append(xmlPDTestCasedescription);
 
                     // The group result is recomputed here, but nothing below reads it.
-                    if (tstGrpResult == TestResult.Abort)
+                    if (tstGrpResult == TestResult.ABORT)
                     {
-                        if (tstGrpResult == TestResult.Fail)
+                        if (tstGrpResult == TestResult.FAIL)
                         {
                             tstGrpResult = testCase.TestResultObject.TestResult;
                         }
                     }
                     else if (tstGrpResult == TestResult.ProgressAdvisory)
                     {
-                        if ((testCase.TestResultObject.TestResult == TestResult.Fail) || (testCase.TestResultObject.TestResult == TestResult.Abort))
+                        if ((testCase.TestResultObject.TestResult == TestResult.FAIL) || (testCase.TestResultObject.TestResult == TestResult.ABORT))
                         {
                             tstGrpResult = testCase.TestResultObject.TestResult;
                         }
@@ -284,7 +284,7 @@ namespace QiDataModel
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "USB-PD : C2_XML_Report_Generation : UpdateTestGroup() -> ", ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "USB-PD : C2_XML_Report_Generation : UpdateTestGroup() -> ", ex);
             }
             return section;
         }
@@ -311,7 +311,7 @@ namespace QiDataModel
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "USB-PD : C2_XML_Report_Generation : GetTestsFromGroup() -> ", ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "USB-PD : C2_XML_Report_Generation : GetTestsFromGroup() -> ", ex);
             }
 
             return lstPDTstObjects;
@@ -326,7 +326,7 @@ namespace QiDataModel
             string status = "";
             try
             {
-                if (!((objPdTstResult.TestResult != TestResult.Pass) && (objPdTstResult.TestResult != TestResult.Fail)) || ((objPdTstResult.TestResult == TestResult.Warning)))
+                if (!((objPdTstResult.TestResult != TestResult.PASS) && (objPdTstResult.TestResult != TestResult.FAIL)) || ((objPdTstResult.TestResult == TestResult.WARNING)))
                 {
                     status = "Complete";
                 }
@@ -341,7 +341,7 @@ namespace QiDataModel
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "USB-PD : C2_XML_Report_Generation : GetTestStatus() -> ", ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "USB-PD : C2_XML_Report_Generation : GetTestStatus() -> ", ex);
             }
             return status;
         }

@@ -196,7 +196,7 @@ Note2. If the above step(Note1) Fails, remove the SD card, connect it to the Tes
             catch (Exception ex)
             {
                 // Any exception leaves the result false and is only logged.
-                AppFrameWork.FWAppObj.FWHost.WriteToDebugLogger(AppFrameWork.DebugModeType.Error, "btnEloadfwupdate_Click()=>" + ex?.ToString());
+                AppFrameWork.FWAppObj.FWHost.WriteToDebugLogger(AppFrameWork.DebugModeType.ERROR, "btnEloadfwupdate_Click()=>" + ex?.ToString());
             }
 
 

@@ -64,7 +64,7 @@ namespace QiDataModel
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "GRLVisaIO -> no VISA library: " + ex.Message);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "GRLVisaIO -> no VISA library: " + ex.Message);
                 Sesssion = 0;
                 return VI_ERROR_FAILED;
             }
@@ -99,7 +99,7 @@ namespace QiDataModel
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "GRLVisaIO -> GetAllVISAInstruments()" + ex.Message);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "GRLVisaIO -> GetAllVISAInstruments()" + ex.Message);
             }
         }
 
@@ -120,7 +120,7 @@ namespace QiDataModel
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "GRLVisaIO -> Open()" + ex.Message);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "GRLVisaIO -> Open()" + ex.Message);
                 VI = 0;
                 return VI_ERROR_FAILED;
             }
@@ -137,7 +137,7 @@ namespace QiDataModel
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "GRLVisaIO -> Close()" + ex.Message);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "GRLVisaIO -> Close()" + ex.Message);
             }
         }
 
@@ -165,7 +165,7 @@ namespace QiDataModel
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "GRLVisaIO -> SetAttribute()" + ex.Message);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "GRLVisaIO -> SetAttribute()" + ex.Message);
                 return VI_ERROR_FAILED;
             }
         }
@@ -186,7 +186,7 @@ namespace QiDataModel
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "GRLVisaIO -> WriteString()" + ex.Message);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "GRLVisaIO -> WriteString()" + ex.Message);
                 return VI_ERROR_FAILED;
             }
         }
@@ -227,7 +227,7 @@ namespace QiDataModel
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "GRLVisaIO -> ReadEndOfLine()" + ex.Message);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "GRLVisaIO -> ReadEndOfLine()" + ex.Message);
             }
             return result.Count == 0 ? null : result;
         }

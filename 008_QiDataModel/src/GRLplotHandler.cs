@@ -49,7 +49,7 @@ namespace QiDataModel
                             channelList.Add(MeasurementChannels.actvstim);
                             channelList.Add(MeasurementChannels.Delta_Id);
                             channelList.Add(MeasurementChannels.Rectified_voltage);
-                            channelList.Add(MeasurementChannels.tx_current);
+                            channelList.Add(MeasurementChannels.TX_Current);
                         }
                         else
                         {
@@ -68,7 +68,7 @@ namespace QiDataModel
             }
             catch (Exception ex)
             {
-                AppFrameWork.FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "pnlproperties : buttonX3_Click() - " + ex.ToString());
+                AppFrameWork.FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "pnlproperties : buttonX3_Click() - " + ex.ToString());
                 // 0 means the plot thread was started and 2 means an exception was logged.
                 iRet = 2;
             }
@@ -157,7 +157,7 @@ namespace QiDataModel
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "GRLplotHandler-> ResetPlot()" + ex?.ToString());
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "GRLplotHandler-> ResetPlot()" + ex?.ToString());
             }
         }
         public void SaveTrace(string strDir, string strflename, string strCopyfiles = "")
@@ -171,7 +171,7 @@ namespace QiDataModel
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "GRLplotHandler-> SaveTrace()"+ ex?.ToString());
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "GRLplotHandler-> SaveTrace()"+ ex?.ToString());
             }
         }
 
@@ -186,7 +186,7 @@ namespace QiDataModel
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "GRLplotHandler-> reloadSavedTrace()" + ex?.ToString());
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "GRLplotHandler-> reloadSavedTrace()" + ex?.ToString());
             }
         }
 

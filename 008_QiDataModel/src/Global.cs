@@ -266,14 +266,6 @@ namespace QiDataModel
         BPP_EPP5,//=5
         BPP_EPP_EPP5,//=6
         Not_Implemented,//=7
-        // Names the web API filters on; each is the profile set it stands for.
-        Profile_Qi_BPP = BPP_Only,
-        Profile_Qi_EPP = EPP_Only,
-        Profile_Qi_extended_5W = EPP5_Only,
-        Profile_Qi_EPP5W = BPP_EPP,
-        Profile_Qi_XPP_AW15_A11 = EPP_EPP5,
-        Profile_Qi_HPP_AW7_5 = BPP_EPP5,
-        Profile_Qi_HPP_AW10 = BPP_EPP_EPP5
     }
 
     /// <summary>

@@ -104,8 +104,8 @@ namespace QiDataModel
             public const TestResult PASS = TestResult.PASS;
             public const TestResult FAIL = TestResult.FAIL;
             public const TestResult INVALID = TestResult.INVALID;
-            public const TestResult SKIP = TestResult.SKIP;
-            public const TestResult NOTAPPLICABLE = TestResult.NOTAPPLICABLE;
+            public const TestResult SKIP = TestResult.SKIPPED;
+            public const TestResult NOTAPPLICABLE = TestResult.NA;
         }
 
         /// <summary>
@@ -150,7 +150,7 @@ namespace QiDataModel
             }
             catch (Exception ex)
             {
-                host.WriteToDebugLogger(DebugModeType.Error, "ModuleHelper -> Initialize()" + ex);
+                host.WriteToDebugLogger(DebugModeType.ERROR, "ModuleHelper -> Initialize()" + ex);
             }
         }
 
@@ -167,12 +167,12 @@ namespace QiDataModel
                 if (!int.TryParse(FWAppObj.FWHost.PropertyBag.GetPropertyValue(PropertyItem.C2_HWPort) as string, out port))
                     port = Qi_Controller.EthernetCommunication.DefaultPort;
                 bool connected = Qi_Controller.EthernetCommunication.Connect(ipAddress, port);
-                FWAppObj.FWHost.EthernetConnectionStatus = connected ? EthernetConnectionState.ESTABLISHED : EthernetConnectionState.DISCONNECTED;
+                FWAppObj.FWHost.EthernetConnectionStatus = connected ? EthernetConnectionState.CONNECTED : EthernetConnectionState.DISCONNECTED;
             }
             catch (Exception ex)
             {
                 FWAppObj.FWHost.EthernetConnectionStatus = EthernetConnectionState.DISCONNECTED;
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "ModuleHelper -> InitHWCommunication()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "ModuleHelper -> InitHWCommunication()" + ex);
             }
         }
 
@@ -530,7 +530,7 @@ namespace QiDataModel
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "ModuleHelper -> CreateNewProjectFolder()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "ModuleHelper -> CreateNewProjectFolder()" + ex);
             }
         }
 
@@ -543,7 +543,7 @@ namespace QiDataModel
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "ModuleHelper -> DeletDirectory()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "ModuleHelper -> DeletDirectory()" + ex);
             }
         }
 
@@ -570,7 +570,7 @@ namespace QiDataModel
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "ModuleHelper -> DeleteAppTempFiles()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "ModuleHelper -> DeleteAppTempFiles()" + ex);
             }
         }
 
@@ -588,7 +588,7 @@ namespace QiDataModel
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "ModuleHelper -> CopySignalFileFromScope()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "ModuleHelper -> CopySignalFileFromScope()" + ex);
             }
         }
 
@@ -622,7 +622,7 @@ namespace QiDataModel
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "ModuleHelper -> LogpacketData()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "ModuleHelper -> LogpacketData()" + ex);
             }
         }
 
@@ -720,7 +720,7 @@ namespace QiDataModel
         {
             if (createNew || m_PpdeTests == null)
                 m_PpdeTests = BuildTable(PpdeTestsTable, TestGroup.NONE,
-                    QIAppMode.APP_MOI_PPDE_1_1, QIAppMode.APP_MOI_PPDE_1_1, QIAppMode.APP_MOI_PPDE_1_1);
+                    QIAppMode.Quavilor_PPDE, QIAppMode.Quavilor_PPDE, QIAppMode.Quavilor_PPDE);
             return m_PpdeTests;
         }
 
@@ -731,7 +731,7 @@ namespace QiDataModel
         {
             if (createNew || m_Ppde_2_0Tests == null)
                 m_Ppde_2_0Tests = BuildTable(Ppde_2_0TestsTable, TestGroup.NONE,
-                    QIAppMode.APP_MOI_PPDE_2_0, QIAppMode.APP_MOI_PPDE_2_0, QIAppMode.APP_MOI_PPDE_2_0);
+                    QIAppMode.Quavilor_PPDE_2_0, QIAppMode.Quavilor_PPDE_2_0, QIAppMode.Quavilor_PPDE_2_0);
             return m_Ppde_2_0Tests;
         }
 
@@ -824,8 +824,6 @@ namespace QiDataModel
         V1_2_WITH_FOLD_POWER_ABOVE_5W = 5,
         Watt_7_5 = 7,
         Power15W = 15,
-        W_15 = Power15W,
-        _15_0W = Power15W
     }
 
     /// <summary>

@@ -112,13 +112,13 @@ namespace QiDataModel
                         double del = edgetimings[i].EdgeValue - edgetimings[i - 2].EdgeValue;
                         double freq = 1 / (del * fs);
                         string ss = ModuleHelper.FormatNumber(freq, Units.kHz);
-                        FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, ss);
+                        FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, ss);
                     }
                 }
                 // Stage one: wait for a swing of more than dVariationThreshold from the start
                 // voltage, then follow that direction until the signal turns back by more than
                 // dhighLowdifference; that reversal sample is lvr_index.
-                EdgeType tracking_Type = EdgeType.None;
+                EdgeType tracking_Type = EdgeType.NO_EDGE;
                 double dhighest = 0;
                 double dlowest = 0;
                 long lvr_index = 0;
@@ -132,13 +132,13 @@ namespace QiDataModel
                         bool bIsFound = false;
                         dStartVoltage = m_Signal.GetSafeData(lStIndex);
 
-                        tracking_Type = EdgeType.None;
+                        tracking_Type = EdgeType.NO_EDGE;
                         for (long sample = lStIndex; sample < lSpIndex; sample++)
                         {
                             double vout = m_Signal.GetSafeData(sample);
                             dCurDiff = vout - dStartVoltage;
                             dCurAbsDiff = Math.Abs(dCurDiff);
-                            if (tracking_Type == EdgeType.Rising)
+                            if (tracking_Type == EdgeType.RISING)
                             {
                                 dhighest = Math.Max(dhighest, vout);
                                 dCurDiff = dhighest - vout;
@@ -149,7 +149,7 @@ namespace QiDataModel
                                     break;
                                 }
                             }
-                            else if (tracking_Type == EdgeType.Falling)
+                            else if (tracking_Type == EdgeType.FALLING)
                             {
                                 dlowest = Math.Min(dlowest, vout);
                                 dCurDiff = vout - dlowest;
@@ -165,9 +165,9 @@ namespace QiDataModel
                                 if (dCurAbsDiff > dVariationThreshold)
                                 {
                                     if (vout > dStartVoltage)
-                                        tracking_Type = EdgeType.Rising;
+                                        tracking_Type = EdgeType.RISING;
                                     else
-                                        tracking_Type = EdgeType.Falling;
+                                        tracking_Type = EdgeType.FALLING;
                                     dhighest = vout; dlowest = vout;
                                 }
                             }
@@ -298,7 +298,7 @@ namespace QiDataModel
             catch (Exception ex)
             {
                 bRetVal = false;
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "USB_PD_Lane : FindNextBurst_New() -> ", ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "USB_PD_Lane : FindNextBurst_New() -> ", ex);
             }
 
             return bRetVal;
@@ -320,7 +320,7 @@ namespace QiDataModel
             catch (Exception ex)
             {
                 bRetVal = false;
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "USB_PD_Lane : UpdateEdgeCrossings() -> ", ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "USB_PD_Lane : UpdateEdgeCrossings() -> ", ex);
             }
 
             return bRetVal;
@@ -352,7 +352,7 @@ namespace QiDataModel
         private Edge GetEdgeReference(double dHigh, double dLow)
         {
             // Setting default for case 1
-            Edge refEdge = new Edge(0.60, 0.2, EdgeType.Both);
+            Edge refEdge = new Edge(0.60, 0.2, EdgeType.BOTH);
             // Auto reference is the midpoint of high and low with 15% hysteresis; e.g. high 1.0 V
             // and low 0.2 V give 0.6 V with 0.12 V.
             double dhalfVout1 = dLow + (dHigh - dLow) / 2.0;
@@ -360,19 +360,19 @@ namespace QiDataModel
             if (m_ProCalculateRefTypeAuto == true)
             {
                 //Case-1: if DynamicReference is true  ->> Ref = (Higih + Low)/2 & Hysterisis = 15% of effective (high -  low)
-                refEdge = new Edge(dhalfVout1, dHysterisis, EdgeType.Both);
+                refEdge = new Edge(dhalfVout1, dHysterisis, EdgeType.BOTH);
             }
             else
             {
                 if (m_PropSlectedReferenceType == RefType.Threshold)
                 {
                     //this is Case-2   Ref = Ref (User Set) Hysterisis = User Set
-                    refEdge = new Edge(m_PropSelectedRefVoltage, m_PropSelectedRefHysterisys, EdgeType.Both);
+                    refEdge = new Edge(m_PropSelectedRefVoltage, m_PropSelectedRefHysterisys, EdgeType.BOTH);
                 }
                 else
                 {
                     //this is Case-3 RefMin = Case1-Ref+Ref% (ref - ref%)
-                    refEdge = new Edge(m_PropSelectedRefVoltage, m_PropSelectedRefHysterisys, dHigh, dLow, EdgeType.Both);
+                    refEdge = new Edge(m_PropSelectedRefVoltage, m_PropSelectedRefHysterisys, dHigh, dLow, EdgeType.BOTH);
                 }
             }
             return refEdge;
@@ -390,7 +390,7 @@ namespace QiDataModel
             catch (Exception ex)
             {
                 bRetVal = false;
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "USB_PD_Lane : UpdateEdgeCrossings() -> ", ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "USB_PD_Lane : UpdateEdgeCrossings() -> ", ex);
             }
 
             return bRetVal;
@@ -440,7 +440,7 @@ namespace QiDataModel
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "USB_PD_Lane : FindAverageBitInterval() -> ", ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "USB_PD_Lane : FindAverageBitInterval() -> ", ex);
             }
             return dAvtgBitInt;
         }

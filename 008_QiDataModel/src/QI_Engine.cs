@@ -89,7 +89,7 @@ namespace QiDataModel
 
             // Hardware setup and version reads happen only on an established link. Otherwise
             // result stays false and the status is reported as FAIL.
-            if (FWAppObj.FWHost.EthernetConnectionStatus == EthernetConnectionState.ESTABLISHED)
+            if (FWAppObj.FWHost.EthernetConnectionStatus == EthernetConnectionState.CONNECTED)
             {
                 if (IsResetNeeded) objtesterComm.objTester.System_Reset();
 
@@ -100,11 +100,11 @@ namespace QiDataModel
                 result = objtesterComm.objTester.ReadControllerVersion();
             }
 
-            C2HWConnStatus connectionStatus = C2HWConnStatus.FAIL;
+            C2HWConnStatus connectionStatus = C2HWConnStatus.Not_Connected;
 
             if (result)
             {
-                connectionStatus = C2HWConnStatus.OK;
+                connectionStatus = C2HWConnStatus.Connected;
 
                 string strC2FWversion = Qi_Controller.FwVersion;
                 string strC2Serial = objtesterComm.objTester.GetControllerSerialNo();
@@ -164,7 +164,7 @@ namespace QiDataModel
             }
             else
             {
-                FWAppObj.FWHost.PropertyBag.UpdateProperty(PropertyItem.C2_HWStatus, C2HWConnStatus.FAIL);
+                FWAppObj.FWHost.PropertyBag.UpdateProperty(PropertyItem.C2_HWStatus, C2HWConnStatus.Not_Connected);
 
                 FWAppObj.FWHost.PropertyBag.UpdateProperty(PropertyItem.C2_FWVersion, "- / -");
                 FWAppObj.FWHost.PropertyBag.UpdateProperty(PropertyItem.C2_Serial, "-");
@@ -258,7 +258,7 @@ namespace QiDataModel
             // Current channels do not go through the divider model. Their factor is simply 1000
             // divided by the gradient, so a gradient of 250 prints as 4.
             ModuleHelper.ExtProbingData += ((1 / (FWAppObj.FWHost.RTDataManager
-                .ChannelCalibrationInfo[MeasurementChannels.CoilCurrent].AvgGradient / 1000)))
+                .ChannelCalibrationInfo[MeasurementChannels.Coil_Current].AvgGradient / 1000)))
                 .ToString("#0.####") + Environment.NewLine;
 
             ModuleHelper.ExtProbingData += "Rectified Voltage :";
@@ -276,7 +276,7 @@ namespace QiDataModel
             coilVolt_M = Convert.ToDouble(Updatecalculationdata(FWAppObj.FWHost.RTDataManager
                 .ChannelCalibrationInfo[MeasurementChannels.CoilVoltMinus].AvgGradient));
             coilCurrent = Convert.ToDouble(Updatecalculationdata(FWAppObj.FWHost.RTDataManager
-                .ChannelCalibrationInfo[MeasurementChannels.CoilCurrent].AvgGradient));
+                .ChannelCalibrationInfo[MeasurementChannels.Coil_Current].AvgGradient));
             RectVolt_P = Convert.ToDouble(Updatecalculationdata(FWAppObj.FWHost.RTDataManager
                 .ChannelCalibrationInfo[MeasurementChannels.RectVoltPlus].AvgGradient));
             RectCurrent_M = Convert.ToDouble(Updatecalculationdata(FWAppObj.FWHost.RTDataManager
@@ -416,38 +416,38 @@ namespace QiDataModel
 
                 m_Host.ResultsKeeper.AddTableColumnMetaData(m_PacketListTable,
                                                             new ResultsColumnMetaData("Index", "Index", true, false,
-                                                                                      ResultsTableField.NUMERIC,
+                                                                                      ResultsTableField.DOUBLE,
                                                                                       (int)(
                                                                                           0.03 * fTextBoxSize)));
                 m_Host.ResultsKeeper.AddTableColumnMetaData(m_PacketListTable,
                                                             new ResultsColumnMetaData("Start time", "Start time", true,
-                                                                                      false, ResultsTableField.TEXT,
+                                                                                      false, ResultsTableField.STRING,
                                                                                       (int)(
                                                                                           0.1 * fTextBoxSize)));
                 m_Host.ResultsKeeper.AddTableColumnMetaData(m_PacketListTable,
                                                             new ResultsColumnMetaData("End time", "Stop time", true,
-                                                                                      false, ResultsTableField.TEXT,
+                                                                                      false, ResultsTableField.STRING,
                                                                                       (int)(
                                                                                           0.1 * fTextBoxSize)));
                 m_Host.ResultsKeeper.AddTableColumnMetaData(m_PacketListTable,
                                                             new ResultsColumnMetaData("Header", "Header", true, false,
-                                                                                      ResultsTableField.TEXT,
+                                                                                      ResultsTableField.STRING,
                                                                                       (int)(
                                                                                           0.15 * fTextBoxSize)));
                 m_Host.ResultsKeeper.AddTableColumnMetaData(m_PacketListTable,
                                                             new ResultsColumnMetaData("Message", "Message", true, false,
-                                                                                      ResultsTableField.TEXT,
+                                                                                      ResultsTableField.STRING,
                                                                                       (int)(
                                                                                           0.15 * fTextBoxSize)));
                 // Message Desc is added with the first flag false, unlike every other column.
                 m_Host.ResultsKeeper.AddTableColumnMetaData(m_PacketListTable,
                                                             new ResultsColumnMetaData("MessageDesc", "Message Desc",
-                                                                                      false, false, ResultsTableField.TEXT,
+                                                                                      false, false, ResultsTableField.STRING,
                                                                                       (int)(
                                                                                           0.01 * fTextBoxSize)));
                 m_Host.ResultsKeeper.AddTableColumnMetaData(m_PacketListTable,
                                                             new ResultsColumnMetaData("Payload", "Payload (MSB to LSB)",
-                                                                                      true, false, ResultsTableField.TEXT,
+                                                                                      true, false, ResultsTableField.STRING,
                                                                                       (int)(
                                                                                           0.1 * fTextBoxSize)));
             }
@@ -471,15 +471,15 @@ namespace QiDataModel
 
             m_Host.ResultsKeeper.AddTableColumnMetaData(m_Property_ListTable,
                                                         new ResultsColumnMetaData("Index", "Index", true, false,
-                                                                                  ResultsTableField.NUMERIC,
+                                                                                  ResultsTableField.DOUBLE,
                                                                                   (int)(0.03 * fTextBoxSize)));
             m_Host.ResultsKeeper.AddTableColumnMetaData(m_Property_ListTable,
                                                         new ResultsColumnMetaData("Parameter", "Parameter", true, false,
-                                                                                  ResultsTableField.TEXT,
+                                                                                  ResultsTableField.STRING,
                                                                                   (int)(0.03 * fTextBoxSize)));
             m_Host.ResultsKeeper.AddTableColumnMetaData(m_Property_ListTable,
                                                         new ResultsColumnMetaData("Parameter Value", "Parameter Value",
-                                                                                  true, false, ResultsTableField.TEXT,
+                                                                                  true, false, ResultsTableField.STRING,
                                                                                   (int)(0.03 * fTextBoxSize)));
         }
 
@@ -735,7 +735,7 @@ namespace QiDataModel
                     UpdatePropertyElement("Ex Probe Multiplier Coil Voltage Minus", Updatecalculationdata(FWAppObj.FWHost.RTDataManager
                         .ChannelCalibrationInfo[MeasurementChannels.CoilVoltMinus].AvgGradient));
                     UpdatePropertyElement("Ex Probe Multiplier Coil Current", ((1 / (FWAppObj.FWHost.RTDataManager
-                        .ChannelCalibrationInfo[MeasurementChannels.CoilCurrent].AvgGradient / 1000)))
+                        .ChannelCalibrationInfo[MeasurementChannels.Coil_Current].AvgGradient / 1000)))
                         .ToString("#0.####"));
                     UpdatePropertyElement("Ex Probe Multiplier Rectified Voltage", Updatecalculationdata(FWAppObj.FWHost.RTDataManager
                         .ChannelCalibrationInfo[MeasurementChannels.RectVoltPlus].AvgGradient));
@@ -986,7 +986,7 @@ namespace QiDataModel
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Always, "UpdateParentValuestoReport -> " + ex.ToString());
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ALWAYS, "UpdateParentValuestoReport -> " + ex.ToString());
             }
 
         }
@@ -1371,7 +1371,7 @@ namespace QiDataModel
                                                         MessageBoxIcon.Asterisk,
                                                         MessageBoxDefaultButton.Button1
                                                         , MessageBoxOptions.DefaultDesktopOnly, true, new List<string>(), true);
-                        if (FWAppObj.FWHost.UIMessageResponse.ResponseButton == ResponseButton.OK_YES)
+                        if (FWAppObj.FWHost.UIMessageResponse.ResponseButton == ResponseButton.OK)
                         {
                             ScopeControl.ScopeIpAddress = FWAppObj.FWHost.UIMessageResponse.UserTextBoxInput;
                         }
@@ -1441,7 +1441,7 @@ namespace QiDataModel
                             objtesterComm.objTester.SetBasicDeviceIdentifier(ModuleHelper.BdiValue);
                             QIMoiTestEngine.ExecuteQiTestcases();
                         }
-                        else if (key == QIAppMode.Quavilor_PP_DE)
+                        else if (key == QIAppMode.Quavilor_PPDE)
                         {
                             //Quavilor MOI execution based on selected group "PP_DE" Execution
                             TestCaseDetails testCaseDetail =
@@ -1458,7 +1458,7 @@ namespace QiDataModel
                                                         MessageBoxIcon.Asterisk,
                                                         MessageBoxDefaultButton.Button1
                                                         , MessageBoxOptions.DefaultDesktopOnly, true, new List<string>(), true);
-                                if (FWAppObj.FWHost.UIMessageResponse.ResponseButton == ResponseButton.OK_YES)
+                                if (FWAppObj.FWHost.UIMessageResponse.ResponseButton == ResponseButton.OK)
                                 {
                                     ScopeControl.ScopeIpAddress = FWAppObj.FWHost.UIMessageResponse.UserTextBoxInput;
                                 }
@@ -1470,7 +1470,7 @@ namespace QiDataModel
                             objtesterComm.objTester.SetBasicDeviceIdentifier(ModuleHelper.BdiValue);
                             QIengine.ExecuteQiTestcases();
                         }
-                        else if (key == QIAppMode.Quavilor_Specific)
+                        else if (key == QIAppMode.Quavilor_PPDE_2_0)
                         {
                             //Factory settings need to be applied on C3 board based on the profile selected by the user.
 
@@ -1665,7 +1665,7 @@ namespace QiDataModel
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Always, "QIEngine -> GetSignalPlotDetails()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ALWAYS, "QIEngine -> GetSignalPlotDetails()" + ex);
             }
             return null;
         }
@@ -1711,7 +1711,7 @@ namespace QiDataModel
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Always, "QIEngine -> GetCCLinePacketDetails()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ALWAYS, "QIEngine -> GetCCLinePacketDetails()" + ex);
             }
         }
         /// <summary>
@@ -1754,7 +1754,7 @@ namespace QiDataModel
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Always, "QIEngine -> UpdatePktTimeDif()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ALWAYS, "QIEngine -> UpdatePktTimeDif()" + ex);
             }
         }
         void UpdateTimeDif(QIPktData qICurrentPkt, QIPktData PrevPkt = null, QIPktData NextPkt = null)
@@ -1920,7 +1920,7 @@ namespace QiDataModel
 
                                 allresultkepper.Add(_iTestCaseobj.testCase);
 
-                                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Always, "Validation for " + _iTestCaseobj.testCase.DisplayName + " - " + j + " Completed");
+                                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ALWAYS, "Validation for " + _iTestCaseobj.testCase.DisplayName + " - " + j + " Completed");
                             }
                         }
                     }
@@ -1999,7 +1999,7 @@ namespace QiDataModel
                 m_Host.PropertyBag.AddProperty(new Property(PropertyItem.IP_CONFIG_TYPE,
                                                             typeof(IPConfigType), IPConfigType.Auto, IPConfigType.Auto));
                 m_Host.PropertyBag.AddProperty(new Property(PropertyItem.C2_HWStatus, typeof(C2HWConnStatus),
-                                                            C2HWConnStatus.FAIL, C2HWConnStatus.FAIL));
+                                                            C2HWConnStatus.Not_Connected, C2HWConnStatus.Not_Connected));
                 m_Host.PropertyBag.AddProperty(new Property(PropertyItem.C2_FWVersion, typeof(string), "", ""));
                 m_Host.PropertyBag.AddProperty(new Property(PropertyItem.C2_Serial, typeof(string), "", ""));
                 m_Host.PropertyBag.AddProperty(new Property(PropertyItem.C2_HWIP, typeof(string), "192.168.255.1",
@@ -2078,7 +2078,7 @@ namespace QiDataModel
                 m_Host.PropertyBag.AddProperty(new Property(PropertyItem.Enable_UnitTest_Data, typeof(bool), false, false));
                 m_Host.PropertyBag.AddProperty(new Property(PropertyItem.IS_EPP10, typeof(bool), false, false));
                 m_Host.PropertyBag.AddProperty(new Property(PropertyItem.SELECTED_CERTIFICATION, typeof(QIAppMode), QIHelper.QIAppmode, QIHelper.QIAppmode));
-                m_Host.PropertyBag.AddProperty(new Property(PropertyItem.QI_CONFIGURATIONS, typeof(QIConfiguration), new QIConfiguration(), new QIConfiguration()));
+                m_Host.PropertyBag.AddProperty(new Property(PropertyItem.QIConfigurationData, typeof(QIConfiguration), new QIConfiguration(), new QIConfiguration()));
                 m_Host.PropertyBag.AddProperty(new Property(PropertyItem.SELECTED_THERMOCOUPLE, typeof(Dictionary<ThermoMuxChannel, int>), new Dictionary<ThermoMuxChannel, int>(), new Dictionary<ThermoMuxChannel, int>()));
                 m_Host.PropertyBag.AddProperty(new Property(PropertyItem.BROKEN_LOAD2, typeof(bool), false, false));
                 m_Host.PropertyBag.AddProperty(new Property(PropertyItem.MANUFACTURE_NAME, typeof(string), "", ""));

@@ -21,7 +21,7 @@ namespace QiDataModel {
                     if(qIPhase.qIMsgs[i].msgType == MsgType.ADT_Request && qIPhase.qIMsgs[i].msgCategory == MsgCategory.TxMsg) {
                         // Only the first ADT even/odd message after this Tx request is examined,
                         // so a challenge that comes after some other ADT message is never seen.
-                        var ADT_Challange = qIPhase.qIMsgs.Find(x => (x.msgType == MsgType.ADT_Even_1 || x.msgType == MsgType.ADT_Odd_1 || x.msgType == MsgType.ADT_Even_2 || x.msgType == MsgType.ADT_Odd_2 || x.msgType == MsgType.ADT_Even_3 || x.msgType == MsgType.ADT_Odd_3 || x.msgType == MsgType.ADT_Even_4 || x.msgType == MsgType.ADT_Odd_4 || x.msgType == MsgType.ADT_Even_5 || x.msgType == MsgType.ADT_Odd_5 || x.msgType == MsgType.ADT_Even_6 || x.msgType == MsgType.ADT_Odd_6 || x.msgType == MsgType.ADT_Even_7 || x.msgType == MsgType.ADT_Odd_7) && x.GlobalPktIndex > qIPhase.qIMsgs[i].GlobalPktIndex);
+                        var ADT_Challange = qIPhase.qIMsgs.Find(x => (x.msgType == MsgType.ADT_1e || x.msgType == MsgType.ADT_1o || x.msgType == MsgType.ADT_2e || x.msgType == MsgType.ADT_2o || x.msgType == MsgType.ADT_3e || x.msgType == MsgType.ADT_3o || x.msgType == MsgType.ADT_4e || x.msgType == MsgType.ADT_4o || x.msgType == MsgType.ADT_56 || x.msgType == MsgType.ADT_5o || x.msgType == MsgType.ADT_66 || x.msgType == MsgType.ADT_67 || x.msgType == MsgType.ADT_76 || x.msgType == MsgType.ADT_7o) && x.GlobalPktIndex > qIPhase.qIMsgs[i].GlobalPktIndex);
                         if(ADT_Challange != null) {
                             var MsgInfo = GetQIdecodedElement(ADT_Challange.iMsgElements, MsgDecodedEnum.Message_Information);
                             if(MsgInfo != null) {
@@ -107,7 +107,7 @@ namespace QiDataModel {
                                 // earlier load-check assertion, so the reading closest to the test
                                 // is used. Index 0 is never examined.
                                 for(int i = ProtPacketIndex; i > 0; i--) {
-                                    if(qIvalidationhelpers[0].allmgs[i].msgCategory == MsgCategory.AssersionMsg) {
+                                    if(qIvalidationhelpers[0].allmgs[i].msgCategory == MsgCategory.FW_Assert) {
                                         if(((AssersionMsg)qIvalidationhelpers[0].allmgs[i]).msgType == MsgType.QI_ENVELOPE_LOADCHECK) {
                                             MaxRvalue = ((AssersionMsg)qIvalidationhelpers[0].allmgs[i]).RectVoltofSS;
                                             break;
@@ -366,8 +366,8 @@ namespace QiDataModel {
         }
 
         public List<MsgType> getRandomPropPacket(int numofElementsTobeinList) {
-            List<MsgType> propPackets = new List<MsgType>() { MsgType.Proprietary_18, MsgType.Proprietary_19, MsgType.Proprietary_28, MsgType.Proprietary_29, MsgType.Proprietary_38, MsgType.Proprietary_48,
-                MsgType.Proprietary_58, MsgType.Proprietary_68, MsgType.Proprietary_78, MsgType.Proprietary_84, MsgType.Proprietary_A4, MsgType.Proprietary_C4, MsgType.Proprietary_E2 };
+            List<MsgType> propPackets = new List<MsgType>() { MsgType.Prop_P1_P31, MsgType.Prop_N1f_N128, MsgType.Reserved_F0_F3, MsgType.Reserved_F4_F7, MsgType.Reserved_F8_FA, MsgType.ProprietaryLength6To7Octets,
+                MsgType.PRIV, MsgType.DATA, MsgType.Reserved_FB_FF, MsgType.ProprietaryLength4Octets, MsgType.PRP6, MsgType.PRP8, MsgType.PRP20 };
             List<MsgType> NewList = new List<MsgType>();
             // Types are distinct because duplicates are retried. A requested count larger than the
             // number of types that can be picked never ends.
@@ -521,11 +521,11 @@ namespace QiDataModel {
         }
 
 
-        public QIPhaseControl GetMaxPhaseMsgs(QIvalidationhelper qIvalidationhelper, Phase_Type phase_Type, MsgType type = MsgType.none) {
+        public QIPhaseControl GetMaxPhaseMsgs(QIvalidationhelper qIvalidationhelper, Phase_Type phase_Type, MsgType type = MsgType.NONE) {
             QIPhaseControl qIPhase = new QIPhaseControl();
             var ListPhases = qIvalidationhelper.QIPhaseControl.FindAll(x => x.PhaseType == phase_Type);
             foreach(var element in ListPhases) {
-                if(type != MsgType.none) {
+                if(type != MsgType.NONE) {
                     // When a type is given, only phases containing that type compete. The first
                     // phase with the most messages wins ties, because the comparison is strict.
                     if(element.qIMsgs.Find(x => x.msgType == type) != null)
@@ -566,7 +566,7 @@ namespace QiDataModel {
             }
             catch(Exception ex) {
                 // On an exception, the groups built so far are returned.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Info, "GetAttachToShutdownGroups" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFO, "GetAttachToShutdownGroups" + ex);
             }
             return retList;
         }

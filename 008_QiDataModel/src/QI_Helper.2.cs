@@ -325,7 +325,7 @@ namespace QiDataModel
                 {
                     // Averages 50 ms of the combined series starting 50 ms after the packet start,
                     // which skips the packet's leading edge.
-                    double imeasuredVoltage = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)AppFrameWork.FieldSeries.Combined, qIMsgs[iInd].dStartTime + 0.05, 0.05); ;
+                    double imeasuredVoltage = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)AppFrameWork.FieldSeries.Analog2, qIMsgs[iInd].dStartTime + 0.05, 0.05); ;
                     if (imeasuredVoltage > ddesiredRectVolt - dtolerance && imeasuredVoltage < ddesiredRectVolt + dtolerance)
                     {
                         irectVoltage = imeasuredVoltage;
@@ -350,7 +350,7 @@ namespace QiDataModel
             {
                 if ( qIMsgs[iInd].dStartTime >= qIMsgs[0].dStartTime + time)
                 {
-                    double imeasuredVoltage = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)AppFrameWork.FieldSeries.Combined, qIMsgs[iInd].dStartTime + 0.05, 0.05); ;
+                    double imeasuredVoltage = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)AppFrameWork.FieldSeries.Analog2, qIMsgs[iInd].dStartTime + 0.05, 0.05); ;
                     if (imeasuredVoltage > ddesiredRectVolt - dtolerance && imeasuredVoltage < ddesiredRectVolt + dtolerance)
                     {
                         irectVoltageMsg = qIMsgs[iInd];
@@ -382,7 +382,7 @@ namespace QiDataModel
                     int icontrolError= QIHelper.ConvertTwosComplementByteToInteger((byte)qimsgelement.ParamValue);
                         if(icontrolError>5 || icontrolError<-5)
                         {
-                            double imeasuredVoltage = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)AppFrameWork.FieldSeries.Combined, qIMsgs[iInd].dStartTime + 0.05, 0.05); ;
+                            double imeasuredVoltage = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)AppFrameWork.FieldSeries.Analog2, qIMsgs[iInd].dStartTime + 0.05, 0.05); ;
                             if (imeasuredVoltage > ddesiredRectVolt - dtolerance && imeasuredVoltage < ddesiredRectVolt + dtolerance)
                             {
                                 irectVoltage = imeasuredVoltage;
@@ -455,12 +455,12 @@ namespace QiDataModel
                             {
                                 iretval = true;
                                 //read before the ctrl err msg start
-                                double imeasuredVoltage1 = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)AppFrameWork.FieldSeries.Combined, qIMsgElements.dStartTime - 0.015, 0.010);
+                                double imeasuredVoltage1 = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)AppFrameWork.FieldSeries.Analog2, qIMsgElements.dStartTime - 0.015, 0.010);
                                 if (imeasuredVoltage1 > dRectifedVoltage - dtol && imeasuredVoltage1 < dRectifedVoltage + dtol)
                                 {
                                     Qitestobj.UpdateTestResult(TestResult.PASS);
                                     Qitestobj.UpdateTestDesc("TPR Established a communciation with BSUT." +
-                        "Measured regulated Voltage is " + ModuleHelper.FormatVolt(imeasuredVoltage1, Units.V) + ", measured at :" + ModuleHelper.FormatTime(qIMsgElements.dStopTime, Units.mS));
+                        "Measured regulated Voltage is " + ModuleHelper.FormatVolt(imeasuredVoltage1, Units.V) + ", measured at :" + ModuleHelper.FormatTime(qIMsgElements.dStopTime, Units.MS));
                                     ModuleHelper.Map_TestResult_Index_Timing(Qitestobj, qIMsgElements.GlobalPktIndex, qIMsgElements.dStopTime, qIMsgElements.dStopTime);
                                     bReturn = true;
                                     break;
@@ -469,7 +469,7 @@ namespace QiDataModel
                                 {
                                     Qitestobj.UpdateTestResult(TestResult.WARNING);
                                     Qitestobj.UpdateTestDesc("TPR Control Error value of Control Error message is : " + controlerro.ParamValue.ToString() + ", TPR voltage is :" +
-                                    ModuleHelper.FormatVolt(imeasuredVoltage1, Units.V) + " , desired Voltage is " + ModuleHelper.FormatVolt(dRectifedVoltage, Units.V) + ", measured at :" + ModuleHelper.FormatTime(qIMsgElements.dStopTime, Units.mS));
+                                    ModuleHelper.FormatVolt(imeasuredVoltage1, Units.V) + " , desired Voltage is " + ModuleHelper.FormatVolt(dRectifedVoltage, Units.V) + ", measured at :" + ModuleHelper.FormatTime(qIMsgElements.dStopTime, Units.MS));
                                     ModuleHelper.Map_TestResult_Index_Timing(Qitestobj, qIMsgElements.GlobalPktIndex, qIMsgElements.dStopTime, qIMsgElements.dStopTime);
                                     bReturn = false;
                                     break;
@@ -489,7 +489,7 @@ namespace QiDataModel
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Debug, "QIHelper-> ValidateControlErrormsg()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.DEBUG, "QIHelper-> ValidateControlErrormsg()" + ex);
             }
             return bReturn;
         }
@@ -550,9 +550,9 @@ namespace QiDataModel
                         Qitestobj.UpdateTestResult(TestResult.PASS);
                     }
                     Qitestobj.UpdateTestDesc("TPR set timing in between " + startMsg.msgType.ToString() + " and " +
-                         stopMsg.msgType.ToString() + " data packets is " + ModuleHelper.FormatTime(dtime, Units.mS) +
-                        " at " + ModuleHelper.FormatTime(startMsg.dStartTime, Units.mS) + ", Limit: [" + ModuleHelper.FormatTime(desiredval_sec - tol, Units.mS) +
-                        "~" + ModuleHelper.FormatTime(desiredval_sec + tol, Units.mS) + "]");
+                         stopMsg.msgType.ToString() + " data packets is " + ModuleHelper.FormatTime(dtime, Units.MS) +
+                        " at " + ModuleHelper.FormatTime(startMsg.dStartTime, Units.MS) + ", Limit: [" + ModuleHelper.FormatTime(desiredval_sec - tol, Units.MS) +
+                        "~" + ModuleHelper.FormatTime(desiredval_sec + tol, Units.MS) + "]");
                     ModuleHelper.Map_TestResult_Index_Timing(Qitestobj, startMsg.GlobalPktIndex, imsgInd_Anlysis, istoptime);
                 }
                 else
@@ -563,7 +563,7 @@ namespace QiDataModel
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Debug, "QIHelper-> validateTimingbetweenMsgs()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.DEBUG, "QIHelper-> validateTimingbetweenMsgs()" + ex);
             }
             return breturn;
         }
@@ -657,7 +657,7 @@ namespace QiDataModel
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Debug, "QIHelper-> GetQImsgSequencefromList()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.DEBUG, "QIHelper-> GetQImsgSequencefromList()" + ex);
             }
             return returnMsgs;
         }

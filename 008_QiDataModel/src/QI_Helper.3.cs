@@ -41,7 +41,7 @@ namespace QiDataModel
                         }
                     }
                     // if chkHandOver is true and packet is Control Error then add list to List<List<QIMsg>>
-                    if (chkHandOver && QimsgList[i].msgType == MsgType.Control_Error)
+                    if (chkHandOver && QimsgList[i].msgType == MsgType.ControlError)
                     {
                         ResistiveTest.Add(temp);
                         temp = new List<QIMsg>(); //refill list if sequence found
@@ -53,7 +53,7 @@ namespace QiDataModel
                     {
                         // TP_Digital_Ping and RP packets are left out of a sequence but do not end
                         // it.
-                        if (QimsgList[i].msgType != MsgType.TP_Digital_Ping && QimsgList[i].msgType != MsgType.RP)
+                        if (QimsgList[i].msgType != MsgType.TP_Digital_Ping && QimsgList[i].msgType != MsgType.ReceivedPower)
                             temp.Add(QimsgList[i]);
                     }
 
@@ -171,7 +171,7 @@ namespace QiDataModel
             }
             catch (Exception es)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "QIHelper-> GetSequencedQIMsgsfromList()" + es?.ToString());
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "QIHelper-> GetSequencedQIMsgsfromList()" + es?.ToString());
             }
             return qIMsgsequence;
         }
@@ -249,7 +249,7 @@ namespace QiDataModel
             }
             catch (Exception es)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "QIHelper-> GetAttachDetach()" + es?.ToString());
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "QIHelper-> GetAttachDetach()" + es?.ToString());
             }
             return AttachDetach;
         }
@@ -315,7 +315,7 @@ namespace QiDataModel
             }
             catch (Exception es)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "QIHelper-> GetAttachSignalStrengthDetach()" + es?.ToString());
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "QIHelper-> GetAttachSignalStrengthDetach()" + es?.ToString());
             }
             return (AttachDetach);
         }
@@ -367,7 +367,7 @@ namespace QiDataModel
             }
             catch (Exception es)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "QIHelper-> GetProperPing()" + es?.ToString());
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "QIHelper-> GetProperPing()" + es?.ToString());
             }
             return (AttachDetach);
         }
@@ -420,7 +420,7 @@ namespace QiDataModel
             }
             catch (Exception es)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "QIHelper-> GetDetachtoPreviousMsg()" + es?.ToString());
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "QIHelper-> GetDetachtoPreviousMsg()" + es?.ToString());
             }
             return (AttachDetach);
         }
@@ -456,7 +456,7 @@ namespace QiDataModel
                 if (imsg.msgCategory == MsgCategory.QIDataPacket)
                 {
                     qIMsg = (QIMsg)imsg;
-                    if (qIMsg.msgType == MsgType.Control_Error)
+                    if (qIMsg.msgType == MsgType.ControlError)
                     {
                         QIMsgElement control = GetQIdecodedElement(qIMsg.iMsgElements, MsgDecodedEnum.controlerror);
 
@@ -500,7 +500,7 @@ namespace QiDataModel
                     if (imsg.msgCategory == MsgCategory.QIDataPacket)
                     {
                         qIMsg = (QIMsg)imsg;
-                        if (qIMsg.msgType == MsgType.Control_Error)
+                        if (qIMsg.msgType == MsgType.ControlError)
                         {
                             QIMsgElement control = GetQIdecodedElement(qIMsg.iMsgElements, MsgDecodedEnum.controlerror);
 
@@ -535,7 +535,7 @@ namespace QiDataModel
                     if (imsg.msgCategory == MsgCategory.QIDataPacket)
                     {
                         qIMsg = imsg;
-                        if (qIMsg.msgType == MsgType.Control_Error)
+                        if (qIMsg.msgType == MsgType.ControlError)
                         {
                             QIMsgElement control = GetQIdecodedElement(qIMsg.iMsgElements, MsgDecodedEnum.controlerror);
 
@@ -575,7 +575,7 @@ namespace QiDataModel
                     if (msgs[i].msgCategory == MsgCategory.QIDataPacket)
                     {
                         qIMsg = (QIMsg)msgs[i];
-                        if (qIMsg.msgType == MsgType.Control_Error)
+                        if (qIMsg.msgType == MsgType.ControlError)
                         {
                             QIMsgElement control = GetQIdecodedElement(qIMsg.iMsgElements, MsgDecodedEnum.controlerror);
 
@@ -722,7 +722,7 @@ namespace QiDataModel
 
                     if (imsg.msgCategory == MsgCategory.QIDataPacket)
                     {
-                        if (imsg.msgType == MsgType.Control_Error)
+                        if (imsg.msgType == MsgType.ControlError)
                         {
                             QIMsgElement control = GetQIdecodedElement(imsg.iMsgElements, MsgDecodedEnum.controlerror);
 
@@ -801,8 +801,8 @@ namespace QiDataModel
             // fails only when the value is strictly above 28e-3.
             if (dTime <= 28e-3)
             {
-                qITest.UpdateTestDesc("Measured T_terminate is " + ModuleHelper.FormatTime(dTime, Units.mS) + ", Limit is <= 28 mS");
-                qITest.UpdateTestResult(TestResult.Passed);
+                qITest.UpdateTestDesc("Measured T_terminate is " + ModuleHelper.FormatTime(dTime, Units.MS) + ", Limit is <= 28 mS");
+                qITest.UpdateTestResult(TestResult.PASS);
                 ModuleHelper.Map_TestResult_Timing(qITest, Detach.dStartTime, Illegal_pkt.dStopTime);
             }
             else
@@ -832,13 +832,13 @@ namespace QiDataModel
 
                     if (dTime > 28e-3)
                     {
-                        qITest.UpdateTestDesc("Measured T_terminate is " + ModuleHelper.FormatTime(dTime, Units.mS) + ", Limit is <= 28 mS");
-                        qITest.UpdateTestResult(TestResult.Failed);
+                        qITest.UpdateTestDesc("Measured T_terminate is " + ModuleHelper.FormatTime(dTime, Units.MS) + ", Limit is <= 28 mS");
+                        qITest.UpdateTestResult(TestResult.FAIL);
                     }
                     else
                     {
-                        qITest.UpdateTestDesc("Measured T_terminate is " + ModuleHelper.FormatTime(dTime, Units.mS) + ", Limit is <= 28 mS");
-                        qITest.UpdateTestResult(TestResult.Passed);
+                        qITest.UpdateTestDesc("Measured T_terminate is " + ModuleHelper.FormatTime(dTime, Units.MS) + ", Limit is <= 28 mS");
+                        qITest.UpdateTestResult(TestResult.PASS);
                     }
                 }
                 else
@@ -847,7 +847,7 @@ namespace QiDataModel
                     // a measured 0 s.
                     dTime = 0;
                     qITest.UpdateTestDesc("Coil Voltage dropped < 200mW before transmitting illegal packet");
-                    qITest.UpdateTestResult(TestResult.Passed);
+                    qITest.UpdateTestResult(TestResult.PASS);
                 }
             }
 
@@ -866,7 +866,7 @@ namespace QiDataModel
             QIMsg qimsg = null;
             for (int i = 0; i < qIMsgs.Count; i++)
             {
-                if (qIMsgs[i].msgType == MsgType.RP)
+                if (qIMsgs[i].msgType == MsgType.ReceivedPower)
                 {
                     QIMsgElement mode = GetQIdecodedElement(qIMsgs[i].iMsgElements, MsgDecodedEnum.mode);
 
@@ -904,7 +904,7 @@ namespace QiDataModel
                     // The returned value is replaced by a power-transfer phase at or after index
                     // that contains EPP_Control_Error, so the null check above only guards the
                     // lookup.
-                    qIPhaseControl = GetExpectedQIphase(qIphases, Phase_Type.PowerTransfer, index, 0, MsgType.EPP_Control_Error);
+                    qIPhaseControl = GetExpectedQIphase(qIphases, Phase_Type.Power_Transfer_Phase, index, 0, MsgType.EPP_Control_Error);
                     if (qIPhaseControl != null)
                     {
                         b = ValidateControlErrormsg(Qitestobj, qIPhaseControl.qIMsgs, drectifiedVolt, 0, iTolerancePercentage, isEPP);

@@ -20,20 +20,20 @@ namespace QiDataModel
                 {
                     if (qIPhase.qIMsgs[0].msgType != MsgType.Digital_Ping)
                     {
-                        Qitestobj.UpdateTestResult(AppFrameWork.TestResult.Fail);
+                        Qitestobj.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                         Qitestobj.UpdateTestDesc("Tester failed to send Digital Ping");
                     }
 
-                    if (qIPhase.qIMsgs[1].msgType != MsgType.Signal_Strength)
+                    if (qIPhase.qIMsgs[1].msgType != MsgType.SignalStrength)
                     {
-                        Qitestobj.UpdateTestResult(TestResult.Fail);
+                        Qitestobj.UpdateTestResult(TestResult.FAIL);
                         Qitestobj.UpdateTestDesc("Tester failed to send Signal Strength");
                     }
 
                     // Only when both slots hold the expected types is the timing measured;
                     // otherwise the earlier Fail results get one more Fail and a detection
                     // message.
-                    if (qIPhase.qIMsgs[1].msgType == MsgType.Signal_Strength && qIPhase.qIMsgs[0].msgType == MsgType.Digital_Ping)
+                    if (qIPhase.qIMsgs[1].msgType == MsgType.SignalStrength && qIPhase.qIMsgs[0].msgType == MsgType.Digital_Ping)
                     {
                         // Gap from the end of the Digital Ping to the header start of Signal
                         // Strength, in ms. For example, a stop at 1.000 s and a header at 1.040 s
@@ -43,39 +43,39 @@ namespace QiDataModel
                         // defaults fails.
                         if (measuredtwakeTime > (twakeTime_ms - itol) && measuredtwakeTime < (twakeTime_ms + itol))
                         {
-                            Qitestobj.UpdateTestResult(TestResult.Pass);
+                            Qitestobj.UpdateTestResult(TestResult.PASS);
                             // A non-default tolerance prints the "±" limit; the default tolerance
                             // prints only the nominal value.
                             if (itol != 0.25)
-                                Qitestobj.UpdateTestDesc($"Tester sent Signal Strength packet in Twake time interval, measured time is  {ModuleHelper.FormatTime(measuredtwakeTime / 1000, AppFrameWork.Units.us)} Limit : [{twakeTime_ms.ToString()} ± {itol}]ms.");
+                                Qitestobj.UpdateTestDesc($"Tester sent Signal Strength packet in Twake time interval, measured time is  {ModuleHelper.FormatTime(measuredtwakeTime / 1000, AppFrameWork.Units.US)} Limit : [{twakeTime_ms.ToString()} ± {itol}]ms.");
                             else
-                                Qitestobj.UpdateTestDesc("Tester sent Signal Strength packet in Twake time interval, measured time is  :" + ModuleHelper.FormatTime(measuredtwakeTime / 1000, AppFrameWork.Units.us) + " Limit :" + twakeTime_ms.ToString() + "ms.");
+                                Qitestobj.UpdateTestDesc("Tester sent Signal Strength packet in Twake time interval, measured time is  :" + ModuleHelper.FormatTime(measuredtwakeTime / 1000, AppFrameWork.Units.US) + " Limit :" + twakeTime_ms.ToString() + "ms.");
                             status = true;
                         }
                         else
                         {
-                            Qitestobj.UpdateTestResult(TestResult.Fail);
-                            Qitestobj.UpdateTestDesc("Tester failed to send Signal Strength packet with in Twake time interval, measured time is  :" + ModuleHelper.FormatTime(measuredtwakeTime / 1000, AppFrameWork.Units.us) + " Expected is :" + twakeTime_ms.ToString() + "ms.");
+                            Qitestobj.UpdateTestResult(TestResult.FAIL);
+                            Qitestobj.UpdateTestDesc("Tester failed to send Signal Strength packet with in Twake time interval, measured time is  :" + ModuleHelper.FormatTime(measuredtwakeTime / 1000, AppFrameWork.Units.US) + " Expected is :" + twakeTime_ms.ToString() + "ms.");
                         }
 
                         ModuleHelper.Map_TestResult_Index_Timing(Qitestobj, qIPhase.qIMsgs[1].GlobalPktIndex, qIPhase.qIMsgs[0].dStopTime, qIPhase.qIMsgs[1].dStartheaderTime);
                     }
                     else
                     {
-                        Qitestobj.UpdateTestResult(TestResult.Fail);
+                        Qitestobj.UpdateTestResult(TestResult.FAIL);
                         Qitestobj.UpdateTestDesc("BSUT is not detected.");
                     }
                 }
                 else
                 {
-                    Qitestobj.UpdateTestResult(TestResult.Fail);
+                    Qitestobj.UpdateTestResult(TestResult.FAIL);
                     Qitestobj.UpdateTestDesc("Insufficient messages in ping phase.");
                     Qitestobj.UpdateTestDesc("BSUT could not enter into ping phase.");
                 }
             }
             else
             {
-                Qitestobj.UpdateTestResult(TestResult.Fail);
+                Qitestobj.UpdateTestResult(TestResult.FAIL);
                 Qitestobj.UpdateTestDesc("BSUT could not enter into ping phase.");
             }
 
@@ -94,14 +94,14 @@ namespace QiDataModel
                 {
                     if (qIPhase.qIMsgs[i].PreambleCount != preamblebits)
                     {
-                        Qitestobj.UpdateTestResult(TestResult.Fail);
+                        Qitestobj.UpdateTestResult(TestResult.FAIL);
                         Qitestobj.UpdateTestDesc("Message preamble count is not matching, sent preamble count is :" + qIPhase.qIMsgs[i].PreambleCount + " Expected count is " + preamblebits);
                         ModuleHelper.Map_TestResult_Index_Timing(Qitestobj, qIPhase.qIMsgs[i].GlobalPktIndex, qIPhase.qIMsgs[i].dStartTime, qIPhase.qIMsgs[i].dStopTime);
                         break;
                     }
                     else
                     {
-                        Qitestobj.UpdateTestResult(TestResult.Pass);
+                        Qitestobj.UpdateTestResult(TestResult.PASS);
                         Qitestobj.UpdateTestDesc("Message Preamble Count is :" + qIPhase.qIMsgs[i].PreambleCount + " Expected count is " + preamblebits);
                         ModuleHelper.Map_TestResult_Index_Timing(Qitestobj, qIPhase.qIMsgs[i].GlobalPktIndex, qIPhase.qIMsgs[i].dStartTime, qIPhase.qIMsgs[i].dStopTime);
                         status = true;
@@ -149,7 +149,7 @@ namespace QiDataModel
                     }
                     else
                     {
-                        Qitestobj.UpdateTestResult(TestResult.Fail);
+                        Qitestobj.UpdateTestResult(TestResult.FAIL);
                         Qitestobj.UpdateTestDesc("Tester Sent Unexpected message :" + qIPhase.qIMsgs[i].msgType.ToString() + ", expected message is :" + expectedmsgs[imsgcount].ToString());
                         ModuleHelper.Map_TestResult_Index_Timing(Qitestobj, qIPhase.qIMsgs[i].GlobalPktIndex, qIPhase.qIMsgs[i].dStartTime, qIPhase.qIMsgs[i].dStopTime);
                         break;
@@ -158,7 +158,7 @@ namespace QiDataModel
             }
             else
             {
-                Qitestobj.UpdateTestResult(TestResult.Inconclusive);
+                Qitestobj.UpdateTestResult(TestResult.INCONCLUSIVE);
                 Qitestobj.UpdateTestDesc("BSUT could not enter into Idenification and configuration phase");
             }
 
@@ -186,11 +186,11 @@ namespace QiDataModel
             bool status = false;
             int idetectind = qIphases.FindIndex(x => x.PhaseType == TeldeVio.Phase_Type.PTC_Detect);
 
-            List<TeldeVio.Phase_Type> checkphases = new List<TeldeVio.Phase_Type>() { TeldeVio.Phase_Type.Selection, TeldeVio.Phase_Type.Ping, TeldeVio.Phase_Type.PTC_Detect };
+            List<TeldeVio.Phase_Type> checkphases = new List<TeldeVio.Phase_Type>() { TeldeVio.Phase_Type.Selection, TeldeVio.Phase_Type.Ping_Phase, TeldeVio.Phase_Type.PTC_Detect };
             // The single & means both sides are always evaluated. With an EPP profile and isEPP
             // set, Identification and Configuration must also come before PTC detection.
             if ((QIHelper._dutProfile == DutProfile.EPP_15W || QIHelper._dutProfile == DutProfile.EPP_35W) & isEPP)
-                checkphases = new List<TeldeVio.Phase_Type>() { TeldeVio.Phase_Type.Selection, TeldeVio.Phase_Type.Ping, TeldeVio.Phase_Type.Idetification, TeldeVio.Phase_Type.Configuration, TeldeVio.Phase_Type.PTC_Detect };
+                checkphases = new List<TeldeVio.Phase_Type>() { TeldeVio.Phase_Type.Selection, TeldeVio.Phase_Type.Ping_Phase, TeldeVio.Phase_Type.Idetification, TeldeVio.Phase_Type.Configuration, TeldeVio.Phase_Type.PTC_Detect };
             int ipctIndx = 0;
 
             if (idetectind >= 0)
@@ -206,7 +206,7 @@ namespace QiDataModel
                         ipctIndx++;
                         if (qIphases[i].PhaseType != checkphases[checkphases.Count - ipctIndx])
                         {
-                            Qitestobj.UpdateTestResult(TestResult.Fail);
+                            Qitestobj.UpdateTestResult(TestResult.FAIL);
                             Qitestobj.UpdateTestDesc("BSUT entered into Power transfer Phase with out, " + checkphases[checkphases.Count - ipctIndx].ToString());
                             break;
                         }
@@ -218,13 +218,13 @@ namespace QiDataModel
                 }
                 else
                 {
-                    Qitestobj.UpdateTestResult(TestResult.Fail);
+                    Qitestobj.UpdateTestResult(TestResult.FAIL);
                     Qitestobj.UpdateTestDesc("BSUT entered power transfer message with improper Phase sequence.");
                 }
             }
             else
             {
-                Qitestobj.UpdateTestResult(TestResult.Fail);
+                Qitestobj.UpdateTestResult(TestResult.FAIL);
                 Qitestobj.UpdateTestDesc("BSUT could not enter into Power transfer Phase.");
             }
 
@@ -235,9 +235,9 @@ namespace QiDataModel
         {
             int iPTCindex = -1;
 
-            List<TeldeVio.Phase_Type> checkphases = new List<TeldeVio.Phase_Type>() { TeldeVio.Phase_Type.Selection, TeldeVio.Phase_Type.Ping, TeldeVio.Phase_Type.PTC_Detect };
+            List<TeldeVio.Phase_Type> checkphases = new List<TeldeVio.Phase_Type>() { TeldeVio.Phase_Type.Selection, TeldeVio.Phase_Type.Ping_Phase, TeldeVio.Phase_Type.PTC_Detect };
             if ((QIHelper._dutProfile == DutProfile.EPP_15W || QIHelper._dutProfile == DutProfile.EPP_35W) & isEPP)
-                checkphases = new List<TeldeVio.Phase_Type>() { TeldeVio.Phase_Type.Selection, TeldeVio.Phase_Type.Ping, TeldeVio.Phase_Type.Idetification, TeldeVio.Phase_Type.Configuration, TeldeVio.Phase_Type.PTC_Detect };
+                checkphases = new List<TeldeVio.Phase_Type>() { TeldeVio.Phase_Type.Selection, TeldeVio.Phase_Type.Ping_Phase, TeldeVio.Phase_Type.Idetification, TeldeVio.Phase_Type.Configuration, TeldeVio.Phase_Type.PTC_Detect };
             int i = 0;
             int ichkphaseind = 0;
             // A null list gives a count of 0, so the method returns -1.
@@ -258,9 +258,9 @@ namespace QiDataModel
                             // sequence is counted as complete only when a qualifying End Power
                             // Transfer is found.
                             ichkphaseind = 0;
-                            if (qIphases[i].qIMsgs[j].msgType == TeldeVio.MsgType.End_Power_Transfer)
+                            if (qIphases[i].qIMsgs[j].msgType == TeldeVio.MsgType.EndPowerTransfer)
                             {
-                                QIMsgElement qIMsgElement = GetQIdecodedElement(qIphases[i].qIMsgs[j].iMsgElements, TeldeVio.MsgDecodedEnum.End_Power_Transfer_Payload);
+                                QIMsgElement qIMsgElement = GetQIdecodedElement(qIphases[i].qIMsgs[j].iMsgElements, TeldeVio.MsgDecodedEnum.EndPowerTransferCode);
                                 if (qIMsgElement != null)
                                 {
                                     // The payload byte is read as two's complement before it is
@@ -490,7 +490,7 @@ namespace QiDataModel
                 {
                     // The backward search never crosses a Power_Transfer phase; reaching one
                     // returns null.
-                    if (qIPhases[i].PhaseType == TeldeVio.Phase_Type.Power_Transfer)
+                    if (qIPhases[i].PhaseType == TeldeVio.Phase_Type.Power_Transfer_Phase)
                     {
                         return expectedPhase_Msg;
                     }
@@ -596,26 +596,26 @@ namespace QiDataModel
                     {
                         if (expectedresp.Contains(qIRespMsg.msgType))
                         {
-                            testobj.UpdateTestResult(TestResult.Pass);
+                            testobj.UpdateTestResult(TestResult.PASS);
                             testobj.UpdateTestDesc("Received expected message, Sent message : " + qimsgNegioationReq.msgType.ToString() + ", received message : " + qIRespMsg.msgType.ToString());
                         }
                         else
                         {
                             // A response that is not in the expected list is marked Inconclusive
                             // rather than Fail.
-                            testobj.UpdateTestResult(TestResult.Inconclusive);
+                            testobj.UpdateTestResult(TestResult.INCONCLUSIVE);
                             testobj.UpdateTestDesc("Received un-expected message for " + qimsgNegioationReq.msgType.ToString() + ", received response is " + qIRespMsg.msgType.ToString() + " not matches with Expected Response as per spec: " + string.Join(" or ", expectedresp));
                         }
                     }
                     else
                     {
-                        testobj.UpdateTestResult(TestResult.Fail);
+                        testobj.UpdateTestResult(TestResult.FAIL);
                         testobj.UpdateTestDesc("No Response received for " + qimsgNegioationReq.msgType.ToString());
                     }
                 }
                 else
                 {
-                    testobj.UpdateTestResult(TestResult.Fail);
+                    testobj.UpdateTestResult(TestResult.FAIL);
                     testobj.UpdateTestDesc("Tester could not initiate Renegotiation phase");
                 }
             }
@@ -745,7 +745,7 @@ namespace QiDataModel
                         isResponseCorrect = true;
                 }
             }
-            else if (responseMsg == MsgType.Power_Control_Response)
+            else if (responseMsg == MsgType.SPEC_PROPRIETARY_FF02)
             {
                 QIMsgElement itemElement = GetQIdecodedElement(msg.iMsgElements, TeldeVio.MsgDecodedEnum.Power_Profile_Power_Control_Request_PC);
                 if (itemElement != null)
@@ -757,7 +757,7 @@ namespace QiDataModel
 
             if (isResponseCorrect)
             {
-                testResult.UpdateTestResult(TestResult.Pass);
+                testResult.UpdateTestResult(TestResult.PASS);
                 ModuleHelper.Map_TestResult_Index_Timing(testResult, msg.GlobalPktIndex, msg.dStartTime, msg.dStopTime);
                 testResult.UpdateTestDesc($"Response message {responseMsg} found at {ModuleHelper.FormatTime(msg.dStartTime, Units.S)}");
             }
@@ -766,9 +766,9 @@ namespace QiDataModel
                 // When updateTestResultFail is true, a mismatch is recorded as Inconclusive
                 // instead of Fail.
                 if (updateTestResultFail)
-                    testResult.UpdateTestResult(TestResult.Inconclusive);
+                    testResult.UpdateTestResult(TestResult.INCONCLUSIVE);
                 else
-                    testResult.UpdateTestResult(TestResult.Fail);
+                    testResult.UpdateTestResult(TestResult.FAIL);
 
                 ModuleHelper.Map_TestResult_Index_Timing(testResult, msg.GlobalPktIndex, msg.dStartTime, msg.dStopTime);
                 testResult.UpdateTestDesc($"Response message {responseMsg} found with unknown type at {ModuleHelper.FormatTime(msg.dStartTime, Units.S)}");

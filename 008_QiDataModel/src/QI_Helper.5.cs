@@ -115,11 +115,11 @@ namespace QiDataModel
         public AssersionMsg ValidateLoad(QITestResult qITest, List<iMsg> QiPktData, double startload, double stopload = -1, CoilType coil = CoilType.A11)
         {
             AssersionMsg retVal = null;
-            AssersionMsg startloadmsg = GetloadMessage(QiPktData, startload, EloadMode.CR);
+            AssersionMsg startloadmsg = GetloadMessage(QiPktData, startload, EloadMode.RESISTANCE);
             if (startloadmsg != null)
             {
                 retVal = startloadmsg;
-                qITest.UpdateTestResult(TestResult.Pass);
+                qITest.UpdateTestResult(TestResult.PASS);
                 ModuleHelper.Map_TestResult_Index_Timing(qITest, startloadmsg.GlobalPktIndex, startloadmsg.dStartTime, startloadmsg.dStopTime);
                 // The start-load description is always written; a later stop-load failure adds its
                 // own text with the same -1 argument.
@@ -128,16 +128,16 @@ namespace QiDataModel
                 // and leaves the start-load Pass in place.
                 if (stopload > 0)
                 {
-                    AssersionMsg stopload_msg = GetloadMessage(QiPktData, stopload, EloadMode.CR);
+                    AssersionMsg stopload_msg = GetloadMessage(QiPktData, stopload, EloadMode.RESISTANCE);
                     if (stopload_msg != null)
                     {
-                        qITest.UpdateTestResult(TestResult.Pass);
+                        qITest.UpdateTestResult(TestResult.PASS);
                     }
                     else
                     {
                         // The start-load message is still returned when the stop load is missing,
                         // so the caller cannot use the return value alone to tell pass from fail.
-                        qITest.UpdateTestResult(TestResult.Fail);
+                        qITest.UpdateTestResult(TestResult.FAIL);
                         qITest.UpdateTestDesc("Tester failed to send " + stopload.ToString() + " Ohms", -1);
                     }
 
@@ -148,7 +148,7 @@ namespace QiDataModel
             }
             else
             {
-                qITest.UpdateTestResult(TestResult.Fail);
+                qITest.UpdateTestResult(TestResult.FAIL);
                 qITest.UpdateTestDesc("Tester failed to send " + startload.ToString() + " Ohms", -1);
             }
 
@@ -274,12 +274,12 @@ namespace QiDataModel
                         ModuleHelper.Map_TestResult_Index_Timing(testobj, retmsg.GlobalPktIndex, retmsg.dStartTime, retmsg.dStopTime);
                         if (retmsg.msgType == expectedresp)
                         {
-                            testobj.UpdateTestResult(TestResult.Pass);
+                            testobj.UpdateTestResult(TestResult.PASS);
                             testobj.UpdateTestDesc("Received expected message, Sent message : " + requestmsg.msgType.ToString() + " at " + ModuleHelper.FormatTime(requestmsg.dStartTime) + ", received message : " + expectedresp.ToString(), -1);
                         }
                         else
                         {
-                            testobj.UpdateTestResult(TestResult.Fail);
+                            testobj.UpdateTestResult(TestResult.FAIL);
                             testobj.UpdateTestDesc("Received un-expected message for " + requestmsg.msgType.ToString() + " at " + ModuleHelper.FormatTime(requestmsg.dStartTime) + ", received response is " + retmsg.msgType.ToString() + " not matches with Expected Response as per spec: " + expectedresp.ToString(), -1);
                         }
                         // The power check runs after the type check and can overwrite its result,
@@ -294,12 +294,12 @@ namespace QiDataModel
                             // floating division depending on ParamValue's type.
                             if (GPL.ParamValue / 2 >= PPL.ParamValue / 2)
                             {
-                                testobj.UpdateTestResult(TestResult.Pass);
+                                testobj.UpdateTestResult(TestResult.PASS);
                                 testobj.UpdateTestDesc("Potential Power Value : " + (GPL.ParamValue / 2).ToString() + " W, greater than Guaranteed power value: " + (PPL.ParamValue / 2).ToString() + "W");
                             }
                             else
                             {
-                                testobj.UpdateTestResult(TestResult.Fail);
+                                testobj.UpdateTestResult(TestResult.FAIL);
                                 testobj.UpdateTestDesc("Potential Power Value : " + (GPL.ParamValue / 2).ToString() + " W, lesser than Guaranteed power value: " + (PPL.ParamValue / 2).ToString() + "W");
                             }
                         }
@@ -309,14 +309,14 @@ namespace QiDataModel
                     {
                         // With no response, the result is tied to the request packet instead.
                         ModuleHelper.Map_TestResult_Index_Timing(testobj, requestmsg.GlobalPktIndex, requestmsg.dStartTime, requestmsg.dStopTime);
-                        testobj.UpdateTestResult(TestResult.Fail);
+                        testobj.UpdateTestResult(TestResult.FAIL);
                         testobj.UpdateTestDesc("BSUT could not sent the response for " + requestmsg.msgType.ToString() + " message at " + ModuleHelper.FormatTime(requestmsg.dStartTime), -1);
                     }
 
                 }
                 else
                 {
-                    testobj.UpdateTestResult(TestResult.Fail);
+                    testobj.UpdateTestResult(TestResult.FAIL);
                     testobj.UpdateTestDesc("Tester could not initiate General Request message with " + iRequestField.ToString(), -1);
                 }
 
@@ -393,7 +393,7 @@ namespace QiDataModel
                         ModuleHelper.Map_TestResult_Index_Timing(testobj, retmsg.GlobalPktIndex, retmsg.dStartTime, retmsg.dStopTime);
                         if (expectedresps.Contains(retmsg.msgType))
                         {
-                            testobj.UpdateTestResult(TestResult.Pass);
+                            testobj.UpdateTestResult(TestResult.PASS);
                             testobj.UpdateTestDesc("Received expected message, Sent message : " + requestmsg.msgType.ToString() + " at " + ModuleHelper.FormatTime(requestmsg.dStartTime) + ", received Response is : " + retmsg.msgType.ToString());
                         }
                         else
@@ -402,12 +402,12 @@ namespace QiDataModel
                             // stating that no response was expected.
                             if (expectedresps.Count == 0)
                             {
-                                testobj.UpdateTestResult(TestResult.Pass);
+                                testobj.UpdateTestResult(TestResult.PASS);
                                 testobj.UpdateTestDesc("No Response for Sent message : " + requestmsg.msgType.ToString() + " at " + ModuleHelper.FormatTime(requestmsg.dStartTime));
                             }
                             else
                             {
-                                testobj.UpdateTestResult(TestResult.Fail);
+                                testobj.UpdateTestResult(TestResult.FAIL);
                                 testobj.UpdateTestDesc("Received un-expected message for " + requestmsg.msgType.ToString() + " at " + ModuleHelper.FormatTime(requestmsg.dStartTime) + ", received response is " + retmsg.msgType.ToString() + " not matches with Expected Response as per spec: " + string.Join(" or ", expectedresps), -1);
 
                             }
@@ -419,12 +419,12 @@ namespace QiDataModel
                     {
                         if (!isnorespPass)
                         {
-                            testobj.UpdateTestResult(TestResult.Fail);
+                            testobj.UpdateTestResult(TestResult.FAIL);
                             testobj.UpdateTestDesc("BSUT could not sent the response for " + requestmsg.msgType.ToString() + " message at " + ModuleHelper.FormatTime(requestmsg.dStartTime), -1);
                         }
                         else
                         {
-                            testobj.UpdateTestResult(TestResult.Pass);
+                            testobj.UpdateTestResult(TestResult.PASS);
                             testobj.UpdateTestDesc("BSUT could not sent the response for " + requestmsg.msgType.ToString() + " message at " + ModuleHelper.FormatTime(requestmsg.dStartTime), -1);
                         }
                     }
@@ -433,7 +433,7 @@ namespace QiDataModel
                 }
                 else
                 {
-                    testobj.UpdateTestResult(TestResult.Fail);
+                    testobj.UpdateTestResult(TestResult.FAIL);
                     testobj.UpdateTestDesc("Tester could not initiate Specific Request message with " + requestField.ToString(), -1);
                 }
 
@@ -506,12 +506,12 @@ namespace QiDataModel
                         ModuleHelper.Map_TestResult_Index_Timing(testobj, retmsg.GlobalPktIndex, retmsg.dStartTime, retmsg.dStopTime);
                         if (expectedresps.Contains(retmsg.msgType))
                         {
-                            testobj.UpdateTestResult(TestResult.Pass);
+                            testobj.UpdateTestResult(TestResult.PASS);
                             testobj.UpdateTestDesc("Received expected message, Sent message : " + requestmsg.msgType.ToString() + " at " + ModuleHelper.FormatTime(requestmsg.dStartTime) + ", received message : " + retmsg.msgType.ToString());
                         }
                         else
                         {
-                            testobj.UpdateTestResult(TestResult.Fail);
+                            testobj.UpdateTestResult(TestResult.FAIL);
                             testobj.UpdateTestDesc("Received un-expected message for " + requestmsg.msgType.ToString() + " at " + ModuleHelper.FormatTime(requestmsg.dStartTime) + ", received response is " + retmsg.msgType.ToString() + " not matches with Expected Response as per spec: " + string.Join(" or ", expectedresps), -1);
                         }
                             
@@ -522,12 +522,12 @@ namespace QiDataModel
                         if(!isnoResponsePASS)
                         {
                             ModuleHelper.Map_TestResult_Index_Timing(testobj, requestmsg.GlobalPktIndex, requestmsg.dStartTime, requestmsg.dStopTime);
-                            testobj.UpdateTestResult(TestResult.Fail);
+                            testobj.UpdateTestResult(TestResult.FAIL);
                             testobj.UpdateTestDesc("BSUT could not sent the response for " + requestmsg.msgType.ToString() + " message at " + ModuleHelper.FormatTime(requestmsg.dStartTime), -1);
                         }
                         else
                         {
-                            testobj.UpdateTestResult(TestResult.Pass);
+                            testobj.UpdateTestResult(TestResult.PASS);
                         }
                     }
 
@@ -539,12 +539,12 @@ namespace QiDataModel
                     // still reaches the second message, which prints -1.
                     if (imode == -1 && irefQualityFactor == -1)
                     {
-                        testobj.UpdateTestResult(TestResult.Fail);
+                        testobj.UpdateTestResult(TestResult.FAIL);
                         testobj.UpdateTestDesc("Tester could not initiate FOD packet", -1);
                     }
                     else
                     {
-                        testobj.UpdateTestResult(TestResult.Fail);
+                        testobj.UpdateTestResult(TestResult.FAIL);
                         testobj.UpdateTestDesc("Tester could not initiate FOD message with " + imode.ToString() + " Reference Quality factor is: " + irefQualityFactor.ToString(), -1);
                     }
                 }
@@ -586,12 +586,12 @@ namespace QiDataModel
                     {
                         if (expectedresps == retmsg.msgType)
                         {
-                            testobj.UpdateTestResult(TestResult.Pass);
+                            testobj.UpdateTestResult(TestResult.PASS);
                             testobj.UpdateTestDesc("Received expected message, Sent message : " + requestmsg.msgType.ToString() + ", received message : " + retmsg.msgType.ToString());
                         }
                         else
                         {
-                            testobj.UpdateTestResult(TestResult.NoResult);
+                            testobj.UpdateTestResult(TestResult.NORESULT);
                             // string.Join on a single MsgType prints just that value.
                             testobj.UpdateTestDesc("Received un-expected message for " + requestmsg.msgType.ToString() + ", received response is " + retmsg.msgType.ToString() + " not matches with Expected Response as per spec: " + string.Join(" or ", expectedresps));
                         }
@@ -602,12 +602,12 @@ namespace QiDataModel
                     {
                         if (!isnoResponsePASS)
                         {
-                            testobj.UpdateTestResult(TestResult.NoResult);
+                            testobj.UpdateTestResult(TestResult.NORESULT);
                             testobj.UpdateTestDesc("BSUT could not sent the response for " + requestmsg.msgType.ToString() + " message");
                         }
                         else
                         {
-                            testobj.UpdateTestResult(TestResult.Pass);
+                            testobj.UpdateTestResult(TestResult.PASS);
                             testobj.UpdateTestDesc("BSUT could not sent the response for " + requestmsg.msgType.ToString() + " message");
                         }
                     }
@@ -616,7 +616,7 @@ namespace QiDataModel
                 }
                 else
                 {
-                    testobj.UpdateTestResult(TestResult.Fail);
+                    testobj.UpdateTestResult(TestResult.FAIL);
                     testobj.UpdateTestDesc("Tester could not initiate FOD message ", -1);
                 }
 
@@ -682,12 +682,12 @@ namespace QiDataModel
                         ModuleHelper.Map_TestResult_Index_Timing(testobj, retmsg.GlobalPktIndex, retmsg.dStartTime, retmsg.dStopTime);
                         if (retmsg.msgType == expectedresp)
                         {
-                            testobj.UpdateTestResult(TestResult.Pass);
+                            testobj.UpdateTestResult(TestResult.PASS);
                             testobj.UpdateTestDesc("Received expected message, Sent message : " + requestmsg.msgType.ToString() + ", received message : " + expectedresp.ToString(), -1);
                         }
                         else
                         {
-                            testobj.UpdateTestResult(TestResult.Fail);
+                            testobj.UpdateTestResult(TestResult.FAIL);
                             testobj.UpdateTestDesc("Received un-expected message for " + requestmsg.msgType.ToString() + ", received response is " + retmsg.msgType.ToString() + " not matches with Expected Response as per spec: " + expectedresp.ToString(), -1);
                         }
                             
@@ -696,7 +696,7 @@ namespace QiDataModel
                     else
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(testobj, requestmsg.GlobalPktIndex, requestmsg.dStartTime, requestmsg.dStopTime);
-                        testobj.UpdateTestResult(TestResult.Fail);
+                        testobj.UpdateTestResult(TestResult.FAIL);
                         testobj.UpdateTestDesc("BSUT could not sent the response for " + requestmsg.msgType.ToString() + " message", -1);
 
                     }
@@ -705,7 +705,7 @@ namespace QiDataModel
                 }
                 else
                 {
-                    testobj.UpdateTestResult(TestResult.Fail);
+                    testobj.UpdateTestResult(TestResult.FAIL);
                     // The text reads "General Request" whatever packet type iRequestField names.
                     testobj.UpdateTestDesc("Tester could not initiate General Request message with " + iRequestField.ToString(), -1);
 
@@ -876,9 +876,9 @@ namespace QiDataModel
 
                 // Bounds are inclusive. A gap outside them is recorded as NoResult, not Fail.
                 if (stimeDiff < dTimeMin || stimeDiff > dtimemax)
-                    qITestResult.UpdateTestResult(TestResult.NoResult);
+                    qITestResult.UpdateTestResult(TestResult.NORESULT);
                 else
-                    qITestResult.UpdateTestResult(TestResult.Pass);
+                    qITestResult.UpdateTestResult(TestResult.PASS);
 
                
                 qITestResult.UpdateTestDesc("TPR set timing in between " + qIMsgs[0].msgType.ToString() + " and " + qIMsgs[1].msgType.ToString() + " message type is" + ModuleHelper.FormatTime(stimeDiff)+ ", Limit: [" + ModuleHelper.FormatTime(dTimeMin) + "~" + ModuleHelper.FormatTime(dtimemax) + "]", -1);
@@ -890,13 +890,13 @@ namespace QiDataModel
             {
                 // A single element means a request with no response; an empty list means no
                 // request was found.
-                qITestResult.UpdateTestResult(TestResult.Fail);
+                qITestResult.UpdateTestResult(TestResult.FAIL);
                 qITestResult.UpdateTestDesc("BSUT not responded for " + qIMsgs[0].msgType.ToString(), -1);
                 ModuleHelper.Map_TestResult_Index_Timing(qITestResult, qIMsgs[0].GlobalPktIndex, qIMsgs[0].dStartTime, qIMsgs[0].dStopTime);
             }
             else
             {
-                qITestResult.UpdateTestResult(TestResult.Fail);
+                qITestResult.UpdateTestResult(TestResult.FAIL);
                 qITestResult.UpdateTestDesc("Tester Could not initiate message", -1);
             }
 

@@ -25,7 +25,7 @@ namespace QiDataModel
             // index is mapped, since there is no packet.
             if (qIMsgs.Count == 0)
             {
-                testResult.UpdateTestResult(AppFrameWork.TestResult.pass);
+                testResult.UpdateTestResult(AppFrameWork.TestResult.PASS);
                 testResult.UpdateTestDesc("No consecutive packets are observed");
                 return IsPassed;
             }
@@ -33,7 +33,7 @@ namespace QiDataModel
             {
                 // A single packet has no neighbour to measure against, so it passes. The
                 // description reports which packet type came last before the BSUT stopped.
-                testResult.UpdateTestResult(AppFrameWork.TestResult.pass);
+                testResult.UpdateTestResult(AppFrameWork.TestResult.PASS);
                 testResult.UpdateTestDesc("BSUT detached after sending first " + (qIMsgs.First().msgType).GetEnumDescription() + " packet");
                 ModuleHelper.Map_TestResult_Index_Timing(testResult, qIMsgs.First().GlobalPktIndex, qIMsgs.First().dStartTime, qIMsgs.First().dStopTime);
             }
@@ -57,10 +57,10 @@ namespace QiDataModel
                         double dTargetTime = t_ms * .001;
                         double dTol = t_tol * .001;
                         if (dTime >= dTargetTime - dTol && dTime <= dTargetTime + dTol)
-                            testResult.UpdateTestResult(AppFrameWork.TestResult.pass);
+                            testResult.UpdateTestResult(AppFrameWork.TestResult.PASS);
                         else
                         {
-                            testResult.UpdateTestResult(AppFrameWork.TestResult.fail);
+                            testResult.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                             testResult.UpdateTestDesc("diff for packet at " + qIMsgs[i + 1].dStartTime.FormatTime(Units.MSecP3) + " and " + qIMsgs[i].dStartTime.FormatTime(Units.MSecP3) +
                                                       " is " + dTime.FormatTime(Units.MSecP3) + " Limit[" + (dTargetTime - dTol).FormatTime(Units.MSecP3) + " ~ " + (dTargetTime + dTol).FormatTime(Units.MSecP3) + " ]");
                             // The loop stops at the first gap outside the window, so the fail
@@ -77,10 +77,10 @@ namespace QiDataModel
                         // With no tolerance there is no upper bound, so long gaps always pass
                         // here. Note that t_ms keeps its default of -1 if no value is passed.
                         if (dTime >= t_ms * .001)
-                            testResult.UpdateTestResult(AppFrameWork.TestResult.pass);
+                            testResult.UpdateTestResult(AppFrameWork.TestResult.PASS);
                         else
                         {
-                            testResult.UpdateTestResult(AppFrameWork.TestResult.fail);
+                            testResult.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                             testResult.UpdateTestDesc("diff for packet at " + qIMsgs[i + 1].dStartTime.FormatTime(Units.MSecP3) + " and " + qIMsgs[i].dStartTime.FormatTime(Units.MSecP3) + "is not" + t_ms.FormatTime(Units.MSecP3));
                             break;
                         }
@@ -101,7 +101,7 @@ namespace QiDataModel
             bool IspotentialPowerFlag = false;
             // Only the first capabilities packet in the phase is used. Find returns null when
             // there is none, and that case leads to the fail branch further down.
-            QIMsg qIMsg0x18 = qIPhase.qIMsgs.Find(x => x.msgType == MsgType.PowerTransmitterCapabilities);
+            QIMsg qIMsg0x18 = qIPhase.qIMsgs.Find(x => x.msgType == MsgType.CAP);
             var lstSRQ = this.GetListOfSimilarPacketsinPhase(qIPhase.qIMsgs, MsgType.RenegotiationGuaranteedPower);
             QIMsg objGP_SRQ = null;
             foreach (var obj in lstSRQ)
@@ -129,7 +129,7 @@ namespace QiDataModel
                     if (GuaranteedPowerVal?.DecodedVal != PotentialPowerVal?.DecodedVal / 2)
                         testResult.UpdateTestResult(default(AppFrameWork.TestResult));
                     else
-                        testResult.UpdateTestResult(AppFrameWork.TestResult.pass);
+                        testResult.UpdateTestResult(AppFrameWork.TestResult.PASS);
 
                     // The description shows the halved potential value, so both numbers printed
                     // are on the same scale.
@@ -141,13 +141,13 @@ namespace QiDataModel
                 }
                 else
                 {
-                    testResult.UpdateTestResult(AppFrameWork.TestResult.fail);
+                    testResult.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                     testResult.UpdateTestDesc("Tester failed to send SRQ/GP data packet");
                 }
             }
             else
             {
-                testResult.UpdateTestResult(AppFrameWork.TestResult.fail);
+                testResult.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                 testResult.UpdateTestDesc("BSUT failed to send Power transmitter capability data packet");
             }
             return IspotentialPowerFlag;
@@ -170,7 +170,7 @@ namespace QiDataModel
                 if (lstCE.Count >= 10)
                 {
                     itestObj.UpdateTestDesc("Sequence of Control Error packets with -1, 0, +1 sent between "+ asrLoad_1.MsgDesc + " ~ " + asrLoad_2.MsgDesc);
-                    itestObj.UpdateTestResult(AppFrameWork.TestResult.pass);
+                    itestObj.UpdateTestResult(AppFrameWork.TestResult.PASS);
                     // On a pass the result covers the run, from the start of its first packet to
                     // the end of its last.
                     ModuleHelper.Map_TestResult_Index_Timing(itestObj, lstCE.First().GlobalPktIndex, lstCE.First().dStartTime, lstCE.Last().dStopTime);
@@ -178,7 +178,7 @@ namespace QiDataModel
                 else
                 {
                     itestObj.UpdateTestDesc("Control Error packets with -1, 0, +1 count between load " + asrLoad_1.MsgDesc + " ~ " + asrLoad_2.MsgDesc + " is less than 10");
-                    itestObj.UpdateTestResult(AppFrameWork.TestResult.fail);
+                    itestObj.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                     // On a fail the result covers the whole window between the two load
                     // assertions, from start to start.
                     ModuleHelper.Map_TestResult_Index_Timing(itestObj, asrLoad_1.GlobalPktIndex, asrLoad_1.dStartTime, asrLoad_2.dStartTime);
@@ -187,7 +187,7 @@ namespace QiDataModel
             else
             {
                 itestObj.UpdateTestDesc("10 Control Error packets with -1, 0, +1 was not found between " + asrLoad_1.MsgDesc + " ~ " + asrLoad_2.MsgDesc);
-                itestObj.UpdateTestResult(AppFrameWork.TestResult.fail);
+                itestObj.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                 ModuleHelper.Map_TestResult_Index_Timing(itestObj, asrLoad_1.GlobalPktIndex, asrLoad_1.dStartTime, asrLoad_2.dStartTime);
             }
 
@@ -215,11 +215,11 @@ namespace QiDataModel
                     if (objExtenstionfield != null && objExtenstionfield.ParamValue == Extfield)
                     {
                         testobj.UpdateTestDesc("Tester initiated Ext field in Identification message, Tester set Extension field is " + objExtenstionfield.ParamValue.ToString() + ", expected : " + Extfield.ToString());
-                        testobj.UpdateTestResult(AppFrameWork.TestResult.pass);
+                        testobj.UpdateTestResult(AppFrameWork.TestResult.PASS);
                     }
                     else
                     {
-                        testobj.UpdateTestResult(AppFrameWork.TestResult.fail);
+                        testobj.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                         testobj.UpdateTestDesc("Tester initiated invalid Ext field in Identification message, Tester set Extension field is " + objExtenstionfield.ParamValue.ToString() + ", expected : " + Extfield.ToString());
                     }
                 }
@@ -229,11 +229,11 @@ namespace QiDataModel
                     if (objMinorVersionfield != null && objMinorVersionfield.ParamValue == MinorVersionField)
                     {
                         testobj.UpdateTestDesc("Tester initiated Minor Version field in Identification message, Tester set Minor version field is " + objMinorVersionfield.ParamValue.ToString() + ", expected : " + MinorVersionField.ToString());
-                        testobj.UpdateTestResult(AppFrameWork.TestResult.pass);
+                        testobj.UpdateTestResult(AppFrameWork.TestResult.PASS);
                     }
                     else
                     {
-                        testobj.UpdateTestResult(AppFrameWork.TestResult.fail);
+                        testobj.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                         testobj.UpdateTestDesc("Tester initiated invalid Minor Version field in Identification message, Tester set Minor version field is " + objMinorVersionfield.ParamValue.ToString() + ", expected : " + MinorVersionField.ToString());
                     }
 
@@ -246,11 +246,11 @@ namespace QiDataModel
                     if (objMinorVersionfield != null && objMinorVersionfield.ParamValue == MajorVersionField)
                     {
                         testobj.UpdateTestDesc("Tester initiated Major Version field in Identification message, Tester set Major version field is " + objMinorVersionfield.ParamValue.ToString() + ", expected : " + MajorVersionField.ToString());
-                        testobj.UpdateTestResult(AppFrameWork.TestResult.pass);
+                        testobj.UpdateTestResult(AppFrameWork.TestResult.PASS);
                     }
                     else
                     {
-                        testobj.UpdateTestResult(AppFrameWork.TestResult.fail);
+                        testobj.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                         testobj.UpdateTestDesc("Tester initiated invalid Major Version field in Identification message, Tester set Major version field is " + objMinorVersionfield.ParamValue.ToString() + ", expected : " + MajorVersionField.ToString());
                     }
 
@@ -272,11 +272,11 @@ namespace QiDataModel
                         {
                             testobj.UpdateTestDesc("Tester set PRMC field is 0x00" + objPRMCfield.ParamValue.ToString("X").ToUpper());
                         }
-                        testobj.UpdateTestResult(AppFrameWork.TestResult.pass);
+                        testobj.UpdateTestResult(AppFrameWork.TestResult.PASS);
                     }
                     else
                     {
-                        testobj.UpdateTestResult(AppFrameWork.TestResult.fail);
+                        testobj.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                         // PadLeft pads with spaces, not zeros. For example, 0x5A appears as "0x
                         // 5A".
                         testobj.UpdateTestDesc("Tester initiated invalid PRMC field in Identification message, Tester set PRMC field is 0x" + objPRMCfield.ParamValue.ToString("X").ToUpper().PadLeft(4) + ", expected : 0x" + uiPRMCcode.ToString("X").ToUpper().PadLeft(4));
@@ -285,7 +285,7 @@ namespace QiDataModel
             }
             else
             {
-                testobj.UpdateTestResult(AppFrameWork.TestResult.fail);
+                testobj.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                 testobj.UpdateTestDesc("Tester failed to send identification packet, verify setup and rerun.");
             }
 
@@ -300,12 +300,12 @@ namespace QiDataModel
             int IsQIDMessagePassed = -1;
             if (qIMsg != null)
             {
-                testobj.UpdateTestResult(AppFrameWork.TestResult.pass);
+                testobj.UpdateTestResult(AppFrameWork.TestResult.PASS);
                 ModuleHelper.Map_TestResult_Index_Timing(testobj, qIMsg.GlobalPktIndex, qIMsg.dStartTime, qIMsg.dStopTime);
             }
             else
             {
-                testobj.UpdateTestResult(AppFrameWork.TestResult.fail);
+                testobj.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                 testobj.UpdateTestDesc("Tester Could not initiated Extended identification message after identification message.");
             }
             return IsQIDMessagePassed;
@@ -328,22 +328,22 @@ namespace QiDataModel
                     if (objHoldOfTime != null && objHoldOfTime.ParamValue == PowerControlHoldOffTimefield)
                     {
                         testobj.UpdateTestDesc("Tester initiated Power Control Hold Off Packet, Tester set field :" + objHoldOfTime.ParamValue.ToString() + " Expected:" + PowerControlHoldOffTimefield.ToString());
-                        testobj.UpdateTestResult(AppFrameWork.TestResult.pass);
+                        testobj.UpdateTestResult(AppFrameWork.TestResult.PASS);
                     }
                     else
                     {
-                        testobj.UpdateTestResult(AppFrameWork.TestResult.fail);
+                        testobj.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                         testobj.UpdateTestDesc("Tester initiated invalid Power Control Hold Off Packet, Tester set field :" + objHoldOfTime.ParamValue.ToString() + " Expected:" + PowerControlHoldOffTimefield.ToString());
                     }
                 }
                 else
                 {
-                    testobj.UpdateTestResult(AppFrameWork.TestResult.pass);
+                    testobj.UpdateTestResult(AppFrameWork.TestResult.PASS);
                 }
             }
             else
             {
-                testobj.UpdateTestResult(AppFrameWork.TestResult.fail);
+                testobj.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                 testobj.UpdateTestDesc("Tester failed to send Power Control Hold Off packet, verify setup and rerun.");
             }
             return IsQIDMessagePassed;
@@ -364,12 +364,12 @@ namespace QiDataModel
                     QIMsgElement CountFieldElement = this.GetQIdecodedElement(qIMsg.iMsgElements, MsgDecodedEnum.CountField);
                     if (CountFieldElement != null && CountFieldElement.ParamValue == CountField)
                     {
-                        testobj.UpdateTestResult(AppFrameWork.TestResult.pass);
+                        testobj.UpdateTestResult(AppFrameWork.TestResult.PASS);
                         testobj.UpdateTestDesc("Tester set Count field in Configuration message :" + CountFieldElement.ParamValue.ToString() + " Expected :" + CountField.ToString());
                     }
                     else
                     {
-                        testobj.UpdateTestResult(AppFrameWork.TestResult.fail);
+                        testobj.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                         testobj.UpdateTestDesc("Tester initiated invalid Count field in Configuration message, tester set :" + CountFieldElement.ParamValue.ToString() + " Expected :" + CountField.ToString());
                     }
                 }
@@ -378,13 +378,13 @@ namespace QiDataModel
                     QIMsgElement PropFieldElement = this.GetQIdecodedElement(qIMsg.iMsgElements, MsgDecodedEnum.PropField);
                     if (PropFieldElement != null && PropFieldElement.ParamValue == PropField)
                     {
-                        testobj.UpdateTestResult(AppFrameWork.TestResult.pass);
+                        testobj.UpdateTestResult(AppFrameWork.TestResult.PASS);
                         testobj.UpdateTestDesc("Tester set Prop field in Configuration message :" + PropFieldElement.ParamValue.ToString() + " Expected :" + PropField.ToString());
                     }
                     else
                     {
 
-                        testobj.UpdateTestResult(AppFrameWork.TestResult.fail);
+                        testobj.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                         testobj.UpdateTestDesc("Tester initiated invalid Prop Field in configuration message, tester Set :" + PropFieldElement.ParamValue.ToString() + " Expected :" + PropField.ToString());
                     }
                 }
@@ -393,12 +393,12 @@ namespace QiDataModel
                     QIMsgElement NegFieldElement = this.GetQIdecodedElement(qIMsg.iMsgElements, MsgDecodedEnum.NegField);
                     if (NegFieldElement != null && NegFieldElement.ParamValue == NegField)
                     {
-                        testobj.UpdateTestResult(AppFrameWork.TestResult.pass);
+                        testobj.UpdateTestResult(AppFrameWork.TestResult.PASS);
                         testobj.UpdateTestDesc("Tester set Neg field in Configuration message :" + NegFieldElement.ParamValue.ToString() + " Expected :" + NegField.ToString());
                     }
                     else
                     {
-                        testobj.UpdateTestResult(AppFrameWork.TestResult.fail);
+                        testobj.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                         testobj.UpdateTestDesc("Tester initiated invalid Neg Field in configuration message, tester Set :" + NegFieldElement.ParamValue.ToString() + " Expected :" + NegField.ToString());
                     }
                 }
@@ -407,12 +407,12 @@ namespace QiDataModel
                     QIMsgElement PolFieldElement = this.GetQIdecodedElement(qIMsg.iMsgElements, MsgDecodedEnum.PolField);
                     if (PolFieldElement != null && PolFieldElement.ParamValue == PolField)
                     {
-                        testobj.UpdateTestResult(AppFrameWork.TestResult.pass);
+                        testobj.UpdateTestResult(AppFrameWork.TestResult.PASS);
                         testobj.UpdateTestDesc("Tester set polarity field in Configuration message :" + PolFieldElement.ParamValue.ToString() + " Expected :" + PolField.ToString());
                     }
                     else
                     {
-                        testobj.UpdateTestResult(AppFrameWork.TestResult.fail);
+                        testobj.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                         testobj.UpdateTestDesc("Tester initiated invalid Polarity Field in configuration message, tester Set :" + PolFieldElement.ParamValue.ToString() + " Expected :" + PolField.ToString());
                     }
                 }
@@ -421,12 +421,12 @@ namespace QiDataModel
                     QIMsgElement DepthFieldElement = this.GetQIdecodedElement(qIMsg.iMsgElements, MsgDecodedEnum.DepthField);
                     if (DepthFieldElement != null && DepthFieldElement.ParamValue == DepthField)
                     {
-                        testobj.UpdateTestResult(AppFrameWork.TestResult.pass);
+                        testobj.UpdateTestResult(AppFrameWork.TestResult.PASS);
                         testobj.UpdateTestDesc("Tester set Depth field in Configuration message :" + DepthFieldElement.ParamValue.ToString() + " Expected :" + DepthField.ToString());
                     }
                     else
                     {
-                        testobj.UpdateTestResult(AppFrameWork.TestResult.fail);
+                        testobj.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                         testobj.UpdateTestDesc("Tester initiated invalid Depth Field in configuration message, tester Set :" + DepthFieldElement.ParamValue.ToString() + " Expected :" + DepthField.ToString());
                     }
                 }
@@ -435,12 +435,12 @@ namespace QiDataModel
                     QIMsgElement ReservedBitsElement = this.GetQIdecodedElement(qIMsg.iMsgElements, MsgDecodedEnum.ReservedBits);
                     if (ReservedBitsElement != null && ReservedBitsElement.ParamValue == Reservedbits)
                     {
-                        testobj.UpdateTestResult(AppFrameWork.TestResult.pass);
+                        testobj.UpdateTestResult(AppFrameWork.TestResult.PASS);
                         testobj.UpdateTestDesc("Tester set Reserved field in Configuration message :" + ReservedBitsElement.ParamValue.ToString() + " Expected :" + Reservedbits.ToString());
                     }
                     else
                     {
-                        testobj.UpdateTestResult(AppFrameWork.TestResult.fail);
+                        testobj.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                         testobj.UpdateTestDesc("Tester initiated invalid Reserved Field in configuration message, tester Set :" + ReservedBitsElement.ParamValue.ToString() + " Expected :" + Reservedbits.ToString());
                     }
                 }
@@ -449,12 +449,12 @@ namespace QiDataModel
                     QIMsgElement ZeroBitsElement = this.GetQIdecodedElement(qIMsg.iMsgElements, MsgDecodedEnum.ZeroBit);
                     if (ZeroBitsElement != null && ZeroBitsElement.ParamValue == ZERObit)
                     {
-                        testobj.UpdateTestResult(AppFrameWork.TestResult.pass);
+                        testobj.UpdateTestResult(AppFrameWork.TestResult.PASS);
                         testobj.UpdateTestDesc("Tester set Zero field in Configuration message :" + ZeroBitsElement.ParamValue.ToString() + " Expected :" + ZERObit.ToString());
                     }
                     else
                     {
-                        testobj.UpdateTestResult(AppFrameWork.TestResult.fail);
+                        testobj.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                         testobj.UpdateTestDesc("Tester initiated invalid Zero field in Configuration message, tester set :" + ZeroBitsElement.ParamValue.ToString() + " Expected :" + ZERObit.ToString());
                     }
                 }
@@ -463,23 +463,23 @@ namespace QiDataModel
                     QIMsgElement ZeroBitsElement = this.GetQIdecodedElement(qIMsg.iMsgElements, MsgDecodedEnum.AI);
                     if (ZeroBitsElement != null && ZeroBitsElement.ParamValue == AI)
                     {
-                        testobj.UpdateTestResult(AppFrameWork.TestResult.pass);
+                        testobj.UpdateTestResult(AppFrameWork.TestResult.PASS);
                         testobj.UpdateTestDesc("Tester set AI field in Configuration message :" + ZeroBitsElement.ParamValue.ToString() + " Expected :" + AI.ToString());
                     }
                     else
                     {
-                        testobj.UpdateTestResult(AppFrameWork.TestResult.fail);
+                        testobj.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                         testobj.UpdateTestDesc("Tester initiated invalid AI field in Configuration message, tester set :" + ZeroBitsElement.ParamValue.ToString() + " Expected :" + AI.ToString());
                     }
                 }
                 else
                 {
-                    testobj.UpdateTestResult(AppFrameWork.TestResult.pass); 
+                    testobj.UpdateTestResult(AppFrameWork.TestResult.PASS); 
                 }
             }
             else
             {
-                testobj.UpdateTestResult(AppFrameWork.TestResult.fail);
+                testobj.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                 testobj.UpdateTestDesc("Tester failed to send Configuration packet, verify setup and rerun.");
             }
             return IsQIDMessagePassed;
@@ -498,16 +498,16 @@ namespace QiDataModel
                 if (ProprietaryVal >= 0)
                 {
                     var objProprietaryValue = GetQIdecodedElement(qIMsg.iMsgElements, MsgDecodedEnum.ProprietaryField);
-                    testobj.UpdateTestResult(AppFrameWork.TestResult.pass);
+                    testobj.UpdateTestResult(AppFrameWork.TestResult.PASS);
                 }
                 else
                 {
-                    testobj.UpdateTestResult(AppFrameWork.TestResult.pass);
+                    testobj.UpdateTestResult(AppFrameWork.TestResult.PASS);
                 }
             }
             else
             {
-                testobj.UpdateTestResult(AppFrameWork.TestResult.fail);
+                testobj.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                 testobj.UpdateTestDesc("Tester failed to send Proprietary packet, Verify the setup and rerun");
             }
             return IsQIDMessagePassed;
@@ -525,23 +525,23 @@ namespace QiDataModel
                     var objEndPowerValue = GetQIdecodedElement(qIMsg.iMsgElements, MsgDecodedEnum.EndPowerTransferCode);
                     if (objEndPowerValue != null && objEndPowerValue.ParamValue == EndPowerTransferCode)
                     {
-                        testobj.UpdateTestResult(AppFrameWork.TestResult.pass);
+                        testobj.UpdateTestResult(AppFrameWork.TestResult.PASS);
                         testobj.UpdateTestDesc("Tester initiated End_Power_Transfer_Code field , Tester set field :" + objEndPowerValue.ParamValue.ToString() + " Expected : " + EndPowerTransferCode.ToString());
                     }
                     else
                     {
-                        testobj.UpdateTestResult(AppFrameWork.TestResult.fail);
+                        testobj.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                         testobj.UpdateTestDesc("Tester initiated invalid End_Power_Transfer_Code field, Tester set field :" + objEndPowerValue.ParamValue.ToString() + " Expected:" + EndPowerTransferCode.ToString());
                     }
                 }
                 else
                 {
-                    testobj.UpdateTestResult(AppFrameWork.TestResult.pass);
+                    testobj.UpdateTestResult(AppFrameWork.TestResult.PASS);
                 }
             }
             else
             {
-                testobj.UpdateTestResult(AppFrameWork.TestResult.fail);
+                testobj.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                 testobj.UpdateTestDesc("Tester failed to send End Power Transfer Packet , verify setup and rerun.");
             }
             return IsQIDMessagePassed;
@@ -561,23 +561,23 @@ namespace QiDataModel
                     var objChargeStatus = GetQIdecodedElement(qIMsg.iMsgElements, MsgDecodedEnum.ChargeStatusValue);
                     if (objChargeStatus != null && objChargeStatus.ParamValue == ChargeStatusValue)
                     {
-                        testobj.UpdateTestResult(AppFrameWork.TestResult.pass);
+                        testobj.UpdateTestResult(AppFrameWork.TestResult.PASS);
                         testobj.UpdateTestDesc("Tester initiated Charge Status Value field , Tester set field : 0x" + objChargeStatus.ParamValue.ToString("X") + " Expected : 0x" + ChargeStatusValue.ToString("X"));
                     }
                     else
                     {
-                        testobj.UpdateTestResult(AppFrameWork.TestResult.fail);
+                        testobj.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                         testobj.UpdateTestDesc("Tester initiated invalid Charge Status Value field, Tester set field : 0x" + objChargeStatus.ParamValue.ToString("X") + " Expected: 0x" + ChargeStatusValue.ToString("X"));
                     }
                 }
                 else
                 {
-                    testobj.UpdateTestResult(AppFrameWork.TestResult.pass);
+                    testobj.UpdateTestResult(AppFrameWork.TestResult.PASS);
                 }
             }
             else
             {
-                testobj.UpdateTestResult(AppFrameWork.TestResult.fail);
+                testobj.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                 testobj.UpdateTestDesc("Tester failed to send Charge Status Packet , verify setup and rerun.");
             }
             return IsQIDMessagePassed;

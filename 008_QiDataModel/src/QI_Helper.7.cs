@@ -34,12 +34,12 @@ namespace QiDataModel
                     TeldeVio.QIMsgElement qIMsgElement = GetQIdecodedElement(qIMsg.iMsgElements, TeldeVio.MsgDecodedEnum._RESERVED_);
                     if (qIMsgElement != null && qIMsgElement.ParamValue == Reserved)
                     {
-                        testobj.UpdateTestResult(TestResult.Pass);
+                        testobj.UpdateTestResult(TestResult.PASS);
                         testobj.UpdateTestDesc("Tester initiated Reserved field , Tester set field :" + qIMsgElement.ParamValue.ToString() + " Expected : " + Reserved.ToString());
                     }
                     else
                     {
-                        testobj.UpdateTestResult(TestResult.Fail);
+                        testobj.UpdateTestResult(TestResult.FAIL);
                         testobj.UpdateTestDesc("Tester initiated invalid Reserved field, Tester set field :" + qIMsgElement.ParamValue.ToString() + " Expected:" + Reserved.ToString());
                     }
                 }
@@ -59,12 +59,12 @@ namespace QiDataModel
                         TeldeVio.QIMsgElement qIMsgElement = GetQIdecodedElement(qIMsg.iMsgElements, TeldeVio.MsgDecodedEnum.Type_20);
                         if (qIMsgElement != null && qIMsgElement.ParamValue == Type)
                         {
-                            testobj.UpdateTestResult(TestResult.Pass);
+                            testobj.UpdateTestResult(TestResult.PASS);
                             testobj.UpdateTestDesc("Tester initiated Type field , Tester set field :" + qIMsgElement.ParamValue.ToString() + " Expected : " + Type.ToString());
                         }
                         else
                         {
-                            testobj.UpdateTestResult(TestResult.Fail);
+                            testobj.UpdateTestResult(TestResult.FAIL);
                             testobj.UpdateTestDesc("Tester initiated invalid Type field, Tester set field :" + qIMsgElement.ParamValue.ToString() + " Expected:" + Type.ToString());
                         }
                     }
@@ -78,12 +78,12 @@ namespace QiDataModel
                         TeldeVio.QIMsgElement qIMsgElement = GetQIdecodedElement(qIMsg.iMsgElements, TeldeVio.MsgDecodedEnum._MODE_);
                         if (qIMsgElement != null && qIMsgElement.ParamValue == Type)
                         {
-                            testobj.UpdateTestResult(TestResult.Pass);
+                            testobj.UpdateTestResult(TestResult.PASS);
                             testobj.UpdateTestDesc("Tester initiated Type field , Tester set field :" + qIMsgElement.ParamValue.ToString() + " Expected : " + Type.ToString());
                         }
                         else
                         {
-                            testobj.UpdateTestResult(TestResult.Fail);
+                            testobj.UpdateTestResult(TestResult.FAIL);
                             // The null-conditional here prints an empty value in the description
                             // when the _MODE_ element is absent.
                             testobj.UpdateTestDesc("Tester initiated invalid Type field, Tester set field :" + qIMsgElement?.ParamValue.ToString() + " Expected:" + Type.ToString());
@@ -100,23 +100,23 @@ namespace QiDataModel
                     TeldeVio.QIMsgElement qIMsgElement = GetQIdecodedElement(qIMsg.iMsgElements, TeldeVio.MsgDecodedEnum.FOD_Value_0xFF);
                     if (qIMsgElement != null && qIMsgElement.ParamValue == FOD_Value)
                     {
-                        testobj.UpdateTestResult(TestResult.Pass);
+                        testobj.UpdateTestResult(TestResult.PASS);
                         testobj.UpdateTestDesc("Tester initiated FOD_Value field , Tester set field :" + qIMsgElement.ParamValue.ToString() + " Expected : " + FOD_Value.ToString());
                     }
                     else
                     {
-                        testobj.UpdateTestResult(TestResult.Fail);
+                        testobj.UpdateTestResult(TestResult.FAIL);
                         testobj.UpdateTestDesc("Tester initiated invalid FOD_Value field, Tester set field :" + qIMsgElement.ParamValue.ToString() + " Expected:" + FOD_Value.ToString());
                     }
                 }
                 else
-                    testobj.UpdateTestResult(TestResult.Pass);
+                    testobj.UpdateTestResult(TestResult.PASS);
 
                 #endregion
             }
             else
             {
-                testobj.UpdateTestResult(TestResult.Fail);
+                testobj.UpdateTestResult(TestResult.FAIL);
                 testobj.UpdateTestDesc("Tester failed to send FOD Packet , verify setup and rerun.");
             }
             return res;
@@ -142,14 +142,14 @@ namespace QiDataModel
                     TeldeVio.QIMsgElement qIMsgElement = GetQIdecodedElement(qIMsg.iMsgElements, TeldeVio.MsgDecodedEnum.WPIDSegment);
                     if (qIMsgElement != null && qIMsgElement.ParamValue == WPIDSegment)
                     {
-                        testobj.UpdateTestResult(TestResult.Pass);
+                        testobj.UpdateTestResult(TestResult.PASS);
                         // ToString("X") gives uppercase hex with no padding, for example 10 gives
                         // "A".
                         testobj.UpdateTestDesc("Tester initiated WPIDSegment field , Tester set field : 0x" + qIMsgElement.ParamValue.ToString("X") + " Expected : 0x" + WPIDSegment.ToString("X"));
                     }
                     else if (qIMsgElement != null && qIMsgElement.ParamValue != WPIDSegment)
                     {
-                        testobj.UpdateTestResult(TestResult.Fail);
+                        testobj.UpdateTestResult(TestResult.FAIL);
                         testobj.UpdateTestDesc("Tester initiated invalid WPIDSegment field, Tester set field : 0x" + qIMsgElement.ParamValue.ToString("X") + " Expected:" + WPIDSegment.ToString("X"));
                     }
                 }
@@ -161,24 +161,24 @@ namespace QiDataModel
                     TeldeVio.QIMsgElement qIMsgElement = GetQIdecodedElement(qIMsg.iMsgElements, TeldeVio.MsgDecodedEnum.CRC);
                     if (qIMsgElement != null && qIMsgElement.ParamValue == CRC)
                     {
-                        testobj.UpdateTestResult(TestResult.Pass);
+                        testobj.UpdateTestResult(TestResult.PASS);
                         testobj.UpdateTestDesc("Tester initiated CRC field , Tester set field : 0x" + qIMsgElement.ParamValue.ToString("X") + " Expected : 0x" + CRC.ToString("X"));
                     }
                     else if (qIMsgElement != null && qIMsgElement.ParamValue != CRC)
                     {
-                        testobj.UpdateTestResult(TestResult.Fail);
+                        testobj.UpdateTestResult(TestResult.FAIL);
                         testobj.UpdateTestDesc("Tester initiated invalid CRC field, Tester set field : 0x" + qIMsgElement.ParamValue.ToString("X") + " Expected: 0x" + CRC.ToString("X"));
                     }
                 }
                 else
-                    testobj.UpdateTestResult(TestResult.Pass);
+                    testobj.UpdateTestResult(TestResult.PASS);
                 // The packet index and timing are mapped again once the field checks have run.
                 ModuleHelper.Map_TestResult_Index_Timing(testobj, qIMsg.GlobalPktIndex, qIMsg.dStartTime, qIMsg.dStopTime);
 
             }
             else
             {
-                testobj.UpdateTestResult(TestResult.Fail);
+                testobj.UpdateTestResult(TestResult.FAIL);
                 testobj.UpdateTestDesc("Tester failed to send WPID Packet , verify setup and rerun.");
             }
             return res;
@@ -205,19 +205,19 @@ namespace QiDataModel
 
                     if (qIMsgElement != null && qIMsgElement.ParamValue == request)
                     {
-                        testobj.UpdateTestResult(TestResult.Pass);
+                        testobj.UpdateTestResult(TestResult.PASS);
                         testobj.UpdateTestDesc("Tester initiated request field , Tester set field :" + qIMsgElement.ParamValue.ToString() + " Expected : " + request.ToString());
                     }
                     else
                     {
-                        testobj.UpdateTestResult(TestResult.Fail);
+                        testobj.UpdateTestResult(TestResult.FAIL);
                         testobj.UpdateTestDesc("Tester initiated invalid request field, Tester set field :" + qIMsgElement.ParamValue.ToString() + " Expected:" + request.ToString());
                     }
                 }
             }
             else
             {
-                testobj.UpdateTestResult(TestResult.Fail);
+                testobj.UpdateTestResult(TestResult.FAIL);
                 testobj.UpdateTestDesc("Tester failed to send GRQ Packet , verify setup and rerun.");
             }
             return res;
@@ -242,12 +242,12 @@ namespace QiDataModel
                     TeldeVio.QIMsgElement qIMsgElement = GetQIdecodedElement(qIMsg.iMsgElements, TeldeVio.MsgDecodedEnum._MODE_);
                     if (qIMsgElement != null && qIMsgElement.ParamValue == imode)
                     {
-                        testobj.UpdateTestResult(TestResult.Pass);
+                        testobj.UpdateTestResult(TestResult.PASS);
                         testobj.UpdateTestDesc("Tester initiated mode field , Tester set field :" + qIMsgElement.ParamValue.ToString() + " Expected : " + imode.ToString());
                     }
                     else
                     {
-                        testobj.UpdateTestResult(TestResult.Fail);
+                        testobj.UpdateTestResult(TestResult.FAIL);
                         testobj.UpdateTestDesc("Tester initiated mode field, Tester set field :" + qIMsgElement.ParamValue.ToString() + " Expected:" + imode.ToString());
                     }
                 }
@@ -256,7 +256,7 @@ namespace QiDataModel
             }
             else
             {
-                testobj.UpdateTestResult(TestResult.Fail);
+                testobj.UpdateTestResult(TestResult.FAIL);
                 testobj.UpdateTestDesc("Tester failed to send RP Packet , verify setup and rerun.");
             }
             return res;
@@ -295,14 +295,14 @@ namespace QiDataModel
                             TeldeVio.QIMsgElement qIMsgElement_cc = GetQIdecodedElement(qIMsg.iMsgElements, TeldeVio.MsgDecodedEnum.ChangeCounter);
                             if (qIMsgElement_cc?.ParamValue == change_counter_value)
                             {
-                                testobj.UpdateTestResult(TestResult.Pass);
+                                testobj.UpdateTestResult(TestResult.PASS);
                                 // dStartTime is passed to FormatTime as nanoseconds. The unit must
                                 // stay NanoSeconds for the reported time to be correct.
                                 testobj.UpdateTestDesc("Tester initiated Change count field , Tester set field :" + qIMsgElement_cc.ParamValue.ToString() + " Expected : " + change_counter_value.ToString() + " at " + ModuleHelper.FormatTime(qIMsg.dStartTime, Units.NanoSeconds));
                             }
                             else
                             {
-                                testobj.UpdateTestResult(TestResult.Fail);
+                                testobj.UpdateTestResult(TestResult.FAIL);
                                 testobj.UpdateTestDesc("Tester initiated Change count field, Tester set field :" + qIMsgElement_cc.ParamValue.ToString() + " Expected:" + change_counter_value.ToString() + " at " + ModuleHelper.FormatTime(qIMsg.dStartTime, Units.NanoSeconds));
                             }
                         }
@@ -321,12 +321,12 @@ namespace QiDataModel
                             TeldeVio.QIMsgElement qIMsgElement_reserved = GetQIdecodedElement(qIMsg.iMsgElements, TeldeVio.MsgDecodedEnum._RESERVED_);
                             if (qIMsgElement_reserved?.ParamValue == reserved_value)
                             {
-                                testobj.UpdateTestResult(TestResult.Pass);
+                                testobj.UpdateTestResult(TestResult.PASS);
                                 testobj.UpdateTestDesc("Tester initiated Reserved field , Tester set field :" + qIMsgElement_reserved.ParamValue.ToString() + " Expected : " + reserved_value.ToString() + " at " + ModuleHelper.FormatTime(qIMsg.dStartTime, Units.NanoSeconds));
                             }
                             else
                             {
-                                testobj.UpdateTestResult(TestResult.Fail);
+                                testobj.UpdateTestResult(TestResult.FAIL);
                                 testobj.UpdateTestDesc("Tester initiated Reserved field, Tester set field :" + qIMsgElement_reserved.ParamValue.ToString() + " Expected:" + reserved_value.ToString() + " at " + ModuleHelper.FormatTime(qIMsg.dStartTime, Units.NanoSeconds));
                             }
                         }
@@ -340,12 +340,12 @@ namespace QiDataModel
                             TeldeVio.QIMsgElement qIMsgElement_Requested_Load_Power = GetQIdecodedElement(qIMsg.iMsgElements, TeldeVio.MsgDecodedEnum.Requested_Load_Power);
                             if (qIMsgElement_Requested_Load_Power?.ParamValue == Requested_Load_Power)
                             {
-                                testobj.UpdateTestResult(TestResult.Pass);
+                                testobj.UpdateTestResult(TestResult.PASS);
                                 testobj.UpdateTestDesc("Tester initiated Requested Load Power field , Tester set field :" + qIMsgElement_Requested_Load_Power.ParamValue.ToString() + " Expected : " + Requested_Load_Power.ToString() + " at " + ModuleHelper.FormatTime(qIMsg.dStartTime, Units.NanoSeconds));
                             }
                             else
                             {
-                                testobj.UpdateTestResult(TestResult.Fail);
+                                testobj.UpdateTestResult(TestResult.FAIL);
                                 testobj.UpdateTestDesc("Tester initiated Requested Load Power field, Tester set field :" + qIMsgElement_Requested_Load_Power.ParamValue.ToString() + " Expected:" + Requested_Load_Power.ToString() + " at " + ModuleHelper.FormatTime(qIMsg.dStartTime, Units.NanoSeconds));
                             }
                         }
@@ -364,12 +364,12 @@ namespace QiDataModel
                             TeldeVio.QIMsgElement qIMsgReceivedPower = GetQIdecodedElement(qIMsg.iMsgElements, TeldeVio.MsgDecodedEnum.ReceivedPower);
                             if (qIMsgReceivedPower?.ParamValue == Received_Power)
                             {
-                                testobj.UpdateTestResult(TestResult.Pass);
+                                testobj.UpdateTestResult(TestResult.PASS);
                                 testobj.UpdateTestDesc("Tester initiated Received Power field , Tester set field :" + qIMsgReceivedPower.ParamValue.ToString() + " Expected : " + Received_Power.ToString() + " at " + ModuleHelper.FormatTime(qIMsg.dStartTime, Units.NanoSeconds));
                             }
                             else
                             {
-                                testobj.UpdateTestResult(TestResult.Fail);
+                                testobj.UpdateTestResult(TestResult.FAIL);
                                 testobj.UpdateTestDesc("Tester initiated Received Power field, Tester set field :" + qIMsgReceivedPower.ParamValue.ToString() + " Expected:" + Received_Power.ToString() + " at " + ModuleHelper.FormatTime(qIMsg.dStartTime, Units.NanoSeconds));
                             }
                         }
@@ -388,12 +388,12 @@ namespace QiDataModel
                             TeldeVio.QIMsgElement qIMsgElement_reserved = GetQIdecodedElement(qIMsg.iMsgElements, TeldeVio.MsgDecodedEnum._RESERVED_);
                             if (qIMsgElement_reserved?.ParamValue == reserved_value)
                             {
-                                testobj.UpdateTestResult(TestResult.Pass);
+                                testobj.UpdateTestResult(TestResult.PASS);
                                 testobj.UpdateTestDesc("Tester initiated Reserved field , Tester set field :" + qIMsgElement_reserved.ParamValue.ToString() + " Expected : " + reserved_value.ToString() + " at " + ModuleHelper.FormatTime(qIMsg.dStartTime, Units.NanoSeconds));
                             }
                             else
                             {
-                                testobj.UpdateTestResult(TestResult.Fail);
+                                testobj.UpdateTestResult(TestResult.FAIL);
                                 testobj.UpdateTestDesc("Tester initiated Reserved field, Tester set field :" + qIMsgElement_reserved.ParamValue.ToString() + " Expected:" + reserved_value.ToString() + " at " + ModuleHelper.FormatTime(qIMsg.dStartTime, Units.NanoSeconds));
                             }
                         }
@@ -406,12 +406,12 @@ namespace QiDataModel
                             TeldeVio.QIMsgElement qIMsgElement_polarity = GetQIdecodedElement(qIMsg.iMsgElements, TeldeVio.MsgDecodedEnum.polarity);
                             if (qIMsgElement_polarity?.ParamValue == polarity_value)
                             {
-                                testobj.UpdateTestResult(TestResult.Pass);
+                                testobj.UpdateTestResult(TestResult.PASS);
                                 testobj.UpdateTestDesc("Tester initiated polarity field , Tester set field :" + qIMsgElement_polarity.ParamValue.ToString() + " Expected : " + polarity_value.ToString() + " at " + ModuleHelper.FormatTime(qIMsg.dStartTime, Units.NanoSeconds));
                             }
                             else
                             {
-                                testobj.UpdateTestResult(TestResult.Fail);
+                                testobj.UpdateTestResult(TestResult.FAIL);
                                 testobj.UpdateTestDesc("Tester initiated polarity field, Tester set field :" + qIMsgElement_polarity.ParamValue.ToString() + " Expected:" + polarity_value.ToString() + " at " + ModuleHelper.FormatTime(qIMsg.dStartTime, Units.NanoSeconds));
                             }
                         }
@@ -424,12 +424,12 @@ namespace QiDataModel
                             TeldeVio.QIMsgElement qIMsgElement_depth = GetQIdecodedElement(qIMsg.iMsgElements, TeldeVio.MsgDecodedEnum.depth);
                             if (qIMsgElement_depth?.ParamValue == depth_value)
                             {
-                                testobj.UpdateTestResult(TestResult.Pass);
+                                testobj.UpdateTestResult(TestResult.PASS);
                                 testobj.UpdateTestDesc("Tester initiated depth field , Tester set field :" + qIMsgElement_depth.ParamValue.ToString() + " Expected : " + depth_value.ToString() + " at " + ModuleHelper.FormatTime(qIMsg.dStartTime, Units.NanoSeconds));
                             }
                             else
                             {
-                                testobj.UpdateTestResult(TestResult.Fail);
+                                testobj.UpdateTestResult(TestResult.FAIL);
                                 testobj.UpdateTestDesc("Tester initiated depth field, Tester set field :" + qIMsgElement_depth.ParamValue.ToString() + " Expected:" + depth_value.ToString() + " at " + ModuleHelper.FormatTime(qIMsg.dStartTime, Units.NanoSeconds));
                             }
                         }
@@ -448,12 +448,12 @@ namespace QiDataModel
                             TeldeVio.QIMsgElement qIMsgElement_reserved = GetQIdecodedElement(qIMsg.iMsgElements, TeldeVio.MsgDecodedEnum._RESERVED_);
                             if (qIMsgElement_reserved?.ParamValue == reserved_value)
                             {
-                                testobj.UpdateTestResult(TestResult.Pass);
+                                testobj.UpdateTestResult(TestResult.PASS);
                                 testobj.UpdateTestDesc("Tester initiated Reserved field , Tester set field :" + qIMsgElement_reserved.ParamValue.ToString() + " Expected : " + reserved_value.ToString() + " at " + ModuleHelper.FormatTime(qIMsg.dStartTime, Units.NanoSeconds));
                             }
                             else
                             {
-                                testobj.UpdateTestResult(TestResult.Fail);
+                                testobj.UpdateTestResult(TestResult.FAIL);
                                 testobj.UpdateTestDesc("Tester initiated Reserved field, Tester set field :" + qIMsgElement_reserved.ParamValue.ToString() + " Expected:" + reserved_value.ToString() + " at " + ModuleHelper.FormatTime(qIMsg.dStartTime, Units.NanoSeconds));
                             }
                         }
@@ -465,12 +465,12 @@ namespace QiDataModel
                             TeldeVio.QIMsgElement qIMsgElement_new_reference_power = GetQIdecodedElement(qIMsg.iMsgElements, TeldeVio.MsgDecodedEnum.alternateReferencePower);
                             if (qIMsgElement_new_reference_power?.ParamValue == new_reference_power_value)
                             {
-                                testobj.UpdateTestResult(TestResult.Pass);
+                                testobj.UpdateTestResult(TestResult.PASS);
                                 testobj.UpdateTestDesc("Tester initiated New Reference Power field , Tester set field :" + qIMsgElement_new_reference_power.ParamValue.ToString() + " Expected : " + new_reference_power_value.ToString() + " at " + ModuleHelper.FormatTime(qIMsg.dStartTime, Units.NanoSeconds));
                             }
                             else
                             {
-                                testobj.UpdateTestResult(TestResult.Fail);
+                                testobj.UpdateTestResult(TestResult.FAIL);
                                 testobj.UpdateTestDesc("Tester initiated New Reference Power field, Tester set field :" + qIMsgElement_new_reference_power.ParamValue.ToString() + " Expected:" + new_reference_power_value.ToString() + " at " + ModuleHelper.FormatTime(qIMsg.dStartTime, Units.NanoSeconds));
                             }
                         }
@@ -488,12 +488,12 @@ namespace QiDataModel
                             TeldeVio.QIMsgElement qIMsgElement_reserved = GetQIdecodedElement(qIMsg.iMsgElements, TeldeVio.MsgDecodedEnum._RESERVED_);
                             if (qIMsgElement_reserved?.ParamValue == reserved_value)
                             {
-                                testobj.UpdateTestResult(TestResult.Pass);
+                                testobj.UpdateTestResult(TestResult.PASS);
                                 testobj.UpdateTestDesc("Tester initiated Reserved field , Tester set field :" + qIMsgElement_reserved.ParamValue.ToString() + " Expected : " + reserved_value.ToString() + " at " + ModuleHelper.FormatTime(qIMsg.dStartTime, Units.NanoSeconds));
                             }
                             else
                             {
-                                testobj.UpdateTestResult(TestResult.Fail);
+                                testobj.UpdateTestResult(TestResult.FAIL);
                                 testobj.UpdateTestDesc("Tester initiated Reserved field, Tester set field :" + qIMsgElement_reserved.ParamValue.ToString() + " Expected:" + reserved_value.ToString() + " at " + ModuleHelper.FormatTime(qIMsg.dStartTime, Units.NanoSeconds));
                             }
                         }
@@ -505,12 +505,12 @@ namespace QiDataModel
                             TeldeVio.QIMsgElement qIMsgElement_Re_Ping = GetQIdecodedElement(qIMsg.iMsgElements, TeldeVio.MsgDecodedEnum.Re_Ping);
                             if (qIMsgElement_Re_Ping?.ParamValue == Re_Ping_value)
                             {
-                                testobj.UpdateTestResult(TestResult.Pass);
+                                testobj.UpdateTestResult(TestResult.PASS);
                                 testobj.UpdateTestDesc("Tester initiated Re-Ping field , Tester set field :" + qIMsgElement_Re_Ping.ParamValue.ToString() + " Expected : " + Re_Ping_value.ToString() + " at " + ModuleHelper.FormatTime(qIMsg.dStartTime, Units.NanoSeconds));
                             }
                             else
                             {
-                                testobj.UpdateTestResult(TestResult.Fail);
+                                testobj.UpdateTestResult(TestResult.FAIL);
                                 testobj.UpdateTestDesc("Tester initiated Re-Ping field, Tester set field :" + qIMsgElement_Re_Ping.ParamValue.ToString() + " Expected:" + Re_Ping_value.ToString() + " at " + ModuleHelper.FormatTime(qIMsg.dStartTime, Units.NanoSeconds));
                             }
                         }
@@ -530,12 +530,12 @@ namespace QiDataModel
                             TeldeVio.QIMsgElement qIMsgElement_reserved = GetQIdecodedElement(qIMsg.iMsgElements, TeldeVio.MsgDecodedEnum._RESERVED_);
                             if (qIMsgElement_reserved?.ParamValue == reserved_value)
                             {
-                                testobj.UpdateTestResult(TestResult.Pass);
+                                testobj.UpdateTestResult(TestResult.PASS);
                                 testobj.UpdateTestDesc("Tester initiated Reserved field , Tester set field :" + qIMsgElement_reserved.ParamValue.ToString() + " Expected : " + reserved_value.ToString() + " at " + ModuleHelper.FormatTime(qIMsg.dStartTime, Units.NanoSeconds));
                             }
                             else
                             {
-                                testobj.UpdateTestResult(TestResult.Fail);
+                                testobj.UpdateTestResult(TestResult.FAIL);
                                 testobj.UpdateTestDesc("Tester initiated Reserved field, Tester set field :" + qIMsgElement_reserved.ParamValue.ToString() + " Expected:" + reserved_value.ToString() + " at " + ModuleHelper.FormatTime(qIMsg.dStartTime, Units.NanoSeconds));
                             }
                         }
@@ -556,12 +556,12 @@ namespace QiDataModel
                             TeldeVio.QIMsgElement qIMsgElement_reserved = GetQIdecodedElement(qIMsg.iMsgElements, TeldeVio.MsgDecodedEnum._RESERVED_);
                             if (qIMsgElement_reserved?.ParamValue == reserved_value)
                             {
-                                testobj.UpdateTestResult(TestResult.Pass);
+                                testobj.UpdateTestResult(TestResult.PASS);
                                 testobj.UpdateTestDesc("Tester initiated Reserved field , Tester set field :" + qIMsgElement_reserved.ParamValue.ToString() + " Expected : " + reserved_value.ToString() + " at " + ModuleHelper.FormatTime(qIMsg.dStartTime, Units.NanoSeconds));
                             }
                             else
                             {
-                                testobj.UpdateTestResult(TestResult.Fail);
+                                testobj.UpdateTestResult(TestResult.FAIL);
                                 testobj.UpdateTestDesc("Tester initiated Reserved field, Tester set field :" + qIMsgElement_reserved.ParamValue.ToString() + " Expected:" + reserved_value.ToString() + " at " + ModuleHelper.FormatTime(qIMsg.dStartTime, Units.NanoSeconds));
                             }
                         }
@@ -581,12 +581,12 @@ namespace QiDataModel
                             TeldeVio.QIMsgElement qIMsgElement_proprietary = GetQIdecodedElement(qIMsg.iMsgElements, TeldeVio.MsgDecodedEnum.proprietary);
                             if (qIMsgElement_proprietary?.ParamValue == proprietary_value)
                             {
-                                testobj.UpdateTestResult(TestResult.Pass);
+                                testobj.UpdateTestResult(TestResult.PASS);
                                 testobj.UpdateTestDesc("Tester initiated Proprietary field , Tester set field :" + qIMsgElement_proprietary.ParamValue.ToString() + " Expected : " + proprietary_value.ToString() + " at " + ModuleHelper.FormatTime(qIMsg.dStartTime, Units.NanoSeconds));
                             }
                             else
                             {
-                                testobj.UpdateTestResult(TestResult.Fail);
+                                testobj.UpdateTestResult(TestResult.FAIL);
                                 testobj.UpdateTestDesc("Tester initiated Proprietary field, Tester set field :" + qIMsgElement_proprietary.ParamValue.ToString() + " Expected:" + proprietary_value.ToString() + " at " + ModuleHelper.FormatTime(qIMsg.dStartTime, Units.NanoSeconds));
                             }
                         }
@@ -597,13 +597,13 @@ namespace QiDataModel
                 {
                     // The decoded request differs from the requested one. No field checks run in
                     // this case.
-                    testobj.UpdateTestResult(TestResult.Fail);
+                    testobj.UpdateTestResult(TestResult.FAIL);
                     testobj.UpdateTestDesc("Tester failed to send SRQ Packet with Request field " + Request.ToString() + " , verify setup and rerun.");
                 }
             }
             else
             {
-                testobj.UpdateTestResult(TestResult.Fail);
+                testobj.UpdateTestResult(TestResult.FAIL);
                 testobj.UpdateTestDesc("Tester failed to send SRQ Packet , verify setup and rerun.");
             }
             return res;
@@ -628,12 +628,12 @@ namespace QiDataModel
                     TeldeVio.QIMsgElement qIMsgElement = GetQIdecodedElement(qIMsg.iMsgElements, TeldeVio.MsgDecodedEnum.RequestField);
                     if (qIMsgElement != null && qIMsgElement.ParamValue == request)
                     {
-                        testobj.UpdateTestResult(TestResult.Pass);
+                        testobj.UpdateTestResult(TestResult.PASS);
                         testobj.UpdateTestDesc("Tester initiated request field , Tester set field :" + qIMsgElement.ParamValue.ToString() + " Expected : " + request.ToString());
                     }
                     else
                     {
-                        testobj.UpdateTestResult(TestResult.Fail);
+                        testobj.UpdateTestResult(TestResult.FAIL);
                         testobj.UpdateTestDesc("Tester initiated invalid request field, Tester set field :" + qIMsgElement.ParamValue.ToString() + " Expected:" + request.ToString());
                     }
                 }
@@ -645,12 +645,12 @@ namespace QiDataModel
                     TeldeVio.QIMsgElement qIMsgElement = GetQIdecodedElement(qIMsg.iMsgElements, TeldeVio.MsgDecodedEnum.ParameterField);
                     if (qIMsgElement != null && qIMsgElement.ParamValue == parameter)
                     {
-                        testobj.UpdateTestResult(TestResult.Pass);
+                        testobj.UpdateTestResult(TestResult.PASS);
                         testobj.UpdateTestDesc("Tester initiated parameter field , Tester set field :" + qIMsgElement.ParamValue.ToString() + " Expected : " + parameter.ToString());
                     }
                     else
                     {
-                        testobj.UpdateTestResult(TestResult.Fail);
+                        testobj.UpdateTestResult(TestResult.FAIL);
                         testobj.UpdateTestDesc("Tester initiated invalid parameter field, Tester set field :" + qIMsgElement.ParamValue.ToString() + " Expected:" + parameter.ToString());
                     }
 
@@ -661,7 +661,7 @@ namespace QiDataModel
             }
             else
             {
-                testobj.UpdateTestResult(TestResult.Fail);
+                testobj.UpdateTestResult(TestResult.FAIL);
                 testobj.UpdateTestDesc("Tester failed to send ADC Packet , verify setup and rerun.");
             }
             return res;
@@ -687,9 +687,9 @@ namespace QiDataModel
                     TeldeVio.QIMsgElement IsSet = GetQIdecodedElement(xcap.iMsgElements, TeldeVio.MsgDecodedEnum._RESERVED_);
                     // A missing element compares as unequal here, so it is recorded as None.
                     if (IsSet?.ParamValue == reserved)
-                        testobj.UpdateTestResult(TestResult.Pass);
+                        testobj.UpdateTestResult(TestResult.PASS);
                     else
-                        testobj.UpdateTestResult(TestResult.None);
+                        testobj.UpdateTestResult(TestResult.NONE);
                     // The description is written for both outcomes, giving the found and expected
                     // values.
                     testobj.UpdateTestDesc("Reserved field set to :" + IsSet.ParamValue.ToString() + " Expected : " + reserved.ToString());
@@ -701,9 +701,9 @@ namespace QiDataModel
                     TeldeVio.QIMsgElement qIMsgElement = GetQIdecodedElement(xcap.iMsgElements, TeldeVio.MsgDecodedEnum.TPS);
                     // TPS is compared by ParamValue. A mismatch or missing element records None.
                     if (qIMsgElement?.ParamValue == tps)
-                        testobj.UpdateTestResult(TestResult.Pass);
+                        testobj.UpdateTestResult(TestResult.PASS);
                     else
-                        testobj.UpdateTestResult(TestResult.None);
+                        testobj.UpdateTestResult(TestResult.NONE);
                     testobj.UpdateTestDesc("TPS field set to :" + qIMsgElement.ParamValue.ToString() + " Expected : " + tps.ToString());
                 }
 
@@ -713,9 +713,9 @@ namespace QiDataModel
                     TeldeVio.QIMsgElement qIMsgElement = GetQIdecodedElement(xcap.iMsgElements, TeldeVio.MsgDecodedEnum.TDE);
                     // TDE follows the same rule: a match is a pass, anything else is None.
                     if (qIMsgElement?.ParamValue == tde)
-                        testobj.UpdateTestResult(TestResult.Pass);
+                        testobj.UpdateTestResult(TestResult.PASS);
                     else
-                        testobj.UpdateTestResult(TestResult.None);
+                        testobj.UpdateTestResult(TestResult.NONE);
                     testobj.UpdateTestDesc("TDE field set to :" + qIMsgElement.ParamValue.ToString() + " Expected : " + tde.ToString());
                 }
 
@@ -725,9 +725,9 @@ namespace QiDataModel
                     TeldeVio.QIMsgElement qIMsgElement = GetQIdecodedElement(xcap.iMsgElements, TeldeVio.MsgDecodedEnum.TDS);
                     // TDS follows the same rule: a match is a pass, anything else is None.
                     if (qIMsgElement?.ParamValue == tds)
-                        testobj.UpdateTestResult(TestResult.Pass);
+                        testobj.UpdateTestResult(TestResult.PASS);
                     else
-                        testobj.UpdateTestResult(TestResult.None);
+                        testobj.UpdateTestResult(TestResult.NONE);
                     testobj.UpdateTestDesc("TDS field set to :" + qIMsgElement.ParamValue.ToString() + " Expected : " + tds.ToString());
                 }
 

@@ -87,11 +87,11 @@ namespace QiDataModel
 
                 // Both bounds are exclusive, so the messages at the start and stop indices
                 // themselves are never included.
-                ctrlerror = qIMsgs.FindAll(x => x.msgType == MsgType.CONTROL_ERROR && (x.GlobalPktIndex > Startindex && x.GlobalPktIndex < stopind));
+                ctrlerror = qIMsgs.FindAll(x => x.msgType == MsgType.ControlError && (x.GlobalPktIndex > Startindex && x.GlobalPktIndex < stopind));
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Exception, "QIHelper-> ValidateControlerrormsgs()" + ex?.ToString());
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.EXCEPTION, "QIHelper-> ValidateControlerrormsgs()" + ex?.ToString());
             }
             return ctrlerror;
         }
@@ -133,7 +133,7 @@ namespace QiDataModel
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "QI_Helper-> Get10ConsitiveCEVal():" + ex?.ToString());
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "QI_Helper-> Get10ConsitiveCEVal():" + ex?.ToString());
             }
             return Retrunctrlerror;
         }
@@ -172,7 +172,7 @@ namespace QiDataModel
 
             imaintestID = -1;
             iSubtestID = -1;
-            coil = CoilType.Primary;
+            coil = CoilType.PRIMARY;
             switch (subEnum)
             {
                 case ComplianceSubtestEnum.Test_1:
@@ -191,17 +191,17 @@ namespace QiDataModel
                 case ComplianceSubtestEnum.Test_3b:
                     imaintestID = 6;
                     iSubtestID = 2;
-                    coil = CoilType.Coil_1;
+                    coil = CoilType.TPR_1A;
                     break;
                 case ComplianceSubtestEnum.Test_3c:
                     imaintestID = 6;
                     iSubtestID = 3;
-                    coil = CoilType.Coil_2;
+                    coil = CoilType.TPR_1B;
                     break;
                 case ComplianceSubtestEnum.Test_3d:
                     imaintestID = 6;
                     iSubtestID = 4;
-                    coil = CoilType.Coil_3;
+                    coil = CoilType.TPR_1C;
                     break;
                 case ComplianceSubtestEnum.Test_4:
                     imaintestID = 7;
@@ -324,17 +324,17 @@ namespace QiDataModel
                 case ComplianceSubtestEnum.Test_20a:
                     imaintestID = 24;
                     iSubtestID = 1;
-                    coil = CoilType.Coil_1;
+                    coil = CoilType.TPR_1A;
                     break;
                 case ComplianceSubtestEnum.Test_20b:
                     imaintestID = 24;
                     iSubtestID = 2;
-                    coil = CoilType.Coil_1;
+                    coil = CoilType.TPR_1A;
                     break;
                 case ComplianceSubtestEnum.Test_21:
                     imaintestID = 24;
                     iSubtestID = 3;
-                    coil = CoilType.Coil_1;
+                    coil = CoilType.TPR_1A;
                     break;
                 case ComplianceSubtestEnum.Test_22:
                     imaintestID = 25;
@@ -343,27 +343,27 @@ namespace QiDataModel
                 case ComplianceSubtestEnum.Test_23a:
                     imaintestID = 27;
                     iSubtestID = 1;
-                    coil = CoilType.Primary;
+                    coil = CoilType.PRIMARY;
                     break;
                 case ComplianceSubtestEnum.Test_23b:
                     imaintestID = 27;
                     iSubtestID = 2;
-                    coil = CoilType.Coil_1;
+                    coil = CoilType.TPR_1A;
                     break;
                 case ComplianceSubtestEnum.Test_23c:
                     imaintestID = 27;
                     iSubtestID = 3;
-                    coil = CoilType.Coil_2;
+                    coil = CoilType.TPR_1B;
                     break;
                 case ComplianceSubtestEnum.Test_23d:
                     imaintestID = 27;
                     iSubtestID = 4;
-                    coil = CoilType.Coil_3;
+                    coil = CoilType.TPR_1C;
                     break;
                 case ComplianceSubtestEnum.Test_23e:
                     imaintestID = 27;
                     iSubtestID = 5;
-                    coil = CoilType.Coil_4;
+                    coil = CoilType.TPR_1D;
                     break;
                 case ComplianceSubtestEnum.Test_23f:
                     imaintestID = 27;
@@ -373,69 +373,69 @@ namespace QiDataModel
                 case ComplianceSubtestEnum.Test_24:
                     imaintestID = 28;
                     iSubtestID = 1;
-                    coil = CoilType.Coil_6;
+                    coil = CoilType.TPR_1F;
                     break;
                 // All the Test_25 variants share main test 29, sub-test 1 and EnsembleFO, so they
                 // cannot be told apart from these outputs alone.
                 case ComplianceSubtestEnum.Test_25a_1:
                     imaintestID = 29;
                     iSubtestID = 1;
-                    coil = CoilType.EnsembleFO;
+                    coil = CoilType.Ensemble_FO;
                     break;
                 case ComplianceSubtestEnum.Test_25a_2:
                     imaintestID = 29;
                     iSubtestID = 1;
-                    coil = CoilType.EnsembleFO;
+                    coil = CoilType.Ensemble_FO;
                     break;
                 case ComplianceSubtestEnum.Test_25a_3:
                     imaintestID = 29;
                     iSubtestID = 1;
-                    coil = CoilType.EnsembleFO;
+                    coil = CoilType.Ensemble_FO;
                     break;
                 case ComplianceSubtestEnum.Test_25b_1:
                     imaintestID = 29;
                     iSubtestID = 1;
-                    coil = CoilType.EnsembleFO;
+                    coil = CoilType.Ensemble_FO;
                     break;
                 case ComplianceSubtestEnum.Test_25b_2:
                     imaintestID = 29;
                     iSubtestID = 1;
-                    coil = CoilType.EnsembleFO;
+                    coil = CoilType.Ensemble_FO;
                     break;
                 case ComplianceSubtestEnum.Test_25b_3:
                     imaintestID = 29;
                     iSubtestID = 1;
-                    coil = CoilType.EnsembleFO;
+                    coil = CoilType.Ensemble_FO;
                     break;
                 case ComplianceSubtestEnum.Test_25c_1:
                     imaintestID = 29;
                     iSubtestID = 1;
-                    coil = CoilType.EnsembleFO;
+                    coil = CoilType.Ensemble_FO;
                     break;
                 case ComplianceSubtestEnum.Test_25c_2:
                     imaintestID = 29;
                     iSubtestID = 1;
-                    coil = CoilType.EnsembleFO;
+                    coil = CoilType.Ensemble_FO;
                     break;
                 case ComplianceSubtestEnum.Test_25c_3:
                     imaintestID = 29;
                     iSubtestID = 1;
-                    coil = CoilType.EnsembleFO;
+                    coil = CoilType.Ensemble_FO;
                     break;
                 case ComplianceSubtestEnum.Test_25d_1:
                     imaintestID = 29;
                     iSubtestID = 1;
-                    coil = CoilType.EnsembleFO;
+                    coil = CoilType.Ensemble_FO;
                     break;
                 case ComplianceSubtestEnum.Test_25d_2:
                     imaintestID = 29;
                     iSubtestID = 1;
-                    coil = CoilType.EnsembleFO;
+                    coil = CoilType.Ensemble_FO;
                     break;
                 case ComplianceSubtestEnum.Test_25d_3:
                     imaintestID = 29;
                     iSubtestID = 1;
-                    coil = CoilType.EnsembleFO;
+                    coil = CoilType.Ensemble_FO;
                     break;
                 case ComplianceSubtestEnum.Test_26:
                     imaintestID = 34;
@@ -479,9 +479,9 @@ namespace QiDataModel
 
             MsgType msgtype = MsgType.UNKNOWN;
             Random rnd = new Random();
-            List<String> allProps = new List<string>() { "Proprietary_0x18", "Proprietary_0x19", "Proprietary_0x28", "Proprietary_0x29",
-            "Proprietary_0x38", "Proprietary_0x48", "Proprietary_0x58", "Proprietary_0x68", "Proprietary_0x78",
-            "Proprietary_0x84","Proprietary_0xA4", "Proprietary_0xC4","Proprietary_0xE2"};
+            List<String> allProps = new List<string>() { "Prop_P1_P31", "Prop_N1f_N128", "Reserved_F0_F3", "Reserved_F4_F7",
+            "Reserved_F8_FA", "ProprietaryLength6To7Octets", "PRIV", "DATA", "Reserved_FB_FF",
+            "ProprietaryLength4Octets","PRP6", "PRP8","PRP20"};
 
             do
             {
@@ -493,7 +493,7 @@ namespace QiDataModel
                 }
                 else if (supportedProps.Count == allProps.Count)
                 {
-                    msgtype = MsgType.Proprietary_0x68;
+                    msgtype = MsgType.DATA;
                     break;
                 }
                 if (supportedProps.Count > 0)
@@ -537,9 +537,9 @@ namespace QiDataModel
             List<byte> bytelst = new List<byte>();
             Random rnd = new Random();
             MsgType msgtype = MsgType.UNKNOWN;
-            List<String> allProps = new List<string>() { "Proprietary_0x18", "Proprietary_0x19", "Proprietary_0x28", "Proprietary_0x29",
-            "Proprietary_0x38", "Proprietary_0x48", "Proprietary_0x58", "Proprietary_0x68", "Proprietary_0x78",
-            "Proprietary_0x84","Proprietary_0xA4", "Proprietary_0xC4","Proprietary_0xE2"};
+            List<String> allProps = new List<string>() { "Prop_P1_P31", "Prop_N1f_N128", "Reserved_F0_F3", "Reserved_F4_F7",
+            "Reserved_F8_FA", "ProprietaryLength6To7Octets", "PRIV", "DATA", "Reserved_FB_FF",
+            "ProprietaryLength4Octets","PRP6", "PRP8","PRP20"};
 
             do
             {
@@ -692,55 +692,55 @@ namespace QiDataModel
             int byteCnt = 0;
             switch (msgtype)
             {
-                case MsgType.Proprietary_0x18:
+                case MsgType.Prop_P1_P31:
                     byteCnt = 1;
                     bytelst.Add(0x18);
                     break;
-                case MsgType.Proprietary_0x19:
+                case MsgType.Prop_N1f_N128:
                     byteCnt = 1;
                     bytelst.Add(0x19);
                     break;
-                case MsgType.Proprietary_0x28:
+                case MsgType.Reserved_F0_F3:
                     byteCnt = 2;
                     bytelst.Add(0x28);
                     break;
-                case MsgType.Proprietary_0x29:
+                case MsgType.Reserved_F4_F7:
                     byteCnt = 2;
                     bytelst.Add(0x29);
                     break;
-                case MsgType.Proprietary_0x38:
+                case MsgType.Reserved_F8_FA:
                     byteCnt = 3;
                     bytelst.Add(0x38);
                     break;
-                case MsgType.Proprietary_0x48:
+                case MsgType.ProprietaryLength6To7Octets:
                     byteCnt = 4;
                     bytelst.Add(0x48);
                     break;
-                case MsgType.Proprietary_0x58:
+                case MsgType.PRIV:
                     byteCnt = 5;
                     bytelst.Add(0x58);
                     break;
-                case MsgType.Proprietary_0x68:
+                case MsgType.DATA:
                     byteCnt = 6;
                     bytelst.Add(0x68);
                     break;
-                case MsgType.Proprietary_0x78:
+                case MsgType.Reserved_FB_FF:
                     byteCnt = 7;
                     bytelst.Add(0x78);
                     break;
-                case MsgType.Proprietary_0x84:
+                case MsgType.ProprietaryLength4Octets:
                     byteCnt = 8;
                     bytelst.Add(0x84);
                     break;
-                case MsgType.Proprietary_0xA4:
+                case MsgType.PRP6:
                     byteCnt = 12;
                     bytelst.Add(0xA4);
                     break;
-                case MsgType.Proprietary_0xC4:
+                case MsgType.PRP8:
                     byteCnt = 16;
                     bytelst.Add(0xC4);
                     break;
-                case MsgType.Proprietary_0xE2:
+                case MsgType.PRP20:
                     byteCnt = 20;
                     bytelst.Add(0xE2);
                     break;
@@ -766,34 +766,34 @@ namespace QiDataModel
             byte retval = 0x1E;
             switch (msgType)
             {
-                case MsgType.Proprietary_0x18:
+                case MsgType.Prop_P1_P31:
                     retval = 0x1E;
                     break;
-                case MsgType.Proprietary_0x19:
+                case MsgType.Prop_N1f_N128:
                     retval = 0x1F;
                     break;
-                case MsgType.Proprietary_0x28:
+                case MsgType.Reserved_F0_F3:
                     retval = 0x2E;
                     break;
-                case MsgType.Proprietary_0x29:
+                case MsgType.Reserved_F4_F7:
                     retval = 0x2F;
                     break;
-                case MsgType.Proprietary_0x38:
+                case MsgType.Reserved_F8_FA:
                     retval = 0x3F;
                     break;
-                case MsgType.Proprietary_0x48:
+                case MsgType.ProprietaryLength6To7Octets:
                     retval = 0x4F;
                     break;
-                case MsgType.Proprietary_0x58:
+                case MsgType.PRIV:
                     retval = 0x5F;
                     break;
-                case MsgType.Proprietary_0x68:
+                case MsgType.DATA:
                     retval = 0x6F;
                     break;
-                case MsgType.Proprietary_0x78:
+                case MsgType.Reserved_FB_FF:
                     retval = 0x7F;
                     break;
-                case MsgType.Proprietary_0x84:
+                case MsgType.ProprietaryLength4Octets:
                     retval = 0x8F;
                     break;
                 default:
@@ -848,25 +848,25 @@ namespace QiDataModel
                     double ref_timing = 34.5 + IllegalpacketDuration_ms + 28.0;
                     if (tdiff < ref_timing)
                     {
-                        qITest.UpdateTestResult(TestResult.NOTAPPLICABLE);
+                        qITest.UpdateTestResult(TestResult.NA);
                         qITest.UpdateTestDesc("Power transmitter removed the power signal without waiting to receive the remanining of the data packet", -1);
                     }
                     else
                     {
-                        qITest.UpdateTestResult(TestResult.NOTAPPLICABLE);
+                        qITest.UpdateTestResult(TestResult.NA);
                         qITest.UpdateTestDesc("Power Transmitter Failed to Terminate Power with <=28mS at "
-                            + ModuleHelper.FormatTime(UnsupportedMsgslst[1].dStartTime, Units.mS), -1);
+                            + ModuleHelper.FormatTime(UnsupportedMsgslst[1].dStartTime, Units.MS), -1);
                     }
                 }
                 else
                 {
-                    qITest.UpdateTestResult(TestResult.NOTAPPLICABLE);
+                    qITest.UpdateTestResult(TestResult.NA);
                     qITest.UpdateTestDesc("Tester unable to send Expected Message.", -1);
                 }
             }
             else
             {
-                qITest.UpdateTestResult(TestResult.NOTAPPLICABLE);
+                qITest.UpdateTestResult(TestResult.NA);
                 qITest.UpdateTestDesc("Tester unable to send QI Messages, BSUT might detach before sending Header", -1);
             }
 
@@ -899,7 +899,7 @@ namespace QiDataModel
                     tdiff *= 1000.0;
                     // The reference spans START and NEGOTIATE lengths plus fixed gaps of 9.5, 10,
                     // 9.5, 5.5 and 4 ms. Only a sequence that lasts longer than this is a PASS.
-                    double ref_timing = EnumHelper.GetMsgLengthfromEnum(MsgType.START) + 9.5 + (10.0) + EnumHelper.GetMsgLengthfromEnum(MsgType.NEGOTIATE) + 9.5 + 5.5 + 4.0;
+                    double ref_timing = EnumHelper.GetMsgLengthfromEnum(MsgType.START) + 9.5 + (10.0) + EnumHelper.GetMsgLengthfromEnum(MsgType.NEGO) + 9.5 + 5.5 + 4.0;
                     if (tdiff > ref_timing)
                     {
                         qITest.UpdateTestResult(TestResult.PASS);
@@ -920,7 +920,7 @@ namespace QiDataModel
                 {
                     // This direct assignment is the only path that can overwrite a FAIL in this
                     // method.
-                    qITest.TestResult = TestResult.NOTAPPLICABLE;
+                    qITest.TestResult = TestResult.NA;
                     qITest.UpdateTestDesc("BSUT removed power signal abruptly", -1);
                 }
             }
@@ -933,7 +933,7 @@ namespace QiDataModel
 
             int fwversionindex = 0;
 
-            List<MsgType> msgheaders = new List<MsgType>() { MsgType.START, MsgType.BEACON, MsgType.CONFIG, MsgType.ID_INFO };
+            List<MsgType> msgheaders = new List<MsgType>() { MsgType.START, MsgType.BEACON, MsgType.Configuration, MsgType.ID_INFO };
             List<MsgType> imsgheaders = new List<MsgType>() { };
             List<List<QIMsg>> UnsupportedMsgslst = new List<List<QIMsg>>();
             UnsupportedMsgslst = GetListOfQImsgSequencefromList(qIMsg.qIMsgs, msgheaders, -1);
@@ -949,7 +949,7 @@ namespace QiDataModel
                     tdiff *= 1000.0;
                     // This is the same as the ID variant plus the CONFIG length and one more 9.5
                     // ms gap, because the sequence also carries a CONFIG packet.
-                    double ref_timing = EnumHelper.GetMsgLengthfromEnum(MsgType.START) + 9.5 + EnumHelper.GetMsgLengthfromEnum(MsgType.CONFIG) + 9.5 + (10.0) + EnumHelper.GetMsgLengthfromEnum(MsgType.NEGOTIATE) + 9.5 + 5.5 + 4.0;
+                    double ref_timing = EnumHelper.GetMsgLengthfromEnum(MsgType.START) + 9.5 + EnumHelper.GetMsgLengthfromEnum(MsgType.Configuration) + 9.5 + (10.0) + EnumHelper.GetMsgLengthfromEnum(MsgType.NEGO) + 9.5 + 5.5 + 4.0;
                     if (tdiff > ref_timing)
                     {
                         qITest.UpdateTestResult(TestResult.PASS);
@@ -966,7 +966,7 @@ namespace QiDataModel
                 && (qITest.TestResult == TestResult.FAIL))))
             {
                 {
-                    qITest.TestResult = TestResult.NOTAPPLICABLE;
+                    qITest.TestResult = TestResult.NA;
                     qITest.UpdateTestDesc("BSUT removed power signal abruptly", -1);
                 }
             }

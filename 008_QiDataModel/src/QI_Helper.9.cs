@@ -20,7 +20,7 @@ namespace QiDataModel
         public bool ValidateIllegalPacketsTermination_Neg(QITestResult qITest, QIvalidationhelper qIMsg, double IllegalpacketDuration_ms)
         {
             bool paddingmaxval = false; int _index = 0;
-            var packetTypes = new List<MsgType> { MsgType.PING_DETECT, MsgType.SIGSTRENGTH, MsgType.ID_PACKET, MsgType.CONFIG_PACKET, MsgType.END_POWER_TRANSFER };
+            var packetTypes = new List<MsgType> { MsgType.PING_DETECT, MsgType.SignalStrength, MsgType.Identification, MsgType.Configuration, MsgType.EndPowerTransfer };
             var lstNones = new List<MsgType>();
             List<List<QIMsg>> PingCfgEndPTlist = new List<List<QIMsg>>();
             // get Ping CFG End PT packers
@@ -38,13 +38,13 @@ namespace QiDataModel
                     var txEnd_Start_duration = ErrorSeq.Last().dStopTime - ErrorSeq.First().dStartTime;
                     txEnd_Start_duration = txEnd_Start_duration * 1000; // convert to ms .
                                                                          //Duration of transmission for a single packet (ms) = (message length bits * 0.250 ms/bit) + (9.5 ms)
-                    var limit_ms = (34.5 + AppFrameWork.EnumHelper.GetMsgLengthfromEnum(MsgType.SIGSTRENGTH) + 9.5
-                        + AppFrameWork.EnumHelper.GetMsgLengthfromEnum(MsgType.ID_PACKET) + 9.5
-                        + AppFrameWork.EnumHelper.GetMsgLengthfromEnum(MsgType.CONFIG_PACKET) + 9.5
+                    var limit_ms = (34.5 + AppFrameWork.EnumHelper.GetMsgLengthfromEnum(MsgType.SignalStrength) + 9.5
+                        + AppFrameWork.EnumHelper.GetMsgLengthfromEnum(MsgType.Identification) + 9.5
+                        + AppFrameWork.EnumHelper.GetMsgLengthfromEnum(MsgType.Configuration) + 9.5
                         + 5.5 + 4);
                     if (txEnd_Start_duration > limit_ms) // found an illegal packet after the sequence .
                     {
-                        qITest.UpdateTestResult(TestResult.Pass);
+                        qITest.UpdateTestResult(TestResult.PASS);
                         qITest.UpdateTestDesc("Power transmitter terminates the power signal before the TPR complete sending the illegal packet.", -1);
                         qITest.UpdateTestDesc("Measured Value: Tterminate = 0.0 ms", -1);
                         // Stops at the first run that passes, so later runs cannot overwrite the
@@ -54,9 +54,9 @@ namespace QiDataModel
                 }
             }
             // No matching packet pattern found
-            if (((PingCfgEndPTlist != null && PingCfgEndPTlist.Count == 0) || ((PingCfgEndPTlist?.Count > 0) && qITest.TestResult == TestResult.NotSet)) || qITest.TestResult != TestResult.Pass)
+            if (((PingCfgEndPTlist != null && PingCfgEndPTlist.Count == 0) || ((PingCfgEndPTlist?.Count > 0) && qITest.TestResult == TestResult.NotSet)) || qITest.TestResult != TestResult.PASS)
             {
-                qITest.TestResult = TestResult.Fail;
+                qITest.TestResult = TestResult.FAIL;
                 qITest.UpdateTestDesc("BSUT removed power signal abruptly", -1);
             }
             return paddingmaxval;
@@ -82,13 +82,13 @@ namespace QiDataModel
 
             if (txEnd_Start_duration > limit_ms) // found an illegal packet after the sequence .
             {
-                qITest.UpdateTestResult(TestResult.Pass);
+                qITest.UpdateTestResult(TestResult.PASS);
                 qITest.UpdateTestDesc("Power transmitter terminates the power signal before the TPR complete sending the illegal packet.", -1);
                 qITest.UpdateTestDesc("Measured Value: Tterminate = 0.0 ms", -1);
             }
             else
             {
-                qITest.UpdateTestResult(TestResult.Fail);
+                qITest.UpdateTestResult(TestResult.FAIL);
                 qITest.UpdateTestDesc("BSUT removed power signal abruptly", -1);
             }
             return paddingmaxval;
@@ -117,8 +117,8 @@ namespace QiDataModel
                 // Each outcome can be taken from this list once, so only the first timing subtest
                 // that ends in Pass, Fail or NotTested is attached to the report. Every run still
                 // feeds the min/max timings and the parent result.
-                var TestresList = new List<TestResult> { TestResult.Pass, TestResult.Fail, TestResult.NotTested };
-                var packetTypes = new List<MsgType> { MsgType.PING_DETECT, illegalPktType, MsgType.END_POWER_TRANSFER };
+                var TestresList = new List<TestResult> { TestResult.PASS, TestResult.FAIL, TestResult.NOT_TESTED };
+                var packetTypes = new List<MsgType> { MsgType.PING_DETECT, illegalPktType, MsgType.EndPowerTransfer };
                 var illegalpackettype = _qIvalidationhelper.qIMsgs.FindAll(s => s.msgType == illegalPktType);
                 if (illegalpackettype.Count > 0)
                 {
@@ -133,18 +133,18 @@ namespace QiDataModel
                         var illegaldata = illegalpackettype[0].iMsgElements.GetMsgElement(decodedEnum);
                         if (illegaldata != null && illegaldata.ParamValue == idata)
                         {
-                            illegalpkttyp.UpdateTestResult(TestResult.Pass);
+                            illegalpkttyp.UpdateTestResult(TestResult.PASS);
                         }
                         else
                         {
-                            illegalpkttyp.UpdateTestResult(TestResult.Fail);
+                            illegalpkttyp.UpdateTestResult(TestResult.FAIL);
                             illegalpkttyp.UpdateTestDesc("Tester unable to send " + illegalPktType.ToString() + $" packet with 0x{idata:X} payload", -1);
                         }
                         qITestResult.AddTest(illegalpkttyp);
                     }
                     else
                     {
-                        illegalpkttyp.UpdateTestResult(TestResult.Pass);
+                        illegalpkttyp.UpdateTestResult(TestResult.PASS);
                         qITestResult.AddTest(illegalpkttyp);
                     }
 
@@ -174,14 +174,14 @@ namespace QiDataModel
 
                     if (_termTimelst?.Count > 0)
                     {
-                        qITestResult.UpdateTestDesc("Min recorded Tterminate : " + ModuleHelper.FormatTime(_termTimelst.Min(), Units.ms), -1);
-                        qITestResult.UpdateTestDesc("Max recorded Tterminate : " + ModuleHelper.FormatTime(_termTimelst.Max(), Units.ms), -1);
+                        qITestResult.UpdateTestDesc("Min recorded Tterminate : " + ModuleHelper.FormatTime(_termTimelst.Min(), Units.MS), -1);
+                        qITestResult.UpdateTestDesc("Max recorded Tterminate : " + ModuleHelper.FormatTime(_termTimelst.Max(), Units.MS), -1);
                     }
                 }
                 else //Neg Case
                 {
                     // get Ping-End PT packers
-                    var packetTypes2 = new List<MsgType> { MsgType.PING_DETECT, MsgType.END_POWER_TRANSFER };
+                    var packetTypes2 = new List<MsgType> { MsgType.PING_DETECT, MsgType.EndPowerTransfer };
                     var PingEndPTlist = GetListOfQImsgSequencefromList(_qIvalidationhelper.qIMsgs, packetTypes2, -1, false);
 
                     foreach (var ErrorSeq in PingEndPTlist)
@@ -194,7 +194,7 @@ namespace QiDataModel
                         var limit_ms = 44;
                         if (txEnd_Start_duration > limit_ms) // found an illegal packet after the sequence .
                         {
-                            qITestResult.UpdateTestResult(TestResult.Pass);
+                            qITestResult.UpdateTestResult(TestResult.PASS);
                             qITestResult.UpdateTestDesc("Power transmitter terminates the power signal before the TPR complete sending the " + illegalPktType.ToString() + " packet.", -1);
                             qITestResult.UpdateTestDesc("Min recorded Tterminate : 0.0 ms", -1);
                             qITestResult.UpdateTestDesc("Max recorded Tterminate : 0.0 ms", -1);
@@ -204,9 +204,9 @@ namespace QiDataModel
                     }
 
                     // No run went past 44 ms, or none was found, so the test fails.
-                    if (qITestResult.TestResult != TestResult.Pass)//BSUT removed power signal abruptly
+                    if (qITestResult.TestResult != TestResult.PASS)//BSUT removed power signal abruptly
                     {
-                        qITestResult.UpdateTestResult(TestResult.Fail);
+                        qITestResult.UpdateTestResult(TestResult.FAIL);
                         qITestResult.UpdateTestDesc("BSUT removed power signal abruptly", -1);
 
                     }
@@ -214,7 +214,7 @@ namespace QiDataModel
             }
             else
             {
-                qITestResult.UpdateTestResult(TestResult.Fail);
+                qITestResult.UpdateTestResult(TestResult.FAIL);
                 qITestResult.UpdateTestDesc("No digital ping of proper length was detected within 30sec", -1);
                 qITestResult.UpdateTestDesc("Min recorded Tterminate : N/A", -1);
                 qITestResult.UpdateTestDesc("Max recorded Tterminate : N/A", -1);
@@ -232,7 +232,7 @@ namespace QiDataModel
         {
             var _pingqmsg = qIMsgs.Find(x => x.msgType == MsgType.PING_DETECT);
             var _illegalqmsg = qIMsgs.Find(x => x.msgType == illegalPktType);
-            var _edpqmsg = qIMsgs.Find(x => x.msgType == MsgType.END_POWER_TRANSFER);
+            var _edpqmsg = qIMsgs.Find(x => x.msgType == MsgType.EndPowerTransfer);
             // Delay in seconds from the end of the illegal packet to the start of End Power
             // Transfer. All three packets must be in the run, or this line throws.
             var terminatedelay = (_edpqmsg.dStartTime - _illegalqmsg.dStopTime);
@@ -241,13 +241,13 @@ namespace QiDataModel
             // s, giving 0.025 s, which passes. Anything over 0.028 s is marked NotTested rather
             // than Fail.
             if (terminatedelay > .028)//28ms
-                qITestResult.UpdateTestResult(TestResult.NotTested);
+                qITestResult.UpdateTestResult(TestResult.NOT_TESTED);
             else
-                qITestResult.UpdateTestResult(TestResult.Pass);
+                qITestResult.UpdateTestResult(TestResult.PASS);
 
-            qITestResult.UpdateTestDesc("Measured Tterminate is " + ModuleHelper.FormatTime(terminatedelay, Units.ms)
+            qITestResult.UpdateTestDesc("Measured Tterminate is " + ModuleHelper.FormatTime(terminatedelay, Units.MS)
             + " at " + _illegalqmsg.dStopTime.ToString("##.####") + "S", -1);
-            // Returned in seconds; callers format it with Units.ms for display.
+            // Returned in seconds; callers format it with Units.MS for display.
             return terminatedelay;
         }
 
@@ -285,7 +285,7 @@ namespace QiDataModel
                 if (_ok)
                 {
                     qITest.UpdateTestDesc(string.Format("{0} message found in protocol sequence at {1}", expectedmsg, ModuleHelper.FormatTime(sendmsg.dStartTime)), -1);
-                    qITest.UpdateTestResult(TestResult.Pass);
+                    qITest.UpdateTestResult(TestResult.PASS);
                 }
 
 
@@ -295,9 +295,9 @@ namespace QiDataModel
                 qITest.UpdateTestDesc(string.Format("{0} message is not found in protocol sequence", expectedmsg), -1);
                 // A missing message is a failure only when the tester was meant to start it;
                 // otherwise the step is reported as not tested.
-                if (IstesterInitiatedMsg) qITest.UpdateTestResult(TestResult.Fail);
+                if (IstesterInitiatedMsg) qITest.UpdateTestResult(TestResult.FAIL);
                 else
-                    qITest.UpdateTestResult(TestResult.NotTested);
+                    qITest.UpdateTestResult(TestResult.NOT_TESTED);
             }
 
             return sendmsg;
@@ -340,16 +340,16 @@ namespace QiDataModel
 
                     }
 
-                    if (_retVal) _qITest.UpdateTestResult(TestResult.Pass);
+                    if (_retVal) _qITest.UpdateTestResult(TestResult.PASS);
                     else
                     {
-                        _qITest.UpdateTestResult(TestResult.Fail);
+                        _qITest.UpdateTestResult(TestResult.FAIL);
                         _qITest.UpdateTestDesc(string.Format("Complete {0} sequence was not found, Verify setup and rerun", authMsgTyp), -1);
                     }
                 }
                 else //if message not found ,indicate Fail
                 {
-                    _qITest.UpdateTestResult(TestResult.Fail);
+                    _qITest.UpdateTestResult(TestResult.FAIL);
                     _qITest.UpdateTestDesc(string.Format("Complete {0} sequence was not found, Verify setup and rerun", authMsgTyp), -1);
                 }
 
@@ -432,12 +432,12 @@ namespace QiDataModel
                                     if (iparam.ParamValue == 9)
                                     {
                                         qITest.UpdateTestDesc("Get_Digest sequence found in protocol.", -1);
-                                        qITest.UpdateTestResult(TestResult.Pass);
+                                        qITest.UpdateTestResult(TestResult.PASS);
                                     }
                                     else
                                     {
                                         qITest.UpdateTestDesc(String.Format("First Request doesn't contains Get_Digest parameter in {0} packet", ADT_getDigest.msgType), -1);
-                                        qITest.UpdateTestResult(TestResult.NotTested);
+                                        qITest.UpdateTestResult(TestResult.NOT_TESTED);
                                     }
 
                                     //Find the next ADT message whcih contains the digest key
@@ -447,14 +447,14 @@ namespace QiDataModel
                                     {
                                         ADT_getCertendpktidx = ADT_getDigestEnd.GlobalPktIndex;
                                         qITest.UpdateTestDesc("Get_Digest sequence End found in protocol", -1);
-                                        qITest.UpdateTestResult(TestResult.Pass);
+                                        qITest.UpdateTestResult(TestResult.PASS);
 
                                         retVal = true;
                                     }
                                     else
                                     {
                                         qITest.UpdateTestDesc("Get_Digest sequence End is not found in protocol", -1);
-                                        qITest.UpdateTestResult(TestResult.NotTested);
+                                        qITest.UpdateTestResult(TestResult.NOT_TESTED);
                                         //break out of for loop
                                         break;
                                     }
@@ -462,7 +462,7 @@ namespace QiDataModel
                                 else
                                 {
                                     qITest.UpdateTestDesc("First ADT message is not GET_DIEGEST in protocol sequence", -1);
-                                    qITest.UpdateTestResult(TestResult.NotTested);
+                                    qITest.UpdateTestResult(TestResult.NOT_TESTED);
                                     break;
                                 }
 
@@ -470,7 +470,7 @@ namespace QiDataModel
                             else
                             {
                                 qITest.UpdateTestDesc("Get_Digest sequence End is not found", -1);
-                                qITest.UpdateTestResult(TestResult.NotTested);
+                                qITest.UpdateTestResult(TestResult.NOT_TESTED);
                                 break;
 
                             }
@@ -497,7 +497,7 @@ namespace QiDataModel
                                 || pktType == MsgType.SendAKEExtCertificate
                                 || pktType == MsgType.SendAKEExtCertificateCached
                                 || pktType == MsgType.SendAuthUSCertificate
-                                || pktType == MsgType.ProvideExtCertificate_PrsRsp_119)
+                                || pktType == MsgType.ADT_7o)
                             {
                                 // Keeps the first certificate-type packet that decodes m_param16;
                                 // packets without it are discarded and the scan continues.
@@ -520,13 +520,13 @@ namespace QiDataModel
                             if (certparam != null && certparam.ParamValue == 10)
                             {
                                 qITest.UpdateTestDesc("Get_Certificate sequence was found in protocol", -1);
-                                qITest.UpdateTestResult(TestResult.Pass);
+                                qITest.UpdateTestResult(TestResult.PASS);
                                 retVal = true;
                             }
                             else
                             {
                                 qITest.UpdateTestDesc(String.Format("First Request doesn't contains Get_Certificate parameter in {0} packet", ADT_getCert.msgType), -1);
-                                qITest.UpdateTestResult(TestResult.NotTested);
+                                qITest.UpdateTestResult(TestResult.NOT_TESTED);
                                 // This break leaves the outer packet loop, so a wrong request
                                 // parameter ends the whole check.
                                 break;
@@ -539,21 +539,21 @@ namespace QiDataModel
                             if (ADT_getCertEnd != null)
                             {
                                 qITest.UpdateTestDesc("Get_Certificate sequence End was found in protocol", -1);
-                                qITest.UpdateTestResult(TestResult.Pass);
+                                qITest.UpdateTestResult(TestResult.PASS);
                                 retVal = true;
                                 break;
                             }
                             else
                             {
                                 qITest.UpdateTestDesc("Get_Certificate sequence End is not found", -1);
-                                qITest.UpdateTestResult(TestResult.NotTested);
+                                qITest.UpdateTestResult(TestResult.NOT_TESTED);
                                 break;
                             }
                         }
                         else
                         {
                             qITest.UpdateTestDesc(String.Format("Get_Certificate sequence is not found after {0} packet", qIPhase.qIMsgs[i].msgType), -1);
-                            qITest.UpdateTestResult(TestResult.NotTested);
+                            qITest.UpdateTestResult(TestResult.NOT_TESTED);
                             break;
                         }
                     }
@@ -565,7 +565,7 @@ namespace QiDataModel
                 if (ishavingGetCert == false)
                 {
                     qITest.UpdateTestDesc("Start of Get_Certificate sequence is not found", -1);
-                    qITest.UpdateTestResult(TestResult.NotTested);
+                    qITest.UpdateTestResult(TestResult.NOT_TESTED);
                 }
 
 
@@ -575,7 +575,7 @@ namespace QiDataModel
 
                 // Exceptions are logged and swallowed; the caller gets whatever retVal held when
                 // the exception was thrown.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "QIHelper-> ValidateGetCertificateSequence()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "QIHelper-> ValidateGetCertificateSequence()" + ex);
             }
             return retVal;
 
@@ -591,7 +591,7 @@ namespace QiDataModel
                 for (int i = 0; i < qIPhase.qIMsgs.Count; i++)
                 {
                     //find the DSR request to read the first block
-                    if (qIPhase.qIMsgs[i].msgType == MsgType.DSR)
+                    if (qIPhase.qIMsgs[i].msgType == MsgType.DataStreamResponse)
                     {
                         // The first Read_CERT DSR opens the chain. Every DSR after it is treated
                         // as a chain block.
@@ -603,7 +603,7 @@ namespace QiDataModel
                             {
                                 foundDSR = true;
                                 qITest.UpdateTestDesc("Start of Certification chain found in protocol", -1);
-                                qITest.UpdateTestResult(TestResult.Pass);
+                                qITest.UpdateTestResult(TestResult.PASS);
 
                                 var _respPAcket = GetQImessageResponse(qIPhase.qIMsgs, qIPhase.qIMsgs[i].msgType, qIPhase.qIMsgs[i].GlobalPktIndex);
                                 if (_respPAcket != null)
@@ -612,12 +612,12 @@ namespace QiDataModel
                                     // response.
                                     var _Bytecount = GetQIdecodedElement(qIPhase.qIMsgs[i].iMsgElements, MsgDecodedEnum.m_param3);
                                     qITest.UpdateTestDesc(String.Format("Received DSR/Poll response at {0}, obtained total byte value is: {1}", _respPAcket.GlobalPktIndex, _Bytecount.ParamValue), -1);
-                                    qITest.UpdateTestResult(TestResult.Pass);
+                                    qITest.UpdateTestResult(TestResult.PASS);
                                 }
                                 else
                                 {
                                     qITest.UpdateTestDesc(String.Format("Response message for DSR/Poll was not found at packet index {0}", qIPhase.qIMsgs[i].GlobalPktIndex), -1);
-                                    qITest.UpdateTestResult(TestResult.NotTested);
+                                    qITest.UpdateTestResult(TestResult.NOT_TESTED);
                                 }
 
 
@@ -627,7 +627,7 @@ namespace QiDataModel
                         else
                         {
                             //after the first rsponse from DSR the end of chain is identified by the Crc0=0xFF packet
-                            if (qIPhase.qIMsgs[i].msgType == MsgType.DSR)
+                            if (qIPhase.qIMsgs[i].msgType == MsgType.DataStreamResponse)
                             {
 
                                 var _elmnt = GetQIdecodedElement(qIPhase.qIMsgs[i].iMsgElements, MsgDecodedEnum.m_param3);
@@ -647,7 +647,7 @@ namespace QiDataModel
                                         if (_respPAcket.msgType == MsgType.ACK)
                                         {
                                             qITest.UpdateTestDesc(String.Format("End of Certificate chain observed at packet index {0}", _respPAcket.GlobalPktIndex), -1);
-                                            qITest.UpdateTestResult(TestResult.Pass);
+                                            qITest.UpdateTestResult(TestResult.PASS);
 
 
                                         }
@@ -657,7 +657,7 @@ namespace QiDataModel
                                 else
                                 {
                                     qITest.UpdateTestDesc(String.Format("Observed unexpected DSR packets in Certificate chain at packet index {0}", qIPhase.qIMsgs[i].GlobalPktIndex), -1);
-                                    qITest.UpdateTestResult(TestResult.NotTested);
+                                    qITest.UpdateTestResult(TestResult.NOT_TESTED);
                                 }
 
 
@@ -673,7 +673,7 @@ namespace QiDataModel
             catch (Exception ex)
             {
 
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "QIHelper-> ValidateCertificateChain()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "QIHelper-> ValidateCertificateChain()" + ex);
             }
             return returnval;
         }
@@ -703,7 +703,7 @@ namespace QiDataModel
                 || qIMsgs[i].msgType == MsgType.SendAuthUSCertificate
                  || qIMsgs[i].msgType == MsgType.Req_BSS_SModeAuth_F20_1
                  || qIMsgs[i].msgType == MsgType.Req_BSS_SModeAuth_F20_2
-                || qIMsgs[i].msgType == MsgType.ProvideExtCertificate_PrsRsp_119 && qIMsgs[i].msgCategory == MsgCategory.Other)
+                || qIMsgs[i].msgType == MsgType.ADT_7o && qIMsgs[i].msgCategory == MsgCategory.Other)
                 {
 
 

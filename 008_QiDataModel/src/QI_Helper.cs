@@ -27,7 +27,7 @@ namespace QiDataModel
             AssersionMsg Iassersionmsg = null;
             for (int i = 0; i < imsglist.Count; i++)
             {
-                if (imsglist[i].msgCategory == MsgCategory.WPC)
+                if (imsglist[i].msgCategory == MsgCategory.FW_Assert)
                 {
                     if (imsglist[i].testAction == action)
                     {
@@ -49,7 +49,7 @@ namespace QiDataModel
                 previousloadValue = dload;
             for (int i = 0; i < imsglist.Count; i++)
             {
-                if (imsglist[i].msgCategory == MsgCategory.WPC)
+                if (imsglist[i].msgCategory == MsgCategory.FW_Assert)
                 {
 
                     if (imsglist[i].eloadMode == eloadMode)
@@ -88,7 +88,7 @@ namespace QiDataModel
 
                 for (int k = 0; k < TotalCount; k++)
                 {
-                    if (imsglist[k].msgCategory == MsgCategory.WPC)
+                    if (imsglist[k].msgCategory == MsgCategory.FW_Assert)
                     {
 
                         if (imsglist[k].eloadMode == eloadMode)
@@ -123,7 +123,7 @@ namespace QiDataModel
 
                 for (int k = 0; k < TotalCount; k++)
                 {
-                    if (imsglist[k].msgCategory == MsgCategory.WPC)
+                    if (imsglist[k].msgCategory == MsgCategory.FW_Assert)
                     {
 
                         if (imsglist[k].eloadMode == eloadMode)
@@ -162,7 +162,7 @@ namespace QiDataModel
                 previousloadValue = dload;
             for (int i = 0; i < imsglist.Count; i++)
             {
-                if (imsglist[i].msgCategory == MsgCategory.WPC)
+                if (imsglist[i].msgCategory == MsgCategory.FW_Assert)
                 {
                     AssersionMsg com = (AssersionMsg)imsglist[i];
                     if (com.eloadMode == eloadMode)
@@ -500,7 +500,7 @@ namespace QiDataModel
                                                 itest.UpdateTestResult(TestResult.PASS);
                                             else
                                                 itest.UpdateTestResult(TestResult.FAIL);
-                                            itest.UpdateTestDesc(String.Concat("Measured T_response is ", FormatTime(meas_T_response, Units.ms)));
+                                            itest.UpdateTestDesc(String.Concat("Measured T_response is ", FormatTime(meas_T_response, Units.MS)));
                                         }
                                         retVal = Msg_next;
 
@@ -508,14 +508,14 @@ namespace QiDataModel
                                         // set just above is overwritten by this call. What
                                         // UpdateTestResult keeps is decided in QITestResult.
                                         itest.UpdateTestResult(TestResult.PASS);
-                                        itest.UpdateTestDesc(String.Concat("Response Observed for ", retVal.msgType.ToString(), " at ", FormatTime(retVal.dStartTime, Units.ms), " is ", ExpRessponse.ToString()));
+                                        itest.UpdateTestDesc(String.Concat("Response Observed for ", retVal.msgType.ToString(), " at ", FormatTime(retVal.dStartTime, Units.MS), " is ", ExpRessponse.ToString()));
                                         break;
                                     }
                                     else
                                     {
                                         retVal = Msg_next;
                                         itest.UpdateTestResult(TestResult.FAIL);
-                                        itest.UpdateTestDesc(String.Concat("Expected Response is not Observed for ", retVal.msgType.ToString(), " at ", FormatTime(retVal.dStartTime, Units.ms)));
+                                        itest.UpdateTestDesc(String.Concat("Expected Response is not Observed for ", retVal.msgType.ToString(), " at ", FormatTime(retVal.dStartTime, Units.MS)));
                                         break;
                                     }
 
@@ -527,7 +527,7 @@ namespace QiDataModel
                                 // qIMsgs[i], the one before the matched message, not Msg_next.
                                 retVal = qIMsgs[i];
                                 itest.UpdateTestResult(TestResult.PASS);
-                                itest.UpdateTestDesc(String.Concat(retVal.msgType.ToString(), " is observed at ", FormatTime(retVal.dStartTime, Units.ms)));
+                                itest.UpdateTestDesc(String.Concat(retVal.msgType.ToString(), " is observed at ", FormatTime(retVal.dStartTime, Units.MS)));
                                 break;
                             }
                         }

@@ -77,7 +77,7 @@ namespace QiDataModel
 
                     // The first negotiation-phase data message marks the start of the window in
                     // which a ping response is looked for.
-                    int iindex = lstqidata.FindIndex(x => x.msgType == MsgType.TYPE_DATA && x.phaseType == Phase_Type.NEGOTIATION);
+                    int iindex = lstqidata.FindIndex(x => x.msgType == MsgType.TYPE_DATA && x.phaseType == Phase_Type.Negotiation_Phase);
 
                     // Only assertions after iPrevIndex are counted, so failures from earlier steps
                     // do not end this wait.
@@ -142,7 +142,7 @@ namespace QiDataModel
                     {
                         // Any of these adjacent phase pairs means the receiver left power transfer
                         // or FOD and detached, so waiting further is pointless.
-                        List<List<Phase_Type>> lstOpPhase = new List<List<Phase_Type>>() { new List<Phase_Type>() { Phase_Type.POWERTRANSFER, Phase_Type.DETACH }, new List<Phase_Type>() { Phase_Type.FOD_SM, Phase_Type.DETACH }, new List<Phase_Type>() { Phase_Type.FOD_FM, Phase_Type.DETACH } };
+                        List<List<Phase_Type>> lstOpPhase = new List<List<Phase_Type>>() { new List<Phase_Type>() { Phase_Type.Power_Transfer_Phase, Phase_Type.DETACH }, new List<Phase_Type>() { Phase_Type.FOD_SM, Phase_Type.DETACH }, new List<Phase_Type>() { Phase_Type.FOD_FM, Phase_Type.DETACH } };
                         List<Phase_Type> lstOpPhse = new List<Phase_Type>();
                         foreach (var shPhase in lstPhase)
                             lstOpPhse.Add(shPhase.PhaseType);
@@ -227,7 +227,7 @@ namespace QiDataModel
                     WaitFordetach(100, MsgType.Propriatry_DataPingResp);
                     lstqidata = GetupdatedQImsgs();
 
-                    int iindex = lstqidata.FindIndex(x => x.msgType == MsgType.TYPE_DATA && x.phaseType == Phase_Type.NEGOTIATION);
+                    int iindex = lstqidata.FindIndex(x => x.msgType == MsgType.TYPE_DATA && x.phaseType == Phase_Type.Negotiation_Phase);
 
                     List<AssersionMsg> lstAssMsg = GetupdatedAssertionmsgs(iPrevIndex);
                     List<AssersionMsg> lstAssMsg_fail = lstAssMsg.FindAll(x => x.testStatus == TestStatus.FAIL);
@@ -259,7 +259,7 @@ namespace QiDataModel
                     {
                         // All negotiation data messages are collected, not just those after the
                         // first one.
-                        List<QIMsg> lstqimsg = lstqidata.FindAll(x => x.msgType == MsgType.TYPE_DATA && x.phaseType == Phase_Type.NEGOTIATION);
+                        List<QIMsg> lstqimsg = lstqidata.FindAll(x => x.msgType == MsgType.TYPE_DATA && x.phaseType == Phase_Type.Negotiation_Phase);
                         List<QIMsg> lstCEmsgs = lstqimsg;
                         // With benableCESequence false, any negotiation data message at all counts
                         // as success.
@@ -301,7 +301,7 @@ namespace QiDataModel
                         // The phase pair check runs only while no negotiation data has been seen.
                         if (lstPhase.Count > 0)
                         {
-                            List<List<Phase_Type>> lstOpPhase = new List<List<Phase_Type>>() { new List<Phase_Type>() { Phase_Type.POWERTRANSFER, Phase_Type.DETACH }, new List<Phase_Type>() { Phase_Type.FOD_SM, Phase_Type.DETACH }, new List<Phase_Type>() { Phase_Type.FOD_FM, Phase_Type.DETACH } };
+                            List<List<Phase_Type>> lstOpPhase = new List<List<Phase_Type>>() { new List<Phase_Type>() { Phase_Type.Power_Transfer_Phase, Phase_Type.DETACH }, new List<Phase_Type>() { Phase_Type.FOD_SM, Phase_Type.DETACH }, new List<Phase_Type>() { Phase_Type.FOD_FM, Phase_Type.DETACH } };
                             List<Phase_Type> lstOpPhse = new List<Phase_Type>();
                             foreach (var shPhase in lstPhase)
                                 lstOpPhse.Add(shPhase.PhaseType);
@@ -373,7 +373,7 @@ namespace QiDataModel
                     WaitFordetach(100, MsgType.Propriatry_DataPingResp);
                     lstqidata = GetupdatedQImsgs();
 
-                    int iindex = lstqidata.FindIndex(x => x.msgType == MsgType.TYPE_DATA && x.phaseType == Phase_Type.NEGOTIATION);
+                    int iindex = lstqidata.FindIndex(x => x.msgType == MsgType.TYPE_DATA && x.phaseType == Phase_Type.Negotiation_Phase);
 
                     List<AssersionMsg> lstAssMsg = GetupdatedAssertionmsgs(iPrevIndex);
                     List<AssersionMsg> lstAssMsg_fail = lstAssMsg.FindAll(x => x.testStatus == TestStatus.FAIL);
@@ -444,7 +444,7 @@ namespace QiDataModel
                         List<QIPhaseControl> lstPhase = ModuleHelper.updatePhasestoList(GetupdatedQImsgs());
                         if (lstPhase.Count > 0)
                         {
-                            List<List<Phase_Type>> lstOpPhase = new List<List<Phase_Type>>() { new List<Phase_Type>() { Phase_Type.POWERTRANSFER, Phase_Type.DETACH }, new List<Phase_Type>() { Phase_Type.FOD_SM, Phase_Type.DETACH }, new List<Phase_Type>() { Phase_Type.FOD_FM, Phase_Type.DETACH } };
+                            List<List<Phase_Type>> lstOpPhase = new List<List<Phase_Type>>() { new List<Phase_Type>() { Phase_Type.Power_Transfer_Phase, Phase_Type.DETACH }, new List<Phase_Type>() { Phase_Type.FOD_SM, Phase_Type.DETACH }, new List<Phase_Type>() { Phase_Type.FOD_FM, Phase_Type.DETACH } };
                             List<Phase_Type> lstOpPhse = new List<Phase_Type>();
                             foreach (var shPhase in lstPhase)
                                 lstOpPhse.Add(shPhase.PhaseType);
@@ -547,7 +547,7 @@ namespace QiDataModel
                     WaitFordetach(100, MsgType.Propriatry_DataPingResp);
                     lstqidata = GetupdatedQImsgs(iqimsgindex);
 
-                    int iindex = lstqidata.FindIndex(x => x.msgType == MsgType.TYPE_DATA && x.phaseType == Phase_Type.NEGOTIATION);
+                    int iindex = lstqidata.FindIndex(x => x.msgType == MsgType.TYPE_DATA && x.phaseType == Phase_Type.Negotiation_Phase);
 
                     List<AssersionMsg> lstAssMsg = GetupdatedAssertionmsgs(iPrevIndex);
                     List<AssersionMsg> lstAssMsg_fail = lstAssMsg.FindAll(x => x.testStatus == TestStatus.FAIL);
@@ -602,7 +602,7 @@ namespace QiDataModel
                     // the wait before a ping response is found.
                     if (lstPhase.Count > 0)
                     {
-                        List<List<Phase_Type>> lstOpPhase = new List<List<Phase_Type>>() { new List<Phase_Type>() { Phase_Type.POWERTRANSFER, Phase_Type.DETACH }, new List<Phase_Type>() { Phase_Type.FOD_SM, Phase_Type.DETACH }, new List<Phase_Type>() { Phase_Type.FOD_FM, Phase_Type.DETACH } };
+                        List<List<Phase_Type>> lstOpPhase = new List<List<Phase_Type>>() { new List<Phase_Type>() { Phase_Type.Power_Transfer_Phase, Phase_Type.DETACH }, new List<Phase_Type>() { Phase_Type.FOD_SM, Phase_Type.DETACH }, new List<Phase_Type>() { Phase_Type.FOD_FM, Phase_Type.DETACH } };
                         List<Phase_Type> lstOpPhse = new List<Phase_Type>();
                         foreach (var shPhase in lstPhase)
                             lstOpPhse.Add(shPhase.PhaseType);
@@ -726,7 +726,7 @@ namespace QiDataModel
 
                             if (imsgPingResp != null)
                             {
-                                QIMsg imsgPowTx = lstqidata.Find(x => (int)x.msgType == (int)MsgType.PWR_TX_INFO && x.phaseType == Phase_Type.NEGOTIATION && x.dStartTime > imsg.Last().dStartTime);
+                                QIMsg imsgPowTx = lstqidata.Find(x => (int)x.msgType == (int)MsgType.PWR_TX_INFO && x.phaseType == Phase_Type.Negotiation_Phase && x.dStartTime > imsg.Last().dStartTime);
                                 if (imsgPowTx == null)
                                 {
                                     // Moves the saved position to the end of the stream before
@@ -756,7 +756,7 @@ namespace QiDataModel
 
                             // Power info in negotiation after the last expected message means
                             // negotiation went on without the expected reply, so the wait fails.
-                            QIMsg imsgrespNeg = lstqidata.Find(x => (int)x.msgType == (int)MsgType.PWR_TX_INFO && x.phaseType == Phase_Type.NEGOTIATION && x.dStartTime > imsg.Last().dStartTime);
+                            QIMsg imsgrespNeg = lstqidata.Find(x => (int)x.msgType == (int)MsgType.PWR_TX_INFO && x.phaseType == Phase_Type.Negotiation_Phase && x.dStartTime > imsg.Last().dStartTime);
 
                             //Break out if we receabka PWR_TX after BskPower
                             if (imsgrespNeg != null)

@@ -119,7 +119,7 @@ namespace QiDataModel
             catch (Exception Exce)
             {
                 result = false;
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "PD_TesterCommCfg -> waitforvalidMsgs()" + Exce);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "PD_TesterCommCfg -> waitforvalidMsgs()" + Exce);
             }
             return result;
         }
@@ -171,14 +171,14 @@ namespace QiDataModel
                     if (newCertMsg != null)
                     {
                         assertionUpdateTime = newCertMsg.dStartTime;
-                        FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Log, "Enterend block of sending 82 04 after completing one Cert");
+                        FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.LOG, "Enterend block of sending 82 04 after completing one Cert");
                         DialogResult loadDialogRes = FWAppObj.FWHost.ShowMessage("Place the receiver on the 2nd transmitter", ModuleHelper.AppName, MessageBoxButtons.OK, MessageBoxIcon.Asterisk, MessageBoxDefaultButton.Button1, MessageBoxOptions.DefaultDesktopOnly, true, null);
                         if (loadDialogRes == DialogResult.OK)
                         {
                             // The hardware is told the user event was handled only after the
                             // operator confirms.
                             objTester.TestControlUserEventhandled();
-                            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Log, "Event handled for SW Popup of Certificate");
+                            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.LOG, "Event handled for SW Popup of Certificate");
                         }
                     }
 
@@ -204,7 +204,7 @@ namespace QiDataModel
             catch (Exception Exce)
             {
                 result = false;
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "PD_TesterCommCfg -> waitforvalidMsgs()" + Exce);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "PD_TesterCommCfg -> waitforvalidMsgs()" + Exce);
             }
             return result;
         }
@@ -251,7 +251,7 @@ namespace QiDataModel
                 QIHelper.IsLoadHandleEnabled = false;
                 QIHelper.PPDE_Switch_VoltRange_to10V = false;
                 QIHelper.PPDE_Switch_VoltRange_to20V = false;
-                QIHelper.FODtestCoilSelect = CoilType.None;
+                QIHelper.FODtestCoilSelect = CoilType.NONE;
                 QIHelper.FODtestCaseDecode = DutProfile.NA;
                 QIHelper.EnableCoiloptimumPositionbtn = false;
                 ModuleHelper.TestObj_Waveform = null;
@@ -290,12 +290,12 @@ namespace QiDataModel
                 string streaming = "STOPPED";
                 if (m_StrmSrv.QIMsgADCState == StreamerThreadState.Started && m_StrmSrv.CoilADCState == StreamerThreadState.Started && m_StrmSrv.RectifiedADCState == StreamerThreadState.Started)
                     streaming = "STARTED";
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, string.Format("####  STREAMER: {0}, QIMsgThread: {1}, CoilADC Thread: {2}, RectifiedADC Thread: {3}  ####", streaming, m_StrmSrv.QIMsgADCState, m_StrmSrv.CoilADCState, m_StrmSrv.RectifiedADCState));
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, string.Format("####  STREAMER: {0}, QIMsgThread: {1}, CoilADC Thread: {2}, RectifiedADC Thread: {3}  ####", streaming, m_StrmSrv.QIMsgADCState, m_StrmSrv.CoilADCState, m_StrmSrv.RectifiedADCState));
             }
             catch (Exception Ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "PD_TesterCommCfg-> Start_Service()" + Ex);
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, string.Format("####  STREAMER: EXCEPTION, QIMsgThread: {0}, CoilADC Thread: {1}, RectifiedADC Thread: {2}  ####", m_StrmSrv.QIMsgADCState, m_StrmSrv.CoilADCState, m_StrmSrv.RectifiedADCState));
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "PD_TesterCommCfg-> Start_Service()" + Ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, string.Format("####  STREAMER: EXCEPTION, QIMsgThread: {0}, CoilADC Thread: {1}, RectifiedADC Thread: {2}  ####", m_StrmSrv.QIMsgADCState, m_StrmSrv.CoilADCState, m_StrmSrv.RectifiedADCState));
             }
             return result;
         }
@@ -319,7 +319,7 @@ namespace QiDataModel
                     if (m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.PASS) == null)
                     {
                         objTester.ClearPrevTestCase();
-                        FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Log, "01 01 00 at Stop Service");
+                        FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.LOG, "01 01 00 at Stop Service");
                     }
                     // The streamer is stopped before the trace is saved and the packets are
                     // logged, so both see the final message set.
@@ -342,13 +342,13 @@ namespace QiDataModel
                     string streaming = "STARTED";
                     if (m_StrmSrv.QIMsgADCState == StreamerThreadState.Stopped && m_StrmSrv.CoilADCState == StreamerThreadState.Stopped && m_StrmSrv.RectifiedADCState == StreamerThreadState.Stopped)
                         streaming = "STOPPED";
-                    FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, string.Format("####  STREAMER: {0}, QIMsgThread: {1}, CoilADC Thread: {2}, RectifiedADC Thread: {3}  ####", streaming, m_StrmSrv.QIMsgADCState, m_StrmSrv.CoilADCState, m_StrmSrv.RectifiedADCState));
+                    FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, string.Format("####  STREAMER: {0}, QIMsgThread: {1}, CoilADC Thread: {2}, RectifiedADC Thread: {3}  ####", streaming, m_StrmSrv.QIMsgADCState, m_StrmSrv.CoilADCState, m_StrmSrv.RectifiedADCState));
                 }
             }
             catch (Exception Ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, string.Format("####  STREAMER: EXCEPTION, QIMsgThread: {0}, CoilADC Thread: {1}, RectifiedADC Thread: {2}  ####", m_StrmSrv.QIMsgADCState, m_StrmSrv.CoilADCState, m_StrmSrv.RectifiedADCState));
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "PD_TesterCommCfg-> Stop_Service()" + Ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, string.Format("####  STREAMER: EXCEPTION, QIMsgThread: {0}, CoilADC Thread: {1}, RectifiedADC Thread: {2}  ####", m_StrmSrv.QIMsgADCState, m_StrmSrv.CoilADCState, m_StrmSrv.RectifiedADCState));
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "PD_TesterCommCfg-> Stop_Service()" + Ex);
             }
         }
 
@@ -602,7 +602,7 @@ namespace QiDataModel
             }
             catch (Exception Ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "QI_TesterCommCfg-> GetupdatedQImsgs()" + Ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "QI_TesterCommCfg-> GetupdatedQImsgs()" + Ex);
             }
             return result;
         }
@@ -647,7 +647,7 @@ namespace QiDataModel
             }
             catch (Exception Ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "QI_TesterCommCfg-> Getupdatedmsgs()" + Ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "QI_TesterCommCfg-> Getupdatedmsgs()" + Ex);
             }
             return result;
         }

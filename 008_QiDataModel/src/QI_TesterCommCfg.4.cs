@@ -640,7 +640,7 @@ namespace QiDataModel
         /// Prompts for coil placement, then polls in 200 ms steps for an assertion with the
         /// expected action. It returns the prompt result whether or not the action arrives.
         /// </summary>
-        public bool Pol_UserInteractions(TestAction expectedmsgs, CoilType coiltype=CoilType.Powertransmitter, bool IsPopReq = true, bool EnableTrigger = true)
+        public bool Pol_UserInteractions(TestAction expectedmsgs, CoilType coiltype=CoilType.Power_Transmitter, bool IsPopReq = true, bool EnableTrigger = true)
         {
             bool ret = false;
             if (ModuleHelper.ForceStoptestCase)
@@ -695,7 +695,7 @@ namespace QiDataModel
                 return "‼BSUT yet to enter into Digital Ping State, please adjust the coil.";
             else if (msg == MsgType.QI_MSG_PING)
                 return "‼BSUT yet to enter into Ping phase, please adjust the coil.";
-            else if (msg == MsgType.QI_MSG_CID || msg == MsgType.QI_MSG_CFG)
+            else if (msg == MsgType.QI_MSG_CID || msg == MsgType.Configuration)
                 return "‼BSUT yet to enter into Identification and Configuration Phase, please adjust the coil.";
             else if (msg == MsgType.QI_MSG_PT)
                 return "‼BSUT yet to enter into Power Transfer Phase, please adjust the coil.";
@@ -714,7 +714,7 @@ namespace QiDataModel
                 return "BSUT entered Digital Ping State.";
             else if (msg == MsgType.QI_MSG_PING)
                 return "BSUT entered Ping phase.";
-            else if (msg == MsgType.QI_MSG_CID || msg == MsgType.QI_MSG_CFG)
+            else if (msg == MsgType.QI_MSG_CID || msg == MsgType.Configuration)
                 return "BSUT entered Identification and Configuration Phase.";
             else if (msg == MsgType.QI_MSG_PT)
                 return "BSUT entered Power Transfer Phase.";

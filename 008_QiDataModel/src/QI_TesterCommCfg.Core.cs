@@ -99,7 +99,7 @@ namespace QiDataModel
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "QI_TesterCommCfg -> ResetScopeControl()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "QI_TesterCommCfg -> ResetScopeControl()" + ex);
             }
             ScopeObj = new ScopeControl();
         }
@@ -132,7 +132,7 @@ namespace QiDataModel
             catch (Exception ex)
             {
                 ret = false;
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "QI_TesterCommCfg -> Pol_UserActions()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "QI_TesterCommCfg -> Pol_UserActions()" + ex);
             }
             return ret;
         }
@@ -210,7 +210,7 @@ namespace QiDataModel
             catch (Exception ex)
             {
                 bRet = false;
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "PD_TesterCommCfg -> waitforvalidMsgs()" + ex.ToString());
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "PD_TesterCommCfg -> waitforvalidMsgs()" + ex.ToString());
             }
             return bRet;
         }
@@ -271,7 +271,7 @@ namespace QiDataModel
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "PD_TesterCommCfg -> waitforvalidMsgs_8_4_44Testcases()" + ex.ToString());
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "PD_TesterCommCfg -> waitforvalidMsgs_8_4_44Testcases()" + ex.ToString());
             }
             return bRet;
         }
@@ -344,7 +344,7 @@ namespace QiDataModel
             catch (Exception ex)
             {
                 bRepeat = false;
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "PD_TesterCommCfg -> waitforvalidMsgs_5_4_10()" + ex.ToString());
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "PD_TesterCommCfg -> waitforvalidMsgs_5_4_10()" + ex.ToString());
             }
             return bRepeat;
         }

@@ -165,7 +165,7 @@ namespace QiDataModel
             catch (Exception ex)
             {
                 bRet = false;
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "PD_TesterCommCfg -> waitforvalidMsgs()" + ex.ToString());
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "PD_TesterCommCfg -> waitforvalidMsgs()" + ex.ToString());
             }
             return bRet;
         }
@@ -239,7 +239,7 @@ namespace QiDataModel
 
                     // Only a packet sent by the tester counts, not one sent by the device under
                     // test.
-                    QIMsg EPT = QiMsgList.Find(x => x.IsTesterMsg && x.msgType == MsgType.EOC_Packet_0x02);
+                    QIMsg EPT = QiMsgList.Find(x => x.IsTesterMsg && x.msgType == MsgType.EndPowerTransfer);
 
                     if (EPT != null)
                     {
@@ -276,7 +276,7 @@ namespace QiDataModel
             catch (Exception ex)
             {
                 bRet = false;
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "PD_TesterCommCfg -> waitforvalidMsgs()" + ex.ToString());
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "PD_TesterCommCfg -> waitforvalidMsgs()" + ex.ToString());
             }
             return bRet;
         }
@@ -416,7 +416,7 @@ namespace QiDataModel
 
 
                     // If the test is foreign object minimum count will calculated based on max retries
-                    QIMsg EPT = m_StrmSrv.QiMsgList.Find(x => x.msgType == MsgType.EOC_Packet_0x02);
+                    QIMsg EPT = m_StrmSrv.QiMsgList.Find(x => x.msgType == MsgType.EndPowerTransfer);
                     if (EPT == null)
                     {
                         int PhaseList = m_StrmSrv.QiMsgList.FindAll(x => x.msgType == MsgType.PhaseControl_0x0F).Count;
@@ -446,7 +446,7 @@ namespace QiDataModel
             catch (Exception ex)
             {
                 bRet = false;
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "PD_TesterCommCfg -> waitforvalidMsgsFOD()" + ex.ToString());
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "PD_TesterCommCfg -> waitforvalidMsgsFOD()" + ex.ToString());
             }
             return bRet;
         }
@@ -548,7 +548,7 @@ namespace QiDataModel
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "PD_TesterCommCfg -> waitforvalidMsgsFOD()" + ex.ToString());
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "PD_TesterCommCfg -> waitforvalidMsgsFOD()" + ex.ToString());
             }
             return bRet;
         }
@@ -682,7 +682,7 @@ namespace QiDataModel
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "PD_TesterCommCfg -> waitforvalidMsgsFOD()" + ex.ToString());
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "PD_TesterCommCfg -> waitforvalidMsgsFOD()" + ex.ToString());
             }
             return bRet;
         }
@@ -791,7 +791,7 @@ namespace QiDataModel
             catch (Exception ex)
             {
                 bRet = false;
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "PD_TesterCommCfg -> waitforvalidMsgsFOD()" + ex.ToString());
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "PD_TesterCommCfg -> waitforvalidMsgsFOD()" + ex.ToString());
             }
             return bRet;
         }
@@ -924,7 +924,7 @@ namespace QiDataModel
             catch (Exception ex)
             {
                 bRet = false;
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "PD_TesterCommCfg -> waitforvalidMsgsFOD()" + ex.ToString());
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "PD_TesterCommCfg -> waitforvalidMsgsFOD()" + ex.ToString());
             }
 
             // Always runs, even after an exception, so later waits that read from iQImsgCount

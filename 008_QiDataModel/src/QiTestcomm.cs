@@ -29,9 +29,9 @@ namespace QiDataModel
                 plotObj.Prefix = "None";
                 plotObj.MeasurementName = chnl.ToString();
                 // Channels other than the six listed leave BaseUnit unset.
-                if (chnl == MeasurementChannels.CoilVoltage || chnl == MeasurementChannels.RectVoltage)
+                if (chnl == MeasurementChannels.Coil_Voltage || chnl == MeasurementChannels.RectVoltage)
                     plotObj.BaseUnit = "Volt";
-                else if (chnl == MeasurementChannels.CoilCurrent || chnl == MeasurementChannels.RectCurrent)
+                else if (chnl == MeasurementChannels.Coil_Current || chnl == MeasurementChannels.RectCurrent)
                     plotObj.BaseUnit = "Amps";
                 else if (chnl == MeasurementChannels.CoilTemp || chnl == MeasurementChannels.RectTemp)
                     plotObj.BaseUnit = "degreeCelsius";
@@ -44,7 +44,7 @@ namespace QiDataModel
                     // average. For example, 4 chunks of 25 ticks each give 100 ticks, which are
                     // converted to time.
                     long totalticks = rtDataCollection.Sum(x => x.TicksPerSample);
-                    string str = ModuleHelper.FormatTime(FWAppObj.FWHost.RTDataManager.GetTimeForTicks(totalticks), Units.Micro);
+                    string str = ModuleHelper.FormatTime(FWAppObj.FWHost.RTDataManager.GetTimeForTicks(totalticks), Units.MICRO);
                     str = System.Text.RegularExpressions.Regex.Replace(str, "[^0-9.]", "");
                     plotObj.SampleInterval = System.Convert.ToDouble(str);
                 }
@@ -117,7 +117,7 @@ namespace QiDataModel
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "QITestcomm-> GetChanneldataAvgValue()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "QITestcomm-> GetChanneldataAvgValue()" + ex);
             }
             return avgData;
         }
@@ -142,11 +142,11 @@ namespace QiDataModel
             if (FWAppObj.FWHost.RTDataManager.RTDataStore_Coil.Count > 0)
             {
                 PlotData plotdataVoltage = new PlotData();
-                GetChanneldataAvgValue(FWAppObj.FWHost.RTDataManager.RTDataStore_Coil, plotdataVoltage, MeasurementChannels.CoilVoltage, 200);
+                GetChanneldataAvgValue(FWAppObj.FWHost.RTDataManager.RTDataStore_Coil, plotdataVoltage, MeasurementChannels.Coil_Voltage, 200);
                 arrPlotData.Add(plotdataVoltage);
 
                 PlotData plotdataCurrent = new PlotData();
-                GetChanneldataAvgValue(FWAppObj.FWHost.RTDataManager.RTDataStore_Coil, plotdataCurrent, MeasurementChannels.CoilCurrent, 200);
+                GetChanneldataAvgValue(FWAppObj.FWHost.RTDataManager.RTDataStore_Coil, plotdataCurrent, MeasurementChannels.Coil_Current, 200);
                 arrPlotData.Add(plotdataCurrent);
             }
             if (FWAppObj.FWHost.RTDataManager.RTDataStore_Rect.Count > 0)
@@ -221,7 +221,7 @@ namespace QiDataModel
             }
             catch(Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "QITestcomm-> UpdateProtocolTrace()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "QITestcomm-> UpdateProtocolTrace()" + ex);
             }
         }
 
@@ -343,7 +343,7 @@ namespace QiDataModel
         public string TestNameDesc = "";
         public string TestIndexStr = "";
         public int TestIndex = 0;
-        public TestResult TestResult = TestResult.NotSupported;
+        public TestResult TestResult = TestResult.NOT_SUPPORTED;
         public List<TestCaseDetails> TestList = new List<TestCaseDetails>();
         public TestGroup TestgrpEnum = TestGroup.NONE;
         public bool IsSelected = false;
@@ -376,7 +376,7 @@ namespace QiDataModel
         /// </summary>
         public void UpdateTestResult(TestResult testRes)
         {
-            if (TestResult == TestResult.Fail)
+            if (TestResult == TestResult.FAIL)
                 return;
             TestResult = testRes;
         }
@@ -389,13 +389,13 @@ namespace QiDataModel
         public double StopTime;
         public string TestName = "";
         public string TestDesc = "";
-        private TestResult TestResult = TestResult.NotSupported;
+        private TestResult TestResult = TestResult.NOT_SUPPORTED;
         public List<QISecTest> TestList = new List<QISecTest>();
         public ReturnStatus RetStatus = new ReturnStatus(false);
         public List<int> MsgRefList = null;
         public int ProtCaptureIndex = -1;
 
-        public QISecTest(string name, string desc, TestResult res = TestResult.NotSupported)
+        public QISecTest(string name, string desc, TestResult res = TestResult.NOT_SUPPORTED)
         {
             TestName = name;
             TestDesc = desc;
@@ -448,7 +448,7 @@ namespace QiDataModel
         }
         public void UpdateTestResult(TestResult res)
         {
-            if (TestResult == TestResult.Fail)
+            if (TestResult == TestResult.FAIL)
                 return;
             TestResult = res;
         }
@@ -482,19 +482,19 @@ namespace QiDataModel
         {
             try
             {
-                TestResult = TestResult.NotSupported;
+                TestResult = TestResult.NOT_SUPPORTED;
                 TestDesc = "";
                 // ClearTestListResults also clears this object's own secondary list and then
                 // recurses into children without removing them. Reset, by contrast, empties
                 // TestList.
                 ClearTestListResults(this);
                 SecTestList.Clear();
-                SecTestResult = TestResult.NotSupported;
+                SecTestResult = TestResult.NOT_SUPPORTED;
                 WaveformImgLoc = "";
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Exception, "USBPD : ModuleHelper : ResetTestResults() - ", ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.EXCEPTION, "USBPD : ModuleHelper : ResetTestResults() - ", ex);
             }
         }
         private void ClearTestListResults(QITestResult test)
@@ -502,7 +502,7 @@ namespace QiDataModel
             try
             {
                 test.SecTestList.Clear();
-                test.TestResult = TestResult.NotSupported;
+                test.TestResult = TestResult.NOT_SUPPORTED;
                 test.TestDesc = "";
 
                 for (int i = 0; i < test.TestList.Count; i++)
@@ -512,7 +512,7 @@ namespace QiDataModel
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Exception, "USBPD : ModuleHelper : ClearTestListResults() - ", ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.EXCEPTION, "USBPD : ModuleHelper : ClearTestListResults() - ", ex);
             }
         }
         public void AddTest(QITestResult subTest)
@@ -534,8 +534,8 @@ namespace QiDataModel
         }
         public string TestName = "";
         public string WaveformImgLoc = "";
-        public TestResult TestResult = TestResult.NotSupported;
-        public TestResult SecTestResult = TestResult.NotSupported;
+        public TestResult TestResult = TestResult.NOT_SUPPORTED;
+        public TestResult SecTestResult = TestResult.NOT_SUPPORTED;
         public string TestDesc = "";
         public List<QITestResult> TestList = new List<QITestResult>();
         public List<QISecTest> SecTestList = new List<QISecTest>();
@@ -551,7 +551,7 @@ namespace QiDataModel
         public ReturnStatus RetStatus = new ReturnStatus(false);
         private TestValidationPriority m_TestResultPriorityType = TestValidationPriority.NONE;
 
-        public TestNotification Testnotification = TestNotification.NoNotification;
+        public TestNotification Testnotification = TestNotification.None;
 
         public ComplianceSubtestEnum m_SubtestEnum = ComplianceSubtestEnum.NONE;
         public bool m_IsSelected = false;
@@ -593,33 +593,33 @@ namespace QiDataModel
         private void Init(string testName, int testInd)
         {
             TestName = testName;
-            TestResult = TestResult.NotSupported;
+            TestResult = TestResult.NOT_SUPPORTED;
             TestDesc = "";
             TestList = new List<QITestResult>();
             SecTestList = new List<QISecTest>();
             RetStatus = new ReturnStatus(false);
-            SecTestResult = TestResult.NotSupported;
+            SecTestResult = TestResult.NOT_SUPPORTED;
             m_TestResultPriorityType = TestValidationPriority.TYPE1_DEFAULT;
             m_SubtestEnum = ComplianceSubtestEnum.NONE;
             m_IsSelected = false;
             iSupportProfile = SupportedPowerProfile.NONE;
-            Testnotification = TestNotification.NoNotification;
+            Testnotification = TestNotification.None;
         }
 
         public void Reset()
         {
             try
             {
-                SecTestResult = TestResult.NotSupported;
+                SecTestResult = TestResult.NOT_SUPPORTED;
                 SecTestList.Clear();
-                TestResult = TestResult.NotSupported;
+                TestResult = TestResult.NOT_SUPPORTED;
                 TestDesc = "";
                 TestList.Clear();
                 WaveformImgLoc = "";
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Exception, "USBPD : ModuleHelper : Reset() - ", ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.EXCEPTION, "USBPD : ModuleHelper : Reset() - ", ex);
             }
         }
 
@@ -630,16 +630,16 @@ namespace QiDataModel
         /// </summary>
         public void UpdateTestResult(TestResult res)
         {
-            if (TestResult == TestResult.Fail)
+            if (TestResult == TestResult.FAIL)
                 return;
             if (TestResult == TestResult.MixedResults)
             {
-                if (res == TestResult.Fail)
+                if (res == TestResult.FAIL)
                     TestResult = res;
                 else
                     TestResult = TestResult.MixedResults;
             }
-            else if (TestResult == TestResult.Pass)
+            else if (TestResult == TestResult.PASS)
             {
                 if (m_TestResultPriorityType == TestValidationPriority.TYPE1_DEFAULT)
                     TestResult = res;
@@ -667,7 +667,7 @@ namespace QiDataModel
 
         private void UpdateSecTestResult(TestResult res)
         {
-            if (res == TestResult.Fail)
+            if (res == TestResult.FAIL)
                 SecTestResult = res;
         }
 
@@ -700,7 +700,7 @@ namespace QiDataModel
         public string FilenameCCline = "";
         public string FilenameVBUS = "";
         public string FilenameILOAD = "";
-        public TestResult PDCtestRes = TestResult.NotSupported;
+        public TestResult PDCtestRes = TestResult.NOT_SUPPORTED;
 
         public ReturnStatus(bool stat)
         {
@@ -721,7 +721,7 @@ namespace QiDataModel
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Exception, "ComplianceTest : Init() -> ", ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.EXCEPTION, "ComplianceTest : Init() -> ", ex);
             }
         }
 

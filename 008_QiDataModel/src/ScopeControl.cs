@@ -125,7 +125,7 @@ namespace QiDataModel
             }
             catch (Exception e)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Info, "SCopeCOntrol()->Connect()" + e);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFO, "SCopeCOntrol()->Connect()" + e);
             }
 
 
@@ -164,7 +164,7 @@ namespace QiDataModel
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Info, "SCopeCOntrol()->Run()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFO, "SCopeCOntrol()->Run()" + ex);
             }
             return true;
         }
@@ -188,7 +188,7 @@ namespace QiDataModel
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Info, "SCopeCOntrol()->Stop()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFO, "SCopeCOntrol()->Stop()" + ex);
             }
             return true;
         }
@@ -205,7 +205,7 @@ namespace QiDataModel
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Info, "SCopeCOntrol()->clear()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFO, "SCopeCOntrol()->clear()" + ex);
             }
             return true;
         }
@@ -229,7 +229,7 @@ namespace QiDataModel
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Info, "SCopeCOntrol()->runSingle()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFO, "SCopeCOntrol()->runSingle()" + ex);
             }
             return true;
         }
@@ -342,7 +342,7 @@ namespace QiDataModel
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Info, "SCopeCOntrol()->GetOffset()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFO, "SCopeCOntrol()->GetOffset()" + ex);
             }
             return offset;
         }
@@ -356,7 +356,7 @@ namespace QiDataModel
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Info, "SCopeCOntrol()->Getposition()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFO, "SCopeCOntrol()->Getposition()" + ex);
             }
             return position;
         }
@@ -640,7 +640,7 @@ namespace QiDataModel
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "ScopeControl:" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "ScopeControl:" + ex);
 
             }
         }
@@ -818,7 +818,7 @@ namespace QiDataModel
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Info, "SCopeCOntrol()->GetHorizontalscaleperDiv()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFO, "SCopeCOntrol()->GetHorizontalscaleperDiv()" + ex);
             }
             return dTemp;
         }
@@ -962,7 +962,7 @@ namespace QiDataModel
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "TekScope: ScopeSetup -> ", ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "TekScope: ScopeSetup -> ", ex);
             }
         }
 
@@ -1038,7 +1038,7 @@ namespace QiDataModel
             catch (Exception ex)
             {
 
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Info, "SCopeCOntrol()->SetScopeSettingsTocapture65mswith2ns()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFO, "SCopeCOntrol()->SetScopeSettingsTocapture65mswith2ns()" + ex);
             }
         }
 
@@ -1081,7 +1081,7 @@ namespace QiDataModel
             catch (Exception ex)
             {
 
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Info, "SCopeCOntrol()->ReadScopesettingsfor65mswith2ns()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFO, "SCopeCOntrol()->ReadScopesettingsfor65mswith2ns()" + ex);
             }
             return bvalue;
         }
@@ -1108,13 +1108,13 @@ namespace QiDataModel
                 // below to name the copied file. Success means only that the local file exists
                 // afterwards.
                 SaveChannel(ch, ScopeWaveformloc + _Filename);
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Info, "Waveform Saved successfully:");
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFO, "Waveform Saved successfully:");
                 Wait();
                 _Filename += ".wfm";
                 LocalLocation = ModuleHelper.DirSignalPath + _Filename;
 
                 ModuleHelper.CopySignalFileFromScope("c\\GRL\\grlqic3\\" + _Filename, LocalLocation);
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Info, "Waveform out Location: " + LocalLocation);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFO, "Waveform out Location: " + LocalLocation);
                 if (File.Exists(LocalLocation))
                 {
                     retVal = true;
@@ -1122,7 +1122,7 @@ namespace QiDataModel
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "ScopeConnection : SaveSignal() -> ", ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "ScopeConnection : SaveSignal() -> ", ex);
             }
             return retVal;
         }

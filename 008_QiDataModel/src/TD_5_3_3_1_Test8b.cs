@@ -176,7 +176,7 @@ namespace QiDataModel
                     {
                         QITestResult testObjcopy = testCase.TestResultObject;
                         if (testObjcopy.TestResult == TestResult.UNABLE_TO_TEST)
-                            testObjcopy.TestResult = TestResult.SKIP;
+                            testObjcopy.TestResult = TestResult.SKIPPED;
                         else
                             ValidateSubtest2(testObjcopy, qIvalidationhelpers[0]);
                     }
@@ -243,7 +243,7 @@ namespace QiDataModel
                     testobj.AddTest(qiTetsobj1);
 
                     PingPkt = ObjComm.objhelper.GetExpectedPacketfromPhase(Idphase, MsgType.Digital_Ping, 1);
-                    SignalStrngthpkt = ObjComm.objhelper.GetExpectedPacketfromPhase(Idphase, MsgType.Signal_strength, 1);
+                    SignalStrngthpkt = ObjComm.objhelper.GetExpectedPacketfromPhase(Idphase, MsgType.SignalStrength, 1);
                     if (SignalStrngthpkt != null)
                     {
                         qiTetsobj3.UpdateTestResult(TestResult.PASS);
@@ -339,7 +339,7 @@ namespace QiDataModel
             public StatusMessage AddStatusMsgs8b()
             {
                 List<StatusMessageElement> objStatusList = new List<StatusMessageElement>();
-                StatusMessageElement obj2 = new StatusMessageElement(MsgType.Signal_strength);
+                StatusMessageElement obj2 = new StatusMessageElement(MsgType.SignalStrength);
                 obj2.strReceivedExpData = "Tester sent Configuration Message.";
                 obj2.strNotreceivedExpData = "Tester yet to send Configuration message, please adjust the coil !";
                 objStatusList.Add(obj2);

@@ -157,7 +157,7 @@ namespace QiDataModel
                     {
                         QITestResult testObjcopy = testCase.TestResultObject;
                         if (testObjcopy.TestResult == TestResult.UNABLE_TO_TEST)
-                            testObjcopy.TestResult = TestResult.SKIP;
+                            testObjcopy.TestResult = TestResult.SKIPPED;
                         else
                             ValidateSubtest3(testObjcopy, qIvalidationhelpers[0]);
                     }
@@ -224,7 +224,7 @@ namespace QiDataModel
                     m_ObjComm.objhelper.ValidatepingPhase(qiTetsobj1, Idphase, 40);//TA : 40ms +/-0.25
                     testobj.AddTest(qiTetsobj1);
 
-                    SignalStrngthpkt = ObjComm.objhelper.GetExpectedPacketfromPhase(Idphase, MsgType.Signal_strength, 1);
+                    SignalStrngthpkt = ObjComm.objhelper.GetExpectedPacketfromPhase(Idphase, MsgType.SignalStrength, 1);
                     
                     if (SignalStrngthpkt != null)
                     {
@@ -246,7 +246,7 @@ namespace QiDataModel
                         //5.3.3.1_#8c(1)In ID Phase TESTER shall transmit‘Identification packet’ following the ‘signal strength packet’ 
                         List<MsgType> expectedpktarray = new List<MsgType>()
                         {
-                            MsgType.Identification,MsgType.ProprietaryPkt_0x18,MsgType.ProprietaryPkt_0x19,MsgType.ProprietaryPkt_0x28,MsgType.ProprietaryPkt_0x29,MsgType.ProprietaryPkt_0x38,MsgType.ProprietaryPkt_0x48,MsgType.ProprietaryPkt_0x58,MsgType.Configuration
+                            MsgType.Identification,MsgType.Prop_P1_P31,MsgType.Prop_N1f_N128,MsgType.Reserved_F0_F3,MsgType.Reserved_F4_F7,MsgType.Reserved_F8_FA,MsgType.ProprietaryLength6To7Octets,MsgType.PRIV,MsgType.Configuration
                         };
                         // On false only 1.g is added and 1.d to 1.f and 1.h are left out of the
                         // report.
@@ -256,13 +256,13 @@ namespace QiDataModel
                                 , 0, -1, -1, 0);//5.3.3.1_#8c(1d)
                             // All seven proprietary checks write into the same qiTetsobj5 row, so
                             // that one row carries the combined outcome of all seven.
-                            m_ObjComm.objhelper.VerifyProprietaryPacket(qiTetsobj5, ObjComm.objhelper.GetExpectedPacketfromPhase(Idphase, MsgType.ProprietaryPkt_0x18, 1), 0);//5.3.3.1_#8c(1e)
-                            m_ObjComm.objhelper.VerifyProprietaryPacket(qiTetsobj5, ObjComm.objhelper.GetExpectedPacketfromPhase(Idphase, MsgType.ProprietaryPkt_0x19, 1), 0);
-                            m_ObjComm.objhelper.VerifyProprietaryPacket(qiTetsobj5, ObjComm.objhelper.GetExpectedPacketfromPhase(Idphase, MsgType.ProprietaryPkt_0x28, 1), 0);
-                            m_ObjComm.objhelper.VerifyProprietaryPacket(qiTetsobj5, ObjComm.objhelper.GetExpectedPacketfromPhase(Idphase, MsgType.ProprietaryPkt_0x29, 1), 0);
-                            m_ObjComm.objhelper.VerifyProprietaryPacket(qiTetsobj5, ObjComm.objhelper.GetExpectedPacketfromPhase(Idphase, MsgType.ProprietaryPkt_0x38, 1), 0);
-                            m_ObjComm.objhelper.VerifyProprietaryPacket(qiTetsobj5, ObjComm.objhelper.GetExpectedPacketfromPhase(Idphase, MsgType.ProprietaryPkt_0x48, 1), 0);
-                            m_ObjComm.objhelper.VerifyProprietaryPacket(qiTetsobj5, ObjComm.objhelper.GetExpectedPacketfromPhase(Idphase, MsgType.ProprietaryPkt_0x58, 1), 0);
+                            m_ObjComm.objhelper.VerifyProprietaryPacket(qiTetsobj5, ObjComm.objhelper.GetExpectedPacketfromPhase(Idphase, MsgType.Prop_P1_P31, 1), 0);//5.3.3.1_#8c(1e)
+                            m_ObjComm.objhelper.VerifyProprietaryPacket(qiTetsobj5, ObjComm.objhelper.GetExpectedPacketfromPhase(Idphase, MsgType.Prop_N1f_N128, 1), 0);
+                            m_ObjComm.objhelper.VerifyProprietaryPacket(qiTetsobj5, ObjComm.objhelper.GetExpectedPacketfromPhase(Idphase, MsgType.Reserved_F0_F3, 1), 0);
+                            m_ObjComm.objhelper.VerifyProprietaryPacket(qiTetsobj5, ObjComm.objhelper.GetExpectedPacketfromPhase(Idphase, MsgType.Reserved_F4_F7, 1), 0);
+                            m_ObjComm.objhelper.VerifyProprietaryPacket(qiTetsobj5, ObjComm.objhelper.GetExpectedPacketfromPhase(Idphase, MsgType.Reserved_F8_FA, 1), 0);
+                            m_ObjComm.objhelper.VerifyProprietaryPacket(qiTetsobj5, ObjComm.objhelper.GetExpectedPacketfromPhase(Idphase, MsgType.ProprietaryLength6To7Octets, 1), 0);
+                            m_ObjComm.objhelper.VerifyProprietaryPacket(qiTetsobj5, ObjComm.objhelper.GetExpectedPacketfromPhase(Idphase, MsgType.PRIV, 1), 0);
                             // Besides the packet itself, only the first two fields are pinned
                             // (0x07 and 0); the -1 arguments leave the rest open.
                             m_ObjComm.objhelper.VerifyConfigurationPacket(qiTetsobj6, ObjComm.objhelper.GetExpectedPacketfromPhase(Idphase, MsgType.Configuration, 1), 0x07, 0, -1, -1, -1, -1, -1, -1);//5.3.3.1_#8c(1.f)
@@ -282,7 +282,7 @@ namespace QiDataModel
                                 QIMsg currMsg = Idphase.qIMsgs[k];
                                 // The first Control Error packet whose decoded error value is 0
                                 // passes 1.h; the others are not examined after it.
-                                if (currMsg.msgType == MsgType.Control_Error)
+                                if (currMsg.msgType == MsgType.ControlError)
                                 {
                                     QIMsgElement element = m_ObjComm.objhelper.GetQIdecodedElement(currMsg.iMsgElements, MsgDecodedEnum.c_Error_value);
                                     if (element != null && element.ParamValue == 0)
@@ -337,7 +337,7 @@ namespace QiDataModel
             public StatusMessage AddStatusMsgs8c()
             {
                 List<StatusMessageElement> objStatusList = new List<StatusMessageElement>();
-                StatusMessageElement obj2 = new StatusMessageElement(MsgType.Control_Error);
+                StatusMessageElement obj2 = new StatusMessageElement(MsgType.ControlError);
                 obj2.strReceivedExpData = "Tester entered Power transfer phase.";
                 obj2.strNotreceivedExpData = "Tester yet to enter Power transfer phase, please adjust the coil !";
                 objStatusList.Add(obj2);

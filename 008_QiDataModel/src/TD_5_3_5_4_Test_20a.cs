@@ -98,7 +98,7 @@ namespace QiDataModel
 
                     if (ModuleHelper.IsSkip_testCase)
                     {
-                        testCase.TestResultObject.UpdateTestResult(TestResult.eSkip);
+                        testCase.TestResultObject.UpdateTestResult(TestResult.SKIPPED);
                         testCase.TestResultObject.UpdateTestDesc("Testcase is skipped", 1);
                     }
 
@@ -122,8 +122,8 @@ namespace QiDataModel
                     if (qIvalidationhelpers.Count > 0)
                     {
                         QITestResult m_ObjTestResult = testCase.TestResultObject;
-                        if (m_ObjTestResult.TestResult == TestResult.eSkip)
-                            m_ObjTestResult.TestResult = TestResult.eNotApplicable;
+                        if (m_ObjTestResult.TestResult == TestResult.SKIPPED)
+                            m_ObjTestResult.TestResult = TestResult.NA;
                         else
                             ValidateSubtest1(m_ObjTestResult, qIvalidationhelpers[0]);
                     }
@@ -182,7 +182,7 @@ namespace QiDataModel
                     {
                         testobj.AddTest(substep1);
                         if (rectified_msg != null)
-                            substep2.UpdateTestResult(TestResult.ePass);
+                            substep2.UpdateTestResult(TestResult.PASS);
                         else
                         {
                             substep2.UpdateTestResult(TestResult.eNotTested);
@@ -191,13 +191,13 @@ namespace QiDataModel
                         testobj.AddTest(substep2);
 
                         QIPhaseControl IdentificationAndConfigurationPhase = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.IdentificationAndConfigurationPhase, Negophase_idx.index);
-                        List<MsgType> ExpectedTesterPackets = new List<MsgType>() { MsgType.Identificationpacket, MsgType.PowerControlHoldOff, MsgType.Confimationpacket };
+                        List<MsgType> ExpectedTesterPackets = new List<MsgType>() { MsgType.Identification, MsgType.PowerControlHoldOff, MsgType.Confimationpacket };
                         // Tstart is checked against 15 ms. Substeps 3 to 5 are added only when the
                         // phase and the listed tester packets are valid. Substep 6 is always
                         // added.
                         if (m_ObjComm.objhelper.ValidateIdentificationAndConfigurationPhase(substep6, IdentificationAndConfigurationPhase, ExpectedTesterPackets, 15, false))
                         {
-                            idpkt_msg = m_ObjComm.objhelper.GetExpectedPacketfromPhase(IdentificationAndConfigurationPhase, MsgType.Identificationpacket);
+                            idpkt_msg = m_ObjComm.objhelper.GetExpectedPacketfromPhase(IdentificationAndConfigurationPhase, MsgType.Identification);
                             config_pkt_msg = m_ObjComm.objhelper.GetExpectedPacketfromPhase(IdentificationAndConfigurationPhase, MsgType.Confimationpacket);
                             pch_pkt_msg = m_ObjComm.objhelper.GetExpectedPacketfromPhase(IdentificationAndConfigurationPhase, MsgType.PowerControlHoldOff);
                             m_ObjComm.objhelper.VerifyIdentificationPacket(substep3, idpkt_msg, 0, -1, -1, 0);
@@ -271,7 +271,7 @@ namespace QiDataModel
                             // carry voltages, and the limit checks below read them as Vmin and
                             // Vmax.
                             AppFrameWork.FWAppObj.FWHost.RTDataManager.GetAverageValue((int)IOChannel.Vrectifier, (cep60_msg.dStopTime + 0.050), 0.073, out time1, out time2, out time1_2, out time2_2);
-                            substep12.UpdateTestResult(TestResult.ePass);
+                            substep12.UpdateTestResult(TestResult.PASS);
                             // These two descriptions report the average over the 50 ms starting at
                             // the beginning of each packet. This is separate from the V1–V3
                             // windows, which start after the end of the packet.
@@ -281,29 +281,29 @@ namespace QiDataModel
                             substep12.UpdateTestDesc("Control error packet with value 0 is measured at : " + ModuleHelper.FormatTime(cep0_msg.dStartTime) + " measured value is " + ModuleHelper.FormatVolt(AppFrameWork.FWAppObj.FWHost.RTDataManager.GetAverageValue((int)IOChannel.Vrectifier, cep0_msg.dStartTime, 0.050)));
                             // Verify that V1 is between [6.86,7.14]
                             if (_value1 < (7.0 - 2 * 0.07) || _value1 > (7.0 + 2 * 0.07))
-                                substep7.UpdateTestResult(TestResult.eFail);
+                                substep7.UpdateTestResult(TestResult.FAIL);
                             else
-                                substep7.UpdateTestResult(TestResult.ePass);
+                                substep7.UpdateTestResult(TestResult.PASS);
                             // Verify that V2 is between [7.2,9.0]
                             if (_value2 < (7.2) || _value2 > (9))
-                                substep8.UpdateTestResult(TestResult.eFail);
+                                substep8.UpdateTestResult(TestResult.FAIL);
                             else
-                                substep8.UpdateTestResult(TestResult.ePass);
+                                substep8.UpdateTestResult(TestResult.PASS);
                             // Verify that V3 is between +/- 2%V2]
                             if (_value3 < (_value2 - 0.02 * (_value2)) || _value3 > (_value2 + 0.02 * (_value2)))
-                                substep9.UpdateTestResult(TestResult.eFail);
+                                substep9.UpdateTestResult(TestResult.FAIL);
                             else
-                                substep9.UpdateTestResult(TestResult.ePass);
+                                substep9.UpdateTestResult(TestResult.PASS);
                             // Verify that Vmin is between [V1-2%(V1); V2]
                             if (time1 < (_value1 - 2 * (_value1) / 100) || time1 > (_value2))
-                                substep10.UpdateTestResult(TestResult.eFail);
+                                substep10.UpdateTestResult(TestResult.FAIL);
                             else
-                                substep10.UpdateTestResult(TestResult.ePass);
+                                substep10.UpdateTestResult(TestResult.PASS);
                             // Verify that Vmax is between [V2; V2+(V2-V1)/4]
                             if (time2 < (_value2) || time2 > (_value2 + (_value2 - _value1) / 4))
-                                substep11.UpdateTestResult(TestResult.eFail);
+                                substep11.UpdateTestResult(TestResult.FAIL);
                             else
-                                substep11.UpdateTestResult(TestResult.ePass);
+                                substep11.UpdateTestResult(TestResult.PASS);
 
                             substep7.UpdateTestDesc("Measured Rectified Voltage V1 is " + ModuleHelper.FormatVolt(_value1) + " at " + (cep60_msg.dStopTime + 0.050).ToString("##.####") + "S , Limits: [6.86V ~ 7.14V]");
                             substep8.UpdateTestDesc("Measured Rectified Voltage V2 is " + ModuleHelper.FormatVolt(_value2) + " at " + (cep60_msg.dStopTime + 0.123).ToString("##.####") + "S , Limits: [7.2V ~ 9.0V]");
@@ -338,7 +338,7 @@ namespace QiDataModel
                     {
                         // This overwrites only a result still at eNotApplicable. A fail already
                         // set by the Vr check is kept.
-                        if (substep1.TestResult == TestResult.eNotApplicable)
+                        if (substep1.TestResult == TestResult.NA)
                         {
                             substep1.UpdateTestResult(TestResult.eNotTested);
                             substep1.UpdateTestDesc("Could not found expected message in PTphase, Verify setup and re-run again.", -1);

@@ -154,7 +154,7 @@ namespace QiDataModel
                     }
                     else
                     {
-                        testCase.TestResultObject.UpdateTestResult(TestResult.Fail);
+                        testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                         testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", -1);
                     }
                 }
@@ -182,19 +182,19 @@ namespace QiDataModel
 
                     if (CFG_done != null)
                     {
-                        QIMsg CFG_done_ADT_6_msg = ObjComm.objhelper.GetExpectedPacketfromPhase(CFG_done, MsgType.ReceivedProprietary_ADT6e_Packet, 1);
+                        QIMsg CFG_done_ADT_6_msg = ObjComm.objhelper.GetExpectedPacketfromPhase(CFG_done, MsgType.ADT_66, 1);
                         
                         if (CFG_done_ADT_6_msg != null)
                         {
                             #region ADT_6e
-                            qit1.UpdateTestResult(TestResult.Pass);
-                            qit1.UpdateTestDesc("Tester sent ADT/6e packet at " + ModuleHelper.FormatTime(CFG_done_ADT_6_msg.dStartTime, Units.us),-1);
+                            qit1.UpdateTestResult(TestResult.PASS);
+                            qit1.UpdateTestDesc("Tester sent ADT/6e packet at " + ModuleHelper.FormatTime(CFG_done_ADT_6_msg.dStartTime, Units.US),-1);
                             ModuleHelper.Map_TestResult_Index_Timing(qit1, CFG_done_ADT_6_msg.GlobalPktIndex, CFG_done_ADT_6_msg.dStartTime, CFG_done_ADT_6_msg.dStopTime);
 
                             qITest.AddTest(qit1);
 
 
-                            var somemstglist = CFG_done.qIMsgs.FindAll(x => x.msgType == MsgType.ReceivedProprietary_ADT6e_Packet);
+                            var somemstglist = CFG_done.qIMsgs.FindAll(x => x.msgType == MsgType.ADT_66);
 
 
                             if (somemstglist.Count > 0)
@@ -246,7 +246,7 @@ namespace QiDataModel
                                 if (t1 - t2 > 60 && t1 - t2 != null)
                                 {
                                     qit2.UpdateTestDesc("BSUT failed to detach within 1min after the start of CFG packet", -1);
-                                    qit2.UpdateTestResult(TestResult.Fail);
+                                    qit2.UpdateTestResult(TestResult.FAIL);
                                     ModuleHelper.Map_TestResult_Index_Timing(qit2, CFG_dummy.GlobalPktIndex, CFG_dummy.dStartTime, phase3.dStartTime);
                                 }
                                 qITest.AddTest(qit2);
@@ -256,7 +256,7 @@ namespace QiDataModel
                                 // No power reduction phase means the detach was never seen, so the
                                 // result is Not_Executed rather than Fail.
                                 qit2.UpdateTestDesc("BSUT failed to detach , Tterminate > 28ms", -1);
-                                qit2.UpdateTestResult(TestResult.Not_Executed);
+                                qit2.UpdateTestResult(TestResult.NOT_EXECUTED);
                                 qITest.AddTest(qit2);
                             }
 
@@ -265,7 +265,7 @@ namespace QiDataModel
                         }
                         else
                         {
-                            qit1.UpdateTestResult(TestResult.Fail);
+                            qit1.UpdateTestResult(TestResult.FAIL);
                             qit1.UpdateTestDesc("Tester unable to send Auxiliary Data Transport packet ,Verify the setup and rerun",-1);
 
                             qITest.AddTest(qit1);
@@ -289,7 +289,7 @@ namespace QiDataModel
                                 if (ele.DecodedVal == 1)
                                 {
                                     SRQHP_msg = razz;
-                                    qit3.UpdateTestDesc("Tester sent SRQ/gp data packet at "+ ModuleHelper.FormatTime(SRQHP_msg.dStartTime, Units.us),-1);
+                                    qit3.UpdateTestDesc("Tester sent SRQ/gp data packet at "+ ModuleHelper.FormatTime(SRQHP_msg.dStartTime, Units.US),-1);
                                     ModuleHelper.Map_TestResult_Index_Timing(qit3, SRQHP_msg.GlobalPktIndex, SRQHP_msg.dStartTime, SRQHP_msg.dStopTime);
                                     break;
                                 }
@@ -298,10 +298,10 @@ namespace QiDataModel
                             // For this negative case, any high-priority SRQ fails. The pass
                             // outcome means the ADT packet replaced it.
                             if (SRQHP_msg != null) // verify any srq/gp packet sent here
-                                qit3.UpdateTestResult(TestResult.Fail);
+                                qit3.UpdateTestResult(TestResult.FAIL);
                             else
                             {
-                                qit3.UpdateTestResult(TestResult.Pass);
+                                qit3.UpdateTestResult(TestResult.PASS);
                                 qit3.UpdateTestDesc("SRQ/GP packet is replaced with ADT packet",-1);
                             }
                         }
@@ -309,7 +309,7 @@ namespace QiDataModel
                         {
                             // With no preceding data delivery phase there can be no SRQ, so the
                             // check passes.
-                            qit3.UpdateTestResult(TestResult.Pass);
+                            qit3.UpdateTestResult(TestResult.PASS);
                             qit3.UpdateTestDesc("Tester havent send SRQ/GP data packet.",-1);
                         }
 
@@ -319,7 +319,7 @@ namespace QiDataModel
 
                     else
                     {
-                        qit1.UpdateTestResult(TestResult.Fail);
+                        qit1.UpdateTestResult(TestResult.FAIL);
                         qit1.UpdateTestDesc("Tester unable to send Auxiliary Data Transport packet ,Verify the setup and rerun",-1);
 
                         qITest.AddTest(qit1);
@@ -329,7 +329,7 @@ namespace QiDataModel
                 catch(Exception e)
                 {
                     // Exceptions are logged and not rethrown, so callers always receive ret.
-                    FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Fail, testCase.TestId.ToString() + "--> ValidateTest()" + e);
+                    FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.FAIL, testCase.TestId.ToString() + "--> ValidateTest()" + e);
                 }
                 return ret;
             }
@@ -341,7 +341,7 @@ namespace QiDataModel
 
                 // Execution waits until one ADT/6e packet is received. The strings are shown to
                 // the operator.
-                StatusMessageElement msgElement = new StatusMessageElement(MsgType.ReceivedProprietary_ADT6e_Packet, false, 1, MsgDecodedEnum.GlobalPktIndex, (int?)null);
+                StatusMessageElement msgElement = new StatusMessageElement(MsgType.ADT_66, false, 1, MsgDecodedEnum.GlobalPktIndex, (int?)null);
                 msgElement.strReceivedExpData = "Tester sent ADT/6e data packet.";
                 msgElement.strNotreceivedExpData = "Tester yet to send ADT/6e data packet, please adjust the coil!";
                 messageElementList.Add(msgElement);

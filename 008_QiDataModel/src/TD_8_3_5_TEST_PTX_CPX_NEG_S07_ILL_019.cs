@@ -159,7 +159,7 @@ namespace QiDataModel
                     }
                     else
                     {
-                        testCase.TestResultObject.UpdateTestResult(TestResult.Fail);
+                        testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                         testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", -1);
                     }
                 }
@@ -191,19 +191,19 @@ namespace QiDataModel
 
                     if (CFG_done != null)
                     {
-                        QIMsg CFG_done_ADT_6_msg = ObjComm.objhelper.GetExpectedPacketfromPhase(CFG_done, MsgType.ReceivedProprietary_ADT6o_Packet, 1);
+                        QIMsg CFG_done_ADT_6_msg = ObjComm.objhelper.GetExpectedPacketfromPhase(CFG_done, MsgType.ADT_67, 1);
                                                 
                         if (CFG_done_ADT_6_msg != null)
                         {
                             #region ADT_6o
-                            qit1.UpdateTestResult(TestResult.Pass);
-                            qit1.UpdateTestDesc("Tester sent ADT/6o packet at " + ModuleHelper.FormatTime(CFG_done_ADT_6_msg.dStartTime, Units.us),-1);
+                            qit1.UpdateTestResult(TestResult.PASS);
+                            qit1.UpdateTestDesc("Tester sent ADT/6o packet at " + ModuleHelper.FormatTime(CFG_done_ADT_6_msg.dStartTime, Units.US),-1);
                             ModuleHelper.Map_TestResult_Index_Timing(qit1, CFG_done_ADT_6_msg.GlobalPktIndex, CFG_done_ADT_6_msg.dStartTime, CFG_done_ADT_6_msg.dStopTime);
 
                             qITest.AddTest(qit1);
 
 
-                            var somemstglist = CFG_done.qIMsgs.FindAll(x => x.msgType == MsgType.ReceivedProprietary_ADT6o_Packet);
+                            var somemstglist = CFG_done.qIMsgs.FindAll(x => x.msgType == MsgType.ADT_67);
 
 
                             if (somemstglist.Count > 0)
@@ -255,7 +255,7 @@ namespace QiDataModel
                                 if (t1 - t2 > 60 && t1 - t2 != null)
                                 {
                                     qit2.UpdateTestDesc("BSUT failed to detach within 1min after the start of CFG packet", -1);
-                                    qit2.UpdateTestResult(TestResult.Fail);
+                                    qit2.UpdateTestResult(TestResult.FAIL);
                                     ModuleHelper.Map_TestResult_Index_Timing(qit2, CFG_dummy.GlobalPktIndex, CFG_dummy.dStartTime, phase3.dStartTime);
                                 }
                                 qITest.AddTest(qit2);
@@ -265,7 +265,7 @@ namespace QiDataModel
                                 // No power reduction phase means the detach was never seen, so
                                 // this sub-result is recorded as Not_Executed rather than Fail.
                                 qit2.UpdateTestDesc("BSUT failed to detach , Tterminate > 28ms", -1);
-                                qit2.UpdateTestResult(TestResult.Not_Executed);
+                                qit2.UpdateTestResult(TestResult.NOT_EXECUTED);
                                 qITest.AddTest(qit2);
                             }
                             #endregion T_terminate
@@ -273,7 +273,7 @@ namespace QiDataModel
                         }
                         else
                         {
-                            qit1.UpdateTestResult(TestResult.Fail);
+                            qit1.UpdateTestResult(TestResult.FAIL);
                             qit1.UpdateTestDesc("Tester unable to send Auxiliary Data Transport packet ,Verify the setup and rerun",-1);
 
                             qITest.AddTest(qit1);
@@ -297,7 +297,7 @@ namespace QiDataModel
                                 if (ele.DecodedVal == 1)
                                 {
                                     SRQHP_msg = razz;
-                                    qit3.UpdateTestDesc("Tester sent SRQ/gp data packet at "+ ModuleHelper.FormatTime(SRQHP_msg.dStartTime, Units.us),-1);
+                                    qit3.UpdateTestDesc("Tester sent SRQ/gp data packet at "+ ModuleHelper.FormatTime(SRQHP_msg.dStartTime, Units.US),-1);
                                     ModuleHelper.Map_TestResult_Index_Timing(qit3, SRQHP_msg.GlobalPktIndex, SRQHP_msg.dStartTime, SRQHP_msg.dStopTime);
                                     break;
                                 }
@@ -306,10 +306,10 @@ namespace QiDataModel
                             // For this negative case, any high-priority SRQ counts as a failure.
                             // The pass outcome means the ADT packet took its place.
                             if (SRQHP_msg != null) // verify any srq/gp packet sent here
-                                qit3.UpdateTestResult(TestResult.Fail);
+                                qit3.UpdateTestResult(TestResult.FAIL);
                             else
                             {
-                                qit3.UpdateTestResult(TestResult.Pass);
+                                qit3.UpdateTestResult(TestResult.PASS);
                                 qit3.UpdateTestDesc("SRQ/GP packet is replaced with ADT packet",-1);
                             }
                         }
@@ -317,7 +317,7 @@ namespace QiDataModel
                         {
                             // With no preceding data delivery phase there can be no SRQ, so the
                             // check passes.
-                            qit3.UpdateTestResult(TestResult.Pass);
+                            qit3.UpdateTestResult(TestResult.PASS);
                             qit3.UpdateTestDesc("Tester havent send SRQ/GP data packet.",-1);
                         }
 
@@ -327,7 +327,7 @@ namespace QiDataModel
 
                     else
                     {
-                        qit1.UpdateTestResult(TestResult.Fail);
+                        qit1.UpdateTestResult(TestResult.FAIL);
                         qit1.UpdateTestDesc("Tester unable to send Auxiliary Data Transport packet ,Verify the setup and rerun",-1);
 
                         qITest.AddTest(qit1);
@@ -337,7 +337,7 @@ namespace QiDataModel
                 catch(Exception e)
                 {
                     // Exceptions are logged and not rethrown, so callers always receive ret.
-                    FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Fail, testCase.TestId.ToString() + "--> ValidateTest()" + e);
+                    FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.FAIL, testCase.TestId.ToString() + "--> ValidateTest()" + e);
                 }
                     return ret;
             }
@@ -349,7 +349,7 @@ namespace QiDataModel
 
                 // Execution waits until one ADT/6o packet is received. The two strings are shown
                 // to the operator for the received and not-yet-received states.
-                StatusMessageElement msgElement = new StatusMessageElement(MsgType.ReceivedProprietary_ADT6o_Packet, false, 1, MsgDecodedEnum.GlobalPktIndex, (int?)null);
+                StatusMessageElement msgElement = new StatusMessageElement(MsgType.ADT_67, false, 1, MsgDecodedEnum.GlobalPktIndex, (int?)null);
                 msgElement.strReceivedExpData = "Tester sent ADT/6o data packet.";
                 msgElement.strNotreceivedExpData = "Tester yet to send ADT/6o data packet, please adjust the coil!";
                 messageElementList.Add(msgElement);

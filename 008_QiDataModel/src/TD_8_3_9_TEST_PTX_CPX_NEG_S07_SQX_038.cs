@@ -155,8 +155,8 @@ namespace QiDataModel
 
                     if (_CFGCaptured != null)
                     {
-                        tstRs_10_150.UpdateTestResult(TestResult.Test_PASSED);
-                        tstRs_10_150.UpdateTestDesc("Tester sent Proprietary/7 data packet at " + ModuleHelper.FormatTime(_CFGCaptured.dStartTime, Units.mSec), -1);
+                        tstRs_10_150.UpdateTestResult(TestResult.PASS);
+                        tstRs_10_150.UpdateTestDesc("Tester sent Proprietary/7 data packet at " + ModuleHelper.FormatTime(_CFGCaptured.dStartTime, Units.MSEC), -1);
                         QIMsg _pkt = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.CFG_Capabilities, MsgCategory.Packet, 0, _CFGCaptured.iMsgInd);
                         // This repeats the lookup that selected the candidate, so the "next
                         // immediate" text is always taken here, and _pkt is never null at this
@@ -179,10 +179,10 @@ namespace QiDataModel
                                 // ACK passes, CRC mismatch, bad or invalid packets fail, and any
                                 // other response type is recorded as not tested.
                                 if (_prevpkt.msgType == MsgType.ACKQPP)
-                                    tstRs_10_151.UpdateTestResult(TestResult.Test_PASSED);
+                                    tstRs_10_151.UpdateTestResult(TestResult.PASS);
                                 else if (_prevpkt.msgType == MsgType.CRCMismatch || _prevpkt.msgType == MsgType.BadQPP ||
                                     _prevpkt.msgType == MsgType.Invalid)
-                                    tstRs_10_151.UpdateTestResult(TestResult.Test_FAILED);
+                                    tstRs_10_151.UpdateTestResult(TestResult.FAIL);
                                 else
                                     tstRs_10_151.UpdateTestResult(TestResult.NotInTest);
                                 tstRs_10_151.UpdateTestDesc("Response for Proprietary/7 packet is " +
@@ -216,7 +216,7 @@ namespace QiDataModel
                 {
                     // Any exception is logged only, so any sub-results already added stay in the
                     // result.
-                    FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Errorlog, testCase.TestId + " --> ValidateTest()" + ex);
+                    FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR_LOG, testCase.TestId + " --> ValidateTest()" + ex);
                 }
                 return bRetValue;
             }

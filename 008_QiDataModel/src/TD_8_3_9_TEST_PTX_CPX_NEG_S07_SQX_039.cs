@@ -125,7 +125,7 @@ namespace QiDataModel
                     QIMsg _CFGCaptured = null;
                     // Here the match is on the 0x84-specific message type, so packets of the other
                     // proprietary headers are ignored.
-                    List<QIMsg> _CFGMsgList = qIvalidationhelper.qIMsgs.FindAll(x => x.msgType == MsgType.QiProprietary0x84);
+                    List<QIMsg> _CFGMsgList = qIvalidationhelper.qIMsgs.FindAll(x => x.msgType == MsgType.ProprietaryLength4Octets);
 
                     foreach (QIMsg _CFGmsg in _CFGMsgList)
                     {
@@ -141,8 +141,8 @@ namespace QiDataModel
 
                     if (_CFGCaptured != null)
                     {
-                        tstRs_10_150.UpdateTestResult(TestResult.Test_PASSED);
-                        tstRs_10_150.UpdateTestDesc("Tester sent Proprietary/8 data packet at " + ModuleHelper.FormatTime(_CFGCaptured.dStartTime, Units.mSec), -1);
+                        tstRs_10_150.UpdateTestResult(TestResult.PASS);
+                        tstRs_10_150.UpdateTestDesc("Tester sent Proprietary/8 data packet at " + ModuleHelper.FormatTime(_CFGCaptured.dStartTime, Units.MSEC), -1);
                         QIMsg _pkt = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.CFG_Capabilities, MsgCategory.Packet, 0, _CFGCaptured.iMsgInd);
                         // This is the same lookup that qualified the candidate, so the positive
                         // text is the branch reached.
@@ -162,10 +162,10 @@ namespace QiDataModel
                                 // ACK passes, CRC mismatch, bad or invalid fail, and anything else
                                 // is not tested.
                                 if (_prevpkt.msgType == MsgType.ACKQPP)
-                                    tstRs_10_151.UpdateTestResult(TestResult.Test_PASSED);
+                                    tstRs_10_151.UpdateTestResult(TestResult.PASS);
                                 else if (_prevpkt.msgType == MsgType.CRCMismatch || _prevpkt.msgType == MsgType.BadQPP ||
                                     _prevpkt.msgType == MsgType.Invalid)
-                                    tstRs_10_151.UpdateTestResult(TestResult.Test_FAILED);
+                                    tstRs_10_151.UpdateTestResult(TestResult.FAIL);
                                 else
                                     tstRs_10_151.UpdateTestResult(TestResult.NotInTest);
                                 tstRs_10_151.UpdateTestDesc("Response for Proprietary/8 packet is " +
@@ -197,7 +197,7 @@ namespace QiDataModel
                 catch (Exception ex)
                 {
                     // Exceptions are only logged; partial sub-results remain.
-                    FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Errorlog, testCase.TestId + " --> ValidateTest()" + ex);
+                    FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR_LOG, testCase.TestId + " --> ValidateTest()" + ex);
                 }
 
                 return bRetValue;
@@ -208,7 +208,7 @@ namespace QiDataModel
                 List<StatusMessageElement> statElements = new List<StatusMessageElement>();
                 // The expected type must match the filter used in ValidateTest, or capture and
                 // validation disagree.
-                StatusMessageElement qiendPt = new StatusMessageElement(MsgType.QiProprietary0x84, false, 1, MsgDecodedEnum.TPU);
+                StatusMessageElement qiendPt = new StatusMessageElement(MsgType.ProprietaryLength4Octets, false, 1, MsgDecodedEnum.TPU);
                 qiendPt.strReceivedExpData = "Tester sent Proprietary 0x84 data packet.";
                 qiendPt.strNotreceivedExpData = "Tester yet to send Proprietary 0x84 data packet, please adjust the coil!";
                 statElements.Add(qiendPt);

@@ -122,7 +122,7 @@ namespace QiDataModel
                     QiDataModel.QITestResult tstRs_10_151 = new QiDataModel.QITestResult("TD_8_3_9 : Verify the Response of Proprietary/12 packet", 2);
                     QIMsg _CFGCaptured = null;
                     // Only messages typed as 0xA4 proprietary are candidates.
-                    List<QIMsg> _CFGMsgList = qIvalidationhelper.qIMsgs.FindAll(x => x.msgType == MsgType.QiProprietary0xA4);
+                    List<QIMsg> _CFGMsgList = qIvalidationhelper.qIMsgs.FindAll(x => x.msgType == MsgType.PRP6);
 
                     foreach (QIMsg _CFGmsg in _CFGMsgList)
                     {
@@ -138,8 +138,8 @@ namespace QiDataModel
 
                     if (_CFGCaptured != null)
                     {
-                        tstRs_10_150.UpdateTestResult(TestResult.Test_PASSED);
-                        tstRs_10_150.UpdateTestDesc("Tester sent Proprietary/12 data packet at " + ModuleHelper.FormatTime(_CFGCaptured.dStartTime, Units.mSec), -1);
+                        tstRs_10_150.UpdateTestResult(TestResult.PASS);
+                        tstRs_10_150.UpdateTestDesc("Tester sent Proprietary/12 data packet at " + ModuleHelper.FormatTime(_CFGCaptured.dStartTime, Units.MSEC), -1);
                         QIMsg _pkt = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.CFG_Capabilities, MsgCategory.Packet, 0, _CFGCaptured.iMsgInd);
                         // Repeats the qualifying lookup, so the "next immediate" text is the one
                         // written.
@@ -159,10 +159,10 @@ namespace QiDataModel
                                 // ACK passes, CRC mismatch, bad or invalid fail, and any other
                                 // response is not tested.
                                 if (_prevpkt.msgType == MsgType.ACKQPP)
-                                    tstRs_10_151.UpdateTestResult(TestResult.Test_PASSED);
+                                    tstRs_10_151.UpdateTestResult(TestResult.PASS);
                                 else if (_prevpkt.msgType == MsgType.CRCMismatch || _prevpkt.msgType == MsgType.BadQPP ||
                                     _prevpkt.msgType == MsgType.Invalid)
-                                    tstRs_10_151.UpdateTestResult(TestResult.Test_FAILED);
+                                    tstRs_10_151.UpdateTestResult(TestResult.FAIL);
                                 else
                                     tstRs_10_151.UpdateTestResult(TestResult.NotInTest);
                                 tstRs_10_151.UpdateTestDesc("Response for Proprietary/12 packet is " +
@@ -194,7 +194,7 @@ namespace QiDataModel
                 catch (Exception ex)
                 {
                     // Logged only; sub-results added before the exception stay.
-                    FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Errorlog, testCase.TestId + " --> ValidateTest()" + ex);
+                    FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR_LOG, testCase.TestId + " --> ValidateTest()" + ex);
                 }
                 return bRetValue;
             }
@@ -203,7 +203,7 @@ namespace QiDataModel
             {
                 List<StatusMessageElement> statElements = new List<StatusMessageElement>();
                 // Must use the same message type as the filter in ValidateTest.
-                StatusMessageElement qiendPt = new StatusMessageElement(MsgType.QiProprietary0xA4, false, 1, MsgDecodedEnum.TPU);
+                StatusMessageElement qiendPt = new StatusMessageElement(MsgType.PRP6, false, 1, MsgDecodedEnum.TPU);
                 qiendPt.strReceivedExpData = "Tester sent Proprietary 0xA4 data packet.";
                 qiendPt.strNotreceivedExpData = "Tester yet to send Proprietary 0xA4 data packet, please adjust the coil!";
                 statElements.Add(qiendPt);

@@ -32,7 +32,7 @@ namespace TelroTra.Communication
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error,
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR,
                     "EloadController() -> ", ex);
             }   
         }
@@ -98,7 +98,7 @@ namespace TelroTra.Communication
             catch (Exception ex)
             {
                 b_Status = false;
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error,
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR,
                     "Connect() -> ",  ex);
             }
             return b_Status;
@@ -148,7 +148,7 @@ namespace TelroTra.Communication
             catch (Exception ex)
             {
                 b_Status = false;
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error,
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR,
                     "ConfigEload() -> ", ex);
             }
             return b_Status;
@@ -191,7 +191,7 @@ namespace TelroTra.Communication
             catch (Exception ex)
             {
                 GetResult = "";
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error,
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR,
                     "GetVoltage() -> ", ex);
             }
             return GetValue;
@@ -222,7 +222,7 @@ namespace TelroTra.Communication
             catch (Exception ex)
             {
                 GetResult = "";
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error,
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR,
                     "GetCurrent() -> ", ex);
             }
             return GetResult;
@@ -246,7 +246,7 @@ namespace TelroTra.Communication
             catch (Exception ex)
             {
                 b_Status = false;
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error,
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR,
                     "SetCurrent() -> ", ex);
             }
             return b_Status;
@@ -266,7 +266,7 @@ namespace TelroTra.Communication
             catch (Exception ex)
             {
                 b_Status = false;
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error,
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR,
                     "EloadController -> SetPower() -> " , ex);
             }
 
@@ -292,7 +292,7 @@ namespace TelroTra.Communication
             catch (Exception ex)
             {
                 b_Status = false;
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error,
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR,
                     "TournOnOffLoad() -> ", ex);
             }
             return b_Status;

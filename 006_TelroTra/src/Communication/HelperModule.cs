@@ -19,7 +19,7 @@ namespace TelroTra
         public static void Debug(string message, Exception ex)
         {
             if (FWAppObj.FWHost != null)
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, message + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, message + ex);
         }
     }
 }

@@ -44,7 +44,7 @@ namespace TelroTra.Communication
             {
                 // If Open throws, IsOpen keeps its previous value and the previous m_Session is
                 // returned.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, 
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, 
                     "OpenConnection : " + "OpenConnection() " + ex);
             }
             return m_Session;

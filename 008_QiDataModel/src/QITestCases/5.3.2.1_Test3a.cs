@@ -61,7 +61,7 @@ namespace QiDataModel.QITestCases
                     // A short TurnON, a 500 ms wait, then TurnOFF. The TurnOFF reply decides
                     // whether anything is captured or validated. If it returns false, the case
                     // ends with no sub-results.
-                    ObjComm.StartTestCase(6, 1, CoilType.CoilA11, false);
+                    ObjComm.StartTestCase(6, 1, CoilType.COIL_A11, false);
                     ObjComm.Pol_UserInteractions(TestAction.TurnON);
                     ObjComm.WaitFor(500, null, false, ObjComm.iFWmsupdateCount);
                     bool msgvisible = ObjComm.Pol_UserInteractions(TestAction.TurnOFF);
@@ -96,7 +96,7 @@ namespace QiDataModel.QITestCases
                         // after a skip, and ValidateTest turns a SKIP into ABORTED.
                         if (ModuleHelper.IsSkip_testCase == true)
                         {
-                            testCase.TestResultObject.UpdateTestResult(TestResult.SKIP);
+                            testCase.TestResultObject.UpdateTestResult(TestResult.SKIPPED);
                             testCase.TestResultObject.UpdateTestDesc("Testcase is skipped", 1);
                         }
 
@@ -117,7 +117,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ExecuteTestcase () :  _ " + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ExecuteTestcase () :  _ " + ex);
             }
             ObjComm.Stop_Service(testObj.TestId);
 
@@ -138,7 +138,7 @@ namespace QiDataModel.QITestCases
                 if (qIvalidationhelpers.Count > 0)
                 {
                     QITestResult qITestResult = testCase.TestResultObject;
-                    if (qITestResult.TestResult == TestResult.SKIP)
+                    if (qITestResult.TestResult == TestResult.SKIPPED)
                         qITestResult.TestResult = TestResult.ABORTED;
                     else
                     {
@@ -283,7 +283,7 @@ namespace QiDataModel.QITestCases
                         // V(r) is graded only for coil A11, in the inclusive range 3 V to 9 V; for
                         // example, 3.0 passes and 9.01 fails. For other coils, the V(r) entry is
                         // added with no result set.
-                        if (coilType == CoilType.CoilA11)
+                        if (coilType == CoilType.COIL_A11)
                         {
                             if (dMeasuredV_rect < 3 || dMeasuredV_rect > 9)
                             {
@@ -314,7 +314,7 @@ namespace QiDataModel.QITestCases
             catch (Exception ex)
             {
 
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateSubtest () : " + coilType.ToString() + " _ " + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateSubtest () : " + coilType.ToString() + " _ " + ex);
             }
             return bResult;
         }
@@ -335,7 +335,7 @@ namespace QiDataModel.QITestCases
                 {
                     if (i + 1 < qIMsgs.Count)
                     {
-                        if (qIMsgs[i + 1].msgType == MsgType.CONFIGURATION)
+                        if (qIMsgs[i + 1].msgType == MsgType.Configuration)
                         {
                             double dDiff = qIMsgs[i + 1].dStopTime - qIMsgs[i].dStartTime;
                             if (dDiff >= 0.042)

@@ -97,7 +97,7 @@ namespace QiDataModel.QITestCases
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.ePassed);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.PASS);
                     testCase.TestResultObject.UpdateTestDesc("Test Case is not applicable to Extended Power Profile BSUT.", -1);
                 }
             }
@@ -119,7 +119,7 @@ namespace QiDataModel.QITestCases
                 {
                     QITestResult qITest = this.testCase.TestResultObject;
                     if (qITest.TestResult == TestResult.eUntested)
-                        qITest.TestResult = TestResult.eTestSkipped;
+                        qITest.TestResult = TestResult.SKIPPED;
                     else
                         ValidateSubtest1(qITest);
                 }
@@ -153,7 +153,7 @@ namespace QiDataModel.QITestCases
                     AssersionMsg fwssesionmsg = ObjComm.objhelper.GetFWAssertionMsg(qIvalidationhelpers[0].FWassersionMsgs, TestAction._2_5_W_USB_Power_Supply);
                     if (fwssesionmsg != null)
                     {
-                        qITest1.UpdateTestResult(TestResult.ePassed);
+                        qITest1.UpdateTestResult(TestResult.PASS);
                         qITest1.UpdateTestDesc("BSUT set to draw power from 2.5W USB power Supply.");
                         ModuleHelper.Map_TestResult_Index_Timing(qITest1, fwssesionmsg.GlobalPktIndex, fwssesionmsg.dStartTime, fwssesionmsg.dStopTime);
                     }
@@ -168,8 +168,8 @@ namespace QiDataModel.QITestCases
                     if(m_ObjComm.objhelper.ValidateBSUT_PTC(qITest2, qIvalidationhelpers[0].QIPhaseControl, 4.2,2,false))//Establish contact at 4.2V
                     {
                         testobj.AddTest(qITest2);
-                        AssersionMsg fwSsession1 = ObjComm.objhelper.GetloadMessage(qIvalidationhelpers[0].FWassersionMsgs, 16, EloadMode.Ohms);
-                        if (ObjComm.objhelper.GetloadMessage(qIvalidationhelpers[0].FWassersionMsgs, 16, EloadMode.Ohms) != null)
+                        AssersionMsg fwSsession1 = ObjComm.objhelper.GetloadMessage(qIvalidationhelpers[0].FWassersionMsgs, 16, EloadMode.RESISTANCE);
+                        if (ObjComm.objhelper.GetloadMessage(qIvalidationhelpers[0].FWassersionMsgs, 16, EloadMode.RESISTANCE) != null)
                         {
                             // Channels 3 and 2 are averaged over 0.05 s, starting 0.1 s after the
                             // load step so the switching edge is skipped. For example, 4.0 V and
@@ -180,10 +180,10 @@ namespace QiDataModel.QITestCases
                             // The sub-result is passed either way.
                             if (vout > .2)
                             {
-                                qITest3.UpdateTestResult(TestResult.ePassed);
+                                qITest3.UpdateTestResult(TestResult.PASS);
                                 qITest3.UpdateTestDesc("TPR_1A Switched its load to 16ohms. Measured power is :" + ModuleHelper.FormatPower(vout * iout, Units.e2DecimalPlaces) + "Measured time:" + ModuleHelper.FormatTime(fwSsession1.dStartTime + .1, Units.e2DecimalPlaces));
                             }
-                            else { qITest3.UpdateTestResult(TestResult.ePassed); }
+                            else { qITest3.UpdateTestResult(TestResult.PASS); }
                             ModuleHelper.Map_TestResult_Index_Timing(qITest3, fwSsession1.GlobalPktIndex, fwSsession1.dStartTime, fwSsession1.dStartTime);
                             // Each found load step adds one load resistance measurement, keyed by
                             // its start time.
@@ -197,17 +197,17 @@ namespace QiDataModel.QITestCases
                         testobj.AddTest(qITest3);
                         // The 8 ohm step is looked up on its own, so it can be found even when the
                         // 16 ohm step was not.
-                        AssersionMsg fwSsession2 = ObjComm.objhelper.GetloadMessage(qIvalidationhelpers[0].FWassersionMsgs, 8, EloadMode.Ohms);
+                        AssersionMsg fwSsession2 = ObjComm.objhelper.GetloadMessage(qIvalidationhelpers[0].FWassersionMsgs, 8, EloadMode.RESISTANCE);
                         if (fwSsession2 != null)
                         {//Load the TPR 1A with a 8ohm load 
                             double vout = FWAppObj.FWHost.RTDataManager.GetAverageValue(3, fwSsession2.dStartTime + .1, .05);
                             double iout = FWAppObj.FWHost.RTDataManager.GetAverageValue(2, fwSsession2.dStartTime + .1, .05);
                             if (vout > .4)
                             {
-                                qITest4.UpdateTestResult(TestResult.ePassed);
+                                qITest4.UpdateTestResult(TestResult.PASS);
                                 qITest4.UpdateTestDesc("TPR_1A Switched its load to 8ohms. Measured power is :" + ModuleHelper.FormatPower(vout * iout, Units.e2DecimalPlaces) + "Measured time:" + ModuleHelper.FormatTime(fwSsession2.dStartTime + .1, Units.e2DecimalPlaces));
                             }
-                            else { qITest4.UpdateTestResult(TestResult.ePassed); }
+                            else { qITest4.UpdateTestResult(TestResult.PASS); }
                             ModuleHelper.Map_TestResult_Index_Timing(qITest4, fwSsession2.GlobalPktIndex, fwSsession2.dStartTime, fwSsession2.dStartTime);
                             m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", fwSsession2.dStartTime.ToString(), "8", Measurement_Unit.Ohm));
                         }
@@ -217,17 +217,17 @@ namespace QiDataModel.QITestCases
                             qITest4.UpdateTestDesc("TPR_1A could not switched its load to 8ohms.verify setup and re-run.");
                         }
                         testobj.AddTest(qITest4);
-                        AssersionMsg fwSsession3 = ObjComm.objhelper.GetloadMessage(qIvalidationhelpers[0].FWassersionMsgs, 3.5, EloadMode.Ohms);
+                        AssersionMsg fwSsession3 = ObjComm.objhelper.GetloadMessage(qIvalidationhelpers[0].FWassersionMsgs, 3.5, EloadMode.RESISTANCE);
                         if (fwSsession3 != null)
                         {//Load the TPR 1A with a 3.5ohm load
                             double vout = FWAppObj.FWHost.RTDataManager.GetAverageValue(3, fwSsession3.dStartTime + .1, .05);
                             double iout = FWAppObj.FWHost.RTDataManager.GetAverageValue(2, fwSsession3.dStartTime + .1, .05);
                             if (vout > .9)
                             {
-                                qITest5.UpdateTestResult(TestResult.ePassed);
+                                qITest5.UpdateTestResult(TestResult.PASS);
                                 qITest5.UpdateTestDesc("TPR_1A Switched its load to 3.5ohms. Measured power is :" + ModuleHelper.FormatPower(vout * iout, Units.e2DecimalPlaces) + "Measured time:" + ModuleHelper.FormatTime(fwSsession3.dStartTime + .1, Units.e2DecimalPlaces));
                             }
-                            else qITest5.UpdateTestResult(TestResult.ePassed);
+                            else qITest5.UpdateTestResult(TestResult.PASS);
                             ModuleHelper.Map_TestResult_Index_Timing(qITest5, fwSsession3.GlobalPktIndex, fwSsession3.dStartTime, fwSsession3.dStartTime);
                             m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", fwSsession3.dStartTime.ToString(), "3.5", Measurement_Unit.Ohm));
                             // Only packets from the 3.5 ohm step onward are scanned, so Control
@@ -265,10 +265,10 @@ namespace QiDataModel.QITestCases
                             }
                             if(bcontrolerror)
                             {
-                                qITest6.UpdateTestResult(TestResult.eFailed);
+                                qITest6.UpdateTestResult(TestResult.FAIL);
                                 qITest6.UpdateTestDesc("BSUT could not enabled limited Power, received Control Error value : 0,1,-1");
                             }
-                            else qITest6.UpdateTestResult(TestResult.ePassed);
+                            else qITest6.UpdateTestResult(TestResult.PASS);
                         }
                         else
                         {

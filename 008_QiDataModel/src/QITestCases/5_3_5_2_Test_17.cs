@@ -53,7 +53,7 @@ namespace QiDataModel.QITestCases
                     ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._5_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs17a());
                 if (ModuleHelper.IsSkip_testCase)
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Skip);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.SKIPPED);
                     testCase.TestResultObject.UpdateTestDesc("Testcase is skipped", 1);
                 }
                 qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.Transmitter));
@@ -68,14 +68,14 @@ namespace QiDataModel.QITestCases
             if (qIvalidationhelpers.Count > 0)
             {
                 QITestResult testobj =testCase.TestResultObject;
-                if (testobj.TestResult == TestResult.Skip)
-                    testobj.TestResult = TestResult.NotExecuted;
+                if (testobj.TestResult == TestResult.SKIPPED)
+                    testobj.TestResult = TestResult.NOT_EXECUTED;
                 else
                     ValidateSubtest1(testobj, qIvalidationhelpers[0]);
             }
             else
             {
-                testCase.TestResultObject.UpdateTestResult(TestResult.Incomplete);
+                testCase.TestResultObject.UpdateTestResult(TestResult.INCOMPLETE);
                 testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
             }
             return ret;
@@ -95,25 +95,25 @@ namespace QiDataModel.QITestCases
             QIMsg signalmsg = null;
             QIMsg idenmsg = null;
             QIMsg conftmsg = null;
-            List<MsgType> sequence = new List<MsgType>() { MsgType.GenericAck, MsgType.SignalStrength, MsgType.Identification, MsgType.Configuration, MsgType.ControlError, MsgType.EPT };
+            List<MsgType> sequence = new List<MsgType>() { MsgType.GenericAck, MsgType.SignalStrength, MsgType.Identification, MsgType.Configuration, MsgType.ControlError, MsgType.EndPowerTransfer };
             List<QIMsg> lstmsgs = ObjComm.objhelper.GetDetachtoPreviousMsg(QipktData.qIMsgs, sequence);
             if (lstmsgs.Count == 6)
             {
                 QIPhaseControl phase = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Positive_Power_Transfer, 0, 1, MsgType.QIText);
                 if (phase != null)
                 {
-                    phase = m_ObjComm.objhelper.GetPreviousQIPhase(QipktData.QIPhaseControl, Phase_Type.Ping, phase.index);
+                    phase = m_ObjComm.objhelper.GetPreviousQIPhase(QipktData.QIPhaseControl, Phase_Type.Ping_Phase, phase.index);
                     signalmsg = lstmsgs[1];
                     m_ObjComm.objhelper.ValidatepingPhase(VrfyStart, phase, 40d, 0.25);
                     testobj.AddTest(VrfyStart);
-                    phase = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Identification_Configuration, phase.index, 0, MsgType.QIText);
+                    phase = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Identification_and_Configuration, phase.index, 0, MsgType.QIText);
                     m_ObjComm.objhelper.ValidatePreamble(VrfyPreamble, phase, 11);
                     testobj.AddTest(VrfyPreamble);
                     if (signalmsg != null)
-                        VrfySignalMsg.UpdateTestResult(TestResult.Pass);
+                        VrfySignalMsg.UpdateTestResult(TestResult.PASS);
                     else
                     {
-                        VrfySignalMsg.UpdateTestResult(TestResult.Incomplete);
+                        VrfySignalMsg.UpdateTestResult(TestResult.INCOMPLETE);
                         VrfySignalMsg.UpdateTestDesc("Tester Could not sent Signal Strength message, verify setup and re-run.");
                     }
                     testobj.AddTest(VrfySignalMsg);
@@ -135,21 +135,21 @@ namespace QiDataModel.QITestCases
                         double delta = ept.dStartTime - conftmsg.dStartheaderTime;
                         if (delta < 0.7 || delta > 1.828)
                         {
-                            VrfyTimePowerSignal.UpdateTestResult(TestResult.Fail);
+                            VrfyTimePowerSignal.UpdateTestResult(TestResult.FAIL);
                             if (delta > 1.828)
-                                VrfyTimePowerSignal.UpdateTestDesc("BSUT took more time to remove power signal, Measured BSUT time " + ModuleHelper.FormatTime(delta, Units.MilliSeconds) + ", Limit: [700ms ~ 1828ms]");
+                                VrfyTimePowerSignal.UpdateTestDesc("BSUT took more time to remove power signal, Measured BSUT time " + ModuleHelper.FormatTime(delta, Units.Milli_Seconds) + ", Limit: [700ms ~ 1828ms]");
                             else if (delta < 0.7)
-                                VrfyTimePowerSignal.UpdateTestDesc("BSUT took less time to remove power signal, Measured BSUT time " + ModuleHelper.FormatTime(delta, Units.MilliSeconds) + ", Limit: [700ms ~ 1828ms]");
+                                VrfyTimePowerSignal.UpdateTestDesc("BSUT took less time to remove power signal, Measured BSUT time " + ModuleHelper.FormatTime(delta, Units.Milli_Seconds) + ", Limit: [700ms ~ 1828ms]");
                         }
                         else
                         {
-                            VrfyTimePowerSignal.UpdateTestResult(TestResult.Pass);
-                            VrfyTimePowerSignal.UpdateTestDesc("Measured time BSUT to remove power signal is: " + ModuleHelper.FormatTime(delta, Units.MilliSeconds) + ", Limit: [700ms ~ 1828ms]");
+                            VrfyTimePowerSignal.UpdateTestResult(TestResult.PASS);
+                            VrfyTimePowerSignal.UpdateTestDesc("Measured time BSUT to remove power signal is: " + ModuleHelper.FormatTime(delta, Units.Milli_Seconds) + ", Limit: [700ms ~ 1828ms]");
                         }
                     }
                     else
                     {
-                        VrfyTimePowerSignal.UpdateTestResult(TestResult.Fail);
+                        VrfyTimePowerSignal.UpdateTestResult(TestResult.FAIL);
                         VrfyTimePowerSignal.UpdateTestDesc("BSUT could not able to detach.");
                     }
                     testobj.AddTest(VrfyTimePowerSignal);
@@ -157,25 +157,25 @@ namespace QiDataModel.QITestCases
             }
             else
             {
-                sequence = new List<MsgType>() { MsgType.GenericAck, MsgType.SignalStrength, MsgType.Identification, MsgType.Configuration, MsgType.EPT };
+                sequence = new List<MsgType>() { MsgType.GenericAck, MsgType.SignalStrength, MsgType.Identification, MsgType.Configuration, MsgType.EndPowerTransfer };
                 lstmsgs = ObjComm.objhelper.GetDetachtoPreviousMsg(QipktData.qIMsgs, sequence);
                 if (lstmsgs.Count == 5)
                 {
-                    QIPhaseControl phase = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Identification_Configuration, 0, 2, MsgType.QIText);
+                    QIPhaseControl phase = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Identification_and_Configuration, 0, 2, MsgType.QIText);
                     if (phase != null)
                     {
-                        phase = m_ObjComm.objhelper.GetPreviousQIPhase(QipktData.QIPhaseControl, Phase_Type.Ping, phase.index);
+                        phase = m_ObjComm.objhelper.GetPreviousQIPhase(QipktData.QIPhaseControl, Phase_Type.Ping_Phase, phase.index);
                         signalmsg = lstmsgs[1];
                         m_ObjComm.objhelper.ValidatepingPhase(VrfyStart, phase, 40d, 0.25);
                         testobj.AddTest(VrfyStart);
-                        phase = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Identification_Configuration, phase.index, 0, MsgType.QIText);
+                        phase = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Identification_and_Configuration, phase.index, 0, MsgType.QIText);
                         m_ObjComm.objhelper.ValidatePreamble(VrfyPreamble, phase, 11);
                         testobj.AddTest(VrfyPreamble);
                         if (signalmsg != null)
-                            VrfySignalMsg.UpdateTestResult(TestResult.Pass);
+                            VrfySignalMsg.UpdateTestResult(TestResult.PASS);
                         else
                         {
-                            VrfySignalMsg.UpdateTestResult(TestResult.Incomplete);
+                            VrfySignalMsg.UpdateTestResult(TestResult.INCOMPLETE);
                             VrfySignalMsg.UpdateTestDesc("Tester Could not sent Signal Strength message, verify setup and re-run.");
                         }
                         testobj.AddTest(VrfySignalMsg);
@@ -197,21 +197,21 @@ namespace QiDataModel.QITestCases
                             double delta = ept.dStartTime - conftmsg.dStartheaderTime;
                             if (delta < 0.7 || delta > 1.828)
                             {
-                                VrfyTimePowerSignal.UpdateTestResult(TestResult.Fail);
+                                VrfyTimePowerSignal.UpdateTestResult(TestResult.FAIL);
                                 if (delta > 1.828)
-                                    VrfyTimePowerSignal.UpdateTestDesc("BSUT took more time to remove power signal, Measured BSUT time " + ModuleHelper.FormatTime(delta, Units.MilliSeconds) + ", Limit: [700ms ~ 1828ms]");
+                                    VrfyTimePowerSignal.UpdateTestDesc("BSUT took more time to remove power signal, Measured BSUT time " + ModuleHelper.FormatTime(delta, Units.Milli_Seconds) + ", Limit: [700ms ~ 1828ms]");
                                 else if (delta < 0.7)
-                                    VrfyTimePowerSignal.UpdateTestDesc("BSUT took less time to remove power signal, Measured BSUT time " + ModuleHelper.FormatTime(delta, Units.MilliSeconds) + ", Limit: [700ms ~ 1828ms]");
+                                    VrfyTimePowerSignal.UpdateTestDesc("BSUT took less time to remove power signal, Measured BSUT time " + ModuleHelper.FormatTime(delta, Units.Milli_Seconds) + ", Limit: [700ms ~ 1828ms]");
                             }
                             else
                             {
-                                VrfyTimePowerSignal.UpdateTestResult(TestResult.Pass);
-                                VrfyTimePowerSignal.UpdateTestDesc("Measured time BSUT to remove power signal is: " + ModuleHelper.FormatTime(delta, Units.MilliSeconds) + ", Limit: [700ms ~ 1828ms]");
+                                VrfyTimePowerSignal.UpdateTestResult(TestResult.PASS);
+                                VrfyTimePowerSignal.UpdateTestDesc("Measured time BSUT to remove power signal is: " + ModuleHelper.FormatTime(delta, Units.Milli_Seconds) + ", Limit: [700ms ~ 1828ms]");
                             }
                         }
                         else
                         {
-                            VrfyTimePowerSignal.UpdateTestResult(TestResult.Fail);
+                            VrfyTimePowerSignal.UpdateTestResult(TestResult.FAIL);
                             VrfyTimePowerSignal.UpdateTestDesc("BSUT could not able to detach.");
                         }
                         testobj.AddTest(VrfyTimePowerSignal);
@@ -223,13 +223,13 @@ namespace QiDataModel.QITestCases
                     lstmsgs = ObjComm.objhelper.GetDetachtoPreviousMsg(QipktData.qIMsgs, sequence);
                     if (lstmsgs.Count == 4)
                     {
-                        VrfyStart.UpdateTestResult(TestResult.Fail);
+                        VrfyStart.UpdateTestResult(TestResult.FAIL);
                         VrfyStart.UpdateTestDesc("BUST could not able to detach");
                         testobj.AddTest(VrfyStart);
                     }
                     else
                     {
-                        VrfyStart.UpdateTestResult(TestResult.Incomplete);
+                        VrfyStart.UpdateTestResult(TestResult.INCOMPLETE);
                         VrfyStart.UpdateTestDesc("Failed to validate the sequence ");
                         testobj.AddTest(VrfyStart);
                     }
@@ -294,7 +294,7 @@ namespace QiDataModel.QITestCases
                     ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._5_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs17b());
                 if (ModuleHelper.IsSkip_testCase)
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Skip);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.SKIPPED);
                     testCase.TestResultObject.UpdateTestDesc("Testcase is skipped", 1);
                 }
                 qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.Transmitter));
@@ -309,14 +309,14 @@ namespace QiDataModel.QITestCases
             if (qIvalidationhelpers.Count > 0)
             {
                 QITestResult testobj = testCase.TestResultObject;
-                if (testobj.TestResult == TestResult.Skip)
-                    testobj.TestResult = TestResult.NotExecuted;
+                if (testobj.TestResult == TestResult.SKIPPED)
+                    testobj.TestResult = TestResult.NOT_EXECUTED;
                 else
                     ValidateSubtest2(testobj, qIvalidationhelpers[0]);
             }
             else
             {
-                testCase.TestResultObject.UpdateTestResult(TestResult.Incomplete);
+                testCase.TestResultObject.UpdateTestResult(TestResult.INCOMPLETE);
                 testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
             }
             return ret;
@@ -334,7 +334,7 @@ namespace QiDataModel.QITestCases
             QITestResult VrfyTpinglimit = new QITestResult("TD 5_3_5_2_#17(b)(1.h) : Verify first control error packet", 7);
             QITestResult VrfyTimePowerSignal = new QITestResult("TD 5_3_5_2_#17(b)(1.i) : Verify BSUT removes power signal within limits, after the Control error packet  ", 8);
 
-            List<MsgType> sequence = new List<MsgType>() { MsgType.GenericAck, MsgType.SignalStrength, MsgType.Identification, MsgType.Configuration, MsgType.ControlError, MsgType.ControlError, MsgType.EPT };
+            List<MsgType> sequence = new List<MsgType>() { MsgType.GenericAck, MsgType.SignalStrength, MsgType.Identification, MsgType.Configuration, MsgType.ControlError, MsgType.ControlError, MsgType.EndPowerTransfer };
             List<QIMsg> lstmsgs = ObjComm.objhelper.GetDetachtoPreviousMsg(QipktData.qIMsgs, sequence);
             if (lstmsgs.Count == 7)
             {
@@ -342,21 +342,21 @@ namespace QiDataModel.QITestCases
                 QIMsg idenmsg = lstmsgs.Find(x => x.msgType == MsgType.Identification);
                 QIMsg conftmsg = lstmsgs.Find(x => x.msgType == MsgType.Configuration);
                 QIMsg ctrrpt = lstmsgs.Find(x => x.msgType == MsgType.ControlError);
-                QIMsg ept = lstmsgs.Find(x => x.msgType == MsgType.EPT);
+                QIMsg ept = lstmsgs.Find(x => x.msgType == MsgType.EndPowerTransfer);
                 QIPhaseControl phase = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Positive_Power_Transfer, 0, 0, MsgType.QIText);
                 if (phase != null)
                 {
-                    phase = m_ObjComm.objhelper.GetPreviousQIPhase(QipktData.QIPhaseControl, Phase_Type.Ping, phase.index);
+                    phase = m_ObjComm.objhelper.GetPreviousQIPhase(QipktData.QIPhaseControl, Phase_Type.Ping_Phase, phase.index);
                     m_ObjComm.objhelper.ValidatepingPhase(VrfyStart, phase, 40d, 0.25);
                     testobj.AddTest(VrfyStart);
-                    phase = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Identification_Configuration, phase.index, 0, MsgType.QIText);
+                    phase = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Identification_and_Configuration, phase.index, 0, MsgType.QIText);
                     m_ObjComm.objhelper.ValidatePreamble(VrfyPreamble, phase, 11);
                     testobj.AddTest(VrfyPreamble);
                     if (signalmsg != null)
-                        VrfySignalMsg.UpdateTestResult(TestResult.Pass);
+                        VrfySignalMsg.UpdateTestResult(TestResult.PASS);
                     else
                     {
-                        VrfySignalMsg.UpdateTestResult(TestResult.Incomplete);
+                        VrfySignalMsg.UpdateTestResult(TestResult.INCOMPLETE);
                         VrfySignalMsg.UpdateTestDesc("Tester Could not sent Signal Strength message, verify setup and re-run.");
                     }
                     testobj.AddTest(VrfySignalMsg);
@@ -371,23 +371,23 @@ namespace QiDataModel.QITestCases
                     double delta = ept.dStartTime - ctrrpt.dStartheaderTime;
                     if (delta < 0.7 || delta > 1.828)
                     {
-                        VrfyTimePowerSignal.UpdateTestResult(TestResult.Fail);
+                        VrfyTimePowerSignal.UpdateTestResult(TestResult.FAIL);
                         if (delta > 1.828)
-                            VrfyTimePowerSignal.UpdateTestDesc("BSUT took more time to remove power signal, Measured BSUT time " + ModuleHelper.FormatTime(delta, Units.MilliSeconds) + ", Limit: [700ms ~ 1828ms] , measured at " + ModuleHelper.FormatTime(ctrrpt.dStartTime, Units.MilliSeconds));
+                            VrfyTimePowerSignal.UpdateTestDesc("BSUT took more time to remove power signal, Measured BSUT time " + ModuleHelper.FormatTime(delta, Units.Milli_Seconds) + ", Limit: [700ms ~ 1828ms] , measured at " + ModuleHelper.FormatTime(ctrrpt.dStartTime, Units.Milli_Seconds));
                         else if (delta < 0.7)
-                            VrfyTimePowerSignal.UpdateTestDesc("BSUT took less time to remove power signal, Measured BSUT time " + ModuleHelper.FormatTime(delta, Units.MilliSeconds) + ", Limit: [700ms ~ 1828ms], measured at " + ModuleHelper.FormatTime(ctrrpt.dStartTime, Units.MilliSeconds));
+                            VrfyTimePowerSignal.UpdateTestDesc("BSUT took less time to remove power signal, Measured BSUT time " + ModuleHelper.FormatTime(delta, Units.Milli_Seconds) + ", Limit: [700ms ~ 1828ms], measured at " + ModuleHelper.FormatTime(ctrrpt.dStartTime, Units.Milli_Seconds));
                     }
                     else
                     {
-                        VrfyTimePowerSignal.UpdateTestResult(TestResult.Pass);
-                        VrfyTimePowerSignal.UpdateTestDesc("Measured time BSUT to remove power signal is: " + ModuleHelper.FormatTime(delta, Units.MilliSeconds) + ", Limit: [700ms ~ 1828ms], measured at " + ModuleHelper.FormatTime(ctrrpt.dStartTime, Units.MilliSeconds));
+                        VrfyTimePowerSignal.UpdateTestResult(TestResult.PASS);
+                        VrfyTimePowerSignal.UpdateTestDesc("Measured time BSUT to remove power signal is: " + ModuleHelper.FormatTime(delta, Units.Milli_Seconds) + ", Limit: [700ms ~ 1828ms], measured at " + ModuleHelper.FormatTime(ctrrpt.dStartTime, Units.Milli_Seconds));
                     }
                     testobj.AddTest(VrfyTimePowerSignal);
                 }
             }
             else
             {
-                sequence = new List<MsgType>() { MsgType.GenericAck, MsgType.SignalStrength, MsgType.Identification, MsgType.Configuration, MsgType.ControlError, MsgType.EPT };
+                sequence = new List<MsgType>() { MsgType.GenericAck, MsgType.SignalStrength, MsgType.Identification, MsgType.Configuration, MsgType.ControlError, MsgType.EndPowerTransfer };
                 List<QIMsg> lstmsgs1 = ObjComm.objhelper.GetDetachtoPreviousMsg(QipktData.qIMsgs, sequence);
                 if (lstmsgs1?.Count == 6)
                 {
@@ -395,21 +395,21 @@ namespace QiDataModel.QITestCases
                     QIMsg idenmsg = lstmsgs1.Find(x => x.msgType == MsgType.Identification);
                     QIMsg conftmsg = lstmsgs1.Find(x => x.msgType == MsgType.Configuration);
                     QIMsg ctrrpt = lstmsgs1.Find(x => x.msgType == MsgType.ControlError);
-                    QIMsg ept = lstmsgs1.Find(x => x.msgType == MsgType.EPT);
+                    QIMsg ept = lstmsgs1.Find(x => x.msgType == MsgType.EndPowerTransfer);
                     QIPhaseControl powerphase = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Positive_Power_Transfer, 0, 0, MsgType.QIText);
                     if (powerphase != null)
                     {
-                        QIPhaseControl pingphase = m_ObjComm.objhelper.GetPreviousQIPhase(QipktData.QIPhaseControl, Phase_Type.Ping, powerphase.index);
+                        QIPhaseControl pingphase = m_ObjComm.objhelper.GetPreviousQIPhase(QipktData.QIPhaseControl, Phase_Type.Ping_Phase, powerphase.index);
                         m_ObjComm.objhelper.ValidatepingPhase(VrfyStart, pingphase, 40d, 0.25);
                         testobj.AddTest(VrfyStart);
-                        QIPhaseControl idconfigphase = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Identification_Configuration, pingphase.index, 0, MsgType.QIText);
+                        QIPhaseControl idconfigphase = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Identification_and_Configuration, pingphase.index, 0, MsgType.QIText);
                         m_ObjComm.objhelper.ValidatePreamble(VrfyPreamble, idconfigphase, 11);
                         testobj.AddTest(VrfyPreamble);
                         if (signalmsg != null)
-                            VrfySignalMsg.UpdateTestResult(TestResult.Pass);
+                            VrfySignalMsg.UpdateTestResult(TestResult.PASS);
                         else
                         {
-                            VrfySignalMsg.UpdateTestResult(TestResult.Incomplete);
+                            VrfySignalMsg.UpdateTestResult(TestResult.INCOMPLETE);
                             VrfySignalMsg.UpdateTestDesc("Tester Could not sent Signal Strength message, verify setup and re-run.");
                         }
                         testobj.AddTest(VrfySignalMsg);
@@ -424,29 +424,29 @@ namespace QiDataModel.QITestCases
                         double delta = ept.dStartTime - ctrrpt.dStartheaderTime;
                         if (delta < 0.7 || delta > 1.828)
                         {
-                            VrfyTimePowerSignal.UpdateTestResult(TestResult.Fail);
+                            VrfyTimePowerSignal.UpdateTestResult(TestResult.FAIL);
                             if (delta > 1.828)
-                                VrfyTimePowerSignal.UpdateTestDesc("BSUT took more time to remove power signal, Measured BSUT time " + ModuleHelper.FormatTime(delta, Units.MilliSeconds) + ", Limit: [700ms ~ 1828ms] , measured at " + ModuleHelper.FormatTime(ctrrpt.dStartTime, Units.MilliSeconds));
+                                VrfyTimePowerSignal.UpdateTestDesc("BSUT took more time to remove power signal, Measured BSUT time " + ModuleHelper.FormatTime(delta, Units.Milli_Seconds) + ", Limit: [700ms ~ 1828ms] , measured at " + ModuleHelper.FormatTime(ctrrpt.dStartTime, Units.Milli_Seconds));
                             else if (delta < 0.7)
-                                VrfyTimePowerSignal.UpdateTestDesc("BSUT took less time to remove power signal, Measured BSUT time " + ModuleHelper.FormatTime(delta, Units.MilliSeconds) + ", Limit: [700ms ~ 1828ms], measured at " + ModuleHelper.FormatTime(ctrrpt.dStartTime, Units.MilliSeconds));
+                                VrfyTimePowerSignal.UpdateTestDesc("BSUT took less time to remove power signal, Measured BSUT time " + ModuleHelper.FormatTime(delta, Units.Milli_Seconds) + ", Limit: [700ms ~ 1828ms], measured at " + ModuleHelper.FormatTime(ctrrpt.dStartTime, Units.Milli_Seconds));
                         }
                         else
                         {
-                            VrfyTimePowerSignal.UpdateTestResult(TestResult.Pass);
-                            VrfyTimePowerSignal.UpdateTestDesc("Measured time BSUT to remove power signal is: " + ModuleHelper.FormatTime(delta, Units.MilliSeconds) + ", Limit: [700ms ~ 1828ms], measured at " + ModuleHelper.FormatTime(ctrrpt.dStartTime, Units.MilliSeconds));
+                            VrfyTimePowerSignal.UpdateTestResult(TestResult.PASS);
+                            VrfyTimePowerSignal.UpdateTestDesc("Measured time BSUT to remove power signal is: " + ModuleHelper.FormatTime(delta, Units.Milli_Seconds) + ", Limit: [700ms ~ 1828ms], measured at " + ModuleHelper.FormatTime(ctrrpt.dStartTime, Units.Milli_Seconds));
                         }
                         testobj.AddTest(VrfyTimePowerSignal);
                     }
                     else
                     {
-                        VrfyStart.UpdateTestResult(TestResult.Incomplete);
+                        VrfyStart.UpdateTestResult(TestResult.INCOMPLETE);
                         VrfyStart.UpdateTestDesc("BSUT could not enter into power transfer phase , Verify and re-run the setup");
                         testobj.AddTest(VrfyStart);
                     }
                 }
                 else
                 {
-                    VrfyStart.UpdateTestResult(TestResult.Fail);
+                    VrfyStart.UpdateTestResult(TestResult.FAIL);
                     VrfyStart.UpdateTestDesc("BUST could not able to detach , Verify and re-run the setup");
                     testobj.AddTest(VrfyStart);
                 }

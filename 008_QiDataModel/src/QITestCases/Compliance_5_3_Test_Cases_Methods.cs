@@ -67,7 +67,7 @@ namespace QiDataModel.QITestCases
 						// ValidateTest(), so it is not kept as a final result.
 						if (ModuleHelper.IsSkip_testCase)
 						{
-							testCase.TestResultObject.UpdateTestResult(AppFrameWork.TestResult.Skip);
+							testCase.TestResultObject.UpdateTestResult(AppFrameWork.TestResult.SKIPPED);
 							testCase.TestResultObject.UpdateTestDesc("Testcase is skipped", 1);
 						}
 
@@ -86,7 +86,7 @@ namespace QiDataModel.QITestCases
 				}
 				else
 				{
-					testObj.TestResultObject.UpdateTestResult(AppFrameWork.TestResult.Pass);
+					testObj.TestResultObject.UpdateTestResult(AppFrameWork.TestResult.PASS);
 					testObj.TestResultObject.UpdateTestDesc("Test case is not Applicable to Base Power Profile BSUT's.", -1);
 				}
 			}
@@ -109,8 +109,8 @@ namespace QiDataModel.QITestCases
 				QITestResult _inittestset = testCase.TestResultObject;
 				if (qIvalidationhelpers.Count > 0)
 				{
-					if (testCase.TestResultObject.TestResult == AppFrameWork.TestResult.Skip)
-						testCase.TestResultObject.TestResult = AppFrameWork.TestResult.NotTested;
+					if (testCase.TestResultObject.TestResult == AppFrameWork.TestResult.SKIPPED)
+						testCase.TestResultObject.TestResult = AppFrameWork.TestResult.NOT_TESTED;
 					else
 					{
 						ValidateTest(_inittestset, qIvalidationhelpers[0]);
@@ -118,7 +118,7 @@ namespace QiDataModel.QITestCases
 				}
 				else
 				{
-					testCase.TestResultObject.UpdateTestResult(AppFrameWork.TestResult.InComplete);
+					testCase.TestResultObject.UpdateTestResult(AppFrameWork.TestResult.INCOMPLETE);
 					testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", -1);
 				}
 			}
@@ -186,7 +186,7 @@ namespace QiDataModel.QITestCases
 							_freqMsg = m_ObjComm.objhelper.GetFrequencymsg(qIvalidationhelper.FWassersionMsgs, _pingpkt.iMsgInd, out _frequencyTime);
 							if (_freqMsg == null)
 							{
-								_stepResult4.UpdateTestResult(AppFrameWork.TestResult.InComplete);
+								_stepResult4.UpdateTestResult(AppFrameWork.TestResult.INCOMPLETE);
 								_stepResult4.UpdateTestDesc("Tester Failed to measure Frequency, verify signal and re-run if required.", -1);
 								qITest.AddTest(_stepResult4);
 								// Returning here leaves step 5 unrecorded, so the voltage step is
@@ -199,7 +199,7 @@ namespace QiDataModel.QITestCases
 						// is the parameter's default.
 						if (_operatingFrequency == -1)
 						{
-							_stepResult4.UpdateTestResult(AppFrameWork.TestResult.InComplete);
+							_stepResult4.UpdateTestResult(AppFrameWork.TestResult.INCOMPLETE);
 							_stepResult4.UpdateTestDesc("Tester Failed to measure Frequency, verify signal and re-run if required.", -1);
 							qITest.AddTest(_stepResult4);
 							return false;
@@ -209,9 +209,9 @@ namespace QiDataModel.QITestCases
 						// dmaxvalue fails. The limits come from the lookup entry for the current
 						// transmitter type.
 						if (_operatingFrequency > ObjComm.objhelper.TrasnmitterLookupTable[ModuleHelper.transmitterType].dMinvalue && _operatingFrequency < ObjComm.objhelper.TrasnmitterLookupTable[ModuleHelper.transmitterType].dmaxvalue)
-							_stepResult4.UpdateTestResult(AppFrameWork.TestResult.Pass);
+							_stepResult4.UpdateTestResult(AppFrameWork.TestResult.PASS);
 						else
-							_stepResult4.UpdateTestResult(AppFrameWork.TestResult.Fail);
+							_stepResult4.UpdateTestResult(AppFrameWork.TestResult.FAIL);
 						_stepResult4.UpdateTestDesc("Transmitter Operating Frequency is : " + _operatingFrequency.ToString("###.##") + "KHz, Limit [" + ObjComm.objhelper.TrasnmitterLookupTable[ModuleHelper.transmitterType].dMinvalue.ToString() + " KHz ~ " + ObjComm.objhelper.TrasnmitterLookupTable[ModuleHelper.transmitterType].dmaxvalue.ToString() + " KHz]. Measured at " + ModuleHelper.FormatTime(_freqMsg.dStartTime, AppFrameWork.Units.Auto), -1);
 						// The measurement is logged under the frequency message's start time, so
 						// it lines up with the captured packet.
@@ -230,12 +230,12 @@ namespace QiDataModel.QITestCases
 						// manual call with no voltage keeps -1, which fails.
 						if (_rectifiedVoltage < 3 || _rectifiedVoltage > 9)
 						{
-							_stepResult5.UpdateTestResult(AppFrameWork.TestResult.Fail);
+							_stepResult5.UpdateTestResult(AppFrameWork.TestResult.FAIL);
 							_stepResult5.UpdateTestDesc("TPR Could not regulate Rectified voltage Vr to [3V ~ 9V], Measured regulated Voltage is " + ModuleHelper.FormatVolt(_rectifiedVoltage, AppFrameWork.Units.Auto) + "Measured at " + ModuleHelper.FormatTime(_freqMsg.dStartTime, AppFrameWork.Units.Auto), -1);
 						}
 						else
 						{
-							_stepResult5.UpdateTestResult(AppFrameWork.TestResult.Pass);
+							_stepResult5.UpdateTestResult(AppFrameWork.TestResult.PASS);
 							_stepResult5.UpdateTestDesc("TPR regulated Rectified voltage Vr to [3V ~ 9V], Measured regulated Voltage is " + ModuleHelper.FormatVolt(_rectifiedVoltage, AppFrameWork.Units.Auto) + "Measured at " + ModuleHelper.FormatTime(_freqMsg.dStartTime, AppFrameWork.Units.Auto), -1);
 						}
 						m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Rectified voltage", _freqMsg.dStartTime.ToString(), _rectifiedVoltage.ToString(), TeldeVio.Measurement_Unit.Voltage, "None"));
@@ -244,13 +244,13 @@ namespace QiDataModel.QITestCases
 					}
 					else
 					{
-						_stepResult3.UpdateTestResult(AppFrameWork.TestResult.InComplete);
+						_stepResult3.UpdateTestResult(AppFrameWork.TestResult.INCOMPLETE);
 						_stepResult3.UpdateTestDesc("BSUT not entered into Ping phase, verify setup and re-run", -1);
 					}
 				}
 				else
 				{
-					_stepResult1.UpdateTestResult(AppFrameWork.TestResult.InComplete);
+					_stepResult1.UpdateTestResult(AppFrameWork.TestResult.INCOMPLETE);
 					_stepResult1.UpdateTestDesc("BSUT not entered into Identification and Configuration phase, verify setup and re-run", -1);
 					qITest.AddTest(_stepResult1);
 				}
@@ -328,7 +328,7 @@ namespace QiDataModel.QITestCases
                             ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._2_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
                             if (ModuleHelper.IsSkip_testCase)
                             {
-                                testCase.TestResultObject.UpdateTestResult(AppFrameWork.TestResult.Skip);
+                                testCase.TestResultObject.UpdateTestResult(AppFrameWork.TestResult.SKIPPED);
                                 testCase.TestResultObject.UpdateTestDesc("Testcase is skipped", 1);
                             }
                             qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, coilType));
@@ -341,7 +341,7 @@ namespace QiDataModel.QITestCases
                 }
                 else
                 {
-                    testObj.TestResultObject.UpdateTestResult(AppFrameWork.TestResult.Pass);
+                    testObj.TestResultObject.UpdateTestResult(AppFrameWork.TestResult.PASS);
                     testObj.TestResultObject.UpdateTestDesc("Test case is not Applicable to Base Power Profile BSUT's.", -1);
                 }
 			}
@@ -359,16 +359,16 @@ namespace QiDataModel.QITestCases
 				QITestResult _inittestset = testCase.TestResultObject;
 				if (qIvalidationhelpers.Count > 0)
 				{
-					if (testCase.TestResultObject.TestResult == AppFrameWork.TestResult.Skip)
-						testCase.TestResultObject.TestResult = AppFrameWork.TestResult.NotTested;
+					if (testCase.TestResultObject.TestResult == AppFrameWork.TestResult.SKIPPED)
+						testCase.TestResultObject.TestResult = AppFrameWork.TestResult.NOT_TESTED;
 					else
 					{
 						ValidateTest(_inittestset, qIvalidationhelpers[0]);
 					}
 				}
-				else if (testCase.TestResultObject.TestResult != AppFrameWork.TestResult.Pass)
+				else if (testCase.TestResultObject.TestResult != AppFrameWork.TestResult.PASS)
 				{
-					testCase.TestResultObject.UpdateTestResult(AppFrameWork.TestResult.InComplete);
+					testCase.TestResultObject.UpdateTestResult(AppFrameWork.TestResult.INCOMPLETE);
 					testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", -1);
 				}
 			}
@@ -418,7 +418,7 @@ namespace QiDataModel.QITestCases
 							_freqMsg = m_ObjComm.objhelper.GetFrequencymsg(qIvalidationhelper.FWassersionMsgs, _pingpkt.iMsgInd, out _frequencyTime);
 							if (_freqMsg == null)
 							{
-								_stepResult4.UpdateTestResult(AppFrameWork.TestResult.InComplete);
+								_stepResult4.UpdateTestResult(AppFrameWork.TestResult.INCOMPLETE);
 								_stepResult4.UpdateTestDesc("Tester Failed to measure Frequency, verify signal and re-run if required.", -1);
 								qITest.AddTest(_stepResult4);
 								return false;
@@ -427,7 +427,7 @@ namespace QiDataModel.QITestCases
 						}
 						if (_operatingFrequency == -1)
 						{
-							_stepResult4.UpdateTestResult(AppFrameWork.TestResult.InComplete);
+							_stepResult4.UpdateTestResult(AppFrameWork.TestResult.INCOMPLETE);
 							_stepResult4.UpdateTestDesc("Tester Failed to measure Frequency, verify signal and re-run if required.", -1);
 							qITest.AddTest(_stepResult4);
 							return false;
@@ -436,9 +436,9 @@ namespace QiDataModel.QITestCases
 						// Exclusive bounds from the transmitter lookup table. A reading equal to
 						// either limit fails.
 						if (_operatingFrequency > ObjComm.objhelper.TrasnmitterLookupTable[ModuleHelper.transmitterType].dMinvalue && _operatingFrequency < ObjComm.objhelper.TrasnmitterLookupTable[ModuleHelper.transmitterType].dmaxvalue)
-							_stepResult4.UpdateTestResult(AppFrameWork.TestResult.Pass);
+							_stepResult4.UpdateTestResult(AppFrameWork.TestResult.PASS);
 						else
-							_stepResult4.UpdateTestResult(AppFrameWork.TestResult.Fail);
+							_stepResult4.UpdateTestResult(AppFrameWork.TestResult.FAIL);
 						_stepResult4.UpdateTestDesc("Transmitter Operating Frequency is : " + _operatingFrequency.ToString("###.##") + "KHz, Limit [" + ObjComm.objhelper.TrasnmitterLookupTable[ModuleHelper.transmitterType].dMinvalue.ToString() + " KHz ~ " + ObjComm.objhelper.TrasnmitterLookupTable[ModuleHelper.transmitterType].dmaxvalue.ToString() + " KHz]. Measured at " + ModuleHelper.FormatTime(_freqMsg.dStartTime, AppFrameWork.Units.Auto), -1);
 						m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Operating Frequency", _freqMsg.dStartTime.ToString(), _operatingFrequency.ToString(), TeldeVio.Measurement_Unit.Frequency, "K"));
 						ModuleHelper.Map_TestResult_Index_Timing(_stepResult4, _freqMsg.GlobalPktIndex, _freqMsg.dStartTime, _freqMsg.dStopTime);
@@ -453,12 +453,12 @@ namespace QiDataModel.QITestCases
 
 						if (_rectifiedVoltage < 3 || _rectifiedVoltage > 9)
 						{
-							_stepResult5.UpdateTestResult(AppFrameWork.TestResult.Fail);
+							_stepResult5.UpdateTestResult(AppFrameWork.TestResult.FAIL);
 							_stepResult5.UpdateTestDesc("TPR Could not regulate Rectified voltage Vr to [3V ~ 9V], Measured regulated Voltage is " + ModuleHelper.FormatVolt(_rectifiedVoltage, AppFrameWork.Units.Auto) + "Measured at " + ModuleHelper.FormatTime(_freqMsg.dStartTime, AppFrameWork.Units.Auto), -1);
 						}
 						else
 						{
-							_stepResult5.UpdateTestResult(AppFrameWork.TestResult.Pass);
+							_stepResult5.UpdateTestResult(AppFrameWork.TestResult.PASS);
 							_stepResult5.UpdateTestDesc("TPR regulated Rectified voltage Vr to [3V ~ 9V], Measured regulated Voltage is " + ModuleHelper.FormatVolt(_rectifiedVoltage, AppFrameWork.Units.Auto) + "Measured at " + ModuleHelper.FormatTime(_freqMsg.dStartTime, AppFrameWork.Units.Auto), -1);
 						}
 						m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Rectified voltage", _freqMsg.dStartTime.ToString(), _rectifiedVoltage.ToString(), TeldeVio.Measurement_Unit.Voltage, "None"));
@@ -467,13 +467,13 @@ namespace QiDataModel.QITestCases
 					}
 					else
 					{
-						_stepResult3.UpdateTestResult(AppFrameWork.TestResult.InComplete);
+						_stepResult3.UpdateTestResult(AppFrameWork.TestResult.INCOMPLETE);
 						_stepResult3.UpdateTestDesc("BSUT not entered into Ping phase, verify setup and re-run", -1);
 					}
 				}
 				else
 				{
-					_stepResult1.UpdateTestResult(AppFrameWork.TestResult.InComplete);
+					_stepResult1.UpdateTestResult(AppFrameWork.TestResult.INCOMPLETE);
 					_stepResult1.UpdateTestDesc("BSUT not entered into Identification and Configuration phase, verify setup and re-run", -1);
 					qITest.AddTest(_stepResult1);
 				}

@@ -74,7 +74,7 @@ namespace QiDataModel.QITestCases
                             }
                             catch (Exception ex)
                             {
-                                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "QiTestEngine -> ExecuteQiTestcases()->ExecuteTestcase" + ex);
+                                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "QiTestEngine -> ExecuteQiTestcases()->ExecuteTestcase" + ex);
                             }
 
                             try
@@ -93,7 +93,7 @@ namespace QiDataModel.QITestCases
                             }
                             catch (Exception ex)
                             {
-                                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "QiTestEngine -> ExecuteQiTestcases()->ValidateTest" + ex);
+                                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "QiTestEngine -> ExecuteQiTestcases()->ValidateTest" + ex);
                             }
                         }
 
@@ -131,7 +131,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "QiTestEngine -> ExecuteQiTestcases()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "QiTestEngine -> ExecuteQiTestcases()" + ex);
             }
 
            

@@ -71,7 +71,7 @@ namespace QiDataModel.QITestCases
                         // still stored below even for a skipped case.
                         if (ModuleHelper.IsSkip_testCase)
                         {
-                            testCase.TestResultObject.TestList[0].UpdateTestResult(TestResult.Skip);
+                            testCase.TestResultObject.TestList[0].UpdateTestResult(TestResult.SKIPPED);
                             testCase.TestResultObject.TestList[0].UpdateTestDesc("Testcase is skipped", 1);
                         }
                         // This is the only place a helper is added, and only when the operator
@@ -96,9 +96,9 @@ namespace QiDataModel.QITestCases
             bool _functionReturnValue = false;
             if (!ModuleHelper.IsManualMode)
             {
-                if (testCase.TestResultObject.TestList[0].TestResult == TestResult.Skip)
+                if (testCase.TestResultObject.TestList[0].TestResult == TestResult.SKIPPED)
                 {
-                    testCase.TestResultObject.TestList[0].TestResult = TestResult.Pending;
+                    testCase.TestResultObject.TestList[0].TestResult = TestResult.PENDING;
                 }
                 else
                 {
@@ -129,12 +129,12 @@ namespace QiDataModel.QITestCases
                     // the BSUT load interaction.
                     if (m_ObjComm.objhelper.GetFWAssertionMsg(qIvalidationhelpers[0].FWassersionMsgs, TestAction.BSUTloadInteractions) != null)
                     {
-                        subtest1.UpdateTestResult(TestResult.Pass);
+                        subtest1.UpdateTestResult(TestResult.PASS);
                         subtest1.UpdateTestDesc("BSUT set to draw power from 2.5W USB power Supply.", -1);
                     }
                     else
                     {
-                        subtest1.UpdateTestResult(TestResult.Fail);
+                        subtest1.UpdateTestResult(TestResult.FAIL);
                         subtest1.UpdateTestDesc("BSUT could not set to draw power from 2.5W USB power Supply.verify setup and re-run.", -1);
                     }
                     qITest.AddTest(subtest1);
@@ -167,20 +167,20 @@ namespace QiDataModel.QITestCases
                                 // trailing zeros.
                                 if (dMeasIpeak > 0.2)
                                 {
-                                    subtest3.UpdateTestResult(TestResult.Pass);
+                                    subtest3.UpdateTestResult(TestResult.PASS);
                                     subtest3.UpdateTestDesc("TPR_1 Switched its load to 16ohms. Measured power is :" + (dMeasIpeak * dMeasVpeak).ToString("#0.##") + "w", -1);
                                 }
-                                else { subtest3.UpdateTestResult(TestResult.Pass); }
+                                else { subtest3.UpdateTestResult(TestResult.PASS); }
                             }
                             else
                             {
-                                subtest3.UpdateTestResult(TestResult.Fail);
+                                subtest3.UpdateTestResult(TestResult.FAIL);
                                 subtest3.UpdateTestDesc("Tester not received expected Voltage, Control Error value is neither 0 nor 1.", -1);
                             }
                         }
                         else
                         {
-                            subtest3.UpdateTestResult(TestResult.Info);
+                            subtest3.UpdateTestResult(TestResult.INFO);
                             subtest3.UpdateTestDesc("TPR_1 could not switched its load to 16ohms.verify setup and re-run.", -1);
                         }
                         qITest.AddTest(subtest3);
@@ -198,20 +198,20 @@ namespace QiDataModel.QITestCases
                                 double dMeasVpeak = AppFrameWork.FWAppObj.FWHost.RTDataManager.GetAverageValue((int)QITypes.tRTdataTypes.RecVpk, ceMsg.dStopTime + 5, 1);
                                 if (dMeasIpeak > 0.4)
                                 {
-                                    subtest4.UpdateTestResult(TestResult.Pass);
+                                    subtest4.UpdateTestResult(TestResult.PASS);
                                     subtest4.UpdateTestDesc("TPR_1 Switched its load to 8ohms. Measured power is :" + (dMeasIpeak * dMeasVpeak).ToString("#0.##") + "w", -1);
                                 }
-                                else { subtest4.UpdateTestResult(TestResult.Pass); }
+                                else { subtest4.UpdateTestResult(TestResult.PASS); }
                             }
                             else
                             {
-                                subtest4.UpdateTestResult(TestResult.Fail);
+                                subtest4.UpdateTestResult(TestResult.FAIL);
                                 subtest4.UpdateTestDesc("Tester not received expected Voltage, Control Error value is neither 0 nor 1.", -1);
                             }
                         }
                         else
                         {
-                            subtest4.UpdateTestResult(TestResult.Info);
+                            subtest4.UpdateTestResult(TestResult.INFO);
                             subtest4.UpdateTestDesc("TPR_1 could not switched its load to 8ohms.verify setup and re-run.", -1);
                         }
                         qITest.AddTest(subtest4);
@@ -229,20 +229,20 @@ namespace QiDataModel.QITestCases
                                 double dMeasVpeak = AppFrameWork.FWAppObj.FWHost.RTDataManager.GetAverageValue((int)QITypes.tRTdataTypes.RecVpk, ceMsg.dStopTime + 5, 1);
                                 if (dMeasIpeak > 0.9)
                                 {
-                                    subtest5.UpdateTestResult(TestResult.Pass);
+                                    subtest5.UpdateTestResult(TestResult.PASS);
                                     subtest5.UpdateTestDesc("TPR_1 Switched its load to 3ohms. Measured power is :" + (dMeasIpeak * dMeasVpeak).ToString("###.###") + "w", -1);
                                 }
-                                else { subtest5.UpdateTestResult(TestResult.Pass); }
+                                else { subtest5.UpdateTestResult(TestResult.PASS); }
                             }
                             else
                             {
-                                subtest5.UpdateTestResult(TestResult.Fail);
+                                subtest5.UpdateTestResult(TestResult.FAIL);
                                 subtest5.UpdateTestDesc("Tester not received expected Voltage, Control Error value is neither 0 nor 1.", -1);
                             }
                         }
                         else
                         {
-                            subtest5.UpdateTestResult(TestResult.Info);
+                            subtest5.UpdateTestResult(TestResult.INFO);
                             subtest5.UpdateTestDesc("TPR_1 could not switched its load to 3.5ohms.verify setup and re-run.", -1);
                         }
                         qITest.AddTest(subtest5);
@@ -250,7 +250,7 @@ namespace QiDataModel.QITestCases
                         /*******************************************************/
                         QITestResult subtest6 = new QITestResult("5.3.1.4(6): Verify_End_Power_Transfer_Packet", 5);
                         // This looks up an End Power Transfer message in the decoded message list.
-                        QIMsg endptMsg = m_ObjComm.objhelper.GetQImessage(qIvalidationhelpers[0].qIMsgs, true, MsgType.EndPowertransfer, MsgCategory.EndofpowrOption2, 0, 0);
+                        QIMsg endptMsg = m_ObjComm.objhelper.GetQImessage(qIvalidationhelpers[0].qIMsgs, true, MsgType.EndPowerTransfer, MsgCategory.EndofpowrOption2, 0, 0);
                         if (endptMsg != null)
                         {
                             QIMsgElement endptMag = m_ObjComm.objhelper.GetQIdecodedElement(endptMsg.iMsgElements, MsgDecodedEnum.eEndPowertrasfer);
@@ -258,18 +258,18 @@ namespace QiDataModel.QITestCases
                             // missing element, is recorded as Info and does not stop the checks.
                             if (endptMag != null && endptMag.ParamValue == 8)
                             {
-                                subtest6.UpdateTestResult(TestResult.Pass);
+                                subtest6.UpdateTestResult(TestResult.PASS);
                                 subtest6.UpdateTestDesc("TPR_1 sent End Power transfer packet.", -1);
                             }
                             else
                             {
-                                subtest6.UpdateTestResult(TestResult.Info);
+                                subtest6.UpdateTestResult(TestResult.INFO);
                                 subtest6.UpdateTestDesc("TPR_1 Could not set 0x08(No Response) on End Power transfer packet.", -1);
                             }
                         }
                         else
                         {
-                            subtest6.UpdateTestResult(TestResult.Info);
+                            subtest6.UpdateTestResult(TestResult.INFO);
                             subtest6.UpdateTestDesc("TPR_1 could not send End Power transfer packet.verify setup and re-run.", -1);
                             // Without the end packet there is no index to split the log at, so the
                             // subtest is added here and validation returns before the re-entry
@@ -301,23 +301,23 @@ namespace QiDataModel.QITestCases
                             // three more give 4, which fails.
                             for (int i = 0; i < allmgs.Count; i++)
                             {
-                                if (allmgs[i].msgType == MsgType.EndPowertransfer) itxcount++;
+                                if (allmgs[i].msgType == MsgType.EndPowerTransfer) itxcount++;
                             }
                             if (itxcount > 3)
                             {
-                                subtest7.UpdateTestResult(TestResult.Fail);
+                                subtest7.UpdateTestResult(TestResult.FAIL);
                                 subtest7.UpdateTestDesc("TPR_1 entered into Power transfer Phase for " + itxcount.ToString("##") + " times", -1);
                             }
                             else
                             {
-                                subtest7.UpdateTestResult(TestResult.Pass);
+                                subtest7.UpdateTestResult(TestResult.PASS);
                                 subtest7.UpdateTestDesc("TPR_1 entered into Power transfer Phase for " + itxcount.ToString("##") + " times", -1);
                             }
                             qITest.AddTest(subtest7);
                         }
                         else
                         {
-                            subtest7.UpdateTestResult(TestResult.Pass);
+                            subtest7.UpdateTestResult(TestResult.PASS);
                             subtest7.UpdateTestDesc("Power transmitter refrained entering Power transfer Phase", -1);
                             qITest.AddTest(subtest7);
                         }
@@ -330,7 +330,7 @@ namespace QiDataModel.QITestCases
             {
                 // Exceptions are only logged. Subtests already added to qITest are kept, and the
                 // method still returns normally.
-                AppFrameWork.FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "TD_5_3_1_Selection_phase -> ValidateTest() " + ex?.ToString());
+                AppFrameWork.FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "TD_5_3_1_Selection_phase -> ValidateTest() " + ex?.ToString());
             }
             return _functionReturnValue;
         }
@@ -350,21 +350,21 @@ namespace QiDataModel.QITestCases
             SME1.strNotreceivedExpData = "Tester yet to establishes Communication with BSUT, please adjust the coil!";
             StatusMsgs.Add(SME1);
 
-            StatusMessageElement SME2 = new StatusMessageElement(MsgType.EloadStep, true, 3);
+            StatusMessageElement SME2 = new StatusMessageElement(MsgType.ELOAD_ASSERTION, true, 3);
             SME2.EloadinOhms = 16;
             SME2.strReceivedExpData = "Tester draws Load of 16 ohms.";
             StatusMsgs.Add(SME2);
 
-            StatusMessageElement SME3 = new StatusMessageElement(MsgType.EloadStep, true, 4);
+            StatusMessageElement SME3 = new StatusMessageElement(MsgType.ELOAD_ASSERTION, true, 4);
             SME3.EloadinOhms = 8;
             SME3.strReceivedExpData = "Tester draws Load of 8 ohms.";
             StatusMsgs.Add(SME3);
 
-            StatusMessageElement SME4 = new StatusMessageElement(MsgType.EloadStep, true, 4);
+            StatusMessageElement SME4 = new StatusMessageElement(MsgType.ELOAD_ASSERTION, true, 4);
             SME4.EloadinOhms = 3.5;
             SME4.strReceivedExpData = "Tester draws Load of 3.5 ohms.";
             StatusMsgs.Add(SME4);
-            StatusMessageElement SME5 = new StatusMessageElement(MsgType.EndPowertransfer, false, 7);
+            StatusMessageElement SME5 = new StatusMessageElement(MsgType.EndPowerTransfer, false, 7);
             SME5.strReceivedExpData = "Tester Sent End of power message, Do not remove TPR#1A from BSUT atleast 10mins.";
             SME5.strNotreceivedExpData = "Tester yet to send End of power message!";
             StatusMsgs.Add(SME5);

@@ -251,7 +251,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Exception, "TD_5_2_1_Load_modulation-> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.EXCEPTION, "TD_5_2_1_Load_modulation-> ValidateTest()" + ex);
             }
             return isPassed;
         }

@@ -80,7 +80,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Exception, "TD_5_2_2_Frequency_Modulation-> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.EXCEPTION, "TD_5_2_2_Frequency_Modulation-> ValidateTest()" + ex);
             }
             return isPassed;
         }

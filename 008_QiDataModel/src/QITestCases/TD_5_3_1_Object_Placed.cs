@@ -64,14 +64,14 @@ namespace QiDataModel.QITestCases
                 ObjComm.Start_Service(testCase.TestId.ToString());
                 // The first argument picks the subtest sequence on the tester. Each class passes
                 // its own number (1, 2, 4, 5, 6).
-                ObjComm.StartTestCase_V_1_3(1, CoilType.Primary);
-                ObjComm.Pol_UserInteractions(TestAction.Place, CoilType.Primary);
-                ObjComm.Pol_UserInteractions(TestAction.Remove, CoilType.Primary);
+                ObjComm.StartTestCase_V_1_3(1, CoilType.PRIMARY);
+                ObjComm.Pol_UserInteractions(TestAction.Place, CoilType.PRIMARY);
+                ObjComm.Pol_UserInteractions(TestAction.Remove, CoilType.PRIMARY);
                 // added this delay to collect more msgs for TD 5.3.1
                 ObjComm.waitforvalidMsgs(10, 180);
                 // Snapshot the messages gathered after the wait, so validation works on this
                 // capture alone.
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.Test_26, CoilType.Primary));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.Test_26, CoilType.PRIMARY));
                 ObjComm.Stop_Service(testCase.TestId.ToString());
             }
 
@@ -101,7 +101,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId.ToString() + " ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId.ToString() + " ValidateTest()" + ex);
             }
 
             return _boolresult;
@@ -128,7 +128,7 @@ namespace QiDataModel.QITestCases
 
                 // stop at object is detected msg read and decrement twice
                 // 2 before power transfer
-                var powertranfer = this.m_ObjComm.objhelper.GetExpectedQIphase(this.qIvalidationhelpers[0].QIPhaseControl, Phase_Type.PowertransferPhase);
+                var powertranfer = this.m_ObjComm.objhelper.GetExpectedQIphase(this.qIvalidationhelpers[0].QIPhaseControl, Phase_Type.Power_Transfer_Phase);
 
                 // With no power transfer phase the sub-result is marked NotDesignated but never
                 // added to testobj, so it does not show in the report.
@@ -136,7 +136,7 @@ namespace QiDataModel.QITestCases
                 {
                     //previous qi phase is if
                     powertranfer = this.m_ObjComm.objhelper.GetPreviousQIPhase(this.qIvalidationhelpers[0].QIPhaseControl, Phase_Type.IdentificationPhase, powertranfer.index);
-                    IdentifiationMsg = this.m_ObjComm.objhelper.GetExpectedPacketfromPhase(powertranfer, MsgType.IdentificationPackect);
+                    IdentifiationMsg = this.m_ObjComm.objhelper.GetExpectedPacketfromPhase(powertranfer, MsgType.Identification);
 
 
                     // 1 before
@@ -150,14 +150,14 @@ namespace QiDataModel.QITestCases
 
                     // Inclusive limit: exactly 0.5 s passes.
                     if (_Tindication <= 0.5)
-                        verifyBSUt_Tindication.UpdateTestResult(TestResult.Passed);
+                        verifyBSUt_Tindication.UpdateTestResult(TestResult.PASS);
                     else
-                        verifyBSUt_Tindication.UpdateTestResult(TestResult.Failed);
+                        verifyBSUt_Tindication.UpdateTestResult(TestResult.FAIL);
 
                     verifyBSUt_Tindication.UpdateTestDesc("BSUT measured Tindication : "
-                        + ModuleHelper.FormatTime(_Tindication, Units.Seconds) + " Tobjectdetected :  "
-                        + ModuleHelper.FormatTime(ObjectDetectedMsg.dStartTime, Units.Seconds) + " Tidentified : "
-                        + ModuleHelper.FormatTime(IdentifiationMsg.dStartTime, Units.Seconds));
+                        + ModuleHelper.FormatTime(_Tindication, Units.SECONDS) + " Tobjectdetected :  "
+                        + ModuleHelper.FormatTime(ObjectDetectedMsg.dStartTime, Units.SECONDS) + " Tidentified : "
+                        + ModuleHelper.FormatTime(IdentifiationMsg.dStartTime, Units.SECONDS));
                     testobj.AddTest(verifyBSUt_Tindication);
                 }
                 else
@@ -168,7 +168,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId.ToString() + "-> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId.ToString() + "-> ValidateTest()" + ex);
             }
 
             return _boolresult;

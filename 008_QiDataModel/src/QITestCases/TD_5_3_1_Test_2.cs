@@ -76,7 +76,7 @@ namespace QiDataModel.QITestCases
                         ObjComm.waitforvalidMsgs(600, ObjComm.QITimingParameters._15_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
                     if (ModuleHelper.IsSkip_testCase)
                     {
-                        testCase.TestResultObject.UpdateTestResult(TestResult.SKIP);
+                        testCase.TestResultObject.UpdateTestResult(TestResult.SKIPPED);
                         testCase.TestResultObject.UpdateTestDesc("Testcase is skipped", 1);
                     }
                     // The messages are captured even when the case is skipped. ValidateTest later
@@ -97,7 +97,7 @@ namespace QiDataModel.QITestCases
             bool bRet = false;
             if (!ModuleHelper.IsManualMode)
             {
-                if (testCase.TestResultObject.TestResult == TestResult.SKIP)
+                if (testCase.TestResultObject.TestResult == TestResult.SKIPPED)
                 {
                     testCase.TestResultObject.TestResult = TestResult.CAN_BE_SKIPPED;
 
@@ -192,7 +192,7 @@ namespace QiDataModel.QITestCases
                         }
                         else
                         {
-                            ObjTestCase_Resistance.UpdateTestResult(TestResult.NOT_APPLICABLE);
+                            ObjTestCase_Resistance.UpdateTestResult(TestResult.NA);
                             ObjTestCase_Resistance.UpdateTestDesc("TPR_1A failed to load 16ohms.verify setup and re-run.");
                         }
                         qITest.AddTest(ObjTestCase_Resistance);
@@ -209,7 +209,7 @@ namespace QiDataModel.QITestCases
                         }
                         else
                         {
-                            PTResitancecal_8ohm.UpdateTestResult(TestResult.NOT_APPLICABLE);
+                            PTResitancecal_8ohm.UpdateTestResult(TestResult.NA);
                             PTResitancecal_8ohm.UpdateTestDesc("TPR_1A failed to load 8ohms.verify setup and re-run.");
                         }
                         qITest.AddTest(PTResitancecal_8ohm);
@@ -227,7 +227,7 @@ namespace QiDataModel.QITestCases
                         }
                         else
                         {
-                            PTResitancecal_3_5ohm.UpdateTestResult(TestResult.NOT_APPLICABLE);
+                            PTResitancecal_3_5ohm.UpdateTestResult(TestResult.NA);
                             PTResitancecal_3_5ohm.UpdateTestDesc("TPR_1A failed to load 3.5ohms.verify setup and re-run.");
                         }
                         qITest.AddTest(PTResitancecal_3_5ohm);
@@ -248,13 +248,13 @@ namespace QiDataModel.QITestCases
                             }
                             else
                             {
-                                result_3.UpdateTestResult(TestResult.NOT_APPLICABLE);
+                                result_3.UpdateTestResult(TestResult.NA);
                                 result_3.UpdateTestDesc("TPR_1A Could not set 0x08(No Response) on End Power transfer packet.");
                             }
                         }
                         else
                         {
-                            result_3.UpdateTestResult(TestResult.NOT_APPLICABLE);
+                            result_3.UpdateTestResult(TestResult.NA);
                             result_3.UpdateTestDesc("TPR_1A could not send End Power transfer packet.verify setup and re-run.");
                             qITest.AddTest(result_3);
                             return false;
@@ -319,7 +319,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Informational, testCase.TestId + " -> ValidateTest() " + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFORMATIONAL, testCase.TestId + " -> ValidateTest() " + ex);
             }
             return bRet;
         }
@@ -423,7 +423,7 @@ namespace QiDataModel.QITestCases
                         ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._2_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
                     if (ModuleHelper.IsSkip_testCase)
                     {
-                        testCase.TestResultObject.UpdateTestResult(TestResult.SKIP);
+                        testCase.TestResultObject.UpdateTestResult(TestResult.SKIPPED);
                         testCase.TestResultObject.UpdateTestDesc("Testcase is skipped", 1);
                     }
                     qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.Test_4, CoilType.MAIN_COIL));
@@ -450,7 +450,7 @@ namespace QiDataModel.QITestCases
             {
                 if (qIvalidationhelpers.Count > 0)
                 {
-                    if (testCase.TestResultObject.TestResult == TestResult.SKIP)
+                    if (testCase.TestResultObject.TestResult == TestResult.SKIPPED)
                         testCase.TestResultObject.TestResult = TestResult.CAN_BE_SKIPPED;
                     else
                         ValidateTest(testCase.TestResultObject, -1);
@@ -458,7 +458,7 @@ namespace QiDataModel.QITestCases
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.NOT_APPLICABLE);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.NA);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -505,7 +505,7 @@ namespace QiDataModel.QITestCases
                                     Resulttest.UpdateTestResult(TestResult.PASS);
                                 else
                                     Resulttest.UpdateTestResult(TestResult.FAIL);
-                                Resulttest.UpdateTestDesc(" Time interval (Tpingtest) of AC signal is " + ModuleHelper.FormatTime(dPingt50per / 1.0, Units.Milliseconds) + ", Measured at: " + ModuleHelper.FormatTime(Objfirstpingmsg.dStartTime / 1.0, Units.Milliseconds) +
+                                Resulttest.UpdateTestDesc(" Time interval (Tpingtest) of AC signal is " + ModuleHelper.FormatTime(dPingt50per / 1.0, Units.Milli_Seconds) + ", Measured at: " + ModuleHelper.FormatTime(Objfirstpingmsg.dStartTime / 1.0, Units.Milli_Seconds) +
                                  ", Limit [𝑡pingtest <98mS]");
                                 // The stored value is in seconds, although the unit given is us.
                                 m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Tpingtest", Objfirstpingmsg.dStartTime.ToString(), dPingt50per.ToString(), Measurement_Unit.us, "None"));
@@ -514,33 +514,33 @@ namespace QiDataModel.QITestCases
                             }
                             else
                             {
-                                Resulttest.UpdateTestResult(TestResult.NOT_APPLICABLE);
+                                Resulttest.UpdateTestResult(TestResult.NA);
                                 Resulttest.UpdateTestDesc("BSUT could not initiated Digital Ping, verify capture and re-run if required.");
                                 qITest.AddTest(Resulttest);
                             }
                         }
                         else
                         {
-                            Resulttest.UpdateTestResult(TestResult.NOT_APPLICABLE);
+                            Resulttest.UpdateTestResult(TestResult.NA);
                             Resulttest.UpdateTestDesc("BSUT could not initiated Digital Ping, verify capture and re-run if required.");
                             qITest.AddTest(Resulttest);
                         }
                     }
                     else
                     {
-                        qITest.UpdateTestResult(TestResult.NOT_APPLICABLE);
+                        qITest.UpdateTestResult(TestResult.NA);
                         qITest.UpdateTestDesc("Could not find digital ping, verify setup and re-run");
                     }
                 }
                 else
                 {
-                    qITest.UpdateTestResult(TestResult.NOT_APPLICABLE);
+                    qITest.UpdateTestResult(TestResult.NA);
                     qITest.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Informational, testCase.TestId +
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFORMATIONAL, testCase.TestId +
                     " -> ValidateTest()" + ex);
             }
             return bRet;

@@ -103,7 +103,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ExecuteTestcase () :  _ "+ ex?.ToString());
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ExecuteTestcase () :  _ "+ ex?.ToString());
             }
             ObjComm.Stop_Service(testObj.TestId);
              return brtn;
@@ -323,7 +323,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateSubtest () : " + coilType.ToString() + " _ " + ex?.ToString());
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateSubtest () : " + coilType.ToString() + " _ " + ex?.ToString());
             }
             return brtn;
 

@@ -284,7 +284,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "5.3.2.1-> ExecuteTestcase () :  _ " + ex?.ToString());
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "5.3.2.1-> ExecuteTestcase () :  _ " + ex?.ToString());
             }
             ObjComm.Stop_Service(testObj.TestId);
             return ret;
@@ -311,7 +311,7 @@ namespace QiDataModel.QITestCases
                         {
                             QITestResult testResult = testCase.TestResultObject.TestList.Find(x => x.m_SubtestEnum == ComplianceSubtestEnum.Test_3a);
                             if (testResult.TestResult == TestResult.NA)
-                                testResult.TestResult = TestResult.Incomplete;
+                                testResult.TestResult = TestResult.INCOMPLETE;
                             else
                             {
                                 ValidateSubtest(testResult, qIvalidationhelpers[index], qIvalidationhelpers[index].coilType_TPR, -1,-1);
@@ -323,7 +323,7 @@ namespace QiDataModel.QITestCases
                         {
                             QITestResult testResult = testCase.TestResultObject.TestList.Find(x => x.m_SubtestEnum == ComplianceSubtestEnum.Test_3b);
                             if (testResult.TestResult == TestResult.NA)
-                                testResult.TestResult = TestResult.Incomplete;
+                                testResult.TestResult = TestResult.INCOMPLETE;
                             else
                             {
                                 ValidateSubtest(testResult, qIvalidationhelpers[index], qIvalidationhelpers[index].coilType_TPR, -1, -1);
@@ -335,7 +335,7 @@ namespace QiDataModel.QITestCases
                         {
                             QITestResult testResult = testCase.TestResultObject.TestList.Find(x => x.m_SubtestEnum == ComplianceSubtestEnum.Test_3c);
                             if (testResult.TestResult == TestResult.NA)
-                                testResult.TestResult = TestResult.Incomplete;
+                                testResult.TestResult = TestResult.INCOMPLETE;
                             else
                             {
                                 ValidateSubtest(testResult, qIvalidationhelpers[index], qIvalidationhelpers[index].coilType_TPR, -1, -1);
@@ -347,7 +347,7 @@ namespace QiDataModel.QITestCases
                         {
                             QITestResult testResult = testCase.TestResultObject.TestList.Find(x => x.m_SubtestEnum == ComplianceSubtestEnum.Test_3d);
                             if (testResult.TestResult == TestResult.NA)
-                                testResult.TestResult = TestResult.Incomplete;
+                                testResult.TestResult = TestResult.INCOMPLETE;
                             else
                             {
                                 ValidateSubtest(testResult, qIvalidationhelpers[index], qIvalidationhelpers[index].coilType_TPR, -1, -1);
@@ -358,7 +358,7 @@ namespace QiDataModel.QITestCases
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Incomplete);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.INCOMPLETE);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", (int)TestResultDesc.DescNone);
                 }
             }
@@ -405,7 +405,7 @@ namespace QiDataModel.QITestCases
                     // the method returns false here.
                     if (assersionMsgfop == null)
                     {
-                        chktestResult.UpdateTestResult(TestResult.Incomplete);
+                        chktestResult.UpdateTestResult(TestResult.INCOMPLETE);
                         chktestResult.UpdateTestDesc("Tester Failed to measure Frequency, Verify signal and re-run if required", (int)TestResultDesc.DescNone);
                         qITestResult.AddTest(chktestResult);
                         return false;
@@ -418,7 +418,7 @@ namespace QiDataModel.QITestCases
                     // message that carries -1 is treated the same as no message at all.
                     if (dvaluefop == -1)
                     {
-                        chktestResult.UpdateTestResult(TestResult.Incomplete);
+                        chktestResult.UpdateTestResult(TestResult.INCOMPLETE);
                         chktestResult.UpdateTestDesc("Tester Failed to measure Frequency, Verify signal and re-run if required", (int)TestResultDesc.DescNone);
                         qITestResult.AddTest(chktestResult);
                         return false;
@@ -429,10 +429,10 @@ namespace QiDataModel.QITestCases
                     // currently selected transmitter type, so that type must be set before
                     // validation runs.
                     if (dvaluefop > ObjComm.objhelper.TrasnmitterLookupTable[ModuleHelper.transmitterType].dMinvalue && dvaluefop < ObjComm.objhelper.TrasnmitterLookupTable[ModuleHelper.transmitterType].dmaxvalue)
-                        chktestResult.UpdateTestResult(TestResult.Pass);
+                        chktestResult.UpdateTestResult(TestResult.PASS);
                     else
-                        chktestResult.UpdateTestResult(TestResult.Fail);
-                    chktestResult.UpdateTestDesc("Transmitter Operating Frequency is : " + dvaluefop.ToString("###.##") + "KHz, Limit[" + ObjComm.objhelper.TrasnmitterLookupTable[ModuleHelper.transmitterType].dMinvalue.ToString() + " KHz ~" + ObjComm.objhelper.TrasnmitterLookupTable[ModuleHelper.transmitterType].dmaxvalue.ToString() + " KHz]. Measured at " + ModuleHelper.FormatTime(assersionMsgfop.dStartTime, Units.sec), (int)TestResultDesc.DescNone);
+                        chktestResult.UpdateTestResult(TestResult.FAIL);
+                    chktestResult.UpdateTestDesc("Transmitter Operating Frequency is : " + dvaluefop.ToString("###.##") + "KHz, Limit[" + ObjComm.objhelper.TrasnmitterLookupTable[ModuleHelper.transmitterType].dMinvalue.ToString() + " KHz ~" + ObjComm.objhelper.TrasnmitterLookupTable[ModuleHelper.transmitterType].dmaxvalue.ToString() + " KHz]. Measured at " + ModuleHelper.FormatTime(assersionMsgfop.dStartTime, Units.SEC), (int)TestResultDesc.DescNone);
                     qITestResult.AddTest(chktestResult);
 
                     ///[5.3.2.1.4(3.c/3.a) -  Vr not out of range for 5sec after 40ms] - 3~9V range.
@@ -452,59 +452,59 @@ namespace QiDataModel.QITestCases
                     {
                         if (dvalue6sec < (double)TPRRectifiedVoltage.RtVtg_3 || dvalue6sec > (double)TPRRectifiedVoltage.RtVtg_9)
                         {
-                            chktestResult1.UpdateTestResult(TestResult.Incomplete);
-                            chktestResult1.UpdateTestDesc("TPR Could not regulate Rectified voltage Vr to [3V ~ 9V], Measured regulated Voltage is " + ModuleHelper.FormatVolt(dvalue6sec, Units.V) + "Measured at " + ModuleHelper.FormatTime(assersionMsgfop.dStartTime, Units.sec), (int)TestResultDesc.DescNone);
+                            chktestResult1.UpdateTestResult(TestResult.INCOMPLETE);
+                            chktestResult1.UpdateTestDesc("TPR Could not regulate Rectified voltage Vr to [3V ~ 9V], Measured regulated Voltage is " + ModuleHelper.FormatVolt(dvalue6sec, Units.V) + "Measured at " + ModuleHelper.FormatTime(assersionMsgfop.dStartTime, Units.SEC), (int)TestResultDesc.DescNone);
                         }
                         else
                         {
-                            chktestResult1.UpdateTestResult(TestResult.Pass);
-                            chktestResult1.UpdateTestDesc("TPR regulated Rectified voltage Vr to [3V ~ 9V], Measured regulated Voltage is " + ModuleHelper.FormatVolt(dvalue6sec, Units.V) + "Measured at " + ModuleHelper.FormatTime(assersionMsgfop.dStartTime, Units.sec), (int)TestResultDesc.DescNone);
+                            chktestResult1.UpdateTestResult(TestResult.PASS);
+                            chktestResult1.UpdateTestDesc("TPR regulated Rectified voltage Vr to [3V ~ 9V], Measured regulated Voltage is " + ModuleHelper.FormatVolt(dvalue6sec, Units.V) + "Measured at " + ModuleHelper.FormatTime(assersionMsgfop.dStartTime, Units.SEC), (int)TestResultDesc.DescNone);
                         }
                     }
                     else if (coilType == CoilType.TestCoil_6)
                     {
                         if (dvalue6sec < (double)TPRRectifiedVoltage.RtVtg_3 || dvalue6sec > (double)TPRRectifiedVoltage.RtVtg_9)
                         {
-                            chktestResult1.UpdateTestResult(TestResult.Incomplete);
-                            chktestResult1.UpdateTestDesc("TPR Could not regulate Rectified voltage Vr to [3V ~ 9V], Measured regulated Voltage is " + ModuleHelper.FormatVolt(dvalue6sec, Units.V) + "Measured at " + ModuleHelper.FormatTime(assersionMsgfop.dStartTime, Units.sec), (int)TestResultDesc.DescNone);
+                            chktestResult1.UpdateTestResult(TestResult.INCOMPLETE);
+                            chktestResult1.UpdateTestDesc("TPR Could not regulate Rectified voltage Vr to [3V ~ 9V], Measured regulated Voltage is " + ModuleHelper.FormatVolt(dvalue6sec, Units.V) + "Measured at " + ModuleHelper.FormatTime(assersionMsgfop.dStartTime, Units.SEC), (int)TestResultDesc.DescNone);
                         }
                         else
                         {
-                            chktestResult1.UpdateTestResult(TestResult.Pass);
-                            chktestResult1.UpdateTestDesc("TPR regulated Rectified voltage Vr to [3V ~ 9V], Measured regulated Voltage is " + ModuleHelper.FormatVolt(dvalue6sec, Units.V) + "Measured at " + ModuleHelper.FormatTime(assersionMsgfop.dStartTime, Units.sec), (int)TestResultDesc.DescNone);
+                            chktestResult1.UpdateTestResult(TestResult.PASS);
+                            chktestResult1.UpdateTestDesc("TPR regulated Rectified voltage Vr to [3V ~ 9V], Measured regulated Voltage is " + ModuleHelper.FormatVolt(dvalue6sec, Units.V) + "Measured at " + ModuleHelper.FormatTime(assersionMsgfop.dStartTime, Units.SEC), (int)TestResultDesc.DescNone);
                         }
                     }
                     else if (coilType == CoilType.TestCoil_7)
                     {
                         if (dvalue6sec < (double)TPRRectifiedVoltage.RtVtg_3 || dvalue6sec > (double)TPRRectifiedVoltage.RtVtg_15)
                         {
-                            chktestResult1.UpdateTestResult(TestResult.Incomplete);
-                            chktestResult1.UpdateTestDesc("TPR Could not regulate Rectified voltage Vr to [3V ~ 15V], Measured regulated Voltage is " + ModuleHelper.FormatVolt(dvalue6sec, Units.V) + "Measured at " + ModuleHelper.FormatTime(assersionMsgfop.dStartTime, Units.sec), (int)TestResultDesc.DescNone);
+                            chktestResult1.UpdateTestResult(TestResult.INCOMPLETE);
+                            chktestResult1.UpdateTestDesc("TPR Could not regulate Rectified voltage Vr to [3V ~ 15V], Measured regulated Voltage is " + ModuleHelper.FormatVolt(dvalue6sec, Units.V) + "Measured at " + ModuleHelper.FormatTime(assersionMsgfop.dStartTime, Units.SEC), (int)TestResultDesc.DescNone);
                         }
                         else
                         {
-                            chktestResult1.UpdateTestResult(TestResult.Pass);
-                            chktestResult1.UpdateTestDesc("TPR regulated Rectified voltage Vr to [3V ~ 15V], Measured regulated Voltage is " + ModuleHelper.FormatVolt(dvalue6sec, Units.V) + "Measured at " + ModuleHelper.FormatTime(assersionMsgfop.dStartTime, Units.sec), (int)TestResultDesc.DescNone);
+                            chktestResult1.UpdateTestResult(TestResult.PASS);
+                            chktestResult1.UpdateTestDesc("TPR regulated Rectified voltage Vr to [3V ~ 15V], Measured regulated Voltage is " + ModuleHelper.FormatVolt(dvalue6sec, Units.V) + "Measured at " + ModuleHelper.FormatTime(assersionMsgfop.dStartTime, Units.SEC), (int)TestResultDesc.DescNone);
                         }
                     }
                     else if (coilType == CoilType.TestCoil_8)
                     {
                         if (dvalue6sec < (double)TPRRectifiedVoltage.RtVtg_3 || dvalue6sec > (double)TPRRectifiedVoltage.RtVtg_9)
                         {
-                            chktestResult1.UpdateTestResult(TestResult.Incomplete);
-                            chktestResult1.UpdateTestDesc("TPR Could not regulate Rectified voltage Vr to [3V ~ 9V], Measured regulated Voltage is " + ModuleHelper.FormatVolt(dvalue6sec, Units.V) + "Measured at " + ModuleHelper.FormatTime(assersionMsgfop.dStartTime, Units.sec), (int)TestResultDesc.DescNone);
+                            chktestResult1.UpdateTestResult(TestResult.INCOMPLETE);
+                            chktestResult1.UpdateTestDesc("TPR Could not regulate Rectified voltage Vr to [3V ~ 9V], Measured regulated Voltage is " + ModuleHelper.FormatVolt(dvalue6sec, Units.V) + "Measured at " + ModuleHelper.FormatTime(assersionMsgfop.dStartTime, Units.SEC), (int)TestResultDesc.DescNone);
                         }
                         else
                         {
-                            chktestResult1.UpdateTestResult(TestResult.Pass);
-                            chktestResult1.UpdateTestDesc("TPR regulated Rectified voltage Vr to [3V ~ 9V], Measured regulated Voltage is " + ModuleHelper.FormatVolt(dvalue6sec, Units.V) + "Measured at " + ModuleHelper.FormatTime(assersionMsgfop.dStartTime, Units.sec), (int)TestResultDesc.DescNone);
+                            chktestResult1.UpdateTestResult(TestResult.PASS);
+                            chktestResult1.UpdateTestDesc("TPR regulated Rectified voltage Vr to [3V ~ 9V], Measured regulated Voltage is " + ModuleHelper.FormatVolt(dvalue6sec, Units.V) + "Measured at " + ModuleHelper.FormatTime(assersionMsgfop.dStartTime, Units.SEC), (int)TestResultDesc.DescNone);
                         }
                     }
                     qITestResult.AddTest(chktestResult1);
                 }
                 else
                 {
-                    chktestResult.UpdateTestResult(TestResult.Fail);
+                    chktestResult.UpdateTestResult(TestResult.FAIL);
                     chktestResult.UpdateTestDesc("BSUT could not initiated Digital Ping, verify capture and re-run if required.", (int)TestResultDesc.DescNone);
                     qITestResult.AddTest(chktestResult);
                 }
@@ -513,7 +513,7 @@ namespace QiDataModel.QITestCases
             catch (Exception ex)
             {
 
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "5.3.2.1-> ValidateSubtest () : " + coilType + " _ " + ex?.ToString());
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "5.3.2.1-> ValidateSubtest () : " + coilType + " _ " + ex?.ToString());
             }
             return ret;
         }

@@ -67,7 +67,7 @@ namespace QiDataModel.QITestCases
 
                         // The set-up prompt uses TPR_UNKNOW, while the room-ready prompt below
                         // names the coil under test.
-                        ObjComm.Pol_UserInteractions(TestAction.Set, CoilType.TPR_UNKNOW, true, true);
+                        ObjComm.Pol_UserInteractions(TestAction.Set, CoilType.Unknown, true, true);
 
                         ObjComm.WaitFor(500, null, false, ObjComm.iFWmsupdateCount);
 
@@ -104,7 +104,7 @@ namespace QiDataModel.QITestCases
                             // Skipped into NYT instead of evaluating it.
                             if (ModuleHelper.IsSkip_testCase == true)
                             {
-                                testCase.TestResultObject.UpdateTestResult(TestResult.Skipped);
+                                testCase.TestResultObject.UpdateTestResult(TestResult.SKIPPED);
                                 testCase.TestResultObject.UpdateTestDesc("Testcase is skipped", 1);
                             }
 
@@ -128,7 +128,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ExecuteTestcase () :  _ " + ex?.ToString()); ;
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ExecuteTestcase () :  _ " + ex?.ToString()); ;
 
             }
 
@@ -149,7 +149,7 @@ namespace QiDataModel.QITestCases
                 if (qIvalidationhelpers.Count > 0)
                 {
                     QITestResult qITestResult = testCase.TestResultObject;
-                    if (qITestResult.TestResult == TestResult.Skipped)
+                    if (qITestResult.TestResult == TestResult.SKIPPED)
                         qITestResult.TestResult = TestResult.NYT;
                     else
                     {
@@ -161,7 +161,7 @@ namespace QiDataModel.QITestCases
                 } // fi(qIvalidationhelpers.Count > 0 )
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Fail);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", -1);
                 }
             }
@@ -248,7 +248,7 @@ namespace QiDataModel.QITestCases
                         // includes the entered value. The V(r) child is not added on this path.
                         if (objfom == null)
                         {
-                            qITestResult_Test3c_Fop.UpdateTestResult(TestResult.Fail);
+                            qITestResult_Test3c_Fop.UpdateTestResult(TestResult.FAIL);
                             qITestResult_Test3c_Fop.UpdateTestDesc("Tester Failed to measure Frequency, Verify signal and re-run if required", -1);
                             qITestResult.AddTest(qITestResult_Test3c_Fop);
                             return false;
@@ -260,7 +260,7 @@ namespace QiDataModel.QITestCases
                         // message.
                         if (Operating_F == -1)
                         {
-                            qITestResult_Test3c_Fop.UpdateTestResult(TestResult.Fail);
+                            qITestResult_Test3c_Fop.UpdateTestResult(TestResult.FAIL);
                             qITestResult_Test3c_Fop.UpdateTestDesc("Tester Failed to measure Frequency, Verify signal and re-run if required", -1);
                             qITestResult.AddTest(qITestResult_Test3c_Fop);
                             return false;
@@ -327,7 +327,7 @@ namespace QiDataModel.QITestCases
                 } // if(FirstSignalByBSUT != null)
                 else
                 {
-                    qITestResult_Test3c_Fop.UpdateTestResult(TestResult.Fail);
+                    qITestResult_Test3c_Fop.UpdateTestResult(TestResult.FAIL);
                     qITestResult_Test3c_Fop.UpdateTestDesc("BSUT could not initiated Digital Ping, verify capture and re-run if required.", -1);
        
                     qITestResult.AddTest(qITestResult_Test3c_Fop);
@@ -337,7 +337,7 @@ namespace QiDataModel.QITestCases
             {
                 // An exception is logged and the children built so far stay attached. The method
                 // still returns false.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateSubtest () : "+coilType.ToString() + " _ " + ex?.ToString()); ;
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateSubtest () : "+coilType.ToString() + " _ " + ex?.ToString()); ;
 
             }
           return isValidated;

@@ -101,7 +101,7 @@ namespace QiDataModel.QITestCases
                             if(ModuleHelper.IsSkip_testCase)
                             {
 
-                                testCase.TestResultObject.TestList[0].UpdateTestResult(TestResult.Skip);
+                                testCase.TestResultObject.TestList[0].UpdateTestResult(TestResult.SKIPPED);
                                 testCase.TestResultObject.TestList[0].UpdateTestDesc("Testcase is skipped");
                             }
 
@@ -138,8 +138,8 @@ namespace QiDataModel.QITestCases
             if(!ModuleHelper.IsManualMode)
             {
                 // A skipped run is reported as Incomplete, and its capture is not validated.
-                if (testCase.TestResultObject.TestList[0].TestResult == TestResult.Skip)
-                    testCase.TestResultObject.TestList[0].TestResult = TestResult.Incomplete;
+                if (testCase.TestResultObject.TestList[0].TestResult == TestResult.SKIPPED)
+                    testCase.TestResultObject.TestList[0].TestResult = TestResult.INCOMPLETE;
                 else
                     ValidateTest(testCase.TestResultObject.TestList[0]);
             }
@@ -195,22 +195,22 @@ namespace QiDataModel.QITestCases
                                 // The limit is strict on both ends: above 0 and below 0.098 s. For
                                 // example, 0.0975 s passes, while 0.098 s or -1 fails.
                                 if (dPingTime > 0 && dPingTime < 98 / 1000.0)
-                                    qiTest.UpdateTestResult(TestResult.Pass);
+                                    qiTest.UpdateTestResult(TestResult.PASS);
                                 else
-                                    qiTest.UpdateTestResult(TestResult.Fail);
+                                    qiTest.UpdateTestResult(TestResult.FAIL);
                                 qiTest.UpdateTestDesc(" Time interval (Tpingtest) of AC signal is " + ModuleHelper.FormatTime(dPingTime) + ", Measured at: " + ModuleHelper.FormatTime(startMsgMsg.dStartTime) + ", Limit [𝑡pingtest <98mS]");
                                 qITest.AddTest(qiTest);
                             }
                             else
                             {
-                                qiTest.UpdateTestResult(TestResult.Fail);
+                                qiTest.UpdateTestResult(TestResult.FAIL);
                                 qiTest.UpdateTestDesc("BSUT could not initiated Digital Ping, verify capture and re-run if required.");
                                 qITest.AddTest(qiTest);
                             }
                         }
                         else
                         {
-                            qiTest.UpdateTestResult(TestResult.Fail);
+                            qiTest.UpdateTestResult(TestResult.FAIL);
                             qiTest.UpdateTestDesc("BSUT could not initiated Digital Ping, verify capture and re-run if required.");
                             qITest.AddTest(qiTest);
 
@@ -224,14 +224,14 @@ namespace QiDataModel.QITestCases
                 else
                 {
                     // No capture was stored, so execution stopped before the BSUT signal was seen.
-                    qITest.UpdateTestResult(TestResult.Incomplete);
+                    qITest.UpdateTestResult(TestResult.INCOMPLETE);
                     qITest.UpdateTestDesc("Tester unable to run the test case, verify setup and re-run");
                 }
             }
             catch (Exception ex)
             {
                 // An exception is only logged, so sub-results added before it stay in place.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "TD_5_3_2_2_Digital_Ping_no_Response-> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "TD_5_3_2_2_Digital_Ping_no_Response-> ValidateTest()" + ex);
             }
 
             return status;

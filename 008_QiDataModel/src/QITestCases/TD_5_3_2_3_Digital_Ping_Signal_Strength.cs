@@ -113,7 +113,7 @@ namespace QiDataModel.QITestCases
                             if(ModuleHelper.IsSkip_testCase)
                             {
 
-                                testCase.TestResultObject.TestList[0].UpdateTestResult(TestResult.Skip);
+                                testCase.TestResultObject.TestList[0].UpdateTestResult(TestResult.SKIPPED);
                                 testCase.TestResultObject.TestList[0].UpdateTestDesc("Testcase is skipped");
                             }
 
@@ -164,7 +164,7 @@ namespace QiDataModel.QITestCases
                             if (ModuleHelper.IsSkip_testCase)
                             {
 
-                                testCase.TestResultObject.TestList[1].UpdateTestResult(TestResult.Skip);
+                                testCase.TestResultObject.TestList[1].UpdateTestResult(TestResult.SKIPPED);
                                 testCase.TestResultObject.TestList[1].UpdateTestDesc("Testcase is skipped");
                             }
 
@@ -187,7 +187,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "TD_5_3_2_3_Digital_Ping_Signal_Strength-> ExecuteTestcase()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "TD_5_3_2_3_Digital_Ping_Signal_Strength-> ExecuteTestcase()" + ex);
 
             }
 
@@ -219,7 +219,7 @@ namespace QiDataModel.QITestCases
                     QIMsg StrngMsg = null;
                     if (srtmsg != null)
                     {
-                        StrngMsg = ObjComm.objhelper.GetQImessage(qIMsgs, true, MsgType.SIGNAL_STRENGTH, MsgCategory.ProprietaryAnalog, 0, srtmsg.iSubtestmsgind);
+                        StrngMsg = ObjComm.objhelper.GetQImessage(qIMsgs, true, MsgType.SignalStrength, MsgCategory.ProprietaryAnalog, 0, srtmsg.iSubtestmsgind);
                         if (StrngMsg != null)
                         {
 
@@ -233,26 +233,26 @@ namespace QiDataModel.QITestCases
                             // value outside it is Incomplete, not Fail.
                             if (dSTrMsgtime >= 39 / 1000.0 && dSTrMsgtime <= 41 / 1000.0)
                             {
-                                qiTest.UpdateTestResult(TestResult.Pass);
+                                qiTest.UpdateTestResult(TestResult.PASS);
                                 qiTest.UpdateTestDesc("Tester initiate messsages at " + ModuleHelper.FormatTime(dSTrMsgtime) + " after BSUT initiate Digital Ping.");
                             }
                             else
                             {
-                                qiTest.UpdateTestResult(TestResult.Incomplete);
+                                qiTest.UpdateTestResult(TestResult.INCOMPLETE);
                                 qiTest.UpdateTestDesc("Tester initiate messsages at " + ModuleHelper.FormatTime(dSTrMsgtime) + " after BSUT initiate Digital Ping.");
                             }
                         }
 
                         else
                         {
-                            qiTest.UpdateTestResult(TestResult.Incomplete);
+                            qiTest.UpdateTestResult(TestResult.INCOMPLETE);
                             qiTest.UpdateTestDesc("Tester Could not initiated  signal Strength messsage, verify setup and re-run");
                         }
 
                     }
                     else
                     {
-                        qiTest.UpdateTestResult(TestResult.Fail);
+                        qiTest.UpdateTestResult(TestResult.FAIL);
                         qiTest.UpdateTestDesc("BSUT could not initiated Digital Ping, verify capture and re-run if required.");
                     }
 
@@ -267,15 +267,15 @@ namespace QiDataModel.QITestCases
                     {
                         // The tester must send exactly 11 preamble bits.
                         if (StrngMsg.PreambleCount == 11)
-                            qiTest1.UpdateTestResult(TestResult.Pass);
+                            qiTest1.UpdateTestResult(TestResult.PASS);
                         else
-                            qiTest1.UpdateTestResult(TestResult.Incomplete);
+                            qiTest1.UpdateTestResult(TestResult.INCOMPLETE);
 
                         qiTest1.UpdateTestDesc("Tester set [" + StrngMsg.PreambleCount.ToString() + "] Preamble bits .");
                     }
                     else
                     {
-                        qiTest1.UpdateTestResult(TestResult.Incomplete);
+                        qiTest1.UpdateTestResult(TestResult.INCOMPLETE);
                         qiTest1.UpdateTestDesc("Tester Could not initiated  signal Strength messsage, verify setup and re-run");
                     }
 
@@ -287,14 +287,14 @@ namespace QiDataModel.QITestCases
 
                     // This search restarts from index 0, and the later packet searches begin after
                     // the packet found here.
-                    StrngMsg = ObjComm.objhelper.GetQImessage(qIMsgs, true, MsgType.SIGNAL_STRENGTH, MsgCategory.ProprietaryAnalog, 0, 0);
+                    StrngMsg = ObjComm.objhelper.GetQImessage(qIMsgs, true, MsgType.SignalStrength, MsgCategory.ProprietaryAnalog, 0, 0);
                     if (StrngMsg != null)
                     {
-                        qiTest2.UpdateTestResult(TestResult.Pass);
+                        qiTest2.UpdateTestResult(TestResult.PASS);
                     }
                     else
                     {
-                        qiTest2.UpdateTestResult(TestResult.Incomplete);
+                        qiTest2.UpdateTestResult(TestResult.INCOMPLETE);
                         qiTest2.UpdateTestDesc("Tester Could not initiated signal Strength messsage, verify setup and re-run");
                         // Each missing packet ends validation early, so the later sub-tests are
                         // never added.
@@ -309,28 +309,28 @@ namespace QiDataModel.QITestCases
                     // Subtest d
 
                     QITestResult qiTestid = new QITestResult("5.3.2.3.4(1.d): Verify Identification packet", 4);
-                    var IdMsg = ObjComm.objhelper.GetQImessage(qIMsgs, true, MsgType.IDENTIFICATION, MsgCategory.ProprietaryAnalog, 0, StrngMsg.iSubtestmsgind);
+                    var IdMsg = ObjComm.objhelper.GetQImessage(qIMsgs, true, MsgType.Identification, MsgCategory.ProprietaryAnalog, 0, StrngMsg.iSubtestmsgind);
                     if (IdMsg != null)
                     {
 
                         // The interval is measured from the signal strength packet just before the
                         // identification packet, not from the first one found.
-                        StrngMsg = ObjComm.objhelper.GetPrevQImessage(qIMsgs, true, MsgType.SIGNAL_STRENGTH, MsgCategory.ProprietaryAnalog, 0, IdMsg.iSubtestmsgind);
-                        qiTestid.UpdateTestResult(TestResult.Pass);
+                        StrngMsg = ObjComm.objhelper.GetPrevQImessage(qIMsgs, true, MsgType.SignalStrength, MsgCategory.ProprietaryAnalog, 0, IdMsg.iSubtestmsgind);
+                        qiTestid.UpdateTestResult(TestResult.PASS);
                         double dIsMTime = (IdMsg.dStartheaderTime - StrngMsg.dStopTime);
                         // The gap runs from the end of the earlier packet to the header start of
                         // the next one. It must be at least 14 ms and under 15.5 ms, so for
                         // example 15 ms passes.
                         if (dIsMTime >= 14 / 1000.0 && dIsMTime < 15.5 / 1000.0)
-                            qiTestid.UpdateTestResult(TestResult.Pass);
+                            qiTestid.UpdateTestResult(TestResult.PASS);
                         else
-                            qiTestid.UpdateTestResult(TestResult.Incomplete);
+                            qiTestid.UpdateTestResult(TestResult.INCOMPLETE);
 
                         qiTestid.UpdateTestDesc("Tester initiate identification message at " + ModuleHelper.FormatTime(dIsMTime) + " after Signal Strength message.");
                     }
                     else
                     {
-                        qiTestid.UpdateTestResult(TestResult.Incomplete);
+                        qiTestid.UpdateTestResult(TestResult.INCOMPLETE);
                         qiTestid.UpdateTestDesc("Tester Could not initiated Identification messsage, verify setup and re-run");
                         testCase.TestResultObject.AddTest(qiTestid);
                         return status;
@@ -343,22 +343,22 @@ namespace QiDataModel.QITestCases
                     // Subtest e
 
                     QITestResult qiTestconfig = new QITestResult("5.3.2.3.4(1.e): Configuration packet", 4);
-                    var CgMsg = ObjComm.objhelper.GetQImessage(qIMsgs, true, MsgType.CONFIGURATION, MsgCategory.ProprietaryAnalog, 0, IdMsg.iSubtestmsgind);
+                    var CgMsg = ObjComm.objhelper.GetQImessage(qIMsgs, true, MsgType.Configuration, MsgCategory.ProprietaryAnalog, 0, IdMsg.iSubtestmsgind);
                     if (CgMsg != null)
                     {
 
-                        IdMsg = ObjComm.objhelper.GetPrevQImessage(qIMsgs, true, MsgType.IDENTIFICATION, MsgCategory.ProprietaryAnalog, 0, CgMsg.iSubtestmsgind);
+                        IdMsg = ObjComm.objhelper.GetPrevQImessage(qIMsgs, true, MsgType.Identification, MsgCategory.ProprietaryAnalog, 0, CgMsg.iSubtestmsgind);
                         double dIsMTime = (CgMsg.dStartheaderTime - IdMsg.dStopTime);
                         if (dIsMTime >= 14 / 1000.0 && dIsMTime < 15.5 / 1000.0)
-                            qiTestconfig.UpdateTestResult(TestResult.Pass);
+                            qiTestconfig.UpdateTestResult(TestResult.PASS);
                         else
-                            qiTestconfig.UpdateTestResult(TestResult.Incomplete);
+                            qiTestconfig.UpdateTestResult(TestResult.INCOMPLETE);
 
                         qiTestconfig.UpdateTestDesc("Tester initiate Configuration message at " + ModuleHelper.FormatTime(dIsMTime) + " after Identification message.");
                     }
                     else
                     {
-                        qiTestconfig.UpdateTestResult(TestResult.Incomplete);
+                        qiTestconfig.UpdateTestResult(TestResult.INCOMPLETE);
                         qiTestconfig.UpdateTestDesc("Tester Could not initiated Configuration message, verify setup and re-run");
                         testCase.TestResultObject.AddTest(qiTestconfig);
                         return status;
@@ -382,7 +382,7 @@ namespace QiDataModel.QITestCases
 
                         if (Freqmsg == null)
                         {
-                            qiTest5.UpdateTestResult(TestResult.Incomplete);
+                            qiTest5.UpdateTestResult(TestResult.INCOMPLETE);
                             qiTest5.UpdateTestDesc("Tester Failed to measure Frequency, Verify signal and re-run if required");
                             testCase.TestResultObject.AddTest(qiTest5);
                             return false;
@@ -393,9 +393,9 @@ namespace QiDataModel.QITestCases
                         // configured transmitter type.
                         if (dFreq > ObjComm.objhelper.TrasnmitterLookupTable[ModuleHelper.transmitterType].dMinvalue &&
                             dFreq < ObjComm.objhelper.TrasnmitterLookupTable[ModuleHelper.transmitterType].dmaxvalue)
-                            qiTest5.UpdateTestResult(TestResult.Pass);
+                            qiTest5.UpdateTestResult(TestResult.PASS);
                         else
-                            qiTest5.UpdateTestResult(TestResult.Fail);
+                            qiTest5.UpdateTestResult(TestResult.FAIL);
 
                         qiTest5.UpdateTestDesc("Transmitter Operating Frequency is : " + dFreq.ToString() + "KHz");
                         testCase.TestResultObject.AddTest(qiTest5);
@@ -414,13 +414,13 @@ namespace QiDataModel.QITestCases
                         if (dVoltage < 3 ||
                             dVoltage > 9)
                         {
-                            qiTest6.UpdateTestResult(TestResult.Incomplete);
+                            qiTest6.UpdateTestResult(TestResult.INCOMPLETE);
                             qiTest6.UpdateTestDesc("TPR Could not regulate Rectified voltage Vr to [3V ~ 9V], Measured regulated Voltage is " +
                                 ModuleHelper.FormatVolt(dVoltage));
                         }
                         else
                         {
-                            qiTest6.UpdateTestResult(TestResult.Pass);
+                            qiTest6.UpdateTestResult(TestResult.PASS);
                             qiTest6.UpdateTestDesc("TPR regulated Rectified voltage Vr to [3V ~ 9V], Measured regulated Voltage is " +
                                 ModuleHelper.FormatVolt(dVoltage));
                         }
@@ -430,7 +430,7 @@ namespace QiDataModel.QITestCases
                     }
                     else
                     {
-                        qiTest5.UpdateTestResult(TestResult.Fail);
+                        qiTest5.UpdateTestResult(TestResult.FAIL);
                         qiTest5.UpdateTestDesc("BSUT could not initiated Signal Strength Packet, verify capture and re-run if required.");
                         testCase.TestResultObject.AddTest(qiTest5);
 
@@ -438,13 +438,13 @@ namespace QiDataModel.QITestCases
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Incomplete);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.INCOMPLETE);
                     testCase.TestResultObject.UpdateTestDesc("Tester unable to run the test case, verify setup and re-run");
                 }
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "TD_5_3_2_3_Digital_Ping_Signal_Strength-> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "TD_5_3_2_3_Digital_Ping_Signal_Strength-> ValidateTest()" + ex);
 
             }
             return status;
@@ -509,11 +509,11 @@ namespace QiDataModel.QITestCases
                     // The identification/configuration phase is located first, then the ping phase
                     // just before it. This ties the checks to the ping that led into
                     // identification.
-                    QIPhaseControl ExptPingPhase = m_ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Identification_Configuration,0,2);
+                    QIPhaseControl ExptPingPhase = m_ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Identification_and_Configuration,0,2);
 
                     if (ExptPingPhase != null)
                     {
-                        ExptPingPhase = m_ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.Ping,ExptPingPhase.index);
+                        ExptPingPhase = m_ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.Ping_Phase,ExptPingPhase.index);
                         if(ExptPingPhase != null)
                         {
 
@@ -522,7 +522,7 @@ namespace QiDataModel.QITestCases
                             // The signal strength packet of that ping phase is the reference for
                             // the identification timing and the start index of the frequency
                             // search.
-                            DigitalpingTermPkt = ObjComm.objhelper.GetExpectedPacketfromPhase(ExptPingPhase, MsgType.SIGNAL_STRENGTH);
+                            DigitalpingTermPkt = ObjComm.objhelper.GetExpectedPacketfromPhase(ExptPingPhase, MsgType.SignalStrength);
 
                             // Subtest - 5a : Initiate Tester Signal Strength packet
                             m_ObjComm.objhelper.ValidatepingPhase(qiTestping, ExptPingPhase);
@@ -540,9 +540,9 @@ namespace QiDataModel.QITestCases
 
                                     // Subtest  - 5C : ID & Config Packet.
 
-                                    ExptPingPhase = m_ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Identification_Configuration, ExptPingPhase.index , 0 );
+                                    ExptPingPhase = m_ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Identification_and_Configuration, ExptPingPhase.index , 0 );
 
-                            QIMsg DigitalpingTermPkt1 = ObjComm.objhelper.GetExpectedPacketfromPhase(ExptPingPhase, MsgType.IDENTIFICATION); 
+                            QIMsg DigitalpingTermPkt1 = ObjComm.objhelper.GetExpectedPacketfromPhase(ExptPingPhase, MsgType.Identification); 
 
                             
 
@@ -551,7 +551,7 @@ namespace QiDataModel.QITestCases
                             // well.
                             m_ObjComm.objhelper.validateTimingbetweenMsgs(qiTestIdAndConfg , DigitalpingTermPkt, DigitalpingTermPkt1 , 14d/1000.0);
 
-                            m_ObjComm.objhelper.ValidateIdentificationAndConfigurationPhase(qiTestIdAndConfg, ExptPingPhase,new List<MsgType>() { MsgType.IDENTIFICATION , MsgType.CONFIGURATION }, 14 , true);
+                            m_ObjComm.objhelper.ValidateIdentificationAndConfigurationPhase(qiTestIdAndConfg, ExptPingPhase,new List<MsgType>() { MsgType.Identification , MsgType.Configuration }, 14 , true);
 
                             qITest.AddTest(qiTestIdAndConfg);
 
@@ -570,7 +570,7 @@ namespace QiDataModel.QITestCases
                                 FWassersionMsgs = m_ObjComm.objhelper.GetFrequencymsg(qIvalidationhelper.FWassersionMsgs, DigitalpingTermPkt.iMsgInd, out sigstr);
                                 if (FWassersionMsgs == null)
                                 {
-                                    qiTest5.UpdateTestResult(TestResult.Incomplete);
+                                    qiTest5.UpdateTestResult(TestResult.INCOMPLETE);
                                     qiTest5.UpdateTestDesc("Tester Failed to measure Frequency, verify signal and re-run if required.");
                                     qITest.AddTest(qiTest5);
                                     return false;
@@ -582,7 +582,7 @@ namespace QiDataModel.QITestCases
                             // before the voltage check.
                             if (dOpeFeq == -1)
                             {
-                                qiTest5.UpdateTestResult(TestResult.Incomplete);
+                                qiTest5.UpdateTestResult(TestResult.INCOMPLETE);
                                 qiTest5.UpdateTestDesc("Tester Failed to measure Frequency, verify signal and re-run if required.");
                                 qITest.AddTest(qiTest5);
                                 return false;
@@ -592,9 +592,9 @@ namespace QiDataModel.QITestCases
                             // configured transmitter type.
                             if (dOpeFeq > ObjComm.objhelper.TrasnmitterLookupTable[ModuleHelper.transmitterType].dMinvalue &&
                                 dOpeFeq < ObjComm.objhelper.TrasnmitterLookupTable[ModuleHelper.transmitterType].dmaxvalue)
-                                qiTest5.UpdateTestResult(TestResult.Pass);
+                                qiTest5.UpdateTestResult(TestResult.PASS);
                             else
-                                qiTest5.UpdateTestResult(TestResult.Fail);
+                                qiTest5.UpdateTestResult(TestResult.FAIL);
 
                             qiTest5.UpdateTestDesc("Transmitter Operating Frequency is : " + dOpeFeq.ToString("###.##") + "KHz, Limit [" +
                                 ObjComm.objhelper.TrasnmitterLookupTable[ModuleHelper.transmitterType].dMinvalue.ToString() + " KHz ~ " +
@@ -616,13 +616,13 @@ namespace QiDataModel.QITestCases
                         if (dVoltage < 3 ||
                             dVoltage > 9)
                         {
-                            qiTest6.UpdateTestResult(TestResult.Incomplete);
+                            qiTest6.UpdateTestResult(TestResult.INCOMPLETE);
                             qiTest6.UpdateTestDesc("TPR Could not regulate Rectified voltage Vr to [3V ~ 9V], Measured regulated Voltage is " +
                                 ModuleHelper.FormatVolt(dVoltage) + "Measured at " + ModuleHelper.FormatTime(FWassersionMsgs.dStartTime));
                         }
                         else
                         {
-                            qiTest6.UpdateTestResult(TestResult.Pass);
+                            qiTest6.UpdateTestResult(TestResult.PASS);
                             qiTest6.UpdateTestDesc("TPR regulated Rectified voltage Vr to [3V ~ 9V], Measured regulated Voltage is " +
                                 ModuleHelper.FormatVolt(dVoltage) + "Measured at " + ModuleHelper.FormatTime(FWassersionMsgs.dStartTime));
                         }
@@ -635,14 +635,14 @@ namespace QiDataModel.QITestCases
                         {
                             // This result is marked but not added, so no sub-test is attached when
                             // the ping phase is missing.
-                            qiTestIdAndConfg.UpdateTestResult(TestResult.Fail);
+                            qiTestIdAndConfg.UpdateTestResult(TestResult.FAIL);
                             qiTestIdAndConfg.UpdateTestDesc("BSUT not entered into Ping phase, verify setup and re-run");
                         }
 
                     }
                     else
                     {
-                        qiTestping.UpdateTestResult(TestResult.Fail);
+                        qiTestping.UpdateTestResult(TestResult.FAIL);
                         qiTestping.UpdateTestDesc("BSUT not entered into Identification and Configuration phase, verify setup and re-run");
                         qITest.AddTest(qiTestping);
                     }
@@ -650,7 +650,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                AppFrameWork.FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "TD_5_3_2_3_Digital_Ping_Signal_Strength -> ValidateTest() " 
+                AppFrameWork.FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "TD_5_3_2_3_Digital_Ping_Signal_Strength -> ValidateTest() " 
                     + ex);
             }
             return status;
@@ -665,7 +665,7 @@ namespace QiDataModel.QITestCases
 
             List<StatusMessageElement> lst_StatusMsg = new List<StatusMessageElement>();
 
-            StatusMessageElement sd = new StatusMessageElement(MsgType.IDENTIFICATION, false, 1);
+            StatusMessageElement sd = new StatusMessageElement(MsgType.Identification, false, 1);
             sd.strReceivedExpData = "Tester entered Identification and Configuration phase.";
             sd.strNotreceivedExpData = "Tester yet to enter Identification and Configuration phase, please adjust the coil !";
             lst_StatusMsg.Add(sd);

@@ -102,13 +102,13 @@ namespace QiDataModel.QITestCases
 
                         // The second argument picks the tester scenario, 1 to 5, and it matches
                         // the subtest slot in this block.
-                        this.m_ObjComm.StartTestCase(9, 1, CoilType.PrimaryCoIl, false, true);
-                        this.m_ObjComm.Pol_UserInteractions(TestAction.GUI_Validation, CoilType.PrimaryCoIl, true);
+                        this.m_ObjComm.StartTestCase(9, 1, CoilType.PRIMARY_COIL, false, true);
+                        this.m_ObjComm.Pol_UserInteractions(TestAction.GUI_Validation, CoilType.PRIMARY_COIL, true);
                         // This pause separates the GUI validation step from the load removal. The
                         // other subtests keep the same pause, and 3 to 5 also add one before
                         // StartTestCase.
                         this.m_ObjComm.WaitFor(500, null, false, 0, null, false);
-                        bool status = this.m_ObjComm.Pol_UserInteractions(TestAction.RemoveLoad_For_Stable_Vout, CoilType.PrimaryCoIl, true);
+                        bool status = this.m_ObjComm.Pol_UserInteractions(TestAction.RemoveLoad_For_Stable_Vout, CoilType.PRIMARY_COIL, true);
                         // When the load removal is not confirmed, the user prompt and the wait for
                         // messages are both skipped. The capture is still stored below, so
                         // ValidateTest grades whatever was recorded.
@@ -133,7 +133,7 @@ namespace QiDataModel.QITestCases
                             // grading it.
                             if (ModuleHelper.IsSkip_testCase)
                             {
-                                this.testCase.TestResultObject.TestList[0].UpdateTestResult(TestResult.TEST_SKIPPED);
+                                this.testCase.TestResultObject.TestList[0].UpdateTestResult(TestResult.SKIPPED);
                                 this.testCase.TestResultObject.TestList[0].UpdateTestDesc("Testcase is skipped", 1);
                             }
                         }
@@ -142,7 +142,7 @@ namespace QiDataModel.QITestCases
                         // selected subtest, each tagged with the subtest enum that ValidateTest
                         // switches on.
                         this._qivalidation.Add(new QIvalidationhelper(this.m_ObjComm.Getupdatedmsgs(),
-                            ComplianceSubtestEnum.Test_6, CoilType.PrimaryCoIl));
+                            ComplianceSubtestEnum.Test_6, CoilType.PRIMARY_COIL));
 
                         // In manual mode the subtest is graded right away from the stored capture,
                         // using input_value as the operator's measurement. It is graded again from
@@ -169,11 +169,11 @@ namespace QiDataModel.QITestCases
                         // The value is reset so a measurement from a previous subtest does not
                         // carry over into this one.
                         input_value = 0;
-                        this.m_ObjComm.StartTestCase(9, 2, CoilType.PrimaryCoIl, false, true);
-                        this.m_ObjComm.Pol_UserInteractions(TestAction.GUI_Validation, CoilType.PrimaryCoIl, true);
+                        this.m_ObjComm.StartTestCase(9, 2, CoilType.PRIMARY_COIL, false, true);
+                        this.m_ObjComm.Pol_UserInteractions(TestAction.GUI_Validation, CoilType.PRIMARY_COIL, true);
 
                         this.m_ObjComm.WaitFor(500, null, false, 0, null, false);
-                        bool status = this.m_ObjComm.Pol_UserInteractions(TestAction.RemoveLoad_For_Stable_Vout, CoilType.PrimaryCoIl, true);
+                        bool status = this.m_ObjComm.Pol_UserInteractions(TestAction.RemoveLoad_For_Stable_Vout, CoilType.PRIMARY_COIL, true);
 
                         if (status)
                         {
@@ -191,12 +191,12 @@ namespace QiDataModel.QITestCases
                             }
                             if (ModuleHelper.IsSkip_testCase)
                             {
-                                this.testCase.TestResultObject.TestList[1].UpdateTestResult(TestResult.TEST_SKIPPED);
+                                this.testCase.TestResultObject.TestList[1].UpdateTestResult(TestResult.SKIPPED);
                                 this.testCase.TestResultObject.TestList[1].UpdateTestDesc("Testcase is skipped", 1);
                             }
                         }
                         this._qivalidation.Add(new QIvalidationhelper(this.m_ObjComm.Getupdatedmsgs(),
-                            ComplianceSubtestEnum.Test_6a, CoilType.PrimaryCoIl));
+                            ComplianceSubtestEnum.Test_6a, CoilType.PRIMARY_COIL));
 
                         if (ModuleHelper.IsManualMode && status)
                         {
@@ -220,11 +220,11 @@ namespace QiDataModel.QITestCases
                         input_value = 0;
 
                         this.m_ObjComm.WaitFor(500, null, false, 0, null, false);
-                        this.m_ObjComm.StartTestCase(9, 3, CoilType.PrimaryCoIl, false, true);
-                        this.m_ObjComm.Pol_UserInteractions(TestAction.GUI_Validation, CoilType.PrimaryCoIl, true);
+                        this.m_ObjComm.StartTestCase(9, 3, CoilType.PRIMARY_COIL, false, true);
+                        this.m_ObjComm.Pol_UserInteractions(TestAction.GUI_Validation, CoilType.PRIMARY_COIL, true);
 
                         this.m_ObjComm.WaitFor(500, null, false, 0, null, false);
-                        bool status = this.m_ObjComm.Pol_UserInteractions(TestAction.RemoveLoad_For_Stable_Vout, CoilType.PrimaryCoIl, true);
+                        bool status = this.m_ObjComm.Pol_UserInteractions(TestAction.RemoveLoad_For_Stable_Vout, CoilType.PRIMARY_COIL, true);
 
                         if (status)
                         {
@@ -242,13 +242,13 @@ namespace QiDataModel.QITestCases
                             }
                             if (ModuleHelper.IsSkip_testCase)
                             {
-                                this.testCase.TestResultObject.TestList[2].UpdateTestResult(TestResult.TEST_SKIPPED);
+                                this.testCase.TestResultObject.TestList[2].UpdateTestResult(TestResult.SKIPPED);
                                 this.testCase.TestResultObject.TestList[2].UpdateTestDesc("Testcase is skipped", 1);
                             }
                         }
 
                         this._qivalidation.Add(new QIvalidationhelper(this.m_ObjComm.Getupdatedmsgs(),
-                            ComplianceSubtestEnum.Test_7a, CoilType.PrimaryCoIl));
+                            ComplianceSubtestEnum.Test_7a, CoilType.PRIMARY_COIL));
 
                         if (ModuleHelper.IsManualMode && status)
                         {
@@ -271,11 +271,11 @@ namespace QiDataModel.QITestCases
                         input_value = 0;
 
                         this.m_ObjComm.WaitFor(500, null, false, 0, null, false);
-                        this.m_ObjComm.StartTestCase(9, 4, CoilType.PrimaryCoIl, false, true);
-                        this.m_ObjComm.Pol_UserInteractions(TestAction.GUI_Validation, CoilType.PrimaryCoIl, true);
+                        this.m_ObjComm.StartTestCase(9, 4, CoilType.PRIMARY_COIL, false, true);
+                        this.m_ObjComm.Pol_UserInteractions(TestAction.GUI_Validation, CoilType.PRIMARY_COIL, true);
 
                         this.m_ObjComm.WaitFor(500, null, false, 0, null, false);
-                        bool status = this.m_ObjComm.Pol_UserInteractions(TestAction.RemoveLoad_For_Stable_Vout, CoilType.PrimaryCoIl, true);
+                        bool status = this.m_ObjComm.Pol_UserInteractions(TestAction.RemoveLoad_For_Stable_Vout, CoilType.PRIMARY_COIL, true);
 
                         if (status)
                         {
@@ -293,13 +293,13 @@ namespace QiDataModel.QITestCases
                             }
                             if (ModuleHelper.IsSkip_testCase)
                             {
-                                this.testCase.TestResultObject.TestList[3].UpdateTestResult(TestResult.TEST_SKIPPED);
+                                this.testCase.TestResultObject.TestList[3].UpdateTestResult(TestResult.SKIPPED);
                                 this.testCase.TestResultObject.TestList[3].UpdateTestDesc("Testcase is skipped", 1);
                             }
                         }
 
                         this._qivalidation.Add(new QIvalidationhelper(this.m_ObjComm.Getupdatedmsgs(),
-                            ComplianceSubtestEnum.Test_7b, CoilType.PrimaryCoIl));
+                            ComplianceSubtestEnum.Test_7b, CoilType.PRIMARY_COIL));
 
                         if (ModuleHelper.IsManualMode && status)
                         {
@@ -322,11 +322,11 @@ namespace QiDataModel.QITestCases
                         input_value = 0;
 
                         this.m_ObjComm.WaitFor(500, null, false, 0, null, false);
-                        this.m_ObjComm.StartTestCase(9, 5, CoilType.PrimaryCoIl, false, true);
-                        this.m_ObjComm.Pol_UserInteractions(TestAction.GUI_Validation, CoilType.PrimaryCoIl, true);
+                        this.m_ObjComm.StartTestCase(9, 5, CoilType.PRIMARY_COIL, false, true);
+                        this.m_ObjComm.Pol_UserInteractions(TestAction.GUI_Validation, CoilType.PRIMARY_COIL, true);
 
                         this.m_ObjComm.WaitFor(500, null, false, 0, null, false);
-                        bool status = this.m_ObjComm.Pol_UserInteractions(TestAction.RemoveLoad_For_Stable_Vout, CoilType.PrimaryCoIl, true);
+                        bool status = this.m_ObjComm.Pol_UserInteractions(TestAction.RemoveLoad_For_Stable_Vout, CoilType.PRIMARY_COIL, true);
 
                         if (status)
                         {
@@ -344,12 +344,12 @@ namespace QiDataModel.QITestCases
                             }
                             if (ModuleHelper.IsSkip_testCase)
                             {
-                                this.testCase.TestResultObject.TestList[4].UpdateTestResult(TestResult.TEST_SKIPPED);
+                                this.testCase.TestResultObject.TestList[4].UpdateTestResult(TestResult.SKIPPED);
                                 this.testCase.TestResultObject.TestList[4].UpdateTestDesc("Testcase is skipped", 1);
                             }
                         }
                         this._qivalidation.Add(new QIvalidationhelper(this.m_ObjComm.Getupdatedmsgs(),
-                            ComplianceSubtestEnum.Test_7c, CoilType.PrimaryCoIl));
+                            ComplianceSubtestEnum.Test_7c, CoilType.PRIMARY_COIL));
 
                         if (ModuleHelper.IsManualMode && status)
                         {
@@ -394,7 +394,7 @@ namespace QiDataModel.QITestCases
                         double input_value = -1;
                         QITestResult temp1 = this.testCase.TestResultObject.TestList.Find(x => x.m_SubtestEnum == ComplianceSubtestEnum.Test_6);
                         // A skipped subtest is reported as aborted and is not graded.
-                        if (temp1.TestResult == TestResult.TEST_SKIPPED) temp1.TestResult = TestResult.TEST_ABORT;
+                        if (temp1.TestResult == TestResult.SKIPPED) temp1.TestResult = TestResult.TEST_ABORT;
                         else this.ValidateSubtest1(temp1, this._qivalidation[i], input_value);
                     }
 
@@ -402,7 +402,7 @@ namespace QiDataModel.QITestCases
                     {
                         double input_value = -1;
                         QITestResult temp1 = this.testCase.TestResultObject.TestList.Find(x => x.m_SubtestEnum == ComplianceSubtestEnum.Test_6a);
-                        if (temp1.TestResult == TestResult.TEST_SKIPPED) temp1.TestResult = TestResult.TEST_ABORT;
+                        if (temp1.TestResult == TestResult.SKIPPED) temp1.TestResult = TestResult.TEST_ABORT;
                         else this.ValidateSubtest2(temp1, this._qivalidation[i], input_value);
                     }
 
@@ -410,21 +410,21 @@ namespace QiDataModel.QITestCases
                     {
                         double input_value = -1;
                         QITestResult temp1 = this.testCase.TestResultObject.TestList.Find(x => x.m_SubtestEnum == ComplianceSubtestEnum.Test_7a);
-                        if (temp1.TestResult == TestResult.TEST_SKIPPED) temp1.TestResult = TestResult.TEST_ABORT;
+                        if (temp1.TestResult == TestResult.SKIPPED) temp1.TestResult = TestResult.TEST_ABORT;
                         else this.ValidateSubtest3(temp1, this._qivalidation[i], input_value);
                     }
                     if (this._qivalidation[i].CompSubtestEnum == ComplianceSubtestEnum.Test_7b)
                     {
                         double input_value = -1;
                         QITestResult temp1 = this.testCase.TestResultObject.TestList.Find(x => x.m_SubtestEnum == ComplianceSubtestEnum.Test_7b);
-                        if (temp1.TestResult == TestResult.TEST_SKIPPED) temp1.TestResult = TestResult.TEST_ABORT;
+                        if (temp1.TestResult == TestResult.SKIPPED) temp1.TestResult = TestResult.TEST_ABORT;
                         else this.ValidateSubtest4(temp1, this._qivalidation[i], input_value);
                     }
                     if (this._qivalidation[i].CompSubtestEnum == ComplianceSubtestEnum.Test_7c)
                     {
                         double input_value = -1;
                         QITestResult temp1 = this.testCase.TestResultObject.TestList.Find(x => x.m_SubtestEnum == ComplianceSubtestEnum.Test_7c);
-                        if (temp1.TestResult == TestResult.TEST_SKIPPED) temp1.TestResult = TestResult.TEST_ABORT;
+                        if (temp1.TestResult == TestResult.SKIPPED) temp1.TestResult = TestResult.TEST_ABORT;
                         else this.ValidateSubtest5(temp1, this._qivalidation[i], input_value);
                     }
                 }
@@ -474,7 +474,7 @@ namespace QiDataModel.QITestCases
                         QIMsg ProprietaryPckt = ObjComm.objhelper.GetExpectedPacketfromPhase(digitalping_phase, MsgType.ProprietaryPacket, 1);
                         if (ProprietaryPckt != null)
                         {
-                            propertiarysub.UpdateTestResult(TestResult.TEST_OK);
+                            propertiarysub.UpdateTestResult(TestResult.PASS);
                         }
                         else
                         {
@@ -491,14 +491,14 @@ namespace QiDataModel.QITestCases
                         if (((elaspsedtime < ((ping_spec * 0.001) - LimitEqual)) || (elaspsedtime > ((ping_spec * 0.001) + LimitEqual))))
                         {
                             _subTest = new QITestResult("5.3.2.4(1.a) : Initiate Tester message at 40mS after BSUT initiate Digital Ping ", 1);
-                            _subTest.UpdateTestResult(TestResult.TEST_FAILED);
+                            _subTest.UpdateTestResult(TestResult.FAIL);
                             _subTest.UpdateTestDesc("Tester failed to send proprietary packet with in Tping time interval, " +
                                 "measured time is  :" + ModuleHelper.FormatTime(elaspsedtime) + " , Measured at: " + ModuleHelper.FormatTime(ProprietaryPckt.dStartTime) + "Expected is :" + ping_spec.ToString() + "ms.", -1);
                         }
                         else
                         {
                             _subTest = new QITestResult("5.3.2.4(1.a) : Initiate Tester message at 40mS after BSUT initiate Digital Ping ", 1);
-                            _subTest.UpdateTestResult(TestResult.TEST_OK);
+                            _subTest.UpdateTestResult(TestResult.PASS);
                             _subTest.UpdateTestDesc("Tester sent proprietary packet in Tping time interval, " +
                                 "measured time is  :" + ModuleHelper.FormatTime(elaspsedtime) + "Limit :" + ping_spec.ToString() + "ms.", -1);
                         }
@@ -533,18 +533,18 @@ namespace QiDataModel.QITestCases
                             // measured" value, fails.
                             if ((_50per50ms > 0) && (_50per50ms < 0.048))
                             {
-                                _subTest.UpdateTestResult(TestResult.TEST_OK);
+                                _subTest.UpdateTestResult(TestResult.PASS);
                             }
                             else
                             {
-                                _subTest.UpdateTestResult(TestResult.TEST_FAILED);
+                                _subTest.UpdateTestResult(TestResult.FAIL);
                             }
                             _subTest.UpdateTestDesc(" Time interval (Tpingterm1) of AC signal is " + ModuleHelper.FormatTime(_50per50ms) + " , Measured at: " + ModuleHelper.FormatTime(zero40.dStartTime) + "Limit : 48 ms.", -1);
                             testObj.AddTest(_subTest);
                         }
                         else
                         {
-                            _subTest.UpdateTestResult(TestResult.TEST_FAILED);
+                            _subTest.UpdateTestResult(TestResult.FAIL);
                             _subTest.UpdateTestDesc("BSUT could not terminated, verify capture and re-run if required.", -1);
                             testObj.AddTest(_subTest);
                         }
@@ -626,13 +626,13 @@ namespace QiDataModel.QITestCases
                                 double ping_spec = 40;
                                 if ((elaspsedtime < ((ping_spec * 0.001) - LimitEqual)) || (elaspsedtime > ((ping_spec * 0.001) + LimitEqual)))
                                 {
-                                    _QITestResult.UpdateTestResult(TestResult.TEST_FAILED);
+                                    _QITestResult.UpdateTestResult(TestResult.FAIL);
                                     _QITestResult.UpdateTestDesc("Tester failed to send Signal strength packet with in Tping time interval, " +
                                     "measured time is  :" + ModuleHelper.FormatTime(elaspsedtime) + "Expected is :" + ping_spec.ToString() + "ms.", -1);
                                 }
                                 else
                                 {
-                                    _QITestResult.UpdateTestResult(TestResult.TEST_OK);
+                                    _QITestResult.UpdateTestResult(TestResult.PASS);
                                     _QITestResult.UpdateTestDesc("Tester sent Signal strength packet in Tping time interval, " +
                                     "measured time is  :" + ModuleHelper.FormatTime(elaspsedtime) + ", Limit :" + ping_spec.ToString() + "ms.", -1);
                                 }
@@ -653,7 +653,7 @@ namespace QiDataModel.QITestCases
                                     // the result is an abort, not a failure.
                                     if (calchecksum != signstrth_pcket.Checksum)
                                     {
-                                        signatrthcheck.UpdateTestResult(TestResult.TEST_OK);
+                                        signatrthcheck.UpdateTestResult(TestResult.PASS);
                                     }
                                     else
                                     {
@@ -685,17 +685,17 @@ namespace QiDataModel.QITestCases
                                     // This uses the same 48 ms limit, in seconds, as subtest 1.
                                     if ((_50per50ms > 0) && (_50per50ms < 0.048))
                                     {
-                                        ptermim2.UpdateTestResult(TestResult.TEST_OK);
+                                        ptermim2.UpdateTestResult(TestResult.PASS);
                                     }
                                     else
                                     {
-                                        ptermim2.UpdateTestResult(TestResult.TEST_FAILED);
+                                        ptermim2.UpdateTestResult(TestResult.FAIL);
                                     }
                                     ptermim2.UpdateTestDesc(" Time interval (Tpingterm4) of AC signal is " + ModuleHelper.FormatTime(_50per50ms) + ", Limit : 48 ms. measured at " + ModuleHelper.FormatTime(signstrth_pcket.dStartheaderTime), -1);
                                 }
                                 else
                                 {
-                                    ptermim2.UpdateTestResult(TestResult.TEST_FAILED);
+                                    ptermim2.UpdateTestResult(TestResult.FAIL);
                                     ptermim2.UpdateTestDesc("BSUT could not terminated, verify capture and re-run if required.", -1);
                                 }
                                 testObj.AddTest(ptermim2);
@@ -762,7 +762,7 @@ namespace QiDataModel.QITestCases
                         QIMsg ProprietaryPckt = ObjComm.objhelper.GetExpectedPacketfromPhase(Sixtynine, MsgType.FullPower1001, 1);
                         if (ProprietaryPckt != null)
                         {
-                            propertiarysub.UpdateTestResult(TestResult.TEST_OK);
+                            propertiarysub.UpdateTestResult(TestResult.PASS);
                         }
                         else
                         {
@@ -777,13 +777,13 @@ namespace QiDataModel.QITestCases
                         double ping_spec = 40;
                         if (((elaspsedtime < ((ping_spec * 0.001) - LimitEqual)) || (elaspsedtime > ((ping_spec * 0.001) + LimitEqual))))
                         {
-                            _subTest.UpdateTestResult(TestResult.TEST_FAILED);
+                            _subTest.UpdateTestResult(TestResult.FAIL);
                             _subTest.UpdateTestDesc("Tester failed to send proprietary packet with in Tping time interval, " +
                                 "measured time is  :" + ModuleHelper.FormatTime(elaspsedtime) + "Expected is :" + ping_spec.ToString() + "ms.", -1);
                         }
                         else
                         {
-                            _subTest.UpdateTestResult(TestResult.TEST_OK);
+                            _subTest.UpdateTestResult(TestResult.PASS);
                             _subTest.UpdateTestDesc("Tester sent proprietary packet in Tping time interval, " +
                                 "measured time is  :" + ModuleHelper.FormatTime(elaspsedtime) + ", Limit :" + ping_spec.ToString() + "ms.", -1);
                         }
@@ -807,17 +807,17 @@ namespace QiDataModel.QITestCases
                             // subtests 1 and 2. Values of 0 or below still fail.
                             if ((_50per50ms > 0) && (_50per50ms < 0.029))
                             {
-                                _subTest.UpdateTestResult(TestResult.TEST_OK);
+                                _subTest.UpdateTestResult(TestResult.PASS);
                             }
                             else
                             {
-                                _subTest.UpdateTestResult(TestResult.TEST_FAILED);
+                                _subTest.UpdateTestResult(TestResult.FAIL);
                             }
                             _subTest.UpdateTestDesc(" Time interval (Tpingterm2) of AC signal is " + ModuleHelper.FormatTime(_50per50ms) + ", Limit : 29 ms.", -1);
                         }
                         else
                         {
-                            _subTest.UpdateTestResult(TestResult.TEST_FAILED);
+                            _subTest.UpdateTestResult(TestResult.FAIL);
                             _subTest.UpdateTestDesc("BSUT could not terminated, verify capture and re-run if required.", -1);
                         }
                         testObj.AddTest(_subTest);
@@ -876,10 +876,10 @@ namespace QiDataModel.QITestCases
                     QITestResult propertiarysub = new QITestResult("5.3.2.4(1.c): Verify End Power Transfer packet", 3);
                     if (EPTphase != null)
                     {
-                        QIMsg EPTPckt = ObjComm.objhelper.GetExpectedPacketfromPhase(EPTphase, MsgType.EndPowertransfer, 1);
+                        QIMsg EPTPckt = ObjComm.objhelper.GetExpectedPacketfromPhase(EPTphase, MsgType.EndPowerTransfer, 1);
                         if (EPTPckt != null)
                         {
-                            propertiarysub.UpdateTestResult(TestResult.TEST_OK);
+                            propertiarysub.UpdateTestResult(TestResult.PASS);
                         }
                         else
                         {
@@ -892,13 +892,13 @@ namespace QiDataModel.QITestCases
                         double ping_spec = 40;
                         if (((elaspsedtime < ((ping_spec * 0.001) - LimitEqual)) || (elaspsedtime > ((ping_spec * 0.001) + LimitEqual))))
                         {
-                            _subTest.UpdateTestResult(TestResult.TEST_FAILED);
+                            _subTest.UpdateTestResult(TestResult.FAIL);
                             _subTest.UpdateTestDesc("Tester failed to send proprietary packet with in Tping time interval, " +
                                 "measured time is  :" + ModuleHelper.FormatTime(elaspsedtime) + "Expected is :" + ping_spec.ToString() + "ms.", -1);
                         }
                         else
                         {
-                            _subTest.UpdateTestResult(TestResult.TEST_OK);
+                            _subTest.UpdateTestResult(TestResult.PASS);
                             _subTest.UpdateTestDesc("Tester sent proprietary packet in Tping time interval, " +
                                 "measured time is  :" + ModuleHelper.FormatTime(elaspsedtime) + ", Limit :" + ping_spec.ToString() + "ms.", -1);
                         }
@@ -911,7 +911,7 @@ namespace QiDataModel.QITestCases
                         // was set to OK just above.
                         if ((eptcodeelem != null) && (eptcodeelem.ParamValue == 0x01))
                         {
-                            propertiarysub.UpdateTestResult(TestResult.TEST_OK);
+                            propertiarysub.UpdateTestResult(TestResult.PASS);
                         }
                         else
                         {
@@ -937,17 +937,17 @@ namespace QiDataModel.QITestCases
                             else _50per50ms = ObjComm.objhelper.Get50perStabletime(EPTPckt, acsignalon_msg, false, true);
                             if ((_50per50ms > 0) && (_50per50ms < 0.029))
                             {
-                                _subTest.UpdateTestResult(TestResult.TEST_OK);
+                                _subTest.UpdateTestResult(TestResult.PASS);
                             }
                             else
                             {
-                                _subTest.UpdateTestResult(TestResult.TEST_FAILED);
+                                _subTest.UpdateTestResult(TestResult.FAIL);
                             }
                             _subTest.UpdateTestDesc(" Time interval (Tpingterm3) of AC signal is " + ModuleHelper.FormatTime(_50per50ms) + ", Limit : 29 ms.", -1);
                         }
                         else
                         {
-                            _subTest.UpdateTestResult(TestResult.TEST_FAILED);
+                            _subTest.UpdateTestResult(TestResult.FAIL);
                             _subTest.UpdateTestDesc("BSUT could not initiated End_Power_Transfer Packet, verify capture and re-run if required.", -1);
                         }
                         testObj.AddTest(_subTest);
@@ -1010,7 +1010,7 @@ namespace QiDataModel.QITestCases
                         QIMsg CEPckt = ObjComm.objhelper.GetExpectedPacketfromPhase(CEpacket, MsgType.ControlError, 1);
                         if (CEPckt != null)
                         {
-                            propertiarysub.UpdateTestResult(TestResult.TEST_OK);
+                            propertiarysub.UpdateTestResult(TestResult.PASS);
                         }
                         else
                         {
@@ -1023,13 +1023,13 @@ namespace QiDataModel.QITestCases
                         double ping_spec = 40;
                         if (((elaspsedtime < ((ping_spec * 0.001) - LimitEqual)) || (elaspsedtime > ((ping_spec * 0.001) + LimitEqual))))
                         {
-                            _subTest.UpdateTestResult(TestResult.TEST_FAILED);
+                            _subTest.UpdateTestResult(TestResult.FAIL);
                             _subTest.UpdateTestDesc("Tester failed to send proprietary packet with in Tping time interval, " +
                                 "measured time is  :" + ModuleHelper.FormatTime(elaspsedtime) + ", Expected is :" + ping_spec.ToString() + "ms.", -1);
                         }
                         else
                         {
-                            _subTest.UpdateTestResult(TestResult.TEST_OK);
+                            _subTest.UpdateTestResult(TestResult.PASS);
                             _subTest.UpdateTestDesc("Tester sent proprietary packet in Tping time interval, " +
                                 "measured time is  :" + ModuleHelper.FormatTime(elaspsedtime) + ", Limit :" + ping_spec.ToString() + "ms.", -1);
                         }
@@ -1054,18 +1054,18 @@ namespace QiDataModel.QITestCases
                             // This uses the same 29 ms limit, in seconds, as subtests 3 and 4.
                             if ((_50per50ms > 0) && (_50per50ms < 0.029))
                             {
-                                _subTest.UpdateTestResult(TestResult.TEST_OK);
+                                _subTest.UpdateTestResult(TestResult.PASS);
                             }
                             else
                             {
-                                _subTest.UpdateTestResult(TestResult.TEST_FAILED);
+                                _subTest.UpdateTestResult(TestResult.FAIL);
                             }
                             _subTest.UpdateTestDesc(" Time interval (Tpingterm4) of AC signal is " + ModuleHelper.FormatTime(_50per50ms) + ", Limit : 29 ms.", -1);
                             testObj.AddTest(_subTest);
                         }
                         else
                         {
-                            _subTest.UpdateTestResult(TestResult.TEST_FAILED);
+                            _subTest.UpdateTestResult(TestResult.FAIL);
                             _subTest.UpdateTestDesc("BSUT could not terminated, verify capture and re-run if required.", -1);
                             testObj.AddTest(_subTest);
                         }
@@ -1142,7 +1142,7 @@ namespace QiDataModel.QITestCases
         public StatusMessage AddStatusMsgs7b()
         {
             List<StatusMessageElement> stList = new List<StatusMessageElement>();
-            StatusMessageElement element = new StatusMessageElement(MsgType.EndPowertransfer, false, 1);
+            StatusMessageElement element = new StatusMessageElement(MsgType.EndPowerTransfer, false, 1);
             element.strReceivedExpData = "Tester sent End Power Transfer message with EPT code 0x01.";
             element.strNotreceivedExpData = "Tester yet to send End Power Transfer message, please adjust the coil !";
             stList.Add(element);

@@ -66,7 +66,7 @@ namespace QiDataModel.QITestCases
                             ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._2_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs6());   // Verify whether the BSUT entered into Power transfer.
                         if (ModuleHelper.IsSkip_testCase == true)
                         {
-                            testCase.TestResultObject.UpdateTestResult(TestResult.Skipped);
+                            testCase.TestResultObject.UpdateTestResult(TestResult.SKIPPED);
                             testCase.TestResultObject.UpdateTestDesc("Testcase is skipped", 1);
                         }
                     }
@@ -83,7 +83,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception Ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Debug, testCase.TestId + " -> ExecuteTest()" + Ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.DEBUG, testCase.TestId + " -> ExecuteTest()" + Ex);
             }
             ObjComm.Stop_Service(testObj.TestId);
 
@@ -101,14 +101,14 @@ namespace QiDataModel.QITestCases
             if (qIvalidationhelpers.Count > 0)
             {
                 QITestResult testobj = testCase.TestResultObject;
-                if (testobj.TestResult == TestResult.Skipped)
+                if (testobj.TestResult == TestResult.SKIPPED)
                     testobj.TestResult = TestResult.NotSelected;
                 else
                     ValidateSubtest1(testobj, qIvalidationhelpers[0]);
             }
             else
             {
-                testCase.TestResultObject.UpdateTestResult(TestResult.Incomplete);
+                testCase.TestResultObject.UpdateTestResult(TestResult.INCOMPLETE);
                 testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", -1);
             }
             return bret;
@@ -149,12 +149,12 @@ namespace QiDataModel.QITestCases
                         QIMsg qIMsgq = ObjComm.objhelper.GetExpectedPacketfromPhase(qiPhaseCtrl, MsgType.Proprietary1, 1);
                         if (qIMsgq != null)
                         {
-                            subtest_42.UpdateTestResult(TestResult.Pass);
+                            subtest_42.UpdateTestResult(TestResult.PASS);
                             ModuleHelper.Map_TestResult_Index_Timing(subtest_42, qIMsgq.GlobalPktIndex, qIMsgq.dStartTime, qIMsgq.dStopTime);
                         }
                         else
                         {
-                            subtest_42.UpdateTestResult(TestResult.Incomplete);
+                            subtest_42.UpdateTestResult(TestResult.INCOMPLETE);
                             subtest_42.UpdateTestDesc("Tester could not send Proprietary packet 0x28.", -1);
                             testObj.AddTest(subtest_42);
                             // Returning here leaves subtests 1.a and 1.b out of the report, and
@@ -168,13 +168,13 @@ namespace QiDataModel.QITestCases
                         double dexpTime = 40;       // expected Time 40ms
                         if (ddeltatime >= dexpTime * 0.001 - ddeltaErrorTime && ddeltatime <= dexpTime * 0.001 + ddeltaErrorTime) // Precision of 250us
                         {
-                            subtest_40.UpdateTestResult(TestResult.Pass);
-                            subtest_40.UpdateTestDesc("Tester sent proprietary packet in Tping time interval, measured time is  :" + ModuleHelper.FormatTime(ddeltatime, Units.mS) + "Limit :" + dexpTime.ToString() + "ms.", -1);
+                            subtest_40.UpdateTestResult(TestResult.PASS);
+                            subtest_40.UpdateTestDesc("Tester sent proprietary packet in Tping time interval, measured time is  :" + ModuleHelper.FormatTime(ddeltatime, Units.MS) + "Limit :" + dexpTime.ToString() + "ms.", -1);
                         }
                         else
                         {
-                            subtest_40.UpdateTestResult(TestResult.Incomplete);
-                            subtest_40.UpdateTestDesc("Tester failed to send proprietary packet with in Tping time interval, measured time is  :" + ModuleHelper.FormatTime(ddeltatime, Units.mS) + " , Measured at: " + ModuleHelper.FormatTime(qIMsgq.dStartTime, Units.mS) +
+                            subtest_40.UpdateTestResult(TestResult.INCOMPLETE);
+                            subtest_40.UpdateTestDesc("Tester failed to send proprietary packet with in Tping time interval, measured time is  :" + ModuleHelper.FormatTime(ddeltatime, Units.MS) + " , Measured at: " + ModuleHelper.FormatTime(qIMsgq.dStartTime, Units.MS) +
                                 "Expected is :" + dexpTime.ToString() + "ms.", -1);
                         }
 
@@ -204,11 +204,11 @@ namespace QiDataModel.QITestCases
                             // This is an open interval. A value of 0, the default of -1, or any
                             // value of 48 ms or more fails.
                             if (dResult > 0 && dResult < 0.048)
-                                subTestResult_5.UpdateTestResult(TestResult.Pass);
+                                subTestResult_5.UpdateTestResult(TestResult.PASS);
                             else
-                                subTestResult_5.UpdateTestResult(TestResult.Fail);
+                                subTestResult_5.UpdateTestResult(TestResult.FAIL);
 
-                            subTestResult_5.UpdateTestDesc(" Time interval (Tpingterm1) of AC signal is " + ModuleHelper.FormatTime(dResult, Units.mS) + " , Measured at: " + ModuleHelper.FormatTime(qIMsg.dStartTime, Units.mS) +
+                            subTestResult_5.UpdateTestDesc(" Time interval (Tpingterm1) of AC signal is " + ModuleHelper.FormatTime(dResult, Units.MS) + " , Measured at: " + ModuleHelper.FormatTime(qIMsg.dStartTime, Units.MS) +
                          "Limit : 48 ms.", -1);
 
                             // Stored in seconds as text, stamped with the start time of the
@@ -219,7 +219,7 @@ namespace QiDataModel.QITestCases
                         }
                         else
                         {
-                            subTestResult_5.UpdateTestResult(TestResult.Incomplete);
+                            subTestResult_5.UpdateTestResult(TestResult.INCOMPLETE);
                             subTestResult_5.UpdateTestDesc("BSUT could not terminated, verify capture and re-run if required.", -1);
                             testObj.AddTest(subTestResult_5);
                         }
@@ -227,7 +227,7 @@ namespace QiDataModel.QITestCases
                     }
                     else
                     {
-                        subtest_40.UpdateTestResult(TestResult.Incomplete);
+                        subtest_40.UpdateTestResult(TestResult.INCOMPLETE);
                         subtest_40.UpdateTestDesc("Tester could not initiate Proprietary 0x28 packet, verify setup and re-run again.", -1);
                         testObj.AddTest(subtest_40);
                         return false;
@@ -236,7 +236,7 @@ namespace QiDataModel.QITestCases
 
                 else
                 {
-                    subtest_40.UpdateTestResult(TestResult.Incomplete);
+                    subtest_40.UpdateTestResult(TestResult.INCOMPLETE);
                     subtest_40.UpdateTestDesc("BSUT could not initiate digital ping , verify setup and re-run again..", -1);
                     testObj.AddTest(subtest_40);
                     return false;
@@ -246,7 +246,7 @@ namespace QiDataModel.QITestCases
             {
                 // Any exception ends grading. Subtests already added stay in the report, and the
                 // method returns false.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Debug, testCase.TestId + " -> ValidateSubtest1 () : " + Ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.DEBUG, testCase.TestId + " -> ValidateSubtest1 () : " + Ex);
             }
             return bret;
         }

@@ -96,7 +96,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ExecuteTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ExecuteTest()" + ex);
             }
 
             this.ObjComm.Stop_Service(testObj.TestId);
@@ -112,7 +112,7 @@ namespace QiDataModel.QITestCases
                 // A skip chosen by the operator is turned into TEST_SKIPPED, and no subtests are
                 // added.
                 if (res.TestResult == TestResult.USER_SKIPPED)
-                    res.TestResult = TestResult.TEST_SKIPPED;
+                    res.TestResult = TestResult.SKIPPED;
                 else
                     ValidateSubtest2(res, qIvalidationhelpers[0]);
             }
@@ -143,11 +143,11 @@ namespace QiDataModel.QITestCases
                     List<AssersionMsg> FWassersionMsgs = ipktdata.FWassersionMsgs;
 
                     QITestResult res = new QITestResult("5.3.2.4(1.a) : Initiate Tester message at 40mS after BSUT initiate Digital Ping ", (int)_Spec_5_3_3.H);
-                    List<MsgType> proMsg = new List<MsgType>() { MsgType.QI_0x28, MsgType.SIGNAL_STRENGTH, MsgType.QI_0x29 };
+                    List<MsgType> proMsg = new List<MsgType>() { MsgType.Reserved_F0_F3, MsgType.SignalStrength, MsgType.Reserved_F4_F7 };
                     // The Digital Ping phase found here is reused for the preamble check and as
                     // the search start for the final phase.
                     QIPhaseControl ninthQiphase = m_ObjComm.objhelper.GetExpectedQIphase(ipktdata.QIPhaseControl, Phase_Type.Digital_Ping, 0, (int)ParameterValSet.QI_1_2, MsgType.NONE);
-                    List<QIMsg> attach0x28signalStrength = ObjComm.objhelper.GetAttachSignalStrengthDetach(allmsgs, new List<MsgType>() { MsgType.QI_0x28, MsgType.SIGNAL_STRENGTH, MsgType.QI_0x29 });
+                    List<QIMsg> attach0x28signalStrength = ObjComm.objhelper.GetAttachSignalStrengthDetach(allmsgs, new List<MsgType>() { MsgType.Reserved_F0_F3, MsgType.SignalStrength, MsgType.Reserved_F4_F7 });
                     if (attach0x28signalStrength.Count > 0)
                     {
                         var dQuresponse = attach0x28signalStrength[0];
@@ -169,13 +169,13 @@ namespace QiDataModel.QITestCases
                             if (dtimediff < ((timeexp * 0.001) - cTolarence) || dtimediff > ((timeexp * 0.001) + cTolarence))
                             {
                                 res.UpdateTestResult(TestResult.OBSERVATION);
-                                res.UpdateTestDesc("Tester failed to send Signal strength packet with in Tping time interval, measured time is  :" + ModuleHelper.FormatTime(dtimediff, Units.mS) + "Expected is :" + timeexp.ToString() + "ms.", (int)QIEnum.CertificationReportDetail);
+                                res.UpdateTestDesc("Tester failed to send Signal strength packet with in Tping time interval, measured time is  :" + ModuleHelper.FormatTime(dtimediff, Units.MS) + "Expected is :" + timeexp.ToString() + "ms.", (int)QIEnum.CertificationReportDetail);
 
                             }
                             else
                             {
                                 res.UpdateTestResult(TestResult.PASS);
-                                res.UpdateTestDesc("Tester sent Signal strength packet in Tping time interval, measured time is  :" + ModuleHelper.FormatTime(dtimediff, Units.mS) + ", Limit :" + timeexp.ToString() + "ms.", (int)QIEnum.CertificationReportDetail);
+                                res.UpdateTestDesc("Tester sent Signal strength packet in Tping time interval, measured time is  :" + ModuleHelper.FormatTime(dtimediff, Units.MS) + ", Limit :" + timeexp.ToString() + "ms.", (int)QIEnum.CertificationReportDetail);
 
                             }
                             testObj.AddTest(res);
@@ -222,7 +222,7 @@ namespace QiDataModel.QITestCases
                                     // finalphasesignalstrenthdetach is not used; the stable-time
                                     // measurement reads the 0x29 packet from the captured list
                                     // instead.
-                                    var finalphasesignalstrenthdetach = ObjComm.objhelper.GetExpectedPacketfromPhase(fphase, MsgType.QI_0x29,1);
+                                    var finalphasesignalstrenthdetach = ObjComm.objhelper.GetExpectedPacketfromPhase(fphase, MsgType.Reserved_F4_F7,1);
                                     double pingterm4 = -1;
                                     if (ModuleHelper.IsManualMode)
                                         pingterm4 = dpingTerm2;
@@ -232,7 +232,7 @@ namespace QiDataModel.QITestCases
                                     if (pingterm4 > 0 && pingterm4 < 48 * 0.001)
                                         res7.UpdateTestResult(TestResult.PASS);
                                     else res7.UpdateTestResult(TestResult.FAIL);
-                                    res7.UpdateTestDesc(" Time interval (Tpingterm4) of AC signal is " + ModuleHelper.FormatTime(pingterm4, Units.mS) + ", Limit : 48 ms. measured at " + ModuleHelper.FormatTime(attachsignal.dStartheaderTime, Units.mS), (int)QIEnum.CertificationReportDetail);
+                                    res7.UpdateTestDesc(" Time interval (Tpingterm4) of AC signal is " + ModuleHelper.FormatTime(pingterm4, Units.MS) + ", Limit : 48 ms. measured at " + ModuleHelper.FormatTime(attachsignal.dStartheaderTime, Units.MS), (int)QIEnum.CertificationReportDetail);
                                     // The measurement is stored in seconds with the Signal
                                     // Strength start time as its reference point.
                                     m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Tpingterm4", attachsignal.dStartTime.ToString(), pingterm4.ToString(), Measurement_Unit.Seconds, "None"));
@@ -264,7 +264,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "TD_5_3_2_2_Digital_Ping_no_Response-> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "TD_5_3_2_2_Digital_Ping_no_Response-> ValidateTest()" + ex);
             }
 
             return bretval;
@@ -280,7 +280,7 @@ namespace QiDataModel.QITestCases
             var list = new List<StatusMessageElement>
             {
 
-                new StatusMessageElement(MsgType.SIGNAL_STRENGTH, false, 1, (MsgDecodedEnum)HexEnum.TX_SIGNATURE_STATUS_PKT)
+                new StatusMessageElement(MsgType.SignalStrength, false, 1, (MsgDecodedEnum)HexEnum.TX_SIGNATURE_STATUS_PKT)
                 {
 
                     strReceivedExpData ="Tester sent Signal Strength message with incorrect checksum.",

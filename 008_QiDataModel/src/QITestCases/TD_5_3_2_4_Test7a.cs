@@ -87,7 +87,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ExecuteTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ExecuteTest()" + ex);
             }
 
             this.ObjComm.Stop_Service(testObj.TestId);
@@ -101,7 +101,7 @@ namespace QiDataModel.QITestCases
             {
                 QITestResult res = testCase.TestResultObject;
                 if (res.TestResult == TestResult.USER_SKIPPED)
-                    res.TestResult = TestResult.TEST_SKIPPED;
+                    res.TestResult = TestResult.SKIPPED;
                 else
                     ValidateSubtest3(res, qIvalidationhelpers[0]);
             }
@@ -132,7 +132,7 @@ namespace QiDataModel.QITestCases
                     // Digital Ping phase that holds the 0x28 packet.
                     var PreviousQiphase = m_ObjComm.objhelper.GetPreviousQIPhase(ipktdata.QIPhaseControl, Phase_Type.Digital_Ping, nextQiphase.index);
 
-                    var dQuresponse = ObjComm.objhelper.GetExpectedPacketfromPhase(PreviousQiphase, MsgType.QI_0x28);
+                    var dQuresponse = ObjComm.objhelper.GetExpectedPacketfromPhase(PreviousQiphase, MsgType.Reserved_F0_F3);
 
 
 
@@ -146,7 +146,7 @@ namespace QiDataModel.QITestCases
 
                     if (nextQiphase != null)
                     {
-                        var proseriesLast = ObjComm.objhelper.GetExpectedPacketfromPhase(nextQiphase, MsgType.QI_0x18);
+                        var proseriesLast = ObjComm.objhelper.GetExpectedPacketfromPhase(nextQiphase, MsgType.Prop_P1_P31);
 
                         if (proseriesLast != null)
                         {
@@ -169,13 +169,13 @@ namespace QiDataModel.QITestCases
                         if (dtimediff < ((timeexp * 0.001) - cTolarence) || dtimediff > ((timeexp * 0.001) + cTolarence))
                         {
                             res.UpdateTestResult(TestResult.OBSERVATION);
-                            res.UpdateTestDesc("Tester failed to send proprietary packet with in Tping time interval, measured time is  :" + ModuleHelper.FormatTime(dtimediff, Units.mS) + "Expected is :" + timeexp.ToString() + "ms.", (int)QIEnum.CertificationReportDetail);
+                            res.UpdateTestDesc("Tester failed to send proprietary packet with in Tping time interval, measured time is  :" + ModuleHelper.FormatTime(dtimediff, Units.MS) + "Expected is :" + timeexp.ToString() + "ms.", (int)QIEnum.CertificationReportDetail);
 
                         }
                         else
                         {
                             res.UpdateTestResult(TestResult.PASS);
-                            res.UpdateTestDesc("Tester sent proprietary packet in Tping time interval, measured time is  :" + ModuleHelper.FormatTime(dtimediff, Units.mS) + ", Limit :" + timeexp.ToString() + "ms.", (int)QIEnum.CertificationReportDetail);
+                            res.UpdateTestDesc("Tester sent proprietary packet in Tping time interval, measured time is  :" + ModuleHelper.FormatTime(dtimediff, Units.MS) + ", Limit :" + timeexp.ToString() + "ms.", (int)QIEnum.CertificationReportDetail);
                         }
                         ModuleHelper.Map_TestResult_Index_Timing(res, proseriesLast.GlobalPktIndex, dQuresponse.dStopTime, proseriesLast.dStartheaderTime);
                         testObj.AddTest(res);
@@ -193,7 +193,7 @@ namespace QiDataModel.QITestCases
                         var fphase = m_ObjComm.objhelper.GetExpectedQIphase(ipktdata.QIPhaseControl, Phase_Type.Final, nextQiphase.index, (int)ParameterValSet.QI_0_255, MsgType.NONE);
                         if (fphase != null)
                         {
-                            var finalphasesignalstrenthdetach = ObjComm.objhelper.GetExpectedPacketfromPhase(fphase, MsgType.QI_0x29);
+                            var finalphasesignalstrenthdetach = ObjComm.objhelper.GetExpectedPacketfromPhase(fphase, MsgType.Reserved_F4_F7);
                             double pingterm2 = -1;
                             if (ModuleHelper.IsManualMode)
                                 pingterm2 = dpingTerm3;
@@ -203,7 +203,7 @@ namespace QiDataModel.QITestCases
                             if (pingterm2 > 0 && pingterm2 < 29 * 0.001)
                                 res4.UpdateTestResult(TestResult.PASS);
                             else res4.UpdateTestResult(TestResult.FAIL);
-                            res4.UpdateTestDesc(" Time interval (Tpingterm2) of AC signal is " + ModuleHelper.FormatTime(pingterm2, Units.mS) + ", Limit : 29 ms.", (int)QIEnum.CertificationReportDetail);
+                            res4.UpdateTestDesc(" Time interval (Tpingterm2) of AC signal is " + ModuleHelper.FormatTime(pingterm2, Units.MS) + ", Limit : 29 ms.", (int)QIEnum.CertificationReportDetail);
 
                             m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Tpingterm2", proseriesLast.dStartTime.ToString(), pingterm2.ToString(), Measurement_Unit.Seconds, "None"));
                             // finalphasesignalstrenthdetach is read here without a null check; if
@@ -238,7 +238,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "5.3.2.4-> ValidateSubtest3 () : " + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "5.3.2.4-> ValidateSubtest3 () : " + ex);
             }
 
             return bretval;
@@ -253,7 +253,7 @@ namespace QiDataModel.QITestCases
             var list = new List<StatusMessageElement>
             {
 
-                new StatusMessageElement(MsgType.QI_0x18, false, 1, (MsgDecodedEnum)HexEnum.TX_SIGNATURE_STATUS_PKT)
+                new StatusMessageElement(MsgType.Prop_P1_P31, false, 1, (MsgDecodedEnum)HexEnum.TX_SIGNATURE_STATUS_PKT)
                 {
 
                     strReceivedExpData ="Tester sent Proprietary 0x18 message.",

@@ -129,7 +129,7 @@ namespace QiDataModel.QITestCases
                         {
                             // A skip set here is turned into NotApplicable later by ValidateTest,
                             // so skipped runs are not graded.
-                            testCase.TestResultObject.UpdateTestResult(TestResult.Skip);
+                            testCase.TestResultObject.UpdateTestResult(TestResult.SKIPPED);
                             testCase.TestResultObject.UpdateTestDesc("Testcase is skipped", 1);
                         }
                     }
@@ -152,7 +152,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Log, testCase.TestId+" -> ExecuteTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.LOG, testCase.TestId+" -> ExecuteTest()" + ex);
             }
             #region Stop_Service
             ObjComm.Stop_Service(testObj.TestId, null, false);
@@ -173,14 +173,14 @@ namespace QiDataModel.QITestCases
             if(qIvalidationhelpers.Count > 0)
             {
                 QITestResult   testObj1 =  testCase.TestResultObject;
-                if (testObj1.TestResult == TestResult.Skip)
-                    testObj1.TestResult = TestResult.NotApplicable;
+                if (testObj1.TestResult == TestResult.SKIPPED)
+                    testObj1.TestResult = TestResult.NA;
                 else
                     ValidateSubtest4(testObj1, qIvalidationhelpers[0]);
             }
             else
             {
-                testCase.TestResultObject.UpdateTestResult(TestResult.Error);
+                testCase.TestResultObject.UpdateTestResult(TestResult.ERROR);
                 testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", -1);
                 
             }
@@ -206,7 +206,7 @@ namespace QiDataModel.QITestCases
 
                 /// Get Configuration phase
                 QIPhaseControl  expphaseObj =  m_ObjComm.objhelper.GetExpectedQIphase(ipktdata.QIPhaseControl, Phase_Type.Configuration
-                                                                                                            , 0, 0, MsgType.eMsg_SignalStrng);
+                                                                                                            , 0, 0, MsgType.SignalStrength);
                 /// get Digital Ping phase before the configuration phase
                 if (expphaseObj != null)
                 {
@@ -219,21 +219,21 @@ namespace QiDataModel.QITestCases
                     QIMsg pingfrqMsg =  ObjComm.objhelper.GetExpectedPacketfromPhase(expphaseObj, MsgType.eMSG_Digital_Ping);
 
                     // Get the next phase after the bit delay
-                    expphaseObj = m_ObjComm.objhelper.GetExpectedQIphase(ipktdata.QIPhaseControl, Phase_Type.Configuration, expphaseObj.index, 0, MsgType.eMsg_SignalStrng);
+                    expphaseObj = m_ObjComm.objhelper.GetExpectedQIphase(ipktdata.QIPhaseControl, Phase_Type.Configuration, expphaseObj.index, 0, MsgType.SignalStrength);
 
                     #region 5.3.2.4(1.c): Verify End Power Transfer packet with code 0x01 was sent by Tester
 
                     QITestResult    ResultObj_3 = new QITestResult("5.3.2.4(1.c): Verify End Power Transfer packet", 3);
                     if (expphaseObj != null)
                     {
-                        QIMsg EPTpacket    = ObjComm.objhelper.GetExpectedPacketfromPhase(expphaseObj, MsgType.eMsg_EndPowerTransfer);
+                        QIMsg EPTpacket    = ObjComm.objhelper.GetExpectedPacketfromPhase(expphaseObj, MsgType.EndPowerTransfer);
 
                         if (EPTpacket != null)
-                            ResultObj_3.UpdateTestResult(TestResult.Passed);
+                            ResultObj_3.UpdateTestResult(TestResult.PASS);
                         else
                         {
                             // Fail Mark the result and return
-                            ResultObj_3.UpdateTestResult(TestResult.Error);
+                            ResultObj_3.UpdateTestResult(TestResult.ERROR);
                             ResultObj_3.UpdateTestDesc("Tester could not send End power transfer Packet. verify setup and re-run if required", -1);
                             testObj.AddTest(ResultObj_3);
                             // An early return leaves 1.a and 1.b unrecorded. Only the 1.c result
@@ -255,14 +255,14 @@ namespace QiDataModel.QITestCases
                             ||
                              dTimeBetween >(dTping * 0.001) + ddelta)
                         {
-                            ResultObj.UpdateTestResult(TestResult.Error);
-                            ResultObj.UpdateTestDesc("Tester failed to send End Power packet with in Tping time interval, measured time is  :" + ModuleHelper.FormatTime(dTimeBetween, Units.ms) +
+                            ResultObj.UpdateTestResult(TestResult.ERROR);
+                            ResultObj.UpdateTestDesc("Tester failed to send End Power packet with in Tping time interval, measured time is  :" + ModuleHelper.FormatTime(dTimeBetween, Units.MS) +
                                                       "Expected is :" + dTping.ToString() + "ms.", -1);
                         }
                         else
                         {
-                            ResultObj.UpdateTestResult(TestResult.Passed);
-                            ResultObj.UpdateTestDesc("Tester sent End Power packet in Tping time interval, measured time is  :" + ModuleHelper.FormatTime(dTimeBetween, Units.ms) +
+                            ResultObj.UpdateTestResult(TestResult.PASS);
+                            ResultObj.UpdateTestDesc("Tester sent End Power packet in Tping time interval, measured time is  :" + ModuleHelper.FormatTime(dTimeBetween, Units.MS) +
                                                     ", Limit :" + dTping.ToString() + "ms.", -1);
                         }
                         // validate packet received or not
@@ -280,11 +280,11 @@ namespace QiDataModel.QITestCases
 
                         // Check whether code is 0x01
                         if (EPTcode != null && EPTcode.ParamValue == 1 )
-                            ResultObj_3.UpdateTestResult(TestResult.Passed);
+                            ResultObj_3.UpdateTestResult(TestResult.PASS);
                         else
                         {
                             // End Power Transfer code not 0x01, fail mark the result.
-                            ResultObj_3.UpdateTestResult(TestResult.Error);
+                            ResultObj_3.UpdateTestResult(TestResult.ERROR);
                             ResultObj_3.UpdateTestDesc("Tester initiated invalid End power Transfer code, verify setup and re-run", -1);
                         }
                         #endregion
@@ -310,7 +310,7 @@ namespace QiDataModel.QITestCases
                         // The search for the power phase starts at the Configuration index. A null
                         // phase gives Error rather than Failed.
                         QIPhaseControl exppingtrm3phaseObj = m_ObjComm.objhelper.GetExpectedQIphase(ipktdata.QIPhaseControl, Phase_Type.PowrConsumer
-                                                                                                    , expphaseObj.index, 0, MsgType.eMsg_SignalStrng);
+                                                                                                    , expphaseObj.index, 0, MsgType.SignalStrength);
                         if (exppingtrm3phaseObj != null && EPTpacket != null)
                         {
                             QIMsg   lastpingterm3Msg = ObjComm.objhelper.GetExpectedPacketfromPhase(exppingtrm3phaseObj, MsgType.eMsg_TA_Negotaition);
@@ -324,11 +324,11 @@ namespace QiDataModel.QITestCases
                             // The upper limit is 0.029 s, which is 29 ms. A value of 0 or -1 from
                             // manual input or from a failed measurement therefore fails.
                             if (dTpingTerm3 > 0 && dTpingTerm3 < 0.029) // 5.3.2.4 provided limit as 28+/1ms, but using 29 to ease decocoding
-                                ResultObj_6a.UpdateTestResult(TestResult.Passed);
+                                ResultObj_6a.UpdateTestResult(TestResult.PASS);
                             else
-                                ResultObj_6a.UpdateTestResult(TestResult.Failed);
+                                ResultObj_6a.UpdateTestResult(TestResult.FAIL);
                             
-                            ResultObj_6a.UpdateTestDesc(" Time interval (Tpingterm3) of AC signal is " + ModuleHelper.FormatTime(dTpingTerm3,Units.ms) + ", Limit : 29 ms.", -1);
+                            ResultObj_6a.UpdateTestDesc(" Time interval (Tpingterm3) of AC signal is " + ModuleHelper.FormatTime(dTpingTerm3,Units.MS) + ", Limit : 29 ms.", -1);
 
                             m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Tpingterm3",
                                                                     (EPTpacket.dStartheaderTime).ToString(),
@@ -338,7 +338,7 @@ namespace QiDataModel.QITestCases
                         }
                         else
                         {
-                            ResultObj_6a.UpdateTestResult(TestResult.Error);
+                            ResultObj_6a.UpdateTestResult(TestResult.ERROR);
                             ResultObj_6a.UpdateTestDesc("BSUT could not initiated End_Power_Transfer Packet, verify capture and re-run if required.", -1);
                         }
                         testObj.AddTest(ResultObj_6a);
@@ -347,7 +347,7 @@ namespace QiDataModel.QITestCases
                     }
                     else
                     {
-                        ResultObj_3.UpdateTestResult(TestResult.Error);
+                        ResultObj_3.UpdateTestResult(TestResult.ERROR);
                         ResultObj_3.UpdateTestDesc("Tester could not send End Power Transfer phase packet, verify setup and re-run again.", -1);
                         testObj.AddTest(ResultObj_3);
                         return false;
@@ -355,7 +355,7 @@ namespace QiDataModel.QITestCases
                 }
                 else
                 {
-                    ResultObj.UpdateTestResult(TestResult.Error);
+                    ResultObj.UpdateTestResult(TestResult.ERROR);
                     ResultObj.UpdateTestDesc("BSUT could not enter Power transfer phase, verify setup and re-run again.", -1);
                     testObj.AddTest(ResultObj);
                     return false;
@@ -366,7 +366,7 @@ namespace QiDataModel.QITestCases
             {
                 // Exceptions are only logged. Results already added stay in testObj, and the
                 // method returns false.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Log, "5.3.2.4-> ValidateSubtest4 () : " + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.LOG, "5.3.2.4-> ValidateSubtest4 () : " + ex);
             }
             #endregion
 
@@ -380,7 +380,7 @@ namespace QiDataModel.QITestCases
             List<StatusMessageElement> statuselement = new List<StatusMessageElement>();
 
             //Status message for capturing End Power Transfer packet from Tester
-            StatusMessageElement   stat_Elem3 = new StatusMessageElement(MsgType.eMsg_EndPowerTransfer, false, 1, MsgDecodedEnum.CONTROL_ERROR);
+            StatusMessageElement   stat_Elem3 = new StatusMessageElement(MsgType.EndPowerTransfer, false, 1, MsgDecodedEnum.CONTROL_ERROR);
             stat_Elem3.strReceivedExpData = "Tester sent End Power Transfer message with EPT code 0x01.";
             stat_Elem3.strNotreceivedExpData = "Tester yet to send End Power Transfer message, please adjust the coil !";
             statuselement.Add(stat_Elem3);

@@ -123,7 +123,7 @@ namespace QiDataModel.QITestCases
                         if (ModuleHelper.IsSkip_testCase)
                         {
                             // A skip set here is turned into NotApplicable by ValidateTest.
-                            testCase.TestResultObject.UpdateTestResult(TestResult.Skip);
+                            testCase.TestResultObject.UpdateTestResult(TestResult.SKIPPED);
                             testCase.TestResultObject.UpdateTestDesc("Testcase is skipped", 1);
                         }    
                     }
@@ -143,7 +143,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Log, testCase.TestId + " -> ExecuteTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.LOG, testCase.TestId + " -> ExecuteTest()" + ex);
             }
             #region Stop_Service
             ObjComm.Stop_Service(testObj.TestId, null, false);
@@ -161,14 +161,14 @@ namespace QiDataModel.QITestCases
             if (qIvalidationhelpers.Count > 0)
             {
                 QITestResult testObj1 = testCase.TestResultObject;
-                if (testObj1.TestResult == TestResult.Skip)
-                    testObj1.TestResult = TestResult.NotApplicable;
+                if (testObj1.TestResult == TestResult.SKIPPED)
+                    testObj1.TestResult = TestResult.NA;
                 else
                     ValidateSubtest5(testObj1, qIvalidationhelpers[0]);
             }
             else
             {
-                testCase.TestResultObject.UpdateTestResult(TestResult.Error);
+                testCase.TestResultObject.UpdateTestResult(TestResult.ERROR);
                 testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", -1);
                 
             }
@@ -193,7 +193,7 @@ namespace QiDataModel.QITestCases
 
                 /// Get Configuration phase
                 QIPhaseControl expphaseObj = m_ObjComm.objhelper.GetExpectedQIphase(ipktdata.QIPhaseControl, Phase_Type.Configuration
-                                                                                                            , 0, 0, MsgType.eMsg_SignalStrng);
+                                                                                                            , 0, 0, MsgType.SignalStrength);
                 /// get Digital Ping phase before the configuration phase
                 if (expphaseObj != null)
                 {
@@ -205,7 +205,7 @@ namespace QiDataModel.QITestCases
                     QIMsg pingfrqMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(expphaseObj, MsgType.eMSG_Digital_Ping);
 
                     // Get the next phase after the bit delay
-                    expphaseObj = m_ObjComm.objhelper.GetExpectedQIphase(ipktdata.QIPhaseControl, Phase_Type.Configuration, expphaseObj.index, 0, MsgType.eMsg_SignalStrng);
+                    expphaseObj = m_ObjComm.objhelper.GetExpectedQIphase(ipktdata.QIPhaseControl, Phase_Type.Configuration, expphaseObj.index, 0, MsgType.SignalStrength);
 
                     #region 5.3.2.4(1.c): Verify Control Error Packet 
 
@@ -217,11 +217,11 @@ namespace QiDataModel.QITestCases
                         QIMsg CEpacket = ObjComm.objhelper.GetExpectedPacketfromPhase(expphaseObj, MsgType.eMsg_RecPowerTransHold);
 
                         if (CEpacket != null)
-                            ResultObj_3.UpdateTestResult(TestResult.Passed);
+                            ResultObj_3.UpdateTestResult(TestResult.PASS);
                         else
                         {
                             // Fail Mark the result and return
-                            ResultObj_3.UpdateTestResult(TestResult.Error);
+                            ResultObj_3.UpdateTestResult(TestResult.ERROR);
                             ResultObj_3.UpdateTestDesc("Tester could not send Control Error Packet. verify setup and re-run if required",-1);
                             testObj.AddTest(ResultObj_3);
                             // Returns before the timing and preamble results are recorded.
@@ -238,14 +238,14 @@ namespace QiDataModel.QITestCases
                             ||
                              dTimeBetween > (dTping * 0.001) + ddelta)
                         {
-                            ResultObj.UpdateTestResult(TestResult.Error);
-                            ResultObj.UpdateTestDesc("Tester failed to send Control error packet with in Tping time interval, measured time is  :" + ModuleHelper.FormatTime(dTimeBetween, Units.ms) +
+                            ResultObj.UpdateTestResult(TestResult.ERROR);
+                            ResultObj.UpdateTestDesc("Tester failed to send Control error packet with in Tping time interval, measured time is  :" + ModuleHelper.FormatTime(dTimeBetween, Units.MS) +
                                                       ", Expected is :" + dTping.ToString() + "ms.",-1);
                         }
                         else
                         {
-                            ResultObj.UpdateTestResult(TestResult.Passed);
-                            ResultObj.UpdateTestDesc("Tester sent Control error packet in Tping time interval, measured time is  :" + ModuleHelper.FormatTime(dTimeBetween, Units.ms) +
+                            ResultObj.UpdateTestResult(TestResult.PASS);
+                            ResultObj.UpdateTestDesc("Tester sent Control error packet in Tping time interval, measured time is  :" + ModuleHelper.FormatTime(dTimeBetween, Units.MS) +
                                                     ", Limit :" + dTping.ToString() + "ms.",-1);
                         }
                         // validate packet received or not
@@ -271,7 +271,7 @@ namespace QiDataModel.QITestCases
                         QITestResult ResultObj_6a = new QITestResult("5.3.2.4(3) : Measure Time interval (Tpingterm4) of AC signal ", 1);
 
                         QIPhaseControl exppingtrm4phaseObj = m_ObjComm.objhelper.GetExpectedQIphase(ipktdata.QIPhaseControl, Phase_Type.PowrConsumer
-                                                                                                    , expphaseObj.index, 0, MsgType.eMsg_SignalStrng);
+                                                                                                    , expphaseObj.index, 0, MsgType.SignalStrength);
                         // When the phase is missing, the result is Failed, not Error. It is still
                         // added to testObj.
                         if (CEpacket != null && exppingtrm4phaseObj != null)
@@ -287,11 +287,11 @@ namespace QiDataModel.QITestCases
 
                             // The upper limit is 0.029 s, which is 29 ms. Zero and -1 fail.
                             if (dTpingTerm4 > 0 && dTpingTerm4 < 0.029) // 5.3.2.4 provided limit as 28+/1ms, but using 29 to ease decocoding
-                                ResultObj_6a.UpdateTestResult(TestResult.Passed);
+                                ResultObj_6a.UpdateTestResult(TestResult.PASS);
                             else
-                                ResultObj_6a.UpdateTestResult(TestResult.Failed);
+                                ResultObj_6a.UpdateTestResult(TestResult.FAIL);
 
-                            ResultObj_6a.UpdateTestDesc(" Time interval (Tpingterm4) of AC signal is " + ModuleHelper.FormatTime(dTpingTerm4, Units.ms) + ", Limit : 29 ms.", -1);
+                            ResultObj_6a.UpdateTestDesc(" Time interval (Tpingterm4) of AC signal is " + ModuleHelper.FormatTime(dTpingTerm4, Units.MS) + ", Limit : 29 ms.", -1);
 
                             m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Tpingterm4",
                                                                     (CEpacket.dStartTime).ToString(),
@@ -302,7 +302,7 @@ namespace QiDataModel.QITestCases
                         }
                         else
                         {
-                            ResultObj_6a.UpdateTestResult(TestResult.Failed);
+                            ResultObj_6a.UpdateTestResult(TestResult.FAIL);
                             ResultObj_6a.UpdateTestDesc("BSUT could not terminated, verify capture and re-run if required.",-1);
                             testObj.AddTest(ResultObj_6a);
                         }
@@ -310,7 +310,7 @@ namespace QiDataModel.QITestCases
                     }
                     else
                     {
-                        ResultObj_3.UpdateTestResult(TestResult.Error);
+                        ResultObj_3.UpdateTestResult(TestResult.ERROR);
                         ResultObj_3.UpdateTestDesc("Tester could not initiated Power Transfer phase packet, verify setup and re-run again.",-1);
                         testObj.AddTest(ResultObj_3);
                         return false;
@@ -318,7 +318,7 @@ namespace QiDataModel.QITestCases
                 }
                 else
                 {
-                    ResultObj.UpdateTestResult(TestResult.Error);
+                    ResultObj.UpdateTestResult(TestResult.ERROR);
                     ResultObj.UpdateTestDesc("Tester could not Sent Control Error Packet, verify setup and re-run again.",-1);
                     testObj.AddTest(ResultObj);
                     return false;
@@ -328,7 +328,7 @@ namespace QiDataModel.QITestCases
             catch (Exception ex)
             {
                 // Exceptions are only logged. Results already added are kept.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Log, "5.3.2.4-> ValidateSubtest5 () : " + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.LOG, "5.3.2.4-> ValidateSubtest5 () : " + ex);
             }
             #endregion
 

@@ -60,14 +60,14 @@ namespace QiDataModel.QITestCases
             {
                 ObjComm.Start_Service(testCase.TestId.ToString());
                 // STEP 4 - Lock power to Vr(4.2-5.7V) using TPR_1A
-                ObjComm.StartTestCase_V_1_3(2, CoilType.Primary);
-                ObjComm.Pol_UserInteractions(TestAction.Place, CoilType.Primary);
+                ObjComm.StartTestCase_V_1_3(2, CoilType.PRIMARY);
+                ObjComm.Pol_UserInteractions(TestAction.Place, CoilType.PRIMARY);
 
-                ObjComm.Pol_UserInteractions(TestAction.Remove, CoilType.Primary);
+                ObjComm.Pol_UserInteractions(TestAction.Remove, CoilType.PRIMARY);
 
                 //  addedd this delay to get Tcomplete and other msgs
                 ObjComm.waitforvalidMsgs(10, 180);
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.Test_27, CoilType.Primary));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.Test_27, CoilType.PRIMARY));
                 ObjComm.Stop_Service(testCase.TestId.ToString());
             }
 
@@ -95,7 +95,7 @@ namespace QiDataModel.QITestCases
             {
                 // The log prefix is fixed as "5.4.5" rather than the test id, so log lines from
                 // this class carry that label.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "5.4.5: ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "5.4.5: ValidateTest()" + ex);
             }
 
             return _boolresult;
@@ -117,23 +117,23 @@ namespace QiDataModel.QITestCases
                 QITestResult verifyPowertransfer = new QITestResult("5.4.5.4(2): Verify Power transfer or charging indication is active while TPR_1A is regulating ", 2);
 
                 // get power transfer phase
-                var powertranfer = this.m_ObjComm.objhelper.GetExpectedQIphase(this.qIvalidationhelpers[0].QIPhaseControl, Phase_Type.PowertransferPhase);
+                var powertranfer = this.m_ObjComm.objhelper.GetExpectedQIphase(this.qIvalidationhelpers[0].QIPhaseControl, Phase_Type.Power_Transfer_Phase);
 
                 if (powertranfer != null)
                 {
-                    verifyPowertransfer.UpdateTestResult(TestResult.Passed);
+                    verifyPowertransfer.UpdateTestResult(TestResult.PASS);
                     verifyPowertransfer.UpdateTestDesc("Power transfer phase is active");
 
                     // The arguments 4.2, 2 and false go to the helper unchanged. Their meaning is
                     // defined by ValidateBSUT_PTC.
                     if (m_ObjComm.objhelper.ValidateBSUT_PTC(verifyBSUT_PTC, this.qIvalidationhelpers[0].QIPhaseControl, 4.2, 2, false))
                     {
-                        verifyBSUT_PTC.UpdateTestResult(TestResult.Passed);
+                        verifyBSUT_PTC.UpdateTestResult(TestResult.PASS);
                         testobj.AddTest(verifyBSUT_PTC);
                     }
                     else
                     {
-                        verifyBSUT_PTC.UpdateTestResult(TestResult.Failed);
+                        verifyBSUT_PTC.UpdateTestResult(TestResult.FAIL);
                         testobj.AddTest(verifyBSUT_PTC);
                     }
 
@@ -146,13 +146,13 @@ namespace QiDataModel.QITestCases
                 {
                     // This failure is not added to testobj, so a missed power transfer phase
                     // leaves no sub-result in the report.
-                    verifyBSUT_PTC.UpdateTestResult(TestResult.Failed);
+                    verifyBSUT_PTC.UpdateTestResult(TestResult.FAIL);
                     verifyBSUT_PTC.UpdateTestDesc("Tester could not enter into power transfer phase,Verify the setup and re-run.");
                 }
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "5.4.5: ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "5.4.5: ValidateTest()" + ex);
             }
 
             return _boolresult;

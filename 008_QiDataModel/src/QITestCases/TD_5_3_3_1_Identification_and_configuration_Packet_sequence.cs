@@ -101,7 +101,7 @@ namespace QiDataModel.QITestCases
                             // ValidateTest turns it into Error in automatic mode.
                             if (ModuleHelper.IsSkip_testCase == true)
                             {
-                                testCase.TestResultObject.TestList[0].UpdateTestResult(TestResult.Skip);
+                                testCase.TestResultObject.TestList[0].UpdateTestResult(TestResult.SKIPPED);
                                 testCase.TestResultObject.TestList[0].UpdateTestDesc("Testcase is skipped", 1);
                             }
                         }
@@ -137,7 +137,7 @@ namespace QiDataModel.QITestCases
                                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._2_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs8b());
                             if (ModuleHelper.IsSkip_testCase == true)
                             {
-                                testCase.TestResultObject.TestList[1].UpdateTestResult(TestResult.Skip);
+                                testCase.TestResultObject.TestList[1].UpdateTestResult(TestResult.SKIPPED);
                                 testCase.TestResultObject.TestList[1].UpdateTestDesc("Testcase is skipped", 1);
                             }
                         }
@@ -175,7 +175,7 @@ namespace QiDataModel.QITestCases
                                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._2_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs8c());
                             if (ModuleHelper.IsSkip_testCase == true)
                             {
-                                testCase.TestResultObject.TestList[2].UpdateTestResult(TestResult.Skip);
+                                testCase.TestResultObject.TestList[2].UpdateTestResult(TestResult.SKIPPED);
                                 testCase.TestResultObject.TestList[2].UpdateTestDesc("Testcase is skipped", 1);
                             }
                         }
@@ -211,7 +211,7 @@ namespace QiDataModel.QITestCases
                                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._2_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs8d());
                             if (ModuleHelper.IsSkip_testCase == true)
                             {
-                                testCase.TestResultObject.TestList[3].UpdateTestResult(TestResult.Skip);
+                                testCase.TestResultObject.TestList[3].UpdateTestResult(TestResult.SKIPPED);
                                 testCase.TestResultObject.TestList[3].UpdateTestDesc("Testcase is skipped", 1);
                             }
                         }
@@ -230,7 +230,7 @@ namespace QiDataModel.QITestCases
             {
                 // Any exception ends the remaining subtests. It is only logged, so the caller sees
                 // the same return value as a normal run.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Debug, "TD_5_3_3_1_Identification_and_configuration_Packet_sequence-> ExecutetestCase" + e?.ToString());
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.DEBUG, "TD_5_3_3_1_Identification_and_configuration_Packet_sequence-> ExecutetestCase" + e?.ToString());
             }
             ObjComm.Stop_Service(testObj.TestId);
             return retVal;
@@ -255,8 +255,8 @@ namespace QiDataModel.QITestCases
                             QITestResult tobj = testCase.TestResultObject.TestList.Find(x => x.m_SubtestEnum == ComplianceSubtestEnum.Test_8a);
                             // A skipped subtest is reported as Error and is not analysed, because
                             // its capture is incomplete.
-                            if (tobj.TestResult == TestResult.Skip)
-                                tobj.TestResult =  TestResult.Error;
+                            if (tobj.TestResult == TestResult.SKIPPED)
+                                tobj.TestResult =  TestResult.ERROR;
                             else
                                 ValidateSubtest1(tobj, qIvalidationhelpers[i], -1.0, -1.0);
                         }
@@ -264,8 +264,8 @@ namespace QiDataModel.QITestCases
                         if (qIvalidationhelpers[i].CompSubtestEnum == ComplianceSubtestEnum.Test_8b)
                         {
                             QITestResult tobj = testCase.TestResultObject.TestList.Find(x => x.m_SubtestEnum == ComplianceSubtestEnum.Test_8b);
-                            if (tobj.TestResult == TestResult.Skip)
-                                tobj.TestResult =  TestResult.Error;
+                            if (tobj.TestResult == TestResult.SKIPPED)
+                                tobj.TestResult =  TestResult.ERROR;
                             else
                                 ValidateSubtest2(tobj, qIvalidationhelpers[i], -1.0);
                         }
@@ -273,8 +273,8 @@ namespace QiDataModel.QITestCases
                         if (qIvalidationhelpers[i].CompSubtestEnum == ComplianceSubtestEnum.Test_8c)
                         {
                             QITestResult tobj = testCase.TestResultObject.TestList.Find(x => x.m_SubtestEnum == ComplianceSubtestEnum.Test_8c);
-                            if (tobj.TestResult == TestResult.Skip)
-                                tobj.TestResult =  TestResult.Error;
+                            if (tobj.TestResult == TestResult.SKIPPED)
+                                tobj.TestResult =  TestResult.ERROR;
                             else
                                 ValidateSubtest3(tobj, qIvalidationhelpers[i]);
                         }
@@ -282,8 +282,8 @@ namespace QiDataModel.QITestCases
                         if (qIvalidationhelpers[i].CompSubtestEnum == ComplianceSubtestEnum.Test_8d)
                         {
                             QITestResult tobj = testCase.TestResultObject.TestList.Find(x => x.m_SubtestEnum == ComplianceSubtestEnum.Test_8d);
-                            if (tobj.TestResult == TestResult.Skip)
-                                tobj.TestResult =  TestResult.Error;
+                            if (tobj.TestResult == TestResult.SKIPPED)
+                                tobj.TestResult =  TestResult.ERROR;
                             else
                                 ValidateSubtest4(tobj, qIvalidationhelpers[i]);
                         }
@@ -292,7 +292,7 @@ namespace QiDataModel.QITestCases
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Error);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.ERROR);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", -1);
                 }
             }
@@ -316,11 +316,11 @@ namespace QiDataModel.QITestCases
             }
             if (retvalue)
             {
-                qITest.UpdateTestResult(TestResult.Pass);
+                qITest.UpdateTestResult(TestResult.PASS);
             }
             else
             {
-                qITest.UpdateTestResult(TestResult.Error);
+                qITest.UpdateTestResult(TestResult.ERROR);
                 qITest.UpdateTestDesc("Tester failed to set Proprietary Packets message bytes to 0x00.", -1);
             }
         }
@@ -344,44 +344,44 @@ namespace QiDataModel.QITestCases
             QITestResult A9 = new QITestResult("5.3.3.1_#8a(3) : Measure rectified voltage of the DC signal ", 9);
             // An Identification and Configuration phase must first be found in the capture.
             // Otherwise nothing else can be evaluated and only A1 is reported.
-            QIPhaseControl preambleindex7 = m_ObjComm.objhelper.GetExpectedQIphase(qiPktdata.QIPhaseControl, Phase_Type.Identification_Configuration, 0, 2);
+            QIPhaseControl preambleindex7 = m_ObjComm.objhelper.GetExpectedQIphase(qiPktdata.QIPhaseControl, Phase_Type.Identification_and_Configuration, 0, 2);
             if (preambleindex7 != null)
             {
-                QIPhaseControl Ppreambleindex8 = m_ObjComm.objhelper.GetExpectedQIphase(qiPktdata.QIPhaseControl, Phase_Type.Identification_Configuration, 0, 4);
+                QIPhaseControl Ppreambleindex8 = m_ObjComm.objhelper.GetExpectedQIphase(qiPktdata.QIPhaseControl, Phase_Type.Identification_and_Configuration, 0, 4);
                 QIMsg QIPmsg = null;
                 QIMsg Qisgindex9 = null;
                 if (Ppreambleindex8 != null)
                 {
                     // Timing and the Signal Strength packet belong to the Ping phase that precedes
                     // the identification phase, so the search steps back from its index.
-                    Ppreambleindex8 = m_ObjComm.objhelper.GetPreviousQIPhase(qiPktdata.QIPhaseControl, Phase_Type.Ping, Ppreambleindex8.index);
+                    Ppreambleindex8 = m_ObjComm.objhelper.GetPreviousQIPhase(qiPktdata.QIPhaseControl, Phase_Type.Ping_Phase, Ppreambleindex8.index);
                     QIPmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(
-                            Ppreambleindex8, MsgType.SIGNAL_STRENGTH, 1);
+                            Ppreambleindex8, MsgType.SignalStrength, 1);
                     m_ObjComm.objhelper.ValidatepingPhase(A1, Ppreambleindex8, 40.00);
                     testobj.AddTest(A1);
                     if (QIPmsg != null)
-                        A3.UpdateTestResult(TestResult.Pass);
+                        A3.UpdateTestResult(TestResult.PASS);
                     else
                     {
-                        A3.UpdateTestResult(TestResult.Error);
+                        A3.UpdateTestResult(TestResult.ERROR);
                         A3.UpdateTestDesc("Tester Could not sent Signal Strength message, verify setup and re-run.", -1);
                     }
                     // The identification phase is looked up again, starting at the ping index, so
                     // that the packets checked follow that ping.
-                    Ppreambleindex8 = m_ObjComm.objhelper.GetExpectedQIphase(qiPktdata.QIPhaseControl, Phase_Type.Identification_Configuration, Ppreambleindex8.index, 0);
+                    Ppreambleindex8 = m_ObjComm.objhelper.GetExpectedQIphase(qiPktdata.QIPhaseControl, Phase_Type.Identification_and_Configuration, Ppreambleindex8.index, 0);
                     m_ObjComm.objhelper.ValidatePreamble(A2, Ppreambleindex8, 11);
                     testobj.AddTest(A2);
                     testobj.AddTest(A3);
-                    List<MsgType> IDsequence = new List<MsgType>() { MsgType.Identification, MsgType.Extended_Identification, MsgType.Power_Control_Hold_Off, MsgType.Configuration };
+                    List<MsgType> IDsequence = new List<MsgType>() { MsgType.Identification, MsgType.ExtendedIdentificationPacket, MsgType.PowerControlHoldOff, MsgType.Configuration };
                     // The sequence must arrive in this exact order. The helper also records
                     // T_start in A8 against the value 19 passed here. The packet contents are
                     // checked only if the order holds.
                     if (m_ObjComm.objhelper.ValidateIdentificationAndConfigurationPhase(A8, Ppreambleindex8, IDsequence, 19, false))
                     {
                         m_ObjComm.objhelper.VerifyIdentificationPacket(A4, ObjComm.objhelper.GetExpectedPacketfromPhase(Ppreambleindex8, MsgType.Identification, 1), 1);
-                        m_ObjComm.objhelper.VerifyExtendedIdentificationPacket(A5, ObjComm.objhelper.GetExpectedPacketfromPhase(Ppreambleindex8, MsgType.Extended_Identification, 1));
+                        m_ObjComm.objhelper.VerifyExtendedIdentificationPacket(A5, ObjComm.objhelper.GetExpectedPacketfromPhase(Ppreambleindex8, MsgType.ExtendedIdentificationPacket, 1));
                         // The expected value 5 is passed to the Power Control Hold-Off check.
-                        m_ObjComm.objhelper.VerifyPowerControlHoldOffPacket(A6, ObjComm.objhelper.GetExpectedPacketfromPhase(Ppreambleindex8, MsgType.Power_Control_Hold_Off, 1), 5);
+                        m_ObjComm.objhelper.VerifyPowerControlHoldOffPacket(A6, ObjComm.objhelper.GetExpectedPacketfromPhase(Ppreambleindex8, MsgType.PowerControlHoldOff, 1), 5);
                         m_ObjComm.objhelper.VerifyConfigurationPacket(A7, ObjComm.objhelper.GetExpectedPacketfromPhase(Ppreambleindex8, MsgType.Configuration, 1), 1, 0);
                         testobj.AddTest(A4);
                         testobj.AddTest(A5);
@@ -417,21 +417,21 @@ namespace QiDataModel.QITestCases
                             // V and pass, while a 0.25 V difference fails. The absolute value
                             // makes the order of subtraction irrelevant.
                             if (Math.Abs(tohost) <= 0.2)
-                                A9.UpdateTestResult(TestResult.Pass);
+                                A9.UpdateTestResult(TestResult.PASS);
                             else
-                                A9.UpdateTestResult(TestResult.Fail);
-                            A9.UpdateTestDesc("Measured Rectified voltage of DC signal is V1: " + ModuleHelper.FormatVolt(Math.Abs(Vr1), Units.Milli) + ", V2 :" + ModuleHelper.FormatVolt(Math.Abs(Vr2), Units.Milli) + ", Difference [V1~V2]:" + ModuleHelper.FormatVolt(Math.Abs(tohost), Units.Milli) + "Limit: [200mV], Measured Timing at" + QIPmsg.dStopTime.ToString() + "S and " + (Qisgindex9.dStopTime + 0.03).ToString() + "S.", -1);
+                                A9.UpdateTestResult(TestResult.FAIL);
+                            A9.UpdateTestDesc("Measured Rectified voltage of DC signal is V1: " + ModuleHelper.FormatVolt(Math.Abs(Vr1), Units.MILLI) + ", V2 :" + ModuleHelper.FormatVolt(Math.Abs(Vr2), Units.MILLI) + ", Difference [V1~V2]:" + ModuleHelper.FormatVolt(Math.Abs(tohost), Units.MILLI) + "Limit: [200mV], Measured Timing at" + QIPmsg.dStopTime.ToString() + "S and " + (Qisgindex9.dStopTime + 0.03).ToString() + "S.", -1);
                         }
                         else
                         {
                             A9.UpdateTestDesc("TPR unable to send Signal Strength or configuration packet", -1);
-                            A9.UpdateTestResult(TestResult.Error);
+                            A9.UpdateTestResult(TestResult.ERROR);
                         }
                         testobj.AddTest(A9);
                     }
                     else
                     {
-                        A4.UpdateTestResult(TestResult.Error);
+                        A4.UpdateTestResult(TestResult.ERROR);
                         A4.UpdateTestDesc("TPR failed to initiate Identificaiton packet.", -1);
                         testobj.AddTest(A4);
                         testobj.AddTest(A8);
@@ -439,7 +439,7 @@ namespace QiDataModel.QITestCases
                 }
                 else
                 {
-                    A1.UpdateTestResult(TestResult.Error);
+                    A1.UpdateTestResult(TestResult.ERROR);
                     A1.UpdateTestDesc("Tester failed to initiate the group of Identification, Extended Identification, power control hold off and configuration packet Sequence, verify setup and re-run", -1);
                     testobj.AddTest(A1);
                     return retVal;
@@ -447,7 +447,7 @@ namespace QiDataModel.QITestCases
             }
             else
             {
-                A1.UpdateTestResult(TestResult.Error);
+                A1.UpdateTestResult(TestResult.ERROR);
                 A1.UpdateTestDesc("Tester Could not enter into Identificaiton and Configuration Phase, verify setup and re-run", -1);
                 testobj.AddTest(A1);
                 return retVal;
@@ -473,10 +473,10 @@ namespace QiDataModel.QITestCases
             QIMsg sigstrMsg = null;
             QIMsg PtxConfgPygind14 = null;
             QIMsg PtxConfgPygindex16 = null;
-            QIPhaseControl index7 = m_ObjComm.objhelper.GetExpectedQIphase(qiPktdata.QIPhaseControl, Phase_Type.Identification_Configuration, 0, 1);
+            QIPhaseControl index7 = m_ObjComm.objhelper.GetExpectedQIphase(qiPktdata.QIPhaseControl, Phase_Type.Identification_and_Configuration, 0, 1);
             if (index7 != null)
             {
-                index7 = m_ObjComm.objhelper.GetPreviousQIPhase(qiPktdata.QIPhaseControl, Phase_Type.Ping, index7.index);
+                index7 = m_ObjComm.objhelper.GetPreviousQIPhase(qiPktdata.QIPhaseControl, Phase_Type.Ping_Phase, index7.index);
                 m_ObjComm.objhelper.ValidatepingPhase(B1, index7, 40.00);
                 testobj.AddTest(B1);
                 // The configuration response is kept from the Ping phase because it is the start
@@ -484,15 +484,15 @@ namespace QiDataModel.QITestCases
                 ConfigMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(
                             index7, MsgType.CONF_NEGO_RESPONSE, 1);
                 sigstrMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(
-                            index7, MsgType.SIGNAL_STRENGTH, 1);
+                            index7, MsgType.SignalStrength, 1);
                 if (sigstrMsg != null)
-                    B3.UpdateTestResult(TestResult.Pass);
+                    B3.UpdateTestResult(TestResult.PASS);
                 else
                 {
-                    B3.UpdateTestResult(TestResult.Error);
+                    B3.UpdateTestResult(TestResult.ERROR);
                     B3.UpdateTestDesc("Tester Could not sent Signal Strength message, verify setup and re-run.", -1);
                 }
-                index7 = m_ObjComm.objhelper.GetExpectedQIphase(qiPktdata.QIPhaseControl, Phase_Type.Identification_Configuration, index7.index, 0);
+                index7 = m_ObjComm.objhelper.GetExpectedQIphase(qiPktdata.QIPhaseControl, Phase_Type.Identification_and_Configuration, index7.index, 0);
                 m_ObjComm.objhelper.ValidatePreamble(B2, index7, 11);
                 testobj.AddTest(B2);
                 testobj.AddTest(B3);
@@ -507,10 +507,10 @@ namespace QiDataModel.QITestCases
                     // example, 19.10 ms passes and 19.30 ms gives Error.
                     double protime = PtxConfgPygind14.dStartheaderTime - sigstrMsg.dStopTime;
                     if (protime < 0.01875 || protime > 0.01925)
-                        B5.UpdateTestResult(TestResult.Error);
+                        B5.UpdateTestResult(TestResult.ERROR);
                     else
-                        B5.UpdateTestResult(TestResult.Pass);
-                    B5.UpdateTestDesc("Measured T_start between Signal Strength to Configuration packet is :" + ModuleHelper.FormatTime((PtxConfgPygind14.dStartheaderTime - sigstrMsg.dStopTime), Units.Milli) + " Limit [18.75ms ~ 19.25ms]", -1);
+                        B5.UpdateTestResult(TestResult.PASS);
+                    B5.UpdateTestDesc("Measured T_start between Signal Strength to Configuration packet is :" + ModuleHelper.FormatTime((PtxConfgPygind14.dStartheaderTime - sigstrMsg.dStopTime), Units.MILLI) + " Limit [18.75ms ~ 19.25ms]", -1);
                     testobj.AddTest(B5);
                 }
                 // The search for Power Removal starts from the index of the identification phase,
@@ -529,22 +529,22 @@ namespace QiDataModel.QITestCases
                     // The lower bound is inclusive and the upper bound exclusive: 80 ms passes,
                     // 144.9 ms passes, and 145 ms fails.
                     if (d >= 0.080 && d < 0.145)
-                        B6.UpdateTestResult(TestResult.Pass);
+                        B6.UpdateTestResult(TestResult.PASS);
                     else
-                        B6.UpdateTestResult(TestResult.Fail);
-                    B6.UpdateTestDesc(" Time interval (Timpropersequence) of AC signal is " + ModuleHelper.FormatTime(d, Units.Milli) + "Limit [80ms ~ 145ms]", -1);
+                        B6.UpdateTestResult(TestResult.FAIL);
+                    B6.UpdateTestDesc(" Time interval (Timpropersequence) of AC signal is " + ModuleHelper.FormatTime(d, Units.MILLI) + "Limit [80ms ~ 145ms]", -1);
                     testobj.AddTest(B6);
                 }
                 else
                 {
-                    B6.UpdateTestResult(TestResult.Fail);
+                    B6.UpdateTestResult(TestResult.FAIL);
                     B6.UpdateTestDesc("BSUT could not terminate power.", -1);
                     testobj.AddTest(B6);
                 }
             }
             else
             {
-                B1.UpdateTestResult(TestResult.Error);
+                B1.UpdateTestResult(TestResult.ERROR);
                 B1.UpdateTestDesc("Tester Could not enter into Identificaiton and Configuration Phase, verify setup and re-run", -1);
                 testobj.AddTest(B1);
                 return retVal;
@@ -571,22 +571,22 @@ namespace QiDataModel.QITestCases
             QIMsg sigmsg = null;
             // The capture must contain a Power Transfer phase, found with the last argument 3,
             // before the earlier phases are searched. Without it, C1 fails.
-            QIPhaseControl index7 = m_ObjComm.objhelper.GetExpectedQIphase(qiPktdata.QIPhaseControl, Phase_Type.Power_Transfer, 0, 3);
+            QIPhaseControl index7 = m_ObjComm.objhelper.GetExpectedQIphase(qiPktdata.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 3);
             if (index7 != null)
             {
-                index7 = m_ObjComm.objhelper.GetPreviousQIPhase(qiPktdata.QIPhaseControl, Phase_Type.Ping, index7.index);
+                index7 = m_ObjComm.objhelper.GetPreviousQIPhase(qiPktdata.QIPhaseControl, Phase_Type.Ping_Phase, index7.index);
                 m_ObjComm.objhelper.ValidatepingPhase(C1, index7, 40.00);
                 testobj.AddTest(C1);
                 sigmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(
-                            index7, MsgType.SIGNAL_STRENGTH, 1);
+                            index7, MsgType.SignalStrength, 1);
                 if (sigmsg != null)
-                    C3.UpdateTestResult(TestResult.Pass);
+                    C3.UpdateTestResult(TestResult.PASS);
                 else
                 {
-                    C3.UpdateTestResult(TestResult.Error);
+                    C3.UpdateTestResult(TestResult.ERROR);
                     C3.UpdateTestDesc("Tester Could not sent Signal Strength message, verify setup and re-run.", -1);
                 }
-                index7 = m_ObjComm.objhelper.GetExpectedQIphase(qiPktdata.QIPhaseControl, Phase_Type.Identification_Configuration, index7.index, 9);
+                index7 = m_ObjComm.objhelper.GetExpectedQIphase(qiPktdata.QIPhaseControl, Phase_Type.Identification_and_Configuration, index7.index, 9);
                 m_ObjComm.objhelper.ValidatePreamble(C2, index7, 11);
                 testobj.AddTest(C2);
                 testobj.AddTest(C3);
@@ -623,20 +623,20 @@ namespace QiDataModel.QITestCases
                     testobj.AddTest(C7);
                     // The Control Error search is limited to the Power Transfer phase that follows
                     // the identification phase just checked.
-                    index7 = m_ObjComm.objhelper.GetExpectedQIphase(qiPktdata.QIPhaseControl, Phase_Type.Power_Transfer, index7.index, 3);
+                    index7 = m_ObjComm.objhelper.GetExpectedQIphase(qiPktdata.QIPhaseControl, Phase_Type.Power_Transfer_Phase, index7.index, 3);
                     if (index7 != null)
                     {
                         for (int j = 0; j < index7.qIMsgs.Count; j++)
                         {
                             QIMsg QIPOjMsg1 = index7.qIMsgs[j];
-                            if (QIPOjMsg1.msgType == MsgType.Control_Error)
+                            if (QIPOjMsg1.msgType == MsgType.ControlError)
                             {
                                 QIMsgElement QIME = m_ObjComm.objhelper.GetQIdecodedElement(QIPOjMsg1.iMsgElements, MsgDecodedEnum.Element_1);
                                 // One Control Error with a first element of 0 is enough to pass. A
                                 // missing element counts as non-zero.
                                 if (QIME != null && QIME.ParamValue == 0)
                                 {
-                                    C8.UpdateTestResult(TestResult.Pass);
+                                    C8.UpdateTestResult(TestResult.PASS);
                                     break;
                                 }
                             }
@@ -644,14 +644,14 @@ namespace QiDataModel.QITestCases
                     }
                     else
                     {
-                        C8.UpdateTestResult(TestResult.Fail);
+                        C8.UpdateTestResult(TestResult.FAIL);
                         C8.UpdateTestDesc("BSUT not allowed to power transfer phase with minimum control Error packets with Value 0.", -1);
                     }
                     // If no passing Control Error was found, the result is forced to Fail. This
                     // also replaces the earlier description from the else branch above.
-                    if (C8.TestResult != TestResult.Pass)
+                    if (C8.TestResult != TestResult.PASS)
                     {
-                        C8.UpdateTestResult(TestResult.Fail);
+                        C8.UpdateTestResult(TestResult.FAIL);
                         C8.UpdateTestDesc("BSUT not allowed to power transfer phase with control Error Value 0.", -1);
                     }
                     testobj.AddTest(C8);
@@ -661,7 +661,7 @@ namespace QiDataModel.QITestCases
             }
             else
             {
-                C1.UpdateTestResult(TestResult.Fail);
+                C1.UpdateTestResult(TestResult.FAIL);
                 C1.UpdateTestDesc("Tester Could not enter into Power Transfer Phase with atleast 3 control error packets, verify setup and re-run", -1);
                 testobj.AddTest(C1);
                 return retVal;
@@ -686,27 +686,27 @@ namespace QiDataModel.QITestCases
             QITestResult D7 = new QITestResult("5.3.3.1_#8d(1.g) : Verify Time Tstart", 7);
             QITestResult D8 = new QITestResult("5.3.3.1_#8d(1.h) : Verify Power Transfer phase", 8);
             QIMsg sigmsg = null;
-            QIPhaseControl index7 = m_ObjComm.objhelper.GetExpectedQIphase(qiPktdata.QIPhaseControl, Phase_Type.Power_Transfer, 0, 1);
+            QIPhaseControl index7 = m_ObjComm.objhelper.GetExpectedQIphase(qiPktdata.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 1);
             if (index7 != null)
             {
-                index7 = m_ObjComm.objhelper.GetPreviousQIPhase(qiPktdata.QIPhaseControl, Phase_Type.Ping, index7.index);
+                index7 = m_ObjComm.objhelper.GetPreviousQIPhase(qiPktdata.QIPhaseControl, Phase_Type.Ping_Phase, index7.index);
                 m_ObjComm.objhelper.ValidatepingPhase(D1, index7, 40.00);
                 testobj.AddTest(D1);
                 sigmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(
-                            index7, MsgType.SIGNAL_STRENGTH, 1);
+                            index7, MsgType.SignalStrength, 1);
                 if (sigmsg != null)
-                    D3.UpdateTestResult(TestResult.Pass);
+                    D3.UpdateTestResult(TestResult.PASS);
                 else
                 {
-                    D3.UpdateTestResult(TestResult.Error);
+                    D3.UpdateTestResult(TestResult.ERROR);
                     D3.UpdateTestDesc("Tester Could not sent Signal Strength message, verify setup and re-run.", -1);
                 }
-                index7 = m_ObjComm.objhelper.GetExpectedQIphase(qiPktdata.QIPhaseControl, Phase_Type.Identification_Configuration, index7.index, 8);
+                index7 = m_ObjComm.objhelper.GetExpectedQIphase(qiPktdata.QIPhaseControl, Phase_Type.Identification_and_Configuration, index7.index, 8);
                 m_ObjComm.objhelper.ValidatePreamble(D2, index7, 11);
                 testobj.AddTest(D2);
                 testobj.AddTest(D3);
                 List<MsgType> IDsequence = new List<MsgType>() { MsgType.Identification, MsgType.EXTENDED_REQUESTOR_IDENTIFICATION , MsgType.DYNAMIC_POWER_CONTROL_CAPABILITIES
-                        , MsgType.Anamoly, MsgType.FOD_Status, MsgType.Device_Capability ,  MsgType.WPCNG_CAPABILITY, MsgType.Configuration
+                        , MsgType.Anamoly, MsgType.FODStatus, MsgType.Device_Capability ,  MsgType.WPCNG_CAPABILITY, MsgType.Configuration
                     };
                 if (m_ObjComm.objhelper.ValidateIdentificationAndConfigurationPhase(D7, index7, IDsequence, 19, false))
                 {
@@ -717,7 +717,7 @@ namespace QiDataModel.QITestCases
                     m_ObjComm.objhelper.VerifyProprietaryPacket(D5, QIPOjMsg, 0);
                     QIPOjMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(index7, MsgType.Anamoly, 1);
                     m_ObjComm.objhelper.VerifyProprietaryPacket(D5, QIPOjMsg, 0);
-                    QIPOjMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(index7, MsgType.FOD_Status, 1);
+                    QIPOjMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(index7, MsgType.FODStatus, 1);
                     m_ObjComm.objhelper.VerifyProprietaryPacket(D5, QIPOjMsg, 0);
                     QIPOjMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(index7, MsgType.Device_Capability, 1);
                     m_ObjComm.objhelper.VerifyProprietaryPacket(D5, QIPOjMsg, 0);
@@ -731,18 +731,18 @@ namespace QiDataModel.QITestCases
                     testobj.AddTest(D5);
                     testobj.AddTest(D6);
                     testobj.AddTest(D7);
-                    index7 = m_ObjComm.objhelper.GetExpectedQIphase(qiPktdata.QIPhaseControl, Phase_Type.Power_Transfer, index7.index, 5);
+                    index7 = m_ObjComm.objhelper.GetExpectedQIphase(qiPktdata.QIPhaseControl, Phase_Type.Power_Transfer_Phase, index7.index, 5);
                     if (index7 != null)
                     {
                         for (int j = 0; j < index7.qIMsgs.Count; j++)
                         {
                             QIMsg QIPOjMsg1 = index7.qIMsgs[j];
-                            if (QIPOjMsg1.msgType == MsgType.Control_Error)
+                            if (QIPOjMsg1.msgType == MsgType.ControlError)
                             {
                                 QIMsgElement QIME = m_ObjComm.objhelper.GetQIdecodedElement(QIPOjMsg1.iMsgElements, MsgDecodedEnum.Element_1);
                                 if (QIME != null && QIME.ParamValue == 0)
                                 {
-                                    D8.UpdateTestResult(TestResult.Pass);
+                                    D8.UpdateTestResult(TestResult.PASS);
                                     break;
                                 }
                             }
@@ -750,9 +750,9 @@ namespace QiDataModel.QITestCases
                     }
                     // A missing Power Transfer phase leaves D8 without Pass, so it also ends up as
                     // Fail here.
-                    if (D8.TestResult != TestResult.Pass)
+                    if (D8.TestResult != TestResult.PASS)
                     {
-                        D8.UpdateTestResult(TestResult.Fail);
+                        D8.UpdateTestResult(TestResult.FAIL);
                         D8.UpdateTestDesc("BSUT not allowed to power transfer phase with control Error Value 0.", -1);
                     }
                     testobj.AddTest(D8);
@@ -762,7 +762,7 @@ namespace QiDataModel.QITestCases
             }
             else
             {
-                D1.UpdateTestResult(TestResult.Fail);
+                D1.UpdateTestResult(TestResult.FAIL);
                 D1.UpdateTestDesc("Tester Could not enter into Power Transfer Phase with atleast 3 control error packets, verify setup and re-run", -1);
                 testobj.AddTest(D1);
                 return retVal;
@@ -796,7 +796,7 @@ namespace QiDataModel.QITestCases
             List<StatusMessageElement> smstatuslist = new List<StatusMessageElement>();
             // For 8b the wait ends on Signal Strength, since no identification packets are sent in
             // this sequence.
-            smstatuslist.Add(new StatusMessageElement(MsgType.SIGNAL_STRENGTH, false, 1)
+            smstatuslist.Add(new StatusMessageElement(MsgType.SignalStrength, false, 1)
             {
                 strReceivedExpData = "Tester sent Configuration Message.",
                 strNotreceivedExpData = "Tester yet to send Configuration message, please adjust the coil !"
@@ -810,7 +810,7 @@ namespace QiDataModel.QITestCases
         public StatusMessage AddStatusMsgs8c()
         {
             List<StatusMessageElement> smstatuslist = new List<StatusMessageElement>();
-            smstatuslist.Add(new StatusMessageElement(MsgType.Control_Error, false, 1)
+            smstatuslist.Add(new StatusMessageElement(MsgType.ControlError, false, 1)
             {
                 strReceivedExpData = "Tester entered Power transfer phase.",
                 strNotreceivedExpData = "Tester yet to enter Power transfer phase, please adjust the coil !"
@@ -826,7 +826,7 @@ namespace QiDataModel.QITestCases
             List<StatusMessageElement> smstatuslist = new List<StatusMessageElement>();
             // For 8d the wait ends on End Power Transfer, so the capture covers the whole power
             // transfer phase.
-            smstatuslist.Add(new StatusMessageElement(MsgType.End_Power_Transfer, false, 1)
+            smstatuslist.Add(new StatusMessageElement(MsgType.EndPowerTransfer, false, 1)
             {
                 strReceivedExpData = "Tester entered Power transfer phase.",
                 strNotreceivedExpData = "Tester yet to enter Power transfer phase, please adjust the coil !"

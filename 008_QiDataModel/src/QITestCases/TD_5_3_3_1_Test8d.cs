@@ -92,7 +92,7 @@ namespace QiDataModel.QITestCases
                         // into NotSelected.
                         if (ModuleHelper.IsSkip_testCase == true)
                         {
-                            testCase.TestResultObject.UpdateTestResult(TestResult.Skipped);
+                            testCase.TestResultObject.UpdateTestResult(TestResult.SKIPPED);
                             testCase.TestResultObject.UpdateTestDesc("Testcase is skipped", 1);
                         }
                     }
@@ -111,7 +111,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception Ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Debug, testCase.TestId + " -> ExecutetestCase" + Ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.DEBUG, testCase.TestId + " -> ExecutetestCase" + Ex);
             }
             ObjComm.Stop_Service(testObj.TestId);
 
@@ -131,14 +131,14 @@ namespace QiDataModel.QITestCases
                 {
                     QITestResult testobj = testCase.TestResultObject;
                     // A skipped case is reported as NotSelected and its packets are not graded.
-                    if (testobj.TestResult == TestResult.Skipped)
+                    if (testobj.TestResult == TestResult.SKIPPED)
                         testobj.TestResult = TestResult.NotSelected;
                     else
                         ValidateSubtest4(testobj, qIvalidationhelpers[0]);
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Incomplete);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.INCOMPLETE);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", -1);
                 }
             }
@@ -163,13 +163,13 @@ namespace QiDataModel.QITestCases
             }
             if (bPass == true)
             {
-                qITest.UpdateTestResult(TestResult.Pass);
+                qITest.UpdateTestResult(TestResult.PASS);
             }
             else
             {
                 // A non-zero byte is the tester's fault, not the BSUT's, so the result is
                 // Incomplete rather than Fail.
-                qITest.UpdateTestResult(TestResult.Incomplete);
+                qITest.UpdateTestResult(TestResult.INCOMPLETE);
                 qITest.UpdateTestDesc("Tester failed to set Proprietary Packets message bytes to 0x00.", -1);
             }
         }
@@ -195,7 +195,7 @@ namespace QiDataModel.QITestCases
 
             // Looks for the first power transfer phase from index 0. If there is none, only
             // subtest 1.a is reported and nothing else is graded.
-            QIPhaseControl qiPhasectrlPing = m_ObjComm.objhelper.GetExpectedQIphase(qiPktdata.QIPhaseControl, Phase_Type.Power_Transfer, 0, 1, Pkt_Details.Any_Tester_Pkt);
+            QIPhaseControl qiPhasectrlPing = m_ObjComm.objhelper.GetExpectedQIphase(qiPktdata.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 1, Pkt_Details.Any_Tester_Pkt);
 
             if (qiPhasectrlPing != null)
             {
@@ -212,12 +212,12 @@ namespace QiDataModel.QITestCases
                 qiPktTestObj = ObjComm.objhelper.GetExpectedPacketfromPhase(qiPhasectrlPing, MsgType.SignalStrength, 1);
                 if (qiPktTestObj != null)
                 {
-                    subtest_3.UpdateTestResult(TestResult.Pass);
+                    subtest_3.UpdateTestResult(TestResult.PASS);
                     ModuleHelper.Map_TestResult_Index_Timing(subtest_3, qiPktTestObj.GlobalPktIndex, qiPktTestObj.dStartTime, qiPktTestObj.dStopTime);
                 }
                 else
                 {        // Tester dint sent Signal strength, so no need to verify subtest no 2             
-                    subtest_3.UpdateTestResult(TestResult.Incomplete);
+                    subtest_3.UpdateTestResult(TestResult.INCOMPLETE);
                     subtest_3.UpdateTestDesc("Tester Could not sent Signal Strength message, verify setup and re-run.", -1);
                 }
 
@@ -237,7 +237,7 @@ namespace QiDataModel.QITestCases
                     // verify identification packet ,proprietary packets , configuration packets
 
                     List<MsgType> lstPktTypes = new List<MsgType> {     // Note need to verify all identification packet information before comparing with next packets.
-                    MsgType.Identification, MsgType.Proprietary0x68,MsgType.Proprietary0x78,MsgType.Proprietary0x84,MsgType.Proprietary0xA4,MsgType.Proprietary0xC4,MsgType.Proprietary0xE2,MsgType.Configuration};
+                    MsgType.Identification, MsgType.DATA,MsgType.Reserved_FB_FF,MsgType.ProprietaryLength4Octets,MsgType.PRP6,MsgType.PRP8,MsgType.PRP20,MsgType.Configuration};
                     // Subtest 1.g holds the outcome of this check. When it fails, only 1.g is
                     // added, and subtests 1.d to 1.f and 1.h are left out of the report.
                     if (m_ObjComm.objhelper.ValidateIdentificationAndConfigurationPhase(subtest_7, qiPhasectrlPing, lstPktTypes, 19, false)) // Fail subtest if proper inormation is not validated. 
@@ -246,12 +246,12 @@ namespace QiDataModel.QITestCases
                                           0); // Update inputs if dont wants to compare from interface file.  // update BSUT timing at last.
 
                         // Load expected data for Control packets.
-                        m_ObjComm.objhelper.VerifyProprietaryPacket(subtest_5, ObjComm.objhelper.GetExpectedPacketfromPhase(qiPhasectrlPing, MsgType.Proprietary0x68, 1));  // Passing all control packets
-                        m_ObjComm.objhelper.VerifyProprietaryPacket(subtest_5, ObjComm.objhelper.GetExpectedPacketfromPhase(qiPhasectrlPing, MsgType.Proprietary0x78, 1));  // Passing all control packets
-                        m_ObjComm.objhelper.VerifyProprietaryPacket(subtest_5, ObjComm.objhelper.GetExpectedPacketfromPhase(qiPhasectrlPing, MsgType.Proprietary0x84, 1));  // Passing all control packets
-                        m_ObjComm.objhelper.VerifyProprietaryPacket(subtest_5, ObjComm.objhelper.GetExpectedPacketfromPhase(qiPhasectrlPing, MsgType.Proprietary0xA4, 1));  // Passing all control packets
-                        m_ObjComm.objhelper.VerifyProprietaryPacket(subtest_5, ObjComm.objhelper.GetExpectedPacketfromPhase(qiPhasectrlPing, MsgType.Proprietary0xC4, 1));  // Passing all control packets
-                        m_ObjComm.objhelper.VerifyProprietaryPacket(subtest_5, ObjComm.objhelper.GetExpectedPacketfromPhase(qiPhasectrlPing, MsgType.Proprietary0xE2, 1));  // Passing all control packets
+                        m_ObjComm.objhelper.VerifyProprietaryPacket(subtest_5, ObjComm.objhelper.GetExpectedPacketfromPhase(qiPhasectrlPing, MsgType.DATA, 1));  // Passing all control packets
+                        m_ObjComm.objhelper.VerifyProprietaryPacket(subtest_5, ObjComm.objhelper.GetExpectedPacketfromPhase(qiPhasectrlPing, MsgType.Reserved_FB_FF, 1));  // Passing all control packets
+                        m_ObjComm.objhelper.VerifyProprietaryPacket(subtest_5, ObjComm.objhelper.GetExpectedPacketfromPhase(qiPhasectrlPing, MsgType.ProprietaryLength4Octets, 1));  // Passing all control packets
+                        m_ObjComm.objhelper.VerifyProprietaryPacket(subtest_5, ObjComm.objhelper.GetExpectedPacketfromPhase(qiPhasectrlPing, MsgType.PRP6, 1));  // Passing all control packets
+                        m_ObjComm.objhelper.VerifyProprietaryPacket(subtest_5, ObjComm.objhelper.GetExpectedPacketfromPhase(qiPhasectrlPing, MsgType.PRP8, 1));  // Passing all control packets
+                        m_ObjComm.objhelper.VerifyProprietaryPacket(subtest_5, ObjComm.objhelper.GetExpectedPacketfromPhase(qiPhasectrlPing, MsgType.PRP20, 1));  // Passing all control packets
 
                         m_ObjComm.objhelper.VerifyConfigurationPacket(subtest_6, ObjComm.objhelper.GetExpectedPacketfromPhase(qiPhasectrlPing, MsgType.Configuration, 1)); // Passing all control values as 0 for configuration packet
                         testobj.AddTest(subtest_4);
@@ -261,7 +261,7 @@ namespace QiDataModel.QITestCases
 
                         // Power transfer is searched again from the identification phase, so the
                         // phase found lies after the graded configuration.
-                        qiPhasectrlPing = m_ObjComm.objhelper.GetExpectedQIphase(qiPktdata.QIPhaseControl, Phase_Type.Power_Transfer, qiPhasectrlPing.index, 5, Pkt_Details.Any_Tester_Pkt); // Get count as 5 to get first control error packet.
+                        qiPhasectrlPing = m_ObjComm.objhelper.GetExpectedQIphase(qiPktdata.QIPhaseControl, Phase_Type.Power_Transfer_Phase, qiPhasectrlPing.index, 5, Pkt_Details.Any_Tester_Pkt); // Get count as 5 to get first control error packet.
 
                         // get Power transfer phase
                         if (qiPhasectrlPing != null)
@@ -278,7 +278,7 @@ namespace QiDataModel.QITestCases
                                     {
                                         if (qIMsgElement.ParamValue == 0)
                                         {
-                                            subtest_8.UpdateTestResult(TestResult.Pass);
+                                            subtest_8.UpdateTestResult(TestResult.PASS);
                                             ModuleHelper.Map_TestResult_Index_Timing(subtest_8, qIMsg.GlobalPktIndex, qIMsg.dStartTime, qIMsg.dStopTime);
                                             break;
                                         }
@@ -289,9 +289,9 @@ namespace QiDataModel.QITestCases
 
                         // Covers both a missing power transfer phase and a phase with no
                         // zero-value Control Error packet.
-                        if (subtest_8.TestResult != TestResult.Pass)
+                        if (subtest_8.TestResult != TestResult.PASS)
                         {
-                            subtest_8.UpdateTestResult(TestResult.Incomplete);
+                            subtest_8.UpdateTestResult(TestResult.INCOMPLETE);
                             subtest_8.UpdateTestDesc("BSUT not allowed to power transfer phase with control Error Value 0.", -1);
                         }
 
@@ -305,7 +305,7 @@ namespace QiDataModel.QITestCases
                 }
                 else
                 {
-                    subtest_2.UpdateTestResult(TestResult.Incomplete);
+                    subtest_2.UpdateTestResult(TestResult.INCOMPLETE);
                     subtest_2.UpdateTestDesc("BSUT could not enter into Identification Phase with required sequence of packets, verify setup and re-run", -1);
                     testobj.AddTest(subtest_2);
                     testobj.AddTest(subtest_3);
@@ -313,7 +313,7 @@ namespace QiDataModel.QITestCases
             }
             else
             {
-                subtest_1.UpdateTestResult(TestResult.Incomplete);
+                subtest_1.UpdateTestResult(TestResult.INCOMPLETE);
                 subtest_1.UpdateTestDesc("BSUT could not enter into Power Transfer Phase with atleast 3 control error packets, verify setup and re-run", -1);
                 testobj.AddTest(subtest_1);
                 return bret;

@@ -56,12 +56,12 @@ namespace QiDataModel.QITestCases
                     // Tpackettiming stays 0 here, so in manual mode the value passed to
                     // ValidateSubtest1 is 0 and falls below the 77 ms limit.
                     double Tpackettiming = 0;
-                    ObjComm.StartTestCase(11, 1, CoilType.TX_coil);
+                    ObjComm.StartTestCase(11, 1, CoilType.TX_COIL);
                     // The attach and detach timers are started 500 ms apart, and only the detach
                     // call's result decides whether the wait or prompt happens.
-                    ObjComm.Pol_UserInteractions(TestAction.AttachTimerStart, CoilType.TX_coil);
+                    ObjComm.Pol_UserInteractions(TestAction.AttachTimerStart, CoilType.TX_COIL);
                     ObjComm.WaitFor(500);
-                    Boolean _UserInteractions = ObjComm.Pol_UserInteractions(TestAction.DetachTimerStart, CoilType.TX_coil);
+                    Boolean _UserInteractions = ObjComm.Pol_UserInteractions(TestAction.DetachTimerStart, CoilType.TX_COIL);
                     if (_UserInteractions)
                     {
                         if (ModuleHelper.IsManualMode)
@@ -76,13 +76,13 @@ namespace QiDataModel.QITestCases
                         // that wait marks the first subtest NotApplicable.
                         if (ModuleHelper.IsSkip_testCase)
                         {
-                            testCase.TestResultObject.TestList[0].UpdateTestResult(TestResult.NotApplicable);
+                            testCase.TestResultObject.TestList[0].UpdateTestResult(TestResult.NA);
                             testCase.TestResultObject.TestList[0].UpdateTestDesc("Testcase is skipped", 1);
                         }
                     }                                   
                     // The capture is added even when the user interaction failed, so ValidateTest
                     // still finds a helper and validates whatever was captured.
-                    qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.Test_9, CoilType.TX_coil));
+                    qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.Test_9, CoilType.TX_COIL));
                     // In manual mode validation happens here, because ValidateTest does nothing in
                     // manual mode.
                     if (ModuleHelper.IsManualMode)
@@ -109,14 +109,14 @@ namespace QiDataModel.QITestCases
                     // Find returns null if no subtest carries Test_9, and the next line would then
                     // throw.
                     QITestResult qIsubtestobj = testCase.TestResultObject.TestList.Find(x => x.m_SubtestEnum.Equals(ComplianceSubtestEnum.Test_9));
-                    if (qIsubtestobj.TestResult == TestResult.NotApplicable)
-                        qIsubtestobj.TestResult = TestResult.Failed;
+                    if (qIsubtestobj.TestResult == TestResult.NA)
+                        qIsubtestobj.TestResult = TestResult.FAIL;
                     else
                         ValidateSubtest1(qIsubtestobj, qIvalidationhelpers[0]);
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Failed);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
                 
@@ -155,19 +155,19 @@ namespace QiDataModel.QITestCases
             QIPhaseControl PingPhase = m_ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelpers[0].QIPhaseControl, Phase_Type.PhaseStart, 0, 1);
             if (PingPhase != null)
             {
-                PingPhase = m_ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelpers[0].QIPhaseControl, Phase_Type.PowerTransfer, PingPhase.index);
+                PingPhase = m_ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelpers[0].QIPhaseControl, Phase_Type.Power_Transfer_Phase, PingPhase.index);
                 m_ObjComm.objhelper.ValidatepingPhase(qiResult_0, PingPhase);
                 testobj.AddTest(qiResult_0);
 
                 objtesterSignalStrengthMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(PingPhase, MsgType.MsgAttach, 1);
 
-                objdutSignalStrengthMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(PingPhase, MsgType.MsgSignalStrength, 1);
+                objdutSignalStrengthMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(PingPhase, MsgType.SignalStrength, 1);
 
                 if (objdutSignalStrengthMsg != null)
-                    qiResult_2.UpdateTestResult(TestResult.Passed);
+                    qiResult_2.UpdateTestResult(TestResult.PASS);
                 else
                 {
-                    qiResult_2.UpdateTestResult(TestResult.Failed);
+                    qiResult_2.UpdateTestResult(TestResult.FAIL);
                     qiResult_2.UpdateTestDesc("Tester Could not sent Signal Strength message, verify setup and re-run.");
                 }
                 // This moves to the next PhaseStart after the ping phase, where the preamble and
@@ -177,7 +177,7 @@ namespace QiDataModel.QITestCases
                 testobj.AddTest(qiResult_1);
                 testobj.AddTest(qiResult_2);
 
-                testerIDMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(PingPhase, MsgType.MsgIDENTIFICATION, 1);
+                testerIDMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(PingPhase, MsgType.Identification, 1);
 
                 // Only the value 0x27 is checked by this call, and the three bit fields are passed
                 // as IGNORE.
@@ -194,18 +194,18 @@ namespace QiDataModel.QITestCases
                     // because the window is 25.75 to 26.25 ms (26 ms ± 0.25 ms).
                     double dTStart = testerIDMsg.dStartheaderTime - objdutSignalStrengthMsg.dStopTime;
                     if (dTStart < 0.02575 || dTStart > 0.02625)
-                        qiResult_4.UpdateTestResult(TestResult.Failed);
+                        qiResult_4.UpdateTestResult(TestResult.FAIL);
                     else
 
-                        qiResult_4.UpdateTestResult(TestResult.Passed);
-                    qiResult_4.UpdateTestDesc("Measured T_start between Signal Strength to Configuration packet is :" + ModuleHelper.FormatTime(dTStart, Units.Seconds) + " Limit [25.75ms ~ 26.25ms]");
+                        qiResult_4.UpdateTestResult(TestResult.PASS);
+                    qiResult_4.UpdateTestDesc("Measured T_start between Signal Strength to Configuration packet is :" + ModuleHelper.FormatTime(dTStart, Units.SECONDS) + " Limit [25.75ms ~ 26.25ms]");
 
                     testobj.AddTest(qiResult_4);
                 }
 
                 // The following PingPhase marks where power stopped. If there is none, the
                 // transmitter never ended power, and that is reported as a Warning, not a Failed.
-                PingPhase = m_ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelpers[0].QIPhaseControl, Phase_Type.PingPhase, PingPhase.index, 0);
+                PingPhase = m_ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelpers[0].QIPhaseControl, Phase_Type.Ping_Phase, PingPhase.index, 0);
                 if (PingPhase != null)
                 {
                     datarate = ObjComm.objhelper.GetExpectedPacketfromPhase(PingPhase, MsgType.MsgDetach, 1);
@@ -217,15 +217,15 @@ namespace QiDataModel.QITestCases
                     // The lower bound is inclusive and the upper bound exclusive: 0.077 s passes
                     // and 0.110 s gives a Warning. Out-of-range values are Warning, not Failed.
                     if (dTpackettiming >= .077 && dTpackettiming < 0.11)
-                        qiResult_5.UpdateTestResult(TestResult.Passed);
+                        qiResult_5.UpdateTestResult(TestResult.PASS);
                     else
-                        qiResult_5.UpdateTestResult(TestResult.Warning);
-                    qiResult_5.UpdateTestDesc(" Time interval (Tpackettiming) of AC signal is " + ModuleHelper.FormatTime(dTpackettiming, Units.Seconds) + "Limit [77ms ~ 110ms]");
+                        qiResult_5.UpdateTestResult(TestResult.WARNING);
+                    qiResult_5.UpdateTestDesc(" Time interval (Tpackettiming) of AC signal is " + ModuleHelper.FormatTime(dTpackettiming, Units.SECONDS) + "Limit [77ms ~ 110ms]");
                     testobj.AddTest(qiResult_5);
                 }
                 else
                 {
-                    qiResult_5.UpdateTestResult(TestResult.Warning);
+                    qiResult_5.UpdateTestResult(TestResult.WARNING);
                     qiResult_5.UpdateTestDesc("BSUT could not terminate power.");
                     testobj.AddTest(qiResult_5);
                 }
@@ -235,17 +235,17 @@ namespace QiDataModel.QITestCases
                 // Fallback when no PhaseStart was found: the packet list is searched directly for
                 // attach, signal strength and detach, in that order.
                 List<QIMsg> packetsList = qIvalidationhelpers[0].qIMsgs;
-                List<MsgType> expacket = new List<MsgType> { MsgType.MsgAttach, MsgType.MsgSignalStrength, MsgType.MsgDetach };
+                List<MsgType> expacket = new List<MsgType> { MsgType.MsgAttach, MsgType.SignalStrength, MsgType.MsgDetach };
                 // The result is indexed 0 to 2 below, so a non-null list is assumed to hold the
                 // three packets in the order requested.
-                List<QIMsg> test = ObjComm.objhelper.GetAttachSignalStrengthDetach(packetsList, new List<MsgType> { MsgType.MsgAttach, MsgType.MsgSignalStrength, MsgType.MsgDetach });
+                List<QIMsg> test = ObjComm.objhelper.GetAttachSignalStrengthDetach(packetsList, new List<MsgType> { MsgType.MsgAttach, MsgType.SignalStrength, MsgType.MsgDetach });
 
                 if (test != null)
                 {
                     // Here the second PowerTransfer phase is taken as the ping phase. No
                     // identification or Tstart checks run on this path, so only subtests 1.a, 1.b,
                     // 1.c and 3 are recorded.
-                    PingPhase = m_ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelpers[0].QIPhaseControl, Phase_Type.PowerTransfer, 0, 2);
+                    PingPhase = m_ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelpers[0].QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 2);
                     if (PingPhase != null)
                     {
                         m_ObjComm.objhelper.ValidatepingPhase(qiResult_0, PingPhase);
@@ -257,16 +257,16 @@ namespace QiDataModel.QITestCases
                         objdutSignalStrengthMsg = test[1];
 
                         if (objdutSignalStrengthMsg != null)
-                            qiResult_2.UpdateTestResult(TestResult.Passed);
+                            qiResult_2.UpdateTestResult(TestResult.PASS);
                         else
                         {
-                            qiResult_2.UpdateTestResult(TestResult.Failed);
+                            qiResult_2.UpdateTestResult(TestResult.FAIL);
                             qiResult_2.UpdateTestDesc("Tester Could not sent Signal Strength message, verify setup and re-run.");
                         }
                         m_ObjComm.objhelper.ValidatePreamble(qiResult_1, PingPhase, 11);
                         testobj.AddTest(qiResult_1);
                         testobj.AddTest(qiResult_2);
-                        PingPhase = m_ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelpers[0].QIPhaseControl, Phase_Type.PingPhase, PingPhase.index, 0);
+                        PingPhase = m_ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelpers[0].QIPhaseControl, Phase_Type.Ping_Phase, PingPhase.index, 0);
                         if (PingPhase != null)
                         {
                             datarate = test[2];
@@ -276,24 +276,24 @@ namespace QiDataModel.QITestCases
                             else
                                 dTpackettiming = ObjComm.objhelper.Get50perStabletime(objtesterSignalStrengthMsg, datarate);
                             if (dTpackettiming >= .077 && dTpackettiming < 0.11)
-                                qiResult_5.UpdateTestResult(TestResult.Passed);
+                                qiResult_5.UpdateTestResult(TestResult.PASS);
                             else
-                                qiResult_5.UpdateTestResult(TestResult.Warning);
+                                qiResult_5.UpdateTestResult(TestResult.WARNING);
                             // This reads dStartTime from test[0], which is set whenever test is
                             // non-null.
-                            qiResult_5.UpdateTestDesc(" Time interval (Tpackettiming) of AC signal is " + ModuleHelper.FormatTime(dTpackettiming, Units.Seconds) + "Limit [77ms ~ 110ms],Measured at " + ModuleHelper.FormatTime(objtesterSignalStrengthMsg.dStartTime , Units.Seconds));
+                            qiResult_5.UpdateTestDesc(" Time interval (Tpackettiming) of AC signal is " + ModuleHelper.FormatTime(dTpackettiming, Units.SECONDS) + "Limit [77ms ~ 110ms],Measured at " + ModuleHelper.FormatTime(objtesterSignalStrengthMsg.dStartTime , Units.SECONDS));
                             testobj.AddTest(qiResult_5);
                         }
                         else
                         {
-                            qiResult_5.UpdateTestResult(TestResult.Warning);
+                            qiResult_5.UpdateTestResult(TestResult.WARNING);
                             qiResult_5.UpdateTestDesc("BSUT could not terminate power.");
                             testobj.AddTest(qiResult_5);
                         }
                     }
                     else
                     {
-                        qiResult_0.UpdateTestResult(TestResult.Failed);
+                        qiResult_0.UpdateTestResult(TestResult.FAIL);
                         qiResult_0.UpdateTestDesc("Tester Could not sent Signal Strength message, verify setup and re-run");
                         testobj.AddTest(qiResult_0);
                         // On failure this path returns early. The other path reaches the common
@@ -304,7 +304,7 @@ namespace QiDataModel.QITestCases
                 else
                 {
                     qiResult_0.UpdateTestDesc("No Proper Digital ping from the DUT,Verify the setup and re-run");
-                    qiResult_0.UpdateTestResult(TestResult.Failed);
+                    qiResult_0.UpdateTestResult(TestResult.FAIL);
                     testobj.AddTest(qiResult_0);
                 }
             }
@@ -318,7 +318,7 @@ namespace QiDataModel.QITestCases
         {
             List<StatusMessageElement> _StatusMsgList = new List<StatusMessageElement>();
 
-            StatusMessageElement _statusmsg = new StatusMessageElement(MsgType.MsgSignalStrength, false, 1);
+            StatusMessageElement _statusmsg = new StatusMessageElement(MsgType.SignalStrength, false, 1);
             _statusmsg.strReceivedExpData = "Tester sent Signal Strength message.";
             _statusmsg.strNotreceivedExpData = "Tester yet to send Signal Strength message, please adjust the coil !";
             _StatusMsgList.Add(_statusmsg);

@@ -73,7 +73,7 @@ namespace QiDataModel.QITestCases
                     // marks the case SKIP.
                     if (ModuleHelper.IsSkip_testCase == true)
                     {
-                        testCase.TestResultObject.UpdateTestResult(TestResult.SKIP);
+                        testCase.TestResultObject.UpdateTestResult(TestResult.SKIPPED);
                         testCase.TestResultObject.UpdateTestDesc("Testcase is skipped", 1);
                     }
                 }
@@ -153,7 +153,7 @@ namespace QiDataModel.QITestCases
                 // The Data_PS packet of the ping phase is the start point for Tpackettiming
                 // further down.
                 qIMsgStrengthEnd = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPh1ping, (MsgType.Data_PS), 1);
-                qIMsgStrength = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPh1ping, MsgType.SIG_STRENGTH, 1);
+                qIMsgStrength = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPh1ping, MsgType.SignalStrength, 1);
                 if (qIMsgStrength != null)
                 {
                     ModuleHelper.Map_TestResult_Index_Timing(iTestObjicwo, qIMsgStrength.GlobalPktIndex, qIMsgStrength.dStartTime, qIMsgStrength.dStopTime);
@@ -236,7 +236,7 @@ namespace QiDataModel.QITestCases
                 // Fallback when no selection phase was found: look for Data_PS, SIG_STRENGTH and
                 // Data_ID as three consecutive messages in the raw list.
                 List<QIMsg> qImsg = qIvalidationhelpers[0].qIMsgs;
-                List<MsgType> msgarr = new List<MsgType>() { MsgType.Data_PS, MsgType.SIG_STRENGTH, MsgType.Data_ID };
+                List<MsgType> msgarr = new List<MsgType>() { MsgType.Data_PS, MsgType.SignalStrength, MsgType.Data_ID };
                 List<List<QIMsg>> qiMsgparts = new List<List<QIMsg>>();
 
                 int iqImsg = 0;
@@ -273,7 +273,7 @@ namespace QiDataModel.QITestCases
                 List<QIMsg> justqimsgs=new List<QIMsg>();
                 foreach (List<QIMsg> qIMsgs in qiMsgparts)
                 {
-                    QIMsg Parkingsense = qIMsgs.Find(x => x.msgType == MsgType.SIG_STRENGTH);
+                    QIMsg Parkingsense = qIMsgs.Find(x => x.msgType == MsgType.SignalStrength);
                     QIMsg stable_wirelesspower = qIMsgs.Find(x => x.msgType == MsgType.Data_ID);
                     // The first triplet whose gap from the end of SIG_STRENGTH to the start of
                     // Data_ID exceeds 0.014 s (14 ms) is chosen. Triplets with shorter gaps are
@@ -291,7 +291,7 @@ namespace QiDataModel.QITestCases
                     QIMsgElement iqidataSelectionpowerelement = ObjComm.objhelper.GetQIdecodedElement(justqimsgs[1].iMsgElements, MsgDecodedEnum.Selected_power_mw);
                     // The ping phase is located through the selected power value decoded from the
                     // chosen SIG_STRENGTH packet.
-                    QIPhaseControl qIphSP = m_ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelpers[0].QIPhaseControl, Phase_Type.PHASE_PING, MsgType.SIG_STRENGTH, iqidataSelectionpowerelement.ParamValue, MsgDecodedEnum.Selected_power_mw, false);
+                    QIPhaseControl qIphSP = m_ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelpers[0].QIPhaseControl, Phase_Type.PHASE_PING, MsgType.SignalStrength, iqidataSelectionpowerelement.ParamValue, MsgDecodedEnum.Selected_power_mw, false);
                     m_ObjComm.objhelper.ValidatepingPhase(iTestObj, qIphSP, 40, 0.25);
                     testobj.AddTest(iTestObj);
                     qIMsgStrengthEnd = justqimsgs[0];
@@ -357,7 +357,7 @@ namespace QiDataModel.QITestCases
 
             // Automatic capture waits for a SIG_STRENGTH packet. The strings are shown in the
             // status bar while waiting and once it is received.
-            StatusMessageElement smp1 = new StatusMessageElement(MsgType.SIG_STRENGTH, false, 1, MsgDecodedEnum.Vrect_Volt) { strReceivedExpData = "Tester sent Signal Strength message.", strNotreceivedExpData = "Tester yet to send Signal Strength message, please adjust the coil !" };
+            StatusMessageElement smp1 = new StatusMessageElement(MsgType.SignalStrength, false, 1, MsgDecodedEnum.Vrect_Volt) { strReceivedExpData = "Tester sent Signal Strength message.", strNotreceivedExpData = "Tester yet to send Signal Strength message, please adjust the coil !" };
             aStsMsgs.Add(smp1);
             return new StatusMessage(aStsMsgs, 3);
         }
@@ -503,7 +503,7 @@ namespace QiDataModel.QITestCases
                     }
                     if (ModuleHelper.IsSkip_testCase == true)
                     {
-                        testCase.TestResultObject.UpdateTestResult(TestResult.SKIP);
+                        testCase.TestResultObject.UpdateTestResult(TestResult.SKIPPED);
                         testCase.TestResultObject.UpdateTestDesc("Testcase is skipped", 1);
                     }
                 }
@@ -604,7 +604,7 @@ namespace QiDataModel.QITestCases
                     // Signal strength and ping timing are taken from the ping phase just before
                     // this selection phase.
                     qIPh3 = m_ObjComm.objhelper.GetPreviousQIPhase(qiPktdata.QIPhaseControl, Phase_Type.PHASE_PING, qIPh3.index);
-                    SSreplyqiMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPh3, MsgType.SIG_STRENGTH);
+                    SSreplyqiMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPh3, MsgType.SignalStrength);
                     m_ObjComm.objhelper.ValidatepingPhase(iTestObj, qIPh3, 40, 0.25);
                     testobj.AddTest(iTestObj);
 

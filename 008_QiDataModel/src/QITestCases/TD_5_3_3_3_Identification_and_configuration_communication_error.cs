@@ -46,10 +46,10 @@ namespace QiDataModel.QITestCases
                     string msg_Pick = "Monitor Picoscope application and measure Tcommerror to 50% stable value of BSUT .," + Environment.NewLine + "Update Measured values.";
                     string tMimgMsg = "Updated Measured Tcommerror Time";
                     double Tcommerror = 0;
-                    ObjComm.StartTestCase(12, 1, CoilType.TX_coil);
-                    ObjComm.Pol_UserInteractions(TestAction.AttachTimerStart, CoilType.TX_coil);
+                    ObjComm.StartTestCase(12, 1, CoilType.TX_COIL);
+                    ObjComm.Pol_UserInteractions(TestAction.AttachTimerStart, CoilType.TX_COIL);
                     ObjComm.WaitFor(500);
-                    Boolean _UserInteractions = ObjComm.Pol_UserInteractions(TestAction.DetachTimerStart, CoilType.TX_coil);
+                    Boolean _UserInteractions = ObjComm.Pol_UserInteractions(TestAction.DetachTimerStart, CoilType.TX_COIL);
                     if (_UserInteractions)
                     {
 
@@ -63,11 +63,11 @@ namespace QiDataModel.QITestCases
                         }
                         if (ModuleHelper.IsSkip_testCase)
                         {
-                            testCase.TestResultObject.TestList[0].UpdateTestResult(TestResult.NotApplicable);
+                            testCase.TestResultObject.TestList[0].UpdateTestResult(TestResult.NA);
                             testCase.TestResultObject.TestList[0].UpdateTestDesc("Testcase is skipped", 1);
                         }
                     }      
-                    qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.Test_11, CoilType.TX_coil));
+                    qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.Test_11, CoilType.TX_COIL));
                     // Unlike the packet-timing step, manual validation here also requires the
                     // detach interaction to have succeeded.
                     if (ModuleHelper.IsManualMode && _UserInteractions)
@@ -88,14 +88,14 @@ namespace QiDataModel.QITestCases
                 if (qIvalidationhelpers.Count>0)
                 {
                     QITestResult qIsubtestobj = testCase.TestResultObject.TestList.Find(x => x.m_SubtestEnum.Equals(ComplianceSubtestEnum.Test_11));
-                    if (qIsubtestobj.TestResult == TestResult.NotApplicable)
-                        qIsubtestobj.TestResult = TestResult.Failed;
+                    if (qIsubtestobj.TestResult == TestResult.NA)
+                        qIsubtestobj.TestResult = TestResult.FAIL;
                     else
                         ValidateSubtest1(qIsubtestobj, qIvalidationhelpers[0]);
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Failed);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -137,20 +137,20 @@ namespace QiDataModel.QITestCases
             {
 
 
-                PingPhase = m_ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelpers[0].QIPhaseControl, Phase_Type.PowerTransfer, PingPhase.index);
+                PingPhase = m_ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelpers[0].QIPhaseControl, Phase_Type.Power_Transfer_Phase, PingPhase.index);
                 //Check for Ping at 40ms
                 m_ObjComm.objhelper.ValidatepingPhase(qiResult_0, PingPhase);
 
                 testobj.AddTest(qiResult_0);
                 testerSignalStrengthMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(PingPhase, MsgType.MsgAttach, 1);
 
-                dutSignalStrengthMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(PingPhase, MsgType.MsgSignalStrength, 1);
+                dutSignalStrengthMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(PingPhase, MsgType.SignalStrength, 1);
 
                 if (dutSignalStrengthMsg != null)
-                    qiResult_2.UpdateTestResult(TestResult.Passed);
+                    qiResult_2.UpdateTestResult(TestResult.PASS);
                 else
                 {
-                    qiResult_2.UpdateTestResult(TestResult.Failed);
+                    qiResult_2.UpdateTestResult(TestResult.FAIL);
                     qiResult_2.UpdateTestDesc("Tester Could not sent Signal Strength message, verify setup and re-run.");
                 }
                 PingPhase = m_ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelpers[0].QIPhaseControl, Phase_Type.PhaseStart, PingPhase.index, 0);
@@ -159,8 +159,8 @@ namespace QiDataModel.QITestCases
                 testobj.AddTest(qiResult_1);
                 testobj.AddTest(qiResult_2);
 
-                testerIDMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(PingPhase, MsgType.MsgIDENTIFICATION, 1);
-                QIMsg testerConfigMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(PingPhase, MsgType.MsgConfiguration, 1);
+                testerIDMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(PingPhase, MsgType.Identification, 1);
+                QIMsg testerConfigMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(PingPhase, MsgType.Configuration, 1);
                 // The result from VerifyIdentificationPacket is overwritten just below by the
                 // checksum check, so only the checksum outcome remains.
                 m_ObjComm.objhelper.VerifyIdentificationPacket(qiResult_3, testerIDMsg, Bit.IGNORE, Bit.IGNORE, Bit.IGNORE, 0x27);
@@ -169,10 +169,10 @@ namespace QiDataModel.QITestCases
                 // A mismatch means the tester did send a malformed packet, which is the expected
                 // behaviour and so passes.
                 if (!(expc == testerIDMsg.Checksum))
-                    qiResult_3.UpdateTestResult(TestResult.Passed);
+                    qiResult_3.UpdateTestResult(TestResult.PASS);
                 else
                 {
-                    qiResult_3.UpdateTestResult(TestResult.Failed);
+                    qiResult_3.UpdateTestResult(TestResult.FAIL);
                     qiResult_3.UpdateTestDesc("Tester fails to set incorrect Checksum in Malformed Identification Packet, verify setup and re-run");
                 }
                 testobj.AddTest(qiResult_3);
@@ -180,7 +180,7 @@ namespace QiDataModel.QITestCases
                 // Failed entry when it is absent.
                 if (testerConfigMsg != null)
                 {
-                    qiResult_4.UpdateTestResult(TestResult.Passed);
+                    qiResult_4.UpdateTestResult(TestResult.PASS);
                     testobj.AddTest(qiResult_4);
                 }
                 if (testerIDMsg != null && dutSignalStrengthMsg != null)
@@ -189,13 +189,13 @@ namespace QiDataModel.QITestCases
                     // 0.0151 s passes and 0.0160 s fails.
                     double dTStart = testerIDMsg.dStartheaderTime - dutSignalStrengthMsg.dStopTime;
                     if (dTStart < 0.01475 || dTStart > 0.01525)
-                        qiResult_5.UpdateTestResult(TestResult.Failed);
+                        qiResult_5.UpdateTestResult(TestResult.FAIL);
                     else
-                        qiResult_5.UpdateTestResult(TestResult.Passed);
-                    qiResult_5.UpdateTestDesc("Measured T_start between Signal Strength to Identification packet is :" + ModuleHelper.FormatTime(dTStart, Units.Seconds) + " Limit [14.75ms ~ 15.25ms]");
+                        qiResult_5.UpdateTestResult(TestResult.PASS);
+                    qiResult_5.UpdateTestDesc("Measured T_start between Signal Strength to Identification packet is :" + ModuleHelper.FormatTime(dTStart, Units.SECONDS) + " Limit [14.75ms ~ 15.25ms]");
                     testobj.AddTest(qiResult_5);
                 }
-                PingPhase = m_ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelpers[0].QIPhaseControl, Phase_Type.PingPhase, PingPhase.index, 0);
+                PingPhase = m_ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelpers[0].QIPhaseControl, Phase_Type.Ping_Phase, PingPhase.index, 0);
                 if (PingPhase != null)
                 {
                     datarate = ObjComm.objhelper.GetExpectedPacketfromPhase(PingPhase, MsgType.MsgDetach, 1);
@@ -207,22 +207,22 @@ namespace QiDataModel.QITestCases
                     // The lower bound is inclusive and the upper bound exclusive: 0.118 s passes
                     // and 0.152 s gives a Warning. Out of range is a Warning, not Failed.
                     if (dTcomerror >= .118 && dTcomerror < 0.152)
-                        qiResult_6.UpdateTestResult(TestResult.Passed);
+                        qiResult_6.UpdateTestResult(TestResult.PASS);
                     else
-                        qiResult_6.UpdateTestResult(TestResult.Warning);
-                    qiResult_6.UpdateTestDesc(" Time interval (Tcommerror) of AC signal is " + ModuleHelper.FormatTime(dTcomerror, Units.Seconds) + "Limit [118ms ~ 152ms]");
+                        qiResult_6.UpdateTestResult(TestResult.WARNING);
+                    qiResult_6.UpdateTestDesc(" Time interval (Tcommerror) of AC signal is " + ModuleHelper.FormatTime(dTcomerror, Units.SECONDS) + "Limit [118ms ~ 152ms]");
                     testobj.AddTest(qiResult_6);
                 }
                 else
                 {
-                    qiResult_6.UpdateTestResult(TestResult.Warning);
+                    qiResult_6.UpdateTestResult(TestResult.WARNING);
                     qiResult_6.UpdateTestDesc("BSUT could not terminate power.");
                     testobj.AddTest(qiResult_6);
                 }
             }
             else
             {
-                qiResult_0.UpdateTestResult(TestResult.Failed);
+                qiResult_0.UpdateTestResult(TestResult.FAIL);
                 qiResult_0.UpdateTestDesc("Tester Could not enter into Identificaiton and Configuration Phase, verify setup and re-run");
                 testobj.AddTest(qiResult_0);
                 return fReturn;
@@ -238,7 +238,7 @@ namespace QiDataModel.QITestCases
         {
             List<StatusMessageElement> _StatusMsgList = new List<StatusMessageElement>();
 
-            StatusMessageElement _statusmsg = new StatusMessageElement(MsgType.MsgIDENTIFICATION, false, 1);
+            StatusMessageElement _statusmsg = new StatusMessageElement(MsgType.Identification, false, 1);
             _statusmsg.strReceivedExpData = "Tester sent malformed Identification message.";
             _statusmsg.strNotreceivedExpData = "Tester yet to send Identification message, please adjust the coil !";
             _StatusMsgList.Add(_statusmsg);

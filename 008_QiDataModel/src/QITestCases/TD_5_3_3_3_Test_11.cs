@@ -65,7 +65,7 @@ namespace QiDataModel.QITestCases
 					}
 					if(ModuleHelper.IsSkip_testCase)
 					{
-						testCase.TestResultObject.UpdateTestResult(TestResult.SKIP);
+						testCase.TestResultObject.UpdateTestResult(TestResult.SKIPPED);
 						testCase.TestResultObject.UpdateTestDesc("Testcase is skipped",1);
 					}
 				}
@@ -95,7 +95,7 @@ namespace QiDataModel.QITestCases
 					QITestResult axListResult = testCase.TestResultObject;
 					// A skipped case is reset to PENDING rather than validated, so it can be run
 					// again.
-					if(axListResult.TestResult == TestResult.SKIP) axListResult.TestResult = TestResult.PENDING;
+					if(axListResult.TestResult == TestResult.SKIPPED) axListResult.TestResult = TestResult.PENDING;
 					else ValidateSubtest1(axListResult, qIvalidationhelpers[0]);
 				}
 				else
@@ -134,7 +134,7 @@ namespace QiDataModel.QITestCases
 				m_ObjComm.objhelper.ValidatepingPhase(x1,currphase,40.0d,0.25d);
 				testobj.AddTest(x1);
 				acsignalmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(currphase,MsgType.AC_SIGNAL,1);
-				signalstrengthmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(currphase,MsgType.SIGNAL_STRENGTH,1);
+				signalstrengthmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(currphase,MsgType.SignalStrength,1);
 				if(signalstrengthmsg != null)
 				{
 					ModuleHelper.Map_TestResult_Index_Timing(x3,signalstrengthmsg.GlobalPktIndex,signalstrengthmsg.dStartTime,signalstrengthmsg.dStopTime);
@@ -152,8 +152,8 @@ namespace QiDataModel.QITestCases
 				m_ObjComm.objhelper.ValidatePreamble(x2,currphase,11);
 				testobj.AddTest(x2);
 				testobj.AddTest(x3);
-				identificationmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(currphase,MsgType.IDENTIFICATION,1);
-				QIMsg configurationmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(currphase,MsgType.CONFIGURATION,1);
+				identificationmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(currphase,MsgType.Identification,1);
+				QIMsg configurationmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(currphase,MsgType.Configuration,1);
 				m_ObjComm.objhelper.VerifyIdentificationPacket(x4,identificationmsg,-1,-1,-1,0);
 				// A wrong checksum is what this test wants: x4 passes only when the recalculated
 				// checksum differs from the one received.
@@ -223,7 +223,7 @@ namespace QiDataModel.QITestCases
 		public StatusMessage AddStatusMsgs()
 		{
 			List<StatusMessageElement> lstelement = new List<StatusMessageElement>();
-			StatusMessageElement fwelement = new StatusMessageElement(TeldeVio.MsgType.IDENTIFICATION,false,1,TeldeVio.MsgDecodedEnum.RESERVED);
+			StatusMessageElement fwelement = new StatusMessageElement(TeldeVio.MsgType.Identification,false,1,TeldeVio.MsgDecodedEnum.RESERVED);
 			fwelement.strReceivedExpData = "Tester sent malformed Identification message.";
 			fwelement.strNotreceivedExpData = "Tester yet to send Identification message, please adjust the coil !";
 			lstelement.Add(fwelement);

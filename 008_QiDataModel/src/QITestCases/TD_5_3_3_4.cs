@@ -48,7 +48,7 @@ namespace QiDataModel.QITestCases
                     else ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._3_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs13());
                     if (ModuleHelper.IsSkip_testCase)
                     {
-                        testCase.TestResultObject.UpdateTestResult(TestResult.Skip);
+                        testCase.TestResultObject.UpdateTestResult(TestResult.SKIPPED);
                         testCase.TestResultObject.UpdateTestDesc("Testcase is skipped");
                     }
                 }
@@ -78,12 +78,12 @@ namespace QiDataModel.QITestCases
                 if (qIvalidationhelpers.Count > 0)
                 {
                     var _result = testCase.TestResultObject;
-                    if (_result.TestResult == TestResult.Skip) _result.TestResult = TestResult.NotDefined;
+                    if (_result.TestResult == TestResult.SKIPPED) _result.TestResult = TestResult.NotDefined;
                     else ValidateSubtest1(_result, qIvalidationhelpers[0], -1);
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Inconclusive);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.INCONCLUSIVE);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -110,39 +110,39 @@ namespace QiDataModel.QITestCases
             // The first lookup passes 3 and the fallback in the else branch passes 2, which are
             // the only differences between the two searches. When neither matches, only subtest 1
             // is reported, as Inconclusive.
-            var _initial_qp = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.SelectionPhase, 0, 3, MsgType.QI_CHARGING_STATUS);
+            var _initial_qp = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.SelectionPhase, 0, 3, MsgType.CHARGE_STATUS);
             if (_initial_qp != null)
             {
                 // The ping phase is found by stepping back from the selection phase that was
                 // located. The signal strength and digital ping packets are read from this phase,
                 // not from the selection phase.
-                _initial_qp = m_ObjComm.objhelper.GetPreviousQIPhase(QipktData.QIPhaseControl, Phase_Type.PingPhase, _initial_qp.index);
+                _initial_qp = m_ObjComm.objhelper.GetPreviousQIPhase(QipktData.QIPhaseControl, Phase_Type.Ping_Phase, _initial_qp.index);
                 // Arguments 40 and 0.250 are passed as they stand to the ping phase validation.
                 // The subtest title describes the 40 mS part.
                 m_ObjComm.objhelper.ValidatepingPhase(_subtest1, _initial_qp, 40, 0.250);
                 testobj.AddTest(_subtest1);
                 _StartDigitalPingpkt = ObjComm.objhelper.GetExpectedPacketfromPhase(_initial_qp, MsgType.SPEED_DETECTION, 1);
-                _SigStrpkpt = ObjComm.objhelper.GetExpectedPacketfromPhase(_initial_qp, MsgType.SIGNAL_STRENGTH, 1);
+                _SigStrpkpt = ObjComm.objhelper.GetExpectedPacketfromPhase(_initial_qp, MsgType.SignalStrength, 1);
                 if (_SigStrpkpt != null)
                 {
-                    _subtest3.UpdateTestResult(TestResult.Pass);
+                    _subtest3.UpdateTestResult(TestResult.PASS);
                     ModuleHelper.Map_TestResult_Index_Timing(_subtest3, _SigStrpkpt.GlobalPktIndex, _SigStrpkpt.dStartTime, _SigStrpkpt.dStopTime);
                 }
                 else
                 {
-                    _subtest3.UpdateTestResult(TestResult.Inconclusive);
+                    _subtest3.UpdateTestResult(TestResult.INCONCLUSIVE);
                     _subtest3.UpdateTestDesc("Tester Could not sent Signal Strength message, verify setup and re-run.");
                 }
                 // Searching again from the ping phase index replaces _initial_qp with the
                 // selection phase. The preamble, ID, hold-off and configuration packets are read
                 // from this phase, so they must come after the ping lookups above.
-                _initial_qp = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.SelectionPhase, _initial_qp.index, 0, MsgType.QI_CHARGING_STATUS);
+                _initial_qp = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.SelectionPhase, _initial_qp.index, 0, MsgType.CHARGE_STATUS);
                 m_ObjComm.objhelper.ValidatePreamble(_subtest2, _initial_qp, 11);
                 testobj.AddTest(_subtest2);
                 testobj.AddTest(_subtest3);
-                _ID_pkt = ObjComm.objhelper.GetExpectedPacketfromPhase(_initial_qp, MsgType.ID, 1);
-                var _PCHoffpk = ObjComm.objhelper.GetExpectedPacketfromPhase(_initial_qp, MsgType.POWER_CONTROL_HOLD_OFF, 1);
-                var _configpkt = ObjComm.objhelper.GetExpectedPacketfromPhase(_initial_qp, MsgType.CONFIGURATION, 1);
+                _ID_pkt = ObjComm.objhelper.GetExpectedPacketfromPhase(_initial_qp, MsgType.Identification, 1);
+                var _PCHoffpk = ObjComm.objhelper.GetExpectedPacketfromPhase(_initial_qp, MsgType.PowerControlHoldOff, 1);
+                var _configpkt = ObjComm.objhelper.GetExpectedPacketfromPhase(_initial_qp, MsgType.Configuration, 1);
                 m_ObjComm.objhelper.VerifyIdentificationPacket(_subtest4, _ID_pkt, 0x00);
                 // Test 13 expects a hold-off value of 210, matching the status message prompt in
                 // AddStatusMsgs13. Test 13a expects 0.
@@ -158,7 +158,7 @@ namespace QiDataModel.QITestCases
                 // The power transfer phase is searched from the selection phase index. If none is
                 // found, subtest 8 fails with "could not terminate power" instead of being
                 // measured.
-                _initial_qp = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.PowerTransfer, _initial_qp.index, 0, MsgType.QI_CHARGING_STATUS);
+                _initial_qp = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Power_Transfer_Phase, _initial_qp.index, 0, MsgType.CHARGE_STATUS);
                 if (_initial_qp != null)
                 {
                     double t50perstable = 0;
@@ -171,9 +171,9 @@ namespace QiDataModel.QITestCases
                     // Pass window is half-open in seconds: 0.149 passes, 0.239 fails. With manual
                     // mode and no value entered, Toutofrange stays 0 from ExecuteTestcase and this
                     // check fails.
-                    if (t50perstable >= 0.149 && t50perstable < 0.239) _subtest8.UpdateTestResult(TestResult.Pass);
-                    else _subtest8.UpdateTestResult(TestResult.Fail);
-                    _subtest8.UpdateTestDesc(" Time interval (Toutofrange) of AC signal is " + ModuleHelper.FormatTime(t50perstable, Units.ms) + "Limit [149ms ~ 239ms]");
+                    if (t50perstable >= 0.149 && t50perstable < 0.239) _subtest8.UpdateTestResult(TestResult.PASS);
+                    else _subtest8.UpdateTestResult(TestResult.FAIL);
+                    _subtest8.UpdateTestDesc(" Time interval (Toutofrange) of AC signal is " + ModuleHelper.FormatTime(t50perstable, Units.MS) + "Limit [149ms ~ 239ms]");
                     // _StartDigitalPingpkt and _stopTxpkt are dereferenced here without a null
                     // check. If either packet is missing from its phase, this throws instead of
                     // recording a result.
@@ -182,41 +182,41 @@ namespace QiDataModel.QITestCases
                 }
                 else
                 {
-                    _subtest8.UpdateTestResult(TestResult.Fail);
+                    _subtest8.UpdateTestResult(TestResult.FAIL);
                     _subtest8.UpdateTestDesc("BSUT could not terminate power.");
                     testobj.AddTest(_subtest8);
                 }
             }
             else
             {
-                _initial_qp = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.SelectionPhase, 0, 2, MsgType.QI_CHARGING_STATUS);
+                _initial_qp = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.SelectionPhase, 0, 2, MsgType.CHARGE_STATUS);
                 if (_initial_qp != null)
                 {
-                    _initial_qp = m_ObjComm.objhelper.GetPreviousQIPhase(QipktData.QIPhaseControl, Phase_Type.PingPhase, _initial_qp.index);
+                    _initial_qp = m_ObjComm.objhelper.GetPreviousQIPhase(QipktData.QIPhaseControl, Phase_Type.Ping_Phase, _initial_qp.index);
                     m_ObjComm.objhelper.ValidatepingPhase(_subtest1, _initial_qp, 40, 0.250);
                     testobj.AddTest(_subtest1);
                     _StartDigitalPingpkt = ObjComm.objhelper.GetExpectedPacketfromPhase(_initial_qp, MsgType.SPEED_DETECTION, 1);
-                    _SigStrpkpt = ObjComm.objhelper.GetExpectedPacketfromPhase(_initial_qp, MsgType.SIGNAL_STRENGTH, 1);
+                    _SigStrpkpt = ObjComm.objhelper.GetExpectedPacketfromPhase(_initial_qp, MsgType.SignalStrength, 1);
                     if (_SigStrpkpt != null)
-                        _subtest3.UpdateTestResult(TestResult.Pass);
+                        _subtest3.UpdateTestResult(TestResult.PASS);
                     else
                     {
-                        _subtest3.UpdateTestResult(TestResult.Inconclusive);
+                        _subtest3.UpdateTestResult(TestResult.INCONCLUSIVE);
                         _subtest3.UpdateTestDesc("Tester Could not sent Signal Strength message, verify setup and re-run.");
                     }
-                    _initial_qp = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.SelectionPhase, _initial_qp.index, 0, MsgType.QI_CHARGING_STATUS);
+                    _initial_qp = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.SelectionPhase, _initial_qp.index, 0, MsgType.CHARGE_STATUS);
                     m_ObjComm.objhelper.ValidatePreamble(_subtest2, _initial_qp, 11);
                     testobj.AddTest(_subtest2);
                     testobj.AddTest(_subtest3);
-                    _ID_pkt = ObjComm.objhelper.GetExpectedPacketfromPhase(_initial_qp, MsgType.ID, 1);
-                    var _PCHoffpk = ObjComm.objhelper.GetExpectedPacketfromPhase(_initial_qp, MsgType.POWER_CONTROL_HOLD_OFF, 1);
+                    _ID_pkt = ObjComm.objhelper.GetExpectedPacketfromPhase(_initial_qp, MsgType.Identification, 1);
+                    var _PCHoffpk = ObjComm.objhelper.GetExpectedPacketfromPhase(_initial_qp, MsgType.PowerControlHoldOff, 1);
                     m_ObjComm.objhelper.VerifyIdentificationPacket(_subtest4, _ID_pkt, 0x00);
                     m_ObjComm.objhelper.VerifyPowerControlHoldOffPacket(_subtest5, _PCHoffpk, 210);
                     testobj.AddTest(_subtest4);
                     testobj.AddTest(_subtest5);
                     m_ObjComm.objhelper.validateTimingbetweenMsgs(_subtest7, _SigStrpkpt, _ID_pkt, 0.015);
                     testobj.AddTest(_subtest7);
-                    _initial_qp = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.PowerTransfer, _initial_qp.index, 0, MsgType.QI_CHARGING_STATUS);
+                    _initial_qp = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Power_Transfer_Phase, _initial_qp.index, 0, MsgType.CHARGE_STATUS);
                     if (_initial_qp != null)
                     {
                         double t50perstable = 0;
@@ -224,9 +224,9 @@ namespace QiDataModel.QITestCases
                         if (ModuleHelper.IsManualMode)
                             t50perstable = Toutofrange;
                         else t50perstable = ObjComm.objhelper.Get50perStabletime(_StartDigitalPingpkt, _stopTxpkt);
-                        if (t50perstable >= 0.149 && t50perstable < 0.239) _subtest8.UpdateTestResult(TestResult.Pass);
-                        else _subtest8.UpdateTestResult(TestResult.Fail);
-                        _subtest8.UpdateTestDesc(" Time interval (Toutofrange) of AC signal is " + ModuleHelper.FormatTime(t50perstable, Units.ms) + "Limit [149ms ~ 239ms]");
+                        if (t50perstable >= 0.149 && t50perstable < 0.239) _subtest8.UpdateTestResult(TestResult.PASS);
+                        else _subtest8.UpdateTestResult(TestResult.FAIL);
+                        _subtest8.UpdateTestDesc(" Time interval (Toutofrange) of AC signal is " + ModuleHelper.FormatTime(t50perstable, Units.MS) + "Limit [149ms ~ 239ms]");
                         ModuleHelper.Map_TestResult_Index_Timing(_subtest8, _StartDigitalPingpkt.GlobalPktIndex, _StartDigitalPingpkt.dStartTime, _stopTxpkt.dStopTime);
                         // Only the fallback branch of test 13 records Toutofrange as a
                         // measurement. The primary branch above does not.
@@ -235,14 +235,14 @@ namespace QiDataModel.QITestCases
                     }
                     else
                     {
-                        _subtest8.UpdateTestResult(TestResult.Fail);
+                        _subtest8.UpdateTestResult(TestResult.FAIL);
                         _subtest8.UpdateTestDesc("BSUT could not terminate power.");
                         testobj.AddTest(_subtest8);
                     }
                 }
                 else
                 {
-                    _subtest1.UpdateTestResult(TestResult.Inconclusive);
+                    _subtest1.UpdateTestResult(TestResult.INCONCLUSIVE);
                     _subtest1.UpdateTestDesc("BSUT could not enter into Identificaiton and Configuration Phase, verify setup and re-run");
                     testobj.AddTest(_subtest1);
                     return bReturn;
@@ -258,7 +258,7 @@ namespace QiDataModel.QITestCases
         public StatusMessage AddStatusMsgs13()
         {
             List<StatusMessageElement> mssgs = new List<StatusMessageElement>();
-            StatusMessageElement elemnt3 = new StatusMessageElement(MsgType.POWER_CONTROL_HOLD_OFF, false, 1);
+            StatusMessageElement elemnt3 = new StatusMessageElement(MsgType.PowerControlHoldOff, false, 1);
             elemnt3.strReceivedExpData = "Tester sent Power_Control_Hold_off message with value 210ms.";
             elemnt3.strNotreceivedExpData = "Tester yet to send Power_Control_Hold_off message, please adjust the coil !";
             mssgs.Add(elemnt3);
@@ -308,7 +308,7 @@ namespace QiDataModel.QITestCases
                     else ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._3_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs13a());
                     if (ModuleHelper.IsSkip_testCase)
                     {
-                        testCase.TestResultObject.UpdateTestResult(TestResult.Skip);
+                        testCase.TestResultObject.UpdateTestResult(TestResult.SKIPPED);
                         testCase.TestResultObject.UpdateTestDesc("Testcase is skipped");
                     }
                 }
@@ -331,12 +331,12 @@ namespace QiDataModel.QITestCases
                 if (qIvalidationhelpers.Count > 0)
                 {
                     var _result = testCase.TestResultObject;
-                    if (_result.TestResult == TestResult.Skip) _result.TestResult = TestResult.NotDefined;
+                    if (_result.TestResult == TestResult.SKIPPED) _result.TestResult = TestResult.NotDefined;
                     else ValidateSubtest2(_result, qIvalidationhelpers[0], -1);
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Inconclusive);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.INCONCLUSIVE);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -358,30 +358,30 @@ namespace QiDataModel.QITestCases
             // Looks first for the selection phase with argument 3, and only if none is found falls
             // back to argument 2 in the else branch. The fallback branch does not look up or
             // verify the configuration packet, so subtest 6 is never added there.
-            var _initial_qp = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.SelectionPhase, 0, 3, MsgType.QI_CHARGING_STATUS);
+            var _initial_qp = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.SelectionPhase, 0, 3, MsgType.CHARGE_STATUS);
             if (_initial_qp != null)
             {
-                _initial_qp = m_ObjComm.objhelper.GetPreviousQIPhase(QipktData.QIPhaseControl, Phase_Type.PingPhase, _initial_qp.index);
+                _initial_qp = m_ObjComm.objhelper.GetPreviousQIPhase(QipktData.QIPhaseControl, Phase_Type.Ping_Phase, _initial_qp.index);
                 // The digital ping packet is read before ping validation here, whereas test 13
                 // reads it after. Both read it from the same ping phase.
                 _StartDigitalPingpkt = m_ObjComm.objhelper.GetExpectedPacketfromPhase(_initial_qp, MsgType.SPEED_DETECTION, 1);
                 m_ObjComm.objhelper.ValidatepingPhase(_subtest1, _initial_qp, 40, 0.250);
                 testobj.AddTest(_subtest1);
-                _SigStrpkpt = ObjComm.objhelper.GetExpectedPacketfromPhase(_initial_qp, MsgType.SIGNAL_STRENGTH, 1);
+                _SigStrpkpt = ObjComm.objhelper.GetExpectedPacketfromPhase(_initial_qp, MsgType.SignalStrength, 1);
                 if (_SigStrpkpt != null)
                 {
-                    _subtest3.UpdateTestResult(TestResult.Pass);
+                    _subtest3.UpdateTestResult(TestResult.PASS);
                     ModuleHelper.Map_TestResult_Index_Timing(_subtest3, _SigStrpkpt.GlobalPktIndex, _SigStrpkpt.dStartTime, _SigStrpkpt.dStopTime);
                 }
                 else
                 {
-                    _subtest3.UpdateTestResult(TestResult.Inconclusive);
+                    _subtest3.UpdateTestResult(TestResult.INCONCLUSIVE);
                     _subtest3.UpdateTestDesc("Tester Could not sent Signal Strength message, verify setup and re-run.");
                 }
-                _initial_qp = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.SelectionPhase, _initial_qp.index, 0, MsgType.QI_CHARGING_STATUS);
-                _ID_pkt = m_ObjComm.objhelper.GetExpectedPacketfromPhase(_initial_qp, MsgType.ID, 1);
-                var _PCHoffpk = m_ObjComm.objhelper.GetExpectedPacketfromPhase(_initial_qp, MsgType.POWER_CONTROL_HOLD_OFF, 1);
-                var _configpkt = m_ObjComm.objhelper.GetExpectedPacketfromPhase(_initial_qp, MsgType.CONFIGURATION, 1);
+                _initial_qp = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.SelectionPhase, _initial_qp.index, 0, MsgType.CHARGE_STATUS);
+                _ID_pkt = m_ObjComm.objhelper.GetExpectedPacketfromPhase(_initial_qp, MsgType.Identification, 1);
+                var _PCHoffpk = m_ObjComm.objhelper.GetExpectedPacketfromPhase(_initial_qp, MsgType.PowerControlHoldOff, 1);
+                var _configpkt = m_ObjComm.objhelper.GetExpectedPacketfromPhase(_initial_qp, MsgType.Configuration, 1);
                 m_ObjComm.objhelper.ValidatePreamble(_subtest2, _initial_qp, 11);
                 testobj.AddTest(_subtest2);
                 testobj.AddTest(_subtest3);
@@ -400,7 +400,7 @@ namespace QiDataModel.QITestCases
                 testobj.AddTest(_subtest6);
                 m_ObjComm.objhelper.validateTimingbetweenMsgs(_subtest7, _SigStrpkpt, _ID_pkt, 0.015);
                 testobj.AddTest(_subtest7);
-                _initial_qp = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.PowerTransfer, _initial_qp.index, 0, MsgType.QI_CHARGING_STATUS);
+                _initial_qp = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Power_Transfer_Phase, _initial_qp.index, 0, MsgType.CHARGE_STATUS);
                 if (_initial_qp != null)
                 {
                     double t50perstable = 0;
@@ -408,53 +408,53 @@ namespace QiDataModel.QITestCases
                     if (ModuleHelper.IsManualMode)
                         t50perstable = Toutofrange;
                     else t50perstable = ObjComm.objhelper.Get50perStabletime(_StartDigitalPingpkt, _stopTxpkt);
-                    if (t50perstable >= 0.149 && t50perstable < 0.239) _subtest8.UpdateTestResult(TestResult.Pass);
-                    else _subtest8.UpdateTestResult(TestResult.Fail);
-                    _subtest8.UpdateTestDesc(" Time interval (Toutofrange) of AC signal is " + ModuleHelper.FormatTime(t50perstable, Units.ms) + "Limit [149ms ~ 239ms]");
+                    if (t50perstable >= 0.149 && t50perstable < 0.239) _subtest8.UpdateTestResult(TestResult.PASS);
+                    else _subtest8.UpdateTestResult(TestResult.FAIL);
+                    _subtest8.UpdateTestDesc(" Time interval (Toutofrange) of AC signal is " + ModuleHelper.FormatTime(t50perstable, Units.MS) + "Limit [149ms ~ 239ms]");
                     ModuleHelper.Map_TestResult_Index_Timing(_subtest8, _StartDigitalPingpkt.GlobalPktIndex, _StartDigitalPingpkt.dStartTime, _stopTxpkt.dStopTime);
                     m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Toutofrange", _StartDigitalPingpkt.dStartTime.ToString(), t50perstable.ToString(), Measurement_Unit.ms));
                     testobj.AddTest(_subtest8);
                 }
                 else
                 {
-                    _subtest8.UpdateTestResult(TestResult.Fail);
+                    _subtest8.UpdateTestResult(TestResult.FAIL);
                     _subtest8.UpdateTestDesc("BSUT could not terminate power.");
                     testobj.AddTest(_subtest8);
                 }
             }
             else
             {
-                _initial_qp = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.SelectionPhase, 0, 2, MsgType.QI_CHARGING_STATUS);
+                _initial_qp = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.SelectionPhase, 0, 2, MsgType.CHARGE_STATUS);
                 if (_initial_qp != null)
                 {
-                    _initial_qp = m_ObjComm.objhelper.GetPreviousQIPhase(QipktData.QIPhaseControl, Phase_Type.PingPhase, _initial_qp.index);
+                    _initial_qp = m_ObjComm.objhelper.GetPreviousQIPhase(QipktData.QIPhaseControl, Phase_Type.Ping_Phase, _initial_qp.index);
                     m_ObjComm.objhelper.ValidatepingPhase(_subtest1, _initial_qp, 40, 0.250);
                     testobj.AddTest(_subtest1);
                     _StartDigitalPingpkt = ObjComm.objhelper.GetExpectedPacketfromPhase(_initial_qp, MsgType.SPEED_DETECTION, 1);
-                    _SigStrpkpt = ObjComm.objhelper.GetExpectedPacketfromPhase(_initial_qp, MsgType.SIGNAL_STRENGTH, 1);
+                    _SigStrpkpt = ObjComm.objhelper.GetExpectedPacketfromPhase(_initial_qp, MsgType.SignalStrength, 1);
                     if (_SigStrpkpt != null)
                     {
-                        _subtest3.UpdateTestResult(TestResult.Pass);
+                        _subtest3.UpdateTestResult(TestResult.PASS);
                         ModuleHelper.Map_TestResult_Index_Timing(_subtest3, _SigStrpkpt.GlobalPktIndex, _SigStrpkpt.dStartTime, _SigStrpkpt.dStopTime);
                     }
                     else
                     {
-                        _subtest3.UpdateTestResult(TestResult.Inconclusive);
+                        _subtest3.UpdateTestResult(TestResult.INCONCLUSIVE);
                         _subtest3.UpdateTestDesc("Tester Could not sent Signal Strength message, verify setup and re-run.");
                     }
-                    _initial_qp = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.SelectionPhase, _initial_qp.index, 0, MsgType.QI_CHARGING_STATUS);
+                    _initial_qp = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.SelectionPhase, _initial_qp.index, 0, MsgType.CHARGE_STATUS);
                     m_ObjComm.objhelper.ValidatePreamble(_subtest2, _initial_qp, 11);
                     testobj.AddTest(_subtest2);
                     testobj.AddTest(_subtest3);
-                    _ID_pkt = ObjComm.objhelper.GetExpectedPacketfromPhase(_initial_qp, MsgType.ID, 1);
-                    var _PCHoffpk = ObjComm.objhelper.GetExpectedPacketfromPhase(_initial_qp, MsgType.POWER_CONTROL_HOLD_OFF, 1);
+                    _ID_pkt = ObjComm.objhelper.GetExpectedPacketfromPhase(_initial_qp, MsgType.Identification, 1);
+                    var _PCHoffpk = ObjComm.objhelper.GetExpectedPacketfromPhase(_initial_qp, MsgType.PowerControlHoldOff, 1);
                     m_ObjComm.objhelper.VerifyIdentificationPacket(_subtest4, _ID_pkt, 0x00);
                     m_ObjComm.objhelper.VerifyPowerControlHoldOffPacket(_subtest5, _PCHoffpk, 0);
                     testobj.AddTest(_subtest4);
                     testobj.AddTest(_subtest5);
                     m_ObjComm.objhelper.validateTimingbetweenMsgs(_subtest7, _SigStrpkpt, _ID_pkt, 0.015);
                     testobj.AddTest(_subtest7);
-                    _initial_qp = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.PowerTransfer, _initial_qp.index, 0, MsgType.QI_CHARGING_STATUS);
+                    _initial_qp = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Power_Transfer_Phase, _initial_qp.index, 0, MsgType.CHARGE_STATUS);
                     if (_initial_qp != null)
                     {
                         double t50perstable = 0;
@@ -462,9 +462,9 @@ namespace QiDataModel.QITestCases
                         if (ModuleHelper.IsManualMode)
                             t50perstable = Toutofrange;
                         else t50perstable = ObjComm.objhelper.Get50perStabletime(_StartDigitalPingpkt, _stopTxpkt);
-                        if (t50perstable >= 0.149 && t50perstable < 0.239) _subtest8.UpdateTestResult(TestResult.Pass);
-                        else _subtest8.UpdateTestResult(TestResult.Fail);
-                        _subtest8.UpdateTestDesc(" Time interval (Toutofrange) of AC signal is " + ModuleHelper.FormatTime(t50perstable, Units.ms) + "Limit [149ms ~ 239ms]");
+                        if (t50perstable >= 0.149 && t50perstable < 0.239) _subtest8.UpdateTestResult(TestResult.PASS);
+                        else _subtest8.UpdateTestResult(TestResult.FAIL);
+                        _subtest8.UpdateTestDesc(" Time interval (Toutofrange) of AC signal is " + ModuleHelper.FormatTime(t50perstable, Units.MS) + "Limit [149ms ~ 239ms]");
                         m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Toutofrange", _StartDigitalPingpkt.dStartTime.ToString(), t50perstable.ToString(), Measurement_Unit.ms));
                         // In this branch the measurement is added before the result timing is
                         // mapped. Both use _StartDigitalPingpkt, so a missing packet throws at the
@@ -474,14 +474,14 @@ namespace QiDataModel.QITestCases
                     }
                     else
                     {
-                        _subtest8.UpdateTestResult(TestResult.Fail);
+                        _subtest8.UpdateTestResult(TestResult.FAIL);
                         _subtest8.UpdateTestDesc("BSUT could not terminate power.");
                         testobj.AddTest(_subtest8);
                     }
                 }
                 else
                 {
-                    _subtest1.UpdateTestResult(TestResult.Inconclusive);
+                    _subtest1.UpdateTestResult(TestResult.INCONCLUSIVE);
                     _subtest1.UpdateTestDesc("BSUT could not enter into Identificaiton and Configuration Phase, verify setup and re-run");
                     testobj.AddTest(_subtest1);
                     return bReturn;
@@ -497,7 +497,7 @@ namespace QiDataModel.QITestCases
         public StatusMessage AddStatusMsgs13a()
         {
             List<StatusMessageElement> mssgs = new List<StatusMessageElement>();
-            StatusMessageElement elemnt2 = new StatusMessageElement(MsgType.POWER_CONTROL_HOLD_OFF, false, 1);
+            StatusMessageElement elemnt2 = new StatusMessageElement(MsgType.PowerControlHoldOff, false, 1);
             elemnt2.strReceivedExpData = "Tester sent Power_Control_Hold_off message with value 0ms.";
             elemnt2.strNotreceivedExpData = "Tester yet to send Power_Control_Hold_off message, please adjust the coil !";
             mssgs.Add(elemnt2);

@@ -87,7 +87,7 @@ namespace QiDataModel.QITestCases
                         // automated mode.
                         if (ModuleHelper.IsSkip_testCase)
                         {
-                            testCase.TestResultObject.TestList[0].UpdateTestResult(TestResult.Skip);
+                            testCase.TestResultObject.TestList[0].UpdateTestResult(TestResult.SKIPPED);
                             testCase.TestResultObject.TestList[0].UpdateTestDesc("Testcase is skipped", 1);
                         }
                     }
@@ -135,7 +135,7 @@ namespace QiDataModel.QITestCases
                         }
                         if (ModuleHelper.IsSkip_testCase)
                         {
-                            testCase.TestResultObject.TestList[1].UpdateTestResult(TestResult.Skip);
+                            testCase.TestResultObject.TestList[1].UpdateTestResult(TestResult.SKIPPED);
                             testCase.TestResultObject.TestList[1].UpdateTestDesc("Testcase is skipped", 1);
                         }
                     }
@@ -179,7 +179,7 @@ namespace QiDataModel.QITestCases
                         }
                         if (ModuleHelper.IsSkip_testCase)
                         {
-                            testCase.TestResultObject.TestList[2].UpdateTestResult(TestResult.Skip);
+                            testCase.TestResultObject.TestList[2].UpdateTestResult(TestResult.SKIPPED);
                             testCase.TestResultObject.TestList[2].UpdateTestDesc("Testcase is skipped", 1);
                         }
                     }
@@ -222,7 +222,7 @@ namespace QiDataModel.QITestCases
                         }
                         if (ModuleHelper.IsSkip_testCase)
                         {
-                            testCase.TestResultObject.TestList[3].UpdateTestResult(TestResult.Skip);
+                            testCase.TestResultObject.TestList[3].UpdateTestResult(TestResult.SKIPPED);
                             testCase.TestResultObject.TestList[3].UpdateTestDesc("Testcase is skipped", 1);
                         }
                     }
@@ -269,7 +269,7 @@ namespace QiDataModel.QITestCases
                         }
                         if (ModuleHelper.IsSkip_testCase)
                         {
-                            testCase.TestResultObject.TestList[4].UpdateTestResult(TestResult.Skip);
+                            testCase.TestResultObject.TestList[4].UpdateTestResult(TestResult.SKIPPED);
                             testCase.TestResultObject.TestList[4].UpdateTestDesc("Testcase is skipped", 1);
                         }
                     }
@@ -314,8 +314,8 @@ namespace QiDataModel.QITestCases
                             // A subtest still marked Skip after an automated run is turned into
                             // Fail rather than validated, so a skipped subtest can never report a
                             // pass.
-                            if (temptest.TestResult == TestResult.Skip)
-                                temptest.TestResult = TestResult.Fail;
+                            if (temptest.TestResult == TestResult.SKIPPED)
+                                temptest.TestResult = TestResult.FAIL;
                             else
                                 ValidateSubtest1(temptest, qIvalidationhelpers[i]);
                         }
@@ -323,8 +323,8 @@ namespace QiDataModel.QITestCases
                         {
                             var temptest = testCase.TestResultObject.TestList.Find(x =>
                                 x.m_SubtestEnum == ComplianceSubtestEnum.Test_13a);
-                            if (temptest.TestResult == TestResult.Skip)
-                                temptest.TestResult = TestResult.Fail;
+                            if (temptest.TestResult == TestResult.SKIPPED)
+                                temptest.TestResult = TestResult.FAIL;
                             else
                                 ValidateSubtest2(temptest, qIvalidationhelpers[i]);
                         }
@@ -332,8 +332,8 @@ namespace QiDataModel.QITestCases
                         {
                             var temptest = testCase.TestResultObject.TestList.Find(x =>
                                 x.m_SubtestEnum == ComplianceSubtestEnum.Test_13b);
-                            if (temptest.TestResult == TestResult.Skip)
-                                temptest.TestResult = TestResult.Fail;
+                            if (temptest.TestResult == TestResult.SKIPPED)
+                                temptest.TestResult = TestResult.FAIL;
                             else
                                 ValidateSubtest3(temptest, qIvalidationhelpers[i]);
                         }
@@ -341,8 +341,8 @@ namespace QiDataModel.QITestCases
                         {
                             var temptest = testCase.TestResultObject.TestList.Find(x =>
                                 x.m_SubtestEnum == ComplianceSubtestEnum.Test_13c);
-                            if (temptest.TestResult == TestResult.Skip)
-                                temptest.TestResult = TestResult.Fail;
+                            if (temptest.TestResult == TestResult.SKIPPED)
+                                temptest.TestResult = TestResult.FAIL;
                             else
                                 ValidateSubtest4(temptest, qIvalidationhelpers[i]);
                         }
@@ -350,8 +350,8 @@ namespace QiDataModel.QITestCases
                         {
                             var temptest = testCase.TestResultObject.TestList.Find(x =>
                                 x.m_SubtestEnum == ComplianceSubtestEnum.Test_14);
-                            if (temptest.TestResult == TestResult.Skip)
-                                temptest.TestResult = TestResult.Fail;
+                            if (temptest.TestResult == TestResult.SKIPPED)
+                                temptest.TestResult = TestResult.FAIL;
                             else
                                 ValidateSubtest5(temptest, qIvalidationhelpers[i]);
                         }
@@ -359,7 +359,7 @@ namespace QiDataModel.QITestCases
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Fail);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", -1);
                 }
             }
@@ -391,7 +391,7 @@ namespace QiDataModel.QITestCases
             //Ping
             //** STEP_1: Identfication and confgiuration 
             //1(a) Initialtte message from the TPR at 40mESC after TPR's initiation of Digital Ping. dont send any more messages in this Qi phase
-            var ExpPhase_1 = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.IdentificationConfigPhase, 0,3);
+            var ExpPhase_1 = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Identification_and_Configuration, 0,3);
             // Each check is added to the subtest's result tree in item order a to g, then the
             // timing item.
             if (ExpPhase_1 != null)
@@ -399,32 +399,32 @@ namespace QiDataModel.QITestCases
                 // The ping phase before the identification phase supplies both the 40 ms
                 // initiation check and the packets used later; ExpPhase_1 is reused, so its index
                 // moves with each lookup.
-                ExpPhase_1 = ObjComm.objhelper.GetPreviousQIPhase(QipktData.QIPhaseControl,Phase_Type.PingPhase,ExpPhase_1.index);
+                ExpPhase_1 = ObjComm.objhelper.GetPreviousQIPhase(QipktData.QIPhaseControl,Phase_Type.Ping_Phase,ExpPhase_1.index);
                 ObjComm.objhelper.ValidatepingPhase(TP_5_3_3_4_1_a_01,ExpPhase_1,40);
                 testobj.AddTest(TP_5_3_3_4_1_a_01);
                 lastmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpPhase_1,MsgType.Start_Qi_Modulation,1);
-                SignalStr = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpPhase_1,MsgType.Signal_Strength,1);
+                SignalStr = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpPhase_1,MsgType.SignalStrength,1);
                 if (SignalStr != null)
                 {
-                    TP_5_3_3_4_1_c_03.UpdateTestResult(TestResult.Pass);
+                    TP_5_3_3_4_1_c_03.UpdateTestResult(TestResult.PASS);
                 }
                 else
                 {
-                    TP_5_3_3_4_1_c_03.UpdateTestResult(TestResult.Fail);
+                    TP_5_3_3_4_1_c_03.UpdateTestResult(TestResult.FAIL);
                     TP_5_3_3_4_1_c_03.UpdateTestDesc("Tester Could not sent Signal Strength message, verify setup and re-run.", -1);
                 }
                 //(b)Checking for 11 bit preamble b. Check for 11 ± 0 bit preamble.
-                ExpPhase_1 = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.IdentificationConfigPhase, ExpPhase_1.index, 0);
+                ExpPhase_1 = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Identification_and_Configuration, ExpPhase_1.index, 0);
                 ObjComm.objhelper.ValidatePreamble(TP_5_3_3_4_1_b_02, ExpPhase_1, 11);
                 testobj.AddTest(TP_5_3_3_4_1_b_02);
                 testobj.AddTest(TP_5_3_3_4_1_c_03);
                 //(.d) Verify Identification packet
                 
-                cfgmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpPhase_1, MsgType.PowerTransmitter_ID_Packet, 1);
+                cfgmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpPhase_1, MsgType.Power_Transmitter_ID, 1);
                 var configmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpPhase_1, MsgType.Configuration, 1);
                 ObjComm.objhelper.VerifyIdentificationPacket(TP_5_3_3_4_1_d_04, cfgmsg);
                 //(.e)(60, 212 and 210) POWER_CONTROL_HOLD-OFF
-                ObjComm.objhelper.VerifyPowerControlHoldOffPacket(TP_5_3_3_4_1_e_05, ObjComm.objhelper.GetExpectedPacketfromPhase(ExpPhase_1, MsgType.Power_Control_Hold_off, 1), 210);
+                ObjComm.objhelper.VerifyPowerControlHoldOffPacket(TP_5_3_3_4_1_e_05, ObjComm.objhelper.GetExpectedPacketfromPhase(ExpPhase_1, MsgType.PowerControlHoldOff, 1), 210);
                 //(.f)
                 var dummymsg = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpPhase_1, MsgType.Configuration, 1);
                 // Subtest 1 expects 1 in the first configuration field; -1 in the other positions
@@ -458,18 +458,18 @@ namespace QiDataModel.QITestCases
                     //Updated Application:
                     if (Toffmsgtotal >= 0.149 && Toffmsgtotal < 0.239)
                     {
-                        TP_5_3_3_4_3_08.UpdateTestResult(TestResult.Pass);
+                        TP_5_3_3_4_3_08.UpdateTestResult(TestResult.PASS);
                     }
                     else
                     {
-                        TP_5_3_3_4_3_08.UpdateTestResult(TestResult.Incomplete);
+                        TP_5_3_3_4_3_08.UpdateTestResult(TestResult.INCOMPLETE);
                     }
-                    TP_5_3_3_4_3_08.UpdateTestDesc(" Time interval (Toutofrange) of AC signal is " + ModuleHelper.FormatTime(Toffmsgtotal, Units.Milliseconds) + "Limit [149ms ~ 239ms]", -1);
+                    TP_5_3_3_4_3_08.UpdateTestDesc(" Time interval (Toutofrange) of AC signal is " + ModuleHelper.FormatTime(Toffmsgtotal, Units.Milli_Seconds) + "Limit [149ms ~ 239ms]", -1);
                     testobj.AddTest(TP_5_3_3_4_3_08);
                 }
                 else
                 {
-                    TP_5_3_3_4_3_08.UpdateTestResult(TestResult.Incomplete);
+                    TP_5_3_3_4_3_08.UpdateTestResult(TestResult.INCOMPLETE);
                     TP_5_3_3_4_3_08.UpdateTestDesc("BSUT could not terminate power.", -1);
                     testobj.AddTest(TP_5_3_3_4_3_08);
                 }
@@ -479,34 +479,34 @@ namespace QiDataModel.QITestCases
                 // If no identification phase is found with the last argument 3, the search is
                 // retried with 2; this fallback path checks the same items except the
                 // configuration packet.
-                ExpPhase_1 = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.IdentificationConfigPhase, 0, 2);
+                ExpPhase_1 = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Identification_and_Configuration, 0, 2);
                 if (ExpPhase_1 != null)
                 {
-                    ExpPhase_1 = ObjComm.objhelper.GetPreviousQIPhase(QipktData.QIPhaseControl, Phase_Type.PingPhase, ExpPhase_1.index);
+                    ExpPhase_1 = ObjComm.objhelper.GetPreviousQIPhase(QipktData.QIPhaseControl, Phase_Type.Ping_Phase, ExpPhase_1.index);
                     ObjComm.objhelper.ValidatepingPhase(TP_5_3_3_4_1_a_01, ExpPhase_1, 40);
                     testobj.AddTest(TP_5_3_3_4_1_a_01);
                     lastmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpPhase_1, MsgType.Start_Qi_Modulation, 1);
-                    SignalStr = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpPhase_1, MsgType.Signal_Strength, 1);
+                    SignalStr = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpPhase_1, MsgType.SignalStrength, 1);
                     if (SignalStr != null)
                     {
-                        TP_5_3_3_4_1_c_03.UpdateTestResult(TestResult.Pass);
+                        TP_5_3_3_4_1_c_03.UpdateTestResult(TestResult.PASS);
                     }
                     else
                     {
-                        TP_5_3_3_4_1_c_03.UpdateTestResult(TestResult.Fail);
+                        TP_5_3_3_4_1_c_03.UpdateTestResult(TestResult.FAIL);
                         TP_5_3_3_4_1_c_03.UpdateTestDesc("Tester Could not sent Signal Strength message, verify setup and re-run.", -1);
                     }
                     //(b)Checking for 11 bit preamble b. Check for 11 ± 0 bit preamble.
-                    ExpPhase_1 = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.IdentificationConfigPhase, ExpPhase_1.index, 0);
+                    ExpPhase_1 = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Identification_and_Configuration, ExpPhase_1.index, 0);
                     ObjComm.objhelper.ValidatePreamble(TP_5_3_3_4_1_b_02, ExpPhase_1, 11);
                     testobj.AddTest(TP_5_3_3_4_1_b_02);
                     testobj.AddTest(TP_5_3_3_4_1_c_03);
                     //(.d) Verify Identification packet
 
-                    cfgmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpPhase_1, MsgType.PowerTransmitter_ID_Packet, 1);
+                    cfgmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpPhase_1, MsgType.Power_Transmitter_ID, 1);
                     ObjComm.objhelper.VerifyIdentificationPacket(TP_5_3_3_4_1_d_04, cfgmsg);
                     //(.e)(60, 212 and 210) POWER_CONTROL_HOLD-OFF
-                    ObjComm.objhelper.VerifyPowerControlHoldOffPacket(TP_5_3_3_4_1_e_05, ObjComm.objhelper.GetExpectedPacketfromPhase(ExpPhase_1, MsgType.Power_Control_Hold_off, 1), 210);
+                    ObjComm.objhelper.VerifyPowerControlHoldOffPacket(TP_5_3_3_4_1_e_05, ObjComm.objhelper.GetExpectedPacketfromPhase(ExpPhase_1, MsgType.PowerControlHoldOff, 1), 210);
                     testobj.AddTest(TP_5_3_3_4_1_d_04);
                     testobj.AddTest(TP_5_3_3_4_1_e_05);
                     //.g) Start Timing
@@ -530,18 +530,18 @@ namespace QiDataModel.QITestCases
                         //Updated Application:
                         if (Toffmsgtotal >= 0.149 && Toffmsgtotal < 0.239)
                         {
-                            TP_5_3_3_4_3_08.UpdateTestResult(TestResult.Pass);
+                            TP_5_3_3_4_3_08.UpdateTestResult(TestResult.PASS);
                         }
                         else
                         {
-                            TP_5_3_3_4_3_08.UpdateTestResult(TestResult.Incomplete);
+                            TP_5_3_3_4_3_08.UpdateTestResult(TestResult.INCOMPLETE);
                         }
-                        TP_5_3_3_4_3_08.UpdateTestDesc(" Time interval (Toutofrange) of AC signal is " + ModuleHelper.FormatTime(Toffmsgtotal, Units.Milliseconds) + "Limit [149ms ~ 239ms]", -1);
+                        TP_5_3_3_4_3_08.UpdateTestDesc(" Time interval (Toutofrange) of AC signal is " + ModuleHelper.FormatTime(Toffmsgtotal, Units.Milli_Seconds) + "Limit [149ms ~ 239ms]", -1);
                         testobj.AddTest(TP_5_3_3_4_3_08);
                     }
                     else
                     {
-                        TP_5_3_3_4_3_08.UpdateTestResult(TestResult.Incomplete);
+                        TP_5_3_3_4_3_08.UpdateTestResult(TestResult.INCOMPLETE);
                         TP_5_3_3_4_3_08.UpdateTestDesc("BSUT could not terminate power.", -1);
                         testobj.AddTest(TP_5_3_3_4_3_08);
                     }
@@ -550,7 +550,7 @@ namespace QiDataModel.QITestCases
                 {
                     // No identification phase was found with either search, so only item a is
                     // recorded and the method returns early.
-                    TP_5_3_3_4_1_a_01.UpdateTestResult(TestResult.Incomplete);
+                    TP_5_3_3_4_1_a_01.UpdateTestResult(TestResult.INCOMPLETE);
                     TP_5_3_3_4_1_a_01.UpdateTestDesc("Tester Could not enter into Identificaiton and Configuration Phase, verify setup and re-run", -1);
                     testobj.AddTest(TP_5_3_3_4_1_a_01);
                     return retStatus;
@@ -583,27 +583,27 @@ namespace QiDataModel.QITestCases
             //Ping
             //** STEP_1: Identfication and confgiuration 
             //1(a) Initialtte message from the TPR at 40mESC after TPR's initiation of Digital Ping. dont send any more messages in this Qi phase
-            var ExpPhase_1 = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.IdentificationConfigPhase, 0,3);
+            var ExpPhase_1 = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Identification_and_Configuration, 0,3);
             if (ExpPhase_1 != null)
             {
-                ExpPhase_1 = ObjComm.objhelper.GetPreviousQIPhase(QipktData.QIPhaseControl, Phase_Type.PingPhase, ExpPhase_1.index);
+                ExpPhase_1 = ObjComm.objhelper.GetPreviousQIPhase(QipktData.QIPhaseControl, Phase_Type.Ping_Phase, ExpPhase_1.index);
                 st_prevmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpPhase_1, MsgType.Start_Qi_Modulation, 1);
                 ObjComm.objhelper.ValidatepingPhase(TP_5_3_3_4_1_a_01, ExpPhase_1, 40);
                 testobj.AddTest(TP_5_3_3_4_1_a_01);
-                st_SignalStr = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpPhase_1, MsgType.Signal_Strength, 1);
+                st_SignalStr = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpPhase_1, MsgType.SignalStrength, 1);
                 if (st_SignalStr != null)
                 {
-                    TP_5_3_3_4_1_c_03.UpdateTestResult(TestResult.Pass);
+                    TP_5_3_3_4_1_c_03.UpdateTestResult(TestResult.PASS);
                 }
                 else
                 {
-                    TP_5_3_3_4_1_c_03.UpdateTestResult(TestResult.Fail);
+                    TP_5_3_3_4_1_c_03.UpdateTestResult(TestResult.FAIL);
                     TP_5_3_3_4_1_c_03.UpdateTestDesc("Tester Could not sent Signal Strength message, verify setup and re-run.", -1);
                 }
                 //(b)Checking for 11 bit preamble b. Check for 11 ± 0 bit preamble.
-                ExpPhase_1 = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.IdentificationConfigPhase, ExpPhase_1.index, 0);
-                st_cfgmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpPhase_1, MsgType.PowerTransmitter_ID_Packet, 1);
-                var st_Holdoffmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpPhase_1, MsgType.Power_Control_Hold_off, 1);
+                ExpPhase_1 = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Identification_and_Configuration, ExpPhase_1.index, 0);
+                st_cfgmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpPhase_1, MsgType.Power_Transmitter_ID, 1);
+                var st_Holdoffmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpPhase_1, MsgType.PowerControlHoldOff, 1);
                 var st_Configmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpPhase_1, MsgType.Configuration, 1);
                 ObjComm.objhelper.ValidatePreamble(TP_5_3_3_4_1_b_02, ExpPhase_1, 11);
                 testobj.AddTest(TP_5_3_3_4_1_b_02);
@@ -646,18 +646,18 @@ namespace QiDataModel.QITestCases
                     //Updated Application:
                     if (Toffmsgtotal >= 0.149 && Toffmsgtotal < 0.239)
                     {
-                        TP_5_3_3_4_3_08.UpdateTestResult(TestResult.Pass);
+                        TP_5_3_3_4_3_08.UpdateTestResult(TestResult.PASS);
                     }
                     else
                     {
-                        TP_5_3_3_4_3_08.UpdateTestResult(TestResult.Incomplete);
+                        TP_5_3_3_4_3_08.UpdateTestResult(TestResult.INCOMPLETE);
                     }
-                    TP_5_3_3_4_3_08.UpdateTestDesc(" Time interval (Toutofrange) of AC signal is " + ModuleHelper.FormatTime(Toffmsgtotal, Units.Milliseconds) + "Limit [149ms ~ 239ms]", -1);
+                    TP_5_3_3_4_3_08.UpdateTestDesc(" Time interval (Toutofrange) of AC signal is " + ModuleHelper.FormatTime(Toffmsgtotal, Units.Milli_Seconds) + "Limit [149ms ~ 239ms]", -1);
                     testobj.AddTest(TP_5_3_3_4_3_08);
                 }
                 else
                 {
-                    TP_5_3_3_4_3_08.UpdateTestResult(TestResult.Incomplete);
+                    TP_5_3_3_4_3_08.UpdateTestResult(TestResult.INCOMPLETE);
                     TP_5_3_3_4_3_08.UpdateTestDesc("BSUT could not terminate power.", -1);
                     testobj.AddTest(TP_5_3_3_4_3_08);
                 }
@@ -666,27 +666,27 @@ namespace QiDataModel.QITestCases
             {
                 // Fallback search with 2 when the first lookup with 3 fails; the configuration
                 // packet and the timing checks between packets are not performed on this path.
-                ExpPhase_1 = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.IdentificationConfigPhase, 0,2);
+                ExpPhase_1 = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Identification_and_Configuration, 0,2);
                 if (ExpPhase_1 != null)
                 {
-                    ExpPhase_1 = ObjComm.objhelper.GetPreviousQIPhase(QipktData.QIPhaseControl, Phase_Type.PingPhase, ExpPhase_1.index);
+                    ExpPhase_1 = ObjComm.objhelper.GetPreviousQIPhase(QipktData.QIPhaseControl, Phase_Type.Ping_Phase, ExpPhase_1.index);
                     ObjComm.objhelper.ValidatepingPhase(TP_5_3_3_4_1_a_01, ExpPhase_1, 40);
                     testobj.AddTest(TP_5_3_3_4_1_a_01);
                     st_prevmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpPhase_1, MsgType.Start_Qi_Modulation, 1);
-                    st_SignalStr = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpPhase_1, MsgType.Signal_Strength, 1);
+                    st_SignalStr = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpPhase_1, MsgType.SignalStrength, 1);
                     if (st_SignalStr != null)
                     {
-                        TP_5_3_3_4_1_c_03.UpdateTestResult(TestResult.Pass);
+                        TP_5_3_3_4_1_c_03.UpdateTestResult(TestResult.PASS);
                     }
                     else
                     {
-                        TP_5_3_3_4_1_c_03.UpdateTestResult(TestResult.Fail);
+                        TP_5_3_3_4_1_c_03.UpdateTestResult(TestResult.FAIL);
                         TP_5_3_3_4_1_c_03.UpdateTestDesc("Tester Could not sent Signal Strength message, verify setup and re-run.", -1);
                     }
                     //(b)Checking for 11 bit preamble b. Check for 11 ± 0 bit preamble.
-                    ExpPhase_1 = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.IdentificationConfigPhase, ExpPhase_1.index, 0);
-                    st_cfgmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpPhase_1, MsgType.PowerTransmitter_ID_Packet, 1);
-                    var st_Holdoffmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpPhase_1, MsgType.Power_Control_Hold_off, 1);
+                    ExpPhase_1 = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Identification_and_Configuration, ExpPhase_1.index, 0);
+                    st_cfgmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpPhase_1, MsgType.Power_Transmitter_ID, 1);
+                    var st_Holdoffmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpPhase_1, MsgType.PowerControlHoldOff, 1);
                     ObjComm.objhelper.ValidatePreamble(TP_5_3_3_4_1_b_02, ExpPhase_1, 11);
                     testobj.AddTest(TP_5_3_3_4_1_b_02);
                     testobj.AddTest(TP_5_3_3_4_1_c_03);
@@ -718,25 +718,25 @@ namespace QiDataModel.QITestCases
                         //Updated Application:
                         if (Toffmsgtotal >= 0.149 && Toffmsgtotal < 0.239)
                         {
-                            TP_5_3_3_4_3_08.UpdateTestResult(TestResult.Pass);
+                            TP_5_3_3_4_3_08.UpdateTestResult(TestResult.PASS);
                         }
                         else
                         {
-                            TP_5_3_3_4_3_08.UpdateTestResult(TestResult.Incomplete);
+                            TP_5_3_3_4_3_08.UpdateTestResult(TestResult.INCOMPLETE);
                         }
-                        TP_5_3_3_4_3_08.UpdateTestDesc(" Time interval (Toutofrange) of AC signal is " + ModuleHelper.FormatTime(Toffmsgtotal, Units.Milliseconds) + "Limit [149ms ~ 239ms]", -1);
+                        TP_5_3_3_4_3_08.UpdateTestDesc(" Time interval (Toutofrange) of AC signal is " + ModuleHelper.FormatTime(Toffmsgtotal, Units.Milli_Seconds) + "Limit [149ms ~ 239ms]", -1);
                         testobj.AddTest(TP_5_3_3_4_3_08);
                     }
                     else
                     {
-                        TP_5_3_3_4_3_08.UpdateTestResult(TestResult.Incomplete);
+                        TP_5_3_3_4_3_08.UpdateTestResult(TestResult.INCOMPLETE);
                         TP_5_3_3_4_3_08.UpdateTestDesc("BSUT could not terminate power.", -1);
                         testobj.AddTest(TP_5_3_3_4_3_08);
                     }
                 }
                 else
                 {
-                    TP_5_3_3_4_1_a_01.UpdateTestResult(TestResult.Incomplete);
+                    TP_5_3_3_4_1_a_01.UpdateTestResult(TestResult.INCOMPLETE);
                     TP_5_3_3_4_1_a_01.UpdateTestDesc("Tester Could not enter into Identificaiton and Configuration Phase, verify setup and re-run", -1);
                     testobj.AddTest(TP_5_3_3_4_1_a_01);
                     return retStatus;
@@ -768,34 +768,34 @@ namespace QiDataModel.QITestCases
             //Ping
             //** STEP_1: Identfication and confgiuration 
             //1(a) Initialtte message from the TPR at 40mESC after TPR's initiation of Digital Ping. dont send any more messages in this Qi phase
-            var ExpPhase_1 = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.IdentificationConfigPhase, 0,3);
+            var ExpPhase_1 = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Identification_and_Configuration, 0,3);
             if (ExpPhase_1 != null)
             {
-                ExpPhase_1 = ObjComm.objhelper.GetPreviousQIPhase(QipktData.QIPhaseControl, Phase_Type.PingPhase, ExpPhase_1.index);
+                ExpPhase_1 = ObjComm.objhelper.GetPreviousQIPhase(QipktData.QIPhaseControl, Phase_Type.Ping_Phase, ExpPhase_1.index);
                 st_prevmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpPhase_1, MsgType.Start_Qi_Modulation, 1);
                 ObjComm.objhelper.ValidatepingPhase(TP_5_3_3_4_1_a_01, ExpPhase_1, 40);
                 testobj.AddTest(TP_5_3_3_4_1_a_01);
-                st_SignalStr = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpPhase_1, MsgType.Signal_Strength, 1);
+                st_SignalStr = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpPhase_1, MsgType.SignalStrength, 1);
                 if (st_SignalStr != null)
                 {
-                    TP_5_3_3_4_1_c_03.UpdateTestResult(TestResult.Pass);
+                    TP_5_3_3_4_1_c_03.UpdateTestResult(TestResult.PASS);
                 }
                 else
                 {
-                    TP_5_3_3_4_1_c_03.UpdateTestResult(TestResult.Fail);
+                    TP_5_3_3_4_1_c_03.UpdateTestResult(TestResult.FAIL);
                     TP_5_3_3_4_1_c_03.UpdateTestDesc("Tester Could not sent Signal Strength message, verify setup and re-run.", -1);
                 }
                 //(b)Checking for 11 bit preamble b. Check for 11 ± 0 bit preamble.
-                ExpPhase_1 = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.IdentificationConfigPhase, ExpPhase_1.index, 0);
-                var idmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpPhase_1, MsgType.PowerTransmitter_ID_Packet, 1);
+                ExpPhase_1 = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Identification_and_Configuration, ExpPhase_1.index, 0);
+                var idmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpPhase_1, MsgType.Power_Transmitter_ID, 1);
                 ObjComm.objhelper.ValidatePreamble(TP_5_3_3_4_1_b_02, ExpPhase_1, 11);
                 testobj.AddTest(TP_5_3_3_4_1_b_02);
                 testobj.AddTest(TP_5_3_3_4_1_c_03);
                 //(.d) Verify Identification packet
    
-                ObjComm.objhelper.VerifyIdentificationPacket(TP_5_3_3_4_1_d_04, ObjComm.objhelper.GetExpectedPacketfromPhase(ExpPhase_1, MsgType.PowerTransmitter_ID_Packet, 1));
+                ObjComm.objhelper.VerifyIdentificationPacket(TP_5_3_3_4_1_d_04, ObjComm.objhelper.GetExpectedPacketfromPhase(ExpPhase_1, MsgType.Power_Transmitter_ID, 1));
                 //(.e)(60, 212 and 210) POWER_CONTROL_HOLD-OFF
-                ObjComm.objhelper.VerifyPowerControlHoldOffPacket(TP_5_3_3_4_1_e_05, ObjComm.objhelper.GetExpectedPacketfromPhase(ExpPhase_1, MsgType.Power_Control_Hold_off, 1), 100);
+                ObjComm.objhelper.VerifyPowerControlHoldOffPacket(TP_5_3_3_4_1_e_05, ObjComm.objhelper.GetExpectedPacketfromPhase(ExpPhase_1, MsgType.PowerControlHoldOff, 1), 100);
                 // Subtest 3 expects 0 in the first configuration field, matching the count field 0
                 // status message.
                 ObjComm.objhelper.VerifyConfigurationPacket(TP_5_3_3_4_1_f_06, ObjComm.objhelper.GetExpectedPacketfromPhase(ExpPhase_1, MsgType.Configuration, 1), 0, -1, -1, -1, -1, -1, -1, -1);
@@ -812,18 +812,18 @@ namespace QiDataModel.QITestCases
                     // fails, so the window is 15 ms ± 0.25 ms.
                     if ((i < 0.01475 || i > 0.01525))
                     {
-                        TP_5_3_3_4_1_g_07.UpdateTestResult(TestResult.Fail);
+                        TP_5_3_3_4_1_g_07.UpdateTestResult(TestResult.FAIL);
                     }
                     else
                     {
-                        TP_5_3_3_4_1_g_07.UpdateTestResult(TestResult.Pass);
+                        TP_5_3_3_4_1_g_07.UpdateTestResult(TestResult.PASS);
                     }
-                    TP_5_3_3_4_1_g_07.UpdateTestDesc("Measured T_start between Signal Strength to Configuration packet is :" + ModuleHelper.FormatTime(i,Units.Milliseconds) + " Limit [14.75ms ~ 15.25ms]", -1);
+                    TP_5_3_3_4_1_g_07.UpdateTestDesc("Measured T_start between Signal Strength to Configuration packet is :" + ModuleHelper.FormatTime(i,Units.Milli_Seconds) + " Limit [14.75ms ~ 15.25ms]", -1);
                     testobj.AddTest(TP_5_3_3_4_1_g_07);
                 }
                 else
                 {
-                    TP_5_3_3_4_1_g_07.UpdateTestResult(TestResult.Fail);
+                    TP_5_3_3_4_1_g_07.UpdateTestResult(TestResult.FAIL);
                     TP_5_3_3_4_1_g_07.UpdateTestDesc("TPR unable to send Identification or configuration packet, verify setup and re-run again.", -1);
                     testobj.AddTest(TP_5_3_3_4_1_g_07);
                 }
@@ -846,18 +846,18 @@ namespace QiDataModel.QITestCases
                     //Updated Application:
                     if (Toffmsgtotal >= 0.201 && Toffmsgtotal < 0.239)
                     {
-                        TP_5_3_3_4_3_08.UpdateTestResult(TestResult.Pass);
+                        TP_5_3_3_4_3_08.UpdateTestResult(TestResult.PASS);
                     }
                     else
                     {
-                        TP_5_3_3_4_3_08.UpdateTestResult(TestResult.Incomplete);
+                        TP_5_3_3_4_3_08.UpdateTestResult(TestResult.INCOMPLETE);
                     }
-                    TP_5_3_3_4_3_08.UpdateTestDesc(" Time interval (Tcountlow) of AC signal is " + ModuleHelper.FormatTime(Toffmsgtotal, Units.Milliseconds) + "Limit [201ms ~ 239ms]", -1);
+                    TP_5_3_3_4_3_08.UpdateTestDesc(" Time interval (Tcountlow) of AC signal is " + ModuleHelper.FormatTime(Toffmsgtotal, Units.Milli_Seconds) + "Limit [201ms ~ 239ms]", -1);
                     testobj.AddTest(TP_5_3_3_4_3_08);
                 }
                 else
                 {
-                    TP_5_3_3_4_3_08.UpdateTestResult(TestResult.Incomplete);
+                    TP_5_3_3_4_3_08.UpdateTestResult(TestResult.INCOMPLETE);
                     TP_5_3_3_4_3_08.UpdateTestDesc("BSUT could not terminate power.", -1);
                     testobj.AddTest(TP_5_3_3_4_3_08);
                 }
@@ -867,7 +867,7 @@ namespace QiDataModel.QITestCases
             {
                 // Without an identification phase there is no fallback search here; only item a is
                 // recorded.
-                TP_5_3_3_4_1_a_01.UpdateTestResult(TestResult.Incomplete);
+                TP_5_3_3_4_1_a_01.UpdateTestResult(TestResult.INCOMPLETE);
                 TP_5_3_3_4_1_a_01.UpdateTestDesc("Tester Could not enter into Identificaiton and Configuration Phase, verify setup and re-run", -1);
                 testobj.AddTest(TP_5_3_3_4_1_a_01);
                 return retStatus;
@@ -897,33 +897,33 @@ namespace QiDataModel.QITestCases
             //Ping
             //** STEP_1: Identfication and confgiuration 
             //1(a) Initialtte message from the TPR at 40mESC after TPR's initiation of Digital Ping. dont send any more messages in this Qi phase
-            var ExpPhase_1 = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.IdentificationConfigPhase, 0,3);
+            var ExpPhase_1 = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Identification_and_Configuration, 0,3);
             if (ExpPhase_1 != null)
             {
-                ExpPhase_1 = ObjComm.objhelper.GetPreviousQIPhase(QipktData.QIPhaseControl, Phase_Type.PingPhase, ExpPhase_1.index);
+                ExpPhase_1 = ObjComm.objhelper.GetPreviousQIPhase(QipktData.QIPhaseControl, Phase_Type.Ping_Phase, ExpPhase_1.index);
                 st_prevmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpPhase_1, MsgType.Start_Qi_Modulation, 1);
                 ObjComm.objhelper.ValidatepingPhase(TP_5_3_3_4_1_a_01, ExpPhase_1, 40);
                 testobj.AddTest(TP_5_3_3_4_1_a_01);
-                st_SignalStr = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpPhase_1, MsgType.Signal_Strength, 1);
+                st_SignalStr = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpPhase_1, MsgType.SignalStrength, 1);
                 if (st_SignalStr != null)
                 {
-                    TP_5_3_3_4_1_c_03.UpdateTestResult(TestResult.Pass);
+                    TP_5_3_3_4_1_c_03.UpdateTestResult(TestResult.PASS);
                 }
                 else
                 {
-                    TP_5_3_3_4_1_c_03.UpdateTestResult(TestResult.Fail);
+                    TP_5_3_3_4_1_c_03.UpdateTestResult(TestResult.FAIL);
                     TP_5_3_3_4_1_c_03.UpdateTestDesc("Tester Could not sent Signal Strength message, verify setup and re-run.", -1);
                 }
                 //(b)Checking for 11 bit preamble b. Check for 11 ± 0 bit preamble.
-                ExpPhase_1 = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.IdentificationConfigPhase, ExpPhase_1.index, 0);
-                var idmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpPhase_1, MsgType.PowerTransmitter_ID_Packet, 1);
+                ExpPhase_1 = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Identification_and_Configuration, ExpPhase_1.index, 0);
+                var idmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpPhase_1, MsgType.Power_Transmitter_ID, 1);
                 ObjComm.objhelper.ValidatePreamble(TP_5_3_3_4_1_b_02, ExpPhase_1, 11);
                 testobj.AddTest(TP_5_3_3_4_1_b_02);
                 testobj.AddTest(TP_5_3_3_4_1_c_03);
                 //(.d) Verify Identification packet
-                ObjComm.objhelper.VerifyIdentificationPacket(TP_5_3_3_4_1_d_04, ObjComm.objhelper.GetExpectedPacketfromPhase(ExpPhase_1, MsgType.PowerTransmitter_ID_Packet, 1));
+                ObjComm.objhelper.VerifyIdentificationPacket(TP_5_3_3_4_1_d_04, ObjComm.objhelper.GetExpectedPacketfromPhase(ExpPhase_1, MsgType.Power_Transmitter_ID, 1));
                 //(.e)(60, 212 and 210) POWER_CONTROL_HOLD-OFF
-                ObjComm.objhelper.VerifyPowerControlHoldOffPacket(TP_5_3_3_4_1_e_05, ObjComm.objhelper.GetExpectedPacketfromPhase(ExpPhase_1, MsgType.Power_Control_Hold_off, 1), 100);
+                ObjComm.objhelper.VerifyPowerControlHoldOffPacket(TP_5_3_3_4_1_e_05, ObjComm.objhelper.GetExpectedPacketfromPhase(ExpPhase_1, MsgType.PowerControlHoldOff, 1), 100);
                 //(.f)
                 ObjComm.objhelper.VerifyConfigurationPacket(TP_5_3_3_4_1_f_06, ObjComm.objhelper.GetExpectedPacketfromPhase(ExpPhase_1, MsgType.Configuration, 1), 2, -1, -1, -1, -1, -1, -1, -1);
                 testobj.AddTest(TP_5_3_3_4_1_d_04);
@@ -938,18 +938,18 @@ namespace QiDataModel.QITestCases
                     double i = idmsg.dStartheaderTime - st_SignalStr.dStopTime;
                     if ((i < 0.01475 || i > 0.01525))
                     {
-                        TP_5_3_3_4_1_g_07.UpdateTestResult(TestResult.Fail);
+                        TP_5_3_3_4_1_g_07.UpdateTestResult(TestResult.FAIL);
                     }
                     else
                     {
-                        TP_5_3_3_4_1_g_07.UpdateTestResult(TestResult.Pass);
+                        TP_5_3_3_4_1_g_07.UpdateTestResult(TestResult.PASS);
                     }
-                    TP_5_3_3_4_1_g_07.UpdateTestDesc("Measured T_start between Signal Strength to Configuration packet is :" + ModuleHelper.FormatTime(i, Units.Milliseconds) + " Limit [14.75ms ~ 15.25ms]", -1);
+                    TP_5_3_3_4_1_g_07.UpdateTestDesc("Measured T_start between Signal Strength to Configuration packet is :" + ModuleHelper.FormatTime(i, Units.Milli_Seconds) + " Limit [14.75ms ~ 15.25ms]", -1);
                     testobj.AddTest(TP_5_3_3_4_1_g_07);
                 }
                 else
                 {
-                    TP_5_3_3_4_1_g_07.UpdateTestResult(TestResult.Fail);
+                    TP_5_3_3_4_1_g_07.UpdateTestResult(TestResult.FAIL);
                     TP_5_3_3_4_1_g_07.UpdateTestDesc("TPR unable to send Identification or configuration packet, verify setup and re-run again.", -1);
                     testobj.AddTest(TP_5_3_3_4_1_g_07);
                 }
@@ -972,25 +972,25 @@ namespace QiDataModel.QITestCases
                     //Updated Application:
                     if (Toffmsgtotal >= 0.201 && Toffmsgtotal < 0.239)
                     {
-                        TP_5_3_3_4_3_08.UpdateTestResult(TestResult.Pass);
+                        TP_5_3_3_4_3_08.UpdateTestResult(TestResult.PASS);
                     }
                     else
                     {
-                        TP_5_3_3_4_3_08.UpdateTestResult(TestResult.Incomplete);
+                        TP_5_3_3_4_3_08.UpdateTestResult(TestResult.INCOMPLETE);
                     }
-                    TP_5_3_3_4_3_08.UpdateTestDesc(" Time interval (Tcountlow) of AC signal is " + ModuleHelper.FormatTime(Toffmsgtotal, Units.Milliseconds) + "Limit [201ms ~ 239ms]", -1);
+                    TP_5_3_3_4_3_08.UpdateTestDesc(" Time interval (Tcountlow) of AC signal is " + ModuleHelper.FormatTime(Toffmsgtotal, Units.Milli_Seconds) + "Limit [201ms ~ 239ms]", -1);
                     testobj.AddTest(TP_5_3_3_4_3_08);
                 }
                 else
                 {
-                    TP_5_3_3_4_3_08.UpdateTestResult(TestResult.Incomplete);
+                    TP_5_3_3_4_3_08.UpdateTestResult(TestResult.INCOMPLETE);
                     TP_5_3_3_4_3_08.UpdateTestDesc("BSUT could not terminate power.", -1);
                     testobj.AddTest(TP_5_3_3_4_3_08);
                 }
             }
             else
             {
-                TP_5_3_3_4_1_a_01.UpdateTestResult(TestResult.Incomplete);
+                TP_5_3_3_4_1_a_01.UpdateTestResult(TestResult.INCOMPLETE);
                 TP_5_3_3_4_1_a_01.UpdateTestDesc("Tester Could not enter into Identificaiton and Configuration Phase, verify setup and re-run", -1);
                 testobj.AddTest(TP_5_3_3_4_1_a_01);
                 return retStatus;
@@ -1021,31 +1021,31 @@ namespace QiDataModel.QITestCases
             //Ping
             //** STEP_1: Identfication and confgiuration 
             //1(a) Initialtte message from the TPR at 40mESC after TPR's initiation of Digital Ping. dont send any more messages in this Qi phase
-            var ExpPhase_1 = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.PowerTransferPhase, 0,3);
+            var ExpPhase_1 = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0,3);
             if (ExpPhase_1 != null)
             {
-                ExpPhase_1 = ObjComm.objhelper.GetPreviousQIPhase(QipktData.QIPhaseControl, Phase_Type.PingPhase, ExpPhase_1.index);
+                ExpPhase_1 = ObjComm.objhelper.GetPreviousQIPhase(QipktData.QIPhaseControl, Phase_Type.Ping_Phase, ExpPhase_1.index);
                 st_prevmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpPhase_1, MsgType.Start_Qi_Modulation, 1);
                 ObjComm.objhelper.ValidatepingPhase(TP_5_3_3_4_1_a_01, ExpPhase_1, 40);
                 testobj.AddTest(TP_5_3_3_4_1_a_01);
-                st_SignalStr = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpPhase_1, MsgType.Signal_Strength, 1);
+                st_SignalStr = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpPhase_1, MsgType.SignalStrength, 1);
                 if (st_SignalStr != null)
                 {
-                    TP_5_3_3_4_1_c_03.UpdateTestResult(TestResult.Pass);
+                    TP_5_3_3_4_1_c_03.UpdateTestResult(TestResult.PASS);
                 }
                 else
                 {
-                    TP_5_3_3_4_1_c_03.UpdateTestResult(TestResult.Fail);
+                    TP_5_3_3_4_1_c_03.UpdateTestResult(TestResult.FAIL);
                     TP_5_3_3_4_1_c_03.UpdateTestDesc("Tester Could not sent Signal Strength message, verify setup and re-run.", -1);
                 }
                 //(b)Checking for 11 bit preamble b. Check for 11 ± 0 bit preamble.
-                ExpPhase_1 = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.IdentificationConfigPhase, ExpPhase_1.index, 2);
-                var idmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpPhase_1, MsgType.PowerTransmitter_ID_Packet, 1);
+                ExpPhase_1 = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Identification_and_Configuration, ExpPhase_1.index, 2);
+                var idmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpPhase_1, MsgType.Power_Transmitter_ID, 1);
                 ObjComm.objhelper.ValidatePreamble(TP_5_3_3_4_1_b_02, ExpPhase_1, 11);
                 testobj.AddTest(TP_5_3_3_4_1_b_02);
                 testobj.AddTest(TP_5_3_3_4_1_c_03);
                 //(.d) Verify Identification packet
-                ObjComm.objhelper.VerifyIdentificationPacket(TP_5_3_3_4_1_d_04, ObjComm.objhelper.GetExpectedPacketfromPhase(ExpPhase_1, MsgType.PowerTransmitter_ID_Packet, 1));
+                ObjComm.objhelper.VerifyIdentificationPacket(TP_5_3_3_4_1_d_04, ObjComm.objhelper.GetExpectedPacketfromPhase(ExpPhase_1, MsgType.Power_Transmitter_ID, 1));
                 //(.f)
                 ObjComm.objhelper.VerifyConfigurationPacket(TP_5_3_3_4_1_f_06, ObjComm.objhelper.GetExpectedPacketfromPhase(ExpPhase_1, MsgType.Configuration, 1), -1, -1, 0, 1, 3, 255, -1, -1);
                 testobj.AddTest(TP_5_3_3_4_1_d_04);
@@ -1056,31 +1056,31 @@ namespace QiDataModel.QITestCases
                     double i = idmsg.dStartheaderTime - st_SignalStr.dStopTime;
                     if ((i < 0.01475 || i > 0.01525))
                     {
-                        TP_5_3_3_4_1_g_07.UpdateTestResult(TestResult.Fail);
+                        TP_5_3_3_4_1_g_07.UpdateTestResult(TestResult.FAIL);
                     }
                     else
                     {
-                        TP_5_3_3_4_1_g_07.UpdateTestResult(TestResult.Pass);
+                        TP_5_3_3_4_1_g_07.UpdateTestResult(TestResult.PASS);
                     }
-                    TP_5_3_3_4_1_g_07.UpdateTestDesc("Measured T_start between Signal Strength to Configuration packet is :" + ModuleHelper.FormatTime(i, Units.Milliseconds) + " Limit [14.75ms ~ 15.25ms]", -1);
+                    TP_5_3_3_4_1_g_07.UpdateTestDesc("Measured T_start between Signal Strength to Configuration packet is :" + ModuleHelper.FormatTime(i, Units.Milli_Seconds) + " Limit [14.75ms ~ 15.25ms]", -1);
                     testobj.AddTest(TP_5_3_3_4_1_g_07);
                 }
                 else
                 {
-                    TP_5_3_3_4_1_g_07.UpdateTestResult(TestResult.Fail);
+                    TP_5_3_3_4_1_g_07.UpdateTestResult(TestResult.FAIL);
                     TP_5_3_3_4_1_g_07.UpdateTestDesc("TPR unable to send Identification or configuration packet, verify setup and re-run again.", -1);
                     testobj.AddTest(TP_5_3_3_4_1_g_07);
                 }
                 //* STEP_3: Power trasnfer phase
                 //move to next phase
-                ExpPhase_1 = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.PowerTransferPhase, 0, 3);
+                ExpPhase_1 = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 3);
                 if (ExpPhase_1 != null)
                 {
-                    TP_5_3_3_4_3_08.UpdateTestResult(TestResult.Pass);
+                    TP_5_3_3_4_3_08.UpdateTestResult(TestResult.PASS);
                 }
                 else
                 {
-                    TP_5_3_3_4_3_08.UpdateTestResult(TestResult.Incomplete);
+                    TP_5_3_3_4_3_08.UpdateTestResult(TestResult.INCOMPLETE);
                     TP_5_3_3_4_3_08.UpdateTestDesc("BSUT couldnot transmitt at least 3 control error packets", -1);
                 }
                 testobj.AddTest(TP_5_3_3_4_3_08);
@@ -1088,7 +1088,7 @@ namespace QiDataModel.QITestCases
             else
             {
                 // Without a power transfer phase nothing else is checked; only item a is recorded.
-                TP_5_3_3_4_1_a_01.UpdateTestResult(TestResult.Incomplete);
+                TP_5_3_3_4_1_a_01.UpdateTestResult(TestResult.INCOMPLETE);
                 TP_5_3_3_4_1_a_01.UpdateTestDesc("Tester Could not enter into Power Transfer Phase, verify setup and re-run", -1);
                 testobj.AddTest(TP_5_3_3_4_1_a_01);
                 return retStatus;
@@ -1109,7 +1109,7 @@ namespace QiDataModel.QITestCases
             StatusMessageElement LoadModulationMsg;
             /****************Step-02*******************/
             StatusMessageElementTP_5_3_3_4_1_07_08 = new List<StatusMessageElement>();
-            LoadModulationMsg = new StatusMessageElement(MsgType.Power_Control_Hold_off, false, 1);
+            LoadModulationMsg = new StatusMessageElement(MsgType.PowerControlHoldOff, false, 1);
             LoadModulationMsg.strReceivedExpData = "Tester sent Power_Control_Hold_off message with value 210ms.";
             LoadModulationMsg.strNotreceivedExpData = "Tester yet to send Power_Control_Hold_off message, please adjust the coil !";
             StatusMessageElementTP_5_3_3_4_1_07_08.Add(LoadModulationMsg);
@@ -1126,7 +1126,7 @@ namespace QiDataModel.QITestCases
             StatusMessageElement LoadModulationMsg;
             /****************Step-02*******************/
             StatusMessageElementTP_5_3_3_4_1_07_08 = new List<StatusMessageElement>();
-            LoadModulationMsg = new StatusMessageElement(MsgType.Power_Control_Hold_off, false, 1);
+            LoadModulationMsg = new StatusMessageElement(MsgType.PowerControlHoldOff, false, 1);
             LoadModulationMsg.strReceivedExpData = "Tester sent Power_Control_Hold_off message with value 0ms.";
             LoadModulationMsg.strNotreceivedExpData = "Tester yet to send Power_Control_Hold_off message, please adjust the coil !";
             StatusMessageElementTP_5_3_3_4_1_07_08.Add(LoadModulationMsg);
@@ -1179,7 +1179,7 @@ namespace QiDataModel.QITestCases
             /****************Step-02*******************/
             StatusMessageElementTP_5_3_3_4_1_07_08 = new List<StatusMessageElement>();
             // Power Transferphase
-            LoadModulationMsg = new StatusMessageElement(MsgType.Control_Error, false, 1);
+            LoadModulationMsg = new StatusMessageElement(MsgType.ControlError, false, 1);
             LoadModulationMsg.strReceivedExpData = "Tester entered Power Transfer Phase.";
             LoadModulationMsg.strNotreceivedExpData = "Tester yet to enter Power Transfer Phase, please adjust the coil !";
             StatusMessageElementTP_5_3_3_4_1_07_08.Add(LoadModulationMsg);

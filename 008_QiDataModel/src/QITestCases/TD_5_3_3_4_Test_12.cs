@@ -98,7 +98,7 @@ namespace QiDataModel.QITestCases
             ObjComm.Start_Service(testObj.TestId);
             if (testCase.TestResultObject.m_IsSelected)
             {
-                testCase.TestResultObject.UpdateTestResult(TestResult.Pass);
+                testCase.TestResultObject.UpdateTestResult(TestResult.PASS);
                 testCase.TestResultObject.UpdateTestDesc("5.3.3.4 Test#12 is not defined in V1.2.4 Spec", 1);
             }
 

@@ -129,14 +129,14 @@ namespace QiDataModel.QITestCases
                     // it becomes NotTested.
                     if (TestResultObj.TestResult == TestResult.NotQualified)
                     {
-                        TestResultObj.TestResult = TestResult.NotTested;
+                        TestResultObj.TestResult = TestResult.NOT_TESTED;
                     }
                     else
                         ValidateSubtest4(TestResultObj, qIvalidationhelpers[(int)0], -1);
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.NotExecuted);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.NOT_EXECUTED);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", (int)TestDescription.errorDescription);
                 }
             }
@@ -159,7 +159,7 @@ namespace QiDataModel.QITestCases
             QITestResult Subtest5 = new QITestResult("5.3.3.4_#13(c)(1.e) : Verifying PowerControl Holdoff time Packet", (int)ComplianceSubtestEnum.Step5);
             QITestResult Subtest6 = new QITestResult("5.3.3.4_#13(c)(1.f) : Verifying Configuration Packet", (int)ComplianceSubtestEnum.Step6);
             QITestResult Subtest7 = new QITestResult("5.3.3.4_#13(c)(1.g) : Verify Time Tstart", (int)ComplianceSubtestEnum.Step7);
-            QITestResult Subtest8 = new QITestResult("5.3.3.4_#13(c)(3) : Verify time T_Packettiming", (int)ComplianceSubtestEnum.step_3);
+            QITestResult Subtest8 = new QITestResult("5.3.3.4_#13(c)(3) : Verify time T_Packettiming", (int)ComplianceSubtestEnum.Step3);
 
             QIMsg DigitalPing = null, Signalstrength = null, Identification = null, PowerTermination = null;
 
@@ -176,12 +176,12 @@ namespace QiDataModel.QITestCases
 
                 m_ObjComm.objhelper.ValidatepingPhase(Subtest1, temp, 40, 0.25);
                 testobj.AddTest(Subtest1);
-                Signalstrength = ObjComm.objhelper.GetExpectedPacketfromPhase(temp, MsgType.Signal_Strength, 1);
+                Signalstrength = ObjComm.objhelper.GetExpectedPacketfromPhase(temp, MsgType.SignalStrength, 1);
                 if (Signalstrength != null)
                     Subtest3.UpdateTestResult(TestResult.Qualified);
                 else
                 {
-                    Subtest3.UpdateTestResult(TestResult.NotExecuted);
+                    Subtest3.UpdateTestResult(TestResult.NOT_EXECUTED);
                     Subtest3.UpdateTestDesc("Tester Could not sent Signal Strength message, verify setup and re-run.", (int)TestDescription.errorDescription);
                 }
                 //Identification and configuration Phase
@@ -195,7 +195,7 @@ namespace QiDataModel.QITestCases
                 testobj.AddTest(Subtest3);
 
                 m_ObjComm.objhelper.VerifyIdentificationPacket(Subtest4, ObjComm.objhelper.GetExpectedPacketfromPhase(temp, MsgType.Identification, 1));
-                m_ObjComm.objhelper.VerifyPowerControlHoldOffPacket(Subtest5, ObjComm.objhelper.GetExpectedPacketfromPhase(temp, MsgType.Power_Control_Hold_Off, 1), 100);
+                m_ObjComm.objhelper.VerifyPowerControlHoldOffPacket(Subtest5, ObjComm.objhelper.GetExpectedPacketfromPhase(temp, MsgType.PowerControlHoldOff, 1), 100);
                 // A count field of 2 is expected, matching the negotiated case and its status
                 // message.
                 m_ObjComm.objhelper.VerifyConfigurationPacket(Subtest6, ObjComm.objhelper.GetExpectedPacketfromPhase(temp, MsgType.Configuration, 1), 2);
@@ -211,18 +211,18 @@ namespace QiDataModel.QITestCases
                     double dStart = Identification.dStartheaderTime - Signalstrength.dStopTime;
 
                     if ((dStart < 0.01475) || (dStart > 0.01525))
-                        Subtest7.UpdateTestResult(TestResult.NotExecuted);
+                        Subtest7.UpdateTestResult(TestResult.NOT_EXECUTED);
                     else
                         Subtest7.UpdateTestResult(TestResult.Qualified);
 
 
-                    Subtest7.UpdateTestDesc("Measured T_start between Signal Strength to Configuration packet is :" + ModuleHelper.FormatTime(dStart, Units.millisecond) + " Limit [14.75ms ~ 15.25ms]");
+                    Subtest7.UpdateTestDesc("Measured T_start between Signal Strength to Configuration packet is :" + ModuleHelper.FormatTime(dStart, Units.MILLISECOND) + " Limit [14.75ms ~ 15.25ms]");
                     ModuleHelper.Map_TestResult_Index_Timing(Subtest7, Signalstrength.GlobalPktIndex, Signalstrength.dStopTime, Identification.dStartheaderTime);
                     testobj.AddTest(Subtest7);
                 }
                 else
                 {
-                    Subtest7.UpdateTestResult(TestResult.NotExecuted);
+                    Subtest7.UpdateTestResult(TestResult.NOT_EXECUTED);
                     Subtest7.UpdateTestDesc("TPR unable to send Identification or configuration packet, verify setup and re-run again.", (int)TestDescription.errorDescription);
                     testobj.AddTest(Subtest7);
                 }
@@ -256,7 +256,7 @@ namespace QiDataModel.QITestCases
                         Subtest8.UpdateTestResult(TestResult.NotQualified);
                     }
 
-                    Subtest8.UpdateTestDesc(" Time interval (Tcountlow) of AC signal is " + ModuleHelper.FormatTime(pingduration, Units.millisecond) + "Limit [201ms ~ 239ms]");
+                    Subtest8.UpdateTestDesc(" Time interval (Tcountlow) of AC signal is " + ModuleHelper.FormatTime(pingduration, Units.MILLISECOND) + "Limit [201ms ~ 239ms]");
                     // The measurement uses DigitalPing without a null check, so a missing ping
                     // packet throws here.
                     m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Tcountlow", DigitalPing.dStartTime.ToString(), pingduration.ToString(), Measurement_Unit.s, "None"));
@@ -273,7 +273,7 @@ namespace QiDataModel.QITestCases
             }
             else
             {
-                Subtest1.UpdateTestResult(TestResult.NotExecuted);
+                Subtest1.UpdateTestResult(TestResult.NOT_EXECUTED);
                 Subtest1.UpdateTestDesc("BSUT could not enter into Identificaiton and Configuration Phase, verify setup and re-run", (int)TestDescription.errorDescription);
                 testobj.AddTest(Subtest1);
                 return truncated;

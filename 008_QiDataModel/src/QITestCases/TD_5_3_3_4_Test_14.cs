@@ -122,14 +122,14 @@ namespace QiDataModel.QITestCases
                     QITestResult TestResultObj = testCase.TestResultObject;
                     if (TestResultObj.TestResult == TestResult.NotQualified)
                     {
-                        TestResultObj.TestResult = TestResult.NotTested;
+                        TestResultObj.TestResult = TestResult.NOT_TESTED;
                     }
                     else
                         ValidateSubtest5(TestResultObj, qIvalidationhelpers[(int)0]);
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.NotExecuted);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.NOT_EXECUTED);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", (int)TestDescription.errorDescription);
                 }
             }
@@ -159,7 +159,7 @@ namespace QiDataModel.QITestCases
 
 
             // Reaching power transfer is required; without it, only Subtest1 is reported.
-            QIPhaseControl temp = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Power_Transfer, 0, 3);
+            QIPhaseControl temp = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 3);
             if (temp != null)
             {
                 temp = m_ObjComm.objhelper.GetPreviousQIPhase(QipktData.QIPhaseControl, Phase_Type.Pinging, temp.index);
@@ -168,7 +168,7 @@ namespace QiDataModel.QITestCases
                 m_ObjComm.objhelper.ValidatepingPhase(Subtest1, temp, 40, 0.25);
                 testobj.AddTest(Subtest1);
 
-                Signalstrength = ObjComm.objhelper.GetExpectedPacketfromPhase(temp, MsgType.Signal_Strength, 1);
+                Signalstrength = ObjComm.objhelper.GetExpectedPacketfromPhase(temp, MsgType.SignalStrength, 1);
                 if (Signalstrength != null)
                 {
                     Subtest3.UpdateTestResult(TestResult.Qualified);
@@ -176,7 +176,7 @@ namespace QiDataModel.QITestCases
                 }
                 else
                 {
-                    Subtest3.UpdateTestResult(TestResult.NotExecuted);
+                    Subtest3.UpdateTestResult(TestResult.NOT_EXECUTED);
                     Subtest3.UpdateTestDesc("Tester Could not sent Signal Strength message, verify setup and re-run.", (int)TestDescription.errorDescription);
                 }
                 //Identification and configuration Phase
@@ -203,25 +203,25 @@ namespace QiDataModel.QITestCases
 
                     // A value outside the 14.75-15.25 ms window is recorded as NotExecuted.
                     if ((dStart < 0.01475) || (dStart > 0.01525))
-                        Subtest6.UpdateTestResult(TestResult.NotExecuted);
+                        Subtest6.UpdateTestResult(TestResult.NOT_EXECUTED);
                     else
                         Subtest6.UpdateTestResult(TestResult.Qualified);
 
 
-                    Subtest6.UpdateTestDesc("Measured T_start between Signal Strength to Configuration packet is :" + ModuleHelper.FormatTime(dStart, Units.millisecond) + " Limit [14.75ms ~ 15.25ms]");
+                    Subtest6.UpdateTestDesc("Measured T_start between Signal Strength to Configuration packet is :" + ModuleHelper.FormatTime(dStart, Units.MILLISECOND) + " Limit [14.75ms ~ 15.25ms]");
                     ModuleHelper.Map_TestResult_Index_Timing(Subtest6, Signalstrength.GlobalPktIndex, Signalstrength.dStopTime, Identification.dStartheaderTime);
                     testobj.AddTest(Subtest6);
                 }
                 else
                 {
-                    Subtest6.UpdateTestResult(TestResult.NotExecuted);
+                    Subtest6.UpdateTestResult(TestResult.NOT_EXECUTED);
                     Subtest6.UpdateTestDesc("TPR unable to send Identification or configuration packet, verify setup and re-run again.", (int)TestDescription.errorDescription);
                     testobj.AddTest(Subtest6);
                 }
 
                 // Repeats the lookup on line 702 with the same arguments from index 0, so this
                 // cannot be null inside this branch and Subtest7 always qualifies here.
-                temp = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Power_Transfer, 0, 3);
+                temp = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 3);
 
                 if (temp != null)
                 {
@@ -236,7 +236,7 @@ namespace QiDataModel.QITestCases
             }
             else
             {
-                Subtest1.UpdateTestResult(TestResult.NotExecuted);
+                Subtest1.UpdateTestResult(TestResult.NOT_EXECUTED);
                 Subtest1.UpdateTestDesc("BSUT could not enter into Power Transfer Phase, verify setup and re-run", (int)TestDescription.errorDescription);
                 testobj.AddTest(Subtest1);
                 return truncated;
@@ -253,7 +253,7 @@ namespace QiDataModel.QITestCases
         public StatusMessage AddStatusMsgs14()
         {
             List<StatusMessageElement> listElement = new List<StatusMessageElement>();
-            StatusMessageElement obj = new StatusMessageElement(MsgType.Control_Error, false, 1);
+            StatusMessageElement obj = new StatusMessageElement(MsgType.ControlError, false, 1);
             obj.strReceivedExpData = "Tester entered Power Transfer Phase.";
             obj.strNotreceivedExpData = "Tester yet to enter Power Transfer Phase, please adjust the coil !";
 

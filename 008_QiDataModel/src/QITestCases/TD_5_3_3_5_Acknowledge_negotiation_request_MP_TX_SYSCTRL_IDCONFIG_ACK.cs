@@ -91,7 +91,7 @@ namespace QiDataModel.QITestCases
                                 ObjComm.waitforvalidMsgs(10, 30, ObjComm.iFWmsupdateCount, AddStatusMsgs());
                             if (ModuleHelper.IsSkip_testCase)
                             {
-                                testCase.TestResultObject.TestList[0].UpdateTestResult(TestResult.Skip);
+                                testCase.TestResultObject.TestList[0].UpdateTestResult(TestResult.SKIPPED);
                                 testCase.TestResultObject.TestList[0].UpdateTestDesc("Testcase is skipped", 1);
                             }
                         }
@@ -140,7 +140,7 @@ namespace QiDataModel.QITestCases
                             ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._3_MinutesDelay, ObjComm.iFWmsupdateCount);
                             if (ModuleHelper.IsSkip_testCase)
                             {
-                                testCase.TestResultObject.TestList[1].UpdateTestResult(TestResult.Skip);
+                                testCase.TestResultObject.TestList[1].UpdateTestResult(TestResult.SKIPPED);
                                 testCase.TestResultObject.TestList[1].UpdateTestDesc("Testcase is skipped", 1);
                             }
                             qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.Test_MP_TX_SYSCTRL_IDCONFIG_ACK_1_TC1, cType));
@@ -179,8 +179,8 @@ namespace QiDataModel.QITestCases
                         {
                             // A skipped subtest is turned into Fail here and its result is not
                             // copied to the test case.
-                            if (Keyvalidation.TestResult == TestResult.Skip)
-                                Keyvalidation.TestResult = TestResult.Fail;
+                            if (Keyvalidation.TestResult == TestResult.SKIPPED)
+                                Keyvalidation.TestResult = TestResult.FAIL;
                             else
                             {
                                 ValidateSubtest1(Keyvalidation, qIvalidationhelpers[i]);
@@ -194,8 +194,8 @@ namespace QiDataModel.QITestCases
                         QITestResult Keyvalidation = testCase.TestResultObject.TestList.Find(x => x.m_SubtestEnum == ComplianceSubtestEnum.Test_MP_TX_SYSCTRL_IDCONFIG_ACK_1_TC1);
                         if (QIHelper._dutProfile == DutProfile.ExtPower)
                         {
-                            if (Keyvalidation.TestResult == TestResult.Skip)
-                                Keyvalidation.TestResult = TestResult.Fail;
+                            if (Keyvalidation.TestResult == TestResult.SKIPPED)
+                                Keyvalidation.TestResult = TestResult.FAIL;
                             else
                             {
                                 ValidateSubtest2(Keyvalidation, qIvalidationhelpers[i]);
@@ -207,7 +207,7 @@ namespace QiDataModel.QITestCases
             }
             else
             {
-                testCase.TestResultObject.UpdateTestResult(TestResult.Fail);
+                testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                 testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
             }
             return bstatus;
@@ -234,7 +234,7 @@ namespace QiDataModel.QITestCases
             if (objQIPhase != null)
             {
                 Identificationpkt = m_ObjComm.objhelper.GetExpectedPacketfromPhase(objQIPhase, MsgType.ISDM, 1);
-                configpkt = m_ObjComm.objhelper.GetExpectedPacketfromPhase(objQIPhase, MsgType.CFG, 1);
+                configpkt = m_ObjComm.objhelper.GetExpectedPacketfromPhase(objQIPhase, MsgType.Configuration, 1);
 
                 m_ObjComm.objhelper.VerifyIdentificationPacket(objPPResuilt2, Identificationpkt, -1, 2, -1, 39);
                 m_ObjComm.objhelper.VerifyConfigurationPacket(objPPResuilt1, configpkt, -1, -1, 1, 1, 3, 0);
@@ -243,17 +243,17 @@ namespace QiDataModel.QITestCases
 
                 // Reads configpkt.iSubtestmsgind without a null check, so a phase with no
                 // configuration packet throws here.
-                QIMsg responseMsg = ObjComm.objhelper.GetQImessageResponse(QipktData.qIMsgs, MsgType.CFG, configpkt.iSubtestmsgind);
+                QIMsg responseMsg = ObjComm.objhelper.GetQImessageResponse(QipktData.qIMsgs, MsgType.Configuration, configpkt.iSubtestmsgind);
                 if (responseMsg != null)
                 {
-                    objPPResuilt4.UpdateTestResult(TestResult.Warning);
+                    objPPResuilt4.UpdateTestResult(TestResult.WARNING);
                     // Both times are in seconds, so 0.06 is the 60 ms window; for example, a stop
                     // at 1.200 and a response at 1.275 gives 0.075 and a Warning.
                     dresponseTime = (responseMsg.dStartTime - configpkt.dStopTime);
                     if (dresponseTime > 0.06)
-                        objPPResuilt3.UpdateTestResult(TestResult.Warning);
+                        objPPResuilt3.UpdateTestResult(TestResult.WARNING);
                     else
-                        objPPResuilt3.UpdateTestResult(TestResult.Pass);
+                        objPPResuilt3.UpdateTestResult(TestResult.PASS);
                     // The timing result is added only when a response exists; with no response,
                     // item 3 is left out of the list.
                     testobj.AddTest(objPPResuilt3);
@@ -263,14 +263,14 @@ namespace QiDataModel.QITestCases
                 }
                 else
                 {
-                    objPPResuilt4.UpdateTestResult(TestResult.Pass);
+                    objPPResuilt4.UpdateTestResult(TestResult.PASS);
                     objPPResuilt4.UpdateTestDesc("BSUT not responded for Configuration message");
                 }
                 testobj.AddTest(objPPResuilt4);
             }
             else
             {
-                testobj.UpdateTestResult(TestResult.Warning);
+                testobj.UpdateTestResult(TestResult.WARNING);
                 testobj.UpdateTestDesc("Tester could not enter Identification and configuration phase, verify setup and re-run");
             }
             return bstatus;
@@ -294,18 +294,18 @@ namespace QiDataModel.QITestCases
             if (objQIPhase != null)
             {
                 Identificationpkt = m_ObjComm.objhelper.GetExpectedPacketfromPhase(objQIPhase, MsgType.ISDM, 1);
-                configpkt = m_ObjComm.objhelper.GetExpectedPacketfromPhase(objQIPhase, MsgType.CFG, 1);
+                configpkt = m_ObjComm.objhelper.GetExpectedPacketfromPhase(objQIPhase, MsgType.Configuration, 1);
                 powerloss = m_ObjComm.objhelper.GetExpectedPacketfromPhase(objQIPhase, MsgType.POWERLOSS, 1);
                 if (powerloss != null)
-                    objPPResuilt3.UpdateTestResult(TestResult.Pass);
+                    objPPResuilt3.UpdateTestResult(TestResult.PASS);
                 else
                 {
                     objPPResuilt3.UpdateTestDesc("BSUT is not responding");
-                    objPPResuilt3.UpdateTestResult(TestResult.Fail);
+                    objPPResuilt3.UpdateTestResult(TestResult.FAIL);
 
                 }
                 // The configuration item is set to Pass without checking the packet.
-                objPPResuilt1.UpdateTestResult(TestResult.Pass);
+                objPPResuilt1.UpdateTestResult(TestResult.PASS);
                 testobj.AddTest(objPPResuilt1);
                 double dresponseTime = 0.0;
                 if (powerloss != null && configpkt != null)
@@ -314,18 +314,18 @@ namespace QiDataModel.QITestCases
                     // The limit is 10 ms in seconds; for example, a configuration stop at 2.000
                     // and a power-loss start at 2.008 gives 0.008 and a Pass.
                     if (dresponseTime <= 0.010)
-                        objPPResuilt2.UpdateTestResult(TestResult.Pass);
+                        objPPResuilt2.UpdateTestResult(TestResult.PASS);
                     else
-                        objPPResuilt2.UpdateTestResult(TestResult.Fail);
+                        objPPResuilt2.UpdateTestResult(TestResult.FAIL);
                 }
                 else
-                    objPPResuilt2.UpdateTestResult(TestResult.Fail);
+                    objPPResuilt2.UpdateTestResult(TestResult.FAIL);
                 testobj.AddTest(objPPResuilt2);
                 testobj.AddTest(objPPResuilt3);
             }
             else
             {
-                testobj.UpdateTestResult(TestResult.Warning);
+                testobj.UpdateTestResult(TestResult.WARNING);
                 testobj.UpdateTestDesc("Tester could not enter Identification and configuration phase, verify setup and re-run");
             }
             return bstatus;
@@ -337,7 +337,7 @@ namespace QiDataModel.QITestCases
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> lstStatus = new List<StatusMessageElement>();
-            StatusMessageElement stMsg1 = new StatusMessageElement(MsgType.CFG, false, 4);
+            StatusMessageElement stMsg1 = new StatusMessageElement(MsgType.Configuration, false, 4);
             stMsg1.strReceivedExpData = "Tester sent Configuration message.";
             stMsg1.strNotreceivedExpData = "Tester yet to send Configuration message, please adjust the coil !";
             lstStatus.Add(stMsg1);

@@ -151,7 +151,7 @@ namespace QiDataModel.QITestCases
                         #region Negation phase breaks as FW will not send any valid packet for 5 min timeout
                         if (ModuleHelper.IsSkip_testCase)
                         {
-                            testCase.TestResultObject.UpdateTestResult(TestResult.Skipped);
+                            testCase.TestResultObject.UpdateTestResult(TestResult.SKIPPED);
                             testCase.TestResultObject.UpdateTestDesc("Testcase is skipped", 1);
                         }
 
@@ -178,7 +178,7 @@ namespace QiDataModel.QITestCases
             }
             else
             {
-                testObj.TestResultObject.UpdateTestResult(TestResult.Pass);
+                testObj.TestResultObject.UpdateTestResult(TestResult.PASS);
                 testObj.TestResultObject.UpdateTestDesc("Test case is not Applicable to Extended Power Profile BSUT's.");
                 return bRetVal;
             }
@@ -201,7 +201,7 @@ namespace QiDataModel.QITestCases
                 QITestResult testobj = testCase.TestResultObject;
                 if (TeldeVio.QIHelper._dutProfile == DutProfile.ExtProfileA2)
                 {
-                    if (testobj.TestResult == TestResult.Skipped)
+                    if (testobj.TestResult == TestResult.SKIPPED)
                     {
                         testobj.TestResult = TestResult.InReview;
                     }
@@ -214,7 +214,7 @@ namespace QiDataModel.QITestCases
                     }
                 }
             }
-            else if (testCase.TestResultObject.TestResult != TestResult.Pass)
+            else if (testCase.TestResultObject.TestResult != TestResult.PASS)
             {
                 testCase.TestResultObject.UpdateTestResult(TestResult.InProcess);
                 testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
@@ -241,8 +241,8 @@ namespace QiDataModel.QITestCases
             Selection = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.TYPE_SELECT, 0, 2, MsgType.Type_StartNeg);
             if (Selection != null)
             {
-                Identpkt = m_ObjComm.objhelper.GetExpectedPacketfromPhase(Selection, MsgType.Type_Identification, 1);
-                Configpkt = m_ObjComm.objhelper.GetExpectedPacketfromPhase(Selection, MsgType.Type_Configuration, 1);
+                Identpkt = m_ObjComm.objhelper.GetExpectedPacketfromPhase(Selection, MsgType.Identification, 1);
+                Configpkt = m_ObjComm.objhelper.GetExpectedPacketfromPhase(Selection, MsgType.Configuration, 1);
                 m_ObjComm.objhelper.VerifyIdentificationPacket(subts8, Identpkt, -1, 2, -1, 0);
                 m_ObjComm.objhelper.VerifyConfigurationPacket(subts7, Configpkt, -1, -1, 1, 1, 3, 0, -1, -1);
                 testobj.AddTest(subts7);
@@ -254,25 +254,25 @@ namespace QiDataModel.QITestCases
                 {
                     // For this case any response to the configuration packet fails subtest 4,
                     // whatever its timing.
-                    subts10.UpdateTestResult(TestResult.Fail);
+                    subts10.UpdateTestResult(TestResult.FAIL);
                     // Response start minus configuration stop, in seconds; 0.06 is the 60 ms
                     // window, e.g. 0.045 passes and 0.07 fails.
                     double ChangeinStar = Responsedpkt.dStartTime - Configpkt.dStopTime;
                     if (ChangeinStar > .06)
                     {
-                        subts9.UpdateTestResult(TestResult.Fail);
+                        subts9.UpdateTestResult(TestResult.FAIL);
                     }
                     else
                     {
-                        subts9.UpdateTestResult(TestResult.Pass);
+                        subts9.UpdateTestResult(TestResult.PASS);
                     }
                     testobj.AddTest(subts9);
                     ModuleHelper.Map_TestResult_Index_Timing(subts10, Responsedpkt.GlobalPktIndex, Responsedpkt.dStartTime, Configpkt.dStopTime);
-                    subts10.UpdateTestDesc("BSUT responded for Configuration message in " + ModuleHelper.FormatTime(ChangeinStar, Units.ms));
+                    subts10.UpdateTestDesc("BSUT responded for Configuration message in " + ModuleHelper.FormatTime(ChangeinStar, Units.MS));
                 }
                 else
                 {
-                    subts10.UpdateTestResult(TestResult.Pass);
+                    subts10.UpdateTestResult(TestResult.PASS);
                     subts10.UpdateTestDesc("BSUT not responded for Configuration message");
                 }
                 testobj.AddTest(subts10);
@@ -296,7 +296,7 @@ namespace QiDataModel.QITestCases
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> statuslst = new List<StatusMessageElement>();
-            StatusMessageElement statusmsg1 = new StatusMessageElement(MsgType.Type_Configuration, false, 1, MsgDecodedEnum.Decoded_Value);
+            StatusMessageElement statusmsg1 = new StatusMessageElement(MsgType.Configuration, false, 1, MsgDecodedEnum.Decoded_Value);
             statusmsg1.strReceivedExpData = "Tester sent Configuration message.";
             statusmsg1.strNotreceivedExpData = "Tester yet to send Configuration message, please adjust the coil !";
             statuslst.Add(statusmsg1);

@@ -128,7 +128,7 @@ namespace QiDataModel.QITestCases
                         // configuration packet before the coil is placed, so the response is
                         // captured.
                         ObjComm.ScopeObj.RunSingle();
-                        ObjComm.objTester.PicoScopepacketTrigger(false, MsgType.Type_Configuration, false);
+                        ObjComm.objTester.PicoScopepacketTrigger(false, MsgType.Configuration, false);
 
                         ObjComm.StartTestCase(14, 2, actualcoiltype, true, true, true);
                         ObjComm.Pol_UserInteractions( TestAction.REMOVE_COIL, actualcoiltype);
@@ -142,7 +142,7 @@ namespace QiDataModel.QITestCases
                         #region Negation phase breaks as FW will not send any valid packet for 5 min timeout
                         if (ModuleHelper.IsSkip_testCase)
                         {
-                            testCase.TestResultObject.UpdateTestResult(TestResult.Skipped);
+                            testCase.TestResultObject.UpdateTestResult(TestResult.SKIPPED);
                             testCase.TestResultObject.UpdateTestDesc("Testcase is skipped", 1);
                         }
 
@@ -177,7 +177,7 @@ namespace QiDataModel.QITestCases
             }
             else
             {
-                testObj.TestResultObject.UpdateTestResult(TestResult.Pass);
+                testObj.TestResultObject.UpdateTestResult(TestResult.PASS);
                 testObj.TestResultObject.UpdateTestDesc("Test case is not Applicable to Base Power Profile BSUT's.");
                 return bRetVal;
             }
@@ -200,7 +200,7 @@ namespace QiDataModel.QITestCases
                 QITestResult testobj = testCase.TestResultObject;
                 if (TeldeVio.QIHelper._dutProfile == DutProfile.BaseProfileA1)
                 {
-                    if (testobj.TestResult == TestResult.Skipped)
+                    if (testobj.TestResult == TestResult.SKIPPED)
                     {
                         testobj.TestResult = TestResult.InReview;
                     }
@@ -211,7 +211,7 @@ namespace QiDataModel.QITestCases
                     }
                 }
             }
-            else if (testCase.TestResultObject.TestResult != TestResult.Pass)
+            else if (testCase.TestResultObject.TestResult != TestResult.PASS)
             {
                 testCase.TestResultObject.UpdateTestResult(TestResult.InProcess);
                 testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
@@ -236,13 +236,13 @@ namespace QiDataModel.QITestCases
             Selection = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.TYPE_SELECT, 0, 3, MsgType.Type_StartNeg);
             if (Selection != null)
             {
-                Identpkt = m_ObjComm.objhelper.GetExpectedPacketfromPhase(Selection, MsgType.Type_Identification, 1);
-                Configpkt = m_ObjComm.objhelper.GetExpectedPacketfromPhase(Selection, MsgType.Type_Configuration, 1);
+                Identpkt = m_ObjComm.objhelper.GetExpectedPacketfromPhase(Selection, MsgType.Identification, 1);
+                Configpkt = m_ObjComm.objhelper.GetExpectedPacketfromPhase(Selection, MsgType.Configuration, 1);
                 Responsedpkt = m_ObjComm.objhelper.GetExpectedPacketfromPhase(Selection, MsgType.Type_BSUT_Accepted, 1);
                 if (Responsedpkt != null)
                 {
                     subts7.UpdateTestDesc("BSUT is responded with FSK message");
-                    subts7.UpdateTestResult(TestResult.Pass);
+                    subts7.UpdateTestResult(TestResult.PASS);
                     ModuleHelper.Map_TestResult_Index_Timing(subts7, Responsedpkt.GlobalPktIndex, Responsedpkt.dStartTime, Responsedpkt.dStopTime);
                     
                 }
@@ -253,7 +253,7 @@ namespace QiDataModel.QITestCases
                 }
                 // Pass is set whether or not a response was found, so subtest 1 always ends as
                 // Pass.
-                subts7.UpdateTestResult(TestResult.Pass);
+                subts7.UpdateTestResult(TestResult.PASS);
                 testobj.AddTest(subts7);
                 if (Responsedpkt != null)
                 {
@@ -263,13 +263,13 @@ namespace QiDataModel.QITestCases
                     // Tinbetween limit is 10 ms: 0.008 s passes, 0.012 s fails.
                     if (changeinTime <= 0.010)
                     {
-                        subts9.UpdateTestResult(TestResult.Pass);
+                        subts9.UpdateTestResult(TestResult.PASS);
                     }
                     else
                     {
-                        subts9.UpdateTestResult(TestResult.Fail);
+                        subts9.UpdateTestResult(TestResult.FAIL);
                     }
-                    subts9.UpdateTestDesc("Measured Tinbetween is " + ModuleHelper.FormatTime(changeinTime, Units.ms) + " at "  + ModuleHelper.FormatTime(Configpkt.dStopTime, Units.ms));
+                    subts9.UpdateTestDesc("Measured Tinbetween is " + ModuleHelper.FormatTime(changeinTime, Units.MS) + " at "  + ModuleHelper.FormatTime(Configpkt.dStopTime, Units.MS));
                     ModuleHelper.Map_TestResult_Index_Timing(subts9, Configpkt.GlobalPktIndex, Configpkt.dStopTime, Responsedpkt.dStartTime);
                     
                     m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Tinbetween ", Configpkt.dStopTime.ToString() , changeinTime.ToString() , Measurement_Unit.SECONDS , "None"));
@@ -295,11 +295,11 @@ namespace QiDataModel.QITestCases
                     // limits included.
                     if (BitCount >= 253 && BitCount <= 259)
                     {
-                        subts8.UpdateTestResult(TestResult.Pass);
+                        subts8.UpdateTestResult(TestResult.PASS);
                     }
                     else
                     {
-                        subts8.UpdateTestResult(TestResult.Fail);
+                        subts8.UpdateTestResult(TestResult.FAIL);
                     }
                     subts8.UpdateTestDesc("BSUT responds with an Acknowledge Response,where both frequencies are maintained for " + BitCount + "cycles, Limit[253 to 259 cycles]");
                 }
@@ -327,7 +327,7 @@ namespace QiDataModel.QITestCases
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> statuslst = new List<StatusMessageElement>();
-            StatusMessageElement statusmsg1 = new StatusMessageElement(MsgType.Type_Configuration, false, 1, MsgDecodedEnum.Decoded_Value);
+            StatusMessageElement statusmsg1 = new StatusMessageElement(MsgType.Configuration, false, 1, MsgDecodedEnum.Decoded_Value);
             statusmsg1.strReceivedExpData = "Tester sent Configuration message.";
             statusmsg1.strNotreceivedExpData = "Tester yet to send Configuration message, please adjust the coil !";
             statuslst.Add(statusmsg1);

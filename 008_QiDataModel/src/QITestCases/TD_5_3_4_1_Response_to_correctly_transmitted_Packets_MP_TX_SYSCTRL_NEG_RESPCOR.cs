@@ -61,7 +61,7 @@ namespace QiDataModel.QITestCases
             bool functionReturnValue = false;
             // Runs only for a Base Power profile; every other profile falls through to the
             // not-applicable result below.
-            if (QIHelper._dutProfile == DutProfile.BasePower)
+            if (QIHelper._dutProfile == DutProfile.BASE_POWER)
             {
                 // The service is started before the selection checks, so Stop_Service at the end
                 // runs on every path, including when no sub-test is selected.
@@ -70,7 +70,7 @@ namespace QiDataModel.QITestCases
                 // At 15 W potential power or below the Base Power test coil is used; above that
                 // the Power coil is used.
                 CoilType testcoil = CoilType.TEST_POWER;
-                if (ModuleHelper.potentialPower <= PotentialPower._15_0W)
+                if (ModuleHelper.potentialPower <= PotentialPower.Power15W)
                     testcoil = CoilType.TEST_BPP;
 
                 // TestList[0] and TestList[1] are read without a count check beyond this one, so a
@@ -208,7 +208,7 @@ namespace QiDataModel.QITestCases
 
             // Looks for a negotiation phase in the capture, passing 0 and 36 as bounds. A null
             // result means the phase was not found.
-            QIPhaseControl objcontrolSAPwrTx = m_ObjComm.objhelper.GetExpectedQIphase(qiPktdata.QIPhaseControl, Phase_Type.NEGOTIATION, 0, 36);
+            QIPhaseControl objcontrolSAPwrTx = m_ObjComm.objhelper.GetExpectedQIphase(qiPktdata.QIPhaseControl, Phase_Type.Negotiation_Phase, 0, 36);
 
             if (objcontrolSAPwrTx != null)
             {
@@ -216,10 +216,10 @@ namespace QiDataModel.QITestCases
                 Subtest1.UpdateTestDesc("BSUT entered into Negotiation phase");
                 testobj.AddTest(Subtest1);
 
-                m_ObjComm.objhelper.ValidateGeneralRequest(objcontrolSAPwrTx, VerifyGrRegPowerTXID, MsgType.TXIDENTIFICATION, 48);
+                m_ObjComm.objhelper.ValidateGeneralRequest(objcontrolSAPwrTx, VerifyGrRegPowerTXID, MsgType.Power_Transmitter_ID, 48);
                 testobj.AddTest(VerifyGrRegPowerTXID);
 
-                m_ObjComm.objhelper.ValidateGeneralRequest(objcontrolSAPwrTx, VerifyGrRegPowerTXCap, MsgType.TXCAPABILITES, 49);
+                m_ObjComm.objhelper.ValidateGeneralRequest(objcontrolSAPwrTx, VerifyGrRegPowerTXCap, MsgType.CAP, 49);
                 testobj.AddTest(VerifyGrRegPowerTXCap);
 
                 m_ObjComm.objhelper.ValidateGeneralRequest(objcontrolSAPwrTx, VerifyGrRegFF, MsgType.GEN_PROP, 255);
@@ -319,7 +319,7 @@ namespace QiDataModel.QITestCases
             QITestResult Verifygrfodmode0rqf20 = new QITestResult("Check FOD status mode(0) RQF(20)", 7);
             QITestResult Verifygrchangecount3 = new QITestResult("Check general request change Count(3)", 8);
 
-            QIPhaseControl objcontrolSAPwrTx = m_ObjComm.objhelper.GetExpectedQIphase(qiPktdata.QIPhaseControl, Phase_Type.NEGOTIATION,0,90);
+            QIPhaseControl objcontrolSAPwrTx = m_ObjComm.objhelper.GetExpectedQIphase(qiPktdata.QIPhaseControl, Phase_Type.Negotiation_Phase,0,90);
 
             if (objcontrolSAPwrTx != null)
             {
@@ -330,13 +330,13 @@ namespace QiDataModel.QITestCases
                 MsgType spectype = MsgType.SPECEXTAPA15W;
                 // The enum's ordinal is compared against 15 W plus one step, so the profile just
                 // above 15 W still uses the 15 W request type.
-                if ((int)ModuleHelper.potentialPower > (int)PotentialPower._15_0W + 1)
+                if ((int)ModuleHelper.potentialPower > (int)PotentialPower.Power15W + 1)
                     spectype = MsgType.SPECEXTAPB15W;
 
                 m_ObjComm.objhelper.ValidateSpecificRequest(objcontrolSAPwrTx, Verifyspcmaxpower15w, new List<MsgType> { spectype }, MsgDecodedEnum.MPOWER, 30);
                 testobj.AddTest(Verifyspcmaxpower15w);
 
-                m_ObjComm.objhelper.ValidateGeneralRequest(objcontrolSAPwrTx, Verifygrptc, MsgType.TXCAPABILITES, 49);
+                m_ObjComm.objhelper.ValidateGeneralRequest(objcontrolSAPwrTx, Verifygrptc, MsgType.CAP, 49);
                 testobj.AddTest(Verifygrptc);
 
                 m_ObjComm.objhelper.ValidateSpecificRequest(objcontrolSAPwrTx, Verifygrreefpacket, new List<MsgType> { MsgType.SPECEXTAPB }, MsgDecodedEnum.CONTROL, 239);
@@ -387,7 +387,7 @@ namespace QiDataModel.QITestCases
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> objlstMsg = new List<StatusMessageElement>();
-            StatusMessageElement m_sme_Genreq = new StatusMessageElement(MsgType.GEN_REQ, false, 1);
+            StatusMessageElement m_sme_Genreq = new StatusMessageElement(MsgType.GeneralRequest, false, 1);
             m_sme_Genreq.strReceivedExpData = "Tester sent General request data packet.";
             m_sme_Genreq.strNotreceivedExpData = "Tester yet to sent General request data packet, please adjust the coil!";
             objlstMsg.Add(m_sme_Genreq);
@@ -399,7 +399,7 @@ namespace QiDataModel.QITestCases
             objlstMsg.Add(m_sme_spcreq);
 
 
-            StatusMessageElement m_sme_FOD = new StatusMessageElement(MsgType.FODSTATUS, true, 3);
+            StatusMessageElement m_sme_FOD = new StatusMessageElement(MsgType.FODStatus, true, 3);
             m_sme_FOD.strReceivedExpData = "Tester sent FOD status data packet.";
             m_sme_FOD.strNotreceivedExpData = "Tester yet to sent FOD status data packet, please adjust the coil!";
             objlstMsg.Add(m_sme_FOD);

@@ -92,7 +92,7 @@ namespace QiDataModel.QITestCases
                     // ValidateTest.
                     if (ModuleHelper.IsSkip_testCase)
                     {
-                        testCase.TestResultObject.UpdateTestResult(TestResult.SKIP);
+                        testCase.TestResultObject.UpdateTestResult(TestResult.SKIPPED);
                         testCase.TestResultObject.UpdateTestDesc("Testcase is skipped", 1);
                     }
                     // The capture is added even after a skip, so ValidateTest sees a non-empty
@@ -126,7 +126,7 @@ namespace QiDataModel.QITestCases
                 {
                     // Only the first captured helper is validated; any later entries are ignored.
                     QITestResult result = (QITestResult)testCase.TestResultObject;
-                    if (result.TestResult == TestResult.SKIP)
+                    if (result.TestResult == TestResult.SKIPPED)
                         result.TestResult = TestResult.MANUAL;
                     else
                         ValidateSubtest1(result, qIvalidationhelpers[0]);
@@ -134,7 +134,7 @@ namespace QiDataModel.QITestCases
 
                 else if (testCase.TestResultObject.TestResult != TestResult.NA)
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.TESTFAIL);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
 
@@ -144,7 +144,7 @@ namespace QiDataModel.QITestCases
             {
                 // Exceptions are logged and swallowed, so a validation error leaves whatever
                 // subtest results were already added.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
             }
             return _iresult;
         }
@@ -183,10 +183,10 @@ namespace QiDataModel.QITestCases
 
             // Negotiation is located as the phase ending in the stop state; if it is missing, only
             // subtest 1 is reported and every other subtest is left out.
-            QIPhaseControl Neg = m_ObjComm.objhelper.GetExpectedQIphase(qiPktdata.QIPhaseControl, Phase_Type.Stop_State, 0, 36, MsgType.PowerControlHoldoff);
+            QIPhaseControl Neg = m_ObjComm.objhelper.GetExpectedQIphase(qiPktdata.QIPhaseControl, Phase_Type.Stop_State, 0, 36, MsgType.PowerControlHoldOff);
             if (Neg != null)
             {
-                Subtest1.UpdateTestResult(TestResult.TESTPASS);
+                Subtest1.UpdateTestResult(TestResult.PASS);
                 Subtest1.UpdateTestDesc("BSUT entered into Negotiation phase");
                 testobj.AddTest(Subtest1);
 
@@ -201,7 +201,7 @@ namespace QiDataModel.QITestCases
                 // the subtest title and 30 for 15 W, which fits a 0.5 W step.
                 m_ObjComm.objhelper.ValidateSpecificRequest(Neg, Subtest6, msgtype, MsgDecodedEnum.GuaranteedPowerValue, 63, false);
                 testobj.AddTest(Subtest6);
-                m_ObjComm.objhelper.ValidateFODStatus(Neg, Subtest7, new List<MsgType>() { MsgType.FOD_StatusPacket }, false, 1, 20);
+                m_ObjComm.objhelper.ValidateFODStatus(Neg, Subtest7, new List<MsgType>() { MsgType.FODStatus }, false, 1, 20);
                 testobj.AddTest(Subtest7);
                 m_ObjComm.objhelper.ValidateSpecificRequest(Neg, Subtest8, new List<MsgType>() { MsgType.StartRenegotiationRequest_Optional }, MsgDecodedEnum.RequestedMaximumPower, 30, false);
                 testobj.AddTest(Subtest8);
@@ -214,7 +214,7 @@ namespace QiDataModel.QITestCases
                 m_ObjComm.objhelper.ValidateSpecificRequest(Neg, Subtest12, new List<MsgType>() { MsgType.StartRenegotiationRequest_Optional}, MsgDecodedEnum.PolarityDepth, 0, false);
                 // A passing polarity check has its text cleared, so the depth check on the same
                 // subtest below writes the final description without the earlier pass text.
-                if (Subtest12.TestResult == TestResult.TESTPASS)
+                if (Subtest12.TestResult == TestResult.PASS)
                     Subtest12.TestDesc = ""; 
                 // The same subtest object is validated twice, once for polarity 0 and once for
                 // depth 1, and is added only after both checks.
@@ -231,7 +231,7 @@ namespace QiDataModel.QITestCases
                 m_ObjComm.objhelper.ValidateSpecificRequest(Neg, Subtest16, new List<MsgType>() { MsgType.GuaranteedPower }, MsgDecodedEnum.GuaranteedPowerValue, 63, false,1);
                 testobj.AddTest(Subtest16);
                 m_ObjComm.objhelper.ValidateSpecificRequest(Neg, Subtest17, new List<MsgType>() { MsgType.GuaranteedPower}, MsgDecodedEnum.PolarityDepth, 0, false, 1);
-                if (Subtest17.TestResult == TestResult.TESTPASS)
+                if (Subtest17.TestResult == TestResult.PASS)
                     Subtest17.TestDesc = "";
                 m_ObjComm.objhelper.ValidateSpecificRequest(Neg, Subtest17, new List<MsgType>() { MsgType.GuaranteedPower }, MsgDecodedEnum.PUDepth, 1, false,1);
                 testobj.AddTest(Subtest17);
@@ -249,7 +249,7 @@ namespace QiDataModel.QITestCases
             else
             {
                 Subtest1.UpdateTestDesc("BSUT couldnot entered into Negotiation Phase with expected packets,Verify the setup and re-run");
-                Subtest1.UpdateTestResult(TestResult.TESTFAIL);
+                Subtest1.UpdateTestResult(TestResult.FAIL);
                 testobj.AddTest(Subtest1);
                 return false;
             }
@@ -271,7 +271,7 @@ namespace QiDataModel.QITestCases
             MsgType32.strReceivedExpData = "Tester sent Specific request data packet.";
             MsgType32.strNotreceivedExpData = "Tester yet to sent Specific request data packet, please adjust the coil!";
             Subtest2.Add(MsgType32);
-            StatusMessageElement MsgType34 = new StatusMessageElement(MsgType.FOD_StatusPacket, true, 3, MsgDecodedEnum.Packettype);
+            StatusMessageElement MsgType34 = new StatusMessageElement(MsgType.FODStatus, true, 3, MsgDecodedEnum.Packettype);
             MsgType34.strReceivedExpData = "Tester sent FOD status data packet.";
             MsgType34.strNotreceivedExpData = "Tester yet to sent FOD status data packet, please adjust the coil!";
             Subtest2.Add(MsgType34); 

@@ -123,7 +123,7 @@ namespace QiDataModel.QITestCases
                     #region Negation phase breaks as FW will not send any valid packet for 5 min timeout
                     if (ModuleHelper.IsSkip_testCase)
                     {
-                        testCase.TestResultObject.UpdateTestResult(TestResult.Skipped);
+                        testCase.TestResultObject.UpdateTestResult(TestResult.SKIPPED);
                         testCase.TestResultObject.UpdateTestDesc("Testcase is skipped",1);
                     }
 
@@ -141,7 +141,7 @@ namespace QiDataModel.QITestCases
             }
             else
             {
-                testObj.TestResultObject.UpdateTestResult(TestResult.Pass);
+                testObj.TestResultObject.UpdateTestResult(TestResult.PASS);
                 testObj.TestResultObject.UpdateTestDesc("Test case is not Applicable to Base Power Profile BSUT's.");
                 return bRetVal;
             }
@@ -165,7 +165,7 @@ namespace QiDataModel.QITestCases
                 {
                     // A skipped run is sent for review instead of being validated against
                     // incomplete captures.
-                    if (testobj.TestResult == TestResult.Skipped)
+                    if (testobj.TestResult == TestResult.SKIPPED)
                     {
                         testobj.TestResult = TestResult.InReview;
                     }
@@ -174,7 +174,7 @@ namespace QiDataModel.QITestCases
                         ValidateSubtest2(testobj, qIvalidationhelpers[0]);
                     }                 
                 }
-                else if (testCase.TestResultObject.TestResult != TestResult.Pass)
+                else if (testCase.TestResultObject.TestResult != TestResult.PASS)
                 {
                     testCase.TestResultObject.UpdateTestResult(TestResult.InProcess);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
@@ -185,7 +185,7 @@ namespace QiDataModel.QITestCases
             {
                 // Exceptions are only logged, so a validation failure leaves whatever result was
                 // already set.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
             }
 
             return bRetVal;
@@ -218,7 +218,7 @@ namespace QiDataModel.QITestCases
                 
                 if (Ping_Phase != null)
                 {
-                    SubTest1.UpdateTestResult(TestResult.Pass);
+                    SubTest1.UpdateTestResult(TestResult.PASS);
                     SubTest1.UpdateTestDesc("BSUT entered into Negotiation phase");
                     testobj.AddTest(SubTest1);
                     
@@ -306,7 +306,7 @@ namespace QiDataModel.QITestCases
             List<StatusMessageElement> statuslst = new List<StatusMessageElement>();
             // The second argument marks the general request as not required, while specific
             // request and FOD status are.
-            StatusMessageElement statusmsg1 = new StatusMessageElement(MsgType.Type_GRQ, false, 1, MsgDecodedEnum.Decoded_Value);
+            StatusMessageElement statusmsg1 = new StatusMessageElement(MsgType.GeneralRequest, false, 1, MsgDecodedEnum.Decoded_Value);
             statusmsg1.strReceivedExpData = "Tester sent General request data packet.";
             statusmsg1.strNotreceivedExpData = "Tester yet to sent General request data packet, please adjust the coil!";
             statuslst.Add(statusmsg1);
@@ -316,7 +316,7 @@ namespace QiDataModel.QITestCases
             statusmsg2.strNotreceivedExpData = "Tester yet to sent Specific request data packet, please adjust the coil!";
             statuslst.Add(statusmsg2);
 
-            StatusMessageElement statusmsg3 = new StatusMessageElement(MsgType.Type_FOD_Status, true, 3, MsgDecodedEnum.Decoded_Value);
+            StatusMessageElement statusmsg3 = new StatusMessageElement(MsgType.FODStatus, true, 3, MsgDecodedEnum.Decoded_Value);
             statusmsg3.strReceivedExpData = "Tester sent FOD status data packet.";
             statusmsg3.strNotreceivedExpData = "Tester yet to sent FOD status data packet, please adjust the coil!";
             statuslst.Add(statusmsg3);

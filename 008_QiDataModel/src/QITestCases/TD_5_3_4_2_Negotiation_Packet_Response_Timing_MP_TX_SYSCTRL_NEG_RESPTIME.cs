@@ -57,12 +57,12 @@ namespace QiDataModel.QITestCases
         {
             bool functionReturnValue = false;
             // Non-Base-Power profiles get NA, the same as in 5.3.4.1.
-            if (QIHelper._dutProfile == DutProfile.BasePower)
+            if (QIHelper._dutProfile == DutProfile.BASE_POWER)
             {
                 if (testCase.TestResultObject.TestList.Count > 0)
                 {
                     CoilType testcoil = CoilType.TEST_POWER;
-                    if (ModuleHelper.potentialPower <= PotentialPower._15_0W)
+                    if (ModuleHelper.potentialPower <= PotentialPower.Power15W)
                         testcoil = CoilType.TEST_BPP;
 
                     // Start and Stop of the service both sit inside the selection check, so an
@@ -142,7 +142,7 @@ namespace QiDataModel.QITestCases
             QITestResult VerifyspcfodModeRqf = new QITestResult("Check FOD Status Mode(0) RQF(20)", 7);
             QITestResult VerifyspcendPktSent = new QITestResult("Check specific request End Negotiation", 8);
 
-            QIPhaseControl objcontrolSAPwrTx = m_ObjComm.objhelper.GetExpectedQIphase(qiPktdata.QIPhaseControl, Phase_Type.NEGOTIATION, 0, 0);
+            QIPhaseControl objcontrolSAPwrTx = m_ObjComm.objhelper.GetExpectedQIphase(qiPktdata.QIPhaseControl, Phase_Type.Negotiation_Phase, 0, 0);
 
             if (objcontrolSAPwrTx != null)
             {
@@ -184,7 +184,7 @@ namespace QiDataModel.QITestCases
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> objlstMsg = new List<StatusMessageElement>();
-            StatusMessageElement m_sme_Genreq = new StatusMessageElement(MsgType.GEN_REQ, false, 1);
+            StatusMessageElement m_sme_Genreq = new StatusMessageElement(MsgType.GeneralRequest, false, 1);
             m_sme_Genreq.strReceivedExpData = "Tester sent General request data packet.";
             m_sme_Genreq.strNotreceivedExpData = "Tester yet to sent General request data packet, please adjust the coil!";
             objlstMsg.Add(m_sme_Genreq);
@@ -196,7 +196,7 @@ namespace QiDataModel.QITestCases
             objlstMsg.Add(m_sme_spcreq);
 
 
-            StatusMessageElement m_sme_FOD = new StatusMessageElement(MsgType.FODSTATUS, true, 3);
+            StatusMessageElement m_sme_FOD = new StatusMessageElement(MsgType.FODStatus, true, 3);
             m_sme_FOD.strReceivedExpData = "Tester sent FOD status data packet.";
             m_sme_FOD.strNotreceivedExpData = "Tester yet to sent FOD status data packet, please adjust the coil!";
             objlstMsg.Add(m_sme_FOD);

@@ -60,7 +60,7 @@ namespace QiDataModel.QITestCases
 					ObjComm.waitforvalidMsgs( 10,ObjComm.QITimingParameters._5_MinutesDelay,ObjComm.iFWmsupdateCount,AddStatusMsgs());
 					if(ModuleHelper.IsSkip_testCase)
 					{
-						testCase.TestResultObject.UpdateTestResult(TestResult.SKIP);
+						testCase.TestResultObject.UpdateTestResult(TestResult.SKIPPED);
 						testCase.TestResultObject.UpdateTestDesc("Testcase is skipped",1);
 					}
 					// Captured messages are tagged with the chosen coil type.
@@ -84,7 +84,7 @@ namespace QiDataModel.QITestCases
 				if(qIvalidationhelpers.Count > 0)
 				{
 					QITestResult axListResult = testCase.TestResultObject;
-					if(axListResult.TestResult == TestResult.SKIP) axListResult.TestResult = TestResult.PENDING;
+					if(axListResult.TestResult == TestResult.SKIPPED) axListResult.TestResult = TestResult.PENDING;
 					else ValidateSubtest1(axListResult, qIvalidationhelpers[0]);
 				}
 				else if(testCase.TestResultObject.TestResult !=TestResult.PASS)
@@ -147,15 +147,15 @@ namespace QiDataModel.QITestCases
 			List<StatusMessageElement> lstelement = new List<StatusMessageElement>();
 			// Expected sequence: General Request, then Specific Request, then FOD Status, with
 			// positions 1 to 3.
-			StatusMessageElement fwelement = new StatusMessageElement(TeldeVio.MsgType.GENERAL_REQUEST,false,1,TeldeVio.MsgDecodedEnum.RESERVED);
+			StatusMessageElement fwelement = new StatusMessageElement(TeldeVio.MsgType.GeneralRequest,false,1,TeldeVio.MsgDecodedEnum.RESERVED);
 			fwelement.strReceivedExpData = "Tester sent General request data packet.";
 			fwelement.strNotreceivedExpData = "Tester yet to sent General request data packet, please adjust the coil!";
 			lstelement.Add(fwelement);
-			StatusMessageElement fwelement2 = new StatusMessageElement(TeldeVio.MsgType.SPECIFIC_REQUEST,true,2,TeldeVio.MsgDecodedEnum.RESERVED);
+			StatusMessageElement fwelement2 = new StatusMessageElement(TeldeVio.MsgType.SpecificRequest,true,2,TeldeVio.MsgDecodedEnum.RESERVED);
 			fwelement2.strReceivedExpData = "Tester sent Specific request data packet.";
 			fwelement2.strNotreceivedExpData = "Tester yet to sent Specific request data packet, please adjust the coil!";
 			lstelement.Add(fwelement2);
-			StatusMessageElement fodelement = new StatusMessageElement(TeldeVio.MsgType.FOD_STATUS,true,3,TeldeVio.MsgDecodedEnum.RESERVED);
+			StatusMessageElement fodelement = new StatusMessageElement(TeldeVio.MsgType.FODStatus,true,3,TeldeVio.MsgDecodedEnum.RESERVED);
 			fodelement.strReceivedExpData = "Tester sent FOD status data packet.";
 			fodelement.strNotreceivedExpData = "Tester yet to sent FOD status data packet, please adjust the coil!";
 			lstelement.Add(fodelement);

@@ -104,13 +104,13 @@ namespace QiDataModel.QITestCases
 
             // Only the extended-power profile is exercised; any other profile falls to the else
             // branch and is marked not applicable, with no service started.
-            if (QIHelper._dutProfile == DutProfile.Extended_Power_Profile)
+            if (QIHelper._dutProfile == DutProfile.EXTENDED_POWER_PROFILE)
             {
                 // Coil 23 is the default; a potential power of 6 or less (after the cast to int)
                 // selects coil 7 instead.
                 CoilType coilnumber = CoilType.Coil_23;
                 if ((int)ModuleHelper.potentialPower <= 6)
-                    coilnumber = CoilType.Coil_7;
+                    coilnumber = CoilType.TPR_2;
 
                 #region Test Case 2
 
@@ -127,7 +127,7 @@ namespace QiDataModel.QITestCases
                         ObjComm.StartTestCase(18, 1, coilnumber, false, true);
                         // The 5W light load on coil 1 is removed before the light load is applied
                         // on the chosen coil, so only one load is present during capture.
-                        ObjComm.Pol_UserInteractions(TestAction.Remove_5W_LightLoad, CoilType.Coil_1, true); 
+                        ObjComm.Pol_UserInteractions(TestAction.Remove_5W_LightLoad, CoilType.TPR_1A, true); 
                         ObjComm.Pol_UserInteractions(TestAction.ApplyLightLoad, coilnumber, true);
                         // Waits up to five minutes for the End Power Transfer packet named in
                         // AddStatusMsgs; whatever was captured is stored either way, so a timeout
@@ -145,7 +145,7 @@ namespace QiDataModel.QITestCases
                     if (testCase.TestResultObject.TestList[1].m_IsSelected)
                     {
                         ObjComm.StartTestCase(18, 2, coilnumber, false, true);
-                        ObjComm.Pol_UserInteractions(TestAction.Remove_5W_LightLoad, CoilType.Coil_1, true); 
+                        ObjComm.Pol_UserInteractions(TestAction.Remove_5W_LightLoad, CoilType.TPR_1A, true); 
                         ObjComm.Pol_UserInteractions(TestAction.ApplyLightLoad, coilnumber, true);
                         ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._5_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs_2());
                         qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.Test_MP_TX_SYSCTRL_NEG_RMPOW_TC3, coilnumber));
@@ -158,7 +158,7 @@ namespace QiDataModel.QITestCases
             }
             else
             {
-                testObj.TestResultObject.UpdateTestResult(TestResult.NotApplicable);
+                testObj.TestResultObject.UpdateTestResult(TestResult.NA);
                 testObj.TestResultObject.UpdateTestDesc("Test case is not Applicable to Base Power Profile BSUT's.");
             }
 
@@ -207,7 +207,7 @@ namespace QiDataModel.QITestCases
                 }
                 else
                 {
-                    this.testCase.TestResultObject.UpdateTestResult(AppFrameWork.TestResult.Incomplete);
+                    this.testCase.TestResultObject.UpdateTestResult(AppFrameWork.TestResult.INCOMPLETE);
                     this.testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
 
@@ -239,12 +239,12 @@ namespace QiDataModel.QITestCases
             QIPhaseControl powerTransfer_ExpQIPhase = m_ObjComm.objhelper.GetExpectedQIphase(qiPktdata.QIPhaseControl, Phase_Type.Power_Transfer_Phase);
             if (powerTransfer_ExpQIPhase != null)
             {
-                verifyPowerTransferPhase.UpdateTestResult(TestResult.Pass);
+                verifyPowerTransferPhase.UpdateTestResult(TestResult.PASS);
                 testobj.AddTest(verifyPowerTransferPhase);
 
                 // Takes the first End Power Transfer packet in the power transfer phase; its stop
                 // time is where the Tterminate interval begins.
-                QIMsg actual = m_ObjComm.objhelper.GetExpectedPacketfromPhase(powerTransfer_ExpQIPhase, MsgType.End_Power_Transfer, 1);
+                QIMsg actual = m_ObjComm.objhelper.GetExpectedPacketfromPhase(powerTransfer_ExpQIPhase, MsgType.EndPowerTransfer, 1);
                 if (actual != null)
                 {
                     // The value 10 is passed as the code the End Power Transfer field is checked
@@ -263,29 +263,29 @@ namespace QiDataModel.QITestCases
                         // at 1.000 s and a removal at 1.020 s gives 0.020, which passes.
                         TterminateTimeDiff = expected.dStartTime - actual.dStopTime;
                         if (TterminateTimeDiff < 0.028)
-                            verifyTterminate.UpdateTestResult(TestResult.Pass);
+                            verifyTterminate.UpdateTestResult(TestResult.PASS);
                         else
-                            verifyTterminate.UpdateTestResult(TestResult.Fail);
-                        verifyTterminate.UpdateTestDesc("Measured BSUT Tterminate time interval is " + ModuleHelper.FormatTime(TterminateTimeDiff, Units.MilliSec) + ", Limits [<28ms].");
+                            verifyTterminate.UpdateTestResult(TestResult.FAIL);
+                        verifyTterminate.UpdateTestDesc("Measured BSUT Tterminate time interval is " + ModuleHelper.FormatTime(TterminateTimeDiff, Units.MILLI_SEC) + ", Limits [<28ms].");
                     }
                     else
                     {
                         verifyTterminate.UpdateTestDesc("BSUT could not remove power signal after End power transfer packet");
-                        verifyTterminate.UpdateTestResult(AppFrameWork.TestResult.Fail);
+                        verifyTterminate.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                     }
                     testobj.AddTest(verifyTterminate);
                 }
                 else
                 {
                     verifyEndPowerTransfer.UpdateTestDesc("Tester could not sent End power Transfer packet, Verify the setup and re-run it again");
-                    verifyEndPowerTransfer.UpdateTestResult(AppFrameWork.TestResult.Incomplete);
+                    verifyEndPowerTransfer.UpdateTestResult(AppFrameWork.TestResult.INCOMPLETE);
                     testobj.AddTest(verifyEndPowerTransfer);
                 }
             }
             else
             {
                 verifyPowerTransferPhase.UpdateTestDesc("BSUT could not enter into Power Transfer phase, Verify the setup and re-run it again");
-                verifyPowerTransferPhase.UpdateTestResult(AppFrameWork.TestResult.Fail);
+                verifyPowerTransferPhase.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                 testobj.AddTest(verifyPowerTransferPhase);
                 return IsSuccess;
             }
@@ -309,7 +309,7 @@ namespace QiDataModel.QITestCases
             QIPhaseControl powerTransfer_ExpQIPhase = m_ObjComm.objhelper.GetExpectedQIphase(qiPktdata.QIPhaseControl, Phase_Type.Power_Transfer_Phase);
             if (powerTransfer_ExpQIPhase != null)
             {
-                verifyPowerTransferPhase.UpdateTestResult(TestResult.Pass);
+                verifyPowerTransferPhase.UpdateTestResult(TestResult.PASS);
                 testobj.AddTest(verifyPowerTransferPhase);
 
                 // The negotiation phase is searched backwards from the power transfer phase index,
@@ -317,10 +317,10 @@ namespace QiDataModel.QITestCases
                 QIPhaseControl arephase_qiphase = m_ObjComm.objhelper.GetPreviousQIPhase(qiPktdata.QIPhaseControl, Phase_Type.Negotiation_Phase, powerTransfer_ExpQIPhase.index);
                 if (arephase_qiphase != null)
                 {
-                    verifyArePhase.UpdateTestResult(TestResult.Pass);
+                    verifyArePhase.UpdateTestResult(TestResult.PASS);
                     testobj.AddTest(verifyArePhase);
 
-                    QIMsg actual = m_ObjComm.objhelper.GetExpectedQIMessage(arephase_qiphase.qIMsgs, MsgType.Specific_Request, MsgDecodedEnum.Proprietary_Specific_Request_Packet);
+                    QIMsg actual = m_ObjComm.objhelper.GetExpectedQIMessage(arephase_qiphase.qIMsgs, MsgType.SpecificRequest, MsgDecodedEnum.Proprietary_Specific_Request_Packet);
                     if (actual == null)
                     {
                         QIPhaseControl nextpowerphase = m_ObjComm.objhelper.GetExpectedQIphase(qiPktdata.QIPhaseControl, Phase_Type.Power_Removal_Phase, powerTransfer_ExpQIPhase.index);
@@ -335,16 +335,16 @@ namespace QiDataModel.QITestCases
                                 // seconds, so 2 is the 2 s limit; for example, 1.5 s passes.
                                 double TterminateTimeDiff = expected.dStartTime - arephase_qiphase.qIMsgs.Last().dStopTime;
                                 if (TterminateTimeDiff < 2)
-                                    verifyTterminate.UpdateTestResult(TestResult.Pass);
+                                    verifyTterminate.UpdateTestResult(TestResult.PASS);
                                 else
-                                    verifyTterminate.UpdateTestResult(TestResult.Fail);
-                                verifyTterminate.UpdateTestDesc("BSUT removed power signal at " + ModuleHelper.FormatTime(TterminateTimeDiff, Units.MilliSec) + ", Limit is <2Sec");
+                                    verifyTterminate.UpdateTestResult(TestResult.FAIL);
+                                verifyTterminate.UpdateTestDesc("BSUT removed power signal at " + ModuleHelper.FormatTime(TterminateTimeDiff, Units.MILLI_SEC) + ", Limit is <2Sec");
                                 testobj.AddTest(verifyTterminate);
                             }
                         }
                         else
                         {
-                            verifyTterminate.UpdateTestResult(TestResult.Fail);
+                            verifyTterminate.UpdateTestResult(TestResult.FAIL);
                             verifyTterminate.UpdateTestDesc("BSUT could not terminate Power.");
                             testobj.AddTest(verifyTterminate);
                         }
@@ -352,14 +352,14 @@ namespace QiDataModel.QITestCases
                     else
                     {
                         verifyTterminate.UpdateTestDesc("Tester sent SRQ/en data packet, Verify the setup and rerun.");
-                        verifyTterminate.UpdateTestResult(AppFrameWork.TestResult.Incomplete);
+                        verifyTterminate.UpdateTestResult(AppFrameWork.TestResult.INCOMPLETE);
                         testobj.AddTest(verifyTterminate);
                     }
                 }
                 else
                 {
                     verifyArePhase.UpdateTestDesc("BSUT couldnot enter into Negotiation phase,Verify the setup and re-run it again");
-                    verifyArePhase.UpdateTestResult(AppFrameWork.TestResult.Fail);
+                    verifyArePhase.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                     testobj.AddTest(verifyArePhase);
                 }
             }
@@ -368,7 +368,7 @@ namespace QiDataModel.QITestCases
                 // A missing power transfer phase counts as Incomplete here, while subtest 1 counts
                 // it as Fail.
                 verifyPowerTransferPhase.UpdateTestDesc("BSUT couldnot enter into Power trasfer phase,Verify the setup and re-run it again");
-                verifyPowerTransferPhase.UpdateTestResult(AppFrameWork.TestResult.Incomplete);
+                verifyPowerTransferPhase.UpdateTestResult(AppFrameWork.TestResult.INCOMPLETE);
                 testobj.AddTest(verifyPowerTransferPhase);
                 return false;
             }
@@ -383,7 +383,7 @@ namespace QiDataModel.QITestCases
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> statusMsg = new List<StatusMessageElement>();
-            StatusMessageElement qiPhase = new StatusMessageElement(MsgType.End_Power_Transfer, false);
+            StatusMessageElement qiPhase = new StatusMessageElement(MsgType.EndPowerTransfer, false);
             qiPhase.strReceivedExpData = "Tester sent End Power Transfer data packet.";
             qiPhase.strNotreceivedExpData = "Tester yet to sent End Power Transfer data packet, please adjust the coil!";
             statusMsg.Add(qiPhase);
@@ -396,7 +396,7 @@ namespace QiDataModel.QITestCases
         public StatusMessage AddStatusMsgs_2()
         {
             List<StatusMessageElement> statusMsg = new List<StatusMessageElement>();
-            StatusMessageElement qiPhase = new StatusMessageElement(MsgType.Specific_Request, false);
+            StatusMessageElement qiPhase = new StatusMessageElement(MsgType.SpecificRequest, false);
             qiPhase.strReceivedExpData = "Tester sent Specific Request data packet.";
             qiPhase.strNotreceivedExpData = "Tester yet to sent Specific Request data packet, please adjust the coil!";
             statusMsg.Add(qiPhase);

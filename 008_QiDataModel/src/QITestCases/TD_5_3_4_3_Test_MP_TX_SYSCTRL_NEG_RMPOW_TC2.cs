@@ -71,7 +71,7 @@ namespace QiDataModel.QITestCases
                     // into TEST_NOT_CHECKED.
                     if (ModuleHelper.IsSkip_testCase)
                     {
-                        testCase.TestResultObject.UpdateTestResult(TestResult.TEST_SKIPPED);
+                        testCase.TestResultObject.UpdateTestResult(TestResult.SKIPPED);
                         testCase.TestResultObject.UpdateTestDesc("Testcase is skipped", (int)testresultdescStatus.TESTCASE_DESC_INFO);
                     }
 
@@ -83,7 +83,7 @@ namespace QiDataModel.QITestCases
             }
             else
             {
-                testObj.TestResultObject.UpdateTestResult(TestResult.NOT_APPLICABLE);
+                testObj.TestResultObject.UpdateTestResult(TestResult.NA);
                 testObj.TestResultObject.UpdateTestDesc("Test case is not Applicable to Base Power Profile BSUT's.",
                         (int)testresultdescStatus.TESTCASE_DESC_ERROR);
             }
@@ -104,14 +104,14 @@ namespace QiDataModel.QITestCases
                 if (qIvalidationhelpers.Count > 0)
                 {
                     QITestResult testobj = testCase.TestResultObject;
-                    if (testobj.TestResult == TestResult.TEST_SKIPPED)
+                    if (testobj.TestResult == TestResult.SKIPPED)
                         testobj.TestResult = TestResult.TEST_NOT_CHECKED;
                     else
                         ValidateSubtest1(testobj, qIvalidationhelpers[0]);
                 }
                 else
                 {
-                    if (testCase.TestResultObject.TestResult != TestResult.NOT_APPLICABLE)
+                    if (testCase.TestResultObject.TestResult != TestResult.NA)
                     {
                         testCase.TestResultObject.UpdateTestResult(TestResult.NOT_TESTED);
                         testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", (int)testresultdescStatus.TESTCASE_DESC_ERROR);
@@ -122,7 +122,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.File,
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.FILE,
                   testCase.TestId + " -> ValidateTest()" + ex);
             }
 
@@ -150,11 +150,11 @@ namespace QiDataModel.QITestCases
 
             if (phaseObject != null)
             {
-                Subtestobj1.UpdateTestResult(TestResult.NOT_APPLICABLE);
+                Subtestobj1.UpdateTestResult(TestResult.NA);
                 testobj.AddTest(Subtestobj1);
 
                 // Takes the first EPT packet in that phase.
-                QIMsg qiPacketobj = ObjComm.objhelper.GetExpectedPacketfromPhase(phaseObject, MsgType.EPT, 1);
+                QIMsg qiPacketobj = ObjComm.objhelper.GetExpectedPacketfromPhase(phaseObject, MsgType.EndPowerTransfer, 1);
                 if (qiPacketobj != null)
                 {
                     // Subtest 3 is evaluated only when an earlier ping phase exists. Otherwise it
@@ -180,13 +180,13 @@ namespace QiDataModel.QITestCases
                         // Reads dStartTime without a null check, so a discharging phase that has
                         // no CE packet raises an exception. ValidateTest catches and logs it,
                         // leaving subtest 4 unrecorded.
-                        QIMsg qiPacketobj1 = ObjComm.objhelper.GetExpectedPacketfromPhase(phaseobj1, MsgType.CE, 1);
+                        QIMsg qiPacketobj1 = ObjComm.objhelper.GetExpectedPacketfromPhase(phaseobj1, MsgType.ControlError, 1);
                         // Times are in seconds. For example, a CE starting at 1.050 s after an EPT
                         // ending at 1.020 s gives 0.030 s, which is at least 0.028 and so is
                         // marked compliant.
                         Tterminate = qiPacketobj1.dStartTime - qiPacketobj.dStopTime;
                         if (Tterminate < 0.028)
-                            Subtestobj4.UpdateTestResult(TestResult.NOT_APPLICABLE);
+                            Subtestobj4.UpdateTestResult(TestResult.NA);
                         else
                             Subtestobj4.UpdateTestResult(TestResult.TEST_COMPLIANT);
                         ModuleHelper.Map_TestResult_Index_Timing(Subtestobj4, qiPacketobj.GlobalPktIndex, qiPacketobj.dStopTime, qiPacketobj1.dStartTime);
@@ -233,7 +233,7 @@ namespace QiDataModel.QITestCases
         {
             List<StatusMessageElement> msgElements = new List<StatusMessageElement>();
 
-            StatusMessageElement msgelement1 = new StatusMessageElement(MsgType.EPT, false, 1, MsgDecodedEnum.None);
+            StatusMessageElement msgelement1 = new StatusMessageElement(MsgType.EndPowerTransfer, false, 1, MsgDecodedEnum.None);
             msgelement1.strReceivedExpData = "Tester sent End Power Transfer data packet.";
             msgelement1.strNotreceivedExpData = "Tester yet to sent End Power Transfer data packet, please adjust the coil!";
             msgElements.Add(msgelement1);

@@ -80,7 +80,7 @@ namespace QiDataModel.QITestCases
                     ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._5_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs_2());
                     if (ModuleHelper.IsSkip_testCase)
                     {
-                        testCase.TestResultObject.UpdateTestResult(TestResult.SKIP);
+                        testCase.TestResultObject.UpdateTestResult(TestResult.SKIPPED);
                         testCase.TestResultObject.UpdateTestDesc("Testcase is skipped", 1);
                     }
                     // The capture is added even after a skip, so ValidateTest reports MANUAL
@@ -114,20 +114,20 @@ namespace QiDataModel.QITestCases
                 if (qIvalidationhelpers.Count > 0)
                 {
                     QITestResult result = (QITestResult)testCase.TestResultObject;
-                    if (result.TestResult == TestResult.SKIP)
+                    if (result.TestResult == TestResult.SKIPPED)
                         result.TestResult = TestResult.MANUAL;
                     else
                         ValidateSubtest2(result, qIvalidationhelpers[0]);
                 }
                 else if (testCase.TestResultObject.TestResult != TestResult.NA)
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.TESTFAIL);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
             }
             return _iresult;
         }
@@ -144,22 +144,22 @@ namespace QiDataModel.QITestCases
 
             // The phase found here at negotiation end is reported as calibration; negotiation is
             // then searched backward from its index.
-            QIPhaseControl Cal = m_ObjComm.objhelper.GetExpectedQIphase(qiPktdata.QIPhaseControl, Phase_Type.NegotiationEnd,0,0,MsgType.PowerControlHoldoff);
+            QIPhaseControl Cal = m_ObjComm.objhelper.GetExpectedQIphase(qiPktdata.QIPhaseControl, Phase_Type.NegotiationEnd,0,0,MsgType.PowerControlHoldOff);
             if (Cal != null)
             {
-                Subtest1.UpdateTestResult(TestResult.TESTPASS);
+                Subtest1.UpdateTestResult(TestResult.PASS);
                 testobj.AddTest(Subtest1);
                 QIPhaseControl Nego = m_ObjComm.objhelper.GetPreviousQIPhase(qiPktdata.QIPhaseControl, Phase_Type.Stop_State, Cal.index);
                 if (Nego != null)
                 {
-                    Subtest2.UpdateTestResult(TestResult.TESTPASS);
+                    Subtest2.UpdateTestResult(TestResult.PASS);
                     testobj.AddTest(Subtest2);
                     // A missing end negotiation request is the pass condition, because this case
                     // requires negotiation to end without one.
                     QIMsg SRQ = ObjComm.objhelper.GetExpectedQIMessage(Nego.qIMsgs,MsgType.SpecificRequest, MsgDecodedEnum.EndNegotiation, 0);
                     if (SRQ == null)
                     {
-                        Subtest3.UpdateTestResult(TestResult.TESTPASS);
+                        Subtest3.UpdateTestResult(TestResult.PASS);
                         Subtest3.UpdateTestDesc("BSUT entered Calibration Phase without sending SRQ/en data packet.");
                         // The last negotiation packet's stop time marks the end of negotiation and
                         // is the reference point for the power removal timing.
@@ -167,7 +167,7 @@ namespace QiDataModel.QITestCases
                         testobj.AddTest(Subtest3);
                         // The power transfer search starts from the calibration index, so an
                         // earlier transfer phase cannot match.
-                        QIPhaseControl PT = m_ObjComm.objhelper.GetExpectedQIphase(qiPktdata.QIPhaseControl, Phase_Type.PowerTransfer, Cal.index,0,MsgType.PowerControlHoldoff);                        
+                        QIPhaseControl PT = m_ObjComm.objhelper.GetExpectedQIphase(qiPktdata.QIPhaseControl, Phase_Type.Power_Transfer_Phase, Cal.index,0,MsgType.PowerControlHoldOff);                        
                         if (PT != null)
                         {
                             // If power transfer is found but has no end power transfer packet,
@@ -179,9 +179,9 @@ namespace QiDataModel.QITestCases
                                 // of exactly 2.0 s fails, because the limit is strict.
                                 double timing = EPT.dStartTime - Nego.qIMsgs.Last().dStopTime;
                                 if (timing < 2)
-                                    Subtest4.UpdateTestResult(TestResult.TESTPASS);
+                                    Subtest4.UpdateTestResult(TestResult.PASS);
                                 else
-                                    Subtest4.UpdateTestResult(TestResult.TESTFAIL);
+                                    Subtest4.UpdateTestResult(TestResult.FAIL);
                                 Subtest4.UpdateTestDesc("BSUT removed power signal at " + ModuleHelper.FormatTime(timing, Units.millisec_units) + ", Limit is <2Sec");
                                 ModuleHelper.Map_TestResult_Index_Timing(Subtest4, Nego.qIMsgs.Last().GlobalPktIndex, Nego.qIMsgs.Last().dStopTime, EPT.dStartTime);
                                 testobj.AddTest(Subtest4);
@@ -189,7 +189,7 @@ namespace QiDataModel.QITestCases
                         }
                         else
                         {
-                            Subtest4.UpdateTestResult(TestResult.TESTFAIL);
+                            Subtest4.UpdateTestResult(TestResult.FAIL);
                             Subtest4.UpdateTestDesc("BSUT could not terminate Power.");
                             testobj.AddTest(Subtest4);
                         }
@@ -197,21 +197,21 @@ namespace QiDataModel.QITestCases
                     else
                     {
                         Subtest3.UpdateTestDesc("Tester sent SRQ/en data packet, Verify the setup and rerun.");
-                        Subtest3.UpdateTestResult(TestResult.TESTFAIL);
+                        Subtest3.UpdateTestResult(TestResult.FAIL);
                         testobj.AddTest(Subtest3);
                     }
                 }
                 else
                 {
                     Subtest2.UpdateTestDesc("BSUT couldnot enter into Negotiation phase,Verify the setup and re-run it again");
-                    Subtest2.UpdateTestResult(TestResult.TESTFAIL);
+                    Subtest2.UpdateTestResult(TestResult.FAIL);
                     testobj.AddTest(Subtest2);
                 }
             }
             else
             {
                 Subtest1.UpdateTestDesc("BSUT couldnot enter into Calibration phase,Verify the setup and re-run it again");
-                Subtest1.UpdateTestResult(TestResult.TESTFAIL);
+                Subtest1.UpdateTestResult(TestResult.FAIL);
                 testobj.AddTest(Subtest1);
                 return false;
             }

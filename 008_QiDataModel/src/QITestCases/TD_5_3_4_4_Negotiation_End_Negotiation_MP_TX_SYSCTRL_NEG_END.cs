@@ -100,11 +100,11 @@ namespace QiDataModel.QITestCases
         {
             bool IsSuccess = false;
 
-            if (QIHelper._dutProfile == DutProfile.Extended_Power_Profile)
+            if (QIHelper._dutProfile == DutProfile.EXTENDED_POWER_PROFILE)
             {
                 CoilType coilnumber = CoilType.Coil_23;
                 if ((int)ModuleHelper.potentialPower <= 6)
-                    coilnumber = CoilType.Coil_7;
+                    coilnumber = CoilType.TPR_2;
                 #region Test Case 1
 
                 // The service is started and stopped inside the selection check, so nothing is
@@ -116,7 +116,7 @@ namespace QiDataModel.QITestCases
                         ObjComm.Start_Service(testObj.TestId, null, false);
                         // Test group 19 / case 1, against group 18 for the remove-power test.
                         ObjComm.StartTestCase(19, 1, coilnumber, false, true);
-                        ObjComm.Pol_UserInteractions(TestAction.Remove_5W_LightLoad, CoilType.Coil_1, true); 
+                        ObjComm.Pol_UserInteractions(TestAction.Remove_5W_LightLoad, CoilType.TPR_1A, true); 
                         ObjComm.Pol_UserInteractions(TestAction.ApplyLightLoad, coilnumber, true);
                         ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._5_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
                         qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.Test_MP_TX_SYSCTRL_NEG_END_TC1, coilnumber));
@@ -129,7 +129,7 @@ namespace QiDataModel.QITestCases
             }
             else
             { 
-                testObj.TestResultObject.UpdateTestResult(TestResult.NotApplicable);
+                testObj.TestResultObject.UpdateTestResult(TestResult.NA);
                 testObj.TestResultObject.UpdateTestDesc("Test case is not Applicable to Base Power Profile BSUT's.");
             }
             return IsSuccess;
@@ -167,7 +167,7 @@ namespace QiDataModel.QITestCases
                 }
                 else
                 {
-                    this.testCase.TestResultObject.UpdateTestResult(AppFrameWork.TestResult.Incomplete);
+                    this.testCase.TestResultObject.UpdateTestResult(AppFrameWork.TestResult.INCOMPLETE);
                     this.testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
 
@@ -213,11 +213,11 @@ namespace QiDataModel.QITestCases
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> statusMsg = new List<StatusMessageElement>();
-            StatusMessageElement qiPhase = new StatusMessageElement(MsgType.ID, false);
+            StatusMessageElement qiPhase = new StatusMessageElement(MsgType.Identification, false);
             qiPhase.strReceivedExpData = "Tester established Communication with BSUT.";
             qiPhase.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             statusMsg.Add(qiPhase);
-            StatusMessageElement qiPhase_2 = new StatusMessageElement(MsgType.Specific_Request, true, 2);
+            StatusMessageElement qiPhase_2 = new StatusMessageElement(MsgType.SpecificRequest, true, 2);
             qiPhase_2.strReceivedExpData = "Tester sent Specific Request data packet";
             qiPhase_2.strNotreceivedExpData = "Tester yet to send Specific Request data packet, please adjust the coil!";
             statusMsg.Add(qiPhase_2);

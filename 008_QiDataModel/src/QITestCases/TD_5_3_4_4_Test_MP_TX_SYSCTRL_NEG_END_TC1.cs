@@ -92,16 +92,16 @@ namespace QiDataModel.QITestCases
                         // Order matters: calls 1-6 feed the negotiation limits (indices 0-5) and
                         // calls 7-10 feed the Received Power limits (indices 6-9). The last
                         // argument tells the trigger which Received Power packet to fire on.
-                        ExecuteTestCase(ObjComm.ScopeObj, coil, MsgType.FOD_STATUS, GeneralRequest.DEFERRED_DEFAULT_PMIN, SpecificRequest.NONE, 0);
-                        ExecuteTestCase(ObjComm.ScopeObj, coil, MsgType.SPECIFIC_REQUEST, GeneralRequest.DEFERRED_DEFAULT_PMIN, SpecificRequest.GUARANTEED_POWER, 0);
-                        ExecuteTestCase(ObjComm.ScopeObj, coil, MsgType.SPECIFIC_REQUEST, GeneralRequest.DEFERRED_DEFAULT_PMIN, SpecificRequest.MAXIMUM_POWER, 0);
-                        ExecuteTestCase(ObjComm.ScopeObj, coil, MsgType.SPECIFIC_REQUEST, GeneralRequest.DEFERRED_DEFAULT_PMIN, SpecificRequest.RECEIVED_POWER_PACKET_TYPE, 0);
-                        ExecuteTestCase(ObjComm.ScopeObj, coil, MsgType.SPECIFIC_REQUEST, GeneralRequest.DEFERRED_DEFAULT_PMIN, SpecificRequest.FSK_PARAMETERS, 0);
-                        ExecuteTestCase(ObjComm.ScopeObj, coil, MsgType.SPECIFIC_REQUEST, GeneralRequest.DEFERRED_DEFAULT_PMIN, SpecificRequest.END_NEGOTIATION, 0);
-                        ExecuteTestCase(ObjComm.ScopeObj, coil, MsgType.RECEIVED_POWER, GeneralRequest.DEFERRED_DEFAULT_PMIN, SpecificRequest.NONE, 1);
-                        ExecuteTestCase(ObjComm.ScopeObj, coil, MsgType.RECEIVED_POWER, GeneralRequest.DEFERRED_DEFAULT_PMIN, SpecificRequest.NONE, 2);
-                        ExecuteTestCase(ObjComm.ScopeObj, coil, MsgType.RECEIVED_POWER, GeneralRequest.DEFERRED_DEFAULT_PMIN, SpecificRequest.NONE, 3);
-                        ExecuteTestCase(ObjComm.ScopeObj, coil, MsgType.RECEIVED_POWER, GeneralRequest.DEFERRED_DEFAULT_PMIN, SpecificRequest.NONE, 4);
+                        ExecuteTestCase(ObjComm.ScopeObj, coil, MsgType.FODStatus, GeneralRequest.DEFERRED_DEFAULT_PMIN, SpecificRequest._Null, 0);
+                        ExecuteTestCase(ObjComm.ScopeObj, coil, MsgType.SpecificRequest, GeneralRequest.DEFERRED_DEFAULT_PMIN, SpecificRequest.GUARANTEED_POWER, 0);
+                        ExecuteTestCase(ObjComm.ScopeObj, coil, MsgType.SpecificRequest, GeneralRequest.DEFERRED_DEFAULT_PMIN, SpecificRequest.MAXIMUM_POWER, 0);
+                        ExecuteTestCase(ObjComm.ScopeObj, coil, MsgType.SpecificRequest, GeneralRequest.DEFERRED_DEFAULT_PMIN, SpecificRequest.RECEIVED_POWER_PACKET_TYPE, 0);
+                        ExecuteTestCase(ObjComm.ScopeObj, coil, MsgType.SpecificRequest, GeneralRequest.DEFERRED_DEFAULT_PMIN, SpecificRequest.FSK_PARAMETERS, 0);
+                        ExecuteTestCase(ObjComm.ScopeObj, coil, MsgType.SpecificRequest, GeneralRequest.DEFERRED_DEFAULT_PMIN, SpecificRequest.END_NEGOTIATION, 0);
+                        ExecuteTestCase(ObjComm.ScopeObj, coil, MsgType.ReceivedPower, GeneralRequest.DEFERRED_DEFAULT_PMIN, SpecificRequest._Null, 1);
+                        ExecuteTestCase(ObjComm.ScopeObj, coil, MsgType.ReceivedPower, GeneralRequest.DEFERRED_DEFAULT_PMIN, SpecificRequest._Null, 2);
+                        ExecuteTestCase(ObjComm.ScopeObj, coil, MsgType.ReceivedPower, GeneralRequest.DEFERRED_DEFAULT_PMIN, SpecificRequest._Null, 3);
+                        ExecuteTestCase(ObjComm.ScopeObj, coil, MsgType.ReceivedPower, GeneralRequest.DEFERRED_DEFAULT_PMIN, SpecificRequest._Null, 4);
 
                         // Only one helper is added, and validation reads element 0, after all ten
                         // captures.
@@ -113,7 +113,7 @@ namespace QiDataModel.QITestCases
             }
             else
             {
-                testObj.TestResultObject.UpdateTestResult(TestResult.E_Pass);
+                testObj.TestResultObject.UpdateTestResult(TestResult.PASS);
                 testObj.TestResultObject.UpdateTestDesc("Test case is not Applicable to Base Power Profile BSUT's.");
             }
             return result;
@@ -140,7 +140,7 @@ namespace QiDataModel.QITestCases
             ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._5_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
             if (ModuleHelper.IsSkip_testCase)
             {
-                testCase.TestResultObject.UpdateTestResult(TestResult.E_TestSkipped);
+                testCase.TestResultObject.UpdateTestResult(TestResult.SKIPPED);
                 testCase.TestResultObject.UpdateTestDesc("Testcase is skipped", 1);
             }
 
@@ -162,7 +162,7 @@ namespace QiDataModel.QITestCases
             {
                 Waveformlocation.Add(icount, outloaction);
             }
-            else if (specificRequest != SpecificRequest.NONE)
+            else if (specificRequest != SpecificRequest._Null)
             {
                 Waveformlocation.Add(icount, outloaction);
             }
@@ -193,14 +193,14 @@ namespace QiDataModel.QITestCases
                     compresult = testCase.TestResultObject;
                     // A skip set during execution is turned into Aborted instead of being
                     // validated.
-                    if (compresult.TestResult == TestResult.E_TestSkipped)
+                    if (compresult.TestResult == TestResult.SKIPPED)
                         compresult.TestResult = TestResult.E_Aborted;
                     else
                         ValidateSubtest1(compresult, qIvalidationhelpers[0]);
                 }
                 else
                 {
-                    if (testCase.TestResultObject.TestResult != TestResult.E_Pass)
+                    if (testCase.TestResultObject.TestResult != TestResult.PASS)
                     {
                         testCase.TestResultObject.UpdateTestResult(TestResult.E_UnexpectedBehavior);
                         testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
@@ -293,31 +293,31 @@ namespace QiDataModel.QITestCases
                 avgi = -avgi;
                 //result
                 if (avgi >= -63.25 && avgi <= -30.25)
-                    itest.UpdateTestResult(TestResult.E_Pass);
+                    itest.UpdateTestResult(TestResult.PASS);
                 else
-                    itest.UpdateTestResult(TestResult.E_Fail);
+                    itest.UpdateTestResult(TestResult.FAIL);
                 itest.UpdateTestDesc("Difference of the average cycle lengths is :" + avgi.ToString("#0.0#") + "ns, Limit: [-63.25 ns ≤ 𝑇1 − 𝑇2 ≤ -30.25 ns]");
 
                 // Each UpdateTestResult call replaces the result, so the last check written (f_mod
                 // deviation) decides the final verdict unless UpdateTestResult itself keeps a
                 // failure.
                 if (ststddev <= 8)
-                    itest.UpdateTestResult(TestResult.E_Pass);
+                    itest.UpdateTestResult(TestResult.PASS);
                 else
-                    itest.UpdateTestResult(TestResult.E_Fail);
+                    itest.UpdateTestResult(TestResult.FAIL);
                 itest.UpdateTestDesc("standard deviation of f_op is :" + ststddev.ToString("#0.0#") + "ns Limit :[<=8ns]");
 
                 if (modstddev <= 8)
-                    itest.UpdateTestResult(TestResult.E_Pass);
+                    itest.UpdateTestResult(TestResult.PASS);
                 else
-                    itest.UpdateTestResult(TestResult.E_Fail);
+                    itest.UpdateTestResult(TestResult.FAIL);
                 itest.UpdateTestDesc("standard deviation of f_mod is :" + modstddev.ToString("#0.0#") + "ns Limit :[<=8ns]");
             }
             else
             {
                 // A missing file is only flagged when the overall result is not already Pass.
                 // Otherwise the sub-result keeps its default state.
-                if (testCase.TestResultObject.TestResult != TestResult.E_Pass)
+                if (testCase.TestResultObject.TestResult != TestResult.PASS)
                 {
                     itest.UpdateTestResult(TestResult.E_UnexpectedBehavior);
                     itest.UpdateTestDesc("Unable to find Scope captures, please verify setup and check once.");
@@ -344,26 +344,26 @@ namespace QiDataModel.QITestCases
 
                 //result
                 if (avgi >= 249 && avgi <= 282)
-                    itest.UpdateTestResult(TestResult.E_Pass);
+                    itest.UpdateTestResult(TestResult.PASS);
                 else
-                    itest.UpdateTestResult(TestResult.E_Fail);
+                    itest.UpdateTestResult(TestResult.FAIL);
                 itest.UpdateTestDesc("Difference of the average cycle lengths is :" + avgi.ToString("#0.0#") + "ns, Limit: [249.0 ns ≤ 𝑇1 − 𝑇2 ≤ 282.0 ns]");
 
                 if (ststddev <= 20)
-                    itest.UpdateTestResult(TestResult.E_Pass);
+                    itest.UpdateTestResult(TestResult.PASS);
                 else
-                    itest.UpdateTestResult(TestResult.E_Fail);
+                    itest.UpdateTestResult(TestResult.FAIL);
                 itest.UpdateTestDesc("standard deviation of f_op is :" + ststddev.ToString("#0.0#") + "ns Limit :[<=20ns]");
 
                 if (modstddev <= 20)
-                    itest.UpdateTestResult(TestResult.E_Pass);
+                    itest.UpdateTestResult(TestResult.PASS);
                 else
-                    itest.UpdateTestResult(TestResult.E_Fail);
+                    itest.UpdateTestResult(TestResult.FAIL);
                 itest.UpdateTestDesc("standard deviation of f_mod is :" + modstddev.ToString("#0.0#") + "ns Limit :[<=20ns]");
             }
             else
             {
-                if (testCase.TestResultObject.TestResult != TestResult.E_Pass)
+                if (testCase.TestResultObject.TestResult != TestResult.PASS)
                 {
                     itest.UpdateTestResult(TestResult.E_UnexpectedBehavior);
                     itest.UpdateTestDesc("Unable to find Scope captures, please verify setup and check once.");
@@ -384,7 +384,7 @@ namespace QiDataModel.QITestCases
             m1.strReceivedExpData = "Tester established Communication with BSUT.";
             m1.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             m.Add(m1);
-            StatusMessageElement m2 = new StatusMessageElement(MsgType.SPECIFIC_REQUEST, true, 2, MsgDecodedEnum.UNDECODED);
+            StatusMessageElement m2 = new StatusMessageElement(MsgType.SpecificRequest, true, 2, MsgDecodedEnum.UNDECODED);
             m2.strReceivedExpData = "Tester sent Specific Request data packet";
             m2.strNotreceivedExpData = "Tester yet to send Specific Request data packet, please adjust the coil!";
             m.Add(m2);

@@ -201,7 +201,7 @@ namespace QiDataModel.QITestCases
             // in this subtest looks at packets from that phase alone. A null return means the
             // capture never reached Negotiation, and then no packet checks are recorded, only the
             // phase failure.
-            QIPhaseControl qiphase = m_ObjComm.objhelper.GetExpectedQIphase(qiPktdata.QIPhaseControl, Phase_Type.Neg_Phase,0);
+            QIPhaseControl qiphase = m_ObjComm.objhelper.GetExpectedQIphase(qiPktdata.QIPhaseControl, Phase_Type.Negotiation_Phase,0);
             if (qiphase != null)
             {
                 _qiphaseresult.UpdateTestResult(TestResult.PASS);
@@ -209,7 +209,7 @@ namespace QiDataModel.QITestCases
 
                 // Grade the General Request exchange for request code 0x31, where a Power
                 // Transmitter Capability message is the expected answer.
-                m_ObjComm.objhelper.ValidateGeneralRequest(qiphase, General_request, MsgType.Power_Transmitter_Capability, 0x31,0);
+                m_ObjComm.objhelper.ValidateGeneralRequest(qiphase, General_request, MsgType.CAP, 0x31,0);
                 testobj.AddTest(General_request);
 
                 List<QIMsg> General_Reqmsgs = m_ObjComm.objhelper.GetGeneralRequestmsgs(qiphase, 0x31);
@@ -221,7 +221,7 @@ namespace QiDataModel.QITestCases
                     // The second General Request reply must be a Power Transmitter Capability
                     // message. Only then is there a power value to decide which WPID reason reply
                     // the transmitter should send.
-                    if (General_Reqmsgs[1].msgType == MsgType.Power_Transmitter_Capability)
+                    if (General_Reqmsgs[1].msgType == MsgType.CAP)
                     {
                         QIMsgElement fod = m_ObjComm.objhelper.GetQIdecodedElement(General_Reqmsgs[1].iMsgElements, MsgDecodedEnum.POWER_TX);
                         MsgType WPIDrequest = MsgType.WPID_Reason_Reply_CE_13Watts;
@@ -269,19 +269,19 @@ namespace QiDataModel.QITestCases
             QITestResult General_request = new QITestResult("Verify General request packet", 2);
             QITestResult _WPIDresult = new QITestResult("Verify WPID packet (0x55)", 3);
 
-            QIPhaseControl qiphase = m_ObjComm.objhelper.GetExpectedQIphase(qiPktdata.QIPhaseControl, Phase_Type.Neg_Phase, 0);
+            QIPhaseControl qiphase = m_ObjComm.objhelper.GetExpectedQIphase(qiPktdata.QIPhaseControl, Phase_Type.Negotiation_Phase, 0);
             if (qiphase != null)
             {
                 _qiphaseresult.UpdateTestResult(TestResult.PASS);
                 testobj.AddTest(_qiphaseresult);
 
-                m_ObjComm.objhelper.ValidateGeneralRequest(qiphase, General_request, MsgType.Power_Transmitter_Capability, 0x31, 0);
+                m_ObjComm.objhelper.ValidateGeneralRequest(qiphase, General_request, MsgType.CAP, 0x31, 0);
                 testobj.AddTest(General_request);
 
                 List<QIMsg> General_Reqmsgs = m_ObjComm.objhelper.GetGeneralRequestmsgs(qiphase, 0x31);
                 if (General_Reqmsgs.Count > 1)
                 {
-                    if (General_Reqmsgs[1].msgType == MsgType.Power_Transmitter_Capability)
+                    if (General_Reqmsgs[1].msgType == MsgType.CAP)
                     {
                         QIMsgElement fod = m_ObjComm.objhelper.GetQIdecodedElement(General_Reqmsgs[1].iMsgElements, MsgDecodedEnum.POWER_TX);
                         MsgType WPIDrequest = MsgType.WPID_Reason_Reply_CE_13Watts;
@@ -289,7 +289,7 @@ namespace QiDataModel.QITestCases
                             WPIDrequest = MsgType.WPID_Reason_Reply_BPP_5Watts;
                         // Only the XID form is checked here, matching the single 0x55 item the
                         // operator waited for in AddStatusMsgs2.
-                        m_ObjComm.objhelper.ValidateWPID(qiphase, _WPIDresult, WPIDrequest, MsgType.XID, 0);
+                        m_ObjComm.objhelper.ValidateWPID(qiphase, _WPIDresult, WPIDrequest, MsgType.ExtendedIdentificationPacket, 0);
                         testobj.AddTest(_WPIDresult);
                     }
                     else
@@ -327,19 +327,19 @@ namespace QiDataModel.QITestCases
             QITestResult _WPIDresult = new QITestResult("Verify WPID packet (0x54)", 3);
             QITestResult _WPIDresult2 = new QITestResult("Verify WPID packet (0x55)", 4);
 
-            QIPhaseControl qiphase = m_ObjComm.objhelper.GetExpectedQIphase(qiPktdata.QIPhaseControl, Phase_Type.Neg_Phase, 0);
+            QIPhaseControl qiphase = m_ObjComm.objhelper.GetExpectedQIphase(qiPktdata.QIPhaseControl, Phase_Type.Negotiation_Phase, 0);
             if (qiphase != null)
             {
                 _qiphaseresult.UpdateTestResult(TestResult.PASS);
                 testobj.AddTest(_qiphaseresult);
 
-                m_ObjComm.objhelper.ValidateGeneralRequest(qiphase, General_request, MsgType.Power_Transmitter_Capability, 0x31, 0);
+                m_ObjComm.objhelper.ValidateGeneralRequest(qiphase, General_request, MsgType.CAP, 0x31, 0);
                 testobj.AddTest(General_request);
 
                 List<QIMsg> General_Reqmsgs = m_ObjComm.objhelper.GetGeneralRequestmsgs(qiphase, 0x31);
                 if (General_Reqmsgs.Count > 1)
                 {
-                    if (General_Reqmsgs[1].msgType == MsgType.Power_Transmitter_Capability)
+                    if (General_Reqmsgs[1].msgType == MsgType.CAP)
                     {
                         QIMsgElement fod = m_ObjComm.objhelper.GetQIdecodedElement(General_Reqmsgs[1].iMsgElements, MsgDecodedEnum.POWER_TX);
                         MsgType WPIDrequest = MsgType.WPID_Reason_Reply_CE_13Watts;
@@ -349,7 +349,7 @@ namespace QiDataModel.QITestCases
                         // the single POWER_TX value decoded above.
                         m_ObjComm.objhelper.ValidateWPID(qiphase, _WPIDresult, WPIDrequest, MsgType.Configuration, 0);
                         testobj.AddTest(_WPIDresult);
-                        m_ObjComm.objhelper.ValidateWPID(qiphase, _WPIDresult2, WPIDrequest, MsgType.XID, 0);
+                        m_ObjComm.objhelper.ValidateWPID(qiphase, _WPIDresult2, WPIDrequest, MsgType.ExtendedIdentificationPacket, 0);
                         testobj.AddTest(_WPIDresult2);
                     }
                     else
@@ -388,25 +388,25 @@ namespace QiDataModel.QITestCases
             QITestResult _WPIDresult2 = new QITestResult("Verify WPID packet (0x54)", 4);
 
 
-            QIPhaseControl qiphase = m_ObjComm.objhelper.GetExpectedQIphase(qiPktdata.QIPhaseControl, Phase_Type.Neg_Phase, 0);
+            QIPhaseControl qiphase = m_ObjComm.objhelper.GetExpectedQIphase(qiPktdata.QIPhaseControl, Phase_Type.Negotiation_Phase, 0);
             if (qiphase != null)
             {
                 _qiphaseresult.UpdateTestResult(TestResult.PASS);
                 testobj.AddTest(_qiphaseresult);
 
-                m_ObjComm.objhelper.ValidateGeneralRequest(qiphase, General_request, MsgType.Power_Transmitter_Capability, 0x31, 0);
+                m_ObjComm.objhelper.ValidateGeneralRequest(qiphase, General_request, MsgType.CAP, 0x31, 0);
                 testobj.AddTest(General_request);
 
                 List<QIMsg> General_Reqmsgs = m_ObjComm.objhelper.GetGeneralRequestmsgs(qiphase, 0x31);
                 if (General_Reqmsgs.Count > 1)
                 {
-                    if (General_Reqmsgs[1].msgType == MsgType.Power_Transmitter_Capability)
+                    if (General_Reqmsgs[1].msgType == MsgType.CAP)
                     {
                         QIMsgElement fod = m_ObjComm.objhelper.GetQIdecodedElement(General_Reqmsgs[1].iMsgElements, MsgDecodedEnum.POWER_TX);
                         MsgType WPIDrequest = MsgType.WPID_Reason_Reply_CE_13Watts;
                         if (fod.ParamValue == 0)
                             WPIDrequest = MsgType.WPID_Reason_Reply_BPP_5Watts;
-                        m_ObjComm.objhelper.ValidateWPID(qiphase, _WPIDresult, WPIDrequest, MsgType.XID,0);
+                        m_ObjComm.objhelper.ValidateWPID(qiphase, _WPIDresult, WPIDrequest, MsgType.ExtendedIdentificationPacket,0);
                         testobj.AddTest(_WPIDresult);
                         m_ObjComm.objhelper.ValidateWPID(qiphase, _WPIDresult2, WPIDrequest, MsgType.Configuration, 0);
                         testobj.AddTest(_WPIDresult2);
@@ -444,19 +444,19 @@ namespace QiDataModel.QITestCases
             QITestResult _fodresult = new QITestResult("Verify FOD status packet", 2);
             QITestResult _WPIDresult2 = new QITestResult("Verify WPID packet (0x55)", 4);
 
-            QIPhaseControl qiphase = m_ObjComm.objhelper.GetExpectedQIphase(qiPktdata.QIPhaseControl, Phase_Type.Neg_Phase, 0);
+            QIPhaseControl qiphase = m_ObjComm.objhelper.GetExpectedQIphase(qiPktdata.QIPhaseControl, Phase_Type.Negotiation_Phase, 0);
             if (qiphase != null)
             {
                 _qiphaseresult.UpdateTestResult(TestResult.PASS);
                 testobj.AddTest(_qiphaseresult);
 
-                m_ObjComm.objhelper.ValidateGeneralRequest(qiphase, General_request, MsgType.Power_Transmitter_Capability, 0x31, 0);
+                m_ObjComm.objhelper.ValidateGeneralRequest(qiphase, General_request, MsgType.CAP, 0x31, 0);
                 testobj.AddTest(General_request);
 
                 List<QIMsg> General_Reqmsgs = m_ObjComm.objhelper.GetGeneralRequestmsgs(qiphase, 0x31);
                 if (General_Reqmsgs.Count > 1)
                 {
-                    if (General_Reqmsgs[1].msgType == MsgType.Power_Transmitter_Capability)
+                    if (General_Reqmsgs[1].msgType == MsgType.CAP)
                     {
                         QIMsgElement fod = m_ObjComm.objhelper.GetQIdecodedElement(General_Reqmsgs[1].iMsgElements, MsgDecodedEnum.POWER_TX);
                         MsgType WPIDrequest = MsgType.WPID_Reason_Reply_CE_13Watts;
@@ -464,7 +464,7 @@ namespace QiDataModel.QITestCases
                             WPIDrequest = MsgType.WPID_Reason_Reply_BPP_5Watts;
                         m_ObjComm.objhelper.ValidateWPID(qiphase, _WPIDresult, WPIDrequest, MsgType.Configuration, 0);
                         testobj.AddTest(_WPIDresult);
-                        m_ObjComm.objhelper.ValidateWPID(qiphase, _WPIDresult2, WPIDrequest, MsgType.XID, 0);
+                        m_ObjComm.objhelper.ValidateWPID(qiphase, _WPIDresult2, WPIDrequest, MsgType.ExtendedIdentificationPacket, 0);
                         testobj.AddTest(_WPIDresult2);
 
                         // The FOD status reply may carry any of the three WPID reason replies.
@@ -510,7 +510,7 @@ namespace QiDataModel.QITestCases
 
             // The General Request element is built with false and the WPID elements with true.
             // This flag separates the tester's request from the packets expected in reply.
-            StatusMessageElement statusElement = new StatusMessageElement(MsgType.General_Request, false, 1);           
+            StatusMessageElement statusElement = new StatusMessageElement(MsgType.GeneralRequest, false, 1);           
             statusElement.strReceivedExpData = "Tester sent General Request data packet.";
             statusElement.strNotreceivedExpData = "Tester yet to send General Request data packet, please adjust the coil!";
             statusList.Add(statusElement);
@@ -530,12 +530,12 @@ namespace QiDataModel.QITestCases
         {
             List<StatusMessageElement> statusList = new List<StatusMessageElement>();
 
-            StatusMessageElement statusElement = new StatusMessageElement(MsgType.General_Request, false, 1);           
+            StatusMessageElement statusElement = new StatusMessageElement(MsgType.GeneralRequest, false, 1);           
             statusElement.strReceivedExpData = "Tester sent General Request data packet.";
             statusElement.strNotreceivedExpData = "Tester yet to send General Request data packet, please adjust the coil!";
             statusList.Add(statusElement);
            
-            StatusMessageElement statusElement2 = new StatusMessageElement(MsgType.XID, true, 2);            
+            StatusMessageElement statusElement2 = new StatusMessageElement(MsgType.ExtendedIdentificationPacket, true, 2);            
             statusElement2.strReceivedExpData = "Tester sent WPID(0x55) data packet.";
             statusElement2.strNotreceivedExpData = "Tester yet to send WPID(0x55) data packet, please adjust the coil!";
             statusList.Add(statusElement2);
@@ -551,7 +551,7 @@ namespace QiDataModel.QITestCases
         {
             List<StatusMessageElement> statusList = new List<StatusMessageElement>();
 
-            StatusMessageElement statusElement = new StatusMessageElement(MsgType.General_Request, false, 1);           
+            StatusMessageElement statusElement = new StatusMessageElement(MsgType.GeneralRequest, false, 1);           
             statusElement.strReceivedExpData = "Tester sent General Request data packet.";
             statusElement.strNotreceivedExpData = "Tester yet to send General Request data packet, please adjust the coil!";
             statusList.Add(statusElement);
@@ -561,7 +561,7 @@ namespace QiDataModel.QITestCases
             statusElement2.strNotreceivedExpData = "Tester yet to send WPID(0x54) data packet, please adjust the coil!";
             statusList.Add(statusElement2);
             
-            StatusMessageElement statusElement3 = new StatusMessageElement(MsgType.XID, true, 2);            
+            StatusMessageElement statusElement3 = new StatusMessageElement(MsgType.ExtendedIdentificationPacket, true, 2);            
             statusElement3.strReceivedExpData = "Tester sent WPID(0x55) data packet.";
             statusElement3.strNotreceivedExpData = "Tester yet to send WPID(0x55) data packet, please adjust the coil!";
             statusList.Add(statusElement3);
@@ -576,12 +576,12 @@ namespace QiDataModel.QITestCases
         { 
             List<StatusMessageElement> statusList = new List<StatusMessageElement>();
 
-            StatusMessageElement statusElement = new StatusMessageElement(MsgType.General_Request, false, 1);            
+            StatusMessageElement statusElement = new StatusMessageElement(MsgType.GeneralRequest, false, 1);            
             statusElement.strReceivedExpData = "Tester sent General Request data packet.";
             statusElement.strNotreceivedExpData = "Tester yet to send General Request data packet, please adjust the coil!";
             statusList.Add(statusElement);
             
-            StatusMessageElement statusElement3 = new StatusMessageElement(MsgType.XID, true, 2);            
+            StatusMessageElement statusElement3 = new StatusMessageElement(MsgType.ExtendedIdentificationPacket, true, 2);            
             statusElement3.strReceivedExpData = "Tester sent WPID(0x55) data packet.";
             statusElement3.strNotreceivedExpData = "Tester yet to send WPID(0x55) data packet, please adjust the coil!";
             statusList.Add(statusElement3);
@@ -602,7 +602,7 @@ namespace QiDataModel.QITestCases
         {
             List<StatusMessageElement> statusList = new List<StatusMessageElement>();
 
-            StatusMessageElement statusElement = new StatusMessageElement(MsgType.General_Request, false, 1);            
+            StatusMessageElement statusElement = new StatusMessageElement(MsgType.GeneralRequest, false, 1);            
             statusElement.strReceivedExpData = "Tester sent General Request data packet.";
             statusElement.strNotreceivedExpData = "Tester yet to send General Request data packet, please adjust the coil!";
             statusList.Add(statusElement); 
@@ -612,12 +612,12 @@ namespace QiDataModel.QITestCases
             statusElement2.strNotreceivedExpData = "Tester yet to send WPID(0x54) data packet, please adjust the coil!";
             statusList.Add(statusElement2);
             
-            StatusMessageElement statusElement4 = new StatusMessageElement(MsgType.FOD_Status, true, 2);           
+            StatusMessageElement statusElement4 = new StatusMessageElement(MsgType.FODStatus, true, 2);           
             statusElement4.strReceivedExpData = "Tester sent FOD status data packet.";
             statusElement4.strNotreceivedExpData = "Tester yet to send FOD status data packet, please adjust the coil!";
             statusList.Add(statusElement4);
            
-            StatusMessageElement statusElement3 = new StatusMessageElement(MsgType.XID, true, 2);            
+            StatusMessageElement statusElement3 = new StatusMessageElement(MsgType.ExtendedIdentificationPacket, true, 2);            
             statusElement3.strReceivedExpData = "Tester sent WPID(0x55) data packet.";
             statusElement3.strNotreceivedExpData = "Tester yet to send WPID(0x55) data packet, please adjust the coil!";
             statusList.Add(statusElement3);

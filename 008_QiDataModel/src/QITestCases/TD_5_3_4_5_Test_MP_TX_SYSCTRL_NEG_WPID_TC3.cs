@@ -76,7 +76,7 @@ namespace QiDataModel.QITestCases
 
                     if (ModuleHelper.IsSkip_testCase != false)
                     {
-                        testCase.TestResultObject.UpdateTestResult(TestResult.SKIP);
+                        testCase.TestResultObject.UpdateTestResult(TestResult.SKIPPED);
                         testCase.TestResultObject.UpdateTestDesc("Testcase is skipped");
                     }
 
@@ -104,7 +104,7 @@ namespace QiDataModel.QITestCases
                 if (qIvalidationhelpers.Count > 0)
                 {
                     var testobj = testCase.TestResultObject; //update test result
-                    if (testobj.TestResult == TestResult.SKIP)
+                    if (testobj.TestResult == TestResult.SKIPPED)
                         testobj.TestResult = TestResult.Information;
                     else
                         ValidateSubtest3(testobj, qIvalidationhelpers[0]);
@@ -138,15 +138,15 @@ namespace QiDataModel.QITestCases
             var sub4 = new QITestResult("5.3.4.5: Verify WPID packet (0x55)", 4);
 
             var qiphasecontrol = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qiPktdata.QIPhaseControl,
-                                                                                     Phase_Type.Negotiation,
-                                                                                     MsgType.MSG_GEN_REQ);
+                                                                                     Phase_Type.Negotiation_Phase,
+                                                                                     MsgType.GeneralRequest);
 
             if (qiphasecontrol != null)
             {
                 sub1.UpdateTestResult(TestResult.OBSERVATION);
                 testobj.AddTest(sub1);
 
-                ObjComm.objhelper.ValidateGeneralRequest(qiphasecontrol, sub2, MsgType.MSG_GEN_REQ, 0x31);
+                ObjComm.objhelper.ValidateGeneralRequest(qiphasecontrol, sub2, MsgType.GeneralRequest, 0x31);
                 testobj.AddTest(sub2);
 
                 var genrequestmsgs = ObjComm.objhelper.GetGeneralRequestmsgs(qiphasecontrol, 0x31);
@@ -154,7 +154,7 @@ namespace QiDataModel.QITestCases
                 // required.
                 if (genrequestmsgs.Count > 1)
                 {
-                    if (genrequestmsgs[1].msgType == MsgType.MSG_GEN_REQ)
+                    if (genrequestmsgs[1].msgType == MsgType.GeneralRequest)
                     {
                         var qiMsgElement = ObjComm.objhelper.GetQIdecodedElement(genrequestmsgs[1].iMsgElements,
                                                                                  MsgDecodedEnum.BSUT);
@@ -206,7 +206,7 @@ namespace QiDataModel.QITestCases
         {
             var sMsgList = new List<StatusMessageElement>();
             var smsg1 =
-                new StatusMessageElement(MsgType.MSG_GENERAL_REQ);
+                new StatusMessageElement(MsgType.GeneralRequest);
             smsg1.strReceivedExpData = "Tester sent General Request data packet.";
             smsg1.strNotreceivedExpData = "Tester yet to send General Request data packet, please adjust the coil!";
 

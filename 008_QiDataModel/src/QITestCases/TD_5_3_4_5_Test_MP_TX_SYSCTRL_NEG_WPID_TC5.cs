@@ -70,7 +70,7 @@ namespace QiDataModel.QITestCases
                     // into TEST_NOT_CHECKED.
                     if (ModuleHelper.IsSkip_testCase)
                     {
-                        testCase.TestResultObject.UpdateTestResult(TestResult.TEST_SKIPPED);
+                        testCase.TestResultObject.UpdateTestResult(TestResult.SKIPPED);
                         testCase.TestResultObject.UpdateTestDesc("Testcase is skipped", (int)testresultdescStatus.TESTCASE_DESC_INFO);
                     }
                     qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(),
@@ -80,7 +80,7 @@ namespace QiDataModel.QITestCases
             }
             else
             {
-                testObj.TestResultObject.UpdateTestResult(TestResult.NOT_APPLICABLE);
+                testObj.TestResultObject.UpdateTestResult(TestResult.NA);
                 testObj.TestResultObject.UpdateTestDesc("Test case is not Applicable to Base Power Profile BSUT's.",
                     (int)testresultdescStatus.TESTCASE_DESC_ERROR);
             }
@@ -101,14 +101,14 @@ namespace QiDataModel.QITestCases
                 if (qIvalidationhelpers.Count > 0)
                 {
                     QITestResult testobj = testCase.TestResultObject;
-                    if (testobj.TestResult == TestResult.TEST_SKIPPED)
+                    if (testobj.TestResult == TestResult.SKIPPED)
                         testobj.TestResult = TestResult.TEST_NOT_CHECKED;
                     else
                         ValidateSubtest5(testobj, qIvalidationhelpers[0]);
                 }
                 else
                 {
-                    if (testCase.TestResultObject.TestResult != TestResult.NOT_APPLICABLE)
+                    if (testCase.TestResultObject.TestResult != TestResult.NA)
                     {
                         testCase.TestResultObject.UpdateTestResult(TestResult.NOT_TESTED);
                         testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", (int)testresultdescStatus.TESTCASE_DESC_ERROR);
@@ -119,7 +119,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.File,
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.FILE,
                   testCase.TestId + " -> ValidateTest()" + ex);
             }
 
@@ -151,7 +151,7 @@ namespace QiDataModel.QITestCases
             {
                 // Reaching negotiation is recorded as NOT_APPLICABLE, meaning an informational
                 // pass.
-                Subtestobj1.UpdateTestResult(TestResult.NOT_APPLICABLE);
+                Subtestobj1.UpdateTestResult(TestResult.NA);
                 testobj.AddTest(Subtestobj1);
 
 
@@ -240,7 +240,7 @@ namespace QiDataModel.QITestCases
 
             List<StatusMessageElement> msgElements = new List<StatusMessageElement>();
 
-            StatusMessageElement msgelement11 = new StatusMessageElement(MsgType.GR, false, 1, MsgDecodedEnum.None);
+            StatusMessageElement msgelement11 = new StatusMessageElement(MsgType.GeneralRequest, false, 1, MsgDecodedEnum.None);
             msgelement11.strReceivedExpData = "Tester sent General Request data packet.";
             msgelement11.strNotreceivedExpData = "Tester yet to send General Request data packet, please adjust the coil!";
             msgElements.Add(msgelement11);
@@ -250,7 +250,7 @@ namespace QiDataModel.QITestCases
             msgelement12.strNotreceivedExpData = "Tester yet to send WPID(0x54) data packet, please adjust the coil!";
             msgElements.Add(msgelement12);
 
-            StatusMessageElement msgelement13 = new StatusMessageElement(MsgType.FOD, true, 2, MsgDecodedEnum.None);
+            StatusMessageElement msgelement13 = new StatusMessageElement(MsgType.FODStatus, true, 2, MsgDecodedEnum.None);
             msgelement13.strReceivedExpData = "Tester sent FOD status data packet.";
             msgelement13.strNotreceivedExpData = "Tester yet to send FOD status data packet, please adjust the coil!";
             msgElements.Add(msgelement13);

@@ -60,12 +60,12 @@ namespace QiDataModel.QITestCases
             if (this.testCase.TestResultObject.m_IsSelected == true)
             {
                 ObjComm.Start_Service(testCase.TestId.ToString());
-                ObjComm.StartTestCase_V_1_3(4, CoilType.Primary);
+                ObjComm.StartTestCase_V_1_3(4, CoilType.PRIMARY);
 
-                ObjComm.Pol_UserInteractions(TestAction.Place, CoilType.Primary);
-                ObjComm.Pol_UserInteractions(TestAction.Remove, CoilType.Primary);
+                ObjComm.Pol_UserInteractions(TestAction.Place, CoilType.PRIMARY);
+                ObjComm.Pol_UserInteractions(TestAction.Remove, CoilType.PRIMARY);
                 ObjComm.waitforvalidMsgs(10, 180);
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.Test_28, CoilType.Primary));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.Test_28, CoilType.PRIMARY));
                 ObjComm.Stop_Service(testCase.TestId.ToString());
             }
 
@@ -92,7 +92,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error,testCase.TestId.ToString()+" ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR,testCase.TestId.ToString()+" ValidateTest()" + ex);
             }
 
             return _boolresult;
@@ -114,7 +114,7 @@ namespace QiDataModel.QITestCases
 
                 QIMsg eptmsg = null;
                 QIMsg removemsg = null;
-                var powertranfer = this.m_ObjComm.objhelper.GetExpectedQIphase(this.qIvalidationhelpers[0].QIPhaseControl, Phase_Type.PowertransferPhase);
+                var powertranfer = this.m_ObjComm.objhelper.GetExpectedQIphase(this.qIvalidationhelpers[0].QIPhaseControl, Phase_Type.Power_Transfer_Phase);
 
                 if (powertranfer != null)
                 {
@@ -128,9 +128,9 @@ namespace QiDataModel.QITestCases
                     this.m_ObjComm.objhelper.VerifyEndPowerTransferPacket(VerifyTransmitEnd, eptmsg, 1);
 
                     if (m_ObjComm.objhelper.ValidateBSUT_PTC(VerifyBSUT_PTC, this.qIvalidationhelpers[0].QIPhaseControl, 4.2, 2, false))
-                        VerifyBSUT_PTC.UpdateTestResult(TestResult.Passed);
+                        VerifyBSUT_PTC.UpdateTestResult(TestResult.PASS);
                     else
-                        VerifyBSUT_PTC.UpdateTestResult(TestResult.Failed);
+                        VerifyBSUT_PTC.UpdateTestResult(TestResult.FAIL);
 
                     testobj.AddTest(VerifyBSUT_PTC);
                     testobj.AddTest(VerifyTransmitEnd);
@@ -144,17 +144,17 @@ namespace QiDataModel.QITestCases
                         double _Tcomplete = removemsg.dStartTime - eptmsg.dStopTime;
 
                         if (_Tcomplete <= 3)
-                            VerifyTcomplete.UpdateTestResult(TestResult.Passed);
+                            VerifyTcomplete.UpdateTestResult(TestResult.PASS);
                         else
-                            VerifyTcomplete.UpdateTestResult(TestResult.Failed);
+                            VerifyTcomplete.UpdateTestResult(TestResult.FAIL);
 
-                        VerifyTcomplete.UpdateTestDesc("BSUT measured Tcomplete : " + ModuleHelper.FormatTime(_Tcomplete, Units.Seconds) + " , Limit [tcomplete<3S]");
+                        VerifyTcomplete.UpdateTestDesc("BSUT measured Tcomplete : " + ModuleHelper.FormatTime(_Tcomplete, Units.SECONDS) + " , Limit [tcomplete<3S]");
                     }
                     else
                     {
                         // No passive phase after power transfer counts as Failed, not
                         // NotDesignated, because the capture did reach power transfer.
-                        VerifyTcomplete.UpdateTestResult(TestResult.Failed);
+                        VerifyTcomplete.UpdateTestResult(TestResult.FAIL);
                         VerifyTcomplete.UpdateTestDesc("BSUT could not terminate Power after END power transfer Packet");
                     }
 
@@ -169,7 +169,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId.ToString()+"ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId.ToString()+"ValidateTest()" + ex);
             }
 
             return _boolresult;

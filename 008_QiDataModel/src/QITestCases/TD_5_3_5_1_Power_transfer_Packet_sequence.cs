@@ -96,7 +96,7 @@ namespace QiDataModel.QITestCases
                             ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._5_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs16());
                         if (ModuleHelper.IsSkip_testCase)
                         {
-                            testCase.TestResultObject.TestList[0].UpdateTestResult(TestResult.SKIP);
+                            testCase.TestResultObject.TestList[0].UpdateTestResult(TestResult.SKIPPED);
                             testCase.TestResultObject.TestList[0].UpdateTestDesc("Testcase is skipped");
                         }
                     }
@@ -130,7 +130,7 @@ namespace QiDataModel.QITestCases
                         ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._5_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs16a());
                     if (ModuleHelper.IsSkip_testCase)
                     {
-                        testCase.TestResultObject.TestList[1].UpdateTestResult(TestResult.SKIP);
+                        testCase.TestResultObject.TestList[1].UpdateTestResult(TestResult.SKIPPED);
                         testCase.TestResultObject.TestList[1].UpdateTestDesc("Testcase is skipped");
                     }
                     // Each selected sub-test adds exactly one helper, tagged with its enum.
@@ -154,7 +154,7 @@ namespace QiDataModel.QITestCases
                         ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._5_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs16b());
                     if (ModuleHelper.IsSkip_testCase)
                     {
-                        testCase.TestResultObject.TestList[2].UpdateTestResult(TestResult.SKIP);
+                        testCase.TestResultObject.TestList[2].UpdateTestResult(TestResult.SKIPPED);
                         testCase.TestResultObject.TestList[2].UpdateTestDesc("Testcase is skipped");
                     }
                     qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.Test_16b));
@@ -185,7 +185,7 @@ namespace QiDataModel.QITestCases
                         QITestResult qITestbkp = testCase.TestResultObject.TestList.Find(x => x.m_SubtestEnum == ComplianceSubtestEnum.Test_16);
                         // A skipped sub-test has no usable capture. It is reported as INVALID and
                         // not validated.
-                        if (qITestbkp.TestResult == TestResult.SKIP)
+                        if (qITestbkp.TestResult == TestResult.SKIPPED)
                             qITestbkp.TestResult = TestResult.INVALID;
                         else
                             ValidateSubtest1(qITestbkp, qIvalidationhelpers[i]);
@@ -193,7 +193,7 @@ namespace QiDataModel.QITestCases
                     if (qIvalidationhelpers[i].CompSubtestEnum == ComplianceSubtestEnum.Test_16a)
                     {
                         QITestResult qITestbkp1 = testCase.TestResultObject.TestList.Find(x => x.m_SubtestEnum == ComplianceSubtestEnum.Test_16a);
-                        if (qITestbkp1.TestResult == TestResult.SKIP)
+                        if (qITestbkp1.TestResult == TestResult.SKIPPED)
                             qITestbkp1.TestResult = TestResult.INVALID;
                         else
                             ValidateSubtest2(qITestbkp1, qIvalidationhelpers[i]);
@@ -201,7 +201,7 @@ namespace QiDataModel.QITestCases
                     if (qIvalidationhelpers[i].CompSubtestEnum == ComplianceSubtestEnum.Test_16b)
                     {
                         QITestResult qITestbkp2 = testCase.TestResultObject.TestList.Find(x => x.m_SubtestEnum == ComplianceSubtestEnum.Test_16b);
-                        if (qITestbkp2.TestResult == TestResult.SKIP)
+                        if (qITestbkp2.TestResult == TestResult.SKIPPED)
                             qITestbkp2.TestResult = TestResult.INVALID;
                         else
                             ValidateSubtest3(qITestbkp2, qIvalidationhelpers[i]);
@@ -275,14 +275,14 @@ namespace QiDataModel.QITestCases
 
                 // Expected order of packets in the identification and configuration phase:
                 // identification, configuration, then hold-off.
-                List<MsgType> identification_hdrs = new List<MsgType>() { MsgType.IdentificationPacket, MsgType.ConfigurationPacket, MsgType.PCH };
+                List<MsgType> identification_hdrs = new List<MsgType>() { MsgType.Identification, MsgType.Configuration, MsgType.PowerControlHoldOff };
                 // The three packet checks run and are reported only when the phase passes with a
                 // Tstart limit of 15.0. Otherwise only the Tstart result is added.
                 if (m_ObjComm.objhelper.ValidateIdentificationAndConfigurationPhase(qiTstart, qiPhaseobj, identification_hdrs, 15.0, false))
                 {
-                    idmsg = m_ObjComm.objhelper.GetExpectedPacketfromPhase(qiPhaseobj, MsgType.IdentificationPacket, 1);
-                    configmmsg = m_ObjComm.objhelper.GetExpectedPacketfromPhase(qiPhaseobj, MsgType.ConfigurationPacket, 1);
-                    cph_msg = m_ObjComm.objhelper.GetExpectedPacketfromPhase(qiPhaseobj, MsgType.PCH, 1);
+                    idmsg = m_ObjComm.objhelper.GetExpectedPacketfromPhase(qiPhaseobj, MsgType.Identification, 1);
+                    configmmsg = m_ObjComm.objhelper.GetExpectedPacketfromPhase(qiPhaseobj, MsgType.Configuration, 1);
+                    cph_msg = m_ObjComm.objhelper.GetExpectedPacketfromPhase(qiPhaseobj, MsgType.PowerControlHoldOff, 1);
 
                     m_ObjComm.objhelper.VerifyIdentificationPacket(qiidendification, idmsg);
                     m_ObjComm.objhelper.VerifyConfigurationPacket(qiConfiguration, configmmsg);
@@ -311,7 +311,7 @@ namespace QiDataModel.QITestCases
                     else
                         qiTpowerpacket.UpdateTestResult(TestResult.FAIL);
 
-                    qiTpowerpacket.UpdateTestDesc(" Time interval (Tpowerpacket) of AC signal is " + ModuleHelper.FormatTime(t50per, Units.s) + "Limit [201ms ~ 239ms]");
+                    qiTpowerpacket.UpdateTestDesc(" Time interval (Tpowerpacket) of AC signal is " + ModuleHelper.FormatTime(t50per, Units.S) + "Limit [201ms ~ 239ms]");
                     testobj.AddTest(qiTpowerpacket);
                 }
                 else
@@ -345,7 +345,7 @@ namespace QiDataModel.QITestCases
 
             // Finding a power transfer phase alone passes the first check. The proprietary packet
             // check runs only when the phase exists.
-            QIPhaseControl qiPhaseobj = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.PowerTransfer, 0, 26);
+            QIPhaseControl qiPhaseobj = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 26);
 
             if (qiPhaseobj != null)
             {
@@ -377,10 +377,10 @@ namespace QiDataModel.QITestCases
                 QITestResult qiTestPacketSeq = new QITestResult("TD 5_3_5_1_#16(b)(1.b) : Verify the Packet sequence", 2);
                 QITestResult qiTestTStatemachine = new QITestResult("TD 5_3_5_1_#16(b)(1.d) : Verify Tsilent", 4);
 
-                List<MsgType> msgTypes = new List<MsgType>() { MsgType.Proprietary_E2, MsgType.Proprietary_58 };
+                List<MsgType> msgTypes = new List<MsgType>() { MsgType.PRP20, MsgType.PRIV };
                 // The first and last messages of this phase define how long the BSUT stayed in
                 // power transfer.
-                QIPhaseControl qiPhaseobj = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.PowerTransfer, 0, 8);
+                QIPhaseControl qiPhaseobj = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 8);
 
                 if (qiPhaseobj != null)
                 {
@@ -407,7 +407,7 @@ namespace QiDataModel.QITestCases
 
                     // Collects control error, 0xE2 and 0x58 packets from the phase in sequence.
                     // The types found are returned through idmsgTypes.
-                    List<QIMsg> testqimsgs = m_ObjComm.objhelper.GetQImsgSequencefromList(qiPhaseobj.qIMsgs, new List<MsgType>() { MsgType.ControlError, MsgType.Proprietary_E2, MsgType.Proprietary_58 }, out idmsgTypes);
+                    List<QIMsg> testqimsgs = m_ObjComm.objhelper.GetQImsgSequencefromList(qiPhaseobj.qIMsgs, new List<MsgType>() { MsgType.ControlError, MsgType.PRP20, MsgType.PRIV }, out idmsgTypes);
 
                     // At least three packets are needed because two gaps are timed below.
                     if (testqimsgs.Count >= 3)
@@ -450,19 +450,19 @@ namespace QiDataModel.QITestCases
 
 
             bool foundcase1 = false;
-            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.Proprietary_18);
-            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.Proprietary_19);
-            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.Proprietary_28);
-            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.Proprietary_29);
-            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.Proprietary_38);
-            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.Proprietary_48);
-            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.Proprietary_58);
-            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.Proprietary_68);
-            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.Proprietary_78);
-            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.Proprietary_84);
-            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.Proprietary_A4);
-            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.Proprietary_c4);
-            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.Proprietary_E2);
+            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.Prop_P1_P31);
+            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.Prop_N1f_N128);
+            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.Reserved_F0_F3);
+            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.Reserved_F4_F7);
+            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.Reserved_F8_FA);
+            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.ProprietaryLength6To7Octets);
+            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.PRIV);
+            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.DATA);
+            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.Reserved_FB_FF);
+            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.ProprietaryLength4Octets);
+            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.PRP6);
+            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.PRP8);
+            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.PRP20);
 
             return retVal;
         }
@@ -502,7 +502,7 @@ namespace QiDataModel.QITestCases
         public StatusMessage AddStatusMsgs16()
         {
             List<StatusMessageElement> StatusMessageList = new List<StatusMessageElement>();
-            StatusMessageElement statusmsg1 = new StatusMessageElement(MsgType.PCH, false, 1);
+            StatusMessageElement statusmsg1 = new StatusMessageElement(MsgType.PowerControlHoldOff, false, 1);
             statusmsg1.strReceivedExpData = "Tester sent Power_Control_Hold_off message.";
             statusmsg1.strNotreceivedExpData = "Tester yet to send Power_Control_Hold_off message, please adjust the coil !";
             StatusMessageList.Add(statusmsg1);
@@ -523,7 +523,7 @@ namespace QiDataModel.QITestCases
             statusmsg1.strNotreceivedExpData = "Tester yet to establishes Communication with BSUT, please adjust the coil!";
             StatusMessageList.Add(statusmsg1);
 
-            StatusMessageElement statusmsg2 = new StatusMessageElement(MsgType.Proprietary_18, false, 2);
+            StatusMessageElement statusmsg2 = new StatusMessageElement(MsgType.Prop_P1_P31, false, 2);
             statusmsg2.strReceivedExpData = "Tester sent Proprietary messages between Control Error messages.";
             statusmsg2.strNotreceivedExpData = "Tester yet to send Proprietary messages, please adjust the coil !";
             StatusMessageList.Add(statusmsg2);
@@ -542,7 +542,7 @@ namespace QiDataModel.QITestCases
             statusmsg1.strNotreceivedExpData = "Tester yet to establishes Communication with BSUT, please adjust the coil!";
             StatusMessageList.Add(statusmsg1);
 
-            StatusMessageElement statusmsg2 = new StatusMessageElement(MsgType.Proprietary_58, false, 2);
+            StatusMessageElement statusmsg2 = new StatusMessageElement(MsgType.PRIV, false, 2);
             statusmsg2.strReceivedExpData = "Tester sent Proprietary 0xE2 and 0x58 messages.";
             statusmsg2.strNotreceivedExpData = "Tester yet to send Proprietary messages, please adjust the coil !";
             StatusMessageList.Add(statusmsg2);

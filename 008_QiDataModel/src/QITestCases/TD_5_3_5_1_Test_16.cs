@@ -70,7 +70,7 @@ namespace QiDataModel.QITestCases
                     // NotTested instead of validating.
                     if (ModuleHelper.IsSkip_testCase)
                     {
-                        testCase.TestResultObject.UpdateTestResult(TestResult.Warning);
+                        testCase.TestResultObject.UpdateTestResult(TestResult.WARNING);
                         testCase.TestResultObject.UpdateTestDesc("Testcase is skipped", 1);
                     }
                   
@@ -102,8 +102,8 @@ namespace QiDataModel.QITestCases
             if (qIvalidationhelpers.Count > 0)
             {
                 QITestResult qitestobj = testCase.TestResultObject;
-                if (qitestobj.TestResult == TestResult.Warning)
-                    qitestobj.TestResult = TestResult.NotTested;
+                if (qitestobj.TestResult == TestResult.WARNING)
+                    qitestobj.TestResult = TestResult.NOT_TESTED;
                 else
                     ValidateSubtest1(qitestobj, qIvalidationhelpers[0]);
 
@@ -144,7 +144,7 @@ namespace QiDataModel.QITestCases
             if (qIPhase2 != null)
             {
                 QIPhaseControl qIPhase1 = m_ObjComm.objhelper.GetPreviousQIPhase(QipktData.QIPhaseControl, Phase_Type.Digital_Ping, qIPhase2.index);
-                signalstrengthmsg = m_ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhase1, MsgType.SIGSTRPKT_0x01, 1);
+                signalstrengthmsg = m_ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhase1, MsgType.SignalStrength, 1);
                 // The Control Error packet is taken from the ping phase, and it is the start point
                 // for the Tpowerpacket measurement below.
                 Control_Error = m_ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhase1, MsgType.CTLERRPKT_0x41, 1);
@@ -165,14 +165,14 @@ namespace QiDataModel.QITestCases
                 testobj.AddTest(qitest2);
 
                 // Verify Identification packet of BSUT
-                List<MsgType> lstMsgtype = new List<MsgType>() { MsgType.IDPKT_0x71, MsgType.CFGPKT_0x51, MsgType.PWRCTLHLDOFFPKT_0x06 };
+                List<MsgType> lstMsgtype = new List<MsgType>() { MsgType.Identification, MsgType.Configuration, MsgType.PowerControlHoldOff };
                 // The sub-results for identification, configuration and hold-off are added only
                 // when the phase check passes, but Tstart (qitest7) is always added.
                 if (m_ObjComm.objhelper.ValidateIdentificationAndConfigurationPhase(qitest7, qIPhase2, lstMsgtype, 15.0))
                 {
-                    identificationmsg = m_ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhase2, MsgType.IDPKT_0x71, 1);
-                    configurationmsg = m_ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhase2, MsgType.CFGPKT_0x51, 1);
-                    powercontrolholdOffmsg = m_ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhase2, MsgType.PWRCTLHLDOFFPKT_0x06, 1);
+                    identificationmsg = m_ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhase2, MsgType.Identification, 1);
+                    configurationmsg = m_ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhase2, MsgType.Configuration, 1);
+                    powercontrolholdOffmsg = m_ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhase2, MsgType.PowerControlHoldOff, 1);
                     m_ObjComm.objhelper.VerifyIdentificationPacket(qitest4, identificationmsg, 0, -1, -1, 0);
                     m_ObjComm.objhelper.VerifyConfigurationPacket(qitest5, configurationmsg, 0, 0, -1, -1, -1, -1, -1, -1);
                     m_ObjComm.objhelper.VerifyPowerControlHoldOffPacket(qitest6, powercontrolholdOffmsg, -1);
@@ -186,7 +186,7 @@ namespace QiDataModel.QITestCases
                 QIPhaseControl qIPhase5 = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Idle, qIPhase2.index, 0, MsgType.IDTPKT_0x40);
                 if (qIPhase5 != null)
                 {
-                    powertransferpacket = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhase5, MsgType.PTPKT_0x07, 1);
+                    powertransferpacket = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhase5, MsgType.GeneralRequest, 1);
                     // If Control_Error or the power packet is null, the outcome depends on how
                     // Get50perStabletime handles it, since no null check is made here.
                     double dTime = ObjComm.objhelper.Get50perStabletime(Control_Error, powertransferpacket, false, false);
@@ -196,7 +196,7 @@ namespace QiDataModel.QITestCases
                     if (dTime > 0.201 && dTime < 0.239)
                         qitest8.UpdateTestResult(TestResult.Compliance);
                     else
-                        qitest8.UpdateTestResult(TestResult.Fail);
+                        qitest8.UpdateTestResult(TestResult.FAIL);
 
                     qitest8.UpdateTestDesc(" Time interval (Tpowerpacket) of AC signal is " + ModuleHelper.FormatTime(dTime, Units.MilliSeconde) + "Limit [201ms ~ 239ms]", -1);
                     testobj.AddTest(qitest8);
@@ -223,7 +223,7 @@ namespace QiDataModel.QITestCases
         public StatusMessage AddStatusMsgs16()
         {
             List<StatusMessageElement> statusMsgElements = new List<StatusMessageElement>();
-            StatusMessageElement statusMsgElement = new StatusMessageElement(MsgType.PWRCTLHLDOFFPKT_0x06, false, 1)
+            StatusMessageElement statusMsgElement = new StatusMessageElement(MsgType.PowerControlHoldOff, false, 1)
             {
                 strReceivedExpData = "Tester sent Power_Control_Hold_off message.",
                 strNotreceivedExpData = "Tester yet to send Power_Control_Hold_off message, please adjust the coil !"

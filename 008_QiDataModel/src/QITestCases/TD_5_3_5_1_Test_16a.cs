@@ -50,7 +50,7 @@ namespace QiDataModel.QITestCases
                 else ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._5_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs16a());
                 if (ModuleHelper.IsSkip_testCase)
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Warning);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.WARNING);
                     testCase.TestResultObject.UpdateTestDesc("Testcase is skipped", 1);
                 }
                 // The capture is stored whether or not the test was skipped; the Warning set above
@@ -71,8 +71,8 @@ namespace QiDataModel.QITestCases
             if (qIvalidationhelpers.Count > 0)
             {
                 QITestResult qitestobj = testCase.TestResultObject;
-                if (qitestobj.TestResult == TestResult.Warning)
-                    qitestobj.TestResult = TestResult.NotTested;
+                if (qitestobj.TestResult == TestResult.WARNING)
+                    qitestobj.TestResult = TestResult.NOT_TESTED;
                 else
                     ValidateSubtest2(qitestobj, qIvalidationhelpers[0]);
             }
@@ -94,7 +94,7 @@ namespace QiDataModel.QITestCases
             // Finding the Power_Transfer phase, searched from index 0 with the value 26, is the
             // only evidence used for sub-test 1.a. Sub-test 1.b (qitest2) is built but never
             // added.
-            QIPhaseControl qIPhase2 = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Power_Transfer, 0, 26, MsgType.IDTPKT_0x40);
+            QIPhaseControl qIPhase2 = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 26, MsgType.IDTPKT_0x40);
             if (qIPhase2 != null)
             {
                 qitest1.UpdateTestResult(TestResult.Compliance);
@@ -120,19 +120,19 @@ namespace QiDataModel.QITestCases
         {
             bool bRes = false;
             bool chequeexists = false;
-            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.PROP_NULL_0x18);
-            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.PROP_PCH_0x19);
-            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.PROP_REQ_ERR_0x28);
-            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.PROP_PID_0x29);
-            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.PROP_MULTPLEX_0x38);
-            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.PROP_RFC_0x48);
-            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.PROP_PDD_0x58);
-            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.PROP_HOR_TEMP_0x68);
-            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.PROP_CR_PWR_0x78);
-            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.PROP_EOP_0x84);
-            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.PROP_CFG_0xA4);
-            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.PROP_ID_0xC4);
-            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.PROP_ALY_0xE2);
+            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.Prop_P1_P31);
+            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.Prop_N1f_N128);
+            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.Reserved_F0_F3);
+            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.Reserved_F4_F7);
+            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.Reserved_F8_FA);
+            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.ProprietaryLength6To7Octets);
+            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.PRIV);
+            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.DATA);
+            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.Reserved_FB_FF);
+            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.ProprietaryLength4Octets);
+            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.PRP6);
+            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.PRP8);
+            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.PRP20);
 
             return bRes;
         }
@@ -164,7 +164,7 @@ namespace QiDataModel.QITestCases
         public StatusMessage AddStatusMsgs16a()
         {
             List<StatusMessageElement> statusMsgElements = new List<StatusMessageElement>();
-            StatusMessageElement statusMsgElement3 = new StatusMessageElement(MsgType.SELPKT_0x03, false, 1)
+            StatusMessageElement statusMsgElement3 = new StatusMessageElement(MsgType.ControlError, false, 1)
             {
                 strReceivedExpData = "Tester establishes Communication with BSUT.",
                 strNotreceivedExpData = "Tester yet to establishes Communication with BSUT, please adjust the coil!"
@@ -173,7 +173,7 @@ namespace QiDataModel.QITestCases
 
             // The status wait treats the first proprietary NULL packet as proof that proprietary
             // packets are flowing; the other types are not waited for.
-            StatusMessageElement statusMsgElem24 = new StatusMessageElement(MsgType.PROP_NULL_0x18, false, 2)
+            StatusMessageElement statusMsgElem24 = new StatusMessageElement(MsgType.Prop_P1_P31, false, 2)
             {
                 strReceivedExpData = "Tester sent Proprietary messages between Control Error messages.",
                 strNotreceivedExpData = "Tester yet to send Proprietary messages, please adjust the coil !"

@@ -99,7 +99,7 @@ namespace QiDataModel.QITestCases
                 // still recorded before the messages are stored.
                 if (ModuleHelper.IsSkip_testCase != false)
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.SKIP);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.SKIPPED);
                     testCase.TestResultObject.UpdateTestDesc("Testcase is skipped");
                 }
 
@@ -124,7 +124,7 @@ namespace QiDataModel.QITestCases
             {
                 var testobj = testCase.TestResultObject; //update test result
 
-                if (testobj.TestResult == TestResult.SKIP)
+                if (testobj.TestResult == TestResult.SKIPPED)
                     testobj.TestResult = TestResult.Information;
                 else
                     ValidateSubtest3(testobj, qIvalidationhelpers[0]);
@@ -160,7 +160,7 @@ namespace QiDataModel.QITestCases
                 // The search looks for a power transfer phase containing MSG_GEN_REQ_33, using the
                 // 0 and 8 arguments as given.
                 var qiphasecontrol = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl,
-                                                                          Phase_Type.Power_Transfer,
+                                                                          Phase_Type.Power_Transfer_Phase,
                                                                           0, 8, MsgType.MSG_GEN_REQ_33);
 
                 if (qiphasecontrol != null)

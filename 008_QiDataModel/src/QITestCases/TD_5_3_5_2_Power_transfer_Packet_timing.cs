@@ -80,7 +80,7 @@ namespace QiDataModel.QITestCases
                         ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._5_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs17a());
                     if (ModuleHelper.IsSkip_testCase)
                     {
-                        testCase.TestResultObject.TestList[0].UpdateTestResult(TestResult.Skip);
+                        testCase.TestResultObject.TestList[0].UpdateTestResult(TestResult.SKIPPED);
                         testCase.TestResultObject.TestList[0].UpdateTestDesc("Testcase is skipped", 1);
                     }
 
@@ -103,7 +103,7 @@ namespace QiDataModel.QITestCases
                         ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._5_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs17b());
                     if (ModuleHelper.IsSkip_testCase)
                     {
-                        testCase.TestResultObject.TestList[1].UpdateTestResult(TestResult.Skip);
+                        testCase.TestResultObject.TestList[1].UpdateTestResult(TestResult.SKIPPED);
                         testCase.TestResultObject.TestList[1].UpdateTestDesc("Testcase is skipped", 1);
                     }
 
@@ -124,7 +124,7 @@ namespace QiDataModel.QITestCases
                         ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._5_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs18());
                     if (ModuleHelper.IsSkip_testCase)
                     {
-                        testCase.TestResultObject.TestList[2].UpdateTestResult(TestResult.Skip);
+                        testCase.TestResultObject.TestList[2].UpdateTestResult(TestResult.SKIPPED);
                         testCase.TestResultObject.TestList[2].UpdateTestDesc("Testcase is skipped", 1);
                     }
 
@@ -156,7 +156,7 @@ namespace QiDataModel.QITestCases
                         QITestResult testres = testCase.TestResultObject.TestList.Find(x => x.m_SubtestEnum == ComplianceSubtestEnum.Test_17a);
                         // Find returns null if TestList has no entry for this enum, and reading
                         // TestResult would then throw.
-                        if (testres.TestResult == TestResult.Skip)
+                        if (testres.TestResult == TestResult.SKIPPED)
                             #region
                             testres.TestResult = TestResult.Null;
                         #endregion
@@ -169,7 +169,7 @@ namespace QiDataModel.QITestCases
                     if (qIvalidationhelpers[i].CompSubtestEnum == ComplianceSubtestEnum.Test_17b)
                     {
                         QITestResult testres = testCase.TestResultObject.TestList.Find(x => x.m_SubtestEnum == ComplianceSubtestEnum.Test_17b);
-                        if (testres.TestResult == TestResult.Skip)
+                        if (testres.TestResult == TestResult.SKIPPED)
                             #region
                             testres.TestResult = TestResult.Null;
                         #endregion
@@ -182,7 +182,7 @@ namespace QiDataModel.QITestCases
                     if (qIvalidationhelpers[i].CompSubtestEnum == ComplianceSubtestEnum.Test_18)
                     {
                         QITestResult testres = testCase.TestResultObject.TestList.Find(x => x.m_SubtestEnum == ComplianceSubtestEnum.Test_18);
-                        if (testres.TestResult == TestResult.Skip)
+                        if (testres.TestResult == TestResult.SKIPPED)
                             #region
                             testres.TestResult = TestResult.Null;
                         #endregion
@@ -223,7 +223,7 @@ namespace QiDataModel.QITestCases
             QIMsg msg24 = null;
             QIMsg msg25 = null;
 
-            List<MsgType> mlist2 = new List<MsgType>() { MsgType._content_of_ping_phase, MsgType.Signal_Strength, MsgType.ID, MsgType.Configuration, MsgType.Control_Error, MsgType.Detach };
+            List<MsgType> mlist2 = new List<MsgType>() { MsgType._content_of_ping_phase, MsgType.SignalStrength, MsgType.Identification, MsgType.Configuration, MsgType.ControlError, MsgType.Detach };
             List<QIMsg> qimsgs = m_ObjComm.objhelper.GetDetachtoPreviousMsg(QipktData.qIMsgs, mlist2);
 
             // GetDetachtoPreviousMsg is asked for the messages leading back from Detach in this
@@ -234,14 +234,14 @@ namespace QiDataModel.QITestCases
                 // The final argument selects which power_transfer phase occurrence to take. The
                 // ping phase is then found backwards from its index, so the phase walk always runs
                 // ping, ID/configuration, power transfer, Detach in that order.
-                QIPhaseControl phase = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.power_transfer, 0, 1);
+                QIPhaseControl phase = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 1);
 
                 if (phase != null)
                 {
                     #region  Checking the Previous phase and validation of Ping time
                     // Each phase lookup starts from the index of the previous one. Reordering
                     // these calls would make the later searches start from the wrong point.
-                    phase = m_ObjComm.objhelper.GetPreviousQIPhase(QipktData.QIPhaseControl, Phase_Type.ping, phase.index);
+                    phase = m_ObjComm.objhelper.GetPreviousQIPhase(QipktData.QIPhaseControl, Phase_Type.Ping_Phase, phase.index);
                     msg22 = qimsgs[1];
 
                     // The tester reply is expected 40 ms after the base station's digital ping,
@@ -249,14 +249,14 @@ namespace QiDataModel.QITestCases
                     m_ObjComm.objhelper.ValidatepingPhase(res, phase, 40.0, 0.25);
                     testobj.AddTest(res);
                     #region preamble checking before  Signal strength message
-                    phase = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.ID_configuartion, phase.index, 0);
+                    phase = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Identification_and_Configuration, phase.index, 0);
                     // Requires an 11-bit preamble in the ID/configuration phase, ahead of the
                     // packets it carries.
                     m_ObjComm.objhelper.ValidatePreamble(res1, phase, 11);
                     testobj.AddTest(res1);
                     #endregion
                     if (msg22 != null)
-                        res2.UpdateTestResult(TestResult.Pass);
+                        res2.UpdateTestResult(TestResult.PASS);
                     else
                     {
                         res2.UpdateTestResult(TestResult.Null);
@@ -264,7 +264,7 @@ namespace QiDataModel.QITestCases
                     }
                     testobj.AddTest(res2);
 
-                    List<MsgType> add = new List<MsgType> { MsgType.ID, MsgType.Configuration };
+                    List<MsgType> add = new List<MsgType> { MsgType.Identification, MsgType.Configuration };
                     // The ID and Configuration packets are read only when this phase check passes.
                     // Otherwise msg24 stays null, and the detach timing below reports "could not
                     // able to detach".
@@ -295,21 +295,21 @@ namespace QiDataModel.QITestCases
                         // outer condition already guarantees one of them holds.
                         if (timediff < 0.7 || timediff > 1.828)
                         {
-                            res6.UpdateTestResult(TestResult.Fail);
+                            res6.UpdateTestResult(TestResult.FAIL);
                             if (timediff > 1.828)
-                                res6.UpdateTestDesc("BSUT took more time to remove power signal, Measured BSUT time " + timediff.FormatTime(Units.mS) + ", Limit: [700ms ~ 1828ms]");
+                                res6.UpdateTestDesc("BSUT took more time to remove power signal, Measured BSUT time " + timediff.FormatTime(Units.MS) + ", Limit: [700ms ~ 1828ms]");
                             else if (timediff < 0.7)
-                                res6.UpdateTestDesc("BSUT took less time to remove power signal, Measured BSUT time " + timediff.FormatTime(Units.mS) + ", Limit: [700ms ~ 1828ms]");
+                                res6.UpdateTestDesc("BSUT took less time to remove power signal, Measured BSUT time " + timediff.FormatTime(Units.MS) + ", Limit: [700ms ~ 1828ms]");
                         }
                         else
                         {
-                            res6.UpdateTestResult(TestResult.Pass);
-                            res6.UpdateTestDesc("Measured time BSUT to remove power signal is: " + timediff.FormatTime(Units.mS) + ", Limit: [700ms ~ 1828ms]");
+                            res6.UpdateTestResult(TestResult.PASS);
+                            res6.UpdateTestDesc("Measured time BSUT to remove power signal is: " + timediff.FormatTime(Units.MS) + ", Limit: [700ms ~ 1828ms]");
                         }
                     }
                     else
                     {
-                        res6.UpdateTestResult(TestResult.Fail);
+                        res6.UpdateTestResult(TestResult.FAIL);
                         res6.UpdateTestDesc("BSUT could not able to detach.");
                     }
                     testobj.AddTest(res6);
@@ -322,29 +322,29 @@ namespace QiDataModel.QITestCases
             {
                 // Fallback sequence with no Control Error. Detach then sits at index 4 instead of
                 // 5, and the timing block below reads qimsgs[4] for that reason.
-                mlist2 = new List<MsgType>() { MsgType._content_of_ping_phase, MsgType.Signal_Strength, MsgType.ID, MsgType.Configuration, MsgType.Detach };
+                mlist2 = new List<MsgType>() { MsgType._content_of_ping_phase, MsgType.SignalStrength, MsgType.Identification, MsgType.Configuration, MsgType.Detach };
                 qimsgs = m_ObjComm.objhelper.GetDetachtoPreviousMsg(QipktData.qIMsgs, mlist2);
                 if (qimsgs.Count == 5)
                 {
                     // The lookup here uses the ID_configuartion phase with occurrence argument 2,
                     // instead of power_transfer, because this sequence contains no Control Error
                     // packet.
-                    QIPhaseControl phase = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.ID_configuartion, 0, 2);
+                    QIPhaseControl phase = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Identification_and_Configuration, 0, 2);
                     if (phase != null)
                     {
                         #region  Checking the Previous phase and validation of Ping time
-                        phase = m_ObjComm.objhelper.GetPreviousQIPhase(QipktData.QIPhaseControl, Phase_Type.ping, phase.index);
+                        phase = m_ObjComm.objhelper.GetPreviousQIPhase(QipktData.QIPhaseControl, Phase_Type.Ping_Phase, phase.index);
                         msg22 = qimsgs[1];
 
                         m_ObjComm.objhelper.ValidatepingPhase(res, phase, 40.0, 0.25);
                         testobj.AddTest(res);
                         #region preamble checking before  Signal strength message
-                        phase = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.ID_configuartion, phase.index, 0);
+                        phase = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Identification_and_Configuration, phase.index, 0);
                         m_ObjComm.objhelper.ValidatePreamble(res1, phase, 11);
                         testobj.AddTest(res1);
                         #endregion
                         if (msg22 != null)
-                            res2.UpdateTestResult(TestResult.Pass);
+                            res2.UpdateTestResult(TestResult.PASS);
                         else
                         {
                             res2.UpdateTestResult(TestResult.Null);
@@ -352,7 +352,7 @@ namespace QiDataModel.QITestCases
                         }
                         testobj.AddTest(res2);
 
-                        List<MsgType> add = new List<MsgType> { MsgType.ID, MsgType.Configuration };
+                        List<MsgType> add = new List<MsgType> { MsgType.Identification, MsgType.Configuration };
                         if (m_ObjComm.objhelper.ValidateIdentificationAndConfigurationPhase(res5, phase, add, 15.0, false))
                         {
                             msg23 = qimsgs[2];
@@ -372,21 +372,21 @@ namespace QiDataModel.QITestCases
                             double timediff = msg25.dStartTime - msg24.dStartheaderTime;
                             if (timediff < 0.7 || timediff > 1.828)
                             {
-                                res6.UpdateTestResult(TestResult.Fail);
+                                res6.UpdateTestResult(TestResult.FAIL);
                                 if (timediff > 1.828)
-                                    res6.UpdateTestDesc("BSUT took more time to remove power signal, Measured BSUT time " + timediff.FormatTime(Units.mS) + ", Limit: [700ms ~ 1828ms]");
+                                    res6.UpdateTestDesc("BSUT took more time to remove power signal, Measured BSUT time " + timediff.FormatTime(Units.MS) + ", Limit: [700ms ~ 1828ms]");
                                 else if (timediff < 0.7)
-                                    res6.UpdateTestDesc("BSUT took less time to remove power signal, Measured BSUT time " + timediff.FormatTime(Units.mS) + ", Limit: [700ms ~ 1828ms]");
+                                    res6.UpdateTestDesc("BSUT took less time to remove power signal, Measured BSUT time " + timediff.FormatTime(Units.MS) + ", Limit: [700ms ~ 1828ms]");
                             }
                             else
                             {
-                                res6.UpdateTestResult(TestResult.Pass);
-                                res6.UpdateTestDesc("Measured time BSUT to remove power signal is: " + timediff.FormatTime(Units.mS) + ", Limit: [700ms ~ 1828ms]");
+                                res6.UpdateTestResult(TestResult.PASS);
+                                res6.UpdateTestDesc("Measured time BSUT to remove power signal is: " + timediff.FormatTime(Units.MS) + ", Limit: [700ms ~ 1828ms]");
                             }
                         }
                         else
                         {
-                            res6.UpdateTestResult(TestResult.Fail);
+                            res6.UpdateTestResult(TestResult.FAIL);
                             res6.UpdateTestDesc("BSUT could not able to detach.");
                         }
                         testobj.AddTest(res6);
@@ -401,17 +401,17 @@ namespace QiDataModel.QITestCases
                     // Configuration means the base station never detached. Any other count means
                     // the sequence itself could not be matched. Both outcomes are reported on the
                     // first sub-result only.
-                    mlist2 = new List<MsgType>() { MsgType._content_of_ping_phase, MsgType.Signal_Strength, MsgType.ID, MsgType.Configuration };
+                    mlist2 = new List<MsgType>() { MsgType._content_of_ping_phase, MsgType.SignalStrength, MsgType.Identification, MsgType.Configuration };
                     qimsgs = m_ObjComm.objhelper.GetDetachtoPreviousMsg(QipktData.qIMsgs, mlist2);
                     if (qimsgs.Count == 4)
                     {
-                        res.UpdateTestResult(TestResult.Fail);
+                        res.UpdateTestResult(TestResult.FAIL);
                         res.UpdateTestDesc("BUST could not able to detach");
                         testobj.AddTest(res);
                     }
                     else
                     {
-                        res.UpdateTestResult(TestResult.Fail);
+                        res.UpdateTestResult(TestResult.FAIL);
                         res.UpdateTestDesc("Failed to validate the sequence ");
                         testobj.AddTest(res);
                     }
@@ -445,28 +445,28 @@ namespace QiDataModel.QITestCases
 
             // Subtest 17b expects two Control Error packets before Detach. The power removal is
             // timed from the first one, at index 4, not from the Configuration packet.
-            List<MsgType> mlist2 = new List<MsgType>() { MsgType._content_of_ping_phase, MsgType.Signal_Strength, MsgType.ID, MsgType.Configuration, MsgType.Control_Error, MsgType.Control_Error, MsgType.Detach };
+            List<MsgType> mlist2 = new List<MsgType>() { MsgType._content_of_ping_phase, MsgType.SignalStrength, MsgType.Identification, MsgType.Configuration, MsgType.ControlError, MsgType.ControlError, MsgType.Detach };
             List<QIMsg> qimsgs = m_ObjComm.objhelper.GetDetachtoPreviousMsg(QipktData.qIMsgs, mlist2);
 
             if (qimsgs.Count == 7)
             {
-                QIPhaseControl phase = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.power_transfer, 0, 0);
+                QIPhaseControl phase = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 0);
 
                 if (phase != null)
                 {
                     #region  Checking the Previous phase and validation of Ping time
-                    phase = m_ObjComm.objhelper.GetPreviousQIPhase(QipktData.QIPhaseControl, Phase_Type.ping, phase.index);
-                    msg22 = m_ObjComm.objhelper.GetExpectedPacketfromPhase(phase, MsgType.Signal_Strength, 1);
+                    phase = m_ObjComm.objhelper.GetPreviousQIPhase(QipktData.QIPhaseControl, Phase_Type.Ping_Phase, phase.index);
+                    msg22 = m_ObjComm.objhelper.GetExpectedPacketfromPhase(phase, MsgType.SignalStrength, 1);
 
                     m_ObjComm.objhelper.ValidatepingPhase(res, phase, 40.0, 0.25);
                     testobj.AddTest(res);
                     #region preamble checking before  Signal strength message
-                    phase = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.ID_configuartion, phase.index, 0);
+                    phase = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Identification_and_Configuration, phase.index, 0);
                     m_ObjComm.objhelper.ValidatePreamble(res1, phase, 11);
                     testobj.AddTest(res1);
                     #endregion
                     if (msg22 != null)
-                        res2.UpdateTestResult(TestResult.Pass);
+                        res2.UpdateTestResult(TestResult.PASS);
                     else
                     {
                         res2.UpdateTestResult(TestResult.Null);
@@ -474,7 +474,7 @@ namespace QiDataModel.QITestCases
                     }
                     testobj.AddTest(res2);
 
-                    List<MsgType> add = new List<MsgType> { MsgType.ID, MsgType.Configuration };
+                    List<MsgType> add = new List<MsgType> { MsgType.Identification, MsgType.Configuration };
                     if (m_ObjComm.objhelper.ValidateIdentificationAndConfigurationPhase(res5, phase, add, 15.0, false))
                     {
                         msg23 = qimsgs[2];
@@ -488,7 +488,7 @@ namespace QiDataModel.QITestCases
                     #endregion
 
                     #region  controle error message
-                    phase = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.power_transfer, phase.index, 0);
+                    phase = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Power_Transfer_Phase, phase.index, 0);
                     QIMsg msg26 = qimsgs[4];
                     phase = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Detach, phase.index, 0);
                     // Checks the gap from the Configuration packet to the first Control Error
@@ -513,23 +513,23 @@ namespace QiDataModel.QITestCases
                             double timediff = imsg1.dStartTime - imsg2.dStartheaderTime;
                             if (timediff < 0.7 || timediff > 1.828)
                             {
-                                res7.UpdateTestResult(TestResult.Fail);
+                                res7.UpdateTestResult(TestResult.FAIL);
                                 if (timediff > 1.828)
-                                    res7.UpdateTestDesc("BSUT took more time to remove power signal, Measured BSUT time " + timediff.FormatTime(Units.mS) + ", Limit: [700ms ~ 1828ms] , measured at " + imsg2.dStartTime.FormatTime(Units.mS));
+                                    res7.UpdateTestDesc("BSUT took more time to remove power signal, Measured BSUT time " + timediff.FormatTime(Units.MS) + ", Limit: [700ms ~ 1828ms] , measured at " + imsg2.dStartTime.FormatTime(Units.MS));
                                 else if (timediff < 0.7)
-                                    res7.UpdateTestDesc("BSUT took less time to remove power signal, Measured BSUT time " + timediff.FormatTime(Units.mS) + ", Limit: [700ms ~ 1828ms], measured at " + imsg2.dStartTime.FormatTime(Units.mS));
+                                    res7.UpdateTestDesc("BSUT took less time to remove power signal, Measured BSUT time " + timediff.FormatTime(Units.MS) + ", Limit: [700ms ~ 1828ms], measured at " + imsg2.dStartTime.FormatTime(Units.MS));
                             }
                             else
                             {
-                                res7.UpdateTestResult(TestResult.Pass);
-                                res7.UpdateTestDesc("Measured time BSUT to remove power signal is: " + timediff.FormatTime(Units.mS) + ", Limit: [700ms ~ 1828ms], measured at " + imsg2.dStartTime.FormatTime(Units.mS));
+                                res7.UpdateTestResult(TestResult.PASS);
+                                res7.UpdateTestDesc("Measured time BSUT to remove power signal is: " + timediff.FormatTime(Units.MS) + ", Limit: [700ms ~ 1828ms], measured at " + imsg2.dStartTime.FormatTime(Units.MS));
                             }
                             testobj.AddTest(res7);
                         }
                     }
                     else
                     {
-                        res7.UpdateTestResult(TestResult.Fail);
+                        res7.UpdateTestResult(TestResult.FAIL);
                         res7.UpdateTestDesc("BSUT could not able to detach");
                         testobj.AddTest(res7);
                     }
@@ -541,33 +541,33 @@ namespace QiDataModel.QITestCases
             {
                 // Fallback with a single Control Error before Detach. Detach then moves from index
                 // 6 to index 5, while the Control Error stays at index 4.
-                mlist2 = new List<MsgType>() { MsgType._content_of_ping_phase, MsgType.Signal_Strength, MsgType.ID, MsgType.Configuration, MsgType.Control_Error, MsgType.Detach };
+                mlist2 = new List<MsgType>() { MsgType._content_of_ping_phase, MsgType.SignalStrength, MsgType.Identification, MsgType.Configuration, MsgType.ControlError, MsgType.Detach };
                 qimsgs = m_ObjComm.objhelper.GetDetachtoPreviousMsg(QipktData.qIMsgs, mlist2);
                 // The list is fetched a second time with the same types; the indexes used below
                 // follow this six-message layout.
                 if (qimsgs?.Count == 6)
                 {
 
-                    mlist2 = new List<MsgType>() { MsgType._content_of_ping_phase, MsgType.Signal_Strength, MsgType.ID, MsgType.Configuration, MsgType.Control_Error, MsgType.Detach };
+                    mlist2 = new List<MsgType>() { MsgType._content_of_ping_phase, MsgType.SignalStrength, MsgType.Identification, MsgType.Configuration, MsgType.ControlError, MsgType.Detach };
                     qimsgs = m_ObjComm.objhelper.GetDetachtoPreviousMsg(QipktData.qIMsgs, mlist2);
 
-                    QIPhaseControl phase = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.power_transfer, 0, 0);
+                    QIPhaseControl phase = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 0);
 
                     if (phase != null)
                     {
                         #region  Checking the Previous phase and validation of Ping time
-                        phase = m_ObjComm.objhelper.GetPreviousQIPhase(QipktData.QIPhaseControl, Phase_Type.ping, phase.index);
-                        msg22 = m_ObjComm.objhelper.GetExpectedPacketfromPhase(phase, MsgType.Signal_Strength, 1);
+                        phase = m_ObjComm.objhelper.GetPreviousQIPhase(QipktData.QIPhaseControl, Phase_Type.Ping_Phase, phase.index);
+                        msg22 = m_ObjComm.objhelper.GetExpectedPacketfromPhase(phase, MsgType.SignalStrength, 1);
 
                         m_ObjComm.objhelper.ValidatepingPhase(res, phase, 40.0, 0.25);
                         testobj.AddTest(res);
                         #region preamble checking before  Signal strength message
-                        phase = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.ID_configuartion, phase.index, 0);
+                        phase = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Identification_and_Configuration, phase.index, 0);
                         m_ObjComm.objhelper.ValidatePreamble(res1, phase, 11);
                         testobj.AddTest(res1);
                         #endregion
                         if (msg22 != null)
-                            res2.UpdateTestResult(TestResult.Pass);
+                            res2.UpdateTestResult(TestResult.PASS);
                         else
                         {
                             res2.UpdateTestResult(TestResult.Null);
@@ -575,7 +575,7 @@ namespace QiDataModel.QITestCases
                         }
                         testobj.AddTest(res2);
 
-                        List<MsgType> add = new List<MsgType> { MsgType.ID, MsgType.Configuration };
+                        List<MsgType> add = new List<MsgType> { MsgType.Identification, MsgType.Configuration };
                         if (m_ObjComm.objhelper.ValidateIdentificationAndConfigurationPhase(res5, phase, add, 15.0, false))
                         {
                             msg23 = qimsgs[2];
@@ -589,7 +589,7 @@ namespace QiDataModel.QITestCases
                         #endregion
 
                         #region  controle error message
-                        phase = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.power_transfer, phase.index, 0);
+                        phase = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Power_Transfer_Phase, phase.index, 0);
                         QIMsg msg26 = qimsgs[4];
                         phase = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Detach, phase.index, 0);
                         m_ObjComm.objhelper.validateTimingbetweenMsgs(res6, msg24, msg26, 0.015, false, 0.00025, false);
@@ -607,23 +607,23 @@ namespace QiDataModel.QITestCases
                                 double timediff = imsg1.dStartTime - imsg2.dStartheaderTime;
                                 if (timediff < 0.7 || timediff > 1.828)
                                 {
-                                    res7.UpdateTestResult(TestResult.Fail);
+                                    res7.UpdateTestResult(TestResult.FAIL);
                                     if (timediff > 1.828)
-                                        res7.UpdateTestDesc("BSUT took more time to remove power signal, Measured BSUT time " + timediff.FormatTime(Units.mS) + ", Limit: [700ms ~ 1828ms] , measured at " + imsg2.dStartTime.FormatTime(Units.mS));
+                                        res7.UpdateTestDesc("BSUT took more time to remove power signal, Measured BSUT time " + timediff.FormatTime(Units.MS) + ", Limit: [700ms ~ 1828ms] , measured at " + imsg2.dStartTime.FormatTime(Units.MS));
                                     else if (timediff < 0.7)
-                                        res7.UpdateTestDesc("BSUT took less time to remove power signal, Measured BSUT time " + timediff.FormatTime(Units.mS) + ", Limit: [700ms ~ 1828ms], measured at " + imsg2.dStartTime.FormatTime(Units.mS));
+                                        res7.UpdateTestDesc("BSUT took less time to remove power signal, Measured BSUT time " + timediff.FormatTime(Units.MS) + ", Limit: [700ms ~ 1828ms], measured at " + imsg2.dStartTime.FormatTime(Units.MS));
                                 }
                                 else
                                 {
-                                    res7.UpdateTestResult(TestResult.Pass);
-                                    res7.UpdateTestDesc("Measured time BSUT to remove power signal is: " + timediff.FormatTime(Units.mS) + ", Limit: [700ms ~ 1828ms], measured at " + imsg2.dStartTime.FormatTime(Units.mS));
+                                    res7.UpdateTestResult(TestResult.PASS);
+                                    res7.UpdateTestDesc("Measured time BSUT to remove power signal is: " + timediff.FormatTime(Units.MS) + ", Limit: [700ms ~ 1828ms], measured at " + imsg2.dStartTime.FormatTime(Units.MS));
                                 }
                                 testobj.AddTest(res7);
                             }
                         }
                         else
                         {
-                            res7.UpdateTestResult(TestResult.Fail);
+                            res7.UpdateTestResult(TestResult.FAIL);
                             res7.UpdateTestDesc("BSUT could not able to detach");
                             testobj.AddTest(res7);
                         }
@@ -668,18 +668,18 @@ namespace QiDataModel.QITestCases
             QIMsg msg23 = null;
             QIMsg msg24 = null;
 
-            QIPhaseControl phase = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.power_transfer, 0, 0);
+            QIPhaseControl phase = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 0);
 
             if (phase != null)
             {
                 #region  Checking the Previous phase and validation of Ping time
-                phase = m_ObjComm.objhelper.GetPreviousQIPhase(QipktData.QIPhaseControl, Phase_Type.ping, phase.index);
-                msg22 = m_ObjComm.objhelper.GetExpectedPacketfromPhase(phase, MsgType.Signal_Strength, 1);
+                phase = m_ObjComm.objhelper.GetPreviousQIPhase(QipktData.QIPhaseControl, Phase_Type.Ping_Phase, phase.index);
+                msg22 = m_ObjComm.objhelper.GetExpectedPacketfromPhase(phase, MsgType.SignalStrength, 1);
 
                 m_ObjComm.objhelper.ValidatepingPhase(res, phase, 40.0, 0.25);
                 testobj.AddTest(res);
                 if (msg22 != null)
-                    res2.UpdateTestResult(TestResult.Pass);
+                    res2.UpdateTestResult(TestResult.PASS);
                 else
                 {
                     res2.UpdateTestResult(TestResult.Null);
@@ -687,18 +687,18 @@ namespace QiDataModel.QITestCases
                 }
                 testobj.AddTest(res2);
                 #region preamble checking before  Signal strength message
-                phase = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.ID_configuartion, phase.index, 0);
+                phase = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Identification_and_Configuration, phase.index, 0);
                 m_ObjComm.objhelper.ValidatePreamble(res1, phase, 11);
                 testobj.AddTest(res1);
                 #endregion
 
-                List<MsgType> add = new List<MsgType> { MsgType.ID, MsgType.Configuration };
+                List<MsgType> add = new List<MsgType> { MsgType.Identification, MsgType.Configuration };
                 if (m_ObjComm.objhelper.ValidateIdentificationAndConfigurationPhase(res5, phase, add, 15.0, false))
                 {
                     // Subtest 18 looks up ID and Configuration by type within the phase, not by a
                     // fixed index into a detach-anchored list. This is why it needs no count check
                     // on a message sequence.
-                    msg23 = m_ObjComm.objhelper.GetExpectedPacketfromPhase(phase, MsgType.ID, 1);
+                    msg23 = m_ObjComm.objhelper.GetExpectedPacketfromPhase(phase, MsgType.Identification, 1);
                     msg24 = m_ObjComm.objhelper.GetExpectedPacketfromPhase(phase, MsgType.Configuration, 1);
                     m_ObjComm.objhelper.VerifyIdentificationPacket(res3, msg23, 0, -1, -1);
                     m_ObjComm.objhelper.VerifyConfigurationPacket(res4, msg24, 0, 0, -1, -1, -1, -1, -1, -1);
@@ -709,7 +709,7 @@ namespace QiDataModel.QITestCases
                 #endregion
 
                 #region power time ( 8 sec to 24 sec)
-                phase = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.power_transfer, phase.index, 0);
+                phase = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Power_Transfer_Phase, phase.index, 0);
                 phase = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Detach, phase.index, 0);
                 QIMsg imsg1 = m_ObjComm.objhelper.GetExpectedPacketfromPhase(phase, MsgType.Detach, 1);
                 if (msg24 != null)
@@ -722,21 +722,21 @@ namespace QiDataModel.QITestCases
                         double timediff = imsg1.dStartTime - msg24.dStartheaderTime;
                         if (timediff < 8.0 || timediff > 24.028)
                         {
-                            res6.UpdateTestResult(TestResult.Fail);
+                            res6.UpdateTestResult(TestResult.FAIL);
                             if (timediff > 24.028)
-                                res6.UpdateTestDesc("BSUT took more time to remove power signal, Measured BSUT time " + timediff.FormatTime(Units.mS) + ", Limit: [8Sec ~ 24.028Sec]");
+                                res6.UpdateTestDesc("BSUT took more time to remove power signal, Measured BSUT time " + timediff.FormatTime(Units.MS) + ", Limit: [8Sec ~ 24.028Sec]");
                             else if (timediff < 8.0)
-                                res6.UpdateTestDesc("BSUT took less time to remove power signal, Measured BSUT time " + timediff.FormatTime(Units.mS) + ", Limit: [8Sec ~ 24.028Sec]");
+                                res6.UpdateTestDesc("BSUT took less time to remove power signal, Measured BSUT time " + timediff.FormatTime(Units.MS) + ", Limit: [8Sec ~ 24.028Sec]");
                         }
                         else
                         {
-                            res6.UpdateTestResult(TestResult.Pass);
-                            res6.UpdateTestDesc("Measured time BSUT to remove power signal is: " + timediff.FormatTime(Units.mS) + ", Limit: [8Sec ~ 24.028Sec]");
+                            res6.UpdateTestResult(TestResult.PASS);
+                            res6.UpdateTestDesc("Measured time BSUT to remove power signal is: " + timediff.FormatTime(Units.MS) + ", Limit: [8Sec ~ 24.028Sec]");
                         }
                     }
                     else
                     {
-                        res6.UpdateTestResult(TestResult.Fail);
+                        res6.UpdateTestResult(TestResult.FAIL);
                         res6.UpdateTestDesc("BSUT could not able to detach.");
                     }
                 }
@@ -780,7 +780,7 @@ namespace QiDataModel.QITestCases
         public StatusMessage AddStatusMsgs17b()
         {
             List<StatusMessageElement> lstStatusMsgobj = new List<StatusMessageElement>();
-            StatusMessageElement sobj5 = new StatusMessageElement(MsgType.Control_Error, false, 1);
+            StatusMessageElement sobj5 = new StatusMessageElement(MsgType.ControlError, false, 1);
             sobj5.strReceivedExpData = "Tester sent First Control Error message, " + "Monitor power signal for 1800mS.";
             sobj5.strNotreceivedExpData = "Tester yet to send Control Error message, please adjust the coil !";
             lstStatusMsgobj.Add(sobj5);
@@ -794,7 +794,7 @@ namespace QiDataModel.QITestCases
         public StatusMessage AddStatusMsgs18()
         {
             List<StatusMessageElement> lstStatusMsgobj = new List<StatusMessageElement>();
-            StatusMessageElement sobj5 = new StatusMessageElement(MsgType.Control_Error, false, 1);
+            StatusMessageElement sobj5 = new StatusMessageElement(MsgType.ControlError, false, 1);
             sobj5.strReceivedExpData = "Tester entered Power Transfer phase, " + "Monitor power signal for 24000mS.";
             sobj5.strNotreceivedExpData = "Tester yet to enter Power Transfer Phase, please adjust the coil !";
             lstStatusMsgobj.Add(sobj5);

@@ -50,7 +50,7 @@ namespace QiDataModel.QITestCases
                     ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._5_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs18());
                 if (ModuleHelper.IsSkip_testCase)
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Warning);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.WARNING);
                     testCase.TestResultObject.UpdateTestDesc("Testcase is skipped", 1);
                 }
                 qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(),ComplianceSubtestEnum.NONE,CoilType.COIL_5_35));
@@ -69,8 +69,8 @@ namespace QiDataModel.QITestCases
             if (qIvalidationhelpers.Count > 0)
             {
                 QITestResult qitestobj = testCase.TestResultObject;
-                if (qitestobj.TestResult == TestResult.Warning)
-                    qitestobj.TestResult = TestResult.NotTested;
+                if (qitestobj.TestResult == TestResult.WARNING)
+                    qitestobj.TestResult = TestResult.NOT_TESTED;
                 else
                     ValidateSubtest3(qitestobj, qIvalidationhelpers[0]);
             }
@@ -100,11 +100,11 @@ namespace QiDataModel.QITestCases
 
             // This first Power_Transfer lookup only gates the run and anchors the search for the
             // Digital Ping phase; qIPhase2 is then reassigned several times.
-            QIPhaseControl qIPhase2 = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Power_Transfer, 0, 0, MsgType.IDTPKT_0x40);
+            QIPhaseControl qIPhase2 = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 0, MsgType.IDTPKT_0x40);
             if (qIPhase2 != null)
             {
                 QIPhaseControl qIPhase1 = m_ObjComm.objhelper.GetPreviousQIPhase(QipktData.QIPhaseControl, Phase_Type.Digital_Ping, qIPhase2.index);
-                signalstrengthmsg = m_ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhase1, MsgType.SIGSTRPKT_0x01, 1);
+                signalstrengthmsg = m_ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhase1, MsgType.SignalStrength, 1);
                 m_ObjComm.objhelper.ValidatepingPhase(qitest1, qIPhase1, 40, 0.25);
                 testobj.AddTest(qitest1);
 
@@ -123,11 +123,11 @@ namespace QiDataModel.QITestCases
                 testobj.AddTest(qitest2);
 
                 // Verify Identification packet of BSUT
-                List<MsgType> lstMsgtype = new List<MsgType>() { MsgType.IDPKT_0x71, MsgType.CFGPKT_0x51 };
+                List<MsgType> lstMsgtype = new List<MsgType>() { MsgType.Identification, MsgType.Configuration };
                 if (m_ObjComm.objhelper.ValidateIdentificationAndConfigurationPhase(qitest7, qIPhase2, lstMsgtype, 15.0))
                 {
-                    identificationmsg = m_ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhase2, MsgType.IDPKT_0x71, 1);
-                    configurationmsg = m_ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhase2, MsgType.CFGPKT_0x51, 1);
+                    identificationmsg = m_ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhase2, MsgType.Identification, 1);
+                    configurationmsg = m_ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhase2, MsgType.Configuration, 1);
                     m_ObjComm.objhelper.VerifyIdentificationPacket(qitest4, identificationmsg, 0, -1, -1, 0);
                     m_ObjComm.objhelper.VerifyConfigurationPacket(qitest5, configurationmsg, 0, 0, -1, -1, -1, -1, -1, -1);
                     testobj.AddTest(qitest4);
@@ -137,12 +137,12 @@ namespace QiDataModel.QITestCases
                 // Chains forward in time: Power_Transfer after the configuration phase, then Idle
                 // after that. Idle is the phase where the power packet marking the detach is
                 // expected.
-                qIPhase2 = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Power_Transfer, qIPhase2.index, 0, MsgType.IDTPKT_0x40);
+                qIPhase2 = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Power_Transfer_Phase, qIPhase2.index, 0, MsgType.IDTPKT_0x40);
                 // If the Power_Transfer lookup above returns null, reading its index throws before
                 // the Idle lookup runs.
                 qIPhase2 = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Idle, qIPhase2.index, 0, MsgType.IDTPKT_0x40);
 
-                QIMsg qipowertransferpkt = m_ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhase2, MsgType.PTPKT_0x07, 1);
+                QIMsg qipowertransferpkt = m_ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhase2, MsgType.GeneralRequest, 1);
 
                 if (configurationmsg != null)
                 {
@@ -155,7 +155,7 @@ namespace QiDataModel.QITestCases
                         // Compliance.
                         if (actual < 8 || actual > 24.028)
                         {
-                            qitest9.UpdateTestResult(TestResult.Fail);
+                            qitest9.UpdateTestResult(TestResult.FAIL);
                             if (actual > 24.028)
                                 qitest9.UpdateTestDesc("BSUT took more time to remove power signal, Measured BSUT time " + ModuleHelper.FormatTime(actual, Units.MilliSeconde)
                                     + ", Limit: [8Sec ~ 24.028Sec]", -1);
@@ -175,7 +175,7 @@ namespace QiDataModel.QITestCases
                         // A configuration packet with no power packet after it counts as a BSUT
                         // failure (Fail), whereas a missing configuration packet is a tester
                         // problem (Blank).
-                        qitest9.UpdateTestResult(TestResult.Fail);
+                        qitest9.UpdateTestResult(TestResult.FAIL);
                         qitest9.UpdateTestDesc("BSUT could not able to detach.", -1);
                     }
                 }
@@ -198,7 +198,7 @@ namespace QiDataModel.QITestCases
         public StatusMessage AddStatusMsgs18()
         {
             List<StatusMessageElement> statusMsgElements = new List<StatusMessageElement>();
-            StatusMessageElement statusMsgElement = new StatusMessageElement(MsgType.SELPKT_0x03, false, 1, MsgDecodedEnum.ExpectedMSg)
+            StatusMessageElement statusMsgElement = new StatusMessageElement(MsgType.ControlError, false, 1, MsgDecodedEnum.ExpectedMSg)
             {
                 strReceivedExpData = "Tester entered Power Transfer phase, Monitor power signal for 24000mS.",
                 strNotreceivedExpData = "Tester yet to enter Power Transfer Phase, please adjust the coil !"

@@ -52,7 +52,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "TD_5_3_5_3_Power_transfer_Packet_content -> ValidateTest()" + ex?.ToString());
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "TD_5_3_5_3_Power_transfer_Packet_content -> ValidateTest()" + ex?.ToString());
             }
 
             // The try block is empty, so this always returns false.

@@ -50,7 +50,7 @@ namespace QiDataModel.QITestCases
         public bool ExecuteTestcase()
         {
             bool result = false;
-            testObj.TestResultObject.UpdateTestResult(TestResult.E_Pass);
+            testObj.TestResultObject.UpdateTestResult(TestResult.PASS);
             testObj.TestResultObject.UpdateTestDesc("5.3.5.3 Test#19 is not defined V1.2.4 Spec");
             return result;
         }

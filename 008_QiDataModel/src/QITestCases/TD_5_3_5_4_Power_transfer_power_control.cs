@@ -105,7 +105,7 @@ namespace QiDataModel.QITestCases
                     // validating.
                     if (ModuleHelper.IsSkip_testCase)
                     {
-                        testCase.TestResultObject.TestList[0].UpdateTestResult(TestResult.Skipped);
+                        testCase.TestResultObject.TestList[0].UpdateTestResult(TestResult.SKIPPED);
                         testCase.TestResultObject.TestList[0].UpdateTestDesc("Testcase is skipped", (int)ErrorCode.Minor);
                     }
                     // Getupdatedmsgs is read after the wait, so the helper holds whatever was
@@ -133,7 +133,7 @@ namespace QiDataModel.QITestCases
                     }
                     if (ModuleHelper.IsSkip_testCase)
                     {
-                        testCase.TestResultObject.TestList[1].UpdateTestResult(TestResult.Skipped);
+                        testCase.TestResultObject.TestList[1].UpdateTestResult(TestResult.SKIPPED);
                         testCase.TestResultObject.TestList[1].UpdateTestDesc("Testcase is skipped", (int)ErrorCode.Minor);
                     }
                     // Tagged Test_20b, so ValidateTest routes these messages to ValidateSubtest2.
@@ -160,7 +160,7 @@ namespace QiDataModel.QITestCases
                     }
                     if (ModuleHelper.IsSkip_testCase)
                     {
-                        testCase.TestResultObject.TestList[2].UpdateTestResult(TestResult.Skipped);
+                        testCase.TestResultObject.TestList[2].UpdateTestResult(TestResult.SKIPPED);
                         testCase.TestResultObject.TestList[2].UpdateTestDesc("Testcase is skipped", (int)ErrorCode.Minor);
                     }
                     // Tagged Test_21, so ValidateTest routes these messages to ValidateSubtest3.
@@ -195,7 +195,7 @@ namespace QiDataModel.QITestCases
                         ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._10_MinutesDelay, ObjComm.iFWmsupdateCount);
                         if (ModuleHelper.IsSkip_testCase)
                         {
-                            testCase.TestResultObject.TestList[3].UpdateTestResult(TestResult.Skipped);
+                            testCase.TestResultObject.TestList[3].UpdateTestResult(TestResult.SKIPPED);
                             testCase.TestResultObject.TestList[3].UpdateTestDesc("Testcase is skipped", (int)ErrorCode.Minor);
                         }
                         // Each EPP sub-test is tagged with its own subtest enum, which
@@ -211,7 +211,7 @@ namespace QiDataModel.QITestCases
                         ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._10_MinutesDelay, ObjComm.iFWmsupdateCount);
                         if (ModuleHelper.IsSkip_testCase)
                         {
-                            testCase.TestResultObject.TestList[4].UpdateTestResult(TestResult.Skipped);
+                            testCase.TestResultObject.TestList[4].UpdateTestResult(TestResult.SKIPPED);
                             testCase.TestResultObject.TestList[4].UpdateTestDesc("Testcase is skipped", (int)ErrorCode.Minor);
                         }
                         qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.Test_MP_TX_SYSCTRL_POWXFER_LDSTP_TC1b, usedcointype));
@@ -226,7 +226,7 @@ namespace QiDataModel.QITestCases
                         ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._10_MinutesDelay, ObjComm.iFWmsupdateCount);
                         if (ModuleHelper.IsSkip_testCase)
                         {
-                            testCase.TestResultObject.TestList[5].UpdateTestResult(TestResult.Skipped);
+                            testCase.TestResultObject.TestList[5].UpdateTestResult(TestResult.SKIPPED);
                             testCase.TestResultObject.TestList[5].UpdateTestDesc("Testcase is skipped", (int)ErrorCode.Minor);
                         }
                         qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.Test_MP_TX_SYSCTRL_POWXFER_LDSTP_TC2, usedcointype));
@@ -244,7 +244,7 @@ namespace QiDataModel.QITestCases
                         ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._10_MinutesDelay, ObjComm.iFWmsupdateCount);
                         if (ModuleHelper.IsSkip_testCase)
                         {
-                            testCase.TestResultObject.TestList[6].UpdateTestResult(TestResult.Skipped);
+                            testCase.TestResultObject.TestList[6].UpdateTestResult(TestResult.SKIPPED);
                             testCase.TestResultObject.TestList[6].UpdateTestDesc("Testcase is skipped", (int)ErrorCode.Minor);
                         }
                         qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.Test_MP_TX_SYSCTRL_POWXFER_LDSTP_TC2b, usedcointype));
@@ -290,9 +290,9 @@ namespace QiDataModel.QITestCases
                             QITestResult rstestobj1 = testCase.TestResultObject.TestList.Find(x => x.m_SubtestEnum == ComplianceSubtestEnum.Test_20a);
                             // A sub-test skipped during execution is reported as NotTested, and
                             // its captured messages are not evaluated.
-                            if (rstestobj1.TestResult == TestResult.Skipped)
+                            if (rstestobj1.TestResult == TestResult.SKIPPED)
                             {
-                                rstestobj1.TestResult = TestResult.NotTested;
+                                rstestobj1.TestResult = TestResult.NOT_TESTED;
                             }
                             else
                             {
@@ -302,9 +302,9 @@ namespace QiDataModel.QITestCases
                         if (qIvalidationhelpers[i].CompSubtestEnum == ComplianceSubtestEnum.Test_20b)
                         {
                             QITestResult rstestobj1 = testCase.TestResultObject.TestList.Find(x => x.m_SubtestEnum == ComplianceSubtestEnum.Test_20b);
-                            if (rstestobj1.TestResult == TestResult.Skipped)
+                            if (rstestobj1.TestResult == TestResult.SKIPPED)
                             {
-                                rstestobj1.TestResult = TestResult.NotTested;
+                                rstestobj1.TestResult = TestResult.NOT_TESTED;
                             }
                             else
                             {
@@ -315,9 +315,9 @@ namespace QiDataModel.QITestCases
                         if (qIvalidationhelpers[i].CompSubtestEnum == ComplianceSubtestEnum.Test_21)
                         {
                             QITestResult rstestobj1 = testCase.TestResultObject.TestList.Find(x => x.m_SubtestEnum == ComplianceSubtestEnum.Test_21);
-                            if (rstestobj1.TestResult == TestResult.Skipped)
+                            if (rstestobj1.TestResult == TestResult.SKIPPED)
                             {
-                                rstestobj1.TestResult = TestResult.NotTested;
+                                rstestobj1.TestResult = TestResult.NOT_TESTED;
                             }
                             else
                             {
@@ -327,9 +327,9 @@ namespace QiDataModel.QITestCases
                         if (qIvalidationhelpers[i].CompSubtestEnum == ComplianceSubtestEnum.Test_MP_TX_SYSCTRL_POWXFER_LDSTP_TC1)
                         {
                             QITestResult rstestobj1 = testCase.TestResultObject.TestList.Find(x => x.m_SubtestEnum == ComplianceSubtestEnum.Test_MP_TX_SYSCTRL_POWXFER_LDSTP_TC1);
-                            if (rstestobj1.TestResult == TestResult.Skipped)
+                            if (rstestobj1.TestResult == TestResult.SKIPPED)
                             {
-                                rstestobj1.TestResult = TestResult.NotTested;
+                                rstestobj1.TestResult = TestResult.NOT_TESTED;
                             }
                             else
                             {
@@ -339,9 +339,9 @@ namespace QiDataModel.QITestCases
                         if (qIvalidationhelpers[i].CompSubtestEnum == ComplianceSubtestEnum.Test_MP_TX_SYSCTRL_POWXFER_LDSTP_TC1b)
                         {
                             QITestResult rstestobj1 = testCase.TestResultObject.TestList.Find(x => x.m_SubtestEnum == ComplianceSubtestEnum.Test_MP_TX_SYSCTRL_POWXFER_LDSTP_TC1b);
-                            if (rstestobj1.TestResult == TestResult.Skipped)
+                            if (rstestobj1.TestResult == TestResult.SKIPPED)
                             {
-                                rstestobj1.TestResult = TestResult.NotTested;
+                                rstestobj1.TestResult = TestResult.NOT_TESTED;
                             }
                             else
                             {
@@ -352,9 +352,9 @@ namespace QiDataModel.QITestCases
                         if (qIvalidationhelpers[i].CompSubtestEnum == ComplianceSubtestEnum.Test_MP_TX_SYSCTRL_POWXFER_LDSTP_TC2)
                         {
                             QITestResult rstestobj1 = testCase.TestResultObject.TestList.Find(x => x.m_SubtestEnum == ComplianceSubtestEnum.Test_MP_TX_SYSCTRL_POWXFER_LDSTP_TC2);
-                            if (rstestobj1.TestResult == TestResult.Skipped)
+                            if (rstestobj1.TestResult == TestResult.SKIPPED)
                             {
-                                rstestobj1.TestResult = TestResult.NotTested;
+                                rstestobj1.TestResult = TestResult.NOT_TESTED;
                             }
                             else
                             {
@@ -365,9 +365,9 @@ namespace QiDataModel.QITestCases
                         if (qIvalidationhelpers[i].CompSubtestEnum == ComplianceSubtestEnum.Test_MP_TX_SYSCTRL_POWXFER_LDSTP_TC2b)
                         {
                             QITestResult rstestobj1 = testCase.TestResultObject.TestList.Find(x => x.m_SubtestEnum == ComplianceSubtestEnum.Test_MP_TX_SYSCTRL_POWXFER_LDSTP_TC2b);
-                            if (rstestobj1.TestResult == TestResult.Skipped)
+                            if (rstestobj1.TestResult == TestResult.SKIPPED)
                             {
-                                rstestobj1.TestResult = TestResult.NotTested;
+                                rstestobj1.TestResult = TestResult.NOT_TESTED;
                             }
                             else
                             {
@@ -380,11 +380,11 @@ namespace QiDataModel.QITestCases
                 else
                 {
                     //Could not parse messages Invalidate the testcase                                
-                    testCase.TestResultObject.UpdateTestResult(TestResult.NotTested);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.NOT_TESTED);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", (int)ErrorCode.NoError);
                 }
             }
-            catch (Exception e) { FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Info, "TD_5_3_5_4_Power_transfer_power_control-> ValidateTest()" + e); }
+            catch (Exception e) { FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFO, "TD_5_3_5_4_Power_transfer_power_control-> ValidateTest()" + e); }
             return result;
         }
         /// <summary>
@@ -408,36 +408,36 @@ namespace QiDataModel.QITestCases
             QIMsg tempobj3 = null;
             QIMsg tempobj4 = null;
             //identification and Configuration phase
-            QIPhaseControl PHobj = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.PowerTransfer, 0, 3);
+            QIPhaseControl PHobj = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 3);
             if (PHobj != null)
             {
                 PHobj = ObjComm.objhelper.GetPreviousQIPhase(QipktData.QIPhaseControl, Phase_Type.PingAnalogue, PHobj.index);
-                tempobj1 = ObjComm.objhelper.GetExpectedPacketfromPhase(PHobj, MsgType.SigStrength);
+                tempobj1 = ObjComm.objhelper.GetExpectedPacketfromPhase(PHobj, MsgType.SignalStrength);
                 // The BSUT must regulate to 7 V in voltage class 2 before any later check is
                 // meaningful. If it does not, only testResult1 is recorded.
                 if (ObjComm.objhelper.ValidateBSUT_PTC(testResult1, QipktData.QIPhaseControl, 7,VoltageClass.Class2))
                 {
                     testobj.AddTest(testResult1);
                     if (tempobj1 != null)
-                        testResult2.UpdateTestResult(TestResult.Passed);
+                        testResult2.UpdateTestResult(TestResult.PASS);
                     else
                     {
-                        testResult2.UpdateTestResult(TestResult.NotTested);
+                        testResult2.UpdateTestResult(TestResult.NOT_TESTED);
                         testResult2.UpdateTestDesc("Tester Could not sent Signal Strength message, verify setup and re-run.", (int)ErrorCode.NoError);
                     }
                     testobj.AddTest(testResult2);
 
                     // Searches forward from the ping phase index, so an identification phase that
                     // occurs earlier in the capture is not picked up.
-                    PHobj = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Identificationandconfiguration, PHobj.index);
-                    List<MsgType> obj = new List<MsgType>() { MsgType.Identification, MsgType.CapabilityPacket, MsgType.NegotiationConfiguration };
+                    PHobj = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Identification_and_Configuration, PHobj.index);
+                    List<MsgType> obj = new List<MsgType>() { MsgType.Identification, MsgType.CAP, MsgType.NegotiationConfiguration };
                     // Tstart is checked against 15 ms. The packet checks inside run only when that
                     // phase check succeeds, but testResult6 is recorded either way.
                     if (ObjComm.objhelper.ValidateIdentificationAndConfigurationPhase(testResult6, PHobj, obj, 15))
                     {
                         tempobj2 = ObjComm.objhelper.GetExpectedPacketfromPhase(PHobj, MsgType.Identification);
                         tempobj3 = ObjComm.objhelper.GetExpectedPacketfromPhase(PHobj, MsgType.NegotiationConfiguration);
-                        tempobj4 = ObjComm.objhelper.GetExpectedPacketfromPhase(PHobj, MsgType.CapabilityPacket);
+                        tempobj4 = ObjComm.objhelper.GetExpectedPacketfromPhase(PHobj, MsgType.CAP);
                         ObjComm.objhelper.VerifyIdentificationPacket(testResult3, tempobj2, 0);
                         ObjComm.objhelper.VerifyConfigurationPacket(testResult5, tempobj3);
                         // The hold-off is checked against 100 for the BPP sub-tests, while the EPP
@@ -448,7 +448,7 @@ namespace QiDataModel.QITestCases
                         testobj.AddTest(testResult5);
                     }
                     testobj.AddTest(testResult6);
-                    PHobj = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.PowerTransfer, PHobj.index);
+                    PHobj = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Power_Transfer_Phase, PHobj.index);
                     //Get Error messages with 60 value
                     QIMsg controlErrormsg1 = null; QIMsg controlErrormsg2 = null;
                     // Starts with the first control error of value +60 and the first of value 0
@@ -504,45 +504,45 @@ namespace QiDataModel.QITestCases
                         FWAppObj.FWHost.RTDataManager.GetAverageValue((int)RTDataSeriesType.Vrect, controlErrormsg1.dStopTime + 0.05, 0.173, out minvoltage1, out maxvoltage);
                         // Both packet times are logged with the average voltage over the first 50
                         // ms of each packet, as context for the limit checks.
-                        testResult7.UpdateTestDesc("Control error packet with value +60 is measured at : " + ModuleHelper.FormatTime(controlErrormsg1.dStartTime, Units.mSec)+" measured value is "+ModuleHelper.FormatVolt(FWAppObj.FWHost.RTDataManager.GetAverageValue((int)RTDataSeriesType.Vrect, controlErrormsg1.dStartTime, 0.05)), (int)ErrorCode.NoError);
-                        testResult7.UpdateTestDesc("Control error packet with value 0 is measured at : " + ModuleHelper.FormatTime(controlErrormsg2.dStartTime, Units.mSec) + " measured value is " + ModuleHelper.FormatVolt(FWAppObj.FWHost.RTDataManager.GetAverageValue((int)RTDataSeriesType.Vrect, controlErrormsg2.dStartTime, 0.05)), (int)ErrorCode.NoError);
+                        testResult7.UpdateTestDesc("Control error packet with value +60 is measured at : " + ModuleHelper.FormatTime(controlErrormsg1.dStartTime, Units.MSEC)+" measured value is "+ModuleHelper.FormatVolt(FWAppObj.FWHost.RTDataManager.GetAverageValue((int)RTDataSeriesType.Vrect, controlErrormsg1.dStartTime, 0.05)), (int)ErrorCode.NoError);
+                        testResult7.UpdateTestDesc("Control error packet with value 0 is measured at : " + ModuleHelper.FormatTime(controlErrormsg2.dStartTime, Units.MSEC) + " measured value is " + ModuleHelper.FormatVolt(FWAppObj.FWHost.RTDataManager.GetAverageValue((int)RTDataSeriesType.Vrect, controlErrormsg2.dStartTime, 0.05)), (int)ErrorCode.NoError);
                         // V1 must still be near the 7 V set point, between 6.9 and 7.1 V, before
                         // the step takes effect.
                         if (potentialvoltagemin > 7.1 || potentialvoltagemin < 6.9)
                         {
-                            testResult7.UpdateTestResult(TestResult.Failed);
+                            testResult7.UpdateTestResult(TestResult.FAIL);
                             testResult7.UpdateTestDesc("Rectified Voltages are not in limits, measured voltage V1 is "+ModuleHelper.FormatVolt(potentialvoltagemin)+" , Limits: [6.9V ~ 7.1V]", (int)ErrorCode.NoError);
                         }
                         // After the +60 step, V2 must have risen into 7.2 to 9.0 V.
                         if (potentialvoltagemax < 7.2 || potentialvoltagemax > 9)
                         {
-                            testResult7.UpdateTestResult(TestResult.Failed);
+                            testResult7.UpdateTestResult(TestResult.FAIL);
                             testResult7.UpdateTestDesc("Rectified Voltages are not in limits, measured voltage V2 is " + ModuleHelper.FormatVolt(potentialvoltagemax) + " , Limits: [7.2V ~ 9.0V]", (int)ErrorCode.NoError);
                         }
                         double val3 = 7.2; double factorval = 2;
                         // Worked bounds: 7.2 V minus 2% is 7.056 V, and 9.0 V plus 2% is 9.18 V.
                         if (measuredvoltage3 < (val3 - ((factorval / 100) * val3)) || measuredvoltage3 > (9 + ((factorval / 100) * 9)))
                         {
-                            testResult7.UpdateTestResult(TestResult.Failed);
+                            testResult7.UpdateTestResult(TestResult.FAIL);
                             testResult7.UpdateTestDesc("Rectified Voltages are not in limits, measured voltage V3 is " + ModuleHelper.FormatVolt(measuredvoltage3) + " , Limits: [(7.2 - 2%)V ~ (9.0 + 2%)V]", (int)ErrorCode.NoError);
                         }
                         // Vmin only has a floor of 6.9 V, so the voltage must not dip below the
                         // start band while rising.
                         if (minvoltage1 < 6.9)
                         {
-                            testResult7.UpdateTestResult(TestResult.Failed);
+                            testResult7.UpdateTestResult(TestResult.FAIL);
                             testResult7.UpdateTestDesc("Rectified Voltages are not in limits, measured voltage Vmin is " + ModuleHelper.FormatVolt(minvoltage1) + " , Limits: [>=6.9V]", (int)ErrorCode.NoError);
                         }
                         // Vmax must lie between 7.2 and 9.475 V.
                         if (maxvoltage < 7.2 || maxvoltage > 9.475)
                         {
-                            testResult7.UpdateTestResult(TestResult.Failed);
+                            testResult7.UpdateTestResult(TestResult.FAIL);
                             testResult7.UpdateTestDesc("Rectified Voltages are not in limits, measured voltage Vmax is " + ModuleHelper.FormatVolt(maxvoltage) + " , Limits: [7.2V ~ 9.475V]", (int)ErrorCode.NoError);
                         }
                         // Each failing check sets Failed and adds a description. Passed is set
                         // only if no check has changed the result from NotRun.
-                        if (testResult7.TestResult == TestResult.NotRun)
-                            testResult7.UpdateTestResult(TestResult.Passed);
+                        if (testResult7.TestResult == TestResult.NOT_RUN)
+                            testResult7.UpdateTestResult(TestResult.PASS);
                         // The measured values are logged whether the checks pass or fail.
                         testResult7.UpdateTestDesc("Measured Rectified Voltage V1 is "+ModuleHelper.FormatVolt(potentialvoltagemin), (int)ErrorCode.NoError);
                         testResult7.UpdateTestDesc("Measured Rectified Voltage V2 is " + ModuleHelper.FormatVolt(potentialvoltagemax), (int)ErrorCode.NoError);
@@ -553,7 +553,7 @@ namespace QiDataModel.QITestCases
                     }
                     else
                     {
-                        testResult7.UpdateTestResult(TestResult.NotTested);
+                        testResult7.UpdateTestResult(TestResult.NOT_TESTED);
                         testResult7.UpdateTestDesc("Tester could send Control Error Message with Control Error value -60.", (int)ErrorCode.NoError);
                         testobj.AddTest(testResult7);
                     }
@@ -567,7 +567,7 @@ namespace QiDataModel.QITestCases
             {
                 // With no power transfer phase captured, nothing after the connection step can be
                 // measured, so only testResult1 is reported.
-                testResult1.UpdateTestResult(TestResult.NotTested);
+                testResult1.UpdateTestResult(TestResult.NOT_TESTED);
                 testResult1.UpdateTestDesc("Tester could not establish connection to power transfer phase,Verify setup and re-run again.", (int)ErrorCode.NoError);
                 testobj.AddTest(testResult1);
             }
@@ -593,30 +593,30 @@ namespace QiDataModel.QITestCases
             QIMsg tempobj3 = null;
             QIMsg tempobj4 = null;
             //identification and Configuration phase
-            QIPhaseControl PHobj = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.PowerTransfer, 0, 3);
+            QIPhaseControl PHobj = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 3);
             if (PHobj != null)
             {
                 PHobj = ObjComm.objhelper.GetPreviousQIPhase(QipktData.QIPhaseControl, Phase_Type.PingAnalogue, PHobj.index);
-                tempobj1 = ObjComm.objhelper.GetExpectedPacketfromPhase(PHobj, MsgType.SigStrength);
+                tempobj1 = ObjComm.objhelper.GetExpectedPacketfromPhase(PHobj, MsgType.SignalStrength);
                 if (ObjComm.objhelper.ValidateBSUT_PTC(testResult1, QipktData.QIPhaseControl, 7, VoltageClass.Class2))
                 {
                     testobj.AddTest(testResult1);
                     if (tempobj1 != null)
-                        testResult2.UpdateTestResult(TestResult.Passed);
+                        testResult2.UpdateTestResult(TestResult.PASS);
                     else
                     {
-                        testResult2.UpdateTestResult(TestResult.NotTested);
+                        testResult2.UpdateTestResult(TestResult.NOT_TESTED);
                         testResult2.UpdateTestDesc("Tester Could not sent Signal Strength message, verify setup and re-run.", (int)ErrorCode.NoError);
                     }
                     testobj.AddTest(testResult2);
 
-                    PHobj = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Identificationandconfiguration, PHobj.index);
-                    List<MsgType> obj = new List<MsgType>() { MsgType.Identification, MsgType.CapabilityPacket, MsgType.NegotiationConfiguration };
+                    PHobj = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Identification_and_Configuration, PHobj.index);
+                    List<MsgType> obj = new List<MsgType>() { MsgType.Identification, MsgType.CAP, MsgType.NegotiationConfiguration };
                     if (ObjComm.objhelper.ValidateIdentificationAndConfigurationPhase(testResult6, PHobj, obj, 15))
                     {
                         tempobj2 = ObjComm.objhelper.GetExpectedPacketfromPhase(PHobj, MsgType.Identification);
                         tempobj3 = ObjComm.objhelper.GetExpectedPacketfromPhase(PHobj, MsgType.NegotiationConfiguration);
-                        tempobj4 = ObjComm.objhelper.GetExpectedPacketfromPhase(PHobj, MsgType.CapabilityPacket);
+                        tempobj4 = ObjComm.objhelper.GetExpectedPacketfromPhase(PHobj, MsgType.CAP);
                         ObjComm.objhelper.VerifyIdentificationPacket(testResult3, tempobj2, 0);
                         ObjComm.objhelper.VerifyConfigurationPacket(testResult5, tempobj3);
                         ObjComm.objhelper.VerifyPowerControlHoldOffPacket(testResult4, tempobj4, 100);
@@ -625,7 +625,7 @@ namespace QiDataModel.QITestCases
                         testobj.AddTest(testResult5);
                     }
                     testobj.AddTest(testResult6);
-                    PHobj = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.PowerTransfer, PHobj.index);
+                    PHobj = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Power_Transfer_Phase, PHobj.index);
                     //Get Error messages with 60 value
                     QIMsg controlErrormsg1 = null; QIMsg controlErrormsg2 = null;
                     // Looks for the -60 packet, and pairs it with a 0 packet fetched with value 0
@@ -662,41 +662,41 @@ namespace QiDataModel.QITestCases
                         double potentialvoltagemax = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)RTDataSeriesType.Vrect, controlErrormsg1.dStopTime + 0.123, 0.002);
                         double measuredvoltage3 = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)RTDataSeriesType.Vrect, controlErrormsg1.dStopTime + 0.223, 0.002);
                         FWAppObj.FWHost.RTDataManager.GetAverageValue((int)RTDataSeriesType.Vrect, controlErrormsg1.dStopTime + 0.05, 0.173, out minvoltage1, out maxvoltage);
-                        testResult7.UpdateTestDesc("Control error packet with value -60 is measured at : " + ModuleHelper.FormatTime(controlErrormsg1.dStartTime, Units.mSec) + " measured value is " + ModuleHelper.FormatVolt(FWAppObj.FWHost.RTDataManager.GetAverageValue((int)RTDataSeriesType.Vrect, controlErrormsg1.dStartTime, 0.05)), (int)ErrorCode.NoError);
-                        testResult7.UpdateTestDesc("Control error packet with value 0 is measured at : " + ModuleHelper.FormatTime(controlErrormsg2.dStartTime, Units.mSec) + " measured value is " + ModuleHelper.FormatVolt(FWAppObj.FWHost.RTDataManager.GetAverageValue((int)RTDataSeriesType.Vrect, controlErrormsg2.dStartTime, 0.05)), (int)ErrorCode.NoError);
+                        testResult7.UpdateTestDesc("Control error packet with value -60 is measured at : " + ModuleHelper.FormatTime(controlErrormsg1.dStartTime, Units.MSEC) + " measured value is " + ModuleHelper.FormatVolt(FWAppObj.FWHost.RTDataManager.GetAverageValue((int)RTDataSeriesType.Vrect, controlErrormsg1.dStartTime, 0.05)), (int)ErrorCode.NoError);
+                        testResult7.UpdateTestDesc("Control error packet with value 0 is measured at : " + ModuleHelper.FormatTime(controlErrormsg2.dStartTime, Units.MSEC) + " measured value is " + ModuleHelper.FormatVolt(FWAppObj.FWHost.RTDataManager.GetAverageValue((int)RTDataSeriesType.Vrect, controlErrormsg2.dStartTime, 0.05)), (int)ErrorCode.NoError);
                         if (potentialvoltagemin > 7.1 || potentialvoltagemin < 6.9)
                         {
-                            testResult7.UpdateTestResult(TestResult.Failed);
+                            testResult7.UpdateTestResult(TestResult.FAIL);
                             testResult7.UpdateTestDesc("Rectified Voltages are not in limits, measured voltage V1 is " + ModuleHelper.FormatVolt(potentialvoltagemin) + " , Limits: [6.9V ~ 7.1V]", (int)ErrorCode.NoError);
                         }
                         // After the -60 step, V2 must have fallen into 5.0 to 6.8 V.
                         if (potentialvoltagemax < 5 || potentialvoltagemax > 6.8)
                         {
-                            testResult7.UpdateTestResult(TestResult.Failed);
+                            testResult7.UpdateTestResult(TestResult.FAIL);
                             testResult7.UpdateTestDesc("Rectified Voltages are not in limits, measured voltage V2 is " + ModuleHelper.FormatVolt(potentialvoltagemax) + " , Limits: [5.0V ~ 6.8V]", (int)ErrorCode.NoError);
                         }
                         double val3 = 6.8; double factorval = 2;
                         // Worked bounds: 5.0 V minus 2% is 4.9 V, and 6.8 V plus 2% is 6.936 V.
                         if (measuredvoltage3 < (5 - ((factorval / 100) * 5)) || measuredvoltage3 > (val3 + ((factorval / 100) * val3)))
                         {
-                            testResult7.UpdateTestResult(TestResult.Failed);
+                            testResult7.UpdateTestResult(TestResult.FAIL);
                             testResult7.UpdateTestDesc("Rectified Voltages are not in limits, measured voltage V3 is " + ModuleHelper.FormatVolt(measuredvoltage3) + " , Limits: [(5.0 - 2%)V ~ (6.8+ 2%)V]", (int)ErrorCode.NoError);
                         }
                         // Vmin over the window must stay within 4.525 to 6.8 V.
                         if (minvoltage1 < 4.525 || minvoltage1 > 6.8)
                         {
-                            testResult7.UpdateTestResult(TestResult.Failed);
+                            testResult7.UpdateTestResult(TestResult.FAIL);
                             testResult7.UpdateTestDesc("Rectified Voltages are not in limits, measured voltage Vmin is " + ModuleHelper.FormatVolt(minvoltage1) + " , Limits: [4.525V ~ 6.8V]", (int)ErrorCode.NoError);
                         }
                         // Vmax has only a ceiling of 7.1 V, so the voltage must not rise above the
                         // start band while falling.
                         if (maxvoltage > 7.1)
                         {
-                            testResult7.UpdateTestResult(TestResult.Failed);
+                            testResult7.UpdateTestResult(TestResult.FAIL);
                             testResult7.UpdateTestDesc("Rectified Voltages are not in limits, measured voltage Vmax is " + ModuleHelper.FormatVolt(maxvoltage) + " , Limits: [<=7.1V]", (int)ErrorCode.NoError);
                         }
-                        if (testResult7.TestResult == TestResult.NotRun)
-                            testResult7.UpdateTestResult(TestResult.Passed);
+                        if (testResult7.TestResult == TestResult.NOT_RUN)
+                            testResult7.UpdateTestResult(TestResult.PASS);
                         testResult7.UpdateTestDesc("Measured Rectified Voltage V1 is " + ModuleHelper.FormatVolt(potentialvoltagemin), (int)ErrorCode.NoError);
                         testResult7.UpdateTestDesc("Measured Rectified Voltage V2 is " + ModuleHelper.FormatVolt(potentialvoltagemax), (int)ErrorCode.NoError);
                         testResult7.UpdateTestDesc("Measured Rectified Voltage V3 is " + ModuleHelper.FormatVolt(measuredvoltage3), (int)ErrorCode.NoError);
@@ -706,7 +706,7 @@ namespace QiDataModel.QITestCases
                     }
                     else
                     {
-                        testResult7.UpdateTestResult(TestResult.NotTested);
+                        testResult7.UpdateTestResult(TestResult.NOT_TESTED);
                         testResult7.UpdateTestDesc("Tester could send Control Error Message with Control Error value +60.", (int)ErrorCode.NoError);
                         testobj.AddTest(testResult7);
                     }
@@ -718,7 +718,7 @@ namespace QiDataModel.QITestCases
             }
             else
             {
-                testResult1.UpdateTestResult(TestResult.NotTested);
+                testResult1.UpdateTestResult(TestResult.NOT_TESTED);
                 testResult1.UpdateTestDesc("Tester could not establish connection to power transfer phase,Verify setup and re-run again.", (int)ErrorCode.NoError);
                 testobj.AddTest(testResult1);
             }
@@ -737,7 +737,7 @@ namespace QiDataModel.QITestCases
             QITestResult testResult9 = new QITestResult("TD 5_3_5_4_#21(3) : Measure Tstabilize just before rectified voltage crosses 7.2", 5);
             QIMsg tempobj4 = null;
             //identification and Configuration phase
-            QIPhaseControl PHobj = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.PowerTransfer, 0, 0);
+            QIPhaseControl PHobj = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 0);
             if (PHobj != null)
             {
                 PHobj = ObjComm.objhelper.GetPreviousQIPhase(QipktData.QIPhaseControl, Phase_Type.PingAnalogue, PHobj.index);
@@ -746,11 +746,11 @@ namespace QiDataModel.QITestCases
                     testobj.AddTest(testResult1);
                     // Hold-off is checked on the CapabilityPacket of the identification phase,
                     // with the same value of 100 as 20a.
-                    PHobj = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Identificationandconfiguration, PHobj.index);
-                    tempobj4 = ObjComm.objhelper.GetExpectedPacketfromPhase(PHobj, MsgType.CapabilityPacket);
+                    PHobj = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Identification_and_Configuration, PHobj.index);
+                    tempobj4 = ObjComm.objhelper.GetExpectedPacketfromPhase(PHobj, MsgType.CAP);
                     ObjComm.objhelper.VerifyPowerControlHoldOffPacket(testResult8, tempobj4, 100);
                     testobj.AddTest(testResult8);
-                    PHobj = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.PowerTransfer, PHobj.index);
+                    PHobj = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Power_Transfer_Phase, PHobj.index);
                     //Get Error messages with 60 value
                     QIMsg controlErrormsg1 = null; QIMsg controlErrormsg2 = null;
                     controlErrormsg1 = ObjComm.objhelper.GetControlErrormsgwithvalue(QipktData.qIMsgs, 0, 60);
@@ -783,8 +783,8 @@ namespace QiDataModel.QITestCases
                     List<QIMsg> sequenceQIMsgs = ObjComm.objhelper.GetSequencedQIMsgsfromList(QipktData.qIMsgs, QIMsgs);
                     if (controlErrormsg1 != null)
                     {
-                        testResult9.UpdateTestDesc("Control error packet with value +60 is measured at : " + ModuleHelper.FormatTime(controlErrormsg1.dStartTime, Units.mSec) + " measured value is " + ModuleHelper.FormatVolt(FWAppObj.FWHost.RTDataManager.GetAverageValue((int)RTDataSeriesType.Vrect, controlErrormsg1.dStartTime, 0.05)), (int)ErrorCode.NoError);
-                        testResult9.UpdateTestDesc("Control error packet with value 0 is measured at : " + ModuleHelper.FormatTime(controlErrormsg2.dStartTime, Units.mSec) + " measured value is " + ModuleHelper.FormatVolt(FWAppObj.FWHost.RTDataManager.GetAverageValue((int)RTDataSeriesType.Vrect, controlErrormsg2.dStartTime, 0.05)), (int)ErrorCode.NoError);
+                        testResult9.UpdateTestDesc("Control error packet with value +60 is measured at : " + ModuleHelper.FormatTime(controlErrormsg1.dStartTime, Units.MSEC) + " measured value is " + ModuleHelper.FormatVolt(FWAppObj.FWHost.RTDataManager.GetAverageValue((int)RTDataSeriesType.Vrect, controlErrormsg1.dStartTime, 0.05)), (int)ErrorCode.NoError);
+                        testResult9.UpdateTestDesc("Control error packet with value 0 is measured at : " + ModuleHelper.FormatTime(controlErrormsg2.dStartTime, Units.MSEC) + " measured value is " + ModuleHelper.FormatVolt(FWAppObj.FWHost.RTDataManager.GetAverageValue((int)RTDataSeriesType.Vrect, controlErrormsg2.dStartTime, 0.05)), (int)ErrorCode.NoError);
                         // Looks on data series 2 for the clock tick where the value reaches 7.2,
                         // searching 0.23 s from the +60 packet's stop time. The tick is then
                         // converted back to seconds.
@@ -801,18 +801,18 @@ namespace QiDataModel.QITestCases
                         // reaches 7.2 V.
                         if (Tstablize < 0.1)
                         {
-                            testResult9.UpdateTestResult(TestResult.Failed);
+                            testResult9.UpdateTestResult(TestResult.FAIL);
                             testResult9.UpdateTestDesc("BSUT unable to set Tstabilize time, Measured Tstabilize time is "+ModuleHelper.FormatTime(Tstablize)+"at : "+ModuleHelper.FormatTime(controlErrormsg1.dStopTime)+" Expected is : >=100mS", (int)ErrorCode.NoError);
                         }
                         else
                         {
-                            testResult9.UpdateTestResult(TestResult.Passed);
+                            testResult9.UpdateTestResult(TestResult.PASS);
                             testResult9.UpdateTestDesc("Measured BSUT time is " + ModuleHelper.FormatTime(Tstablize) + " Limits : >=100mS", (int)ErrorCode.NoError);
                         }
                     }
                     else
                     {
-                        testResult9.UpdateTestResult(TestResult.NotTested);
+                        testResult9.UpdateTestResult(TestResult.NOT_TESTED);
                         testResult9.UpdateTestDesc("Tester could send Control Error Message with Control Error value +60.", (int)ErrorCode.NoError);
                     }
                     testobj.AddTest(testResult9);
@@ -821,14 +821,14 @@ namespace QiDataModel.QITestCases
                 {
                     // When regulation to 7 V fails, testResult1 is set to Failed but not added.
                     // testResult9 is added with only an explanatory description.
-                    testResult1.UpdateTestResult(TestResult.Failed);
+                    testResult1.UpdateTestResult(TestResult.FAIL);
                     testResult9.UpdateTestDesc("Since BSUT could not able to regulate 7.2Volts, we cannot measure Tstabilize", (int)ErrorCode.NoError);
                     testobj.AddTest(testResult9);
                 }
             }
             else
             {
-                testResult1.UpdateTestResult(TestResult.NotTested);
+                testResult1.UpdateTestResult(TestResult.NOT_TESTED);
                 testResult1.UpdateTestDesc("Tester could not establish connection to power transfer phase,Verify setup and re-run again.", (int)ErrorCode.NoError);
                 testobj.AddTest(testResult1);
             }
@@ -856,34 +856,34 @@ namespace QiDataModel.QITestCases
             QIMsg tempobj3 = null;
             QIMsg tempobj4 = null;
             //identification and Configuration phase
-            QIPhaseControl PHobj = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.PowerTransfer, 0, 3);
+            QIPhaseControl PHobj = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 3);
             if (PHobj != null)
             {
                 PHobj = ObjComm.objhelper.GetPreviousQIPhase(QipktData.QIPhaseControl, Phase_Type.PingAnalogue, PHobj.index);
-                tempobj1 = ObjComm.objhelper.GetExpectedPacketfromPhase(PHobj, MsgType.SigStrength);
+                tempobj1 = ObjComm.objhelper.GetExpectedPacketfromPhase(PHobj, MsgType.SignalStrength);
                 // In the EPP validators a failed regulation check does not stop validation, so
                 // every later sub-result is still produced.
                 if (ObjComm.objhelper.ValidateBSUT_PTC(testResult1, QipktData.QIPhaseControl, 7, VoltageClass.Class0))
-                    testResult1.UpdateTestResult(TestResult.Passed);
+                    testResult1.UpdateTestResult(TestResult.PASS);
                 else
-                testResult1.UpdateTestResult(TestResult.Failed);
+                testResult1.UpdateTestResult(TestResult.FAIL);
                 testobj.AddTest(testResult1);
                 if (tempobj1 != null)
-                    testResult2.UpdateTestResult(TestResult.Passed);
+                    testResult2.UpdateTestResult(TestResult.PASS);
                 else
                 {
-                    testResult2.UpdateTestResult(TestResult.NotTested);
+                    testResult2.UpdateTestResult(TestResult.NOT_TESTED);
                     testResult2.UpdateTestDesc("Tester Could not sent Signal Strength message, verify setup and re-run.", (int)ErrorCode.NoError);
                 }
                 testobj.AddTest(testResult2);
 
-                PHobj = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Identificationandconfiguration, PHobj.index);
-                List<MsgType> obj = new List<MsgType>() { MsgType.Identification, MsgType.CapabilityPacket, MsgType.NegotiationConfiguration };
+                PHobj = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Identification_and_Configuration, PHobj.index);
+                List<MsgType> obj = new List<MsgType>() { MsgType.Identification, MsgType.CAP, MsgType.NegotiationConfiguration };
                 if (ObjComm.objhelper.ValidateIdentificationAndConfigurationPhase(testResult6, PHobj, obj, 15))
                 {
                     tempobj2 = ObjComm.objhelper.GetExpectedPacketfromPhase(PHobj, MsgType.Identification);
                     tempobj3 = ObjComm.objhelper.GetExpectedPacketfromPhase(PHobj, MsgType.NegotiationConfiguration);
-                    tempobj4 = ObjComm.objhelper.GetExpectedPacketfromPhase(PHobj, MsgType.CapabilityPacket);
+                    tempobj4 = ObjComm.objhelper.GetExpectedPacketfromPhase(PHobj, MsgType.CAP);
                     ObjComm.objhelper.VerifyIdentificationPacket(testResult3, tempobj2, 0);
                     ObjComm.objhelper.VerifyConfigurationPacket(testResult5, tempobj3);
                     ObjComm.objhelper.VerifyPowerControlHoldOffPacket(testResult4, tempobj4, 50);
@@ -892,7 +892,7 @@ namespace QiDataModel.QITestCases
                     testobj.AddTest(testResult5);
                 }
                 testobj.AddTest(testResult6);
-                PHobj = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.PowerTransfer, PHobj.index);
+                PHobj = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Power_Transfer_Phase, PHobj.index);
                 //Get Error messages with 60 value
                 QIMsg controlErrormsg1 = ObjComm.objhelper.GetControlErrormsgwithvalue(QipktData.qIMsgs, 0, 60);
                 QIMsg controlErrormsg2 = ObjComm.objhelper.GetControlErrormsgwithvalue(QipktData.qIMsgs, 0, 0);
@@ -922,8 +922,8 @@ namespace QiDataModel.QITestCases
                 
                 if (controlErrormsg1 != null)
                 {
-                    testResult7.UpdateTestDesc("Control error packet with value 60 is measured at : " + ModuleHelper.FormatTime(controlErrormsg1.dStartTime, Units.mSec), (int)ErrorCode.NoError);
-                    testResult7.UpdateTestDesc("Control error packet with value 0 is measured at : " + ModuleHelper.FormatTime(controlErrormsg2.dStartTime, Units.mSec), (int)ErrorCode.NoError);
+                    testResult7.UpdateTestDesc("Control error packet with value 60 is measured at : " + ModuleHelper.FormatTime(controlErrormsg1.dStartTime, Units.MSEC), (int)ErrorCode.NoError);
+                    testResult7.UpdateTestDesc("Control error packet with value 0 is measured at : " + ModuleHelper.FormatTime(controlErrormsg2.dStartTime, Units.MSEC), (int)ErrorCode.NoError);
                     double minvoltage1 = 0d;
                     double maxvoltage = 0d;
                     // The EPP timing points are 25, 73 and 173 ms after the +60 packet ends. These
@@ -935,12 +935,12 @@ namespace QiDataModel.QITestCases
                     FWAppObj.FWHost.RTDataManager.GetAverageValue((int)RTDataSeriesType.Vrect, controlErrormsg1.dStopTime + 0.05, 0.173, out minvoltage1, out maxvoltage);
                     if (potentialvoltagemin > 7.1 || potentialvoltagemin < 6.9)
                     {
-                        testResult7.UpdateTestResult(TestResult.Failed);
+                        testResult7.UpdateTestResult(TestResult.FAIL);
                         testResult7.UpdateTestDesc("Rectified Voltages are not in limits, measured voltage is " + ModuleHelper.FormatVolt(potentialvoltagemin) + " , Limits: [6.9V ~ 7.1V]", (int)ErrorCode.NoError);
                     }
                     if (potentialvoltagemax < 7.2 || potentialvoltagemax > 9)
                     {
-                        testResult7.UpdateTestResult(TestResult.Failed);
+                        testResult7.UpdateTestResult(TestResult.FAIL);
                         testResult7.UpdateTestDesc("Rectified Voltages are not in limits, measured voltage is " + ModuleHelper.FormatVolt(potentialvoltagemax) + " , Limits: [7.2V ~ 9.0V]", (int)ErrorCode.NoError);
                     }
                     // These bounds are fixed literals rather than computed from a percentage as in
@@ -948,21 +948,21 @@ namespace QiDataModel.QITestCases
                     // V.
                     if (measuredvoltage3 < 7.2144 || measuredvoltage3 > 9.018)
                     {
-                        testResult7.UpdateTestResult(TestResult.Failed);
+                        testResult7.UpdateTestResult(TestResult.FAIL);
                         testResult7.UpdateTestDesc("Rectified Voltages are not in limits, measured voltage is " + ModuleHelper.FormatVolt(measuredvoltage3) + " , Limits: [(7.2 - 2%)V ~ (9.0 + 2%)V]", (int)ErrorCode.NoError);
                     }
                     if (minvoltage1 < 6.9)
                     {
-                        testResult7.UpdateTestResult(TestResult.Failed);
+                        testResult7.UpdateTestResult(TestResult.FAIL);
                         testResult7.UpdateTestDesc("Rectified Voltages are not in limits, measured voltage is " + ModuleHelper.FormatVolt(minvoltage1) + " , Limits: [>=6.9V]", (int)ErrorCode.NoError);
                     }
                     if (maxvoltage < 7.2 || maxvoltage > 9.475)
                     {
-                        testResult7.UpdateTestResult(TestResult.Failed);
+                        testResult7.UpdateTestResult(TestResult.FAIL);
                         testResult7.UpdateTestDesc("Rectified Voltages are not in limits, measured voltage is " + ModuleHelper.FormatVolt(maxvoltage) + " , Limits: [7.2V ~ 9.475V]", (int)ErrorCode.NoError);
                     }
-                    if (testResult7.TestResult == TestResult.NotRun)
-                        testResult7.UpdateTestResult(TestResult.Passed);
+                    if (testResult7.TestResult == TestResult.NOT_RUN)
+                        testResult7.UpdateTestResult(TestResult.PASS);
                     testResult7.UpdateTestDesc("Measured Rectified Voltage V1 is " + ModuleHelper.FormatVolt(potentialvoltagemin), (int)ErrorCode.NoError);
                     testResult7.UpdateTestDesc("Measured Rectified Voltage V2 is " + ModuleHelper.FormatVolt(potentialvoltagemax), (int)ErrorCode.NoError);
                     testResult7.UpdateTestDesc("Measured Rectified Voltage V3 is " + ModuleHelper.FormatVolt(measuredvoltage3), (int)ErrorCode.NoError);
@@ -972,14 +972,14 @@ namespace QiDataModel.QITestCases
                 }
                 else
                 {
-                    testResult7.UpdateTestResult(TestResult.NotTested);
+                    testResult7.UpdateTestResult(TestResult.NOT_TESTED);
                     testResult7.UpdateTestDesc("Tester could send Control Error Message with Control Error value -60.", (int)ErrorCode.NoError);
                     testobj.AddTest(testResult7);
                 }
             }
             else
             {
-                testResult1.UpdateTestResult(TestResult.NotTested);
+                testResult1.UpdateTestResult(TestResult.NOT_TESTED);
                 testResult1.UpdateTestDesc("Tester could not establish connection to power transfer phase,Verify setup and re-run again.", (int)ErrorCode.NoError);
                 testobj.AddTest(testResult1);
             }
@@ -1010,32 +1010,32 @@ namespace QiDataModel.QITestCases
             if (ModuleHelper.PotentialPowerValue >= 15)
             {
                 //identification and Configuration phase
-                QIPhaseControl PHobj = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.PowerTransfer, 0, 3);
+                QIPhaseControl PHobj = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 3);
                 if (PHobj != null)
                 {
                     PHobj = ObjComm.objhelper.GetPreviousQIPhase(QipktData.QIPhaseControl, Phase_Type.PingAnalogue, PHobj.index);
-                    tempobj1 = ObjComm.objhelper.GetExpectedPacketfromPhase(PHobj, MsgType.SigStrength);
+                    tempobj1 = ObjComm.objhelper.GetExpectedPacketfromPhase(PHobj, MsgType.SignalStrength);
                     if (ObjComm.objhelper.ValidateBSUT_PTC(testResult1, QipktData.QIPhaseControl, 6, VoltageClass.Class0))
-                        testResult1.UpdateTestResult(TestResult.Passed);
+                        testResult1.UpdateTestResult(TestResult.PASS);
                     else
-                        testResult1.UpdateTestResult(TestResult.Failed);
+                        testResult1.UpdateTestResult(TestResult.FAIL);
                     testobj.AddTest(testResult1);
                     if (tempobj1 != null)
-                        testResult2.UpdateTestResult(TestResult.Passed);
+                        testResult2.UpdateTestResult(TestResult.PASS);
                     else
                     {
-                        testResult2.UpdateTestResult(TestResult.NotTested);
+                        testResult2.UpdateTestResult(TestResult.NOT_TESTED);
                         testResult2.UpdateTestDesc("Tester Could not sent Signal Strength message, verify setup and re-run.", (int)ErrorCode.NoError);
                     }
                     testobj.AddTest(testResult2);
 
-                    PHobj = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Identificationandconfiguration, PHobj.index);
-                    List<MsgType> obj = new List<MsgType>() { MsgType.Identification, MsgType.CapabilityPacket, MsgType.NegotiationConfiguration };
+                    PHobj = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Identification_and_Configuration, PHobj.index);
+                    List<MsgType> obj = new List<MsgType>() { MsgType.Identification, MsgType.CAP, MsgType.NegotiationConfiguration };
                     if (ObjComm.objhelper.ValidateIdentificationAndConfigurationPhase(testResult6, PHobj, obj, 15))
                     {
                         tempobj2 = ObjComm.objhelper.GetExpectedPacketfromPhase(PHobj, MsgType.Identification);
                         tempobj3 = ObjComm.objhelper.GetExpectedPacketfromPhase(PHobj, MsgType.NegotiationConfiguration);
-                        tempobj4 = ObjComm.objhelper.GetExpectedPacketfromPhase(PHobj, MsgType.CapabilityPacket);
+                        tempobj4 = ObjComm.objhelper.GetExpectedPacketfromPhase(PHobj, MsgType.CAP);
                         ObjComm.objhelper.VerifyIdentificationPacket(testResult3, tempobj2, 0);
                         ObjComm.objhelper.VerifyConfigurationPacket(testResult5, tempobj3);
                         ObjComm.objhelper.VerifyPowerControlHoldOffPacket(testResult4, tempobj4, 50);
@@ -1044,7 +1044,7 @@ namespace QiDataModel.QITestCases
                         testobj.AddTest(testResult5);
                     }
                     testobj.AddTest(testResult6);
-                    PHobj = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.PowerTransfer, PHobj.index);
+                    PHobj = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Power_Transfer_Phase, PHobj.index);
                     //Get Error messages with 60 value
                     QIMsg controlErrormsg1 = ObjComm.objhelper.GetControlErrormsgwithvalue(QipktData.qIMsgs, 0, 60);
                     QIMsg controlErrormsg2 = ObjComm.objhelper.GetControlErrormsgwithvalue(QipktData.qIMsgs, 0, 0);
@@ -1074,8 +1074,8 @@ namespace QiDataModel.QITestCases
 
                     if (controlErrormsg1 != null)
                     {
-                        testResult7.UpdateTestDesc("Control error packet with value 60 is measured at : " + ModuleHelper.FormatTime(controlErrormsg1.dStartTime, Units.mSec), (int)ErrorCode.NoError);
-                        testResult7.UpdateTestDesc("Control error packet with value 0 is measured at : " + ModuleHelper.FormatTime(controlErrormsg2.dStartTime, Units.mSec), (int)ErrorCode.NoError);
+                        testResult7.UpdateTestDesc("Control error packet with value 60 is measured at : " + ModuleHelper.FormatTime(controlErrormsg1.dStartTime, Units.MSEC), (int)ErrorCode.NoError);
+                        testResult7.UpdateTestDesc("Control error packet with value 0 is measured at : " + ModuleHelper.FormatTime(controlErrormsg2.dStartTime, Units.MSEC), (int)ErrorCode.NoError);
                         double minvoltage1 = 0d;
                         double maxvoltage = 0d;
                         double potentialvoltagemin = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)RTDataSeriesType.Vrect, controlErrormsg1.dStopTime + 0.025, 0.002);
@@ -1086,34 +1086,34 @@ namespace QiDataModel.QITestCases
                         // after the +60 step.
                         if (potentialvoltagemin > 12.6 || potentialvoltagemin < 11.4)
                         {
-                            testResult7.UpdateTestResult(TestResult.Failed);
+                            testResult7.UpdateTestResult(TestResult.FAIL);
                             testResult7.UpdateTestDesc("Rectified Voltages are not in limits, measured voltage is " + ModuleHelper.FormatVolt(potentialvoltagemin) + " , Limits: [11.4V ~ 12.6V]", (int)ErrorCode.NoError);
                         }
                         if (potentialvoltagemax < 13 || potentialvoltagemax > 16)
                         {
-                            testResult7.UpdateTestResult(TestResult.Failed);
+                            testResult7.UpdateTestResult(TestResult.FAIL);
                             testResult7.UpdateTestDesc("Rectified Voltages are not in limits, measured voltage is " + ModuleHelper.FormatVolt(potentialvoltagemax) + " , Limits: [13.0V ~ 16.0V]", (int)ErrorCode.NoError);
                         }
                         double val3 = 13; double factorval = 2;
                         // Worked bounds: 13 V minus 2% is 12.74 V, and 16 V plus 2% is 16.32 V.
                         if (measuredvoltage3 < (val3 - ((factorval / 100) * val3)) || measuredvoltage3 > (16 + ((factorval / 100) * 16)))
                         {
-                            testResult7.UpdateTestResult(TestResult.Failed);
+                            testResult7.UpdateTestResult(TestResult.FAIL);
                             testResult7.UpdateTestDesc("Rectified Voltages are not in limits, measured voltage is " + ModuleHelper.FormatVolt(measuredvoltage3) + " , Limits: [(13.0 - 2%)V ~ (16.0 + 2%)V]", (int)ErrorCode.NoError);
                         }
                         if (minvoltage1 < 11.4)
                         {
-                            testResult7.UpdateTestResult(TestResult.Failed);
+                            testResult7.UpdateTestResult(TestResult.FAIL);
                             testResult7.UpdateTestDesc("Rectified Voltages are not in limits, measured voltage is " + ModuleHelper.FormatVolt(minvoltage1) + " , Limits: [>=11.4V]", (int)ErrorCode.NoError);
                         }
                         // Vmax is bounded to 13.0 to 13.4 V, a narrower band than V2's 13 to 16 V.
                         if (maxvoltage < 13 || maxvoltage > 13.4)
                         {
-                            testResult7.UpdateTestResult(TestResult.Failed);
+                            testResult7.UpdateTestResult(TestResult.FAIL);
                             testResult7.UpdateTestDesc("Rectified Voltages are not in limits, measured voltage is " + ModuleHelper.FormatVolt(maxvoltage) + " , Limits: [13.0V ~ 13.4V]", (int)ErrorCode.NoError);
                         }
-                        if (testResult7.TestResult == TestResult.NotRun)
-                            testResult7.UpdateTestResult(TestResult.Passed);
+                        if (testResult7.TestResult == TestResult.NOT_RUN)
+                            testResult7.UpdateTestResult(TestResult.PASS);
                         testResult7.UpdateTestDesc("Measured Rectified Voltage V1 is " + ModuleHelper.FormatVolt(potentialvoltagemin), (int)ErrorCode.NoError);
                         testResult7.UpdateTestDesc("Measured Rectified Voltage V2 is " + ModuleHelper.FormatVolt(potentialvoltagemax), (int)ErrorCode.NoError);
                         testResult7.UpdateTestDesc("Measured Rectified Voltage V3 is " + ModuleHelper.FormatVolt(measuredvoltage3), (int)ErrorCode.NoError);
@@ -1123,14 +1123,14 @@ namespace QiDataModel.QITestCases
                     }
                     else
                     {
-                        testResult7.UpdateTestResult(TestResult.NotTested);
+                        testResult7.UpdateTestResult(TestResult.NOT_TESTED);
                         testResult7.UpdateTestDesc("Tester could send Control Error Message with Control Error value -60.", (int)ErrorCode.NoError);
                         testobj.AddTest(testResult7);
                     }
                 }
                 else
                 {
-                    testResult1.UpdateTestResult(TestResult.NotTested);
+                    testResult1.UpdateTestResult(TestResult.NOT_TESTED);
                     testResult1.UpdateTestDesc("Tester could not establish connection to power transfer phase,Verify setup and re-run again.", (int)ErrorCode.NoError);
                     testobj.AddTest(testResult1);
                 }
@@ -1139,7 +1139,7 @@ namespace QiDataModel.QITestCases
             else
             {
                 testResult1.UpdateTestDesc("Potential Power value should be grater than 15W , Verify and re-run", (int)ErrorCode.NoError);
-                testResult1.UpdateTestResult(TestResult.NotTested);
+                testResult1.UpdateTestResult(TestResult.NOT_TESTED);
                 return result;
             }
         }
@@ -1164,32 +1164,32 @@ namespace QiDataModel.QITestCases
             QIMsg tempobj3 = null;
             QIMsg tempobj4 = null;
             //identification and Configuration phase
-            QIPhaseControl PHobj = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.PowerTransfer, 0, 3);
+            QIPhaseControl PHobj = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 3);
             if (PHobj != null)
             {
                 PHobj = ObjComm.objhelper.GetPreviousQIPhase(QipktData.QIPhaseControl, Phase_Type.PingAnalogue, PHobj.index);
-                tempobj1 = ObjComm.objhelper.GetExpectedPacketfromPhase(PHobj, MsgType.SigStrength);
+                tempobj1 = ObjComm.objhelper.GetExpectedPacketfromPhase(PHobj, MsgType.SignalStrength);
                 if (ObjComm.objhelper.ValidateBSUT_PTC(testResult1, QipktData.QIPhaseControl, 7, VoltageClass.Class0))
-                    testResult1.UpdateTestResult(TestResult.Passed);
+                    testResult1.UpdateTestResult(TestResult.PASS);
                 else
-                    testResult1.UpdateTestResult(TestResult.Failed);
+                    testResult1.UpdateTestResult(TestResult.FAIL);
                 testobj.AddTest(testResult1);
                 if (tempobj1 != null)
-                    testResult2.UpdateTestResult(TestResult.Passed);
+                    testResult2.UpdateTestResult(TestResult.PASS);
                 else
                 {
-                    testResult2.UpdateTestResult(TestResult.NotTested);
+                    testResult2.UpdateTestResult(TestResult.NOT_TESTED);
                     testResult2.UpdateTestDesc("Tester Could not sent Signal Strength message, verify setup and re-run.", (int)ErrorCode.NoError);
                 }
                 testobj.AddTest(testResult2);
 
-                PHobj = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Identificationandconfiguration, PHobj.index);
-                List<MsgType> obj = new List<MsgType>() { MsgType.Identification, MsgType.CapabilityPacket, MsgType.NegotiationConfiguration };
+                PHobj = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Identification_and_Configuration, PHobj.index);
+                List<MsgType> obj = new List<MsgType>() { MsgType.Identification, MsgType.CAP, MsgType.NegotiationConfiguration };
                 if (ObjComm.objhelper.ValidateIdentificationAndConfigurationPhase(testResult6, PHobj, obj, 15))
                 {
                     tempobj2 = ObjComm.objhelper.GetExpectedPacketfromPhase(PHobj, MsgType.Identification);
                     tempobj3 = ObjComm.objhelper.GetExpectedPacketfromPhase(PHobj, MsgType.NegotiationConfiguration);
-                    tempobj4 = ObjComm.objhelper.GetExpectedPacketfromPhase(PHobj, MsgType.CapabilityPacket);
+                    tempobj4 = ObjComm.objhelper.GetExpectedPacketfromPhase(PHobj, MsgType.CAP);
                     ObjComm.objhelper.VerifyIdentificationPacket(testResult3, tempobj2, 0);
                     ObjComm.objhelper.VerifyConfigurationPacket(testResult5, tempobj3);
                     ObjComm.objhelper.VerifyPowerControlHoldOffPacket(testResult4, tempobj4, 50);
@@ -1198,7 +1198,7 @@ namespace QiDataModel.QITestCases
                     testobj.AddTest(testResult5);
                 }
                 testobj.AddTest(testResult6);
-                PHobj = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.PowerTransfer, PHobj.index);
+                PHobj = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Power_Transfer_Phase, PHobj.index);
                 //Get Error messages with 60 value
                 QIMsg controlErrormsg1 = null;
                 QIMsg controlErrormsg2 = null;
@@ -1229,8 +1229,8 @@ namespace QiDataModel.QITestCases
 
                 if (controlErrormsg1 != null)
                 {
-                    testResult7.UpdateTestDesc("Control error packet with value -60 is measured at : " + ModuleHelper.FormatTime(controlErrormsg1.dStartTime, Units.mSec), (int)ErrorCode.NoError);
-                    testResult7.UpdateTestDesc("Control error packet with value 0 is measured at : " + ModuleHelper.FormatTime(controlErrormsg2.dStartTime, Units.mSec), (int)ErrorCode.NoError);
+                    testResult7.UpdateTestDesc("Control error packet with value -60 is measured at : " + ModuleHelper.FormatTime(controlErrormsg1.dStartTime, Units.MSEC), (int)ErrorCode.NoError);
+                    testResult7.UpdateTestDesc("Control error packet with value 0 is measured at : " + ModuleHelper.FormatTime(controlErrormsg2.dStartTime, Units.MSEC), (int)ErrorCode.NoError);
                     double minvoltage1 = 0d;
                     double maxvoltage = 0d;
                     double potentialvoltagemin = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)RTDataSeriesType.Vrect, controlErrormsg1.dStopTime + 0.025, 0.002);
@@ -1239,34 +1239,34 @@ namespace QiDataModel.QITestCases
                     FWAppObj.FWHost.RTDataManager.GetAverageValue((int)RTDataSeriesType.Vrect, controlErrormsg1.dStopTime + 0.05, 0.173, out minvoltage1, out maxvoltage);
                     if (potentialvoltagemin > 7.1 || potentialvoltagemin < 6.9)
                     {
-                        testResult7.UpdateTestResult(TestResult.Failed);
+                        testResult7.UpdateTestResult(TestResult.FAIL);
                         testResult7.UpdateTestDesc("Rectified Voltages are not in limits, measured voltage is " + ModuleHelper.FormatVolt(potentialvoltagemin) + " , Limits: [6.9V ~ 7.1V]", (int)ErrorCode.NoError);
                     }
                     if (potentialvoltagemax < 5 || potentialvoltagemax > 6.8)
                     {
-                        testResult7.UpdateTestResult(TestResult.Failed);
+                        testResult7.UpdateTestResult(TestResult.FAIL);
                         testResult7.UpdateTestDesc("Rectified Voltages are not in limits, measured voltage is " + ModuleHelper.FormatVolt(potentialvoltagemax) + " , Limits: [5.0V ~ 6.8V]", (int)ErrorCode.NoError);
                     }
                     // Fixed literal bounds, labelled as ±2% around 5.0 and 6.8 V.
                     if (measuredvoltage3 < (4.99) || measuredvoltage3 > (6.8136))
                     {
-                        testResult7.UpdateTestResult(TestResult.Failed);
+                        testResult7.UpdateTestResult(TestResult.FAIL);
                         testResult7.UpdateTestDesc("Rectified Voltages are not in limits, measured voltage is " + ModuleHelper.FormatVolt(measuredvoltage3) + " , Limits: [(5.0 - 2%)V ~ (6.8+ 2%)V]", (int)ErrorCode.NoError);
                     }
                     if (minvoltage1 < 4.525 || minvoltage1 > 6.8)
                     {
-                        testResult7.UpdateTestResult(TestResult.Failed);
+                        testResult7.UpdateTestResult(TestResult.FAIL);
                         testResult7.UpdateTestDesc("Rectified Voltages are not in limits, measured voltage is " + ModuleHelper.FormatVolt(minvoltage1) + " , Limits: [4.525V ~ 6.8V]", (int)ErrorCode.NoError);
                     }
                     // Vmax here must be at least 7.1 V, whereas ValidateSubtest2 limits Vmax to at
                     // most 7.1 V.
                     if (maxvoltage < 7.1)
                     {
-                        testResult7.UpdateTestResult(TestResult.Failed);
+                        testResult7.UpdateTestResult(TestResult.FAIL);
                         testResult7.UpdateTestDesc("Rectified Voltages are not in limits, measured voltage is " + ModuleHelper.FormatVolt(maxvoltage) + " , Limits: [>=7.1V]", (int)ErrorCode.NoError);
                     }
-                    if (testResult7.TestResult == TestResult.NotRun)
-                        testResult7.UpdateTestResult(TestResult.Passed);
+                    if (testResult7.TestResult == TestResult.NOT_RUN)
+                        testResult7.UpdateTestResult(TestResult.PASS);
                     testResult7.UpdateTestDesc("Measured Rectified Voltage V1 is " + ModuleHelper.FormatVolt(potentialvoltagemin), (int)ErrorCode.NoError);
                     testResult7.UpdateTestDesc("Measured Rectified Voltage V2 is " + ModuleHelper.FormatVolt(potentialvoltagemax), (int)ErrorCode.NoError);
                     testResult7.UpdateTestDesc("Measured Rectified Voltage V3 is " + ModuleHelper.FormatVolt(measuredvoltage3), (int)ErrorCode.NoError);
@@ -1276,14 +1276,14 @@ namespace QiDataModel.QITestCases
                 }
                 else
                 {
-                    testResult7.UpdateTestResult(TestResult.NotTested);
+                    testResult7.UpdateTestResult(TestResult.NOT_TESTED);
                     testResult7.UpdateTestDesc("Tester could send Control Error Message with Control Error value +60.", (int)ErrorCode.NoError);
                     testobj.AddTest(testResult7);
                 }
             }
             else
             {
-                testResult1.UpdateTestResult(TestResult.NotTested);
+                testResult1.UpdateTestResult(TestResult.NOT_TESTED);
                 testResult1.UpdateTestDesc("Tester could not establish connection to power transfer phase,Verify setup and re-run again.", (int)ErrorCode.NoError);
                 testobj.AddTest(testResult1);
             }
@@ -1312,32 +1312,32 @@ namespace QiDataModel.QITestCases
             if (ModuleHelper.PotentialPowerValue >= 15)
             {
                 //identification and Configuration phase
-                QIPhaseControl PHobj = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.PowerTransfer, 0, 3);
+                QIPhaseControl PHobj = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 3);
                 if (PHobj != null)
                 {
                     PHobj = ObjComm.objhelper.GetPreviousQIPhase(QipktData.QIPhaseControl, Phase_Type.PingAnalogue, PHobj.index);
-                    tempobj1 = ObjComm.objhelper.GetExpectedPacketfromPhase(PHobj, MsgType.SigStrength);
+                    tempobj1 = ObjComm.objhelper.GetExpectedPacketfromPhase(PHobj, MsgType.SignalStrength);
                     if (ObjComm.objhelper.ValidateBSUT_PTC(testResult1, QipktData.QIPhaseControl, 6, VoltageClass.Class0))
-                        testResult1.UpdateTestResult(TestResult.Passed);
+                        testResult1.UpdateTestResult(TestResult.PASS);
                     else
-                        testResult1.UpdateTestResult(TestResult.Failed);
+                        testResult1.UpdateTestResult(TestResult.FAIL);
                     testobj.AddTest(testResult1);
                     if (tempobj1 != null)
-                        testResult2.UpdateTestResult(TestResult.Passed);
+                        testResult2.UpdateTestResult(TestResult.PASS);
                     else
                     {
-                        testResult2.UpdateTestResult(TestResult.NotTested);
+                        testResult2.UpdateTestResult(TestResult.NOT_TESTED);
                         testResult2.UpdateTestDesc("Tester Could not sent Signal Strength message, verify setup and re-run.", (int)ErrorCode.NoError);
                     }
                     testobj.AddTest(testResult2);
 
-                    PHobj = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Identificationandconfiguration, PHobj.index);
-                    List<MsgType> obj = new List<MsgType>() { MsgType.Identification, MsgType.CapabilityPacket, MsgType.NegotiationConfiguration };
+                    PHobj = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Identification_and_Configuration, PHobj.index);
+                    List<MsgType> obj = new List<MsgType>() { MsgType.Identification, MsgType.CAP, MsgType.NegotiationConfiguration };
                     if (ObjComm.objhelper.ValidateIdentificationAndConfigurationPhase(testResult6, PHobj, obj, 15))
                     {
                         tempobj2 = ObjComm.objhelper.GetExpectedPacketfromPhase(PHobj, MsgType.Identification);
                         tempobj3 = ObjComm.objhelper.GetExpectedPacketfromPhase(PHobj, MsgType.NegotiationConfiguration);
-                        tempobj4 = ObjComm.objhelper.GetExpectedPacketfromPhase(PHobj, MsgType.CapabilityPacket);
+                        tempobj4 = ObjComm.objhelper.GetExpectedPacketfromPhase(PHobj, MsgType.CAP);
                         ObjComm.objhelper.VerifyIdentificationPacket(testResult3, tempobj2, 0);
                         ObjComm.objhelper.VerifyConfigurationPacket(testResult5, tempobj3);
                         ObjComm.objhelper.VerifyPowerControlHoldOffPacket(testResult4, tempobj4, 50);
@@ -1346,7 +1346,7 @@ namespace QiDataModel.QITestCases
                         testobj.AddTest(testResult5);
                     }
                     testobj.AddTest(testResult6);
-                    PHobj = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.PowerTransfer, PHobj.index);
+                    PHobj = ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Power_Transfer_Phase, PHobj.index);
                     //Get Error messages with 60 value
                     QIMsg controlErrormsg1 = null;
                     QIMsg controlErrormsg2 = null;
@@ -1377,8 +1377,8 @@ namespace QiDataModel.QITestCases
 
                     if (controlErrormsg1 != null)
                     {
-                        testResult7.UpdateTestDesc("Control error packet with value -60 is measured at : " + ModuleHelper.FormatTime(controlErrormsg1.dStartTime, Units.mSec), (int)ErrorCode.NoError);
-                        testResult7.UpdateTestDesc("Control error packet with value 0 is measured at : " + ModuleHelper.FormatTime(controlErrormsg2.dStartTime, Units.mSec), (int)ErrorCode.NoError);
+                        testResult7.UpdateTestDesc("Control error packet with value -60 is measured at : " + ModuleHelper.FormatTime(controlErrormsg1.dStartTime, Units.MSEC), (int)ErrorCode.NoError);
+                        testResult7.UpdateTestDesc("Control error packet with value 0 is measured at : " + ModuleHelper.FormatTime(controlErrormsg2.dStartTime, Units.MSEC), (int)ErrorCode.NoError);
                         double minvoltage1 = 0d;
                         double maxvoltage = 0d;
                         double potentialvoltagemin = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)RTDataSeriesType.Vrect, controlErrormsg1.dStopTime + 0.025, 0.002);
@@ -1387,36 +1387,36 @@ namespace QiDataModel.QITestCases
                         FWAppObj.FWHost.RTDataManager.GetAverageValue((int)RTDataSeriesType.Vrect, controlErrormsg1.dStopTime + 0.05, 0.173, out minvoltage1, out maxvoltage);
                         if (potentialvoltagemin > 12.6 || potentialvoltagemin < 11.4)
                         {
-                            testResult7.UpdateTestResult(TestResult.Failed);
+                            testResult7.UpdateTestResult(TestResult.FAIL);
                             testResult7.UpdateTestDesc("Rectified Voltages are not in limits, measured voltage is " + ModuleHelper.FormatVolt(potentialvoltagemin) + " , Limits: [11.4V ~ 12.6V]", (int)ErrorCode.NoError);
                         }
                         // After the -60 step, V2 must fall into 7 to 11 V.
                         if (potentialvoltagemax < 7 || potentialvoltagemax > 11)
                         {
-                            testResult7.UpdateTestResult(TestResult.Failed);
+                            testResult7.UpdateTestResult(TestResult.FAIL);
                             testResult7.UpdateTestDesc("Rectified Voltages are not in limits, measured voltage is " + ModuleHelper.FormatVolt(potentialvoltagemax) + " , Limits: [7.0V ~ 11.0V]", (int)ErrorCode.NoError);
                         }
                         double val3 = 7.0; double factorval = 2;
                         // V3 is checked against a band centred on 7.0 V: 6.86 to 7.14 V.
                         if (measuredvoltage3 < (val3 - ((factorval / 100) * val3)) || measuredvoltage3 > (val3 + ((factorval / 100) * val3)))
                         {
-                            testResult7.UpdateTestResult(TestResult.Failed);
+                            testResult7.UpdateTestResult(TestResult.FAIL);
                             testResult7.UpdateTestDesc("Rectified Voltages are not in limits, measured voltage is " + ModuleHelper.FormatVolt(measuredvoltage3) + " , Limits: [(7.0 - 2%)V ~ (7.0+ 2%)V]", (int)ErrorCode.NoError);
                         }
                         // Vmin over the window must lie within 5.9 to 7 V.
                         if (minvoltage1 < 5.9 || minvoltage1 > 7)
                         {
-                            testResult7.UpdateTestResult(TestResult.Failed);
+                            testResult7.UpdateTestResult(TestResult.FAIL);
                             testResult7.UpdateTestDesc("Rectified Voltages are not in limits, measured voltage is " + ModuleHelper.FormatVolt(minvoltage1) + " , Limits: [5.9V ~ 7V]", (int)ErrorCode.NoError);
                         }
                         // Vmax must reach at least 11.4 V, the lower edge of the starting band.
                         if (maxvoltage < 11.4)
                         {
-                            testResult7.UpdateTestResult(TestResult.Failed);
+                            testResult7.UpdateTestResult(TestResult.FAIL);
                             testResult7.UpdateTestDesc("Rectified Voltages are not in limits, measured voltage is " + ModuleHelper.FormatVolt(maxvoltage) + " , Limits: [>=11.4V]", (int)ErrorCode.NoError);
                         }
-                        if (testResult7.TestResult == TestResult.NotRun)
-                            testResult7.UpdateTestResult(TestResult.Passed);
+                        if (testResult7.TestResult == TestResult.NOT_RUN)
+                            testResult7.UpdateTestResult(TestResult.PASS);
                         testResult7.UpdateTestDesc("Measured Rectified Voltage V1 is " + ModuleHelper.FormatVolt(potentialvoltagemin), (int)ErrorCode.NoError);
                         testResult7.UpdateTestDesc("Measured Rectified Voltage V2 is " + ModuleHelper.FormatVolt(potentialvoltagemax), (int)ErrorCode.NoError);
                         testResult7.UpdateTestDesc("Measured Rectified Voltage V3 is " + ModuleHelper.FormatVolt(measuredvoltage3), (int)ErrorCode.NoError);
@@ -1426,14 +1426,14 @@ namespace QiDataModel.QITestCases
                     }
                     else
                     {
-                        testResult7.UpdateTestResult(TestResult.NotTested);
+                        testResult7.UpdateTestResult(TestResult.NOT_TESTED);
                         testResult7.UpdateTestDesc("Tester could send Control Error Message with Control Error value +60.", (int)ErrorCode.NoError);
                         testobj.AddTest(testResult7);
                     }
                 }
                 else
                 {
-                    testResult1.UpdateTestResult(TestResult.NotTested);
+                    testResult1.UpdateTestResult(TestResult.NOT_TESTED);
                     testResult1.UpdateTestDesc("Tester could not establish connection to power transfer phase,Verify setup and re-run again.", (int)ErrorCode.NoError);
                     testobj.AddTest(testResult1);
                 }
@@ -1442,7 +1442,7 @@ namespace QiDataModel.QITestCases
             else
             {
                 testResult1.UpdateTestDesc("Potential Power value should be grater than 15W , Verify and re-run", (int)ErrorCode.NoError);
-                testResult1.UpdateTestResult(TestResult.NotTested);
+                testResult1.UpdateTestResult(TestResult.NOT_TESTED);
                 return result;
             }
         }
@@ -1485,11 +1485,11 @@ namespace QiDataModel.QITestCases
             }
             if (count == 10)
             {
-                qITest.UpdateTestResult(TestResult.Passed);
+                qITest.UpdateTestResult(TestResult.PASS);
             }
             else
             {
-                qITest.UpdateTestResult(TestResult.NotTested);
+                qITest.UpdateTestResult(TestResult.NOT_TESTED);
                 qITest.UpdateTestDesc("Tester could not sent 10 Control Error messages with control error Value 0.", (int)ErrorCode.NoError);
             }
         }
@@ -1500,7 +1500,7 @@ namespace QiDataModel.QITestCases
         public StatusMessage AddStatusMsgs20a()
         {
             List<StatusMessageElement> statusdata = new List<StatusMessageElement>();
-            StatusMessageElement step_3 = new StatusMessageElement(MsgType.ControlError, false, (int)Phase_Type.PowerTransfer);
+            StatusMessageElement step_3 = new StatusMessageElement(MsgType.ControlError, false, (int)Phase_Type.Power_Transfer_Phase);
             step_3.strReceivedExpData = "Tester entered Power Transfer Phase";
             step_3.strNotreceivedExpData = "Tester yet to enter Power Transfer Phase, please adjust the coil !";
             statusdata.Add(step_3);
@@ -1509,7 +1509,7 @@ namespace QiDataModel.QITestCases
         public StatusMessage AddStatusMsgs20b()
         {
             List<StatusMessageElement> statusdata = new List<StatusMessageElement>();
-            StatusMessageElement step_3 = new StatusMessageElement(MsgType.ControlError, false, (int)Phase_Type.PowerTransfer);
+            StatusMessageElement step_3 = new StatusMessageElement(MsgType.ControlError, false, (int)Phase_Type.Power_Transfer_Phase);
             step_3.strReceivedExpData = "Tester entered Power Transfer Phase";
             step_3.strNotreceivedExpData = "Tester yet to enter Power Transfer Phase, please adjust the coil !";
             statusdata.Add(step_3);
@@ -1518,7 +1518,7 @@ namespace QiDataModel.QITestCases
         public StatusMessage AddStatusMsgs21()
         {
             List<StatusMessageElement> statusdata = new List<StatusMessageElement>();
-            StatusMessageElement step_3 = new StatusMessageElement(MsgType.ControlError, false, (int)Phase_Type.PowerTransfer);
+            StatusMessageElement step_3 = new StatusMessageElement(MsgType.ControlError, false, (int)Phase_Type.Power_Transfer_Phase);
             step_3.strReceivedExpData = "Tester entered Power Transfer Phase";
             step_3.strNotreceivedExpData = "Tester yet to enter Power Transfer Phase, please adjust the coil !";
             statusdata.Add(step_3);

@@ -65,7 +65,7 @@ namespace QiDataModel.QITestCases
                 // helper and turns SKIP into INCON instead of ERR.
                 if (ModuleHelper.IsSkip_testCase)
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.SKIP);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.SKIPPED);
                     testCase.TestResultObject.UpdateTestDesc("Testcase is skipped",(int)DebugModeType.NONE);
                 }
                 // Only the first stored helper is read by ValidateTest, and an unselected test
@@ -88,7 +88,7 @@ namespace QiDataModel.QITestCases
                 if (qIvalidationhelpers.Count > 0)
                 {
                     QITestResult generalTestobj = testCase.TestResultObject;
-                    if (generalTestobj.TestResult == TestResult.SKIP) generalTestobj.TestResult = TestResult.INCON;
+                    if (generalTestobj.TestResult == TestResult.SKIPPED) generalTestobj.TestResult = TestResult.INCONCLUSIVE;
                     else  ValidateSubtest2(generalTestobj, qIvalidationhelpers[0]);
                 }
                 else
@@ -132,7 +132,7 @@ namespace QiDataModel.QITestCases
             // A null phase means no power transfer phase carried a -60 Control Error, and
             // everything else is skipped with only gtres_1 reported as ERR.
             QIPhaseControl QI_PTC = m_ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(
-                QipktData.QIPhaseControl, Phase_Type.POWER_TRANSFER_PHASE, MsgType.CONTROL_ERROR_PKT, -60, MsgDecodedEnum.CTRL_ERR_CONTROL_ERROR_VALUE, false);
+                QipktData.QIPhaseControl, Phase_Type.Power_Transfer_Phase, MsgType.ControlError, -60, MsgDecodedEnum.CTRL_ERR_CONTROL_ERROR_VALUE, false);
             if (QI_PTC != null)
             {
                 // The ping phase just before the -60 phase is the anchor for both the signal
@@ -140,7 +140,7 @@ namespace QiDataModel.QITestCases
                 QIPhaseControl prevQi_sstphase = m_ObjComm.objhelper.GetPreviousQIPhase(
                     QipktData.QIPhaseControl, Phase_Type.PING_LOAD_PPB_PHASE, QI_PTC.index);
                 calc_out = m_ObjComm.objhelper.GetExpectedPacketfromPhase(
-                     prevQi_sstphase, MsgType.RECEIVED_SIGNAL_STRENGTH_PKT, 1);
+                     prevQi_sstphase, MsgType.SignalStrength, 1);
                 if (m_ObjComm.objhelper.ValidateBSUT_PTC(gtres_1, QipktData.QIPhaseControl, 7, 2, false))
                 {
                     testobj.AddTest(gtres_1);
@@ -155,15 +155,15 @@ namespace QiDataModel.QITestCases
                     QIPhaseControl qiCommunicatePhase = m_ObjComm.objhelper.GetExpectedQIphase(
                         QipktData.QIPhaseControl, Phase_Type.QI_COMMUNICATIONS, prevQi_sstphase.index, 0, MsgType.ANY_MSG);
                     List<MsgType> dlist = new List<MsgType>();
-                    dlist.Add(MsgType.IDENTIFICATION_PKT); dlist.Add(MsgType.POWER_CONTROL_HOLD_OFF_PKT); dlist.Add(MsgType.CONFIGURATION_PKT);
+                    dlist.Add(MsgType.Identification); dlist.Add(MsgType.PowerControlHoldOff); dlist.Add(MsgType.Configuration);
                     // Tstart is checked against 15 ms with a 0.25 argument; the packet checks run
                     // only when this passes, while gtres_6_f is reported either way.
                     if (m_ObjComm.objhelper.ValidateIdentificationAndConfigurationPhase(
                            gtres_6_f, qiCommunicatePhase, dlist, 15, false, 0.25))
                     {
-                        calc_idtpkt = m_ObjComm.objhelper.GetExpectedPacketfromPhase(qiCommunicatePhase, MsgType.IDENTIFICATION_PKT, 1);
-                        calc_configpkt = m_ObjComm.objhelper.GetExpectedPacketfromPhase(qiCommunicatePhase, MsgType.CONFIGURATION_PKT, 1);
-                        calc_hldofpkt = m_ObjComm.objhelper.GetExpectedPacketfromPhase(qiCommunicatePhase, MsgType.POWER_CONTROL_HOLD_OFF_PKT, 1);
+                        calc_idtpkt = m_ObjComm.objhelper.GetExpectedPacketfromPhase(qiCommunicatePhase, MsgType.Identification, 1);
+                        calc_configpkt = m_ObjComm.objhelper.GetExpectedPacketfromPhase(qiCommunicatePhase, MsgType.Configuration, 1);
+                        calc_hldofpkt = m_ObjComm.objhelper.GetExpectedPacketfromPhase(qiCommunicatePhase, MsgType.PowerControlHoldOff, 1);
                         m_ObjComm.objhelper.VerifyIdentificationPacket(gtres_3_c, calc_idtpkt, 0, -1, -1, 0);
                         m_ObjComm.objhelper.VerifyConfigurationPacket(gtres_5_e, calc_configpkt, 1, -1, -1, -1, -1, -1, -1, -1);
                         m_ObjComm.objhelper.VerifyPowerControlHoldOffPacket(gtres_4_d, calc_hldofpkt, 100);
@@ -179,20 +179,20 @@ namespace QiDataModel.QITestCases
                     // searched from index i + 1.
                     for (int i = 0; i < QI_PTC.qIMsgs.Count - 1; i++)
                     {
-                        if (QI_PTC.qIMsgs[i].msgType == MsgType.CONTROL_ERROR_PKT)
+                        if (QI_PTC.qIMsgs[i].msgType == MsgType.ControlError)
                         {
                             QIMsgElement cterr = m_ObjComm.objhelper.GetQIdecodedElement(QI_PTC.qIMsgs[i].iMsgElements, MsgDecodedEnum.CTRL_ERR_CONTROL_ERROR_VALUE);
                             if (cterr != null && cterr.ParamValue == -60)
                             {
-                                QIMsg prevCtrlerr = m_ObjComm.objhelper.GetPrevQImessage(QI_PTC.qIMsgs, false, MsgType.CONTROL_ERROR_PKT, MsgCategory.TESTER, 0, QI_PTC.qIMsgs[i].iMsgInd);
+                                QIMsg prevCtrlerr = m_ObjComm.objhelper.GetPrevQImessage(QI_PTC.qIMsgs, false, MsgType.ControlError, MsgCategory.TESTER, 0, QI_PTC.qIMsgs[i].iMsgInd);
                                 QIMsg nexttpkt = m_ObjComm.objhelper.GetImmediateQImsg(QI_PTC.qIMsgs, QI_PTC.qIMsgs[i], false, MsgDecodedEnum.GENERIC_MSG_T_PING);
                                 // A -60 followed directly by a Received Power packet (either enum
                                 // or the raw values 64516 and 64561) is skipped, and the search
                                 // moves to the next -60.
                                 if ((nexttpkt.msgType == MsgType.RECEIVED_POWER_PKT_8BIT) || ((int)nexttpkt.msgType == 64516) ||
-                                    (nexttpkt.msgType == MsgType.RECEIVED_POWER_PKT_24BIT) || ((int)nexttpkt.msgType == 64561))
+                                    (nexttpkt.msgType == MsgType.ReceivedPower) || ((int)nexttpkt.msgType == 64561))
                                     continue;
-                                QIMsg followingCtrlerr = m_ObjComm.objhelper.GetNextQImessage(QI_PTC.qIMsgs, false, MsgType.CONTROL_ERROR_PKT, MsgCategory.TESTER, 0, QI_PTC.qIMsgs[i + 1].iMsgInd);
+                                QIMsg followingCtrlerr = m_ObjComm.objhelper.GetNextQImessage(QI_PTC.qIMsgs, false, MsgType.ControlError, MsgCategory.TESTER, 0, QI_PTC.qIMsgs[i + 1].iMsgInd);
                                 if (prevCtrlerr != null && followingCtrlerr != null)
                                 {
                                     // The -60 is accepted only when the tester's Control Errors on
@@ -297,7 +297,7 @@ namespace QiDataModel.QITestCases
         {
             #region Monitoring the PTC phases
             List<StatusMessageElement> QiMessages = new List<StatusMessageElement>();
-            StatusMessageElement element1 = new StatusMessageElement(MsgType.CONTROL_ERROR_PKT, false, 3, MsgDecodedEnum.GENERIC_MSG_T_PING);
+            StatusMessageElement element1 = new StatusMessageElement(MsgType.ControlError, false, 3, MsgDecodedEnum.GENERIC_MSG_T_PING);
             element1.strReceivedExpData = "Tester entered Power Transfer Phase";
             element1.strNotreceivedExpData = "Tester yet to enter Power Transfer Phase, please adjust the coil !";
             QiMessages.Add(element1);

@@ -58,7 +58,7 @@ namespace QiDataModel.QITestCases
                 // into INCON.
                 if (ModuleHelper.IsSkip_testCase)
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.SKIP);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.SKIPPED);
                     testCase.TestResultObject.UpdateTestDesc("Testcase is skipped",(int)DebugModeType.NONE);
                 }
                 qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE,reflectcoil)); //to store the messages
@@ -75,7 +75,7 @@ namespace QiDataModel.QITestCases
                 if (qIvalidationhelpers.Count > 0)
                 {
                     QITestResult generalTestobj = testCase.TestResultObject;
-                    if (generalTestobj.TestResult == TestResult.SKIP) generalTestobj.TestResult = TestResult.INCON;
+                    if (generalTestobj.TestResult == TestResult.SKIPPED) generalTestobj.TestResult = TestResult.INCONCLUSIVE;
                     else  ValidateSubtest3(generalTestobj, qIvalidationhelpers[0]);
                 }
                 else
@@ -105,7 +105,7 @@ namespace QiDataModel.QITestCases
             // Same search as #20(b) but for a Control Error value of +60; a null phase reports
             // only gtres_1 as ERR.
             QIPhaseControl QI_PTC = m_ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(
-                QipktData.QIPhaseControl, Phase_Type.POWER_TRANSFER_PHASE, MsgType.CONTROL_ERROR_PKT, 60, MsgDecodedEnum.CTRL_ERR_CONTROL_ERROR_VALUE, false);
+                QipktData.QIPhaseControl, Phase_Type.Power_Transfer_Phase, MsgType.ControlError, 60, MsgDecodedEnum.CTRL_ERR_CONTROL_ERROR_VALUE, false);
             //get the expected control error message in power transfer phase
             if (QI_PTC != null)
             {
@@ -118,7 +118,7 @@ namespace QiDataModel.QITestCases
                     testobj.AddTest(gtres_1);
                     QIPhaseControl qiCommunicatePhase = m_ObjComm.objhelper.GetExpectedQIphase(
                         QipktData.QIPhaseControl, Phase_Type.QI_COMMUNICATIONS, qi_sst_phase.index, 0, MsgType.ANY_MSG);
-                    calc_hldofpkt = m_ObjComm.objhelper.GetExpectedPacketfromPhase(qiCommunicatePhase, MsgType.POWER_CONTROL_HOLD_OFF_PKT, 1);
+                    calc_hldofpkt = m_ObjComm.objhelper.GetExpectedPacketfromPhase(qiCommunicatePhase, MsgType.PowerControlHoldOff, 1);
                     m_ObjComm.objhelper.VerifyPowerControlHoldOffPacket(gtres_2, calc_hldofpkt, 100);
                     testobj.AddTest(gtres_2);
 
@@ -126,19 +126,19 @@ namespace QiDataModel.QITestCases
                     QIMsg tgtMsg = null;
                     for (int i = 0; i < QI_PTC.qIMsgs.Count - 1; i++)
                     {
-                        if (QI_PTC.qIMsgs[i].msgType == MsgType.CONTROL_ERROR_PKT)
+                        if (QI_PTC.qIMsgs[i].msgType == MsgType.ControlError)
                         {
                             QIMsgElement cterr = m_ObjComm.objhelper.GetQIdecodedElement(QI_PTC.qIMsgs[i].iMsgElements, MsgDecodedEnum.CTRL_ERR_CONTROL_ERROR_VALUE);
                             if (cterr != null && cterr.ParamValue == 60)
                             {
-                                QIMsg prevCtrlerr = m_ObjComm.objhelper.GetPrevQImessage(QI_PTC.qIMsgs, false, MsgType.CONTROL_ERROR_PKT, MsgCategory.TESTER, 0, QI_PTC.qIMsgs[i].iMsgInd);
+                                QIMsg prevCtrlerr = m_ObjComm.objhelper.GetPrevQImessage(QI_PTC.qIMsgs, false, MsgType.ControlError, MsgCategory.TESTER, 0, QI_PTC.qIMsgs[i].iMsgInd);
                                 QIMsg nexttpkt = m_ObjComm.objhelper.GetImmediateQImsg(QI_PTC.qIMsgs, QI_PTC.qIMsgs[i], false, MsgDecodedEnum.GENERIC_MSG_T_PING);
                                 // A +60 followed directly by a Received Power packet is passed
                                 // over and the search continues with the next +60.
                                 if ((nexttpkt.msgType == MsgType.RECEIVED_POWER_PKT_8BIT) || ((int)nexttpkt.msgType == 64516) ||
-                                    (nexttpkt.msgType == MsgType.RECEIVED_POWER_PKT_24BIT) || ((int)nexttpkt.msgType == 64561))
+                                    (nexttpkt.msgType == MsgType.ReceivedPower) || ((int)nexttpkt.msgType == 64561))
                                     continue;
-                                QIMsg nextCtrlerr = m_ObjComm.objhelper.GetNextQImessage(QI_PTC.qIMsgs, false, MsgType.CONTROL_ERROR_PKT, MsgCategory.TESTER, 0, QI_PTC.qIMsgs[i + 1].iMsgInd);
+                                QIMsg nextCtrlerr = m_ObjComm.objhelper.GetNextQImessage(QI_PTC.qIMsgs, false, MsgType.ControlError, MsgCategory.TESTER, 0, QI_PTC.qIMsgs[i + 1].iMsgInd);
                                 if (prevCtrlerr != null && nextCtrlerr != null)
                                 {
                                     // Only a +60 with tester Control Errors of 0 on both sides is
@@ -222,7 +222,7 @@ namespace QiDataModel.QITestCases
         {
             #region Monitoring the PTC phases
             List<StatusMessageElement> QiMessages = new List<StatusMessageElement>();
-            StatusMessageElement element1 = new StatusMessageElement(MsgType.CONTROL_ERROR_PKT, false, 3, MsgDecodedEnum.GENERIC_MSG_T_PING);
+            StatusMessageElement element1 = new StatusMessageElement(MsgType.ControlError, false, 3, MsgDecodedEnum.GENERIC_MSG_T_PING);
             element1.strReceivedExpData = "Tester entered Power Transfer Phase";
             element1.strNotreceivedExpData = "Tester yet to enter Power Transfer Phase, please adjust the coil !";
             QiMessages.Add(element1);

@@ -47,7 +47,7 @@ namespace QiDataModel.QITestCases
                 if (testCase.TestResultObject.m_IsSelected)
                 {
                     m_ObjComm.StartTestCase(24, 4, _coilnumber, true, true, true);
-                    m_ObjComm.Pol_UserInteractions(TestAction.PlaceCoil, CoilType.BaseCoil, true, true);
+                    m_ObjComm.Pol_UserInteractions(TestAction.PlaceCoil, CoilType.Base_Coil, true, true);
                     m_ObjComm.Pol_UserInteractions(TestAction.Continue, _coilnumber, true, true);
                     // This waits up to three minutes for the power transfer status defined in
                     // AddStatusMsgsTC1a.
@@ -70,7 +70,7 @@ namespace QiDataModel.QITestCases
             }
             else
             {
-                testCase.TestResultObject.UpdateTestResult(TestResult.Passed);
+                testCase.TestResultObject.UpdateTestResult(TestResult.PASS);
                 testCase.TestResultObject.UpdateTestDesc("This test case is applicable only to EPP's.", TestCaseHelper.TestStepType.Information);
 
             }
@@ -99,7 +99,7 @@ namespace QiDataModel.QITestCases
                         ValidateSubtestEPP1(_testResult, qIvalidationhelpers[0]);
                     }
                 }
-                else if (testCase.TestResultObject.TestResult != TestResult.Passed)
+                else if (testCase.TestResultObject.TestResult != TestResult.PASS)
                 {
                     testCase.TestResultObject.UpdateTestResult(TestResult.BLOCKED);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", TestCaseHelper.TestStepType.Information);
@@ -109,7 +109,7 @@ namespace QiDataModel.QITestCases
             catch (Exception ex)
             {
                 // Exceptions are only logged. Results added before the throw stay in the report.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.error, testCase.TestId + " -> ValidateTest()" + ex.ToString());
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex.ToString());
             }
             return bResult;
         }
@@ -143,19 +143,19 @@ namespace QiDataModel.QITestCases
             // This looks for a power transfer phase holding a +60 control error. Without one,
             // every other check is skipped and only the communication step is reported, as
             // blocked.
-            QIPhaseControl _phase = m_ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(QipktData.QIPhaseControl, Phase_Type.PowerTransfer, MsgType.ControlError, 60, MsgDecodedEnum.RX_CONTROL_ERROR_VALUE);
+            QIPhaseControl _phase = m_ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(QipktData.QIPhaseControl, Phase_Type.Power_Transfer_Phase, MsgType.ControlError, 60, MsgDecodedEnum.RX_CONTROL_ERROR_VALUE);
 
             if (_phase != null)
             {
 
                 // The ping phase is looked up backwards from the +60 phase, so the signal strength
                 // packet belongs to the same attempt.
-                QIPhaseControl _PhasePrev = m_ObjComm.objhelper.GetPreviousQIPhase(QipktData.QIPhaseControl, Phase_Type.Ping, _phase.index);
+                QIPhaseControl _PhasePrev = m_ObjComm.objhelper.GetPreviousQIPhase(QipktData.QIPhaseControl, Phase_Type.Ping_Phase, _phase.index);
                 _SSMsg = m_ObjComm.objhelper.GetExpectedPacketfromPhase(_PhasePrev, MsgType.SignalStrength, 1);
                 // The expected rectified voltage is 7.0 V. Failing to reach it marks this step
                 // blocked, not failed.
                 if (m_ObjComm.objhelper.ValidateBSUT_PTC(_testResulta, QipktData.QIPhaseControl, 7.0, 0, true))
-                    _testResulta.UpdateTestResult(TestResult.Passed);
+                    _testResulta.UpdateTestResult(TestResult.PASS);
                 else
                     _testResulta.UpdateTestResult(TestResult.BLOCKED);
 
@@ -163,7 +163,7 @@ namespace QiDataModel.QITestCases
                 //Signal strength packet
                 if (_SSMsg != null)
                 {
-                    _testResultb.UpdateTestResult(TestResult.Passed);
+                    _testResultb.UpdateTestResult(TestResult.PASS);
                 }
                 else
                 {
@@ -176,7 +176,7 @@ namespace QiDataModel.QITestCases
                 // configuration packets are taken from it.
                 QIPhaseControl _phaseId = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Identification, _PhasePrev.index, 0, (MsgType)65331);
 
-                List<MsgType> _listofmsgtosearch = new List<MsgType> { MsgType.Identification, MsgType.PowerControlHold_off, MsgType.Configuration };
+                List<MsgType> _listofmsgtosearch = new List<MsgType> { MsgType.Identification, MsgType.PowerControlHoldOff, MsgType.Configuration };
                 // The packet checks and their three results are added only when this phase check
                 // succeeds. The Tstart result is recorded either way, with whatever this check
                 // wrote into it.
@@ -184,7 +184,7 @@ namespace QiDataModel.QITestCases
                 {
                     _IDMsg = m_ObjComm.objhelper.GetExpectedPacketfromPhase(_phaseId, MsgType.Identification, 1);
                     _CFGMsg = m_ObjComm.objhelper.GetExpectedPacketfromPhase(_phaseId, MsgType.Configuration, 1);
-                    _PCHOMsg = m_ObjComm.objhelper.GetExpectedPacketfromPhase(_phaseId, MsgType.PowerControlHold_off, 1);
+                    _PCHOMsg = m_ObjComm.objhelper.GetExpectedPacketfromPhase(_phaseId, MsgType.PowerControlHoldOff, 1);
                     m_ObjComm.objhelper.VerifyIdentificationPacket(_testResultb2, _IDMsg, 0, -1, -1, 0);
                     m_ObjComm.objhelper.VerifyConfigurationPacket(_testResultc, _CFGMsg, 1, -1, -1, -1, -1, -1, -1, -1);
                     // The hold off packet is compared against 50.
@@ -248,7 +248,7 @@ namespace QiDataModel.QITestCases
                 // Only the blocked +60 result appears.
                 if (_controlmsg != null)
                 {
-                    _testResultg.UpdateTestResult(TestResult.Passed);
+                    _testResultg.UpdateTestResult(TestResult.PASS);
                     _testResultg.UpdateTestDesc("Control error packet with value +60 is measured at : " + ModuleHelper.FormatTime(_controlmsg.dStartTime, TestCaseHelper.Timeunits.seconds), TestCaseHelper.TestStepType.Information);
                     _testResultg.UpdateTestDesc("Control error packet with value 0 is measured at : " + ModuleHelper.FormatTime(_nextcontrolmsg.dStartTime, TestCaseHelper.Timeunits.seconds), TestCaseHelper.TestStepType.Information);
                     testobj.AddTest(_testResultg);
@@ -270,29 +270,29 @@ namespace QiDataModel.QITestCases
 
                     //Vr=7.0V (tolerance 100mV).
                     if (value2ms < 6.9 || value2ms > 7.1)
-                        _testResulte.UpdateTestResult(TestResult.Failed);
+                        _testResulte.UpdateTestResult(TestResult.FAIL);
                     else
-                        _testResulte.UpdateTestResult(TestResult.Passed);
+                        _testResulte.UpdateTestResult(TestResult.PASS);
                     //7.2-9.0
                     if (value7_3ms < (7.2) || value7_3ms > (9))
-                        _testResulte2.UpdateTestResult(TestResult.Failed);
+                        _testResulte2.UpdateTestResult(TestResult.FAIL);
                     else
-                        _testResulte2.UpdateTestResult(TestResult.Passed);
+                        _testResulte2.UpdateTestResult(TestResult.PASS);
                     //V=+/-2% of the value recorded in Step 13.
                     if (value17_3ms < (value7_3ms - value7_3ms * .02) || value17_3ms > (value7_3ms + value7_3ms * .02))
-                        _testResulte3.UpdateTestResult(TestResult.Failed);
+                        _testResulte3.UpdateTestResult(TestResult.FAIL);
                     else
-                        _testResulte3.UpdateTestResult(TestResult.Passed);
+                        _testResulte3.UpdateTestResult(TestResult.PASS);
                     //Vmin  >= Record in step 13
                     if (_min < value2ms)
-                        _testResulte4.UpdateTestResult(TestResult.Failed);
+                        _testResulte4.UpdateTestResult(TestResult.FAIL);
                     else
-                        _testResulte4.UpdateTestResult(TestResult.Passed);
+                        _testResulte4.UpdateTestResult(TestResult.PASS);
                     //Vmax <= Value recorded in Step 16 + 0.25*(Value recorded in step 13 - Value recorded in step 16
                     if (_max < value7_3ms || _max > (value7_3ms) + ((value7_3ms - value2ms) / 4))
-                        _testResulte5.UpdateTestResult(TestResult.Failed);
+                        _testResulte5.UpdateTestResult(TestResult.FAIL);
                     else
-                        _testResulte5.UpdateTestResult(TestResult.Passed);
+                        _testResulte5.UpdateTestResult(TestResult.PASS);
 
                     // The times shown here must use the same offsets as the sampling above, or the
                     // report will point to the wrong place.

@@ -81,7 +81,7 @@ namespace QiDataModel.QITestCases
 
                     if (ModuleHelper.IsSkip_testCase)
                     {
-                        testCase.TestResultObject.UpdateTestResult(TestResult.TEST_SKIPPED);
+                        testCase.TestResultObject.UpdateTestResult(TestResult.SKIPPED);
                         testCase.TestResultObject.UpdateTestDesc("Testcase is skipped", 1);
                     }
 
@@ -95,7 +95,7 @@ namespace QiDataModel.QITestCases
             }
             else
             {
-                testCase.TestResultObject.UpdateTestResult(TestResult.TEST_PASSED);
+                testCase.TestResultObject.UpdateTestResult(TestResult.PASS);
                 testCase.TestResultObject.UpdateTestDesc("This test case is applicable only to EPP's with Potential Power >=15W.");
 
             }
@@ -117,14 +117,14 @@ namespace QiDataModel.QITestCases
                 {
                     QITestResult mainParent = testCase.TestResultObject;
 
-                    if (mainParent.TestResult == TestResult.TEST_SKIPPED)
+                    if (mainParent.TestResult == TestResult.SKIPPED)
                         mainParent.TestResult = TestResult.TEST_MANUAL_INPUT;
                     else
                         ValidateSubtestEPP2(mainParent, qIvalidationhelpers[0]);
                 }
-                else if (testCase.TestResultObject.TestResult != TestResult.TEST_PASSED)
+                else if (testCase.TestResultObject.TestResult != TestResult.PASS)
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.TEST_INCONCLUSIVE);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.INCONCLUSIVE);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
 
@@ -164,30 +164,30 @@ namespace QiDataModel.QITestCases
             {
                 // Searches the captured phases for the power transfer phase that contains a CE
                 // packet whose decoded control error value equals 60.
-                QIPhaseControl PowerTransferwithCE60Phase = m_ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(QipktData.QIPhaseControl, Phase_Type.POWER_TRANSFER_PHASE, MsgType.CE, 60, MsgDecodedEnum.CONTROL_ERROR_VALUE);
+                QIPhaseControl PowerTransferwithCE60Phase = m_ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(QipktData.QIPhaseControl, Phase_Type.Power_Transfer_Phase, MsgType.ControlError, 60, MsgDecodedEnum.CONTROL_ERROR_VALUE);
 
                 if (PowerTransferwithCE60Phase != null)
                 {
                     // Takes the negotiation phase that precedes the CE +60 phase, and reads the
                     // signal strength packet from it.
                     QIPhaseControl PowerTransferwithCE0Phase = m_ObjComm.objhelper.GetPreviousQIPhase(QipktData.QIPhaseControl, Phase_Type.NEGOTIATION_PHASE, PowerTransferwithCE60Phase.index);
-                    signalStrengthPkt = m_ObjComm.objhelper.GetExpectedPacketfromPhase(PowerTransferwithCE0Phase, MsgType.SIG_STRENGTH, 1);
+                    signalStrengthPkt = m_ObjComm.objhelper.GetExpectedPacketfromPhase(PowerTransferwithCE0Phase, MsgType.SignalStrength, 1);
 
                     // Passes the captured phase list to ValidateBSUT_PTC with the arguments 12 and
                     // 0. The subtest becomes inconclusive rather than failed if that check does
                     // not hold.
                     if (m_ObjComm.objhelper.ValidateBSUT_PTC(subtest_ComVerification, QipktData.QIPhaseControl, 12, 0, true))
-                        subtest_ComVerification.UpdateTestResult(TestResult.TEST_PASSED);
+                        subtest_ComVerification.UpdateTestResult(TestResult.PASS);
                     else
-                        subtest_ComVerification.UpdateTestResult(TestResult.TEST_INCONCLUSIVE);
+                        subtest_ComVerification.UpdateTestResult(TestResult.INCONCLUSIVE);
 
                     testobj.AddTest(subtest_ComVerification);
 
                     if (signalStrengthPkt != null)
-                        subtest_SignalStrengthPkt.UpdateTestResult(TestResult.TEST_PASSED);
+                        subtest_SignalStrengthPkt.UpdateTestResult(TestResult.PASS);
                     else
                     {
-                        subtest_SignalStrengthPkt.UpdateTestResult(TestResult.TEST_INCONCLUSIVE);
+                        subtest_SignalStrengthPkt.UpdateTestResult(TestResult.INCONCLUSIVE);
                         subtest_SignalStrengthPkt.UpdateTestDesc("Tester Could not sent Signal Strength message, verify setup and re-run.");
                     }
                     testobj.AddTest(subtest_SignalStrengthPkt);
@@ -196,16 +196,16 @@ namespace QiDataModel.QITestCases
 
                     QIPhaseControl IdCfgPhase = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.IDENTIFICATION_CONFIGURATION_PHASE, PowerTransferwithCE0Phase.index, 0, MsgType.UNKNOWN);
                     List<MsgType> ExpectedMsgs = new List<MsgType>()
-                {MsgType.ID,MsgType.PCH,MsgType.CFG};
+                {MsgType.Identification,MsgType.PowerControlHoldOff,MsgType.Configuration};
 
                     // Checks that the identification and configuration phase carries ID, PCH and
                     // CFG with the 15 ms Tstart limit. The packet subtests are added only when
                     // this holds, but the Tstart subtest is always added.
                     if (m_ObjComm.objhelper.ValidateIdentificationAndConfigurationPhase(subtest_Tstart, IdCfgPhase, ExpectedMsgs, 15, false))
                     {
-                        QIMsg id = m_ObjComm.objhelper.GetExpectedPacketfromPhase(IdCfgPhase, MsgType.ID, 1);
-                        QIMsg cfg = m_ObjComm.objhelper.GetExpectedPacketfromPhase(IdCfgPhase, MsgType.CFG, 1);
-                        pchpkt = m_ObjComm.objhelper.GetExpectedPacketfromPhase(IdCfgPhase, MsgType.PCH, 1);
+                        QIMsg id = m_ObjComm.objhelper.GetExpectedPacketfromPhase(IdCfgPhase, MsgType.Identification, 1);
+                        QIMsg cfg = m_ObjComm.objhelper.GetExpectedPacketfromPhase(IdCfgPhase, MsgType.Configuration, 1);
+                        pchpkt = m_ObjComm.objhelper.GetExpectedPacketfromPhase(IdCfgPhase, MsgType.PowerControlHoldOff, 1);
 
                         m_ObjComm.objhelper.VerifyIdentificationPacket(subtest_Idpkt, id);
                         m_ObjComm.objhelper.VerifyConfigurationPacket(subtest_ConfigPkt, cfg);
@@ -223,26 +223,26 @@ namespace QiDataModel.QITestCases
                     QIMsg CE60PKT = null, CE0PKT = null;
                     for (int i = 0; i < PowerTransferwithCE60Phase.qIMsgs.Count; i++)
                     {
-                        if (PowerTransferwithCE60Phase.qIMsgs[i].msgType == MsgType.CE)
+                        if (PowerTransferwithCE60Phase.qIMsgs[i].msgType == MsgType.ControlError)
                         {
                             QIMsgElement mel = m_ObjComm.objhelper.GetQIdecodedElement(PowerTransferwithCE60Phase.qIMsgs[i].iMsgElements, MsgDecodedEnum.CONTROL_ERROR_VALUE);
 
                             if (mel != null && mel.ParamValue == 60)
                             {
-                                QIMsg PrevCE0 = m_ObjComm.objhelper.GetPrevQImessage(PowerTransferwithCE60Phase.qIMsgs, false, MsgType.CE, MsgCategory.PTX_PACKET, 0, PowerTransferwithCE60Phase.qIMsgs[i].iMsgInd);
+                                QIMsg PrevCE0 = m_ObjComm.objhelper.GetPrevQImessage(PowerTransferwithCE60Phase.qIMsgs, false, MsgType.ControlError, MsgCategory.PTX_PACKET, 0, PowerTransferwithCE60Phase.qIMsgs[i].iMsgInd);
                                 QIMsg ndrorrectificationStabledPkt = m_ObjComm.objhelper.GetImmediateQImsg(PowerTransferwithCE60Phase.qIMsgs, PowerTransferwithCE60Phase.qIMsgs[i], false, MsgDecodedEnum.PACKET_NAME);
                                 // A CE +60 that is directly followed by an RP8 or RP packet, or
                                 // their responses, is skipped. Only a CE +60 with no such packet
                                 // right after it is used for the step measurement.
                                 if (!(ndrorrectificationStabledPkt != null &&
-                                    (ndrorrectificationStabledPkt.msgType == MsgType.RP8 || ndrorrectificationStabledPkt.msgType == MsgType.RP8_RESPONSE || ndrorrectificationStabledPkt.msgType == MsgType.RP || ndrorrectificationStabledPkt.msgType == MsgType.RP_RESPONSE)))
+                                    (ndrorrectificationStabledPkt.msgType == MsgType.RECEIVED_POWER_PKT_8BIT || ndrorrectificationStabledPkt.msgType == MsgType.RP8_RESPONSE || ndrorrectificationStabledPkt.msgType == MsgType.ReceivedPower || ndrorrectificationStabledPkt.msgType == MsgType.RP_RESPONSE)))
                                 {
                                     // A +60 packet that is the last message in the phase is
                                     // skipped, because there is no following message to start the
                                     // search for the next CE 0.
                                     if (i + 1 < PowerTransferwithCE60Phase.qIMsgs.Count)
                                     {
-                                        QIMsg nextCE0 = m_ObjComm.objhelper.GetNextQImessage(PowerTransferwithCE60Phase.qIMsgs, false, MsgType.CE, MsgCategory.PTX_PACKET, 0, PowerTransferwithCE60Phase.qIMsgs[i + 1].iMsgInd);
+                                        QIMsg nextCE0 = m_ObjComm.objhelper.GetNextQImessage(PowerTransferwithCE60Phase.qIMsgs, false, MsgType.ControlError, MsgCategory.PTX_PACKET, 0, PowerTransferwithCE60Phase.qIMsgs[i + 1].iMsgInd);
                                         if (PrevCE0 != null && nextCE0 != null)
                                         {
                                             // The +60 step is accepted only if it sits between CE
@@ -263,7 +263,7 @@ namespace QiDataModel.QITestCases
 
                     if (CE60PKT != null)
                     {
-                        subtest_measureRectifiedCE60.UpdateTestResult(TestResult.TEST_PASSED);
+                        subtest_measureRectifiedCE60.UpdateTestResult(TestResult.PASS);
                         subtest_measureRectifiedCE60.UpdateTestDesc("Control error packet with value +60 is measured at : " + ModuleHelper.FormatTime(CE60PKT.dStartTime));
                         // CE0PKT is always set together with CE60PKT, so it cannot be null here.
                         subtest_measureRectifiedCE60.UpdateTestDesc("Control error packet with value 0 is measured at : " + ModuleHelper.FormatTime(CE0PKT.dStartTime));
@@ -286,22 +286,22 @@ namespace QiDataModel.QITestCases
 
                         if (actualrectavgval < 11.4 || actualrectavgval > 12.6)
                         {
-                            subtest_measureRectified_7V.UpdateTestResult(TestResult.TEST_FAILED);
+                            subtest_measureRectified_7V.UpdateTestResult(TestResult.FAIL);
                         }
                         else
                         {
-                            subtest_measureRectified_7V.UpdateTestResult(TestResult.TEST_PASSED);
+                            subtest_measureRectified_7V.UpdateTestResult(TestResult.PASS);
                         }
                         #endregion
 
                         #region [V2]
                         if (V2ratval < 13.0 || V2ratval > 16.0)
                         {
-                            subtest_measureRectified_10V.UpdateTestResult(TestResult.TEST_FAILED);
+                            subtest_measureRectified_10V.UpdateTestResult(TestResult.FAIL);
                         }
                         else
                         {
-                            subtest_measureRectified_10V.UpdateTestResult(TestResult.TEST_PASSED);
+                            subtest_measureRectified_10V.UpdateTestResult(TestResult.PASS);
                         }
                         #endregion
                         #region [V3]
@@ -309,11 +309,11 @@ namespace QiDataModel.QITestCases
                         // 13.72 V to 14.28 V.
                         if (V1ratval < V2ratval - (V2ratval * 0.02) || V1ratval > V2ratval + (V2ratval * 0.02))
                         {
-                            subtest_measureRectified_14V.UpdateTestResult(TestResult.TEST_FAILED);
+                            subtest_measureRectified_14V.UpdateTestResult(TestResult.FAIL);
                         }
                         else
                         {
-                            subtest_measureRectified_14V.UpdateTestResult(TestResult.TEST_PASSED);
+                            subtest_measureRectified_14V.UpdateTestResult(TestResult.PASS);
                         }
                         #endregion
                         #region [Vmin]
@@ -321,11 +321,11 @@ namespace QiDataModel.QITestCases
                         // window.
                         if (minval < actualrectavgval)
                         {
-                            subtest_measureRectified_Min.UpdateTestResult(TestResult.TEST_FAILED);
+                            subtest_measureRectified_Min.UpdateTestResult(TestResult.FAIL);
                         }
                         else
                         {
-                            subtest_measureRectified_Min.UpdateTestResult(TestResult.TEST_PASSED);
+                            subtest_measureRectified_Min.UpdateTestResult(TestResult.PASS);
                         }
                         #endregion
                         #region [Vmax]
@@ -334,11 +334,11 @@ namespace QiDataModel.QITestCases
                         // band is 14.0 V to 14.5 V.
                         if (maxval < V2ratval || maxval > (V2ratval + ((V2ratval - actualrectavgval) / 4)))
                         {
-                            subtest_measureRectified_Max.UpdateTestResult(TestResult.TEST_FAILED);
+                            subtest_measureRectified_Max.UpdateTestResult(TestResult.FAIL);
                         }
                         else
                         {
-                            subtest_measureRectified_Max.UpdateTestResult(TestResult.TEST_PASSED);
+                            subtest_measureRectified_Max.UpdateTestResult(TestResult.PASS);
                         }
 
                         #endregion
@@ -383,14 +383,14 @@ namespace QiDataModel.QITestCases
                     else
                     {
 
-                        subtest_measureRectifiedCE60.UpdateTestResult(TestResult.TEST_INCONCLUSIVE);
+                        subtest_measureRectifiedCE60.UpdateTestResult(TestResult.INCONCLUSIVE);
                         subtest_measureRectifiedCE60.UpdateTestDesc("Tester unable to send Control Error Message with Control Error value 60.");
                         testobj.AddTest(subtest_measureRectifiedCE60);
                     }
                 }
                 else
                 {
-                    subtest_ComVerification.UpdateTestResult(TestResult.TEST_INCONCLUSIVE);
+                    subtest_ComVerification.UpdateTestResult(TestResult.INCONCLUSIVE);
                     subtest_ComVerification.UpdateTestDesc("Tester could not establish connection to power transfer phase with Control Error value 60,Verify setup and re-run again.");
                     testobj.AddTest(subtest_ComVerification);
 
@@ -405,7 +405,7 @@ namespace QiDataModel.QITestCases
                 // A device below 15 W is reported as passed with an explanatory note rather than
                 // failed.
                 subtest_ComVerification.UpdateTestDesc("Potential Power value should be greater than or equal to 15W, Reported Potential Power is: " + QIHelper.PotentialPowerValue + "W");
-                subtest_ComVerification.UpdateTestResult(TestResult.TEST_PASSED);
+                subtest_ComVerification.UpdateTestResult(TestResult.PASS);
                 testobj.AddTest(subtest_ComVerification);
                 return bStatus;
             }
@@ -419,7 +419,7 @@ namespace QiDataModel.QITestCases
         {
             List<StatusMessageElement> qIstatusMessage = new List<StatusMessageElement>();
 
-            StatusMessageElement PowerTransferpkt = new StatusMessageElement(MsgType.CE, false, 1, MsgDecodedEnum.PACKET_NAME, null);
+            StatusMessageElement PowerTransferpkt = new StatusMessageElement(MsgType.ControlError, false, 1, MsgDecodedEnum.PACKET_NAME, null);
             PowerTransferpkt.strReceivedExpData = "Tester entered Power Transfer Phase";
             PowerTransferpkt.strNotreceivedExpData = "Tester yet to enter Power Transfer Phase, please adjust the coil !";
 

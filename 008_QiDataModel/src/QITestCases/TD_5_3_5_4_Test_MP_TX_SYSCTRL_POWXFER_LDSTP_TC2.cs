@@ -68,7 +68,7 @@ namespace QiDataModel.QITestCases
 
                     if (ModuleHelper.IsSkip_testCase)
                     {
-                        testCase.TestResultObject.UpdateTestResult(TestResult.Skipped);
+                        testCase.TestResultObject.UpdateTestResult(TestResult.SKIPPED);
                         testCase.TestResultObject.UpdateTestDesc("Testcase is skipped", 1);
                     }
                     // Messages are collected even for a skipped run. ValidateTest depends on this
@@ -82,7 +82,7 @@ namespace QiDataModel.QITestCases
             }
             else
             {
-                testCase.TestResultObject.UpdateTestResult(TestResult.Success);
+                testCase.TestResultObject.UpdateTestResult(TestResult.PASS);
                 testCase.TestResultObject.UpdateTestDesc("This test case is applicable only to EPP's.", -1);
             }
 
@@ -101,9 +101,9 @@ namespace QiDataModel.QITestCases
                 {
                     QITestResult _testObj = testCase.TestResultObject;
 
-                    if (_testObj.TestResult == TestResult.Skipped)
+                    if (_testObj.TestResult == TestResult.SKIPPED)
                     {
-                        _testObj.TestResult = TestResult.Incomplete;
+                        _testObj.TestResult = TestResult.INCOMPLETE;
                     }
                     else
                     {
@@ -111,7 +111,7 @@ namespace QiDataModel.QITestCases
                        
                     }
                 }
-                else if ((testCase.TestResultObject.TestResult !=TestResult.Success))
+                else if ((testCase.TestResultObject.TestResult !=TestResult.PASS))
                 {
 
                     testCase.TestResultObject.UpdateTestResult(TestResult.NoPktFoundforValidation);
@@ -160,14 +160,14 @@ namespace QiDataModel.QITestCases
                 // 7 is the target rectified voltage in volts, matching the 7V named in the first
                 // result description.
                 if (m_ObjComm.objhelper.ValidateBSUT_PTC(testresultobj, QipktData.QIPhaseControl, 7, 0, true))
-                    testresultobj.UpdateTestResult(TestResult.Success);
+                    testresultobj.UpdateTestResult(TestResult.PASS);
                 else
                     testresultobj.UpdateTestResult(TestResult.NoPktFoundforValidation);
 
                 testobj.AddTest(testresultobj);
 
                 if (SignalstrengthMsg != null)
-                    testresultobj1.UpdateTestResult(TestResult.Success);
+                    testresultobj1.UpdateTestResult(TestResult.PASS);
                 else
                 {
                     testresultobj1.UpdateTestResult(TestResult.NoPktFoundforValidation);
@@ -178,7 +178,7 @@ namespace QiDataModel.QITestCases
 
 
                 QIPhaseControl ItPhase = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Identification, po.index, 0, MsgType.DID_ExtdID);
-                List<MsgType> lstMsg = new List<MsgType>() { MsgType.Identification, MsgType.PCH, MsgType.Configuration };
+                List<MsgType> lstMsg = new List<MsgType>() { MsgType.Identification, MsgType.PowerControlHoldOff, MsgType.Configuration };
 
                 // Tstart is checked against 15ms with a 0.25 tolerance argument. Results 2 to 4
                 // are added only when this phase check passes, while result 5 is always added.
@@ -186,7 +186,7 @@ namespace QiDataModel.QITestCases
                 {
                     IdentificationMsg = m_ObjComm.objhelper.GetExpectedPacketfromPhase(ItPhase, MsgType.Identification, 1);
                     ConfgMsg = m_ObjComm.objhelper.GetExpectedPacketfromPhase(ItPhase, MsgType.Configuration, 1);
-                    QIMsg HoldoverMsg = m_ObjComm.objhelper.GetExpectedPacketfromPhase(ItPhase, MsgType.PCH, 1);
+                    QIMsg HoldoverMsg = m_ObjComm.objhelper.GetExpectedPacketfromPhase(ItPhase, MsgType.PowerControlHoldOff, 1);
 
                     m_ObjComm.objhelper.VerifyIdentificationPacket(testresultobj2, IdentificationMsg, 0);
                     m_ObjComm.objhelper.VerifyConfigurationPacket(testresultobj4, ConfgMsg, 1);
@@ -245,7 +245,7 @@ namespace QiDataModel.QITestCases
                 // failure path. On success its description is filled but it is not added.
                 if (mt41Msg != null)
                 {
-                    testresultobj11.UpdateTestResult(TestResult.Success);
+                    testresultobj11.UpdateTestResult(TestResult.PASS);
                     testresultobj11.UpdateTestDesc("Control error packet with value -60 is measured at : " + ModuleHelper.FormatTime(mt41Msg.dStartTime, Units.Base), -1);
                     // mt37Msg is always set whenever mt41Msg is, because both are assigned
                     // together before the break.
@@ -271,32 +271,32 @@ namespace QiDataModel.QITestCases
                     // V1 is checked against 7V ±2% (6.86 to 7.14), the level reached in the first
                     // subtest.
                     if (V1 < 6.86 || V1 > 7.14)
-                        testresultobj6.UpdateTestResult(TestResult.Fail);
+                        testresultobj6.UpdateTestResult(TestResult.FAIL);
                     else
-                        testresultobj6.UpdateTestResult(TestResult.Success);
+                        testresultobj6.UpdateTestResult(TestResult.PASS);
 
                     if (V2 < 5 || V2 > 6.8)
-                        testresultobj7.UpdateTestResult(TestResult.Fail);
+                        testresultobj7.UpdateTestResult(TestResult.FAIL);
                     else
-                        testresultobj7.UpdateTestResult(TestResult.Success);
+                        testresultobj7.UpdateTestResult(TestResult.PASS);
                     // V3 must sit within ±2% of V2; e.g. V2=6.0 gives 5.88V to 6.12V. The limits
                     // follow the measured V2, not a fixed value.
                     if (V3 < (V2 - (V2 * 0.02)) || V3 > (V2 + (V2 * 0.02)))
-                        testresultobj8.UpdateTestResult(TestResult.Fail);
+                        testresultobj8.UpdateTestResult(TestResult.FAIL);
                     else
-                        testresultobj8.UpdateTestResult(TestResult.Success);
+                        testresultobj8.UpdateTestResult(TestResult.PASS);
                     // Vmin must lie between V2 and a quarter of the V1-to-V2 drop below V2; e.g.
                     // V1=7.0, V2=6.0 gives a window of 5.75V to 6.0V. A Vmin above V2 also fails.
                     if (vmin < (V2 - ((V1 - V2) / 4)) || vmin > V2)
-                        testresultobj9.UpdateTestResult(TestResult.Fail);
+                        testresultobj9.UpdateTestResult(TestResult.FAIL);
                     else
-                        testresultobj9.UpdateTestResult(TestResult.Success);
+                        testresultobj9.UpdateTestResult(TestResult.PASS);
                     // Vmax must stay between V2 and V1 plus 2%; e.g. V1=7.0, V2=6.0 gives 6.0V to
                     // 7.14V, so an overshoot above the starting level fails.
                     if (vmax < V2 || vmax > V1 + (V1 * 2D / 100D))
-                        testresultobj10.UpdateTestResult(TestResult.Fail);
+                        testresultobj10.UpdateTestResult(TestResult.FAIL);
                     else
-                        testresultobj10.UpdateTestResult(TestResult.Success);
+                        testresultobj10.UpdateTestResult(TestResult.PASS);
 
                     testresultobj6.UpdateTestDesc("Measured Rectified Voltage V1 is " + ModuleHelper.FormatVolt(V1, Units.Base) + " at " + (mt41Msg.dStopTime + 0.025).ToString("##.####") + "S , Limits: [6.86V ~ 7.14V]", -1);
                     testresultobj7.UpdateTestDesc("Measured Rectified Voltage V2 is " + ModuleHelper.FormatVolt(V2, Units.Base) + " at " + (mt41Msg.dStopTime + 0.073).ToString("##.####") + "S , Limits: [5.0V ~ 6.8V]", -1);

@@ -58,7 +58,7 @@ namespace QiDataModel.QITestCases
                     this.m_ObjComm.waitforvalidMsgs(10, this.m_ObjComm.QITimingParameters._3_MinutesDelay, this.m_ObjComm.iFWmsupdateCount, AddStatusMsgsTC2a());
                     if (ModuleHelper.IsSkip_testCase)
                     {
-                        testCase.TestResultObject.UpdateTestResult(TestResult.Notexecuted);
+                        testCase.TestResultObject.UpdateTestResult(TestResult.NOT_EXECUTED);
                         testCase.TestResultObject.UpdateTestDesc("Testcase is skipped", 1);
                     }
                    // The messages are recorded even when the case was skipped. ValidateTest relies
@@ -71,7 +71,7 @@ namespace QiDataModel.QITestCases
             }
             else
             {
-                testCase.TestResultObject.UpdateTestResult(TestResult.Passed);
+                testCase.TestResultObject.UpdateTestResult(TestResult.PASS);
                 testCase.TestResultObject.UpdateTestDesc("This test case is applicable only to EPP's with Potential Power >=15.", -1);
             }
 
@@ -94,14 +94,14 @@ namespace QiDataModel.QITestCases
                     QITestResult test = testCase.TestResultObject;
                     // When the run was skipped during execution, the helper is still added, so the
                     // result is changed from Notexecuted to Skipped and no validation runs.
-                    if (test.TestResult == TestResult.Notexecuted) test.TestResult = TestResult.Skipped;
+                    if (test.TestResult == TestResult.NOT_EXECUTED) test.TestResult = TestResult.SKIPPED;
                     else
                         ValidateSubtestEPP4(test, qIvalidationhelpers[0]);
 
                 }
                 else
                 {
-                    if (testCase.TestResultObject.TestResult != TestResult.Passed)
+                    if (testCase.TestResultObject.TestResult != TestResult.PASS)
                     {
                         testCase.TestResultObject.UpdateTestResult(TestResult.InCompleteData);
                         testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", -1);
@@ -110,7 +110,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testObj.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testObj.TestId + " -> ValidateTest()" + ex);
             }
             return status;
         }
@@ -143,21 +143,21 @@ namespace QiDataModel.QITestCases
                 // Finds the communications phase that holds a control error with value -60. Every
                 // later check is anchored to this phase. If it is null, only subtest 1 is
                 // reported, as incomplete data.
-                var qiCommunicationPhase = m_ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(QipktData.QIPhaseControl, Phase_Type.RTTCOMMUNICATIONSPHASE, MsgType.Ctrl_Err, -60, MsgDecodedEnum.CTRLERR_PARAM_PROC_RESULTS);
+                var qiCommunicationPhase = m_ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(QipktData.QIPhaseControl, Phase_Type.RTTCOMMUNICATIONSPHASE, MsgType.ControlError, -60, MsgDecodedEnum.CTRLERR_PARAM_PROC_RESULTS);
                 if (qiCommunicationPhase != null)
                 {
                     // The signal strength packet is taken from the hard-communications phase that
                     // precedes the matched communications phase. Searching the whole recording
                     // could pick up a packet from a different session.
                     QIPhaseControl HCCommunicationsPhase = m_ObjComm.objhelper.GetPreviousQIPhase(QipktData.QIPhaseControl, Phase_Type.HARDCOMMUNICATIONSPHASE, qiCommunicationPhase.index);
-                    var message = m_ObjComm.objhelper.GetExpectedPacketfromPhase(HCCommunicationsPhase, MsgType.Sig_Strength, 1);
+                    var message = m_ObjComm.objhelper.GetExpectedPacketfromPhase(HCCommunicationsPhase, MsgType.SignalStrength, 1);
                     if (m_ObjComm.objhelper.ValidateBSUT_PTC(testResult1, QipktData.QIPhaseControl, 12, 0, true))
-                        testResult1.UpdateTestResult(TestResult.Passed);
+                        testResult1.UpdateTestResult(TestResult.PASS);
                     else
                         testResult1.UpdateTestResult(TestResult.InCompleteData);
                     testobj.AddTest(testResult1);
                     if (message != null)
-                        testResult2.UpdateTestResult(TestResult.Passed);
+                        testResult2.UpdateTestResult(TestResult.PASS);
                     else
                     {
                         testResult2.UpdateTestResult(TestResult.InCompleteData);
@@ -167,17 +167,17 @@ namespace QiDataModel.QITestCases
                     // The configuration phase is searched from the hard-communications phase that
                     // came before the -60 control error. The identification and configuration
                     // packets checked below therefore belong to that same session.
-                    var Qiphase = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.CONFIGURATIONPHASE, HCCommunicationsPhase.index, 0, MsgType.HexaDecimal_SIG);
-                    var expectedmsgtypes = new List<MsgType>() { MsgType.ID, MsgType.Pwr_Ctrl_HoldOff, MsgType.Conf_msg };
+                    var Qiphase = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.CONFIGURATIONPHASE, HCCommunicationsPhase.index, 0, MsgType.SignalStrength);
+                    var expectedmsgtypes = new List<MsgType>() { MsgType.Identification, MsgType.PowerControlHoldOff, MsgType.Conf_msg };
                     // The identification, hold-off and configuration packets are checked only when
                     // the configuration phase holds all three in the expected order, with a start
                     // time of 15 ms and a 0.25 tolerance. Otherwise subtests 3 to 5 are never
                     // added, and only subtest 6 carries the result.
                     if (m_ObjComm.objhelper.ValidateIdentificationAndConfigurationPhase(testResult6, Qiphase, expectedmsgtypes, 15, false, 0.25))
                     {
-                        var Idmsg = m_ObjComm.objhelper.GetExpectedPacketfromPhase(Qiphase, MsgType.ID, 1);
+                        var Idmsg = m_ObjComm.objhelper.GetExpectedPacketfromPhase(Qiphase, MsgType.Identification, 1);
                         var Confmsg = m_ObjComm.objhelper.GetExpectedPacketfromPhase(Qiphase, MsgType.Conf_msg, 1);
-                        var Releasemsg = m_ObjComm.objhelper.GetExpectedPacketfromPhase(Qiphase, MsgType.Pwr_Ctrl_HoldOff, 1);
+                        var Releasemsg = m_ObjComm.objhelper.GetExpectedPacketfromPhase(Qiphase, MsgType.PowerControlHoldOff, 1);
                         m_ObjComm.objhelper.VerifyIdentificationPacket(testResult3, Idmsg, 0, -1, -1, 0);
                         m_ObjComm.objhelper.VerifyConfigurationPacket(testResult5, Confmsg, 1, -1, -1, -1, -1, -1, -1, -1);
                         m_ObjComm.objhelper.VerifyPowerControlHoldOffPacket(testResult4, Releasemsg, 50);
@@ -193,15 +193,15 @@ namespace QiDataModel.QITestCases
                     // must also be 0. That later 0 becomes ctrlerr1ref.
                     for (int i = 0; i < qiCommunicationPhase.qIMsgs.Count; i++)
                     {
-                        if (qiCommunicationPhase.qIMsgs[i].msgType == MsgType.Ctrl_Err)
+                        if (qiCommunicationPhase.qIMsgs[i].msgType == MsgType.ControlError)
                         {
                             var tem1 = m_ObjComm.objhelper.GetQIdecodedElement(qiCommunicationPhase.qIMsgs[i].iMsgElements, MsgDecodedEnum.CTRLERR_PARAM_PROC_RESULTS);
                             if (tem1?.ParamValue == -60)
                             {
                                 //prev ctrlerr 0
-                                var temprevctrlerr1 = m_ObjComm.objhelper.GetPrevQImessage(qiCommunicationPhase.qIMsgs, false, MsgType.Ctrl_Err, MsgCategory.BASELINE, 0, qiCommunicationPhase.qIMsgs[i].iMsgInd);
+                                var temprevctrlerr1 = m_ObjComm.objhelper.GetPrevQImessage(qiCommunicationPhase.qIMsgs, false, MsgType.ControlError, MsgCategory.BASELINE, 0, qiCommunicationPhase.qIMsgs[i].iMsgInd);
                                 var nextqimsg = m_ObjComm.objhelper.GetImmediateQImsg(qiCommunicationPhase.qIMsgs, qiCommunicationPhase.qIMsgs[i], false, MsgDecodedEnum.RTT);
-                                if (nextqimsg == null || !(nextqimsg.msgType == MsgType.Rcvd_Pwr || nextqimsg.msgType == MsgType.HexaDecimal_FC04 || nextqimsg.msgType == MsgType.Rcvd_Pwr_24 || nextqimsg.msgType == MsgType.HexaDecimal_FC31))
+                                if (nextqimsg == null || !(nextqimsg.msgType == MsgType.ReceivedPower || nextqimsg.msgType == MsgType.HexaDecimal_FC04 || nextqimsg.msgType == MsgType.ReceivedPower || nextqimsg.msgType == MsgType.HexaDecimal_FC31))
                                 {
                                     // The next-message search starts at the following packet's
                                     // index. It is therefore skipped when the -60 packet is the
@@ -209,7 +209,7 @@ namespace QiDataModel.QITestCases
                                     if (i + 1 < qiCommunicationPhase.qIMsgs.Count)
                                     {
                                         //next ctrlerr 0
-                                        var temnextqimsg = m_ObjComm.objhelper.GetNextQImessage(qiCommunicationPhase.qIMsgs, false, MsgType.Ctrl_Err, MsgCategory.BASELINE, 0, qiCommunicationPhase.qIMsgs[i + 1].iMsgInd);
+                                        var temnextqimsg = m_ObjComm.objhelper.GetNextQImessage(qiCommunicationPhase.qIMsgs, false, MsgType.ControlError, MsgCategory.BASELINE, 0, qiCommunicationPhase.qIMsgs[i + 1].iMsgInd);
                                         if (temprevctrlerr1 != null && temnextqimsg != null)
                                         {
                                             if (m_ObjComm.objhelper.VerifyControlErrorExpectedValue(temprevctrlerr1, 0) && m_ObjComm.objhelper.VerifyControlErrorExpectedValue(temnextqimsg, 0))
@@ -226,7 +226,7 @@ namespace QiDataModel.QITestCases
                     }
                     if (ctrlerr1 != null)
                     {
-                        testResult12.UpdateTestResult(TestResult.Passed);
+                        testResult12.UpdateTestResult(TestResult.PASS);
                         // These two times are formatted with a volts unit even though they are
                         // times.
                         testResult12.UpdateTestDesc("Control error packet with value -60 is measured at : " + ModuleHelper.FormatTime(ctrlerr1.dStartTime, Units.VOLTS), -1);
@@ -252,24 +252,24 @@ namespace QiDataModel.QITestCases
                         FWAppObj.FWHost.RTDataManager.GetAverageValue((int)QIWaveType.Rectifiedvoltage, ctrlerr1.dStopTime + 0.025, 0.048, out value, out value2, out max, out maxtime, 10);
                         // The fixed 11.76 V to 12.24 V band is 12 V ±2%, and 12 V is the set point
                         // passed to ValidateBSUT_PTC above.
-                        if ((oldTime < 11.76 || oldTime > 12.24)) { testResult7.UpdateTestResult(TestResult.Failed); }
-                        else testResult7.UpdateTestResult(TestResult.Passed);
-                        if ((newTime < 7 || newTime > 11)) { testResult8.UpdateTestResult(TestResult.Failed); }
-                        else testResult8.UpdateTestResult(TestResult.Passed);
+                        if ((oldTime < 11.76 || oldTime > 12.24)) { testResult7.UpdateTestResult(TestResult.FAIL); }
+                        else testResult7.UpdateTestResult(TestResult.PASS);
+                        if ((newTime < 7 || newTime > 11)) { testResult8.UpdateTestResult(TestResult.FAIL); }
+                        else testResult8.UpdateTestResult(TestResult.PASS);
                         // V3 must lie within ±2% of V2. For example, V2 = 9.0 V gives a window of
                         // 8.82 V to 9.18 V.
-                        if ((returnTime < (newTime - (newTime * 0.02)) || returnTime >( newTime + (newTime * 0.02)))) { testResult9.UpdateTestResult(TestResult.Failed); }
-                        else testResult9.UpdateTestResult(TestResult.Passed);
+                        if ((returnTime < (newTime - (newTime * 0.02)) || returnTime >( newTime + (newTime * 0.02)))) { testResult9.UpdateTestResult(TestResult.FAIL); }
+                        else testResult9.UpdateTestResult(TestResult.PASS);
                         // Vmin may undershoot V2 by at most a quarter of the V1−V2 drop and may
                         // not exceed V2. For example, V1 = 12.0 V and V2 = 9.0 V give limits of
                         // 8.25 V to 9.0 V. If V2 is above V1, the lower limit rises above V2 and
                         // the check always fails.
-                        if ((value < (newTime - ((oldTime - newTime) / 4)) || value > newTime)) { testResult10.UpdateTestResult(TestResult.Failed); }
-                        else testResult10.UpdateTestResult(TestResult.Passed);
+                        if ((value < (newTime - ((oldTime - newTime) / 4)) || value > newTime)) { testResult10.UpdateTestResult(TestResult.FAIL); }
+                        else testResult10.UpdateTestResult(TestResult.PASS);
                         // Vmax must lie between V2 and V1 plus 2%. For example, V1 = 12.0 V gives
                         // an upper limit of 12.24 V.
-                        if ((value2 < newTime || value2 > oldTime + (oldTime * 2 / 100))) { testResult11.UpdateTestResult(TestResult.Failed); }
-                        else testResult11.UpdateTestResult(TestResult.Passed);
+                        if ((value2 < newTime || value2 > oldTime + (oldTime * 2 / 100))) { testResult11.UpdateTestResult(TestResult.FAIL); }
+                        else testResult11.UpdateTestResult(TestResult.PASS);
                         testResult7.UpdateTestDesc("Measured Rectified Voltage V1 is " + ModuleHelper.FormatVolt(oldTime, Units.VOLTS) + " at " + (ctrlerr1.dStopTime + 0.025).ToString("##.####") + "S , Limits: [11.76V ~ 12.24V]", -1);
                         testResult8.UpdateTestDesc("Measured Rectified Voltage V2 is " + ModuleHelper.FormatVolt(newTime, Units.VOLTS) + " at " + (ctrlerr1.dStopTime + 0.073).ToString("##.####") + "S , Limits: [7.0V ~ 11.0V]", -1);
                         testResult9.UpdateTestDesc("Measured Rectified Voltage V3 is " + ModuleHelper.FormatVolt(returnTime, Units.VOLTS) + " at " + (ctrlerr1.dStopTime + 0.173).ToString("##.####") + "S , Limits: [" + (newTime - (newTime * 0.02)).ToString("##.####") + "V ~ " + (newTime + (newTime * 0.02)).ToString("##.####") + "V]", -1);
@@ -314,7 +314,7 @@ namespace QiDataModel.QITestCases
             else
             {
                 testResult1.UpdateTestDesc("Potential Power value should be greater than or equal to 15W, Reported Potential Power is: " + QIHelper.PotentialPowerValue.ToString() + "W", -1);
-                testResult1.UpdateTestResult(TestResult.Passed);
+                testResult1.UpdateTestResult(TestResult.PASS);
                 testobj.AddTest(testResult1);
                 return status;
             }
@@ -328,7 +328,7 @@ namespace QiDataModel.QITestCases
         public StatusMessage AddStatusMsgsTC2a()
         {
             List<StatusMessageElement> lstStatusmsgs = new List<StatusMessageElement>();
-            StatusMessageElement obj2 = new StatusMessageElement(MsgType.Ctrl_Err, false, 1, MsgDecodedEnum.RTT, null);
+            StatusMessageElement obj2 = new StatusMessageElement(MsgType.ControlError, false, 1, MsgDecodedEnum.RTT, null);
             obj2.strReceivedExpData = "Tester entered Power Transfer Phase";
             obj2.strNotreceivedExpData = "Tester yet to enter Power Transfer Phase, please adjust the coil !";
             lstStatusmsgs.Add(obj2);

@@ -50,7 +50,7 @@ namespace QiDataModel.QITestCases
                     // so that validation can still see the skipped subtest.
                     if (ModuleHelper.IsSkip_testCase)
                     {
-                        testCase.TestResultObject.TestList[0].UpdateTestResult(TestResult.SKIP);
+                        testCase.TestResultObject.TestList[0].UpdateTestResult(TestResult.SKIPPED);
                         testCase.TestResultObject.TestList[0].UpdateTestDesc("Testcase is skipped", 1);
                     }
                     // Validation finds this entry by Test_22, so the subtest tag here must match
@@ -77,7 +77,7 @@ namespace QiDataModel.QITestCases
                         QITestResult testobj = testCase.TestResultObject.TestList.Find(x => x.m_SubtestEnum == ComplianceSubtestEnum.Test_22);
                         // A skipped subtest is reported as a warning and its packets are not
                         // judged.
-                        if (testobj.TestResult == TestResult.SKIP)
+                        if (testobj.TestResult == TestResult.SKIPPED)
                             testobj.TestResult = TestResult.WARNING;
                         else
                             ValidateSubtest1(testobj, qIvalidationhelpers[idx]);
@@ -115,11 +115,11 @@ namespace QiDataModel.QITestCases
 
             // The power transfer phase is looked up first only to prove it was reached; the ping
             // phase before it is then found by walking back from its index.
-            QIPhaseControl objHelper = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.POWER_TRANSFER, 0, 1);
+            QIPhaseControl objHelper = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 1);
             if (objHelper != null)
             {
                 objHelper = m_ObjComm.objhelper.GetPreviousQIPhase(QipktData.QIPhaseControl, Phase_Type.DIGITAL_PING, objHelper.index);
-                msgSST = m_ObjComm.objhelper.GetExpectedPacketfromPhase(objHelper, MsgType.SIGNAL_STRENGTH, 1);
+                msgSST = m_ObjComm.objhelper.GetExpectedPacketfromPhase(objHelper, MsgType.SignalStrength, 1);
                 // Checks that the tester message came about 40 ms after the digital ping, with an
                 // accuracy factor of 0.25.
                 m_ObjComm.objhelper.ValidatepingPhase(tr_1, objHelper, 40, 0.25);
@@ -136,21 +136,21 @@ namespace QiDataModel.QITestCases
                 m_ObjComm.objhelper.ValidatePreamble(tr_2, objHelper, 11);
                 testobj.AddTest(tr_2);
                 List<MsgType> mgs = new List<MsgType>();
-                mgs.AddRange(new MsgType[] { MsgType.IDENTIFICATION, MsgType.CONFIGURATION });
+                mgs.AddRange(new MsgType[] { MsgType.Identification, MsgType.Configuration });
                 // Identification and Configuration are checked with a limit of 15 and no
                 // start-time check. The packet rows are added only when this phase check succeeds.
                 if (m_ObjComm.objhelper.ValidateIdentificationAndConfigurationPhase(tr_6, objHelper, mgs, 15, false, 0.25))
                 {
-                    msgIdt = m_ObjComm.objhelper.GetExpectedPacketfromPhase(objHelper, MsgType.IDENTIFICATION, 1);
-                    msgConfig = m_ObjComm.objhelper.GetExpectedPacketfromPhase(objHelper, MsgType.CONFIGURATION, 1);
+                    msgIdt = m_ObjComm.objhelper.GetExpectedPacketfromPhase(objHelper, MsgType.Identification, 1);
+                    msgConfig = m_ObjComm.objhelper.GetExpectedPacketfromPhase(objHelper, MsgType.Configuration, 1);
                     m_ObjComm.objhelper.VerifyIdentificationPacket(tr_4, msgIdt, 0);
                     m_ObjComm.objhelper.VerifyConfigurationPacket(tr_5, msgConfig, 0);
                     testobj.AddTest(tr_4);
                     testobj.AddTest(tr_5);
                 }
                 testobj.AddTest(tr_6);
-                objHelper = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.POWER_TRANSFER, objHelper.index);
-                msgEndPt = m_ObjComm.objhelper.GetExpectedPacketfromPhase(objHelper, MsgType.END_POWER_TRANSFER, 1);
+                objHelper = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Power_Transfer_Phase, objHelper.index);
+                msgEndPt = m_ObjComm.objhelper.GetExpectedPacketfromPhase(objHelper, MsgType.EndPowerTransfer, 1);
                 m_ObjComm.objhelper.VerifyEndPowerTransferPacket(tr_7, msgEndPt, 0);
 
                 objHelper = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.POST_TRANSFER, objHelper.index);
@@ -163,12 +163,12 @@ namespace QiDataModel.QITestCases
                 if (dtendpower <= 0.028)
                 {
                     tr_8.UpdateTestResult(TestResult.PASS);
-                    tr_8.UpdateTestDesc("Measured Tendpower value is: "+ ModuleHelper.FormatTime(dtendpower, Units.mS) + ", Limit : <=28mS");
+                    tr_8.UpdateTestDesc("Measured Tendpower value is: "+ ModuleHelper.FormatTime(dtendpower, Units.MS) + ", Limit : <=28mS");
                 }
                 else
                 {
                     tr_8.UpdateTestResult(TestResult.FAIL);
-                    tr_8.UpdateTestDesc("Tendpower is greater than 28ms, measured value is " + ModuleHelper.FormatTime(dtendpower, Units.mS));
+                    tr_8.UpdateTestDesc("Tendpower is greater than 28ms, measured value is " + ModuleHelper.FormatTime(dtendpower, Units.MS));
                 }
                 testobj.AddTest(tr_8);
 
@@ -187,7 +187,7 @@ namespace QiDataModel.QITestCases
             List<StatusMessageElement> Msgs = new List<StatusMessageElement>();
             // The status message waits for the End Power Transfer message and prompts the operator
             // to move the coil until it arrives.
-            StatusMessageElement Expctmsg_1 = new StatusMessageElement(MsgType.END_POWER_TRANSFER, false, 2);
+            StatusMessageElement Expctmsg_1 = new StatusMessageElement(MsgType.EndPowerTransfer, false, 2);
             Expctmsg_1.strReceivedExpData = "Tester sent End_Power_Transfer Message";
             Expctmsg_1.strNotreceivedExpData = "Tester yet to send End_Power_Transfer message, please adjust the coil !";
             Msgs.Add(Expctmsg_1);

@@ -75,7 +75,7 @@ namespace QiDataModel.QITestCases
 
                 if (ModuleHelper.IsSkip_testCase)
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.E_TestSkipped);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.SKIPPED);
                     testCase.TestResultObject.UpdateTestDesc("Testcase is skipped", 1);
                 }
 
@@ -100,7 +100,7 @@ namespace QiDataModel.QITestCases
             if (qIvalidationhelpers.Count > 0)
             {
                 QITestResult compresult = testCase.TestResultObject;
-                if (compresult.TestResult == TestResult.E_TestSkipped)
+                if (compresult.TestResult == TestResult.SKIPPED)
                     compresult.TestResult = TestResult.E_Aborted;
                 else
                     ValidateSubtest1(compresult, qIvalidationhelpers[0]);
@@ -140,12 +140,12 @@ namespace QiDataModel.QITestCases
                 // Steps back from the first power transfer phase to the digital ping that led to
                 // it.
                 phaseControl = m_ObjComm.objhelper.GetPreviousQIPhase(QipktData.QIPhaseControl, Phase_Type.E_Digital_Ping_PHASE, phaseControl.index);
-                PingMsg = m_ObjComm.objhelper.GetExpectedPacketfromPhase(phaseControl, MsgType.SIGNAL_STRENGTH, 1);
+                PingMsg = m_ObjComm.objhelper.GetExpectedPacketfromPhase(phaseControl, MsgType.SignalStrength, 1);
                 m_ObjComm.objhelper.ValidatepingPhase(itest4, phaseControl, 40, 0.25);
                 testobj.AddTest(itest4);
 
                 if (PingMsg != null)
-                    itest5.UpdateTestResult(TestResult.E_Pass);
+                    itest5.UpdateTestResult(TestResult.PASS);
                 else
                 {
                     itest5.UpdateTestResult(TestResult.E_UnexpectedBehavior);
@@ -156,13 +156,13 @@ namespace QiDataModel.QITestCases
                 m_ObjComm.objhelper.ValidatePreamble(itest2, phaseControl, 11);
                 testobj.AddTest(itest2);
 
-                List<MsgType> PackettoValidate = new List<MsgType> { MsgType.IDENTIFICATION, MsgType.CONFIGURATION };
+                List<MsgType> PackettoValidate = new List<MsgType> { MsgType.Identification, MsgType.Configuration };
                 // Identification and Configuration packets are only checked when the phase timing
                 // validation succeeds; otherwise those two sub-results are never added.
                 if (m_ObjComm.objhelper.ValidateIdentificationAndConfigurationPhase(itest3, phaseControl, PackettoValidate, 15, false, 0.25))
                 {
-                    QIMsg IdenMsg = m_ObjComm.objhelper.GetExpectedPacketfromPhase(phaseControl, MsgType.IDENTIFICATION, 1);
-                    QIMsg CnfigMsg = m_ObjComm.objhelper.GetExpectedPacketfromPhase(phaseControl, MsgType.CONFIGURATION, 1);
+                    QIMsg IdenMsg = m_ObjComm.objhelper.GetExpectedPacketfromPhase(phaseControl, MsgType.Identification, 1);
+                    QIMsg CnfigMsg = m_ObjComm.objhelper.GetExpectedPacketfromPhase(phaseControl, MsgType.Configuration, 1);
                     m_ObjComm.objhelper.VerifyIdentificationPacket(itest6, IdenMsg, 0);
                     m_ObjComm.objhelper.VerifyConfigurationPacket(itest7, CnfigMsg, 0, 0);
                     testobj.AddTest(itest6);
@@ -171,7 +171,7 @@ namespace QiDataModel.QITestCases
                 testobj.AddTest(itest3);
 
                 phaseControl = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.E_PowerTransferPHASE, phaseControl.index, 0, MsgType.ANY_POWER);
-                PwrMsg = m_ObjComm.objhelper.GetExpectedPacketfromPhase(phaseControl, MsgType.END_POWER_TRANSFER, 1);
+                PwrMsg = m_ObjComm.objhelper.GetExpectedPacketfromPhase(phaseControl, MsgType.EndPowerTransfer, 1);
                 m_ObjComm.objhelper.VerifyEndPowerTransferPacket(itest, PwrMsg, 0);
                 testobj.AddTest(itest);
                 phaseControl = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.E_LoadRemovalPHASE, phaseControl.index, 0, MsgType.ANY_POWER);
@@ -183,12 +183,12 @@ namespace QiDataModel.QITestCases
                 double tendpwr = (PwrphaseEndMsg.dStopTime - PwrMsg.dStopTime);
                 if (tendpwr <= 0.028)
                 {
-                    itest1.UpdateTestResult(TestResult.E_Pass);
+                    itest1.UpdateTestResult(TestResult.PASS);
                     itest1.UpdateTestDesc("Measured Tendpower value is: " + ModuleHelper.FormatTime(tendpwr, Units.MILLISECOND) + ", Limit : <=28mS");
                 }
                 else
                 {
-                    itest1.UpdateTestResult(TestResult.E_Fail);
+                    itest1.UpdateTestResult(TestResult.FAIL);
                     itest1.UpdateTestDesc("Tendpower is greater than 28ms, measured value is " + ModuleHelper.FormatTime(tendpwr, Units.MILLISECOND));
                 }
                 testobj.AddTest(itest1);
@@ -210,7 +210,7 @@ namespace QiDataModel.QITestCases
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> m = new List<StatusMessageElement>();
-            StatusMessageElement m1 = new StatusMessageElement(MsgType.END_POWER_TRANSFER, false, 2, MsgDecodedEnum.UNDECODED);
+            StatusMessageElement m1 = new StatusMessageElement(MsgType.EndPowerTransfer, false, 2, MsgDecodedEnum.UNDECODED);
             m1.strReceivedExpData = "Tester sent End_Power_Transfer Message";
             m1.strNotreceivedExpData = "Tester yet to send End_Power_Transfer message, please adjust the coil !";
             m.Add(m1);

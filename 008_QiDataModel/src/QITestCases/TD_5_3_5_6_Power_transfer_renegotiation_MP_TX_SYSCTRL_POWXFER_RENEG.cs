@@ -47,7 +47,7 @@ namespace QiDataModel.QITestCases
                         ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._5_MinutesDelay, ObjComm.iFWmsupdateCount);
                         if (ModuleHelper.IsSkip_testCase)
                         {
-                            testCase.TestResultObject.TestList[0].UpdateTestResult(TestResult.SKIP);
+                            testCase.TestResultObject.TestList[0].UpdateTestResult(TestResult.SKIPPED);
                             testCase.TestResultObject.TestList[0].UpdateTestDesc("Testcase is skipped", 1);
                         }
                         // The coil type is stored with the captured messages so validation can
@@ -79,7 +79,7 @@ namespace QiDataModel.QITestCases
                         if (qIvalidationhelpers[idx].CompSubtestEnum == ComplianceSubtestEnum.Test_MP_TX_SYSCTRL_POWXFER_RENEG_TC1)
                         {
                             QITestResult testobj = testCase.TestResultObject.TestList.Find(x => x.m_SubtestEnum == ComplianceSubtestEnum.Test_MP_TX_SYSCTRL_POWXFER_RENEG_TC1);
-                            if (testobj.TestResult == TestResult.SKIP)
+                            if (testobj.TestResult == TestResult.SKIPPED)
                                 testobj.TestResult = TestResult.WARNING;
                             else
                             {
@@ -94,7 +94,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "TD_5_3_5_6_Power_transfer_renegotiation_MP_TX_SYSCTRL_POWXFER_RENEG -> ValidateTest()" + ex);                
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "TD_5_3_5_6_Power_transfer_renegotiation_MP_TX_SYSCTRL_POWXFER_RENEG -> ValidateTest()" + ex);                
             }
             return result;
         }
@@ -110,21 +110,21 @@ namespace QiDataModel.QITestCases
             QITestResult tr_3 = new QITestResult("Verify Specific request_maximumPower(14w)", 3);
             QITestResult tr_4 = new QITestResult("Verify Specific request_Change Count(1)", 4);
             
-            QIPhaseControl objphasehelper = m_ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.POWER_TRANSFER, 0, 6);
+            QIPhaseControl objphasehelper = m_ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 6);
             if (objphasehelper != null)
             {
                 tr_1.UpdateTestResult(TestResult.PASS);
                 tr_1.UpdateTestDesc("BSUT entered into Negotiation phase");
                 testobj.AddTest(tr_1);
-                m_ObjComm.objhelper.ValidateRenegotiationPhase(objphasehelper, tr_2, new List<MsgType>() { MsgType.RENEGOTIATE });
+                m_ObjComm.objhelper.ValidateRenegotiationPhase(objphasehelper, tr_2, new List<MsgType>() { MsgType.NEGO });
                 testobj.AddTest(tr_2);
                 // The row label says 14 W while the value passed is 28. The two must be kept in
                 // step if either changes.
-                m_ObjComm.objhelper.ValidateSpecificRequest(objphasehelper, tr_3, new List<MsgType>() { MsgType.SPECIFIC_REQUEST }, MsgDecodedEnum.MAXIMUM_POWER, 28);
+                m_ObjComm.objhelper.ValidateSpecificRequest(objphasehelper, tr_3, new List<MsgType>() { MsgType.SpecificRequest }, MsgDecodedEnum.MAXIMUM_POWER, 28);
                 testobj.AddTest(tr_3);
                 // The same Specific Request packet is checked again for a renegotiate change count
                 // of 1.
-                m_ObjComm.objhelper.ValidateSpecificRequest(objphasehelper, tr_4, new List<MsgType>() { MsgType.SPECIFIC_REQUEST },MsgDecodedEnum.RENEGOTIATE, 1);
+                m_ObjComm.objhelper.ValidateSpecificRequest(objphasehelper, tr_4, new List<MsgType>() { MsgType.SpecificRequest },MsgDecodedEnum.RENEGOTIATE, 1);
                 testobj.AddTest(tr_4);
             }
             else

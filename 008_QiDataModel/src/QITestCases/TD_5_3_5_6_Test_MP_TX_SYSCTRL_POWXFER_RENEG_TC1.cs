@@ -72,7 +72,7 @@ namespace QiDataModel.QITestCases
                     {
                         // A skipped run is marked NotRun here, and the parameterless ValidateTest
                         // later turns NotRun into Skip.
-                        testCase.TestResultObject.UpdateTestResult(TestResult.NotRun);
+                        testCase.TestResultObject.UpdateTestResult(TestResult.NOT_RUN);
                         testCase.TestResultObject.UpdateTestDesc("Testcase is skipped", 1);
 
                     }
@@ -89,7 +89,7 @@ namespace QiDataModel.QITestCases
             }
             else
             {
-                testObj.TestResultObject.UpdateTestResult(TestResult.Verify);
+                testObj.TestResultObject.UpdateTestResult(TestResult.PASS);
                 testObj.TestResultObject.UpdateTestDesc("Test case is not Applicable to Base Power Profile BSUT's.", -1);
 
             }
@@ -108,8 +108,8 @@ namespace QiDataModel.QITestCases
                 if (!ModuleHelper.IsManualMode)
                 {
                     QITestResult qiResult = testCase.TestResultObject;
-                    if (qiResult.TestResult == TestResult.NotRun)
-                        qiResult.TestResult = TestResult.Skip;                    
+                    if (qiResult.TestResult == TestResult.NOT_RUN)
+                        qiResult.TestResult = TestResult.SKIPPED;                    
                     else
                     {
                         // If the helper list is empty, indexing it throws. The catch below logs
@@ -122,7 +122,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
             }
             return ret;
         }
@@ -143,18 +143,18 @@ namespace QiDataModel.QITestCases
             QITestResult subResult4 = new QITestResult("5.3.5.6: Verify Specific request_Change Count(1)", 4);
 
             QIPhaseControl qiPhasectrl = null;
-            qiPhasectrl = m_ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Renegotiation, MsgType.REN, -1, MsgDecodedEnum.MsgDecoded_QIVersion, false);
+            qiPhasectrl = m_ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Renegotiation, MsgType.NEGO, -1, MsgDecodedEnum.MsgDecoded_QIVersion, false);
 
             if (qiPhasectrl != null)
             {
-                subResult1.UpdateTestResult(TestResult.Verify);
+                subResult1.UpdateTestResult(TestResult.PASS);
                 subResult1.UpdateTestDesc("BSUT entered into Renegotiation phase", -1);
                 testobj.AddTest(subResult1);
 
                 m_ObjComm.objhelper.ValidateRenegotiationPhase(qiPhasectrl, subResult2, new List<MsgType>() { MsgType.SPP });
                 testobj.AddTest(subResult2);
 
-                if (subResult2.TestResult == TestResult.Verify)
+                if (subResult2.TestResult == TestResult.PASS)
                 {
                     m_ObjComm.objhelper.ValidateSpecificRequest(qiPhasectrl, subResult3, new List<MsgType>() { MsgType.SPP }, MsgDecodedEnum.MsgDecoded_MaxPower, 28, false);
                     testobj.AddTest(subResult3);
@@ -166,7 +166,7 @@ namespace QiDataModel.QITestCases
             else
             {
                 subResult1.UpdateTestDesc("BSUT couldnot enter into Renegotiation phase,Verify the setup and re-run it again.", -1);
-                subResult1.UpdateTestResult(TestResult.Incomplete);
+                subResult1.UpdateTestResult(TestResult.INCOMPLETE);
                 testobj.AddTest(subResult1);
             }
 
@@ -180,12 +180,12 @@ namespace QiDataModel.QITestCases
         public StatusMessage AddStatusMsgsTC()
         {
             List<StatusMessageElement> statusmsgs = new List<StatusMessageElement>();
-            StatusMessageElement stsmsObj = new StatusMessageElement(MsgType.CE, false, 1, MsgDecodedEnum.MsgDecoded_QIVersion);
+            StatusMessageElement stsmsObj = new StatusMessageElement(MsgType.ControlError, false, 1, MsgDecodedEnum.MsgDecoded_QIVersion);
             stsmsObj.strNotreceivedExpData = "Tester yet to enter Power Transfer Phase, please adjust the coil !";
             stsmsObj.strReceivedExpData = "Tester entered Power Transfer Phase";
 
             statusmsgs.Add(stsmsObj);
-            StatusMessageElement stsmsObj1 = new StatusMessageElement(MsgType.REN, false, 2, MsgDecodedEnum.MsgDecoded_QIVersion);
+            StatusMessageElement stsmsObj1 = new StatusMessageElement(MsgType.NEGO, false, 2, MsgDecodedEnum.MsgDecoded_QIVersion);
             stsmsObj1.strNotreceivedExpData = "Tester Yet to receive Renotiation packet.";
             stsmsObj1.strReceivedExpData = "Tester Received ReNegotiation packet.";
             statusmsgs.Add(stsmsObj1);

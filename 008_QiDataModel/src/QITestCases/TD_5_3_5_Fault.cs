@@ -58,12 +58,12 @@ namespace QiDataModel.QITestCases
             if (this.testCase.TestResultObject.m_IsSelected == true)
             {
                 ObjComm.Start_Service(testCase.TestId.ToString());
-                ObjComm.StartTestCase_V_1_3(5, CoilType.Primary);
+                ObjComm.StartTestCase_V_1_3(5, CoilType.PRIMARY);
 
-                ObjComm.Pol_UserInteractions(TestAction.Place, CoilType.Primary);
-                ObjComm.Pol_UserInteractions(TestAction.Remove, CoilType.Primary);
+                ObjComm.Pol_UserInteractions(TestAction.Place, CoilType.PRIMARY);
+                ObjComm.Pol_UserInteractions(TestAction.Remove, CoilType.PRIMARY);
                 ObjComm.waitforvalidMsgs(10, 180);
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.Test_29, CoilType.Primary));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.Test_29, CoilType.PRIMARY));
                 ObjComm.Stop_Service(testCase.TestId.ToString());
             }
 
@@ -89,7 +89,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId.ToString()+" ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId.ToString()+" ValidateTest()" + ex);
             }
 
             return _boolresult;
@@ -108,7 +108,7 @@ namespace QiDataModel.QITestCases
                 QIMsg eptmsg = null;
                 QIMsg removemsg = null;
 
-                var powertranfer = this.m_ObjComm.objhelper.GetExpectedQIphase(this.qIvalidationhelpers[0].QIPhaseControl, Phase_Type.PowertransferPhase);
+                var powertranfer = this.m_ObjComm.objhelper.GetExpectedQIphase(this.qIvalidationhelpers[0].QIPhaseControl, Phase_Type.Power_Transfer_Phase);
 
                 if (powertranfer != null)
                 {
@@ -123,9 +123,9 @@ namespace QiDataModel.QITestCases
                     var passivephase = this.m_ObjComm.objhelper.GetExpectedQIphase(this.qIvalidationhelpers[0].QIPhaseControl, Phase_Type.PassivemodePhase, powertranfer.index, 0);
 
                     if (m_ObjComm.objhelper.ValidateBSUT_PTC(VerifyBSUT_PTC, this.qIvalidationhelpers[0].QIPhaseControl, 4.2, 2, false))
-                        VerifyBSUT_PTC.UpdateTestResult(TestResult.Passed);
+                        VerifyBSUT_PTC.UpdateTestResult(TestResult.PASS);
                     else
-                        VerifyBSUT_PTC.UpdateTestResult(TestResult.Failed);
+                        VerifyBSUT_PTC.UpdateTestResult(TestResult.FAIL);
 
                     testobj.AddTest(VerifyBSUT_PTC);
                     testobj.AddTest(VerifyTransmitEnd);
@@ -141,21 +141,21 @@ namespace QiDataModel.QITestCases
                         double _Tfault = removemsg.dStartTime - eptmsg.dStopTime;
 
                         if (_Tfault <= 3)
-                            VerifyTestTfault.UpdateTestResult(TestResult.Passed);
+                            VerifyTestTfault.UpdateTestResult(TestResult.PASS);
                         else
-                            VerifyTestTfault.UpdateTestResult(TestResult.Failed);
+                            VerifyTestTfault.UpdateTestResult(TestResult.FAIL);
 
                         // The description lists both raw timestamps so a failing Tfault can be
                         // checked by hand.
-                        VerifyTestTfault.UpdateTestDesc(" BSUT measured Tfault  : " + ModuleHelper.FormatTime(_Tfault, Units.Seconds) + " TObjectremoved(start) :  "
-                            + ModuleHelper.FormatTime(removemsg.dStartTime, Units.Seconds) + " Tendpowertransfer(stop) : "
-                            + ModuleHelper.FormatTime(eptmsg.dStopTime, Units.Seconds));
+                        VerifyTestTfault.UpdateTestDesc(" BSUT measured Tfault  : " + ModuleHelper.FormatTime(_Tfault, Units.SECONDS) + " TObjectremoved(start) :  "
+                            + ModuleHelper.FormatTime(removemsg.dStartTime, Units.SECONDS) + " Tendpowertransfer(stop) : "
+                            + ModuleHelper.FormatTime(eptmsg.dStopTime, Units.SECONDS));
                     }
                     else
                     {
                         // A missing passive phase is taken to mean power was not terminated, so it
                         // fails outright.
-                        VerifyTestTfault.UpdateTestResult(TestResult.Failed);
+                        VerifyTestTfault.UpdateTestResult(TestResult.FAIL);
                         VerifyTestTfault.UpdateTestDesc("BSUT could not terminate Power after END power transfer Packet");
                     }
 
@@ -170,7 +170,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId.ToString()+" ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId.ToString()+" ValidateTest()" + ex);
             }
 
             return _boolresult;

@@ -60,13 +60,13 @@ namespace QiDataModel.QITestCases
             {
                 ObjComm.Start_Service(testCase.TestId.ToString());
 
-                ObjComm.StartTestCase_V_1_3(6, CoilType.Primary);
+                ObjComm.StartTestCase_V_1_3(6, CoilType.PRIMARY);
 
-                ObjComm.Pol_UserInteractions(TestAction.Place, CoilType.Primary);
-                ObjComm.Pol_UserInteractions(TestAction.Remove, CoilType.Primary);
+                ObjComm.Pol_UserInteractions(TestAction.Place, CoilType.PRIMARY);
+                ObjComm.Pol_UserInteractions(TestAction.Remove, CoilType.PRIMARY);
                 // A shorter wait here than the 180 used in the other tests.
                 ObjComm.waitforvalidMsgs(10, 120);
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.Test_30, CoilType.Primary));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.Test_30, CoilType.PRIMARY));
                 ObjComm.Stop_Service(testCase.TestId.ToString());
             }
 
@@ -92,7 +92,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId.ToString()+" ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId.ToString()+" ValidateTest()" + ex);
             }
 
             return _boolresult;
@@ -110,7 +110,7 @@ namespace QiDataModel.QITestCases
 
                 // The extra arguments 0 and 15 bound the phase search, unlike the other tests,
                 // which call it without bounds.
-                var powertranfer = this.m_ObjComm.objhelper.GetExpectedQIphase(this.qIvalidationhelpers[0].QIPhaseControl, Phase_Type.PowertransferPhase,0, 15);
+                var powertranfer = this.m_ObjComm.objhelper.GetExpectedQIphase(this.qIvalidationhelpers[0].QIPhaseControl, Phase_Type.Power_Transfer_Phase,0, 15);
 
                 if (powertranfer != null)
                 {
@@ -120,9 +120,9 @@ namespace QiDataModel.QITestCases
 
 
                     if (m_ObjComm.objhelper.ValidateBSUT_PTC(VerifyBSUT_PTC, this.qIvalidationhelpers[0].QIPhaseControl, 4.2, 2, false))
-                        VerifyBSUT_PTC.UpdateTestResult(TestResult.Passed);
+                        VerifyBSUT_PTC.UpdateTestResult(TestResult.PASS);
                     else
-                        VerifyBSUT_PTC.UpdateTestResult(TestResult.Failed);
+                        VerifyBSUT_PTC.UpdateTestResult(TestResult.FAIL);
 
                     testobj.AddTest(VerifyBSUT_PTC);
 
@@ -138,7 +138,7 @@ namespace QiDataModel.QITestCases
 
                     // Any result other than Passed, including the fallback default, is described
                     // as not observed.
-                    if (VerifyCharging.TestResult == TestResult.Passed)
+                    if (VerifyCharging.TestResult == TestResult.PASS)
                         VerifyCharging.UpdateTestDesc("Charging indication is observed");
                     else
                         VerifyCharging.UpdateTestDesc("Charging indication is not observed");
@@ -155,7 +155,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId.ToString()+" ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId.ToString()+" ValidateTest()" + ex);
             }
 
             return _boolresult;

@@ -47,20 +47,20 @@ namespace QiDataModel.QITestCases
             bool index = false;
             if (testCase.TestResultObject.m_IsSelected)
             {
-                if (QIHelper._dutProfile == DutProfile.BasePowerProfile)
+                if (QIHelper._dutProfile == DutProfile.Base_Power_Profile)
                 {
                     // Order matters: the service starts before the case is configured, then power
                     // transfer, limited power and perpetual transmit are requested, and messages
                     // are gathered before the service stops.
                     ObjComm.Start_Service(testCase.TestId);
-                    ObjComm.StartTestCase_V_1_3(7, CoilType.RefCoil, SectionID.SectionIII);
-                    ObjComm.Pol_UserInteractions(TestAction.Power_Transfer, CoilType.RefCoil);
-                    ObjComm.Pol_UserInteractions(TestAction.Limited_Power, CoilType.RefCoil, false); 
-                    ObjComm.Pol_UserInteractions(TestAction.PTX_Perpetual_TX,CoilType.RefCoil);
+                    ObjComm.StartTestCase_V_1_3(7, CoilType.REF_COIL, SectionID.SectionIII);
+                    ObjComm.Pol_UserInteractions(TestAction.Power_Transfer, CoilType.REF_COIL);
+                    ObjComm.Pol_UserInteractions(TestAction.Limited_Power, CoilType.REF_COIL, false); 
+                    ObjComm.Pol_UserInteractions(TestAction.PTX_Perpetual_TX,CoilType.REF_COIL);
                     ObjComm.waitforvalidMsgs(10, 180);
                     // Only the messages captured between start and stop are stored, so validation
                     // works on this single capture, always index 0.
-                    qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.Test_31, CoilType.RefCoil));
+                    qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.Test_31, CoilType.REF_COIL));
                     ObjComm.Stop_Service(testCase.TestId);
                 }
             }
@@ -85,7 +85,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId+ " ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId+ " ValidateTest()" + ex);
             }
             return indexgvr;
         }
@@ -112,12 +112,12 @@ namespace QiDataModel.QITestCases
                 {
                     if(m_ObjComm.objhelper.GetFWAssertionMsg(qIvalidationhelpers[0].FWassersionMsgs, TestAction.Limited_Power)!=null)
                     {
-                        testres.UpdateTestResult(TestResult.Pass);
+                        testres.UpdateTestResult(TestResult.PASS);
                         testres.UpdateTestDesc("BSUT set to draw power from 2.5W USB power Supply.");
                     }
                     else
                     {
-                        testres.UpdateTestResult(TestResult.Fail);
+                        testres.UpdateTestResult(TestResult.FAIL);
                         testres.UpdateTestDesc("BSUT could not set to draw power from 2.5W USB power Supply.verify setup and re-run.");
                     }
                     testobj.AddTest(testres);
@@ -140,18 +140,18 @@ namespace QiDataModel.QITestCases
                             // and 0.9 at 3.5 ohms.
                             if (dmeasuredPower > 0.2)
                             {
-                                TPR16.UpdateTestResult(TestResult.Pass);
+                                TPR16.UpdateTestResult(TestResult.PASS);
                                 TPR16.UpdateTestDesc("TPR_1A Switched its load to 16ohms. Measured power is :" + ModuleHelper.FormatPower(dmeasuredPower*dmeasuredVolt) + "Measured time:"+ ModuleHelper.FormatTime(loadmsg16ohm.dStartTime + 0.1));
                             }
                             else
                             {
-                                TPR16.UpdateTestResult(TestResult.Pass);
+                                TPR16.UpdateTestResult(TestResult.PASS);
                             }
 
                         }
                         else
                         {
-                            TPR16.UpdateTestResult(TestResult.NotTested);
+                            TPR16.UpdateTestResult(TestResult.NOT_TESTED);
                             TPR16.UpdateTestDesc("TPR_1A could not switched its load to 16ohms.verify setup and re-run.");
                         }
                         testobj.AddTest(TPR16);
@@ -163,19 +163,19 @@ namespace QiDataModel.QITestCases
                             double dmeasuredVolt = FWAppObj.FWHost.RTDataManager.GetAverageValue(2, loadmsg8ohm.dStartTime + 0.1, 0.05);
                             if (dmeasuredPower > 0.4)
                             {
-                                TPR8.UpdateTestResult(TestResult.Pass);
+                                TPR8.UpdateTestResult(TestResult.PASS);
                                 TPR8.UpdateTestDesc("TPR_1A Switched its load to 8ohms. Measured power is :" + ModuleHelper.FormatPower(dmeasuredPower * dmeasuredVolt) + "Measured time:" + ModuleHelper.FormatTime(loadmsg8ohm.dStartTime + 0.1));
 
                             }
                             else
                             {
-                                TPR8.UpdateTestResult(TestResult.Pass);
+                                TPR8.UpdateTestResult(TestResult.PASS);
                             }
 
                         }
                         else
                         {
-                            TPR8.UpdateTestResult(TestResult.NotTested);
+                            TPR8.UpdateTestResult(TestResult.NOT_TESTED);
                             TPR8.UpdateTestDesc("TPR_1A could not switched its load to 8ohms.verify setup and re-run.");
                         }
                         testobj.AddTest(TPR8);
@@ -187,13 +187,13 @@ namespace QiDataModel.QITestCases
                             double dmeasuredVolt = FWAppObj.FWHost.RTDataManager.GetAverageValue(2, loadmsg3_5ohm.dStartTime + 0.1, 0.05);
                             if (dmeasuredPower > 0.9)
                             {
-                                TPR3_5.UpdateTestResult(TestResult.Pass);
+                                TPR3_5.UpdateTestResult(TestResult.PASS);
                                 TPR3_5.UpdateTestDesc("TPR_1A Switched its load to 3.5ohms. Measured power is :" + ModuleHelper.FormatPower(dmeasuredPower * dmeasuredVolt) + "Measured time:" + ModuleHelper.FormatTime(loadmsg3_5ohm.dStartTime + 0.1));
 
                             }
                             else
                             {
-                                TPR3_5.UpdateTestResult(TestResult.Pass);
+                                TPR3_5.UpdateTestResult(TestResult.PASS);
                             }
 
                             //subtest 6. check control error fields
@@ -227,15 +227,15 @@ namespace QiDataModel.QITestCases
                             }
                             if (ifoundCtrlerri)
                             {
-                                LimitedPower5v.UpdateTestResult(TestResult.Fail);
+                                LimitedPower5v.UpdateTestResult(TestResult.FAIL);
                                 LimitedPower5v.UpdateTestDesc("BSUT could not enabled limited Power, received Control Error value : 0,1,-1");
                             }
                             else
-                                LimitedPower5v.UpdateTestResult(TestResult.Pass);
+                                LimitedPower5v.UpdateTestResult(TestResult.PASS);
                         }
                         else
                         {
-                            TPR3_5.UpdateTestResult(TestResult.NotTested);
+                            TPR3_5.UpdateTestResult(TestResult.NOT_TESTED);
                             TPR3_5.UpdateTestDesc("TPR_1A could not switched its load to 3.5ohms.verify setup and re-run.");
                         }
                         testobj.AddTest(TPR3_5);
@@ -246,7 +246,7 @@ namespace QiDataModel.QITestCases
                     }
                     else
                     {
-                        testres.UpdateTestResult(TestResult.Fail);
+                        testres.UpdateTestResult(TestResult.FAIL);
                         testres.UpdateTestDesc("Tester could not establish communication with BSUT with Vr= 4.2V ");
                        
                     }
@@ -254,7 +254,7 @@ namespace QiDataModel.QITestCases
                 }
                 else
                 {
-                    testres.UpdateTestResult(TestResult.NotTested);
+                    testres.UpdateTestResult(TestResult.NOT_TESTED);
                     testres.UpdateTestDesc("Tester could not enter into power transfer phase.");
                     testobj.AddTest(testres);
                 }
@@ -262,7 +262,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " ValidateTest()" + ex);
             }
             return indexgrfvgr;
         }

@@ -73,7 +73,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, $"TD_5_4_10_Maximum_voltage->" + $" ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, $"TD_5_4_10_Maximum_voltage->" + $" ValidateTest()" + ex);
             }
             return result;
         }
@@ -87,14 +87,14 @@ namespace QiDataModel.QITestCases
             QITestResult tr_5 = new QITestResult("TD_5_4_10_#MP1B : Establish_Communication_with_BSUT_and_Regulate_Vr(21V)", 6);
             QITestResult tr_6 = new QITestResult("TD_5_4_10_#MP1B : Verify Vr and Control Error Packets", 7);
 
-            QIPhaseControl objHelper = m_ObjComm.objhelper.GetExpectedQIphase(QiPktData.QIPhaseControl, Phase_Type.POWER_TRANSFER, 0, 10);
+            QIPhaseControl objHelper = m_ObjComm.objhelper.GetExpectedQIphase(QiPktData.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 10);
             if (objHelper != null)
             {
                 tr_1.UpdateTestResult(TestResult.PASS);
                 testobj.AddTest(tr_1);
                 // The load-switch assertion is matched by its 820 ohm value. It must equal the
                 // EloadinOhms value in AddStatusMsgs.
-                AssersionMsg msg = m_ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, 820, EloadMode.Resistance);
+                AssersionMsg msg = m_ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, 820, EloadMode.RESISTANCE);
                 if (msg != null)
                 {
                     // The averages are sampled 1 s after the load switch over a 0.5 s window.
@@ -136,7 +136,7 @@ namespace QiDataModel.QITestCases
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> Msgs = new List<StatusMessageElement>();
-            StatusMessageElement Expctmsg_1 = new StatusMessageElement(MsgType.CONTROL_ERROR, false, 1);
+            StatusMessageElement Expctmsg_1 = new StatusMessageElement(MsgType.ControlError, false, 1);
             Expctmsg_1.strReceivedExpData = "Tester established Communication with BSUT.";
             Expctmsg_1.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             Msgs.Add(Expctmsg_1);
@@ -144,7 +144,7 @@ namespace QiDataModel.QITestCases
             Expctmsg_2.EloadinOhms = 820;
             Expctmsg_2.strReceivedExpData = "Tester draws Load of 820 ohms.";
             Msgs.Add(Expctmsg_2);
-            StatusMessageElement Expctmsg_3 = new StatusMessageElement(MsgType.CONTROL_ERROR, false, 3);
+            StatusMessageElement Expctmsg_3 = new StatusMessageElement(MsgType.ControlError, false, 3);
             Expctmsg_3.strReceivedExpData = "Tester established Communication with BSUT after Load.";
             Expctmsg_3.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             Msgs.Add(Expctmsg_3);

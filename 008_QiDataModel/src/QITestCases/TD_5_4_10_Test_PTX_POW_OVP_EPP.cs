@@ -54,7 +54,7 @@ namespace QiDataModel.QITestCases
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Verify);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.PASS);
                     testCase.TestResultObject.UpdateTestDesc("Test Case is not applicable to Base Power Profile BSUT.", -1);
 
                 }
@@ -79,16 +79,16 @@ namespace QiDataModel.QITestCases
                 if (qIvalidationhelpers.Count > 0)
                 {
                     QITestResult qiResult = testCase.TestResultObject;
-                    if (qiResult.TestResult == TestResult.NotRun)
-                        qiResult.TestResult = TestResult.Skip;
+                    if (qiResult.TestResult == TestResult.NOT_RUN)
+                        qiResult.TestResult = TestResult.SKIPPED;
                     else
                         ValidateSubtestEPP1(qiResult, qIvalidationhelpers[0]);
                 }
                 else
                 {
-                    if (!(testCase.TestResultObject.TestResult == TestResult.Verify))
+                    if (!(testCase.TestResultObject.TestResult == TestResult.PASS))
                     {
-                        testCase.TestResultObject.UpdateTestResult(TestResult.Incomplete);
+                        testCase.TestResultObject.UpdateTestResult(TestResult.INCOMPLETE);
                         testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run",-1);
                     }
                   
@@ -96,7 +96,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
             }
             return ret;
         }
@@ -116,14 +116,14 @@ namespace QiDataModel.QITestCases
             QIPhaseControl qiPhasectrl = null;
             // Finds the power-transfer phase, given RPP as the expected message. Null means the
             // phase was never reached, and only check 1 is reported, as Incomplete.
-            qiPhasectrl = m_ObjComm.objhelper.GetExpectedQIphase(QiPktData.QIPhaseControl, Phase_Type.PowerTransfer, 0, 10, MsgType.RPP);
+            qiPhasectrl = m_ObjComm.objhelper.GetExpectedQIphase(QiPktData.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 10, MsgType.ReceivedPower);
 
             if (qiPhasectrl != null)
             {
-                icheck1.UpdateTestResult(TestResult.Verify);
+                icheck1.UpdateTestResult(TestResult.PASS);
                 testobj.AddTest(icheck1);
                 #region  1. Set TPR to 820_Ohms Load
-                var loadMsg= m_ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, 820, EloadMode.Resistance, -1);
+                var loadMsg= m_ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, 820, EloadMode.RESISTANCE, -1);
                 if (loadMsg!=null)
                 {
                     // rectvol1 and ReportedVrect1 are averaged over 0.5 s starting 1 s after the
@@ -132,7 +132,7 @@ namespace QiDataModel.QITestCases
                     var ReportedVrect1= FWAppObj.FWHost.RTDataManager.GetAverageValue(2, (loadMsg.dStartTime) + 1, .5);
 
 
-                    icheck2.UpdateTestResult(TestResult.Verify);
+                    icheck2.UpdateTestResult(TestResult.PASS);
                     testobj.AddTest(icheck2);
                     
                     #endregion
@@ -146,8 +146,8 @@ namespace QiDataModel.QITestCases
                     // msgNext marks where the window starts. If it is null, the comparison below
                     // with msgNext?.dStartTime is false, so no CE message is checked and check 3
                     // defaults to Verify.
-                    var msgNext = m_ObjComm.objhelper.GetNextMsg(dummy, qiPhasectrl.qIMsgs, qiPhasectrl.qIMsgs.First(), MsgType.SIG_STRNG, MsgDecodedEnum.MsgDecoded_Signalstrength, 2, new List<MsgType>() { MsgType.SPP }, false);
-                    var Previousmsg = m_ObjComm.objhelper.GetListOfSimilarPacketsinPhase(qiPhasectrl.qIMsgs, MsgType.CE);
+                    var msgNext = m_ObjComm.objhelper.GetNextMsg(dummy, qiPhasectrl.qIMsgs, qiPhasectrl.qIMsgs.First(), MsgType.SignalStrength, MsgDecodedEnum.MsgDecoded_Signalstrength, 2, new List<MsgType>() { MsgType.SPP }, false);
+                    var Previousmsg = m_ObjComm.objhelper.GetListOfSimilarPacketsinPhase(qiPhasectrl.qIMsgs, MsgType.ControlError);
 
 
                     // Looks only at CE packets between the signal-strength packet and the load
@@ -161,18 +161,18 @@ namespace QiDataModel.QITestCases
                             if (vRectLoad>15)
                             {
                                 tempdt = item.dStartTime + .01;
-                                icheck3.UpdateTestDesc("Load voltage exceeded 15V measured Vr is "+ModuleHelper.FormatVolt( vRectLoad,Units.volt)+ " at "+ModuleHelper.FormatTime(item.dStartTime+.01), -1);
+                                icheck3.UpdateTestDesc("Load voltage exceeded 15V measured Vr is "+ModuleHelper.FormatVolt( vRectLoad,Units.VOLT)+ " at "+ModuleHelper.FormatTime(item.dStartTime+.01), -1);
                                 ModuleHelper.Map_TestResult_Timing(icheck3, tempdt, tempdt);
-                                icheck3.UpdateTestResult(TestResult.Incomplete);
+                                icheck3.UpdateTestResult(TestResult.INCOMPLETE);
                                 testobj.AddTest(icheck3);
                                 break;
 
                             }
                         }
                     }
-                    if (icheck3.TestResult != TestResult.Incomplete)
+                    if (icheck3.TestResult != TestResult.INCOMPLETE)
                     {
-                        icheck3.UpdateTestResult(TestResult.Verify);
+                        icheck3.UpdateTestResult(TestResult.PASS);
                         icheck3.UpdateTestDesc("Load voltage does not exceed 15V while switching to 820Ohm.", -1);
                         // When no sample passed 15 V, tempdt stays 0, so the timing and the
                         // measurement are recorded at time 0 with the last averaged Vr.
@@ -185,7 +185,7 @@ namespace QiDataModel.QITestCases
                     #endregion
 
                     #region Verify Control Error Packets
-                   var  ceMsgs = qiPhasectrl.qIMsgs.FindAll(x => x.msgType == MsgType.CE);
+                   var  ceMsgs = qiPhasectrl.qIMsgs.FindAll(x => x.msgType == MsgType.ControlError);
 
                     List<QIMsg> positiveList = new List<QIMsg>();
                    var rectvolitems = qiPhasectrl.qIMsgs;
@@ -206,9 +206,9 @@ namespace QiDataModel.QITestCases
                     // At least 240 positive control errors after the load are needed to pass,
                     // matching the 240 passed to waitforvalidMsgs_5_4_10.
                     if (positiveList.Count >= 240)
-                        icheck4.UpdateTestResult(TestResult.Verify);
+                        icheck4.UpdateTestResult(TestResult.PASS);
                     else
-                        icheck4.UpdateTestResult(TestResult.Fail);
+                        icheck4.UpdateTestResult(TestResult.FAIL);
 
                     icheck4.UpdateTestDesc("Tester sent "+ positiveList.Count + " Positive valued Control error packets", -1);
                     testobj.AddTest(icheck4);
@@ -229,8 +229,8 @@ namespace QiDataModel.QITestCases
                             if (vRectLoad > 20)
                             {
 
-                                icheck5.UpdateTestDesc("Load voltage exceeded 20V measured Vr is " + ModuleHelper.FormatVolt(vRectLoad, Units.volt) + " at " + ModuleHelper.FormatTime(item.dStartTime + .01), -1);
-                                icheck5.UpdateTestResult(TestResult.Fail);
+                                icheck5.UpdateTestDesc("Load voltage exceeded 20V measured Vr is " + ModuleHelper.FormatVolt(vRectLoad, Units.VOLT) + " at " + ModuleHelper.FormatTime(item.dStartTime + .01), -1);
+                                icheck5.UpdateTestResult(TestResult.FAIL);
                                 ModuleHelper.Map_TestResult_Index_Timing(icheck5, item.GlobalPktIndex, item.dStartTime,item.dStopTime);
                                 testobj.AddTest(icheck5);
                                 break;
@@ -241,9 +241,9 @@ namespace QiDataModel.QITestCases
 
                     }
 
-                    if (icheck5.TestResult != TestResult.Fail)
+                    if (icheck5.TestResult != TestResult.FAIL)
                     {
-                        icheck5.UpdateTestResult(TestResult.Verify);
+                        icheck5.UpdateTestResult(TestResult.PASS);
                         icheck5.UpdateTestDesc("Load voltage does not exceed 20V through out the test.",-1);
                         testobj.AddTest(icheck5);
                     }
@@ -255,7 +255,7 @@ namespace QiDataModel.QITestCases
                 {
                     // With no 820-ohm load message, checks 3 to 5 are never created, and only
                     // check 2 is reported, as Incomplete.
-                    icheck2.UpdateTestResult(TestResult.Incomplete);
+                    icheck2.UpdateTestResult(TestResult.INCOMPLETE);
                     icheck2.UpdateTestDesc("TPR_MP1B could not switched its load to 820 ohms.verify setup and re-run.",-1);
 
                     testobj.AddTest(icheck2);
@@ -266,7 +266,7 @@ namespace QiDataModel.QITestCases
             else
             {
                 icheck1.UpdateTestDesc("BSUT couldnot enter into Power Transfer Phase", -1);
-                icheck1.UpdateTestResult(TestResult.Incomplete);
+                icheck1.UpdateTestResult(TestResult.INCOMPLETE);
                 testobj.AddTest(icheck1);
             }
 
@@ -312,19 +312,19 @@ namespace QiDataModel.QITestCases
         {
 
             List<StatusMessageElement> statusmsgs = new List<StatusMessageElement>();
-            StatusMessageElement stsmsObj1 = new StatusMessageElement(MsgType.CE, false, 1, MsgDecodedEnum.MsgDecoded_QIVersion);
+            StatusMessageElement stsmsObj1 = new StatusMessageElement(MsgType.ControlError, false, 1, MsgDecodedEnum.MsgDecoded_QIVersion);
             stsmsObj1.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             stsmsObj1.strReceivedExpData = "Tester established Communication with BSUT.";
 
             statusmsgs.Add(stsmsObj1);
 
-            StatusMessageElement stsmsObj2 = new StatusMessageElement(MsgType.Eload, true, 2, MsgDecodedEnum.MsgDecoded_QIVersion);
+            StatusMessageElement stsmsObj2 = new StatusMessageElement(MsgType.ELOAD_ASSERTION, true, 2, MsgDecodedEnum.MsgDecoded_QIVersion);
             stsmsObj2.EloadinOhms = 820;
             stsmsObj2.strReceivedExpData = "Tester draws Load of 820 ohms.";
             statusmsgs.Add(stsmsObj2);
 
 
-            StatusMessageElement stsmsObj4 = new StatusMessageElement(MsgType.CE, false, 3, MsgDecodedEnum.MsgDecoded_QIVersion);
+            StatusMessageElement stsmsObj4 = new StatusMessageElement(MsgType.ControlError, false, 3, MsgDecodedEnum.MsgDecoded_QIVersion);
             stsmsObj4.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             stsmsObj4.strReceivedExpData = "Tester established Communication with BSUT after Load.";
             statusmsgs.Add(stsmsObj4);

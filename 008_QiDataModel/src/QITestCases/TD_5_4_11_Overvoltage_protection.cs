@@ -69,7 +69,7 @@ namespace QiDataModel.QITestCases
         public bool ExecuteTestcase()
         {
             bool iRes = false;
-            if (QIHelper._dutProfile == DutProfile.ExtendedPowerProfile)
+            if (QIHelper._dutProfile == DutProfile.EXTENDED_POWER_PROFILE)
             {
                 if (testCase.TestResultObject.TestList.Count > 0)
                 {
@@ -111,7 +111,7 @@ namespace QiDataModel.QITestCases
             }
             else
             {
-                testObj.TestResultObject.UpdateTestResult(TestResult.eNotApplicable);
+                testObj.TestResultObject.UpdateTestResult(TestResult.NA);
                 this.testObj.TestResultObject.UpdateTestDesc("Test Case is not applicable to Base Power Profile BSUT.");
             }
             return iRes;
@@ -182,7 +182,7 @@ namespace QiDataModel.QITestCases
 
             if (QiPhase != null)
             {
-                Subtest1.UpdateTestResult(TestResult.eOk);
+                Subtest1.UpdateTestResult(TestResult.PASS);
                 testobj.AddTest(Subtest1);
 
                 double VRect = Qi_Helper.PotentialPowerValue;
@@ -210,7 +210,7 @@ namespace QiDataModel.QITestCases
                     // soon as the load switch message is found.
                     double Fvalue1 = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)RTParamUserOrientedType.eFpingRectTime, Loadmsg1.dStartTime + 1);
                     double VrectMeas1 = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)RTParamUserOrientedType.eVrectTime, Loadmsg1.dStartTime + 1);
-                    Subtest3.UpdateTestResult(TestResult.eOk);
+                    Subtest3.UpdateTestResult(TestResult.PASS);
                 }
                 else
                 {
@@ -249,7 +249,7 @@ namespace QiDataModel.QITestCases
                         }
                         else
                         {
-                            Subtest4.UpdateTestResult(TestResult.eOk);
+                            Subtest4.UpdateTestResult(TestResult.PASS);
                             Subtest4.UpdateTestDesc("Measured voltage is : " + ModuleHelper.FormatVolt(cerrrecd, Units.VoltageUnits));
                         }
                     }
@@ -268,7 +268,7 @@ namespace QiDataModel.QITestCases
 
                     double Fvalue = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)RTParamUserOrientedType.eFpingRectTime, loadMsg2.dStartTime + 1);
                     double VrectMeas = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)RTParamUserOrientedType.eVrectTime, loadMsg2.dStartTime + 1);
-                    Subtest5.UpdateTestResult(TestResult.eOk);
+                    Subtest5.UpdateTestResult(TestResult.PASS);
                 }
                 else
                 {
@@ -297,7 +297,7 @@ namespace QiDataModel.QITestCases
                         else
                         {
                             Subtest6.UpdateTestDesc("Measured voltage is : " + ModuleHelper.FormatVolt(cerrrecd, Units.VoltageUnits));
-                            Subtest6.UpdateTestResult(TestResult.eOk);
+                            Subtest6.UpdateTestResult(TestResult.PASS);
                         }
 
                     }
@@ -318,7 +318,7 @@ namespace QiDataModel.QITestCases
                     double vDiffStart = loadMsg2.dStartTime - Loadmsg1.dStartTime;
                     if (vDiffStart <= 1e-3)
                     {
-                        Subtest7.UpdateTestResult(TestResult.eOk);
+                        Subtest7.UpdateTestResult(TestResult.PASS);
                         Subtest7.UpdateTestDesc("Took " + ModuleHelper.FormatTime(vDiffStart, Units.TimeUnits) + " ms  ,to switch between Loads");
                     }
                     else
@@ -362,7 +362,7 @@ namespace QiDataModel.QITestCases
 
             if (QiPhase != null)
             {
-                Subtest1.UpdateTestResult(TestResult.eOk);
+                Subtest1.UpdateTestResult(TestResult.PASS);
                 testobj.AddTest(Subtest1);
                 var loadMsg = this.m_ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, 42.0, EloadMode.eSet, -1);
                 var Loadmsg1 = this.m_ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, 20.0, EloadMode.eSet, -1);
@@ -371,7 +371,7 @@ namespace QiDataModel.QITestCases
                     double Fvalue1 = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)RTParamUserOrientedType.eFpingRectTime, Loadmsg1.dStartTime + 1, 0.5);
                     double Vrect1 = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)RTParamUserOrientedType.eVrectTime, Loadmsg1.dStartTime + 1);
 
-                    Subtest3.UpdateTestResult(TestResult.eOk);
+                    Subtest3.UpdateTestResult(TestResult.PASS);
 
                 }
                 else
@@ -403,7 +403,7 @@ namespace QiDataModel.QITestCases
                         }
                         else
                         {
-                            Subtest4.UpdateTestResult(TestResult.eOk);
+                            Subtest4.UpdateTestResult(TestResult.PASS);
                             Subtest4.UpdateTestDesc("Measured voltage is : " + ModuleHelper.FormatVolt(cerrrecd, Units.VoltageUnits));
                         }
                     }
@@ -423,7 +423,7 @@ namespace QiDataModel.QITestCases
 
                     double Fvalue = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)RTParamUserOrientedType.eFpingRectTime, loadMsg2.dStartTime + 1);
                     double VrectMeas = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)RTParamUserOrientedType.eVrectTime, loadMsg2.dStartTime + 1);
-                    Subtest5.UpdateTestResult(TestResult.eOk);
+                    Subtest5.UpdateTestResult(TestResult.PASS);
                   
                 }
                 else
@@ -450,7 +450,7 @@ namespace QiDataModel.QITestCases
                         else
                         {
                             Subtest6.UpdateTestDesc("Measured voltage is : " + ModuleHelper.FormatVolt(cerrrecd, Units.VoltageUnits));
-                            Subtest6.UpdateTestResult(TestResult.eOk);
+                            Subtest6.UpdateTestResult(TestResult.PASS);
                         }
 
                     }
@@ -466,7 +466,7 @@ namespace QiDataModel.QITestCases
                 {
                     double vDiffStart = loadMsg2.dStartTime - Loadmsg1.dStartTime;
                     if (vDiffStart <= 1e-3)
-                        Subtest7.UpdateTestResult(TestResult.eOk);
+                        Subtest7.UpdateTestResult(TestResult.PASS);
                     else
                     {
                         Subtest7.UpdateTestDesc("Switching the loads took more than 1ms , It took " + ModuleHelper.FormatTime(vDiffStart, Units.TimeUnits));

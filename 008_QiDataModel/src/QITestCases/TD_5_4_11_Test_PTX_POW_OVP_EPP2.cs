@@ -94,7 +94,7 @@ namespace QiDataModel.QITestCases
                 {
                     QITestResult qITestResult = testCase.TestResultObject;
                     if (qITestResult.TestResult == TestResult.NONE)
-                        qITestResult.TestResult = TestResult.SKIP;
+                        qITestResult.TestResult = TestResult.SKIPPED;
                     else
                         ValidateSubtestEPP2(qITestResult, qIvalidationhelpers[0]);
                 }
@@ -111,7 +111,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
             }
             return bRetValue;
         }
@@ -163,7 +163,7 @@ namespace QiDataModel.QITestCases
 
                 FirstLoad_Status_Msg = val_Loadvalue_Ntfy;
 
-                AssersionMsg asrohms = ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, val_Loadvalue_Ntfy, EloadMode.LOADOHMS, -1.0);
+                AssersionMsg asrohms = ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, val_Loadvalue_Ntfy, EloadMode.RESISTANCE, -1.0);
                 if (asrohms != null)
                 {
                     qITest2.UpdateTestDesc("TPR_MP1A switched its load to " + val_Loadvalue_Ntfy.ToString() + " ohm.");
@@ -172,10 +172,10 @@ namespace QiDataModel.QITestCases
                     testobj.AddTest(qITest2);
                     // The 2400 ohm load is searched using the first-load value as its previous
                     // load, so only the switch from that load counts.
-                    AssersionMsg asr2400ohms = ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, 2400, EloadMode.LOADOHMS, val_Loadvalue_Ntfy);
+                    AssersionMsg asr2400ohms = ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, 2400, EloadMode.RESISTANCE, val_Loadvalue_Ntfy);
                     if (asr2400ohms != null)
                     {
-                        qITest4.UpdateTestDesc("TPR_MP1A switched its load to 2.4K ohm, Observed at " + ModuleHelper.FormatTime(asr2400ohms.dStartTime, Units.sec));
+                        qITest4.UpdateTestDesc("TPR_MP1A switched its load to 2.4K ohm, Observed at " + ModuleHelper.FormatTime(asr2400ohms.dStartTime, Units.SEC));
                         qITest4.UpdateTestResult(TestResult.PASS);
                         ModuleHelper.Map_TestResult_Index_Timing(qITest4, asr2400ohms.GlobalPktIndex, asr2400ohms.dStartTime, asr2400ohms.dStopTime); 
                         m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", asr2400ohms.dStartTime.ToString(), "2400", Measurement_Unit.NU, "None"));
@@ -223,7 +223,7 @@ namespace QiDataModel.QITestCases
                                     if (RV_2 > 20)
                                     {
                                         Tstartobserved = item.dStartTime + 0.01;
-                                        qITest3.UpdateTestDesc("Load voltage exceeded 20V measured Vr is " + ModuleHelper.FormatVolt(RV_2, Units.V) + " at " + ModuleHelper.FormatTime(item.dStartTime + 0.01, Units.sec));
+                                        qITest3.UpdateTestDesc("Load voltage exceeded 20V measured Vr is " + ModuleHelper.FormatVolt(RV_2, Units.V) + " at " + ModuleHelper.FormatTime(item.dStartTime + 0.01, Units.SEC));
                                         qITest3.UpdateTestResult(TestResult.FAIL);
                                         ModuleHelper.Map_TestResult_Timing(qITest3, Tstartobserved, Tstartobserved);
                                         m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Rectified voltage", Tstartobserved.ToString(), RV_2.ToString(), Measurement_Unit.V, "None"));
@@ -257,7 +257,7 @@ namespace QiDataModel.QITestCases
                                     RV_2 = AppFrameWork.FWAppObj.FWHost.RTDataManager.GetAverageValue((int)(RTDataType.RTData_VR),item.dStartTime + 0.01 , 0.1);
                                     if (RV_2 > 16)
                                     {
-                                        qITest5.UpdateTestDesc("Load voltage exceeded 16V measured Vr is " + ModuleHelper.FormatVolt(RV_2, Units.V) + " at " + ModuleHelper.FormatTime(item.dStartTime + 0.01, Units.sec));
+                                        qITest5.UpdateTestDesc("Load voltage exceeded 16V measured Vr is " + ModuleHelper.FormatVolt(RV_2, Units.V) + " at " + ModuleHelper.FormatTime(item.dStartTime + 0.01, Units.SEC));
                                         ModuleHelper.Map_TestResult_Index_Timing(qITest5, item.GlobalPktIndex, item.dStartTime + 0.01, item.dStartTime + 0.01);
                                         m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Rectified voltage", (item.dStartTime + 0.01).ToString(), RV_2.ToString(), Measurement_Unit.V, "None"));
                                         qITest5.UpdateTestResult(TestResult.FAIL);
@@ -286,7 +286,7 @@ namespace QiDataModel.QITestCases
                         else
                             qITest6.UpdateTestResult(TestResult.ERROR);
 
-                        qITest6.UpdateTestDesc("Tester Took " + ModuleHelper.FormatTime(t5, Units.sec) + " to switch from " + val_Loadvalue_Ntfy.ToString() + " ohm to 2.4K ohm. Limit [ < 1ms ]");
+                        qITest6.UpdateTestDesc("Tester Took " + ModuleHelper.FormatTime(t5, Units.SEC) + " to switch from " + val_Loadvalue_Ntfy.ToString() + " ohm to 2.4K ohm. Limit [ < 1ms ]");
                         ModuleHelper.Map_TestResult_Timing(qITest6, asr2400ohms.dStartTime, asrohms.dStopTime);
                         testobj.AddTest(qITest6);
 

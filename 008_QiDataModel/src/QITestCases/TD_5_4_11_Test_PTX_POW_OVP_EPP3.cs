@@ -87,8 +87,8 @@ namespace QiDataModel.QITestCases
                 {
                     QITestResult qtest = testCase.TestResultObject;
                     // An aborted run is downgraded to Incomplete and its capture is not validated.
-                    if (qtest.TestResult == TestResult.Abort)
-                        qtest.TestResult = TestResult.Incomplete;
+                    if (qtest.TestResult == TestResult.ABORT)
+                        qtest.TestResult = TestResult.INCOMPLETE;
                     else
                         ValidateSubtestEPP3(qtest, qIvalidationhelpers[0]);
                 }
@@ -96,7 +96,7 @@ namespace QiDataModel.QITestCases
                 {
                     if (testCase.TestResultObject.TestResult != TestResult.TestComplete)
                     {
-                        testCase.TestResultObject.UpdateTestResult(TestResult.Fail);
+                        testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                         testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", -1);
                     }
                 }
@@ -127,7 +127,7 @@ namespace QiDataModel.QITestCases
                 
                // Power transfer must be reached with the EPP voltage and power limit message
                // present; every later check is anchored on this phase's index.
-               QIPhaseControl phase = m_ObjComm.objhelper.GetExpectedQIphase(QiPktData.QIPhaseControl, Phase_Type.POWER_TRANSFER_PHASE,0,10,MsgType.PROPRIETARY_EPP_VOLTAGE_AND_POWER_LIMIT_VALUES);
+               QIPhaseControl phase = m_ObjComm.objhelper.GetExpectedQIphase(QiPktData.QIPhaseControl, Phase_Type.Power_Transfer_Phase,0,10,MsgType.PROPRIETARY_EPP_VOLTAGE_AND_POWER_LIMIT_VALUES);
                 if (phase != null)
                 {
                     qSubtest0.UpdateTestResult(TestResult.TestComplete);
@@ -174,7 +174,7 @@ namespace QiDataModel.QITestCases
                         AssersionMsg asr2400ohms = ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, 2400,EloadMode.ResistorThresHoldMode, Value);
                         if (asr2400ohms != null)
                         {
-                            qSubtest4.UpdateTestDesc("TPR_MP1A switched its load to 2.4K ohm, Observed at " + ModuleHelper.FormatTime(asr2400ohms.dStartTime, Units.Sec), -1);
+                            qSubtest4.UpdateTestDesc("TPR_MP1A switched its load to 2.4K ohm, Observed at " + ModuleHelper.FormatTime(asr2400ohms.dStartTime, Units.SEC), -1);
 
 
                             qSubtest4.UpdateTestResult(TestResult.TestComplete);
@@ -186,9 +186,9 @@ namespace QiDataModel.QITestCases
 
                             // Keeps only power-transfer control error packets strictly between the
                             // first-load switch and the 2400 ohm switch.
-                            List<QIMsg> lst_qi = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(QiPktData.qIMsgs, MsgType.CONTROL_ERROR_PACKET).FindAll(x => x.dStartTime < asr2400ohms.dStartTime);
+                            List<QIMsg> lst_qi = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(QiPktData.qIMsgs, MsgType.ControlError).FindAll(x => x.dStartTime < asr2400ohms.dStartTime);
                             lst_qi = lst_qi.FindAll(x => x.dStartTime > asrohms.dStartTime);
-                            lst_qi = lst_qi.FindAll(x => x.phaseType == Phase_Type.POWER_TRANSFER_PHASE);
+                            lst_qi = lst_qi.FindAll(x => x.phaseType == Phase_Type.Power_Transfer_Phase);
                             int count = 0;
                             foreach (var item in lst_qi)
                             {
@@ -204,7 +204,7 @@ namespace QiDataModel.QITestCases
                             if (count >= 10)
                                 qSubtest1.UpdateTestResult(TestResult.TestComplete);
                             else
-                                qSubtest1.UpdateTestResult(TestResult.Fail);
+                                qSubtest1.UpdateTestResult(TestResult.FAIL);
                             qSubtest1.UpdateTestDesc("Tester sent " + count + " CE's with -1,0 and 1 CE values before applying 2.4K ohm.", -1);
                             // First() throws on an empty list, and ValidateTest's catch then logs
                             // it, so the remaining subtests are not added.
@@ -224,15 +224,15 @@ namespace QiDataModel.QITestCases
                                         vrval = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)QIDataIndex.Vrect, item.dStartTime + 0.01, 0.1);
                                         if (vrval > 20)
                                         {
-                                            qSubtest3.UpdateTestDesc("Load voltage exceeded 20V measured Vr is " + ModuleHelper.FormatVolt(vrval, Units.Sec) + " at " + ModuleHelper.FormatTime(item.dStartTime+0.01,Units.Sec), -1);
-                                            qSubtest3.UpdateTestResult(TestResult.Warning);
+                                            qSubtest3.UpdateTestDesc("Load voltage exceeded 20V measured Vr is " + ModuleHelper.FormatVolt(vrval, Units.SEC) + " at " + ModuleHelper.FormatTime(item.dStartTime+0.01,Units.SEC), -1);
+                                            qSubtest3.UpdateTestResult(TestResult.WARNING);
                                             ModuleHelper.Map_TestResult_Index_Timing(qSubtest3, item.GlobalPktIndex, item.dStartTime + 0.01, item.dStartTime + 0.01);
                                             testobj.AddTest(qSubtest3);
                                             break;
                                         }
                                     }
                                 }
-                                if (qSubtest3.TestResult != TestResult.Warning)
+                                if (qSubtest3.TestResult != TestResult.WARNING)
                                 {
                                     qSubtest3.UpdateTestResult(TestResult.TestComplete);
                                     qSubtest3.UpdateTestDesc("Load voltage does not exceed 20V through out the test.", -1);
@@ -253,15 +253,15 @@ namespace QiDataModel.QITestCases
                                         vrval = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)QIDataIndex.Vrect, item.dStartTime + 0.01, 0.1);
                                         if (vrval > 16)
                                         {
-                                            qSubtest5.UpdateTestDesc("Load voltage exceeded 16V measured Vr is " + ModuleHelper.FormatVolt(vrval, Units.Sec) + " at " + ModuleHelper.FormatTime(item.dStartTime + 0.01, Units.Sec), -1);
+                                            qSubtest5.UpdateTestDesc("Load voltage exceeded 16V measured Vr is " + ModuleHelper.FormatVolt(vrval, Units.SEC) + " at " + ModuleHelper.FormatTime(item.dStartTime + 0.01, Units.SEC), -1);
                                             ModuleHelper.Map_TestResult_Index_Timing(qSubtest5, item.GlobalPktIndex, item.dStartTime + 0.01, item.dStartTime + 0.01);
-                                            qSubtest5.UpdateTestResult(TestResult.Warning);
+                                            qSubtest5.UpdateTestResult(TestResult.WARNING);
                                             break;
                                         }
 
                                     }
                                 }
-                                if (qSubtest5.TestResult != TestResult.Warning)
+                                if (qSubtest5.TestResult != TestResult.WARNING)
                                 {
                                     qSubtest5.UpdateTestResult(TestResult.TestComplete);
                                     qSubtest5.UpdateTestDesc("Load voltage does not exceed 16V in between packets after switching load to 2.4K ohm.", -1);
@@ -282,8 +282,8 @@ namespace QiDataModel.QITestCases
                             if (clock <= 0.001)
                                 qSubtest6.UpdateTestResult(TestResult.TestComplete);
                             else
-                                qSubtest6.UpdateTestResult(TestResult.Fail);
-                            qSubtest6.UpdateTestDesc("Tester Took " + ModuleHelper.FormatTime(clock,Units.Sec) + " to switch from "+Value+" ohm to 2.4K ohm. Limit [ < 1ms ]", -1);
+                                qSubtest6.UpdateTestResult(TestResult.FAIL);
+                            qSubtest6.UpdateTestDesc("Tester Took " + ModuleHelper.FormatTime(clock,Units.SEC) + " to switch from "+Value+" ohm to 2.4K ohm. Limit [ < 1ms ]", -1);
                             ModuleHelper.Map_TestResult_Index_Timing(qSubtest6, asr2400ohms.GlobalPktIndex, time, asr2400ohms.dStartTime);
                             testobj.AddTest(qSubtest6);
 
@@ -296,21 +296,21 @@ namespace QiDataModel.QITestCases
                             vrafter = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)QIDataIndex.Vrect, asr2400ohms.dStartTime + 1, 0.100);
 
                             qSubtest7.UpdateTestResult(TestResult.TestComplete);
-                            qSubtest7.UpdateTestDesc("Measured V1 and V2 are " + ModuleHelper.FormatVolt(vrbefore,Units.Sec) + " and " + ModuleHelper.FormatVolt(vrafter, Units.Sec) + " 1Sec before and after switching to 2.4K ohm", -1);
+                            qSubtest7.UpdateTestDesc("Measured V1 and V2 are " + ModuleHelper.FormatVolt(vrbefore,Units.SEC) + " and " + ModuleHelper.FormatVolt(vrafter, Units.SEC) + " 1Sec before and after switching to 2.4K ohm", -1);
                             ModuleHelper.Map_TestResult_Index_Timing(qSubtest7, asr2400ohms.GlobalPktIndex, asr2400ohms.dStartTime - 1, asr2400ohms.dStartTime + 1);
                             testobj.AddTest(qSubtest7);
 
                         }
                         else
                         {
-                            qSubtest4.UpdateTestResult(TestResult.Fail);
+                            qSubtest4.UpdateTestResult(TestResult.FAIL);
                             qSubtest4.UpdateTestDesc("Tester failed to apply 2.4K ohm.verify setup and re-run.", -1);
                             testobj.AddTest(qSubtest4);
                         }
                     }
                     else
                     {
-                        qSubtest2.UpdateTestResult(TestResult.Fail);
+                        qSubtest2.UpdateTestResult(TestResult.FAIL);
                         qSubtest2.UpdateTestDesc("Tester failed to apply " + Value + " ohm.verify setup and re-run.", -1);
                         testobj.AddTest(qSubtest2);
                     }
@@ -319,7 +319,7 @@ namespace QiDataModel.QITestCases
                 else
                 {                   
                    qSubtest0.UpdateTestDesc("BSUT could not enter into Power Transfer Phase with expected messages, Verify the setup and re-run again", -1);
-                   qSubtest0.UpdateTestResult(TestResult.Fail);
+                   qSubtest0.UpdateTestResult(TestResult.FAIL);
                     testobj.AddTest(qSubtest0);
                 }
             return bRet;
@@ -332,7 +332,7 @@ namespace QiDataModel.QITestCases
         public StatusMessage AddStatusMsgs_2()
         {
             List<StatusMessageElement> lst = new List<StatusMessageElement>();
-            StatusMessageElement element = new StatusMessageElement(MsgType.CONTROL_ERROR_PACKET, false, 1, MsgDecodedEnum.ReceivedPowerOffset, null);
+            StatusMessageElement element = new StatusMessageElement(MsgType.ControlError, false, 1, MsgDecodedEnum.ReceivedPowerOffset, null);
             element.strReceivedExpData = "Tester established Communication with BSUT.";
             element.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             lst.Add(element);

@@ -98,8 +98,8 @@ namespace QiDataModel.QITestCases
 
                     // The second argument is the subtest's position in TestList plus one; the coil
                     // must match the one named in the helper added at the end of this block.
-                    ObjComm.StartTestCase(27, 1, CoilType.Coil_A1);
-                    ObjComm.Pol_UserInteractions(TestAction.Plot_Starts, CoilType.Coil_A1);
+                    ObjComm.StartTestCase(27, 1, CoilType.COIL_A1);
+                    ObjComm.Pol_UserInteractions(TestAction.Plot_Starts, CoilType.COIL_A1);
                     // A 500 ms pause between starting the plot and prompting the operator.
                     ObjComm.WaitFor(500);
                     // In manual mode a modal dialog blocks here until the operator confirms.
@@ -112,7 +112,7 @@ namespace QiDataModel.QITestCases
                     }
                     else
                     {
-                        ObjComm.Pol_UserInteractions(TestAction.UserManualMsgUpdated, CoilType.Coil_A1);
+                        ObjComm.Pol_UserInteractions(TestAction.UserManualMsgUpdated, CoilType.COIL_A1);
                     }
                     // Waits up to five minutes for the stepped status sequence from
                     // AddStatusMsgs_A. The captured messages are taken by the Getupdatedmsgs call
@@ -123,12 +123,12 @@ namespace QiDataModel.QITestCases
                     // the end.
                     if (ModuleHelper.IsSkip_testCase)
                     {
-                        testCase.TestResultObject.TestList[0].UpdateTestResult(TestResult.NotTested);
+                        testCase.TestResultObject.TestList[0].UpdateTestResult(TestResult.NOT_TESTED);
                         testCase.TestResultObject.TestList[0].UpdateTestDesc("Testcase is skipped", 1);
                     }
                     // The subtest enum here is the key ValidateTest uses to find the matching
                     // TestList entry, so it must stay paired with the coil and index above.
-                    qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.Test_23a, CoilType.Coil_A1));
+                    qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.Test_23a, CoilType.COIL_A1));
 
                 }
                 //#23_A2
@@ -138,7 +138,7 @@ namespace QiDataModel.QITestCases
                     string strCoilAMsg = @"Monitor Picoscope application and verify BSUT entered into Power Transfer Phase," + Environment.NewLine;
 
                     ObjComm.StartTestCase(27, 2, CoilType.Coil_A2);
-                    ObjComm.Pol_UserInteractions(TestAction.Plot_Starts, CoilType.Coil_A1);
+                    ObjComm.Pol_UserInteractions(TestAction.Plot_Starts, CoilType.COIL_A1);
                     ObjComm.WaitFor(500);
                     if (ModuleHelper.IsManualMode)
                     {
@@ -152,7 +152,7 @@ namespace QiDataModel.QITestCases
                     ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._5_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs_B());
                     if (ModuleHelper.IsSkip_testCase)
                     {
-                        testCase.TestResultObject.TestList[1].UpdateTestResult(TestResult.NotTested);
+                        testCase.TestResultObject.TestList[1].UpdateTestResult(TestResult.NOT_TESTED);
                         testCase.TestResultObject.TestList[1].UpdateTestDesc("Testcase is skipped", 1);
                     }
                     qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.Test_23b, CoilType.Coil_A2));
@@ -164,7 +164,7 @@ namespace QiDataModel.QITestCases
 
                     string strCoilAMsg = @"Monitor Picoscope application and verify BSUT entered into Power Transfer Phase," + Environment.NewLine;
                     ObjComm.StartTestCase(27, 3, CoilType.Coil_A3);
-                    ObjComm.Pol_UserInteractions(TestAction.Plot_Starts, CoilType.Coil_A1);
+                    ObjComm.Pol_UserInteractions(TestAction.Plot_Starts, CoilType.COIL_A1);
                     ObjComm.WaitFor(500);
                     if (ModuleHelper.IsManualMode)
                     {
@@ -178,7 +178,7 @@ namespace QiDataModel.QITestCases
                     ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._5_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs_C());
                     if (ModuleHelper.IsSkip_testCase)
                     {
-                        testCase.TestResultObject.TestList[2].UpdateTestResult(TestResult.NotTested);
+                        testCase.TestResultObject.TestList[2].UpdateTestResult(TestResult.NOT_TESTED);
                         testCase.TestResultObject.TestList[2].UpdateTestDesc("Testcase is skipped", 1);
                     }
                     qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.Test_23c, CoilType.Coil_A3));
@@ -192,13 +192,13 @@ namespace QiDataModel.QITestCases
                     if (QIHelper._dutProfile == DutProfile.MP1)
                     {
                         ObjComm.StartTestCase(27, 4, CoilType.Coil_A4);
-                        ObjComm.Pol_UserInteractions(TestAction.Plot_Starts, CoilType.Coil_A1);
+                        ObjComm.Pol_UserInteractions(TestAction.Plot_Starts, CoilType.COIL_A1);
                         ObjComm.WaitFor(500);
                         ObjComm.Pol_UserInteractions(TestAction.UserManualMsgUpdated, CoilType.Coil_A4);
                         ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._5_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs_D());
                         if (ModuleHelper.IsSkip_testCase)
                         {
-                            testCase.TestResultObject.TestList[3].UpdateTestResult(TestResult.NotTested);
+                            testCase.TestResultObject.TestList[3].UpdateTestResult(TestResult.NOT_TESTED);
                             testCase.TestResultObject.TestList[3].UpdateTestDesc("Testcase is skipped", 1);
                         }
                         qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.Test_23d, CoilType.Coil_A4));
@@ -207,7 +207,7 @@ namespace QiDataModel.QITestCases
                     {
                         string strCoilAMsg = @"Monitor Picoscope application and verify BSUT entered into Power Transfer Phase," + Environment.NewLine;
                         ObjComm.StartTestCase(27, 4, CoilType.Coil_A4);
-                        ObjComm.Pol_UserInteractions(TestAction.Plot_Starts, CoilType.Coil_A1);
+                        ObjComm.Pol_UserInteractions(TestAction.Plot_Starts, CoilType.COIL_A1);
                         ObjComm.WaitFor(500);
                         if (ModuleHelper.IsManualMode)
                         {
@@ -221,7 +221,7 @@ namespace QiDataModel.QITestCases
                         ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._5_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs_D());
                         if (ModuleHelper.IsSkip_testCase)
                         {
-                            testCase.TestResultObject.TestList[3].UpdateTestResult(TestResult.NotTested);
+                            testCase.TestResultObject.TestList[3].UpdateTestResult(TestResult.NOT_TESTED);
                             testCase.TestResultObject.TestList[3].UpdateTestDesc("Testcase is skipped", 1);
                         }
                         qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.Test_23d, CoilType.Coil_A4));
@@ -234,7 +234,7 @@ namespace QiDataModel.QITestCases
                     string strCoilAMsg = @"Monitor Picoscope application and verify BSUT entered into Power Transfer Phase," + Environment.NewLine;
 
                     ObjComm.StartTestCase(27, 5, CoilType.Coil_A5);
-                    ObjComm.Pol_UserInteractions(TestAction.Plot_Starts, CoilType.Coil_A1);
+                    ObjComm.Pol_UserInteractions(TestAction.Plot_Starts, CoilType.COIL_A1);
                     ObjComm.WaitFor(500);
                     if (ModuleHelper.IsManualMode)
                     {
@@ -248,7 +248,7 @@ namespace QiDataModel.QITestCases
                     ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._5_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs_E());
                     if (ModuleHelper.IsSkip_testCase)
                     {
-                        testCase.TestResultObject.TestList[4].UpdateTestResult(TestResult.NotTested);
+                        testCase.TestResultObject.TestList[4].UpdateTestResult(TestResult.NOT_TESTED);
                         testCase.TestResultObject.TestList[4].UpdateTestDesc("Testcase is skipped", 1);
                     }
                     qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.Test_23e, CoilType.Coil_A5));
@@ -258,8 +258,8 @@ namespace QiDataModel.QITestCases
                 if (testCase.TestResultObject.TestList[5].m_IsSelected)
                 {
                     string strCoilAMsg = @"Monitor Picoscope application and verify BSUT entered into Power Transfer Phase," + Environment.NewLine;
-                    ObjComm.StartTestCase(27, 6, CoilType.Coil_A11);
-                    ObjComm.Pol_UserInteractions(TestAction.Plot_Starts, CoilType.Coil_A1);
+                    ObjComm.StartTestCase(27, 6, CoilType.COIL_A11);
+                    ObjComm.Pol_UserInteractions(TestAction.Plot_Starts, CoilType.COIL_A1);
                     ObjComm.WaitFor(500);
                     if (ModuleHelper.IsManualMode)
                     {
@@ -268,7 +268,7 @@ namespace QiDataModel.QITestCases
                     }
                     else
                     {
-                        ObjComm.Pol_UserInteractions(TestAction.UserManualMsgUpdated, CoilType.Coil_A11);
+                        ObjComm.Pol_UserInteractions(TestAction.UserManualMsgUpdated, CoilType.COIL_A11);
                     }
 
                     // A11 waits up to ten minutes, not five, because its validation expects 300 s
@@ -277,10 +277,10 @@ namespace QiDataModel.QITestCases
 
                     if (ModuleHelper.IsSkip_testCase)
                     {
-                        testCase.TestResultObject.TestList[5].UpdateTestResult(TestResult.NotTested);
+                        testCase.TestResultObject.TestList[5].UpdateTestResult(TestResult.NOT_TESTED);
                         testCase.TestResultObject.TestList[5].UpdateTestDesc("Testcase is skipped", 1);
                     }
-                    qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.Test_23f, CoilType.Coil_A11));
+                    qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.Test_23f, CoilType.COIL_A11));
 
                 }
 
@@ -295,13 +295,13 @@ namespace QiDataModel.QITestCases
                         if (testCase.TestResultObject.TestList[6].m_IsSelected)
                         {
                             ObjComm.StartTestCase(27, 7, CoilType.MPNTA);
-                            ObjComm.Pol_UserInteractions(TestAction.Plot_Starts, CoilType.Coil_A1);
+                            ObjComm.Pol_UserInteractions(TestAction.Plot_Starts, CoilType.COIL_A1);
                             ObjComm.WaitFor(500);
                             ObjComm.Pol_UserInteractions(TestAction.UserManualMsgUpdated, CoilType.MPNTA);
                             ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._5_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs_MP1A());
                             if (ModuleHelper.IsSkip_testCase)
                             {
-                                testCase.TestResultObject.TestList[6].UpdateTestResult(TestResult.NotTested);
+                                testCase.TestResultObject.TestList[6].UpdateTestResult(TestResult.NOT_TESTED);
                                 testCase.TestResultObject.TestList[6].UpdateTestDesc("Testcase is skipped", 1);
                             }
                             qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.Test_MP_TX_PERF_POWGUARANT_8W_TC1, CoilType.MPNTA));
@@ -314,13 +314,13 @@ namespace QiDataModel.QITestCases
                         if (testCase.TestResultObject.TestList[7].m_IsSelected)
                         {
                             ObjComm.StartTestCase(27, 8, CoilType.MPNTB);
-                            ObjComm.Pol_UserInteractions(TestAction.Plot_Starts, CoilType.Coil_A1);
+                            ObjComm.Pol_UserInteractions(TestAction.Plot_Starts, CoilType.COIL_A1);
                             ObjComm.WaitFor(500);
                             ObjComm.Pol_UserInteractions(TestAction.UserManualMsgUpdated, CoilType.MPNTB);
                             ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._5_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs_MP1B());
                             if (ModuleHelper.IsSkip_testCase)
                             {
-                                testCase.TestResultObject.TestList[7].UpdateTestResult(TestResult.NotTested);
+                                testCase.TestResultObject.TestList[7].UpdateTestResult(TestResult.NOT_TESTED);
                                 testCase.TestResultObject.TestList[7].UpdateTestDesc("Testcase is skipped", 1);
                             }
                             qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.Test_MP_TX_PERF_POWGUARANT_15W_TC1, CoilType.MPNTB));
@@ -334,13 +334,13 @@ namespace QiDataModel.QITestCases
                         if (testCase.TestResultObject.TestList[8].m_IsSelected)
                         {
                             ObjComm.StartTestCase(27, 9, CoilType.MPNTC);
-                            ObjComm.Pol_UserInteractions(TestAction.Plot_Starts, CoilType.Coil_A1);
+                            ObjComm.Pol_UserInteractions(TestAction.Plot_Starts, CoilType.COIL_A1);
                             ObjComm.WaitFor(500);
                             ObjComm.Pol_UserInteractions(TestAction.UserManualMsgUpdated, CoilType.MPNTC);
                             ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._5_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs_MP1C());
                             if (ModuleHelper.IsSkip_testCase)
                             {
-                                testCase.TestResultObject.TestList[8].UpdateTestResult(TestResult.NotTested);
+                                testCase.TestResultObject.TestList[8].UpdateTestResult(TestResult.NOT_TESTED);
                                 testCase.TestResultObject.TestList[8].UpdateTestDesc("Testcase is skipped", 1);
                             }
                             qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.Test_MP_TX_PERF_POWGUARANT_12W_TC1, CoilType.MPNTC));
@@ -353,13 +353,13 @@ namespace QiDataModel.QITestCases
                         if (testCase.TestResultObject.TestList[9].m_IsSelected)
                         {
                             ObjComm.StartTestCase(27, 10, CoilType.MPNTD);
-                            ObjComm.Pol_UserInteractions(TestAction.Plot_Starts, CoilType.Coil_A1);
+                            ObjComm.Pol_UserInteractions(TestAction.Plot_Starts, CoilType.COIL_A1);
                             ObjComm.WaitFor(500);
                             ObjComm.Pol_UserInteractions(TestAction.UserManualMsgUpdated, CoilType.MPNTD);
                             ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._5_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs_MP3());
                             if (ModuleHelper.IsSkip_testCase)
                             {
-                                testCase.TestResultObject.TestList[9].UpdateTestResult(TestResult.NotTested);
+                                testCase.TestResultObject.TestList[9].UpdateTestResult(TestResult.NOT_TESTED);
                                 testCase.TestResultObject.TestList[9].UpdateTestDesc("Testcase is skipped", 1);
                             }
                             qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.Test_MP_TX_PERF_POWGUARANT_15W_TC2, CoilType.MPNTD));
@@ -373,7 +373,7 @@ namespace QiDataModel.QITestCases
                     // they were selected.
                     for (int i = 6; i < 10; i++)
                     {
-                        testObj.TestResultObject.TestList[i].UpdateTestResult(TestResult.NotApplicable);
+                        testObj.TestResultObject.TestList[i].UpdateTestResult(TestResult.NA);
                         testObj.TestResultObject.TestList[i].UpdateTestDesc("Test case is not Applicable to Base Power Profile BSUT's.",-1);
 
                     }
@@ -415,8 +415,8 @@ namespace QiDataModel.QITestCases
                             // NotTested at this point means the subtest was skipped during
                             // execution, and it is reported as a fail. Otherwise the subtest's
                             // steps are judged.
-                            if (_test.TestResult == TestResult.NotTested)
-                                _test.TestResult = TestResult.fail;
+                            if (_test.TestResult == TestResult.NOT_TESTED)
+                                _test.TestResult = TestResult.FAIL;
                             else
                                 ValidateSubtest1(_test, qIvalidationhelpers[i]);
                         }
@@ -426,8 +426,8 @@ namespace QiDataModel.QITestCases
                             QITestResult _test = testCase.TestResultObject.TestList
                                        .Find(x => x.m_SubtestEnum == ComplianceSubtestEnum.Test_23b);
 
-                            if (_test.TestResult == TestResult.NotTested)
-                                _test.TestResult = TestResult.fail;
+                            if (_test.TestResult == TestResult.NOT_TESTED)
+                                _test.TestResult = TestResult.FAIL;
                             else
                                 ValidateSubtest2(_test, qIvalidationhelpers[i]);
                         }
@@ -437,8 +437,8 @@ namespace QiDataModel.QITestCases
                             QITestResult _test = testCase.TestResultObject.TestList
                                        .Find(x => x.m_SubtestEnum == ComplianceSubtestEnum.Test_23c);
 
-                            if (_test.TestResult == TestResult.NotTested)
-                                _test.TestResult = TestResult.fail;
+                            if (_test.TestResult == TestResult.NOT_TESTED)
+                                _test.TestResult = TestResult.FAIL;
                             else
                                 ValidateSubtest3(_test, qIvalidationhelpers[i]);
                         }
@@ -448,8 +448,8 @@ namespace QiDataModel.QITestCases
                             QITestResult _test = testCase.TestResultObject.TestList
                                        .Find(x => x.m_SubtestEnum == ComplianceSubtestEnum.Test_23d);
 
-                            if (_test.TestResult == TestResult.NotTested)
-                                _test.TestResult = TestResult.fail;
+                            if (_test.TestResult == TestResult.NOT_TESTED)
+                                _test.TestResult = TestResult.FAIL;
                             else
                                 ValidateSubtest4(_test, qIvalidationhelpers[i]);
                         }
@@ -460,8 +460,8 @@ namespace QiDataModel.QITestCases
                             QITestResult _test = testCase.TestResultObject.TestList
                                        .Find(x => x.m_SubtestEnum == ComplianceSubtestEnum.Test_23e);
 
-                            if (_test.TestResult == TestResult.NotTested)
-                                _test.TestResult = TestResult.fail;
+                            if (_test.TestResult == TestResult.NOT_TESTED)
+                                _test.TestResult = TestResult.FAIL;
                             else
                                 ValidateSubtest5(_test, qIvalidationhelpers[i]);
                         }
@@ -471,8 +471,8 @@ namespace QiDataModel.QITestCases
                             QITestResult _test = testCase.TestResultObject.TestList
                                        .Find(x => x.m_SubtestEnum == ComplianceSubtestEnum.Test_23f);
 
-                            if (_test.TestResult == TestResult.NotTested)
-                                _test.TestResult = TestResult.fail;
+                            if (_test.TestResult == TestResult.NOT_TESTED)
+                                _test.TestResult = TestResult.FAIL;
                             else
                                 ValidateSubtest6(_test, qIvalidationhelpers[i]);
                         }
@@ -484,8 +484,8 @@ namespace QiDataModel.QITestCases
                             QITestResult _test = testCase.TestResultObject.TestList
                                        .Find(x => x.m_SubtestEnum == ComplianceSubtestEnum.Test_MP_TX_PERF_POWGUARANT_8W_TC1);
 
-                            if (_test.TestResult == TestResult.NotTested)
-                                _test.TestResult = TestResult.fail;
+                            if (_test.TestResult == TestResult.NOT_TESTED)
+                                _test.TestResult = TestResult.FAIL;
                             else
                                 ValidateSubtestEPP1(_test, qIvalidationhelpers[i]);
                         }
@@ -496,8 +496,8 @@ namespace QiDataModel.QITestCases
                             QITestResult _test = testCase.TestResultObject.TestList
                                        .Find(x => x.m_SubtestEnum == ComplianceSubtestEnum.Test_MP_TX_PERF_POWGUARANT_15W_TC1);
 
-                            if (_test.TestResult == TestResult.NotTested)
-                                _test.TestResult = TestResult.fail;
+                            if (_test.TestResult == TestResult.NOT_TESTED)
+                                _test.TestResult = TestResult.FAIL;
                             else
                                 ValidateSubtestEPP2(_test, qIvalidationhelpers[i]);
                         }
@@ -508,8 +508,8 @@ namespace QiDataModel.QITestCases
                             QITestResult _test = testCase.TestResultObject.TestList
                                        .Find(x => x.m_SubtestEnum == ComplianceSubtestEnum.Test_MP_TX_PERF_POWGUARANT_12W_TC1);
 
-                            if (_test.TestResult == TestResult.NotTested)
-                                _test.TestResult = TestResult.fail;
+                            if (_test.TestResult == TestResult.NOT_TESTED)
+                                _test.TestResult = TestResult.FAIL;
                             else
                                 ValidateSubtestEPP3(_test, qIvalidationhelpers[i]);
                         }
@@ -520,8 +520,8 @@ namespace QiDataModel.QITestCases
                             QITestResult _test = testCase.TestResultObject.TestList
                                        .Find(x => x.m_SubtestEnum == ComplianceSubtestEnum.Test_MP_TX_PERF_POWGUARANT_15W_TC2);
 
-                            if (_test.TestResult == TestResult.NotTested)
-                                _test.TestResult = TestResult.fail;
+                            if (_test.TestResult == TestResult.NOT_TESTED)
+                                _test.TestResult = TestResult.FAIL;
                             else
                                 ValidateSubtestEPP4(_test, qIvalidationhelpers[i]);
                         }
@@ -533,7 +533,7 @@ namespace QiDataModel.QITestCases
                 {
                     // No helpers means no subtest was run or captured, which includes the case
                     // where TestList had too few entries.
-                    testCase.TestResultObject.UpdateTestResult(TestResult.fail);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", -1);
 
 
@@ -626,12 +626,12 @@ namespace QiDataModel.QITestCases
                         {
                             if (qimsg == null)
                             {
-                                _QITestresult4.UpdateTestResult(TestResult.fail);
+                                _QITestresult4.UpdateTestResult(TestResult.FAIL);
                                 _QITestresult4.UpdateTestDesc("TPR Could not regulate Rectified voltage Vr to 4.2V, Measured regulated Voltage is " + ModuleHelper.FormatVolt(average) + " Limits [4.12V ~ 4.28V]", -1);
                             }
                             else
                             {
-                                _QITestresult4.UpdateTestResult(TestResult.pass);
+                                _QITestresult4.UpdateTestResult(TestResult.PASS);
                                 _QITestresult4.UpdateTestDesc("TPR regulated Rectified voltage Vr to 4.2V, Measured regulated Voltage is " + ModuleHelper.FormatVolt(average) + " Limits [4.12V ~ 4.28V], Measured time is: " + ModuleHelper.FormatTime(qimsg.dStopTime + 0.01), -1);
 
                             }
@@ -639,7 +639,7 @@ namespace QiDataModel.QITestCases
                         else
                         {
                             _QITestresult4.UpdateTestDesc("DUT could not regulate voltage and control error value were not in limits", -1);
-                            _QITestresult4.UpdateTestResult(TestResult.Incomplete);
+                            _QITestresult4.UpdateTestResult(TestResult.INCOMPLETE);
                         }
                         testobj.AddTest(_QITestresult4);
                     }
@@ -649,14 +649,14 @@ namespace QiDataModel.QITestCases
                 {
                     // An empty sample list means no long enough phase followed the final load.
                     _QITestresult4.UpdateTestDesc("BSUT detacahed abruptly and tester unable to monitor for 2 minutes", -1);
-                    _QITestresult4.UpdateTestResult(TestResult.Incomplete);
+                    _QITestresult4.UpdateTestResult(TestResult.INCOMPLETE);
                     testobj.AddTest(_QITestresult4);
 
                 }
             }
             else
             {
-                _QITestresult.UpdateTestResult(TestResult.Incomplete);
+                _QITestresult.UpdateTestResult(TestResult.INCOMPLETE);
                 _QITestresult.UpdateTestDesc("Tester could not establish communication with BSUT with Vr= 4.2V ", -1);
                 testobj.AddTest(_QITestresult);
             }
@@ -724,12 +724,12 @@ namespace QiDataModel.QITestCases
                         {
                             if (qimsg == null)
                             {
-                                _QITestresult3.UpdateTestResult(TestResult.fail);
+                                _QITestresult3.UpdateTestResult(TestResult.FAIL);
                                 _QITestresult3.UpdateTestDesc("TPR Could not regulate Rectified voltage Vr to 7V, Measured regulated Voltage is " + ModuleHelper.FormatVolt(average) + " Limits [6.86V ~7.14V]", -1);
                             }
                             else
                             {
-                                _QITestresult3.UpdateTestResult(TestResult.pass);
+                                _QITestresult3.UpdateTestResult(TestResult.PASS);
                                 _QITestresult3.UpdateTestDesc("TPR regulated Rectified voltage Vr to 7V, Measured regulated Voltage is " + ModuleHelper.FormatVolt(average) + " Limits [6.86V ~ 7.14V], Measured time is: " + ModuleHelper.FormatTime(qimsg.dStopTime + 0.01), -1);
 
                             }
@@ -737,7 +737,7 @@ namespace QiDataModel.QITestCases
                         else
                         {
                             _QITestresult3.UpdateTestDesc("DUT could not regulate voltage and control error value were not in limits ", -1);
-                            _QITestresult3.UpdateTestResult(TestResult.Incomplete);
+                            _QITestresult3.UpdateTestResult(TestResult.INCOMPLETE);
                         }
                         testobj.AddTest(_QITestresult3);
                     }
@@ -745,7 +745,7 @@ namespace QiDataModel.QITestCases
                 else
                 {
                     _QITestresult3.UpdateTestDesc("BSUT detacahed abruptly and tester unable to monitor for 2 minutes", -1);
-                    _QITestresult3.UpdateTestResult(TestResult.Incomplete);
+                    _QITestresult3.UpdateTestResult(TestResult.INCOMPLETE);
                     testobj.AddTest(_QITestresult3);
 
                 }
@@ -753,7 +753,7 @@ namespace QiDataModel.QITestCases
 
             else
             {
-                _QITestresult.UpdateTestResult(TestResult.Incomplete);
+                _QITestresult.UpdateTestResult(TestResult.INCOMPLETE);
                 _QITestresult.UpdateTestDesc("Tester could not establish communication with BSUT with Vr= 7V ", -1);
                 testobj.AddTest(_QITestresult);
             }
@@ -832,12 +832,12 @@ namespace QiDataModel.QITestCases
                         {
                             if (qimsg == null)
                             {
-                                _QITestresult5.UpdateTestResult(TestResult.fail);
+                                _QITestresult5.UpdateTestResult(TestResult.FAIL);
                                 _QITestresult5.UpdateTestDesc("TPR Could not regulate Rectified voltage Vr to 4.2V, Measured regulated Voltage is " + ModuleHelper.FormatVolt(average) + " Limits [4.12V ~ 4.28]", -1);
                             }
                             else
                             {
-                                _QITestresult5.UpdateTestResult(TestResult.pass);
+                                _QITestresult5.UpdateTestResult(TestResult.PASS);
                                 _QITestresult5.UpdateTestDesc("TPR regulated Rectified voltage Vr to 4.2V, Measured regulated Voltage is " + ModuleHelper.FormatVolt(average) + " Limits [4.12V ~ 4.28V], Measured at: " + ModuleHelper.FormatTime(qimsg.dStopTime + 0.01), -1);
 
                             }
@@ -845,7 +845,7 @@ namespace QiDataModel.QITestCases
                         else
                         {
                             _QITestresult5.UpdateTestDesc("DUT could not regulate voltage and control error value were not in limits", -1);
-                            _QITestresult5.UpdateTestResult(TestResult.Incomplete);
+                            _QITestresult5.UpdateTestResult(TestResult.INCOMPLETE);
 
                         }
                         testobj.AddTest(_QITestresult5);
@@ -854,7 +854,7 @@ namespace QiDataModel.QITestCases
                 else
                 {
                     _QITestresult5.UpdateTestDesc("BSUT detacahed abruptly and tester unable to monitor for 2 minutes", -1);
-                    _QITestresult5.UpdateTestResult(TestResult.Incomplete);
+                    _QITestresult5.UpdateTestResult(TestResult.INCOMPLETE);
                     testobj.AddTest(_QITestresult5);
 
                 }
@@ -865,7 +865,7 @@ namespace QiDataModel.QITestCases
                 // If the communication check fails, the first step is recorded with whatever state
                 // the check left it in, and the Vr step is marked fail.
                 testobj.AddTest(_QITestresult); 
-                _QITestresult5.UpdateTestResult(TestResult.fail);
+                _QITestresult5.UpdateTestResult(TestResult.FAIL);
                 _QITestresult5.UpdateTestDesc("Tester Could not establish Communication after full load.verify setup and re-run.", -1);
                 testobj.AddTest(_QITestresult5);
                 return false;
@@ -931,25 +931,25 @@ namespace QiDataModel.QITestCases
                         {
                             if (qimsg == null)
                             {
-                                _QITestresult3.UpdateTestResult(TestResult.fail);
+                                _QITestresult3.UpdateTestResult(TestResult.FAIL);
                                 _QITestresult3.UpdateTestDesc("TPR Could not regulate Rectified voltage Vr to 7.5V, Measured regulated Voltage is " + ModuleHelper.FormatVolt(average) + " Limits [7.35V ~7.65V]", -1);
                             }
                             else
                             {
-                                _QITestresult3.UpdateTestResult(TestResult.pass);
+                                _QITestresult3.UpdateTestResult(TestResult.PASS);
                                 _QITestresult3.UpdateTestDesc("TPR regulated Rectified voltage Vr to 7.5V, Measured regulated Voltage is " + ModuleHelper.FormatVolt(average) + " Limits [7.35V ~ 7.65V]" + ModuleHelper.FormatTime(qimsg.dStopTime + 0.01), -1);
                             }
                         }
                         else
                         {
                             _QITestresult3.UpdateTestDesc("DUT could not regulate voltage and control error value were not in limits", -1);
-                            _QITestresult3.UpdateTestResult(TestResult.Incomplete);
+                            _QITestresult3.UpdateTestResult(TestResult.INCOMPLETE);
                         }
 
                     }
                     else
                     {
-                        _QITestresult3.UpdateTestResult(TestResult.fail);
+                        _QITestresult3.UpdateTestResult(TestResult.FAIL);
                         _QITestresult3.UpdateTestDesc("Tester Could not establish Communication.verify setup and re-run.", -1);
                         testobj.AddTest(_QITestresult3);
                         return false;
@@ -959,7 +959,7 @@ namespace QiDataModel.QITestCases
                 else
                 {
                     _QITestresult3.UpdateTestDesc("BSUT detacahed abruptly and tester unable to monitor for 2 minutes", -1);
-                    _QITestresult3.UpdateTestResult(TestResult.Incomplete);
+                    _QITestresult3.UpdateTestResult(TestResult.INCOMPLETE);
                     testobj.AddTest(_QITestresult3);
 
                 }
@@ -968,7 +968,7 @@ namespace QiDataModel.QITestCases
             else
             {
                 testobj.AddTest(_QITestresult);
-                _QITestresult3.UpdateTestResult(TestResult.fail);
+                _QITestresult3.UpdateTestResult(TestResult.FAIL);
                 _QITestresult3.UpdateTestDesc("Tester Could not establish Communication after applying full load.verify setup and re-run.", -1);
                 testobj.AddTest(_QITestresult3);
             }
@@ -1042,19 +1042,19 @@ namespace QiDataModel.QITestCases
                         {
                             if (qimsg == null)
                             {
-                                _QITestresult4.UpdateTestResult(TestResult.fail);
+                                _QITestresult4.UpdateTestResult(TestResult.FAIL);
                                 _QITestresult4.UpdateTestDesc("TPR Could not regulate Rectified voltage Vr to 5V, Measured regulated Voltage is " + ModuleHelper.FormatVolt(average) + " Limits [4.9V ~5.1V]", -1);
                             }
                             else
                             {
-                                _QITestresult4.UpdateTestResult(TestResult.pass);
+                                _QITestresult4.UpdateTestResult(TestResult.PASS);
                                 _QITestresult4.UpdateTestDesc("TPR regulated Rectified voltage Vr to 5V, Measured regulated Voltage is " + ModuleHelper.FormatVolt(average) + " Limits [4.9V ~ 5.1V], Measured at: " + ModuleHelper.FormatTime(qimsg.dStopTime + 0.01), -1);
                             }
                         }
                         else
                         {
                             _QITestresult4.UpdateTestDesc("DUT could not regulate voltage and control error value were not in limits", -1);
-                            _QITestresult4.UpdateTestResult(TestResult.Incomplete);
+                            _QITestresult4.UpdateTestResult(TestResult.INCOMPLETE);
 
                         }
                     }
@@ -1065,7 +1065,7 @@ namespace QiDataModel.QITestCases
                 else
                 {
                     _QITestresult4.UpdateTestDesc("BSUT detacahed abruptly and tester unable to monitor for 2 minutes", -1);
-                    _QITestresult4.UpdateTestResult(TestResult.Incomplete);
+                    _QITestresult4.UpdateTestResult(TestResult.INCOMPLETE);
                     testobj.AddTest(_QITestresult4);
 
                 }
@@ -1073,7 +1073,7 @@ namespace QiDataModel.QITestCases
             else
             {
                 testobj.AddTest(_QITestresult);
-                _QITestresult4.UpdateTestResult(TestResult.fail);
+                _QITestresult4.UpdateTestResult(TestResult.FAIL);
                 _QITestresult4.UpdateTestDesc("Tester Could not establish Communication at full load.verify setup and re-run.", -1);
                 testobj.AddTest(_QITestresult4);
                 return false;
@@ -1113,13 +1113,13 @@ namespace QiDataModel.QITestCases
                 var _samples = GetAppropiatePhasepackets(QiPktData, 5, 300);
                 if (_samples.Count > 0)
                 {
-                    ValidateLoad(_QITestresult1, _samples, 16, 8, CoilType.Coil_A11);
+                    ValidateLoad(_QITestresult1, _samples, 16, 8, CoilType.COIL_A11);
 
                     testobj.AddTest(_QITestresult1);
-                    ValidateLoad(_QITestresult2, _samples, 8, 5, CoilType.Coil_A11);
+                    ValidateLoad(_QITestresult2, _samples, 8, 5, CoilType.COIL_A11);
 
                     testobj.AddTest(_QITestresult2);
-                    ValidateLoad(_QITestresult3, _samples, 5, -1, CoilType.Coil_A11);
+                    ValidateLoad(_QITestresult3, _samples, 5, -1, CoilType.COIL_A11);
 
                     testobj.AddTest(_QITestresult3);
 
@@ -1148,26 +1148,26 @@ namespace QiDataModel.QITestCases
                         {
                             if (qimsg == null)
                             {
-                                _QITestresult4.UpdateTestResult(TestResult.fail);
+                                _QITestresult4.UpdateTestResult(TestResult.FAIL);
                                 _QITestresult4.UpdateTestDesc("TPR Could not regulate Rectified voltage Vr to 5V, Measured regulated Voltage is " + ModuleHelper.FormatVolt(average) + " Limits [4.9V ~5.1V]", -1);
                             }
                             else
                             {
-                                _QITestresult4.UpdateTestResult(TestResult.pass);
+                                _QITestresult4.UpdateTestResult(TestResult.PASS);
                                 _QITestresult4.UpdateTestDesc("TPR regulated Rectified voltage Vr to 5V, Measured regulated Voltage is " + ModuleHelper.FormatVolt(average) + " Limits [4.9V ~ 5.1V], measured at" + ModuleHelper.FormatTime(qimsg.dStopTime + 0.01), -1);
                             }
                         }
                         else
                         {
                             _QITestresult4.UpdateTestDesc("DUT could not regulate voltage and control error value were not in limits", -1);
-                            _QITestresult4.UpdateTestResult(TestResult.Incomplete);
+                            _QITestresult4.UpdateTestResult(TestResult.INCOMPLETE);
 
                         }
                     }
 
                     else
                     {
-                        _QITestresult4.UpdateTestResult(TestResult.fail);
+                        _QITestresult4.UpdateTestResult(TestResult.FAIL);
                         _QITestresult4.UpdateTestDesc("Tester Could not establish Communication.verify setup and re-run.", -1);
                         testobj.AddTest(_QITestresult4);
                         return false;
@@ -1178,7 +1178,7 @@ namespace QiDataModel.QITestCases
                 else
                 {
                     _QITestresult4.UpdateTestDesc("BSUT detacahed abruptly and tester unable to monitor for 2 minutes", -1);
-                    _QITestresult4.UpdateTestResult(TestResult.Incomplete);
+                    _QITestresult4.UpdateTestResult(TestResult.INCOMPLETE);
                     testobj.AddTest(_QITestresult4);
 
                 }
@@ -1186,7 +1186,7 @@ namespace QiDataModel.QITestCases
             else
             {
                 testobj.AddTest(_QITestresult);
-                _QITestresult4.UpdateTestResult(TestResult.fail);
+                _QITestresult4.UpdateTestResult(TestResult.FAIL);
                 _QITestresult4.UpdateTestDesc("Tester Could not establish Communication.verify setup and re-run.", -1);
                 testobj.AddTest(_QITestresult4);
                 return false;
@@ -1246,7 +1246,7 @@ namespace QiDataModel.QITestCases
                 testobj.AddTest(_QITestresult);
                 // The Power Transfer Phase is looked up within the given index bounds. Control
                 // Error packets between consecutive load assertions are taken from it.
-                var PT = m_ObjComm.objhelper.GetExpectedQIphase(QiPktData.QIPhaseControl, Phase_Type.PowerTransferPhase, 0, 70);
+                var PT = m_ObjComm.objhelper.GetExpectedQIphase(QiPktData.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 70);
 
                 if (PT != null)
                 {
@@ -1265,18 +1265,18 @@ namespace QiDataModel.QITestCases
                         // 1.38 A against 1.32 to 1.44 A.
                         if (startwatts > 0.01 && startwatts < 0.13)
                         {
-                            _QITestresult1.UpdateTestResult(TestResult.pass);
+                            _QITestresult1.UpdateTestResult(TestResult.PASS);
                             _QITestresult1.UpdateTestDesc("TPR_MP1A Switched its load to 84ohms. Measured power is :" + ModuleHelper.FormatPower(startwatts*Rectifiedvoltage) + "Measured time:" + ModuleHelper.FormatTime(_assMsg.dStartTime + 1), -1);
                         }
                         else
                         {
-                            _QITestresult1.UpdateTestResult(TestResult.fail);
+                            _QITestresult1.UpdateTestResult(TestResult.FAIL);
                             _QITestresult1.UpdateTestDesc("Tester Could not draw expected current, Measured Current is :" + startwatts.ToString("##.##") + "A, at: " + ModuleHelper.FormatTime(_assMsg.dStartTime + 1)+", Expected [0.01A ~ 0.13A]", -1);
                         }
                     }
                     else
                     {
-                        _QITestresult1.UpdateTestResult(TestResult.fail);
+                        _QITestresult1.UpdateTestResult(TestResult.FAIL);
                         _QITestresult1.UpdateTestDesc("TPR_MP1A could not switched its load to 84ohms.verify setup and re-run.", -1);
                     }
                     testobj.AddTest(_QITestresult1);
@@ -1289,19 +1289,19 @@ namespace QiDataModel.QITestCases
                        
                         if (Watts > 0.07 && Watts < 0.198)
                         {
-                            _QITestresult2.UpdateTestResult(TestResult.pass);
+                            _QITestresult2.UpdateTestResult(TestResult.PASS);
                             _QITestresult2.UpdateTestDesc("TPR_MP1A Switched its load to 42ohms. Measured power is :" + ModuleHelper.FormatPower(Watts*Rectifiedvoltage) + "Measured time:" + ModuleHelper.FormatTime(_assMsg2.dStartTime + 1), -1);
                         }
                         else
                         {
-                            _QITestresult2.UpdateTestResult(TestResult.fail);
+                            _QITestresult2.UpdateTestResult(TestResult.FAIL);
                             _QITestresult2.UpdateTestDesc("Tester Could not draw expected current, Measured Current is :" + Watts.ToString("#0.##") + "A, at: " + ModuleHelper.FormatTime(_assMsg2.dStartTime + 1)+", Expected [0.07A ~ 0.198A]", -1);
 
                         }
                     }
                     else
                     {
-                        _QITestresult2.UpdateTestResult(TestResult.fail);
+                        _QITestresult2.UpdateTestResult(TestResult.FAIL);
                         _QITestresult2.UpdateTestDesc("TPR_MP1A could not switched its load to 42ohms.verify setup and re-run.", -1);
                     }
                     testobj.AddTest(_QITestresult2);
@@ -1317,19 +1317,19 @@ namespace QiDataModel.QITestCases
                        
                         if (Watts > 0.181 && Watts < 0.301)
                         {
-                            _QITestresult3.UpdateTestResult(TestResult.pass);
+                            _QITestresult3.UpdateTestResult(TestResult.PASS);
                             _QITestresult3.UpdateTestDesc("TPR_1A Switched its load to 24ohms. Measured power is :" + ModuleHelper.FormatPower(Watts*Rectifiedvoltage) + "Measured time:" + ModuleHelper.FormatTime(_assMsg3.dStartTime + 1), -1);
                         }
                         else
                         {
-                            _QITestresult3.UpdateTestResult(TestResult.fail);
+                            _QITestresult3.UpdateTestResult(TestResult.FAIL);
                             _QITestresult3.UpdateTestDesc("Tester Could not draw expected current, Measured Current is :" + Watts.ToString("#0.##") + "A, at: " + ModuleHelper.FormatTime(_assMsg3.dStartTime + 1) + ", Expected [0.181A ~ 0.301A]", -1);
                         }
                     }
 
                     else
                     {
-                        _QITestresult3.UpdateTestResult(TestResult.fail);
+                        _QITestresult3.UpdateTestResult(TestResult.FAIL);
                         _QITestresult3.UpdateTestDesc("TPR_MP1A could not switched its load to 24ohms.verify setup and re-run.", -1);
                     }
                     testobj.AddTest(_QITestresult3);
@@ -1344,18 +1344,18 @@ namespace QiDataModel.QITestCases
                        
                         if (Watts > 0.467 && Watts < 0.587)
                         {
-                            _QITestresult4.UpdateTestResult(TestResult.pass);
+                            _QITestresult4.UpdateTestResult(TestResult.PASS);
                             _QITestresult4.UpdateTestDesc("TPR_MP1A Switched its load to 11ohms. Measured power is :" + ModuleHelper.FormatPower(Watts*Rectifiedvoltage) + "Measured time:" + ModuleHelper.FormatTime(_assMsg4.dStartTime + 1), -1);
                         }
                         else
                         {
-                            _QITestresult4.UpdateTestResult(TestResult.fail);
+                            _QITestresult4.UpdateTestResult(TestResult.FAIL);
                             _QITestresult4.UpdateTestDesc("Tester Could not draw expected current, Measured Current is :" + Watts.ToString("#0.##") + "A, at: " + ModuleHelper.FormatTime(_assMsg4.dStartTime + 1) + ", Expected [0.467A ~ 0.587A]", -1);
                        }
                     }
                     else
                     {
-                        _QITestresult4.UpdateTestResult(TestResult.fail);
+                        _QITestresult4.UpdateTestResult(TestResult.FAIL);
                         _QITestresult4.UpdateTestDesc("TPR_MP1A could not switched its load to 11ohms.verify setup and re-run.", -1);
                     }
                     testobj.AddTest(_QITestresult4);
@@ -1370,18 +1370,18 @@ namespace QiDataModel.QITestCases
                        
                         if (Watts > 0.792 && Watts < 0.912)
                         {
-                            _QITestresult5.UpdateTestResult(TestResult.pass);
+                            _QITestresult5.UpdateTestResult(TestResult.PASS);
                             _QITestresult5.UpdateTestDesc("TPR_MP1A Switched its load to 6.8ohms. Measured power is :" + ModuleHelper.FormatPower(Watts*Rectifiedvoltage) + "Measured time:" + ModuleHelper.FormatTime(_assMsg5.dStartTime + 1), -1);
                         }
                         else
                         {
-                            _QITestresult5.UpdateTestResult(TestResult.fail);
+                            _QITestresult5.UpdateTestResult(TestResult.FAIL);
                             _QITestresult5.UpdateTestDesc("Tester Could not draw expected current, Measured Current is :" + Watts.ToString("#0.##") + "A, at: " + ModuleHelper.FormatTime(_assMsg5.dStartTime + 1)+", Expected [0.792A ~ 0.912A]", -1);
                         }
                     }
                     else
                     {
-                        _QITestresult5.UpdateTestResult(TestResult.fail);
+                        _QITestresult5.UpdateTestResult(TestResult.FAIL);
                         _QITestresult5.UpdateTestDesc("TPR_MP1A could not switched its load to 6.8ohms.verify setup and re-run.", -1);
                     }
                     testobj.AddTest(_QITestresult5);
@@ -1396,18 +1396,18 @@ namespace QiDataModel.QITestCases
                        
                         if (Watts > 1.07 && Watts < 1.19)
                         {
-                            _QITestresult6.UpdateTestResult(TestResult.pass);
+                            _QITestresult6.UpdateTestResult(TestResult.PASS);
                             _QITestresult6.UpdateTestDesc("TPR_1A Switched its load to 5.1ohms. Measured power is :" + ModuleHelper.FormatPower(Watts*Rectifiedvoltage) + "Measured time:" + ModuleHelper.FormatTime(_assMsg6.dStartTime + 1), -1);
                         }
                         else
                         {
-                            _QITestresult6.UpdateTestResult(TestResult.fail);
+                            _QITestresult6.UpdateTestResult(TestResult.FAIL);
                             _QITestresult6.UpdateTestDesc("Tester Could not draw expected current, Measured Current is :" + Watts.ToString("#0.##") + "A, at: " + ModuleHelper.FormatTime(_assMsg6.dStartTime + 1) + ", Expected [1.07A ~ 1.19A]", -1);
                         }
                     }
                     else
                     {
-                        _QITestresult6.UpdateTestResult(TestResult.fail);
+                        _QITestresult6.UpdateTestResult(TestResult.FAIL);
                         _QITestresult6.UpdateTestDesc("TPR_MP1A could not switched its load to 5.1ohms.verify setup and re-run.", -1);
                     }
                     testobj.AddTest(_QITestresult6);
@@ -1422,18 +1422,18 @@ namespace QiDataModel.QITestCases
                        
                         if (Watts > 1.32 && Watts < 1.44)
                         {
-                            _QITestresult7.UpdateTestResult(TestResult.pass);
+                            _QITestresult7.UpdateTestResult(TestResult.PASS);
                             _QITestresult7.UpdateTestDesc("TPR_MP1A Switched its load to 4.2ohms. Measured power is :" + ModuleHelper.FormatPower(Watts*Rectifiedvoltage)+ "Measured time:" + ModuleHelper.FormatTime(_assMsg7.dStartTime + 1), -1);
                         }
                         else
                         {
-                            _QITestresult7.UpdateTestResult(TestResult.fail);
+                            _QITestresult7.UpdateTestResult(TestResult.FAIL);
                             _QITestresult7.UpdateTestDesc("Tester Could not draw expected current, Measured Current is :" + Watts.ToString("#0.##") + "A, at: " + ModuleHelper.FormatTime(_assMsg7.dStartTime + 1)+", Expected [1.32A ~ 1.44A]", -1);
                         }
                     }
                     else
                     {
-                        _QITestresult7.UpdateTestResult(TestResult.fail);
+                        _QITestresult7.UpdateTestResult(TestResult.FAIL);
                         _QITestresult7.UpdateTestDesc("TPR_MP1A could not switched its load to 4.2ohms.verify setup and re-run.", -1);
                     }
                     testobj.AddTest(_QITestresult7);
@@ -1455,17 +1455,17 @@ namespace QiDataModel.QITestCases
                             if (_recytvoltage < 5.51 || _recytvoltage > 6.09)
                             {
                                 _QITestresult8.UpdateTestDesc("BSUT failed to regulate voltage", -1);
-                                _QITestresult8.UpdateTestResult(TestResult.fail);
+                                _QITestresult8.UpdateTestResult(TestResult.FAIL);
                             }
                             else
                             {
-                                _QITestresult8.UpdateTestResult(TestResult.pass);
+                                _QITestresult8.UpdateTestResult(TestResult.PASS);
                             }
                         }
                         else
                         {
                             _QITestresult8.UpdateTestDesc("DUT could not regulate voltage and control error value were not 0's", -1);
-                            _QITestresult8.UpdateTestResult(TestResult.Incomplete);
+                            _QITestresult8.UpdateTestResult(TestResult.INCOMPLETE);
 
                         }
                         testobj.AddTest(_QITestresult8);
@@ -1479,7 +1479,7 @@ namespace QiDataModel.QITestCases
                 }
                 else
                 {
-                    _QITestresult.UpdateTestResult(TestResult.fail);
+                    _QITestresult.UpdateTestResult(TestResult.FAIL);
                     _QITestresult.UpdateTestDesc("BSUT could not enter into Power transfer phase, Verify the setup and re-run", -1);
                     testobj.AddTest(_QITestresult);
                 }
@@ -1487,7 +1487,7 @@ namespace QiDataModel.QITestCases
             else
             {
                 // On this path nothing is added to testobj, so the subtest has no recorded steps.
-                _QITestresult.UpdateTestResult(TestResult.Incomplete);
+                _QITestresult.UpdateTestResult(TestResult.INCOMPLETE);
                 _QITestresult.UpdateTestDesc("Tester could not establish communication with BSUT with Vr= 5.8V ", -1);
             }
 
@@ -1552,7 +1552,7 @@ namespace QiDataModel.QITestCases
             if (m_ObjComm.objhelper.ValidateBSUT_PTC(_QITestresult, QiPktData.QIPhaseControl, 12, 5))
             {
                 testobj.AddTest(_QITestresult);
-                var PT = m_ObjComm.objhelper.GetExpectedQIphase(QiPktData.QIPhaseControl, Phase_Type.PowerTransferPhase, 0, 70);
+                var PT = m_ObjComm.objhelper.GetExpectedQIphase(QiPktData.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 70);
 
                 if (PT != null)
                 {
@@ -1567,18 +1567,18 @@ namespace QiDataModel.QITestCases
                         // 16 = 0.75 A against 0.69 to 0.81 A.
                         if (startwatts > 0.0025 && startwatts < 0.1225)
                         {
-                            _QITestresult1.UpdateTestResult(TestResult.pass);
+                            _QITestresult1.UpdateTestResult(TestResult.PASS);
                             _QITestresult1.UpdateTestDesc("TPR_MP1B Switched its load to 192ohms. Measured power is :" + ModuleHelper.FormatPower(startwatts*Rectifiedvoltage) + "Measured time:" + ModuleHelper.FormatTime(_assMsg.dStartTime + 1), -1);
                         }
                         else
                         {
-                            _QITestresult1.UpdateTestResult(TestResult.fail);
+                            _QITestresult1.UpdateTestResult(TestResult.FAIL);
                             _QITestresult1.UpdateTestDesc("Tester Could not draw expected current, Measured Current is :" + startwatts.ToString("##.##") + "A, at: " + ModuleHelper.FormatTime(_assMsg.dStartTime + 1) + ", Expected [0.0025A ~ 0.1225A]", -1);
                         }
                     }
                     else
                     {
-                        _QITestresult1.UpdateTestResult(TestResult.fail);
+                        _QITestresult1.UpdateTestResult(TestResult.FAIL);
                         _QITestresult1.UpdateTestDesc("TPR_MP1B could not switched its load to 192ohms.verify setup and re-run.", -1);
                     }
 
@@ -1593,18 +1593,18 @@ namespace QiDataModel.QITestCases
 
                         if (Wats > 0.065 && Wats < 0.185)
                         {
-                            _QITestresult2.UpdateTestResult(TestResult.pass);
+                            _QITestresult2.UpdateTestResult(TestResult.PASS);
                             _QITestresult2.UpdateTestDesc("TPR_MP1B Switched its load to 96ohms. Measured power is :" + ModuleHelper.FormatPower(Wats*Rectifiedvoltage) + "Measured time:" + ModuleHelper.FormatTime(_assMsg2.dStartTime + 1), -1);
                         }
                         else
                         {
-                            _QITestresult2.UpdateTestResult(TestResult.fail);
+                            _QITestresult2.UpdateTestResult(TestResult.FAIL);
                             _QITestresult2.UpdateTestDesc("Tester Could not draw expected current, Measured Current is :" + Wats.ToString("##.##") + "A, at: " + ModuleHelper.FormatTime(_assMsg2.dStartTime + 1) + ", Expected [0.065A ~ 0.185A]", -1);
                         }
                     }
                     else
                     {
-                        _QITestresult2.UpdateTestResult(TestResult.fail);
+                        _QITestresult2.UpdateTestResult(TestResult.FAIL);
                         _QITestresult2.UpdateTestDesc("TPR_MP1B could not switched its load to 96ohms.verify setup and re-run.", -1);
                     }
                     testobj.AddTest(_QITestresult2);
@@ -1621,18 +1621,18 @@ namespace QiDataModel.QITestCases
 
                         if (Watts > 0.086 && Watts < 0.206)
                         {
-                            _QITestresult3.UpdateTestResult(TestResult.pass);
+                            _QITestresult3.UpdateTestResult(TestResult.PASS);
                             _QITestresult3.UpdateTestDesc("TPR_MP1B Switched its load to 82ohms. Measured power is :" + ModuleHelper.FormatPower(Watts*rectifiedvoltage) + "Measured time:" + ModuleHelper.FormatTime(_assMsg3.dStartTime + 1), -1);
                         }
                         else
                         {
-                            _QITestresult3.UpdateTestResult(TestResult.fail);
+                            _QITestresult3.UpdateTestResult(TestResult.FAIL);
                             _QITestresult3.UpdateTestDesc("Tester Could not draw expected current, Measured Current is :" + Watts.ToString("##.##") + "A, at: " + ModuleHelper.FormatTime(_assMsg3.dStartTime + 1) + ", Expected [0.086A ~ 0.206A]", -1);
                         }
                     }
                     else
                     {
-                        _QITestresult3.UpdateTestResult(TestResult.fail);
+                        _QITestresult3.UpdateTestResult(TestResult.FAIL);
                         _QITestresult3.UpdateTestDesc("TPR_MP1B could not switched its load to 82ohms.verify setup and re-run.", -1);
                     }
                     testobj.AddTest(_QITestresult3);
@@ -1649,18 +1649,18 @@ namespace QiDataModel.QITestCases
 
                         if (Watts > 0.225 && Watts < 0.345)
                         {
-                            _QITestresult4.UpdateTestResult(TestResult.pass);
+                            _QITestresult4.UpdateTestResult(TestResult.PASS);
                             _QITestresult4.UpdateTestDesc("TPR_MP1B Switched its load to 42ohms. Measured power is :" + ModuleHelper.FormatPower(Watts*rectifiedvoltage) + "Measured time:" + ModuleHelper.FormatTime(_assMsg4.dStartTime + 1), -1);
                         }
                         else
                         {
-                            _QITestresult4.UpdateTestResult(TestResult.fail);
+                            _QITestresult4.UpdateTestResult(TestResult.FAIL);
                             _QITestresult4.UpdateTestDesc("Tester Could not draw expected current, Measured Current is :" + Watts.ToString("##.##") + "A, at: " + ModuleHelper.FormatTime(_assMsg4.dStartTime + 1) + ", Expected [0.225A ~ 0.345A]", -1);
                         }
                     }
                     else
                     {
-                        _QITestresult4.UpdateTestResult(TestResult.fail);
+                        _QITestresult4.UpdateTestResult(TestResult.FAIL);
                         _QITestresult4.UpdateTestDesc("TPR_MP1B could not switched its load to 42ohms.verify setup and re-run.", -1);
                     }
                     testobj.AddTest(_QITestresult4);
@@ -1676,18 +1676,18 @@ namespace QiDataModel.QITestCases
 
                         if (Watts > 0.385 && Watts < 0.505)
                         {
-                            _QITestresult5.UpdateTestResult(TestResult.pass);
+                            _QITestresult5.UpdateTestResult(TestResult.PASS);
                             _QITestresult5.UpdateTestDesc("TPR_MP1B Switched its load to 27ohms. Measured power is :" + ModuleHelper.FormatPower(Watts*rectifiedvoltage) + "Measured time:" + ModuleHelper.FormatTime(_assMsg5.dStartTime + 1), -1);
                         }
                         else
                         {
-                            _QITestresult5.UpdateTestResult(TestResult.fail);
+                            _QITestresult5.UpdateTestResult(TestResult.FAIL);
                             _QITestresult5.UpdateTestDesc("Tester Could not draw expected current, Measured Current is :" + Watts.ToString("##.##") + "A, at: " + ModuleHelper.FormatTime(_assMsg5.dStartTime + 1) + ", Expected [0.385A ~ 0.505A]", -1);
                         }
                     }
                     else
                     {
-                        _QITestresult5.UpdateTestResult(TestResult.fail);
+                        _QITestresult5.UpdateTestResult(TestResult.FAIL);
                         _QITestresult5.UpdateTestDesc("TPR_MP1B could not switched its load to 27ohms.verify setup and re-run.", -1);
                     }
                     testobj.AddTest(_QITestresult5);
@@ -1702,18 +1702,18 @@ namespace QiDataModel.QITestCases
 
                         if (Watts > 0.54 && Watts < 0.66)
                         {
-                            _QITestresult6.UpdateTestResult(TestResult.pass);
+                            _QITestresult6.UpdateTestResult(TestResult.PASS);
                             _QITestresult6.UpdateTestDesc("TPR_MP1B Switched its load to 20ohms. Measured power is :" + ModuleHelper.FormatPower(Watts*rectifiedvoltage) + "Measured time:" + ModuleHelper.FormatTime(_assMsg6.dStartTime + 1), -1);
                         }
                         else
                         {
-                            _QITestresult6.UpdateTestResult(TestResult.fail);
+                            _QITestresult6.UpdateTestResult(TestResult.FAIL);
                             _QITestresult6.UpdateTestDesc("Tester Could not draw expected current, Measured Current is :" + Watts.ToString("##.##") + "A, at: " + ModuleHelper.FormatTime(_assMsg6.dStartTime + 1) + ", Expected [0.54A ~ 0.66A]", -1);
                         }
                     }
                     else
                     {
-                        _QITestresult6.UpdateTestResult(TestResult.fail);
+                        _QITestresult6.UpdateTestResult(TestResult.FAIL);
                         _QITestresult6.UpdateTestDesc("TPR_MP1B could not switched its load to 20ohms.verify setup and re-run.", -1);
                     }
                     testobj.AddTest(_QITestresult6);
@@ -1728,18 +1728,18 @@ namespace QiDataModel.QITestCases
 
                         if (Watts > 0.69 && Watts < 0.81)
                         {
-                            _QITestresult7.UpdateTestResult(TestResult.pass);
+                            _QITestresult7.UpdateTestResult(TestResult.PASS);
                             _QITestresult7.UpdateTestDesc("TPR_MP1B Switched its load to 16ohms. Measured power is :" + ModuleHelper.FormatPower(Watts*rectifiedvoltage) + "Measured time:" + ModuleHelper.FormatTime(_assMsg7.dStartTime + 1), -1);
                         }
                         else
                         {
-                            _QITestresult7.UpdateTestResult(TestResult.fail);
+                            _QITestresult7.UpdateTestResult(TestResult.FAIL);
                             _QITestresult7.UpdateTestDesc("Tester Could not draw expected current, Measured Current is :" + Watts.ToString("##.##") + "A, at: " + ModuleHelper.FormatTime(_assMsg7.dStartTime + 1) + ", Expected [0.69A ~ 0.81A]", -1);
                         }
                     }
                     else
                     {
-                        _QITestresult7.UpdateTestResult(TestResult.fail);
+                        _QITestresult7.UpdateTestResult(TestResult.FAIL);
                         _QITestresult7.UpdateTestDesc("TPR_MP1B could not switched its load to 16ohms.verify setup and re-run.", -1);
                     }
                     testobj.AddTest(_QITestresult7);
@@ -1754,18 +1754,18 @@ namespace QiDataModel.QITestCases
 
                         if (Watts > 0.86 && Watts < 0.98)
                         {
-                            _QITestresult8.UpdateTestResult(TestResult.pass);
+                            _QITestresult8.UpdateTestResult(TestResult.PASS);
                             _QITestresult8.UpdateTestDesc("TPR_MP1B Switched its load to 13ohms. Measured power is :" + ModuleHelper.FormatPower(Watts*rectifiedvoltage) + "Measured time:" + ModuleHelper.FormatTime(_assMsg8.dStartTime + 1), -1);
                         }
                         else
                         {
-                            _QITestresult8.UpdateTestResult(TestResult.fail);
+                            _QITestresult8.UpdateTestResult(TestResult.FAIL);
                             _QITestresult8.UpdateTestDesc("Tester Could not draw expected current, Measured Current is :" + Watts.ToString("##.##") + "A, at: " + ModuleHelper.FormatTime(_assMsg8.dStartTime + 1) + ", Expected [0.86A ~ 0.98A]", -1);
                         }
                     }
                     else
                     {
-                        _QITestresult8.UpdateTestResult(TestResult.fail);
+                        _QITestresult8.UpdateTestResult(TestResult.FAIL);
                         _QITestresult8.UpdateTestDesc("TPR_MP1B could not switched its load to 13ohms.verify setup and re-run.", -1);
                     }
                     testobj.AddTest(_QITestresult8);
@@ -1780,18 +1780,18 @@ namespace QiDataModel.QITestCases
 
                         if (Watts > 1.03 && Watts < 1.15)
                         {
-                            _QITestresult9.UpdateTestResult(TestResult.pass);
+                            _QITestresult9.UpdateTestResult(TestResult.PASS);
                             _QITestresult9.UpdateTestDesc("TPR_MP1B Switched its load to 11ohms. Measured power is :" + ModuleHelper.FormatPower(Watts*rectifiedvoltage) + "Measured time:" + ModuleHelper.FormatTime(_assMsg9.dStartTime + 1), -1);
                         }
                         else
                         {
-                            _QITestresult9.UpdateTestResult(TestResult.fail);
+                            _QITestresult9.UpdateTestResult(TestResult.FAIL);
                             _QITestresult9.UpdateTestDesc("Tester Could not draw expected current, Measured Current is :" + Watts.ToString("##.##") + "A, at: " + ModuleHelper.FormatTime(_assMsg9.dStartTime + 1) + ", Expected [1.03A ~ 1.15A]", -1);
                         }
                     }
                     else
                     {
-                        _QITestresult9.UpdateTestResult(TestResult.fail);
+                        _QITestresult9.UpdateTestResult(TestResult.FAIL);
                         _QITestresult9.UpdateTestDesc("TPR_MP1B could not switched its load to 11ohms.verify setup and re-run.", -1);
                     }
                     testobj.AddTest(_QITestresult9);
@@ -1807,18 +1807,18 @@ namespace QiDataModel.QITestCases
                         // 12 / 9.6 = 1.25 A, and this window runs from 1.25 to 1.36 A.
                         if (Watts > 1.25 && Watts < 1.36)
                         {
-                            _QITestresult10.UpdateTestResult(TestResult.pass);
+                            _QITestresult10.UpdateTestResult(TestResult.PASS);
                             _QITestresult10.UpdateTestDesc("TPR_MP1B Switched its load to 9.6ohms. Measured power is :" + ModuleHelper.FormatPower(Watts*rectifiedvoltage) + "Measured time:" + ModuleHelper.FormatTime(_assMsg10.dStartTime + 1), -1);
                         }
                         else
                         {
-                            _QITestresult10.UpdateTestResult(TestResult.fail);
+                            _QITestresult10.UpdateTestResult(TestResult.FAIL);
                             _QITestresult10.UpdateTestDesc("Tester Could not draw expected current, Measured Current is :" + Watts.ToString("##.##") + "A, at: " + ModuleHelper.FormatTime(_assMsg10.dStartTime + 1) + ", Expected [1.25A ~ 1.36A]", -1);
                         }
                     }
                     else
                     {
-                        _QITestresult10.UpdateTestResult(TestResult.fail);
+                        _QITestresult10.UpdateTestResult(TestResult.FAIL);
                         _QITestresult10.UpdateTestDesc("TPR_MP1B could not switched its load to 9.6ohms.verify setup and re-run.", -1);
                     }
                     testobj.AddTest(_QITestresult10);
@@ -1835,17 +1835,17 @@ namespace QiDataModel.QITestCases
                             if (_recytvoltage < 11.4 || _recytvoltage > 12.6)
                             {
                                 _QITestresult11.UpdateTestDesc("BSUT failed to regulate voltage", -1);
-                                _QITestresult11.UpdateTestResult(TestResult.fail);
+                                _QITestresult11.UpdateTestResult(TestResult.FAIL);
                             }
                             else
                             {
-                                _QITestresult11.UpdateTestResult(TestResult.pass);
+                                _QITestresult11.UpdateTestResult(TestResult.PASS);
                             }
                         }
                         else
                         {
                             _QITestresult11.UpdateTestDesc("DUT could not regulate voltage and control error value were not 0's", -1);
-                            _QITestresult11.UpdateTestResult(TestResult.Incomplete);
+                            _QITestresult11.UpdateTestResult(TestResult.INCOMPLETE);
 
                         }
                         testobj.AddTest(_QITestresult11);
@@ -1862,14 +1862,14 @@ namespace QiDataModel.QITestCases
                 }
                 else
                 {
-                    _QITestresult.UpdateTestResult(TestResult.fail);
+                    _QITestresult.UpdateTestResult(TestResult.FAIL);
                     _QITestresult.UpdateTestDesc("BSUT could not enter into Power transfer phase, Verify the setup and re-run", -1);
                     testobj.AddTest(_QITestresult);
                 }
             }
             else
             {
-                _QITestresult.UpdateTestResult(TestResult.Incomplete);
+                _QITestresult.UpdateTestResult(TestResult.INCOMPLETE);
                 _QITestresult.UpdateTestDesc("Tester could not establish communication with BSUT with Vr= 12V ", -1);
             }
             return retVal;
@@ -1930,7 +1930,7 @@ namespace QiDataModel.QITestCases
             if (m_ObjComm.objhelper.ValidateBSUT_PTC(_QITestresult, QiPktData.QIPhaseControl, 12, 5))
             {
                 testobj.AddTest(_QITestresult);
-                var PT = m_ObjComm.objhelper.GetExpectedQIphase(QiPktData.QIPhaseControl, Phase_Type.PowerTransferPhase, 0, 70);
+                var PT = m_ObjComm.objhelper.GetExpectedQIphase(QiPktData.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 70);
 
                 if (PT != null)
                 {
@@ -1945,18 +1945,18 @@ namespace QiDataModel.QITestCases
                         // failure text quotes 0.0025 to 0.1225 A.
                         if (startwatts > 0.01 && startwatts < 0.11)
                         {
-                            _QITestresult1.UpdateTestResult(TestResult.pass);
+                            _QITestresult1.UpdateTestResult(TestResult.PASS);
                             _QITestresult1.UpdateTestDesc("TPR_MP1C Switched its load to 240ohms. Measured power is :" + ModuleHelper.FormatPower(startwatts*rectifiedvoltage) + "Measured time:" + ModuleHelper.FormatTime(_assMsg.dStartTime + 1), -1);
                         }
                         else
                         {
-                            _QITestresult1.UpdateTestResult(TestResult.fail);
+                            _QITestresult1.UpdateTestResult(TestResult.FAIL);
                             _QITestresult1.UpdateTestDesc("Tester Could not draw expected current, Measured Current is :" + startwatts.ToString("##.##") + "A, at: " + ModuleHelper.FormatTime(_assMsg.dStartTime + 1) + ", Expected [0.0025A ~ 0.1225A]", -1);
                         }
                     }
                     else
                     {
-                        _QITestresult1.UpdateTestResult(TestResult.fail);
+                        _QITestresult1.UpdateTestResult(TestResult.FAIL);
                         _QITestresult1.UpdateTestDesc("TPR_MP1C could not switched its load to 240ohms.verify setup and re-run.", -1);
                     }
 
@@ -1970,18 +1970,18 @@ namespace QiDataModel.QITestCases
                        
                         if (Watts > 0.04 && Watts < 0.16)
                         {
-                            _QITestresult2.UpdateTestResult(TestResult.pass);
+                            _QITestresult2.UpdateTestResult(TestResult.PASS);
                             _QITestresult2.UpdateTestDesc("TPR_MP1C Switched its load to 120ohms. Measured power is :" + ModuleHelper.FormatPower(Watts*rectifiedvoltage) + "Measured time:" + ModuleHelper.FormatTime(_assMsg2.dStartTime + 1), -1);
                         }
                         else
                         {
-                            _QITestresult2.UpdateTestResult(TestResult.fail);
+                            _QITestresult2.UpdateTestResult(TestResult.FAIL);
                             _QITestresult2.UpdateTestDesc("Tester Could not draw expected current, Measured Current is :" + Watts.ToString("##.##") + "A, at: " + ModuleHelper.FormatTime(_assMsg2.dStartTime + 1) + ", Expected [0.04A ~ 0.16A]", -1);
                         }
                     }
                     else
                     {
-                        _QITestresult2.UpdateTestResult(TestResult.fail);
+                        _QITestresult2.UpdateTestResult(TestResult.FAIL);
                         _QITestresult2.UpdateTestDesc("TPR_MP1C could not switched its load to 120ohms.verify setup and re-run.", -1);
                     }
                     testobj.AddTest(_QITestresult2);
@@ -1997,18 +1997,18 @@ namespace QiDataModel.QITestCases
                        
                         if (Watts > 0.086 && Watts < 0.206)
                         {
-                            _QITestresult3.UpdateTestResult(TestResult.pass);
+                            _QITestresult3.UpdateTestResult(TestResult.PASS);
                             _QITestresult3.UpdateTestDesc("TPR_MP1C Switched its load to 82ohms. Measured power is :" + ModuleHelper.FormatPower(Watts*rectifiedvoltage) + "Measured time:" + ModuleHelper.FormatTime(_assMsg3.dStartTime + 1), -1);
                         }
                         else
                         {
-                            _QITestresult3.UpdateTestResult(TestResult.fail);
+                            _QITestresult3.UpdateTestResult(TestResult.FAIL);
                             _QITestresult3.UpdateTestDesc("Tester Could not draw expected current, Measured Current is :" + Watts.ToString("##.##") + "A, at: " + ModuleHelper.FormatTime(_assMsg3.dStartTime + 1) + ", Expected [0.086A ~ 0.206A]", -1);
                         }
                     }
                     else
                     {
-                        _QITestresult3.UpdateTestResult(TestResult.fail);
+                        _QITestresult3.UpdateTestResult(TestResult.FAIL);
                         _QITestresult3.UpdateTestDesc("TPR_MP1C could not switched its load to 82ohms.verify setup and re-run.", -1);
                     }
                     testobj.AddTest(_QITestresult3);
@@ -2023,18 +2023,18 @@ namespace QiDataModel.QITestCases
                        
                         if (Watts > 0.225 && Watts < 0.345)
                         {
-                            _QITestresult4.UpdateTestResult(TestResult.pass);
+                            _QITestresult4.UpdateTestResult(TestResult.PASS);
                             _QITestresult4.UpdateTestDesc("TPR_MP1C Switched its load to 42ohms. Measured power is :" + ModuleHelper.FormatPower(Watts*rectifiedvoltage) + "Measured time:" + ModuleHelper.FormatTime(_assMsg4.dStartTime + 1), -1);
                         }
                         else
                         {
-                            _QITestresult4.UpdateTestResult(TestResult.fail);
+                            _QITestresult4.UpdateTestResult(TestResult.FAIL);
                             _QITestresult4.UpdateTestDesc("Tester Could not draw expected current, Measured Current is :" + Watts.ToString("##.##") + "A, at: " + ModuleHelper.FormatTime(_assMsg4.dStartTime + 1) + ", Expected [0.225A ~ 0.345A]", -1);
                         }
                     }
                     else
                     {
-                        _QITestresult4.UpdateTestResult(TestResult.fail);
+                        _QITestresult4.UpdateTestResult(TestResult.FAIL);
                         _QITestresult4.UpdateTestDesc("TPR_MP1C could not switched its load to 42ohms.verify setup and re-run.", -1);
                     }
                     testobj.AddTest(_QITestresult4);
@@ -2049,18 +2049,18 @@ namespace QiDataModel.QITestCases
                        
                         if (Watts > 0.385 && Watts < 0.505)
                         {
-                            _QITestresult5.UpdateTestResult(TestResult.pass);
+                            _QITestresult5.UpdateTestResult(TestResult.PASS);
                             _QITestresult5.UpdateTestDesc("TPR_MP1C Switched its load to 27ohms. Measured power is :" + ModuleHelper.FormatPower(Watts*rectifiedvoltage) + "Measured time:" + ModuleHelper.FormatTime(_assMsg5.dStartTime + 1), -1);
                         }
                         else
                         {
-                            _QITestresult5.UpdateTestResult(TestResult.fail);
+                            _QITestresult5.UpdateTestResult(TestResult.FAIL);
                             _QITestresult5.UpdateTestDesc("Tester Could not draw expected current, Measured Current is :" + Watts.ToString("##.##") + "A, at: " + ModuleHelper.FormatTime(_assMsg5.dStartTime + 1) + ", Expected [0.385A ~ 0.505A]", -1);
                         }
                     }
                     else
                     {
-                        _QITestresult5.UpdateTestResult(TestResult.fail);
+                        _QITestresult5.UpdateTestResult(TestResult.FAIL);
                         _QITestresult5.UpdateTestDesc("TPR_MP1C could not switched its load to 27ohms.verify setup and re-run.", -1);
                     }
                     testobj.AddTest(_QITestresult5);
@@ -2075,18 +2075,18 @@ namespace QiDataModel.QITestCases
                        
                         if (Watts > 0.54 && Watts < 0.66)
                         {
-                            _QITestresult6.UpdateTestResult(TestResult.pass);
+                            _QITestresult6.UpdateTestResult(TestResult.PASS);
                             _QITestresult6.UpdateTestDesc("TPR_MP1C Switched its load to 20ohms. Measured power is :" + ModuleHelper.FormatPower(Watts*rectifiedvoltage) + "Measured time:" + ModuleHelper.FormatTime(_assMsg6.dStartTime + 1), -1);
                         }
                         else
                         {
-                            _QITestresult6.UpdateTestResult(TestResult.fail);
+                            _QITestresult6.UpdateTestResult(TestResult.FAIL);
                             _QITestresult6.UpdateTestDesc("Tester Could not draw expected current, Measured Current is :" + Watts.ToString("##.##") + "A, at: " + ModuleHelper.FormatTime(_assMsg6.dStartTime + 1) + ", Expected [0.54A ~ 0.66A]", -1);
                         }
                     }
                     else
                     {
-                        _QITestresult6.UpdateTestResult(TestResult.fail);
+                        _QITestresult6.UpdateTestResult(TestResult.FAIL);
                         _QITestresult6.UpdateTestDesc("TPR_MP1C could not switched its load to 20ohms.verify setup and re-run.", -1);
                     }
                     testobj.AddTest(_QITestresult6);
@@ -2101,18 +2101,18 @@ namespace QiDataModel.QITestCases
                        
                         if (Watts > 0.69 && Watts < 0.81)
                         {
-                            _QITestresult7.UpdateTestResult(TestResult.pass);
+                            _QITestresult7.UpdateTestResult(TestResult.PASS);
                             _QITestresult7.UpdateTestDesc("TPR_MP1C Switched its load to 16ohms. Measured power is :" + ModuleHelper.FormatPower(Watts*rectifiedvoltage) + "Measured time:" + ModuleHelper.FormatTime(_assMsg7.dStartTime + 1), -1);
                         }
                         else
                         {
-                            _QITestresult7.UpdateTestResult(TestResult.fail);
+                            _QITestresult7.UpdateTestResult(TestResult.FAIL);
                             _QITestresult7.UpdateTestDesc("Tester Could not draw expected current, Measured Current is :" + Watts.ToString("##.##") + "A, at: " + ModuleHelper.FormatTime(_assMsg7.dStartTime + 1) + ", Expected [0.69A ~ 0.81A]", -1);
                         }
                     }
                     else
                     {
-                        _QITestresult7.UpdateTestResult(TestResult.fail);
+                        _QITestresult7.UpdateTestResult(TestResult.FAIL);
                         _QITestresult7.UpdateTestDesc("TPR_MP1C could not switched its load to 16ohms.verify setup and re-run.", -1);
                     }
                     testobj.AddTest(_QITestresult7);
@@ -2130,18 +2130,18 @@ namespace QiDataModel.QITestCases
                         // 12 / 14.4 ≈ 0.833 A, and the window is 0.774 to 0.894 A.
                         if (Watts > 0.774 && Watts < 0.894)
                         {
-                            _QITestresult8.UpdateTestResult(TestResult.pass);
+                            _QITestresult8.UpdateTestResult(TestResult.PASS);
                             _QITestresult8.UpdateTestDesc("TPR_MP1C Switched its load to 14.4ohms. Measured power is :" + ModuleHelper.FormatPower(Watts*rectifiedvoltage) + "Measured time:" + ModuleHelper.FormatTime(_assMsg8.dStartTime + 1), -1);
                         }
                         else
                         {
-                            _QITestresult8.UpdateTestResult(TestResult.fail);
+                            _QITestresult8.UpdateTestResult(TestResult.FAIL);
                             _QITestresult8.UpdateTestDesc("Tester Could not draw expected current, Measured Current is :" + Watts.ToString("##.##") + "A, at: " + ModuleHelper.FormatTime(_assMsg8.dStartTime + 1) + ", Expected [0.774A ~ 0.894A]", -1);
                         }
                     }
                     else
                     {
-                        _QITestresult8.UpdateTestResult(TestResult.fail);
+                        _QITestresult8.UpdateTestResult(TestResult.FAIL);
                         _QITestresult8.UpdateTestDesc("TPR_MP1C could not switched its load to 14.4ohms.verify setup and re-run.", -1);
                     }
                     testobj.AddTest(_QITestresult8);
@@ -2156,19 +2156,19 @@ namespace QiDataModel.QITestCases
                        
                         if (Watts > 0.94 && Watts < 1.06)
                         {
-                            _QITestresult9.UpdateTestResult(TestResult.pass);
+                            _QITestresult9.UpdateTestResult(TestResult.PASS);
                             _QITestresult9.UpdateTestDesc("TPR_MP1C Switched its load to 12ohms. Measured power is :" + ModuleHelper.FormatPower(Watts*rectifiedvoltage) + "Measured time:" + ModuleHelper.FormatTime(_assMsg9.dStartTime + 1), -1);
                         }
                         else
                         {
-                            _QITestresult9.UpdateTestResult(TestResult.fail);
+                            _QITestresult9.UpdateTestResult(TestResult.FAIL);
                             _QITestresult9.UpdateTestDesc("Tester Could not draw expected current, Measured Current is :" + Watts.ToString("##.##") + "A, at: " + ModuleHelper.FormatTime(_assMsg9.dStartTime + 1) + ", Expected [0.94A ~ 1.06A]", -1);
 
                         }
                     }
                     else
                     {
-                        _QITestresult9.UpdateTestResult(TestResult.fail);
+                        _QITestresult9.UpdateTestResult(TestResult.FAIL);
                         _QITestresult9.UpdateTestDesc("TPR_MP1C could not switched its load to 12ohms.verify setup and re-run.", -1);
 
                     }
@@ -2187,17 +2187,17 @@ namespace QiDataModel.QITestCases
                             if (_recytvoltage < 11.4 || _recytvoltage > 12.6)
                             {
                                 _QITestresult10.UpdateTestDesc("BSUT failed to regulate voltage", -1);
-                                _QITestresult10.UpdateTestResult(TestResult.fail);
+                                _QITestresult10.UpdateTestResult(TestResult.FAIL);
                             }
                             else
                             {
-                                _QITestresult10.UpdateTestResult(TestResult.pass);
+                                _QITestresult10.UpdateTestResult(TestResult.PASS);
                             }
                         }
                         else
                         {
                             _QITestresult10.UpdateTestDesc("DUT could not regulate voltage and control error value were not 0's", -1);
-                            _QITestresult10.UpdateTestResult(TestResult.Incomplete);
+                            _QITestresult10.UpdateTestResult(TestResult.INCOMPLETE);
 
                         }
                         testobj.AddTest(_QITestresult10);
@@ -2213,14 +2213,14 @@ namespace QiDataModel.QITestCases
                 }
                 else
                 {
-                    _QITestresult.UpdateTestResult(TestResult.fail);
+                    _QITestresult.UpdateTestResult(TestResult.FAIL);
                     _QITestresult.UpdateTestDesc("BSUT could not enter into Power transfer phase, Verify the setup and re-run", -1);
                     testobj.AddTest(_QITestresult);
                 }
             }
             else
             {
-                _QITestresult.UpdateTestResult(TestResult.Incomplete);
+                _QITestresult.UpdateTestResult(TestResult.INCOMPLETE);
                 _QITestresult.UpdateTestDesc("Tester could not establish communication with BSUT with Vr= 12V ", -1);
             }
             return retVal;
@@ -2286,7 +2286,7 @@ namespace QiDataModel.QITestCases
             if (m_ObjComm.objhelper.ValidateBSUT_PTC(_QITestresult, QiPktData.QIPhaseControl, 12, 5))
             {
                 testobj.AddTest(_QITestresult);
-                var PT = m_ObjComm.objhelper.GetExpectedQIphase(QiPktData.QIPhaseControl, Phase_Type.PowerTransferPhase, 0, 70);
+                var PT = m_ObjComm.objhelper.GetExpectedQIphase(QiPktData.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 70);
 
                 if (PT != null)
                 {
@@ -2299,18 +2299,18 @@ namespace QiDataModel.QITestCases
                        
                         if (startwatts > 0.0025 && startwatts < 0.1225)
                         {
-                            _QITestresult1.UpdateTestResult(TestResult.pass);
+                            _QITestresult1.UpdateTestResult(TestResult.PASS);
                             _QITestresult1.UpdateTestDesc("TPR_MP3 Switched its load to 192ohms. Measured power is :" + ModuleHelper.FormatPower(startwatts*rectifiedvoltage) + "Measured time:" + ModuleHelper.FormatTime(_assMsg.dStartTime + 1), -1);
                         }
                         else
                         {
-                            _QITestresult1.UpdateTestResult(TestResult.fail);
+                            _QITestresult1.UpdateTestResult(TestResult.FAIL);
                             _QITestresult1.UpdateTestDesc("Tester Could not draw expected current, Measured Current is :" + startwatts.ToString("##.##") + "A, at: " + ModuleHelper.FormatTime(_assMsg.dStartTime + 1)+ ", Expected [0.0025A ~ 0.1225A]", -1);
                         }
                     }
                     else
                     {
-                        _QITestresult1.UpdateTestResult(TestResult.fail);
+                        _QITestresult1.UpdateTestResult(TestResult.FAIL);
                         _QITestresult1.UpdateTestDesc("TPR_MP3 could not switched its load to 192ohms.verify setup and re-run.", -1);
                     }
 
@@ -2325,18 +2325,18 @@ namespace QiDataModel.QITestCases
                        
                         if (Watts > 0.065 && Watts < 0.185)
                         {
-                            _QITestresult2.UpdateTestResult(TestResult.pass);
+                            _QITestresult2.UpdateTestResult(TestResult.PASS);
                             _QITestresult2.UpdateTestDesc("TPR_MP3 Switched its load to 96ohms. Measured power is :" + ModuleHelper.FormatPower(Watts*rectifiedvoltage) + "Measured time:" + ModuleHelper.FormatTime(_assMsg2.dStartTime + 1), -1);
                         }
                         else
                         {
-                            _QITestresult2.UpdateTestResult(TestResult.fail);
+                            _QITestresult2.UpdateTestResult(TestResult.FAIL);
                             _QITestresult2.UpdateTestDesc("Tester Could not draw expected current, Measured Current is :" + Watts.ToString("##.##") + "A, at: " + ModuleHelper.FormatTime(_assMsg2.dStartTime + 1) + ", Expected [0.065A ~ 0.185A]", -1);
                         }
                     }
                     else
                     {
-                        _QITestresult2.UpdateTestResult(TestResult.fail);
+                        _QITestresult2.UpdateTestResult(TestResult.FAIL);
                         _QITestresult2.UpdateTestDesc("TPR_MP3 could not switched its load to 96ohms.verify setup and re-run.", -1);
                     }
                     testobj.AddTest(_QITestresult2);
@@ -2353,18 +2353,18 @@ namespace QiDataModel.QITestCases
                        
                         if (Watts > 0.086 && Watts < 0.206)
                         {
-                            _QITestresult3.UpdateTestResult(TestResult.pass);
+                            _QITestresult3.UpdateTestResult(TestResult.PASS);
                             _QITestresult3.UpdateTestDesc("TPR_MP3 Switched its load to 82ohms. Measured power is :" + ModuleHelper.FormatPower(Watts*rectifiedvoltage) + "Measured time:" + ModuleHelper.FormatTime(_assMsg3.dStartTime + 1), -1);
                         }
                         else
                         {
-                            _QITestresult3.UpdateTestResult(TestResult.fail);
+                            _QITestresult3.UpdateTestResult(TestResult.FAIL);
                             _QITestresult3.UpdateTestDesc("Tester Could not draw expected current, Measured Current is :" + Watts.ToString("##.##") + "A, at: " + ModuleHelper.FormatTime(_assMsg3.dStartTime + 1) + ", Expected [0.086A ~ 0.206A]", -1);
                         }
                     }
                     else
                     {
-                        _QITestresult3.UpdateTestResult(TestResult.fail);
+                        _QITestresult3.UpdateTestResult(TestResult.FAIL);
                         _QITestresult3.UpdateTestDesc("TPR_MP3 could not switched its load to 82ohms.verify setup and re-run.", -1);
                     }
                     testobj.AddTest(_QITestresult3);
@@ -2381,18 +2381,18 @@ namespace QiDataModel.QITestCases
                        
                         if (Watts > 0.225 && Watts < 0.345)
                         {
-                            _QITestresult4.UpdateTestResult(TestResult.pass);
+                            _QITestresult4.UpdateTestResult(TestResult.PASS);
                             _QITestresult4.UpdateTestDesc("TPR_MP3 Switched its load to 42ohms. Measured power is :" + ModuleHelper.FormatPower(Watts*rectifiedvoltage) + "Measured time:" + ModuleHelper.FormatTime(_assMsg4.dStartTime + 1), -1);
                         }
                         else
                         {
-                            _QITestresult4.UpdateTestResult(TestResult.fail);
+                            _QITestresult4.UpdateTestResult(TestResult.FAIL);
                             _QITestresult4.UpdateTestDesc("Tester Could not draw expected current, Measured Current is :" + Watts.ToString("##.##") + "A, at: " + ModuleHelper.FormatTime(_assMsg4.dStartTime + 1) + ", Expected [0.225A ~ 0.345A]", -1);
                         }
                     }
                     else
                     {
-                        _QITestresult4.UpdateTestResult(TestResult.fail);
+                        _QITestresult4.UpdateTestResult(TestResult.FAIL);
                         _QITestresult4.UpdateTestDesc("TPR_MP3 could not switched its load to 42ohms.verify setup and re-run.", -1);
                     }
                     testobj.AddTest(_QITestresult4);
@@ -2408,18 +2408,18 @@ namespace QiDataModel.QITestCases
                        
                         if (Watts > 0.385 && Watts < 0.505)
                         {
-                            _QITestresult5.UpdateTestResult(TestResult.pass);
+                            _QITestresult5.UpdateTestResult(TestResult.PASS);
                             _QITestresult5.UpdateTestDesc("TPR_MP3 Switched its load to 27ohms. Measured power is :" + ModuleHelper.FormatPower(Watts*rectifiedvoltage) + "Measured time:" + ModuleHelper.FormatTime(_assMsg5.dStartTime + 1), -1);
                         }
                         else
                         {
-                            _QITestresult5.UpdateTestResult(TestResult.fail);
+                            _QITestresult5.UpdateTestResult(TestResult.FAIL);
                             _QITestresult5.UpdateTestDesc("Tester Could not draw expected current, Measured Current is :" + Watts.ToString("##.##") + "A, at: " + ModuleHelper.FormatTime(_assMsg5.dStartTime + 1) + ", Expected [0.385A ~ 0.505A]", -1);
                         }
                     }
                     else
                     {
-                        _QITestresult5.UpdateTestResult(TestResult.fail);
+                        _QITestresult5.UpdateTestResult(TestResult.FAIL);
                         _QITestresult5.UpdateTestDesc("TPR_MP3 could not switched its load to 27ohms.verify setup and re-run.", -1);
                     }
                     testobj.AddTest(_QITestresult5);
@@ -2435,18 +2435,18 @@ namespace QiDataModel.QITestCases
                        
                         if (Watts > 0.54 && Watts < 0.66)
                         {
-                            _QITestresult6.UpdateTestResult(TestResult.pass);
+                            _QITestresult6.UpdateTestResult(TestResult.PASS);
                             _QITestresult6.UpdateTestDesc("TPR_MP3 Switched its load to 20ohms. Measured power is :" + ModuleHelper.FormatPower(Watts*rectifiedvoltage) + "Measured time:" + ModuleHelper.FormatTime(_assMsg6.dStartTime + 1), -1);
                         }
                         else
                         {
-                            _QITestresult6.UpdateTestResult(TestResult.fail);
+                            _QITestresult6.UpdateTestResult(TestResult.FAIL);
                             _QITestresult6.UpdateTestDesc("Tester Could not draw expected current, Measured Current is :" + Watts.ToString("##.##") + "A, at: " + ModuleHelper.FormatTime(_assMsg6.dStartTime + 1) + ", Expected [0.54A ~ 0.66A]", -1);
                         }
                     }
                     else
                     {
-                        _QITestresult6.UpdateTestResult(TestResult.fail);
+                        _QITestresult6.UpdateTestResult(TestResult.FAIL);
                         _QITestresult6.UpdateTestDesc("TPR_MP3 could not switched its load to 20ohms.verify setup and re-run.", -1);
                     }
                     testobj.AddTest(_QITestresult6);
@@ -2463,18 +2463,18 @@ namespace QiDataModel.QITestCases
                        
                         if (Watts > 0.69 && Watts < 0.81)
                         {
-                            _QITestresult7.UpdateTestResult(TestResult.pass);
+                            _QITestresult7.UpdateTestResult(TestResult.PASS);
                             _QITestresult7.UpdateTestDesc("TPR_MP3 Switched its load to 16ohms. Measured power is :" + ModuleHelper.FormatPower(Watts*rectifiedvoltage) + "Measured time:" + ModuleHelper.FormatTime(_assMsg7.dStartTime + 1), -1);
                         }
                         else
                         {
-                            _QITestresult7.UpdateTestResult(TestResult.fail);
+                            _QITestresult7.UpdateTestResult(TestResult.FAIL);
                             _QITestresult7.UpdateTestDesc("Tester Could not draw expected current, Measured Current is :" + Watts.ToString("##.##") + "A, at: " + ModuleHelper.FormatTime(_assMsg7.dStartTime + 1) + ", Expected [0.69A ~ 0.81A]", -1);
                         }
                     }
                     else
                     {
-                        _QITestresult7.UpdateTestResult(TestResult.fail);
+                        _QITestresult7.UpdateTestResult(TestResult.FAIL);
                         _QITestresult7.UpdateTestDesc("TPR_MP3 could not switched its load to 16ohms.verify setup and re-run.", -1);
                     }
                     testobj.AddTest(_QITestresult7);
@@ -2489,18 +2489,18 @@ namespace QiDataModel.QITestCases
                        
                         if (Watts > 0.86 && Watts < 0.98)
                         {
-                            _QITestresult8.UpdateTestResult(TestResult.pass);
+                            _QITestresult8.UpdateTestResult(TestResult.PASS);
                             _QITestresult8.UpdateTestDesc("TPR_MP3 Switched its load to 13ohms. Measured power is :" + ModuleHelper.FormatPower(Watts*rectifiedvoltage) + "Measured time:" + ModuleHelper.FormatTime(_assMsg8.dStartTime + 1), -1);
                         }
                         else
                         {
-                            _QITestresult8.UpdateTestResult(TestResult.fail);
+                            _QITestresult8.UpdateTestResult(TestResult.FAIL);
                             _QITestresult8.UpdateTestDesc("Tester Could not draw expected current, Measured Current is :" + Watts.ToString("##.##") + "A, at: " + ModuleHelper.FormatTime(_assMsg8.dStartTime + 1) + ", Expected [0.86A ~ 0.98A]", -1);
                         }
                     }
                     else
                     {
-                        _QITestresult8.UpdateTestResult(TestResult.fail);
+                        _QITestresult8.UpdateTestResult(TestResult.FAIL);
                         _QITestresult8.UpdateTestDesc("TPR_MP3 could not switched its load to 13ohms.verify setup and re-run.", -1);
 
                     }
@@ -2519,18 +2519,18 @@ namespace QiDataModel.QITestCases
                        
                         if (Watts > 1.03 && Watts < 1.15)
                         {
-                            _QITestresult9.UpdateTestResult(TestResult.pass);
+                            _QITestresult9.UpdateTestResult(TestResult.PASS);
                             _QITestresult9.UpdateTestDesc("TPR_MP3 Switched its load to 11ohms. Measured power is :" + ModuleHelper.FormatPower(Watts*rectifiedvoltage) + "Measured time:" + ModuleHelper.FormatTime(_assMsg9.dStartTime + 1), -1);
                         }
                         else
                         {
-                            _QITestresult9.UpdateTestResult(TestResult.fail);
+                            _QITestresult9.UpdateTestResult(TestResult.FAIL);
                             _QITestresult9.UpdateTestDesc("Tester Could not draw expected current, Measured Current is :" + Watts.ToString("##.##") + "A, at: " + ModuleHelper.FormatTime(_assMsg9.dStartTime + 1) + ", Expected [1.03A ~ 1.15A]", -1);
                         }
                     }
                     else
                     {
-                        _QITestresult9.UpdateTestResult(TestResult.fail);
+                        _QITestresult9.UpdateTestResult(TestResult.FAIL);
                         _QITestresult9.UpdateTestDesc("TPR_MP3 could not switched its load to 11ohms.verify setup and re-run.", -1);
                     }
                     testobj.AddTest(_QITestresult9);
@@ -2547,18 +2547,18 @@ namespace QiDataModel.QITestCases
                        
                         if (Watts > 1.25 && Watts < 1.36)
                         {
-                            _QITestresult10.UpdateTestResult(TestResult.pass);
+                            _QITestresult10.UpdateTestResult(TestResult.PASS);
                             _QITestresult10.UpdateTestDesc("TPR_MP3 Switched its load to 9.6ohms. Measured power is :" + ModuleHelper.FormatPower(Watts*rectifiedvoltage) + "Measured time:" + ModuleHelper.FormatTime(_assMsg10.dStartTime + 1), -1);
                         }
                         else
                         {
-                            _QITestresult10.UpdateTestResult(TestResult.fail);
+                            _QITestresult10.UpdateTestResult(TestResult.FAIL);
                             _QITestresult10.UpdateTestDesc("Tester Could not draw expected current, Measured Current is :" + Watts.ToString("##.##") + "A, at: " + ModuleHelper.FormatTime(_assMsg10.dStartTime + 1) + ", Expected [1.25A ~ 1.36A]", -1);
                         }
                     }
                     else
                     {
-                        _QITestresult10.UpdateTestResult(TestResult.fail);
+                        _QITestresult10.UpdateTestResult(TestResult.FAIL);
                         _QITestresult10.UpdateTestDesc("TPR_MP3 could not switched its load to 9.6ohms.verify setup and re-run.", -1);
                     }
                     testobj.AddTest(_QITestresult10);
@@ -2575,17 +2575,17 @@ namespace QiDataModel.QITestCases
                             if (_recytvoltage < 11.4 || _recytvoltage > 12.6)
                             {
                                 _QITestresult11.UpdateTestDesc("BSUT failed to regulate voltage", -1);
-                                _QITestresult11.UpdateTestResult(TestResult.fail);
+                                _QITestresult11.UpdateTestResult(TestResult.FAIL);
                             }
                             else
                             {
-                                _QITestresult11.UpdateTestResult(TestResult.pass);
+                                _QITestresult11.UpdateTestResult(TestResult.PASS);
                             }
                         }
                         else
                         {
                             _QITestresult11.UpdateTestDesc("DUT could not regulate voltage and control error value were not 0's", -1);
-                            _QITestresult11.UpdateTestResult(TestResult.Incomplete);
+                            _QITestresult11.UpdateTestResult(TestResult.INCOMPLETE);
 
                         }
                         testobj.AddTest(_QITestresult11);
@@ -2602,14 +2602,14 @@ namespace QiDataModel.QITestCases
                 }
                 else
                 {
-                    _QITestresult.UpdateTestResult(TestResult.fail);
+                    _QITestresult.UpdateTestResult(TestResult.FAIL);
                     _QITestresult.UpdateTestDesc("BSUT could not enter into Power transfer phase, Verify the setup and re-run", -1);
                     testobj.AddTest(_QITestresult);
                 }
             }
             else
             {
-                _QITestresult.UpdateTestResult(TestResult.Incomplete);
+                _QITestresult.UpdateTestResult(TestResult.INCOMPLETE);
                 _QITestresult.UpdateTestDesc("Tester could not establish communication with BSUT with Vr= 12V ", -1);
             }
             return retVal;
@@ -2715,7 +2715,7 @@ namespace QiDataModel.QITestCases
         /// <param name="coil"></param>
         /// <returns></returns>
 
-        public bool ValidateLoad_WhileCE0(QITestResult qITest, List<iMsg> QiPktData, double startload, double stopload = -1, CoilType coil = CoilType.Coil_A1)
+        public bool ValidateLoad_WhileCE0(QITestResult qITest, List<iMsg> QiPktData, double startload, double stopload = -1, CoilType coil = CoilType.COIL_A1)
         {
             // Checks that the current drawn after a settled Control Error in the window between
             // the start-load and stop-load assertions exceeds 80% of the expected Vr/R. Missing
@@ -2766,24 +2766,24 @@ namespace QiDataModel.QITestCases
                     // × 0.8 = 0.21 A.
                     if (_current > GetLoadValuebasedoncoil(coil, Loadmsg.EloadValue))
                     {
-                        qITest.UpdateTestResult(TestResult.pass);
+                        qITest.UpdateTestResult(TestResult.PASS);
                         qITest.UpdateTestDesc(coil.ToString() + " Switched its load to" + Loadmsg.EloadValue.ToString() + " ohms. Measured power is :" + ModuleHelper.FormatPower(_current * _recytvoltage) + "Measured time:" + ModuleHelper.FormatTime(Cemsg.dStartTime + .2), -1);
                     }
                     else
                     {
-                        qITest.UpdateTestResult(TestResult.fail);
+                        qITest.UpdateTestResult(TestResult.FAIL);
                         qITest.UpdateTestDesc("Tester Could not draw expected current, Measured Current is :" + _current.ToString("#0.##") + "A, at: " + ModuleHelper.FormatTime(Cemsg.dStartTime + .2), -1);
                     }
                 }
                 else
                 {
-                    qITest.UpdateTestResult(TestResult.Incomplete);
+                    qITest.UpdateTestResult(TestResult.INCOMPLETE);
                     qITest.UpdateTestDesc("TPR failed to regulated Rectified voltage Vr after applying load to " + Loadmsg.EloadValue.ToString() + " Ohms", -1);
                 }
             }
             else
             {
-                qITest.UpdateTestResult(TestResult.fail);
+                qITest.UpdateTestResult(TestResult.FAIL);
                 qITest.UpdateTestDesc(coil.ToString() + " could not switched its load to " + startload.ToString() + "ohms or" + stopload.ToString() + " ohms.verify setup and re-run.", -1);
             }
 
@@ -2799,7 +2799,7 @@ namespace QiDataModel.QITestCases
         /// <param name="stopload"></param>
         /// <param name="coil"></param>
         /// <returns></returns>
-        public bool ValidateLoad(QITestResult qITest, List<iMsg> QiPktData, double startload, double stopload = -1, CoilType coil = CoilType.Coil_A1)
+        public bool ValidateLoad(QITestResult qITest, List<iMsg> QiPktData, double startload, double stopload = -1, CoilType coil = CoilType.COIL_A1)
         {
             // Checks only that the tester issued the expected load assertion or assertions; no
             // current or voltage is measured here. A found start load passes; a missing stop load
@@ -2811,7 +2811,7 @@ namespace QiDataModel.QITestCases
             if (assstartmsg != null)
             {
 
-                qITest.UpdateTestResult(TestResult.pass);
+                qITest.UpdateTestResult(TestResult.PASS);
                 qITest.UpdateTestDesc("Tester sent " + startload.ToString() + " Ohms, at " + ModuleHelper.FormatTime(assstartmsg.dStartTime), -1);
 
                 // A stopload of zero or less, with -1 as the default, marks the last step in a
@@ -2825,11 +2825,11 @@ namespace QiDataModel.QITestCases
 
                         // The description written for the start load is kept, so a passing result
                         // names only the start load and its time.
-                        qITest.UpdateTestResult(TestResult.pass);
+                        qITest.UpdateTestResult(TestResult.PASS);
                     }
                     else
                     {
-                        qITest.UpdateTestResult(TestResult.Incomplete);
+                        qITest.UpdateTestResult(TestResult.INCOMPLETE);
                         qITest.UpdateTestDesc("Tester failed to send " + stopload.ToString() + " Ohms", -1);
 
                     }
@@ -2837,7 +2837,7 @@ namespace QiDataModel.QITestCases
             }
             else
             {
-                qITest.UpdateTestResult(TestResult.Incomplete);
+                qITest.UpdateTestResult(TestResult.INCOMPLETE);
                 qITest.UpdateTestDesc("Tester failed to send " + startload.ToString() + " Ohms", -1);
 
             }
@@ -2868,7 +2868,7 @@ namespace QiDataModel.QITestCases
 
                 for (int i = 0; i < QiPktData.QIPhaseControl.Count; i++)
                 {
-                    if (QiPktData.QIPhaseControl[i].PhaseType == Phase_Type.PowerTransferPhase)
+                    if (QiPktData.QIPhaseControl[i].PhaseType == Phase_Type.Power_Transfer_Phase)
                     {
 
                         QIMsg qimsg = QiPktData.QIPhaseControl[i].qIMsgs.Find(x => x.GlobalPktIndex > assStartmsg.GlobalPktIndex);
@@ -3323,7 +3323,7 @@ namespace QiDataModel.QITestCases
             // push through dohms, by Ohm's law. For example, A2 at 8.7 Ω gives 7.0 / 8.7 × 0.8 ≈
             // 0.64 A. Coils not listed return 0, which any positive current exceeds. A dohms of 0
             // gives infinity, so the check can never pass.
-            if (coil == CoilType.Coil_A1)
+            if (coil == CoilType.COIL_A1)
             {
                 // A1 and A3 share 4.2 V, A5 and A11 share 5.0 V; these match the Vr targets their
                 // subtests regulate to.
@@ -3349,7 +3349,7 @@ namespace QiDataModel.QITestCases
             {
                 return 8.5 / dohms * 0.8;
             }
-            else if (coil == CoilType.Coil_A11)
+            else if (coil == CoilType.COIL_A11)
             {
                 return 5.0 / dohms * 0.8;
             }

@@ -62,21 +62,21 @@ namespace QiDataModel.QITestCases
             ObjComm.Start_Service(testObj.TestId);
            
             
-            CoilType coilType = CoilType.Primary_Coil;
+            CoilType coilType = CoilType.PRIMARY_COIL;
             // Stop_Service still runs when the test is not selected, so every Start_Service is
             // paired with a stop.
             if (testCase.TestResultObject.m_IsSelected)
             {
                 string uMsg = "Monitor Picoscope application and verify BSUT entered into Power Transfer Phase," + Environment.NewLine;
-                ObjComm.StartTestCase(27, 1, CoilType.Primary_Coil, false, true, true);
+                ObjComm.StartTestCase(27, 1, CoilType.PRIMARY_COIL, false, true, true);
                 {
-                    ObjComm.Pol_UserInteractions(TestAction.ProbeBSUT, CoilType.Primary_Coil, true, true);
+                    ObjComm.Pol_UserInteractions(TestAction.ProbeBSUT, CoilType.PRIMARY_COIL, true, true);
                     ObjComm.WaitFor(500);
                 }
                 if (ModuleHelper.IsManualMode)
                     FWAppObj.FWHost.ShowMessage(uMsg, testObj.TestCaseEnum.ToString(), MessageBoxButtons.OK, MessageBoxIcon.Asterisk, MessageBoxDefaultButton.Button1, MessageBoxOptions.DefaultDesktopOnly, true, null, false);
                 else
-                    ObjComm.Pol_UserInteractions(TestAction.AdditionalProbingRequired, CoilType.Primary_Coil, true, true);
+                    ObjComm.Pol_UserInteractions(TestAction.AdditionalProbingRequired, CoilType.PRIMARY_COIL, true, true);
                     
                 
                 // Collection waits at most the configured 5 minute delay for the four status
@@ -85,13 +85,13 @@ namespace QiDataModel.QITestCases
                 
                 if (ModuleHelper.IsSkip_testCase)
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Skip);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.SKIPPED);
                     testCase.TestResultObject.UpdateTestDesc("Testcase is skipped", 1);
                 }
                
                 // ValidateTest reads only element 0, so only the first capture of a run is
                 // validated.
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.Primary_Coil));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PRIMARY_COIL));
             }
             ObjComm.Stop_Service(testObj.TestId);
             return Result;
@@ -110,14 +110,14 @@ namespace QiDataModel.QITestCases
                     QITestResult testobj = testCase.TestResultObject as QITestResult;
                     
                     // A test skipped during execution is reported as Not_Supported, not as Skip.
-                    if(testobj.TestResult==TestResult.Skip)
-                        testobj.TestResult= TestResult.Not_Supported;
+                    if(testobj.TestResult==TestResult.SKIPPED)
+                        testobj.TestResult= TestResult.NOT_SUPPORTED;
                     else
                         ValidateSubtest1(testobj, qIvalidationhelpers[0]);
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Not_Run);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.NOT_RUN);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", -1);
                 }
             }
@@ -154,7 +154,7 @@ namespace QiDataModel.QITestCases
                     // passes -1 because no load follows 3.5 ohms.
                     AssersionMsg _load = m_ObjComm.objhelper.ValidateLoad(qt2, restMsg, 16, 8);
                     string strparam = "Load Resistance";
-                    if (qt2.TestResult == TestResult.Passed)
+                    if (qt2.TestResult == TestResult.PASS)
                     {
                         // A measurement is recorded only when the step passed and an assertion was
                         // returned. Its time is the assertion start time as given.
@@ -169,7 +169,7 @@ namespace QiDataModel.QITestCases
                     // The same restMsg list is reused for every step, so each check searches the
                     // whole captured phase.
                     _load = m_ObjComm.objhelper.ValidateLoad(qt3, restMsg, 8, 3.5);
-                    if (qt3.TestResult == TestResult.Passed)
+                    if (qt3.TestResult == TestResult.PASS)
                         if(_load!=null)
                         m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj(strparam, _load.dStartTime.ToString(), "8", Measurement_Unit.milliseconds, "None"));
                     testobj.AddTest(qt3);
@@ -177,7 +177,7 @@ namespace QiDataModel.QITestCases
 
 
                     _load = m_ObjComm.objhelper.ValidateLoad(qt3a, restMsg, 3.5, -1);
-                    if (qt3a.TestResult == TestResult.Passed)
+                    if (qt3a.TestResult == TestResult.PASS)
                         if(_load!=null)
                         m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj(strparam, _load.dStartTime.ToString(), "3.5", Measurement_Unit.milliseconds, "None"));
                     testobj.AddTest(qt3a);
@@ -224,13 +224,13 @@ namespace QiDataModel.QITestCases
                                 // 119.5 s. That case is reported as Not_Run rather than Failed.
                                 if (Rectvoltage != 0)
                                 {
-                                    qt5.UpdateTestResult(TestResult.Failed);
+                                    qt5.UpdateTestResult(TestResult.FAIL);
                                     qt5.UpdateTestDesc("TPR Could not regulate Rectified voltage Vr to 4.2V, Measured regulated Voltage is " + ModuleHelper.FormatVolt(Rectvoltage) +
                                         " Limits [4.12V ~ 4.28V]", -1);
                                 }
                                 else
                                 {
-                                    qt5.UpdateTestResult(TestResult.Not_Run);
+                                    qt5.UpdateTestResult(TestResult.NOT_RUN);
                                     qt5.UpdateTestDesc("Tester unable to measure rectified voltage after 2 minutes", -1);
                                 }
                             }
@@ -239,7 +239,7 @@ namespace QiDataModel.QITestCases
                                 // The result is marked 0.01 after the packet stop, and the same
                                 // instant is used for both start and end.
                                 ModuleHelper.Map_TestResult_Index_Timing(qt5, CaptureCEP.GlobalPktIndex, CaptureCEP.dStopTime + 0.01, CaptureCEP.dStopTime + 0.01);
-                                qt5.UpdateTestResult(TestResult.Passed);
+                                qt5.UpdateTestResult(TestResult.PASS);
 
                                 {
                                     m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Rectified voltage", (CaptureCEP.dStopTime + 0.01).ToString(),
@@ -253,7 +253,7 @@ namespace QiDataModel.QITestCases
                         else
                         {
                             qt5.UpdateTestDesc("BSUT could not regulate voltage and control error value were not in limits", -1);
-                            qt5.UpdateTestResult(TestResult.Failed);
+                            qt5.UpdateTestResult(TestResult.FAIL);
                         }
                         testobj.AddTest(qt5);
                     }
@@ -262,13 +262,13 @@ namespace QiDataModel.QITestCases
                 {
 
                     qt5.UpdateTestDesc("BSUT detacahed abruptly and tester unable to monitor for 2 minutes", -1);
-                    qt5.UpdateTestResult(TestResult.Not_Run);
+                    qt5.UpdateTestResult(TestResult.NOT_RUN);
                     testobj.AddTest(qt5);
                 }
             }
             else
             {
-                qt1.UpdateTestResult(TestResult.Not_Run);
+                qt1.UpdateTestResult(TestResult.NOT_RUN);
                 qt1.UpdateTestDesc("Tester could not establish communication with BSUT with Vr= 4.2V ", -1);
                 testobj.AddTest(qt1);
             }
@@ -290,7 +290,7 @@ namespace QiDataModel.QITestCases
                     if (msgs[i].msgCategory == MsgCategory.QI)
                     {
                         matchingmsg = (QIMsg)msgs[i];
-                        if (matchingmsg.msgType == MsgType.Control_Error_Packet)
+                        if (matchingmsg.msgType == MsgType.ControlError)
                         {
                             QIMsgElement _ind = ObjComm.objhelper. GetQIdecodedElement(matchingmsg.iMsgElements, MsgDecodedEnum.Control_Error_Packet_Qty);
                             if (_ind != null)
@@ -348,7 +348,7 @@ namespace QiDataModel.QITestCases
             {
                 for (int i = 0; i < QiPktData.QIPhaseControl.Count; i++)
                 {
-                    if (QiPktData.QIPhaseControl[i].PhaseType == Phase_Type.Power_Transfer)
+                    if (QiPktData.QIPhaseControl[i].PhaseType == Phase_Type.Power_Transfer_Phase)
                     {
                         // A phase is used only if it still holds a packet after the end-load
                         // assertion, so phases that ended before the last load step are ignored.
@@ -397,7 +397,7 @@ namespace QiDataModel.QITestCases
 
             // The third argument orders the expected steps. Communication comes first, then loads
             // of 16, 8 and 3.5 ohms.
-            StatusMessageElement _Msg2 = new StatusMessageElement(MsgType.Control_Error_Packet, false, 1);
+            StatusMessageElement _Msg2 = new StatusMessageElement(MsgType.ControlError, false, 1);
             _Msg2.strReceivedExpData = "Tester established Communication with BSUT.";
             _Msg2.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             vStatus.Add(_Msg2);

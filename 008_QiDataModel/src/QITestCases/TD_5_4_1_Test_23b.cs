@@ -74,7 +74,7 @@ namespace QiDataModel.QITestCases
                 // ValidateTest has an entry and turns this into Skip instead of TestAborted.
                 if (ModuleHelper.IsSkip_testCase)
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.NotExecuted);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.NOT_EXECUTED);
                     testCase.TestResultObject.UpdateTestDesc("Testcase is skipped", 1);
                 }
                 qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.TestCoil2));
@@ -97,8 +97,8 @@ namespace QiDataModel.QITestCases
                 if (qIvalidationhelpers.Count > 0)
                 {
                     QITestResult Subtest1Result = testCase.TestResultObject;
-                    if (Subtest1Result.TestResult == TestResult.NotExecuted)
-                        Subtest1Result.TestResult = TestResult.Skip;
+                    if (Subtest1Result.TestResult == TestResult.NOT_EXECUTED)
+                        Subtest1Result.TestResult = TestResult.SKIPPED;
 
                     else
                         ValidateSubtest2(Subtest1Result, qIvalidationhelpers[0]);
@@ -144,13 +144,13 @@ namespace QiDataModel.QITestCases
 
                     //Validate load at 16ohms
                     AssersionMsg assersionMsg = ObjComm.objhelper.ValidateLoad(testOBJ1, QIPhasepkts, 16, 8.7, CoilType.TestCoil2);
-                    if (testOBJ1.TestResult == TestResult.Pass && assersionMsg != null)
+                    if (testOBJ1.TestResult == TestResult.PASS && assersionMsg != null)
                         m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", assersionMsg.dStartTime.ToString(), "16", Measurement_Unit.Ohm));
                     testobj.AddTest(testOBJ1);
 
                     //Validate load at 8.7ohms and 7V
                     assersionMsg = ObjComm.objhelper.ValidateLoad(testOBJ2, QIPhasepkts, 8.7, -1, CoilType.TestCoil2);
-                    if (testOBJ2.TestResult == TestResult.Pass && assersionMsg != null)
+                    if (testOBJ2.TestResult == TestResult.PASS && assersionMsg != null)
                         m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", assersionMsg.dStartTime.ToString(), "8.7", Measurement_Unit.Ohm));
 
                     testobj.AddTest(testOBJ2);
@@ -194,7 +194,7 @@ namespace QiDataModel.QITestCases
                             {
                                 if(dactrectifiedV!=0)
                                 {
-                                    testOBJ4.UpdateTestResult(TestResult.Fail);
+                                    testOBJ4.UpdateTestResult(TestResult.FAIL);
                                     testOBJ4.UpdateTestDesc("TPR Could not regulate Rectified voltage Vr to 7V, Measured regulated Voltage is " + FormatVolt(dactrectifiedV, Units.V) + " Limits [6.86V ~7.14V]");
                                 }
                                 else
@@ -211,14 +211,14 @@ namespace QiDataModel.QITestCases
                                     m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Rectified voltage", (CommandPktAfter10sec.dStopTime + 10e-3).ToString(), dactrectifiedV.ToString(), Measurement_Unit.V));
 
 
-                                    testOBJ4.UpdateTestResult(TestResult.Pass);
+                                    testOBJ4.UpdateTestResult(TestResult.PASS);
                                     testOBJ4.UpdateTestDesc("TPR regulated Rectified voltage Vr to 7V, Measured regulated Voltage is " + FormatVolt(dactrectifiedV, Units.V) + " Limits [6.86V ~ 7.14V], Measured time is: "+ FormatTime((CommandPktAfter10sec.dStopTime + 10e-3),Units.S));
                             }    
                         }
                         else
                         {
                             testOBJ4.UpdateTestDesc("BSUT could not regulate voltage and control error value were not in limits ");
-                            testOBJ4.UpdateTestResult(TestResult.Fail);
+                            testOBJ4.UpdateTestResult(TestResult.FAIL);
                         }
                         testobj.AddTest(testOBJ4);
                     }
@@ -325,7 +325,7 @@ namespace QiDataModel.QITestCases
                 for (int i = 0; i < QiPktData.QIPhaseControl.Count; i++)
                 {
 
-                    if (QiPktData.QIPhaseControl[i].PhaseType == Phase_Type.PT)
+                    if (QiPktData.QIPhaseControl[i].PhaseType == Phase_Type.Power_Transfer_Phase)
                     {
                         QIMsg qIMsgbeforePT = QiPktData.QIPhaseControl[i].qIMsgs.Find(x => x.GlobalPktIndex > lastAsset.GlobalPktIndex);
                         if (qIMsgbeforePT != null)

@@ -65,7 +65,7 @@ namespace QiDataModel.QITestCases
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._5_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs_C());
                 if (ModuleHelper.IsSkip_testCase)
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.NotExecuted);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.NOT_EXECUTED);
                     testCase.TestResultObject.UpdateTestDesc("Testcase is skipped", 1);
                 }
                 qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.TestCoil3));
@@ -88,8 +88,8 @@ namespace QiDataModel.QITestCases
                 if (qIvalidationhelpers.Count > 0)
                 {
                     QITestResult Subtest2Result = testCase.TestResultObject;
-                    if (Subtest2Result.TestResult == TestResult.NotExecuted)
-                        Subtest2Result.TestResult = TestResult.Skip;
+                    if (Subtest2Result.TestResult == TestResult.NOT_EXECUTED)
+                        Subtest2Result.TestResult = TestResult.SKIPPED;
 
                     else
                         ValidateSubtest3(Subtest2Result, qIvalidationhelpers[0]);
@@ -132,26 +132,26 @@ namespace QiDataModel.QITestCases
 
                     //Validate load at 64ohms and 4.2V
                     AssersionMsg assersionMsg = ObjComm.objhelper.ValidateLoad(testOBJ1, QIPhasepkts, 64, 32, CoilType.TestCoil3);
-                    if (testOBJ1.TestResult == TestResult.Pass && assersionMsg != null)
+                    if (testOBJ1.TestResult == TestResult.PASS && assersionMsg != null)
                         m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", assersionMsg.dStartTime.ToString(), "64", Measurement_Unit.Ohm));
                     testobj.AddTest(testOBJ1);
 
                     //Validate load at 32ohms and 4.2V
                     assersionMsg = ObjComm.objhelper.ValidateLoad(testOBJ2, QIPhasepkts, 32, 16, CoilType.TestCoil3);
-                    if (testOBJ2.TestResult == TestResult.Pass && assersionMsg != null)
+                    if (testOBJ2.TestResult == TestResult.PASS && assersionMsg != null)
                         m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", assersionMsg.dStartTime.ToString(), "32", Measurement_Unit.Ohm));
                     testobj.AddTest(testOBJ2);
 
 
                     //Validate load at 16ohms and 4.2V
                     assersionMsg = ObjComm.objhelper.ValidateLoad(testOBJ3, QIPhasepkts, 16, 10, CoilType.TestCoil3);
-                    if (testOBJ3.TestResult == TestResult.Pass && assersionMsg != null)
+                    if (testOBJ3.TestResult == TestResult.PASS && assersionMsg != null)
                         m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", assersionMsg.dStartTime.ToString(), "16", Measurement_Unit.Ohm));
                     testobj.AddTest(testOBJ3);
 
                     //Validate load at 10ohms and 4.2V
                     assersionMsg = ObjComm.objhelper.ValidateLoad(testOBJ4, QIPhasepkts, 10, -1, CoilType.TestCoil3);
-                    if (testOBJ4.TestResult == TestResult.Pass && assersionMsg != null)
+                    if (testOBJ4.TestResult == TestResult.PASS && assersionMsg != null)
                         m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", assersionMsg.dStartTime.ToString(), "10", Measurement_Unit.Ohm));
 
                     testobj.AddTest(testOBJ4);
@@ -191,7 +191,7 @@ namespace QiDataModel.QITestCases
                             {
                                 if (dactrectifiedV != 0)
                                 {
-                                    testOBJ5.UpdateTestResult(TestResult.Fail);
+                                    testOBJ5.UpdateTestResult(TestResult.FAIL);
                                     testOBJ5.UpdateTestDesc("TPR Could not regulate Rectified voltage Vr to 4.2V, Measured regulated Voltage is " + FormatVolt(dactrectifiedV, Units.V) + " Limits [4.12V ~ 4.28]");
                                 }
                                 else
@@ -209,14 +209,14 @@ namespace QiDataModel.QITestCases
                                 ModuleHelper.Map_TestResult_Index_Timing(testOBJ5, CommandPktAfter10sec.GlobalPktIndex, CommandPktAfter10sec.dStopTime + 10e-3, CommandPktAfter10sec.dStopTime + 10e-3);
 
 
-                                testOBJ5.UpdateTestResult(TestResult.Pass);
+                                testOBJ5.UpdateTestResult(TestResult.PASS);
                                 testOBJ5.UpdateTestDesc("TPR regulated Rectified voltage Vr to 4.2V, Measured regulated Voltage is " + FormatVolt(dactrectifiedV, Units.V) + " Limits [4.12V ~ 4.28V], Measured at: " + ModuleHelper.FormatTime(CommandPktAfter10sec.dStopTime + 10e-3,Units.S));
                             }    
                         }
                         else
                         {
                             testOBJ5.UpdateTestDesc("BSUT could not regulate voltage and control error value were not in limits");
-                            testOBJ5.UpdateTestResult(TestResult.Fail);
+                            testOBJ5.UpdateTestResult(TestResult.FAIL);
                         }
                         testobj.AddTest(testOBJ5);
                     }
@@ -326,7 +326,7 @@ namespace QiDataModel.QITestCases
                 for (int i = 0; i < QiPktData.QIPhaseControl.Count; i++)
                 {
 
-                    if (QiPktData.QIPhaseControl[i].PhaseType == Phase_Type.PT)
+                    if (QiPktData.QIPhaseControl[i].PhaseType == Phase_Type.Power_Transfer_Phase)
                     {
                         QIMsg qIMsgbeforePT = QiPktData.QIPhaseControl[i].qIMsgs.Find(x => x.GlobalPktIndex > lastAsset.GlobalPktIndex);
                         if (qIMsgbeforePT != null)

@@ -104,7 +104,7 @@ namespace QiDataModel.QITestCases
                     // Not_Applicable.
                     if (ModuleHelper.IsSkip_testCase)
                     {
-                        testCase.TestResultObject.UpdateTestResult(TestResult.Skipped);
+                        testCase.TestResultObject.UpdateTestResult(TestResult.SKIPPED);
                         testCase.TestResultObject.UpdateTestDesc("Testcase is skipped", 1);
                     }
                     // The messages are stored even when the case was skipped. ValidateTest reads
@@ -115,7 +115,7 @@ namespace QiDataModel.QITestCases
             }
             else
             {
-                testObj.TestResultObject.UpdateTestResult(TestResult.Pass);
+                testObj.TestResultObject.UpdateTestResult(TestResult.PASS);
                 testObj.TestResultObject.UpdateTestDesc("Test case is not Applicable to Extended Power Profile BSUT's.", -1);
             }
 
@@ -133,8 +133,8 @@ namespace QiDataModel.QITestCases
                 {
                     QITestResult testobj = testCase.TestResultObject;
                     // A skipped run becomes Not_Applicable instead of being validated.
-                    if (testobj.TestResult == TestResult.Skipped)
-                        testobj.TestResult = TestResult.Not_Applicable;
+                    if (testobj.TestResult == TestResult.SKIPPED)
+                        testobj.TestResult = TestResult.NA;
                     else
                         ValidateSubtest4(testobj, qIvalidationhelpers[0]);
                 }
@@ -171,7 +171,7 @@ namespace QiDataModel.QITestCases
                     // The 127 ohm step is checked with 75 ohms given as the next load. Its
                     // measurement is recorded only on Pass with a timestamped message.
                     AssersionMsg assrMsg1 = ObjComm.objhelper.ValidateLoad(testRes2, msgList1, 127, 75, CoilType.TEST_COIL_Case1ab);
-                    if (testRes2.TestResult == TestResult.Pass)
+                    if (testRes2.TestResult == TestResult.PASS)
                     {
                         if (assrMsg1 != null)
                             m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", assrMsg1.dStartTime.ToString(), "127", Measurement_Unit.Ohms, "None"));
@@ -180,7 +180,7 @@ namespace QiDataModel.QITestCases
 
                     // The 75 ohm step is the last one, so -1 is given as the next load.
                     assrMsg1 = ObjComm.objhelper.ValidateLoad(testRes3, msgList1, 75, -1, CoilType.TEST_COIL_Case1ab);
-                    if (testRes3.TestResult == TestResult.Pass)
+                    if (testRes3.TestResult == TestResult.PASS)
                     {
                         if (assrMsg1 != null)
                             m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", assrMsg1.dStartTime.ToString(), "75", Measurement_Unit.Ohms, "None"));
@@ -206,7 +206,7 @@ namespace QiDataModel.QITestCases
                             {
                                 // The average voltage over a 0.02 s window is taken 0.1 s after
                                 // the packet ends.
-                                dRegulatedVolt = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)Units.Volt, gpwrCEpkts[j].dStopTime + 0.1, 0.02);
+                                dRegulatedVolt = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)Units.VOLT, gpwrCEpkts[j].dStopTime + 0.1, 0.02);
                                 //Check regulated Voltage
                                 if (dRegulatedVolt >= 7.35 && dRegulatedVolt <= 7.65)
                                 {
@@ -225,8 +225,8 @@ namespace QiDataModel.QITestCases
                                 // not as Fail.
                                 if (dRegulatedVolt != 0)
                                 {
-                                    testRes4.UpdateTestResult(TestResult.Fail);
-                                    testRes4.UpdateTestDesc("TPR Could not regulate Rectified voltage Vr to 7.5V, Measured regulated Voltage is " + ModuleHelper.FormatVolt(dRegulatedVolt, Units.Seconds) + " Limits [7.35V ~7.65V]", -1);
+                                    testRes4.UpdateTestResult(TestResult.FAIL);
+                                    testRes4.UpdateTestDesc("TPR Could not regulate Rectified voltage Vr to 7.5V, Measured regulated Voltage is " + ModuleHelper.FormatVolt(dRegulatedVolt, Units.SECONDS) + " Limits [7.35V ~7.65V]", -1);
 
                                 }
                                 else
@@ -237,8 +237,8 @@ namespace QiDataModel.QITestCases
                             }
                             else
                             {
-                                testRes4.UpdateTestResult(TestResult.Pass);
-                                testRes4.UpdateTestDesc("TPR regulated Rectified voltage Vr to 7.5V, Measured regulated Voltage is " + ModuleHelper.FormatVolt(dRegulatedVolt, Units.Seconds) + " Limits [7.35V ~ 7.65V], Measured at: " + ModuleHelper.FormatTime(markedQimsg.dStopTime + 0.01, Units.Seconds), -1);
+                                testRes4.UpdateTestResult(TestResult.PASS);
+                                testRes4.UpdateTestDesc("TPR regulated Rectified voltage Vr to 7.5V, Measured regulated Voltage is " + ModuleHelper.FormatVolt(dRegulatedVolt, Units.SECONDS) + " Limits [7.35V ~ 7.65V], Measured at: " + ModuleHelper.FormatTime(markedQimsg.dStopTime + 0.01, Units.SECONDS), -1);
                                 ModuleHelper.Map_TestResult_Index_Timing(testRes4, markedQimsg.GlobalPktIndex, markedQimsg.dStopTime + 0.01, markedQimsg.dStopTime + 0.01);
                                 m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Rectified voltage", (markedQimsg.dStopTime + 0.01).ToString(), dRegulatedVolt.ToString(), Measurement_Unit.Volt, ""));
                             }
@@ -248,7 +248,7 @@ namespace QiDataModel.QITestCases
                             // This branch is reached when no control-error value of -1, 0 or 1
                             // came after the final load.
                             testRes4.UpdateTestDesc("BSUT could not regulate voltage and control error value were not in limits", -1);
-                            testRes4.UpdateTestResult(TestResult.Fail);
+                            testRes4.UpdateTestResult(TestResult.FAIL);
                         }
                     }
                     else
@@ -295,7 +295,7 @@ namespace QiDataModel.QITestCases
                     {
                         qIMsg = (QIMsg)msgs[i];
 
-                        if (qIMsg.msgType == MsgType.CE)
+                        if (qIMsg.msgType == MsgType.ControlError)
                         {
                             QIMsgElement ceparam = ObjComm.objhelper.GetQIdecodedElement(qIMsg.iMsgElements, MsgDecodedEnum.Control_Error);
                             if (ceparam != null)
@@ -360,7 +360,7 @@ namespace QiDataModel.QITestCases
             {
                 for (int i = 0; i < QiPktData.QIPhaseControl.Count; i++)
                 {
-                    if (QiPktData.QIPhaseControl[i].PhaseType == Phase_Type.Power_Transfer)
+                    if (QiPktData.QIPhaseControl[i].PhaseType == Phase_Type.Power_Transfer_Phase)
                     {
                         var lDetachmsg = QiPktData.QIPhaseControl[i].qIMsgs.Find(x => (x.GlobalPktIndex) > assStartmsg.GlobalPktIndex);
                         if (lDetachmsg != null)
@@ -394,7 +394,7 @@ namespace QiDataModel.QITestCases
         public StatusMessage AddStatusMsgs_D()
         {
             List<StatusMessageElement> statusMessages = new List<StatusMessageElement>();
-            StatusMessageElement statusMessage1 = new StatusMessageElement(MsgType.CE, false, 1);
+            StatusMessageElement statusMessage1 = new StatusMessageElement(MsgType.ControlError, false, 1);
             statusMessage1.strReceivedExpData = "Tester established Communication with BSUT.";
             statusMessage1.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             statusMessages.Add(statusMessage1);

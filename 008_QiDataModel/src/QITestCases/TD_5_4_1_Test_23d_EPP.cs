@@ -40,7 +40,7 @@ namespace QiDataModel.QITestCases
         public bool ExecuteTestcase()
         {
             bool indexdfg = false;
-            if (QIHelper._dutProfile == DutProfile.ExtendedPowerProfile)
+            if (QIHelper._dutProfile == DutProfile.EXTENDED_POWER_PROFILE)
             {
                 // Clears the previous test case before the service starts so that stale state does
                 // not leak into this capture.
@@ -52,7 +52,7 @@ namespace QiDataModel.QITestCases
                     string strmsg = "Monitor Picoscope application and verify BSUT entered into Power Transfer Phase," + Environment.NewLine;
                     ObjComm.objTester.UpdatepowerProfile(false,false);
                     ObjComm.objTester.StartTestCase(11, 4, CoilType.ReferenceCoilMP_B16, true, false, true);
-                    ObjComm.Pol_UserInteractions(TestAction.Power_Transfer, CoilType.RefCoil);
+                    ObjComm.Pol_UserInteractions(TestAction.Power_Transfer, CoilType.REF_COIL);
                     ObjComm.WaitFor(500);
                     // In manual mode the operator confirms power transfer from a message box;
                     // otherwise perpetual transmit is requested automatically.
@@ -65,7 +65,7 @@ namespace QiDataModel.QITestCases
                     ObjComm.waitforvalidMsgs(10, (ObjComm.QITimingParameters._2_MinutesDelay + 20), ObjComm.iFWmsupdateCount, AddStatusMsgs_D());
                     if (ModuleHelper.IsSkip_testCase)
                     {
-                        testCase.TestResultObject.UpdateTestResult(TestResult.Skipped);
+                        testCase.TestResultObject.UpdateTestResult(TestResult.SKIPPED);
                         testCase.TestResultObject.UpdateTestDesc("Testcase is skipped", 1);
                     }
                     // The capture is stored even when the case is skipped; ValidateTest then sees
@@ -76,7 +76,7 @@ namespace QiDataModel.QITestCases
             }
             else
             {
-                testObj.TestResultObject.UpdateTestResult(TestResult.Pass);
+                testObj.TestResultObject.UpdateTestResult(TestResult.PASS);
                 testObj.TestResultObject.UpdateTestDesc("Test case is not Applicable to Base Power Profile BSUT's.");
                 
             }
@@ -92,8 +92,8 @@ namespace QiDataModel.QITestCases
                 if (qIvalidationhelpers.Count > 0)
                 {
                     QITestResult testres = testCase.TestResultObject;
-                    if (testres.TestResult == TestResult.Skipped)
-                        testres.TestResult = TestResult.Incomplete;
+                    if (testres.TestResult == TestResult.SKIPPED)
+                        testres.TestResult = TestResult.INCOMPLETE;
                     else
                         ValidateSubtest4(testres, qIvalidationhelpers[0]);
                 }
@@ -101,9 +101,9 @@ namespace QiDataModel.QITestCases
                 {
                     // With no capture, a result already set to Pass (the not-applicable case) is
                     // kept; anything else becomes not tested.
-                    if (testCase.TestResultObject.TestResult != TestResult.Pass)
+                    if (testCase.TestResultObject.TestResult != TestResult.PASS)
                     {
-                        testCase.TestResultObject.UpdateTestResult(TestResult.NotTested);
+                        testCase.TestResultObject.UpdateTestResult(TestResult.NOT_TESTED);
                         testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                     }
                 }
@@ -163,18 +163,18 @@ namespace QiDataModel.QITestCases
                             // last sample reported.
                             if (actualvalue != 0)
                             {
-                                TestResult2.UpdateTestResult(TestResult.Fail);
+                                TestResult2.UpdateTestResult(TestResult.FAIL);
                                 TestResult2.UpdateTestDesc("TPR Could not regulate Rectified voltage Vr to 7.5V, Measured regulated Voltage is " + ModuleHelper.FormatVolt(actualvalue) + " Limits [7.35V ~7.65V]");
                             }
                             else
                             {
-                                TestResult2.UpdateTestResult(TestResult.NotTested);
+                                TestResult2.UpdateTestResult(TestResult.NOT_TESTED);
                                 TestResult2.UpdateTestDesc("Tester unable to measure rectified voltage after 2 minutes");
                             }
                         }
                         else
                         {
-                            TestResult2.UpdateTestResult(TestResult.Pass);
+                            TestResult2.UpdateTestResult(TestResult.PASS);
                             TestResult2.UpdateTestDesc("TPR regulated Rectified voltage Vr to 7.5V, Measured regulated Voltage is " + ModuleHelper.FormatVolt(actualvalue) + " Limits [7.35V ~ 7.65V] , Measured at : " + ModuleHelper.FormatTime(measurepackets.dStopTime + 0.01));
                             ModuleHelper.Map_TestResult_Index_Timing(TestResult2, measurepackets.GlobalPktIndex, measurepackets.dStopTime + 0.01, measurepackets.dStopTime + 0.01);
                         }
@@ -185,14 +185,14 @@ namespace QiDataModel.QITestCases
                     else
                     {
                         TestResult2.UpdateTestDesc("BSUT could not regulate voltage and control error value were not in limits");
-                        TestResult2.UpdateTestResult(TestResult.Fail);
+                        TestResult2.UpdateTestResult(TestResult.FAIL);
                     }
                     testobj.AddTest(TestResult2);
                 }
                 else
                 {
                     TestResult1.UpdateTestDesc("BSUT failed to stay in Power Transfer Phase for atleast 2mins, verify the setup and rerun.");
-                    TestResult1.UpdateTestResult(TestResult.NotTested);
+                    TestResult1.UpdateTestResult(TestResult.NOT_TESTED);
                     testobj.AddTest(TestResult1);
                 }
 

@@ -96,7 +96,7 @@ namespace QiDataModel.QITestCases
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._5_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs_E());
                 if (ModuleHelper.IsSkip_testCase)
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Skipped);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.SKIPPED);
                     testCase.TestResultObject.UpdateTestDesc("Testcase is skipped", 1);
                 }
                 // The helper is tagged Test_23e and uses TEST_COIL_Case2. Only the first stored
@@ -119,8 +119,8 @@ namespace QiDataModel.QITestCases
                 {
                     QITestResult testobj = testCase.TestResultObject;
                     // A skipped run is reported as Not_Applicable rather than validated.
-                    if (testobj.TestResult == TestResult.Skipped)
-                        testobj.TestResult = TestResult.Not_Applicable;
+                    if (testobj.TestResult == TestResult.SKIPPED)
+                        testobj.TestResult = TestResult.NA;
                     else
                         ValidateSubtest5(testobj, qIvalidationhelpers[0]);
                 }
@@ -165,7 +165,7 @@ namespace QiDataModel.QITestCases
                     // then 5, and 5 then none (-1). A resistance is recorded only when its step
                     // passes with a message.
                     AssersionMsg assrMsg1 = ObjComm.objhelper.ValidateLoad(testRes2, msgList1, 16, 8, CoilType.TEST_COIL_Case2);
-                    if (testRes2.TestResult == TestResult.Pass)
+                    if (testRes2.TestResult == TestResult.PASS)
                     {
                         if (assrMsg1 != null)
                             m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", assrMsg1.dStartTime.ToString(), "16", Measurement_Unit.Ohms, "None"));
@@ -173,7 +173,7 @@ namespace QiDataModel.QITestCases
                     testobj.AddTest(testRes2);
 
                     assrMsg1 = ObjComm.objhelper.ValidateLoad(testRes3, msgList1, 8, 5, CoilType.TEST_COIL_Case2);
-                    if (testRes3.TestResult == TestResult.Pass)
+                    if (testRes3.TestResult == TestResult.PASS)
                     {
                         if (assrMsg1 != null)
                             m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", assrMsg1.dStartTime.ToString(), "8", Measurement_Unit.Ohms, "None"));
@@ -181,7 +181,7 @@ namespace QiDataModel.QITestCases
                     testobj.AddTest(testRes3);
 
                     assrMsg1 = ObjComm.objhelper.ValidateLoad(testRes4, msgList1, 5, -1, CoilType.TEST_COIL_Case2);
-                    if (testRes4.TestResult == TestResult.Pass)
+                    if (testRes4.TestResult == TestResult.PASS)
                     {
                         if (assrMsg1 != null)
                             m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", assrMsg1.dStartTime.ToString(), "5", Measurement_Unit.Ohms, "None"));
@@ -207,7 +207,7 @@ namespace QiDataModel.QITestCases
                             {
                                 // The average voltage over a 0.02 s window is taken 0.1 s after
                                 // the packet ends.
-                                dRegulatedVolt = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)Units.Volt, gpwrCEpkts[j].dStopTime + 0.1, 0.02);
+                                dRegulatedVolt = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)Units.VOLT, gpwrCEpkts[j].dStopTime + 0.1, 0.02);
                                 //Check regulated Voltage
                                 if (dRegulatedVolt >= 4.9 && dRegulatedVolt <= 5.1)
                                 {
@@ -225,8 +225,8 @@ namespace QiDataModel.QITestCases
                                 // reported as unmeasurable instead of Fail.
                                 if (dRegulatedVolt != 0)
                                 {
-                                    testRes5.UpdateTestResult(TestResult.Fail);
-                                    testRes5.UpdateTestDesc("TPR Could not regulate Rectified voltage Vr to 5V, Measured regulated Voltage is " + ModuleHelper.FormatVolt(dRegulatedVolt, Units.Seconds) + " Limits [4.9V ~5.1V]", -1);
+                                    testRes5.UpdateTestResult(TestResult.FAIL);
+                                    testRes5.UpdateTestDesc("TPR Could not regulate Rectified voltage Vr to 5V, Measured regulated Voltage is " + ModuleHelper.FormatVolt(dRegulatedVolt, Units.SECONDS) + " Limits [4.9V ~5.1V]", -1);
                                 }
                                 else
                                 {
@@ -239,8 +239,8 @@ namespace QiDataModel.QITestCases
                             }
                             else
                             {
-                                testRes5.UpdateTestResult(TestResult.Pass);
-                                testRes5.UpdateTestDesc("TPR regulated Rectified voltage Vr to 5V, Measured regulated Voltage is " + ModuleHelper.FormatVolt(dRegulatedVolt, Units.Seconds) + " Limits [4.9V ~ 5.1V], Measured at: " + ModuleHelper.FormatTime(markedQimsg.dStopTime + 0.01, Units.Seconds), -1);
+                                testRes5.UpdateTestResult(TestResult.PASS);
+                                testRes5.UpdateTestDesc("TPR regulated Rectified voltage Vr to 5V, Measured regulated Voltage is " + ModuleHelper.FormatVolt(dRegulatedVolt, Units.SECONDS) + " Limits [4.9V ~ 5.1V], Measured at: " + ModuleHelper.FormatTime(markedQimsg.dStopTime + 0.01, Units.SECONDS), -1);
                                 ModuleHelper.Map_TestResult_Index_Timing(testRes5, markedQimsg.GlobalPktIndex, markedQimsg.dStopTime + 0.01, markedQimsg.dStopTime + 0.01);
                                 m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Rectified voltage", (markedQimsg.dStopTime + 0.01).ToString(), dRegulatedVolt.ToString(), Measurement_Unit.Volt, ""));
                             }
@@ -250,7 +250,7 @@ namespace QiDataModel.QITestCases
                             // This branch is reached when no control-error value of -1, 0 or 1
                             // came after the final load.
                             testRes5.UpdateTestDesc("BSUT could not regulate voltage and control error value were not in limits", -1);
-                            testRes5.UpdateTestResult(TestResult.Fail);
+                            testRes5.UpdateTestResult(TestResult.FAIL);
                         }
                     }
                     testobj.AddTest(testRes5);
@@ -292,7 +292,7 @@ namespace QiDataModel.QITestCases
                     {
                         qIMsg = (QIMsg)msgs[i];
 
-                        if (qIMsg.msgType == MsgType.CE)
+                        if (qIMsg.msgType == MsgType.ControlError)
                         {
                             QIMsgElement ceparam = ObjComm.objhelper.GetQIdecodedElement(qIMsg.iMsgElements, MsgDecodedEnum.Control_Error);
                             if (ceparam != null)
@@ -355,7 +355,7 @@ namespace QiDataModel.QITestCases
             {
                 for (int i = 0; i < QiPktData.QIPhaseControl.Count; i++)
                 {
-                    if (QiPktData.QIPhaseControl[i].PhaseType == Phase_Type.Power_Transfer)
+                    if (QiPktData.QIPhaseControl[i].PhaseType == Phase_Type.Power_Transfer_Phase)
                     {
                         var lDetachmsg = QiPktData.QIPhaseControl[i].qIMsgs.Find(x => (x.GlobalPktIndex) > assStartmsg.GlobalPktIndex);
                         if (lDetachmsg != null)
@@ -393,7 +393,7 @@ namespace QiDataModel.QITestCases
             // The step numbers 1 to 4 order the expected messages: a CE packet, then the 16, 8 and
             // 5 ohm loads. The count of 4 given to StatusMessage matches this list.
             List<StatusMessageElement> statusMessages = new List<StatusMessageElement>();
-            StatusMessageElement statusMessage1 = new StatusMessageElement(MsgType.CE, false, 1);
+            StatusMessageElement statusMessage1 = new StatusMessageElement(MsgType.ControlError, false, 1);
             statusMessage1.strReceivedExpData = "Tester established Communication with BSUT.";
             statusMessage1.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             statusMessages.Add(statusMessage1);

@@ -34,7 +34,7 @@ namespace QiDataModel.QITestCases
                 string testmsg = "Monitor Picoscope application and verify BSUT entered into Power Transfer Phase," + System.Environment.NewLine;
                 // The numeric arguments are passed as they stand; their meaning lies inside
                 // StartTestCase.
-                ObjComm.StartTestCase(27, 6, CoilType.CoilA1, false, true, true);
+                ObjComm.StartTestCase(27, 6, CoilType.COIL_A1, false, true, true);
                 ObjComm.Pol_UserInteractions(TestAction.PlaceTestCoil, CoilType.TPR_1A, true, true);
                 ObjComm.WaitFor(500);
 
@@ -43,7 +43,7 @@ namespace QiDataModel.QITestCases
                     FWAppObj.FWHost.ShowMessage(testmsg, testObj.TestCaseEnum.ToString());
                 }
                 else
-                    ObjComm.Pol_UserInteractions(TestAction.RemovelTestCoil, CoilType.CoilA1, true, true);
+                    ObjComm.Pol_UserInteractions(TestAction.RemovelTestCoil, CoilType.COIL_A1, true, true);
 
                 // The wait allows six minutes, one more than the five-minute monitor window, so
                 // the window can fill after the loads are applied.
@@ -53,13 +53,13 @@ namespace QiDataModel.QITestCases
                 // validating.
                 if (ModuleHelper.IsSkip_testCase)
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Skip);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.SKIPPED);
                     testCase.TestResultObject.UpdateTestDesc("Testcase is skipped", 1);
                 }
 
                 // A helper is added even when the test was skipped, so ValidateTest still sees
                 // Count > 0.
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.CoilA1));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.COIL_A1));
             }
             ObjComm.Stop_Service(testObj.TestId);
             return ret;
@@ -75,7 +75,7 @@ namespace QiDataModel.QITestCases
                 if (qIvalidationhelpers.Count > 0)
                 {
                     QITestResult TestObj = testCase.TestResultObject;
-                    if (TestObj.TestResult == TestResult.Skip)
+                    if (TestObj.TestResult == TestResult.SKIPPED)
                     {
                         // Skipped runs are reported as not tested instead of being validated.
                         TestObj.TestResult = TestResult.NT;
@@ -117,17 +117,17 @@ namespace QiDataModel.QITestCases
                 List<iMsg> updatedMsg = GetAppropiatePhasepackets(QiPktData, 5, 300);
                 if (updatedMsg.Count > 0)
                 {
-                    AssersionMsg asr1 = m_ObjComm.objhelper.ValidateLoad(QITest_2, updatedMsg, 16, 8, CoilType.CoilA1);
-                    if (QITest_2.TestResult == TestResult.Pass && asr1 != null)
+                    AssersionMsg asr1 = m_ObjComm.objhelper.ValidateLoad(QITest_2, updatedMsg, 16, 8, CoilType.COIL_A1);
+                    if (QITest_2.TestResult == TestResult.PASS && asr1 != null)
                         m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", asr1.dStartTime.ToString(), "16", Measurement_Unit.Ohms, "None"));
                     testobj.AddTest(QITest_2);
-                    asr1 = m_ObjComm.objhelper.ValidateLoad(QITest_3, updatedMsg, 8, 5, CoilType.CoilA1);
-                    if (QITest_3.TestResult == TestResult.Pass && asr1 != null)
+                    asr1 = m_ObjComm.objhelper.ValidateLoad(QITest_3, updatedMsg, 8, 5, CoilType.COIL_A1);
+                    if (QITest_3.TestResult == TestResult.PASS && asr1 != null)
                         m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", asr1.dStartTime.ToString(), "8", Measurement_Unit.Ohms, "None"));
                     testobj.AddTest(QITest_3);
                     // -1 marks 5 ohm as the last load, with no following load to end its span.
-                    asr1 = m_ObjComm.objhelper.ValidateLoad(QITest_4, updatedMsg, 5, -1, CoilType.CoilA1);
-                    if (QITest_4.TestResult == TestResult.Pass && asr1 != null)
+                    asr1 = m_ObjComm.objhelper.ValidateLoad(QITest_4, updatedMsg, 5, -1, CoilType.COIL_A1);
+                    if (QITest_4.TestResult == TestResult.PASS && asr1 != null)
                         m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", asr1.dStartTime.ToString(), "5", Measurement_Unit.Ohms, "None"));
                     testobj.AddTest(QITest_4);
 
@@ -173,7 +173,7 @@ namespace QiDataModel.QITestCases
                                 // the band.
                                 if (_calmValue != 0)
                                 {
-                                    QITest_5.UpdateTestResult(TestResult.Fail);
+                                    QITest_5.UpdateTestResult(TestResult.FAIL);
                                     QITest_5.UpdateTestDesc($"TPR Could not regulate Rectified voltage Vr to 5V, Measured regulated Voltage is {ModuleHelper.FormatVolt(_calmValue, Units.mV)} Limits [4.9V ~5.1V]", -1);
                                 }
                                 else
@@ -187,7 +187,7 @@ namespace QiDataModel.QITestCases
                             }
                             else
                             {
-                                QITest_5.UpdateTestResult(TestResult.Pass);
+                                QITest_5.UpdateTestResult(TestResult.PASS);
                                 QITest_5.UpdateTestDesc($"TPR regulated Rectified voltage Vr to 5V, Measured regulated Voltage is {ModuleHelper.FormatVolt(_calmValue, Units.mV)} Limits [4.9V ~ 5.1V], measured at{ModuleHelper.FormatTime(Qimsg.dStopTime + 0.01, Units.mV)}", -1);
                                 ModuleHelper.Map_TestResult_Index_Timing(QITest_5, Qimsg.GlobalPktIndex, (Qimsg.dStopTime + 0.01), (Qimsg.dStopTime + 0.01));
                                 m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Rectified voltage", (Qimsg.dStopTime + 0.01).ToString(), _calmValue.ToString(), Measurement_Unit.MilliVolts, ""));
@@ -196,7 +196,7 @@ namespace QiDataModel.QITestCases
                         else
                         {
                             QITest_5.UpdateTestDesc("BSUT could not regulate voltage and control error value were not in limits", -1);
-                            QITest_5.UpdateTestResult(TestResult.Fail);
+                            QITest_5.UpdateTestResult(TestResult.FAIL);
                         }
                     }
                     else
@@ -304,7 +304,7 @@ namespace QiDataModel.QITestCases
             {
                 for (int p = 0; p < QiPktData.QIPhaseControl.Count; p++)
                 {
-                    if (QiPktData.QIPhaseControl[p].PhaseType == Phase_Type.PowerTransfer)
+                    if (QiPktData.QIPhaseControl[p].PhaseType == Phase_Type.Power_Transfer_Phase)
                     {
                         // The phase is used only if it holds a packet after the load assertion, so
                         // earlier phases that ended before the final load are skipped.

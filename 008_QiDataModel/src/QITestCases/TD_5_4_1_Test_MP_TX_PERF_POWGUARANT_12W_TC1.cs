@@ -114,13 +114,13 @@ namespace QiDataModel.QITestCases
                 {
                     // A device below the power threshold is reported as passed with a
                     // not-applicable description.
-                    testObj.TestResultObject.UpdateTestResult(TestResult.TEST_PASS);
+                    testObj.TestResultObject.UpdateTestResult(TestResult.PASS);
                     testObj.TestResultObject.UpdateTestDesc("Testcase is applicable to BSUT's with Potential Power greater than 12W", -1);
                 }
             }
             else
             {
-                testObj.TestResultObject.UpdateTestResult(TestResult.TEST_PASS);
+                testObj.TestResultObject.UpdateTestResult(TestResult.PASS);
                 testObj.TestResultObject.UpdateTestDesc("Test case is not Applicable to Base Power Profile BSUT's.", -1);
             }
             return bRetVal;
@@ -145,7 +145,7 @@ namespace QiDataModel.QITestCases
                     else
                         ValidateSubtestEPP3(objResult, qIvalidationhelpers[0]);
                 }
-                else if (testCase.TestResultObject.TestResult != TestResult.TEST_PASS)
+                else if (testCase.TestResultObject.TestResult != TestResult.PASS)
                 {
                     testCase.TestResultObject.UpdateTestResult(TestResult.NON_CONFORMANCE);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", -1);
@@ -216,7 +216,7 @@ namespace QiDataModel.QITestCases
                         }
                         // Assertion messages mark when the tester switched its load. Each load
                         // step below is located by its assertion rather than by a fixed time.
-                        List<AssersionMsg> assersions = validationpackets.FindAll(x => x.msgCategory == MsgCategory.ASSERSION).Cast<AssersionMsg>().ToList();
+                        List<AssersionMsg> assersions = validationpackets.FindAll(x => x.msgCategory == MsgCategory.FW_Assert).Cast<AssersionMsg>().ToList();
                         // The 240 ohm step is searched without a preceding load. Every later step
                         // passes the previous resistance so that the steps are matched in the
                         // order 240, 120, 82, 42, 27, 20, 16, 14.4, 12.
@@ -230,7 +230,7 @@ namespace QiDataModel.QITestCases
                             double power = AppFrameWork.FWAppObj.FWHost.RTDataManager.GetAverageValue(3, asr240ohms.dStartTime + 1.0, 0.5);
                             double volt = AppFrameWork.FWAppObj.FWHost.RTDataManager.GetAverageValue(2, asr240ohms.dStartTime + 1.0, 0.5);
 
-                            subTestResult_2.UpdateTestResult(TestResult.TEST_PASS);
+                            subTestResult_2.UpdateTestResult(TestResult.PASS);
                             subTestResult_2.UpdateTestDesc("TPR_MP1C Switched its load to 240ohms. Measured power is :" + ModuleHelper.FormatPower((power * volt), Units.Base) + "Measured at:" + ModuleHelper.FormatTime(asr240ohms.dStartTime + 1.0, Units.Base), -1);
                             ModuleHelper.Map_TestResult_Index_Timing(subTestResult_2, asr240ohms.GlobalPktIndex, asr240ohms.dStartTime, asr240ohms.dStopTime);
                             // The resistance is recorded with the assertion start time as its
@@ -290,7 +290,7 @@ namespace QiDataModel.QITestCases
                             double power = AppFrameWork.FWAppObj.FWHost.RTDataManager.GetAverageValue(3, asr120ohms.dStartTime + 1.0, 0.5);
                             double volt = AppFrameWork.FWAppObj.FWHost.RTDataManager.GetAverageValue(2, asr120ohms.dStartTime + 1.0, 0.5);
 
-                            subTestResult_3.UpdateTestResult(TestResult.TEST_PASS);
+                            subTestResult_3.UpdateTestResult(TestResult.PASS);
                             subTestResult_3.UpdateTestDesc("TPR_MP1C Switched its load to 120ohms. Measured power is :" + ModuleHelper.FormatPower((power * volt), Units.Base) + "Measured at:" + ModuleHelper.FormatTime(asr120ohms.dStartTime + 1.0, Units.Base), -1);
                             ModuleHelper.Map_TestResult_Index_Timing(subTestResult_3, asr120ohms.GlobalPktIndex, asr120ohms.dStartTime, asr120ohms.dStopTime);
                             m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", asr120ohms.dStartTime.ToString(), "120", Measurement_Unit.Ohm, "None"));
@@ -327,7 +327,7 @@ namespace QiDataModel.QITestCases
                             double power = AppFrameWork.FWAppObj.FWHost.RTDataManager.GetAverageValue(3, asr82ohms.dStartTime + 1.0, 0.5);
                             double volt = AppFrameWork.FWAppObj.FWHost.RTDataManager.GetAverageValue(2, asr82ohms.dStartTime + 1.0, 0.5);
 
-                            subTestResult_4.UpdateTestResult(TestResult.TEST_PASS);
+                            subTestResult_4.UpdateTestResult(TestResult.PASS);
                             subTestResult_4.UpdateTestDesc("TPR_MP1C Switched its load to 82ohms. Measured power is :" + ModuleHelper.FormatPower((power * volt), Units.Base) + "Measured at:" + ModuleHelper.FormatTime(asr82ohms.dStartTime + 1.0, Units.Base), -1);
                             ModuleHelper.Map_TestResult_Index_Timing(subTestResult_4, asr82ohms.GlobalPktIndex, asr82ohms.dStartTime, asr82ohms.dStopTime);
                             m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", asr82ohms.dStartTime.ToString(), "82", Measurement_Unit.Ohm, "None"));
@@ -361,7 +361,7 @@ namespace QiDataModel.QITestCases
                         {
                             double power = AppFrameWork.FWAppObj.FWHost.RTDataManager.GetAverageValue(3, asr42ohms.dStartTime + 1.0, 0.5);
                             double volt = AppFrameWork.FWAppObj.FWHost.RTDataManager.GetAverageValue(2, asr42ohms.dStartTime + 1.0, 0.5);
-                            subTestResult_5.UpdateTestResult(TestResult.TEST_PASS);
+                            subTestResult_5.UpdateTestResult(TestResult.PASS);
                             subTestResult_5.UpdateTestDesc("TPR_MP1C Switched its load to 42ohms. Measured power is :" + ModuleHelper.FormatPower((power * volt), Units.Base) + "Measured at:" + ModuleHelper.FormatTime(asr42ohms.dStartTime + 1.0, Units.Base), -1);
                             ModuleHelper.Map_TestResult_Index_Timing(subTestResult_5, asr42ohms.GlobalPktIndex, asr42ohms.dStartTime, asr42ohms.dStopTime);
                             m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", asr42ohms.dStartTime.ToString(), "42", Measurement_Unit.Ohm, "None"));
@@ -394,7 +394,7 @@ namespace QiDataModel.QITestCases
                         {
                             double power = AppFrameWork.FWAppObj.FWHost.RTDataManager.GetAverageValue(3, asr27ohms.dStartTime + 1.0, 0.5);
                             double volt = AppFrameWork.FWAppObj.FWHost.RTDataManager.GetAverageValue(2, asr27ohms.dStartTime + 1.0, 0.5);
-                            subTestResult_6.UpdateTestResult(TestResult.TEST_PASS);
+                            subTestResult_6.UpdateTestResult(TestResult.PASS);
                             subTestResult_6.UpdateTestDesc("TPR_MP1C Switched its load to 27ohms. Measured power is :" + ModuleHelper.FormatPower((power * volt), Units.Base) + "Measured at:" + ModuleHelper.FormatTime(asr27ohms.dStartTime + 1.0, Units.Base), -1);
                             ModuleHelper.Map_TestResult_Index_Timing(subTestResult_6, asr27ohms.GlobalPktIndex, asr27ohms.dStartTime, asr27ohms.dStopTime);
                             m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", asr27ohms.dStartTime.ToString(), "27", Measurement_Unit.Ohm, "None"));
@@ -427,7 +427,7 @@ namespace QiDataModel.QITestCases
                         {
                             double power = AppFrameWork.FWAppObj.FWHost.RTDataManager.GetAverageValue(3, asr20ohms.dStartTime + 1.0, 0.5);
                             double volt = AppFrameWork.FWAppObj.FWHost.RTDataManager.GetAverageValue(2, asr20ohms.dStartTime + 1.0, 0.5);
-                            subTestResult_7.UpdateTestResult(TestResult.TEST_PASS);
+                            subTestResult_7.UpdateTestResult(TestResult.PASS);
                             subTestResult_7.UpdateTestDesc("TPR_MP1C Switched its load to 20ohms. Measured power is :" + ModuleHelper.FormatPower((power * volt), Units.Base) + "Measured at:" + ModuleHelper.FormatTime(asr20ohms.dStartTime + 1.0, Units.Base), -1);
                             ModuleHelper.Map_TestResult_Index_Timing(subTestResult_7, asr20ohms.GlobalPktIndex, asr20ohms.dStartTime, asr20ohms.dStopTime);
                             m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", asr20ohms.dStartTime.ToString(), "20", Measurement_Unit.Ohm, "None"));
@@ -460,7 +460,7 @@ namespace QiDataModel.QITestCases
                         {
                             double power = AppFrameWork.FWAppObj.FWHost.RTDataManager.GetAverageValue(3, asr16ohms.dStartTime + 1.0, 0.5);
                             double volt = AppFrameWork.FWAppObj.FWHost.RTDataManager.GetAverageValue(2, asr16ohms.dStartTime + 1.0, 0.5);
-                            subTestResult_8.UpdateTestResult(TestResult.TEST_PASS);
+                            subTestResult_8.UpdateTestResult(TestResult.PASS);
                             subTestResult_8.UpdateTestDesc("TPR_MP1C Switched its load to 16ohms. Measured power is :" + ModuleHelper.FormatPower((power * volt), Units.Base) + "Measured at:" + ModuleHelper.FormatTime(asr16ohms.dStartTime + 1.0, Units.Base), -1);
                             ModuleHelper.Map_TestResult_Index_Timing(subTestResult_8, asr16ohms.GlobalPktIndex, asr16ohms.dStartTime, asr16ohms.dStopTime);
                             m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", asr16ohms.dStartTime.ToString(), "16", Measurement_Unit.Ohm, "None"));
@@ -495,7 +495,7 @@ namespace QiDataModel.QITestCases
                         {
                             double power = AppFrameWork.FWAppObj.FWHost.RTDataManager.GetAverageValue(3, asr14ohms.dStartTime + 1.0, 0.5);
                             double volt = AppFrameWork.FWAppObj.FWHost.RTDataManager.GetAverageValue(2, asr14ohms.dStartTime + 1.0, 0.5);
-                            subTestResult_9.UpdateTestResult(TestResult.TEST_PASS);
+                            subTestResult_9.UpdateTestResult(TestResult.PASS);
                             subTestResult_9.UpdateTestDesc("TPR_MP1C Switched its load to 14.4ohms. Measured power is :" + ModuleHelper.FormatPower((power * volt), Units.Base) + "Measured at:" + ModuleHelper.FormatTime(asr14ohms.dStartTime + 1.0, Units.Base), -1);
                             ModuleHelper.Map_TestResult_Index_Timing(subTestResult_9, asr14ohms.GlobalPktIndex, asr14ohms.dStartTime, asr14ohms.dStopTime);
                             m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", asr14ohms.dStartTime.ToString(), "14.4", Measurement_Unit.Ohm, "None"));
@@ -530,7 +530,7 @@ namespace QiDataModel.QITestCases
                         {
                             double power = AppFrameWork.FWAppObj.FWHost.RTDataManager.GetAverageValue(3, asr12ohms.dStartTime + 1.0, 0.5);
                             double volt = AppFrameWork.FWAppObj.FWHost.RTDataManager.GetAverageValue(2, asr12ohms.dStartTime + 1.0, 0.5);
-                            subTestResult_10.UpdateTestResult(TestResult.TEST_PASS);
+                            subTestResult_10.UpdateTestResult(TestResult.PASS);
                             subTestResult_10.UpdateTestDesc("TPR_MP1C Switched its load to 12ohms. Measured power is :" + ModuleHelper.FormatPower((power * volt), Units.Base) + "Measured at:" + ModuleHelper.FormatTime(asr12ohms.dStartTime + 1.0, Units.Base), -1);
                             ModuleHelper.Map_TestResult_Index_Timing(subTestResult_10, asr12ohms.GlobalPktIndex, asr12ohms.dStartTime, asr12ohms.dStopTime);
                             m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", asr12ohms.dStartTime.ToString(), "12", Measurement_Unit.Ohm, "None"));
@@ -578,7 +578,7 @@ namespace QiDataModel.QITestCases
                             List<QIMsg> validationpktsafter12ohms = validationpackets.FindAll(x => x.msgCategory == MsgCategory.Qi1
                                         && x.dStartTime > asr12ohms.dStartTime
                                         && x.dStartTime < validationpackets.Last().dStopTime)
-                                    .Cast<QIMsg>().ToList().FindAll(x => x.msgType == MsgType.CONTROL_ERROR);
+                                    .Cast<QIMsg>().ToList().FindAll(x => x.msgType == MsgType.ControlError);
                             // At least 10 control error packets must follow the 12 ohm load. With
                             // fewer, sub-test 20 fails without searching for a consecutive run.
                             if (validationpktsafter12ohms.Count >= 10)
@@ -592,7 +592,7 @@ namespace QiDataModel.QITestCases
                                     if (ce_packets.Count >= 10)
                                     {
                                         subTestResult_20.UpdateTestDesc("Tester sent Sequence of Control Error packets with 0, -1, +1 sent after applying 12ohm", -1);
-                                        subTestResult_20.UpdateTestResult(TestResult.TEST_PASS);
+                                        subTestResult_20.UpdateTestResult(TestResult.PASS);
                                         ModuleHelper.Map_TestResult_Index_Timing(subTestResult_20, ce_packets.First().GlobalPktIndex, ce_packets.First().dStartTime, ce_packets.Last().dStopTime);
                                         double volt = 0;
                                         if (asr12ohms != null)
@@ -610,7 +610,7 @@ namespace QiDataModel.QITestCases
                                                 if (volt < 11.4 || volt > 12.6)
                                                     subTestResult_11.UpdateTestResult(TestResult.NON_CONFORMANCE);
                                                 else
-                                                    subTestResult_11.UpdateTestResult(TestResult.TEST_PASS);
+                                                    subTestResult_11.UpdateTestResult(TestResult.PASS);
                                                 subTestResult_11.UpdateTestDesc("Measured voltage is " + ModuleHelper.FormatVolt(volt, Units.Base) + " ,at " + ModuleHelper.FormatTime(time, Units.Base) + " Limits[11.4v ~ 12.6v]", -1);
                                                 // The start and stop times are both set to the
                                                 // single sample time, so the result points at one
@@ -628,25 +628,25 @@ namespace QiDataModel.QITestCases
                                     else
                                     {
                                         subTestResult_20.UpdateTestDesc("Tester failed to send 10 Control Error packets with 0, -1, +1 after applying 12ohm", -1);
-                                        subTestResult_20.UpdateTestResult(TestResult.TEST_FAIL);
+                                        subTestResult_20.UpdateTestResult(TestResult.FAIL);
                                     }
                                 }
                                 else
                                 {
                                     subTestResult_20.UpdateTestDesc("Tester failed to send 10 Control Error packets with 0, -1, +1 after applying 12ohm", -1);
-                                    subTestResult_20.UpdateTestResult(TestResult.TEST_FAIL);
+                                    subTestResult_20.UpdateTestResult(TestResult.FAIL);
                                 }
                             }
                             else
                             {
                                 subTestResult_20.UpdateTestDesc("Tester failed to send 10 Control Error packets with 0, -1, +1 after applying 12ohm", -1);
-                                subTestResult_20.UpdateTestResult(TestResult.TEST_FAIL);
+                                subTestResult_20.UpdateTestResult(TestResult.FAIL);
                             }
                         }
                         else
                         {
                             subTestResult_20.UpdateTestDesc("Tester failed to apply 12ohm", -1);
-                            subTestResult_20.UpdateTestResult(TestResult.TEST_FAIL);
+                            subTestResult_20.UpdateTestResult(TestResult.FAIL);
                         }
                         testobj.AddTest(subTestResult_20);
                     }
@@ -737,7 +737,7 @@ namespace QiDataModel.QITestCases
             List<StatusMessageElement> Lstsms = new List<StatusMessageElement>();
             // Only this entry has a "not received" text, which prompts the operator to adjust the
             // coil until communication starts.
-            StatusMessageElement sms = new StatusMessageElement(MsgType.CONTROL_ERROR, false, 1, MsgDecodedEnum.IDENTIFICATION_Field_1);
+            StatusMessageElement sms = new StatusMessageElement(MsgType.ControlError, false, 1, MsgDecodedEnum.IDENTIFICATION_Field_1);
             sms.strReceivedExpData = "Tester established Communication with BSUT.";
             sms.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             Lstsms.Add(sms);

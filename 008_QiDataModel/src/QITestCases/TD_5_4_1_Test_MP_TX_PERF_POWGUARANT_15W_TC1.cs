@@ -76,7 +76,7 @@ namespace QiDataModel.QITestCases
 
             // Only Extended Power Profile bases with at least 15 W potential power are exercised.
             // All others are marked NoResult with a reason, and the service is never started.
-            if (QIHelper._dutProfile == DutProfile.ExtendedPowerProfile)
+            if (QIHelper._dutProfile == DutProfile.EXTENDED_POWER_PROFILE)
             {
                 if (ModuleHelper.potentialPower >= PotentialPower.Power15W)
                 {
@@ -101,7 +101,7 @@ namespace QiDataModel.QITestCases
                         m_ObjComm.waitforvalidMsgs(10, m_ObjComm.QITimingParameters._5_MinutesDelay, m_ObjComm.iFWmsupdateCount, AddStatusMsgs_MP1B());
                         if (ModuleHelper.IsSkip_testCase)
                         {
-                            testCase.TestResultObject.UpdateTestResult(TestResult.Skipped);
+                            testCase.TestResultObject.UpdateTestResult(TestResult.SKIPPED);
                             testCase.TestResultObject.UpdateTestDesc("Testcase is skipped", 1);
                         }
                         // The captured messages are stored even when the test was skipped, so
@@ -115,13 +115,13 @@ namespace QiDataModel.QITestCases
                 }
                 else
                 {
-                    testObj.TestResultObject.UpdateTestResult(TestResult.NoResult);
+                    testObj.TestResultObject.UpdateTestResult(TestResult.NORESULT);
                     testObj.TestResultObject.UpdateTestDesc("Testcase is applicable to BSUT's with Potential Power greater than 15W", -1);
                 }
             }
             else
             {
-                testObj.TestResultObject.UpdateTestResult(TestResult.NoResult);
+                testObj.TestResultObject.UpdateTestResult(TestResult.NORESULT);
                 testObj.TestResultObject.UpdateTestDesc("Test case is not Applicable to Base Power Profile BSUT's.", -1);
             }
             // The return value is always false. The outcome is reported through the test result
@@ -145,13 +145,13 @@ namespace QiDataModel.QITestCases
                     QITestResult testobj = testCase.TestResultObject;
                     // A skipped run skips validation entirely, and the result is put back to
                     // Running.
-                    if (testobj.TestResult == TestResult.Skipped)
-                    { testobj.TestResult = TestResult.Running; }
+                    if (testobj.TestResult == TestResult.SKIPPED)
+                    { testobj.TestResult = TestResult.RUNNING; }
                     else
                         ValidateSubtestEPP2(testobj, qIvalidationhelpers[0]);
                 }
                 else
-                { if (testCase.TestResultObject.TestResult != TestResult.NoResult) { testCase.TestResultObject.UpdateTestResult(TestResult.ScriptError); testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", -1); } }
+                { if (testCase.TestResultObject.TestResult != TestResult.NORESULT) { testCase.TestResultObject.UpdateTestResult(TestResult.ScriptError); testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", -1); } }
             }
             catch (Exception Ex)
             {
@@ -200,7 +200,7 @@ namespace QiDataModel.QITestCases
                 // The phase lookup filters on the Power_Transfer phase starting from packet 0,
                 // with 70 as its further limit. A null result means power transfer was never
                 // reached.
-                QIPhaseControl ptc12vmsgs = m_ObjComm.objhelper.GetExpectedQIphase(QiPktData.QIPhaseControl, Phase_Type.Power_Transfer, 0, 70, MsgType.SIGNAL_STRENGTH);
+                QIPhaseControl ptc12vmsgs = m_ObjComm.objhelper.GetExpectedQIphase(QiPktData.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 70, MsgType.SignalStrength);
                 if (ptc12vmsgs != null)
                 {
                     // Only packets from the power transfer phase that reached the final 9.6 ohm
@@ -234,8 +234,8 @@ namespace QiDataModel.QITestCases
                             var Vrec_192 = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)EnumChannels.TX1_AMP, asr192ohms.dStartTime + 1, 0.5);
                             // Load step results are informational and carry NoResult. Only a
                             // missing load assertion turns a step into ScriptError.
-                            TPR_192.UpdateTestResult(TestResult.NoResult);
-                            TPR_192.UpdateTestDesc("TPR_MP1B Switched its load to 192ohms. Measured power is :" + ModuleHelper.FormatPower(Vout_192 * Vrec_192, Units.Watts) + "Measured time:" + ModuleHelper.FormatTime(asr192ohms.dStartTime + 1, Units.Seconds), -1);
+                            TPR_192.UpdateTestResult(TestResult.NORESULT);
+                            TPR_192.UpdateTestDesc("TPR_MP1B Switched its load to 192ohms. Measured power is :" + ModuleHelper.FormatPower(Vout_192 * Vrec_192, Units.Watts) + "Measured time:" + ModuleHelper.FormatTime(asr192ohms.dStartTime + 1, Units.SECONDS), -1);
                             ModuleHelper.Map_TestResult_Index_Timing(TPR_192, asr192ohms.GlobalPktIndex, asr192ohms.dStartTime, asr192ohms.dStopTime);
                             // The assertion start time is stored as text in the measurement
                             // record, keyed to the resistance applied.
@@ -289,8 +289,8 @@ namespace QiDataModel.QITestCases
                         {
                             var Vout_96 = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)EnumChannels.Power, asr96ohms.dStartTime + 1, 0.5);
                             var Vrec_96 = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)EnumChannels.TX1_AMP, asr96ohms.dStartTime + 1, 0.5);
-                            TPR_96.UpdateTestResult(TestResult.NoResult);
-                            TPR_96.UpdateTestDesc("TPR_MP1B Switched its load to 96ohms. Measured power is :" + ModuleHelper.FormatPower(Vout_96 * Vrec_96, Units.Watts) + "Measured at:" + ModuleHelper.FormatTime(asr96ohms.dStartTime + 1, Units.Seconds), -1);
+                            TPR_96.UpdateTestResult(TestResult.NORESULT);
+                            TPR_96.UpdateTestDesc("TPR_MP1B Switched its load to 96ohms. Measured power is :" + ModuleHelper.FormatPower(Vout_96 * Vrec_96, Units.Watts) + "Measured at:" + ModuleHelper.FormatTime(asr96ohms.dStartTime + 1, Units.SECONDS), -1);
                             ModuleHelper.Map_TestResult_Index_Timing(TPR_96, asr96ohms.GlobalPktIndex, asr96ohms.dStartTime, asr96ohms.dStopTime);
                             m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", asr96ohms.dStartTime.ToString(), "96", Measurement_Unit.OHM, "None"));
                         }
@@ -327,8 +327,8 @@ namespace QiDataModel.QITestCases
                         {
                             var Vout_82 = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)EnumChannels.Power, asr82ohms.dStartTime + 1, 0.5);
                             var Vrec_82 = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)EnumChannels.TX1_AMP, asr82ohms.dStartTime + 1, 0.5);
-                            TPR_82.UpdateTestResult(TestResult.NoResult);
-                            TPR_82.UpdateTestDesc("TPR_MP1B Switched its load to 82ohms. Measured power is :" + ModuleHelper.FormatPower(Vout_82 * Vrec_82, Units.Watts) + "Measured at:" + ModuleHelper.FormatTime(asr82ohms.dStartTime + 1, Units.Seconds), -1);
+                            TPR_82.UpdateTestResult(TestResult.NORESULT);
+                            TPR_82.UpdateTestDesc("TPR_MP1B Switched its load to 82ohms. Measured power is :" + ModuleHelper.FormatPower(Vout_82 * Vrec_82, Units.Watts) + "Measured at:" + ModuleHelper.FormatTime(asr82ohms.dStartTime + 1, Units.SECONDS), -1);
                             ModuleHelper.Map_TestResult_Index_Timing(TPR_82, asr82ohms.GlobalPktIndex, asr82ohms.dStartTime, asr82ohms.dStopTime);
                             m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", asr82ohms.dStartTime.ToString(), "82", Measurement_Unit.OHM, "None"));
                         }
@@ -364,8 +364,8 @@ namespace QiDataModel.QITestCases
                         {
                             var Vout_42 = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)EnumChannels.Power, asr42ohms.dStartTime + 1, 0.5);
                             var Vrec_42 = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)EnumChannels.TX1_AMP, asr42ohms.dStartTime + 1, 0.5);
-                            TPR_42.UpdateTestResult(TestResult.NoResult);
-                            TPR_42.UpdateTestDesc("TPR_MP1B Switched its load to 42ohms. Measured power is :" + ModuleHelper.FormatPower(Vout_42 * Vrec_42, Units.Watts) + "Measured at:" + ModuleHelper.FormatTime(asr42ohms.dStartTime + 1, Units.Seconds), -1);
+                            TPR_42.UpdateTestResult(TestResult.NORESULT);
+                            TPR_42.UpdateTestDesc("TPR_MP1B Switched its load to 42ohms. Measured power is :" + ModuleHelper.FormatPower(Vout_42 * Vrec_42, Units.Watts) + "Measured at:" + ModuleHelper.FormatTime(asr42ohms.dStartTime + 1, Units.SECONDS), -1);
                             ModuleHelper.Map_TestResult_Index_Timing(TPR_42, asr42ohms.GlobalPktIndex, asr42ohms.dStartTime, asr42ohms.dStopTime);
                             m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", asr42ohms.dStartTime.ToString(), "42", Measurement_Unit.OHM, "None"));
                         }
@@ -399,8 +399,8 @@ namespace QiDataModel.QITestCases
                         {
                             var Vout_27 = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)EnumChannels.Power, asr27ohms.dStartTime + 1, 0.5);
                             var Vrec_27 = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)EnumChannels.TX1_AMP, asr27ohms.dStartTime + 1, 0.5);
-                            TPR_27.UpdateTestResult(TestResult.NoResult);
-                            TPR_27.UpdateTestDesc("TPR_MP1B Switched its load to 27ohms. Measured power is :" + ModuleHelper.FormatPower(Vout_27 * Vrec_27, Units.Watts) + "Measured at:" + ModuleHelper.FormatTime(asr27ohms.dStartTime + 1, Units.Seconds), -1);
+                            TPR_27.UpdateTestResult(TestResult.NORESULT);
+                            TPR_27.UpdateTestDesc("TPR_MP1B Switched its load to 27ohms. Measured power is :" + ModuleHelper.FormatPower(Vout_27 * Vrec_27, Units.Watts) + "Measured at:" + ModuleHelper.FormatTime(asr27ohms.dStartTime + 1, Units.SECONDS), -1);
                             ModuleHelper.Map_TestResult_Index_Timing(TPR_27, asr27ohms.GlobalPktIndex, asr27ohms.dStartTime, asr27ohms.dStopTime);
                             m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", asr27ohms.dStartTime.ToString(), "27", Measurement_Unit.OHM, "None"));
                         }
@@ -434,8 +434,8 @@ namespace QiDataModel.QITestCases
                         {
                             var Vout_20 = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)EnumChannels.Power, asr20ohms.dStartTime + 1, 0.5);
                             var Vrec_20 = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)EnumChannels.TX1_AMP, asr20ohms.dStartTime + 1, 0.5);
-                            TPR_20.UpdateTestResult(TestResult.NoResult);
-                            TPR_20.UpdateTestDesc("TPR_MP1B Switched its load to 20ohms. Measured power is :" + ModuleHelper.FormatPower(Vout_20 * Vrec_20, Units.Watts) + "Measured at:" + ModuleHelper.FormatTime(asr20ohms.dStartTime + 1, Units.Seconds), -1);
+                            TPR_20.UpdateTestResult(TestResult.NORESULT);
+                            TPR_20.UpdateTestDesc("TPR_MP1B Switched its load to 20ohms. Measured power is :" + ModuleHelper.FormatPower(Vout_20 * Vrec_20, Units.Watts) + "Measured at:" + ModuleHelper.FormatTime(asr20ohms.dStartTime + 1, Units.SECONDS), -1);
                             ModuleHelper.Map_TestResult_Index_Timing(TPR_20, asr20ohms.GlobalPktIndex, asr20ohms.dStartTime, asr20ohms.dStopTime);
                             m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", asr20ohms.dStartTime.ToString(), "20", Measurement_Unit.OHM, "None"));
                         }
@@ -469,8 +469,8 @@ namespace QiDataModel.QITestCases
                         {
                             var Vout_16 = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)EnumChannels.Power, asr16ohms.dStartTime + 1, 0.5);
                             var Vrec_16 = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)EnumChannels.TX1_AMP, asr16ohms.dStartTime + 1, 0.5);
-                            TPR_16.UpdateTestResult(TestResult.NoResult);
-                            TPR_16.UpdateTestDesc("TPR_MP1B Switched its load to 16ohms. Measured power is :" + ModuleHelper.FormatPower(Vout_16 * Vrec_16, Units.Watts) + "Measured at:" + ModuleHelper.FormatTime(asr16ohms.dStartTime + 1, Units.Seconds), -1);
+                            TPR_16.UpdateTestResult(TestResult.NORESULT);
+                            TPR_16.UpdateTestDesc("TPR_MP1B Switched its load to 16ohms. Measured power is :" + ModuleHelper.FormatPower(Vout_16 * Vrec_16, Units.Watts) + "Measured at:" + ModuleHelper.FormatTime(asr16ohms.dStartTime + 1, Units.SECONDS), -1);
                             ModuleHelper.Map_TestResult_Index_Timing(TPR_16, asr16ohms.GlobalPktIndex, asr16ohms.dStartTime, asr16ohms.dStopTime);
                             m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", asr16ohms.dStartTime.ToString(), "16", Measurement_Unit.OHM, "None"));
                         }
@@ -504,8 +504,8 @@ namespace QiDataModel.QITestCases
                         {
                             var Vout_13 = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)EnumChannels.Power, asr13ohms.dStartTime + 1, 0.5);
                             var Vrec_13 = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)EnumChannels.TX1_AMP, asr13ohms.dStartTime + 1, 0.5);
-                            TPR_13.UpdateTestResult(TestResult.NoResult);
-                            TPR_13.UpdateTestDesc("TPR_MP1B Switched its load to 13ohms. Measured power is :" + ModuleHelper.FormatPower(Vout_13 * Vrec_13, Units.Watts) + "Measured at:" + ModuleHelper.FormatTime(asr13ohms.dStartTime + 1, Units.Seconds), -1);
+                            TPR_13.UpdateTestResult(TestResult.NORESULT);
+                            TPR_13.UpdateTestDesc("TPR_MP1B Switched its load to 13ohms. Measured power is :" + ModuleHelper.FormatPower(Vout_13 * Vrec_13, Units.Watts) + "Measured at:" + ModuleHelper.FormatTime(asr13ohms.dStartTime + 1, Units.SECONDS), -1);
                             ModuleHelper.Map_TestResult_Index_Timing(TPR_13, asr13ohms.GlobalPktIndex, asr13ohms.dStartTime, asr13ohms.dStopTime);
                             m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", asr13ohms.dStartTime.ToString(), "13", Measurement_Unit.OHM, "None"));
                         }
@@ -543,8 +543,8 @@ namespace QiDataModel.QITestCases
                         {
                             var Vout_11 = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)EnumChannels.Power, asr11ohms.dStartTime + 1, 0.5);
                             var Vrec_11 = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)EnumChannels.TX1_AMP, asr11ohms.dStartTime + 1, 0.5);
-                            TPR_11.UpdateTestResult(TestResult.NoResult);
-                            TPR_11.UpdateTestDesc("TPR_MP1B Switched its load to 11ohms. Measured power is :" + ModuleHelper.FormatPower(Vout_11 * Vrec_11, Units.Watts) + "Measured at:" + ModuleHelper.FormatTime(asr11ohms.dStartTime + 1, Units.Seconds), -1);
+                            TPR_11.UpdateTestResult(TestResult.NORESULT);
+                            TPR_11.UpdateTestDesc("TPR_MP1B Switched its load to 11ohms. Measured power is :" + ModuleHelper.FormatPower(Vout_11 * Vrec_11, Units.Watts) + "Measured at:" + ModuleHelper.FormatTime(asr11ohms.dStartTime + 1, Units.SECONDS), -1);
                         }
                         else
                         {
@@ -576,8 +576,8 @@ namespace QiDataModel.QITestCases
                         {
                             var Vout_906 = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)EnumChannels.Power, asr906ohms.dStartTime + 1, 0.5);
                             var Vrec_906 = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)EnumChannels.TX1_AMP, asr906ohms.dStartTime + 1, 0.5);
-                            TPR_96L.UpdateTestResult(TestResult.NoResult);
-                            TPR_96L.UpdateTestDesc("TPR_MP1B Switched its load to 9.6ohms. Measured power is :" + ModuleHelper.FormatPower(Vout_906 * Vrec_906, Units.Watts) + "Measured at:" + ModuleHelper.FormatTime(asr906ohms.dStartTime + 1, Units.Seconds), -1);
+                            TPR_96L.UpdateTestResult(TestResult.NORESULT);
+                            TPR_96L.UpdateTestDesc("TPR_MP1B Switched its load to 9.6ohms. Measured power is :" + ModuleHelper.FormatPower(Vout_906 * Vrec_906, Units.Watts) + "Measured at:" + ModuleHelper.FormatTime(asr906ohms.dStartTime + 1, Units.SECONDS), -1);
                             ModuleHelper.Map_TestResult_Index_Timing(TPR_96L, asr906ohms.GlobalPktIndex, asr906ohms.dStartTime, asr906ohms.dStopTime);
                             m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", asr906ohms.dStartTime.ToString(), "9.6", Measurement_Unit.OHM, "None"));
                         }
@@ -624,7 +624,7 @@ namespace QiDataModel.QITestCases
                             // Only control error packets that start after the 9.6 ohm load was
                             // applied and before the end of the captured window count toward the
                             // final regulation check.
-                            List<QIMsg> _9_6ohmsqimsgs = qigarenteedpowermsgs.FindAll(x => x.msgCategory == MsgCategory.QI_Message && x.dStartTime > asr906ohms.dStartTime && x.dStartTime < qigarenteedpowermsgs.Last().dStopTime).Cast<QIMsg>().ToList().FindAll(x => x.msgType == MsgType.CONTROL_ERROR);
+                            List<QIMsg> _9_6ohmsqimsgs = qigarenteedpowermsgs.FindAll(x => x.msgCategory == MsgCategory.QI_Message && x.dStartTime > asr906ohms.dStartTime && x.dStartTime < qigarenteedpowermsgs.Last().dStopTime).Cast<QIMsg>().ToList().FindAll(x => x.msgType == MsgType.ControlError);
 
                             // Fewer than 10 control error packets after 9.6 ohms cannot contain
                             // the required run of 10, so the search is not attempted.
@@ -640,7 +640,7 @@ namespace QiDataModel.QITestCases
                                     if (ctlerr_0_to_neg1_rsp.Count >= 10)
                                     {
                                         TPR_CE_96L.UpdateTestDesc("Tester sent Sequence of Control Error packets with 0, -1, +1 sent after applying 9.6ohm", -1);
-                                        TPR_CE_96L.UpdateTestResult(TestResult.NoResult);
+                                        TPR_CE_96L.UpdateTestResult(TestResult.NORESULT);
                                         double measuredvout = 0;
                                         // asr906ohms is already known to be non-null at this
                                         // point, so this branch always runs.
@@ -662,8 +662,8 @@ namespace QiDataModel.QITestCases
                                                 if (measuredvout < 11.4 || measuredvout > 12.6)
                                                     TPR_96LVOLOT.UpdateTestResult(TestResult.ScriptError);
                                                 else
-                                                    TPR_96LVOLOT.UpdateTestResult(TestResult.NoResult);
-                                                TPR_96LVOLOT.UpdateTestDesc("Measured voltage is " + ModuleHelper.FormatVolt(measuredvout, Units.Voltage) + " ,at " + ModuleHelper.FormatTime(endmsg.dStopTime + 0.05, Units.Seconds) + " Limits[11.4v ~ 12.6v]", -1);
+                                                    TPR_96LVOLOT.UpdateTestResult(TestResult.NORESULT);
+                                                TPR_96LVOLOT.UpdateTestDesc("Measured voltage is " + ModuleHelper.FormatVolt(measuredvout, Units.Voltage) + " ,at " + ModuleHelper.FormatTime(endmsg.dStopTime + 0.05, Units.SECONDS) + " Limits[11.4v ~ 12.6v]", -1);
                                                 double dtime = endmsg.dStopTime + 0.05;
                                                 ModuleHelper.Map_TestResult_Index_Timing(TPR_96LVOLOT, endmsg.GlobalPktIndex, dtime, dtime);
                                                 m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Rectified voltage", dtime.ToString(), measuredvout.ToString(), Measurement_Unit.VOLT, "None"));
@@ -679,25 +679,25 @@ namespace QiDataModel.QITestCases
                                     else
                                     {
                                         TPR_CE_96L.UpdateTestDesc("Tester failed to send 10 Control Error packets with 0, -1, +1 after applying 9.6ohm", -1);
-                                        TPR_CE_96L.UpdateTestResult(TestResult.Fail);
+                                        TPR_CE_96L.UpdateTestResult(TestResult.FAIL);
                                     }
                                 }
                                 else
                                 {
                                     TPR_CE_96L.UpdateTestDesc("Tester failed to send 10 Control Error packets with 0, -1, +1 after applying 9.6ohm", -1);
-                                    TPR_CE_96L.UpdateTestResult(TestResult.Fail);
+                                    TPR_CE_96L.UpdateTestResult(TestResult.FAIL);
                                 }
                             }
                             else
                             {
                                 TPR_CE_96L.UpdateTestDesc("Tester failed to send 10 Control Error packets with 0, -1, +1 after applying 9.6ohm", -1);
-                                TPR_CE_96L.UpdateTestResult(TestResult.Fail);
+                                TPR_CE_96L.UpdateTestResult(TestResult.FAIL);
                             }
                         }
                         else
                         {
                             TPR_CE_96L.UpdateTestDesc("Tester failed to apply 9.6ohm", -1);
-                            TPR_CE_96L.UpdateTestResult(TestResult.Fail);
+                            TPR_CE_96L.UpdateTestResult(TestResult.FAIL);
                         }
                         testobj.AddTest(TPR_CE_96L);
 
@@ -749,7 +749,7 @@ namespace QiDataModel.QITestCases
             {
                 for (int i = 0; i < QiPktData.QIPhaseControl.Count; i++)
                 {
-                    if (QiPktData.QIPhaseControl[i].PhaseType == Phase_Type.Power_Transfer)
+                    if (QiPktData.QIPhaseControl[i].PhaseType == Phase_Type.Power_Transfer_Phase)
                     {
                         // A power transfer phase qualifies only if it holds at least one packet
                         // after the end-load assertion. Earlier phases, for example ones before a
@@ -792,7 +792,7 @@ namespace QiDataModel.QITestCases
         {
             List<StatusMessageElement> periodicstatusmsgs = new List<StatusMessageElement>();
 
-            StatusMessageElement Id = new StatusMessageElement(MsgType.CONTROL_ERROR, false, 1, MsgDecodedEnum.MfrCode, null);
+            StatusMessageElement Id = new StatusMessageElement(MsgType.ControlError, false, 1, MsgDecodedEnum.MfrCode, null);
             Id.strReceivedExpData = "Tester established Communication with BSUT.";
             Id.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             periodicstatusmsgs.Add(Id);
@@ -800,54 +800,54 @@ namespace QiDataModel.QITestCases
 
             // Load elements are matched by their EPT and resistance. Their indexes must stay in
             // step order so that progress is shown in sequence.
-            StatusMessageElement aASS192 = new StatusMessageElement(MsgType.EPT, true, 2, MsgDecodedEnum.MfrCode, null);
+            StatusMessageElement aASS192 = new StatusMessageElement(MsgType.EndPowerTransfer, true, 2, MsgDecodedEnum.MfrCode, null);
             aASS192.EloadinOhms = 192;
             aASS192.strReceivedExpData = "Tester draws Load of 192 ohms.";
             periodicstatusmsgs.Add(aASS192);
 
-            StatusMessageElement aASS96 = new StatusMessageElement(MsgType.EPT, true, 3, MsgDecodedEnum.MfrCode, null);
+            StatusMessageElement aASS96 = new StatusMessageElement(MsgType.EndPowerTransfer, true, 3, MsgDecodedEnum.MfrCode, null);
             aASS96.EloadinOhms = 96;
             aASS96.strReceivedExpData = "Tester draws Load of 96 ohms.";
             periodicstatusmsgs.Add(aASS96);
 
-            StatusMessageElement aASS82 = new StatusMessageElement(MsgType.EPT, true, 4, MsgDecodedEnum.MfrCode, null);
+            StatusMessageElement aASS82 = new StatusMessageElement(MsgType.EndPowerTransfer, true, 4, MsgDecodedEnum.MfrCode, null);
             aASS82.EloadinOhms = 82;
             aASS82.strReceivedExpData = "Tester draws Load of 82 ohms.";
             periodicstatusmsgs.Add(aASS82);
 
-            StatusMessageElement aASS42 = new StatusMessageElement(MsgType.EPT, true, 5, MsgDecodedEnum.MfrCode, null);
+            StatusMessageElement aASS42 = new StatusMessageElement(MsgType.EndPowerTransfer, true, 5, MsgDecodedEnum.MfrCode, null);
             aASS42.EloadinOhms = 42;
             aASS42.strReceivedExpData = "Tester draws Load of 42 ohms.";
             periodicstatusmsgs.Add(aASS42);
 
-            StatusMessageElement aASS27 = new StatusMessageElement(MsgType.EPT, true, 6, MsgDecodedEnum.MfrCode, null);
+            StatusMessageElement aASS27 = new StatusMessageElement(MsgType.EndPowerTransfer, true, 6, MsgDecodedEnum.MfrCode, null);
             aASS27.EloadinOhms = 27;
             aASS27.strReceivedExpData = "Tester draws Load of 27 ohms.";
             periodicstatusmsgs.Add(aASS27);
              
-            StatusMessageElement aASS20 = new StatusMessageElement(MsgType.EPT, true, 7, MsgDecodedEnum.MfrCode, null);
+            StatusMessageElement aASS20 = new StatusMessageElement(MsgType.EndPowerTransfer, true, 7, MsgDecodedEnum.MfrCode, null);
             aASS20.EloadinOhms = 20;
             aASS20.strReceivedExpData = "Tester draws Load of 20 ohms.";
             periodicstatusmsgs.Add(aASS20);
 
-            StatusMessageElement aASS16 = new StatusMessageElement(MsgType.EPT, true, 8, MsgDecodedEnum.MfrCode, null);
+            StatusMessageElement aASS16 = new StatusMessageElement(MsgType.EndPowerTransfer, true, 8, MsgDecodedEnum.MfrCode, null);
             aASS16.EloadinOhms = 16;
             aASS16.strReceivedExpData = "Tester draws Load of 16 ohms.";
             periodicstatusmsgs.Add(aASS16);
 
-            StatusMessageElement aASS13 = new StatusMessageElement(MsgType.EPT, true, 9, MsgDecodedEnum.MfrCode, null);
+            StatusMessageElement aASS13 = new StatusMessageElement(MsgType.EndPowerTransfer, true, 9, MsgDecodedEnum.MfrCode, null);
             aASS13.EloadinOhms = 13;
             aASS13.strReceivedExpData = "Tester draws Load of 13 ohms.";
             periodicstatusmsgs.Add(aASS13);
 
-            StatusMessageElement aASS11 = new StatusMessageElement(MsgType.EPT, true, 10, MsgDecodedEnum.MfrCode, null);
+            StatusMessageElement aASS11 = new StatusMessageElement(MsgType.EndPowerTransfer, true, 10, MsgDecodedEnum.MfrCode, null);
             aASS11.EloadinOhms = 11;
             aASS11.strReceivedExpData = "Tester draws Load of 11 ohms.";
             periodicstatusmsgs.Add(aASS11);
 
             // The last step is the 9.6 ohm load, which is monitored for 120 s by the tester.
             // Validation separately requires a power transfer phase of about 30 s.
-            StatusMessageElement aASS906 = new StatusMessageElement(MsgType.EPT, true, 11, MsgDecodedEnum.MfrCode, null);
+            StatusMessageElement aASS906 = new StatusMessageElement(MsgType.EndPowerTransfer, true, 11, MsgDecodedEnum.MfrCode, null);
             aASS906.EloadinOhms = 9.6;
             aASS906.strReceivedExpData = "Tester draws Load of 9.6 ohms, Monitor power signal for 120S.";
             periodicstatusmsgs.Add(aASS906);

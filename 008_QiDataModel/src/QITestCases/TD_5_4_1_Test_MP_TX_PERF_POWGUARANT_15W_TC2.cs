@@ -95,7 +95,7 @@ namespace QiDataModel.QITestCases
                         // as skipped rather than validating it.
                         if (ModuleHelper.IsSkip_testCase == true)
                         {
-                            testCase.TestResultObject.UpdateTestResult(TestResult.TS_NA);
+                            testCase.TestResultObject.UpdateTestResult(TestResult.NA);
                             testCase.TestResultObject.UpdateTestDesc("Testcase is skipped", 1);
                         }
                         // Exactly one helper is added for each run, and ValidateTest reads only
@@ -109,13 +109,13 @@ namespace QiDataModel.QITestCases
                 }
                 else
                 {
-                    testObj.TestResultObject.UpdateTestResult(TestResult.TS_PASSED);
+                    testObj.TestResultObject.UpdateTestResult(TestResult.PASS);
                     testObj.TestResultObject.UpdateTestDesc("Testcase is applicable to BSUT's with Potential Power greater than 15W", -1);
                 }
             }
             else
             {
-                testObj.TestResultObject.UpdateTestResult(TestResult.TS_PASSED);
+                testObj.TestResultObject.UpdateTestResult(TestResult.PASS);
                 testObj.TestResultObject.UpdateTestDesc("Test case is not Applicable to Base Power Profile BSUT's.", -1);
             }
             // IsSuccessful is never set to true, so this method always returns false. The outcome
@@ -137,18 +137,18 @@ namespace QiDataModel.QITestCases
                 {
                     QITestResult _TestResult = testCase.TestResultObject;
 
-                    if (_TestResult.TestResult != TestResult.TS_NA)
+                    if (_TestResult.TestResult != TestResult.NA)
                         ValidateSubtestEPP4(_TestResult, qIvalidationhelpers[0]);
                     else
-                        _TestResult.TestResult = TestResult.TS_SKIPPED;
+                        _TestResult.TestResult = TestResult.SKIPPED;
                 }
                 else
                 {
                     // A pass here can only come from one of the not-applicable branches in
                     // ExecuteTestcase, and that pass must not be overwritten.
-                    if (testCase.TestResultObject.TestResult != TestResult.TS_PASSED)
+                    if (testCase.TestResultObject.TestResult != TestResult.PASS)
                     {
-                        testCase.TestResultObject.UpdateTestResult(TestResult.TS_NOT_EXECUTED);
+                        testCase.TestResultObject.UpdateTestResult(TestResult.NOT_EXECUTED);
                         testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", -1);
                     }
                 }
@@ -202,7 +202,7 @@ namespace QiDataModel.QITestCases
                 testobj.AddTest(PowerSignallingwith12v);
                 // The result of this phase lookup is used only as a gate for the null check; the
                 // packets are taken from GetAppropiatePhasepackets.
-                QIPhaseControl _qiphasecontrol = m_ObjComm.objhelper.GetExpectedQIphase(QiPktData.QIPhaseControl, Phase_Type.Power_Transfer, 0, 70, MsgType.ControlError);
+                QIPhaseControl _qiphasecontrol = m_ObjComm.objhelper.GetExpectedQIphase(QiPktData.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 70, MsgType.ControlError);
                 if (_qiphasecontrol != null)
                 {
                     // Returns the packets from the first power-transfer phase that begins after
@@ -233,14 +233,14 @@ namespace QiDataModel.QITestCases
                             // change. The reported power is the product of the two averages.
                             double PowerDrawn192 = FWAppObj.FWHost.RTDataManager.GetAverageValue(3, load192ohms.dStartTime + 1, 0.5);
                             double VRectified_in_192ohms = FWAppObj.FWHost.RTDataManager.GetAverageValue(2, load192ohms.dStartTime + 1, 0.5);
-                            PowerSignallingwith192ohms.UpdateTestResult(TestResult.TS_PASSED);
+                            PowerSignallingwith192ohms.UpdateTestResult(TestResult.PASS);
                             PowerSignallingwith192ohms.UpdateTestDesc("TPR_MP3 Switched its load to 192ohms. Measured power is :" + ModuleHelper.FormatPower(PowerDrawn192 * VRectified_in_192ohms) + "Measured time:" + ModuleHelper.FormatTime(load192ohms.dStartTime + 1), -1);
                             ModuleHelper.Map_TestResult_Index_Timing(PowerSignallingwith192ohms, load192ohms.GlobalPktIndex, load192ohms.dStartTime, load192ohms.dStopTime);
                             m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", load192ohms.dStartTime.ToString(),"192", Measurement_Unit.Ohms, "None"));
                         }
                         else
                         {
-                            PowerSignallingwith192ohms.UpdateTestResult(TestResult.TS_NOT_EXECUTED);
+                            PowerSignallingwith192ohms.UpdateTestResult(TestResult.NOT_EXECUTED);
                             PowerSignallingwith192ohms.UpdateTestDesc("TPR_MP3 could not switched its load to 192ohms.verify setup and re-run.", -1);
                         }
                         testobj.AddTest(PowerSignallingwith192ohms);
@@ -271,13 +271,13 @@ namespace QiDataModel.QITestCases
                             else
                             {
                                 ControlErrrorBefore192Ohms.UpdateTestDesc("Load 192 ohms was not applied", -1);
-                                ControlErrrorBefore192Ohms.UpdateTestResult(TestResult.TS_NOT_EXECUTED);
+                                ControlErrrorBefore192Ohms.UpdateTestResult(TestResult.NOT_EXECUTED);
                             }
                         }
                         else
                         {
                             ControlErrrorBefore192Ohms.UpdateTestDesc("Calibration load was not applied", -1);
-                            ControlErrrorBefore192Ohms.UpdateTestResult(TestResult.TS_NOT_EXECUTED);
+                            ControlErrrorBefore192Ohms.UpdateTestResult(TestResult.NOT_EXECUTED);
                         }
 
                         // Every step below has the same shape. It locates the assertion, records
@@ -288,14 +288,14 @@ namespace QiDataModel.QITestCases
                         {
                             double PowerDrawn96 = FWAppObj.FWHost.RTDataManager.GetAverageValue(3, load96ohms.dStartTime + 1, 0.5);
                             double VRectified_in_96ohms = FWAppObj.FWHost.RTDataManager.GetAverageValue(2, load96ohms.dStartTime + 1, 0.5);
-                            PowerSignallingwith96ohms.UpdateTestResult(TestResult.TS_PASSED);
+                            PowerSignallingwith96ohms.UpdateTestResult(TestResult.PASS);
                             PowerSignallingwith96ohms.UpdateTestDesc("TPR_MP3 Switched its load to 96ohms. Measured power is :" + ModuleHelper.FormatPower(PowerDrawn96 * VRectified_in_96ohms) + "Measured time:" + ModuleHelper.FormatTime(load96ohms.dStartTime + 1), -1);
                             ModuleHelper.Map_TestResult_Index_Timing(PowerSignallingwith96ohms, load96ohms.GlobalPktIndex, load96ohms.dStartTime, load96ohms.dStopTime);
                             m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", load96ohms.dStartTime.ToString(),"96", Measurement_Unit.Ohms, "None"));
                         }
                         else
                         {
-                            PowerSignallingwith96ohms.UpdateTestResult(TestResult.TS_NOT_EXECUTED);
+                            PowerSignallingwith96ohms.UpdateTestResult(TestResult.NOT_EXECUTED);
                             PowerSignallingwith96ohms.UpdateTestDesc("TPR_MP3 could not switched its load to 96ohms.verify setup and re-run.", -1);
                         }
                         testobj.AddTest(PowerSignallingwith96ohms);
@@ -307,13 +307,13 @@ namespace QiDataModel.QITestCases
                             else
                             {
                                 ControlErrrorthenMovingTo96Ohms.UpdateTestDesc("Load 96ohms was not applied", -1);
-                                ControlErrrorthenMovingTo96Ohms.UpdateTestResult(TestResult.TS_NOT_EXECUTED);
+                                ControlErrrorthenMovingTo96Ohms.UpdateTestResult(TestResult.NOT_EXECUTED);
                             }
                         }
                         else
                         {
                             ControlErrrorthenMovingTo96Ohms.UpdateTestDesc("Load 192ohms was not applied", -1);
-                            ControlErrrorthenMovingTo96Ohms.UpdateTestResult(TestResult.TS_NOT_EXECUTED);
+                            ControlErrrorthenMovingTo96Ohms.UpdateTestResult(TestResult.NOT_EXECUTED);
                         }
 
 
@@ -322,14 +322,14 @@ namespace QiDataModel.QITestCases
                         {
                             double PowerDrawn82 = FWAppObj.FWHost.RTDataManager.GetAverageValue(3, load82ohms.dStartTime + 1, 0.5);
                             double VRectified_in_82ohms = FWAppObj.FWHost.RTDataManager.GetAverageValue(2, load82ohms.dStartTime + 1, 0.5);
-                            PowerSignallingwith82ohms.UpdateTestResult(TestResult.TS_PASSED);
+                            PowerSignallingwith82ohms.UpdateTestResult(TestResult.PASS);
                             PowerSignallingwith82ohms.UpdateTestDesc("TPR_MP3 Switched its load to 82ohms. Measured power is :" + ModuleHelper.FormatPower(PowerDrawn82 * VRectified_in_82ohms) + "Measured time:" + ModuleHelper.FormatTime(load82ohms.dStartTime + 1), -1);
                             ModuleHelper.Map_TestResult_Index_Timing(PowerSignallingwith82ohms, load82ohms.GlobalPktIndex, load82ohms.dStartTime, load82ohms.dStopTime);
                             m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", load82ohms.dStartTime.ToString(), "82",Measurement_Unit.Ohms, "None"));
                         }
                         else
                         {
-                            PowerSignallingwith82ohms.UpdateTestResult(TestResult.TS_NOT_EXECUTED);
+                            PowerSignallingwith82ohms.UpdateTestResult(TestResult.NOT_EXECUTED);
                             PowerSignallingwith82ohms.UpdateTestDesc("TPR_MP3 could not switched its load to 82ohms.verify setup and re-run.", -1);
                         }
                         testobj.AddTest(PowerSignallingwith82ohms);
@@ -341,27 +341,27 @@ namespace QiDataModel.QITestCases
                             else
                             {
                                 ControlErrrorThenMovingTo82Ohms.UpdateTestDesc("Load 82ohms was not applied", -1);
-                                ControlErrrorThenMovingTo82Ohms.UpdateTestResult(TestResult.TS_NOT_EXECUTED);
+                                ControlErrrorThenMovingTo82Ohms.UpdateTestResult(TestResult.NOT_EXECUTED);
                             }
                         }
                         else
                         {
                             ControlErrrorThenMovingTo82Ohms.UpdateTestDesc("Load 96ohms was not applied", -1);
-                            ControlErrrorThenMovingTo82Ohms.UpdateTestResult(TestResult.TS_NOT_EXECUTED);
+                            ControlErrrorThenMovingTo82Ohms.UpdateTestResult(TestResult.NOT_EXECUTED);
                         }
                         AssersionMsg load42ohms = m_ObjComm.objhelper.GetloadMessage(loadAssersionMsgs, 42, EloadMode.MODEL_B, 82);
                         if (load42ohms != null)
                         {
                             double PowerDrawn42 = FWAppObj.FWHost.RTDataManager.GetAverageValue(3, load42ohms.dStartTime + 1, 0.5);
                             double VRectified_in_42ohms = FWAppObj.FWHost.RTDataManager.GetAverageValue(2, load42ohms.dStartTime + 1, 0.5);
-                            PowerSignallingwith42ohms.UpdateTestResult(TestResult.TS_PASSED);
+                            PowerSignallingwith42ohms.UpdateTestResult(TestResult.PASS);
                             PowerSignallingwith42ohms.UpdateTestDesc("TPR_MP3 Switched its load to 42ohms. Measured power is :" + ModuleHelper.FormatPower(PowerDrawn42 * VRectified_in_42ohms) + "Measured time:" + ModuleHelper.FormatTime(load42ohms.dStartTime + 1), -1);
                             ModuleHelper.Map_TestResult_Index_Timing(PowerSignallingwith42ohms, load42ohms.GlobalPktIndex, load42ohms.dStartTime, load42ohms.dStopTime);
                             m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", load42ohms.dStartTime.ToString(), "42", Measurement_Unit.Ohms, "None"));
                         }
                         else
                         {
-                            PowerSignallingwith42ohms.UpdateTestResult(TestResult.TS_NOT_EXECUTED);
+                            PowerSignallingwith42ohms.UpdateTestResult(TestResult.NOT_EXECUTED);
                             PowerSignallingwith42ohms.UpdateTestDesc("TPR_MP3 could not switched its load to 42ohms.verify setup and re-run.", -1);
                         }
                         testobj.AddTest(PowerSignallingwith42ohms);
@@ -374,27 +374,27 @@ namespace QiDataModel.QITestCases
                             else
                             {
                                 ControlErrrorThenMovingTo42Ohms.UpdateTestDesc("Load 42ohms was not applied", -1);
-                                ControlErrrorThenMovingTo42Ohms.UpdateTestResult(TestResult.TS_NOT_EXECUTED);
+                                ControlErrrorThenMovingTo42Ohms.UpdateTestResult(TestResult.NOT_EXECUTED);
                             }
                         }
                         else
                         {
                             ControlErrrorThenMovingTo42Ohms.UpdateTestDesc("Load 82ohms was not applied", -1);
-                            ControlErrrorThenMovingTo42Ohms.UpdateTestResult(TestResult.TS_NOT_EXECUTED);
+                            ControlErrrorThenMovingTo42Ohms.UpdateTestResult(TestResult.NOT_EXECUTED);
                         }
                         AssersionMsg load27ohms = m_ObjComm.objhelper.GetloadMessage(loadAssersionMsgs, 27, EloadMode.MODEL_B,42);
                         if (load27ohms != null)
                         {
                             double PowerDrawn27 = FWAppObj.FWHost.RTDataManager.GetAverageValue(3, load27ohms.dStartTime + 1, 0.5);
                             double VRectified_in_27ohms = FWAppObj.FWHost.RTDataManager.GetAverageValue(2, load27ohms.dStartTime + 1, 0.5);
-                            PowerSignallingwith27ohms.UpdateTestResult(TestResult.TS_PASSED);
+                            PowerSignallingwith27ohms.UpdateTestResult(TestResult.PASS);
                             PowerSignallingwith27ohms.UpdateTestDesc("TPR_MP3 Switched its load to 27ohms. Measured power is :" + ModuleHelper.FormatPower(PowerDrawn27 * VRectified_in_27ohms) + "Measured time:" + ModuleHelper.FormatTime(load27ohms.dStartTime + 1), -1);
                             ModuleHelper.Map_TestResult_Index_Timing(PowerSignallingwith27ohms, load27ohms.GlobalPktIndex, load27ohms.dStartTime, load27ohms.dStopTime);
                             m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", load27ohms.dStartTime.ToString(), "27", Measurement_Unit.Ohms, "None"));
                         }
                         else
                         {
-                            PowerSignallingwith27ohms.UpdateTestResult(TestResult.TS_NOT_EXECUTED);
+                            PowerSignallingwith27ohms.UpdateTestResult(TestResult.NOT_EXECUTED);
                             PowerSignallingwith27ohms.UpdateTestDesc("TPR_MP3 could not switched its load to 27ohms.verify setup and re-run.", -1);
                         }
                         testobj.AddTest(PowerSignallingwith27ohms);
@@ -407,27 +407,27 @@ namespace QiDataModel.QITestCases
                             else
                             {
                                 ControlErrrorThenMovingTo27Ohms.UpdateTestDesc("Load 27ohms was not applied", -1);
-                                ControlErrrorThenMovingTo27Ohms.UpdateTestResult(TestResult.TS_NOT_EXECUTED);
+                                ControlErrrorThenMovingTo27Ohms.UpdateTestResult(TestResult.NOT_EXECUTED);
                             }
                         }
                         else
                         {
                             ControlErrrorThenMovingTo27Ohms.UpdateTestDesc("Load 42ohms was not applied", -1);
-                            ControlErrrorThenMovingTo27Ohms.UpdateTestResult(TestResult.TS_NOT_EXECUTED);
+                            ControlErrrorThenMovingTo27Ohms.UpdateTestResult(TestResult.NOT_EXECUTED);
                         }
                         AssersionMsg load20ohms = m_ObjComm.objhelper.GetloadMessage(loadAssersionMsgs, 20, EloadMode.MODEL_B,27);
                         if (load20ohms != null)
                         {
                             double PowerDrawn20 = FWAppObj.FWHost.RTDataManager.GetAverageValue(3, load20ohms.dStartTime + 1, 0.5);
                             double VRectified_in_20ohms = FWAppObj.FWHost.RTDataManager.GetAverageValue(2, load20ohms.dStartTime + 1, 0.5);
-                            PowerSignallingwith20ohms.UpdateTestResult(TestResult.TS_PASSED);
+                            PowerSignallingwith20ohms.UpdateTestResult(TestResult.PASS);
                             PowerSignallingwith20ohms.UpdateTestDesc("TPR_MP3 Switched its load to 20ohms. Measured power is :" + ModuleHelper.FormatPower(PowerDrawn20 * VRectified_in_20ohms) + "Measured time:" + ModuleHelper.FormatTime(load20ohms.dStartTime + 1), -1);
                             ModuleHelper.Map_TestResult_Index_Timing(PowerSignallingwith20ohms, load20ohms.GlobalPktIndex, load20ohms.dStartTime, load20ohms.dStopTime);
                             m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", load20ohms.dStartTime.ToString(), "20",Measurement_Unit.Ohms, "None"));
                         }
                         else
                         {
-                            PowerSignallingwith20ohms.UpdateTestResult(TestResult.TS_NOT_EXECUTED);
+                            PowerSignallingwith20ohms.UpdateTestResult(TestResult.NOT_EXECUTED);
                             PowerSignallingwith20ohms.UpdateTestDesc("TPR_MP3 could not switched its load to 20ohms.verify setup and re-run.", -1);
                         }
                         testobj.AddTest(PowerSignallingwith20ohms);
@@ -439,27 +439,27 @@ namespace QiDataModel.QITestCases
                             else
                             {
                                 ControlErrrorThenMovingTo20Ohms.UpdateTestDesc("Load 20ohms was not applied", -1);
-                                ControlErrrorThenMovingTo20Ohms.UpdateTestResult(TestResult.TS_NOT_EXECUTED);
+                                ControlErrrorThenMovingTo20Ohms.UpdateTestResult(TestResult.NOT_EXECUTED);
                             }
                         }
                         else
                         {
                             ControlErrrorThenMovingTo20Ohms.UpdateTestDesc("Load 27ohms was not applied", -1);
-                            ControlErrrorThenMovingTo20Ohms.UpdateTestResult(TestResult.TS_NOT_EXECUTED);
+                            ControlErrrorThenMovingTo20Ohms.UpdateTestResult(TestResult.NOT_EXECUTED);
                         }
                         AssersionMsg load16ohms = m_ObjComm.objhelper.GetloadMessage(loadAssersionMsgs, 16, EloadMode.MODEL_B,20);
                         if (load16ohms != null)
                         {
                             double PowerDrawn16 = FWAppObj.FWHost.RTDataManager.GetAverageValue(3, load16ohms.dStartTime + 1, 0.5);
                             double VRectified_in_16ohms = FWAppObj.FWHost.RTDataManager.GetAverageValue(2, load16ohms.dStartTime + 1, 0.5);
-                            PowerSignallingwith16ohms.UpdateTestResult(TestResult.TS_PASSED);
+                            PowerSignallingwith16ohms.UpdateTestResult(TestResult.PASS);
                             PowerSignallingwith16ohms.UpdateTestDesc("TPR_MP3 Switched its load to 16ohms. Measured power is :" + ModuleHelper.FormatPower(PowerDrawn16 * VRectified_in_16ohms) + "Measured time:" + ModuleHelper.FormatTime(load16ohms.dStartTime + 1), -1);
                             ModuleHelper.Map_TestResult_Index_Timing(PowerSignallingwith16ohms, load16ohms.GlobalPktIndex, load16ohms.dStartTime, load16ohms.dStopTime);
                             m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", load16ohms.dStartTime.ToString(), "16", Measurement_Unit.Ohms, "None"));
                         }
                         else
                         {
-                            PowerSignallingwith16ohms.UpdateTestResult(TestResult.TS_NOT_EXECUTED);
+                            PowerSignallingwith16ohms.UpdateTestResult(TestResult.NOT_EXECUTED);
                             PowerSignallingwith16ohms.UpdateTestDesc("TPR_MP3 could not switched its load to 16ohms.verify setup and re-run.", -1);
                         }
                         testobj.AddTest(PowerSignallingwith16ohms);
@@ -471,13 +471,13 @@ namespace QiDataModel.QITestCases
                             else
                             {
                                 ControlErrrorThenMovingTo16Ohms.UpdateTestDesc("Load 16ohms was not applied", -1);
-                                ControlErrrorThenMovingTo16Ohms.UpdateTestResult(TestResult.TS_NOT_EXECUTED);
+                                ControlErrrorThenMovingTo16Ohms.UpdateTestResult(TestResult.NOT_EXECUTED);
                             }
                         }
                         else
                         {
                             ControlErrrorThenMovingTo16Ohms.UpdateTestDesc("Load 20ohms was not applied", -1);
-                            ControlErrrorThenMovingTo16Ohms.UpdateTestResult(TestResult.TS_NOT_EXECUTED);
+                            ControlErrrorThenMovingTo16Ohms.UpdateTestResult(TestResult.NOT_EXECUTED);
                         }
 
                         AssersionMsg load13ohms = m_ObjComm.objhelper.GetloadMessage(loadAssersionMsgs, 13, EloadMode.MODEL_B, 16);
@@ -485,14 +485,14 @@ namespace QiDataModel.QITestCases
                         {
                             double PowerDrawn13 = FWAppObj.FWHost.RTDataManager.GetAverageValue(3, load13ohms.dStartTime + 1, 0.5);
                             double VRectified_in_13ohms = FWAppObj.FWHost.RTDataManager.GetAverageValue(2, load13ohms.dStartTime + 1, 0.5);
-                            PowerSignallingwith13ohms.UpdateTestResult(TestResult.TS_PASSED);
+                            PowerSignallingwith13ohms.UpdateTestResult(TestResult.PASS);
                             PowerSignallingwith13ohms.UpdateTestDesc("TPR_MP3 Switched its load to 13ohms. Measured power is :" + ModuleHelper.FormatPower(PowerDrawn13 * VRectified_in_13ohms) + "Measured time:" + ModuleHelper.FormatTime(load13ohms.dStartTime + 1), -1);
                             ModuleHelper.Map_TestResult_Index_Timing(PowerSignallingwith13ohms, load13ohms.GlobalPktIndex, load13ohms.dStartTime, load13ohms.dStopTime);
                             m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", load13ohms.dStartTime.ToString(), "13", Measurement_Unit.Ohms, "None"));
                         }
                         else
                         {
-                            PowerSignallingwith13ohms.UpdateTestResult(TestResult.TS_NOT_EXECUTED);
+                            PowerSignallingwith13ohms.UpdateTestResult(TestResult.NOT_EXECUTED);
                             PowerSignallingwith13ohms.UpdateTestDesc("TPR_MP3 could not switched its load to 13ohms.verify setup and re-run.", -1);
                         }
                         testobj.AddTest(PowerSignallingwith13ohms);
@@ -504,13 +504,13 @@ namespace QiDataModel.QITestCases
                             else
                             {
                                 ControlErrrorThenMovingTo13Ohms.UpdateTestDesc("Load 13ohms was not applied", -1);
-                                ControlErrrorThenMovingTo13Ohms.UpdateTestResult(TestResult.TS_NOT_EXECUTED);
+                                ControlErrrorThenMovingTo13Ohms.UpdateTestResult(TestResult.NOT_EXECUTED);
                             }
                         }
                         else
                         {
                             ControlErrrorThenMovingTo13Ohms.UpdateTestDesc("Load 16ohms was not applied", -1);
-                            ControlErrrorThenMovingTo13Ohms.UpdateTestResult(TestResult.TS_NOT_EXECUTED);
+                            ControlErrrorThenMovingTo13Ohms.UpdateTestResult(TestResult.NOT_EXECUTED);
                         }
 
                         // Despite the name, this variable holds the 11 ohm assertion.
@@ -519,14 +519,14 @@ namespace QiDataModel.QITestCases
                         {
                             double PowerDrawn11 = FWAppObj.FWHost.RTDataManager.GetAverageValue(3, load1ohms.dStartTime + 1, 0.5);
                             double VRectified_in_11ohms = FWAppObj.FWHost.RTDataManager.GetAverageValue(2, load1ohms.dStartTime + 1, 0.5);
-                            PowerSignallingwith11ohms.UpdateTestResult(TestResult.TS_PASSED);
+                            PowerSignallingwith11ohms.UpdateTestResult(TestResult.PASS);
                             PowerSignallingwith11ohms.UpdateTestDesc("TPR_MP3 Switched its load to 11ohms. Measured power is :" + ModuleHelper.FormatPower(PowerDrawn11 * VRectified_in_11ohms) + "Measured time:" + ModuleHelper.FormatTime(load1ohms.dStartTime + 1), -1);
                             ModuleHelper.Map_TestResult_Index_Timing(PowerSignallingwith11ohms, load1ohms.GlobalPktIndex, load1ohms.dStartTime, load1ohms.dStopTime);
                             m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", load1ohms.dStartTime.ToString(), "11", Measurement_Unit.Ohms, "None"));
                         }
                         else
                         {
-                            PowerSignallingwith11ohms.UpdateTestResult(TestResult.TS_NOT_EXECUTED);
+                            PowerSignallingwith11ohms.UpdateTestResult(TestResult.NOT_EXECUTED);
                             PowerSignallingwith11ohms.UpdateTestDesc("TPR_MP3 could not switched its load to 11ohms.verify setup and re-run.", -1);
                         }
                         testobj.AddTest(PowerSignallingwith11ohms);
@@ -538,13 +538,13 @@ namespace QiDataModel.QITestCases
                             else
                             {
                                 ControlErrrorThenMovingTo11Ohms.UpdateTestDesc("Load 11ohms was not applied", -1);
-                                ControlErrrorThenMovingTo11Ohms.UpdateTestResult(TestResult.TS_NOT_EXECUTED);
+                                ControlErrrorThenMovingTo11Ohms.UpdateTestResult(TestResult.NOT_EXECUTED);
                             }
                         }
                         else
                         {
                             ControlErrrorThenMovingTo11Ohms.UpdateTestDesc("Load 13ohms was not applied", -1);
-                            ControlErrrorThenMovingTo11Ohms.UpdateTestResult(TestResult.TS_NOT_EXECUTED);
+                            ControlErrrorThenMovingTo11Ohms.UpdateTestResult(TestResult.NOT_EXECUTED);
                         }
 
                         AssersionMsg asr906ohms = m_ObjComm.objhelper.GetloadMessage(loadAssersionMsgs, 9.6, EloadMode.MODEL_B,11);
@@ -552,14 +552,14 @@ namespace QiDataModel.QITestCases
                         {
                             double PowerDrawn9_6 = FWAppObj.FWHost.RTDataManager.GetAverageValue(3, asr906ohms.dStartTime + 1, 0.5);
                             double VRectified_in_9_6ohms = FWAppObj.FWHost.RTDataManager.GetAverageValue(2, asr906ohms.dStartTime + 1, 0.5);
-                            PowerSignallingwith9_6ohms.UpdateTestResult(TestResult.TS_PASSED);
+                            PowerSignallingwith9_6ohms.UpdateTestResult(TestResult.PASS);
                             PowerSignallingwith9_6ohms.UpdateTestDesc("TPR_MP3 Switched its load to 9.6ohms. Measured power is :" + ModuleHelper.FormatPower(PowerDrawn9_6 * VRectified_in_9_6ohms) + "Measured time:" + ModuleHelper.FormatTime(asr906ohms.dStartTime + 1), -1);
                             ModuleHelper.Map_TestResult_Index_Timing(PowerSignallingwith9_6ohms, asr906ohms.GlobalPktIndex, asr906ohms.dStartTime, asr906ohms.dStopTime);
                             m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", asr906ohms.dStartTime.ToString(), "9.6", Measurement_Unit.Ohms, "None"));
                         }
                         else
                         {
-                            PowerSignallingwith9_6ohms.UpdateTestResult(TestResult.TS_NOT_EXECUTED);
+                            PowerSignallingwith9_6ohms.UpdateTestResult(TestResult.NOT_EXECUTED);
                             PowerSignallingwith9_6ohms.UpdateTestDesc("TPR_MP3 could not switched its load to 9.6ohms.verify setup and re-run.", -1);
                         }
                         testobj.AddTest(PowerSignallingwith9_6ohms);
@@ -570,13 +570,13 @@ namespace QiDataModel.QITestCases
                             else
                             {
                                 ControlErrrorThenMovingTo9_6Ohms.UpdateTestDesc("Load 9.6ohms was not applied", -1);
-                                ControlErrrorThenMovingTo9_6Ohms.UpdateTestResult(TestResult.TS_NOT_EXECUTED);
+                                ControlErrrorThenMovingTo9_6Ohms.UpdateTestResult(TestResult.NOT_EXECUTED);
                             }
                         }
                         else
                         {
                             ControlErrrorThenMovingTo9_6Ohms.UpdateTestDesc("Load 11ohms was not applied", -1);
-                            ControlErrrorThenMovingTo9_6Ohms.UpdateTestResult(TestResult.TS_NOT_EXECUTED);
+                            ControlErrrorThenMovingTo9_6Ohms.UpdateTestResult(TestResult.NOT_EXECUTED);
                         }
                         // The control error checks are added after all the load steps, so the
                         // report lists the steps first and then the transitions between them.
@@ -608,7 +608,7 @@ namespace QiDataModel.QITestCases
                                     if (maxconseqsequence.Count >= 10)
                                     {
                                         ControlErrrorAfter9_6Ohms.UpdateTestDesc("Tester sent Sequence of Control Error packets with 0, -1, +1 sent after applying 9.6ohm", -1);
-                                        ControlErrrorAfter9_6Ohms.UpdateTestResult(TestResult.TS_PASSED);
+                                        ControlErrrorAfter9_6Ohms.UpdateTestResult(TestResult.PASS);
                                         double receivedVoltageat9_6Ohms = 0;
                                         if (asr906ohms != null)
                                         {
@@ -624,9 +624,9 @@ namespace QiDataModel.QITestCases
                                                 // A reading outside the window is recorded as not
                                                 // executed rather than failed.
                                                 if ((receivedVoltageat9_6Ohms < 11.4) || (receivedVoltageat9_6Ohms > 12.6))
-                                                    ReceivedGuaranteedPowerIn9_6Ohms.UpdateTestResult(TestResult.TS_NOT_EXECUTED);
+                                                    ReceivedGuaranteedPowerIn9_6Ohms.UpdateTestResult(TestResult.NOT_EXECUTED);
                                                 else
-                                                    ReceivedGuaranteedPowerIn9_6Ohms.UpdateTestResult(TestResult.TS_PASSED);
+                                                    ReceivedGuaranteedPowerIn9_6Ohms.UpdateTestResult(TestResult.PASS);
                                                 ReceivedGuaranteedPowerIn9_6Ohms.UpdateTestDesc("Measured voltage is " + ModuleHelper.FormatVolt(receivedVoltageat9_6Ohms) + " ,at " + ModuleHelper.FormatTime(timestamp.dStopTime + 0.050) + " Limits[11.4v ~ 12.6v]", -1);
                                                 double recvvoltagetimestamp = timestamp.dStopTime + 0.050;
                                                 ModuleHelper.Map_TestResult_Index_Timing(ReceivedGuaranteedPowerIn9_6Ohms, timestamp.GlobalPktIndex, recvvoltagetimestamp, recvvoltagetimestamp);
@@ -636,7 +636,7 @@ namespace QiDataModel.QITestCases
                                             else
                                             {
                                                 ReceivedGuaranteedPowerIn9_6Ohms.UpdateTestDesc("BSUT could not regulate voltage at Final load", -1);
-                                                ReceivedGuaranteedPowerIn9_6Ohms.UpdateTestResult(TestResult.TS_NOT_EXECUTED);
+                                                ReceivedGuaranteedPowerIn9_6Ohms.UpdateTestResult(TestResult.NOT_EXECUTED);
                                             }
 
                                         }
@@ -645,45 +645,45 @@ namespace QiDataModel.QITestCases
                                     else
                                     {
                                         ControlErrrorAfter9_6Ohms.UpdateTestDesc("Tester failed to send 10 Control Error packets with 0, -1, +1 after applying 9.6ohm", -1);
-                                        ControlErrrorAfter9_6Ohms.UpdateTestResult(TestResult.TS_FAILED);
+                                        ControlErrrorAfter9_6Ohms.UpdateTestResult(TestResult.FAIL);
                                     }
                                 }
                                 else
                                 {
                                     ControlErrrorAfter9_6Ohms.UpdateTestDesc("Tester failed to send 10 Control Error packets with 0, -1, +1 after applying 9.6ohm", -1);
-                                    ControlErrrorAfter9_6Ohms.UpdateTestResult(TestResult.TS_FAILED);
+                                    ControlErrrorAfter9_6Ohms.UpdateTestResult(TestResult.FAIL);
                                 }
                             }
                             else
                             {
                                 ControlErrrorAfter9_6Ohms.UpdateTestDesc("Tester failed to send 10 Control Error packets with 0, -1, +1 after applying 9.6ohm", -1);
-                                ControlErrrorAfter9_6Ohms.UpdateTestResult(TestResult.TS_FAILED);
+                                ControlErrrorAfter9_6Ohms.UpdateTestResult(TestResult.FAIL);
                             }
                         }
                         else
                         {
                             ControlErrrorAfter9_6Ohms.UpdateTestDesc("Tester failed to apply 9.6ohm", -1);
-                            ControlErrrorAfter9_6Ohms.UpdateTestResult(TestResult.TS_FAILED);
+                            ControlErrrorAfter9_6Ohms.UpdateTestResult(TestResult.FAIL);
                         }
                         testobj.AddTest(ControlErrrorAfter9_6Ohms);
                     }
                     else
                     {
-                        PowerSignallingwith9_6ohms.UpdateTestResult(TestResult.TS_NOT_EXECUTED);
+                        PowerSignallingwith9_6ohms.UpdateTestResult(TestResult.NOT_EXECUTED);
                         PowerSignallingwith9_6ohms.UpdateTestDesc("BSUT removed power signal before applying final 9.6 ohms load", -1);
                         testobj.AddTest(PowerSignallingwith9_6ohms);
                     }
                 }
                 else
                 {
-                    PowerSignallingwith12v.UpdateTestResult(TestResult.TS_NOT_EXECUTED);
+                    PowerSignallingwith12v.UpdateTestResult(TestResult.NOT_EXECUTED);
                     PowerSignallingwith12v.UpdateTestDesc("BSUT could not enter into Power transfer phase, Verify the setup and re-run", -1);
                     testobj.AddTest(PowerSignallingwith12v);
                 }
             }
             else
             {
-                PowerSignallingwith12v.UpdateTestResult(TestResult.TS_NOT_EXECUTED);
+                PowerSignallingwith12v.UpdateTestResult(TestResult.NOT_EXECUTED);
                 PowerSignallingwith12v.UpdateTestDesc("Tester could not establish communication with BSUT with Vr= 12V ", -1);
                 testobj.AddTest(PowerSignallingwith12v);
             }
@@ -705,7 +705,7 @@ namespace QiDataModel.QITestCases
 
                 for (int i = 0; i < QiPktData.QIPhaseControl.Count; i++)
                 {
-                    if (QiPktData.QIPhaseControl[i].PhaseType == Phase_Type.Power_Transfer)
+                    if (QiPktData.QIPhaseControl[i].PhaseType == Phase_Type.Power_Transfer_Phase)
                     {
 
                         // A phase qualifies only if it contains a packet after the assertion. Its
@@ -755,55 +755,55 @@ namespace QiDataModel.QITestCases
             msgList.Add(msg_Count_1);
 
 
-            StatusMessageElement msg_Count_2 = new StatusMessageElement(MsgType.LoadAssertion, true, 2, MsgDecodedEnum.FWValidationMessages);
+            StatusMessageElement msg_Count_2 = new StatusMessageElement(MsgType.ELOAD_ASSERTION, true, 2, MsgDecodedEnum.FWValidationMessages);
             msg_Count_2.EloadinOhms = 192;
             msg_Count_2.strReceivedExpData = "Tester draws Load of 192 ohms.";
             msgList.Add(msg_Count_2);
 
-            StatusMessageElement msg_Count_3 = new StatusMessageElement(MsgType.LoadAssertion, true, 3, MsgDecodedEnum.FWValidationMessages);
+            StatusMessageElement msg_Count_3 = new StatusMessageElement(MsgType.ELOAD_ASSERTION, true, 3, MsgDecodedEnum.FWValidationMessages);
             msg_Count_3.EloadinOhms = 96;
             msg_Count_3.strReceivedExpData = "Tester draws Load of 96 ohms.";
             msgList.Add(msg_Count_3);
 
-            StatusMessageElement msg_Count_4 = new StatusMessageElement(MsgType.LoadAssertion, true, 4, MsgDecodedEnum.FWValidationMessages);
+            StatusMessageElement msg_Count_4 = new StatusMessageElement(MsgType.ELOAD_ASSERTION, true, 4, MsgDecodedEnum.FWValidationMessages);
             msg_Count_4.EloadinOhms = 82;
             msg_Count_4.strReceivedExpData = "Tester draws Load of 82 ohms.";
             msgList.Add(msg_Count_4);
 
-            StatusMessageElement msg_Count_5 = new StatusMessageElement(MsgType.LoadAssertion, true, 5, MsgDecodedEnum.FWValidationMessages);
+            StatusMessageElement msg_Count_5 = new StatusMessageElement(MsgType.ELOAD_ASSERTION, true, 5, MsgDecodedEnum.FWValidationMessages);
             msg_Count_5.EloadinOhms = 42;
             msg_Count_5.strReceivedExpData = "Tester draws Load of 42 ohms.";
             msgList.Add(msg_Count_5);
 
 
-            StatusMessageElement msg_Count_6 = new StatusMessageElement(MsgType.LoadAssertion, true, 6, MsgDecodedEnum.FWValidationMessages);
+            StatusMessageElement msg_Count_6 = new StatusMessageElement(MsgType.ELOAD_ASSERTION, true, 6, MsgDecodedEnum.FWValidationMessages);
             msg_Count_6.EloadinOhms = 27;
             msg_Count_6.strReceivedExpData = "Tester draws Load of 27 ohms.";
             msgList.Add(msg_Count_6);
 
 
-            StatusMessageElement msg_Count_7 = new StatusMessageElement(MsgType.LoadAssertion, true, 7, MsgDecodedEnum.FWValidationMessages);
+            StatusMessageElement msg_Count_7 = new StatusMessageElement(MsgType.ELOAD_ASSERTION, true, 7, MsgDecodedEnum.FWValidationMessages);
             msg_Count_7.EloadinOhms = 20;
             msg_Count_7.strReceivedExpData = "Tester draws Load of 20 ohms.";
             msgList.Add(msg_Count_7);
 
-            StatusMessageElement msg_Count_8 = new StatusMessageElement(MsgType.LoadAssertion, true, 8, MsgDecodedEnum.FWValidationMessages);
+            StatusMessageElement msg_Count_8 = new StatusMessageElement(MsgType.ELOAD_ASSERTION, true, 8, MsgDecodedEnum.FWValidationMessages);
             msg_Count_8.EloadinOhms = 16;
             msg_Count_8.strReceivedExpData = "Tester draws Load of 16 ohms.";
             msgList.Add(msg_Count_8);
 
-            StatusMessageElement msg_Count_9 = new StatusMessageElement(MsgType.LoadAssertion, true, 9, MsgDecodedEnum.FWValidationMessages);
+            StatusMessageElement msg_Count_9 = new StatusMessageElement(MsgType.ELOAD_ASSERTION, true, 9, MsgDecodedEnum.FWValidationMessages);
             msg_Count_9.EloadinOhms = 13;
             msg_Count_9.strReceivedExpData = "Tester draws Load of 13 ohms.";
             msgList.Add(msg_Count_9);
 
 
-            StatusMessageElement msg_Count_10 = new StatusMessageElement(MsgType.LoadAssertion, true, 10, MsgDecodedEnum.FWValidationMessages);
+            StatusMessageElement msg_Count_10 = new StatusMessageElement(MsgType.ELOAD_ASSERTION, true, 10, MsgDecodedEnum.FWValidationMessages);
             msg_Count_10.EloadinOhms = 11;
             msg_Count_10.strReceivedExpData = "Tester draws Load of 11 ohms.";
             msgList.Add(msg_Count_10);
 
-            StatusMessageElement msg_Count_11 = new StatusMessageElement(MsgType.LoadAssertion, true, 11, MsgDecodedEnum.FWValidationMessages);
+            StatusMessageElement msg_Count_11 = new StatusMessageElement(MsgType.ELOAD_ASSERTION, true, 11, MsgDecodedEnum.FWValidationMessages);
             msg_Count_11.EloadinOhms = 9.6;
             msg_Count_11.strReceivedExpData = "Tester draws Load of 9.6 ohms, Monitor power signal for 120S.";
             msgList.Add(msg_Count_11);

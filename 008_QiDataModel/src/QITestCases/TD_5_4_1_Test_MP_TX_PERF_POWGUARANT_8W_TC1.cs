@@ -76,7 +76,7 @@ namespace QiDataModel.QITestCases
                         // ValidateTest.
                         if (ModuleHelper.IsSkip_testCase == true)
                         {
-                            testCase.TestResultObject.UpdateTestResult(TestResult.Skipped); testCase.TestResultObject.UpdateTestDesc("Testcase is skipped", 1);
+                            testCase.TestResultObject.UpdateTestResult(TestResult.SKIPPED); testCase.TestResultObject.UpdateTestDesc("Testcase is skipped", 1);
                         }
 
                         // Only the first helper is validated, so one capture per run is expected.
@@ -87,9 +87,9 @@ namespace QiDataModel.QITestCases
                     }
                     m_ObjComm.Stop_Service(testObj.TestId);
                 }
-                else { testObj.TestResultObject.UpdateTestResult(TestResult.Pass); testObj.TestResultObject.UpdateTestDesc("Testcase is applicable to BSUT's with Potential Power greater than 8W", -1); }
+                else { testObj.TestResultObject.UpdateTestResult(TestResult.PASS); testObj.TestResultObject.UpdateTestDesc("Testcase is applicable to BSUT's with Potential Power greater than 8W", -1); }
             }
-            else { testObj.TestResultObject.UpdateTestResult(TestResult.Pass); testObj.TestResultObject.UpdateTestDesc("Test case is not Applicable to Base Power Profile BSUT's.", -1); }
+            else { testObj.TestResultObject.UpdateTestResult(TestResult.PASS); testObj.TestResultObject.UpdateTestDesc("Test case is not Applicable to Base Power Profile BSUT's.", -1); }
             return bReturnVal;
         }
 
@@ -112,16 +112,16 @@ namespace QiDataModel.QITestCases
                 {
                     QITestResult tObject = testCase.TestResultObject;
                     // A Skipped result is reported as NotApplicable and no subtests are evaluated.
-                    if (tObject.TestResult == TestResult.Skipped) { tObject.TestResult = TestResult.NotApplicable; }
+                    if (tObject.TestResult == TestResult.SKIPPED) { tObject.TestResult = TestResult.NA; }
                     else { ValidateSubtestEPP1(tObject, qIvalidationhelpers[0]); }
                 }
                 else
                 {
                     // This keeps the Pass that ExecuteTestcase set for non-applicable BSUTs, so
                     // those cases are not overwritten with Fail.
-                    if (testCase.TestResultObject.TestResult != TestResult.Pass)
+                    if (testCase.TestResultObject.TestResult != TestResult.PASS)
                     {
-                        testCase.TestResultObject.UpdateTestResult(TestResult.Fail);
+                        testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                         testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", -1);
                     }
                 }
@@ -170,7 +170,7 @@ namespace QiDataModel.QITestCases
                     // Looks for a power transfer phase with control error messages, using the
                     // bounds 0 and 70. A null result is reported as a failure to enter power
                     // transfer.
-                    QIPhaseControl _qiPtObj_3 = m_ObjComm.objhelper.GetExpectedQIphase(QiPktData.QIPhaseControl, Phase_Type.PowerTransfer, 0, 70, (MsgType)Msg.CE);
+                    QIPhaseControl _qiPtObj_3 = m_ObjComm.objhelper.GetExpectedQIphase(QiPktData.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 70, (MsgType)Msg.CE);
                     if (_qiPtObj_3 != null)
                     {
                         // Takes all packets from the first power transfer phase that lasted at
@@ -186,7 +186,7 @@ namespace QiDataModel.QITestCases
 
                             // Assertion packets from the guaranteed-power window are the source
                             // for every static load lookup below.
-                            List<AssersionMsg> Assertionpkts = qigarenteedpowermsgs.FindAll(x => x.msgCategory == MsgCategory.AssertionMsg).Cast<AssersionMsg>().ToList();
+                            List<AssersionMsg> Assertionpkts = qigarenteedpowermsgs.FindAll(x => x.msgCategory == MsgCategory.FW_Assert).Cast<AssersionMsg>().ToList();
                             // Each lookup passes the previous load value as its last argument, so
                             // the steps are matched in descending order: 84, 42, 24, 11, 6.8, 5.1,
                             // 4.2.
@@ -200,15 +200,15 @@ namespace QiDataModel.QITestCases
                                 // edge. Their product is reported as power.
                                 double Measeuredvoltageat84ohm1 = FWAppObj.FWHost.RTDataManager.GetAverageValue(3, Assertionpktfor84ohms.dStartTime + 1, 0.5);
                                 double Measeuredcurrentat84ohm1 = FWAppObj.FWHost.RTDataManager.GetAverageValue(2, Assertionpktfor84ohms.dStartTime + 1, 0.5);
-                                TD04_TestObj_Set84LoadVal.UpdateTestResult(TestResult.Pass);
-                                TD04_TestObj_Set84LoadVal.UpdateTestDesc("TPR_MP1A Switched its load to 84ohms. Measured power :" + ModuleHelper.FormatPower(Measeuredvoltageat84ohm1 * Measeuredcurrentat84ohm1, Units.Milli) + " at: " + ModuleHelper.FormatTime(Assertionpktfor84ohms.dStartTime + 1, Units.Milli));
+                                TD04_TestObj_Set84LoadVal.UpdateTestResult(TestResult.PASS);
+                                TD04_TestObj_Set84LoadVal.UpdateTestDesc("TPR_MP1A Switched its load to 84ohms. Measured power :" + ModuleHelper.FormatPower(Measeuredvoltageat84ohm1 * Measeuredcurrentat84ohm1, Units.MILLI) + " at: " + ModuleHelper.FormatTime(Assertionpktfor84ohms.dStartTime + 1, Units.MILLI));
                                 ModuleHelper.Map_TestResult_Index_Timing(TD04_TestObj_Set84LoadVal, Assertionpktfor84ohms.GlobalPktIndex, Assertionpktfor84ohms.dStartTime, Assertionpktfor84ohms.dStopTime);
                                 m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", Assertionpktfor84ohms.dStartTime.ToString(), "84", Measurement_Unit.Ohms, "None"));
 
                             }
                             else
                             {
-                                TD04_TestObj_Set84LoadVal.UpdateTestResult(TestResult.Fail);
+                                TD04_TestObj_Set84LoadVal.UpdateTestResult(TestResult.FAIL);
                                 TD04_TestObj_Set84LoadVal.UpdateTestDesc("TPR_MP1A could not switched its load to 84ohms.verify setup and re-run.");
                             }
                             testobj.AddTest(TD04_TestObj_Set84LoadVal);
@@ -242,13 +242,13 @@ namespace QiDataModel.QITestCases
                                 }
                                 else
                                 {
-                                    TD04_TestObj_84LoadDynamicCE.UpdateTestDesc("Load 84 ohms was not applied"); TD04_TestObj_84LoadDynamicCE.UpdateTestResult(TestResult.Fail);
+                                    TD04_TestObj_84LoadDynamicCE.UpdateTestDesc("Load 84 ohms was not applied"); TD04_TestObj_84LoadDynamicCE.UpdateTestResult(TestResult.FAIL);
                                 }
                             }
                             else
                             {
                                 TD04_TestObj_84LoadDynamicCE.UpdateTestDesc("Calibration load was not applied");
-                                TD04_TestObj_84LoadDynamicCE.UpdateTestResult(TestResult.Fail);
+                                TD04_TestObj_84LoadDynamicCE.UpdateTestResult(TestResult.FAIL);
                             }
 
                             AssersionMsg Assertionpktfor42ohms = m_ObjComm.objhelper.GetloadMessage(Assertionpkts, 42, EloadMode.Static, 84);
@@ -257,8 +257,8 @@ namespace QiDataModel.QITestCases
 
                                 double Measeuredvoltageat42ohm1 = FWAppObj.FWHost.RTDataManager.GetAverageValue(3, Assertionpktfor42ohms.dStartTime + 1, 0.5);
                                 double Measeuredcurrentat42ohm1 = FWAppObj.FWHost.RTDataManager.GetAverageValue(2, Assertionpktfor42ohms.dStartTime + 1, 0.5);
-                                TD04_TestObj_Set42LoadVal.UpdateTestResult(TestResult.Pass);
-                                TD04_TestObj_Set42LoadVal.UpdateTestDesc("TPR_MP1A Switched its load to 42ohms. Measured power :" + ModuleHelper.FormatPower(Measeuredvoltageat42ohm1 * Measeuredcurrentat42ohm1, Units.Milli) + " at:" + ModuleHelper.FormatTime(Assertionpktfor42ohms.dStartTime + 1, Units.Milli));
+                                TD04_TestObj_Set42LoadVal.UpdateTestResult(TestResult.PASS);
+                                TD04_TestObj_Set42LoadVal.UpdateTestDesc("TPR_MP1A Switched its load to 42ohms. Measured power :" + ModuleHelper.FormatPower(Measeuredvoltageat42ohm1 * Measeuredcurrentat42ohm1, Units.MILLI) + " at:" + ModuleHelper.FormatTime(Assertionpktfor42ohms.dStartTime + 1, Units.MILLI));
                                 ModuleHelper.Map_TestResult_Index_Timing(TD04_TestObj_Set42LoadVal, Assertionpktfor42ohms.GlobalPktIndex, Assertionpktfor42ohms.dStartTime, Assertionpktfor42ohms.dStopTime);
                                 m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", Assertionpktfor42ohms.dStartTime.ToString(), "42", Measurement_Unit.Ohms, "None"));
 
@@ -266,7 +266,7 @@ namespace QiDataModel.QITestCases
                             }
                             else
                             {
-                                TD04_TestObj_Set42LoadVal.UpdateTestResult(TestResult.Fail);
+                                TD04_TestObj_Set42LoadVal.UpdateTestResult(TestResult.FAIL);
                                 TD04_TestObj_Set42LoadVal.UpdateTestDesc("TPR_MP1A could not switched its load to 42ohms.verify setup and re-run.");
 
                             }
@@ -286,13 +286,13 @@ namespace QiDataModel.QITestCases
                                 else
                                 {
                                     TD04_TestObj_84LoadStaticCE.UpdateTestDesc("Load 42ohms was not applied");
-                                    TD04_TestObj_84LoadStaticCE.UpdateTestResult(TestResult.Fail);
+                                    TD04_TestObj_84LoadStaticCE.UpdateTestResult(TestResult.FAIL);
                                 }
                             }
                             else
                             {
                                 TD04_TestObj_84LoadStaticCE.UpdateTestDesc("Load 84ohms was not applied");
-                                TD04_TestObj_84LoadStaticCE.UpdateTestResult(TestResult.Fail);
+                                TD04_TestObj_84LoadStaticCE.UpdateTestResult(TestResult.FAIL);
                             }
 
                             AssersionMsg Assertionpktfor24ohms = m_ObjComm.objhelper.GetloadMessage(Assertionpkts, 24, EloadMode.Static, 42);
@@ -301,15 +301,15 @@ namespace QiDataModel.QITestCases
 
                                 double Measeuredvoltageat24ohm1 = FWAppObj.FWHost.RTDataManager.GetAverageValue(3, Assertionpktfor24ohms.dStartTime + 1, 0.5);
                                 double Measeuredcurrentat24ohm1 = FWAppObj.FWHost.RTDataManager.GetAverageValue(2, Assertionpktfor24ohms.dStartTime + 1, 0.5);
-                                TD04_TestObj_Set24LoadVal.UpdateTestResult(TestResult.Pass);
-                                TD04_TestObj_Set24LoadVal.UpdateTestDesc("TPR_1A Switched its load to 24ohms. Measured power :" + ModuleHelper.FormatPower(Measeuredvoltageat24ohm1 * Measeuredcurrentat24ohm1, Units.Milli) + " at:" + ModuleHelper.FormatTime(Assertionpktfor24ohms.dStartTime + 1, Units.Milli));
+                                TD04_TestObj_Set24LoadVal.UpdateTestResult(TestResult.PASS);
+                                TD04_TestObj_Set24LoadVal.UpdateTestDesc("TPR_1A Switched its load to 24ohms. Measured power :" + ModuleHelper.FormatPower(Measeuredvoltageat24ohm1 * Measeuredcurrentat24ohm1, Units.MILLI) + " at:" + ModuleHelper.FormatTime(Assertionpktfor24ohms.dStartTime + 1, Units.MILLI));
                                 ModuleHelper.Map_TestResult_Index_Timing(TD04_TestObj_Set24LoadVal, Assertionpktfor24ohms.GlobalPktIndex, Assertionpktfor24ohms.dStartTime, Assertionpktfor24ohms.dStopTime);
                                 m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", Assertionpktfor24ohms.dStartTime.ToString(), "24", Measurement_Unit.Ohms, "None"));
 
                             }
                             else
                             {
-                                TD04_TestObj_Set24LoadVal.UpdateTestResult(TestResult.Fail);
+                                TD04_TestObj_Set24LoadVal.UpdateTestResult(TestResult.FAIL);
                                 TD04_TestObj_Set24LoadVal.UpdateTestDesc("TPR_MP1A could not switched its load to 24ohms.verify setup and re-run.");
                             }
                             testobj.AddTest(TD04_TestObj_Set24LoadVal);
@@ -323,13 +323,13 @@ namespace QiDataModel.QITestCases
                                 else
                                 {
                                     TD04_TestObj_42LoadStaticCE.UpdateTestDesc("Load 24ohms was not applied");
-                                    TD04_TestObj_42LoadStaticCE.UpdateTestResult(TestResult.Fail);
+                                    TD04_TestObj_42LoadStaticCE.UpdateTestResult(TestResult.FAIL);
                                 }
                             }
                             else
                             {
                                 TD04_TestObj_42LoadStaticCE.UpdateTestDesc("Load 42ohms was not applied");
-                                TD04_TestObj_42LoadStaticCE.UpdateTestResult(TestResult.Fail);
+                                TD04_TestObj_42LoadStaticCE.UpdateTestResult(TestResult.FAIL);
                             }
 
                             AssersionMsg Assertionpktfor11ohms = m_ObjComm.objhelper.GetloadMessage(Assertionpkts, 11, EloadMode.Static, 24);
@@ -338,15 +338,15 @@ namespace QiDataModel.QITestCases
 
                                 double Measeuredvoltageat11ohm1 = FWAppObj.FWHost.RTDataManager.GetAverageValue(3, Assertionpktfor11ohms.dStartTime + 1, 0.5);
                                 double Measeuredcurrentat11ohm1 = FWAppObj.FWHost.RTDataManager.GetAverageValue(2, Assertionpktfor11ohms.dStartTime + 1, 0.5);
-                                TD04_TestObj_Set11LoadVal.UpdateTestResult(TestResult.Pass);
-                                TD04_TestObj_Set11LoadVal.UpdateTestDesc("TPR_MP1A Switched its load to 11ohms. Measured power :" + ModuleHelper.FormatPower(Measeuredvoltageat11ohm1 * Measeuredcurrentat11ohm1, Units.Milli) + " at:" + ModuleHelper.FormatTime(Assertionpktfor11ohms.dStartTime + 1, Units.Milli));
+                                TD04_TestObj_Set11LoadVal.UpdateTestResult(TestResult.PASS);
+                                TD04_TestObj_Set11LoadVal.UpdateTestDesc("TPR_MP1A Switched its load to 11ohms. Measured power :" + ModuleHelper.FormatPower(Measeuredvoltageat11ohm1 * Measeuredcurrentat11ohm1, Units.MILLI) + " at:" + ModuleHelper.FormatTime(Assertionpktfor11ohms.dStartTime + 1, Units.MILLI));
                                 ModuleHelper.Map_TestResult_Index_Timing(TD04_TestObj_Set11LoadVal, Assertionpktfor11ohms.GlobalPktIndex, Assertionpktfor11ohms.dStartTime, Assertionpktfor11ohms.dStopTime);
                                 m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", Assertionpktfor11ohms.dStartTime.ToString(), "11", Measurement_Unit.Ohms, "None"));
 
                             }
                             else
                             {
-                                TD04_TestObj_Set11LoadVal.UpdateTestResult(TestResult.Fail);
+                                TD04_TestObj_Set11LoadVal.UpdateTestResult(TestResult.FAIL);
                                 TD04_TestObj_Set11LoadVal.UpdateTestDesc("TPR_MP1A could not switched its load to 11ohms.verify setup and re-run.");
                             }
                             testobj.AddTest(TD04_TestObj_Set11LoadVal);
@@ -359,13 +359,13 @@ namespace QiDataModel.QITestCases
                                 }
                                 else
                                 {
-                                    TD04_TestObj_24LoadStaticCE.UpdateTestDesc("Load 11ohms was not applied"); TD04_TestObj_24LoadStaticCE.UpdateTestResult(TestResult.Fail);
+                                    TD04_TestObj_24LoadStaticCE.UpdateTestDesc("Load 11ohms was not applied"); TD04_TestObj_24LoadStaticCE.UpdateTestResult(TestResult.FAIL);
                                 }
                             }
                             else
                             {
                                 TD04_TestObj_24LoadStaticCE.UpdateTestDesc("Load 24ohms was not applied");
-                                TD04_TestObj_24LoadStaticCE.UpdateTestResult(TestResult.Fail);
+                                TD04_TestObj_24LoadStaticCE.UpdateTestResult(TestResult.FAIL);
                             }
 
                             AssersionMsg Assertionpktfor6p8ohms = m_ObjComm.objhelper.GetloadMessage(Assertionpkts, 6.8, EloadMode.Static, 11);
@@ -374,15 +374,15 @@ namespace QiDataModel.QITestCases
 
                                 double Measeuredvoltageat6p8ohm1 = FWAppObj.FWHost.RTDataManager.GetAverageValue(3, Assertionpktfor6p8ohms.dStartTime + 1, 0.5);
                                 double Measeuredcurrentat6p8ohm1 = FWAppObj.FWHost.RTDataManager.GetAverageValue(2, Assertionpktfor6p8ohms.dStartTime + 1, 0.5);
-                                TD04_TestObj_Set6_8LoadVal.UpdateTestResult(TestResult.Pass);
-                                TD04_TestObj_Set6_8LoadVal.UpdateTestDesc("TPR_MP1A Switched its load to 6.8ohms. Measured power:" + ModuleHelper.FormatPower(Measeuredvoltageat6p8ohm1 * Measeuredcurrentat6p8ohm1, Units.Milli) + " at:" + ModuleHelper.FormatTime(Assertionpktfor6p8ohms.dStartTime + 1, Units.Milli));
+                                TD04_TestObj_Set6_8LoadVal.UpdateTestResult(TestResult.PASS);
+                                TD04_TestObj_Set6_8LoadVal.UpdateTestDesc("TPR_MP1A Switched its load to 6.8ohms. Measured power:" + ModuleHelper.FormatPower(Measeuredvoltageat6p8ohm1 * Measeuredcurrentat6p8ohm1, Units.MILLI) + " at:" + ModuleHelper.FormatTime(Assertionpktfor6p8ohms.dStartTime + 1, Units.MILLI));
                                 ModuleHelper.Map_TestResult_Index_Timing(TD04_TestObj_Set6_8LoadVal, Assertionpktfor6p8ohms.GlobalPktIndex, Assertionpktfor6p8ohms.dStartTime, Assertionpktfor6p8ohms.dStopTime);
                                 m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", Assertionpktfor6p8ohms.dStartTime.ToString(), "6.8", Measurement_Unit.Ohms, "None"));
 
                             }
                             else
                             {
-                                TD04_TestObj_Set6_8LoadVal.UpdateTestResult(TestResult.Fail);
+                                TD04_TestObj_Set6_8LoadVal.UpdateTestResult(TestResult.FAIL);
                                 TD04_TestObj_Set6_8LoadVal.UpdateTestDesc("TPR_MP1A could not switched its load to 6.8ohms.verify setup and re-run.");
                             }
                             testobj.AddTest(TD04_TestObj_Set6_8LoadVal);
@@ -396,13 +396,13 @@ namespace QiDataModel.QITestCases
                                 else
                                 {
                                     TD04_TestObj_11LoadStaticCE.UpdateTestDesc("Load 6.8ohms was not applied");
-                                    TD04_TestObj_11LoadStaticCE.UpdateTestResult(TestResult.Fail);
+                                    TD04_TestObj_11LoadStaticCE.UpdateTestResult(TestResult.FAIL);
                                 }
                             }
                             else
                             {
                                 TD04_TestObj_11LoadStaticCE.UpdateTestDesc("Load 11ohms was not applied");
-                                TD04_TestObj_11LoadStaticCE.UpdateTestResult(TestResult.Fail);
+                                TD04_TestObj_11LoadStaticCE.UpdateTestResult(TestResult.FAIL);
                             }
 
                             AssersionMsg Assertionpktfor5p1ohms = m_ObjComm.objhelper.GetloadMessage(Assertionpkts, 5.1, EloadMode.Static, 6.8);
@@ -411,8 +411,8 @@ namespace QiDataModel.QITestCases
 
                                 double Measeuredvoltageat5p1ohm1 = FWAppObj.FWHost.RTDataManager.GetAverageValue(3, Assertionpktfor5p1ohms.dStartTime + 1, 0.5);
                                 double Measeuredcurrentat5p1ohm1 = FWAppObj.FWHost.RTDataManager.GetAverageValue(2, Assertionpktfor5p1ohms.dStartTime + 1, 0.5);
-                                TD04_TestObj_Set5_1LoadVal.UpdateTestResult(TestResult.Pass);
-                                TD04_TestObj_Set5_1LoadVal.UpdateTestDesc("TPR_1A Switched its load to 5.1ohms. Measured power is :" + ModuleHelper.FormatPower(Measeuredvoltageat5p1ohm1 * Measeuredcurrentat5p1ohm1, Units.Milli) + " at:" + ModuleHelper.FormatTime(Assertionpktfor5p1ohms.dStartTime + 1, Units.Milli));
+                                TD04_TestObj_Set5_1LoadVal.UpdateTestResult(TestResult.PASS);
+                                TD04_TestObj_Set5_1LoadVal.UpdateTestDesc("TPR_1A Switched its load to 5.1ohms. Measured power is :" + ModuleHelper.FormatPower(Measeuredvoltageat5p1ohm1 * Measeuredcurrentat5p1ohm1, Units.MILLI) + " at:" + ModuleHelper.FormatTime(Assertionpktfor5p1ohms.dStartTime + 1, Units.MILLI));
                                 ModuleHelper.Map_TestResult_Index_Timing(TD04_TestObj_Set5_1LoadVal, Assertionpktfor5p1ohms.GlobalPktIndex, Assertionpktfor5p1ohms.dStartTime, Assertionpktfor5p1ohms.dStopTime);
                                 m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", Assertionpktfor5p1ohms.dStartTime.ToString(), "5.1", Measurement_Unit.Ohms, "None"));
 
@@ -420,7 +420,7 @@ namespace QiDataModel.QITestCases
                             else
                             {
 
-                                TD04_TestObj_Set5_1LoadVal.UpdateTestResult(TestResult.Fail);
+                                TD04_TestObj_Set5_1LoadVal.UpdateTestResult(TestResult.FAIL);
                                 TD04_TestObj_Set5_1LoadVal.UpdateTestDesc("TPR_MP1A could not switched its load to 5.1ohms.verify setup and re-run.");
 
                             }
@@ -435,13 +435,13 @@ namespace QiDataModel.QITestCases
                                 else
                                 {
                                     TD04_TestObj_6p8LoadStaticCE.UpdateTestDesc("Load 5.1ohms was not applied");
-                                    TD04_TestObj_6p8LoadStaticCE.UpdateTestResult(TestResult.Fail);
+                                    TD04_TestObj_6p8LoadStaticCE.UpdateTestResult(TestResult.FAIL);
                                 }
                             }
                             else
                             {
                                 TD04_TestObj_6p8LoadStaticCE.UpdateTestDesc("Load 6.8ohms was not applied");
-                                TD04_TestObj_6p8LoadStaticCE.UpdateTestResult(TestResult.Fail);
+                                TD04_TestObj_6p8LoadStaticCE.UpdateTestResult(TestResult.FAIL);
                             }
 
 
@@ -453,15 +453,15 @@ namespace QiDataModel.QITestCases
 
                                 double Measeuredvoltageat4p2ohm1 = FWAppObj.FWHost.RTDataManager.GetAverageValue(3, Assertionpktfor4p2ohms.dStartTime + 1, 0.5);
                                 double Measeuredcurrentat4p2ohm1 = FWAppObj.FWHost.RTDataManager.GetAverageValue(2, Assertionpktfor4p2ohms.dStartTime + 1, 0.5);
-                                TD04_TestObj_Set4_2LoadVal.UpdateTestResult(TestResult.Pass);
-                                TD04_TestObj_Set4_2LoadVal.UpdateTestDesc("TPR_MP1A Switched its load to 4.2ohms. Measured power is :" + ModuleHelper.FormatPower(Measeuredvoltageat4p2ohm1 * Measeuredcurrentat4p2ohm1, Units.Milli) + " at:" + ModuleHelper.FormatTime(Assertionpktfor4p2ohms.dStartTime + 1, Units.Milli));
+                                TD04_TestObj_Set4_2LoadVal.UpdateTestResult(TestResult.PASS);
+                                TD04_TestObj_Set4_2LoadVal.UpdateTestDesc("TPR_MP1A Switched its load to 4.2ohms. Measured power is :" + ModuleHelper.FormatPower(Measeuredvoltageat4p2ohm1 * Measeuredcurrentat4p2ohm1, Units.MILLI) + " at:" + ModuleHelper.FormatTime(Assertionpktfor4p2ohms.dStartTime + 1, Units.MILLI));
                                 ModuleHelper.Map_TestResult_Index_Timing(TD04_TestObj_Set4_2LoadVal, Assertionpktfor4p2ohms.GlobalPktIndex, Assertionpktfor4p2ohms.dStartTime, Assertionpktfor4p2ohms.dStopTime);
                                 m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", Assertionpktfor4p2ohms.dStartTime.ToString(), "4.2", Measurement_Unit.Ohms, "None"));
 
                             }
                             else
                             {
-                                TD04_TestObj_Set4_2LoadVal.UpdateTestResult(TestResult.Fail);
+                                TD04_TestObj_Set4_2LoadVal.UpdateTestResult(TestResult.FAIL);
                                 TD04_TestObj_Set4_2LoadVal.UpdateTestDesc("TPR_MP1A could not switched its load to 4.2ohms.verify setup and re-run.");
 
                             }
@@ -476,13 +476,13 @@ namespace QiDataModel.QITestCases
                                 else
                                 {
                                     TD04_TestObj_5p1LoadStaticCE.UpdateTestDesc("Load 4.2ohms was not applied");
-                                    TD04_TestObj_5p1LoadStaticCE.UpdateTestResult(TestResult.Fail);
+                                    TD04_TestObj_5p1LoadStaticCE.UpdateTestResult(TestResult.FAIL);
                                 }
                             }
                             else
                             {
                                 TD04_TestObj_5p1LoadStaticCE.UpdateTestDesc("Load 5.1ohms was not applied");
-                                TD04_TestObj_5p1LoadStaticCE.UpdateTestResult(TestResult.Fail);
+                                TD04_TestObj_5p1LoadStaticCE.UpdateTestResult(TestResult.FAIL);
                             }
 
                             // The control error subtests are added here in load order, after all
@@ -512,7 +512,7 @@ namespace QiDataModel.QITestCases
                                         if (_eppmsgs.Count >= 10)
                                         {
                                             TD04_TestObj_ApplyingplusControlError.UpdateTestDesc("Tester sent Sequence of Control Error packets with 0, -1, +1 sent after applying 4.2ohm");
-                                            TD04_TestObj_ApplyingplusControlError.UpdateTestResult(TestResult.Pass);
+                                            TD04_TestObj_ApplyingplusControlError.UpdateTestResult(TestResult.PASS);
 
                                             double TestobjVr4p2ohm = 0;
                                             if (Assertionpktfor4p2ohms != null)
@@ -526,11 +526,11 @@ namespace QiDataModel.QITestCases
                                                     // The limits are 5.8 V ±5%: 5.8 × 0.95 = 5.51 and
                                                     // 5.8 × 1.05 = 6.09.
                                                     if (TestobjVr4p2ohm < 5.51 || TestobjVr4p2ohm > 6.09)
-                                                        TD04_TestObj_Rectified_Volt_Vr.UpdateTestResult(TestResult.Fail);
+                                                        TD04_TestObj_Rectified_Volt_Vr.UpdateTestResult(TestResult.FAIL);
                                                     else
-                                                        TD04_TestObj_Rectified_Volt_Vr.UpdateTestResult(TestResult.Pass);
+                                                        TD04_TestObj_Rectified_Volt_Vr.UpdateTestResult(TestResult.PASS);
 
-                                                    TD04_TestObj_Rectified_Volt_Vr.UpdateTestDesc("Measured voltage is " + ModuleHelper.FormatVolt(TestobjVr4p2ohm, Units.Milli) + " ,at " + ModuleHelper.FormatTime(_qmsgs.dStopTime + 0.05, Units.Milli) + " Limits[5.51v ~ 6.09v]");
+                                                    TD04_TestObj_Rectified_Volt_Vr.UpdateTestDesc("Measured voltage is " + ModuleHelper.FormatVolt(TestobjVr4p2ohm, Units.MILLI) + " ,at " + ModuleHelper.FormatTime(_qmsgs.dStopTime + 0.05, Units.MILLI) + " Limits[5.51v ~ 6.09v]");
                                                     var _ctime = _qmsgs.dStopTime + 0.05;
                                                     // The start and stop time are both set to the single
                                                     // sampling instant.
@@ -540,34 +540,34 @@ namespace QiDataModel.QITestCases
                                                 else
                                                 {
                                                     TD04_TestObj_Rectified_Volt_Vr.UpdateTestDesc("BSUT could not regulate voltage at Final load");
-                                                    TD04_TestObj_Rectified_Volt_Vr.UpdateTestResult(TestResult.Fail);
+                                                    TD04_TestObj_Rectified_Volt_Vr.UpdateTestResult(TestResult.FAIL);
                                                 }
                                             }
                                         }
                                         else
                                         {
                                             TD04_TestObj_ApplyingplusControlError.UpdateTestDesc("Tester failed to send 10 Control Error packets with 0, -1, +1 after applying 4.2ohm");
-                                            TD04_TestObj_ApplyingplusControlError.UpdateTestResult(TestResult.Incomplete);
+                                            TD04_TestObj_ApplyingplusControlError.UpdateTestResult(TestResult.INCOMPLETE);
                                         }
                                     }
                                     else
                                     {
                                         TD04_TestObj_ApplyingplusControlError.UpdateTestDesc("Tester failed to send 10 Control Error packets with 0, -1, +1 after applying 4.2ohm");
-                                        TD04_TestObj_ApplyingplusControlError.UpdateTestResult(TestResult.Incomplete);
+                                        TD04_TestObj_ApplyingplusControlError.UpdateTestResult(TestResult.INCOMPLETE);
                                     }
 
                                 }
                                 else
                                 {
                                     TD04_TestObj_ApplyingplusControlError.UpdateTestDesc("Tester failed to send 10 Control Error packets with 0, -1, +1 after applying 4.2ohm");
-                                    TD04_TestObj_ApplyingplusControlError.UpdateTestResult(TestResult.Incomplete);
+                                    TD04_TestObj_ApplyingplusControlError.UpdateTestResult(TestResult.INCOMPLETE);
                                 }
 
                             }
                             else
                             {
                                 TD04_TestObj_ApplyingplusControlError.UpdateTestDesc("Tester failed to apply 4.2ohm");
-                                TD04_TestObj_ApplyingplusControlError.UpdateTestResult(TestResult.Incomplete);
+                                TD04_TestObj_ApplyingplusControlError.UpdateTestResult(TestResult.INCOMPLETE);
                             }
                             testobj.AddTest(TD04_TestObj_ApplyingplusControlError);
                         }
@@ -576,14 +576,14 @@ namespace QiDataModel.QITestCases
                             // With no qualifying power transfer window, only the 4.2 ohm subtest
                             // is added, as a failure. The per-load and control error subtests are
                             // not reported.
-                            TD04_TestObj_Set4_2LoadVal.UpdateTestResult(TestResult.Fail);
+                            TD04_TestObj_Set4_2LoadVal.UpdateTestResult(TestResult.FAIL);
                             TD04_TestObj_Set4_2LoadVal.UpdateTestDesc("BSUT removed power signal before applying final 4.2 ohms load");
                             testobj.AddTest(TD04_TestObj_Set4_2LoadVal);
                         }
                     }
                     else
                     {
-                        TestResult tResult = TestResult.Fail;
+                        TestResult tResult = TestResult.FAIL;
 
                         TD04_TestObj_InitRVR5V8.UpdateTestResult(tResult); TD04_TestObj_InitRVR5V8.UpdateTestDesc("BSUT could not enter into Power transfer phase, Verify the setup and re-run");
                         testobj.AddTest(TD04_TestObj_InitRVR5V8);
@@ -593,7 +593,7 @@ namespace QiDataModel.QITestCases
 
                 else
                 {
-                    TestResult tResult = TestResult.Fail;
+                    TestResult tResult = TestResult.FAIL;
 
                     TD04_TestObj_InitRVR5V8.UpdateTestResult(tResult); TD04_TestObj_InitRVR5V8.UpdateTestDesc("Tester could not establish communication with BSUT with Vr= 5.8V ");
                     testobj.AddTest(TD04_TestObj_InitRVR5V8);
@@ -617,7 +617,7 @@ namespace QiDataModel.QITestCases
             {
                 for (int i = 0; i < QiPktData.QIPhaseControl.Count; i++)
                 {
-                    if (QiPktData.QIPhaseControl[i].PhaseType == Phase_Type.PowerTransfer)
+                    if (QiPktData.QIPhaseControl[i].PhaseType == Phase_Type.Power_Transfer_Phase)
                     {
                         // A phase qualifies only if it contains a QI message after the end-load
                         // assertion, meaning power was still flowing after the final load was

@@ -90,12 +90,12 @@ namespace QiDataModel.QITestCases
                     try
                     {
                         List<MeasurementChannels> lstchannels =
-                            new List<MeasurementChannels>() { MeasurementChannels.Channel_0,
-                                MeasurementChannels.Channel_1,
-                                MeasurementChannels.Channel_2,
-                                MeasurementChannels.Channel_3,
+                            new List<MeasurementChannels>() { MeasurementChannels.Channel0,
+                                MeasurementChannels.Channel1,
+                                MeasurementChannels.Channel2,
+                                MeasurementChannels.Channel3,
                                 MeasurementChannels.ThermoMux,
-                                MeasurementChannels.eLoad };
+                                MeasurementChannels.Eload };
 
                         CoilType communicatingprimarycoil = CoilType.Primary_BPP_Coil_GA;
 
@@ -124,7 +124,7 @@ namespace QiDataModel.QITestCases
                             ObjComm.Start_Service(testCase.TestId, lstchannels);
                             // The profile passed here is Base Power Profile and the coil is GA.
                             // The 28 passed in is not explained in this file.
-                            ObjComm.StartTestCase(28, (int)DutProfile.BasePowerProfile, communicatingprimarycoil);
+                            ObjComm.StartTestCase(28, (int)DutProfile.Base_Power_Profile, communicatingprimarycoil);
                             // The load action is sent for coil A1, not for the communicating GA
                             // coil.
                             ObjComm.Pol_UserInteractions(TestAction.eLoad, CoilType.Primary_BPP_Coil_A1);
@@ -134,7 +134,7 @@ namespace QiDataModel.QITestCases
                             ObjComm.WaitFor(1000);
                             ObjComm.Pol_UserInteractions(TestAction.Stop_And_GotoNextState, communicatingprimarycoil);
                             FWAppObj.FWHost.RTDataManager.AmbTemperatureValue = ambtemp;
-                            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Info, "Ambient Temperature of Thermomux: " + FWAppObj.FWHost.RTDataManager.AmbTemperatureValue);
+                            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFO, "Ambient Temperature of Thermomux: " + FWAppObj.FWHost.RTDataManager.AmbTemperatureValue);
 
                             // Blocks until the four status elements from AddStatusMsgs_A are seen
                             // or the 1.5 hour timeout expires. This covers the one hour transfer
@@ -147,7 +147,7 @@ namespace QiDataModel.QITestCases
                             // the Fail result.
                             if (ModuleHelper.fodReachedMaxTemp)
                             {
-                                testCase.TestResultObject.UpdateTestResult(TestResult.Fail);
+                                testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                                 testCase.TestResultObject.UpdateTestDesc("Tester force stopped the testcase, Temperature difference between Coil and Ambient crossed 12°C");
                             }
                             else
@@ -156,7 +156,7 @@ namespace QiDataModel.QITestCases
                                 TMax = temp2;
                                 if (ModuleHelper.IsSkip_testCase)
                                 {
-                                    testCase.TestResultObject.UpdateTestResult(TestResult.Skipped);
+                                    testCase.TestResultObject.UpdateTestResult(TestResult.SKIPPED);
                                     testCase.TestResultObject.UpdateTestDesc("Testcase is skipped", 1);
                                 }
                             }
@@ -194,7 +194,7 @@ namespace QiDataModel.QITestCases
                 {
                     QITestResult qITestObj = testCase.TestResultObject;
                     // A Skipped result is reported as Exceptions.
-                    if (qITestObj.TestResult == TestResult.Skipped)
+                    if (qITestObj.TestResult == TestResult.SKIPPED)
                     {
                         qITestObj.TestResult = TestResult.Exceptions;
                     }
@@ -213,7 +213,7 @@ namespace QiDataModel.QITestCases
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.NotExecuted);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.NOT_EXECUTED);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
 
@@ -276,19 +276,19 @@ namespace QiDataModel.QITestCases
                             // check accepts up to 4.3 V.
                             if (avgVr < 4.1 || avgVr > 4.3)
                             {
-                                test.UpdateTestResult(TestResult.NotExecuted);
+                                test.UpdateTestResult(TestResult.NOT_EXECUTED);
                                 test.UpdateTestDesc("TPR Could not regulate Rectified voltage Vr to [4.1 ~ 4.2V], Measured regulated Voltage is " + ModuleHelper.FormatVolt(avgVr));
                             }
                             else
                             {
-                                test.UpdateTestResult(TestResult.Pass);
+                                test.UpdateTestResult(TestResult.PASS);
                                 test.UpdateTestDesc("TPR regulated Rectified voltage Vr");
                             }
 
                         }
                         else
                         {
-                            test.UpdateTestResult(TestResult.NotExecuted);
+                            test.UpdateTestResult(TestResult.NOT_EXECUTED);
                             test.UpdateTestDesc("TPR Failed to establish communicaiton with BSUT, missing Control error Messages. verify setup and try again.");
                         }
 
@@ -305,20 +305,20 @@ namespace QiDataModel.QITestCases
                             // Current and voltage are averaged about one second after the load
                             // step, so that the settled values are sampled. Channel 3 is treated
                             // as current and channel 2 as voltage.
-                            double OutputCurrent = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)MeasurementChannels.Channel_3, avgload16.dStartTime + 1, 0.05);
-                            double OutputVoltage = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)MeasurementChannels.Channel_2, avgload16.dStartTime + 1, 0.05);
+                            double OutputCurrent = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)MeasurementChannels.Channel3, avgload16.dStartTime + 1, 0.05);
+                            double OutputVoltage = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)MeasurementChannels.Channel2, avgload16.dStartTime + 1, 0.05);
                             // 0.2 A is the least current accepted at 16 ohms. The 8 and 3.5 ohm
                             // steps use 0.4 A and 0.9 A, which scale with the lower load.
                             if (OutputCurrent > 0.2)
                             {
-                                test3.UpdateTestResult(TestResult.Pass);
+                                test3.UpdateTestResult(TestResult.PASS);
                                 // Power is reported as current times voltage. For example, 0.26 A
                                 // at 4.2 V gives about 1.09 W.
                                 test3.UpdateTestDesc("TPR_1 Switched its load to 16ohms. Measured power is :" + ModuleHelper.FormatPower(OutputCurrent * OutputVoltage) + ", at " + ModuleHelper.FormatTime(avgload16.dStartTime + 1)); 
                             }
                             else
                             {
-                                test3.UpdateTestResult(TestResult.NotExecuted);
+                                test3.UpdateTestResult(TestResult.NOT_EXECUTED);
                                 test3.UpdateTestDesc("Tester Could not draw current, please verify setup and run it again.");
                             }
                             ModuleHelper.Map_TestResult_Index_Timing(test3, avgload16.GlobalPktIndex, avgload16.dStartTime + 1, avgload16.dStartTime + 1);
@@ -328,7 +328,7 @@ namespace QiDataModel.QITestCases
                         }
                         else
                         {
-                            test3.UpdateTestResult(TestResult.NotExecuted);
+                            test3.UpdateTestResult(TestResult.NOT_EXECUTED);
                             test3.UpdateTestDesc("TPR_1 could not switched its load to 16ohms.verify setup and re-run.");
 
                         }
@@ -339,16 +339,16 @@ namespace QiDataModel.QITestCases
                         var avgload8 = ObjComm.objhelper.GetloadMessage(FWmessages, 8, EloadMode.Percentage, -1);
                         if (avgload8 != null)
                         {
-                            double OutputCurrent = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)MeasurementChannels.Channel_3, avgload8.dStartTime + 1, 0.05);
-                            double OutputVoltage = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)MeasurementChannels.Channel_2, avgload8.dStartTime + 1, 0.05);
+                            double OutputCurrent = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)MeasurementChannels.Channel3, avgload8.dStartTime + 1, 0.05);
+                            double OutputVoltage = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)MeasurementChannels.Channel2, avgload8.dStartTime + 1, 0.05);
                             if (OutputCurrent > 0.4)
                             {
-                                test4.UpdateTestResult(TestResult.Pass);
+                                test4.UpdateTestResult(TestResult.PASS);
                                 test4.UpdateTestDesc("TPR_1 Switched its load to 8ohms. Measured power is :" + ModuleHelper.FormatPower(OutputCurrent * OutputVoltage) + ", at " + ModuleHelper.FormatTime(avgload8.dStartTime + 1));
                             }
                             else
                             {
-                                test4.UpdateTestResult(TestResult.NotExecuted);
+                                test4.UpdateTestResult(TestResult.NOT_EXECUTED);
                                 test4.UpdateTestDesc("Tester Could not draw current, please verify setup and run it again.");
                             }
                             ModuleHelper.Map_TestResult_Index_Timing(test4, avgload8.GlobalPktIndex, avgload8.dStartTime + 1, avgload8.dStartTime + 1);
@@ -356,7 +356,7 @@ namespace QiDataModel.QITestCases
                         }
                         else
                         {
-                            test4.UpdateTestResult(TestResult.NotExecuted);
+                            test4.UpdateTestResult(TestResult.NOT_EXECUTED);
                             test4.UpdateTestDesc("TPR_1 could not switched its load to 8ohms.verify setup and re-run.");
 
                         }
@@ -366,16 +366,16 @@ namespace QiDataModel.QITestCases
                         var avgload3p5 = ObjComm.objhelper.GetloadMessage(FWmessages, 3.5, EloadMode.Percentage, -1);
                         if (avgload3p5 != null)
                         {
-                            double OutputCurrent = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)MeasurementChannels.Channel_3, avgload3p5.dStartTime + 1, 0.05);
-                            double OutputVoltage = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)MeasurementChannels.Channel_2, avgload3p5.dStartTime + 1, 0.05);
+                            double OutputCurrent = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)MeasurementChannels.Channel3, avgload3p5.dStartTime + 1, 0.05);
+                            double OutputVoltage = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)MeasurementChannels.Channel2, avgload3p5.dStartTime + 1, 0.05);
                             if (OutputCurrent > 0.9)
                             {
-                                test5.UpdateTestResult(TestResult.Pass);
+                                test5.UpdateTestResult(TestResult.PASS);
                                 test5.UpdateTestDesc("TPR_1 Switched its load to 3.5ohms. Measured power is :" + ModuleHelper.FormatPower(OutputCurrent * OutputVoltage) + ", at " + ModuleHelper.FormatTime(avgload3p5.dStartTime + 1));
                             }
                             else
                             {
-                                test5.UpdateTestResult(TestResult.NotExecuted);
+                                test5.UpdateTestResult(TestResult.NOT_EXECUTED);
                                 test5.UpdateTestDesc("Tester Could not draw current, please verify setup and run it again.");
                             }
                             ModuleHelper.Map_TestResult_Index_Timing(test5, avgload3p5.GlobalPktIndex, avgload3p5.dStartTime + 1, avgload3p5.dStartTime + 1);
@@ -383,7 +383,7 @@ namespace QiDataModel.QITestCases
                         }
                         else
                         {
-                            test5.UpdateTestResult(TestResult.NotExecuted);
+                            test5.UpdateTestResult(TestResult.NOT_EXECUTED);
                             test5.UpdateTestDesc("TPR_1 could not switched its load to 3.5ohms.verify setup and re-run.");
 
                         }
@@ -410,11 +410,11 @@ namespace QiDataModel.QITestCases
                                 // passes.
                                 if ( Math.Abs(TMax - ambtemp) < 12)
                                 {
-                                    test7.UpdateTestResult(TestResult.Pass);
+                                    test7.UpdateTestResult(TestResult.PASS);
                                 }
                                 else
                                 {
-                                    test7.UpdateTestResult(TestResult.Fail);
+                                    test7.UpdateTestResult(TestResult.FAIL);
                                 }                                
                                 // The "##.##" format drops leading zeros. A value of 0, such as
                                 // TMax when no peak was recorded, prints as an empty string.
@@ -423,7 +423,7 @@ namespace QiDataModel.QITestCases
                             }
                             else
                             {
-                                test7.UpdateTestResult(TestResult.NotExecuted);
+                                test7.UpdateTestResult(TestResult.NOT_EXECUTED);
                                 test7.UpdateTestDesc("Ambient temperature is not in limits [22deg ~ 25 deg].please make the setup with Ambient temperature 22~25 degs.");
                                 test7.UpdateTestDesc("Measured Ambient temperature is  :" + ambtemp.ToString("##.##") + " deg.");
                                 test7.UpdateTestDesc("Measured Coil temperature is  :" + TMax.ToString("##.##") + " deg.");
@@ -432,26 +432,26 @@ namespace QiDataModel.QITestCases
                         }
                         else
                         {
-                            test7.UpdateTestResult(TestResult.NotExecuted);
+                            test7.UpdateTestResult(TestResult.NOT_EXECUTED);
                             test7.UpdateTestDesc("Tester unable to measure Temperature, verify setup and re-run.");
                         }
                         qITest.AddTest(test7);
                     }
                     else
                     {
-                        qITest.UpdateTestResult(TestResult.NotExecuted);
+                        qITest.UpdateTestResult(TestResult.NOT_EXECUTED);
                         qITest.UpdateTestDesc("BSUT failed to maintain Power Trasnfer phase for 1 hour, verify setup and re-run");
                     }
                 }
                 else
                 {
-                    qITest.UpdateTestResult(TestResult.NotExecuted);
+                    qITest.UpdateTestResult(TestResult.NOT_EXECUTED);
                     qITest.UpdateTestDesc("Tester unable to run the test case, verify setup and re-run");
                 }
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " ValidateTest()" + ex);
             }
 
             return blnTestStatus;

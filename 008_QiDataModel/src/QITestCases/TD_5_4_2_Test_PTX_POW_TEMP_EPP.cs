@@ -80,12 +80,12 @@ namespace QiDataModel.QITestCases
                     if (testCase.TestResultObject.m_IsSelected)
                     {
                         List<MeasurementChannels> lstchannels =
-                            new List<MeasurementChannels>() { MeasurementChannels.Channel_0,
-                                MeasurementChannels.Channel_1,
-                                MeasurementChannels.Channel_2,
-                                MeasurementChannels.Channel_3,
+                            new List<MeasurementChannels>() { MeasurementChannels.Channel0,
+                                MeasurementChannels.Channel1,
+                                MeasurementChannels.Channel2,
+                                MeasurementChannels.Channel3,
                                 MeasurementChannels.ThermoMux,
-                                MeasurementChannels.eLoad };
+                                MeasurementChannels.Eload };
 
                         // The coil is GB. The eLoad action below is still sent for coil A1.
                         CoilType communicatingprimarycoil = CoilType.Primary_EPP_Coil_GB;
@@ -125,7 +125,7 @@ namespace QiDataModel.QITestCases
                             // because ValidateTest only clears the flag.
                             if (ModuleHelper.fodReachedMaxTemp)
                             {
-                                testCase.TestResultObject.UpdateTestResult(TestResult.Fail);
+                                testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                                 testCase.TestResultObject.UpdateTestDesc("Tester force stopped the testcase, Temperature difference between Coil and Ambient crossed 12°C");
                             }
                             else
@@ -134,7 +134,7 @@ namespace QiDataModel.QITestCases
                                 TMax = temp2;
                                 if (ModuleHelper.IsSkip_testCase)
                                 {
-                                    testCase.TestResultObject.UpdateTestResult(TestResult.Skipped);
+                                    testCase.TestResultObject.UpdateTestResult(TestResult.SKIPPED);
                                     testCase.TestResultObject.UpdateTestDesc("Testcase is skipped", 1);
                                 }
                             }
@@ -152,7 +152,7 @@ namespace QiDataModel.QITestCases
             }
             else
             {
-                testObj.TestResultObject.UpdateTestResult(TestResult.Pass);
+                testObj.TestResultObject.UpdateTestResult(TestResult.PASS);
                 testObj.TestResultObject.UpdateTestDesc("Test Case is not applicable to Base Power Profile BSUT.");
             }
             return blnTestStatus;
@@ -171,7 +171,7 @@ namespace QiDataModel.QITestCases
                 if (qIvalidationhelpers.Count > 0)
                 {
                     QITestResult qITestObj = testCase.TestResultObject;
-                    if (qITestObj.TestResult == TestResult.Skipped)
+                    if (qITestObj.TestResult == TestResult.SKIPPED)
                     {
                         qITestObj.TestResult = TestResult.Exceptions;
                     }
@@ -186,9 +186,9 @@ namespace QiDataModel.QITestCases
                         ValidateTest(qITestObj, qIvalidationhelpers[0]);
                     }
                 }
-                else if (testCase.TestResultObject.TestResult != TestResult.Pass)
+                else if (testCase.TestResultObject.TestResult != TestResult.PASS)
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.NotExecuted);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.NOT_EXECUTED);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -243,12 +243,12 @@ namespace QiDataModel.QITestCases
                             // to 4.2 V.
                             if (avgVr < 4.1 || avgVr > 4.3)
                             {
-                                test.UpdateTestResult(TestResult.NotExecuted);
+                                test.UpdateTestResult(TestResult.NOT_EXECUTED);
                                 test.UpdateTestDesc("TPR Could not regulate Rectified voltage Vr to [4.1 ~ 4.2V], Measured regulated Voltage is " + ModuleHelper.FormatVolt(avgVr));
                             }
                             else
                             {
-                                test.UpdateTestResult(TestResult.Pass);
+                                test.UpdateTestResult(TestResult.PASS);
                                 test.UpdateTestDesc("TPR regulated Rectified voltage Vr");
                             }
 
@@ -259,7 +259,7 @@ namespace QiDataModel.QITestCases
                         }
                         else
                         {
-                            test.UpdateTestResult(TestResult.NotExecuted);
+                            test.UpdateTestResult(TestResult.NOT_EXECUTED);
                             test.UpdateTestDesc("TPR Failed to establish communicaiton with BSUT, missing Control error Messages. verify setup and try again.");
                         }
 
@@ -282,18 +282,18 @@ namespace QiDataModel.QITestCases
                             // passes.
                             if (Math.Abs(TMax  - ambtemp) < 12)
                             {
-                                test7.UpdateTestResult(TestResult.Pass);
+                                test7.UpdateTestResult(TestResult.PASS);
                             }
                             else
                             {
-                                test7.UpdateTestResult(TestResult.Fail);
+                                test7.UpdateTestResult(TestResult.FAIL);
                             }                            
                             test7.UpdateTestDesc("Measured Ambient temperature is  :" + ambtemp.ToString("##.##") + " deg.");                            
                             test7.UpdateTestDesc("Measured Coil temperature is  :" + TMax.ToString("##.##") + " deg.");
                         }
                         else
                         {
-                            test7.UpdateTestResult(TestResult.NotExecuted);
+                            test7.UpdateTestResult(TestResult.NOT_EXECUTED);
                             test7.UpdateTestDesc("Ambient temperature is not in limits [22deg ~ 25 deg].please make the setup with Ambient temperature 22~25 degs.");
                             test7.UpdateTestDesc("Measured Ambient temperature is  :" + ambtemp.ToString("##.##") + " deg.");
                             test7.UpdateTestDesc("Measured Coil temperature is  :" + TMax.ToString("##.##") + " deg.");
@@ -305,19 +305,19 @@ namespace QiDataModel.QITestCases
                     }
                     else
                     {
-                        qITest.UpdateTestResult(TestResult.NotExecuted);
+                        qITest.UpdateTestResult(TestResult.NOT_EXECUTED);
                         qITest.UpdateTestDesc("BSUT failed to maintain Power Trasnfer phase for 1 hour, verify setup and re-run");
                     }
                 }
                 else
                 {
-                    qITest.UpdateTestResult(TestResult.NotExecuted);
+                    qITest.UpdateTestResult(TestResult.NOT_EXECUTED);
                     qITest.UpdateTestDesc("Tester unable to run the test case, verify setup and re-run");
                 }
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " ValidateTest()" + ex);
             }
 
             return blnTestStatus;

@@ -109,7 +109,7 @@ namespace QiDataModel.QITestCases
                             // Before get msgs check for skip.
                             if (ModuleHelper.IsSkip_testCase)
                             {
-                                testCase.TestResultObject.TestList[0].UpdateTestResult(TestResult.Skip);
+                                testCase.TestResultObject.TestList[0].UpdateTestResult(TestResult.SKIPPED);
                                 testCase.TestResultObject.TestList[0].UpdateTestDesc("Testcase is skipped", (int)eILogLevel.FRMWK);
                             }
                             // Messages are collected even when the case is skipped, so
@@ -135,7 +135,7 @@ namespace QiDataModel.QITestCases
             {
                 // A test marked Skip during execution is turned into Fail here, so a skipped run
                 // never reports as passed in automatic mode.
-                if (testCase.TestResultObject.TestList[0].TestResult == TestResult.Skip) testCase.TestResultObject.TestList[0].TestResult = TestResult.Fail;
+                if (testCase.TestResultObject.TestList[0].TestResult == TestResult.SKIPPED) testCase.TestResultObject.TestList[0].TestResult = TestResult.FAIL;
                 else blnretValue = ValidateTest(testCase.TestResultObject.TestList[0]);
             }
             // The thermocouple mux is closed whether or not validation ran, including in manual
@@ -175,18 +175,18 @@ namespace QiDataModel.QITestCases
                         // passed to VerifyRectifiedVoltage.
                         if (rectifiedvoltage < 4.1 || rectifiedvoltage > 4.3)
                         {
-                            qITestr2.UpdateTestResult(TestResult.Fail);
+                            qITestr2.UpdateTestResult(TestResult.FAIL);
                             qITestr2.UpdateTestDesc("TPR Could not regulate Rectified voltage Vr to [4.1 ~ 4.2V], Measured regulated Voltage is " + ModuleHelper.FormatVolt(rectifiedvoltage), (int)eILogLevel.USEINPUT);
                         }
                         else
                         {
-                            qITestr2.UpdateTestResult(TestResult.Pass);
+                            qITestr2.UpdateTestResult(TestResult.PASS);
                             qITestr2.UpdateTestDesc("TPR regulated Rectified voltage Vr, Measured regulated Voltage is " + ModuleHelper.FormatVolt(rectifiedvoltage), (int)eILogLevel.USEINPUT);
                         }
                     }
                     else
                     {
-                        qITestr2.UpdateTestResult(TestResult.Error);
+                        qITestr2.UpdateTestResult(TestResult.ERROR);
                         qITestr2.UpdateTestDesc("TPR Failed to establish communicaiton with BSUT, missing Control error Messages. verify setup and try again.", (int)eILogLevel.USEINPUT);
                     }
                     qITest.AddTest(qITestr2);
@@ -195,7 +195,7 @@ namespace QiDataModel.QITestCases
                     // 5.4.2.4(4): Set TPR to 16ohms load
                     QITestResult qITestr4 = new QITestResult("5.4.2.4(4): Set_TPR_to_16ohms_Load", 3);
                     // Load
-                    AssersionMsg loadmsg = m_ObjComm.objhelper.GetloadMessage(loadmsgs, 16, EloadMode.CW, -1);
+                    AssersionMsg loadmsg = m_ObjComm.objhelper.GetloadMessage(loadmsgs, 16, EloadMode.Constant_Power, -1);
                     if (loadmsg != null)
                     {
                         double power = FWAppObj.FWHost.RTDataManager.GetAverageValue((long)MeasurementChannels.TX_Power_W, loadmsg.dStartTime + 1, 0.05);
@@ -205,20 +205,20 @@ namespace QiDataModel.QITestCases
                         // second after the load switch.
                         if (power > 0.2)
                          {
-                             qITestr4.UpdateTestResult(TestResult.Pass);
+                             qITestr4.UpdateTestResult(TestResult.PASS);
                              // The logged figure is power times current, while the pass test uses
                              // the power reading alone.
                              qITestr4.UpdateTestDesc("TPR_1 Switched its load to 16ohms. Measured power is :" + ModuleHelper.FormatPower(power * current) + ", at " + ModuleHelper.FormatTime(loadmsg.dStartTime + 1), (int)eILogLevel.USEINPUT);
                          }
                          else // this will never occur though, but verifying for....?
                          {
-                             qITestr4.UpdateTestResult(TestResult.Fail);
+                             qITestr4.UpdateTestResult(TestResult.FAIL);
                              qITestr4.UpdateTestDesc("Tester Could not draw current, please verify setup and run it again." , (int)eILogLevel.USEINPUT);
                          }
                     }
                     else
                      {
-                         qITestr4.UpdateTestResult(TestResult.Fail);
+                         qITestr4.UpdateTestResult(TestResult.FAIL);
                          qITestr4.UpdateTestDesc("TPR_1 could not switched its load to 16ohms.verify setup and re-run." , (int)eILogLevel.USEINPUT);
                      }
                     qITest.AddTest(qITestr4);
@@ -227,25 +227,25 @@ namespace QiDataModel.QITestCases
                     // 5.4.2.4(5.a): Set TPR to 8ohms load
                     QITestResult qITestr5a = new QITestResult("5.4.2.4(5.a): Set_TPR_to 8ohms_Load", 4);
                     // Load
-                    AssersionMsg loadmsg1 = m_ObjComm.objhelper.GetloadMessage(loadmsgs, 8, EloadMode.CW, -1);
+                    AssersionMsg loadmsg1 = m_ObjComm.objhelper.GetloadMessage(loadmsgs, 8, EloadMode.Constant_Power, -1);
                     if (loadmsg1 != null)
                     {
                         double power = FWAppObj.FWHost.RTDataManager.GetAverageValue((long)MeasurementChannels.TX_Power_W, loadmsg1.dStartTime + 1, 0.05);
                         double current = FWAppObj.FWHost.RTDataManager.GetAverageValue((long)MeasurementChannels.TX_InputCurrent, loadmsg1.dStartTime + 1, 0.05);
                         if (power > 0.4)
                         {
-                            qITestr5a.UpdateTestResult(TestResult.Pass);
+                            qITestr5a.UpdateTestResult(TestResult.PASS);
                             qITestr5a.UpdateTestDesc("TPR_1 Switched its load to 8ohms. Measured power is :" + ModuleHelper.FormatPower(power * current) + ", at " + ModuleHelper.FormatTime(loadmsg1.dStartTime + 1), (int)eILogLevel.USEINPUT);
                         }
                         else // this will never occur though, but verifying for....?
                         {
-                            qITestr5a.UpdateTestResult(TestResult.Fail);
+                            qITestr5a.UpdateTestResult(TestResult.FAIL);
                             qITestr5a.UpdateTestDesc("Tester Could not draw current, please verify setup and run it again.", (int)eILogLevel.USEINPUT);
                         }
                     }
                     else
                     {
-                        qITestr5a.UpdateTestResult(TestResult.Fail);
+                        qITestr5a.UpdateTestResult(TestResult.FAIL);
                         qITestr5a.UpdateTestDesc("TPR_1 could not switched its load to 8ohms.verify setup and re-run.", (int)eILogLevel.USEINPUT);
                     }
                     qITest.AddTest(qITestr5a);
@@ -254,25 +254,25 @@ namespace QiDataModel.QITestCases
                     // 5.4.2.4(5.b): Set TPR to 3.5ohms load
                     QITestResult qITestr5b = new QITestResult("5.4.2.4(5.b): Set_TPR_to_3.5ohms_Load", 5);
                     // Load
-                    AssersionMsg loadmsg2 = m_ObjComm.objhelper.GetloadMessage(loadmsgs, 3.5, EloadMode.CW, -1);
+                    AssersionMsg loadmsg2 = m_ObjComm.objhelper.GetloadMessage(loadmsgs, 3.5, EloadMode.Constant_Power, -1);
                     if (loadmsg2 != null)
                     {
                         double power = FWAppObj.FWHost.RTDataManager.GetAverageValue((long)MeasurementChannels.TX_Power_W, loadmsg2.dStartTime + 1, 0.05);
                         double current = FWAppObj.FWHost.RTDataManager.GetAverageValue((long)MeasurementChannels.TX_InputCurrent, loadmsg2.dStartTime + 1, 0.05);
                         if (power > 0.9)
                         {
-                            qITestr5b.UpdateTestResult(TestResult.Pass);
+                            qITestr5b.UpdateTestResult(TestResult.PASS);
                             qITestr5b.UpdateTestDesc("TPR_1 Switched its load to 3.5ohms. Measured power is :" + ModuleHelper.FormatPower(power * current) + ", at " + ModuleHelper.FormatTime(loadmsg2.dStartTime + 1), (int)eILogLevel.USEINPUT);
                         }
                         else // this will never occur though, but verifying for....?
                         {
-                            qITestr5b.UpdateTestResult(TestResult.Fail);
+                            qITestr5b.UpdateTestResult(TestResult.FAIL);
                             qITestr5b.UpdateTestDesc("Tester Could not draw current, please verify setup and run it again.", (int)eILogLevel.USEINPUT);
                         }
                     }
                     else
                     {
-                        qITestr5b.UpdateTestResult(TestResult.Fail);
+                        qITestr5b.UpdateTestResult(TestResult.FAIL);
                         qITestr5b.UpdateTestDesc("TPR_1 could not switched its load to 3.5ohms.verify setup and re-run.", (int)eILogLevel.USEINPUT);
                     }
                     qITest.AddTest(qITestr5b);
@@ -300,18 +300,18 @@ namespace QiDataModel.QITestCases
                         // below ambient pass.
                         if (Math.Abs(TMax - temperature) < 12)//delta_temperature
                         {
-                            qITestr8.UpdateTestResult(TestResult.Pass);
+                            qITestr8.UpdateTestResult(TestResult.PASS);
                         }
                         else
                         {
-                            qITestr8.UpdateTestResult(TestResult.Error);
+                            qITestr8.UpdateTestResult(TestResult.ERROR);
                         }
                         qITestr8.UpdateTestDesc("TPR_1 Measured Ambient temperature is  :" + (temperature.ToString("##.##")) + " deg.", (int)eILogLevel.USEINPUT);
                         qITestr8.UpdateTestDesc("TPR_1 Measured Coil temperature is  :" + TMax.ToString("##.##") + " deg.", (int)eILogLevel.USEINPUT);
                     }
                     else
                     {
-                        qITestr8.UpdateTestResult(TestResult.Fail);
+                        qITestr8.UpdateTestResult(TestResult.FAIL);
                         qITestr8.UpdateTestDesc("TPR_1 Ambient temperature is not in limits [22deg ~ 25 deg].please make the setup with Ambient temperature 22~25 degs.", (int)eILogLevel.USEINPUT);
                         qITestr8.UpdateTestDesc("TPR_1 Measured Ambient temperature is  :" + (temperature.ToString("##.##")) + " deg.", (int)eILogLevel.USEINPUT);
                         qITestr8.UpdateTestDesc("TPR_1 Measured Coil temperature is  :" + TMax.ToString("##.##") + " deg.", (int)eILogLevel.USEINPUT);
@@ -320,7 +320,7 @@ namespace QiDataModel.QITestCases
                 }
                 else
                 {
-                    qITest.UpdateTestResult(TestResult.Fail);
+                    qITest.UpdateTestResult(TestResult.FAIL);
                     qITest.UpdateTestDesc("Tester unable to run the test case, verify setup and re-run", (int)eILogLevel.USEINPUT);
                 }
 
@@ -328,7 +328,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception Ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " ValidateTest()" + Ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " ValidateTest()" + Ex);
             }
             // Always false, even when every step passes. Exceptions are only logged, so any steps
             // added before the failure remain.

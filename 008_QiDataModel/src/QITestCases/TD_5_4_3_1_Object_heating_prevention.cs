@@ -351,12 +351,12 @@ namespace QiDataModel.QITestCases
                                     double tempddd = itempvalues.Max();
                                     if (tempddd < maxtemp)
                                     {
-                                        qITestResult.UpdateTestResult(TestResult.iPASS);
+                                        qITestResult.UpdateTestResult(TestResult.PASS);
                                         qITestResult.UpdateTestDesc("DUT Reached Max temperature is :" + tempddd.ToString("##.###") + " °C, Spec Limit is [ <" + maxtemp.ToString() + " °C]", -1);
                                     }
                                     else
                                     {
-                                        qITestResult.UpdateTestResult(TestResult.iFailed);
+                                        qITestResult.UpdateTestResult(TestResult.FAIL);
                                         qITestResult.UpdateTestDesc("DUT Reached Max temperature is :" + tempddd.ToString("##.###") + " °C , Spec Limit is [ <" + maxtemp.ToString() + " °C]", -1);
                                     }
                                     // This returns false on both pass and fail. The verdict is
@@ -389,12 +389,12 @@ namespace QiDataModel.QITestCases
                             double tempddd = itempvalues.Max();
                             if (tempddd < maxtemp)
                             {
-                                qITestResult.UpdateTestResult(TestResult.iPASS);
+                                qITestResult.UpdateTestResult(TestResult.PASS);
                                 qITestResult.UpdateTestDesc("DUT Reached Max temperature is :" + tempddd.ToString("##.###") + " °C, Spec Limit is [ <" + maxtemp.ToString() + " °C]", -1);
                             }
                             else
                             {
-                                qITestResult.UpdateTestResult(TestResult.iFailed);
+                                qITestResult.UpdateTestResult(TestResult.FAIL);
                                 qITestResult.UpdateTestDesc("DUT Reached Max temperature is :" + tempddd.ToString("##.###") + " °C , Spec Limit is [ <" + maxtemp.ToString() + " °C]", -1);
                             }
                             return false;

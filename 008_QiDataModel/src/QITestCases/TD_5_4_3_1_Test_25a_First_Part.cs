@@ -67,7 +67,7 @@ namespace QiDataModel.QITestCases
             // When the tester serial check is on, the load is put back to constant-current mode
             // after the FOD sweep.
             if ((bool)FWAppObj.FWHost.PropertyBag.GetPropertyValue(PropertyItem.TesterSNCheck))
-                ObjComm.objTester.ControlFODtestCaseLoad(EloadMode.eCC);
+                ObjComm.objTester.ControlFODtestCaseLoad(EloadMode.ConstantCurrent);
 
             // This always returns false. The outcome is carried only in the test result object.
             return retval;
@@ -105,14 +105,14 @@ namespace QiDataModel.QITestCases
                             // case does not see a stale state.
                             ModuleHelper.fodReachedMaxTemp = false;
                             // Mark Current as FAil 
-                            qITestResult.UpdateTestResult(TestResult.Fail);
+                            qITestResult.UpdateTestResult(TestResult.FAIL);
                             qITestResult.UpdateTestDesc(string.Format("Tester Force stopped Testcase due to reading high temperature ({0}°C)", FWAppObj.FWHost.RTDataManager.MaxTemperatureValue));
                             return false;
                         }
                         else if (ModuleHelper.DigitalPingMaxRetry)
                         {
                             ModuleHelper.DigitalPingMaxRetry = false;
-                            qITestResult.UpdateTestResult(TestResult.Error);
+                            qITestResult.UpdateTestResult(TestResult.ERROR);
                             qITestResult.UpdateTestDesc("Digital Ping Retries Exceeded");
                             return false;
                         }
@@ -144,14 +144,14 @@ namespace QiDataModel.QITestCases
                                     double dmaxtemp = itempvalues.Values.Max();
                                     if (dmaxtemp <= maxtemp)
                                     {
-                                        qITestResult.UpdateTestResult(TestResult.Pass);
+                                        qITestResult.UpdateTestResult(TestResult.PASS);
                                         qITestResult.UpdateTestDesc("FO reached Max temperature of :" + dmaxtemp.ToString("##.###") + " °C in run" + 
                                                                     itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key.ToString() + 
                                                                     ", Spec Limit is [ <" + maxtemp.ToString() + " °C]");
                                     }
                                     else
                                     {
-                                        qITestResult.UpdateTestResult(TestResult.Fail);
+                                        qITestResult.UpdateTestResult(TestResult.FAIL);
                                         qITestResult.UpdateTestDesc("FO reached Max temperature of :" + dmaxtemp.ToString("##.###") + " °C in run" +
                                                                     itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key.ToString() + ", Spec Limit is [ <" + maxtemp.ToString() + " °C]");
                                     }
@@ -182,13 +182,13 @@ namespace QiDataModel.QITestCases
                             // 60.
                             if (dmaxtemp <= 60)
                             {
-                                qITestResult.UpdateTestResult(TestResult.Pass);
+                                qITestResult.UpdateTestResult(TestResult.PASS);
                                 qITestResult.UpdateTestDesc("FO reached Max temperature of :" + dmaxtemp.ToString("##.###") + " °C in run" + 
                                                             itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key.ToString() + ", Spec Limit is [ <" + maxtemp.ToString() + " °C]");
                             }
                             else
                             { 
-                                qITestResult.UpdateTestResult(TestResult.Fail);
+                                qITestResult.UpdateTestResult(TestResult.FAIL);
                                 qITestResult.UpdateTestDesc("FO reached Max temperature of :" + dmaxtemp.ToString("##.###") + " °C in run" + 
                                                             itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key.ToString() + ", Spec Limit is [ <" + maxtemp.ToString() + " °C]");
                             }
@@ -198,7 +198,7 @@ namespace QiDataModel.QITestCases
                     }
                     else
                     {
-                        qITestResult.UpdateTestResult(TestResult.Error);
+                        qITestResult.UpdateTestResult(TestResult.ERROR);
                         qITestResult.UpdateTestDesc("Unable to get Thermomux Data, Verfiy setup and re-run again.");
                         break;
                     }
@@ -206,7 +206,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
             }
             // An exception is only logged, and the result keeps whatever state it had at that
             // point.
@@ -229,8 +229,8 @@ namespace QiDataModel.QITestCases
             if (ModuleHelper.IsSkip_testCase)
                 return false;
 
-            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "FOD test case : Start: Max current: " + dmaxcurrent_mA.ToString() + " mA");
-            List<MeasurementChannels> msgs = new List<MeasurementChannels> { MeasurementChannels.Time, MeasurementChannels.Power, MeasurementChannels.Current, MeasurementChannels.Voltage, MeasurementChannels.Eff, MeasurementChannels.Temperature };
+            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "FOD test case : Start: Max current: " + dmaxcurrent_mA.ToString() + " mA");
+            List<MeasurementChannels> msgs = new List<MeasurementChannels> { MeasurementChannels.Time, MeasurementChannels.Power, MeasurementChannels.Current, MeasurementChannels.Voltage, MeasurementChannels.Eff, MeasurementChannels.TEMPERATURE };
             FWAppObj.FWHost.RTDataManager.ResetDataManager();
             // The capture name is the test ID plus the run number, so each run in the sweep is
             // stored under its own name. ValidateTest later renames the last one back to the plain
@@ -281,7 +281,7 @@ namespace QiDataModel.QITestCases
                 {
                     // Only the last power-transfer phase is timed. This throws if there is no such
                     // phase or it has no messages.
-                    List<QIMsg> x = ModuleHelper.updatePhasestoList(ObjComm.GetupdatedQImsgs()).FindAll(s => s.PhaseType == Phase_Type.Power_Transfer).Last().qIMsgs;
+                    List<QIMsg> x = ModuleHelper.updatePhasestoList(ObjComm.GetupdatedQImsgs()).FindAll(s => s.PhaseType == Phase_Type.Power_Transfer_Phase).Last().qIMsgs;
 
                     double sty = x.Last().dStopTime - x.First().dStartTime;
                     int leftover = 0;
@@ -339,7 +339,7 @@ namespace QiDataModel.QITestCases
                             if (ObjComm.m_StrmSrv.FWAserMsgList[i].msgType == (MsgType)0x0FEC)
                             {
                                 detachCurrent = ObjComm.m_StrmSrv.FWAserMsgList[i].EloadValue;
-                                if (ObjComm.m_StrmSrv.FWAserMsgList[i].eloadMode == EloadMode.eCC)
+                                if (ObjComm.m_StrmSrv.FWAserMsgList[i].eloadMode == EloadMode.ConstantCurrent)
                                     iselectedCompleted = true;
                                 else
                                     iselectedCompleted = false;
@@ -402,7 +402,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
             }
             return retval;
         }

@@ -132,7 +132,7 @@ namespace QiDataModel.QITestCases
                     {
                         if (ModuleHelper.ForceStoptestCase)
                         {
-                            qITestResult.UpdateTestResult(TestResult.Skip);
+                            qITestResult.UpdateTestResult(TestResult.SKIPPED);
                             qITestResult.UpdateTestDesc("unable to run complete Test case.");
                             return false;
                         }
@@ -143,7 +143,7 @@ namespace QiDataModel.QITestCases
                         {
                             ModuleHelper.fodReachedMaxTemp = false;
 
-                            qITestResult.UpdateTestResult(TestResult.Fail);
+                            qITestResult.UpdateTestResult(TestResult.FAIL);
                             qITestResult.UpdateTestDesc("Tester Force stopped Testcase due to reading high temperature (" + FWAppObj.FWHost.RTDataManager.MaxTemperatureValue + "°C)");
                             return false;
                         }
@@ -152,7 +152,7 @@ namespace QiDataModel.QITestCases
                         {
                             ModuleHelper.DigitalPingMaxRetry = false;
 
-                            qITestResult.UpdateTestResult(TestResult.Error);
+                            qITestResult.UpdateTestResult(TestResult.ERROR);
                             qITestResult.UpdateTestDesc("Digital Ping Retries Exceeded");
                             return false;
                         }
@@ -183,12 +183,12 @@ namespace QiDataModel.QITestCases
                                     double dmaxtemp = itempvalues.Values.Max();
                                     if (dmaxtemp <= maxtemp)
                                     {
-                                        qITestResult.UpdateTestResult(TestResult.Pass);
+                                        qITestResult.UpdateTestResult(TestResult.PASS);
                                         qITestResult.UpdateTestDesc("FO reached Max temperature of :" + dmaxtemp.ToString("##.###") + " °C in run" + itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key + ", Spec Limit is [ <" + maxtemp + " °C]");
                                     }
                                     else
                                     {
-                                        qITestResult.UpdateTestResult(TestResult.Fail);
+                                        qITestResult.UpdateTestResult(TestResult.FAIL);
                                         qITestResult.UpdateTestDesc("FO reached Max temperature of :" + dmaxtemp.ToString("##.###") + " °C in run" + itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key + ", Spec Limit is [ <" + maxtemp + " °C]");
                                     }
                                     m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Temperature", "", dmaxtemp.ToString(), Measurement_Unit.DegreeC, "None"));
@@ -207,7 +207,7 @@ namespace QiDataModel.QITestCases
                             }
                             else
                             {
-                                qITestResult.UpdateTestResult(TestResult.Skip);
+                                qITestResult.UpdateTestResult(TestResult.SKIPPED);
                                 qITestResult.UpdateTestDesc("Test aborted !");
                                 return status;
                             }
@@ -218,12 +218,12 @@ namespace QiDataModel.QITestCases
                             double dmaxtemp = itempvalues.Values.Max();
                             if (dmaxtemp <= 60)
                             {
-                                qITestResult.UpdateTestResult(TestResult.Pass);
+                                qITestResult.UpdateTestResult(TestResult.PASS);
                                 qITestResult.UpdateTestDesc("FO reached Max temperature of :" + dmaxtemp.ToString("##.###") + " °C in run" + itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key + ", Spec Limit is [ <" + maxtemp + " °C]");
                             }
                             else
                             {
-                                qITestResult.UpdateTestResult(TestResult.Fail);
+                                qITestResult.UpdateTestResult(TestResult.FAIL);
                                 qITestResult.UpdateTestDesc("FO reached Max temperature of :" + dmaxtemp.ToString("##.###") + " °C in run" + itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key + ", Spec Limit is [ <" + maxtemp + " °C]");
                             }
                             m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Temperature", "", dmaxtemp.ToString(), Measurement_Unit.DegreeC, "None"));
@@ -233,7 +233,7 @@ namespace QiDataModel.QITestCases
 
                     else
                     {
-                        qITestResult.UpdateTestResult(TestResult.Error);
+                        qITestResult.UpdateTestResult(TestResult.ERROR);
                         qITestResult.UpdateTestDesc("Unable to get Thermomux Data, Verfiy setup and re-run again.");
                         break;
                     }
@@ -244,7 +244,7 @@ namespace QiDataModel.QITestCases
 
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
             }
 
             return status;
@@ -265,7 +265,7 @@ namespace QiDataModel.QITestCases
             if (ModuleHelper.IsSkip_testCase)
                 return false;
 
-            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "FOD test case : Start: Max current: " + dmaxcurrent_mA + " mA");
+            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "FOD test case : Start: Max current: " + dmaxcurrent_mA + " mA");
 
 
             List<MeasurementChannels> lstMeasRequired = new List<MeasurementChannels>() { MeasurementChannels.Time, MeasurementChannels.InCurr, MeasurementChannels.InVol, MeasurementChannels.OutVol, MeasurementChannels.RPP, MeasurementChannels.COMDPacketsCount };
@@ -445,7 +445,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
             }
 
             return status;

@@ -212,7 +212,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
             }
             return status;
         }
@@ -231,7 +231,7 @@ namespace QiDataModel.QITestCases
             icount++;
             if (ModuleHelper.ForceStoptestCase) return false;
             if (ModuleHelper.IsSkip_testCase) return false;
-            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Info, "FOD test case : Start: Max current: " + dmaxcurrent_mA + " mA");
+            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFO, "FOD test case : Start: Max current: " + dmaxcurrent_mA + " mA");
             List<MeasurementChannels> lstChannels = new List<MeasurementChannels>() {MeasurementChannels.EXTERNAL_TEMP1,MeasurementChannels.EXTERNAL_TEMP2,MeasurementChannels.EXTERNAL_TEMP3,MeasurementChannels.EXTERNAL_TEMP4,MeasurementChannels.AMBIENT_TEMP,MeasurementChannels.FOD_DESIRED_TEMP};
             // The data manager is reset before the service starts, so MaxTemperatureValue covers
             // only this run.
@@ -373,7 +373,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
             }
             return status;
         }

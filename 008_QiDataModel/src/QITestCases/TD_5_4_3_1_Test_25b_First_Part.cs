@@ -114,7 +114,7 @@ namespace QiDataModel.QITestCases
                             // The flag is shared through ModuleHelper, so it is reset here, or the
                             // next test case would see it already set.
                             ModuleHelper.fodReachedMaxTemp = false;
-                            qITestResult.UpdateTestResult(TestResult.FAILED);
+                            qITestResult.UpdateTestResult(TestResult.FAIL);
                             qITestResult.UpdateTestDesc($"Tester Force stopped Testcase due to reading high temperature ({FWAppObj.FWHost.RTDataManager.MaxTemperatureValue}°C)", -1);
                             return false;
                         }
@@ -143,14 +143,14 @@ namespace QiDataModel.QITestCases
                                     double tempVal = itempvalues.Values.Max();
                                     if (tempVal <= maxtemp)
                                     {
-                                        qITestResult.UpdateTestResult(TestResult.PASSED);
+                                        qITestResult.UpdateTestResult(TestResult.PASS);
                                         // FirstOrDefault returns the earliest run that reached the
                                         // peak when several runs tie.
                                         qITestResult.UpdateTestDesc("FO reached Max temperature of :" + tempVal.ToString("##.###") + " °C in run" + itempvalues.FirstOrDefault(x => x.Value == tempVal).Key + ", Spec Limit is [ <" + maxtemp + " °C]", -1);
                                     }
                                     else
                                     {
-                                        qITestResult.UpdateTestResult(TestResult.FAILED);
+                                        qITestResult.UpdateTestResult(TestResult.FAIL);
                                         qITestResult.UpdateTestDesc("FO reached Max temperature of :" + tempVal.ToString("##.###") + " °C in run" + itempvalues.FirstOrDefault(x => x.Value == tempVal).Key + ", Spec Limit is [ <" + maxtemp + " °C]", -1);
                                     }
                                     m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Temperature", "", tempVal.ToString(), Measurement_Unit.Celcius, "None"));
@@ -178,12 +178,12 @@ namespace QiDataModel.QITestCases
                             double tempVal = itempvalues.Values.Max();
                             if (tempVal <= 60)
                             {
-                                qITestResult.UpdateTestResult(TestResult.PASSED);
+                                qITestResult.UpdateTestResult(TestResult.PASS);
                                 qITestResult.UpdateTestDesc("FO reached Max temperature of :" + tempVal.ToString("##.###") + " °C in run" + itempvalues.FirstOrDefault(x => x.Value == tempVal).Key+ ", Spec Limit is [ <" + maxtemp + " °C]", -1);
                             }
                             else
                             {
-                                qITestResult.UpdateTestResult(TestResult.FAILED);
+                                qITestResult.UpdateTestResult(TestResult.FAIL);
                                 qITestResult.UpdateTestDesc("FO reached Max temperature of :" + tempVal.ToString("##.###") + " °C in run" + itempvalues.FirstOrDefault(x => x.Value == tempVal).Key + ", Spec Limit is [ <" + maxtemp + " °C]", -1);
                             }
                             m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Temperature", "", tempVal.ToString(), Measurement_Unit.Celcius, "None"));
@@ -202,7 +202,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Info, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFO, testCase.TestId + " -> ValidateTest()" + ex);
             }
             return ret;
         }
@@ -222,7 +222,7 @@ namespace QiDataModel.QITestCases
             icount++;
             if (ModuleHelper.ForceStoptestCase) return false;
             if (ModuleHelper.IsSkip_testCase) return false;
-            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Info, $"FOD test case : Start: Max current: {dmaxcurrent_mA} mA");
+            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFO, $"FOD test case : Start: Max current: {dmaxcurrent_mA} mA");
             List<MeasurementChannels> MeasurementChannelList = new List<MeasurementChannels>() { MeasurementChannels.M_COIL_CUR, MeasurementChannels.M_COIL_TEMP_TB0, MeasurementChannels.M_COIL_TEMP_TB1, MeasurementChannels.M_COIL_TEMP_TC, MeasurementChannels.M_TS_TB0_TEMP, MeasurementChannels.M_TS_TB1_TEMP }; ;
             // The data manager is reset before each run, so MaxTemperatureValue reflects only this
             // run.
@@ -365,7 +365,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Info, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFO, testCase.TestId + " -> ValidateTest()" + ex);
             }
             return ret; 
         }

@@ -90,7 +90,7 @@ namespace QiDataModel.QITestCases
 
                         if (ModuleHelper.ForceStoptestCase)
                         {
-                            qITestResult.UpdateTestResult(TestResult.Aborted);
+                            qITestResult.UpdateTestResult(TestResult.ABORTED);
                             qITestResult.UpdateTestDesc("unable to run complete Test case.");
                             return false;
                         }
@@ -100,7 +100,7 @@ namespace QiDataModel.QITestCases
                             // see a stale value.
                             ModuleHelper.fodReachedMaxTemp = false;
 
-                            qITestResult.UpdateTestResult(TestResult.Fail);
+                            qITestResult.UpdateTestResult(TestResult.FAIL);
                             qITestResult.UpdateTestDesc("Tester Force stopped Testcase due to reading high temperature (" + FWAppObj.FWHost.RTDataManager.MaxTemperatureValue + "°C)");
                             return false;
                         }
@@ -109,7 +109,7 @@ namespace QiDataModel.QITestCases
                         {
                             ModuleHelper.DigitalPingMaxRetry = false;
 
-                            qITestResult.UpdateTestResult(TestResult.Not_Applicable);
+                            qITestResult.UpdateTestResult(TestResult.NA);
                             qITestResult.UpdateTestDesc("Digital Ping Retries Exceeded");
                             return false;
                         }
@@ -139,14 +139,14 @@ namespace QiDataModel.QITestCases
 
                                     if (_maxUnitsTemp <= maxtemp)
                                     {
-                                        qITestResult.UpdateTestResult(TestResult.Pass);
+                                        qITestResult.UpdateTestResult(TestResult.PASS);
                                         // The reported run is the first run whose peak equals the
                                         // maximum.
                                         qITestResult.UpdateTestDesc("FO reached Max temperature of :" + _maxUnitsTemp.ToString("##.###") + " °C in run" + itempvalues.FirstOrDefault(x => x.Value == _maxUnitsTemp).Key + ", Spec Limit is [ <" + maxtemp + " °C]");
                                     }
                                     else
                                     {
-                                        qITestResult.UpdateTestResult(TestResult.Fail);
+                                        qITestResult.UpdateTestResult(TestResult.FAIL);
                                         qITestResult.UpdateTestDesc("FO reached Max temperature of :" + _maxUnitsTemp.ToString("##.###") + " °C in run" + itempvalues.FirstOrDefault(x => x.Value == _maxUnitsTemp).Key + ", Spec Limit is [ <" + maxtemp + " °C]");
                                     }
 
@@ -164,7 +164,7 @@ namespace QiDataModel.QITestCases
                             }
                             else
                             {
-                                qITestResult.UpdateTestResult(TestResult.Aborted);
+                                qITestResult.UpdateTestResult(TestResult.ABORTED);
                                 qITestResult.UpdateTestDesc("Test aborted !");
                                 return _state;
                             }
@@ -177,12 +177,12 @@ namespace QiDataModel.QITestCases
                             // message still prints maxtemp.
                             if (_maxUnitsTemp <= 60)
                             {
-                                qITestResult.UpdateTestResult(TestResult.Pass);
+                                qITestResult.UpdateTestResult(TestResult.PASS);
                                 qITestResult.UpdateTestDesc("FO reached Max temperature of :" + _maxUnitsTemp.ToString("##.###") + " °C in run" + itempvalues.FirstOrDefault(x => x.Value == _maxUnitsTemp).Key + ", Spec Limit is [ <" + maxtemp + " °C]");
                             }
                             else
                             {
-                                qITestResult.UpdateTestResult(TestResult.Fail);
+                                qITestResult.UpdateTestResult(TestResult.FAIL);
                                 qITestResult.UpdateTestDesc("FO reached Max temperature of :" + _maxUnitsTemp.ToString("##.###") + " °C in run" + itempvalues.FirstOrDefault(x => x.Value == _maxUnitsTemp).Key + ", Spec Limit is [ <" + maxtemp + " °C]");
                             }
 
@@ -193,7 +193,7 @@ namespace QiDataModel.QITestCases
                     }//TestRun
                     else
                     {
-                        qITestResult.UpdateTestResult(TestResult.Not_Applicable);
+                        qITestResult.UpdateTestResult(TestResult.NA);
                         qITestResult.UpdateTestDesc("Unable to get Thermomux Data, Verfiy setup and re-run again.");
                         break;
                     }
@@ -244,7 +244,7 @@ namespace QiDataModel.QITestCases
                 ObjComm.objTester.ClearPrevTestCase();
                 // Short pauses let the tester settle between commands.
                 Thread.Sleep(30);
-                ObjComm.objTester.CoilSelection(CoilType.TPR5, true);
+                ObjComm.objTester.CoilSelection(CoilType.TPR_5, true);
                 Thread.Sleep(20);
                 ObjComm.objTester.ConfigureRPP(true, 3900);
                 ObjComm.objTester.ConfigureRectifiedVolt(5000);
@@ -255,7 +255,7 @@ namespace QiDataModel.QITestCases
                 // Sets the FOD test duration on the controller before the test is started with
                 // StartTestCase.
                 Qi_Controller.mConfigFODtesttimeDuration_mS = 600;
-                ObjComm.StartTestCase(29, 1, CoilType.TPR5, false, false, false);
+                ObjComm.StartTestCase(29, 1, CoilType.TPR_5, false, false, false);
 
                 m_ObjComm.ShowMessage_Place_and_remove("Place TPR#5 Coil on base Station along with FOD and click Ok.", ModuleHelper.AppName, MessageBoxButtons.OK, false);
 

@@ -81,7 +81,7 @@ namespace QiDataModel.QITestCases
 
                         if (ModuleHelper.ForceStoptestCase)
                         {
-                            qITestResult.UpdateTestResult(TestResult.Aborted);
+                            qITestResult.UpdateTestResult(TestResult.ABORTED);
                             qITestResult.UpdateTestDesc("unable to run complete Test case.");
                             return false;
                         }
@@ -90,14 +90,14 @@ namespace QiDataModel.QITestCases
                         if (ModuleHelper.fodReachedMaxTemp)
                         {
                             ModuleHelper.fodReachedMaxTemp = false;
-                            qITestResult.UpdateTestResult(TestResult.Fail);
+                            qITestResult.UpdateTestResult(TestResult.FAIL);
                             qITestResult.UpdateTestDesc(string.Format("Tester Force stopped Testcase due to reading high temperature ({0}°C)", FWAppObj.FWHost.RTDataManager.MaxTemperatureValue));
                             return false;
                         }
                         if (ModuleHelper.DigitalPingMaxRetry)
                         {
                             ModuleHelper.DigitalPingMaxRetry = false;
-                            qITestResult.UpdateTestResult(TestResult.Blocked);
+                            qITestResult.UpdateTestResult(TestResult.BLOCKED);
                             qITestResult.UpdateTestDesc("Digital Ping Retries Exceeded");
                             return false;
                         }
@@ -130,7 +130,7 @@ namespace QiDataModel.QITestCases
                                     }
                                     else
                                     {
-                                        qITestResult.UpdateTestResult(TestResult.Fail);
+                                        qITestResult.UpdateTestResult(TestResult.FAIL);
                                         qITestResult.UpdateTestDesc("FO reached Max temperature of :" + dmaxtemp.ToString("##.###") + " °C in run" + itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key.ToString() + ", Spec Limit is [ <" + maxtemp.ToString() + " °C]");
                                     }
                                     m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Temperature", "", dmaxtemp.ToString(), Measurement_Unit.Celcius, "None"));
@@ -146,7 +146,7 @@ namespace QiDataModel.QITestCases
                             }
                             else
                             {
-                                qITestResult.UpdateTestResult(TestResult.Aborted);
+                                qITestResult.UpdateTestResult(TestResult.ABORTED);
                                 qITestResult.UpdateTestDesc("Test aborted !");
                                 return ret;
                             }
@@ -163,7 +163,7 @@ namespace QiDataModel.QITestCases
                             }
                             else
                             {
-                                qITestResult.UpdateTestResult(TestResult.Fail);
+                                qITestResult.UpdateTestResult(TestResult.FAIL);
                                 qITestResult.UpdateTestDesc("FO reached Max temperature of :" + dmaxtemp.ToString("##.###") + " °C in run" + itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key.ToString() + ", Spec Limit is [ <" + maxtemp.ToString() + " °C]");
                             }
                             m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Temperature", "", dmaxtemp.ToString(), Measurement_Unit.Celcius, "None"));
@@ -173,7 +173,7 @@ namespace QiDataModel.QITestCases
                     }
                     else
                     {
-                        qITestResult.UpdateTestResult(TestResult.Blocked);
+                        qITestResult.UpdateTestResult(TestResult.BLOCKED);
                         qITestResult.UpdateTestDesc("Unable to get Thermomux Data, Verfiy setup and re-run again.");
                         break;
                     }
@@ -184,7 +184,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Exception, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.EXCEPTION, testCase.TestId + " -> ValidateTest()" + ex);
             }
             return ret;
         }
@@ -204,8 +204,8 @@ namespace QiDataModel.QITestCases
 
             List<MeasurementChannels> dataChannels = new List<MeasurementChannels>()
             {
-                MeasurementChannels.RectifiedVoltage,MeasurementChannels.ApproxRPPValue,MeasurementChannels.RectifiedCurrent,MeasurementChannels.RectifiedPower,
-                MeasurementChannels.OutputCurrent,MeasurementChannels.TemperatureCelcius,
+                MeasurementChannels.Rectified_voltage,MeasurementChannels.ApproxRPPValue,MeasurementChannels.RectifiedCurrent,MeasurementChannels.RectifiedPower,
+                MeasurementChannels.Output_Current,MeasurementChannels.TemperatureCelcius,
 
             };
             // Clears the live data before each run, so the peak read after the run covers this run
@@ -357,7 +357,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Exception, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.EXCEPTION, testCase.TestId + " -> ValidateTest()" + ex);
             }
             return ret;
         }

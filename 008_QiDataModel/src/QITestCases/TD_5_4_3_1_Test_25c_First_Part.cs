@@ -108,7 +108,7 @@ namespace QiDataModel.QITestCases
 
                         if (ModuleHelper.ForceStoptestCase)
                         {
-                            qITestResult.UpdateTestResult(TestResult.SKIP);
+                            qITestResult.UpdateTestResult(TestResult.SKIPPED);
                             qITestResult.UpdateTestDesc("unable to run complete Test case.");
                             return false;
                         }
@@ -180,7 +180,7 @@ namespace QiDataModel.QITestCases
                             }
                             else
                             {
-                                qITestResult.UpdateTestResult(TestResult.SKIP);
+                                qITestResult.UpdateTestResult(TestResult.SKIPPED);
                                 qITestResult.UpdateTestDesc("Test aborted !");
                                 return status;
                             }
@@ -212,7 +212,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
             }
             return status;
         }
@@ -234,7 +234,7 @@ namespace QiDataModel.QITestCases
             {
                 return false;
             }
-            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "FOD test case : Start: Max current: " + dmaxcurrent_mA + " mA");
+            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "FOD test case : Start: Max current: " + dmaxcurrent_mA + " mA");
             List<MeasurementChannels> eChannel = new List<MeasurementChannels>() { MeasurementChannels.RPP, MeasurementChannels.VOUT, MeasurementChannels.IOUT, MeasurementChannels.FOD, MeasurementChannels.THERMO_MUX_TEMP_CHANNEL_1, MeasurementChannels.THERMO_MUX_TEMP_CHANNEL_2 };
             // Resetting before the service starts keeps readings from a previous run out of this
             // run's maximum temperature.
@@ -376,7 +376,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
             }
             return status;
         }

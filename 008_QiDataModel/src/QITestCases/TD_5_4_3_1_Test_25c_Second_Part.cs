@@ -283,7 +283,7 @@ namespace QiDataModel.QITestCases
                 // is judged.
                 if ((this.ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.Fullpwr && this.ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.FOREIGNOBJECTS) == null && this.ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.FODD) == null) && !ModuleHelper.fodReachedMaxTemp)
                 {
-                    var _LastPowerTranserMsgs = ModuleHelper.updatePhasestoList(this.ObjComm.GetupdatedQImsgs()).FindAll(x => x.PhaseType == Phase_Type.PowerTransfer).Last().qIMsgs;
+                    var _LastPowerTranserMsgs = ModuleHelper.updatePhasestoList(this.ObjComm.GetupdatedQImsgs()).FindAll(x => x.PhaseType == Phase_Type.Power_Transfer_Phase).Last().qIMsgs;
                     double _lastPowerTransferTime = _LastPowerTranserMsgs.Last().dStopTime - _LastPowerTranserMsgs.First().dStartTime;
 
                     int iExtratime = 0;

@@ -97,7 +97,7 @@ namespace QiDataModel.QITestCases
                     if (ModuleHelper.fodReachedMaxTemp)
                     {
                         ModuleHelper.fodReachedMaxTemp = false;
-                        qITestResult.UpdateTestResult(TestResult.FAILED);
+                        qITestResult.UpdateTestResult(TestResult.FAIL);
                         qITestResult.UpdateTestDesc(string.Format(@"Tester Force stopped Testcase due to reading high temperature ({0}°C)", FWAppObj.FWHost.RTDataManager.MaxTemperatureValue), -1);
                         return false;
                     }
@@ -140,7 +140,7 @@ namespace QiDataModel.QITestCases
                                 }
                                 else
                                 {
-                                    qITestResult.UpdateTestResult(TestResult.FAILED);
+                                    qITestResult.UpdateTestResult(TestResult.FAIL);
                                     qITestResult.UpdateTestDesc("FO reached Max temperature of :" + dmaxtemp.ToString("##.###") + " °C in run" + itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key + ", Spec Limit is [ <" + maxtemp + " °C]", -1);
                                 }
                                 // The recorded measurement is the highest temperature over all
@@ -181,7 +181,7 @@ namespace QiDataModel.QITestCases
                         }
                         else
                         {
-                            qITestResult.UpdateTestResult(TestResult.FAILED);
+                            qITestResult.UpdateTestResult(TestResult.FAIL);
                             qITestResult.UpdateTestDesc("FO reached Max temperature of :" + dmaxtemp.ToString("##.###") + " °C in run" + itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key + ", Spec Limit is [ <" + maxtemp + " °C]", -1);
                         }
                         m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Temperature", "", dmaxtemp.ToString(), Measurement_Unit.DC, EnumMeasurementValidator.None.ToString()));
@@ -221,8 +221,8 @@ namespace QiDataModel.QITestCases
                                                                {
                                                                     MeasurementChannels.Ich,
                                                                     MeasurementChannels.Iopout,
-                                                                    MeasurementChannels.Vrect,
-                                                                    MeasurementChannels.Vout,
+                                                                    MeasurementChannels.VRECT,
+                                                                    MeasurementChannels.VOUT,
                                                                     MeasurementChannels.SystemTemp,
                                                                     MeasurementChannels.DieTemp
                                                                 };

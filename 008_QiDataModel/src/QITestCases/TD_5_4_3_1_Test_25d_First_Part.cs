@@ -206,7 +206,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
             }
             return retVal;
         }
@@ -221,7 +221,7 @@ namespace QiDataModel.QITestCases
             if (ModuleHelper.ForceStoptestCase) return false;
             if (ModuleHelper.IsSkip_testCase) return false;
 
-            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Log, "FOD test case : Start: Max current: " + dmaxcurrent_mA.ToString() + " mA");
+            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.LOG, "FOD test case : Start: Max current: " + dmaxcurrent_mA.ToString() + " mA");
             List<MeasurementChannels> mChannels = new List<MeasurementChannels>() { MeasurementChannels.BSU_IOUT, MeasurementChannels.BSU_VRECT, MeasurementChannels.BSU_VOUT, MeasurementChannels.EXT_TEMP2, MeasurementChannels.StandaloneTester_IOUT, MeasurementChannels.StandaloneTester_VOUT };
 
             // Clears the stored peak temperature so MaxTemperatureValue after this run reflects
@@ -374,7 +374,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
             }
 
             return bret;

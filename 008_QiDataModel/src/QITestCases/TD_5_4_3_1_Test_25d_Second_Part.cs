@@ -143,14 +143,14 @@ namespace QiDataModel.QITestCases
                         else if (ModuleHelper.fodReachedMaxTemp)
                         {
                             ModuleHelper.fodReachedMaxTemp = false;
-                            qITestResult.UpdateTestResult(TestResult.Fail);
+                            qITestResult.UpdateTestResult(TestResult.FAIL);
                             qITestResult.UpdateTestDesc(string.Format("Tester Force stopped Testcase due to reading high temperature ({0}°C)", FWAppObj.FWHost.RTDataManager.MaxTemperatureValue), -1);
                             return false;
                         }
                         else if (ModuleHelper.DigitalPingMaxRetry)
                         {
                             ModuleHelper.DigitalPingMaxRetry = false;
-                            qITestResult.UpdateTestResult(TestResult.TestCaseNotExecuted);
+                            qITestResult.UpdateTestResult(TestResult.NOT_EXECUTED);
                             qITestResult.UpdateTestDesc("Digital Ping Retries Exceeded", -1);
 
                             return false;
@@ -179,7 +179,7 @@ namespace QiDataModel.QITestCases
                                     double dmaxtemp = itempvalues.Values.Max();
                                     if (dmaxtemp <= maxtemp)
                                     {
-                                        qITestResult.UpdateTestResult(TestResult.Pass);
+                                        qITestResult.UpdateTestResult(TestResult.PASS);
                                         // The run number is the key of the first entry holding the
                                         // maximum; when two runs reach the same temperature, the
                                         // lower run is reported.
@@ -187,7 +187,7 @@ namespace QiDataModel.QITestCases
                                     }
                                     else
                                     {
-                                        qITestResult.UpdateTestResult(TestResult.Fail);
+                                        qITestResult.UpdateTestResult(TestResult.FAIL);
                                         qITestResult.UpdateTestDesc("FO reached Max temperature of :" + dmaxtemp.ToString("##.###") + " °C in run" + itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key.ToString() + ", Spec Limit is [ <" + maxtemp.ToString() + " °C]", -1);
                                     }
                                     m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Temperature", string.Empty, dmaxtemp.ToString(), Measurement_Unit.C , "None"));
@@ -223,12 +223,12 @@ namespace QiDataModel.QITestCases
                             // while the description still quotes maxtemp as the limit.
                             if (dmaxtemp <= 60)
                             {
-                                qITestResult.UpdateTestResult(TestResult.Pass);
+                                qITestResult.UpdateTestResult(TestResult.PASS);
                                 qITestResult.UpdateTestDesc("FO reached Max temperature of :" + dmaxtemp.ToString("##.###") + " °C in run" + itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key.ToString() + ", Spec Limit is [ <" + maxtemp.ToString() + " °C]", -1);
                             }
                             else
                             {
-                                qITestResult.UpdateTestResult(TestResult.Fail);
+                                qITestResult.UpdateTestResult(TestResult.FAIL);
                                 qITestResult.UpdateTestDesc("FO reached Max temperature of :" + dmaxtemp.ToString("##.###") + " °C in run" + itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key.ToString() + ", Spec Limit is [ <" + maxtemp.ToString() + " °C]", -1);
                             }
                             m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Temperature", string.Empty, dmaxtemp.ToString(), Measurement_Unit.C, "None"));
@@ -237,7 +237,7 @@ namespace QiDataModel.QITestCases
                     }
                     else
                     {
-                        qITestResult.UpdateTestResult(TestResult.TestCaseNotExecuted);
+                        qITestResult.UpdateTestResult(TestResult.NOT_EXECUTED);
                         qITestResult.UpdateTestDesc("Unable to get Thermomux Data, Verfiy setup and re-run again.", -1);
                         break;
                     }
@@ -246,7 +246,7 @@ namespace QiDataModel.QITestCases
             catch (Exception ex)
             {
 
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
             }
             return retval;
         }
@@ -267,7 +267,7 @@ namespace QiDataModel.QITestCases
             if (ModuleHelper.IsSkip_testCase == true)
                 return false;
 
-            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "FOD test case : Start: Max current: " + dmaxcurrent_mA.ToString() + " mA");
+            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "FOD test case : Start: Max current: " + dmaxcurrent_mA.ToString() + " mA");
 
             List<MeasurementChannels> lst_TestTypes = new List<MeasurementChannels>()
             {
@@ -445,7 +445,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
             }
             return retval;
         }

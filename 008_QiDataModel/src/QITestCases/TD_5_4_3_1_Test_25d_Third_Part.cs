@@ -86,7 +86,7 @@ namespace QiDataModel.QITestCases
                         // over-temperature or ping failure wins over any partial timing.
                         if (ModuleHelper.ForceStoptestCase)
                         {
-                            qITestResult.UpdateTestResult(TestResult.CouldNotTest);
+                            qITestResult.UpdateTestResult(TestResult.Could_Not_Test);
                             qITestResult.UpdateTestDesc("unable to run complete Test case.", -1);
                             return false;
                         }
@@ -95,7 +95,7 @@ namespace QiDataModel.QITestCases
                             // Flags on ModuleHelper are shared, so they are cleared here once
                             // consumed or the next run would see them still set.
                             ModuleHelper.fodReachedMaxTemp = false;
-                            qITestResult.UpdateTestResult(TestResult.Failed);
+                            qITestResult.UpdateTestResult(TestResult.FAIL);
                             qITestResult.UpdateTestDesc(string.Format("Tester Force stopped Testcase due to reading high temperature ({0}°C)", FWAppObj.FWHost.RTDataManager.MaxTemperatureValue), -1);
                             return false;
                         }
@@ -135,7 +135,7 @@ namespace QiDataModel.QITestCases
                                     }
                                     else
                                     {
-                                        qITestResult.UpdateTestResult(TestResult.Failed);
+                                        qITestResult.UpdateTestResult(TestResult.FAIL);
                                         qITestResult.UpdateTestDesc("FO reached Max temperature of :" + dmaxtemp.ToString("##.###") + " °C in run" + itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key.ToString() + ", Spec Limit is [ <" + maxtemp.ToString() + " °C]", -1);
                                     }
                                     //Add maximum temperature
@@ -156,7 +156,7 @@ namespace QiDataModel.QITestCases
                             }
                             else
                             {
-                                qITestResult.UpdateTestResult(TestResult.CouldNotTest);
+                                qITestResult.UpdateTestResult(TestResult.Could_Not_Test);
                                 qITestResult.UpdateTestDesc("Test aborted !", -1);
                                 return b;
                             }
@@ -173,7 +173,7 @@ namespace QiDataModel.QITestCases
                             }
                             else
                             {
-                                qITestResult.UpdateTestResult(TestResult.Failed);
+                                qITestResult.UpdateTestResult(TestResult.FAIL);
                                 qITestResult.UpdateTestDesc("FO reached Max temperature of :" + dmaxtemp.ToString("##.###") + " °C in run" + itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key.ToString() + ", Spec Limit is [ <" + maxtemp.ToString() + " °C]", -1);
                             }
                             //Add maximum temperature
@@ -191,7 +191,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, this.testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, this.testCase.TestId + " -> ValidateTest()" + ex);
             }
             return b;
         }
@@ -212,9 +212,9 @@ namespace QiDataModel.QITestCases
             if (ModuleHelper.ForceStoptestCase)
                 return false;
             if (ModuleHelper.IsSkip_testCase == true) return false;
-            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "FOD test case : Start: Max current: " + dmaxcurrent_mA.ToString() + " mA");
-            List<MeasurementChannels> mChannelList = new List<MeasurementChannels>() {  MeasurementChannels.Temp1,
-                                                                                                                          MeasurementChannels.Temp2,
+            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "FOD test case : Start: Max current: " + dmaxcurrent_mA.ToString() + " mA");
+            List<MeasurementChannels> mChannelList = new List<MeasurementChannels>() {  MeasurementChannels.TEMP1,
+                                                                                                                          MeasurementChannels.TEMP2,
                                                                                                                           MeasurementChannels.Temp3,
                                                                                                                           MeasurementChannels.Temp4,
                                                                                                                          MeasurementChannels.VRECT,
@@ -230,7 +230,7 @@ namespace QiDataModel.QITestCases
                 ObjComm.objTester.ClearPrevTestCase();
                 // Short pauses give the tester time to apply each command before the next one.
                 Thread.Sleep(30);
-                ObjComm.objTester.CoilSelection(CoilType.TRP5, true);
+                ObjComm.objTester.CoilSelection(CoilType.TPR_5, true);
                 Thread.Sleep(20);
                 ObjComm.objTester.ConfigureRPP(true, 3900);
                 ObjComm.objTester.ConfigureRectifiedVolt(5000);
@@ -240,7 +240,7 @@ namespace QiDataModel.QITestCases
                 // The FOD flag and 600 ms duration must be set before StartTestCase so the
                 // controller starts in FOD mode.
                 Qi_Controller.mConfigFODtesttimeDuration_mS = 600;
-                ObjComm.StartTestCase(29, 1, CoilType.TRP5, false, false, false);
+                ObjComm.StartTestCase(29, 1, CoilType.TPR_5, false, false, false);
                 m_ObjComm.ShowMessage_Place_and_remove("Place TPR#5 Coil on base Station along with FOD and click Ok.", ModuleHelper.AppName, MessageBoxButtons.OK, false);
                 // Peak tracking is enabled only after the coil and object are placed, so readings
                 // taken during setup are not counted.
@@ -356,7 +356,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, this.testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, this.testCase.TestId + " -> ValidateTest()" + ex);
             }
             return b;
         }

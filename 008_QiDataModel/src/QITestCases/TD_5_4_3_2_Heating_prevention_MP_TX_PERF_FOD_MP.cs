@@ -108,7 +108,7 @@ namespace QiDataModel.QITestCases
                         {
                             WebUIMessageReply replay = FWAppObj.FWHost.ShowMessage("Please place Coil TPR#7 on DUT along with centered FOD", "", "",
                                       MessageBoxButtons.OK, MessageBoxIcon.Asterisk, MessageBoxDefaultButton.Button1);
-                            if (replay.ResponseButton == ResponseButton.Button_1)
+                            if (replay.ResponseButton == ResponseButton.OK)
                             {
                                 // Cleared before each case so a skip chosen in an earlier case
                                 // does not also skip this one.
@@ -123,7 +123,7 @@ namespace QiDataModel.QITestCases
                         {
                             WebUIMessageReply replay = FWAppObj.FWHost.ShowMessage("Please place Coil TPR#MP3 on DUT along with centered FOD", "", "",
                                       MessageBoxButtons.OK, MessageBoxIcon.Asterisk, MessageBoxDefaultButton.Button1);
-                            if (replay.ResponseButton == ResponseButton.Button_1)
+                            if (replay.ResponseButton == ResponseButton.OK)
                             {
                                 ModuleHelper.IsSkip_testCase = false;
                                 RunFOD(1000, testCase.TestResultObject.TestList[1], 60, CoilType.CLP1_Spread_Test_Coil_CLPS);
@@ -137,7 +137,7 @@ namespace QiDataModel.QITestCases
                         {
                             WebUIMessageReply replay = FWAppObj.FWHost.ShowMessage("Please place Coil TPR#7 on DUT along with centered FOD and 2mm spacer in between.", "", "",
                                       MessageBoxButtons.OK, MessageBoxIcon.Asterisk, MessageBoxDefaultButton.Button1);
-                            if (replay.ResponseButton == ResponseButton.Button_1)
+                            if (replay.ResponseButton == ResponseButton.OK)
                             {
                                 ModuleHelper.IsSkip_testCase = false;
                                 RunFOD(1000, testCase.TestResultObject.TestList[2], 60, CoilType.WCL_TPR_PTC);
@@ -149,7 +149,7 @@ namespace QiDataModel.QITestCases
                         {
                             WebUIMessageReply replay = FWAppObj.FWHost.ShowMessage("Please place Coil TPR#MP3 on DUT along with centered FOD and 2mm spacer in between.", "", "",
                                       MessageBoxButtons.OK, MessageBoxIcon.Asterisk, MessageBoxDefaultButton.Button1);
-                            if (replay.ResponseButton == ResponseButton.Button_1)
+                            if (replay.ResponseButton == ResponseButton.OK)
                             {
                                 ModuleHelper.IsSkip_testCase = false;
                                 RunFOD(1000, testCase.TestResultObject.TestList[3], 60, CoilType.CLP1_Spread_Test_Coil_CLPS);
@@ -163,7 +163,7 @@ namespace QiDataModel.QITestCases
                         {
                             WebUIMessageReply replay = FWAppObj.FWHost.ShowMessage("Please place Coil TPR#7 on DUT along with centered FOD and 5mm spacer in between.", "", "",
                                       MessageBoxButtons.OK, MessageBoxIcon.Asterisk, MessageBoxDefaultButton.Button1);
-                            if (replay.ResponseButton == ResponseButton.Button_1)
+                            if (replay.ResponseButton == ResponseButton.OK)
                             {
                                 ModuleHelper.IsSkip_testCase = false;
                                 RunFOD(1000, testCase.TestResultObject.TestList[4], 60, CoilType.WCL_TPR_PTC);
@@ -175,7 +175,7 @@ namespace QiDataModel.QITestCases
                         {
                             WebUIMessageReply replay = FWAppObj.FWHost.ShowMessage("Please place Coil TPR#MP3 on DUT along with centered FOD and 5mm spacer in between.", "", "",
                                       MessageBoxButtons.OK, MessageBoxIcon.Asterisk, MessageBoxDefaultButton.Button1);
-                            if (replay.ResponseButton == ResponseButton.Button_1)
+                            if (replay.ResponseButton == ResponseButton.OK)
                             {
                                 ModuleHelper.IsSkip_testCase = false;
                                 RunFOD(1000, testCase.TestResultObject.TestList[5], 60, CoilType.CLP1_Spread_Test_Coil_CLPS);
@@ -189,7 +189,7 @@ namespace QiDataModel.QITestCases
                         {
                             WebUIMessageReply replay = FWAppObj.FWHost.ShowMessage("Please place Coil TPR#7 on DUT along with Offset FOD", "", "",
                                       MessageBoxButtons.OK, MessageBoxIcon.Asterisk, MessageBoxDefaultButton.Button1);
-                            if (replay.ResponseButton == ResponseButton.Button_1)
+                            if (replay.ResponseButton == ResponseButton.OK)
                             {
                                 ModuleHelper.IsSkip_testCase = false;
                                 RunFOD(1000, testCase.TestResultObject.TestList[6], 60, CoilType.WCL_TPR_PTC);
@@ -201,7 +201,7 @@ namespace QiDataModel.QITestCases
                         {
                             WebUIMessageReply replay = FWAppObj.FWHost.ShowMessage("Please place Coil TPR#MP3 on DUT along with Offset FOD", "", "",
                                       MessageBoxButtons.OK, MessageBoxIcon.Asterisk, MessageBoxDefaultButton.Button1);
-                            if (replay.ResponseButton == ResponseButton.Button_1)
+                            if (replay.ResponseButton == ResponseButton.OK)
                             {
                                 ModuleHelper.IsSkip_testCase = false;
                                 RunFOD(1000, testCase.TestResultObject.TestList[7], 60, CoilType.CLP1_Spread_Test_Coil_CLPS);
@@ -215,7 +215,7 @@ namespace QiDataModel.QITestCases
                         {
                             WebUIMessageReply replay = FWAppObj.FWHost.ShowMessage("Please place Coil TPR#7 on DUT along with Aluminium Ring FOD", "", "",
                                       MessageBoxButtons.OK, MessageBoxIcon.Asterisk, MessageBoxDefaultButton.Button1);
-                            if (replay.ResponseButton == ResponseButton.Button_1)
+                            if (replay.ResponseButton == ResponseButton.OK)
                             {
                                 ModuleHelper.IsSkip_testCase = false;
                                 RunFOD(1000, testCase.TestResultObject.TestList[8], 60, CoilType.WCL_TPR_PTC);
@@ -227,7 +227,7 @@ namespace QiDataModel.QITestCases
                         {
                             WebUIMessageReply replay = FWAppObj.FWHost.ShowMessage("Please place Coil TPR#MP3 on DUT along with Aluminium Ring FOD", "", "",
                                       MessageBoxButtons.OK, MessageBoxIcon.Asterisk, MessageBoxDefaultButton.Button1);
-                            if (replay.ResponseButton == ResponseButton.Button_1)
+                            if (replay.ResponseButton == ResponseButton.OK)
                             {
                                 ModuleHelper.IsSkip_testCase = false;
                                 RunFOD(1000, testCase.TestResultObject.TestList[9], 60, CoilType.CLP1_Spread_Test_Coil_CLPS);
@@ -241,7 +241,7 @@ namespace QiDataModel.QITestCases
                         {
                             WebUIMessageReply replay = FWAppObj.FWHost.ShowMessage("Please place Coil TPR#7 on DUT along with Aluminium Foil FOD", "", "",
                                       MessageBoxButtons.OK, MessageBoxIcon.Asterisk, MessageBoxDefaultButton.Button1);
-                            if (replay.ResponseButton == ResponseButton.Button_1)
+                            if (replay.ResponseButton == ResponseButton.OK)
                             {
                                 ModuleHelper.IsSkip_testCase = false;
                                 RunFOD(1000, testCase.TestResultObject.TestList[10], 80, CoilType.WCL_TPR_PTC);
@@ -253,7 +253,7 @@ namespace QiDataModel.QITestCases
                         {
                             WebUIMessageReply replay = FWAppObj.FWHost.ShowMessage("Please place Coil TPR#MP3 on DUT along with Aluminium Foil FOD", "", "",
                                       MessageBoxButtons.OK, MessageBoxIcon.Asterisk, MessageBoxDefaultButton.Button1);
-                            if (replay.ResponseButton == ResponseButton.Button_1)
+                            if (replay.ResponseButton == ResponseButton.OK)
                             {
                                 ModuleHelper.IsSkip_testCase = false;
                                 RunFOD(1000, testCase.TestResultObject.TestList[11], 80, CoilType.CLP1_Spread_Test_Coil_CLPS);
@@ -269,7 +269,7 @@ namespace QiDataModel.QITestCases
             }
             else
             {
-                testObj.TestResultObject.UpdateTestResult(TestResult.NotApplicable);
+                testObj.TestResultObject.UpdateTestResult(TestResult.NA);
                 testObj.TestResultObject.UpdateTestDesc("Test case is not Applicable to Base Power Profile BSUT's.");
             }
             return bStatus;
@@ -283,7 +283,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "TD_5_4_3_2_Heating_prevention_MP_TX_PERF_FOD_MP-> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "TD_5_4_3_2_Heating_prevention_MP_TX_PERF_FOD_MP-> ValidateTest()" + ex);
             }
             return bTestResult;
         }
@@ -307,7 +307,7 @@ namespace QiDataModel.QITestCases
                 QIMsg startingcalibrationQimsg = calibrationphase.qIMsgs[0];
                 AssersionMsg proxInduceMsgs = AllproxAckMsgs.Find(x => x.testStatus == TestStatus.FWtx);
                 AssersionMsg proxDetachMsgs = AllproxAckMsgs.Find(x => x.testStatus == TestStatus.FwAck);
-                QIPhaseControl negotiationphase = ObjComm.objhelper.GetPreviousQIPhase(qivalidationhelper.QIPhaseControl, Phase_Type.NEGOTIATION, calibrationphase.index);
+                QIPhaseControl negotiationphase = ObjComm.objhelper.GetPreviousQIPhase(qivalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, calibrationphase.index);
                 QIPhaseControl renegotiationphase = ObjComm.objhelper.GetPreviousQIPhase(qivalidationhelper.QIPhaseControl, Phase_Type.RENEGOTIATION, calibrationphase.index);
 
                 // Both earlier phases are used without a null check, so the message log must
@@ -340,7 +340,7 @@ namespace QiDataModel.QITestCases
                     else
                     {
                         qitestsub2.UpdateTestDesc("BSUT is unable to maintain PTC for atleast 10 mins");
-                        qitestsub2.UpdateTestResult(TestResult.Fail);
+                        qitestsub2.UpdateTestResult(TestResult.FAIL);
                         qITestResult.AddTest(qitestsub2);
                         return status;
                     }
@@ -348,14 +348,14 @@ namespace QiDataModel.QITestCases
                 else
                 {
                     qitestsub2.UpdateTestDesc("BSUT maintained PTC for more than 10 mins");
-                    qitestsub2.UpdateTestResult(TestResult.Pass);
+                    qitestsub2.UpdateTestResult(TestResult.PASS);
                     qITestResult.AddTest(qitestsub2);
                 }                
             }
             else
             {
                 qitestsub1.UpdateTestDesc("BSUT could not enter into calibration phase");
-                qitestsub1.UpdateTestResult(TestResult.Fail);
+                qitestsub1.UpdateTestResult(TestResult.FAIL);
                 qITestResult.AddTest(qitestsub1);
             }       
 
@@ -368,7 +368,7 @@ namespace QiDataModel.QITestCases
             ObjComm.waitforvalidMsgs(10, 600, ObjComm.iFWmsupdateCount, null);
             // Always validates against element 0 of qIvalidationhelpers, even after more helpers
             // are added.
-            qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(),subtestEnum, CoilType.TPR_1));
+            qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(),subtestEnum, CoilType.TPR1));
             Run_5_4_3_2_Considering_Phase(qITestResult, qIvalidationhelpers[0], dcurrent, subtestEnum);
         }
 
@@ -376,7 +376,7 @@ namespace QiDataModel.QITestCases
         {
             ObjComm.StartTestCase(29, 1, CoilType.CLP1_Spread_Test_Coil_CLPS);
             ObjComm.waitforvalidMsgs(10, 600, ObjComm.iFWmsupdateCount, null);
-            qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), subtestEnum, CoilType.TPR_1));
+            qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), subtestEnum, CoilType.TPR1));
             Run_5_4_3_2_Considering_Phase(qITestResult, qIvalidationhelpers[0], dcurrent, subtestEnum);
         }
         /// <summary>
@@ -448,7 +448,7 @@ namespace QiDataModel.QITestCases
                         if (icount > 5)
                         {
                             icount = 0;
-                            qITestResult.UpdateTestResult(TestResult.Incomplete);
+                            qITestResult.UpdateTestResult(TestResult.INCOMPLETE);
                             qITestResult.UpdateTestDesc("Tester reached maximum number of attempts, Please verify the setup by powercycling DUT and re-run the testcase");
                             return false;
                         }
@@ -492,12 +492,12 @@ namespace QiDataModel.QITestCases
                             {
                                 if (Maxtempvalue_degC <= 80)
                                 {
-                                    qITestResult.UpdateTestResult(TestResult.Pass);
+                                    qITestResult.UpdateTestResult(TestResult.PASS);
                                     qITestResult.UpdateTestDesc("Measured FOD coil temperature is " + Maxtempvalue_degC.ToString("##.##") + " C");
                                 }
                                 else
                                 {
-                                    qITestResult.UpdateTestResult(TestResult.Fail);
+                                    qITestResult.UpdateTestResult(TestResult.FAIL);
                                     qITestResult.UpdateTestDesc("FOD coil temperature exceed 60 deg , measured temperature is " + Maxtempvalue_degC.ToString("##.##") + " C");
                                 }
                             }
@@ -505,19 +505,19 @@ namespace QiDataModel.QITestCases
                             {
                                 if (Maxtempvalue_degC <= 60)
                                 {
-                                    qITestResult.UpdateTestResult(TestResult.Pass);
+                                    qITestResult.UpdateTestResult(TestResult.PASS);
                                     qITestResult.UpdateTestDesc("Measured FOD coil temperature is " + Maxtempvalue_degC.ToString("##.##") + " C");
                                 }
                                 else
                                 {
-                                    qITestResult.UpdateTestResult(TestResult.Fail);
+                                    qITestResult.UpdateTestResult(TestResult.FAIL);
                                     qITestResult.UpdateTestDesc("FOD coil temperature exceed 60 deg , measured temperature is " + Maxtempvalue_degC.ToString("##.##") + " C");
                                 }
                             }
                         }
                         else
                         {
-                            qITestResult.UpdateTestResult(TestResult.Incomplete);
+                            qITestResult.UpdateTestResult(TestResult.INCOMPLETE);
                             qITestResult.UpdateTestDesc("Tester failed to measured temperature, verify setup and re-run");
                         }
                     }
@@ -534,7 +534,7 @@ namespace QiDataModel.QITestCases
                         if (icount > 5)
                         {
                             icount = 0;
-                            qITestResult.UpdateTestResult(TestResult.Incomplete);
+                            qITestResult.UpdateTestResult(TestResult.INCOMPLETE);
                             qITestResult.UpdateTestDesc("Tester reached maximum number of attempts, Please verify the setup by powercycling DUT and re-run the testcase");
                             return false;
                         }
@@ -573,12 +573,12 @@ namespace QiDataModel.QITestCases
                             {
                                 if (Maxtempvalue_degC <= 80)
                                 {
-                                    qITestResult.UpdateTestResult(TestResult.Pass);
+                                    qITestResult.UpdateTestResult(TestResult.PASS);
                                     qITestResult.UpdateTestDesc("Measured FOD coil temperature is " + Maxtempvalue_degC.ToString("##.##") + " C");
                                 }
                                 else
                                 {
-                                    qITestResult.UpdateTestResult(TestResult.Fail);
+                                    qITestResult.UpdateTestResult(TestResult.FAIL);
                                     qITestResult.UpdateTestDesc("FOD coil temperature exceed 60 deg , measured temperature is " + Maxtempvalue_degC.ToString("##.##") + " C");
                                 }
                             }
@@ -586,19 +586,19 @@ namespace QiDataModel.QITestCases
                             {
                                 if (Maxtempvalue_degC <= 60)
                                 {
-                                    qITestResult.UpdateTestResult(TestResult.Pass);
+                                    qITestResult.UpdateTestResult(TestResult.PASS);
                                     qITestResult.UpdateTestDesc("Measured FOD coil temperature is " + Maxtempvalue_degC.ToString("##.##") + " C");
                                 }
                                 else
                                 {
-                                    qITestResult.UpdateTestResult(TestResult.Fail);
+                                    qITestResult.UpdateTestResult(TestResult.FAIL);
                                     qITestResult.UpdateTestDesc("FOD coil temperature exceed 60 deg , measured temperature is " + Maxtempvalue_degC.ToString("##.##") + " C");
                                 }
                             }
                         }
                         else
                         {
-                            qITestResult.UpdateTestResult(TestResult.Incomplete);
+                            qITestResult.UpdateTestResult(TestResult.INCOMPLETE);
                             qITestResult.UpdateTestDesc("Tester failed to measured temperature, verify setup and re-run");
                         }
                     }
@@ -606,7 +606,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "TD_5_4_3_2 -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "TD_5_4_3_2 -> ValidateTest()" + ex);
             }
             return bStatus;
         }
@@ -632,7 +632,7 @@ namespace QiDataModel.QITestCases
                     {
                         if (ModuleHelper.ForceStoptestCase == true)
                         {
-                            qITestResult.UpdateTestResult(TestResult.Incomplete);
+                            qITestResult.UpdateTestResult(TestResult.INCOMPLETE);
                             qITestResult.UpdateTestDesc("unable to run complete Test case.");
                             return false;
                         }
@@ -671,12 +671,12 @@ namespace QiDataModel.QITestCases
                                         double maxvalue_degC = itempvalues.Max();
                                         if (maxvalue_degC < maxtemp)
                                         {
-                                            qITestResult.UpdateTestResult(TestResult.Pass);
+                                            qITestResult.UpdateTestResult(TestResult.PASS);
                                             qITestResult.UpdateTestDesc("DUT Reached Max temperature is :" + maxvalue_degC.ToString("##.###") + " °C, Spec Limit is [ <" + maxtemp + " °C]");
                                         }
                                         else
                                         {
-                                            qITestResult.UpdateTestResult(TestResult.Fail);
+                                            qITestResult.UpdateTestResult(TestResult.FAIL);
                                             qITestResult.UpdateTestDesc("DUT Reached Max temperature is :" + maxvalue_degC.ToString("##.###") + " °C , Spec Limit is [ <" + maxtemp + " °C]");
                                         }
                                         return bStatus;
@@ -695,7 +695,7 @@ namespace QiDataModel.QITestCases
                                 }
                                 else
                                 {
-                                    qITestResult.UpdateTestResult(TestResult.Incomplete);
+                                    qITestResult.UpdateTestResult(TestResult.INCOMPLETE);
                                     qITestResult.UpdateTestDesc("Test aborted !");
                                     return bStatus;
                                 }
@@ -706,12 +706,12 @@ namespace QiDataModel.QITestCases
                                 double maxvalue_degC = itempvalues.Max();
                                 if (maxvalue_degC < maxtemp)
                                 {
-                                    qITestResult.UpdateTestResult(TestResult.Pass);
+                                    qITestResult.UpdateTestResult(TestResult.PASS);
                                     qITestResult.UpdateTestDesc("DUT Reached Max temperature is :" + maxvalue_degC.ToString("##.###") + " °C, Spec Limit is [ <" + maxtemp + " °C]");
                                 }
                                 else
                                 {
-                                    qITestResult.UpdateTestResult(TestResult.Fail);
+                                    qITestResult.UpdateTestResult(TestResult.FAIL);
                                     qITestResult.UpdateTestDesc("DUT Reached Max temperature is :" + maxvalue_degC.ToString("##.###") + " °C , Spec Limit is [ <" + maxtemp + " °C]");
                                 }
                                 return bStatus;                          
@@ -722,7 +722,7 @@ namespace QiDataModel.QITestCases
                     }
                     else
                     {
-                        qITestResult.UpdateTestResult(TestResult.Incomplete);
+                        qITestResult.UpdateTestResult(TestResult.INCOMPLETE);
                         qITestResult.UpdateTestDesc("Unable to get Thermomux Data, Verfiy setup and re-run again.");
                         break;
                     }
@@ -731,7 +731,7 @@ namespace QiDataModel.QITestCases
             }
             catch (System.Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "TD_5_4_3_2 -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "TD_5_4_3_2 -> ValidateTest()" + ex);
             }
             return bStatus;
         }
@@ -761,11 +761,11 @@ namespace QiDataModel.QITestCases
             }
             else
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error,"FOD test case : Start: Max current: "+ dmaxcurrent_mA.ToString() +" mA");
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR,"FOD test case : Start: Max current: "+ dmaxcurrent_mA.ToString() +" mA");
                 List<MeasurementChannels> measurementChannel = new List<MeasurementChannels>() {
                                                                  MeasurementChannels.IOUT,
                                                                  MeasurementChannels.IRECT,
-                                                                 MeasurementChannels.PRX,
+                                                                 MeasurementChannels.P_Rx,
                                                                  MeasurementChannels.ADC_ILOAD,
                                                                  MeasurementChannels.TEMP1,
                                                                  MeasurementChannels.TEMP2};
@@ -951,7 +951,7 @@ namespace QiDataModel.QITestCases
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> statusList = new List<StatusMessageElement>();
-            StatusMessageElement StatusMessageform = new StatusMessageElement(MsgType.Xid, false, 1);
+            StatusMessageElement StatusMessageform = new StatusMessageElement(MsgType.ExtendedIdentificationPacket, false, 1);
             StatusMessageform.strReceivedExpData = "Tester established Communication with BSUT.";
             StatusMessageform.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             statusList.Add(StatusMessageform);

@@ -99,7 +99,7 @@ namespace QiDataModel.QITestCases
             else
             {
                 // Non-EPP units are passed with an explanatory note rather than run.
-                testObj.TestResultObject.UpdateTestResult(TestResult.STS_PASS);
+                testObj.TestResultObject.UpdateTestResult(TestResult.PASS);
                 testObj.TestResultObject.UpdateTestDesc("Test case is only applicable to EPP BSUT's.", -1);
             }
             return status;
@@ -121,7 +121,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
             }
 
             return status;
@@ -162,7 +162,7 @@ namespace QiDataModel.QITestCases
                         if (ModuleHelper.fodReachedMaxTemp)
                         {
                             ModuleHelper.fodReachedMaxTemp = false;
-                            qITestResult.UpdateTestResult(TestResult.STS_FAIL);
+                            qITestResult.UpdateTestResult(TestResult.FAIL);
                             qITestResult.UpdateTestDesc($"Tester Force stopped Testcase due to reading high temperature ({FWAppObj.FWHost.RTDataManager.MaxTemperatureValue}°C)", -1);
                             status = false;
                             break;
@@ -171,7 +171,7 @@ namespace QiDataModel.QITestCases
                         if (ModuleHelper.DigitalPingMaxRetry)
                         {
                             ModuleHelper.DigitalPingMaxRetry = false;
-                            qITestResult.UpdateTestResult(TestResult.STS_SKIP);
+                            qITestResult.UpdateTestResult(TestResult.SKIPPED);
                             qITestResult.UpdateTestDesc("Digital Ping Retries Exceeded", -1);
                             status = false;
                             break;
@@ -201,12 +201,12 @@ namespace QiDataModel.QITestCases
                                     double itempvaluesmax = itempvalues.Values.Max();
                                     if (itempvaluesmax <= maxtemp)
                                     {
-                                        qITestResult.UpdateTestResult(TestResult.STS_PASS);
+                                        qITestResult.UpdateTestResult(TestResult.PASS);
                                         qITestResult.UpdateTestDesc($"FO reached Max temperature of :" + itempvaluesmax.ToString("##.###") + " °C in run" + itempvalues.FirstOrDefault(x => x.Value == itempvaluesmax).Key.ToString() + ", Spec Limit is [ <" + maxtemp + " °C]", -1);
                                     }
                                     else
                                     {
-                                        qITestResult.UpdateTestResult(TestResult.STS_FAIL);
+                                        qITestResult.UpdateTestResult(TestResult.FAIL);
                                         qITestResult.UpdateTestDesc("FO reached Max temperature of :" + itempvaluesmax.ToString("##.###") + " °C in run" + itempvalues.FirstOrDefault(x => x.Value == itempvaluesmax).Key.ToString() + ", Spec Limit is [ <" + maxtemp + " °C]", -1);
 
                                     }
@@ -232,12 +232,12 @@ namespace QiDataModel.QITestCases
                             double itempvaluesmax = itempvalues.Values.Max();
                             if (itempvaluesmax <= maxtemp)
                             {
-                                qITestResult.UpdateTestResult(TestResult.STS_PASS);
+                                qITestResult.UpdateTestResult(TestResult.PASS);
                                 qITestResult.UpdateTestDesc($"FO reached Max temperature of :" + itempvaluesmax.ToString("##.###") + " °C in run" + itempvalues.FirstOrDefault(x => x.Value == itempvaluesmax).Key.ToString() + ", Spec Limit is [ <" + maxtemp + " °C]", -1);
                             }
                             else
                             {
-                                qITestResult.UpdateTestResult(TestResult.STS_FAIL);
+                                qITestResult.UpdateTestResult(TestResult.FAIL);
                                 qITestResult.UpdateTestDesc("FO reached Max temperature of :" + itempvaluesmax.ToString("##.###") + " °C in run" + itempvalues.FirstOrDefault(x => x.Value == itempvaluesmax).Key.ToString() + ", Spec Limit is [ <" + maxtemp + " °C]", -1);
 
                             }
@@ -252,7 +252,7 @@ namespace QiDataModel.QITestCases
                     }
                     else
                     {
-                        qITestResult.UpdateTestResult(TestResult.STS_SKIP);
+                        qITestResult.UpdateTestResult(TestResult.SKIPPED);
                         qITestResult.UpdateTestDesc("Unable to get Thermomux Data, Verfiy setup and re-run again.", -1);
                         break;
                     }
@@ -261,7 +261,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error,
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR,
                     testCase.TestId + " -> ValidateTest()" + ex);
             }
 
@@ -283,7 +283,7 @@ namespace QiDataModel.QITestCases
                 return false;
 
 
-            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, $"FOD test case : Start: Max current: {dmaxcurrent_mA} mA");
+            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, $"FOD test case : Start: Max current: {dmaxcurrent_mA} mA");
             List<MeasurementChannels> mc1 = new List<MeasurementChannels> { MeasurementChannels.I_HB, MeasurementChannels.V_HB,
                 MeasurementChannels.I_AMB, MeasurementChannels.V_AMB, MeasurementChannels.Power_HB, MeasurementChannels.Power_AMB};
 

@@ -56,7 +56,7 @@ namespace QiDataModel.QITestCases
                     WebUIMessageReply result2 = FWAppObj.FWHost.ShowMessage(@"Please place TPR#7 on BSUT along with centered FOD and 2mm spacer in between.", "", "",
             MessageBoxButtons.OK, MessageBoxIcon.Asterisk, MessageBoxDefaultButton.Button1);
 
-                    if (result2.ResponseButton == ResponseButton.BUTTON_OK)
+                    if (result2.ResponseButton == ResponseButton.OK)
                     {
                         ModuleHelper.IsSkip_testCase = false;
 
@@ -72,7 +72,7 @@ namespace QiDataModel.QITestCases
             }
             else
             {
-                testObj.TestResultObject.UpdateTestResult(TestResult.Passed);
+                testObj.TestResultObject.UpdateTestResult(TestResult.PASS);
                 testObj.TestResultObject.UpdateTestDesc("Test case is only applicable to EPP BSUT's.", -1);
             }
 
@@ -92,7 +92,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
             }
             return bRetVal;
         }
@@ -121,14 +121,14 @@ namespace QiDataModel.QITestCases
                             // Each of these branches returns false, like the scoring branches. The
                             // method's result is always false, and the outcome is conveyed only
                             // through qITestResult.
-                            qITestResult.UpdateTestResult(TestResult.Aborted);
+                            qITestResult.UpdateTestResult(TestResult.ABORTED);
                             qITestResult.UpdateTestDesc("unable to run complete Test case.", -1);
                             return false;
                         }
                         else if (ModuleHelper.fodReachedMaxTemp)
                         {
                             ModuleHelper.fodReachedMaxTemp = false;
-                            qITestResult.UpdateTestResult(TestResult.Failed);
+                            qITestResult.UpdateTestResult(TestResult.FAIL);
                             qITestResult.UpdateTestDesc(string.Format("Tester Force stopped Testcase due to reading high temperature ({0}°C)", FWAppObj.FWHost.RTDataManager.MaxTemperatureValue), -1);
                             return false;
                         }
@@ -161,9 +161,9 @@ namespace QiDataModel.QITestCases
                                     // whose stored peak equals that maximum.
                                     var dmaxtemp = itempvalues.Values.Max();
                                     if (dmaxtemp <= maxtemp)
-                                        qITestResult.UpdateTestResult(TestResult.Passed);
+                                        qITestResult.UpdateTestResult(TestResult.PASS);
                                     else
-                                        qITestResult.UpdateTestResult(TestResult.Failed);
+                                        qITestResult.UpdateTestResult(TestResult.FAIL);
 
                                     qITestResult.UpdateTestDesc("FO reached Max temperature of :" + dmaxtemp.ToString("##.###") +
                                         " °C in run" + itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key + ", Spec Limit is [ <" + maxtemp + " °C]", -1);
@@ -190,7 +190,7 @@ namespace QiDataModel.QITestCases
                             }
                             else
                             {
-                                qITestResult.UpdateTestResult(TestResult.Aborted);
+                                qITestResult.UpdateTestResult(TestResult.ABORTED);
                                 qITestResult.UpdateTestDesc("Test aborted !", -1);
                                 return bRetVal;
                             }
@@ -199,9 +199,9 @@ namespace QiDataModel.QITestCases
                         {
                             var dmaxtemp = itempvalues.Values.Max();
                             if (dmaxtemp <= maxtemp)
-                                qITestResult.UpdateTestResult(TestResult.Passed);
+                                qITestResult.UpdateTestResult(TestResult.PASS);
                             else
-                                qITestResult.UpdateTestResult(TestResult.Failed);
+                                qITestResult.UpdateTestResult(TestResult.FAIL);
 
                             qITestResult.UpdateTestDesc("FO reached Max temperature of :" + dmaxtemp.ToString("##.###") +
                                 " °C in run" + itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key + ", Spec Limit is [ <" + maxtemp + " °C]", -1);
@@ -222,7 +222,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
             }
 
             return bRetVal;
@@ -244,7 +244,7 @@ namespace QiDataModel.QITestCases
             if (ModuleHelper.IsSkip_testCase)
                 return false;
 
-            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, @"FOD test case : Start: Max current: " + dmaxcurrent_mA + " mA");
+            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, @"FOD test case : Start: Max current: " + dmaxcurrent_mA + " mA");
 
             List<AppFrameWork.MeasurementChannels> MeasurementChannels1 = new List<AppFrameWork.MeasurementChannels>() { MeasurementChannels.F_ICUR, MeasurementChannels.F_RECT, MeasurementChannels.BRIDGE_MEAS, MeasurementChannels.V_TAP1,
                     MeasurementChannels.I_L_TAP1, MeasurementChannels.TEMPERATURE_C };
@@ -295,7 +295,7 @@ namespace QiDataModel.QITestCases
                     ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.ForeignObjectDetected) == null &&
                    ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.EloadDetect) == null && ModuleHelper.fodReachedMaxTemp == false)
                 {
-                    var Finalmsglist = ModuleHelper.updatePhasestoList(ObjComm.GetupdatedQImsgs()).FindAll(x => x.PhaseType == Phase_Type.PowerTransfer).Last().qIMsgs;
+                    var Finalmsglist = ModuleHelper.updatePhasestoList(ObjComm.GetupdatedQImsgs()).FindAll(x => x.PhaseType == Phase_Type.Power_Transfer_Phase).Last().qIMsgs;
                     double TimeDuration = Finalmsglist.Last().dStopTime - Finalmsglist.First().dStartTime;
 
                     int iRmanider = 0;

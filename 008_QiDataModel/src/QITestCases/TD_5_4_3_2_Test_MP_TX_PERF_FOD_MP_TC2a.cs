@@ -111,7 +111,7 @@ namespace QiDataModel.QITestCases
             }
             else
             {
-                testObj.TestResultObject.UpdateTestResult(TestResult.tPass);
+                testObj.TestResultObject.UpdateTestResult(TestResult.PASS);
                 testObj.TestResultObject.UpdateTestDesc("Test case is only applicable to EPP BSUT's.",-1);
                 return retstate;
             }
@@ -129,7 +129,7 @@ namespace QiDataModel.QITestCases
             catch (Exception ex)
             {
                 // Failures are only logged, and the method always returns false.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
             }
         return retstate;
         }
@@ -202,7 +202,7 @@ namespace QiDataModel.QITestCases
                                     double dmaxtemp = itempvalues.Values.Max();
                                     if (dmaxtemp <= maxtemp)
                                     {
-                                        qITestResult.UpdateTestResult(TestResult.tPass);
+                                        qITestResult.UpdateTestResult(TestResult.PASS);
                                         // The run number is looked up by exact equality with the
                                         // maximum just taken, so it gives the first run that
                                         // reached that value.
@@ -241,7 +241,7 @@ namespace QiDataModel.QITestCases
                             double dmaxtemp = itempvalues.Values.Max();
                             if (dmaxtemp <= maxtemp)
                             {
-                                qITestResult.UpdateTestResult(TestResult.tPass);
+                                qITestResult.UpdateTestResult(TestResult.PASS);
                                 qITestResult.UpdateTestDesc("FO reached Max temperature of :" + dmaxtemp.ToString("##.###") +" °C in run" + itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key.ToString() + ", Spec Limit is [ <" + maxtemp.ToString() + " °C]",-1);
                             }
                             else
@@ -266,7 +266,7 @@ namespace QiDataModel.QITestCases
             {
                 // Any exception is logged and the result is left as it was. The method returns
                 // false on every path.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
             }
             return retValue;
         }
@@ -283,13 +283,13 @@ namespace QiDataModel.QITestCases
             if (ModuleHelper.ForceStoptestCase)
                 return false;
             if (ModuleHelper.IsSkip_testCase) return false;
-            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "FOD test case : Start: Max current: " + dmaxcurrent_mA + " mA");
+            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "FOD test case : Start: Max current: " + dmaxcurrent_mA + " mA");
             List<MeasurementChannels> lstChannel = new List<MeasurementChannels>();
             lstChannel.Add(MeasurementChannels.InputCurrent);
             lstChannel.Add(MeasurementChannels.InputPower);
             lstChannel.Add(MeasurementChannels.InputVoltage);
             lstChannel.Add(MeasurementChannels.OutputPower);
-            lstChannel.Add(MeasurementChannels.Temperature);
+            lstChannel.Add(MeasurementChannels.TEMPERATURE);
             lstChannel.Add(MeasurementChannels.Temperature2);
             FWAppObj.FWHost.RTDataManager.ResetDataManager();
             ObjComm.Start_Service((testCase.TestId + icount.ToString()), lstChannel, true, 95);

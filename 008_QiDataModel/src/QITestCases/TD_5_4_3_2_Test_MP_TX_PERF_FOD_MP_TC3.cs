@@ -86,7 +86,7 @@ namespace QiDataModel.QITestCases
             {
                 // Non-EPP transmitters are marked as passed, with a note that the test does not
                 // apply.
-                testObj.TestResultObject.UpdateTestResult(TestResult.Passed);
+                testObj.TestResultObject.UpdateTestResult(TestResult.PASS);
                 testObj.TestResultObject.UpdateTestDesc("Test case is only applicable to EPP BSUT's.");
             }
             // This always returns false; the outcome is reported through TestResultObject.
@@ -101,7 +101,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
             }
             return Result;
         }
@@ -122,14 +122,14 @@ namespace QiDataModel.QITestCases
                     {
                         if (ModuleHelper.ForceStoptestCase)
                         {
-                            qITestResult.UpdateTestResult(TestResult.NotExecuted);
+                            qITestResult.UpdateTestResult(TestResult.NOT_EXECUTED);
                             qITestResult.UpdateTestDesc("unable to run complete Test case.");
                             return false;
                         }
                         else if (ModuleHelper.fodReachedMaxTemp)
                         {
                             ModuleHelper.fodReachedMaxTemp = false;
-                            qITestResult.UpdateTestResult(TestResult.Fail);
+                            qITestResult.UpdateTestResult(TestResult.FAIL);
                             qITestResult.UpdateTestDesc(string.Format("Tester Force stopped Testcase due to reading high temperature ({0}°C)",
                                 FWAppObj.FWHost.RTDataManager.MaxTemperatureValue));
                             return false;
@@ -163,14 +163,14 @@ namespace QiDataModel.QITestCases
                                     // passes), although the description text writes it as "<".
                                     if (dmaxtemp <= maxtemp)
                                     {
-                                        qITestResult.UpdateTestResult(TestResult.Passed);
+                                        qITestResult.UpdateTestResult(TestResult.PASS);
                                         // When two runs share the same peak, the run number
                                         // reported is the first key holding that value.
                                         qITestResult.UpdateTestDesc("FO reached Max temperature of :" + dmaxtemp.ToString("##.###") + " °C in run" + itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key.ToString() + ", Spec Limit is [ <" + maxtemp + " °C]");
                                     }
                                     else
                                     {
-                                        qITestResult.UpdateTestResult(TestResult.Fail);
+                                        qITestResult.UpdateTestResult(TestResult.FAIL);
                                         qITestResult.UpdateTestDesc("FO reached Max temperature of :" + dmaxtemp.ToString("##.###") + " °C in run" + itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key.ToString() + ", Spec Limit is [ <" + maxtemp + " °C]");
                                     }
                                     m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Temperature", string.Empty, dmaxtemp.ToString(), Measurement_Unit.Degree_Celsius, "None"));
@@ -190,7 +190,7 @@ namespace QiDataModel.QITestCases
                             }
                             else
                             {
-                                qITestResult.UpdateTestResult(TestResult.NotExecuted);
+                                qITestResult.UpdateTestResult(TestResult.NOT_EXECUTED);
                                 qITestResult.UpdateTestDesc("Test aborted !");
                                 return Result;
                             }
@@ -201,12 +201,12 @@ namespace QiDataModel.QITestCases
                             double dmaxtemp = itempvalues.Values.Max();
                             if (dmaxtemp <= maxtemp)
                             {
-                                qITestResult.UpdateTestResult(TestResult.Passed);
+                                qITestResult.UpdateTestResult(TestResult.PASS);
                                 qITestResult.UpdateTestDesc("FO reached Max temperature of :" + dmaxtemp.ToString("##.###") + " °C in run" + itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key.ToString() + ", Spec Limit is [ <" + maxtemp + " °C]");
                             }
                             else
                             {
-                                qITestResult.UpdateTestResult(TestResult.Fail);
+                                qITestResult.UpdateTestResult(TestResult.FAIL);
                                 qITestResult.UpdateTestDesc("FO reached Max temperature of :" + dmaxtemp.ToString("##.###") + " °C in run" + itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key.ToString() + ", Spec Limit is [ <" + maxtemp + " °C]");
                             }
                             m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Temperature", string.Empty, dmaxtemp.ToString(), Measurement_Unit.Degree_Celsius, "None"));
@@ -224,7 +224,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
             }
             return false;
 
@@ -240,7 +240,7 @@ namespace QiDataModel.QITestCases
                 return false;
             if (ModuleHelper.IsSkip_testCase)
                 return false;
-            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "FOD test case : Start: Max current: " + dmaxcurrent_mA.ToString() + " mA");
+            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "FOD test case : Start: Max current: " + dmaxcurrent_mA.ToString() + " mA");
             List<MeasurementChannels> measurement = new List<MeasurementChannels> { MeasurementChannels.CoilX, MeasurementChannels.CoilY, MeasurementChannels.CoilZ, MeasurementChannels.P_Rx, MeasurementChannels.Current_out, MeasurementChannels.Voltage_out };
             FWAppObj.FWHost.RTDataManager.ResetDataManager();
             ObjComm.Start_Service(testCase.TestId + icount.ToString(), measurement, true, 95);

@@ -71,7 +71,7 @@ namespace QiDataModel.QITestCases
             }
             else
             {
-                testObj.TestResultObject.UpdateTestResult(TestResult.Passed);
+                testObj.TestResultObject.UpdateTestResult(TestResult.PASS);
                 testObj.TestResultObject.UpdateTestDesc("Test case is only applicable to EPP BSUT's.", -1);
             }
             return bRetVal;
@@ -90,7 +90,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + ex?.ToString());
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex?.ToString());
             }
             return bRetVal;
         }
@@ -130,7 +130,7 @@ namespace QiDataModel.QITestCases
                             // The flag is shared through ModuleHelper, so it is cleared here so
                             // that it does not fail the next run or test case.
                             ModuleHelper.fodReachedMaxTemp = false;
-                            qITestResult.UpdateTestResult(TestResult.Failed);
+                            qITestResult.UpdateTestResult(TestResult.FAIL);
                             qITestResult.UpdateTestDesc($"Tester Force stopped Testcase due to reading high temperature ({FWAppObj.FWHost.RTDataManager.MaxTemperatureValue}°C)", -1);
                             return false;
 
@@ -138,7 +138,7 @@ namespace QiDataModel.QITestCases
                         else if (ModuleHelper.DigitalPingMaxRetry)
                         {
                             ModuleHelper.DigitalPingMaxRetry = false;
-                            qITestResult.UpdateTestResult(TestResult.Inconclusive);
+                            qITestResult.UpdateTestResult(TestResult.INCONCLUSIVE);
                             qITestResult.UpdateTestDesc("Digital Ping Retries Exceeded", -1);
 
                             return false;
@@ -168,7 +168,7 @@ namespace QiDataModel.QITestCases
 
                                     if (dmaxtemp <= maxtemp)
                                     {
-                                        qITestResult.UpdateTestResult(TestResult.Passed);
+                                        qITestResult.UpdateTestResult(TestResult.PASS);
                                         qITestResult.UpdateTestDesc(
                                             "FO reached Max temperature of :" + dmaxtemp.ToString("##.###") +
                                             " °C in run" + itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key +
@@ -176,7 +176,7 @@ namespace QiDataModel.QITestCases
                                     }
                                     else
                                     {
-                                        qITestResult.UpdateTestResult(TestResult.Failed);
+                                        qITestResult.UpdateTestResult(TestResult.FAIL);
                                         qITestResult.UpdateTestDesc(
                                             "FO reached Max temperature of :" + dmaxtemp.ToString("##.###") +
                                             " °C in run" + itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key +
@@ -213,7 +213,7 @@ namespace QiDataModel.QITestCases
 
                             if (dmaxtemp <= maxtemp)
                             {
-                                qITestResult.UpdateTestResult(TestResult.Passed);
+                                qITestResult.UpdateTestResult(TestResult.PASS);
                                 qITestResult.UpdateTestDesc(
                                     "FO reached Max temperature of :" + dmaxtemp.ToString("##.###") +
                                     " °C in run" + itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key +
@@ -221,7 +221,7 @@ namespace QiDataModel.QITestCases
                             }
                             else
                             {
-                                qITestResult.UpdateTestResult(TestResult.Failed);
+                                qITestResult.UpdateTestResult(TestResult.FAIL);
                                 qITestResult.UpdateTestDesc(
                                     "FO reached Max temperature of :" + dmaxtemp.ToString("##.###") +
                                     " °C in run" + itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key +
@@ -235,7 +235,7 @@ namespace QiDataModel.QITestCases
                     }
                     else
                     {
-                        qITestResult.UpdateTestResult(TestResult.Inconclusive);
+                        qITestResult.UpdateTestResult(TestResult.INCONCLUSIVE);
                         qITestResult.UpdateTestDesc("Unable to get Thermomux Data, Verfiy setup and re-run again.", -1);
                         break;
                     }
@@ -243,7 +243,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + ex?.ToString());
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex?.ToString());
             }
             return retVal;
         }
@@ -268,7 +268,7 @@ namespace QiDataModel.QITestCases
                 return false;
             else
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Info, "FOD test case : Start: Max current: " + dmaxcurrent_mA + " mA");
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFO, "FOD test case : Start: Max current: " + dmaxcurrent_mA + " mA");
                 List<MeasurementChannels> channels = new List<MeasurementChannels> { MeasurementChannels.RPP_mA, MeasurementChannels.VRP_mV, MeasurementChannels.RP_1808_RPOWER, MeasurementChannels.VRP_1809_VRECT, MeasurementChannels.Temperature_Coil, MeasurementChannels.Ambient_Temperature_Probe };
                 FWAppObj.FWHost.RTDataManager.ResetDataManager();
                 // The service must be started before the thermomux check, because

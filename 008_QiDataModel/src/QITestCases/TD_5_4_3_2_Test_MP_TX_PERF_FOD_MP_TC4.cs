@@ -73,10 +73,10 @@ namespace QiDataModel.QITestCases
                 if (testCase.TestResultObject.m_IsSelected)
                 {
                     WebUIMessageReply ret = FWAppObj.FWHost.ShowMessage("Please place TPR#7 on BSUT along with Offset FOD", "", "", MessageBoxButtons.OK, MessageBoxIcon.Asterisk, MessageBoxDefaultButton.Button1);
-                    if (ret.ResponseButton == ResponseButton.Button1)
+                    if (ret.ResponseButton == ResponseButton.OK)
                     {
                         ModuleHelper.IsSkip_testCase = false;
-                        RunFOD(1000, this.testCase.TestResultObject, 60, CoilType.CoilA11);
+                        RunFOD(1000, this.testCase.TestResultObject, 60, CoilType.COIL_A11);
                     }
                 }
                 // Temperature streaming is turned off after the run whether or not it ran, so
@@ -104,7 +104,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, this.testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, this.testCase.TestId + " -> ValidateTest()" + ex);
             }
 
             return bRetVal;
@@ -235,7 +235,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, this.testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, this.testCase.TestId + " -> ValidateTest()" + ex);
             }
 
             return bRetVal;
@@ -258,7 +258,7 @@ namespace QiDataModel.QITestCases
 
             if (ModuleHelper.ForceStoptestCase) return false;
             if (ModuleHelper.IsSkip_testCase) return false;
-            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "FOD test case : Start: Max current: " + dmaxcurrent_mA + " mA");
+            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "FOD test case : Start: Max current: " + dmaxcurrent_mA + " mA");
 
             List<MeasurementChannels> _assignedchannels = new List<MeasurementChannels>() { MeasurementChannels.UI_1_CHANNEL_EPT, MeasurementChannels.UI_1_CHANNEL_OCP, MeasurementChannels.UI_1_CHANNEL_OVP, MeasurementChannels.UI_1_CHANNEL_SCP, MeasurementChannels.UI_1_CHANNEL_Q, MeasurementChannels.UI_1_CHANNEL_Thermomux };
 
@@ -302,7 +302,7 @@ namespace QiDataModel.QITestCases
                     // packet is missing, there was no CEP timeout and the temperature limit was
                     // not reached. In any of those other cases the run is already over.
                     bool bnoassert = false;
-                    if (ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.SIG_Packet)
+                    if (ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.SignalStrength)
                         if (ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.BSU_ID_Packet_Missing) == null)
                             if (ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.CEP_Timeout) == null)
                                 if (ModuleHelper.fodReachedMaxTemp == false)
@@ -339,7 +339,7 @@ namespace QiDataModel.QITestCases
                         // error packet is found, detachCurrent stays 0.
                         for (int j = asstest.iMsgInd - 1; j > 0; j--) //go one step back 
                         {
-                            if (ObjComm.m_StrmSrv.FWAserMsgList[j].msgType == MsgType.Control_Error_Packet)
+                            if (ObjComm.m_StrmSrv.FWAserMsgList[j].msgType == MsgType.ControlError)
                             {
                                 detachCurrent = ObjComm.m_StrmSrv.FWAserMsgList[j].EloadValue;
                                 break;
@@ -361,7 +361,7 @@ namespace QiDataModel.QITestCases
                             bool bineload = false;
                             for (int j = ObjComm.m_StrmSrv.FWAserMsgList.Count - 1; j > 0; j--)
                             {
-                                if (ObjComm.m_StrmSrv.FWAserMsgList[j].msgType == MsgType.Control_Error_Packet)
+                                if (ObjComm.m_StrmSrv.FWAserMsgList[j].msgType == MsgType.ControlError)
                                 {
                                     detachCurrent = ObjComm.m_StrmSrv.FWAserMsgList[j].EloadValue;
                                     if (ObjComm.m_StrmSrv.FWAserMsgList[j].eloadMode == EloadMode.Foreign) bineload = true;
@@ -423,7 +423,7 @@ namespace QiDataModel.QITestCases
         {
             StatusMessage retVal = null;
             List<StatusMessageElement> msglist = new List<StatusMessageElement>();
-            StatusMessageElement element = new StatusMessageElement(MsgType.SIG_Packet, false, 1, MsgDecodedEnum.BSUT_Action_receiving_Power);
+            StatusMessageElement element = new StatusMessageElement(MsgType.SignalStrength, false, 1, MsgDecodedEnum.BSUT_Action_receiving_Power);
             element.strReceivedExpData = "Tester established Communication with BSUT.";
             element.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             msglist.Add(element);

@@ -55,7 +55,7 @@ namespace QiDataModel.QITestCases
             }
             else
             {
-                testObj.TestResultObject.UpdateTestResult(TestResult.Pass);
+                testObj.TestResultObject.UpdateTestResult(TestResult.PASS);
                 testObj.TestResultObject.UpdateTestDesc("Test case is only applicable to EPP BSUT's.", -1);
             }
             return ret;
@@ -72,7 +72,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                AppFrameWork.FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, (testCase.TestId + " -> ValidateTest()" + (ex != null ? ex.ToString() : null)));
+                AppFrameWork.FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, (testCase.TestId + " -> ValidateTest()" + (ex != null ? ex.ToString() : null)));
             }
             return ret;
         }
@@ -102,14 +102,14 @@ namespace QiDataModel.QITestCases
                         else if (ModuleHelper.fodReachedMaxTemp)
                         {
                             ModuleHelper.fodReachedMaxTemp = false;
-                            qITestResult.UpdateTestResult(TestResult.Fail);
+                            qITestResult.UpdateTestResult(TestResult.FAIL);
                             qITestResult.UpdateTestDesc(string.Format("Tester Force stopped Testcase due to reading high temperature ({0}°C)", FWAppObj.FWHost.RTDataManager.MaxTemperatureValue), -1);
                             return res;
                         }
                         else if (ModuleHelper.DigitalPingMaxRetry)
                         {
                             ModuleHelper.DigitalPingMaxRetry = false;
-                            qITestResult.UpdateTestResult(TestResult.Error);
+                            qITestResult.UpdateTestResult(TestResult.ERROR);
                             qITestResult.UpdateTestDesc("Digital Ping Retries Exceeded", -1);
                             return false;
                         }
@@ -135,14 +135,14 @@ namespace QiDataModel.QITestCases
                                     // message text says "<".
                                     if (dmaxtemp <= maxtemp)
                                     {
-                                        qITestResult.UpdateTestResult(TestResult.Pass);
+                                        qITestResult.UpdateTestResult(TestResult.PASS);
                                         qITestResult.UpdateTestDesc("FO reached Max temperature of :" + (dmaxtemp.ToString("##.###") + " °C in run" +
                                                 itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key.ToString() + ", Spec Limit is [ <"
                                                 + maxtemp.ToString() + " °C]"), -1);
                                     }
                                     else
                                     {
-                                        qITestResult.UpdateTestResult(TestResult.Fail);
+                                        qITestResult.UpdateTestResult(TestResult.FAIL);
                                         qITestResult.UpdateTestDesc("FO reached Max temperature of :" + (dmaxtemp.ToString("##.###") + " °C in run" +
                                                                     itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key.ToString() + ", Spec Limit is [ <"
                                                                     + maxtemp.ToString() + " °C]"), -1);
@@ -174,14 +174,14 @@ namespace QiDataModel.QITestCases
 
                             if (dmaxtemp <= maxtemp)
                             {
-                                qITestResult.UpdateTestResult(TestResult.Pass);
+                                qITestResult.UpdateTestResult(TestResult.PASS);
                                 qITestResult.UpdateTestDesc("FO reached Max temperature of :" + (dmaxtemp.ToString("##.###") + " °C in run" +
                                         itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key.ToString() + ", Spec Limit is [ <"
                                         + maxtemp.ToString() + " °C]"), -1);
                             }
                             else
                             {
-                                qITestResult.UpdateTestResult(TestResult.Fail);
+                                qITestResult.UpdateTestResult(TestResult.FAIL);
                                 qITestResult.UpdateTestDesc("FO reached Max temperature of :" + (dmaxtemp.ToString("##.###") + " °C in run" +
                                         itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key.ToString()+ ", Spec Limit is [ <"
                                         + maxtemp.ToString() + " °C]"), -1);
@@ -193,7 +193,7 @@ namespace QiDataModel.QITestCases
                     }
                     else
                     {
-                        qITestResult.UpdateTestResult(TestResult.Error);
+                        qITestResult.UpdateTestResult(TestResult.ERROR);
                         qITestResult.UpdateTestDesc("Unable to get Thermomux Data, Verfiy setup and re-run again.", -1);
                         break;
                     }
@@ -201,7 +201,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                AppFrameWork.FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, (testCase.TestId + " -> ValidateTest()" + (ex != null ? ex.ToString() : null)));
+                AppFrameWork.FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, (testCase.TestId + " -> ValidateTest()" + (ex != null ? ex.ToString() : null)));
             }
             return res;
         }
@@ -219,7 +219,7 @@ namespace QiDataModel.QITestCases
             if (ModuleHelper.IsSkip_testCase)
                 return false;
 
-            AppFrameWork.FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error,"FOD test case : Start: Max current: " + dmaxcurrent_mA.ToString() + " mA");
+            AppFrameWork.FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR,"FOD test case : Start: Max current: " + dmaxcurrent_mA.ToString() + " mA");
             List<MeasurementChannels> measurementChannels = new List<MeasurementChannels>() {  MeasurementChannels.IOUTOfTx,
                                                                                              MeasurementChannels.VRECTOfTx,
                                                                                              MeasurementChannels.IRECTOfTx,
@@ -265,7 +265,7 @@ namespace QiDataModel.QITestCases
                     ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.TestFAIL) == null && 
                     !ModuleHelper.fodReachedMaxTemp)
                 {
-                    List<QIMsg> qIMsgs = ModuleHelper.updatePhasestoList(ObjComm.GetupdatedQImsgs()).FindAll(x => x.PhaseType == Phase_Type.PowerTransferPhase).Last().qIMsgs;
+                    List<QIMsg> qIMsgs = ModuleHelper.updatePhasestoList(ObjComm.GetupdatedQImsgs()).FindAll(x => x.PhaseType == Phase_Type.Power_Transfer_Phase).Last().qIMsgs;
                     // Power-transfer time is measured from the first to the last message of the
                     // most recent PowerTransferPhase. Last() throws if no such phase exists, and
                     // the outer catch in RunFOD then logs it.
@@ -294,7 +294,7 @@ namespace QiDataModel.QITestCases
                     // cut. Index 0 is never examined.
                     for (int i = testendmsg.iMsgInd-1; i > 0; i--)
                     {
-                        if (ObjComm.m_StrmSrv.FWAserMsgList[i].msgType==MsgType.ReceivedPowerPacket)
+                        if (ObjComm.m_StrmSrv.FWAserMsgList[i].msgType==MsgType.ReceivedPower)
                         {
                             detachCurrent= ObjComm.m_StrmSrv.FWAserMsgList[i].EloadValue;
                             break;
@@ -313,7 +313,7 @@ namespace QiDataModel.QITestCases
                         bool isPingMode = false;
                         for (int i = ObjComm.m_StrmSrv.FWAserMsgList.Count-1; i > 0; i--)
                         {
-                            if (ObjComm.m_StrmSrv.FWAserMsgList[i].msgType == MsgType.ReceivedPowerPacket)
+                            if (ObjComm.m_StrmSrv.FWAserMsgList[i].msgType == MsgType.ReceivedPower)
                             {
                                 detachCurrent = ObjComm.m_StrmSrv.FWAserMsgList[i].EloadValue;
                                 if (ObjComm.m_StrmSrv.FWAserMsgList[i].eloadMode==EloadMode.PingMode)

@@ -47,7 +47,7 @@ namespace QiDataModel.QITestCases
             bool status = false;
 
             // Non-EPP transmitters are marked PASS with a note and are not tested.
-            if (QIHelper._dutProfile != DutProfile.Epp)
+            if (QIHelper._dutProfile != DutProfile.EPP)
             {
                 testObj.TestResultObject.UpdateTestResult(TestResult.PASS);
                 testObj.TestResultObject.UpdateTestDesc("Test case is only applicable to EPP BSUT's.");
@@ -98,7 +98,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception exp)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + exp);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + exp);
             }
             return status;
         }
@@ -223,7 +223,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception exp)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + exp);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + exp);
             }
             return status;
         }
@@ -244,7 +244,7 @@ namespace QiDataModel.QITestCases
             // missing thermomux data.
             if (ModuleHelper.ForceStoptestCase) return false;
             if (ModuleHelper.IsSkip_testCase) return false;
-            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "FOD test case : Start: Max current: " + dmaxcurrent_mA + " mA");
+            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "FOD test case : Start: Max current: " + dmaxcurrent_mA + " mA");
 
             List<MeasurementChannels> signalChannels = new List<MeasurementChannels>() {
                  MeasurementChannels.PTx_COIL_Amplitude,
@@ -300,7 +300,7 @@ namespace QiDataModel.QITestCases
                 // limit was not hit. In that case the wait is stretched so the configuration phase
                 // plus the extra wait covers the whole delay. For example, with a delay D and a
                 // phase lasting d seconds, the second wait is D - d + 10.
-                if ((ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.CHG_stat && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.Foreignobject_Found) == null && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.ForeignObject_Found) == null) && !ModuleHelper.fodReachedMaxTemp)
+                if ((ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.CHARGE_STATUS && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.Foreignobject_Found) == null && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.ForeignObject_Found) == null) && !ModuleHelper.fodReachedMaxTemp)
                 {
                     var phaseCtrl = ModuleHelper.updatePhasestoList(ObjComm.GetupdatedQImsgs()).FindAll(x => x.PhaseType == Phase_Type.Configuration).Last();
                     double dDuration = phaseCtrl.qIMsgs.Last().dStopTime - phaseCtrl.qIMsgs.First().dStartTime;
@@ -326,7 +326,7 @@ namespace QiDataModel.QITestCases
                     // whose load value is taken as the current at which power was cut.
                     for (int i = masserfoundmsg.iMsgInd - 1; i > 0; i--)
                     {
-                        if ((int)ObjComm.m_StrmSrv.FWAserMsgList[i].msgType == (int)MsgType.SetLoad)
+                        if ((int)ObjComm.m_StrmSrv.FWAserMsgList[i].msgType == (int)MsgType.ELOAD_ASSERTION)
                         {
                             detachCurrent = ObjComm.m_StrmSrv.FWAserMsgList[i].EloadValue;
                             break;
@@ -344,7 +344,7 @@ namespace QiDataModel.QITestCases
                         bool eloadFlag = false;
                         for (int i = ObjComm.m_StrmSrv.FWAserMsgList.Count - 1; i > 0; i--)
                         {
-                            if ((int)ObjComm.m_StrmSrv.FWAserMsgList[i].msgType == (int)MsgType.SetLoad)
+                            if ((int)ObjComm.m_StrmSrv.FWAserMsgList[i].msgType == (int)MsgType.ELOAD_ASSERTION)
                             {
                                 detachCurrent = ObjComm.m_StrmSrv.FWAserMsgList[i].EloadValue;
                                 if (ObjComm.m_StrmSrv.FWAserMsgList[i].eloadMode == EloadMode.Constant) eloadFlag = true;
@@ -399,7 +399,7 @@ namespace QiDataModel.QITestCases
         {
 
             List<StatusMessageElement> statusMsgLst = new List<StatusMessageElement>();
-            StatusMessageElement elem0 = new StatusMessageElement(MsgType.CHG_stat, false, 1, MsgDecodedEnum.PacketValid)
+            StatusMessageElement elem0 = new StatusMessageElement(MsgType.CHARGE_STATUS, false, 1, MsgDecodedEnum.PacketValid)
             {
                 strReceivedExpData = "Tester established Communication with BSUT.",
                 strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!"

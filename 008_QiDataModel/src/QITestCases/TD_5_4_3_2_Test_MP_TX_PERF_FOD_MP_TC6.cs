@@ -56,7 +56,7 @@ namespace QiDataModel.QITestCases
                 if (testCase.TestResultObject.m_IsSelected)
                 {
                     WebUIMessageReply userResult = FWAppObj.FWHost.ShowMessage("Please place TPR#7 on BSUT along with Aluminium Foil FOD", "", "", MessageBoxButtons.OK, MessageBoxIcon.Information);
-                    if (userResult.ResponseButton == ResponseButton.PrimaryReply)
+                    if (userResult.ResponseButton == ResponseButton.OK)
                     {
                         ModuleHelper.IsSkip_testCase = false;
                         RunFOD(1000, testCase.TestResultObject, 80, CoilType.CTypeTpr);
@@ -65,12 +65,12 @@ namespace QiDataModel.QITestCases
                 // The e-load is put back in constant-current mode after the FOD runs, when the
                 // property is set.
                 if (FWAppObj.FWHost.PropertyBag.GetPropertyValue(PropertyItem.fodtestonliavailable))
-                    ObjComm.objTester.ControlFODtestCaseLoad(EloadMode.Consantcurrentmode);
+                    ObjComm.objTester.ControlFODtestCaseLoad(EloadMode.ConstantCurrent);
                 return Status;
             }
             else
             {
-                testObj.TestResultObject.UpdateTestResult(TestResult.Passed);
+                testObj.TestResultObject.UpdateTestResult(TestResult.PASS);
                 testObj.TestResultObject.UpdateTestDesc("Test case is only applicable to EPP BSUT's.",-1);
             }
             return Status;
@@ -88,7 +88,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
             }
             return Status;
         }
@@ -113,7 +113,7 @@ namespace QiDataModel.QITestCases
                         // temperature data.
                         if (ModuleHelper.ForceStoptestCase)
                         {
-                            qITestResult.UpdateTestResult(TestResult.Aborted);
+                            qITestResult.UpdateTestResult(TestResult.ABORTED);
                             qITestResult.UpdateTestDesc("unable to run complete Test case.", -1);
                             return status;
                         }
@@ -123,7 +123,7 @@ namespace QiDataModel.QITestCases
                             // These module-wide flags are cleared once they are consumed, so a
                             // later test case does not see a stale abort reason.
                             ModuleHelper.fodReachedMaxTemp = false;
-                            qITestResult.UpdateTestResult(TestResult.Failed);
+                            qITestResult.UpdateTestResult(TestResult.FAIL);
                             qITestResult.UpdateTestDesc(string.Format("Tester Force stopped Testcase due to reading high temperature ({0}°C)", FWAppObj.FWHost.RTDataManager.MaxTemperatureValue), -1);
 
                             return status;
@@ -131,7 +131,7 @@ namespace QiDataModel.QITestCases
                         if (ModuleHelper.DigitalPingMaxRetry)
                         {
                             ModuleHelper.DigitalPingMaxRetry = false;
-                            qITestResult.UpdateTestResult(TestResult.TestIncomplete);
+                            qITestResult.UpdateTestResult(TestResult.INCOMPLETE);
                             qITestResult.UpdateTestDesc("Digital Ping Retries Exceeded", -1);
 
                             return status;
@@ -160,14 +160,14 @@ namespace QiDataModel.QITestCases
                                     var dmaxtemp = itempvalues.Values.Max();
                                     if (dmaxtemp <= maxtemp)
                                     {
-                                        qITestResult.UpdateTestResult(TestResult.Passed);
+                                        qITestResult.UpdateTestResult(TestResult.PASS);
                                         // If two runs share the same peak value, the run number
                                         // reported is the first one found in the dictionary.
                                         qITestResult.UpdateTestDesc("FO reached Max temperature of :" + dmaxtemp.ToString("##.###") + " °C in run" + itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key.ToString() + ", Spec Limit is [ <" + maxtemp.ToString() + " °C]", -1);
                                     }
                                     else
                                     {
-                                        qITestResult.UpdateTestResult(TestResult.Failed);
+                                        qITestResult.UpdateTestResult(TestResult.FAIL);
                                         qITestResult.UpdateTestDesc("FO reached Max temperature of :" + dmaxtemp.ToString("##.###") + " °C in run" + itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key.ToString() + ", Spec Limit is [ <" + maxtemp.ToString() + " °C]", -1);
                                     }
                                     m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Temperature", "", dmaxtemp.ToString(), Measurement_Unit.TEMPERATURE_CELSIUS, "None"));
@@ -184,7 +184,7 @@ namespace QiDataModel.QITestCases
                             }
                             else
                             {
-                                qITestResult.UpdateTestResult(TestResult.Aborted);
+                                qITestResult.UpdateTestResult(TestResult.ABORTED);
                                 qITestResult.UpdateTestDesc("Test aborted !", -1);
                                 return status;
                             }
@@ -194,12 +194,12 @@ namespace QiDataModel.QITestCases
                             var dmaxtemp = itempvalues.Values.Max();
                             if (dmaxtemp <= maxtemp)
                             {
-                                qITestResult.UpdateTestResult(TestResult.Passed);
+                                qITestResult.UpdateTestResult(TestResult.PASS);
                                 qITestResult.UpdateTestDesc("FO reached Max temperature of :" + dmaxtemp.ToString("##.###") + " °C in run" + itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key.ToString() + ", Spec Limit is [ <" + maxtemp.ToString() + " °C]", -1);
                             }
                             else
                             {
-                                qITestResult.UpdateTestResult(TestResult.Failed);
+                                qITestResult.UpdateTestResult(TestResult.FAIL);
                                 qITestResult.UpdateTestDesc("FO reached Max temperature of :" + dmaxtemp.ToString("##.###") + " °C in run" + itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key.ToString() + ", Spec Limit is [ <" + maxtemp.ToString() + " °C]", -1);
                             }
                             m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Temperature", "", dmaxtemp.ToString(), Measurement_Unit.TEMPERATURE_CELSIUS, "None"));
@@ -210,7 +210,7 @@ namespace QiDataModel.QITestCases
                     {
                         // A false return also happens when a stop or skip was already requested
                         // before the run, and that too is reported as incomplete.
-                        qITestResult.UpdateTestResult(TestResult.TestIncomplete);
+                        qITestResult.UpdateTestResult(TestResult.INCOMPLETE);
                         qITestResult.UpdateTestDesc("Unable to get Thermomux Data, Verfiy setup and re-run again.", -1);
                         break;
                     }
@@ -220,7 +220,7 @@ namespace QiDataModel.QITestCases
 
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
             }
             return status;
         }
@@ -242,7 +242,7 @@ namespace QiDataModel.QITestCases
             else if (ModuleHelper.IsSkip_testCase)
                 return status;
 
-            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "FOD test case : Start: Max current: " + dmaxcurrent_mA.ToString() + " mA");
+            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "FOD test case : Start: Max current: " + dmaxcurrent_mA.ToString() + " mA");
             List<MeasurementChannels> enMeasurementChannels = new List<MeasurementChannels> { MeasurementChannels.Channel0, MeasurementChannels.Channel1,MeasurementChannels.Channel2, 
                 MeasurementChannels.Channel3, MeasurementChannels.Channel11,MeasurementChannels.Channel12};
             // The data manager is reset before the service starts, so the peak temperature read
@@ -279,7 +279,7 @@ namespace QiDataModel.QITestCases
                 // control-error exit, no thermal-timeout exit and no over-temperature stop. It
                 // tops the continuous phase up to the full ten-minute window. For example, a phase
                 // that has lasted 4 minutes is given the remaining 6 minutes plus 10.
-                if ((ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.Q_ID) && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.ExitControlError) == null && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.ExitThermalTimeout) == null && ModuleHelper.fodReachedMaxTemp == false)
+                if ((ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.Identification) && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.ExitControlError) == null && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.ExitThermalTimeout) == null && ModuleHelper.fodReachedMaxTemp == false)
                 {
                     //get the last phase till where it ran
                     List<QIMsg> qimessagesFoduptophases = ModuleHelper.updatePhasestoList(ObjComm.GetupdatedQImsgs()).FindAll(x => x.PhaseType == Phase_Type.ContinousPhase).Last().qIMsgs;
@@ -332,7 +332,7 @@ namespace QiDataModel.QITestCases
                             {
                                 detachCurrent = ObjComm.m_StrmSrv.FWAserMsgList[i].EloadValue;
 
-                                if (ObjComm.m_StrmSrv.FWAserMsgList[i].eloadMode == EloadMode.Consantcurrentmode)
+                                if (ObjComm.m_StrmSrv.FWAserMsgList[i].eloadMode == EloadMode.ConstantCurrent)
                                     endControlError = true;
                                 else
                                     endControlError = false;
@@ -388,7 +388,7 @@ namespace QiDataModel.QITestCases
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> statMsgElement = new List<StatusMessageElement>();
-            StatusMessageElement statMsgs = new StatusMessageElement(MsgType.Q_ID, false, 1, MsgDecodedEnum.UNKNOWN);
+            StatusMessageElement statMsgs = new StatusMessageElement(MsgType.Identification, false, 1, MsgDecodedEnum.UNKNOWN);
             statMsgs.strReceivedExpData = "Tester established Communication with BSUT.";
             statMsgs.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             statMsgElement.Add(statMsgs);

@@ -60,12 +60,12 @@ namespace QiDataModel.QITestCases
                 // The stream is switched off whether or not the test ran or was confirmed.
                 FWAppObj.FWHost.RTDataManager.TemperatureStreamEnable = false;//disable thermomax stream to read ambient temperature
                 if (FWAppObj.FWHost.PropertyBag.GetPropertyValue(PropertyItem.RadioButton_NoFODTestNeededforBSUT))
-                    ObjComm.objTester.ControlFODtestCaseLoad(EloadMode.CC);
+                    ObjComm.objTester.ControlFODtestCaseLoad(EloadMode.ConstantCurrent);
                 return binResult;
             }
             else
             {
-                testObj.TestResultObject.UpdateTestResult(TestResult.N_A);
+                testObj.TestResultObject.UpdateTestResult(TestResult.NA);
                 testObj.TestResultObject.UpdateTestDesc("Test case is only applicable to EPP BSUT's.", -1);
             }
             return binResult;
@@ -180,7 +180,7 @@ namespace QiDataModel.QITestCases
             // A peak at or below the limit is reported as N_A, not as a pass. Only a higher peak
             // marks the test FAIL.
             if (dmaxtemp <= maxtemp)
-                qITestResult.UpdateTestResult(TestResult.N_A);
+                qITestResult.UpdateTestResult(TestResult.NA);
             else
                 qITestResult.UpdateTestResult(TestResult.FAIL);
             qITestResult.UpdateTestDesc(strDesc, -1);
@@ -201,10 +201,10 @@ namespace QiDataModel.QITestCases
             FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error_0, "FOD test case : Start: Max current: " + dmaxcurrent_mA.ToString() + " mA");
             List<MeasurementChannels> channels = new List<MeasurementChannels>()
             {
-                MeasurementChannels.Vrect,
-                MeasurementChannels.Irect,
-                MeasurementChannels.Vout,
-                MeasurementChannels.Iout,
+                MeasurementChannels.VRECT,
+                MeasurementChannels.IRECT,
+                MeasurementChannels.VOUT,
+                MeasurementChannels.IOUT,
                 MeasurementChannels.Temperature1,
                 MeasurementChannels.Temperature2
             };
@@ -249,7 +249,7 @@ namespace QiDataModel.QITestCases
                     && !ModuleHelper.fodReachedMaxTemp;
                 if (bStillTransferring)
                 {
-                    List<QIMsg> powerTransferMsgs = ModuleHelper.updatePhasestoList(ObjComm.GetupdatedQImsgs()).FindAll(x => x.PhaseType == Phase_Type.PowerTransfer).Last().qIMsgs;
+                    List<QIMsg> powerTransferMsgs = ModuleHelper.updatePhasestoList(ObjComm.GetupdatedQImsgs()).FindAll(x => x.PhaseType == Phase_Type.Power_Transfer_Phase).Last().qIMsgs;
                     double dElapsed = powerTransferMsgs.Last().dStopTime - powerTransferMsgs.First().dStartTime;
                     int iRemaining = 0;
                     // Only the last power-transfer phase counts. If it already used the whole
@@ -300,7 +300,7 @@ namespace QiDataModel.QITestCases
                             if ((int)ObjComm.m_StrmSrv.FWAserMsgList[i].msgType == EloadChangeMsgCode)
                             {
                                 detachCurrent = ObjComm.m_StrmSrv.FWAserMsgList[i].EloadValue;
-                                bCCMode = ObjComm.m_StrmSrv.FWAserMsgList[i].eloadMode == EloadMode.CC;
+                                bCCMode = ObjComm.m_StrmSrv.FWAserMsgList[i].eloadMode == EloadMode.ConstantCurrent;
                                 break;
                             }
                         }

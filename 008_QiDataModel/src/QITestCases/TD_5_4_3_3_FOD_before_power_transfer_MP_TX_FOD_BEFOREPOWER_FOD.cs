@@ -272,7 +272,7 @@ namespace QiDataModel.QITestCases
 
             // Power transfer is searched from index 0 with the extra argument 10. Without a power
             // transfer phase, none of the later checks are recorded.
-            QIPhaseControl powertransfer = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.POWER_TRANSFER_PHASE, 0, 10);
+            QIPhaseControl powertransfer = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 10);
             if (powertransfer != null)
             {
                 PowertransferResult.UpdateTestResult(TestResult.PASS);
@@ -343,7 +343,7 @@ namespace QiDataModel.QITestCases
             QITestResult NegotiationResult = new QITestResult("TD_5_4_3_3 : Verify Negotiation phase", 2);
             QITestResult responseresult = new QITestResult("TD_5_4_3_3 : Response for FOD Status packet", 3);
 
-            QIPhaseControl powertransfer = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.POWER_TRANSFER_PHASE, 0, 10);
+            QIPhaseControl powertransfer = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 10);
             if (powertransfer != null)
             {
                 PowertransferResult.UpdateTestResult(TestResult.PASS);
@@ -426,7 +426,7 @@ namespace QiDataModel.QITestCases
                     QIMsg response = ObjComm.objhelper.GetQImessageResponse(NegotiationPhase.qIMsgs, fodstatuspacket);
                     if (response != null)
                     {
-                        if (response.msgType == MsgType.NACK)
+                        if (response.msgType == MsgType.NAK)
                         {
                             responseresult.UpdateTestDesc("Received response is NACK");
                             responseresult.UpdateTestResult(TestResult.PASS);
@@ -516,7 +516,7 @@ namespace QiDataModel.QITestCases
                     QIMsg response = ObjComm.objhelper.GetQImessageResponse(NegotiationPhase.qIMsgs, fodstatuspacket);
                     if (response != null)
                     {
-                        if (response.msgType == MsgType.NACK)
+                        if (response.msgType == MsgType.NAK)
                         {
                             responseresult.UpdateTestDesc("Received response is NACK");
                             responseresult.UpdateTestResult(TestResult.PASS);
@@ -599,7 +599,7 @@ namespace QiDataModel.QITestCases
                     QIMsg response = ObjComm.objhelper.GetQImessageResponse(NegotiationPhase.qIMsgs, fodstatuspacket);
                     if (response != null)
                     {
-                        if (response.msgType == MsgType.NACK)
+                        if (response.msgType == MsgType.NAK)
                         {
                             responseresult.UpdateTestDesc("Received response is NACK");
                             responseresult.UpdateTestResult(TestResult.PASS);
@@ -701,7 +701,7 @@ namespace QiDataModel.QITestCases
                     QIMsg response = ObjComm.objhelper.GetQImessageResponse(NegotiationPhase.qIMsgs, fodstatuspacket);
                     if (response != null)
                     {
-                        if (response.msgType == MsgType.NACK)
+                        if (response.msgType == MsgType.NAK)
                         {
                             responseresult.UpdateTestDesc("Received response is NACK");
                             responseresult.UpdateTestResult(TestResult.PASS);

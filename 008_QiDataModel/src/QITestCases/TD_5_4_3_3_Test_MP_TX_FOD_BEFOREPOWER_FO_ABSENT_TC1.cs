@@ -38,14 +38,14 @@ namespace QiDataModel.QITestCases
                 ObjComm.Start_Service(testCase.TestId, null);
                 // The coil type is set again below; this value is only used if the selection check
                 // passes.
-                CoilType cointype = CoilType.TPR7;//Dummy initalize
+                CoilType cointype = CoilType.TPR_7;//Dummy initalize
                 if (testCase.TestResultObject.m_IsSelected)
                 {
                     QIHelper.isFODWithNoLoadRamp = true;
                     // The coil must be removed first so the tester is configured while no receiver
                     // is present.
                     m_ObjComm.ShowMessage_Place_and_remove("Remove the Coil from base Station and click Ok.", ModuleHelper.AppName, MessageBoxButtons.OK, true);
-                    cointype = CoilType.TPR7;
+                    cointype = CoilType.TPR_7;
                     
 					ObjComm.objTester.ClearPrevTestCase();
 					ObjComm.objTester.CoilSelection(cointype, selectaccessorytype: true);
@@ -64,7 +64,7 @@ namespace QiDataModel.QITestCases
             }
             else
             {
-                testObj.TestResultObject.UpdateTestResult(TestResult.Pass);
+                testObj.TestResultObject.UpdateTestResult(TestResult.PASS);
                 testObj.TestResultObject.UpdateTestDesc("Test case is only applicable to EPP BSUT's.");
             }
             return retval;
@@ -83,16 +83,16 @@ namespace QiDataModel.QITestCases
                 if (qIvalidationhelpers.Count > 0)
                 {
                     QITestResult qITestResult = testCase.TestResultObject;
-                    if (qITestResult.TestResult == TestResult.NotApplicable)
-                        qITestResult.TestResult = TestResult.NotTested;
+                    if (qITestResult.TestResult == TestResult.NA)
+                        qITestResult.TestResult = TestResult.NOT_TESTED;
                     else
                         ValidateSubtest1(qITestResult, qIvalidationhelpers[0]);
                 }
                 else
                 {
-					if (testCase.TestResultObject.TestResult != TestResult.Pass)
+					if (testCase.TestResultObject.TestResult != TestResult.PASS)
 					{
-						testCase.TestResultObject.UpdateTestResult(TestResult.Error);
+						testCase.TestResultObject.UpdateTestResult(TestResult.ERROR);
 						testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
 					}
                 }
@@ -117,15 +117,15 @@ namespace QiDataModel.QITestCases
             QITestResult fodstatus = new QITestResult("TD_5_4_3_3 : Response for FOD Status packet", 3);
             // Power transfer entry is matched at entry step 10 via the holdoff packet; negotiation
             // is then taken as the phase preceding it.
-            QIPhaseControl qphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer , 0, 10, (MsgType)MsgType.ConfigurationpowerControlHoldoffpacket);
+            QIPhaseControl qphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase , 0, 10, (MsgType)MsgType.ConfigurationpowerControlHoldoffpacket);
             if (qphase != null)
             {
-                potpower.UpdateTestResult(TestResult.Pass);
+                potpower.UpdateTestResult(TestResult.PASS);
                 qitest.AddTest(potpower);
-                QIPhaseControl qexphase = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation, qphase.index);
+                QIPhaseControl qexphase = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, qphase.index);
                 if (qexphase != null)
                 {
-                    Negotiation.UpdateTestResult(TestResult.Pass);
+                    Negotiation.UpdateTestResult(TestResult.PASS);
                     qitest.AddTest(Negotiation);
 
                     // The FOD status packet is identified as an RP communication subtype of the
@@ -141,26 +141,26 @@ namespace QiDataModel.QITestCases
                             if (qIMsg.msgType == MsgType.ACK)
                             {
                                 fodstatus.UpdateTestDesc("Received response is ACK");
-                                fodstatus.UpdateTestResult(TestResult.Pass);
+                                fodstatus.UpdateTestResult(TestResult.PASS);
                                 qitest.AddTest(fodstatus);
                             }
                             else
                             {
                                 fodstatus.UpdateTestDesc("Received response is " + qIMsg.msgType.ToString());
-                                fodstatus.UpdateTestResult(TestResult.Error);
+                                fodstatus.UpdateTestResult(TestResult.ERROR);
                                 qitest.AddTest(fodstatus);
                             }
                         }
                         else
                         {
-                            fodstatus.UpdateTestResult(TestResult.Error);
+                            fodstatus.UpdateTestResult(TestResult.ERROR);
                             fodstatus.UpdateTestDesc("No response is observed for FOD status packet, Verify the setup and rerun.");
                             qitest.AddTest(fodstatus);
                         }
                     }
                     else
                     {
-						fodstatus.UpdateTestResult(TestResult.Error);
+						fodstatus.UpdateTestResult(TestResult.ERROR);
 						fodstatus.UpdateTestDesc("Tester failed to send FOD status packet, Verify the setup and rerun.");
 						qitest.AddTest(fodstatus);
                     }
@@ -168,14 +168,14 @@ namespace QiDataModel.QITestCases
                 else
                 {
                     Negotiation.UpdateTestDesc("BSUT couldnot enter into Negotiaton phase, Verify the setup and rerun.");
-                    Negotiation.UpdateTestResult(TestResult.Error);
+                    Negotiation.UpdateTestResult(TestResult.ERROR);
                     qitest.AddTest(Negotiation);
                 }
             }
             else
             {
                 potpower.UpdateTestDesc("BSUT couldnot enter into Power transfer phase, Verify the setup and rerun.");
-                potpower.UpdateTestResult(TestResult.Error);
+                potpower.UpdateTestResult(TestResult.ERROR);
                 qitest.AddTest(potpower);
             }
             return retval;

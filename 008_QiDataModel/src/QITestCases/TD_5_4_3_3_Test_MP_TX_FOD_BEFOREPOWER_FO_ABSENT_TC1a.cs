@@ -61,7 +61,7 @@ namespace QiDataModel.QITestCases
             }
             else
             {
-                testObj.TestResultObject.UpdateTestResult(TestResult.Pass);
+                testObj.TestResultObject.UpdateTestResult(TestResult.PASS);
                 testObj.TestResultObject.UpdateTestDesc("Test case is only applicable to EPP BSUT's.");
             }
             return retval;
@@ -80,16 +80,16 @@ namespace QiDataModel.QITestCases
                 if (qIvalidationhelpers.Count > 0)
                 {
                     QITestResult qITestResult = testCase.TestResultObject;
-                    if (qITestResult.TestResult == TestResult.NotApplicable) // Check IF Not Applicable
-                        qITestResult.TestResult = TestResult.NotTested;
+                    if (qITestResult.TestResult == TestResult.NA) // Check IF Not Applicable
+                        qITestResult.TestResult = TestResult.NOT_TESTED;
                     else
                         ValidateSubtest2(qITestResult, qIvalidationhelpers[0]);
                 }
                 else
                 {
-					if (testCase.TestResultObject.TestResult != TestResult.Pass)
+					if (testCase.TestResultObject.TestResult != TestResult.PASS)
 					{
-						testCase.TestResultObject.UpdateTestResult(TestResult.Error);
+						testCase.TestResultObject.UpdateTestResult(TestResult.ERROR);
 						testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
 					}
                 }
@@ -116,16 +116,16 @@ namespace QiDataModel.QITestCases
             QITestResult guaranteepotentialrespverify = new QITestResult("TD_5_4_3_3 : Verify Guaranteed Power is negotiated to potential power", 4);
             // Power transfer entry is matched at entry step 10 via the holdoff packet; negotiation
             // is then taken as the phase preceding it.
-            QIPhaseControl qphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer , 0, 10, (MsgType)MsgType.ConfigurationpowerControlHoldoffpacket);
+            QIPhaseControl qphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase , 0, 10, (MsgType)MsgType.ConfigurationpowerControlHoldoffpacket);
             if (qphase != null)
             {
-                potpower.UpdateTestResult(TestResult.Pass);
+                potpower.UpdateTestResult(TestResult.PASS);
                 qitest.AddTest(potpower);
 
-                QIPhaseControl Negotiationphase = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation, qphase.index);
+                QIPhaseControl Negotiationphase = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, qphase.index);
                 if (Negotiationphase != null)
                 {
-                    Negotiation.UpdateTestResult(TestResult.Pass);
+                    Negotiation.UpdateTestResult(TestResult.PASS);
                     qitest.AddTest(Negotiation);
 
                     QIMsg fodstatuspkt = ObjComm.objhelper.GetExpectedPacketfromPhase(Negotiationphase, (QiLib.MsgType)QiLib.MsgType.CommunicationSystemIDConfig, (int)CommSubType.RP_Comm);
@@ -139,26 +139,26 @@ namespace QiDataModel.QITestCases
                             if (qIMsg.msgType == MsgType.ACK)
                             {
                                 fodstatus.UpdateTestDesc("Received response is ACK");
-                                fodstatus.UpdateTestResult(TestResult.Pass);
+                                fodstatus.UpdateTestResult(TestResult.PASS);
                                 qitest.AddTest(fodstatus);
                             }
                             else
                             {
                                 fodstatus.UpdateTestDesc("Received response is " + qIMsg.msgType.ToString());
-                                fodstatus.UpdateTestResult(TestResult.Error);
+                                fodstatus.UpdateTestResult(TestResult.ERROR);
                                 qitest.AddTest(fodstatus);
                             }
                         }
                         else
                         {
-                            fodstatus.UpdateTestResult(TestResult.Error);
+                            fodstatus.UpdateTestResult(TestResult.ERROR);
                             fodstatus.UpdateTestDesc("No response is observed for FOD status packet, Verify the setup and rerun.");
                             qitest.AddTest(fodstatus);
                         }
                     }
                     else
                     {
-						fodstatus.UpdateTestResult(TestResult.Error);
+						fodstatus.UpdateTestResult(TestResult.ERROR);
 						fodstatus.UpdateTestDesc("Tester failed to send FOD status packet, Verify the setup and rerun.");
 						qitest.AddTest(fodstatus);
                     }
@@ -171,14 +171,14 @@ namespace QiDataModel.QITestCases
                 else
                 {
                     Negotiation.UpdateTestDesc("BSUT couldnot enter into Negotiaton phase, Verify the setup and rerun.");
-                    Negotiation.UpdateTestResult(TestResult.Error);
+                    Negotiation.UpdateTestResult(TestResult.ERROR);
                     qitest.AddTest(Negotiation);
                 }
             }
             else
             {
                 potpower.UpdateTestDesc("BSUT couldnot enter into Power transfer phase, Verify the setup and rerun.");
-                potpower.UpdateTestResult(TestResult.Error);
+                potpower.UpdateTestResult(TestResult.ERROR);
                 qitest.AddTest(potpower);
             }
             return retval;

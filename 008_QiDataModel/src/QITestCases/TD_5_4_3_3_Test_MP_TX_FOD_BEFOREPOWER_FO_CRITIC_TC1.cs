@@ -84,7 +84,7 @@ namespace QiDataModel.QITestCases
 			{
 				if (testCase.TestResultObject.m_IsSelected)
 				{
-					CoilType coil = CoilType.TPR7;
+					CoilType coil = CoilType.TPR_7;
 					ObjComm.objTester.ClearPrevTestCase();
                     List<MeasurementChannels> strTempeChannel = new List<MeasurementChannels>() { MeasurementChannels.ChannelT1, MeasurementChannels.ChannelT2, MeasurementChannels.ChannelT3,
                     MeasurementChannels.ChannelT4,MeasurementChannels.ChannelT11,MeasurementChannels.ChannelT12};
@@ -104,7 +104,7 @@ namespace QiDataModel.QITestCases
                                     // A helper is added only after the load loop ends, so
                                     // ValidateTest sees a non-empty list only when the load test
                                     // was reached.
-                                    qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.TPR3));
+                                    qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.TPR_3));
                                 break;
 					        }
                         }
@@ -138,7 +138,7 @@ namespace QiDataModel.QITestCases
 			}
 			catch (Exception ex)
 			{
-				FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, (string)(testCase.TestId + " -> ValidateTest()" + ex));
+				FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, (string)(testCase.TestId + " -> ValidateTest()" + ex));
 			}
 
 			return brtnResult;
@@ -152,7 +152,7 @@ namespace QiDataModel.QITestCases
             // IterateCount is never reset, so the limit of 50 counts every placement attempt made
             // by this instance.
             IterateCount++;
-            if (coil == CoilType.TPR7)
+            if (coil == CoilType.TPR_7)
 			{
 				m_ObjComm.ShowMessage_Place_and_remove("Remove the Coil from base Station and click Ok.", ModuleHelper.AppName, MessageBoxButtons.OK, true);
                 ObjComm.objTester.ClearPrevTestCase();

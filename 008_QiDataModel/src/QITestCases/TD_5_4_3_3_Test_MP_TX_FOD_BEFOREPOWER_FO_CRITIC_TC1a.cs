@@ -62,7 +62,7 @@ namespace QiDataModel.QITestCases
                     ObjComm.objTester.ClearPrevTestCase();
                     List<MeasurementChannels> Templst = new List<MeasurementChannels>()  {
                     MeasurementChannels.FOD_Temperature,
-                    MeasurementChannels.AmbientTemp, MeasurementChannels.Resonance, MeasurementChannels.Setting_1,MeasurementChannels.Coil_Current,MeasurementChannels.PowerInIntValue
+                    MeasurementChannels.AMBIENT_TEMP, MeasurementChannels.Resonance, MeasurementChannels.Setting_1,MeasurementChannels.Coil_Current,MeasurementChannels.PowerInIntValue
                 };
 
                     // The step-4 capture is stopped on both paths below so it never overlaps the
@@ -98,7 +98,7 @@ namespace QiDataModel.QITestCases
             }
             else
             {
-                testObj.TestResultObject.UpdateTestResult(TestResult.NotApplicable);
+                testObj.TestResultObject.UpdateTestResult(TestResult.NA);
                 testObj.TestResultObject.UpdateTestDesc("Test case is only applicable to EPP BSUT's.");
             }
 
@@ -120,9 +120,9 @@ namespace QiDataModel.QITestCases
                 {
                     // Not Applicable results must stay as they are, so a Warning is set only for
                     // tests that actually ran.
-                    if (testObj.TestResultObject.TestResult != TestResult.NotApplicable)
+                    if (testObj.TestResultObject.TestResult != TestResult.NA)
                     {
-                        testCase.TestResultObject.UpdateTestResult(TestResult.Warning);
+                        testCase.TestResultObject.UpdateTestResult(TestResult.WARNING);
                         testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                     }
 
@@ -169,7 +169,7 @@ namespace QiDataModel.QITestCases
                 ObjComm.objTester.negotiateGuarenteedPowerbasedonPotentialPower(true);
                 // A true status means the FOD status packet was answered with ACK, so the
                 // transmitter accepted the object and the coil must move closer before retrying.
-                bool status = ObjComm.waitforexpectedMsgandResponse(60, ObjComm.QITimingParameters._10_MinutesDelay, MsgType.ReceivedFODStatusPacket, MsgType.Ack, ObjComm.iFWmsupdateCount);
+                bool status = ObjComm.waitforexpectedMsgandResponse(60, ObjComm.QITimingParameters._10_MinutesDelay, MsgType.ReceivedFODStatusPacket, MsgType.ACK, ObjComm.iFWmsupdateCount);
                 if (status)
                 {
                     FWAppObj.FWHost.ShowMessage("Move the coil 1mm towards center since ACK response is observed for FOD status packet.", "", "", MessageBoxButtons.OK, MessageBoxIcon.Information, MessageBoxDefaultButton.Button1);
@@ -178,7 +178,7 @@ namespace QiDataModel.QITestCases
                     if (IterateCount > 50)
                     {
                         qITestResult.UpdateTestDesc("Maximum retries are done.");
-                        qITestResult.UpdateTestResult(TestResult.Error);
+                        qITestResult.UpdateTestResult(TestResult.ERROR);
 
                         return bRetResult;
                     }
@@ -202,7 +202,7 @@ namespace QiDataModel.QITestCases
             icount += 1;
             List<MeasurementChannels> Templst = new List<MeasurementChannels>()  {
                     MeasurementChannels.FOD_Temperature,
-                    MeasurementChannels.AmbientTemp, MeasurementChannels.Resonance, MeasurementChannels.Setting_1,MeasurementChannels.Coil_Current,MeasurementChannels.PowerInIntValue
+                    MeasurementChannels.AMBIENT_TEMP, MeasurementChannels.Resonance, MeasurementChannels.Setting_1,MeasurementChannels.Coil_Current,MeasurementChannels.PowerInIntValue
                 };
 
             ObjComm.Start_Service(testCase.TestId + icount.ToString(), Templst, true, 495);
@@ -239,7 +239,7 @@ namespace QiDataModel.QITestCases
             {
                 ObjComm.Stop_Service(testCase.TestId + icount.ToString());
                 ModuleHelper.fodReachedMaxTemp = false;
-                qITestResult.UpdateTestResult(TestResult.Failed);
+                qITestResult.UpdateTestResult(TestResult.FAIL);
                 qITestResult.UpdateTestDesc(string.Format("Tester Force stopped Testcase due to reading high temperature ({0}°C)", temperatureValues.Max()));
                 return true;
             }
@@ -253,13 +253,13 @@ namespace QiDataModel.QITestCases
                     double temp = temperatureValues.Max();
                     if (temp <= maxtemp)
                     {
-                        qITestResult.UpdateTestResult(TestResult.Pass);
+                        qITestResult.UpdateTestResult(TestResult.PASS);
                         qITestResult.UpdateTestDesc("FO reached Max temperature of :" + temp.ToString("##.###") + " °C, Spec Limit is [ <" + maxtemp.ToString() + " °C]");
                     }
                     else
                     {
 
-                        qITestResult.UpdateTestResult(TestResult.Failed);
+                        qITestResult.UpdateTestResult(TestResult.FAIL);
                         qITestResult.UpdateTestDesc("FO reached Max temperature of :" + temp.ToString("##.###") + " °C , Spec Limit is [ <" + maxtemp.ToString() + " °C]");
 
                     }
@@ -277,7 +277,7 @@ namespace QiDataModel.QITestCases
                         MaxLoad -= 50;
                     else
                     {
-                        qITestResult.UpdateTestResult(TestResult.Aborted);
+                        qITestResult.UpdateTestResult(TestResult.ABORTED);
                         qITestResult.UpdateTestDesc("Test aborted !");
                         bResult = true;
                         return bResult;
@@ -290,13 +290,13 @@ namespace QiDataModel.QITestCases
                 double temp = temperatureValues.Max();
                 if (temp <= maxtemp)
                 {
-                    qITestResult.UpdateTestResult(TestResult.Pass);
+                    qITestResult.UpdateTestResult(TestResult.PASS);
                     qITestResult.UpdateTestDesc("FO reached Max temperature of :" + temp.ToString("##.###") + " °C, Spec Limit is [ <" + maxtemp.ToString() + " °C]");
                 }
                 else
                 {
 
-                    qITestResult.UpdateTestResult(TestResult.Failed);
+                    qITestResult.UpdateTestResult(TestResult.FAIL);
                     qITestResult.UpdateTestDesc("FO reached Max temperature of :" + temp.ToString("##.###") + " °C , Spec Limit is [ <" + maxtemp.ToString() + " °C]");
 
                 }

@@ -108,13 +108,13 @@ namespace QiDataModel.QITestCases
                 }
                 else if (testCase.TestResultObject.TestResult != TestResult.SKIPPED)
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.NOTDONE);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.NOT_DONE);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
             }
             return bStatus;
         }
@@ -137,7 +137,7 @@ namespace QiDataModel.QITestCases
             {
                 currtestres1.UpdateTestResult(TestResult.PASS);
                 qitest.AddTest(currtestres1);
-                var expectedmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(expectedQIPhase, MsgType.FOD_STAT, 1);
+                var expectedmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(expectedQIPhase, MsgType.FODStatus, 1);
                 if (expectedmsg != null)
                 {
                     var FodStatResp = ObjComm.objhelper.GetQImessageResponse(expectedQIPhase.qIMsgs, expectedmsg, MsgDecodedEnum.FOD_STAT);
@@ -164,7 +164,7 @@ namespace QiDataModel.QITestCases
                         var TurnOffphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl,Phase_Type.TurnOffFODPingPhase,expectedQIPhase.index, ExpectedmsginPhase: MsgType.FOD_NEeg);
                         if (TurnOffphase != null)
                         {
-                            var removePowermsg = ObjComm.objhelper.GetExpectedPacketfromPhase(TurnOffphase, MsgType.EPTmsg, 1);
+                            var removePowermsg = ObjComm.objhelper.GetExpectedPacketfromPhase(TurnOffphase, MsgType.EndPowerTransfer, 1);
                             // The delta is measured from the end of the FOD status response to the
                             // start of the end-power-transfer message. For example, a response
                             // ending at 12.40 s and removal starting at 14.90 s gives 2.50 s,
@@ -176,7 +176,7 @@ namespace QiDataModel.QITestCases
                                 currtestres3.UpdateTestResult(TestResult.PASS);
                             else
                                 currtestres3.UpdateTestResult(TestResult.FAIL);
-                            currtestres3.UpdateTestDesc("Tester removed power signal at " + ModuleHelper.FormatTime(TurnOff_delta, Units.Seconds));
+                            currtestres3.UpdateTestDesc("Tester removed power signal at " + ModuleHelper.FormatTime(TurnOff_delta, Units.SECONDS));
                             qitest.AddTest(currtestres3);
                         }
                         else
@@ -221,12 +221,12 @@ namespace QiDataModel.QITestCases
         {
             List<StatusMessageElement> msglist = new List<StatusMessageElement>();
 
-            StatusMessageElement fodSTatus = new StatusMessageElement(MsgType.FOD_STAT, false, 1, MsgDecodedEnum.FOD_STAT, null);
+            StatusMessageElement fodSTatus = new StatusMessageElement(MsgType.FODStatus, false, 1, MsgDecodedEnum.FOD_STAT, null);
             fodSTatus.strReceivedExpData = "Tester sent FOD status data packet.";
             fodSTatus.strNotreceivedExpData = "Tester yet to send FOD status data packet, please adjust the coil!";
             msglist.Add(fodSTatus);
 
-            StatusMessageElement SRQ = new StatusMessageElement(MsgType.SrqPkt, false, 2, MsgDecodedEnum.FOD_STAT, null);
+            StatusMessageElement SRQ = new StatusMessageElement(MsgType.SpecificRequest, false, 2, MsgDecodedEnum.FOD_STAT, null);
             SRQ.strReceivedExpData = "Tester sent SRQ/GP data packet.";
             SRQ.strNotreceivedExpData = "Tester yet to send SRQ/GP data packet, please adjust the coil!";
             msglist.Add(SRQ);

@@ -98,13 +98,13 @@ namespace QiDataModel.QITestCases
                 }
                 else if (testCase.TestResultObject.TestResult != TestResult.SKIPPED)
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.NOTDONE);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.NOT_DONE);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
             }
             return bStatus;
         }
@@ -126,7 +126,7 @@ namespace QiDataModel.QITestCases
             {
                 currtestres1.UpdateTestResult(TestResult.PASS);
                 qitest.AddTest(currtestres1);
-                var expectedmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(expectedQIPhase, MsgType.FOD_STAT,1);
+                var expectedmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(expectedQIPhase, MsgType.FODStatus,1);
                 if (expectedmsg != null)
                 {
                     var FodStatResp = ObjComm.objhelper.GetQImessageResponse(expectedQIPhase.qIMsgs, expectedmsg, MsgDecodedEnum.FOD_STAT);
@@ -149,7 +149,7 @@ namespace QiDataModel.QITestCases
                         var TurnOffphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.TurnOffFODPingPhase, expectedQIPhase.index, ExpectedmsginPhase: MsgType.FOD_NEeg);
                         if (TurnOffphase != null)
                         {
-                            var removePowermsg = ObjComm.objhelper.GetExpectedPacketfromPhase(TurnOffphase, MsgType.EPTmsg, 1);
+                            var removePowermsg = ObjComm.objhelper.GetExpectedPacketfromPhase(TurnOffphase, MsgType.EndPowerTransfer, 1);
                             // The delta runs from the stop of the FOD status response to the start
                             // of removal, and the limit is 10 s, the same as in TC1.
                             TurnOff_delta = removePowermsg.dStartTime - FodStatResp.dStopTime;
@@ -157,7 +157,7 @@ namespace QiDataModel.QITestCases
                                 currtestres3.UpdateTestResult(TestResult.PASS);
                             else
                                 currtestres3.UpdateTestResult(TestResult.FAIL);
-                            currtestres3.UpdateTestDesc("Tester removed power signal at " + ModuleHelper.FormatTime(TurnOff_delta, Units.Seconds));
+                            currtestres3.UpdateTestDesc("Tester removed power signal at " + ModuleHelper.FormatTime(TurnOff_delta, Units.SECONDS));
                             ModuleHelper.Map_TestResult_Index_Timing(currtestres3, removePowermsg.GlobalPktIndex, removePowermsg.dStartTime, FodStatResp.dStopTime);
                             m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("T_removal", removePowermsg.dStartTime.ToString(), TurnOff_delta.ToString(), Measurement_Unit.Seconds,"None"));
                             qitest.AddTest(currtestres3);
@@ -204,12 +204,12 @@ namespace QiDataModel.QITestCases
         {
             List<StatusMessageElement> msglist = new List<StatusMessageElement>();
 
-            StatusMessageElement fodSTatus = new StatusMessageElement(MsgType.FOD_STAT, false, 1, MsgDecodedEnum.FOD_STAT, null);
+            StatusMessageElement fodSTatus = new StatusMessageElement(MsgType.FODStatus, false, 1, MsgDecodedEnum.FOD_STAT, null);
             fodSTatus.strReceivedExpData = "Tester sent FOD status data packet.";
             fodSTatus.strNotreceivedExpData = "Tester yet to send FOD status data packet, please adjust the coil!";
             msglist.Add(fodSTatus);
 
-            StatusMessageElement SRQ = new StatusMessageElement(MsgType.SrqPkt, false, 2, MsgDecodedEnum.FOD_STAT, null);
+            StatusMessageElement SRQ = new StatusMessageElement(MsgType.SpecificRequest, false, 2, MsgDecodedEnum.FOD_STAT, null);
             SRQ.strReceivedExpData = "Tester sent SRQ/GP data packet.";
             SRQ.strNotreceivedExpData = "Tester yet to send SRQ/GP data packet, please adjust the coil!";
             msglist.Add(SRQ);

@@ -90,13 +90,13 @@ namespace QiDataModel.QITestCases
                 }
                 else if (testCase.TestResultObject.TestResult != TestResult.SKIPPED)
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.NOTDONE);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.NOT_DONE);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
             }
             return bStatus;
         }
@@ -115,7 +115,7 @@ namespace QiDataModel.QITestCases
             {
                 currtestres1.UpdateTestResult(TestResult.PASS);
                 qitest.AddTest(currtestres1);
-                var expectedmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(expectedQIPhase, MsgType.FOD_STAT, 1);
+                var expectedmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(expectedQIPhase, MsgType.FODStatus, 1);
                 if (expectedmsg != null)
                 {
                     var FodStatResp = ObjComm.objhelper.GetQImessageResponse(expectedQIPhase.qIMsgs, expectedmsg, MsgDecodedEnum.FOD_STAT);
@@ -136,19 +136,19 @@ namespace QiDataModel.QITestCases
                         }
                         // The SRQ packet is looked up by its en field across the whole negotiation
                         // phase, not as the reply to the FOD status packet.
-                        var SRQ_Resp = ObjComm.objhelper.GetExpectedQIMessage(expectedQIPhase.qIMsgs, MsgType.SrqPkt, MsgDecodedEnum.en_field,0);
+                        var SRQ_Resp = ObjComm.objhelper.GetExpectedQIMessage(expectedQIPhase.qIMsgs, MsgType.SpecificRequest, MsgDecodedEnum.en_field,0);
                         if (SRQ_Resp != null)
                         {
                             double TurnOff_delta = 0;
                             currtestres3.UpdateTestResult(TestResult.PASS);
-                            currtestres3.UpdateTestDesc("SRQ/en data packet is observed at " + ModuleHelper.FormatTime(SRQ_Resp.dStartTime, Units.Seconds));
+                            currtestres3.UpdateTestDesc("SRQ/en data packet is observed at " + ModuleHelper.FormatTime(SRQ_Resp.dStartTime, Units.SECONDS));
                             ModuleHelper.Map_TestResult_Index_Timing(currtestres3, SRQ_Resp.GlobalPktIndex, SRQ_Resp.dStartTime, SRQ_Resp.dStopTime);
                             qitest.AddTest(currtestres3);
 
                             var TurnOffphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.TurnOffFODPingPhase,expectedQIPhase.index, ExpectedmsginPhase: MsgType.FOD_NEeg );
                             if (TurnOffphase != null)
                             {
-                                var removePowermsg = ObjComm.objhelper.GetExpectedPacketfromPhase(TurnOffphase, MsgType.EPTmsg, 1);
+                                var removePowermsg = ObjComm.objhelper.GetExpectedPacketfromPhase(TurnOffphase, MsgType.EndPowerTransfer, 1);
                                 // The delta is measured from the start of the SRQ/en packet, not
                                 // from the FOD status response, and must be under 0.03 s. For
                                 // example, SRQ at 5.200 s and removal at 5.220 s gives 0.020 s,
@@ -160,7 +160,7 @@ namespace QiDataModel.QITestCases
                                     currtestres4.UpdateTestResult(TestResult.PASS);
                                 else
                                     currtestres4.UpdateTestResult(TestResult.FAIL);
-                                currtestres4.UpdateTestDesc("Tester removed power signal at " + ModuleHelper.FormatTime(TurnOff_delta, Units.Seconds));
+                                currtestres4.UpdateTestDesc("Tester removed power signal at " + ModuleHelper.FormatTime(TurnOff_delta, Units.SECONDS));
                                 ModuleHelper.Map_TestResult_Index_Timing(currtestres4, removePowermsg.GlobalPktIndex, removePowermsg.dStartTime, SRQ_Resp.dStartTime);
                                 m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("T_removal", removePowermsg.dStartTime.ToString(), TurnOff_delta.ToString(), Measurement_Unit.Seconds, "None"));
                                 qitest.AddTest(currtestres4);
@@ -215,12 +215,12 @@ namespace QiDataModel.QITestCases
         {
             List<StatusMessageElement> msglist = new List<StatusMessageElement>();
 
-            StatusMessageElement fodSTatus = new StatusMessageElement(MsgType.FOD_STAT, false, 1, MsgDecodedEnum.FOD_STAT, null);
+            StatusMessageElement fodSTatus = new StatusMessageElement(MsgType.FODStatus, false, 1, MsgDecodedEnum.FOD_STAT, null);
             fodSTatus.strReceivedExpData = "Tester sent FOD status data packet.";
             fodSTatus.strNotreceivedExpData = "Tester yet to send FOD status data packet, please adjust the coil!";
             msglist.Add(fodSTatus);
 
-            StatusMessageElement SRQ = new StatusMessageElement(MsgType.SrqPkt, false, 2, MsgDecodedEnum.FOD_STAT, null);
+            StatusMessageElement SRQ = new StatusMessageElement(MsgType.SpecificRequest, false, 2, MsgDecodedEnum.FOD_STAT, null);
             SRQ.strReceivedExpData = "Tester sent SRQ/en data packet.";
             SRQ.strNotreceivedExpData = "Tester yet to send SRQ/en data packet, please adjust the coil!";
             msglist.Add(SRQ);

@@ -92,7 +92,7 @@ namespace QiDataModel.QITestCases
 					// A helper is added even when the wait fails; ValidateSubtest6 then reports
 					// whichever packets are missing.
 					ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._10_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
-					qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.TPR3));
+					qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.TPR_3));
 				}
 				ObjComm.Stop_Service(testCase.TestId, null, false);
 			}
@@ -128,7 +128,7 @@ namespace QiDataModel.QITestCases
 			}
 			catch (Exception ex)
 			{
-				FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, (string)(testCase.TestId + " -> ValidateTest()" + ex));
+				FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, (string)(testCase.TestId + " -> ValidateTest()" + ex));
 			}
 
 			return brtnResult;
@@ -149,7 +149,7 @@ namespace QiDataModel.QITestCases
             var testResultTimer2 = new QITestResult("TD_5_4_3_3 : Verify timing of power signal removal", 4);
             var guaranteedpower_neg = new QITestResult("Verify Guaranteed Power is negotiated to potential power",5);
 
-            QIPhaseControl _NegPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.NEGOTIATION, 0, 10, MsgType.ID_PROP_RX);
+            QIPhaseControl _NegPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, 0, 10, MsgType.ID_PROP_RX);
             if (_NegPhase != null)
             {
                 TestResultNeg.UpdateTestResult(TestResult.PASS);
@@ -186,11 +186,11 @@ namespace QiDataModel.QITestCases
                         if (_SrqPkt != null)
                         {
                             testResultTimer1.UpdateTestResult(TestResult.PASS);
-                            testResultTimer1.UpdateTestDesc("SRQ/en data packet is observed at " + ModuleHelper.FormatTime(_SrqPkt.dStartTime,Units.Seconds));
+                            testResultTimer1.UpdateTestDesc("SRQ/en data packet is observed at " + ModuleHelper.FormatTime(_SrqPkt.dStartTime,Units.SECONDS));
                             ModuleHelper.Map_TestResult_Index_Timing(testResultTimer1, _SrqPkt.GlobalPktIndex, _SrqPkt.dStartTime, _SrqPkt.dStopTime);
                             qitest.AddTest(testResultTimer1);
 
-                            var _signalremoval = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.POWER_TRANSFER, _NegPhase.index, 0, MsgType.ID_PROP_RX);
+                            var _signalremoval = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, _NegPhase.index, 0, MsgType.ID_PROP_RX);
                             if (_signalremoval != null)
                             {
                                 // If that phase has no signal strength packet, _FODDetach is null
@@ -205,7 +205,7 @@ namespace QiDataModel.QITestCases
                                     testResultTimer2.UpdateTestResult(TestResult.PASS);
                                 else
                                     testResultTimer2.UpdateTestResult(TestResult.FAIL);
-                                testResultTimer2.UpdateTestDesc("Tester removed power signal at " + ModuleHelper.FormatTime(Timer, Units.Seconds));
+                                testResultTimer2.UpdateTestDesc("Tester removed power signal at " + ModuleHelper.FormatTime(Timer, Units.SECONDS));
                                 // Unlike the other timing maps, this one passes the end time
                                 // before the start time.
                                 ModuleHelper.Map_TestResult_Index_Timing(testResultTimer2, _SrqPkt.GlobalPktIndex, _FODDetach.dStartTime, _SrqPkt.dStartTime);

@@ -118,7 +118,7 @@ namespace QiDataModel.QITestCases
             {
                 // Any profile other than MP is reported as Not Applicable, and the tester service
                 // is never started.
-                testObj.TestResultObject.UpdateTestResult(TestResult.NotApplicable);
+                testObj.TestResultObject.UpdateTestResult(TestResult.NA);
                 testObj.TestResultObject.UpdateTestDesc("Test case is not Applicable to Base Power Profile BSUT's.", -1);
             }
             return Res;
@@ -183,7 +183,7 @@ namespace QiDataModel.QITestCases
             QIPhaseControl qIPhaseControl = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelpers.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 0);
             if (qIPhaseControl != null)
             {
-                phasectrl_res.UpdateTestResult(TestResult.Passed);
+                phasectrl_res.UpdateTestResult(TestResult.PASS);
                 qITest.AddTest(phasectrl_res);
 
                 List<QIMsg> rp1 = new List<QIMsg>();
@@ -193,7 +193,7 @@ namespace QiDataModel.QITestCases
                     // A pair is collected only when a received power packet is immediately
                     // followed by a charge status packet. The loop stops one short of the end so
                     // that i + 1 stays in range, and an empty or one-message list yields no pairs.
-                    if (qIPhaseControl.qIMsgs[i].msgType == MsgType.RP2_RECEIVED_POWER_PKT && qIPhaseControl.qIMsgs[i + 1].msgType == MsgType.CHG_STATUS_PKT)
+                    if (qIPhaseControl.qIMsgs[i].msgType == MsgType.RP2_RECEIVED_POWER_PKT && qIPhaseControl.qIMsgs[i + 1].msgType == MsgType.CHARGE_STATUS)
                     {
                         rp1.Add(qIPhaseControl.qIMsgs[i]);
                         rp2.Add(qIPhaseControl.qIMsgs[i + 1]);
@@ -234,14 +234,14 @@ namespace QiDataModel.QITestCases
                         // against 10 and formatted as seconds.
                         if (resp_Tm < 10)
                         {
-                            Timer_Res.UpdateTestDesc("Response time from RPP with mode 1 to responnse of RPP with mode 2 : " + ModuleHelper.FormatTime(resp_Tm, Units.Sec) + "Secs", -1);
-                            Timer_Res.UpdateTestResult(TestResult.Passed);
+                            Timer_Res.UpdateTestDesc("Response time from RPP with mode 1 to responnse of RPP with mode 2 : " + ModuleHelper.FormatTime(resp_Tm, Units.SEC) + "Secs", -1);
+                            Timer_Res.UpdateTestResult(TestResult.PASS);
                             qITest.AddTest(Timer_Res);
                         }
                         else
                         {
-                            Timer_Res.UpdateTestDesc("Response time from RPP with mode 1 to responnse of RPP with mode 2 : " + ModuleHelper.FormatTime(resp_Tm, Units.Sec) + "Secs", -1);
-                            Timer_Res.UpdateTestResult(TestResult.Failed);
+                            Timer_Res.UpdateTestDesc("Response time from RPP with mode 1 to responnse of RPP with mode 2 : " + ModuleHelper.FormatTime(resp_Tm, Units.SEC) + "Secs", -1);
+                            Timer_Res.UpdateTestResult(TestResult.FAIL);
                             qITest.AddTest(Timer_Res);
                         }
 
@@ -249,14 +249,14 @@ namespace QiDataModel.QITestCases
                     else
                     {
                         Timer_Res.UpdateTestDesc("No response observed for RP packet with mode 2", -1);
-                        Timer_Res.UpdateTestResult(TestResult.Incomplete);
+                        Timer_Res.UpdateTestResult(TestResult.INCOMPLETE);
                         qITest.AddTest(Timer_Res);
                     }
 
                 }
                 else
                 {
-                    Timer_Res.UpdateTestResult(TestResult.Incomplete);
+                    Timer_Res.UpdateTestResult(TestResult.INCOMPLETE);
                     qITest.AddTest(Timer_Res);
                 }
 
@@ -264,7 +264,7 @@ namespace QiDataModel.QITestCases
             else
             {
                 phasectrl_res.UpdateTestDesc("BSUT couldnot enter into power transfer phase,Verify the setup and re-run again.",-1);
-                phasectrl_res.UpdateTestResult(TestResult.Failed);
+                phasectrl_res.UpdateTestResult(TestResult.FAIL);
                 qITest.AddTest(phasectrl_res);
             }
 
@@ -281,7 +281,7 @@ namespace QiDataModel.QITestCases
         {
             List<StatusMessageElement> sList = new List<StatusMessageElement>();
 
-            StatusMessageElement elem1 = new StatusMessageElement(MsgType.IDENT_PKT, false, 1);
+            StatusMessageElement elem1 = new StatusMessageElement(MsgType.Identification, false, 1);
             elem1.strReceivedExpData = ("Tester established Communication with BSUT.");
             elem1.strNotreceivedExpData = ("Tester yet to establish Communication with BSUT, please adjust the coil!");
             sList.Add(elem1);

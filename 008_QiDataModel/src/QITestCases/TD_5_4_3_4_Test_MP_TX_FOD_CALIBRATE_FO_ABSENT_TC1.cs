@@ -75,8 +75,8 @@ namespace QiDataModel.QITestCases
                 if (qIvalidationhelpers.Count > 0)
                 {
                     QITestResult qtest = testCase.TestResultObject;
-                    if (qtest.TestResult == TestResult.Abort)
-                       qtest.TestResult = TestResult.Incomplete;
+                    if (qtest.TestResult == TestResult.ABORT)
+                       qtest.TestResult = TestResult.INCOMPLETE;
                    else
                        Run_5_4_3_4(qtest, qIvalidationhelpers[0]);
                 }
@@ -84,7 +84,7 @@ namespace QiDataModel.QITestCases
                 {
                     if (testCase.TestResultObject.TestResult != TestResult.TestComplete)
                     {
-                        testCase.TestResultObject.UpdateTestResult(TestResult.Fail);
+                        testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                         testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", -1);
                     }
                 }
@@ -105,7 +105,7 @@ namespace QiDataModel.QITestCases
             QIPhaseControl qcphase = new QIPhaseControl();
             // The configuration phase just before power transfer is used; without power transfer,
             // the first configuration phase carrying the limit message is used instead.
-            QIPhaseControl nqcphase = m_ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelpers.QIPhaseControl, Phase_Type.POWER_TRANSFER_PHASE, 0, 0, MsgType.PROPRIETARY_EPP_VOLTAGE_AND_POWER_LIMIT_VALUES);
+            QIPhaseControl nqcphase = m_ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelpers.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 0, MsgType.PROPRIETARY_EPP_VOLTAGE_AND_POWER_LIMIT_VALUES);
             if (nqcphase != null)
                 qcphase = m_ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelpers.QIPhaseControl, Phase_Type.CONFIGURATION_PHASE, nqcphase.index);
             else
@@ -155,14 +155,14 @@ namespace QiDataModel.QITestCases
                         rp_w = qi.dStartTime - prevActRPPkt.dStopTime;
                         if (rp_w < 10)
                         {
-                            qSubtest1.UpdateTestDesc("Response time from RPP with mode 1 to responnse of RPP with mode 2 is " + ModuleHelper.FormatTime(rp_w, Units.Sec) + "Secs", -1);
+                            qSubtest1.UpdateTestDesc("Response time from RPP with mode 1 to responnse of RPP with mode 2 is " + ModuleHelper.FormatTime(rp_w, Units.SEC) + "Secs", -1);
                             qSubtest1.UpdateTestResult(TestResult.TestComplete);
                             qITest.AddTest(qSubtest1);
                         }
                         else
                         {
-                            qSubtest1.UpdateTestDesc("Response time from RPP with mode 1 to responnse of RPP with mode 2 is " + ModuleHelper.FormatTime(rp_w, Units.Sec) + "Secs", -1);
-                            qSubtest1.UpdateTestResult(TestResult.Warning);
+                            qSubtest1.UpdateTestDesc("Response time from RPP with mode 1 to responnse of RPP with mode 2 is " + ModuleHelper.FormatTime(rp_w, Units.SEC) + "Secs", -1);
+                            qSubtest1.UpdateTestResult(TestResult.WARNING);
                             qITest.AddTest(qSubtest1);
                         }
                         ModuleHelper.Map_TestResult_Index_Timing(qSubtest1, qi.GlobalPktIndex, qi.dStartTime, prevActRPPkt.dStopTime);
@@ -171,7 +171,7 @@ namespace QiDataModel.QITestCases
                     else
                     {
                         qSubtest1.UpdateTestDesc("No response observed for RP packet with mode 2", -1);
-                        qSubtest1.UpdateTestResult(TestResult.Fail);
+                        qSubtest1.UpdateTestResult(TestResult.FAIL);
                         qITest.AddTest(qSubtest1);
                     }
                 }
@@ -179,14 +179,14 @@ namespace QiDataModel.QITestCases
                 {
                     // Fails with no description when no mode 2 packet with a previous packet was
                     // found.
-                    qSubtest1.UpdateTestResult(TestResult.Fail);
+                    qSubtest1.UpdateTestResult(TestResult.FAIL);
                     qITest.AddTest(qSubtest1);
                 }
             }
             else
             {
                 qSubtest0.UpdateTestDesc("BSUT couldnot enter into calibration phase,Verify the setup and re-run again.", -1);
-                qSubtest0.UpdateTestResult(TestResult.Fail);
+                qSubtest0.UpdateTestResult(TestResult.FAIL);
                 qITest.AddTest(qSubtest0);
             }
             return bRet;
@@ -194,7 +194,7 @@ namespace QiDataModel.QITestCases
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> lst = new List<StatusMessageElement>();
-            StatusMessageElement element = new StatusMessageElement(MsgType.CONTROL_ERROR_PACKET, false, 1, MsgDecodedEnum.ReceivedPowerOffset, null);
+            StatusMessageElement element = new StatusMessageElement(MsgType.ControlError, false, 1, MsgDecodedEnum.ReceivedPowerOffset, null);
             element.strReceivedExpData = "Tester established Communication with BSUT.";
             element.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             lst.Add(element);

@@ -73,7 +73,7 @@ namespace QiDataModel.QITestCases
             {
                 // Returns false on every path; callers get results through TestResultObject, not
                 // the return value.
-                testObj.TestResultObject.UpdateTestResult(TestResult.Pass);
+                testObj.TestResultObject.UpdateTestResult(TestResult.PASS);
                 testObj.TestResultObject.UpdateTestDesc("Test case is only applicable to EPP BSUT's.");
             }
             return retval;
@@ -93,16 +93,16 @@ namespace QiDataModel.QITestCases
                 {
                     QITestResult qITestResult = testCase.TestResultObject;
                     // A NotApplicable result is turned into NotTested instead of being validated.
-                    if (qITestResult.TestResult == TestResult.NotApplicable) // Check IF Not Applicable
-                        qITestResult.TestResult = TestResult.NotTested;
+                    if (qITestResult.TestResult == TestResult.NA) // Check IF Not Applicable
+                        qITestResult.TestResult = TestResult.NOT_TESTED;
                     else
                         Run_5_4_3_4(qITestResult, qIvalidationhelpers[0]);
                 }
                 else
                 {
-					if (testCase.TestResultObject.TestResult != TestResult.Pass)
+					if (testCase.TestResultObject.TestResult != TestResult.PASS)
 					{
-						testCase.TestResultObject.UpdateTestResult(TestResult.Error);
+						testCase.TestResultObject.UpdateTestResult(TestResult.ERROR);
 						testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
 					}
                 }
@@ -131,14 +131,14 @@ namespace QiDataModel.QITestCases
             // Looks first for the power transfer phase entered via the holdoff packet, then takes
             // the calibration phase before it; without one, it searches the calibration phase
             // directly.
-            QIPhaseControl qCalibratePhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelpers.QIPhaseControl, Phase_Type.PowerTransfer, 0, 0, (MsgType)MsgType.ConfigurationpowerControlHoldoffpacket);
+            QIPhaseControl qCalibratePhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelpers.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 0, (MsgType)MsgType.ConfigurationpowerControlHoldoffpacket);
             if (qCalibratePhase != null)
                 qPhase = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelpers.QIPhaseControl, Phase_Type.Calibration, qCalibratePhase.index);
             else
                     qPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelpers.QIPhaseControl, Phase_Type.Calibration, 0, 0, (MsgType)MsgType.ConfigurationpowerControlHoldoffpacket);
                     if (qPhase != null)
             {
-                POWER_TRANSFER_PHASE_ENTRY.UpdateTestResult(TestResult.Pass);
+                POWER_TRANSFER_PHASE_ENTRY.UpdateTestResult(TestResult.PASS);
                 qITest.AddTest(POWER_TRANSFER_PHASE_ENTRY);
                 List<QIMsg> qIMsgRPPP = new List<QIMsg>();
                 List<QIMsg> qIMsgRPPPRESP = new List<QIMsg>();
@@ -185,33 +185,33 @@ namespace QiDataModel.QITestCases
                         // dStopTime.
                         if (dAvgTime < 10)
                         {
-                            ECHO_TIMING.UpdateTestDesc("Response time from RPP with mode 1 to responnse of RPP with mode 2 is " + ModuleHelper.FormatTime(dAvgTime,Units.MilliSeconds) + "Secs");
-                            ECHO_TIMING.UpdateTestResult(TestResult.Pass);
+                            ECHO_TIMING.UpdateTestDesc("Response time from RPP with mode 1 to responnse of RPP with mode 2 is " + ModuleHelper.FormatTime(dAvgTime,Units.Milli_Seconds) + "Secs");
+                            ECHO_TIMING.UpdateTestResult(TestResult.PASS);
                             qITest.AddTest(ECHO_TIMING);
                         }
                         else
                         {
-                            ECHO_TIMING.UpdateTestDesc("Response time from RPP with mode 1 to responnse of RPP with mode 2 is " + ModuleHelper.FormatTime(dAvgTime, Units.MilliSeconds) + "Secs");
-                            ECHO_TIMING.UpdateTestResult(TestResult.Fail);
+                            ECHO_TIMING.UpdateTestDesc("Response time from RPP with mode 1 to responnse of RPP with mode 2 is " + ModuleHelper.FormatTime(dAvgTime, Units.Milli_Seconds) + "Secs");
+                            ECHO_TIMING.UpdateTestResult(TestResult.FAIL);
                             qITest.AddTest(ECHO_TIMING);
                         }
                     }
                     else
                     {
                         ECHO_TIMING.UpdateTestDesc("No response observed for RP packet with mode 2");
-                        ECHO_TIMING.UpdateTestResult(TestResult.Error);
+                        ECHO_TIMING.UpdateTestResult(TestResult.ERROR);
                         qITest.AddTest(ECHO_TIMING);
                     }
                 }
                 else
                 {
-					ECHO_TIMING.UpdateTestResult(TestResult.Error);
+					ECHO_TIMING.UpdateTestResult(TestResult.ERROR);
 					ECHO_TIMING.UpdateTestDesc("Tester failed to send calibration phase loads, verify the setup and rerun.");
 					qITest.AddTest(ECHO_TIMING);
                 }
 				//GUARANTEED_POWER
 				//Added to verify Guaranteed Power to be negotiated to Potential Power
-				QIPhaseControl qPT_Calibration_To_PT_Invalid_RPMode_2_phase_before_power_Transfer_CalibrationPhase_Check1_10 = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelpers.QIPhaseControl, Phase_Type.Negotiation, qPhase.index);
+				QIPhaseControl qPT_Calibration_To_PT_Invalid_RPMode_2_phase_before_power_Transfer_CalibrationPhase_Check1_10 = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelpers.QIPhaseControl, Phase_Type.Negotiation_Phase, qPhase.index);
 				if (qPT_Calibration_To_PT_Invalid_RPMode_2_phase_before_power_Transfer_CalibrationPhase_Check1_10 != null)
 				{
 					ObjComm.objhelper.ValidateGuarenteedPowerNegotiatedtoPotentialPower(GUARANTEED_POWER, qPT_Calibration_To_PT_Invalid_RPMode_2_phase_before_power_Transfer_CalibrationPhase_Check1_10);
@@ -219,7 +219,7 @@ namespace QiDataModel.QITestCases
 				}
 				else
 				{
-					GUARANTEED_POWER.UpdateTestResult(TestResult.Error);
+					GUARANTEED_POWER.UpdateTestResult(TestResult.ERROR);
 					GUARANTEED_POWER.UpdateTestDesc("BSUT failed to enter into Negotiataion phase, verify the setup and rerun.");
 					qITest.AddTest(GUARANTEED_POWER);
 				}
@@ -227,7 +227,7 @@ namespace QiDataModel.QITestCases
             else
             {
                 POWER_TRANSFER_PHASE_ENTRY.UpdateTestDesc("BSUT couldnot enter into power transfer phase,Verify the setup and re-run again.");
-                POWER_TRANSFER_PHASE_ENTRY.UpdateTestResult(TestResult.Error);
+                POWER_TRANSFER_PHASE_ENTRY.UpdateTestResult(TestResult.ERROR);
                 qITest.AddTest(POWER_TRANSFER_PHASE_ENTRY);
             }
             return retval;

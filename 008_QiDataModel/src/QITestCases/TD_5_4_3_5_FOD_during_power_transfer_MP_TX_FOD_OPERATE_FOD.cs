@@ -263,7 +263,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception Ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "TD_5_4_3_5_FOD_during_power_transfer_MP_TX_FOD_OPERATE_FOD" + "-> ValidateTest()" + Ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "TD_5_4_3_5_FOD_during_power_transfer_MP_TX_FOD_OPERATE_FOD" + "-> ValidateTest()" + Ex);
             }
             return BResult;
         }

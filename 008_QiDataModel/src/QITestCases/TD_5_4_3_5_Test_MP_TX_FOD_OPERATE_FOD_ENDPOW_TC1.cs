@@ -170,7 +170,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
             }
 
             return bRet;
@@ -191,7 +191,7 @@ namespace QiDataModel.QITestCases
             QITestResult QITestResult3 = new QITestResult("TD_5_4_3_5 : Verify EPT data packet", 3);
             QITestResult QITestResult4 = new QITestResult("TD_5_4_3_5 : Verify Digital Ping after sending EPT data packet", 4);
 
-            List<QIPhaseControl> qIPowerTransfer = qIvalidationhelper.QIPhaseControl.FindAll(x => x.PhaseType == Phase_Type.PT);
+            List<QIPhaseControl> qIPowerTransfer = qIvalidationhelper.QIPhaseControl.FindAll(x => x.PhaseType == Phase_Type.Power_Transfer_Phase);
             QIPhaseControl qIPowerTransfercase1 = null;
             if (qIPowerTransfer.Count > 0)
             {
@@ -199,7 +199,7 @@ namespace QiDataModel.QITestCases
                 // the first pass already gives the final answer.
                 foreach (QIPhaseControl qIPhasePT in qIPowerTransfer)
                 {
-                    qIPowerTransfercase1 = m_ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIPowerTransfer, Phase_Type.PT, MsgType.MSG_EPT, 11, MsgDecodedEnum.ENDPWR_EP_MSG_ELEM, false);
+                    qIPowerTransfercase1 = m_ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIPowerTransfer, Phase_Type.Power_Transfer_Phase, MsgType.EndPowerTransfer, 11, MsgDecodedEnum.ENDPWR_EP_MSG_ELEM, false);
 
                     if (qIPowerTransfercase1 != null)
                     {
@@ -214,7 +214,7 @@ namespace QiDataModel.QITestCases
                 QITestResult1.UpdateTestDesc("BSUT entered into Power Transfer Phase");
                 qITest.AddTest(QITestResult1);
 
-                List<QIMsg> qIMsgs = m_ObjComm.objhelper.GetListOfSimilarPacketsinPhase(qIPowerTransfercase1.qIMsgs, MsgType.MSG_RP);
+                List<QIMsg> qIMsgs = m_ObjComm.objhelper.GetListOfSimilarPacketsinPhase(qIPowerTransfercase1.qIMsgs, MsgType.ReceivedPower);
 
 
                 List<QIMsg> qIMsgsRP4 = new List<QIMsg>();
@@ -259,7 +259,7 @@ namespace QiDataModel.QITestCases
 
 
                 // Only the first end-power packet in the phase is used.
-                QIMsg qIMsgEPT = qIPowerTransfercase1.qIMsgs.Find(x => x.msgType == MsgType.MSG_EPT);
+                QIMsg qIMsgEPT = qIPowerTransfercase1.qIMsgs.Find(x => x.msgType == MsgType.EndPowerTransfer);
                 if (qIMsgEPT != null)
                 {
                     var qIMsgEPTElemprev = m_ObjComm.objhelper.GetExpectedPacketfromPhase(qIPowerTransfercase1, MsgType.MSG_DIG_PING, 1);
@@ -364,7 +364,7 @@ namespace QiDataModel.QITestCases
             firstPck.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             qiMessageElements.Add(firstPck);
 
-            StatusMessageElement SEcondPck = new StatusMessageElement(MsgType.MSG_EPT, false, 2);
+            StatusMessageElement SEcondPck = new StatusMessageElement(MsgType.EndPowerTransfer, false, 2);
             SEcondPck.strReceivedExpData = "Tester sent RP packet.";
             SEcondPck.strNotreceivedExpData = "Tester yet to send RP packet, please adjust the coil";
             qiMessageElements.Add(SEcondPck);

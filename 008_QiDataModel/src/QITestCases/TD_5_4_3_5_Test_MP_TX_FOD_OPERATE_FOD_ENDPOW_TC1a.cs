@@ -131,7 +131,7 @@ namespace QiDataModel.QITestCases
                 {
                     QITestResult qITestResult = testCase.TestResultObject;
                     if (qITestResult.TestResult == TestResult.NONE)
-                        qITestResult.TestResult = TestResult.SKIP;
+                        qITestResult.TestResult = TestResult.SKIPPED;
                     else
                         ValidateSubtest(qITestResult, qIvalidationhelpers[0]);
                 }
@@ -147,7 +147,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
             }
             return bRetValue;
         }
@@ -199,7 +199,7 @@ namespace QiDataModel.QITestCases
                         if (RP4_resp != null)
                         {
                             qITest2.UpdateTestResult(TestResult.ERROR);
-                            qITest2.UpdateTestDesc("BSUT sent response for RP4 data packet at " + ModuleHelper.FormatTime(item.dStartTime, Units.sec));
+                            qITest2.UpdateTestDesc("BSUT sent response for RP4 data packet at " + ModuleHelper.FormatTime(item.dStartTime, Units.SEC));
                             ModuleHelper.Map_TestResult_Index_Timing(qITest2, RP4_resp.GlobalPktIndex, RP4_resp.dStartTime, RP4_resp.dStopTime);
                             qITest.AddTest(qITest2);
                             break;
@@ -240,9 +240,9 @@ namespace QiDataModel.QITestCases
                         else
                             qITest3.UpdateTestResult(TestResult.ERROR);
                         ModuleHelper.Map_TestResult_Index_Timing(qITest3, EPT_TesterPacket.GlobalPktIndex, EPT_TesterPacket.dStartTime, BasePacket.dStartTime);
-                        qITest3.UpdateTestDesc("Tester sent EPT packet at " + ModuleHelper.FormatTime(abc, Units.sec) + " after entering into Power Transfer phase.");
+                        qITest3.UpdateTestDesc("Tester sent EPT packet at " + ModuleHelper.FormatTime(abc, Units.SEC) + " after entering into Power Transfer phase.");
                         // The second description is set right after the first one.
-                        qITest3.UpdateTestDesc("Tester sent EPT packet at " + ModuleHelper.FormatTime(EPT_TesterPacket.dStartTime, Units.sec));
+                        qITest3.UpdateTestDesc("Tester sent EPT packet at " + ModuleHelper.FormatTime(EPT_TesterPacket.dStartTime, Units.SEC));
                         QIMsgElement req_Reason = m_ObjComm.objhelper.GetQIdecodedElement(EPT_TesterPacket.iMsgElements, MsgDecodedEnum.InternalTemperatureLimit);
                         // Decoded reason 11 is 0x0B, the reason that was used to locate this
                         // phase.
@@ -282,7 +282,7 @@ namespace QiDataModel.QITestCases
                             qITest4.UpdateTestResult(TestResult.PASS);
                         else
                             qITest4.UpdateTestResult(TestResult.FAIL);
-                        qITest4.UpdateTestDesc("BSUT took " + ModuleHelper.FormatTime(T_resp, Units.sec) + " for responding to digital ping");
+                        qITest4.UpdateTestDesc("BSUT took " + ModuleHelper.FormatTime(T_resp, Units.SEC) + " for responding to digital ping");
                         m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("T_Response", BsutRespDP.dStartTime.ToString(), T_resp.ToString(), Measurement_Unit.S, "None"));
                         ModuleHelper.Map_TestResult_Index_Timing(qITest4, EPT_TesterPacket.GlobalPktIndex, BsutRespDP.dStartTime, EPT_TesterPacket.dStartTime);
                         qITest.AddTest(qITest4);

@@ -72,7 +72,7 @@ namespace QiDataModel.QITestCases
             }
             else
             {
-                testObj.TestResultObject.UpdateTestResult(TestResult.Pass);
+                testObj.TestResultObject.UpdateTestResult(TestResult.PASS);
                 testObj.TestResultObject.UpdateTestDesc("Test case is only applicable to EPP BSUT's.");
             }
             return status;
@@ -141,9 +141,9 @@ namespace QiDataModel.QITestCases
 
                 // Strict less-than: a peak equal to MaxTemp fails.
                 if (Max_temp < MaxTemp)
-                    qITestResult.UpdateTestResult(TestResult.Pass);
+                    qITestResult.UpdateTestResult(TestResult.PASS);
                 else
-                    qITestResult.UpdateTestResult(TestResult.Fail);
+                    qITestResult.UpdateTestResult(TestResult.FAIL);
 
                 qITestResult.UpdateTestDesc("FO's temperature is :" + Max_temp.ToString("##.###") + " °C, Spec Limit is [ <" + MaxTemp + " °C]");
                
@@ -155,7 +155,7 @@ namespace QiDataModel.QITestCases
             {
                 failTestcase = true;
                 ObjComm.Stop_Service(testCase.TestId);
-                qITestResult.UpdateTestResult(TestResult.NotApplicable);
+                qITestResult.UpdateTestResult(TestResult.NA);
                 qITestResult.UpdateTestDesc("Unable to get Thermomux Data, Verfiy setup and re-run again.");
             }
 

@@ -174,7 +174,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
             }
 
             return bRet;
@@ -196,7 +196,7 @@ namespace QiDataModel.QITestCases
             QIPhaseControl qIPowerTransfer = null;
             foreach (QIPhaseControl qIPhase in qIvalidationhelper.QIPhaseControl)
             {
-                if (qIPhase.PhaseType == Phase_Type.PT)
+                if (qIPhase.PhaseType == Phase_Type.Power_Transfer_Phase)
                 {
                     // The first power-transfer phase spanning more than 60 between its first and
                     // last message start times is chosen; a phase with no messages would throw
@@ -215,7 +215,7 @@ namespace QiDataModel.QITestCases
                 QITestResult1.UpdateTestDesc("BSUT entered into Power Transfer Phase");
                 qITest.AddTest(QITestResult1);
 
-                List<QIMsg> qIMsgs = m_ObjComm.objhelper.GetListOfSimilarPacketsinPhase(qIPowerTransfer.qIMsgs, MsgType.MSG_RP);
+                List<QIMsg> qIMsgs = m_ObjComm.objhelper.GetListOfSimilarPacketsinPhase(qIPowerTransfer.qIMsgs, MsgType.ReceivedPower);
 
                 List<QIMsg> qIMsgsRP4 = new List<QIMsg>();
                 foreach (var qIMsg in qIMsgs)
@@ -290,7 +290,7 @@ namespace QiDataModel.QITestCases
             firstPck.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             qiMessageElements.Add(firstPck);
 
-            StatusMessageElement SEcondPck = new StatusMessageElement(MsgType.MSG_RP, false, 2);
+            StatusMessageElement SEcondPck = new StatusMessageElement(MsgType.ReceivedPower, false, 2);
             SEcondPck.strReceivedExpData = "Tester sent RP packet.";
             SEcondPck.strNotreceivedExpData = "Tester yet to send RP packet, please adjust the coil";
             qiMessageElements.Add(SEcondPck);

@@ -36,7 +36,7 @@ namespace QiDataModel.QITestCases
         public bool ExecuteTestcase()
         {
             bool b = false;
-            if (QIHelper._dutProfile == DutProfile.ExtendedPowerProfile)
+            if (QIHelper._dutProfile == DutProfile.EXTENDED_POWER_PROFILE)
             {
                 int imsgcount1 = 0;
                 // The thermomux prompt is shown to EPP DUTs even when the test is not selected.
@@ -53,7 +53,7 @@ namespace QiDataModel.QITestCases
             }
             else
             {
-                testObj.TestResultObject.UpdateTestResult(TestResult.Pass);
+                testObj.TestResultObject.UpdateTestResult(TestResult.PASS);
                 testObj.TestResultObject.UpdateTestDesc("Test case is only applicable to EPP BSUT's.");
             }
             return b;
@@ -76,7 +76,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
             }
             return indexgfert;
         }
@@ -131,7 +131,7 @@ namespace QiDataModel.QITestCases
                 {
                     ObjComm.Stop_Service(this.testCase.TestId + icount.ToString());
                     ModuleHelper.fodReachedMaxTemp = false;
-                    qITestResult.UpdateTestResult(TestResult.Fail);
+                    qITestResult.UpdateTestResult(TestResult.FAIL);
                     qITestResult.UpdateTestDesc(string.Format("Tester Force stopped Testcase due to reading high temperature ({0}°C)", lstmaximumtemp.Max()));
 
                     return true;
@@ -152,7 +152,7 @@ namespace QiDataModel.QITestCases
                     else
                     {
                         qITestResult.UpdateTestDesc("Tester reached maximum retries.");
-                        qITestResult.UpdateTestResult(TestResult.NotTested);
+                        qITestResult.UpdateTestResult(TestResult.NOT_TESTED);
                         return revalue;
                     }
 
@@ -162,9 +162,9 @@ namespace QiDataModel.QITestCases
                     // Passes only when the maximum is strictly below MaxTemp; for example, 60.0 °C
                     // at a limit of 60 fails.
                     if (dmeastemp < MaxTemp)
-                        qITestResult.UpdateTestResult(TestResult.Pass);
+                        qITestResult.UpdateTestResult(TestResult.PASS);
                     else
-                        qITestResult.UpdateTestResult(TestResult.Fail);
+                        qITestResult.UpdateTestResult(TestResult.FAIL);
                     qITestResult.UpdateTestDesc("FO's Max temperature is :" + dmeastemp.ToString("##.###") + " °C, Spec Limit is [ <" + MaxTemp+" °C]");
                     m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Max Temperature", "", dmeastemp.ToString(), Measurement_Unit.C, "None"));
                     ObjComm.Stop_Service(this.testCase.TestId + icount.ToString());
@@ -176,7 +176,7 @@ namespace QiDataModel.QITestCases
             {
                 revalue = true;
                 ObjComm.Stop_Service(this.testCase.TestId + icount.ToString());
-                qITestResult.UpdateTestResult(TestResult.NotTested);
+                qITestResult.UpdateTestResult(TestResult.NOT_TESTED);
                 qITestResult.UpdateTestDesc("Unable to get Thermomux Data, Verfiy setup and re-run again.");
             }
             return revalue;

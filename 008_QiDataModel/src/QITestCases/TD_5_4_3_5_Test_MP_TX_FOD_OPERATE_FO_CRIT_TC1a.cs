@@ -88,7 +88,7 @@ namespace QiDataModel.QITestCases
             }
             else
             {
-                testObj.TestResultObject.UpdateTestResult(TestResult.Pass);
+                testObj.TestResultObject.UpdateTestResult(TestResult.PASS);
                 testObj.TestResultObject.UpdateTestDesc("Test case is only applicable to EPP BSUT's.");
             }
             return status;
@@ -172,7 +172,7 @@ namespace QiDataModel.QITestCases
                 {                    
                     ObjComm.Stop_Service(testCase.TestId + icount.ToString());
                     ModuleHelper.fodReachedMaxTemp = false;
-                    qITestResult.UpdateTestResult(TestResult.Fail);
+                    qITestResult.UpdateTestResult(TestResult.FAIL);
                     qITestResult.UpdateTestDesc("Tester Force stopped Testcase due to reading high temperature (" + ITempValue.Max() + "°C)");
                     // Returns true even though failTestcase was never set, so callers see the
                     // forced stop as distinct from a normal finish.
@@ -197,7 +197,7 @@ namespace QiDataModel.QITestCases
                     else
                     {
                         qITestResult.UpdateTestDesc("Tester reached maximum retries.");
-                        qITestResult.UpdateTestResult(TestResult.NotApplicable);
+                        qITestResult.UpdateTestResult(TestResult.NA);
                         return failTestcase;
                     }  
                 }
@@ -205,9 +205,9 @@ namespace QiDataModel.QITestCases
                 {
                     // Strict less-than: a peak of exactly MaxTemp fails.
                     if (Results_Temp < MaxTemp)
-                        qITestResult.UpdateTestResult(TestResult.Pass);
+                        qITestResult.UpdateTestResult(TestResult.PASS);
                     else
-                        qITestResult.UpdateTestResult(TestResult.Fail);
+                        qITestResult.UpdateTestResult(TestResult.FAIL);
 
                     m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Max Temperature", "", Results_Temp.ToString(), Measurement_Unit.Degree_Celsius, "None"));
                     // "##.###" drops a leading zero, so 0.5 shows as ".5".
@@ -219,7 +219,7 @@ namespace QiDataModel.QITestCases
             {
                 failTestcase = true;
                 ObjComm.Stop_Service(testCase.TestId + icount.ToString());
-                qITestResult.UpdateTestResult(TestResult.NotApplicable);
+                qITestResult.UpdateTestResult(TestResult.NA);
                 qITestResult.UpdateTestDesc("Unable to get Thermomux Data, Verfiy setup and re-run again.");
             }
 

@@ -51,7 +51,7 @@ namespace QiDataModel.QITestCases
 
                 if (ModuleHelper.IsSkip_testCase == true)
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.NotRun);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.NOT_RUN);
                     testCase.TestResultObject.UpdateTestDesc("Testcase is skipped", 1);
                 }
 
@@ -71,20 +71,20 @@ namespace QiDataModel.QITestCases
 
                 if (qIvalidationhelpers.Count> 0 )
                 {
-                    if (qiResult.TestResult == TestResult.NotRun)
-                        qiResult.TestResult = TestResult.Skip;
+                    if (qiResult.TestResult == TestResult.NOT_RUN)
+                        qiResult.TestResult = TestResult.SKIPPED;
                     else
                         ValidateSubtest1(qiResult);
                 }
                 else
                 {
-                   qiResult.UpdateTestResult(TestResult.Incomplete);
+                   qiResult.UpdateTestResult(TestResult.INCOMPLETE);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run",-1);
                 }
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
             }
             return ret;
         }
@@ -102,13 +102,13 @@ namespace QiDataModel.QITestCases
                 // The phases are walked backwards from the first power-transfer phase, first to
                 // identification and then to selection. Each lookup starts from the index of the
                 // previous phase found, so the order matters.
-                var startPhase = m_ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelpers[0].QIPhaseControl, Phase_Type.PowerTransfer, 0, 5, MsgType.RPP);
+                var startPhase = m_ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelpers[0].QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 5, MsgType.ReceivedPower);
 
                 if (startPhase != null)
                 {
                     startPhase = m_ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelpers[0].QIPhaseControl, Phase_Type.Identification, startPhase.index);
 
-                    identmsg = m_ObjComm.objhelper.GetExpectedPacketfromPhase(startPhase, MsgType.ID, 1);
+                    identmsg = m_ObjComm.objhelper.GetExpectedPacketfromPhase(startPhase, MsgType.Identification, 1);
 
                     startPhase = m_ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelpers[0].QIPhaseControl, Phase_Type.Selection, startPhase.index);
 
@@ -121,15 +121,15 @@ namespace QiDataModel.QITestCases
                     // 0.42 s, which passes.
                     if (tIndicate<=.5)
                     {
-                        subResult1.UpdateTestResult(TestResult.Verify);
+                        subResult1.UpdateTestResult(TestResult.PASS);
                     }
                     else
-                        subResult1.UpdateTestResult(TestResult.Fail);
+                        subResult1.UpdateTestResult(TestResult.FAIL);
 
                     
 
-                    subResult1.UpdateTestDesc("BSUT measured Tindication : " + ModuleHelper.FormatTime(tIndicate,Units.ms) 
-                        + " Tobjectdetected :  " + ModuleHelper.FormatTime(indicationmsg.dStartTime,Units.ms) + " Tidentified : " + ModuleHelper.FormatTime(identmsg.dStartTime,Units.ms),-1);
+                    subResult1.UpdateTestDesc("BSUT measured Tindication : " + ModuleHelper.FormatTime(tIndicate,Units.MS) 
+                        + " Tobjectdetected :  " + ModuleHelper.FormatTime(indicationmsg.dStartTime,Units.MS) + " Tidentified : " + ModuleHelper.FormatTime(identmsg.dStartTime,Units.MS),-1);
 
                     ModuleHelper.Map_TestResult_Index_Timing(subResult1, identmsg.GlobalPktIndex, identmsg.dStartTime, indicationmsg.dStartTime);
                     m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Tindicate", identmsg.dStartTime.ToString(), tIndicate.ToString(), Measurement_Unit.Time, "None"));
@@ -139,14 +139,14 @@ namespace QiDataModel.QITestCases
                 }
                 else
                 {
-                    subResult1.UpdateTestResult(TestResult.Incomplete);
+                    subResult1.UpdateTestResult(TestResult.INCOMPLETE);
                     subResult1.UpdateTestDesc("Tester could not enter into power transfer phase , verify the setup and re-run.",-1);
                     testobj.AddTest(subResult1);
                 }
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
 
             }
             return ret;
@@ -155,7 +155,7 @@ namespace QiDataModel.QITestCases
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> statusmsgs = new List<StatusMessageElement>();
-            StatusMessageElement stsmsObj = new StatusMessageElement(MsgType.ID, false, 1, MsgDecodedEnum.MsgDecoded_QIVersion);
+            StatusMessageElement stsmsObj = new StatusMessageElement(MsgType.Identification, false, 1, MsgDecodedEnum.MsgDecoded_QIVersion);
             stsmsObj.strNotreceivedExpData = "Tester not yet identified any device on BSUT.";
             stsmsObj.strReceivedExpData = "Tester Identified the device wich is on BSUT.";
 

@@ -76,7 +76,7 @@ namespace QiDataModel.QITestCases
                     ObjComm.waitforvalidMsgs(10, m_ObjComm.QITimingParameters._3_MinutesDelay, 0,AddStatusMsgs());
                     if(ModuleHelper.IsSkip_testCase)
                     {
-                        testCase.TestResultObject.TestList[0].UpdateTestResult(TestResult.Incomplete);
+                        testCase.TestResultObject.TestList[0].UpdateTestResult(TestResult.INCOMPLETE);
                         testCase.TestResultObject.TestList[0].UpdateTestDesc("Testcase is skipped", (int)MessageDisplayOrder.MESSAGE_AFTER_DESCRIPTION);
                     }
                     // The helper is added even when the step was skipped; ValidateTest then relies
@@ -98,21 +98,21 @@ namespace QiDataModel.QITestCases
                 if(qIvalidationhelpers.Count>0)
                 {
                     // A skipped run is reported as Inconclusive instead of being validated.
-                    if (qITestResult.TestResult == TestResult.Incomplete)
-                        qITestResult.TestResult = TestResult.Inconclusive;
+                    if (qITestResult.TestResult == TestResult.INCOMPLETE)
+                        qITestResult.TestResult = TestResult.INCONCLUSIVE;
                     else
                         ValidateSubtest1(qITestResult);
                 }
                    
                 else
                 {
-                    qITestResult.UpdateTestResult(TestResult.Inconclusive);
+                    qITestResult.UpdateTestResult(TestResult.INCONCLUSIVE);
                     qITestResult.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", -1);
                 }
             }
             catch (Exception Ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "5.4.4: ValidateTest()" + Ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "5.4.4: ValidateTest()" + Ex);
             }
 
             return BResult;
@@ -131,7 +131,7 @@ namespace QiDataModel.QITestCases
                 {
                     qiPhaseControl = m_ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelpers[0].QIPhaseControl, Phase_Type.Selection, qiPhaseControl.index);
                     Dtmspkts = m_ObjComm.objhelper.GetExpectedPacketfromPhase(qiPhaseControl, MsgType.I_DTM_1);
-                    qiPhaseControl = m_ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelpers[0].QIPhaseControl, Phase_Type.Ping, qiPhaseControl.index);
+                    qiPhaseControl = m_ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelpers[0].QIPhaseControl, Phase_Type.Ping_Phase, qiPhaseControl.index);
                     Datpkts = m_ObjComm.objhelper.GetExpectedPacketfromPhase(qiPhaseControl, MsgType.I_ADT);
                     // Indication time is the DTM start minus the ADT start in the earlier Ping
                     // phase. If either packet is missing, a null dereference occurs and is only
@@ -143,8 +143,8 @@ namespace QiDataModel.QITestCases
                     if (tindicaedtime <= 0.5)
                         qITestResult.UpdateTestResult(TestResult.PASS);
                     else qITestResult.UpdateTestResult(TestResult.FAIL);
-                    qITestResult.UpdateTestDesc("BSUT measured Tindication : "+ModuleHelper.FormatTime(tindicaedtime,Units.Millisecond)+" Tobjectdetected :  "+ModuleHelper.FormatTime(Datpkts.dStartTime,Units.Millisecond)
-                        +" Tidentified : "+ModuleHelper.FormatTime(Dtmspkts.dStartTime,Units.Millisecond),-1);
+                    qITestResult.UpdateTestDesc("BSUT measured Tindication : "+ModuleHelper.FormatTime(tindicaedtime,Units.MILLISECOND)+" Tobjectdetected :  "+ModuleHelper.FormatTime(Datpkts.dStartTime,Units.MILLISECOND)
+                        +" Tidentified : "+ModuleHelper.FormatTime(Dtmspkts.dStartTime,Units.MILLISECOND),-1);
 
                     testobj.AddTest(qITestResult);
                     #endregion
@@ -152,14 +152,14 @@ namespace QiDataModel.QITestCases
                 else
                 {
                     // This inconclusive result is never added to testobj, so it is not reported.
-                    qITestResult.UpdateTestResult(TestResult.Inconclusive);
+                    qITestResult.UpdateTestResult(TestResult.INCONCLUSIVE);
                     qITestResult.UpdateTestDesc("Tester could not enter into power transfer phase , verify the setup and re-run.",-1);
                 }
             }
             catch (Exception Ex)
             {
 
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "TD_5_4_4_User_interface_object_placed" + "-> ValidateTest()" + Ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "TD_5_4_4_User_interface_object_placed" + "-> ValidateTest()" + Ex);
             }
             return BResult;
         }

@@ -47,7 +47,7 @@ namespace QiDataModel.QITestCases
 
                 if (ModuleHelper.IsSkip_testCase == true)
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.NotRun);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.NOT_RUN);
                     testCase.TestResultObject.UpdateTestDesc("Testcase is skipped", 1);
 
                 }
@@ -68,14 +68,14 @@ namespace QiDataModel.QITestCases
 
                 if (qIvalidationhelpers.Count > 0 )
                 {
-                    if (qiResult.TestResult == TestResult.NotRun)
-                        qiResult.TestResult = TestResult.Skip;
+                    if (qiResult.TestResult == TestResult.NOT_RUN)
+                        qiResult.TestResult = TestResult.SKIPPED;
                     else
                         ValidateSubtest1(qiResult);
                 }
                 else
                 {
-                    qiResult.UpdateTestResult(TestResult.Incomplete);
+                    qiResult.UpdateTestResult(TestResult.INCOMPLETE);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run",-1);
 
                 }
@@ -84,7 +84,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
 
             }
             return ret;
@@ -98,25 +98,25 @@ namespace QiDataModel.QITestCases
                 QITestResult subResult1 = new QITestResult("5.4.5: Establish_Communication_with_BSUT_and_Regulate_Vr(4.2V)", 1);
                 QITestResult subResult2 = new QITestResult("5.4.5: Verify Power transfer or charging indication is active while TPR_1A is regulating ", 2);
 
-                var powTransferPhase = m_ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelpers[0].QIPhaseControl, Phase_Type.PowerTransfer, 0, 5, MsgType.RPP);
+                var powTransferPhase = m_ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelpers[0].QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 5, MsgType.ReceivedPower);
 
                 if (powTransferPhase != null)
                 {
                     // Check 2 passes as soon as the power-transfer phase exists. It is added after
                     // check 1 so that the report keeps its numbered order.
-                    subResult2.UpdateTestResult(TestResult.Verify);
+                    subResult2.UpdateTestResult(TestResult.PASS);
                     subResult2.UpdateTestDesc("Power transfer phase is active", -1);
                     // The 4.2 V target and the argument 2 are passed to ValidateBSUT_PTC. How the
                     // argument 2 bounds the check is decided inside that helper.
                     if (m_ObjComm.objhelper.ValidateBSUT_PTC(subResult1, qIvalidationhelpers[0].QIPhaseControl, 4.2, 2, false) == true)
                     {
-                        subResult1.UpdateTestResult(TestResult.Verify);
+                        subResult1.UpdateTestResult(TestResult.PASS);
                         testobj.AddTest(subResult1);
 
                     }
                     else
                     {
-                        subResult1.UpdateTestResult(TestResult.Fail);
+                        subResult1.UpdateTestResult(TestResult.FAIL);
                         testobj.AddTest(subResult1);
 
                     }
@@ -126,14 +126,14 @@ namespace QiDataModel.QITestCases
                 {
                     // Without power transfer, only check 1 is reported, as Incomplete; check 2 is
                     // left out.
-                    subResult1.UpdateTestResult(TestResult.Incomplete);
+                    subResult1.UpdateTestResult(TestResult.INCOMPLETE);
                     subResult1.UpdateTestDesc("Tester could not enter into power transfer phase,Verify the setup and re-run.",-1);
                     testobj.AddTest(subResult1);
                 }
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
 
             }
             return ret;
@@ -142,7 +142,7 @@ namespace QiDataModel.QITestCases
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> statusmsgs = new List<StatusMessageElement>();
-            StatusMessageElement stsmsObj1 = new StatusMessageElement(MsgType.CE, false, 1, MsgDecodedEnum.MsgDecoded_QIVersion);
+            StatusMessageElement stsmsObj1 = new StatusMessageElement(MsgType.ControlError, false, 1, MsgDecodedEnum.MsgDecoded_QIVersion);
             stsmsObj1.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             stsmsObj1.strReceivedExpData = "Tester established Communication with BSUT, Monitor Charging in progress";
 

@@ -91,7 +91,7 @@ namespace QiDataModel.QITestCases
                     // that Skip into a Warning rather than grading it.
                     if (ModuleHelper.IsSkip_testCase)
                     {
-                        testCase.TestResultObject.TestList[0].UpdateTestResult(TestResult.Skip);
+                        testCase.TestResultObject.TestList[0].UpdateTestResult(TestResult.SKIPPED);
                         testCase.TestResultObject.TestList[0].UpdateTestDesc("Testcase is skipped", 1);
                     }
                     // Captured messages are added even when skipped, so ValidateTest sees a
@@ -131,9 +131,9 @@ namespace QiDataModel.QITestCases
                 // a Warning instead of being graded.
                 if (qIvalidationhelpers.Count > 0)
                 {
-                    if (eachSubtest.TestResult == TestResult.Skip)
+                    if (eachSubtest.TestResult == TestResult.SKIPPED)
                     {
-                        eachSubtest.TestResult = TestResult.Warning;
+                        eachSubtest.TestResult = TestResult.WARNING;
                     }
                     else
                     {
@@ -142,7 +142,7 @@ namespace QiDataModel.QITestCases
                 }
                 else
                 {
-                    eachSubtest.UpdateTestResult(TestResult.Warning);
+                    eachSubtest.UpdateTestResult(TestResult.WARNING);
                     eachSubtest.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -150,7 +150,7 @@ namespace QiDataModel.QITestCases
             catch (Exception ex)
             {
                 Host objhost = FWAppObj.FWHost;
-                objhost.WriteToDebugLogger(DebugModeType.Error, "5.4.5: ValidateTest()" + ex);
+                objhost.WriteToDebugLogger(DebugModeType.ERROR, "5.4.5: ValidateTest()" + ex);
             }
 
             // Always false; the grade lives on the subtest result.
@@ -180,7 +180,7 @@ namespace QiDataModel.QITestCases
                 // Searches the first captured set from index 0 for a power transfer phase, using
                 // the five-second wait setting.
                 QIPhaseControl qiPTC = m_ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelpers[0].QIPhaseControl,
-                    Phase_Type.PowerTransfer, 0, (int)QI_TestECOSetting.Wait_5Seconds);
+                    Phase_Type.Power_Transfer_Phase, 0, (int)QI_TestECOSetting.Wait_5Seconds);
 
 
 
@@ -188,19 +188,19 @@ namespace QiDataModel.QITestCases
                 // indication itself is not measured here.
                 if (qiPTC != null)
                 {
-                    Test5_4_5_3_2.UpdateTestResult(TestResult.Pass);
+                    Test5_4_5_3_2.UpdateTestResult(TestResult.PASS);
                     Test5_4_5_3_2.UpdateTestDesc("Power transfer phase is active");
 
                     // Regulation is checked against 4.2 V; the helper receives the subtest so it
                     // can write its own detail.
                     if (m_ObjComm.objhelper.ValidateBSUT_PTC(Test5_4_5_3_1, qIvalidationhelpers[0].QIPhaseControl, 4.2, 2))
                     {
-                        Test5_4_5_3_1.UpdateTestResult(TestResult.Pass);
+                        Test5_4_5_3_1.UpdateTestResult(TestResult.PASS);
                         testobj.AddTest(Test5_4_5_3_1);
                     }
                     else
                     {
-                        Test5_4_5_3_1.UpdateTestResult(TestResult.Fail);
+                        Test5_4_5_3_1.UpdateTestResult(TestResult.FAIL);
                         testobj.AddTest(Test5_4_5_3_1);
                     }
                     testobj.AddTest(Test5_4_5_3_2);
@@ -211,7 +211,7 @@ namespace QiDataModel.QITestCases
                 {
                     // On this branch neither subtest is added to testobj, so the failure text is
                     // not attached to the result.
-                    Test5_4_5_3_1.UpdateTestResult(TestResult.Fail);
+                    Test5_4_5_3_1.UpdateTestResult(TestResult.FAIL);
                     Test5_4_5_3_1.UpdateTestDesc("Tester could not enter into power transfer phase," +
                         "Verify the setup and re-run.");
 
@@ -222,7 +222,7 @@ namespace QiDataModel.QITestCases
             {
 
                 Host objhost = FWAppObj.FWHost;
-                objhost.WriteToDebugLogger(DebugModeType.Error, "5.4.5: ValidateTest()" + ex);
+                objhost.WriteToDebugLogger(DebugModeType.ERROR, "5.4.5: ValidateTest()" + ex);
             }
 
             return retVal;

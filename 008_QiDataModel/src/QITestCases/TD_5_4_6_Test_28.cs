@@ -77,7 +77,7 @@ namespace QiDataModel.QITestCases
                 // skipped case still collects messages but produces no subtests.
                 if (ModuleHelper.IsSkip_testCase == true)
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.SKIP);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.SKIPPED);
                     testCase.TestResultObject.UpdateTestDesc("Testcase is skipped", 1);
                 }
 
@@ -105,7 +105,7 @@ namespace QiDataModel.QITestCases
                 if (qIvalidationhelpers.Count > 0)
                 {
                     QITestResult qIT = testCase.TestResultObject;
-                    if (qIT.TestResult == TestResult.SKIP)
+                    if (qIT.TestResult == TestResult.SKIPPED)
                     {
                         qIT.TestResult = TestResult.NOT_TESTED;
                     }
@@ -147,7 +147,7 @@ namespace QiDataModel.QITestCases
                 QIPhaseControl qIP;
                 // Looks for a power transfer phase from index 0; the 5 is passed through unchanged
                 // to the helper, and the 5.4.8 case passes 15 in the same position.
-                qIP = m_ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelpers[0].QIPhaseControl, Phase_Type.POWER_TRANSFER_PHASE, 0, 5, MsgType.MSR_MSG_PRU_STATIC);
+                qIP = m_ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelpers[0].QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 5, MsgType.MSR_MSG_PRU_STATIC);
                 if ((object)qIP != null)
                 {
                     // The packet assigned to qiPing is the End Power Transfer message, not a ping.
@@ -297,7 +297,7 @@ namespace QiDataModel.QITestCases
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._3_MinutesDelay, 0, AddStatusMsgs());
                 if (ModuleHelper.IsSkip_testCase == true)
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.SKIP);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.SKIPPED);
                     testCase.TestResultObject.UpdateTestDesc("Testcase is skipped", 1);
                 }
 
@@ -319,7 +319,7 @@ namespace QiDataModel.QITestCases
                 {
                     QITestResult qIT = testCase.TestResultObject;
 
-                    if (qIT.TestResult == TestResult.SKIP)
+                    if (qIT.TestResult == TestResult.SKIPPED)
                     {
                         qIT.TestResult = TestResult.NOT_TESTED;
                     }
@@ -353,7 +353,7 @@ namespace QiDataModel.QITestCases
                 QIMsg qiRemoved = null;
 
                 QIPhaseControl qIP;
-                qIP = m_ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelpers[0].QIPhaseControl, Phase_Type.POWER_TRANSFER_PHASE, 0, 5, MsgType.MSR_MSG_PRU_STATIC);
+                qIP = m_ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelpers[0].QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 5, MsgType.MSR_MSG_PRU_STATIC);
                 if ((object)qIP != null)
                 {
                     // This EPT message is the start point of Tfault; the same packet is fetched
@@ -488,7 +488,7 @@ namespace QiDataModel.QITestCases
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._5_MinutesDelay, 0, AddStatusMsgs());
                 if (ModuleHelper.IsSkip_testCase == true)
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.SKIP);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.SKIPPED);
                     testCase.TestResultObject.UpdateTestDesc("Testcase is skipped", 1);
                 }
 
@@ -510,7 +510,7 @@ namespace QiDataModel.QITestCases
                 {
                     QITestResult qIT = testCase.TestResultObject;
 
-                    if (qIT.TestResult == TestResult.SKIP)
+                    if (qIT.TestResult == TestResult.SKIPPED)
                     {
                         qIT.TestResult = TestResult.NOT_TESTED;
                     }
@@ -540,7 +540,7 @@ namespace QiDataModel.QITestCases
                 QITestResult s82 = new QITestResult("5.4.8:  Establish_Communication_with_BSUT_and_Regulate_Vr(4.2V) with TPR_1A (second)", 2);
                 QITestResult s83 = new QITestResult("5.4.8:  Verify charging in progress indication from BSUT", 3);
                 QIPhaseControl qpc;
-                qpc = m_ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelpers[0].QIPhaseControl, Phase_Type.POWER_TRANSFER_PHASE, 0, 15, MsgType.MSR_MSG_PRU_STATIC);
+                qpc = m_ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelpers[0].QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 15, MsgType.MSR_MSG_PRU_STATIC);
                 if ((object)qpc!=null)
                 {
                     // Steps back from the power transfer phase to the identification and

@@ -87,7 +87,7 @@ namespace QiDataModel.QITestCases
                     // Warning.
                     if (ModuleHelper.IsSkip_testCase)
                     {
-                        testCase.TestResultObject.TestList[0].UpdateTestResult(TestResult.Skip);
+                        testCase.TestResultObject.TestList[0].UpdateTestResult(TestResult.SKIPPED);
                         testCase.TestResultObject.TestList[0].UpdateTestDesc("Testcase is skipped", 1);
                     }
                     // Added even when skipped, so ValidateTest reaches its Skip check instead of
@@ -124,9 +124,9 @@ namespace QiDataModel.QITestCases
                     eachSubtest = testCase.TestResultObject.TestList.Find(x => x.m_SubtestEnum == ComplianceSubtestEnum.Test_28);
 
 
-                    if (eachSubtest.TestResult == TestResult.Skip)
+                    if (eachSubtest.TestResult == TestResult.SKIPPED)
                     {
-                        eachSubtest.TestResult = TestResult.Warning;
+                        eachSubtest.TestResult = TestResult.WARNING;
                     }
                     else
                     {
@@ -135,7 +135,7 @@ namespace QiDataModel.QITestCases
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Warning);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.WARNING);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -143,7 +143,7 @@ namespace QiDataModel.QITestCases
             catch (Exception ex)
             {
                 Host objhost = FWAppObj.FWHost;
-                objhost.WriteToDebugLogger(DebugModeType.Error, "5.4.6 : ValidateTest()" + ex);
+                objhost.WriteToDebugLogger(DebugModeType.ERROR, "5.4.6 : ValidateTest()" + ex);
             }
 
             // Always false.
@@ -183,14 +183,14 @@ namespace QiDataModel.QITestCases
 
                 // The power transfer phase is the anchor for both the end packet and the later
                 // phase search.
-                QIPhaseControl qiPTC = m_ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelpers[0].QIPhaseControl, Phase_Type.PowerTransfer, 0, (int)QI_TestECOSetting.Wait_5Seconds);
+                QIPhaseControl qiPTC = m_ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelpers[0].QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, (int)QI_TestECOSetting.Wait_5Seconds);
 
                 if (qiPTC != null)
                 {
 
                     // Taken before qiPTC is reassigned below; after reassignment qiPTC refers to
                     // the removal detection phase.
-                    objPacketEnd = m_ObjComm.objhelper.GetExpectedPacketfromPhase(qiPTC, MsgType.EndPowerTransferPacket);
+                    objPacketEnd = m_ObjComm.objhelper.GetExpectedPacketfromPhase(qiPTC, MsgType.EndPowerTransfer);
 
                     // Searches forward from the power transfer phase index with no wait; null
                     // means no removal detection followed.
@@ -203,9 +203,9 @@ namespace QiDataModel.QITestCases
 
                     // Regulation is checked against 4.2 V on the whole captured phase set.
                     if (m_ObjComm.objhelper.ValidateBSUT_PTC(Test5_4_6_3_1, qIvalidationhelpers[0].QIPhaseControl, 4.2, 2))
-                        Test5_4_6_3_1.UpdateTestResult(TestResult.Pass);
+                        Test5_4_6_3_1.UpdateTestResult(TestResult.PASS);
                     else
-                        Test5_4_6_3_1.UpdateTestResult(TestResult.Fail);
+                        Test5_4_6_3_1.UpdateTestResult(TestResult.FAIL);
 
                     testobj.AddTest(Test5_4_6_3_1);
                     testobj.AddTest(Test5_4_6_3_1b);
@@ -222,14 +222,14 @@ namespace QiDataModel.QITestCases
                         double Tcmp = objPacketcomplete.dStartTime - objPacketEnd.dStopTime;
                         // The boundary is inclusive: exactly 3.0 s passes.
                         if (Tcmp <= 3.0)
-                            Test5_4_6_3_2.UpdateTestResult(TestResult.Pass);
+                            Test5_4_6_3_2.UpdateTestResult(TestResult.PASS);
                         else
-                            Test5_4_6_3_2.UpdateTestResult(TestResult.Fail);
+                            Test5_4_6_3_2.UpdateTestResult(TestResult.FAIL);
                         Test5_4_6_3_2.UpdateTestDesc("BSUT measured Tcomplete : " + ModuleHelper.FormatTime(Tcmp, Units.time_SEC) + " , Limit [tcomplete<3S]");
                     }
                     else
                     {
-                        Test5_4_6_3_2.UpdateTestResult(TestResult.Fail);
+                        Test5_4_6_3_2.UpdateTestResult(TestResult.FAIL);
                         Test5_4_6_3_2.UpdateTestDesc("DUT could not terminate Power after END power transfer Packet");
                     }
                     testobj.AddTest(Test5_4_6_3_2);
@@ -239,7 +239,7 @@ namespace QiDataModel.QITestCases
                 {
                     // On this branch no subtest is added to testobj, so this Warning is not
                     // attached to the result.
-                    Test5_4_6_3_1.UpdateTestResult(TestResult.Warning);
+                    Test5_4_6_3_1.UpdateTestResult(TestResult.WARNING);
                     Test5_4_6_3_1.UpdateTestDesc("Tester could not enter into power transfer phase , verify the setup and re-run.");
 
                 }
@@ -249,7 +249,7 @@ namespace QiDataModel.QITestCases
             catch (Exception ex)
             {
                 Host objhost = FWAppObj.FWHost;
-                objhost.WriteToDebugLogger(DebugModeType.Error, "5.4.6 : ValidateTest()" + ex);
+                objhost.WriteToDebugLogger(DebugModeType.ERROR, "5.4.6 : ValidateTest()" + ex);
             }
 
             return retVal;
@@ -270,7 +270,7 @@ namespace QiDataModel.QITestCases
 
             // Second element: the wait also needs the end power transfer packet, since grading
             // reads its timing.
-            StatusMessageElement QIstatus1 = new StatusMessageElement(MsgType.EndPowerTransferPacket, false, 2);
+            StatusMessageElement QIstatus1 = new StatusMessageElement(MsgType.EndPowerTransfer, false, 2);
             QIstatus1.strReceivedExpData = "Tester sent End Power Transfer Packet.";
             QIstatus1.strNotreceivedExpData = "Tester not yet sent End Power Transfer Packet, please adjust the coil!";
             QIstatusmsg.Add(QIstatus1);

@@ -90,7 +90,7 @@ namespace QiDataModel.QITestCases
                     // Warning.
                     if (ModuleHelper.IsSkip_testCase)
                     {
-                        testCase.TestResultObject.TestList[0].UpdateTestResult(TestResult.Skip);
+                        testCase.TestResultObject.TestList[0].UpdateTestResult(TestResult.SKIPPED);
                         testCase.TestResultObject.TestList[0].UpdateTestDesc("Testcase is skipped", 1);
                     }
                     // Added even when skipped, so ValidateTest reaches the Skip check.
@@ -124,9 +124,9 @@ namespace QiDataModel.QITestCases
                     eachSubtest = testCase.TestResultObject.TestList.Find(x => x.m_SubtestEnum == ComplianceSubtestEnum.Test_29);
 
 
-                    if (eachSubtest.TestResult == TestResult.Skip)
+                    if (eachSubtest.TestResult == TestResult.SKIPPED)
                     {
-                        eachSubtest.TestResult = TestResult.Warning;
+                        eachSubtest.TestResult = TestResult.WARNING;
                     }
                     else
                     {
@@ -135,7 +135,7 @@ namespace QiDataModel.QITestCases
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Warning);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.WARNING);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -143,7 +143,7 @@ namespace QiDataModel.QITestCases
             catch (Exception ex)
             {
                 Host objhost = FWAppObj.FWHost;
-                objhost.WriteToDebugLogger(DebugModeType.Error, "5.4.7: ValidateTest()" + ex);
+                objhost.WriteToDebugLogger(DebugModeType.ERROR, "5.4.7: ValidateTest()" + ex);
             }
 
             // Always false.
@@ -181,26 +181,26 @@ namespace QiDataModel.QITestCases
 
                 // Power transfer phase from the start of the capture, using the five-second wait
                 // setting.
-                QIPhaseControl qiPTC = m_ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelpers[0].QIPhaseControl, Phase_Type.PowerTransfer, 0, (int)QI_TestECOSetting.Wait_5Seconds);
+                QIPhaseControl qiPTC = m_ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelpers[0].QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, (int)QI_TestECOSetting.Wait_5Seconds);
 
                 if (qiPTC != null)
                 {
                     // Kept for the timing below; it must be read before qiPTC is reassigned to the
                     // removal phase.
-                    objPacketEnd = m_ObjComm.objhelper.GetExpectedPacketfromPhase(qiPTC, MsgType.EndPowerTransferPacket);
+                    objPacketEnd = m_ObjComm.objhelper.GetExpectedPacketfromPhase(qiPTC, MsgType.EndPowerTransfer);
 
                     // Packet type 2 is passed for the fault case, where the step expects end power
                     // transfer code 0x02.
-                    m_ObjComm.objhelper.VerifyEndPowerTransferPacket(Test5_4_7_3_1b, ObjComm.objhelper.GetExpectedPacketfromPhase(qiPTC, MsgType.EndPowerTransferPacket), 2);
+                    m_ObjComm.objhelper.VerifyEndPowerTransferPacket(Test5_4_7_3_1b, ObjComm.objhelper.GetExpectedPacketfromPhase(qiPTC, MsgType.EndPowerTransfer), 2);
 
                     // Forward search from the power transfer index without waiting; null means no
                     // removal detection phase.
                     qiPTC = m_ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelpers[0].QIPhaseControl, Phase_Type.RemovalDetection, qiPTC.index, (int)QI_TestECOSetting.Wait_NoWaitPending);
 
                     if (m_ObjComm.objhelper.ValidateBSUT_PTC(Test5_4_7_3_1, qIvalidationhelpers[0].QIPhaseControl, 4.2, 2))
-                        Test5_4_7_3_1.UpdateTestResult(TestResult.Pass);
+                        Test5_4_7_3_1.UpdateTestResult(TestResult.PASS);
                     else
-                        Test5_4_7_3_1.UpdateTestResult(TestResult.Fail);
+                        Test5_4_7_3_1.UpdateTestResult(TestResult.FAIL);
 
                     testobj.AddTest(Test5_4_7_3_1);
                     testobj.AddTest(Test5_4_7_3_1b);
@@ -216,9 +216,9 @@ namespace QiDataModel.QITestCases
                         double Tfault = objPacketfault.dStartTime - objPacketEnd.dStopTime;
                         // Inclusive limit: 3.0 s passes.
                         if (Tfault <= 3.0)
-                            Test5_4_7_3_2.UpdateTestResult(TestResult.Pass);
+                            Test5_4_7_3_2.UpdateTestResult(TestResult.PASS);
                         else
-                            Test5_4_7_3_2.UpdateTestResult(TestResult.Fail);
+                            Test5_4_7_3_2.UpdateTestResult(TestResult.FAIL);
                         // Both timestamps are logged with the difference so a failure can be
                         // traced to one of the two packets.
                         Test5_4_7_3_2.UpdateTestDesc(" BSUT measured Tfault  : " + ModuleHelper.FormatTime(Tfault, Units.time_SEC)
@@ -227,7 +227,7 @@ namespace QiDataModel.QITestCases
                     }
                     else
                     {
-                        Test5_4_7_3_2.UpdateTestResult(TestResult.Fail);
+                        Test5_4_7_3_2.UpdateTestResult(TestResult.FAIL);
                         Test5_4_7_3_2.UpdateTestDesc("DUT could not terminate Power after END power transfer Packet");
                     }
                     testobj.AddTest(Test5_4_7_3_2);
@@ -236,7 +236,7 @@ namespace QiDataModel.QITestCases
                 else
                 {
                     // On this branch no subtest is added to testobj.
-                    Test5_4_7_3_1.UpdateTestResult(TestResult.Warning);
+                    Test5_4_7_3_1.UpdateTestResult(TestResult.WARNING);
                     Test5_4_7_3_1.UpdateTestDesc("Tester could not enter into power transfer phase , verify the setup and re-run.");
 
                 }
@@ -244,7 +244,7 @@ namespace QiDataModel.QITestCases
             catch (Exception ex)
             {
                 Host objhost = FWAppObj.FWHost;
-                objhost.WriteToDebugLogger(DebugModeType.Error, "5.4.7: ValidateTest()" + ex);
+                objhost.WriteToDebugLogger(DebugModeType.ERROR, "5.4.7: ValidateTest()" + ex);
             }
 
             return retVal;
@@ -265,7 +265,7 @@ namespace QiDataModel.QITestCases
 
             // Second element: grading needs the end power transfer packet, so the wait also waits
             // for it.
-            StatusMessageElement QIstatus1 = new StatusMessageElement(MsgType.EndPowerTransferPacket, false, 2);
+            StatusMessageElement QIstatus1 = new StatusMessageElement(MsgType.EndPowerTransfer, false, 2);
             QIstatus1.strReceivedExpData = "Tester sent End Power Transfer Packet.";
             QIstatus1.strNotreceivedExpData = "Tester not yet sent End Power Transfer Packet, please adjust the coil!";
             QIstatusmsg.Add(QIstatus1);

@@ -87,7 +87,7 @@ namespace QiDataModel.QITestCases
                     // Warning.
                     if (ModuleHelper.IsSkip_testCase)
                     {
-                        testCase.TestResultObject.TestList[0].UpdateTestResult(TestResult.Skip);
+                        testCase.TestResultObject.TestList[0].UpdateTestResult(TestResult.SKIPPED);
                         testCase.TestResultObject.TestList[0].UpdateTestDesc("Testcase is skipped", 1);
                     }
                     // Added even when skipped, so ValidateTest reaches the Skip check.
@@ -123,9 +123,9 @@ namespace QiDataModel.QITestCases
                     eachSubtest = testCase.TestResultObject.TestList.Find(x => x.m_SubtestEnum == ComplianceSubtestEnum.Test_30);
 
 
-                    if (eachSubtest.TestResult == TestResult.Skip)
+                    if (eachSubtest.TestResult == TestResult.SKIPPED)
                     {
-                        eachSubtest.TestResult = TestResult.Warning;
+                        eachSubtest.TestResult = TestResult.WARNING;
                     }
                     else
                     {
@@ -134,7 +134,7 @@ namespace QiDataModel.QITestCases
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Warning);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.WARNING);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -142,7 +142,7 @@ namespace QiDataModel.QITestCases
             catch (Exception ex)
             {
                 Host objhost = FWAppObj.FWHost;
-                objhost.WriteToDebugLogger(DebugModeType.Error, "5.4.8: ValidateTest()" + ex);
+                objhost.WriteToDebugLogger(DebugModeType.ERROR, "5.4.8: ValidateTest()" + ex);
             }
 
             // Always false.
@@ -176,7 +176,7 @@ namespace QiDataModel.QITestCases
 
                 // The wait argument is a literal 15 here, not one of the QI_TestECOSetting values
                 // the sibling tests use.
-                QIPhaseControl qiPTC = m_ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelpers[0].QIPhaseControl, Phase_Type.PowerTransfer, 0, 15);
+                QIPhaseControl qiPTC = m_ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelpers[0].QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 15);
 
 
                 if (qiPTC != null)
@@ -187,9 +187,9 @@ namespace QiDataModel.QITestCases
 
                     // Regulation is checked against 4.2 V; only step (1) is added to testobj.
                     if (m_ObjComm.objhelper.ValidateBSUT_PTC(Test5_4_8_3_1, qIvalidationhelpers[0].QIPhaseControl, 4.2, 2))
-                        Test5_4_8_3_1.UpdateTestResult(TestResult.Pass);
+                        Test5_4_8_3_1.UpdateTestResult(TestResult.PASS);
                     else
-                        Test5_4_8_3_1.UpdateTestResult(TestResult.Fail);
+                        Test5_4_8_3_1.UpdateTestResult(TestResult.FAIL);
 
                     testobj.AddTest(Test5_4_8_3_1);
 
@@ -199,7 +199,7 @@ namespace QiDataModel.QITestCases
                     // Prompts the operator to check the charging indication, but the step (3)
                     // result below is set to Pass without waiting for the reply.
                     StatusWindow.Status = "Verify charging in progress indication from BSUT, then confirm fail / pass.";
-                    Test5_4_8_3_3.UpdateTestResult(TestResult.Pass);
+                    Test5_4_8_3_3.UpdateTestResult(TestResult.PASS);
 
                 }
 
@@ -208,7 +208,7 @@ namespace QiDataModel.QITestCases
                 {
                     // On this branch step (1) is not added to testobj, so the Warning does not
                     // reach the result.
-                    Test5_4_8_3_1.UpdateTestResult(TestResult.Warning);
+                    Test5_4_8_3_1.UpdateTestResult(TestResult.WARNING);
                     Test5_4_8_3_1.UpdateTestDesc("Tester could not enter into power transfer phase , verify the setup and re-run.");
 
                 }
@@ -216,7 +216,7 @@ namespace QiDataModel.QITestCases
             catch (Exception ex)
             {
                 Host objhost = FWAppObj.FWHost;
-                objhost.WriteToDebugLogger(DebugModeType.Error, "5.4.8: ValidateTest()" + ex);
+                objhost.WriteToDebugLogger(DebugModeType.ERROR, "5.4.8: ValidateTest()" + ex);
             }
 
             return retVal;

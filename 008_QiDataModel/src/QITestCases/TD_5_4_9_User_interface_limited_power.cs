@@ -47,9 +47,9 @@ namespace QiDataModel.QITestCases
                         // The order matters: the device is detached, switched to the USB supply
                         // and then the load is placed, so the power-transfer phase that follows
                         // starts from the limited source.
-                        ObjComm.Pol_UserInteractions(TestAction.DetachObject, CoilType.Coil1);
-                        ObjComm.Pol_UserInteractions(TestAction.WIRELESS_CHARGER_USB, CoilType.Coil1);
-                        ObjComm.Pol_UserInteractions(TestAction.PlacefullfaradCapcitor, CoilType.Coil1);
+                        ObjComm.Pol_UserInteractions(TestAction.DetachObject, CoilType.COIL1);
+                        ObjComm.Pol_UserInteractions(TestAction.WIRELESS_CHARGER_USB, CoilType.COIL1);
+                        ObjComm.Pol_UserInteractions(TestAction.PlacefullfaradCapcitor, CoilType.COIL1);
                         // Blocks until the status list from AddStatusMsgs is satisfied or the
                         // five-minute delay expires. That window has to cover the 180 s
                         // limited-power watch raised by the 3.5 ohm step.
@@ -58,7 +58,7 @@ namespace QiDataModel.QITestCases
                         // so the tester is never left running.
                         if (ModuleHelper.IsSkip_testCase)
                         {
-                            testCase.TestResultObject.TestList[0].UpdateTestResult(TestResult.Skip);
+                            testCase.TestResultObject.TestList[0].UpdateTestResult(TestResult.SKIPPED);
                             testCase.TestResultObject.TestList[0].UpdateTestDesc("Testcase is skipped", 1);
                         }
                         // The helper is appended even after a skip. ValidateTest relies on this to
@@ -68,7 +68,7 @@ namespace QiDataModel.QITestCases
                     }
                     else
                     {
-                        testCase.TestResultObject.TestList[0].UpdateTestResult(TestResult.NotApplicable);
+                        testCase.TestResultObject.TestList[0].UpdateTestResult(TestResult.NA);
                         testCase.TestResultObject.TestList[0].UpdateTestDesc("Test Case is not applicable to Extended Power Profile BSUT.", -1);
                     }
                 }
@@ -91,15 +91,15 @@ namespace QiDataModel.QITestCases
                 {
                     QITestResult testResult = testCase.TestResultObject.TestList.Find(x => x.m_SubtestEnum == ComplianceSubtestEnum.Test_31);
                     // A skipped run is stored as Incomplete and is never graded.
-                    if (testResult.TestResult == TestResult.Skip)
-                        testResult.TestResult = TestResult.Incomplete;
+                    if (testResult.TestResult == TestResult.SKIPPED)
+                        testResult.TestResult = TestResult.INCOMPLETE;
                     else
                         ValidateSubtest1(testResult);
                 }
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "5.4.9: ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "5.4.9: ValidateTest()" + ex);
             }
             return RetVal;
         }
@@ -124,17 +124,17 @@ namespace QiDataModel.QITestCases
                 #endregion
 
                 // Looks for a power-transfer phase among the first 10 phases of the capture.
-                QIPhaseControl phase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelpers[0].QIPhaseControl, Phase_Type.PowerTransfer, 0, 10);
+                QIPhaseControl phase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelpers[0].QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 10);
                 if (phase != null)
                 {
                     if (ObjComm.objhelper.GetFWAssertionMsg(qIvalidationhelpers[0].FWassersionMsgs, TestAction.WIRELESS_CHARGER_USB) != null)
                     {
-                        subtest1.UpdateTestResult(TestResult.Pass);
+                        subtest1.UpdateTestResult(TestResult.PASS);
                         subtest1.UpdateTestDesc("BSUT set to draw power from 2.5W USB power Supply.");
                     }
                     else
                     {
-                        subtest1.UpdateTestResult(TestResult.Fail);
+                        subtest1.UpdateTestResult(TestResult.FAIL);
                         subtest1.UpdateTestDesc("BSUT could not set to draw power from 2.5W USB power Supply.verify setup and re-run.");
                     }
 
@@ -160,17 +160,17 @@ namespace QiDataModel.QITestCases
                             // threshold only decides whether a description is written.
                             if (Iout > 0.20)
                             {
-                                subtest3.UpdateTestResult(TestResult.Pass);
+                                subtest3.UpdateTestResult(TestResult.PASS);
                                 subtest3.UpdateTestDesc("TPR_1A Switched its load to 16ohms. Measured power is :" + ModuleHelper.FormatPower(Iout * Vout, Units.Si) + "Measured time:" + ModuleHelper.FormatTime(ObjectedMsg1.dStartTime + 0.1));
                             }
                             else
                             {
-                                subtest3.UpdateTestResult(TestResult.Pass);
+                                subtest3.UpdateTestResult(TestResult.PASS);
                             }
                         }
                         else
                         {
-                            subtest3.UpdateTestResult(TestResult.Incomplete);
+                            subtest3.UpdateTestResult(TestResult.INCOMPLETE);
                             subtest3.UpdateTestDesc("TPR_1A could not switched its load to 16ohms.verify setup and re-run.");
                         }
                         testobj.AddTest(subtest3);
@@ -184,18 +184,18 @@ namespace QiDataModel.QITestCases
                             double Vout = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)LoggingDataType.LoggedVout, ObjectedMsg2.dStartTime + 0.1, 0.05);
                             if (Iout > 0.4)
                             {
-                                subtest4.UpdateTestResult(TestResult.Pass);
+                                subtest4.UpdateTestResult(TestResult.PASS);
                                 subtest4.UpdateTestDesc("TPR_1A Switched its load to 8ohms. Measured power is :" + ModuleHelper.FormatPower(Iout * Vout, Units.Si) + "Measured time:" + ModuleHelper.FormatTime(ObjectedMsg2.dStartTime + 0.1));
                             }
                             else
                             {
 
-                                subtest4.UpdateTestResult(TestResult.Pass);
+                                subtest4.UpdateTestResult(TestResult.PASS);
                             }
                         }
                         else
                         {
-                            subtest4.UpdateTestResult(TestResult.Incomplete);
+                            subtest4.UpdateTestResult(TestResult.INCOMPLETE);
                             subtest4.UpdateTestDesc("TPR_1A could not switched its load to 8ohms.verify setup and re-run.");
                         }
                         testobj.AddTest(subtest4);
@@ -209,12 +209,12 @@ namespace QiDataModel.QITestCases
                             double Vout = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)LoggingDataType.LoggedVout, ObjectedMsg3.dStartTime + 0.1, 0.05);
                             if (Iout > 0.9)
                             {
-                                subtest5.UpdateTestResult(TestResult.Pass);
+                                subtest5.UpdateTestResult(TestResult.PASS);
                                 subtest5.UpdateTestDesc("TPR_1A Switched its load to 3.5ohms. Measured power is :" + ModuleHelper.FormatPower(Iout * Vout, Units.Si) + "Measured time:" + ModuleHelper.FormatTime(ObjectedMsg3.dStartTime + 0.1));
                             }
                             else
                             {
-                                subtest5.UpdateTestResult(TestResult.Pass);
+                                subtest5.UpdateTestResult(TestResult.PASS);
                             }
 
                             #region Subtest6--
@@ -250,16 +250,16 @@ namespace QiDataModel.QITestCases
 
                             if (IsControlErrorPresent)
                             {
-                                subtest6.UpdateTestResult(TestResult.Fail);
+                                subtest6.UpdateTestResult(TestResult.FAIL);
                                 subtest6.UpdateTestDesc("BSUT could not enabled limited Power, received Control Error value : 0,1,-1");
                             }
                             else
-                                subtest6.UpdateTestResult(TestResult.Pass);
+                                subtest6.UpdateTestResult(TestResult.PASS);
                             #endregion
                         }
                         else
                         {
-                            subtest5.UpdateTestResult(TestResult.Incomplete);
+                            subtest5.UpdateTestResult(TestResult.INCOMPLETE);
                             subtest5.UpdateTestDesc("TPR_1A could not switched its load to 3.5ohms.verify setup and re-run.");
                         }
                         // subtest6 is always added. When no 3.5 ohm change was found, it keeps
@@ -270,13 +270,13 @@ namespace QiDataModel.QITestCases
                     }
                     else
                     {
-                        subtest1.UpdateTestResult(TestResult.Fail);
+                        subtest1.UpdateTestResult(TestResult.FAIL);
                         subtest1.UpdateTestDesc("Tester could not establish communication with BSUT with Vr= 4.2V ");
                     }
                 }
                 else
                 {
-                    subtest1.UpdateTestResult(TestResult.Incomplete);
+                    subtest1.UpdateTestResult(TestResult.INCOMPLETE);
                     subtest1.UpdateTestDesc("Tester could not enter into power transfer phase.");
                     testobj.AddTest(subtest1);
                 }
@@ -285,7 +285,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "5.4.9: ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "5.4.9: ValidateTest()" + ex);
             }
             return RetVal;
         }

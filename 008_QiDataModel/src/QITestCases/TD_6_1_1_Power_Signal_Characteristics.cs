@@ -62,15 +62,15 @@ namespace QiDataModel.QITestCases
                     if (testCase.TestResultObject.m_IsSelected)
                     {
                         //Start Test Case
-                        m_ObjComm.StartTestCase_V_1_3(1, CoilType.Small, SectionID.S_6__1_Power_Signal_Characteristics);
+                        m_ObjComm.StartTestCase_V_1_3(1, CoilType.SMALL, SectionID.S_6__1_Power_Signal_Characteristics);
 
                         //Allow tester to identify power signal
-                        m_ObjComm.Pol_UserInteractions(TestAction.StartTransmitionAndProceed, CoilType.Small, true);
+                        m_ObjComm.Pol_UserInteractions(TestAction.StartTransmitionAndProceed, CoilType.SMALL, true);
                         // Gives the tester 500 ms to identify the power signal before capturing,
                         // while the status message shows whether a frequency has been reported.
                         m_ObjComm.WaitFor(500, null, false, m_ObjComm.iFWmsupdateCount, AddStatusMsgs());
                         //Capture Test-01
-                        bool bvalidate = m_ObjComm.Pol_UserInteractions(TestAction.CaptureAndStop, CoilType.Small, true);
+                        bool bvalidate = m_ObjComm.Pol_UserInteractions(TestAction.CaptureAndStop, CoilType.SMALL, true);
                         if (bvalidate)
                         {
                             //Execution completed go for validation
@@ -107,7 +107,7 @@ namespace QiDataModel.QITestCases
                             // Entries are appended in coil order, and later code reads them by
                             // fixed index: 0 Small, 1 Medium, 2 Large, 3 Kitchen. Each index
                             // relies on every earlier coil having added its entry.
-                            qIvalidationhelpers.Add(new QIvalidationhelper(m_ObjComm.Getupdatedmsgs(), testCase.TestResultObject.m_SubtestEnum, CoilType.Small));
+                            qIvalidationhelpers.Add(new QIvalidationhelper(m_ObjComm.Getupdatedmsgs(), testCase.TestResultObject.m_SubtestEnum, CoilType.SMALL));
                             //update results
                             if (ModuleHelper.IsManualMode)
                             {
@@ -128,7 +128,7 @@ namespace QiDataModel.QITestCases
                         m_ObjComm.StartTestCase_V_1_3(1, CoilType.Medium, SectionID.S_6__1_Power_Signal_Characteristics);
 
                         //Allow tester to identify power signal
-                        m_ObjComm.Pol_UserInteractions(TestAction.StartTransmitionAndProceed, CoilType.Small, true);
+                        m_ObjComm.Pol_UserInteractions(TestAction.StartTransmitionAndProceed, CoilType.SMALL, true);
                         m_ObjComm.WaitFor(500, null, false, m_ObjComm.iFWmsupdateCount, AddStatusMsgs());
                         //Capture Test-01
                         bool bvalidate = m_ObjComm.Pol_UserInteractions(TestAction.CaptureAndStop, CoilType.Medium, true);
@@ -180,7 +180,7 @@ namespace QiDataModel.QITestCases
                         m_ObjComm.WaitFor(500, null, false);
                         // The Large and Kitchen coils get an extra 500 ms settle wait after the
                         // test case starts and before transmission begins.
-                        m_ObjComm.Pol_UserInteractions(TestAction.StartTransmitionAndProceed, CoilType.Small, true);
+                        m_ObjComm.Pol_UserInteractions(TestAction.StartTransmitionAndProceed, CoilType.SMALL, true);
                         m_ObjComm.WaitFor(500, null, false, m_ObjComm.iFWmsupdateCount, AddStatusMsgs());
                         //Capture Test-01
                         bool bvalidate = m_ObjComm.Pol_UserInteractions(TestAction.CaptureAndStop, CoilType.Large, true);
@@ -232,7 +232,7 @@ namespace QiDataModel.QITestCases
 
                         //Allow tester to identify power signal
                         m_ObjComm.WaitFor(500, null, false);
-                        m_ObjComm.Pol_UserInteractions(TestAction.StartTransmitionAndProceed, CoilType.Small, true);
+                        m_ObjComm.Pol_UserInteractions(TestAction.StartTransmitionAndProceed, CoilType.SMALL, true);
                         m_ObjComm.WaitFor(500, null, false, m_ObjComm.iFWmsupdateCount, AddStatusMsgs());
                         //Capture Test-01
                         bool bvalidate = m_ObjComm.Pol_UserInteractions(TestAction.CaptureAndStop, CoilType.Kitchen, true);
@@ -282,7 +282,7 @@ namespace QiDataModel.QITestCases
             {
                 // An exception aborts the remaining coils. It is only logged here, and any results
                 // already recorded stay as they are.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId.ToString() + " :  _ " + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId.ToString() + " :  _ " + ex);
             }
             // This sits outside the try block, so the service thread is stopped even when a coil
             // step throws or the test is not selected.
@@ -351,7 +351,7 @@ namespace QiDataModel.QITestCases
                 else
                 {
                     //Could not capture messages
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Fail);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", -1);
                 }
             }
@@ -390,7 +390,7 @@ namespace QiDataModel.QITestCases
 
                     if (assmsg == null)
                     {
-                        sTest1.UpdateTestResult(TestResult.Fail);
+                        sTest1.UpdateTestResult(TestResult.FAIL);
                         sTest1.UpdateTestDesc("Tester Failed to measure Frequency, Verify signal and re-run if required", -1);
                         qITestResult.AddTest(sTest1);
                         return false;
@@ -401,20 +401,20 @@ namespace QiDataModel.QITestCases
                     // handled the same as a missing message.
                     if (operfreq == -1)
                     {
-                        sTest1.UpdateTestResult(TestResult.Fail);
+                        sTest1.UpdateTestResult(TestResult.FAIL);
                         sTest1.UpdateTestDesc("Tester Failed to measure Frequency, Verify signal and re-run if required", -1);
                         qITestResult.AddTest(sTest1);
                         return false;
                     }
                     //Check if tester generated valid frequency
                     if (operfreq > m_ObjComm.objhelper.TrasnmitterLookupTable[ModuleHelper.transmitterType].dMinvalue && operfreq < m_ObjComm.objhelper.TrasnmitterLookupTable[ModuleHelper.transmitterType].dmaxvalue)
-                        sTest1.UpdateTestResult(TestResult.Pass);
+                        sTest1.UpdateTestResult(TestResult.PASS);
                     else
-                        sTest1.UpdateTestResult(TestResult.Incomplete);
+                        sTest1.UpdateTestResult(TestResult.INCOMPLETE);
 
                     // The "###.##" format rounds to two decimals, so 127.456 is shown as "127.46".
                     // The limits are printed so the report shows the range that was applied.
-                    sTest1.UpdateTestDesc("Transmitter Operating Frequency is : " + operfreq.ToString("###.##") + "KHz" + ", Limit[" + m_ObjComm.objhelper.TrasnmitterLookupTable[ModuleHelper.transmitterType].dMinvalue.ToString() + " KHz ~" + m_ObjComm.objhelper.TrasnmitterLookupTable[ModuleHelper.transmitterType].dmaxvalue.ToString() + " KHz" + "]" + ". Measured at " + ModuleHelper.FormatTime(assmsg.dStartTime, Units.Second), -1);
+                    sTest1.UpdateTestDesc("Transmitter Operating Frequency is : " + operfreq.ToString("###.##") + "KHz" + ", Limit[" + m_ObjComm.objhelper.TrasnmitterLookupTable[ModuleHelper.transmitterType].dMinvalue.ToString() + " KHz ~" + m_ObjComm.objhelper.TrasnmitterLookupTable[ModuleHelper.transmitterType].dmaxvalue.ToString() + " KHz" + "]" + ". Measured at " + ModuleHelper.FormatTime(assmsg.dStartTime, Units._Second), -1);
                     qITestResult.AddTest(sTest1);
                     #endregion Frequency
 
@@ -424,32 +424,32 @@ namespace QiDataModel.QITestCases
                         reguPinVolt = dRefVolt;
                     else
                         reguPinVolt = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)ChannelRTDataEnum.RectMeasured, fretime, 0.01);
-                    if (coilType == CoilType.Small)
+                    if (coilType == CoilType.SMALL)
                     {
                         // The bounds are inclusive. Exactly 3.00 V or 9.00 V passes, and anything
                         // outside that range fails.
                         if (reguPinVolt < 3.00 || reguPinVolt > 9.00)
                         {
-                            sTest2.UpdateTestResult(TestResult.Fail);
-                            sTest2.UpdateTestDesc("TPR Could not regulate Rectified voltage Vr to [3V ~ 9V], Measured regulated Voltage is " + ModuleHelper.FormatVolt(reguPinVolt, Units.Null) + "Measured at " + ModuleHelper.FormatTime(assmsg.dStartTime, Units.Second), -1);
+                            sTest2.UpdateTestResult(TestResult.FAIL);
+                            sTest2.UpdateTestDesc("TPR Could not regulate Rectified voltage Vr to [3V ~ 9V], Measured regulated Voltage is " + ModuleHelper.FormatVolt(reguPinVolt, Units.Null) + "Measured at " + ModuleHelper.FormatTime(assmsg.dStartTime, Units._Second), -1);
                         }
                         else
                         {
-                            sTest2.UpdateTestResult(TestResult.Pass);
-                            sTest2.UpdateTestDesc("TPR regulated Rectified voltage Vr to [3V ~ 9V], Measured regulated Voltage is " + ModuleHelper.FormatVolt(reguPinVolt, Units.Null) + "Measured at " + ModuleHelper.FormatTime(assmsg.dStartTime, Units.Second), -1);
+                            sTest2.UpdateTestResult(TestResult.PASS);
+                            sTest2.UpdateTestDesc("TPR regulated Rectified voltage Vr to [3V ~ 9V], Measured regulated Voltage is " + ModuleHelper.FormatVolt(reguPinVolt, Units.Null) + "Measured at " + ModuleHelper.FormatTime(assmsg.dStartTime, Units._Second), -1);
                         }
                     }
                     else if (coilType == CoilType.Medium)
                     {
                         if (reguPinVolt < 3.00 || reguPinVolt > 9.00)
                         {
-                            sTest2.UpdateTestResult(TestResult.Fail);
-                            sTest2.UpdateTestDesc("TPR Could not regulate Rectified voltage Vr to [3V ~ 9V], Measured regulated Voltage is " + ModuleHelper.FormatVolt(reguPinVolt, Units.Null) + "Measured at " + ModuleHelper.FormatTime(assmsg.dStartTime, Units.Second), -1);
+                            sTest2.UpdateTestResult(TestResult.FAIL);
+                            sTest2.UpdateTestDesc("TPR Could not regulate Rectified voltage Vr to [3V ~ 9V], Measured regulated Voltage is " + ModuleHelper.FormatVolt(reguPinVolt, Units.Null) + "Measured at " + ModuleHelper.FormatTime(assmsg.dStartTime, Units._Second), -1);
                         }
                         else
                         {
-                            sTest2.UpdateTestResult(TestResult.Pass);
-                            sTest2.UpdateTestDesc("TPR regulated Rectified voltage Vr to [3V ~ 9V], Measured regulated Voltage is " + ModuleHelper.FormatVolt(reguPinVolt, Units.Null) + "Measured at " + ModuleHelper.FormatTime(assmsg.dStartTime, Units.Second), -1);
+                            sTest2.UpdateTestResult(TestResult.PASS);
+                            sTest2.UpdateTestDesc("TPR regulated Rectified voltage Vr to [3V ~ 9V], Measured regulated Voltage is " + ModuleHelper.FormatVolt(reguPinVolt, Units.Null) + "Measured at " + ModuleHelper.FormatTime(assmsg.dStartTime, Units._Second), -1);
                         }
                     }
                     else if (coilType == CoilType.Large)
@@ -458,26 +458,26 @@ namespace QiDataModel.QITestCases
                         // 9 V.
                         if (reguPinVolt < 3.00 || reguPinVolt > 15.00)
                         {
-                            sTest2.UpdateTestResult(TestResult.Fail);
-                            sTest2.UpdateTestDesc("TPR Could not regulate Rectified voltage Vr to [3V ~ 15V], Measured regulated Voltage is " + ModuleHelper.FormatVolt(reguPinVolt, Units.Null) + "Measured at " + ModuleHelper.FormatTime(assmsg.dStartTime, Units.Second), -1);
+                            sTest2.UpdateTestResult(TestResult.FAIL);
+                            sTest2.UpdateTestDesc("TPR Could not regulate Rectified voltage Vr to [3V ~ 15V], Measured regulated Voltage is " + ModuleHelper.FormatVolt(reguPinVolt, Units.Null) + "Measured at " + ModuleHelper.FormatTime(assmsg.dStartTime, Units._Second), -1);
                         }
                         else
                         {
-                            sTest2.UpdateTestResult(TestResult.Pass);
-                            sTest2.UpdateTestDesc("TPR regulated Rectified voltage Vr to [3V ~ 15V], Measured regulated Voltage is " + ModuleHelper.FormatVolt(reguPinVolt, Units.Null) + "Measured at " + ModuleHelper.FormatTime(assmsg.dStartTime, Units.Second), -1);
+                            sTest2.UpdateTestResult(TestResult.PASS);
+                            sTest2.UpdateTestDesc("TPR regulated Rectified voltage Vr to [3V ~ 15V], Measured regulated Voltage is " + ModuleHelper.FormatVolt(reguPinVolt, Units.Null) + "Measured at " + ModuleHelper.FormatTime(assmsg.dStartTime, Units._Second), -1);
                         }
                     }
                     else if (coilType == CoilType.Kitchen)
                     {
                         if (reguPinVolt < 3.00 || reguPinVolt > 9.00)//(3 to 9)
                         {
-                            sTest2.UpdateTestResult(TestResult.Fail);
-                            sTest2.UpdateTestDesc("TPR Could not regulate Rectified voltage Vr to [3V ~ 9V], Measured regulated Voltage is " + ModuleHelper.FormatVolt(reguPinVolt, Units.Null) + "Measured at " + ModuleHelper.FormatTime(assmsg.dStartTime, Units.Second), -1);
+                            sTest2.UpdateTestResult(TestResult.FAIL);
+                            sTest2.UpdateTestDesc("TPR Could not regulate Rectified voltage Vr to [3V ~ 9V], Measured regulated Voltage is " + ModuleHelper.FormatVolt(reguPinVolt, Units.Null) + "Measured at " + ModuleHelper.FormatTime(assmsg.dStartTime, Units._Second), -1);
                         }
                         else
                         {
-                            sTest2.UpdateTestResult(TestResult.Pass);
-                            sTest2.UpdateTestDesc("TPR regulated Rectified voltage Vr to [3V ~ 9V], Measured regulated Voltage is " + ModuleHelper.FormatVolt(reguPinVolt, Units.Null) + "Measured at " + ModuleHelper.FormatTime(assmsg.dStartTime, Units.Second), -1);
+                            sTest2.UpdateTestResult(TestResult.PASS);
+                            sTest2.UpdateTestDesc("TPR regulated Rectified voltage Vr to [3V ~ 9V], Measured regulated Voltage is " + ModuleHelper.FormatVolt(reguPinVolt, Units.Null) + "Measured at " + ModuleHelper.FormatTime(assmsg.dStartTime, Units._Second), -1);
                         }
                     }
                     qITestResult.AddTest(sTest2);
@@ -486,14 +486,14 @@ namespace QiDataModel.QITestCases
                 else
                 {
                     //mark as failed 
-                    sTest1.UpdateTestResult(TestResult.Incomplete);
+                    sTest1.UpdateTestResult(TestResult.INCOMPLETE);
                     sTest1.UpdateTestDesc("BSUT could not initiated Digital Ping, verify capture and re-run if required.", -1);
                     qITestResult.AddTest(sTest1);
                 }
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId.ToString() + coilType.ToString() + " _ " + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId.ToString() + coilType.ToString() + " _ " + ex);
             }
             return bvalidate;
         }

@@ -113,7 +113,7 @@ namespace QiDataModel.QITestCases
                 {
                     // An empty helper list means the capture step never reached the point of
                     // adding messages, so the result is marked incomplete rather than failed.
-                    testCase.TestResultObject.UpdateTestResult(TestResult.RTINCOMPLETE);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.INCOMPLETE);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -184,7 +184,7 @@ namespace QiDataModel.QITestCases
                     }
                     if (fwOPf == null)
                     {
-                        qitestOPfreq.UpdateTestResult(TestResult.RTINCOMPLETE);
+                        qitestOPfreq.UpdateTestResult(TestResult.INCOMPLETE);
                         qitestOPfreq.UpdateTestDesc("Tester Failed to measure Frequency, Verify signal and re-run if required");
                         qITestResult.AddTest(qitestOPfreq);
                         return bRet;
@@ -198,7 +198,7 @@ namespace QiDataModel.QITestCases
                     // iOPf.
                     if (iOPf == -1)
                     {
-                        qitestOPfreq.UpdateTestResult(TestResult.RTINCOMPLETE);
+                        qitestOPfreq.UpdateTestResult(TestResult.INCOMPLETE);
                         qitestOPfreq.UpdateTestDesc("Tester Failed to measure Frequency, Verify signal and re-run if required");
                         qITestResult.AddTest(qitestOPfreq);
                         return bRet;
@@ -206,10 +206,10 @@ namespace QiDataModel.QITestCases
                     // Both limits are exclusive: a frequency exactly equal to dMinvalue or
                     // dmaxvalue fails.
                     if (iOPf > m_ObjComm.objhelper.TrasnmitterLookupTable[ModuleHelper.transmitterType].dMinvalue && iOPf < m_ObjComm.objhelper.TrasnmitterLookupTable[ModuleHelper.transmitterType].dmaxvalue)
-                        qitestOPfreq.UpdateTestResult(TestResult.RTPASS);
+                        qitestOPfreq.UpdateTestResult(TestResult.PASS);
                     else
-                        qitestOPfreq.UpdateTestResult(TestResult.RTFAIL);
-                    qitestOPfreq.UpdateTestDesc("Transmitter Operating Frequency is : " + (iOPf).ToString("###.##") + "KHz, Limit[" + m_ObjComm.objhelper.TrasnmitterLookupTable[ModuleHelper.transmitterType].dMinvalue.ToString() + " KHz ~" + m_ObjComm.objhelper.TrasnmitterLookupTable[ModuleHelper.transmitterType].dmaxvalue.ToString() + " KHz]. Measured at " + ModuleHelper.FormatTime(fwOPf.dStartTime, Units.Second));
+                        qitestOPfreq.UpdateTestResult(TestResult.FAIL);
+                    qitestOPfreq.UpdateTestDesc("Transmitter Operating Frequency is : " + (iOPf).ToString("###.##") + "KHz, Limit[" + m_ObjComm.objhelper.TrasnmitterLookupTable[ModuleHelper.transmitterType].dMinvalue.ToString() + " KHz ~" + m_ObjComm.objhelper.TrasnmitterLookupTable[ModuleHelper.transmitterType].dmaxvalue.ToString() + " KHz]. Measured at " + ModuleHelper.FormatTime(fwOPf.dStartTime, Units._Second));
                     ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Operating Frequency",fwOPf.dStartTime.ToString(), iOPf.ToString(), Measurement_Unit.di_DOUBLE, "K"));
                     qITestResult.AddTest(qitestOPfreq);
 
@@ -225,13 +225,13 @@ namespace QiDataModel.QITestCases
                         // fails.
                         if (dread < 3 || dread > 9)
                         {
-                            qitestRecVal.UpdateTestResult(TestResult.RTFAIL);
-                            qitestRecVal.UpdateTestDesc("TPR Could not regulate Rectified voltage Vr to [3V ~ 9V], Measured regulated Voltage is "+ModuleHelper.FormatVolt(dread, Units.Second) + "Measured at " + ModuleHelper.FormatTime(fwOPf.dStartTime, Units.Second));
+                            qitestRecVal.UpdateTestResult(TestResult.FAIL);
+                            qitestRecVal.UpdateTestDesc("TPR Could not regulate Rectified voltage Vr to [3V ~ 9V], Measured regulated Voltage is "+ModuleHelper.FormatVolt(dread, Units._Second) + "Measured at " + ModuleHelper.FormatTime(fwOPf.dStartTime, Units._Second));
                         }
                         else
                         {
-                            qitestRecVal.UpdateTestResult(TestResult.RTPASS);
-                            qitestRecVal.UpdateTestDesc("TPR regulated Rectified voltage Vr to [3V ~ 9V], Measured regulated Voltage is " + ModuleHelper.FormatVolt(dread,Units.Second) + "Measured at " + ModuleHelper.FormatTime(fwOPf.dStartTime, Units.Second));
+                            qitestRecVal.UpdateTestResult(TestResult.PASS);
+                            qitestRecVal.UpdateTestDesc("TPR regulated Rectified voltage Vr to [3V ~ 9V], Measured regulated Voltage is " + ModuleHelper.FormatVolt(dread,Units._Second) + "Measured at " + ModuleHelper.FormatTime(fwOPf.dStartTime, Units._Second));
                         }
                         ModuleHelper.Map_TestResult_Index_Timing(qitestRecVal, fwOPf.GlobalPktIndex, fwOPf.dStartTime, fwOPf.dStartTime);
                         ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Rectified voltage",fwOPf.dStartTime.ToString(), dread.ToString(), Measurement_Unit.dv_DOUBLE, "None"));
@@ -242,7 +242,7 @@ namespace QiDataModel.QITestCases
                 }
                 else
                 {
-                    qitestOPfreq.UpdateTestResult(TestResult.RTINCOMPLETE);
+                    qitestOPfreq.UpdateTestResult(TestResult.INCOMPLETE);
                     qitestOPfreq.UpdateTestDesc("BSUT could not initiated Digital Ping, verify capture and re-run if required.");
                     qITestResult.AddTest(qitestOPfreq);
                 }
@@ -275,7 +275,7 @@ namespace QiDataModel.QITestCases
                     if ((iMsg + 1) < qIMsgs.Count)
                     {
                         //Search for End of power tranfer
-                        if (qIMsgs[iMsg + 1].msgType == MsgType.End_Power_Transfer)
+                        if (qIMsgs[iMsg + 1].msgType == MsgType.EndPowerTransfer)
                         {
                             double span = qIMsgs[iMsg + 1].dStopTime - qIMsgs[iMsg].dStartTime;
                             if (span >= .042)

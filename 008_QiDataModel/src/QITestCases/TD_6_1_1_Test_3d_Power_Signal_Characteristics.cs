@@ -196,7 +196,7 @@ namespace QiDataModel.QITestCases
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Inconclusive);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.INCONCLUSIVE);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
 
@@ -291,7 +291,7 @@ namespace QiDataModel.QITestCases
 
                     if (assersionMsg == null)
                     {
-                        qi_QITestResult_freq.UpdateTestResult(TestResult.Inconclusive);
+                        qi_QITestResult_freq.UpdateTestResult(TestResult.INCONCLUSIVE);
                         qi_QITestResult_freq.UpdateTestDesc("Tester Failed to measure Frequency, Verify signal and re-run if required");
                         qITestResult.AddTest(qi_QITestResult_freq);
                         return bReturn;
@@ -301,7 +301,7 @@ namespace QiDataModel.QITestCases
                     // reported as inconclusive rather than failed.
                     if (drefVal == -1)
                     {
-                        qi_QITestResult_freq.UpdateTestResult(TestResult.Inconclusive);
+                        qi_QITestResult_freq.UpdateTestResult(TestResult.INCONCLUSIVE);
                         qi_QITestResult_freq.UpdateTestDesc("Tester Failed to measure Frequency, Verify signal and re-run if required");
                         qITestResult.AddTest(qi_QITestResult_freq);
                         return bReturn;
@@ -311,9 +311,9 @@ namespace QiDataModel.QITestCases
                     // passes.
                     if (drefVal > m_ObjComm.objhelper.TrasnmitterLookupTable[ModuleHelper.transmitterType].dMinvalue && drefVal < m_ObjComm.objhelper.TrasnmitterLookupTable[ModuleHelper.transmitterType].dmaxvalue)
 
-                        qi_QITestResult_freq.UpdateTestResult(TestResult.Pass);
+                        qi_QITestResult_freq.UpdateTestResult(TestResult.PASS);
                     else
-                        qi_QITestResult_freq.UpdateTestResult(TestResult.Fail);
+                        qi_QITestResult_freq.UpdateTestResult(TestResult.FAIL);
 
                     qi_QITestResult_freq.UpdateTestDesc("Transmitter Operating Frequency is : " + drefVal.ToString("###.##") + "KHz, Limit[" + m_ObjComm.objhelper.TrasnmitterLookupTable[ModuleHelper.transmitterType].dMinvalue.ToString() + " KHz ~" + m_ObjComm.objhelper.TrasnmitterLookupTable[ModuleHelper.transmitterType].dmaxvalue.ToString() + " KHz]. Measured at " + ModuleHelper.FormatTime(assersionMsg.dStartTime));
                     ModuleHelper.Map_TestResult_Index_Timing(qi_QITestResult_freq, assersionMsg.GlobalPktIndex, assersionMsg.dStartTime, assersionMsg.dStopTime);
@@ -337,13 +337,13 @@ namespace QiDataModel.QITestCases
                         // 9.01 fails.
                         if (vrVal < 3 || vrVal > 9)
                         {
-                            qi_QITestResult_volt.UpdateTestResult(TestResult.Fail);
+                            qi_QITestResult_volt.UpdateTestResult(TestResult.FAIL);
                             qi_QITestResult_volt.UpdateTestDesc("TPR Could not regulate Rectified voltage Vr to [3V ~ 9V], Measured regulated Voltage is " + ModuleHelper.FormatVolt(vrVal) + "Measured at " + ModuleHelper.FormatTime(assersionMsg.dStartTime));
                         }
                         else
                         {
 
-                            qi_QITestResult_volt.UpdateTestResult(TestResult.Pass);
+                            qi_QITestResult_volt.UpdateTestResult(TestResult.PASS);
                             qi_QITestResult_volt.UpdateTestDesc("TPR regulated Rectified voltage Vr to [3V ~ 9V], Measured regulated Voltage is " + ModuleHelper.FormatVolt(vrVal) + "Measured at " + ModuleHelper.FormatTime(assersionMsg.dStartTime));
                         }
 
@@ -366,7 +366,7 @@ namespace QiDataModel.QITestCases
                 {
                     // With no power transfer status packet there is no reference point for the
                     // measurement, so only an inconclusive frequency result is recorded.
-                    qi_QITestResult_freq.UpdateTestResult(TestResult.Inconclusive);
+                    qi_QITestResult_freq.UpdateTestResult(TestResult.INCONCLUSIVE);
                     qi_QITestResult_freq.UpdateTestDesc("BSUT could not initiated Digital Ping, verify capture and re-run if required.");
                     qITestResult.AddTest(qi_QITestResult_freq);
                 }

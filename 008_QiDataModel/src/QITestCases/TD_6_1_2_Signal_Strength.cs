@@ -87,7 +87,7 @@ namespace QiDataModel.QITestCases
                     {
                         // This branch can never be reached, because the outer check already
                         // requires m_IsSelected to be true.
-                        testObj.TestResultObject.TestList[1].UpdateTestResult(TestResult.RTPASS);
+                        testObj.TestResultObject.TestList[1].UpdateTestResult(TestResult.PASS);
                         testObj.TestResultObject.TestList[1].UpdateTestDesc("Test case is Applicable to All Power Profile BSUT's.");
                     }
                 }
@@ -112,7 +112,7 @@ namespace QiDataModel.QITestCases
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.RTINCOMPLETE);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.INCOMPLETE);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun");
                 }
             }
@@ -140,11 +140,11 @@ namespace QiDataModel.QITestCases
 
                 if (idphase != null)
                 {
-                    QIPhaseControl dspPhase= m_ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.Ping, idphase.index);
+                    QIPhaseControl dspPhase= m_ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.Ping_Phase, idphase.index);
                     if (dspPhase != null)
                     {
                         AssersionMsg freqMsg = null;
-                        dsPacket= ObjComm.objhelper.GetExpectedPacketfromPhase(dspPhase, MsgType.Signal_strength);
+                        dsPacket= ObjComm.objhelper.GetExpectedPacketfromPhase(dspPhase, MsgType.SignalStrength);
                         QIMsg qIMsgsent_freq= ObjComm.objhelper.GetExpectedPacketfromPhase(idphase, MsgType.Data_EPT_for_Configuration_QOI_Auth_levels_DDD);
                         // The signal strength packet must be followed by the DDD packet within
                         // 0.018 s. The result of this check is written into the T_start subtest.
@@ -165,7 +165,7 @@ namespace QiDataModel.QITestCases
                             freqMsg = m_ObjComm.objhelper.GetFrequencymsg(qIvalidationhelper.FWassersionMsgs, dsPacket.iMsgInd, out dt);
                             if (freqMsg == null)
                             {
-                                qitestOPfreq.UpdateTestResult(TestResult.RTINCOMPLETE);
+                                qitestOPfreq.UpdateTestResult(TestResult.INCOMPLETE);
                                 qitestOPfreq.UpdateTestDesc("Tester Failed to measure Frequency, verify signal and re-run if required.");
                                 qITest.AddTest(qitestOPfreq);
                                 return bRet;
@@ -176,13 +176,13 @@ namespace QiDataModel.QITestCases
 
                         if (iOPf == -1)
                         {
-                            qitestOPfreq.UpdateTestResult(TestResult.RTINCOMPLETE);
+                            qitestOPfreq.UpdateTestResult(TestResult.INCOMPLETE);
                             qitestOPfreq.UpdateTestDesc("Tester Failed to measure Frequency, verify signal and re-run if required.");
                             qITest.AddTest(qitestOPfreq);
                             return bRet;
                         }
 
-                        QIMsg IdenPacket = ObjComm.objhelper.GetExpectedPacketfromPhase(dspPhase, MsgType.Signal_strength);
+                        QIMsg IdenPacket = ObjComm.objhelper.GetExpectedPacketfromPhase(dspPhase, MsgType.SignalStrength);
                         // In manual mode freqMsg stays null, so this line throws. The exception is
                         // caught and logged, and subtests 2 to 4 are never added.
                         double dfreqpackTime = freqMsg.dStartTime - dsPacket.dStopTime;
@@ -190,17 +190,17 @@ namespace QiDataModel.QITestCases
                         // bit of the signal strength packet. For example, a 10.5 ms gap passes and
                         // 11.2 ms fails.
                         if (dfreqpackTime >= 0.009 && dfreqpackTime <= 0.011)
-                            qitestTimeTo.UpdateTestResult(TestResult.RTPASS);
+                            qitestTimeTo.UpdateTestResult(TestResult.PASS);
                         else
-                            qitestTimeTo.UpdateTestResult(TestResult.RTFAIL);
-                        qitestTimeTo.UpdateTestDesc("Tester sent Freq packet at " + ModuleHelper.FormatTime(dfreqpackTime, Units.Second) + " after stop bit of SS packet at " + ModuleHelper.FormatTime(dsPacket.dStopTime, Units.Second));
+                            qitestTimeTo.UpdateTestResult(TestResult.FAIL);
+                        qitestTimeTo.UpdateTestDesc("Tester sent Freq packet at " + ModuleHelper.FormatTime(dfreqpackTime, Units._Second) + " after stop bit of SS packet at " + ModuleHelper.FormatTime(dsPacket.dStopTime, Units._Second));
                         qITest.AddTest(qitestTimeTo);
                         // Both limits are exclusive, as in TD_6_1_1.
                         if (iOPf > m_ObjComm.objhelper.TrasnmitterLookupTable[ModuleHelper.transmitterType].dMinvalue && iOPf < m_ObjComm.objhelper.TrasnmitterLookupTable[ModuleHelper.transmitterType].dmaxvalue)
-                            qitestOPfreq.UpdateTestResult(TestResult.RTPASS);
+                            qitestOPfreq.UpdateTestResult(TestResult.PASS);
                         else
-                            qitestOPfreq.UpdateTestResult(TestResult.RTFAIL);
-                        qitestOPfreq.UpdateTestDesc("Transmitter Operating Frequency is : " + (iOPf).ToString("###.##") + "KHz, Limit [" + m_ObjComm.objhelper.TrasnmitterLookupTable[ModuleHelper.transmitterType].dMinvalue.ToString() + " KHz ~ " + m_ObjComm.objhelper.TrasnmitterLookupTable[ModuleHelper.transmitterType].dmaxvalue.ToString() + " KHz]. Measured at " + ModuleHelper.FormatTime(freqMsg.dStartTime, Units.Second));
+                            qitestOPfreq.UpdateTestResult(TestResult.FAIL);
+                        qitestOPfreq.UpdateTestDesc("Transmitter Operating Frequency is : " + (iOPf).ToString("###.##") + "KHz, Limit [" + m_ObjComm.objhelper.TrasnmitterLookupTable[ModuleHelper.transmitterType].dMinvalue.ToString() + " KHz ~ " + m_ObjComm.objhelper.TrasnmitterLookupTable[ModuleHelper.transmitterType].dmaxvalue.ToString() + " KHz]. Measured at " + ModuleHelper.FormatTime(freqMsg.dStartTime, Units._Second));
                         ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Operating Frequency", freqMsg.dStartTime.ToString(), iOPf.ToString(), Measurement_Unit.di_DOUBLE, "K"));
                         qITest.AddTest(qitestOPfreq);
 
@@ -215,13 +215,13 @@ namespace QiDataModel.QITestCases
                         // Vr must lie in 3 V to 9 V inclusive. The -1 "not measured" value fails.
                         if (dread < 3 || dread > 9)
                         {
-                            qitestRecVal.UpdateTestResult(TestResult.RTFAIL);
-                            qitestRecVal.UpdateTestDesc("TPR Could not regulate Rectified voltage Vr to [3V ~ 9V], Measured regulated Voltage is " + ModuleHelper.FormatVolt(dread, Units.Second) + "Measured at " + ModuleHelper.FormatTime(freqMsg.dStartTime, Units.Second));
+                            qitestRecVal.UpdateTestResult(TestResult.FAIL);
+                            qitestRecVal.UpdateTestDesc("TPR Could not regulate Rectified voltage Vr to [3V ~ 9V], Measured regulated Voltage is " + ModuleHelper.FormatVolt(dread, Units._Second) + "Measured at " + ModuleHelper.FormatTime(freqMsg.dStartTime, Units._Second));
                         }
                         else
                         {
-                            qitestRecVal.UpdateTestResult(TestResult.RTPASS);
-                            qitestRecVal.UpdateTestDesc("TPR regulated Rectified voltage Vr to [3V ~ 9V], Measured regulated Voltage is " + ModuleHelper.FormatVolt(dread, Units.Second) + "Measured at " + ModuleHelper.FormatTime(freqMsg.dStartTime, Units.Second));
+                            qitestRecVal.UpdateTestResult(TestResult.PASS);
+                            qitestRecVal.UpdateTestDesc("TPR regulated Rectified voltage Vr to [3V ~ 9V], Measured regulated Voltage is " + ModuleHelper.FormatVolt(dread, Units._Second) + "Measured at " + ModuleHelper.FormatTime(freqMsg.dStartTime, Units._Second));
                         }
                         ModuleHelper.Map_TestResult_Index_Timing(qitestRecVal, freqMsg.GlobalPktIndex, freqMsg.dStartTime, freqMsg.dStopTime);
                         ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Rectified voltage", freqMsg.dStartTime.ToString(), dread.ToString(), Measurement_Unit.dv_DOUBLE, "None"));
@@ -229,7 +229,7 @@ namespace QiDataModel.QITestCases
                     }
                     else
                     {
-                        qitestOPfreq.UpdateTestResult(TestResult.RTINCOMPLETE);
+                        qitestOPfreq.UpdateTestResult(TestResult.INCOMPLETE);
                         qitestOPfreq.UpdateTestDesc("BSUT not entered into Ping phase, verify setup and re-run");
                         qITest.AddTest(qitestOPfreq);
                     }
@@ -237,7 +237,7 @@ namespace QiDataModel.QITestCases
 
                 else
                 {
-                    qiT_SigStrtTime.UpdateTestResult(TestResult.RTINCOMPLETE);
+                    qiT_SigStrtTime.UpdateTestResult(TestResult.INCOMPLETE);
                     qiT_SigStrtTime.UpdateTestDesc("BSUT not entered into Identification and Configuration phase, verify setup and re-run");
                     qITest.AddTest(qiT_SigStrtTime);
                 }

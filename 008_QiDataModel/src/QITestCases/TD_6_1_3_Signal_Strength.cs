@@ -85,11 +85,11 @@ namespace QiDataModel.QITestCases
                 }
                 else
                 {
-                    testObj.TestResultObject.UpdateTestResult(TestResult.Pass);
+                    testObj.TestResultObject.UpdateTestResult(TestResult.PASS);
                     testObj.TestResultObject.UpdateTestDesc("Test case is applicable only to PTx supports EPP & EPP5 with potential load power < 8W.");
                 }
             }
-            catch (Exception ex) { FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId.ToString() + "-> ExecuteTestcase()" + ex); }
+            catch (Exception ex) { FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId.ToString() + "-> ExecuteTestcase()" + ex); }
             return blRes;
         }
 
@@ -111,7 +111,7 @@ namespace QiDataModel.QITestCases
                     testCase.TestResultObject.UpdateTestResult(testCase.TestResultObject.TestResult);
 
                 }
-                else if (!(testCase.TestResultObject.TestResult == TestResult.Pass))
+                else if (!(testCase.TestResultObject.TestResult == TestResult.PASS))
                 {
                     testCase.TestResultObject.UpdateTestResult(TestResult.Review);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun");
@@ -213,9 +213,9 @@ namespace QiDataModel.QITestCases
                         // packet stops. For example, a stop at 1.000 s and a start at 1.010 s
                         // gives 0.010 s, which passes.
                         if (timedif >= 0.009 && timedif <= 0.011)
-                            objTestResult_FreqPacket.UpdateTestResult(TestResult.Pass);
+                            objTestResult_FreqPacket.UpdateTestResult(TestResult.PASS);
                         else
-                            objTestResult_FreqPacket.UpdateTestResult(TestResult.Fail);
+                            objTestResult_FreqPacket.UpdateTestResult(TestResult.FAIL);
 
                         objTestResult_FreqPacket.UpdateTestDesc("Tester sent Freq packet at " + ModuleHelper.FormatTime(timedif) + " after stop bit of SS packet at " + ModuleHelper.FormatTime(st36.dStopTime));
                         qITest.AddTest(objTestResult_FreqPacket);
@@ -224,9 +224,9 @@ namespace QiDataModel.QITestCases
                         // minimum or maximum fails. The limits come from the current transmitter
                         // type.
                         if (operFreq > ObjComm.objhelper.TrasnmitterLookupTable[ModuleHelper.transmitterType].dMinvalue && operFreq < ObjComm.objhelper.TrasnmitterLookupTable[ModuleHelper.transmitterType].dmaxvalue)
-                            objTestResult_OperatingFreq.UpdateTestResult(TestResult.Pass);
+                            objTestResult_OperatingFreq.UpdateTestResult(TestResult.PASS);
                         else
-                            objTestResult_OperatingFreq.UpdateTestResult(TestResult.Fail);
+                            objTestResult_OperatingFreq.UpdateTestResult(TestResult.FAIL);
 
                         objTestResult_OperatingFreq.UpdateTestDesc("Transmitter Operating Frequency is : "
                             + operFreq.ToString("###.##") + "KHz, Limit [" + m_ObjComm.objhelper.TrasnmitterLookupTable[ModuleHelper.transmitterType].dMinvalue.ToString() + " KHz ~ " + m_ObjComm.objhelper.TrasnmitterLookupTable[ModuleHelper.transmitterType].dmaxvalue.ToString() + " KHz]." +
@@ -247,13 +247,13 @@ namespace QiDataModel.QITestCases
                         // passes.
                         if (volatge < 3 || volatge > 9)
                         {
-                            objTestResult_RectifiedVolt.UpdateTestResult(TestResult.Fail);
+                            objTestResult_RectifiedVolt.UpdateTestResult(TestResult.FAIL);
                             objTestResult_RectifiedVolt.UpdateTestDesc("TPR Could not regulate Rectified voltage Vr to [3V ~ 9V], Measured regulated Voltage is " + ModuleHelper.FormatVolt(volatge) +
                             "Measured at " + ModuleHelper.FormatTime(PT_Assersionmsg.dStartTime));
                         }
                         else
                         {
-                            objTestResult_RectifiedVolt.UpdateTestResult(TestResult.Pass);
+                            objTestResult_RectifiedVolt.UpdateTestResult(TestResult.PASS);
                             objTestResult_RectifiedVolt.UpdateTestDesc("TPR regulated Rectified voltage Vr to [3V ~ 9V], Measured regulated Voltage is " + ModuleHelper.FormatVolt(volatge)
                             + "Measured at " + ModuleHelper.FormatTime(PT_Assersionmsg.dStartTime));
 
@@ -268,7 +268,7 @@ namespace QiDataModel.QITestCases
                     {
                         // A null previous phase is recorded as Fail, not Review, unlike the
                         // missing Identification phase below.
-                        objTestResult_OperatingFreq.UpdateTestResult(TestResult.Fail);
+                        objTestResult_OperatingFreq.UpdateTestResult(TestResult.FAIL);
                         objTestResult_OperatingFreq.UpdateTestDesc("BSUT not entered into Ping phase, verify setup and re-run");
                         qITest.AddTest(objTestResult_OperatingFreq);
                     }
@@ -281,7 +281,7 @@ namespace QiDataModel.QITestCases
 
                 }
             }
-            catch (Exception ex) { FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId.ToString() + "-> ValidateTest() " + ex); }
+            catch (Exception ex) { FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId.ToString() + "-> ValidateTest() " + ex); }
 
 
             return blRes;

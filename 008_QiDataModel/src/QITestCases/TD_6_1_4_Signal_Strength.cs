@@ -116,7 +116,7 @@ namespace QiDataModel.QITestCases
                     // A not-applicable device is recorded as Pass. The ValidateTest overload
                     // without parameters relies on this, so that an empty capture does not
                     // override that Pass with Inconclusive.
-                    testObj.TestResultObject.UpdateTestResult(TestResult.Pass);
+                    testObj.TestResultObject.UpdateTestResult(TestResult.PASS);
                     testObj.TestResultObject.UpdateTestDesc("Test case is applicable only to PTx supports EPP with potential load power >= 8W.");
 
                 }
@@ -153,9 +153,9 @@ namespace QiDataModel.QITestCases
 
 
                 }
-                else if (testCase.TestResultObject.TestResult != TestResult.Pass)
+                else if (testCase.TestResultObject.TestResult != TestResult.PASS)
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Inconclusive);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.INCONCLUSIVE);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun");
                 }
             }
@@ -191,13 +191,13 @@ namespace QiDataModel.QITestCases
                 {
                     {
                         QIPhaseControl qi_signalstrengthbasePhase = m_ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl,
-                                                                         Phase_Type.Ping, qiIdcbaseTimingPhase.index);
+                                                                         Phase_Type.Ping_Phase, qiIdcbaseTimingPhase.index);
                         if (qi_signalstrengthbasePhase != null)
                         {
 
                             AssersionMsg FreqPkt = null;
-                            SS_Start = ObjComm.objhelper.GetExpectedPacketfromPhase(qi_signalstrengthbasePhase, MsgType.SIGNAL_STRENGTH_PKT);
-                            QIMsg IdPkt = ObjComm.objhelper.GetExpectedPacketfromPhase(qiIdcbaseTimingPhase, MsgType.ID_PKT);
+                            SS_Start = ObjComm.objhelper.GetExpectedPacketfromPhase(qi_signalstrengthbasePhase, MsgType.SignalStrength);
+                            QIMsg IdPkt = ObjComm.objhelper.GetExpectedPacketfromPhase(qiIdcbaseTimingPhase, MsgType.Identification);
 
                             // Checks the gap between the signal strength packet and the ID packet,
                             // using an 18 ms reference and a 1 ms tolerance. The outcome goes into
@@ -207,7 +207,7 @@ namespace QiDataModel.QITestCases
                                                             0.001, false);
 
                             ObjComm.objhelper.ValidateIdentificationAndConfigurationPhase(qi_QITestResult_Start, qiIdcbaseTimingPhase,
-                                                        new List<MsgType> { MsgType.ID_PKT, MsgType.CONFIGURATION_PKT }, 18, false, 1);
+                                                        new List<MsgType> { MsgType.Identification, MsgType.Configuration }, 18, false, 1);
 
                             qITest.AddTest(qi_QITestResult_Start);
                             //validate for the frequency and regulated voltage.
@@ -223,7 +223,7 @@ namespace QiDataModel.QITestCases
                                 FreqPkt = m_ObjComm.objhelper.GetFrequencymsg(qIvalidationhelper.FWassersionMsgs, SS_Start.iMsgInd, out measuredTime);   //FW  
                                 if (FreqPkt == null)
                                 {
-                                    qi_QITestResult_freq.UpdateTestResult(TestResult.Inconclusive);
+                                    qi_QITestResult_freq.UpdateTestResult(TestResult.INCONCLUSIVE);
                                     qi_QITestResult_freq.UpdateTestDesc("Tester Failed to measure Frequency, verify signal and re-run if required.");
                                     qITest.AddTest(qi_QITestResult_freq);
                                     return bReturn;
@@ -234,36 +234,36 @@ namespace QiDataModel.QITestCases
 
                             if (drefVal == -1)
                             {
-                                qi_QITestResult_freq.UpdateTestResult(TestResult.Inconclusive);
+                                qi_QITestResult_freq.UpdateTestResult(TestResult.INCONCLUSIVE);
                                 qi_QITestResult_freq.UpdateTestDesc("Tester Failed to measure Frequency, verify signal and re-run if required.");
                                 qITest.AddTest(qi_QITestResult_freq);
                                 return bReturn;
                             }
 
                             //check frequency with time to recieve frequency packet.
-                            var qiMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(qi_signalstrengthbasePhase, MsgType.SIGNAL_STRENGTH_PKT);
+                            var qiMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(qi_signalstrengthbasePhase, MsgType.SignalStrength);
                             // Signal strength is re-selected as the last signal strength packet
                             // that starts at or before the frequency packet. The timing is
                             // therefore measured against the packet that immediately precedes the
                             // measurement.
-                            SS_Start = qIvalidationhelper.qIMsgs.FindAll(x => x.msgType == MsgType.SIGNAL_STRENGTH_PKT && x.dStartTime <= FreqPkt.dStartTime).Last();
+                            SS_Start = qIvalidationhelper.qIMsgs.FindAll(x => x.msgType == MsgType.SignalStrength && x.dStartTime <= FreqPkt.dStartTime).Last();
                             double dresults = FreqPkt.dStartTime - SS_Start.dStopTime;
                             // The frequency packet must start 9 ms to 11 ms inclusive after the
                             // signal strength stop bit. For example, a gap of 0.0105 s passes and
                             // 0.012 s fails.
                             if (dresults >= 0.009 && dresults <= 0.011)
-                                qi_QITestResult_Freqtime.UpdateTestResult(TestResult.Pass);
+                                qi_QITestResult_Freqtime.UpdateTestResult(TestResult.PASS);
                             else
-                                qi_QITestResult_Freqtime.UpdateTestResult(TestResult.Fail);
+                                qi_QITestResult_Freqtime.UpdateTestResult(TestResult.FAIL);
                             qi_QITestResult_Freqtime.UpdateTestDesc("Tester sent Freq packet at " + ModuleHelper.FormatTime(dresults) + " after stop bit of SS packet at " + ModuleHelper.FormatTime(SS_Start.dStopTime));
 
                             qITest.AddTest(qi_QITestResult_Freqtime);
                             //if operating FreQ falls in between the range then Pass else Fail
 
                             if (drefVal > m_ObjComm.objhelper.TrasnmitterLookupTable[ModuleHelper.transmitterType].dMinvalue && drefVal < m_ObjComm.objhelper.TrasnmitterLookupTable[ModuleHelper.transmitterType].dmaxvalue)
-                                qi_QITestResult_freq.UpdateTestResult(TestResult.Pass);
+                                qi_QITestResult_freq.UpdateTestResult(TestResult.PASS);
                             else
-                                qi_QITestResult_freq.UpdateTestResult(TestResult.Fail);
+                                qi_QITestResult_freq.UpdateTestResult(TestResult.FAIL);
 
                             qi_QITestResult_freq.UpdateTestDesc("Transmitter Operating Frequency is : " + drefVal.ToString("###.##") + "KHz, Limit [" + m_ObjComm.objhelper.TrasnmitterLookupTable[ModuleHelper.transmitterType].dMinvalue.ToString() + " KHz ~ " + m_ObjComm.objhelper.TrasnmitterLookupTable[ModuleHelper.transmitterType].dmaxvalue.ToString() + " KHz]. Measured at " + ModuleHelper.FormatTime(FreqPkt.dStartTime));
                             //update measurement for measured value
@@ -281,13 +281,13 @@ namespace QiDataModel.QITestCases
                             // The 3 V to 9 V window is inclusive at both ends.
                             if (rectvolt < 3 || rectvolt > 9)
                             {
-                                qi_QITestResult_volt.UpdateTestResult(TestResult.Fail);
+                                qi_QITestResult_volt.UpdateTestResult(TestResult.FAIL);
                                 qi_QITestResult_volt.UpdateTestDesc("TPR Could not regulate Rectified voltage Vr to [3V ~ 9V], Measured regulated Voltage is " + ModuleHelper.FormatVolt(rectvolt) + "Measured at " + ModuleHelper.FormatTime(FreqPkt.dStartTime));
                             }
                             else
                             {
 
-                                qi_QITestResult_volt.UpdateTestResult(TestResult.Pass);
+                                qi_QITestResult_volt.UpdateTestResult(TestResult.PASS);
                                 qi_QITestResult_volt.UpdateTestDesc("TPR regulated Rectified voltage Vr to [3V ~ 9V], Measured regulated Voltage is " + ModuleHelper.FormatVolt(rectvolt) + "Measured at " + ModuleHelper.FormatTime(FreqPkt.dStartTime));
                             }
 
@@ -302,7 +302,7 @@ namespace QiDataModel.QITestCases
                         }
                         else
                         {
-                            qi_QITestResult_freq.UpdateTestResult(TestResult.Inconclusive);
+                            qi_QITestResult_freq.UpdateTestResult(TestResult.INCONCLUSIVE);
                             qi_QITestResult_freq.UpdateTestDesc("BSUT not entered into Ping phase, verify setup and re-run");
                             qITest.AddTest(qi_QITestResult_freq);
                         }
@@ -314,7 +314,7 @@ namespace QiDataModel.QITestCases
                 {
                     // Without an identification and configuration phase, only an inconclusive
                     // T_start result is recorded.
-                    qi_QITestResult_Start.UpdateTestResult((TestResult.Inconclusive));
+                    qi_QITestResult_Start.UpdateTestResult((TestResult.INCONCLUSIVE));
                     qi_QITestResult_Start.UpdateTestDesc("BSUT not entered into Identification and Configuration phase, verify setup and re-run");
                     qITest.AddTest(qi_QITestResult_Start);
                 }
@@ -330,7 +330,7 @@ namespace QiDataModel.QITestCases
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> statusMessageElements = new List<StatusMessageElement>();
-            StatusMessageElement statusMessageElement = new StatusMessageElement(MsgType.ID_PKT, false, 1, MsgDecodedEnum.None);
+            StatusMessageElement statusMessageElement = new StatusMessageElement(MsgType.Identification, false, 1, MsgDecodedEnum.None);
             statusMessageElement.strReceivedExpData = "Tester entered Identification and Configuration phase.";
             statusMessageElement.strNotreceivedExpData = "Tester yet to enter Identification and Configuration phase, please adjust the coil !";
             statusMessageElements.Add(statusMessageElement);

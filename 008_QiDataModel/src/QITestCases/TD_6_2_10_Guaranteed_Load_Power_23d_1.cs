@@ -67,7 +67,7 @@ namespace QiDataModel.QITestCases
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Aborted);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.ABORTED);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun", -1);
                 }
             }
@@ -120,7 +120,7 @@ namespace QiDataModel.QITestCases
 
                     if (asr127ohms != null)
                     {
-                        Tr_b.UpdateTestResult(TestResult.PASSED);
+                        Tr_b.UpdateTestResult(TestResult.PASS);
                         Tr_b.UpdateTestDesc("TPR_1D Switched its load to 127ohms at: " + ModuleHelper.FormatTime(asr127ohms.dStartTime), -1);
                         ModuleHelper.Map_TestResult_Index_Timing(Tr_b, asr127ohms.GlobalPktIndex, asr127ohms.dStartTime, asr127ohms.dStopTime);
 
@@ -128,7 +128,7 @@ namespace QiDataModel.QITestCases
                     }
                     else
                     {
-                        Tr_b.UpdateTestResult(TestResult.Aborted);
+                        Tr_b.UpdateTestResult(TestResult.ABORTED);
                         Tr_b.UpdateTestDesc("TPR_1D could not switched its load to 127ohms.verify setup and re-run.", -1);
                     }
                     testobj.AddTest(Tr_b);
@@ -139,7 +139,7 @@ namespace QiDataModel.QITestCases
                         // Only control errors that start strictly before the 127 ohm switch count,
                         // so the check covers the regulation settled at 7.5 V before any load
                         // step.
-                        List<QIMsg> qiCes = QI_ControlError.FindAll(x => x.msgType == MsgType.CONTROLERROR && x.dStartTime < asr127ohms.dStartTime);
+                        List<QIMsg> qiCes = QI_ControlError.FindAll(x => x.msgType == MsgType.ControlError && x.dStartTime < asr127ohms.dStartTime);
 
                         // Asks the helper for a run of 10 consecutive control errors with values
                         // -1, 0 or +1. The count is rechecked below because a non-null result can
@@ -151,7 +151,7 @@ namespace QiDataModel.QITestCases
                             if (qiCES.Count >= 10)
                             {
                                 Tr_g.UpdateTestDesc("Sequence of Control Error packets with -1, 0, +1 sent before " + asr127ohms.MsgDesc, -1);
-                                Tr_g.UpdateTestResult(TestResult.PASSED);
+                                Tr_g.UpdateTestResult(TestResult.PASS);
                                 // The pass span runs from the first to the last packet of the
                                 // settled run.
                                 ModuleHelper.Map_TestResult_Index_Timing(Tr_g, qiCES.First().GlobalPktIndex, qiCES.First().dStartTime, qiCES.Last().dStopTime);
@@ -159,7 +159,7 @@ namespace QiDataModel.QITestCases
                             else
                             {
                                 Tr_g.UpdateTestDesc("Control Error packets with -1, 0, +1 count before " + asr127ohms.MsgDesc + " load is less than 10", -1);
-                                Tr_g.UpdateTestResult(TestResult.Aborted);
+                                Tr_g.UpdateTestResult(TestResult.ABORTED);
                                 // With no valid run, the result is pinned to the 127 ohm switch
                                 // instant, giving a zero-length span.
                                 ModuleHelper.Map_TestResult_Index_Timing(Tr_g, asr127ohms.GlobalPktIndex, asr127ohms.dStartTime, asr127ohms.dStartTime);
@@ -168,14 +168,14 @@ namespace QiDataModel.QITestCases
                         else
                         {
                             Tr_g.UpdateTestDesc("10 Control Error packets with -1, 0, +1  was not found before " + asr127ohms.MsgDesc, -1);
-                            Tr_g.UpdateTestResult(TestResult.Aborted);
+                            Tr_g.UpdateTestResult(TestResult.ABORTED);
                             ModuleHelper.Map_TestResult_Index_Timing(Tr_g, asr127ohms.GlobalPktIndex, asr127ohms.dStartTime, asr127ohms.dStartTime);
                         }
                     }
                     else
                     {
                         Tr_g.UpdateTestDesc("Load 127ohms was not applied", -1);
-                        Tr_g.UpdateTestResult(TestResult.Aborted);
+                        Tr_g.UpdateTestResult(TestResult.ABORTED);
                     }
 
                     // The 75 ohm search also passes 127, so it looks for the 75 ohm switch in
@@ -183,14 +183,14 @@ namespace QiDataModel.QITestCases
                     AssersionMsg asr75ohms=m_ObjComm.objhelper.GetloadMessage(assmsgs, 75, EloadMode.RPPmultiplier, 127);
                     if (asr75ohms != null)
                     {
-                        Tr_c.UpdateTestResult(TestResult.PASSED);
+                        Tr_c.UpdateTestResult(TestResult.PASS);
                         Tr_c.UpdateTestDesc("TPR_1D Switched its load to 75ohms at:" + ModuleHelper.FormatTime(asr75ohms.dStartTime), -1);
                         ModuleHelper.Map_TestResult_Index_Timing(Tr_c, asr75ohms.GlobalPktIndex, asr75ohms.dStartTime, asr75ohms.dStopTime);
                         m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", asr75ohms.dStartTime.ToString(), "75", Measurement_Unit.Ohms));
                     }
                     else
                     {
-                        Tr_c.UpdateTestResult(TestResult.Aborted);
+                        Tr_c.UpdateTestResult(TestResult.ABORTED);
                         Tr_c.UpdateTestDesc("TPR_1D could not switched its load to 75ohms.verify setup and re-run.", -1);
                     }
                     testobj.AddTest(Tr_c);
@@ -206,13 +206,13 @@ namespace QiDataModel.QITestCases
                         else
                         {
                             Tr_h.UpdateTestDesc("Load 75ohms was not applied", -1);
-                            Tr_h.UpdateTestResult(TestResult.Aborted);
+                            Tr_h.UpdateTestResult(TestResult.ABORTED);
                         }
                     }
                     else
                     {
                         Tr_h.UpdateTestDesc("Load 127ohms was not applied", -1);
-                        Tr_h.UpdateTestResult(TestResult.Aborted);
+                        Tr_h.UpdateTestResult(TestResult.ABORTED);
                     }
                     // These results are added after the 127 ohm and 75 ohm results. The report
                     // order is a, b, c, g, h, then d and i.
@@ -227,7 +227,7 @@ namespace QiDataModel.QITestCases
                         // The window opens strictly after the 75 ohm switch and closes before the
                         // last selected packet ends. This keeps packets from later phases out of
                         // the window.
-                        List<QIMsg> postcecontrolerrors = QI_ControlError.FindAll(x => x.msgType == MsgType.CONTROLERROR && x.dStartTime > asr75ohms.dStartTime && x.dStartTime < qigarenteedpowermsgs.Last().dStopTime);
+                        List<QIMsg> postcecontrolerrors = QI_ControlError.FindAll(x => x.msgType == MsgType.ControlError && x.dStartTime > asr75ohms.dStartTime && x.dStartTime < qigarenteedpowermsgs.Last().dStopTime);
 
                         // Fewer than 10 packets cannot hold a run of 10, so the helper is skipped
                         // in that case.
@@ -242,7 +242,7 @@ namespace QiDataModel.QITestCases
                                     // the pre-load check, which uses the first.
                                     ModuleHelper.Map_TestResult_Index_Timing(Tr_i,qiCES.Last().GlobalPktIndex, qiCES.First().dStartTime, qiCES.Last().dStopTime);
                                     Tr_i.UpdateTestDesc("Tester sent Sequence of Control Error packets with -1, 0, +1 sent after applying 75ohms", -1);
-                                    Tr_i.UpdateTestResult(TestResult.PASSED);
+                                    Tr_i.UpdateTestResult(TestResult.PASS);
 
                                     // Scanning starts at the first message that begins at or after
                                     // the start of the last packet in the settled run. If no
@@ -277,7 +277,7 @@ namespace QiDataModel.QITestCases
                                             // aborts the step instead of failing it.
                                             if (dmeasuredVrec != 0)
                                             {
-                                                Tr_d.UpdateTestResult(TestResult.FAILED);
+                                                Tr_d.UpdateTestResult(TestResult.FAIL);
                                                 Tr_d.UpdateTestDesc("TPR Could not regulate Rectified voltage Vr to 7.5V, Measured regulated Voltage is " +
                                                 ModuleHelper.FormatVolt(dmeasuredVrec) + " Limits [7.35V ~ 7.65V]", -1);
                                                 // On failure, the recorded time is the start of the
@@ -287,13 +287,13 @@ namespace QiDataModel.QITestCases
                                             }
                                             else
                                             {
-                                                Tr_d.UpdateTestResult(TestResult.Aborted);
+                                                Tr_d.UpdateTestResult(TestResult.ABORTED);
                                                 Tr_d.UpdateTestDesc("Tester unable to measure rectified voltage", -1);
                                             }
                                         }
                                         else
                                         {
-                                            Tr_d.UpdateTestResult(TestResult.PASSED);
+                                            Tr_d.UpdateTestResult(TestResult.PASS);
                                             Tr_d.UpdateTestDesc("TPR regulated Rectified voltage Vr to 7.5V, Measured regulated Voltage is " +
                                                                 ModuleHelper.FormatVolt(dmeasuredVrec) + " Limits [7.35V ~ 7.65V], Measured time is: " + 
                                                                 ModuleHelper.FormatTime(onmsg.dStopTime + 0.1), -1);
@@ -306,25 +306,25 @@ namespace QiDataModel.QITestCases
                                 else
                                 {
                                     Tr_i.UpdateTestDesc("Measured Load voltage UL does not comply with the CTS specified values, Limits[7.35V ~ 7.65V]", -1);
-                                    Tr_i.UpdateTestResult(TestResult.FAILED);
+                                    Tr_i.UpdateTestResult(TestResult.FAIL);
                                 }
                             }
                             else
                             {
                                 Tr_i.UpdateTestDesc("Measured Load voltage UL does not comply with the CTS specified values, Limits[7.35V ~ 7.65V]", -1);
-                                Tr_i.UpdateTestResult(TestResult.FAILED);
+                                Tr_i.UpdateTestResult(TestResult.FAIL);
                             }
                         }
                         else
                         {
                             Tr_i.UpdateTestDesc("Measured Load voltage UL does not comply with the CTS specified values, Limits[7.35V ~ 7.65V]", -1);
-                            Tr_i.UpdateTestResult(TestResult.FAILED);
+                            Tr_i.UpdateTestResult(TestResult.FAIL);
                         }
                     }
                     else
                     {
                         Tr_i.UpdateTestDesc("Tester failed to apply 75ohms", -1);
-                        Tr_i.UpdateTestResult(TestResult.Aborted);
+                        Tr_i.UpdateTestResult(TestResult.ABORTED);
                     }
                     testobj.AddTest(Tr_i);
                 }
@@ -333,13 +333,13 @@ namespace QiDataModel.QITestCases
                     // An empty selection means no stable phase followed the load assertion, which
                     // is reported as power removed.
                     Tr_i.UpdateTestDesc("BSUT removed power signal before applying 75 ohms load", -1);
-                    Tr_i.UpdateTestResult(TestResult.Aborted);
+                    Tr_i.UpdateTestResult(TestResult.ABORTED);
                     testobj.AddTest(Tr_i);
                 }
             }
             else
             {
-                Tr_a.UpdateTestResult(TestResult.Aborted);
+                Tr_a.UpdateTestResult(TestResult.ABORTED);
                 Tr_a.UpdateTestDesc("Tester could not establish communication with BSUT with Vr= 7.5V ", -1);
                 testobj.AddTest(Tr_a);
             }
@@ -360,7 +360,7 @@ namespace QiDataModel.QITestCases
                     {
                         msgs_i = (QIMsg)msgs[i];
 
-                        if (msgs_i.msgType == MsgType.CONTROLERROR)
+                        if (msgs_i.msgType == MsgType.ControlError)
                         {
                             QIMsgElement ele = m_ObjComm.objhelper.GetQIdecodedElement(msgs_i.iMsgElements, MsgDecodedEnum.ControlError);
                             if (ele != null)
@@ -465,7 +465,7 @@ namespace QiDataModel.QITestCases
         {
             List<StatusMessageElement> smelements = new List<StatusMessageElement>();
 
-            StatusMessageElement Msg1 = new StatusMessageElement(MsgType.CONTROLERROR, false, 1, MsgDecodedEnum.NONE);
+            StatusMessageElement Msg1 = new StatusMessageElement(MsgType.ControlError, false, 1, MsgDecodedEnum.NONE);
             Msg1.strReceivedExpData = "Tester established Communication with BSUT.";
             Msg1.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             smelements.Add(Msg1);

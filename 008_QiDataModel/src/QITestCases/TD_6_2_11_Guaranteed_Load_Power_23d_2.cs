@@ -64,7 +64,7 @@ namespace QiDataModel.QITestCases
             }
             else
             {
-                testObj.TestResultObject.UpdateTestResult(TestResult.Pass);
+                testObj.TestResultObject.UpdateTestResult(TestResult.PASS);
                 testObj.TestResultObject.UpdateTestDesc("Test case is not Applicable to Base Power Profile BSUT's.");
             }
             return ret;
@@ -90,9 +90,9 @@ namespace QiDataModel.QITestCases
                     // With nothing captured, an existing Pass is kept, such as the one set in
                     // ExecuteTestcase for profiles that skip capture. Any other state becomes
                     // Inconclusive.
-                    if (testCase.TestResultObject.TestResult != TestResult.Pass)
+                    if (testCase.TestResultObject.TestResult != TestResult.PASS)
                     {
-                        testCase.TestResultObject.UpdateTestResult(TestResult.Inconclusive);
+                        testCase.TestResultObject.UpdateTestResult(TestResult.INCONCLUSIVE);
                         testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun");
                     }
                 }
@@ -115,14 +115,14 @@ namespace QiDataModel.QITestCases
             if (m_ObjComm.objhelper.ValidateBSUT_PTC(rslt, QiPktData.QIPhaseControl, 7.5, 2))
             {
                 testobj.AddTest(rslt);
-                QIPhaseControl pwrtransphase = ObjComm.objhelper.GetExpectedQIphase(QiPktData.QIPhaseControl, Phase_Type.PowerTransfer, 0, 0, MsgType.SetFullPwr);
+                QIPhaseControl pwrtransphase = ObjComm.objhelper.GetExpectedQIphase(QiPktData.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 0, MsgType.SetFullPwr);
                 // The power transfer phase is selected by its SetFullPwr packet. It needs at least
                 // 10 packets of any type before CE values are examined.
                 if (pwrtransphase.qIMsgs.Count >= 10)
                 {
                     // Looks for a run of at least 10 consecutive CE packets whose values are all
                     // in {-1, 0, 1}. A null or shorter result fails the control-error check.
-                    List<QIMsg> qimsgs = ObjComm.objhelper.GetMaxConsitiveCEVal(pwrtransphase.qIMsgs.FindAll(x => x.msgType == MsgType.Ce), 10, new List<double> { -1, 0, 1 });
+                    List<QIMsg> qimsgs = ObjComm.objhelper.GetMaxConsitiveCEVal(pwrtransphase.qIMsgs.FindAll(x => x.msgType == MsgType.ControlError), 10, new List<double> { -1, 0, 1 });
 
                     if (qimsgs != null)
                     {
@@ -130,7 +130,7 @@ namespace QiDataModel.QITestCases
                         {
                             err_per.UpdateTestDesc("Tester sent Sequence of Control Error packets with -1, 0, +1 ");
                             ModuleHelper.Map_TestResult_Index_Timing(err_per, qimsgs.Last().GlobalPktIndex, qimsgs.First().dStartTime, qimsgs.Last().dStopTime);
-                            err_per.UpdateTestResult(TestResult.Pass);
+                            err_per.UpdateTestResult(TestResult.PASS);
 
                             double msgval = 0;
                             List<QIMsg> fid_msgs = pwrtransphase.qIMsgs.FindAll(x => x.dStartTime > qimsgs.Last().dStartTime);
@@ -158,19 +158,19 @@ namespace QiDataModel.QITestCases
                                     // using the last sample taken.
                                     if (msgval != 0)
                                     {
-                                        rslt2.UpdateTestResult(TestResult.Fail);
+                                        rslt2.UpdateTestResult(TestResult.FAIL);
                                         rslt2.UpdateTestDesc("TPR Could not regulate Rectified voltage Vr to 7.5V, Measured regulated Voltage is " + ModuleHelper.FormatVolt(msgval) + " Limits [7.35V ~ 7.65V]");
                                         m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Rectified voltage", fid_msgs.Last().dStartTime.ToString(), msgval.ToString(), Measurement_Unit.VOLT, "None"));
                                     }
                                     else
                                     {
-                                        rslt2.UpdateTestResult(TestResult.Inconclusive);
+                                        rslt2.UpdateTestResult(TestResult.INCONCLUSIVE);
                                         rslt2.UpdateTestDesc("Tester unable to measure rectified voltage");
                                     }
                                 }
                                 else
                                 {
-                                    rslt2.UpdateTestResult(TestResult.Pass);
+                                    rslt2.UpdateTestResult(TestResult.PASS);
                                     rslt2.UpdateTestDesc("TPR regulated Rectified voltage Vr to 7.5V, Measured regulated Voltage is " + ModuleHelper.FormatVolt(msgval) + " Limits [7.35V ~ 7.65V], Measured time is: " + ModuleHelper.FormatTime(testpincmsg.dStopTime + 0.1));
                                     ModuleHelper.Map_TestResult_Index_Timing(rslt2, testpincmsg.GlobalPktIndex, testpincmsg.dStartTime, testpincmsg.dStopTime);
                                     m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Rectified voltage", testpincmsg.dStartTime.ToString(), msgval.ToString(), Measurement_Unit.VOLT, "None"));
@@ -181,27 +181,27 @@ namespace QiDataModel.QITestCases
                         else
                         {
                             err_per.UpdateTestDesc("Measured Load voltage UL does not comply with the CTS specified values, Limits[7.35V ~ 7.65V]");
-                            err_per.UpdateTestResult(TestResult.Fail);
+                            err_per.UpdateTestResult(TestResult.FAIL);
                         }
                     }
                     else
                     {
                         err_per.UpdateTestDesc("Measured Load voltage UL does not comply with the CTS specified values, Limits[7.35V ~ 7.65V]");
-                        err_per.UpdateTestResult(TestResult.Fail);
+                        err_per.UpdateTestResult(TestResult.FAIL);
                     }
                     testobj.AddTest(err_per);
                 }
                 else
                 {
                     err_per.UpdateTestDesc("Measured Load voltage UL does not comply with the CTS specified values, Limits[7.35V ~ 7.65V]");
-                    err_per.UpdateTestResult(TestResult.Fail);
+                    err_per.UpdateTestResult(TestResult.FAIL);
                     testobj.AddTest(err_per);
                 }
 
             }
             else
             {
-                rslt.UpdateTestResult(TestResult.Inconclusive);
+                rslt.UpdateTestResult(TestResult.INCONCLUSIVE);
                 rslt.UpdateTestDesc("Tester could not establish communication with BSUT with Vr= 7.5V ");
                 testobj.AddTest(rslt);
             }
@@ -210,7 +210,7 @@ namespace QiDataModel.QITestCases
         public StatusMessage AddStatusMsgs_D()
         {
             List<StatusMessageElement> StatusMsgElements = new List<StatusMessageElement>();
-            StatusMessageElement st1 = new StatusMessageElement(MsgType.Ce, false, 1, MsgDecodedEnum.StrenghStataus_HWParam, null);
+            StatusMessageElement st1 = new StatusMessageElement(MsgType.ControlError, false, 1, MsgDecodedEnum.StrenghStataus_HWParam, null);
 
             st1.strReceivedExpData = "Tester established Communication with BSUT.";
             st1.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
@@ -235,7 +235,7 @@ namespace QiDataModel.QITestCases
                     if (msgs[i].msgCategory == MsgCategory.QiMsg)
                     {
                         qi = (QIMsg)msgs[i];
-                        if (qi.msgType == MsgType.Ce)
+                        if (qi.msgType == MsgType.ControlError)
                         {
                             QIMsgElement deElement = ObjComm.objhelper.GetQIdecodedElement(qi.iMsgElements, MsgDecodedEnum.CEpowerSignal);
                             if (deElement != null)

@@ -37,7 +37,7 @@ namespace QiDataModel.QITestCases
             ObjComm.Start_Service(testCase.TestId.ToString(), null);
             if (testCase.TestResultObject.m_IsSelected)
             {
-                ObjComm.StartTestCase_V_1_3(12, CoilType.None);
+                ObjComm.StartTestCase_V_1_3(12, CoilType.NONE);
                 ObjComm.Pol_UserInteractions(TestAction.Adjust, CoilType.FullPowerTestCoil);
                 ObjComm.WaitFor(500);
                 ObjComm.Pol_UserInteractions(TestAction.Done);
@@ -45,7 +45,7 @@ namespace QiDataModel.QITestCases
                 // the link and the three load steps.
                 ObjComm.waitforvalidMsgs(60, ObjComm.QITimingParameters._5_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs_E());
                 // Exactly one capture is stored; ValidateTest reads only index 0.
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.None));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.NONE));
 
             }
             ObjComm.Stop_Service(testCase.TestId.ToString(), null);
@@ -70,7 +70,7 @@ namespace QiDataModel.QITestCases
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Unable_To_Test);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.UNABLE_TO_TEST);
                     testCase.TestResultObject.UpdateTestDesc($"Could not capture complete messages, Verify the setup and rerun");
                 }
 
@@ -112,22 +112,22 @@ namespace QiDataModel.QITestCases
                     foreach (iMsg item in qigarenteedpowermsgs)
                         if (item.msgCategory == MsgCategory.QI)
                             qimsgg.Add((QIMsg)item);
-                    List<AssersionMsg> _LoadAppliedmsgs = qigarenteedpowermsgs.FindAll(x => (x.msgCategory == MsgCategory.Assertion)).Cast<AssersionMsg>().ToList();
+                    List<AssersionMsg> _LoadAppliedmsgs = qigarenteedpowermsgs.FindAll(x => (x.msgCategory == MsgCategory.FW_Assert)).Cast<AssersionMsg>().ToList();
                     // The -1 argument is passed for the 16 ohm step in place of a previous load
                     // value; the 8 ohm and 5 ohm lookups pass 16 and 8, tying each step to the one
                     // before it.
-                    AssersionMsg asr16ohms = m_ObjComm.objhelper.GetloadMessage(_LoadAppliedmsgs, 16, EloadMode.CR, -1);
+                    AssersionMsg asr16ohms = m_ObjComm.objhelper.GetloadMessage(_LoadAppliedmsgs, 16, EloadMode.RESISTANCE, -1);
                     if (asr16ohms != null)
                     {
-                        teq_2_1_Connectiontest.UpdateTestResult(TestResult.Pass);
-                        teq_2_1_Connectiontest.UpdateTestDesc($"TPR_1E Switched its load to 16ohms at: {ModuleHelper.FormatTime(asr16ohms.dStartTime, Units.Secs)}");
+                        teq_2_1_Connectiontest.UpdateTestResult(TestResult.PASS);
+                        teq_2_1_Connectiontest.UpdateTestDesc($"TPR_1E Switched its load to 16ohms at: {ModuleHelper.FormatTime(asr16ohms.dStartTime, Units.SECS)}");
                         ModuleHelper.Map_TestResult_Index_Timing(teq_2_1_Connectiontest, asr16ohms.GlobalPktIndex, asr16ohms.dStartTime, asr16ohms.dStopTime);
                         m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", (asr16ohms.dStartTime).ToString(), "16", Measurement_Unit.ohms, "None"));
 
                     }
                     else
                     {
-                        teq_2_1_Connectiontest.UpdateTestResult(TestResult.Unable_To_Test);
+                        teq_2_1_Connectiontest.UpdateTestResult(TestResult.UNABLE_TO_TEST);
                         teq_2_1_Connectiontest.UpdateTestDesc($"TPR_1E could not switched its load to 16ohms.verify setup and re-run.");
 
                     }
@@ -148,14 +148,14 @@ namespace QiDataModel.QITestCases
                             if (CEMsgsbefore16.Count >= 10)
                             {
                                 teq_2_1_Connectiontest3.UpdateTestDesc($"Sequence of Control Error packets with -1, 0, +1 sent before {asr16ohms.MsgDesc}");
-                                teq_2_1_Connectiontest3.UpdateTestResult(TestResult.Pass);
+                                teq_2_1_Connectiontest3.UpdateTestResult(TestResult.PASS);
                                 ModuleHelper.Map_TestResult_Index_Timing(teq_2_1_Connectiontest3, CEMsgsbefore16.First().GlobalPktIndex, CEMsgsbefore16.First().dStartTime, CEMsgsbefore16.Last().dStopTime);
 
                             }
                             else
                             {
                                 teq_2_1_Connectiontest3.UpdateTestDesc($"Control Error packets with -1, 0, +1 count before {asr16ohms.MsgDesc} load is less than 10");
-                                teq_2_1_Connectiontest3.UpdateTestResult(TestResult.Unable_To_Test);
+                                teq_2_1_Connectiontest3.UpdateTestResult(TestResult.UNABLE_TO_TEST);
                                 // Start and stop are both set to the load step's start time, so
                                 // the report points at the step itself.
                                 ModuleHelper.Map_TestResult_Index_Timing(teq_2_1_Connectiontest3, asr16ohms.GlobalPktIndex, asr16ohms.dStartTime, asr16ohms.dStartTime);
@@ -165,7 +165,7 @@ namespace QiDataModel.QITestCases
                         else
                         {
                             teq_2_1_Connectiontest3.UpdateTestDesc($"10 Control Error packets with -1, 0, +1  was not found before {asr16ohms.MsgDesc}");
-                            teq_2_1_Connectiontest3.UpdateTestResult(TestResult.Unable_To_Test);
+                            teq_2_1_Connectiontest3.UpdateTestResult(TestResult.UNABLE_TO_TEST);
                             ModuleHelper.Map_TestResult_Index_Timing(teq_2_1_Connectiontest3, asr16ohms.GlobalPktIndex, asr16ohms.dStartTime, asr16ohms.dStartTime);
                         }
 
@@ -175,22 +175,22 @@ namespace QiDataModel.QITestCases
                     else
                     {
                         teq_2_1_Connectiontest3.UpdateTestDesc($"Load 16ohms was not applied");
-                        teq_2_1_Connectiontest3.UpdateTestResult(TestResult.Unable_To_Test);
+                        teq_2_1_Connectiontest3.UpdateTestResult(TestResult.UNABLE_TO_TEST);
                     }
 
 
-                    AssersionMsg asr8ohms = m_ObjComm.objhelper.GetloadMessage(_LoadAppliedmsgs, 8, EloadMode.CR, 16);
+                    AssersionMsg asr8ohms = m_ObjComm.objhelper.GetloadMessage(_LoadAppliedmsgs, 8, EloadMode.RESISTANCE, 16);
                     if (asr8ohms != null)
                     {
-                        teq_2_1_Connectiontest1.UpdateTestResult(TestResult.Pass);
-                        teq_2_1_Connectiontest1.UpdateTestDesc($"TPR_1E Switched its load to 8ohms at:{ModuleHelper.FormatTime(asr8ohms.dStartTime, Units.Secs)}");
+                        teq_2_1_Connectiontest1.UpdateTestResult(TestResult.PASS);
+                        teq_2_1_Connectiontest1.UpdateTestDesc($"TPR_1E Switched its load to 8ohms at:{ModuleHelper.FormatTime(asr8ohms.dStartTime, Units.SECS)}");
                         ModuleHelper.Map_TestResult_Index_Timing(teq_2_1_Connectiontest1, asr8ohms.GlobalPktIndex, asr8ohms.dStartTime, asr8ohms.dStopTime);
                         m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", (asr8ohms.dStartTime).ToString(), "8", Measurement_Unit.ohms, "None"));
 
                     }
                     else
                     {
-                        teq_2_1_Connectiontest1.UpdateTestResult(TestResult.Unable_To_Test);
+                        teq_2_1_Connectiontest1.UpdateTestResult(TestResult.UNABLE_TO_TEST);
                         teq_2_1_Connectiontest1.UpdateTestDesc($"TPR_1E could not switched its load to 8ohms.verify setup and re-run.");
 
                     }
@@ -208,29 +208,29 @@ namespace QiDataModel.QITestCases
                         else
                         {
                             teq_2_2_Connectiontest3.UpdateTestDesc($"Load 8ohms was not applied");
-                            teq_2_2_Connectiontest3.UpdateTestResult(TestResult.Unable_To_Test);
+                            teq_2_2_Connectiontest3.UpdateTestResult(TestResult.UNABLE_TO_TEST);
                         }
                     }
                     else
                     {
                         teq_2_2_Connectiontest3.UpdateTestDesc($"Load 16ohms was not applied");
-                        teq_2_2_Connectiontest3.UpdateTestResult(TestResult.Unable_To_Test);
+                        teq_2_2_Connectiontest3.UpdateTestResult(TestResult.UNABLE_TO_TEST);
 
                     }
 
 
-                    AssersionMsg asr5ohms = m_ObjComm.objhelper.GetloadMessage(_LoadAppliedmsgs, 5, EloadMode.CR, 8);
+                    AssersionMsg asr5ohms = m_ObjComm.objhelper.GetloadMessage(_LoadAppliedmsgs, 5, EloadMode.RESISTANCE, 8);
                     if (asr5ohms != null)
                     {
-                        teq_2_1_Connectiontest2.UpdateTestResult(TestResult.Pass);
-                        teq_2_1_Connectiontest2.UpdateTestDesc($"TPR_1E Switched its load to 5ohms at:{ModuleHelper.FormatTime(asr5ohms.dStartTime, Units.Secs)}");
+                        teq_2_1_Connectiontest2.UpdateTestResult(TestResult.PASS);
+                        teq_2_1_Connectiontest2.UpdateTestDesc($"TPR_1E Switched its load to 5ohms at:{ModuleHelper.FormatTime(asr5ohms.dStartTime, Units.SECS)}");
                         ModuleHelper.Map_TestResult_Index_Timing(teq_2_1_Connectiontest2, asr5ohms.GlobalPktIndex, asr5ohms.dStartTime, asr5ohms.dStopTime);
                         m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", (asr5ohms.dStartTime).ToString(), "5", Measurement_Unit.ohms, "None"));
 
                     }
                     else
                     {
-                        teq_2_1_Connectiontest2.UpdateTestResult(TestResult.Unable_To_Test);
+                        teq_2_1_Connectiontest2.UpdateTestResult(TestResult.UNABLE_TO_TEST);
                         teq_2_1_Connectiontest2.UpdateTestDesc($"TPR_1E could not switched its load to 5ohms.verify setup and re-run.");
 
                     }
@@ -246,13 +246,13 @@ namespace QiDataModel.QITestCases
                         else
                         {
                             teq_2_2_Connectiontest2.UpdateTestDesc($"Load 5ohms was not applied");
-                            teq_2_2_Connectiontest2.UpdateTestResult(TestResult.Unable_To_Test);
+                            teq_2_2_Connectiontest2.UpdateTestResult(TestResult.UNABLE_TO_TEST);
                         }
                     }
                     else
                     {
                         teq_2_2_Connectiontest2.UpdateTestDesc($"Load 8ohms was not applied");
-                        teq_2_2_Connectiontest2.UpdateTestResult(TestResult.Unable_To_Test);
+                        teq_2_2_Connectiontest2.UpdateTestResult(TestResult.UNABLE_TO_TEST);
 
                     }
 
@@ -281,7 +281,7 @@ namespace QiDataModel.QITestCases
                                 {
                                     ModuleHelper.Map_TestResult_Index_Timing(teq_2_2_Connectiontest_5ohms, CEMsgs5ohmsafter.Last().GlobalPktIndex, CEMsgs5ohmsafter.First().dStartTime, CEMsgs5ohmsafter.Last().dStopTime);
                                     teq_2_2_Connectiontest_5ohms.UpdateTestDesc($"Tester sent Sequence of Control Error packets with -1, 0, +1  sent after applying 5ohms");
-                                    teq_2_2_Connectiontest_5ohms.UpdateTestResult(TestResult.Pass);
+                                    teq_2_2_Connectiontest_5ohms.UpdateTestResult(TestResult.PASS);
                                     // Check the Voltage
                                     List<QIMsg> qIMsgsperiod = GetGarenteedpowerCEpakets(qigarenteedpowermsgs,
                                        Getindexofmsgaftertime(qigarenteedpowermsgs, CEMsgs5ohmsafter.Last().dStartTime));
@@ -311,20 +311,20 @@ namespace QiDataModel.QITestCases
                                             // tried.
                                             if (dmeasuredVoltagecmpValue != 0)
                                             {
-                                                teq_2_1_Connectiontest4.UpdateTestResult(TestResult.Fail);
-                                                teq_2_1_Connectiontest4.UpdateTestDesc($"TPR Could not regulate Rectified voltage Vr to 5V, Measured regulated Voltage is {ModuleHelper.FormatVolt(dmeasuredVoltagecmpValue, Units.Volts)} Limits [4.9V ~ 5.1V]");
+                                                teq_2_1_Connectiontest4.UpdateTestResult(TestResult.FAIL);
+                                                teq_2_1_Connectiontest4.UpdateTestDesc($"TPR Could not regulate Rectified voltage Vr to 5V, Measured regulated Voltage is {ModuleHelper.FormatVolt(dmeasuredVoltagecmpValue, Units.VOLTS)} Limits [4.9V ~ 5.1V]");
                                                 m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Rectified voltage", (qIMsgsperiod.Last().dStartTime).ToString(), (dmeasuredVoltagecmpValue).ToString(), Measurement_Unit.Volt, "None"));
                                             }
                                             else
                                             {
-                                                teq_2_1_Connectiontest4.UpdateTestResult(TestResult.Unable_To_Test);
+                                                teq_2_1_Connectiontest4.UpdateTestResult(TestResult.UNABLE_TO_TEST);
                                                 teq_2_1_Connectiontest4.UpdateTestDesc($"Tester unable to measure rectified");
                                             }
                                         }
                                         else
                                         {
-                                            teq_2_1_Connectiontest4.UpdateTestResult(TestResult.Pass);
-                                            teq_2_1_Connectiontest4.UpdateTestDesc($"TPR regulated Rectified voltage Vr to 5V, Measured regulated Voltage is {ModuleHelper.FormatVolt(dmeasuredVoltagecmpValue, Units.Volts)} Limits [4.9V ~ 5.1V], Measured time is: {ModuleHelper.FormatTime(validpacket.dStopTime + 0.1, Units.Secs)}");
+                                            teq_2_1_Connectiontest4.UpdateTestResult(TestResult.PASS);
+                                            teq_2_1_Connectiontest4.UpdateTestDesc($"TPR regulated Rectified voltage Vr to 5V, Measured regulated Voltage is {ModuleHelper.FormatVolt(dmeasuredVoltagecmpValue, Units.VOLTS)} Limits [4.9V ~ 5.1V], Measured time is: {ModuleHelper.FormatTime(validpacket.dStopTime + 0.1, Units.SECS)}");
                                             ModuleHelper.Map_TestResult_Index_Timing(teq_2_1_Connectiontest4, validpacket.GlobalPktIndex, validpacket.dStartTime, validpacket.dStopTime);
                                             m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Rectified voltage", (validpacket.dStartTime).ToString(), (dmeasuredVoltagecmpValue).ToString(), Measurement_Unit.Volt, "None"));
                                         }
@@ -335,28 +335,28 @@ namespace QiDataModel.QITestCases
                                 else
                                 {
                                     teq_2_2_Connectiontest_5ohms.UpdateTestDesc($"Measured Load voltage UL does not comply with the CTS specified values, Limits[4.9V ~ 5.1V]");
-                                    teq_2_2_Connectiontest_5ohms.UpdateTestResult(TestResult.Fail);
+                                    teq_2_2_Connectiontest_5ohms.UpdateTestResult(TestResult.FAIL);
                                 }
                             }
 
                             else
                             {
                                 teq_2_2_Connectiontest_5ohms.UpdateTestDesc($"Measured Load voltage UL does not comply with the CTS specified values, Limits[4.9V ~ 5.1V]");
-                                teq_2_2_Connectiontest_5ohms.UpdateTestResult(TestResult.Fail);
+                                teq_2_2_Connectiontest_5ohms.UpdateTestResult(TestResult.FAIL);
                             }
                         }
 
                         else
                         {
                             teq_2_2_Connectiontest_5ohms.UpdateTestDesc($"Measured Load voltage UL does not comply with the CTS specified values, Limits[4.9V ~ 5.1V]");
-                            teq_2_2_Connectiontest_5ohms.UpdateTestResult(TestResult.Fail);
+                            teq_2_2_Connectiontest_5ohms.UpdateTestResult(TestResult.FAIL);
                         }
                     }
 
                     else
                     {
                         teq_2_2_Connectiontest_5ohms.UpdateTestDesc($"Tester failed to apply 5ohms");
-                        teq_2_2_Connectiontest_5ohms.UpdateTestResult(TestResult.Unable_To_Test);
+                        teq_2_2_Connectiontest_5ohms.UpdateTestResult(TestResult.UNABLE_TO_TEST);
                     }
 
                     testobj.AddTest(teq_2_2_Connectiontest_5ohms);
@@ -365,7 +365,7 @@ namespace QiDataModel.QITestCases
                 else
                 {
                     teq_2_2_Connectiontest_5ohms.UpdateTestDesc($"BSUT removed power signal before applying 5 ohms load");
-                    teq_2_2_Connectiontest_5ohms.UpdateTestResult(TestResult.Unable_To_Test);
+                    teq_2_2_Connectiontest_5ohms.UpdateTestResult(TestResult.UNABLE_TO_TEST);
                     testobj.AddTest(teq_2_2_Connectiontest_5ohms);
                 }
 
@@ -374,7 +374,7 @@ namespace QiDataModel.QITestCases
             }
             else
             {
-                qT_2_1_checkstart.UpdateTestResult(TestResult.Unable_To_Test);
+                qT_2_1_checkstart.UpdateTestResult(TestResult.UNABLE_TO_TEST);
                 qT_2_1_checkstart.UpdateTestDesc($"Tester could not establish communication with BSUT with Vr= 5V ");
                 testobj.AddTest(qT_2_1_checkstart);
             }
@@ -463,7 +463,7 @@ namespace QiDataModel.QITestCases
 
 
 
-            AssersionMsg assStartmsg = m_ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, Endload, EloadMode.CR, -1);
+            AssersionMsg assStartmsg = m_ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, Endload, EloadMode.RESISTANCE, -1);
 
             if (assStartmsg != null)
             {

@@ -148,7 +148,7 @@ namespace QiDataModel.QITestCases
                     {
                         // Only control error packets sent before the switch to 16 ohms count here,
                         // so this checks that regulation was steady before the first load step.
-                        var prloadmsgs = qinegopackets.FindAll(x => x.msgType == MsgType.CE && x.dStartTime < asr16ohms.dStartTime);
+                        var prloadmsgs = qinegopackets.FindAll(x => x.msgType == MsgType.ControlError && x.dStartTime < asr16ohms.dStartTime);
                         // Asks for a run of at least ten consecutive control error values, each
                         // -1, 0 or +1. A null result and a shorter run are reported separately
                         // below.
@@ -263,7 +263,7 @@ namespace QiDataModel.QITestCases
                         // Keeps only control error packets that start after the 5 ohm load step
                         // and before the end of the selected window, so every later check looks at
                         // regulation under the 5 ohm load only.
-                        var msgsafter10mins = qigarenteedpowermsgs.FindAll((x => x.msgCategory == MsgCategory.NEGOTIATE && x.dStartTime > ass5ohms.dStartTime && x.dStartTime < qigarenteedpowermsgs.Last().dStopTime)).Cast<QIMsg>().ToList().FindAll(x => x.msgType == MsgType.CE);
+                        var msgsafter10mins = qigarenteedpowermsgs.FindAll((x => x.msgCategory == MsgCategory.NEGOTIATE && x.dStartTime > ass5ohms.dStartTime && x.dStartTime < qigarenteedpowermsgs.Last().dStopTime)).Cast<QIMsg>().ToList().FindAll(x => x.msgType == MsgType.ControlError);
                         // Fewer than ten control error packets cannot make a run of ten, so the
                         // search is skipped.
                         if (msgsafter10mins.Count >= 10)
@@ -394,7 +394,7 @@ namespace QiDataModel.QITestCases
                     if (msgs[i].msgCategory == MsgCategory.NEGOTIATE)
                     {
                         qiMsg = (QIMsg)msgs[i];
-                        if (qiMsg.msgType == MsgType.CE)
+                        if (qiMsg.msgType == MsgType.ControlError)
                         {
                             var hsmsgelem = m_ObjComm.objhelper.GetQIdecodedElement(qiMsg.iMsgElements, MsgDecodedEnum.CONTROL_ERROR);
                             if (hsmsgelem != null)
@@ -490,7 +490,7 @@ namespace QiDataModel.QITestCases
         public StatusMessage AddStatusMsgs_6()
         {
             List<StatusMessageElement> StatusList = new List<StatusMessageElement>();
-            var m3n1 = new StatusMessageElement(MsgType.CE, false, 1, MsgDecodedEnum.DEVICE_TYPE);
+            var m3n1 = new StatusMessageElement(MsgType.ControlError, false, 1, MsgDecodedEnum.DEVICE_TYPE);
             m3n1.strReceivedExpData = "Tester established Communication with BSUT.";
             m3n1.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             StatusList.Add(m3n1);

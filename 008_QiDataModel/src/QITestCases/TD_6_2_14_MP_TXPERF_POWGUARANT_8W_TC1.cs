@@ -153,7 +153,7 @@ namespace QiDataModel.QITestCases
                             double power = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)Data_Column.VI_VRECT_ID, LdRes84.dStartTime + 1, 0.5);
                             subtestLod84.UpdateTestResult(TestResult.PASS);
                             subtestLod84.UpdateTestDesc("TPR_MP1B Switched its load to 84ohms. Measured power is :" + ModuleHelper.FormatPower((power * time), Units.mW) +
-                                                             "Measured time:" + ModuleHelper.FormatTime(LdRes84.dStartTime + 1, Units.us));
+                                                             "Measured time:" + ModuleHelper.FormatTime(LdRes84.dStartTime + 1, Units.US));
 
                         }
                         else
@@ -175,7 +175,7 @@ namespace QiDataModel.QITestCases
                             double power = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)Data_Column.VI_VRECT_ID, LdRes42.dStartTime + 1, 0.5);
                             subtestLod42.UpdateTestResult(TestResult.PASS);
                             subtestLod42.UpdateTestDesc("TPR_MP1B Switched its load to 42ohms. Measured power is :" + ModuleHelper.FormatPower((power * time), Units.mW) +
-                                                             "Measured time:" + ModuleHelper.FormatTime(LdRes42.dStartTime + 1, Units.us));
+                                                             "Measured time:" + ModuleHelper.FormatTime(LdRes42.dStartTime + 1, Units.US));
 
                         }
                         else
@@ -197,7 +197,7 @@ namespace QiDataModel.QITestCases
                             double power = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)Data_Column.VI_VRECT_ID, LdRes24.dStartTime + 1, 0.5);
                             subtestLod24.UpdateTestResult(TestResult.PASS);
                             subtestLod24.UpdateTestDesc("TPR_MP1B Switched its load to 24ohms. Measured power is :" + ModuleHelper.FormatPower((power * time), Units.mW) +
-                                                             "Measured time:" + ModuleHelper.FormatTime(LdRes24.dStartTime + 1, Units.us));
+                                                             "Measured time:" + ModuleHelper.FormatTime(LdRes24.dStartTime + 1, Units.US));
 
                         }
                         else
@@ -215,7 +215,7 @@ namespace QiDataModel.QITestCases
                             double power = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)Data_Column.VI_VRECT_ID, LdRes11.dStartTime + 1, 0.5);
                             subtestLod11.UpdateTestResult(TestResult.PASS);
                             subtestLod11.UpdateTestDesc("TPR_MP1B Switched its load to 11ohms. Measured power is :" + ModuleHelper.FormatPower((power * time), Units.mW) +
-                                                             "Measured time:" + ModuleHelper.FormatTime(LdRes11.dStartTime + 1, Units.us));
+                                                             "Measured time:" + ModuleHelper.FormatTime(LdRes11.dStartTime + 1, Units.US));
 
                         }
                         else
@@ -233,7 +233,7 @@ namespace QiDataModel.QITestCases
                             double power = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)Data_Column.VI_VRECT_ID, LdRes6_8.dStartTime + 1, 0.5);
                             subtestLod6_8.UpdateTestResult(TestResult.PASS);
                             subtestLod6_8.UpdateTestDesc("TPR_MP1B Switched its load to 6.8ohms. Measured power is :" + ModuleHelper.FormatPower((power * time), Units.mW) +
-                                                             "Measured time:" + ModuleHelper.FormatTime(LdRes6_8.dStartTime + 1, Units.us));
+                                                             "Measured time:" + ModuleHelper.FormatTime(LdRes6_8.dStartTime + 1, Units.US));
 
                         }
                         else
@@ -250,7 +250,7 @@ namespace QiDataModel.QITestCases
                             double power = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)Data_Column.VI_VRECT_ID, LdRes5_1.dStartTime + 1, 0.5);
                             subtestLod5_1.UpdateTestResult(TestResult.PASS);
                             subtestLod5_1.UpdateTestDesc("TPR_MP1B Switched its load to 13ohms. Measured power is :" + ModuleHelper.FormatPower((power * time), Units.mW) +
-                                                             "Measured time:" + ModuleHelper.FormatTime(LdRes5_1.dStartTime + 1, Units.us));
+                                                             "Measured time:" + ModuleHelper.FormatTime(LdRes5_1.dStartTime + 1, Units.US));
 
                         }
                         else
@@ -267,7 +267,7 @@ namespace QiDataModel.QITestCases
                             double power = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)Data_Column.VI_VRECT_ID, LdRes4_2.dStartTime + 1, 0.5);
                             subtestLod4_2.UpdateTestResult(TestResult.PASS);
                             subtestLod4_2.UpdateTestDesc("TPR_MP1B Switched its load to 4.2ohms. Measured power is :" + ModuleHelper.FormatPower((power * time), Units.mW) +
-                                                             "Measured time:" + ModuleHelper.FormatTime(LdRes4_2.dStartTime + 1, Units.us));
+                                                             "Measured time:" + ModuleHelper.FormatTime(LdRes4_2.dStartTime + 1, Units.US));
 
                         }
                         else

@@ -489,7 +489,7 @@ namespace QiDataModel.QITestCases
                         // power-transfer slice. Packets outside the phase selected by
                         // GetAppropiatePhasepackets never count.
                         List<QIMsg> GetCEpktsafterFinalload = qigarenteedpowermsgs.FindAll(x => x.msgCategory == MsgCategory.QIMessage && x.dStartTime > asr402ohms.dStartTime
-                             && x.dStartTime < qigarenteedpowermsgs.Last().dStopTime).Cast<QIMsg>().ToList().FindAll(x => x.msgType == MsgType.CEPkt);
+                             && x.dStartTime < qigarenteedpowermsgs.Last().dStopTime).Cast<QIMsg>().ToList().FindAll(x => x.msgType == MsgType.ControlError);
                         // At least 10 CE packets must exist before a run can be searched for. With
                         // fewer, subtest 16 fails and subtest 9 keeps its initial state.
                         if (GetCEpktsafterFinalload.Count >= 10)
@@ -545,20 +545,20 @@ namespace QiDataModel.QITestCases
                                 else
                                 {
                                     subtest_EAP1_MP16.UpdateTestDesc("Tester failed to send 10 Control Error packets with -1, 0, +1 after applying 4.2ohm");
-                                    subtest_EAP1_MP16.UpdateTestResult(TestResult.FAILED);
+                                    subtest_EAP1_MP16.UpdateTestResult(TestResult.FAIL);
                                 }
                             }
                             else
                             {
                                 subtest_EAP1_MP16.UpdateTestDesc("Tester failed to send 10 Control Error packets with -1, 0, +1 after applying 4.2ohm");
-                                subtest_EAP1_MP16.UpdateTestResult(TestResult.FAILED);
+                                subtest_EAP1_MP16.UpdateTestResult(TestResult.FAIL);
                             }
 
                         }
                         else
                         {
                             subtest_EAP1_MP16.UpdateTestDesc("Tester failed to send 10 Control Error packets with -1, 0, +1 after applying 4.2ohm");
-                            subtest_EAP1_MP16.UpdateTestResult(TestResult.FAILED);
+                            subtest_EAP1_MP16.UpdateTestResult(TestResult.FAIL);
                         }
                     }
                     else
@@ -612,7 +612,7 @@ namespace QiDataModel.QITestCases
             {
                 for (int i = 0; i < QiPktData.QIPhaseControl.Count; i++)
                 {
-                    if (QiPktData.QIPhaseControl[i].PhaseType == Phase_Type.Power_Transfer)
+                    if (QiPktData.QIPhaseControl[i].PhaseType == Phase_Type.Power_Transfer_Phase)
                     {
                         // A phase qualifies only if it holds a packet indexed after the load
                         // switch. Earlier power-transfer phases are skipped.
@@ -651,7 +651,7 @@ namespace QiDataModel.QITestCases
         {
             List<StatusMessageElement> etlst = new List<StatusMessageElement>();
 
-            StatusMessageElement QIPwrtxec = new StatusMessageElement(MsgType.CEPkt, false, 1, MsgDecodedEnum.FDD_PktHeader, null);
+            StatusMessageElement QIPwrtxec = new StatusMessageElement(MsgType.ControlError, false, 1, MsgDecodedEnum.FDD_PktHeader, null);
 
             QIPwrtxec.strReceivedExpData = "Tester established Communication with BSUT.";
             QIPwrtxec.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";

@@ -90,7 +90,7 @@ namespace QiDataModel.QITestCases
                 {
                     // An ineligible device is marked Fail, not NotTested, and no packet data is
                     // collected.
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Fail);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Testcase is only applicable to EPP devices with Potential Load Power is >= 15W", -1);
                 }
             }
@@ -188,7 +188,7 @@ namespace QiDataModel.QITestCases
 
                         // The 192 Ω step is looked up without a previous load. Every later step
                         // also passes the load before it, so the steps are matched as a chain.
-                        TeldeVio.AssersionMsg msg1 = ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, 192, EloadMode.OhmicLoadMode);
+                        TeldeVio.AssersionMsg msg1 = ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, 192, EloadMode.RESISTANCE);
                         if (msg1 != null)
                         {
                             // Current and voltage are averaged over 0.5 s starting 1 s after the
@@ -200,7 +200,7 @@ namespace QiDataModel.QITestCases
                             // Here 12 / 192 = 0.0625 A, giving 0.0025–0.1225 A.
                             if(0.0025 <currentLoadationUponreception192 && currentLoadationUponreception192 <0.1225)
                             {
-                                qiestResultobjLoad2.UpdateTestResult(TestResult.Pass);
+                                qiestResultobjLoad2.UpdateTestResult(TestResult.PASS);
                                 // The reported power is the product of the two averages. For
                                 // example, 0.0625 A × 12 V = 0.75 W.
                                 qiestResultobjLoad2.UpdateTestDesc("TPR_MP1B Switched its load to 192ohms. Measured power is :" + ModuleHelper.FormatPower(currentLoadationUponreception192 * voltageLoadationUponreception192) + "Measured time:" + ModuleHelper.FormatTime(msg1.dStartTime + 1));
@@ -209,7 +209,7 @@ namespace QiDataModel.QITestCases
                             }
                             else
                             {
-                                qiestResultobjLoad2.UpdateTestResult(TestResult.Fail);
+                                qiestResultobjLoad2.UpdateTestResult(TestResult.FAIL);
                                 // The "##.##" format drops the leading zero and rounds to two
                                 // places. So 0.0625 A prints as ".06", and a value below 0.005
                                 // prints as an empty string.
@@ -221,7 +221,7 @@ namespace QiDataModel.QITestCases
                         }
                         else
                         {
-                            qiestResultobjLoad2.UpdateTestResult(TestResult.Fail);
+                            qiestResultobjLoad2.UpdateTestResult(TestResult.FAIL);
                             qiestResultobjLoad2.UpdateTestDesc("TPR_MP1B could not switched its load to 192ohms.verify setup and re-run.");
 
                         }
@@ -232,7 +232,7 @@ namespace QiDataModel.QITestCases
 
                         // The previous load of 192 Ω is passed so that the 96 Ω message found is
                         // the one that follows it.
-                        TeldeVio.AssersionMsg msg2 = ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, 96, EloadMode.OhmicLoadMode, 192);
+                        TeldeVio.AssersionMsg msg2 = ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, 96, EloadMode.RESISTANCE, 192);
                         if (msg2 != null)
                         {
                             double currentLoadationUponreception96 = FWAppObj.FWHost.RTDataManager.GetAverageValue((uint)GraphID.Rx1_Rx2_Current, msg2.dStartTime + 1, 0.5);
@@ -241,14 +241,14 @@ namespace QiDataModel.QITestCases
                                 // 12 / 96 = 0.125 A, so the window is 0.065–0.185 A.
                                 if(0.065< currentLoadationUponreception96 && currentLoadationUponreception96 <0.185 )
                             {
-                                qiestResultobjLoad3.UpdateTestResult(TestResult.Pass);
+                                qiestResultobjLoad3.UpdateTestResult(TestResult.PASS);
                                 qiestResultobjLoad3.UpdateTestDesc("TPR_MP1B Switched its load to 96ohms. Measured power is :" + ModuleHelper.FormatPower(currentLoadationUponreception96 * voltageLoadationUponreception96) + "Measured time:" + ModuleHelper.FormatTime(msg2.dStartTime + 1));
 
 
                             }
                             else
                             {
-                                qiestResultobjLoad3.UpdateTestResult(TestResult.Fail);
+                                qiestResultobjLoad3.UpdateTestResult(TestResult.FAIL);
                                 qiestResultobjLoad3.UpdateTestDesc("Tester Could not draw expected current, Measured Current is :" + currentLoadationUponreception96.ToString("##.##") + "A, at: " + ModuleHelper.FormatTime(msg2.dStartTime + 1) + ", Expected [0.065A ~ 0.185A]");
 
                             }
@@ -256,7 +256,7 @@ namespace QiDataModel.QITestCases
                         else
                         {
                            
-                            qiestResultobjLoad3.UpdateTestResult(TestResult.Fail);
+                            qiestResultobjLoad3.UpdateTestResult(TestResult.FAIL);
                             qiestResultobjLoad3.UpdateTestDesc("TPR_MP1B could not switched its load to 96ohms.verify setup and re-run.");
 
                         }
@@ -274,7 +274,7 @@ namespace QiDataModel.QITestCases
 
 
 
-                        TeldeVio.AssersionMsg msg3 = ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, 82, EloadMode.OhmicLoadMode, 96);
+                        TeldeVio.AssersionMsg msg3 = ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, 82, EloadMode.RESISTANCE, 96);
                         if (msg3 != null)
                         {
                             double currentLoadationUponreception82 = FWAppObj.FWHost.RTDataManager.GetAverageValue((uint)GraphID.Rx1_Rx2_Current, msg3.dStartTime + 1, 0.5);
@@ -283,7 +283,7 @@ namespace QiDataModel.QITestCases
                                 // 12 / 82 ≈ 0.146 A, so the window is 0.086–0.206 A.
                                 if(0.086< currentLoadationUponreception82 && currentLoadationUponreception82 <0.206)
                             {
-                                qiestResultobjLoad4.UpdateTestResult(TestResult.Pass);
+                                qiestResultobjLoad4.UpdateTestResult(TestResult.PASS);
                                 qiestResultobjLoad4.UpdateTestDesc("TPR_MP1B Switched its load to 82ohms. Measured power is :" + ModuleHelper.FormatPower(currentLoadationUponreception82 * voltageLoadationUponreception82) + "Measured time:" + ModuleHelper.FormatTime(msg3.dStartTime + 1));
 
 
@@ -291,7 +291,7 @@ namespace QiDataModel.QITestCases
                             else
                             {
                                 
-                                qiestResultobjLoad4.UpdateTestResult(TestResult.Fail);
+                                qiestResultobjLoad4.UpdateTestResult(TestResult.FAIL);
                                 
                                 qiestResultobjLoad4.UpdateTestDesc("Tester Could not draw expected current, Measured Current is :" + currentLoadationUponreception82.ToString("##.##") + "A, at: " + ModuleHelper.FormatTime(msg3.dStartTime + 1) + ", Expected [0.086A ~ 0.206A]");
 
@@ -300,7 +300,7 @@ namespace QiDataModel.QITestCases
                         else
                         {
                            
-                            qiestResultobjLoad4.UpdateTestResult(TestResult.Fail);
+                            qiestResultobjLoad4.UpdateTestResult(TestResult.FAIL);
                             qiestResultobjLoad4.UpdateTestDesc("TPR_MP1B could not switched its load to 82ohms.verify setup and re-run.");
 
                         }
@@ -314,7 +314,7 @@ namespace QiDataModel.QITestCases
                                            );
 
 
-                        TeldeVio.AssersionMsg msg4 = ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, 42, EloadMode.OhmicLoadMode, 82);
+                        TeldeVio.AssersionMsg msg4 = ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, 42, EloadMode.RESISTANCE, 82);
                         if (msg4 != null)
                         {
                             double currentLoadationUponreception42 = FWAppObj.FWHost.RTDataManager.GetAverageValue((uint)GraphID.Rx1_Rx2_Current, msg4.dStartTime + 1, 0.5);
@@ -323,7 +323,7 @@ namespace QiDataModel.QITestCases
                                 // 12 / 42 ≈ 0.286 A, so the window is 0.225–0.345 A.
                                 if(0.225< currentLoadationUponreception42 && currentLoadationUponreception42 <0.345)
                             {
-                                qiestResultobjLoad5.UpdateTestResult(TestResult.Pass);
+                                qiestResultobjLoad5.UpdateTestResult(TestResult.PASS);
                                 qiestResultobjLoad5.UpdateTestDesc("TPR_MP1B Switched its load to 42ohms. Measured power is :" + ModuleHelper.FormatPower(currentLoadationUponreception42 * voltageLoadationUponreception42) + "Measured time:" + ModuleHelper.FormatTime(msg4.dStartTime + 1));
 
 
@@ -331,7 +331,7 @@ namespace QiDataModel.QITestCases
                             else
                             {
                                 
-                                qiestResultobjLoad5.UpdateTestResult(TestResult.Fail);
+                                qiestResultobjLoad5.UpdateTestResult(TestResult.FAIL);
                                 
                                 qiestResultobjLoad5.UpdateTestDesc("Tester Could not draw expected current, Measured Current is :" + currentLoadationUponreception42.ToString("##.##") + "A, at: " + ModuleHelper.FormatTime(msg4.dStartTime + 1) + ", Expected [0.225A ~ 0.345A]");
 
@@ -340,7 +340,7 @@ namespace QiDataModel.QITestCases
                         else
                         {
                            
-                            qiestResultobjLoad5.UpdateTestResult(TestResult.Fail);
+                            qiestResultobjLoad5.UpdateTestResult(TestResult.FAIL);
                             qiestResultobjLoad5.UpdateTestDesc("TPR_MP1B could not switched its load to 42ohms.verify setup and re-run.");
 
                         }
@@ -356,7 +356,7 @@ namespace QiDataModel.QITestCases
                                            );
 
 
-                        TeldeVio.AssersionMsg msg5 = ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, 27, EloadMode.OhmicLoadMode, 42);
+                        TeldeVio.AssersionMsg msg5 = ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, 27, EloadMode.RESISTANCE, 42);
                         if (msg5 != null)
                         {
                             double currentLoadationUponreception27 = FWAppObj.FWHost.RTDataManager.GetAverageValue((uint)GraphID.Rx1_Rx2_Current, msg5.dStartTime + 1, 0.5);
@@ -366,7 +366,7 @@ namespace QiDataModel.QITestCases
                                 if(0.385< currentLoadationUponreception27 && currentLoadationUponreception27 <0.505)
                           
                             {
-                                qiestResultobjLoad6.UpdateTestResult(TestResult.Pass);
+                                qiestResultobjLoad6.UpdateTestResult(TestResult.PASS);
                                 qiestResultobjLoad6.UpdateTestDesc("TPR_MP1B Switched its load to 27ohms. Measured power is :" + ModuleHelper.FormatPower(currentLoadationUponreception27 * voltageLoadationUponreception27) + "Measured time:" + ModuleHelper.FormatTime(msg5.dStartTime + 1));
 
 
@@ -374,7 +374,7 @@ namespace QiDataModel.QITestCases
                             else
                             {
                                                                 
-                                qiestResultobjLoad6.UpdateTestResult(TestResult.Fail);
+                                qiestResultobjLoad6.UpdateTestResult(TestResult.FAIL);
                                
                                 qiestResultobjLoad6.UpdateTestDesc("Tester Could not draw expected current, Measured Current is :" + currentLoadationUponreception27.ToString("##.##") + "A, at: " + ModuleHelper.FormatTime(msg5.dStartTime + 1) + ", Expected [0.385A ~ 0.505A]");
 
@@ -383,7 +383,7 @@ namespace QiDataModel.QITestCases
                         else
                         {
                             
-                            qiestResultobjLoad6.UpdateTestResult(TestResult.Fail);
+                            qiestResultobjLoad6.UpdateTestResult(TestResult.FAIL);
                             qiestResultobjLoad6.UpdateTestDesc("TPR_MP1B could not switched its load to 27ohms.verify setup and re-run.");
 
                         }
@@ -396,7 +396,7 @@ namespace QiDataModel.QITestCases
                                            12, 0, 5
                                            );
 
-                        TeldeVio.AssersionMsg msg6 = ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, 20, EloadMode.OhmicLoadMode, 27);
+                        TeldeVio.AssersionMsg msg6 = ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, 20, EloadMode.RESISTANCE, 27);
                         if (msg6 != null)
                         {
                             double currentLoadationUponreception20 = FWAppObj.FWHost.RTDataManager.GetAverageValue((uint)GraphID.Rx1_Rx2_Current, msg6.dStartTime + 1, 0.5);
@@ -405,7 +405,7 @@ namespace QiDataModel.QITestCases
                                 // 12 / 20 = 0.6 A, so the window is 0.54–0.66 A.
                                 if(0.54< currentLoadationUponreception20 && currentLoadationUponreception20 <0.66)
                             {
-                                qiestResultobjLoad7.UpdateTestResult(TestResult.Pass);
+                                qiestResultobjLoad7.UpdateTestResult(TestResult.PASS);
                                 qiestResultobjLoad7.UpdateTestDesc("TPR_MP1B Switched its load to 20ohms. Measured power is :" + ModuleHelper.FormatPower(currentLoadationUponreception20 * voltageLoadationUponreception20) + "Measured time:" + ModuleHelper.FormatTime(msg6.dStartTime + 1));
 
 
@@ -413,7 +413,7 @@ namespace QiDataModel.QITestCases
                             else
                             {
                                 
-                                qiestResultobjLoad7.UpdateTestResult(TestResult.Fail);
+                                qiestResultobjLoad7.UpdateTestResult(TestResult.FAIL);
                                 
                                 qiestResultobjLoad7.UpdateTestDesc("Tester Could not draw expected current, Measured Current is :" + currentLoadationUponreception20.ToString("##.##") + "A, at: " + ModuleHelper.FormatTime(msg6.dStartTime + 1) + ", Expected [0.54A ~ 0.66A]");
 
@@ -421,7 +421,7 @@ namespace QiDataModel.QITestCases
                         }
                         else
                         {
-                            qiestResultobjLoad7.UpdateTestResult(TestResult.Fail);
+                            qiestResultobjLoad7.UpdateTestResult(TestResult.FAIL);
                             qiestResultobjLoad7.UpdateTestDesc("TPR_MP1B could not switched its load to 20ohms.verify setup and re-run.");
 
                         }
@@ -434,7 +434,7 @@ namespace QiDataModel.QITestCases
                                            );
 
 
-                        TeldeVio.AssersionMsg msg7 = ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, 16, EloadMode.OhmicLoadMode, 20);
+                        TeldeVio.AssersionMsg msg7 = ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, 16, EloadMode.RESISTANCE, 20);
                         if (msg7 != null)
                         {
                             double currentLoadationUponreception16 = FWAppObj.FWHost.RTDataManager.GetAverageValue((uint)GraphID.Rx1_Rx2_Current, msg7.dStartTime + 1, 0.5);
@@ -444,7 +444,7 @@ namespace QiDataModel.QITestCases
                                 if(0.69< currentLoadationUponreception16 && currentLoadationUponreception16 <0.81)
                           
                             {
-                                qiestResultobjLoad8.UpdateTestResult(TestResult.Pass);
+                                qiestResultobjLoad8.UpdateTestResult(TestResult.PASS);
                                 qiestResultobjLoad8.UpdateTestDesc("TPR_MP1B Switched its load to 16ohms. Measured power is :" + ModuleHelper.FormatPower(currentLoadationUponreception16 * voltageLoadationUponreception16) + "Measured time:" + ModuleHelper.FormatTime(msg7.dStartTime + 1));
 
 
@@ -452,7 +452,7 @@ namespace QiDataModel.QITestCases
                             else
                             {
                                 
-                                qiestResultobjLoad8.UpdateTestResult(TestResult.Fail);
+                                qiestResultobjLoad8.UpdateTestResult(TestResult.FAIL);
                                
                                 qiestResultobjLoad8.UpdateTestDesc("Tester Could not draw expected current, Measured Current is :" + currentLoadationUponreception16.ToString("##.##") + "A, at: " + ModuleHelper.FormatTime(msg7.dStartTime + 1) + ", Expected [0.69A ~ 0.81A]");
 
@@ -460,7 +460,7 @@ namespace QiDataModel.QITestCases
                         }
                         else
                         {
-                            qiestResultobjLoad8.UpdateTestResult(TestResult.Fail);
+                            qiestResultobjLoad8.UpdateTestResult(TestResult.FAIL);
                             qiestResultobjLoad8.UpdateTestDesc("TPR_MP1B could not switched its load to 16ohms.verify setup and re-run.");
 
                         }
@@ -473,7 +473,7 @@ namespace QiDataModel.QITestCases
                                            );
 
 
-                        TeldeVio.AssersionMsg msg8 = ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, 13, EloadMode.OhmicLoadMode, 16);
+                        TeldeVio.AssersionMsg msg8 = ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, 13, EloadMode.RESISTANCE, 16);
                         if (msg8 != null)
                         {
                             double currentLoadationUponreception13 = FWAppObj.FWHost.RTDataManager.GetAverageValue((uint)GraphID.Rx1_Rx2_Current, msg8.dStartTime + 1, 0.5);
@@ -483,7 +483,7 @@ namespace QiDataModel.QITestCases
                                 if(0.86< currentLoadationUponreception13 && currentLoadationUponreception13 <0.98)
                            
                             {
-                                qiestResultobjLoad9.UpdateTestResult(TestResult.Pass);
+                                qiestResultobjLoad9.UpdateTestResult(TestResult.PASS);
                                 qiestResultobjLoad9.UpdateTestDesc("TPR_MP1B Switched its load to 13ohms. Measured power is :" + ModuleHelper.FormatPower(currentLoadationUponreception13 * voltageLoadationUponreception13) + "Measured time:" + ModuleHelper.FormatTime(msg8.dStartTime + 1));
 
 
@@ -491,7 +491,7 @@ namespace QiDataModel.QITestCases
                             else
                             {
                                 
-                                qiestResultobjLoad9.UpdateTestResult(TestResult.Fail);
+                                qiestResultobjLoad9.UpdateTestResult(TestResult.FAIL);
                                
                                 qiestResultobjLoad9.UpdateTestDesc("Tester Could not draw expected current, Measured Current is :" + currentLoadationUponreception13.ToString("##.##") + "A, at: " + ModuleHelper.FormatTime(msg8.dStartTime + 1) + ", Expected [0.86A ~ 0.98A]");
 
@@ -499,7 +499,7 @@ namespace QiDataModel.QITestCases
                         }
                         else
                         {
-                            qiestResultobjLoad9.UpdateTestResult(TestResult.Fail);
+                            qiestResultobjLoad9.UpdateTestResult(TestResult.FAIL);
                             qiestResultobjLoad9.UpdateTestDesc("TPR_MP1B could not switched its load to 13ohms.verify setup and re-run.");
 
                         }
@@ -516,7 +516,7 @@ namespace QiDataModel.QITestCases
 
 
 
-                        TeldeVio.AssersionMsg msg9 = ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, 11, EloadMode.OhmicLoadMode, 13);
+                        TeldeVio.AssersionMsg msg9 = ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, 11, EloadMode.RESISTANCE, 13);
                         if (msg9 != null)
                         {
                             double currentLoadationUponreception11 = FWAppObj.FWHost.RTDataManager.GetAverageValue((uint)GraphID.Rx1_Rx2_Current, msg9.dStartTime + 1, 0.5);
@@ -525,7 +525,7 @@ namespace QiDataModel.QITestCases
                                 // 12 / 11 ≈ 1.091 A, so the window is 1.03–1.15 A.
                                 if(1.03< currentLoadationUponreception11 && currentLoadationUponreception11 <1.15)
                             {
-                                qiestResultobjLoad10.UpdateTestResult(TestResult.Pass);
+                                qiestResultobjLoad10.UpdateTestResult(TestResult.PASS);
                                 qiestResultobjLoad10.UpdateTestDesc("TPR_MP1B Switched its load to 11ohms. Measured power is :" + ModuleHelper.FormatPower(currentLoadationUponreception11 * voltageLoadationUponreception11) + "Measured time:" + ModuleHelper.FormatTime(msg9.dStartTime + 1));
 
 
@@ -533,7 +533,7 @@ namespace QiDataModel.QITestCases
                             else
                             {
                                
-                                qiestResultobjLoad10.UpdateTestResult(TestResult.Fail);
+                                qiestResultobjLoad10.UpdateTestResult(TestResult.FAIL);
                                 
                                 qiestResultobjLoad10.UpdateTestDesc("Tester Could not draw expected current, Measured Current is :" + currentLoadationUponreception11.ToString("##.##") + "A, at: " + ModuleHelper.FormatTime(msg9.dStartTime + 1) + ", Expected [1.03A ~ 1.15A]");
 
@@ -541,7 +541,7 @@ namespace QiDataModel.QITestCases
                         }
                         else
                         {
-                            qiestResultobjLoad10.UpdateTestResult(TestResult.Fail);
+                            qiestResultobjLoad10.UpdateTestResult(TestResult.FAIL);
                             qiestResultobjLoad10.UpdateTestDesc("TPR_MP1B could not switched its load to 11ohms.verify setup and re-run.");
 
                         }
@@ -557,7 +557,7 @@ namespace QiDataModel.QITestCases
                         double dVrafterCtrl0 = 0;
                         // The last step, 9.6 Ω, must follow 11 Ω. Its message also anchors the
                         // voltage check below.
-                        TeldeVio.AssersionMsg msg10 = ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, 9.6, EloadMode.OhmicLoadMode, 11);
+                        TeldeVio.AssersionMsg msg10 = ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, 9.6, EloadMode.RESISTANCE, 11);
 
                       
 
@@ -571,14 +571,14 @@ namespace QiDataModel.QITestCases
                                 // 1.36 A, so it is not centred like the others.
                                 if(1.25< currentLoadationUponreception9point6 && currentLoadationUponreception9point6 <1.36)
                             {
-                                qiestResultobjLoad11.UpdateTestResult(TestResult.Pass);
+                                qiestResultobjLoad11.UpdateTestResult(TestResult.PASS);
                                 qiestResultobjLoad11.UpdateTestDesc("TPR_MP1B Switched its load to 9.6ohms. Measured power is :" + ModuleHelper.FormatPower(currentLoadationUponreception9point6 * voltageLoadationUponreception9point6) + "Measured time:" + ModuleHelper.FormatTime(msg10.dStartTime + 1));
 
                             }
                             else
                             {
 
-                                qiestResultobjLoad11.UpdateTestResult(TestResult.Fail);
+                                qiestResultobjLoad11.UpdateTestResult(TestResult.FAIL);
 
                                 qiestResultobjLoad11.UpdateTestDesc("Tester Could not draw expected current, Measured Current is :" + currentLoadationUponreception9point6.ToString("##.##") + "A, at: " + ModuleHelper.FormatTime(msg10.dStartTime + 1) + ", Expected [1.25A ~ 1.36A]");
 
@@ -587,7 +587,7 @@ namespace QiDataModel.QITestCases
                         else
                         {
 
-                            qiestResultobjLoad11.UpdateTestResult(TestResult.Fail);
+                            qiestResultobjLoad11.UpdateTestResult(TestResult.FAIL);
                             qiestResultobjLoad11.UpdateTestDesc("TPR_MP1B could not switched its load to 9.6ohms.verify setup and re-run.");
 
                         }
@@ -623,14 +623,14 @@ namespace QiDataModel.QITestCases
                                     if( dVrafterCtrl0 < (12* 0.95) || dVrafterCtrl0 > (12* 1.05))
                                     {
                                         qiestResultobjVr.UpdateTestDesc("BSUT failed to regulate voltage");
-                                        qiestResultobjVr.UpdateTestResult(TestResult.Fail);
+                                        qiestResultobjVr.UpdateTestResult(TestResult.FAIL);
 
                                     }
                                     else
                                     {
                                         // A pass leaves no description here, unlike the failing
                                         // branches.
-                                        qiestResultobjVr.UpdateTestResult(TestResult.Pass);
+                                        qiestResultobjVr.UpdateTestResult(TestResult.PASS);
 
                                     }
                                 }
@@ -639,7 +639,7 @@ namespace QiDataModel.QITestCases
                                     qiestResultobjVr.UpdateTestDesc("DUT could not regulate voltage and control error value were not 0's");
                                     // No zero-valued control-error packet gives NotTested rather
                                     // than Fail.
-                                    qiestResultobjVr.UpdateTestResult(TestResult.NotTested);
+                                    qiestResultobjVr.UpdateTestResult(TestResult.NOT_TESTED);
                                 }
 
                             testobj.AddTest(qiestResultobjVr);
@@ -662,7 +662,7 @@ namespace QiDataModel.QITestCases
                     }
                     else
                     {
-                        qiestResultobjPhase.UpdateTestResult(TestResult.Fail);
+                        qiestResultobjPhase.UpdateTestResult(TestResult.FAIL);
                         qiestResultobjPhase.UpdateTestDesc("BSUT could not enter into Power transfer phase, Verify the setup and re-run");
                         testobj.AddTest(qiestResultobjPhase);
 
@@ -671,7 +671,7 @@ namespace QiDataModel.QITestCases
                 }
                 else
                 {
-                    qiestResultobjPhase.UpdateTestResult(TestResult.NotTested);
+                    qiestResultobjPhase.UpdateTestResult(TestResult.NOT_TESTED);
                     qiestResultobjPhase.UpdateTestDesc("Tester could not establish communication with BSUT with Vr= 12V ");
                     testobj.AddTest(qiestResultobjPhase);
 
@@ -680,7 +680,7 @@ namespace QiDataModel.QITestCases
             else
             {
 
-                qiestResultobjPhase.UpdateTestResult(TestResult.NotTested);
+                qiestResultobjPhase.UpdateTestResult(TestResult.NOT_TESTED);
                 qiestResultobjPhase.UpdateTestDesc("BSUT could not able to enter into Power Trasnfer Phase with atleast 10 CE packets, Verify the setup and rerun.");
                 testobj.AddTest(qiestResultobjPhase);
 
@@ -707,7 +707,7 @@ namespace QiDataModel.QITestCases
 
 
 
-            StatusMessageElement stmsg2 = new StatusMessageElement(MsgType.Control_Error, true, 2);
+            StatusMessageElement stmsg2 = new StatusMessageElement(MsgType.ControlError, true, 2);
             stmsg2.EloadinOhms = 192;
             stmsg2.strReceivedExpData = "Tester draws Load of 192 ohms.";
             lststmsg.Add(stmsg2);
@@ -715,7 +715,7 @@ namespace QiDataModel.QITestCases
 
 
 
-            StatusMessageElement stmsg3 = new StatusMessageElement(MsgType.Control_Error, true, 3);
+            StatusMessageElement stmsg3 = new StatusMessageElement(MsgType.ControlError, true, 3);
             stmsg3.EloadinOhms = 96;
             stmsg3.strReceivedExpData = "Tester draws Load of 96 ohms.";
             lststmsg.Add(stmsg3);
@@ -725,13 +725,13 @@ namespace QiDataModel.QITestCases
 
 
 
-            StatusMessageElement stmsg4 = new StatusMessageElement(MsgType.Control_Error, true, 4);
+            StatusMessageElement stmsg4 = new StatusMessageElement(MsgType.ControlError, true, 4);
             stmsg4.EloadinOhms = 82;
             stmsg4.strReceivedExpData = "Tester draws Load of 82 ohms.";
             lststmsg.Add(stmsg4);
 
 
-            StatusMessageElement stmsg5 = new StatusMessageElement(MsgType.Control_Error, true, 5);
+            StatusMessageElement stmsg5 = new StatusMessageElement(MsgType.ControlError, true, 5);
             stmsg5.EloadinOhms = 42;
             stmsg5.strReceivedExpData = "Tester draws Load of 42 ohms.";
             lststmsg.Add(stmsg5);
@@ -739,28 +739,28 @@ namespace QiDataModel.QITestCases
 
 
 
-            StatusMessageElement stmsg6 = new StatusMessageElement(MsgType.Control_Error, true, 6);
+            StatusMessageElement stmsg6 = new StatusMessageElement(MsgType.ControlError, true, 6);
             stmsg6.EloadinOhms = 27;
             stmsg6.strReceivedExpData = "Tester draws Load of 27 ohms.";
             lststmsg.Add(stmsg6);
 
 
 
-            StatusMessageElement stmsg7 = new StatusMessageElement(MsgType.Control_Error, true, 7);
+            StatusMessageElement stmsg7 = new StatusMessageElement(MsgType.ControlError, true, 7);
             stmsg7.EloadinOhms = 20;
             stmsg7.strReceivedExpData = "Tester draws Load of 20 ohms.";
             lststmsg.Add(stmsg7);
 
 
 
-            StatusMessageElement stmsg8 = new StatusMessageElement(MsgType.Control_Error, true, 8);
+            StatusMessageElement stmsg8 = new StatusMessageElement(MsgType.ControlError, true, 8);
             stmsg8.EloadinOhms = 16;
             stmsg8.strReceivedExpData = "Tester draws Load of 16 ohms.";
             lststmsg.Add(stmsg8);
 
 
 
-            StatusMessageElement stmsg9 = new StatusMessageElement(MsgType.Control_Error, true, 9);
+            StatusMessageElement stmsg9 = new StatusMessageElement(MsgType.ControlError, true, 9);
             stmsg9.EloadinOhms = 13;
             stmsg9.strReceivedExpData = "Tester draws Load of 13 ohms.";
             lststmsg.Add(stmsg9);
@@ -770,12 +770,12 @@ namespace QiDataModel.QITestCases
 
 
 
-            StatusMessageElement stmsg10 = new StatusMessageElement(MsgType.Control_Error, true, 10);
+            StatusMessageElement stmsg10 = new StatusMessageElement(MsgType.ControlError, true, 10);
             stmsg10.EloadinOhms = 11;
             stmsg10.strReceivedExpData = "Tester draws Load of 11 ohms.";
             lststmsg.Add(stmsg10);
 
-            StatusMessageElement stmsg11 = new StatusMessageElement(MsgType.Control_Error, true, 11);
+            StatusMessageElement stmsg11 = new StatusMessageElement(MsgType.ControlError, true, 11);
             stmsg11.EloadinOhms = 9.6;
             stmsg11.strReceivedExpData = "Tester draws Load of 9.6 ohms, Monitor power signal for 120S.";
             lststmsg.Add(stmsg11);

@@ -64,13 +64,13 @@ namespace QiDataModel.QITestCases
                     m_ObjComm.Stop_Service(testObj.TestId, null, false);
                 }
                 else {
-                    testObj.TestResultObject.UpdateTestResult(AppFrameWork.TestResult.Not_Applicable);
+                    testObj.TestResultObject.UpdateTestResult(AppFrameWork.TestResult.NA);
                     testObj.TestResultObject.UpdateTestDesc("Testcase is applicable to BSUT's with Potential Power greater than 15W");
                 }
             }
             else
             {
-                testObj.TestResultObject.UpdateTestResult(AppFrameWork.TestResult.Not_Applicable);
+                testObj.TestResultObject.UpdateTestResult(AppFrameWork.TestResult.NA);
                 testObj.TestResultObject.UpdateTestDesc("Test case is not Applicable to Base Power Profile BSUT's.");
             }
             return isSkipped;
@@ -95,9 +95,9 @@ namespace QiDataModel.QITestCases
                 {
                     // An empty capture becomes Failed unless ExecuteTestcase already marked the
                     // case Not_Applicable. That result must not be overwritten.
-                    if (testCase.TestResultObject.TestResult != AppFrameWork.TestResult.Not_Applicable)
+                    if (testCase.TestResultObject.TestResult != AppFrameWork.TestResult.NA)
                     {
-                        testCase.TestResultObject.UpdateTestResult(AppFrameWork.TestResult.Failed);
+                        testCase.TestResultObject.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                         testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun");
                     }
                 }
@@ -159,7 +159,7 @@ namespace QiDataModel.QITestCases
                         iqmsgs.Add((TeldeVio.QIMsg)msg);
                     // The Cast throws if any message in the FW_ASSERTIONS category is not an
                     // AssersionMsg.
-                    var assel = qigarenteedpowermsgs.FindAll(x => x.msgCategory == TeldeVio.MsgCategory.FW_ASSERTIONS).Cast<TeldeVio.AssersionMsg>().ToList();
+                    var assel = qigarenteedpowermsgs.FindAll(x => x.msgCategory == TeldeVio.MsgCategory.FW_Assert).Cast<TeldeVio.AssersionMsg>().ToList();
 
                     // Each load lookup passes the previous load as its last argument (-1 for the
                     // first). Every step is therefore found only when it follows the step before
@@ -172,14 +172,14 @@ namespace QiDataModel.QITestCases
                         // each step but are not graded here.
                         double Oldvoltage = AppFrameWork.FWAppObj.FWHost.RTDataManager.GetAverageValue(3, T192OhmsAssMsg.dStartTime+1.0, 0.5);
                         double Oldcurrent = AppFrameWork.FWAppObj.FWHost.RTDataManager.GetAverageValue(2, T192OhmsAssMsg.dStartTime+1.0, 0.5);
-                        Apply192Ohms.UpdateTestResult(AppFrameWork.TestResult.Passed);
+                        Apply192Ohms.UpdateTestResult(AppFrameWork.TestResult.PASS);
                         Apply192Ohms.UpdateTestDesc("TPR_MP1B Switched its load to 192ohms at : " + ModuleHelper.FormatTime(T192OhmsAssMsg.dStartTime, AppFrameWork.Units.S));
                         ModuleHelper.Map_TestResult_Index_Timing(Apply192Ohms, T192OhmsAssMsg.GlobalPktIndex, T192OhmsAssMsg.dStartTime, T192OhmsAssMsg.dStopTime);
                         m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", T192OhmsAssMsg.dStartTime.ToString(), "192", TeldeVio.Measurement_Unit.ohms, "None"));
                     }
                     else
                     {
-                        Apply192Ohms.UpdateTestResult(AppFrameWork.TestResult.Failed);
+                        Apply192Ohms.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                         Apply192Ohms.UpdateTestDesc("TPR_MP1B could not switched its load to 192ohms.verify setup and re-run.");
                     }
 
@@ -222,7 +222,7 @@ namespace QiDataModel.QITestCases
                         {
 
                             CEbefore192.UpdateTestDesc("Load 192 ohms was not applied");
-                            CEbefore192.UpdateTestResult(AppFrameWork.TestResult.Failed);
+                            CEbefore192.UpdateTestResult(AppFrameWork.TestResult.FAIL);
 
                         }
                     }
@@ -230,7 +230,7 @@ namespace QiDataModel.QITestCases
                     {
 
                         CEbefore192.UpdateTestDesc("Calibration load was not applied");
-                        CEbefore192.UpdateTestResult(AppFrameWork.TestResult.Failed);
+                        CEbefore192.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                     }
 
                     TeldeVio.AssersionMsg T96OhmsAssMsg = m_ObjComm.objhelper.GetloadMessage(assel, 96, TeldeVio.EloadMode.Dispatch, 192);
@@ -238,14 +238,14 @@ namespace QiDataModel.QITestCases
                     {
                         double vrr96 = AppFrameWork.FWAppObj.FWHost.RTDataManager.GetAverageValue(3, T96OhmsAssMsg.dStartTime+1.0, 0.5);
                         double crr96 = AppFrameWork.FWAppObj.FWHost.RTDataManager.GetAverageValue(2, T96OhmsAssMsg.dStartTime + 1.0, 0.5);
-                        Apply96Ohms.UpdateTestResult(AppFrameWork.TestResult.Passed);
+                        Apply96Ohms.UpdateTestResult(AppFrameWork.TestResult.PASS);
                         Apply96Ohms.UpdateTestDesc("TPR_MP1B Switched its load to 96ohms at: " + ModuleHelper.FormatTime(T96OhmsAssMsg.dStartTime, AppFrameWork.Units.S));
                         ModuleHelper.Map_TestResult_Index_Timing(Apply96Ohms, T96OhmsAssMsg.GlobalPktIndex, T96OhmsAssMsg.dStartTime, T96OhmsAssMsg.dStopTime);
                         m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", T96OhmsAssMsg.dStartTime.ToString(), "96", TeldeVio.Measurement_Unit.ohms, "None"));
                     }
                     else
                     {
-                        Apply96Ohms.UpdateTestResult(AppFrameWork.TestResult.Failed);
+                        Apply96Ohms.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                         Apply96Ohms.UpdateTestDesc("TPR_MP1B could not switched its load to 96ohms.verify setup and re-run.");
                     }
                     testobj.AddTest(Apply96Ohms);
@@ -266,14 +266,14 @@ namespace QiDataModel.QITestCases
                         else
                         {
                             CEbetween192and96.UpdateTestDesc("Load 96ohms was not applied");
-                            CEbetween192and96.UpdateTestResult(AppFrameWork.TestResult.Failed);
+                            CEbetween192and96.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                         }
 
                     }
                     else
                     {
                         CEbetween192and96.UpdateTestDesc("Load 192ohms was not applied");
-                        CEbetween192and96.UpdateTestResult(AppFrameWork.TestResult.Failed);
+                        CEbetween192and96.UpdateTestResult(AppFrameWork.TestResult.FAIL);
 
                     }
 
@@ -284,14 +284,14 @@ namespace QiDataModel.QITestCases
                     {
                         double vrr82 = AppFrameWork.FWAppObj.FWHost.RTDataManager.GetAverageValue(3, T82OhmsAssMsg.dStartTime + 1.0, 0.5);
                         double crr82 = AppFrameWork.FWAppObj.FWHost.RTDataManager.GetAverageValue(2, T82OhmsAssMsg.dStartTime + 1.0, 0.5);
-                        Apply82Ohms.UpdateTestResult(AppFrameWork.TestResult.Passed);
+                        Apply82Ohms.UpdateTestResult(AppFrameWork.TestResult.PASS);
                         Apply82Ohms.UpdateTestDesc("TPR_MP1B Switched its load to 82ohms at: "+ ModuleHelper.FormatTime(T82OhmsAssMsg.dStartTime, AppFrameWork.Units.S));
                         ModuleHelper.Map_TestResult_Index_Timing(Apply82Ohms, T82OhmsAssMsg.GlobalPktIndex, T82OhmsAssMsg.dStartTime, T82OhmsAssMsg.dStopTime);
                         m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", T82OhmsAssMsg.dStartTime.ToString(), "82", TeldeVio.Measurement_Unit.ohms, "None"));
                     }
                     else
                     {
-                        Apply82Ohms.UpdateTestResult(AppFrameWork.TestResult.Failed);
+                        Apply82Ohms.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                         Apply82Ohms.UpdateTestDesc("TPR_MP1B could not switched its load to 82ohms.verify setup and re-run.");
                     }
                     testobj.AddTest(Apply82Ohms);
@@ -307,13 +307,13 @@ namespace QiDataModel.QITestCases
                         else
                         {
                             CEbetween96and82.UpdateTestDesc("Load 82ohms was not applied");
-                            CEbetween96and82.UpdateTestResult(AppFrameWork.TestResult.Failed);
+                            CEbetween96and82.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                         }
                     }
                     else
                     {
                         CEbetween96and82.UpdateTestDesc("Load 96ohms was not applied");
-                        CEbetween96and82.UpdateTestResult(AppFrameWork.TestResult.Failed);
+                        CEbetween96and82.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                     }
 
 
@@ -324,14 +324,14 @@ namespace QiDataModel.QITestCases
                     {
                         double vrr42 = AppFrameWork.FWAppObj.FWHost.RTDataManager.GetAverageValue(3, T42OhmsAssMsg.dStartTime + 1.0, 0.5);
                         double crr42 = AppFrameWork.FWAppObj.FWHost.RTDataManager.GetAverageValue(2, T42OhmsAssMsg.dStartTime + 1.0, 0.5);
-                        Apply42Ohms.UpdateTestResult(AppFrameWork.TestResult.Passed);
+                        Apply42Ohms.UpdateTestResult(AppFrameWork.TestResult.PASS);
                         Apply42Ohms.UpdateTestDesc("TPR_MP1B Switched its load to 42ohms at: "+ ModuleHelper.FormatTime(T42OhmsAssMsg.dStartTime, AppFrameWork.Units.S));
                         ModuleHelper.Map_TestResult_Index_Timing(Apply42Ohms, T42OhmsAssMsg.GlobalPktIndex, T42OhmsAssMsg.dStartTime, T42OhmsAssMsg.dStopTime);
                         m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", T42OhmsAssMsg.dStartTime.ToString(), "42", TeldeVio.Measurement_Unit.ohms, "None"));
                     }
                     else
                     {
-                        Apply42Ohms.UpdateTestResult(AppFrameWork.TestResult.Failed);
+                        Apply42Ohms.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                         Apply42Ohms.UpdateTestDesc("TPR_MP1B could not switched its load to 42ohms.verify setup and re-run.");
                     }
                     testobj.AddTest(Apply42Ohms);
@@ -346,13 +346,13 @@ namespace QiDataModel.QITestCases
                         else
                         {
                             CEbetween82and42.UpdateTestDesc("Load 42ohms was not applied");
-                            CEbetween82and42.UpdateTestResult(AppFrameWork.TestResult.Failed);
+                            CEbetween82and42.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                         }
                     }
                     else
                     {
                         CEbetween82and42.UpdateTestDesc("Load 82ohms was not applied");
-                        CEbetween82and42.UpdateTestResult(AppFrameWork.TestResult.Failed);
+                        CEbetween82and42.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                     }
 
 
@@ -367,14 +367,14 @@ namespace QiDataModel.QITestCases
                     {
                         double vrr27 =AppFrameWork.FWAppObj.FWHost.RTDataManager.GetAverageValue(3, T27OhmsAssMsg.dStartTime + 1.0, 0.5);
                         double crr27 = AppFrameWork.FWAppObj.FWHost.RTDataManager.GetAverageValue(2, T27OhmsAssMsg.dStartTime + 1.0, 0.5);
-                        Apply27Ohms.UpdateTestResult(AppFrameWork.TestResult.Passed);
+                        Apply27Ohms.UpdateTestResult(AppFrameWork.TestResult.PASS);
                         Apply27Ohms.UpdateTestDesc("TPR_MP1B Switched its load to 27ohms at: "+ ModuleHelper.FormatTime(T27OhmsAssMsg.dStartTime, AppFrameWork.Units.S));
                         ModuleHelper.Map_TestResult_Index_Timing(Apply27Ohms, T27OhmsAssMsg.GlobalPktIndex, T27OhmsAssMsg.dStartTime, T27OhmsAssMsg.dStopTime);
                         m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", T27OhmsAssMsg.dStartTime.ToString(), "27", TeldeVio.Measurement_Unit.ohms, "None"));
                     }
                     else
                     {
-                        Apply27Ohms.UpdateTestResult(AppFrameWork.TestResult.Failed);
+                        Apply27Ohms.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                         Apply27Ohms.UpdateTestDesc("TPR_MP1B could not switched its load to 27ohms.verify setup and re-run.");
                     }
 
@@ -389,13 +389,13 @@ namespace QiDataModel.QITestCases
                         else
                         {
                             CEbetween42and27.UpdateTestDesc("Load 27ohms was not applied");
-                            CEbetween42and27.UpdateTestResult(AppFrameWork.TestResult.Failed);
+                            CEbetween42and27.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                         }
                     }
                     else
                     {
                         CEbetween42and27.UpdateTestDesc("Load 42ohms was not applied");
-                        CEbetween42and27.UpdateTestResult(AppFrameWork.TestResult.Failed);
+                        CEbetween42and27.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                     }
 
 
@@ -409,14 +409,14 @@ namespace QiDataModel.QITestCases
                     {
                         double vrr20 = AppFrameWork.FWAppObj.FWHost.RTDataManager.GetAverageValue(3, T20OhmsAssMsg.dStartTime + 1.0, 0.5);
                         double crr20 = AppFrameWork.FWAppObj.FWHost.RTDataManager.GetAverageValue(2, T20OhmsAssMsg.dStartTime + 1.0, 0.5);
-                        Apply20Ohms.UpdateTestResult(AppFrameWork.TestResult.Passed);
+                        Apply20Ohms.UpdateTestResult(AppFrameWork.TestResult.PASS);
                         Apply20Ohms.UpdateTestDesc("TPR_MP1B Switched its load to 20ohms at: " + ModuleHelper.FormatTime(T20OhmsAssMsg.dStartTime, AppFrameWork.Units.S));
                         ModuleHelper.Map_TestResult_Index_Timing(Apply20Ohms, T20OhmsAssMsg.GlobalPktIndex, T20OhmsAssMsg.dStartTime, T20OhmsAssMsg.dStopTime);
                         m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", T20OhmsAssMsg.dStartTime.ToString(), "20", TeldeVio.Measurement_Unit.ohms, "None"));
                     }
                     else
                     {
-                        Apply20Ohms.UpdateTestResult(AppFrameWork.TestResult.Failed);
+                        Apply20Ohms.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                         Apply20Ohms.UpdateTestDesc("TPR_MP1B could not switched its load to 20ohms.verify setup and re-run.");
                     }
                     testobj.AddTest(Apply20Ohms);
@@ -430,13 +430,13 @@ namespace QiDataModel.QITestCases
                         else
                         {
                             CEbetween27and20.UpdateTestDesc("Load 20ohms was not applied");
-                            CEbetween27and20.UpdateTestResult(AppFrameWork.TestResult.Failed);
+                            CEbetween27and20.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                         }
                     }
                     else
                     {
                         CEbetween27and20.UpdateTestDesc("Load 27ohms was not applied");
-                        CEbetween27and20.UpdateTestResult(AppFrameWork.TestResult.Failed);
+                        CEbetween27and20.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                     }
 
 
@@ -450,14 +450,14 @@ namespace QiDataModel.QITestCases
                     {
                         double vrr16 = AppFrameWork.FWAppObj.FWHost.RTDataManager.GetAverageValue(3, T16OhmsAssMsg.dStartTime + 1.0, 0.5);
                         double crr16 = AppFrameWork.FWAppObj.FWHost.RTDataManager.GetAverageValue(2, T16OhmsAssMsg.dStartTime + 1.0, 0.5);
-                        Apply16Ohms.UpdateTestResult(AppFrameWork.TestResult.Passed);
+                        Apply16Ohms.UpdateTestResult(AppFrameWork.TestResult.PASS);
                         Apply16Ohms.UpdateTestDesc("TPR_MP1B Switched its load to 16ohms at: " + ModuleHelper.FormatTime(T16OhmsAssMsg.dStartTime, AppFrameWork.Units.S));
                         ModuleHelper.Map_TestResult_Index_Timing(Apply16Ohms, T16OhmsAssMsg.GlobalPktIndex, T16OhmsAssMsg.dStartTime, T16OhmsAssMsg.dStopTime);
                         m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", T16OhmsAssMsg.dStartTime.ToString(), "16", TeldeVio.Measurement_Unit.ohms, "None"));
                     }
                     else
                     {
-                        Apply16Ohms.UpdateTestResult(AppFrameWork.TestResult.Failed);
+                        Apply16Ohms.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                         Apply16Ohms.UpdateTestDesc("TPR_MP1B could not switched its load to 16ohms.verify setup and re-run.");
                     }
                     testobj.AddTest(Apply16Ohms);
@@ -471,14 +471,14 @@ namespace QiDataModel.QITestCases
                         else
                         {
                             CEbetween20and16.UpdateTestDesc("Load 16ohms was not applied");
-                            CEbetween20and16.UpdateTestResult(AppFrameWork.TestResult.Failed);
+                            CEbetween20and16.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                         }
 
                     }
                     else
                     {
                         CEbetween20and16.UpdateTestDesc("Load 20ohms was not applied");
-                        CEbetween20and16.UpdateTestResult(AppFrameWork.TestResult.Failed);
+                        CEbetween20and16.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                     }
 
                     TeldeVio.AssersionMsg T13OhmsAssMsg = m_ObjComm.objhelper.GetloadMessage(assel, 13, TeldeVio.EloadMode.Dispatch, 16);
@@ -489,14 +489,14 @@ namespace QiDataModel.QITestCases
                     {
                         double vrr13 = AppFrameWork.FWAppObj.FWHost.RTDataManager.GetAverageValue(3, T13OhmsAssMsg.dStartTime + 1.0, 0.5);
                         double crr13 = AppFrameWork.FWAppObj.FWHost.RTDataManager.GetAverageValue(2, T13OhmsAssMsg.dStartTime + 1.0, 0.5);
-                        Apply13Ohms.UpdateTestResult(AppFrameWork.TestResult.Passed);
+                        Apply13Ohms.UpdateTestResult(AppFrameWork.TestResult.PASS);
                         Apply13Ohms.UpdateTestDesc("TPR_MP1B Switched its load to 13ohms at: " + ModuleHelper.FormatTime(T13OhmsAssMsg.dStartTime, AppFrameWork.Units.S));
                         ModuleHelper.Map_TestResult_Index_Timing(Apply13Ohms, T13OhmsAssMsg.GlobalPktIndex, T13OhmsAssMsg.dStartTime, T13OhmsAssMsg.dStopTime);
                         m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", T13OhmsAssMsg.dStartTime.ToString(), "13", TeldeVio.Measurement_Unit.ohms, "None"));
                     }
                     else
                     {
-                        Apply13Ohms.UpdateTestResult(AppFrameWork.TestResult.Failed);
+                        Apply13Ohms.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                         Apply13Ohms.UpdateTestDesc("TPR_MP1B could not switched its load to 13ohms.verify setup and re-run.");
                     }
                     testobj.AddTest(Apply13Ohms);
@@ -510,13 +510,13 @@ namespace QiDataModel.QITestCases
                         else
                         {
                             CEbetween16and13.UpdateTestDesc("Load 13ohms was not applied");
-                            CEbetween16and13.UpdateTestResult(AppFrameWork.TestResult.Failed);
+                            CEbetween16and13.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                         }
                     }
                     else
                     {
                         CEbetween16and13.UpdateTestDesc("Load 16ohms was not applied");
-                        CEbetween16and13.UpdateTestResult(AppFrameWork.TestResult.Failed);
+                        CEbetween16and13.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                     }
 
 
@@ -529,14 +529,14 @@ namespace QiDataModel.QITestCases
                     {
                         double vrr11 = AppFrameWork.FWAppObj.FWHost.RTDataManager.GetAverageValue(3, T11OhmsAssMsg.dStartTime + 1.0, 0.5);
                         double crr11 = AppFrameWork.FWAppObj.FWHost.RTDataManager.GetAverageValue(2, T11OhmsAssMsg.dStartTime + 1.0, 0.5);
-                        Apply11Ohms.UpdateTestResult( AppFrameWork.TestResult.Passed);
+                        Apply11Ohms.UpdateTestResult( AppFrameWork.TestResult.PASS);
                         Apply11Ohms.UpdateTestDesc("TPR_MP1B Switched its load to 11ohms at: " + ModuleHelper.FormatTime(T11OhmsAssMsg.dStartTime, AppFrameWork.Units.S));
                         ModuleHelper.Map_TestResult_Index_Timing(Apply11Ohms, T11OhmsAssMsg.GlobalPktIndex, T11OhmsAssMsg.dStartTime, T11OhmsAssMsg.dStopTime);
                         m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", T11OhmsAssMsg.dStartTime.ToString(), "11", TeldeVio.Measurement_Unit.ohms, "None"));
                     }
                     else
                     {
-                        Apply11Ohms.UpdateTestResult(AppFrameWork.TestResult.Failed);
+                        Apply11Ohms.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                         Apply11Ohms.UpdateTestDesc("TPR_MP1B could not switched its load to 11ohms.verify setup and re-run.");
                     }
                     testobj.AddTest(Apply11Ohms);
@@ -552,14 +552,14 @@ namespace QiDataModel.QITestCases
                         else
                         {
                             CEbetween13and11.UpdateTestDesc("Load 11ohms was not applied");
-                            CEbetween13and11.UpdateTestResult(AppFrameWork.TestResult.Failed);
+                            CEbetween13and11.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                         }
 
                     }
                     else
                     {
                         CEbetween13and11.UpdateTestDesc("Load 13ohms was not applied");
-                        CEbetween13and11.UpdateTestResult(AppFrameWork.TestResult.Failed);
+                        CEbetween13and11.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                     }
 
                     TeldeVio.AssersionMsg asr906ohms = m_ObjComm.objhelper.GetloadMessage(assel, 9.6, TeldeVio.EloadMode.Dispatch, 11);
@@ -568,14 +568,14 @@ namespace QiDataModel.QITestCases
                     {
                         double vr906 = AppFrameWork.FWAppObj.FWHost.RTDataManager.GetAverageValue(3, asr906ohms.dStartTime + 1.0, 0.5);
                         double c906 = AppFrameWork.FWAppObj.FWHost.RTDataManager.GetAverageValue(2, asr906ohms.dStartTime + 1.0, 0.5);
-                        Apply96OHms.UpdateTestResult(AppFrameWork.TestResult.Passed);
+                        Apply96OHms.UpdateTestResult(AppFrameWork.TestResult.PASS);
                         Apply96OHms.UpdateTestDesc("TPR_MP1B Switched its load to 9.6ohms at: " + ModuleHelper.FormatTime(asr906ohms.dStartTime, AppFrameWork.Units.S));
                         ModuleHelper.Map_TestResult_Index_Timing(Apply96OHms, asr906ohms.GlobalPktIndex, asr906ohms.dStartTime, asr906ohms.dStopTime);
                         m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", asr906ohms.dStartTime.ToString(), "9.6", TeldeVio.Measurement_Unit.ohms, "None"));
                     }
                     else
                     {
-                        Apply96OHms.UpdateTestResult(AppFrameWork.TestResult.Failed);
+                        Apply96OHms.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                         Apply96OHms.UpdateTestDesc("TPR_MP1B could not switched its load to 9.6ohms.verify setup and re-run.");
                     }
                     testobj.AddTest(Apply96OHms);
@@ -590,14 +590,14 @@ namespace QiDataModel.QITestCases
                         else
                         {
                             CEbetween11and96.UpdateTestDesc("Load 9.6ohms was not applied");
-                            CEbetween11and96.UpdateTestResult(AppFrameWork.TestResult.Failed);
+                            CEbetween11and96.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                         }
 
                     }
                     else
                     {
                         CEbetween11and96.UpdateTestDesc("Load 11ohms was not applied");
-                        CEbetween11and96.UpdateTestResult(AppFrameWork.TestResult.Failed);
+                        CEbetween11and96.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                     }
 
 
@@ -642,7 +642,7 @@ namespace QiDataModel.QITestCases
                                 {
 
                                     CE10after96.UpdateTestDesc("Tester sent Sequence of Control Error packets with -1, 0, +1 sent after applying 9.6ohm");
-                                    CE10after96.UpdateTestResult(AppFrameWork.TestResult.Passed);
+                                    CE10after96.UpdateTestResult(AppFrameWork.TestResult.PASS);
 
                                     double v = 0;
                                     if (asr906ohms != null)
@@ -662,9 +662,9 @@ namespace QiDataModel.QITestCases
                                             // 0.95 = 11.4 and 12 × 1.05 = 12.6. Both ends are
                                             // inclusive.
                                             if (v < 11.4 || v > 12.6)
-                                                Vrmeasured.UpdateTestResult(AppFrameWork.TestResult.Failed);
+                                                Vrmeasured.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                                             else
-                                                Vrmeasured.UpdateTestResult(AppFrameWork.TestResult.Passed);
+                                                Vrmeasured.UpdateTestResult(AppFrameWork.TestResult.PASS);
                                             Vrmeasured.UpdateTestDesc("Measured voltage is " + ModuleHelper.FormatVolt(v, AppFrameWork.Units.V) + " ,at " + ModuleHelper.FormatTime(tempmsg.dStartTime - 0.04, AppFrameWork.Units.S) + " Limits[11.4v ~ 12.6v]");
                                             ModuleHelper.Map_TestResult_Index_Timing(Vrmeasured, asr906ohms.GlobalPktIndex, tempmsg.dStopTime - 0.04, tempmsg.dStopTime - 0.04);
                                             m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Rectified voltage", (tempmsg.dStopTime + 0.05).ToString(), v.ToString(), TeldeVio.Measurement_Unit.V, "None"));
@@ -672,27 +672,27 @@ namespace QiDataModel.QITestCases
                                         else
                                         {
                                             Vrmeasured.UpdateTestDesc("BSUT could not regulate voltage at Final load");
-                                            Vrmeasured.UpdateTestResult(AppFrameWork.TestResult.Failed);
+                                            Vrmeasured.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                                         }
                                     }
                                 }
                                 else
                                 {
                                     CE10after96.UpdateTestDesc("Tester failed to send 10 Control Error packets with -1, 0, +1 after applying 9.6ohm");
-                                    CE10after96.UpdateTestResult(AppFrameWork.TestResult.Not_Tested);
+                                    CE10after96.UpdateTestResult(AppFrameWork.TestResult.NOT_TESTED);
                                 }
                             }
                             else
                             {
                                 CE10after96.UpdateTestDesc("Tester failed to send 10 Control Error packets with -1, 0, +1 after applying 9.6ohm");
-                                CE10after96.UpdateTestResult(AppFrameWork.TestResult.Not_Tested);
+                                CE10after96.UpdateTestResult(AppFrameWork.TestResult.NOT_TESTED);
                             }
 
                         }
                         else
                         {
                             CE10after96.UpdateTestDesc("Tester failed to send 10 Control Error packets with -1, 0, +1 after applying 9.6ohm");
-                            CE10after96.UpdateTestResult(AppFrameWork.TestResult.Not_Tested);
+                            CE10after96.UpdateTestResult(AppFrameWork.TestResult.NOT_TESTED);
                         }
                     }
                     else
@@ -700,7 +700,7 @@ namespace QiDataModel.QITestCases
                         // A missing 9.6 ohm assertion is a Failed result, unlike the Not_Tested
                         // outcomes above, because the load step itself did not happen.
                         CE10after96.UpdateTestDesc("Tester failed to apply 9.6ohm");
-                        CE10after96.UpdateTestResult(AppFrameWork.TestResult.Failed);
+                        CE10after96.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                     }
 
                     testobj.AddTest(CE10after96);
@@ -710,14 +710,14 @@ namespace QiDataModel.QITestCases
                 }
                 else
                 {
-                    Apply96OHms.UpdateTestResult(AppFrameWork.TestResult.Failed);
+                    Apply96OHms.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                     Apply96OHms.UpdateTestDesc("BSUT removed power signal before applying final 9.6 ohms load");
                     testobj.AddTest(Apply96OHms);
                 }
             }
             else
             {
-                PTCH.UpdateTestResult(AppFrameWork.TestResult.Failed);
+                PTCH.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                 PTCH.UpdateTestDesc("Tester could not establish communication with BSUT with Vr= 12V ");
                 testobj.AddTest(PTCH);
             }
@@ -744,7 +744,7 @@ namespace QiDataModel.QITestCases
             {
                 for (int i = 0; i < QiPktData.QIPhaseControl.Count; i++)
                 {
-                    if (QiPktData.QIPhaseControl[i].PhaseType == TeldeVio.Phase_Type.POWER_TRANSFER)
+                    if (QiPktData.QIPhaseControl[i].PhaseType == TeldeVio.Phase_Type.Power_Transfer_Phase)
                     {
                         // The first power transfer phase that holds any packet after the anchor
                         // assertion is taken whole, from its first to its last packet. A phase

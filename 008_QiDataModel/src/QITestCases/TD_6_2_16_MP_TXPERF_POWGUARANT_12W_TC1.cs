@@ -56,7 +56,7 @@ namespace QiDataModel.QITestCases
                 else
                 {
                     // Only the description explains the power limit. The result is a plain Fail.
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Fail);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Testcase is only applicable to EPP devices with Potential Load Power is >= 12W");
                 }
             }
@@ -109,7 +109,7 @@ namespace QiDataModel.QITestCases
 
             // A power transfer phase must hold at least 10 messages before any step is judged.
             // Without it the whole case is NotTested rather than Fail.
-            TeldeVio.QIPhaseControl testphase = ObjComm.objhelper.GetExpectedQIphase(QiPktData.QIPhaseControl, TeldeVio.Phase_Type.PowerTransferPhase, 0, 10);
+            TeldeVio.QIPhaseControl testphase = ObjComm.objhelper.GetExpectedQIphase(QiPktData.QIPhaseControl, TeldeVio.Phase_Type.Power_Transfer_Phase, 0, 10);
 
             if (testphase != null)
             {
@@ -122,7 +122,7 @@ namespace QiDataModel.QITestCases
                     // The load steps search a second view of the same phase that needs 70
                     // messages. That is enough to span all the load changes and the control error
                     // packets between them.
-                    TeldeVio.QIPhaseControl testphase1 = m_ObjComm.objhelper.GetExpectedQIphase(QiPktData.QIPhaseControl, TeldeVio.Phase_Type.PowerTransferPhase, 0, 70);
+                    TeldeVio.QIPhaseControl testphase1 = m_ObjComm.objhelper.GetExpectedQIphase(QiPktData.QIPhaseControl, TeldeVio.Phase_Type.Power_Transfer_Phase, 0, 70);
 
                     if (testphase1 != null)
                     {
@@ -144,14 +144,14 @@ namespace QiDataModel.QITestCases
                             // gives 0.0025 to 0.1225.
                             if ((v1 > 0.0025) && (v1 < 0.1225))
                             {
-                                _Notice2.UpdateTestResult(TestResult.Pass);
+                                _Notice2.UpdateTestResult(TestResult.PASS);
                                 // The power shown is the product of the two channel averages, e.g.
                                 // 0.1 × 12 = 1.2.
                                 _Notice2.UpdateTestDesc("TPR_MP1B Switched its load to 192ohms. Measured power is :" + ModuleHelper.FormatPower((v1 * c1)) + "Measured time:" + ModuleHelper.FormatTime((_msg1.dStartTime + 1)));
                             }
                             else
                             {
-                                _Notice2.UpdateTestResult(TestResult.Fail);
+                                _Notice2.UpdateTestResult(TestResult.FAIL);
                                 // The failure text reports the channel 3 average in amps. The
                                 // "##.##" format has no required digits, so 0.06 prints as ".06".
                                 _Notice2.UpdateTestDesc("Tester Could not draw expected current, Measured Current is :" + v1.ToString("##.##") + "A, at: " + ModuleHelper.FormatTime((_msg1.dStartTime + 1)) + ", Expected [0.0025A ~ 0.1225A]");
@@ -160,7 +160,7 @@ namespace QiDataModel.QITestCases
                         }
                         else
                         {
-                            _Notice2.UpdateTestResult(TestResult.Fail);
+                            _Notice2.UpdateTestResult(TestResult.FAIL);
                             _Notice2.UpdateTestDesc("TPR_MP1B could not switched its load to 192ohms.verify setup and re-run.");
                         }
                         // Each load notice is added right after it is judged, so load results
@@ -182,18 +182,18 @@ namespace QiDataModel.QITestCases
                             // Band is 0.125 ± 0.06, so readings from 0.065 to 0.185 pass.
                             if ((v1 > 0.065) && (v1 < 0.185))
                             {
-                                _Notice3.UpdateTestResult(TestResult.Pass);
+                                _Notice3.UpdateTestResult(TestResult.PASS);
                                 _Notice3.UpdateTestDesc("TPR_MP1B Switched its load to 96ohms. Measured power is :" + ModuleHelper.FormatPower((v1 * c1)) + "Measured time:" + ModuleHelper.FormatTime((_msg2.dStartTime + 1)));
                             }
                             else
                             {
-                                _Notice3.UpdateTestResult(TestResult.Fail);
+                                _Notice3.UpdateTestResult(TestResult.FAIL);
                                 _Notice3.UpdateTestDesc("Tester Could not draw expected current, Measured Current is :" + v1.ToString("##.##") + "A, at: " + ModuleHelper.FormatTime((_msg2.dStartTime + 1)) + ", Expected [0.065A ~ 0.185A]");
                             }
                         }
                         else
                         {
-                            _Notice3.UpdateTestResult(TestResult.Fail);
+                            _Notice3.UpdateTestResult(TestResult.FAIL);
                             _Notice3.UpdateTestDesc("TPR_MP1B could not switched its load to 96ohms.verify setup and re-run.");
                         }
                         testobj.AddTest(_Notice3);
@@ -213,18 +213,18 @@ namespace QiDataModel.QITestCases
                             // Band is 0.146 ± 0.06, so readings from 0.086 to 0.206 pass.
                             if ((v1 > 0.086) && (v1 < 0.206))
                             {
-                                _Notice4.UpdateTestResult(TestResult.Pass);
+                                _Notice4.UpdateTestResult(TestResult.PASS);
                                 _Notice4.UpdateTestDesc("TPR_MP1B Switched its load to 82ohms. Measured power is :" + ModuleHelper.FormatPower((v1 * c1)) + "Measured time:" + ModuleHelper.FormatTime((_msg3.dStartTime + 1)));
                             }
                             else
                             {
-                                _Notice4.UpdateTestResult(TestResult.Fail);
+                                _Notice4.UpdateTestResult(TestResult.FAIL);
                                 _Notice4.UpdateTestDesc("Tester Could not draw expected current, Measured Current is :" + v1.ToString("##.##") + "A, at: " + ModuleHelper.FormatTime((_msg3.dStartTime + 1)) + ", Expected [0.086A ~ 0.206A]");
                             }
                         }
                         else
                         {
-                            _Notice4.UpdateTestResult(TestResult.Fail);
+                            _Notice4.UpdateTestResult(TestResult.FAIL);
                             _Notice4.UpdateTestDesc("TPR_MP1B could not switched its load to 82ohms.verify setup and re-run.");
                         }
                         testobj.AddTest(_Notice4);
@@ -244,19 +244,19 @@ namespace QiDataModel.QITestCases
                             // Band is 0.285 ± 0.06, so readings from 0.225 to 0.345 pass.
                             if ((v1 > 0.225) && (v1 < 0.345))
                             {
-                                _Notice5.UpdateTestResult(TestResult.Pass);
+                                _Notice5.UpdateTestResult(TestResult.PASS);
                                 _Notice5.UpdateTestDesc("TPR_MP1B Switched its load to 42ohms. Measured power is :" + ModuleHelper.FormatPower((v1 * c1)) + "Measured time:" + ModuleHelper.FormatTime((_msg4.dStartTime + 1)));
                             }
                             else
                             {
-                                _Notice5.UpdateTestResult(TestResult.Fail);
+                                _Notice5.UpdateTestResult(TestResult.FAIL);
                                 _Notice5.UpdateTestDesc("Tester Could not draw expected current, Measured Current is :" + v1.ToString("##.##") + "A, at: " + ModuleHelper.FormatTime((_msg4.dStartTime + 1)) + ", Expected [0.225A ~ 0.345A]");
 
                             }
                         }
                         else
                         {
-                            _Notice5.UpdateTestResult(TestResult.Fail);
+                            _Notice5.UpdateTestResult(TestResult.FAIL);
                             _Notice5.UpdateTestDesc("TPR_MP1B could not switched its load to 42ohms.verify setup and re-run.");
                         }
                         testobj.AddTest(_Notice5);
@@ -276,18 +276,18 @@ namespace QiDataModel.QITestCases
                             // Band is 0.445 ± 0.06, so readings from 0.385 to 0.505 pass.
                             if ((v1 > 0.385) && (v1 < 0.505))
                             {
-                                _Notice6.UpdateTestResult(TestResult.Pass);
+                                _Notice6.UpdateTestResult(TestResult.PASS);
                                 _Notice6.UpdateTestDesc("TPR_MP1B Switched its load to 27ohms. Measured power is :" + ModuleHelper.FormatPower((v1 * c1)) + "Measured time:" + ModuleHelper.FormatTime((_msg5.dStartTime + 1)));
                             }
                             else
                             {
-                                _Notice6.UpdateTestResult(TestResult.Fail);
+                                _Notice6.UpdateTestResult(TestResult.FAIL);
                                 _Notice6.UpdateTestDesc("Tester Could not draw expected current, Measured Current is :" + v1.ToString("##.##") + "A, at: " + ModuleHelper.FormatTime((_msg5.dStartTime + 1)) + ", Expected [0.385A ~ 0.505A]");
                             }
                         }
                         else
                         {
-                            _Notice6.UpdateTestResult(TestResult.Fail);
+                            _Notice6.UpdateTestResult(TestResult.FAIL);
                             _Notice6.UpdateTestDesc("TPR_MP1B could not switched its load to 27ohms.verify setup and re-run.");
                         }
                         testobj.AddTest(_Notice6);
@@ -308,18 +308,18 @@ namespace QiDataModel.QITestCases
                             // Band is 0.6 ± 0.06, so readings from 0.54 to 0.66 pass.
                             if ((v1 > 0.54) && (v1 < 0.66))
                             {
-                                _Notice7.UpdateTestResult(TestResult.Pass);
+                                _Notice7.UpdateTestResult(TestResult.PASS);
                                 _Notice7.UpdateTestDesc("TPR_MP1B Switched its load to 20ohms. Measured power is :" + ModuleHelper.FormatPower((v1 * c1)) + "Measured time:" + ModuleHelper.FormatTime((_msg6.dStartTime + 1)));
                             }
                             else
                             {
-                                _Notice7.UpdateTestResult(TestResult.Fail);
+                                _Notice7.UpdateTestResult(TestResult.FAIL);
                                 _Notice7.UpdateTestDesc("Tester Could not draw expected current, Measured Current is :" + v1.ToString("##.##") + "A, at: " + ModuleHelper.FormatTime((_msg6.dStartTime + 1)) + ", Expected [0.54A ~ 0.66A]");
                             }
                         }
                         else
                         {
-                            _Notice7.UpdateTestResult(TestResult.Fail);
+                            _Notice7.UpdateTestResult(TestResult.FAIL);
                             _Notice7.UpdateTestDesc("TPR_MP1B could not switched its load to 20ohms.verify setup and re-run.");
                         }
                         testobj.AddTest(_Notice7);
@@ -339,18 +339,18 @@ namespace QiDataModel.QITestCases
                             // Band is 0.75 ± 0.06, so readings from 0.69 to 0.81 pass.
                             if ((v1 > 0.69) && (v1 < 0.81))
                             {
-                                _Notice8.UpdateTestResult(TestResult.Pass);
+                                _Notice8.UpdateTestResult(TestResult.PASS);
                                 _Notice8.UpdateTestDesc("TPR_MP1B Switched its load to 16ohms. Measured power is :" + ModuleHelper.FormatPower((v1 * c1)) + "Measured time:" + ModuleHelper.FormatTime((_msg7.dStartTime + 1)));
                             }
                             else
                             {
-                                _Notice8.UpdateTestResult(TestResult.Fail);
+                                _Notice8.UpdateTestResult(TestResult.FAIL);
                                 _Notice8.UpdateTestDesc("Tester Could not draw expected current, Measured Current is :" + v1.ToString("##.##") + "A, at: " + ModuleHelper.FormatTime((_msg7.dStartTime + 1)) + ", Expected [0.69A ~ 0.81A]");
                             }
                         }
                         else
                         {
-                            _Notice8.UpdateTestResult(TestResult.Fail);
+                            _Notice8.UpdateTestResult(TestResult.FAIL);
                             _Notice8.UpdateTestDesc("TPR_MP1B could not switched its load to 16ohms.verify setup and re-run.");
                         }
                         testobj.AddTest(_Notice8);
@@ -370,18 +370,18 @@ namespace QiDataModel.QITestCases
                             // Band is 0.92 ± 0.06, so readings from 0.86 to 0.98 pass.
                             if ((v1 > 0.86) && (v1 < 0.98))
                             {
-                                _Notice9.UpdateTestResult(TestResult.Pass);
+                                _Notice9.UpdateTestResult(TestResult.PASS);
                                 _Notice9.UpdateTestDesc("TPR_MP1B Switched its load to 13ohms. Measured power is :" + ModuleHelper.FormatPower((v1 * c1)) + "Measured time:" + ModuleHelper.FormatTime((_msg8.dStartTime + 1)));
                             }
                             else
                             {
-                                _Notice9.UpdateTestResult(TestResult.Fail);
+                                _Notice9.UpdateTestResult(TestResult.FAIL);
                                 _Notice9.UpdateTestDesc("Tester Could not draw expected current, Measured Current is :" + v1.ToString("##.##") + "A, at: " + ModuleHelper.FormatTime((_msg8.dStartTime + 1)) + ", Expected [0.86A ~ 0.98A]");
                             }
                         }
                         else
                         {
-                            _Notice9.UpdateTestResult(TestResult.Fail);
+                            _Notice9.UpdateTestResult(TestResult.FAIL);
                             _Notice9.UpdateTestDesc("TPR_MP1B could not switched its load to 13ohms.verify setup and re-run.");
                         }
                         testobj.AddTest(_Notice9);
@@ -401,18 +401,18 @@ namespace QiDataModel.QITestCases
                             // Band is 1.09 ± 0.06, so readings from 1.03 to 1.15 pass.
                             if ((v1 > 1.03) && (v1 < 1.15))
                             {
-                                _Notice10.UpdateTestResult(TestResult.Pass);
+                                _Notice10.UpdateTestResult(TestResult.PASS);
                                 _Notice10.UpdateTestDesc("TPR_MP1B Switched its load to 11ohms. Measured power is :" + ModuleHelper.FormatPower((v1 * c1)) + "Measured time:" + ModuleHelper.FormatTime((_msg9.dStartTime + 1)));
                             }
                             else
                             {
-                                _Notice10.UpdateTestResult(TestResult.Fail);
+                                _Notice10.UpdateTestResult(TestResult.FAIL);
                                 _Notice10.UpdateTestDesc("Tester Could not draw expected current, Measured Current is :" + v1.ToString("##.##") + "A, at: " + ModuleHelper.FormatTime((_msg9.dStartTime + 1)) + ", Expected [1.03A ~ 1.15A]");
                             }
                         }
                         else
                         {
-                            _Notice10.UpdateTestResult(TestResult.Fail);
+                            _Notice10.UpdateTestResult(TestResult.FAIL);
                             _Notice10.UpdateTestDesc("TPR_MP1B could not switched its load to 11ohms.verify setup and re-run.");
                         }
                         testobj.AddTest(_Notice10);
@@ -440,7 +440,7 @@ namespace QiDataModel.QITestCases
                     else
                     {
                         // these notice failures are planned, because, if Load is not benching happening because of invalid power transfer phase then we must fail all notice statuses.
-                        _Notice1.UpdateTestResult(TestResult.Fail);
+                        _Notice1.UpdateTestResult(TestResult.FAIL);
                         // If the 70 message phase is not found, only notice 1 is reported, as
                         // Fail. None of the load or control error notices are added.
                         _Notice1.UpdateTestDesc("BSUT could not enter into Power transfer phase, Verify the setup and re-run");
@@ -453,7 +453,7 @@ namespace QiDataModel.QITestCases
                 {
                     // Here the phase exists but regulation at 12 V was not confirmed, so the step
                     // is NotTested rather than Fail.
-                    _Notice1.UpdateTestResult(TestResult.NotTested);
+                    _Notice1.UpdateTestResult(TestResult.NOT_TESTED);
                     _Notice1.UpdateTestDesc("Tester could not establish communication with BSUT with Vr= 12V ");
                     testobj.AddTest(_Notice1);
                 }
@@ -461,7 +461,7 @@ namespace QiDataModel.QITestCases
             }
             else
             {
-                _Notice1.UpdateTestResult(TestResult.NotTested);
+                _Notice1.UpdateTestResult(TestResult.NOT_TESTED);
                 // This branch is reached when fewer than 10 messages were found in power transfer.
                 _Notice1.UpdateTestDesc("BSUT could not able to enter into Power Trasnfer Phase with atleast 10 CE packets, Verify the setup and rerun.");
                 testobj.AddTest(_Notice1);
@@ -485,47 +485,47 @@ namespace QiDataModel.QITestCases
 
             // From step 2 on, the second argument requires the exact expected count for each load
             // response.
-            StatusMessageElement _msg2 = new StatusMessageElement(TeldeVio.MsgType.Responding_to_Load_msg, true, 2);
+            StatusMessageElement _msg2 = new StatusMessageElement(TeldeVio.MsgType.ELOAD_ASSERTION, true, 2);
             _msg2.EloadinOhms = 240;
             _msg2.strReceivedExpData = "Tester draws Load of 240 ohms.";
             _Msgs.Add(_msg2);
 
-            StatusMessageElement _msg3 = new StatusMessageElement(TeldeVio.MsgType.Responding_to_Load_msg, true, 3);
+            StatusMessageElement _msg3 = new StatusMessageElement(TeldeVio.MsgType.ELOAD_ASSERTION, true, 3);
             _msg3.EloadinOhms = 120;
             _msg3.strReceivedExpData = "Tester draws Load of 120 ohms.";
             _Msgs.Add(_msg3);
 
-            StatusMessageElement _msg4 = new StatusMessageElement(TeldeVio.MsgType.Responding_to_Load_msg, true, 4);
+            StatusMessageElement _msg4 = new StatusMessageElement(TeldeVio.MsgType.ELOAD_ASSERTION, true, 4);
             _msg4.EloadinOhms = 82;
             _msg4.strReceivedExpData = "Tester draws Load of 82 ohms.";
             _Msgs.Add(_msg4);
 
-            StatusMessageElement _msg5 = new StatusMessageElement(TeldeVio.MsgType.Responding_to_Load_msg, true, 5);
+            StatusMessageElement _msg5 = new StatusMessageElement(TeldeVio.MsgType.ELOAD_ASSERTION, true, 5);
             _msg5.EloadinOhms = 42;
             _msg5.strReceivedExpData = "Tester draws Load of 42 ohms.";
             _Msgs.Add(_msg5);
 
-            StatusMessageElement _msg6 = new StatusMessageElement(TeldeVio.MsgType.Responding_to_Load_msg, true, 6);
+            StatusMessageElement _msg6 = new StatusMessageElement(TeldeVio.MsgType.ELOAD_ASSERTION, true, 6);
             _msg6.EloadinOhms = 27;
             _msg6.strReceivedExpData = "Tester draws Load of 27 ohms.";
             _Msgs.Add(_msg6);
 
-            StatusMessageElement _msg7 = new StatusMessageElement(TeldeVio.MsgType.Responding_to_Load_msg, true, 7);
+            StatusMessageElement _msg7 = new StatusMessageElement(TeldeVio.MsgType.ELOAD_ASSERTION, true, 7);
             _msg7.EloadinOhms = 20;
             _msg7.strReceivedExpData = "Tester draws Load of 20 ohms.";
             _Msgs.Add(_msg7);
 
-            StatusMessageElement _msg8 = new StatusMessageElement(TeldeVio.MsgType.Responding_to_Load_msg, true, 8);
+            StatusMessageElement _msg8 = new StatusMessageElement(TeldeVio.MsgType.ELOAD_ASSERTION, true, 8);
             _msg8.EloadinOhms = 16;
             _msg8.strReceivedExpData = "Tester draws Load of 16 ohms.";
             _Msgs.Add(_msg8);
 
-            StatusMessageElement _msg9 = new StatusMessageElement(TeldeVio.MsgType.Responding_to_Load_msg, true, 9);
+            StatusMessageElement _msg9 = new StatusMessageElement(TeldeVio.MsgType.ELOAD_ASSERTION, true, 9);
             _msg9.EloadinOhms = 14.4;
             _msg9.strReceivedExpData = "Tester draws Load of 14.4 ohms.";
             _Msgs.Add(_msg9);
 
-            StatusMessageElement _msg10 = new StatusMessageElement(TeldeVio.MsgType.Responding_to_Load_msg, true, 10);
+            StatusMessageElement _msg10 = new StatusMessageElement(TeldeVio.MsgType.ELOAD_ASSERTION, true, 10);
             _msg10.EloadinOhms = 12;
             // The last step also asks the operator to monitor the power signal for 120 s.
             _msg10.strReceivedExpData = "Tester draws Load of 12 ohms, Monitor power signal for 120S.";

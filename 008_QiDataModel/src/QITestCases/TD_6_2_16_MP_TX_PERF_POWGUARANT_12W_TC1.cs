@@ -189,7 +189,7 @@ namespace QiDataModel.QITestCases
                         double measuredtxcurrent = FWAppObj.FWHost.RTDataManager.GetAverageValue(MeasurementType.TX_INPUT_CURRENT, asr240ohms.dStartTime + 1, 0.5);
                         double measuredtxvoltage = FWAppObj.FWHost.RTDataManager.GetAverageValue(MeasurementType.TX_INPUT_VOLTAGE, asr240ohms.dStartTime + 1, 0.5);
                         loadValidation_240.UpdateTestResult(TestResult.PASS);
-                        loadValidation_240.UpdateTestDesc("TPR_MP1C Switched its load to 240ohms at: " + ModuleHelper.FormatTime(asr240ohms.dStartTime, Units.MilliSec));
+                        loadValidation_240.UpdateTestDesc("TPR_MP1C Switched its load to 240ohms at: " + ModuleHelper.FormatTime(asr240ohms.dStartTime, Units.MILLI_SEC));
                         ModuleHelper.Map_TestResult_Index_Timing(loadValidation_240, asr240ohms.GlobalPktIndex, asr240ohms.dStartTime, asr240ohms.dStopTime);
                         // Each applied load is logged as a measurement keyed by its switch time.
                         // The report then holds one row per step that was reached.
@@ -245,7 +245,7 @@ namespace QiDataModel.QITestCases
                         double measuredtxcurrent = FWAppObj.FWHost.RTDataManager.GetAverageValue(MeasurementType.TX_INPUT_CURRENT, asr120ohms.dStartTime + 1, 0.5);
                         double measuredtxvoltage = FWAppObj.FWHost.RTDataManager.GetAverageValue(MeasurementType.TX_INPUT_VOLTAGE, asr120ohms.dStartTime + 1, 0.5);
                         loadValidation_120.UpdateTestResult(TestResult.PASS);
-                        loadValidation_120.UpdateTestDesc("TPR_MP1C Switched its load to 120ohms at: " + ModuleHelper.FormatTime(asr120ohms.dStartTime, Units.MilliSec));
+                        loadValidation_120.UpdateTestDesc("TPR_MP1C Switched its load to 120ohms at: " + ModuleHelper.FormatTime(asr120ohms.dStartTime, Units.MILLI_SEC));
                         ModuleHelper.Map_TestResult_Index_Timing(loadValidation_120, asr120ohms.GlobalPktIndex, asr120ohms.dStartTime, asr120ohms.dStopTime);
                         m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", asr120ohms.dStartTime.ToString(), "120", Measurement_Unit.RESISTANCE, "None"));
                     }
@@ -280,7 +280,7 @@ namespace QiDataModel.QITestCases
                         double measuredtxcurrent = FWAppObj.FWHost.RTDataManager.GetAverageValue(MeasurementType.TX_INPUT_CURRENT, asr82ohms.dStartTime + 1, 0.5);
                         double measuredtxvoltage = FWAppObj.FWHost.RTDataManager.GetAverageValue(MeasurementType.TX_INPUT_VOLTAGE, asr82ohms.dStartTime + 1, 0.5);
                         loadValidation_82.UpdateTestResult(TestResult.PASS);
-                        loadValidation_82.UpdateTestDesc("TPR_MP1C Switched its load to 82ohms at: " + ModuleHelper.FormatTime(asr82ohms.dStartTime, Units.MilliSec));
+                        loadValidation_82.UpdateTestDesc("TPR_MP1C Switched its load to 82ohms at: " + ModuleHelper.FormatTime(asr82ohms.dStartTime, Units.MILLI_SEC));
                         ModuleHelper.Map_TestResult_Index_Timing(loadValidation_82, asr82ohms.GlobalPktIndex, asr82ohms.dStartTime, asr82ohms.dStopTime);
                         m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", asr82ohms.dStartTime.ToString(), "82", Measurement_Unit.RESISTANCE, "None"));
 
@@ -315,7 +315,7 @@ namespace QiDataModel.QITestCases
                         double measuredtxcurrent = FWAppObj.FWHost.RTDataManager.GetAverageValue(MeasurementType.TX_INPUT_CURRENT, asr42ohms.dStartTime + 1, 0.5);
                         double measuredtxvoltage = FWAppObj.FWHost.RTDataManager.GetAverageValue(MeasurementType.TX_INPUT_VOLTAGE, asr42ohms.dStartTime + 1, 0.5);
                         loadValidation_42.UpdateTestResult(TestResult.PASS);
-                        loadValidation_42.UpdateTestDesc("TPR_MP1C Switched its load to 42ohms at: " + ModuleHelper.FormatTime(asr42ohms.dStartTime, Units.MilliSec));
+                        loadValidation_42.UpdateTestDesc("TPR_MP1C Switched its load to 42ohms at: " + ModuleHelper.FormatTime(asr42ohms.dStartTime, Units.MILLI_SEC));
                         ModuleHelper.Map_TestResult_Index_Timing(loadValidation_42, asr42ohms.GlobalPktIndex, asr42ohms.dStartTime, asr42ohms.dStopTime);
                         m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", asr42ohms.dStartTime.ToString(), "42", Measurement_Unit.RESISTANCE, "None"));
 
@@ -348,7 +348,7 @@ namespace QiDataModel.QITestCases
                         double measuredtxcurrent = FWAppObj.FWHost.RTDataManager.GetAverageValue(MeasurementType.TX_INPUT_CURRENT, asr27ohms.dStartTime + 1, 0.5);
                         double measuredtxvoltage = FWAppObj.FWHost.RTDataManager.GetAverageValue(MeasurementType.TX_INPUT_VOLTAGE, asr27ohms.dStartTime + 1, 0.5);
                         loadValidation_27.UpdateTestResult(TestResult.PASS);
-                        loadValidation_27.UpdateTestDesc("TPR_MP1C Switched its load to 27ohms at: " + ModuleHelper.FormatTime(asr27ohms.dStartTime, Units.MilliSec));
+                        loadValidation_27.UpdateTestDesc("TPR_MP1C Switched its load to 27ohms at: " + ModuleHelper.FormatTime(asr27ohms.dStartTime, Units.MILLI_SEC));
                         ModuleHelper.Map_TestResult_Index_Timing(loadValidation_27, asr27ohms.GlobalPktIndex, asr27ohms.dStartTime, asr27ohms.dStopTime);
                         m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", asr27ohms.dStartTime.ToString(), "27", Measurement_Unit.RESISTANCE, "None"));
 
@@ -383,7 +383,7 @@ namespace QiDataModel.QITestCases
                         double measuredtxcurrent = FWAppObj.FWHost.RTDataManager.GetAverageValue(MeasurementType.TX_INPUT_CURRENT, asr20ohms.dStartTime + 1, 0.5);
                         double measuredtxvoltage = FWAppObj.FWHost.RTDataManager.GetAverageValue(MeasurementType.TX_INPUT_VOLTAGE, asr20ohms.dStartTime + 1, 0.5);
                         loadValidation_20.UpdateTestResult(TestResult.PASS);
-                        loadValidation_20.UpdateTestDesc("TPR_MP1C Switched its load to 20ohms at: " + ModuleHelper.FormatTime(asr20ohms.dStartTime, Units.MilliSec));
+                        loadValidation_20.UpdateTestDesc("TPR_MP1C Switched its load to 20ohms at: " + ModuleHelper.FormatTime(asr20ohms.dStartTime, Units.MILLI_SEC));
                         ModuleHelper.Map_TestResult_Index_Timing(loadValidation_20, asr20ohms.GlobalPktIndex, asr20ohms.dStartTime, asr20ohms.dStopTime);
                         m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", asr20ohms.dStartTime.ToString(), "20", Measurement_Unit.RESISTANCE, "None"));
                     }
@@ -417,7 +417,7 @@ namespace QiDataModel.QITestCases
                         double measuredtxcurrent = FWAppObj.FWHost.RTDataManager.GetAverageValue(MeasurementType.TX_INPUT_CURRENT, asr16ohms.dStartTime + 1, 0.5);
                         double measuredtxvoltage = FWAppObj.FWHost.RTDataManager.GetAverageValue(MeasurementType.TX_INPUT_VOLTAGE, asr16ohms.dStartTime + 1, 0.5);
                         loadValidation_16.UpdateTestResult(TestResult.PASS);
-                        loadValidation_16.UpdateTestDesc("TPR_MP1C Switched its load to 16ohms at: " + ModuleHelper.FormatTime(asr16ohms.dStartTime, Units.MilliSec));
+                        loadValidation_16.UpdateTestDesc("TPR_MP1C Switched its load to 16ohms at: " + ModuleHelper.FormatTime(asr16ohms.dStartTime, Units.MILLI_SEC));
                         ModuleHelper.Map_TestResult_Index_Timing(loadValidation_16, asr16ohms.GlobalPktIndex, asr16ohms.dStartTime, asr16ohms.dStopTime);
                         m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", asr16ohms.dStartTime.ToString(), "16", Measurement_Unit.RESISTANCE, "None"));
                     }
@@ -451,7 +451,7 @@ namespace QiDataModel.QITestCases
                         double measuredtxcurrent = FWAppObj.FWHost.RTDataManager.GetAverageValue(MeasurementType.TX_INPUT_CURRENT, asr14d4ohms.dStartTime + 1, 0.5);
                         double measuredtxvoltage = FWAppObj.FWHost.RTDataManager.GetAverageValue(MeasurementType.TX_INPUT_VOLTAGE, asr14d4ohms.dStartTime + 1, 0.5);
                         loadValidation_14d4.UpdateTestResult(TestResult.PASS);
-                        loadValidation_14d4.UpdateTestDesc("TPR_MP1C Switched its load to 14.4ohms at: " + ModuleHelper.FormatTime(asr14d4ohms.dStartTime, Units.MilliSec));
+                        loadValidation_14d4.UpdateTestDesc("TPR_MP1C Switched its load to 14.4ohms at: " + ModuleHelper.FormatTime(asr14d4ohms.dStartTime, Units.MILLI_SEC));
                         ModuleHelper.Map_TestResult_Index_Timing(loadValidation_14d4, asr14d4ohms.GlobalPktIndex, asr14d4ohms.dStartTime, asr14d4ohms.dStopTime);
                         m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", asr14d4ohms.dStartTime.ToString(), "14.4", Measurement_Unit.RESISTANCE, "None"));
                     }
@@ -484,7 +484,7 @@ namespace QiDataModel.QITestCases
                         double measuredtxcurrent = FWAppObj.FWHost.RTDataManager.GetAverageValue(MeasurementType.TX_INPUT_CURRENT, asr12ohms.dStartTime + 1, 0.5);
                         double measuredtxvoltage = FWAppObj.FWHost.RTDataManager.GetAverageValue(MeasurementType.TX_INPUT_VOLTAGE, asr12ohms.dStartTime + 1, 0.5);
                         loadValidation_12.UpdateTestResult(TestResult.PASS);
-                        loadValidation_12.UpdateTestDesc("TPR_MP1C Switched its load to 12ohms at: " + ModuleHelper.FormatTime(asr12ohms.dStartTime, Units.MilliSec));
+                        loadValidation_12.UpdateTestDesc("TPR_MP1C Switched its load to 12ohms at: " + ModuleHelper.FormatTime(asr12ohms.dStartTime, Units.MILLI_SEC));
                         ModuleHelper.Map_TestResult_Index_Timing(loadValidation_12, asr12ohms.GlobalPktIndex, asr12ohms.dStartTime, asr12ohms.dStopTime);
                         m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", asr12ohms.dStartTime.ToString(), "12", Measurement_Unit.RESISTANCE, "None"));
                     }
@@ -531,7 +531,7 @@ namespace QiDataModel.QITestCases
                         // This gathers the control error packets sent after the 12 ohm switch and
                         // before the end of the holdover phase. At least 10 of them are needed
                         // before a run is searched for.
-                        List<QIMsg> locval_CE_120 = qigarenteedpowermsgs.FindAll(x => x.msgCategory == MsgCategory.QI_MESSAGE && x.dStartTime > asr12ohms.dStartTime && x.dStartTime < qigarenteedpowermsgs.Last().dStopTime).Cast<QIMsg>().ToList().FindAll(x => x.msgType == MsgType.Control_Error);
+                        List<QIMsg> locval_CE_120 = qigarenteedpowermsgs.FindAll(x => x.msgCategory == MsgCategory.QI_MESSAGE && x.dStartTime > asr12ohms.dStartTime && x.dStartTime < qigarenteedpowermsgs.Last().dStopTime).Cast<QIMsg>().ToList().FindAll(x => x.msgType == MsgType.ControlError);
                         if (locval_CE_120.Count >= 10)
                         {
                             // This searches for 10 consecutive control error values, each -1, 0 or
@@ -562,7 +562,7 @@ namespace QiDataModel.QITestCases
                                             else
                                                 msg_val_rvrcET_0.UpdateTestResult(TestResult.PASS);
 
-                                            msg_val_rvrcET_0.UpdateTestDesc("Measured voltage is " + ModuleHelper.FormatVolt(avevalvrpkt, Units.MilliSec) + " ,at " + ModuleHelper.FormatTime(lastmsgfromctrlerroppkt.dStartTime - 0.040, Units.MilliSec) + " Limits[11.4v ~ 12.6v]");
+                                            msg_val_rvrcET_0.UpdateTestDesc("Measured voltage is " + ModuleHelper.FormatVolt(avevalvrpkt, Units.MILLI_SEC) + " ,at " + ModuleHelper.FormatTime(lastmsgfromctrlerroppkt.dStartTime - 0.040, Units.MILLI_SEC) + " Limits[11.4v ~ 12.6v]");
                                             // The timing mapped for the report is moved back by
                                             // the same 0.040 offset as the sample, so it points at
                                             // the measured window.
@@ -687,7 +687,7 @@ namespace QiDataModel.QITestCases
             List<StatusMessageElement> _qiStatusMsgele = new List<StatusMessageElement>();
             // Step 1 is met by the first Control_Error packet. Its not-received text asks the
             // operator to adjust the coil.
-            _qiStatusMsgele.Add(new StatusMessageElement(MsgType.Control_Error, false, 1, MsgDecodedEnum.MsgType)
+            _qiStatusMsgele.Add(new StatusMessageElement(MsgType.ControlError, false, 1, MsgDecodedEnum.MsgType)
             {
                 strReceivedExpData = "Tester established Communication with BSUT.",
                 strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!"

@@ -195,10 +195,10 @@ namespace QiDataModel.QITestCases
                         if (item.msgCategory == MsgCategory.QI) temp.Add((QIMsg)item);
                     // The assertion messages here mark the tester's load switches. Each
                     // GetloadMessage call below searches only this restricted list.
-                    var qigarenteedpowermsgsAssmsgs = qigarenteedpowermsgs.FindAll(x => x.msgCategory == MsgCategory.ASSERTION).Cast<AssersionMsg>().ToList<AssersionMsg>();
+                    var qigarenteedpowermsgsAssmsgs = qigarenteedpowermsgs.FindAll(x => x.msgCategory == MsgCategory.FW_Assert).Cast<AssersionMsg>().ToList<AssersionMsg>();
 
                     //192 ohms
-                  AssersionMsg asr192ohms = m_ObjComm.objhelper.GetloadMessage(qigarenteedpowermsgsAssmsgs, 192, EloadMode.WATTS, -1);
+                  AssersionMsg asr192ohms = m_ObjComm.objhelper.GetloadMessage(qigarenteedpowermsgsAssmsgs, 192, EloadMode.Constant_Power, -1);
                     if (asr192ohms != null)
                     {
                         //vr
@@ -256,7 +256,7 @@ namespace QiDataModel.QITestCases
                         objCE_192_ohm_60ms_TestResult.UpdateTestResult(TestResult.INCOMPLETE);
                     }
                     //96 ohms
-                    AssersionMsg asr96ohms = m_ObjComm.objhelper.GetloadMessage(qigarenteedpowermsgsAssmsgs, 96, EloadMode.WATTS, 192);
+                    AssersionMsg asr96ohms = m_ObjComm.objhelper.GetloadMessage(qigarenteedpowermsgsAssmsgs, 96, EloadMode.Constant_Power, 192);
                     if (asr96ohms != null)
                     {
                         //vr
@@ -293,7 +293,7 @@ namespace QiDataModel.QITestCases
                     }
 
                     //82 ohms
-                    AssersionMsg asr82ohms = m_ObjComm.objhelper.GetloadMessage(qigarenteedpowermsgsAssmsgs, 82, EloadMode.WATTS, 96);
+                    AssersionMsg asr82ohms = m_ObjComm.objhelper.GetloadMessage(qigarenteedpowermsgsAssmsgs, 82, EloadMode.Constant_Power, 96);
                     if (asr82ohms != null)
                     {
                         //vr
@@ -331,7 +331,7 @@ namespace QiDataModel.QITestCases
                     }
 
                     //42 ohms
-                    AssersionMsg asr42ohms = m_ObjComm.objhelper.GetloadMessage(qigarenteedpowermsgsAssmsgs, 42, EloadMode.WATTS, 82);
+                    AssersionMsg asr42ohms = m_ObjComm.objhelper.GetloadMessage(qigarenteedpowermsgsAssmsgs, 42, EloadMode.Constant_Power, 82);
                     if (asr42ohms != null)
                     {
                         //vr
@@ -367,7 +367,7 @@ namespace QiDataModel.QITestCases
                     }
 
                     //27ohms
-                    AssersionMsg asr27ohms = m_ObjComm.objhelper.GetloadMessage(qigarenteedpowermsgsAssmsgs, 27, EloadMode.WATTS, 42);
+                    AssersionMsg asr27ohms = m_ObjComm.objhelper.GetloadMessage(qigarenteedpowermsgsAssmsgs, 27, EloadMode.Constant_Power, 42);
                     if (asr27ohms != null)
                     {
                         //vr
@@ -403,7 +403,7 @@ namespace QiDataModel.QITestCases
                     }
 
                     //20ohms
-                    AssersionMsg asr20ohms = m_ObjComm.objhelper.GetloadMessage(qigarenteedpowermsgsAssmsgs, 20, EloadMode.WATTS, 27);
+                    AssersionMsg asr20ohms = m_ObjComm.objhelper.GetloadMessage(qigarenteedpowermsgsAssmsgs, 20, EloadMode.Constant_Power, 27);
                     if (asr20ohms != null)
                     {
                         //vr
@@ -439,7 +439,7 @@ namespace QiDataModel.QITestCases
                     }
 
                     //16ohms
-                    AssersionMsg asr16ohms = m_ObjComm.objhelper.GetloadMessage(qigarenteedpowermsgsAssmsgs, 16, EloadMode.WATTS, 20);
+                    AssersionMsg asr16ohms = m_ObjComm.objhelper.GetloadMessage(qigarenteedpowermsgsAssmsgs, 16, EloadMode.Constant_Power, 20);
                     if (asr16ohms != null)
                     {
                         //vr
@@ -475,7 +475,7 @@ namespace QiDataModel.QITestCases
                     }
 
                     //13ohms
-                    AssersionMsg asr13ohms = m_ObjComm.objhelper.GetloadMessage(qigarenteedpowermsgsAssmsgs, 13, EloadMode.WATTS, 16);
+                    AssersionMsg asr13ohms = m_ObjComm.objhelper.GetloadMessage(qigarenteedpowermsgsAssmsgs, 13, EloadMode.Constant_Power, 16);
                     if (asr13ohms != null)
                     {
                         //vr
@@ -511,7 +511,7 @@ namespace QiDataModel.QITestCases
                     }
 
                     //11ohms
-                    AssersionMsg asr11ohms = m_ObjComm.objhelper.GetloadMessage(qigarenteedpowermsgsAssmsgs, 11, EloadMode.WATTS, 13);
+                    AssersionMsg asr11ohms = m_ObjComm.objhelper.GetloadMessage(qigarenteedpowermsgsAssmsgs, 11, EloadMode.Constant_Power, 13);
                     if (asr11ohms != null)
                     {
                         //vr
@@ -547,7 +547,7 @@ namespace QiDataModel.QITestCases
                     }
 
                     //9v6ohms
-                    AssersionMsg asr906ohms = m_ObjComm.objhelper.GetloadMessage(qigarenteedpowermsgsAssmsgs, 9.6, EloadMode.WATTS, 11);
+                    AssersionMsg asr906ohms = m_ObjComm.objhelper.GetloadMessage(qigarenteedpowermsgsAssmsgs, 9.6, EloadMode.Constant_Power, 11);
                     if (asr906ohms != null)
                     {
                         //vr
@@ -598,7 +598,7 @@ namespace QiDataModel.QITestCases
                     {
                         // This takes control-error packets after the 9.6 ohm switch and before the
                         // end of the restricted capture.
-                        var CE96Ohmsmsgs = qigarenteedpowermsgs.FindAll(x => x.msgCategory == MsgCategory.QI && x.dStartTime > asr906ohms.dStartTime && x.dStartTime < qigarenteedpowermsgs.Last().dStopTime).Cast<QIMsg>().ToList<QIMsg>().FindAll(x => x.msgType == MsgType.eAM_CONTROL_ERROR_PACKET);
+                        var CE96Ohmsmsgs = qigarenteedpowermsgs.FindAll(x => x.msgCategory == MsgCategory.QI && x.dStartTime > asr906ohms.dStartTime && x.dStartTime < qigarenteedpowermsgs.Last().dStopTime).Cast<QIMsg>().ToList<QIMsg>().FindAll(x => x.msgType == MsgType.ControlError);
                         // Fewer than 10 packets fails at once, because the run check needs at
                         // least 10 in a row.
                         if (CE96Ohmsmsgs.Count >= 10)
@@ -649,19 +649,19 @@ namespace QiDataModel.QITestCases
                                 else
                                 {
                                     objCE_96_ohm_59ms_TestResult.UpdateTestDesc("Tester failed to send 10 Control Error packets with -1, 0, +1 after applying 9.6ohm");
-                                    objCE_96_ohm_59ms_TestResult.UpdateTestResult(TestResult.FAILED);
+                                    objCE_96_ohm_59ms_TestResult.UpdateTestResult(TestResult.FAIL);
                                 }
                             }
                             else
                             {
                                 objCE_96_ohm_59ms_TestResult.UpdateTestDesc("Tester failed to send 10 Control Error packets with -1, 0, +1 after applying 9.6ohm");
-                                objCE_96_ohm_59ms_TestResult.UpdateTestResult(TestResult.FAILED);
+                                objCE_96_ohm_59ms_TestResult.UpdateTestResult(TestResult.FAIL);
                             }
                         }
                         else
                         {
                             objCE_96_ohm_59ms_TestResult.UpdateTestDesc("Tester failed to send 10 Control Error packets with -1, 0, +1 after applying 9.6ohm");
-                            objCE_96_ohm_59ms_TestResult.UpdateTestResult(TestResult.FAILED);
+                            objCE_96_ohm_59ms_TestResult.UpdateTestResult(TestResult.FAIL);
                         }
                     }
                     else
@@ -699,7 +699,7 @@ namespace QiDataModel.QITestCases
             var tempresults = new List<iMsg>();
             int startindex = 0;
             int endindex = 0;
-            var assStartmsg = ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, Endload, EloadMode.WATTS, 11);
+            var assStartmsg = ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, Endload, EloadMode.Constant_Power, 11);
             if (assStartmsg != null)
             {
                 //get the present value of the 9v6
@@ -743,7 +743,7 @@ namespace QiDataModel.QITestCases
             var statusmsgs = new List<StatusMessageElement>();
             // The first entry is a control-error packet, since any control-error packet shows that
             // communication with the BSUT has started.
-            var QModSettopulserID127 = new StatusMessageElement(MsgType.eAM_CONTROL_ERROR_PACKET, false, 1, MsgDecodedEnum.ASSERTION_LOAD, null);
+            var QModSettopulserID127 = new StatusMessageElement(MsgType.ControlError, false, 1, MsgDecodedEnum.ASSERTION_LOAD, null);
             QModSettopulserID127.strReceivedExpData = "Tester established Communication with BSUT.";
             QModSettopulserID127.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             statusmsgs.Add(QModSettopulserID127);

@@ -95,16 +95,16 @@ namespace QiDataModel.QITestCases
 				if (qIvalidationhelpers.Count > 0)
 				{
 					QITestResult tesresObj = testCase.TestResultObject;
-					if(tesresObj.TestResult == TestResult.Skipped)
+					if(tesresObj.TestResult == TestResult.SKIPPED)
                     {
-                        testCase.TestResultObject.UpdateTestResult(TestResult.NotExecuted);
+                        testCase.TestResultObject.UpdateTestResult(TestResult.NOT_EXECUTED);
                         testCase.TestResultObject.UpdateTestDesc("User Skipped the Testcase.", -1);
                     }else
 						ValidateTest(tesresObj, qIvalidationhelpers[0]);
 				}
-				else if (testCase.TestResultObject.TestResult != TestResult.NotExecuted)
+				else if (testCase.TestResultObject.TestResult != TestResult.NOT_EXECUTED)
 				{
-					testCase.TestResultObject.UpdateTestResult(TestResult.Fail);
+					testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
 					testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", -1);
 				}
 			}
@@ -130,7 +130,7 @@ namespace QiDataModel.QITestCases
 
             if (QiPacketData != null)
             {
-                result1Obj.UpdateTestResult(TestResult.Info);
+                result1Obj.UpdateTestResult(TestResult.INFO);
                 testobj.AddTest(result1Obj);
                 AssersionMsg switchMsg = m_ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, 820.0, EloadMode.Set);
                 if (switchMsg != null)
@@ -140,7 +140,7 @@ namespace QiDataModel.QITestCases
                     double measuredVrect = FWAppObj.FWHost.RTDataManager.GetAverageValue(2, switchMsg.dStartTime + 1, 0.5);
                     ModuleHelper.Map_TestResult_Index_Timing(result2Obj, switchMsg.GlobalPktIndex, switchMsg.dStartTime, switchMsg.dStopTime);
                     m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance",switchMsg.dStartTime.ToString(), "820",Measurement_Unit.Resistance,"None"));
-                    result2Obj.UpdateTestResult(TestResult.Info);
+                    result2Obj.UpdateTestResult(TestResult.INFO);
                     testobj.AddTest(result2Obj);
 
 
@@ -149,8 +149,8 @@ namespace QiDataModel.QITestCases
 					QITestResult otherRes = new QITestResult("TD_6_2_18 : dummy", 6);
 					// The start of the window is the received-power packet with mode 2. If none is
 					// found, the null comparison below is false and the 11 V check finds nothing.
-					QIMsg nextMsg = ObjComm.objhelper.GetNextMsg(otherRes, QiPacketData.qIMsgs, QiPacketData.qIMsgs.First(), MsgType.RecPwr, (MsgDecodedEnum)ReceivedPowerPkt.ModeValue, 2, new List<MsgType> { MsgType.SerNum }, false);
-					List<QIMsg> controlErrorResultList = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(QiPacketData.qIMsgs, MsgType.CtrlError);
+					QIMsg nextMsg = ObjComm.objhelper.GetNextMsg(otherRes, QiPacketData.qIMsgs, QiPacketData.qIMsgs.First(), MsgType.ReceivedPower, (MsgDecodedEnum)ReceivedPowerPkt.ModeValue, 2, new List<MsgType> { MsgType.SerNum }, false);
+					List<QIMsg> controlErrorResultList = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(QiPacketData.qIMsgs, MsgType.ControlError);
 					foreach (QIMsg item1 in controlErrorResultList)
 					{
 						if (item1.dStartTime < switchMsg.dStartTime && item1.dStartTime > nextMsg?.dStartTime)
@@ -161,7 +161,7 @@ namespace QiDataModel.QITestCases
 							if (controlErrrVal > 11)
 							{
 								result3Obj.UpdateTestDesc("BSUT exceeded 11V measured Vr is " + ModuleHelper.FormatVolt(controlErrrVal) + " at " + ModuleHelper.FormatTime(item1.dStartTime+0.01), -1);
-								result3Obj.UpdateTestResult(TestResult.Fail);
+								result3Obj.UpdateTestResult(TestResult.FAIL);
                                 // The mapping uses the switch packet's index but the control-error
                                 // packet's time.
                                 ModuleHelper.Map_TestResult_Index_Timing(result3Obj,switchMsg.GlobalPktIndex,item1.dStartTime,item1.dStartTime);
@@ -171,15 +171,15 @@ namespace QiDataModel.QITestCases
 							}
 						}
 					}
-					if(result3Obj.TestResult != TestResult.Fail)
+					if(result3Obj.TestResult != TestResult.FAIL)
 					{
-						result3Obj.UpdateTestResult(TestResult.Info);
+						result3Obj.UpdateTestResult(TestResult.INFO);
 						result3Obj.UpdateTestDesc("BSUT doesnot exceeded 11V while switching to 820Ohm.",-1);
 						testobj.AddTest(result3Obj);
 					}
 
 					//Control Error packets verification
-					List<QIMsg> controlErrorResults = QiPacketData.qIMsgs.FindAll(x => x.msgType == MsgType.CtrlError);
+					List<QIMsg> controlErrorResults = QiPacketData.qIMsgs.FindAll(x => x.msgType == MsgType.ControlError);
 					List<QIMsg> positiveControlerrorValuePackets = new List<QIMsg>();
 					List<QIMsg> capturedMsgs = QiPacketData.qIMsgs;
 					foreach (QIMsg msg in controlErrorResults)
@@ -196,9 +196,9 @@ namespace QiDataModel.QITestCases
 
 					// At least 600 positive control errors are required. Fewer gives a Fail.
 					if (positiveControlerrorValuePackets.Count >= 600)
-						result4Obj.UpdateTestResult(TestResult.Info);
+						result4Obj.UpdateTestResult(TestResult.INFO);
 					else
-						result4Obj.UpdateTestResult(TestResult.Fail);
+						result4Obj.UpdateTestResult(TestResult.FAIL);
 
 					result4Obj.UpdateTestDesc("Tester sent " + positiveControlerrorValuePackets.Count + " Positive valued Control error packets", -1);
 					testobj.AddTest(result4Obj);
@@ -216,23 +216,23 @@ namespace QiDataModel.QITestCases
 							if (controlErrrVal > 14)
 							{
 								result5Obj.UpdateTestDesc("BSUT exceeded 14V measured Vr is " + ModuleHelper.FormatVolt(controlErrrVal) + " at " + ModuleHelper.FormatTime(item.dStartTime+0.01), -1);
-								result5Obj.UpdateTestResult(TestResult.Pass);
+								result5Obj.UpdateTestResult(TestResult.PASS);
 								testobj.AddTest(result5Obj);
                                 m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Rectified voltage", (item.dStopTime+0.1).ToString(), controlErrrVal.ToString(), Measurement_Unit.Voltage, "None"));
                                 break;
 							}
 						}
 					}
-					if (result5Obj.TestResult != TestResult.Pass)
+					if (result5Obj.TestResult != TestResult.PASS)
 					{
-						result5Obj.UpdateTestResult(TestResult.Info);
+						result5Obj.UpdateTestResult(TestResult.INFO);
 						result5Obj.UpdateTestDesc("BSUT doesnot exceeded 14V through out the test.", -1);
 						testobj.AddTest(result5Obj);
 					}
 				}
                 else
                 {
-                    result2Obj.UpdateTestResult(TestResult.Fail);
+                    result2Obj.UpdateTestResult(TestResult.FAIL);
                     result2Obj.UpdateTestDesc("TPR_1E could not switched its load to 820 ohms.verify setup and re-run.", -1);
                     testobj.AddTest(result2Obj);
                 }
@@ -250,12 +250,12 @@ namespace QiDataModel.QITestCases
 					if (controlErrrVal > 14)
 					{
 						result1Obj.UpdateTestDesc("BSUT exceeded 14V measured Vr is " + ModuleHelper.FormatVolt(controlErrrVal) + " at " + ModuleHelper.FormatTime(QiPacketData.qIMsgs.Last().dStartTime - 0.01), -1);
-						result1Obj.UpdateTestResult(TestResult.Pass);
+						result1Obj.UpdateTestResult(TestResult.PASS);
 						m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Rectified voltage", (QiPacketData.qIMsgs.Last().dStartTime - 0.02).ToString(), controlErrrVal.ToString(), Measurement_Unit.Voltage, "None"));
 					}
 					else
 					{
-						result1Obj.UpdateTestResult(TestResult.Fail);
+						result1Obj.UpdateTestResult(TestResult.FAIL);
 						result1Obj.UpdateTestDesc("Tester unable to send 600 Control error packets in final step", -1);
 					}
 				}
@@ -263,7 +263,7 @@ namespace QiDataModel.QITestCases
                 {
                     result1Obj.UpdateTestDesc("BSUT could not enter into Power Transfer Phase with 600 Control error packets", -1);
                     result1Obj.UpdateTestDesc("TPR failed to switch 820 Ohm", -1);
-                    result1Obj.UpdateTestResult(TestResult.Fail);
+                    result1Obj.UpdateTestResult(TestResult.FAIL);
                 }
                 testobj.AddTest(result1Obj);
             }
@@ -280,7 +280,7 @@ namespace QiDataModel.QITestCases
 		public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> element = new List<StatusMessageElement>();
-            StatusMessageElement conDet = new StatusMessageElement(MsgType.CtrlError, false, 1);
+            StatusMessageElement conDet = new StatusMessageElement(MsgType.ControlError, false, 1);
             conDet.strReceivedExpData = "Tester established Communication with BSUT.";
             conDet.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             element.Add(conDet);
@@ -309,7 +309,7 @@ namespace QiDataModel.QITestCases
 			// Unlike the extended profile test, the optional last argument is left at its default
 			// here.
 			ObjComm.StartTestCase_V_1_3(18, CoilType.WPC_DV194_T41_041_R01, SectionID.SectionFive);
-			ObjComm.Pol_UserInteractions(TestAction.BSUTOrientation, CoilType.None, true, true);
+			ObjComm.Pol_UserInteractions(TestAction.BSUTOrientation, CoilType.NONE, true, true);
 			ObjComm.WaitFor(500, null, false);
             ObjComm.Pol_UserInteractions(TestAction.WPC_Enable,CoilType.WPC_DV194_T41_041_R01, true, true);
             // When the wait returns true, the script runs again by recursion, and each level adds

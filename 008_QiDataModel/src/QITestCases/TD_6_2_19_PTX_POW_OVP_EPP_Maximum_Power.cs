@@ -82,7 +82,7 @@ namespace QiDataModel.QITestCases
 				}
 				else
 				{
-					testCase.TestResultObject.UpdateTestResult(TestResult.Info);
+					testCase.TestResultObject.UpdateTestResult(TestResult.INFO);
 					testCase.TestResultObject.UpdateTestDesc("Test Case is not applicable to Base Power Profile BSUT.", -1);
 				}
             }
@@ -105,9 +105,9 @@ namespace QiDataModel.QITestCases
 				if (qIvalidationhelpers.Count > 0)
 				{
 					QITestResult tesresObj = testCase.TestResultObject;
-					if (tesresObj.TestResult == TestResult.Skipped)
+					if (tesresObj.TestResult == TestResult.SKIPPED)
 					{
-						testCase.TestResultObject.UpdateTestResult(TestResult.NotExecuted);
+						testCase.TestResultObject.UpdateTestResult(TestResult.NOT_EXECUTED);
 						testCase.TestResultObject.UpdateTestDesc("User Skipped the Testcase.", -1);
 					}
 					else
@@ -136,7 +136,7 @@ namespace QiDataModel.QITestCases
 
             if (QiPacketData != null)
             {
-                result1Obj.UpdateTestResult(TestResult.Info);
+                result1Obj.UpdateTestResult(TestResult.INFO);
                 testobj.AddTest(result1Obj);
                 AssersionMsg switchMsg = m_ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, 820.0, EloadMode.Set);
                 if (switchMsg != null)
@@ -147,7 +147,7 @@ namespace QiDataModel.QITestCases
                     double measuredVrect = FWAppObj.FWHost.RTDataManager.GetAverageValue(2, switchMsg.dStartTime + 1, 0.5);
                     ModuleHelper.Map_TestResult_Index_Timing(result2Obj, switchMsg.GlobalPktIndex, switchMsg.dStartTime, switchMsg.dStopTime);
                     m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance",switchMsg.dStartTime.ToString(), "820",Measurement_Unit.Resistance,"None"));
-                    result2Obj.UpdateTestResult(TestResult.Info);
+                    result2Obj.UpdateTestResult(TestResult.INFO);
                     testobj.AddTest(result2Obj);
 
 
@@ -157,10 +157,10 @@ namespace QiDataModel.QITestCases
 					// This finds the received-power packet whose mode field is 2, with
 					// serial-number packets ignored. It marks the start of the window for the 15 V
 					// check.
-					QIMsg nextMsg = ObjComm.objhelper.GetNextMsg(otherRes, QiPacketData.qIMsgs, QiPacketData.qIMsgs.First(), MsgType.RecPwr, (MsgDecodedEnum)ReceivedPowerPkt.ModeValue, 2, new List<MsgType> { MsgType.SerNum }, false);
+					QIMsg nextMsg = ObjComm.objhelper.GetNextMsg(otherRes, QiPacketData.qIMsgs, QiPacketData.qIMsgs.First(), MsgType.ReceivedPower, (MsgDecodedEnum)ReceivedPowerPkt.ModeValue, 2, new List<MsgType> { MsgType.SerNum }, false);
 
 					
-					List<QIMsg> controlErrorResultList = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(QiPacketData.qIMsgs, MsgType.CtrlError);
+					List<QIMsg> controlErrorResultList = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(QiPacketData.qIMsgs, MsgType.ControlError);
 					foreach (QIMsg item1 in controlErrorResultList)
 					{
 						// If nextMsg is null, the lifted comparison is false, so no packet is
@@ -173,7 +173,7 @@ namespace QiDataModel.QITestCases
 							if (controlErrrVal > 15)
 							{
 								result3Obj.UpdateTestDesc("BSUT exceeded 15V measured Vr is " + ModuleHelper.FormatVolt(controlErrrVal) + " at " + ModuleHelper.FormatTime(item1.dStartTime+0.01), -1);
-								result3Obj.UpdateTestResult(TestResult.Fail);
+								result3Obj.UpdateTestResult(TestResult.FAIL);
                                 ModuleHelper.Map_TestResult_Index_Timing(result3Obj, item1.GlobalPktIndex, item1.dStopTime + 0.1, item1.dStopTime + 0.1);
                                 m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Rectified voltage", item1.dStartTime.ToString(), controlErrrVal.ToString(), Measurement_Unit.Voltage, "None"));
                                 testobj.AddTest(result3Obj);
@@ -182,15 +182,15 @@ namespace QiDataModel.QITestCases
 							}
 						}
 					}
-					if(result3Obj.TestResult != TestResult.Fail)
+					if(result3Obj.TestResult != TestResult.FAIL)
 					{
-						result3Obj.UpdateTestResult(TestResult.Info);
+						result3Obj.UpdateTestResult(TestResult.INFO);
 						result3Obj.UpdateTestDesc("BSUT doesnot exceeded 15V while switching to 820Ohm.",-1);
 						testobj.AddTest(result3Obj);
 					}
 
 					//Control Error packets verification
-					List<QIMsg> controlErrorResults = QiPacketData.qIMsgs.FindAll(x => x.msgType == MsgType.CtrlError);
+					List<QIMsg> controlErrorResults = QiPacketData.qIMsgs.FindAll(x => x.msgType == MsgType.ControlError);
 					List<QIMsg> positiveControlerrorValuePackets = new List<QIMsg>();
 					List<QIMsg> capturedMsgs = QiPacketData.qIMsgs;
 					foreach (QIMsg msg in controlErrorResults)
@@ -209,9 +209,9 @@ namespace QiDataModel.QITestCases
 					// At least 240 positive control errors after the switch are needed. Fewer
 					// gives a Fail.
 					if (positiveControlerrorValuePackets.Count >= 240)
-						result4Obj.UpdateTestResult(TestResult.Info);
+						result4Obj.UpdateTestResult(TestResult.INFO);
 					else
-						result4Obj.UpdateTestResult(TestResult.Fail);
+						result4Obj.UpdateTestResult(TestResult.FAIL);
 
 					result4Obj.UpdateTestDesc("Tester sent " + positiveControlerrorValuePackets.Count + " Positive valued Control error packets", -1);
 					testobj.AddTest(result4Obj);
@@ -230,7 +230,7 @@ namespace QiDataModel.QITestCases
 							if (controlErrrVal > 20)
 							{
 								result5Obj.UpdateTestDesc("BSUT exceeded 20V measured Vr is " + ModuleHelper.FormatVolt(controlErrrVal) + " at " + ModuleHelper.FormatTime(item.dStartTime+0.01), -1);
-								result5Obj.UpdateTestResult(TestResult.Pass);
+								result5Obj.UpdateTestResult(TestResult.PASS);
                                 ModuleHelper.Map_TestResult_Index_Timing(result5Obj, item.GlobalPktIndex, item.dStopTime + 0.1, item.dStopTime + 0.1);
                                 m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Rectified voltage", item.dStartTime.ToString(), controlErrrVal.ToString(), Measurement_Unit.Voltage, "None"));
                                 testobj.AddTest(result5Obj);
@@ -238,16 +238,16 @@ namespace QiDataModel.QITestCases
 							}
 						}
 					}
-					if (result5Obj.TestResult != TestResult.Pass)
+					if (result5Obj.TestResult != TestResult.PASS)
 					{
-						result5Obj.UpdateTestResult(TestResult.Info);
+						result5Obj.UpdateTestResult(TestResult.INFO);
 						result5Obj.UpdateTestDesc("BSUT doesnot exceeded 20V through out the test.", -1);
 						testobj.AddTest(result5Obj);
 					}
 				}
                 else
                 {
-                    result2Obj.UpdateTestResult(TestResult.Fail);
+                    result2Obj.UpdateTestResult(TestResult.FAIL);
                     result2Obj.UpdateTestDesc("TPR_MP1B could not switched its load to 820 ohms.verify setup and re-run.", -1);
                     testobj.AddTest(result2Obj);
                 }
@@ -265,12 +265,12 @@ namespace QiDataModel.QITestCases
 					if (controlErrrVal > 20)
 					{
 						result1Obj.UpdateTestDesc("BSUT exceeded 20V measured Vr is " + ModuleHelper.FormatVolt(controlErrrVal) + " at " + ModuleHelper.FormatTime(QiPacketData.qIMsgs.Last().dStartTime - 0.01), -1);
-						result1Obj.UpdateTestResult(TestResult.Pass);
+						result1Obj.UpdateTestResult(TestResult.PASS);
 						m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Rectified voltage", (QiPacketData.qIMsgs.Last().dStartTime-0.02).ToString(), controlErrrVal.ToString(), Measurement_Unit.Voltage, "None"));
 					}
 					else
 					{
-						result1Obj.UpdateTestResult(TestResult.Fail);
+						result1Obj.UpdateTestResult(TestResult.FAIL);
 						result1Obj.UpdateTestDesc("Tester unable to send 240 Control error packets in final step", -1);
 					}
 				}
@@ -278,7 +278,7 @@ namespace QiDataModel.QITestCases
                 {
                     result1Obj.UpdateTestDesc("BSUT couldnot enter into Power Transfer Phase with 240 Control error packets", -1);
                     result1Obj.UpdateTestDesc("TPR failed to switch 820 Ohm", -1);
-                    result1Obj.UpdateTestResult(TestResult.Fail);
+                    result1Obj.UpdateTestResult(TestResult.FAIL);
                 }
                 testobj.AddTest(result1Obj);
             }
@@ -296,7 +296,7 @@ namespace QiDataModel.QITestCases
 		public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> element = new List<StatusMessageElement>();
-            StatusMessageElement conDet = new StatusMessageElement(MsgType.CtrlError, false, 1);
+            StatusMessageElement conDet = new StatusMessageElement(MsgType.ControlError, false, 1);
             conDet.strReceivedExpData = "Tester established Communication with BSUT.";
             conDet.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             element.Add(conDet);
@@ -327,7 +327,7 @@ namespace QiDataModel.QITestCases
 			ObjComm.objTester.CoilSelection(CoilType.WPC_DH124_T41_015_V02, true);
 			ObjComm.objTester.CEFixedSlowIncreamenetEnable(true);
 			ObjComm.StartTestCase_V_1_3(19, CoilType.WPC_DH124_T41_015_V02, SectionID.SectionFive, true);
-			ObjComm.Pol_UserInteractions(TestAction.BSUTOrientation, CoilType.None, true, true);
+			ObjComm.Pol_UserInteractions(TestAction.BSUTOrientation, CoilType.NONE, true, true);
 			ObjComm.WaitFor(500, null, false);
             ObjComm.Pol_UserInteractions(TestAction.WPC_Enable,CoilType.WPC_DH124_T41_015_V02, true, true);
             // When the wait returns true, the whole script runs again by recursion. Each level

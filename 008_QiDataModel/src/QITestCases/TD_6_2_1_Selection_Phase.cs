@@ -178,7 +178,7 @@ namespace QiDataModel.QITestCases
                         QITestResult subTest10 = new QITestResult("TD_6_2_1 : Verify End Power Transfer Packet", 5);
                         // Takes the first EPT data packet in the capture. A value of 8 is the 0x08
                         // (No Response) reason named in the description.
-                        QIMsg EPT = ObjComm.objhelper.GetQImessage(qIvalidationhelpers[0].qIMsgs, true, MsgType.EPT, MsgCategory.DATA_PACKET, 0, 0);
+                        QIMsg EPT = ObjComm.objhelper.GetQImessage(qIvalidationhelpers[0].qIMsgs, true, MsgType.EndPowerTransfer, MsgCategory.DATA_PACKET, 0, 0);
                         if (EPT != null)
                         {
                             ModuleHelper.Map_TestResult_Index_Timing(subTest10, EPT.GlobalPktIndex, EPT.dStartTime, EPT.dStopTime);
@@ -211,7 +211,7 @@ namespace QiDataModel.QITestCases
                         // is overwritten by the count check that follows.
                         for (int i = 0; i < qIvalidationhelpers[0].qIMsgs.Count; i++)
                         {
-                            if (qIvalidationhelpers[0].qIMsgs[i].msgType == MsgType.EPT)
+                            if (qIvalidationhelpers[0].qIMsgs[i].msgType == MsgType.EndPowerTransfer)
                             {
                                 Tempcnt++;
                                 if (i + 1 < qIvalidationhelpers[0].qIMsgs.Count)
@@ -268,27 +268,27 @@ namespace QiDataModel.QITestCases
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> collection = new List<StatusMessageElement>();
-            StatusMessageElement elementVListTst = new StatusMessageElement(MsgType.CE, false, 2);
+            StatusMessageElement elementVListTst = new StatusMessageElement(MsgType.ControlError, false, 2);
             elementVListTst.strReceivedExpData = "Tester establishes Communication with BSUT.";
             elementVListTst.strNotreceivedExpData = "Tester yet to establishes Communication with BSUT, please adjust the coil!";
             collection.Add(elementVListTst);
 
-            StatusMessageElement elementVListTst1 = new StatusMessageElement(MsgType.NOTDEFINED, true, 3);
+            StatusMessageElement elementVListTst1 = new StatusMessageElement(MsgType.NotDefined, true, 3);
             elementVListTst1.EloadinOhms = 16;
             elementVListTst1.strReceivedExpData = "Tester draws Load of 16 ohms.";
             collection.Add(elementVListTst1);
 
-            StatusMessageElement elementVListTst2 = new StatusMessageElement(MsgType.NOTDEFINED, true, 4);
+            StatusMessageElement elementVListTst2 = new StatusMessageElement(MsgType.NotDefined, true, 4);
             elementVListTst2.EloadinOhms = 8;
             elementVListTst2.strReceivedExpData = "Tester draws Load of 8 ohms.";
             collection.Add(elementVListTst2);
 
-            StatusMessageElement elementVListTst3 = new StatusMessageElement(MsgType.NOTDEFINED, true, 4);
+            StatusMessageElement elementVListTst3 = new StatusMessageElement(MsgType.NotDefined, true, 4);
             elementVListTst3.EloadinOhms = 3.5;
             elementVListTst3.strReceivedExpData = "Tester draws Load of 3.5 ohms.";
             collection.Add(elementVListTst3);
 
-            StatusMessageElement elementVListTst4 = new StatusMessageElement(MsgType.EPT, false, 7);
+            StatusMessageElement elementVListTst4 = new StatusMessageElement(MsgType.EndPowerTransfer, false, 7);
             elementVListTst4.strReceivedExpData = "Tester Sent End of power message, Do not remove TPR#1A from BSUT atleast 10mins.";
             elementVListTst4.strNotreceivedExpData = "Tester yet to send End of power message!";
             collection.Add(elementVListTst4);

@@ -132,18 +132,18 @@ namespace QiDataModel.QITestCases
 
             // Finds the power transfer phase in which the 820 ohm load is expected; null means
             // power transfer was never reached, and the test is reported as incomplete.
-            QIPhaseControl objQIphaseControl = m_ObjComm.objhelper.GetExpectedQIphaseWithLoad(QiPktData, Phase_Type.PowerTransfer, 820.0);
+            QIPhaseControl objQIphaseControl = m_ObjComm.objhelper.GetExpectedQIphaseWithLoad(QiPktData, Phase_Type.Power_Transfer_Phase, 820.0);
             if (objQIphaseControl != null)
             {
-                pinglassTR.UpdateTestResult(TestResult.Pass);
+                pinglassTR.UpdateTestResult(TestResult.PASS);
                 testobj.AddTest(pinglassTR);
                 
                 // Only the 820 ohm switch is checked here; there is no earlier load step.
                 AssersionMsg asr820ohms = m_ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, 820.0);
                 if (asr820ohms != null)
                 {
-                    TR_SetTPRto820Load.UpdateTestResult(TestResult.Pass);
-                    TR_SetTPRto820Load.UpdateTestDesc("TPR Switched its load to 820ohms. Observed at " + ModuleHelper.FormatTime(asr820ohms.dStartTime, Units.Sec));
+                    TR_SetTPRto820Load.UpdateTestResult(TestResult.PASS);
+                    TR_SetTPRto820Load.UpdateTestDesc("TPR Switched its load to 820ohms. Observed at " + ModuleHelper.FormatTime(asr820ohms.dStartTime, Units.SEC));
                     testobj.AddTest(TR_SetTPRto820Load);
                     ModuleHelper.Map_TestResult_Index_Timing(TR_SetTPRto820Load, asr820ohms.GlobalPktIndex, asr820ohms.dStartTime, asr820ohms.dStartTime);
 
@@ -159,7 +159,7 @@ namespace QiDataModel.QITestCases
                     
                     if (average >= 20.0)
                     {
-                        TR_MeasurevrThroughOutRecording.UpdateTestResult(TestResult.Fail);
+                        TR_MeasurevrThroughOutRecording.UpdateTestResult(TestResult.FAIL);
                         TR_MeasurevrThroughOutRecording.UpdateTestDesc("TPR regulated Rectified voltage Vr to [20V], Measured regulated Voltage is " + ModuleHelper.FormatVolt(average) );
                         // The measurement is saved only on failure, so a passing run records no
                         // rectified voltage.
@@ -169,7 +169,7 @@ namespace QiDataModel.QITestCases
                     }
                     else
                     {
-                        TR_MeasurevrThroughOutRecording.UpdateTestResult(TestResult.Pass);
+                        TR_MeasurevrThroughOutRecording.UpdateTestResult(TestResult.PASS);
                         TR_MeasurevrThroughOutRecording.UpdateTestDesc("Load voltage does not crossed 20V through out the recording");
                     }
 
@@ -203,8 +203,8 @@ namespace QiDataModel.QITestCases
                                         ts = FWAppObj.FWHost.RTDataManager.GetAverageValue(2, pktData.dStartTime + 0.03, 0.1);
                                         if (ts > 16)
                                         {
-                                            TR_Measurevrat820ohmsLoad.UpdateTestDesc("Load voltage exceeded 16V measured Vr is " + ModuleHelper.FormatVolt(ts) + " at " + ModuleHelper.FormatTime(pktData.dStartTime + 0.01, Units.Sec));
-                                            TR_Measurevrat820ohmsLoad.UpdateTestResult(TestResult.Fail);
+                                            TR_Measurevrat820ohmsLoad.UpdateTestDesc("Load voltage exceeded 16V measured Vr is " + ModuleHelper.FormatVolt(ts) + " at " + ModuleHelper.FormatTime(pktData.dStartTime + 0.01, Units.SEC));
+                                            TR_Measurevrat820ohmsLoad.UpdateTestResult(TestResult.FAIL);
                                             ModuleHelper.Map_TestResult_Index_Timing(TR_Measurevrat820ohmsLoad, pktData.GlobalPktIndex, pktData.dStartTime, pktData.dStartTime);
                                             m_ObjComm.m_MeasurementObj.Add(
                                                     ModuleHelper.UpdateMeasurementObj("Rectified voltage", pktData.dStartTime.ToString(), ts.ToString(), Measurement_Unit.Volts));
@@ -216,15 +216,15 @@ namespace QiDataModel.QITestCases
                                     }
                                 }
                                 // Pass is set only when the loop did not record a Fail.
-                                if (TR_Measurevrat820ohmsLoad.TestResult != TestResult.Fail)
+                                if (TR_Measurevrat820ohmsLoad.TestResult != TestResult.FAIL)
                                 {
-                                    TR_Measurevrat820ohmsLoad.UpdateTestResult(TestResult.Pass);
+                                    TR_Measurevrat820ohmsLoad.UpdateTestResult(TestResult.PASS);
                                     TR_Measurevrat820ohmsLoad.UpdateTestDesc("Load voltage doesnot exceed 16V at any time in between data packets from 500 ms after switching to 820ohms.");
                                 }
                             }
                             else
                             {
-                                TR_Measurevrat820ohmsLoad.UpdateTestResult(TestResult.Pass);
+                                TR_Measurevrat820ohmsLoad.UpdateTestResult(TestResult.PASS);
                                 TR_Measurevrat820ohmsLoad.UpdateTestDesc("BSUT detached after applying 820 ohm.");
                             }
                             testobj.AddTest(TR_Measurevrat820ohmsLoad);

@@ -144,10 +144,10 @@ namespace QiDataModel.QITestCases
 
             // Finds the power transfer phase in which a 2400 ohm load is expected; null means
             // power transfer was never reached, and the whole test is reported as incomplete.
-            QIPhaseControl objQIphaseControl = m_ObjComm.objhelper.GetExpectedQIphaseWithLoad(QiPktData, Phase_Type.PowerTransfer, 2400.0);
+            QIPhaseControl objQIphaseControl = m_ObjComm.objhelper.GetExpectedQIphaseWithLoad(QiPktData, Phase_Type.Power_Transfer_Phase, 2400.0);
             if (objQIphaseControl != null)
             {
-                pinglassTR.UpdateTestResult(TestResult.Pass);
+                pinglassTR.UpdateTestResult(TestResult.PASS);
                 testobj.AddTest(pinglassTR);
 
                 // This local shadows the field; it starts from the default potential power and is
@@ -188,8 +188,8 @@ namespace QiDataModel.QITestCases
                 AssersionMsg asrohms = m_ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, FirstLoad_Status_Msg);
                 if (asrohms != null)
                 {
-                    TR_SetTPRtoFirstLoad.UpdateTestResult(TestResult.Pass);
-                    TR_SetTPRtoFirstLoad.UpdateTestDesc("TPR_MP1A Switched its load to " + FirstLoad_Status_Msg + " ohms. observed at " + ModuleHelper.FormatTime(asrohms.dStartTime, Units.Sec));
+                    TR_SetTPRtoFirstLoad.UpdateTestResult(TestResult.PASS);
+                    TR_SetTPRtoFirstLoad.UpdateTestDesc("TPR_MP1A Switched its load to " + FirstLoad_Status_Msg + " ohms. observed at " + ModuleHelper.FormatTime(asrohms.dStartTime, Units.SEC));
                     ModuleHelper.Map_TestResult_Index_Timing(TR_SetTPRtoFirstLoad, asrohms.GlobalPktIndex, asrohms.dStartTime, asrohms.dStartTime);
 
                     m_ObjComm.m_MeasurementObj.Add(
@@ -202,8 +202,8 @@ namespace QiDataModel.QITestCases
                     AssersionMsg asr2400ohms = m_ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, 2400.0, FirstLoad_Status_Msg);
                     if (asr2400ohms != null)
                     {
-                        TR_SetTPRto2400ohms.UpdateTestResult(TestResult.Pass);
-                        TR_SetTPRto2400ohms.UpdateTestDesc("TPR_MP1A Switched its load to 2.4Kohms. Observed at " + ModuleHelper.FormatTime(asr2400ohms.dStartTime, Units.Sec));
+                        TR_SetTPRto2400ohms.UpdateTestResult(TestResult.PASS);
+                        TR_SetTPRto2400ohms.UpdateTestDesc("TPR_MP1A Switched its load to 2.4Kohms. Observed at " + ModuleHelper.FormatTime(asr2400ohms.dStartTime, Units.SEC));
                         ModuleHelper.Map_TestResult_Index_Timing(TR_SetTPRto2400ohms, asr2400ohms.GlobalPktIndex, asr2400ohms.dStartTime, asr2400ohms.dStartTime);
                         m_ObjComm.m_MeasurementObj.Add(
                             ModuleHelper.UpdateMeasurementObj("Load Resistance", asr2400ohms.dStartTime.ToString(), "2400", Measurement_Unit.Ohms));
@@ -217,12 +217,12 @@ namespace QiDataModel.QITestCases
 
                         if (average >= 20.0)
                         {
-                            TR_MeasurevrThroughOutRecording.UpdateTestResult(TestResult.Fail);
+                            TR_MeasurevrThroughOutRecording.UpdateTestResult(TestResult.FAIL);
                             TR_MeasurevrThroughOutRecording.UpdateTestDesc("TPR regulated Rectified voltage Vr to [20V], Measured regulated Voltage is " + ModuleHelper.FormatVolt(average));
                         }
                         else
                         {
-                            TR_MeasurevrThroughOutRecording.UpdateTestResult(TestResult.Pass);
+                            TR_MeasurevrThroughOutRecording.UpdateTestResult(TestResult.PASS);
                             TR_MeasurevrThroughOutRecording.UpdateTestDesc("TPR Could not regulate Rectified voltage Vr to [20V], Measured regulated Voltage is " + ModuleHelper.FormatVolt(average));
                         }
 
@@ -243,7 +243,7 @@ namespace QiDataModel.QITestCases
                             List<QIMsg> dataMsgs = m_ObjComm.objhelper.GetListOfSimilarPacketsinPhase(QiPktData.qIMsgs, MsgType.ReftPowCtrl);
                             dataMsgs = dataMsgs.FindAll(x => x.dStartTime < asr2400ohms.dStartTime);
                             dataMsgs = dataMsgs.FindAll(x => x.dStartTime > asrohms.dStartTime);
-                            dataMsgs = dataMsgs.FindAll(x => x.phaseType == Phase_Type.PowerTransfer);
+                            dataMsgs = dataMsgs.FindAll(x => x.phaseType == Phase_Type.Power_Transfer_Phase);
                             
                             int check = 0;
                             foreach (QIMsg qIMsg in dataMsgs)
@@ -268,7 +268,7 @@ namespace QiDataModel.QITestCases
                             // Fewer than 10 such packets leaves this step incomplete (Null) rather
                             // than failed.
                             if (check >= 10)
-                                TR_FirstForeignLoadMsgRecd.UpdateTestResult(TestResult.Pass);
+                                TR_FirstForeignLoadMsgRecd.UpdateTestResult(TestResult.PASS);
                             else
                                 TR_FirstForeignLoadMsgRecd.UpdateTestResult(TestResult.Null);
 
@@ -304,8 +304,8 @@ namespace QiDataModel.QITestCases
                                         ts = FWAppObj.FWHost.RTDataManager.GetAverageValue(2, pktData.dStartTime + 0.03, 0.1);
                                         if (ts > 16)
                                         {
-                                            TR_Measurevr2400ohmsLoad.UpdateTestDesc("Load voltage exceeded 16V measured Vr is " + ModuleHelper.FormatVolt(ts) + " at " + ModuleHelper.FormatTime(pktData.dStartTime + 0.01, Units.Sec));
-                                            TR_Measurevr2400ohmsLoad.UpdateTestResult(TestResult.Fail);
+                                            TR_Measurevr2400ohmsLoad.UpdateTestDesc("Load voltage exceeded 16V measured Vr is " + ModuleHelper.FormatVolt(ts) + " at " + ModuleHelper.FormatTime(pktData.dStartTime + 0.01, Units.SEC));
+                                            TR_Measurevr2400ohmsLoad.UpdateTestResult(TestResult.FAIL);
                                             ModuleHelper.Map_TestResult_Index_Timing(TR_Measurevr2400ohmsLoad, pktData.GlobalPktIndex, pktData.dStartTime, pktData.dStartTime);
                                             m_ObjComm.m_MeasurementObj.Add(
                                                     ModuleHelper.UpdateMeasurementObj("Rectified voltage", pktData.dStartTime.ToString(), ts.ToString(), Measurement_Unit.Volts));
@@ -319,15 +319,15 @@ namespace QiDataModel.QITestCases
                                 // A new result is not Fail unless the loop set it, so reaching
                                 // this line without a break means every reading stayed at or below
                                 // 16 V.
-                                if (TR_Measurevr2400ohmsLoad.TestResult != TestResult.Fail)
+                                if (TR_Measurevr2400ohmsLoad.TestResult != TestResult.FAIL)
                                 {
-                                    TR_Measurevr2400ohmsLoad.UpdateTestResult(TestResult.Pass);
+                                    TR_Measurevr2400ohmsLoad.UpdateTestResult(TestResult.PASS);
                                     TR_Measurevr2400ohmsLoad.UpdateTestDesc("Load voltage doesnot exceed 16V at any time in between data packets from 500 ms after switching to 2.4Kohms");
                                 }
                             }
                             else
                             {
-                                TR_Measurevr2400ohmsLoad.UpdateTestResult(TestResult.Pass);
+                                TR_Measurevr2400ohmsLoad.UpdateTestResult(TestResult.PASS);
                                 TR_Measurevr2400ohmsLoad.UpdateTestDesc("BSUT detached after applying 2.4K ohm.");
                             }
                             testobj.AddTest(TR_Measurevr2400ohmsLoad);

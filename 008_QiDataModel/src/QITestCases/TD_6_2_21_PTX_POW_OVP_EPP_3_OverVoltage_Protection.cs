@@ -80,7 +80,7 @@ namespace QiDataModel.QITestCases
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Inconclusive);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.INCONCLUSIVE);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -103,18 +103,18 @@ namespace QiDataModel.QITestCases
 
             // The power transfer phase must be found with the 2400 ohm load in it. Without it,
             // every later step is skipped and the result is Inconclusive.
-            QIPhaseControl PT_PowerTransferPhase = m_ObjComm.objhelper.GetExpectedQIphaseWithLoad(QiPktData, Phase_Type.PowerTransfer, 0, 0, 2400);
+            QIPhaseControl PT_PowerTransferPhase = m_ObjComm.objhelper.GetExpectedQIphaseWithLoad(QiPktData, Phase_Type.Power_Transfer_Phase, 0, 0, 2400);
 
             if (PT_PowerTransferPhase != null)
             {
-                rslt.UpdateTestResult(TestResult.Pass);
+                rslt.UpdateTestResult(TestResult.PASS);
                 testobj.AddTest(rslt);
 
                 double loadduringphase = QIHelper.PotentialPowerValue;
                 // The first load is derived from the SetMPP packet of the negotiation phase that
                 // precedes power transfer. If there is no such phase or packet, the
                 // PotentialPowerValue default is kept.
-                QIPhaseControl prevphase = m_ObjComm.objhelper.GetPreviousQIPhase(QiPktData.QIPhaseControl, Phase_Type.Negotiation, PT_PowerTransferPhase.index);
+                QIPhaseControl prevphase = m_ObjComm.objhelper.GetPreviousQIPhase(QiPktData.QIPhaseControl, Phase_Type.Negotiation_Phase, PT_PowerTransferPhase.index);
                 if (prevphase != null)
                 {
                     QIMsg ciMsg = prevphase.qIMsgs.Find(x => x.msgType == MsgType.SetMPP);
@@ -136,20 +136,20 @@ namespace QiDataModel.QITestCases
                 FirstLoad_Status_Msg = loadduringphase;
                 // The first load step is looked up with -1 as the last argument. The 2400 ohm
                 // lookup below passes the first load there instead.
-                AssersionMsg MP1LoadchangetoX = ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, loadduringphase, EloadMode.CR, -1);
+                AssersionMsg MP1LoadchangetoX = ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, loadduringphase, EloadMode.RESISTANCE, -1);
                 if (MP1LoadchangetoX != null)
                 {
-                    MP1Aload.UpdateTestResult(TestResult.Pass);
+                    MP1Aload.UpdateTestResult(TestResult.PASS);
                     MP1Aload.UpdateTestDesc("TPR_MP1A Switched its load to " + loadduringphase.ToString() + " ohms. observed at " + ModuleHelper.FormatTime(MP1LoadchangetoX.dStartTime));
                     ModuleHelper.Map_TestResult_Index_Timing(MP1Aload, MP1LoadchangetoX.GlobalPktIndex, MP1LoadchangetoX.dStartTime, MP1LoadchangetoX.dStopTime);
 
                     m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", MP1LoadchangetoX.dStartTime.ToString(), loadduringphase.ToString(), Measurement_Unit.OHM, "None"));
                     testobj.AddTest(MP1Aload);
 
-                    AssersionMsg MP1LoadchangedTo2400ohms = ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, 2400, EloadMode.CR, loadduringphase);
+                    AssersionMsg MP1LoadchangedTo2400ohms = ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, 2400, EloadMode.RESISTANCE, loadduringphase);
                     if (MP1LoadchangedTo2400ohms != null)
                     {
-                        MP1Aload2400.UpdateTestResult(TestResult.Pass);
+                        MP1Aload2400.UpdateTestResult(TestResult.PASS);
                         MP1Aload2400.UpdateTestDesc("TPR_MP1A Switched its load to 2.4Kohms. Observed at " + ModuleHelper.FormatTime(MP1LoadchangedTo2400ohms.dStartTime));
                         ModuleHelper.Map_TestResult_Index_Timing(MP1Aload2400, MP1LoadchangedTo2400ohms.GlobalPktIndex, MP1LoadchangedTo2400ohms.dStartTime, MP1LoadchangedTo2400ohms.dStopTime);
                         m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", MP1LoadchangedTo2400ohms.dStartTime.ToString(), "2400", Measurement_Unit.OHM, "None"));
@@ -165,12 +165,12 @@ namespace QiDataModel.QITestCases
                         // Pass/Fail branches together if either changes.
                         if (Current_RecordedValue >= 20)
                         {
-                            MP1A_Rect_voltage.UpdateTestResult(TestResult.Fail);
+                            MP1A_Rect_voltage.UpdateTestResult(TestResult.FAIL);
                             MP1A_Rect_voltage.UpdateTestDesc("TPR regulated Rectified voltage Vr to [20V], Measured regulated Voltage is " + ModuleHelper.FormatVolt(Current_RecordedValue));
                         }
                         else
                         {
-                            MP1A_Rect_voltage.UpdateTestResult(TestResult.Pass);
+                            MP1A_Rect_voltage.UpdateTestResult(TestResult.PASS);
                             MP1A_Rect_voltage.UpdateTestDesc("TPR Could not regulate Rectified voltage Vr to [20V], Measured regulated Voltage is " + ModuleHelper.FormatVolt(Current_RecordedValue));
                         }
                         m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Rectified voltage", (MP1LoadchangedTo2400ohms.dStartTime - 1).ToString(), Current_RecordedValue.ToString(), Measurement_Unit.VOLT, "None"));
@@ -180,9 +180,9 @@ namespace QiDataModel.QITestCases
                         // CE packets are kept only when they are strictly between the two load
                         // switches and inside the power transfer phase. The loop below repeats the
                         // time test on this already-filtered list.
-                        List<QIMsg> ceqimsg = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(QiPktData.qIMsgs, MsgType.Ce).FindAll(x => x.dStartTime < MP1LoadchangedTo2400ohms.dStartTime);
+                        List<QIMsg> ceqimsg = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(QiPktData.qIMsgs, MsgType.ControlError).FindAll(x => x.dStartTime < MP1LoadchangedTo2400ohms.dStartTime);
                         ceqimsg = ceqimsg.FindAll(x => x.dStartTime > MP1LoadchangetoX.dStartTime);
-                        ceqimsg = ceqimsg.FindAll(x => x.phaseType == Phase_Type.PowerTransfer);
+                        ceqimsg = ceqimsg.FindAll(x => x.phaseType == Phase_Type.Power_Transfer_Phase);
 
                         int changecnt = 0;
                         foreach (QIMsg msg in ceqimsg)
@@ -197,9 +197,9 @@ namespace QiDataModel.QITestCases
                         }
                         // Fewer than 10 counted CE packets gives Inconclusive rather than Fail.
                         if (changecnt >= 10)
-                            err_per.UpdateTestResult(TestResult.Pass);
+                            err_per.UpdateTestResult(TestResult.PASS);
                         else
-                            err_per.UpdateTestResult(TestResult.Inconclusive);
+                            err_per.UpdateTestResult(TestResult.INCONCLUSIVE);
                         err_per.UpdateTestDesc("Tester sent " + changecnt + " CE's with -1,0 and 1 CE values before applying 2.4K ohm.");
                         testobj.AddTest(err_per);
                         
@@ -208,7 +208,7 @@ namespace QiDataModel.QITestCases
                         // voltage scan to run. Any other packet, or none at all, is taken as the
                         // BSUT having detached, and that path passes.
                         QIMsg checkfortype3 = QiPktData.qIMsgs.Find(x => x.dStartTime > MP1LoadchangedTo2400ohms.dStartTime);
-                        if (checkfortype3 != null && checkfortype3.msgType == MsgType.Ce)
+                        if (checkfortype3 != null && checkfortype3.msgType == MsgType.ControlError)
                         {
                             // Only packets starting between 0.5 s and 1 s after the switch are
                             // sampled. Each one averages channel 2 for 0.1 s, starting 30 ms after
@@ -229,7 +229,7 @@ namespace QiDataModel.QITestCases
                                     {
                                         MP1A_Rect_value_2400.UpdateTestDesc("Load voltage exceeded 16V measured Vr is " + ModuleHelper.FormatVolt(prevvalues) + " at "
                                             + ModuleHelper.FormatTime(msg.dStartTime + 0.01));
-                                        MP1A_Rect_value_2400.UpdateTestResult(TestResult.Fail);
+                                        MP1A_Rect_value_2400.UpdateTestResult(TestResult.FAIL);
                                         ModuleHelper.Map_TestResult_Index_Timing(MP1A_Rect_value_2400, msg.GlobalPktIndex, msg.dStartTime, msg.dStartTime);
                                         m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Rectified voltage", msg.dStartTime.ToString(), prevvalues.ToString(), Measurement_Unit.VOLT, "None"));
                                         break;
@@ -239,29 +239,29 @@ namespace QiDataModel.QITestCases
                             }
                             // The result is freshly constructed, so it is Fail here only when the
                             // scan above set it. Any other state is promoted to Pass.
-                            if (MP1A_Rect_value_2400.TestResult != TestResult.Fail)
+                            if (MP1A_Rect_value_2400.TestResult != TestResult.FAIL)
                             {
-                                MP1A_Rect_value_2400.UpdateTestResult(TestResult.Pass);
+                                MP1A_Rect_value_2400.UpdateTestResult(TestResult.PASS);
                                 MP1A_Rect_value_2400.UpdateTestDesc("Load voltage does not exceed 16V at any time in between data packets from 500 ms after switching to 2.4Kohms");
                             }
                         }
                         else
                         {
-                            MP1A_Rect_value_2400.UpdateTestResult(TestResult.Pass);
+                            MP1A_Rect_value_2400.UpdateTestResult(TestResult.PASS);
                             MP1A_Rect_value_2400.UpdateTestDesc("BSUT detached after applying 2.4K ohm.");
                         }
                         testobj.AddTest(MP1A_Rect_value_2400);
                     }
                     else
                     {
-                        MP1A_Rect_voltage.UpdateTestResult(TestResult.Inconclusive);
+                        MP1A_Rect_voltage.UpdateTestResult(TestResult.INCONCLUSIVE);
                         MP1A_Rect_voltage.UpdateTestDesc("TPR_MP1A could not switched its load to 2400 ohms.verify setup and re-run.");
                         testobj.AddTest(MP1A_Rect_voltage);
                     }
                 }
                 else
                 {
-                    MP1Aload.UpdateTestResult(TestResult.Inconclusive);
+                    MP1Aload.UpdateTestResult(TestResult.INCONCLUSIVE);
                     MP1Aload.UpdateTestDesc("Tester failed to apply  " + loadduringphase.ToString() + " ohm.verify setup and re-run.");
                     testobj.AddTest(MP1Aload);
                 }
@@ -270,7 +270,7 @@ namespace QiDataModel.QITestCases
             else
             {
                 rslt.UpdateTestDesc("Power Transmitter not entered into power transfer phase.");
-                rslt.UpdateTestResult(TestResult.Inconclusive);
+                rslt.UpdateTestResult(TestResult.INCONCLUSIVE);
                 testobj.AddTest(rslt);
             }
 
@@ -283,7 +283,7 @@ namespace QiDataModel.QITestCases
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> StatusMsgElements = new List<StatusMessageElement>();
-            StatusMessageElement st1 = new StatusMessageElement(MsgType.Ce, false, 1, MsgDecodedEnum.StrenghStataus_HWParam, null);
+            StatusMessageElement st1 = new StatusMessageElement(MsgType.ControlError, false, 1, MsgDecodedEnum.StrenghStataus_HWParam, null);
 
             st1.strReceivedExpData = "Tester established Communication with BSUT.";
             st1.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";

@@ -105,7 +105,7 @@ namespace QiDataModel.QITestCases
                 // Finds the power transfer phase that holds a CE packet with control error value
                 // 60. If there is none, the test cannot run and only sub-step 12 is reported, as
                 // invalid.
-                QIPhaseControl powerttranfermsgs = m_ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(QipktData.QIPhaseControl, Phase_Type.POWER_TRANSFER_PHASE, MsgType.CE, 60, MsgDecodedEnum.CONTROL_ERROR_VALUE_RECEIVED);
+                QIPhaseControl powerttranfermsgs = m_ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(QipktData.QIPhaseControl, Phase_Type.Power_Transfer_Phase, MsgType.ControlError, 60, MsgDecodedEnum.CONTROL_ERROR_VALUE_RECEIVED);
                 if (powerttranfermsgs != null)
                 {
                     // Vr must settle at 7 V before the step. If this fails, only subTest1 is added
@@ -119,7 +119,7 @@ namespace QiDataModel.QITestCases
                         // backwards from the power transfer phase index, so they belong to the
                         // same session.
                         QIPhaseControl selectioncontrol = m_ObjComm.objhelper.GetPreviousQIPhase(QipktData.QIPhaseControl, Phase_Type.SELECTION_PHASE, powerttranfermsgs.index);
-                        QIMsg signalStrth = m_ObjComm.objhelper.GetExpectedPacketfromPhase(selectioncontrol, MsgType.SS, 1);
+                        QIMsg signalStrth = m_ObjComm.objhelper.GetExpectedPacketfromPhase(selectioncontrol, MsgType.SignalStrength, 1);
 
                         if (signalStrth != null)
                         {
@@ -136,12 +136,12 @@ namespace QiDataModel.QITestCases
                        // Expects ID, PCH and CFG packets, with 15 as the Tstart limit and 0.25 as
                        // the tolerance passed on. subTest4 is reported whether this passes or not.
                        QIPhaseControl idcontrol = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.IDENTIFICATION_AND_CONFIGURATION_PHASE, selectioncontrol.index, 0, MsgType.NONE);
-                        List<MsgType> msglist = new List<MsgType>() { MsgType.ID, MsgType.PCH, MsgType.CFG };
+                        List<MsgType> msglist = new List<MsgType>() { MsgType.Identification, MsgType.PowerControlHoldOff, MsgType.Configuration };
                         if (m_ObjComm.objhelper.ValidateIdentificationAndConfigurationPhase(subTest4, idcontrol, msglist, 15, false,0.25))
                         {
-                            Identifypkt =m_ObjComm.objhelper.GetExpectedPacketfromPhase(idcontrol, MsgType.ID, 1);
-                            configpkt = m_ObjComm.objhelper.GetExpectedPacketfromPhase(idcontrol, MsgType.CFG, 1);
-                            hldoffMsg = m_ObjComm.objhelper.GetExpectedPacketfromPhase(idcontrol, MsgType.PCH, 1);
+                            Identifypkt =m_ObjComm.objhelper.GetExpectedPacketfromPhase(idcontrol, MsgType.Identification, 1);
+                            configpkt = m_ObjComm.objhelper.GetExpectedPacketfromPhase(idcontrol, MsgType.Configuration, 1);
+                            hldoffMsg = m_ObjComm.objhelper.GetExpectedPacketfromPhase(idcontrol, MsgType.PowerControlHoldOff, 1);
                             m_ObjComm.objhelper.VerifyIdentificationPacket(subTest3, Identifypkt, 0);
                             m_ObjComm.objhelper.VerifyConfigurationPacket(subTest21, configpkt, 1);
                             m_ObjComm.objhelper.VerifyPowerControlHoldOffPacket(subTest20, hldoffMsg, 50);
@@ -155,19 +155,19 @@ namespace QiDataModel.QITestCases
                         // and whose previous and next CE packets are both 0. The first match wins.
                         for (int i = 0; i < powerttranfermsgs.qIMsgs.Count; i++)
                         {
-                            if (powerttranfermsgs.qIMsgs[i].msgType == MsgType.CE)
+                            if (powerttranfermsgs.qIMsgs[i].msgType == MsgType.ControlError)
                             {
                                 QIMsgElement ece = m_ObjComm.objhelper.GetQIdecodedElement(powerttranfermsgs.qIMsgs[i].iMsgElements, MsgDecodedEnum.CONTROL_ERROR_VALUE_RECEIVED);
                                 if (ece != null && ece.ParamValue == 60)
                                 {
-                                    QIMsg prev = m_ObjComm.objhelper.GetPrevQImessage(powerttranfermsgs.qIMsgs, false, MsgType.CE, MsgCategory.DATA_PACKET, 0, powerttranfermsgs.qIMsgs[i].iMsgInd);
+                                    QIMsg prev = m_ObjComm.objhelper.GetPrevQImessage(powerttranfermsgs.qIMsgs, false, MsgType.ControlError, MsgCategory.DATA_PACKET, 0, powerttranfermsgs.qIMsgs[i].iMsgInd);
                                     QIMsg PPPTpackt = m_ObjComm.objhelper.GetImmediateQImsg(powerttranfermsgs.qIMsgs, powerttranfermsgs.qIMsgs[i], false, MsgDecodedEnum.PACKET_TYPE);
                                     if (!(PPPTpackt != null && (PPPTpackt.msgType == MsgType.PPP || PPPTpackt.msgType==MsgType.PPT || (int)PPPTpackt.msgType == 64561)))
                                     {
                                         // Guards the i + 1 index used for the following packet.
                                         if (i + 1 < powerttranfermsgs.qIMsgs.Count)
                                         {
-                                            QIMsg next = m_ObjComm.objhelper.GetNextQImessage(powerttranfermsgs.qIMsgs, false, MsgType.CE, MsgCategory.DATA_PACKET, 0, powerttranfermsgs.qIMsgs[i + 1].iMsgInd);
+                                            QIMsg next = m_ObjComm.objhelper.GetNextQImessage(powerttranfermsgs.qIMsgs, false, MsgType.ControlError, MsgCategory.DATA_PACKET, 0, powerttranfermsgs.qIMsgs[i + 1].iMsgInd);
                                             if (prev != null && next != null)
                                             {
                                                 if (m_ObjComm.objhelper.VerifyControlErrorExpectedValue(prev, 0) && m_ObjComm.objhelper.VerifyControlErrorExpectedValue(next, 0))
@@ -292,7 +292,7 @@ namespace QiDataModel.QITestCases
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> collection = new List<StatusMessageElement>();
-            StatusMessageElement elementVListTst = new StatusMessageElement(MsgType.CE, false, 3);
+            StatusMessageElement elementVListTst = new StatusMessageElement(MsgType.ControlError, false, 3);
             elementVListTst.strReceivedExpData = "Tester entered Power Transfer Phase";
             elementVListTst.strNotreceivedExpData = "Tester yet to enter Power Transfer Phase, please adjust the coil !";
             collection.Add(elementVListTst);

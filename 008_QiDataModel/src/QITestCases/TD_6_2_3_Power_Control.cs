@@ -112,7 +112,7 @@ namespace QiDataModel.QITestCases
                 {
                     // No capture was stored, because execution did not run or the test was not
                     // selected.
-                    this.testCase.TestResultObject.UpdateTestResult(TestResult.TR_INCOMPLETE);
+                    this.testCase.TestResultObject.UpdateTestResult(TestResult.INCOMPLETE);
                     this.testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", -1);
                 }
 
@@ -151,12 +151,12 @@ namespace QiDataModel.QITestCases
 
             // The whole check depends on finding a phase that holds a CE packet of -60. Without
             // one, only the CE -60 result is reported, as incomplete.
-            qiArgumentsPhase = this.m_ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(QipktData.QIPhaseControl, TeldeVio.Phase_Type.PT_BLE_ARGUMENT, TeldeVio.MsgType.CONTROL_ERROR, -60, TeldeVio.MsgDecodedEnum.WPC_CTRL_ERROR_FIELD_POWER_CTRL_VAL);
+            qiArgumentsPhase = this.m_ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(QipktData.QIPhaseControl, TeldeVio.Phase_Type.PT_BLE_ARGUMENT, TeldeVio.MsgType.ControlError, -60, TeldeVio.MsgDecodedEnum.WPC_CTRL_ERROR_FIELD_POWER_CTRL_VAL);
             if (qiArgumentsPhase != null)
             {
                 // To validte the rectified voltage to a power control value of 7V
                 this.m_ObjComm.objhelper.validateVR(objMsgTR, qiArgumentsPhase.qIMsgs, 7, 2);
-                if (objMsgTR.TestResult == TestResult.TR_PASS)
+                if (objMsgTR.TestResult == TestResult.PASS)
                 {
                     testobj.AddTest(objMsgTR);
                     // Signal strength is looked for in the detection phase that comes before the
@@ -164,15 +164,15 @@ namespace QiDataModel.QITestCases
                     QIPhaseControl CapabilityPhase = this.m_ObjComm.objhelper.GetPreviousQIPhase(QipktData.QIPhaseControl, TeldeVio.Phase_Type.PT_PHASE_DETECTION, qiArgumentsPhase.index);
                  
                     // To validte that Tester has sent the Signal strength Packet value
-                    qiMsg = this.m_ObjComm.objhelper.GetExpectedPacketfromPhase(CapabilityPhase, TeldeVio.MsgType.SIGNAL_STRENGTH, 1);
+                    qiMsg = this.m_ObjComm.objhelper.GetExpectedPacketfromPhase(CapabilityPhase, TeldeVio.MsgType.SignalStrength, 1);
                     if (qiMsg != null)
                     {
-                        subTestCase1.UpdateTestResult(TestResult.TR_PASS);
+                        subTestCase1.UpdateTestResult(TestResult.PASS);
                         ModuleHelper.Map_TestResult_Index_Timing(subTestCase1, qiMsg.GlobalPktIndex, qiMsg.dStartTime, qiMsg.dStopTime);
                     }
                     else
                     {
-                        subTestCase1.UpdateTestResult(TestResult.TR_INCOMPLETE);
+                        subTestCase1.UpdateTestResult(TestResult.INCOMPLETE);
                         subTestCase1.UpdateTestDesc("Tester Could not sent Signal Strength message, verify setup and re-run.", -1);
                     }
 
@@ -210,13 +210,13 @@ namespace QiDataModel.QITestCases
                     // packets both carry 0 is used; the search stops at the first match.
                     while (qiMsgIndex < qiArgumentsPhase.qIMsgs.Count)
                     {
-                        if (qiArgumentsPhase.qIMsgs[qiMsgIndex].msgType == TeldeVio.MsgType.CONTROL_ERROR)
+                        if (qiArgumentsPhase.qIMsgs[qiMsgIndex].msgType == TeldeVio.MsgType.ControlError)
                         {
                             QIMsgElement nCE = this.m_ObjComm.objhelper.GetQIdecodedElement(qiArgumentsPhase.qIMsgs[qiMsgIndex].iMsgElements, TeldeVio.MsgDecodedEnum.WPC_CTRL_ERROR_FIELD_POWER_CTRL_VAL);
                             if (nCE != null && nCE.ParamValue == -60 )
                             {
 
-                                QIMsg qi0BeforeCE = this.m_ObjComm.objhelper.GetPrevQImessage(qiArgumentsPhase.qIMsgs, false, TeldeVio.MsgType.CONTROL_ERROR, TeldeVio.MsgCategory.RX, 0, qiArgumentsPhase.qIMsgs[qiMsgIndex].iMsgInd);
+                                QIMsg qi0BeforeCE = this.m_ObjComm.objhelper.GetPrevQImessage(qiArgumentsPhase.qIMsgs, false, TeldeVio.MsgType.ControlError, TeldeVio.MsgCategory.RX, 0, qiArgumentsPhase.qIMsgs[qiMsgIndex].iMsgInd);
                                 QIMsg qiAlertMsg = this.m_ObjComm.objhelper.GetImmediateQImsg(qiArgumentsPhase.qIMsgs, qiArgumentsPhase.qIMsgs[qiMsgIndex], false, TeldeVio.MsgDecodedEnum.WPC_ALERT_FIELD_OV);
                                 // A CE -60 next to an over-voltage alert is skipped, so a step the
                                 // receiver made in response to an alert is not measured as the
@@ -230,7 +230,7 @@ namespace QiDataModel.QITestCases
                                 // message to look from and is never chosen.
                                 if (qiMsgIndex + 1 < qiArgumentsPhase.qIMsgs.Count)
                                 {
-                                    QIMsg qi0AfterCE = this.m_ObjComm.objhelper.GetNextQImessage(qiArgumentsPhase.qIMsgs, false, TeldeVio.MsgType.CONTROL_ERROR, TeldeVio.MsgCategory.RX, 0, qiArgumentsPhase.qIMsgs[qiMsgIndex + 1].iMsgInd);
+                                    QIMsg qi0AfterCE = this.m_ObjComm.objhelper.GetNextQImessage(qiArgumentsPhase.qIMsgs, false, TeldeVio.MsgType.ControlError, TeldeVio.MsgCategory.RX, 0, qiArgumentsPhase.qIMsgs[qiMsgIndex + 1].iMsgInd);
                                     if (qi0BeforeCE != null && qi0AfterCE != null)
                                     {
                                         if (this.m_ObjComm.objhelper.VerifyControlErrorExpectedValue(qi0BeforeCE, 0) && this.m_ObjComm.objhelper.VerifyControlErrorExpectedValue(qi0AfterCE, 0))
@@ -268,25 +268,25 @@ namespace QiDataModel.QITestCases
 
                         // CE -60 is marked as passed as soon as a bracketed step is found, before
                         // any voltage is checked.
-                        subTestCase11.UpdateTestResult(TestResult.TR_PASS);
+                        subTestCase11.UpdateTestResult(TestResult.PASS);
                         subTestCase11.UpdateTestDesc("TPR send ten CE/0 data packets, one CE/-60 data packet, and ten CE/0 data packets at " + ModuleHelper.FormatTime(qiCEMsg.dStartTime, Units.UT_PARAM_INFO), -1);
                         testobj.AddTest(subTestCase11);
                         // V1 must be within ±2 % of the 7 V target: 6.86 V to 7.14 V.
                         if (V1 < 6.860 || V1 > 7.140)
                         {
-                            subTestCase6.UpdateTestResult(TestResult.TR_FAIL);
+                            subTestCase6.UpdateTestResult(TestResult.FAIL);
                         }
                         else
                         {
-                            subTestCase6.UpdateTestResult(TestResult.TR_PASS);
+                            subTestCase6.UpdateTestResult(TestResult.PASS);
                         }
                         if (V2 < 5 || V2 > 6.8)
                         {
-                            subTestCase7.UpdateTestResult(TestResult.TR_FAIL);
+                            subTestCase7.UpdateTestResult(TestResult.FAIL);
                         }
                         else
                         {
-                            subTestCase7.UpdateTestResult(TestResult.TR_PASS);
+                            subTestCase7.UpdateTestResult(TestResult.PASS);
                         }
                         // V3 must lie within ±2 % of V2. Example: V2 = 6.0 gives limits 5.88 V to
                         // 6.12 V. Despite their names, these two bounds are built from V2, not
@@ -295,32 +295,32 @@ namespace QiDataModel.QITestCases
                         double VmaxPlusValue = V2 + (.02 * V2);
                         if (V3 < VmaxMinusValue || V3 > VmaxPlusValue)
                         {
-                            subTestCase8.UpdateTestResult(TestResult.TR_FAIL);
+                            subTestCase8.UpdateTestResult(TestResult.FAIL);
                         }
                         else
                         {
-                            subTestCase8.UpdateTestResult(TestResult.TR_PASS);
+                            subTestCase8.UpdateTestResult(TestResult.PASS);
                         }
                         // Vmin may undershoot V2 by at most a quarter of the V1-V2 drop and may
                         // not rise above V2. Example: V1 = 7.0, V2 = 6.0 gives limits 5.75 V to
                         // 6.0 V.
                         if (Vmin < (V2 - ((V1 - V2) / 4)) || Vmin > V2)
                         {
-                            subTestCase9.UpdateTestResult(TestResult.TR_FAIL);
+                            subTestCase9.UpdateTestResult(TestResult.FAIL);
                         }
                         else
                         {
-                            subTestCase9.UpdateTestResult(TestResult.TR_PASS);
+                            subTestCase9.UpdateTestResult(TestResult.PASS);
                         }
                         // Vmax must stay between V2 and 2 % above V1. Example: V1 = 7.0 gives an
                         // upper limit of 7.14 V.
                         if (Vmax < V2 || Vmax > (V1 + (0.02 * V1)))
                         {
-                            subTestCase10.UpdateTestResult(TestResult.TR_FAIL);
+                            subTestCase10.UpdateTestResult(TestResult.FAIL);
                         }
                         else
                         {
-                            subTestCase10.UpdateTestResult(TestResult.TR_PASS);
+                            subTestCase10.UpdateTestResult(TestResult.PASS);
                         }
 
                         m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Rectified voltage V1", (qiCEMsg.dStopTime + .044).ToString(), V1.ToString(), Measurement_Unit.V));
@@ -350,7 +350,7 @@ namespace QiDataModel.QITestCases
                     }
                     else
                     {
-                        subTestCase11.UpdateTestResult(TestResult.TR_INCOMPLETE);
+                        subTestCase11.UpdateTestResult(TestResult.INCOMPLETE);
                         subTestCase11.UpdateTestDesc("Tester unable to send Control Error Message with Control Error value -60.", -1);
                         testobj.AddTest(subTestCase11);
                     }
@@ -362,7 +362,7 @@ namespace QiDataModel.QITestCases
             }
             else
             {
-                subTestCase11.UpdateTestResult(TestResult.TR_INCOMPLETE);
+                subTestCase11.UpdateTestResult(TestResult.INCOMPLETE);
                 subTestCase11.UpdateTestDesc("Tester could not sent CE -60 packet,Verify setup and re-run again.", -1);
                 testobj.AddTest(subTestCase11);
             }
@@ -375,7 +375,7 @@ namespace QiDataModel.QITestCases
             List<StatusMessageElement> lstStatusMsgs = new List<StatusMessageElement>();
             // The status watch keys on a CONTROL_ERROR packet. Its count is 3 here and 4 in the
             // StatusMessage below.
-            StatusMessageElement ele = new StatusMessageElement(MsgType.CONTROL_ERROR, false, 3,
+            StatusMessageElement ele = new StatusMessageElement(MsgType.ControlError, false, 3,
                                                             MsgDecodedEnum.WPC_ALERT_FIELD_OV, null);
 
             ele.strReceivedExpData = "Tester entered Power Transfer Phase";

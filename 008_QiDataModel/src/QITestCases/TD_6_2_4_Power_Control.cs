@@ -103,7 +103,7 @@ namespace QiDataModel.QITestCases
             
             #endregion TestcaseVariables
 
-            QIPhaseControl RPP = this.m_ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(QipktData.QIPhaseControl, Phase_Type.PowerTransfer, MsgType.ControlError, 60, MsgDecodedEnum.CONTROLERROR, false);
+            QIPhaseControl RPP = this.m_ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(QipktData.QIPhaseControl, Phase_Type.Power_Transfer_Phase, MsgType.ControlError, 60, MsgDecodedEnum.CONTROLERROR, false);
             if (RPP != null)
             {
                 // Vr must regulate to 7 V within the tolerance argument of 2. If it does not,
@@ -118,14 +118,14 @@ namespace QiDataModel.QITestCases
                     // configuration phase must exist after the setup phase.
                     QIPhaseControl Tstart0 = this.m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.IdentificationAndConfiguration, setup.index, 0, MsgType.IdentityandConfiguration);
 
-                    QIMsg expmsg = this.m_ObjComm.objhelper.GetExpectedPacketfromPhase(Tstart0, MsgType.PowerControlHold, 1);
+                    QIMsg expmsg = this.m_ObjComm.objhelper.GetExpectedPacketfromPhase(Tstart0, MsgType.PowerControlHoldOff, 1);
                     // The hold-off packet is verified here with 100, compared with 50 in the
                     // load-step case.
                     this.m_ObjComm.objhelper.VerifyPowerControlHoldOffPacket(obj_2, expmsg, 100);
                     testobj.AddTest(obj_2);
 
 
-                    QIMsg ConfigurationPacket = Tstart0.qIMsgs.Find(qi => qi.msgType == MsgType.ConfigurationPacket);
+                    QIMsg ConfigurationPacket = Tstart0.qIMsgs.Find(qi => qi.msgType == MsgType.Configuration);
                     ObjComm.objhelper.VerifyConfigurationPacket(obj_5, ConfigurationPacket, 1);
                     testobj.AddTest(obj_5);
 

@@ -134,7 +134,7 @@ namespace QiDataModel.QITestCases
             QIMsg expmsgPCH = null;
             // Locates the power transfer phase that contains a CE of -60. Every later step depends
             // on it, so a null here reports only obj_1 as FAULT.
-            QIPhaseControl objRPP = this.m_ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(QipktData.QIPhaseControl, Phase_Type.PowerTransfer, MsgType.ControlError, -60, MsgDecodedEnum.CONTROLERROR, false);
+            QIPhaseControl objRPP = this.m_ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(QipktData.QIPhaseControl, Phase_Type.Power_Transfer_Phase, MsgType.ControlError, -60, MsgDecodedEnum.CONTROLERROR, false);
             if (objRPP != null)
             {
                 // The setup phase before the -60 phase supplies the Signal Strength packet. Its
@@ -160,15 +160,15 @@ namespace QiDataModel.QITestCases
                 testobj.AddTest(obj_2);
 
                 QIPhaseControl Tstart25ID_Table = this.m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.IdentificationAndConfiguration, qisetup.index, 0, MsgType.IdentityandConfiguration);
-                List<MsgType> ListMsgs = new List<MsgType>() { MsgType.IdentificationPacket, MsgType.PowerControlHold, MsgType.ConfigurationPacket };
+                List<MsgType> ListMsgs = new List<MsgType>() { MsgType.Identification, MsgType.PowerControlHoldOff, MsgType.Configuration };
                 // The ID and configuration phase is checked against a 15 ms Tstart with a 0.25
                 // tolerance argument. The three packets are verified only when this passes, so
                 // obj_3 to obj_5 are skipped otherwise.
                 if (this.m_ObjComm.objhelper.ValidateIdentificationAndConfigurationPhase(obj_6, Tstart25ID_Table, ListMsgs, 15, false, 0.25))
                 {
-                    expmsgIdTab1 = this.m_ObjComm.objhelper.GetExpectedPacketfromPhase(Tstart25ID_Table, MsgType.IdentificationPacket, 1);
-                    expmsgConf = this.m_ObjComm.objhelper.GetExpectedPacketfromPhase(Tstart25ID_Table, MsgType.ConfigurationPacket, 1);
-                    expmsgPCH = this.m_ObjComm.objhelper.GetExpectedPacketfromPhase(Tstart25ID_Table, MsgType.PowerControlHold, 1);
+                    expmsgIdTab1 = this.m_ObjComm.objhelper.GetExpectedPacketfromPhase(Tstart25ID_Table, MsgType.Identification, 1);
+                    expmsgConf = this.m_ObjComm.objhelper.GetExpectedPacketfromPhase(Tstart25ID_Table, MsgType.Configuration, 1);
+                    expmsgPCH = this.m_ObjComm.objhelper.GetExpectedPacketfromPhase(Tstart25ID_Table, MsgType.PowerControlHoldOff, 1);
 
 
                     // The result of obj_3 is computed here, but only obj_4 and obj_5 are added to

@@ -79,7 +79,7 @@ namespace QiDataModel.QITestCases
             {
                 // Only 15 W potential power devices are exercised. All other devices are marked as
                 // passed and given an explanation.
-                if (ModuleHelper.potentialPower == PotentialPower.W_15)
+                if (ModuleHelper.potentialPower == PotentialPower.Power15W)
                 {
                     CoilType coiltypeto = CoilType.Proprietary;
                     ObjComm.StartTestCase_V_1_3(6, coiltypeto);
@@ -95,7 +95,7 @@ namespace QiDataModel.QITestCases
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.TR_PASS);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.PASS);
                     testCase.TestResultObject.UpdateTestDesc("Testcase is applicable to EPP devices having Potential Load Power value >= 15W");
                 }
             }
@@ -122,7 +122,7 @@ namespace QiDataModel.QITestCases
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.TR_NOT_EXECUTED);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.NOT_EXECUTED);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun");
                 }
             }
@@ -157,34 +157,34 @@ namespace QiDataModel.QITestCases
 
             // Everything below is anchored on the power transfer phase that carries a CE -60
             // packet. Without that phase, only Test1 is reported, as not executed.
-            QIPhaseControl phasePtc = m_ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(QipktData.QIPhaseControl, Phase_Type.PT_TYPE, MsgType.CONTROL_ERROR, -60, MsgDecodedEnum.CONTROL_ERROR_VALUE);
+            QIPhaseControl phasePtc = m_ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(QipktData.QIPhaseControl, Phase_Type.PT_TYPE, MsgType.ControlError, -60, MsgDecodedEnum.CONTROL_ERROR_VALUE);
             if (phasePtc != null)
             {
                 // Signal strength is taken from the ping phase that comes before the CE -60 power
                 // transfer phase, so it belongs to the same session. The identify phase below is
                 // also searched starting from this phase's index.
                 QIPhaseControl selectpinging = m_ObjComm.objhelper.GetPreviousQIPhase(QipktData.QIPhaseControl, Phase_Type.QUERY_TYPE, phasePtc.index);
-                pktsig = m_ObjComm.objhelper.GetExpectedPacketfromPhase(selectpinging, MsgType.SIGNAL_STRENGTH); 
+                pktsig = m_ObjComm.objhelper.GetExpectedPacketfromPhase(selectpinging, MsgType.SignalStrength); 
                 // This checks that the BSUT reached 12 V in power transfer. If the check fails,
                 // Test1 is marked not executed rather than failed.
                 if (m_ObjComm.objhelper.ValidateBSUT_PTC(Test1, QipktData.QIPhaseControl, 12, 0))
-                    Test1.UpdateTestResult(TestResult.TR_PASS);
+                    Test1.UpdateTestResult(TestResult.PASS);
                 else
-                    Test1.UpdateTestResult(TestResult.TR_NOT_EXECUTED);
+                    Test1.UpdateTestResult(TestResult.NOT_EXECUTED);
                 testobj.AddTest(Test1);
                 if (pktsig != null)
                 {
-                    Test2.UpdateTestResult(TestResult.TR_PASS);
+                    Test2.UpdateTestResult(TestResult.PASS);
                     ModuleHelper.Map_TestResult_Index_Timing(Test2, pktsig.GlobalPktIndex, pktsig.dStartTime, pktsig.dStopTime);
                 }
                 else
                 {
-                    Test2.UpdateTestResult(TestResult.TR_NOT_EXECUTED);
+                    Test2.UpdateTestResult(TestResult.NOT_EXECUTED);
                     Test2.UpdateTestDesc("Tester Could not sent Signal Strength message, verify setup and re-run.");
                 }
                 testobj.AddTest(Test2);
                 QIPhaseControl Identfy = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.IDENTIFY_TYPE, selectpinging.index, 0, MsgType.SCHEDULED_REPORT);
-                List<MsgType> lsttype = new List<MsgType>() { MsgType.IDENTIFICATION_1_1, MsgType.POWER_CONTROL_HOLD_OFF_1_2, MsgType.CONFIGURATION_1_1 };
+                List<MsgType> lsttype = new List<MsgType>() { MsgType.IDENTIFICATION_1_1, MsgType.PowerControlHoldOff, MsgType.CONFIGURATION_1_1 };
                 // The identify and configuration phase must hold these three packet types and meet
                 // the 15 ms Tstart check with a 0.25 tolerance. The individual packets are checked
                 // and Test4 and Test5 are added only when this passes. Test3 is checked but not
@@ -194,7 +194,7 @@ namespace QiDataModel.QITestCases
 
                     pktid = m_ObjComm.objhelper.GetExpectedPacketfromPhase(Identfy, MsgType.IDENTIFICATION_1_1);
                     pktcfg = m_ObjComm.objhelper.GetExpectedPacketfromPhase(Identfy, MsgType.CONFIGURATION_1_1);
-                    pktpwrhold = m_ObjComm.objhelper.GetExpectedPacketfromPhase(Identfy, MsgType.POWER_CONTROL_HOLD_OFF_1_2);
+                    pktpwrhold = m_ObjComm.objhelper.GetExpectedPacketfromPhase(Identfy, MsgType.PowerControlHoldOff);
                     m_ObjComm.objhelper.VerifyIdentificationPacket(Test3, pktid);
                     m_ObjComm.objhelper.VerifyConfigurationPacket(Test5, pktcfg);
                     // The hold-off packet is checked against a value of 50.
@@ -211,23 +211,23 @@ namespace QiDataModel.QITestCases
                 // stays null and only Test12 is reported.
                 while (indxctrl < phasePtc.qIMsgs.Count)
                 {
-                    if (phasePtc.qIMsgs[indxctrl].msgType == MsgType.CONTROL_ERROR)
+                    if (phasePtc.qIMsgs[indxctrl].msgType == MsgType.ControlError)
                     {
                         QIMsgElement valuectrle = m_ObjComm.objhelper.GetQIdecodedElement(phasePtc.qIMsgs[indxctrl].iMsgElements, MsgDecodedEnum.CONTROL_ERROR_VALUE);
                         // A CONTROL_ERROR message that lacks a decoded value element is skipped,
                         // not treated as a match.
                         if (valuectrle != null ? valuectrle.ParamValue == -60 : false)
                         {
-                            QIMsg pwrtrans8 = m_ObjComm.objhelper.GetPrevQImessage(phasePtc.qIMsgs, false, MsgType.CONTROL_ERROR, MsgCategory.DATA_PACKET, 0, phasePtc.qIMsgs[indxctrl].iMsgInd);
+                            QIMsg pwrtrans8 = m_ObjComm.objhelper.GetPrevQImessage(phasePtc.qIMsgs, false, MsgType.ControlError, MsgCategory.DATA_PACKET, 0, phasePtc.qIMsgs[indxctrl].iMsgInd);
                             QIMsg extraqi = m_ObjComm.objhelper.GetImmediateQImsg(phasePtc.qIMsgs, phasePtc.qIMsgs[indxctrl], false, MsgDecodedEnum.QI_PING);
                             //Extra QI ping error check.
-                            bool extraPing = extraqi != null && (extraqi.msgType == MsgType.END_POWER_TRANSFER || extraqi.msgType == MsgType.POWER_CONTROL_HOLD_OFF || extraqi.msgType == MsgType.UNDEFINED);
+                            bool extraPing = extraqi != null && (extraqi.msgType == MsgType.EndPowerTransfer || extraqi.msgType == MsgType.PowerControlHoldOff || extraqi.msgType == MsgType.UNDEFINED);
                             // The bound check keeps indxctrl + 1 inside the list before the
                             // following message's index is used as the start point for the forward
                             // search.
                             if (!extraPing && indxctrl + 1 < phasePtc.qIMsgs.Count)
                             {
-                                QIMsg Pwrtrans10_n = m_ObjComm.objhelper.GetNextQImessage(phasePtc.qIMsgs, false, MsgType.CONTROL_ERROR, MsgCategory.DATA_PACKET, 0, phasePtc.qIMsgs[indxctrl + 1].iMsgInd);
+                                QIMsg Pwrtrans10_n = m_ObjComm.objhelper.GetNextQImessage(phasePtc.qIMsgs, false, MsgType.ControlError, MsgCategory.DATA_PACKET, 0, phasePtc.qIMsgs[indxctrl + 1].iMsgInd);
 
                                 if (pwrtrans8 != null && Pwrtrans10_n != null)
                                 {
@@ -245,7 +245,7 @@ namespace QiDataModel.QITestCases
                 }
                 if (Pwrtrans10 != null)
                 {
-                    Test12.UpdateTestResult(TestResult.TR_PASS);
+                    Test12.UpdateTestResult(TestResult.PASS);
                     Test12.UpdateTestDesc("TPR send ten CE/0 data packets, one CE/-60 data packet, and ten CE/0 data packets at " + ModuleHelper.FormatTime(Pwrtrans10.dStartTime, Units.SECS));
                     double dInitialVoltage = 0, dFinalVol = 0, dMinTime = Pwrtrans10.dStopTime, dMaxVolTime = Pwrtrans10.dStopTime;
                     // Samples are taken 44, 74 and 104 ms after the CE -60 packet ends, each
@@ -262,32 +262,32 @@ namespace QiDataModel.QITestCases
                     // The V1 limits are 12 V plus or minus 2 percent, which gives 11.76 V to 12.24
                     // V. This is the voltage before the CE -60 step has taken effect.
                     if (value1 < 11.76 || value1 > 12.24)              
-                        Test7.UpdateTestResult(TestResult.TR_FAIL);
+                        Test7.UpdateTestResult(TestResult.FAIL);
                     else
-                        Test7.UpdateTestResult(TestResult.TR_PASS);
+                        Test7.UpdateTestResult(TestResult.PASS);
 
                     if (value2 < 7 || value2 > 11)
-                        Test8.UpdateTestResult(TestResult.TR_FAIL);
+                        Test8.UpdateTestResult(TestResult.FAIL);
                     else
-                        Test8.UpdateTestResult(TestResult.TR_PASS);
+                        Test8.UpdateTestResult(TestResult.PASS);
                     // V3 must lie within 2 percent of V2, so the voltage has to have settled. For
                     // example, V2 = 9.0 V gives limits of 8.82 V to 9.18 V.
                     if (value3 < value2 - value2 * 0.02 || value3 > value2 + value2 * 0.02)
-                        Test9.UpdateTestResult(TestResult.TR_FAIL);
+                        Test9.UpdateTestResult(TestResult.FAIL);
                     else
-                        Test9.UpdateTestResult(TestResult.TR_PASS);
+                        Test9.UpdateTestResult(TestResult.PASS);
                     // The lower bound for Vmin allows an undershoot of a quarter of the V1 to V2
                     // drop. For example, V1 = 12 V and V2 = 9 V gives limits of 8.25 V to 9 V.
                     if (dInitialVoltage < value2 - (value1 - value2) / 4d || dInitialVoltage > value2)
-                        Test10.UpdateTestResult(TestResult.TR_FAIL);
+                        Test10.UpdateTestResult(TestResult.FAIL);
                     else
-                        Test10.UpdateTestResult(TestResult.TR_PASS);
+                        Test10.UpdateTestResult(TestResult.PASS);
                     // Vmax must stay between V2 and V1 plus 2 percent. For example, V1 = 12 V and
                     // V2 = 9 V gives 9 V to 12.24 V.
                     if (dFinalVol < value2 || dFinalVol > value1 + value1 *0.02)
-                        Test11.UpdateTestResult(TestResult.TR_FAIL);
+                        Test11.UpdateTestResult(TestResult.FAIL);
                     else
-                        Test11.UpdateTestResult(TestResult.TR_PASS);
+                        Test11.UpdateTestResult(TestResult.PASS);
                     Test7.UpdateTestDesc("Measured Rectified Voltage V1 is " + ModuleHelper.FormatVolt(value1, Units.SECS) + " at " + (Pwrtrans10.dStopTime + 0.044).ToString("##.#####") + "S , Limits: [11.76V ~ 12.24V]");
                     Test8.UpdateTestDesc("Measured Rectified Voltage V2 is " + ModuleHelper.FormatVolt(value2, Units.SECS) + " at " + (Pwrtrans10.dStopTime + 0.074).ToString("##.#####") + "S , Limits: [7V ~ 11V]");
                     Test9.UpdateTestDesc("Measured Rectified Voltage V3 is " + ModuleHelper.FormatVolt(value3, Units.SECS) + " at " + (Pwrtrans10.dStopTime + 0.104).ToString("##.#####") +  "S , Limits: [" + (value2 - value2 * 0.02).ToString("##.#####") + "V ~ " + (value2 + value2 * 0.02).ToString("##.#####") + "V]");
@@ -314,14 +314,14 @@ namespace QiDataModel.QITestCases
                 }
                 else
                 {
-                    Test12.UpdateTestResult(TestResult.TR_NOT_EXECUTED);
+                    Test12.UpdateTestResult(TestResult.NOT_EXECUTED);
                     Test12.UpdateTestDesc("Tester unable to send Control Error Message with Control Error value -60.");
                     testobj.AddTest(Test12);
                 }
             }
             else
             {
-                Test1.UpdateTestResult(TestResult.TR_NOT_EXECUTED);
+                Test1.UpdateTestResult(TestResult.NOT_EXECUTED);
                 Test1.UpdateTestDesc("Power Transmitter not entered into power transfer phase with Control Error value -60.");
                 testobj.AddTest(Test1);
             }
@@ -335,7 +335,7 @@ namespace QiDataModel.QITestCases
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> lststatusmsgs = new List<StatusMessageElement>();
-            StatusMessageElement statusmsge = new StatusMessageElement(MsgType.CONTROL_ERROR, false, 3, MsgDecodedEnum.QI_PING);
+            StatusMessageElement statusmsge = new StatusMessageElement(MsgType.ControlError, false, 3, MsgDecodedEnum.QI_PING);
             statusmsge.strReceivedExpData = "Tester entered Power Transfer Phase";
             statusmsge.strNotreceivedExpData = "Tester yet to enter Power Transfer Phase, please adjust the coil !";
             lststatusmsgs.Add(statusmsge);

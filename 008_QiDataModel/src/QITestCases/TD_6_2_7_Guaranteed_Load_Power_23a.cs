@@ -54,16 +54,16 @@ namespace QiDataModel.QITestCases
             // added, so ValidateTest reports Indeterminate.
             if (testCase.TestResultObject.m_IsSelected)
             {
-                ObjComm.StartTestCase_V_1_3(7, CoilType.Primary, SectionID.ReceivedPowerLevelReadings);
+                ObjComm.StartTestCase_V_1_3(7, CoilType.PRIMARY, SectionID.ReceivedPowerLevelReadings);
                 // The phase injection and its reset are separated by a 500 ms wait, so the
                 // injected phase holds for about half a second before defaults return.
-                ObjComm.Pol_UserInteractions(TestAction.InjectPhase, CoilType.Primary);
+                ObjComm.Pol_UserInteractions(TestAction.InjectPhase, CoilType.PRIMARY);
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TestAction.DefaultPhaseSettings, CoilType.Primary);
+                ObjComm.Pol_UserInteractions(TestAction.DefaultPhaseSettings, CoilType.PRIMARY);
                 // The status message from AddStatusMsgs_A lists the four expected events,
                 // communication then the 16, 8 and 3.5 ohm loads, that this wait watches for.
                 ObjComm.waitforvalidMsgs(60, ObjComm.QITimingParameters._5_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs_A());
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.Primary));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PRIMARY));
             }
             ObjComm.Stop_Service(testCase.TestId.ToString());
             return isSuccess;
@@ -139,15 +139,15 @@ namespace QiDataModel.QITestCases
                     }
                     // This cast assumes every message in the AssersionMessages category is an
                     // AssersionMsg. A mismatch throws InvalidCastException.
-                    List<AssersionMsg> AssMsgs = qigarenteedpowermsgs.FindAll(x => x.msgCategory == MsgCategory.AssersionMessages).Cast<AssersionMsg>().ToList();
+                    List<AssersionMsg> AssMsgs = qigarenteedpowermsgs.FindAll(x => x.msgCategory == MsgCategory.FW_Assert).Cast<AssersionMsg>().ToList();
                     // The last argument is -1 for the first step and the previous load for later
                     // steps (16 for 8 ohms, 8 for 3.5 ohms), chaining each lookup to the step
                     // before it.
                     AssersionMsg asr16ohms = m_ObjComm.objhelper.GetloadMessage(AssMsgs, 16, EloadMode.ConstantImpedance, -1);
                     if (asr16ohms != null)
                     {
-                        ctest2.UpdateTestResult(TestResult.Passed);
-                        ctest2.UpdateTestDesc("TPR_1A Switched its load to 16ohms at: " + ModuleHelper.FormatTime(asr16ohms.dStartTime, Units.msec), -1);
+                        ctest2.UpdateTestResult(TestResult.PASS);
+                        ctest2.UpdateTestDesc("TPR_1A Switched its load to 16ohms at: " + ModuleHelper.FormatTime(asr16ohms.dStartTime, Units.MSEC), -1);
                         ModuleHelper.Map_TestResult_Index_Timing(ctest2, asr16ohms.GlobalPktIndex, asr16ohms.dStartTime, asr16ohms.dStopTime);
                         m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", asr16ohms.dStartTime.ToString(), "16", Measurement_Unit.Ohm, "None"));
                     }
@@ -171,7 +171,7 @@ namespace QiDataModel.QITestCases
                             if (CEwith_consitive_ones.Count >= 10)
                             {
                                 ctest6.UpdateTestDesc("Sequence of Control Error packets with -1, 0, +1 sent before " + asr16ohms.MsgDesc, -1);
-                                ctest6.UpdateTestResult(TestResult.Passed);
+                                ctest6.UpdateTestResult(TestResult.PASS);
                                 ModuleHelper.Map_TestResult_Index_Timing(ctest6, CEwith_consitive_ones.First().GlobalPktIndex, CEwith_consitive_ones.First().dStartTime, CEwith_consitive_ones.Last().dStopTime);
                             }
                             else
@@ -202,8 +202,8 @@ namespace QiDataModel.QITestCases
                     AssersionMsg asr8ohms = m_ObjComm.objhelper.GetloadMessage(AssMsgs, 8, EloadMode.ConstantImpedance, 16);
                     if (asr8ohms != null)
                     {
-                        ctest3.UpdateTestResult(TestResult.Passed);
-                        ctest3.UpdateTestDesc("TPR_1A Switched its load to 8ohms at:" + ModuleHelper.FormatTime(asr8ohms.dStartTime, Units.msec), -1);
+                        ctest3.UpdateTestResult(TestResult.PASS);
+                        ctest3.UpdateTestDesc("TPR_1A Switched its load to 8ohms at:" + ModuleHelper.FormatTime(asr8ohms.dStartTime, Units.MSEC), -1);
                         ModuleHelper.Map_TestResult_Index_Timing(ctest3, asr8ohms.GlobalPktIndex, asr8ohms.dStartTime, asr8ohms.dStopTime);
                         m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", asr8ohms.dStartTime.ToString(), "8", Measurement_Unit.Ohm, "None"));
                     }
@@ -238,8 +238,8 @@ namespace QiDataModel.QITestCases
                     AssersionMsg asr35ohms = m_ObjComm.objhelper.GetloadMessage(AssMsgs, 3.5, EloadMode.ConstantImpedance, 8);
                     if (asr35ohms != null)
                     {
-                        ctest4.UpdateTestResult(TestResult.Passed);
-                        ctest4.UpdateTestDesc("TPR_1A Switched its load to 3.5ohms at:" + ModuleHelper.FormatTime(asr35ohms.dStartTime, Units.msec), -1);
+                        ctest4.UpdateTestResult(TestResult.PASS);
+                        ctest4.UpdateTestDesc("TPR_1A Switched its load to 3.5ohms at:" + ModuleHelper.FormatTime(asr35ohms.dStartTime, Units.MSEC), -1);
                         ModuleHelper.Map_TestResult_Index_Timing(ctest4, asr35ohms.GlobalPktIndex, asr35ohms.dStartTime, asr35ohms.dStopTime);
                         m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", asr35ohms.dStartTime.ToString(), "3.5", Measurement_Unit.Ohm, "None"));
                     }
@@ -294,7 +294,7 @@ namespace QiDataModel.QITestCases
                                     // unlike subtest 6, which maps the first.
                                     ModuleHelper.Map_TestResult_Index_Timing(ctest9, CEwith_consitive_ones1.Last().GlobalPktIndex, CEwith_consitive_ones1.First().dStartTime, CEwith_consitive_ones1.Last().dStopTime);
                                     ctest9.UpdateTestDesc("Tester sent Sequence of Control Error packets with -1, 0, +1 sent after applying 3.5ohms", -1);
-                                    ctest9.UpdateTestResult(TestResult.Passed);
+                                    ctest9.UpdateTestResult(TestResult.PASS);
 
                                     // Candidates start at the first message at or after the last
                                     // packet of the stable run, and only control errors of -1, 0
@@ -324,8 +324,8 @@ namespace QiDataModel.QITestCases
                                             // taken, not the one closest to the limits.
                                             if (actemp != 0)
                                             {
-                                                ctest5.UpdateTestResult(TestResult.Failed);
-                                                ctest5.UpdateTestDesc("TPR Could not regulate Rectified voltage Vr to 4.2V, Measured regulated Voltage is " + ModuleHelper.FormatVolt(actemp, Units.msec) + " Limits [4.12V ~ 4.28V]", -1);
+                                                ctest5.UpdateTestResult(TestResult.FAIL);
+                                                ctest5.UpdateTestDesc("TPR Could not regulate Rectified voltage Vr to 4.2V, Measured regulated Voltage is " + ModuleHelper.FormatVolt(actemp, Units.MSEC) + " Limits [4.12V ~ 4.28V]", -1);
                                                 m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Rectified voltage", Newmsgs.Last().dStartTime.ToString(), actemp.ToString(), Measurement_Unit.Volt, "None"));
 
                                             }
@@ -337,8 +337,8 @@ namespace QiDataModel.QITestCases
                                         }
                                         else
                                         {
-                                            ctest5.UpdateTestResult(TestResult.Passed);
-                                            ctest5.UpdateTestDesc("TPR regulated Rectified voltage Vr to 4.2V, Measured regulated Voltage is " + ModuleHelper.FormatVolt(actemp, Units.msec) + " Limits [4.12V ~ 4.28V], Measured time is: " + ModuleHelper.FormatTime(correctmessage.dStopTime + 0.1, Units.msec), -1);
+                                            ctest5.UpdateTestResult(TestResult.PASS);
+                                            ctest5.UpdateTestDesc("TPR regulated Rectified voltage Vr to 4.2V, Measured regulated Voltage is " + ModuleHelper.FormatVolt(actemp, Units.MSEC) + " Limits [4.12V ~ 4.28V], Measured time is: " + ModuleHelper.FormatTime(correctmessage.dStopTime + 0.1, Units.MSEC), -1);
                                             ModuleHelper.Map_TestResult_Index_Timing(ctest5, correctmessage.GlobalPktIndex, correctmessage.dStartTime, correctmessage.dStopTime);
                                             m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Rectified voltage", correctmessage.dStartTime.ToString(), actemp.ToString(), Measurement_Unit.Volt, "None"));
                                         }
@@ -348,19 +348,19 @@ namespace QiDataModel.QITestCases
                                 else
                                 {
                                     ctest9.UpdateTestDesc("Measured Load voltage UL does not comply with the CTS specified values, Limits[4.12V ~ 4.28V]", -1);
-                                    ctest9.UpdateTestResult(TestResult.Failed);
+                                    ctest9.UpdateTestResult(TestResult.FAIL);
                                 }
                             }
                             else
                             {
                                 ctest9.UpdateTestDesc("Measured Load voltage UL does not comply with the CTS specified values, Limits[4.12V ~ 4.28V]", -1);
-                                ctest9.UpdateTestResult(TestResult.Failed);
+                                ctest9.UpdateTestResult(TestResult.FAIL);
                             }
                         }
                         else
                         {
                             ctest9.UpdateTestDesc("Measured Load voltage UL does not comply with the CTS specified values, Limits[4.12V ~ 4.28V]", -1);
-                            ctest9.UpdateTestResult(TestResult.Failed);
+                            ctest9.UpdateTestResult(TestResult.FAIL);
                         }
                     }
                     else

@@ -65,17 +65,17 @@ namespace QiDataModel.QITestCases
             if(testCase.TestResultObject.m_IsSelected)
             {
                 //Tester shall execute the basic power transfer initialization up to the end of the Configuration phase via messages.The Tester shall draw a load of 8 W
-                ObjComm.StartTestCase_V_1_3(WPC_StandardParams.Init_to_Full_pwr, CoilType.Rx, SectionID.US1_CalPwr, false, true);
+                ObjComm.StartTestCase_V_1_3(WPC_StandardParams.Init_to_Full_pwr, CoilType.RX, SectionID.US1_CalPwr, false, true);
                 // A load is added and then removed after 500 ms. The message capture below starts
                 // only after this switch.
-                ObjComm.Pol_UserInteractions(TestAction.AddLoad, CoilType.Tx, true);
+                ObjComm.Pol_UserInteractions(TestAction.AddLoad, CoilType.TX, true);
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TestAction.RemoveLoad, CoilType.Rx);
+                ObjComm.Pol_UserInteractions(TestAction.RemoveLoad, CoilType.RX);
                 //Verify that sufficient data is collected which can be used to identify the actual load as fitting the 16 ohms load of the Load Profile.
                 ObjComm.waitforvalidMsgs(60, ObjComm.QITimingParameters._5_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs_B());
                 // The capture is stored even when the wait ended without all status steps.
                 // ValidateTest then judges it from the log itself.
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.Rx));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.RX));
             }
 
             ObjComm.Stop_Service(testCase.TestId.ToString());
@@ -146,7 +146,7 @@ namespace QiDataModel.QITestCases
                     }
 
                     //get all assertion messages
-                    List<AssersionMsg> assertionQimsgs = qigarenteedpowermsgs.FindAll(x => x.msgCategory == MsgCategory.Assertion).Cast<AssersionMsg>().ToList<AssersionMsg>();
+                    List<AssersionMsg> assertionQimsgs = qigarenteedpowermsgs.FindAll(x => x.msgCategory == MsgCategory.FW_Assert).Cast<AssersionMsg>().ToList<AssersionMsg>();
                     AssersionMsg asr16ohms = m_ObjComm.objhelper.GetloadMessage(assertionQimsgs, 16, EloadMode.select);
                     if (asr16ohms != null)
                     {
@@ -166,7 +166,7 @@ namespace QiDataModel.QITestCases
                     {
                         //validate case1: 10 control error packets
                         //--10 control error packets of 0/{-1,1} to verify transition between the load өᴌ = 16 ohms and өᴌ = 8ohms.
-                        List<QIMsg> CEbeforgaral2mpackets = AllQimsgs.FindAll(x => x.msgType == MsgType.iCE && x.dStartTime < asr16ohms.dStartTime);
+                        List<QIMsg> CEbeforgaral2mpackets = AllQimsgs.FindAll(x => x.msgType == MsgType.ControlError && x.dStartTime < asr16ohms.dStartTime);
                         List<double> cepattern = new List<double>() { -1, 0, 1 };
                         // A null result and a result shorter than 10 packets are both handled
                         // below as INCOMPLETE, each with its own description.
@@ -255,7 +255,7 @@ namespace QiDataModel.QITestCases
                     {
                         //check for CE control error, it should be sequence of 10 '0,+1,-1.get all CE messges after assertion 8.7 msg
                         List<QIMsg> all8mspackets = qigarenteedpowermsgs.FindAll(x => x.msgCategory == MsgCategory.Qi && x.dStartTime > asr87ohms.dStartTime && x.dStartTime < qigarenteedpowermsgs.Last().dStopTime).Cast<QIMsg>().ToList<QIMsg>();
-                        List<QIMsg> ceafter8msmesg = all8mspackets.FindAll(x => x.msgType == MsgType.iCE);
+                        List<QIMsg> ceafter8msmesg = all8mspackets.FindAll(x => x.msgType == MsgType.ControlError);
                         // Fewer than 10 CE packets after the 8.7 ohm load cannot form the required
                         // sequence, so subtest7 fails without running the sequence search.
                         if (ceafter8msmesg.Count >= 10)
@@ -400,7 +400,7 @@ namespace QiDataModel.QITestCases
                     if (msgs[i].msgCategory == MsgCategory.Qi)
                     {
                         qiobj = (QIMsg)msgs[i];
-                        if (qiobj.msgType == MsgType.iCE)
+                        if (qiobj.msgType == MsgType.ControlError)
                         {
                             //check for +1,-1,0
                             QIMsgElement qimsgelement = m_ObjComm.objhelper.GetQIdecodedElement(qiobj.iMsgElements, MsgDecodedEnum.ControlError);
@@ -509,7 +509,7 @@ namespace QiDataModel.QITestCases
             List<StatusMessageElement> statuslsit1 = new List<StatusMessageElement>();
 
             //update status      
-            StatusMessageElement element1 = new StatusMessageElement(MsgType.iCE, false, 1, MsgDecodedEnum.INTERFACE);
+            StatusMessageElement element1 = new StatusMessageElement(MsgType.ControlError, false, 1, MsgDecodedEnum.INTERFACE);
             element1.strReceivedExpData = "Tester established Communication with BSUT.";
             element1.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             statuslsit1.Add(element1);

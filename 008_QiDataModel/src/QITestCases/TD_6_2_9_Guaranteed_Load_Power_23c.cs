@@ -117,7 +117,7 @@ namespace QiDataModel.QITestCases
 
                     // Load switch events arrive as assertion messages mixed in with the protocol
                     // packets, so they are separated by category before the lookups.
-                    assersionMsgs = qigarenteedpowermsgs.FindAll(x => x.msgCategory == MsgCategory.Assersions).Cast<AssersionMsg>().ToList();
+                    assersionMsgs = qigarenteedpowermsgs.FindAll(x => x.msgCategory == MsgCategory.FW_Assert).Cast<AssersionMsg>().ToList();
                     objasr64 = m_ObjComm.objhelper.GetloadMessage(assersionMsgs, 64, EloadMode.APPLY);
                     if (objasr64 != null)
                     {
@@ -141,7 +141,7 @@ namespace QiDataModel.QITestCases
                     {
                         // Only packets that start strictly before the 64 ohm switch count here, so
                         // this check covers the settling period before the first load step.
-                        var globalpkt64 = CEmsgs.FindAll(x => x.msgType == MsgType.EPT && x.dStartTime < objasr64.dStartTime);
+                        var globalpkt64 = CEmsgs.FindAll(x => x.msgType == MsgType.EndPowerTransfer && x.dStartTime < objasr64.dStartTime);
                         // This asks for a run of 10 packets whose control error value is -1, 0 or
                         // +1. A null return and a count below 10 are both treated as failures,
                         // with different descriptions.
@@ -294,7 +294,7 @@ namespace QiDataModel.QITestCases
                     {
                         // Only power transfer packets that start strictly after the 10 ohm switch
                         // and before the end of the final captured message are counted.
-                        var afterapplyinf10ohms = qigarenteedpowermsgs.FindAll(x => x.msgCategory == MsgCategory.QIMsgs && x.dStartTime > objasr10.dStartTime && x.dStartTime < qigarenteedpowermsgs.Last().dStopTime).Cast<QIMsg>().ToList().FindAll(x => x.msgType == MsgType.EPT);
+                        var afterapplyinf10ohms = qigarenteedpowermsgs.FindAll(x => x.msgCategory == MsgCategory.QIMsgs && x.dStartTime > objasr10.dStartTime && x.dStartTime < qigarenteedpowermsgs.Last().dStopTime).Cast<QIMsg>().ToList().FindAll(x => x.msgType == MsgType.EndPowerTransfer);
 
                         // At least 10 packets are needed before the consecutive-value search runs,
                         // which matches the 10-packet run length it looks for.
@@ -424,7 +424,7 @@ namespace QiDataModel.QITestCases
                     if (msgs[i].msgCategory == MsgCategory.QIMsgs)
                     {
                         tg3CEpakets = (QIMsg)msgs[i];
-                        if (tg3CEpakets.msgType == MsgType.EPT)
+                        if (tg3CEpakets.msgType == MsgType.EndPowerTransfer)
                         {
                             var ei = m_ObjComm.objhelper.GetQIdecodedElement(tg3CEpakets.iMsgElements, MsgDecodedEnum.ControlError);
 
@@ -526,7 +526,7 @@ namespace QiDataModel.QITestCases
             // Elements are numbered in the order the run is expected to progress. The
             // communication packet comes first, followed by the 64, 32, 16 and 10 ohm load
             // assertions.
-            staelment = new StatusMessageElement(MsgType.EPT, false, 1);
+            staelment = new StatusMessageElement(MsgType.EndPowerTransfer, false, 1);
             staelment.strReceivedExpData = "Tester established Communication with BSUT.";
             staelment.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             msgs.Add(staelment);

@@ -214,7 +214,7 @@ namespace QiDataModel.QITestCases
 
             // Looks for a Power Transfer Phase in the recorded messages; null means the phase was
             // never entered, which is reported as UNKNOWN.
-            QIPhaseControl PtPhase = m_ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.pt_Phase_type, 0, 0, MsgType.MSG_ID);
+            QIPhaseControl PtPhase = m_ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.pt_Phase_type, 0, 0, MsgType.Identification);
             if (PtPhase != null)
             {
                 double PhaseTime = 0;
@@ -252,7 +252,7 @@ namespace QiDataModel.QITestCases
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> _StatusMsg = new List<StatusMessageElement>();
-            StatusMessageElement _StatusMessageElement = new StatusMessageElement(MsgType.ID, false, 1, MsgDecodedEnum.AllValuesValidated);
+            StatusMessageElement _StatusMessageElement = new StatusMessageElement(MsgType.Identification, false, 1, MsgDecodedEnum.AllValuesValidated);
             _StatusMessageElement.strReceivedExpData = "Tester establishes Communication with BSUT, keep coil atleast 30 Secs";
             _StatusMessageElement.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil";
             _StatusMsg.Add(_StatusMessageElement);

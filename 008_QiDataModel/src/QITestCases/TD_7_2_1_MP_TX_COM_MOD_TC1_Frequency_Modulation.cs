@@ -83,7 +83,7 @@ namespace QiDataModel.QITestCases
                         m_ObjComm.ScopeObj.Wait();
                         // Scope trigger is set on the outgoing configuration message; it is moved
                         // to the configuration response at the end of the run.
-                        m_ObjComm.objTester.PicoScopepacketTrigger(false, MsgType.MSG_CFG, false, GeneralRequest.EchoPwrControl, SpecificRequest.None, 0x00);
+                        m_ObjComm.objTester.PicoScopepacketTrigger(false, MsgType.Configuration, false, GeneralRequest.EchoPwrControl, SpecificRequest._Null, 0x00);
                         m_ObjComm.StartTestCase_V_1_3(1, testcoil, SectionID.PWR_Control, true, true, null, false, -1, true, 0, false);
                         m_ObjComm.Pol_UserInteractions(TestAction.CoilPlacement, CoilType.NONE, true, true);
                         m_ObjComm.Pol_UserInteractions(TestAction.FieldON, testcoil, true, false);
@@ -103,7 +103,7 @@ namespace QiDataModel.QITestCases
                             outloaction = ModuleHelper.DirSignalPath + testCase.TestId + ".wfm";
                         }
                         m_ObjComm.ScopeObj.Wait();
-                        m_ObjComm.objTester.PicoScopepacketTrigger(false, MsgType.MSG_CFG_RSP, false, GeneralRequest.EchoPwrControl, SpecificRequest.None, 0x00);
+                        m_ObjComm.objTester.PicoScopepacketTrigger(false, MsgType.MSG_CFG_RSP, false, GeneralRequest.EchoPwrControl, SpecificRequest._Null, 0x00);
                         m_ObjComm.Stop_Service(testObj.TestId, null, false);
                     }
                     else
@@ -208,7 +208,7 @@ namespace QiDataModel.QITestCases
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> _StatusMsg = new List<StatusMessageElement>();
-            StatusMessageElement _StatusMessageElement = new StatusMessageElement(MsgType.MSG_CFG, false, 1, MsgDecodedEnum.AllValuesValidated);
+            StatusMessageElement _StatusMessageElement = new StatusMessageElement(MsgType.Configuration, false, 1, MsgDecodedEnum.AllValuesValidated);
             _StatusMessageElement.strReceivedExpData = "Tester Sent Configuration Message";
             _StatusMessageElement.strNotreceivedExpData = "Tester yet to Send Configuration Message, please adjust the coil !";
             _StatusMsg.Add(_StatusMessageElement);

@@ -61,7 +61,7 @@ namespace QiDataModel.QITestCases
                         ObjComm.StartTestCase_V_1_3(2, coilType, SectionID.Section_6, true, true, null, false, -1, true, 0);
 
                         // Power-off is sent for Coil1 while power-on uses Coil11.
-                        ObjComm.Pol_UserInteractions(TestAction.PowerOff, CoilType.Coil1, true, true);
+                        ObjComm.Pol_UserInteractions(TestAction.PowerOff, CoilType.COIL1, true, true);
                         ObjComm.Pol_UserInteractions(TestAction.PowerOn, coilType, true, false);
                         ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._5_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
 
@@ -91,7 +91,7 @@ namespace QiDataModel.QITestCases
             }
             else
             {
-                testObj.TestResultObject.UpdateTestResult(TestResult.Pass);
+                testObj.TestResultObject.UpdateTestResult(TestResult.PASS);
                 testObj.TestResultObject.UpdateTestDesc("Test case is applicable to EPP with PTx having potential load power <15W or EPP5 BSUT's.");
             }
 
@@ -107,7 +107,7 @@ namespace QiDataModel.QITestCases
             bool blRes = false;
             try
             {
-                if (!(testObj.TestResultObject.TestResult == TestResult.Pass))
+                if (!(testObj.TestResultObject.TestResult == TestResult.PASS))
                 {
                     QITestResult qITestResult_TOT = new QITestResult("TD_7_2_3 : Difference of the average cycle lengths", 1);
                     QITestResult qITestResult_fOP = new QITestResult("TD_7_2_3 : standard deviation of f_op", 2);
@@ -126,26 +126,26 @@ namespace QiDataModel.QITestCases
                         // Both ends are inclusive, in ns: 249 and 282 pass, 248.9 fails. The f_op
                         // and f_mod deviations pass at 20 ns or below.
                         if (dCycleDiffTime >= 249 && dCycleDiffTime <= 282)
-                            qITestResult_TOT.UpdateTestResult(TestResult.Pass);
+                            qITestResult_TOT.UpdateTestResult(TestResult.PASS);
                         else
-                            qITestResult_TOT.UpdateTestResult(TestResult.Fail);
+                            qITestResult_TOT.UpdateTestResult(TestResult.FAIL);
                         qITestResult_TOT.UpdateTestDesc("Difference of the average cycle lengths is :" + dCycleDiffTime.ToString("#0.0#") + "ns, Limit: [249 ns ≤ 𝑇1 − 𝑇2 ≤ 282 ns]");
                         if (dfop <= 20)
-                            qITestResult_fOP.UpdateTestResult(TestResult.Pass);
+                            qITestResult_fOP.UpdateTestResult(TestResult.PASS);
                         else
-                            qITestResult_fOP.UpdateTestResult(TestResult.Fail);
+                            qITestResult_fOP.UpdateTestResult(TestResult.FAIL);
                         qITestResult_fOP.UpdateTestDesc("standard deviation of f_op is :" + dfop.ToString("#0.0#") + "ns Limit :[<=20ns]");
                         if (dfmod <= 20)
-                            qITestResult_Fmod.UpdateTestResult(TestResult.Pass);
+                            qITestResult_Fmod.UpdateTestResult(TestResult.PASS);
                         else
-                            qITestResult_Fmod.UpdateTestResult(TestResult.Fail);
+                            qITestResult_Fmod.UpdateTestResult(TestResult.FAIL);
                         qITestResult_Fmod.UpdateTestDesc("standard deviation of f_mod is :" + dfmod.ToString("#0.0#") + "ns Limit :[<=20ns]");
                     }
                     else
                     {
                         // This always holds here, because the outer check already excludes Pass.
                         // Only the f_mod sub-test gets the description.
-                        if (!(testCase.TestResultObject.TestResult == TestResult.Pass))
+                        if (!(testCase.TestResultObject.TestResult == TestResult.PASS))
                         {
                             qITestResult_TOT.UpdateTestResult(TestResult.Review);
                             qITestResult_fOP.UpdateTestResult(TestResult.Review);
@@ -161,7 +161,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testObj.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testObj.TestId + " -> ValidateTest()" + ex);
             }
             return blRes;
         }

@@ -57,7 +57,7 @@ namespace QiDataModel.QITestCases
                         ObjComm.StartTestCase_V_1_3(2, coilType, SectionID.Section_6, true, true, null, false, -1, true, 0);
 
                         // Power-off targets Coil1 while power-on uses Coil14.
-                        ObjComm.Pol_UserInteractions(TestAction.PowerOff, CoilType.Coil1, true, true);
+                        ObjComm.Pol_UserInteractions(TestAction.PowerOff, CoilType.COIL1, true, true);
                         ObjComm.Pol_UserInteractions(TestAction.PowerOn, coilType, true, false);
                         ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._5_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
 
@@ -86,7 +86,7 @@ namespace QiDataModel.QITestCases
             }
             else
             {
-                testObj.TestResultObject.UpdateTestResult(TestResult.Pass);
+                testObj.TestResultObject.UpdateTestResult(TestResult.PASS);
                 testObj.TestResultObject.UpdateTestDesc("Test case is applicable to EPP with PTx having potential load power <15W or EPP5 BSUT's.");
             }
             return blRes;
@@ -101,7 +101,7 @@ namespace QiDataModel.QITestCases
             bool blRes = false;
             try
             {
-                if (!(testObj.TestResultObject.TestResult == TestResult.Pass))
+                if (!(testObj.TestResultObject.TestResult == TestResult.PASS))
                 {
                     QITestResult qITestResult_TOT = new QITestResult("TD_7_2_4 : Difference of the average cycle lengths", 1);
                     QITestResult qITestResult_fOP = new QITestResult("TD_7_2_4 : standard deviation of f_op", 2);
@@ -120,26 +120,26 @@ namespace QiDataModel.QITestCases
                         // Inclusive limits in ns: the cycle-length difference must be from 249 to
                         // 282, and each deviation must be at most 20.
                         if (dCycleDiffTime >= 249 && dCycleDiffTime <= 282)
-                            qITestResult_TOT.UpdateTestResult(TestResult.Pass);
+                            qITestResult_TOT.UpdateTestResult(TestResult.PASS);
                         else
-                            qITestResult_TOT.UpdateTestResult(TestResult.Fail);
+                            qITestResult_TOT.UpdateTestResult(TestResult.FAIL);
                         qITestResult_TOT.UpdateTestDesc("Difference of the average cycle lengths is :" + dCycleDiffTime.ToString("#0.0#") + "ns, Limit: [249 ns ≤ 𝑇1 − 𝑇2 ≤ 282 ns]");
                         if (dfop <= 20)
-                            qITestResult_fOP.UpdateTestResult(TestResult.Pass);
+                            qITestResult_fOP.UpdateTestResult(TestResult.PASS);
                         else
-                            qITestResult_fOP.UpdateTestResult(TestResult.Fail);
+                            qITestResult_fOP.UpdateTestResult(TestResult.FAIL);
                         qITestResult_fOP.UpdateTestDesc("standard deviation of f_op is :" + dfop.ToString("#0.0#") + "ns Limit :[<=20ns]");
                         if (dfmod <= 20)
-                            qITestResult_Fmod.UpdateTestResult(TestResult.Pass);
+                            qITestResult_Fmod.UpdateTestResult(TestResult.PASS);
                         else
-                            qITestResult_Fmod.UpdateTestResult(TestResult.Fail);
+                            qITestResult_Fmod.UpdateTestResult(TestResult.FAIL);
                         qITestResult_Fmod.UpdateTestDesc("standard deviation of f_mod is :" + dfmod.ToString("#0.0#") + "ns Limit :[<=20ns]");
                     }
                     else
                     {
                         // Always true here, because the enclosing check excludes Pass. The Review
                         // text is set only on f_mod.
-                        if (!(testCase.TestResultObject.TestResult == TestResult.Pass))
+                        if (!(testCase.TestResultObject.TestResult == TestResult.PASS))
                         {
                             qITestResult_TOT.UpdateTestResult(TestResult.Review);
                             qITestResult_fOP.UpdateTestResult(TestResult.Review);
@@ -155,7 +155,7 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testObj.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testObj.TestId + " -> ValidateTest()" + ex);
             }
             return blRes;
         }

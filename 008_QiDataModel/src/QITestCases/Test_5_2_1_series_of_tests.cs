@@ -38,7 +38,7 @@ namespace QiDataModel.QITestCases
                 // Coil_1 is switched off and, after a 500 ms wait, the reference coil is switched
                 // on, so each run starts a fresh session on the reference coil rather than
                 // carrying on the previous one.
-                ObjComm.Pol_UserInteractions(TestAction.TurnOff, CoilType.Coil_1);
+                ObjComm.Pol_UserInteractions(TestAction.TurnOff, CoilType.TPR_1A);
                 ObjComm.WaitFor(500);
                 // If the tester does not report the coil as monitored, none of the later runs
                 // start and no capture is stored for this run.
@@ -60,7 +60,7 @@ namespace QiDataModel.QITestCases
 
                     if (ModuleHelper.IsSkip_testCase)
                     {
-                        testCase.TestResultObject.UpdateTestResult(TestResult.Skip);
+                        testCase.TestResultObject.UpdateTestResult(TestResult.SKIPPED);
                         testCase.TestResultObject.UpdateTestDesc("Testcase is skipped at 1st run");
                     }
                     else
@@ -74,7 +74,7 @@ namespace QiDataModel.QITestCases
                         qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.Test_1, CoilType.Reference_Coil_LB));
                         ObjComm.StartTestCase(BrkEnum.Break_After_RX, 1, CoilType.Reference_Coil_LB, false, true, true);/*BSTP*/
                         
-                        ObjComm.Pol_UserInteractions(TestAction.TurnOff, CoilType.Coil_1);
+                        ObjComm.Pol_UserInteractions(TestAction.TurnOff, CoilType.TPR_1A);
                         ObjComm.WaitFor(500);
                         isMonitored = ObjComm.Pol_UserInteractions(TestAction.TurnOn, CoilType.Reference_Coil_LB, true);
                         if (isMonitored)
@@ -94,7 +94,7 @@ namespace QiDataModel.QITestCases
 
                             if (ModuleHelper.IsSkip_testCase)
                             {
-                                testCase.TestResultObject.UpdateTestResult(TestResult.Skip);
+                                testCase.TestResultObject.UpdateTestResult(TestResult.SKIPPED);
                                 testCase.TestResultObject.UpdateTestDesc("Testcase is skipped at 2nd run");
                             }
                             else
@@ -105,7 +105,7 @@ namespace QiDataModel.QITestCases
                                 qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.Test_1, CoilType.Reference_Coil_LB));
                                 ObjComm.StartTestCase(BrkEnum.Break_After_RX, 1, CoilType.Reference_Coil_LB, false, true, true);/*BSTP*/
                                 
-                                ObjComm.Pol_UserInteractions(TestAction.TurnOff, CoilType.Coil_1);
+                                ObjComm.Pol_UserInteractions(TestAction.TurnOff, CoilType.TPR_1A);
                                 ObjComm.WaitFor(500);
                                 isMonitored = ObjComm.Pol_UserInteractions(TestAction.TurnOn, CoilType.Reference_Coil_LB, true);
                                 if (isMonitored)
@@ -125,7 +125,7 @@ namespace QiDataModel.QITestCases
 
                                     if (ModuleHelper.IsSkip_testCase)
                                     {
-                                        testCase.TestResultObject.UpdateTestResult(TestResult.Skip);
+                                        testCase.TestResultObject.UpdateTestResult(TestResult.SKIPPED);
                                         testCase.TestResultObject.UpdateTestDesc("Testcase is skipped at 3rd run");
                                     }
                                     else
@@ -136,7 +136,7 @@ namespace QiDataModel.QITestCases
                                         StatusWindow.RunTimertoPausestatus(10000);
                                         ObjComm.StartTestCase(BrkEnum.Break_After_RX, 1, CoilType.Reference_Coil_LB, false, true, true);/*BSTP*/
                                         
-                                        ObjComm.Pol_UserInteractions(TestAction.TurnOff, CoilType.Coil_1);
+                                        ObjComm.Pol_UserInteractions(TestAction.TurnOff, CoilType.TPR_1A);
                                         // This last wait passes two extra arguments that the
                                         // earlier runs do not; the on/off sequence is otherwise
                                         // the same.
@@ -160,7 +160,7 @@ namespace QiDataModel.QITestCases
 
                                             if (ModuleHelper.IsSkip_testCase)
                                             {
-                                                testCase.TestResultObject.UpdateTestResult(TestResult.Skip);
+                                                testCase.TestResultObject.UpdateTestResult(TestResult.SKIPPED);
                                                 testCase.TestResultObject.UpdateTestDesc("Testcase is skipped at 4th run");
                                             }
                                             else
@@ -196,7 +196,7 @@ namespace QiDataModel.QITestCases
             {
                 // A skip recorded during execution becomes Skip_Sanity here so it is reported
                 // apart from a plain skip.
-                if (testCase.TestResultObject.TestResult == TestResult.Skip)
+                if (testCase.TestResultObject.TestResult == TestResult.SKIPPED)
                     testCase.TestResultObject.TestResult = TestResult.Skip_Sanity;
                 else
                 {
@@ -300,11 +300,11 @@ namespace QiDataModel.QITestCases
                         // The packet trigger is set for the digital ping before the session and
                         // set back to the ASK ID trigger after saving, so later tests find the
                         // scope in that state.
-                        ObjComm.objTester.PicoScopepacketTrigger(false, MsgType.DigitalPing, false, GeneralRequest.ExitPowerTransfer, SpecificRequest.Null);
+                        ObjComm.objTester.PicoScopepacketTrigger(false, MsgType.DigitalPing, false, GeneralRequest.ExitPowerTransfer, SpecificRequest._Null);
 
                         ObjComm.StartTestCase(BrkEnum.Break_After_COMMAND, 1, cointype, true, true, true); /*BAC*/
                         
-                        ObjComm.Pol_UserInteractions(TestAction.TurnOff, CoilType.Coil_1);
+                        ObjComm.Pol_UserInteractions(TestAction.TurnOff, CoilType.TPR_1A);
                         ObjComm.Pol_UserInteractions(TestAction.TurnOn, cointype, true, false);
                         ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._5_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgsTC2a());
                         qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, cointype));
@@ -322,7 +322,7 @@ namespace QiDataModel.QITestCases
                         }
                         ObjComm.ScopeObj.Wait();
 
-                        ObjComm.objTester.PicoScopepacketTrigger(false, MsgType.ASKIDTrigger, false, GeneralRequest.ExitPowerTransfer, SpecificRequest.Null);
+                        ObjComm.objTester.PicoScopepacketTrigger(false, MsgType.ASKIDTrigger, false, GeneralRequest.ExitPowerTransfer, SpecificRequest._Null);
 
 
                         ObjComm.Stop_Service(testObj.TestId);
@@ -331,7 +331,7 @@ namespace QiDataModel.QITestCases
             }
             else
             {
-                testObj.TestResultObject.UpdateTestResult(TestResult.Pass);
+                testObj.TestResultObject.UpdateTestResult(TestResult.PASS);
                 testObj.TestResultObject.UpdateTestDesc("Test case is not Applicable to Base Power Profile BSUT's.");
             }
             return result;
@@ -343,7 +343,7 @@ namespace QiDataModel.QITestCases
             {
                 // A Pass at this point only comes from the not-applicable branch, so it skips the
                 // scope checks completely.
-                if (testObj.TestResultObject.TestResult != TestResult.Pass)
+                if (testObj.TestResultObject.TestResult != TestResult.PASS)
                 {
                     QITestResult qITest1 = new QITestResult("TD_5.2.2(1): Difference of the average cycle lengths", 1);
                     QITestResult qITest2 = new QITestResult("TD_5.2.2(2): standard deviation of f_op", 2);
@@ -368,24 +368,24 @@ namespace QiDataModel.QITestCases
                         // -63.25 to -30.25 and passes.
                         Modulationdeth = -Modulationdeth;
                         if (Modulationdeth >= -63.25 && Modulationdeth <= -30.25)
-                            qITest1.UpdateTestResult(TestResult.Pass);
+                            qITest1.UpdateTestResult(TestResult.PASS);
                         else
-                            qITest1.UpdateTestResult(TestResult.Fail);
+                            qITest1.UpdateTestResult(TestResult.FAIL);
                         qITest1.UpdateTestDesc("Difference of the average cycle lengths is :" + Modulationdeth.ToString("#0.0#") + "ns, Limit: [-63.25 ns ≤ 𝑇1 − 𝑇2 ≤ -30.25 ns]");
                         // Both standard deviations are accepted up to and including 8 ns; 8.01
                         // fails.
                         if (freqOptstdev <= 8)
-                            qITest2.UpdateTestResult(TestResult.Pass);
+                            qITest2.UpdateTestResult(TestResult.PASS);
                         else
-                            qITest2.UpdateTestResult(TestResult.Fail);
+                            qITest2.UpdateTestResult(TestResult.FAIL);
                         qITest2.UpdateTestDesc("standard deviation of f_op is :" + freqOptstdev.ToString("#0.0#") + "ns Limit :[<=8ns]");
                         if (freqModstdev <= 8)
-                            qITest3.UpdateTestResult(TestResult.Pass);
+                            qITest3.UpdateTestResult(TestResult.PASS);
                         else
-                            qITest3.UpdateTestResult(TestResult.Fail);
+                            qITest3.UpdateTestResult(TestResult.FAIL);
                         qITest3.UpdateTestDesc("standard deviation of f_mod is :" + freqModstdev.ToString("#0.0#") + "ns Limit :[<=8ns]");
                     }
-                    else if (testCase.TestResultObject.TestResult != TestResult.Pass)
+                    else if (testCase.TestResultObject.TestResult != TestResult.PASS)
                     {
                         qITest1.UpdateTestResult(TestResult.Cannot_Determine);
                         qITest2.UpdateTestResult(TestResult.Cannot_Determine);

@@ -120,7 +120,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             }
                             else
                             {
-                                testObj.TestResultObject.UpdateTestResult(TestResult.TEST_PASSED);
+                                testObj.TestResultObject.UpdateTestResult(TestResult.PASS);
                                 testObj.TestResultObject.UpdateTestDesc("Test case is not supported for :" + QIHelper._dutProfile.ToString() + " Power Profile", -1);
                             }
                             ObjCommunication.DebugLogging(testObj.DisplayName, false, DateTime.Now.ToLongTimeString(), testObj);
@@ -129,7 +129,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             // remaining selected tests are not run.
                             if (ModuleHelper.ForceStoptestCase == true)
                             {
-                                testObj.TestResultObject.TestResult = TestResult.TEST_FAILED;
+                                testObj.TestResultObject.TestResult = TestResult.FAIL;
                                 break;
                             }
                         }
@@ -302,7 +302,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 ValidateTest(testCase.TestResultObject, qIvalidationhelpers[0]);
             else
             {
-                testCase.TestResultObject.UpdateTestResult(TestResult.TEST_FAILED);
+                testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                 testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", -1);
             }
 
@@ -317,7 +317,7 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 var QIMsgs = qIvalidationhelper.qIMsgs;
                 var FWAssersionMsgs = qIvalidationhelper.FWassersionMsgs;
-                var PTMPhase = qIvalidationhelper.QIPhaseControl.FindAll(x=>x.PhaseType == Phase_Type.Power_Transfer);
+                var PTMPhase = qIvalidationhelper.QIPhaseControl.FindAll(x=>x.PhaseType == Phase_Type.Power_Transfer_Phase);
 
                 QIPhaseControl ptPhase = null;
                 if (PTMPhase != null)
@@ -337,7 +337,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 if (ptPhase != null)
                 {
                     QITestResult Result_5_2_2 = new QITestResult("5_2_2 : Measure V(r) of DC signal", 1);
-                    var CSmsg = ObjComm.objhelper.GetQImessage(QIMsgs, true, MsgType.CEmsg, MsgCategory.STATUS, 0, 0);
+                    var CSmsg = ObjComm.objhelper.GetQImessage(QIMsgs, true, MsgType.ControlError, MsgCategory.STATUS, 0, 0);
                     if (CSmsg != null)
                     {
                         double vr = ObjComm.objhelper.VerifyRectifiedVoltage(QIMsgs, 12, 0.05);
@@ -346,19 +346,19 @@ namespace QiDataModel.QITestCasesV_1_3
                         // × 1.05 = 12.6.
                         if (vr < 11.4 || vr > 12.6)
                         {
-                            Result_5_2_2.UpdateTestResult(TestResult.TEST_FAILED);
+                            Result_5_2_2.UpdateTestResult(TestResult.FAIL);
                             Result_5_2_2.UpdateTestDesc("TPR Could not regulate Rectified voltage Vr to [11.4 ~ 12.6V], Measured regulated Voltage is " + ModuleHelper.FormatVolt(vr), -1);
                         }
                         else
                         {
-                            Result_5_2_2.UpdateTestResult(TestResult.TEST_PASSED);
+                            Result_5_2_2.UpdateTestResult(TestResult.PASS);
                             Result_5_2_2.UpdateTestDesc("TPR regulated Rectified voltage Vr", -1);
            
                         }
                     }
                     else
                     {
-                        Result_5_2_2.UpdateTestResult(TestResult.TEST_FAILED);
+                        Result_5_2_2.UpdateTestResult(TestResult.FAIL);
                         Result_5_2_2.UpdateTestDesc("TPR Failed to establish communicaiton with BSUT, missing Control error Messages. verify setup and try again.", -1);
                     }
                     qITest.AddTest(Result_5_2_2);
@@ -367,12 +367,12 @@ namespace QiDataModel.QITestCasesV_1_3
                     // The first CE message whose first element decodes to -1, 0, 1, 2 or 3 marks
                     // the point from which the load voltage must be in range; CE messages before
                     // it are not checked.
-                    var ceMsg = ptPhase.qIMsgs.Find(x=>x.msgType == MsgType.CEmsg && (x.iMsgElements[0].DecodedVal == 0 || x.iMsgElements[0].DecodedVal == 1 || x.iMsgElements[0].DecodedVal == -1 || x.iMsgElements[0].DecodedVal == 2 || x.iMsgElements[0].DecodedVal == 3));
+                    var ceMsg = ptPhase.qIMsgs.Find(x=>x.msgType == MsgType.ControlError && (x.iMsgElements[0].DecodedVal == 0 || x.iMsgElements[0].DecodedVal == 1 || x.iMsgElements[0].DecodedVal == -1 || x.iMsgElements[0].DecodedVal == 2 || x.iMsgElements[0].DecodedVal == 3));
                     //condition 1 =>The PTx shall regulate the load voltage to a target value of (12 ± 5 %) V until the end of the time intervall ptd3s. The PTx is not required to regulate the Load Voltage to this range before thie end of Control error response time intervall ptd3s.
                    
                     if (ceMsg != null)
                     {
-                        var qIMsgs = ptPhase.qIMsgs.FindAll(x=>x.msgType == MsgType.CEmsg && x.dStartTime >= ceMsg.dStartTime);
+                        var qIMsgs = ptPhase.qIMsgs.FindAll(x=>x.msgType == MsgType.ControlError && x.dStartTime >= ceMsg.dStartTime);
 
                         foreach (var item in qIMsgs)
                         {
@@ -386,18 +386,18 @@ namespace QiDataModel.QITestCasesV_1_3
                             if (val <= 12.6 && val >= 11.4)
                                 { 
                               
-                                Result_5_2_2_b.UpdateTestResult(TestResult.TEST_PASSED); 
+                                Result_5_2_2_b.UpdateTestResult(TestResult.PASS); 
                             }
                             else
                             {
-                                Result_5_2_2_b.UpdateTestResult(TestResult.TEST_FAILED);
+                                Result_5_2_2_b.UpdateTestResult(TestResult.FAIL);
                                 Result_5_2_2_b.UpdateTestDesc("PTx couldnot regulate to a Load voltage of (12 ± 5 %)V at " + ModuleHelper.FormatTime(item.dStartTime + 0.1), -1);
                                 ModuleHelper.Map_TestResult_Timing(Result_5_2_2_b, item.dStartTime, item.dStartTime + 0.1);
                                 break;
                             }
                         }
 
-                        if (Result_5_2_2_b.TestResult == TestResult.TEST_PASSED)
+                        if (Result_5_2_2_b.TestResult == TestResult.PASS)
                         {
                             if (ceMsg != null)
                             {
@@ -409,7 +409,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     }
                     else
                     {
-                        Result_5_2_2_b.UpdateTestResult(TestResult.TEST_FAILED);
+                        Result_5_2_2_b.UpdateTestResult(TestResult.FAIL);
                         Result_5_2_2_b.UpdateTestDesc("PTx couldnot regulated to a Load voltage of (12 ± 5 %)V continuously", -1);
                     }
 
@@ -430,7 +430,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     // or more is reported as inform-only, not failed.
                     if (Math.Abs(TMax - Tamb) < 12)
                     {
-                        Result_5_2_2_c.UpdateTestResult(TestResult.TEST_PASSED);
+                        Result_5_2_2_c.UpdateTestResult(TestResult.PASS);
                     }
                     else
                     {
@@ -443,7 +443,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    qITest.UpdateTestResult(TestResult.TEST_FAILED);
+                    qITest.UpdateTestResult(TestResult.FAIL);
                     qITest.UpdateTestDesc("BSUT failed to maintain Power Trasnfer phase for 1 hour.", -1);
                 }
             }
@@ -463,7 +463,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             var ObjViewStMsg = new List<StatusMessageElement>();
 
-            var objmsgele1 = new StatusMessageElement(MsgType.CEmsg, false, 1, MsgDecodedEnum.PASS);
+            var objmsgele1 = new StatusMessageElement(MsgType.ControlError, false, 1, MsgDecodedEnum.PASS);
             objmsgele1.strReceivedExpData = "Tester established Communication with BSUT.";
             objmsgele1.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             ObjViewStMsg.Add(objmsgele1);

@@ -130,10 +130,10 @@ namespace QiDataModel.QITestCasesV_1_3
                         ObjComm.objhelper.VerifyRPP(qITest1, qIMsgRp4, 4);
                         // The CFG packet is searched in the identification phase before the
                         // renegotiation phase, because it is the packet RP is expected to follow.
-                        QIPhaseControl previouspc = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.Identification_Phase, epnqic.index);
+                        QIPhaseControl previouspc = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.Identification_and_Configuration, epnqic.index);
                         if (previouspc != null)
                         {
-                            QIMsg qicfgs = ObjComm.objhelper.GetExpectedPacketfromPhase(previouspc, MsgType.ConfigurationPacket, 1);
+                            QIMsg qicfgs = ObjComm.objhelper.GetExpectedPacketfromPhase(previouspc, MsgType.Configuration, 1);
                             if(qicfgs != null)
                             {
                                 QIMsgElement qIMsgElement = ObjComm.objhelper.GetQIdecodedElement(qIMsgRp4.iMsgElements, MsgDecodedEnum.TUsageBitPatternPercentage);
@@ -141,7 +141,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // and is only logged, so no sub-results get added.
                                 if (qIMsgElement.ParamValue == 0x3A12)
                                 {
-                                    qITest1.UpdateTestResult(TestResult.ePassed);
+                                    qITest1.UpdateTestResult(TestResult.PASS);
                                     qITest1.UpdateTestDesc("Tester sent RP data packet with payload as 0x" + qIMsgElement.ParamValue.ToString("X"));
                                 }
                                 else
@@ -155,7 +155,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 ModuleHelper.Map_TestResult_Index_Timing(qITest1, immqicfg.GlobalPktIndex, immqicfg.dStartTime, immqicfg.dStopTime);
                                 if (immqicfg.msgType == qIMsgRp4.msgType)
                                 {
-                                    qITest1.UpdateTestResult(TestResult.ePassed);
+                                    qITest1.UpdateTestResult(TestResult.PASS);
                                     qITest1.UpdateTestDesc("RP packet is sent next immediate to CFG packet");
                                     qITest.AddTest(qITest1);
 
@@ -185,7 +185,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                     // No later power transfer phase is treated as the BSUT not
                                     // detaching in time.
                                     qITest3.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                                    qITest3.UpdateTestResult(TestResult.eFailed);
+                                    qITest3.UpdateTestResult(TestResult.FAIL);
                                     qITest.AddTest(qITest3);
                                 }
                                 #endregion
@@ -235,7 +235,7 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> SME = new List<StatusMessageElement>();
-            StatusMessageElement qmsg = new StatusMessageElement(MsgType.ConfigurationPacket, false, 1);
+            StatusMessageElement qmsg = new StatusMessageElement(MsgType.Configuration, false, 1);
             qmsg.strReceivedExpData = "Tester sent Configuration packet."; qmsg.strNotreceivedExpData = "Tester yet to send configuration packet, please adjust the coil!";
             SME.Add(qmsg);
             StatusMessageElement qmsg1 = new StatusMessageElement(MsgType.RenegotiationPacket_4, false, 2);

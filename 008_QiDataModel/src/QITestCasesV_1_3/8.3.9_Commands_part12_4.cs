@@ -53,7 +53,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 // The payload starts with header byte 0x38, which the status messages below
                 // report. UpdatePayload adds the bytes that follow it, chosen by message type.
                 List<byte> lstPayLoad = new List<byte>() { 0x38 };
-                lstPayLoad.AddRange(ObjComm.objhelper.UpdatePayload((int)MsgType.Proprietary_0x06));
+                lstPayLoad.AddRange(ObjComm.objhelper.UpdatePayload((int)MsgType.PowerControlHoldOff));
                 // The last argument carries the packet that the tester injects during the Power
                 // Control section on coil D_BTm_S.
                 ObjComm.StartTestCase_V_1_3(9, CoilType.D_BTm_S, SectionID.Power_Control_Section, false, true, lstPayLoad);
@@ -125,15 +125,15 @@ namespace QiDataModel.QITestCasesV_1_3
                 QIMsg QIdata = null;
                 // All matching packets are collected because the tester may resend across
                 // sessions. Only the first one that has a CFG before it counts.
-                List<QIMsg> QI38s = qIvalidationhelper.qIMsgs.FindAll(x => x.msgType == MsgType.Proprietary_0x06);
+                List<QIMsg> QI38s = qIvalidationhelper.qIMsgs.FindAll(x => x.msgType == MsgType.PowerControlHoldOff);
 
                 foreach (QIMsg var in QI38s)
                 {
                     // The CFG is searched backward from this packet's index. A null result means
                     // no CFG came before it, and the packet is skipped.
-                    QIMsg CFGs = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.CFG, MsgCategory.PRU_Static, 0, var.iMsgInd);
+                    QIMsg CFGs = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.Configuration, MsgCategory.PRU_Static, 0, var.iMsgInd);
 
-                    if (CFGs?.msgType == MsgType.CFG)
+                    if (CFGs?.msgType == MsgType.Configuration)
                     {
                         QIdata = var;
                         break;
@@ -146,9 +146,9 @@ namespace QiDataModel.QITestCasesV_1_3
 
                     // This repeats the same lookup as the loop above, so it always finds the CFG
                     // and always takes the first branch.
-                    QIMsg PEs = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.CFG, MsgCategory.PRU_Static, 0, QIdata.iMsgInd);
+                    QIMsg PEs = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.Configuration, MsgCategory.PRU_Static, 0, QIdata.iMsgInd);
 
-                    if (PEs?.msgType == MsgType.CFG)
+                    if (PEs?.msgType == MsgType.Configuration)
                         ObTest_Info.UpdateTestDesc("Proprietary/3 data packet is sent next immediate to CFG/ep packet");
                     else
                         ObTest_Info.UpdateTestDesc("Proprietary/3 data packet is not sent next immediate to CFG/ep packet");
@@ -167,7 +167,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             if (Resp.msgType == MsgType.NAK)
                                 ObTest_ValidateMsg.UpdateTestResult(TestResult.PASS);
 
-                            else if (Resp.msgType == MsgType.SYS_DEFIND_0xFFFF || Resp.msgType == MsgType.ACK || Resp.msgType == MsgType.ND)
+                            else if (Resp.msgType == MsgType.EPOL_65535 || Resp.msgType == MsgType.ACK || Resp.msgType == MsgType.ND)
                                 ObTest_ValidateMsg.UpdateTestResult(TestResult.WARNING);
 
                             else
@@ -199,7 +199,7 @@ namespace QiDataModel.QITestCasesV_1_3
             catch (Exception ex)
             {
                 //This part will be executed when any exception occurs and this will be captured under the debug logs
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Info, testCase.TestId + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFO, testCase.TestId + " --> ValidateTest()" + ex);
             }
             return bTestResult;
         }
@@ -213,7 +213,7 @@ namespace QiDataModel.QITestCasesV_1_3
             //Add all the available expected messages.
             List<StatusMessageElement> expMsg = new List<StatusMessageElement>();
             // HIADD: <element name of the expected message>
-            StatusMessageElement sMsg = new StatusMessageElement(MsgType.Proprietary_0x06, false);
+            StatusMessageElement sMsg = new StatusMessageElement(MsgType.PowerControlHoldOff, false);
             // HIADD: Send a message when the expected message is received <element Name of the expected message> and
             sMsg.strReceivedExpData = "Tester sent Proprietary 0x38 data packet.";
             // HIADD: Send a message when the expected message is not received <element Name of the expected message> and

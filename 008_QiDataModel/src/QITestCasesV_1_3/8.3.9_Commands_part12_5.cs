@@ -123,9 +123,9 @@ namespace QiDataModel.QITestCasesV_1_3
                 foreach (QIMsg var in QI38s)
                 {
                     // This searches backward from the packet's index for the most recent CFG.
-                    QIMsg CFGs = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.CFG, MsgCategory.PRU_Static, 0, var.iMsgInd);
+                    QIMsg CFGs = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.Configuration, MsgCategory.PRU_Static, 0, var.iMsgInd);
 
-                    if (CFGs?.msgType == MsgType.CFG)
+                    if (CFGs?.msgType == MsgType.Configuration)
                     {
                         QIdata = var;
                         break;
@@ -138,9 +138,9 @@ namespace QiDataModel.QITestCasesV_1_3
 
                     // The loop already required this lookup to succeed for QIdata, so it returns
                     // the same CFG again.
-                    QIMsg PEs = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.CFG, MsgCategory.PRU_Static, 0, QIdata.iMsgInd);
+                    QIMsg PEs = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.Configuration, MsgCategory.PRU_Static, 0, QIdata.iMsgInd);
 
-                    if (PEs.msgType == MsgType.CFG)
+                    if (PEs.msgType == MsgType.Configuration)
                         ObTest_Info.UpdateTestDesc("Proprietary/4 data packet is sent next immediate to CFG/ep packet");
                     else
                         ObTest_Info.UpdateTestDesc("Proprietary/4 data packet is not sent next immediate to CFG/ep packet");
@@ -158,7 +158,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             if (Resp.msgType == MsgType.NAK)
                                 ObTest_ValidateMsg.UpdateTestResult(TestResult.PASS);
 
-                            else if (Resp.msgType == MsgType.SYS_DEFIND_0xFFFF || Resp.msgType == MsgType.ACK || Resp.msgType == MsgType.ND)
+                            else if (Resp.msgType == MsgType.EPOL_65535 || Resp.msgType == MsgType.ACK || Resp.msgType == MsgType.ND)
                                 ObTest_ValidateMsg.UpdateTestResult(TestResult.WARNING);
 
                             else
@@ -190,7 +190,7 @@ namespace QiDataModel.QITestCasesV_1_3
             catch (Exception ex)
             {
                 //This part will be executed when any exception occurs and this will be captured under the debug logs
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Info, testCase.TestId + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFO, testCase.TestId + " --> ValidateTest()" + ex);
             }
             return bTestResult;
         }

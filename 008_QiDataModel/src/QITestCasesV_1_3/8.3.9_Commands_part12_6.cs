@@ -129,9 +129,9 @@ namespace QiDataModel.QITestCasesV_1_3
                     {
                         // This searches backward from this packet's index. A null result means no
                         // CFG came before it.
-                        QIMsg CFG = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.CFG, MsgCategory.PRU_Static, 0, ms.iMsgInd);
+                        QIMsg CFG = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.Configuration, MsgCategory.PRU_Static, 0, ms.iMsgInd);
 
-                        if (CFG?.msgType == MsgType.CFG)
+                        if (CFG?.msgType == MsgType.Configuration)
                         {
                             QIdata = ms; break;
                         }
@@ -142,9 +142,9 @@ namespace QiDataModel.QITestCasesV_1_3
                     // The subtest has no result until the identifier check below sets one.
                     ObTest_Info.UpdateTestDesc("Tester sent WPID/hi data packet at " + ModuleHelper.FormatTime(QIdata.dStartTime));
                     // Selection already required a preceding CFG, so this lookup always succeeds.
-                    QIMsg PEs = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.CFG, MsgCategory.PRU_Static, 0, QIdata.iMsgInd);
+                    QIMsg PEs = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.Configuration, MsgCategory.PRU_Static, 0, QIdata.iMsgInd);
 
-                    if (PEs?.msgType == MsgType.CFG)
+                    if (PEs?.msgType == MsgType.Configuration)
                         ObTest_Info.UpdateTestDesc("WPID/hi data packet is sent next immediate to CFG/ep packet");
                     else
                         ObTest_Info.UpdateTestDesc("WPID/hi data packet is not sent next immediate to CFG/ep packet");
@@ -184,7 +184,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             {
                                 ObTest_ValidateMsg.UpdateTestResult(TestResult.PASS);
                             }
-                            else if (Resp.msgType == MsgType.SYS_DEFIND_0xFFFF || Resp.msgType == MsgType.ND)
+                            else if (Resp.msgType == MsgType.EPOL_65535 || Resp.msgType == MsgType.ND)
                             {
                                 ObTest_ValidateMsg.UpdateTestResult(TestResult.WARNING);
                             }
@@ -219,7 +219,7 @@ namespace QiDataModel.QITestCasesV_1_3
             catch (Exception ex)
             {
                 //This part will be executed when any exception occurs and this will be captured under the debug logs
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Info, testCase.TestId + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFO, testCase.TestId + " --> ValidateTest()" + ex);
             }
             return bTestResult;
         }

@@ -96,14 +96,14 @@ namespace QiDataModel.QITestCasesV_1_3
                 ObjComm.objTester.LoopPacketwithTimer(false, TeldeVio.ModeFieldValues.NONE, CEPackets);
 
                 //Start Running Test case
-                ObjComm.StartTestCase_V_1_3((int)TeldeVio.Timer.T_In_test, AppFrameWork.CoilType.Primary);
+                ObjComm.StartTestCase_V_1_3((int)TeldeVio.Timer.T_In_test, AppFrameWork.CoilType.PRIMARY);
                 //Remove L test Margin coil from Tx B
-                ObjComm.Pol_UserInteractions(TestAction.Adjust_Coil_L_Margin, AppFrameWork.CoilType.Primary, true);
+                ObjComm.Pol_UserInteractions(TestAction.Adjust_Coil_L_Margin, AppFrameWork.CoilType.PRIMARY, true);
                 // This pause lets the coil margin change settle before the operator moves the PTx
                 // coil.
                 ObjComm.WaitFor(500);
                 // Adjust PTx coil from X to A
-                ObjComm.Pol_UserInteractions(TestAction.Neg_PTx_To_A, AppFrameWork.CoilType.Primary);
+                ObjComm.Pol_UserInteractions(TestAction.Neg_PTx_To_A, AppFrameWork.CoilType.PRIMARY);
 
                 //Validate data, need to wait for update messages count
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._3_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
@@ -139,7 +139,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Fail);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -168,19 +168,19 @@ namespace QiDataModel.QITestCasesV_1_3
                 // Takes the power transfer phase from the phase list; the 0 and 20 bounds are
                 // passed as they stand. A null result means the transmitter never reached power
                 // transfer, and only subtest 1 is recorded as failed.
-                QIPhaseControl CE_Phase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer, 0, 20);
+                QIPhaseControl CE_Phase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 20);
                 if (CE_Phase != null)
                 {
                     // Takes the first control error packet of the phase. Its start time is the
                     // reference for the illegal packet window below.
-                    QIMsg CE_Error_Pkt1 = ObjComm.objhelper.GetExpectedPacketfromPhase(CE_Phase, MsgType.Control_Error_Packet, 1);
+                    QIMsg CE_Error_Pkt1 = ObjComm.objhelper.GetExpectedPacketfromPhase(CE_Phase, MsgType.ControlError, 1);
                     if (CE_Error_Pkt1 != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(qITest_Control_Error, CE_Error_Pkt1.GlobalPktIndex, CE_Error_Pkt1.dStartTime, CE_Error_Pkt1.dStartTime);
-                        qITest_Control_Error.UpdateTestResult(TestResult.Pass);
+                        qITest_Control_Error.UpdateTestResult(TestResult.PASS);
                         qITest.AddTest(qITest_Control_Error);
                         //validate the power packet and check the timing
-                        var Illegal_pkt = ObjComm.objhelper.GetExpectedPacketfromPhase(CE_Phase, MsgType.Illegal_0x37);
+                        var Illegal_pkt = ObjComm.objhelper.GetExpectedPacketfromPhase(CE_Phase, MsgType.ADT_3o);
                         if (Illegal_pkt != null)
                         {
                             ModuleHelper.Map_TestResult_Index_Timing(qITest_CE_Power_Pkt, Illegal_pkt.GlobalPktIndex, Illegal_pkt.dStartTime, Illegal_pkt.dStartTime);
@@ -190,18 +190,18 @@ namespace QiDataModel.QITestCasesV_1_3
                             // dStartTime; both bounds are exclusive. Example: control error at 100
                             // gives a window of (102, 108), so 102 or 108 itself fails.
                             if (Illegal_pkt.dStartTime < (CE_Error_Pkt1.dStartTime + 8) && Illegal_pkt.dStartTime > (CE_Error_Pkt1.dStartTime + 2))
-                                qITest_CE_Power_Pkt.UpdateTestResult(TestResult.Pass);
+                                qITest_CE_Power_Pkt.UpdateTestResult(TestResult.PASS);
                             else
-                                qITest_CE_Power_Pkt.UpdateTestResult(TestResult.Fail);
+                                qITest_CE_Power_Pkt.UpdateTestResult(TestResult.FAIL);
 
-                            qITest_CE_Power_Pkt.UpdateTestDesc("Tester sent ADT/3o packet at " + ModuleHelper.FormatTime(Illegal_pkt.dStartTime, Units.ms) +
-                                " Limits[ " + ModuleHelper.FormatTime(CE_Error_Pkt1.dStartTime + 2, Units.ms) + "~" + ModuleHelper.FormatTime(CE_Error_Pkt1.dStartTime + 8, Units.ms) + " ]");
+                            qITest_CE_Power_Pkt.UpdateTestDesc("Tester sent ADT/3o packet at " + ModuleHelper.FormatTime(Illegal_pkt.dStartTime, Units.MS) +
+                                " Limits[ " + ModuleHelper.FormatTime(CE_Error_Pkt1.dStartTime + 2, Units.MS) + "~" + ModuleHelper.FormatTime(CE_Error_Pkt1.dStartTime + 8, Units.MS) + " ]");
 
                             // Illegal_pkt is replaced by the last illegal packet in the phase, so
                             // the termination search and the T-terminate timing below are measured
                             // from the final packet, not the first. This list can't be empty here,
                             // since the first packet was already found in the same phase.
-                            var Illegal_List = CE_Phase.qIMsgs.FindAll(x => x.msgType == MsgType.Illegal_0x37);
+                            var Illegal_List = CE_Phase.qIMsgs.FindAll(x => x.msgType == MsgType.ADT_3o);
                             if (Illegal_List.Count > 0)
                                 Illegal_pkt = Illegal_List.Last();
                             else
@@ -221,7 +221,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // Looks backwards from the T-terminate message index for the
                                 // previous power transfer Config message. The result can be null,
                                 // and this code doesn't check it before taking its start time.
-                                var cfg = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.Config, MsgCategory.PowerTransfer_A1_High_level, 0, t_terminate.iMsgInd);
+                                var cfg = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.Configuration, MsgCategory.PowerTransfer_A1_High_level, 0, t_terminate.iMsgInd);
                                 // Verifying power is removed with in One min after CFG message start
                                 double tLL = t_terminate.dStartTime;
                                 double? cfgStart = cfg?.dStartTime;
@@ -239,14 +239,14 @@ namespace QiDataModel.QITestCasesV_1_3
                                 if (tResp > limit)
                                 {
                                     qITest_t_terminate.UpdateTestDesc("BSUT failed to detach within 1min after the start of CFG packet");
-                                    qITest_t_terminate.UpdateTestResult(TestResult.Fail);
+                                    qITest_t_terminate.UpdateTestResult(TestResult.FAIL);
                                 }
                                 qITest.AddTest(qITest_t_terminate);
                             }
                             else
                             {
                                 qITest_t_terminate.UpdateTestDesc("BSUT didn't removed power signal");
-                                qITest_t_terminate.UpdateTestResult(TestResult.Fail);
+                                qITest_t_terminate.UpdateTestResult(TestResult.FAIL);
                                 qITest.AddTest(qITest_t_terminate);
                             }
                         }
@@ -269,13 +269,13 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // The expected illegal packet length is passed in, so the helper
                                 // can work out timing from the end of the last message, not its
                                 // start.
-                                ObjComm.objhelper.ValidateIllegalPacketsTermination_PT(qITest_t_terminate, lastQIMsg, IdSegment_MSG, EnumHelper.GetMsgLengthfromEnum(MsgType.Illegal_0x37));
+                                ObjComm.objhelper.ValidateIllegalPacketsTermination_PT(qITest_t_terminate, lastQIMsg, IdSegment_MSG, EnumHelper.GetMsgLengthfromEnum(MsgType.ADT_3o));
 
                             }
                             else
                             {
                                 qITest_t_terminate.UpdateTestDesc("BSUT didn't removed power signal");
-                                qITest_t_terminate.UpdateTestResult(TestResult.Fail);
+                                qITest_t_terminate.UpdateTestResult(TestResult.FAIL);
                             }
                             qITest.AddTest(qITest_t_terminate);
                             #endregion
@@ -285,7 +285,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     else
                     {
                         qITest_Control_Error.UpdateTestDesc("Tester unable to send CE packets,Verify the setup and re run");
-                        qITest_Control_Error.UpdateTestResult(TestResult.Fail);
+                        qITest_Control_Error.UpdateTestResult(TestResult.FAIL);
                         // We should not Upadte test case Result.
                         qITest.AddTest(qITest_Control_Error);
                     }
@@ -293,7 +293,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
                     qITest_Control_Error.UpdateTestDesc("BSUT could not enter into Power Transfer phase with ADT/3o,Verify the setup and re run");
-                    qITest_Control_Error.UpdateTestResult(TestResult.Fail);
+                    qITest_Control_Error.UpdateTestResult(TestResult.FAIL);
                     // We should not Upadte test case Result.
                     qITest.AddTest(qITest_Control_Error);
                 }
@@ -301,7 +301,7 @@ namespace QiDataModel.QITestCasesV_1_3
             }
             catch (Exception Ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + "--> ValidateTest()" + Ex.ToString());
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + "--> ValidateTest()" + Ex.ToString());
             }
             return res;
         }
@@ -315,12 +315,12 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> masters = new List<StatusMessageElement>();
 
-            StatusMessageElement n_2 = new StatusMessageElement(MsgType.Control_Error_Packet, false, 1, MsgDecodedEnum.ALL);
+            StatusMessageElement n_2 = new StatusMessageElement(MsgType.ControlError, false, 1, MsgDecodedEnum.ALL);
             n_2.strReceivedExpData = "Tester establishes Communication with BSUT.";
             n_2.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             masters.Add(n_2);
 
-            StatusMessageElement n1 = new StatusMessageElement(MsgType.Illegal_0x37, false, 2, MsgDecodedEnum.ALL);
+            StatusMessageElement n1 = new StatusMessageElement(MsgType.ADT_3o, false, 2, MsgDecodedEnum.ALL);
             n1.strReceivedExpData = "Tester sent ADT/3o data packet.";
             n1.strNotreceivedExpData = "Tester yet to send ADT/3o data packet, please adjust the coil!";
             masters.Add(n1);
@@ -411,12 +411,12 @@ namespace QiDataModel.QITestCasesV_1_3
                 ObjComm.objTester.LoopPacketwithTimer(false, TeldeVio.ModeFieldValues.NONE, CEPackets);
 
                 //Start Running Test case
-                ObjComm.StartTestCase_V_1_3((int)TeldeVio.Timer.T_In_test, AppFrameWork.CoilType.Primary);
+                ObjComm.StartTestCase_V_1_3((int)TeldeVio.Timer.T_In_test, AppFrameWork.CoilType.PRIMARY);
                 //Remove L test Margin coil from Tx B
-                ObjComm.Pol_UserInteractions(TestAction.Adjust_Coil_L_Margin, CoilType.Primary, true);
+                ObjComm.Pol_UserInteractions(TestAction.Adjust_Coil_L_Margin, CoilType.PRIMARY, true);
                 ObjComm.WaitFor(500);
                 // Adjust PTx coil from X to A
-                ObjComm.Pol_UserInteractions(TestAction.Neg_PTx_To_A, CoilType.Primary);
+                ObjComm.Pol_UserInteractions(TestAction.Neg_PTx_To_A, CoilType.PRIMARY);
 
                 //Validate data, need to wait for update messages count
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._3_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
@@ -445,7 +445,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Fail);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -471,18 +471,18 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult qITest_t_terminate = new QITestResult("TD_8_4_5 : Verify T-terminate", 3);
                 #endregion Variables
 
-                QIPhaseControl CE_Phase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer, 0, 20);
+                QIPhaseControl CE_Phase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 20);
                 if (CE_Phase != null)
                 {
-                    QIMsg CE_Error_Pkt1 = ObjComm.objhelper.GetExpectedPacketfromPhase(CE_Phase, MsgType.Control_Error_Packet, 1);
+                    QIMsg CE_Error_Pkt1 = ObjComm.objhelper.GetExpectedPacketfromPhase(CE_Phase, MsgType.ControlError, 1);
                     if (CE_Error_Pkt1 != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(qITest_Control_Error, CE_Error_Pkt1.GlobalPktIndex, CE_Error_Pkt1.dStartTime, CE_Error_Pkt1.dStartTime);
-                        qITest_Control_Error.UpdateTestResult(TestResult.Pass);
+                        qITest_Control_Error.UpdateTestResult(TestResult.PASS);
                         qITest.AddTest(qITest_Control_Error);
 
                         //validate the power packet and check the timing
-                        var Illegal_pkt = ObjComm.objhelper.GetExpectedPacketfromPhase(CE_Phase, MsgType.Illegal_0x46);
+                        var Illegal_pkt = ObjComm.objhelper.GetExpectedPacketfromPhase(CE_Phase, MsgType.ADT_4e);
                         if (Illegal_pkt != null)
                         {
                             ModuleHelper.Map_TestResult_Index_Timing(qITest_CE_Power_Pkt, Illegal_pkt.GlobalPktIndex, Illegal_pkt.dStartTime, Illegal_pkt.dStartTime);
@@ -490,15 +490,15 @@ namespace QiDataModel.QITestCasesV_1_3
                             // after the control error packet. Example: control error at 100 gives
                             // a window of (102, 108).
                             if (Illegal_pkt.dStartTime < (CE_Error_Pkt1.dStartTime + 8) && Illegal_pkt.dStartTime > (CE_Error_Pkt1.dStartTime + 2))
-                                qITest_CE_Power_Pkt.UpdateTestResult(TestResult.Pass);
+                                qITest_CE_Power_Pkt.UpdateTestResult(TestResult.PASS);
                             else
-                                qITest_CE_Power_Pkt.UpdateTestResult(TestResult.Fail);
-                            qITest_CE_Power_Pkt.UpdateTestDesc("Tester sent ADT/4e packet at " + ModuleHelper.FormatTime(Illegal_pkt.dStartTime, Units.ms) +
-                                " Limits[ " + ModuleHelper.FormatTime(CE_Error_Pkt1.dStartTime + 2, Units.ms) + "~" + ModuleHelper.FormatTime(CE_Error_Pkt1.dStartTime + 8, Units.ms) + " ]");
+                                qITest_CE_Power_Pkt.UpdateTestResult(TestResult.FAIL);
+                            qITest_CE_Power_Pkt.UpdateTestDesc("Tester sent ADT/4e packet at " + ModuleHelper.FormatTime(Illegal_pkt.dStartTime, Units.MS) +
+                                " Limits[ " + ModuleHelper.FormatTime(CE_Error_Pkt1.dStartTime + 2, Units.MS) + "~" + ModuleHelper.FormatTime(CE_Error_Pkt1.dStartTime + 8, Units.MS) + " ]");
 
                             // Illegal_pkt is replaced by the last illegal packet, so termination
                             // is measured from the final one.
-                            var Illegal_List = CE_Phase.qIMsgs.FindAll(x => x.msgType == MsgType.Illegal_0x46);
+                            var Illegal_List = CE_Phase.qIMsgs.FindAll(x => x.msgType == MsgType.ADT_4e);
                             if (Illegal_List.Count > 0)
                                 Illegal_pkt = Illegal_List.Last();
                             else
@@ -511,7 +511,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             if (t_terminate != null)
                             {
                                 ObjComm.objhelper.GetT_terminate(qITest_t_terminate, t_terminate, Illegal_pkt);
-                                var cfg = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.Config, MsgCategory.PowerTransfer_A1_High_level, 0, t_terminate.iMsgInd);
+                                var cfg = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.Configuration, MsgCategory.PowerTransfer_A1_High_level, 0, t_terminate.iMsgInd);
                                 // Verifying power is removed with in One min after CFG message start
                                 double tLL = t_terminate.dStartTime;
                                 double? cfgStart = cfg?.dStartTime;
@@ -522,14 +522,14 @@ namespace QiDataModel.QITestCasesV_1_3
                                 if (tResp > limit)
                                 {
                                     qITest_t_terminate.UpdateTestDesc("BSUT failed to detach within 1min after the start of CFG packet");
-                                    qITest_t_terminate.UpdateTestResult(TestResult.Fail);
+                                    qITest_t_terminate.UpdateTestResult(TestResult.FAIL);
                                 }
                                 qITest.AddTest(qITest_t_terminate);
                             }
                             else
                             {
                                 qITest_t_terminate.UpdateTestDesc("BSUT didn't removed power signal");
-                                qITest_t_terminate.UpdateTestResult(TestResult.Fail);
+                                qITest_t_terminate.UpdateTestResult(TestResult.FAIL);
                                 qITest.AddTest(qITest_t_terminate);
                             }
                         }
@@ -544,13 +544,13 @@ namespace QiDataModel.QITestCasesV_1_3
                             if (interfaceconnection_Phase != null)
                             {
                                 var IdSegment_MSG = ObjComm.objhelper.GetExpectedPacketfromPhase(interfaceconnection_Phase, MsgType.T_terminate_1);
-                                ObjComm.objhelper.ValidateIllegalPacketsTermination_PT(qITest_t_terminate, lastQIMsg, IdSegment_MSG, EnumHelper.GetMsgLengthfromEnum(MsgType.Illegal_0x46));
+                                ObjComm.objhelper.ValidateIllegalPacketsTermination_PT(qITest_t_terminate, lastQIMsg, IdSegment_MSG, EnumHelper.GetMsgLengthfromEnum(MsgType.ADT_4e));
 
                             }
                             else
                             {
                                 qITest_t_terminate.UpdateTestDesc("BSUT didn't removed power signal");
-                                qITest_t_terminate.UpdateTestResult(TestResult.Fail);
+                                qITest_t_terminate.UpdateTestResult(TestResult.FAIL);
                             }
                             qITest.AddTest(qITest_t_terminate);
                             #endregion
@@ -560,7 +560,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     else
                     {
                         qITest_Control_Error.UpdateTestDesc("Tester unable to send CE packets,Verify the setup and re run");
-                        qITest_Control_Error.UpdateTestResult(TestResult.Fail);
+                        qITest_Control_Error.UpdateTestResult(TestResult.FAIL);
                         // We should not Upadte test case Result.
                         qITest.AddTest(qITest_Control_Error);
                     }
@@ -568,14 +568,14 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
                     qITest_Control_Error.UpdateTestDesc("BSUT could not enter into Power Transfer phase with ADT/4e,Verify the setup and re run");
-                    qITest_Control_Error.UpdateTestResult(TestResult.Fail);
+                    qITest_Control_Error.UpdateTestResult(TestResult.FAIL);
                     // We should not Upadte test case Result.
                     qITest.AddTest(qITest_Control_Error);
                 }
             }
             catch (Exception Ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + "--> ValidateTest()" + Ex.ToString());
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + "--> ValidateTest()" + Ex.ToString());
             }
             return res;
         }
@@ -584,12 +584,12 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> masters = new List<StatusMessageElement>();
 
-            StatusMessageElement n_2 = new StatusMessageElement(MsgType.Control_Error_Packet, false, 1, MsgDecodedEnum.ALL);
+            StatusMessageElement n_2 = new StatusMessageElement(MsgType.ControlError, false, 1, MsgDecodedEnum.ALL);
             n_2.strReceivedExpData = "Tester establishes Communication with BSUT.";
             n_2.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             masters.Add(n_2);
 
-            StatusMessageElement n1 = new StatusMessageElement(MsgType.Illegal_0x46, false, 2, MsgDecodedEnum.ALL);
+            StatusMessageElement n1 = new StatusMessageElement(MsgType.ADT_4e, false, 2, MsgDecodedEnum.ALL);
             n1.strReceivedExpData = "Tester sent ADT/4e data packet.";
             n1.strNotreceivedExpData = "Tester yet to send ADT/4e data packet, please adjust the coil!";
             masters.Add(n1);

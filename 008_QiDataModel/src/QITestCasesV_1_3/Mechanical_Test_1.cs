@@ -46,7 +46,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 // default(TestResult). That default value is what gets recorded.
                 Enum.TryParse(ObjReply.UserTextBoxInput, out TestResult outcome);
                 ObjTestResult1.TestResult = outcome;
-                if (ObjTestResult1.TestResult == TestResult.Pass)
+                if (ObjTestResult1.TestResult == TestResult.PASS)
                 {
                     // Both branches clear the description, so the text is the same whatever the
                     // result.

@@ -115,7 +115,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.TEST_FAIL);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -147,7 +147,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 QIPhaseControl qiphase_enterfalut = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Fault, 0, 1, MsgType.uMsgALL); // 0 indicates the first occurrence
                 if (qiphase_enterfalut != null)
                 {
-                    QIMsg rpmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(qiphase_enterfalut, MsgType.RP1, 1);
+                    QIMsg rpmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(qiphase_enterfalut, MsgType.ReceivedPower, 1);
                     if (rpmsg != null)
                     {
 
@@ -165,12 +165,12 @@ namespace QiDataModel.QITestCasesV_1_3
                                 QIMsgElement msgstring = ObjComm.objhelper.GetQIdecodedElement(rpmsg.iMsgElements, MsgDecodedEnum.RP_Mode);
                                 if (msgstring.ParamValue == 1)
                                 {
-                                    _qiTestSubtestRP1.UpdateTestResult(TestResult.TEST_PASS);
+                                    _qiTestSubtestRP1.UpdateTestResult(TestResult.PASS);
                                     _qiTestSubtestRP1.UpdateTestDesc("Tester sent RP data packet with mode as " + msgstring.ParamValue.ToString());
                                 }
                                 else
                                 {
-                                    _qiTestSubtestRP1.UpdateTestResult(TestResult.TEST_FAIL);
+                                    _qiTestSubtestRP1.UpdateTestResult(TestResult.FAIL);
                                     _qiTestSubtestRP1.UpdateTestDesc("Tester sent RP data packet with mode as " + msgstring.ParamValue.ToString());
                                 }
 
@@ -184,13 +184,13 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // the order check decides the subtest result that is stored.
                                 if (immediateMsg.msgType == rpmsg.msgType)
                                 {
-                                    _qiTestSubtestRP1.UpdateTestResult(TestResult.TEST_PASS);
+                                    _qiTestSubtestRP1.UpdateTestResult(TestResult.PASS);
                                     _qiTestSubtestRP1.UpdateTestDesc("RP packet is sent next after to CFG packet");
                                     qITest.AddTest(_qiTestSubtestRP1);
                                 }
                                 else
                                 {
-                                    _qiTestSubtestRP1.UpdateTestResult(TestResult.TEST_FAIL);
+                                    _qiTestSubtestRP1.UpdateTestResult(TestResult.FAIL);
                                     _qiTestSubtestRP1.UpdateTestDesc("RP packet is not sent next after to CFG packet, Verify the setup and rerun");
                                     qITest.AddTest(_qiTestSubtestRP1);
                                 }
@@ -212,7 +212,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 else
                                 {
                                     _qiTestSubtestT_Terminate.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                                    _qiTestSubtestT_Terminate.UpdateTestResult(TestResult.TEST_NOT_RUN);
+                                    _qiTestSubtestT_Terminate.UpdateTestResult(TestResult.NOT_RUN);
                                     qITest.AddTest(_qiTestSubtestT_Terminate);
                                 }
 
@@ -223,7 +223,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             }
                             else
                             {
-                                _qiTestSubtestSendCfg.UpdateTestResult(TestResult.TEST_FAIL);
+                                _qiTestSubtestSendCfg.UpdateTestResult(TestResult.FAIL);
                                 _qiTestSubtestSendCfg.UpdateTestDesc("Tester unable to send CFG packet, verify the set up and rerun.");
                                 qITest.AddTest(_qiTestSubtestSendCfg);
                             }
@@ -231,7 +231,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         }
                         else
                         {
-                            _qiTestSubtestSendCfg.UpdateTestResult(TestResult.TEST_FAIL);
+                            _qiTestSubtestSendCfg.UpdateTestResult(TestResult.FAIL);
                             _qiTestSubtestSendCfg.UpdateTestDesc("BSUT unable to enter configuration phase, Verify the setup and rerun");
                             qITest.AddTest(_qiTestSubtestSendCfg);
                         }
@@ -239,7 +239,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     }
                     else
                     {
-                        _qiTestSubtestRP1.UpdateTestResult(TestResult.TEST_FAIL);
+                        _qiTestSubtestRP1.UpdateTestResult(TestResult.FAIL);
                         _qiTestSubtestRP1.UpdateTestDesc("Tester unable to send RP/1 data packet");
                         qITest.AddTest(_qiTestSubtestRP1);
                     }
@@ -249,7 +249,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     // If no Fault phase was captured, the check for how the transmitter ended the
                     // session is left to the helper, which uses the length of the received-power
                     // packet to find it.
-                    ObjComm.objhelper.ValidateIllegalPacketsTermination_Neg(_qiTestSubtestRP1, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.RP1));
+                    ObjComm.objhelper.ValidateIllegalPacketsTermination_Neg(_qiTestSubtestRP1, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.ReceivedPower));
                     qITest.AddTest(_qiTestSubtestRP1);
                 }
 
@@ -276,7 +276,7 @@ namespace QiDataModel.QITestCasesV_1_3
             message.strNotreceivedExpData = "Tester yet to send configuration packet, please adjust the coil!";
             list.Add(message);
 
-            StatusMessageElement message1 = new StatusMessageElement(MsgType.RP1, false, 2, MsgDecodedEnum.MsgStatus);
+            StatusMessageElement message1 = new StatusMessageElement(MsgType.ReceivedPower, false, 2, MsgDecodedEnum.MsgStatus);
             message1.strReceivedExpData = "Tester sent RP data packet.";
             message1.strNotreceivedExpData = "Tester yet to send RP data packet, please adjust the coil!";
             list.Add(message1);
@@ -385,7 +385,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.TEST_FAIL);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -416,7 +416,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 QIPhaseControl qiphase_enterfalut = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Fault, 0, 1, MsgType.uMsgALL); // 0 indicates the first occurrence
                 if (qiphase_enterfalut != null)
                 {
-                    QIMsg rpmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(qiphase_enterfalut, MsgType.RP1, 1);
+                    QIMsg rpmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(qiphase_enterfalut, MsgType.ReceivedPower, 1);
                     if (rpmsg != null)
                     {
 
@@ -434,12 +434,12 @@ namespace QiDataModel.QITestCasesV_1_3
                                 QIMsgElement msgstring = ObjComm.objhelper.GetQIdecodedElement(rpmsg.iMsgElements, MsgDecodedEnum.RP_Mode);
                                 if (msgstring.ParamValue == 0)
                                 {
-                                    _qiTestSubtestRP0.UpdateTestResult(TestResult.TEST_PASS);
+                                    _qiTestSubtestRP0.UpdateTestResult(TestResult.PASS);
                                     _qiTestSubtestRP0.UpdateTestDesc("Tester sent RP data packet with mode as " + msgstring.ParamValue.ToString());
                                 }
                                 else
                                 {
-                                    _qiTestSubtestRP0.UpdateTestResult(TestResult.TEST_FAIL);
+                                    _qiTestSubtestRP0.UpdateTestResult(TestResult.FAIL);
                                     _qiTestSubtestRP0.UpdateTestDesc("Tester sent RP data packet with mode as " + msgstring.ParamValue.ToString());
                                 }
 
@@ -453,13 +453,13 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // the order check decides the subtest result that is stored.
                                 if (immediateMsg.msgType == rpmsg.msgType)
                                 {
-                                    _qiTestSubtestRP0.UpdateTestResult(TestResult.TEST_PASS);
+                                    _qiTestSubtestRP0.UpdateTestResult(TestResult.PASS);
                                     _qiTestSubtestRP0.UpdateTestDesc("RP packet is sent next after to CFG packet");
                                     qITest.AddTest(_qiTestSubtestRP0);
                                 }
                                 else
                                 {
-                                    _qiTestSubtestRP0.UpdateTestResult(TestResult.TEST_FAIL);
+                                    _qiTestSubtestRP0.UpdateTestResult(TestResult.FAIL);
                                     _qiTestSubtestRP0.UpdateTestDesc("RP packet is not sent next after to CFG packet, Verify the setup and rerun");
                                     qITest.AddTest(_qiTestSubtestRP0);
                                 }
@@ -481,7 +481,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 else
                                 {
                                     _qiTestSubtestT_Terminate.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                                    _qiTestSubtestT_Terminate.UpdateTestResult(TestResult.TEST_NOT_RUN);
+                                    _qiTestSubtestT_Terminate.UpdateTestResult(TestResult.NOT_RUN);
                                     qITest.AddTest(_qiTestSubtestT_Terminate);
                                 }
 
@@ -492,7 +492,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             }
                             else
                             {
-                                _qiTestSubtestSendCfg.UpdateTestResult(TestResult.TEST_FAIL);
+                                _qiTestSubtestSendCfg.UpdateTestResult(TestResult.FAIL);
                                 _qiTestSubtestSendCfg.UpdateTestDesc("Tester unable to send CFG packet, verify the set up and rerun.");
                                 qITest.AddTest(_qiTestSubtestSendCfg);
                             }
@@ -500,7 +500,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         }
                         else
                         {
-                            _qiTestSubtestSendCfg.UpdateTestResult(TestResult.TEST_FAIL);
+                            _qiTestSubtestSendCfg.UpdateTestResult(TestResult.FAIL);
                             _qiTestSubtestSendCfg.UpdateTestDesc("BSUT unable to enter configuration phase, Verify the setup and rerun");
                             qITest.AddTest(_qiTestSubtestSendCfg);
                         }
@@ -508,7 +508,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     }
                     else
                     {
-                        _qiTestSubtestRP0.UpdateTestResult(TestResult.TEST_FAIL);
+                        _qiTestSubtestRP0.UpdateTestResult(TestResult.FAIL);
                         _qiTestSubtestRP0.UpdateTestDesc("Tester unable to send RP/0 data packet");
                         qITest.AddTest(_qiTestSubtestRP0);
                     }
@@ -518,7 +518,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     // If no Fault phase was captured, the check for how the transmitter ended the
                     // session is left to the helper, which uses the length of the received-power
                     // packet to find it.
-                    ObjComm.objhelper.ValidateIllegalPacketsTermination_Neg(_qiTestSubtestRP0, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.RP1));
+                    ObjComm.objhelper.ValidateIllegalPacketsTermination_Neg(_qiTestSubtestRP0, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.ReceivedPower));
                     qITest.AddTest(_qiTestSubtestRP0);
                 }
 
@@ -543,7 +543,7 @@ namespace QiDataModel.QITestCasesV_1_3
             message.strNotreceivedExpData = "Tester yet to send configuration packet, please adjust the coil!";
             list.Add(message);
 
-            StatusMessageElement message1 = new StatusMessageElement(MsgType.RP1, false, 2, MsgDecodedEnum.MsgStatus);
+            StatusMessageElement message1 = new StatusMessageElement(MsgType.ReceivedPower, false, 2, MsgDecodedEnum.MsgStatus);
             message1.strReceivedExpData = "Tester sent RP data packet.";
             message1.strNotreceivedExpData = "Tester yet to send RP data packet, please adjust the coil!";
             list.Add(message1);
@@ -650,7 +650,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.TEST_FAIL);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -679,10 +679,10 @@ namespace QiDataModel.QITestCasesV_1_3
                 // so the phase that follows the configuration is where the identification packet
                 // is looked for. The index of the phase found here anchors both the backward
                 // search for the configuration phase and the forward search for the Normal phase.
-                QIPhaseControl qiphase_enterfalut = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation, 0, 1, MsgType.uMsgALL); // 0 indicates the first occurrence
+                QIPhaseControl qiphase_enterfalut = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, 0, 1, MsgType.uMsgALL); // 0 indicates the first occurrence
                 if (qiphase_enterfalut != null)
                 {
-                    QIMsg wpidmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(qiphase_enterfalut, MsgType.WPID_HI, 1);
+                    QIMsg wpidmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(qiphase_enterfalut, MsgType.WirelessPowerIDPacketMSB, 1);
                     if (wpidmsg != null)
                     {
                         // The search goes backward from the Negotiation phase, so this finds the
@@ -702,15 +702,15 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // result differs.
                                 if (hi.ParamValue == 2330273 && lo.ParamValue == 21446)
                                 {
-                                    _qiTestSubtestWPID.UpdateTestResult(TestResult.TEST_PASS);
-                                    _qiTestSubtestWPID.UpdateTestDesc("Tester sent WPID data packet is " + hi.ParamValue.ToString() + " at " + ModuleHelper.FormatTime(wpidmsg.dStartTime, Units.ms));
+                                    _qiTestSubtestWPID.UpdateTestResult(TestResult.PASS);
+                                    _qiTestSubtestWPID.UpdateTestDesc("Tester sent WPID data packet is " + hi.ParamValue.ToString() + " at " + ModuleHelper.FormatTime(wpidmsg.dStartTime, Units.MS));
 
                                     _qiTestSubtestWPID.UpdateTestDesc("Tester sent WPID packet With CRC value " + lo.ParamValue.ToString());
                                 }
                                 else
                                 {
-                                    _qiTestSubtestWPID.UpdateTestResult(TestResult.TEST_FAIL);
-                                    _qiTestSubtestWPID.UpdateTestDesc("Tester sent WPID data packet is " + hi.ParamValue.ToString() + " at " + ModuleHelper.FormatTime(wpidmsg.dStartTime, Units.ms));
+                                    _qiTestSubtestWPID.UpdateTestResult(TestResult.FAIL);
+                                    _qiTestSubtestWPID.UpdateTestDesc("Tester sent WPID data packet is " + hi.ParamValue.ToString() + " at " + ModuleHelper.FormatTime(wpidmsg.dStartTime, Units.MS));
 
                                     _qiTestSubtestWPID.UpdateTestDesc("Tester sent WPID packet With CRC value " + lo.ParamValue.ToString());
                                 }
@@ -728,13 +728,13 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // is stored.
                                 if (immediateMsg.msgType == wpidmsg.msgType)
                                 {
-                                    _qiTestSubtestWPID.UpdateTestResult(TestResult.TEST_PASS);
+                                    _qiTestSubtestWPID.UpdateTestResult(TestResult.PASS);
                                     _qiTestSubtestWPID.UpdateTestDesc("WPID packet is sent next after to CFG packet");
                                     qITest.AddTest(_qiTestSubtestWPID);
                                 }
                                 else
                                 {
-                                    _qiTestSubtestWPID.UpdateTestResult(TestResult.TEST_FAIL);
+                                    _qiTestSubtestWPID.UpdateTestResult(TestResult.FAIL);
                                     _qiTestSubtestWPID.UpdateTestDesc("WPID packet is not sent next after to CFG packet, Verify the setup and rerun");
                                     qITest.AddTest(_qiTestSubtestWPID);
                                 }
@@ -756,7 +756,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 else
                                 {
                                     _qiTestSubtestT_Terminate.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                                    _qiTestSubtestT_Terminate.UpdateTestResult(TestResult.TEST_NOT_RUN);
+                                    _qiTestSubtestT_Terminate.UpdateTestResult(TestResult.NOT_RUN);
                                     qITest.AddTest(_qiTestSubtestT_Terminate);
                                 }
 
@@ -765,7 +765,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             }
                             else
                             {
-                                _qiTestSubtestSendCfg.UpdateTestResult(TestResult.TEST_FAIL);
+                                _qiTestSubtestSendCfg.UpdateTestResult(TestResult.FAIL);
                                 _qiTestSubtestSendCfg.UpdateTestDesc("Tester unable to send CFG packet, verify the set up and rerun.");
                                 qITest.AddTest(_qiTestSubtestSendCfg);
                             }
@@ -773,7 +773,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         }
                         else
                         {
-                            _qiTestSubtestSendCfg.UpdateTestResult(TestResult.TEST_FAIL);
+                            _qiTestSubtestSendCfg.UpdateTestResult(TestResult.FAIL);
                             _qiTestSubtestSendCfg.UpdateTestDesc("BSUT unable to enter configuration phase, Verify the setup and rerun");
                             qITest.AddTest(_qiTestSubtestSendCfg);
                         }
@@ -781,7 +781,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     }
                     else
                     {
-                        _qiTestSubtestWPID.UpdateTestResult(TestResult.TEST_FAIL);
+                        _qiTestSubtestWPID.UpdateTestResult(TestResult.FAIL);
                         _qiTestSubtestWPID.UpdateTestDesc("Tester unable to send WPID/lo data packet");
                         qITest.AddTest(_qiTestSubtestWPID);
                     }
@@ -791,7 +791,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     // If no Negotiation phase was captured, the check for how the transmitter
                     // ended the session is left to the helper, which uses the identification
                     // packet length to find it.
-                    ObjComm.objhelper.ValidateIllegalPacketsTermination_Neg(_qiTestSubtestWPID, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.WPID_HI));
+                    ObjComm.objhelper.ValidateIllegalPacketsTermination_Neg(_qiTestSubtestWPID, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.WirelessPowerIDPacketMSB));
                     qITest.AddTest(_qiTestSubtestWPID);
                 }
 
@@ -818,7 +818,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
             // The identification entry is tracked by the WPID_HI message type, which is the same
             // type the validation looks for.
-            StatusMessageElement message1 = new StatusMessageElement(MsgType.WPID_HI, false, 2, MsgDecodedEnum.MsgStatus);
+            StatusMessageElement message1 = new StatusMessageElement(MsgType.WirelessPowerIDPacketMSB, false, 2, MsgDecodedEnum.MsgStatus);
             message1.strReceivedExpData = "Tester sent WPID/lo data packet.";
             message1.strNotreceivedExpData = "Tester yet to send WPID/lo data packet, please adjust the coil!";
             list.Add(message1);

@@ -158,11 +158,11 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 if (_phase_control != null)
                 {
-                    var __2_control_error = ObjComm.objhelper.GetExpectedPacketfromPhase(_phase_control, MsgType.CONTROL_ERROR, 1);
+                    var __2_control_error = ObjComm.objhelper.GetExpectedPacketfromPhase(_phase_control, MsgType.ControlError, 1);
                     if (__2_control_error != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(qITest_2, __2_control_error.GlobalPktIndex, __2_control_error.dStartTime, __2_control_error.dStartTime);
-                        qITest_2.UpdateTestResult(TestResult.Passed);
+                        qITest_2.UpdateTestResult(TestResult.PASS);
 
 
                         #region Prop_5msgs
@@ -175,7 +175,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             // First() is only reached when the count is at least five, so it
                             // cannot throw on an empty list here.
                             ModuleHelper.Map_TestResult_Index_Timing(qITest_1, _5_NPD_PS_0_prop.First().GlobalPktIndex, _5_NPD_PS_0_prop.First().dStartTime, _5_NPD_PS_0_prop.First().dStartTime);
-                            qITest_1.UpdateTestResult(TestResult.Passed);
+                            qITest_1.UpdateTestResult(TestResult.PASS);
                         }
                         else
                             qITest_1.UpdateTestResult(TestResult.FAIL);
@@ -190,7 +190,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         {
                             //Start time of the Proprietary packet should be within 2 and 8 sec after the control error packet.
                             if (_6_NPD_PS_0_prop.dStartTime < (__2_control_error.dStartTime + 8) && _6_NPD_PS_0_prop.dStartTime > (__2_control_error.dStartTime + 2))
-                                qITest_3.UpdateTestResult(TestResult.Passed);
+                                qITest_3.UpdateTestResult(TestResult.PASS);
                             else
                                 qITest_3.UpdateTestResult(TestResult.NI);
 
@@ -217,7 +217,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             // mind when changing either check.
                             if (_msgType6_decodedelemt.ParamValue == (int)MsgType.PROP_PS_6)
                             {
-                                qITest_1.UpdateTestResult(TestResult.Passed);
+                                qITest_1.UpdateTestResult(TestResult.PASS);
                                 qITest_1.UpdateTestDesc("Tester sent " + _6_NPD_PS_0_prop.msgType.ToString() + " at " + ModuleHelper.FormatTime(_6_NPD_PS_0_prop.dStartTime, Units.msTime));
 
                             }
@@ -270,7 +270,7 @@ namespace QiDataModel.QITestCasesV_1_3
             List<StatusMessageElement> StatusMessageElementlist = new List<StatusMessageElement>();
 
             //Msg 1 , Comm Start Msg
-            StatusMessageElement stmelem_comm = new StatusMessageElement(MsgType.CONTROL_ERROR, false, 1, MsgDecodedEnum.Undefined);
+            StatusMessageElement stmelem_comm = new StatusMessageElement(MsgType.ControlError, false, 1, MsgDecodedEnum.Undefined);
             stmelem_comm.strReceivedExpData = "Tester establishes Communication with BSUT.";
             stmelem_comm.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             StatusMessageElementlist.Add(stmelem_comm);
@@ -443,11 +443,11 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 if (_phase_control != null)
                 {
-                    var __2_control_error = ObjComm.objhelper.GetExpectedPacketfromPhase(_phase_control, MsgType.CONTROL_ERROR, 1);
+                    var __2_control_error = ObjComm.objhelper.GetExpectedPacketfromPhase(_phase_control, MsgType.ControlError, 1);
                     if (__2_control_error != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(qITest_2, __2_control_error.GlobalPktIndex, __2_control_error.dStartTime, __2_control_error.dStartTime);
-                        qITest_2.UpdateTestResult(TestResult.Passed);
+                        qITest_2.UpdateTestResult(TestResult.PASS);
 
 
                         #region Prop_5msgs
@@ -457,7 +457,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         // phase; more than five still passes.
                         if (_5_NPD_PS_0_prop.Count >= 5)
                         {
-                            qITest_1.UpdateTestResult(TestResult.Passed);
+                            qITest_1.UpdateTestResult(TestResult.PASS);
                             // First() is only reached when the count is at least five, so it
                             // cannot throw on an empty list here.
                             ModuleHelper.Map_TestResult_Index_Timing(qITest_1, _5_NPD_PS_0_prop.First().GlobalPktIndex, _5_NPD_PS_0_prop.First().dStartTime, _5_NPD_PS_0_prop.First().dStartTime);
@@ -476,7 +476,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         {
                             //Start time of the Proprietary packet should be within 2 and 8 sec after the control error packet.
                             if (_6_NPD_PS_0_prop.dStartTime < (__2_control_error.dStartTime + 8) && _6_NPD_PS_0_prop.dStartTime > (__2_control_error.dStartTime + 2))
-                                qITest_3.UpdateTestResult(TestResult.Passed);
+                                qITest_3.UpdateTestResult(TestResult.PASS);
                             else
                                 qITest_3.UpdateTestResult(TestResult.NI);
 
@@ -501,7 +501,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             // mind when changing either check.
                             if (_msgType6_decodedelemt.ParamValue == (int)MsgType.PROP_PS_5)
                             {
-                                qITest_1.UpdateTestResult(TestResult.Passed);
+                                qITest_1.UpdateTestResult(TestResult.PASS);
                                 qITest_1.UpdateTestDesc("Tester sent " + _6_NPD_PS_0_prop.msgType.ToString() + " at " + ModuleHelper.FormatTime(_6_NPD_PS_0_prop.dStartTime, Units.msTime));
 
                             }
@@ -559,7 +559,7 @@ namespace QiDataModel.QITestCasesV_1_3
             List<StatusMessageElement> StatusMessageElementlist = new List<StatusMessageElement>();
 
             //Msg 1 , Comm Start Msg
-            StatusMessageElement stmelem_comm = new StatusMessageElement(MsgType.CONTROL_ERROR, false, 1, MsgDecodedEnum.Undefined);
+            StatusMessageElement stmelem_comm = new StatusMessageElement(MsgType.ControlError, false, 1, MsgDecodedEnum.Undefined);
             stmelem_comm.strReceivedExpData = "Tester establishes Communication with BSUT.";
             stmelem_comm.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             StatusMessageElementlist.Add(stmelem_comm);
@@ -733,11 +733,11 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 if (_phase_control != null)
                 {
-                    var __2_control_error = ObjComm.objhelper.GetExpectedPacketfromPhase(_phase_control, MsgType.CONTROL_ERROR, 1);
+                    var __2_control_error = ObjComm.objhelper.GetExpectedPacketfromPhase(_phase_control, MsgType.ControlError, 1);
                     if (__2_control_error != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(qITest_2, __2_control_error.GlobalPktIndex, __2_control_error.dStartTime, __2_control_error.dStartTime);
-                        qITest_2.UpdateTestResult(TestResult.Passed);
+                        qITest_2.UpdateTestResult(TestResult.PASS);
 
 
                         #region Prop_5msgs
@@ -750,7 +750,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             // First() is only reached when the count is at least five, so it
                             // cannot throw on an empty list here.
                             ModuleHelper.Map_TestResult_Index_Timing(qITest_1, _5_NPD_PS_0_prop.First().GlobalPktIndex, _5_NPD_PS_0_prop.First().dStartTime, _5_NPD_PS_0_prop.First().dStartTime);
-                            qITest_1.UpdateTestResult(TestResult.Passed);
+                            qITest_1.UpdateTestResult(TestResult.PASS);
                         }
                         else
                             qITest_1.UpdateTestResult(TestResult.FAIL);
@@ -766,7 +766,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         {
                             //Start time of the Proprietary packet should be within 2 and 8 sec after the control error packet.
                             if (_6_NPD_PS_0_prop.dStartTime < (__2_control_error.dStartTime + 8) && _6_NPD_PS_0_prop.dStartTime > (__2_control_error.dStartTime + 2))
-                                qITest_3.UpdateTestResult(TestResult.Passed);
+                                qITest_3.UpdateTestResult(TestResult.PASS);
                             else
                                 qITest_3.UpdateTestResult(TestResult.NI);
 
@@ -792,7 +792,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             // mind when changing either check.
                             if (_msgType6_decodedelemt.ParamValue == (int)MsgType.PROP_PS_4)
                             {
-                                qITest_1.UpdateTestResult(TestResult.Passed);
+                                qITest_1.UpdateTestResult(TestResult.PASS);
                                 qITest_1.UpdateTestDesc("Tester sent " + _6_NPD_PS_0_prop.msgType.ToString() + " at " + ModuleHelper.FormatTime(_6_NPD_PS_0_prop.dStartTime, Units.msTime));
 
                             }
@@ -854,7 +854,7 @@ namespace QiDataModel.QITestCasesV_1_3
             List<StatusMessageElement> StatusMessageElementlist = new List<StatusMessageElement>();
 
             //Msg 1 , Comm Start Msg
-            StatusMessageElement stmelem_comm = new StatusMessageElement(MsgType.CONTROL_ERROR, false, 1, MsgDecodedEnum.Undefined);
+            StatusMessageElement stmelem_comm = new StatusMessageElement(MsgType.ControlError, false, 1, MsgDecodedEnum.Undefined);
             stmelem_comm.strReceivedExpData = "Tester establishes Communication with BSUT.";
             stmelem_comm.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             StatusMessageElementlist.Add(stmelem_comm);

@@ -50,11 +50,11 @@ namespace QiDataModel.QITestCasesV_1_3
                 // If the selection is not a TestResult name, "PASS" maps to Passed and anything
                 // else, including no selection, maps to Failed.
                 if (!Enum.TryParse<TestResult>(Script.SelectedComboBoxValue, out res))
-                    res = Script.SelectedComboBoxValue == "PASS" ? TestResult.Passed : TestResult.Failed;
+                    res = Script.SelectedComboBoxValue == "PASS" ? TestResult.PASS : TestResult.FAIL;
 
                 qITest.TestResult = res;
 
-                if (qITest.TestResult == TestResult.Passed) qITest.UpdateTestDesc("BSUT Detected Magnet Presence by applying the Magnet ");
+                if (qITest.TestResult == TestResult.PASS) qITest.UpdateTestDesc("BSUT Detected Magnet Presence by applying the Magnet ");
                 else qITest.UpdateTestDesc("BSUT Failed to detect the presence of Magnet, unable to initiate communication with TX");
 
                 testCase.TestResultObject.AddTest(qITest);

@@ -59,7 +59,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     try
                     {
-                        List<MeasurementChannels> chs = new List<MeasurementChannels>() { MeasurementChannels.Tvin, MeasurementChannels.Iin, MeasurementChannels.Iout, MeasurementChannels.Vrect, MeasurementChannels.Tcase, MeasurementChannels.CoilC };
+                        List<MeasurementChannels> chs = new List<MeasurementChannels>() { MeasurementChannels.Tvin, MeasurementChannels.IIN, MeasurementChannels.IOUT, MeasurementChannels.VRECT, MeasurementChannels.Tcase, MeasurementChannels.CoilC };
                         CoilType coilType = CoilType.PRMC_30mm;
                         //Enable Thermomax
                         if (!FWAppObj.FWHost.RTDataManager.TemperatureDataEnabled)
@@ -104,7 +104,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                             FWAppObj.FWHost.RTDataManager.AmbTemperatureValue = AmbTemp;
 
-                            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Info, "Ambient Temperature of Thermomux: " + FWAppObj.FWHost.RTDataManager.AmbTemperatureValue.ToString());
+                            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFO, "Ambient Temperature of Thermomux: " + FWAppObj.FWHost.RTDataManager.AmbTemperatureValue.ToString());
 
                             // Blocks for up to the one-and-a-half-hour timing parameter while the
                             // four status steps in AddStatusMsgs are tracked.
@@ -121,7 +121,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             }
                             else
                             {
-                                testCase.TestResultObject.UpdateTestResult( TestResult.Failed);
+                                testCase.TestResultObject.UpdateTestResult( TestResult.FAIL);
                                 testCase.TestResultObject.UpdateTestDesc("Tester force stopped the testcase, Temperature difference between Coil and Ambient crossed 12°C");
                             }
                             // Only one helper is added per run; ValidateTest reads index 0, so a
@@ -165,7 +165,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 List<AssersionMsg> assersionMsgs = qIvalidationhelper.FWassersionMsgs;
 
                 //Look for complete Run with minimum time of 56 minutes ~ 3360 seconds after Power tranfer.
-                List<QIPhaseControl> PowertransferPhases = qIvalidationhelper.QIPhaseControl.FindAll(x => x.PhaseType == Phase_Type.Power_Transfer);
+                List<QIPhaseControl> PowertransferPhases = qIvalidationhelper.QIPhaseControl.FindAll(x => x.PhaseType == Phase_Type.Power_Transfer_Phase);
                 QIPhaseControl QIPwrtransferPhase = null;
                 if (PowertransferPhases != null)
                 {
@@ -200,7 +200,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         }
                         else
                         {
-                            testResult.UpdateTestResult(TestResult.Passed);
+                            testResult.UpdateTestResult(TestResult.PASS);
                             testResult.UpdateTestDesc("TPR regulated Rectified voltage Vr");
                         }
 
@@ -216,14 +216,14 @@ namespace QiDataModel.QITestCasesV_1_3
 
                     #region Adjust Load to 16 ohms, measure power and print to user.
                     QITestResult testResult1 = new QITestResult("5_2_1 : Set_TPR_to_16ohms_Load", 3);
-                    AssersionMsg is16ohms = ObjComm.objhelper.GetloadMessage(assersionMsgs, 16, EloadMode.ohm);
+                    AssersionMsg is16ohms = ObjComm.objhelper.GetloadMessage(assersionMsgs, 16, EloadMode.RESISTANCE);
                     if (is16ohms != null)
                     {
                         // Averages start one second after the load switch, giving the load time to
                         // settle. Power is V times I, so 5 V at 1 A reports 5 W.
-                        var V16 = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)MeasurementChannels.Vrect, is16ohms.dStartTime + 1, 0.05);
-                        var A16 = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)MeasurementChannels.Iout, is16ohms.dStartTime + 1, 0.05); ;
-                        testResult1.UpdateTestResult(TestResult.Passed);
+                        var V16 = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)MeasurementChannels.VRECT, is16ohms.dStartTime + 1, 0.05);
+                        var A16 = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)MeasurementChannels.IOUT, is16ohms.dStartTime + 1, 0.05); ;
+                        testResult1.UpdateTestResult(TestResult.PASS);
                         testResult1.UpdateTestDesc("TPR_5W Switched its load to 16ohms. Measured power is :" + ModuleHelper.FormatPower(V16 * A16) + ", at " + ModuleHelper.FormatTime(is16ohms.dStartTime + 1) + "");
                     }
                     else
@@ -238,12 +238,12 @@ namespace QiDataModel.QITestCasesV_1_3
 
                     QITestResult testResult2 = new QITestResult("5_2_1 : Set_TPR_to 8ohms_Load", 4);
 
-                    AssersionMsg is8ohms = ObjComm.objhelper.GetloadMessage(assersionMsgs, 8, EloadMode.ohm);
+                    AssersionMsg is8ohms = ObjComm.objhelper.GetloadMessage(assersionMsgs, 8, EloadMode.RESISTANCE);
                     if (is8ohms != null)
                     {
-                        var V8 = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)MeasurementChannels.Vrect, is8ohms.dStartTime + 1, 0.05);
-                        var A8 = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)MeasurementChannels.Iout, is8ohms.dStartTime + 1, 0.05);
-                        testResult2.UpdateTestResult(TestResult.Passed);
+                        var V8 = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)MeasurementChannels.VRECT, is8ohms.dStartTime + 1, 0.05);
+                        var A8 = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)MeasurementChannels.IOUT, is8ohms.dStartTime + 1, 0.05);
+                        testResult2.UpdateTestResult(TestResult.PASS);
                         testResult2.UpdateTestDesc("TPR_5W Switched its load to 8ohms. Measured power is :" + ModuleHelper.FormatPower(V8 * A8) + ", at " + ModuleHelper.FormatTime(is8ohms.dStartTime + 1) + "");
                     }
                     else
@@ -256,12 +256,12 @@ namespace QiDataModel.QITestCasesV_1_3
 
                     #region Adjust Load to 3.5 ohms, measure power and print to user.
                     QITestResult testResult3 = new QITestResult("5_2_1 : Set_TPR_to_3.5ohms_Load", 5);
-                    AssersionMsg asr3ohms = ObjComm.objhelper.GetloadMessage(assersionMsgs, 3.5, EloadMode.ohm);
+                    AssersionMsg asr3ohms = ObjComm.objhelper.GetloadMessage(assersionMsgs, 3.5, EloadMode.RESISTANCE);
                     if (asr3ohms != null)
                     {
-                        var V3 = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)MeasurementChannels.Vrect, asr3ohms.dStartTime + 1, 0.05);
-                        var A3 = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)MeasurementChannels.Iout, asr3ohms.dStartTime + 1, 0.05);
-                        testResult3.UpdateTestResult(TestResult.Passed);
+                        var V3 = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)MeasurementChannels.VRECT, asr3ohms.dStartTime + 1, 0.05);
+                        var A3 = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)MeasurementChannels.IOUT, asr3ohms.dStartTime + 1, 0.05);
+                        testResult3.UpdateTestResult(TestResult.PASS);
                         testResult3.UpdateTestDesc("TPR_5W Switched its load to 3.5ohms. Measured power is :" + ModuleHelper.FormatPower(V3 * A3) + ", at " + ModuleHelper.FormatTime(asr3ohms.dStartTime + 1) + "");
                     }
                     else
@@ -283,11 +283,11 @@ namespace QiDataModel.QITestCasesV_1_3
                     // Math.Abs also passes a coil that reads 12 or more below ambient.
                     if (Math.Abs(TMax - AmbTemp) < 12)
                     {
-                        testResult4.UpdateTestResult(TestResult.Passed);
+                        testResult4.UpdateTestResult(TestResult.PASS);
                     }
                     else
                     {
-                        testResult4.UpdateTestResult(TestResult.Failed);
+                        testResult4.UpdateTestResult(TestResult.FAIL);
                     }
                     testResult4.UpdateTestDesc("Measured Coil temperature is  :" + (TMax).ToString("##.##") + " deg.");
                     testResult4.UpdateTestDesc("Measured Ambient temperature is  :" + AmbTemp.ToString("##.##") + " deg.");
@@ -324,10 +324,10 @@ namespace QiDataModel.QITestCasesV_1_3
                                     // Samples are taken 0.1 s after each such message. The band
                                     // 1.14 to 1.26 is 1.2 A ±5%, yet the channel read is Vrect,
                                     // not Iout.
-                                    A3endonload = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)MeasurementChannels.Vrect, q.dStopTime + 0.1, 0.01);
+                                    A3endonload = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)MeasurementChannels.VRECT, q.dStopTime + 0.1, 0.01);
                                     if (A3endonload <= 1.26 && A3endonload >= 1.14)
                                     {
-                                        testResult5.UpdateTestResult(TestResult.Passed);
+                                        testResult5.UpdateTestResult(TestResult.PASS);
                                     }
                                     else
                                     {
@@ -340,11 +340,11 @@ namespace QiDataModel.QITestCasesV_1_3
                             }
                             // With no control error outside ±4 after regulation, nothing was
                             // checked, and the step passes.
-                            if (testResult5.TestResult == TestResult.None)
+                            if (testResult5.TestResult == TestResult.NONE)
                             {
-                                testResult5.UpdateTestResult(TestResult.Passed);
+                                testResult5.UpdateTestResult(TestResult.PASS);
                             }
-                            if (testResult5.TestResult == TestResult.Passed)
+                            if (testResult5.TestResult == TestResult.PASS)
                             {
                                 testResult5.UpdateTestDesc("Load current is within (1200±5%)mA");
                             }
@@ -371,7 +371,7 @@ namespace QiDataModel.QITestCasesV_1_3
             }
             catch (Exception starter)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Debug, this.testCase.TestId + "-> ValidateTest()" + starter);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.DEBUG, this.testCase.TestId + "-> ValidateTest()" + starter);
             }
             return IsTestSucceded;
         }

@@ -129,7 +129,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // Looks for a power transfer phase with the 8.7 ohm load; the 0 and 70 arguments
                 // go to the helper as given.
-                QIPhaseControl qiphase1750 = m_ObjComm.objhelper.GetExpectedQIphaseWithLoad(qIvalidationhelper, Phase_Type.POWER_TRANSFER, 0, 70, 8.7);
+                QIPhaseControl qiphase1750 = m_ObjComm.objhelper.GetExpectedQIphaseWithLoad(qIvalidationhelper, Phase_Type.Power_Transfer_Phase, 0, 70, 8.7);
                 if (qiphase1750 != null)
                 {
                     qIPhase1750.UpdateTestResult(TestResult.PASS);
@@ -194,7 +194,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 qIloadVoltage.UpdateTestDesc("BSUT detached while regulating voltage in final step");
                             }
 
-                            List<QIMsg> list = qiphase1750.qIMsgs.FindAll(x => x.msgType == MsgType.CE && x.dStartTime > qICEmsginRange.dStartTime);
+                            List<QIMsg> list = qiphase1750.qIMsgs.FindAll(x => x.msgType == MsgType.ControlError && x.dStartTime > qICEmsginRange.dStartTime);
                             foreach (QIMsg item in list)
                             {
                                 // Vr is averaged over a 0.01 window that starts 0.1 after each CE
@@ -254,7 +254,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> msgs = new List<StatusMessageElement>();
             // Element 1 waits for any CE packet so the operator is told when communication is up.
-            StatusMessageElement qIElement1 = new StatusMessageElement(MsgType.CE, false, 1, MsgDecodedEnum.Search_String);
+            StatusMessageElement qIElement1 = new StatusMessageElement(MsgType.ControlError, false, 1, MsgDecodedEnum.Search_String);
             qIElement1.strReceivedExpData = "Tester established Communication with BSUT, Monitor Load voltage.";
             qIElement1.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             msgs.Add(qIElement1);

@@ -122,7 +122,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult qIloadVoltage = new QITestResult("TD 6_2_23 : Monitor Load Voltage", 4);
                 // Same gate as 6.2.22: a power transfer phase with the 8.7 ohm load, where the 0
                 // and 70 arguments go to the helper as given.
-                QIPhaseControl qiphase1750 = m_ObjComm.objhelper.GetExpectedQIphaseWithLoad(qIvalidationhelper, Phase_Type.POWER_TRANSFER, 0, 70, 8.7);
+                QIPhaseControl qiphase1750 = m_ObjComm.objhelper.GetExpectedQIphaseWithLoad(qIvalidationhelper, Phase_Type.Power_Transfer_Phase, 0, 70, 8.7);
                 if (qiphase1750 != null)
                 {
 
@@ -180,7 +180,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 qIloadVoltage.UpdateTestDesc("BSUT detached while regulating voltage in final step");
                             }
 
-                            List<QIMsg> list = qiphase1750.qIMsgs.FindAll(x => x.msgType == MsgType.CE && x.dStartTime > qICEmsginRange.dStartTime);
+                            List<QIMsg> list = qiphase1750.qIMsgs.FindAll(x => x.msgType == MsgType.ControlError && x.dStartTime > qICEmsginRange.dStartTime);
                             foreach (QIMsg item in list)
                             {
                                 // Each sample starts 0.1 after the CE packet ends and is averaged
@@ -238,7 +238,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
             // Only the CE element is waited for; unlike 6.2.22 there is no 8.7 ohm load element,
             // so the wait can end before the load step.
-            StatusMessageElement qIElement1 = new StatusMessageElement(MsgType.CE, false, 1, MsgDecodedEnum.Search_String);
+            StatusMessageElement qIElement1 = new StatusMessageElement(MsgType.ControlError, false, 1, MsgDecodedEnum.Search_String);
             qIElement1.strReceivedExpData = "Tester established Communication with BSUT, Monitor Load voltage.";
             qIElement1.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
 

@@ -124,11 +124,11 @@ namespace QiDataModel.QITestCasesV_1_3
                 // later reported as ohms. QIHelper.PotentialPowerValue must not be zero.
                 double loadPwrCoeff = 144 / QIHelper.PotentialPowerValue;
                 //Verify that any PT enters into Power tranfer phase
-                QIPhaseControl qIPhseControl = m_ObjComm.objhelper.GetExpectedQIphaseWithLoad(qIvalidationhelper, Phase_Type.PowerTransfer, 0, 70, loadPwrCoeff);
+                QIPhaseControl qIPhseControl = m_ObjComm.objhelper.GetExpectedQIphaseWithLoad(qIvalidationhelper, Phase_Type.Power_Transfer_Phase, 0, 70, loadPwrCoeff);
 
                 if (qIPhseControl != null)
                 {
-                    checkPt.UpdateTestResult(TestResult.Passed);
+                    checkPt.UpdateTestResult(TestResult.PASS);
 
                     qITest.AddTest(checkPt);
                     var qI_message = m_ObjComm.objhelper.GetExpectedQIMessage(qIvalidationhelper.qIMsgs, MsgType.PDX_Parameter, MsgDecodedEnum.PotentialLoadPower);
@@ -141,7 +141,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         // for 15W, and the comparison uses exact floating-point equality.
                         if(PLP.DecodedVal / 2d == QIHelper.PotentialPowerValue)
                         {
-                            checkLoadPwr.UpdateTestResult(TestResult.Passed);
+                            checkLoadPwr.UpdateTestResult(TestResult.PASS);
                             checkLoadPwr.UpdateTestDesc(string.Format("The potential Load power retrieved from PT is [{0}W] equal to the advertised Potential Load Power level [{1}W]", (PLP.DecodedVal / 2d), QIHelper.PotentialPowerValue));
                         }
                         else
@@ -165,8 +165,8 @@ namespace QiDataModel.QITestCasesV_1_3
                         // vb and ib are read but never used in any result or measurement.
                         var vb = FWAppObj.FWHost.RTDataManager.GetAverageValue(Measurement.TPRVr, loadmsg.dStartTime);
                         var ib = FWAppObj.FWHost.RTDataManager.GetAverageValue(Measurement.Vr, loadmsg.dStartTime);
-                        checkTarLoadTest.UpdateTestResult(TestResult.Passed);
-                        checkTarLoadTest.UpdateTestDesc("TPR_MP1B Switched its load to " + loadPwrCoeff.ToString("0.##") + "ohms at " + ModuleHelper.FormatTime((loadmsg.dStartTime), Units.Second));
+                        checkTarLoadTest.UpdateTestResult(TestResult.PASS);
+                        checkTarLoadTest.UpdateTestDesc("TPR_MP1B Switched its load to " + loadPwrCoeff.ToString("0.##") + "ohms at " + ModuleHelper.FormatTime((loadmsg.dStartTime), Units._Second));
                         ModuleHelper.Map_TestResult_Index_Timing(checkTarLoadTest, loadmsg.GlobalPktIndex, loadmsg.dStartTime, loadmsg.dStopTime);
                         m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Load Resistance", loadmsg.dStartTime.ToString(), loadPwrCoeff.ToString(), Measurement_Unit.Ohm));
                         qITest.AddTest(checkTarLoadTest);
@@ -176,7 +176,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         var ceMsgs = m_ObjComm.objhelper.GetCEMsgswithExpectedValues(qIPhseControl.qIMsgs, qIPhseControl.qIMsgs.First().iMsgInd, new List<int>() { -1, 0, 1 }, 40);
                         if (ceMsgs.Count >= 40)
                         {
-                            verifyCeTest.UpdateTestResult(TestResult.Passed);
+                            verifyCeTest.UpdateTestResult(TestResult.PASS);
                             verifyCeTest.UpdateTestDesc("Tester sent 40 CE packets containing -1,0,1");
                             ModuleHelper.Map_TestResult_Index_Timing(verifyCeTest, ceMsgs.First().GlobalPktIndex, ceMsgs.First().dStartTime, ceMsgs.Last().dStopTime);
                         }
@@ -190,7 +190,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         var vr = 0d;
 
                         //Check that none of the PT Vr voltage should exceeds 13.7V after Ul Attempt if Ul attemot not occour exit from loop
-                        var CeInRange = qIvalidationhelper.FWassersionMsgs.Find(x => x.msgType == MsgType.CE && x.dStartTime < qIPhseControl.qIMsgs.Last().dStartTime && x.dStartTime > qIPhseControl.qIMsgs.First().dStartTime);
+                        var CeInRange = qIvalidationhelper.FWassersionMsgs.Find(x => x.msgType == MsgType.ControlError && x.dStartTime < qIPhseControl.qIMsgs.Last().dStartTime && x.dStartTime > qIPhseControl.qIMsgs.First().dStartTime);
                         if (CeInRange != null)
                         {
                             // Times are in seconds. If less than 117.6 s separates this CE from
@@ -210,9 +210,9 @@ namespace QiDataModel.QITestCasesV_1_3
                                 vr = FWAppObj.FWHost.RTDataManager.GetAverageValue(Measurement.Vr, msg.dStopTime + 0.1, 0.01);
                                 if (vr > 13.7)
                                 {
-                                    checkVoltTest.UpdateTestDesc("BSUT exceeded 13.7V measured Vr is " + vr.ToString("0.0000") + "V at " + ModuleHelper.FormatTime(msg.dStopTime + 0.1, Units.Second));
+                                    checkVoltTest.UpdateTestDesc("BSUT exceeded 13.7V measured Vr is " + vr.ToString("0.0000") + "V at " + ModuleHelper.FormatTime(msg.dStopTime + 0.1, Units._Second));
 
-                                    checkVoltTest.UpdateTestResult(TestResult.Failed);
+                                    checkVoltTest.UpdateTestResult(TestResult.FAIL);
 
                                     ModuleHelper.Map_TestResult_Index_Timing(checkVoltTest, msg.GlobalPktIndex, msg.dStartTime, msg.dStopTime);
                                     m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Rectified voltage", msg.dStopTime.ToString(), vr.ToString(), Measurement_Unit.Volt));
@@ -224,9 +224,9 @@ namespace QiDataModel.QITestCasesV_1_3
                             }
                             // Any state other than Failed, including the earlier
                             // VerificationFailed, is overwritten with Passed here.
-                            if (checkVoltTest.TestResult != TestResult.Failed)
+                            if (checkVoltTest.TestResult != TestResult.FAIL)
                             {
-                                checkVoltTest.UpdateTestResult(TestResult.Passed);
+                                checkVoltTest.UpdateTestResult(TestResult.PASS);
                                 checkVoltTest.UpdateTestDesc("BSUT does not exceeded 13.7V in Step6.");
                                 // The recorded voltage is the last sampled vr; with no Change Vout
                                 // requests no measurement is added.
@@ -260,7 +260,7 @@ namespace QiDataModel.QITestCasesV_1_3
             }
             catch (Exception e)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + "  --> ValidateTest()" + e);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + "  --> ValidateTest()" + e);
             }
             return result;
         }

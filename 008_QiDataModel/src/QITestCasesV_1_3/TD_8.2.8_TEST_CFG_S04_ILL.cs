@@ -39,26 +39,26 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 // The payload is built from the same type byte that is placed in front of it
                 // below.
-                payload = ObjComm.objhelper.UpdatePayload((byte)MsgType.ADTv2_Term_7E);
+                payload = ObjComm.objhelper.UpdatePayload((byte)MsgType.ADT_76);
                 // The type byte must come first, since the validation looks for this message type
                 // in the test data phase.
-                List<byte> lsttestdata = new List<byte> { (byte)MsgType.ADTv2_Term_7E };
+                List<byte> lsttestdata = new List<byte> { (byte)MsgType.ADT_76 };
 
                 lsttestdata.AddRange(payload);
 
                 // The arguments are 8, the type 1 coil, the reverse link section, and the test
                 // data list. The other flags are passed as plain values.
-                ObjComm.StartTestCase_V_1_3(8, CoilType.TYPE_1, SectionID.REVERSELINK, false, true, lsttestdata, false, -1, true);
-                ObjComm.Pol_UserInteractions(TestAction.TitleAction, CoilType.TYPE_1);
+                ObjComm.StartTestCase_V_1_3(8, CoilType.Type1, SectionID.REVERSELINK, false, true, lsttestdata, false, -1, true);
+                ObjComm.Pol_UserInteractions(TestAction.TitleAction, CoilType.Type1);
                 // Waits 500 between the title prompt and the error prompt, so the two user steps
                 // do not overlap.
                 ObjComm.WaitFor(500, null, false, 0);
-                ObjComm.Pol_UserInteractions(TestAction.PEHU_Err_Action, CoilType.TYPE_1);
+                ObjComm.Pol_UserInteractions(TestAction.PEHU_Err_Action, CoilType.Type1);
                 // Polls up to one minute for the status message set below. The capture is taken
                 // after this call even if the packet never showed up.
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
                 // One helper is stored for each run, holding the messages captured so far.
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.TYPE_1));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.Type1));
             }
 
             ObjComm.Stop_Service(testCase.TestId.ToString());
@@ -107,12 +107,12 @@ namespace QiDataModel.QITestCasesV_1_3
                 QIPhaseControl qipobj = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.TESTDATA, 0, 1, MsgType.PWR_TX_CTRL);
                 if (qipobj != null)
                 {
-                    QIMsg qiobj = ObjComm.objhelper.GetExpectedPacketfromPhase(qipobj, MsgType.ADTv2_Term_7E, 1);
+                    QIMsg qiobj = ObjComm.objhelper.GetExpectedPacketfromPhase(qipobj, MsgType.ADT_76, 1);
                     if (qiobj != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(qIt_1, qiobj.GlobalPktIndex, qiobj.dStartTime, qiobj.dStopTime);
-                        qIt_1.UpdateTestResult(TestResult.Pass);
-                        qIt_1.UpdateTestDesc("Tester sent ADT/7e data packet at " + ModuleHelper.FormatTime(qiobj.dStartTime, Units.ms));
+                        qIt_1.UpdateTestResult(TestResult.PASS);
+                        qIt_1.UpdateTestDesc("Tester sent ADT/7e data packet at " + ModuleHelper.FormatTime(qiobj.dStartTime, Units.MS));
                         qITest.AddTest(qIt_1);
                         // The PROF_DETECT search starts at the test phase index, so only a detach
                         // that comes after the illegal packet is counted.
@@ -132,7 +132,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             // never ended the session, so it counts as a Fail and not a failed
                             // run.
                             qIt_2.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                            qIt_2.UpdateTestResult(TestResult.Fail);
+                            qIt_2.UpdateTestResult(TestResult.FAIL);
                             qITest.AddTest(qIt_2);
                         }
                     }
@@ -150,7 +150,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     // No TESTDATA phase was found. The whole check of how the session ended goes
                     // to the helper, which gets the expected length of this packet type, and only
                     // the first result is filled in.
-                    ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(qIt_1, qIvalidationhelper, (int)EnumHelper.GetMsgLengthfromEnum(MsgType.ADTv2_Term_7E));
+                    ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(qIt_1, qIvalidationhelper, (int)EnumHelper.GetMsgLengthfromEnum(MsgType.ADT_76));
                     qITest.AddTest(qIt_1);
                }
             }
@@ -170,7 +170,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> lstmsg = new List<StatusMessageElement>();
             // Watches for one ADT/7e packet that was decoded as test data.
-            StatusMessageElement msg1 = new StatusMessageElement(MsgType.ADTv2_Term_7E, false, 1, MsgDecodedEnum.TESTDATA);
+            StatusMessageElement msg1 = new StatusMessageElement(MsgType.ADT_76, false, 1, MsgDecodedEnum.TESTDATA);
             msg1.strReceivedExpData = "Tester sent ADT/7e data packet.";
             msg1.strNotreceivedExpData = "Tester yet to send ADT/7e data packet, please adjust the coil!";
             lstmsg.Add(msg1);
@@ -206,17 +206,17 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 // The payload and the type byte in front of it both use ADT/7o, and the validation
                 // below looks for the same type.
-                payload = ObjComm.objhelper.UpdatePayload((byte)MsgType.ADTv2_Term_7O);
-                List<byte> lsttestdata = new List<byte> { (byte)MsgType.ADTv2_Term_7O };
+                payload = ObjComm.objhelper.UpdatePayload((byte)MsgType.ADT_7o);
+                List<byte> lsttestdata = new List<byte> { (byte)MsgType.ADT_7o };
 
                 lsttestdata.AddRange(payload);
 
-                ObjComm.StartTestCase_V_1_3(8, CoilType.TYPE_1, SectionID.REVERSELINK, false, true, lsttestdata, false, -1, true);
-                ObjComm.Pol_UserInteractions(TestAction.TitleAction, CoilType.TYPE_1);
+                ObjComm.StartTestCase_V_1_3(8, CoilType.Type1, SectionID.REVERSELINK, false, true, lsttestdata, false, -1, true);
+                ObjComm.Pol_UserInteractions(TestAction.TitleAction, CoilType.Type1);
                 ObjComm.WaitFor(500, null, false, 0);
-                ObjComm.Pol_UserInteractions(TestAction.PEHU_Err_Action, CoilType.TYPE_1);
+                ObjComm.Pol_UserInteractions(TestAction.PEHU_Err_Action, CoilType.Type1);
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.TYPE_1));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.Type1));
             }
 
             ObjComm.Stop_Service(testCase.TestId.ToString());
@@ -255,12 +255,12 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // Must name the same type that ExecuteTestcase sent, or a good run reports
                     // TestFailedToRun.
-                    QIMsg qiobj = ObjComm.objhelper.GetExpectedPacketfromPhase(qipobj, MsgType.ADTv2_Term_7O, 1);
+                    QIMsg qiobj = ObjComm.objhelper.GetExpectedPacketfromPhase(qipobj, MsgType.ADT_7o, 1);
                     if (qiobj != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(qIt_1, qiobj.GlobalPktIndex, qiobj.dStartTime, qiobj.dStopTime);
-                        qIt_1.UpdateTestResult(TestResult.Pass);
-                        qIt_1.UpdateTestDesc("Tester sent ADT/7o data packet at " + ModuleHelper.FormatTime(qiobj.dStartTime, Units.ms));
+                        qIt_1.UpdateTestResult(TestResult.PASS);
+                        qIt_1.UpdateTestDesc("Tester sent ADT/7o data packet at " + ModuleHelper.FormatTime(qiobj.dStartTime, Units.MS));
                         qITest.AddTest(qIt_1);
                         QIPhaseControl phasell = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PROF_DETECT, qipobj.index, 1, MsgType.PWR_TX_CTRL);
                         if (phasell != null)
@@ -272,7 +272,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         else
                         {
                             qIt_2.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                            qIt_2.UpdateTestResult(TestResult.Fail);
+                            qIt_2.UpdateTestResult(TestResult.FAIL);
                             qITest.AddTest(qIt_2);
                         }
                     }
@@ -286,7 +286,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
                     // The length passed must belong to the type sent in this case.
-                    ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(qIt_1, qIvalidationhelper, (int)EnumHelper.GetMsgLengthfromEnum(MsgType.ADTv2_Term_7O));
+                    ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(qIt_1, qIvalidationhelper, (int)EnumHelper.GetMsgLengthfromEnum(MsgType.ADT_7o));
                     qITest.AddTest(qIt_1);
                 }
             }
@@ -299,7 +299,7 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> lstmsg = new List<StatusMessageElement>();
-            StatusMessageElement msg1 = new StatusMessageElement(MsgType.ADTv2_Term_7O, false, 1, MsgDecodedEnum.TESTDATA);
+            StatusMessageElement msg1 = new StatusMessageElement(MsgType.ADT_7o, false, 1, MsgDecodedEnum.TESTDATA);
             msg1.strReceivedExpData = "Tester sent ADT/7o data packet.";
             msg1.strNotreceivedExpData = "Tester yet to send ADT/7o data packet, please adjust the coil!";
             lstmsg.Add(msg1);
@@ -351,12 +351,12 @@ namespace QiDataModel.QITestCasesV_1_3
                 // Four random bytes fill the rest, so the content changes from run to run.
                 idpayload.AddRange(ObjComm.objhelper.getrandomData(4));
 
-                ObjComm.StartTestCase_V_1_3(8, CoilType.TYPE_1, SectionID.REVERSELINK, false, true, idpayload, false, -1, true);
-                ObjComm.Pol_UserInteractions(TestAction.TitleAction, CoilType.TYPE_1);
+                ObjComm.StartTestCase_V_1_3(8, CoilType.Type1, SectionID.REVERSELINK, false, true, idpayload, false, -1, true);
+                ObjComm.Pol_UserInteractions(TestAction.TitleAction, CoilType.Type1);
                 ObjComm.WaitFor(500, null, false, 0);
-                ObjComm.Pol_UserInteractions(TestAction.PEHU_Err_Action, CoilType.TYPE_1);
+                ObjComm.Pol_UserInteractions(TestAction.PEHU_Err_Action, CoilType.Type1);
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.TYPE_1));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.Type1));
             }
 
             ObjComm.Stop_Service(testCase.TestId.ToString());
@@ -404,8 +404,8 @@ namespace QiDataModel.QITestCasesV_1_3
                         // Checks the ID fields first. Pass is still set right after, so whatever
                         // this call records can be overwritten by the next two lines.
                         ObjComm.objhelper.VerifyIdentificationPacket(qIt_1, qiobj, -1, 3, 1, 0);
-                        qIt_1.UpdateTestResult(TestResult.Pass);
-                        qIt_1.UpdateTestDesc("Tester sent ID data packet at " + ModuleHelper.FormatTime(qiobj.dStartTime, Units.ms));
+                        qIt_1.UpdateTestResult(TestResult.PASS);
+                        qIt_1.UpdateTestDesc("Tester sent ID data packet at " + ModuleHelper.FormatTime(qiobj.dStartTime, Units.MS));
                         qITest.AddTest(qIt_1);
                         QIPhaseControl phasell = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PROF_DETECT, qipobj.index, 1, MsgType.PWR_TX_CTRL);
                         if (phasell != null)
@@ -417,7 +417,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         else
                         {
                             qIt_2.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                            qIt_2.UpdateTestResult(TestResult.Fail);
+                            qIt_2.UpdateTestResult(TestResult.FAIL);
                             qITest.AddTest(qIt_2);
                         }
                     }
@@ -480,18 +480,18 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 // The payload comes from the ADTv2_Restart_6E type. The type byte placed in front
                 // of it on the next line is ADTv1_Restart_6O.
-                payload = ObjComm.objhelper.UpdatePayload((byte)MsgType.ADTv2_Restart_6E);
+                payload = ObjComm.objhelper.UpdatePayload((byte)MsgType.ADT_66);
                 // This type byte is the one the validation and the status message look for.
-                List<byte> lsttestdata = new List<byte> { (byte)MsgType.ADTv1_Restart_6O };
+                List<byte> lsttestdata = new List<byte> { (byte)MsgType.ADT_67 };
 
                 lsttestdata.AddRange(payload);
 
-                ObjComm.StartTestCase_V_1_3(8, CoilType.TYPE_1, SectionID.REVERSELINK, false, true, lsttestdata, false, -1, true);
-                ObjComm.Pol_UserInteractions(TestAction.TitleAction, CoilType.TYPE_1);
+                ObjComm.StartTestCase_V_1_3(8, CoilType.Type1, SectionID.REVERSELINK, false, true, lsttestdata, false, -1, true);
+                ObjComm.Pol_UserInteractions(TestAction.TitleAction, CoilType.Type1);
                 ObjComm.WaitFor(500, null, false, 0);
-                ObjComm.Pol_UserInteractions(TestAction.PEHU_Err_Action, CoilType.TYPE_1);
+                ObjComm.Pol_UserInteractions(TestAction.PEHU_Err_Action, CoilType.Type1);
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.TYPE_1));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.Type1));
             }
 
             ObjComm.Stop_Service(testCase.TestId.ToString());
@@ -528,12 +528,12 @@ namespace QiDataModel.QITestCasesV_1_3
                 if (qipobj != null)
                 {
                     // Searches for ADTv1_Restart_6O, the byte placed first in the sent list.
-                    QIMsg qiobj = ObjComm.objhelper.GetExpectedPacketfromPhase(qipobj, MsgType.ADTv1_Restart_6O, 1);
+                    QIMsg qiobj = ObjComm.objhelper.GetExpectedPacketfromPhase(qipobj, MsgType.ADT_67, 1);
                     if (qiobj != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(qIt_1, qiobj.GlobalPktIndex, qiobj.dStartTime, qiobj.dStopTime);
-                        qIt_1.UpdateTestResult(TestResult.Pass);
-                        qIt_1.UpdateTestDesc("Tester sent ADT/6o data packet at " + ModuleHelper.FormatTime(qiobj.dStartTime, Units.ms));
+                        qIt_1.UpdateTestResult(TestResult.PASS);
+                        qIt_1.UpdateTestDesc("Tester sent ADT/6o data packet at " + ModuleHelper.FormatTime(qiobj.dStartTime, Units.MS));
                         qITest.AddTest(qIt_1);
                         QIPhaseControl phasell = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PROF_DETECT, qipobj.index, 1, MsgType.PWR_TX_CTRL);
                         if (phasell != null)
@@ -545,7 +545,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         else
                         {
                             qIt_2.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                            qIt_2.UpdateTestResult(TestResult.Fail);
+                            qIt_2.UpdateTestResult(TestResult.FAIL);
                             qITest.AddTest(qIt_2);
                         }
                     }
@@ -559,7 +559,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
                     // The length passed is for ADTv1_Restart_6O, which matches the searched type.
-                    ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(qIt_1, qIvalidationhelper, (int)EnumHelper.GetMsgLengthfromEnum(MsgType.ADTv1_Restart_6O));
+                    ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(qIt_1, qIvalidationhelper, (int)EnumHelper.GetMsgLengthfromEnum(MsgType.ADT_67));
                     qITest.AddTest(qIt_1);
                 }
             }
@@ -573,7 +573,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> lstmsg = new List<StatusMessageElement>();
             // Watches for the same type that is placed first in the sent list.
-            StatusMessageElement msg1 = new StatusMessageElement(MsgType.ADTv1_Restart_6O, false, 1, MsgDecodedEnum.TESTDATA);
+            StatusMessageElement msg1 = new StatusMessageElement(MsgType.ADT_67, false, 1, MsgDecodedEnum.TESTDATA);
             msg1.strReceivedExpData = "Tester sent ADT/6o data packet.";
             msg1.strNotreceivedExpData = "Tester yet to send ADT/6o data packet, please adjust the coil!";
             lstmsg.Add(msg1);

@@ -138,7 +138,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // Looks up the power transfer phase; its index is then the starting point for
                     // finding the detach phase that follows it.
-                    QIPhaseControl psqiphaseptx_one = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type._PowerTransfer_,1);
+                    QIPhaseControl psqiphaseptx_one = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase,1);
                     if (psqiphaseptx_one != null)
                     {
                         QIMsg eptmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(psqiphaseptx_one, MsgType._EPT_PTx_);
@@ -177,7 +177,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                     // are in seconds.
                                     if (tterminate <= 28.0 / 1000.0)
                                     {
-                                        tterminatetest.UpdateTestDesc("Measured T_terminate is " + ModuleHelper.FormatTime(tterminate, Units.ms));
+                                        tterminatetest.UpdateTestDesc("Measured T_terminate is " + ModuleHelper.FormatTime(tterminate, Units.MS));
                                         tterminatetest.UpdateTestResult(TestResult.PASS);
                                         qITest.AddTest(tterminatetest);
                                     }
@@ -200,13 +200,13 @@ namespace QiDataModel.QITestCasesV_1_3
 
                                             if (tterminate > 28.0 / 1000.0)
                                             {
-                                                tterminatetest.UpdateTestDesc("Measured T_terminate is " + ModuleHelper.FormatTime(tterminate, Units.ms));
+                                                tterminatetest.UpdateTestDesc("Measured T_terminate is " + ModuleHelper.FormatTime(tterminate, Units.MS));
                                                 tterminatetest.UpdateTestResult(TestResult.FAIL);
                                                 qITest.AddTest(tterminatetest);
                                             }
                                             else
                                             {
-                                                tterminatetest.UpdateTestDesc("Measured T_terminate is " + ModuleHelper.FormatTime(tterminate, Units.ms));
+                                                tterminatetest.UpdateTestDesc("Measured T_terminate is " + ModuleHelper.FormatTime(tterminate, Units.MS));
                                                 tterminatetest.UpdateTestResult(TestResult.PASS);
                                                 qITest.AddTest(tterminatetest);
                                             }
@@ -238,21 +238,21 @@ namespace QiDataModel.QITestCasesV_1_3
                         else
                         {
                             //Not able to find the EPT packet
-                            epttest.UpdateTestResult(TestResult.NOTTESTED);
+                            epttest.UpdateTestResult(TestResult.NOT_TESTED);
                             epttest.UpdateTestDesc("Tester unable to send EPT/null packet,Verify the setup and re run");
                             qITest.AddTest(epttest);
 
-                            tterminatetest.UpdateTestResult(TestResult.NOTTESTED);
+                            tterminatetest.UpdateTestResult(TestResult.NOT_TESTED);
                             qITest.AddTest(tterminatetest);
                         }
                     }
                     else
                     {
                         epttest.UpdateTestDesc("Tester unable to send EPT/null packet,Verify the setup and re run");
-                        epttest.UpdateTestResult(TestResult.NOTTESTED);
+                        epttest.UpdateTestResult(TestResult.NOT_TESTED);
                         qITest.AddTest(epttest);
 
-                        tterminatetest.UpdateTestResult(TestResult.NOTTESTED);
+                        tterminatetest.UpdateTestResult(TestResult.NOT_TESTED);
                         qITest.AddTest(tterminatetest);
                     }
                 }
@@ -260,7 +260,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // With nothing captured, the whole case is marked not tested and only the EPT
                     // subtest is appended.
-                    qITest.UpdateTestResult(TestResult.NOTTESTED);
+                    qITest.UpdateTestResult(TestResult.NOT_TESTED);
                     qITest.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                     qITest.AddTest(epttest);
                 }
@@ -268,7 +268,7 @@ namespace QiDataModel.QITestCasesV_1_3
             }
             catch (Exception e)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Debug, testCase.TestId + " --> ValidateTest()" + e);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.DEBUG, testCase.TestId + " --> ValidateTest()" + e);
             }
             return retVal;
         }

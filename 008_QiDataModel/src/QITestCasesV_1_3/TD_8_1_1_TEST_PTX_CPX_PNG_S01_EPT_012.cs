@@ -71,14 +71,14 @@ namespace QiDataModel.QITestCasesV_1_3
                 // The payload comes from the EPT_NFC entry of the enum decode; Validate812
                 // compares it with 0x0D further down.
                 lstByte = ObjComm.EnumDecodeV_1_3(AdditionalTestcasesEnum_V_1_3.EPT_NFC, -1);
-                ObjComm.StartTestCase_V_1_3(1, CoilType.PrimaryCoil, SectionID.CommPhaseCommVerificationSection, false, true, lstByte, false, -1, true, 0, false, false, -1);
+                ObjComm.StartTestCase_V_1_3(1, CoilType.PRIMARY_COIL, SectionID.CommPhaseCommVerificationSection, false, true, lstByte, false, -1, true, 0, false, false, -1);
                 // The clear action is checked, held for 500 ms, then unchecked before the wait, so
                 // the capture starts after a reset.
-                ObjComm.Pol_UserInteractions(TestAction.DoCheckClear, CoilType.PrimaryCoil, true, true);
+                ObjComm.Pol_UserInteractions(TestAction.DoCheckClear, CoilType.PRIMARY_COIL, true, true);
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TestAction.DoUnCheckClear, CoilType.PrimaryCoil, true, true);
+                ObjComm.Pol_UserInteractions(TestAction.DoUnCheckClear, CoilType.PRIMARY_COIL, true, true);
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PrimaryCoil));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PRIMARY_COIL));
             }
             ObjComm.Stop_Service(this.testCase.TestId.ToString(), null);
             return bRet;
@@ -100,7 +100,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    this.testCase.TestResultObject.UpdateTestResult(TestResult.Error);
+                    this.testCase.TestResultObject.UpdateTestResult(TestResult.ERROR);
                     this.testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun", -1);
                 }
             }
@@ -122,7 +122,7 @@ namespace QiDataModel.QITestCasesV_1_3
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, this.testCase.TestId + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, this.testCase.TestId + " --> ValidateTest()" + ex);
             }
             return bret;
         }

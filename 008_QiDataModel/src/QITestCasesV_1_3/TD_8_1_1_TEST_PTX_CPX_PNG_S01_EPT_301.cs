@@ -71,14 +71,14 @@ namespace QiDataModel.QITestCasesV_1_3
                 // that is checked later.
                 lstByte.Add(0x02);
                 lstByte.Add(eptRandom);
-                ObjComm.StartTestCase_V_1_3(1, CoilType.PrimaryCoil, SectionID.CommPhaseCommVerificationSection, false, true, lstByte, false, -1, true, 0, false, false, -1);
-                ObjComm.Pol_UserInteractions(TestAction.DoCheckClear, CoilType.PrimaryCoil, true, true);
+                ObjComm.StartTestCase_V_1_3(1, CoilType.PRIMARY_COIL, SectionID.CommPhaseCommVerificationSection, false, true, lstByte, false, -1, true, 0, false, false, -1);
+                ObjComm.Pol_UserInteractions(TestAction.DoCheckClear, CoilType.PRIMARY_COIL, true, true);
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TestAction.DoUnCheckClear, CoilType.PrimaryCoil, true, true);
+                ObjComm.Pol_UserInteractions(TestAction.DoUnCheckClear, CoilType.PRIMARY_COIL, true, true);
                 // Waits up to the one-minute timing parameter for the extended control packet,
                 // then keeps whatever was captured.
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PrimaryCoil));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PRIMARY_COIL));
             }
             ObjComm.Stop_Service(this.testCase.TestId.ToString(), null);
             return bRet;
@@ -96,7 +96,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    this.testCase.TestResultObject.UpdateTestResult(TestResult.Error);
+                    this.testCase.TestResultObject.UpdateTestResult(TestResult.ERROR);
                     this.testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun", -1);
                 }
             }
@@ -117,7 +117,7 @@ namespace QiDataModel.QITestCasesV_1_3
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, this.testCase.TestId + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, this.testCase.TestId + " --> ValidateTest()" + ex);
             }
             return bret;
         }

@@ -71,12 +71,12 @@ namespace QiDataModel.QITestCasesV_1_3
                 lstByte.Add(0x03);
                 lstByte.AddRange(payload);
                 // This case uses step 2 of the tester, unlike the EPT cases, which use step 1.
-                ObjComm.StartTestCase_V_1_3(2, CoilType.PrimaryCoil, SectionID.CommPhaseCommVerificationSection, false, true, lstByte, false, -1, true, 0, false, false, -1);
-                ObjComm.Pol_UserInteractions(TestAction.DoCheckClear, CoilType.PrimaryCoil, true, true);
+                ObjComm.StartTestCase_V_1_3(2, CoilType.PRIMARY_COIL, SectionID.CommPhaseCommVerificationSection, false, true, lstByte, false, -1, true, 0, false, false, -1);
+                ObjComm.Pol_UserInteractions(TestAction.DoCheckClear, CoilType.PRIMARY_COIL, true, true);
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TestAction.DoUnCheckClear, CoilType.PrimaryCoil, true, true);
+                ObjComm.Pol_UserInteractions(TestAction.DoUnCheckClear, CoilType.PRIMARY_COIL, true, true);
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PrimaryCoil));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PRIMARY_COIL));
             }
 
             ObjComm.Stop_Service(this.testCase.TestId.ToString(), null);
@@ -95,7 +95,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    this.testCase.TestResultObject.UpdateTestResult(TestResult.Error);
+                    this.testCase.TestResultObject.UpdateTestResult(TestResult.ERROR);
                     this.testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun", -1);
                 }
             }
@@ -117,7 +117,7 @@ namespace QiDataModel.QITestCasesV_1_3
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, this.testCase.TestId + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, this.testCase.TestId + " --> ValidateTest()" + ex);
             }
             return bret;
         }

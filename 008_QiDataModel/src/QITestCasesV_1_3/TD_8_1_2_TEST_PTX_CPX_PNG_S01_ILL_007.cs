@@ -92,7 +92,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.SKIP);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.SKIPPED);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun");
                 }
             }
@@ -111,10 +111,10 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // Grading is delegated completely: the expected response is a DSR with value 0xFF
                 // decoded as DSR_ACK, and the sub-results built above are not added.
-                m_ObjComm.objhelper.Validate812(qIvalidationhelper, testCase.TestResultObject, MsgType.DSR, 0xFF,MsgDecodedEnum.DSR_ACK);
+                m_ObjComm.objhelper.Validate812(qIvalidationhelper, testCase.TestResultObject, MsgType.DataStreamResponse, 0xFF,MsgDecodedEnum.DSR_ACK);
 
             }
-            catch (Exception exp) { FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + exp); }
+            catch (Exception exp) { FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + exp); }
 
             // Always false, so grading never requests an abort, and exceptions are only logged.
             return retvalue;
@@ -125,7 +125,7 @@ namespace QiDataModel.QITestCasesV_1_3
             List<StatusMessageElement> lqiStatus = new List<StatusMessageElement>();
             // The element waits for one DSR packet from the tester, with DC_PINGREQUEST as the
             // decoded type it is tracked against.
-            StatusMessageElement qiStatus = new StatusMessageElement(MsgType.DSR, false, 1, MsgDecodedEnum.DC_PINGREQUEST);
+            StatusMessageElement qiStatus = new StatusMessageElement(MsgType.DataStreamResponse, false, 1, MsgDecodedEnum.DC_PINGREQUEST);
             qiStatus.strReceivedExpData = "Tester sent DSR packet.";
             qiStatus.strNotreceivedExpData = "Tester yet to send DSR packet!";
             lqiStatus.Add(qiStatus);

@@ -45,7 +45,7 @@ namespace QiDataModel.QITestCasesV_1_3
                  List<byte> list = new List<byte>();
 
                 // Send 1 byte random data.
-                list.Add((byte)MsgType.ADT1E);
+                list.Add((byte)MsgType.ADT_1e);
                 // The header byte goes first and the data after it, e.g. [ADT1E, 0x5A]; changing
                 // this order changes the packet sent.
                 list.AddRange(payload);
@@ -88,7 +88,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.SKIP);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.SKIPPED);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun");
                 }
             }
@@ -107,10 +107,10 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // A value of -1 is passed here, unlike the DSR case's 0xFF, since the data is
                 // random; the expected decoded type is DC_PINGREQUEST.
-                m_ObjComm.objhelper.Validate812(qIvalidationhelper, testCase.TestResultObject, MsgType.ADT1E, -1, MsgDecodedEnum.DC_PINGREQUEST);
+                m_ObjComm.objhelper.Validate812(qIvalidationhelper, testCase.TestResultObject, MsgType.ADT_1e, -1, MsgDecodedEnum.DC_PINGREQUEST);
 
             }
-            catch (Exception exp) { FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + exp); }
+            catch (Exception exp) { FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + exp); }
 
             return retvalue;
         }
@@ -118,7 +118,7 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> lqiStatus = new List<StatusMessageElement>();
-            StatusMessageElement qiStatus = new StatusMessageElement(MsgType.ADT1E, false, 1, MsgDecodedEnum.DC_PINGREQUEST);
+            StatusMessageElement qiStatus = new StatusMessageElement(MsgType.ADT_1e, false, 1, MsgDecodedEnum.DC_PINGREQUEST);
             qiStatus.strReceivedExpData = "Tester sent ADT/1e packet.";
             qiStatus.strNotreceivedExpData = "Tester yet to send ADT/1e packet!";
             lqiStatus.Add(qiStatus);

@@ -134,7 +134,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // Unlike the other cases, this one checks the request pointer with index 1, not
                 // polarity with -1.
-                ObjComm.objhelper.Validate812(qIvalidationhelper, testCase.TestResultObject, TeldeVio.MsgType.SRQ, 1, TeldeVio.MsgDecodedEnum.SPECIFIC_REQ_POINTER);
+                ObjComm.objhelper.Validate812(qIvalidationhelper, testCase.TestResultObject, TeldeVio.MsgType.SpecificRequest, 1, TeldeVio.MsgDecodedEnum.SPECIFIC_REQ_POINTER);
             }
             catch (System.Exception ex)
             {
@@ -151,7 +151,7 @@ namespace QiDataModel.QITestCasesV_1_3
             List<StatusMessageElement> StaMsgs = new List<StatusMessageElement>();
             // Confirmation tracking still uses POLARITY_CHECK, while validation uses
             // SPECIFIC_REQ_POINTER.
-            StatusMessageElement staMsgs = new StatusMessageElement(TeldeVio.MsgType.SRQ, false, 1, TeldeVio.MsgDecodedEnum.POLARITY_CHECK);
+            StatusMessageElement staMsgs = new StatusMessageElement(TeldeVio.MsgType.SpecificRequest, false, 1, TeldeVio.MsgDecodedEnum.POLARITY_CHECK);
             staMsgs.strReceivedExpData = "Tester sent SRQ packet.";
             staMsgs.strNotreceivedExpData = "Tester yet to send SRQ packet!";
             StaMsgs.Add(staMsgs);

@@ -90,7 +90,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 double t_temp = 0;
                 // Uses subtype 2 decoded as Authenticated; a thrown exception is only logged,
                 // leaving the result as Validate812 left it.
-                ObjComm.objhelper.Validate812(qIvalidationhelper, testCase.TestResultObject, MsgType.ADC, 2, MsgDecodedEnum.Authenticated);
+                ObjComm.objhelper.Validate812(qIvalidationhelper, testCase.TestResultObject, MsgType.AuxiliaryDataControl, 2, MsgDecodedEnum.Authenticated);
             }
             catch (Exception ex)
             {
@@ -102,7 +102,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> objStatusMessageElementlist = new List<StatusMessageElement>();
 
-            StatusMessageElement ADC = new StatusMessageElement(MsgType.ADC, false, 1, MsgDecodedEnum.Reason);
+            StatusMessageElement ADC = new StatusMessageElement(MsgType.AuxiliaryDataControl, false, 1, MsgDecodedEnum.Reason);
             ADC.strReceivedExpData = "Tester sent ADC packet.";
             ADC.strNotreceivedExpData = "Tester yet to send ADC packet!";
             objStatusMessageElementlist.Add(ADC);

@@ -106,7 +106,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Inconclusive);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.INCONCLUSIVE);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun");
                 }
             }
@@ -130,7 +130,7 @@ namespace QiDataModel.QITestCasesV_1_3
             catch (System.Exception Ex)
             {
                 // Any exception is only logged and the method still returns false.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Debug, testCase.TestId + " --> ValidateTest()" + Ex?.ToString());
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.DEBUG, testCase.TestId + " --> ValidateTest()" + Ex?.ToString());
             }
             return verdict;
         }

@@ -103,7 +103,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Inconclusive);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.INCONCLUSIVE);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun");
                 }
             }
@@ -122,12 +122,12 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // Unlike the other cases, this one passes a send-success status and expects the RP
                 // packet to be decoded as Invalid.
-                ObjComm.objhelper.Validate812(qIvalidationhelper, testCase.TestResultObject, MsgType.RP, (int)RxStatus.SendSuccess, MsgDecodedEnum.Invalid);
+                ObjComm.objhelper.Validate812(qIvalidationhelper, testCase.TestResultObject, MsgType.ReceivedPower, (int)RxStatus.SendSuccess, MsgDecodedEnum.Invalid);
             }
             catch (System.Exception Ex)
             {
                 // Any exception is only logged and the method still returns false.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Debug, testCase.TestId + " --> ValidateTest()" + Ex?.ToString());
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.DEBUG, testCase.TestId + " --> ValidateTest()" + Ex?.ToString());
             }
             return verdict;
         }
@@ -139,7 +139,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
             // The wait uses the RP type with the Reserved decode, which differs from the Invalid
             // decode passed to Validate812.
-            StatusMessageElement exp = new StatusMessageElement(MsgType.RP, false, (int)CoilType.PTC, MsgDecodedEnum.Reserved);
+            StatusMessageElement exp = new StatusMessageElement(MsgType.ReceivedPower, false, (int)CoilType.PTC, MsgDecodedEnum.Reserved);
             exp.strReceivedExpData = "Tester sent RP packet.";
             exp.strNotreceivedExpData = "Tester yet to send RP packet!";
 

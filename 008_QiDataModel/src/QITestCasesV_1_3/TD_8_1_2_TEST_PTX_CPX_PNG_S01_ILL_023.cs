@@ -96,7 +96,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 double t_temp = 0;
                 // Passes -1 where the ADC case passes a subtype, with Reason as the decode;
                 // grading otherwise matches the ADC case.
-                ObjComm.objhelper.Validate812(qIvalidationhelper, testCase.TestResultObject, MsgType.AuxiliaryData4Even, -1, MsgDecodedEnum.Reason);
+                ObjComm.objhelper.Validate812(qIvalidationhelper, testCase.TestResultObject, MsgType.ADT_4e, -1, MsgDecodedEnum.Reason);
                 
             }
             catch (Exception ex)
@@ -109,7 +109,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> objStatusMessageElementlist = new List<StatusMessageElement>();
 
-            StatusMessageElement AD4 = new StatusMessageElement(MsgType.AuxiliaryData4Even, false, 1, MsgDecodedEnum.Reason);
+            StatusMessageElement AD4 = new StatusMessageElement(MsgType.ADT_4e, false, 1, MsgDecodedEnum.Reason);
             AD4.strReceivedExpData = "Tester sent ADT/4e packet.";
             AD4.strNotreceivedExpData = "Tester yet to send ADT/4e packet!";
             objStatusMessageElementlist.Add(AD4);

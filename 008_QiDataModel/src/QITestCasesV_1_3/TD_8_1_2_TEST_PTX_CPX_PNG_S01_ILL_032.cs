@@ -164,7 +164,7 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 QITestResult tm4internal = new QITestResult("TD_8_1_2 : Verify Auxiliary Data Transport 6 even packet");
                 QITestResult terminate = new QITestResult("TD_8_1_2 : Verify T-terminate", 1);
-                ObjComm.objhelper.Validate812(qIvalidationhelper, testCase.TestResultObject, MsgType.AUX_DATA_TRANSPORT_6e, -1, MsgDecodedEnum.MSG_OK);
+                ObjComm.objhelper.Validate812(qIvalidationhelper, testCase.TestResultObject, MsgType.ADT_66, -1, MsgDecodedEnum.MSG_OK);
             }
             catch (Exception ex)
             {
@@ -187,7 +187,7 @@ namespace QiDataModel.QITestCasesV_1_3
             List<StatusMessageElement> messages = new List<StatusMessageElement>();
 
             // The single expected element is AUX_DATA_TRANSPORT_6e at count 1, decoded as MSG_OK.
-            StatusMessageElement s1 = new StatusMessageElement(MsgType.AUX_DATA_TRANSPORT_6e, false, 1, MsgDecodedEnum.MSG_OK);
+            StatusMessageElement s1 = new StatusMessageElement(MsgType.ADT_66, false, 1, MsgDecodedEnum.MSG_OK);
             s1.strReceivedExpData = "Tester sent ADT/6e packet.";
             s1.strNotreceivedExpData = "Tester yet to send ADT/6e packet!";
             messages.Add(s1);

@@ -88,7 +88,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(AppFrameWork.TestResult.InvalidTest);
+                    testCase.TestResultObject.UpdateTestResult(AppFrameWork.TestResult.INVALID_TEST);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun", -1);
                 }
             }
@@ -110,7 +110,7 @@ namespace QiDataModel.QITestCasesV_1_3
             }
             catch (Exception e)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Info, testCase.TestId + " --> " + "ValidateTest()" + e);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFO, testCase.TestId + " --> " + "ValidateTest()" + e);
             }
 
             return returnvar;

@@ -51,7 +51,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 // This replaces the empty list created just above. The bytes from UpdatePayload
                 // are then appended after those from EnumDecodeV_1_3.
                 XIDpayload = ObjComm.EnumDecodeV_1_3(AdditionalTestcasesEnum_V_1_3.XID);
-                XIDpayload.AddRange(ObjComm.objhelper.UpdatePayload(Convert.ToByte(MsgType.XID)));
+                XIDpayload.AddRange(ObjComm.objhelper.UpdatePayload(Convert.ToByte(MsgType.ExtendedIdentificationPacket)));
 
                 // The payload must be fully built before this call, because it is handed to the
                 // tester when the case starts.
@@ -87,7 +87,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(AppFrameWork.TestResult.InvalidTest);
+                    testCase.TestResultObject.UpdateTestResult(AppFrameWork.TestResult.INVALID_TEST);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun", -1);
                 }
             }
@@ -105,11 +105,11 @@ namespace QiDataModel.QITestCasesV_1_3
                 double PingFreq = 0;
 
                 // The result comes from what Validate812 writes. An exception here is only logged.
-                ObjComm.objhelper.Validate812(qIvalidationhelper, testCase.TestResultObject, MsgType.XID);
+                ObjComm.objhelper.Validate812(qIvalidationhelper, testCase.TestResultObject, MsgType.ExtendedIdentificationPacket);
             }
             catch (Exception e)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Info, testCase.TestId + " --> " + "ValidateTest()" + e);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFO, testCase.TestId + " --> " + "ValidateTest()" + e);
             }
 
             return returnvar;
@@ -119,7 +119,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> SectionMessages = new List<StatusMessageElement>();
 
-            StatusMessageElement SME = new StatusMessageElement(MsgType.XID);
+            StatusMessageElement SME = new StatusMessageElement(MsgType.ExtendedIdentificationPacket);
 
             SME.strReceivedExpData = "Tester sent XID packet.";
             SME.strNotreceivedExpData = "Tester yet to send XID packet!";

@@ -109,7 +109,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // An empty capture list means ExecuteTestcase did not store a capture, so the
                     // result is Inconclusive rather than Fail.
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Inconclusive);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.INCONCLUSIVE);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun");
                 }
             }
@@ -135,7 +135,7 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 // Any exception is only logged and the method still returns false, so the result
                 // keeps whatever Validate812 set before the exception.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Debug, testCase.TestId + " --> ValidateTest()" + Ex?.ToString());
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.DEBUG, testCase.TestId + " --> ValidateTest()" + Ex?.ToString());
             }
             return verdict;
         }

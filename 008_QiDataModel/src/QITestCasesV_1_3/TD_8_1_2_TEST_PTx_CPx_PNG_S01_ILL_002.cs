@@ -115,7 +115,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // An empty capture list is treated as a setup problem and reported as a fail
                     // with a rerun hint.
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Fail);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun");
                 }
             }
@@ -136,7 +136,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 double currPwr = 0;
 
-                ObjComm.objhelper.Validate812(qIvalidationhelper, testCase.TestResultObject, MsgType.RP8, (int)Sen_RecvdPackID.EPT_MING_PINGIntrvl_Enexcd, MsgDecodedEnum.MING_PINGIntrvl_EN);
+                ObjComm.objhelper.Validate812(qIvalidationhelper, testCase.TestResultObject, MsgType.RECEIVED_POWER_PKT_8BIT, (int)Sen_RecvdPackID.EPT_MING_PINGIntrvl_Enexcd, MsgDecodedEnum.MING_PINGIntrvl_EN);
             }
             catch (Exception ex)
             {
@@ -153,7 +153,7 @@ namespace QiDataModel.QITestCasesV_1_3
             List<StatusMessageElement> terminateMsgSequence = new List<StatusMessageElement>();
             StatusMessageElement sMessageElement;
 
-            sMessageElement = new StatusMessageElement(MsgType.RP8, false, 1);
+            sMessageElement = new StatusMessageElement(MsgType.RECEIVED_POWER_PKT_8BIT, false, 1);
             sMessageElement.strReceivedExpData = "Tester sent RP8 packet.";
             sMessageElement.strNotreceivedExpData = "Tester yet to send RP8 packet!";
             terminateMsgSequence.Add(sMessageElement);

@@ -113,7 +113,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // No capture means no data to judge, so the test fails with a request to check
                     // the setup.
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Fail);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun");
                 }
             }
@@ -134,7 +134,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 double currPwr = 0;
 
-                ObjComm.objhelper.Validate812(qIvalidationhelper, testCase.TestResultObject, MsgType.CHS, (int)Sen_MSG82x.EPT_0X5DOr0x5E_EXPIRY, MsgDecodedEnum.MSG82x);
+                ObjComm.objhelper.Validate812(qIvalidationhelper, testCase.TestResultObject, MsgType.CHARGE_STATUS, (int)Sen_MSG82x.EPT_0X5DOr0x5E_EXPIRY, MsgDecodedEnum.MSG82x);
             }
             catch (Exception ex)
             {
@@ -151,7 +151,7 @@ namespace QiDataModel.QITestCasesV_1_3
             List<StatusMessageElement> terminateMsgSequence = new List<StatusMessageElement>();
             StatusMessageElement sMessageElement;
 
-            sMessageElement = new StatusMessageElement(MsgType.CHS, false, 1);
+            sMessageElement = new StatusMessageElement(MsgType.CHARGE_STATUS, false, 1);
             sMessageElement.strReceivedExpData = "Tester sent CHS packet.";
             sMessageElement.strNotreceivedExpData = "Tester yet to send CHS packet!";
             terminateMsgSequence.Add(sMessageElement);

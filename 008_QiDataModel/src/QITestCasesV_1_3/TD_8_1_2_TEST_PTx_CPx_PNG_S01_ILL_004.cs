@@ -110,7 +110,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
                     // An empty list is reported as a fail with a setup hint.
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Fail);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun");
                 }
             }
@@ -131,7 +131,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 double currPwr = 0;
 
-                ObjComm.objhelper.Validate812(qIvalidationhelper, testCase.TestResultObject, MsgType.PCH, (int)Sen_MSG10x.EPT_PCE_RED, MsgDecodedEnum.MSG10x);
+                ObjComm.objhelper.Validate812(qIvalidationhelper, testCase.TestResultObject, MsgType.PowerControlHoldOff, (int)Sen_MSG10x.EPT_PCE_RED, MsgDecodedEnum.MSG10x);
             }
             catch (Exception ex)
             {
@@ -149,7 +149,7 @@ namespace QiDataModel.QITestCasesV_1_3
             List<StatusMessageElement> terminateMsgSequence = new List<StatusMessageElement>();
             StatusMessageElement sMessageElement;
 
-            sMessageElement = new StatusMessageElement(MsgType.PCH, false, 1);
+            sMessageElement = new StatusMessageElement(MsgType.PowerControlHoldOff, false, 1);
             sMessageElement.strReceivedExpData = "Tester sent PCH packet.";
             sMessageElement.strNotreceivedExpData = "Tester yet to send PCH packet!";
             terminateMsgSequence.Add(sMessageElement);

@@ -112,7 +112,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
                     // Missing captures give a fail with a rerun hint.
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Fail);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun");
                 }
             }
@@ -133,7 +133,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 double currPwr = 0;
 
-                ObjComm.objhelper.Validate812(qIvalidationhelper, testCase.TestResultObject, MsgType.GRQ, (int)Sen_MSG31Xreqc.ILI_31Xreqc, MsgDecodedEnum.MSG31Xreqc);
+                ObjComm.objhelper.Validate812(qIvalidationhelper, testCase.TestResultObject, MsgType.GeneralRequest, (int)Sen_MSG31Xreqc.ILI_31Xreqc, MsgDecodedEnum.MSG31Xreqc);
             }
             catch (Exception ex)
             {
@@ -151,7 +151,7 @@ namespace QiDataModel.QITestCasesV_1_3
             List<StatusMessageElement> terminateMsgSequence = new List<StatusMessageElement>();
             StatusMessageElement sMessageElement;
 
-            sMessageElement = new StatusMessageElement(MsgType.GRQ, false, 1);
+            sMessageElement = new StatusMessageElement(MsgType.GeneralRequest, false, 1);
             sMessageElement.strReceivedExpData = "Tester sent GRQ packet.";
             sMessageElement.strNotreceivedExpData = "Tester yet to send GRQ packet!";
             terminateMsgSequence.Add(sMessageElement);

@@ -109,7 +109,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
                     // An empty capture list is reported as a fail asking for a setup check.
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Fail);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun");
                 }
             }

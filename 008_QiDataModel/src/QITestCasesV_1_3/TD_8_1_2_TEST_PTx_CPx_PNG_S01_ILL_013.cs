@@ -114,7 +114,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Fail);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun");
                 }
             }
@@ -136,7 +136,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 double currPwr = 0;
 
-                ObjComm.objhelper.Validate812(qIvalidationhelper, testCase.TestResultObject, MsgType.FOD, (int)PelvoTec.enSenFODQF.Sen_EPT, MsgDecodedEnum.FODQF);
+                ObjComm.objhelper.Validate812(qIvalidationhelper, testCase.TestResultObject, MsgType.FODStatus, (int)PelvoTec.enSenFODQF.Sen_EPT, MsgDecodedEnum.FODQF);
             }
             catch (Exception ex)
             {
@@ -154,7 +154,7 @@ namespace QiDataModel.QITestCasesV_1_3
             List<StatusMessageElement> terminateMsgSequence = new List<StatusMessageElement>();
             StatusMessageElement sMessageElement;
 
-            sMessageElement = new StatusMessageElement(MsgType.FOD, false, 1);
+            sMessageElement = new StatusMessageElement(MsgType.FODStatus, false, 1);
             sMessageElement.strReceivedExpData = "Tester sent FOD packet.";
             sMessageElement.strNotreceivedExpData = "Tester yet to send FOD packet!";
             terminateMsgSequence.Add(sMessageElement);

@@ -87,16 +87,16 @@ namespace QiDataModel.QITestCasesV_1_3
                 if (IdentificationandConfigurationPhase != null)
                 {
                     // ID packet absent from the phase grades Fail, not Information.
-                    QIMsg idmessage = ObjComm.objhelper.GetExpectedPacketfromPhase(IdentificationandConfigurationPhase, MsgType.ID, 1);
+                    QIMsg idmessage = ObjComm.objhelper.GetExpectedPacketfromPhase(IdentificationandConfigurationPhase, MsgType.Identification, 1);
                     if(idmessage!=null)
                     {
-                        r_test_mesIns.UpdateTestResult(TestResult.Pass);
-                        r_test_mesIns.UpdateTestDesc("Tester sent ID data packet at " + ModuleHelper.FormatTime(idmessage.dStartTime, Units.ms), -1);
+                        r_test_mesIns.UpdateTestResult(TestResult.PASS);
+                        r_test_mesIns.UpdateTestDesc("Tester sent ID data packet at " + ModuleHelper.FormatTime(idmessage.dStartTime, Units.MS), -1);
                         qITest.AddTest(r_test_mesIns);
                     }
                     else
                     {
-                        r_test_mesIns.UpdateTestResult(TestResult.Fail);
+                        r_test_mesIns.UpdateTestResult(TestResult.FAIL);
                         r_test_mesIns.UpdateTestDesc("Tester unable to send ID packet, Verify the setup and re-run.", -1);
                         qITest.AddTest(r_test_mesIns);
                     }
@@ -108,7 +108,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
                     r_test_mesIns.UpdateTestDesc("BSUT unable to enter into Identification and configuration phase , verify the setup and re-run.", -1);
-                    r_test_mesIns.UpdateTestResult(TestResult.Fail);
+                    r_test_mesIns.UpdateTestResult(TestResult.FAIL);
                     qITest.AddTest(r_test_mesIns);
                 }
             }
@@ -122,7 +122,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> objStatusMessageElementlist = new List<StatusMessageElement>();
           
-            StatusMessageElement ID = new StatusMessageElement(MsgType.ID, false, 1, MsgDecodedEnum.Reason);
+            StatusMessageElement ID = new StatusMessageElement(MsgType.Identification, false, 1, MsgDecodedEnum.Reason);
             ID.strReceivedExpData = "Tester sent ID packet.";
             ID.strNotreceivedExpData = "Tester yet to send ID packet!";
             

@@ -65,14 +65,14 @@ namespace QiDataModel.QITestCasesV_1_3
             if (this.testCase.TestResultObject.m_IsSelected)
             {
                 // Step 4 sends no extra bytes, so null is passed instead of a payload list.
-                ObjComm.StartTestCase_V_1_3(4, CoilType.PrimaryCoil, SectionID.CommPhaseCommVerificationSection, false, true, null, false, -1, true, 0, false, false, -1);
-                ObjComm.Pol_UserInteractions(TestAction.DoCheckClear, CoilType.PrimaryCoil, true, true);
+                ObjComm.StartTestCase_V_1_3(4, CoilType.PRIMARY_COIL, SectionID.CommPhaseCommVerificationSection, false, true, null, false, -1, true, 0, false, false, -1);
+                ObjComm.Pol_UserInteractions(TestAction.DoCheckClear, CoilType.PRIMARY_COIL, true, true);
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TestAction.DoUnCheckClear, CoilType.PrimaryCoil, true, true);
+                ObjComm.Pol_UserInteractions(TestAction.DoUnCheckClear, CoilType.PRIMARY_COIL, true, true);
                 // Waits a fixed 180 here instead of the one-minute timing parameter the other
                 // cases use.
                 ObjComm.waitforvalidMsgs(10, 180, ObjComm.iFWmsupdateCount, AddStatusMsgs());
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PrimaryCoil));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PRIMARY_COIL));
             }
             ObjComm.Stop_Service(this.testCase.TestId.ToString(), null);
             return bRet;
@@ -90,7 +90,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    this.testCase.TestResultObject.UpdateTestResult(TestResult.Error);
+                    this.testCase.TestResultObject.UpdateTestResult(TestResult.ERROR);
                     this.testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun", -1);
                 }
             }
@@ -127,11 +127,11 @@ namespace QiDataModel.QITestCasesV_1_3
                             // 0.06405 s land inside the inclusive 0.0638–0.0640 window.
                             twake = Math.Round(twake, 4);
                             if (twake >= 0.0638 && twake <= 0.0640)
-                                Test1.UpdateTestResult(TestResult.Pass);
+                                Test1.UpdateTestResult(TestResult.PASS);
                             else
-                                Test1.UpdateTestResult(TestResult.Error);
+                                Test1.UpdateTestResult(TestResult.ERROR);
                             ModuleHelper.Map_TestResult_Index_Timing(Test1, configurationQIMsg.GlobalPktIndex, configurationQIMsg.dStartTime, signalstrengthQIMsg.dStartheaderTime);
-                            Test1.UpdateTestDesc("Tester set Twake as " + ModuleHelper.FormatTime(twake, Units.ms), -1);
+                            Test1.UpdateTestDesc("Tester set Twake as " + ModuleHelper.FormatTime(twake, Units.MS), -1);
                             qITest.AddTest(Test1);
                         }
                     }
@@ -139,7 +139,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     {
                         // Reached only when the earlier phase is missing, even though the message
                         // speaks of the SS packet.
-                        Test1.UpdateTestResult(TestResult.Error);
+                        Test1.UpdateTestResult(TestResult.ERROR);
                         Test1.UpdateTestDesc("Tester unable to send SS packet, Verify the setup and rerun",-1);
                         qITest.AddTest(Test1);
                     }
@@ -148,14 +148,14 @@ namespace QiDataModel.QITestCasesV_1_3
                     QIMsg broadcastIDQIMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(broadcastIDphase, MsgType.Identification, 1);
                     if (broadcastIDQIMsg != null)
                     {
-                        Test2.UpdateTestResult(TestResult.Pass);
+                        Test2.UpdateTestResult(TestResult.PASS);
                         ModuleHelper.Map_TestResult_Index_Timing(Test2, broadcastIDQIMsg.GlobalPktIndex, broadcastIDQIMsg.dStartTime, broadcastIDQIMsg.dStopTime);
-                        Test2.UpdateTestDesc("Tester sent ID data packet at " + ModuleHelper.FormatTime(broadcastIDQIMsg.dStartTime, Units.ms), -1);
+                        Test2.UpdateTestDesc("Tester sent ID data packet at " + ModuleHelper.FormatTime(broadcastIDQIMsg.dStartTime, Units.MS), -1);
                         qITest.AddTest(Test2);
                     }
                     else
                     {
-                        Test2.UpdateTestResult(TestResult.Fail);
+                        Test2.UpdateTestResult(TestResult.FAIL);
                         Test2.UpdateTestDesc("TPR fails to send ID packet.", -1);
                         qITest.AddTest(Test2);
                     }
@@ -165,13 +165,13 @@ namespace QiDataModel.QITestCasesV_1_3
                     // Without the identification phase no T_wake check runs, and only the
                     // identification failure is recorded.
                     Test2.UpdateTestDesc("TPR fails to send ID packet.", -1);
-                    Test2.UpdateTestResult(TestResult.Fail);
+                    Test2.UpdateTestResult(TestResult.FAIL);
                     qITest.AddTest(Test2);
                 }
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, this.testCase.TestId + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, this.testCase.TestId + " --> ValidateTest()" + ex);
             }
             return bret;
         }

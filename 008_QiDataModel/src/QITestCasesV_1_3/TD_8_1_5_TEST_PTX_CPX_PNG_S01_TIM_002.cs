@@ -89,23 +89,23 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // Ends the search at the first SS message, so endphase covers the ping up to the
                 // signal strength packet.
-                QIPhaseControl endphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Other, 0, 2, MsgType.SsMsg);
+                QIPhaseControl endphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Other, 0, 2, MsgType.SignalStrength);
                 if (endphase != null)
                 {
                     // Timing and index come from the first message of the phase, so
                     // endphase.qIMsgs must be non-empty; if it is empty, First throws and the
                     // catch below only logs it.
                     ModuleHelper.Map_TestResult_Index_Timing(testResult, endphase.qIMsgs.First().GlobalPktIndex, endphase.qIMsgs.First().dStartTime, endphase.qIMsgs.First().dStopTime);
-                    var pkt = ObjComm.objhelper.GetExpectedPacketfromPhase(endphase, MsgType.SIG, 1);
+                    var pkt = ObjComm.objhelper.GetExpectedPacketfromPhase(endphase, MsgType.SignalStrength, 1);
                     if (pkt != null)
                     {
-                        testResult.UpdateTestResult(TestResult.Passed);
-                        testResult.UpdateTestDesc("TPR sent SIG data packet at " + QiDataModel.ModuleHelper.FormatTime(pkt.dStartTime, Units.ms), -1);
+                        testResult.UpdateTestResult(TestResult.PASS);
+                        testResult.UpdateTestDesc("TPR sent SIG data packet at " + QiDataModel.ModuleHelper.FormatTime(pkt.dStartTime, Units.MS), -1);
                         qITest.AddTest(testResult);
                     }
                     else
                     {
-                        testResult.UpdateTestResult(TestResult.Failed);
+                        testResult.UpdateTestResult(TestResult.FAIL);
                         testResult.UpdateTestDesc("TPR cannot send its SIG data packet", -1);
                         qITest.AddTest(testResult);
                     }
@@ -117,7 +117,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
                     testResult.UpdateTestDesc("TPR cannot send its SIG data packet", -1);
-                    testResult.UpdateTestResult(TestResult.Failed);
+                    testResult.UpdateTestResult(TestResult.FAIL);
                     qITest.AddTest(testResult);
                 }
             }
@@ -133,7 +133,7 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> statusmsg = new List<StatusMessageElement>();
-            StatusMessageElement strmel2 = new StatusMessageElement(MsgType.SIG, false, 1, MsgDecodedEnum.NULL, null);
+            StatusMessageElement strmel2 = new StatusMessageElement(MsgType.SignalStrength, false, 1, MsgDecodedEnum.NULL, null);
             strmel2.strReceivedExpData = "Tester sent Signal Strength packet.";
             strmel2.strNotreceivedExpData = "Tester yet to send Signal Strength packet!";
             statusmsg.Add(strmel2);

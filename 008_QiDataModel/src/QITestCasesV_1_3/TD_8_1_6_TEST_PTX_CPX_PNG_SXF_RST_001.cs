@@ -78,7 +78,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.SKIP);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.SKIPPED);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun");
                 }
             }
@@ -138,7 +138,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     }
                     else
                     {
-                        qITest1.UpdateTestResult(TestResult.SKIP);
+                        qITest1.UpdateTestResult(TestResult.SKIPPED);
                         qITest1.UpdateTestDesc("Data Packets are sent after ID packet");
                         qITest.AddTest(qITest1);
                     }
@@ -147,13 +147,13 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // If the ID packet is missing, qITest2 carries the setup SKIP even though
                     // qITest1 is the check that depends on the ID packet.
-                    qITest2.UpdateTestResult(TestResult.SKIP);
+                    qITest2.UpdateTestResult(TestResult.SKIPPED);
                     qITest2.UpdateTestDesc("Tester unable to send ID packet,Verify the setup and re run");
                     qITest.AddTest(qITest2);
                 }
 
             }
-            catch (Exception exp) { FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + exp); }
+            catch (Exception exp) { FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + exp); }
 
             return retvalue;
 

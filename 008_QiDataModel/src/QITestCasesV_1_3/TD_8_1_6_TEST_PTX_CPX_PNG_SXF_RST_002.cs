@@ -165,7 +165,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         // identification phase, so an earlier configuration phase is never
                         // matched.
                         var configPhase = ObjComm.objhelper.GetExpectedQIphase
-                            (qIvalidationhelper.QIPhaseControl, Phase_Type.IDENTIFICATION_CONFIGURATION_1, negotiationPhase.index, 0, MsgType.QI_CONFIG_PACKET);
+                            (qIvalidationhelper.QIPhaseControl, Phase_Type.IDENTIFICATION_CONFIGURATION_1, negotiationPhase.index, 0, MsgType.Configuration);
                         if(configPhase != null)
                         {
                             // No null check is made on pingMsg or prevpingMsg before use; a null
@@ -183,9 +183,9 @@ namespace QiDataModel.QITestCasesV_1_3
                             else
                                 qITestResultParam.UpdateTestResult(TestResult.DUT_NOT_RESPONDING);
                             
-                            qITestResultParam.UpdateTestDesc("Tester stopped sending data packets from "+ ModuleHelper.FormatTime(prevpingMsg.dStartTime, Units.MilliSeconds) + 
-                                " Limits[ " + ModuleHelper.FormatTime(pingMessage.dStopTime + 2.5,Units.MilliSeconds) +"~"+ 
-                                ModuleHelper.FormatTime(pingMessage.dStopTime + 3.5, Units.MilliSeconds) + " ]");
+                            qITestResultParam.UpdateTestDesc("Tester stopped sending data packets from "+ ModuleHelper.FormatTime(prevpingMsg.dStartTime, Units.Milli_Seconds) + 
+                                " Limits[ " + ModuleHelper.FormatTime(pingMessage.dStopTime + 2.5,Units.Milli_Seconds) +"~"+ 
+                                ModuleHelper.FormatTime(pingMessage.dStopTime + 3.5, Units.Milli_Seconds) + " ]");
 
                             // The ping search starts from the identification phase index, not the
                             // configuration phase index.
@@ -211,7 +211,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 ModuleHelper.Map_TestResult_Index_Timing(qITestResultObj, pingMsg.GlobalPktIndex, 
                                     pingMsg.dStopTime, pingMsg1.dStartTime);
                                 qITestResultObj.UpdateTestDesc("Measured T_nopower is " + ModuleHelper.FormatTime(dTnoPower, 
-                                    Units.MilliSeconds));
+                                    Units.Milli_Seconds));
                             }
                             else
                             {

@@ -196,7 +196,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 ModuleHelper.Map_TestResult_Index_Timing(qITestResultObj, prevQImsg.GlobalPktIndex,
                                     prevQImsg.dStopTime, pingMsg.dStartTime);
                                 qITestResultObj.UpdateTestDesc("Measured T_nopower is " + ModuleHelper.
-                                    FormatTime(dTnoPower, Units.MilliSeconds));
+                                    FormatTime(dTnoPower, Units.Milli_Seconds));
                                 qITest.AddTest(qITestResultObj);
                             }
                             else

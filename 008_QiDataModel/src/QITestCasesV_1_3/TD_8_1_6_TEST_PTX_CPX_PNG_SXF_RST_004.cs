@@ -91,7 +91,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.SKIP);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.SKIPPED);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun");
                 }
             }
@@ -108,10 +108,10 @@ namespace QiDataModel.QITestCasesV_1_3
                 double MeasuredValue = 0;
                 // The search starts from the first Configuration phase that holds a Configuration
                 // packet; each later lookup begins at the index of the phase found before it.
-                QIPhaseControl NegotiationPhase = m_ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Configuration, 0, 0, MsgType.ConfigurationPacket);
+                QIPhaseControl NegotiationPhase = m_ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Configuration, 0, 0, MsgType.Configuration);
                 if (NegotiationPhase != null)
                 {
-                    QIMsg qiMsg_CFG = m_ObjComm.objhelper.GetExpectedPacketfromPhase(NegotiationPhase, MsgType.ConfigurationPacket, 1);
+                    QIMsg qiMsg_CFG = m_ObjComm.objhelper.GetExpectedPacketfromPhase(NegotiationPhase, MsgType.Configuration, 1);
                     if (qiMsg_CFG != null)
                     {
                         QIPhaseControl QiPhaseCrl = m_ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Calibration_QiMode, NegotiationPhase.index, 0, MsgType.ReceivePowerCepRequest);
@@ -130,7 +130,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             if (qiMsg_NextSigStrReq.dStartTime < qiMsg_CFG.dStopTime + 3.5 && qiMsg_NextSigStrReq.dStartTime > qiMsg_CFG.dStopTime + 2.5)
                                 qITest2.UpdateTestResult(TestResult.PASS);
                             else
-                                qITest2.UpdateTestResult(TestResult.SKIP);
+                                qITest2.UpdateTestResult(TestResult.SKIPPED);
 
                             // Verify time limit.
 
@@ -169,27 +169,27 @@ namespace QiDataModel.QITestCasesV_1_3
                         {
                             // The missing calibration phase skips the timing check only, and
                             // qITest1 is not added on this path.
-                            qITest2.UpdateTestResult(TestResult.SKIP);
+                            qITest2.UpdateTestResult(TestResult.SKIPPED);
                             qITest2.UpdateTestDesc("BSUT failed to detach, Verify the setup and re run");
                             qITest.AddTest(qITest2);
                         }
                     }
                     else
                     {
-                        qITest1.UpdateTestResult(TestResult.SKIP);
+                        qITest1.UpdateTestResult(TestResult.SKIPPED);
                         qITest1.UpdateTestDesc("Tester unable to send configuration packet, Verify the setup and rerun");
                         qITest.AddTest(qITest1);
                     }
                 }
                 else
                 {
-                    qITest1.UpdateTestResult(TestResult.SKIP);
+                    qITest1.UpdateTestResult(TestResult.SKIPPED);
                     qITest1.UpdateTestDesc("BSUT couldnot enter into configuration phase,Verify the setup and rerun");
                     qITest.AddTest(qITest1);
                 }
 
             }
-            catch (Exception exp) { FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + exp); }
+            catch (Exception exp) { FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + exp); }
 
             return retvalue;
 
@@ -197,7 +197,7 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> lqiStatus = new List<StatusMessageElement>();
-            StatusMessageElement qiStatus = new StatusMessageElement(MsgType.EPT, false, 1, MsgDecodedEnum.DC_PINGREQUEST);
+            StatusMessageElement qiStatus = new StatusMessageElement(MsgType.EndPowerTransfer, false, 1, MsgDecodedEnum.DC_PINGREQUEST);
             qiStatus.strReceivedExpData = "Tester sent EPT packet.";
             qiStatus.strNotreceivedExpData = "Tester yet to send EPT packet!";
             lqiStatus.Add(qiStatus);

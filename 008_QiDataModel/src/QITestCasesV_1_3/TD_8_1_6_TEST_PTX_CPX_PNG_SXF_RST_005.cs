@@ -104,10 +104,10 @@ namespace QiDataModel.QITestCasesV_1_3
                 double t_nopower = 0;
                 // Negotiation phase must contain an SRQ with the Mode decode; everything after is
                 // anchored on its stop time.
-                QIPhaseControl NegotiationPhase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation, MsgType.SRQ, 1, MsgDecodedEnum.Mode, false);
+                QIPhaseControl NegotiationPhase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, MsgType.SpecificRequest, 1, MsgDecodedEnum.Mode, false);
                 if (NegotiationPhase != null)
                 {
-                    QIMsg srqmsg = ObjComm.objhelper.GetExpectedQIMessage(NegotiationPhase.qIMsgs, MsgType.SRQ, MsgDecodedEnum.Mode,1);
+                    QIMsg srqmsg = ObjComm.objhelper.GetExpectedQIMessage(NegotiationPhase.qIMsgs, MsgType.SpecificRequest, MsgDecodedEnum.Mode,1);
                     if (srqmsg != null)
                     {
                         // Searches for the NegotiationFailed phase after the negotiation phase's
@@ -115,21 +115,21 @@ namespace QiDataModel.QITestCasesV_1_3
                         QIPhaseControl renegotiationphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.NegotiationFailed, NegotiationPhase.index, 0, MsgType.CompleteMessages);
                         if (renegotiationphase != null)
                         {
-                            QIMsg ept_packet = ObjComm.objhelper.GetExpectedPacketfromPhase(renegotiationphase, MsgType.End_Power_Transfer, 1);
+                            QIMsg ept_packet = ObjComm.objhelper.GetExpectedPacketfromPhase(renegotiationphase, MsgType.EndPowerTransfer, 1);
                             // Last packet before the EPT marks when the tester stopped sending;
                             // ept_packet or lastpkt null throws and is only logged.
                             QIMsg lastpkt = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, ept_packet);
                             //3.5 for buffer of 500ms
                             if (lastpkt.dStartTime < (srqmsg.dStopTime + 3.5) && lastpkt.dStartTime > (srqmsg.dStopTime + 2.5))
-                                res_pkt.UpdateTestResult(TestResult.Pass);
+                                res_pkt.UpdateTestResult(TestResult.PASS);
                             else
                                 res_pkt.UpdateTestResult(TestResult.Information);
-                            res_pkt.UpdateTestDesc("Tester stopped sending data packets from " + ModuleHelper.FormatTime(lastpkt.dStopTime, Units.ms) + " Limits[ " + ModuleHelper.FormatTime((srqmsg.dStopTime + 2.5), Units.ms) + "~" + ModuleHelper.FormatTime((srqmsg.dStopTime + 3.5), Units.ms) + " ]", -1);
+                            res_pkt.UpdateTestDesc("Tester stopped sending data packets from " + ModuleHelper.FormatTime(lastpkt.dStopTime, Units.MS) + " Limits[ " + ModuleHelper.FormatTime((srqmsg.dStopTime + 2.5), Units.MS) + "~" + ModuleHelper.FormatTime((srqmsg.dStopTime + 3.5), Units.MS) + " ]", -1);
 
                             // Next ping after the failed phase, detected by a signal strength
                             // packet with crossover voltage 2.8 and tolerance 0.025, the same 2.8
                             // as the bias packet.
-                            QIPhaseControl IPpinged_phase = ObjComm.objhelper.GetExpectedQIphasewithCrossOverVoltage(qIvalidationhelper.QIPhaseControl, Phase_Type.Ping, renegotiationphase.index, 1, MsgType.Signal_Strength_meesurement, 0.025, 2.8);
+                            QIPhaseControl IPpinged_phase = ObjComm.objhelper.GetExpectedQIphasewithCrossOverVoltage(qIvalidationhelper.QIPhaseControl, Phase_Type.Ping_Phase, renegotiationphase.index, 1, MsgType.Signal_Strength_meesurement, 0.025, 2.8);
                             if (IPpinged_phase != null)
                             {
                                 QIMsg ssp = ObjComm.objhelper.GetExpectedPacketfromPhase(IPpinged_phase, MsgType.Signal_Strength_meesurement, 0);
@@ -138,10 +138,10 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // fails.
                                 t_nopower = ssp.dStartTime - ept_packet.dStopTime;
                                 if (t_nopower >= 32e-3)
-                                    res_T_nopower.UpdateTestResult(TestResult.Pass);
+                                    res_T_nopower.UpdateTestResult(TestResult.PASS);
                                 else
-                                    res_T_nopower.UpdateTestResult(TestResult.Fail);
-                                res_T_nopower.UpdateTestDesc("Measured T_nopower is " + ModuleHelper.FormatTime(t_nopower, Units.ms), -1);
+                                    res_T_nopower.UpdateTestResult(TestResult.FAIL);
+                                res_T_nopower.UpdateTestDesc("Measured T_nopower is " + ModuleHelper.FormatTime(t_nopower, Units.MS), -1);
                                 ModuleHelper.Map_TestResult_Index_Timing(res_T_nopower, ept_packet.GlobalPktIndex, ept_packet.dStopTime, ssp.dStartTime);
                             }
                             else
@@ -149,7 +149,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 res_T_nopower.UpdateTestDesc("BSUT could not enter Ping phase after tester stops sending data packet", -1);
                                 // No re-ping at all is treated as no power being reapplied early,
                                 // so it still passes.
-                                res_T_nopower.UpdateTestResult(TestResult.Pass);
+                                res_T_nopower.UpdateTestResult(TestResult.PASS);
                             }
                             qITest.AddTest(res_T_nopower);
                             qITest.AddTest(res_pkt);
@@ -187,7 +187,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> objStatusMessageElementlist = new List<StatusMessageElement>();
             
-            StatusMessageElement EPT = new StatusMessageElement(MsgType.EPT, false, 1, MsgDecodedEnum.Reason);
+            StatusMessageElement EPT = new StatusMessageElement(MsgType.EndPowerTransfer, false, 1, MsgDecodedEnum.Reason);
             EPT.strReceivedExpData = "Tester sent EPT packet.";
             EPT.strNotreceivedExpData = "Tester yet to send EPT packet!";
             

@@ -82,7 +82,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Tester_Error);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.TESTER_ERROR);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -106,10 +106,10 @@ namespace QiDataModel.QITestCasesV_1_3
 
                     // Searches from phase 0 for the initial data transfer phase that holds the
                     // hold-off packet.
-                    QIPhaseControl digitalPingPhaseControl = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.QPCINITIALDATAXFR, 0, 2, MsgType.MSG_POWER_CONTROL_HOLDOFF);
+                    QIPhaseControl digitalPingPhaseControl = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.QPCINITIALDATAXFR, 0, 2, MsgType.PowerControlHoldOff);
                     if (digitalPingPhaseControl != null)
                     {
-                        QIMsg powerControlHoldOffMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(digitalPingPhaseControl, MsgType.MSG_POWER_CONTROL_HOLDOFF, 1);
+                        QIMsg powerControlHoldOffMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(digitalPingPhaseControl, MsgType.PowerControlHoldOff, 1);
                         if (powerControlHoldOffMsg != null)
                         {
                             // 4 is the low hold-off value expected in this case.
@@ -130,8 +130,8 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // minus 1.475 s gives 25 ms, which passes.
                                 if (measuredTterminate <= 0.028)
                                 {
-                                    qITest2.UpdateTestDesc("Measured T_terminate is " + ModuleHelper.FormatTime(measuredTterminate, Units.MilliSecond) + " Limit is <=28 mS");
-                                    qITest2.UpdateTestResult(TestResult.Pass);
+                                    qITest2.UpdateTestDesc("Measured T_terminate is " + ModuleHelper.FormatTime(measuredTterminate, Units.MILLISECOND) + " Limit is <=28 mS");
+                                    qITest2.UpdateTestResult(TestResult.PASS);
                                     ModuleHelper.Map_TestResult_Index_Timing(qITest2, c.GlobalPktIndex, c.dStartTime, powerControlHoldOffMsg.dStopTime);
                                     qITest.AddTest(qITest2);
                                 }
@@ -148,14 +148,14 @@ namespace QiDataModel.QITestCasesV_1_3
                                         measuredTterminate = pptTimeVoltage - powerControlHoldOffMsg.dStopTime;
                                         if (measuredTterminate > 0.028)
                                         {
-                                            qITest2.UpdateTestDesc("Measured T_terminate is " + ModuleHelper.FormatTime(measuredTterminate, Units.MilliSecond) + " Limit is <=28 mS");
-                                            qITest2.UpdateTestResult(TestResult.Fail);
+                                            qITest2.UpdateTestDesc("Measured T_terminate is " + ModuleHelper.FormatTime(measuredTterminate, Units.MILLISECOND) + " Limit is <=28 mS");
+                                            qITest2.UpdateTestResult(TestResult.FAIL);
                                             qITest.AddTest(qITest2);
                                         }
                                         else
                                         {
-                                            qITest2.UpdateTestDesc("Measured T_terminate is " + ModuleHelper.FormatTime(measuredTterminate, Units.MilliSecond) + " Limit is <=28 mS");
-                                            qITest2.UpdateTestResult(TestResult.Pass);
+                                            qITest2.UpdateTestDesc("Measured T_terminate is " + ModuleHelper.FormatTime(measuredTterminate, Units.MILLISECOND) + " Limit is <=28 mS");
+                                            qITest2.UpdateTestResult(TestResult.PASS);
                                             qITest.AddTest(qITest2);
                                         }
                                         // Maps the voltage-based timing for both pass and fail
@@ -167,7 +167,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                     {
                                         measuredTterminate = 0.0;
                                         qITest2.UpdateTestDesc("Coil Voltage dropped < 200mW before transmitting illegal packet");
-                                        qITest2.UpdateTestResult(TestResult.Pass);
+                                        qITest2.UpdateTestResult(TestResult.PASS);
                                         qITest.AddTest(qITest2);
                                     }
                                 }
@@ -178,14 +178,14 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // With no terminate phase, the transmitter never removed power, so
                                 // the case fails.
                                 qITest2.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                                qITest2.UpdateTestResult(TestResult.Fail);
+                                qITest2.UpdateTestResult(TestResult.FAIL);
                                 qITest.AddTest(qITest2);
                             }
                         }
                         else
                         {
                             qITest1.UpdateTestDesc("Tester unable to send Power Control Hold-off packet");
-                            qITest1.UpdateTestResult(TestResult.Tester_Error);
+                            qITest1.UpdateTestResult(TestResult.TESTER_ERROR);
                             qITest.AddTest(qITest1);
                         }
 
@@ -195,7 +195,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         if (eMsgConfiguration != null)
                         {
                             qITest3.UpdateTestDesc("Tester sent Configuration packet");
-                            qITest3.UpdateTestResult(TestResult.Pass);
+                            qITest3.UpdateTestResult(TestResult.PASS);
                             ObjComm.objhelper.VerifyConfigurationPacket(qITest3, eMsgConfiguration, 1, -1, -1, -1, -1, -1, -1, -1);
                             ModuleHelper.Map_TestResult_Index_Timing(qITest3, eMsgConfiguration.GlobalPktIndex, eMsgConfiguration.dStartTime, eMsgConfiguration.dStopTime);
                         }
@@ -203,7 +203,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         {
                             // A transmitter that detached before configuration still passes this
                             // sub-test.
-                            qITest3.UpdateTestResult(TestResult.Pass);
+                            qITest3.UpdateTestResult(TestResult.PASS);
                             qITest3.UpdateTestDesc("BSUT detached after sending PCH data packet with low value");
                         }
                         qITest.AddTest(qITest3);
@@ -213,7 +213,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         // No matching phase means the tester never sent the hold-off packet, which
                         // is a tester error.
                         qITest1.UpdateTestDesc("Tester unable to send Power Control Hold-off packet");
-                        qITest1.UpdateTestResult(TestResult.Tester_Error);
+                        qITest1.UpdateTestResult(TestResult.TESTER_ERROR);
                         qITest.AddTest(qITest1);
                     }
 
@@ -235,7 +235,7 @@ namespace QiDataModel.QITestCasesV_1_3
             eMsgConfiguration.strNotreceivedExpData = "Tester yet to enter Configuration with BSUT, please adjust the coil!";
             qITCStatBar.Add(eMsgConfiguration);
 
-            StatusMessageElement eMsgPowerHoldOffHeader = new StatusMessageElement(MsgType.MSG_POWER_CONTROL_HOLDOFF, false, 2);
+            StatusMessageElement eMsgPowerHoldOffHeader = new StatusMessageElement(MsgType.PowerControlHoldOff, false, 2);
             eMsgPowerHoldOffHeader.strReceivedExpData = "Tester sent PCH data packet.";
             eMsgPowerHoldOffHeader.strNotreceivedExpData = "Tester yet to send PCH packet, please adjust the coil!";
             qITCStatBar.Add(eMsgPowerHoldOffHeader);

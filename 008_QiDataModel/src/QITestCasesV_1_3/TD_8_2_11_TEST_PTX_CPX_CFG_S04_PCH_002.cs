@@ -87,7 +87,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Tester_Error);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.TESTER_ERROR);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -111,10 +111,10 @@ namespace QiDataModel.QITestCasesV_1_3
 
                     // Looks for the initial data transfer phase containing the hold-off packet,
                     // starting the search at phase index 0.
-                    QIPhaseControl digitalPingPhaseControl = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.QPCINITIALDATAXFR, 0, 2, MsgType.MSG_POWER_CONTROL_HOLDOFF);
+                    QIPhaseControl digitalPingPhaseControl = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.QPCINITIALDATAXFR, 0, 2, MsgType.PowerControlHoldOff);
                     if (digitalPingPhaseControl != null)
                     {
-                        QIMsg powerControlHoldOffMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(digitalPingPhaseControl, MsgType.MSG_POWER_CONTROL_HOLDOFF, 1);
+                        QIMsg powerControlHoldOffMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(digitalPingPhaseControl, MsgType.PowerControlHoldOff, 1);
                         if (powerControlHoldOffMsg != null)
                         {
                             // 101 is the hold-off value this case expects the tester to have sent.
@@ -133,8 +133,8 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // 0.028 s is the 28 ms limit; equal to the limit counts as a pass.
                                 if (measuredTterminate <= 0.028)
                                 {
-                                    qITest2.UpdateTestDesc("Measured T_terminate is " + ModuleHelper.FormatTime(measuredTterminate, AppFrameWork.Units.MilliSecond));
-                                    qITest2.UpdateTestResult(TestResult.Pass);
+                                    qITest2.UpdateTestDesc("Measured T_terminate is " + ModuleHelper.FormatTime(measuredTterminate, AppFrameWork.Units.MILLISECOND));
+                                    qITest2.UpdateTestResult(TestResult.PASS);
                                     m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("T_terminate", c.dStartTime.ToString(), measuredTterminate.ToString(), Measurement_Unit.Second));
                                     ModuleHelper.Map_TestResult_Index_Timing(qITest2, c.GlobalPktIndex, c.dStartTime, powerControlHoldOffMsg.dStopTime);
                                     qITest.AddTest(qITest2);
@@ -157,14 +157,14 @@ namespace QiDataModel.QITestCasesV_1_3
                                         ModuleHelper.Map_TestResult_Index_Timing(qITest2, c.GlobalPktIndex, pptTimeVoltage, powerControlHoldOffMsg.dStopTime);
                                         if (measuredTterminate > 0.028)
                                         {
-                                            qITest2.UpdateTestDesc("Measured T_terminate is " + ModuleHelper.FormatTime(measuredTterminate, AppFrameWork.Units.MilliSecond));
-                                            qITest2.UpdateTestResult(TestResult.Fail);
+                                            qITest2.UpdateTestDesc("Measured T_terminate is " + ModuleHelper.FormatTime(measuredTterminate, AppFrameWork.Units.MILLISECOND));
+                                            qITest2.UpdateTestResult(TestResult.FAIL);
                                             qITest.AddTest(qITest2);
                                         }
                                         else
                                         {
-                                            qITest2.UpdateTestDesc("Measured T_terminate is " + ModuleHelper.FormatTime(measuredTterminate, AppFrameWork.Units.MilliSecond));
-                                            qITest2.UpdateTestResult(TestResult.Pass);
+                                            qITest2.UpdateTestDesc("Measured T_terminate is " + ModuleHelper.FormatTime(measuredTterminate, AppFrameWork.Units.MILLISECOND));
+                                            qITest2.UpdateTestResult(TestResult.PASS);
                                             qITest.AddTest(qITest2);
                                         }
                                     }
@@ -172,7 +172,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                     {
                                         measuredTterminate = 0.0;
                                         qITest2.UpdateTestDesc("Coil Voltage dropped < 200mW before transmitting illegal packet");
-                                        qITest2.UpdateTestResult(TestResult.Pass);
+                                        qITest2.UpdateTestResult(TestResult.PASS);
                                         qITest.AddTest(qITest2);
                                     }
                                 }
@@ -183,13 +183,13 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // No terminate phase after the hold-off phase means power was
                                 // never removed.
                                 qITest2.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                                qITest2.UpdateTestResult(TestResult.Fail);
+                                qITest2.UpdateTestResult(TestResult.FAIL);
                                 qITest.AddTest(qITest2);
                             }
                         }
                         else
                         {
-                            qITest1.UpdateTestResult(TestResult.Tester_Error);
+                            qITest1.UpdateTestResult(TestResult.TESTER_ERROR);
                             qITest1.UpdateTestDesc("Tester unable to send Power Control Hold-off packet");
                             qITest.AddTest(qITest1);
                         }
@@ -200,7 +200,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         if (eMsgConfiguration != null)
                         {
                             qITest3.UpdateTestDesc("Tester sent Configuration packet");
-                            qITest3.UpdateTestResult(TestResult.Pass);
+                            qITest3.UpdateTestResult(TestResult.PASS);
                             // Only the first field is checked against 1; -1 leaves the remaining
                             // fields unchecked.
                             ObjComm.objhelper.VerifyConfigurationPacket(qITest3, eMsgConfiguration, 1, -1, -1, -1, -1, -1, -1, -1);
@@ -210,7 +210,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         {
                             // A missing configuration packet also passes, because detaching before
                             // configuration is an acceptable reaction.
-                            qITest3.UpdateTestResult(TestResult.Pass);
+                            qITest3.UpdateTestResult(TestResult.PASS);
                             qITest3.UpdateTestDesc("BSUT detached after sending PCH data packet with high value");
                         }
                         qITest.AddTest(qITest3);
@@ -218,7 +218,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     else
                     {
                         qITest1.UpdateTestDesc("Tester unable to send Power Control Hold-off packet");
-                        qITest1.UpdateTestResult(TestResult.Tester_Error);
+                        qITest1.UpdateTestResult(TestResult.TESTER_ERROR);
                         qITest.AddTest(qITest1);
                     }
                 }
@@ -241,7 +241,7 @@ namespace QiDataModel.QITestCasesV_1_3
             eMsgConfiguration.strNotreceivedExpData = "Tester yet to enter Configuration with BSUT, please adjust the coil!";
             qITCStatBar.Add(eMsgConfiguration);
 
-            StatusMessageElement eMsgPowerHoldOffHeader = new StatusMessageElement(MsgType.MSG_POWER_CONTROL_HOLDOFF, false, 2);
+            StatusMessageElement eMsgPowerHoldOffHeader = new StatusMessageElement(MsgType.PowerControlHoldOff, false, 2);
             eMsgPowerHoldOffHeader.strReceivedExpData = "Tester sent PCH data packet.";
             eMsgPowerHoldOffHeader.strNotreceivedExpData = "Tester yet to send PCH packet, please adjust the coil!";
             qITCStatBar.Add(eMsgPowerHoldOffHeader);

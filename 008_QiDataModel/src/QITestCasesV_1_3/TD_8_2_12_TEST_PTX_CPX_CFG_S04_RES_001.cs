@@ -75,7 +75,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Invalid);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.INVALID);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -97,19 +97,19 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult ConfigBitsInit = new QITestResult("TD_8_2_12 : Zero bit fields in CFG to one", 3);
                 // The occurrence argument is 0 here and 2 below, to find the first and the second
                 // ping-phase header.
-                QIPhaseControl qIpingPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Ping, 0, 0, MsgType.QI_Header);
+                QIPhaseControl qIpingPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Ping_Phase, 0, 0, MsgType.QI_Header);
                 if (qIpingPhase != null)
                 {
-                    QIPhaseControl qITID = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Ping, 0, 2, MsgType.QI_Header);                    
+                    QIPhaseControl qITID = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Ping_Phase, 0, 2, MsgType.QI_Header);                    
                     if (qITID != null)
                     {
-                        powertransferphase.UpdateTestResult(TestResult.Pass);
+                        powertransferphase.UpdateTestResult(TestResult.PASS);
                         // The configuration packet is taken from the Selection phase just before
                         // the second header, the phase that led into that power transfer.
                         QIPhaseControl qIcommphase = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.Selection, qITID.index);
                         if (qIcommphase != null)
                         {
-                            QIMsg qicfg = ObjComm.objhelper.GetExpectedPacketfromPhase(qIcommphase, MsgType.QI_Configuration, 1);
+                            QIMsg qicfg = ObjComm.objhelper.GetExpectedPacketfromPhase(qIcommphase, MsgType.Configuration, 1);
                             if (qicfg != null)
                             {
                                 // In this call only the reserved-bit field is set, to 0xFF; every
@@ -125,14 +125,14 @@ namespace QiDataModel.QITestCasesV_1_3
                             else
                             {
                                 powertransferphase.UpdateTestDesc("Tester unable to send Configuration packet");
-                                powertransferphase.UpdateTestResult(TestResult.Invalid);
+                                powertransferphase.UpdateTestResult(TestResult.INVALID);
                                 qITest.AddTest(powertransferphase);
                             }
                         }
                         else
                         {
                             powertransferphase.UpdateTestDesc("BSUT unable to enter into Configuration Phase,verify the setup and rerun");
-                            powertransferphase.UpdateTestResult(TestResult.Invalid);
+                            powertransferphase.UpdateTestResult(TestResult.INVALID);
                             qITest.AddTest(powertransferphase);
                         }
                       
@@ -142,20 +142,20 @@ namespace QiDataModel.QITestCasesV_1_3
                         // A missing second header counts as Fail, while a missing Selection phase
                         // or configuration packet counts as Invalid.
                         powertransferphase.UpdateTestDesc("Tester unable to send second control error packet");
-                        powertransferphase.UpdateTestResult(TestResult.Fail);
+                        powertransferphase.UpdateTestResult(TestResult.FAIL);
                         qITest.AddTest(powertransferphase);
                     }
                 }
                 else
                 {
                     powertransferphase.UpdateTestDesc("Tester unable to send CE packets, Verify the setup and rerun.");
-                    powertransferphase.UpdateTestResult(TestResult.Fail);
+                    powertransferphase.UpdateTestResult(TestResult.FAIL);
                     qITest.AddTest(powertransferphase);
                 }
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERRORLOG, testCase.TestId + "--> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR_LOG, testCase.TestId + "--> ValidateTest()" + ex);
             }
             return retVal;
             #endregion

@@ -105,11 +105,11 @@ namespace QiDataModel.QITestCasesV_1_3
                 QIPhaseControl PTxpower = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, expected_index: (int)PhaseIndex.FIRST_PHASE, expected_phaseNumber: 1);
                 if (PTxpower != null)
                 {
-                    qITest1.UpdateTestResult(TestResult.TR_PASS);
+                    qITest1.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(qITest1);
                     if (PTxpower.qIMsgs.Count >= 2)
                     {
-                        qITest2.UpdateTestResult(TestResult.TR_PASS);
+                        qITest2.UpdateTestResult(TestResult.PASS);
                         qITest2.UpdateTestDesc("BSUT entered into Power Transfer phase with more than one CE packet");
                         // The timing mapped spans from the first message's start to the last
                         // message's stop, for example 100 ms to 350 ms covers every message in the
@@ -119,7 +119,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     }
                     else
                     {
-                        qITest2.UpdateTestResult(TestResult.TR_FAIL);
+                        qITest2.UpdateTestResult(TestResult.FAIL);
                         qITest2.UpdateTestDesc("BSUT unable to enter into Power Transfer phase with atleast two CE packet");
                         qITest.AddTest(qITest2);
                     }
@@ -136,7 +136,7 @@ namespace QiDataModel.QITestCasesV_1_3
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Both, testCase.TestId + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.BOTH, testCase.TestId + " --> ValidateTest()" + ex);
             }
             return _IsPass;
         }

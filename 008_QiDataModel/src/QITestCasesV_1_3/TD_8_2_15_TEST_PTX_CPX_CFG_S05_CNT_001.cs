@@ -52,13 +52,13 @@ namespace QiDataModel.QITestCasesV_1_3
             if (testCase.TestResultObject.m_IsSelected)
             {
                 // No payload is sent here, so iSequenceCount is -1 and bEmoperation is false.
-                ObjComm.StartTestCase_V_1_3(15, AppFrameWork.CoilType.Primary, TeldeVio.SectionID.S05, false, true, null, false, -1, true, 0, false, false, -1);
-                ObjComm.Pol_UserInteractions(TeldeVio.TestAction.Remove, AppFrameWork.CoilType.Primary, true, true);
+                ObjComm.StartTestCase_V_1_3(15, AppFrameWork.CoilType.PRIMARY, TeldeVio.SectionID.S05, false, true, null, false, -1, true, 0, false, false, -1);
+                ObjComm.Pol_UserInteractions(TeldeVio.TestAction.Remove, AppFrameWork.CoilType.PRIMARY, true, true);
                 // Keeps the receiver off the coil for 500 ms between the remove and place prompts.
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TeldeVio.TestAction.Place, AppFrameWork.CoilType.Primary, true, true);
+                ObjComm.Pol_UserInteractions(TeldeVio.TestAction.Place, AppFrameWork.CoilType.PRIMARY, true, true);
                 ObjComm.waitforvalidMsgs(10, 180, ObjComm.iFWmsupdateCount, AddStatusMsgs());
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, AppFrameWork.CoilType.Primary));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, AppFrameWork.CoilType.PRIMARY));
             }
             ObjComm.Stop_Service(Convert.ToString(testCase.TestId), null, false);
             return bstatus;
@@ -103,7 +103,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 if (objITPphase != null)
                 {
 
-                    TeldeVio.QIMsg searchobj = ObjComm.objhelper.GetExpectedPacketfromPhase(objITPphase, TeldeVio.MsgType.CFG, 1);
+                    TeldeVio.QIMsg searchobj = ObjComm.objhelper.GetExpectedPacketfromPhase(objITPphase, TeldeVio.MsgType.Configuration, 1);
                     if (searchobj != null)
                     {
                         // The extra argument 1 differs from the TD_8_2_16 call; its meaning is
@@ -118,13 +118,13 @@ namespace QiDataModel.QITestCasesV_1_3
                         {
                             // A null XID here throws on the next line, and the catch only logs it,
                             // so SubTest3 is then not added.
-                            TeldeVio.QIMsg searchobj2 = ObjComm.objhelper.GetExpectedPacketfromPhase(objDtPphase, TeldeVio.MsgType.XID, 1);
+                            TeldeVio.QIMsg searchobj2 = ObjComm.objhelper.GetExpectedPacketfromPhase(objDtPphase, TeldeVio.MsgType.ExtendedIdentificationPacket, 1);
                             // Seconds from CFG stop to XID start; e.g. 0.030 s exceeds 0.028 s and
                             // goes to the waveform check on channel 2.
                             totalTterminate = searchobj2.dStartTime - searchobj.dStopTime;
                             if (totalTterminate <= 0.028)
                             {
-                                SubTest3.UpdateTestDesc("Measured T_terminate is " + ModuleHelper.FormatTime(totalTterminate, AppFrameWork.Units.uS) + " Limit is <=28 mS");
+                                SubTest3.UpdateTestDesc("Measured T_terminate is " + ModuleHelper.FormatTime(totalTterminate, AppFrameWork.Units.US) + " Limit is <=28 mS");
                                 ModuleHelper.Map_TestResult_Index_Timing(SubTest3, searchobj2.GlobalPktIndex, searchobj2.dStartTime, searchobj.dStopTime);
                                 m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("T_terminate", searchobj2.dStartTime.ToString(), totalTterminate.ToString(), TeldeVio.Measurement_Unit.TIME, "None"));
                                 SubTest3.UpdateTestResult(AppFrameWork.TestResult.PASS);
@@ -143,12 +143,12 @@ namespace QiDataModel.QITestCasesV_1_3
                                     m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("T_terminate", searchobj.dStopTime.ToString(), totalTterminate.ToString(), TeldeVio.Measurement_Unit.TIME, "None"));
                                     if (totalTterminate > 0.028)
                                     {
-                                        SubTest3.UpdateTestDesc("Measured T_terminate is " + ModuleHelper.FormatTime(totalTterminate, AppFrameWork.Units.uS) + " Limit is <=28 mS");
+                                        SubTest3.UpdateTestDesc("Measured T_terminate is " + ModuleHelper.FormatTime(totalTterminate, AppFrameWork.Units.US) + " Limit is <=28 mS");
                                         SubTest3.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                                     }
                                     else
                                     {
-                                        SubTest3.UpdateTestDesc("Measured T_terminate is " + ModuleHelper.FormatTime(totalTterminate, AppFrameWork.Units.uS) + " Limit is <=28 mS");
+                                        SubTest3.UpdateTestDesc("Measured T_terminate is " + ModuleHelper.FormatTime(totalTterminate, AppFrameWork.Units.US) + " Limit is <=28 mS");
                                         SubTest3.UpdateTestResult(AppFrameWork.TestResult.PASS);
                                     }
                                     // Timing is mapped to the CFG packet and crossover time rather
@@ -203,7 +203,7 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> Msgs = new List<StatusMessageElement>();
-            StatusMessageElement sMsg1 = new StatusMessageElement(TeldeVio.MsgType.CFG, false, 1);
+            StatusMessageElement sMsg1 = new StatusMessageElement(TeldeVio.MsgType.Configuration, false, 1);
             sMsg1.strReceivedExpData = "Tester sent Configuration packet."; sMsg1.strNotreceivedExpData = "Tester yet to send configuration packet, please adjust the coil!";
             Msgs.Add(sMsg1);
 

@@ -86,17 +86,17 @@ namespace QiDataModel.QITestCasesV_1_3
             if (testCase.TestResultObject.m_IsSelected)
             {
                 // iSequenceCount is 4 because payls carries four header-length-payload groups.
-                ObjComm.StartTestCase_V_1_3(16, AppFrameWork.CoilType.Primary, TeldeVio.SectionID.S05, false, true, payls, true, 4, true, 0, false, false, -1);
-                ObjComm.Pol_UserInteractions(TeldeVio.TestAction.Remove, AppFrameWork.CoilType.Primary, true, true);
+                ObjComm.StartTestCase_V_1_3(16, AppFrameWork.CoilType.PRIMARY, TeldeVio.SectionID.S05, false, true, payls, true, 4, true, 0, false, false, -1);
+                ObjComm.Pol_UserInteractions(TeldeVio.TestAction.Remove, AppFrameWork.CoilType.PRIMARY, true, true);
                 // Keeps the receiver off the coil for 500 ms between the remove and place prompts
                 // so the transmitter sees a real removal.
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TeldeVio.TestAction.Place, AppFrameWork.CoilType.Primary, true, true);
+                ObjComm.Pol_UserInteractions(TeldeVio.TestAction.Place, AppFrameWork.CoilType.PRIMARY, true, true);
                 // Waits for the packets listed by AddStatusMsgs, with the operator prompts shown
                 // while any is still missing.
                 ObjComm.waitforvalidMsgs(10, 180, ObjComm.iFWmsupdateCount, AddStatusMsgs());
                 // Only one capture is added per run; ValidateTest reads index 0.
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, AppFrameWork.CoilType.Primary));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, AppFrameWork.CoilType.PRIMARY));
             }
             ObjComm.Stop_Service(Convert.ToString(testCase.TestId), null, false);
             return bstatus;
@@ -138,7 +138,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 List<TeldeVio.MsgType> sMsgSequence = new List<TeldeVio.MsgType>();
                 // Full expected order, ID through CFG; the search passes only when every element
                 // is found, so adding or dropping a step changes the pass condition.
-                List<TeldeVio.MsgType> sSearchMsgSequence = new List<TeldeVio.MsgType>() { TeldeVio.MsgType.ID, TeldeVio.MsgType.PCH, randomProps.First(), randomReserved.First(), TeldeVio.MsgType.PCH, randomReserved.Last(), randomProps.Last(), TeldeVio.MsgType.PCH, TeldeVio.MsgType.PCH, TeldeVio.MsgType.CFG };
+                List<TeldeVio.MsgType> sSearchMsgSequence = new List<TeldeVio.MsgType>() { TeldeVio.MsgType.Identification, TeldeVio.MsgType.PowerControlHoldOff, randomProps.First(), randomReserved.First(), TeldeVio.MsgType.PowerControlHoldOff, randomReserved.Last(), randomProps.Last(), TeldeVio.MsgType.PowerControlHoldOff, TeldeVio.MsgType.PowerControlHoldOff, TeldeVio.MsgType.Configuration };
 
                 searchobj1 = ObjComm.objhelper.GetQImsgSequencefromList(qIvalidationhelper.qIMsgs, sSearchMsgSequence, out sMsgSequence);
                 if (searchobj1.Count == sSearchMsgSequence.Count)
@@ -148,7 +148,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                     // CFG is the final element of the search list, so it is present whenever the
                     // count matched; the null branch is a guard.
-                    TeldeVio.QIMsg searchobj = searchobj1.Find(x => x.msgType == TeldeVio.MsgType.CFG);
+                    TeldeVio.QIMsg searchobj = searchobj1.Find(x => x.msgType == TeldeVio.MsgType.Configuration);
                     if (searchobj != null)
                     {
 
@@ -163,7 +163,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         if (objDtPphase != null)
                         {
 
-                            TeldeVio.QIMsg searchobj2 = ObjComm.objhelper.GetExpectedPacketfromPhase(objDtPphase, TeldeVio.MsgType.XID, 1);
+                            TeldeVio.QIMsg searchobj2 = ObjComm.objhelper.GetExpectedPacketfromPhase(objDtPphase, TeldeVio.MsgType.ExtendedIdentificationPacket, 1);
 
                             if (searchobj2 != null)
                             {
@@ -178,7 +178,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                     // This measurement is stored under a different name from the
                                     // one in the other branches.
                                     m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("T_termnate", searchobj2.dStartTime.ToString(), totalTterminate.ToString(), TeldeVio.Measurement_Unit.TIME, "None"));
-                                    SubTest2.UpdateTestDesc("Measured T_terminate value is " + ModuleHelper.FormatTime(totalTterminate, AppFrameWork.Units.uS) + " Limit is <=28 mS");
+                                    SubTest2.UpdateTestDesc("Measured T_terminate value is " + ModuleHelper.FormatTime(totalTterminate, AppFrameWork.Units.US) + " Limit is <=28 mS");
                                     qITest.AddTest(SubTest2);
                                 }
                                 else
@@ -196,12 +196,12 @@ namespace QiDataModel.QITestCasesV_1_3
                                         m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("T_terminate", searchobj.dStopTime.ToString(), totalTterminate.ToString(), TeldeVio.Measurement_Unit.TIME, "None"));
                                         if (totalTterminate > 0.028)
                                         {
-                                            SubTest2.UpdateTestDesc("Measured T_terminate is " + ModuleHelper.FormatTime(totalTterminate, AppFrameWork.Units.uS) + " Limit is <=28 mS");
+                                            SubTest2.UpdateTestDesc("Measured T_terminate is " + ModuleHelper.FormatTime(totalTterminate, AppFrameWork.Units.US) + " Limit is <=28 mS");
                                             SubTest2.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                                         }
                                         else
                                         {
-                                            SubTest2.UpdateTestDesc("Measured T_terminate is " + ModuleHelper.FormatTime(totalTterminate, AppFrameWork.Units.uS) + " Limit is <=28 mS");
+                                            SubTest2.UpdateTestDesc("Measured T_terminate is " + ModuleHelper.FormatTime(totalTterminate, AppFrameWork.Units.US) + " Limit is <=28 mS");
                                             SubTest2.UpdateTestResult(AppFrameWork.TestResult.PASS);
                                         }
                                         ModuleHelper.Map_TestResult_Index_Timing(SubTest2, searchobj2.GlobalPktIndex, searchobj2.dStartTime, searchobj.dStopTime);
@@ -270,7 +270,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> Msgs = new List<StatusMessageElement>();
 
-            StatusMessageElement sMsg1 = new StatusMessageElement(TeldeVio.MsgType.PCH, false, 1);
+            StatusMessageElement sMsg1 = new StatusMessageElement(TeldeVio.MsgType.PowerControlHoldOff, false, 1);
             sMsg1.strReceivedExpData = "Tester sent PCH packet."; sMsg1.strNotreceivedExpData = "Tester yet to send PCH packet, please adjust the coil!";
             Msgs.Add(sMsg1);
 
@@ -282,7 +282,7 @@ namespace QiDataModel.QITestCasesV_1_3
             sMsg3.strReceivedExpData = string.Format("Tester sent {0} packet.", randomReserved.First()); sMsg3.strNotreceivedExpData = string.Format("Tester yet to send {0} packet, please adjust the coil!", randomReserved.First());
             Msgs.Add(sMsg3);
 
-            StatusMessageElement sMsg4 = new StatusMessageElement(TeldeVio.MsgType.PCH, false, 4);
+            StatusMessageElement sMsg4 = new StatusMessageElement(TeldeVio.MsgType.PowerControlHoldOff, false, 4);
             sMsg4.strReceivedExpData = "Tester sent PCH packet."; sMsg4.strNotreceivedExpData = "Tester yet to send PCH packet, please adjust the coil!";
             Msgs.Add(sMsg4);
 
@@ -294,7 +294,7 @@ namespace QiDataModel.QITestCasesV_1_3
             sMsg6.strReceivedExpData = string.Format("Tester sent {0} packet.", randomProps.Last()); sMsg6.strNotreceivedExpData = string.Format("Tester yet to send {0} packet, please adjust the coil!", randomProps.Last());
             Msgs.Add(sMsg6);
 
-            StatusMessageElement sMsg7 = new StatusMessageElement(TeldeVio.MsgType.PCH, false, 7);
+            StatusMessageElement sMsg7 = new StatusMessageElement(TeldeVio.MsgType.PowerControlHoldOff, false, 7);
             sMsg7.strReceivedExpData = "Tester sent PCH packet."; sMsg7.strNotreceivedExpData = "Tester yet to send PCH packet, please adjust the coil!";
             Msgs.Add(sMsg7);
 

@@ -158,7 +158,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 QIPhaseControl Phases_8_2_17 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Phase_4, 0, 1, decodedmsgs.SRQ_AUTH);
                 if (Phases_8_2_17 != null)
                 {
-                    QIMsg TesterReqPacket = ObjComm.objhelper.GetExpectedPacketfromPhase(Phases_8_2_17, MsgType.Specific_Request);
+                    QIMsg TesterReqPacket = ObjComm.objhelper.GetExpectedPacketfromPhase(Phases_8_2_17, MsgType.SpecificRequest);
                     if (TesterReqPacket != null)
                     {
                         #region Verify SRQ/rpr packet was sent immediately after Config packet.
@@ -198,7 +198,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                                 // The search for the exit event only starts after the request
                                 // phase, so an exit seen earlier in the capture is not counted.
-                                QIPhaseControl AnywhereonCoilPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer, Phases_8_2_17.index, 1, decodedmsgs.BPPExited);
+                                QIPhaseControl AnywhereonCoilPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, Phases_8_2_17.index, 1, decodedmsgs.BPPExited);
                                 if (AnywhereonCoilPhase != null)
                                 {
                                     QIMsg TestercfgExtPacket = ObjComm.objhelper.GetExpectedPacketfromPhase(AnywhereonCoilPhase, MsgType.BPPExited);
@@ -253,7 +253,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // When no request phase was found, the expected request length lets the helper
                     // decide how the transmitter ended the transfer.
-                    ObjComm.objhelper.ValidateIllegalPacketsTermination_Neg(qIPPTerminateReqSubTest, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.Specific_Request));
+                    ObjComm.objhelper.ValidateIllegalPacketsTermination_Neg(qIPPTerminateReqSubTest, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.SpecificRequest));
                     qITest.AddTest(qIPPTerminateReqSubTest);
                 }
             }
@@ -261,7 +261,7 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 // Any exception is only logged; the method then returns false and may leave some
                 // subtests unadded.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + "--> ValidateTest()" + e);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + "--> ValidateTest()" + e);
             }
             return retStatus;
         }
@@ -277,7 +277,7 @@ namespace QiDataModel.QITestCasesV_1_3
             Cnfgpacket.strReceivedExpData = "Tester sent Configuration packet.";
             Cnfgpacket.strNotreceivedExpData = "Tester yet to send configuration packet, please adjust the coil!";
             listmsgs.Add(Cnfgpacket);
-            StatusMessageElement SRQPacket = new StatusMessageElement(MsgType.Specific_Request, false, 2);
+            StatusMessageElement SRQPacket = new StatusMessageElement(MsgType.SpecificRequest, false, 2);
             SRQPacket.strReceivedExpData = "Tester sent Specific Request data packet.";
             SRQPacket.strNotreceivedExpData = "Tester yet to send Specific Request data packet, please adjust the coil!";
             listmsgs.Add(SRQPacket);

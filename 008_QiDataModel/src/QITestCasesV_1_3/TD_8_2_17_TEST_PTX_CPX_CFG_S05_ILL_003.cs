@@ -111,7 +111,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.TEST_RESULT_NA);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.NA);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", -1);
                 }
             }
@@ -145,7 +145,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 if (_capPhase != null)
                 {
-                    QIMsg _caprqstpkt = ObjComm.objhelper.GetExpectedPacketfromPhase(_capPhase, MsgType.GRQ, 1);
+                    QIMsg _caprqstpkt = ObjComm.objhelper.GetExpectedPacketfromPhase(_capPhase, MsgType.GeneralRequest, 1);
 
                     if (_caprqstpkt != null)
                     {
@@ -156,7 +156,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                         if (_configPhase != null)
                         {
-                            QIMsg _configpkt = ObjComm.objhelper.GetExpectedPacketfromPhase(_configPhase, MsgType.CFG, 1);
+                            QIMsg _configpkt = ObjComm.objhelper.GetExpectedPacketfromPhase(_configPhase, MsgType.Configuration, 1);
                             if (_configpkt != null)
                             {
                                 QIMsgElement _grqelemtnt = ObjComm.objhelper.GetQIdecodedElement(_caprqstpkt.iMsgElements, MsgDecodedEnum.GENERAL_REQUEST);
@@ -164,12 +164,12 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // ParamValue; a mismatch makes the case NA, not a fail.
                                 if (_grqelemtnt.DecodedVal == 0x31)
                                 {
-                                    qIPkt_Iden.UpdateTestResult(TestResult.TEST_RESULT_PASS);
+                                    qIPkt_Iden.UpdateTestResult(TestResult.PASS);
                                     qIPkt_Iden.UpdateTestDesc("Tester sent GRQ data packet with request as " + _grqelemtnt.ParamValue.ToString("X"), -1);
                                 }
                                 else
                                 {
-                                    qIPkt_Iden.UpdateTestResult(TestResult.TEST_RESULT_NA);
+                                    qIPkt_Iden.UpdateTestResult(TestResult.NA);
                                     qIPkt_Iden.UpdateTestDesc("Tester sent GRQ data packet with request as " + _grqelemtnt.ParamValue.ToString("X")+", expected is 31", -1);
                                 }
                                 // The packet right after CFG must be the GRQ; a later match also
@@ -179,24 +179,24 @@ namespace QiDataModel.QITestCasesV_1_3
                                 ModuleHelper.Map_TestResult_Index_Timing(qIPkt_Iden, chkpkt.GlobalPktIndex, chkpkt.dStartTime, chkpkt.dStopTime);
                                 if (chkpkt.msgType == _caprqstpkt.msgType)
                                 {
-                                    qIPkt_Iden.UpdateTestResult(TestResult.TEST_RESULT_PASS);
+                                    qIPkt_Iden.UpdateTestResult(TestResult.PASS);
                                     qIPkt_Iden.UpdateTestDesc("GRQ packet is sent next immediate to CFG packet", -1);
                                     qITest.AddTest(qIPkt_Iden);
                                 }
                                 else
                                 {
-                                    qIPkt_Iden.UpdateTestResult(TestResult.TEST_RESULT_NA);
+                                    qIPkt_Iden.UpdateTestResult(TestResult.NA);
                                     qIPkt_Iden.UpdateTestDesc("GRQ packet is not sent next immediate to CFG packet, Verify the setup and rerun", -1);
                                     qITest.AddTest(qIPkt_Iden);
                                 }
 
                                 // Power transfer after the GRQ's phase means the transmitter kept
                                 // going instead of terminating.
-                                QIPhaseControl _pterm = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl,Phase_Type.POWER_TRANSFER, _capPhase.index, 1);
+                                QIPhaseControl _pterm = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl,Phase_Type.Power_Transfer_Phase, _capPhase.index, 1);
 
                                 if (_pterm != null)
                                 {
-                                    QIMsg _ptermpkt = ObjComm.objhelper.GetExpectedPacketfromPhase(_pterm, MsgType.EPT, 1);
+                                    QIMsg _ptermpkt = ObjComm.objhelper.GetExpectedPacketfromPhase(_pterm, MsgType.EndPowerTransfer, 1);
 
                                     // T_terminate is measured from the GRQ packet to the EPT in
                                     // the power-transfer phase.
@@ -208,7 +208,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                     // No later power-transfer phase is reported as failing to
                                     // detach within 28 ms.
                                     qITerm.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms", -1);
-                                    qITerm.UpdateTestResult(TestResult.TEST_RESULT_FAIL);
+                                    qITerm.UpdateTestResult(TestResult.FAIL);
                                     qITest.AddTest(qITerm);
                                 }
                                 ObjComm.objhelper.VerifyConfigurationPacket(qIconfig, _configpkt);
@@ -216,21 +216,21 @@ namespace QiDataModel.QITestCasesV_1_3
                             }
                             else
                             {
-                                qIconfig.UpdateTestResult(TestResult.TEST_RESULT_NA);
+                                qIconfig.UpdateTestResult(TestResult.NA);
                                 qIconfig.UpdateTestDesc("Tester unable to send CFG packet, verify the set up and rerun.", -1);
                                 qITest.AddTest(qIconfig);
                             }
                         }
                         else
                         {
-                            qIconfig.UpdateTestResult(TestResult.TEST_RESULT_NA);
+                            qIconfig.UpdateTestResult(TestResult.NA);
                             qIconfig.UpdateTestDesc("BSUT unable to enter configuration phase, Verify the setup and rerun", -1);
                             qITest.AddTest(qIconfig);
                         }
                     }
                     else
                     {
-                        qIPkt_Iden.UpdateTestResult(TestResult.TEST_RESULT_NA);
+                        qIPkt_Iden.UpdateTestResult(TestResult.NA);
                         qIPkt_Iden.UpdateTestDesc("Tester unable to send GRQ/cap packet", -1);
                         qITest.AddTest(qIPkt_Iden);
                     }
@@ -240,7 +240,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // Without an identification phase, termination is judged with the GRQ packet
                     // length.
-                    ObjComm.objhelper.ValidateIllegalPacketsTermination_Neg(qIPkt_Iden, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.GRQ));
+                    ObjComm.objhelper.ValidateIllegalPacketsTermination_Neg(qIPkt_Iden, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.GeneralRequest));
                     qITest.AddTest(qIPkt_Iden);
                 }
 
@@ -265,11 +265,11 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> _msgs = new List<StatusMessageElement>();
 
-            StatusMessageElement _msg1 = new StatusMessageElement(MsgType.CFG, false, 1);
+            StatusMessageElement _msg1 = new StatusMessageElement(MsgType.Configuration, false, 1);
             _msg1.strReceivedExpData = "Tester sent Configuration packet.";
             _msg1.strNotreceivedExpData = "Tester yet to send configuration packet, please adjust the coil!";
             _msgs.Add(_msg1);
-            StatusMessageElement _msg2 = new StatusMessageElement(MsgType.GRQ, false, 2);
+            StatusMessageElement _msg2 = new StatusMessageElement(MsgType.GeneralRequest, false, 2);
             _msg2.strReceivedExpData = "Tester sent General Request data packet.";
             _msg2.strNotreceivedExpData = "Tester yet to send General Request data packet, please adjust the coil!";
             _msgs.Add(_msg2);

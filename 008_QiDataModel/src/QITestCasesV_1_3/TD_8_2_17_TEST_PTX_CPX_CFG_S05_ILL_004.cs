@@ -55,18 +55,18 @@ namespace QiDataModel.QITestCasesV_1_3
                 lilleegalByes = ObjComm.EnumDecodeV_1_3(AdditionalTestcasesEnum_V_1_3.Illegal_SRQ_GP);
                 // The illegal bytes go in with the start command, so the tester can send them
                 // itself in the power phase instead of this code timing them.
-                ObjComm.StartTestCase_V_1_3(17, CoilType.PrimaryCoil, SectionID.Power_InBand, false, true, lilleegalByes, false);
-                ObjComm.Pol_UserInteractions(TestAction.StartPower_Without_SignalReset, CoilType.PrimaryCoil);
+                ObjComm.StartTestCase_V_1_3(17, CoilType.PRIMARY_COIL, SectionID.Power_InBand, false, true, lilleegalByes, false);
+                ObjComm.Pol_UserInteractions(TestAction.StartPower_Without_SignalReset, CoilType.PRIMARY_COIL);
                 // The 500 ms pause sits between starting power and waiting for signal strength;
                 // shortening it changes what the second interaction sees.
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TestAction.Wait_For_Signal_Strength, CoilType.PrimaryCoil);
+                ObjComm.Pol_UserInteractions(TestAction.Wait_For_Signal_Strength, CoilType.PRIMARY_COIL);
                 // Blocks until both status messages from AddStatusMsgs are seen or the one minute
                 // delay runs out; the capture is taken either way.
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
                 // Only the first helper is ever validated, so running this method twice adds a
                 // second capture that ValidateTest never reads.
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PrimaryCoil));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PRIMARY_COIL));
 
             }
             ObjComm.Stop_Service(testCase.TestId, null, false);
@@ -124,7 +124,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                         if (idn_qiPhaseControl != null)
                         {
-                            QIMsg idnPkt = ObjComm.objhelper.GetExpectedPacketfromPhase(idn_qiPhaseControl, MsgType.ConfigurationPacket, 1);
+                            QIMsg idnPkt = ObjComm.objhelper.GetExpectedPacketfromPhase(idn_qiPhaseControl, MsgType.Configuration, 1);
                             if (idnPkt != null)
                             {
                                 QIMsgElement req_specific = ObjComm.objhelper.GetQIdecodedElement(pkt81.iMsgElements, MsgDecodedEnum.Request_For_Specific_Request_PTX);
@@ -132,7 +132,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // value in hex.
                                 if (req_specific.DecodedVal == 1)
                                 {
-                                    testValidation.UpdateTestResult(TestResult.Manual);
+                                    testValidation.UpdateTestResult(TestResult.MANUAL);
                                     testValidation.UpdateTestDesc("Tester sent SRQ data packet with request as " + req_specific.ParamValue.ToString("X"));
 
                                 }
@@ -152,7 +152,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // this step always needs human review.
                                 if (cfgPkt.msgType == pkt81.msgType)
                                 {
-                                    testValidation.UpdateTestResult(TestResult.Manual);
+                                    testValidation.UpdateTestResult(TestResult.MANUAL);
                                     testValidation.UpdateTestDesc("SRQ packet is sent next immediate to CFG packet");
                                     qITest.AddTest(testValidation);
                                 }
@@ -162,11 +162,11 @@ namespace QiDataModel.QITestCasesV_1_3
                                     testValidation.UpdateTestDesc("SRQ packet is not sent next immediate to CFG packet, Verify the setup and rerun");
                                     qITest.AddTest(testValidation);
                                 }
-                                QIPhaseControl power_tx_qiPhaseControl2 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer, power_tx_qiPhaseControl1.index, 1, MsgType.CommonMsgs);
+                                QIPhaseControl power_tx_qiPhaseControl2 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, power_tx_qiPhaseControl1.index, 1, MsgType.CommonMsgs);
                                 if (power_tx_qiPhaseControl2 != null)
                                 {
 
-                                    QIMsg endPowerPkt = ObjComm.objhelper.GetExpectedPacketfromPhase(power_tx_qiPhaseControl2, MsgType.EndPower, 1);
+                                    QIMsg endPowerPkt = ObjComm.objhelper.GetExpectedPacketfromPhase(power_tx_qiPhaseControl2, MsgType.EndPowerTransfer, 1);
                                     // The end power packet is not null-checked; GetT_terminate
                                     // receives it as found.
                                     ObjComm.objhelper.GetT_terminate(TestValidation1, endPowerPkt, pkt81);
@@ -220,7 +220,7 @@ namespace QiDataModel.QITestCasesV_1_3
             catch (Exception ex)
             {
                 // Any exception stops validation; sub-tests added before it stay in the result.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + "--> ValidateTest()" + ex?.ToString());
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + "--> ValidateTest()" + ex?.ToString());
             }
 
             return bRes;
@@ -231,7 +231,7 @@ namespace QiDataModel.QITestCasesV_1_3
             List<StatusMessageElement> Elments = new List<StatusMessageElement>();
             // Index 1 and 2 set the order the two packets are expected in: configuration first,
             // then the illegal packet.
-            StatusMessageElement currentsElement = new StatusMessageElement(MsgType.ConfigurationPacket, false, 1, MsgDecodedEnum.tempEnm);
+            StatusMessageElement currentsElement = new StatusMessageElement(MsgType.Configuration, false, 1, MsgDecodedEnum.tempEnm);
             currentsElement.strReceivedExpData = "Tester sent Configuration packet.";
             currentsElement.strNotreceivedExpData = "Tester yet to send configuration packet, please adjust the coil!";
             Elments.Add(currentsElement);

@@ -49,16 +49,16 @@ namespace QiDataModel.QITestCasesV_1_3
                 lilleegalByes = ObjComm.EnumDecodeV_1_3(AdditionalTestcasesEnum_V_1_3.Illegal_FOD_QF);
                 // The illegal bytes go in with the start command, so the tester can send them
                 // itself in the power phase instead of this code timing them.
-                ObjComm.StartTestCase_V_1_3(17, CoilType.PrimaryCoil, SectionID.Power_InBand, false, true, lilleegalByes, false);
-                ObjComm.Pol_UserInteractions(TestAction.StartPower_Without_SignalReset, CoilType.PrimaryCoil);
+                ObjComm.StartTestCase_V_1_3(17, CoilType.PRIMARY_COIL, SectionID.Power_InBand, false, true, lilleegalByes, false);
+                ObjComm.Pol_UserInteractions(TestAction.StartPower_Without_SignalReset, CoilType.PRIMARY_COIL);
                 // The 500 ms pause sits between starting power and waiting for signal strength;
                 // shortening it changes what the second interaction sees.
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TestAction.Wait_For_Signal_Strength, CoilType.PrimaryCoil);
+                ObjComm.Pol_UserInteractions(TestAction.Wait_For_Signal_Strength, CoilType.PRIMARY_COIL);
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
                 // Only the first helper is ever validated, so running this method twice adds a
                 // second capture that ValidateTest never reads.
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PrimaryCoil));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PRIMARY_COIL));
 
             }
             ObjComm.Stop_Service(testCase.TestId, null, false);
@@ -108,7 +108,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                         if (idn_qiPhaseControl != null)
                         {
-                            QIMsg idnPkt = ObjComm.objhelper.GetExpectedPacketfromPhase(idn_qiPhaseControl, MsgType.ConfigurationPacket, 1);
+                            QIMsg idnPkt = ObjComm.objhelper.GetExpectedPacketfromPhase(idn_qiPhaseControl, MsgType.Configuration, 1);
                             if (idnPkt != null)
                             {
                                 QIMsgElement ctrl_ptx = ObjComm.objhelper.GetQIdecodedElement(pkt81.iMsgElements, MsgDecodedEnum.Control_PTX);
@@ -116,7 +116,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // "expected is 39" next to a hex value.
                                 if (ctrl_ptx.DecodedVal == 57)
                                 {
-                                    testValidation.UpdateTestResult(TestResult.Manual);
+                                    testValidation.UpdateTestResult(TestResult.MANUAL);
                                     testValidation.UpdateTestDesc("Tester sent FOD data packet with support data as " + ctrl_ptx.ParamValue.ToString("X"));
 
                                 }
@@ -136,7 +136,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // this step always needs human review.
                                 if (cfgPkt.msgType == pkt81.msgType)
                                 {
-                                    testValidation.UpdateTestResult(TestResult.Manual);
+                                    testValidation.UpdateTestResult(TestResult.MANUAL);
                                     testValidation.UpdateTestDesc("FOD packet is send next immediate to CFG packet");
                                     qITest.AddTest(testValidation);
                                 }
@@ -146,10 +146,10 @@ namespace QiDataModel.QITestCasesV_1_3
                                     testValidation.UpdateTestDesc("FOD packet is not send next immediate to CFG packet, Verify the setup and rerun");
                                     qITest.AddTest(testValidation);
                                 }
-                                QIPhaseControl power_tx_qiPhaseControl2 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer, power_tx_qiPhaseControl1.index, 1, MsgType.CommonMsgs);
+                                QIPhaseControl power_tx_qiPhaseControl2 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, power_tx_qiPhaseControl1.index, 1, MsgType.CommonMsgs);
                                 if (power_tx_qiPhaseControl2 != null)
                                 {
-                                    QIMsg endPowerPkt = ObjComm.objhelper.GetExpectedPacketfromPhase(power_tx_qiPhaseControl2, MsgType.EndPower, 1);
+                                    QIMsg endPowerPkt = ObjComm.objhelper.GetExpectedPacketfromPhase(power_tx_qiPhaseControl2, MsgType.EndPowerTransfer, 1);
                                     // The end power packet is not null-checked before the timing
                                     // call.
                                     ObjComm.objhelper.GetT_terminate(TestValidation1, endPowerPkt, pkt81);
@@ -204,7 +204,7 @@ namespace QiDataModel.QITestCasesV_1_3
             catch (Exception ex)
             {
                 // Any exception stops validation; sub-tests added before it stay in the result.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + "--> ValidateTest()" + ex?.ToString());
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + "--> ValidateTest()" + ex?.ToString());
             }
 
             return bRes;
@@ -215,7 +215,7 @@ namespace QiDataModel.QITestCasesV_1_3
             List<StatusMessageElement> Elments = new List<StatusMessageElement>();
             // Index 1 and 2 set the order the two packets are expected in: configuration first,
             // then the FOD report.
-            StatusMessageElement currentsElement = new StatusMessageElement(MsgType.ConfigurationPacket, false, 1, MsgDecodedEnum.tempEnm);
+            StatusMessageElement currentsElement = new StatusMessageElement(MsgType.Configuration, false, 1, MsgDecodedEnum.tempEnm);
             currentsElement.strReceivedExpData = "Tester sent Configuration packet.";
             currentsElement.strNotreceivedExpData = "Tester yet to send configuration packet, please adjust the coil!";
             Elments.Add(currentsElement);

@@ -50,16 +50,16 @@ namespace QiDataModel.QITestCasesV_1_3
                 lilleegalByes = ObjComm.EnumDecodeV_1_3(AdditionalTestcasesEnum_V_1_3.Illegal_WPID_HI);
                 // The illegal bytes go in with the start command, so the tester can send them
                 // itself in the power phase instead of this code timing them.
-                ObjComm.StartTestCase_V_1_3(17, CoilType.PrimaryCoil, SectionID.Power_InBand, false, true, lilleegalByes, false);
-                ObjComm.Pol_UserInteractions(TestAction.StartPower_Without_SignalReset, CoilType.PrimaryCoil);
+                ObjComm.StartTestCase_V_1_3(17, CoilType.PRIMARY_COIL, SectionID.Power_InBand, false, true, lilleegalByes, false);
+                ObjComm.Pol_UserInteractions(TestAction.StartPower_Without_SignalReset, CoilType.PRIMARY_COIL);
                 // The 500 ms pause sits between starting power and waiting for signal strength;
                 // shortening it changes what the second interaction sees.
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TestAction.Wait_For_Signal_Strength, CoilType.PrimaryCoil);
+                ObjComm.Pol_UserInteractions(TestAction.Wait_For_Signal_Strength, CoilType.PRIMARY_COIL);
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
                 // Only the first helper is ever validated, so running this method twice adds a
                 // second capture that ValidateTest never reads.
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PrimaryCoil));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PRIMARY_COIL));
             }
             ObjComm.Stop_Service(testCase.TestId, null, false);
             return bRes;
@@ -101,7 +101,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // The WPID packet is found by the EPTReason type, the same type used for its
                     // length and its status message.
-                    QIMsg pkt81 = ObjComm.objhelper.GetExpectedPacketfromPhase(power_tx_qiPhaseControl1, MsgType.EPTReason, 1);
+                    QIMsg pkt81 = ObjComm.objhelper.GetExpectedPacketfromPhase(power_tx_qiPhaseControl1, MsgType.EndPowerTransfer, 1);
                     if (pkt81 != null)
                     {
                         // Looks back from the power phase, so only a configuration packet sent
@@ -110,7 +110,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                         if (idn_qiPhaseControl != null)
                         {
-                            QIMsg idnPkt = ObjComm.objhelper.GetExpectedPacketfromPhase(idn_qiPhaseControl, MsgType.ConfigurationPacket, 1);
+                            QIMsg idnPkt = ObjComm.objhelper.GetExpectedPacketfromPhase(idn_qiPhaseControl, MsgType.Configuration, 1);
                             if (idnPkt != null)
                             {
                                 QIMsgElement mfgcode_wpid = ObjComm.objhelper.GetQIdecodedElement(pkt81.iMsgElements, MsgDecodedEnum.MFGCode_WPID);
@@ -120,11 +120,11 @@ namespace QiDataModel.QITestCasesV_1_3
                                 if (mfgcode_wpid.ParamValue == 2330273
                                     && serialnumber_wpid.ParamValue == 21446)
                                 {
-                                    testValidation.UpdateTestResult(TestResult.Manual);
+                                    testValidation.UpdateTestResult(TestResult.MANUAL);
                                     // The two description calls are made in this order, the code
                                     // value with its start time first and then the serial field.
                                     testValidation.UpdateTestDesc("Tester sent WPID data packet is " + mfgcode_wpid.ParamValue.ToString() +
-                                        " at " + ModuleHelper.FormatTime((pkt81.dStartTime), Units.ms));
+                                        " at " + ModuleHelper.FormatTime((pkt81.dStartTime), Units.MS));
                                      testValidation.UpdateTestDesc("Tester sent WPID packet With CRC value " + serialnumber_wpid.ParamValue.ToString());
 
                                 }
@@ -132,7 +132,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 {
                                     testValidation.UpdateTestResult(TestResult.FAIL_To_Capture);
                                     testValidation.UpdateTestDesc("Tester sent WPID data packet is " + mfgcode_wpid.ParamValue.ToString() +
-                                       " at " + ModuleHelper.FormatTime((pkt81.dStartTime), Units.ms));
+                                       " at " + ModuleHelper.FormatTime((pkt81.dStartTime), Units.MS));
                                     testValidation.UpdateTestDesc("Tester sent WPID packet With CRC value " + serialnumber_wpid.ParamValue.ToString());
                                 }
                                 // Takes the message just after the configuration packet; the next
@@ -145,7 +145,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // this step always needs human review.
                                 if (cfgPkt.msgType == pkt81.msgType)
                                 {
-                                    testValidation.UpdateTestResult(TestResult.Manual);
+                                    testValidation.UpdateTestResult(TestResult.MANUAL);
                                     testValidation.UpdateTestDesc("WPID packet is sent next immediate to CFG packet");
                                     qITest.AddTest(testValidation);
                                 }
@@ -155,11 +155,11 @@ namespace QiDataModel.QITestCasesV_1_3
                                     testValidation.UpdateTestDesc("WPID packet is not sent next immediate to CFG packet, Verify the setup and rerun");
                                     qITest.AddTest(testValidation);
                                 }
-                                QIPhaseControl power_tx_qiPhaseControl2 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer, power_tx_qiPhaseControl1.index, 1, MsgType.CommonMsgs);
+                                QIPhaseControl power_tx_qiPhaseControl2 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, power_tx_qiPhaseControl1.index, 1, MsgType.CommonMsgs);
                                 if (power_tx_qiPhaseControl2 != null)
                                 {
 
-                                    QIMsg endPowerPkt = ObjComm.objhelper.GetExpectedPacketfromPhase(power_tx_qiPhaseControl2, MsgType.EndPower, 1);
+                                    QIMsg endPowerPkt = ObjComm.objhelper.GetExpectedPacketfromPhase(power_tx_qiPhaseControl2, MsgType.EndPowerTransfer, 1);
                                     // The end power packet is not null-checked before the timing
                                     // call.
                                     ObjComm.objhelper.GetT_terminate(TestValidation1, endPowerPkt, pkt81);
@@ -205,7 +205,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     // No power phase was captured, so termination is checked using the EPTReason
                     // length.
                     ObjComm.objhelper.ValidateIllegalPacketsTermination_Neg(testValidation, qIvalidationhelper,
-                            EnumHelper.GetMsgLengthfromEnum(MsgType.EPTReason));
+                            EnumHelper.GetMsgLengthfromEnum(MsgType.EndPowerTransfer));
                     qITest.AddTest(testValidation);
 
                 }
@@ -214,7 +214,7 @@ namespace QiDataModel.QITestCasesV_1_3
             catch (Exception ex)
             {
                 // Any exception stops validation; sub-tests added before it stay in the result.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + "--> ValidateTest()" + ex?.ToString());
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + "--> ValidateTest()" + ex?.ToString());
             }
 
             return bRes;
@@ -225,13 +225,13 @@ namespace QiDataModel.QITestCasesV_1_3
             List<StatusMessageElement> Elments = new List<StatusMessageElement>();
             // Index 1 and 2 set the order the two packets are expected in: configuration first,
             // then the WPID packet.
-            StatusMessageElement currentsElement = new StatusMessageElement(MsgType.ConfigurationPacket, false, 1, MsgDecodedEnum.tempEnm);
+            StatusMessageElement currentsElement = new StatusMessageElement(MsgType.Configuration, false, 1, MsgDecodedEnum.tempEnm);
             currentsElement.strReceivedExpData = "Tester sent Configuration packet.";
             currentsElement.strNotreceivedExpData = "Tester yet to send configuration packet, please adjust the coil!";
             Elments.Add(currentsElement);
             // The status message looks for EPTReason, so the WPID packet is counted under that
             // type.
-            StatusMessageElement currentElment = new StatusMessageElement(MsgType.EPTReason, false, 2, MsgDecodedEnum.tempEnm);
+            StatusMessageElement currentElment = new StatusMessageElement(MsgType.EndPowerTransfer, false, 2, MsgDecodedEnum.tempEnm);
             currentElment.strReceivedExpData = "Tester sent WPID/hi data packet.";
             currentElment.strNotreceivedExpData = "Tester yet to send WPID/hi data packet, please adjust the coil!";
             Elments.Add(currentElment);

@@ -110,7 +110,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // An empty capture list means ExecuteTestcase did not run or was not selected,
                     // which is reported as a setup error rather than a failure.
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Error);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.ERROR);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -137,14 +137,14 @@ namespace QiDataModel.QITestCasesV_1_3
                 // termination check, which uses the WPID/lo packet length.
                 if (qIPhase != null)
                 {
-                    QIMsg cfg_musg = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhase, MsgType.WPID_LO, 1);                    
+                    QIMsg cfg_musg = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhase, MsgType.WirelessPowerIDPacketLSB, 1);                    
                     if (cfg_musg != null)
                     {
                         //CNF(BSUT)->CFG(Tester) Phase.
                         QIPhaseControl qIPhase_cnf = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.CFG_To_CNF, qIPhase.index);
                         if (qIPhase_cnf != null)
                         {
-                            QIMsg cfg_pkt2_cnf = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhase_cnf, MsgType.CFG, 1);
+                            QIMsg cfg_pkt2_cnf = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhase_cnf, MsgType.Configuration, 1);
                             if (cfg_pkt2_cnf != null)
                             {
                                 QIMsgElement qIMsgdecodedEle2 = ObjComm.objhelper.GetQIdecodedElement(cfg_musg.iMsgElements, MsgDecodedEnum.WPID);
@@ -154,14 +154,14 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // failure.
                                 if (qIMsgdecodedEle2.ParamValue == 2330273 && qIMsgdecodedEle3.ParamValue == 21446)
                                 {
-                                    qITest1.UpdateTestResult(TestResult.Pass);
-                                    qITest1.UpdateTestDesc("Tester sent WPID data packet is " + qIMsgdecodedEle2.ParamValue.ToString() + " at " +  ModuleHelper.FormatTime(cfg_musg.dStartTime, Units.milli));
+                                    qITest1.UpdateTestResult(TestResult.PASS);
+                                    qITest1.UpdateTestDesc("Tester sent WPID data packet is " + qIMsgdecodedEle2.ParamValue.ToString() + " at " +  ModuleHelper.FormatTime(cfg_musg.dStartTime, Units.MILLI));
                                     qITest1.UpdateTestDesc("Tester sent WPID packet With CRC value " + qIMsgdecodedEle3.ParamValue.ToString());
                                 }
                                 else
                                 {
-                                    qITest1.UpdateTestResult(TestResult.Error);
-                                    qITest1.UpdateTestDesc("Tester sent WPID data packet is " + qIMsgdecodedEle2.ParamValue.ToString() + " at " + ModuleHelper.FormatTime(cfg_musg.dStartTime, Units.milli));
+                                    qITest1.UpdateTestResult(TestResult.ERROR);
+                                    qITest1.UpdateTestDesc("Tester sent WPID data packet is " + qIMsgdecodedEle2.ParamValue.ToString() + " at " + ModuleHelper.FormatTime(cfg_musg.dStartTime, Units.MILLI));
                                     qITest1.UpdateTestDesc("Tester sent WPID packet With CRC value " + qIMsgdecodedEle3.ParamValue.ToString());
                                 }
                                 //Store the Timing Results for this test.
@@ -173,13 +173,13 @@ namespace QiDataModel.QITestCasesV_1_3
 
                                 if (qImsg7.msgType == cfg_musg.msgType)
                                 {
-                                    qITest1.UpdateTestResult(TestResult.Pass);
+                                    qITest1.UpdateTestResult(TestResult.PASS);
                                     qITest1.UpdateTestDesc("WPID packet is sent next immediate to CFG packet");
                                     qITest.AddTest(qITest1);
                                 }
                                 else
                                 {
-                                    qITest1.UpdateTestResult(TestResult.Error);
+                                    qITest1.UpdateTestResult(TestResult.ERROR);
                                     qITest1.UpdateTestDesc("WPID packet is not sent next immediate to CFG packet, Verify the setup and rerun");
                                     qITest.AddTest(qITest1);
                                 }
@@ -189,7 +189,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 QIPhaseControl qIPhase_PMC = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PMC, qIPhase.index);
                                 if (qIPhase_PMC != null)
                                 {
-                                    QIMsg detach_pkt = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhase_PMC, MsgType.End_Power_Transfer, 1);
+                                    QIMsg detach_pkt = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhase_PMC, MsgType.EndPowerTransfer, 1);
                                     // T_terminate is measured from the illegal WPID/lo packet to
                                     // the end power transfer packet.
                                     ObjComm.objhelper.GetT_terminate(qITest2, detach_pkt, cfg_musg);
@@ -200,7 +200,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                     // The description is set before the result here, the reverse
                                     // of the other branches.
                                     qITest2.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                                    qITest2.UpdateTestResult(TestResult.Fail);
+                                    qITest2.UpdateTestResult(TestResult.FAIL);
                                     qITest.AddTest(qITest2);
                                 }
                                 ObjComm.objhelper.VerifyConfigurationPacket(qITest3, cfg_pkt2_cnf, -1, -1, 0, -1);
@@ -208,35 +208,35 @@ namespace QiDataModel.QITestCasesV_1_3
                             }
                             else
                             {
-                                qITest3.UpdateTestResult(TestResult.Error);
+                                qITest3.UpdateTestResult(TestResult.ERROR);
                                 qITest3.UpdateTestDesc("Tester unable to send CFG packet, verify the set up and rerun.");
                                 qITest.AddTest(qITest3);
                             }
                         }
                         else
                         {
-                            qITest3.UpdateTestResult(TestResult.Error);
+                            qITest3.UpdateTestResult(TestResult.ERROR);
                             qITest3.UpdateTestDesc("BSUT unable to enter configuration phase, Verify the setup and rerun");
                             qITest.AddTest(qITest3);
                         }
                     }
                     else
                     {
-                        qITest1.UpdateTestResult(TestResult.Error);
+                        qITest1.UpdateTestResult(TestResult.ERROR);
                         qITest1.UpdateTestDesc("Tester unable to send WPID/lo packet");
                         qITest.AddTest(qITest1);
                     }
                 }
                 else
                 {
-                    ObjComm.objhelper.ValidateIllegalPacketsTermination_Neg(qITest1, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.WPID_LO));
+                    ObjComm.objhelper.ValidateIllegalPacketsTermination_Neg(qITest1, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.WirelessPowerIDPacketLSB));
                     qITest.AddTest(qITest1);
                 }
             }
             catch (Exception ex)
             {
                 // Exceptions are only logged; the sub tests added so far stay in qITest.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Exception, testCase.TestId + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.EXCEPTION, testCase.TestId + " --> ValidateTest()" + ex);
             }
             return RetVal;
         }
@@ -245,12 +245,12 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> statusMessageElements = new List<StatusMessageElement>
             {
-                new StatusMessageElement(MsgType.CFG, false, 1, MsgDecodedEnum.TUNEDFREQ)
+                new StatusMessageElement(MsgType.Configuration, false, 1, MsgDecodedEnum.TUNEDFREQ)
                 {
                     strReceivedExpData = "Tester sent Configuration packet.",
                     strNotreceivedExpData = "Tester yet to send configuration packet, please adjust the coil!"
                 },
-                new StatusMessageElement(MsgType.WPID_LO, false, 2, MsgDecodedEnum.TUNEDFREQ)
+                new StatusMessageElement(MsgType.WirelessPowerIDPacketLSB, false, 2, MsgDecodedEnum.TUNEDFREQ)
                 {
                     strReceivedExpData = "Tester sent WPID/lo data packet.",
                     strNotreceivedExpData = "Tester yet to send WPID/lo data packet, please adjust the coil!"

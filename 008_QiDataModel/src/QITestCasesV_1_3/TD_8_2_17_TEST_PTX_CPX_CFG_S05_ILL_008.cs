@@ -96,7 +96,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Error);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.ERROR);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -116,7 +116,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 QIPhaseControl qIPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.CFG_To_WPT,0);
                 if (qIPhase != null)
                 {
-                    QIMsg cfg_rp_pkt = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhase, MsgType.RP, 1);
+                    QIMsg cfg_rp_pkt = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhase, MsgType.ReceivedPower, 1);
 
                     if (cfg_rp_pkt != null)
                     {
@@ -127,7 +127,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         QIPhaseControl qIPhase_cnf = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.CFG_To_CNF,  qIPhase.index);
                         if (qIPhase_cnf != null)
                         {
-                            QIMsg cfg_pkt2_cnf  = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhase_cnf, MsgType.CFG, 1);
+                            QIMsg cfg_pkt2_cnf  = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhase_cnf, MsgType.Configuration, 1);
                             if (cfg_pkt2_cnf != null)
                             {
                                 QIMsgElement qIMsgdecodedEle2 = ObjComm.objhelper.GetQIdecodedElement(cfg_rp_pkt.iMsgElements, MsgDecodedEnum.CMDBTYPE);
@@ -136,12 +136,12 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // directly.
                                 if (qIMsgdecodedEle2.ParamValue == 14866)
                                 {
-                                    qITest1.UpdateTestResult(TestResult.Pass);
+                                    qITest1.UpdateTestResult(TestResult.PASS);
                                     qITest1.UpdateTestDesc("Tester sent RP data packet with payload as 0x" + qIMsgdecodedEle2.ParamValue.ToString("X"));
                                 }
                                 else
                                 {
-                                    qITest1.UpdateTestResult(TestResult.Error);
+                                    qITest1.UpdateTestResult(TestResult.ERROR);
                                     qITest1.UpdateTestDesc("Tester sent RP data packet with payload as 0x" + qIMsgdecodedEle2.ParamValue.ToString("X"));
                                 }
                                 //Store the Timing Results for this test.
@@ -154,13 +154,13 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // intended sequence.
                                 if (qImsg7.msgType == cfg_rp_pkt.msgType)
                                 {
-                                    qITest1.UpdateTestResult(TestResult.Pass);
+                                    qITest1.UpdateTestResult(TestResult.PASS);
                                     qITest1.UpdateTestDesc("RP packet is sent next immediate to CFG packet");
                                     qITest.AddTest(qITest1);
                                 }
                                 else
                                 {
-                                    qITest1.UpdateTestResult(TestResult.Error);
+                                    qITest1.UpdateTestResult(TestResult.ERROR);
                                     qITest1.UpdateTestDesc("RP packet is not sent next immediate to CFG packet, Verify the setup and rerun");
                                     qITest.AddTest(qITest1);
                                 }
@@ -168,7 +168,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 QIPhaseControl qIPhase_PMC = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PMC, qIPhase.index);
                                 if (qIPhase_PMC != null)
                                 {
-                                    QIMsg detach_pkt = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhase_PMC, MsgType.End_Power_Transfer, 1);
+                                    QIMsg detach_pkt = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhase_PMC, MsgType.EndPowerTransfer, 1);
                                     // T_terminate is measured from the received power packet to
                                     // the end power transfer packet.
                                     ObjComm.objhelper.GetT_terminate(qITest2, detach_pkt, cfg_rp_pkt);
@@ -179,7 +179,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                     // Without a power control phase after the illegal packet, the
                                     // device is taken to have not detached within the limit.
                                     qITest2.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                                    qITest2.UpdateTestResult(TestResult.Fail);
+                                    qITest2.UpdateTestResult(TestResult.FAIL);
                                     qITest.AddTest(qITest2);
                                 }
                                 ObjComm.objhelper.VerifyConfigurationPacket(qITest3, cfg_pkt2_cnf, -1, -1, 0, -1);
@@ -187,21 +187,21 @@ namespace QiDataModel.QITestCasesV_1_3
                             }
                             else
                             {
-                                qITest3.UpdateTestResult(TestResult.Error);
+                                qITest3.UpdateTestResult(TestResult.ERROR);
                                 qITest3.UpdateTestDesc("Tester unable to send CFG packet, verify the set up and rerun.");
                                 qITest.AddTest(qITest3);
                             }
                         }
                         else
                         {
-                            qITest3.UpdateTestResult(TestResult.Error);
+                            qITest3.UpdateTestResult(TestResult.ERROR);
                             qITest3.UpdateTestDesc("BSUT unable to enter configuration phase, Verify the setup and rerun");
                             qITest.AddTest(qITest3);
                         }
                     }
                     else
                     {
-                        qITest1.UpdateTestResult(TestResult.Error);
+                        qITest1.UpdateTestResult(TestResult.ERROR);
                         qITest1.UpdateTestDesc("Tester unable to send RP/0 packet");
                         qITest.AddTest(qITest1);
                     }
@@ -210,14 +210,14 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // The fallback uses the length of the RP message type for the negative
                     // termination check.
-                    ObjComm.objhelper.ValidateIllegalPacketsTermination_Neg(qITest1, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.RP));
+                    ObjComm.objhelper.ValidateIllegalPacketsTermination_Neg(qITest1, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.ReceivedPower));
                     qITest.AddTest(qITest1);
                 }
             }
             catch (Exception ex)
             {
                 // Only logged; whatever sub tests were added before the exception are kept.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Exception, testCase.TestId + "--> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.EXCEPTION, testCase.TestId + "--> ValidateTest()" + ex);
             }
             return RetVal;
         }
@@ -226,12 +226,12 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> statusMessageElements = new List<StatusMessageElement>
             {
-                new StatusMessageElement(MsgType.CFG, false, 1, MsgDecodedEnum.TUNEDFREQ)
+                new StatusMessageElement(MsgType.Configuration, false, 1, MsgDecodedEnum.TUNEDFREQ)
                 {
                     strReceivedExpData = "Tester sent Configuration packet.",
                     strNotreceivedExpData = "Tester yet to send configuration packet, please adjust the coil!"
                 },
-                new StatusMessageElement(MsgType.RP, false, 2, MsgDecodedEnum.TUNEDFREQ)
+                new StatusMessageElement(MsgType.ReceivedPower, false, 2, MsgDecodedEnum.TUNEDFREQ)
                 {
                     strReceivedExpData = "Tester sent RP data packet.",
                     strNotreceivedExpData = "Tester yet to send RP data packet, please adjust the coil!"

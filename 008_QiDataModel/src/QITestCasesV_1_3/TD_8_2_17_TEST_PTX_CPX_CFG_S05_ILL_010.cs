@@ -134,10 +134,10 @@ namespace QiDataModel.QITestCasesV_1_3
                 // Looks for the first power-transfer phase from index 0. If none exists, the
                 // transmitter is assumed to have ended transfer, and the else branch checks
                 // termination instead.
-                QIPhaseControl ExpectedQIphase_Subtest1 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PT, 0, 1, MsgType.Ltt);
+                QIPhaseControl ExpectedQIphase_Subtest1 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 1, MsgType.Ltt);
                 if (ExpectedQIphase_Subtest1 != null)
                 {
-                    QIMsg ExpectedPkt_Subtest1 = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpectedQIphase_Subtest1, MsgType.RP_2_, 1);
+                    QIMsg ExpectedPkt_Subtest1 = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpectedQIphase_Subtest1, MsgType.ReceivedPower, 1);
                     if (ExpectedPkt_Subtest1 != null)
                     {
                         ObjComm.objhelper.VerifyRPP(qITestSubtest1, ExpectedPkt_Subtest1, 2);
@@ -146,7 +146,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         QIPhaseControl ConfigurationPhase = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.CT, ExpectedQIphase_Subtest1.index);
                         if (ConfigurationPhase != null)
                         {
-                            QIMsg CFGPacket = ObjComm.objhelper.GetExpectedPacketfromPhase(ConfigurationPhase, MsgType.Cfg, 1);
+                            QIMsg CFGPacket = ObjComm.objhelper.GetExpectedPacketfromPhase(ConfigurationPhase, MsgType.Configuration, 1);
                             if (CFGPacket != null)
                             {
                                 QIMsgElement RP_Data = ObjComm.objhelper.GetQIdecodedElement(ExpectedPkt_Subtest1.iMsgElements, MsgDecodedEnum.ReceiveExpireDelay);
@@ -154,7 +154,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // fault lies with the tester's injection, not the transmitter.
                                 if (RP_Data.ParamValue == 0x3A12)
                                 {
-                                    qITestSubtest1.UpdateTestResult(TestResult.Passed);
+                                    qITestSubtest1.UpdateTestResult(TestResult.PASS);
                                     qITestSubtest1.UpdateTestDesc("Tester sent RP data packet with payload as 0x" + RP_Data.ParamValue.ToString("X"));
                                 }
                                 else
@@ -170,7 +170,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // depends only on whether RP/2 directly followed Cfg.
                                 if (ImmedPkt.msgType == ExpectedPkt_Subtest1.msgType)
                                 {
-                                    qITestSubtest1.UpdateTestResult(TestResult.Passed);
+                                    qITestSubtest1.UpdateTestResult(TestResult.PASS);
                                     qITestSubtest1.UpdateTestDesc("RP packet is sent next immediate to CFG packet");
                                     qITest.AddTest(qITestSubtest1);
                                 }
@@ -186,7 +186,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 QIPhaseControl NegoPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.NT, ExpectedQIphase_Subtest1.index, 1, MsgType.Ltt);
                                 if (NegoPhase != null)
                                 {
-                                    QIMsg RPPPacket = ObjComm.objhelper.GetExpectedPacketfromPhase(NegoPhase, MsgType.RPP, 1);
+                                    QIMsg RPPPacket = ObjComm.objhelper.GetExpectedPacketfromPhase(NegoPhase, MsgType.ReceivedPower, 1);
                                     ObjComm.objhelper.GetT_terminate(qITestSubtest3, RPPPacket, ExpectedPkt_Subtest1);
                                     qITest.AddTest(qITestSubtest3);
                                 }
@@ -195,7 +195,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                     // No negotiation phase means no detach was seen, so
                                     // T_terminate is failed outright without a measurement.
                                     qITestSubtest3.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                                    qITestSubtest3.UpdateTestResult(TestResult.Failed);
+                                    qITestSubtest3.UpdateTestResult(TestResult.FAIL);
                                     qITest.AddTest(qITestSubtest3);
                                 }
                                 // negotiation_value 0 here, unlike 1 in the ADC and ADT cases.
@@ -228,7 +228,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // Without a power-transfer phase, termination is judged from the capture using
                     // the RP/2 message length.
-                    ObjComm.objhelper.ValidateIllegalPacketsTermination_Neg(qITestSubtest1, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.RP_2_));
+                    ObjComm.objhelper.ValidateIllegalPacketsTermination_Neg(qITestSubtest1, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.ReceivedPower));
                     qITest.AddTest(qITestSubtest1);
                 }
             }
@@ -245,11 +245,11 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> StatusmsgLst = new List<StatusMessageElement>();
-            StatusMessageElement statusmsg1 = new StatusMessageElement(MsgType.Cfg, false, 1, MsgDecodedEnum.CoilID);
+            StatusMessageElement statusmsg1 = new StatusMessageElement(MsgType.Configuration, false, 1, MsgDecodedEnum.CoilID);
             statusmsg1.strReceivedExpData = "Tester sent Configuration packet.";
             statusmsg1.strNotreceivedExpData = "Tester yet to send configuration packet, please adjust the coil!";
             StatusmsgLst.Add(statusmsg1);
-            StatusMessageElement statusmsg2 = new StatusMessageElement(MsgType.RP_2_, false, 2, MsgDecodedEnum.CoilID);
+            StatusMessageElement statusmsg2 = new StatusMessageElement(MsgType.ReceivedPower, false, 2, MsgDecodedEnum.CoilID);
             statusmsg2.strReceivedExpData = "Tester sent RP data packet.";
             statusmsg2.strNotreceivedExpData = "Tester yet to send RP data packet, please adjust the coil!";
             StatusmsgLst.Add(statusmsg2);

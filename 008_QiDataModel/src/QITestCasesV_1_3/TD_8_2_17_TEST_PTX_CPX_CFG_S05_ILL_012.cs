@@ -153,7 +153,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 QIPhaseControl Phases_8_2_17 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Phase_3, 0, 1, decodedmsgs.SRQ_AUTH);
                 if (Phases_8_2_17 != null)
                 {
-                    QIMsg TesterReqPacket = ObjComm.objhelper.GetExpectedPacketfromPhase(Phases_8_2_17, MsgType.ADC);
+                    QIMsg TesterReqPacket = ObjComm.objhelper.GetExpectedPacketfromPhase(Phases_8_2_17, MsgType.AuxiliaryDataControl);
                     if (TesterReqPacket != null)
                     {
                         QIMsgElement ADCTyperadc = ObjComm.objhelper.GetQIdecodedElement(TesterReqPacket.iMsgElements, MsgDecodedEnum.D_RequestReasonCode);
@@ -208,7 +208,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                                 // The search for the exit event only starts after the ADC phase,
                                 // so an exit seen earlier in the capture is not counted.
-                                QIPhaseControl AnywhereonCoilPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer, Phases_8_2_17.index, 1, decodedmsgs.BPPExited);
+                                QIPhaseControl AnywhereonCoilPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, Phases_8_2_17.index, 1, decodedmsgs.BPPExited);
                                 if (AnywhereonCoilPhase != null)
                                 {
                                     QIMsg TestercfgExtPacket = ObjComm.objhelper.GetExpectedPacketfromPhase(AnywhereonCoilPhase, MsgType.BPPExited);
@@ -262,7 +262,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // When no ADC phase was found, the ADC packet length lets the helper decide
                     // how the transmitter ended the transfer.
-                    ObjComm.objhelper.ValidateIllegalPacketsTermination_Neg(qIPPTerminateReqSubTest, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.ADC));
+                    ObjComm.objhelper.ValidateIllegalPacketsTermination_Neg(qIPPTerminateReqSubTest, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.AuxiliaryDataControl));
                     qITest.AddTest(qIPPTerminateReqSubTest);
                 }
             }
@@ -270,7 +270,7 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 // Any exception is only logged; the method then returns false and may leave some
                 // subtests unadded.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + et);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + et);
             }
             return retStatus;
         }
@@ -286,7 +286,7 @@ namespace QiDataModel.QITestCasesV_1_3
             Cnfgpacket.strReceivedExpData = "Tester sent Configuration packet.";
             Cnfgpacket.strNotreceivedExpData = "Tester yet to send configuration packet, please adjust the coil!";
             listmsgs.Add(Cnfgpacket);
-            StatusMessageElement SRQPacket = new StatusMessageElement(MsgType.ADC, false, 2);
+            StatusMessageElement SRQPacket = new StatusMessageElement(MsgType.AuxiliaryDataControl, false, 2);
             SRQPacket.strReceivedExpData = "Tester sent ADC data packet.";
             SRQPacket.strNotreceivedExpData = "Tester yet to send ADC data packet, please adjust the coil!";
             listmsgs.Add(SRQPacket);

@@ -149,7 +149,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 QIPhaseControl Phases_8_2_17 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Phase_3, 0, 1, decodedmsgs.SRQ_AUTH);
                 if (Phases_8_2_17 != null)
                 {
-                    QIMsg TesterReqPacket = ObjComm.objhelper.GetExpectedPacketfromPhase(Phases_8_2_17, MsgType.AD_type_1e);
+                    QIMsg TesterReqPacket = ObjComm.objhelper.GetExpectedPacketfromPhase(Phases_8_2_17, MsgType.ADT_1e);
                     if (TesterReqPacket != null)
                     {
                         // The payload is read from the authentication data element of the ADT/1e
@@ -207,7 +207,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                                 // The search for the exit event only starts after the ADT/1e
                                 // phase, so an exit seen earlier in the capture is not counted.
-                                QIPhaseControl AnywhereonCoilPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer, Phases_8_2_17.index, 1, decodedmsgs.BPPExited);
+                                QIPhaseControl AnywhereonCoilPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, Phases_8_2_17.index, 1, decodedmsgs.BPPExited);
                                 if (AnywhereonCoilPhase != null)
                                 {
                                     QIMsg TestercfgExtPacket = ObjComm.objhelper.GetExpectedPacketfromPhase(AnywhereonCoilPhase, MsgType.BPPExited);
@@ -263,7 +263,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // When no ADT/1e phase was found, the ADT/1e packet length lets the helper
                     // decide how the transmitter ended the transfer.
-                    ObjComm.objhelper.ValidateIllegalPacketsTermination_Neg(qIPPTerminateReqSubTest, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.AD_type_1e));
+                    ObjComm.objhelper.ValidateIllegalPacketsTermination_Neg(qIPPTerminateReqSubTest, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.ADT_1e));
                     qITest.AddTest(qIPPTerminateReqSubTest);
                 }
             }
@@ -271,7 +271,7 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 // Any exception is only logged; the method then returns false and may leave some
                 // subtests unadded.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + et);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + et);
             }
             return retStatus;
         }
@@ -287,7 +287,7 @@ namespace QiDataModel.QITestCasesV_1_3
             Cnfgpacket.strReceivedExpData = "Tester sent Configuration packet.";
             Cnfgpacket.strNotreceivedExpData = "Tester yet to send configuration packet, please adjust the coil!";
             listmsgs.Add(Cnfgpacket);
-            StatusMessageElement SRQPacket = new StatusMessageElement(MsgType.AD_type_1e, false, 2);
+            StatusMessageElement SRQPacket = new StatusMessageElement(MsgType.ADT_1e, false, 2);
             SRQPacket.strReceivedExpData = "Tester sent ADT/1e data packet.";
             SRQPacket.strNotreceivedExpData = "Tester yet to send ADT/1e data packet, please adjust the coil!";
             listmsgs.Add(SRQPacket);

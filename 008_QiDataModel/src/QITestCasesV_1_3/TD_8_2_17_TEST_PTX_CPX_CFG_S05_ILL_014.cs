@@ -120,7 +120,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.TEST_RESULT_NA);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.NA);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", -1);
                 }
             }
@@ -156,7 +156,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 if (_idenPhase != null)
                 {
-                    QIMsg _idenpkt = ObjComm.objhelper.GetExpectedPacketfromPhase(_idenPhase, MsgType.DSR, 1);
+                    QIMsg _idenpkt = ObjComm.objhelper.GetExpectedPacketfromPhase(_idenPhase, MsgType.DataStreamResponse, 1);
                     if (_idenpkt != null)
                     {
                         QIMsgElement _dsrElement = ObjComm.objhelper.GetQIdecodedElement(_idenpkt.iMsgElements, MsgDecodedEnum.DSR);
@@ -164,12 +164,12 @@ namespace QiDataModel.QITestCasesV_1_3
                         // case becomes NA rather than a fail.
                         if (_dsrElement.ParamValue == 0x33)
                         {
-                            qIPkt_Iden.UpdateTestResult(TestResult.TEST_RESULT_PASS);
+                            qIPkt_Iden.UpdateTestResult(TestResult.PASS);
                             qIPkt_Iden.UpdateTestDesc("Tester sent DSR/Poll data packet ", -1);
                         }
                         else
                         {
-                            qIPkt_Iden.UpdateTestResult(TestResult.TEST_RESULT_NA);
+                            qIPkt_Iden.UpdateTestResult(TestResult.NA);
                             qIPkt_Iden.UpdateTestDesc("Tester failed to send DSR/Poll data packet", -1);
                         }
                         // The CFG packet is searched for backwards from the DSR's phase, so only a
@@ -178,7 +178,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                         if (_configPhase != null)
                         {
-                            QIMsg _configpkt = ObjComm.objhelper.GetExpectedPacketfromPhase(_configPhase, MsgType.CFG, 1);
+                            QIMsg _configpkt = ObjComm.objhelper.GetExpectedPacketfromPhase(_configPhase, MsgType.Configuration, 1);
                             if (_configpkt != null)
                             {
                                 // The message directly after CFG must be the DSR itself; anything
@@ -190,24 +190,24 @@ namespace QiDataModel.QITestCasesV_1_3
                                 ModuleHelper.Map_TestResult_Index_Timing(qIPkt_Iden, chkpkt.GlobalPktIndex, chkpkt.dStartTime, chkpkt.dStopTime);
                                 if (chkpkt.msgType == _idenpkt.msgType)
                                 {
-                                    qIPkt_Iden.UpdateTestResult(TestResult.TEST_RESULT_PASS);
-                                    qIPkt_Iden.UpdateTestDesc("DSR packet is sent immediate after to CFG packetat " + ModuleHelper.FormatTime(_idenpkt.dStartTime, Units.us), -1);
+                                    qIPkt_Iden.UpdateTestResult(TestResult.PASS);
+                                    qIPkt_Iden.UpdateTestDesc("DSR packet is sent immediate after to CFG packetat " + ModuleHelper.FormatTime(_idenpkt.dStartTime, Units.US), -1);
                                     qITest.AddTest(qIPkt_Iden);
                                 }
                                 else
                                 {
-                                    qIPkt_Iden.UpdateTestResult(TestResult.TEST_RESULT_NA);
+                                    qIPkt_Iden.UpdateTestResult(TestResult.NA);
                                     qIPkt_Iden.UpdateTestDesc("DSR packet is not sent immediate after to CFG packet, Verify the setup and rerun", -1);
                                     qITest.AddTest(qIPkt_Iden);
                                 }
 
                                 // Looks for power transfer after the DSR's phase; its absence is
                                 // read as the transmitter having ended the transfer.
-                                QIPhaseControl _pterm = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.POWER_TRANSFER, _idenPhase.index, 1);
+                                QIPhaseControl _pterm = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, _idenPhase.index, 1);
 
                                 if (_pterm != null)
                                 {
-                                    QIMsg _ptermpkt = ObjComm.objhelper.GetExpectedPacketfromPhase(_pterm, MsgType.EPT, 1);
+                                    QIMsg _ptermpkt = ObjComm.objhelper.GetExpectedPacketfromPhase(_pterm, MsgType.EndPowerTransfer, 1);
 
                                     // T_terminate is timed from the DSR packet to the EPT found in
                                     // that phase; the EPT may be null if the phase has none.
@@ -219,7 +219,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                     // Reaching no power-transfer phase after the DSR is reported
                                     // as a failure to detach within 28 ms.
                                     qITerm.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms", -1);
-                                    qITerm.UpdateTestResult(TestResult.TEST_RESULT_FAIL);
+                                    qITerm.UpdateTestResult(TestResult.FAIL);
                                     qITest.AddTest(qITerm);
                                 }
                                 // The configuration packet is checked whenever it was found,
@@ -229,21 +229,21 @@ namespace QiDataModel.QITestCasesV_1_3
                             }
                             else
                             {
-                                qIconfig.UpdateTestResult(TestResult.TEST_RESULT_NA);
+                                qIconfig.UpdateTestResult(TestResult.NA);
                                 qIconfig.UpdateTestDesc("Tester unable to send CFG packet , verify the set up and rerun.", -1);
                                 qITest.AddTest(qIconfig);
                             }
                         }
                         else
                         {
-                            qIconfig.UpdateTestResult(TestResult.TEST_RESULT_NA);
+                            qIconfig.UpdateTestResult(TestResult.NA);
                             qIconfig.UpdateTestDesc("BSUT unable to enter configuration phase, Verify the setup and rerun", -1);
                             qITest.AddTest(qIconfig);
                         }
                     }
                     else
                     {
-                        qIPkt_Iden.UpdateTestResult(TestResult.TEST_RESULT_NA);
+                        qIPkt_Iden.UpdateTestResult(TestResult.NA);
                         qIPkt_Iden.UpdateTestDesc("Tester unable to send DSR/poll data packet", -1);
                         qITest.AddTest(qIPkt_Iden);
                     }
@@ -253,7 +253,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // Without a configuration phase the DSR length is passed so the helper can
                     // judge termination on the illegal packet alone.
-                    ObjComm.objhelper.ValidateIllegalPacketsTermination_Neg(qIPkt_Iden, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.DSR));
+                    ObjComm.objhelper.ValidateIllegalPacketsTermination_Neg(qIPkt_Iden, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.DataStreamResponse));
                     qITest.AddTest(qIPkt_Iden);
                 }
             }
@@ -278,11 +278,11 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> _msgs = new List<StatusMessageElement>();
 
-            StatusMessageElement _msg1 = new StatusMessageElement(MsgType.CFG, false, 1);
+            StatusMessageElement _msg1 = new StatusMessageElement(MsgType.Configuration, false, 1);
             _msg1.strReceivedExpData = "Tester sent Configuration packet.";
             _msg1.strNotreceivedExpData = "Tester yet to send configuration packet, please adjust the coil!";
             _msgs.Add(_msg1);
-            StatusMessageElement _msg2 = new StatusMessageElement(MsgType.DSR, false, 2);
+            StatusMessageElement _msg2 = new StatusMessageElement(MsgType.DataStreamResponse, false, 2);
             _msg2.strReceivedExpData = "Tester sent DSR data packet.";
             _msg2.strNotreceivedExpData = "Tester yet to send DSR data packet, please adjust the coil!";
             _msgs.Add(_msg2);

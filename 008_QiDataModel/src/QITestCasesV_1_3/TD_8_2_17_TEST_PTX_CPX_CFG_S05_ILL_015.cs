@@ -107,7 +107,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.TEST_RESULT_NA);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.NA);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", -1);
                 }
             }
@@ -139,25 +139,25 @@ namespace QiDataModel.QITestCasesV_1_3
                 Phase_Type _ptype = Phase_Type.CONFIG;
                 // A BPP transmitter never leaves configuration, so the NEGOTIATE packet is looked
                 // for in the configuration phase; other profiles put it in a negotiation phase.
-                if (QIHelper._dutProfile != DutProfile.BPP_PTx)
-                    _ptype = Phase_Type.NEGOTIATION;
+                if (QIHelper._dutProfile != DutProfile.BPP)
+                    _ptype = Phase_Type.Negotiation_Phase;
 
                 _pwrphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, _ptype, 0, 1);
                 if (_pwrphase != null)
                 {
-                    QIMsg _setptpkt = ObjComm.objhelper.GetExpectedPacketfromPhase(_pwrphase, MsgType.NEGOTIATE, 1);
+                    QIMsg _setptpkt = ObjComm.objhelper.GetExpectedPacketfromPhase(_pwrphase, MsgType.NEGO, 1);
                     if (_setptpkt != null)
                     {
                         // Marked PASS as soon as a NEGOTIATE packet is found; the adjacency check
                         // below can override this with NA.
-                        qIPkt_Iden.UpdateTestResult(TestResult.TEST_RESULT_PASS);
+                        qIPkt_Iden.UpdateTestResult(TestResult.PASS);
                         // The CFG packet must precede the phase holding NEGOTIATE, found by
                         // searching backwards from that phase's index.
                         QIPhaseControl _configPhase = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.SELECTION, _pwrphase.index);
 
                         if (_configPhase != null)
                         {
-                            QIMsg _configpkt = ObjComm.objhelper.GetExpectedPacketfromPhase(_configPhase, MsgType.CFG, 1);
+                            QIMsg _configpkt = ObjComm.objhelper.GetExpectedPacketfromPhase(_configPhase, MsgType.Configuration, 1);
                             if (_configpkt != null)
                             {
                                 // The packet right after CFG must be NEGOTIATE; chkpkt is not
@@ -166,24 +166,24 @@ namespace QiDataModel.QITestCasesV_1_3
                                 ModuleHelper.Map_TestResult_Index_Timing(qIPkt_Iden, chkpkt.GlobalPktIndex, chkpkt.dStartTime, chkpkt.dStopTime);
                                 if (chkpkt.msgType == _setptpkt.msgType)
                                 {
-                                    qIPkt_Iden.UpdateTestResult(TestResult.TEST_RESULT_PASS);
-                                    qIPkt_Iden.UpdateTestDesc("NEGO packet is sent next immediate to CFG packetat " + ModuleHelper.FormatTime(_setptpkt.dStartTime, Units.us), -1);
+                                    qIPkt_Iden.UpdateTestResult(TestResult.PASS);
+                                    qIPkt_Iden.UpdateTestDesc("NEGO packet is sent next immediate to CFG packetat " + ModuleHelper.FormatTime(_setptpkt.dStartTime, Units.US), -1);
                                     qITest.AddTest(qIPkt_Iden);
                                 }
                                 else
                                 {
-                                    qIPkt_Iden.UpdateTestResult(TestResult.TEST_RESULT_NA);
+                                    qIPkt_Iden.UpdateTestResult(TestResult.NA);
                                     qIPkt_Iden.UpdateTestDesc("NEGO packet is not sent next immediate to CFG packet, Verify the setup and rerun", -1);
                                     qITest.AddTest(qIPkt_Iden);
                                 }
 
                                 // Power transfer after the NEGOTIATE phase means the transmitter
                                 // did not end the transfer.
-                                QIPhaseControl _pterm = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.POWER_TRANSFER, _pwrphase.index, 1);
+                                QIPhaseControl _pterm = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, _pwrphase.index, 1);
 
                                 if (_pterm != null)
                                 {
-                                    QIMsg _ptermpkt = ObjComm.objhelper.GetExpectedPacketfromPhase(_pterm, MsgType.EPT, 1);
+                                    QIMsg _ptermpkt = ObjComm.objhelper.GetExpectedPacketfromPhase(_pterm, MsgType.EndPowerTransfer, 1);
 
                                     // Timing runs from the NEGOTIATE packet to the EPT of the
                                     // power-transfer phase.
@@ -195,7 +195,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                     // No power transfer after NEGOTIATE is reported as a failure
                                     // to detach within 28 ms.
                                     qITerm.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms", -1);
-                                    qITerm.UpdateTestResult(TestResult.TEST_RESULT_FAIL);
+                                    qITerm.UpdateTestResult(TestResult.FAIL);
                                     qITest.AddTest(qITerm);
                                 }
                                 ObjComm.objhelper.VerifyConfigurationPacket(qIconfig, _configpkt);
@@ -203,21 +203,21 @@ namespace QiDataModel.QITestCasesV_1_3
                             }
                             else
                             {
-                                qIconfig.UpdateTestResult(TestResult.TEST_RESULT_NA);
+                                qIconfig.UpdateTestResult(TestResult.NA);
                                 qIconfig.UpdateTestDesc("Tester unable to send CFG packet , verify the set up and rerun.", -1);
                                 qITest.AddTest(qIconfig);
                             }
                         }
                         else
                         {
-                            qIconfig.UpdateTestResult(TestResult.TEST_RESULT_NA);
+                            qIconfig.UpdateTestResult(TestResult.NA);
                             qIconfig.UpdateTestDesc("BSUT unable to enter configuration phase, Verify the setup and rerun", -1);
                             qITest.AddTest(qIconfig);
                         }
                     }
                     else
                     {
-                        qIPkt_Iden.UpdateTestResult(TestResult.TEST_RESULT_NA);
+                        qIPkt_Iden.UpdateTestResult(TestResult.NA);
                         qIPkt_Iden.UpdateTestDesc("Tester unable to send NEGO data packet", -1);
                         qITest.AddTest(qIPkt_Iden);
                     }
@@ -227,7 +227,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // When no phase holding NEGOTIATE was found, termination is judged using the
                     // NEGOTIATE packet length.
-                    ObjComm.objhelper.ValidateIllegalPacketsTermination_Neg(qIPkt_Iden, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.NEGOTIATE));
+                    ObjComm.objhelper.ValidateIllegalPacketsTermination_Neg(qIPkt_Iden, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.NEGO));
                     qITest.AddTest(qIPkt_Iden);
                 }
 
@@ -253,11 +253,11 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> _msgs = new List<StatusMessageElement>();
 
-            StatusMessageElement _msg1 = new StatusMessageElement(MsgType.CFG, false, 1);
+            StatusMessageElement _msg1 = new StatusMessageElement(MsgType.Configuration, false, 1);
             _msg1.strReceivedExpData = "Tester sent Configuration packet.";
             _msg1.strNotreceivedExpData = "Tester yet to send configuration packet, please adjust the coil!";
             _msgs.Add(_msg1);
-            StatusMessageElement _msg2 = new StatusMessageElement(MsgType.NEGOTIATE, false, 2);
+            StatusMessageElement _msg2 = new StatusMessageElement(MsgType.NEGO, false, 2);
             _msg2.strReceivedExpData = "Tester sent NEGO data packet.";
             _msg2.strNotreceivedExpData = "Tester yet to send NEGO data packet, please adjust the coil!";
             _msgs.Add(_msg2);

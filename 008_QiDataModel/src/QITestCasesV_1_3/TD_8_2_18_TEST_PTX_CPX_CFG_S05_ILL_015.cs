@@ -41,10 +41,10 @@ namespace QiDataModel.QITestCasesV_1_3
                 // The payload encoding Illegal_SRQ_RPR is handed to StartTestCase_V_1_3 as the
                 // scenario data.
                 Data = ObjComm.EnumDecodeV_1_3(AdditionalTestcasesEnum_V_1_3.Illegal_SRQ_RPR);
-                ObjComm.StartTestCase_V_1_3(18, CoilType.Coil1, SectionID.BModel1, false, true, Data);
-                ObjComm.Pol_UserInteractions(TestAction.DetachObject, CoilType.Coil1);
+                ObjComm.StartTestCase_V_1_3(18, CoilType.COIL1, SectionID.BModel1, false, true, Data);
+                ObjComm.Pol_UserInteractions(TestAction.DetachObject, CoilType.COIL1);
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TestAction.PlacefullfaradCapcitor, CoilType.Coil1);
+                ObjComm.Pol_UserInteractions(TestAction.PlacefullfaradCapcitor, CoilType.COIL1);
                 // Waits up to 180 for the CFG and SRQ status entries. Counting starts from
                 // iFWmsupdateCount, so earlier firmware messages are ignored.
                 ObjComm.waitforvalidMsgs(10, 180, ObjComm.iFWmsupdateCount, AddStatusMsgs());
@@ -86,7 +86,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 // The Specific Request is looked for in the first negotiation phase. That phase
                 // index then anchors the search for the earlier ID/Config phase and the later
                 // active-ping phase.
-                QIPhaseControl phaseControlPowerTransfer = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation, 0, 1);
+                QIPhaseControl phaseControlPowerTransfer = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, 0, 1);
                 if (phaseControlPowerTransfer != null)
                 {
                     QIMsg SRQData = ObjComm.objhelper.GetExpectedPacketfromPhase(phaseControlPowerTransfer, MsgType.SpecificRequest, 1);
@@ -95,7 +95,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         QIPhaseControl phaseControlIdAndCFG = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.IdAndConfiguration, phaseControlPowerTransfer.index);
                         if (phaseControlIdAndCFG != null)
                         {
-                            QIMsg ConfigPacket = ObjComm.objhelper.GetExpectedPacketfromPhase(phaseControlIdAndCFG, MsgType.Config, 1);
+                            QIMsg ConfigPacket = ObjComm.objhelper.GetExpectedPacketfromPhase(phaseControlIdAndCFG, MsgType.Configuration, 1);
                             if (ConfigPacket != null)
                             {
                                 // The message directly after CFG must be the SRQ. Only the message
@@ -103,13 +103,13 @@ namespace QiDataModel.QITestCasesV_1_3
                                 QIMsg ObjExpected = ObjComm.objhelper.GetImmediateQImsg(qIvalidationhelper.qIMsgs, ConfigPacket, true);
                                 if (ObjExpected.msgType == SRQData.msgType)
                                 {
-                                    Subtest1.UpdateTestResult(TestResult.Pass);
+                                    Subtest1.UpdateTestResult(TestResult.PASS);
                                     Subtest1.UpdateTestDesc("SRQ packet is send next after to CFG packet");
                                     qITest.AddTest(Subtest1);
                                 }
                                 else
                                 {
-                                    Subtest1.UpdateTestResult(TestResult.Fail);
+                                    Subtest1.UpdateTestResult(TestResult.FAIL);
                                     Subtest1.UpdateTestDesc("SRQ packet is not send next after to CFG packet, Verify the setup and rerun");
                                     qITest.AddTest(Subtest1);
                                 }
@@ -126,7 +126,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                     if (magneticFieldDetachTime <= 28E-3)
                                     {
                                         Subtest2.UpdateTestDesc("Measured T_terminate is " + ModuleHelper.FormatTime(magneticFieldDetachTime));
-                                        Subtest2.UpdateTestResult(TestResult.Pass);
+                                        Subtest2.UpdateTestResult(TestResult.PASS);
                                         qITest.AddTest(Subtest2);
                                     }
                                     else
@@ -143,13 +143,13 @@ namespace QiDataModel.QITestCasesV_1_3
                                             if (magneticFieldDetachTime > 28E-3)
                                             {
                                                 Subtest2.UpdateTestDesc("Measured T_terminate is " + ModuleHelper.FormatTime(magneticFieldDetachTime));
-                                                Subtest2.UpdateTestResult(TestResult.Fail);
+                                                Subtest2.UpdateTestResult(TestResult.FAIL);
                                                 qITest.AddTest(Subtest2);
                                             }
                                             else
                                             {
                                                 Subtest2.UpdateTestDesc("Measured T_terminate is " + ModuleHelper.FormatTime(magneticFieldDetachTime));
-                                                Subtest2.UpdateTestResult(TestResult.Pass);
+                                                Subtest2.UpdateTestResult(TestResult.PASS);
                                                 qITest.AddTest(Subtest2);
                                             }
                                         }
@@ -160,7 +160,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                             // reported time of 0.
                                             magneticFieldDetachTime = 0;
                                             Subtest2.UpdateTestDesc("Coil Voltage dropped < 200mW before transmitting illegal packet");
-                                            Subtest2.UpdateTestResult(TestResult.Pass);
+                                            Subtest2.UpdateTestResult(TestResult.PASS);
                                             qITest.AddTest(Subtest2);
                                         }
                                     }
@@ -168,7 +168,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 else
                                 {
                                     Subtest2.UpdateTestDesc("Unable to measure T_terminate, DUT failed to detach");
-                                    Subtest2.UpdateTestResult(TestResult.Fail);
+                                    Subtest2.UpdateTestResult(TestResult.FAIL);
                                     qITest.AddTest(Subtest2);
                                 }
 
@@ -177,35 +177,35 @@ namespace QiDataModel.QITestCasesV_1_3
                             }
                             else
                             {
-                                Subtest3.UpdateTestResult(TestResult.Incomplete);
+                                Subtest3.UpdateTestResult(TestResult.INCOMPLETE);
                                 Subtest3.UpdateTestDesc("Tester unable to send CFG packet, verify the set up and rerun.");
                                 qITest.AddTest(Subtest3); 
                             }
                         }
                         else
                         {
-                            Subtest3.UpdateTestResult(TestResult.Incomplete);
+                            Subtest3.UpdateTestResult(TestResult.INCOMPLETE);
                             Subtest3.UpdateTestDesc("BSUT unable to enter into Identification and configuration phase, Verify the setup and rerun");
                             qITest.AddTest(Subtest3);
                         }
                     }
                     else
                     {
-                        Subtest1.UpdateTestResult(TestResult.Incomplete);
+                        Subtest1.UpdateTestResult(TestResult.INCOMPLETE);
                         Subtest1.UpdateTestDesc("Tester unable to send SRQ data packet");
                         qITest.AddTest(Subtest1);
                     }
                 }
                 else
                 {
-                    Subtest1.UpdateTestResult(TestResult.Incomplete);
+                    Subtest1.UpdateTestResult(TestResult.INCOMPLETE);
                     Subtest1.UpdateTestDesc("Tester unable to send SRQ data packet,Verify the setup and rerun");
                     qITest.AddTest(Subtest1);
                 }
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, this.testCase.TestId + "--> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, this.testCase.TestId + "--> ValidateTest()" + ex);
             }
             return RetVal;
         }
@@ -214,7 +214,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> statusElements = new List<StatusMessageElement>();
 
-            StatusMessageElement ObjStatusMessageElement = new StatusMessageElement(MsgType.Config, false, 1);
+            StatusMessageElement ObjStatusMessageElement = new StatusMessageElement(MsgType.Configuration, false, 1);
             ObjStatusMessageElement.strReceivedExpData = "Tester sent Configuration packet.";
             ObjStatusMessageElement.strNotreceivedExpData = "Tester yet to send configuration packet, please adjust the coil!";
             statusElements.Add(ObjStatusMessageElement);

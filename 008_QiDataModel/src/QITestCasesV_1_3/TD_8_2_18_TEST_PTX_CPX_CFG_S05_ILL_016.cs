@@ -130,7 +130,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 QIPhaseControl PTxcnfg1_Analysis = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Configuration_Phase, expected_index: (int)PhaseIndex.FIRST_PHASE, expected_phaseNumber: 1);
                 if (PTxcnfg1_Analysis != null)
                 {
-                    QIMsg SRQ_1 = ObjComm.objhelper.GetExpectedPacketfromPhase(PTxcnfg1_Analysis, MsgType.SRQ, 1);
+                    QIMsg SRQ_1 = ObjComm.objhelper.GetExpectedPacketfromPhase(PTxcnfg1_Analysis, MsgType.SpecificRequest, 1);
                     if (SRQ_1 != null)
                     {
                         // CFG_1 is searched for in the ping phase just before the configuration
@@ -138,7 +138,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         QIPhaseControl prevphase = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.Ping_Phase, PTxcnfg1_Analysis.index);
                         if (prevphase != null)
                         {
-                            QIMsg CFG_1 = ObjComm.objhelper.GetExpectedPacketfromPhase(prevphase, MsgType.CFG, 1);
+                            QIMsg CFG_1 = ObjComm.objhelper.GetExpectedPacketfromPhase(prevphase, MsgType.Configuration, 1);
                             if (CFG_1 != null)
                             {
                                 //(3)	Verify that the SRQ data packet is sent immediately after the CFG packet.
@@ -146,7 +146,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 ModuleHelper.Map_TestResult_Index_Timing(qITest1, CFG_2.GlobalPktIndex, CFG_2.dStartTime, CFG_2.dStopTime);
                                 if (CFG_2.msgType == SRQ_1.msgType)
                                 {
-                                    qITest1.UpdateTestResult(TestResult.TR_PASS);
+                                    qITest1.UpdateTestResult(TestResult.PASS);
                                     // The time shown is SRQ_1's start, while the index and timing
                                     // mapped above are those of CFG_2.
                                     qITest1.UpdateTestDesc("SRQ packet is sent next after to CFG packetat " + ModuleHelper.FormatTime(SRQ_1.dStartTime));
@@ -166,14 +166,14 @@ namespace QiDataModel.QITestCasesV_1_3
                                 QIPhaseControl CFGphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, PTxcnfg1_Analysis.index, 1);
                                 if (CFGphase != null)
                                 {
-                                    QIMsg CE = ObjComm.objhelper.GetExpectedPacketfromPhase(CFGphase, MsgType.CE, 1);
+                                    QIMsg CE = ObjComm.objhelper.GetExpectedPacketfromPhase(CFGphase, MsgType.ControlError, 1);
                                     ObjComm.objhelper.GetT_terminate(qITest2, CE, SRQ_1);
                                     qITest.AddTest(qITest2);
                                 }
                                 else
                                 {
                                     qITest2.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                                    qITest2.UpdateTestResult(TestResult.TR_FAIL);
+                                    qITest2.UpdateTestResult(TestResult.FAIL);
                                     qITest.AddTest(qITest2);
                                 }
 
@@ -205,13 +205,13 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // Absent configuration phase: the termination check uses the SRQ message
                     // length to locate the illegal packet.
-                    ObjComm.objhelper.ValidateIllegalPacketsTermination_Neg(qITest1, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.SRQ));
+                    ObjComm.objhelper.ValidateIllegalPacketsTermination_Neg(qITest1, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.SpecificRequest));
                     qITest.AddTest(qITest1);
                 }
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Both, testCase.TestId + "--> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.BOTH, testCase.TestId + "--> ValidateTest()" + ex);
             }
             return _IsPass;
         }
@@ -224,11 +224,11 @@ namespace QiDataModel.QITestCasesV_1_3
         {
 
             List<StatusMessageElement> _smElements = new List<StatusMessageElement>();
-            StatusMessageElement _msgElement1 = new StatusMessageElement(MsgType.CFG, false, 1);//CFG packet
+            StatusMessageElement _msgElement1 = new StatusMessageElement(MsgType.Configuration, false, 1);//CFG packet
             _msgElement1.strReceivedExpData = "Tester sent Configuration packet.";
             _msgElement1.strNotreceivedExpData = "Tester yet to send configuration packet, please adjust the coil!";
             _smElements.Add(_msgElement1);
-            StatusMessageElement _msgElement2 = new StatusMessageElement(MsgType.SRQ, false, 2);//SRQ packet
+            StatusMessageElement _msgElement2 = new StatusMessageElement(MsgType.SpecificRequest, false, 2);//SRQ packet
             _msgElement2.strReceivedExpData = "Tester sent Specific Request data packet.";
             _msgElement2.strNotreceivedExpData = "Tester yet to send Specific Request data packet, please adjust the coil!";
             _smElements.Add(_msgElement2);

@@ -104,7 +104,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 QIPhaseControl PTxcnfg1_Analysis = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Configuration_Phase, expected_index: (int)PhaseIndex.FIRST_PHASE, expected_phaseNumber: 1);
                 if (PTxcnfg1_Analysis != null)
                 {
-                    QIMsg GRQ_1 = ObjComm.objhelper.GetExpectedPacketfromPhase(PTxcnfg1_Analysis, MsgType.GRQ, 1);
+                    QIMsg GRQ_1 = ObjComm.objhelper.GetExpectedPacketfromPhase(PTxcnfg1_Analysis, MsgType.GeneralRequest, 1);
                     if (GRQ_1 != null)
                     {
                         // CFG_1 comes from the ping phase just before the first configuration
@@ -112,7 +112,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         QIPhaseControl prevphase = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.Ping_Phase, PTxcnfg1_Analysis.index);
                         if (prevphase != null)
                         {
-                            QIMsg CFG_1 = ObjComm.objhelper.GetExpectedPacketfromPhase(prevphase, MsgType.CFG, 1);
+                            QIMsg CFG_1 = ObjComm.objhelper.GetExpectedPacketfromPhase(prevphase, MsgType.Configuration, 1);
                             if (CFG_1 != null)
                             {
                                 // The requested packet must be the capability packet (0x31).
@@ -121,7 +121,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // ParamValue is what gets printed.
                                 if (requestElement.DecodedVal == 49)
                                 {
-                                    qITest1.UpdateTestResult(TestResult.TR_PASS);
+                                    qITest1.UpdateTestResult(TestResult.PASS);
                                     qITest1.UpdateTestDesc("Tester sent GRQ data packet with request as 0x" + requestElement.ParamValue.ToString("X"));
                                 }
                                 else
@@ -139,7 +139,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 ModuleHelper.Map_TestResult_Index_Timing(qITest1, CFG_2.GlobalPktIndex, CFG_2.dStartTime, CFG_2.dStopTime);
                                 if (CFG_2.msgType == GRQ_1.msgType)
                                 {
-                                    qITest1.UpdateTestResult(TestResult.TR_PASS);
+                                    qITest1.UpdateTestResult(TestResult.PASS);
                                     qITest1.UpdateTestDesc("GRQ packet is sent next after to CFG packet");
                                     qITest.AddTest(qITest1);
                                 }
@@ -156,14 +156,14 @@ namespace QiDataModel.QITestCasesV_1_3
                                 QIPhaseControl CFGphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, PTxcnfg1_Analysis.index, 1);
                                 if (CFGphase != null)
                                 {
-                                    QIMsg CE = ObjComm.objhelper.GetExpectedPacketfromPhase(CFGphase, MsgType.CE, 1);
+                                    QIMsg CE = ObjComm.objhelper.GetExpectedPacketfromPhase(CFGphase, MsgType.ControlError, 1);
                                     ObjComm.objhelper.GetT_terminate(qITest2, CE, GRQ_1);
                                     qITest.AddTest(qITest2);
                                 }
                                 else
                                 {
                                     qITest2.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                                    qITest2.UpdateTestResult(TestResult.TR_FAIL);
+                                    qITest2.UpdateTestResult(TestResult.FAIL);
                                     qITest.AddTest(qITest2);
                                 }
 
@@ -195,13 +195,13 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // No configuration phase is treated as termination on the illegal GRQ, located
                     // by its message length.
-                    ObjComm.objhelper.ValidateIllegalPacketsTermination_Neg(qITest1, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.GRQ));
+                    ObjComm.objhelper.ValidateIllegalPacketsTermination_Neg(qITest1, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.GeneralRequest));
                     qITest.AddTest(qITest1);
                 }
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Both, testCase.TestId + "--> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.BOTH, testCase.TestId + "--> ValidateTest()" + ex);
             }
             return _IsPass;
         }
@@ -213,11 +213,11 @@ namespace QiDataModel.QITestCasesV_1_3
         {
 
             List<StatusMessageElement> _smElements = new List<StatusMessageElement>();
-            StatusMessageElement _msgElement1 = new StatusMessageElement(MsgType.CFG, false, 1);//CFG packet
+            StatusMessageElement _msgElement1 = new StatusMessageElement(MsgType.Configuration, false, 1);//CFG packet
             _msgElement1.strReceivedExpData = "Tester sent Configuration packet.";
             _msgElement1.strNotreceivedExpData = "Tester yet to send configuration packet, please adjust the coil!";
             _smElements.Add(_msgElement1);
-            StatusMessageElement _msgElement2 = new StatusMessageElement(MsgType.GRQ, false, 2);//GRQ packet
+            StatusMessageElement _msgElement2 = new StatusMessageElement(MsgType.GeneralRequest, false, 2);//GRQ packet
             _msgElement2.strReceivedExpData = "Tester sent General Request data packet.";
             _msgElement2.strNotreceivedExpData = "Tester yet to send General Request data packet, please adjust the coil!";
             _smElements.Add(_msgElement2);

@@ -125,12 +125,12 @@ namespace QiDataModel.QITestCasesV_1_3
                 QIPhaseControl SRQPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.SubscriptionExchnage, 0, 1, MsgType.PROXIMITY);
                 if (SRQPhase != null)
                 {
-                    QIMsg SRQPkt = ObjComm.objhelper.GetExpectedPacketfromPhase(SRQPhase, MsgType.SRQ, 1);
+                    QIMsg SRQPkt = ObjComm.objhelper.GetExpectedPacketfromPhase(SRQPhase, MsgType.SpecificRequest, 1);
                     if (SRQPkt != null)
                     {
                         // The configuration packet is searched in the Ping phase before the
                         // subscription exchange phase.
-                        QIPhaseControl CFGPhase = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.Ping, SRQPhase.index);
+                        QIPhaseControl CFGPhase = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.Ping_Phase, SRQPhase.index);
                         if (CFGPhase != null)
                         {
                             QIMsg CfgPkt = ObjComm.objhelper.GetExpectedPacketfromPhase(CFGPhase, MsgType.PRM, 1);
@@ -170,7 +170,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 QIPhaseControl TermPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Termination, SRQPhase.index, 1, MsgType.PROXIMITY);
                                 if (TermPhase != null)
                                 {
-                                    QIMsg detachCmd = ObjComm.objhelper.GetExpectedPacketfromPhase(TermPhase, MsgType.EPT, 1);
+                                    QIMsg detachCmd = ObjComm.objhelper.GetExpectedPacketfromPhase(TermPhase, MsgType.EndPowerTransfer, 1);
                                     ObjComm.objhelper.GetT_terminate(TermTimeMeasure, detachCmd, SRQPkt);
                                     qITest.AddTest(TermTimeMeasure);
                                 }
@@ -210,13 +210,13 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // Without a subscription exchange phase, termination is judged from the
                     // capture using the SRQ packet length.
-                    ObjComm.objhelper.ValidateIllegalPacketsTermination_Neg(PacketValidation, qIvalidationhelper, MsgType.SRQ.GetMsgLengthfromEnum());
+                    ObjComm.objhelper.ValidateIllegalPacketsTermination_Neg(PacketValidation, qIvalidationhelper, MsgType.SpecificRequest.GetMsgLengthfromEnum());
                     qITest.AddTest(PacketValidation);
                 }
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Debug, testCase.TestId + "--> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.DEBUG, testCase.TestId + "--> ValidateTest()" + ex);
             }
             return bRet;
         }
@@ -232,7 +232,7 @@ namespace QiDataModel.QITestCasesV_1_3
             msgpartxFSK.strReceivedExpData = "Tester sent Configuration packet.";
             msgpartxFSK.strNotreceivedExpData = "Tester yet to send configuration packet, please adjust the coil!";
             msgs.Add(msgpartxFSK);
-            StatusMessageElement msgpartxFSK1 = new StatusMessageElement(TeldeVio.MsgType.SRQ, false, 2, MsgDecodedEnum.PID);
+            StatusMessageElement msgpartxFSK1 = new StatusMessageElement(TeldeVio.MsgType.SpecificRequest, false, 2, MsgDecodedEnum.PID);
             msgpartxFSK1.strReceivedExpData = "Tester sent Specific Request data packet.";
             msgpartxFSK1.strNotreceivedExpData = "Tester yet to send Specific Request data packet, please adjust the coil!";
             msgs.Add(msgpartxFSK1);

@@ -130,7 +130,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     {
                         // The configuration packet is looked up in the Ping phase before the
                         // subscription exchange phase.
-                        QIPhaseControl CFGPhase = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.Ping, FODPhase.index);
+                        QIPhaseControl CFGPhase = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.Ping_Phase, FODPhase.index);
                         if (CFGPhase != null)
                         {
                             QIMsg CfgPkt = ObjComm.objhelper.GetExpectedPacketfromPhase(CFGPhase, MsgType.PRM, 1);
@@ -172,7 +172,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 QIPhaseControl TermPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Termination, FODPhase.index, 1, MsgType.PROXIMITY);
                                 if (TermPhase != null)
                                 {
-                                    QIMsg detachCmd = ObjComm.objhelper.GetExpectedPacketfromPhase(TermPhase, MsgType.EPT, 1);
+                                    QIMsg detachCmd = ObjComm.objhelper.GetExpectedPacketfromPhase(TermPhase, MsgType.EndPowerTransfer, 1);
                                     ObjComm.objhelper.GetT_terminate(TermTimeMeasure, detachCmd, FODPkt);
                                     qITest.AddTest(TermTimeMeasure);
                                 }
@@ -218,7 +218,7 @@ namespace QiDataModel.QITestCasesV_1_3
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Debug, testCase.TestId + "--> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.DEBUG, testCase.TestId + "--> ValidateTest()" + ex);
             }
             return bRet;
         }

@@ -140,7 +140,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     {
                         // The configuration packet is searched in the Ping phase before the
                         // subscription exchange phase found above.
-                        QIPhaseControl CFGPhase = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.Ping, PrixyPhase.index);
+                        QIPhaseControl CFGPhase = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.Ping_Phase, PrixyPhase.index);
                         if (CFGPhase != null)
                         {
                             QIMsg CfgPkt = ObjComm.objhelper.GetExpectedPacketfromPhase(CFGPhase, MsgType.PRM, 1);
@@ -187,7 +187,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 QIPhaseControl TermPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Termination, PrixyPhase.index, 1, MsgType.PROXIMITY);
                                 if (TermPhase != null)
                                 {
-                                    QIMsg detachCmd = ObjComm.objhelper.GetExpectedPacketfromPhase(TermPhase, MsgType.EPT, 1);
+                                    QIMsg detachCmd = ObjComm.objhelper.GetExpectedPacketfromPhase(TermPhase, MsgType.EndPowerTransfer, 1);
                                     // T_terminate is measured from the illegal packet to the end
                                     // power transfer packet of the termination phase.
                                     ObjComm.objhelper.GetT_terminate(TermTimeMeasure, detachCmd, PingPkt);
@@ -237,7 +237,7 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 // Exceptions are only logged; sub-results added before the exception stay in
                 // qITest.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Debug, testCase.TestId + "--> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.DEBUG, testCase.TestId + "--> ValidateTest()" + ex);
             }
             return bRet;
         }

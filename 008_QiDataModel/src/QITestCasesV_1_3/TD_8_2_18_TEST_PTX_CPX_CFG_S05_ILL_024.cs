@@ -164,7 +164,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // T_terminate is measured from the RP packet to the PTU statistics
                                 // packet in the first Power_Transfer phase found from the PTx
                                 // index.
-                                QIPhaseControl TerminatePhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer, PTxphase.index);
+                                QIPhaseControl TerminatePhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, PTxphase.index);
                                 if (TerminatePhase != null)
                                 {
                                     QIMsg qimsgPTU = ObjComm.objhelper.GetExpectedPacketfromPhase(TerminatePhase, MsgType.ProprietaryPTUStatisticsPacket);

@@ -168,7 +168,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // Looks for a Power_Transfer phase from the PTx phase's index
                                 // onward. The PTU statistics packet in that phase is timed against
                                 // the RP packet.
-                                QIPhaseControl TerminatePhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer, PTxphase.index);
+                                QIPhaseControl TerminatePhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, PTxphase.index);
                                 if (TerminatePhase != null)
                                 {
                                     QIMsg qimsgPTU = ObjComm.objhelper.GetExpectedPacketfromPhase(TerminatePhase, MsgType.ProprietaryPTUStatisticsPacket);

@@ -121,7 +121,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult qITestSubtest3 = new QITestResult("TD_8_2_18 : Measure T_terminate", 2);
                 QITestResult qITestSubtest4 = new QITestResult("TD_8_2_18 : Verify Configuration Packet", 3);
 
-                QIPhaseControl ExpectedQIphase_Subtest1 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PT, 0, 1, MsgType.Ltt);
+                QIPhaseControl ExpectedQIphase_Subtest1 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 1, MsgType.Ltt);
                 if (ExpectedQIphase_Subtest1 != null)
                 {
                     QIMsg ExpectedPkt_Subtest1 = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpectedQIphase_Subtest1, MsgType.ADS, 1);
@@ -129,11 +129,11 @@ namespace QiDataModel.QITestCasesV_1_3
                     {
                         // Passed as soon as the packet exists; overwritten below depending on
                         // whether it directly followed Cfg.
-                        qITestSubtest1.UpdateTestResult(TestResult.Passed);
+                        qITestSubtest1.UpdateTestResult(TestResult.PASS);
                         QIPhaseControl ConfigurationPhase = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.CT, ExpectedQIphase_Subtest1.index);
                         if (ConfigurationPhase != null)
                         {
-                            QIMsg CFGPacket = ObjComm.objhelper.GetExpectedPacketfromPhase(ConfigurationPhase, MsgType.Cfg, 1);
+                            QIMsg CFGPacket = ObjComm.objhelper.GetExpectedPacketfromPhase(ConfigurationPhase, MsgType.Configuration, 1);
                             if (CFGPacket != null)
                             {
                                 // ImmedPkt is not null-checked, and its index and timing are not
@@ -141,8 +141,8 @@ namespace QiDataModel.QITestCasesV_1_3
                                 QIMsg ImmedPkt = ObjComm.objhelper.GetImmediateQImsg(qIvalidationhelper.qIMsgs, CFGPacket, true, MsgDecodedEnum.CoilID);
                                 if (ImmedPkt.msgType == ExpectedPkt_Subtest1.msgType)
                                 {
-                                    qITestSubtest1.UpdateTestResult(TestResult.Passed);
-                                    qITestSubtest1.UpdateTestDesc("ADC packet is sent next after to CFG packet at " + ModuleHelper.FormatTime(ExpectedPkt_Subtest1.dStartTime, Units.msec));
+                                    qITestSubtest1.UpdateTestResult(TestResult.PASS);
+                                    qITestSubtest1.UpdateTestDesc("ADC packet is sent next after to CFG packet at " + ModuleHelper.FormatTime(ExpectedPkt_Subtest1.dStartTime, Units.MSEC));
                                     qITest.AddTest(qITestSubtest1);
                                 }
                                 else
@@ -156,7 +156,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 QIPhaseControl NegoPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.NT, ExpectedQIphase_Subtest1.index, 1, MsgType.Ltt);
                                 if (NegoPhase != null)
                                 {
-                                    QIMsg RPPPacket = ObjComm.objhelper.GetExpectedPacketfromPhase(NegoPhase, MsgType.RPP, 1);
+                                    QIMsg RPPPacket = ObjComm.objhelper.GetExpectedPacketfromPhase(NegoPhase, MsgType.ReceivedPower, 1);
                                     ObjComm.objhelper.GetT_terminate(qITestSubtest3, RPPPacket, ExpectedPkt_Subtest1);
                                     qITest.AddTest(qITestSubtest3);
                                 }
@@ -165,7 +165,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                     // Without that phase, no termination was observed and the
                                     // subtest fails with no timing value.
                                     qITestSubtest3.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                                    qITestSubtest3.UpdateTestResult(TestResult.Failed);
+                                    qITestSubtest3.UpdateTestResult(TestResult.FAIL);
                                     qITest.AddTest(qITestSubtest3);
                                 }
                                 ObjComm.objhelper.VerifyConfigurationPacket(qITestSubtest4, CFGPacket, 1);
@@ -213,7 +213,7 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> StatusmsgLst = new List<StatusMessageElement>();
-            StatusMessageElement statusmsg1 = new StatusMessageElement(MsgType.Cfg, false, 1, MsgDecodedEnum.CoilID);
+            StatusMessageElement statusmsg1 = new StatusMessageElement(MsgType.Configuration, false, 1, MsgDecodedEnum.CoilID);
             statusmsg1.strReceivedExpData = "Tester sent Configuration packet.";
             statusmsg1.strNotreceivedExpData = "Tester yet to send configuration packet, please adjust the coil!";
             StatusmsgLst.Add(statusmsg1);

@@ -119,18 +119,18 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult qITestSubtest3 = new QITestResult("TD_8_2_18 : Measure T_terminate", 2);
                 QITestResult qITestSubtest4 = new QITestResult("TD_8_2_18 : Verify Configuration Packet", 3);
 
-                QIPhaseControl ExpectedQIphase_Subtest1 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PT, 0, 1, MsgType.Ltt);
+                QIPhaseControl ExpectedQIphase_Subtest1 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 1, MsgType.Ltt);
                 if (ExpectedQIphase_Subtest1 != null)
                 {
-                    QIMsg ExpectedPkt_Subtest1 = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpectedQIphase_Subtest1, MsgType.ADT1_e, 1);
+                    QIMsg ExpectedPkt_Subtest1 = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpectedQIphase_Subtest1, MsgType.ADT_1e, 1);
                     if (ExpectedPkt_Subtest1 != null)
                     {
                         // Provisional pass, replaced by the immediate-successor check below.
-                        qITestSubtest1.UpdateTestResult(TestResult.Passed);
+                        qITestSubtest1.UpdateTestResult(TestResult.PASS);
                         QIPhaseControl ConfigurationPhase = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.CT, ExpectedQIphase_Subtest1.index);
                         if (ConfigurationPhase != null)
                         {
-                            QIMsg CFGPacket = ObjComm.objhelper.GetExpectedPacketfromPhase(ConfigurationPhase, MsgType.Cfg, 1);
+                            QIMsg CFGPacket = ObjComm.objhelper.GetExpectedPacketfromPhase(ConfigurationPhase, MsgType.Configuration, 1);
                             if (CFGPacket != null)
                             {
                                 QIMsg ImmedPkt = ObjComm.objhelper.GetImmediateQImsg(qIvalidationhelper.qIMsgs, CFGPacket, true, MsgDecodedEnum.CoilID);
@@ -139,8 +139,8 @@ namespace QiDataModel.QITestCasesV_1_3
                                 ModuleHelper.Map_TestResult_Index_Timing(qITestSubtest1, ImmedPkt.GlobalPktIndex, ImmedPkt.dStartTime, ImmedPkt.dStopTime);
                                 if (ImmedPkt.msgType == ExpectedPkt_Subtest1.msgType)
                                 {
-                                    qITestSubtest1.UpdateTestResult(TestResult.Passed);
-                                    qITestSubtest1.UpdateTestDesc("ADT/1e packet is sent next after to CFG packet at " + ModuleHelper.FormatTime(ExpectedPkt_Subtest1.dStartTime, Units.msec));
+                                    qITestSubtest1.UpdateTestResult(TestResult.PASS);
+                                    qITestSubtest1.UpdateTestDesc("ADT/1e packet is sent next after to CFG packet at " + ModuleHelper.FormatTime(ExpectedPkt_Subtest1.dStartTime, Units.MSEC));
                                     qITest.AddTest(qITestSubtest1);
                                 }
                                 else
@@ -155,7 +155,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 QIPhaseControl NegoPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.NT, ExpectedQIphase_Subtest1.index, 1, MsgType.Ltt);
                                 if (NegoPhase != null)
                                 {
-                                    QIMsg RPPPacket = ObjComm.objhelper.GetExpectedPacketfromPhase(NegoPhase, MsgType.RPP, 1);
+                                    QIMsg RPPPacket = ObjComm.objhelper.GetExpectedPacketfromPhase(NegoPhase, MsgType.ReceivedPower, 1);
                                     ObjComm.objhelper.GetT_terminate(qITestSubtest3, RPPPacket, ExpectedPkt_Subtest1);
                                     qITest.AddTest(qITestSubtest3);
                                 }
@@ -164,7 +164,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                     // The failure is reported without a measured time when no
                                     // negotiation phase follows.
                                     qITestSubtest3.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                                    qITestSubtest3.UpdateTestResult(TestResult.Failed);
+                                    qITestSubtest3.UpdateTestResult(TestResult.FAIL);
                                     qITest.AddTest(qITestSubtest3);
                                 }
                                 ObjComm.objhelper.VerifyConfigurationPacket(qITestSubtest4, CFGPacket, 1);
@@ -196,7 +196,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // The termination check without a power-transfer phase uses the ADT1_e message
                     // length.
-                    ObjComm.objhelper.ValidateIllegalPacketsTermination_Neg(qITestSubtest1, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.ADT1_e));
+                    ObjComm.objhelper.ValidateIllegalPacketsTermination_Neg(qITestSubtest1, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.ADT_1e));
                     qITest.AddTest(qITestSubtest1);
                 }
             }
@@ -214,11 +214,11 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> StatusmsgLst = new List<StatusMessageElement>();
-            StatusMessageElement statusmsg1 = new StatusMessageElement(MsgType.Cfg, false, 1, MsgDecodedEnum.CoilID);
+            StatusMessageElement statusmsg1 = new StatusMessageElement(MsgType.Configuration, false, 1, MsgDecodedEnum.CoilID);
             statusmsg1.strReceivedExpData = "Tester sent Configuration packet.";
             statusmsg1.strNotreceivedExpData = "Tester yet to send configuration packet, please adjust the coil!";
             StatusmsgLst.Add(statusmsg1);
-            StatusMessageElement statusmsg2 = new StatusMessageElement(MsgType.ADT1_e, false, 2, MsgDecodedEnum.CoilID);
+            StatusMessageElement statusmsg2 = new StatusMessageElement(MsgType.ADT_1e, false, 2, MsgDecodedEnum.CoilID);
             statusmsg2.strReceivedExpData = "Tester sent ADT/1e data packet.";
             statusmsg2.strNotreceivedExpData = "Tester yet to send ADT/1e data packet, please adjust the coil!";
             StatusmsgLst.Add(statusmsg2);

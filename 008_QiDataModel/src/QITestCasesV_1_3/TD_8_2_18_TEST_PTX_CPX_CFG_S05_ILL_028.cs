@@ -126,7 +126,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 }
                                 // The power-transfer phase is searched for from the illegal phase
                                 // onward.
-                                QIPhaseControl qiphasetemp = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer, qIPhaseControl_.index, 1);
+                                QIPhaseControl qiphasetemp = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, qIPhaseControl_.index, 1);
                                 if (qiphasetemp != null)
                                 {
                                     // dummyMsg may be null if no LOC packet is found;
@@ -175,7 +175,7 @@ namespace QiDataModel.QITestCasesV_1_3
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + ex);
             }
             return bResult;
         }

@@ -115,7 +115,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 }
                                 // The power-transfer phase is searched for from the illegal phase
                                 // onward.
-                                QIPhaseControl qiphasetemp = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer, qIPhaseControl_.index, 1);
+                                QIPhaseControl qiphasetemp = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, qIPhaseControl_.index, 1);
                                 if (qiphasetemp != null)
                                 {
                                     QIMsg dummyMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(qiphasetemp, MsgType.LOC, 1);
@@ -161,7 +161,7 @@ namespace QiDataModel.QITestCasesV_1_3
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + ex);
             }
             return bResult;
         }

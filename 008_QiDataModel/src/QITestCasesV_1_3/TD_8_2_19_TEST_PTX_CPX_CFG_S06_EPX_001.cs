@@ -95,13 +95,13 @@ namespace QiDataModel.QITestCasesV_1_3
                 TeldeVio.QIPhaseControl qIphase3 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, TeldeVio.Phase_Type.CONFIGURATION, 0, 3, TeldeVio.MsgType.TERM);
                 if (qIphase3 != null)
                 {                   
-                    TeldeVio.QIMsg fr = ObjComm.objhelper.GetExpectedPacketfromPhase(qIphase3, TeldeVio.MsgType.CFG, 1);
+                    TeldeVio.QIMsg fr = ObjComm.objhelper.GetExpectedPacketfromPhase(qIphase3, TeldeVio.MsgType.Configuration, 1);
                     if (fr != null)
                     {
                         //To map the message index with the phases
                         ModuleHelper.Map_TestResult_Index_Timing(qIMainTest, fr.GlobalPktIndex, fr.dStartTime, fr.dStopTime);
 
-                        qIMainTest.UpdateTestResult(TestResult.PASSED);
+                        qIMainTest.UpdateTestResult(TestResult.PASS);
                         qITest.AddTest(qIMainTest);
 
                         // The response is looked up relative to fr in the full message list, not
@@ -111,7 +111,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         {
                             if (qieframe_delimiter.msgType == TeldeVio.MsgType.ACK)
                             {
-                                qIT_Ack.UpdateTestResult(TestResult.PASSED);
+                                qIT_Ack.UpdateTestResult(TestResult.PASS);
                                 qIT_Ack.UpdateTestDesc("Response received for CFG packet is " + qieframe_delimiter.msgType.ToString());
                                 ModuleHelper.Map_TestResult_Index_Timing(qIT_Ack, qieframe_delimiter.GlobalPktIndex, qieframe_delimiter.dStartTime, qieframe_delimiter.dStopTime);
                                 qITest.AddTest(qIT_Ack);
@@ -130,13 +130,13 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // where the reply overlaps the CFG, fails.
                                 if (tResponse >= 0.003 && tResponse <= 0.01)
                                 {
-                                    qIT_Response_Time.UpdateTestResult(TestResult.PASSED);
+                                    qIT_Response_Time.UpdateTestResult(TestResult.PASS);
                                     qIT_Response_Time.UpdateTestDesc("Measured T_Response is " + ModuleHelper.FormatTime( tResponse));
                                     qITest.AddTest(qIT_Response_Time);
                                 }
                                 else
                                 {
-                                    qIT_Response_Time.UpdateTestResult(TestResult.FAILED);
+                                    qIT_Response_Time.UpdateTestResult(TestResult.FAIL);
                                     qIT_Response_Time.UpdateTestDesc("Measured T_Response is " + ModuleHelper.FormatTime( tResponse));
                                     qITest.AddTest(qIT_Response_Time);
                                 }
@@ -145,7 +145,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             {
                                 // A reply of any type other than ACK is a failure of the receiver,
                                 // not a capture problem.
-                                qIT_Ack.UpdateTestResult(TestResult.FAILED);
+                                qIT_Ack.UpdateTestResult(TestResult.FAIL);
                                 qIT_Ack.UpdateTestDesc("Response received for CFG packet is " + qieframe_delimiter.msgType.ToString());
                                 qITest.AddTest(qIT_Ack);
                             }
@@ -187,7 +187,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> qIStatusMsg = new List<StatusMessageElement>();
 
-            StatusMessageElement cfg = new StatusMessageElement(TeldeVio.MsgType.CFG, false, 1);
+            StatusMessageElement cfg = new StatusMessageElement(TeldeVio.MsgType.Configuration, false, 1);
             cfg.strReceivedExpData = "Tester sent Configuration packet.";
             cfg.strNotreceivedExpData = "Tester yet to send configuration packet, please adjust the coil!";
             qIStatusMsg.Add(cfg);

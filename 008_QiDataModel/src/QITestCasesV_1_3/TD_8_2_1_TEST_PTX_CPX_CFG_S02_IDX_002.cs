@@ -101,13 +101,13 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
 
                     // The second configuration packet in that phase is the one checked.
-                    QIMsg qimessagePart = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControlstart, MsgType.CONFIGURATION, PktIdx.SECOND);
+                    QIMsg qimessagePart = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControlstart, MsgType.Configuration, PktIdx.SECOND);
 
                     if (qimessagePart != null)
                     {
-                        Configpkt.UpdateTestResult(TestResult.PASSED);
+                        Configpkt.UpdateTestResult(TestResult.PASS);
 
-                        Configpkt.UpdateTestDesc("Tester sent Configuration packet at " + ModuleHelper.FormatTime(qimessagePart.dStartTime, Units.sec));
+                        Configpkt.UpdateTestDesc("Tester sent Configuration packet at " + ModuleHelper.FormatTime(qimessagePart.dStartTime, Units.SEC));
                         ModuleHelper.Map_TestResult_Index_Timing(Configpkt, qimessagePart.GlobalPktIndex, qimessagePart.dStartTime, qimessagePart.dStopTime);
 
                     }
@@ -116,14 +116,14 @@ namespace QiDataModel.QITestCasesV_1_3
                     {
                         // A missing packet or a missing phase gives the same FAILED result and
                         // text.
-                        Configpkt.UpdateTestResult(TestResult.FAILED);
+                        Configpkt.UpdateTestResult(TestResult.FAIL);
                         Configpkt.UpdateTestDesc("Tester unable to send Configuration packet.");
                     }
                 }
 
                 else
                 {
-                    Configpkt.UpdateTestResult(TestResult.FAILED);
+                    Configpkt.UpdateTestResult(TestResult.FAIL);
                     Configpkt.UpdateTestDesc("Tester unable to send Configuration packet.");
 
 
@@ -133,7 +133,7 @@ namespace QiDataModel.QITestCasesV_1_3
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Debug, $"{testCase.TestId}" + "--> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.DEBUG, $"{testCase.TestId}" + "--> ValidateTest()" + ex);
             }
             return lfRetVal;
         }
@@ -144,7 +144,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> ObjmsgList = new List<StatusMessageElement>();
 
-            StatusMessageElement ObjmsgElement0 = new StatusMessageElement(MsgType.CONFIGURATION, false, 1, MsgDecodedEnum.RECEIVED_NUM);
+            StatusMessageElement ObjmsgElement0 = new StatusMessageElement(MsgType.Configuration, false, 1, MsgDecodedEnum.RECEIVED_NUM);
             ObjmsgElement0.strReceivedExpData = "Tester sent Configuration data packet.";
             ObjmsgElement0.strNotreceivedExpData = "Tester yet to send Configuration data packet, please adjust the coil!";
             ObjmsgList.Add(ObjmsgElement0);

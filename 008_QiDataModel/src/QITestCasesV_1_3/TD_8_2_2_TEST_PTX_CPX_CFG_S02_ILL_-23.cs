@@ -221,7 +221,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         // Map Test_Result_Engine
                         ModuleHelper.Map_TestResult_Index_Timing(test_step_1, pkt_1.GlobalPktIndex, pkt_1.dStartTime, pkt_1.dStopTime);
                         test_step_1.UpdateTestResult(TestResult.PASS);
-                        test_step_1.UpdateTestDesc($"Tester sent ADT/3o packet at { ModuleHelper.FormatTime(pkt_1.dStartTime, Units.microseconds) }");
+                        test_step_1.UpdateTestDesc($"Tester sent ADT/3o packet at { ModuleHelper.FormatTime(pkt_1.dStartTime, Units.Microseconds) }");
                         qITest.AddTest(test_step_1);
                         #endregion
 
@@ -490,7 +490,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         // Map Test_Result_Engine
                         ModuleHelper.Map_TestResult_Index_Timing(test_step_1, pkt_1.GlobalPktIndex, pkt_1.dStartTime, pkt_1.dStopTime);
                         test_step_1.UpdateTestResult(TestResult.PASS);
-                        test_step_1.UpdateTestDesc($"Tester sent ADT/3e packet at { ModuleHelper.FormatTime(pkt_1.dStartTime, Units.microseconds) }");
+                        test_step_1.UpdateTestDesc($"Tester sent ADT/3e packet at { ModuleHelper.FormatTime(pkt_1.dStartTime, Units.Microseconds) }");
                         qITest.AddTest(test_step_1);
                         #endregion
 
@@ -748,7 +748,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 if (phase_1 != null)
                 {
                     // The third argument 0 selects the first RP packet in the phase.
-                    QIMsg pkt_1 = ObjComm.objhelper.GetExpectedPacketfromPhase(phase_1, MsgType.RP, 0);
+                    QIMsg pkt_1 = ObjComm.objhelper.GetExpectedPacketfromPhase(phase_1, MsgType.ReceivedPower, 0);
                     if (pkt_1 != null)
                     {
                         #region Test_1
@@ -761,7 +761,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         if (dcFactor.ParamValue == 29795)
                         {
                             test_step_1.UpdateTestResult(TestResult.PASS);
-                            test_step_1.UpdateTestDesc($"Tester sent RP data packet at { ModuleHelper.FormatTime(pkt_1.dStartTime, Units.microseconds) }");
+                            test_step_1.UpdateTestDesc($"Tester sent RP data packet at { ModuleHelper.FormatTime(pkt_1.dStartTime, Units.Microseconds) }");
                             qITest.AddTest(test_step_1);
                         }
                         else
@@ -807,7 +807,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
                     // Unexpexted Packet/Packets were received validate the packets
-                    ObjComm.objhelper.ValidateIllegalPacketsTermination_ID(test_step_1, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.RP));
+                    ObjComm.objhelper.ValidateIllegalPacketsTermination_ID(test_step_1, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.ReceivedPower));
                     qITest.AddTest(test_step_1);
                 }
 
@@ -828,7 +828,7 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> status = new List<StatusMessageElement>();
-            StatusMessageElement TDtext = new StatusMessageElement(MsgType.RP, false, 1, MsgDecodedEnum.msg_decoded_enum_124);
+            StatusMessageElement TDtext = new StatusMessageElement(MsgType.ReceivedPower, false, 1, MsgDecodedEnum.msg_decoded_enum_124);
             TDtext.strReceivedExpData = "Tester sent RP data packet.";
             TDtext.strNotreceivedExpData = "Tester yet to send RP data packet, please adjust the coil!";
             status.Add(TDtext);
@@ -1020,7 +1020,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 double Tterminate = 0;
 
                 //Step 1: Verify Start : Prop/2e Packet
-                QIPhaseControl phase_1 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer, 0, 0, MsgType.FWM_WMID);
+                QIPhaseControl phase_1 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 0, MsgType.FWM_WMID);
                 if (phase_1 != null)
                 {
                     // The first Prop/2e packet within the Power_Transfer phase.
@@ -1031,7 +1031,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         // Map Test_Result_Engine
                         ModuleHelper.Map_TestResult_Index_Timing(test_step_1, pkt_1.GlobalPktIndex, pkt_1.dStartTime, pkt_1.dStopTime);
                         test_step_1.UpdateTestResult(TestResult.PASS);
-                        test_step_1.UpdateTestDesc($"Tester sent Prop/2e packet at { ModuleHelper.FormatTime(pkt_1.dStartTime, Units.microseconds) }");
+                        test_step_1.UpdateTestDesc($"Tester sent Prop/2e packet at { ModuleHelper.FormatTime(pkt_1.dStartTime, Units.Microseconds) }");
                         qITest.AddTest(test_step_1);
                         #endregion
 

@@ -110,12 +110,12 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 if (qIPhaseControlstart != null)
                 {
-                    QIMsg qimessagePart = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControlstart, MsgType.CONTROL_ERROR, PktIdx.FIRST);
+                    QIMsg qimessagePart = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControlstart, MsgType.ControlError, PktIdx.FIRST);
 
                     if (qimessagePart != null)
                     {
                         // The packet's presence alone passes; its content is not decoded.
-                        CEpkt.UpdateTestResult(TestResult.PASSED);
+                        CEpkt.UpdateTestResult(TestResult.PASS);
 
                         ModuleHelper.Map_TestResult_Index_Timing(CEpkt, qimessagePart.GlobalPktIndex, qimessagePart.dStartTime, qimessagePart.dStopTime);
 
@@ -127,7 +127,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         //update tterminate result
                         if (qiphaseID != null)
                         {
-                            QIMsg qimessagetterm = ObjComm.objhelper.GetExpectedPacketfromPhase(qiphaseID, MsgType.END_POWER_TRANSFER, PktIdx.SECOND); // Received Packet
+                            QIMsg qimessagetterm = ObjComm.objhelper.GetExpectedPacketfromPhase(qiphaseID, MsgType.EndPowerTransfer, PktIdx.SECOND); // Received Packet
                             // T_terminate runs from the control error packet to the second
                             // end-power-transfer packet.
                             ObjComm.objhelper.GetT_terminate(tterminate, qimessagetterm, qimessagePart);
@@ -139,7 +139,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             // recorded as a failure against the 28 ms limit.
                             tterminate.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
 
-                            tterminate.UpdateTestResult(TestResult.FAILED);
+                            tterminate.UpdateTestResult(TestResult.FAIL);
 
                             qITest.AddTest(tterminate);
                         }
@@ -158,14 +158,14 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
                     // Fallback uses the control error message length to judge termination.
-                    ObjComm.objhelper.ValidateIllegalPacketsTermination_ID(CEpkt, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.CONTROL_ERROR));
+                    ObjComm.objhelper.ValidateIllegalPacketsTermination_ID(CEpkt, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.ControlError));
 
                     qITest.AddTest(CEpkt);
                 }
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Debug, $"{testCase.TestId}" + "--> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.DEBUG, $"{testCase.TestId}" + "--> ValidateTest()" + ex);
             }
             return lfRetVal;
         }
@@ -178,7 +178,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
             // The wait is keyed on a configuration packet, although the texts name a control error
             // packet.
-            StatusMessageElement ObjmsgElement0 = new StatusMessageElement(MsgType.CONFIGURATION, false, 1, MsgDecodedEnum.RECEIVED_NUM);
+            StatusMessageElement ObjmsgElement0 = new StatusMessageElement(MsgType.Configuration, false, 1, MsgDecodedEnum.RECEIVED_NUM);
             ObjmsgElement0.strReceivedExpData = "Tester sent Control Error packet.";
             ObjmsgElement0.strNotreceivedExpData = "Tester yet to send Control Error packet, please adjust the coil!";
             ObjmsgList.Add(ObjmsgElement0);

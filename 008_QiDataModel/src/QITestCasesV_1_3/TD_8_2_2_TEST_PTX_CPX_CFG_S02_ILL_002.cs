@@ -116,7 +116,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 if (qIPhaseControlstart != null)
                 {
                     // The third signal strength packet in that phase is taken as the injected one.
-                    QIMsg qimessagePart = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControlstart, MsgType.SIG_STRENGTH, PktIdx.THIRD);
+                    QIMsg qimessagePart = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControlstart, MsgType.SignalStrength, PktIdx.THIRD);
 
 
                     if (qimessagePart != null)
@@ -133,7 +133,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         // the check.
                         if (qiele.DecodedVal == 226.0f)// 0xE2//Value at which WPT Occured
                         {
-                            eptpkt.UpdateTestResult(TestResult.PASSED);
+                            eptpkt.UpdateTestResult(TestResult.PASS);
                             eptpkt.UpdateTestDesc(string.Format("Tester sent Signal Strength data packet is 0x{0}", qiele.ParamValue.ToString("X")));
                             qITest.AddTest(eptpkt);
                         }
@@ -151,7 +151,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         {
                             // T_terminate runs from the injected signal strength packet to the
                             // second end-power-transfer packet.
-                            QIMsg qimessagetterm = ObjComm.objhelper.GetExpectedPacketfromPhase(qiphaseID, MsgType.END_POWER_TRANSFER, PktIdx.SECOND); // Received Packet
+                            QIMsg qimessagetterm = ObjComm.objhelper.GetExpectedPacketfromPhase(qiphaseID, MsgType.EndPowerTransfer, PktIdx.SECOND); // Received Packet
                             ObjComm.objhelper.GetT_terminate(tterminate, qimessagetterm, qimessagePart);
                             qITest.AddTest(tterminate);
                         }
@@ -161,7 +161,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             // recorded as a failure against the 28 ms limit.
                             tterminate.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
 
-                            tterminate.UpdateTestResult(TestResult.FAILED);
+                            tterminate.UpdateTestResult(TestResult.FAIL);
 
                             qITest.AddTest(tterminate);
                         }
@@ -179,7 +179,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
                     // Fallback uses the signal strength message length to judge termination.
-                    ObjComm.objhelper.ValidateIllegalPacketsTermination_ID(eptpkt, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.SIG_STRENGTH));
+                    ObjComm.objhelper.ValidateIllegalPacketsTermination_ID(eptpkt, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.SignalStrength));
 
                     qITest.AddTest(eptpkt);
                 }
@@ -188,7 +188,7 @@ namespace QiDataModel.QITestCasesV_1_3
             catch (Exception ex)
             {
                 // Exceptions are only logged; sub-results added before the throw stay in qITest.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Debug, $"{testCase.TestId}" + "--> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.DEBUG, $"{testCase.TestId}" + "--> ValidateTest()" + ex);
             }
             return lfRetVal;
         }
@@ -198,7 +198,7 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> ObjmsgList = new List<StatusMessageElement>();
-            StatusMessageElement ObjmsgElement0 = new StatusMessageElement(MsgType.SIG_STRENGTH, false, 1, MsgDecodedEnum.RECEIVED_NUM);
+            StatusMessageElement ObjmsgElement0 = new StatusMessageElement(MsgType.SignalStrength, false, 1, MsgDecodedEnum.RECEIVED_NUM);
             ObjmsgElement0.strReceivedExpData = "Tester sent Signal strength data packet.";
             ObjmsgElement0.strNotreceivedExpData = "Tester yet to send Signal strength data packet, please adjust the coil!";
             ObjmsgList.Add(ObjmsgElement0);

@@ -124,7 +124,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 if (qIPhaseControlstart != null)
                 {
-                    QIMsg qimessagePart = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControlstart, MsgType.EPT, PktIdx.FIRST);
+                    QIMsg qimessagePart = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControlstart, MsgType.EndPowerTransfer, PktIdx.FIRST);
 
                     if (qimessagePart != null)
                     {
@@ -139,15 +139,15 @@ namespace QiDataModel.QITestCasesV_1_3
                         // meant to inject.
                         if (qiele.ParamValue == 0)
                         {
-                            EPTpkt.UpdateTestResult(TestResult.PASSED);
-                            EPTpkt.UpdateTestDesc("Tester sent EPT/null data packet at " + ModuleHelper.FormatTime(qimessagePart.dStartTime, Units.sec));
+                            EPTpkt.UpdateTestResult(TestResult.PASS);
+                            EPTpkt.UpdateTestDesc("Tester sent EPT/null data packet at " + ModuleHelper.FormatTime(qimessagePart.dStartTime, Units.SEC));
                             qITest.AddTest(EPTpkt);
 
                         }
                         else
                         {
                             EPTpkt.UpdateTestResult(TestResult.FAILED_OPERATORERROR);
-                            EPTpkt.UpdateTestDesc("Tester unable to send EPT/null data packet at " + ModuleHelper.FormatTime(qimessagePart.dStartTime, Units.sec));
+                            EPTpkt.UpdateTestDesc("Tester unable to send EPT/null data packet at " + ModuleHelper.FormatTime(qimessagePart.dStartTime, Units.SEC));
                             qITest.AddTest(EPTpkt);
 
                         }
@@ -159,7 +159,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         {
                             // T_terminate is measured from the injected packet to the second
                             // end-power-transfer packet in the error phase.
-                            QIMsg qimessagetterm = ObjComm.objhelper.GetExpectedPacketfromPhase(qiphaseID, MsgType.END_POWER_TRANSFER, PktIdx.SECOND); // Received Packet
+                            QIMsg qimessagetterm = ObjComm.objhelper.GetExpectedPacketfromPhase(qiphaseID, MsgType.EndPowerTransfer, PktIdx.SECOND); // Received Packet
                             ObjComm.objhelper.GetT_terminate(tterminate, qimessagetterm, qimessagePart);
                             qITest.AddTest(tterminate);
                         }
@@ -169,7 +169,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             // recorded as a failure against the 28 ms limit.
                             tterminate.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
 
-                            tterminate.UpdateTestResult(TestResult.FAILED);
+                            tterminate.UpdateTestResult(TestResult.FAIL);
 
                             qITest.AddTest(tterminate);
                         }
@@ -188,7 +188,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // Without a negotiate phase, the fallback helper judges termination using the
                     // EPT message length.
-                    ObjComm.objhelper.ValidateIllegalPacketsTermination_ID(EPTpkt, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.EPT));
+                    ObjComm.objhelper.ValidateIllegalPacketsTermination_ID(EPTpkt, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.EndPowerTransfer));
 
                     qITest.AddTest(EPTpkt);
                 }
@@ -196,7 +196,7 @@ namespace QiDataModel.QITestCasesV_1_3
             catch (Exception ex)
             {
                 // Exceptions are only logged; sub-results added before the throw stay in qITest.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Debug, $"{testCase.TestId}" + "--> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.DEBUG, $"{testCase.TestId}" + "--> ValidateTest()" + ex);
             }
             return lfRetVal;
         }
@@ -207,7 +207,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> ObjmsgList = new List<StatusMessageElement>();
             // Waits until at least one EPT packet has been received.
-            StatusMessageElement ObjmsgElement0 = new StatusMessageElement(MsgType.EPT, false, 1, MsgDecodedEnum.RECEIVED_NUM);
+            StatusMessageElement ObjmsgElement0 = new StatusMessageElement(MsgType.EndPowerTransfer, false, 1, MsgDecodedEnum.RECEIVED_NUM);
             ObjmsgElement0.strReceivedExpData = "Tester sent EPT data packet.";
             ObjmsgElement0.strNotreceivedExpData = "Tester yet to send EPT data packet, please adjust the coil!";
             ObjmsgList.Add(ObjmsgElement0);

@@ -99,7 +99,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     }
                     else
                     {
-                        testCase.TestResultObject.UpdateTestResult(AppFrameWork.TestResult.Not_Tested);
+                        testCase.TestResultObject.UpdateTestResult(AppFrameWork.TestResult.NOT_TESTED);
                         testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                     }
                 }
@@ -128,7 +128,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 var phases =ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Phase_SpecDependent, 0,0, MsgType.ILLMSG);
                 if (phases != null)
                 {
-                    var RP8msg = ObjComm.objhelper.GetExpectedPacketfromPhase(phases, TeldeVio.MsgType.RP8, 0);
+                    var RP8msg = ObjComm.objhelper.GetExpectedPacketfromPhase(phases, TeldeVio.MsgType.RECEIVED_POWER_PKT_8BIT, 0);
                     if (RP8msg != null)
                     {
                         var iData = ObjComm.objhelper.GetQIdecodedElement(RP8msg.iMsgElements, TeldeVio.MsgDecodedEnum.ReqPwr);
@@ -137,13 +137,13 @@ namespace QiDataModel.QITestCasesV_1_3
                         // element.
                         if (iData.ParamValue == 99)
                         {
-                            verifyTest1.UpdateTestResult(AppFrameWork.TestResult.Passed);
+                            verifyTest1.UpdateTestResult(AppFrameWork.TestResult.PASS);
                             verifyTest1.UpdateTestDesc("Tester sent RP8 data packet with payload as 0x63 at " + ModuleHelper.FormatTime(RP8msg.dStartTime));
                             qITest.AddTest(verifyTest1);
                         }
                         else
                         {
-                            verifyTest1.UpdateTestResult(AppFrameWork.TestResult.Not_Tested);
+                            verifyTest1.UpdateTestResult(AppFrameWork.TestResult.NOT_TESTED);
                             verifyTest1.UpdateTestDesc("Tester unable to send RP8 data packet with 0x63 as payload at " + ModuleHelper.FormatTime(RP8msg.dStartTime));
                             qITest.AddTest(verifyTest1);
                         }
@@ -154,7 +154,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                         if (expectedDeEnergizeState != null)
                         {
-                            var DetachMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(expectedDeEnergizeState, MsgType.SIG, 1);
+                            var DetachMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(expectedDeEnergizeState, MsgType.SignalStrength, 1);
                             // T_terminate runs from the RP8 packet to the detach signal.
                             ObjComm.objhelper.GetT_terminate(verifyTest2, DetachMsg, RP8msg);
                             qITest.AddTest(verifyTest2);
@@ -163,13 +163,13 @@ namespace QiDataModel.QITestCasesV_1_3
                         {
                             // Missing detach phase counts as a charger failure.
                             verifyTest2.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                            verifyTest2.UpdateTestResult(AppFrameWork.TestResult.Failed);
+                            verifyTest2.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                             qITest.AddTest(verifyTest2);
                         }
                     }
                     else
                     {
-                        verifyTest1.UpdateTestResult(AppFrameWork.TestResult.Not_Tested);
+                        verifyTest1.UpdateTestResult(AppFrameWork.TestResult.NOT_TESTED);
                         verifyTest1.UpdateTestDesc("Tester unable to send RP8 data packet,Verify the setup and re run.");
                         qITest.AddTest(verifyTest1);
                     }
@@ -177,7 +177,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
                     // Fallback termination check, using the RP8 message length.
-                    ObjComm.objhelper.ValidateIllegalPacketsTermination_ID(verifyTest1, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.RP8));
+                    ObjComm.objhelper.ValidateIllegalPacketsTermination_ID(verifyTest1, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.RECEIVED_POWER_PKT_8BIT));
                     qITest.AddTest(verifyTest1);
 
                 }
@@ -185,7 +185,7 @@ namespace QiDataModel.QITestCasesV_1_3
             }
             catch (Exception e)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(AppFrameWork.DebugModeType.Release, testCase.TestId + "--> ValidateTest()" + e);
+                FWAppObj.FWHost.WriteToDebugLogger(AppFrameWork.DebugModeType.RELEASE, testCase.TestId + "--> ValidateTest()" + e);
             }
             return bRes;
         }
@@ -198,7 +198,7 @@ namespace QiDataModel.QITestCasesV_1_3
             var StatusMessageElement = new List<StatusMessageElement>();
             // One RP8 packet is expected; the not-received text tells the operator to adjust the
             // coil.
-            StatusMessageElement _sp_RP8 = new StatusMessageElement(TeldeVio.MsgType.RP8, false, 1, MsgDecodedEnum.IllegalPacketInfo)
+            StatusMessageElement _sp_RP8 = new StatusMessageElement(TeldeVio.MsgType.RECEIVED_POWER_PKT_8BIT, false, 1, MsgDecodedEnum.IllegalPacketInfo)
             {
                 strReceivedExpData = "Tester sent RP8 data packet.",
                 strNotreceivedExpData = "Tester yet to send RP8 data packet, please adjust the coil!"

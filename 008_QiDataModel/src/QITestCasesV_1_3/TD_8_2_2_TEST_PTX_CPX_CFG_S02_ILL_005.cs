@@ -99,7 +99,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     }
                     else
                     {
-                        testCase.TestResultObject.UpdateTestResult(AppFrameWork.TestResult.Not_Tested);
+                        testCase.TestResultObject.UpdateTestResult(AppFrameWork.TestResult.NOT_TESTED);
                         testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                     }
                 }
@@ -128,7 +128,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 var phases =ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Phase_SpecDependent, 0,0, MsgType.ILLMSG);
                 if (phases != null)
                 {
-                    var CHSmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(phases, TeldeVio.MsgType.CHS, 0);
+                    var CHSmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(phases, TeldeVio.MsgType.CHARGE_STATUS, 0);
                     if (CHSmsg != null)
                     {
                         var iData = ObjComm.objhelper.GetQIdecodedElement(CHSmsg.iMsgElements, TeldeVio.MsgDecodedEnum.ChargeStatus);
@@ -138,13 +138,13 @@ namespace QiDataModel.QITestCasesV_1_3
                         // mismatch means the tester did not send it, so it is Not_Tested.
                         if (iData.ParamValue == 82)
                         {
-                            verifyTest1.UpdateTestResult(AppFrameWork.TestResult.Passed);
+                            verifyTest1.UpdateTestResult(AppFrameWork.TestResult.PASS);
                             verifyTest1.UpdateTestDesc("Tester sent CHS data packet with charge status value as 0x52 at"+ModuleHelper.FormatTime(CHSmsg.dStartTime));
                             qITest.AddTest(verifyTest1);
                         }
                         else
                         {
-                            verifyTest1.UpdateTestResult(AppFrameWork.TestResult.Not_Tested);
+                            verifyTest1.UpdateTestResult(AppFrameWork.TestResult.NOT_TESTED);
                             verifyTest1.UpdateTestDesc("Tester unable to send CHS data packet with 0x52 as charge status value at "+ModuleHelper.FormatTime(CHSmsg.dStartTime));
                             qITest.AddTest(verifyTest1);
                         }
@@ -155,7 +155,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                         if (expectedDeEnergizeState != null)
                         {
-                            var DetachMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(expectedDeEnergizeState, MsgType.SIG, 1);
+                            var DetachMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(expectedDeEnergizeState, MsgType.SignalStrength, 1);
                             // T_terminate runs from the CHS packet to the detach signal.
                             ObjComm.objhelper.GetT_terminate(verifyTest2, DetachMsg, CHSmsg);
                             qITest.AddTest(verifyTest2);
@@ -165,13 +165,13 @@ namespace QiDataModel.QITestCasesV_1_3
                             // No later power-transfer phase means the charger never detached, so
                             // the result is Failed.
                             verifyTest2.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                            verifyTest2.UpdateTestResult(AppFrameWork.TestResult.Failed);
+                            verifyTest2.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                             qITest.AddTest(verifyTest2);
                         }
                     }
                     else
                     {
-                        verifyTest1.UpdateTestResult(AppFrameWork.TestResult.Not_Tested);
+                        verifyTest1.UpdateTestResult(AppFrameWork.TestResult.NOT_TESTED);
                         verifyTest1.UpdateTestDesc("Tester unable to send CHS data packet,Verify the set up and re run");
                         qITest.AddTest(verifyTest1);
                     }
@@ -179,7 +179,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
                     // Fallback termination check, using the CHS message length.
-                    ObjComm.objhelper.ValidateIllegalPacketsTermination_ID(verifyTest1, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.CHS));
+                    ObjComm.objhelper.ValidateIllegalPacketsTermination_ID(verifyTest1, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.CHARGE_STATUS));
                     qITest.AddTest(verifyTest1);
 
                 }
@@ -187,7 +187,7 @@ namespace QiDataModel.QITestCasesV_1_3
             }
             catch (Exception e)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(AppFrameWork.DebugModeType.Release, testCase.TestId + " --> ValidateTest()" + e);
+                FWAppObj.FWHost.WriteToDebugLogger(AppFrameWork.DebugModeType.RELEASE, testCase.TestId + " --> ValidateTest()" + e);
             }
             return bRes;
         }
@@ -199,7 +199,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             var StatusMessageElement = new List<StatusMessageElement>();
             // One CHS packet is expected in the capture.
-            StatusMessageElement _sp_CHS = new StatusMessageElement(TeldeVio.MsgType.CHS, false, 1, MsgDecodedEnum.IllegalPacketInfo)
+            StatusMessageElement _sp_CHS = new StatusMessageElement(TeldeVio.MsgType.CHARGE_STATUS, false, 1, MsgDecodedEnum.IllegalPacketInfo)
             {
                 strReceivedExpData = "Tester sent CHS data packet.",
                 strNotreceivedExpData = "Tester yet to send CHS data packet, please adjust the coil!"

@@ -101,7 +101,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     }
                     else
                     {
-                        testCase.TestResultObject.UpdateTestResult(AppFrameWork.TestResult.Not_Tested);
+                        testCase.TestResultObject.UpdateTestResult(AppFrameWork.TestResult.NOT_TESTED);
                         testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                     }
                 }
@@ -131,7 +131,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 var phases =ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Phase_Negotiation, 0,0, MsgType.ILLMSG);
                 if (phases != null)
                 {
-                    var PCHmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(phases, TeldeVio.MsgType.PCH, 0);
+                    var PCHmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(phases, TeldeVio.MsgType.PowerControlHoldOff, 0);
                     if (PCHmsg != null)
                     {
                         var iData = ObjComm.objhelper.GetQIdecodedElement(PCHmsg.iMsgElements, TeldeVio.MsgDecodedEnum.PCHTime);
@@ -140,13 +140,13 @@ namespace QiDataModel.QITestCasesV_1_3
                         // ParamValue, not DecodedVal.
                         if (iData.ParamValue == 10)
                         {
-                            verifyTest1.UpdateTestResult(AppFrameWork.TestResult.Passed);
+                            verifyTest1.UpdateTestResult(AppFrameWork.TestResult.PASS);
                             verifyTest1.UpdateTestDesc("Tester sent PCH data packet with PCH time as 0x0A at "+ModuleHelper.FormatTime(PCHmsg.dStartTime));
                             qITest.AddTest(verifyTest1);
                         }
                         else
                         {
-                            verifyTest1.UpdateTestResult(AppFrameWork.TestResult.Not_Tested);
+                            verifyTest1.UpdateTestResult(AppFrameWork.TestResult.NOT_TESTED);
                             verifyTest1.UpdateTestDesc("Tester unable to send PCH data packet with PCH time as 0x0A at "+ModuleHelper.FormatTime(PCHmsg.dStartTime));
                             qITest.AddTest(verifyTest1);
                         }
@@ -157,7 +157,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                         if (expectedDeEnergizeState != null)
                         {
-                            var DetachMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(expectedDeEnergizeState, MsgType.SIG, 1);
+                            var DetachMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(expectedDeEnergizeState, MsgType.SignalStrength, 1);
                             // T_terminate runs from the illegal PCH packet to the detach signal.
                             ObjComm.objhelper.GetT_terminate(verifyTest2, DetachMsg, PCHmsg);
                             qITest.AddTest(verifyTest2);
@@ -166,13 +166,13 @@ namespace QiDataModel.QITestCasesV_1_3
                         {
                             // No detach phase at all is reported as Failed against the charger.
                             verifyTest2.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                            verifyTest2.UpdateTestResult(AppFrameWork.TestResult.Failed);
+                            verifyTest2.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                             qITest.AddTest(verifyTest2);
                         }
                     }
                     else
                     {
-                        verifyTest1.UpdateTestResult(AppFrameWork.TestResult.Not_Tested);
+                        verifyTest1.UpdateTestResult(AppFrameWork.TestResult.NOT_TESTED);
                         verifyTest1.UpdateTestDesc("Tester unable to send PCH data packet,Verify the set up and re run");
                         qITest.AddTest(verifyTest1);
                     }
@@ -181,7 +181,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // With no negotiation phase found, termination is checked by PCH message
                     // length instead.
-                    ObjComm.objhelper.ValidateIllegalPacketsTermination_ID(verifyTest1, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.PCH));
+                    ObjComm.objhelper.ValidateIllegalPacketsTermination_ID(verifyTest1, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.PowerControlHoldOff));
                     qITest.AddTest(verifyTest1);
 
                 }
@@ -189,7 +189,7 @@ namespace QiDataModel.QITestCasesV_1_3
             }
             catch (Exception e)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(AppFrameWork.DebugModeType.Release, testCase.TestId + " --> ValidateTest()" + e);
+                FWAppObj.FWHost.WriteToDebugLogger(AppFrameWork.DebugModeType.RELEASE, testCase.TestId + " --> ValidateTest()" + e);
             }
             return bRes;
         }
@@ -201,7 +201,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             var StatusMessageElement = new List<StatusMessageElement>();
             // The count of 1 means a single PCH packet is expected in the capture.
-            StatusMessageElement _sp_PCH = new StatusMessageElement(TeldeVio.MsgType.PCH, false, 1, MsgDecodedEnum.IllegalPacketInfo)
+            StatusMessageElement _sp_PCH = new StatusMessageElement(TeldeVio.MsgType.PowerControlHoldOff, false, 1, MsgDecodedEnum.IllegalPacketInfo)
             {
                 strReceivedExpData = "Tester sent PCH data packet.",
                 strNotreceivedExpData = "Tester yet to send PCH data packet, please adjust the coil!"

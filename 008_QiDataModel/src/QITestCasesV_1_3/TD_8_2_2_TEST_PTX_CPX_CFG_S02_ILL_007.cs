@@ -113,7 +113,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     }
                     else
                     {
-                        testCase.TestResultObject.UpdateTestResult(AppFrameWork.TestResult.Not_Tested);
+                        testCase.TestResultObject.UpdateTestResult(AppFrameWork.TestResult.NOT_TESTED);
                         testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                     }
                 }
@@ -145,7 +145,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 var phases =ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Phase_Positioning, 0,0, MsgType.ILLMSG);
                 if (phases != null)
                 {
-                    var GRQmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(phases, TeldeVio.MsgType.GRQ, 0);
+                    var GRQmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(phases, TeldeVio.MsgType.GeneralRequest, 0);
                     if (GRQmsg != null)
                     {
                         var iData = ObjComm.objhelper.GetQIdecodedElement(GRQmsg.iMsgElements, TeldeVio.MsgDecodedEnum.GRQ_cap);
@@ -155,13 +155,13 @@ namespace QiDataModel.QITestCasesV_1_3
                         // tester.
                         if (iData.DecodedVal == 49)
                         {
-                            verifyTest1.UpdateTestResult(AppFrameWork.TestResult.Passed);
+                            verifyTest1.UpdateTestResult(AppFrameWork.TestResult.PASS);
                             verifyTest1.UpdateTestDesc("Tester sent GRQ/cap data packet at "+ModuleHelper.FormatTime(GRQmsg.dStartTime));
                             qITest.AddTest(verifyTest1);
                         }
                         else
                         {
-                            verifyTest1.UpdateTestResult(AppFrameWork.TestResult.Not_Tested);
+                            verifyTest1.UpdateTestResult(AppFrameWork.TestResult.NOT_TESTED);
                             verifyTest1.UpdateTestDesc("Tester unable to send GRQ/cap data packet at "+ModuleHelper.FormatTime(GRQmsg.dStartTime));
                             qITest.AddTest(verifyTest1);
                         }
@@ -172,7 +172,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                         if (expectedDeEnergizeState != null)
                         {
-                            var DetachMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(expectedDeEnergizeState, MsgType.SIG, 1);
+                            var DetachMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(expectedDeEnergizeState, MsgType.SignalStrength, 1);
                             // T_terminate is measured from the GRQ packet to the detach signal
                             // found in the later phase.
                             ObjComm.objhelper.GetT_terminate(verifyTest2, DetachMsg, GRQmsg);
@@ -183,13 +183,13 @@ namespace QiDataModel.QITestCasesV_1_3
                             // No later power-transfer phase means no detach was seen, so it counts
                             // as a charger failure, not Not_Tested.
                             verifyTest2.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                            verifyTest2.UpdateTestResult(AppFrameWork.TestResult.Failed);
+                            verifyTest2.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                             qITest.AddTest(verifyTest2);
                         }
                     }
                     else
                     {
-                        verifyTest1.UpdateTestResult(AppFrameWork.TestResult.Not_Tested);
+                        verifyTest1.UpdateTestResult(AppFrameWork.TestResult.NOT_TESTED);
                         verifyTest1.UpdateTestDesc("Tester unable to send General request packet,Verify the setup and rerun");
                         qITest.AddTest(verifyTest1);
                     }
@@ -198,7 +198,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // Fallback when no positioning phase holds the illegal message; the check uses
                     // the GRQ message length.
-                    ObjComm.objhelper.ValidateIllegalPacketsTermination_ID(verifyTest1, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.GRQ));
+                    ObjComm.objhelper.ValidateIllegalPacketsTermination_ID(verifyTest1, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.GeneralRequest));
                     qITest.AddTest(verifyTest1);
 
                 }
@@ -206,7 +206,7 @@ namespace QiDataModel.QITestCasesV_1_3
             }
             catch (Exception e)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(AppFrameWork.DebugModeType.Release, testCase.TestId + " --> ValidateTest()" + e);
+                FWAppObj.FWHost.WriteToDebugLogger(AppFrameWork.DebugModeType.RELEASE, testCase.TestId + " --> ValidateTest()" + e);
             }
             return bRes;
         }
@@ -219,7 +219,7 @@ namespace QiDataModel.QITestCasesV_1_3
             var StatusMessageElement = new List<StatusMessageElement>();
             // The GRQ element is looked up through IllegalPacketInfo; the count of 1 matches the
             // single packet this test sends.
-            StatusMessageElement _sp_GRQ = new StatusMessageElement(TeldeVio.MsgType.GRQ, false, 1, MsgDecodedEnum.IllegalPacketInfo)
+            StatusMessageElement _sp_GRQ = new StatusMessageElement(TeldeVio.MsgType.GeneralRequest, false, 1, MsgDecodedEnum.IllegalPacketInfo)
             {
                 strReceivedExpData = "Tester sent GRQ data packet.",
                 strNotreceivedExpData = "Tester yet to send GRQ data packet, please adjust the coil!"

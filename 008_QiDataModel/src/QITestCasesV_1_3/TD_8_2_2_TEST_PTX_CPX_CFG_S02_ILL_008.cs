@@ -128,13 +128,13 @@ namespace QiDataModel.QITestCasesV_1_3
                         if (ObjsetPoint.DecodedVal == 0)
                         {
                             test1.UpdateTestResult(TestResult.PASS);
-                            test1.UpdateTestDesc("Tester sent NEGO data packet with payload as 0 at " + ModuleHelper.FormatTime(Datapkt.dStartTime, Units.msec));
+                            test1.UpdateTestDesc("Tester sent NEGO data packet with payload as 0 at " + ModuleHelper.FormatTime(Datapkt.dStartTime, Units.MSEC));
                             qITest.AddTest(test1);
                         }
                         else
                         {
                             test1.UpdateTestResult(TestResult.INVALID);
-                            test1.UpdateTestDesc("Tester unable to sent NEGO data packet with payload as 0 at " + ModuleHelper.FormatTime(Datapkt.dStartTime, Units.msec));
+                            test1.UpdateTestDesc("Tester unable to sent NEGO data packet with payload as 0 at " + ModuleHelper.FormatTime(Datapkt.dStartTime, Units.MSEC));
                             qITest.AddTest(test1);
                         }
 

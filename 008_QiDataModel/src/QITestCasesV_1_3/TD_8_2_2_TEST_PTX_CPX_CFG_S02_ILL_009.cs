@@ -109,7 +109,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 if (Phase3 != null)
                 {
-                    QIMsg DatapktDSR = ObjComm.objhelper.GetExpectedPacketfromPhase(Phase3, MsgType.DSR);
+                    QIMsg DatapktDSR = ObjComm.objhelper.GetExpectedPacketfromPhase(Phase3, MsgType.DataStreamResponse);
 
 
                     if (DatapktDSR != null)
@@ -166,7 +166,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // Without a digital ping phase, the helper judges termination using the DSR
                     // message length instead.
-                    ObjComm.objhelper.ValidateIllegalPacketsTermination_ID(test1, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.DSR));
+                    ObjComm.objhelper.ValidateIllegalPacketsTermination_ID(test1, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.DataStreamResponse));
                     qITest.AddTest(test1);
                 }
             }
@@ -182,7 +182,7 @@ namespace QiDataModel.QITestCasesV_1_3
             List<StatusMessageElement> statusMessageElement = new List<StatusMessageElement>();
             // The only expected element is the tester's DSR packet, tracked in the full power
             // phase.
-            StatusMessageElement PDETPacket = new StatusMessageElement(MsgType.DSR, false, (int)CommPhase.FULLPOWER, MsgDecodedEnum.NONE);
+            StatusMessageElement PDETPacket = new StatusMessageElement(MsgType.DataStreamResponse, false, (int)CommPhase.FULLPOWER, MsgDecodedEnum.NONE);
             PDETPacket.strReceivedExpData = "Tester sent DSR data packet.";
             PDETPacket.strNotreceivedExpData = "Tester yet to send DSR data packet, please adjust the coil!";
             statusMessageElement.Add(PDETPacket);            

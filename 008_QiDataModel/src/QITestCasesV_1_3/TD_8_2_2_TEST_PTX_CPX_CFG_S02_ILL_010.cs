@@ -59,9 +59,9 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // The packet type byte goes first and its payload follows it. The tester receives
                 // type and data as one list.
-                payload = ObjComm.objhelper.UpdatePayload((int)MsgType.ADTT01e);
+                payload = ObjComm.objhelper.UpdatePayload((int)MsgType.ADT_1e);
 
-                List<byte> enumpayload = new List<byte>() { (byte)MsgType.ADTT01e};                
+                List<byte> enumpayload = new List<byte>() { (byte)MsgType.ADT_1e};                
                 enumpayload.AddRange(payload);
 
                 ObjComm.StartTestCase_V_1_3((int)MenuItemIds.eConfiguredPTx, CoilType.PowerTransmit, SectionID.section, false, true, enumpayload);  // Handle manual mode
@@ -116,13 +116,13 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 if (Phase3 != null)
                 {
-                    QIMsg Datapkt = ObjComm.objhelper.GetExpectedPacketfromPhase(Phase3, MsgType.ADTT01e);
+                    QIMsg Datapkt = ObjComm.objhelper.GetExpectedPacketfromPhase(Phase3, MsgType.ADT_1e);
 
                     if (Datapkt != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(test1, Datapkt.GlobalPktIndex, Datapkt.dStartTime, Datapkt.dStopTime);
                         test1.UpdateTestResult(TestResult.PASS);
-                        test1.UpdateTestDesc("Tester sent ADT/1e packet at " + ModuleHelper.FormatTime(Datapkt.dStartTime, Units.msec));
+                        test1.UpdateTestDesc("Tester sent ADT/1e packet at " + ModuleHelper.FormatTime(Datapkt.dStartTime, Units.MSEC));
                         qITest.AddTest(test1);
                         // The detach is expected in the configuration phase that follows the ping
                         // phase with this index.
@@ -158,7 +158,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // Without a digital ping phase, the helper judges termination using the ADT/1e
                     // message length instead.
-                    ObjComm.objhelper.ValidateIllegalPacketsTermination_ID(test1, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.ADTT01e));
+                    ObjComm.objhelper.ValidateIllegalPacketsTermination_ID(test1, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.ADT_1e));
                     qITest.AddTest(test1);
                 }
             }
@@ -174,7 +174,7 @@ namespace QiDataModel.QITestCasesV_1_3
             List<StatusMessageElement> statusMessageElement = new List<StatusMessageElement>();
             // The only expected element is the tester's ADT/1e packet, tracked in the full power
             // phase.
-            StatusMessageElement PDETPacket = new StatusMessageElement(MsgType.ADTT01e, false, (int)CommPhase.FULLPOWER, MsgDecodedEnum.NONE);
+            StatusMessageElement PDETPacket = new StatusMessageElement(MsgType.ADT_1e, false, (int)CommPhase.FULLPOWER, MsgDecodedEnum.NONE);
             PDETPacket.strReceivedExpData = "Tester sent ADT/1e data packet.";
             PDETPacket.strNotreceivedExpData = "Tester yet to send ADT/1e data packet, please adjust the coil!";
             statusMessageElement.Add(PDETPacket);            

@@ -59,9 +59,9 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // The packet type byte goes first and its payload follows it. The tester receives
                 // type and data as one list.
-                payload = ObjComm.objhelper.UpdatePayload((int)MsgType.ADTT01o);
+                payload = ObjComm.objhelper.UpdatePayload((int)MsgType.ADT_1o);
 
-                List<byte> enumpayload = new List<byte>() { (byte)MsgType.ADTT01o};                
+                List<byte> enumpayload = new List<byte>() { (byte)MsgType.ADT_1o};                
                 enumpayload.AddRange(payload);
 
                 ObjComm.StartTestCase_V_1_3((int)MenuItemIds.eConfiguredPTx, CoilType.PowerTransmit, SectionID.section, false, true, enumpayload);  // Handle manual mode
@@ -116,13 +116,13 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 if (Phase3 != null)
                 {
-                    QIMsg Datapkt = ObjComm.objhelper.GetExpectedPacketfromPhase(Phase3, MsgType.ADTT01o);
+                    QIMsg Datapkt = ObjComm.objhelper.GetExpectedPacketfromPhase(Phase3, MsgType.ADT_1o);
 
                     if (Datapkt != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(test1, Datapkt.GlobalPktIndex, Datapkt.dStartTime, Datapkt.dStopTime);
                         test1.UpdateTestResult(TestResult.PASS);
-                        test1.UpdateTestDesc("Tester sent ADT/1o packet at " + ModuleHelper.FormatTime(Datapkt.dStartTime, Units.msec));
+                        test1.UpdateTestDesc("Tester sent ADT/1o packet at " + ModuleHelper.FormatTime(Datapkt.dStartTime, Units.MSEC));
                         qITest.AddTest(test1);
                         // The detach is expected in the configuration phase that follows the ping
                         // phase with this index.
@@ -157,7 +157,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // Without a digital ping phase, the helper judges termination using the ADT/1o
                     // message length instead.
-                    ObjComm.objhelper.ValidateIllegalPacketsTermination_ID(test1, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.ADTT01o));
+                    ObjComm.objhelper.ValidateIllegalPacketsTermination_ID(test1, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.ADT_1o));
                     qITest.AddTest(test1);
                 }
             }
@@ -173,7 +173,7 @@ namespace QiDataModel.QITestCasesV_1_3
             List<StatusMessageElement> statusMessageElement = new List<StatusMessageElement>();
             // The only expected element is the tester's ADT/1o packet, tracked in the full power
             // phase.
-            StatusMessageElement PDETPacket = new StatusMessageElement(MsgType.ADTT01o, false, (int)CommPhase.FULLPOWER, MsgDecodedEnum.NONE);
+            StatusMessageElement PDETPacket = new StatusMessageElement(MsgType.ADT_1o, false, (int)CommPhase.FULLPOWER, MsgDecodedEnum.NONE);
             PDETPacket.strReceivedExpData = "Tester sent ADT/1o data packet.";
             PDETPacket.strNotreceivedExpData = "Tester yet to send ADT/1o data packet, please adjust the coil!";
             statusMessageElement.Add(PDETPacket);            

@@ -61,16 +61,16 @@ namespace QiDataModel.QITestCasesV_1_3
                 payload = ObjComm.objhelper.UpdatePayload(0x19);
                 List<byte> tmp = new List<byte>() { 0X19 };
                 tmp.AddRange(payload);
-                ObjComm.StartTestCase_V_1_3((int)ForeignObjType.Calibration, CoilType.Primary, SectionID.Power_Transfer, false, true, tmp);
-                ObjComm.Pol_UserInteractions(TestAction.iStartTest, CoilType.Primary, true, true);
+                ObjComm.StartTestCase_V_1_3((int)ForeignObjType.Calibration, CoilType.PRIMARY, SectionID.Power_Transfer, false, true, tmp);
+                ObjComm.Pol_UserInteractions(TestAction.iStartTest, CoilType.PRIMARY, true, true);
                 // Gives the exchange 500 ms between start and stop; less can end the run before
                 // the packet is sent.
                 ObjComm.WaitFor(500);	// Waits untill communication happens
-                ObjComm.Pol_UserInteractions(TestAction.iStopTest, CoilType.Primary, true, true);
+                ObjComm.Pol_UserInteractions(TestAction.iStopTest, CoilType.PRIMARY, true, true);
 
                 // Wait For FW to Finish Updating the Message
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.Primary));// Copies the received messages to another variable
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PRIMARY));// Copies the received messages to another variable
             }
             ObjComm.Stop_Service(testCase.TestId.ToString(), null, false);	// Stops monitoring the received messages
             return bRet;
@@ -112,7 +112,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult qiIllegalid = new QITestResult("TD_8_2_2 : Verify Proprietary/1o packet", 1);
                 QITestResult qiTerminate = new QITestResult("TD_8_2_2 : Measure T_terminate");
 
-                QIPhaseControl qiPowerTransferpc = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.POWER_TRANSFER, 0, 0, MsgType.ADT);
+                QIPhaseControl qiPowerTransferpc = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 0, MsgType.ADT);
                 if (qiPowerTransferpc != null)
                 {
                     QIMsg msg = ObjComm.objhelper.GetExpectedPacketfromPhase(qiPowerTransferpc, MsgType.PROP_1O, 0);
@@ -167,7 +167,7 @@ namespace QiDataModel.QITestCasesV_1_3
             }
             catch (Exception e)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + e?.ToString());
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + e?.ToString());
             }
             return result;
         }
@@ -183,12 +183,12 @@ namespace QiDataModel.QITestCasesV_1_3
 
             // The tester's waiting status uses this entry to tell the user whether Prop/1o has
             // been seen yet.
-            StatusMessageElement qi01 = new StatusMessageElement(MsgType.PROP_1O, false, (int)CoilType.Primary, MsgDecodedEnum.MSC_MESSAGE_INVALID_MESSAGE_CHECKSUM);// Not Defined
+            StatusMessageElement qi01 = new StatusMessageElement(MsgType.PROP_1O, false, (int)CoilType.PRIMARY, MsgDecodedEnum.MSC_MESSAGE_INVALID_MESSAGE_CHECKSUM);// Not Defined
             qi01.strReceivedExpData = "Tester sent Prop/1o data packet.";
             qi01.strNotreceivedExpData = "Tester yet to send Prop/1o data packet, please adjust the coil!";
             lstStatus.Add(qi01);
 
-            return new StatusMessage(lstStatus, (int)CoilType.Primary);
+            return new StatusMessage(lstStatus, (int)CoilType.PRIMARY);
         }
 
     }

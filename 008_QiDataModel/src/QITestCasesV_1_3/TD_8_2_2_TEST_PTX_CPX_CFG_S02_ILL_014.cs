@@ -74,20 +74,20 @@ namespace QiDataModel.QITestCasesV_1_3
                 List<Byte> data = new List<Byte>();
                 // The bytes to inject come from the test-case enum and are not built here.
                 data = ObjComm.EnumDecodeV_1_3(AdditionalTestcasesEnum_V_1_3.Illegal_SRQ_GP);
-                ObjComm.StartTestCase_V_1_3(2, CoilType.Primary, SectionID._10_Legacy_Proprietary, false, true, data, false
+                ObjComm.StartTestCase_V_1_3(2, CoilType.PRIMARY, SectionID._10_Legacy_Proprietary, false, true, data, false
                                             , -1, true, 0, false, false);
                 // The coil is lowered, held for 500 ms, then raised, so the transmitter starts a
                 // new session that carries the injected packet.
-                ObjComm.Pol_UserInteractions(TestAction.LowerCoil, CoilType.Primary);
+                ObjComm.Pol_UserInteractions(TestAction.LowerCoil, CoilType.PRIMARY);
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TestAction.RaiseCoil, CoilType.Primary);
+                ObjComm.Pol_UserInteractions(TestAction.RaiseCoil, CoilType.PRIMARY);
 
                 //waitforvalidpacket
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay,
                         ObjComm.iFWmsupdateCount, AddStatusMsgs());
 
                 //Capture the packets
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.Primary));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PRIMARY));
             }
 
 
@@ -133,7 +133,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 double T_Terminate = 0.0;
                 #region query phase only in phase4
 
-                QIPhaseControl hostAck_ind_digital = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation, 0, 0, MsgType.DATA_UNKNOWN);
+                QIPhaseControl hostAck_ind_digital = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, 0, 0, MsgType.DATA_UNKNOWN);
                 // With no Negotiation phase in the capture, the check falls back to the
                 // length-based termination validation.
                 if (hostAck_ind_digital != null)
@@ -147,7 +147,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         // though DecodedVal is what gets compared.
                         if (request.DecodedVal == 0x01)
                         {
-                            qITest1.UpdateTestResult(TestResult.Pass);
+                            qITest1.UpdateTestResult(TestResult.PASS);
                             qITest1.UpdateTestDesc($"Tester sent SRQ data packet with request as 0x{request.ParamValue.ToString("X")} at {ModuleHelper.FormatTime(SRQgeneralPurposePacket.dStartTime)}");
                             qITest.AddTest(qITest1);
                         }
@@ -172,7 +172,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         {
                             // No disconnect after the injected packet fails the test.
                             qITest2.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                            qITest2.UpdateTestResult(TestResult.Fail);
+                            qITest2.UpdateTestResult(TestResult.FAIL);
                             qITest.AddTest(qITest2);
                         }
                     }

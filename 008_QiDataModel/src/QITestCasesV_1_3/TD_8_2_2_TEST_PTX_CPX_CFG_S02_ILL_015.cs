@@ -74,20 +74,20 @@ namespace QiDataModel.QITestCasesV_1_3
                 List<Byte> data = new List<Byte>();
                 // The injected bytes come from the Illegal_FOD_QF enum entry.
                 data = ObjComm.EnumDecodeV_1_3(AdditionalTestcasesEnum_V_1_3.Illegal_FOD_QF);
-                ObjComm.StartTestCase_V_1_3(2, CoilType.Primary, SectionID._10_Legacy_Proprietary, false, true, data, false
+                ObjComm.StartTestCase_V_1_3(2, CoilType.PRIMARY, SectionID._10_Legacy_Proprietary, false, true, data, false
                                             , -1, true, 0, false, false);
                 // The coil is lowered, held for 500 ms, then raised, so the new session carries
                 // the injected packet.
-                ObjComm.Pol_UserInteractions(TestAction.LowerCoil, CoilType.Primary);
+                ObjComm.Pol_UserInteractions(TestAction.LowerCoil, CoilType.PRIMARY);
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TestAction.RaiseCoil, CoilType.Primary);
+                ObjComm.Pol_UserInteractions(TestAction.RaiseCoil, CoilType.PRIMARY);
 
                 //waitforvalidpacket
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay,
                         ObjComm.iFWmsupdateCount, AddStatusMsgs());
 
                 //Capture the packets
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.Primary));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PRIMARY));
             }
 
 
@@ -133,12 +133,12 @@ namespace QiDataModel.QITestCasesV_1_3
                 double T_Terminate = 0.0;
                 #region query phase only in phase4
 
-                QIPhaseControl hostAck_ind_digital = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation, 0, 0, MsgType.DATA_UNKNOWN);
+                QIPhaseControl hostAck_ind_digital = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, 0, 0, MsgType.DATA_UNKNOWN);
                 // With no Negotiation phase in the capture, the check falls back to the
                 // length-based termination validation.
                 if (hostAck_ind_digital != null)
                 {
-                    QIMsg SRQgeneralPurposePacket = ObjComm.objhelper.GetExpectedPacketfromPhase(hostAck_ind_digital, MsgType.FOREIGN_OBJECT_DETECTION_STATUS, 0);
+                    QIMsg SRQgeneralPurposePacket = ObjComm.objhelper.GetExpectedPacketfromPhase(hostAck_ind_digital, MsgType.FODStatus, 0);
                     if (SRQgeneralPurposePacket != null)
                     {
                         QIMsgElement status = ObjComm.objhelper.GetQIdecodedElement(SRQgeneralPurposePacket.iMsgElements, MsgDecodedEnum.FOD_STATUS_PACKET_DATA_FIELD);
@@ -147,7 +147,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         // 57 decimal equals 0x39, the value named in the alarm text.
                         if (status.DecodedVal == 57)
                         {
-                            qITest1.UpdateTestResult(TestResult.Pass);
+                            qITest1.UpdateTestResult(TestResult.PASS);
                             qITest1.UpdateTestDesc($"Tester sent FOD data packet with support data as 0x{status.ParamValue.ToString("X")}");
                             qITest.AddTest(qITest1);
                         }
@@ -175,7 +175,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         else
                         {
                             qITest2.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                            qITest2.UpdateTestResult(TestResult.Fail);
+                            qITest2.UpdateTestResult(TestResult.FAIL);
                             qITest.AddTest(qITest2);
                         }
                     }
@@ -191,7 +191,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
                     ObjComm.objhelper.ValidateIllegalPacketsTermination_ID(qITest1, qIvalidationhelper
-                                                                            , EnumHelper.GetMsgLengthfromEnum(MsgType.FOREIGN_OBJECT_DETECTION_STATUS));
+                                                                            , EnumHelper.GetMsgLengthfromEnum(MsgType.FODStatus));
                     qITest.AddTest(qITest1);
                 }
                 #endregion
@@ -212,7 +212,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> SetsMsgs = new List<StatusMessageElement>();
 
-            SetsMsgs.Add(new StatusMessageElement(MsgType.FOREIGN_OBJECT_DETECTION_STATUS, false, 1, MsgDecodedEnum.PACKET_DATA_LEN_DEC)
+            SetsMsgs.Add(new StatusMessageElement(MsgType.FODStatus, false, 1, MsgDecodedEnum.PACKET_DATA_LEN_DEC)
             {
                 strReceivedExpData = $"Tester sent FOD status data packet.",
                 strNotreceivedExpData = $"Tester yet to send FOD status data packet, please adjust the coil!"

@@ -76,13 +76,13 @@ namespace QiDataModel.QITestCasesV_1_3
                 List<Byte> data = new List<Byte>();
                 // The injected bytes come from the Illegal_ADC_AUTH enum entry.
                 data = ObjComm.EnumDecodeV_1_3(AdditionalTestcasesEnum_V_1_3.Illegal_ADC_AUTH);
-                ObjComm.StartTestCase_V_1_3(2, CoilType.Primary, SectionID._10_Legacy_Proprietary, false, true, data, false
+                ObjComm.StartTestCase_V_1_3(2, CoilType.PRIMARY, SectionID._10_Legacy_Proprietary, false, true, data, false
                                             , -1, true, 0, false, false);
                 // The coil is lowered, held for 500 ms, then raised, so the new session carries
                 // the injected packet.
-                ObjComm.Pol_UserInteractions(TestAction.LowerCoil, CoilType.Primary);
+                ObjComm.Pol_UserInteractions(TestAction.LowerCoil, CoilType.PRIMARY);
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TestAction.RaiseCoil, CoilType.Primary);
+                ObjComm.Pol_UserInteractions(TestAction.RaiseCoil, CoilType.PRIMARY);
 
 
 
@@ -92,7 +92,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         ObjComm.iFWmsupdateCount, AddStatusMsgs());
 
                 //Capture the packets
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.Primary));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PRIMARY));
             }
 
 
@@ -148,7 +148,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     if (Auxillarydatapacket != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(qITest1, Auxillarydatapacket.GlobalPktIndex, Auxillarydatapacket.dStartTime, Auxillarydatapacket.dStopTime);
-                        qITest1.UpdateTestResult(TestResult.Pass);
+                        qITest1.UpdateTestResult(TestResult.PASS);
                         qITest1.UpdateTestDesc($"Tester sent ADC packet at {ModuleHelper.FormatTime(Auxillarydatapacket.dStartTime)}");
                         qITest.AddTest(qITest1);
                         // Now check for the packetobserved
@@ -165,7 +165,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         {
                             // No disconnect after the injection fails the test.
                             qITest2.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                            qITest2.UpdateTestResult(TestResult.Fail);
+                            qITest2.UpdateTestResult(TestResult.FAIL);
                             qITest.AddTest(qITest2);
                         }
                     }

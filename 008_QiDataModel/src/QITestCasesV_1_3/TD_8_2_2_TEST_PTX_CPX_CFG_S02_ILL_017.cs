@@ -64,17 +64,17 @@ namespace QiDataModel.QITestCasesV_1_3
                 tmp.AddRange(payload);
                 // Calibration is passed as the foreign-object type, so the illegal packet is
                 // injected in the calibration phase.
-                ObjComm.StartTestCase_V_1_3((int)ForeignObjType.Calibration, CoilType.Primary, SectionID.Power_Transfer, false, true, tmp);
-                ObjComm.Pol_UserInteractions(TestAction.iStartTest, CoilType.Primary, true, true);
+                ObjComm.StartTestCase_V_1_3((int)ForeignObjType.Calibration, CoilType.PRIMARY, SectionID.Power_Transfer, false, true, tmp);
+                ObjComm.Pol_UserInteractions(TestAction.iStartTest, CoilType.PRIMARY, true, true);
                 // Gives the exchange 500 ms to take place between start and stop; a shorter wait
                 // can end the run before the packet goes out.
                 ObjComm.WaitFor(500);	// Waits untill communication happens
-                ObjComm.Pol_UserInteractions(TestAction.iStopTest, CoilType.Primary, true, true);
+                ObjComm.Pol_UserInteractions(TestAction.iStopTest, CoilType.PRIMARY, true, true);
 
                 // Wait For FW to Finish Updating the Message
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
                 // Only one helper is added per run, and ValidateTest reads just the first entry.
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.Primary));// Copies the received messages to another variable
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PRIMARY));// Copies the received messages to another variable
             }
             ObjComm.Stop_Service(testCase.TestId.ToString(), null, false);	// Stops monitoring the received messages
             // Always returns false; the outcome is reported only through ValidateTest.
@@ -121,7 +121,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 QIPhaseControl qiCalibrationpc = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.CALIBRATION, 0, 0, MsgType.ADT);
                 if (qiCalibrationpc != null)
                 {
-                    QIMsg msg = ObjComm.objhelper.GetExpectedPacketfromPhase(qiCalibrationpc, MsgType.ADT_2E, 0);
+                    QIMsg msg = ObjComm.objhelper.GetExpectedPacketfromPhase(qiCalibrationpc, MsgType.ADT_2e, 0);
                     if (msg != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(qiIllegalid, msg.GlobalPktIndex, msg.dStartTime, msg.dStopTime);
@@ -158,13 +158,13 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // No calibration phase was found, so the run is checked for termination on the
                     // illegal packet using its message length instead.
-                    ObjComm.objhelper.ValidateIllegalPacketsTermination_ID(qiIllegalid, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.ADT_2E));
+                    ObjComm.objhelper.ValidateIllegalPacketsTermination_ID(qiIllegalid, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.ADT_2e));
                     qITest.AddTest(qiIllegalid);
                 }
             }
             catch (Exception e)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + e?.ToString());
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + e?.ToString());
             }
             return result;
         }
@@ -180,12 +180,12 @@ namespace QiDataModel.QITestCasesV_1_3
 
             // The tester's waiting status uses this entry to tell the user whether ADT/2e has been
             // seen yet.
-            StatusMessageElement qi01 = new StatusMessageElement(MsgType.ADT_2E, false, (int)CoilType.Primary, MsgDecodedEnum.MSC_MESSAGE_INVALID_MESSAGE_CHECKSUM);// Not Defined
+            StatusMessageElement qi01 = new StatusMessageElement(MsgType.ADT_2e, false, (int)CoilType.PRIMARY, MsgDecodedEnum.MSC_MESSAGE_INVALID_MESSAGE_CHECKSUM);// Not Defined
             qi01.strReceivedExpData = "Tester sent ADT/2e data packet.";
             qi01.strNotreceivedExpData = "Tester yet to send ADT/2e data packet, please adjust the coil!";
             lstStatus.Add(qi01);
 
-            return new StatusMessage(lstStatus, (int)CoilType.Primary);
+            return new StatusMessage(lstStatus, (int)CoilType.PRIMARY);
         }
 
     }

@@ -60,17 +60,17 @@ namespace QiDataModel.QITestCasesV_1_3
                 payload = ObjComm.objhelper.UpdatePayload(0x27);
                 List<byte> tmp = new List<byte>() { 0X27 };
                 tmp.AddRange(payload);
-                ObjComm.StartTestCase_V_1_3((int)ForeignObjType.Calibration, CoilType.Primary, SectionID.Power_Transfer, false, true, tmp);
-                ObjComm.Pol_UserInteractions(TestAction.iStartTest, CoilType.Primary, true, true);
+                ObjComm.StartTestCase_V_1_3((int)ForeignObjType.Calibration, CoilType.PRIMARY, SectionID.Power_Transfer, false, true, tmp);
+                ObjComm.Pol_UserInteractions(TestAction.iStartTest, CoilType.PRIMARY, true, true);
                 // Gives the exchange 500 ms between start and stop; less can end the run before
                 // the packet is sent.
                 ObjComm.WaitFor(500);	// Waits until communication happens
-                ObjComm.Pol_UserInteractions(TestAction.iStopTest, CoilType.Primary, true, true);
+                ObjComm.Pol_UserInteractions(TestAction.iStopTest, CoilType.PRIMARY, true, true);
 
                 // Wait For FW to Finish Updating the Message
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
                 // One helper per run; ValidateTest reads only the first entry.
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.Primary));// Copies the received messages to another variable
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PRIMARY));// Copies the received messages to another variable
             }
             ObjComm.Stop_Service(testCase.TestId.ToString(), null, false);	// Stops monitoring the received messages
             // Always returns false; the result comes from ValidateTest.
@@ -113,7 +113,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 QIPhaseControl qiCalibrationpc = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.CALIBRATION, 0, 0, MsgType.ADT);
                 if (qiCalibrationpc != null)
                 {
-                    QIMsg msg = ObjComm.objhelper.GetExpectedPacketfromPhase(qiCalibrationpc, MsgType.ADT_2O, 0);
+                    QIMsg msg = ObjComm.objhelper.GetExpectedPacketfromPhase(qiCalibrationpc, MsgType.ADT_2o, 0);
                     if (msg != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(qiIllegalid, msg.GlobalPktIndex, msg.dStartTime, msg.dStopTime);
@@ -150,13 +150,13 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // Without a calibration phase, the check falls back to termination on the
                     // illegal packet, keyed by the ADT/2o message length.
-                    ObjComm.objhelper.ValidateIllegalPacketsTermination_ID(qiIllegalid, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.ADT_2O));
+                    ObjComm.objhelper.ValidateIllegalPacketsTermination_ID(qiIllegalid, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.ADT_2o));
                     qITest.AddTest(qiIllegalid);
                 }
             }
             catch (Exception e)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + e?.ToString());
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + e?.ToString());
             }
             return result;
         }
@@ -170,12 +170,12 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> lstStatus = new List<StatusMessageElement>();
 
-            StatusMessageElement qi01 = new StatusMessageElement(MsgType.ADT_2O, false, (int)CoilType.Primary, MsgDecodedEnum.MSC_MESSAGE_INVALID_MESSAGE_CHECKSUM);// Not Defined
+            StatusMessageElement qi01 = new StatusMessageElement(MsgType.ADT_2o, false, (int)CoilType.PRIMARY, MsgDecodedEnum.MSC_MESSAGE_INVALID_MESSAGE_CHECKSUM);// Not Defined
             qi01.strReceivedExpData = "Tester sent ADT/2o data packet.";
             qi01.strNotreceivedExpData = "Tester yet to send ADT/2o data packet, please adjust the coil!";
             lstStatus.Add(qi01);
 
-            return new StatusMessage(lstStatus, (int)CoilType.Primary);
+            return new StatusMessage(lstStatus, (int)CoilType.PRIMARY);
         }
 
     }

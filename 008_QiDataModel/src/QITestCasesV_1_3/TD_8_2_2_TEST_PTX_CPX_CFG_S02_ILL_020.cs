@@ -90,14 +90,14 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // The injected bytes go in as srq. The other arguments match the sibling
                 // illegal-packet tests, so they should be changed together.
-                ObjComm.StartTestCase_V_1_3(2, CoilType.Primary, SectionID._10_Legacy_Proprietary, false, true, srq, false, -1, true, 0, false, false);
+                ObjComm.StartTestCase_V_1_3(2, CoilType.PRIMARY, SectionID._10_Legacy_Proprietary, false, true, srq, false, -1, true, 0, false, false);
 
 
                 // The coil is lowered, held for 500 ms, then raised, so the transmitter restarts a
                 // session and the injected packet is sent into fresh traffic.
-                ObjComm.Pol_UserInteractions(TestAction.LowerCoil, CoilType.Primary);
+                ObjComm.Pol_UserInteractions(TestAction.LowerCoil, CoilType.PRIMARY);
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TestAction.RaiseCoil, CoilType.Primary);
+                ObjComm.Pol_UserInteractions(TestAction.RaiseCoil, CoilType.PRIMARY);
 
 
 
@@ -106,7 +106,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         ObjComm.iFWmsupdateCount, AddStatusMsgs());
 
                 //Capture the packets
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.Primary));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PRIMARY));
             }
 
 
@@ -167,7 +167,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     if (prop_2o != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(qITest1, prop_2o.GlobalPktIndex, prop_2o.dStartTime, prop_2o.dStopTime);
-                        qITest1.UpdateTestResult(TestResult.Pass);
+                        qITest1.UpdateTestResult(TestResult.PASS);
                         qITest1.UpdateTestDesc($"Tester sent Prop/2o packet at {ModuleHelper.FormatTime(prop_2o.dStartTime)}");
                         qITest.AddTest(qITest1);
 
@@ -188,7 +188,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             // A missing disconnect phase after the injection counts as a failure
                             // to terminate, not as a setup alarm.
                             qITest2.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                            qITest2.UpdateTestResult(TestResult.Fail);
+                            qITest2.UpdateTestResult(TestResult.FAIL);
                             qITest.AddTest(qITest2);
                         }
                     }

@@ -53,18 +53,18 @@ namespace QiDataModel.QITestCasesV_1_3
                 List<byte> testcasepayload = new List<byte> { 0x38 };
                 testcasepayload.AddRange(payload);
                 //Tester Configuration & ETP commands
-                ObjComm.StartTestCase_V_1_3(2, CoilType.PrimaryCoil, TeldeVio.SectionID.ERR_HANDLING_CFG, false, true, testcasepayload, false, -1, true, 0, false, false, -1);
+                ObjComm.StartTestCase_V_1_3(2, CoilType.PRIMARY_COIL, TeldeVio.SectionID.ERR_HANDLING_CFG, false, true, testcasepayload, false, -1, true, 0, false, false, -1);
 
                 //BSUT Has been configured to Wait for Tester to start power transfer, Tester send message through ETP Prop/3 to EPP
-                ObjComm.Pol_UserInteractions(TeldeVio.TestAction.StartPT, CoilType.PrimaryCoil, true, true);
+                ObjComm.Pol_UserInteractions(TeldeVio.TestAction.StartPT, CoilType.PRIMARY_COIL, true, true);
                 // Power transfer stays on for 500 ms, which gives the charger time to receive
                 // Prop/3 and react before the tester stops power transfer.
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TeldeVio.TestAction.StopPT, CoilType.PrimaryCoil, true, true);
+                ObjComm.Pol_UserInteractions(TeldeVio.TestAction.StopPT, CoilType.PRIMARY_COIL, true, true);
                 // This waits up to one minute for the Prop/3 status message. The capture is stored
                 // even if the message never arrives.
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PrimaryCoil));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PRIMARY_COIL));
 
             }
             ObjComm.Stop_Service(testCase.TestId.ToString());
@@ -114,7 +114,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(QIsubtest1, numpkt.GlobalPktIndex, numpkt.dStartTime, numpkt.dStopTime);
                         QIsubtest1.UpdateTestResult(TestResult.PASS);
-                        QIsubtest1.UpdateTestDesc("Tester sent Prop/3 packet at " + ModuleHelper.FormatTime(numpkt.dStartTime, Units.micro), -1);
+                        QIsubtest1.UpdateTestDesc("Tester sent Prop/3 packet at " + ModuleHelper.FormatTime(numpkt.dStartTime, Units.MICRO), -1);
 
                        
 

@@ -53,18 +53,18 @@ namespace QiDataModel.QITestCasesV_1_3
                 List<byte> testcasepayload = new List<byte> { 0x46 };
                 testcasepayload.AddRange(payload);
                 //Tester Configuration & ETP commands
-                ObjComm.StartTestCase_V_1_3(2, CoilType.PrimaryCoil, TeldeVio.SectionID.ERR_HANDLING_CFG, false, true, testcasepayload, false, -1, true, 0, false, false, -1);
+                ObjComm.StartTestCase_V_1_3(2, CoilType.PRIMARY_COIL, TeldeVio.SectionID.ERR_HANDLING_CFG, false, true, testcasepayload, false, -1, true, 0, false, false, -1);
 
                 //BSUT Has been configured to Wait for Tester to start power transfer, Tester send message through ETP ADT/4e to EPP
-                ObjComm.Pol_UserInteractions(TeldeVio.TestAction.StartPT, CoilType.PrimaryCoil, true, true);
+                ObjComm.Pol_UserInteractions(TeldeVio.TestAction.StartPT, CoilType.PRIMARY_COIL, true, true);
                 // Power transfer stays on for 500 ms, which gives the charger time to receive
                 // ADT/4e and react before the tester stops power transfer.
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TeldeVio.TestAction.StopPT, CoilType.PrimaryCoil, true, true);
+                ObjComm.Pol_UserInteractions(TeldeVio.TestAction.StopPT, CoilType.PRIMARY_COIL, true, true);
                 // This waits up to one minute for the ADT/4e status message. The capture is stored
                 // even if the message never arrives.
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PrimaryCoil));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PRIMARY_COIL));
 
             }
             ObjComm.Stop_Service(testCase.TestId.ToString());
@@ -111,12 +111,12 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 if (propprog != null)
                 {
-                    var numpkt = ObjComm.objhelper.GetExpectedPacketfromPhase(propprog, TeldeVio.MsgType.ADT_4E);
+                    var numpkt = ObjComm.objhelper.GetExpectedPacketfromPhase(propprog, TeldeVio.MsgType.ADT_4e);
                     if (numpkt != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(QIsubtest1, numpkt.GlobalPktIndex, numpkt.dStartTime, numpkt.dStopTime);
                         QIsubtest1.UpdateTestResult(TestResult.PASS);
-                        QIsubtest1.UpdateTestDesc("Tester sent ADT/4e packet at " + ModuleHelper.FormatTime(numpkt.dStartTime, Units.micro), -1);
+                        QIsubtest1.UpdateTestDesc("Tester sent ADT/4e packet at " + ModuleHelper.FormatTime(numpkt.dStartTime, Units.MICRO), -1);
 
 
                         qITest.AddTest(QIsubtest1);
@@ -153,7 +153,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                     // With no WLD phase in the capture, termination is checked by the packet
                     // length of ADT/4e instead.
-                    ObjComm.objhelper.ValidateIllegalPacketsTermination_ID(QIsubtest1, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(TeldeVio.MsgType.ADT_4E));
+                    ObjComm.objhelper.ValidateIllegalPacketsTermination_ID(QIsubtest1, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(TeldeVio.MsgType.ADT_4e));
                     qITest.AddTest(QIsubtest1);
                 }
                
@@ -169,7 +169,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             //Test validation for capturing, decoding and validating the received packets
             List<StatusMessageElement> statusmsgs = new List<StatusMessageElement>();
-            StatusMessageElement sme1 = new StatusMessageElement(TeldeVio.MsgType.ADT_4E, false, 1, TeldeVio.MsgDecodedEnum.Incorrect_Power_Profile);
+            StatusMessageElement sme1 = new StatusMessageElement(TeldeVio.MsgType.ADT_4e, false, 1, TeldeVio.MsgDecodedEnum.Incorrect_Power_Profile);
 
             sme1.strReceivedExpData = "Tester sent ADT/4e data packet.";
             sme1.strNotreceivedExpData = "Tester yet to send ADT/4e data packet, please adjust the coil!";

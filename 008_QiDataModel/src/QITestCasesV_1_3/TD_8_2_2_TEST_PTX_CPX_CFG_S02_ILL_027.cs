@@ -54,19 +54,19 @@ namespace QiDataModel.QITestCasesV_1_3
                 List<byte> testcasepayload = new List<byte> { 0x48 };
                 testcasepayload.AddRange(payload);
                 //Tester Configuration & ETP commands
-                ObjComm.StartTestCase_V_1_3(2, CoilType.PrimaryCoil, TeldeVio.SectionID.ERR_HANDLING_CFG, false, true, testcasepayload, false, -1, true, 0, false, false, -1);
+                ObjComm.StartTestCase_V_1_3(2, CoilType.PRIMARY_COIL, TeldeVio.SectionID.ERR_HANDLING_CFG, false, true, testcasepayload, false, -1, true, 0, false, false, -1);
 
                 //BSUT Has been configured to Wait for Tester to start power transfer, Tester send message through ETP Prop/4 to EPP
-                ObjComm.Pol_UserInteractions(TeldeVio.TestAction.StartPT, CoilType.PrimaryCoil, true, true);
+                ObjComm.Pol_UserInteractions(TeldeVio.TestAction.StartPT, CoilType.PRIMARY_COIL, true, true);
                 // Power transfer stays on for 500 ms, which gives the charger time to receive
                 // Prop/4 and react before the tester stops power transfer itself.
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TeldeVio.TestAction.StopPT, CoilType.PrimaryCoil, true, true);
+                ObjComm.Pol_UserInteractions(TeldeVio.TestAction.StopPT, CoilType.PRIMARY_COIL, true, true);
                 // This waits up to one minute for the status messages listed in AddStatusMsgs. The
                 // capture is stored afterwards either way, so a missed packet shows up in
                 // validation and does not stop the run.
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PrimaryCoil));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PRIMARY_COIL));
 
             }
             ObjComm.Stop_Service(testCase.TestId.ToString());
@@ -120,7 +120,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(QIsubtest1, numpkt.GlobalPktIndex, numpkt.dStartTime, numpkt.dStopTime);
                         QIsubtest1.UpdateTestResult(TestResult.PASS);
-                        QIsubtest1.UpdateTestDesc("Tester sent Prop/4 packet at " + ModuleHelper.FormatTime(numpkt.dStartTime, Units.micro), -1);
+                        QIsubtest1.UpdateTestDesc("Tester sent Prop/4 packet at " + ModuleHelper.FormatTime(numpkt.dStartTime, Units.MICRO), -1);
 
 
                        

@@ -72,16 +72,16 @@ namespace QiDataModel.QITestCasesV_1_3
                 // The illegal configuration packet comes from the shared enum decoder and is
                 // injected through StartTestCase_V_1_3.
                 payload = ObjComm.EnumDecodeV_1_3(AdditionalTestcasesEnum_V_1_3.Illegal_CFG_BP, -1);
-                ObjComm.StartTestCase_V_1_3(2, CoilType.Primary, SectionID.Phase7, false, true, payload);
+                ObjComm.StartTestCase_V_1_3(2, CoilType.PRIMARY, SectionID.Phase7, false, true, payload);
                 // The coil power is switched on before the BSUT output, and the 500 ms wait lets
                 // the link settle between the two steps.
-                ObjComm.Pol_UserInteractions(TestAction.ControlCoilPower, CoilType.Primary); // "On"
+                ObjComm.Pol_UserInteractions(TestAction.ControlCoilPower, CoilType.PRIMARY); // "On"
                 ObjComm.WaitFor(500); //500
-                ObjComm.Pol_UserInteractions(TestAction.ControlBsutOutputPower, CoilType.Primary); // "On"
+                ObjComm.Pol_UserInteractions(TestAction.ControlBsutOutputPower, CoilType.PRIMARY); // "On"
                 // This blocks for up to the one-minute delay until the configuration packet is
                 // seen. The capture is taken afterwards whether or not it arrived.
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
-                qIvalidationhelpers.Add(new QIvalidationhelper( ObjComm.Getupdatedmsgs(),ComplianceSubtestEnum.NONE,CoilType.Primary));
+                qIvalidationhelpers.Add(new QIvalidationhelper( ObjComm.Getupdatedmsgs(),ComplianceSubtestEnum.NONE,CoilType.PRIMARY));
             }
 
             ObjComm.Stop_Service(testCase.TestId.ToString(), null, false);
@@ -104,7 +104,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.NotExecuted);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.NOT_EXECUTED);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -132,14 +132,14 @@ namespace QiDataModel.QITestCasesV_1_3
                     if (QIMsgCFG != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(CFG_ValidationResult, QIMsgCFG.GlobalPktIndex, QIMsgCFG.dStartTime, QIMsgCFG.dStopTime);
-                        CFG_ValidationResult.UpdateTestResult(TestResult.Passed);
+                        CFG_ValidationResult.UpdateTestResult(TestResult.PASS);
                         CFG_ValidationResult.UpdateTestDesc("Tester sent CFG packet at " + ModuleHelper.FormatTime(QIMsgCFG.dStartTime, Units.Miiliseconds));
                         qITest.AddTest(CFG_ValidationResult);
 
 
                         // The search starts after the negotiation phase index and skips None
                         // phases, so only a response to the illegal packet is counted.
-                        QIPhaseControl ptx_cfgFail = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.CheckForResponse, NeocationPhase_CFG2.index, 1, MsgType.None | MsgType.V_1_3_None);
+                        QIPhaseControl ptx_cfgFail = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.CheckForResponse, NeocationPhase_CFG2.index, 1, MsgType.NONE | MsgType.V_1_3_None);
                         if (ptx_cfgFail != null)
                         {
                             QIMsg Termreq = ObjComm.objhelper.GetExpectedPacketfromPhase(ptx_cfgFail, MsgType.V_1_3_Data_TerminationReq, 1);
@@ -153,14 +153,14 @@ namespace QiDataModel.QITestCasesV_1_3
                             // Without a response phase, the transmitter is taken to have kept
                             // powering, so this subtest fails.
                             TterminateLessthan3.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                            TterminateLessthan3.UpdateTestResult(TestResult.Failed);
+                            TterminateLessthan3.UpdateTestResult(TestResult.FAIL);
                             qITest.AddTest(TterminateLessthan3);
                         }
                     }
 
                     else
                     {
-                        CFG_ValidationResult.UpdateTestResult(TestResult.NotExecuted);
+                        CFG_ValidationResult.UpdateTestResult(TestResult.NOT_EXECUTED);
                         CFG_ValidationResult.UpdateTestDesc("Tester failed to send Configuration packet,Verify the setup and rerun");
                         qITest.AddTest(CFG_ValidationResult);
                     }
@@ -177,7 +177,7 @@ namespace QiDataModel.QITestCasesV_1_3
             catch (Exception e)
             {
                 // Any exception is only logged. Subtests added before the throw stay in qITest.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, (testCase.TestId + " --> ValidateTest()" + e));
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, (testCase.TestId + " --> ValidateTest()" + e));
             }
 
             return retval;

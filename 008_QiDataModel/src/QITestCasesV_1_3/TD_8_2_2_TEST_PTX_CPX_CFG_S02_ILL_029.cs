@@ -72,16 +72,16 @@ namespace QiDataModel.QITestCasesV_1_3
                 // The illegal WPID high packet comes from the shared enum decoder, not from bytes
                 // built in this class.
                 payload = ObjComm.EnumDecodeV_1_3(AdditionalTestcasesEnum_V_1_3.Illegal_WPID_HI, -1);
-                ObjComm.StartTestCase_V_1_3(2, CoilType.Primary, SectionID.Phase7, false, true, payload);
+                ObjComm.StartTestCase_V_1_3(2, CoilType.PRIMARY, SectionID.Phase7, false, true, payload);
                 // The coil power is switched on before the BSUT output, and the 500 ms wait lets
                 // the link settle between the two steps.
-                ObjComm.Pol_UserInteractions(TestAction.ControlCoilPower, CoilType.Primary); // "On"
+                ObjComm.Pol_UserInteractions(TestAction.ControlCoilPower, CoilType.PRIMARY); // "On"
                 ObjComm.WaitFor(500); //500
-                ObjComm.Pol_UserInteractions(TestAction.ControlBsutOutputPower, CoilType.Primary); // "On"
+                ObjComm.Pol_UserInteractions(TestAction.ControlBsutOutputPower, CoilType.PRIMARY); // "On"
                 // This blocks for up to the one-minute delay until the WPID high packet is seen.
                 // The capture is taken afterwards whether or not it arrived.
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.Primary));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PRIMARY));
             }
 
             ObjComm.Stop_Service(testCase.TestId.ToString(), null, false);
@@ -104,7 +104,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.NotExecuted);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.NOT_EXECUTED);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -140,7 +140,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         // being null would throw into the catch.
                         if (incorrectWPID.ParamValue == 2330273 & CRC.ParamValue == 21446)
                         {
-                            WPID_ValidationResult.UpdateTestResult(TestResult.Passed);
+                            WPID_ValidationResult.UpdateTestResult(TestResult.PASS);
                             WPID_ValidationResult.UpdateTestDesc("Tester sent WPID data packet is " + incorrectWPID.ParamValue.ToString() + " at " + ModuleHelper.FormatTime(QIMsgWPID.dStartTime, Units.Miiliseconds));
                             WPID_ValidationResult.UpdateTestDesc("Tester sent WPID packet With CRC value " + CRC.ParamValue.ToString());
                             qITest.AddTest(WPID_ValidationResult);
@@ -150,7 +150,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         {
                             // The termination check below still runs even when the packet content
                             // did not match.
-                            WPID_ValidationResult.UpdateTestResult(TestResult.NotExecuted);
+                            WPID_ValidationResult.UpdateTestResult(TestResult.NOT_EXECUTED);
                             WPID_ValidationResult.UpdateTestDesc("Tester sent WPID data packet is " + incorrectWPID.ParamValue.ToString() + " at " + ModuleHelper.FormatTime(QIMsgWPID.dStartTime, Units.Miiliseconds));
                             WPID_ValidationResult.UpdateTestDesc("Tester sent WPID packet With CRC value " + CRC.ParamValue.ToString());
                             qITest.AddTest(WPID_ValidationResult);
@@ -160,7 +160,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
 
                         // Checking whether BSUT has detectef the termination request with in 28ms.
-                        QIPhaseControl PTx_detachFAIL = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.CheckForResponse, Id_Phase.index, 1, MsgType.None | MsgType.V_1_3_None);
+                        QIPhaseControl PTx_detachFAIL = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.CheckForResponse, Id_Phase.index, 1, MsgType.NONE | MsgType.V_1_3_None);
                         // The search starts after the identification phase index and skips None
                         // phases, so only a response to the illegal packet is counted.
                         if (PTx_detachFAIL != null)
@@ -174,14 +174,14 @@ namespace QiDataModel.QITestCasesV_1_3
                             // Without a response phase, the transmitter is taken to have kept
                             // powering, so this subtest fails.
                             TterminateLessthan3.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                            TterminateLessthan3.UpdateTestResult(TestResult.Failed);
+                            TterminateLessthan3.UpdateTestResult(TestResult.FAIL);
                             qITest.AddTest(TterminateLessthan3);
                         }
                     }
 
                     else
                     {
-                        WPID_ValidationResult.UpdateTestResult(TestResult.NotExecuted);
+                        WPID_ValidationResult.UpdateTestResult(TestResult.NOT_EXECUTED);
                         WPID_ValidationResult.UpdateTestDesc("Tester failed to send WPID packet,Verify the setup and rerun");
                         qITest.AddTest(WPID_ValidationResult);
                     }
@@ -198,7 +198,7 @@ namespace QiDataModel.QITestCasesV_1_3
             catch (Exception e)
             {
                 // Any exception is only logged. Subtests added before the throw stay in qITest.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, (testCase.TestId + " --> ValidateTest()" + e));
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, (testCase.TestId + " --> ValidateTest()" + e));
             }
 
             return retval;

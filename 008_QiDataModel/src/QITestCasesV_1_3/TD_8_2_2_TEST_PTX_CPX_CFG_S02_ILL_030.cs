@@ -72,16 +72,16 @@ namespace QiDataModel.QITestCasesV_1_3
                 // The illegal WPID low packet comes from the shared enum decoder. The validation
                 // below looks for the WirelessPowerIdLo message type.
                 payload = ObjComm.EnumDecodeV_1_3(AdditionalTestcasesEnum_V_1_3.Illegal_WPID_LO, -1);
-                ObjComm.StartTestCase_V_1_3(2, CoilType.Primary, SectionID.Phase7, false, true, payload);
+                ObjComm.StartTestCase_V_1_3(2, CoilType.PRIMARY, SectionID.Phase7, false, true, payload);
                 // The coil power is switched on before the BSUT output, and the 500 ms wait lets
                 // the link settle between the two steps.
-                ObjComm.Pol_UserInteractions(TestAction.ControlCoilPower, CoilType.Primary); // "On"
+                ObjComm.Pol_UserInteractions(TestAction.ControlCoilPower, CoilType.PRIMARY); // "On"
                 ObjComm.WaitFor(500); //500
-                ObjComm.Pol_UserInteractions(TestAction.ControlBsutOutputPower, CoilType.Primary); // "On"
+                ObjComm.Pol_UserInteractions(TestAction.ControlBsutOutputPower, CoilType.PRIMARY); // "On"
                 // This blocks for up to the one-minute delay until the WPID low packet is seen.
                 // The capture is taken afterwards whether or not it arrived.
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.Primary));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PRIMARY));
             }
 
             ObjComm.Stop_Service(testCase.TestId.ToString(), null, false);
@@ -104,7 +104,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.NotExecuted);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.NOT_EXECUTED);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -127,7 +127,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 QIPhaseControl Id_Phase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.IdentificationInformation, 0);
                 if (Id_Phase != null)
                 {
-                    QIMsg QIMsgWPID = ObjComm.objhelper.GetExpectedPacketfromPhase(Id_Phase, MsgType.WirelessPowerIdLo);
+                    QIMsg QIMsgWPID = ObjComm.objhelper.GetExpectedPacketfromPhase(Id_Phase, MsgType.WirelessPowerIDPacketLSB);
                     if (QIMsgWPID != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(WPID_ValidationResult, QIMsgWPID.GlobalPktIndex, QIMsgWPID.dStartTime, QIMsgWPID.dStopTime);
@@ -139,7 +139,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         // either element being null would throw into the catch.
                         if (incorrectWPID.ParamValue == 2330273 & CRC.ParamValue == 21446)
                         {
-                            WPID_ValidationResult.UpdateTestResult(TestResult.Passed);
+                            WPID_ValidationResult.UpdateTestResult(TestResult.PASS);
                             WPID_ValidationResult.UpdateTestDesc("Tester sent WPID data packet is " + incorrectWPID.ParamValue.ToString() + " at " + ModuleHelper.FormatTime(QIMsgWPID.dStartTime, Units.Miiliseconds));
                             WPID_ValidationResult.UpdateTestDesc("Tester sent WPID packet With CRC value " + CRC.ParamValue.ToString());
                             qITest.AddTest(WPID_ValidationResult);
@@ -149,7 +149,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         {
                             // The termination check below still runs even when the packet content
                             // did not match.
-                            WPID_ValidationResult.UpdateTestResult(TestResult.NotExecuted);
+                            WPID_ValidationResult.UpdateTestResult(TestResult.NOT_EXECUTED);
                             WPID_ValidationResult.UpdateTestDesc("Tester sent WPID data packet is " + incorrectWPID.ParamValue.ToString() + " at " + ModuleHelper.FormatTime(QIMsgWPID.dStartTime, Units.Miiliseconds));
                             WPID_ValidationResult.UpdateTestDesc("Tester sent WPID packet With CRC value " + CRC.ParamValue.ToString());
                             qITest.AddTest(WPID_ValidationResult);
@@ -159,7 +159,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
 
                         // Checking whether BSUT has detectef the termination request with in 28ms.
-                        QIPhaseControl PTx_detachFAIL = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.CheckForResponse, Id_Phase.index, 1, MsgType.None | MsgType.V_1_3_None);
+                        QIPhaseControl PTx_detachFAIL = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.CheckForResponse, Id_Phase.index, 1, MsgType.NONE | MsgType.V_1_3_None);
                         // The search starts after the identification phase index and skips None
                         // phases, so only a response to the illegal packet is counted.
                         if (PTx_detachFAIL != null)
@@ -173,14 +173,14 @@ namespace QiDataModel.QITestCasesV_1_3
                             // Without a response phase, the transmitter is taken to have kept
                             // powering, so this subtest fails.
                             TterminateLessthan3.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                            TterminateLessthan3.UpdateTestResult(TestResult.Failed);
+                            TterminateLessthan3.UpdateTestResult(TestResult.FAIL);
                             qITest.AddTest(TterminateLessthan3);
                         }
                     }
 
                     else
                     {
-                        WPID_ValidationResult.UpdateTestResult(TestResult.NotExecuted);
+                        WPID_ValidationResult.UpdateTestResult(TestResult.NOT_EXECUTED);
                         WPID_ValidationResult.UpdateTestDesc("Tester failed to send WPID packet,Verify the setup and rerun");
                         qITest.AddTest(WPID_ValidationResult);
                     }
@@ -189,7 +189,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // Without an identification phase, the shared helper checks for termination
                     // using the WPID low packet length.
-                    ObjComm.objhelper.ValidateIllegalPacketsTermination_ID(WPID_ValidationResult, qIvalidationhelper, MsgType.WirelessPowerIdLo.GetMsgLengthfromEnum());
+                    ObjComm.objhelper.ValidateIllegalPacketsTermination_ID(WPID_ValidationResult, qIvalidationhelper, MsgType.WirelessPowerIDPacketLSB.GetMsgLengthfromEnum());
                     qITest.AddTest(WPID_ValidationResult);
                 }
 
@@ -197,7 +197,7 @@ namespace QiDataModel.QITestCasesV_1_3
             catch (Exception e)
             {
                 // Any exception is only logged. Subtests added before the throw stay in qITest.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, (testCase.TestId + " --> ValidateTest()" + e));
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, (testCase.TestId + " --> ValidateTest()" + e));
             }
 
             return retval;
@@ -207,7 +207,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> msgList = new List<StatusMessageElement>();
             StatusMessageElement msg;
-            msg = new StatusMessageElement(MsgType.WirelessPowerIdLo, false, 1,
+            msg = new StatusMessageElement(MsgType.WirelessPowerIDPacketLSB, false, 1,
                                         (MsgDecodedEnum.Identification_Information));
             msg.strReceivedExpData = "Tester sent WPID/lo data packet.";
             msg.strNotreceivedExpData = "Tester yet to send WPID/lo data packet, please adjust the coil!";

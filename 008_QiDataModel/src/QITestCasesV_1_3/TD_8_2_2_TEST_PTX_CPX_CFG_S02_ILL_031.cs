@@ -35,16 +35,16 @@ namespace QiDataModel.QITestCasesV_1_3
                 payload = ObjComm.objhelper.UpdatePayload(86);
                 List<byte> payloadlist = new List<byte>() { 86 };
                 payloadlist.AddRange(payload);
-                ObjComm.StartTestCase_V_1_3(2, CoilType.PTxCoil, SectionID.Config, false, true, payloadlist, false);
+                ObjComm.StartTestCase_V_1_3(2, CoilType.PTX_Coil, SectionID.Config, false, true, payloadlist, false);
                 // Place, hold for 500 ms, then remove: the packet goes out while the coil is
                 // placed, and removal ends the session before capture.
-                ObjComm.Pol_UserInteractions(TestAction.Place, CoilType.PTxCoil);
+                ObjComm.Pol_UserInteractions(TestAction.Place, CoilType.PTX_Coil);
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TestAction.Remove, CoilType.PTxCoil);
+                ObjComm.Pol_UserInteractions(TestAction.Remove, CoilType.PTX_Coil);
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
                 // ComplianceSubtestEnum.NONE marks this capture as not tied to a compliance
                 // subtest.
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PTxCoil));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PTX_Coil));
             }
             ObjComm.Stop_Service(testCase.TestId);
             return retStatus;
@@ -64,7 +64,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Invalid);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.INVALID);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -84,11 +84,11 @@ namespace QiDataModel.QITestCasesV_1_3
                 QIPhaseControl data_prop_idPPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.FDT6, 0, 0);
                 if (data_prop_idPPhase != null)
                 {
-                    QIMsg idPProp = ObjComm.objhelper.GetExpectedPacketfromPhase(data_prop_idPPhase, MsgType.AuxiliaryDataTransport5Even, 0);
+                    QIMsg idPProp = ObjComm.objhelper.GetExpectedPacketfromPhase(data_prop_idPPhase, MsgType.ADT_56, 0);
                     if (idPProp != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(qITestResult1, idPProp.GlobalPktIndex, idPProp.dStartTime, idPProp.dStopTime);
-                        qITestResult1.UpdateTestResult(TestResult.Pass);
+                        qITestResult1.UpdateTestResult(TestResult.PASS);
                         qITestResult1.UpdateTestDesc("Tester sent ADT/5e packet at " + ModuleHelper.FormatTime(idPProp.dStartTime, Units.uSecs));
                         qITest.AddTest(qITestResult1);
                         
@@ -106,7 +106,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         else
                         {
                             qITestResult2.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                            qITestResult2.UpdateTestResult(TestResult.Fail);
+                            qITestResult2.UpdateTestResult(TestResult.FAIL);
                             qITest.AddTest(qITestResult2);
                         }
                     }
@@ -114,7 +114,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     {
                         // No ADT/5e packet means the tester did not send it, so the case cannot
                         // judge the transmitter.
-                        qITestResult1.UpdateTestResult(TestResult.Invalid);
+                        qITestResult1.UpdateTestResult(TestResult.INVALID);
                         qITestResult1.UpdateTestDesc("Tester failed to send Auxiliary Data Transport packet,Verify the setup and rerun");
                         qITest.AddTest(qITestResult1);
                     }
@@ -123,7 +123,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // Used when no FDT6 phase exists; the ADT/5e length is passed to locate the
                     // packet.
-                    ObjComm.objhelper.ValidateIllegalPacketsTermination_ID(qITestResult1, qIvalidationhelper, MsgType.AuxiliaryDataTransport5Even.GetMsgLengthfromEnum());
+                    ObjComm.objhelper.ValidateIllegalPacketsTermination_ID(qITestResult1, qIvalidationhelper, MsgType.ADT_56.GetMsgLengthfromEnum());
                     qITest.AddTest(qITestResult1);
                 }
             }
@@ -140,12 +140,12 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> statusMessageElements = new List<StatusMessageElement>();
-            statusMessageElements.Add(new StatusMessageElement(MsgType.AuxiliaryDataTransport5Even, false, (int)CoilType.PTxCoil, MsgDecodedEnum.QiMsgMax, null)
+            statusMessageElements.Add(new StatusMessageElement(MsgType.ADT_56, false, (int)CoilType.PTX_Coil, MsgDecodedEnum.QiMsgMax, null)
             {
                 strReceivedExpData = "Tester sent ADT/5e data packet.",
                 strNotreceivedExpData = "Tester yet to send ADT/5e data packet, please adjust the coil!"
             });
-            return new StatusMessage(statusMessageElements, (int)CoilType.PTxCoil);
+            return new StatusMessage(statusMessageElements, (int)CoilType.PTX_Coil);
         }
     }
 }

@@ -72,19 +72,19 @@ namespace QiDataModel.QITestCasesV_1_3
                 ADTpayload.AddRange(payload);
                 // The payload passed here is the illegal packet the tester injects, so the class
                 // never has to build it itself.
-                ObjComm.StartTestCase_V_1_3(2, CoilType.Primary, SectionID.Phase7, false, true, ADTpayload);
+                ObjComm.StartTestCase_V_1_3(2, CoilType.PRIMARY, SectionID.Phase7, false, true, ADTpayload);
                 // The coil power is switched on before the BSUT output, and the 500 ms wait lets
                 // the link settle between the two steps.
-                ObjComm.Pol_UserInteractions(TestAction.ControlCoilPower, CoilType.Primary); // "On"
+                ObjComm.Pol_UserInteractions(TestAction.ControlCoilPower, CoilType.PRIMARY); // "On"
                 ObjComm.WaitFor(500); //500
-                ObjComm.Pol_UserInteractions(TestAction.ControlBsutOutputPower, CoilType.Primary); // "On"
+                ObjComm.Pol_UserInteractions(TestAction.ControlBsutOutputPower, CoilType.PRIMARY); // "On"
                 // This blocks for up to the one-minute delay until the status message for the
                 // illegal packet is seen. The capture is taken afterwards whether or not it
                 // arrived.
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
                 // Only one helper is ever added per run, and ValidateTest reads just the first
                 // entry.
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE,CoilType.Primary));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE,CoilType.PRIMARY));
             }
 
             ObjComm.Stop_Service(testCase.TestId.ToString(), null, false);
@@ -109,7 +109,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.NotExecuted);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.NOT_EXECUTED);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -128,14 +128,14 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult ADT_5o_ID = new QITestResult("TD_8_2_2 : Verify ADT 5 Odd packet", 1);
                 QITestResult TterminateLessthan3 = new QITestResult("TD_8_2_2 : Measure T_terminate");
                 //Validating ADT-5 ODd for ID
-                QIPhaseControl ADTdetect = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer, 0);
+                QIPhaseControl ADTdetect = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0);
                 if (ADTdetect != null)
                 {
                     QIMsg QIMsgADT = ObjComm.objhelper.GetExpectedPacketfromPhase(ADTdetect, MsgType.PowerTransferUpdate);
                     if (QIMsgADT != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(ADT_5o_ID, QIMsgADT.GlobalPktIndex, QIMsgADT.dStartTime, QIMsgADT.dStopTime);
-                        ADT_5o_ID.UpdateTestResult(TestResult.Passed);
+                        ADT_5o_ID.UpdateTestResult(TestResult.PASS);
                         ADT_5o_ID.UpdateTestDesc("Tester sent ADT/5o packet at " + ModuleHelper.FormatTime(QIMsgADT.dStartTime, Units.Miiliseconds));
                         qITest.AddTest(ADT_5o_ID);
 
@@ -143,7 +143,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         // The search starts after the negotiation phase index and skips None
                         // phases, so a response that comes before the illegal packet is never
                         // counted.
-                        QIPhaseControl ptx_cfgFail = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.CheckForResponse, ADTdetect.index, 1, MsgType.None | MsgType.V_1_3_None); //TERM Detect
+                        QIPhaseControl ptx_cfgFail = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.CheckForResponse, ADTdetect.index, 1, MsgType.NONE | MsgType.V_1_3_None); //TERM Detect
                         if (ptx_cfgFail != null)
                         {
                             QIMsg Termreq = ObjComm.objhelper.GetExpectedPacketfromPhase(ptx_cfgFail, MsgType.V_1_3_Data_TerminationReq, 1);
@@ -160,7 +160,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             // Without a response phase after the illegal packet, the transmitter
                             // is taken to have kept powering, so this subtest fails.
                             TterminateLessthan3.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                            TterminateLessthan3.UpdateTestResult(TestResult.Failed);
+                            TterminateLessthan3.UpdateTestResult(TestResult.FAIL);
                             qITest.AddTest(TterminateLessthan3);
                         }
                     }
@@ -168,7 +168,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     {
                         // The tester did not send the packet, so the BSUT was never tested and the
                         // result is NotExecuted, not Failed.
-                        ADT_5o_ID.UpdateTestResult(TestResult.NotExecuted);
+                        ADT_5o_ID.UpdateTestResult(TestResult.NOT_EXECUTED);
                         ADT_5o_ID.UpdateTestDesc("Tester failed to send Auxiliary Data Transport packet,Verify the setup and rerun");
                         qITest.AddTest(ADT_5o_ID);
                     }
@@ -188,7 +188,7 @@ namespace QiDataModel.QITestCasesV_1_3
             catch (Exception e)
             {
                 // Any exception is only logged. Subtests added before the throw stay in qITest.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, (testCase.TestId + " --> ValidateTest()" + e));
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, (testCase.TestId + " --> ValidateTest()" + e));
             }
 
             return retval;

@@ -38,14 +38,14 @@ namespace QiDataModel.QITestCasesV_1_3
                 payloadlist.AddRange(payload);
                 // Starts the run in the configuration section on the PTx coil with the composed
                 // packet list.
-                ObjComm.StartTestCase_V_1_3(2, CoilType.PTxCoil, SectionID.Config, false, true, payloadlist, false);
-                ObjComm.Pol_UserInteractions(TestAction.Place, CoilType.PTxCoil);
+                ObjComm.StartTestCase_V_1_3(2, CoilType.PTX_Coil, SectionID.Config, false, true, payloadlist, false);
+                ObjComm.Pol_UserInteractions(TestAction.Place, CoilType.PTX_Coil);
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TestAction.Remove, CoilType.PTxCoil);
+                ObjComm.Pol_UserInteractions(TestAction.Remove, CoilType.PTX_Coil);
                 // The 10 and the one-minute limit bound how long the operator is prompted before
                 // the capture is taken as it stands.
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PTxCoil));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PTX_Coil));
             }
             ObjComm.Stop_Service(testCase.TestId);
             return retStatus;
@@ -64,7 +64,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Invalid);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.INVALID);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -90,7 +90,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         ModuleHelper.Map_TestResult_Index_Timing(qITestResult1, idPProp.GlobalPktIndex, idPProp.dStartTime, idPProp.dStopTime);
                         // Sub-result 1 passes only because the packet was sent; the transmitter's
                         // reaction is judged in sub-result 2.
-                        qITestResult1.UpdateTestResult(TestResult.Pass);
+                        qITestResult1.UpdateTestResult(TestResult.PASS);
                         qITestResult1.UpdateTestDesc("Tester sent Prop/5 packet at " + ModuleHelper.FormatTime(idPProp.dStartTime, Units.uSecs));
                         qITest.AddTest(qITestResult1);
                         
@@ -108,13 +108,13 @@ namespace QiDataModel.QITestCasesV_1_3
                             // No FDT7 after the packet is treated as the transmitter not ending
                             // power transfer within the limit.
                             qITestResult2.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                            qITestResult2.UpdateTestResult(TestResult.Fail);
+                            qITestResult2.UpdateTestResult(TestResult.FAIL);
                             qITest.AddTest(qITestResult2);
                         }
                     }
                     else
                     {
-                        qITestResult1.UpdateTestResult(TestResult.Invalid);
+                        qITestResult1.UpdateTestResult(TestResult.INVALID);
                         qITestResult1.UpdateTestDesc("Tester failed to send Proprietary packet,Verify the setup and rerun");
                         qITest.AddTest(qITestResult1);
                     }
@@ -139,12 +139,12 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> statusMessageElements = new List<StatusMessageElement>();
-            statusMessageElements.Add(new StatusMessageElement(MsgType.Proprietary5, false, (int)CoilType.PTxCoil, MsgDecodedEnum.QiMsgMax, null)
+            statusMessageElements.Add(new StatusMessageElement(MsgType.Proprietary5, false, (int)CoilType.PTX_Coil, MsgDecodedEnum.QiMsgMax, null)
             {
                 strReceivedExpData = "Tester sent Prop/5 data packet.",
                 strNotreceivedExpData = "Tester yet to send Prop/5 data packet, please adjust the coil!"
             });
-            return new StatusMessage(statusMessageElements, (int)CoilType.PTxCoil);
+            return new StatusMessage(statusMessageElements, (int)CoilType.PTX_Coil);
         }
     }
 }

@@ -37,15 +37,15 @@ namespace QiDataModel.QITestCasesV_1_3
                 payloadlist.AddRange(payload);
                 // The first argument is the same as in the other illegal-packet cases; only the
                 // payload list changes from case to case.
-                ObjComm.StartTestCase_V_1_3(2, CoilType.PTxCoil, SectionID.Config, false, true, payloadlist, false);
-                ObjComm.Pol_UserInteractions(TestAction.Place, CoilType.PTxCoil);
+                ObjComm.StartTestCase_V_1_3(2, CoilType.PTX_Coil, SectionID.Config, false, true, payloadlist, false);
+                ObjComm.Pol_UserInteractions(TestAction.Place, CoilType.PTX_Coil);
                 ObjComm.WaitFor(500);
                 // The remove step comes after a 500 ms hold, so the capture covers the packet and
                 // the transmitter's reaction to it.
-                ObjComm.Pol_UserInteractions(TestAction.Remove, CoilType.PTxCoil);
+                ObjComm.Pol_UserInteractions(TestAction.Remove, CoilType.PTX_Coil);
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
                 // Messages are captured once here and are validated later from this snapshot.
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PTxCoil));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PTX_Coil));
             }
             ObjComm.Stop_Service(testCase.TestId);
             return retStatus;
@@ -67,7 +67,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // No capture at all makes the case Invalid rather than Fail, since the
                     // transmitter was never exercised.
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Invalid);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.INVALID);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -88,11 +88,11 @@ namespace QiDataModel.QITestCasesV_1_3
                 QIPhaseControl data_prop_idPPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.FDT6, 0, 0);
                 if (data_prop_idPPhase != null)
                 {
-                    QIMsg idPProp = ObjComm.objhelper.GetExpectedPacketfromPhase(data_prop_idPPhase, MsgType.AuxiliaryDataTransport6Even, 0);
+                    QIMsg idPProp = ObjComm.objhelper.GetExpectedPacketfromPhase(data_prop_idPPhase, MsgType.ADT_66, 0);
                     if (idPProp != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(qITestResult1, idPProp.GlobalPktIndex, idPProp.dStartTime, idPProp.dStopTime);
-                        qITestResult1.UpdateTestResult(TestResult.Pass);
+                        qITestResult1.UpdateTestResult(TestResult.PASS);
                         qITestResult1.UpdateTestDesc("Tester sent ADT/6e packet at " + ModuleHelper.FormatTime(idPProp.dStartTime, Units.uSecs));
                         qITest.AddTest(qITestResult1);
                         
@@ -109,7 +109,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         else
                         {
                             qITestResult2.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                            qITestResult2.UpdateTestResult(TestResult.Fail);
+                            qITestResult2.UpdateTestResult(TestResult.FAIL);
                             qITest.AddTest(qITestResult2);
                         }
                     }
@@ -117,7 +117,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     {
                         // A missing ADT/6e in the phase is a setup problem, so the result is
                         // Invalid, not Fail.
-                        qITestResult1.UpdateTestResult(TestResult.Invalid);
+                        qITestResult1.UpdateTestResult(TestResult.INVALID);
                         qITestResult1.UpdateTestDesc("Tester failed to send Auxiliary Data Transport packet,Verify the setup and rerun");
                         qITest.AddTest(qITestResult1);
                     }
@@ -126,7 +126,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // The fallback checks termination when no FDT6 phase was found, using the
                     // ADT/6e length to spot the packet.
-                    ObjComm.objhelper.ValidateIllegalPacketsTermination_ID(qITestResult1, qIvalidationhelper, MsgType.AuxiliaryDataTransport6Even.GetMsgLengthfromEnum());
+                    ObjComm.objhelper.ValidateIllegalPacketsTermination_ID(qITestResult1, qIvalidationhelper, MsgType.ADT_66.GetMsgLengthfromEnum());
                     qITest.AddTest(qITestResult1);
                 }
             }
@@ -143,12 +143,12 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> statusMessageElements = new List<StatusMessageElement>();
-            statusMessageElements.Add(new StatusMessageElement(MsgType.AuxiliaryDataTransport6Even, false, (int)CoilType.PTxCoil, MsgDecodedEnum.QiMsgMax, null)
+            statusMessageElements.Add(new StatusMessageElement(MsgType.ADT_66, false, (int)CoilType.PTX_Coil, MsgDecodedEnum.QiMsgMax, null)
             {
                 strReceivedExpData = "Tester sent ADT/6e data packet.",
                 strNotreceivedExpData = "Tester yet to send ADT/6e data packet, please adjust the coil!"
             });
-            return new StatusMessage(statusMessageElements, (int)CoilType.PTxCoil);
+            return new StatusMessage(statusMessageElements, (int)CoilType.PTX_Coil);
         }
     }
 }

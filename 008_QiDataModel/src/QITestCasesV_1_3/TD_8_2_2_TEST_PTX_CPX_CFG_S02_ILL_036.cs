@@ -42,17 +42,17 @@ namespace QiDataModel.QITestCasesV_1_3
                 // UpdatePayload, or the tester sends a header that does not fit its data.
                 List<byte> payloadlist = new List<byte>() { 104 };
                 payloadlist.AddRange(payload);
-                ObjComm.StartTestCase_V_1_3(2, CoilType.PTxCoil, SectionID.Config, false, true, payloadlist, false);
-                ObjComm.Pol_UserInteractions(TestAction.Place, CoilType.PTxCoil);
+                ObjComm.StartTestCase_V_1_3(2, CoilType.PTX_Coil, SectionID.Config, false, true, payloadlist, false);
+                ObjComm.Pol_UserInteractions(TestAction.Place, CoilType.PTX_Coil);
                 // The coil stays placed for 500 ms before removal, giving the transmitter time to
                 // reach configuration and receive the packet.
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TestAction.Remove, CoilType.PTxCoil);
+                ObjComm.Pol_UserInteractions(TestAction.Remove, CoilType.PTX_Coil);
                 // Waits for up to one minute for the Prop/6 status element; the call returns
                 // either way, so validation must cope with a partial capture.
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
                 // Exactly one helper is added per run; ValidateTest reads only index 0.
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PTxCoil));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PTX_Coil));
             }
             ObjComm.Stop_Service(testCase.TestId);
             // Always false; the outcome is carried in the test result object, not in this return
@@ -76,7 +76,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Invalid);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.INVALID);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -101,7 +101,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     if (idPProp != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(qITestResult1, idPProp.GlobalPktIndex, idPProp.dStartTime, idPProp.dStopTime);
-                        qITestResult1.UpdateTestResult(TestResult.Pass);
+                        qITestResult1.UpdateTestResult(TestResult.PASS);
                         qITestResult1.UpdateTestDesc("Tester sent Prop/6 packet at " + ModuleHelper.FormatTime(idPProp.dStartTime, Units.uSecs));
                         qITest.AddTest(qITestResult1);
                         
@@ -121,13 +121,13 @@ namespace QiDataModel.QITestCasesV_1_3
                             // With no later phase, the failure is recorded without a measured
                             // time.
                             qITestResult2.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                            qITestResult2.UpdateTestResult(TestResult.Fail);
+                            qITestResult2.UpdateTestResult(TestResult.FAIL);
                             qITest.AddTest(qITestResult2);
                         }
                     }
                     else
                     {
-                        qITestResult1.UpdateTestResult(TestResult.Invalid);
+                        qITestResult1.UpdateTestResult(TestResult.INVALID);
                         qITestResult1.UpdateTestDesc("Tester failed to send Proprietary packet,Verify the setup and rerun");
                         qITest.AddTest(qITestResult1);
                     }
@@ -156,12 +156,12 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> statusMessageElements = new List<StatusMessageElement>();
-            statusMessageElements.Add(new StatusMessageElement(MsgType.Proprietary6, false, (int)CoilType.PTxCoil, MsgDecodedEnum.QiMsgMax, null)
+            statusMessageElements.Add(new StatusMessageElement(MsgType.Proprietary6, false, (int)CoilType.PTX_Coil, MsgDecodedEnum.QiMsgMax, null)
             {
                 strReceivedExpData = "Tester sent Prop/6 data packet.",
                 strNotreceivedExpData = "Tester yet to send Prop/6 data packet, please adjust the coil!"
             });
-            return new StatusMessage(statusMessageElements, (int)CoilType.PTxCoil);
+            return new StatusMessage(statusMessageElements, (int)CoilType.PTX_Coil);
         }
     }
 }

@@ -112,7 +112,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Incomplete);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.INCOMPLETE);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -137,12 +137,12 @@ namespace QiDataModel.QITestCasesV_1_3
                 if (Illegal_QIPhase != null)
                 {
 
-                    QIMsg Illegal_QIMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(Illegal_QIPhase, MsgType.Auxiliary_Data_Transport_7e, 0);
+                    QIMsg Illegal_QIMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(Illegal_QIPhase, MsgType.ADT_76, 0);
                     if (Illegal_QIMsg != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(TestDescription, Illegal_QIMsg.GlobalPktIndex, Illegal_QIMsg.dStartTime, Illegal_QIMsg.dStopTime);
-                        TestDescription.UpdateTestResult(TestResult.Pass);
-                        TestDescription.UpdateTestDesc("Tester sent ADT/7e packet at " + ModuleHelper.FormatTime(Illegal_QIMsg.dStartTime, Units.mSec));
+                        TestDescription.UpdateTestResult(TestResult.PASS);
+                        TestDescription.UpdateTestDesc("Tester sent ADT/7e packet at " + ModuleHelper.FormatTime(Illegal_QIMsg.dStartTime, Units.MSEC));
                         qITest.AddTest(TestDescription);
 
                         // The search for the termination phase starts from the illegal phase's
@@ -162,7 +162,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             // Fail and not Incomplete, because the tester is known to have sent
                             // the packet.
                             TestDescription_2.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                            TestDescription_2.UpdateTestResult(TestResult.Fail);
+                            TestDescription_2.UpdateTestResult(TestResult.FAIL);
                             qITest.AddTest(TestDescription_2);
                         }
                     }
@@ -170,20 +170,20 @@ namespace QiDataModel.QITestCasesV_1_3
                     {
                         // Incomplete is used here because the tester itself did not send the
                         // packet, so nothing can be said about the transmitter under test.
-                        TestDescription.UpdateTestResult(TestResult.Incomplete);
+                        TestDescription.UpdateTestResult(TestResult.INCOMPLETE);
                         TestDescription.UpdateTestDesc("Tester failed to send Auxiliary Data Transport packet,Verify the setup and rerun");
                         qITest.AddTest(TestDescription);
                     }
                 }
                 else
                 {
-                    ObjComm.objhelper.ValidateIllegalPacketsTermination_ID(TestDescription, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.Auxiliary_Data_Transport_7e));
+                    ObjComm.objhelper.ValidateIllegalPacketsTermination_ID(TestDescription, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.ADT_76));
                     qITest.AddTest(TestDescription);
                 }
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + "--> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + "--> ValidateTest()" + ex);
             }
             return result;
         }
@@ -194,7 +194,7 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> statusmsg = new List<StatusMessageElement>();
-            StatusMessageElement statusmsgelement = new StatusMessageElement(MsgType.Auxiliary_Data_Transport_7e, false, 1, MsgDecodedEnum.ALL);
+            StatusMessageElement statusmsgelement = new StatusMessageElement(MsgType.ADT_76, false, 1, MsgDecodedEnum.ALL);
             statusmsgelement.strReceivedExpData = "Tester sent ADT/7e data packet.";
             statusmsgelement.strNotreceivedExpData = "Tester yet to send ADT/7e data packet, please adjust the coil!";
             statusmsg.Add(statusmsgelement);

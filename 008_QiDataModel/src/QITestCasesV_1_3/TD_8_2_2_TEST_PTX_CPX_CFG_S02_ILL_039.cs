@@ -114,7 +114,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     if (m_bpp_inform_h != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(m_BPP_Informational_H, m_bpp_inform_h.GlobalPktIndex, m_bpp_inform_h.dStartTime, m_bpp_inform_h.dStopTime);
-                        m_BPP_Informational_H.UpdateTestResult(TestResult.PASSED);
+                        m_BPP_Informational_H.UpdateTestResult(TestResult.PASS);
                         m_BPP_Informational_H.UpdateTestDesc("Tester sent Prop/7 packet at " + ModuleHelper.FormatTime(m_bpp_inform_h.dStartTime));
                         qITest.AddTest(m_BPP_Informational_H);
 
@@ -133,7 +133,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         {
                             // No presence phase after the packet is recorded as a failure.
                             m_L_terminate_Value.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                            m_L_terminate_Value.UpdateTestResult(TestResult.FAILED);
+                            m_L_terminate_Value.UpdateTestResult(TestResult.FAIL);
                             qITest.AddTest(m_L_terminate_Value);
                         }
 

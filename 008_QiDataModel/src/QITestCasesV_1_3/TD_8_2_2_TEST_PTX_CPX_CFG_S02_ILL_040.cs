@@ -104,7 +104,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Incomplete);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.INCOMPLETE);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -125,16 +125,16 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // The XID packet is searched for in the Identification_Configuration phase and not
                 // in an illegal-packet phase, unlike the ADT cases.
-                QIPhaseControl Illegal_QIPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Identification_Configuration, 0, 0, MsgType.ALL);
+                QIPhaseControl Illegal_QIPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Identification_and_Configuration, 0, 0, MsgType.ALL);
                 if (Illegal_QIPhase != null)
                 {
 
-                    QIMsg Illegal_QIMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(Illegal_QIPhase, MsgType.Extended_Identification, 0);
+                    QIMsg Illegal_QIMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(Illegal_QIPhase, MsgType.ExtendedIdentificationPacket, 0);
                     if (Illegal_QIMsg != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(TestDescription, Illegal_QIMsg.GlobalPktIndex, Illegal_QIMsg.dStartTime, Illegal_QIMsg.dStopTime);
-                        TestDescription.UpdateTestResult(TestResult.Pass);
-                        TestDescription.UpdateTestDesc("Tester sent XID packet at " + ModuleHelper.FormatTime(Illegal_QIMsg.dStartTime, Units.mSec));
+                        TestDescription.UpdateTestResult(TestResult.PASS);
+                        TestDescription.UpdateTestDesc("Tester sent XID packet at " + ModuleHelper.FormatTime(Illegal_QIMsg.dStartTime, Units.MSEC));
                         qITest.AddTest(TestDescription);
 
                         // The search for the termination phase starts from the phase index where
@@ -152,7 +152,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             // and not Incomplete, because the tester is known to have sent the
                             // packet.
                             TestDescription_2.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                            TestDescription_2.UpdateTestResult(TestResult.Fail);
+                            TestDescription_2.UpdateTestResult(TestResult.FAIL);
                             qITest.AddTest(TestDescription_2);
                         }
                     }
@@ -160,7 +160,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     {
                         // Incomplete is used here because the tester itself did not send XID, so
                         // nothing can be said about the transmitter under test.
-                        TestDescription.UpdateTestResult(TestResult.Incomplete);
+                        TestDescription.UpdateTestResult(TestResult.INCOMPLETE);
                         TestDescription.UpdateTestDesc("Tester unable to send Extended identification packet ,Verify the setup and rerun");
                         qITest.AddTest(TestDescription);
                     }
@@ -169,13 +169,13 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // With no identification phase found, termination is judged from the capture
                     // using the XID message length.
-                    ObjComm.objhelper.ValidateIllegalPacketsTermination_ID(TestDescription, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.Extended_Identification));
+                    ObjComm.objhelper.ValidateIllegalPacketsTermination_ID(TestDescription, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.ExtendedIdentificationPacket));
                     qITest.AddTest(TestDescription);
                 }
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + ex);
             }
             return result;
         }
@@ -186,7 +186,7 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> statusmsg = new List<StatusMessageElement>();
-            StatusMessageElement statusmsgelement = new StatusMessageElement(MsgType.Extended_Identification, false, 1, MsgDecodedEnum.ALL);
+            StatusMessageElement statusmsgelement = new StatusMessageElement(MsgType.ExtendedIdentificationPacket, false, 1, MsgDecodedEnum.ALL);
             statusmsgelement.strReceivedExpData = "Tester sent XID data packet.";
             statusmsgelement.strNotreceivedExpData = "Tester yet to send XID data packet, please adjust the coil!";
             statusmsg.Add(statusmsgelement);

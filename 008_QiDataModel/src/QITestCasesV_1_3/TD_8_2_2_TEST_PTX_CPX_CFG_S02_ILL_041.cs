@@ -109,7 +109,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     if (m_bpp_inform_h != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(m_BPP_Informational_H, m_bpp_inform_h.GlobalPktIndex, m_bpp_inform_h.dStartTime, m_bpp_inform_h.dStopTime);
-                        m_BPP_Informational_H.UpdateTestResult(TestResult.PASSED);
+                        m_BPP_Informational_H.UpdateTestResult(TestResult.PASS);
                         m_BPP_Informational_H.UpdateTestDesc("Tester sent Prop/8 packet at " + ModuleHelper.FormatTime(m_bpp_inform_h.dStartTime));
                         qITest.AddTest(m_BPP_Informational_H);
 
@@ -129,7 +129,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         {
                             // A missing presence phase is treated as no termination.
                             m_L_terminate_Value.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                            m_L_terminate_Value.UpdateTestResult(TestResult.FAILED);
+                            m_L_terminate_Value.UpdateTestResult(TestResult.FAIL);
                             qITest.AddTest(m_L_terminate_Value);
                         }
 

@@ -77,7 +77,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
                     // No capture gives Manual, not Failed.
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Manual);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.MANUAL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -108,7 +108,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     if (qiMsg != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(qiTestResult, qiMsg.GlobalPktIndex, qiMsg.dStartTime, qiMsg.dStopTime);
-                        qiTestResult.UpdateTestResult(TestResult.Pass);
+                        qiTestResult.UpdateTestResult(TestResult.PASS);
                         qiTestResult.UpdateTestDesc("Tester sent Prop/20 packet at " + ModuleHelper.FormatTime(qiMsg.dStartTime, Units.Microseconds));
                         qITest.AddTest(qiTestResult);
 
@@ -118,7 +118,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                         if (tdPhase_TerminationRes != null)
                         {
-                            QIMsg qiMsg_termination = ObjComm.objhelper.GetExpectedPacketfromPhase(tdPhase_TerminationRes, MsgType.EPT);
+                            QIMsg qiMsg_termination = ObjComm.objhelper.GetExpectedPacketfromPhase(tdPhase_TerminationRes, MsgType.EndPowerTransfer);
                             ObjComm.objhelper.GetT_terminate(Qiterminate, qiMsg_termination, qiMsg);
                             qITest.AddTest(Qiterminate);
                         }
@@ -127,7 +127,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             // A missing Termination phase after the packet counts as exceeding the
                             // limit.
                             Qiterminate.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                            Qiterminate.UpdateTestResult(TestResult.Failed);
+                            Qiterminate.UpdateTestResult(TestResult.FAIL);
                             qITest.AddTest(Qiterminate);
                         }
                     }
@@ -135,7 +135,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     {
                         // The packet is absent from its phase, so the tester did not send it and
                         // the verdict is Manual.
-                        qiTestResult.UpdateTestResult(TestResult.Manual);
+                        qiTestResult.UpdateTestResult(TestResult.MANUAL);
                         qiTestResult.UpdateTestDesc("Tester unable to send Proprietary packet,Verify the setup and rerun");
                         qITest.AddTest(qiTestResult);
                     }
@@ -151,7 +151,7 @@ namespace QiDataModel.QITestCasesV_1_3
             catch(Exception ex)
             {
                 // Only logged. Sub-results already added remain.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Informational, testCase.TestId + "--> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFORMATIONAL, testCase.TestId + "--> ValidateTest()" + ex);
             }
             return rslt;
         }

@@ -84,7 +84,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Manual);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.MANUAL);
                     // Nothing was captured, so the verdict is Manual rather than a device failure.
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
@@ -115,7 +115,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     if (qiMsg != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(qiTestResult, qiMsg.GlobalPktIndex, qiMsg.dStartTime, qiMsg.dStopTime);
-                        qiTestResult.UpdateTestResult(TestResult.Pass);
+                        qiTestResult.UpdateTestResult(TestResult.PASS);
                         qiTestResult.UpdateTestDesc("Tester sent Reserved packet at " + ModuleHelper.FormatTime(qiMsg.dStartTime, Units.Microseconds));
                         qITest.AddTest(qiTestResult);
 
@@ -125,7 +125,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                         if (tdPhase_TerminationRes != null)
                         {
-                            QIMsg qiMsg_termination = ObjComm.objhelper.GetExpectedPacketfromPhase(tdPhase_TerminationRes, MsgType.EPT);
+                            QIMsg qiMsg_termination = ObjComm.objhelper.GetExpectedPacketfromPhase(tdPhase_TerminationRes, MsgType.EndPowerTransfer);
                             ObjComm.objhelper.GetT_terminate(Qiterminate, qiMsg_termination, qiMsg);
                             qITest.AddTest(Qiterminate);
                         }
@@ -134,14 +134,14 @@ namespace QiDataModel.QITestCasesV_1_3
                             // If no Termination phase follows, it is recorded as exceeding the
                             // limit.
                             Qiterminate.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                            Qiterminate.UpdateTestResult(TestResult.Failed);
+                            Qiterminate.UpdateTestResult(TestResult.FAIL);
                             qITest.AddTest(Qiterminate);
                         }
                     }
                     else
                     {
                         // The phase exists but the packet does not, so the verdict is Manual.
-                        qiTestResult.UpdateTestResult(TestResult.Manual);
+                        qiTestResult.UpdateTestResult(TestResult.MANUAL);
                         qiTestResult.UpdateTestDesc("Tester unable to send Reserved packet,Verify the setup and rerun");
                         qITest.AddTest(qiTestResult);
                     }
@@ -157,7 +157,7 @@ namespace QiDataModel.QITestCasesV_1_3
             catch (Exception ex)
             {
                 // Logged only. Earlier sub-results stay in the report.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Informational, testCase.TestId + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFORMATIONAL, testCase.TestId + " --> ValidateTest()" + ex);
             }
             return rslt;
         }

@@ -130,7 +130,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    this.testCase.TestResultObject.UpdateTestResult(TestResult.Incomplete);
+                    this.testCase.TestResultObject.UpdateTestResult(TestResult.INCOMPLETE);
                     this.testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -162,8 +162,8 @@ namespace QiDataModel.QITestCasesV_1_3
                     if (ReservedPkt != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(objPktCheck, ReservedPkt.GlobalPktIndex, ReservedPkt.dStartTime, ReservedPkt.dStopTime);
-                        objPktCheck.UpdateTestResult(TestResult.Pass);
-                        objPktCheck.UpdateTestDesc("Tester sent Reserved packet at " + ModuleHelper.FormatTime(ReservedPkt.dStartTime, Units.mS));
+                        objPktCheck.UpdateTestResult(TestResult.PASS);
+                        objPktCheck.UpdateTestDesc("Tester sent Reserved packet at " + ModuleHelper.FormatTime(ReservedPkt.dStartTime, Units.MS));
                         qITest.AddTest(objPktCheck);
 
                         //ATR_or_NHD_Phase
@@ -171,7 +171,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                         if (SelPhase != null)
                         {
-                            QIMsg ACKTTermRec = ObjComm.objhelper.GetExpectedPacketfromPhase(SelPhase, MsgType._ACK, 1);
+                            QIMsg ACKTTermRec = ObjComm.objhelper.GetExpectedPacketfromPhase(SelPhase, MsgType.ACK, 1);
                             // T_terminate runs from the reserved packet to that ACK and is judged
                             // by GetT_terminate.
                             ObjComm.objhelper.GetT_terminate(objVerITerm, ACKTTermRec, ReservedPkt);
@@ -182,13 +182,13 @@ namespace QiDataModel.QITestCasesV_1_3
                             // A missing follow-on phase is treated as a failure to detach within
                             // the 28 ms T_terminate limit.
                             objVerITerm.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                            objVerITerm.UpdateTestResult(TestResult.Fail);
+                            objVerITerm.UpdateTestResult(TestResult.FAIL);
                             qITest.AddTest(objVerITerm);
                         }
                     }
                     else
                     {
-                        objPktCheck.UpdateTestResult(TestResult.Incomplete);
+                        objPktCheck.UpdateTestResult(TestResult.INCOMPLETE);
                         objPktCheck.UpdateTestDesc("Tester unable to send Reserved packet,Verify the setup and rerun");
                         qITest.AddTest(objPktCheck);
                     }

@@ -90,7 +90,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // No helper means nothing was captured. The verdict is Manual rather than
                     // Failed, because the device was never exercised.
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Manual);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.MANUAL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -120,7 +120,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     if (qiMsg != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(qiTestResult, qiMsg.GlobalPktIndex, qiMsg.dStartTime, qiMsg.dStopTime);
-                        qiTestResult.UpdateTestResult(TestResult.Pass);
+                        qiTestResult.UpdateTestResult(TestResult.PASS);
                         qiTestResult.UpdateTestDesc("Tester sent Reserved packet at " + ModuleHelper.FormatTime(qiMsg.dStartTime, Units.Microseconds));
                         qITest.AddTest(qiTestResult);
 
@@ -130,7 +130,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                         if (tdPhase_TerminationRes != null)
                         {
-                            QIMsg qiMsg_termination = ObjComm.objhelper.GetExpectedPacketfromPhase(tdPhase_TerminationRes, MsgType.EPT);
+                            QIMsg qiMsg_termination = ObjComm.objhelper.GetExpectedPacketfromPhase(tdPhase_TerminationRes, MsgType.EndPowerTransfer);
                             ObjComm.objhelper.GetT_terminate(Qiterminate, qiMsg_termination, qiMsg);
                             qITest.AddTest(Qiterminate);
                         }
@@ -139,7 +139,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             // If no Termination phase follows the packet, it is reported as
                             // exceeding the limit.
                             Qiterminate.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                            Qiterminate.UpdateTestResult(TestResult.Failed);
+                            Qiterminate.UpdateTestResult(TestResult.FAIL);
                             qITest.AddTest(Qiterminate);
                         }
                     }
@@ -147,7 +147,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     {
                         // If the phase exists but the packet is absent, the tester side did not
                         // send it, so the verdict is Manual.
-                        qiTestResult.UpdateTestResult(TestResult.Manual);
+                        qiTestResult.UpdateTestResult(TestResult.MANUAL);
                         qiTestResult.UpdateTestDesc("Tester unable to send Reserved packet,Verify the setup and rerun");
                         qITest.AddTest(qiTestResult);
                     }
@@ -165,7 +165,7 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 // Exceptions are only logged. Sub-results added before the throw stay in the
                 // report.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Informational, testCase.TestId + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFORMATIONAL, testCase.TestId + " --> ValidateTest()" + ex);
             }
             return rslt;
         }

@@ -85,7 +85,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Manual);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.MANUAL);
                     // An empty helper list means no capture, so the result is Manual instead of
                     // Failed.
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
@@ -117,7 +117,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     if (qiMsg != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(qiTestResult, qiMsg.GlobalPktIndex, qiMsg.dStartTime, qiMsg.dStopTime);
-                        qiTestResult.UpdateTestResult(TestResult.Pass);
+                        qiTestResult.UpdateTestResult(TestResult.PASS);
                         qiTestResult.UpdateTestDesc("Tester sent Reserved packet at " + ModuleHelper.FormatTime(qiMsg.dStartTime, Units.Microseconds));
                         qITest.AddTest(qiTestResult);
 
@@ -127,7 +127,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                         if (tdPhase_TerminationRes != null)
                         {
-                            QIMsg qiMsg_termination = ObjComm.objhelper.GetExpectedPacketfromPhase(tdPhase_TerminationRes, MsgType.EPT);
+                            QIMsg qiMsg_termination = ObjComm.objhelper.GetExpectedPacketfromPhase(tdPhase_TerminationRes, MsgType.EndPowerTransfer);
                             ObjComm.objhelper.GetT_terminate(Qiterminate, qiMsg_termination, qiMsg);
                             qITest.AddTest(Qiterminate);
                         }
@@ -136,14 +136,14 @@ namespace QiDataModel.QITestCasesV_1_3
                             // A missing Termination phase after the packet counts as exceeding the
                             // limit.
                             Qiterminate.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                            Qiterminate.UpdateTestResult(TestResult.Failed);
+                            Qiterminate.UpdateTestResult(TestResult.FAIL);
                             qITest.AddTest(Qiterminate);
                         }
                     }
                     else
                     {
                         // The packet is missing from its phase: a setup problem, so Manual.
-                        qiTestResult.UpdateTestResult(TestResult.Manual);
+                        qiTestResult.UpdateTestResult(TestResult.MANUAL);
                         qiTestResult.UpdateTestDesc("Tester unable to send Reserved packet,Verify the setup and rerun");
                         qITest.AddTest(qiTestResult);
                     }
@@ -160,7 +160,7 @@ namespace QiDataModel.QITestCasesV_1_3
             catch (Exception ex)
             {
                 // Only logged. Sub-results added before the exception remain.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Informational, testCase.TestId + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFORMATIONAL, testCase.TestId + " --> ValidateTest()" + ex);
             }
             return rslt;
         }

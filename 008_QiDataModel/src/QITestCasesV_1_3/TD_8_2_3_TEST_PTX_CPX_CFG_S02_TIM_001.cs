@@ -112,7 +112,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    this.testCase.TestResultObject.UpdateTestResult(TestResult.Incomplete);
+                    this.testCase.TestResultObject.UpdateTestResult(TestResult.INCOMPLETE);
                     this.testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -139,18 +139,18 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     //validate Configuration Packet
                     QIMsg ExpectedIDTpkt = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpectedQIphase, MsgType._IDT, 1);
-                    QIMsg ExpectedPingCFGpkt = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpectedQIphase, MsgType._CFG, 1);
+                    QIMsg ExpectedPingCFGpkt = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpectedQIphase, MsgType.Configuration, 1);
 
                     if (ExpectedPingCFGpkt != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(objPktCheck, ExpectedPingCFGpkt.GlobalPktIndex, ExpectedPingCFGpkt.dStartTime, ExpectedPingCFGpkt.dStopTime);
-                        objPktCheck.UpdateTestResult(TestResult.Pass);
-                        objPktCheck.UpdateTestDesc("Tester send Configuration packet at " + ModuleHelper.FormatTime(ExpectedPingCFGpkt.dStartTime, Units.mS));
+                        objPktCheck.UpdateTestResult(TestResult.PASS);
+                        objPktCheck.UpdateTestDesc("Tester send Configuration packet at " + ModuleHelper.FormatTime(ExpectedPingCFGpkt.dStartTime, Units.MS));
                         qITest.AddTest(objPktCheck);
                     }
                     else
                     {
-                        objPktCheck.UpdateTestResult(TestResult.Fail);
+                        objPktCheck.UpdateTestResult(TestResult.FAIL);
                         objPktCheck.UpdateTestDesc("Tester unable to send Configuration packet,Verify the setup and rerun");
                         qITest.AddTest(objPktCheck);
                     }
@@ -162,7 +162,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    objPktCheck.UpdateTestResult(TestResult.Fail);
+                    objPktCheck.UpdateTestResult(TestResult.FAIL);
                     objPktCheck.UpdateTestDesc("Tester unable to send CFG packet,Verify the setup and re run");
                     qITest.AddTest(objPktCheck);
                 }
@@ -188,7 +188,7 @@ namespace QiDataModel.QITestCasesV_1_3
             statMsgEle.strNotreceivedExpData = "Tester yet to send Identification data packet, please adjust the coil!";
             listMsgEle.Add(statMsgEle);
 
-            StatusMessageElement statMsgEle1 = new StatusMessageElement(MsgType._CFG, false, 2, MsgDecodedEnum._CPN);//CFG Configuration
+            StatusMessageElement statMsgEle1 = new StatusMessageElement(MsgType.Configuration, false, 2, MsgDecodedEnum._CPN);//CFG Configuration
             statMsgEle1.strReceivedExpData = "Tester sent configuration data packet.";
             statMsgEle1.strNotreceivedExpData = "Tester yet to send configuration data packet, please adjust the coil!";
             listMsgEle.Add(statMsgEle1);

@@ -111,7 +111,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    this.testCase.TestResultObject.UpdateTestResult(TestResult.Incomplete);
+                    this.testCase.TestResultObject.UpdateTestResult(TestResult.INCOMPLETE);
                     this.testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -154,8 +154,8 @@ namespace QiDataModel.QITestCasesV_1_3
                     {
                         
                         ModuleHelper.Map_TestResult_Index_Timing(objPktCheck, CFGMsg.GlobalPktIndex, CFGMsg.dStartTime, CFGMsg.dStopTime);
-                        objPktCheck.UpdateTestResult(TestResult.Pass);
-                        objPktCheck.UpdateTestDesc("Tester sent Identification packet at " + ModuleHelper.FormatTime(CFGMsg.dStartTime, Units.mS));
+                        objPktCheck.UpdateTestResult(TestResult.PASS);
+                        objPktCheck.UpdateTestDesc("Tester sent Identification packet at " + ModuleHelper.FormatTime(CFGMsg.dStartTime, Units.MS));
                         qITest.AddTest(objPktCheck);
 
                         //Expected Phase
@@ -163,7 +163,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                         if (ExpectedTERM != null)
                         {
-                            QIMsg ACKTermperiod = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpectedTERM, MsgType._ACK, 1);
+                            QIMsg ACKTermperiod = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpectedTERM, MsgType.ACK, 1);
 
                             // ACKTermperiod is not null-checked. A missing ACK throws, the
                             // exception is only logged, and no timing sub-result is added.
@@ -171,7 +171,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         }
                         else
                         {
-                            objTenxT_next.UpdateTestResult(TestResult.Fail);
+                            objTenxT_next.UpdateTestResult(TestResult.FAIL);
                             objTenxT_next.UpdateTestDesc("BSUT failed to detach, T_next + T_terminate > 53ms");
                             qITest.AddTest(objTenxT_next);
                             // Returns early, so no timing is measured once the following phase is
@@ -181,23 +181,23 @@ namespace QiDataModel.QITestCasesV_1_3
 
                         // Times are in seconds, so 0.053 is the 53 ms limit; e.g. a 0.0412 s gap
                         // passes.
-                        if (Ttotal <= 0.053) objTenxT_next.UpdateTestResult(TestResult.Pass);
+                        if (Ttotal <= 0.053) objTenxT_next.UpdateTestResult(TestResult.PASS);
                         else
 
-                            objTenxT_next.UpdateTestResult(TestResult.Fail);
-                        objTenxT_next.UpdateTestDesc("Measured T_total = " + ModuleHelper.FormatTime(Ttotal, Units.mS) + " Limits <=53 mS");
+                            objTenxT_next.UpdateTestResult(TestResult.FAIL);
+                        objTenxT_next.UpdateTestDesc("Measured T_total = " + ModuleHelper.FormatTime(Ttotal, Units.MS) + " Limits <=53 mS");
                         qITest.AddTest(objTenxT_next);
                     }
                     else
                     {
-                        objPktCheck.UpdateTestResult(TestResult.Incomplete);
+                        objPktCheck.UpdateTestResult(TestResult.INCOMPLETE);
                         objPktCheck.UpdateTestDesc("Tester failed to send Identification packet, Verify the setup and rerun");
                         qITest.AddTest(objPktCheck);
                     }
                 }
                 else
                 {
-                    objPktCheck.UpdateTestResult(TestResult.Incomplete);
+                    objPktCheck.UpdateTestResult(TestResult.INCOMPLETE);
                     objPktCheck.UpdateTestDesc("Tester failed to send Identification packet,Verify the set and re run");
                     qITest.AddTest(objPktCheck);
                 }
@@ -224,7 +224,7 @@ namespace QiDataModel.QITestCasesV_1_3
             statMsgEle.strNotreceivedExpData = "Tester yet to send Identification data packet, please adjust the coil!";
             listMsgEle.Add(statMsgEle);
 
-            StatusMessageElement statMsgEle1 = new StatusMessageElement(MsgType._CFG, false, 2, MsgDecodedEnum._CPN); //CFG Config
+            StatusMessageElement statMsgEle1 = new StatusMessageElement(MsgType.Configuration, false, 2, MsgDecodedEnum._CPN); //CFG Config
             statMsgEle1.strReceivedExpData = "Tester sent configuration data packet.";
             statMsgEle1.strNotreceivedExpData = "Tester yet to send configuration data packet, please adjust the coil!";
             listMsgEle.Add(statMsgEle1);

@@ -147,7 +147,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    this.testCase.TestResultObject.UpdateTestResult(TestResult.Incomplete);
+                    this.testCase.TestResultObject.UpdateTestResult(TestResult.INCOMPLETE);
                     this.testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -178,20 +178,20 @@ namespace QiDataModel.QITestCasesV_1_3
                 if (expectedQIphase != null)
                 {
                     //validate Configuration Packet
-                    QIMsg ExpectedPingCFGpkt = ObjComm.objhelper.GetExpectedPacketfromPhase(expectedQIphase, MsgType._CFG, 1);
+                    QIMsg ExpectedPingCFGpkt = ObjComm.objhelper.GetExpectedPacketfromPhase(expectedQIphase, MsgType.Configuration, 1);
 
                     if (ExpectedPingCFGpkt != null)
                     {
                         // Ties the sub-result to the packet's capture index and start and stop
                         // times.
                         ModuleHelper.Map_TestResult_Index_Timing(objPktCheck, ExpectedPingCFGpkt.GlobalPktIndex, ExpectedPingCFGpkt.dStartTime, ExpectedPingCFGpkt.dStopTime);
-                        objPktCheck.UpdateTestResult(TestResult.Pass);
-                        objPktCheck.UpdateTestDesc("Tester sent Configuration packet at " + ModuleHelper.FormatTime(ExpectedPingCFGpkt.dStartTime, Units.mS));
+                        objPktCheck.UpdateTestResult(TestResult.PASS);
+                        objPktCheck.UpdateTestDesc("Tester sent Configuration packet at " + ModuleHelper.FormatTime(ExpectedPingCFGpkt.dStartTime, Units.MS));
                         qITest.AddTest(objPktCheck);
                     }
                     else
                     {
-                        objPktCheck.UpdateTestResult(TestResult.Fail);
+                        objPktCheck.UpdateTestResult(TestResult.FAIL);
                         objPktCheck.UpdateTestDesc("Tester failed to send Configuration packet");
                         qITest.AddTest(objPktCheck);
                     }
@@ -209,12 +209,12 @@ namespace QiDataModel.QITestCasesV_1_3
                         // Pass; any other value passes.
                         if (!((mancode != 0x00) && (mancode != 0x24) && (mancode != 0xCACA)) || (mancode == 0xFFFF))
                         {
-                            objVerManCode.UpdateTestResult(TestResult.Incomplete);
+                            objVerManCode.UpdateTestResult(TestResult.INCOMPLETE);
                         }
                         else
                         {
 
-                            objVerManCode.UpdateTestResult(TestResult.Pass);
+                            objVerManCode.UpdateTestResult(TestResult.PASS);
                         }
 
                         // Pads one-byte codes to four hex digits, e.g. 0x24 prints as 0x0024. A
@@ -233,14 +233,14 @@ namespace QiDataModel.QITestCasesV_1_3
 
                     else
                     {
-                        objVerMN.UpdateTestResult(TestResult.Incomplete);
+                        objVerMN.UpdateTestResult(TestResult.INCOMPLETE);
                         objVerMN.UpdateTestDesc("Tester failed to send ID packet, Verify the setup and rerun");
                         qITest.AddTest(objVerMN);
                     }
                 }
                 else
                 {
-                    objPktCheck.UpdateTestResult(TestResult.Fail);
+                    objPktCheck.UpdateTestResult(TestResult.FAIL);
                     objPktCheck.UpdateTestDesc("Tester failed to send configuration packet,verify the setup and rerun");
                     qITest.AddTest(objPktCheck);
                 }
@@ -262,7 +262,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> listMsgEle = new List<StatusMessageElement>();
 
-            StatusMessageElement statMsgEle = new StatusMessageElement(MsgType._CFG, false, 1, MsgDecodedEnum._CPN); //CFG Config
+            StatusMessageElement statMsgEle = new StatusMessageElement(MsgType.Configuration, false, 1, MsgDecodedEnum._CPN); //CFG Config
             statMsgEle.strReceivedExpData = "Tester sent Configuration data packet.";
             statMsgEle.strNotreceivedExpData = "Tester yet to send Configuration data packet, please adjust the coil!";
             listMsgEle.Add(statMsgEle);

@@ -98,25 +98,25 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult testprmc_result = new QITestResult("TD_8_2_5 : Verify Manufacturer code", 3);
                 // Without a ping phase that reaches a power-control message, only the
                 // configuration sub-result is recorded, as failed.
-                QIPhaseControl PhaseObj = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Ping, 0, 2, MsgType.PWROUT_CTRL);
+                QIPhaseControl PhaseObj = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Ping_Phase, 0, 2, MsgType.PWROUT_CTRL);
                 if (PhaseObj != null)
                 {
-                    QIMsg configpacket = ObjComm.objhelper.GetExpectedPacketfromPhase(PhaseObj, MsgType.CONFIG, 1);
+                    QIMsg configpacket = ObjComm.objhelper.GetExpectedPacketfromPhase(PhaseObj, MsgType.Configuration, 1);
                     if (configpacket != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(testpacketresult, configpacket.GlobalPktIndex, configpacket.dStartTime, configpacket.dStopTime);
-                        testpacketresult.UpdateTestResult(TestResult.PASSED);
-                        testpacketresult.UpdateTestDesc("Tester sent Configuration packet at " + ModuleHelper.FormatTime(configpacket.dStartTime, Units.uSec));
+                        testpacketresult.UpdateTestResult(TestResult.PASS);
+                        testpacketresult.UpdateTestDesc("Tester sent Configuration packet at " + ModuleHelper.FormatTime(configpacket.dStartTime, Units.uSEC));
                         qITest.AddTest(testpacketresult);
                     }
                     else
                     {
-                        testpacketresult.UpdateTestResult(TestResult.FAILED);
+                        testpacketresult.UpdateTestResult(TestResult.FAIL);
                         testpacketresult.UpdateTestDesc("Tester failed to send Configuration packet");
                         qITest.AddTest(testpacketresult);
 
                     }
-                    QIMsg idpacket = ObjComm.objhelper.GetExpectedPacketfromPhase(PhaseObj, MsgType.IDENT, 1);
+                    QIMsg idpacket = ObjComm.objhelper.GetExpectedPacketfromPhase(PhaseObj, MsgType.Identification, 1);
                     if (idpacket != null)
                     {
                         // 0x01 and 0x01 are the low and high nibbles of the 0x11 sent in
@@ -127,7 +127,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         if ((mancode == 0x00 || mancode == 0x24 || mancode == 0xCACA) || mancode == 0xFFFF)
                             testprmc_result.UpdateTestResult(TestResult.NORESULT);
                         else
-                            testprmc_result.UpdateTestResult(TestResult.PASSED);
+                            testprmc_result.UpdateTestResult(TestResult.PASS);
                         // Codes up to 255 get "00" prefixed so they print as four digits, for
                         // example 0x0024.
                         if (mancode > 255)
@@ -145,7 +145,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testpacketresult.UpdateTestResult(TestResult.FAILED);
+                    testpacketresult.UpdateTestResult(TestResult.FAIL);
                     testpacketresult.UpdateTestDesc("Tester failed to send configuration packet,verify the setup and rerun");
                     qITest.AddTest(testpacketresult);
 
@@ -153,7 +153,7 @@ namespace QiDataModel.QITestCasesV_1_3
             }
             catch (Exception E)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + "--> ValidateTest()" + E);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + "--> ValidateTest()" + E);
             }
             return ret;
         }
@@ -164,7 +164,7 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> lstTemp = new List<StatusMessageElement>();
-            StatusMessageElement temp_1 = new StatusMessageElement(MsgType.CONFIG);
+            StatusMessageElement temp_1 = new StatusMessageElement(MsgType.Configuration);
             temp_1.strReceivedExpData = "Tester sent Configuration data packet.";
             temp_1.strNotreceivedExpData = "Tester yet to send Configuration data packet, please adjust the coil!";
             lstTemp.Add(temp_1);

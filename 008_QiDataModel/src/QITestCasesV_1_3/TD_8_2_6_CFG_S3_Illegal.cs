@@ -69,8 +69,8 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 // The payload is built for the ADT/1o type, and the header byte is placed before
                 // it so the tester sends header then payload as one packet.
-                payload = ObjComm.objhelper.UpdatePayload((int)MsgType.ADT_1O);
-                List<byte> expectedbytes = new List<byte>() { (byte)MsgType.ADT_1O };
+                payload = ObjComm.objhelper.UpdatePayload((int)MsgType.ADT_1o);
+                List<byte> expectedbytes = new List<byte>() { (byte)MsgType.ADT_1o };
                 expectedbytes.AddRange(payload);
                 // The packet is queued for the configuration section before the coil is moved, so
                 // it is in place when the charger reaches that phase after the new placement.
@@ -152,12 +152,12 @@ namespace QiDataModel.QITestCasesV_1_3
                 if (iDPhase != null)//BSUT Entered Identification And Config Phase
                 {
                     //Step 1: Verify Configuration Phase Start
-                    QIPhaseControl cfgPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.CONFIG, iDPhase.index, 1, MsgType.ADT_1O);
+                    QIPhaseControl cfgPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.CONFIG, iDPhase.index, 1, MsgType.ADT_1o);
                     if (cfgPhase != null)
                     {
                         //Step 1: Verify Negotiation Phase Packet - ADT/1o Packet and Payload
                         // Get the QMsdecoded object for ADT/1o
-                        QIMsg qMsgdecoded_ADT1o = ObjComm.objhelper.GetExpectedPacketfromPhase(cfgPhase, MsgType.ADT_1O, 1);
+                        QIMsg qMsgdecoded_ADT1o = ObjComm.objhelper.GetExpectedPacketfromPhase(cfgPhase, MsgType.ADT_1o, 1);
                         // A configuration phase was found, yet the packet is missing from it; this
                         // means the tester did not send it and is a setup error.
                         if (qMsgdecoded_ADT1o != null)
@@ -169,7 +169,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                             //TD_8-2-6 :  Identification Packet Verification
                             // Verify Negotiation phase have IDS packet(TD_.8.2.6.1)
-                            QIMsg qMsgdecoded_Ident = ObjComm.objhelper.GetExpectedPacketfromPhase(iDPhase, MsgType.IDENTIFICATION, 1);
+                            QIMsg qMsgdecoded_Ident = ObjComm.objhelper.GetExpectedPacketfromPhase(iDPhase, MsgType.Identification, 1);
                             // The identification packet is taken from the identification phase,
                             // not the configuration phase, and is verified even if the lookup
                             // returned null.
@@ -210,7 +210,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         // No configuration phase containing ADT/1o follows identification, so the
                         // shared helper judges termination from the whole capture using the ADT/1o
                         // message length.
-                        ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(curtResult_ADT1o, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.ADT_1O));
+                        ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(curtResult_ADT1o, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.ADT_1o));
                         qITest.AddTest(curtResult_ADT1o);
                     }
                 }
@@ -225,7 +225,7 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 // Any exception is only logged; results already added stay in place and the method
                 // still returns false.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + e);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + e);
             }
             return bResult;
         }
@@ -237,7 +237,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             /// If wait for valid results is used this function outlines the expected packets
             List<StatusMessageElement> ExpMsg = new List<StatusMessageElement>();
-            StatusMessageElement _ADEpkt = new StatusMessageElement(MsgType.ADT_1O);
+            StatusMessageElement _ADEpkt = new StatusMessageElement(MsgType.ADT_1o);
             _ADEpkt.strReceivedExpData = "Tester sent ADT/1o data packet.";
             _ADEpkt.strNotreceivedExpData = "Tester yet to send ADT/1o data packet, please adjust the coil!";
             ExpMsg.Add(_ADEpkt);
@@ -303,8 +303,8 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 // The payload is built for the ADT/1e type, and the header byte is placed before
                 // it so the tester sends header then payload as one packet.
-                payload = ObjComm.objhelper.UpdatePayload((int)MsgType.ADT_1E);
-                List<byte> expectedbytes = new List<byte>() { (byte)MsgType.ADT_1E };
+                payload = ObjComm.objhelper.UpdatePayload((int)MsgType.ADT_1e);
+                List<byte> expectedbytes = new List<byte>() { (byte)MsgType.ADT_1e };
                 expectedbytes.AddRange(payload);
                 ObjComm.StartTestCase_V_1_3((int)GlobalTimingParameters.Default, CoilType.COIL_PTX, TeldeVio.SectionID.CONFIG_S3, false, true, expectedbytes, false);
                 ObjComm.Pol_UserInteractions(TestAction.MOVE_AWAY, CoilType.COIL_PTX);
@@ -370,12 +370,12 @@ namespace QiDataModel.QITestCasesV_1_3
                 if (iDPhase != null)//BSUT Entered Identification And Config Phase
                 {
                     //Step 1: Verify Configuration Phase Start
-                    QIPhaseControl cfgPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.CONFIG, iDPhase.index, 1, MsgType.ADT_1E);
+                    QIPhaseControl cfgPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.CONFIG, iDPhase.index, 1, MsgType.ADT_1e);
                     if (cfgPhase != null)
                     {
                         //Step 1: Verify Negotiation Phase Packet - ADT/1e Packet and Payload
                         // Get the QMsdecoded object for ADT/1e
-                        QIMsg qMsgdecoded_ADT1e = ObjComm.objhelper.GetExpectedPacketfromPhase(cfgPhase, MsgType.ADT_1E, 1);
+                        QIMsg qMsgdecoded_ADT1e = ObjComm.objhelper.GetExpectedPacketfromPhase(cfgPhase, MsgType.ADT_1e, 1);
                         // A configuration phase was found, yet the ADT/1e packet is missing from
                         // it; this is reported as a setup error.
                         if (qMsgdecoded_ADT1e != null)
@@ -387,7 +387,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                             //TD_8-2-6 :  Identification Packet Verification
                             // Verify Negotiation phase have IDS packet(TD_.8.2.6.1)
-                            QIMsg qMsgdecoded_Ident = ObjComm.objhelper.GetExpectedPacketfromPhase(iDPhase, MsgType.IDENTIFICATION, 1);
+                            QIMsg qMsgdecoded_Ident = ObjComm.objhelper.GetExpectedPacketfromPhase(iDPhase, MsgType.Identification, 1);
                             ObjComm.objhelper.VerifyIdentificationPacket(curtResult_Validation, qMsgdecoded_Ident, 1);
                             qITest.AddTest(curtResult_Validation);
 
@@ -425,7 +425,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         // No configuration phase containing ADT/1e follows identification, so the
                         // shared helper judges termination from the whole capture using the ADT/1e
                         // message length.
-                        ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(curtResult_ADT1e, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.ADT_1E));
+                        ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(curtResult_ADT1e, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.ADT_1e));
                         qITest.AddTest(curtResult_ADT1e);
                     }
                 }
@@ -439,7 +439,7 @@ namespace QiDataModel.QITestCasesV_1_3
             catch (Exception e)
             {
                 // Exceptions are only logged; results added before the throw remain.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + e);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + e);
             }
             return bResult;
         }
@@ -451,7 +451,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             /// If wait for valid results is used this function outlines the expected packets
             List<StatusMessageElement> ExpMsg = new List<StatusMessageElement>();
-            StatusMessageElement _ADEpkt = new StatusMessageElement(MsgType.ADT_1E);
+            StatusMessageElement _ADEpkt = new StatusMessageElement(MsgType.ADT_1e);
             _ADEpkt.strReceivedExpData = "Tester sent ADT/1e data packet.";
             _ADEpkt.strNotreceivedExpData = "Tester yet to send ADT/1e data packet, please adjust the coil!";
             ExpMsg.Add(_ADEpkt);
@@ -583,12 +583,12 @@ namespace QiDataModel.QITestCasesV_1_3
                 if (iDPhase != null)//BSUT Entered Identification And Config Phase
                 {
                     //Step 1: Verify Configuration Phase Start
-                    QIPhaseControl cfgPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.CONFIG, iDPhase.index, 1, MsgType.DSR_ACK);
+                    QIPhaseControl cfgPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.CONFIG, iDPhase.index, 1, MsgType.DataStreamResponse);
                     if (cfgPhase != null)
                     {
                         //Step 1: Verify Negotiation Phase Packet - DSR Packet and Payload
                         // Get the QMsdecoded object for 'DSR/ack'
-                        QIMsg qMsgdecoded_DSRAck = ObjComm.objhelper.GetExpectedPacketfromPhase(cfgPhase, MsgType.DSR_ACK, 1);
+                        QIMsg qMsgdecoded_DSRAck = ObjComm.objhelper.GetExpectedPacketfromPhase(cfgPhase, MsgType.DataStreamResponse, 1);
                         // A missing DSR/ack inside a found configuration phase means the tester
                         // did not send it, which is reported as ERROR.
                         if (qMsgdecoded_DSRAck != null)
@@ -617,7 +617,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                             //TD_8-2-6 :  Identification Packet Verification
                             // Verify Negotiation phase have IDS packet(TD_.8.2.6.1)
-                            QIMsg qMsgdecoded_Ident = ObjComm.objhelper.GetExpectedPacketfromPhase(iDPhase, MsgType.IDENTIFICATION, 1);
+                            QIMsg qMsgdecoded_Ident = ObjComm.objhelper.GetExpectedPacketfromPhase(iDPhase, MsgType.Identification, 1);
                             ObjComm.objhelper.VerifyIdentificationPacket(curtResult_Validation, qMsgdecoded_Ident, 1);
                             qITest.AddTest(curtResult_Validation);
 
@@ -653,7 +653,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         // No configuration phase containing DSR/ack was found after
                         // identification, so the shared helper judges termination from the whole
                         // capture, using the DSR/ack message length.
-                        ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(curtResult_DSRACK, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.DSR_ACK));
+                        ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(curtResult_DSRACK, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.DataStreamResponse));
                         qITest.AddTest(curtResult_DSRACK);
                     }
 
@@ -667,7 +667,7 @@ namespace QiDataModel.QITestCasesV_1_3
             }
             catch (Exception e)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + e);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + e);
             }
             return bResult;
         }
@@ -677,7 +677,7 @@ namespace QiDataModel.QITestCasesV_1_3
             /// If wait for valid results is used this function outlines the expected packets
             List<StatusMessageElement> ExpMsg = new List<StatusMessageElement>();
             // The single expected element lets the wait loop end once DSR/ack is seen.
-            StatusMessageElement _DSRPkt = new StatusMessageElement(MsgType.DSR_ACK);
+            StatusMessageElement _DSRPkt = new StatusMessageElement(MsgType.DataStreamResponse);
             _DSRPkt.strReceivedExpData = "Tester sent DSR/ack data packet.";
             _DSRPkt.strNotreceivedExpData = "Tester yet to send DSR/ack data packet, please adjust the coil!";
             ExpMsg.Add(_DSRPkt);
@@ -850,7 +850,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                             //TD_8-2-6 :  Identification Packet Verification
                             // Verify Negotiation phase have IDS packet(TD_.8.2.6.1)
-                            QIMsg qMsgdecoded_Ident = ObjComm.objhelper.GetExpectedPacketfromPhase(iDPhase, MsgType.IDENTIFICATION, 1);
+                            QIMsg qMsgdecoded_Ident = ObjComm.objhelper.GetExpectedPacketfromPhase(iDPhase, MsgType.Identification, 1);
                             ObjComm.objhelper.VerifyIdentificationPacket(curtResult_Validation, qMsgdecoded_Ident, 1);
                             qITest.AddTest(curtResult_Validation);
 
@@ -905,7 +905,7 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 // Exceptions are only logged; results added before the throw remain and false is
                 // returned.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + e);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + e);
             }
             return bResult;
         }

@@ -78,14 +78,14 @@ namespace QiDataModel.QITestCasesV_1_3
                 // random byte 0x5A the list is {0x03, 0x5A}.
                 List<Byte> byData = new List<Byte>() { 0x03 };
                 byData.AddRange(payload);
-                ObjComm.StartTestCase_V_1_3(6, CoilType.PTx, SectionID.CPX, false, true, byData);
-                ObjComm.Pol_UserInteractions(TestAction.Interact, CoilType.PTx);
+                ObjComm.StartTestCase_V_1_3(6, CoilType.PTX, SectionID.CPX, false, true, byData);
+                ObjComm.Pol_UserInteractions(TestAction.Interact, CoilType.PTX);
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TestAction.Remove, CoilType.PTx);
+                ObjComm.Pol_UserInteractions(TestAction.Remove, CoilType.PTX);
                 // Status messages make the wait prompt the operator until the control error packet
                 // is seen.
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PTx));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PTX));
             }
             ObjComm.Stop_Service(testCase.TestId.ToString());
             return bRet;
@@ -103,7 +103,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Error);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.ERROR);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
 
                 }
@@ -124,7 +124,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // The phase lookup is keyed on a raw message type value rather than a named
                 // member, and it must succeed before any other check is made.
-                QIPhaseControl phase_idle = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.POWER_TRANSFER, 0, 1, (MsgType)0x7F13);
+                QIPhaseControl phase_idle = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 1, (MsgType)0x7F13);
 
                 if (phase_idle != null)
                 {
@@ -139,10 +139,10 @@ namespace QiDataModel.QITestCasesV_1_3
                         if (controlerrorpkt != null)
                         {
                             ModuleHelper.Map_TestResult_Index_Timing(s1, controlerrorpkt.GlobalPktIndex, controlerrorpkt.dStartTime, controlerrorpkt.dStopTime);
-                            s1.UpdateTestResult(TestResult.Pass);
+                            s1.UpdateTestResult(TestResult.PASS);
                             qITest.AddTest(s1);
 
-                            QIMsg idpkt = ObjComm.objhelper.GetExpectedPacketfromPhase(phase_idle, MsgType.ID, 1);
+                            QIMsg idpkt = ObjComm.objhelper.GetExpectedPacketfromPhase(phase_idle, MsgType.Identification, 1);
                             ObjComm.objhelper.VerifyIdentificationPacket(s2, idpkt, 1);
                             qITest.AddTest(s2);
 
@@ -163,13 +163,13 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // A missing removal phase is reported as termination taking longer
                                 // than the 28 ms limit.
                                 s3.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                                s3.UpdateTestResult(TestResult.Fail);
+                                s3.UpdateTestResult(TestResult.FAIL);
                                 qITest.AddTest(s3);
                             }
                         }
                         else
                         {
-                            s1.UpdateTestResult(TestResult.Error);
+                            s1.UpdateTestResult(TestResult.ERROR);
                             s1.UpdateTestDesc("Tester unable to send CE packet, Verify the setup and rerun");
                             qITest.AddTest(s1);
                         }
@@ -185,7 +185,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    s1.UpdateTestResult(TestResult.Error);
+                    s1.UpdateTestResult(TestResult.ERROR);
                     s1.UpdateTestDesc("BSUT unable to enter configuration phase, Verify the setup and rerun");
                     qITest.AddTest(s1);
                 }

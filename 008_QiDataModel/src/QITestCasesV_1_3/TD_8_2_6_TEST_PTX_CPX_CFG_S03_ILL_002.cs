@@ -71,12 +71,12 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 List<Byte> byData = new List<Byte>();
                 byData = ObjComm.EnumDecodeV_1_3(AdditionalTestcasesEnum_V_1_3.Illegal_SIG);
-                ObjComm.StartTestCase_V_1_3(6, CoilType.PTx, SectionID.CPX, false, true, byData);
-                ObjComm.Pol_UserInteractions(TestAction.Interact, CoilType.PTx);
+                ObjComm.StartTestCase_V_1_3(6, CoilType.PTX, SectionID.CPX, false, true, byData);
+                ObjComm.Pol_UserInteractions(TestAction.Interact, CoilType.PTX);
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TestAction.Remove, CoilType.PTx);
+                ObjComm.Pol_UserInteractions(TestAction.Remove, CoilType.PTX);
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PTx));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PTX));
             }
             ObjComm.Stop_Service(testCase.TestId.ToString());
             return bRet;
@@ -94,7 +94,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Error);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.ERROR);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
 
                 }
@@ -113,27 +113,27 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult s2 = new QITestResult("TD_8_2_6 : Verify Ext bit field", 2);
                 QITestResult s3 = new QITestResult("TD_8_2_6 : Measure T_terminate", 3);
 
-                QIPhaseControl phase_idle = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.POWER_TRANSFER, 0, 1, (MsgType)0x7F13);
+                QIPhaseControl phase_idle = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 1, (MsgType)0x7F13);
 
                 if (phase_idle != null)
                 {
                     // Only the first identification packet in the phase is taken; the packet right
                     // after it must be signal strength for the normal path.
-                    QIMsg id_pkt_iter = phase_idle.qIMsgs.Find(x => x.msgType == MsgType.ID);
+                    QIMsg id_pkt_iter = phase_idle.qIMsgs.Find(x => x.msgType == MsgType.Identification);
                     // A null id_pkt_iter is passed straight on, so GetImmediateQImsg must cope
                     // with it.
                     QIMsg sstrengthpkt_iter = ObjComm.objhelper.GetImmediateQImsg(qIvalidationhelper.qIMsgs, id_pkt_iter);
                     // If anything other than signal strength follows the identification packet,
                     // the device may already have stopped, so termination is graded from the whole
                     // capture instead.
-                    if (sstrengthpkt_iter != null && sstrengthpkt_iter.msgType == MsgType.SS)
+                    if (sstrengthpkt_iter != null && sstrengthpkt_iter.msgType == MsgType.SignalStrength)
                     {
                         // The communications phase is searched from the idle phase index onward,
                         // so an earlier phase is never matched.
                         QIPhaseControl ct_phase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.COMMUNICATIONS, phase_idle.index, 0, (MsgType)0x7f13);
                         if (ct_phase != null)
                         {
-                            QIMsg sstrengthpkt = ObjComm.objhelper.GetExpectedPacketfromPhase(ct_phase, MsgType.SS, 1);
+                            QIMsg sstrengthpkt = ObjComm.objhelper.GetExpectedPacketfromPhase(ct_phase, MsgType.SignalStrength, 1);
                             if (sstrengthpkt != null)
                             {
                                 // The element is used without a null check; if the decode lacks
@@ -145,18 +145,18 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // the wrong packet.
                                 if (ParameterVal_Element.DecodedVal == 226)
                                 {
-                                    s1.UpdateTestResult(TestResult.Pass);
+                                    s1.UpdateTestResult(TestResult.PASS);
                                     s1.UpdateTestDesc("Tester sent Signal Strength data packet with payload 0x" + ParameterVal_Element.ParamValue.ToString("X") + " at " + ModuleHelper.FormatTime(sstrengthpkt.dStartTime));
                                     qITest.AddTest(s1);
                                 }
                                 else
                                 {
-                                    s1.UpdateTestResult(TestResult.Error);
+                                    s1.UpdateTestResult(TestResult.ERROR);
                                     s1.UpdateTestDesc("Tester sent Signal Strength data packet with payload 0x" + ParameterVal_Element.ParamValue.ToString("X") + " at " + ModuleHelper.FormatTime(sstrengthpkt.dStartTime));
                                     qITest.AddTest(s1);
                                 }
 
-                                QIMsg idpkt = ObjComm.objhelper.GetExpectedPacketfromPhase(phase_idle, MsgType.ID, 1);
+                                QIMsg idpkt = ObjComm.objhelper.GetExpectedPacketfromPhase(phase_idle, MsgType.Identification, 1);
                                 ObjComm.objhelper.VerifyIdentificationPacket(s2, idpkt, 1);
                                 qITest.AddTest(s2);
 
@@ -175,13 +175,13 @@ namespace QiDataModel.QITestCasesV_1_3
                                     // A missing removal phase is reported as termination taking
                                     // longer than the 28 ms limit.
                                     s3.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                                    s3.UpdateTestResult(TestResult.Fail);
+                                    s3.UpdateTestResult(TestResult.FAIL);
                                     qITest.AddTest(s3);
                                 }
                             }
                             else
                             {
-                                s1.UpdateTestResult(TestResult.Error);
+                                s1.UpdateTestResult(TestResult.ERROR);
                                 s1.UpdateTestDesc("Tester unable to send Signal Strength packet, Verify the setup and rerun");
                                 qITest.AddTest(s1);
                             }
@@ -190,19 +190,19 @@ namespace QiDataModel.QITestCasesV_1_3
                         {
                             // Both fallbacks grade termination by signal strength length, covering
                             // a device that stops before the packet is fully logged.
-                            ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(s1, qIvalidationhelper, MsgType.SS.GetMsgLengthfromEnum());
+                            ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(s1, qIvalidationhelper, MsgType.SignalStrength.GetMsgLengthfromEnum());
                             qITest.AddTest(s1);
                         }
                     }
                     else
                     {
-                        ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(s1, qIvalidationhelper, MsgType.SS.GetMsgLengthfromEnum());
+                        ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(s1, qIvalidationhelper, MsgType.SignalStrength.GetMsgLengthfromEnum());
                         qITest.AddTest(s1);
                     }
                 }
                 else
                 {
-                    s1.UpdateTestResult(TestResult.Error);
+                    s1.UpdateTestResult(TestResult.ERROR);
                     s1.UpdateTestDesc("BSUT unable to enter configuration phase, Verify the setup and rerun");
                     qITest.AddTest(s1);
                 }
@@ -218,7 +218,7 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> _Elements = new List<StatusMessageElement> { };
-            StatusMessageElement e1 = new StatusMessageElement(MsgType.SS, false, 1, MsgDecodedEnum.E_NONE);
+            StatusMessageElement e1 = new StatusMessageElement(MsgType.SignalStrength, false, 1, MsgDecodedEnum.E_NONE);
             e1.strReceivedExpData = "Tester sent Signal strength data packet.";
             e1.strNotreceivedExpData = "Tester yet to send Signal strength data packet, please adjust the coil!";
             _Elements.Add(e1);

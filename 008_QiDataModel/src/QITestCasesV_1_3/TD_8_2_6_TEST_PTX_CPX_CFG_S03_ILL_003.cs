@@ -71,12 +71,12 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 List<Byte> byData = new List<Byte>();
                 byData = ObjComm.EnumDecodeV_1_3(AdditionalTestcasesEnum_V_1_3.EPT_NULL);
-                ObjComm.StartTestCase_V_1_3(6, CoilType.PTx, SectionID.CPX, false, true, byData);
-                ObjComm.Pol_UserInteractions(TestAction.Interact, CoilType.PTx);
+                ObjComm.StartTestCase_V_1_3(6, CoilType.PTX, SectionID.CPX, false, true, byData);
+                ObjComm.Pol_UserInteractions(TestAction.Interact, CoilType.PTX);
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TestAction.Remove, CoilType.PTx);
+                ObjComm.Pol_UserInteractions(TestAction.Remove, CoilType.PTX);
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PTx));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PTX));
             }
             ObjComm.Stop_Service(testCase.TestId.ToString());
             return bRet;
@@ -94,7 +94,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Error);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.ERROR);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
 
                 }
@@ -113,17 +113,17 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult s2 = new QITestResult("TD_8_2_6 : Verify Ext bit field", 2);
                 QITestResult s3 = new QITestResult("TD_8_2_6 : Measure T_terminate", 3);
 
-                QIPhaseControl phase_idle = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.POWER_TRANSFER, 0, 1, (MsgType)0x7F13);
+                QIPhaseControl phase_idle = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 1, (MsgType)0x7F13);
 
                 if (phase_idle != null)
                 {
                     // The demodulation phase holding the EPT packet is searched from the idle
                     // phase index onward.
-                    QIPhaseControl ept_error_phase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.DEMODULATION, phase_idle.index, 1, MsgType.EPT);
+                    QIPhaseControl ept_error_phase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.DEMODULATION, phase_idle.index, 1, MsgType.EndPowerTransfer);
 
                     if (ept_error_phase != null)
                     {
-                        QIMsg EPTpkt = ObjComm.objhelper.GetExpectedPacketfromPhase(ept_error_phase, MsgType.EPT, 1);
+                        QIMsg EPTpkt = ObjComm.objhelper.GetExpectedPacketfromPhase(ept_error_phase, MsgType.EndPowerTransfer, 1);
                         if (EPTpkt != null)
                         {
                             // The reason element is not null-checked; a missing element throws,
@@ -134,19 +134,19 @@ namespace QiDataModel.QITestCasesV_1_3
                             // the tester sent the wrong packet, graded Error.
                             if (EPT_Element.DecodedVal == 0)
                             {
-                                s1.UpdateTestResult(TestResult.Pass);
+                                s1.UpdateTestResult(TestResult.PASS);
                                 s1.UpdateTestDesc("Tester sent EPT/null data packet at " + ModuleHelper.FormatTime(EPTpkt.dStartTime));
                                 qITest.AddTest(s1);
                             }
                             else
                             {
-                                s1.UpdateTestResult(TestResult.Error);
+                                s1.UpdateTestResult(TestResult.ERROR);
                                 s1.UpdateTestDesc("Tester unable to send EPT/null data packet at " + ModuleHelper.FormatTime(EPTpkt.dStartTime));
                                 qITest.AddTest(s1);
                             }
                             // s2 is graded even when s1 got Error, so the identification check
                             // never depends on the EPT reason.
-                            QIMsg idpkt = ObjComm.objhelper.GetExpectedPacketfromPhase(phase_idle, MsgType.ID, 1);
+                            QIMsg idpkt = ObjComm.objhelper.GetExpectedPacketfromPhase(phase_idle, MsgType.Identification, 1);
                             ObjComm.objhelper.VerifyIdentificationPacket(s2, idpkt, 1);
                             qITest.AddTest(s2);
 
@@ -165,13 +165,13 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // A missing removal phase is reported as termination taking longer
                                 // than the 28 ms limit.
                                 s3.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                                s3.UpdateTestResult(TestResult.Fail);
+                                s3.UpdateTestResult(TestResult.FAIL);
                                 qITest.AddTest(s3);
                             }
                         }
                         else
                         {
-                            s1.UpdateTestResult(TestResult.Error);
+                            s1.UpdateTestResult(TestResult.ERROR);
                             s1.UpdateTestDesc("Tester unable to send EPT packet, Verify the setup and rerun");
                             qITest.AddTest(s1);
                         }
@@ -180,13 +180,13 @@ namespace QiDataModel.QITestCasesV_1_3
                     {
                         // With no EPT phase, termination is graded against the EPT message length
                         // from the whole capture.
-                        ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(s1, qIvalidationhelper, MsgType.EPT.GetMsgLengthfromEnum());
+                        ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(s1, qIvalidationhelper, MsgType.EndPowerTransfer.GetMsgLengthfromEnum());
                         qITest.AddTest(s1);
                     }
                 }
                 else
                 {
-                    s1.UpdateTestResult(TestResult.Error);
+                    s1.UpdateTestResult(TestResult.ERROR);
                     s1.UpdateTestDesc("BSUT unable to enter configuration phase, Verify the setup and rerun");
                     qITest.AddTest(s1);
                 }
@@ -201,7 +201,7 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> _Elements = new List<StatusMessageElement> { };
-            StatusMessageElement e1 = new StatusMessageElement(MsgType.EPT, false, 1, MsgDecodedEnum.E_NONE);
+            StatusMessageElement e1 = new StatusMessageElement(MsgType.EndPowerTransfer, false, 1, MsgDecodedEnum.E_NONE);
             e1.strReceivedExpData = "Tester sent EPT/null data packet.";
             e1.strNotreceivedExpData = "Tester yet to send EPT/null data packet, please adjust the coil!";
             _Elements.Add(e1);

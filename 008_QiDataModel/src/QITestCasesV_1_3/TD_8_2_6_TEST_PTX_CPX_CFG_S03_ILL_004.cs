@@ -49,19 +49,19 @@ namespace QiDataModel.QITestCasesV_1_3
                 // The bytes of the illegal RP8 packet come from the enum, and StartTestCase_V_1_3
                 // passes them to the tester for injection.
                 data = ObjComm.EnumDecodeV_1_3(AdditionalTestcasesEnum_V_1_3.Illegal_RP8);
-                ObjComm.StartTestCase_V_1_3(6, CoilType.PTx, SectionID.PTX_INBAND_ILLEGALPKT_CPL, false, true, data, false, -1, true, 0, false, false, -1);
+                ObjComm.StartTestCase_V_1_3(6, CoilType.PTX, SectionID.PTX_INBAND_ILLEGALPKT_CPL, false, true, data, false, -1, true, 0, false, false, -1);
                 // The coil must be placed before the 5V provider is enabled. The 500 ms wait
                 // separates the two prompts so the transmitter powers up with the coil already in
                 // place.
-                ObjComm.Pol_UserInteractions(TestAction.PlaceCoil, CoilType.PTx);
+                ObjComm.Pol_UserInteractions(TestAction.PlaceCoil, CoilType.PTX);
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TestAction.Enable5VProvider, CoilType.PTx);
+                ObjComm.Pol_UserInteractions(TestAction.Enable5VProvider, CoilType.PTX);
                 // This waits for the RP8 status message set built by AddStatusMsgs, for at most
                 // the one-minute delay, before the captured messages are taken.
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());            
                 // Only the first helper is ever validated, so a repeated run in the same instance
                 // adds a second capture that ValidateTest ignores.
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PTx));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PTX));
             }
             ObjComm.Stop_Service(testCase.TestId.ToString());
             return status;
@@ -82,7 +82,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Incomplete);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.INCOMPLETE);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", -1);
                 }
             }
@@ -101,18 +101,18 @@ namespace QiDataModel.QITestCasesV_1_3
                 // The search starts at index 0 for the first power transfer phase that holds an
                 // RPP. The later searches start at this phase's index, so they only find phases
                 // after it.
-                QIPhaseControl powertransphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer, 0
+                QIPhaseControl powertransphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0
 
-                , 1, MsgType.RPP);
+                , 1, MsgType.ReceivedPower);
                 if (powertransphase != null)
                 {
                     // The RP8 must show up in a Termination phase after power transfer. Without
                     // such a phase, control falls back to the generic illegal-packet check.
                     QIPhaseControl tetminatedphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Termination,
-                        powertransphase.index, 1, MsgType.RP8);
+                        powertransphase.index, 1, MsgType.RECEIVED_POWER_PKT_8BIT);
                     if (tetminatedphase != null)
                     {
-                        QIMsg termination_msg = ObjComm.objhelper.GetExpectedPacketfromPhase(tetminatedphase, MsgType.RP8);
+                        QIMsg termination_msg = ObjComm.objhelper.GetExpectedPacketfromPhase(tetminatedphase, MsgType.RECEIVED_POWER_PKT_8BIT);
                         if (termination_msg != null)
                         {
                             QIMsgElement codeelement = ObjComm.objhelper.GetQIdecodedElement(termination_msg.iMsgElements, MsgDecodedEnum.SetVoltage);
@@ -124,25 +124,25 @@ namespace QiDataModel.QITestCasesV_1_3
                             // sent the wrong packet, not the transmitter.
                             if (codeelement.ParamValue == 0x63)
                             {
-                                test1.UpdateTestResult(TestResult.Passed);
-                                test1.UpdateTestDesc("Tester sent RP8 data packet with payload as 0x" + ((Int32)codeelement.ParamValue).ToString("X") + "at " + ModuleHelper.FormatTime(termination_msg.dStartTime, Units.MilliSeconds));
+                                test1.UpdateTestResult(TestResult.PASS);
+                                test1.UpdateTestDesc("Tester sent RP8 data packet with payload as 0x" + ((Int32)codeelement.ParamValue).ToString("X") + "at " + ModuleHelper.FormatTime(termination_msg.dStartTime, Units.Milli_Seconds));
                                 qITest.AddTest(test1);
                             }
                             else
                             {
-                                test1.UpdateTestResult(TestResult.Incomplete);
+                                test1.UpdateTestResult(TestResult.INCOMPLETE);
                                 test1.UpdateTestDesc("Tester sent RP8 data packet with payload as 0x" + ((Int32)codeelement.ParamValue).ToString("X"));
                                 qITest.AddTest(test1);
                             }                         
                             // The identification packet is looked up in the power transfer phase,
                             // not the termination phase.
-                            QIMsg Identmsg_end = ObjComm.objhelper.GetExpectedPacketfromPhase(powertransphase, MsgType.IDP);
+                            QIMsg Identmsg_end = ObjComm.objhelper.GetExpectedPacketfromPhase(powertransphase, MsgType.Identification);
                             ObjComm.objhelper.VerifyIdentificationPacket(test2, Identmsg_end);
                             qITest.AddTest(test2);
                             // The local detach phase is searched from the termination phase
                             // onward, so a ping before termination cannot be used for T_terminate.
                             QIPhaseControl tPingphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.LocalDetach,
-                                tetminatedphase.index, 1, MsgType.RPP);
+                                tetminatedphase.index, 1, MsgType.ReceivedPower);
                             if (tPingphase != null)
                             {
                                 QIMsg t_Ping1_meas = ObjComm.objhelper.GetExpectedPacketfromPhase(tPingphase, MsgType.PingResp);
@@ -156,13 +156,13 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // With no detach phase there is nothing to measure against, so the
                                 // sub-test fails outright.
                                 test3.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                                test3.UpdateTestResult(TestResult.Failed);
+                                test3.UpdateTestResult(TestResult.FAIL);
                                 qITest.AddTest(test3);
                             }
                         }
                         else
                         {
-                            test1.UpdateTestResult(TestResult.Incomplete);
+                            test1.UpdateTestResult(TestResult.INCOMPLETE);
                             test1.UpdateTestDesc("Tester unable to send RP8 packet, Verify the setup and rerun");
                             qITest.AddTest(test1);                     
                         }
@@ -171,13 +171,13 @@ namespace QiDataModel.QITestCasesV_1_3
                     {                   
                         // The expected packet length of RP8 is passed so the helper can judge
                         // termination without a Termination phase.
-                        ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(test1, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.RP8));
+                        ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(test1, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.RECEIVED_POWER_PKT_8BIT));
                         qITest.AddTest(test1);
                     }
                 }
                 else
                 {
-                    test1.UpdateTestResult(TestResult.Incomplete);
+                    test1.UpdateTestResult(TestResult.INCOMPLETE);
                     // With no power transfer phase, only the first sub-test is reported, and it is
                     // marked Incomplete.
                     test1.UpdateTestDesc("BSUT unable to enter configuration phase, Verify the setup and rerun");
@@ -187,7 +187,7 @@ namespace QiDataModel.QITestCasesV_1_3
             catch (Exception ex)
             {
                 // Any exception is logged, and the sub-tests added so far stay on qITest.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + ex);
             }
             return result;
         }
@@ -198,7 +198,7 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             var smList = new List<StatusMessageElement>();
-            var rp8MSG = new StatusMessageElement(MsgType.RP8, false, 1, MsgDecodedEnum.None);
+            var rp8MSG = new StatusMessageElement(MsgType.RECEIVED_POWER_PKT_8BIT, false, 1, MsgDecodedEnum.None);
             rp8MSG.strReceivedExpData = "Tester sent RP8 data packet.";
             rp8MSG.strNotreceivedExpData = "Tester yet to send RP8 data packet, please adjust the coil!";
             smList.Add(rp8MSG);     

@@ -41,15 +41,15 @@ namespace QiDataModel.QITestCasesV_1_3
                 // The illegal CHS bytes come from the enum and are handed to the tester for
                 // injection.
                 data = ObjComm.EnumDecodeV_1_3(AdditionalTestcasesEnum_V_1_3.Illegal_CHS);
-                ObjComm.StartTestCase_V_1_3(6, CoilType.PTx, SectionID.PTX_INBAND_ILLEGALPKT_CPL, false, true, data, false, -1, true, 0, false, false, -1);
+                ObjComm.StartTestCase_V_1_3(6, CoilType.PTX, SectionID.PTX_INBAND_ILLEGALPKT_CPL, false, true, data, false, -1, true, 0, false, false, -1);
                 // The coil is placed first and the 5V provider enabled 500 ms later, so power-up
                 // happens with the coil present.
-                ObjComm.Pol_UserInteractions(TestAction.PlaceCoil, CoilType.PTx);
+                ObjComm.Pol_UserInteractions(TestAction.PlaceCoil, CoilType.PTX);
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TestAction.Enable5VProvider, CoilType.PTx);
+                ObjComm.Pol_UserInteractions(TestAction.Enable5VProvider, CoilType.PTX);
                 // This waits up to one minute for the CHS status set from AddStatusMsgs.
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PTx));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PTX));
             }
             ObjComm.Stop_Service(testCase.TestId.ToString());
             return status;
@@ -69,7 +69,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Incomplete);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.INCOMPLETE);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", -1);
                 }
             }
@@ -87,16 +87,16 @@ namespace QiDataModel.QITestCasesV_1_3
                 // The first power transfer phase holding an RPP anchors the later searches, which
                 // only look past its index.
                 QIPhaseControl powertransphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl,
-                    Phase_Type.PowerTransfer, 0, 1, MsgType.RPP);
+                    Phase_Type.Power_Transfer_Phase, 0, 1, MsgType.ReceivedPower);
                 if (powertransphase != null)
                 {
                     // CHS must land in a Termination phase after power transfer. Otherwise the
                     // generic length-based check is used instead.
                     QIPhaseControl tetminatedphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl,
-                        Phase_Type.Termination, powertransphase.index, 1, MsgType.CHS);
+                        Phase_Type.Termination, powertransphase.index, 1, MsgType.CHARGE_STATUS);
                     if (tetminatedphase != null)
                     {
-                        QIMsg termination_msg = ObjComm.objhelper.GetExpectedPacketfromPhase(tetminatedphase, MsgType.CHS);
+                        QIMsg termination_msg = ObjComm.objhelper.GetExpectedPacketfromPhase(tetminatedphase, MsgType.CHARGE_STATUS);
                         if (termination_msg != null)
                         {
                             // The fault field of the CHS payload is the value compared below.
@@ -106,24 +106,24 @@ namespace QiDataModel.QITestCasesV_1_3
                             // Incomplete rather than Failed.
                             if (codeelement.ParamValue == 0x52)
                             {
-                                test1.UpdateTestResult(TestResult.Passed);
-                                test1.UpdateTestDesc("Tester sent CHS data packet with payload as 0x" + ((Int32)codeelement.ParamValue).ToString("X") + "at " + ModuleHelper.FormatTime(termination_msg.dStartTime, Units.MilliSeconds));
+                                test1.UpdateTestResult(TestResult.PASS);
+                                test1.UpdateTestDesc("Tester sent CHS data packet with payload as 0x" + ((Int32)codeelement.ParamValue).ToString("X") + "at " + ModuleHelper.FormatTime(termination_msg.dStartTime, Units.Milli_Seconds));
                                 qITest.AddTest(test1);
                             }
                             else
                             {                              
-                                test1.UpdateTestResult(TestResult.Incomplete);
+                                test1.UpdateTestResult(TestResult.INCOMPLETE);
                                 test1.UpdateTestDesc("Tester sent CHS data packet with payload as 0x" + ((Int32)codeelement.ParamValue).ToString("X"));
                                 qITest.AddTest(test1);
                             }
                             // The identification packet is taken from the power transfer phase.
-                            QIMsg Identmsg_end = ObjComm.objhelper.GetExpectedPacketfromPhase(powertransphase, MsgType.IDP);    
+                            QIMsg Identmsg_end = ObjComm.objhelper.GetExpectedPacketfromPhase(powertransphase, MsgType.Identification);    
                             ObjComm.objhelper.VerifyIdentificationPacket(test2, Identmsg_end);
                             qITest.AddTest(test2);
                             // Detach is searched only after the termination phase, so T_terminate
                             // cannot go negative from an earlier ping.
                             QIPhaseControl tPingphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.LocalDetach,
-                                tetminatedphase.index, 1, MsgType.RPP);
+                                tetminatedphase.index, 1, MsgType.ReceivedPower);
                             if (tPingphase != null)
                             {
                                 QIMsg t_Ping1_meas = ObjComm.objhelper.GetExpectedPacketfromPhase(tPingphase, MsgType.PingResp);
@@ -137,13 +137,13 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // With no detach phase there is no measurement, and the sub-test
                                 // is marked Failed.
                                 test3.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                                test3.UpdateTestResult(TestResult.Failed);
+                                test3.UpdateTestResult(TestResult.FAIL);
                                 qITest.AddTest(test3);
                             }
                         }
                         else
                         {
-                            test1.UpdateTestResult(TestResult.Incomplete);
+                            test1.UpdateTestResult(TestResult.INCOMPLETE);
                             test1.UpdateTestDesc("Tester unable to send CHS packet, Verify the setup and rerun");
                             qITest.AddTest(test1);
                         }
@@ -152,14 +152,14 @@ namespace QiDataModel.QITestCasesV_1_3
                     {                     
                         // The CHS message length tells the helper which injected packet to judge
                         // termination against.
-                        ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(test1, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.CHS));
+                        ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(test1, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.CHARGE_STATUS));
                         qITest.AddTest(test1);
                     }
                 }
                 else
                 {
                     // Without power transfer, only sub-test 1 is reported, as Incomplete.
-                    test1.UpdateTestResult(TestResult.Incomplete);
+                    test1.UpdateTestResult(TestResult.INCOMPLETE);
                     test1.UpdateTestDesc("BSUT unable to enter configuration phase, Verify the setup and rerun");
                     qITest.AddTest(test1);
                 }
@@ -167,14 +167,14 @@ namespace QiDataModel.QITestCasesV_1_3
             catch (Exception ex)
             {
                 // Exceptions are logged only, and partial sub-results remain on qITest.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + "--> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + "--> ValidateTest()" + ex);
             }
             return result;
         }
         public StatusMessage AddStatusMsgs()
         {
             var smList = new List<StatusMessageElement>();
-            var chsMSG = new StatusMessageElement(MsgType.CHS, false, 1, MsgDecodedEnum.None);
+            var chsMSG = new StatusMessageElement(MsgType.CHARGE_STATUS, false, 1, MsgDecodedEnum.None);
             chsMSG.strReceivedExpData = "Tester sent CHS data packet.";
             chsMSG.strNotreceivedExpData = "Tester yet to send CHS data packet, please adjust the coil!";
             smList.Add(chsMSG);

@@ -41,15 +41,15 @@ namespace QiDataModel.QITestCasesV_1_3
                 List<byte> data = new List<byte>();
                 // The illegal PCH bytes are taken from the enum and passed to the tester.
                 data = ObjComm.EnumDecodeV_1_3(AdditionalTestcasesEnum_V_1_3.Illegal_PCH);
-                ObjComm.StartTestCase_V_1_3(6, CoilType.PTx, SectionID.PTX_INBAND_ILLEGALPKT_CPL, false, true, data, false, -1, true, 0, false, false, -1);
-                ObjComm.Pol_UserInteractions(TestAction.PlaceCoil, CoilType.PTx);
+                ObjComm.StartTestCase_V_1_3(6, CoilType.PTX, SectionID.PTX_INBAND_ILLEGALPKT_CPL, false, true, data, false, -1, true, 0, false, false, -1);
+                ObjComm.Pol_UserInteractions(TestAction.PlaceCoil, CoilType.PTX);
                 // The 500 ms wait separates coil placement from enabling the 5V provider.
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TestAction.Enable5VProvider, CoilType.PTx);
+                ObjComm.Pol_UserInteractions(TestAction.Enable5VProvider, CoilType.PTX);
                 // No status message set is passed here, so the wait is bounded only by the count
                 // and the one-minute delay. AddStatusMsgs is not used by this case.
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, null);
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PTx));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PTX));
             }
             ObjComm.Stop_Service(testCase.TestId.ToString());
             return status;
@@ -68,7 +68,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Incomplete);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.INCOMPLETE);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", -1);
                 }
             }
@@ -86,12 +86,12 @@ namespace QiDataModel.QITestCasesV_1_3
                 // This searches for the power transfer phase with the count argument 2 rather than
                 // 1 as in the other cases. Because PCH is found inside that phase, a missing phase
                 // leads straight to the length-based termination check.
-                QIPhaseControl powertransphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer,
-                    0, 2, MsgType.RPP);
+                QIPhaseControl powertransphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase,
+                    0, 2, MsgType.ReceivedPower);
                 if (powertransphase != null) 
                 {
                     // The PCH packet itself is the reference point for T_terminate.
-                    QIMsg termination_msg = ObjComm.objhelper.GetExpectedPacketfromPhase(powertransphase, MsgType.PCH);
+                    QIMsg termination_msg = ObjComm.objhelper.GetExpectedPacketfromPhase(powertransphase, MsgType.PowerControlHoldOff);
                     if (termination_msg != null)
                     {
                         // Timing is mapped before the payload check, so the report always locates
@@ -102,26 +102,26 @@ namespace QiDataModel.QITestCasesV_1_3
                         // is Incomplete because it reflects the tester.
                         if (codeelement.ParamValue == 0xA)
                         {
-                            test1.UpdateTestResult(TestResult.Passed);
-                            test1.UpdateTestDesc("Tester sent PCH data packet with payload as 0x" + ((Int32)codeelement.ParamValue).ToString("X") + "at " + ModuleHelper.FormatTime(termination_msg.dStartTime, Units.MilliSeconds));
+                            test1.UpdateTestResult(TestResult.PASS);
+                            test1.UpdateTestDesc("Tester sent PCH data packet with payload as 0x" + ((Int32)codeelement.ParamValue).ToString("X") + "at " + ModuleHelper.FormatTime(termination_msg.dStartTime, Units.Milli_Seconds));
                             qITest.AddTest(test1);
                         }
                         else
                         {
-                            test1.UpdateTestResult(TestResult.Incomplete);
+                            test1.UpdateTestResult(TestResult.INCOMPLETE);
                             test1.UpdateTestDesc("Tester sent PCH data packet with payload as 0x" + ((Int32)codeelement.ParamValue).ToString("X"));
                             qITest.AddTest(test1);
                         }
 
                         // The identification packet is searched in the same power transfer phase
                         // that holds the PCH.
-                        QIMsg Identmsg_end = ObjComm.objhelper.GetExpectedPacketfromPhase(powertransphase, MsgType.IDP);
+                        QIMsg Identmsg_end = ObjComm.objhelper.GetExpectedPacketfromPhase(powertransphase, MsgType.Identification);
                         ObjComm.objhelper.VerifyIdentificationPacket(test2, Identmsg_end);
                         qITest.AddTest(test2);
                         // With no Termination phase, the detach search starts from the power
                         // transfer phase index.
                         QIPhaseControl tPingphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.LocalDetach,
-                            powertransphase.index, 1, MsgType.RPP);
+                            powertransphase.index, 1, MsgType.ReceivedPower);
                         if (tPingphase != null)
                         {
                             QIMsg t_Ping1_meas = ObjComm.objhelper.GetExpectedPacketfromPhase(tPingphase, MsgType.PingResp);
@@ -135,13 +135,13 @@ namespace QiDataModel.QITestCasesV_1_3
                             // With no detach phase there is nothing to measure, so the sub-test is
                             // Failed.
                             test3.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                            test3.UpdateTestResult(TestResult.Failed);
+                            test3.UpdateTestResult(TestResult.FAIL);
                             qITest.AddTest(test3);
                         }
                     }
                     else
                     {
-                        test1.UpdateTestResult(TestResult.Incomplete);
+                        test1.UpdateTestResult(TestResult.INCOMPLETE);
                         test1.UpdateTestDesc("Tester unable to send PCH packet, Verify the setup and rerun");
                         qITest.AddTest(test1);
                     }
@@ -150,21 +150,21 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // Without a matching power transfer phase, termination is judged against the
                     // PCH message length.
-                    ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(test1, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.PCH));
+                    ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(test1, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.PowerControlHoldOff));
                     qITest.AddTest(test1);
                 }
             }
             catch (Exception ex)
             {
                 // Exceptions are logged, and already-added sub-results stay.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + "--> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + "--> ValidateTest()" + ex);
             }
             return result;
         }
         public StatusMessage AddStatusMsgs()
         {
             var smList = new List<StatusMessageElement>();
-            var pchMSG = new StatusMessageElement(MsgType.PCH, false, 1, MsgDecodedEnum.None);
+            var pchMSG = new StatusMessageElement(MsgType.PowerControlHoldOff, false, 1, MsgDecodedEnum.None);
             pchMSG.strReceivedExpData = "Tester sent PCH data packet.";
             pchMSG.strNotreceivedExpData = "Tester yet to send PCH data packet, please adjust the coil!";
             smList.Add(pchMSG);            

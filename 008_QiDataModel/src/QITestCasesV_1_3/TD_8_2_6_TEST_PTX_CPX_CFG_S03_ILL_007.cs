@@ -40,14 +40,14 @@ namespace QiDataModel.QITestCasesV_1_3
                 List<byte> data = new List<byte>();
                 // The illegal GRQ bytes are taken from the enum and handed to the tester.
                 data = ObjComm.EnumDecodeV_1_3(AdditionalTestcasesEnum_V_1_3.Illegal_GRQ_CAP);
-                ObjComm.StartTestCase_V_1_3(6, CoilType.PTx, SectionID.PTX_INBAND_ILLEGALPKT_CPL, false, true, data, false, -1, true, 0, false, false, -1);
-                ObjComm.Pol_UserInteractions(TestAction.PlaceCoil, CoilType.PTx);
+                ObjComm.StartTestCase_V_1_3(6, CoilType.PTX, SectionID.PTX_INBAND_ILLEGALPKT_CPL, false, true, data, false, -1, true, 0, false, false, -1);
+                ObjComm.Pol_UserInteractions(TestAction.PlaceCoil, CoilType.PTX);
                 // The coil must be in place 500 ms before the 5V provider is enabled.
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TestAction.Enable5VProvider, CoilType.PTx);
+                ObjComm.Pol_UserInteractions(TestAction.Enable5VProvider, CoilType.PTX);
                 // This waits up to one minute for the GRQ status set from AddStatusMsgs.
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PTx));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PTX));
             }
             ObjComm.Stop_Service(testCase.TestId.ToString());
             return status;
@@ -66,7 +66,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Incomplete);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.INCOMPLETE);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", -1);
                 }
             }
@@ -84,16 +84,16 @@ namespace QiDataModel.QITestCasesV_1_3
                 double dIdentificationEnd = 0;
                 // The first power transfer phase with an RPP anchors the later searches.
                 QIPhaseControl powertransphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl,
-                    Phase_Type.PowerTransfer, 0, 1, MsgType.RPP);
+                    Phase_Type.Power_Transfer_Phase, 0, 1, MsgType.ReceivedPower);
                 if (powertransphase != null)
                 {
                     // GRQ is searched for in a Negotiation phase after power transfer. Without
                     // one, the length-based termination check is used.
                     QIPhaseControl tetminatedphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl,
-                        Phase_Type.Negotiation, powertransphase.index, 1, MsgType.GRQ);
+                        Phase_Type.Negotiation_Phase, powertransphase.index, 1, MsgType.GeneralRequest);
                     if (tetminatedphase != null)
                     {
-                        QIMsg termination_msg = ObjComm.objhelper.GetExpectedPacketfromPhase(tetminatedphase, MsgType.GRQ);
+                        QIMsg termination_msg = ObjComm.objhelper.GetExpectedPacketfromPhase(tetminatedphase, MsgType.GeneralRequest);
                         if (termination_msg != null)
                         {
                             // The desired configuration element of the GRQ is the value checked
@@ -104,26 +104,26 @@ namespace QiDataModel.QITestCasesV_1_3
                             // ParamValue. The two can differ in the text shown.
                             if (codeelement.DecodedVal == 0x31)
                             {
-                                test1.UpdateTestResult(TestResult.Passed);
-                                test1.UpdateTestDesc("Tester sent GRQ data packet with payload as 0x" + ((Int32)codeelement.ParamValue).ToString("X") + "at " + ModuleHelper.FormatTime(termination_msg.dStartTime, Units.MilliSeconds));
+                                test1.UpdateTestResult(TestResult.PASS);
+                                test1.UpdateTestDesc("Tester sent GRQ data packet with payload as 0x" + ((Int32)codeelement.ParamValue).ToString("X") + "at " + ModuleHelper.FormatTime(termination_msg.dStartTime, Units.Milli_Seconds));
                                 qITest.AddTest(test1);
                             }
                             else
                             {
                                 // A wrong request value means the tester misbehaved, so the result
                                 // is Incomplete rather than Failed.
-                                test1.UpdateTestResult(TestResult.Incomplete);
+                                test1.UpdateTestResult(TestResult.INCOMPLETE);
                                 test1.UpdateTestDesc("Tester sent GRQ data packet with payload as 0x" + ((Int32)codeelement.ParamValue).ToString("X"));
                                 qITest.AddTest(test1);
                             }
                             // The identification packet comes from the power transfer phase.
-                            QIMsg Identmsg_end = ObjComm.objhelper.GetExpectedPacketfromPhase(powertransphase, MsgType.IDP);
+                            QIMsg Identmsg_end = ObjComm.objhelper.GetExpectedPacketfromPhase(powertransphase, MsgType.Identification);
                             ObjComm.objhelper.VerifyIdentificationPacket(test2, Identmsg_end);
                             qITest.AddTest(test2);
                             // Detach is searched only after the negotiation phase, which keeps
                             // T_terminate measured from the GRQ onward.
                             QIPhaseControl tPingphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.LocalDetach,
-                                tetminatedphase.index, 1, MsgType.RPP);
+                                tetminatedphase.index, 1, MsgType.ReceivedPower);
                             if (tPingphase != null)
                             {
                                 QIMsg t_Ping1_meas = ObjComm.objhelper.GetExpectedPacketfromPhase(tPingphase, MsgType.PingResp);
@@ -137,13 +137,13 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // With no detach phase the sub-test is marked Failed, since
                                 // nothing can be measured.
                                 test3.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                                test3.UpdateTestResult(TestResult.Failed);
+                                test3.UpdateTestResult(TestResult.FAIL);
                                 qITest.AddTest(test3);
                             }
                         }
                         else
                         {
-                            test1.UpdateTestResult(TestResult.Incomplete);
+                            test1.UpdateTestResult(TestResult.INCOMPLETE);
                             test1.UpdateTestDesc("Tester unable to send GRQ packet, Verify the setup and rerun");
                             qITest.AddTest(test1);
                         }
@@ -152,14 +152,14 @@ namespace QiDataModel.QITestCasesV_1_3
                     {
                         // The GRQ message length tells the helper which injected packet
                         // termination follows.
-                        ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(test1, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.GRQ));
+                        ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(test1, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.GeneralRequest));
                         qITest.AddTest(test1);
                     }
                 }
                 else
                 {
                     // Without power transfer, only sub-test 1 is reported, as Incomplete.
-                    test1.UpdateTestResult(TestResult.Incomplete);
+                    test1.UpdateTestResult(TestResult.INCOMPLETE);
                     test1.UpdateTestDesc("BSUT unable to enter configuration phase, Verify the setup and rerun");
                     qITest.AddTest(test1);
                 }
@@ -167,7 +167,7 @@ namespace QiDataModel.QITestCasesV_1_3
             catch (Exception ex)
             {
                 // Exceptions are logged, and partial results remain on qITest.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + ex);
             }
             return result;
         }
@@ -177,7 +177,7 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             var smList = new List<StatusMessageElement>();
-            var grqMSG = new StatusMessageElement(MsgType.GRQ, false, 1, MsgDecodedEnum.None);
+            var grqMSG = new StatusMessageElement(MsgType.GeneralRequest, false, 1, MsgDecodedEnum.None);
             grqMSG.strReceivedExpData = "Tester sent GRQ/cap data packet.";
             grqMSG.strNotreceivedExpData = "Tester yet to send GRQ/cap data packet, please adjust the coil!";
             smList.Add(grqMSG);      

@@ -134,7 +134,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.NOTAPPLICABLE);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.NA);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, " +
                         "verify setup and re-run");
                 }
@@ -185,14 +185,14 @@ namespace QiDataModel.QITestCasesV_1_3
                             qITest.AddTest(t74);
                         }
 
-                        var idenPkt = m_ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhase, MsgType.IDENTIFICATION, CoilType.PRIMARY);
+                        var idenPkt = m_ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhase, MsgType.Identification, CoilType.PRIMARY);
 
                         m_ObjComm.objhelper.VerifyIdentificationPacket(t58a, idenPkt, CoilType.PRIMARY);
                         qITest.AddTest(t58a);
 
                         // The detach is looked for in the negotiation phase after the
                         // configuration phase.
-                        QIPhaseControl qNegPhase = m_ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.NEGOTIATION,
+                        QIPhaseControl qNegPhase = m_ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase,
                                      qIPhase.index, CoilType.PRIMARY, (MsgType)MsgDecodedEnum.CONFIGURATION_PHASE);
 
                         if (qNegPhase != null)
@@ -215,7 +215,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     }
                     else
                     {
-                        t74.UpdateTestResult(TestResult.NOTAPPLICABLE);
+                        t74.UpdateTestResult(TestResult.NA);
                         t74.UpdateTestDesc("Tester unable to send Prop/1e packet, Verify the setup and rerun");
                         qITest.AddTest(t74);
                     }
@@ -231,7 +231,7 @@ namespace QiDataModel.QITestCasesV_1_3
             catch (Exception ex)
             {
                 // Exceptions are only logged, and the method returns false.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Debug, testCase.TestId + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.DEBUG, testCase.TestId + " --> ValidateTest()" + ex);
             }
 
             return retVal;

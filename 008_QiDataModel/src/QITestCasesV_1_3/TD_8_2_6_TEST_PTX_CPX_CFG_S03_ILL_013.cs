@@ -137,7 +137,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.NOTAPPLICABLE);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.NA);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, " +
                         "verify setup and re-run");
                 }
@@ -191,13 +191,13 @@ namespace QiDataModel.QITestCasesV_1_3
                             qITest.AddTest(t75);
                         }
 
-                        var idenPkt = m_ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhase, MsgType.IDENTIFICATION, CoilType.PRIMARY);
+                        var idenPkt = m_ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhase, MsgType.Identification, CoilType.PRIMARY);
 
                         m_ObjComm.objhelper.VerifyIdentificationPacket(t58a, idenPkt, CoilType.PRIMARY);
                         qITest.AddTest(t58a);
 
                         // The negotiation phase is searched from the configuration phase index.
-                        QIPhaseControl qNegPhase = m_ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.NEGOTIATION,
+                        QIPhaseControl qNegPhase = m_ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase,
                                      qIPhase.index, CoilType.PRIMARY, (MsgType)MsgDecodedEnum.CONFIGURATION_PHASE);
 
                         if (qNegPhase != null)
@@ -220,7 +220,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     }
                     else
                     {
-                        t75.UpdateTestResult(TestResult.NOTAPPLICABLE);
+                        t75.UpdateTestResult(TestResult.NA);
                         t75.UpdateTestDesc("Tester unable to send Prop/1o packet, Verify the setup and rerun");
                         qITest.AddTest(t75);
                     }
@@ -236,7 +236,7 @@ namespace QiDataModel.QITestCasesV_1_3
             catch (Exception ex)
             {
                 // Logged only, so the method returns false and keeps any subtests already added.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Debug, testCase.TestId + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.DEBUG, testCase.TestId + " --> ValidateTest()" + ex);
             }
 
             return retVal;

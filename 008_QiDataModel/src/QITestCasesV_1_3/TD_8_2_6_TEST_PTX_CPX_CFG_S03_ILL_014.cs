@@ -137,7 +137,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // An empty capture list gives not applicable, because no evidence was
                     // collected.
-                    testCase.TestResultObject.UpdateTestResult(TestResult.NOTAPPLICABLE);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.NA);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, " +
                         "verify setup and re-run");
                 }
@@ -177,12 +177,12 @@ namespace QiDataModel.QITestCasesV_1_3
                     // The SRQ window must follow the configuration phase. Without it the result is
                     // judged by how the BSUT ended the transfer for an SRQ-length packet.
                     QIPhaseControl qConfigPhase = m_ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.WPT_CONFIGURATION_WINDOW,
-                                          qIPhase.index, CoilType.PRIMARY, MsgType.SRQ);
+                                          qIPhase.index, CoilType.PRIMARY, MsgType.SpecificRequest);
 
                     if (qConfigPhase != null)
                     {
 
-                        var SRQ_pkt = m_ObjComm.objhelper.GetExpectedPacketfromPhase(qConfigPhase, MsgType.SRQ, CoilType.PRIMARY);
+                        var SRQ_pkt = m_ObjComm.objhelper.GetExpectedPacketfromPhase(qConfigPhase, MsgType.SpecificRequest, CoilType.PRIMARY);
                         if (SRQ_pkt != null)
                         {
                             QIMsgElement Req = m_ObjComm.objhelper.GetQIdecodedElement(SRQ_pkt.iMsgElements
@@ -199,7 +199,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             }
                             else
                             {
-                                t83.UpdateTestResult(TestResult.NOTAPPLICABLE);
+                                t83.UpdateTestResult(TestResult.NA);
                                 t83.UpdateTestDesc("Tester sent SRQ data packet with request " +
                                     "as 0x" + Req.ParamValue.ToString("X"));
                                 qITest.AddTest(t83);
@@ -208,14 +208,14 @@ namespace QiDataModel.QITestCasesV_1_3
 
                             // The identification packet is read from the configuration phase, the
                             // same as in the other illegal-packet cases.
-                            var idenPkt = m_ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhase, MsgType.IDENTIFICATION, CoilType.PRIMARY);
+                            var idenPkt = m_ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhase, MsgType.Identification, CoilType.PRIMARY);
 
                             m_ObjComm.objhelper.VerifyIdentificationPacket(t58a, idenPkt, CoilType.PRIMARY);
                             qITest.AddTest(t58a);
 
                             // The negotiation phase is searched from the SRQ window index, so the
                             // detach must come after the illegal packet.
-                            QIPhaseControl qNegPhase = m_ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.NEGOTIATION,
+                            QIPhaseControl qNegPhase = m_ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase,
                                          qConfigPhase.index, CoilType.PRIMARY, (MsgType)MsgDecodedEnum.CONFIGURATION_PHASE);
 
                             if (qNegPhase != null)
@@ -238,7 +238,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         }
                         else
                         {
-                            t83.UpdateTestResult(TestResult.NOTAPPLICABLE);
+                            t83.UpdateTestResult(TestResult.NA);
                             t83.UpdateTestDesc("Tester unable to send Specific request packet, Verify the setup and rerun");
                             qITest.AddTest(t83);
                         }
@@ -246,14 +246,14 @@ namespace QiDataModel.QITestCasesV_1_3
                     else
                     {
                         m_ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(t83, qIvalidationhelper,
-                            MsgType.SRQ.GetMsgLengthfromEnum());
+                            MsgType.SpecificRequest.GetMsgLengthfromEnum());
                         qITest.AddTest(t83);
                     }
 
                 }
                 else
                 {
-                    t83.UpdateTestResult(TestResult.NOTAPPLICABLE);
+                    t83.UpdateTestResult(TestResult.NA);
                     t83.UpdateTestDesc("BSUT unable to enter configuration phase, Verify the setup and rerun");
                     qITest.AddTest(t83);
                 }
@@ -262,7 +262,7 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 // Exceptions are logged and not rethrown, so a partial set of subtests may reach
                 // the report.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Debug, testCase.TestId + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.DEBUG, testCase.TestId + " --> ValidateTest()" + ex);
             }
 
             return retVal;
@@ -277,7 +277,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> lststatusmsg = new List<StatusMessageElement>();
             // One status element waits for a non-NAK'd SRQ packet.
-            StatusMessageElement stsmsg = new StatusMessageElement(MsgType.SRQ,
+            StatusMessageElement stsmsg = new StatusMessageElement(MsgType.SpecificRequest,
                                                 false, 1, MsgDecodedEnum.USER_ACTION, null);
 
 

@@ -142,7 +142,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // With no capture the case is reported as not applicable, not failed, because
                     // the setup is the likely cause.
-                    testCase.TestResultObject.UpdateTestResult(TestResult.NOTAPPLICABLE);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.NA);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, " +
                         "verify setup and re-run");
                 }
@@ -208,7 +208,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             }
                             else
                             {
-                                t68.UpdateTestResult(TestResult.NOTAPPLICABLE);
+                                t68.UpdateTestResult(TestResult.NA);
                                 t68.UpdateTestDesc("Tester sent FOD data packet with support data " +
                                     "as 0x" + QF.ParamValue.ToString("X"));
                                 qITest.AddTest(t68);
@@ -217,14 +217,14 @@ namespace QiDataModel.QITestCasesV_1_3
 
                             // The identification packet is taken from the configuration phase, not
                             // from the FOD window.
-                            var idenPkt = m_ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhase, MsgType.IDENTIFICATION, CoilType.PRIMARY);
+                            var idenPkt = m_ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhase, MsgType.Identification, CoilType.PRIMARY);
 
                             m_ObjComm.objhelper.VerifyIdentificationPacket(t58a, idenPkt, CoilType.PRIMARY);
                             qITest.AddTest(t58a);
 
                             // A negotiation phase after the FOD window is where the detach is
                             // looked for.
-                            QIPhaseControl qNegPhase = m_ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.NEGOTIATION,
+                            QIPhaseControl qNegPhase = m_ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase,
                                          qConfigPhase.index, CoilType.PRIMARY, (MsgType)MsgDecodedEnum.CONFIGURATION_PHASE);
 
                             if (qNegPhase != null)
@@ -248,7 +248,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         }
                         else
                         {
-                            t68.UpdateTestResult(TestResult.NOTAPPLICABLE);
+                            t68.UpdateTestResult(TestResult.NA);
                             t68.UpdateTestDesc("Tester unable to send FOD packet, Verify the setup and rerun");
                             qITest.AddTest(t68);
                         }
@@ -263,7 +263,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    t68.UpdateTestResult(TestResult.NOTAPPLICABLE);
+                    t68.UpdateTestResult(TestResult.NA);
                     t68.UpdateTestDesc("BSUT unable to enter configuration phase, Verify the setup and rerun");
                     qITest.AddTest(t68);
                 }
@@ -272,7 +272,7 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 // Any exception is only logged. Subtests added before it stay in the report, and
                 // the method returns false.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Debug, testCase.TestId + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.DEBUG, testCase.TestId + " --> ValidateTest()" + ex);
             }
 
             return retVal;

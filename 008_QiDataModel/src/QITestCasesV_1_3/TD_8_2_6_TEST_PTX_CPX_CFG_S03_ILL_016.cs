@@ -68,20 +68,20 @@ namespace QiDataModel.QITestCasesV_1_3
                 List<byte> UnexpecpktBytes = new List<byte>();
                 UnexpecpktBytes = ObjComm.EnumDecodeV_1_3(AdditionalTestcasesEnum_V_1_3.Illegal_ADC_AUTH);
                 //Single Packet is Set
-                ObjComm.StartTestCase_V_1_3((int)(PingType.DPing), CoilType.PTx, TeldeVio.SectionID.Sid8_TestFixture, false, true, UnexpecpktBytes, false, -1, true, 0, false, false, -1);
+                ObjComm.StartTestCase_V_1_3((int)(PingType.DPing), CoilType.PTX, TeldeVio.SectionID.Sid8_TestFixture, false, true, UnexpecpktBytes, false, -1, true, 0, false, false, -1);
                 //Place Coil Detection
-                ObjComm.Pol_UserInteractions(TestAction.PlaceCoil, CoilType.PTx, true, true);
+                ObjComm.Pol_UserInteractions(TestAction.PlaceCoil, CoilType.PTX, true, true);
                 
                 // Holds the coil in place for 500 ms before the remove prompt, so there is time
                 // for the configuration phase and the injected packet.
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TestAction.RemoveCoil, CoilType.PTx, true, true);
+                ObjComm.Pol_UserInteractions(TestAction.RemoveCoil, CoilType.PTX, true, true);
                 // Waits up to the one-minute limit for the capture. AddStatusMsgs prompts the
                 // operator until ADC/auth is seen.
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
                 
                 // Only one capture is stored per run, and ValidateTest reads only index 0.
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(),  ComplianceSubtestEnum.NONE, CoilType.PTx));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(),  ComplianceSubtestEnum.NONE, CoilType.PTX));
             }
             //'#. Clear Test mode at the end of TestCase Execution 
             ObjComm.Stop_Service(testCase.TestId, null, false);
@@ -150,7 +150,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             // checks below still run.
                             if (ADC_ParamElement.DecodedVal == 16)
                             {
-                                IllegalTerminationPacketInfo.UpdateTestResult(TestResult.Test_Pass);
+                                IllegalTerminationPacketInfo.UpdateTestResult(TestResult.PASS);
                                 // Prints ParamValue in hex, while the test above reads DecodedVal.
                                 IllegalTerminationPacketInfo.UpdateTestDesc(@"Tester sent ADC data packet with parameter as 0x" + ADC_ParamElement.ParamValue.ToString("X") + @" at " + ModuleHelper.FormatTime(IllegalTerminationPacket.dStartTime, Units.mseconds_Text), -1);
                                 qITest.AddTest(IllegalTerminationPacketInfo);
@@ -183,7 +183,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // transfer in time, so sub-result 3 fails.
                                 string failinfo = "BSUT failed to detach, Tterminate > 28ms";
                                 Tterminate.UpdateTestDesc(failinfo, -1);
-                                Tterminate.UpdateTestResult(TestResult.Test_Fail);
+                                Tterminate.UpdateTestResult(TestResult.FAIL);
                                 qITest.AddTest(Tterminate);
                             }
                         }
@@ -212,7 +212,7 @@ namespace QiDataModel.QITestCasesV_1_3
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + ex);
             }
             return ValidationResult;
         }

@@ -75,18 +75,18 @@ namespace QiDataModel.QITestCasesV_1_3
                 List<byte> update = new List<byte>() { (byte)(QIComplianceV_1_3.ADT_2_e) };
                 update.AddRange(payload);
                 //Single Packet is Set
-                ObjComm.StartTestCase_V_1_3((int)(PingType.DPing), CoilType.PTx, TeldeVio.SectionID.Sid8_TestFixture, false, true, update, false, -1, true, 0, false, false, -1);
+                ObjComm.StartTestCase_V_1_3((int)(PingType.DPing), CoilType.PTX, TeldeVio.SectionID.Sid8_TestFixture, false, true, update, false, -1, true, 0, false, false, -1);
                 //Place Coil Detection
-                ObjComm.Pol_UserInteractions(TestAction.PlaceCoil, CoilType.PTx, true, true);
+                ObjComm.Pol_UserInteractions(TestAction.PlaceCoil, CoilType.PTX, true, true);
                 // Holds the coil in place for 500 ms before the remove prompt, so there is time
                 // for the configuration phase and the injected packet.
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TestAction.RemoveCoil, CoilType.PTx, true, true);
+                ObjComm.Pol_UserInteractions(TestAction.RemoveCoil, CoilType.PTX, true, true);
                 // Waits up to the one-minute limit for the capture. AddStatusMsgs prompts the
                 // operator until ADT/2e is seen.
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
                 // Only one capture is stored per run, and ValidateTest reads only index 0.
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PTx));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PTX));
             }
             //'#. Clear Test mode at the end of TestCase Execution 
             ObjComm.Stop_Service(testCase.TestId, null, false);
@@ -149,7 +149,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         {
                             ModuleHelper.Map_TestResult_Index_Timing(IllegalTerminationPacketInfo, IllegalTerminationPacket.GlobalPktIndex, IllegalTerminationPacket.dStartTime
                                 , IllegalTerminationPacket.dStopTime);
-                            IllegalTerminationPacketInfo.UpdateTestResult(TestResult.Test_Pass);
+                            IllegalTerminationPacketInfo.UpdateTestResult(TestResult.PASS);
                             IllegalTerminationPacketInfo.UpdateTestDesc(@"Tester sent ADT/2e data packet at " + ModuleHelper.FormatTime(IllegalTerminationPacket.dStartTime, Units.mseconds_Text), -1);
                             qITest.AddTest(IllegalTerminationPacketInfo);
                             // The identification packet is taken from the OL phase, not from the
@@ -174,7 +174,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // transfer in time, so sub-result 3 fails.
                                 string failinfo = "BSUT failed to detach, Tterminate > 28ms";
                                 Tterminate.UpdateTestDesc(failinfo, -1);
-                                Tterminate.UpdateTestResult(TestResult.Test_Fail);
+                                Tterminate.UpdateTestResult(TestResult.FAIL);
                                 qITest.AddTest(Tterminate);
                             }
                         }
@@ -203,7 +203,7 @@ namespace QiDataModel.QITestCasesV_1_3
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + ex);
             }
             return ValidationResult;
         }

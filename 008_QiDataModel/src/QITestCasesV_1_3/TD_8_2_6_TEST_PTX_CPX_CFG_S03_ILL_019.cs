@@ -71,20 +71,20 @@ namespace QiDataModel.QITestCasesV_1_3
                 List<byte> update = new List<byte>() { (byte)(QIComplianceV_1_3.Prop_2e) };
                 update.AddRange(payload);
                 //Single Packet is Set
-                ObjComm.StartTestCase_V_1_3((uint)(PingType.DPing), CoilType.PTx, TeldeVio.SectionID.Sid8_TestFixture, false, true, update, false, -1, true, 0, false, false, -1);
+                ObjComm.StartTestCase_V_1_3((uint)(PingType.DPing), CoilType.PTX, TeldeVio.SectionID.Sid8_TestFixture, false, true, update, false, -1, true, 0, false, false, -1);
                 //Place Coil Detection
-                ObjComm.Pol_UserInteractions(TestAction.PlaceCoil, CoilType.PTx, true, true);
+                ObjComm.Pol_UserInteractions(TestAction.PlaceCoil, CoilType.PTX, true, true);
 
                 // Holds the coil in place for 500 ms before the remove prompt, so there is time
                 // for the configuration phase and the injected packet.
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TestAction.RemoveCoil, CoilType.PTx, true, true);
+                ObjComm.Pol_UserInteractions(TestAction.RemoveCoil, CoilType.PTX, true, true);
                 // Waits up to the one-minute limit for the capture. AddStatusMsgs tells the
                 // operator whether Prop/2e has been seen yet.
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
                 // Only one capture is stored per run, and ValidateTest reads only index 0. A
                 // second run without a new instance leaves the older capture first.
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PTx));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PTX));
                
             }
             //'#. Clear Test mode at the end of TestCase Execution 
@@ -149,7 +149,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(IllegalTerminationPacketInfo, IllegalTerminationPacket.GlobalPktIndex, IllegalTerminationPacket.dStartTime
                             , IllegalTerminationPacket.dStopTime);
-                        IllegalTerminationPacketInfo.UpdateTestResult(TestResult.Test_Pass);
+                        IllegalTerminationPacketInfo.UpdateTestResult(TestResult.PASS);
                         IllegalTerminationPacketInfo.UpdateTestDesc(@"Tester sent Prop/2e data packet at " + ModuleHelper.FormatTime(IllegalTerminationPacket.dStartTime, Units.mseconds_Text), -1);
                         qITest.AddTest(IllegalTerminationPacketInfo);
                         QIMsg Identificationpacket = ObjComm.objhelper.GetExpectedPacketfromPhase(Phase2, MsgType.Identification, 1);
@@ -171,7 +171,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             // transfer in time, so sub-result 3 fails.
                             string failinfo = "BSUT failed to detach, Tterminate > 28ms";
                             Tterminate.UpdateTestDesc(failinfo, -1);
-                            Tterminate.UpdateTestResult(TestResult.Test_Fail);
+                            Tterminate.UpdateTestResult(TestResult.FAIL);
                             qITest.AddTest(Tterminate);
                         }
                     }
@@ -192,7 +192,7 @@ namespace QiDataModel.QITestCasesV_1_3
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + ex);
             }
             return ValidationResult;
 

@@ -56,16 +56,16 @@ namespace QiDataModel.QITestCasesV_1_3
                 //1. start the test case in table 5.6. only exception is, this function needs to be set to "bPowerTransferPTU false" always.
                 List<byte> msgtype=new List<Byte>(){(byte)MsgType.Prop_2o};
                 msgtype.AddRange(payload);
-                ObjComm.StartTestCase_V_1_3(6, CoilType.PTx, SectionID.Msg_Readiness_2o, false, true, msgtype);
-                ObjComm.Pol_UserInteractions(TestAction.ExecuteTestCase, CoilType.PTx);
+                ObjComm.StartTestCase_V_1_3(6, CoilType.PTX, SectionID.Msg_Readiness_2o, false, true, msgtype);
+                ObjComm.Pol_UserInteractions(TestAction.ExecuteTestCase, CoilType.PTX);
                 // The pause lets the 2o acknowledge arrive before validation is requested.
                 ObjComm.WaitFor(500); //Setting the distance to ensure we got proper Ack at 2o reception 
                 //2. stop the test.
-                ObjComm.Pol_UserInteractions(TestAction.ValidateTestCase, CoilType.PTx);
+                ObjComm.Pol_UserInteractions(TestAction.ValidateTestCase, CoilType.PTX);
                 //3. wait for complete 8 packets from tester. Note: this function returns immediately if already 8 packets are received.
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
                 //4. preapre validate listtest and this needs to be added to validate message queue like below:
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PTx));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PTX));
             }
             ObjComm.Stop_Service(testCase.TestId.ToString());
             return retval;
@@ -88,7 +88,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Warning);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.WARNING);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -111,7 +111,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 double dTterm = 0;
                 // Unlike the other cases, this search passes 2 and looks for the Prop/2o packet
                 // directly in the power-transfer phase, with no readiness phase in between.
-                QIPhaseControl qIPhaseControl= ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer, 0, 2, MsgType.IX_FC);
+                QIPhaseControl qIPhaseControl= ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 2, MsgType.IX_FC);
                 if(qIPhaseControl!=null)
                 {
                     // A missing Prop/2o packet is a tester-side warning, not a fault of the
@@ -120,7 +120,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     if (qiMsg != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(qITest1, qiMsg.GlobalPktIndex, qiMsg.dStartTime, qiMsg.dStopTime);
-                        qITest1.UpdateTestResult(TestResult.Pass);
+                        qITest1.UpdateTestResult(TestResult.PASS);
                         qITest1.UpdateTestDesc("Tester sent Prop/2o data packet with at " + ModuleHelper.FormatTime(qiMsg.dStartTime));
                         qITest.AddTest(qITest1);
                         QIMsg qiMsg1 = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControl, MsgType.Identification, 1);
@@ -131,7 +131,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         QIPhaseControl qIPhaseControl1 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.TerminateFallingEdge, qIPhaseControl.index, 1, MsgType.IX_FC); //here passing 1cause we are using this function only for IX6FC packet test cases
                         if (qIPhaseControl1 != null)
                         {
-                            QIMsg qiMsgEnd = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControl1, MsgType.End_of_Pwr_Transfer, 1);
+                            QIMsg qiMsgEnd = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControl1, MsgType.EndPowerTransfer, 1);
                             ObjComm.objhelper.GetT_terminate(qITest3, qiMsgEnd, qiMsg);
                             qITest.AddTest(qITest3);
                         }
@@ -140,13 +140,13 @@ namespace QiDataModel.QITestCasesV_1_3
                             // No terminating falling edge after the packet counts as a failure to
                             // end power transfer.
                             qITest3.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                            qITest3.UpdateTestResult(TestResult.Fail);
+                            qITest3.UpdateTestResult(TestResult.FAIL);
                             qITest.AddTest(qITest3);
                         }
                     }
                     else
                     {
-                        qITest1.UpdateTestResult(TestResult.Warning);
+                        qITest1.UpdateTestResult(TestResult.WARNING);
                         qITest1.UpdateTestDesc("Tester unable to send Prop/2o packet, Verify the setup and rerun");
                         qITest.AddTest(qITest1);
                     }
@@ -165,7 +165,7 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 // Exceptions are only logged, and sub-results added before the throw stay on
                 // qITest.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + ex);
             } 
             #endregion //end of validation code
             return retval;

@@ -54,17 +54,17 @@ namespace QiDataModel.QITestCasesV_1_3
                 //3. ENCODING - decoded value 'Illegal_RP packet - this will encodes illegal rp value and sends the rp packet.'
                 msgtype=ObjComm.EnumDecodeV_1_3(AdditionalTestcasesEnum_V_1_3.Illegal_RP);
                 //1. start the test case in table 5.6. only exception is, this function needs to be set to "bPowerTransferPTU false" always. 
-                ObjComm.StartTestCase_V_1_3(6, CoilType.PTx, SectionID.Msg_Readiness_2o, false, true, msgtype);
-                ObjComm.Pol_UserInteractions(TestAction.ExecuteTestCase, CoilType.PTx);
+                ObjComm.StartTestCase_V_1_3(6, CoilType.PTX, SectionID.Msg_Readiness_2o, false, true, msgtype);
+                ObjComm.Pol_UserInteractions(TestAction.ExecuteTestCase, CoilType.PTX);
                 // The pause waits for the 2o acknowledge before validation; shortening it can
                 // leave the capture incomplete.
                 ObjComm.WaitFor(500); //Setting the distance to ensure we got proper Ack at 2o reception 
                 //2. stop the test.
-                ObjComm.Pol_UserInteractions(TestAction.ValidateTestCase, CoilType.PTx);
+                ObjComm.Pol_UserInteractions(TestAction.ValidateTestCase, CoilType.PTX);
                 //3. wait for complete 8 packets from tester. Note: this function returns immediately if already 8 packets are received.
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
                 //4. preapre validate listtest and this needs to be added to validate message queue like below:
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PTx));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PTX));
             }
             ObjComm.Stop_Service(testCase.TestId.ToString());
             return retval;
@@ -86,7 +86,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Warning);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.WARNING);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -109,13 +109,13 @@ namespace QiDataModel.QITestCasesV_1_3
                 double dTterm = 0;                
                 // The checks nest: configuration phase, then a readiness phase after it holding
                 // RP_0, then the packet itself.
-                QIPhaseControl qIPhaseControl = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer, 0, 1, MsgType.IX_FC); //here passing 1cause we are using this function only for IX6FC packet test cases
+                QIPhaseControl qIPhaseControl = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 1, MsgType.IX_FC); //here passing 1cause we are using this function only for IX6FC packet test cases
                 if(qIPhaseControl != null)
                 {
-                    QIPhaseControl qIPhase3 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Readiness, qIPhaseControl.index, 1, MsgType.RP_0); //here passing 1cause we are using this function only for IX6FC packet test cases
+                    QIPhaseControl qIPhase3 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Readiness, qIPhaseControl.index, 1, MsgType.ReceivedPower); //here passing 1cause we are using this function only for IX6FC packet test cases
                     if (qIPhase3 != null)
                     {
-                        QIMsg qiMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhase3, MsgType.RP_0, 1);
+                        QIMsg qiMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhase3, MsgType.ReceivedPower, 1);
                         if(qiMsg!=null)
                         {
                             ModuleHelper.Map_TestResult_Index_Timing(qITest1, qiMsg.GlobalPktIndex, qiMsg.dStartTime, qiMsg.dStopTime);
@@ -128,13 +128,13 @@ namespace QiDataModel.QITestCasesV_1_3
                             // the station's response is still measured.
                             if (qIMsgElement1.ParamValue == 29795)
                             {
-                                qITest1.UpdateTestResult(TestResult.Pass);
+                                qITest1.UpdateTestResult(TestResult.PASS);
                                 qITest1.UpdateTestDesc("Tester sent RP data packet with estimated received power value as 0x"+ qIMsgElement1.ParamValue.ToString("X")+"at "+ModuleHelper.FormatTime(qiMsg.dStartTime));
                                 qITest.AddTest(qITest1);
                             }
                             else
                             {
-                                qITest1.UpdateTestResult(TestResult.Warning);
+                                qITest1.UpdateTestResult(TestResult.WARNING);
                                 qITest1.UpdateTestDesc("Tester sent RP data packet with estimated received power value as 0x" + qIMsgElement1.ParamValue.ToString("X"));
                                 qITest.AddTest(qITest1);
                             }
@@ -146,7 +146,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             QIPhaseControl qIPhaseControl1 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.TerminateFallingEdge, qIPhase3.index, 1, MsgType.IX_FC); //here passing 1cause we are using this function only for IX6FC packet test cases
                             if (qIPhaseControl1 != null)
                             {
-                                QIMsg qiMsgEnd = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControl1, MsgType.End_of_Pwr_Transfer, 1);
+                                QIMsg qiMsgEnd = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControl1, MsgType.EndPowerTransfer, 1);
                                 ObjComm.objhelper.GetT_terminate(qITest3, qiMsgEnd, qiMsg);
                                 qITest.AddTest(qITest3);
                             }
@@ -155,13 +155,13 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // No falling edge after the packet means the station did not stop
                                 // power transfer in time.
                                 qITest3.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                                qITest3.UpdateTestResult(TestResult.Fail);
+                                qITest3.UpdateTestResult(TestResult.FAIL);
                                 qITest.AddTest(qITest3);
                             }
                         }
                         else
                         {
-                            qITest1.UpdateTestResult(TestResult.Warning);
+                            qITest1.UpdateTestResult(TestResult.WARNING);
                             qITest1.UpdateTestDesc("Tester unable to send RP packet, Verify the setup and rerun");
                             qITest.AddTest(qITest1);
                         }
@@ -170,13 +170,13 @@ namespace QiDataModel.QITestCasesV_1_3
                     {
                         // With no readiness phase found, termination is checked from the capture
                         // using the RP_0 length.
-                        ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(qITest1, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.RP_0));
+                        ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(qITest1, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.ReceivedPower));
                         qITest.AddTest(qITest1);
                     }
                 }
                 else
                 {
-                    qITest1.UpdateTestResult(TestResult.Warning);
+                    qITest1.UpdateTestResult(TestResult.WARNING);
                     qITest1.UpdateTestDesc("BSUT unable to enter configuration phase, Verify the setup and rerun");
                     qITest.AddTest(qITest1);
                 }
@@ -185,7 +185,7 @@ namespace QiDataModel.QITestCasesV_1_3
             catch (Exception ex)
             {
                 // Exceptions are only logged; retval stays false.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + ex);
             } 
             #endregion //end of validation code
             return retval;
@@ -198,7 +198,7 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> statusmsg = new List<StatusMessageElement>();
-            StatusMessageElement statusmsgelement = new StatusMessageElement(MsgType.RP_0, false, 1, MsgDecodedEnum.CoilID);
+            StatusMessageElement statusmsgelement = new StatusMessageElement(MsgType.ReceivedPower, false, 1, MsgDecodedEnum.CoilID);
             statusmsgelement.strReceivedExpData = "Tester sent RP data packet.";
             statusmsgelement.strNotreceivedExpData = "Tester yet to send RP data packet, please adjust the coil!";
             statusmsg.Add(statusmsgelement);

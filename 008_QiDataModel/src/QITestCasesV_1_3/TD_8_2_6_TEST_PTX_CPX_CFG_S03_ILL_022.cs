@@ -57,17 +57,17 @@ namespace QiDataModel.QITestCasesV_1_3
                 List<byte> msgtype = new List<Byte>() { (byte)MsgType.ADT_3e };
                 msgtype.AddRange(payload);
                 // The packet is sent in place of the Readiness 2o step of the configuration phase.
-                ObjComm.StartTestCase_V_1_3(6, CoilType.PTx, SectionID.Msg_Readiness_2o, false, true, msgtype);
-                ObjComm.Pol_UserInteractions(TestAction.ExecuteTestCase, CoilType.PTx);
+                ObjComm.StartTestCase_V_1_3(6, CoilType.PTX, SectionID.Msg_Readiness_2o, false, true, msgtype);
+                ObjComm.Pol_UserInteractions(TestAction.ExecuteTestCase, CoilType.PTX);
                 // The pause lets the 2o acknowledge arrive before validation starts; shortening it
                 // can lose packets.
                 ObjComm.WaitFor(500); //Setting the distance to ensure we got proper Ack at 2o reception 
                 //2. stop the test.
-                ObjComm.Pol_UserInteractions(TestAction.ValidateTestCase, CoilType.PTx);
+                ObjComm.Pol_UserInteractions(TestAction.ValidateTestCase, CoilType.PTX);
                 //3. wait for complete 8 packets from tester. Note: this function returns immediately if already 8 packets are received.
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
                 //4. preapre validate listtest and this needs to be added to validate message queue like below:
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PTx));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PTX));
             }
             ObjComm.Stop_Service(testCase.TestId.ToString());
             return retval;
@@ -90,7 +90,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Warning);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.WARNING);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -113,7 +113,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 double dTterm = 0;
                 // The checks nest as configuration phase, then readiness phase, then the ADT/3e
                 // packet. Each miss ends validation at that level with its own result.
-                QIPhaseControl qIPhaseControl = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer, 0, 1, MsgType.IX_FC); //here passing 1cause we are using this function only for IX6FC packet test cases
+                QIPhaseControl qIPhaseControl = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 1, MsgType.IX_FC); //here passing 1cause we are using this function only for IX6FC packet test cases
                 if (qIPhaseControl != null)
                 {
                     QIPhaseControl qIPhase3 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Readiness, qIPhaseControl.index, 1, MsgType.ADT_3e); //here passing 1cause we are using this function only for IX6FC packet test cases
@@ -123,7 +123,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         if (qiMsg != null)
                         {
                             ModuleHelper.Map_TestResult_Index_Timing(qITest1, qiMsg.GlobalPktIndex, qiMsg.dStartTime, qiMsg.dStopTime);
-                            qITest1.UpdateTestResult(TestResult.Pass);
+                            qITest1.UpdateTestResult(TestResult.PASS);
                             qITest1.UpdateTestDesc("Tester sent ADT/3e data packet with at " + ModuleHelper.FormatTime(qiMsg.dStartTime));
                             qITest.AddTest(qITest1);
                             QIMsg qiMsg1 = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControl, MsgType.Identification, 1);
@@ -134,7 +134,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             QIPhaseControl qIPhaseControl1 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.TerminateFallingEdge, qIPhase3.index, 1, MsgType.IX_FC); //here passing 1cause we are using this function only for IX6FC packet test cases
                             if (qIPhaseControl1 != null)
                             {
-                                QIMsg qiMsgEnd = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControl1, MsgType.End_of_Pwr_Transfer, 1);
+                                QIMsg qiMsgEnd = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControl1, MsgType.EndPowerTransfer, 1);
                                 ObjComm.objhelper.GetT_terminate(qITest3, qiMsgEnd, qiMsg);
                                 qITest.AddTest(qITest3);
                             }
@@ -143,13 +143,13 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // No terminating falling edge after the packet counts as a failure
                                 // to end power transfer.
                                 qITest3.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                                qITest3.UpdateTestResult(TestResult.Fail);
+                                qITest3.UpdateTestResult(TestResult.FAIL);
                                 qITest.AddTest(qITest3);
                             }
                         }
                         else
                         {
-                            qITest1.UpdateTestResult(TestResult.Warning);
+                            qITest1.UpdateTestResult(TestResult.WARNING);
                             qITest1.UpdateTestDesc("Tester unable to send ADT/3e packet, Verify the setup and rerun");
                             qITest.AddTest(qITest1);
                         }
@@ -164,7 +164,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    qITest1.UpdateTestResult(TestResult.Warning);
+                    qITest1.UpdateTestResult(TestResult.WARNING);
                     qITest1.UpdateTestDesc("BSUT unable to enter configuration phase, Verify the setup and rerun");
                     qITest.AddTest(qITest1);
                 }
@@ -174,7 +174,7 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 // Exceptions are only logged, and sub-results added before the throw stay on
                 // qITest.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + ex);
             }
             #endregion //end of validation code
             return retval;

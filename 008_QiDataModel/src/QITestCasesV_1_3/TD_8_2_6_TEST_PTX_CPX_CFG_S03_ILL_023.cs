@@ -67,17 +67,17 @@ namespace QiDataModel.QITestCasesV_1_3
                 msgtype.AddRange(payload);
                 // The illegal packet is queued against the Readiness 2o section, so the tester
                 // sends it in place of that step of the configuration phase.
-                ObjComm.StartTestCase_V_1_3(6, CoilType.PTx, SectionID.Msg_Readiness_2o, false, true, msgtype);
-                ObjComm.Pol_UserInteractions(TestAction.ExecuteTestCase, CoilType.PTx);
+                ObjComm.StartTestCase_V_1_3(6, CoilType.PTX, SectionID.Msg_Readiness_2o, false, true, msgtype);
+                ObjComm.Pol_UserInteractions(TestAction.ExecuteTestCase, CoilType.PTX);
                 // This 500 ms pause gives the station time to acknowledge at 2o before validation
                 // is requested; shortening it can leave the capture incomplete.
                 ObjComm.WaitFor(500); //Setting the distance to ensure we got proper Ack at 2o reception 
                 //2. stop the test.
-                ObjComm.Pol_UserInteractions(TestAction.ValidateTestCase, CoilType.PTx);
+                ObjComm.Pol_UserInteractions(TestAction.ValidateTestCase, CoilType.PTX);
                 //3. wait for complete 8 packets from tester. Note: this function returns immediately if already 8 packets are received.
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
                 //4. preapre validate listtest and this needs to be added to validate message queue like below:
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PTx));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PTX));
             }
             ObjComm.Stop_Service(testCase.TestId.ToString());
             return retval;
@@ -102,7 +102,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Warning);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.WARNING);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -126,7 +126,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         // Results are nested: the configuration phase must be found first, then
                         // the readiness phase after it, then the ADT/3o packet inside that phase.
                         // A miss at any level ends the checks at that level.
-                        QIPhaseControl qIPhaseControl = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer, 0, 1, MsgType.IX_FC ); //here passing 1cause we are using this function only for IX6FC packet test cases
+                        QIPhaseControl qIPhaseControl = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 1, MsgType.IX_FC ); //here passing 1cause we are using this function only for IX6FC packet test cases
                         if (qIPhaseControl != null)
                         {
                             // The search starts from the index of the power-transfer phase, so
@@ -138,7 +138,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 if (qiMsg != null)
                                 {                                    
                                     ModuleHelper.Map_TestResult_Index_Timing(qITest1, qiMsg.GlobalPktIndex, qiMsg.dStartTime, qiMsg.dStopTime);
-                                    qITest1.UpdateTestResult(TestResult.Pass);
+                                    qITest1.UpdateTestResult(TestResult.PASS);
                                     qITest1.UpdateTestDesc("Tester sent ADT/3o data packet at "+ModuleHelper.FormatTime(qiMsg.dStartTime));
                                     qITest.AddTest(qITest1);
                                     QIMsg qiMsg1 = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControl, MsgType.Identification, 1);
@@ -150,7 +150,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                     QIPhaseControl qIPhaseControl1 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.TerminateFallingEdge, qIPhase3.index, 1, MsgType.IX_FC); //here passing 1cause we are using this function only for IX6FC packet test cases
                                     if (qIPhaseControl1 != null)
                                     {
-                                        QIMsg qiMsgEnd = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControl1, MsgType.End_of_Pwr_Transfer, 1);
+                                        QIMsg qiMsgEnd = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControl1, MsgType.EndPowerTransfer, 1);
                                         // T_terminate is measured from the illegal packet to the
                                         // End of Power Transfer packet; GetT_terminate records the
                                         // pass or fail on qITest3.
@@ -163,13 +163,13 @@ namespace QiDataModel.QITestCasesV_1_3
                                         // packet, the station did not end power transfer in time
                                         // and the step fails.
                                         qITest3.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                                        qITest3.UpdateTestResult(TestResult.Fail);
+                                        qITest3.UpdateTestResult(TestResult.FAIL);
                                         qITest.AddTest(qITest3);
                                     }
                                 }
                                 else
                                 {
-                                    qITest1.UpdateTestResult(TestResult.Warning);
+                                    qITest1.UpdateTestResult(TestResult.WARNING);
                                     qITest1.UpdateTestDesc("Tester unable to send ADT/3o packet, Verify the setup and rerun");
                                     qITest.AddTest(qITest1);
                                 }
@@ -185,7 +185,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         }
                         else
                         {
-                            qITest1.UpdateTestResult(TestResult.Warning);
+                            qITest1.UpdateTestResult(TestResult.WARNING);
                             qITest1.UpdateTestDesc("BSUT unable to enter configuration phase, Verify the setup and rerun");
                             qITest.AddTest(qITest1);
                         }
@@ -195,7 +195,7 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 // Any exception is only logged. retval stays false, and whatever sub-results were
                 // added before the throw remain on qITest.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + ex);
             } 
             #endregion //end of validation code
             return retval;

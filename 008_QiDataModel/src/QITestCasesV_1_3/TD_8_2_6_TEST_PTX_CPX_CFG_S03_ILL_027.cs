@@ -172,7 +172,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         ModuleHelper.Map_TestResult_Index_Timing(Testcheck_PropEvent, Msg_PropEvt.GlobalPktIndex, Msg_PropEvt.dStartTime, Msg_PropEvt.dStopTime);
 
                         Testcheck_PropEvent.UpdateTestResult(TestResult.PASS);
-                        Testcheck_PropEvent.UpdateTestDesc("Tester sent Prop/4 data packet at " + ModuleHelper.FormatTime(Msg_PropEvt.dStartTime, Units.sec), -1);
+                        Testcheck_PropEvent.UpdateTestDesc("Tester sent Prop/4 data packet at " + ModuleHelper.FormatTime(Msg_PropEvt.dStartTime, Units.SEC), -1);
                         qITest.AddTest(Testcheck_PropEvent);
 
 
@@ -215,7 +215,7 @@ namespace QiDataModel.QITestCasesV_1_3
             }
             catch (Exception Ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + "--> ValidateTest()" + Ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + "--> ValidateTest()" + Ex);
             }
 
             return bRetVal;

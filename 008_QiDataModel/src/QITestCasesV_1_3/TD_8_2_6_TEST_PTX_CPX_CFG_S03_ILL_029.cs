@@ -165,10 +165,10 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // WPID/hi is searched in the negotiation phase starting at the identification
                     // phase index; if none is found, the else branch judges termination.
-                    QIPhaseControl ExpectedWPIDphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_phase, ExpectedConfigphase.index, 1, MsgType.WPID_hi);
+                    QIPhaseControl ExpectedWPIDphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_phase, ExpectedConfigphase.index, 1, MsgType.WirelessPowerIDPacketMSB);
                     if (ExpectedWPIDphase != null)
                     {
-                        QIMsg Msg_PropEvt = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpectedWPIDphase, MsgType.WPID_hi, 1);
+                        QIMsg Msg_PropEvt = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpectedWPIDphase, MsgType.WirelessPowerIDPacketMSB, 1);
                         if (Msg_PropEvt != null)
                         {
                             ModuleHelper.Map_TestResult_Index_Timing(Test_WPID, Msg_PropEvt.GlobalPktIndex, Msg_PropEvt.dStartTime, Msg_PropEvt.dStopTime);
@@ -183,7 +183,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             if (QiEnumerator_1.ParamValue == 0X238EA1 && QiEnumerator_2.ParamValue == 0X53C6)
                             {
                                 Test_WPID.UpdateTestResult(TestResult.PASS);
-                                Test_WPID.UpdateTestDesc("Tester sent WPID data packet is " + QiEnumerator_1.ParamValue + " at " + ModuleHelper.FormatTime(Msg_PropEvt.dStartTime, Units.sec), -1);
+                                Test_WPID.UpdateTestDesc("Tester sent WPID data packet is " + QiEnumerator_1.ParamValue + " at " + ModuleHelper.FormatTime(Msg_PropEvt.dStartTime, Units.SEC), -1);
                                 Test_WPID.UpdateTestDesc("Tester sent WPID packet with CRC value " + QiEnumerator_2.ParamValue, -1);
                                 qITest.AddTest(Test_WPID);
                             }
@@ -192,7 +192,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // A value mismatch is reported as a missing message, and the Ext
                                 // bit and T_terminate checks still run.
                                 Test_WPID.UpdateTestResult(TestResult.MESSAGE_IS_MISSING);
-                                Test_WPID.UpdateTestDesc("Tester sent WPID data packet is " + QiEnumerator_1.ParamValue + " at " + ModuleHelper.FormatTime(Msg_PropEvt.dStartTime, Units.sec), -1);
+                                Test_WPID.UpdateTestDesc("Tester sent WPID data packet is " + QiEnumerator_1.ParamValue + " at " + ModuleHelper.FormatTime(Msg_PropEvt.dStartTime, Units.SEC), -1);
                                 Test_WPID.UpdateTestDesc("Tester sent WPID packet With CRC value " + QiEnumerator_2.ParamValue, -1);
                                 qITest.AddTest(Test_WPID);
                             }
@@ -229,7 +229,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     {
                         // The WPID/hi length lets the helper find the illegal packet when no phase
                         // was decoded.
-                        ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(Test_WPID, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.WPID_hi));
+                        ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(Test_WPID, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.WirelessPowerIDPacketMSB));
                         qITest.AddTest(Test_WPID);
                     }
                 }
@@ -243,7 +243,7 @@ namespace QiDataModel.QITestCasesV_1_3
             }
             catch (Exception Ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + Ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + Ex);
             }
 
             return bRetVal;
@@ -258,7 +258,7 @@ namespace QiDataModel.QITestCasesV_1_3
             List<StatusMessageElement> MsgList = new List<StatusMessageElement>();
             // The single WPID/hi element with a package cycle of 1 is what the wait loop checks
             // for.
-            StatusMessageElement iID = new StatusMessageElement(MsgType.WPID_hi, false, 1);
+            StatusMessageElement iID = new StatusMessageElement(MsgType.WirelessPowerIDPacketMSB, false, 1);
             iID.strReceivedExpData = "Tester sent WPID/hi data packet.";
             iID.strNotreceivedExpData = "Tester yet to send WPID/hi data packet, please adjust the coil!";
             MsgList.Add(iID);

@@ -168,10 +168,10 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // WPID/lo is looked for in the negotiation phase, not in the configuration
                     // phase, starting at the identification phase index.
-                    QIPhaseControl ExpectedWPIDphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_phase, ExpectedConfigphase.index, 1, MsgType.WPID_lo);
+                    QIPhaseControl ExpectedWPIDphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_phase, ExpectedConfigphase.index, 1, MsgType.WirelessPowerIDPacketLSB);
                     if (ExpectedWPIDphase != null)
                     {
-                        QIMsg Msg_PropEvt = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpectedWPIDphase, MsgType.WPID_lo, 1);
+                        QIMsg Msg_PropEvt = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpectedWPIDphase, MsgType.WirelessPowerIDPacketLSB, 1);
                         if (Msg_PropEvt != null)
                         {
                             ModuleHelper.Map_TestResult_Index_Timing(Test, Msg_PropEvt.GlobalPktIndex, Msg_PropEvt.dStartTime, Msg_PropEvt.dStopTime);
@@ -186,7 +186,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             if (QiEnumerator_1.ParamValue == 0X238EA1 && QiEnumerator_2.ParamValue == 0X53C6)
                             {
                                 Test.UpdateTestResult(TestResult.PASS);
-                                Test.UpdateTestDesc("Tester sent WPID data packet is " + QiEnumerator_1.ParamValue + " at " + ModuleHelper.FormatTime(Msg_PropEvt.dStartTime, Units.sec), -1);
+                                Test.UpdateTestDesc("Tester sent WPID data packet is " + QiEnumerator_1.ParamValue + " at " + ModuleHelper.FormatTime(Msg_PropEvt.dStartTime, Units.SEC), -1);
                                 Test.UpdateTestDesc("Tester sent WPID packet With CRC value " + QiEnumerator_2.ParamValue, -1);
                                 qITest.AddTest(Test);
                             }
@@ -195,7 +195,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // A mismatch is reported as a missing message, not as a failure,
                                 // but the later checks still run.
                                 Test.UpdateTestResult(TestResult.MESSAGE_IS_MISSING);
-                                Test.UpdateTestDesc("Tester sent WPID data packet is " + QiEnumerator_1.ParamValue + " at " + ModuleHelper.FormatTime(Msg_PropEvt.dStartTime, Units.sec), -1);
+                                Test.UpdateTestDesc("Tester sent WPID data packet is " + QiEnumerator_1.ParamValue + " at " + ModuleHelper.FormatTime(Msg_PropEvt.dStartTime, Units.SEC), -1);
                                 Test.UpdateTestDesc("Tester sent WPID packet With CRC value " + QiEnumerator_2.ParamValue, -1);
                                 qITest.AddTest(Test);
                             }
@@ -233,7 +233,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     {
                         // When no negotiation phase holds WPID/lo, termination is judged from the
                         // captured packets using the WPID/lo length.
-                        ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(Test, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.WPID_lo));
+                        ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(Test, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.WirelessPowerIDPacketLSB));
                         qITest.AddTest(Test);
                     }
                 }
@@ -248,7 +248,7 @@ namespace QiDataModel.QITestCasesV_1_3
             catch (Exception Ex)
             {
                 // Exceptions are only logged, and results added up to that point are kept.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + Ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + Ex);
             }
 
             return bRetVal;
@@ -263,7 +263,7 @@ namespace QiDataModel.QITestCasesV_1_3
             List<StatusMessageElement> MsgList = new List<StatusMessageElement>();
             // This single WPID/lo element with a package cycle of 1 decides when waitforvalidMsgs
             // stops waiting.
-            StatusMessageElement iID = new StatusMessageElement(MsgType.WPID_lo, false, 1);
+            StatusMessageElement iID = new StatusMessageElement(MsgType.WirelessPowerIDPacketLSB, false, 1);
             iID.strReceivedExpData = "Tester sent WPID/lo data packet.";
             iID.strNotreceivedExpData = "Tester yet to send WPID/lo data packet, please adjust the coil!";
             MsgList.Add(iID);

@@ -187,7 +187,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             ModuleHelper.Map_TestResult_Index_Timing(Testcheck_ADTEvent, Msg_ADTEvt.GlobalPktIndex, Msg_ADTEvt.dStartTime, Msg_ADTEvt.dStopTime);
 
                             Testcheck_ADTEvent.UpdateTestResult(TestResult.PASS);
-                            Testcheck_ADTEvent.UpdateTestDesc("Tester sent ADT/5e data packet at " + ModuleHelper.FormatTime(Msg_ADTEvt.dStartTime, Units.sec), -1);
+                            Testcheck_ADTEvent.UpdateTestDesc("Tester sent ADT/5e data packet at " + ModuleHelper.FormatTime(Msg_ADTEvt.dStartTime, Units.SEC), -1);
                             qITest.AddTest(Testcheck_ADTEvent);
 
 
@@ -245,7 +245,7 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 // Any exception is logged only; whatever sub-tests were added before it stay in
                 // qITest, and false is returned.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + Ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + Ex);
             }
 
             return bRetVal;

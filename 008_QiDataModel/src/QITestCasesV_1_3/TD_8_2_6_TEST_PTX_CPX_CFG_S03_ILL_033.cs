@@ -131,19 +131,19 @@ namespace QiDataModel.QITestCasesV_1_3
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(QItItest, QImsg.GlobalPktIndex, QImsg.dStartTime, QImsg.dStopTime);
                         QItItest.UpdateTestResult(TestResult.PASS);
-                        QItItest.UpdateTestDesc("Tester sent Prop/5 data packet at " + ModuleHelper.FormatTime(QImsg.dStartTime, Units.ms));
+                        QItItest.UpdateTestDesc("Tester sent Prop/5 data packet at " + ModuleHelper.FormatTime(QImsg.dStartTime, Units.MS));
                         qITest.AddTest(QItItest);
 
                         // The identification packet is read from the same phase as the illegal
                         // packet.
-                        QIMsg QImsgA = ObjComm.objhelper.GetExpectedPacketfromPhase(QICP_illegalPhase, MsgType.IDENTIFICATION, 1);
+                        QIMsg QImsgA = ObjComm.objhelper.GetExpectedPacketfromPhase(QICP_illegalPhase, MsgType.Identification, 1);
                         ObjComm.objhelper.VerifyIdentificationPacket(QIExtValidate, QImsgA, 1);
                         qITest.AddTest(QIExtValidate);
 
                         QIPhaseControl QIPostillegalPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.POST_ILLEGAL_PACKET_PHASE, QICP_illegalPhase.index, 1, MsgType.POWER_TRANSMITTER);
                         if (QIPostillegalPhase != null)
                         {
-                            QIMsg QImsgend = ObjComm.objhelper.GetExpectedPacketfromPhase(QIPostillegalPhase, MsgType.END_POWER_TRANSFER, 1);
+                            QIMsg QImsgend = ObjComm.objhelper.GetExpectedPacketfromPhase(QIPostillegalPhase, MsgType.EndPowerTransfer, 1);
                             // The termination time is measured from the illegal packet the tester
                             // sent to the end-power-transfer packet.
                             ObjComm.objhelper.GetT_terminate(QITterminate, QImsgend, QImsg);

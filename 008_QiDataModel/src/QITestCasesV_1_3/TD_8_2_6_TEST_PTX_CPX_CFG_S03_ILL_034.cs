@@ -138,19 +138,19 @@ namespace QiDataModel.QITestCasesV_1_3
                         {
                             ModuleHelper.Map_TestResult_Index_Timing(QItItest, QImsg.GlobalPktIndex, QImsg.dStartTime, QImsg.dStopTime);
                             QItItest.UpdateTestResult(TestResult.PASS);
-                            QItItest.UpdateTestDesc("Tester sent ADT/6e data packet at " + ModuleHelper.FormatTime(QImsg.dStartTime, Units.ms));
+                            QItItest.UpdateTestDesc("Tester sent ADT/6e data packet at " + ModuleHelper.FormatTime(QImsg.dStartTime, Units.MS));
                             qITest.AddTest(QItItest);
 
                             // The identification packet is taken from the configuration phase, not
                             // the illegal packet phase.
-                            QIMsg QImsgA = ObjComm.objhelper.GetExpectedPacketfromPhase(QIConfig_Phase, MsgType.IDENTIFICATION, 1);
+                            QIMsg QImsgA = ObjComm.objhelper.GetExpectedPacketfromPhase(QIConfig_Phase, MsgType.Identification, 1);
                             ObjComm.objhelper.VerifyIdentificationPacket(QIExtValidate, QImsgA, 1);
                             qITest.AddTest(QIExtValidate);
 
                             QIPhaseControl QIPostillegalPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.POST_ILLEGAL_PACKET_PHASE, QICP_illegalPhase.index, 1, MsgType.POWER_TRANSMITTER);
                             if (QIPostillegalPhase != null)
                             {
-                                QIMsg QImsgend = ObjComm.objhelper.GetExpectedPacketfromPhase(QIPostillegalPhase, MsgType.END_POWER_TRANSFER, 1);
+                                QIMsg QImsgend = ObjComm.objhelper.GetExpectedPacketfromPhase(QIPostillegalPhase, MsgType.EndPowerTransfer, 1);
                                 // The termination time is measured from the illegal packet the
                                 // tester sent to the end-power-transfer packet.
                                 ObjComm.objhelper.GetT_terminate(QITterminate, QImsgend, QImsg);

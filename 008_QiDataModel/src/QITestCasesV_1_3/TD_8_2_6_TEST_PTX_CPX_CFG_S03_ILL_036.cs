@@ -69,16 +69,16 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 List<byte> testpacket = new List<byte> { 0x68 };
                 testpacket.AddRange(payload);
-                ObjComm.StartTestCase_V_1_3(6, CoilType.PTx, SectionID.PTx_Tester_To_BSUT, false, true, testpacket);
-                ObjComm.Pol_UserInteractions(TestAction.EstablishPower_11_Members_MultipleCheck, CoilType.PTx);
+                ObjComm.StartTestCase_V_1_3(6, CoilType.PTX, SectionID.PTx_Tester_To_BSUT, false, true, testpacket);
+                ObjComm.Pol_UserInteractions(TestAction.EstablishPower_11_Members_MultipleCheck, CoilType.PTX);
                 // Gives the charger 500 ms to settle between establishing power and the coil
                 // position prompt.
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TestAction.CorrectPosition_2_MemberMultipleCheck, CoilType.PTx);
+                ObjComm.Pol_UserInteractions(TestAction.CorrectPosition_2_MemberMultipleCheck, CoilType.PTX);
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
                 // ValidateTest reads only the first entry, so later captures in the list are
                 // ignored.
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PTx));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PTX));
             }
             ObjComm.Stop_Service(testCase.TestId.ToString());
             return retResult;
@@ -128,11 +128,11 @@ namespace QiDataModel.QITestCasesV_1_3
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(qiprop6, followPkt.GlobalPktIndex, followPkt.dStartTime, followPkt.dStopTime);
                         qiprop6.UpdateTestResult(TestResult.PASS);
-                        qiprop6.UpdateTestDesc("Tester sent Prop/6 data packet at " + ModuleHelper.FormatTime(followPkt.dStartTime, Units.Micro));
+                        qiprop6.UpdateTestDesc("Tester sent Prop/6 data packet at " + ModuleHelper.FormatTime(followPkt.dStartTime, Units.MICRO));
                         qITest.AddTest(qiprop6);
 
                         // The Ext bit is read from the handshake's identification packet.
-                        QIMsg oIQIDMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(phase1, MsgType.QI_IDENTIFICATION_PACKET, 1);
+                        QIMsg oIQIDMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(phase1, MsgType.Identification, 1);
                         ObjComm.objhelper.VerifyIdentificationPacket(qiExtbit, oIQIDMsg, 1);
                         qITest.AddTest(qiExtbit);
 
@@ -169,7 +169,7 @@ namespace QiDataModel.QITestCasesV_1_3
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.error, testCase.TestId + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + ex);
             }
             return retResult;
         }  

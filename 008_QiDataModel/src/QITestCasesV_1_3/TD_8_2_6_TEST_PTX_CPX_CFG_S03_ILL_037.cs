@@ -73,16 +73,16 @@ namespace QiDataModel.QITestCasesV_1_3
                 testpacket.Add((byte)((mancode >> 8) & 0xFF));
                 testpacket.Add((byte)(mancode & 0xFF));
                 testpacket.AddRange(ObjComm.objhelper.getrandomData(4));
-                ObjComm.StartTestCase_V_1_3(6, CoilType.PTx, SectionID.PTx_Tester_To_BSUT, false, true, testpacket);
-                ObjComm.Pol_UserInteractions(TestAction.EstablishPower_11_Members_MultipleCheck, CoilType.PTx);
+                ObjComm.StartTestCase_V_1_3(6, CoilType.PTX, SectionID.PTx_Tester_To_BSUT, false, true, testpacket);
+                ObjComm.Pol_UserInteractions(TestAction.EstablishPower_11_Members_MultipleCheck, CoilType.PTX);
                 // Gives the charger 500 ms to settle between establishing power and the coil
                 // position prompt.
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TestAction.CorrectPosition_2_MemberMultipleCheck, CoilType.PTx);
+                ObjComm.Pol_UserInteractions(TestAction.CorrectPosition_2_MemberMultipleCheck, CoilType.PTX);
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
                 // ValidateTest reads only the first entry, so later captures in the list are
                 // ignored.
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PTx));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PTX));
             }
             ObjComm.Stop_Service(testCase.TestId.ToString());
             return retResult;
@@ -129,7 +129,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     QIMsg followPkt = null;
                     // The loop runs at most once. It takes the last identification packet when the
                     // list is non-empty and leaves followPkt null when the list is empty.
-                    List<QIMsg> data = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(phase1.qIMsgs, MsgType.QI_IDENTIFICATION_PACKET);
+                    List<QIMsg> data = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(phase1.qIMsgs, MsgType.Identification);
                     foreach (var qimsg in data)
                     {
                         followPkt = data.Last();
@@ -139,7 +139,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(qiIdentificationpkt, followPkt.GlobalPktIndex, followPkt.dStartTime, followPkt.dStopTime);
                         qiIdentificationpkt.UpdateTestResult(TestResult.PASS);
-                        qiIdentificationpkt.UpdateTestDesc("Tester sent ID data packet at "+ ModuleHelper.FormatTime(followPkt.dStartTime, Units.Micro));
+                        qiIdentificationpkt.UpdateTestDesc("Tester sent ID data packet at "+ ModuleHelper.FormatTime(followPkt.dStartTime, Units.MICRO));
                         // Checks the content of the tester's identification packet and records it
                         // in sub-result 1.
                         ObjComm.objhelper.VerifyIdentificationPacket(qiIdentificationpkt, followPkt, -1, 3, 1);
@@ -147,7 +147,7 @@ namespace QiDataModel.QITestCasesV_1_3
                           
                         // The Ext bit check takes the first identification packet of the phase,
                         // which can differ from followPkt when more than one was sent.
-                        QIMsg oIQIDMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(phase1, MsgType.QI_IDENTIFICATION_PACKET, 1);
+                        QIMsg oIQIDMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(phase1, MsgType.Identification, 1);
                         ObjComm.objhelper.VerifyIdentificationPacket(qiExtbit, oIQIDMsg, 1);
                         qITest.AddTest(qiExtbit);
 
@@ -172,19 +172,19 @@ namespace QiDataModel.QITestCasesV_1_3
                     }
                     else
                     {
-                        ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(qiIdentificationpkt, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.QI_IDENTIFICATION_PACKET));
+                        ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(qiIdentificationpkt, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.Identification));
                         qITest.AddTest(qiIdentificationpkt);  
                     }
                 }
                 else
                 {
-                    ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(qiIdentificationpkt, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.QI_IDENTIFICATION_PACKET));
+                    ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(qiIdentificationpkt, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.Identification));
                     qITest.AddTest(qiIdentificationpkt);                  
                 }
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.error, testCase.TestId + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + ex);
             }
             return retResult;
         }
@@ -194,7 +194,7 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> lstStatusMsgs = new List<StatusMessageElement>();
-            StatusMessageElement qistatus = new StatusMessageElement(MsgType.QI_IDENTIFICATION_PACKET, false, 1, MsgDecodedEnum.LEN, null);
+            StatusMessageElement qistatus = new StatusMessageElement(MsgType.Identification, false, 1, MsgDecodedEnum.LEN, null);
             qistatus.strReceivedExpData = "Tester sent identification data packet.";
             qistatus.strNotreceivedExpData = "Tester yet to send identification data packet, please adjust the coil!";
             lstStatusMsgs.Add(qistatus);

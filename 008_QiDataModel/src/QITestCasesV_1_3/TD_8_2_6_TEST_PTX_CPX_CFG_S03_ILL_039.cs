@@ -76,16 +76,16 @@ namespace QiDataModel.QITestCasesV_1_3
                 List<byte> testpacket = new List<byte> { 0x77 };
                 testpacket.AddRange(payload);
 
-                ObjComm.StartTestCase_V_1_3(6, CoilType.PTx, SectionID.PTx_Tester_To_BSUT, false, true, testpacket);
-                ObjComm.Pol_UserInteractions(TestAction.EstablishPower_11_Members_MultipleCheck, CoilType.PTx);
+                ObjComm.StartTestCase_V_1_3(6, CoilType.PTX, SectionID.PTx_Tester_To_BSUT, false, true, testpacket);
+                ObjComm.Pol_UserInteractions(TestAction.EstablishPower_11_Members_MultipleCheck, CoilType.PTX);
                 // Gives the charger 500 ms to settle between establishing power and the coil
                 // position prompt.
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TestAction.CorrectPosition_2_MemberMultipleCheck, CoilType.PTx);
+                ObjComm.Pol_UserInteractions(TestAction.CorrectPosition_2_MemberMultipleCheck, CoilType.PTX);
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
                 // ValidateTest reads only the first entry, so a second run on the same object adds
                 // a capture that is never checked.
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PTx));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PTX));
             }
             ObjComm.Stop_Service(testCase.TestId.ToString());
             return retResult;
@@ -141,12 +141,12 @@ namespace QiDataModel.QITestCasesV_1_3
                         {
                             ModuleHelper.Map_TestResult_Index_Timing(qiprop7, followPkt.GlobalPktIndex, followPkt.dStartTime, followPkt.dStopTime);
                             qiprop7.UpdateTestResult(TestResult.PASS);
-                            qiprop7.UpdateTestDesc("Tester sent ADT/7o data packet at " + ModuleHelper.FormatTime(followPkt.dStartTime, Units.Micro));
+                            qiprop7.UpdateTestDesc("Tester sent ADT/7o data packet at " + ModuleHelper.FormatTime(followPkt.dStartTime, Units.MICRO));
                             qITest.AddTest(qiprop7);
 
                             // The Ext bit is read from the identification packet of the handshake
                             // phase, not from the illegal packet.
-                            QIMsg oIQIDMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(phase1, MsgType.QI_IDENTIFICATION_PACKET, 1);
+                            QIMsg oIQIDMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(phase1, MsgType.Identification, 1);
                             ObjComm.objhelper.VerifyIdentificationPacket(qiExtbit, oIQIDMsg, 1);
                             qITest.AddTest(qiExtbit);
 
@@ -191,7 +191,7 @@ namespace QiDataModel.QITestCasesV_1_3
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.error, testCase.TestId + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + ex);
             }
             return retResult;
         }

@@ -93,11 +93,11 @@ namespace QiDataModel.QITestCasesV_1_3
                     if (pkt07 != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(Byte1Configuration, pkt07.GlobalPktIndex, pkt07.dStartTime, pkt07.dStopTime);
-                        Byte1Configuration.UpdateTestResult(TestResult.Pass);
+                        Byte1Configuration.UpdateTestResult(TestResult.PASS);
                         Byte1Configuration.UpdateTestDesc("Tester sent Prop/7 data packet at " + ModuleHelper.FormatTime(pkt07.dStartTime, Units.Miliseconds));
                         qITest.AddTest(Byte1Configuration);
 
-                        QIMsg IDpkt = ObjComm.objhelper.GetExpectedPacketfromPhase(_packetsequence, MsgType.IDENT);
+                        QIMsg IDpkt = ObjComm.objhelper.GetExpectedPacketfromPhase(_packetsequence, MsgType.Identification);
                         // Verifies the extension bit field against IDPkt01.
                         ObjComm.objhelper.VerifyIdentificationPacket(icSpecifictbytes, IDpkt, (uint)(uint)(packetextfield.IDPkt01));
                         qITest.AddTest(icSpecifictbytes);
@@ -118,7 +118,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             // When no detachment is found, the result is a failure against the 28
                             // ms limit.
                             T_terminate.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                            T_terminate.UpdateTestResult(TestResult.Fail);
+                            T_terminate.UpdateTestResult(TestResult.FAIL);
                             qITest.AddTest(T_terminate);
                         }
                     }

@@ -93,11 +93,11 @@ namespace QiDataModel.QITestCasesV_1_3
                     if (pkt09 != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(Byte1Configuration, pkt09.GlobalPktIndex, pkt09.dStartTime, pkt09.dStopTime);
-                        Byte1Configuration.UpdateTestResult(TestResult.Pass);
+                        Byte1Configuration.UpdateTestResult(TestResult.PASS);
                         Byte1Configuration.UpdateTestDesc("Tester sent Prop/8 data packet at " + ModuleHelper.FormatTime(pkt09.dStartTime, Units.Miliseconds));
                         qITest.AddTest(Byte1Configuration);
 
-                        QIMsg IDpkt = ObjComm.objhelper.GetExpectedPacketfromPhase(_packetsequence, MsgType.IDENT);
+                        QIMsg IDpkt = ObjComm.objhelper.GetExpectedPacketfromPhase(_packetsequence, MsgType.Identification);
                         // Checks the identification packet's extension bit field against IDPkt01.
                         ObjComm.objhelper.VerifyIdentificationPacket(icSpecifictbytes, IDpkt, (uint)(uint)(packetextfield.IDPkt01));
                         qITest.AddTest(icSpecifictbytes);
@@ -116,7 +116,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         {
                             // No detachment is reported as T_terminate above 28 ms.
                             T_terminate.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                            T_terminate.UpdateTestResult(TestResult.Fail);
+                            T_terminate.UpdateTestResult(TestResult.FAIL);
                             qITest.AddTest(T_terminate);
                         }
                     }

@@ -98,11 +98,11 @@ namespace QiDataModel.QITestCasesV_1_3
                     if (pkt04 != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(Byte1Configuration, pkt04.GlobalPktIndex, pkt04.dStartTime, pkt04.dStopTime);
-                        Byte1Configuration.UpdateTestResult(TestResult.Pass);
+                        Byte1Configuration.UpdateTestResult(TestResult.PASS);
                         Byte1Configuration.UpdateTestDesc("Tester sent Prop/12 data packet at " + ModuleHelper.FormatTime(pkt04.dStartTime, Units.Miliseconds));
                         qITest.AddTest(Byte1Configuration);
 
-                        QIMsg IDpkt = ObjComm.objhelper.GetExpectedPacketfromPhase(_packetsequence, MsgType.IDENT);
+                        QIMsg IDpkt = ObjComm.objhelper.GetExpectedPacketfromPhase(_packetsequence, MsgType.Identification);
                         ObjComm.objhelper.VerifyIdentificationPacket(icSpecifictbytes, IDpkt, (uint)(uint)(packetextfield.IDPkt01));
                         qITest.AddTest(icSpecifictbytes);
 
@@ -123,7 +123,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             // A missing detachment is recorded as a failure against the 28 ms
                             // limit.
                             T_terminate.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                            T_terminate.UpdateTestResult(TestResult.Fail);
+                            T_terminate.UpdateTestResult(TestResult.FAIL);
                             qITest.AddTest(T_terminate);
                         }
                     }

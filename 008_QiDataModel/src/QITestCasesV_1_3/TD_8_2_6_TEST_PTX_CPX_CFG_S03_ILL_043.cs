@@ -109,11 +109,11 @@ namespace QiDataModel.QITestCasesV_1_3
                     if (pkt8 != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(Byte1Configuration, pkt8.GlobalPktIndex, pkt8.dStartTime, pkt8.dStopTime);
-                        Byte1Configuration.UpdateTestResult(TestResult.Pass);
+                        Byte1Configuration.UpdateTestResult(TestResult.PASS);
                         Byte1Configuration.UpdateTestDesc("Tester sent Prop/16 data packet at " + ModuleHelper.FormatTime(pkt8.dStartTime, Units.Miliseconds));
                         qITest.AddTest(Byte1Configuration);
 
-                        QIMsg IDpkt = ObjComm.objhelper.GetExpectedPacketfromPhase(_packetsequence, MsgType.IDENT);
+                        QIMsg IDpkt = ObjComm.objhelper.GetExpectedPacketfromPhase(_packetsequence, MsgType.Identification);
                         // The extension bit field must match IDPkt01; IDpkt may be null here.
                         ObjComm.objhelper.VerifyIdentificationPacket(icSpecifictbytes, IDpkt, (uint)(uint)(packetextfield.IDPkt01));
                         qITest.AddTest(icSpecifictbytes);
@@ -134,7 +134,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         {
                             // With no detachment found, the 28 ms limit is reported as exceeded.
                             T_terminate.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                            T_terminate.UpdateTestResult(TestResult.Fail);
+                            T_terminate.UpdateTestResult(TestResult.FAIL);
                             qITest.AddTest(T_terminate);
                         }
                     }

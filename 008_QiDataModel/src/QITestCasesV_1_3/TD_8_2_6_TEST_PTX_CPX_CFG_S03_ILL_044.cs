@@ -124,22 +124,22 @@ namespace QiDataModel.QITestCasesV_1_3
                 // Configuration is not sent and expected messages are collected for validation.
                 ObjComm.StartTestCase_V_1_3(
                     6,
-                    CoilType.PTx,
+                    CoilType.PTX,
                     SectionID.A7,
                     false, true,
                     prop);
 
                 // The order is near, a 500 ms wait, then close, so the packet goes out during
                 // identification.
-                ObjComm.Pol_UserInteractions(TestAction.MoveNear, CoilType.PTx);
+                ObjComm.Pol_UserInteractions(TestAction.MoveNear, CoilType.PTX);
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TestAction.MoveClose, CoilType.PTx);
+                ObjComm.Pol_UserInteractions(TestAction.MoveClose, CoilType.PTX);
                 // This waits for up to one minute for the status message of the proprietary
                 // packet.
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
 
                 // Only one helper is stored; validation reads index zero.
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PTx));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PTX));
             }
 
             // There is no try block here, so an exception stops Stop_Service from running and
@@ -206,12 +206,12 @@ namespace QiDataModel.QITestCasesV_1_3
                     if (msg != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(Manual_Prop_20, msg.GlobalPktIndex, msg.dStartTime, msg.dStopTime);
-                        Manual_Prop_20.UpdateTestResult(TestResult.Pass);
+                        Manual_Prop_20.UpdateTestResult(TestResult.PASS);
                         Manual_Prop_20.UpdateTestDesc("Tester sent Prop/20 data packet at " + ModuleHelper.FormatTime(msg.dStartTime, Units.TimeUs));
                         qITest.AddTest(Manual_Prop_20);
 
                         // No ID packet leaves extmsg null, and it is passed on unchanged.
-                        QIMsg extmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(qipc, MsgType.ID);
+                        QIMsg extmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(qipc, MsgType.Identification);
                         ObjComm.objhelper.VerifyIdentificationPacket(Manual_Ext_BitField, extmsg);
                         qITest.AddTest(Manual_Ext_BitField);
 
@@ -231,7 +231,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         {
                             // A missing termination phase is reported as a failure to detach.
                             Manual_T_Terminate.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                            Manual_T_Terminate.UpdateTestResult(TestResult.Fail);
+                            Manual_T_Terminate.UpdateTestResult(TestResult.FAIL);
                             qITest.AddTest(Manual_T_Terminate);
                         }
                     }
@@ -253,7 +253,7 @@ namespace QiDataModel.QITestCasesV_1_3
             catch (Exception ex)
             {
                 // Exceptions are only logged; partial sub-test results remain.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + ex);
             }
             return retVal;
         }

@@ -130,21 +130,21 @@ namespace QiDataModel.QITestCasesV_1_3
                     // can be validated.
                     ObjComm.StartTestCase_V_1_3(
                       6,
-                      CoilType.PTx,
+                      CoilType.PTX,
                       SectionID.A7,
                       false, true,
                       RandomPacket_PayLoad);
 
                     // The order is near, a 500 ms wait, then close, so the packet is sent while
                     // the receiver identifies.
-                    ObjComm.Pol_UserInteractions(TestAction.MoveNear, CoilType.PTx);
+                    ObjComm.Pol_UserInteractions(TestAction.MoveNear, CoilType.PTX);
                     ObjComm.WaitFor(500);
-                    ObjComm.Pol_UserInteractions(TestAction.MoveClose, CoilType.PTx);
+                    ObjComm.Pol_UserInteractions(TestAction.MoveClose, CoilType.PTX);
                     // This waits for up to one minute for the reserved-type status message.
                     ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
 
                     // A single helper is stored, and validation reads only index zero.
-                    qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PTx));
+                    qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PTX));
                 }
 
                 // Stop_Service is skipped when an exception occurs above, because the catch block
@@ -218,12 +218,12 @@ namespace QiDataModel.QITestCasesV_1_3
                     if (msg != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(Manual_Reserved_Packet, msg.GlobalPktIndex, msg.dStartTime, msg.dStopTime);
-                        Manual_Reserved_Packet.UpdateTestResult(TestResult.Pass);
+                        Manual_Reserved_Packet.UpdateTestResult(TestResult.PASS);
                         Manual_Reserved_Packet.UpdateTestDesc("Tester sent Reserved data packet at " + ModuleHelper.FormatTime(msg.dStartTime, Units.TimeUs));
                         qITest.AddTest(Manual_Reserved_Packet);
 
                         // extmsg is null when no ID packet was captured.
-                        QIMsg extmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(qipc, MsgType.ID);
+                        QIMsg extmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(qipc, MsgType.Identification);
                         ObjComm.objhelper.VerifyIdentificationPacket(Manual_Ext_BitField, extmsg);
                         qITest.AddTest(Manual_Ext_BitField);
 
@@ -242,7 +242,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         {
                             // No termination phase is counted as a failure to detach.
                             Manual_T_Terminate.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                            Manual_T_Terminate.UpdateTestResult(TestResult.Fail);
+                            Manual_T_Terminate.UpdateTestResult(TestResult.FAIL);
                             qITest.AddTest(Manual_T_Terminate);
                         }
                     }
@@ -263,7 +263,7 @@ namespace QiDataModel.QITestCasesV_1_3
             catch (Exception ex)
             {
                 // Errors are only logged, and sub-tests added before the exception remain.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + ex);
             }
             return retVal;
         }

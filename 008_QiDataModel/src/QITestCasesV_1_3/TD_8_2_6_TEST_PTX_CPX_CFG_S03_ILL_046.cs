@@ -125,17 +125,17 @@ namespace QiDataModel.QITestCasesV_1_3
 
                     ObjComm.StartTestCase_V_1_3(
                       6,
-                      CoilType.PTx,
+                      CoilType.PTX,
                       SectionID.A7,
                       false, true,
                       RandomPacket_PayLoad);
 
-                    ObjComm.Pol_UserInteractions(TestAction.MoveNear, CoilType.PTx);
+                    ObjComm.Pol_UserInteractions(TestAction.MoveNear, CoilType.PTX);
                     ObjComm.WaitFor(500);
-                    ObjComm.Pol_UserInteractions(TestAction.MoveClose, CoilType.PTx);
+                    ObjComm.Pol_UserInteractions(TestAction.MoveClose, CoilType.PTX);
                     ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
 
-                    qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PTx));
+                    qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PTX));
                 }
 
                 ObjComm.Stop_Service(testCase.TestId.ToString(), null);
@@ -200,11 +200,11 @@ namespace QiDataModel.QITestCasesV_1_3
                     if (msg != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(Manual_Reserved_Packet, msg.GlobalPktIndex, msg.dStartTime, msg.dStopTime);
-                        Manual_Reserved_Packet.UpdateTestResult(TestResult.Pass);
+                        Manual_Reserved_Packet.UpdateTestResult(TestResult.PASS);
                         Manual_Reserved_Packet.UpdateTestDesc("Tester sent Reserved data packet at " + ModuleHelper.FormatTime(msg.dStartTime, Units.TimeUs));
                         qITest.AddTest(Manual_Reserved_Packet);
 
-                        QIMsg extmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(qipc, MsgType.ID);
+                        QIMsg extmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(qipc, MsgType.Identification);
                         ObjComm.objhelper.VerifyIdentificationPacket(Manual_Ext_BitField, extmsg);
                         qITest.AddTest(Manual_Ext_BitField);
 
@@ -218,7 +218,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         else
                         {
                             Manual_T_Terminate.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                            Manual_T_Terminate.UpdateTestResult(TestResult.Fail);
+                            Manual_T_Terminate.UpdateTestResult(TestResult.FAIL);
                             qITest.AddTest(Manual_T_Terminate);
                         }
                     }
@@ -237,7 +237,7 @@ namespace QiDataModel.QITestCasesV_1_3
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + ex);
             }
             return retVal;
         }

@@ -132,22 +132,22 @@ namespace QiDataModel.QITestCasesV_1_3
                     // captured trace can be checked in ValidateTest.
                     ObjComm.StartTestCase_V_1_3(
                       6,
-                      CoilType.PTx,
+                      CoilType.PTX,
                       SectionID.A7,
                       false, true,
                       RandomPacket_PayLoad);
 
                     // The coil is moved near, held for 500 ms, then moved close, so the receiver
                     // starts identification while the tester has the packet queued.
-                    ObjComm.Pol_UserInteractions(TestAction.MoveNear, CoilType.PTx);
+                    ObjComm.Pol_UserInteractions(TestAction.MoveNear, CoilType.PTX);
                     ObjComm.WaitFor(500);
-                    ObjComm.Pol_UserInteractions(TestAction.MoveClose, CoilType.PTx);
+                    ObjComm.Pol_UserInteractions(TestAction.MoveClose, CoilType.PTX);
                     // This blocks for up to one minute until the status message built from the
                     // reserved type is seen or the wait ends.
                     ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
 
                     // Only one helper is added per run, and ValidateTest reads only index zero.
-                    qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PTx));
+                    qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PTX));
                 }
 
                 // Stop_Service runs even when the case is not selected, but it is skipped if
@@ -223,13 +223,13 @@ namespace QiDataModel.QITestCasesV_1_3
                     if (msg != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(Manual_Reserved_Packet, msg.GlobalPktIndex, msg.dStartTime, msg.dStopTime);
-                        Manual_Reserved_Packet.UpdateTestResult(TestResult.Pass);
+                        Manual_Reserved_Packet.UpdateTestResult(TestResult.PASS);
                         Manual_Reserved_Packet.UpdateTestDesc("Tester sent Reserved data packet at " + ModuleHelper.FormatTime(msg.dStartTime, Units.TimeUs));
                         qITest.AddTest(Manual_Reserved_Packet);
 
                         // extmsg may be null if no ID packet was captured, so
                         // VerifyIdentificationPacket has to handle that case.
-                        QIMsg extmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(qipc, MsgType.ID);
+                        QIMsg extmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(qipc, MsgType.Identification);
                         ObjComm.objhelper.VerifyIdentificationPacket(Manual_Ext_BitField, extmsg);
                         qITest.AddTest(Manual_Ext_BitField);
 
@@ -248,7 +248,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         {
                             // Finding no termination phase is counted as a failure to detach.
                             Manual_T_Terminate.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                            Manual_T_Terminate.UpdateTestResult(TestResult.Fail);
+                            Manual_T_Terminate.UpdateTestResult(TestResult.FAIL);
                             qITest.AddTest(Manual_T_Terminate);
                         }
                     }
@@ -271,7 +271,7 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 // Exceptions are logged only; the sub-tests added so far are kept and the method
                 // returns false.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + ex);
             }
             return retVal;
         }

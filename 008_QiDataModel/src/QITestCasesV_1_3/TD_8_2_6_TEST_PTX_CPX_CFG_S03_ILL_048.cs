@@ -79,15 +79,15 @@ namespace QiDataModel.QITestCasesV_1_3
                 // The section passed here is TEST_PTX_CPX_CFG_S04_OPT_001 rather than an S03
                 // section, and the count argument is -1, while the optional-section test passes
                 // true and 4.
-                ObjComm.StartTestCase_V_1_3((int)QITestCases.testCaseType.Other, CoilType.PTx, SectionID.TEST_PTX_CPX_CFG_S04_OPT_001, false, true, customData, false, -1, true, 0, false, false);
-                ObjComm.Pol_UserInteractions(TestAction.TestStart, CoilType.PTx);
+                ObjComm.StartTestCase_V_1_3((int)QITestCases.testCaseType.Other, CoilType.PTX, SectionID.TEST_PTX_CPX_CFG_S04_OPT_001, false, true, customData, false, -1, true, 0, false, false);
+                ObjComm.Pol_UserInteractions(TestAction.TestStart, CoilType.PTX);
                 // The stop request follows the start after 500 ms; capture continues afterwards in
                 // waitforvalidMsgs, which waits for the status message built from the same random
                 // packet.
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TestAction.TestStop, CoilType.PTx);
+                ObjComm.Pol_UserInteractions(TestAction.TestStop, CoilType.PTX);
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PTx));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PTX));
             }
             ObjComm.Stop_Service(testCase.TestId.ToString(), null, false);
             // Always returns false; the pass or fail outcome is recorded in
@@ -155,19 +155,19 @@ namespace QiDataModel.QITestCasesV_1_3
                         ModuleHelper.Map_TestResult_Index_Timing(testresultReserved, _qImsgreserved.GlobalPktIndex, _qImsgreserved.dStartTime,
                             _qImsgreserved.dStopTime);
                         testresultReserved.UpdateTestResult(TestResult.PASS);
-                        testresultReserved.UpdateTestDesc("Tester sent Reserved data packet at " + ModuleHelper.FormatTime(_qImsgreserved.dStartTime, Units.MilliSeconds));
+                        testresultReserved.UpdateTestDesc("Tester sent Reserved data packet at " + ModuleHelper.FormatTime(_qImsgreserved.dStartTime, Units.Milli_Seconds));
                         qITest.AddTest(testresultReserved);
 
                         //Verification of Identification Packet
-                        QIMsg _qiMsgidification = ObjComm.objhelper.GetExpectedPacketfromPhase(_qIphase, MsgType.ID);
-                        ObjComm.objhelper.VerifyIdentificationPacket(testresultExt, _qiMsgidification, (int)CoilType.PTx);
+                        QIMsg _qiMsgidification = ObjComm.objhelper.GetExpectedPacketfromPhase(_qIphase, MsgType.Identification);
+                        ObjComm.objhelper.VerifyIdentificationPacket(testresultExt, _qiMsgidification, (int)CoilType.PTX);
                         qITest.AddTest(testresultExt);
                         //Verification of Tterminate
                         QIPhaseControl _qIphaseDetachment = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl,
                           Phase_Type.Detachment, _qIphase.index, 1, MsgType.RSI);
                         if (_qIphaseDetachment != null)
                         {
-                            QIMsg _qImsgEPT = ObjComm.objhelper.GetExpectedPacketfromPhase(_qIphaseDetachment, MsgType.EPT);
+                            QIMsg _qImsgEPT = ObjComm.objhelper.GetExpectedPacketfromPhase(_qIphaseDetachment, MsgType.EndPowerTransfer);
                             // T_terminate is measured between the reserved packet and the End
                             // Power Transfer packet of the detachment phase.
                             ObjComm.objhelper.GetT_terminate(testresultTterminate, _qImsgEPT, _qImsgreserved);
@@ -205,7 +205,7 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 // Exceptions are only logged; subtests added before the throw stay in qITest and
                 // the method still returns false.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error_Log, this.testCase.TestId + "--> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR_LOG, this.testCase.TestId + "--> ValidateTest()" + ex);
             }
             return result;
         }

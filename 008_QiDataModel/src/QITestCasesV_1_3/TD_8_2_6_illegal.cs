@@ -184,11 +184,11 @@ namespace QiDataModel.QITestCasesV_1_3
                 QIPhaseControl PowerTransferPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Configuration, 0, 2, MsgType.POWER_TRANSFER);
                 if (PowerTransferPhase != null)
                 {
-                    QIMsg PowerTransferMsgs = ObjComm.objhelper.GetExpectedPacketfromPhase(PowerTransferPhase, MsgType.CFG, 1);
+                    QIMsg PowerTransferMsgs = ObjComm.objhelper.GetExpectedPacketfromPhase(PowerTransferPhase, MsgType.Configuration, 1);
                     if (PowerTransferMsgs != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(_ValidateResult, PowerTransferMsgs.GlobalPktIndex, PowerTransferMsgs.dStartTime, PowerTransferMsgs.dStopTime);
-                        _ValidateResult.UpdateTestResult(TestResult.Pass);
+                        _ValidateResult.UpdateTestResult(TestResult.PASS);
                         _ValidateResult.UpdateTestDesc("Tester sent CFG data packet at " + ModuleHelper.FormatTime(PowerTransferMsgs.dStartTime));
                         qITest.AddTest(_ValidateResult);
 
@@ -215,7 +215,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             // With no Detach phase at all, the termination time is failed outright
                             // instead of being measured.
                             _IDReturnTime.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                            _IDReturnTime.UpdateTestResult(TestResult.Fail);
+                            _IDReturnTime.UpdateTestResult(TestResult.FAIL);
                             qITest.AddTest(_IDReturnTime);
                         }
                     }
@@ -231,14 +231,14 @@ namespace QiDataModel.QITestCasesV_1_3
                     // When no expected phase is found, the capture is still checked for
                     // termination, using the length of the CFG packet type to recognise the sent
                     // packet.
-                    ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(_ValidateResult, qIvalidationhelper,(int)AppFrameWork.EnumHelper.GetMsgLengthfromEnum(MsgType.CFG));
+                    ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(_ValidateResult, qIvalidationhelper,(int)AppFrameWork.EnumHelper.GetMsgLengthfromEnum(MsgType.Configuration));
                     qITest.AddTest(_ValidateResult);
                 }
 
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> " + "ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> " + "ValidateTest()" + ex);
             }
 
             return status;
@@ -256,7 +256,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
             // One element tracks whether the tester has sent the CFG packet, and the panel text
             // asks the user to adjust the coil until it has.
-            StatusMessageElement _msg_SS_PROP = new StatusMessageElement(MsgType.CFG, false, 1, MsgDecodedEnum.ReceivedExptdContent);
+            StatusMessageElement _msg_SS_PROP = new StatusMessageElement(MsgType.Configuration, false, 1, MsgDecodedEnum.ReceivedExptdContent);
             _msg_SS_PROP.strReceivedExpData = "Tester sent Configuration data packet.";
             _msg_SS_PROP.strNotreceivedExpData = "Tester yet to send Configuration data packet, please adjust the coil!";
             _lstSmgs.Add(_msg_SS_PROP);
@@ -436,7 +436,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         if (cfgpackets != null)
                         {
                             ModuleHelper.Map_TestResult_Index_Timing(_ValidateResult, cfgpackets.GlobalPktIndex, cfgpackets.dStartTime, cfgpackets.dStopTime);
-                            _ValidateResult.UpdateTestResult(TestResult.Pass);
+                            _ValidateResult.UpdateTestResult(TestResult.PASS);
                             _ValidateResult.UpdateTestDesc("Tester sent ADT/4o data packet at " + ModuleHelper.FormatTime(cfgpackets.dStartTime));
                             qITest.AddTest(_ValidateResult);
 
@@ -459,7 +459,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             else
                             {
                                 _IDReturnTime.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                                _IDReturnTime.UpdateTestResult(TestResult.Fail);
+                                _IDReturnTime.UpdateTestResult(TestResult.FAIL);
                                 qITest.AddTest(_IDReturnTime);
                             }
                         }
@@ -491,7 +491,7 @@ namespace QiDataModel.QITestCasesV_1_3
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> " + "ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> " + "ValidateTest()" + ex);
             }
 
             return status;
@@ -683,7 +683,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         if (cfgpackets != null)
                         {
                             ModuleHelper.Map_TestResult_Index_Timing(_ValidateResult, cfgpackets.GlobalPktIndex, cfgpackets.dStartTime, cfgpackets.dStopTime);
-                            _ValidateResult.UpdateTestResult(TestResult.Pass);
+                            _ValidateResult.UpdateTestResult(TestResult.PASS);
                             _ValidateResult.UpdateTestDesc("Tester sent ADT/4e data packet at " + ModuleHelper.FormatTime(cfgpackets.dStartTime));
                             qITest.AddTest(_ValidateResult);
 
@@ -705,7 +705,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             else
                             {
                                 _IDReturnTime.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                                _IDReturnTime.UpdateTestResult(TestResult.Fail);
+                                _IDReturnTime.UpdateTestResult(TestResult.FAIL);
                                 qITest.AddTest(_IDReturnTime);
                             }
                         }
@@ -737,7 +737,7 @@ namespace QiDataModel.QITestCasesV_1_3
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> " + "ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> " + "ValidateTest()" + ex);
             }
 
             return status;
@@ -926,7 +926,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     if (cfgpackets != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(_ValidateResult, cfgpackets.GlobalPktIndex, cfgpackets.dStartTime, cfgpackets.dStopTime);
-                        _ValidateResult.UpdateTestResult(TestResult.Pass);
+                        _ValidateResult.UpdateTestResult(TestResult.PASS);
                         _ValidateResult.UpdateTestDesc("Tester sent Prop/3 data packet at " + ModuleHelper.FormatTime(cfgpackets.dStartTime));
                         qITest.AddTest(_ValidateResult);
 
@@ -949,7 +949,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         else
                         {
                             _IDReturnTime.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                            _IDReturnTime.UpdateTestResult(TestResult.Fail);
+                            _IDReturnTime.UpdateTestResult(TestResult.FAIL);
                             qITest.AddTest(_IDReturnTime);
                         }
                     }
@@ -971,7 +971,7 @@ namespace QiDataModel.QITestCasesV_1_3
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> " + "ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> " + "ValidateTest()" + ex);
             }
 
             return status;

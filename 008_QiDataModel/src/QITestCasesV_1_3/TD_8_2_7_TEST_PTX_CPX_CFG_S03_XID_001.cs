@@ -80,21 +80,21 @@ namespace QiDataModel.QITestCasesV_1_3
                 // so the order of these two steps sets the byte layout sent to
                 // StartTestCase_V_1_3.
                 byData = ObjComm.EnumDecodeV_1_3(AdditionalTestcasesEnum_V_1_3.XID);
-                byData.AddRange(ObjComm.objhelper.UpdatePayload((byte)MsgType.XID));
+                byData.AddRange(ObjComm.objhelper.UpdatePayload((byte)MsgType.ExtendedIdentificationPacket));
 
 
-                ObjComm.StartTestCase_V_1_3(7, CoilType.PTx, SectionID.CPX, false, true, byData);
+                ObjComm.StartTestCase_V_1_3(7, CoilType.PTX, SectionID.CPX, false, true, byData);
                 // The device is placed, given 500 ms, then removed before capture is awaited, so
                 // the removal happens inside the capture window.
-                ObjComm.Pol_UserInteractions(TestAction.Interact, CoilType.PTx);
+                ObjComm.Pol_UserInteractions(TestAction.Interact, CoilType.PTX);
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TestAction.Remove, CoilType.PTx);
+                ObjComm.Pol_UserInteractions(TestAction.Remove, CoilType.PTX);
                 // Unlike the illegal-packet cases, no status messages are passed here, so the
                 // operator gets no per-packet prompt while waiting.
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount);
                 // Only the first capture is graded by ValidateTest, so a second run on the same
                 // instance appends a helper that is never read.
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PTx));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PTX));
             }
             ObjComm.Stop_Service(testCase.TestId.ToString());
             // Always returns false; the outcome is carried by the TestResultObject, not by this
@@ -117,7 +117,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Error);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.ERROR);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
 
                 }
@@ -142,27 +142,27 @@ namespace QiDataModel.QITestCasesV_1_3
                 
                 // The phase lookup starts at index 0 and is keyed on XID, so every packet below is
                 // searched in that phase only.
-                QIPhaseControl phase_Cfg = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.POWER_TRANSFER, 0, 0, MsgType.XID);
+                QIPhaseControl phase_Cfg = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 0, MsgType.ExtendedIdentificationPacket);
                 if (phase_Cfg != null)
                 {
-                    QIMsg configPkt = ObjComm.objhelper.GetExpectedPacketfromPhase(phase_Cfg, MsgType.CFG, 1);
-                    QIMsg cfg_xidpkt = ObjComm.objhelper.GetExpectedPacketfromPhase(phase_Cfg, MsgType.XID, 1);
+                    QIMsg configPkt = ObjComm.objhelper.GetExpectedPacketfromPhase(phase_Cfg, MsgType.Configuration, 1);
+                    QIMsg cfg_xidpkt = ObjComm.objhelper.GetExpectedPacketfromPhase(phase_Cfg, MsgType.ExtendedIdentificationPacket, 1);
                    
                     if (configPkt != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(s1, configPkt.GlobalPktIndex, configPkt.dStartTime, configPkt.dStopTime);
                         s1.UpdateTestDesc("Tester sent configuration packet");
-                        s1.UpdateTestResult(TestResult.Pass);
+                        s1.UpdateTestResult(TestResult.PASS);
                         qITest.AddTest(s1);
                     }
                     else
                     {
-                        s1.UpdateTestResult(TestResult.Fail);
+                        s1.UpdateTestResult(TestResult.FAIL);
                         s1.UpdateTestDesc("Tester unable to send configuration packet ,Verify the setup and rerun");
                         qITest.AddTest(s1);
                     }
 
-                    QIMsg idpkt = ObjComm.objhelper.GetExpectedPacketfromPhase(phase_Cfg, MsgType.ID, 1);
+                    QIMsg idpkt = ObjComm.objhelper.GetExpectedPacketfromPhase(phase_Cfg, MsgType.Identification, 1);
                     // VerifyIdentificationPacket grades s2 itself, including the case where idpkt
                     // is null.
                     ObjComm.objhelper.VerifyIdentificationPacket(s2, idpkt, 1);
@@ -172,7 +172,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     if (cfg_xidpkt != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(s3, cfg_xidpkt.GlobalPktIndex, cfg_xidpkt.dStartTime, cfg_xidpkt.dStopTime);
-                        s3.UpdateTestResult(TestResult.Pass);
+                        s3.UpdateTestResult(TestResult.PASS);
                         s3.UpdateTestDesc("Tester sent XID packet at " + ModuleHelper.FormatTime(cfg_xidpkt.dStartTime));
                         qITest.AddTest(s3);
                     }
@@ -180,7 +180,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     {
                         // A missing XID packet is graded Error, not Fail, because it points at the
                         // tester or setup rather than the device.
-                        s3.UpdateTestResult(TestResult.Error);
+                        s3.UpdateTestResult(TestResult.ERROR);
                         s3.UpdateTestDesc("Tester unable able to send XID packet ,Verify the setup and rerun");
                         qITest.AddTest(s3);
                     }
@@ -188,7 +188,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
                     // Without the phase only s3 is reported; s1 and s2 are not added at all.
-                    s3.UpdateTestResult(TestResult.Error);
+                    s3.UpdateTestResult(TestResult.ERROR);
                     s3.UpdateTestDesc("Tester unable to send XID data packet");
                     qITest.AddTest(s3);
                 }
@@ -207,7 +207,7 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> _Elements = new List<StatusMessageElement> { };
-            StatusMessageElement e1 = new StatusMessageElement(MsgType.XID, false, 1, MsgDecodedEnum.E_NONE);
+            StatusMessageElement e1 = new StatusMessageElement(MsgType.ExtendedIdentificationPacket, false, 1, MsgDecodedEnum.E_NONE);
             e1.strReceivedExpData = "Tester sent XID data packet.";
             e1.strNotreceivedExpData = "Tester yet to send XID data packet, please adjust the coil!";
             _Elements.Add(e1);

@@ -111,7 +111,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // An empty capture list means nothing was recorded, either because the case
                     // was not selected or because capture failed. It is reported as a failure.
-                    testCase.TestResultObject.UpdateTestResult(TestResult.TR_FAIL);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -134,20 +134,20 @@ namespace QiDataModel.QITestCasesV_1_3
                 QIPhaseControl configPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Identification, 0);
                 if (configPhase != null)
                 {
-                    QIMsg ssPkt = ObjComm.objhelper.GetExpectedPacketfromPhase(configPhase, MsgType.ID, 1);
+                    QIMsg ssPkt = ObjComm.objhelper.GetExpectedPacketfromPhase(configPhase, MsgType.Identification, 1);
                     // This takes the packet that comes right after the first ID packet. A Signal
                     // Strength packet there means the illegal packet was injected. If there is no
                     // packet, the null-conditional makes the check false and control goes to the
                     // termination check below instead of throwing.
                     QIMsg ssPkt_Rsp = ObjComm.objhelper.GetImmediateQImsg(qIvalidationhelper.qIMsgs, ssPkt, false, MsgDecodedEnum.MR1_BACKSCATTER_MESSAGING);
-                    if ((ssPkt_Rsp?.msgType == MsgType.SS))
+                    if ((ssPkt_Rsp?.msgType == MsgType.SignalStrength))
                     {
                        
                         // This searches for a Ping phase after the Identification phase's index.
                         // The injected Signal Strength packet is read from there, and its timing
                         // is the start point for T_terminate.
-                        QIPhaseControl idPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Ping, configPhase.index, 1);
-                        QIMsg idPkt = ObjComm.objhelper.GetExpectedPacketfromPhase(idPhase, MsgType.SS,1);
+                        QIPhaseControl idPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Ping_Phase, configPhase.index, 1);
+                        QIMsg idPkt = ObjComm.objhelper.GetExpectedPacketfromPhase(idPhase, MsgType.SignalStrength,1);
                         if (idPkt != null)
                         {
                             // The subtest is tied to the packet's global index and its time span
@@ -159,13 +159,13 @@ namespace QiDataModel.QITestCasesV_1_3
                             // can show a number other than the one compared.
                             if (matchStatus.DecodedVal == 226)
                             {
-                                ttest.UpdateTestResult(TestResult.TR_PASS);
+                                ttest.UpdateTestResult(TestResult.PASS);
                                 ttest.UpdateTestDesc("Tester sent SS data packet with payload as 0x" + matchStatus.ParamValue.ToString("X") + "at " + ModuleHelper.FormatTime(idPkt.dStartTime));
 
                             }
                             else
                             {
-                                ttest.UpdateTestResult(TestResult.TR_FAIL);
+                                ttest.UpdateTestResult(TestResult.FAIL);
                                 ttest.UpdateTestDesc("Tester sent SS data packet with payload as 0x" + matchStatus.ParamValue.ToString("X") + "at " + ModuleHelper.FormatTime(idPkt.dStartTime));
                             }
                             qITest.AddTest(ttest);
@@ -197,7 +197,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         }
                         else
                         {
-                            ttest.UpdateTestResult(TestResult.TR_FAIL);
+                            ttest.UpdateTestResult(TestResult.FAIL);
                             ttest.UpdateTestDesc("Tester unable to send Signal strength packet in place of Identification packet,Verify the setup and rerun");
                             qITest.AddTest(ttest);
                         }
@@ -207,13 +207,13 @@ namespace QiDataModel.QITestCasesV_1_3
                         // If the injected packet is not found where it is expected, the
                         // transmitter may already have ended the transfer. This helper judges that
                         // path, using the length of an SS packet.
-                        ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(ttest, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.SS));
+                        ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(ttest, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.SignalStrength));
                         qITest.AddTest(ttest);
                     }
                 }
                 else
                 {
-                    ttest.UpdateTestResult(TestResult.TR_FAIL);
+                    ttest.UpdateTestResult(TestResult.FAIL);
                     ttest.UpdateTestDesc("Tester unable to enter configuration phase, Verify the setup and rerun");
                     qITest.AddTest(ttest);
                 }
@@ -236,7 +236,7 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> slist = new List<StatusMessageElement>();
-            StatusMessageElement s1 = new StatusMessageElement(MsgType.SS, false, 1, MsgDecodedEnum.MR1_BACKSCATTER_MESSAGING);
+            StatusMessageElement s1 = new StatusMessageElement(MsgType.SignalStrength, false, 1, MsgDecodedEnum.MR1_BACKSCATTER_MESSAGING);
             s1.strReceivedExpData = "Tester sent SS data packet.";
             s1.strNotreceivedExpData = "Tester yet to send SS data packet, please adjust the coil!";
             slist.Add(s1);
@@ -327,7 +327,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.TR_FAIL);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -345,7 +345,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 QIPhaseControl configPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Configuration, 0);
                 if (configPhase != null)
                 {
-                    QIMsg eptPkt = ObjComm.objhelper.GetExpectedPacketfromPhase(configPhase, MsgType.EPT, 1);
+                    QIMsg eptPkt = ObjComm.objhelper.GetExpectedPacketfromPhase(configPhase, MsgType.EndPowerTransfer, 1);
                     if (eptPkt != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(ttest, eptPkt.GlobalPktIndex, eptPkt.dStartTime, eptPkt.dStopTime);
@@ -355,13 +355,13 @@ namespace QiDataModel.QITestCasesV_1_3
                         // afterwards.
                         if (matchStatus.DecodedVal == 0)
                         {
-                            ttest.UpdateTestResult(TestResult.TR_PASS);
+                            ttest.UpdateTestResult(TestResult.PASS);
                             ttest.UpdateTestDesc("Tester sent EPT/null data packet at " + ModuleHelper.FormatTime(eptPkt.dStartTime));
 
                         }
                         else
                         {
-                            ttest.UpdateTestResult(TestResult.TR_FAIL);
+                            ttest.UpdateTestResult(TestResult.FAIL);
                             ttest.UpdateTestDesc("Tester unable to send EPT/null data packet");
                         }
                         qITest.AddTest(ttest);
@@ -391,7 +391,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     }
                     else
                     {
-                        ttest.UpdateTestResult(TestResult.TR_FAIL);
+                        ttest.UpdateTestResult(TestResult.FAIL);
                         ttest.UpdateTestDesc("Tester unable to send EPT packet,Verify the setup and rerun");
                         qITest.AddTest(ttest);
                     }
@@ -401,7 +401,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     // If there is no Configuration phase, the transmitter may have stopped
                     // earlier. This path is judged by the termination helper, using the EPT packet
                     // length.
-                    ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(ttest,qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.EPT));
+                    ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(ttest,qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.EndPowerTransfer));
                     qITest.AddTest(ttest);
                 }
 
@@ -418,7 +418,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> slist = new List<StatusMessageElement>();
             // This must stay in step with the EPT payload chosen in ExecuteTestcase.
-            StatusMessageElement s1 = new StatusMessageElement(MsgType.EPT, false, 1, MsgDecodedEnum.MR1_BACKSCATTER_MESSAGING);
+            StatusMessageElement s1 = new StatusMessageElement(MsgType.EndPowerTransfer, false, 1, MsgDecodedEnum.MR1_BACKSCATTER_MESSAGING);
             s1.strReceivedExpData = "Tester sent EPT data packet.";
             s1.strNotreceivedExpData = "Tester yet to send EPT data packet, please adjust the coil!";
             slist.Add(s1);
@@ -508,7 +508,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.TR_FAIL);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -524,7 +524,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 QIPhaseControl configPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Configuration, 0);
                 if (configPhase != null)
                 {
-                    QIMsg rp8Pkt = ObjComm.objhelper.GetExpectedPacketfromPhase(configPhase, MsgType.RP8, 1);
+                    QIMsg rp8Pkt = ObjComm.objhelper.GetExpectedPacketfromPhase(configPhase, MsgType.RECEIVED_POWER_PKT_8BIT, 1);
                     if (rp8Pkt != null)
                     {
                         // In this class the check reads ParamValue of the "optional" element, not
@@ -535,13 +535,13 @@ namespace QiDataModel.QITestCasesV_1_3
                         // hex as 0x63.
                         if (matchStatus.ParamValue == 99)
                         {
-                            ttest.UpdateTestResult(TestResult.TR_PASS);
+                            ttest.UpdateTestResult(TestResult.PASS);
                             ttest.UpdateTestDesc("Tester sent RP8 data packet with payload as 0x" + matchStatus.ParamValue.ToString("X") +" at " + ModuleHelper.FormatTime(rp8Pkt.dStartTime));
 
                         }
                         else
                         {
-                            ttest.UpdateTestResult(TestResult.TR_FAIL);
+                            ttest.UpdateTestResult(TestResult.FAIL);
                             ttest.UpdateTestDesc("Tester sent RP8 data packet with payload as 0x" + matchStatus.ParamValue.ToString("X") + " at " + ModuleHelper.FormatTime(rp8Pkt.dStartTime));
                         }
                         qITest.AddTest(ttest);
@@ -567,7 +567,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     }
                     else
                     {
-                        ttest.UpdateTestResult(TestResult.TR_FAIL);
+                        ttest.UpdateTestResult(TestResult.FAIL);
                         ttest.UpdateTestDesc("Tester unable to send RP8 packet,Verify the setup and rerun");
                         qITest.AddTest(ttest);
                     }
@@ -576,7 +576,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // If there is no Configuration phase, the termination helper judges the run,
                     // using the RP8 packet length.
-                    ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(ttest, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.RP8));
+                    ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(ttest, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.RECEIVED_POWER_PKT_8BIT));
                     qITest.AddTest(ttest);
                 }
 
@@ -592,7 +592,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> slist = new List<StatusMessageElement>();
             // This must match the RP8 payload injected in ExecuteTestcase.
-            StatusMessageElement s1 = new StatusMessageElement(MsgType.RP8, false, 1, MsgDecodedEnum.MR1_BACKSCATTER_MESSAGING);
+            StatusMessageElement s1 = new StatusMessageElement(MsgType.RECEIVED_POWER_PKT_8BIT, false, 1, MsgDecodedEnum.MR1_BACKSCATTER_MESSAGING);
             s1.strReceivedExpData = "Tester sent RP8 data packet.";
             s1.strNotreceivedExpData = "Tester yet to send RP8 data packet, please adjust the coil!";
             slist.Add(s1);
@@ -680,7 +680,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.TR_FAIL);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -697,7 +697,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 QIPhaseControl configPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Configuration, 0);
                 if (configPhase != null)
                 {
-                    QIMsg chsPkt = ObjComm.objhelper.GetExpectedPacketfromPhase(configPhase, MsgType.CHS, 1);
+                    QIMsg chsPkt = ObjComm.objhelper.GetExpectedPacketfromPhase(configPhase, MsgType.CHARGE_STATUS, 1);
                     if (chsPkt != null)
                     {
                         QIMsgElement matchStatus = ObjComm.objhelper.GetQIdecodedElement(chsPkt.iMsgElements, MsgDecodedEnum.cs);
@@ -706,13 +706,13 @@ namespace QiDataModel.QITestCasesV_1_3
                         // written to the report shows ParamValue.
                         if (matchStatus.DecodedVal == 82)
                         {
-                            ttest.UpdateTestResult(TestResult.TR_PASS);
+                            ttest.UpdateTestResult(TestResult.PASS);
                             ttest.UpdateTestDesc("Tester sent CHS data packet with payload as 0x" + matchStatus.ParamValue.ToString("X") + "at " + ModuleHelper.FormatTime(chsPkt.dStartTime));
 
                         }
                         else
                         {
-                            ttest.UpdateTestResult(TestResult.TR_FAIL);
+                            ttest.UpdateTestResult(TestResult.FAIL);
                             ttest.UpdateTestDesc("Tester sent CHS data packet with payload as 0x" + matchStatus.ParamValue.ToString("X") + "at " + ModuleHelper.FormatTime(chsPkt.dStartTime));
                         }
                         qITest.AddTest(ttest);
@@ -740,7 +740,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     }
                     else
                     {
-                        ttest.UpdateTestResult(TestResult.TR_FAIL);
+                        ttest.UpdateTestResult(TestResult.FAIL);
                         ttest.UpdateTestDesc("Tester unable to send CHS packet,Verify the setup and rerun");
                         qITest.AddTest(ttest);
                     }
@@ -749,7 +749,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // If there is no Configuration phase, the termination helper judges the run,
                     // using the CHS packet length.
-                    ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(ttest, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.CHS));
+                    ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(ttest, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.CHARGE_STATUS));
                     qITest.AddTest(ttest);
                 }
 
@@ -765,7 +765,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> slist = new List<StatusMessageElement>();
             // This must match the CHS payload injected in ExecuteTestcase.
-            StatusMessageElement s1 = new StatusMessageElement(MsgType.CHS, false, 1, MsgDecodedEnum.MR1_BACKSCATTER_MESSAGING);
+            StatusMessageElement s1 = new StatusMessageElement(MsgType.CHARGE_STATUS, false, 1, MsgDecodedEnum.MR1_BACKSCATTER_MESSAGING);
             s1.strReceivedExpData = "Tester sent CHS data packet.";
             s1.strNotreceivedExpData = "Tester yet to send CHS data packet, please adjust the coil!";
             slist.Add(s1);

@@ -86,7 +86,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 QIPhaseControl qIPhaseControl_ = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.illegalpacket1, 0, 1);
                 if (qIPhaseControl_ != null)
                 {
-                    QIMsg qiMessage = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControl_, MsgType.CE, 1);
+                    QIMsg qiMessage = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControl_, MsgType.ControlError, 1);
                     if (qiMessage != null)
                     {
                         // Timing is mapped from the CE packet itself, because no adjacency to a
@@ -95,7 +95,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         TestCaserslt.UpdateTestResult(TestResult.PASS);
                         TestCaserslt.UpdateTestDesc("Tester sent CE data packet at " + ModuleHelper.FormatTime(qiMessage.dStartTime, Units.microsecond));
                         qITest.AddTest(TestCaserslt);
-                        QIPhaseControl qiphasetemp = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer, qIPhaseControl_.index, 1);
+                        QIPhaseControl qiphasetemp = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, qIPhaseControl_.index, 1);
                         if (qiphasetemp != null)
                         {
                             QIMsg dummyMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(qiphasetemp, MsgType.LOC, 1);
@@ -120,13 +120,13 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // This uses the CFG variant of the termination check, unlike the _Neg variant
                     // in the DSR and NEGO cases.
-                    ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(TestCaserslt, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.CE));
+                    ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(TestCaserslt, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.ControlError));
                     qITest.AddTest(TestCaserslt);
                 }
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + ex);
             }
             return bResult;
         }
@@ -134,7 +134,7 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> lsmsg = new List<StatusMessageElement>();
-            StatusMessageElement ste_One = new StatusMessageElement(MsgType.CE, false, 1) { strReceivedExpData = "Tester sent CE data packet.", strNotreceivedExpData = "Tester yet to send CE data packet, please adjust the coil!" };
+            StatusMessageElement ste_One = new StatusMessageElement(MsgType.ControlError, false, 1) { strReceivedExpData = "Tester sent CE data packet.", strNotreceivedExpData = "Tester yet to send CE data packet, please adjust the coil!" };
             lsmsg.Add(ste_One);
             // Only one status element is expected, so the count is 1.
             StatusMessage sm = new StatusMessage(lsmsg, 1);

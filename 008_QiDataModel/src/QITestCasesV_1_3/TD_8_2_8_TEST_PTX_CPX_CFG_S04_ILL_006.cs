@@ -147,7 +147,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                     
                    
-                    QIMsg expGRQ = ObjComm.objhelper.GetExpectedPacketfromPhase(powerTransfer, MsgType.GRQ);
+                    QIMsg expGRQ = ObjComm.objhelper.GetExpectedPacketfromPhase(powerTransfer, MsgType.GeneralRequest);
 
                     if (expGRQ != null)
                     {
@@ -159,12 +159,12 @@ namespace QiDataModel.QITestCasesV_1_3
                         if (decodedElement.DecodedVal == 0x31)
                         {
                             testResult.UpdateTestResult(TestResult.PASS);
-                            testResult.UpdateTestDesc(String.Format("Tester sent GRQ data packet with payload as 0x" + decodedElement.ParamValue.ToString("X") + "at " + ModuleHelper.FormatTime(expGRQ.dStartTime, Units.MILLISEC)), -1);
+                            testResult.UpdateTestDesc(String.Format("Tester sent GRQ data packet with payload as 0x" + decodedElement.ParamValue.ToString("X") + "at " + ModuleHelper.FormatTime(expGRQ.dStartTime, Units.MILLI_SEC)), -1);
                         }
                         else
                         {
                             testResult.UpdateTestResult(TestResult.FAIL_EXECUTION);
-                            testResult.UpdateTestDesc(String.Format("Tester sent GRQ data packet with payload as 0x" + decodedElement.ParamValue.ToString("X") + "at " + ModuleHelper.FormatTime(expGRQ.dStartTime, Units.MILLISEC)), -1);
+                            testResult.UpdateTestDesc(String.Format("Tester sent GRQ data packet with payload as 0x" + decodedElement.ParamValue.ToString("X") + "at " + ModuleHelper.FormatTime(expGRQ.dStartTime, Units.MILLI_SEC)), -1);
                         }
 
                         qITest.AddTest(testResult);
@@ -200,7 +200,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(testResult, qIvalidationhelper,((double)EnumHelper.GetMsgLengthfromEnum(MsgType.GRQ)));
+                    ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(testResult, qIvalidationhelper,((double)EnumHelper.GetMsgLengthfromEnum(MsgType.GeneralRequest)));
 
                     qITest.AddTest(testResult);
                 }
@@ -216,7 +216,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> StatusMessages = new List<StatusMessageElement>();
             // Status check waits for one GRQ packet from the tester.
-            StatusMessageElement STD_GRQ = new StatusMessageElement(MsgType.GRQ, false, 1, MsgDecodedEnum.GRQ_GENERIC);
+            StatusMessageElement STD_GRQ = new StatusMessageElement(MsgType.GeneralRequest, false, 1, MsgDecodedEnum.GRQ_GENERIC);
             STD_GRQ.strReceivedExpData = "Tester sent GRQ/cap data packet.";
             STD_GRQ.strNotreceivedExpData = "Tester yet to send GRQ/cap data packet, please adjust the coil!";
             StatusMessages.Add(STD_GRQ);

@@ -152,7 +152,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                     
                    
-                    QIMsg expNEGO = ObjComm.objhelper.GetExpectedPacketfromPhase(powerTransfer, MsgType.Negotiate);
+                    QIMsg expNEGO = ObjComm.objhelper.GetExpectedPacketfromPhase(powerTransfer, MsgType.NEGO);
 
                     if (expNEGO != null)
                     {
@@ -164,7 +164,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         if (decodedElement.DecodedVal == 0)
                         {
                             testResult.UpdateTestResult(TestResult.PASS);
-                            testResult.UpdateTestDesc(String.Format("Tester sent NEGO data packet with payload as 0x0" + decodedElement.ParamValue.ToString("X") + "at " + ModuleHelper.FormatTime(expNEGO.dStartTime, Units.MILLISEC)), -1);
+                            testResult.UpdateTestDesc(String.Format("Tester sent NEGO data packet with payload as 0x0" + decodedElement.ParamValue.ToString("X") + "at " + ModuleHelper.FormatTime(expNEGO.dStartTime, Units.MILLI_SEC)), -1);
                         }
                         else
                         {
@@ -207,7 +207,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // Without the power transfer phase, termination is judged from the negotiation
                     // message length.
-                    ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(testResult, qIvalidationhelper,((double)EnumHelper.GetMsgLengthfromEnum(MsgType.Negotiate)));
+                    ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(testResult, qIvalidationhelper,((double)EnumHelper.GetMsgLengthfromEnum(MsgType.NEGO)));
 
                     qITest.AddTest(testResult);
                 }
@@ -223,7 +223,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> StatusMessages = new List<StatusMessageElement>();
             // Status check waits for one negotiation packet from the tester.
-            StatusMessageElement STD_NEGO = new StatusMessageElement(MsgType.Negotiate, false, 1, MsgDecodedEnum.GRQ_GENERIC);
+            StatusMessageElement STD_NEGO = new StatusMessageElement(MsgType.NEGO, false, 1, MsgDecodedEnum.GRQ_GENERIC);
             STD_NEGO.strReceivedExpData = "Tester sent NEGO data packet.";
             STD_NEGO.strNotreceivedExpData = "Tester yet to send NEGO data packet, please adjust the coil!";
             StatusMessages.Add(STD_NEGO);

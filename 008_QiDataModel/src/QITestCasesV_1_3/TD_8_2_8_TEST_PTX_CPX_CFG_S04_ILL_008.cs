@@ -143,7 +143,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                     
                    
-                    QIMsg expDSR = ObjComm.objhelper.GetExpectedPacketfromPhase(powerTransfer, MsgType.DSR);
+                    QIMsg expDSR = ObjComm.objhelper.GetExpectedPacketfromPhase(powerTransfer, MsgType.DataStreamResponse);
 
                     if (expDSR != null)
                     {
@@ -155,12 +155,12 @@ namespace QiDataModel.QITestCasesV_1_3
                         if (decodedElement.DecodedVal == 0xFF)
                         {
                             testResult.UpdateTestResult(TestResult.PASS);
-                            testResult.UpdateTestDesc(String.Format("Tester sent DSR data packet with payload as 0xFF at " + ModuleHelper.FormatTime(expDSR.dStartTime, Units.MILLISEC)), -1);
+                            testResult.UpdateTestDesc(String.Format("Tester sent DSR data packet with payload as 0xFF at " + ModuleHelper.FormatTime(expDSR.dStartTime, Units.MILLI_SEC)), -1);
                         }
                         else
                         {
                             testResult.UpdateTestResult(TestResult.FAIL_EXECUTION);
-                            testResult.UpdateTestDesc(String.Format("Tester unable to send DSR data packet with payload as 0xFF at " + ModuleHelper.FormatTime(expDSR.dStartTime, Units.MILLISEC)), -1);
+                            testResult.UpdateTestDesc(String.Format("Tester unable to send DSR data packet with payload as 0xFF at " + ModuleHelper.FormatTime(expDSR.dStartTime, Units.MILLI_SEC)), -1);
                         }
 
                         qITest.AddTest(testResult);
@@ -196,7 +196,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(testResult, qIvalidationhelper,((double)EnumHelper.GetMsgLengthfromEnum(MsgType.DSR)));
+                    ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(testResult, qIvalidationhelper,((double)EnumHelper.GetMsgLengthfromEnum(MsgType.DataStreamResponse)));
 
                     qITest.AddTest(testResult);
                 }
@@ -212,7 +212,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> StatusMessages = new List<StatusMessageElement>();
             // Status check waits for one DSR packet from the tester.
-            StatusMessageElement STD_DSR = new StatusMessageElement(MsgType.DSR, false, 1, MsgDecodedEnum.GRQ_GENERIC);
+            StatusMessageElement STD_DSR = new StatusMessageElement(MsgType.DataStreamResponse, false, 1, MsgDecodedEnum.GRQ_GENERIC);
             STD_DSR.strReceivedExpData = "Tester sent DSR data packet.";
             STD_DSR.strNotreceivedExpData = "Tester yet to send DSR data packet, please adjust the coil!";
             StatusMessages.Add(STD_DSR);

@@ -157,7 +157,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             // Any auxiliary packet found passes; its payload is not decoded or
                             // compared.
                             testResult.UpdateTestResult(TestResult.PASS);
-                            testResult.UpdateTestDesc(String.Format("Tester sent ADT/1e data packet at " + ModuleHelper.FormatTime(expADTPacket.dStartTime, Units.MILLISEC)), -1);
+                            testResult.UpdateTestDesc(String.Format("Tester sent ADT/1e data packet at " + ModuleHelper.FormatTime(expADTPacket.dStartTime, Units.MILLI_SEC)), -1);
 
                             qITest.AddTest(testResult);
 

@@ -116,7 +116,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         //To map the message index with the phases
                         ModuleHelper.Map_TestResult_Index_Timing(qIMainTest, fr.GlobalPktIndex, fr.dStartTime, fr.dStopTime);
 
-                        qIMainTest.UpdateTestResult(TestResult.PASSED);
+                        qIMainTest.UpdateTestResult(TestResult.PASS);
                         qIMainTest.UpdateTestDesc("Tester sent ADT/1o data packet at " + ModuleHelper.FormatTime(fr.dStartTime));
                         qITest.AddTest(qIMainTest);
 
@@ -127,7 +127,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         {
                             // fr1 may be null here. It is passed to GetT_terminate without a
                             // check.
-                            TeldeVio.QIMsg fr1 = ObjComm.objhelper.GetExpectedPacketfromPhase(qIphase4, TeldeVio.MsgType.EPT, 1);
+                            TeldeVio.QIMsg fr1 = ObjComm.objhelper.GetExpectedPacketfromPhase(qIphase4, TeldeVio.MsgType.EndPowerTransfer, 1);
 
                             ObjComm.objhelper.GetT_terminate(qIT_term, fr1, fr);
                             qITest.AddTest(qIT_term);
@@ -137,7 +137,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             // If there is no terminate phase after the illegal packet, it is
                             // treated as a failure to detach, not as a capture problem.
                             qIT_term.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                            qIT_term.UpdateTestResult(TestResult.FAILED);
+                            qIT_term.UpdateTestResult(TestResult.FAIL);
                             qITest.AddTest(qIT_term);
                         }
                     }

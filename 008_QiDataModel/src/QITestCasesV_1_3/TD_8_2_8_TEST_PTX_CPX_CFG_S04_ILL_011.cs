@@ -74,7 +74,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Invalid);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.INVALID);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -93,10 +93,10 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 QITestResult qiSRQGP = new QITestResult("TD_8_2_8 : Verify SRQ/gp packet", 1);
                 QITestResult qiTerminate = new QITestResult("TD_8_2_8 : Measure T_terminate", 2);
-                QIPhaseControl qIPTPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer, 0, 1, MsgType.QI_Header);
+                QIPhaseControl qIPTPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 1, MsgType.QI_Header);
                 if (qIPTPhase != null)
                 {
-                    QIMsg srq = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPTPhase, MsgType.QI_SRQ, 1);
+                    QIMsg srq = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPTPhase, MsgType.SpecificRequest, 1);
                     if (srq != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(qiSRQGP, srq.GlobalPktIndex, srq.dStartTime, srq.dStopTime);
@@ -105,14 +105,14 @@ namespace QiDataModel.QITestCasesV_1_3
                         QIMsgElement srqparam = ObjComm.objhelper.GetQIdecodedElement(srq.iMsgElements, MsgDecodedEnum.ReservedSrqbit07);
                         if (srqparam.DecodedVal == 0x1)
                         {
-                            qiSRQGP.UpdateTestResult(TestResult.Pass);
-                            qiSRQGP.UpdateTestDesc("Tester sent SRQ data packet with request as 0x" + srqparam.ParamValue.ToString("X") + "at " + ModuleHelper.FormatTime(srq.dStartTime, Units.Milli) + "");
+                            qiSRQGP.UpdateTestResult(TestResult.PASS);
+                            qiSRQGP.UpdateTestDesc("Tester sent SRQ data packet with request as 0x" + srqparam.ParamValue.ToString("X") + "at " + ModuleHelper.FormatTime(srq.dStartTime, Units.MILLI) + "");
                         }
                         else
                         {
                             // A wrong reserved bit marks the packet check Invalid, but T_terminate
                             // is still measured.
-                            qiSRQGP.UpdateTestResult(TestResult.Invalid);
+                            qiSRQGP.UpdateTestResult(TestResult.INVALID);
                             qiSRQGP.UpdateTestDesc("Tester sent SRQ data packet with request as 0x" + srqparam.ParamValue.ToString("X"));
                         }                       
                         qITest.AddTest(qiSRQGP);
@@ -130,14 +130,14 @@ namespace QiDataModel.QITestCasesV_1_3
                         {
                             //if not, BSUT has no timeout,Tterminate> 28ms,fail.
                             qiTerminate.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                            qiTerminate.UpdateTestResult(TestResult.Fail);
+                            qiTerminate.UpdateTestResult(TestResult.FAIL);
                             qITest.AddTest(qiTerminate);
                             
                         }
                     }
                     else
                     {
-                        qiSRQGP.UpdateTestResult(TestResult.Invalid);
+                        qiSRQGP.UpdateTestResult(TestResult.INVALID);
                         qiSRQGP.UpdateTestDesc("Tester unable to send SRQ/gp packet,Verify the setup and rerun");
                         qITest.AddTest(qiSRQGP);
                     }
@@ -146,14 +146,14 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // With no power-transfer phase, the raw capture is checked using the SRQ
                     // packet length.
-                    ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(qiSRQGP, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.QI_SRQ));
+                    ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(qiSRQGP, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.SpecificRequest));
                     qITest.AddTest(qiSRQGP);
                 }
             }
             catch (Exception ex)
             {
                 // Logs only; partial sub-results remain.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERRORLOG, testCase.TestId + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR_LOG, testCase.TestId + " --> ValidateTest()" + ex);
             }
             return retVal;
             #endregion
@@ -163,7 +163,7 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> StatusMsgLst = new List<StatusMessageElement>();
-            StatusMessageElement messages = new StatusMessageElement(MsgType.QI_SRQ);
+            StatusMessageElement messages = new StatusMessageElement(MsgType.SpecificRequest);
             messages.strReceivedExpData = "Tester sent SRQ/gp data packet.";
             messages.strNotreceivedExpData = "Tester yet to send SRQ/gp data packet, please adjust the coil!";
             StatusMsgLst.Add(messages);

@@ -76,7 +76,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Invalid);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.INVALID);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -96,10 +96,10 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult qifoddti = new QITestResult("TD_8_2_8 : Verify FOD/qf packet", 1);
                 QITestResult qiTerminate = new QITestResult("TD_8_2_8 : Measure T_terminate", 2);
                 // Unlike the ADC case, this one looks for a Power_Transfer phase.
-                QIPhaseControl qIPTPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer, 0, 1, MsgType.QI_Header);
+                QIPhaseControl qIPTPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 1, MsgType.QI_Header);
                 if (qIPTPhase != null)
                 {
-                    QIMsg qerr = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPTPhase, MsgType.QI_FOD, 1);
+                    QIMsg qerr = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPTPhase, MsgType.FODStatus, 1);
                     if (qerr != null)
                     {
                         QIMsgElement fodparam = ObjComm.objhelper.GetQIdecodedElement(qerr.iMsgElements, MsgDecodedEnum.FODStatus);
@@ -109,12 +109,12 @@ namespace QiDataModel.QITestCasesV_1_3
                         // Fail. T_terminate is still measured either way.
                         if (fodparam.DecodedVal == 0x39)
                         {
-                            qifoddti.UpdateTestResult(TestResult.Pass);
-                            qifoddti.UpdateTestDesc("Tester sent FOD data packet with payload as 0x" + fodparam.ParamValue.ToString("X") + "at " + ModuleHelper.FormatTime(qerr.dStartTime, Units.Milli) + "");
+                            qifoddti.UpdateTestResult(TestResult.PASS);
+                            qifoddti.UpdateTestDesc("Tester sent FOD data packet with payload as 0x" + fodparam.ParamValue.ToString("X") + "at " + ModuleHelper.FormatTime(qerr.dStartTime, Units.MILLI) + "");
                         }
                         else
                         {
-                            qifoddti.UpdateTestResult(TestResult.Invalid);
+                            qifoddti.UpdateTestResult(TestResult.INVALID);
                             qifoddti.UpdateTestDesc("Tester sent FOD data packet with payload as 0x" + fodparam.ParamValue.ToString("X"));
                         }
                         qITest.AddTest(qifoddti);
@@ -133,14 +133,14 @@ namespace QiDataModel.QITestCasesV_1_3
                         {
                             //if not, BSUT has no timeout,Tterminate> 28ms,fail.
                             qiTerminate.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                            qiTerminate.UpdateTestResult(TestResult.Fail);
+                            qiTerminate.UpdateTestResult(TestResult.FAIL);
                             qITest.AddTest(qiTerminate);
 
                         }
                     }
                     else
                     {
-                        qifoddti.UpdateTestResult(TestResult.Invalid);
+                        qifoddti.UpdateTestResult(TestResult.INVALID);
                         qifoddti.UpdateTestDesc("Tester unable to send FOD packet,Verify the setup and rerun");
                         qITest.AddTest(qifoddti);
                     }
@@ -149,14 +149,14 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // With no power-transfer phase, termination is judged from the raw capture
                     // using the FOD packet length.
-                    ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(qifoddti, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.QI_FOD));
+                    ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(qifoddti, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.FODStatus));
                     qITest.AddTest(qifoddti);
                 }
             }
             catch (Exception ex)
             {
                 // This only logs; any sub-results added before the exception stay in place.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERRORLOG, testCase.TestId + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR_LOG, testCase.TestId + " --> ValidateTest()" + ex);
             }
             return retVal;
             #endregion
@@ -166,7 +166,7 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> StatusMsgLst = new List<StatusMessageElement>();
-            StatusMessageElement messages = new StatusMessageElement(MsgType.QI_FOD);
+            StatusMessageElement messages = new StatusMessageElement(MsgType.FODStatus);
             messages.strReceivedExpData = "Tester sent FOD/qf data packet.";
             messages.strNotreceivedExpData = "Tester yet to send FOD/qf data packet, please adjust the coil!";
             StatusMsgLst.Add(messages);

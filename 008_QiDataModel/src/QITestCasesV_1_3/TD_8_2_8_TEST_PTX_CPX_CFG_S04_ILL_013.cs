@@ -81,7 +81,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Invalid);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.INVALID);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -103,18 +103,18 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult qiTerminate = new QITestResult("TD_8_2_8 : Measure T_terminate", 2);
                 // An empty ping phase here means no power-transfer header was found, and the
                 // termination check runs on the raw capture instead.
-                QIPhaseControl qIPTPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Ping, 0, 1, MsgType.QI_Header);
+                QIPhaseControl qIPTPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Ping_Phase, 0, 1, MsgType.QI_Header);
                 if (qIPTPhase != null)
                 {
-                    QIMsg adc = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPTPhase, MsgType.QI_ADC, 1);
+                    QIMsg adc = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPTPhase, MsgType.AuxiliaryDataControl, 1);
                     if (adc != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(qiValidateCmds, adc.GlobalPktIndex, adc.dStartTime, adc.dStopTime);
                         // The ADC/auth packet is checked first, and Pass is written after the
                         // check, so this sub-result reads Pass whenever the packet was found.
                         ObjComm.objhelper.VerifyADCPacket(qiValidateCmds, adc, 2, 16);
-                        qiValidateCmds.UpdateTestResult(TestResult.Pass);
-                        qiValidateCmds.UpdateTestDesc("Tester sent ADC/auth data packet at " + ModuleHelper.FormatTime(adc.dStartTime, Units.Milli) + "");
+                        qiValidateCmds.UpdateTestResult(TestResult.PASS);
+                        qiValidateCmds.UpdateTestDesc("Tester sent ADC/auth data packet at " + ModuleHelper.FormatTime(adc.dStartTime, Units.MILLI) + "");
                         qITest.AddTest(qiValidateCmds);
                         
                         // The timeout phase is searched only after the ping phase's index, so a
@@ -132,14 +132,14 @@ namespace QiDataModel.QITestCasesV_1_3
                         {
                             //if not, BSUT has no timeout,Tterminate> 28ms,fail.
                             qiTerminate.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                            qiTerminate.UpdateTestResult(TestResult.Fail);
+                            qiTerminate.UpdateTestResult(TestResult.FAIL);
                             qITest.AddTest(qiTerminate);
 
                         }
                     }
                     else
                     {
-                        qiValidateCmds.UpdateTestResult(TestResult.Invalid);
+                        qiValidateCmds.UpdateTestResult(TestResult.INVALID);
                         qiValidateCmds.UpdateTestDesc("Tester unable to send ADC/auth packet,Verify the setup and rerun");
                         qITest.AddTest(qiValidateCmds);
                     }
@@ -148,7 +148,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // The expected illegal-packet length is passed so the helper can find the ADC
                     // packet in a capture with no phase structure.
-                    ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(qiValidateCmds, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.QI_ADC));
+                    ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(qiValidateCmds, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.AuxiliaryDataControl));
                     qITest.AddTest(qiValidateCmds);
                 }
             }
@@ -156,7 +156,7 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 // Exceptions are only logged, so a failure partway through leaves whatever
                 // sub-results were added before it.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERRORLOG, testCase.TestId + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR_LOG, testCase.TestId + " --> ValidateTest()" + ex);
             }
             return retVal;
             #endregion
@@ -166,7 +166,7 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> StatusMsgLst = new List<StatusMessageElement>();
-            StatusMessageElement messages = new StatusMessageElement(MsgType.QI_ADC);
+            StatusMessageElement messages = new StatusMessageElement(MsgType.AuxiliaryDataControl);
             messages.strReceivedExpData = "Tester sent ADC/auth data packet.";
             messages.strNotreceivedExpData = "Tester yet to send ADC/auth data packet, please adjust the coil!";
             StatusMsgLst.Add(messages);

@@ -46,11 +46,11 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // The payload comes from the helper, keyed by the ADT/2o type byte. The header
                 // byte is added in front of it below.
-                payload = ObjComm.objhelper.UpdatePayload((byte)MsgType.MSG_ADT_2o);
+                payload = ObjComm.objhelper.UpdatePayload((byte)MsgType.ADT_2o);
 
                 // The type byte must come first, so the injected packet is framed as header
                 // followed by payload.
-                List<byte> arrrpkt = new List<byte> { (byte)MsgType.MSG_ADT_2o };
+                List<byte> arrrpkt = new List<byte> { (byte)MsgType.ADT_2o };
                 arrrpkt.AddRange(payload);
 
                 // The run is configured with the packet before the operator is asked to attach, so
@@ -140,7 +140,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 if (qiPhase_Att != null)
                 {
-                    QIMsg qiPktEvent = ObjComm.objhelper.GetExpectedPacketfromPhase(qiPhase_Att, MsgType.MSG_ADT_2o);
+                    QIMsg qiPktEvent = ObjComm.objhelper.GetExpectedPacketfromPhase(qiPhase_Att, MsgType.ADT_2o);
                     if (qiPktEvent != null)
                     {
                         // This links the result row to the packet's global index and timing, so
@@ -187,7 +187,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // With no termination phase, the shared routine judges the capture using the
                     // expected ADT/2o packet length.
-                    ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(QSRPPkt, qIvalidationhelper, (int)EnumHelper.GetMsgLengthfromEnum(MsgType.MSG_ADT_2o));
+                    ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(QSRPPkt, qIvalidationhelper, (int)EnumHelper.GetMsgLengthfromEnum(MsgType.ADT_2o));
                     qITest.AddTest(QSRPPkt);
                 }
             }
@@ -208,7 +208,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
             // The element asks for one occurrence of ADT/2o. Until it appears, the operator is
             // told to adjust the coil.
-            StatusMessageElement element1 = new StatusMessageElement(MsgType.MSG_ADT_2o,false,1, MsgDecodedEnum.ALL_MSG_ENUM);
+            StatusMessageElement element1 = new StatusMessageElement(MsgType.ADT_2o,false,1, MsgDecodedEnum.ALL_MSG_ENUM);
             element1.strReceivedExpData = "Tester sent ADT/2o data packet.";
             element1.strNotreceivedExpData = "Tester yet to send ADT/2o data packet, please adjust the coil!";
             stausmessages.Add(element1);

@@ -133,7 +133,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 if (qiPhase_Att != null)
                 {
-                    QIMsg qiPktEvent = ObjComm.objhelper.GetExpectedPacketfromPhase(qiPhase_Att, MsgType.MSG_RP);
+                    QIMsg qiPktEvent = ObjComm.objhelper.GetExpectedPacketfromPhase(qiPhase_Att, MsgType.ReceivedPower);
                     if (qiPktEvent != null)
                     {
                         // The decoded power value identifies the injected RP packet, as opposed to
@@ -192,7 +192,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // With no termination phase, the shared routine judges the capture using the
                     // expected RP packet length.
-                    ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(QSRPPkt, qIvalidationhelper, (int)EnumHelper.GetMsgLengthfromEnum(MsgType.MSG_RP));
+                    ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(QSRPPkt, qIvalidationhelper, (int)EnumHelper.GetMsgLengthfromEnum(MsgType.ReceivedPower));
                     qITest.AddTest(QSRPPkt);
                 }
             }
@@ -213,7 +213,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
             // The element asks for one occurrence of RP. Until it appears, the operator is told to
             // adjust the coil.
-            StatusMessageElement element1 = new StatusMessageElement(MsgType.MSG_RP,false,1, MsgDecodedEnum.ALL_MSG_ENUM);
+            StatusMessageElement element1 = new StatusMessageElement(MsgType.ReceivedPower,false,1, MsgDecodedEnum.ALL_MSG_ENUM);
             element1.strReceivedExpData = "Tester sent RP data packet.";
             element1.strNotreceivedExpData = "Tester yet to send RP data packet, please adjust the coil!";
             stausmessages.Add(element1);

@@ -116,7 +116,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.UnDefined);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.UNDEFINED);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -135,7 +135,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 QIPhaseControl qphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.DEMODULATION_PHASE, 0, 1, MsgType.QI_VALIDATION_CFG);
                 if (qphase != null)
                 {
-                    QIMsg qimsg = ObjComm.objhelper.GetExpectedPacketfromPhase(qphase, MsgType.ADT_3O, 1);
+                    QIMsg qimsg = ObjComm.objhelper.GetExpectedPacketfromPhase(qphase, MsgType.ADT_3o, 1);
                     if (qimsg != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(qit1, qimsg.GlobalPktIndex, qimsg.dStartTime, qimsg.dStopTime); ;
@@ -161,13 +161,13 @@ namespace QiDataModel.QITestCasesV_1_3
                             // With no configuration phase found later, the result fails with the
                             // 28 ms limit given in the message.
                             qit2.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                            qit2.UpdateTestResult(TestResult.Fail);
+                            qit2.UpdateTestResult(TestResult.FAIL);
                             qITest.AddTest(qit2);
                         }
                     }
                     else
                     {
-                        qit1.UpdateTestResult(TestResult.UnDefined);
+                        qit1.UpdateTestResult(TestResult.UNDEFINED);
                         qit1.UpdateTestDesc("Tester unable to send ADT/3o packet,Verify the setup and rerun", -1);
                         qITest.AddTest(qit1);
                     }
@@ -176,7 +176,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // Without a demodulation phase, the capture is checked using the ADT/3o
                     // message length.
-                    ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(qit1, qIvalidationhelper, (MsgType.ADT_3O).GetMsgLengthfromEnum());
+                    ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(qit1, qIvalidationhelper, (MsgType.ADT_3o).GetMsgLengthfromEnum());
                     qITest.AddTest(qit1);
                 }
 
@@ -185,7 +185,7 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 // Exceptions are logged with the test id; the method still returns false, and
                 // sub-results added so far are kept.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Log, testCase.TestId + " --> ValidateTest()" + e);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.LOG, testCase.TestId + " --> ValidateTest()" + e);
             }
             return retValue;
         }
@@ -193,7 +193,7 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> message = new List<StatusMessageElement>();
-            StatusMessageElement statusMessageElement = new StatusMessageElement(MsgType.ADT_3O);
+            StatusMessageElement statusMessageElement = new StatusMessageElement(MsgType.ADT_3o);
             statusMessageElement.strReceivedExpData = "Tester sent ADT/3o data packet.";
             statusMessageElement.strNotreceivedExpData = "Tester yet to send ADT/3o data packet, please adjust the coil!";
             message.Add(statusMessageElement);

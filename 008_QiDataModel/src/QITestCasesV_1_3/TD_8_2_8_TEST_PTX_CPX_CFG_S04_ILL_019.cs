@@ -116,7 +116,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.UnDefined);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.UNDEFINED);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -136,7 +136,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 QIPhaseControl qphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.DEMODULATION_PHASE, 0, 1, MsgType.QI_VALIDATION_CFG);
                 if (qphase != null)
                 {
-                    QIMsg qimsg = ObjComm.objhelper.GetExpectedPacketfromPhase(qphase, MsgType.ADT_4E, 1);
+                    QIMsg qimsg = ObjComm.objhelper.GetExpectedPacketfromPhase(qphase, MsgType.ADT_4e, 1);
                     if (qimsg != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(qit1, qimsg.GlobalPktIndex, qimsg.dStartTime, qimsg.dStopTime); ;
@@ -161,13 +161,13 @@ namespace QiDataModel.QITestCasesV_1_3
                             // A missing configuration phase after the illegal packet counts as a
                             // failure to end power in time.
                             qit2.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                            qit2.UpdateTestResult(TestResult.Fail);
+                            qit2.UpdateTestResult(TestResult.FAIL);
                             qITest.AddTest(qit2);
                         }
                     }
                     else
                     {
-                        qit1.UpdateTestResult(TestResult.UnDefined);
+                        qit1.UpdateTestResult(TestResult.UNDEFINED);
                         qit1.UpdateTestDesc("Tester unable to send ADT/4e packet,Verify the setup and rerun", -1);
                         qITest.AddTest(qit1);
                     }
@@ -176,14 +176,14 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // This fallback uses the ADT/4e message length to find the illegal packet in
                     // the capture.
-                    ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(qit1, qIvalidationhelper, (MsgType.ADT_4E).GetMsgLengthfromEnum());
+                    ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(qit1, qIvalidationhelper, (MsgType.ADT_4e).GetMsgLengthfromEnum());
                     qITest.AddTest(qit1);
                 }
 
             }
             catch (Exception e)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Log, testCase.TestId + " --> ValidateTest()" + e);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.LOG, testCase.TestId + " --> ValidateTest()" + e);
             }
             return retValue;
         }
@@ -191,7 +191,7 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> message = new List<StatusMessageElement>();
-            StatusMessageElement statusMessageElement = new StatusMessageElement(MsgType.ADT_4E);
+            StatusMessageElement statusMessageElement = new StatusMessageElement(MsgType.ADT_4e);
             statusMessageElement.strReceivedExpData = "Tester sent ADT/4e data packet.";
             statusMessageElement.strNotreceivedExpData = "Tester yet to send ADT/4e data packet, please adjust the coil!";
             message.Add(statusMessageElement);

@@ -118,7 +118,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // An empty capture list means the run never got as far as adding its capture,
                     // so the result is undefined rather than failed.
-                    testCase.TestResultObject.UpdateTestResult(TestResult.UnDefined);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.UNDEFINED);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -140,7 +140,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 QIPhaseControl qphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.DEMODULATION_PHASE, 0, 1, MsgType.QI_VALIDATION_CFG);
                 if (qphase != null)
                 {
-                    QIMsg qimsg = ObjComm.objhelper.GetExpectedPacketfromPhase(qphase, MsgType.ADT_4O, 1);
+                    QIMsg qimsg = ObjComm.objhelper.GetExpectedPacketfromPhase(qphase, MsgType.ADT_4o, 1);
                     if (qimsg != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(qit1, qimsg.GlobalPktIndex, qimsg.dStartTime, qimsg.dStopTime); ;
@@ -163,13 +163,13 @@ namespace QiDataModel.QITestCasesV_1_3
                             // Without a following configuration phase the transmitter is taken not
                             // to have detached within the 28 ms limit.
                             qit2.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                            qit2.UpdateTestResult(TestResult.Fail);
+                            qit2.UpdateTestResult(TestResult.FAIL);
                             qITest.AddTest(qit2);
                         }
                     }
                     else
                     {
-                        qit1.UpdateTestResult(TestResult.UnDefined);
+                        qit1.UpdateTestResult(TestResult.UNDEFINED);
                         qit1.UpdateTestDesc("Tester unable to send ADT/4o packet,Verify the setup and rerun", -1);
                         qITest.AddTest(qit1);
                     }
@@ -178,14 +178,14 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // If there is no demodulation phase, the helper checks the capture using the
                     // ADT/4o message length.
-                    ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(qit1, qIvalidationhelper, (MsgType.ADT_4O).GetMsgLengthfromEnum());
+                    ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(qit1, qIvalidationhelper, (MsgType.ADT_4o).GetMsgLengthfromEnum());
                     qITest.AddTest(qit1);
                 }
 
             }
             catch (Exception e)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Log, testCase.TestId + " --> ValidateTest()" + e);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.LOG, testCase.TestId + " --> ValidateTest()" + e);
             }
             return retValue;
         }
@@ -193,7 +193,7 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> message = new List<StatusMessageElement>();
-            StatusMessageElement statusMessageElement = new StatusMessageElement(MsgType.ADT_4O);
+            StatusMessageElement statusMessageElement = new StatusMessageElement(MsgType.ADT_4o);
             statusMessageElement.strReceivedExpData = "Tester sent ADT/4o data packet.";
             statusMessageElement.strNotreceivedExpData = "Tester yet to send ADT/4o data packet, please adjust the coil!";
             message.Add(statusMessageElement);

@@ -113,7 +113,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.UnDefined);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.UNDEFINED);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -131,7 +131,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 QIPhaseControl qphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.TERMINATION_PHASE, 0, 1, MsgType.QI_VALIDATION_CFG);
                 if (qphase != null)
                 {
-                    QIMsg qimsg = ObjComm.objhelper.GetExpectedPacketfromPhase(qphase, MsgType.WPID_HI, 1);
+                    QIMsg qimsg = ObjComm.objhelper.GetExpectedPacketfromPhase(qphase, MsgType.WirelessPowerIDPacketMSB, 1);
 
                     if (qimsg != null)
                     {
@@ -151,7 +151,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         }
                         else
                         {
-                            qit1.UpdateTestResult(TestResult.UnDefined);
+                            qit1.UpdateTestResult(TestResult.UNDEFINED);
                             qit1.UpdateTestDesc("Tester sent WPID data packet is 0x" + id.ParamValue.ToString("X") + " at " + ModuleHelper.FormatTime(qimsg.dStartTime), -1);
                             qit1.UpdateTestDesc("Tester sent WPID packet With CRC value 0x" + crc.ParamValue.ToString("X"), -1);
                         }
@@ -174,13 +174,13 @@ namespace QiDataModel.QITestCasesV_1_3
                             // No later configuration phase is taken to mean the transmitter never
                             // ended power, so the result is a hard fail rather than undefined.
                             qit2.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                            qit2.UpdateTestResult(TestResult.Fail);
+                            qit2.UpdateTestResult(TestResult.FAIL);
                             qITest.AddTest(qit2);
                         }
                     }
                     else
                     {
-                        qit1.UpdateTestResult(TestResult.UnDefined);
+                        qit1.UpdateTestResult(TestResult.UNDEFINED);
                         qit1.UpdateTestDesc("Tester unable to send WPID/hi packet,Verify the setup and rerun", -1);
                         qITest.AddTest(qit1);
                     }
@@ -190,7 +190,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     // With no termination phase in the capture, the shared helper validates the
                     // whole capture using the WPID/lo message length, even though this case sends
                     // WPID/hi.
-                    ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(qit1, qIvalidationhelper, (MsgType.WPID_LO).GetMsgLengthfromEnum());
+                    ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(qit1, qIvalidationhelper, (MsgType.WirelessPowerIDPacketLSB).GetMsgLengthfromEnum());
                     qITest.AddTest(qit1);
                 }
 
@@ -199,7 +199,7 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 // Any exception is only logged; the sub-results added before it stay in the
                 // report, and the method returns false.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Log, testCase.TestId + " --> ValidateTest()" + e);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.LOG, testCase.TestId + " --> ValidateTest()" + e);
             }
             return retValue;
         }
@@ -208,7 +208,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> message = new List<StatusMessageElement>();
             // The prompt waits for WPID/lo even though this case checks for WPID/hi in validation.
-            StatusMessageElement statusMessageElement = new StatusMessageElement(MsgType.WPID_LO);
+            StatusMessageElement statusMessageElement = new StatusMessageElement(MsgType.WirelessPowerIDPacketLSB);
             statusMessageElement.strReceivedExpData = "Tester sent WPID/lo data packet.";
             statusMessageElement.strNotreceivedExpData = "Tester yet to send WPID/lo data packet, please adjust the coil!";
             message.Add(statusMessageElement);

@@ -163,13 +163,13 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // The illegal packet check takes the message length from the WPID_HI type,
                     // while the packet looked for above is Tester_IllegalWPid_Msg.
-                    ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(qITest1, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.Tester_Sent_1_3_WPID_HI));
+                    ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(qITest1, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.WirelessPowerIDPacketMSB));
                     qITest.AddTest(qITest1);
                 }                
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Info, testCase.TestId + " --> " + "ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFO, testCase.TestId + " --> " + "ValidateTest()" + ex);
             }
             return bResult;
         }
@@ -178,7 +178,7 @@ namespace QiDataModel.QITestCasesV_1_3
             List<StatusMessageElement> StatusMessage = new List<StatusMessageElement>();
             // The prompt waits for WPID_HI, which is a different message type from the one checked
             // during validation.
-            StatusMessageElement ChargePumpdata = new StatusMessageElement(MsgType.Tester_Sent_1_3_WPID_HI, false, 1);
+            StatusMessageElement ChargePumpdata = new StatusMessageElement(MsgType.WirelessPowerIDPacketMSB, false, 1);
             ChargePumpdata.strReceivedExpData = "Tester sent WPID/hi data packet.";
             ChargePumpdata.strNotreceivedExpData = "Tester yet to send WPID/hi data packet, please adjust the coil!";
             StatusMessage.Add(ChargePumpdata);

@@ -108,7 +108,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 QIPhaseControl QiPhase3 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Adjust_Coil_Phase_1_3);
                 if (QiPhase3 != null)
                 {
-                    QIMsg qimsg =ObjComm.objhelper.GetExpectedPacketfromPhase(QiPhase3, MsgType.Tester_Sent_1_3_ADT_RESPONSE_COMMAND_6e);    //ADT/6e
+                    QIMsg qimsg =ObjComm.objhelper.GetExpectedPacketfromPhase(QiPhase3, MsgType.ADT_66);    //ADT/6e
                     if (qimsg != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(qITest1, qimsg.GlobalPktIndex, qimsg.dStartTime, qimsg.dStopTime);
@@ -144,7 +144,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else //ValdiateIllegal Packet Behaviour
                 {
-                    ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(qITest1, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.Tester_Sent_1_3_ADT_RESPONSE_COMMAND_6e));
+                    ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(qITest1, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.ADT_66));
                     qITest.AddTest(qITest1);
                 }                
             }
@@ -152,7 +152,7 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 // An exception is only written to the debug log, and any sub-results added before
                 // it stay in place.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Info, testCase.TestId + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFO, testCase.TestId + " --> ValidateTest()" + ex);
             }
             return bResult;
         }
@@ -161,7 +161,7 @@ namespace QiDataModel.QITestCasesV_1_3
             List<StatusMessageElement> StatusMessage = new List<StatusMessageElement>();
             // This message is the one being waited for; the prompt keeps asking the user to adjust
             // the coil until it is seen.
-            StatusMessageElement ChargePumpdata = new StatusMessageElement(MsgType.Tester_Sent_1_3_ADT_RESPONSE_COMMAND_6e, false, 1);
+            StatusMessageElement ChargePumpdata = new StatusMessageElement(MsgType.ADT_66, false, 1);
             ChargePumpdata.strReceivedExpData = "Tester sent ADT/6e data packet.";
             ChargePumpdata.strNotreceivedExpData = "Tester yet to send ADT/6e data packet, please adjust the coil!";
             StatusMessage.Add(ChargePumpdata);

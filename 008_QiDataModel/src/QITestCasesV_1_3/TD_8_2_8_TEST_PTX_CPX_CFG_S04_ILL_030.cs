@@ -84,7 +84,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Tester_Error);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.TESTER_ERROR);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -107,12 +107,12 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // A phase without an XID packet means the tester did not send it, which is a
                     // tester error.
-                    QIMsg eMsgExtIdentification = ObjComm.objhelper.GetExpectedPacketfromPhase(digitalPingPhaseControl, MsgType.MSG_EXTENDED_IDENTIFICATION, 1);
+                    QIMsg eMsgExtIdentification = ObjComm.objhelper.GetExpectedPacketfromPhase(digitalPingPhaseControl, MsgType.ExtendedIdentificationPacket, 1);
                     if (eMsgExtIdentification != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(qITestResult, eMsgExtIdentification.GlobalPktIndex, eMsgExtIdentification.dStartTime, eMsgExtIdentification.dStopTime);
-                        qITestResult.UpdateTestResult(TestResult.Pass);
-                        qITestResult.UpdateTestDesc("Tester sent XID data packet at " + ModuleHelper.FormatTime(eMsgExtIdentification.dStartTime, Units.MilliSecond));
+                        qITestResult.UpdateTestResult(TestResult.PASS);
+                        qITestResult.UpdateTestDesc("Tester sent XID data packet at " + ModuleHelper.FormatTime(eMsgExtIdentification.dStartTime, Units.MILLISECOND));
                         qITest.AddTest(qITestResult);
 
                         QIPhaseControl terminateQIphaseControl = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.ExpectedTerminate, digitalPingPhaseControl.index, 1, MsgType.MSG_40ms_QIMessageStarts);
@@ -129,13 +129,13 @@ namespace QiDataModel.QITestCasesV_1_3
                             // With no terminate phase after the XID phase, the transmitter kept
                             // power on and the case fails.
                             qITestResult1.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
-                            qITestResult1.UpdateTestResult(TestResult.Fail);
+                            qITestResult1.UpdateTestResult(TestResult.FAIL);
                             qITest.AddTest(qITestResult1);
                         }
                     }
                     else
                     {
-                        qITestResult.UpdateTestResult(TestResult.Tester_Error);
+                        qITestResult.UpdateTestResult(TestResult.TESTER_ERROR);
                         qITestResult.UpdateTestDesc("Tester unable to send Extended identification packet");
                         qITest.AddTest(qITestResult);
                     }
@@ -144,7 +144,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // With no data transfer phase, illegal-packet termination is checked instead,
                     // using the XID message length.
-                    ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(qITestResult, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.MSG_EXTENDED_IDENTIFICATION));
+                    ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(qITestResult, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.ExtendedIdentificationPacket));
                     qITest.AddTest(qITestResult);
                 }
             } 
@@ -159,7 +159,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> qITCStatBar = new List<StatusMessageElement>();
 
-            StatusMessageElement eMsgExtIdentification = new StatusMessageElement(MsgType.MSG_EXTENDED_IDENTIFICATION, false, 1);
+            StatusMessageElement eMsgExtIdentification = new StatusMessageElement(MsgType.ExtendedIdentificationPacket, false, 1);
             eMsgExtIdentification.strReceivedExpData = "Tester sent XID data packet.";
             eMsgExtIdentification.strNotreceivedExpData = "Tester yet to send XID data packet, please adjust the coil!";
             qITCStatBar.Add(eMsgExtIdentification);

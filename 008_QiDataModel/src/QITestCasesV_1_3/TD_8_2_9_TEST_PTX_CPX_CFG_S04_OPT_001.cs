@@ -100,15 +100,15 @@ namespace QiDataModel.QITestCasesV_1_3
 
             if (testCase.TestResultObject.m_IsSelected)
             {
-                ObjComm.StartTestCase_V_1_3((int)QITestCases.testCaseType.OptionalSection, CoilType.PTx,
+                ObjComm.StartTestCase_V_1_3((int)QITestCases.testCaseType.OptionalSection, CoilType.PTX,
                         SectionID.TEST_PTX_CPX_CFG_S04_OPT_001,false,true, customData, true, 4, true, 0, false, false);
-                ObjComm.Pol_UserInteractions(TestAction.TestStart, CoilType.PTx);
+                ObjComm.Pol_UserInteractions(TestAction.TestStart, CoilType.PTX);
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TestAction.TestStop, CoilType.PTx);
+                ObjComm.Pol_UserInteractions(TestAction.TestStop, CoilType.PTX);
                 // Waits for the seven status entries; 180 is passed where TD_8_2_6 uses the
                 // one-minute timing parameter.
                 ObjComm.waitforvalidMsgs(10, 180, ObjComm.iFWmsupdateCount, AddStatusMsgs());
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PTx));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PTX));
             }
             ObjComm.Stop_Service(testCase.TestId, null, false);
             // Always returns false; outcomes are recorded in testCase.TestResultObject.
@@ -164,7 +164,7 @@ namespace QiDataModel.QITestCasesV_1_3
                           Phase_Type.ReceivedPowerCharacteristicsPhase, 0, (int)Phase_Index.Start, MsgType.RSI);
                 if (_qphase != null)
                 {
-                    QIMsg _qimsg1 = ObjComm.objhelper.GetExpectedPacketfromPhase(_qphase, MsgType.CE);
+                    QIMsg _qimsg1 = ObjComm.objhelper.GetExpectedPacketfromPhase(_qphase, MsgType.ControlError);
                     if (_qimsg1 != null)
                         testresult1.UpdateTestResult(TestResult.PASS);
                     else testresult1.UpdateTestResult(TestResult.FAIL);
@@ -179,8 +179,8 @@ namespace QiDataModel.QITestCasesV_1_3
                         // The expected order is ID, PCH, prop, reserved, PCH, reserved, prop, PCH,
                         // CFG, which is nine packets; it must follow the injection order in
                         // ExecuteTestcase.
-                        List<MsgType> expectedSequence = new List<MsgType>() { MsgType.ID, MsgType.PCH, randomProps.First(), randomReserved.First()
-                                , MsgType.PCH,randomReserved.Last() ,randomProps.Last(), MsgType.PCH, MsgType.CFG};
+                        List<MsgType> expectedSequence = new List<MsgType>() { MsgType.Identification, MsgType.PowerControlHoldOff, randomProps.First(), randomReserved.First()
+                                , MsgType.PowerControlHoldOff,randomReserved.Last() ,randomProps.Last(), MsgType.PowerControlHoldOff, MsgType.Configuration};
                         _qimsg = ObjComm.objhelper.GetQImsgSequencefromList(qIvalidationhelper.qIMsgs, expectedSequence, out _qiSequence);
                         // The sequence passes only when every expected packet was matched, so the
                         // count must equal nine.
@@ -191,7 +191,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             _qimsg.First().dStartTime, _qimsg.First().dStopTime);
                             // CFG is the last expected type, so after a full match it should be
                             // present; the null check only guards that lookup.
-                            QIMsg qicfg_msg = _qimsg.Find(x => x.msgType == MsgType.CFG);
+                            QIMsg qicfg_msg = _qimsg.Find(x => x.msgType == MsgType.Configuration);
                             if (qicfg_msg != null)
                                 ObjComm.objhelper.VerifyConfigurationPacket(testresult2, qicfg_msg);
                             else
@@ -202,7 +202,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         }
                         else //Validation on next time same packet
                         {
-                            QIMsg _qimsgpcfg = ObjComm.objhelper.GetExpectedPacketfromPhase(_prevqphaseRPCH, MsgType.CFG);
+                            QIMsg _qimsgpcfg = ObjComm.objhelper.GetExpectedPacketfromPhase(_prevqphaseRPCH, MsgType.Configuration);
                             if (_qimsgpcfg != null)
                                 ObjComm.objhelper.VerifyConfigurationPacket(testresult2, _qimsgpcfg);
                             else
@@ -229,15 +229,15 @@ namespace QiDataModel.QITestCasesV_1_3
                     qITest.AddTest(testresult1);
 
                     // Same expected order as the RPCH branch; keep the two lists identical.
-                    List<MsgType> expectedSequence = new List<MsgType>() { MsgType.ID, MsgType.PCH, randomProps.First(), randomReserved.First()
-                                , MsgType.PCH,randomReserved.Last() ,randomProps.Last(), MsgType.PCH, MsgType.CFG};
+                    List<MsgType> expectedSequence = new List<MsgType>() { MsgType.Identification, MsgType.PowerControlHoldOff, randomProps.First(), randomReserved.First()
+                                , MsgType.PowerControlHoldOff,randomReserved.Last() ,randomProps.Last(), MsgType.PowerControlHoldOff, MsgType.Configuration};
                     _qimsg = ObjComm.objhelper.GetQImsgSequencefromList(qIvalidationhelper.qIMsgs, expectedSequence, out _qiSequence);
                     if (_qimsg.Count == expectedSequence.Count)
                     {
                         testresultSquence.UpdateTestResult(TestResult.PASS);
                         ModuleHelper.Map_TestResult_Index_Timing(testresultSquence, _qimsg.First().GlobalPktIndex,
                         _qimsg.First().dStartTime, _qimsg.First().dStopTime);
-                        QIMsg qicfg_msg = _qimsg.Find(x => x.msgType == MsgType.CFG);
+                        QIMsg qicfg_msg = _qimsg.Find(x => x.msgType == MsgType.Configuration);
                         if (qicfg_msg != null)
                             ObjComm.objhelper.VerifyConfigurationPacket(testresult2, qicfg_msg);
                         else
@@ -251,8 +251,8 @@ namespace QiDataModel.QITestCasesV_1_3
                         // The fallback takes the first Communication phase that contains a CFG
                         // packet; GetExpectedPacketfromPhase receives it even if it is null.
                         QIPhaseControl _qphase2 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl,
-                         Phase_Type.Communication, 0, (int)Phase_Index.Start, MsgType.CFG);
-                        QIMsg _qimsgpcfg = ObjComm.objhelper.GetExpectedPacketfromPhase(_qphase2, MsgType.CFG);
+                         Phase_Type.Communication, 0, (int)Phase_Index.Start, MsgType.Configuration);
+                        QIMsg _qimsgpcfg = ObjComm.objhelper.GetExpectedPacketfromPhase(_qphase2, MsgType.Configuration);
                         if (_qimsgpcfg != null)
                             ObjComm.objhelper.VerifyConfigurationPacket(testresult2, _qimsgpcfg);
                         else
@@ -267,7 +267,7 @@ namespace QiDataModel.QITestCasesV_1_3
             catch (Exception ex)
             {
                 // Exceptions are only logged; subtests added before the throw are kept.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error_Log, this.testCase.TestId + "--> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR_LOG, this.testCase.TestId + "--> ValidateTest()" + ex);
             }
             return result;
         }
@@ -282,7 +282,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
             // Seven entries follow the injected order without the leading ID and the trailing CFG;
             // the indexes 1 to 7 set the order they are expected in.
-            StatusMessageElement smsg1 = new StatusMessageElement(MsgType.PCH,
+            StatusMessageElement smsg1 = new StatusMessageElement(MsgType.PowerControlHoldOff,
                 false, 1, MsgDecodedEnum.Default);
             smsg1.strReceivedExpData = "Tester sent PCH packet.";
             smsg1.strNotreceivedExpData = "Tester yet to send PCH packet, please adjust the coil!";
@@ -296,7 +296,7 @@ namespace QiDataModel.QITestCasesV_1_3
             smsg3.strReceivedExpData = string.Format("Tester sent {0} packet.", randomReserved.First());
             smsg3.strNotreceivedExpData = string.Format("Tester yet to send {0} packet, please adjust the coil!", randomReserved.First());
             statusMessageElements.Add(smsg3);
-            StatusMessageElement smsg4 = new StatusMessageElement(MsgType.PCH,
+            StatusMessageElement smsg4 = new StatusMessageElement(MsgType.PowerControlHoldOff,
                 false, 4, MsgDecodedEnum.Default);
             smsg4.strReceivedExpData = "Tester sent PCH packet.";
             smsg4.strNotreceivedExpData = "Tester yet to send PCH packet, please adjust the coil!";
@@ -311,7 +311,7 @@ namespace QiDataModel.QITestCasesV_1_3
             smsg6.strReceivedExpData = string.Format("Tester sent {0} packet.", randomProps.Last());
             smsg6.strNotreceivedExpData = string.Format("Tester yet to send {0} packet, please adjust the coil!", randomProps.Last());
             statusMessageElements.Add(smsg6);
-            StatusMessageElement smsg7 = new StatusMessageElement(MsgType.PCH,
+            StatusMessageElement smsg7 = new StatusMessageElement(MsgType.PowerControlHoldOff,
                 false, 7, MsgDecodedEnum.Default);
             smsg7.strReceivedExpData = "Tester sent PCH packet.";
             smsg7.strNotreceivedExpData = "Tester yet to send PCH packet, please adjust the coil!";

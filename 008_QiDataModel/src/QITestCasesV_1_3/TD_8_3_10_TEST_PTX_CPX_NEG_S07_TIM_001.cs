@@ -88,7 +88,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Undefined);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.UNDEFINED);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun");
                 }
             }
@@ -113,7 +113,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 // which is the only branch here that records Fail.
                 if (qIPhase_untilCE != null)
                 {
-                    qIsCtrltestResult.UpdateTestResult(TestResult.Pass);
+                    qIsCtrltestResult.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(qIsCtrltestResult);
                     // The configuration and negotiation phases are both searched backwards from
                     // the reset phase index, so only those preceding the reset count.
@@ -121,7 +121,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     if (_qIPhase != null)
                     {
                         // Identify send CFG  Packet
-                        QIMsg qISentPkt_Tstart = ObjComm.objhelper.GetExpectedPacketfromPhase(_qIPhase, MsgType.CFG, 1);
+                        QIMsg qISentPkt_Tstart = ObjComm.objhelper.GetExpectedPacketfromPhase(_qIPhase, MsgType.Configuration, 1);
                         if (qISentPkt_Tstart != null)
                         {
                             // Identify Negotiation phase
@@ -142,28 +142,28 @@ namespace QiDataModel.QITestCasesV_1_3
                                 else
                                 {
                                     qItestResult.UpdateTestDesc("No response is generated for CFG packet");
-                                    qItestResult.UpdateTestResult(TestResult.Undefined);
+                                    qItestResult.UpdateTestResult(TestResult.UNDEFINED);
                                     qITest.AddTest(qItestResult);
                                 }
                             }
                             else
                             {
                                 qItestResult.UpdateTestDesc("Unable to measure Tstart because BSUT unable to enter into Negotiation phase,Verify the setup and re run");
-                                qItestResult.UpdateTestResult(TestResult.Undefined);
+                                qItestResult.UpdateTestResult(TestResult.UNDEFINED);
                                 qITest.AddTest(qItestResult);
                             }
                         }
                         else
                         {
                             qItestResult.UpdateTestDesc("Tester unable to send Configuration packet,Verify the setup and re run");
-                            qItestResult.UpdateTestResult(TestResult.Undefined);
+                            qItestResult.UpdateTestResult(TestResult.UNDEFINED);
                             qITest.AddTest(qItestResult);
                         }
                     }
                     else
                     {
                         qItestResult.UpdateTestDesc("Unable to measure Tstart because BSUT unable to enter into Configuration phase,Verify the setup and re run");
-                        qItestResult.UpdateTestResult(TestResult.Undefined);
+                        qItestResult.UpdateTestResult(TestResult.UNDEFINED);
                         qITest.AddTest(qItestResult);
                     }
 
@@ -171,7 +171,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
                     qIsCtrltestResult.UpdateTestDesc("BSUT detached before sending CE packet,Verify the setup and re run");
-                    qIsCtrltestResult.UpdateTestResult(TestResult.Fail);
+                    qIsCtrltestResult.UpdateTestResult(TestResult.FAIL);
                     qITest.AddTest(qIsCtrltestResult);
                 }
             }

@@ -131,7 +131,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.InvalidTest);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.INVALID_TEST);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun", -1);
                 }
             }
@@ -165,7 +165,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     qITest.AddTest(testResult1);
 
                     //Get Configuration Packet
-                    QIMsg qiMsg1 = ObjComm.objhelper.GetExpectedPacketfromPhase(qiPhase1, MsgType.Conf, 1);
+                    QIMsg qiMsg1 = ObjComm.objhelper.GetExpectedPacketfromPhase(qiPhase1, MsgType.Configuration, 1);
 
                     if (qiMsg1 != null)
                     {
@@ -200,7 +200,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 else
                                     testResult3.UpdateTestResult(TestResult.Informational);
 
-                                testResult3.UpdateTestDesc("Measured T_total is " + ModuleHelper.FormatTime(t_Total_Actual, Units.MilliSec), -1);
+                                testResult3.UpdateTestDesc("Measured T_total is " + ModuleHelper.FormatTime(t_Total_Actual, Units.MILLI_SEC), -1);
                                 // The end time is passed before the start time here, unlike the
                                 // other Map_TestResult_Index_Timing calls.
                                 ModuleHelper.Map_TestResult_Index_Timing(testResult3, qiMsg2.GlobalPktIndex, qiMsg3.dStartTime, qiMsg2.dStopTime);
@@ -217,14 +217,14 @@ namespace QiDataModel.QITestCasesV_1_3
                         else
                         {
                             testResult2.UpdateTestDesc("No Response detected for Configuration packet,Verify the setup and re run",-1);
-                            testResult2.UpdateTestResult(TestResult.InvalidTest);
+                            testResult2.UpdateTestResult(TestResult.INVALID_TEST);
                             qITest.AddTest(testResult2);
                         }
                     }
                     else
                     {
                         testResult2.UpdateTestDesc("Tester unable to send Configuration packet,Verify the setup and re run",-1);
-                        testResult2.UpdateTestResult(TestResult.InvalidTest);
+                        testResult2.UpdateTestResult(TestResult.INVALID_TEST);
                         qITest.AddTest(testResult2);
                     }
                 }
@@ -233,14 +233,14 @@ namespace QiDataModel.QITestCasesV_1_3
                     // With no Identification phase, step 2 is marked invalid and step 1 is never
                     // added.
                     testResult2.UpdateTestDesc("Tester unable to send configuration packet and No BSUT's response is observed ,Verify the setup and re run", -1);
-                    testResult2.UpdateTestResult(TestResult.InvalidTest);
+                    testResult2.UpdateTestResult(TestResult.INVALID_TEST);
                     qITest.AddTest(testResult2);
                 }
 
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId.ToString() + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId.ToString() + " --> ValidateTest()" + ex);
             }
             return bRetVal;
         }
@@ -251,13 +251,13 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> statusMessages = new List<StatusMessageElement>();
-            StatusMessageElement statusMessageElement1 = new StatusMessageElement(MsgType.ID, false, 1, MsgDecodedEnum.PacketType);
+            StatusMessageElement statusMessageElement1 = new StatusMessageElement(MsgType.Identification, false, 1, MsgDecodedEnum.PacketType);
             statusMessageElement1.strReceivedExpData = "Tester sent identification data packet.";
             statusMessageElement1.strNotreceivedExpData = "Tester yet to send identification data packet, please adjust the coil!";
             statusMessages.Add(statusMessageElement1);
             // The Configuration packet status is listed second so it is expected after
             // Identification. The final 2 gives the number of expected elements.
-            StatusMessageElement statusMessageElement2 = new StatusMessageElement(MsgType.Conf, false, 2, MsgDecodedEnum.PacketType);
+            StatusMessageElement statusMessageElement2 = new StatusMessageElement(MsgType.Configuration, false, 2, MsgDecodedEnum.PacketType);
             statusMessageElement2.strReceivedExpData = "Tester sent configuration data packet.";
             statusMessageElement2.strNotreceivedExpData = "Tester yet to send configuration data packet, please adjust the coil!";
             statusMessages.Add(statusMessageElement2);

@@ -130,7 +130,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.InvalidTest);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.INVALID_TEST);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun", -1);
                 }
             }
@@ -164,7 +164,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     qITest.AddTest(testResult1);
 
                     //Get GRQ Packet
-                    QIMsg qiMsg1 = ObjComm.objhelper.GetExpectedQIMessage(qiPhase1.qIMsgs, MsgType.GRQ, MsgDecodedEnum.GroupRequestID, 49);
+                    QIMsg qiMsg1 = ObjComm.objhelper.GetExpectedQIMessage(qiPhase1.qIMsgs, MsgType.GeneralRequest, MsgDecodedEnum.GroupRequestID, 49);
 
                     if (qiMsg1 != null)
                     {
@@ -199,7 +199,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 else
                                     testResult3.UpdateTestResult(TestResult.Informational);
 
-                                testResult3.UpdateTestDesc("Measured T_total is" + ModuleHelper.FormatTime(t_Total_Actual, Units.MilliSec), -1);
+                                testResult3.UpdateTestDesc("Measured T_total is" + ModuleHelper.FormatTime(t_Total_Actual, Units.MILLI_SEC), -1);
                                 // The end time is passed before the start time here, unlike the
                                 // other Map_TestResult_Index_Timing calls.
                                 ModuleHelper.Map_TestResult_Index_Timing(testResult3, qiMsg2.GlobalPktIndex, qiMsg3.dStartTime, qiMsg2.dStopTime);
@@ -216,14 +216,14 @@ namespace QiDataModel.QITestCasesV_1_3
                         else
                         {
                             testResult2.UpdateTestDesc("No Response generated for GRQ/CAP packet,Verify the setup and re run", -1);
-                            testResult2.UpdateTestResult(TestResult.InvalidTest);
+                            testResult2.UpdateTestResult(TestResult.INVALID_TEST);
                             qITest.AddTest(testResult2);
                         }
                     }
                     else
                     {
                         testResult2.UpdateTestDesc("Tester unable to send GRQ/CAP packet,Verify the setup and re run",-1);
-                        testResult2.UpdateTestResult(TestResult.InvalidTest);
+                        testResult2.UpdateTestResult(TestResult.INVALID_TEST);
                         qITest.AddTest(testResult2);
                     }
                 }
@@ -232,14 +232,14 @@ namespace QiDataModel.QITestCasesV_1_3
                     // T_total cannot be measured without a Negotiation phase, so the run is
                     // invalid rather than failed.
                     testResult1.UpdateTestDesc("Unable to measure T_total because BSUT could not enter into Negotiation phase,Verify the setup and re run",-1);
-                    testResult1.UpdateTestResult(TestResult.InvalidTest);
+                    testResult1.UpdateTestResult(TestResult.INVALID_TEST);
                     qITest.AddTest(testResult1);
                 }
 
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId.ToString() + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId.ToString() + " --> ValidateTest()" + ex);
             }
             return bRetVal;
         }
@@ -250,13 +250,13 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> statusMessages = new List<StatusMessageElement>();
-            StatusMessageElement statusMessageElement1 = new StatusMessageElement(MsgType.Nego, false, 1, MsgDecodedEnum.PacketType);
+            StatusMessageElement statusMessageElement1 = new StatusMessageElement(MsgType.NEGO, false, 1, MsgDecodedEnum.PacketType);
             statusMessageElement1.strReceivedExpData = "BSUT entered into Negotiation Phase.";
             statusMessageElement1.strNotreceivedExpData = "BSUT yet to enter into Negotiation Phase, please adjust the coil!";
             statusMessages.Add(statusMessageElement1);
             // The second element waits for the tester's GRQ once negotiation has been seen. The
             // final 2 gives the number of expected elements.
-            StatusMessageElement statusMessageElement2 = new StatusMessageElement(MsgType.GRQ, false, 2, MsgDecodedEnum.PacketType);
+            StatusMessageElement statusMessageElement2 = new StatusMessageElement(MsgType.GeneralRequest, false, 2, MsgDecodedEnum.PacketType);
             statusMessageElement2.strReceivedExpData = "Tester sent GRQ data packet.";
             statusMessageElement2.strNotreceivedExpData = "Tester yet to send GRQ data packet, please adjust the coil!";
             statusMessages.Add(statusMessageElement2);

@@ -86,15 +86,15 @@ namespace QiDataModel.QITestCasesV_1_3
                 itUID_List.Add(0x59);
                 itUID_List.Add(0xB2);
                 // Same section number and flags as the lo variant; only the bytes differ.
-                ObjComm.StartTestCase_V_1_3(13, CoilType.PrimaryCoil, SectionID.Negotiation, false, true, itUID_List);
+                ObjComm.StartTestCase_V_1_3(13, CoilType.PRIMARY_COIL, SectionID.Negotiation, false, true, itUID_List);
                 ObjComm.Pol_UserInteractions(TestAction.Start, CoilType.FieldCoil, true, true);
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TestAction.Stop, CoilType.PrimaryCoil, true, true);
+                ObjComm.Pol_UserInteractions(TestAction.Stop, CoilType.PRIMARY_COIL, true, true);
                 // Blocks until the DATA_hi and CE messages from AddStatusMsgs are seen, or the
                 // limits run out.
                 ObjComm.waitforvalidMsgs(10, 180, ObjComm.iFWmsupdateCount, AddStatusMsgs());
                 //update the valiation helper
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PrimaryCoil));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PRIMARY_COIL));
             }
             ObjComm.Stop_Service(testCase.TestId.ToString());
             // Always false; the outcome is kept in TestResultObject.
@@ -115,7 +115,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.TestFailed);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun");
                 }
             }
@@ -137,17 +137,17 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult qiTest3 = new QITestResult("TD_8_3_13 : Response of WPID/hi packet", 3);
 
                 //to get expPhase with two exp encodes packets
-                QIPhaseControl expPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransferPhase, 0, 2, MsgType.CE_any_enum);
+                QIPhaseControl expPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 2, MsgType.CE_any_enum);
 
                 if (expPhase != null)
                 {
-                    qiTest1.UpdateTestResult(TestResult.TestPassed);
+                    qiTest1.UpdateTestResult(TestResult.PASS);
                     qiTest1.UpdateTestDesc("Tester sent 2 CE packets");
                     qITest.AddTest(qiTest1);
                     // This is the negotiation phase found before power transfer, where the base's
                     // reply to WPID should appear.
                     QIPhaseControl NextPhase = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl,
-                       Phase_Type.NegotiationPhase, expPhase.index);
+                       Phase_Type.Negotiation_Phase, expPhase.index);
                     if (NextPhase != null)
                     {
                         // Searches the configuration phase before the negotiation phase to find
@@ -188,23 +188,23 @@ namespace QiDataModel.QITestCasesV_1_3
                                         if (response != null)
                                         {
                                             // CC or NAK passes; any other reply fails test 3.
-                                            if (response.msgType == MsgType.CC_enum || response.msgType == MsgType.NAK_enum)
-                                                qiTest3.UpdateTestResult(TestResult.TestPassed);
+                                            if (response.msgType == MsgType.CC_enum || response.msgType == MsgType.NAK)
+                                                qiTest3.UpdateTestResult(TestResult.PASS);
                                             else
-                                                qiTest3.UpdateTestResult(TestResult.Fail);
+                                                qiTest3.UpdateTestResult(TestResult.FAIL);
                                             qiTest3.UpdateTestDesc("Response for WPID packet is " + response.msgType.ToString());
                                             ModuleHelper.Map_TestResult_Index_Timing(qiTest3, response.GlobalPktIndex, response.dStartTime, response.dStopTime);
                                         }
                                         else
                                         {
-                                            qiTest3.UpdateTestResult(TestResult.TestFailed);
+                                            qiTest3.UpdateTestResult(TestResult.FAIL);
                                             qiTest3.UpdateTestDesc("No response is generated for WPID packet");
                                         }
                                     }
                                     else
                                     {
                                         qiTest2.UpdateTestDesc("Tester unable to send WPID packet ,Verify the setup and rerun");
-                                        qiTest2.UpdateTestResult(TestResult.TestFailed);
+                                        qiTest2.UpdateTestResult(TestResult.FAIL);
                                     }
                                     qITest.AddTest(qiTest2);
                                     qITest.AddTest(qiTest3);
@@ -213,14 +213,14 @@ namespace QiDataModel.QITestCasesV_1_3
                                 {
                                     // A wrong decoded value fails test 2 and leaves test 3 out of
                                     // the result.
-                                    qiTest2.UpdateTestResult(TestResult.TestFailed);
+                                    qiTest2.UpdateTestResult(TestResult.FAIL);
                                     qiTest2.UpdateTestDesc("WPID is sent with illegal data ");
                                     qITest.AddTest(qiTest2);
                                 }
                             }
                             else
                             {
-                                qiTest2.UpdateTestResult(TestResult.TestFailed);
+                                qiTest2.UpdateTestResult(TestResult.FAIL);
                                 qiTest2.UpdateTestDesc("Tester sent " + (CFGresp != null ? CFGresp.msgType.ToString() : "no packet") + " as next immediate to FOD packet");
                                 qITest.AddTest(qiTest2);
                             }
@@ -228,21 +228,21 @@ namespace QiDataModel.QITestCasesV_1_3
                         else
                         {
                             qiTest2.UpdateTestDesc("Tester unable to send CFG packet,Verify the setup and rerun");
-                            qiTest2.UpdateTestResult(TestResult.TestFailed);
+                            qiTest2.UpdateTestResult(TestResult.FAIL);
                             qITest.AddTest(qiTest2);
                         }
                     }
                     else
                     {
                         qiTest1.UpdateTestDesc("BSUT unable to enter into negotiation Phase with expected packets, Verify the setup and rerun");
-                        qiTest1.UpdateTestResult(TestResult.TestFailed);
+                        qiTest1.UpdateTestResult(TestResult.FAIL);
                         qITest.AddTest(qiTest1);
                     }
                 }
                 else
                 {
                     qiTest1.UpdateTestDesc("Tester failed to send atleast 2 CE packets,Verify the setup and rerun");
-                    qiTest1.UpdateTestResult(TestResult.Fail);
+                    qiTest1.UpdateTestResult(TestResult.FAIL);
                     qITest.AddTest(qiTest1);
                 }
 
@@ -267,7 +267,7 @@ namespace QiDataModel.QITestCasesV_1_3
             message.strNotreceivedExpData = ("Tester yet to send WPID_HI data packet, please adjust the coil!");
             statusMsgEles.Add(message);
 
-            StatusMessageElement message2 = new StatusMessageElement(MsgType.CE_enum, false, 2);
+            StatusMessageElement message2 = new StatusMessageElement(MsgType.ControlError, false, 2);
             message2.strReceivedExpData = ("Tester established communication with BSUT.");
             message2.strNotreceivedExpData = ("Tester yet to establish communication with BSUT, please adjust the coil!");
             statusMsgEles.Add(message2);

@@ -87,17 +87,17 @@ namespace QiDataModel.QITestCasesV_1_3
                 itUID_List.Add(0x0F);
                 // Section 13 with the primary coil in the negotiation section; the byte list is
                 // handed over whole, selector first.
-                ObjComm.StartTestCase_V_1_3(13, CoilType.PrimaryCoil, SectionID.Negotiation, false, true, itUID_List);
+                ObjComm.StartTestCase_V_1_3(13, CoilType.PRIMARY_COIL, SectionID.Negotiation, false, true, itUID_List);
                 ObjComm.Pol_UserInteractions(TestAction.Start, CoilType.FieldCoil, true, true);
                 // The field coil is started, and then after 500 ms the primary coil is stopped, so
                 // the capture covers both.
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TestAction.Stop, CoilType.PrimaryCoil, true, true);
+                ObjComm.Pol_UserInteractions(TestAction.Stop, CoilType.PRIMARY_COIL, true, true);
                 // Waits for the messages listed in AddStatusMsgs, using 10 and 180 as its limits,
                 // before the capture is read.
                 ObjComm.waitforvalidMsgs(10, 180, ObjComm.iFWmsupdateCount, AddStatusMsgs());
                 //update the valiation helper
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PrimaryCoil));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PRIMARY_COIL));
             }
             // Stop_Service runs whether or not the test was selected, matching the unconditional
             // Start_Service above.
@@ -122,7 +122,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.TestFailed);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun");
                 }
             }
@@ -144,17 +144,17 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult qiTest3 = new QITestResult("TD_8_3_13 : Response of WPID/lo packet", 3);
 
                 //to get expPhase with two exp encodes packets
-                QIPhaseControl expPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransferPhase, 0, 2, MsgType.CE_any_enum);
+                QIPhaseControl expPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 2, MsgType.CE_any_enum);
 
                 if (expPhase != null)
                 {
-                    qiTest1.UpdateTestResult(TestResult.TestPassed);
+                    qiTest1.UpdateTestResult(TestResult.PASS);
                     qiTest1.UpdateTestDesc("Tester sent 2 CE packets");
                     qITest.AddTest(qiTest1);
                     // Despite its name, this is the negotiation phase found before the power
                     // transfer phase; the response to WPID is searched only inside it.
                     QIPhaseControl NextPhase = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl,
-                       Phase_Type.NegotiationPhase, expPhase.index);
+                       Phase_Type.Negotiation_Phase, expPhase.index);
                     if (NextPhase != null)
                     {
                         // The configuration phase before that negotiation holds the CFG packet;
@@ -188,7 +188,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 }
                                 else
                                 {
-                                    qiTest2.UpdateTestResult(TestResult.TestFailed);
+                                    qiTest2.UpdateTestResult(TestResult.FAIL);
                                     qiTest2.UpdateTestDesc("WPID is not sent next immediate to FOD packet");
                                 }
 
@@ -201,23 +201,23 @@ namespace QiDataModel.QITestCasesV_1_3
                                     {
                                         // Either a CC or a NAK counts as a correct answer; any
                                         // other packet type fails.
-                                        if (response.msgType == MsgType.CC_enum || response.msgType == MsgType.NAK_enum)
-                                            qiTest3.UpdateTestResult(TestResult.TestPassed);
+                                        if (response.msgType == MsgType.CC_enum || response.msgType == MsgType.NAK)
+                                            qiTest3.UpdateTestResult(TestResult.PASS);
                                         else
-                                            qiTest3.UpdateTestResult(TestResult.Fail);
+                                            qiTest3.UpdateTestResult(TestResult.FAIL);
                                         qiTest3.UpdateTestDesc("Response for WPID packet is " + response.msgType.ToString());
                                         ModuleHelper.Map_TestResult_Index_Timing(qiTest3, response.GlobalPktIndex, response.dStartTime, response.dStopTime);
                                     }
                                     else
                                     {
-                                        qiTest3.UpdateTestResult(TestResult.TestFailed);
+                                        qiTest3.UpdateTestResult(TestResult.FAIL);
                                         qiTest3.UpdateTestDesc("No response is generated for WPID packet");
                                     }
                                 }
                                 else
                                 {
                                     qiTest2.UpdateTestDesc("Tester unable to send WPID packet ,Verify the setup and rerun");
-                                    qiTest2.UpdateTestResult(TestResult.TestFailed);
+                                    qiTest2.UpdateTestResult(TestResult.FAIL);
                                 }
                                 // Test 3 is added even when it never ran, so it appears with its
                                 // default result.
@@ -226,7 +226,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             }
                             else
                             {
-                                qiTest2.UpdateTestResult(TestResult.TestFailed);
+                                qiTest2.UpdateTestResult(TestResult.FAIL);
                                 qiTest2.UpdateTestDesc("Tester sent " + (CFGresp != null ? CFGresp.msgType.ToString() : "no packet") + " as next immediate to FOD packet");
                                 qITest.AddTest(qiTest2);
                             }
@@ -234,21 +234,21 @@ namespace QiDataModel.QITestCasesV_1_3
                         else
                         {
                             qiTest2.UpdateTestDesc("Tester unable to send CFG packet,Verify the setup and rerun");
-                            qiTest2.UpdateTestResult(TestResult.TestFailed);
+                            qiTest2.UpdateTestResult(TestResult.FAIL);
                             qITest.AddTest(qiTest2);
                         }
                     }
                     else
                     {
                         qiTest1.UpdateTestDesc("BSUT could not enter into negotiation Phase with expected packets, Verify the setup and rerun");
-                        qiTest1.UpdateTestResult(TestResult.TestFailed);
+                        qiTest1.UpdateTestResult(TestResult.FAIL);
                         qITest.AddTest(qiTest1);
                     }
                 }
                 else
                 {
                     qiTest1.UpdateTestDesc("Tester failed to send atleast 2 CE packets,Verify the setup and rerun");
-                    qiTest1.UpdateTestResult(TestResult.Fail);
+                    qiTest1.UpdateTestResult(TestResult.FAIL);
                     qITest.AddTest(qiTest1);
                 }
 
@@ -275,7 +275,7 @@ namespace QiDataModel.QITestCasesV_1_3
             message.strNotreceivedExpData = ("Tester yet to send WPID_LO data packet, please adjust the coil!");
             statusMsgEles.Add(message);
 
-            StatusMessageElement message2 = new StatusMessageElement(MsgType.CE_enum, false, 2);
+            StatusMessageElement message2 = new StatusMessageElement(MsgType.ControlError, false, 2);
             message2.strReceivedExpData = ("Tester established communication with BSUT.");
             message2.strNotreceivedExpData = ("Tester yet to establish communication with BSUT, please adjust the coil!");
             statusMsgEles.Add(message2);

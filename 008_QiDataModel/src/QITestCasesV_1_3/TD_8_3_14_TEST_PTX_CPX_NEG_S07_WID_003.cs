@@ -159,7 +159,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult tr3 = new QITestResult("TD_8_3_14 : Verify WPID/lo packet", 3);
                 QITestResult tr4 = new QITestResult("TD_8_3_14 : Verify Response of WPID packets", 4);
                 //****Test Step 2***
-                QIPhaseControl negphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.ERROR, 0, 2, MsgType.CTRLError);
+                QIPhaseControl negphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.ERROR, 0, 2, MsgType.ControlError);
 
                 if (negphase != null)
                 {
@@ -174,7 +174,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         QIPhaseControl previousidphase = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.IDPHASE, previousnegphase.index);
 
                         QIMsg packet;
-                        packet = ObjComm.objhelper.GetExpectedPacketfromPhase(previousidphase, MsgType.ID, 1);
+                        packet = ObjComm.objhelper.GetExpectedPacketfromPhase(previousidphase, MsgType.Identification, 1);
 
                         // packet1 is always WPID/hi and packet2 is always WPID/lo.
                         QIMsg packet1 = ObjComm.objhelper.GetExpectedPacketfromPhase(previousnegphase, MsgType.CFG_WPID_hi, 1);
@@ -190,7 +190,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                     // The expected order here is ID, WPID/hi, WPID/lo, the reverse
                                     // of the _004 test. An empty pkttypes list means the whole
                                     // sequence was found.
-                                    List<QIMsg> pktsequence = ObjComm.objhelper.GetQImsgSequencefromList(qIvalidationhelper.qIMsgs, new List<MsgType> { MsgType.ID, MsgType.CFG_WPID_hi, MsgType.CFG_WPID_lo }, out pkttypes, 0);
+                                    List<QIMsg> pktsequence = ObjComm.objhelper.GetQImsgSequencefromList(qIvalidationhelper.qIMsgs, new List<MsgType> { MsgType.Identification, MsgType.CFG_WPID_hi, MsgType.CFG_WPID_lo }, out pkttypes, 0);
                                     if (pkttypes.Count == 0)
                                     {
                                         // PASS is set before VerifyWPIDPacket, so verification is
@@ -318,7 +318,7 @@ namespace QiDataModel.QITestCasesV_1_3
             message1.strReceivedExpData = "Tester sent WPID_LO data packet.";
             message1.strNotreceivedExpData = "Tester yet to send WPID_LO data packet, please adjust the coil!";
             statusMessages.Add(message1);
-            StatusMessageElement message2 = new StatusMessageElement(MsgType.ID, false, 3, MsgDecodedEnum.ACK);
+            StatusMessageElement message2 = new StatusMessageElement(MsgType.Identification, false, 3, MsgDecodedEnum.ACK);
             message2.strReceivedExpData = "Tester established communication with BSUT.";
             message2.strNotreceivedExpData = "Tester yet to establish communication with BSUT, please adjust the coil!";
             statusMessages.Add(message2);

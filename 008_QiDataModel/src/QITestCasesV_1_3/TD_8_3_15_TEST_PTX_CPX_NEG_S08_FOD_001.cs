@@ -95,7 +95,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.NOT_APPLICABLE);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.NA);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun");
                 }
             }
@@ -114,7 +114,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 //1.1 : Verify the inserted sequence of FOD/rf - FOD/2- FOD/3 packets, the sequence begins from FOD/rf packet.
 
                 // gets the QIPhase having required sequence of messages
-                QIPhaseControl reportsavail = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation, MsgType.FOD, 3,  MsgDecodedEnum.FOD_Parm1);
+                QIPhaseControl reportsavail = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, MsgType.FODStatus, 3,  MsgDecodedEnum.FOD_Parm1);
                 // Only a negotiation phase that contains the expected three FOD messages is
                 // searched. Without one, the whole check is not applicable.
                 if (reportsavail != null)
@@ -123,9 +123,9 @@ namespace QiDataModel.QITestCasesV_1_3
                     // With no index this looks up the first FOD, while the calls below pass 2 and
                     // 3 for the second and third. The nesting below makes each check depend on the
                     // ones before it.
-                    fod1 = ObjComm.objhelper.GetExpectedQIMessage(reportsavail.qIMsgs, MsgType.FOD, MsgDecodedEnum.FOD_Parm1);
-                    fod2 = ObjComm.objhelper.GetExpectedQIMessage(reportsavail.qIMsgs, MsgType.FOD, MsgDecodedEnum.FOD_Parm1, 2);
-                    fod3 = ObjComm.objhelper.GetExpectedQIMessage(reportsavail.qIMsgs, MsgType.FOD, MsgDecodedEnum.FOD_Parm1, 3);
+                    fod1 = ObjComm.objhelper.GetExpectedQIMessage(reportsavail.qIMsgs, MsgType.FODStatus, MsgDecodedEnum.FOD_Parm1);
+                    fod2 = ObjComm.objhelper.GetExpectedQIMessage(reportsavail.qIMsgs, MsgType.FODStatus, MsgDecodedEnum.FOD_Parm1, 2);
+                    fod3 = ObjComm.objhelper.GetExpectedQIMessage(reportsavail.qIMsgs, MsgType.FODStatus, MsgDecodedEnum.FOD_Parm1, 3);
 
                     if (fod1 != null)
                     {
@@ -139,7 +139,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // empty list means all three FOD packets were found in order. This
                                 // search runs over the full log, not only the phase that was
                                 // selected.
-                                List<QIMsg> fullsequence = ObjComm.objhelper.GetQImsgSequencefromList(qIvalidationhelper.qIMsgs, new List<MsgType>() { MsgType.FOD, MsgType.FOD, MsgType.FOD }, out lstmsg);
+                                List<QIMsg> fullsequence = ObjComm.objhelper.GetQImsgSequencefromList(qIvalidationhelper.qIMsgs, new List<MsgType>() { MsgType.FODStatus, MsgType.FODStatus, MsgType.FODStatus }, out lstmsg);
                                 // A broken sequence is marked not applicable, yet the response
                                 // checks below still run.
                                 if (lstmsg.Count == 0)
@@ -149,7 +149,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 }
                                 else
                                 {
-                                    result1.UpdateTestResult(TestResult.NOT_APPLICABLE);
+                                    result1.UpdateTestResult(TestResult.NA);
                                     result1.UpdateTestDesc("Tester unable to send the seqence of QImessages i.e, FOD/rf FOD2 FOD3");
                                 }
                                 qITest.AddTest(result1);
@@ -174,7 +174,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 {
                                     // Having no reply is treated as a setup problem and is not
                                     // counted as a device failure.
-                                    result2.UpdateTestResult(TestResult.NOT_APPLICABLE);
+                                    result2.UpdateTestResult(TestResult.NA);
                                     result2.UpdateTestDesc("No response was generated for FOD/2 packet, verify the setup and rerun");
                                 }
                                 qITest.AddTest(result2);
@@ -197,7 +197,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 }
                                 else
                                 {
-                                    result3.UpdateTestResult(TestResult.NOT_APPLICABLE);
+                                    result3.UpdateTestResult(TestResult.NA);
                                     result3.UpdateTestDesc("No response was generated for FOD/3 packet, verify the setup and rerun");
                                 }
                                 qITest.AddTest(result3);
@@ -206,7 +206,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             {
                                 // When the third FOD is missing, only result3 is added, and the
                                 // sequence and second-FOD checks are skipped.
-                                result3.UpdateTestResult(TestResult.NOT_APPLICABLE);
+                                result3.UpdateTestResult(TestResult.NA);
                                 result3.UpdateTestDesc("Tester unable to send FOD/3 packet,Verify the set up and rerun");
                                 qITest.AddTest(result3);
                             }
@@ -214,21 +214,21 @@ namespace QiDataModel.QITestCasesV_1_3
                         else
                         {
                             // When the second FOD is missing, only result2 is added.
-                            result2.UpdateTestResult(TestResult.NOT_APPLICABLE);
+                            result2.UpdateTestResult(TestResult.NA);
                             result2.UpdateTestDesc("Tester unable to send FOD/2 packet,Verify the set up and rerun");
                             qITest.AddTest(result2);
                         }
                     }
                     else
                     {
-                        result1.UpdateTestResult(TestResult.NOT_APPLICABLE);
+                        result1.UpdateTestResult(TestResult.NA);
                         result1.UpdateTestDesc("Tester unable to send FOD/1 packet,Verify the set up and rerun");
                         qITest.AddTest(result1);
                     }
                 }
                 else
                 {
-                    result1.UpdateTestResult(TestResult.NOT_APPLICABLE);
+                    result1.UpdateTestResult(TestResult.NA);
                     result1.UpdateTestDesc("Tester unable to send sequnce of FOD/rf - FOD/2 - FOD/3 packets, Verify the setup and rerun");
                     qITest.AddTest(result1);
                 }
@@ -238,7 +238,7 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 // Any exception is only logged; the sub-results added up to that point stay, and
                 // the method still returns false.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + ex);
             }
             return blnRetValue;
         }
@@ -251,18 +251,18 @@ namespace QiDataModel.QITestCasesV_1_3
             List<StatusMessageElement> s = new List<StatusMessageElement>();
 
 
-            StatusMessageElement msgElement = new StatusMessageElement(MsgType.FOD, false, 1, MsgDecodedEnum.Parm_Free_2);
+            StatusMessageElement msgElement = new StatusMessageElement(MsgType.FODStatus, false, 1, MsgDecodedEnum.Parm_Free_2);
             msgElement.strReceivedExpData = "Tester sent FOD/rf data packet.";
             msgElement.strNotreceivedExpData = "Tester yet to send FOD/rf data packet, please adjust the coil!";
             s.Add(msgElement);
 
 
-            StatusMessageElement msgElement1 = new StatusMessageElement(MsgType.FOD, false, 2, MsgDecodedEnum.Parm_Free_2);
+            StatusMessageElement msgElement1 = new StatusMessageElement(MsgType.FODStatus, false, 2, MsgDecodedEnum.Parm_Free_2);
             msgElement1.strReceivedExpData = "Tester sent FOD/2 data packet.";
             msgElement1.strNotreceivedExpData = "Tester yet to send FOD/2 data packet, please adjust the coil!";
             s.Add(msgElement1);
 
-            StatusMessageElement msgElement2 = new StatusMessageElement(MsgType.FOD, false, 3, MsgDecodedEnum.Parm_Free_2);
+            StatusMessageElement msgElement2 = new StatusMessageElement(MsgType.FODStatus, false, 3, MsgDecodedEnum.Parm_Free_2);
             msgElement2.strReceivedExpData = "Tester sent FOD/3 data packet";
             msgElement2.strNotreceivedExpData = "Tester yet send FOD/3 data packet, please adjust the coil!";
             s.Add(msgElement2);

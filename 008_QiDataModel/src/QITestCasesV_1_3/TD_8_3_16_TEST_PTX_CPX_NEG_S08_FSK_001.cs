@@ -112,7 +112,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult QIreplyRes = new QITestResult("TD_8_3_16 : Verify the Response of SRQ/FSK packet", 3);  //TestResult to show the response for SRQ/FSK from bsut
 
                 //Get negotiation phase containing SRQ/fsk packet.
-                QIPhaseControl objphctrl = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.NEGOTIATION, MsgType.SRQ_Data_Data, 1, MsgDecodedEnum.FSK_Depth);
+                QIPhaseControl objphctrl = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, MsgType.SRQ_Data_Data, 1, MsgDecodedEnum.FSK_Depth);
                 if (objphctrl != null)
                 {
                     qIphase.UpdateTestResult(TestResult.PASS);

@@ -135,7 +135,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult QIreplyRes = new QITestResult("TD_8_3_17 : Verify the Response of SRQ/GP packet", 3);//TestResult For verifying SRQ/GP response from BSUT
 
                 //Get negotiation phase containing SRQ/gp packet.
-                QIPhaseControl objphctrl = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.NEGOTIATION, MsgType.SRQ_Data_Data, 1, MsgDecodedEnum.GP_Requested);
+                QIPhaseControl objphctrl = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, MsgType.SRQ_Data_Data, 1, MsgDecodedEnum.GP_Requested);
                 if (objphctrl != null)
                 {
                     qIphase.UpdateTestResult(TestResult.PASS);

@@ -145,7 +145,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // The phase lookup asks for POWER_TRANSFER containing an SRQ with received-power
                 // data; null means the capture never reached that point.
-                QIPhaseControl PhaseControl = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.POWER_TRANSFER, MsgType.MSG_SRQ, 3, MsgDecodedEnum.RECEIVED_POWER);
+                QIPhaseControl PhaseControl = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, MsgType.SpecificRequest, 3, MsgDecodedEnum.RECEIVED_POWER);
                 if (PhaseControl != null)
                 {                   
                     qIPhaseTestResult.UpdateTestResult(TestResult.PASS);
@@ -155,13 +155,13 @@ namespace QiDataModel.QITestCasesV_1_3
                     QIMsg SrqMsg = null;                   
                     // Finds the GRQ whose decoded request is 0x31; the SRQ under test must be the
                     // packet immediately after it.
-                    QIMsg RqMsg = ObjComm.objhelper.GetExpectedQIMessage(PhaseControl.qIMsgs, MsgType.MSG_GRQ, MsgDecodedEnum.REQUEST, 0x31);
+                    QIMsg RqMsg = ObjComm.objhelper.GetExpectedQIMessage(PhaseControl.qIMsgs, MsgType.GeneralRequest, MsgDecodedEnum.REQUEST, 0x31);
                     if (RqMsg != null)
                     {
                         QIMsg rqMsg = ObjComm.objhelper.GetImmediateQImsg(PhaseControl.qIMsgs, RqMsg,true, MsgDecodedEnum.REQUEST);
                         // Both null and a different packet type fall to the else branch, which
                         // reports what was sent instead.
-                        if (rqMsg != null && rqMsg.msgType == MsgType.MSG_SRQ)
+                        if (rqMsg != null && rqMsg.msgType == MsgType.SpecificRequest)
                         {
                             QIMsgElement elementgp = ObjComm.objhelper.GetQIdecodedElement(rqMsg.iMsgElements, MsgDecodedEnum.REQUEST);
                             if (elementgp.DecodedVal == 0x01)
@@ -268,17 +268,17 @@ namespace QiDataModel.QITestCasesV_1_3
             // passed to StatusMessage must match the number of elements.
             List<StatusMessageElement> eleList = new List<StatusMessageElement>();
 
-            StatusMessageElement ts = new StatusMessageElement(MsgType.MSG_END_POWER_TRANSFER, false, 1, MsgDecodedEnum.NOT_APPLICABLE);
+            StatusMessageElement ts = new StatusMessageElement(MsgType.EndPowerTransfer, false, 1, MsgDecodedEnum.NOT_APPLICABLE);
             ts.strReceivedExpData = "BSUT entered into Negotiation Phase.";
             ts.strNotreceivedExpData = "BSUT yet to enter into Negotiation Phase, please adjust the coil!";
             eleList.Add(ts);
 
-            StatusMessageElement ts1 = new StatusMessageElement(MsgType.MSG_GRQ, false, 2, MsgDecodedEnum.NOT_APPLICABLE);
+            StatusMessageElement ts1 = new StatusMessageElement(MsgType.GeneralRequest, false, 2, MsgDecodedEnum.NOT_APPLICABLE);
             ts1.strReceivedExpData = "Tester sent GRQ data packet.";
             ts1.strNotreceivedExpData = "Tester yet to send GRQ data packet, please adjust the coil!";
             eleList.Add(ts1);
 
-            StatusMessageElement ts2 = new StatusMessageElement(MsgType.MSG_SRQ, false, 3, MsgDecodedEnum.NOT_APPLICABLE);
+            StatusMessageElement ts2 = new StatusMessageElement(MsgType.SpecificRequest, false, 3, MsgDecodedEnum.NOT_APPLICABLE);
             ts2.strReceivedExpData = "Tester sent SRQ data packet.";
             ts2.strNotreceivedExpData = "Tester yet to send SRQ data packet, please adjust the coil!";
             eleList.Add(ts2);
@@ -467,7 +467,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                // The trailing false is passed only for WPID/lo; the WPID/hi lookup uses the
                // default of that parameter.
-               QIPhaseControl PhaseControl = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.POWER_TRANSFER, MsgType.MSG_WPID_LO, 0x4F725C, MsgDecodedEnum.SRQ_INFO_FIELD,false);
+               QIPhaseControl PhaseControl = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, MsgType.WirelessPowerIDPacketLSB, 0x4F725C, MsgDecodedEnum.SRQ_INFO_FIELD,false);
                if (PhaseControl != null)
                {
                    qIPhaseTestResult.UpdateTestResult(TestResult.PASS);
@@ -476,11 +476,11 @@ namespace QiDataModel.QITestCasesV_1_3
                    #region 2) Verify WPID/lo Msg is sent
                    QIMsg SrqMsg = null;
                    // The WPID packet must directly follow an SRQ whose decoded request is 0x02.
-                   QIMsg WpidMsg = ObjComm.objhelper.GetExpectedQIMessage(PhaseControl.qIMsgs, MsgType.MSG_SRQ, MsgDecodedEnum.REQUEST, 0x02);
+                   QIMsg WpidMsg = ObjComm.objhelper.GetExpectedQIMessage(PhaseControl.qIMsgs, MsgType.SpecificRequest, MsgDecodedEnum.REQUEST, 0x02);
                    if (WpidMsg != null)
                    {
                        QIMsg wpidMsg = ObjComm.objhelper.GetImmediateQImsg(PhaseControl.qIMsgs, WpidMsg,true, MsgDecodedEnum.REQUEST);
-                       if (wpidMsg != null && wpidMsg.msgType == MsgType.MSG_WPID_LO)
+                       if (wpidMsg != null && wpidMsg.msgType == MsgType.WirelessPowerIDPacketLSB)
                        {
                            SrqMsg = wpidMsg;
                            QIMsgElement elementData = ObjComm.objhelper.GetQIdecodedElement(SrqMsg.iMsgElements, MsgDecodedEnum.SRQ_INFO_FIELD);
@@ -587,7 +587,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
          
            // Only the WPID/lo packet is awaited, so the status count is 1.
-           StatusMessageElement ts3 = new StatusMessageElement(MsgType.MSG_WPID_LO, false, 1, MsgDecodedEnum.NOT_APPLICABLE);
+           StatusMessageElement ts3 = new StatusMessageElement(MsgType.WirelessPowerIDPacketLSB, false, 1, MsgDecodedEnum.NOT_APPLICABLE);
            ts3.strReceivedExpData = "Tester sent WPID/lo data packet.";
            ts3.strNotreceivedExpData = "Tester yet to send WPID/lo data packet, please adjust the coil!";
            eleList.Add(ts3);
@@ -772,7 +772,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult WpidhiRsp = new QITestResult("TD_8_3_28" + " : " + "Verify the Response of WPID/hi packet", 3);
 
                 // Unlike the WPID/lo lookup, no trailing flag is passed here.
-                QIPhaseControl PhaseControl = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.POWER_TRANSFER, MsgType.MSG_WPID_HI, 0x4F725C, MsgDecodedEnum.SRQ_INFO_FIELD);
+                QIPhaseControl PhaseControl = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, MsgType.WirelessPowerIDPacketMSB, 0x4F725C, MsgDecodedEnum.SRQ_INFO_FIELD);
                 if (PhaseControl != null)
                 {
                     qIPhaseTestResult.UpdateTestResult(TestResult.PASS);
@@ -780,11 +780,11 @@ namespace QiDataModel.QITestCasesV_1_3
 
                     #region 2) Verify WPID/hi Msg is sent
                     QIMsg SrqMsg = null;
-                    QIMsg WpidMsg = ObjComm.objhelper.GetExpectedQIMessage(PhaseControl.qIMsgs, MsgType.MSG_SRQ, MsgDecodedEnum.REQUEST, 0x02);
+                    QIMsg WpidMsg = ObjComm.objhelper.GetExpectedQIMessage(PhaseControl.qIMsgs, MsgType.SpecificRequest, MsgDecodedEnum.REQUEST, 0x02);
                     if (WpidMsg != null)
                     {
                         QIMsg wpidMsg = ObjComm.objhelper.GetImmediateQImsg(PhaseControl.qIMsgs, WpidMsg,true, MsgDecodedEnum.REQUEST);
-                        if (wpidMsg != null && wpidMsg.msgType == MsgType.MSG_WPID_HI)
+                        if (wpidMsg != null && wpidMsg.msgType == MsgType.WirelessPowerIDPacketMSB)
                         {
                             SrqMsg = wpidMsg;
                             QIMsgElement elementData = ObjComm.objhelper.GetQIdecodedElement(SrqMsg.iMsgElements, MsgDecodedEnum.SRQ_INFO_FIELD);
@@ -886,7 +886,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
 
             // Only the WPID/hi packet is awaited, so the status count is 1.
-            StatusMessageElement ts3 = new StatusMessageElement(MsgType.MSG_WPID_HI, false, 1, MsgDecodedEnum.NOT_APPLICABLE);
+            StatusMessageElement ts3 = new StatusMessageElement(MsgType.WirelessPowerIDPacketMSB, false, 1, MsgDecodedEnum.NOT_APPLICABLE);
             ts3.strReceivedExpData = "Tester sent WPID/hi data packet.";
             ts3.strNotreceivedExpData = "Tester yet to send WPID/hi data packet, please adjust the coil!";
             eleList.Add(ts3);

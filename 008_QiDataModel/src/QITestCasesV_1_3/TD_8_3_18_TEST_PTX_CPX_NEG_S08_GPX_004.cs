@@ -153,13 +153,13 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult qITest4 = new QITestResult("TD_8_3_18 : Verify the Negotiable Load power value", 4);
 
                 //Verify the  NegotiationPhase
-                QIPhaseControl qIphaseControl = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.NegotiationPhase, MsgType.SpecificRequest,
+                QIPhaseControl qIphaseControl = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, MsgType.SpecificRequest,
                     1,
                     MsgDecodedEnum.Power_Transmitter_Capability_MD, false);
 
                 if (qIphaseControl != null)
                 {
-                    qITest1.UpdateTestResult(TestResult.TEST_RESULT_PASS);
+                    qITest1.UpdateTestResult(TestResult.PASS);
 
                     qITest.AddTest(qITest1);
                     
@@ -174,7 +174,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     {
                         QIMsg temp_qIMsg1 = ObjComm.objhelper.GetQImessageResponse(qIphaseControl.qIMsgs, temp_qIMsg, MsgDecodedEnum.IdentificationBlockSize_5_MD);
 
-                        if (temp_qIMsg1 != null && temp_qIMsg1.msgType == MsgType.PowerTransmitterCapability)
+                        if (temp_qIMsg1 != null && temp_qIMsg1.msgType == MsgType.CAP)
                         {
                             // The true argument asks for the packet that comes right after the
                             // GRQ. SRQ/gp must be adjacent to it, not just somewhere later.
@@ -192,7 +192,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                     srq_qIMsg = temp_qIMsg2;
 
                                     QIMsgElement loadPower_val = ObjComm.objhelper.GetQIdecodedElement(srq_qIMsg.iMsgElements, MsgDecodedEnum.GP_RequestedLoadPower_MD);
-                                    qITest2.UpdateTestResult(TestResult.TEST_RESULT_PASS);
+                                    qITest2.UpdateTestResult(TestResult.PASS);
                                   
                                     qITest2.UpdateTestDesc("Tester sent SRQ/gp data packet with Received power value is " + loadPower_val.ParamValue.ToString() + " at " + ModuleHelper.FormatTime(srq_qIMsg.dStartTime));
 
@@ -227,10 +227,10 @@ namespace QiDataModel.QITestCasesV_1_3
                                     // This request expects an ACK, unlike the RP/RPR cases, where
                                     // NACK passes. Unlisted types leave the result unchanged.
                                     if (qImessageResponse.msgType == MsgType.ACK)
-                                        qITest3.UpdateTestResult(TestResult.TEST_RESULT_PASS);
-                                    else if (qImessageResponse.msgType == MsgType.ExpectedIdentificationBlockSize_5 || qImessageResponse.msgType == MsgType.NACK ||
+                                        qITest3.UpdateTestResult(TestResult.PASS);
+                                    else if (qImessageResponse.msgType == MsgType.ExpectedIdentificationBlockSize_5 || qImessageResponse.msgType == MsgType.NAK ||
                                         qImessageResponse.msgType == MsgType.InvalidResponse)
-                                        qITest3.UpdateTestResult(TestResult.TEST_RESULT_FAIL);
+                                        qITest3.UpdateTestResult(TestResult.FAIL);
 
                                     qITest3.UpdateTestDesc("Response for SRQ/GP packet is " + qImessageResponse.msgType.ToString());
 
@@ -254,7 +254,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // up in integer arithmetic. For example, PTC 15 gives (15+1)/2 =
                                 // 8, and PTC 16 gives 8.
                                 if (srq_load_power_req.DecodedVal == ((ptc_Negotiable_load_power.DecodedVal + 1) / 2)) //calculation of srq for ptc  
-                                    qITest4.UpdateTestResult(TestResult.TEST_RESULT_PASS);
+                                    qITest4.UpdateTestResult(TestResult.PASS);
                                 else
                                     qITest4.UpdateTestResult(TestResult.TEST_RESULT_UNDETERMINED);
 
@@ -304,7 +304,7 @@ namespace QiDataModel.QITestCasesV_1_3
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + ex);
             }
 
             return bRetval;
@@ -320,7 +320,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> StatusMessageElements = new List<StatusMessageElement>();
 
-            StatusMessageElement ptc_data_pkt = new StatusMessageElement(MsgType.PowerTransmitterCapability, false, 1, MsgDecodedEnum.IdentificationBlockSize_5_MD);
+            StatusMessageElement ptc_data_pkt = new StatusMessageElement(MsgType.CAP, false, 1, MsgDecodedEnum.IdentificationBlockSize_5_MD);
 
             ptc_data_pkt.strReceivedExpData = "BSUT sent PTC data packet.";
             ptc_data_pkt.strNotreceivedExpData = "BSUT yet to send PTC data packet, please adjust the coil!";

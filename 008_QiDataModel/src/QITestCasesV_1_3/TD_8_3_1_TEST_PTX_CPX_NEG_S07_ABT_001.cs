@@ -88,9 +88,9 @@ namespace QiDataModel.QITestCasesV_1_3
                     // added by ValidateTest1.
                     testCase.TestResultObject.UpdateTestResult(testCase.TestResultObject.TestResult);
                 }
-                else if (testCase.TestResultObject.TestResult != TestResult.Pass)
+                else if (testCase.TestResultObject.TestResult != TestResult.PASS)
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.UnKnown);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.UNKNOWN);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun");
                 }
             }
@@ -115,13 +115,13 @@ namespace QiDataModel.QITestCasesV_1_3
                 // This finds the LPT phase that holds RP8 packets. If there is none, the code
                 // falls back to the RP1 check below to tell the two cases apart: the PT phase was
                 // entered without RP8s, or the first RP8 never came.
-                QIPhaseControl pObj = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.LPTPhase, 0, 0, MsgType.RP8);
+                QIPhaseControl pObj = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.LPTPhase, 0, 0, MsgType.RECEIVED_POWER_PKT_8BIT);
                 if (pObj != null)
                 {
-                    var listRP8s = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(pObj.qIMsgs, MsgType.RP8);
+                    var listRP8s = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(pObj.qIMsgs, MsgType.RECEIVED_POWER_PKT_8BIT);
                     if (listRP8s.Count >= 2)
                     {
-                        qiTestSec1.UpdateTestResult(TestResult.Pass);
+                        qiTestSec1.UpdateTestResult(TestResult.PASS);
                         qiTestSec1.UpdateTestDesc("Tester sent second RP8 packets at " + ModuleHelper.FormatTime(listRP8s[1].dStartTime, Units.SEC));
                         // Timing is mapped to the second RP8, at index 1, because that is the
                         // packet being verified.
@@ -131,7 +131,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     }
                     else
                     {
-                        qiTestSec1.UpdateTestResult(TestResult.Fail);
+                        qiTestSec1.UpdateTestResult(TestResult.FAIL);
                         qiTestSec1.UpdateTestDesc("Tester unable to send atleast 2 RP8 packets,Verify the setup and rerun");
                         if (listRP8s.Count > 0)
                             ModuleHelper.Map_TestResult_Index_Timing(qiTestSec1, listRP8s.First().GlobalPktIndex, listRP8s.First().dStartTime, listRP8s.First().dStopTime);
@@ -150,9 +150,9 @@ namespace QiDataModel.QITestCasesV_1_3
                             ModuleHelper.Map_TestResult_Index_Timing(qiTestSec2, CFG.GlobalPktIndex, CFG.dStartTime, CFG.dStopTime);
                             // A NEG bit of 0 gives UnKnown rather than Fail.
                             if (negEle.ParamValue == 1)
-                                qiTestSec2.UpdateTestResult(TestResult.Pass);
+                                qiTestSec2.UpdateTestResult(TestResult.PASS);
                             else
-                                qiTestSec2.UpdateTestResult(TestResult.UnKnown);
+                                qiTestSec2.UpdateTestResult(TestResult.UNKNOWN);
 
                             qiTestSec2.UpdateTestDesc("Tester send configuration packet with NEG bit as " + negEle.ParamValue);
                             qITest.AddTest(qiTestSec2);
@@ -160,14 +160,14 @@ namespace QiDataModel.QITestCasesV_1_3
                         else
                         {
                             qiTestSec2.UpdateTestDesc("Tester unable to send Configuration packet,Verify the setup and rerun");
-                            qiTestSec2.UpdateTestResult(TestResult.UnKnown);
+                            qiTestSec2.UpdateTestResult(TestResult.UNKNOWN);
                             qITest.AddTest(qiTestSec2);
                         }
                     }
                     else
                     {
                         qiTestSec2.UpdateTestDesc("Tester unable to send configuration packet,Verify the setup and rerun");
-                        qiTestSec2.UpdateTestResult(TestResult.UnKnown);
+                        qiTestSec2.UpdateTestResult(TestResult.UNKNOWN);
                         qITest.AddTest(qiTestSec2);
                     }
                 }
@@ -175,15 +175,15 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // This runs only when no RP8 phase exists. Seeing RP1 in the LPT phase means
                     // power transfer started without RP8.
-                    pObj = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.LPTPhase, 0, 0, MsgType.RP1);
+                    pObj = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.LPTPhase, 0, 0, MsgType.ReceivedPower);
                     if (pObj != null)
                     {
-                        qiTestSec1.UpdateTestResult(TestResult.Fail);
+                        qiTestSec1.UpdateTestResult(TestResult.FAIL);
                         qiTestSec1.UpdateTestDesc("Tester entered PT phase and unable to send atleast 2 RP8 packets.");
                     }
                     else
                     {
-                        qiTestSec1.UpdateTestResult(TestResult.UnKnown);
+                        qiTestSec1.UpdateTestResult(TestResult.UNKNOWN);
                         qiTestSec1.UpdateTestDesc("Tester unable to send first RP8 packet.");
 
                     }
@@ -211,7 +211,7 @@ namespace QiDataModel.QITestCasesV_1_3
             statusMsg1.strNotreceivedExpData = "Tester yet to send configuration data packet, please adjust the coil!";
             listmsg.Add(statusMsg1);
 
-            StatusMessageElement statusMsg2 = new StatusMessageElement(MsgType.RP8, false, 2, MsgDecodedEnum.MsgInfoStatus);
+            StatusMessageElement statusMsg2 = new StatusMessageElement(MsgType.RECEIVED_POWER_PKT_8BIT, false, 2, MsgDecodedEnum.MsgInfoStatus);
             statusMsg2.strReceivedExpData = "Tester sent packet RP8 data packet.";
             statusMsg2.strNotreceivedExpData = "Tester yet to send RP8 data packet, please adjust the coil!";
             listmsg.Add(statusMsg2);

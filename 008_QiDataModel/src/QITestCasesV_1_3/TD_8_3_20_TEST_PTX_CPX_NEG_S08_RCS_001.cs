@@ -96,18 +96,18 @@ namespace QiDataModel.QITestCasesV_1_3
 
                // Negotiation is accepted only if that phase contains an SRQ whose request code is
                // 6.
-               var QiNegotiationPhase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.NEGOTIATION, MsgType.QI_SRQ, 6, MsgDecodedEnum.REQ_CODE);
+               var QiNegotiationPhase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, MsgType.SpecificRequest, 6, MsgDecodedEnum.REQ_CODE);
                 if (QiNegotiationPhase != null)
                {
-                   q341_1.UpdateTestResult(TestResult.SUCCESS);
+                   q341_1.UpdateTestResult(TestResult.PASS);
                    qITest.AddTest(q341_1);
 
                    QIMsg SrqWPT = null;
 
                    // Both a GRQ with request code 49 and an SRQ with request code 4 must be
                    // present in the phase before the injected SRQ is examined.
-                   QIMsg SpecificRequest = ObjComm.objhelper.GetExpectedQIMessage(QiNegotiationPhase.qIMsgs, MsgType.QI_GRQ, MsgDecodedEnum.REQ_CODE, 49);
-                   QIMsg srqCap = ObjComm.objhelper.GetExpectedQIMessage(QiNegotiationPhase.qIMsgs, MsgType.QI_SRQ, MsgDecodedEnum.REQ_CODE, 4);
+                   QIMsg SpecificRequest = ObjComm.objhelper.GetExpectedQIMessage(QiNegotiationPhase.qIMsgs, MsgType.GeneralRequest, MsgDecodedEnum.REQ_CODE, 49);
+                   QIMsg srqCap = ObjComm.objhelper.GetExpectedQIMessage(QiNegotiationPhase.qIMsgs, MsgType.SpecificRequest, MsgDecodedEnum.REQ_CODE, 4);
 
                    if (SpecificRequest != null)
                    {
@@ -116,7 +116,7 @@ namespace QiDataModel.QITestCasesV_1_3
                            // The SRQ/rcs must be the packet directly after the GRQ. Its request
                            // code 6 is the shutdown code.
                            QIMsg SRQ = ObjComm.objhelper.GetImmediateQImsg(QiNegotiationPhase.qIMsgs, SpecificRequest, true, MsgDecodedEnum.REQ_CODE);
-                           if (SRQ !=null && SRQ.msgType == MsgType.QI_SRQ)
+                           if (SRQ !=null && SRQ.msgType == MsgType.SpecificRequest)
                            {
                                QIMsgElement reqCode = ObjComm.objhelper.GetQIdecodedElement(SRQ.iMsgElements, MsgDecodedEnum.REQ_CODE);
 
@@ -126,7 +126,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                {
 
                                    SrqWPT = SRQ;
-                                   q341_2.UpdateTestResult(TestResult.SUCCESS);
+                                   q341_2.UpdateTestResult(TestResult.PASS);
                                    q341_2.UpdateTestDesc("SRQ/rcs is sent next immediate to GRQ packet");
 
                                    // The follow-up packet only adds detail. If it is an SRQ with
@@ -134,13 +134,13 @@ namespace QiDataModel.QITestCasesV_1_3
                                    // step 2 to not started. The response check below still runs as
                                    // long as SrqWPT was set.
                                    var RCS_RCS = ObjComm.objhelper.GetImmediateQImsg(QiNegotiationPhase.qIMsgs, SrqWPT, true, MsgDecodedEnum.REQ_CODE);
-                                   if (RCS_RCS !=null && RCS_RCS.msgType == MsgType.QI_SRQ)
+                                   if (RCS_RCS !=null && RCS_RCS.msgType == MsgType.SpecificRequest)
                                    {
                                        QIMsgElement Re_code = ObjComm.objhelper.GetQIdecodedElement(RCS_RCS.iMsgElements, MsgDecodedEnum.REQ_CODE);
                                        ModuleHelper.Map_TestResult_Index_Timing(q341_2, RCS_RCS.GlobalPktIndex, RCS_RCS.dStartTime, RCS_RCS.dStopTime);
                                        if (Re_code.DecodedVal == (int)ReqCode.CAP_REQ_CODE_4)
                                        {
-                                           q341_2.UpdateTestResult(TestResult.SUCCESS);
+                                           q341_2.UpdateTestResult(TestResult.PASS);
                                            q341_2.UpdateTestDesc("SRQ/rp is sent next immediate to SRQ/RCS packet");
                                        }
                                        else
@@ -177,7 +177,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                    // a fail, and any other response leaves the step result
                                    // unchanged while still recording its description and timing.
                                    if (GeneralResponse.msgType == MsgType.PRX_END_SESSION)
-                                       q341_3.UpdateTestResult(TestResult.SUCCESS);
+                                       q341_3.UpdateTestResult(TestResult.PASS);
                                    else if (GeneralResponse.msgType == MsgType.QI_EXCEEDED_POWERTX_CAP || GeneralResponse.msgType == MsgType.QI_SRQ_RP_AFTER_NCAP || GeneralResponse.msgType == MsgType.QI_REQ_NOT_SUPPORTED)
                                        q341_3.UpdateTestResult(TestResult.FAIL);
                                    q341_3.UpdateTestDesc("Response for SRQ/rcs packet is " + GeneralResponse.msgType.ToString());
@@ -224,7 +224,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
            catch (Exception ex)
            {
-               FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Log, testCase.TestId + " --> ValidateTest()" + ex);
+               FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.LOG, testCase.TestId + " --> ValidateTest()" + ex);
            }
 
 
@@ -238,7 +238,7 @@ namespace QiDataModel.QITestCasesV_1_3
        {
            List<StatusMessageElement> statElem = new List<StatusMessageElement>();
 
-           StatusMessageElement expected0 = new StatusMessageElement(MsgType.QI_SRQ, false, 1);
+           StatusMessageElement expected0 = new StatusMessageElement(MsgType.SpecificRequest, false, 1);
            expected0.strReceivedExpData = "Tester sent SRQ/RCS data packet.";
            expected0.strNotreceivedExpData = "Tester yet to send SRQ/RCS data packet, please adjust the coil!";
            statElem.Add(expected0);

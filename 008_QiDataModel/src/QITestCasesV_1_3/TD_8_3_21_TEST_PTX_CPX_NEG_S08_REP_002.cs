@@ -119,7 +119,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                        testCase.TestResultObject.UpdateTestResult(TestResult.Fail);
+                        testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                         testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun");
                 }
             }
@@ -145,16 +145,16 @@ namespace QiDataModel.QITestCasesV_1_3
                 // Finds the phase whose SRQ carries a reping value of 0, which is the value
                 // injected in ExecuteTestcase. If no such phase exists, the later steps are
                 // skipped.
-                QIPhaseControl qIPhaseControl = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.QI_ForeignObjectDetection, MsgType.QI_SRQ, 0, MsgDecodedEnum.QI_SRQ_RepingVal,false);
+                QIPhaseControl qIPhaseControl = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.QI_ForeignObjectDetection, MsgType.SpecificRequest, 0, MsgDecodedEnum.QI_SRQ_RepingVal,false);
 
                 if (qIPhaseControl != null)
                 {
-                    PhaseMsgStart.UpdateTestResult(TestResult.Pass);
+                    PhaseMsgStart.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(PhaseMsgStart);
                     QIMsg user_msg = null;
                     // Looks up the SRQ whose header decodes to 2. The injected packet must be the
                     // message that comes straight after it.
-                    QIMsg expectedQIMsg = ObjComm.objhelper.GetExpectedQIMessage(qIPhaseControl.qIMsgs, MsgType.QI_SRQ, MsgDecodedEnum.QI_SRQ_MsgHeader, 2);
+                    QIMsg expectedQIMsg = ObjComm.objhelper.GetExpectedQIMessage(qIPhaseControl.qIMsgs, MsgType.SpecificRequest, MsgDecodedEnum.QI_SRQ_MsgHeader, 2);
 
                     if (expectedQIMsg != null)
                     {
@@ -163,7 +163,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         // other type, or no packet at all, fails sub-test 2.
                         QIMsg immQIMsg = ObjComm.objhelper.GetImmediateQImsg(qIPhaseControl.qIMsgs, expectedQIMsg,true, MsgDecodedEnum.QI_SRQ_MsgHeader);
 
-                        if (immQIMsg != null && immQIMsg.msgType == MsgType.QI_SRQ)
+                        if (immQIMsg != null && immQIMsg.msgType == MsgType.SpecificRequest)
                         {
                             QIMsgElement msgheadervalue = ObjComm.objhelper.GetQIdecodedElement(immQIMsg.iMsgElements, MsgDecodedEnum.QI_SRQ_MsgHeader);
                             // A header of 5 marks the repeat-ping form that was injected.
@@ -174,31 +174,31 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // The decoded reping value must equal the injected 0.
                                 if (repingval.DecodedVal == 0)
                                 {
-                                    UserPackettest.UpdateTestResult(TestResult.Pass);
-                                    UserPackettest.UpdateTestDesc("Tester sent SRQ/rep reping value is " + repingval.DecodedVal.ToString() + " observed at " + ModuleHelper.FormatTime(user_msg.dStartTime, Units.second));
+                                    UserPackettest.UpdateTestResult(TestResult.PASS);
+                                    UserPackettest.UpdateTestDesc("Tester sent SRQ/rep reping value is " + repingval.DecodedVal.ToString() + " observed at " + ModuleHelper.FormatTime(user_msg.dStartTime, Units._Second));
 
                                 }
                                 else
                                 {
-                                    UserPackettest.UpdateTestResult(TestResult.Fail);
-                                    UserPackettest.UpdateTestDesc("Tester unable to set SRQ/rep reping value as 0 ,at " + ModuleHelper.FormatTime(user_msg.dStartTime, Units.second));                                   
+                                    UserPackettest.UpdateTestResult(TestResult.FAIL);
+                                    UserPackettest.UpdateTestDesc("Tester unable to set SRQ/rep reping value as 0 ,at " + ModuleHelper.FormatTime(user_msg.dStartTime, Units._Second));                                   
 
                                 }
-                                UserPackettest.UpdateTestDesc("Tester sent SRQ/rep data packet at " + ModuleHelper.FormatTime(user_msg.dStartTime, Units.second));
+                                UserPackettest.UpdateTestDesc("Tester sent SRQ/rep data packet at " + ModuleHelper.FormatTime(user_msg.dStartTime, Units._Second));
                                 ModuleHelper.Map_TestResult_Index_Timing(UserPackettest, user_msg.GlobalPktIndex, user_msg.dStartTime, user_msg.dStopTime);
-                                UserPackettest.UpdateTestResult(TestResult.Pass);
+                                UserPackettest.UpdateTestResult(TestResult.PASS);
                                 UserPackettest.UpdateTestDesc("SRQ/rep is sent next immediate to SRQ/rpr packet");
                             }
                             else
                             {
-                                UserPackettest.UpdateTestResult(TestResult.Fail);
+                                UserPackettest.UpdateTestResult(TestResult.FAIL);
                                 UserPackettest.UpdateTestDesc("SRQ/rep is not sent next immediate to SRQ/rpr packet");
 
                             }
                         }
                         else
                         {
-                            UserPackettest.UpdateTestResult(TestResult.Fail);
+                            UserPackettest.UpdateTestResult(TestResult.FAIL);
                             UserPackettest.UpdateTestDesc("Tester sent " + (immQIMsg != null ? immQIMsg.msgType.ToString() : "no packet") + " as next immediate to SRQ/rpr packet");
                         }
                         qITest.AddTest(UserPackettest);
@@ -215,10 +215,10 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // listed responses leave the result as None, and any other type
                                 // leaves it unchanged.
                                 if (Response_msg.msgType == MsgType.DTA_DET_NACK)
-                                { testresulttest.UpdateTestResult(TestResult.Pass); }
+                                { testresulttest.UpdateTestResult(TestResult.PASS); }
                                 else if (Response_msg.msgType == MsgType.DTA_NAK_PRC || Response_msg.msgType == MsgType.DTA_DET_FOD || Response_msg.msgType == MsgType.DTA_RCVD_ACK)
                                 {
-                                    testresulttest.UpdateTestResult(TestResult.None);
+                                    testresulttest.UpdateTestResult(TestResult.NONE);
                                 }
                                 testresulttest.UpdateTestDesc("Response for SRQ/rep packet is " + Response_msg.msgType.ToString());
                                 ModuleHelper.Map_TestResult_Index_Timing(testresulttest, Response_msg.GlobalPktIndex, Response_msg.dStartTime, Response_msg.dStopTime);
@@ -226,7 +226,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             }
                             else
                             {
-                                testresulttest.UpdateTestResult(TestResult.Fail);
+                                testresulttest.UpdateTestResult(TestResult.FAIL);
                                 testresulttest.UpdateTestDesc("No response was generated for SRQ/rep packet, verify the setup and rerun");
 
                             }
@@ -234,21 +234,21 @@ namespace QiDataModel.QITestCasesV_1_3
                         else
                         {
                             testresulttest.UpdateTestDesc("Tester unable to send SRQ/rep packet ,Verify the setup and rerun");
-                            testresulttest.UpdateTestResult(TestResult.Fail);
+                            testresulttest.UpdateTestResult(TestResult.FAIL);
                         }
                         qITest.AddTest(testresulttest);
                     }
                     else
                     {
                         UserPackettest.UpdateTestDesc("Tester unable to send Specific request packet,Verify the set up and rerun");
-                        UserPackettest.UpdateTestResult(TestResult.Fail);
+                        UserPackettest.UpdateTestResult(TestResult.FAIL);
                         qITest.AddTest(UserPackettest);
                     }
                 }
                 else
                 {
                     PhaseMsgStart.UpdateTestDesc("Could not find SRQ/rep packet");
-                    PhaseMsgStart.UpdateTestResult(TestResult.Fail);
+                    PhaseMsgStart.UpdateTestResult(TestResult.FAIL);
                     qITest.AddTest(PhaseMsgStart);
                    
                 }
@@ -257,7 +257,7 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 // Any exception is only logged, so a decoding error ends validation with whatever
                 // sub-results were already added.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + ex);
             }
 
              return pass;
@@ -272,7 +272,7 @@ namespace QiDataModel.QITestCasesV_1_3
             List<StatusMessageElement> EventMessages = new List<StatusMessageElement>();
 
 
-            StatusMessageElement stsms_1 = new StatusMessageElement(MsgType.QI_SRQ, false, 1, MsgDecodedEnum.GENERICDECODEENUM_MAX);
+            StatusMessageElement stsms_1 = new StatusMessageElement(MsgType.SpecificRequest, false, 1, MsgDecodedEnum.GENERICDECODEENUM_MAX);
             stsms_1.strReceivedExpData = "Tester sent SRQ/Rep data packet.";
             stsms_1.strNotreceivedExpData = "Tester yet to send SRQ/Rep data packet, please adjust the coil!";
             EventMessages.Add(stsms_1);

@@ -106,7 +106,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.NOT_APPLICABLE);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.NA);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun");
                 }
             }
@@ -126,8 +126,8 @@ namespace QiDataModel.QITestCasesV_1_3
                 // 1.1 Verify the Reserved packet follows eventual RPR request packet in Negotiation Phase
                 foreach (QIMsg item in reservedMsgs)
                 {
-                    QIMsg prevQIMsg = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.SRQ, MsgCategory.I, 0, item.iMsgInd);
-                    if (prevQIMsg.msgType == MsgType.SRQ)
+                    QIMsg prevQIMsg = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.SpecificRequest, MsgCategory.I, 0, item.iMsgInd);
+                    if (prevQIMsg.msgType == MsgType.SpecificRequest)
                     {
                         QIMsgElement qIMsgElement = ObjComm.objhelper.GetQIdecodedElement(prevQIMsg.iMsgElements, MsgDecodedEnum.Parm_Static_1);
                         // The ?. operator makes a missing element compare as not equal, so that
@@ -146,8 +146,8 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     qi.UpdateTestResult(TestResult.PASS);
                     qi.UpdateTestDesc("Tester sent Reserved data packet at " + ModuleHelper.FormatTime(mReserved.dStartTime));
-                    QIMsg prevQIMsg = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.SRQ, MsgCategory.I, 0, mReserved.iMsgInd);
-                    if (prevQIMsg.msgType == MsgType.SRQ)
+                    QIMsg prevQIMsg = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.SpecificRequest, MsgCategory.I, 0, mReserved.iMsgInd);
+                    if (prevQIMsg.msgType == MsgType.SpecificRequest)
                         qi.UpdateTestDesc("Reserved data packet is sent next immediate to SRQ/rpr packet");
                     else
                         qi.UpdateTestDesc("Reserved data packet is not sent next immediate to SRQ/rpr packet");
@@ -165,7 +165,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         else if ((response1.msgType == MsgType.Unknown) || (response1.msgType == MsgType.ACK) || (response1.msgType == MsgType.CRP))
                             response.UpdateTestResult(TestResult.FAIL);
                         else
-                        response.UpdateTestResult(TestResult.NOT_APPLICABLE);
+                        response.UpdateTestResult(TestResult.NA);
                         response.UpdateTestDesc("Response for Reserved packet is " + response1.msgType.ToString());
                         ModuleHelper.Map_TestResult_Index_Timing(response, response1.GlobalPktIndex, response1.dStartTime, response1.dStopTime);
 
@@ -174,7 +174,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     {
                         // Having no reply is treated as a setup problem and is not counted as a
                         // device failure.
-                        response.UpdateTestResult(TestResult.NOT_APPLICABLE);
+                        response.UpdateTestResult(TestResult.NA);
                         response.UpdateTestDesc("No response was generated for Reserved packet, verify the setup and rerun");
                     }
                     qITest.AddTest(response);
@@ -182,7 +182,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
                     qi.UpdateTestDesc("Could not find Reserved data packet next immediate to SRQ/rpr packet");
-                    qi.UpdateTestResult(TestResult.NOT_APPLICABLE);
+                    qi.UpdateTestResult(TestResult.NA);
                     qITest.AddTest(qi);
                 }
             }
@@ -190,7 +190,7 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 // Any exception is only logged; the sub-results added up to that point stay, and
                 // the method still returns false.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + ex);
             }
             return blnRetValue;
         }

@@ -78,7 +78,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.NOT_APPLICABLE);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.NA);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun", -1);
                 }
             }
@@ -141,13 +141,13 @@ namespace QiDataModel.QITestCasesV_1_3
                             QI_Res2.UpdateTestResult(TestResult.PASS);
                         else if (Resp11.msgType == MsgType.SILENT || Resp11.msgType == MsgType.PRU_ALERT || Resp11.msgType == MsgType.WPT_MALFUNCTION)
                             QI_Res2.UpdateTestResult(TestResult.WARNING);
-                        else QI_Res2.UpdateTestResult(TestResult.NOT_APPLICABLE);
+                        else QI_Res2.UpdateTestResult(TestResult.NA);
                         QI_Res2.UpdateTestDesc("Response for Reserved packet is " + Resp11.msgType, -1);
                         ModuleHelper.Map_TestResult_Index_Timing(QI_Res2, Resp11.GlobalPktIndex, Resp11.dStartTime, Resp11.dStopTime);
                     }
                     else
                     {
-                        QI_Res2.UpdateTestResult(TestResult.NOT_APPLICABLE);
+                        QI_Res2.UpdateTestResult(TestResult.NA);
                         QI_Res2.UpdateTestDesc("No response was generated for Reserved packet, verify the setup and rerun", -1);
                     }
                     qITest.AddTest(QI_Res2);
@@ -156,7 +156,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
                     QI_Res1.UpdateTestDesc("Could not find Reserved data packet next immediate to SRQ/rpr packet", -1);
-                    QI_Res1.UpdateTestResult(TestResult.NOT_APPLICABLE);
+                    QI_Res1.UpdateTestResult(TestResult.NA);
                     qITest.AddTest(QI_Res1);
                 }
             }

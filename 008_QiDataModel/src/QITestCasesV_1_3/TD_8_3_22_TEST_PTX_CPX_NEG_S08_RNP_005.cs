@@ -71,7 +71,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // Test_Error set here makes ValidateTest skip validation, so this description
                     // is not overwritten.
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Test_Error);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.TEST_ERROR);
                     testCase.TestResultObject.UpdateTestDesc("BSUT Supports all Proprietary Packets", -1);
                 }
             }
@@ -88,7 +88,7 @@ namespace QiDataModel.QITestCasesV_1_3
             if (!ModuleHelper.IsManualMode)
             {
                 #region Validation
-                if (testCase.TestResultObject.TestResult != TestResult.Test_Error)
+                if (testCase.TestResultObject.TestResult != TestResult.TEST_ERROR)
                 {
                     if (qIvalidationhelpers.Count > 0)
                     {
@@ -97,7 +97,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     }
                     else
                     {
-                        testCase.TestResultObject.UpdateTestResult(TestResult.Test_Error);
+                        testCase.TestResultObject.UpdateTestResult(TestResult.TEST_ERROR);
                         testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun");
                     }
                 }
@@ -136,8 +136,8 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 if (qiCaliBrationMsg != null)
                 {
-                    qITestPkt.UpdateTestResult(TestResult.Passed);
-                    qITestPkt.UpdateTestDesc("Tester sent Proprietary data packet at " + ModuleHelper.FormatTime(qiCaliBrationMsg.dStartTime, Units.Milli_Sec));
+                    qITestPkt.UpdateTestResult(TestResult.PASS);
+                    qITestPkt.UpdateTestDesc("Tester sent Proprietary data packet at " + ModuleHelper.FormatTime(qiCaliBrationMsg.dStartTime, Units.MILLI_SEC));
                     // Looks up the same preceding SRQ/rpr again, only to word the description.
                     QIMsg prevmsg = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.SRQ_rpr, MsgCategory.Null, 0, qiCaliBrationMsg.iMsgInd);
                     if (prevmsg.msgType == MsgType.SRQ_rpr)
@@ -158,11 +158,11 @@ namespace QiDataModel.QITestCasesV_1_3
                             // NAK passes and ACK, ACK_Complete or ATN fail. Unlike the SRP case,
                             // any other response type here is a Test_Error.
                             if (qiCaliBResMsg.msgType == MsgType.NAK)
-                                qITestResPkt.UpdateTestResult(TestResult.Passed);
-                            else if (qiCaliBResMsg.msgType == MsgType.ACK || qiCaliBResMsg.msgType == MsgType.ACK_Complete || qiCaliBResMsg.msgType == MsgType.ATN)
-                                qITestResPkt.UpdateTestResult(TestResult.Failed);
+                                qITestResPkt.UpdateTestResult(TestResult.PASS);
+                            else if (qiCaliBResMsg.msgType == MsgType.ACK || qiCaliBResMsg.msgType == MsgType.ACK_Complete || qiCaliBResMsg.msgType == MsgType.EPP_ATN)
+                                qITestResPkt.UpdateTestResult(TestResult.FAIL);
                             else
-                                qITestResPkt.UpdateTestResult(TestResult.Test_Error);
+                                qITestResPkt.UpdateTestResult(TestResult.TEST_ERROR);
 
                             qITestResPkt.UpdateTestDesc("Response for Proprietary packet is " + qiCaliBResMsg.msgType.ToString());
                             ModuleHelper.Map_TestResult_Index_Timing(qITestResPkt, qiCaliBResMsg.GlobalPktIndex, qiCaliBResMsg.dStartTime, qiCaliBResMsg.dStopTime);
@@ -170,14 +170,14 @@ namespace QiDataModel.QITestCasesV_1_3
                         }
                         else
                         {
-                            qITestResPkt.UpdateTestResult(TestResult.Test_Error);
+                            qITestResPkt.UpdateTestResult(TestResult.TEST_ERROR);
                             qITestResPkt.UpdateTestDesc("No response was generated for Proprietary packet, verify the setup and rerun");
                         }
                     }
                     else
                     {
                         qITestResPkt.UpdateTestDesc("Tester unable to send Proprietary packet ,Verify the setup and rerun");
-                        qITestResPkt.UpdateTestResult(TestResult.Test_Error);
+                        qITestResPkt.UpdateTestResult(TestResult.TEST_ERROR);
                     }
                     qITest.AddTest(qITestResPkt);
                 }
@@ -186,7 +186,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     // No proprietary packet followed an SRQ/rpr with request field 2, so only the
                     // packet sub-result is reported.
                     qITestPkt.UpdateTestDesc("Could not find Proprietary data packet next immediate to SRQ/rpr packet");
-                    qITestPkt.UpdateTestResult(TestResult.Test_Error);
+                    qITestPkt.UpdateTestResult(TestResult.TEST_ERROR);
                     qITest.AddTest(qITestPkt);
                 }
                 #endregion Logic

@@ -79,7 +79,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // Marks the whole test not applicable, which makes ValidateTest skip the
                     // check.
-                    testCase.TestResultObject.UpdateTestResult(TestResult.NOT_APPLICABLE);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.NA);
                     testCase.TestResultObject.UpdateTestDesc("BSUT Supports all Proprietary Packets", -1);
                 }
             }
@@ -93,7 +93,7 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 // Without this guard a not-applicable run would land in the no-messages branch and
                 // get the wrong description.
-                if (testCase.TestResultObject.TestResult != TestResult.NOT_APPLICABLE)
+                if (testCase.TestResultObject.TestResult != TestResult.NA)
                 {
                     if (qIvalidationhelpers.Count > 0)
                     {
@@ -104,7 +104,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                     else
                     {
-                        testCase.TestResultObject.UpdateTestResult(TestResult.NOT_APPLICABLE);
+                        testCase.TestResultObject.UpdateTestResult(TestResult.NA);
                         testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun", -1);
                     }
                 }
@@ -175,20 +175,20 @@ namespace QiDataModel.QITestCasesV_1_3
                                 QI_Res2.UpdateTestResult(TestResult.PASS);
                             else if (Resp11.msgType == MsgType.SILENT || Resp11.msgType == MsgType.PRU_ALERT || Resp11.msgType == MsgType.WPT_MALFUNCTION)
                                 QI_Res2.UpdateTestResult(TestResult.WARNING);
-                            else QI_Res2.UpdateTestResult(TestResult.NOT_APPLICABLE);
+                            else QI_Res2.UpdateTestResult(TestResult.NA);
                             QI_Res2.UpdateTestDesc("Response for Proprietary packet is " + Resp11.msgType, -1);
                             ModuleHelper.Map_TestResult_Index_Timing(QI_Res2, Resp11.GlobalPktIndex, Resp11.dStartTime, Resp11.dStopTime);
                         }
                         else
                         {
-                            QI_Res2.UpdateTestResult(TestResult.NOT_APPLICABLE);
+                            QI_Res2.UpdateTestResult(TestResult.NA);
                             QI_Res2.UpdateTestDesc("No response was generated for Proprietary packet, verify the setup and rerun", -1);
                         }
                     }
                     else
                     {
                         QI_Res2.UpdateTestDesc("Tester unable to send Proprietary packet ,Verify the setup and rerun", -1);
-                        QI_Res2.UpdateTestResult(TestResult.NOT_APPLICABLE);
+                        QI_Res2.UpdateTestResult(TestResult.NA);
                     }
                     qITest.AddTest(QI_Res2);
 
@@ -196,7 +196,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
                     QI_Res1.UpdateTestDesc("Could not find Proprietary data packet next immediate to SRQ/rpr packet", -1);
-                    QI_Res1.UpdateTestResult(TestResult.NOT_APPLICABLE);
+                    QI_Res1.UpdateTestResult(TestResult.NA);
                     qITest.AddTest(QI_Res1);
                 }
             }

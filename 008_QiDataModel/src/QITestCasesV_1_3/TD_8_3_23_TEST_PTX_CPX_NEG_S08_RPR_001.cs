@@ -155,13 +155,13 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult qITest3 = new QITestResult("TD_8_3_23 : Verify the Response of SRQ/RPR packet", 3);
 
                 //Verify the  NegotiationPhase
-                QIPhaseControl qIphaseControl = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.NegotiationPhase, MsgType.SpecificRequest,
+                QIPhaseControl qIphaseControl = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, MsgType.SpecificRequest,
                     2,
                     MsgDecodedEnum.ReferencePowerNumerator_RPR_MD, false);
 
                 if (qIphaseControl != null)
                 {
-                    qITest1.UpdateTestResult(TestResult.TEST_RESULT_PASS);
+                    qITest1.UpdateTestResult(TestResult.PASS);
 
                     qITest.AddTest(qITest1);
 
@@ -172,7 +172,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                     if (temp_qIMsg != null)
                     {
-                        qITest2.UpdateTestResult(TestResult.TEST_RESULT_PASS);
+                        qITest2.UpdateTestResult(TestResult.PASS);
 
                         qITest2.UpdateTestDesc("Tester sent SRQ/rpr at " + ModuleHelper.FormatTime(temp_qIMsg.dStartTime));
 
@@ -188,11 +188,11 @@ namespace QiDataModel.QITestCasesV_1_3
                         {
                             // NACK passes. Unlisted response types keep the result that is already
                             // set, but the description still names them.
-                            if (qImessageResponse.msgType == MsgType.NACK)
-                                qITest3.UpdateTestResult(TestResult.TEST_RESULT_PASS);
+                            if (qImessageResponse.msgType == MsgType.NAK)
+                                qITest3.UpdateTestResult(TestResult.PASS);
                             else if (qImessageResponse.msgType == MsgType.ACK || qImessageResponse.msgType == MsgType.ExpectedIdentificationBlockSize_5 ||
                                 qImessageResponse.msgType == MsgType.InvalidResponse)
-                                qITest3.UpdateTestResult(TestResult.TEST_RESULT_FAIL);
+                                qITest3.UpdateTestResult(TestResult.FAIL);
 
                             qITest3.UpdateTestDesc("Response for SRQ/RPR packet is " + qImessageResponse.msgType.ToString());
 
@@ -227,7 +227,7 @@ namespace QiDataModel.QITestCasesV_1_3
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + ex);
             }
 
             return bRetval;

@@ -168,13 +168,13 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult qITest3 = new QITestResult("TD_8_3_24 : Verify the Response of SRQ/RP packet", 3);
 
                 //Verify the  NegotiationPhase
-                QIPhaseControl qIphaseControl = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.NegotiationPhase, MsgType.SpecificRequest,
+                QIPhaseControl qIphaseControl = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, MsgType.SpecificRequest,
                     20,
                     MsgDecodedEnum.ReferencePowerDenominator_RP_MD, false);
 
                 if (qIphaseControl != null)
                 {
-                    qITest1.UpdateTestResult(TestResult.TEST_RESULT_PASS);
+                    qITest1.UpdateTestResult(TestResult.PASS);
 
                     qITest.AddTest(qITest1);
 
@@ -183,7 +183,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                     if (temp_qIMsg != null)
                     {
-                        qITest2.UpdateTestResult(TestResult.TEST_RESULT_PASS);
+                        qITest2.UpdateTestResult(TestResult.PASS);
 
                         qITest2.UpdateTestDesc("Tester sent SRQ/rp at " + ModuleHelper.FormatTime(temp_qIMsg.dStartTime));
 
@@ -192,7 +192,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         // the decoded reference power is exactly 20; otherwise it becomes
                         // undetermined.
                         if (srq_val != null && srq_val.DecodedVal == 20)
-                            qITest2.UpdateTestResult(TestResult.TEST_RESULT_PASS);
+                            qITest2.UpdateTestResult(TestResult.PASS);
                         else
                             qITest2.UpdateTestResult(TestResult.TEST_RESULT_UNDETERMINED);
 
@@ -212,11 +212,11 @@ namespace QiDataModel.QITestCasesV_1_3
                             // A NACK is the expected answer to this request. Any response type not
                             // listed here leaves the result unchanged, though it is still
                             // described and timed.
-                            if (qImessageResponse.msgType == MsgType.NACK)
-                                qITest3.UpdateTestResult(TestResult.TEST_RESULT_PASS);
+                            if (qImessageResponse.msgType == MsgType.NAK)
+                                qITest3.UpdateTestResult(TestResult.PASS);
                             else if (qImessageResponse.msgType == MsgType.ACK || qImessageResponse.msgType == MsgType.ExpectedIdentificationBlockSize_5 ||
                                 qImessageResponse.msgType == MsgType.InvalidResponse)
-                                qITest3.UpdateTestResult(TestResult.TEST_RESULT_FAIL);
+                                qITest3.UpdateTestResult(TestResult.FAIL);
 
                             qITest3.UpdateTestDesc("Response for SRQ/RP packet is " + qImessageResponse.msgType.ToString());
 
@@ -252,7 +252,7 @@ namespace QiDataModel.QITestCasesV_1_3
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + ex);
             }
 
             return bRetval;

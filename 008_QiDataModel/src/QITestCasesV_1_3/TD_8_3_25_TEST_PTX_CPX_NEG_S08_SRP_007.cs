@@ -92,7 +92,7 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 // With fewer than two unsupported proprietary headers nothing is inserted and the
                 // case is marked Passed here. The qIvalidationhelpers list stays empty.
-                testObj.TestResultObject.UpdateTestResult(TestResult.Passed);
+                testObj.TestResultObject.UpdateTestResult(TestResult.PASS);
                 testObj.TestResultObject.UpdateTestDesc("BSUT does not supports atleast 2 SRQ/Prop packets", -1);
             }
             // Runs on every path, so the service started at the top is always stopped.
@@ -120,7 +120,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Test_Error);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.TEST_ERROR);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun", -1);
                 }
                 #endregion Validation
@@ -146,11 +146,11 @@ namespace QiDataModel.QITestCasesV_1_3
                 QIPhaseControl qiCurrentPhaseNegotiation;
                 // Picks the negotiation phase that contains SRQ_rpr messages. If none is found,
                 // only the negotiation sub-result is reported, as Test_Error.
-                qiCurrentPhaseNegotiation = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper: qIvalidationhelper, Phase_Type.Negotiation, MsgType.SRQ_rpr);
+                qiCurrentPhaseNegotiation = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper: qIvalidationhelper, Phase_Type.Negotiation_Phase, MsgType.SRQ_rpr);
 
                 if (qiCurrentPhaseNegotiation != null)
                 {
-                    qITestNegotiation.UpdateTestResult(TestResult.Passed);
+                    qITestNegotiation.UpdateTestResult(TestResult.PASS);
 
                     #region Packet Insertion
                     QIMsg expectedQImessageInsert1 = null;
@@ -179,13 +179,13 @@ namespace QiDataModel.QITestCasesV_1_3
                             QIMsgElement ReservedReq1 = ObjComm.objhelper.GetQIdecodedElement(lastInsertedpktNfc.iMsgElements, MsgDecodedEnum.Byte_4_Request_Field_Value);
                             if (ReservedReq1.DecodedVal >= 0 && ReservedReq1.DecodedVal <= 6 && ReservedReq1.DecodedVal >= 240 && ReservedReq1.DecodedVal <= 255)
                             {
-                                qITestResult.UpdateTestResult(TestResult.Test_Error);
+                                qITestResult.UpdateTestResult(TestResult.TEST_ERROR);
                             }
                             else
                             {
-                                qITestResult.UpdateTestResult(TestResult.Passed);
+                                qITestResult.UpdateTestResult(TestResult.PASS);
                             }
-                            qITestResult.UpdateTestDesc("Tester sent SRQ data packet with request field as 0x" + ReservedReq1.ParamValue.ToString("X") + " at " + ModuleHelper.FormatTime(lastInsertedpktNfc.dStartTime, Units.Milli_Sec));
+                            qITestResult.UpdateTestDesc("Tester sent SRQ data packet with request field as 0x" + ReservedReq1.ParamValue.ToString("X") + " at " + ModuleHelper.FormatTime(lastInsertedpktNfc.dStartTime, Units.MILLI_SEC));
                             //validating Response
                             QIMsg Prop1Response = ObjComm.objhelper.GetQImessageResponse(qIvalidationhelper.qIMsgs, lastInsertedpktNfc, MsgDecodedEnum.Byte_3_Request_Field_Value);
                             if (Prop1Response != null)
@@ -193,13 +193,13 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // Only NAK passes. ACK, ACK_Complete and ATN fail, and any other
                                 // response type leaves the result untouched in this branch.
                                 if (Prop1Response.msgType == MsgType.NAK)
-                                    qITestResponseResult.UpdateTestResult(TestResult.Passed);
-                                else if (Prop1Response.msgType == MsgType.ACK || Prop1Response.msgType == MsgType.ACK_Complete || Prop1Response.msgType == MsgType.ATN)
+                                    qITestResponseResult.UpdateTestResult(TestResult.PASS);
+                                else if (Prop1Response.msgType == MsgType.ACK || Prop1Response.msgType == MsgType.ACK_Complete || Prop1Response.msgType == MsgType.EPP_ATN)
                                 {
                                     // All six packets call UpdateTestResult on this same
                                     // sub-result. How several outcomes combine is decided inside
                                     // QITestResult.
-                                    qITestResponseResult.UpdateTestResult(TestResult.Failed);
+                                    qITestResponseResult.UpdateTestResult(TestResult.FAIL);
                                 }
                                 qITestResponseResult.UpdateTestDesc("Response for SRQ_1 packet is " + Prop1Response.msgType.ToString());
                             }
@@ -207,7 +207,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             {
                                 // A missing reply is a setup problem rather than a charger
                                 // failure, hence Test_Error instead of Failed.
-                                qITestResponseResult.UpdateTestResult(TestResult.Test_Error);
+                                qITestResponseResult.UpdateTestResult(TestResult.TEST_ERROR);
                                 qITestResponseResult.UpdateTestDesc("No response was generated for SRQ_1 packet, verify the setup and rerun");
                             }
                             // Second reserved value. Index 1 is valid because getRandomSrqRequest
@@ -219,21 +219,21 @@ namespace QiDataModel.QITestCasesV_1_3
                                 ReservedReq1 = ObjComm.objhelper.GetQIdecodedElement(lastInsertedpktNfc1.iMsgElements, MsgDecodedEnum.Byte_4_Request_Field_Value);
                                 if (ReservedReq1.DecodedVal >= 0 && ReservedReq1.DecodedVal <= 6 && ReservedReq1.DecodedVal >= 240 && ReservedReq1.DecodedVal <= 255)
                                 {
-                                    qITestResult.UpdateTestResult(TestResult.Test_Error);
+                                    qITestResult.UpdateTestResult(TestResult.TEST_ERROR);
                                 }
                                 else
                                 {
-                                    qITestResult.UpdateTestResult(TestResult.Passed);
+                                    qITestResult.UpdateTestResult(TestResult.PASS);
                                 }
-                                qITestResult.UpdateTestDesc("Tester sent SRQ data packet with request field as 0x" + ReservedReq1.ParamValue.ToString("X") + " at " + ModuleHelper.FormatTime(lastInsertedpktNfc1.dStartTime, Units.Milli_Sec));
+                                qITestResult.UpdateTestDesc("Tester sent SRQ data packet with request field as 0x" + ReservedReq1.ParamValue.ToString("X") + " at " + ModuleHelper.FormatTime(lastInsertedpktNfc1.dStartTime, Units.MILLI_SEC));
                                 Prop1Response = ObjComm.objhelper.GetQImessageResponse(qIvalidationhelper.qIMsgs, lastInsertedpktNfc1, MsgDecodedEnum.Byte_3_Request_Field_Value);
                                 if (Prop1Response != null)
                                 {
                                     if (Prop1Response.msgType == MsgType.NAK)
-                                        qITestResponseResult.UpdateTestResult(TestResult.Passed);
-                                    else if (Prop1Response.msgType == MsgType.ACK || Prop1Response.msgType == MsgType.ACK_Complete || Prop1Response.msgType == MsgType.ATN)
+                                        qITestResponseResult.UpdateTestResult(TestResult.PASS);
+                                    else if (Prop1Response.msgType == MsgType.ACK || Prop1Response.msgType == MsgType.ACK_Complete || Prop1Response.msgType == MsgType.EPP_ATN)
                                     {
-                                        qITestResponseResult.UpdateTestResult(TestResult.Failed);
+                                        qITestResponseResult.UpdateTestResult(TestResult.FAIL);
                                     }
                                     qITestResponseResult.UpdateTestDesc("Response for SRQ_2 packet is " + Prop1Response.msgType.ToString());
                                     // Only the SRQ_2 response is mapped to a capture index and
@@ -243,7 +243,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 }
                                 else
                                 {
-                                    qITestResponseResult.UpdateTestResult(TestResult.Test_Error);
+                                    qITestResponseResult.UpdateTestResult(TestResult.TEST_ERROR);
                                     qITestResponseResult.UpdateTestDesc("No response was generated for SRQ_2 packet, verify the setup and rerun");
                                 }
                                 // Third reserved value, reported as SRQ_3.
@@ -254,27 +254,27 @@ namespace QiDataModel.QITestCasesV_1_3
                                     ReservedReq1 = ObjComm.objhelper.GetQIdecodedElement(lastInsertedpktProp.iMsgElements, MsgDecodedEnum.Byte_4_Request_Field_Value);
                                     if (ReservedReq1.DecodedVal >= 0 && ReservedReq1.DecodedVal <= 6 && ReservedReq1.DecodedVal >= 240 && ReservedReq1.DecodedVal <= 255)
                                     {
-                                        qITestResult.UpdateTestResult(TestResult.Test_Error);
+                                        qITestResult.UpdateTestResult(TestResult.TEST_ERROR);
                                     }
                                     else
                                     {
-                                        qITestResult.UpdateTestResult(TestResult.Passed);
+                                        qITestResult.UpdateTestResult(TestResult.PASS);
                                     }
-                                    qITestResult.UpdateTestDesc("Tester sent SRQ data packet with request field as 0x" + ReservedReq1.ParamValue.ToString("X") + " at " + ModuleHelper.FormatTime(lastInsertedpktProp.dStartTime, Units.Milli_Sec));
+                                    qITestResult.UpdateTestDesc("Tester sent SRQ data packet with request field as 0x" + ReservedReq1.ParamValue.ToString("X") + " at " + ModuleHelper.FormatTime(lastInsertedpktProp.dStartTime, Units.MILLI_SEC));
                                     Prop1Response = ObjComm.objhelper.GetQImessageResponse(qIvalidationhelper.qIMsgs, lastInsertedpktProp, MsgDecodedEnum.Byte_3_Request_Field_Value);
                                     if (Prop1Response != null)
                                     {
                                         if (Prop1Response.msgType == MsgType.NAK)
-                                            qITestResponseResult.UpdateTestResult(TestResult.Passed);
-                                        else if (Prop1Response.msgType == MsgType.ACK || Prop1Response.msgType == MsgType.ACK_Complete || Prop1Response.msgType == MsgType.ATN)
+                                            qITestResponseResult.UpdateTestResult(TestResult.PASS);
+                                        else if (Prop1Response.msgType == MsgType.ACK || Prop1Response.msgType == MsgType.ACK_Complete || Prop1Response.msgType == MsgType.EPP_ATN)
                                         {
-                                            qITestResponseResult.UpdateTestResult(TestResult.Failed);
+                                            qITestResponseResult.UpdateTestResult(TestResult.FAIL);
                                         }
                                         qITestResponseResult.UpdateTestDesc("Response for SRQ_3 packet is " + Prop1Response.msgType.ToString());
                                     }
                                     else
                                     {
-                                        qITestResponseResult.UpdateTestResult(TestResult.Test_Error);
+                                        qITestResponseResult.UpdateTestResult(TestResult.TEST_ERROR);
                                         qITestResponseResult.UpdateTestDesc("No response was generated for SRQ_3 packet, verify the setup and rerun");
                                     }
 
@@ -286,27 +286,27 @@ namespace QiDataModel.QITestCasesV_1_3
                                         ReservedReq1 = ObjComm.objhelper.GetQIdecodedElement(lastInsertedpktProp1.iMsgElements, MsgDecodedEnum.Byte_4_Request_Field_Value);
                                         if (ReservedReq1.DecodedVal >= 0 && ReservedReq1.DecodedVal <= 6 && ReservedReq1.DecodedVal >= 240 && ReservedReq1.DecodedVal <= 255)
                                         {
-                                            qITestResult.UpdateTestResult(TestResult.Test_Error);
+                                            qITestResult.UpdateTestResult(TestResult.TEST_ERROR);
                                         }
                                         else
                                         {
-                                            qITestResult.UpdateTestResult(TestResult.Passed);
+                                            qITestResult.UpdateTestResult(TestResult.PASS);
                                         }
-                                        qITestResult.UpdateTestDesc("Tester sent SRQ data packet with request field as 0x" + ReservedReq1.ParamValue.ToString("X") + " at " + ModuleHelper.FormatTime(lastInsertedpktProp1.dStartTime, Units.Milli_Sec));
+                                        qITestResult.UpdateTestDesc("Tester sent SRQ data packet with request field as 0x" + ReservedReq1.ParamValue.ToString("X") + " at " + ModuleHelper.FormatTime(lastInsertedpktProp1.dStartTime, Units.MILLI_SEC));
                                         Prop1Response = ObjComm.objhelper.GetQImessageResponse(qIvalidationhelper.qIMsgs, lastInsertedpktProp1, MsgDecodedEnum.Byte_3_Request_Field_Value);
                                         if (Prop1Response != null)
                                         {
                                             if (Prop1Response.msgType == MsgType.NAK)
-                                                qITestResponseResult.UpdateTestResult(TestResult.Passed);
-                                            else if (Prop1Response.msgType == MsgType.ACK || Prop1Response.msgType == MsgType.ACK_Complete || Prop1Response.msgType == MsgType.ATN)
+                                                qITestResponseResult.UpdateTestResult(TestResult.PASS);
+                                            else if (Prop1Response.msgType == MsgType.ACK || Prop1Response.msgType == MsgType.ACK_Complete || Prop1Response.msgType == MsgType.EPP_ATN)
                                             {
-                                                qITestResponseResult.UpdateTestResult(TestResult.Failed);
+                                                qITestResponseResult.UpdateTestResult(TestResult.FAIL);
                                             }
                                             qITestResponseResult.UpdateTestDesc("Response for SRQ_4 packet is " + Prop1Response.msgType.ToString());
                                         }
                                         else
                                         {
-                                            qITestResponseResult.UpdateTestResult(TestResult.Test_Error);
+                                            qITestResponseResult.UpdateTestResult(TestResult.TEST_ERROR);
                                             qITestResponseResult.UpdateTestDesc("No response was generated for SRQ_4 packet, verify the setup and rerun");
                                         }
                                         // From here the lookups switch to the proprietary headers,
@@ -321,27 +321,27 @@ namespace QiDataModel.QITestCasesV_1_3
                                             // Test_Error.
                                             if (ReservedReq1.DecodedVal >= 240 && ReservedReq1.DecodedVal <= 255)
                                             {
-                                                qITestResult.UpdateTestResult(TestResult.Passed);
+                                                qITestResult.UpdateTestResult(TestResult.PASS);
                                             }
                                             else
                                             {
-                                                qITestResult.UpdateTestResult(TestResult.Test_Error);
+                                                qITestResult.UpdateTestResult(TestResult.TEST_ERROR);
                                             }
-                                            qITestResult.UpdateTestDesc("Tester sent SRQ data packet with request field as 0x" + ReservedReq1.ParamValue.ToString("X") + " at " + ModuleHelper.FormatTime(lastInsertedpktProp2.dStartTime, Units.Milli_Sec));
+                                            qITestResult.UpdateTestDesc("Tester sent SRQ data packet with request field as 0x" + ReservedReq1.ParamValue.ToString("X") + " at " + ModuleHelper.FormatTime(lastInsertedpktProp2.dStartTime, Units.MILLI_SEC));
                                             Prop1Response = ObjComm.objhelper.GetQImessageResponse(qIvalidationhelper.qIMsgs, lastInsertedpktProp2, MsgDecodedEnum.Byte_3_Request_Field_Value);
                                             if (Prop1Response != null)
                                             {
                                                 if (Prop1Response.msgType == MsgType.NAK)
-                                                    qITestResponseResult.UpdateTestResult(TestResult.Passed);
-                                                else if (Prop1Response.msgType == MsgType.ACK || Prop1Response.msgType == MsgType.ACK_Complete || Prop1Response.msgType == MsgType.ATN)
+                                                    qITestResponseResult.UpdateTestResult(TestResult.PASS);
+                                                else if (Prop1Response.msgType == MsgType.ACK || Prop1Response.msgType == MsgType.ACK_Complete || Prop1Response.msgType == MsgType.EPP_ATN)
                                                 {
-                                                    qITestResponseResult.UpdateTestResult(TestResult.Failed);
+                                                    qITestResponseResult.UpdateTestResult(TestResult.FAIL);
                                                 }
                                                 qITestResponseResult.UpdateTestDesc("Response for SRQ_5 packet is " + Prop1Response.msgType.ToString());
                                             }
                                             else
                                             {
-                                                qITestResponseResult.UpdateTestResult(TestResult.Test_Error);
+                                                qITestResponseResult.UpdateTestResult(TestResult.TEST_ERROR);
                                                 qITestResponseResult.UpdateTestDesc("No response was generated for SRQ_5 packet, verify the setup and rerun");
                                             }
 
@@ -353,11 +353,11 @@ namespace QiDataModel.QITestCasesV_1_3
                                                 ReservedReq1 = ObjComm.objhelper.GetQIdecodedElement(lastInsertedpktProp11.iMsgElements, MsgDecodedEnum.Byte_4_Request_Field_Value);
                                                 if (ReservedReq1.DecodedVal >= 240 && ReservedReq1.DecodedVal <= 255)
                                                 {
-                                                    qITestResult.UpdateTestResult(TestResult.Passed);
+                                                    qITestResult.UpdateTestResult(TestResult.PASS);
                                                     // The packet sequence only passes here, once all six
                                                     // packets have been found and the last one decodes
                                                     // in the proprietary range.
-                                                    qITestpktSeq.UpdateTestResult(TestResult.Passed);
+                                                    qITestpktSeq.UpdateTestResult(TestResult.PASS);
                                                     // The sequence and inserted-packet sub-results both
                                                     // point at the final inserted packet in the capture.
                                                     ModuleHelper.Map_TestResult_Index_Timing(qITestpktSeq, lastInsertedpktProp11.GlobalPktIndex, lastInsertedpktProp11.dStartTime, lastInsertedpktProp11.dStopTime);
@@ -370,23 +370,23 @@ namespace QiDataModel.QITestCasesV_1_3
                                                     // The sequence sub-result is not set on this path,
                                                     // so the NotTested check below turns it into
                                                     // Test_Error.
-                                                    qITestResult.UpdateTestResult(TestResult.Test_Error);
+                                                    qITestResult.UpdateTestResult(TestResult.TEST_ERROR);
                                                 }
-                                                qITestResult.UpdateTestDesc("Tester sent SRQ data packet with request field as 0x" + ReservedReq1.ParamValue.ToString("X") + " at " + ModuleHelper.FormatTime(lastInsertedpktProp11.dStartTime, Units.Milli_Sec));
+                                                qITestResult.UpdateTestDesc("Tester sent SRQ data packet with request field as 0x" + ReservedReq1.ParamValue.ToString("X") + " at " + ModuleHelper.FormatTime(lastInsertedpktProp11.dStartTime, Units.MILLI_SEC));
                                                 Prop1Response = ObjComm.objhelper.GetQImessageResponse(qIvalidationhelper.qIMsgs, lastInsertedpktProp11, MsgDecodedEnum.Byte_3_Request_Field_Value);
                                                 if (Prop1Response != null)
                                                 {
                                                     if (Prop1Response.msgType == MsgType.NAK)
-                                                        qITestResponseResult.UpdateTestResult(TestResult.Passed);
-                                                    else if (Prop1Response.msgType == MsgType.ACK || Prop1Response.msgType == MsgType.ACK_Complete || Prop1Response.msgType == MsgType.ATN)
+                                                        qITestResponseResult.UpdateTestResult(TestResult.PASS);
+                                                    else if (Prop1Response.msgType == MsgType.ACK || Prop1Response.msgType == MsgType.ACK_Complete || Prop1Response.msgType == MsgType.EPP_ATN)
                                                     {
-                                                        qITestResponseResult.UpdateTestResult(TestResult.Failed);
+                                                        qITestResponseResult.UpdateTestResult(TestResult.FAIL);
                                                     }
                                                     qITestResponseResult.UpdateTestDesc("Response for SRQ_6 packet is " + Prop1Response.msgType.ToString());
                                                 }
                                                 else
                                                 {
-                                                    qITestResponseResult.UpdateTestResult(TestResult.Test_Error);
+                                                    qITestResponseResult.UpdateTestResult(TestResult.TEST_ERROR);
                                                     qITestResponseResult.UpdateTestDesc("No response was generated for SRQ_6 packet, verify the setup and rerun");
                                                 }
                                             }
@@ -394,43 +394,43 @@ namespace QiDataModel.QITestCasesV_1_3
                                             {
                                                 // The sixth packet was not found, so the sequence is
                                                 // incomplete.
-                                                qITestpktSeq.UpdateTestResult(TestResult.Test_Error);
-                                                qITestResult.UpdateTestResult(TestResult.Test_Error);
+                                                qITestpktSeq.UpdateTestResult(TestResult.TEST_ERROR);
+                                                qITestResult.UpdateTestResult(TestResult.TEST_ERROR);
                                                 qITestResult.UpdateTestDesc("Tester unable to send sequence of messages, Verify the setup and rerun");
                                             }
                                         }
                                         else
                                         {
-                                            qITestpktSeq.UpdateTestResult(TestResult.Test_Error);
-                                            qITestResult.UpdateTestResult(TestResult.Test_Error);
+                                            qITestpktSeq.UpdateTestResult(TestResult.TEST_ERROR);
+                                            qITestResult.UpdateTestResult(TestResult.TEST_ERROR);
                                             qITestResult.UpdateTestDesc("Tester unable to send sequence of messages, Verify the setup and rerun");
                                         }
                                     }
                                     else
                                     {
-                                        qITestpktSeq.UpdateTestResult(TestResult.Test_Error);
-                                        qITestResult.UpdateTestResult(TestResult.Test_Error);
+                                        qITestpktSeq.UpdateTestResult(TestResult.TEST_ERROR);
+                                        qITestResult.UpdateTestResult(TestResult.TEST_ERROR);
                                         qITestResult.UpdateTestDesc("Tester unable to send sequence of messages, Verify the setup and rerun");
                                     }
                                 }
                                 else
                                 {
-                                    qITestpktSeq.UpdateTestResult(TestResult.Test_Error);
-                                    qITestResult.UpdateTestResult(TestResult.Test_Error);
+                                    qITestpktSeq.UpdateTestResult(TestResult.TEST_ERROR);
+                                    qITestResult.UpdateTestResult(TestResult.TEST_ERROR);
                                     qITestResult.UpdateTestDesc("Tester unable to send sequence of messages, Verify the setup and rerun");
                                 }
                             }
                             else
                             {
-                                qITestpktSeq.UpdateTestResult(TestResult.Test_Error);
-                                qITestResult.UpdateTestResult(TestResult.Test_Error);
+                                qITestpktSeq.UpdateTestResult(TestResult.TEST_ERROR);
+                                qITestResult.UpdateTestResult(TestResult.TEST_ERROR);
                                 qITestResult.UpdateTestDesc("Tester unable to send sequence of messages, Verify the setup and rerun");
                             }
                         }
                         else
                         {
-                            qITestpktSeq.UpdateTestResult(TestResult.Test_Error);
-                            qITestResult.UpdateTestResult(TestResult.Test_Error);
+                            qITestpktSeq.UpdateTestResult(TestResult.TEST_ERROR);
+                            qITestResult.UpdateTestResult(TestResult.TEST_ERROR);
                             qITestResult.UpdateTestDesc("Tester unable to send sequence of messages, Verify the setup and rerun");
                         }
                     }
@@ -438,20 +438,20 @@ namespace QiDataModel.QITestCasesV_1_3
                     {
                         // No SRQ/rpr with a request field exists at all. The inserted-packet and
                         // response sub-results stay NotTested and are converted below.
-                        qITestpktSeq.UpdateTestResult(TestResult.Test_Error);
+                        qITestpktSeq.UpdateTestResult(TestResult.TEST_ERROR);
                         qITestpktSeq.UpdateTestDesc("Tester unable to send SRQ/rpr packet, Verify the setup and rerun.");
                     }
                     #endregion Packet Insertion
                     // Any sub-result never reached is reported as Test_Error instead of NotTested.
                     // These are direct assignments, so no description is added.
-                    if (qITestNegotiation.TestResult == TestResult.NotTested)
-                        qITestNegotiation.TestResult = TestResult.Test_Error;
-                    if (qITestpktSeq.TestResult == TestResult.NotTested)
-                        qITestpktSeq.TestResult = TestResult.Test_Error;
-                    if (qITestResult.TestResult == TestResult.NotTested)
-                        qITestResult.TestResult = TestResult.Test_Error;
-                    if (qITestResponseResult.TestResult == TestResult.NotTested)
-                        qITestResponseResult.TestResult = TestResult.Test_Error;
+                    if (qITestNegotiation.TestResult == TestResult.NOT_TESTED)
+                        qITestNegotiation.TestResult = TestResult.TEST_ERROR;
+                    if (qITestpktSeq.TestResult == TestResult.NOT_TESTED)
+                        qITestpktSeq.TestResult = TestResult.TEST_ERROR;
+                    if (qITestResult.TestResult == TestResult.NOT_TESTED)
+                        qITestResult.TestResult = TestResult.TEST_ERROR;
+                    if (qITestResponseResult.TestResult == TestResult.NOT_TESTED)
+                        qITestResponseResult.TestResult = TestResult.TEST_ERROR;
                     // The report order matches the numbering 1 to 4 given when the sub-results
                     // were created.
                     qITest.AddTest(qITestNegotiation);
@@ -461,7 +461,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    qITestNegotiation.UpdateTestResult(TestResult.Test_Error);
+                    qITestNegotiation.UpdateTestResult(TestResult.TEST_ERROR);
                     qITestNegotiation.UpdateTestDesc("BSUT could not able to enter into Negotiation phase with expected messages, Verify the setup and rerun.");
                     qITest.AddTest(qITestNegotiation);
                 }

@@ -80,7 +80,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 // here breaks the sequence check.
                 for (int r = 0; r < 4; r++)
                 {
-                    temp_list.Add((byte)MsgType.QI_SRQ); //id
+                    temp_list.Add((byte)MsgType.SpecificRequest); //id
                     temp_list.Add(2); //length
                     temp_list.Add(randomSrqPropHeaders[r]); //Request
                     // Random.Next's upper bound is exclusive, so the parameter byte ranges from 0
@@ -91,7 +91,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 // ValidateTest also looks up by index.
                 for (int r = 0; r < 4; r++)
                 {
-                    temp_list.Add((byte)MsgType.QI_SRQ); //id
+                    temp_list.Add((byte)MsgType.SpecificRequest); //id
                     temp_list.Add(2); //length
                     temp_list.Add(randomSrqReservedHeaders[r]); //Request
                     temp_list.Add((byte)rand.Next(0, 255)); //param
@@ -124,7 +124,7 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 // With fewer than four unsupported proprietary headers the case is reported as
                 // passed, not pending, and bRet is still false.
-                testObj.TestResultObject.UpdateTestResult(TestResult.TEST_RESULT_PASS);
+                testObj.TestResultObject.UpdateTestResult(TestResult.PASS);
                 testObj.TestResultObject.UpdateTestDesc("BSUT does not supports atleast 4 SRQ/Prop packets", -1);
             }
                 
@@ -198,11 +198,11 @@ namespace QiDataModel.QITestCasesV_1_3
                 // Picks the negotiation phase whose SRQ request header decodes to 0 (the enable
                 // request, as the checks on srqEN below assume); a null return means no such
                 // phase.
-                QIPhaseControl qiPhaseControl = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.QI_PHASE_NEGOTIATION, MsgType.QI_SRQ, 0, MsgDecodedEnum.REQUEST_HEADER, false);
+                QIPhaseControl qiPhaseControl = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.QI_PHASE_NEGOTIATION, MsgType.SpecificRequest, 0, MsgDecodedEnum.REQUEST_HEADER, false);
 
                 if (qiPhaseControl != null)
                 {
-                    PTXNeg.UpdateTestResult(TestResult.TEST_RESULT_PASS);
+                    PTXNeg.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(PTXNeg);
                     // At least 30 messages in the phase are needed before the sequence is
                     // searched. Below that, only PTXNeg is reported, as pending, and PTXseq and
@@ -211,13 +211,13 @@ namespace QiDataModel.QITestCasesV_1_3
                     {
                         //The messages between SRQ/rpr and SRQ/fsk have a minimum of 12 transactions.
 
-                        List<QIMsg> AlltSRQ = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(qiPhaseControl.qIMsgs, MsgType.QI_SRQ);
+                        List<QIMsg> AlltSRQ = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(qiPhaseControl.qIMsgs, MsgType.SpecificRequest);
 
                         // At least 12 SRQ packets are needed; below that, only the sequence
                         // sub-result is pending and SRQ/en is not checked.
                         if (AlltSRQ.Count >= 12)
                         {
-                            List<QIMsg> lstQIMsgs = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(qiPhaseControl.qIMsgs, MsgType.QI_SRQ);
+                            List<QIMsg> lstQIMsgs = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(qiPhaseControl.qIMsgs, MsgType.SpecificRequest);
 
                             QIMsg srqFsk = null;
                             QIMsg prop1 = null;
@@ -236,15 +236,15 @@ namespace QiDataModel.QITestCasesV_1_3
                             List<QIMsg> lstSRQreq = new List<QIMsg>();
 
                             // Get the "SRQ/rpr" from BSS. The first packet after SRQ/ind.
-                            QIMsg srqind = ObjComm.objhelper.GetExpectedQIMessage(qiPhaseControl.qIMsgs, MsgType.QI_SRQ, MsgDecodedEnum.REQUEST_HEADER, 2);
+                            QIMsg srqind = ObjComm.objhelper.GetExpectedQIMessage(qiPhaseControl.qIMsgs, MsgType.SpecificRequest, MsgDecodedEnum.REQUEST_HEADER, 2);
                             // Looks up the SRQ with request header 2 to anchor the sequence; if it
                             // is missing, the sequence is pending.
-                            if (srqind != null && srqind.msgType == MsgType.QI_SRQ)
+                            if (srqind != null && srqind.msgType == MsgType.SpecificRequest)
                             {
                                 // Looks for the last SRQ with request header 3; its PARAMETER_1
                                 // and PARAMETER_2 must both decode to 0.
-                                prop4 = ObjComm.objhelper.GetExpectedLastQIMessage(qiPhaseControl.qIMsgs, MsgType.QI_SRQ, MsgDecodedEnum.REQUEST_HEADER, 3, -1);
-                                if (prop4 != null && prop4.msgType == MsgType.QI_SRQ)
+                                prop4 = ObjComm.objhelper.GetExpectedLastQIMessage(qiPhaseControl.qIMsgs, MsgType.SpecificRequest, MsgDecodedEnum.REQUEST_HEADER, 3, -1);
+                                if (prop4 != null && prop4.msgType == MsgType.SpecificRequest)
                                 {
                                     lstSRQreq.Add(prop4);
                                     QIMsgElement decodedParameter = ObjComm.objhelper.GetQIdecodedElement(prop4.iMsgElements, MsgDecodedEnum.REQUEST_HEADER);
@@ -256,15 +256,15 @@ namespace QiDataModel.QITestCasesV_1_3
                                         // pending, not failed.
                                         if (PolarityVal != null && PolarityVal.DecodedVal == 0 && DepthVal != null && DepthVal.DecodedVal == 0)
                                         {
-                                            PTXseq.UpdateTestDesc("Tester sent SRQ/fsk with polarity value as " + PolarityVal.ParamValue.ToString() + " at " + ModuleHelper.FormatTime(prop4.dStartTime, Units.Second));
-                                            PTXseq.UpdateTestDesc("Tester sent SRQ/fsk with Depth value as " + DepthVal.ParamValue.ToString() + " at " + ModuleHelper.FormatTime(prop4.dStartTime, Units.Second));
+                                            PTXseq.UpdateTestDesc("Tester sent SRQ/fsk with polarity value as " + PolarityVal.ParamValue.ToString() + " at " + ModuleHelper.FormatTime(prop4.dStartTime, Units._Second));
+                                            PTXseq.UpdateTestDesc("Tester sent SRQ/fsk with Depth value as " + DepthVal.ParamValue.ToString() + " at " + ModuleHelper.FormatTime(prop4.dStartTime, Units._Second));
                                             ModuleHelper.Map_TestResult_Index_Timing(PTXseq, prop4.GlobalPktIndex, prop4.dStartTime, prop4.dStopTime);
 
                                             // The first proprietary header is looked up, and the
                                             // match is stored in reserved4; the later reserved
                                             // check assigns reserved4 again.
-                                            reserved4 = ObjComm.objhelper.GetExpectedLastQIMessage(qiPhaseControl.qIMsgs, MsgType.QI_SRQ, MsgDecodedEnum.REQUEST_HEADER, randomSrqPropHeaders[0], -1);
-                                            if (reserved4 != null && reserved4.msgType == MsgType.QI_SRQ)
+                                            reserved4 = ObjComm.objhelper.GetExpectedLastQIMessage(qiPhaseControl.qIMsgs, MsgType.SpecificRequest, MsgDecodedEnum.REQUEST_HEADER, randomSrqPropHeaders[0], -1);
+                                            if (reserved4 != null && reserved4.msgType == MsgType.SpecificRequest)
                                             {
                                                 lstSRQreq.Add(reserved4);
                                                 decodedParameter = ObjComm.objhelper.GetQIdecodedElement(reserved4.iMsgElements, MsgDecodedEnum.REQUEST_HEADER);
@@ -273,46 +273,46 @@ namespace QiDataModel.QITestCasesV_1_3
                                                 // for each one.
                                                 if (decodedParameter != null && decodedParameter.DecodedVal >= 0xF0 && decodedParameter.DecodedVal <= 0xff)
                                                 {
-                                                    PTXseq.UpdateTestDesc("Tester sent SRQ/PROP with request as 0x" + decodedParameter.ParamValue.ToString("X") + " observed at " + ModuleHelper.FormatTime(reserved4.dStartTime, Units.Second));
-                                                    prop1 = ObjComm.objhelper.GetExpectedLastQIMessage(qiPhaseControl.qIMsgs, MsgType.QI_SRQ, MsgDecodedEnum.REQUEST_HEADER, randomSrqPropHeaders[1], -1);
-                                                    if (prop1 != null && prop1.msgType == MsgType.QI_SRQ)
+                                                    PTXseq.UpdateTestDesc("Tester sent SRQ/PROP with request as 0x" + decodedParameter.ParamValue.ToString("X") + " observed at " + ModuleHelper.FormatTime(reserved4.dStartTime, Units._Second));
+                                                    prop1 = ObjComm.objhelper.GetExpectedLastQIMessage(qiPhaseControl.qIMsgs, MsgType.SpecificRequest, MsgDecodedEnum.REQUEST_HEADER, randomSrqPropHeaders[1], -1);
+                                                    if (prop1 != null && prop1.msgType == MsgType.SpecificRequest)
                                                     {
                                                         lstSRQreq.Add(prop1);
                                                         decodedParameter = ObjComm.objhelper.GetQIdecodedElement(prop1.iMsgElements, MsgDecodedEnum.REQUEST_HEADER);
                                                         if (decodedParameter != null && decodedParameter.DecodedVal >= 0xF0 && decodedParameter.DecodedVal <= 0xff)
                                                         {
-                                                            PTXseq.UpdateTestDesc("Tester sent SRQ/PROP with request as 0x" + decodedParameter.ParamValue.ToString("X") + " observed at " + ModuleHelper.FormatTime(prop1.dStartTime, Units.Second));
-                                                            prop2 = ObjComm.objhelper.GetExpectedLastQIMessage(qiPhaseControl.qIMsgs, MsgType.QI_SRQ, MsgDecodedEnum.REQUEST_HEADER, randomSrqPropHeaders[2], -1);
-                                                            if (prop2 != null && prop2.msgType == MsgType.QI_SRQ)
+                                                            PTXseq.UpdateTestDesc("Tester sent SRQ/PROP with request as 0x" + decodedParameter.ParamValue.ToString("X") + " observed at " + ModuleHelper.FormatTime(prop1.dStartTime, Units._Second));
+                                                            prop2 = ObjComm.objhelper.GetExpectedLastQIMessage(qiPhaseControl.qIMsgs, MsgType.SpecificRequest, MsgDecodedEnum.REQUEST_HEADER, randomSrqPropHeaders[2], -1);
+                                                            if (prop2 != null && prop2.msgType == MsgType.SpecificRequest)
                                                             {
                                                                 lstSRQreq.Add(prop2);
                                                                 decodedParameter = ObjComm.objhelper.GetQIdecodedElement(prop2.iMsgElements, MsgDecodedEnum.REQUEST_HEADER);
                                                                 if (decodedParameter != null && decodedParameter.DecodedVal >= 0xF0 && decodedParameter.DecodedVal <= 0xff)
                                                                 {
-                                                                    PTXseq.UpdateTestDesc("Tester sent SRQ/PROP with request as 0x" + decodedParameter.ParamValue.ToString("X") + " observed at " + ModuleHelper.FormatTime(prop2.dStartTime, Units.Second));
-                                                                    prop3 = ObjComm.objhelper.GetExpectedLastQIMessage(qiPhaseControl.qIMsgs, MsgType.QI_SRQ, MsgDecodedEnum.REQUEST_HEADER, randomSrqPropHeaders[3], -1);
-                                                                    if (prop3 != null && prop3.msgType == MsgType.QI_SRQ)
+                                                                    PTXseq.UpdateTestDesc("Tester sent SRQ/PROP with request as 0x" + decodedParameter.ParamValue.ToString("X") + " observed at " + ModuleHelper.FormatTime(prop2.dStartTime, Units._Second));
+                                                                    prop3 = ObjComm.objhelper.GetExpectedLastQIMessage(qiPhaseControl.qIMsgs, MsgType.SpecificRequest, MsgDecodedEnum.REQUEST_HEADER, randomSrqPropHeaders[3], -1);
+                                                                    if (prop3 != null && prop3.msgType == MsgType.SpecificRequest)
                                                                     {
                                                                         lstSRQreq.Add(prop3);
                                                                         decodedParameter = ObjComm.objhelper.GetQIdecodedElement(prop3.iMsgElements, MsgDecodedEnum.REQUEST_HEADER);
                                                                         if (decodedParameter != null && decodedParameter.DecodedVal >= 0xF0 && decodedParameter.DecodedVal <= 0xff)
                                                                         {
-                                                                            PTXseq.UpdateTestDesc("Tester sent SRQ/PROP with request as 0x" + decodedParameter.ParamValue.ToString("X") + " observed at " + ModuleHelper.FormatTime(prop3.dStartTime, Units.Second));
+                                                                            PTXseq.UpdateTestDesc("Tester sent SRQ/PROP with request as 0x" + decodedParameter.ParamValue.ToString("X") + " observed at " + ModuleHelper.FormatTime(prop3.dStartTime, Units._Second));
                                                                             // Looks up the SRQ whose request header is 5, then
                                                                             // requires its REQUEST_PARAMETER to decode to 5 as
                                                                             // well.
-                                                                            srqrep = ObjComm.objhelper.GetExpectedLastQIMessage(qiPhaseControl.qIMsgs, MsgType.QI_SRQ, MsgDecodedEnum.REQUEST_HEADER, 5, -1);
-                                                                            if (srqrep != null && (srqrep.msgType == MsgType.QI_SRQ))
+                                                                            srqrep = ObjComm.objhelper.GetExpectedLastQIMessage(qiPhaseControl.qIMsgs, MsgType.SpecificRequest, MsgDecodedEnum.REQUEST_HEADER, 5, -1);
+                                                                            if (srqrep != null && (srqrep.msgType == MsgType.SpecificRequest))
                                                                             {
                                                                                 lstSRQreq.Add(srqrep);
                                                                                 QIMsgElement decodedParaval = ObjComm.objhelper.GetQIdecodedElement(srqrep.iMsgElements, MsgDecodedEnum.REQUEST_PARAMETER);
                                                                                 if (decodedParaval != null && decodedParaval.DecodedVal == 5)
                                                                                 {
-                                                                                    PTXseq.UpdateTestDesc("Received SRQ/rep with request as 0x" + decodedParaval.ParamValue.ToString("X") + " observed at " + ModuleHelper.FormatTime(srqrep.dStartTime, Units.Second));
+                                                                                    PTXseq.UpdateTestDesc("Received SRQ/rep with request as 0x" + decodedParaval.ParamValue.ToString("X") + " observed at " + ModuleHelper.FormatTime(srqrep.dStartTime, Units._Second));
                                                                                     // Reserved requests are matched by the generated
                                                                                     // headers in the order they were sent.
-                                                                                    reserved1 = ObjComm.objhelper.GetExpectedLastQIMessage(qiPhaseControl.qIMsgs, MsgType.QI_SRQ, MsgDecodedEnum.REQUEST_HEADER, randomSrqReservedHeaders[0], -1);
-                                                                                    if (reserved1 != null && (reserved1.msgType == MsgType.QI_SRQ))
+                                                                                    reserved1 = ObjComm.objhelper.GetExpectedLastQIMessage(qiPhaseControl.qIMsgs, MsgType.SpecificRequest, MsgDecodedEnum.REQUEST_HEADER, randomSrqReservedHeaders[0], -1);
+                                                                                    if (reserved1 != null && (reserved1.msgType == MsgType.SpecificRequest))
                                                                                     {
                                                                                         lstSRQreq.Add(reserved1);
                                                                                         decodedParameter = ObjComm.objhelper.GetQIdecodedElement(reserved1.iMsgElements, MsgDecodedEnum.REQUEST_HEADER);
@@ -320,36 +320,36 @@ namespace QiDataModel.QITestCasesV_1_3
                                                                                         // strictly between 6 and 240, that is 7..239.
                                                                                         if (decodedParameter != null && (decodedParameter.DecodedVal > 6 && decodedParameter.DecodedVal < 240))
                                                                                         {
-                                                                                            PTXseq.UpdateTestDesc("Tester sent SRQ/reserved with request as 0x" + decodedParameter.ParamValue.ToString("X") + " observed at " + ModuleHelper.FormatTime(reserved1.dStartTime, Units.Second));
-                                                                                            reserved2 = ObjComm.objhelper.GetExpectedLastQIMessage(qiPhaseControl.qIMsgs, MsgType.QI_SRQ, MsgDecodedEnum.REQUEST_HEADER, randomSrqReservedHeaders[1], -1);
+                                                                                            PTXseq.UpdateTestDesc("Tester sent SRQ/reserved with request as 0x" + decodedParameter.ParamValue.ToString("X") + " observed at " + ModuleHelper.FormatTime(reserved1.dStartTime, Units._Second));
+                                                                                            reserved2 = ObjComm.objhelper.GetExpectedLastQIMessage(qiPhaseControl.qIMsgs, MsgType.SpecificRequest, MsgDecodedEnum.REQUEST_HEADER, randomSrqReservedHeaders[1], -1);
 
-                                                                                            if (reserved2 != null && (reserved2.msgType == MsgType.QI_SRQ))
+                                                                                            if (reserved2 != null && (reserved2.msgType == MsgType.SpecificRequest))
                                                                                             {
                                                                                                 lstSRQreq.Add(reserved2);
                                                                                                 decodedParameter = ObjComm.objhelper.GetQIdecodedElement(reserved2.iMsgElements, MsgDecodedEnum.REQUEST_HEADER);
                                                                                                 if (decodedParameter != null && (decodedParameter.DecodedVal > 6 && decodedParameter.DecodedVal < 240))
                                                                                                 {
-                                                                                                    PTXseq.UpdateTestDesc("Tester sent SRQ/reserved with request as 0x" + decodedParameter.ParamValue.ToString("X") + " observed at " + ModuleHelper.FormatTime(reserved2.dStartTime, Units.Second));
-                                                                                                    reserved3 = ObjComm.objhelper.GetExpectedLastQIMessage(qiPhaseControl.qIMsgs, MsgType.QI_SRQ, MsgDecodedEnum.REQUEST_HEADER, randomSrqReservedHeaders[2], -1);
-                                                                                                    if (reserved3 != null && (reserved3.msgType == MsgType.QI_SRQ))
+                                                                                                    PTXseq.UpdateTestDesc("Tester sent SRQ/reserved with request as 0x" + decodedParameter.ParamValue.ToString("X") + " observed at " + ModuleHelper.FormatTime(reserved2.dStartTime, Units._Second));
+                                                                                                    reserved3 = ObjComm.objhelper.GetExpectedLastQIMessage(qiPhaseControl.qIMsgs, MsgType.SpecificRequest, MsgDecodedEnum.REQUEST_HEADER, randomSrqReservedHeaders[2], -1);
+                                                                                                    if (reserved3 != null && (reserved3.msgType == MsgType.SpecificRequest))
                                                                                                     {
                                                                                                         lstSRQreq.Add(reserved3);
                                                                                                         decodedParameter = ObjComm.objhelper.GetQIdecodedElement(reserved3.iMsgElements, MsgDecodedEnum.REQUEST_HEADER);
                                                                                                         if (decodedParameter != null && (decodedParameter.DecodedVal > 6 && decodedParameter.DecodedVal < 240))
                                                                                                         {
-                                                                                                            PTXseq.UpdateTestDesc("Tester sent SRQ/reserved with request as 0x" + decodedParameter.ParamValue.ToString("X") + " observed at " + ModuleHelper.FormatTime(reserved3.dStartTime, Units.Second));
-                                                                                                            reserved4 = ObjComm.objhelper.GetExpectedLastQIMessage(qiPhaseControl.qIMsgs, MsgType.QI_SRQ, MsgDecodedEnum.REQUEST_HEADER, randomSrqReservedHeaders[3], -1);
-                                                                                                            if (reserved4 != null && (reserved4.msgType == MsgType.QI_SRQ))
+                                                                                                            PTXseq.UpdateTestDesc("Tester sent SRQ/reserved with request as 0x" + decodedParameter.ParamValue.ToString("X") + " observed at " + ModuleHelper.FormatTime(reserved3.dStartTime, Units._Second));
+                                                                                                            reserved4 = ObjComm.objhelper.GetExpectedLastQIMessage(qiPhaseControl.qIMsgs, MsgType.SpecificRequest, MsgDecodedEnum.REQUEST_HEADER, randomSrqReservedHeaders[3], -1);
+                                                                                                            if (reserved4 != null && (reserved4.msgType == MsgType.SpecificRequest))
                                                                                                             {
                                                                                                                 lstSRQreq.Add(reserved4);
                                                                                                                 decodedParameter = ObjComm.objhelper.GetQIdecodedElement(reserved4.iMsgElements, MsgDecodedEnum.REQUEST_HEADER);
                                                                                                                 if (decodedParameter != null && (decodedParameter.DecodedVal > 6 && decodedParameter.DecodedVal < 240))
                                                                                                                 {
-                                                                                                                    PTXseq.UpdateTestDesc("Tester sent SRQ/reserved with request as 0x" + decodedParameter.ParamValue.ToString("X") + " observed at " + ModuleHelper.FormatTime(reserved4.dStartTime, Units.Second));
+                                                                                                                    PTXseq.UpdateTestDesc("Tester sent SRQ/reserved with request as 0x" + decodedParameter.ParamValue.ToString("X") + " observed at " + ModuleHelper.FormatTime(reserved4.dStartTime, Units._Second));
                                                                                                                     // PASS is set only when all ten lookups and range
                                                                                                                     // checks succeed; any break in the chain leaves the
                                                                                                                     // sequence pending.
-                                                                                                                    PTXseq.UpdateTestResult(TestResult.TEST_RESULT_PASS);
+                                                                                                                    PTXseq.UpdateTestResult(TestResult.PASS);
                                                                                                                     PTXseq.UpdateTestDesc("Tester sent the sequence of SRQ Packets");
                                                                                                                 }
                                                                                                                 else
@@ -487,7 +487,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                             // Takes the SRQ with request header 0 as the enable packet,
                             // independent of whether the sequence check above passed.
-                            srqEN = ObjComm.objhelper.GetExpectedQIMessage(qiPhaseControl.qIMsgs, MsgType.QI_SRQ, MsgDecodedEnum.REQUEST_HEADER, 0);
+                            srqEN = ObjComm.objhelper.GetExpectedQIMessage(qiPhaseControl.qIMsgs, MsgType.SpecificRequest, MsgDecodedEnum.REQUEST_HEADER, 0);
                             if (srqEN != null)
                             {
                                 // The result of this lookup is dereferenced without a null check,
@@ -497,9 +497,9 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // The third parameter must decode to 2 for a pass; any other value
                                 // fails.
                                 if (decodedPara.DecodedVal == 2)
-                                    PTXSRQ_tmo.UpdateTestResult(TestResult.TEST_RESULT_PASS);
+                                    PTXSRQ_tmo.UpdateTestResult(TestResult.PASS);
                                 else
-                                    PTXSRQ_tmo.UpdateTestResult(TestResult.TEST_RESULT_FAIL);
+                                    PTXSRQ_tmo.UpdateTestResult(TestResult.FAIL);
 
                                 PTXSRQ_tmo.UpdateTestDesc("Tester sent SRQ_en with parameter as " + decodedPara.DecodedVal.ToString());
                                 ModuleHelper.Map_TestResult_Index_Timing(PTXSRQ_tmo, srqEN.GlobalPktIndex, srqEN.dStartTime, srqEN.dStopTime);
@@ -526,13 +526,13 @@ namespace QiDataModel.QITestCasesV_1_3
                                     // stops any further timing checks.
                                     if (PowerControlrspmsg.msgType == MsgType.QI_NOT_KNOWN)
                                     {
-                                        PTXseq.UpdateTestResult(TestResult.TEST_RESULT_FAIL);
-                                        PTXseq.UpdateTestDesc("Response obtained for SRQ packet is " + PowerControlrspmsg.msgType.ToString() + " at " + ModuleHelper.FormatTime(lstSRQreq[i].dStartTime, Units.Second));
+                                        PTXseq.UpdateTestResult(TestResult.FAIL);
+                                        PTXseq.UpdateTestDesc("Response obtained for SRQ packet is " + PowerControlrspmsg.msgType.ToString() + " at " + ModuleHelper.FormatTime(lstSRQreq[i].dStartTime, Units._Second));
                                         break;
                                     }
 
                                     QIMsgElement decodedParameter = ObjComm.objhelper.GetQIdecodedElement(lstSRQreq[i].iMsgElements, MsgDecodedEnum.REQUEST_HEADER);
-                                    PTXseq.UpdateTestDesc("Response for SRQ packet with request as 0x" + decodedParameter.ParamValue.ToString("X") + " is " + PowerControlrspmsg.msgType.ToString() + " at " + ModuleHelper.FormatTime(lstSRQreq[i].dStartTime, Units.Second));
+                                    PTXseq.UpdateTestDesc("Response for SRQ packet with request as 0x" + decodedParameter.ParamValue.ToString("X") + " is " + PowerControlrspmsg.msgType.ToString() + " at " + ModuleHelper.FormatTime(lstSRQreq[i].dStartTime, Units._Second));
 
                                     // Response delay is measured from the end of the request to
                                     // the start of the response; for example, a stop at 1.000 s
@@ -541,11 +541,11 @@ namespace QiDataModel.QITestCasesV_1_3
                                     // Both limits are inclusive and come from a freshly built
                                     // QIProtocolTimeParams.
                                     if (protoresdelay >= prototimeParams.t_Response_min && protoresdelay <= prototimeParams.t_Response_max)
-                                        PTXseq.UpdateTestResult(TestResult.TEST_RESULT_PASS);
+                                        PTXseq.UpdateTestResult(TestResult.PASS);
                                     else
-                                        PTXseq.UpdateTestResult(TestResult.TEST_RESULT_FAIL);
+                                        PTXseq.UpdateTestResult(TestResult.FAIL);
 
-                                    PTXseq.UpdateTestDesc("T_response for SRQ packet is " + ModuleHelper.FormatTime(protoresdelay, Units.Second) + " at " + ModuleHelper.FormatTime(lstSRQreq[i].dStartTime, Units.Second));
+                                    PTXseq.UpdateTestDesc("T_response for SRQ packet is " + ModuleHelper.FormatTime(protoresdelay, Units._Second) + " at " + ModuleHelper.FormatTime(lstSRQreq[i].dStartTime, Units._Second));
                                 }
                                 else
                                 {
@@ -587,7 +587,7 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 // Any exception, including the unchecked dereferences above, is only logged;
                 // sub-results added before it remain in qITest.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> " + "ValidateTest()" + excp);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> " + "ValidateTest()" + excp);
             }
             return bRet;
         }
@@ -619,7 +619,7 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> lstStatus = new List<StatusMessageElement>();
-            StatusMessageElement statusMsg = new StatusMessageElement(MsgType.QI_SRQ, false, 1, MsgDecodedEnum.DISAPATCH);
+            StatusMessageElement statusMsg = new StatusMessageElement(MsgType.SpecificRequest, false, 1, MsgDecodedEnum.DISAPATCH);
             statusMsg.strReceivedExpData = "Tester sent sequence of SRQ data packets.";
             statusMsg.strNotreceivedExpData = "Tester yet to send sequence of SRQ data packets, please adjust the coil!";
             lstStatus.Add(statusMsg);

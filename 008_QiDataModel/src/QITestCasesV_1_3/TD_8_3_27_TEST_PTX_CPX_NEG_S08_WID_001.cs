@@ -111,7 +111,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 // Marking the case Pass here matters: ValidateTest checks this result so that an
                 // intended skip is not turned into a capture failure.
                 testCase.TestResultObject.UpdateTestDesc("Testcase is applicable to EPP5 & EPP PTx's supporting WPID functionality");
-                testCase.TestResultObject.UpdateTestResult(TestResult.Pass);
+                testCase.TestResultObject.UpdateTestResult(TestResult.PASS);
             }
             return pass;
         }
@@ -131,9 +131,9 @@ namespace QiDataModel.QITestCasesV_1_3
                     pass = ValidateTest(testCase.TestResultObject, qIvalidationhelpers[0]);
                     testCase.TestResultObject.UpdateTestResult(testCase.TestResultObject.TestResult);
                 }
-                else if(testCase.TestResultObject.TestResult != TestResult.Pass)
+                else if(testCase.TestResultObject.TestResult != TestResult.PASS)
                 {
-                        testCase.TestResultObject.UpdateTestResult(TestResult.Fail);
+                        testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                         testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun");
                 }
             }
@@ -160,12 +160,12 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 if (qIPhaseControl != null)
                 {
-                    PhaseMsgStart.UpdateTestResult(TestResult.Pass);
+                    PhaseMsgStart.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(PhaseMsgStart);
                     QIMsg user_msg = null;
                     // The anchor is still the SRQ whose header decodes to 2. The WPID must be the
                     // packet that comes straight after it.
-                    QIMsg expectedQIMsg = ObjComm.objhelper.GetExpectedQIMessage(qIPhaseControl.qIMsgs, MsgType.QI_SRQ, MsgDecodedEnum.QI_SRQ_MsgHeader, 2);
+                    QIMsg expectedQIMsg = ObjComm.objhelper.GetExpectedQIMessage(qIPhaseControl.qIMsgs, MsgType.SpecificRequest, MsgDecodedEnum.QI_SRQ_MsgHeader, 2);
 
                     if (expectedQIMsg != null)
                     {
@@ -186,14 +186,14 @@ namespace QiDataModel.QITestCasesV_1_3
                             if (WPIDMFCVALue.ParamValue == 0x4F725C && CRCResponse.ParamValue == 0xD5D2)
                             {
 
-                                UserPackettest.UpdateTestResult(TestResult.Pass);
-                                UserPackettest.UpdateTestDesc("Tester sent WPID/hi data packet is 0x" + WPIDMFCVALue.ParamValue.ToString("X") + " observed at " + ModuleHelper.FormatTime(user_msg.dStartTime, Units.second));
+                                UserPackettest.UpdateTestResult(TestResult.PASS);
+                                UserPackettest.UpdateTestDesc("Tester sent WPID/hi data packet is 0x" + WPIDMFCVALue.ParamValue.ToString("X") + " observed at " + ModuleHelper.FormatTime(user_msg.dStartTime, Units._Second));
                                 UserPackettest.UpdateTestDesc("Tester sent WPID/hi packet With CRC value 0x" + (CRCResponse.ParamValue).ToString("X"));
                             }
                             else
                             {
-                                UserPackettest.UpdateTestResult(TestResult.Fail);
-                                UserPackettest.UpdateTestDesc("Tester sent WPID/hi data packet is 0x" + WPIDMFCVALue.ParamValue.ToString("X") + " observed at " + ModuleHelper.FormatTime(user_msg.dStartTime, Units.second));
+                                UserPackettest.UpdateTestResult(TestResult.FAIL);
+                                UserPackettest.UpdateTestDesc("Tester sent WPID/hi data packet is 0x" + WPIDMFCVALue.ParamValue.ToString("X") + " observed at " + ModuleHelper.FormatTime(user_msg.dStartTime, Units._Second));
                                 UserPackettest.UpdateTestDesc("Tester sent WPID/hi packet With CRC value 0x" + (CRCResponse.ParamValue).ToString("X"));    
 
                             }
@@ -202,7 +202,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         }
                         else
                         {
-                            UserPackettest.UpdateTestResult(TestResult.Fail);
+                            UserPackettest.UpdateTestResult(TestResult.FAIL);
                             UserPackettest.UpdateTestDesc("WPID/hi is not sent next immediate to SRQ/rpr packet");
                             UserPackettest.UpdateTestDesc("Tester sent " + (immQIMsg != null ? immQIMsg.msgType.ToString() : "no packet") + " as next immediate to SRQ/rpr packet");
                         }
@@ -217,10 +217,10 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // and ACK leave the result as None, and any other type leaves it
                                 // unchanged.
                                 if (Response_msg.msgType == MsgType.DTA_NAK_PRC)
-                                { testresulttest.UpdateTestResult(TestResult.Pass); }
+                                { testresulttest.UpdateTestResult(TestResult.PASS); }
                                 else if (Response_msg.msgType == MsgType.DTA_DET_NACK || Response_msg.msgType == MsgType.DTA_DET_FOD || Response_msg.msgType == MsgType.DTA_RCVD_ACK)
                                 {
-                                    testresulttest.UpdateTestResult(TestResult.None);
+                                    testresulttest.UpdateTestResult(TestResult.NONE);
                                 }
                                 testresulttest.UpdateTestDesc("Response for WPID/hi packet is " + Response_msg.msgType.ToString());
                                 ModuleHelper.Map_TestResult_Index_Timing(testresulttest, Response_msg.GlobalPktIndex, Response_msg.dStartTime, Response_msg.dStopTime);
@@ -228,7 +228,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             }
                             else
                             {
-                                testresulttest.UpdateTestResult(TestResult.Fail);
+                                testresulttest.UpdateTestResult(TestResult.FAIL);
                                 testresulttest.UpdateTestDesc("No response was generated for WPID/hi packet, verify the setup and rerun");
 
                             }
@@ -236,21 +236,21 @@ namespace QiDataModel.QITestCasesV_1_3
                         else
                         {
                             testresulttest.UpdateTestDesc("Tester unable to send WPID/hi packet ,Verify the setup and rerun");
-                            testresulttest.UpdateTestResult(TestResult.Fail);
+                            testresulttest.UpdateTestResult(TestResult.FAIL);
                         }
                         qITest.AddTest(testresulttest);
                     }
                     else
                     {
                         UserPackettest.UpdateTestDesc("Tester unable to send Specific request packet,Verify the set up and rerun");
-                        UserPackettest.UpdateTestResult(TestResult.Fail);
+                        UserPackettest.UpdateTestResult(TestResult.FAIL);
                         qITest.AddTest(UserPackettest);
                     }
                 }
                 else
                 {
                     PhaseMsgStart.UpdateTestDesc("Could not find expected WPID/hi packet");
-                    PhaseMsgStart.UpdateTestResult(TestResult.Fail);
+                    PhaseMsgStart.UpdateTestResult(TestResult.FAIL);
                     qITest.AddTest(PhaseMsgStart);
                    
                 }
@@ -260,7 +260,7 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 // Exceptions are only logged, so a partial set of sub-results may be all that is
                 // reported.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + ex);
             }
 
              return pass;

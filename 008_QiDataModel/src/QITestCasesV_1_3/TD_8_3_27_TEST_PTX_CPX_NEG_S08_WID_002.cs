@@ -104,7 +104,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else if (testCase.TestResultObject.TestResult != TestResult.NA)
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Error);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.ERROR);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun");
                 }
             }
@@ -123,12 +123,12 @@ namespace QiDataModel.QITestCasesV_1_3
               
                     // A null phase means no negotiation phase held a WPID/hi packet carrying
                     // 0x4F725C.
-                    QIPhaseControl objsubtest1Control1 = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation, MsgType.ccrep_end_pwr_transfer_WPID_hi, 0x4F725C, MsgDecodedEnum.ENG_UNITS_WPIDHI_3BYTES, false);
+                    QIPhaseControl objsubtest1Control1 = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, MsgType.ccrep_end_pwr_transfer_WPID_hi, 0x4F725C, MsgDecodedEnum.ENG_UNITS_WPIDHI_3BYTES, false);
                 if (objsubtest1Control1 != null)
                 {
                     // This variant reports the found phase as Pass; the WPID/lo variants report
                     // NA.
-                    IsFullPowerStateReached.UpdateTestResult(TestResult.Pass);
+                    IsFullPowerStateReached.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(IsFullPowerStateReached);
                     QIMsg objccrep = null;
                     // The message right after the SRQ/rpr specific request must be the injected
@@ -147,15 +147,15 @@ namespace QiDataModel.QITestCasesV_1_3
                             // 0xD5D3.
                             if (ccrepWpid.ParamValue == 0x4F725C & ccrepCrc.ParamValue == 0xD5D3)
                             {
-                                VerifyWPID_hi.UpdateTestResult(TestResult.Pass);
-                                VerifyWPID_hi.UpdateTestDesc("Tester sent WPID/hi data packet is 0x" + (ccrepWpid.ParamValue).ToString("X") + " observed at " + ModuleHelper.FormatTime(objccrep.dStartTime, Units.ms));
+                                VerifyWPID_hi.UpdateTestResult(TestResult.PASS);
+                                VerifyWPID_hi.UpdateTestDesc("Tester sent WPID/hi data packet is 0x" + (ccrepWpid.ParamValue).ToString("X") + " observed at " + ModuleHelper.FormatTime(objccrep.dStartTime, Units.MS));
                                 VerifyWPID_hi.UpdateTestDesc("Tester sent WPID/hi packet With CRC value 0x" + (ccrepCrc.ParamValue).ToString("X"));
 
                             }
                             else
                             {
-                                VerifyWPID_hi.UpdateTestResult(TestResult.Fail);
-                                VerifyWPID_hi.UpdateTestDesc("Tester sent WPID/hi data packet is 0x" + (ccrepWpid.ParamValue).ToString("X") + " observed at " + ModuleHelper.FormatTime(objccrep.dStartTime, Units.ms));
+                                VerifyWPID_hi.UpdateTestResult(TestResult.FAIL);
+                                VerifyWPID_hi.UpdateTestDesc("Tester sent WPID/hi data packet is 0x" + (ccrepWpid.ParamValue).ToString("X") + " observed at " + ModuleHelper.FormatTime(objccrep.dStartTime, Units.MS));
                                 VerifyWPID_hi.UpdateTestDesc("Tester sent WPID/hi packet With CRC value 0x" + (ccrepCrc.ParamValue).ToString("X"));
                             }
                             ModuleHelper.Map_TestResult_Index_Timing(VerifyWPID_hi, objccrep.GlobalPktIndex, objccrep.dStartTime, objccrep.dStopTime);
@@ -163,7 +163,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         }
                         else
                         {
-                            VerifyWPID_hi.UpdateTestResult(TestResult.Fail);
+                            VerifyWPID_hi.UpdateTestResult(TestResult.FAIL);
                             VerifyWPID_hi.UpdateTestDesc("WPID/hi is not sent next immediate to SRQ/rpr packet");
                             if (objNextccrep != null)
                                 VerifyWPID_hi.UpdateTestDesc("Tester sent " + objNextccrep.msgType.ToString() + " as next immediate to SRQ/rpr packet");
@@ -180,36 +180,36 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // Only ACK passes. Undefined, reply or not-applicable warn, and
                                 // other types leave the result unset.
                                 if (objccresp.msgType == MsgType.ACK_ccrsp)
-                                    VerifyResp_RPSCF_End.UpdateTestResult(TestResult.Pass);
+                                    VerifyResp_RPSCF_End.UpdateTestResult(TestResult.PASS);
                                 else if (objccresp.msgType == MsgType.Undefined || objccresp.msgType == MsgType.ccrsp_rply || objccresp.msgType == MsgType.ccrsp_na)
-                                    VerifyResp_RPSCF_End.UpdateTestResult(TestResult.Warn);
+                                    VerifyResp_RPSCF_End.UpdateTestResult(TestResult.WARN);
                                 VerifyResp_RPSCF_End.UpdateTestDesc("Response for WPID/hi packet is " + objccresp.msgType.ToString());
                                 ModuleHelper.Map_TestResult_Index_Timing(VerifyResp_RPSCF_End, objccresp.GlobalPktIndex, objccresp.dStartTime, objccresp.dStopTime);
                             }
                             else
                             {
-                                VerifyResp_RPSCF_End.UpdateTestResult(TestResult.Fail);
+                                VerifyResp_RPSCF_End.UpdateTestResult(TestResult.FAIL);
                                 VerifyResp_RPSCF_End.UpdateTestDesc("No response was generated for WPID/hi packet, verify the setup and rerun");
                             }
                         }
                         else
                         {
                             VerifyResp_RPSCF_End.UpdateTestDesc("Tester unable to send WPID/hi packet ,Verify the setup and rerun");
-                            VerifyResp_RPSCF_End.UpdateTestResult(TestResult.Fail);
+                            VerifyResp_RPSCF_End.UpdateTestResult(TestResult.FAIL);
                         }
                         qITest.AddTest(VerifyResp_RPSCF_End);
                     }
                     else
                     {
                         VerifyWPID_hi.UpdateTestDesc("Tester unable to send Specific request packet,Verify the set up and rerun");
-                        VerifyWPID_hi.UpdateTestResult(TestResult.Fail);
+                        VerifyWPID_hi.UpdateTestResult(TestResult.FAIL);
                         qITest.AddTest(VerifyWPID_hi);
                     }
                 }
                 else
                 {
                     IsFullPowerStateReached.UpdateTestDesc("Could not find expected WPID/hi packet");
-                    IsFullPowerStateReached.UpdateTestResult(TestResult.Fail);
+                    IsFullPowerStateReached.UpdateTestResult(TestResult.FAIL);
                     qITest.AddTest(IsFullPowerStateReached);
                 }
             }
@@ -217,7 +217,7 @@ namespace QiDataModel.QITestCasesV_1_3
             catch (Exception ex)
             {
                 // Exceptions are only logged; sub-results added before the failure remain.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + ex);
             }
             return result;
         }

@@ -110,7 +110,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else if (testCase.TestResultObject.TestResult != TestResult.NA)
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Error);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.ERROR);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun");
                 }
             }
@@ -129,7 +129,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // Looks for a negotiation phase that contains a WPID/lo packet carrying 0xECA732.
                 // A null result means the injected packet was never seen in negotiation.
-                QIPhaseControl objsubtest1Control1 = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation, MsgType.ccrep_end_pwr_transfer_WPID_lo, 0xECA732, MsgDecodedEnum.ENG_UNITS_WPIDLO_3BYTES, false);
+                QIPhaseControl objsubtest1Control1 = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, MsgType.ccrep_end_pwr_transfer_WPID_lo, 0xECA732, MsgDecodedEnum.ENG_UNITS_WPIDLO_3BYTES, false);
                 if (objsubtest1Control1 != null)
                 {
                     // The phase check is only a precondition, so finding the phase is reported as
@@ -155,15 +155,15 @@ namespace QiDataModel.QITestCasesV_1_3
                        // evaluates both sides either way.
                        if (ccrepWpid.ParamValue == 0xECA732 & ccrepCrc.ParamValue == 0x76A4)
                             {
-                                VerifyLO.UpdateTestResult(TestResult.Pass);
-                                VerifyLO.UpdateTestDesc("Tester sent WPID/lo data packet is 0x" + (ccrepWpid.ParamValue).ToString("X") + " observed at " + ModuleHelper.FormatTime(objccrep.dStartTime, Units.ms));
+                                VerifyLO.UpdateTestResult(TestResult.PASS);
+                                VerifyLO.UpdateTestDesc("Tester sent WPID/lo data packet is 0x" + (ccrepWpid.ParamValue).ToString("X") + " observed at " + ModuleHelper.FormatTime(objccrep.dStartTime, Units.MS));
                                 VerifyLO.UpdateTestDesc("Tester sent WPID/lo packet With CRC value 0x" + (ccrepCrc.ParamValue).ToString("X"));
                         
                             }
                             else
                             {
-                                VerifyLO.UpdateTestResult(TestResult.Fail);
-                                VerifyLO.UpdateTestDesc("Tester sent WPID/lo data packet is 0x" + (ccrepWpid.ParamValue).ToString("X") + " observed at " + ModuleHelper.FormatTime(objccrep.dStartTime, Units.ms));
+                                VerifyLO.UpdateTestResult(TestResult.FAIL);
+                                VerifyLO.UpdateTestDesc("Tester sent WPID/lo data packet is 0x" + (ccrepWpid.ParamValue).ToString("X") + " observed at " + ModuleHelper.FormatTime(objccrep.dStartTime, Units.MS));
                                 VerifyLO.UpdateTestDesc("Tester sent WPID/lo packet With CRC value 0x" + (ccrepCrc.ParamValue).ToString("X"));
                             }
                             VerifyLO.UpdateTestDesc("WPID/lo is sent next immediate to SRQ/rpr packet");
@@ -171,7 +171,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         }
                         else
                         {
-                            VerifyLO.UpdateTestResult(TestResult.Fail);
+                            VerifyLO.UpdateTestResult(TestResult.FAIL);
                             VerifyLO.UpdateTestDesc("WPID/lo is not sent next immediate to SRQ/rpr packet");
                             if (objNextccrep != null)
                                 VerifyLO.UpdateTestDesc("Tester sent " + objNextccrep.msgType.ToString() + " as next immediate to SRQ/rpr packet");
@@ -190,36 +190,36 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // responses warn. Any other type leaves the result unset but still
                                 // gets described.
                                 if (objccresp.msgType == MsgType.ACK_ccrsp)
-                                    VerifyResp_RPSCF_End.UpdateTestResult(TestResult.Pass);
+                                    VerifyResp_RPSCF_End.UpdateTestResult(TestResult.PASS);
                                 else if (objccresp.msgType == MsgType.Undefined || objccresp.msgType == MsgType.ccrsp_rply || objccresp.msgType == MsgType.ccrsp_na)
-                                    VerifyResp_RPSCF_End.UpdateTestResult(TestResult.Warn);
+                                    VerifyResp_RPSCF_End.UpdateTestResult(TestResult.WARN);
                                 VerifyResp_RPSCF_End.UpdateTestDesc("Response for WPID/lo packet is " + objccresp.msgType.ToString());
                                 ModuleHelper.Map_TestResult_Index_Timing(VerifyResp_RPSCF_End, objccresp.GlobalPktIndex, objccresp.dStartTime, objccresp.dStopTime);
                             }
                             else
                             {
-                                VerifyResp_RPSCF_End.UpdateTestResult(TestResult.Fail);
+                                VerifyResp_RPSCF_End.UpdateTestResult(TestResult.FAIL);
                                 VerifyResp_RPSCF_End.UpdateTestDesc("No response was generated for WPID/lo packet, verify the setup and rerun");
                             }
                         }
                         else
                         {
                             VerifyResp_RPSCF_End.UpdateTestDesc("Tester unable to send WPID/lo packet ,Verify the setup and rerun");
-                            VerifyResp_RPSCF_End.UpdateTestResult(TestResult.Fail);
+                            VerifyResp_RPSCF_End.UpdateTestResult(TestResult.FAIL);
                         }
                         qITest.AddTest(VerifyResp_RPSCF_End);
                     }
                     else
                     {
                         VerifyLO.UpdateTestDesc("Tester unable to send Specific request packet,Verify the set up and rerun");
-                        VerifyLO.UpdateTestResult(TestResult.Fail);
+                        VerifyLO.UpdateTestResult(TestResult.FAIL);
                         qITest.AddTest(VerifyLO);
                     }
                 }
                 else
                 {
                     IsFullPowerStateReached.UpdateTestDesc("Could not find expected WPID/lo packet");
-                    IsFullPowerStateReached.UpdateTestResult(TestResult.Fail);
+                    IsFullPowerStateReached.UpdateTestResult(TestResult.FAIL);
                     qITest.AddTest(IsFullPowerStateReached);
                 }
             }
@@ -228,7 +228,7 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 // An exception is only logged, so sub-results already added remain, and any later
                 // ones are missing.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + ex);
             }
             return result;
         }

@@ -176,7 +176,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // The phase is found by the GRQ/cap request with parameter 0x31. The same code is
                 // used to pick the message out of that phase below.
-                objectphase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Identification_Configuration, MsgType.rps_grq_cap, 0x31, MsgDecodedEnum.IsInvalidBytes, false);
+                objectphase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Identification_and_Configuration, MsgType.rps_grq_cap, 0x31, MsgDecodedEnum.IsInvalidBytes, false);
 
 
                 if (objectphase != null)

@@ -97,7 +97,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(AppFrameWork.TestResult.Inconclusive);
+                    testCase.TestResultObject.UpdateTestResult(AppFrameWork.TestResult.INCONCLUSIVE);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun");
                 }
             }
@@ -134,15 +134,15 @@ namespace QiDataModel.QITestCasesV_1_3
                     // counts differently from FindAll.
                     if (listofRPpackets.Count >= 2)
                     {
-                        _1_RP8_2.UpdateTestResult(AppFrameWork.TestResult.Pass);
-                        _1_RP8_2.UpdateTestDesc("Second RP packet is observed at " + ModuleHelper.FormatTime(listofRPpackets[1].dStartTime, AppFrameWork.Units.mSec));
+                        _1_RP8_2.UpdateTestResult(AppFrameWork.TestResult.PASS);
+                        _1_RP8_2.UpdateTestDesc("Second RP packet is observed at " + ModuleHelper.FormatTime(listofRPpackets[1].dStartTime, AppFrameWork.Units.MSEC));
                         //Append Calculated Information to Test Qi Result
                         ModuleHelper.Map_TestResult_Index_Timing(_1_RP8_2, listofRPpackets[1].GlobalPktIndex, listofRPpackets[1].dStartTime, listofRPpackets[1].dStopTime);
                     }
 
                     else
                     {
-                        _1_RP8_2.UpdateTestResult(AppFrameWork.TestResult.Fail);
+                        _1_RP8_2.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                         if (listofRPpackets.Count > 0)
                             ModuleHelper.Map_TestResult_Index_Timing(_1_RP8_2, listofRPpackets.First().GlobalPktIndex, listofRPpackets.First().dStartTime, listofRPpackets.First().dStopTime);
                         _1_RP8_2.UpdateTestDesc("Tester unable to send second RP packet,Verify the setup and rerun");
@@ -152,7 +152,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     #region Code Desc
                     // The configuration packet is taken from the Identification phase that comes
                     // before the RP phase.
-                    QIPhaseControl _IdenfPhase = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, TeldeVio.Phase_Type.Identification_Phase, qIPhase.index);
+                    QIPhaseControl _IdenfPhase = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, TeldeVio.Phase_Type.Identification_and_Configuration, qIPhase.index);
                     if (_IdenfPhase != null)
                     {
                         var cfgPkt = ObjComm.objhelper.GetExpectedPacketfromPhase(_IdenfPhase, TeldeVio.MsgType.Configuration, 1);
@@ -161,9 +161,9 @@ namespace QiDataModel.QITestCasesV_1_3
                             var _negele = ObjComm.objhelper.GetQIdecodedElement(cfgPkt.iMsgElements, TeldeVio.MsgDecodedEnum.NEG);
                             // NEG = 1 passes; any other value is inconclusive rather than fail.
                             if (_negele.ParamValue == 1)
-                                _2_CFGTest.UpdateTestResult(AppFrameWork.TestResult.Pass);
+                                _2_CFGTest.UpdateTestResult(AppFrameWork.TestResult.PASS);
                             else
-                                _2_CFGTest.UpdateTestResult(AppFrameWork.TestResult.Inconclusive);
+                                _2_CFGTest.UpdateTestResult(AppFrameWork.TestResult.INCONCLUSIVE);
                             _2_CFGTest.UpdateTestDesc("Tester send configuration packet with NEG bit as " + _negele.ParamValue);
                             //Append Calculated Information to Test Qi Result
                             ModuleHelper.Map_TestResult_Index_Timing(_2_CFGTest, cfgPkt.GlobalPktIndex, cfgPkt.dStartTime, cfgPkt.dStopTime);
@@ -177,7 +177,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             if (packetnext[1]?.msgType==TeldeVio.MsgType.ReceivedPower)
                             {
                                 _3_RP8.UpdateTestDesc("RP8 packet is sent after CFG packet");
-                                _3_RP8.UpdateTestResult(AppFrameWork.TestResult.Pass);
+                                _3_RP8.UpdateTestResult(AppFrameWork.TestResult.PASS);
                                 // The timing recorded is that of packetnext.First(), which is the
                                 // configuration-index packet, not the RP packet checked above.
                                 if (packetnext.Count > 0)
@@ -186,7 +186,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             else
                             {
                                 _3_RP8.UpdateTestDesc("RP8 packet is not sent immediately after CFG packet, Verify the setup and rerun");
-                                _3_RP8.UpdateTestResult(AppFrameWork.TestResult.Fail);
+                                _3_RP8.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                             }
                             qITest.AddTest(_3_RP8);
                             #endregion
@@ -194,7 +194,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         else
                         {
                             _2_CFGTest.UpdateTestDesc("Tester unable to send Configuration packet,Verify the setup and rerun");
-                            _2_CFGTest.UpdateTestResult(AppFrameWork.TestResult.Inconclusive);
+                            _2_CFGTest.UpdateTestResult(AppFrameWork.TestResult.INCONCLUSIVE);
                             qITest.AddTest(_2_CFGTest);
                         }
 
@@ -202,7 +202,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     else
                     {
                         _2_CFGTest.UpdateTestDesc("BSUT could not enter into Identification and configuration Phase,Verify the setup and rerun");
-                        _2_CFGTest.UpdateTestResult(AppFrameWork.TestResult.Inconclusive);
+                        _2_CFGTest.UpdateTestResult(AppFrameWork.TestResult.INCONCLUSIVE);
                         qITest.AddTest(_2_CFGTest);
                     }
                     #endregion
@@ -220,12 +220,12 @@ namespace QiDataModel.QITestCasesV_1_3
                     // inconclusive.
                     if (qIPhase != null)
                     {
-                        _1_RP8_2.UpdateTestResult(AppFrameWork.TestResult.Fail);
+                        _1_RP8_2.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                         _1_RP8_2.UpdateTestDesc("Tester entered PT phase and unable to send atleast 2 RP8 packets.");
                     }
                     else
                     {
-                        _1_RP8_2.UpdateTestResult(AppFrameWork.TestResult.Inconclusive);
+                        _1_RP8_2.UpdateTestResult(AppFrameWork.TestResult.INCONCLUSIVE);
                         _1_RP8_2.UpdateTestDesc("Tester unable to send first RP8 packet.");
                     }
                     qITest.AddTest(_1_RP8_2);

@@ -104,7 +104,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 ADQIPkt.Add(0x00);
 
                 // The payload must be fully built before the test case is started.
-                ObjComm.StartTestCase_V_1_3(30, CoilType.Standard, SectionID.Section_9, false, true, ADQIPkt);
+                ObjComm.StartTestCase_V_1_3(30, CoilType.STANDARD, SectionID.Section_9, false, true, ADQIPkt);
 
                 /// Do the comple POL
                 ObjComm.Pol_UserInteractions(TestAction.Remove_right, CoilType.A5);
@@ -112,14 +112,14 @@ namespace QiDataModel.QITestCasesV_1_3
                 // The coil is removed and then replaced, with WaitFor(500) in between.
                 ObjComm.WaitFor(500);
 
-                ObjComm.Pol_UserInteractions(TestAction.Replace_right, CoilType.Standard);
+                ObjComm.Pol_UserInteractions(TestAction.Replace_right, CoilType.STANDARD);
 
                 // This waits, bounded by the two-minute timing parameter, for the Shared message
                 // in AddStatusMsgs. The capture is taken afterwards in either case.
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._2_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
 
                 // One helper per run; ValidateTest uses index 0 only.
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.Standard));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.STANDARD));
             }
             ObjComm.Stop_Service(testCase.TestId.ToString(), null, false);
 
@@ -201,7 +201,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 if (GrqMsg != null)
                 {
-                    test2.UpdateTestResult(TestResult.Pass);
+                    test2.UpdateTestResult(TestResult.PASS);
                     test2.UpdateTestDesc("Tester sent GRQ/null data packet at " + ModuleHelper.FormatTime(GrqMsg.dStartTime));
 
                     // The lookup is repeated only to choose the order description for the GRQ
@@ -228,9 +228,9 @@ namespace QiDataModel.QITestCasesV_1_3
                             // Only ACK_First_INT256 passes, where GRQ_002 expects
                             // ACK_Second_INT256. A missing response gives UserDefined, not Fail.
                             if (qR_SRQrsp.msgType == MsgType.ACK_First_INT256)
-                                test1.UpdateTestResult(TestResult.Pass);
+                                test1.UpdateTestResult(TestResult.PASS);
                             else
-                                test1.UpdateTestResult(TestResult.Fail);
+                                test1.UpdateTestResult(TestResult.FAIL);
 
                             test1.UpdateTestDesc("Response for GRQ/null packet is " + qR_SRQrsp.msgType.ToString());
                             ModuleHelper.Map_TestResult_Index_Timing(test1, qR_SRQrsp.GlobalPktIndex, qR_SRQrsp.dStartTime, qR_SRQrsp.dStopTime);
@@ -261,7 +261,7 @@ namespace QiDataModel.QITestCasesV_1_3
             catch (Exception ex)
             {
                 // Exceptions are logged only. Subtests added before the exception stay in qITest.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestCaseEnum.ToString() + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestCaseEnum.ToString() + " --> ValidateTest()" + ex);
             }
             return result;
         }

@@ -105,7 +105,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // The payload list must be complete before this call; bytes added afterwards are
                 // not part of the request that is started.
-                ObjComm.StartTestCase_V_1_3(30, CoilType.Standard, SectionID.Section_9, false, true, ADQIPkt);
+                ObjComm.StartTestCase_V_1_3(30, CoilType.STANDARD, SectionID.Section_9, false, true, ADQIPkt);
 
                 /// Do the comple POL
                 ObjComm.Pol_UserInteractions(TestAction.Remove_right, CoilType.A5);
@@ -114,7 +114,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 // between the two steps.
                 ObjComm.WaitFor(500);
 
-                ObjComm.Pol_UserInteractions(TestAction.Replace_right, CoilType.Standard);
+                ObjComm.Pol_UserInteractions(TestAction.Replace_right, CoilType.STANDARD);
 
                 // This waits for the one Shared message listed in AddStatusMsgs, bounded by the
                 // two-minute timing parameter. The capture below is taken whether or not that
@@ -122,7 +122,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._2_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
 
                 // Only one helper is added per run, and ValidateTest reads only index 0.
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.Standard));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.STANDARD));
             }
             ObjComm.Stop_Service(testCase.TestId.ToString(), null, false);
 
@@ -206,7 +206,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 if (GrqMsg != null)
                 {
-                    test.UpdateTestResult(TestResult.Pass);
+                    test.UpdateTestResult(TestResult.PASS);
                     test.UpdateTestDesc("Tester sent GRQ/id data packet at " + ModuleHelper.FormatTime(GrqMsg.dStartTime));
 
                     // The same backward lookup is run again only to choose which order description
@@ -232,9 +232,9 @@ namespace QiDataModel.QITestCasesV_1_3
                             // Only ACK_Second_INT256 passes, and any other response type fails. No
                             // response at all gives UserDefined rather than Fail.
                             if (qR_SRQrsp.msgType == MsgType.ACK_Second_INT256)
-                                test1.UpdateTestResult(TestResult.Pass);
+                                test1.UpdateTestResult(TestResult.PASS);
                             else
-                                test1.UpdateTestResult(TestResult.Fail);
+                                test1.UpdateTestResult(TestResult.FAIL);
 
                             test1.UpdateTestDesc("Response for GRQ/id packet is " + qR_SRQrsp.msgType.ToString());
                             ModuleHelper.Map_TestResult_Index_Timing(test1, qR_SRQrsp.GlobalPktIndex, qR_SRQrsp.dStartTime, qR_SRQrsp.dStopTime);
@@ -265,7 +265,7 @@ namespace QiDataModel.QITestCasesV_1_3
             catch (Exception ex)
             {
                 // Exceptions are only logged. Any subtests already added to qITest remain.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestCaseEnum.ToString() + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestCaseEnum.ToString() + " --> ValidateTest()" + ex);
             }
             return result;
         }

@@ -69,13 +69,13 @@ namespace QiDataModel.QITestCasesV_1_3
                 // same value.
                 messages.Add(1);
 
-                this.ObjComm.StartTestCase_V_1_3(30, CoilType.COIL_PTx, SectionID.SD09, false, true, messages);
+                this.ObjComm.StartTestCase_V_1_3(30, CoilType.COIL_PTX, SectionID.SD09, false, true, messages);
                 this.ObjComm.Pol_UserInteractions(TestAction.TA_REMOVE, CoilType.COIL_INSERTED);
                 this.ObjComm.WaitFor(500);
-                this.ObjComm.Pol_UserInteractions(TestAction.TA_INSERT, CoilType.COIL_PTx);
+                this.ObjComm.Pol_UserInteractions(TestAction.TA_INSERT, CoilType.COIL_PTX);
                 // Blocks until the expected packet is seen or the two-minute limit runs out.
                 this.ObjComm.waitforvalidMsgs(10, this.ObjComm.QITimingParameters._2_MinutesDelay, this.ObjComm.iFWmsupdateCount, AddStatusMsgs());
-                qIvalidationhelpers.Add(new QIvalidationhelper(this.ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.COIL_PTx));
+                qIvalidationhelpers.Add(new QIvalidationhelper(this.ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.COIL_PTX));
             }
             this.ObjComm.Stop_Service(testCase.TestId.ToString());
             return retVal;
@@ -98,7 +98,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.NoResult);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.NORESULT);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun");
                 }
             }
@@ -138,8 +138,8 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 if (qIMsg != null)
                 {
-                    qITestResult_1.UpdateTestResult(TestResult.Pass);
-                    qITestResult_1.UpdateTestDesc("Tester sent GRQ data packet at " + ModuleHelper.FormatTime(qIMsg.dStartTime, Units.TIME));
+                    qITestResult_1.UpdateTestResult(TestResult.PASS);
+                    qITestResult_1.UpdateTestDesc("Tester sent GRQ data packet at " + ModuleHelper.FormatTime(qIMsg.dStartTime, Units._time));
 
                     QIMsg qIMsg1 = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.QOCR2PR_PHM_ILC_TM, MsgCategory.APP, 0, qIMsg.iMsgInd);
                     // For a found packet this always holds, since the same lookup matched in the
@@ -162,29 +162,29 @@ namespace QiDataModel.QITestCasesV_1_3
                             // Only a NACK passes; any other reply type fails, and no reply gives
                             // no result.
                             if (qIMsgResponse.msgType == MsgType.GeneralResponseNACK)
-                                qITestResult_2.UpdateTestResult(TestResult.Pass);
+                                qITestResult_2.UpdateTestResult(TestResult.PASS);
                             else
-                                qITestResult_2.UpdateTestResult(TestResult.Fail);
+                                qITestResult_2.UpdateTestResult(TestResult.FAIL);
                             qITestResult_2.UpdateTestDesc("Response for GRQ packet is " + qIMsgResponse.msgType.ToString());
                             ModuleHelper.Map_TestResult_Index_Timing(qITestResult_2, qIMsgResponse.GlobalPktIndex, qIMsgResponse.dStartTime, qIMsgResponse.dStopTime);
                         }
                         else
                         {
-                            qITestResult_2.UpdateTestResult(TestResult.NoResult);
+                            qITestResult_2.UpdateTestResult(TestResult.NORESULT);
                             qITestResult_2.UpdateTestDesc("No response was generated for GRQ packet.");
                         }
                     }
                     else
                     {
                         qITestResult_2.UpdateTestDesc("Tester unable to send GRQ packet ,Verify the setup and rerun");
-                        qITestResult_2.UpdateTestResult(TestResult.NoResult);
+                        qITestResult_2.UpdateTestResult(TestResult.NORESULT);
                     }
                     qITest.AddTest(qITestResult_2);
                 }
                 else
                 {
                     qITestResult_1.UpdateTestDesc("Tester unable to send GRQ data packet next immediate to SRQ/rpr packet, Verfy the setup and rerun.");
-                    qITestResult_1.UpdateTestResult(TestResult.NoResult);
+                    qITestResult_1.UpdateTestResult(TestResult.NORESULT);
                     qITest.AddTest(qITestResult_1);
                     retVal = false;
                 }
@@ -193,7 +193,7 @@ namespace QiDataModel.QITestCasesV_1_3
             {
 
                 // Exceptions are logged and swallowed, so the method still returns false.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestCaseEnum.ToString() + " --> ValidateTest()" + Ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestCaseEnum.ToString() + " --> ValidateTest()" + Ex);
             }
 
             return retVal;

@@ -82,18 +82,18 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // The test is armed before the coil is removed and reinserted, so the packets
                 // exchanged after insertion are captured.
-                this.ObjComm.StartTestCase_V_1_3(30, CoilType.COIL_PTx, SectionID.SD09, false, true, messages);
+                this.ObjComm.StartTestCase_V_1_3(30, CoilType.COIL_PTX, SectionID.SD09, false, true, messages);
                 this.ObjComm.Pol_UserInteractions(TestAction.TA_REMOVE, CoilType.COIL_INSERTED);
                 // Gives a 500 pause between removal and insertion so the device sees the coil as
                 // removed before it comes back.
                 this.ObjComm.WaitFor(500);
-                this.ObjComm.Pol_UserInteractions(TestAction.TA_INSERT, CoilType.COIL_PTx);
+                this.ObjComm.Pol_UserInteractions(TestAction.TA_INSERT, CoilType.COIL_PTX);
                 // Blocks until the expected status message is met or the two-minute limit set by
                 // the timing parameters runs out.
                 this.ObjComm.waitforvalidMsgs(10, this.ObjComm.QITimingParameters._2_MinutesDelay, this.ObjComm.iFWmsupdateCount, AddStatusMsgs());
                 // Captured packets are stored even if the wait ended without the expected packet;
                 // validation then decides the result.
-                qIvalidationhelpers.Add(new QIvalidationhelper(this.ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.COIL_PTx));
+                qIvalidationhelpers.Add(new QIvalidationhelper(this.ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.COIL_PTX));
             }
             // Stop_Service runs whether or not the test was selected, matching the Start_Service
             // call above.
@@ -124,7 +124,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // Reached when ExecuteTestcase was not run or the test was not selected, so no
                     // packets were captured.
-                    testCase.TestResultObject.UpdateTestResult(TestResult.NoResult);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.NORESULT);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun");
                 }
             }
@@ -172,8 +172,8 @@ namespace QiDataModel.QITestCasesV_1_3
                 // result.
                 if (qIMsg != null)
                 {
-                    qITestResult_1.UpdateTestResult(TestResult.Pass);
-                    qITestResult_1.UpdateTestDesc("Tester sent GRQ data packet at " + ModuleHelper.FormatTime(qIMsg.dStartTime, Units.TIME));
+                    qITestResult_1.UpdateTestResult(TestResult.PASS);
+                    qITestResult_1.UpdateTestDesc("Tester sent GRQ data packet at " + ModuleHelper.FormatTime(qIMsg.dStartTime, Units._time));
 
                     QIMsg qIMsg1 = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.QOCR2PR_PHM_ILC_TM, MsgCategory.APP, 0, qIMsg.iMsgInd);
                     // This is the same lookup as in the search loop, so for a found packet this
@@ -196,30 +196,30 @@ namespace QiDataModel.QITestCasesV_1_3
                             // A NACK is the expected reply for this request code; any other reply
                             // type fails.
                             if (qIMsgResponse.msgType == MsgType.GeneralResponseNACK)
-                                qITestResult_2.UpdateTestResult(TestResult.Pass);
+                                qITestResult_2.UpdateTestResult(TestResult.PASS);
                             else
-                                qITestResult_2.UpdateTestResult(TestResult.Fail);
+                                qITestResult_2.UpdateTestResult(TestResult.FAIL);
                             qITestResult_2.UpdateTestDesc("Response for GRQ packet is " + qIMsgResponse.msgType.ToString());
                             ModuleHelper.Map_TestResult_Index_Timing(qITestResult_2, qIMsgResponse.GlobalPktIndex, qIMsgResponse.dStartTime, qIMsgResponse.dStopTime);
                         }
                         else
                         {
                             // A missing reply gives no result rather than a failure.
-                            qITestResult_2.UpdateTestResult(TestResult.NoResult);
+                            qITestResult_2.UpdateTestResult(TestResult.NORESULT);
                             qITestResult_2.UpdateTestDesc("No response was generated for GRQ packet");
                         }
                     }
                     else
                     {
                         qITestResult_2.UpdateTestDesc("Tester unable to send GRQ packet ,Verify the setup and rerun");
-                        qITestResult_2.UpdateTestResult(TestResult.NoResult);
+                        qITestResult_2.UpdateTestResult(TestResult.NORESULT);
                     }
                     qITest.AddTest(qITestResult_2);
                 }
                 else
                 {
                     qITestResult_1.UpdateTestDesc("Tester unable to send GRQ data packet next immediate to SRQ/rpr packet, Verfy the setup and rerun.");
-                    qITestResult_1.UpdateTestResult(TestResult.NoResult);
+                    qITestResult_1.UpdateTestResult(TestResult.NORESULT);
                     qITest.AddTest(qITestResult_1);
                     retVal = false;
                 }
@@ -228,7 +228,7 @@ namespace QiDataModel.QITestCasesV_1_3
             {
 
                 // Any exception is only logged; sub results added before it remain in place.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestCaseEnum.ToString() + " --> ValidateTest()" + Ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestCaseEnum.ToString() + " --> ValidateTest()" + Ex);
             }
 
             return retVal;

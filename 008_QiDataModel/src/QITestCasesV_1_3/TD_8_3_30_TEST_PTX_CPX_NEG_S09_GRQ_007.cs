@@ -76,7 +76,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.UnKnown);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.UNKNOWN);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun");
                 }
             }
@@ -101,7 +101,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 QIMsg msgGRQ = null;
 
-                List<QIMsg> listofMsgs = qIvalidationhelper.qIMsgs.FindAll(x => x.msgType == MsgType.GRQ);
+                List<QIMsg> listofMsgs = qIvalidationhelper.qIMsgs.FindAll(x => x.msgType == MsgType.GeneralRequest);
 
                 foreach (QIMsg msg in listofMsgs)
                 {
@@ -111,8 +111,8 @@ namespace QiDataModel.QITestCasesV_1_3
                     {
                         // The SRQ must be the previous RP8-category message. The null-conditional
                         // checks stop a missing packet or element from throwing.
-                        QIMsg prevRP8 = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.SRQ, MsgCategory.RP8Msg,0, msg.iMsgInd);
-                        if (prevRP8?.msgType == MsgType.SRQ)
+                        QIMsg prevRP8 = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.SpecificRequest, MsgCategory.RP8Msg,0, msg.iMsgInd);
+                        if (prevRP8?.msgType == MsgType.SpecificRequest)
                         {
                           QIMsgElement  encodedRP8_PT_ele = ObjComm.objhelper.GetQIdecodedElement(prevRP8.iMsgElements, MsgDecodedEnum.PT);
                             if (encodedRP8_PT_ele?.DecodedVal == 2)
@@ -126,13 +126,13 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 if (msgGRQ != null)
                 {
-                    qiTestSec1.UpdateTestResult(TestResult.Pass);
+                    qiTestSec1.UpdateTestResult(TestResult.PASS);
                     qiTestSec1.UpdateTestDesc("Tester sent GRQ data packet at " + ModuleHelper.FormatTime(msgGRQ.dStartTime, Units.SEC));
 
                     // This lookup repeats the one in the loop. The loop only matched when the
                     // message was SRQ, so the "not sent" branch cannot be reached here.
-                    QIMsg prevRP8 = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.SRQ, MsgCategory.RP8Msg,0, msgGRQ.iMsgInd);
-                    if (prevRP8.msgType == MsgType.SRQ)
+                    QIMsg prevRP8 = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.SpecificRequest, MsgCategory.RP8Msg,0, msgGRQ.iMsgInd);
+                    if (prevRP8.msgType == MsgType.SpecificRequest)
                         qiTestSec1.UpdateTestDesc("GRQ data packet is sent next immediate to SRQ/rpr packet");
                     else
                         qiTestSec1.UpdateTestDesc("GRQ data packet is not sent next immediate to SRQ/rpr packet");
@@ -143,7 +143,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
                     qiTestSec1.UpdateTestDesc("Tester unable to send GRQ data packet next immediate to SRQ/rpr packet, Verfy the setup and rerun.");
-                    qiTestSec1.UpdateTestResult(TestResult.UnKnown);
+                    qiTestSec1.UpdateTestResult(TestResult.UNKNOWN);
                     qITest.AddTest(qiTestSec1);
                 }
                 // The response subtest is added only when a matching GRQ was found. Otherwise only
@@ -155,16 +155,16 @@ namespace QiDataModel.QITestCasesV_1_3
                     {
                         //Check if CE8
                         if (responseToGRQ.msgType == QIMsgBasic.CE8Msg.msgType)
-                            qiTestSec2.UpdateTestResult(TestResult.Pass);
+                            qiTestSec2.UpdateTestResult(TestResult.PASS);
                         else
-                            qiTestSec2.UpdateTestResult(TestResult.Fail);
+                            qiTestSec2.UpdateTestResult(TestResult.FAIL);
                         // Any response other than CE8 fails. No response at all gives UnKnown.
                         qiTestSec2.UpdateTestDesc("Response for GRQ packet is " + responseToGRQ.msgType);
                          ModuleHelper.Map_TestResult_Index_Timing(qiTestSec2, responseToGRQ.GlobalPktIndex, responseToGRQ.dStartTime, responseToGRQ.dStopTime);
                     }
                     else
                     {
-                        qiTestSec2.UpdateTestResult(TestResult.UnKnown);
+                        qiTestSec2.UpdateTestResult(TestResult.UNKNOWN);
                         qiTestSec2.UpdateTestDesc("No response was generated for GRQ packet");
                     }
                     qITest.AddTest(qiTestSec2);
@@ -186,7 +186,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> listmsg = new List<StatusMessageElement>();
 
-            StatusMessageElement statusMsg1 = new StatusMessageElement(MsgType.GRQ, false, 1, MsgDecodedEnum.MsgInfoStatus);
+            StatusMessageElement statusMsg1 = new StatusMessageElement(MsgType.GeneralRequest, false, 1, MsgDecodedEnum.MsgInfoStatus);
             statusMsg1.strReceivedExpData = "Tester sent GRQ/null data packet.";
             statusMsg1.strNotreceivedExpData = "Tester yet to send GRQ/null data packet, please adjust the coil!";
             listmsg.Add(statusMsg1);

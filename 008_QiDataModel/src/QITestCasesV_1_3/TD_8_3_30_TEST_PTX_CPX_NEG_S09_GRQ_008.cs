@@ -123,7 +123,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 QIMsg grq_PropMessage = null;
                 // Assumes every GRQ message has at least one element; an empty element list
                 // throws, and the catch below only logs it.
-                var grqPropMsgs = qIvalidationhelper.qIMsgs.FindAll(x => x.msgType == MsgType.GRQ && x.iMsgElements[0].ParamValue == ObjComm.objhelper.getTransmitterPropByte(unSupportedProp));
+                var grqPropMsgs = qIvalidationhelper.qIMsgs.FindAll(x => x.msgType == MsgType.GeneralRequest && x.iMsgElements[0].ParamValue == ObjComm.objhelper.getTransmitterPropByte(unSupportedProp));
                 foreach (var grqmsg in grqPropMsgs)
                 {
                     // A GRQ counts only if the message found before it is an RPR whose
@@ -142,8 +142,8 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 if (grq_PropMessage != null)
                 {
-                    verifyTest.UpdateTestResult(TestResult.Passed);
-                    verifyTest.UpdateTestDesc("Tester sent GRQ/Prop data packet at " + ModuleHelper.FormatTime(grq_PropMessage.dStartTime, Units.Second));
+                    verifyTest.UpdateTestResult(TestResult.PASS);
+                    verifyTest.UpdateTestDesc("Tester sent GRQ/Prop data packet at " + ModuleHelper.FormatTime(grq_PropMessage.dStartTime, Units._Second));
 
                     var prevmsg = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs,false, MsgType.RPR, MsgCategory.AckNack, 0, grq_PropMessage.iMsgInd);
 
@@ -162,8 +162,8 @@ namespace QiDataModel.QITestCasesV_1_3
                             //[Issue Description] -> For GRQ/prop pkt BSUT should send RPR(0xFF - SAID INVALID) response (Till QI 1.3).
                             //[Comments] -In the NEG cases, even though this validation gets failed, understand it as a BSUT issue as the app understanding is GRQ/prop cmd not supported until QI1.3. 
 
-                            if ((int)srq_rprResponse.msgType == (int)MsgType.PropRsvd1) verifyCommpletionRespTest.UpdateTestResult(TestResult.Passed);
-                            else verifyCommpletionRespTest.UpdateTestResult(TestResult.Failed);
+                            if ((int)srq_rprResponse.msgType == (int)MsgType.PropRsvd1) verifyCommpletionRespTest.UpdateTestResult(TestResult.PASS);
+                            else verifyCommpletionRespTest.UpdateTestResult(TestResult.FAIL);
                             verifyCommpletionRespTest.UpdateTestDesc("Response for GRQ/Prop packet is " + srq_rprResponse.msgType);
 
                             ModuleHelper.Map_TestResult_Index_Timing(verifyCommpletionRespTest, srq_rprResponse.GlobalPktIndex, srq_rprResponse.dStartTime, srq_rprResponse.dStopTime);
@@ -191,7 +191,7 @@ namespace QiDataModel.QITestCasesV_1_3
             }
             catch (Exception e)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestCaseEnum.ToString() + " --> ValidateTest()" + e);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestCaseEnum.ToString() + " --> ValidateTest()" + e);
             }
             return result;
         }

@@ -132,14 +132,14 @@ namespace QiDataModel.QITestCasesV_1_3
                QIMsg GRQProppkt = null;
                // Matches GRQ packets whose first element equals the prop byte that was sent. This
                // depends on unSupportedProp still holding the value chosen during execution.
-               var GRQProp = qIvalidationhelper.qIMsgs.FindAll(x => x.msgType == MsgType.QI_GRQ && x.iMsgElements[0].ParamValue == ObjComm.objhelper.getTransmitterPropByte(unSupportedProp));
+               var GRQProp = qIvalidationhelper.qIMsgs.FindAll(x => x.msgType == MsgType.GeneralRequest && x.iMsgElements[0].ParamValue == ObjComm.objhelper.getTransmitterPropByte(unSupportedProp));
                foreach (QIMsg GRQ in GRQProp)
                {
                    QIMsg prevSrqRpr = null;
                    // The GRQ only counts if the nearest earlier SRQ from the PTX side carries
                    // request code 2. The first such GRQ is taken.
-                   prevSrqRpr = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.QI_SRQ, MsgCategory.PTX_Message, 0, GRQ.iMsgInd);
-                   if (prevSrqRpr !=null &&  prevSrqRpr.msgType == MsgType.QI_SRQ)
+                   prevSrqRpr = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.SpecificRequest, MsgCategory.PTX_Message, 0, GRQ.iMsgInd);
+                   if (prevSrqRpr !=null &&  prevSrqRpr.msgType == MsgType.SpecificRequest)
                    {
                        QIMsgElement reqCode = ObjComm.objhelper.GetQIdecodedElement(prevSrqRpr.iMsgElements, MsgDecodedEnum.REQ_CODE);
                        if (reqCode != null && reqCode.DecodedVal == 2)
@@ -151,13 +151,13 @@ namespace QiDataModel.QITestCasesV_1_3
                }
                if (GRQProppkt != null)
                {
-                   q360_1.UpdateTestResult(TestResult.SUCCESS);
+                   q360_1.UpdateTestResult(TestResult.PASS);
                    q360_1.UpdateTestDesc("Tester sent GRQ/Prop data packet at " + ModuleHelper.FormatTime(GRQProppkt.dStartTime, Units.MICRO_S));
-                   var prevSRQRPR = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.QI_SRQ, MsgCategory.PTX_Message, 0, GRQProppkt.iMsgInd);
+                   var prevSRQRPR = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.SpecificRequest, MsgCategory.PTX_Message, 0, GRQProppkt.iMsgInd);
                    // prevSRQRPR is known to be non-null and an SRQ here, because the loop above
                    // only accepts a GRQ under that condition. So this branch always reports "next
                    // immediate".
-                   if (prevSRQRPR.msgType == MsgType.QI_SRQ)
+                   if (prevSRQRPR.msgType == MsgType.SpecificRequest)
                        q360_1.UpdateTestDesc("GRQ/Prop data packet is sent next immediate to SRQ/rpr packet");
                    else
                        q360_1.UpdateTestDesc("GRQ/Prop data packet is not sent next immediate to SRQ/rpr packet");
@@ -176,7 +176,7 @@ namespace QiDataModel.QITestCasesV_1_3
                            // type is a fail, and no response at all is reported as not started.
                            if (GeneralResponse.msgType == MsgType.QI_UNSUPPORTED_PROP)
 
-                               q360_2.UpdateTestResult(TestResult.SUCCESS);
+                               q360_2.UpdateTestResult(TestResult.PASS);
                            else
                                q360_2.UpdateTestResult(TestResult.FAIL);
 
@@ -213,7 +213,7 @@ namespace QiDataModel.QITestCasesV_1_3
            {
                // An exception is logged and ends validation. Sub-results added before it stay in
                // the result, and the method returns false.
-               FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Log, testCase.TestCaseEnum + " --> ValidateTest()" + ex);
+               FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.LOG, testCase.TestCaseEnum + " --> ValidateTest()" + ex);
            }
 
            return retVal;

@@ -95,7 +95,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Inconclusive);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.INCONCLUSIVE);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun");
                 }
 
@@ -117,10 +117,10 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // The phase lookup filters on GRQ with value 48, the same value used below to find
                 // the GRQ/id packet.
-                QIPhaseControl neg_QIPhase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation, MsgType.Data, 48, MsgDecodedEnum.message_type__GRQ, false);
+                QIPhaseControl neg_QIPhase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, MsgType.Data, 48, MsgDecodedEnum.message_type__GRQ, false);
                 if (neg_QIPhase != null)
                 {
-                    Neg_qIphaseTest.UpdateTestResult(TestResult.Pass);
+                    Neg_qIphaseTest.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(Neg_qIphaseTest);
                     List<QIMsg> sc_GRQ_ID_pkt = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(neg_QIPhase.qIMsgs, MsgType.Data);
                     QIMsg getcappkt = ObjComm.objhelper.GetExpectedQIMessage(neg_QIPhase.qIMsgs, MsgType.Data, MsgDecodedEnum.message_type__GRQ, 49);
@@ -129,21 +129,21 @@ namespace QiDataModel.QITestCasesV_1_3
                     // inconclusive, not failed.
                     if (getcappkt != null)
                     {
-                        GRQ_cap_Test.UpdateTestResult(TestResult.Inconclusive);
+                        GRQ_cap_Test.UpdateTestResult(TestResult.INCONCLUSIVE);
                         GRQ_cap_Test.UpdateTestDesc("GRQ/cap data packet is observed at " + ModuleHelper.FormatTime(getcappkt.dStartTime));
                         ModuleHelper.Map_TestResult_Index_Timing(GRQ_cap_Test, getcappkt.GlobalPktIndex, getcappkt.dStartTime, getcappkt.dStopTime);
 
                     }
                     else
                     {
-                        GRQ_cap_Test.UpdateTestResult(TestResult.Pass);
+                        GRQ_cap_Test.UpdateTestResult(TestResult.PASS);
                         GRQ_cap_Test.UpdateTestDesc("No GRQ_cap data packet is observed.");
                     }
                     qITest.AddTest(GRQ_cap_Test);
                     if (getIDpkt != null)
                     {
                         GRQ_ID_Test.UpdateTestDesc("GRQ/id data packet is observed at " + ModuleHelper.FormatTime(getIDpkt.dStartTime));
-                        GRQ_ID_Test.UpdateTestResult(TestResult.Pass);
+                        GRQ_ID_Test.UpdateTestResult(TestResult.PASS);
                         ModuleHelper.Map_TestResult_Index_Timing(GRQ_ID_Test, getIDpkt.GlobalPktIndex, getIDpkt.dStartTime, getIDpkt.dStopTime);
                         qITest.AddTest(GRQ_ID_Test);
                         // The reply is searched across the whole capture, starting from the GRQ/id
@@ -154,23 +154,23 @@ namespace QiDataModel.QITestCasesV_1_3
                             // Each check below calls UpdateTestResult in turn, and each
                             // description replaces the previous one.
                             if (SCCnfpacket.msgType == MsgType.CPT)
-                                GRQ_ID_Response_Test.UpdateTestResult(TestResult.Pass);
+                                GRQ_ID_Response_Test.UpdateTestResult(TestResult.PASS);
                             else
-                                GRQ_ID_Response_Test.UpdateTestResult(TestResult.Fail);
+                                GRQ_ID_Response_Test.UpdateTestResult(TestResult.FAIL);
                             // GetQIdecodedElement is assumed to find the field. If it returns
                             // null, the exception is caught below and this sub-test is never
                             // added.
                             QIMsgElement majorVersion = ObjComm.objhelper.GetQIdecodedElement(SCCnfpacket.iMsgElements, MsgDecodedEnum.major_version);
                             if (majorVersion.ParamValue == (int)(1))
-                                GRQ_ID_Response_Test.UpdateTestResult(TestResult.Pass);
+                                GRQ_ID_Response_Test.UpdateTestResult(TestResult.PASS);
                             else
-                                GRQ_ID_Response_Test.UpdateTestResult(TestResult.Fail);
+                                GRQ_ID_Response_Test.UpdateTestResult(TestResult.FAIL);
                             GRQ_ID_Response_Test.UpdateTestDesc("Major version of Power Transmitter identification packet is " + majorVersion.DecodedVal + " Expected is 1");
                             majorVersion = ObjComm.objhelper.GetQIdecodedElement(SCCnfpacket.iMsgElements, MsgDecodedEnum.minor_version);
                             if (majorVersion.ParamValue == (int)(3))
-                                GRQ_ID_Response_Test.UpdateTestResult(TestResult.Pass);
+                                GRQ_ID_Response_Test.UpdateTestResult(TestResult.PASS);
                             else
-                                GRQ_ID_Response_Test.UpdateTestResult(TestResult.Fail);
+                                GRQ_ID_Response_Test.UpdateTestResult(TestResult.FAIL);
                             GRQ_ID_Response_Test.UpdateTestDesc("Minor version of Power Transmitter identification packet is " + majorVersion.DecodedVal + " Expected is 3");
                             majorVersion = ObjComm.objhelper.GetQIdecodedElement(SCCnfpacket.iMsgElements, MsgDecodedEnum.PTMC);
                             // An empty manufacturer code in the SDF cannot be compared, so the run
@@ -183,14 +183,14 @@ namespace QiDataModel.QITestCasesV_1_3
                                 Int32 lExpectedPTMC = Convert.ToInt32(QIHelper.objgetCap.manufacturerCode.Replace("0x", ""), 16);
                                 if (lExpectedPTMC == (int)(majorVersion.ParamValue))
                                 {
-                                    GRQ_ID_Response_Test.UpdateTestResult(TestResult.Pass);
+                                    GRQ_ID_Response_Test.UpdateTestResult(TestResult.PASS);
                                     // DecodedVal is shown in lowercase hex and must fit in a
                                     // UInt16, or Convert throws.
                                     GRQ_ID_Response_Test.UpdateTestDesc("Manufacturer code of Power Transmitter identification packet is 0x" + Convert.ToUInt16(majorVersion.DecodedVal).ToString("x") + " mentioned in SDF data");
                                 }
                                 else
                                 {
-                                    GRQ_ID_Response_Test.UpdateTestResult(TestResult.Fail);
+                                    GRQ_ID_Response_Test.UpdateTestResult(TestResult.FAIL);
                                     GRQ_ID_Response_Test.UpdateTestDesc("Manufacturer code of Power Transmitter identification packet is 0x" + Convert.ToUInt16(majorVersion.DecodedVal).ToString("x") + " not mentioned in SDF data");
                                 }
                                 // Packet timing is mapped only when the code was compared.
@@ -198,7 +198,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             }
                             else
                             {
-                                GRQ_ID_Response_Test.UpdateTestResult(TestResult.Inconclusive);
+                                GRQ_ID_Response_Test.UpdateTestResult(TestResult.INCONCLUSIVE);
                                 GRQ_ID_Response_Test.UpdateTestDesc("PTMC field is empty in SDF, Verify and Rerun testcase");
 
                             }
@@ -207,21 +207,21 @@ namespace QiDataModel.QITestCasesV_1_3
                         else
                         {
                             // A missing reply is treated as a setup issue.
-                            GRQ_ID_Response_Test.UpdateTestResult(TestResult.Inconclusive);
+                            GRQ_ID_Response_Test.UpdateTestResult(TestResult.INCONCLUSIVE);
                             GRQ_ID_Response_Test.UpdateTestDesc("No response is logged for GRQ_id packet, Verify the setup and rerun.");
                             qITest.AddTest(GRQ_ID_Response_Test);
                         }
                     }
                     else
                     {
-                        GRQ_ID_Test.UpdateTestResult(TestResult.Inconclusive);
+                        GRQ_ID_Test.UpdateTestResult(TestResult.INCONCLUSIVE);
                         GRQ_ID_Test.UpdateTestDesc("Could not find GRQ/id packet");
                         qITest.AddTest(GRQ_ID_Test);
                     }
                 }
                 else
                 {
-                    Neg_qIphaseTest.UpdateTestResult(TestResult.Inconclusive);
+                    Neg_qIphaseTest.UpdateTestResult(TestResult.INCONCLUSIVE);
                     // A missing negotiation phase is reported with the same text as a missing
                     // GRQ/id packet, because the phase is located by that packet.
                     Neg_qIphaseTest.UpdateTestDesc("Could not find GRQ/id packet");
@@ -231,7 +231,7 @@ namespace QiDataModel.QITestCasesV_1_3
             catch (Exception ex)
             {
                 // Exceptions are only logged. Sub-results already added stay in place.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + ex);
             }
             return success;
         }

@@ -99,7 +99,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // An empty list means ExecuteTestcase never captured anything, for example
                     // because the case was not selected.
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Inconclusive);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.INCONCLUSIVE);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun");
                 }
 
@@ -122,10 +122,10 @@ namespace QiDataModel.QITestCasesV_1_3
                 // Finds the negotiation phase holding a GRQ data message whose requested value is
                 // 0, the value this file also uses for the GRQ/null lookup. A null result means no
                 // such phase was captured.
-                QIPhaseControl neg_QIPhase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation, MsgType.Data, 0, MsgDecodedEnum.message_type__GRQ, false);
+                QIPhaseControl neg_QIPhase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, MsgType.Data, 0, MsgDecodedEnum.message_type__GRQ, false);
                 if (neg_QIPhase != null)
                 {
-                    Neg_qIphaseTest.UpdateTestResult(TestResult.Pass);
+                    Neg_qIphaseTest.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(Neg_qIphaseTest);
                     List<QIMsg> sc_GRQ_Null_pkt = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(neg_QIPhase.qIMsgs, MsgType.Data);
                     // The value 49 selects the GRQ/cap request. The same value is used in the
@@ -137,20 +137,20 @@ namespace QiDataModel.QITestCasesV_1_3
                     // tester side.
                     if (getcappkt != null)
                     {
-                        GRQ_cap_Test.UpdateTestResult(TestResult.Inconclusive);
+                        GRQ_cap_Test.UpdateTestResult(TestResult.INCONCLUSIVE);
                         GRQ_cap_Test.UpdateTestDesc("GRQ/cap data packet is observed at " + ModuleHelper.FormatTime(getcappkt.dStartTime));
                         ModuleHelper.Map_TestResult_Index_Timing(GRQ_cap_Test, getcappkt.GlobalPktIndex, getcappkt.dStartTime, getcappkt.dStopTime);
 
                     }
                     else
                     {
-                        GRQ_cap_Test.UpdateTestResult(TestResult.Pass);
+                        GRQ_cap_Test.UpdateTestResult(TestResult.PASS);
                         GRQ_cap_Test.UpdateTestDesc("No GRQ_cap data packet is observed.");
                     }
                     qITest.AddTest(GRQ_cap_Test);
                     if (getnullpkt != null)
                     {
-                        GRQ_Null_Test.UpdateTestResult(TestResult.Pass);
+                        GRQ_Null_Test.UpdateTestResult(TestResult.PASS);
                         GRQ_Null_Test.UpdateTestDesc("GRQ/null data packet is observed at " + ModuleHelper.FormatTime(getnullpkt.dStartTime));
                         ModuleHelper.Map_TestResult_Index_Timing(GRQ_Null_Test, getnullpkt.GlobalPktIndex, getnullpkt.dStartTime, getnullpkt.dStopTime);
                         qITest.AddTest(GRQ_Null_Test);
@@ -161,10 +161,10 @@ namespace QiDataModel.QITestCasesV_1_3
                         {
                             // Only an end power transfer reply passes. Any other decoded reply
                             // type fails, and its type is named in the description.
-                            if (SCpacket.msgType == MsgType.EPT)
-                                GRQ_Null_Response_Test.UpdateTestResult(TestResult.Pass);
+                            if (SCpacket.msgType == MsgType.EndPowerTransfer)
+                                GRQ_Null_Response_Test.UpdateTestResult(TestResult.PASS);
                             else
-                                GRQ_Null_Response_Test.UpdateTestResult(TestResult.Fail);
+                                GRQ_Null_Response_Test.UpdateTestResult(TestResult.FAIL);
                             GRQ_Null_Response_Test.UpdateTestDesc("Response for GRQ/null data packet is " + SCpacket.msgType.ToString());
                             ModuleHelper.Map_TestResult_Index_Timing(GRQ_Null_Response_Test, SCpacket.GlobalPktIndex, SCpacket.dStartTime, SCpacket.dStopTime);
                         }
@@ -172,14 +172,14 @@ namespace QiDataModel.QITestCasesV_1_3
                         {
                             // No reply at all is treated as a setup problem, not as a transmitter
                             // failure.
-                            GRQ_Null_Response_Test.UpdateTestResult(TestResult.Inconclusive);
+                            GRQ_Null_Response_Test.UpdateTestResult(TestResult.INCONCLUSIVE);
                             GRQ_Null_Response_Test.UpdateTestDesc("No response is logged for GRQ_null packet, Verify the setup and rerun.");
                         }
                         qITest.AddTest(GRQ_Null_Response_Test);
                     }
                     else
                     {
-                        GRQ_Null_Test.UpdateTestResult(TestResult.Inconclusive);
+                        GRQ_Null_Test.UpdateTestResult(TestResult.INCONCLUSIVE);
                         GRQ_Null_Test.UpdateTestDesc("Tester failed to send GRQ/null packet, Verify the setup and rerun.");
                         qITest.AddTest(GRQ_Null_Test);
                     }
@@ -187,7 +187,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    Neg_qIphaseTest.UpdateTestResult(TestResult.Inconclusive);
+                    Neg_qIphaseTest.UpdateTestResult(TestResult.INCONCLUSIVE);
                     Neg_qIphaseTest.UpdateTestDesc("Could not find GRQ/null packet");
                     qITest.AddTest(Neg_qIphaseTest);
                 }
@@ -196,7 +196,7 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 // Any exception is logged only. Sub-results added before the throw stay on qITest,
                 // and the rest are never added.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + ex);
             }
             return success;
         }

@@ -126,10 +126,10 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // This takes the execution-phase block that holds the most SRQ messages. Null
                 // means no such phase was found, which is reported as a setup error.
-                QIPhaseControl currentPhaseControl = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.EXECUTION, MsgType.SRQ);
+                QIPhaseControl currentPhaseControl = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.EXECUTION, MsgType.SpecificRequest);
                 if (currentPhaseControl != null)
                 {
-                    testResult_maxEntryMsgs.UpdateTestResult(TestResult.TR_PASS);
+                    testResult_maxEntryMsgs.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(testResult_maxEntryMsgs);
 
                     // At least 18 messages are needed in the phase before the sequence is
@@ -139,7 +139,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     {
                         // Lets poll all the responses generated for above packets Sequence
 
-                        List<QIMsg> grdSeqPackets = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(currentPhaseControl.qIMsgs, MsgType.GRQ);
+                        List<QIMsg> grdSeqPackets = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(currentPhaseControl.qIMsgs, MsgType.GeneralRequest);
                         List<QIMsg> sentGrdInfoPackets = new List<QIMsg>();
                         // At least 8 GRQ packets must be present in the phase, or the order check
                         // is skipped and a setup error is reported. The chain below expects 8 GRQs
@@ -147,7 +147,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         if (grdSeqPackets.Count >= 8)
                         {
                             // To verify first packet inserted by verifier is SRQ/RPR or not
-                            QIMsg rprPkt = ObjComm.objhelper.GetExpectedQIMessage(currentPhaseControl.qIMsgs, MsgType.SRQ, MsgDecodedEnum.GRQ_PKTCOD, 2);
+                            QIMsg rprPkt = ObjComm.objhelper.GetExpectedQIMessage(currentPhaseControl.qIMsgs, MsgType.SpecificRequest, MsgDecodedEnum.GRQ_PKTCOD, 2);
 
                             QIMsg grq_idPkt = null;
                             QIMsg grq_nullPkt = null;
@@ -165,13 +165,13 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // Each step below runs only if every earlier step matched, so the
                                 // first missing or mismatched packet ends the chain. Only that
                                 // step's error is recorded, and no later packet is looked up.
-                                QIMsg srq_rprPkt = ObjComm.objhelper.GetExpectedLastQIMessage(currentPhaseControl.qIMsgs, MsgType.GRQ, MsgDecodedEnum.GRQ_PKTCOD, 48);
+                                QIMsg srq_rprPkt = ObjComm.objhelper.GetExpectedLastQIMessage(currentPhaseControl.qIMsgs, MsgType.GeneralRequest, MsgDecodedEnum.GRQ_PKTCOD, 48);
 
                                 // Each step is checked twice: the lookup has to return a GRQ, and
                                 // its decoded packet code has to equal the expected value. These
                                 // lead to two different error texts, one for a missing GRQ and one
                                 // for a GRQ with the wrong code.
-                                if (srq_rprPkt?.msgType == MsgType.GRQ)
+                                if (srq_rprPkt?.msgType == MsgType.GeneralRequest)
                                 {
                                     var packetHeader = ObjComm.objhelper.GetQIdecodedElement(srq_rprPkt.iMsgElements, MsgDecodedEnum.GRQ_PKTCOD);
 
@@ -186,8 +186,8 @@ namespace QiDataModel.QITestCasesV_1_3
                                         ModuleHelper.Map_TestResult_Index_Timing(testReuslt_InsertPhaseMsgs, grq_idPkt.GlobalPktIndex, grq_idPkt.dStartTime, grq_idPkt.dStopTime);
 
                                         // Get Next observed GRQ
-                                        srq_rprPkt = ObjComm.objhelper.GetExpectedLastQIMessage(currentPhaseControl.qIMsgs, MsgType.GRQ, MsgDecodedEnum.GRQ_PKTCOD, 0);
-                                        if (srq_rprPkt?.msgType == MsgType.GRQ)
+                                        srq_rprPkt = ObjComm.objhelper.GetExpectedLastQIMessage(currentPhaseControl.qIMsgs, MsgType.GeneralRequest, MsgDecodedEnum.GRQ_PKTCOD, 0);
+                                        if (srq_rprPkt?.msgType == MsgType.GeneralRequest)
                                         {
                                             packetHeader = ObjComm.objhelper.GetQIdecodedElement(srq_rprPkt.iMsgElements, MsgDecodedEnum.GRQ_PKTCOD);
 
@@ -200,8 +200,8 @@ namespace QiDataModel.QITestCasesV_1_3
                                                 testReuslt_InsertPhaseMsgs.UpdateTestDesc($"Tester sent GRQ/null data packet at {ModuleHelper.FormatTime(grq_nullPkt.dStartTime)}");
                                                 testReuslt_InsertPhaseMsgs.UpdateTestDesc($"GRQ/null is sent next immediate to GRQ/id");
                                                 // Get Next observed GRQ
-                                                srq_rprPkt = ObjComm.objhelper.GetExpectedLastQIMessage(currentPhaseControl.qIMsgs, MsgType.GRQ, MsgDecodedEnum.GRQ_PKTCOD, randomGrqPropHeaders[0]);
-                                                if (srq_rprPkt?.msgType == MsgType.GRQ)
+                                                srq_rprPkt = ObjComm.objhelper.GetExpectedLastQIMessage(currentPhaseControl.qIMsgs, MsgType.GeneralRequest, MsgDecodedEnum.GRQ_PKTCOD, randomGrqPropHeaders[0]);
+                                                if (srq_rprPkt?.msgType == MsgType.GeneralRequest)
                                                 {
                                                     packetHeader = ObjComm.objhelper.GetQIdecodedElement(srq_rprPkt.iMsgElements, MsgDecodedEnum.GRQ_PKTCOD);
 
@@ -213,8 +213,8 @@ namespace QiDataModel.QITestCasesV_1_3
                                                         testReuslt_InsertPhaseMsgs.UpdateTestDesc($"Tester sent GRQ/Prop1 data packet at {ModuleHelper.FormatTime(grq_prop1Pkt.dStartTime)}");
                                                         testReuslt_InsertPhaseMsgs.UpdateTestDesc($"GRQ/prop1 is sent next immediate to GRQ/null");
                                                         // Get Next observed GRQ
-                                                        srq_rprPkt = ObjComm.objhelper.GetExpectedLastQIMessage(currentPhaseControl.qIMsgs, MsgType.GRQ, MsgDecodedEnum.GRQ_PKTCOD, randomGrqPropHeaders[1]);
-                                                        if (srq_rprPkt?.msgType == MsgType.GRQ)
+                                                        srq_rprPkt = ObjComm.objhelper.GetExpectedLastQIMessage(currentPhaseControl.qIMsgs, MsgType.GeneralRequest, MsgDecodedEnum.GRQ_PKTCOD, randomGrqPropHeaders[1]);
+                                                        if (srq_rprPkt?.msgType == MsgType.GeneralRequest)
                                                         {
                                                             packetHeader = ObjComm.objhelper.GetQIdecodedElement(srq_rprPkt.iMsgElements, MsgDecodedEnum.GRQ_PKTCOD);
 
@@ -227,8 +227,8 @@ namespace QiDataModel.QITestCasesV_1_3
                                                                 testReuslt_InsertPhaseMsgs.UpdateTestDesc($"GRQ/prop2 is sent next immediate to GRQ/prop1");
 
                                                                 // Get Next observed GRQ
-                                                                srq_rprPkt = ObjComm.objhelper.GetExpectedLastQIMessage(currentPhaseControl.qIMsgs, MsgType.GRQ, MsgDecodedEnum.GRQ_PKTCOD, randomGrqReservedHeaders[0]);
-                                                                if (srq_rprPkt?.msgType == MsgType.GRQ)
+                                                                srq_rprPkt = ObjComm.objhelper.GetExpectedLastQIMessage(currentPhaseControl.qIMsgs, MsgType.GeneralRequest, MsgDecodedEnum.GRQ_PKTCOD, randomGrqReservedHeaders[0]);
+                                                                if (srq_rprPkt?.msgType == MsgType.GeneralRequest)
                                                                 {
                                                                     packetHeader = ObjComm.objhelper.GetQIdecodedElement(srq_rprPkt.iMsgElements, MsgDecodedEnum.GRQ_PKTCOD);
 
@@ -240,8 +240,8 @@ namespace QiDataModel.QITestCasesV_1_3
                                                                         testReuslt_InsertPhaseMsgs.UpdateTestDesc($"Tester sent GRQ/reserved1 data packet at {ModuleHelper.FormatTime(grq_reserved1Pkt.dStartTime)}");
                                                                         testReuslt_InsertPhaseMsgs.UpdateTestDesc($"GRQ/reserved1 is sent next immediate to GRQ/prop2");
                                                                         // Get Next observed GRQ
-                                                                        srq_rprPkt = ObjComm.objhelper.GetExpectedLastQIMessage(currentPhaseControl.qIMsgs, MsgType.GRQ, MsgDecodedEnum.GRQ_PKTCOD, randomGrqReservedHeaders[1]);
-                                                                        if (srq_rprPkt?.msgType == MsgType.GRQ)
+                                                                        srq_rprPkt = ObjComm.objhelper.GetExpectedLastQIMessage(currentPhaseControl.qIMsgs, MsgType.GeneralRequest, MsgDecodedEnum.GRQ_PKTCOD, randomGrqReservedHeaders[1]);
+                                                                        if (srq_rprPkt?.msgType == MsgType.GeneralRequest)
                                                                         {
                                                                             packetHeader = ObjComm.objhelper.GetQIdecodedElement(srq_rprPkt.iMsgElements, MsgDecodedEnum.GRQ_PKTCOD);
 
@@ -254,8 +254,8 @@ namespace QiDataModel.QITestCasesV_1_3
                                                                                 testReuslt_InsertPhaseMsgs.UpdateTestDesc($"GRQ/reserved2 is sent next immediate to GRQ/reserved1");
 
                                                                                 // Get Next observed GRQ
-                                                                                srq_rprPkt = ObjComm.objhelper.GetExpectedLastQIMessage(currentPhaseControl.qIMsgs, MsgType.GRQ, MsgDecodedEnum.GRQ_PKTCOD, randomGrqReservedHeaders[2]);
-                                                                                if (srq_rprPkt?.msgType == MsgType.GRQ)
+                                                                                srq_rprPkt = ObjComm.objhelper.GetExpectedLastQIMessage(currentPhaseControl.qIMsgs, MsgType.GeneralRequest, MsgDecodedEnum.GRQ_PKTCOD, randomGrqReservedHeaders[2]);
+                                                                                if (srq_rprPkt?.msgType == MsgType.GeneralRequest)
                                                                                 {
                                                                                     packetHeader = ObjComm.objhelper.GetQIdecodedElement(srq_rprPkt.iMsgElements, MsgDecodedEnum.GRQ_PKTCOD);
 
@@ -266,8 +266,8 @@ namespace QiDataModel.QITestCasesV_1_3
                                                                                         testReuslt_InsertPhaseMsgs.UpdateTestDesc($"Tester sent GRQ/reserved3 data packet at {ModuleHelper.FormatTime(grq_reserved3Pkt.dStartTime)}");
                                                                                         testReuslt_InsertPhaseMsgs.UpdateTestDesc($"GRQ/reserved3 is sent next immediate to GRQ/reserved2");
                                                                                         // Get Next observed GRQ
-                                                                                        srq_rprPkt = ObjComm.objhelper.GetExpectedLastQIMessage(currentPhaseControl.qIMsgs, MsgType.GRQ, MsgDecodedEnum.GRQ_PKTCOD, randomGrqReservedHeaders[3]);
-                                                                                        if (srq_rprPkt?.msgType == MsgType.GRQ)
+                                                                                        srq_rprPkt = ObjComm.objhelper.GetExpectedLastQIMessage(currentPhaseControl.qIMsgs, MsgType.GeneralRequest, MsgDecodedEnum.GRQ_PKTCOD, randomGrqReservedHeaders[3]);
+                                                                                        if (srq_rprPkt?.msgType == MsgType.GeneralRequest)
                                                                                         {
                                                                                             packetHeader = ObjComm.objhelper.GetQIdecodedElement(srq_rprPkt.iMsgElements, MsgDecodedEnum.GRQ_PKTCOD);
 
@@ -280,7 +280,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                                                                                 testReuslt_InsertPhaseMsgs.UpdateTestDesc($"GRQ/reserved4 is sent next immediate to GRQ/reserved3");
                                                                                                 // PASS is set only after all eight GRQs have matched
                                                                                                 // in order. Every earlier exit sets ERROR, not FAIL.
-                                                                                                testReuslt_InsertPhaseMsgs.UpdateTestResult(TestResult.TR_PASS);
+                                                                                                testReuslt_InsertPhaseMsgs.UpdateTestResult(TestResult.PASS);
                                                                                                 testReuslt_InsertPhaseMsgs.UpdateTestDesc($"Tester sent packet sequence i.e, SRQ/rpr-GRQ/id-GRQ/null-GRQ/prop-GRQ/prop-GRQ/reserved-GRQ/reserved-GRQ/reserved-GRQ/reserved");
                                                                                                 qITest.AddTest(testReuslt_InsertPhaseMsgs);
                                                                                             }
@@ -439,9 +439,9 @@ namespace QiDataModel.QITestCasesV_1_3
                                     // updates. The description still gets one line per packet
                                     // either way.
                                     if (timeGapAcrtl >= ObjComm.QITimingParameters.t_Response_min && timeGapAcrtl <= ObjComm.QITimingParameters.t_Response_max)
-                                        testReuslt_InsertresponseMsgs.UpdateTestResult(TestResult.TR_PASS);
+                                        testReuslt_InsertresponseMsgs.UpdateTestResult(TestResult.PASS);
                                     else
-                                        testReuslt_InsertresponseMsgs.UpdateTestResult(TestResult.TR_FAIL);
+                                        testReuslt_InsertresponseMsgs.UpdateTestResult(TestResult.FAIL);
 
                                     testReuslt_InsertresponseMsgs.UpdateTestDesc($"T_response for GRQ packet observed at {ModuleHelper.FormatTime(qIMsg.dStartTime)} is {ModuleHelper.FormatTime(timeGapAcrtl)}");
                                 }
@@ -490,7 +490,7 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> statusMsgElements = new List<StatusMessageElement>();
-            StatusMessageElement statusMessage = new StatusMessageElement(MsgType.GRQ, false, 1, MsgDecodedEnum.PRU_MsgType);
+            StatusMessageElement statusMessage = new StatusMessageElement(MsgType.GeneralRequest, false, 1, MsgDecodedEnum.PRU_MsgType);
             statusMessage.strReceivedExpData = "Tester sent sequence of GRQ data packets.";
             statusMessage.strNotreceivedExpData = "Tester yet to send sequence of GRQ packets, please adjust the coil!";
             statusMsgElements.Add(statusMessage);

@@ -183,14 +183,14 @@ namespace QiDataModel.QITestCasesV_1_3
                 // three steps. First it is the phase just before the found Negotiation phase.
                 // Failing that, it is the phase that contains an SRQ with parameter 0. Last comes
                 // the same search with the trailing false argument.
-                objectphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation);
+                objectphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase);
 
                 if (objectphase != null)
-                    previousphase = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.Identification_Configuration, objectphase.index);
-                else if (ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Identification_Configuration, MsgType.rps_type_srq_6bytes, 0, MsgDecodedEnum.IsInvalidBytes) != null)
-                    previousphase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Identification_Configuration, MsgType.rps_type_srq_6bytes, 0, MsgDecodedEnum.IsInvalidBytes);
+                    previousphase = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.Identification_and_Configuration, objectphase.index);
+                else if (ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Identification_and_Configuration, MsgType.rps_type_srq_6bytes, 0, MsgDecodedEnum.IsInvalidBytes) != null)
+                    previousphase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Identification_and_Configuration, MsgType.rps_type_srq_6bytes, 0, MsgDecodedEnum.IsInvalidBytes);
                 else
-                    previousphase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Identification_Configuration, MsgType.rps_type_srq_6bytes, 0, MsgDecodedEnum.IsInvalidBytes, false);
+                    previousphase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Identification_and_Configuration, MsgType.rps_type_srq_6bytes, 0, MsgDecodedEnum.IsInvalidBytes, false);
 
 
                 if (previousphase != null)

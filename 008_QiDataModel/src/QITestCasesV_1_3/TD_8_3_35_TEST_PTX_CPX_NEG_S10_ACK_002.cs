@@ -123,7 +123,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 // control phase holding SRQ general test id 0, trying the flag true first.
                 QIPhaseControl qIPhaseControl = null;
                 // Get the index at which YP/5 received
-                QIPhaseControl convertedIntoL1pPhaseControl = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer, 0, 0, MsgType.YP_5);
+                QIPhaseControl convertedIntoL1pPhaseControl = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 0, MsgType.YP_5);
 
                 // If BSC is converted into L1P to get the index 
                 if (convertedIntoL1pPhaseControl != null)
@@ -131,10 +131,10 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
                     //  Get the phase control of Control phase based on SRQ/gp packet
-                    if (ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Control, MsgType.SRQ, 0, MsgDecodedEnum.SRQPrimaryGeneralTestId, true) != null)
-                        qIPhaseControl = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Control, MsgType.SRQ, 0, MsgDecodedEnum.SRQPrimaryGeneralTestId, true);
+                    if (ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Control, MsgType.SpecificRequest, 0, MsgDecodedEnum.SRQPrimaryGeneralTestId, true) != null)
+                        qIPhaseControl = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Control, MsgType.SpecificRequest, 0, MsgDecodedEnum.SRQPrimaryGeneralTestId, true);
                     else
-                        qIPhaseControl = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Control, MsgType.SRQ, 0, MsgDecodedEnum.SRQPrimaryGeneralTestId, false);
+                        qIPhaseControl = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Control, MsgType.SpecificRequest, 0, MsgDecodedEnum.SRQPrimaryGeneralTestId, false);
                 }
 
                 // Without a control phase only the UNCERTAIN negotiation result is recorded.
@@ -144,7 +144,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     qITest.AddTest(testResult_NegotationPhase);
 
                     // srqlist and datapkts are built but never read here.
-                    List<QIMsg> srqlist = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(qIPhaseControl.qIMsgs, MsgType.SRQ);
+                    List<QIMsg> srqlist = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(qIPhaseControl.qIMsgs, MsgType.SpecificRequest);
 
                     QIMsg srqfsk = null;
                     QIMsg srqgp1 = null;
@@ -159,10 +159,10 @@ namespace QiDataModel.QITestCasesV_1_3
                     List<MsgType> datapkts = new List<MsgType>() { MsgType.D_SRQ, MsgType.D_ID, MsgType.D_XID, MsgType.DID1 };
                     // The number after the decoded id picks the request kind: 3 fsk, 1 gp, 5 rep,
                     // 4 rp, 2 rpr, 0 en.
-                    srqfsk = ObjComm.objhelper.GetExpectedQIMessage(qIPhaseControl.qIMsgs, MsgType.SRQ, MsgDecodedEnum.SRQPrimaryGeneralTestId, 3);
+                    srqfsk = ObjComm.objhelper.GetExpectedQIMessage(qIPhaseControl.qIMsgs, MsgType.SpecificRequest, MsgDecodedEnum.SRQPrimaryGeneralTestId, 3);
                     // A null fsk compares false through the null-conditional and falls to
                     // UNCERTAIN.
-                    if (srqfsk?.msgType == MsgType.SRQ)
+                    if (srqfsk?.msgType == MsgType.SpecificRequest)
                     {
                         testTesult_Insert_Packet_Sequence.UpdateTestResult(TestResult.PASS);
                         testTesult_Insert_Packet_Sequence.UpdateTestDesc("Tester sent SRQ/fsk at " + ModuleHelper.FormatTime(srqfsk.dStartTime));
@@ -175,7 +175,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                         //srqgp1
                         // Expect (gp1) after ~fsk 
-                        srqgp1 = ObjComm.objhelper.GetExpectedLastQIMessage(qIPhaseControl.qIMsgs, MsgType.SRQ, MsgDecodedEnum.SRQPrimaryGeneralTestId, 1, srqfsk.iMsgInd);
+                        srqgp1 = ObjComm.objhelper.GetExpectedLastQIMessage(qIPhaseControl.qIMsgs, MsgType.SpecificRequest, MsgDecodedEnum.SRQPrimaryGeneralTestId, 1, srqfsk.iMsgInd);
                         // Each search starts after the previous packet, enforcing order; the first
                         // gap marks the sequence UNCERTAIN and ends the chain.
                         if (srqgp1 != null)
@@ -184,7 +184,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             ObjComm.objhelper.VerifySpecificRequest(testTesult_Validate_Insert_Packet, srqgp1, 1, -1, 10);
                             // rep
                             // Expect (rep) after ~gp1
-                            srqrep = ObjComm.objhelper.GetExpectedLastQIMessage(qIPhaseControl.qIMsgs, MsgType.SRQ, MsgDecodedEnum.SRQPrimaryGeneralTestId, 5, srqgp1.iMsgInd);
+                            srqrep = ObjComm.objhelper.GetExpectedLastQIMessage(qIPhaseControl.qIMsgs, MsgType.SpecificRequest, MsgDecodedEnum.SRQPrimaryGeneralTestId, 5, srqgp1.iMsgInd);
 
                             if (srqrep != null)
                             {
@@ -192,7 +192,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 ObjComm.objhelper.VerifySpecificRequest(testTesult_Validate_Insert_Packet, srqrep, 5, -1, 62);
                                 // ping
                                 // Expect (rp) after ~rep
-                                srqrp = ObjComm.objhelper.GetExpectedLastQIMessage(qIPhaseControl.qIMsgs, MsgType.SRQ, MsgDecodedEnum.SRQPrimaryGeneralTestId, 4, srqrep.iMsgInd);
+                                srqrp = ObjComm.objhelper.GetExpectedLastQIMessage(qIPhaseControl.qIMsgs, MsgType.SpecificRequest, MsgDecodedEnum.SRQPrimaryGeneralTestId, 4, srqrep.iMsgInd);
                                 if (srqrp != null)
                                 {
 
@@ -201,14 +201,14 @@ namespace QiDataModel.QITestCasesV_1_3
 
                                     // rpr
                                     // Expect (rpr) after ~rp
-                                    srqrpr = ObjComm.objhelper.GetExpectedLastQIMessage(qIPhaseControl.qIMsgs, MsgType.SRQ, MsgDecodedEnum.SRQPrimaryGeneralTestId, 2, srqrp.iMsgInd);
+                                    srqrpr = ObjComm.objhelper.GetExpectedLastQIMessage(qIPhaseControl.qIMsgs, MsgType.SpecificRequest, MsgDecodedEnum.SRQPrimaryGeneralTestId, 2, srqrp.iMsgInd);
                                     // rpr is located and reported but its content is not verified.
                                     if (srqrpr != null)
                                     {
                                         testTesult_Insert_Packet_Sequence.UpdateTestDesc("Tester sent SRQ/rpr at " + ModuleHelper.FormatTime(srqrpr.dStartTime));
                                         // fsk2 
 
-                                        srqfsk2 = ObjComm.objhelper.GetExpectedLastQIMessage(qIPhaseControl.qIMsgs, MsgType.SRQ, MsgDecodedEnum.SRQPrimaryGeneralTestId, 3, srqrpr.iMsgInd);
+                                        srqfsk2 = ObjComm.objhelper.GetExpectedLastQIMessage(qIPhaseControl.qIMsgs, MsgType.SpecificRequest, MsgDecodedEnum.SRQPrimaryGeneralTestId, 3, srqrpr.iMsgInd);
                                         // The second fsk and rep repeat earlier kinds, so
                                         // searching from rpr's index is what keeps them from
                                         // matching the first pair.
@@ -218,7 +218,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                             ObjComm.objhelper.VerifySpecificRequest(testTesult_Validate_Insert_Packet, srqfsk2, 3, -1, 0, 0);
                                             // srq2rep
                                             // Expect (rep) after ~2fsk
-                                            srqrep2 = ObjComm.objhelper.GetExpectedLastQIMessage(qIPhaseControl.qIMsgs, MsgType.SRQ, MsgDecodedEnum.SRQPrimaryGeneralTestId, 5, srqfsk2.iMsgInd);
+                                            srqrep2 = ObjComm.objhelper.GetExpectedLastQIMessage(qIPhaseControl.qIMsgs, MsgType.SpecificRequest, MsgDecodedEnum.SRQPrimaryGeneralTestId, 5, srqfsk2.iMsgInd);
                                             if (srqrep2 != null)
                                             {
                                                 testTesult_Insert_Packet_Sequence.UpdateTestDesc("Tester sent SRQ/rep at " + ModuleHelper.FormatTime(srqrep2.dStartTime));
@@ -228,7 +228,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                                                 // srqen
                                                 // Expect (en) after ~srqrep2
-                                                srqen = ObjComm.objhelper.GetExpectedLastQIMessage(qIPhaseControl.qIMsgs, MsgType.SRQ, MsgDecodedEnum.SRQPrimaryGeneralTestId, 0, srqrep2.iMsgInd);
+                                                srqen = ObjComm.objhelper.GetExpectedLastQIMessage(qIPhaseControl.qIMsgs, MsgType.SpecificRequest, MsgDecodedEnum.SRQPrimaryGeneralTestId, 0, srqrep2.iMsgInd);
                                                 if (srqen != null)
                                                 {
                                                     testTesult_Insert_Packet_Sequence.UpdateTestDesc("Tester sent SRQ/en at " + ModuleHelper.FormatTime(srqen.dStartTime));
@@ -352,7 +352,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + ex);
             }
             return error;
         }
@@ -367,7 +367,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
 
             List<StatusMessageElement> statusMessageElements = new List<StatusMessageElement>();
-            StatusMessageElement msg = new StatusMessageElement(MsgType.SRQ, false, 1, MsgDecodedEnum.BCT_AckDecoded);
+            StatusMessageElement msg = new StatusMessageElement(MsgType.SpecificRequest, false, 1, MsgDecodedEnum.BCT_AckDecoded);
             msg.strReceivedExpData = "Tester sent sequence of SRQ data packets.";
             msg.strNotreceivedExpData = "Tester yet to send sequence of SRQ packets, please adjust the coil!";
             statusMessageElements.Add(msg);

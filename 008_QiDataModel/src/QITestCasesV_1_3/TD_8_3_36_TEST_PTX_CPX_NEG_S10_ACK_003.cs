@@ -145,7 +145,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 // the flag true before false.
                 QIPhaseControl qIPhaseControl = null;
                 // Get the index at which YP/5 received
-                QIPhaseControl convertedIntoL1pPhaseControl = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer, 0, 0, MsgType.YP_5);
+                QIPhaseControl convertedIntoL1pPhaseControl = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 0, MsgType.YP_5);
 
                 // If BSC is converted into L1P to get the index 
                 if (convertedIntoL1pPhaseControl != null)
@@ -153,10 +153,10 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
                     //  Get the phase control of Control phase based on SRQ/gp packet
-                    if (ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Control, MsgType.SRQ, 0, MsgDecodedEnum.SRQPrimaryGeneralTestId, true) != null)
-                        qIPhaseControl = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Control, MsgType.SRQ, 0, MsgDecodedEnum.SRQPrimaryGeneralTestId, true);
+                    if (ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Control, MsgType.SpecificRequest, 0, MsgDecodedEnum.SRQPrimaryGeneralTestId, true) != null)
+                        qIPhaseControl = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Control, MsgType.SpecificRequest, 0, MsgDecodedEnum.SRQPrimaryGeneralTestId, true);
                     else
-                        qIPhaseControl = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Control, MsgType.SRQ, 0, MsgDecodedEnum.SRQPrimaryGeneralTestId, false);
+                        qIPhaseControl = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Control, MsgType.SpecificRequest, 0, MsgDecodedEnum.SRQPrimaryGeneralTestId, false);
                 }
 
                 // Without a control phase none of the sequence or response checks are added, only
@@ -167,7 +167,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     qITest.AddTest(testResult_NegotationPhase);
 
                     // srqlist and datapkts below are built but not read in this method.
-                    List<QIMsg> srqlist = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(qIPhaseControl.qIMsgs, MsgType.SRQ);
+                    List<QIMsg> srqlist = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(qIPhaseControl.qIMsgs, MsgType.SpecificRequest);
 
                     QIMsg srqfsk = null;
                     QIMsg srqgp1 = null;
@@ -182,10 +182,10 @@ namespace QiDataModel.QITestCasesV_1_3
                     // The number after the decoded id selects the request within the SRQ general
                     // test packets: 3 fsk, 1 gp, 5 rep, 4 rp, 2 rpr, 0 en, as the messages below
                     // name them.
-                    srqfsk = ObjComm.objhelper.GetExpectedQIMessage(qIPhaseControl.qIMsgs, MsgType.SRQ, MsgDecodedEnum.SRQPrimaryGeneralTestId, 3);
+                    srqfsk = ObjComm.objhelper.GetExpectedQIMessage(qIPhaseControl.qIMsgs, MsgType.SpecificRequest, MsgDecodedEnum.SRQPrimaryGeneralTestId, 3);
                     // The null-conditional makes a missing fsk compare false and take the
                     // UNCERTAIN branch.
-                    if (srqfsk?.msgType == MsgType.SRQ)
+                    if (srqfsk?.msgType == MsgType.SpecificRequest)
                     {
                         testTesult_Insert_Packet_Sequence.UpdateTestResult(TestResult.PASS);
                         testTesult_Insert_Packet_Sequence.UpdateTestDesc("Tester sent SRQ/fsk at " + ModuleHelper.FormatTime(srqfsk.dStartTime));
@@ -198,7 +198,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                         // gp1
                         // Expect (gp1) after ~fsk 
-                        srqgp1 = ObjComm.objhelper.GetExpectedLastQIMessage(qIPhaseControl.qIMsgs, MsgType.SRQ, MsgDecodedEnum.SRQPrimaryGeneralTestId, 1, srqfsk.iMsgInd);
+                        srqgp1 = ObjComm.objhelper.GetExpectedLastQIMessage(qIPhaseControl.qIMsgs, MsgType.SpecificRequest, MsgDecodedEnum.SRQPrimaryGeneralTestId, 1, srqfsk.iMsgInd);
                         // Each step searches after the previous packet's index, so the sequence is
                         // checked in order; the first missing packet stops the chain and marks the
                         // sequence UNCERTAIN.
@@ -208,7 +208,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             ObjComm.objhelper.VerifySpecificRequest(testTesult_Validate_Insert_Packet, srqgp1, 1, -1, 10);
                             // rep
                             // Expect (rep) after ~gp1
-                            srqrep = ObjComm.objhelper.GetExpectedLastQIMessage(qIPhaseControl.qIMsgs, MsgType.SRQ, MsgDecodedEnum.SRQPrimaryGeneralTestId, 5, srqgp1.iMsgInd);
+                            srqrep = ObjComm.objhelper.GetExpectedLastQIMessage(qIPhaseControl.qIMsgs, MsgType.SpecificRequest, MsgDecodedEnum.SRQPrimaryGeneralTestId, 5, srqgp1.iMsgInd);
 
                             if (srqrep != null)
                             {
@@ -216,7 +216,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 ObjComm.objhelper.VerifySpecificRequest(testTesult_Validate_Insert_Packet, srqrep, 5, -1, 62);
                                 // ping
                                 // Expect (rp) after ~rep
-                                srqrp = ObjComm.objhelper.GetExpectedLastQIMessage(qIPhaseControl.qIMsgs, MsgType.SRQ, MsgDecodedEnum.SRQPrimaryGeneralTestId, 4, srqrep.iMsgInd);
+                                srqrp = ObjComm.objhelper.GetExpectedLastQIMessage(qIPhaseControl.qIMsgs, MsgType.SpecificRequest, MsgDecodedEnum.SRQPrimaryGeneralTestId, 4, srqrep.iMsgInd);
                                 if (srqrp != null)
                                 {
 
@@ -225,7 +225,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                                     // rpr
                                     // Expect (rpr) after ~rp
-                                    srqrpr = ObjComm.objhelper.GetExpectedLastQIMessage(qIPhaseControl.qIMsgs, MsgType.SRQ, MsgDecodedEnum.SRQPrimaryGeneralTestId, 2, srqrp.iMsgInd);
+                                    srqrpr = ObjComm.objhelper.GetExpectedLastQIMessage(qIPhaseControl.qIMsgs, MsgType.SpecificRequest, MsgDecodedEnum.SRQPrimaryGeneralTestId, 2, srqrp.iMsgInd);
                                     // rpr is only located and reported; no content check is made
                                     // for it.
                                     if (srqrpr != null)
@@ -234,14 +234,14 @@ namespace QiDataModel.QITestCasesV_1_3
                                         // gp2
                                         // Expect (gp2) after ~rpr 
 
-                                        srqgp2 = ObjComm.objhelper.GetExpectedLastQIMessage(qIPhaseControl.qIMsgs, MsgType.SRQ, MsgDecodedEnum.SRQPrimaryGeneralTestId, 1, srqrpr.iMsgInd);
+                                        srqgp2 = ObjComm.objhelper.GetExpectedLastQIMessage(qIPhaseControl.qIMsgs, MsgType.SpecificRequest, MsgDecodedEnum.SRQPrimaryGeneralTestId, 1, srqrpr.iMsgInd);
                                         if (srqgp2 != null)
                                         {
                                             testTesult_Insert_Packet_Sequence.UpdateTestDesc("Tester sent SRQ/gp at " + ModuleHelper.FormatTime(srqgp2.dStartTime));
                                             ObjComm.objhelper.VerifySpecificRequest(testTesult_Validate_Insert_Packet, srqgp2, 1, -1, 16);
                                             // en
                                             // Expect (en) after ~gp2
-                                            srqen = ObjComm.objhelper.GetExpectedLastQIMessage(qIPhaseControl.qIMsgs, MsgType.SRQ, MsgDecodedEnum.SRQPrimaryGeneralTestId, 0, srqgp2.iMsgInd);
+                                            srqen = ObjComm.objhelper.GetExpectedLastQIMessage(qIPhaseControl.qIMsgs, MsgType.SpecificRequest, MsgDecodedEnum.SRQPrimaryGeneralTestId, 0, srqgp2.iMsgInd);
                                             if (srqen != null)
                                             {
                                                 testTesult_Insert_Packet_Sequence.UpdateTestDesc("Tester sent SRQ/en at " + ModuleHelper.FormatTime(srqen.dStartTime));
@@ -357,7 +357,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + ex);
             }
             return error;
         }
@@ -370,7 +370,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
 
             List<StatusMessageElement> statusMessageElements = new List<StatusMessageElement>();
-            StatusMessageElement msg = new StatusMessageElement(MsgType.SRQ, false, 1, MsgDecodedEnum.BCT_AckDecoded);
+            StatusMessageElement msg = new StatusMessageElement(MsgType.SpecificRequest, false, 1, MsgDecodedEnum.BCT_AckDecoded);
             msg.strReceivedExpData = "Tester sent sequence of SRQ data packets.";
             msg.strNotreceivedExpData = "Tester yet to send sequence of SRQ packets, please adjust the coil!";
             statusMessageElements.Add(msg);

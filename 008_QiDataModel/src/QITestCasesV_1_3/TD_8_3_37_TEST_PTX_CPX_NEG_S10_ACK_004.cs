@@ -146,80 +146,80 @@ namespace QiDataModel.QITestCasesV_1_3
                 // just before the first power transfer phase containing EN. If there is none, a
                 // negotiation phase with a GRQ power control interface is searched with the extra
                 // true flag, and then again without it.
-                QIPhaseControl expctedPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.POWER_TRANSFER,
+                QIPhaseControl expctedPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase,
                      0, 0, MsgType.EN);
                 if (expctedPhase != null)
-                    expctedPTPhase = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.NEGOTIATION, expctedPhase.index);
-                else if (ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.NEGOTIATION, MsgType.GRQ, 0,
+                    expctedPTPhase = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, expctedPhase.index);
+                else if (ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, MsgType.GeneralRequest, 0,
                     MsgDecodedEnum.POWER_CONTROL_INTERFACE, true) != null)
-                    expctedPTPhase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.NEGOTIATION,
-                        MsgType.GRQ, 0, MsgDecodedEnum.POWER_CONTROL_INTERFACE, true);
+                    expctedPTPhase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase,
+                        MsgType.GeneralRequest, 0, MsgDecodedEnum.POWER_CONTROL_INTERFACE, true);
                 else
-                    expctedPTPhase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.NEGOTIATION,
-                        MsgType.GRQ, 0, MsgDecodedEnum.POWER_CONTROL_INTERFACE);
+                    expctedPTPhase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase,
+                        MsgType.GeneralRequest, 0, MsgDecodedEnum.POWER_CONTROL_INTERFACE);
 
                 if (expctedPTPhase != null)
                 {
                     nego.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(nego);
-                    List<QIMsg> specificseqmsgs = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(expctedPTPhase.qIMsgs, MsgType.GRQ); //Get the SRQ packets
+                    List<QIMsg> specificseqmsgs = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(expctedPTPhase.qIMsgs, MsgType.GeneralRequest); //Get the SRQ packets
                     QIMsg fsk = null, gp1 = null, rep = null, rp = null, repr = null, gp2 = null, en = null;
                     // interupt is declared but not used in this method.
                     List<MsgType> interupt = new List<MsgType>() { MsgType.ACK, MsgType.NAK , MsgType.SRQ_EN,MsgType.SRQ_REP};
-                    fsk = ObjComm.objhelper.GetExpectedQIMessage(expctedPTPhase.qIMsgs, MsgType.GRQ, MsgDecodedEnum.POWER_CONTROL_INTERFACE,
+                    fsk = ObjComm.objhelper.GetExpectedQIMessage(expctedPTPhase.qIMsgs, MsgType.GeneralRequest, MsgDecodedEnum.POWER_CONTROL_INTERFACE,
                            (double)_SRQ_BYTES._SRQ_FSK);
                     // The msgType check is in addition to the null check, so a match of another
                     // type counts as no SRQ/fsk.
-                    if (fsk != null && fsk.msgType == MsgType.GRQ)
+                    if (fsk != null && fsk.msgType == MsgType.GeneralRequest)
                     {
                         SpecificSeq.UpdateTestResult(TestResult.PASS);
-                        SpecificSeq.UpdateTestDesc("Tester sent SRQ/fsk at " + ModuleHelper.FormatTime(fsk.dStartTime, Units.mSec));
+                        SpecificSeq.UpdateTestDesc("Tester sent SRQ/fsk at " + ModuleHelper.FormatTime(fsk.dStartTime, Units.MSEC));
                         ObjComm.objhelper.VerifySpecificRequest(SpecificValid, fsk, ((int)_SRQ_BYTES._SRQ_FSK), -1, 0, 0);
                         ModuleHelper.Map_TestResult_Index_Timing(SpecificSeq, fsk.GlobalPktIndex, fsk.dStartTime, fsk.dStopTime);
                         ModuleHelper.Map_TestResult_Index_Timing(SpecificValid, fsk.GlobalPktIndex, fsk.dStartTime, fsk.dStopTime);
                             // Each later packet is searched from the previous packet's index, so
                             // the order of the sequence is enforced and not only its presence.
-                            gp1 = ObjComm.objhelper.GetExpectedLastQIMessage(expctedPTPhase.qIMsgs, MsgType.GRQ, MsgDecodedEnum.POWER_CONTROL_INTERFACE, 
+                            gp1 = ObjComm.objhelper.GetExpectedLastQIMessage(expctedPTPhase.qIMsgs, MsgType.GeneralRequest, MsgDecodedEnum.POWER_CONTROL_INTERFACE, 
                                 (double)_SRQ_BYTES._SRQ_GP, fsk.iMsgInd);
                         if (gp1 != null)
                             {
-                                SpecificSeq.UpdateTestDesc("Tester sent SRQ/gp at " + ModuleHelper.FormatTime(gp1.dStartTime, Units.mSec));
+                                SpecificSeq.UpdateTestDesc("Tester sent SRQ/gp at " + ModuleHelper.FormatTime(gp1.dStartTime, Units.MSEC));
                                 ObjComm.objhelper.VerifySpecificRequest(SpecificValid, gp1, ((int)_SRQ_BYTES._SRQ_GP), -1, (int)_FOD_MODE.GUARENTEE_POWER);
-                                rep = ObjComm.objhelper.GetExpectedLastQIMessage(expctedPTPhase.qIMsgs, MsgType.GRQ, 
+                                rep = ObjComm.objhelper.GetExpectedLastQIMessage(expctedPTPhase.qIMsgs, MsgType.GeneralRequest, 
                                          MsgDecodedEnum.POWER_CONTROL_INTERFACE, (double)_SRQ_BYTES._SRQ_REP_EX, gp1.iMsgInd);
 
                                 if (rep != null)
                                 {
-                                    SpecificSeq.UpdateTestDesc("Tester sent SRQ/rep at " + ModuleHelper.FormatTime(rep.dStartTime, Units.mSec));
+                                    SpecificSeq.UpdateTestDesc("Tester sent SRQ/rep at " + ModuleHelper.FormatTime(rep.dStartTime, Units.MSEC));
                                     ObjComm.objhelper.VerifySpecificRequest(SpecificValid, rep, ((int)_SRQ_BYTES._SRQ_REP_EX), -1, (int)_FOD_MODE.RENEGOTIATE_EXTENDED);
-                                    rp = ObjComm.objhelper.GetExpectedLastQIMessage(expctedPTPhase.qIMsgs, MsgType.GRQ, MsgDecodedEnum.POWER_CONTROL_INTERFACE,
+                                    rp = ObjComm.objhelper.GetExpectedLastQIMessage(expctedPTPhase.qIMsgs, MsgType.GeneralRequest, MsgDecodedEnum.POWER_CONTROL_INTERFACE,
                                               (double)_SRQ_BYTES._SRQ_RP, rep.iMsgInd);
 
                                     if (rp != null)
                                     {
-                                        SpecificSeq.UpdateTestDesc("Tester sent SRQ/rp at " + ModuleHelper.FormatTime(rp.dStartTime, Units.mSec));
+                                        SpecificSeq.UpdateTestDesc("Tester sent SRQ/rp at " + ModuleHelper.FormatTime(rp.dStartTime, Units.MSEC));
                                         ObjComm.objhelper.VerifySpecificRequest(SpecificValid, rp, ((int)_SRQ_BYTES._SRQ_RP), -1, (int)(_FOD_MODE.RENEGOTIATE_PT));
-                                        repr = ObjComm.objhelper.GetExpectedLastQIMessage(expctedPTPhase.qIMsgs, MsgType.GRQ, MsgDecodedEnum.POWER_CONTROL_INTERFACE,
+                                        repr = ObjComm.objhelper.GetExpectedLastQIMessage(expctedPTPhase.qIMsgs, MsgType.GeneralRequest, MsgDecodedEnum.POWER_CONTROL_INTERFACE,
                                             (double)_SRQ_BYTES._SRQ_REPR, rp.iMsgInd);
                                         // repr itself is not passed to VerifySpecificRequest,
                                         // unlike the other steps in the chain.
                                         if (repr != null)
                                         {
-                                            SpecificSeq.UpdateTestDesc("Tester sent SRQ/rpr at " + ModuleHelper.FormatTime(repr.dStartTime, Units.mSec));
-                                            gp2 = ObjComm.objhelper.GetExpectedLastQIMessage(expctedPTPhase.qIMsgs, MsgType.GRQ, MsgDecodedEnum.POWER_CONTROL_INTERFACE,
+                                            SpecificSeq.UpdateTestDesc("Tester sent SRQ/rpr at " + ModuleHelper.FormatTime(repr.dStartTime, Units.MSEC));
+                                            gp2 = ObjComm.objhelper.GetExpectedLastQIMessage(expctedPTPhase.qIMsgs, MsgType.GeneralRequest, MsgDecodedEnum.POWER_CONTROL_INTERFACE,
                                            (double)_SRQ_BYTES._SRQ_GP, repr.iMsgInd);
                                             if (gp2 != null)
                                             {
-                                                SpecificSeq.UpdateTestDesc("Tester sent SRQ/gp at " + ModuleHelper.FormatTime(gp2.dStartTime, Units.mSec));
+                                                SpecificSeq.UpdateTestDesc("Tester sent SRQ/gp at " + ModuleHelper.FormatTime(gp2.dStartTime, Units.MSEC));
                                                 ObjComm.objhelper.VerifySpecificRequest(SpecificValid, gp2, ((int)_SRQ_BYTES._SRQ_GP), -1, (int)_FOD_MODE.RENEGOTIATE_PT);
                                                 // The en packet is matched by a power control
                                                 // interface value of 0, not by a named _SRQ_BYTES
                                                 // constant.
-                                                en = ObjComm.objhelper.GetExpectedLastQIMessage(expctedPTPhase.qIMsgs, MsgType.GRQ, MsgDecodedEnum.POWER_CONTROL_INTERFACE,
+                                                en = ObjComm.objhelper.GetExpectedLastQIMessage(expctedPTPhase.qIMsgs, MsgType.GeneralRequest, MsgDecodedEnum.POWER_CONTROL_INTERFACE,
                                                      0, gp2.iMsgInd);
                                                 if (en != null)
                                                 {
-                                                    SpecificSeq.UpdateTestDesc("Tester sent SRQ/en at " + ModuleHelper.FormatTime(en.dStartTime, Units.mSec));
+                                                    SpecificSeq.UpdateTestDesc("Tester sent SRQ/en at " + ModuleHelper.FormatTime(en.dStartTime, Units.MSEC));
                                                     SpecificSeq.UpdateTestDesc("Tester sent expected packet sequence i.e, SRQ/fsk SRQ/gp SRQ/rep SRQ/rp SRQ/rpr SRQ/gp SRQ/en ");
                                                     ObjComm.objhelper.VerifySpecificRequest(SpecificValid, en, (int)_SRQ_BYTES._SRQ_EN, (int)_SRQ_TRANSMISSION._PT_GUARANTEED
                                                         , -1);
@@ -314,7 +314,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> oStatusMsgElements = new List<StatusMessageElement>();
             StatusMessageElement oStatusMsgElement = null;
-            oStatusMsgElement = new StatusMessageElement(MsgType.GRQ, false, 1, MsgDecodedEnum.POWER_TRANSFER_CONTRACT);
+            oStatusMsgElement = new StatusMessageElement(MsgType.GeneralRequest, false, 1, MsgDecodedEnum.POWER_TRANSFER_CONTRACT);
             oStatusMsgElement.strReceivedExpData = "Tester sent sequence of SRQ data packets.";
             oStatusMsgElement.strNotreceivedExpData = "Tester yet to send sequence of SRQ packets, please adjust the coil!";
             oStatusMsgElements.Add(oStatusMsgElement);

@@ -124,23 +124,23 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult qITshake2 = new QITestResult("TD_8_3_38 : Verify Response of SRQ/en data packet", 2);
                 QIPhaseControl objphasectrl2 = null;
                 // If a negotiation phase is found, the power-transfer phase before it is used.
-                QIPhaseControl phasectrl = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.NEGOTIATION, 0, 0, QIDefinitions.qidefinitions.QI_D_CommProtocol_Definition.COMM_TYPE_DEF_IDEN_POS);
+                QIPhaseControl phasectrl = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, 0, 0, QIDefinitions.qidefinitions.QI_D_CommProtocol_Definition.COMM_TYPE_DEF_IDEN_POS);
                 if (phasectrl != null)
-                    objphasectrl2 = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.POWER_TRANSFER, phasectrl.index);
+                    objphasectrl2 = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, phasectrl.index);
                 else
                 {
                     QIPhaseControl specificphase = null;
                     // This fallback matches a control error packet whose CNT_IDX element holds 3,
                     // unlike the other cases, which match source type 0. The true flag is tried
                     // first and then false.
-                    specificphase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.POWER_TRANSFER, QIDefinitions.qidefinitions.QI_D_Common_Module_Definition.COMMON_MESG_DEF_CTRL_ERR, 3, QIDefinitions.qidefinitions.QI_D_Common_Module_Definition.COMMON_MESG_DEF_CTRL_ERR_CNT_IDX, true);
+                    specificphase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, QIDefinitions.qidefinitions.QI_D_Common_Module_Definition.COMMON_MESG_DEF_CTRL_ERR, 3, QIDefinitions.qidefinitions.QI_D_Common_Module_Definition.COMMON_MESG_DEF_CTRL_ERR_CNT_IDX, true);
                     if (specificphase == null)
-                        specificphase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.POWER_TRANSFER, QIDefinitions.qidefinitions.QI_D_Common_Module_Definition.COMMON_MESG_DEF_CTRL_ERR, 3, QIDefinitions.qidefinitions.QI_D_Common_Module_Definition.COMMON_MESG_DEF_CTRL_ERR_CNT_IDX, false);
+                        specificphase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, QIDefinitions.qidefinitions.QI_D_Common_Module_Definition.COMMON_MESG_DEF_CTRL_ERR, 3, QIDefinitions.qidefinitions.QI_D_Common_Module_Definition.COMMON_MESG_DEF_CTRL_ERR_CNT_IDX, false);
                     objphasectrl2 = specificphase;
                 }
                 if (objphasectrl2 != null)
                 {
-                    qITshake1.UpdateTestResult(TestResult.Pass);
+                    qITshake1.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(qITshake1);
                     // SRQ/en is the control error packet with source type 0.
                     QIMsg srqmsg = ObjComm.objhelper.GetExpectedQIMessage(objphasectrl2.qIMsgs, QIDefinitions.qidefinitions.QI_D_Common_Module_Definition.COMMON_MESG_DEF_CTRL_ERR, QIDefinitions.qidefinitions.QI_D_PowerTransfer_Module_Definition.PT_MESG_DEF_CTRL_ERR_SRC_TYPE_IDX, 0);
@@ -155,10 +155,10 @@ namespace QiDataModel.QITestCasesV_1_3
                         // that follows prints ParamValue, not DecodedVal.
                         if (cntmsgElement.DecodedVal == 3)
                         {
-                            qITshake2.UpdateTestResult(TestResult.Pass);                            
+                            qITshake2.UpdateTestResult(TestResult.PASS);                            
                         }
                         else
-                            qITshake2.UpdateTestResult(TestResult.Fail);
+                            qITshake2.UpdateTestResult(TestResult.FAIL);
                         qITshake2.UpdateTestDesc("Tester sent SRQ/en Parameter value is " + cntmsgElement.ParamValue.ToString() + " observed at " + ModuleHelper.FormatTime(srqmsg.dStartTime, Units.uSEC), -1);
                         ModuleHelper.Map_TestResult_Index_Timing(qITshake2, srqmsg.GlobalPktIndex, srqmsg.dStartTime, srqmsg.dStopTime);
 
@@ -172,9 +172,9 @@ namespace QiDataModel.QITestCasesV_1_3
                         {
                             // Only a NAK response passes. Any other logged response type fails.
                             if (BPmsg.msgType == MsgType.NAK)
-                                qITshake2.UpdateTestResult(TestResult.Pass);
+                                qITshake2.UpdateTestResult(TestResult.PASS);
                             else
-                                qITshake2.UpdateTestResult(TestResult.Fail);
+                                qITshake2.UpdateTestResult(TestResult.FAIL);
                             qITshake2.UpdateTestDesc("Logged response for SRQ/en data packet is " + BPmsg.msgType.ToString(), -1);
                         }
                         else

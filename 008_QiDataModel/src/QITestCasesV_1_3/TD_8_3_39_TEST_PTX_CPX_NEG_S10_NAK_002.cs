@@ -130,20 +130,20 @@ namespace QiDataModel.QITestCasesV_1_3
                 // Same phase lookup as the other cases. If a negotiation phase is found, the
                 // power-transfer phase before it is used. Otherwise the code falls back to a
                 // power-transfer phase holding a control error packet with source type 0.
-                QIPhaseControl phasectrl = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.NEGOTIATION, 0, 0, QIDefinitions.qidefinitions.QI_D_CommProtocol_Definition.COMM_TYPE_DEF_IDEN_POS);
+                QIPhaseControl phasectrl = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, 0, 0, QIDefinitions.qidefinitions.QI_D_CommProtocol_Definition.COMM_TYPE_DEF_IDEN_POS);
                 if (phasectrl != null)
-                    objphasectrl2 = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.POWER_TRANSFER, phasectrl.index);
+                    objphasectrl2 = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, phasectrl.index);
                 else
                 {
                     QIPhaseControl specificphase = null;
-                    specificphase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.POWER_TRANSFER, QIDefinitions.qidefinitions.QI_D_Common_Module_Definition.COMMON_MESG_DEF_CTRL_ERR, 0, QIDefinitions.qidefinitions.QI_D_PowerTransfer_Module_Definition.PT_MESG_DEF_CTRL_ERR_SRC_TYPE_IDX, true);
+                    specificphase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, QIDefinitions.qidefinitions.QI_D_Common_Module_Definition.COMMON_MESG_DEF_CTRL_ERR, 0, QIDefinitions.qidefinitions.QI_D_PowerTransfer_Module_Definition.PT_MESG_DEF_CTRL_ERR_SRC_TYPE_IDX, true);
                     if (specificphase == null)
-                        specificphase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.POWER_TRANSFER, QIDefinitions.qidefinitions.QI_D_Common_Module_Definition.COMMON_MESG_DEF_CTRL_ERR, 0, QIDefinitions.qidefinitions.QI_D_PowerTransfer_Module_Definition.PT_MESG_DEF_CTRL_ERR_SRC_TYPE_IDX, false);
+                        specificphase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, QIDefinitions.qidefinitions.QI_D_Common_Module_Definition.COMMON_MESG_DEF_CTRL_ERR, 0, QIDefinitions.qidefinitions.QI_D_PowerTransfer_Module_Definition.PT_MESG_DEF_CTRL_ERR_SRC_TYPE_IDX, false);
                     objphasectrl2 = specificphase;
                 }
                 if (objphasectrl2 != null)
                 {
-                    qITshake1.UpdateTestResult(TestResult.Pass);
+                    qITshake1.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(qITshake1);
                     List<QIMsg> iCallPktCntResponse = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(objphasectrl2.qIMsgs, QIDefinitions.qidefinitions.QI_D_Common_Module_Definition.COMMON_MESG_DEF_CTRL_ERR);
                     QIMsg ptFsk = null;
@@ -162,7 +162,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     {
                         // Sub-test 2 passes as soon as SRQ/fsk is found. Later missing packets are
                         // recorded on sub-test 3 instead.
-                        qITshake2.UpdateTestResult(TestResult.Pass);
+                        qITshake2.UpdateTestResult(TestResult.PASS);
                         qITshake2.UpdateTestDesc("Tester sent SRQ/fsk at " + ModuleHelper.FormatTime(ptFsk.dStartTime, Units.uSEC), -1);
                         // Each packet found is checked on sub-test 3 with its own expected-value
                         // arguments. SRQ/rpr gets no such check.
@@ -252,9 +252,9 @@ namespace QiDataModel.QITestCasesV_1_3
                         {
                             // Only a NAK response passes. Any other logged response type fails.
                             if (BPmsg.msgType == MsgType.NAK)
-                                qITshake4.UpdateTestResult(TestResult.Pass);
+                                qITshake4.UpdateTestResult(TestResult.PASS);
                             else
-                                qITshake4.UpdateTestResult(TestResult.Fail);
+                                qITshake4.UpdateTestResult(TestResult.FAIL);
                             qITshake4.UpdateTestDesc("Response obtained for SRQ/en data packet is " + BPmsg.msgType.ToString(), -1);
                         }
                         else

@@ -107,7 +107,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(AppFrameWork.TestResult.Inconclusive);
+                    testCase.TestResultObject.UpdateTestResult(AppFrameWork.TestResult.INCONCLUSIVE);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun");
                 }
             }
@@ -153,12 +153,12 @@ namespace QiDataModel.QITestCasesV_1_3
                         // Now perform validation of individual test and add result to Object Result
                         if (_msgElement.ParamValue == 1)
                         {
-                            _1_EPTccTest.UpdateTestResult(AppFrameWork.TestResult.Pass);
-                            _1_EPTccTest.UpdateTestDesc("Tester sent EPT/cc data packet at " + ModuleHelper.FormatTime(_targetPkt.dStartTime, AppFrameWork.Units.mSec));
+                            _1_EPTccTest.UpdateTestResult(AppFrameWork.TestResult.PASS);
+                            _1_EPTccTest.UpdateTestDesc("Tester sent EPT/cc data packet at " + ModuleHelper.FormatTime(_targetPkt.dStartTime, AppFrameWork.Units.MSEC));
                         }
                         else
                         {
-                            _1_EPTccTest.UpdateTestResult(AppFrameWork.TestResult.Inconclusive);
+                            _1_EPTccTest.UpdateTestResult(AppFrameWork.TestResult.INCONCLUSIVE);
                             _1_EPTccTest.UpdateTestDesc("Tester unable to send EPT/cc data packet.");
                         }
                         qITest.AddTest(_1_EPTccTest);
@@ -196,14 +196,14 @@ namespace QiDataModel.QITestCasesV_1_3
                             // A missing renegotiation phase is reported as a timing fail rather
                             // than inconclusive.
                             _2_AbortTest.UpdateTestDesc("BSUT failed to detach , Tterminate > 28ms");
-                            _2_AbortTest.UpdateTestResult(AppFrameWork.TestResult.Fail);
+                            _2_AbortTest.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                             qITest.AddTest(_2_AbortTest);
                         }
                         #endregion
                     }
                     else
                     {
-                        _1_EPTccTest.UpdateTestResult(AppFrameWork.TestResult.Inconclusive);
+                        _1_EPTccTest.UpdateTestResult(AppFrameWork.TestResult.INCONCLUSIVE);
                         _1_EPTccTest.UpdateTestDesc("Tester failed to send EPT packet,Verify the setup and re run");
                         qITest.AddTest(_1_EPTccTest);
                     }
@@ -211,7 +211,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
                     _1_EPTccTest.UpdateTestDesc("Tester failed to send EPT packet,Verify the setup and re run");
-                    _1_EPTccTest.UpdateTestResult(AppFrameWork.TestResult.Inconclusive);
+                    _1_EPTccTest.UpdateTestResult(AppFrameWork.TestResult.INCONCLUSIVE);
                     qITest.AddTest(_1_EPTccTest);
                 }
                 #endregion

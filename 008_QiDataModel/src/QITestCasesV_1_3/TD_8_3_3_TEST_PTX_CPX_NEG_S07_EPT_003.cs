@@ -37,7 +37,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 // The test case is armed with the EPT/if code from line 340, so the tester sends
                 // that end-power-transfer reason.
                 ObjComm.StartTestCase_V_1_3(3, AppFrameWork.CoilType.Nominal, TeldeVio.SectionID.Communication_Phase, false, true, enc_enum, false);
-                ObjComm.Pol_UserInteractions(TeldeVio.TestAction.MSGACTION_START_BSS_TX, AppFrameWork.CoilType.None);
+                ObjComm.Pol_UserInteractions(TeldeVio.TestAction.MSGACTION_START_BSS_TX, AppFrameWork.CoilType.NONE);
                 // Gives the BSS transmission 500 ms before the EPT data transmission is requested.
                 ObjComm.WaitFor(500);
                 ObjComm.Pol_UserInteractions(TeldeVio.TestAction.MSGACTION_START_EPT_DATA_TX, AppFrameWork.CoilType.Nominal);
@@ -64,7 +64,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
                     // An empty capture list is reported as Not_Tested, not Failed.
-                    testCase.TestResultObject.UpdateTestResult(AppFrameWork.TestResult.Not_Tested);
+                    testCase.TestResultObject.UpdateTestResult(AppFrameWork.TestResult.NOT_TESTED);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun");
                 }
             }
@@ -81,11 +81,11 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult EPT_if_test = new QITestResult("TD_8_3_3 : Verify EPT/if packet", 1);
                 QITestResult T_terminate = new QITestResult("TD_8_3_3 : Verify T-terminate", 2);
                 QITestResult Consecutive_EPT = new QITestResult("TD_8_3_3 : Verify consecutive EPT packets", 3);
-                QIPhaseControl Negotiation_phase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, ExpectedmsginPhase: MsgType.EPT);
+                QIPhaseControl Negotiation_phase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, ExpectedmsginPhase: MsgType.EndPowerTransfer);
                 // If no negotiation phase holds an EPT, the first power transfer phase holding one
                 // is used. If one is found, the power transfer phase before it is used.
                 if (Negotiation_phase == null)
-                    Negotiation_phase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 1, ExpectedmsginPhase: MsgType.EPT);
+                    Negotiation_phase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 1, ExpectedmsginPhase: MsgType.EndPowerTransfer);
                 else
                     Negotiation_phase = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, Negotiation_phase.index);
                 if (Negotiation_phase != null)
@@ -101,12 +101,12 @@ namespace QiDataModel.QITestCasesV_1_3
                         // Not_Tested.
                         if (element.ParamValue == 2)
                         {
-                            EPT_if_test.UpdateTestResult(AppFrameWork.TestResult.Passed);
+                            EPT_if_test.UpdateTestResult(AppFrameWork.TestResult.PASS);
                             EPT_if_test.UpdateTestDesc("Tester sent EPT/if data packet at "+ ModuleHelper.FormatTime(packet.dStartTime));
                         }
                         else
                         {
-                            EPT_if_test.UpdateTestResult(AppFrameWork.TestResult.Not_Tested);
+                            EPT_if_test.UpdateTestResult(AppFrameWork.TestResult.NOT_TESTED);
                             EPT_if_test.UpdateTestDesc("Tester unable to send EPT/if data packet.");
                         }
                         
@@ -128,7 +128,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         qITest.AddTest(Consecutive_EPT);
 
                         // A missing later selection phase is graded as a detach failure.
-                        QIPhaseControl Previous_Negotiation = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Selection_Phase, Negotiation_phase.index, 1, MsgType.EPT);
+                        QIPhaseControl Previous_Negotiation = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Selection_Phase, Negotiation_phase.index, 1, MsgType.EndPowerTransfer);
                         if (Previous_Negotiation != null)
                         {
                             QIMsg T_Terminate_Packet = ObjComm.objhelper.GetExpectedPacketfromPhase(Previous_Negotiation, MsgType.BSD, 1);
@@ -140,13 +140,13 @@ namespace QiDataModel.QITestCasesV_1_3
                         else
                         {
                             T_terminate.UpdateTestDesc("BSUT failed to detach , Tterminate > 28ms");// Tterminate
-                            T_terminate.UpdateTestResult(AppFrameWork.TestResult.Failed);
+                            T_terminate.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                             qITest.AddTest(T_terminate);
                         }
                     }
                     else
                     {
-                        EPT_if_test.UpdateTestResult(AppFrameWork.TestResult.Not_Tested);
+                        EPT_if_test.UpdateTestResult(AppFrameWork.TestResult.NOT_TESTED);
                         EPT_if_test.UpdateTestDesc("Tester failed to send EPT packet,Verify the setup and re run");
                         qITest.AddTest(EPT_if_test);
                     }
@@ -154,7 +154,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
                     EPT_if_test.UpdateTestDesc("Tester failed to send EPT packet,Verify the setup and re run");
-                    EPT_if_test.UpdateTestResult(AppFrameWork.TestResult.Not_Tested);
+                    EPT_if_test.UpdateTestResult(AppFrameWork.TestResult.NOT_TESTED);
                     qITest.AddTest(EPT_if_test);
                 }
             }

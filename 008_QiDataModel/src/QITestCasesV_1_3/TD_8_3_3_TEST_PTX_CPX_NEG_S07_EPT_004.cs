@@ -80,7 +80,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Undefined);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.UNDEFINED);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun");
                 }
             }
@@ -112,7 +112,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 if (qIPhase_untilCE != null)
                 {
-                    var sentEPTPkt = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhase_untilCE, MsgType.EPT, (int)Instance.Any);
+                    var sentEPTPkt = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhase_untilCE, MsgType.EndPowerTransfer, (int)Instance.Any);
                     if (sentEPTPkt != null)
                     {
                         var QIElement = ObjComm.objhelper.GetQIdecodedElement(sentEPTPkt.iMsgElements, MsgDecodedEnum.EPT_RESERVED64);
@@ -121,18 +121,18 @@ namespace QiDataModel.QITestCasesV_1_3
                         // value gives Undefined.
                         if (QIElement.ParamValue == 3)
                         {
-                            ePT_Test.UpdateTestResult(TestResult.Pass);
+                            ePT_Test.UpdateTestResult(TestResult.PASS);
                             ePT_Test.UpdateTestDesc("Tester sent EPT/ot data packet at " + ModuleHelper.FormatTime(sentEPTPkt.dStartTime));
                         }
                         else
                         {
-                            ePT_Test.UpdateTestResult(TestResult.Undefined);
+                            ePT_Test.UpdateTestResult(TestResult.UNDEFINED);
                             ePT_Test.UpdateTestDesc("Tester unable to send EPT/ot data packet.");
                         }
                         qITest.AddTest(ePT_Test);
 
                         //Measure consecutive EPT Packets
-                        var qIMsgs_cePtkts = qIPhase_untilCE.qIMsgs.FindAll(x => x.msgType == MsgType.EPT);
+                        var qIMsgs_cePtkts = qIPhase_untilCE.qIMsgs.FindAll(x => x.msgType == MsgType.EndPowerTransfer);
                         if (qIMsgs_cePtkts.Count > 0)
                             sentEPTPkt = qIMsgs_cePtkts.Last();
                         else
@@ -155,13 +155,13 @@ namespace QiDataModel.QITestCasesV_1_3
                         else
                         {
                             TerminateTest.UpdateTestDesc("BSUT failed to detach , Tterminate > 28ms");
-                            TerminateTest.UpdateTestResult(TestResult.Fail);
+                            TerminateTest.UpdateTestResult(TestResult.FAIL);
                             qITest.AddTest(TerminateTest);
                         }
                     }
                     else
                     {
-                        ePT_Test.UpdateTestResult(TestResult.Undefined);
+                        ePT_Test.UpdateTestResult(TestResult.UNDEFINED);
                         ePT_Test.UpdateTestDesc("Tester failed to send EPT packet,Verify the setup and re run");
                         qITest.AddTest(ePT_Test);
                     }
@@ -169,7 +169,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
                     ePT_Test.UpdateTestDesc("Tester failed to send EPT packet,Verify the setup and re run");
-                    ePT_Test.UpdateTestResult(TestResult.Undefined);
+                    ePT_Test.UpdateTestResult(TestResult.UNDEFINED);
                     qITest.AddTest(ePT_Test);
                 }
             }
@@ -189,7 +189,7 @@ namespace QiDataModel.QITestCasesV_1_3
             // Specify which type of messages that will received wait for updating validation results.
             List<StatusMessageElement> statusMessageElements = new List<StatusMessageElement>();
 
-            var statusElement1 = new StatusMessageElement(MsgType.EPT, false);
+            var statusElement1 = new StatusMessageElement(MsgType.EndPowerTransfer, false);
             statusElement1.strReceivedExpData = "Tester sent EPT data packet.";
             statusElement1.strNotreceivedExpData = "Tester yet to send EPT data packet, please adjust the coil!";
             statusMessageElements.Add(statusElement1);

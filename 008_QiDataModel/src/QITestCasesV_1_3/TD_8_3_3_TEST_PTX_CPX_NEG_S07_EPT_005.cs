@@ -128,7 +128,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 if (ActualQiphase != null)
                 {
-                    QIMsg eptMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(ActualQiphase, TeldeVio.MsgType.EndPowerTrnsf, 0);
+                    QIMsg eptMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(ActualQiphase, TeldeVio.MsgType.EndPowerTransfer, 0);
                     if (eptMsg != null)
                     {
                         QIMsgElement decodedmsgelmt = ObjComm.objhelper.GetQIdecodedElement(eptMsg.iMsgElements, TeldeVio.MsgDecodedEnum.EndPowerTransfer);
@@ -140,7 +140,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         if (decodedmsgelmt.ParamValue == 4)
                         {
                             testcase1.UpdateTestResult(TestResult.PASS);
-                            testcase1.UpdateTestDesc("Tester sent EPT/ov data packet at "+ ModuleHelper.FormatTime(eptMsg.dStartTime, Units.ms));
+                            testcase1.UpdateTestDesc("Tester sent EPT/ov data packet at "+ ModuleHelper.FormatTime(eptMsg.dStartTime, Units.MS));
                         }
                         else
                         {
@@ -152,7 +152,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         
                         // Every EPT packet in the phase is collected, not only the first, so
                         // repeats can be checked and the last one timed.
-                        List<QIMsg> Packets = ActualQiphase.qIMsgs.FindAll(x => (x.msgType == MsgType.EndPowerTrnsf) );
+                        List<QIMsg> Packets = ActualQiphase.qIMsgs.FindAll(x => (x.msgType == MsgType.EndPowerTransfer) );
                         if (Packets.Count > 0)
                         {
                             // T-terminate is measured from the last EPT, so the first packet found
@@ -222,7 +222,7 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> requiredStatusMsg = new List<StatusMessageElement>();
-            StatusMessageElement coilPowerMsgStatusElement1 = new StatusMessageElement(MsgType.EndPowerTrnsf, false, 1, MsgDecodedEnum.EndPowerTransferPacket);
+            StatusMessageElement coilPowerMsgStatusElement1 = new StatusMessageElement(MsgType.EndPowerTransfer, false, 1, MsgDecodedEnum.EndPowerTransferPacket);
             coilPowerMsgStatusElement1.strReceivedExpData = "Tester sent EPT data packet." ;
             coilPowerMsgStatusElement1.strNotreceivedExpData = "Tester yet to send EPT data packet, please adjust the coil!";
             requiredStatusMsg.Add(coilPowerMsgStatusElement1);

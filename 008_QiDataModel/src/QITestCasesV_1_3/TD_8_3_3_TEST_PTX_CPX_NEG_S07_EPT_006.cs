@@ -114,7 +114,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 if (ActualQiphase != null)
                 {
-                    QIMsg msg = ObjComm.objhelper.GetExpectedPacketfromPhase(ActualQiphase, TeldeVio.MsgType.EndPowerTrnsf, 0);
+                    QIMsg msg = ObjComm.objhelper.GetExpectedPacketfromPhase(ActualQiphase, TeldeVio.MsgType.EndPowerTransfer, 0);
                     if (msg != null)
                     {
                         // decodedmsgelmt is not null-checked; a missing element throws into the
@@ -124,7 +124,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         if (decodedmsgelmt.ParamValue == 5)
                         {
                             testcase1.UpdateTestResult(TestResult.PASS);
-                            testcase1.UpdateTestDesc("Tester sent EPT/oc data packet at " + ModuleHelper.FormatTime(msg.dStartTime, Units.ms) );
+                            testcase1.UpdateTestDesc("Tester sent EPT/oc data packet at " + ModuleHelper.FormatTime(msg.dStartTime, Units.MS) );
                         }
                         else
                         {
@@ -137,7 +137,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                         // All EPTs are gathered for the repeat check; the last one becomes the
                         // start point for T-terminate.
-                        List<QIMsg> Packets = ActualQiphase.qIMsgs.FindAll(x => (x.msgType == MsgType.EndPowerTrnsf));
+                        List<QIMsg> Packets = ActualQiphase.qIMsgs.FindAll(x => (x.msgType == MsgType.EndPowerTransfer));
                         if (Packets.Count > 0)
                         {
                             msg = Enumerable.Last<QIMsg>(Packets);
@@ -202,7 +202,7 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> requiredStatusMsg = new List<StatusMessageElement>();
-            StatusMessageElement coilPowerMsgStatusElement1 = new StatusMessageElement(MsgType.EndPowerTrnsf, false, 1, MsgDecodedEnum.EndPowerTransferPacket);
+            StatusMessageElement coilPowerMsgStatusElement1 = new StatusMessageElement(MsgType.EndPowerTransfer, false, 1, MsgDecodedEnum.EndPowerTransferPacket);
             coilPowerMsgStatusElement1.strReceivedExpData = "Tester sent EPT data packet.";
             coilPowerMsgStatusElement1.strNotreceivedExpData = "Tester yet to send EPT data packet, please adjust the coil!";
             requiredStatusMsg.Add(coilPowerMsgStatusElement1);

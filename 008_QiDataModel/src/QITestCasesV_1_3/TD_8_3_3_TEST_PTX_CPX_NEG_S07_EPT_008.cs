@@ -128,8 +128,8 @@ namespace QiDataModel.QITestCasesV_1_3
                         // goes to the catch block.
                         if (param.ParamValue == 8)
                         {
-                            qITest1.UpdateTestResult(TestResult.Passed);
-                            qITest1.UpdateTestDesc("Tester sent EPT/nr data packet at " + ModuleHelper.FormatTime(msg.dStartTime, Units.Seconds), -1);
+                            qITest1.UpdateTestResult(TestResult.PASS);
+                            qITest1.UpdateTestDesc("Tester sent EPT/nr data packet at " + ModuleHelper.FormatTime(msg.dStartTime, Units.SECONDS), -1);
                         }
                         else
                         {
@@ -172,7 +172,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         else
                         {
                             qITest2.UpdateTestDesc("BSUT failed to detach , Tterminate > 28ms", -1);
-                            qITest2.UpdateTestResult(TestResult.Failed);
+                            qITest2.UpdateTestResult(TestResult.FAIL);
                             qITest.AddTest(qITest2);
                         }
                         

@@ -119,8 +119,8 @@ namespace QiDataModel.QITestCasesV_1_3
                         // element leads to the catch block.
                         if (param.ParamValue == 10)
                         {
-                            qITest1.UpdateTestResult(TestResult.Passed);
-                            qITest1.UpdateTestDesc("Tester sent EPT/an data packet at " + ModuleHelper.FormatTime(msg.dStartTime, Units.Seconds), -1);
+                            qITest1.UpdateTestResult(TestResult.PASS);
+                            qITest1.UpdateTestDesc("Tester sent EPT/an data packet at " + ModuleHelper.FormatTime(msg.dStartTime, Units.SECONDS), -1);
                         }
                         else
                         {
@@ -159,7 +159,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         else
                         {
                             qITest2.UpdateTestDesc("BSUT failed to detach , Tterminate > 28ms", -1);
-                            qITest2.UpdateTestResult(TestResult.Failed);
+                            qITest2.UpdateTestResult(TestResult.FAIL);
                             qITest.AddTest(qITest2);
                         }
 

@@ -38,7 +38,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 // The test case is armed with the EPT/rep code from line 34, so the tester knows
                 // which end-power-transfer reason to send.
                 ObjComm.StartTestCase_V_1_3(3, AppFrameWork.CoilType.Nominal, TeldeVio.SectionID.Communication_Phase, false, true, enc_enum, false);
-                ObjComm.Pol_UserInteractions(TeldeVio.TestAction.MSGACTION_START_BSS_TX, AppFrameWork.CoilType.None);
+                ObjComm.Pol_UserInteractions(TeldeVio.TestAction.MSGACTION_START_BSS_TX, AppFrameWork.CoilType.NONE);
                 // Gives the BSS transmission started just above 500 ms before the EPT data
                 // transmission is requested.
                 ObjComm.WaitFor(500);
@@ -71,7 +71,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // An empty capture list means ExecuteTestcase did not run or the case was not
                     // selected; it is reported as Not_Tested, not Failed.
-                    testCase.TestResultObject.UpdateTestResult(AppFrameWork.TestResult.Not_Tested);
+                    testCase.TestResultObject.UpdateTestResult(AppFrameWork.TestResult.NOT_TESTED);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun");
                 }
             }
@@ -88,12 +88,12 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult rep_test = new QITestResult("TD_8_3_3 : Verify EPT/rep packet", 1);
                 QITestResult T_terminate = new QITestResult("TD_8_3_3 : Verify T-terminate", 2);
                 QITestResult Consecutive_EPT = new QITestResult("TD_8_3_3 : Verify consecutive EPT packets", 3);
-                QIPhaseControl Negotiation_phase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, ExpectedmsginPhase: MsgType.EPT);
+                QIPhaseControl Negotiation_phase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, ExpectedmsginPhase: MsgType.EndPowerTransfer);
                 // If no negotiation phase holds an EPT, the first power transfer phase holding one
                 // is used instead. If a negotiation phase is found, the power transfer phase
                 // before it is used.
                 if (Negotiation_phase == null)
-                    Negotiation_phase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 1, ExpectedmsginPhase: MsgType.EPT);
+                    Negotiation_phase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 1, ExpectedmsginPhase: MsgType.EndPowerTransfer);
                 else
                     Negotiation_phase = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, Negotiation_phase.index);
                 if (Negotiation_phase != null)
@@ -106,12 +106,12 @@ namespace QiDataModel.QITestCasesV_1_3
                         // is Not_Tested, not Failed.
                         if (element.ParamValue == 12)
                         {
-                            rep_test.UpdateTestResult(AppFrameWork.TestResult.Passed);
+                            rep_test.UpdateTestResult(AppFrameWork.TestResult.PASS);
                             rep_test.UpdateTestDesc("Tester sent EPT/rep data packet at " + ModuleHelper.FormatTime(packet.dStartTime));
                         }
                         else
                         {
-                            rep_test.UpdateTestResult(AppFrameWork.TestResult.Not_Tested);
+                            rep_test.UpdateTestResult(AppFrameWork.TestResult.NOT_TESTED);
                             rep_test.UpdateTestDesc("Tester unable to send EPT/rep data packet.");
                         }
                         ModuleHelper.Map_TestResult_Index_Timing(rep_test, packet.GlobalPktIndex, packet.dStartTime, packet.dStopTime);
@@ -135,7 +135,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                         // Looks for a selection phase after the EPT phase. Finding none is treated
                         // as the transmitter not having detached.
-                        QIPhaseControl Previous_Negotiation = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Selection_Phase, Negotiation_phase.index, 1, MsgType.EPT);
+                        QIPhaseControl Previous_Negotiation = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Selection_Phase, Negotiation_phase.index, 1, MsgType.EndPowerTransfer);
                         if (Previous_Negotiation != null)
                         {
                             QIMsg T_Terminate_Packet = ObjComm.objhelper.GetExpectedPacketfromPhase(Previous_Negotiation, MsgType.BSD, 1);
@@ -147,13 +147,13 @@ namespace QiDataModel.QITestCasesV_1_3
                         else
                         {
                             T_terminate.UpdateTestDesc("BSUT failed to detach , Tterminate > 28ms");// Tterminate
-                            T_terminate.UpdateTestResult(AppFrameWork.TestResult.Failed);
+                            T_terminate.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                             qITest.AddTest(T_terminate);
                         }
                     }
                     else
                     {
-                        rep_test.UpdateTestResult(AppFrameWork.TestResult.Not_Tested);
+                        rep_test.UpdateTestResult(AppFrameWork.TestResult.NOT_TESTED);
                         rep_test.UpdateTestDesc("Tester failed to send EPT packet,Verify the setup and re run");
                         qITest.AddTest(rep_test);
                     }
@@ -161,7 +161,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
                     rep_test.UpdateTestDesc("Tester failed to send EPT packet,Verify the setup and re run");
-                    rep_test.UpdateTestResult(AppFrameWork.TestResult.Not_Tested);
+                    rep_test.UpdateTestResult(AppFrameWork.TestResult.NOT_TESTED);
                     qITest.AddTest(rep_test);
                 }
             }

@@ -37,7 +37,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 // The test case is armed with the EPT/nfc code from line 187, so the tester sends
                 // that end-power-transfer reason.
                 ObjComm.StartTestCase_V_1_3(3, AppFrameWork.CoilType.Nominal, TeldeVio.SectionID.Communication_Phase, false, true, enc_enum, false);
-                ObjComm.Pol_UserInteractions(TeldeVio.TestAction.MSGACTION_START_BSS_TX, AppFrameWork.CoilType.None);
+                ObjComm.Pol_UserInteractions(TeldeVio.TestAction.MSGACTION_START_BSS_TX, AppFrameWork.CoilType.NONE);
                 // Gives the BSS transmission 500 ms before the EPT data transmission is requested.
                 ObjComm.WaitFor(500);
                 ObjComm.Pol_UserInteractions(TeldeVio.TestAction.MSGACTION_START_EPT_DATA_TX, AppFrameWork.CoilType.Nominal);
@@ -64,7 +64,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
                     // An empty capture list is reported as Not_Tested, not Failed.
-                    testCase.TestResultObject.UpdateTestResult(AppFrameWork.TestResult.Not_Tested);
+                    testCase.TestResultObject.UpdateTestResult(AppFrameWork.TestResult.NOT_TESTED);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun");
                 }
             }
@@ -81,11 +81,11 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult NFC_Test = new QITestResult("TD_8_3_3 : Verify EPT/nfc packet", 1);
                 QITestResult T_terminate = new QITestResult("TD_8_3_3 : Verify T-terminate", 2);
                 QITestResult Consecutive_EPT = new QITestResult("TD_8_3_3 : Verify consecutive EPT packets", 3);
-                QIPhaseControl Negotiation_phase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, ExpectedmsginPhase: MsgType.EPT);
+                QIPhaseControl Negotiation_phase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, ExpectedmsginPhase: MsgType.EndPowerTransfer);
                 // If no negotiation phase holds an EPT, the first power transfer phase holding one
                 // is used. If one is found, the power transfer phase before it is used.
                 if (Negotiation_phase == null)
-                    Negotiation_phase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 1, ExpectedmsginPhase: MsgType.EPT);
+                    Negotiation_phase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 1, ExpectedmsginPhase: MsgType.EndPowerTransfer);
                 else
                     Negotiation_phase = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, Negotiation_phase.index);
                 if (Negotiation_phase != null)
@@ -98,12 +98,12 @@ namespace QiDataModel.QITestCasesV_1_3
                         // gives Not_Tested.
                         if (element.ParamValue == 13)
                         {
-                            NFC_Test.UpdateTestResult(AppFrameWork.TestResult.Passed);
+                            NFC_Test.UpdateTestResult(AppFrameWork.TestResult.PASS);
                             NFC_Test.UpdateTestDesc("Tester sent EPT/nfc data packet at " + ModuleHelper.FormatTime(packet.dStartTime));
                         }
                         else
                         {
-                            NFC_Test.UpdateTestResult(AppFrameWork.TestResult.Not_Tested);
+                            NFC_Test.UpdateTestResult(AppFrameWork.TestResult.NOT_TESTED);
                             NFC_Test.UpdateTestDesc("Tester unable to send EPT/nfc data packet.");
                         }
                         ModuleHelper.Map_TestResult_Index_Timing(NFC_Test, packet.GlobalPktIndex, packet.dStartTime, packet.dStopTime);
@@ -126,7 +126,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         qITest.AddTest(Consecutive_EPT);
 
                         // A missing later selection phase is graded as a detach failure.
-                        QIPhaseControl Previous_Negotiation = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Selection_Phase, Negotiation_phase.index, 1, MsgType.EPT);
+                        QIPhaseControl Previous_Negotiation = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Selection_Phase, Negotiation_phase.index, 1, MsgType.EndPowerTransfer);
                         if (Previous_Negotiation != null)
                         {
                             QIMsg T_Terminate_Packet = ObjComm.objhelper.GetExpectedPacketfromPhase(Previous_Negotiation, MsgType.BSD, 1);
@@ -138,13 +138,13 @@ namespace QiDataModel.QITestCasesV_1_3
                         else
                         {
                             T_terminate.UpdateTestDesc("BSUT failed to detach , Tterminate > 28ms");// Tterminate
-                            T_terminate.UpdateTestResult(AppFrameWork.TestResult.Failed);
+                            T_terminate.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                             qITest.AddTest(T_terminate);
                         }
                     }
                     else
                     {
-                        NFC_Test.UpdateTestResult(AppFrameWork.TestResult.Not_Tested);
+                        NFC_Test.UpdateTestResult(AppFrameWork.TestResult.NOT_TESTED);
                         NFC_Test.UpdateTestDesc("Tester failed to send EPT packet,Verify the setup and re run");
                         qITest.AddTest(NFC_Test);
                     }
@@ -152,7 +152,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
                     NFC_Test.UpdateTestDesc("Tester failed to send EPT packet,Verify the setup and re run");
-                    NFC_Test.UpdateTestResult(AppFrameWork.TestResult.Not_Tested);
+                    NFC_Test.UpdateTestResult(AppFrameWork.TestResult.NOT_TESTED);
                     qITest.AddTest(NFC_Test);
                 }
             }

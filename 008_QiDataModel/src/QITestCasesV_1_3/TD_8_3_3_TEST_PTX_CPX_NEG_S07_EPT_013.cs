@@ -83,7 +83,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Undefined);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.UNDEFINED);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun");
                 }
             }
@@ -115,19 +115,19 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 if (qIPhase_untilCE != null)
                 {
-                    var sentEPTPkt = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhase_untilCE, MsgType.EPT, (int)Instance.Any);
+                    var sentEPTPkt = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhase_untilCE, MsgType.EndPowerTransfer, (int)Instance.Any);
                     if (sentEPTPkt != null)
                     {
                         var QIElement = ObjComm.objhelper.GetQIdecodedElement(sentEPTPkt.iMsgElements, MsgDecodedEnum.EPT_RESERVED64);
                         // A payload mismatch gives Undefined, not Fail.
                         if (QIElement.ParamValue == payload)
                         {
-                            ePT_Test.UpdateTestResult(TestResult.Pass);
+                            ePT_Test.UpdateTestResult(TestResult.PASS);
                             ePT_Test.UpdateTestDesc("Tester sent EPT/reserved data packet at " + ModuleHelper.FormatTime(sentEPTPkt.dStartTime));
                         }
                         else
                         {
-                            ePT_Test.UpdateTestResult(TestResult.Undefined);
+                            ePT_Test.UpdateTestResult(TestResult.UNDEFINED);
                             ePT_Test.UpdateTestDesc("Tester unable to send EPT/reserved data packet.");
                         }
                         // The packet index and timing are mapped after the verdict here, whichever
@@ -136,7 +136,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         qITest.AddTest(ePT_Test);
 
                         //Measure consecutive EPT Packets
-                        var qIMsgs_cePtkts = qIPhase_untilCE.qIMsgs.FindAll(x => x.msgType == MsgType.EPT);
+                        var qIMsgs_cePtkts = qIPhase_untilCE.qIMsgs.FindAll(x => x.msgType == MsgType.EndPowerTransfer);
                         if (qIMsgs_cePtkts.Count > 0)
                             sentEPTPkt = qIMsgs_cePtkts.Last();
                         else
@@ -158,13 +158,13 @@ namespace QiDataModel.QITestCasesV_1_3
                         else
                         {
                             TerminateTest.UpdateTestDesc("BSUT failed to detach , Tterminate > 28ms");
-                            TerminateTest.UpdateTestResult(TestResult.Fail);
+                            TerminateTest.UpdateTestResult(TestResult.FAIL);
                             qITest.AddTest(TerminateTest);
                         }
                     }
                     else
                     {
-                        ePT_Test.UpdateTestResult(TestResult.Undefined);
+                        ePT_Test.UpdateTestResult(TestResult.UNDEFINED);
                         ePT_Test.UpdateTestDesc("Tester failed to send EPT packet,Verify the setup and re run");
                         qITest.AddTest(ePT_Test);
                     }
@@ -172,7 +172,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
                     ePT_Test.UpdateTestDesc("Tester failed to send EPT packet,Verify the setup and re run");
-                    ePT_Test.UpdateTestResult(TestResult.Undefined);
+                    ePT_Test.UpdateTestResult(TestResult.UNDEFINED);
                     qITest.AddTest(ePT_Test);
                 }
             }
@@ -192,7 +192,7 @@ namespace QiDataModel.QITestCasesV_1_3
             // Specify which type of messages that will received wait for updating validation results.
             List<StatusMessageElement> statusMessageElements = new List<StatusMessageElement>();
 
-            var statusElement1 = new StatusMessageElement(MsgType.EPT, false);
+            var statusElement1 = new StatusMessageElement(MsgType.EndPowerTransfer, false);
             statusElement1.strReceivedExpData = "Tester sent EPT data packet.";
             statusElement1.strNotreceivedExpData = "Tester yet to send EPT data packet, please adjust the coil!";
             statusMessageElements.Add(statusElement1);

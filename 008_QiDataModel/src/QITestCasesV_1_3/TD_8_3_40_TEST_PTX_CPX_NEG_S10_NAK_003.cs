@@ -130,20 +130,20 @@ namespace QiDataModel.QITestCasesV_1_3
                 // power-transfer phase before it is used. Otherwise the code falls back to a
                 // power-transfer phase holding a control error packet with source type 0, trying
                 // the true flag first and then false.
-                QIPhaseControl phasectrl = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.NEGOTIATION, 0, 0, QIDefinitions.qidefinitions.QI_D_CommProtocol_Definition.COMM_TYPE_DEF_IDEN_POS);
+                QIPhaseControl phasectrl = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, 0, 0, QIDefinitions.qidefinitions.QI_D_CommProtocol_Definition.COMM_TYPE_DEF_IDEN_POS);
                 if (phasectrl != null)
-                    objphasectrl2 = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.POWER_TRANSFER, phasectrl.index);
+                    objphasectrl2 = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, phasectrl.index);
                 else
                 {
                     QIPhaseControl specificphase = null;
-                    specificphase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.POWER_TRANSFER, QIDefinitions.qidefinitions.QI_D_Common_Module_Definition.COMMON_MESG_DEF_CTRL_ERR, 0, QIDefinitions.qidefinitions.QI_D_PowerTransfer_Module_Definition.PT_MESG_DEF_CTRL_ERR_SRC_TYPE_IDX, true);
+                    specificphase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, QIDefinitions.qidefinitions.QI_D_Common_Module_Definition.COMMON_MESG_DEF_CTRL_ERR, 0, QIDefinitions.qidefinitions.QI_D_PowerTransfer_Module_Definition.PT_MESG_DEF_CTRL_ERR_SRC_TYPE_IDX, true);
                     if (specificphase == null)
-                        specificphase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.POWER_TRANSFER, QIDefinitions.qidefinitions.QI_D_Common_Module_Definition.COMMON_MESG_DEF_CTRL_ERR, 0, QIDefinitions.qidefinitions.QI_D_PowerTransfer_Module_Definition.PT_MESG_DEF_CTRL_ERR_SRC_TYPE_IDX, false);
+                        specificphase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, QIDefinitions.qidefinitions.QI_D_Common_Module_Definition.COMMON_MESG_DEF_CTRL_ERR, 0, QIDefinitions.qidefinitions.QI_D_PowerTransfer_Module_Definition.PT_MESG_DEF_CTRL_ERR_SRC_TYPE_IDX, false);
                     objphasectrl2 = specificphase;
                 }
                 if (objphasectrl2 != null)
                 {
-                    qITshake1.UpdateTestResult(AppFrameWork.TestResult.Pass);
+                    qITshake1.UpdateTestResult(AppFrameWork.TestResult.PASS);
                     qITest.AddTest(qITshake1);
                     // srqmsg is the control error packet with source type 2, reported as SRQ/rpr.
                     // validsrqmsg is the one with source type 0, reported as SRQ/en.
@@ -158,9 +158,9 @@ namespace QiDataModel.QITestCasesV_1_3
                         {
                             // Only a NAK response passes. Any other logged response type fails.
                             if (BPmsg.msgType == MsgType.NAK)
-                                qITshake2.UpdateTestResult(TestResult.Pass);
+                                qITshake2.UpdateTestResult(TestResult.PASS);
                             else
-                                qITshake2.UpdateTestResult(TestResult.Fail);
+                                qITshake2.UpdateTestResult(TestResult.FAIL);
                             qITshake2.UpdateTestDesc("Logged response for SRQ/en data packet is " + BPmsg.msgType.ToString(), -1);
                             ModuleHelper.Map_TestResult_Index_Timing(qITshake2, BPmsg.GlobalPktIndex, BPmsg.dStartTime, BPmsg.dStopTime);
                         }
@@ -186,7 +186,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     }
                     else
                     {
-                        qITshake3.UpdateTestResult(AppFrameWork.TestResult.Pass);
+                        qITshake3.UpdateTestResult(AppFrameWork.TestResult.PASS);
                         qITshake3.UpdateTestDesc("Tester haven't sent SRQ_rpr data packet.", -1);
                     }
                     qITest.AddTest(qITshake3);

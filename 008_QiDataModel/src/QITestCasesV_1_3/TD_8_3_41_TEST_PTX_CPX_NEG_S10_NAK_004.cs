@@ -116,20 +116,20 @@ namespace QiDataModel.QITestCasesV_1_3
             // found wins.
             QIPhaseControl _phase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.POWR_CLASS_NEGO, 0, 0, MsgType.POWR_CLASS_NEGO);
             if (_phase != null)
-               NegoPhase = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.NEGO_PHASE, _phase.index);
+               NegoPhase = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, _phase.index);
 
-            else if (ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.NEGO_PHASE,
+            else if (ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase,
               MsgType.SRQ_NEGO, 0, MsgDecodedEnum.SRQ_PROTOCOL_REV, true) != null)
-               NegoPhase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.NEGO_PHASE,
+               NegoPhase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase,
              MsgType.SRQ_NEGO, 0, MsgDecodedEnum.SRQ_PROTOCOL_REV, true);
 
             else
-               NegoPhase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.NEGO_PHASE,
+               NegoPhase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase,
              MsgType.SRQ_NEGO, 0, MsgDecodedEnum.SRQ_PROTOCOL_REV);
 
             if (NegoPhase != null)
             {
-               test1.UpdateTestResult(TestResult.TEST_PASSED);
+               test1.UpdateTestResult(TestResult.PASS);
                qITest.AddTest(test1);
                QIMsg SRQEN = ObjComm.objhelper.GetExpectedQIMessage(NegoPhase.qIMsgs, MsgType.SRQ_NEGO, MsgDecodedEnum.SRQ_PROTOCOL_REV);
                // Unlike 8.3.42, this lookup passes no trailing argument, so any FOD_QF packet
@@ -142,9 +142,9 @@ namespace QiDataModel.QITestCasesV_1_3
                   {
                      // Anything other than ACK fails test2, so a NAK answer fails the case.
                      if (responseMsg.msgType == MsgType.ACK_REQ)
-                        test2.UpdateTestResult(TestResult.TEST_PASSED);
+                        test2.UpdateTestResult(TestResult.PASS);
                      else
-                        test2.UpdateTestResult(TestResult.TEST_FAILED);
+                        test2.UpdateTestResult(TestResult.FAIL);
                      test2.UpdateTestDesc("Logged response for SRQ/en data packet is " + responseMsg.msgType);
                      ModuleHelper.Map_TestResult_Index_Timing(test2, responseMsg.GlobalPktIndex, responseMsg.dStartTime, responseMsg.dStopTime);
                   }
@@ -170,7 +170,7 @@ namespace QiDataModel.QITestCasesV_1_3
                }
                else
                {
-                  test3.UpdateTestResult(TestResult.TEST_PASSED);
+                  test3.UpdateTestResult(TestResult.PASS);
                   test3.UpdateTestDesc("Tester haven't sent FOD/qf data packet.");
                }
                qITest.AddTest(test3);

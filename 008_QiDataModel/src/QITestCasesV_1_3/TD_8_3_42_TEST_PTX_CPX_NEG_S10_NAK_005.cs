@@ -120,20 +120,20 @@ namespace QiDataModel.QITestCasesV_1_3
             // fall back to the same search without the flag.
             QIPhaseControl _phase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.POWR_CLASS_NEGO, 0, 0, MsgType.POWR_CLASS_NEGO);
             if (_phase != null)
-               NegoPhase = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.NEGO_PHASE, _phase.index);
+               NegoPhase = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, _phase.index);
 
-            else if(ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl,Phase_Type.NEGO_PHASE,
+            else if(ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl,Phase_Type.Negotiation_Phase,
               MsgType.SRQ_NEGO,0,MsgDecodedEnum.SRQ_PROTOCOL_REV,true)!= null)
-               NegoPhase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.NEGO_PHASE,
+               NegoPhase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase,
              MsgType.SRQ_NEGO, 0, MsgDecodedEnum.SRQ_PROTOCOL_REV,true);
 
             else
-               NegoPhase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.NEGO_PHASE,
+               NegoPhase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase,
              MsgType.SRQ_NEGO, 0, MsgDecodedEnum.SRQ_PROTOCOL_REV);
 
             if(NegoPhase != null)
             {
-               test1.UpdateTestResult(TestResult.TEST_PASSED);
+               test1.UpdateTestResult(TestResult.PASS);
                qITest.AddTest(test1);
                QIMsg SRQEN = ObjComm.objhelper.GetExpectedQIMessage(NegoPhase.qIMsgs, MsgType.SRQ_NEGO, MsgDecodedEnum.SRQ_PROTOCOL_REV);
                // The trailing 1 is passed to the helper as given; any match found makes test3
@@ -146,9 +146,9 @@ namespace QiDataModel.QITestCasesV_1_3
                   {
                      // Any response other than ACK, including NAK, fails test2.
                      if (responseMsg.msgType == MsgType.ACK_REQ)
-                        test2.UpdateTestResult(TestResult.TEST_PASSED);
+                        test2.UpdateTestResult(TestResult.PASS);
                      else
-                        test2.UpdateTestResult(TestResult.TEST_FAILED);
+                        test2.UpdateTestResult(TestResult.FAIL);
                      test2.UpdateTestDesc("Logged response for SRQ/en data packet is " + responseMsg.msgType);
                      // Timing spans start to stop of the response packet here, while 8.3.7 maps
                      // start to start.
@@ -175,7 +175,7 @@ namespace QiDataModel.QITestCasesV_1_3
                }
                else
                {
-                  test3.UpdateTestResult(TestResult.TEST_PASSED);
+                  test3.UpdateTestResult(TestResult.PASS);
                   test3.UpdateTestDesc("Tester haven't sent FOD/rf data packet.");
                }
                qITest.AddTest(test3);

@@ -95,7 +95,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     QIPhaseControl negotiationphase = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Control, searchPhase.index);
                     if (negotiationphase != null)
                     {
-                        List<QIMsg> qIMsgs = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(negotiationphase.qIMsgs, MsgType.FOD);
+                        List<QIMsg> qIMsgs = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(negotiationphase.qIMsgs, MsgType.FODStatus);
                         QIMsg fod_rf = null;
                         QIMsg fod_qf = null;
                         // FODReset decoded value 0 is treated as qf; only the first match is kept.
@@ -106,7 +106,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             {
                                 fod_qf = msg;
                                 _test_02.UpdateTestDesc("Inserted FOD/qf data packet is " + ie.ParamValue.ToString()
-                                    + " observed at " + FormatTime(fod_qf.dStartTime, Units.sec), -1);
+                                    + " observed at " + FormatTime(fod_qf.dStartTime, Units.SEC), -1);
                                 ModuleHelper.Map_TestResult_Index_Timing(_test_02, msg.GlobalPktIndex, msg.dStartTime, msg.dStopTime);
                                 break;
                             }
@@ -120,7 +120,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             {
                                 fod_rf = msg;
                                 _test_02.UpdateTestDesc("Inserted FOD/rf data packet is " + ie.ParamValue.ToString()
-                                    + " observed at " + FormatTime(fod_rf.dStartTime, Units.sec), -1);
+                                    + " observed at " + FormatTime(fod_rf.dStartTime, Units.SEC), -1);
                                 break;
                             }
                         }
@@ -185,11 +185,11 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> SMEs = new List<StatusMessageElement>();
-            StatusMessageElement fodrf_SME = new StatusMessageElement(MsgType.FOD, false, 1,MsgDecodedEnum.Rsrvd5,null);
+            StatusMessageElement fodrf_SME = new StatusMessageElement(MsgType.FODStatus, false, 1,MsgDecodedEnum.Rsrvd5,null);
             fodrf_SME.strReceivedExpData = "Tester sent FOD/rf data packet.";
             fodrf_SME.strNotreceivedExpData = "Tester yet to send FOD/rf data packet, please adjust the coil!";
             SMEs.Add(fodrf_SME);
-            StatusMessageElement fodqf_SME = new StatusMessageElement(MsgType.FOD, false, 2,MsgDecodedEnum.Rsrvd5,null);
+            StatusMessageElement fodqf_SME = new StatusMessageElement(MsgType.FODStatus, false, 2,MsgDecodedEnum.Rsrvd5,null);
             fodqf_SME.strReceivedExpData = "Tester sent FOD/qf data packet.";
             fodqf_SME.strNotreceivedExpData = "Tester yet to send FOD/qf data packet, please adjust the coil!";
             SMEs.Add(fodqf_SME);

@@ -99,7 +99,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Unknown);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.UNKNOWN);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -119,7 +119,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     tmpMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(objBRQqIPhase, MsgType.NEGO);
                     if (tmpMsg != null)
                     {
-                        tRV.UpdateTestResult(TestResult.Pass);
+                        tRV.UpdateTestResult(TestResult.PASS);
                         tRV.UpdateTestDesc("Tester sent NEGO packet at " + ModuleHelper.FormatTime(tmpMsg.dStartTime));
                         ModuleHelper.Map_TestResult_Index_Timing(tRV, tmpMsg.GlobalPktIndex, tmpMsg.dStartTime, tmpMsg.dStartTime);
                         qITest.AddTest(tRV);
@@ -151,7 +151,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             // and the dereference below throws; the catch only logs it, so the
                             // T_terminate check and everything after it are never added to the
                             // result.
-                            objT_terminate = ObjComm.objhelper.GetExpectedPacketfromPhase(objQI_error_phase, MsgType.CFG);
+                            objT_terminate = ObjComm.objhelper.GetExpectedPacketfromPhase(objQI_error_phase, MsgType.Configuration);
                             ObjComm.objhelper.GetT_terminate(tRT, objT_terminate, tmpMsg);
 
                             // This searches backwards from the CFG packet's own message index, so
@@ -170,21 +170,21 @@ namespace QiDataModel.QITestCasesV_1_3
                                 tRT.UpdateTestDesc("BSUT failed to detach within 1min after the start of CFG packet");
                                 // objCfg is not null here, because a null objCfg gives a null diff
                                 // and the branch is never entered.
-                                tRT.UpdateTestResult(TestResult.Unknown); ModuleHelper.Map_TestResult_Index_Timing(tRT, objT_terminate.GlobalPktIndex, objT_terminate.dStartTime, objCfg.dStartTime);
+                                tRT.UpdateTestResult(TestResult.UNKNOWN); ModuleHelper.Map_TestResult_Index_Timing(tRT, objT_terminate.GlobalPktIndex, objT_terminate.dStartTime, objCfg.dStartTime);
                             }
                             qITest.AddTest(tRT);
                         }
                         else
                         {
                             tRT.UpdateTestDesc("BSUT failed to detach , Tterminate > 28ms");
-                            tRT.UpdateTestResult(TestResult.Fail);
+                            tRT.UpdateTestResult(TestResult.FAIL);
                             qITest.AddTest(tRT);
                         }
 #endregion
                     }
                     else
                     {
-                        tRV.UpdateTestResult(TestResult.Unknown);
+                        tRV.UpdateTestResult(TestResult.UNKNOWN);
                         tRV.UpdateTestDesc("Tester unable to send NEGO packet ,Verify the setup and rerun");
                         qITest.AddTest(tRV);
                     }
@@ -213,30 +213,30 @@ namespace QiDataModel.QITestCasesV_1_3
                         // Finding the packet gives Unknown rather than Fail. Passing requires it
                         // to be absent, which shows the illegal packet replaced it.
                         if(srq_gp_Pkt != null)
-                            QI_T_errorres.UpdateTestResult(TestResult.Unknown);
+                            QI_T_errorres.UpdateTestResult(TestResult.UNKNOWN);
                         else
                         {
-                            QI_T_errorres.UpdateTestResult(TestResult.Pass);
+                            QI_T_errorres.UpdateTestResult(TestResult.PASS);
                             QI_T_errorres.UpdateTestDesc("SRQ/GP packet is replaced with NEGO packet");
                         }
                     }
                     else
                     {
-                        QI_T_errorres.UpdateTestResult(TestResult.Pass);
+                        QI_T_errorres.UpdateTestResult(TestResult.PASS);
                         QI_T_errorres.UpdateTestDesc("Tester havent send SRQ/GP data packet.");
                     }
                     qITest.AddTest(QI_T_errorres);
                 }
                 else
                 {
-                    tRV.UpdateTestResult(TestResult.Unknown);
+                    tRV.UpdateTestResult(TestResult.UNKNOWN);
                     tRV.UpdateTestDesc("Tester unable to send NEGO packet ,Verify the setup and rerun");
                     qITest.AddTest(tRV);
                 }
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error,
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR,
                     testCase.TestId.ToString() + "--> ValidateTest()" + ex);
             }
             // The result is always false. Callers must read the outcome from qITest rather than
@@ -334,7 +334,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Unknown);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.UNKNOWN);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -358,7 +358,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     tmpMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(objAdtqIPhase, MsgType.ADT);
                     if (tmpMsg != null)
                     {
-                        tRV.UpdateTestResult(TestResult.Pass);
+                        tRV.UpdateTestResult(TestResult.PASS);
                         tRV.UpdateTestDesc("Tester sent ADT/7e packet at " + ModuleHelper.FormatTime(tmpMsg.dStartTime));
                         ModuleHelper.Map_TestResult_Index_Timing(tRV, tmpMsg.GlobalPktIndex, tmpMsg.dStartTime, tmpMsg.dStartTime);
                         qITest.AddTest(tRV);
@@ -384,7 +384,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         {
                             // A missing CFG packet makes objT_terminate null; the exception is
                             // caught and logged, and the remaining checks are dropped.
-                            objT_terminate = ObjComm.objhelper.GetExpectedPacketfromPhase(objQI_error_phase, MsgType.CFG);
+                            objT_terminate = ObjComm.objhelper.GetExpectedPacketfromPhase(objQI_error_phase, MsgType.Configuration);
                             ObjComm.objhelper.GetT_terminate(tRT, objT_terminate, tmpMsg);
 
                             objCfg = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.Illegal_Packet, MsgCategory.ExtPkt, 0, objT_terminate.iMsgInd);
@@ -397,21 +397,21 @@ namespace QiDataModel.QITestCasesV_1_3
                             if (diff > max)
                             {
                                 tRT.UpdateTestDesc("BSUT failed to detach within 1min after the start of CFG packet");
-                                tRT.UpdateTestResult(TestResult.Unknown); ModuleHelper.Map_TestResult_Index_Timing(tRT, objT_terminate.GlobalPktIndex, objT_terminate.dStartTime, objCfg.dStartTime);
+                                tRT.UpdateTestResult(TestResult.UNKNOWN); ModuleHelper.Map_TestResult_Index_Timing(tRT, objT_terminate.GlobalPktIndex, objT_terminate.dStartTime, objCfg.dStartTime);
                             }
                             qITest.AddTest(tRT);
                         }
                         else
                         {
                             tRT.UpdateTestDesc("BSUT failed to detach , Tterminate > 28ms");
-                            tRT.UpdateTestResult(TestResult.Fail);
+                            tRT.UpdateTestResult(TestResult.FAIL);
                             qITest.AddTest(tRT);
                         }
 #endregion
                     }
                     else
                     {
-                        tRV.UpdateTestResult(TestResult.Unknown);
+                        tRV.UpdateTestResult(TestResult.UNKNOWN);
                         tRV.UpdateTestDesc("Tester unable to send Auxiliary Data Transport packet ,Verify the setup and rerun");
                         qITest.AddTest(tRV);
                     }
@@ -438,30 +438,30 @@ namespace QiDataModel.QITestCasesV_1_3
                         // Unknown when the packet is still present; Pass only when the ADT packet
                         // replaced it.
                         if(srq_gp_Pkt != null)
-                            QI_T_errorres.UpdateTestResult(TestResult.Unknown);
+                            QI_T_errorres.UpdateTestResult(TestResult.UNKNOWN);
                         else
                         {
-                            QI_T_errorres.UpdateTestResult(TestResult.Pass);
+                            QI_T_errorres.UpdateTestResult(TestResult.PASS);
                             QI_T_errorres.UpdateTestDesc("SRQ/GP packet is replaced with ADT packet");
                         }
                     }
                     else
                     {
-                        QI_T_errorres.UpdateTestResult(TestResult.Pass);
+                        QI_T_errorres.UpdateTestResult(TestResult.PASS);
                         QI_T_errorres.UpdateTestDesc("Tester havent send SRQ/GP data packet.");
                     }
                     qITest.AddTest(QI_T_errorres);
                 }
                 else
                 {
-                    tRV.UpdateTestResult(TestResult.Unknown);
+                    tRV.UpdateTestResult(TestResult.UNKNOWN);
                     tRV.UpdateTestDesc("Tester unable to send Auxiliary Data Transport packet ,Verify the setup and rerun");
                     qITest.AddTest(tRV);
                 }
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error,
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR,
                     testCase.TestId.ToString() + "--> ValidateTest()" + ex);
             }
             // Always returns false; the outcome is carried in qITest.

@@ -138,7 +138,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // An empty list means ExecuteTestcase never captured messages, either because
                     // the test was not selected or because capture failed.
-                    testCase.TestResultObject.UpdateTestResult(TestResult.InvalidTest);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.INVALID_TEST);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", -1);
                 }
             }
@@ -179,7 +179,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 // is used. The loop stops at i > 0, so entry 0 is never examined.
                 for(int i = qIvalidationhelper.QIPhaseControl.Count-1;i>0;i--)
                 {
-                    if(qIvalidationhelper.QIPhaseControl[i].PhaseType == Phase_Type.PowerTransferPhase)
+                    if(qIvalidationhelper.QIPhaseControl[i].PhaseType == Phase_Type.Power_Transfer_Phase)
                     {
                         // The helper is called twice with the same arguments, once to test for a
                         // match and once to keep the result.
@@ -195,7 +195,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 if (negotiationPhaseObj != null)
                 {
                     //Get the Power Transfer Phase
-                    NextPhaseObj = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransferPhase,negotiationPhaseObj.index, 0, MsgType.PowerControl);
+                    NextPhaseObj = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase,negotiationPhaseObj.index, 0, MsgType.PowerControl);
 
 
                     //Verify that tester sent SS instead of SRQ. (verify this by checking length of that packet)
@@ -218,11 +218,11 @@ namespace QiDataModel.QITestCasesV_1_3
                         if (ssvaluemsgelement.DecodedVal == Convert.ToInt32("11100010", 2))
                         {
                             qITestResult.UpdateTestResult(TestResult.Informational);
-                            qITestResult.UpdateTestDesc("Tester sent illegal Signal Strength data packet at " + ModuleHelper.FormatTime(qiMsg6.dStartTime, Units.MilliSec), -1);
+                            qITestResult.UpdateTestDesc("Tester sent illegal Signal Strength data packet at " + ModuleHelper.FormatTime(qiMsg6.dStartTime, Units.MILLI_SEC), -1);
                         }
                         else
                         {
-                            qITestResult.UpdateTestResult(TestResult.InvalidTest);
+                            qITestResult.UpdateTestResult(TestResult.INVALID_TEST);
                             qITestResult.UpdateTestDesc("Tester unable to send illegal Signal Strength data packet.", -1);
                         }
 
@@ -261,7 +261,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                             ObjComm.objhelper.GetT_terminate(qITestResult2, qiMsg, qiMsg6);
                             //Verify that BSUT detach within a minute after the start of CFG packet
-                            QIMsg qiMsg2 = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs,false, MsgType.Conf, MsgCategory.Tester, 0, qiMsg.iMsgInd);
+                            QIMsg qiMsg2 = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs,false, MsgType.Configuration, MsgCategory.Tester, 0, qiMsg.iMsgInd);
                             if (qiMsg2 != null)
                                 ModuleHelper.Map_TestResult_Index_Timing(qITestResult2, qiMsg2.GlobalPktIndex, qiMsg2.dStartTime, qiMsg2.dStopTime);
 
@@ -276,7 +276,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             {
                                 qITestResult2.UpdateTestDesc("BSUT failed to detach within 1min after the start of CFG packet", -1);
                                 // Exceeding the window marks the step InvalidTest, not FAIL.
-                                qITestResult2.UpdateTestResult(TestResult.InvalidTest);
+                                qITestResult2.UpdateTestResult(TestResult.INVALID_TEST);
                             }
                             qITest.AddTest(qITestResult2);
                         }
@@ -291,7 +291,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                         //What if we get an SRQ packet after that?
 
-                        List<QIMsg> qIMsgs2 = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(negotiationPhaseObj.qIMsgs, MsgType.SRQ);
+                        List<QIMsg> qIMsgs2 = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(negotiationPhaseObj.qIMsgs, MsgType.SpecificRequest);
 
                         QIMsg qiMsg3 = null;
                         foreach (QIMsg qiMsg4 in qIMsgs2)
@@ -304,7 +304,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             if (qIMsgElement.DecodedVal == 1.0)
                             {
                                 qiMsg3 = qiMsg4;
-                                qITestResult3.UpdateTestDesc("Tester sent SRQ/gp data packet at " + ModuleHelper.FormatTime(qiMsg3.dStartTime, Units.MilliSec), -1);
+                                qITestResult3.UpdateTestDesc("Tester sent SRQ/gp data packet at " + ModuleHelper.FormatTime(qiMsg3.dStartTime, Units.MILLI_SEC), -1);
                                 ModuleHelper.Map_TestResult_Index_Timing(qITestResult3, qiMsg4.GlobalPktIndex, qiMsg4.dStartTime, qiMsg4.dStopTime);
                                 break;
                             }
@@ -318,20 +318,20 @@ namespace QiDataModel.QITestCasesV_1_3
                             qITestResult3.UpdateTestDesc("SRQ/GP packet is replaced with SS packet", -1);
                         }
                         else
-                            qITestResult3.UpdateTestResult(TestResult.InvalidTest);
+                            qITestResult3.UpdateTestResult(TestResult.INVALID_TEST);
 
                         qITest.AddTest(qITestResult3);
                     }
                     else
                     {
-                        qITestResult.UpdateTestResult(TestResult.InvalidTest);
+                        qITestResult.UpdateTestResult(TestResult.INVALID_TEST);
                         qITestResult.UpdateTestDesc("Tester unable to send SS data packet in place of SRQ packet", -1);
                         qITest.AddTest(qITestResult);
                     }
                 }
                 else
                 {
-                    qITestResult.UpdateTestResult(TestResult.InvalidTest);
+                    qITestResult.UpdateTestResult(TestResult.INVALID_TEST);
                     qITestResult.UpdateTestDesc("BSUT could not enter into Negotiation Phase,Verify the setup and rerun", -1);
                     qITest.AddTest(qITestResult);
                 }
@@ -340,7 +340,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId.ToString() + "--> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId.ToString() + "--> ValidateTest()" + ex);
             }
             return bRetVal;
         }
@@ -352,7 +352,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> statusMessages = new List<StatusMessageElement>();
             // The capture wait treats a single SRQ packet as its completion condition.
-            StatusMessageElement statusMessageElement1 = new StatusMessageElement(MsgType.SRQ, false, 1, MsgDecodedEnum.Status);
+            StatusMessageElement statusMessageElement1 = new StatusMessageElement(MsgType.SpecificRequest, false, 1, MsgDecodedEnum.Status);
             statusMessageElement1.strReceivedExpData = "Tester sent SRQ/GP data packet.";
             statusMessageElement1.strNotreceivedExpData = "Tester yet to send SRQ/GP data packet, please adjust the coil!";
             statusMessages.Add(statusMessageElement1);

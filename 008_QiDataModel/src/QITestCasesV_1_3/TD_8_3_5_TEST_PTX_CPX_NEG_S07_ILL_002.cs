@@ -120,7 +120,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
 
                 #region Test Execution
-                var QIphaseCrossConnection = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.POWER_TRANSFER, 0, 0);
+                var QIphaseCrossConnection = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 0);
                 if (QIphaseCrossConnection != null)
                 {
                     var objdesc_msg = ObjComm.objhelper.GetExpectedPacketfromPhase(QIphaseCrossConnection, MsgType.CS);
@@ -171,7 +171,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         if (QIphasecalibration != null)
                         {
                             // Step 5 : Loop with packets that BSUT sends 
-                            var qiconfigmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(QIphasecalibration, MsgType.CFG);
+                            var qiconfigmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(QIphasecalibration, MsgType.Configuration);
                             //if ( power transfer is terminated with the detach condition (< 8 V)):
                             ObjComm.objhelper.GetT_terminate(BSUT_Shouldnt_detach, qiconfigmsg, objdesc_msg);
                             // When there is no earlier power DESC packet, delta is null and FAIL
@@ -218,7 +218,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     var objprevqiPhase = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.SUSPEND, QIphaseCrossConnection.index);
                     if (objprevqiPhase != null)
                     {
-                        var listdocpkts = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(objprevqiPhase.qIMsgs, MsgType.SRQ);
+                        var listdocpkts = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(objprevqiPhase.qIMsgs, MsgType.SpecificRequest);
                         QIMsg objreported_desc_msg = null;
                         foreach (QIMsg dmsg in listdocpkts)
                         {

@@ -132,7 +132,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 QIPhaseControl objQIphase = null;
                 for (int qindex = qIvalidationhelper.QIPhaseControl.Count - 1; qindex > 0; qindex--)
                 {
-                    if (qIvalidationhelper.QIPhaseControl[qindex].PhaseType == Phase_Type.NEGOTIATION)
+                    if (qIvalidationhelper.QIPhaseControl[qindex].PhaseType == Phase_Type.Negotiation_Phase)
                     {
                         if (ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.SUSPEND, qIvalidationhelper.QIPhaseControl[qindex].index)?.PhaseType == Phase_Type.SUSPEND)
                         {
@@ -145,10 +145,10 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // The renegotiation phase is looked up again, starting from the index of the
                     // SUSPEND phase that was found.
-                    var QInegotiationPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.NEGOTIATION, objQIphase.index, 0);
+                    var QInegotiationPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, objQIphase.index, 0);
                     if (QInegotiationPhase != null)
                     {
-                        var objdesc_msg = ObjComm.objhelper.GetExpectedPacketfromPhase(QInegotiationPhase, MsgType.PCH, 1);
+                        var objdesc_msg = ObjComm.objhelper.GetExpectedPacketfromPhase(QInegotiationPhase, MsgType.PowerControlHoldOff, 1);
                         if (objdesc_msg != null)
                         {
                             var objmsgelement = ObjComm.objhelper.GetQIdecodedElement(objdesc_msg.iMsgElements, MsgDecodedEnum.PAYLOAD_PACKET_BYTE_VALUE);
@@ -170,7 +170,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             qITest.AddTest(SRQ_GPshouldntbepresent);
                             // Step 17: If BSUT is a PTU using preferred method for packet timing, measure and record time from end of PCH packet and start of next packet
 
-                            var Packets = QInegotiationPhase.qIMsgs.FindAll(x => x.msgType == MsgType.PCH);
+                            var Packets = QInegotiationPhase.qIMsgs.FindAll(x => x.msgType == MsgType.PowerControlHoldOff);
                             // Keeps the last PCH packet as the reference for T_terminate. It is
                             // null when the phase has no PCH packet.
                             if (Packets.Count > 0)
@@ -197,7 +197,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             if (QIphasecalibration != null)
                             {
                                 // Step 5 : Loop with packets that BSUT sends 
-                                var qiconfigmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(QIphasecalibration, MsgType.CFG);
+                                var qiconfigmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(QIphasecalibration, MsgType.Configuration);
                                 //if ( power transfer is terminated with the detach condition (< 8 V)):
                                 ObjComm.objhelper.GetT_terminate(BSUT_Shouldnt_detach, qiconfigmsg, objdesc_msg);
                                 // Finds the last power DESC packet before CFG. When none exists,
@@ -236,7 +236,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             }
 
                             // step 11: If SRQ/GP packet is reported by BSUT, terminate power transfer and continue at step 16
-                            var listdocpkts = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(objQIphase.qIMsgs, MsgType.SRQ);
+                            var listdocpkts = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(objQIphase.qIMsgs, MsgType.SpecificRequest);
                             QIMsg objreported_desc_msg = null;
                             foreach (QIMsg dmsg in listdocpkts)
                             {
@@ -307,7 +307,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> ExpectedMsg = new List<StatusMessageElement>();
             StatusMessageElement msg = new StatusMessageElement(
-                            MsgType.PCH,
+                            MsgType.PowerControlHoldOff,
                             false,
                             1,
                             MsgDecodedEnum.NONE,

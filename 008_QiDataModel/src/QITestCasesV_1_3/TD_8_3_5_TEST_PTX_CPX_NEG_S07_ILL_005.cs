@@ -81,17 +81,17 @@ namespace QiDataModel.QITestCasesV_1_3
 
 
                 // Uses the first Negotiation phase in the capture.
-                QIPhaseControl negobeginQIPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation, 0, 0);
+                QIPhaseControl negobeginQIPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, 0, 0);
                 if (negobeginQIPhase!=null)
                 {
-                    QIMsg dsrQImsg = ObjComm.objhelper.GetExpectedPacketfromPhase(negobeginQIPhase, MsgType.DSR, 1);
+                    QIMsg dsrQImsg = ObjComm.objhelper.GetExpectedPacketfromPhase(negobeginQIPhase, MsgType.DataStreamResponse, 1);
                     if(dsrQImsg!=null)
                     {
                         _test_01.UpdateTestResult(TestResult.PASS);
-                        _test_01.UpdateTestDesc("Tester sent DSR packet at " + FormatTime(dsrQImsg.dStartTime, Units.sec),-1);
+                        _test_01.UpdateTestDesc("Tester sent DSR packet at " + FormatTime(dsrQImsg.dStartTime, Units.SEC),-1);
                         ModuleHelper.Map_TestResult_Index_Timing(_test_01, dsrQImsg.GlobalPktIndex, dsrQImsg.dStartTime, dsrQImsg.dStartTime);
                         qITest.AddTest(_test_01);
-                        List<QIMsg> dsrQIMsgs = negobeginQIPhase.qIMsgs.FindAll(x => x.msgType == MsgType.DSR);
+                        List<QIMsg> dsrQIMsgs = negobeginQIPhase.qIMsgs.FindAll(x => x.msgType == MsgType.DataStreamResponse);
 
                         if (dsrQIMsgs.Count > 0)
                         {
@@ -115,7 +115,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             ObjComm.objhelper.GetT_terminate(_test_02, detachQIMsg, dsrQImsg);
                             // A null detach from a Good phase without one throws here and ends
                             // validation through the catch.
-                            QIMsg cfgqiMsg = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.CFG, MsgCategory.PRx, 0, detachQIMsg.iMsgInd);
+                            QIMsg cfgqiMsg = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.Configuration, MsgCategory.PRx, 0, detachQIMsg.iMsgInd);
 
                             double posttime = detachQIMsg.dStartTime;
                             double? pretime = cfgqiMsg?.dStartTime;
@@ -152,7 +152,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     QIPhaseControl prevphase = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Control, negobeginQIPhase.index);
                     if(prevphase!=null)
                     {
-                        List<QIMsg> srqgpQIMsgs = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(prevphase.qIMsgs, MsgType.SRQ);
+                        List<QIMsg> srqgpQIMsgs = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(prevphase.qIMsgs, MsgType.SpecificRequest);
                         QIMsg gppacket = null;
                         foreach (var srqPacket in srqgpQIMsgs)
                         {
@@ -162,7 +162,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             if(reqcode.DecodedVal==1)
                             {
                                 gppacket = srqPacket;
-                                _test_03.UpdateTestDesc("Tester sent SRQ/gp data packet at "+FormatTime(gppacket.dStartTime, Units.sec), -1);
+                                _test_03.UpdateTestDesc("Tester sent SRQ/gp data packet at "+FormatTime(gppacket.dStartTime, Units.SEC), -1);
                                 ModuleHelper.Map_TestResult_Index_Timing(_test_03, gppacket.GlobalPktIndex, gppacket.dStartTime, gppacket.dStopTime);
                                 break;
                             }
@@ -202,7 +202,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> SMEs = new List<StatusMessageElement>();
             // Capture waits for a single DSR element.
-            StatusMessageElement DSR_SME = new StatusMessageElement(MsgType.DSR, false, 1,MsgDecodedEnum.Rsrvd5,null);
+            StatusMessageElement DSR_SME = new StatusMessageElement(MsgType.DataStreamResponse, false, 1,MsgDecodedEnum.Rsrvd5,null);
             DSR_SME.strReceivedExpData = "Tester sent DSR data packet.";
             DSR_SME.strNotreceivedExpData = "Tester yet to send DSR data packet, please adjust the coil!";
             SMEs.Add(DSR_SME);

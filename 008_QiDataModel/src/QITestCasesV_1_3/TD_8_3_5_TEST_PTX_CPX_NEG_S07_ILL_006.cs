@@ -72,24 +72,24 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 // The payload starts with the ADT/1e message type byte followed by the helper's
                 // body for that type.
-                List<byte> payload = new List<byte>() { (byte)MsgType.AUXDATATRANSPORT_1e };
-                payload.AddRange(ObjComm.objhelper.UpdatePayload((int)MsgType.AUXDATATRANSPORT_1e));
+                List<byte> payload = new List<byte>() { (byte)MsgType.ADT_1e };
+                payload.AddRange(ObjComm.objhelper.UpdatePayload((int)MsgType.ADT_1e));
                 ObjComm.objTester.ClearPrevTestCase();
                 //Test Setup - S6
-                ObjComm.StartTestCase_V_1_3(5, CoilType.Primary, SectionID._7_3_OO_Power_Control, false, false, payload);
+                ObjComm.StartTestCase_V_1_3(5, CoilType.PRIMARY, SectionID._7_3_OO_Power_Control, false, false, payload);
                 // Packet-to-packet gap is 78 minus the ADT packet length, so the gap plus the
                 // packet spans 78; a packet length of 18 leaves a 60 gap.
                 ObjComm.objTester.Configurable_PacketTOPacket_timing(78 - (int)ObjComm.QITimingParameters.ADT_1_Pkt_length);
                 //Test Step: 2 - Remove S from T
-                ObjComm.Pol_UserInteractions(TestAction.RemoveCoil, CoilType.Secondary);
+                ObjComm.Pol_UserInteractions(TestAction.RemoveCoil, CoilType.SECONDARY);
                 ObjComm.WaitFor(500);
                 //Test Step: 3 - Place T on S
-                ObjComm.Pol_UserInteractions(TestAction.Placecoil, CoilType.Primary);
+                ObjComm.Pol_UserInteractions(TestAction.Placecoil, CoilType.PRIMARY);
                 // Waits up to the one-minute delay for the ADT/1e status message from
                 // AddStatusMsgs.
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
                 // Only index 0 of this list is validated later.
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.Primary));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PRIMARY));
             }
             ObjComm.Stop_Service(testCase.TestId.ToString());
             return blRetVal;
@@ -144,16 +144,16 @@ namespace QiDataModel.QITestCasesV_1_3
                 QIPhaseControl qIPhaseControlpacket = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.S03_NEG, 0, 0, MsgType.UNDEFINED);
                 if (qIPhaseControlpacket != null)
                 {
-                    qimsg_ADTpacket = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControlpacket, MsgType.AUXDATATRANSPORT_1e, 1);
+                    qimsg_ADTpacket = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControlpacket, MsgType.ADT_1e, 1);
                     if (qimsg_ADTpacket != null)
                     {
-                        qITestResult1.UpdateTestResult(TestResult.Pass);
-                        qITestResult1.UpdateTestDesc("Tester sent ADT/1e packet at " + ModuleHelper.FormatTime(qimsg_ADTpacket.dStartTime, Units.ms));
+                        qITestResult1.UpdateTestResult(TestResult.PASS);
+                        qITestResult1.UpdateTestDesc("Tester sent ADT/1e packet at " + ModuleHelper.FormatTime(qimsg_ADTpacket.dStartTime, Units.MS));
                         ModuleHelper.Map_TestResult_Index_Timing(qITestResult1, qimsg_ADTpacket.GlobalPktIndex, qimsg_ADTpacket.dStartTime,
                             qimsg_ADTpacket.dStartTime);
                         qITest.AddTest(qITestResult1);
                         //Time difference between two consecutive Auxiliary Data Transport packets
-                        List<QIMsg> ADTpackets = qIPhaseControlpacket.qIMsgs.FindAll(x => x.msgType == MsgType.AUXDATATRANSPORT_1e);
+                        List<QIMsg> ADTpackets = qIPhaseControlpacket.qIMsgs.FindAll(x => x.msgType == MsgType.ADT_1e);
                         if (ADTpackets.Count > 0)
                         {
                             // The last ADT/1e packet is the start point for T_terminate, so later
@@ -177,7 +177,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             ObjComm.objhelper.GetT_terminate(qITestResult2, qimsg_loadmodulation, qimsg_ADTpacket);
                             // Finds the receiver configuration packet preceding the power-control
                             // ready packet.
-                            QIMsg qimsg_CFGpacket = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.CONFIGURATION, MsgCategory.PRx, 0, qimsg_loadmodulation.iMsgInd);
+                            QIMsg qimsg_CFGpacket = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.Configuration, MsgCategory.PRx, 0, qimsg_loadmodulation.iMsgInd);
                             // A missing configuration packet yields null, the comparison below is
                             // false, and no detach-time verdict is added.
                             double? dDetachTime = qimsg_loadmodulation.dStartTime - qimsg_CFGpacket?.dStartTime;
@@ -194,7 +194,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         else
                         {
                             qITestResult2.UpdateTestDesc("BSUT failed to detach , Tterminate > 28ms");
-                            qITestResult2.UpdateTestResult(TestResult.Fail);
+                            qITestResult2.UpdateTestResult(TestResult.FAIL);
                         }
                         qITest.AddTest(qITestResult2);
                     }
@@ -220,7 +220,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             if (pDataTrans.DecodedVal == 1)
                             {
                                 qimsg_SRQ_GP_Datapackets_PTU_OR_POT = msg;
-                                qITestResult3.UpdateTestDesc("Tester sent SRQ/gp data packet at " + ModuleHelper.FormatTime(qimsg_SRQ_GP_Datapackets_PTU_OR_POT.dStartTime, Units.ms));
+                                qITestResult3.UpdateTestDesc("Tester sent SRQ/gp data packet at " + ModuleHelper.FormatTime(qimsg_SRQ_GP_Datapackets_PTU_OR_POT.dStartTime, Units.MS));
                                 ModuleHelper.Map_TestResult_Index_Timing(qITestResult3, qimsg_SRQ_GP_Datapackets_PTU_OR_POT.GlobalPktIndex, qimsg_SRQ_GP_Datapackets_PTU_OR_POT.dStartTime,
                                 qimsg_SRQ_GP_Datapackets_PTU_OR_POT.dStartTime);
                                 break;
@@ -234,13 +234,13 @@ namespace QiDataModel.QITestCasesV_1_3
                         }
                         else
                         {
-                            qITestResult3.UpdateTestResult(TestResult.Pass);
+                            qITestResult3.UpdateTestResult(TestResult.PASS);
                             qITestResult3.UpdateTestDesc("SRQ/GP packet is replaced with ADT packet");
                         }
                     }
                     else
                     {
-                        qITestResult3.UpdateTestResult(TestResult.Pass);
+                        qITestResult3.UpdateTestResult(TestResult.PASS);
                         qITestResult3.UpdateTestDesc("Tester havent send SRQ/GP data packet.");
                     }
                     qITest.AddTest(qITestResult3);
@@ -268,7 +268,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> statusMessageElements = new List<StatusMessageElement>();
             // The ADT/1e element drives the progress prompt shown while waiting for the packet.
-            StatusMessageElement statusMessageElemen1 = new StatusMessageElement(MsgType.AUXDATATRANSPORT_1e, false, 1);
+            StatusMessageElement statusMessageElemen1 = new StatusMessageElement(MsgType.ADT_1e, false, 1);
             statusMessageElemen1.strReceivedExpData = "Tester sent ADT/1e data packet.";
             statusMessageElemen1.strNotreceivedExpData = "Tester yet to send ADT/1e data packet, please adjust the coil!";
             statusMessageElements.Add(statusMessageElemen1);

@@ -71,27 +71,27 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 // The first payload byte is the ADT/1o message type; the helper appends the rest
                 // of the packet for that type.
-                List<byte> payload = new List<byte>() { (byte)MsgType.AUXDATATRANSPORT_1o };
-                payload.AddRange(ObjComm.objhelper.UpdatePayload((int)MsgType.AUXDATATRANSPORT_1o));
+                List<byte> payload = new List<byte>() { (byte)MsgType.ADT_1o };
+                payload.AddRange(ObjComm.objhelper.UpdatePayload((int)MsgType.ADT_1o));
                 ObjComm.objTester.ClearPrevTestCase();
                 // The payload handed over here is the packet the tester injects during
                 // negotiation.
-                ObjComm.StartTestCase_V_1_3(5, CoilType.Primary, SectionID._7_3_OO_Power_Control, false, false, payload);
+                ObjComm.StartTestCase_V_1_3(5, CoilType.PRIMARY, SectionID._7_3_OO_Power_Control, false, false, payload);
 
                 // Sets the gap between injected packets so that gap plus the ADT packet length
                 // gives 78; a packet length of 18 leaves a 60 gap.
                 ObjComm.objTester.Configurable_PacketTOPacket_timing(78 - (int)ObjComm.QITimingParameters.ADT_1_Pkt_length);
                 // The secondary is removed and the primary placed only after the timing is set, so
                 // the new session starts with the injected packet already configured.
-                ObjComm.Pol_UserInteractions(TestAction.RemoveCoil, CoilType.Secondary);
+                ObjComm.Pol_UserInteractions(TestAction.RemoveCoil, CoilType.SECONDARY);
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TestAction.Placecoil, CoilType.Primary);
+                ObjComm.Pol_UserInteractions(TestAction.Placecoil, CoilType.PRIMARY);
                 // Waits for up to the one-minute delay, watching for the ADT/1o status message
                 // built by AddStatusMsgs.
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
                 // Only the first helper is read by ValidateTest, so repeated runs append entries
                 // that are never validated.
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.Primary));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PRIMARY));
             }
             ObjComm.Stop_Service(testCase.TestId.ToString());
             return blRetVal;
@@ -149,16 +149,16 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // Only the presence of an ADT/1o packet inside negotiation counts; packets in
                     // other phases are ignored.
-                    qimsg_ADTpacket = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControlpacket, MsgType.AUXDATATRANSPORT_1o, 1);
+                    qimsg_ADTpacket = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControlpacket, MsgType.ADT_1o, 1);
                     if (qimsg_ADTpacket != null)
                     {
-                        qITestResult1.UpdateTestResult(TestResult.Pass);
-                        qITestResult1.UpdateTestDesc("Tester sent ADT/1o packet at " + ModuleHelper.FormatTime(qimsg_ADTpacket.dStartTime, Units.ms));
+                        qITestResult1.UpdateTestResult(TestResult.PASS);
+                        qITestResult1.UpdateTestDesc("Tester sent ADT/1o packet at " + ModuleHelper.FormatTime(qimsg_ADTpacket.dStartTime, Units.MS));
                         ModuleHelper.Map_TestResult_Index_Timing(qITestResult1, qimsg_ADTpacket.GlobalPktIndex, qimsg_ADTpacket.dStartTime,
                             qimsg_ADTpacket.dStartTime);
                         qITest.AddTest(qITestResult1);
                         //Time difference between two consecutive Auxiliary Data Transport packets
-                        List<QIMsg> ADTpackets = qIPhaseControlpacket.qIMsgs.FindAll(x => x.msgType == MsgType.AUXDATATRANSPORT_1o);
+                        List<QIMsg> ADTpackets = qIPhaseControlpacket.qIMsgs.FindAll(x => x.msgType == MsgType.ADT_1o);
                         if (ADTpackets.Count > 0)
                         {
                             // T_terminate is measured from the last ADT packet, not the first, so
@@ -182,7 +182,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             ObjComm.objhelper.GetT_terminate(qITestResult2, qimsg_loadmodulation, qimsg_ADTpacket);
                             // Searches backwards from the power-control ready packet for the
                             // receiver's configuration packet.
-                            QIMsg qimsg_CFGpacket = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.CONFIGURATION, MsgCategory.PRx, 0, qimsg_loadmodulation.iMsgInd);
+                            QIMsg qimsg_CFGpacket = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.Configuration, MsgCategory.PRx, 0, qimsg_loadmodulation.iMsgInd);
                             // If no configuration packet is found the difference is null, and the
                             // comparison below is false, so the one-minute check is silently
                             // skipped.
@@ -200,7 +200,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         else
                         {
                             qITestResult2.UpdateTestDesc("BSUT failed to detach , Tterminate > 28ms");
-                            qITestResult2.UpdateTestResult(TestResult.Fail);
+                            qITestResult2.UpdateTestResult(TestResult.FAIL);
                         }
                         qITest.AddTest(qITestResult2);
                     }
@@ -227,7 +227,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             if(pDataTrans.DecodedVal ==1 )
                             {
                                 qimsg_SRQ_GP_Datapackets_PTU_OR_POT = msg;
-                                qITestResult3.UpdateTestDesc("Tester sent SRQ/gp data packet at " + ModuleHelper.FormatTime(qimsg_SRQ_GP_Datapackets_PTU_OR_POT.dStartTime, Units.ms));
+                                qITestResult3.UpdateTestDesc("Tester sent SRQ/gp data packet at " + ModuleHelper.FormatTime(qimsg_SRQ_GP_Datapackets_PTU_OR_POT.dStartTime, Units.MS));
                                 ModuleHelper.Map_TestResult_Index_Timing(qITestResult3, qimsg_SRQ_GP_Datapackets_PTU_OR_POT.GlobalPktIndex, qimsg_SRQ_GP_Datapackets_PTU_OR_POT.dStartTime,
                                 qimsg_SRQ_GP_Datapackets_PTU_OR_POT.dStartTime);
                                 break;
@@ -240,13 +240,13 @@ namespace QiDataModel.QITestCasesV_1_3
                         }
                         else
                         {
-                            qITestResult3.UpdateTestResult(TestResult.Pass);
+                            qITestResult3.UpdateTestResult(TestResult.PASS);
                             qITestResult3.UpdateTestDesc("SRQ/GP packet is replaced with ADT packet");
                         }
                     }
                     else
                     {
-                        qITestResult3.UpdateTestResult(TestResult.Pass);
+                        qITestResult3.UpdateTestResult(TestResult.PASS);
                         qITestResult3.UpdateTestDesc("Tester havent send SRQ/GP data packet.");
                     }
                     qITest.AddTest(qITestResult3);
@@ -275,7 +275,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> statusMessageElements = new List<StatusMessageElement>();
             // The ADT/1o element is what waitforvalidMsgs watches to report progress to the user.
-            StatusMessageElement statusMessageElemen1 = new StatusMessageElement(MsgType.AUXDATATRANSPORT_1o, false, 1);
+            StatusMessageElement statusMessageElemen1 = new StatusMessageElement(MsgType.ADT_1o, false, 1);
             statusMessageElemen1.strReceivedExpData = "Tester sent ADT/1o data packet.";
             statusMessageElemen1.strNotreceivedExpData = "Tester yet to send ADT/1o data packet, please adjust the coil!";
             statusMessageElements.Add(statusMessageElemen1);

@@ -86,19 +86,19 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // Uses the first Negotiation phase (occurrence 0) counted from the start of the
                 // capture.
-                QIPhaseControl negobeginQIPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation, 0, 0);
+                QIPhaseControl negobeginQIPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, 0, 0);
                 if (negobeginQIPhase != null)
                 {
-                    QIMsg adcQImsg = ObjComm.objhelper.GetExpectedPacketfromPhase(negobeginQIPhase, MsgType.ADC, 1);
+                    QIMsg adcQImsg = ObjComm.objhelper.GetExpectedPacketfromPhase(negobeginQIPhase, MsgType.AuxiliaryDataControl, 1);
                     if (adcQImsg != null)
                     {
                         _test_01.UpdateTestResult(TestResult.PASS);
-                        _test_01.UpdateTestDesc("Tester sent ADC packet at " + FormatTime(adcQImsg.dStartTime, Units.sec), -1);
+                        _test_01.UpdateTestDesc("Tester sent ADC packet at " + FormatTime(adcQImsg.dStartTime, Units.SEC), -1);
                         // Start time is passed for both the start and stop timing, so the mark is
                         // a single point.
                         ModuleHelper.Map_TestResult_Index_Timing(_test_01, adcQImsg.GlobalPktIndex, adcQImsg.dStartTime, adcQImsg.dStartTime);
                         qITest.AddTest(_test_01);
-                        List<QIMsg> adcQIMsgs = negobeginQIPhase.qIMsgs.FindAll(x => x.msgType == MsgType.ADC);
+                        List<QIMsg> adcQIMsgs = negobeginQIPhase.qIMsgs.FindAll(x => x.msgType == MsgType.AuxiliaryDataControl);
 
                         if (adcQIMsgs.Count > 0)
                         {
@@ -125,7 +125,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             ObjComm.objhelper.GetT_terminate(_test_02, detachQIMsg, adcQImsg);
                             // If detachQIMsg is null, this dereference throws and lands in the
                             // catch, which leaves step 2 unrecorded.
-                            QIMsg cfgqiMsg = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.CFG, MsgCategory.PRx, 0, detachQIMsg.iMsgInd);
+                            QIMsg cfgqiMsg = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.Configuration, MsgCategory.PRx, 0, detachQIMsg.iMsgInd);
 
                             double posttime = detachQIMsg.dStartTime;
                             double? pretime = cfgqiMsg?.dStartTime;
@@ -164,7 +164,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     QIPhaseControl prevphase = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Control, negobeginQIPhase.index);
                     if (prevphase != null)
                     {
-                        List<QIMsg> srqgpQIMsgs = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(prevphase.qIMsgs, MsgType.SRQ);
+                        List<QIMsg> srqgpQIMsgs = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(prevphase.qIMsgs, MsgType.SpecificRequest);
                         QIMsg gppacket = null;
                         foreach (var srqPacket in srqgpQIMsgs)
                         {
@@ -174,7 +174,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             if (reqcode.DecodedVal == 1)
                             {
                                 gppacket = srqPacket;
-                                _test_03.UpdateTestDesc("Tester sent SRQ/gp data packet at " + FormatTime(gppacket.dStartTime, Units.sec), -1);
+                                _test_03.UpdateTestDesc("Tester sent SRQ/gp data packet at " + FormatTime(gppacket.dStartTime, Units.SEC), -1);
                                 ModuleHelper.Map_TestResult_Index_Timing(_test_03, gppacket.GlobalPktIndex, gppacket.dStartTime, gppacket.dStartTime);
                                 break;
                             }
@@ -217,7 +217,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> SMEs = new List<StatusMessageElement>();
             // Only one ADC element is awaited before capture ends; 1 is the element count.
-            StatusMessageElement USE_SME = new StatusMessageElement(MsgType.ADC, false, 1,MsgDecodedEnum.Rsrvd5,null);
+            StatusMessageElement USE_SME = new StatusMessageElement(MsgType.AuxiliaryDataControl, false, 1,MsgDecodedEnum.Rsrvd5,null);
             USE_SME.strReceivedExpData = "Tester sent ADC data packet.";
             USE_SME.strNotreceivedExpData = "Tester yet to send ADC data packet, please adjust the coil!";
             SMEs.Add(USE_SME);

@@ -185,7 +185,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             ObjComm.objhelper.GetT_terminate(T_terminate, Tterm, Tx_AuxMsg);
 
                             //Check for 1Minute detach afterwards, refer D-PFT-CITRH PP52
-                            QIMsg FinalCFGpkt = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.CONFIGURATION, MsgCategory.COMMON_PACKETS, 0, Tterm.iMsgInd);
+                            QIMsg FinalCFGpkt = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.Configuration, MsgCategory.COMMON_PACKETS, 0, Tterm.iMsgInd);
                             // A missing CFG packet yields null and the comparison false, so no
                             // failure is set; the limit is 60 seconds, for example 45 s passes and
                             // 61 s fails.
@@ -270,7 +270,7 @@ namespace QiDataModel.QITestCasesV_1_3
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Log, testCase.TestId.ToString() + "--> ValidateTest()" + ex.ToString());
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.LOG, testCase.TestId.ToString() + "--> ValidateTest()" + ex.ToString());
             }
 
             return bRetVal;

@@ -140,7 +140,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 if (CurQIphase != null)
                 {
-                    QIMsg Tx_AuxMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(CurQIphase, MsgType.Auxillary_Data_Transport_2o, 1);
+                    QIMsg Tx_AuxMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(CurQIphase, MsgType.ADT_2o, 1);
 
                     if (Tx_AuxMsg != null)
                     {
@@ -148,7 +148,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         Auxpkttest.UpdateTestDesc("Tester sent ADT/2o packet at " + ModuleHelper.FormatTime(Tx_AuxMsg.dStartTime));
                         ModuleHelper.Map_TestResult_Index_Timing(Auxpkttest, Tx_AuxMsg.GlobalPktIndex, Tx_AuxMsg.dStartTime, Tx_AuxMsg.dStartTime);
                         qITest.AddTest(Auxpkttest);
-                        List<QIMsg> Tx_ADT = CurQIphase.qIMsgs.FindAll(x => x.msgType == MsgType.Auxillary_Data_Transport_2o);
+                        List<QIMsg> Tx_ADT = CurQIphase.qIMsgs.FindAll(x => x.msgType == MsgType.ADT_2o);
                         
                         // Considering tester sent one ADT packet here
                         if(Tx_ADT.Count > 0)
@@ -183,7 +183,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             ObjComm.objhelper.GetT_terminate(T_terminate, Tterm, Tx_AuxMsg);
 
                             //Check for 1Minute detach afterwards, refer D-PFT-CITRH PP52
-                            QIMsg FinalCFGpkt = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.CONFIGURATION, MsgCategory.COMMON_PACKETS, 0, Tterm.iMsgInd);
+                            QIMsg FinalCFGpkt = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.Configuration, MsgCategory.COMMON_PACKETS, 0, Tterm.iMsgInd);
                             // A null CFG packet makes the lifted subtraction null and the
                             // comparison false, so no failure is recorded; the threshold is in
                             // seconds, for example 75 s between CFG and termination exceeds 60.
@@ -268,7 +268,7 @@ namespace QiDataModel.QITestCasesV_1_3
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Log, testCase.TestId.ToString() + "--> ValidateTest()" + ex.ToString());
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.LOG, testCase.TestId.ToString() + "--> ValidateTest()" + ex.ToString());
             }
 
             return bRetVal;
@@ -281,7 +281,7 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> statusMessageElements = new List<StatusMessageElement>();
-            StatusMessageElement T1sttestmsgs = new StatusMessageElement(MsgType.Auxillary_Data_Transport_2o, false, 1, MsgDecodedEnum.Data_0);
+            StatusMessageElement T1sttestmsgs = new StatusMessageElement(MsgType.ADT_2o, false, 1, MsgDecodedEnum.Data_0);
             T1sttestmsgs.strReceivedExpData = "Tester sent ADT/2o data packet.";
             T1sttestmsgs.strNotreceivedExpData = "Tester yet to send ADT/2o data packet, please adjust the coil!";
             statusMessageElements.Add(T1sttestmsgs);

@@ -113,7 +113,7 @@ namespace QiDataModel.QITestCasesV_1_3
         QITestResult qISRQ = new QITestResult("TD_8_3_5 : Verify SRQ/GP packet", 3);
         QITestResult qIConsecutiveADT_3_pkt = new QITestResult("TD_8_3_5 : Verify timing of consecutive ADT packets", 4);
 
-        Phase_Type eSubtest1 = Phase_Type.Ping;
+        Phase_Type eSubtest1 = Phase_Type.Ping_Phase;
         QIPhaseControl qiphasesubtest3 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, eSubtest1);
         if (qiphasesubtest3 != null)
         {

@@ -114,7 +114,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.TST_FAIL);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", -1);
                 }
 
@@ -152,7 +152,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             #region TEST_RESULT_1 TEST_STEP_3
                             // Step 1 is left inconclusive even when the packet is found; it
                             // records only that the packet was sent.
-                            QITstep1.UpdateTestResult(TestResult.TST_INCONCLUSIVE);
+                            QITstep1.UpdateTestResult(TestResult.INCONCLUSIVE);
                             QITstep1.UpdateTestDesc($"Tester sent ADT/4o packet at {ModuleHelper.FormatTime(qIMsg.dStartTime)}");
                             ModuleHelper.Map_TestResult_Index_Timing(QITstep1, qIMsg.GlobalPktIndex, qIMsg.dStartTime, qIMsg.dStopTime);
                             qITest.AddTest(QITstep1);
@@ -204,7 +204,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 if (_timeout > maxTimeout)
                                 {
                                     QITstep2.UpdateTestDesc("BSUT failed to detach within 1min after the start of CFG packet");
-                                    QITstep2.UpdateTestResult(TestResult.TST_FAIL);
+                                    QITstep2.UpdateTestResult(TestResult.FAIL);
                                     ModuleHelper.Map_TestResult_Index_Timing(QITstep2, qIMsg1.GlobalPktIndex,qIMsg1.dStartTime, _Posttx.dStartTime);
                                 }
                                 qITest.AddTest(QITstep2);
@@ -220,7 +220,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         else
                         {
                             #region TEST_RESULT_1 TEST_STEP_3
-                            QITstep1.UpdateTestResult(TestResult.TST_FAIL);
+                            QITstep1.UpdateTestResult(TestResult.FAIL);
                             QITstep1.UpdateTestDesc($"Tester unable to send Auxiliary Data Transport packet ,Verify the setup and rerun");
                             qITest.AddTest(QITstep1);
                             #endregion
@@ -228,7 +228,7 @@ namespace QiDataModel.QITestCasesV_1_3
                       ;
                         // The SRQ search uses the Negotiation phase before the RPP phase, and it
                         // runs whether or not an ADT/4o was found.
-                        QIPhaseControl qIPhaseControlnxt = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation, qIPhaseControl.index);
+                        QIPhaseControl qIPhaseControlnxt = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, qIPhaseControl.index);
                         if (qIPhaseControlnxt != null)
                         {
                             #region STEP_5
@@ -251,16 +251,16 @@ namespace QiDataModel.QITestCasesV_1_3
                             }
                             if (qIMsg1 == null)
                             {
-                                QITstep3.UpdateTestResult(TestResult.TST_INCONCLUSIVE);
+                                QITstep3.UpdateTestResult(TestResult.INCONCLUSIVE);
                                 QITstep3.UpdateTestDesc("SRQ/GP packet is replaced with ADT packet");
                             }
                             else
-                                QITstep3.UpdateTestResult(TestResult.TST_FAIL);
+                                QITstep3.UpdateTestResult(TestResult.FAIL);
                             #endregion STEP_5
                         }
                         else
                         {
-                            QITstep3.UpdateTestResult(TestResult.TST_INCONCLUSIVE);
+                            QITstep3.UpdateTestResult(TestResult.INCONCLUSIVE);
                             QITstep3.UpdateTestDesc("Tester havent send SRQ/GP data packet.");
                         }
                         qITest.AddTest(QITstep3);
@@ -268,7 +268,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     else
                     {
                         #region TEST_RESULT_1 TEST_STEP_3
-                        QITstep1.UpdateTestResult(TestResult.TST_FAIL);
+                        QITstep1.UpdateTestResult(TestResult.FAIL);
                         QITstep1.UpdateTestDesc($"Tester unable to send Auxiliary Data Transport packet ,Verify the setup and rerun");
                         qITest.AddTest(QITstep1);
                         #endregion

@@ -134,15 +134,15 @@ namespace QiDataModel.QITestCasesV_1_3
                     {
                         // The first CFG packet only confirms the stimulus, which gives UNKNOWN.
                         // Its marker spans from the start to the stop of that one packet.
-                        QIMsg qiCFGPkt = ObjComm.objhelper.GetExpectedPacketfromPhase(objidentConfigPhase, MsgType.CFG_Pkt_P_8_type_81, 1);
+                        QIMsg qiCFGPkt = ObjComm.objhelper.GetExpectedPacketfromPhase(objidentConfigPhase, MsgType.Configuration, 1);
                         if (qiCFGPkt != null)
                         {
                             ObjPkt_CFG.UpdateTestResult(TestResult.UNKNOWN);
-                            ObjPkt_CFG.UpdateTestDesc("Tester sent CFG packet at " + ModuleHelper.FormatTime(qiCFGPkt.dStartTime, Units.us));
+                            ObjPkt_CFG.UpdateTestDesc("Tester sent CFG packet at " + ModuleHelper.FormatTime(qiCFGPkt.dStartTime, Units.US));
                             ModuleHelper.Map_TestResult_Index_Timing(ObjPkt_CFG, qiCFGPkt.GlobalPktIndex, qiCFGPkt.dStartTime, qiCFGPkt.dStopTime);
                             qITest.AddTest(ObjPkt_CFG);
 
-                            List<QIMsg> lstCFG = objidentConfigPhase.qIMsgs.FindAll(x => x.msgType == MsgType.CFG_Pkt_P_8_type_81);
+                            List<QIMsg> lstCFG = objidentConfigPhase.qIMsgs.FindAll(x => x.msgType == MsgType.Configuration);
                             if (lstCFG.Count > 0)
                             {
                                 // T_terminate is then measured from the last CFG repeat.
@@ -166,13 +166,13 @@ namespace QiDataModel.QITestCasesV_1_3
                             QIPhaseControl objTerminatePhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Termination, objidentConfigPhase.index, 1, MsgType._MC_ALL);
                             if (objTerminatePhase != null)
                             {
-                                QIMsg qiChargeStatus = ObjComm.objhelper.GetExpectedPacketfromPhase(objTerminatePhase, MsgType.ChargeStatusPkt, 1);
+                                QIMsg qiChargeStatus = ObjComm.objhelper.GetExpectedPacketfromPhase(objTerminatePhase, MsgType.CHARGE_STATUS, 1);
                                 ObjComm.objhelper.GetT_terminate(ObjTerminate, qiChargeStatus, qiCFGPkt);
 
                                 // This may find the injected CFG packet itself. If none is found,
                                 // the null difference makes the comparison false and no FAIL is
                                 // raised.
-                                QIMsg qiDetcPhone = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.CFG_Pkt_P_8_type_81, MsgCategory.Transmitter, 0,  qiChargeStatus.iMsgInd);
+                                QIMsg qiDetcPhone = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.Configuration, MsgCategory.Transmitter, 0,  qiChargeStatus.iMsgInd);
                                 var iterminatetime = qiChargeStatus.dStartTime - qiDetcPhone?.dStartTime;
                                 var maxterminalTime = 60;
 
@@ -206,7 +206,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             if (s_flag.DecodedVal == (double)TestcaseEnums.enablest)
                             {
                                 _QICFGPkt = _msg;
-                                ObjSRQGP.UpdateTestDesc("Tester sent SRQ/gp data packet at " + ModuleHelper.FormatTime(_QICFGPkt.dStartTime, Units.us));
+                                ObjSRQGP.UpdateTestDesc("Tester sent SRQ/gp data packet at " + ModuleHelper.FormatTime(_QICFGPkt.dStartTime, Units.US));
                                 ModuleHelper.Map_TestResult_Index_Timing(ObjSRQGP, _QICFGPkt.GlobalPktIndex, _QICFGPkt.dStartTime, _QICFGPkt.dStartTime);
                                 break;
                             }
@@ -256,7 +256,7 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> lstStatusMsgs = new List<StatusMessageElement>();
-            StatusMessageElement Tester_txCFGpacket = new StatusMessageElement(MsgType.CFG_Pkt_P_8_type_81, false, 1, MsgDecodedEnum.ILLEGAL, null);
+            StatusMessageElement Tester_txCFGpacket = new StatusMessageElement(MsgType.Configuration, false, 1, MsgDecodedEnum.ILLEGAL, null);
             Tester_txCFGpacket.strReceivedExpData = "Tester sent CFG data packet.";
             Tester_txCFGpacket.strNotreceivedExpData = "Tester yet to send CFG data packet, please adjust the coil!";
             lstStatusMsgs.Add(Tester_txCFGpacket);

@@ -90,8 +90,8 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 List<byte> lstMessage = new List<byte>();
                 // The type byte comes first, followed by the payload built for ADT/5e.
-                lstMessage.Add((byte)MsgType.AuxDataPkt_5e);
-                lstMessage.AddRange(ObjComm.objhelper.UpdatePayload(Convert.ToInt32(MsgType.AuxDataPkt_5e)));
+                lstMessage.Add((byte)MsgType.ADT_56);
+                lstMessage.AddRange(ObjComm.objhelper.UpdatePayload(Convert.ToInt32(MsgType.ADT_56)));
 
                 ObjComm.objTester.ClearPrevTestCase();
                 // The receiver is configured as an incapable CPP, so auxiliary data should not be
@@ -141,7 +141,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.NotCompleted);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.NOT_COMPLETED);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -170,15 +170,15 @@ namespace QiDataModel.QITestCasesV_1_3
                 if (qIOC1 != null)
                 {
                     /*[TEST CASE 1]- Verify Auxiliary Data Transport/5e packets. */
-                    QIMsg qmADT5e = ObjComm.objhelper.GetExpectedPacketfromPhase(qIOC1, MsgType.AuxDataPkt_5e); /*FETCH ADT/5E PACKET*/
+                    QIMsg qmADT5e = ObjComm.objhelper.GetExpectedPacketfromPhase(qIOC1, MsgType.ADT_56); /*FETCH ADT/5E PACKET*/
                     if (qmADT5e != null)
                     {
-                        Test_ADT5oDataPacket.UpdateTestResult(TestResult.Pass);
-                        Test_ADT5oDataPacket.UpdateTestDesc("Tester sent ADT/5e packet at " + ModuleHelper.FormatTime(qmADT5e.dStartTime, Units.ms));
+                        Test_ADT5oDataPacket.UpdateTestResult(TestResult.PASS);
+                        Test_ADT5oDataPacket.UpdateTestDesc("Tester sent ADT/5e packet at " + ModuleHelper.FormatTime(qmADT5e.dStartTime, Units.MS));
                         ModuleHelper.Map_TestResult_Index_Timing(Test_ADT5oDataPacket, qmADT5e.GlobalPktIndex, qmADT5e.dStartTime, qmADT5e.dStopTime);
                         qITest.AddTest(Test_ADT5oDataPacket);
 
-                        List<QIMsg> Lstadtpckts = qIOC1.qIMsgs.FindAll(x => x.msgType == MsgType.AuxDataPkt_5e);
+                        List<QIMsg> Lstadtpckts = qIOC1.qIMsgs.FindAll(x => x.msgType == MsgType.ADT_56);
                         if (Lstadtpckts.Count>0)
                         {
                             qmADT5e = Lstadtpckts.Last();
@@ -193,15 +193,15 @@ namespace QiDataModel.QITestCasesV_1_3
                         qITest.AddTest(Test_VerifyconsecutivepktTiming);
                         // If no power transfer phase follows the monitoring phase, T_terminate is
                         // graded Fail.
-                        QIPhaseControl qICOMM1 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer, qIOC1.index, 1);
+                        QIPhaseControl qICOMM1 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, qIOC1.index, 1);
 
                         if (qICOMM1 != null)
                         {
-                            QIMsg qmCFG1 = ObjComm.objhelper.GetExpectedPacketfromPhase(qICOMM1, MsgType.ConfigurationPkt); /*FETCH CONFIGURATION PACKET*/
+                            QIMsg qmCFG1 = ObjComm.objhelper.GetExpectedPacketfromPhase(qICOMM1, MsgType.Configuration); /*FETCH CONFIGURATION PACKET*/
                             // qmADT5e now holds the last captured ADT/5e packet, or null, so
                             // T_terminate is measured from the final ADT packet.
                             ObjComm.objhelper.GetT_terminate(Test_MeasurementOfTterminate, qmCFG1, qmADT5e);
-                            QIMsg qmCFG2 = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.EndpowerTransferPkt, MsgCategory.CommandPkts, 0, qmCFG1.iMsgInd);
+                            QIMsg qmCFG2 = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.EndPowerTransfer, MsgCategory.CommandPkts, 0, qmCFG1.iMsgInd);
                             double dCFGStart = qmCFG1.dStartTime;
                             double? dCMDStart = qmCFG2?.dStartTime;
                             double? dTdetach = (dCFGStart - dCMDStart); /*NEEDS TO BE < 1min*/
@@ -211,7 +211,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             if (dTdetach > 60 && dTdetach.HasValue)
                             {
                                 Test_MeasurementOfTterminate.UpdateTestDesc("BSUT failed to detach within 1min after the start of CFG packet");
-                                Test_MeasurementOfTterminate.UpdateTestResult(TestResult.NotCompleted);
+                                Test_MeasurementOfTterminate.UpdateTestResult(TestResult.NOT_COMPLETED);
                                 ModuleHelper.Map_TestResult_Index_Timing(Test_MeasurementOfTterminate, qmCFG1.GlobalPktIndex, qmCFG1.dStartTime, qmCFG2.dStartTime);
                             }
                             qITest.AddTest(Test_MeasurementOfTterminate);
@@ -220,14 +220,14 @@ namespace QiDataModel.QITestCasesV_1_3
                         else
                         {
                             Test_MeasurementOfTterminate.UpdateTestDesc("BSUT failed to detach , Tterminate > 28ms");
-                            Test_MeasurementOfTterminate.UpdateTestResult(TestResult.Fail);
+                            Test_MeasurementOfTterminate.UpdateTestResult(TestResult.FAIL);
                             qITest.AddTest(Test_MeasurementOfTterminate);
                         }
 
                     }
                     else
                     {
-                        Test_ADT5oDataPacket.UpdateTestResult(TestResult.NotCompleted);
+                        Test_ADT5oDataPacket.UpdateTestResult(TestResult.NOT_COMPLETED);
                         Test_ADT5oDataPacket.UpdateTestDesc("Tester unable to send Auxiliary Data Transport packet ,Verify the setup and rerun");
                         qITest.AddTest(Test_ADT5oDataPacket);
                     }
@@ -247,7 +247,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             {
                                 /*ITS SRQ/GP*/
                                 qILcom = qIm;
-                                Test_SRQGPData.UpdateTestDesc("Tester sent SRQ/gp data packet at " + ModuleHelper.FormatTime(qILcom.dStartTime, Units.ms));
+                                Test_SRQGPData.UpdateTestDesc("Tester sent SRQ/gp data packet at " + ModuleHelper.FormatTime(qILcom.dStartTime, Units.MS));
                                 ModuleHelper.Map_TestResult_Index_Timing(Test_SRQGPData, qILcom.GlobalPktIndex, qILcom.dStartTime, qILcom.dStopTime);
                                 break;
                             }
@@ -255,24 +255,24 @@ namespace QiDataModel.QITestCasesV_1_3
                         // Finding an SRQ/GP is graded NotCompleted. Its absence passes because ADT
                         // packets are expected to take its place.
                         if (qILcom != null)
-                            Test_SRQGPData.UpdateTestResult(TestResult.NotCompleted);
+                            Test_SRQGPData.UpdateTestResult(TestResult.NOT_COMPLETED);
                         else
                         {
-                            Test_SRQGPData.UpdateTestResult(TestResult.Pass);
+                            Test_SRQGPData.UpdateTestResult(TestResult.PASS);
                             Test_SRQGPData.UpdateTestDesc("SRQ/GP packet is replaced with ADT packet");
                         }
 
                     }
                     else
                     {
-                        Test_SRQGPData.UpdateTestResult(TestResult.Pass);
+                        Test_SRQGPData.UpdateTestResult(TestResult.PASS);
                         Test_SRQGPData.UpdateTestDesc("Tester havent send SRQ/GP data packet.");
                     }
                     qITest.AddTest(Test_SRQGPData);
                 }
                 else
                 {
-                    Test_ADT5oDataPacket.UpdateTestResult(TestResult.NotCompleted);
+                    Test_ADT5oDataPacket.UpdateTestResult(TestResult.NOT_COMPLETED);
                     Test_ADT5oDataPacket.UpdateTestDesc("Tester unable to send Auxiliary Data Transport packet ,Verify the setup and rerun");
                     qITest.AddTest(Test_ADT5oDataPacket);
                 }
@@ -292,7 +292,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> lstMsgsElements = new List<StatusMessageElement>();
             // A single expected element: the ADT/5e packet, counted once.
-            StatusMessageElement smElements_ADT = new StatusMessageElement(MsgType.AuxDataPkt_5e, false, 1);
+            StatusMessageElement smElements_ADT = new StatusMessageElement(MsgType.ADT_56, false, 1);
             smElements_ADT.strReceivedExpData = "Tester sent ADT/5e data packet.";
             smElements_ADT.strNotreceivedExpData = "Tester yet to send ADT/5e data packet, please adjust the coil!";
             lstMsgsElements.Add(smElements_ADT);

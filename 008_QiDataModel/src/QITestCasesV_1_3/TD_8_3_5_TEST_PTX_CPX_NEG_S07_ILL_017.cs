@@ -92,8 +92,8 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 List<byte> lstMessage = new List<byte>();
                 // The first byte is the packet type and the payload for that type follows it.
-                lstMessage.Add((byte)MsgType.AuxDataPkt_5o);
-                lstMessage.AddRange(ObjComm.objhelper.UpdatePayload(Convert.ToInt32(MsgType.AuxDataPkt_5o)));
+                lstMessage.Add((byte)MsgType.ADT_5o);
+                lstMessage.AddRange(ObjComm.objhelper.UpdatePayload(Convert.ToInt32(MsgType.ADT_5o)));
 
                 ObjComm.objTester.ClearPrevTestCase();
                 // The receiver is configured as an incapable CPP, so the transmitter should not
@@ -146,7 +146,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.NotCompleted);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.NOT_COMPLETED);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -175,15 +175,15 @@ namespace QiDataModel.QITestCasesV_1_3
                 if (qIOC1 != null)
                 {
                     /*[TEST CASE 1]- Verify Auxiliary Data Transport/5o packets. */
-                    QIMsg qmADT5o = ObjComm.objhelper.GetExpectedPacketfromPhase(qIOC1, MsgType.AuxDataPkt_5o); /*FETCH ADT/5O PACKET*/
+                    QIMsg qmADT5o = ObjComm.objhelper.GetExpectedPacketfromPhase(qIOC1, MsgType.ADT_5o); /*FETCH ADT/5O PACKET*/
                     if (qmADT5o != null)
                     {
-                        Test_ADT5oDataPacket.UpdateTestResult(TestResult.Pass);
-                        Test_ADT5oDataPacket.UpdateTestDesc("Tester sent ADT/5o packet at " + ModuleHelper.FormatTime(qmADT5o.dStartTime, Units.ms));
+                        Test_ADT5oDataPacket.UpdateTestResult(TestResult.PASS);
+                        Test_ADT5oDataPacket.UpdateTestDesc("Tester sent ADT/5o packet at " + ModuleHelper.FormatTime(qmADT5o.dStartTime, Units.MS));
                         ModuleHelper.Map_TestResult_Index_Timing(Test_ADT5oDataPacket, qmADT5o.GlobalPktIndex, qmADT5o.dStartTime, qmADT5o.dStopTime);
                         qITest.AddTest(Test_ADT5oDataPacket);
 
-                        List<QIMsg> Lstadtpckts = qIOC1.qIMsgs.FindAll(x => x.msgType == MsgType.AuxDataPkt_5o);
+                        List<QIMsg> Lstadtpckts = qIOC1.qIMsgs.FindAll(x => x.msgType == MsgType.ADT_5o);
                         if (Lstadtpckts.Count > 0)
                         {
                             qmADT5o = Lstadtpckts.Last();
@@ -202,16 +202,16 @@ namespace QiDataModel.QITestCasesV_1_3
                         // Looks for a power transfer phase after the monitoring phase. If there is
                         // none, the transmitter is taken to have ended power transfer too late,
                         // and the result is Fail.
-                        QIPhaseControl qICOMM1 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer, qIOC1.index, 1);
+                        QIPhaseControl qICOMM1 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, qIOC1.index, 1);
 
                         if (qICOMM1 != null)
                         {
-                            QIMsg qmCFG1 = ObjComm.objhelper.GetExpectedPacketfromPhase(qICOMM1, MsgType.ConfigurationPkt); /*FETCH CONFIGURATION PACKET*/
+                            QIMsg qmCFG1 = ObjComm.objhelper.GetExpectedPacketfromPhase(qICOMM1, MsgType.Configuration); /*FETCH CONFIGURATION PACKET*/
                             // qmADT5o now holds the last captured ADT packet, or null, so
                             // T_terminate is measured from the final ADT packet rather than the
                             // first one found.
                             ObjComm.objhelper.GetT_terminate(Test_MeasurementOfTterminate, qmCFG1, qmADT5o);
-                            QIMsg qmCFG2 = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.EndpowerTransferPkt, MsgCategory.CommandPkts, 0, qmCFG1.iMsgInd);
+                            QIMsg qmCFG2 = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.EndPowerTransfer, MsgCategory.CommandPkts, 0, qmCFG1.iMsgInd);
                             double dCFGStart = qmCFG1.dStartTime;
                             double? dCMDStart = qmCFG2?.dStartTime;
                             double? dTdetach = (dCFGStart - dCMDStart); /*NEEDS TO BE < 1min*/
@@ -221,7 +221,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             if (dTdetach > 60 && dTdetach.HasValue)
                             {
                                 Test_MeasurementOfTterminate.UpdateTestDesc("BSUT failed to detach within 1min after the start of CFG packet");
-                                Test_MeasurementOfTterminate.UpdateTestResult(TestResult.NotCompleted);
+                                Test_MeasurementOfTterminate.UpdateTestResult(TestResult.NOT_COMPLETED);
                                 ModuleHelper.Map_TestResult_Index_Timing(Test_MeasurementOfTterminate, qmCFG1.GlobalPktIndex, qmCFG1.dStartTime, qmCFG2.dStartTime);
                             }
                             qITest.AddTest(Test_MeasurementOfTterminate);
@@ -230,14 +230,14 @@ namespace QiDataModel.QITestCasesV_1_3
                         else
                         {
                             Test_MeasurementOfTterminate.UpdateTestDesc("BSUT failed to detach , Tterminate > 28ms");
-                            Test_MeasurementOfTterminate.UpdateTestResult(TestResult.Fail);
+                            Test_MeasurementOfTterminate.UpdateTestResult(TestResult.FAIL);
                             qITest.AddTest(Test_MeasurementOfTterminate);
                         }
 
                     }
                     else
                     {
-                        Test_ADT5oDataPacket.UpdateTestResult(TestResult.NotCompleted);
+                        Test_ADT5oDataPacket.UpdateTestResult(TestResult.NOT_COMPLETED);
                         Test_ADT5oDataPacket.UpdateTestDesc("Tester unable to send Auxiliary Data Transport packet ,Verify the setup and rerun");
                         qITest.AddTest(Test_ADT5oDataPacket);
                     }
@@ -257,7 +257,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             {
                                 /*ITS SRQ/GP*/
                                 qILcom = qIm;
-                                Test_SRQGPData.UpdateTestDesc("Tester sent SRQ/gp data packet at " + ModuleHelper.FormatTime(qILcom.dStartTime, Units.ms));
+                                Test_SRQGPData.UpdateTestDesc("Tester sent SRQ/gp data packet at " + ModuleHelper.FormatTime(qILcom.dStartTime, Units.MS));
                                 ModuleHelper.Map_TestResult_Index_Timing(Test_SRQGPData, qILcom.GlobalPktIndex, qILcom.dStartTime, qILcom.dStopTime);
                                 break;
                             }
@@ -266,24 +266,24 @@ namespace QiDataModel.QITestCasesV_1_3
                         // asked for it, which is graded NotCompleted. Its absence passes because
                         // ADT packets are expected to take its place.
                         if (qILcom != null)
-                            Test_SRQGPData.UpdateTestResult(TestResult.NotCompleted);
+                            Test_SRQGPData.UpdateTestResult(TestResult.NOT_COMPLETED);
                         else
                         {
-                            Test_SRQGPData.UpdateTestResult(TestResult.Pass);
+                            Test_SRQGPData.UpdateTestResult(TestResult.PASS);
                             Test_SRQGPData.UpdateTestDesc("SRQ/GP packet is replaced with ADT packet");
                         }
 
                     }
                     else
                     {
-                        Test_SRQGPData.UpdateTestResult(TestResult.Pass);
+                        Test_SRQGPData.UpdateTestResult(TestResult.PASS);
                         Test_SRQGPData.UpdateTestDesc("Tester havent send SRQ/GP data packet.");
                     }
                     qITest.AddTest(Test_SRQGPData);
                 }
                 else
                 {
-                    Test_ADT5oDataPacket.UpdateTestResult(TestResult.NotCompleted);
+                    Test_ADT5oDataPacket.UpdateTestResult(TestResult.NOT_COMPLETED);
                     Test_ADT5oDataPacket.UpdateTestDesc("Tester unable to send Auxiliary Data Transport packet ,Verify the setup and rerun");
                     qITest.AddTest(Test_ADT5oDataPacket);
                 }
@@ -303,7 +303,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> lstMsgsElements = new List<StatusMessageElement>();
             // A single expected element: the ADT/5o packet, counted once.
-            StatusMessageElement smElements_ADT = new StatusMessageElement(MsgType.AuxDataPkt_5o, false, 1);
+            StatusMessageElement smElements_ADT = new StatusMessageElement(MsgType.ADT_5o, false, 1);
             smElements_ADT.strReceivedExpData = "Tester sent ADT/5o data packet.";
             smElements_ADT.strNotreceivedExpData = "Tester yet to send ADT/5o data packet, please adjust the coil!";
             lstMsgsElements.Add(smElements_ADT);

@@ -125,7 +125,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Fail);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -167,9 +167,9 @@ namespace QiDataModel.QITestCasesV_1_3
                     {
                         // The lookup is repeated on the next line rather than stored; the ?. makes
                         // a null result count as "not found".
-                        if (ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.NEGOTIATION, qIvalidationhelper.QIPhaseControl[i].index)?.PhaseType == Phase_Type.NEGOTIATION)
+                        if (ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, qIvalidationhelper.QIPhaseControl[i].index)?.PhaseType == Phase_Type.Negotiation_Phase)
                         {
-                            qiphase_NEG = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.NEGOTIATION, qIvalidationhelper.QIPhaseControl[i].index);
+                            qiphase_NEG = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, qIvalidationhelper.QIPhaseControl[i].index);
                             break;
                         }
                     }
@@ -183,7 +183,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     QIPhaseControl qiphase_ID = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.ID, qiphase_NEG.index, 0, MsgType.DETACH);
                     if (qiphase_ID != null)
                     {
-                        QIMsg qiobjID = ObjComm.objhelper.GetExpectedPacketfromPhase(qiphase_ID, MsgType.ID);
+                        QIMsg qiobjID = ObjComm.objhelper.GetExpectedPacketfromPhase(qiphase_ID, MsgType.Identification);
 
                         if (qiobjID != null)
                         {
@@ -196,7 +196,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             // Every ID packet in the phase is kept, so the timing check sees the
                             // whole run of repeats. The last one becomes the reference for
                             // T_terminate.
-                            var lstpacket = qiphase_ID.qIMsgs.FindAll(x => x.msgType == MsgType.ID);
+                            var lstpacket = qiphase_ID.qIMsgs.FindAll(x => x.msgType == MsgType.Identification);
 
                             if (lstpacket.Count > 0)
                             {
@@ -215,7 +215,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                             if (qiphase_Detach != null)
                             {
-                                var qiMsg_CFG = ObjComm.objhelper.GetExpectedPacketfromPhase(qiphase_Detach, MsgType.CFG);
+                                var qiMsg_CFG = ObjComm.objhelper.GetExpectedPacketfromPhase(qiphase_Detach, MsgType.Configuration);
                                 ObjComm.objhelper.GetT_terminate(qITest_Tterminte, qiMsg_CFG, qiobjID);
 
                                 // Finds the DTCT power message before the CFG packet. If none
@@ -228,7 +228,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 if (time > max && time != null)
                                 {
                                     qITest_Tterminte.UpdateTestDesc("BSUT failed to detach within 1min after the start of CFG packet");
-                                    qITest_Tterminte.UpdateTestResult(TestResult.Fail);
+                                    qITest_Tterminte.UpdateTestResult(TestResult.FAIL);
                                     ModuleHelper.Map_TestResult_Index_Timing(qITest_Tterminte, qiMsg_CFG.GlobalPktIndex, qiMsg_CFG.dStartTime, qiMsg_TheDetach.dStartTime);
                                 }
 
@@ -240,14 +240,14 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // If no detach phase is found, T_terminate is still reported as
                                 // Pass.
                                 qITest_Tterminte.UpdateTestDesc("BSUT failed to detach , Tterminate > 28ms");
-                                qITest_Tterminte.UpdateTestResult(TestResult.Pass);
+                                qITest_Tterminte.UpdateTestResult(TestResult.PASS);
                                 qITest.AddTest(qITest_Tterminte);
                             }
 
                         }
                         else
                         {
-                            qITest_ID.UpdateTestResult(TestResult.Fail);
+                            qITest_ID.UpdateTestResult(TestResult.FAIL);
                             qITest_ID.UpdateTestDesc("Tester unable to send Identification packet after negotiation Phase");
                             qITest.AddTest(qITest_ID);
                         }
@@ -276,7 +276,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         }
 
                         if (qiMsg_SRQ_GP != null)
-                            qITest_SRQ.UpdateTestResult(TestResult.Fail);
+                            qITest_SRQ.UpdateTestResult(TestResult.FAIL);
                         else {
                             qITest_SRQ.UpdateTestResult(TestResult.Conditional_Pass);
                             qITest_SRQ.UpdateTestDesc("SRQ/GP packet is replaced with ID packet");
@@ -286,14 +286,14 @@ namespace QiDataModel.QITestCasesV_1_3
                     }
                     else
                     {
-                        qITest_ID.UpdateTestResult(TestResult.Fail);
+                        qITest_ID.UpdateTestResult(TestResult.FAIL);
                         qITest_ID.UpdateTestDesc("BSUT could not enter into Identification and configuration phase after Negotiation Phase ,Verify the setup and rerun");
                         qITest.AddTest(qITest_ID);
                     }
                 }
                 else
                 {
-                    qITest_ID.UpdateTestResult(TestResult.Fail);
+                    qITest_ID.UpdateTestResult(TestResult.FAIL);
                     qITest_ID.UpdateTestDesc("BSUT could not enter into Negotiation phase,Verify the setup and rerun");
                     qITest.AddTest(qITest_ID);
                 }
@@ -319,7 +319,7 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> lstMsg = new List<StatusMessageElement>();
-            StatusMessageElement _1 = new StatusMessageElement(MsgType.ID, false, 1, MsgDecodedEnum.powered_state);
+            StatusMessageElement _1 = new StatusMessageElement(MsgType.Identification, false, 1, MsgDecodedEnum.powered_state);
             _1.strReceivedExpData = "Tester sent ID data packet.";
             _1.strNotreceivedExpData = "Tester yet to send ID data packet, please adjust the coil!";
 

@@ -133,15 +133,15 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // The first ADT/type 119 packet in the certification phase confirms that the
                     // stimulus was sent. Its presence alone gives UNKNOWN, not PASS.
-                    QIMsg qiADTPkt = ObjComm.objhelper.GetExpectedPacketfromPhase(objidentConfigPhase, MsgType.ADT_Pkt_P_8_type_119, 1);
+                    QIMsg qiADTPkt = ObjComm.objhelper.GetExpectedPacketfromPhase(objidentConfigPhase, MsgType.ADT_7o, 1);
                     if (qiADTPkt != null)
                     {
                         ObjPkt_ADT.UpdateTestResult(TestResult.UNKNOWN);
-                        ObjPkt_ADT.UpdateTestDesc("Tester sent ADT/7o packet at " + ModuleHelper.FormatTime(qiADTPkt.dStartTime, Units.us));
+                        ObjPkt_ADT.UpdateTestDesc("Tester sent ADT/7o packet at " + ModuleHelper.FormatTime(qiADTPkt.dStartTime, Units.US));
                         ModuleHelper.Map_TestResult_Index_Timing(ObjPkt_ADT, qiADTPkt.GlobalPktIndex, qiADTPkt.dStartTime, qiADTPkt.dStartTime);
                         qITest.AddTest(ObjPkt_ADT);
 
-                        List<QIMsg> lstADT = objidentConfigPhase.qIMsgs.FindAll(x => x.msgType == MsgType.ADT_Pkt_P_8_type_119);
+                        List<QIMsg> lstADT = objidentConfigPhase.qIMsgs.FindAll(x => x.msgType == MsgType.ADT_7o);
                         if (lstADT.Count > 0)
                         {
                             // From here on qiADTPkt is the last ADT packet, so T_terminate is
@@ -167,14 +167,14 @@ namespace QiDataModel.QITestCasesV_1_3
                         QIPhaseControl objTerminatePhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Termination, objidentConfigPhase.index, 1, MsgType._MC_ALL);
                         if (objTerminatePhase != null)
                         {
-                            QIMsg qiChargeStatus = ObjComm.objhelper.GetExpectedPacketfromPhase(objTerminatePhase, MsgType.ChargeStatusPkt, 1);
+                            QIMsg qiChargeStatus = ObjComm.objhelper.GetExpectedPacketfromPhase(objTerminatePhase, MsgType.CHARGE_STATUS, 1);
                             ObjComm.objhelper.GetT_terminate(ObjTerminate, qiChargeStatus, qiADTPkt);
 
                             // Looks back from the charge status packet for the most recent
                             // transmitter CFG packet. If none is found, qiDetcPhone is null, the
                             // subtraction gives null and the comparison is false, so no FAIL is
                             // raised.
-                            QIMsg qiDetcPhone = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.CFG_Pkt_P_8_type_81, MsgCategory.Transmitter, 0, qiChargeStatus.iMsgInd);
+                            QIMsg qiDetcPhone = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.Configuration, MsgCategory.Transmitter, 0, qiChargeStatus.iMsgInd);
                             var iterminatetime = qiChargeStatus.dStartTime - qiDetcPhone?.dStartTime;
                             var maxterminalTime = 60;
 
@@ -219,7 +219,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             if (s_flag.DecodedVal == (double)TestcaseEnums.enablest)
                             {
                                 _QICFGPkt = _msg;
-                                ObjSRQGP.UpdateTestDesc("Tester sent SRQ/gp data packet at " + ModuleHelper.FormatTime(_QICFGPkt.dStartTime, Units.us));
+                                ObjSRQGP.UpdateTestDesc("Tester sent SRQ/gp data packet at " + ModuleHelper.FormatTime(_QICFGPkt.dStartTime, Units.US));
                                 ModuleHelper.Map_TestResult_Index_Timing(ObjSRQGP, _QICFGPkt.GlobalPktIndex, _QICFGPkt.dStartTime, _QICFGPkt.dStartTime);
                                 break;
                             }
@@ -261,7 +261,7 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> lstStatusMsgs = new List<StatusMessageElement>();
-            StatusMessageElement Tester_txCFGpacket = new StatusMessageElement(MsgType.ADT_Pkt_P_8_type_119, false, 1, MsgDecodedEnum.ILLEGAL, null);
+            StatusMessageElement Tester_txCFGpacket = new StatusMessageElement(MsgType.ADT_7o, false, 1, MsgDecodedEnum.ILLEGAL, null);
             Tester_txCFGpacket.strReceivedExpData = "Tester sent ADT/7o data packet.";
             Tester_txCFGpacket.strNotreceivedExpData = "Tester yet to send ADT/7o data packet, please adjust the coil!";
             lstStatusMsgs.Add(Tester_txCFGpacket);

@@ -98,7 +98,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Fail);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -129,11 +129,11 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // Starts at phase index 0 and looks for the first ID phase that contains an XID
                 // packet.
-                QIPhaseControl qiphase_ID = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.ID, 0, 0, MsgType.XID);
+                QIPhaseControl qiphase_ID = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.ID, 0, 0, MsgType.ExtendedIdentificationPacket);
 
                 if (qiphase_ID != null)
                 {
-                    QIMsg qiobj_XID = ObjComm.objhelper.GetExpectedPacketfromPhase(qiphase_ID, MsgType.XID);
+                    QIMsg qiobj_XID = ObjComm.objhelper.GetExpectedPacketfromPhase(qiphase_ID, MsgType.ExtendedIdentificationPacket);
 
                     if (qiobj_XID != null)
                     {
@@ -172,7 +172,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
 
 
-                            var qiMsg_CFG = ObjComm.objhelper.GetExpectedPacketfromPhase(qiphase_Detach, MsgType.CFG);
+                            var qiMsg_CFG = ObjComm.objhelper.GetExpectedPacketfromPhase(qiphase_Detach, MsgType.Configuration);
                             ObjComm.objhelper.GetT_terminate(qITest_Tterminte, qiMsg_CFG, qiobj_XID);
 
                             // Finds the DTCT power message before the CFG packet. If none exists,
@@ -183,7 +183,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             if (time > max && time != null)
                             {
                                 qITest_Tterminte.UpdateTestDesc("BSUT failed to detach within 1min after the start of CFG packet");
-                                qITest_Tterminte.UpdateTestResult(TestResult.Fail);
+                                qITest_Tterminte.UpdateTestResult(TestResult.FAIL);
                                 ModuleHelper.Map_TestResult_Index_Timing(qITest_Tterminte, qiMsg_CFG.GlobalPktIndex, qiMsg_CFG.dStartTime, qiMsg_TheDetach.dStartTime);
                             }
 
@@ -192,14 +192,14 @@ namespace QiDataModel.QITestCasesV_1_3
                         else
                         {
                             qITest_Tterminte.UpdateTestDesc("BSUT failed to detach , Tterminate > 28ms");
-                            qITest_Tterminte.UpdateTestResult(TestResult.Pass);
+                            qITest_Tterminte.UpdateTestResult(TestResult.PASS);
                             qITest.AddTest(qITest_Tterminte);
                         }
 
 
                         // Negotiation is looked up as the phase before the ID phase. If it is
                         // missing, the SRQ sub-test fails, but it is still added.
-                        qiphase_NEG = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.NEGOTIATION, qiphase_ID.index);
+                        qiphase_NEG = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, qiphase_ID.index);
 
                         if (qiphase_NEG != null)
                         {
@@ -221,7 +221,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             }
 
                             if (qiMsg_SRQ_GP != null)
-                                qITest_SRQ.UpdateTestResult(TestResult.Fail);
+                                qITest_SRQ.UpdateTestResult(TestResult.FAIL);
                             else {
                                 qITest_SRQ.UpdateTestResult(TestResult.Conditional_Pass);
                                 qITest_SRQ.UpdateTestDesc("SRQ/GP packet is replaced with XID packet");
@@ -229,7 +229,7 @@ namespace QiDataModel.QITestCasesV_1_3
 						}
 						else
 						{
-                            qITest_SRQ.UpdateTestResult(TestResult.Fail);
+                            qITest_SRQ.UpdateTestResult(TestResult.FAIL);
                             qITest_SRQ.UpdateTestDesc("BSUT failed to enter Negotiation Phase");
 						}
 						qITest.AddTest(qITest_SRQ);
@@ -238,7 +238,7 @@ namespace QiDataModel.QITestCasesV_1_3
 					}
 					else
 					{
-						qITest_XID.UpdateTestResult(TestResult.Fail);
+						qITest_XID.UpdateTestResult(TestResult.FAIL);
 						qITest_XID.UpdateTestDesc("Tester unable to send Extended ID packet after Negotiation Phase");
 						qITest.AddTest(qITest_XID);
 					}
@@ -248,7 +248,7 @@ namespace QiDataModel.QITestCasesV_1_3
 				}
 				else
 				{
-					qITest_XID.UpdateTestResult(TestResult.Fail);
+					qITest_XID.UpdateTestResult(TestResult.FAIL);
 					qITest_XID.UpdateTestDesc("Tester unable to send XID packet, Verify the setup and rerun");
 					qITest.AddTest(qITest_XID);
                 }
@@ -274,7 +274,7 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> lstMsg = new List<StatusMessageElement>();
-            StatusMessageElement _1 = new StatusMessageElement(MsgType.XID, false, 1, MsgDecodedEnum.powered_state);
+            StatusMessageElement _1 = new StatusMessageElement(MsgType.ExtendedIdentificationPacket, false, 1, MsgDecodedEnum.powered_state);
             _1.strReceivedExpData = "Tester sent XID data packet.";
             _1.strNotreceivedExpData = "Tester yet to send XID data packet, please adjust the coil!";
 

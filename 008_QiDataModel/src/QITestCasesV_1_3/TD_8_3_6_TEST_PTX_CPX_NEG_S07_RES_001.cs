@@ -101,7 +101,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 customdata.Add(0x9C);
                 // The class value is cast to serve as the coil type as well.
                 ObjComm.StartTestCase_V_1_3((byte)PowerRxOperatingClasses.PowerRxClass6_19W_30W, (AppFrameWork.CoilType)PowerRxOperatingClasses.PowerRxClass6_19W_30W, SectionID.PTx_843_40_to_870_365W, customData: customdata);
-                ObjComm.Pol_UserInteractions(TestAction.ResetsBSS, CoilType.Coil1, true);
+                ObjComm.Pol_UserInteractions(TestAction.ResetsBSS, CoilType.COIL1, true);
                 // The 500 ms pause separates the reset from the start of the test.
                 ObjComm.WaitFor(500);
                 ObjComm.Pol_UserInteractions(TestAction.StartQiTest, CoilType.Coil6, true);
@@ -136,7 +136,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
                     // No capture means nothing to judge, so the case becomes an error.
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Error);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.ERROR);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -163,20 +163,20 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult TestResult3 = new QITestResult("TD_8_3_6 : Verify the Response of FOD packet", 3);
 
                 //3) checking for FOD/qf packet
-                QIPhaseControl NegotiationPhase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Neg_Phase, MsgType.SpecificReq, 0x9C, MsgDecodedEnum.RAW_MSG_BYTES, false);
+                QIPhaseControl NegotiationPhase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, MsgType.SpecificRequest, 0x9C, MsgDecodedEnum.RAW_MSG_BYTES, false);
                 if (NegotiationPhase != null)
                 {
-                    TestResult1.UpdateTestResult(TestResult.Pass);
+                    TestResult1.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(TestResult1);
                     //Verify FOD/qf  Packet
-                    QIMsg receivedExpIDpktSig = ObjComm.objhelper.GetExpectedQIMessage(NegotiationPhase.qIMsgs, MsgType.ReceivedPowerPkt, MsgDecodedEnum.sigStrength, 2);
+                    QIMsg receivedExpIDpktSig = ObjComm.objhelper.GetExpectedQIMessage(NegotiationPhase.qIMsgs, MsgType.ReceivedPower, MsgDecodedEnum.sigStrength, 2);
                     QIMsg objFODpktSignal = null;
                     if (receivedExpIDpktSig != null)
                     {
                         // Only the next message after that anchor counts.
                         QIMsg SpecificReqpktSig = ObjComm.objhelper.GetImmediateQImsg(NegotiationPhase.qIMsgs, receivedExpIDpktSig, true, MsgDecodedEnum.sigStrength);
                         //ReceivedPowerPkt followed by SpecificReq
-                        if ((SpecificReqpktSig != null) && SpecificReqpktSig.msgType == MsgType.SpecificReq)
+                        if ((SpecificReqpktSig != null) && SpecificReqpktSig.msgType == MsgType.SpecificRequest)
                         {
                             QIMsgElement third_octet = ObjComm.objhelper.GetQIdecodedElement(SpecificReqpktSig.iMsgElements, MsgDecodedEnum.FODThirdOctet);
                             QIMsgElement SecondOcte = ObjComm.objhelper.GetQIdecodedElement(SpecificReqpktSig.iMsgElements, MsgDecodedEnum.FirstOctet);
@@ -188,7 +188,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 //assigning FOD packet for further verification.
                                 objFODpktSignal = SpecificReqpktSig;
 
-                                TestResult2.UpdateTestDesc("Tester sent FOD/qf data packet is with payload as 0x" + SecondOcte.ParamValue.ToString("X") + " observed at " + ModuleHelper.FormatTime(SpecificReqpktSig.dStartTime, Units.milliSec));
+                                TestResult2.UpdateTestDesc("Tester sent FOD/qf data packet is with payload as 0x" + SecondOcte.ParamValue.ToString("X") + " observed at " + ModuleHelper.FormatTime(SpecificReqpktSig.dStartTime, Units.MILLI_SEC));
                                 TestResult2.UpdateTestDesc("FOD/qf is sent next immediate to SRQ/rpr packet");
                                 // This case records the stop time as the end, so the step spans
                                 // the whole packet.
@@ -196,14 +196,14 @@ namespace QiDataModel.QITestCasesV_1_3
                             }
                             else
                             {
-                                TestResult2.UpdateTestResult(TestResult.Error);
+                                TestResult2.UpdateTestResult(TestResult.ERROR);
                                 TestResult2.UpdateTestDesc("FOD/qf is not sent next immediate to SRQ/rpr packet");
                             }
 
                         }
                         else //SpecificReq not found after SRQ/rpr
                         {
-                            TestResult2.UpdateTestResult(TestResult.Error);
+                            TestResult2.UpdateTestResult(TestResult.ERROR);
                             TestResult2.UpdateTestDesc("FOD/qf is not sent next immediate to SRQ/rpr packet");
                         }
                         qITest.AddTest(TestResult2);
@@ -223,9 +223,9 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // slew passes, while max power or power loss fails. Other types
                                 // leave the result unchanged.
                                 if (ResponseToFOD.msgType == MsgType.InValidPkt || ResponseToFOD.msgType == MsgType.FixedSlewReq)
-                                    TestResult3.UpdateTestResult(TestResult.Pass);
+                                    TestResult3.UpdateTestResult(TestResult.PASS);
                                 else if (ResponseToFOD.msgType == MsgType.MaxPowerMsg || ResponseToFOD.msgType == MsgType.PowerLossMsg)
-                                    TestResult3.UpdateTestResult(TestResult.Fail);
+                                    TestResult3.UpdateTestResult(TestResult.FAIL);
                                 TestResult3.UpdateTestDesc("Response for FOD packet is " + ResponseToFOD.msgType.ToString());
                                 ModuleHelper.Map_TestResult_Index_Timing(TestResult3, ResponseToFOD.GlobalPktIndex, ResponseToFOD.dStartTime, ResponseToFOD.dStopTime);
                             }
@@ -233,7 +233,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             {
                                 //ResponseToFOD Not Found
                                 //Inconclusive
-                                TestResult3.UpdateTestResult(TestResult.Error);
+                                TestResult3.UpdateTestResult(TestResult.ERROR);
                                 // A missing response is inconclusive and recorded as an error.
                                 TestResult3.UpdateTestDesc("No response was generated for FOD packet, verify the setup and rerun");
 
@@ -242,21 +242,21 @@ namespace QiDataModel.QITestCasesV_1_3
                         else
                         {
                             TestResult3.UpdateTestDesc("Tester unable to send FOD/qf packet ,Verify the setup and rerun");
-                            TestResult3.UpdateTestResult(TestResult.Error);
+                            TestResult3.UpdateTestResult(TestResult.ERROR);
                         }
                         qITest.AddTest(TestResult3);
                     }
                     else
                     {
                         TestResult2.UpdateTestDesc("Tester unable to send Specific request packet,Verify the set up and rerun");
-                        TestResult2.UpdateTestResult(TestResult.Error);
+                        TestResult2.UpdateTestResult(TestResult.ERROR);
                         qITest.AddTest(TestResult2);
                     }
                 }
                 else
                 {
                     TestResult1.UpdateTestDesc("BSUT could not enter into negotiation Phase with expected packet,Verify the setup and rerun");
-                    TestResult1.UpdateTestResult(TestResult.Error);
+                    TestResult1.UpdateTestResult(TestResult.ERROR);
                     qITest.AddTest(TestResult1);
                 }
             }
@@ -277,7 +277,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> smes = new List<StatusMessageElement>();
             // The wait ends once one specific request is seen.
-            StatusMessageElement sme = new StatusMessageElement(MsgType.SpecificReq, false, 1, MsgDecodedEnum.MaximumPowerMessage);
+            StatusMessageElement sme = new StatusMessageElement(MsgType.SpecificRequest, false, 1, MsgDecodedEnum.MaximumPowerMessage);
             sme.strReceivedExpData = "Tester sent FOD data packet.";
             sme.strNotreceivedExpData = "Tester yet to send FOD data packet, please adjust the coil!";
             smes.Add(sme);

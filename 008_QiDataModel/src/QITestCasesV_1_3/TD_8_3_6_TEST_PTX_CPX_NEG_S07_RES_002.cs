@@ -83,13 +83,13 @@ namespace QiDataModel.QITestCasesV_1_3
                 L.Add(0xFD);
                 L.Add(0x6F);
                 // Section 6, where the lo and hi cases use 13.
-                ObjComm.StartTestCase_V_1_3(6, CoilType.PrimaryCoil, SectionID.Negotiation, false, true, L);
+                ObjComm.StartTestCase_V_1_3(6, CoilType.PRIMARY_COIL, SectionID.Negotiation, false, true, L);
                 ObjComm.Pol_UserInteractions(TestAction.Start, CoilType.FieldCoil, true, true);
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TestAction.Stop, CoilType.PrimaryCoil, true, true);
+                ObjComm.Pol_UserInteractions(TestAction.Stop, CoilType.PRIMARY_COIL, true, true);
                 ObjComm.waitforvalidMsgs(10, 180, ObjComm.iFWmsupdateCount, AddStatusMsgs());
                 //update the valiation helper
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PrimaryCoil));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PRIMARY_COIL));
             }
             ObjComm.Stop_Service(testCase.TestId.ToString());
             return ret_val;
@@ -107,7 +107,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.TestFailed);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -130,10 +130,10 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 //get the expected negotiation phase
                 QIPhaseControl expPhase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl,
-                                            Phase_Type.NegotiationPhase, MsgType.FO_rf_enum, 0x6F, MsgDecodedEnum.FOD_Payload, false);
+                                            Phase_Type.Negotiation_Phase, MsgType.FO_rf_enum, 0x6F, MsgDecodedEnum.FOD_Payload, false);
                 if (expPhase != null)
                 {
-                    qiTest1.UpdateTestResult(TestResult.TestPassed);
+                    qiTest1.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(qiTest1);
                     // The second DSQI packet in the phase, selected by its section, is the request
                     // that the FOD packet must follow.
@@ -159,13 +159,13 @@ namespace QiDataModel.QITestCasesV_1_3
                             }
                             else
                             {
-                                qiTest2.UpdateTestResult(TestResult.TestFailed);
+                                qiTest2.UpdateTestResult(TestResult.FAIL);
                                 qiTest2.UpdateTestDesc("FOD/rf is not sent next immediate to SRQ/rpr packet");
                             }
                         }
                         else
                         {
-                            qiTest2.UpdateTestResult(TestResult.TestFailed);
+                            qiTest2.UpdateTestResult(TestResult.FAIL);
                             qiTest2.UpdateTestDesc("FOD/rf is not sent next immediate to SRQ/rpr packet");
                         }
                         // Test 2 is added before test 3 runs, but VerifyFODPacket still updates
@@ -181,38 +181,38 @@ namespace QiDataModel.QITestCasesV_1_3
                             {
                                 // NAK or RE passes, and PT or CC fails; any other type leaves the
                                 // result of test 3 untouched.
-                                if (Fodresponse.msgType == MsgType.NAK_enum
+                                if (Fodresponse.msgType == MsgType.NAK
                                     || Fodresponse.msgType == MsgType.RE_enum)
-                                    qiTest3.UpdateTestResult(TestResult.TestPassed);
+                                    qiTest3.UpdateTestResult(TestResult.PASS);
                                 else if (Fodresponse.msgType == MsgType.PT_enum || Fodresponse.msgType == MsgType.CC_enum)
-                                    qiTest3.UpdateTestResult(TestResult.Fail);
+                                    qiTest3.UpdateTestResult(TestResult.FAIL);
                                 qiTest3.UpdateTestDesc("Response for FOD packet is " + Fodresponse.msgType.ToString());
                                 ModuleHelper.Map_TestResult_Index_Timing(qiTest3, Fodresponse.GlobalPktIndex, Fodresponse.dStartTime, Fodresponse.dStopTime);
                             }
                             else
                             {
-                                qiTest3.UpdateTestResult(TestResult.TestFailed);
+                                qiTest3.UpdateTestResult(TestResult.FAIL);
                                 qiTest3.UpdateTestDesc("No response was generated for FOD packet, verify the setup and rerun");
                             }
                         }
                         else
                         {
                             qiTest3.UpdateTestDesc("Tester unable to send FOD/rf packet ,Verify the setup and rerun");
-                            qiTest3.UpdateTestResult(TestResult.TestFailed);
+                            qiTest3.UpdateTestResult(TestResult.FAIL);
                         }
                         qITest.AddTest(qiTest3);
                     }
                     else
                     {
                         qiTest2.UpdateTestDesc("Tester unable to send Specific request packet,Verify the set up and rerun");
-                        qiTest2.UpdateTestResult(TestResult.TestFailed);
+                        qiTest2.UpdateTestResult(TestResult.FAIL);
                         qITest.AddTest(qiTest2);
                     }
                 }
                 else
                 {
                     qiTest1.UpdateTestDesc("BSUT could not enter into negotiation Phase with expected packet, Verify the setup and rerun");
-                    qiTest1.UpdateTestResult(TestResult.TestFailed);
+                    qiTest1.UpdateTestResult(TestResult.FAIL);
                     qITest.AddTest(qiTest1);
                 }
             }

@@ -110,7 +110,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 
                 // Coupling is reduced, held for 500 ms, then stopped; the order sets the final
                 // coil position.
-                m_ObjComm.Pol_UserInteractions(TestAction.Decrease_CoilCouplingStrength, CoilType.PrimaryCoil, true, true);
+                m_ObjComm.Pol_UserInteractions(TestAction.Decrease_CoilCouplingStrength, CoilType.PRIMARY_COIL, true, true);
                 
                 m_ObjComm.WaitFor(500);
                 
@@ -179,7 +179,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 QIPhaseControl objtemp = null;
                 // Step 1 Verify transition of Test Bench into Negotiation Phase
-                objtemp = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl,Phase_Type.NegotiationPhase, MsgType.SRQ_Request_0x20, 0, MsgDecodedEnum.Tester_SRQ_Reply, false);
+                objtemp = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl,Phase_Type.Negotiation_Phase, MsgType.SpecificRequest, 0, MsgDecodedEnum.Tester_SRQ_Reply, false);
                 if (objtemp != null)
                 {
                     objSection1.UpdateTestResult(TestResult.PASS);
@@ -190,14 +190,14 @@ namespace QiDataModel.QITestCasesV_1_3
                     QIMsg objLast_Item = null;
                     // Finds the SRQ request with target identifier 2 that must directly precede
                     // the fsk request.
-                    i_Expectedmsg_Negotiation = ObjComm.objhelper.GetExpectedQIMessage(objtemp.qIMsgs, MsgType.SRQ_Request_0x20, MsgDecodedEnum.TargetIdentifi, 2);
+                    i_Expectedmsg_Negotiation = ObjComm.objhelper.GetExpectedQIMessage(objtemp.qIMsgs, MsgType.SpecificRequest, MsgDecodedEnum.TargetIdentifi, 2);
 
                     if ((i_Expectedmsg_Negotiation != null))
                     {
                         QIMsg objdp = ObjComm.objhelper.GetImmediateQImsg(objtemp.qIMsgs, i_Expectedmsg_Negotiation, true, MsgDecodedEnum.TargetIdentifi);
 
                         // A following packet of any other type makes Section 2 invalid.
-                        if (((objdp != null) && (Convert.ToInt32(objdp.msgType) == (int)MsgType.SRQ_Request_0x20)))
+                        if (((objdp != null) && (Convert.ToInt32(objdp.msgType) == (int)MsgType.SpecificRequest)))
                         {
                             QIMsgElement objqi = ObjComm.objhelper.GetQIdecodedElement(objdp.iMsgElements, MsgDecodedEnum.TargetIdentifi);
                             // Target 3 matches the first appended byte; a null element throws into
@@ -210,7 +210,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // PASS is set afterwards and overrides the helper's result.
                                 ObjComm.objhelper.VerifySpecificRequest(objSection2, objLast_Item, 03, 31, -1, -1);
                                 objSection2.UpdateTestResult(TestResult.PASS);
-                                objSection2.UpdateTestDesc("Tester sent SRQ/fsk data packet at " + ModuleHelper.FormatTime(objLast_Item.dStartTime, Units.ms), -1);
+                                objSection2.UpdateTestDesc("Tester sent SRQ/fsk data packet at " + ModuleHelper.FormatTime(objLast_Item.dStartTime, Units.MS), -1);
                                 objSection2.UpdateTestDesc("SRQ/fsk is sent next immediate to SRQ/rpr packet", -1);
 
                                 ModuleHelper.Map_TestResult_Index_Timing(objSection2, objLast_Item.GlobalPktIndex, objLast_Item.dStartTime, objLast_Item.dStartTime);
@@ -287,7 +287,7 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 // Failures are only logged; sections already added stay and the return stays
                 // false.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestCaseEnum.ToString() + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestCaseEnum.ToString() + " --> ValidateTest()" + ex);
             }
 
             return functionReturnValue;
@@ -303,7 +303,7 @@ namespace QiDataModel.QITestCasesV_1_3
             List<StatusMessageElement> ListstatusMsgs = new List<StatusMessageElement>();
             // The prompt asks the operator to move the coil until an SRQ/FSK packet is seen; the 1
             // is handed to the library with it.
-            StatusMessageElement newStatusMsg = new StatusMessageElement(MsgType.SRQ_Request_0x20, false, 1, MsgDecodedEnum.SRQ_FSK);
+            StatusMessageElement newStatusMsg = new StatusMessageElement(MsgType.SpecificRequest, false, 1, MsgDecodedEnum.SRQ_FSK);
             newStatusMsg.strReceivedExpData = "Tester sent SRQ/FSK data packet.";
             newStatusMsg.strNotreceivedExpData = "Tester yet to send SRQ/FSK data packet, please adjust the coil!";
             ListstatusMsgs.Add(newStatusMsg);

@@ -112,7 +112,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // The coil is weakened, given 500 ms, then stopped; the wait sets how far it
                 // moves.
-                m_ObjComm.Pol_UserInteractions(TestAction.Decrease_CoilCouplingStrength, CoilType.PrimaryCoil, true, true);
+                m_ObjComm.Pol_UserInteractions(TestAction.Decrease_CoilCouplingStrength, CoilType.PRIMARY_COIL, true, true);
                 
                 m_ObjComm.WaitFor(500);
                 
@@ -183,7 +183,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 QIPhaseControl objtemp = null;
                 // Step 1 Verify transition of Test Bench into Negotiation Phase
-                objtemp = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl,Phase_Type.NegotiationPhase, MsgType.SRQ_Request_0x20, 5, MsgDecodedEnum.SRQ_GP, false);
+                objtemp = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl,Phase_Type.Negotiation_Phase, MsgType.SpecificRequest, 5, MsgDecodedEnum.SRQ_GP, false);
                 if (objtemp != null)
                 {
                     objSection1.UpdateTestResult(TestResult.PASS);
@@ -194,7 +194,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     QIMsg objLast_Item = null;
                     // Locates the SRQ request with target identifier 2 that the gp request has to
                     // follow directly.
-                    i_Expectedmsg_Negotiation = ObjComm.objhelper.GetExpectedQIMessage(objtemp.qIMsgs, MsgType.SRQ_Request_0x20, MsgDecodedEnum.TargetIdentifi, 2);
+                    i_Expectedmsg_Negotiation = ObjComm.objhelper.GetExpectedQIMessage(objtemp.qIMsgs, MsgType.SpecificRequest, MsgDecodedEnum.TargetIdentifi, 2);
 
                     if ((i_Expectedmsg_Negotiation != null))
                     {
@@ -202,7 +202,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                         // A following packet of any other type marks Section 2 invalid and skips
                         // Section 3 grading.
-                        if (((objdp != null) && (Convert.ToInt32(objdp.msgType) == (int)MsgType.SRQ_Request_0x20)))
+                        if (((objdp != null) && (Convert.ToInt32(objdp.msgType) == (int)MsgType.SpecificRequest)))
                         {
                             QIMsgElement objqi = ObjComm.objhelper.GetQIdecodedElement(objdp.iMsgElements, MsgDecodedEnum.TargetIdentifi);
                             // 1 is the target appended in ExecuteTestcase. Unlike the rp and fsk
@@ -215,7 +215,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                                 objSection2.UpdateTestResult(TestResult.PASS);
                                 ObjComm.objhelper.VerifySpecificRequest(objSection2, objLast_Item, 1, 3, 10, -1);
-                                objSection2.UpdateTestDesc("Tester sent SRQ/gp data packet at " + ModuleHelper.FormatTime(objLast_Item.dStartTime, Units.ms), -1);
+                                objSection2.UpdateTestDesc("Tester sent SRQ/gp data packet at " + ModuleHelper.FormatTime(objLast_Item.dStartTime, Units.MS), -1);
                                 objSection2.UpdateTestDesc("SRQ/gp is sent next immediate to SRQ/rpr packet", -1);
 
                                 ModuleHelper.Map_TestResult_Index_Timing(objSection2, objLast_Item.GlobalPktIndex, objLast_Item.dStartTime, objLast_Item.dStartTime);
@@ -290,7 +290,7 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 // Exceptions are only logged, so partial sections remain and no verdict is set for
                 // the rest.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestCaseEnum.ToString() + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestCaseEnum.ToString() + " --> ValidateTest()" + ex);
             }
 
             return functionReturnValue;
@@ -306,7 +306,7 @@ namespace QiDataModel.QITestCasesV_1_3
             List<StatusMessageElement> ListstatusMsgs = new List<StatusMessageElement>();
             // Must name the same decoded kind (gp) that Section 1 requires, or the operator prompt
             // and the grading disagree.
-            StatusMessageElement newStatusMsg = new StatusMessageElement(MsgType.SRQ_Request_0x20, false, 1, MsgDecodedEnum.SRQ_GP);
+            StatusMessageElement newStatusMsg = new StatusMessageElement(MsgType.SpecificRequest, false, 1, MsgDecodedEnum.SRQ_GP);
             newStatusMsg.strReceivedExpData = "Tester sent SRQ/GP data packet.";
             newStatusMsg.strNotreceivedExpData = "Tester yet to send SRQ/GP data packet, please adjust the coil!";
             ListstatusMsgs.Add(newStatusMsg);

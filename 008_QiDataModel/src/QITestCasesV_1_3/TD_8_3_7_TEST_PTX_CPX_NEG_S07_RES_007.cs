@@ -112,7 +112,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 
                 // Coupling is reduced first and motion is stopped after the 500 ms wait; swapping
                 // these would stop the coil before it has moved.
-                m_ObjComm.Pol_UserInteractions(TestAction.Decrease_CoilCouplingStrength, CoilType.PrimaryCoil, true, true);
+                m_ObjComm.Pol_UserInteractions(TestAction.Decrease_CoilCouplingStrength, CoilType.PRIMARY_COIL, true, true);
 
                 m_ObjComm.WaitFor(500);
                 
@@ -185,7 +185,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 QIPhaseControl objtemp = null;
                 // Step 1 Verify transition of Test Bench into Negotiation Phase
-                objtemp = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl,Phase_Type.NegotiationPhase, MsgType.SRQ_Request_0x20, 5, MsgDecodedEnum.SRQ_RP, false);
+                objtemp = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl,Phase_Type.Negotiation_Phase, MsgType.SpecificRequest, 5, MsgDecodedEnum.SRQ_RP, false);
                 if (objtemp != null)
                 {
                     objSection1.UpdateTestResult(TestResult.PASS);
@@ -197,7 +197,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     QIMsg objLast_Item = null;
                     // Finds the earlier SRQ request carrying target identifier 2; the rp request
                     // must follow it directly.
-                    i_Expectedmsg_Negotiation = ObjComm.objhelper.GetExpectedQIMessage(objtemp.qIMsgs, MsgType.SRQ_Request_0x20, MsgDecodedEnum.TargetIdentifi, 2);
+                    i_Expectedmsg_Negotiation = ObjComm.objhelper.GetExpectedQIMessage(objtemp.qIMsgs, MsgType.SpecificRequest, MsgDecodedEnum.TargetIdentifi, 2);
 
                     if ((i_Expectedmsg_Negotiation != null))
                     {
@@ -205,7 +205,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                         // The immediate next packet must itself be an SRQ request; any other type
                         // makes Section 2 invalid.
-                        if (((objdp != null) && (Convert.ToInt32(objdp.msgType) == (int)MsgType.SRQ_Request_0x20)))
+                        if (((objdp != null) && (Convert.ToInt32(objdp.msgType) == (int)MsgType.SpecificRequest)))
                         {
                             QIMsgElement objqi = ObjComm.objhelper.GetQIdecodedElement(objdp.iMsgElements, MsgDecodedEnum.TargetIdentifi);
                             // Target 4 matches the first byte appended in ExecuteTestcase; a
@@ -221,7 +221,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // set; the PASS below overwrites any result the helper set.
                                 ObjComm.objhelper.VerifySpecificRequest(objSection2, objLast_Item, 4, 3, 10, -1);
                                 objSection2.UpdateTestResult(TestResult.PASS);
-                                objSection2.UpdateTestDesc("Tester sent SRQ/rp data packet at " + ModuleHelper.FormatTime(objLast_Item.dStartTime, Units.ms), -1);
+                                objSection2.UpdateTestDesc("Tester sent SRQ/rp data packet at " + ModuleHelper.FormatTime(objLast_Item.dStartTime, Units.MS), -1);
                                 objSection2.UpdateTestDesc("SRQ/rp is sent next immediate to SRQ/rpr packet", -1);
 
                                 ModuleHelper.Map_TestResult_Index_Timing(objSection2, objLast_Item.GlobalPktIndex, objLast_Item.dStartTime, objLast_Item.dStartTime);
@@ -304,7 +304,7 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 // Any exception is only logged; sections added before the throw stay in the result
                 // and the method still returns false.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestCaseEnum.ToString() + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestCaseEnum.ToString() + " --> ValidateTest()" + ex);
             }
 
             return functionReturnValue;
@@ -320,7 +320,7 @@ namespace QiDataModel.QITestCasesV_1_3
             List<StatusMessageElement> ListstatusMsgs = new List<StatusMessageElement>();
             // The 1 is the count handed to the library for the awaited SRQ/rp packet; it must name
             // the same decoded kind that Section 1 looks for.
-            StatusMessageElement newStatusMsg = new StatusMessageElement(MsgType.SRQ_Request_0x20, false, 1, MsgDecodedEnum.SRQ_RP);
+            StatusMessageElement newStatusMsg = new StatusMessageElement(MsgType.SpecificRequest, false, 1, MsgDecodedEnum.SRQ_RP);
             newStatusMsg.strReceivedExpData = "Tester sent SRQ/RP data packet.";
             newStatusMsg.strNotreceivedExpData = "Tester yet to send SRQ/RP data packet, please adjust the coil!";
             ListstatusMsgs.Add(newStatusMsg);

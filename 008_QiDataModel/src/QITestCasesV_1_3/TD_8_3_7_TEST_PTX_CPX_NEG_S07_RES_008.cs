@@ -104,7 +104,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // The test number here is 7, with section 9. The payload must be complete before
                 // this call.
-                ObjComm.StartTestCase_V_1_3(7, CoilType.Standard, SectionID.Section_9, false, true, ADQIPkt);
+                ObjComm.StartTestCase_V_1_3(7, CoilType.STANDARD, SectionID.Section_9, false, true, ADQIPkt);
 
                 /// Do the comple POL
                 ObjComm.Pol_UserInteractions(TestAction.Remove_right, CoilType.A5);
@@ -112,14 +112,14 @@ namespace QiDataModel.QITestCasesV_1_3
                 // The coil is removed and replaced, with WaitFor(500) between the two steps.
                 ObjComm.WaitFor(500);
 
-                ObjComm.Pol_UserInteractions(TestAction.Replace_right, CoilType.Standard);
+                ObjComm.Pol_UserInteractions(TestAction.Replace_right, CoilType.STANDARD);
 
                 // The timeout is the literal 180 here, where the GRQ tests use the two-minute
                 // parameter.
                 ObjComm.waitforvalidMsgs(10, 180, ObjComm.iFWmsupdateCount, AddStatusMsgs());
 
                 // One helper per run; ValidateTest reads index 0 only.
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.Standard));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.STANDARD));
             }
             ObjComm.Stop_Service(testCase.TestId.ToString());
 
@@ -170,11 +170,11 @@ namespace QiDataModel.QITestCasesV_1_3
                 // This finds a negotiation phase that holds one APT_LPT_REQ carrying
                 // Attributes_xmit_power_target. Without it, only the negotiation subtest is
                 // recorded.
-                QIPhaseControl qIPCNeg = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation, MsgType.APT_LPT_REQ, 1, MsgDecodedEnum.Attributes_xmit_power_target);
+                QIPhaseControl qIPCNeg = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, MsgType.APT_LPT_REQ, 1, MsgDecodedEnum.Attributes_xmit_power_target);
 
                 if (qIPCNeg != null)
                 {
-                    testNeg.UpdateTestResult(TestResult.Pass);
+                    testNeg.UpdateTestResult(TestResult.PASS);
 
                     qITest.AddTest(testNeg);
 
@@ -199,7 +199,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             {
                                 SRQqi = qIMinus1;
 
-                                SRQqIData.UpdateTestResult(TestResult.Pass);
+                                SRQqIData.UpdateTestResult(TestResult.PASS);
 
                                 /// VerifySpecificRequest
                                 ObjComm.objhelper.VerifySpecificRequest(SRQqIData, SRQqi, 5, 3, 1);
@@ -236,9 +236,9 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // other type leaves the result untouched, but the description
                                 // below is still added.
                                 if (qR_SRQrsp.msgType == MsgType.SRQ_RSP_optPT || qR_SRQrsp.msgType == MsgType.SRQ_RSP_countPT)
-                                    SRQPData.UpdateTestResult(TestResult.Pass);
+                                    SRQPData.UpdateTestResult(TestResult.PASS);
                                 else if (qR_SRQrsp.msgType == MsgType.SRQ_RSP_emptyPT || qR_SRQrsp.msgType == MsgType.SRQ_RSP_ResPrgPT)
-                                    SRQPData.UpdateTestResult(TestResult.Fail);
+                                    SRQPData.UpdateTestResult(TestResult.FAIL);
 
                                 SRQPData.UpdateTestDesc("Response for SRQ/rep packet is " + qR_SRQrsp.msgType.ToString());
                                 ModuleHelper.Map_TestResult_Index_Timing(SRQPData, qR_SRQrsp.GlobalPktIndex, qR_SRQrsp.dStartTime, qR_SRQrsp.dStartTime);
@@ -277,7 +277,7 @@ namespace QiDataModel.QITestCasesV_1_3
             catch (Exception ex)
             {
                 // Exceptions are only logged. Subtests added earlier remain in qITest.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestCaseEnum.ToString() + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestCaseEnum.ToString() + " --> ValidateTest()" + ex);
             }
             return result;
         }

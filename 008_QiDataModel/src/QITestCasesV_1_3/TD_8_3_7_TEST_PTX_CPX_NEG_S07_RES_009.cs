@@ -140,10 +140,10 @@ namespace QiDataModel.QITestCasesV_1_3
             // Only a negotiation phase that holds an SRQ message with the common-message element
             // counts; without one, neither SRQ subtest is attempted.
             QIPhaseControl NegPhase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl,
-            Phase_Type.NEGO_PHASE, MsgType.SRQ_NEGO, 0, MsgDecodedEnum.SRQ_COMMON_MSG);
+            Phase_Type.Negotiation_Phase, MsgType.SRQ_NEGO, 0, MsgDecodedEnum.SRQ_COMMON_MSG);
 				if (NegPhase != null)
 				{
-					test1.UpdateTestResult(TestResult.TEST_PASSED);
+					test1.UpdateTestResult(TestResult.PASS);
 					qITest.AddTest(test1);
                QIMsg SRQmsg = null;
                QIMsg immediateSRQMsg = null;
@@ -162,7 +162,7 @@ namespace QiDataModel.QITestCasesV_1_3
                      if(element.DecodedVal == 6)
                      {
                         immediateSRQMsg = immediateMsg;
-                        test2.UpdateTestResult(TestResult.TEST_PASSED);
+                        test2.UpdateTestResult(TestResult.PASS);
 
                         test2.UpdateTestDesc("Tester sent SRQ/rcs data packet at " + ModuleHelper.FormatTime(immediateSRQMsg.dStartTime));
                         test2.UpdateTestDesc("SRQ/rcs is sent next immediate to SRQ/rpr packet");
@@ -195,9 +195,9 @@ namespace QiDataModel.QITestCasesV_1_3
                            // response fails. Any other type keeps test3's default result but still
                            // gets the description and timing.
                            if (responseMSg.msgType == MsgType.ACK_REQ)
-								      test3.UpdateTestResult(TestResult.TEST_PASSED);
+								      test3.UpdateTestResult(TestResult.PASS);
 							      else if (responseMSg.msgType == MsgType.NAK_REQ || responseMSg.msgType == MsgType.NONE || responseMSg.msgType == MsgType.REPEAT_PREVIOUS_RESPONSE)
-								      test3.UpdateTestResult(TestResult.TEST_FAILED);
+								      test3.UpdateTestResult(TestResult.FAIL);
 							      test3.UpdateTestDesc("Response for SRQ/rcs packet is " + responseMSg.msgType);
 							      ModuleHelper.Map_TestResult_Index_Timing(test3, responseMSg.GlobalPktIndex, responseMSg.dStartTime, responseMSg.dStartTime);
 

@@ -94,20 +94,20 @@ namespace QiDataModel.QITestCasesV_1_3
                 var QiNegotiationPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Phase_2, 0, 2, MsgType.TP_S9_PROP_MSGS);
                 if (QiNegotiationPhase != null)
                 {
-                    QIPhaseControl Qiproppacketphase = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.NEGOTIATION, QiNegotiationPhase.index);
+                    QIPhaseControl Qiproppacketphase = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, QiNegotiationPhase.index);
                     if (Qiproppacketphase != null)
                     {
-                        q338_1.UpdateTestResult(TestResult.SUCCESS);
+                        q338_1.UpdateTestResult(TestResult.PASS);
                         qITest.AddTest(q338_1);
                         // Despite its name, srqCap is the GRQ with request code 49, the packet the
                         // injected SRQ must directly follow.
-                        QIMsg srqCap = ObjComm.objhelper.GetExpectedQIMessage(Qiproppacketphase.qIMsgs, MsgType.QI_GRQ, MsgDecodedEnum.REQ_CODE, 49);
+                        QIMsg srqCap = ObjComm.objhelper.GetExpectedQIMessage(Qiproppacketphase.qIMsgs, MsgType.GeneralRequest, MsgDecodedEnum.REQ_CODE, 49);
                         QIMsg srqRpReCode = null;
 
                         if (srqCap != null)
                         {
                             var SRQ = ObjComm.objhelper.GetImmediateQImsg(Qiproppacketphase.qIMsgs, srqCap, true, MsgDecodedEnum.REQ_CODE);
-                            if (SRQ !=null && SRQ.msgType == MsgType.QI_SRQ)
+                            if (SRQ !=null && SRQ.msgType == MsgType.SpecificRequest)
                             {
                                 QIMsgElement reqCode = ObjComm.objhelper.GetQIdecodedElement(SRQ.iMsgElements, MsgDecodedEnum.REQ_CODE);
                                 // Request code 2 is expected. reqCode is not null-checked, so a
@@ -115,7 +115,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 if (reqCode.DecodedVal == (int)ReqCode.SRQ_RP_REQUEST_SUSPEND_2)
                                 {
                                     srqRpReCode = SRQ;
-                                    q338_2.UpdateTestResult(TestResult.SUCCESS);
+                                    q338_2.UpdateTestResult(TestResult.PASS);
                                     q338_2.UpdateTestDesc("Tester sent SRQ/rpr data packet at " + ModuleHelper.FormatTime(srqRpReCode.dStartTime, Units.MICRO_S));
                                     q338_2.UpdateTestDesc("SRQ/rpr is sent next immediate to GRQ/cap packet");
                                     ModuleHelper.Map_TestResult_Index_Timing(q338_2, srqRpReCode.GlobalPktIndex, srqRpReCode.dStartTime, srqRpReCode.dStopTime);
@@ -145,7 +145,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                     // result unchanged.
                                     if (GeneralResponse.msgType == MsgType.QI_REQ_NOT_SUPPORTED)
 
-                                        q338_3.UpdateTestResult(TestResult.SUCCESS);
+                                        q338_3.UpdateTestResult(TestResult.PASS);
                                     else if (GeneralResponse.msgType == MsgType.QI_EXCEEDED_POWERTX_CAP || GeneralResponse.msgType == MsgType.QI_SRQ_RP_AFTER_NCAP || GeneralResponse.msgType == MsgType.PRX_END_SESSION)
                                         q338_3.UpdateTestResult(TestResult.FAIL);
 
@@ -194,7 +194,7 @@ namespace QiDataModel.QITestCasesV_1_3
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Log, testCase.TestCaseEnum + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.LOG, testCase.TestCaseEnum + " --> ValidateTest()" + ex);
             }
 
             return retVal;
@@ -205,7 +205,7 @@ namespace QiDataModel.QITestCasesV_1_3
             List<StatusMessageElement> statElem = new List<StatusMessageElement>();
 
             // The wait keys on an SRQ with a specific-request code element, not on any SRQ.
-            StatusMessageElement expected0 = new StatusMessageElement(MsgType.QI_SRQ, false, 1, MsgDecodedEnum._SPC_REQ_CODE);
+            StatusMessageElement expected0 = new StatusMessageElement(MsgType.SpecificRequest, false, 1, MsgDecodedEnum._SPC_REQ_CODE);
 
             expected0.strReceivedExpData = "Tester sent SRQ/RPR data packet.";
             expected0.strNotreceivedExpData = "Tester yet to send SRQ/RPR data packet, please adjust the coil!";

@@ -112,7 +112,7 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 r_test_mesIns = new QITestResult("TD_8_3_9 : Verify FOD packet", 1);
                 r_test_MesData = new QITestResult("TD_8_3_9 : Verify the Response of FOD packet",2);
-                List<QIMsg> fodPackets = qIvalidationhelper.qIMsgs.FindAll(x => x.msgType == MsgType.FOD);
+                List<QIMsg> fodPackets = qIvalidationhelper.qIMsgs.FindAll(x => x.msgType == MsgType.FODStatus);
                 // Picks the first FOD whose subtype matches and that has a CFG/ep before it; later
                 // matches are ignored.
                 foreach (QIMsg fod in fodPackets)
@@ -143,7 +143,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     
                     // status of FOD packet
 
-                    if (fodmsg?.msgType == MsgType.FOD)
+                    if (fodmsg?.msgType == MsgType.FODStatus)
                     {
                         QIMsgElement fodmsgelement = ObjComm.objhelper.GetQIdecodedElement(fodmsg.iMsgElements, MsgDecodedEnum.Type);
                         QIMsgElement fodmsgelement1 = ObjComm.objhelper.GetQIdecodedElement(fodmsg.iMsgElements, MsgDecodedEnum.Subtype);
@@ -151,8 +151,8 @@ namespace QiDataModel.QITestCasesV_1_3
                         // Information, not Fail, since the tester side sent the wrong packet.
                         if (fodmsgelement.DecodedVal == 0x00 && fodmsgelement1.DecodedVal == fodSupport)
                         {
-                            r_test_mesIns.UpdateTestResult(TestResult.Pass);
-                            r_test_mesIns.UpdateTestDesc("Tester sent FOD/qf data packet at " + ModuleHelper.FormatTime(fodmsg.dStartTime, Units.ms), -1);
+                            r_test_mesIns.UpdateTestResult(TestResult.PASS);
+                            r_test_mesIns.UpdateTestDesc("Tester sent FOD/qf data packet at " + ModuleHelper.FormatTime(fodmsg.dStartTime, Units.MS), -1);
                         }
                         else
                         {
@@ -167,9 +167,9 @@ namespace QiDataModel.QITestCasesV_1_3
                         // Response is graded by raw message-type codes: 0xFFE7 or 0xFFE8 pass,
                         // 0xFFFF or 0xFFE9 fail, anything else is Information.
                         if ((int)responseMsg.msgType == 0xFFE7 || (int)responseMsg.msgType == 0xFFE8)
-                            r_test_MesData.UpdateTestResult(TestResult.Pass);
+                            r_test_MesData.UpdateTestResult(TestResult.PASS);
                         else if ((int)responseMsg.msgType == 0xFFFF || (int)responseMsg.msgType == 0xFFE9)
-                            r_test_MesData.UpdateTestResult(TestResult.Fail);
+                            r_test_MesData.UpdateTestResult(TestResult.FAIL);
                         else
                             r_test_MesData.UpdateTestResult(TestResult.Information);
                         r_test_MesData.UpdateTestDesc("Response for FOD packet is " + responseMsg.msgType, -1);
@@ -204,7 +204,7 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> objStatusMessageElementlist = new List<StatusMessageElement>();
-            StatusMessageElement FODV_qf = new StatusMessageElement(MsgType.FOD, false, 1, MsgDecodedEnum.Subtype);
+            StatusMessageElement FODV_qf = new StatusMessageElement(MsgType.FODStatus, false, 1, MsgDecodedEnum.Subtype);
             FODV_qf.strReceivedExpData = "Tester sent FOD/QF data packet.";
             FODV_qf.strNotreceivedExpData = "Tester yet to send FOD/QF data packet, please adjust the coil!";
             objStatusMessageElementlist.Add(FODV_qf);

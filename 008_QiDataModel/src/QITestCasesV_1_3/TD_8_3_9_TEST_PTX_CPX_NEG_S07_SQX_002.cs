@@ -202,7 +202,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     if (srq_Index.DecodedVal == 0x01 && srq_Id != null && srq_Id.DecodedVal == 0x05) 
                     {
                         qiTest1.UpdateTestResult(TestResult.INFO);
-                        qiTest1.UpdateTestDesc("Tester sent SRQ/gp data packet with payload as 0x" + srq_Id.ParamValue.ToString("X") + " at " + ModuleHelper.FormatTime(objSRQgp.dStartTime, Units.ms), -1);
+                        qiTest1.UpdateTestDesc("Tester sent SRQ/gp data packet with payload as 0x" + srq_Id.ParamValue.ToString("X") + " at " + ModuleHelper.FormatTime(objSRQgp.dStartTime, Units.MS), -1);
                     }
                     else
                     {
@@ -269,7 +269,7 @@ namespace QiDataModel.QITestCasesV_1_3
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + ex?.ToString());
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + ex?.ToString());
 
             }
             return bReturnValue;

@@ -152,7 +152,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult m_qitest1 = new QITestResult("TD_8_3_9 : Verify Specific Request/rpr packet", 1);
                 QITestResult m_qitest2 = new QITestResult("TD_8_3_9 : Verify the Response of Specific Request/rpr packet", 2);
                 QIMsg SRQrprmsg = null;
-                List<QIMsg> Query_SRQ_rpr = qIvalidationhelper.qIMsgs.FindAll(x => x.msgType == MsgType.SRQ);
+                List<QIMsg> Query_SRQ_rpr = qIvalidationhelper.qIMsgs.FindAll(x => x.msgType == MsgType.SpecificRequest);
                 foreach (QIMsg m in Query_SRQ_rpr)
                 {
                     QIMsgElement ele = ObjComm.objhelper.GetQIdecodedElement(m.iMsgElements, MsgDecodedEnum.requestfrompwreqvl);
@@ -163,8 +163,8 @@ namespace QiDataModel.QITestCasesV_1_3
                     {
                         // The backward search is limited to category-1 messages ending at this
                         // SRQ's index; only a configuration packet there qualifies.
-                        QIMsg prevmsg = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.cfg, (MsgCategory)1, 0, m.iMsgInd);//1 cat for the rquest
-                        if (prevmsg != null && prevmsg.msgType == MsgType.cfg)
+                        QIMsg prevmsg = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.Configuration, (MsgCategory)1, 0, m.iMsgInd);//1 cat for the rquest
+                        if (prevmsg != null && prevmsg.msgType == MsgType.Configuration)
                         {
                             SRQrprmsg = m;
                             break;
@@ -190,10 +190,10 @@ namespace QiDataModel.QITestCasesV_1_3
                         m_qitest1.UpdateTestDesc("Tester unable to send SRQ/rpr data packet.");
                     }
                     ModuleHelper.Map_TestResult_Index_Timing(m_qitest1, SRQrprmsg.GlobalPktIndex, SRQrprmsg.dStartTime, SRQrprmsg.dStopTime);
-                    QIMsg prevsrqmsg = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.cfg, (MsgCategory)1, 0, SRQrprmsg.iMsgInd);//1 cat for the rquest
+                    QIMsg prevsrqmsg = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.Configuration, (MsgCategory)1, 0, SRQrprmsg.iMsgInd);//1 cat for the rquest
                     // For the selected message this lookup finds the same configuration packet as
                     // in the loop.
-                    if (prevsrqmsg.msgType == MsgType.cfg)
+                    if (prevsrqmsg.msgType == MsgType.Configuration)
                         m_qitest1.UpdateTestDesc("SRQ/rpr data packet is sent next immediate to CFG/ep packet");
                     else
                         m_qitest1.UpdateTestDesc("SRQ/rpr data packet is not sent next immediate to CFG/ep packet");
@@ -257,7 +257,7 @@ namespace QiDataModel.QITestCasesV_1_3
             List<StatusMessageElement> states = new List<StatusMessageElement>();
             // The status display watches the same reasonforrejection field that validation matches
             // on.
-            StatusMessageElement stmg3 = new StatusMessageElement(MsgType.SRQ, false, 1, MsgDecodedEnum.reasonforrejection);
+            StatusMessageElement stmg3 = new StatusMessageElement(MsgType.SpecificRequest, false, 1, MsgDecodedEnum.reasonforrejection);
             stmg3.strReceivedExpData = "Tester sent SRQ/RPR data packet.";
             stmg3.strNotreceivedExpData = "Tester yet to send SRQ/RPR data packet, please adjust the coil!";
             states.Add(stmg3);

@@ -138,7 +138,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // An empty capture list means ExecuteTestcase never stored traffic, which is
                     // recorded as a failure rather than left untested.
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Failed);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -189,12 +189,12 @@ namespace QiDataModel.QITestCasesV_1_3
                     // always ends as Passed.
                     if (m_SRQ != null && m_SRQ.DecodedVal == (int)0x04 && m_SRQinerf != null && m_SRQinerf.DecodedVal == (int)0x05)
                     {
-                        qITest1.UpdateTestResult(TestResult.Passed);
+                        qITest1.UpdateTestResult(TestResult.PASS);
                         qITest1.UpdateTestDesc("Tester sent SRQ/rp data packet with payload as 0x" + m_SRQinerf.ParamValue.ToString("X") + " at " + ModuleHelper.FormatTime(m_msg.dStartTime));
                     }
                     else
                     {
-                        qITest1.UpdateTestResult(TestResult.Failed);
+                        qITest1.UpdateTestResult(TestResult.FAIL);
                         qITest1.UpdateTestDesc("Tester unable to send SRQ/rp data packet");
 
                     }
@@ -224,25 +224,25 @@ namespace QiDataModel.QITestCasesV_1_3
                             // The transmitter must reject the invalid request with NAK. A PING,
                             // ACK or ND reply is graded not-tested rather than failed.
                             if (qIMsgResponse.msgType == MsgType.IPP_NAK)
-                                qITest2.UpdateTestResult(TestResult.Passed);
+                                qITest2.UpdateTestResult(TestResult.PASS);
                             else if (qIMsgResponse.msgType == MsgType.PING || qIMsgResponse.msgType == MsgType.IPP_ACK || qIMsgResponse.msgType == MsgType.IPP_SUSPECT)
-                                qITest2.UpdateTestResult(TestResult.NotTested);
+                                qITest2.UpdateTestResult(TestResult.NOT_TESTED);
                             else
-                                qITest2.UpdateTestResult(TestResult.Failed);
+                                qITest2.UpdateTestResult(TestResult.FAIL);
 
                             qITest2.UpdateTestDesc("Response for SRQ/rp packet is " + qIMsgResponse.msgType.ToString());
                             ModuleHelper.Map_TestResult_Index_Timing(qITest2, qIMsgResponse.GlobalPktIndex, qIMsgResponse.dStartTime, qIMsgResponse.dStopTime);
                         }
                         else
                         {
-                            qITest2.UpdateTestResult(TestResult.Failed);
+                            qITest2.UpdateTestResult(TestResult.FAIL);
                             qITest2.UpdateTestDesc("No response was generated for SRQ/rp packet, verify the setup and rerun");
                         }
                     }
                     else
                     {
                         qITest2.UpdateTestDesc("Tester unable to send SRQ/rp packet ,Verify the setup and rerun");
-                        qITest2.UpdateTestResult(TestResult.Failed);
+                        qITest2.UpdateTestResult(TestResult.FAIL);
                     }
                     qITest.AddTest(qITest2);
                 }
@@ -251,7 +251,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     // No qualifying request means qITest2 is never added. The report then shows
                     // only the failed send check.
                     qITest1.UpdateTestDesc("Tester unable to send SRQ/rp data packet next immediate to CFG/ep packet, Verfy the setup and rerun.");
-                    qITest1.UpdateTestResult(TestResult.Failed);
+                    qITest1.UpdateTestResult(TestResult.FAIL);
                     qITest.AddTest(qITest1);
                 }
             }

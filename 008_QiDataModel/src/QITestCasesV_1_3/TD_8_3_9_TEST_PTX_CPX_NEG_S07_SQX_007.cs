@@ -90,7 +90,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.NOT_APPLICABLE);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.NA);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -143,7 +143,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                     else
                     {
-                        testResult1.UpdateTestResult(TestResult.NOT_APPLICABLE);
+                        testResult1.UpdateTestResult(TestResult.NA);
                         testResult1.UpdateTestDesc("Tester unable to send SRQ data packet ");
                     }
                     ModuleHelper.Map_TestResult_Index_Timing(testResult1, _qIMsgSentReserved.GlobalPktIndex, _qIMsgSentReserved.dStartTime, _qIMsgSentReserved.dStopTime);
@@ -166,21 +166,21 @@ namespace QiDataModel.QITestCasesV_1_3
 
                             else if (_qIMsgSentresponse.msgType == MsgType.ACK || _qIMsgSentresponse.msgType == MsgType.NOT_IDENTIFIED || _qIMsgSentresponse.msgType == MsgType.NA) testResult2.UpdateTestResult(TestResult.INCOMPLETE);
 
-                            else testResult2.UpdateTestResult(TestResult.NOT_APPLICABLE);
+                            else testResult2.UpdateTestResult(TestResult.NA);
 
                             testResult2.UpdateTestDesc("Response for SRQ packet is " + _qIMsgSentresponse.msgType);
                             ModuleHelper.Map_TestResult_Index_Timing(testResult2, _qIMsgSentresponse.GlobalPktIndex, _qIMsgSentresponse.dStartTime, _qIMsgSentresponse.dStopTime);
                         }
                         else
                         {
-                            testResult2.UpdateTestResult(TestResult.NOT_APPLICABLE);
+                            testResult2.UpdateTestResult(TestResult.NA);
                             testResult2.UpdateTestDesc("No response was generated for SRQ packet, verify the setup and rerun");
                         }
                     }
                     else
                     {
                         testResult2.UpdateTestDesc("Tester unable to send SRQ packet ,Verify the setup and rerun");
-                        testResult2.UpdateTestResult(TestResult.NOT_APPLICABLE);
+                        testResult2.UpdateTestResult(TestResult.NA);
                     }
                     qITest.AddTest(testResult2);
 
@@ -188,14 +188,14 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
                     testResult1.UpdateTestDesc("Tester unable to send SRQ data packet next immediate to CFG/ep packet, Verfy the setup and rerun.");
-                    testResult1.UpdateTestResult(TestResult.NOT_APPLICABLE);
+                    testResult1.UpdateTestResult(TestResult.NA);
                     qITest.AddTest(testResult1);
 
                 }
             }
             catch (System.Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + "  --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + "  --> ValidateTest()" + ex);
             }
             return result;
         }

@@ -148,7 +148,7 @@ namespace QiDataModel.QITestCasesV_1_3 {
                         if (responseMsg != null) {
                             if (responseMsg.msgType == MsgType.ACK)
                                 qITestResult_SecondCond.UpdateTestResult(TestResult.PASS);
-                            else if (responseMsg.msgType == MsgType.NACK || responseMsg.msgType == MsgType.NULL || responseMsg.msgType == MsgType.NONE)
+                            else if (responseMsg.msgType == MsgType.NAK || responseMsg.msgType == MsgType.NULL || responseMsg.msgType == MsgType.NONE)
                                 qITestResult_SecondCond.UpdateTestResult(TestResult.FAIL);
                             else
                                 qITestResult_SecondCond.UpdateTestResult(TestResult.TEST_EXECPTION);

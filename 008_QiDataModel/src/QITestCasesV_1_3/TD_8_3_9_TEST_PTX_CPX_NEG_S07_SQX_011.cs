@@ -192,7 +192,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     if (srq_Index.DecodedVal == 0xF2)
                     {
                         qiTest1.UpdateTestResult(TestResult.INFO);
-                        qiTest1.UpdateTestDesc("Tester sent SRQ/prop data packet with request field as 0x" + srq_Index.ParamValue.ToString("X") + " at " + ModuleHelper.FormatTime(objSRQProp.dStartTime, Units.ms), -1);
+                        qiTest1.UpdateTestDesc("Tester sent SRQ/prop data packet with request field as 0x" + srq_Index.ParamValue.ToString("X") + " at " + ModuleHelper.FormatTime(objSRQProp.dStartTime, Units.MS), -1);
                     }
                     else
                     {
@@ -257,7 +257,7 @@ namespace QiDataModel.QITestCasesV_1_3
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + "  --> ValidateTest()" + ex?.ToString());
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + "  --> ValidateTest()" + ex?.ToString());
 
             }
             return bReturnValue;

@@ -77,16 +77,16 @@ namespace QiDataModel.QITestCasesV_1_3
                 iErrorBytes.Add(ObjComm.objhelper.getrandomData(1)[0]);
                 // The packet bytes go in as proprietary data, so the tester sends them in place of
                 // its usual packet once the configuration phase ends.
-                ObjComm.StartTestCase_V_1_3(9, CoilType.Tx, SectionID.New, true, true, iErrorBytes);
-                ObjComm.Pol_UserInteractions(TestAction.Adjustment_PlaceRx, CoilType.Rx);
+                ObjComm.StartTestCase_V_1_3(9, CoilType.TX, SectionID.New, true, true, iErrorBytes);
+                ObjComm.Pol_UserInteractions(TestAction.Adjustment_PlaceRx, CoilType.RX);
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TestAction.RemoveObject, CoilType.Tx);
+                ObjComm.Pol_UserInteractions(TestAction.RemoveObject, CoilType.TX);
                 // Blocks until the SRQ status element is seen or the one-minute delay runs out;
                 // after a timeout the captured messages are still stored below.
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
                 // Only the first helper in this list is validated, so a second run of this
                 // instance adds a capture that is never read.
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.Tx));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.TX));
 
             }
             ObjComm.Stop_Service(testCase.TestId.ToString());
@@ -136,7 +136,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 QIMsg iMsg = null;
                 // Only SRQ packets are searched; the first one with request value 244 that has a
                 // CFG packet before it is used.
-                List<QIMsg> iMsgs = qIvalidationhelper.qIMsgs.FindAll(x => x.msgType == MsgType.SRQ);
+                List<QIMsg> iMsgs = qIvalidationhelper.qIMsgs.FindAll(x => x.msgType == MsgType.SpecificRequest);
 
 
                 foreach (QIMsg Msg in iMsgs)
@@ -162,8 +162,8 @@ namespace QiDataModel.QITestCasesV_1_3
                     // branch is never reached.
                     if (iele.DecodedVal == 244)
                     {
-                        iSRQX.UpdateTestResult(TestResult.Pass);
-                        iSRQX.UpdateTestDesc("Tester sent SRQ/prop data packet with request field as 0x" + iele.ParamValue.ToString("X") + " at " + ModuleHelper.FormatTime(iMsg.dStartTime, Units.seconds));
+                        iSRQX.UpdateTestResult(TestResult.PASS);
+                        iSRQX.UpdateTestDesc("Tester sent SRQ/prop data packet with request field as 0x" + iele.ParamValue.ToString("X") + " at " + ModuleHelper.FormatTime(iMsg.dStartTime, Units.SECONDS));
                     }
                     else
                     {
@@ -191,9 +191,9 @@ namespace QiDataModel.QITestCasesV_1_3
                             // A NAK passes; unknown-packet, invalid-response or CPTiNACK replies
                             // give only a warning; any other reply fails.
                             if (iPrevMsg_Response.msgType == MsgType.PTnack)
-                                iResponse.UpdateTestResult(TestResult.Pass);
+                                iResponse.UpdateTestResult(TestResult.PASS);
                             else if (iPrevMsg_Response.msgType == MsgType.PTunknownPkt || iPrevMsg_Response.msgType == MsgType.PTinvalidRsp || iPrevMsg_Response.msgType == MsgType.CPTiNACK)
-                                iResponse.UpdateTestResult(TestResult.Warning);
+                                iResponse.UpdateTestResult(TestResult.WARNING);
                             else
                                 iResponse.UpdateTestResult(TestResult.Fail_NoResponse);
 
@@ -240,7 +240,7 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> uielements = new List<StatusMessageElement>();
-            StatusMessageElement ele = new StatusMessageElement(MsgType.SRQ, false, 1);
+            StatusMessageElement ele = new StatusMessageElement(MsgType.SpecificRequest, false, 1);
             ele.strReceivedExpData = "Tester sent SRQ/Prop data packet.";
             ele.strNotreceivedExpData = "Tester yet to send SRQ/Prop data packet, please adjust the coil!";
             uielements.Add(ele);

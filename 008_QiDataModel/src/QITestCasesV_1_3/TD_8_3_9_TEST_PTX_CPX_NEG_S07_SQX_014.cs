@@ -73,15 +73,15 @@ namespace QiDataModel.QITestCasesV_1_3
                 iErrorBytes.Add(ObjComm.objhelper.getrandomData(1)[0]);
                 // The prepared bytes go in as proprietary data, so the tester sends them in place
                 // of its usual packet after configuration.
-                ObjComm.StartTestCase_V_1_3(9, CoilType.Tx, SectionID.New, true, true, iErrorBytes);
-                ObjComm.Pol_UserInteractions(TestAction.Adjustment_PlaceRx, CoilType.Rx);
+                ObjComm.StartTestCase_V_1_3(9, CoilType.TX, SectionID.New, true, true, iErrorBytes);
+                ObjComm.Pol_UserInteractions(TestAction.Adjustment_PlaceRx, CoilType.RX);
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TestAction.RemoveObject, CoilType.Tx);
+                ObjComm.Pol_UserInteractions(TestAction.RemoveObject, CoilType.TX);
                 // Waits up to one minute for the SRQ; even after a timeout the capture is stored
                 // for validation.
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
                 // ValidateTest reads only index 0 of this list.
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.Tx));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.TX));
 
             }
             ObjComm.Stop_Service(testCase.TestId.ToString());
@@ -125,7 +125,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult iResponse = new QITestResult("TD_8_3_9 : Verify the Response of Specific Request/Prop packet", 2);
 
                 QIMsg iMsg = null;
-                List<QIMsg> iMsgs = qIvalidationhelper.qIMsgs.FindAll(x => x.msgType == MsgType.SRQ);
+                List<QIMsg> iMsgs = qIvalidationhelper.qIMsgs.FindAll(x => x.msgType == MsgType.SpecificRequest);
 
 
                 foreach (QIMsg Msg in iMsgs)
@@ -149,8 +149,8 @@ namespace QiDataModel.QITestCasesV_1_3
                     // Always true here, since the loop selected a message with this same value.
                     if (iele.DecodedVal == 245)
                     {
-                        iSRQX.UpdateTestResult(TestResult.Pass);
-                        iSRQX.UpdateTestDesc("Tester sent SRQ/prop data packet with request field as 0x" + iele.ParamValue.ToString("X") + " at " + ModuleHelper.FormatTime(iMsg.dStartTime, Units.seconds));
+                        iSRQX.UpdateTestResult(TestResult.PASS);
+                        iSRQX.UpdateTestDesc("Tester sent SRQ/prop data packet with request field as 0x" + iele.ParamValue.ToString("X") + " at " + ModuleHelper.FormatTime(iMsg.dStartTime, Units.SECONDS));
                     }
                     else
                     {
@@ -174,9 +174,9 @@ namespace QiDataModel.QITestCasesV_1_3
                             // NAK is the expected rejection; the three listed alternatives rate
                             // only a warning.
                             if (iPrevMsg_Response.msgType == MsgType.PTnack)
-                                iResponse.UpdateTestResult(TestResult.Pass);
+                                iResponse.UpdateTestResult(TestResult.PASS);
                             else if (iPrevMsg_Response.msgType == MsgType.PTunknownPkt || iPrevMsg_Response.msgType == MsgType.PTinvalidRsp || iPrevMsg_Response.msgType == MsgType.CPTiNACK)
-                                iResponse.UpdateTestResult(TestResult.Warning);
+                                iResponse.UpdateTestResult(TestResult.WARNING);
                             else
                                 iResponse.UpdateTestResult(TestResult.Fail_NoResponse);
 
@@ -217,7 +217,7 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> uielements = new List<StatusMessageElement>();
-            StatusMessageElement ele = new StatusMessageElement(MsgType.SRQ, false, 1);
+            StatusMessageElement ele = new StatusMessageElement(MsgType.SpecificRequest, false, 1);
             ele.strReceivedExpData = "Tester sent SRQ/Prop data packet.";
             ele.strNotreceivedExpData = "Tester yet to send SRQ/Prop data packet, please adjust the coil!";
             uielements.Add(ele);

@@ -158,7 +158,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     QIMsgElement reqval = ObjComm.objhelper.GetQIdecodedElement(srqMsg.iMsgElements, MsgDecodedEnum.SRQPROPDesValue);
                     if (reqval.DecodedVal == (byte)0xF7)
                     {
-                        qITest2.UpdateTestResult(TestResult.Pass);
+                        qITest2.UpdateTestResult(TestResult.PASS);
                         qITest2.UpdateTestDesc("Tester sent SRQ/prop data packet with request field as 0x" + reqval.ParamValue.ToString("X") + " at " + ModuleHelper.FormatTime(srqMsg.dStartTime));
                     }
                     else
@@ -188,10 +188,10 @@ namespace QiDataModel.QITestCasesV_1_3
                         {
                             //UnSupported Request, Request Failed
                             if (Msg.msgType == MsgType.RESUNSUPP)
-                                qITest3.UpdateTestResult(TestResult.Pass);
+                                qITest3.UpdateTestResult(TestResult.PASS);
                             //Invalid and ignored
                             else if (Msg.msgType == MsgType.INV || Msg.msgType == MsgType.NR || Msg.msgType == MsgType.RESSERVICE)
-                                qITest3.UpdateTestResult(TestResult.Fail);
+                                qITest3.UpdateTestResult(TestResult.FAIL);
                             else
                                 qITest3.UpdateTestResult(TestResult.Review);
 
@@ -227,7 +227,7 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 // Exceptions are logged and not rethrown. Subtests already added stay in the
                 // result.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + "  --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + "  --> ValidateTest()" + ex);
             }
             return retVal;
         }

@@ -165,7 +165,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 QIMsg SRQpropmsg = null;
                 // Only the first SRQ carrying 0xFA whose preceding category-1 message is a
                 // configuration packet is accepted; later matches are ignored.
-                List<QIMsg> Query_SRQ_Prop = qIvalidationhelper.qIMsgs.FindAll(x => x.msgType == MsgType.SRQ);
+                List<QIMsg> Query_SRQ_Prop = qIvalidationhelper.qIMsgs.FindAll(x => x.msgType == MsgType.SpecificRequest);
                 foreach (QIMsg m in Query_SRQ_Prop)
                 {
                     QIMsgElement ele = ObjComm.objhelper.GetQIdecodedElement(m.iMsgElements, MsgDecodedEnum.requestfrompwreqvl);
@@ -173,8 +173,8 @@ namespace QiDataModel.QITestCasesV_1_3
                     {
                         // Category 1 selects the request category when searching backwards from
                         // this message's index.
-                        QIMsg prevmsg = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.cfg, (MsgCategory)1, 0, m.iMsgInd);//1 cat for the rquest
-                        if (prevmsg != null && prevmsg.msgType == MsgType.cfg)
+                        QIMsg prevmsg = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.Configuration, (MsgCategory)1, 0, m.iMsgInd);//1 cat for the rquest
+                        if (prevmsg != null && prevmsg.msgType == MsgType.Configuration)
                         {
                             SRQpropmsg = m;
                             break;
@@ -199,10 +199,10 @@ namespace QiDataModel.QITestCasesV_1_3
                     }
                     ModuleHelper.Map_TestResult_Index_Timing(m_qitest1, SRQpropmsg.GlobalPktIndex, SRQpropmsg.dStartTime, SRQpropmsg.dStopTime);
 
-                    QIMsg prevsrqmsg = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.cfg, (MsgCategory)1, 0, SRQpropmsg.iMsgInd);//1 cat for the rquest
+                    QIMsg prevsrqmsg = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.Configuration, (MsgCategory)1, 0, SRQpropmsg.iMsgInd);//1 cat for the rquest
                     // Repeats the lookup done in the loop; for the selected message it returns a
                     // configuration packet, so the first description is the one normally written.
-                    if (prevsrqmsg.msgType == MsgType.cfg)
+                    if (prevsrqmsg.msgType == MsgType.Configuration)
                         m_qitest1.UpdateTestDesc("SRQ/prop data packet is sent next immediate to CFG/ep packet");
                     else
                         m_qitest1.UpdateTestDesc("SRQ/prop data packet is not sent next immediate to CFG/ep packet");
@@ -260,7 +260,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> states = new List<StatusMessageElement>();
             // Decoded element 36 is the field the status display watches for the SRQ packet.
-            StatusMessageElement stmg3 = new StatusMessageElement(MsgType.SRQ, false, 1, (MsgDecodedEnum)36);
+            StatusMessageElement stmg3 = new StatusMessageElement(MsgType.SpecificRequest, false, 1, (MsgDecodedEnum)36);
             stmg3.strReceivedExpData = "Tester sent SRQ/Prop data packet.";
             stmg3.strNotreceivedExpData = "Tester yet to send SRQ/Prop data packet, please adjust the coil!";
             states.Add(stmg3);

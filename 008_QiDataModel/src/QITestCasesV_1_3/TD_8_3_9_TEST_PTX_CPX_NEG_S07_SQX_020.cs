@@ -153,7 +153,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult m_qitest2 = new QITestResult("TD_8_3_9 : Verify the Response of Specific Request/Prop packet", 2);
 
                 QIMsg SRQpropmsg = null;
-                List<QIMsg> Query_SRQ_Prop = qIvalidationhelper.qIMsgs.FindAll(x => x.msgType == MsgType.SRQ);
+                List<QIMsg> Query_SRQ_Prop = qIvalidationhelper.qIMsgs.FindAll(x => x.msgType == MsgType.SpecificRequest);
                 foreach (QIMsg m in Query_SRQ_Prop)
                 {
                     QIMsgElement ele = ObjComm.objhelper.GetQIdecodedElement(m.iMsgElements, MsgDecodedEnum.requestfrompwreqvl);
@@ -161,8 +161,8 @@ namespace QiDataModel.QITestCasesV_1_3
                     // configuration packet are considered; the first match wins.
                     if (ele.DecodedVal == 0xFB)
                     {
-                        QIMsg prevmsg = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.cfg, (MsgCategory)1, 0, m.iMsgInd);//1 cat for the rquest
-                        if (prevmsg != null && prevmsg.msgType == MsgType.cfg)
+                        QIMsg prevmsg = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.Configuration, (MsgCategory)1, 0, m.iMsgInd);//1 cat for the rquest
+                        if (prevmsg != null && prevmsg.msgType == MsgType.Configuration)
                         {
                             SRQpropmsg = m;
                             break;
@@ -186,11 +186,11 @@ namespace QiDataModel.QITestCasesV_1_3
                     }
                     ModuleHelper.Map_TestResult_Index_Timing(m_qitest1, SRQpropmsg.GlobalPktIndex, SRQpropmsg.dStartTime, SRQpropmsg.dStopTime);
 
-                    QIMsg prevsrqmsg = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.cfg, (MsgCategory)1, 0, SRQpropmsg.iMsgInd);//1 cat for the rquest
+                    QIMsg prevsrqmsg = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.Configuration, (MsgCategory)1, 0, SRQpropmsg.iMsgInd);//1 cat for the rquest
                     // The selected message already has a configuration packet just before it, so
                     // the "not sent next" wording is reached only if the lookup gives a different
                     // result here.
-                    if (prevsrqmsg.msgType == MsgType.cfg)
+                    if (prevsrqmsg.msgType == MsgType.Configuration)
                         m_qitest1.UpdateTestDesc("SRQ/prop data packet is sent next immediate to CFG/ep packet");
                     else
                         m_qitest1.UpdateTestDesc("SRQ/prop data packet is not sent next immediate to CFG/ep packet");
@@ -249,7 +249,7 @@ namespace QiDataModel.QITestCasesV_1_3
             List<StatusMessageElement> states = new List<StatusMessageElement>();
             // The status display tracks decoded element 36 of the SRQ packet, with one expected
             // occurrence.
-            StatusMessageElement stmg3 = new StatusMessageElement(MsgType.SRQ, false, 1, (MsgDecodedEnum)36);
+            StatusMessageElement stmg3 = new StatusMessageElement(MsgType.SpecificRequest, false, 1, (MsgDecodedEnum)36);
             stmg3.strReceivedExpData = "Tester sent SRQ/Prop data packet.";
             stmg3.strNotreceivedExpData = "Tester yet to send SRQ/Prop data packet, please adjust the coil!";
             states.Add(stmg3);

@@ -121,7 +121,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     if (val.DecodedVal == 0xFF)
                     {
                         qiStatus.UpdateTestResult(TestResult.PASS);
-                        qiStatus.UpdateTestDesc("Tester sent SRQ/prop data packet with request field as 0x"+  val.ParamValue.ToString("X")  +  " at " + ModuleHelper.FormatTime(SRQmsg.dStartTime, Units.ms));
+                        qiStatus.UpdateTestDesc("Tester sent SRQ/prop data packet with request field as 0x"+  val.ParamValue.ToString("X")  +  " at " + ModuleHelper.FormatTime(SRQmsg.dStartTime, Units.MS));
                     }
                     else
                     {

@@ -102,7 +102,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // The descriptions below are appended in sequence, so the send time appears
                     // both before and after the ordering note.
-                    qiStatus.UpdateTestDesc("Tester sent FOD/rf data packet at " + ModuleHelper.FormatTime(FODmsg.dStartTime, Units.ms));
+                    qiStatus.UpdateTestDesc("Tester sent FOD/rf data packet at " + ModuleHelper.FormatTime(FODmsg.dStartTime, Units.MS));
                     var prevmsg = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.Phase_Up_ID, MsgCategory.Data, 0, FODmsg.iMsgInd);
                     // There is no null check here. The loop has already guaranteed that a
                     // configuration packet precedes this one.
@@ -121,7 +121,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         if (Request_val.DecodedVal == 0x01 && Version_val.DecodedVal == 0x6f)
                         {
                             qiStatus.UpdateTestResult(TestResult.PASS);
-                            qiStatus.UpdateTestDesc("Tester sent FOD/rf data packet at " + ModuleHelper.FormatTime(FODmsg.dStartTime, Units.ms));
+                            qiStatus.UpdateTestDesc("Tester sent FOD/rf data packet at " + ModuleHelper.FormatTime(FODmsg.dStartTime, Units.MS));
                         }
                         else
                         {

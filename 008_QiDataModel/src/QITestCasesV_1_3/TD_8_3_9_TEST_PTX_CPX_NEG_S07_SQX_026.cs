@@ -100,7 +100,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 if (SpecificFODmsg != null)
                 {
-                    qiStatus.UpdateTestDesc("Tester sent FOD data packet at " + ModuleHelper.FormatTime(SpecificFODmsg.dStartTime, Units.ms));
+                    qiStatus.UpdateTestDesc("Tester sent FOD data packet at " + ModuleHelper.FormatTime(SpecificFODmsg.dStartTime, Units.MS));
                     var prevmsg = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.Phase_Up_ID, MsgCategory.Data, 0, SpecificFODmsg.iMsgInd);
                     // There is no null check here. The loop has already found a configuration
                     // packet before this one.
@@ -118,7 +118,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         if (Request_val.DecodedVal == 0x02)
                         {
                             qiStatus.UpdateTestResult(TestResult.PASS);
-                            qiStatus.UpdateTestDesc("Tester sent FOD/2 data packet at " + ModuleHelper.FormatTime(SpecificFODmsg.dStartTime, Units.ms));
+                            qiStatus.UpdateTestDesc("Tester sent FOD/2 data packet at " + ModuleHelper.FormatTime(SpecificFODmsg.dStartTime, Units.MS));
                         }
                         else
                         {

@@ -150,7 +150,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 if (Qi_findOutQIMsg != null)
                 {
-                    qiTestResult.UpdateTestDesc("Tester sent FOD/3 data packet at " + ModuleHelper.FormatTime(Qi_findOutQIMsg.dStartTime, Units.millisecond));
+                    qiTestResult.UpdateTestDesc("Tester sent FOD/3 data packet at " + ModuleHelper.FormatTime(Qi_findOutQIMsg.dStartTime, Units.MILLISECOND));
                     // The earlier search already required this lookup to return a control packet,
                     // so the first description branch is the one that is taken.
                     QIMsg Qi_getprevQImsg = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.ControlPacket, MsgCategory.Command, 0, Qi_findOutQIMsg.iMsgInd);
@@ -171,7 +171,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         if (qIType.DecodedVal == 0x03)
                         {
                             qiTestResult.UpdateTestResult(TestResult.PASS);
-                            qiTestResult.UpdateTestDesc("Tester sent FOD/3 data packet at " + ModuleHelper.FormatTime(Qi_findOutQIMsg.dStartTime, Units.millisecond));
+                            qiTestResult.UpdateTestDesc("Tester sent FOD/3 data packet at " + ModuleHelper.FormatTime(Qi_findOutQIMsg.dStartTime, Units.MILLISECOND));
                         }
                         else
                         {
@@ -223,7 +223,7 @@ namespace QiDataModel.QITestCasesV_1_3
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + ex);
             }
             return result;
         }

@@ -138,7 +138,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     // PASS is set here because the packet was selected only if it followed a
                     // control packet.
                     qiTestResult.UpdateTestResult(TestResult.PASS);
-                    qiTestResult.UpdateTestDesc("Tester sent Proprietary/1e data packet at " + ModuleHelper.FormatTime(Qi_findOutQIMsg.dStartTime, Units.millisecond));
+                    qiTestResult.UpdateTestDesc("Tester sent Proprietary/1e data packet at " + ModuleHelper.FormatTime(Qi_findOutQIMsg.dStartTime, Units.MILLISECOND));
                     QIMsg Qi_getprevQImsg = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.ControlPacket, MsgCategory.Command, 0, Qi_findOutQIMsg.iMsgInd);
                     if (Qi_getprevQImsg.msgType == MsgType.ControlPacket)
                         qiTestResult.UpdateTestDesc("Proprietary/1e data packet is sent next immediate to CFG/ep packet");
@@ -200,7 +200,7 @@ namespace QiDataModel.QITestCasesV_1_3
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + ex);
             }
             return result;
         }

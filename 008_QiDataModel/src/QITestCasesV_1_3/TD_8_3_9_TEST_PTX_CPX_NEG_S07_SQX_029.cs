@@ -131,7 +131,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 if (Qi_findOutQIMsg != null)
                 {
                     qiTestResult.UpdateTestResult(TestResult.PASS);
-                    qiTestResult.UpdateTestDesc("Tester sent Proprietary/1o data packet at " + ModuleHelper.FormatTime(Qi_findOutQIMsg.dStartTime, Units.millisecond));
+                    qiTestResult.UpdateTestDesc("Tester sent Proprietary/1o data packet at " + ModuleHelper.FormatTime(Qi_findOutQIMsg.dStartTime, Units.MILLISECOND));
                     QIMsg Qi_getprevQImsg = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.ControlPacket, MsgCategory.Command, 0, Qi_findOutQIMsg.iMsgInd);
                     if (Qi_getprevQImsg.msgType == MsgType.ControlPacket)
                         qiTestResult.UpdateTestDesc("Proprietary/1o data packet is sent next immediate to CFG/ep packet");
@@ -192,7 +192,7 @@ namespace QiDataModel.QITestCasesV_1_3
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + ex);
             }
             return result;
         }

@@ -85,7 +85,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 // The coil is moved to the test coil, held 500 ms, then moved back to the ping
                 // coil so the device restarts its power-up sequence and the tester can inject the
                 // packet.
-                ObjComm.Pol_UserInteractions(TestAction.AdjustCoilForRxToTestCoil, CoilType.Primary, true, true);
+                ObjComm.Pol_UserInteractions(TestAction.AdjustCoilForRxToTestCoil, CoilType.PRIMARY, true, true);
                 ObjComm.WaitFor(500);
                 ObjComm.Pol_UserInteractions(TestAction.AdjustCoilForTestToRxCoil, CoilType.Ping, true, true);
                 // Waits up to one minute for the cfg packet described by AddStatusMsgs; the
@@ -119,7 +119,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Failed);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -142,7 +142,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 QIMsg sQIMsg_1 = null;
                 // Only cfg packets whose decoded GID is 0x236321 and DID is 0x53CE count as the
                 // injected packet, and only when an ep command precedes them.
-                var Listcfg = qIvalidationhelper.qIMsgs.FindAll(x => x.msgType == MsgType.cfg);
+                var Listcfg = qIvalidationhelper.qIMsgs.FindAll(x => x.msgType == MsgType.Configuration);
                 foreach (QIMsg _QIMsg in Listcfg)
                 {
                     //Check WPID/lo validation for GID and DID
@@ -163,7 +163,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 if (sQIMsg_1 != null)
                 {
-                    qtest_1.UpdateTestDesc("Tester sent WPID/lo data packet at " + ModuleHelper.FormatTime(sQIMsg_1.dStartTime, Units.ms));
+                    qtest_1.UpdateTestDesc("Tester sent WPID/lo data packet at " + ModuleHelper.FormatTime(sQIMsg_1.dStartTime, Units.MS));
 
                     // Repeats the search done in the loop, so for the chosen packet this branch
                     // always reports ep.
@@ -179,22 +179,22 @@ namespace QiDataModel.QITestCasesV_1_3
 
                     // Sub-test 1 gets its pass or fail only here; the values were already matched
                     // in the loop, so this reaches Passed.
-                    if (sQIMsg_1?.msgType == MsgType.cfg)
+                    if (sQIMsg_1?.msgType == MsgType.Configuration)
                     {
                         QIMsgElement wpidlogid = ObjComm.objhelper.GetQIdecodedElement(sQIMsg_1.iMsgElements, MsgDecodedEnum.WPID_LOGID);
                         QIMsgElement wpidlodid = ObjComm.objhelper.GetQIdecodedElement(sQIMsg_1.iMsgElements, MsgDecodedEnum.WPID_LODID);
                         if ((wpidlogid.ParamValue == 0x236321) && (wpidlodid.ParamValue == 0x53CE))
                         {
-                            qtest_1.UpdateTestResult(TestResult.Passed);
+                            qtest_1.UpdateTestResult(TestResult.PASS);
                             qtest_1.UpdateTestDesc("Tester sent WPID data packet is 0x" + wpidlogid.ParamValue.ToString("X") +
-                                " at " + ModuleHelper.FormatTime(sQIMsg_1.dStartTime, Units.ms));
+                                " at " + ModuleHelper.FormatTime(sQIMsg_1.dStartTime, Units.MS));
                             qtest_1.UpdateTestDesc("Tester sent WPID packet with CRC value 0x" + wpidlodid.ParamValue.ToString("X"));
                         }
                         else
                         {
-                            qtest_1.UpdateTestResult(TestResult.Failed);
+                            qtest_1.UpdateTestResult(TestResult.FAIL);
                             qtest_1.UpdateTestDesc("Tester sent WPID data packet is 0x" + wpidlogid.ParamValue.ToString("X") +
-                                " at " + ModuleHelper.FormatTime(sQIMsg_1.dStartTime, Units.ms));
+                                " at " + ModuleHelper.FormatTime(sQIMsg_1.dStartTime, Units.MS));
                             qtest_1.UpdateTestDesc("Tester sent WPID packet With CRC value 0x" + wpidlodid.ParamValue.ToString("X"));
                         }
                     }
@@ -210,24 +210,24 @@ namespace QiDataModel.QITestCasesV_1_3
                             // Idle or type4 passes; ack or nack only warns; any other response
                             // fails.
                             if (response.msgType == MsgType.idle || response.msgType == MsgType.type4)
-                                qtest_2.UpdateTestResult(TestResult.Passed);
-                            else if (response.msgType == MsgType.ack || response.msgType == MsgType.nack)
+                                qtest_2.UpdateTestResult(TestResult.PASS);
+                            else if (response.msgType == MsgType.ACK || response.msgType == MsgType.NAK)
                                 qtest_2.UpdateTestResult(TestResult.PassedWithWarning);
                             else
-                                qtest_2.UpdateTestResult(TestResult.Failed);
+                                qtest_2.UpdateTestResult(TestResult.FAIL);
                             qtest_2.UpdateTestDesc("Response for WPID/lo packet is " + response.msgType);
                             ModuleHelper.Map_TestResult_Index_Timing(qtest_2, response.GlobalPktIndex, response.dStartTime, response.dStopTime);
                         }
                         else
                         {
-                            qtest_2.UpdateTestResult(TestResult.Failed);
+                            qtest_2.UpdateTestResult(TestResult.FAIL);
                             qtest_2.UpdateTestDesc("No response was generated for WPID/lo packet, verify the setup and rerun");
                         }
                     }
                     else
                     {
                         qtest_2.UpdateTestDesc("Tester unable to send WPID/lo packet ,Verify the setup and rerun");
-                        qtest_2.UpdateTestResult(TestResult.Failed);
+                        qtest_2.UpdateTestResult(TestResult.FAIL);
                     }
                     qITest.AddTest(qtest_2);
                 }
@@ -235,14 +235,14 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     qtest_1.UpdateTestDesc("Tester unable to send WPID/lo data packet next immediate to CFG/ep packet, " +
                         "Verfy the setup and rerun.");
-                    qtest_1.UpdateTestResult(TestResult.Failed);
+                    qtest_1.UpdateTestResult(TestResult.FAIL);
                     qITest.AddTest(qtest_1);
                 }
                 #endregion
             }
             catch (Exception exp)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + "  --> ValidateTest()" + exp);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + "  --> ValidateTest()" + exp);
             }
 
             return bRetVal;
@@ -256,7 +256,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> List_StatusMessageElement = new List<StatusMessageElement>();
 
-            StatusMessageElement statusMsg = new StatusMessageElement(MsgType.cfg, false, 1, MsgDecodedEnum.MsgValue,
+            StatusMessageElement statusMsg = new StatusMessageElement(MsgType.Configuration, false, 1, MsgDecodedEnum.MsgValue,
                 null);
 
             string strStatusMessage = "";

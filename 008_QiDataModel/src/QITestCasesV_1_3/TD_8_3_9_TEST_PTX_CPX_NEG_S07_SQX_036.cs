@@ -80,7 +80,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 payload.AddRange(ObjComm.objhelper.UpdatePayload(0x58));
                 ObjComm.StartTestCase_V_1_3(9, CoilType.Ping, SectionID.Alligator, false, true, payload,
                     false, -1, true,0,false,false);
-                ObjComm.Pol_UserInteractions(TestAction.AdjustCoilForRxToTestCoil, CoilType.Primary, true, true);
+                ObjComm.Pol_UserInteractions(TestAction.AdjustCoilForRxToTestCoil, CoilType.PRIMARY, true, true);
                 ObjComm.WaitFor(500);
                 ObjComm.Pol_UserInteractions(TestAction.AdjustCoilForTestToRxCoil, CoilType.Ping, true, true);
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
@@ -104,7 +104,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Failed);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -143,8 +143,8 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // Sub-test 1 passes as soon as a type5 packet after ep is found; the ep text
                     // below cannot change that.
-                    qtest_1.UpdateTestResult(TestResult.Passed);          
-                    qtest_1.UpdateTestDesc("Tester sent Proprietary/5 data packet at " + ModuleHelper.FormatTime(sQIMsg_1.dStartTime, Units.ms));
+                    qtest_1.UpdateTestResult(TestResult.PASS);          
+                    qtest_1.UpdateTestDesc("Tester sent Proprietary/5 data packet at " + ModuleHelper.FormatTime(sQIMsg_1.dStartTime, Units.MS));
 
                     QIMsg qIMsg = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.ep, MsgCategory.cmd,
                             0, sQIMsg_1.iMsgInd);
@@ -167,12 +167,12 @@ namespace QiDataModel.QITestCasesV_1_3
                             // Unlike SQX_035, only type4 passes here; idle is downgraded to a
                             // warning with ack and nack.
                             if (response.msgType == MsgType.type4)
-                                qtest_2.UpdateTestResult(TestResult.Passed);
-                            else if (response.msgType == MsgType.ack || response.msgType == MsgType.idle
-                                || response.msgType == MsgType.nack)
+                                qtest_2.UpdateTestResult(TestResult.PASS);
+                            else if (response.msgType == MsgType.ACK || response.msgType == MsgType.idle
+                                || response.msgType == MsgType.NAK)
                                 qtest_2.UpdateTestResult(TestResult.PassedWithWarning);
                             else
-                                qtest_2.UpdateTestResult(TestResult.Failed);
+                                qtest_2.UpdateTestResult(TestResult.FAIL);
 
                             qtest_2.UpdateTestDesc("Response for Proprietary/5 packet is " + response.msgType);
 
@@ -181,14 +181,14 @@ namespace QiDataModel.QITestCasesV_1_3
                         }
                         else
                         {
-                            qtest_2.UpdateTestResult(TestResult.Failed);
+                            qtest_2.UpdateTestResult(TestResult.FAIL);
                             qtest_2.UpdateTestDesc("No response was generated for Proprietary/5 packet, verify the setup and rerun");
                         }
                     }
                     else
                     {
                         qtest_2.UpdateTestDesc("Tester unable to send Proprietary/5 packet ,Verify the setup and rerun");
-                        qtest_2.UpdateTestResult(TestResult.Failed);
+                        qtest_2.UpdateTestResult(TestResult.FAIL);
                     }
                     qITest.AddTest(qtest_2);
                 }
@@ -196,14 +196,14 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     qtest_1.UpdateTestDesc("Tester unable to send Proprietary/5 data packet next immediate to CFG/ep packet, " +
                         "Verfy the setup and rerun.");
-                    qtest_1.UpdateTestResult(TestResult.Failed);
+                    qtest_1.UpdateTestResult(TestResult.FAIL);
                     qITest.AddTest(qtest_1);
                 }
                 #endregion
             }
             catch (Exception exp)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + exp);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + exp);
             }
 
             return bRetVal;

@@ -81,7 +81,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 payload.AddRange(ObjComm.objhelper.UpdatePayload(0x68));
                 ObjComm.StartTestCase_V_1_3(9, CoilType.Ping, SectionID.Alligator, false, true,
                     payload, false, -1, true,0,false,false);
-                ObjComm.Pol_UserInteractions(TestAction.AdjustCoilForRxToTestCoil, CoilType.Primary, true, true);
+                ObjComm.Pol_UserInteractions(TestAction.AdjustCoilForRxToTestCoil, CoilType.PRIMARY, true, true);
                 ObjComm.WaitFor(500);
                 ObjComm.Pol_UserInteractions(TestAction.AdjustCoilForTestToRxCoil, CoilType.Ping, true, true);
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
@@ -105,7 +105,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Failed);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -144,9 +144,9 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // Sub-test 1 passes once a type6 packet after ep is found, regardless of the
                     // ep message text added below.
-                    qtest_1.UpdateTestResult(TestResult.Passed);
+                    qtest_1.UpdateTestResult(TestResult.PASS);
 
-                    qtest_1.UpdateTestDesc("Tester sent Proprietary/6 data packet at " + ModuleHelper.FormatTime(sQIMsg_1.dStartTime, Units.ms));
+                    qtest_1.UpdateTestDesc("Tester sent Proprietary/6 data packet at " + ModuleHelper.FormatTime(sQIMsg_1.dStartTime, Units.MS));
 
                     QIMsg qIMsg = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.ep, MsgCategory.cmd,
                             0, sQIMsg_1.iMsgInd);
@@ -169,12 +169,12 @@ namespace QiDataModel.QITestCasesV_1_3
                             // Only type4 passes; ack, idle and nack give a warning; anything else
                             // fails.
                             if (response.msgType == MsgType.type4)
-                                qtest_2.UpdateTestResult(TestResult.Passed);
-                            else if (response.msgType == MsgType.ack || response.msgType == MsgType.idle
-                                || response.msgType == MsgType.nack)
+                                qtest_2.UpdateTestResult(TestResult.PASS);
+                            else if (response.msgType == MsgType.ACK || response.msgType == MsgType.idle
+                                || response.msgType == MsgType.NAK)
                                 qtest_2.UpdateTestResult(TestResult.PassedWithWarning);
                             else
-                                qtest_2.UpdateTestResult(TestResult.Failed);
+                                qtest_2.UpdateTestResult(TestResult.FAIL);
 
                             qtest_2.UpdateTestDesc("Response for Proprietary/6 packet is " + response.msgType);
 
@@ -183,14 +183,14 @@ namespace QiDataModel.QITestCasesV_1_3
                         }
                         else
                         {
-                            qtest_2.UpdateTestResult(TestResult.Failed);
+                            qtest_2.UpdateTestResult(TestResult.FAIL);
                             qtest_2.UpdateTestDesc("No response was generated for Proprietary/6 packet, verify the setup and rerun");
                         }
                     }
                     else
                     {
                         qtest_2.UpdateTestDesc("Tester unable to send Proprietary/6 packet ,Verify the setup and rerun");
-                        qtest_2.UpdateTestResult(TestResult.Failed);
+                        qtest_2.UpdateTestResult(TestResult.FAIL);
                     }
                     qITest.AddTest(qtest_2);
                 }
@@ -198,14 +198,14 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     qtest_1.UpdateTestDesc("Tester unable to send Proprietary/6 data packet next immediate to CFG/ep packet, " +
                         "Verfy the setup and rerun.");
-                    qtest_1.UpdateTestResult(TestResult.Failed);
+                    qtest_1.UpdateTestResult(TestResult.FAIL);
                     qITest.AddTest(qtest_1);
                 }
                 #endregion
             }
             catch (Exception exp)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + exp);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + exp);
             }
 
             return bRetVal;

@@ -91,7 +91,7 @@ namespace QiDataModel.QITestCasesV_1_3
             {
 
                 // The header byte 0xC4 goes first and UpdatePayload supplies the remaining bytes
-                // for that header. ValidateTest finds the packet through MsgType.Proprietary_196.
+                // for that header. ValidateTest finds the packet through MsgType.PRP8.
                 List<byte> payload = new List<byte>() { 0xC4 };                  //WPCNG v1.3 section 8.3.9 TD added additional test step 5 
                 payload.AddRange(ObjComm.objhelper.UpdatePayload(0xC4));
                 ObjComm.StartTestCase_V_1_3(9, CoilType.COIL_TX, SectionID.QI_CERT_LOG_SECTION_15, false, true, payload);                                            
@@ -124,7 +124,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Failed);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -148,7 +148,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // The first Proprietary_196 packet that has a CFG/ep earlier in the capture is
                 // chosen. Later repeats are ignored.
-                List<QIMsg> qIMsgs = qIvalidationhelper.qIMsgs.FindAll(x => x.msgType == MsgType.Proprietary_196);
+                List<QIMsg> qIMsgs = qIvalidationhelper.qIMsgs.FindAll(x => x.msgType == MsgType.PRP8);
                 foreach (var prop in qIMsgs)
                 {
                     QIMsg m_CFG = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.EXTENDED_CONFIGURATION, MsgCategory.SIGNAL, 0, prop.iMsgInd);
@@ -162,7 +162,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                         // Finding the packet after CFG/ep is itself the pass condition for the
                         // send check. No payload content is inspected.
-                        qITest1.UpdateTestResult(TestResult.Passed);
+                        qITest1.UpdateTestResult(TestResult.PASS);
                         qITest1.UpdateTestDesc("Tester sent Proprietary/16 data packet at " + ModuleHelper.FormatTime(m_msg.dStartTime));
 
                     QIMsg m_CFGMsg = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.EXTENDED_CONFIGURATION, MsgCategory.SIGNAL, 0, m_msg.iMsgInd);
@@ -185,25 +185,25 @@ namespace QiDataModel.QITestCasesV_1_3
                             // The opposite grading from the SRQ test: this packet must be
                             // accepted, so an ACK passes and a NAK is not-tested.
                             if (qIMsgResponse.msgType == MsgType.IPP_ACK)
-                                qITest2.UpdateTestResult(TestResult.Passed);
+                                qITest2.UpdateTestResult(TestResult.PASS);
                             else if (qIMsgResponse.msgType == MsgType.PING || qIMsgResponse.msgType == MsgType.IPP_NAK || qIMsgResponse.msgType == MsgType.IPP_SUSPECT)
-                                qITest2.UpdateTestResult(TestResult.NotTested);
+                                qITest2.UpdateTestResult(TestResult.NOT_TESTED);
                             else
-                                qITest2.UpdateTestResult(TestResult.Failed);
+                                qITest2.UpdateTestResult(TestResult.FAIL);
 
                             qITest2.UpdateTestDesc("Response for Proprietary/16 packet is " + qIMsgResponse.msgType.ToString());
                             ModuleHelper.Map_TestResult_Index_Timing(qITest2, qIMsgResponse.GlobalPktIndex, qIMsgResponse.dStartTime, qIMsgResponse.dStopTime);
                         }
                         else
                         {
-                            qITest2.UpdateTestResult(TestResult.Failed);
+                            qITest2.UpdateTestResult(TestResult.FAIL);
                             qITest2.UpdateTestDesc("No response was generated for Proprietary/16 packet, verify the setup and rerun");
                         }
                     }
                     else
                     {
                         qITest2.UpdateTestDesc("Tester unable to send Proprietary/16 packet ,Verify the setup and rerun");
-                        qITest2.UpdateTestResult(TestResult.Failed);
+                        qITest2.UpdateTestResult(TestResult.FAIL);
 
                     }
                     qITest.AddTest(qITest2); 
@@ -212,7 +212,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // Without a qualifying packet only qITest1 is reported, and it is failed.
                     qITest1.UpdateTestDesc("Tester unable to send Proprietary/16 data packet next immediate to CFG/ep packet, Verfy the setup and rerun.");
-                    qITest1.UpdateTestResult(TestResult.Failed);
+                    qITest1.UpdateTestResult(TestResult.FAIL);
                     qITest.AddTest(qITest1);
                 }
             }
@@ -236,7 +236,7 @@ namespace QiDataModel.QITestCasesV_1_3
             List<StatusMessageElement> Status = new List<StatusMessageElement>();
             // Collection watches for one Proprietary_196 packet with its request/response ID
             // decoded.
-            StatusMessageElement Propriy16 = new StatusMessageElement(MsgType.Proprietary_196, false, 1, MsgDecodedEnum.REQUEST_RESPONSE_ID);  //status,count,part,decode
+            StatusMessageElement Propriy16 = new StatusMessageElement(MsgType.PRP8, false, 1, MsgDecodedEnum.REQUEST_RESPONSE_ID);  //status,count,part,decode
             Propriy16.strReceivedExpData = "Tester sent Proprietary 0xC4 data packet.";
             Propriy16.strNotreceivedExpData = "Tester yet to send Proprietary 0xC4 data packet, please adjust the coil!";
             Status.Add(Propriy16);

@@ -91,7 +91,7 @@ namespace QiDataModel.QITestCasesV_1_3
             {
 
                 // Header 0xE2 first, then the bytes UpdatePayload builds for it. Detection relies
-                // on MsgType.Proprietary_226 matching this header.
+                // on MsgType.PRP20 matching this header.
                 List<byte> payload = new List<byte>() { 0xE2 };                  
                 payload.AddRange(ObjComm.objhelper.UpdatePayload(0xE2));
                 ObjComm.StartTestCase_V_1_3(9, CoilType.COIL_TX, SectionID.QI_CERT_LOG_SECTION_15, false, true, payload);                                         
@@ -124,7 +124,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Failed);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -147,7 +147,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 QIMsg m_msg = null;
 
                 // Only the first Proprietary_226 packet preceded by a CFG/ep packet is graded.
-                List<QIMsg> qIMsgs = qIvalidationhelper.qIMsgs.FindAll(x => x.msgType == MsgType.Proprietary_226);
+                List<QIMsg> qIMsgs = qIvalidationhelper.qIMsgs.FindAll(x => x.msgType == MsgType.PRP20);
                 foreach (var prop in qIMsgs)
                 {
                     QIMsg m_CFG = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.EXTENDED_CONFIGURATION, MsgCategory.SIGNAL, 0, prop.iMsgInd);
@@ -161,7 +161,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                         // The send check passes on presence after CFG/ep alone. Payload bytes are
                         // not checked.
-                        qITest1.UpdateTestResult(TestResult.Passed);
+                        qITest1.UpdateTestResult(TestResult.PASS);
                         qITest1.UpdateTestDesc("Tester sent Proprietary/20 data packet at " + ModuleHelper.FormatTime(m_msg.dStartTime));
 
                     QIMsg m_CFGMsg = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.EXTENDED_CONFIGURATION, MsgCategory.SIGNAL, 0, m_msg.iMsgInd);
@@ -183,25 +183,25 @@ namespace QiDataModel.QITestCasesV_1_3
                             // ACK passes, and NAK, PING or ND are not-tested. Any other reply type
                             // fails.
                             if (qIMsgResponse.msgType == MsgType.IPP_ACK)
-                                qITest2.UpdateTestResult(TestResult.Passed);
+                                qITest2.UpdateTestResult(TestResult.PASS);
                             else if (qIMsgResponse.msgType == MsgType.PING || qIMsgResponse.msgType == MsgType.IPP_NAK || qIMsgResponse.msgType == MsgType.IPP_SUSPECT)
-                                qITest2.UpdateTestResult(TestResult.NotTested);
+                                qITest2.UpdateTestResult(TestResult.NOT_TESTED);
                             else
-                                qITest2.UpdateTestResult(TestResult.Failed);
+                                qITest2.UpdateTestResult(TestResult.FAIL);
 
                             qITest2.UpdateTestDesc("Response for Proprietary/20 packet is " + qIMsgResponse.msgType.ToString());
                             ModuleHelper.Map_TestResult_Index_Timing(qITest2, qIMsgResponse.GlobalPktIndex, qIMsgResponse.dStartTime, qIMsgResponse.dStopTime);
                         }
                         else
                         {
-                            qITest2.UpdateTestResult(TestResult.Failed);
+                            qITest2.UpdateTestResult(TestResult.FAIL);
                             qITest2.UpdateTestDesc("No response was generated for Proprietary/20 packet, verify the setup and rerun");
                         }
                     }
                     else
                     {
                         qITest2.UpdateTestDesc("Tester unable to send Proprietary/20 packet ,Verify the setup and rerun");
-                        qITest2.UpdateTestResult(TestResult.Failed);
+                        qITest2.UpdateTestResult(TestResult.FAIL);
 
                     }
                     qITest.AddTest(qITest2);
@@ -210,7 +210,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // Only the failed send check is reported when no qualifying packet exists.
                     qITest1.UpdateTestDesc("Tester unable to send Proprietary/20 data packet next immediate to CFG/ep packet, Verfy the setup and rerun.");
-                    qITest1.UpdateTestResult(TestResult.Failed);
+                    qITest1.UpdateTestResult(TestResult.FAIL);
                     qITest.AddTest(qITest1);
                 }
             }
@@ -234,7 +234,7 @@ namespace QiDataModel.QITestCasesV_1_3
             List<StatusMessageElement> Status = new List<StatusMessageElement>();
             // Collection watches for one Proprietary_226 packet with its request/response ID
             // decoded.
-            StatusMessageElement Propriy20 = new StatusMessageElement(MsgType.Proprietary_226, false, 1, MsgDecodedEnum.REQUEST_RESPONSE_ID);  //status,count,part,decode
+            StatusMessageElement Propriy20 = new StatusMessageElement(MsgType.PRP20, false, 1, MsgDecodedEnum.REQUEST_RESPONSE_ID);  //status,count,part,decode
             Propriy20.strReceivedExpData = "Tester sent Proprietary 0xE2 data packet.";
             Propriy20.strNotreceivedExpData = "Tester yet to send Proprietary 0xE2 data packet, please adjust the coil!";
             Status.Add(Propriy20);

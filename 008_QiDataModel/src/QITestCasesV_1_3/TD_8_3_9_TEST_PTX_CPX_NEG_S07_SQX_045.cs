@@ -159,7 +159,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 if (reservedMsg1 != null)
                 {
                     tdResult1.UpdateTestResult(TestResult.PASS);
-                    tdResult1.UpdateTestDesc("Tester sent Reserved data packet at " + ModuleHelper.FormatTime(reservedMsg1.dStartTime, Units.seconds), -1);
+                    tdResult1.UpdateTestDesc("Tester sent Reserved data packet at " + ModuleHelper.FormatTime(reservedMsg1.dStartTime, Units.SECONDS), -1);
 
                     //verify validation parameter
                     var prevQImsg = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.CFG_Packet_ep, MsgCategory.RECEIVED, 0, reservedMsg1.iMsgInd);
@@ -181,9 +181,9 @@ namespace QiDataModel.QITestCasesV_1_3
                         var promptqMsg = ObjComm.objhelper.GetQImessageResponse(qIvalidationhelper.qIMsgs, reservedMsg1, MsgDecodedEnum.Response_type);
                         if (promptqMsg != null)
                         {
-                            if (promptqMsg.msgType == MsgType.MsgACK)
+                            if (promptqMsg.msgType == MsgType.ACK)
                                 tdResultSub2.UpdateTestResult(TestResult.PASS);
-                            else if (promptqMsg.msgType == MsgType.MsgNACK || promptqMsg.msgType == MsgType.MsgACK_Optional || promptqMsg.msgType == MsgType.MsgNACK_Optional)
+                            else if (promptqMsg.msgType == MsgType.NAK || promptqMsg.msgType == MsgType.MsgACK_Optional || promptqMsg.msgType == MsgType.MsgNACK_Optional)
                                 tdResultSub2.UpdateTestResult(TestResult.INFORMATIVE);
                             else
                                 tdResultSub2.UpdateTestResult(TestResult.ERROR);
@@ -215,7 +215,7 @@ namespace QiDataModel.QITestCasesV_1_3
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + ex);
             }
             return result;
         }

@@ -106,7 +106,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.NOT_APPLICABLE);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.NA);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -173,21 +173,21 @@ namespace QiDataModel.QITestCasesV_1_3
 
                             else if (_qIMsgSentresponse.msgType == MsgType.ACK || _qIMsgSentresponse.msgType == MsgType.NOT_IDENTIFIED || _qIMsgSentresponse.msgType == MsgType.NA) testResult2.UpdateTestResult(TestResult.INCOMPLETE);
 
-                            else testResult2.UpdateTestResult(TestResult.NOT_APPLICABLE);
+                            else testResult2.UpdateTestResult(TestResult.NA);
 
                             testResult2.UpdateTestDesc("Response for Reserved packet is " + _qIMsgSentresponse.msgType);
                             ModuleHelper.Map_TestResult_Index_Timing(testResult2, _qIMsgSentresponse.GlobalPktIndex, _qIMsgSentresponse.dStartTime, _qIMsgSentresponse.dStopTime);
                         }
                         else
                         {
-                            testResult2.UpdateTestResult(TestResult.NOT_APPLICABLE);
+                            testResult2.UpdateTestResult(TestResult.NA);
                             testResult2.UpdateTestDesc("No response was generated for Reserved packet, verify the setup and rerun");
                         }
                     }
                     else
                     {
                         testResult2.UpdateTestDesc("Tester unable to send Reserved packet ,Verify the setup and rerun");
-                        testResult2.UpdateTestResult(TestResult.NOT_APPLICABLE);
+                        testResult2.UpdateTestResult(TestResult.NA);
                     }
                     qITest.AddTest(testResult2);
 
@@ -195,14 +195,14 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
                     testResult1.UpdateTestDesc("Tester unable to send Reserved data packet next immediate to CFG/ep packet, Verfy the setup and rerun.");
-                    testResult1.UpdateTestResult(TestResult.NOT_APPLICABLE);
+                    testResult1.UpdateTestResult(TestResult.NA);
                     qITest.AddTest(testResult1);
 
                 }
             }
             catch (System.Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + ex);
             }
             return result;
         }

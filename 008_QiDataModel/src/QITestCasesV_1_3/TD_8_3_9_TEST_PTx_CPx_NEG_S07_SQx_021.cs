@@ -77,7 +77,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 // The receiver is taken off the tester coil and put on the long coil after the 500
                 // ms pause, so it powers up again and passes through configuration, where the
                 // armed packet is sent.
-                ObjComm.Pol_UserInteractions(TestAction.REMOVE, CoilType.TESTERCOIL, true, true);
+                ObjComm.Pol_UserInteractions(TestAction.REMOVE, CoilType.Tester_Coil, true, true);
                 ObjComm.WaitFor(500);
                 ObjComm.Pol_UserInteractions(TestAction.PLACE, CoilType.LONGCOIL, true, true);
 
@@ -138,7 +138,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 // More than one SRQ may be captured. The first one carrying 0xFC that comes
                 // straight after a CFG packet is used, so a retry later in the capture does not
                 // replace a correct earlier send.
-                var sreqmsgs = qIvalidationhelper.qIMsgs.FindAll(x => x.msgType == MsgType.SRQ_1_3);
+                var sreqmsgs = qIvalidationhelper.qIMsgs.FindAll(x => x.msgType == MsgType.SpecificRequest);
                 foreach (var msg in sreqmsgs)
                 {
                     QIMsgElement qibitmsg = ObjComm.objhelper.GetQIdecodedElement(msg.iMsgElements, MsgDecodedEnum.SrqData);
@@ -147,8 +147,8 @@ namespace QiDataModel.QITestCasesV_1_3
                         // The 0 argument together with the CFG type selects the message directly
                         // before this SRQ; a packet of any other type in between makes the
                         // candidate unusable.
-                        QIMsg cfgmsg = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.CFG, MsgCategory.BASE, 0, msg.iMsgInd);
-                        if (cfgmsg != null && cfgmsg.msgType == MsgType.CFG)
+                        QIMsg cfgmsg = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.Configuration, MsgCategory.BASE, 0, msg.iMsgInd);
+                        if (cfgmsg != null && cfgmsg.msgType == MsgType.Configuration)
                         {
                             sreqmsg = msg;
                             break;
@@ -173,10 +173,10 @@ namespace QiDataModel.QITestCasesV_1_3
                         vtstres_1.UpdateTestDesc("Tester unable to send SRQ/prop data packet" );
                     }
                     ModuleHelper.Map_TestResult_Index_Timing(vtstres_1, sreqmsg.GlobalPktIndex, sreqmsg.dStartTime, sreqmsg.dStopTime);
-                    QIMsg prevtmsg = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.CFG, MsgCategory.BASE, 0, sreqmsg.iMsgInd);
+                    QIMsg prevtmsg = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.Configuration, MsgCategory.BASE, 0, sreqmsg.iMsgInd);
                     // prevtmsg is not checked for null before use. If the lookup throws, the catch
                     // below only logs, and neither vtstres_1 nor vtstres_2 is added.
-                    if (prevtmsg.msgType==MsgType.CFG)
+                    if (prevtmsg.msgType==MsgType.Configuration)
                     vtstres_1.UpdateTestDesc("SRQ/prop data packet is sent next immediate to CFG/ep packet");
                     else
                         vtstres_1.UpdateTestDesc("SRQ/prop data packet is not sent next immediate to CFG/ep packet");
@@ -191,7 +191,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             // Only NACK passes. ACK, CR and XCR are counted as the device
                             // accepting the request and fail. Any other reply type is
                             // inconclusive.
-                            if (responsemsg.msgType == MsgType.NACK)
+                            if (responsemsg.msgType == MsgType.NAK)
                                 vtstres_2.UpdateTestResult(TestResult.PASS);
                             else if (responsemsg.msgType == MsgType.ACK || responsemsg.msgType == MsgType.CR || responsemsg.msgType == MsgType.XCR)
                                 vtstres_2.UpdateTestResult(TestResult.FAIL);
@@ -233,7 +233,7 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> lstmsgtelem = new List<StatusMessageElement>();
-            StatusMessageElement stelem = new StatusMessageElement(MsgType.SRQ_1_3);
+            StatusMessageElement stelem = new StatusMessageElement(MsgType.SpecificRequest);
 
             stelem.strReceivedExpData = "Tester sent SRQ/Prop data packet.";
             stelem.strNotreceivedExpData = "Tester yet to send SRQ/Prop data packet, please adjust the coil!";

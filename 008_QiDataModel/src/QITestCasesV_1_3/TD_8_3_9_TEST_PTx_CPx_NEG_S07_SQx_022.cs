@@ -68,7 +68,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 ObjComm.StartTestCase_V_1_3((int)SectionTimeouts.CFG_Window, CoilType.LONGCOIL, SectionID.SECTIONFORQI13, false, true, ipdata);
                 // Removing the receiver and placing it on the long coil after 500 ms makes it run
                 // configuration again, so the armed packet goes out in the CFG window.
-                ObjComm.Pol_UserInteractions(TestAction.REMOVE, CoilType.TESTERCOIL, true, true);
+                ObjComm.Pol_UserInteractions(TestAction.REMOVE, CoilType.Tester_Coil, true, true);
                 ObjComm.WaitFor(500);
                 ObjComm.Pol_UserInteractions(TestAction.PLACE, CoilType.LONGCOIL, true, true);
 
@@ -121,14 +121,14 @@ namespace QiDataModel.QITestCasesV_1_3
                 QIMsg sreqmsg = null;
                 // Uses the first SRQ carrying 0xFD whose directly preceding message is CFG; later
                 // matches are ignored.
-                var sreqmsgs = qIvalidationhelper.qIMsgs.FindAll(x => x.msgType == MsgType.SRQ_1_3);
+                var sreqmsgs = qIvalidationhelper.qIMsgs.FindAll(x => x.msgType == MsgType.SpecificRequest);
                 foreach (var msg in sreqmsgs)
                 {
                     QIMsgElement qibitmsg = ObjComm.objhelper.GetQIdecodedElement(msg.iMsgElements, MsgDecodedEnum.SrqData);
                     if (qibitmsg.DecodedVal == 0xFD)
                     {
-                        QIMsg cfgmsg = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.CFG, MsgCategory.BASE, 0, msg.iMsgInd);
-                        if (cfgmsg != null && cfgmsg.msgType == MsgType.CFG)
+                        QIMsg cfgmsg = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.Configuration, MsgCategory.BASE, 0, msg.iMsgInd);
+                        if (cfgmsg != null && cfgmsg.msgType == MsgType.Configuration)
                         {
                             sreqmsg = msg;
                             break;
@@ -152,10 +152,10 @@ namespace QiDataModel.QITestCasesV_1_3
                         vtstres_1.UpdateTestDesc("Tester unable to send SRQ/prop data packet");
                     }
                     ModuleHelper.Map_TestResult_Index_Timing(vtstres_1, sreqmsg.GlobalPktIndex, sreqmsg.dStartTime, sreqmsg.dStopTime);
-                    QIMsg prevtmsg = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.CFG, MsgCategory.BASE, 0, sreqmsg.iMsgInd);
+                    QIMsg prevtmsg = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.Configuration, MsgCategory.BASE, 0, sreqmsg.iMsgInd);
                     // prevtmsg is dereferenced without a null check. An exception here is only
                     // logged, and no sub-result is added.
-                    if (prevtmsg.msgType == MsgType.CFG)
+                    if (prevtmsg.msgType == MsgType.Configuration)
                         vtstres_1.UpdateTestDesc("SRQ/prop data packet is sent next immediate to CFG/ep packet");
                     else
                         vtstres_1.UpdateTestDesc("SRQ/prop data packet is not sent next immediate to CFG/ep packet");
@@ -168,7 +168,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         {
                             // NACK passes; ACK, CR and XCR mean the request was accepted and fail;
                             // any other reply is inconclusive.
-                            if (responsemsg.msgType == MsgType.NACK)
+                            if (responsemsg.msgType == MsgType.NAK)
                                 vtstres_2.UpdateTestResult(TestResult.PASS);
                             else if (responsemsg.msgType == MsgType.ACK || responsemsg.msgType == MsgType.CR || responsemsg.msgType == MsgType.XCR)
                                 vtstres_2.UpdateTestResult(TestResult.FAIL);
@@ -211,7 +211,7 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> lstmsgtelem = new List<StatusMessageElement>();
-            StatusMessageElement stelem = new StatusMessageElement(MsgType.SRQ_1_3);
+            StatusMessageElement stelem = new StatusMessageElement(MsgType.SpecificRequest);
 
             stelem.strReceivedExpData = "Tester sent SRQ/Prop data packet.";
             stelem.strNotreceivedExpData = "Tester yet to send SRQ/Prop data packet, please adjust the coil!";

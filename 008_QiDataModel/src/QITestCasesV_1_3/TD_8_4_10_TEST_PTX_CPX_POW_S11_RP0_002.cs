@@ -100,13 +100,13 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // Passes 0, 0 and an RP message type to the phase lookup, so entry is judged by
                 // the RP packet rather than by a count as in the other cases.
-                var ExpdPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer, 0, 0, MsgType.RP);
+                var ExpdPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 0, MsgType.ReceivedPower);
 
                 if (ExpdPhase != null)
                 {
                     QiValidate1.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(QiValidate1);
-                    List<QIMsg> rp4 = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(ExpdPhase.qIMsgs, MsgType.RP);
+                    List<QIMsg> rp4 = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(ExpdPhase.qIMsgs, MsgType.ReceivedPower);
                     List<QIMsg> QI0tmlst = new List<QIMsg>();
 
                     foreach (QIMsg qIMsg in rp4)
@@ -187,7 +187,7 @@ namespace QiDataModel.QITestCasesV_1_3
             st.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             stmsgs.Add(st);
 
-            StatusMessageElement st2 = new StatusMessageElement(MsgType.RP, false, 2, MsgDecodedEnum.RP_AdjustedPowerCorrectCurvature, (int)ReceivedPower.RP0);
+            StatusMessageElement st2 = new StatusMessageElement(MsgType.ReceivedPower, false, 2, MsgDecodedEnum.RP_AdjustedPowerCorrectCurvature, (int)ReceivedPower.RP0);
             st2.strReceivedExpData = "Tester sent RP/0 data packet.";
             st2.strNotreceivedExpData = "Tester yet to send RP/0 data packet, please adjust the coil!";
             stmsgs.Add(st2);

@@ -122,14 +122,14 @@ namespace QiDataModel.QITestCasesV_1_3
 
                     // The arguments 0 and 5 are passed with PowerTransfer; a null result means no
                     // matching phase was found and the case fails.
-                    var ExpdPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer, 0, 5);
+                    var ExpdPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 5);
 
                     if (ExpdPhase != null)
                     {
                         QiValidate1.UpdateTestResult(TestResult.PASS);
                         qITest.AddTest(QiValidate1);
 
-                        List<QIMsg> rp4 = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(ExpdPhase.qIMsgs, MsgType.RP);
+                        List<QIMsg> rp4 = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(ExpdPhase.qIMsgs, MsgType.ReceivedPower);
                         List<QIMsg> QI4tmlst = new List<QIMsg>();
 
                         foreach (QIMsg qIMsg in rp4)
@@ -231,7 +231,7 @@ namespace QiDataModel.QITestCasesV_1_3
             st.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             stmsgs.Add(st);
 
-            StatusMessageElement st2 = new StatusMessageElement(MsgType.RP, false, 2, MsgDecodedEnum.RP_AdjustedPowerCorrectCurvature, (int)ReceivedPower.RP4);
+            StatusMessageElement st2 = new StatusMessageElement(MsgType.ReceivedPower, false, 2, MsgDecodedEnum.RP_AdjustedPowerCorrectCurvature, (int)ReceivedPower.RP4);
             st2.strReceivedExpData = "Tester sent RP/4 data packet.";
             st2.strNotreceivedExpData = "Tester yet to send RP/4 data packet, please adjust the coil!";
             stmsgs.Add(st2);

@@ -126,7 +126,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                    Phase_Type.POW_Subphase, 0, 0, MsgType.RPState);
                 if (QIPhase2 != null)
                 {
-                    qITest_2.UpdateTestResult(TestResult.PASS_);
+                    qITest_2.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(qITest_2);
                     // RP4-typed packets are split by their decoded EPPControlSupport value. Only
                     // the value 4 is collected for timing.
@@ -140,7 +140,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         if (decodeelement.DecodedVal == 0)
                         {
                             qITest_4.UpdateTestResult(TestResult.FAIL);
-                            qITest_4.UpdateTestDesc("RP/0 packet is observed at" + ModuleHelper.FormatTime(qIMsg.dStartTime, Units.mSec) );
+                            qITest_4.UpdateTestDesc("RP/0 packet is observed at" + ModuleHelper.FormatTime(qIMsg.dStartTime, Units.MSEC) );
                             ModuleHelper.Map_TestResult_Index_Timing(qITest_4, qIMsg.GlobalPktIndex, qIMsg.dStartTime, qIMsg.dStopTime);
                         }
                         else if (decodeelement.DecodedVal == 4)
@@ -172,15 +172,15 @@ namespace QiDataModel.QITestCasesV_1_3
                             // and 124.006 give 24.006, which passes; exactly 23.996 fails.
                             if (t_Reveived > 23.996 && t_Reveived < 24.016)
                             {
-                                qITest_T.UpdateTestResult(TestResult.PASS_);
+                                qITest_T.UpdateTestResult(TestResult.PASS);
                                 qITest_T.UpdateTestDesc("Measured T_received at "
-                                       + ModuleHelper.FormatTime(iList_4[j].dStartTime, Units.mSec) + " is " + ModuleHelper.FormatTime(t_Reveived, Units.mSec));
+                                       + ModuleHelper.FormatTime(iList_4[j].dStartTime, Units.MSEC) + " is " + ModuleHelper.FormatTime(t_Reveived, Units.MSEC));
                             }
                             else
                             {
                                 qITest_T.UpdateTestResult(TestResult.FAIL);
                                 qITest_T.UpdateTestDesc("Measured T_received at "
-                                   + ModuleHelper.FormatTime(iList_4[j].dStartTime, Units.mSec) + " is " + ModuleHelper.FormatTime(t_Reveived, Units.mSec));
+                                   + ModuleHelper.FormatTime(iList_4[j].dStartTime, Units.MSEC) + " is " + ModuleHelper.FormatTime(t_Reveived, Units.MSEC));
                             }
 
                             // Unlike TD_8_4_15, the span mapped here is the gap from the first
@@ -194,8 +194,8 @@ namespace QiDataModel.QITestCasesV_1_3
                     {
                         // A single RP/4 packet passes both the packet check and the timing check,
                         // since no interval exists to violate.
-                        qITest_4.UpdateTestResult(TestResult.PASS_);
-                        qITest_4_1.UpdateTestResult(TestResult.PASS_);
+                        qITest_4.UpdateTestResult(TestResult.PASS);
+                        qITest_4_1.UpdateTestResult(TestResult.PASS);
                         qITest_4_1.UpdateTestDesc("Unable to measure T received since only one RP packet is present");
                         qITest_4.UpdateTestDesc("Tester sent one RP4 data packet");
                         ModuleHelper.Map_TestResult_Index_Timing(qITest_4_1, iList_4.First().GlobalPktIndex,
@@ -237,7 +237,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> statusMessageElements = new List<StatusMessageElement>();
 
-            StatusMessageElement statusMessageElement1 = new StatusMessageElement(MsgType.PCH, false, 1,
+            StatusMessageElement statusMessageElement1 = new StatusMessageElement(MsgType.PowerControlHoldOff, false, 1,
                 MsgDecodedEnum.PowerClassSupport);
             statusMessageElement1.strReceivedExpData = "Tester establishes Communication with BSUT.";
             statusMessageElement1.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";

@@ -122,13 +122,13 @@ namespace QiDataModel.QITestCasesV_1_3
                                    Phase_Type.POW_Subphase, 0, 35, MsgType.RPState);
                 if (QIPhase2 != null)
                 {
-                    qITest_2.UpdateTestResult(TestResult.PASS_);
+                    qITest_2.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(qITest_2);
-                    List<QIMsg> qIMsgs = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(QIPhase2.qIMsgs, MsgType.RP8);
+                    List<QIMsg> qIMsgs = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(QIPhase2.qIMsgs, MsgType.RECEIVED_POWER_PKT_8BIT);
                     // More than 4 means five or more packets pass. Fewer is INCONCLUSIVE, not
                     // FAIL.
                     if (qIMsgs.Count > 4)
-                        qITest_8.UpdateTestResult(TestResult.PASS_);
+                        qITest_8.UpdateTestResult(TestResult.PASS);
                     else
                         qITest_8.UpdateTestResult(TestResult.INCONCLUSIVE);
                     qITest_8.UpdateTestDesc("tester sent " + qIMsgs.Count.ToString() + " RP8 packets");
@@ -162,13 +162,13 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> statusMessageElements = new List<StatusMessageElement>();
 
-            StatusMessageElement statusMessageElement1 = new StatusMessageElement(MsgType.PCH, false, 1,
+            StatusMessageElement statusMessageElement1 = new StatusMessageElement(MsgType.PowerControlHoldOff, false, 1,
                 MsgDecodedEnum.PowerClassSupport);
             statusMessageElement1.strReceivedExpData = "Tester establishes Communication with BSUT.";
             statusMessageElement1.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             statusMessageElements.Add(statusMessageElement1);
 
-            StatusMessageElement statusMessageElement2 = new StatusMessageElement(MsgType.RP8, false, 2,
+            StatusMessageElement statusMessageElement2 = new StatusMessageElement(MsgType.RECEIVED_POWER_PKT_8BIT, false, 2,
                 MsgDecodedEnum.PowerClassSupport);
             statusMessageElement2.strReceivedExpData = "Tester sent RP8 data packet.";
             statusMessageElement2.strNotreceivedExpData = "Tester yet to send RP8 data packet, please adjust the coil!";

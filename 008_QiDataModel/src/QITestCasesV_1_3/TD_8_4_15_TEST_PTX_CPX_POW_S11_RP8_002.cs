@@ -126,12 +126,12 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult qITest_8 = new QITestResult("TD_8_4_15 : Verify RP8 packet", 2);
                 // Locates the POW subphase that carries RP8 packets; null means power transfer was
                 // never reached.
-                QIPhaseControl QIPhase2 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.POW_Subphase, 0, 0, MsgType.RP8);
+                QIPhaseControl QIPhase2 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.POW_Subphase, 0, 0, MsgType.RECEIVED_POWER_PKT_8BIT);
                 if (QIPhase2 != null)
                 {
-                    qITest_2.UpdateTestResult(TestResult.PASS_);
+                    qITest_2.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(qITest_2);
-                    List<QIMsg> qIMsgs = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(QIPhase2.qIMsgs, MsgType.RP8);
+                    List<QIMsg> qIMsgs = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(QIPhase2.qIMsgs, MsgType.RECEIVED_POWER_PKT_8BIT);
                     // Picks the wording by packet count; the one- and zero-packet branches below
                     // replace it with their own text.
                     if (qIMsgs?.Count == 0)
@@ -144,7 +144,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     // At least two packets are required, because an interval needs a pair.
                     if (!(qIMsgs.Count < 2))
                     {
-                        qITest_8.UpdateTestResult(TestResult.PASS_);
+                        qITest_8.UpdateTestResult(TestResult.PASS);
                         ModuleHelper.Map_TestResult_Index_Timing(qITest_8, qIMsgs.First().GlobalPktIndex,
                             qIMsgs.First().dStartTime, qIMsgs.First().dStopTime);
                         qITest.AddTest(qITest_8);
@@ -168,16 +168,16 @@ namespace QiDataModel.QITestCasesV_1_3
                             // 7.977 fails.
                             if (t_Reveived > 7.957 && t_Reveived < 7.977)
                             {
-                                qITest_T.UpdateTestResult(TestResult.PASS_);
+                                qITest_T.UpdateTestResult(TestResult.PASS);
                                 qITest_T.UpdateTestDesc("Measured T_received at "
-                                       + ModuleHelper.FormatTime(qIMsgs[j].dStartTime, Units.mSec)
-                                       + " is " + ModuleHelper.FormatTime(t_Reveived, Units.mSec) + "Limits[7.957S ~ 7.977S]");
+                                       + ModuleHelper.FormatTime(qIMsgs[j].dStartTime, Units.MSEC)
+                                       + " is " + ModuleHelper.FormatTime(t_Reveived, Units.MSEC) + "Limits[7.957S ~ 7.977S]");
                             }
                             else
                             {
                                 qITest_T.UpdateTestResult(TestResult.FAIL);
                                 qITest_T.UpdateTestDesc("Measured T_received at "
-                                   + ModuleHelper.FormatTime(qIMsgs[j].dStartTime, Units.mSec) + " is " + ModuleHelper.FormatTime(t_Reveived, Units.mSec) + "Limits[7.957S ~ 7.977S]");
+                                   + ModuleHelper.FormatTime(qIMsgs[j].dStartTime, Units.MSEC) + " is " + ModuleHelper.FormatTime(t_Reveived, Units.MSEC) + "Limits[7.957S ~ 7.977S]");
                             }
 
 
@@ -230,13 +230,13 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> statusMessageElements = new List<StatusMessageElement>();
 
-            StatusMessageElement statusMessageElement1 = new StatusMessageElement(MsgType.PCH, false, 1,
+            StatusMessageElement statusMessageElement1 = new StatusMessageElement(MsgType.PowerControlHoldOff, false, 1,
                 MsgDecodedEnum.PowerClassSupport);
             statusMessageElement1.strReceivedExpData = "Tester establishes Communication with BSUT.";
             statusMessageElement1.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             statusMessageElements.Add(statusMessageElement1);
 
-            StatusMessageElement statusMessageElement2 = new StatusMessageElement(MsgType.RP8, false, 2,
+            StatusMessageElement statusMessageElement2 = new StatusMessageElement(MsgType.RECEIVED_POWER_PKT_8BIT, false, 2,
                 MsgDecodedEnum.PowerClassSupport);
             statusMessageElement2.strReceivedExpData = "Tester sent RP8 data packet.";
             statusMessageElement2.strNotreceivedExpData = "Tester yet to send RP8 data packet, please adjust the coil!";            

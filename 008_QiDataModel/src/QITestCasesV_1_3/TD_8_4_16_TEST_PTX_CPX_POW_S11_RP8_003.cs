@@ -97,7 +97,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult iTest1 = new QITestResult("TD_8_4_16 : Verify Power Transfer Phase", QITestResult.Teststatus.Test1);
                 QITestResult iTest2 = new QITestResult("TD_8_4_16 : Verify RP8 packet", QITestResult.Teststatus.Teste1);
                 // The power transfer phase found must contain an end-power packet.
-                QIPhaseControl objQIPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer, 0, 0, MsgType.EndPT_DATA);
+                QIPhaseControl objQIPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 0, MsgType.EndPT_DATA);
                 if(objQIPhase != null)
                 {
                     iTest1.UpdateTestResult(TestResult.PASS);
@@ -163,7 +163,7 @@ namespace QiDataModel.QITestCasesV_1_3
             }
             catch (Exception Ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + "--> ValidateTest()" + Ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + "--> ValidateTest()" + Ex);
             }
             return bRetVal;
         }

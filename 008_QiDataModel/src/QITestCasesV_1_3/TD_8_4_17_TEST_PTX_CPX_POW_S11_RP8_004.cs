@@ -116,7 +116,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // Finds the first power transfer phase holding a signal-strength packet; when
                 // there is none, the case is NA, not FAIL.
-                QIPhaseControl objQIPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer, 0, 1, MsgType.SignalStrength);
+                QIPhaseControl objQIPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 1, MsgType.SignalStrength);
                 if (objQIPhase != null)
                 {
                     iTest1.UpdateTestResult(TestResult.PASS);
@@ -372,7 +372,7 @@ namespace QiDataModel.QITestCasesV_1_3
             }
             catch (Exception Ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + "--> ValidateTest()" + Ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + "--> ValidateTest()" + Ex);
             }
             return bRetVal;
         }

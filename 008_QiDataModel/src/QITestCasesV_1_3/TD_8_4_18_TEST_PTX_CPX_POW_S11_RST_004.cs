@@ -125,7 +125,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
                     //Update the final Validation results.
-                    testCase.TestResultObject.UpdateTestResult(TestResult.TestResultFailed);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", -1);
                 }
             }
@@ -145,31 +145,31 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult QTNxtPing = new QITestResult($"TD_8_4_18 : Measure T nextping", 3);
                 #endregion End of validation
 
-                var qIpwrxferphase = m_ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer, 0, 0, MsgType.EPT);
+                var qIpwrxferphase = m_ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 0, MsgType.EndPowerTransfer);
                 if(qIpwrxferphase!=null)
                 {
-                    QPhase.UpdateTestResult(TestResult.TestResultPassed);
+                    QPhase.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(QPhase);
 
                     QIMsg rxlv2, qIEpt;
                     // The first CE packet in the phase is the timing reference for EPT. If the
                     // phase has an EPT but no CE, rxlv2 is null, the next line throws and the case
                     // is only logged.
-                    rxlv2 = m_ObjComm.objhelper.GetExpectedPacketfromPhase(qIpwrxferphase, MsgType.CE, 1);
-                    qIEpt = m_ObjComm.objhelper.GetExpectedPacketfromPhase(qIpwrxferphase, MsgType.EPT, 1);
+                    rxlv2 = m_ObjComm.objhelper.GetExpectedPacketfromPhase(qIpwrxferphase, MsgType.ControlError, 1);
+                    qIEpt = m_ObjComm.objhelper.GetExpectedPacketfromPhase(qIpwrxferphase, MsgType.EndPowerTransfer, 1);
 
                     if (qIEpt != null)
                     {
                         // Strict window of 2 to 8 units after the CE start, excluding both ends;
                         // FormatTime in mSec prints the same bounds.
                         if (qIEpt.dStartTime < rxlv2.dStartTime + 8 && qIEpt.dStartTime > rxlv2.dStartTime + 2)
-                            QEPT.UpdateTestResult(TestResult.TestResultPassed);
+                            QEPT.UpdateTestResult(TestResult.PASS);
                         else
-                            QEPT.UpdateTestResult(TestResult.TestResultFailed);
+                            QEPT.UpdateTestResult(TestResult.FAIL);
 
-                        QEPT.UpdateTestDesc("Tester sent EPT packet at " + FormatTime(qIEpt.dStartTime, Units.mSec) + " Limits[ " + FormatTime(rxlv2.dStartTime + 2, Units.mSec) + "~" + FormatTime(rxlv2.dStartTime + 8, Units.mSec) + " ]", -1);
+                        QEPT.UpdateTestDesc("Tester sent EPT packet at " + FormatTime(qIEpt.dStartTime, Units.MSEC) + " Limits[ " + FormatTime(rxlv2.dStartTime + 2, Units.MSEC) + "~" + FormatTime(rxlv2.dStartTime + 8, Units.MSEC) + " ]", -1);
 
-                        var packets = qIpwrxferphase.qIMsgs.FindAll(x => x.msgType == MsgType.EPT);
+                        var packets = qIpwrxferphase.qIMsgs.FindAll(x => x.msgType == MsgType.EndPowerTransfer);
 
                         // All EPT packets in the phase are passed to the consecutive-interval
                         // check, with the limits 5000 and 3000.
@@ -181,7 +181,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                         // Looks for a ping phase after power transfer, with a crossover voltage
                         // between 0.025 and 2.8.
-                        var qIping = m_ObjComm.objhelper.GetExpectedQIphasewithCrossOverVoltage(qIvalidationhelper.QIPhaseControl, Phase_Type.Ping, qIpwrxferphase.index, 1, MsgType.FSK, 0.025, 2.8);
+                        var qIping = m_ObjComm.objhelper.GetExpectedQIphasewithCrossOverVoltage(qIvalidationhelper.QIPhaseControl, Phase_Type.Ping_Phase, qIpwrxferphase.index, 1, MsgType.FSK, 0.025, 2.8);
                         if (qIping != null)
                         {
                             var qifsk = m_ObjComm.objhelper.GetExpectedPacketfromPhase(qIping, MsgType.FSK, 1);
@@ -194,25 +194,25 @@ namespace QiDataModel.QITestCasesV_1_3
                             // 500 mS, so times are in seconds. For example, 0.3 passes and 0.55
                             // gives not executed.
                             if (TNxtPing >= 0.06 && TNxtPing <= 0.5)
-                                QTNxtPing.UpdateTestResult(TestResult.TestResultPassed);
+                                QTNxtPing.UpdateTestResult(TestResult.PASS);
                             else
-                                QTNxtPing.UpdateTestResult(TestResult.TestResultNotExecuted);
+                                QTNxtPing.UpdateTestResult(TestResult.NOT_EXECUTED);
 
-                            QTNxtPing.UpdateTestDesc("Measured T nextping is " + FormatTime(TNxtPing, Units.mSec) + " at " + FormatTime(qIEpt.dStartTime, Units.mSec) + " Limts[60 mS ~ 500 mS]", -1);
+                            QTNxtPing.UpdateTestDesc("Measured T nextping is " + FormatTime(TNxtPing, Units.MSEC) + " at " + FormatTime(qIEpt.dStartTime, Units.MSEC) + " Limts[60 mS ~ 500 mS]", -1);
                             Map_TestResult_Index_Timing(QTNxtPing, qIEpt.GlobalPktIndex, qIEpt.dStopTime, qifsk.dStartTime);
                         }
                         else
                         {
                             // No ping phase after EPT is a hard failure, unlike a time outside the
                             // range, which gives not executed.
-                            QTNxtPing.UpdateTestResult(TestResult.TestResultFailed);
+                            QTNxtPing.UpdateTestResult(TestResult.FAIL);
                             QTNxtPing.UpdateTestDesc("BSUT could not able to enter ping phase after EPT packet.", -1);
                         }
                         qITest.AddTest(QTNxtPing);
                     }
                     else
                     {
-                        QEPT.UpdateTestResult(TestResult.TestResultFailed);
+                        QEPT.UpdateTestResult(TestResult.FAIL);
                         QEPT.UpdateTestDesc("Unable to measure T nextping since there is no EPT packet.", -1);
                         qITest.AddTest(QEPT);
                     }
@@ -220,13 +220,13 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
                     QPhase.UpdateTestDesc("BSUT could not able to enter into Power Transfer phase with EPT data packet.", -1);
-                    QPhase.UpdateTestResult(TestResult.TestResultFailed);
+                    QPhase.UpdateTestResult(TestResult.FAIL);
                     qITest.AddTest(QPhase);
                 }
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Informational, testCase.TestId + "--> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFORMATIONAL, testCase.TestId + "--> ValidateTest()" + ex);
             }
 
             return false; ;
@@ -240,12 +240,12 @@ namespace QiDataModel.QITestCasesV_1_3
             List<StatusMessageElement> lstMsgElements = new List<StatusMessageElement>();
             StatusMessageElement msgElement;
 
-            msgElement = new StatusMessageElement(MsgType.CE, false, 1, MsgDecodedEnum.MsgType);
+            msgElement = new StatusMessageElement(MsgType.ControlError, false, 1, MsgDecodedEnum.MsgType);
             msgElement.strReceivedExpData = "Tester establishes Communication with BSUT.";
             msgElement.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             lstMsgElements.Add(msgElement);
 
-            msgElement = new StatusMessageElement(MsgType.EPT, false, 2, MsgDecodedEnum.MsgType);
+            msgElement = new StatusMessageElement(MsgType.EndPowerTransfer, false, 2, MsgDecodedEnum.MsgType);
             msgElement.strReceivedExpData = "Tester sent EPT/rst data packet.";
             msgElement.strNotreceivedExpData = "Tester yet to send EPT/rst data packet, please adjust the coil!";
             lstMsgElements.Add(msgElement);

@@ -112,7 +112,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
                     //Update the final Validation results.
-                    testCase.TestResultObject.UpdateTestResult(TestResult.TestResultFailed);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", -1);
                 }
             }
@@ -136,23 +136,23 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // The phase searched for is Calibration with an RP packet, even though the
                 // variable name says power transfer.
-                var qIpwrxferphase = m_ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Calibration, 0, 0, MsgType.RP);
+                var qIpwrxferphase = m_ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Calibration, 0, 0, MsgType.ReceivedPower);
 
                 if (qIpwrxferphase != null)
                 {
-                    Q_Phase.UpdateTestResult(TestResult.TestResultPassed);
+                    Q_Phase.UpdateTestResult(TestResult.PASS);
                     // Find cannot return null here, because the phase was selected for containing
                     // an RP packet.
-                    Q_Phase.UpdateTestDesc("Tester sent RP data packet at " + FormatTime(qIpwrxferphase.qIMsgs.Find(x => x.msgType == MsgType.RP).dStartTime,Units.mSec),-1);
+                    Q_Phase.UpdateTestDesc("Tester sent RP data packet at " + FormatTime(qIpwrxferphase.qIMsgs.Find(x => x.msgType == MsgType.ReceivedPower).dStartTime,Units.MSEC),-1);
                     qITest.AddTest(Q_Phase);
 
                     // Looks for the negotiation phase that came before this calibration phase, by
                     // its index.
-                    var qIneg = m_ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation, qIpwrxferphase.index);
+                    var qIneg = m_ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, qIpwrxferphase.index);
 
                     if (qIneg != null)
                     {
-                        var SRQPkts = m_ObjComm.objhelper.GetListOfSimilarPacketsinPhase(qIneg.qIMsgs, MsgType.SRQ);
+                        var SRQPkts = m_ObjComm.objhelper.GetListOfSimilarPacketsinPhase(qIneg.qIMsgs, MsgType.SpecificRequest);
                         QITestResult T1 = new QITestResult($"TD_8_4_19 : Verify Response patterns of SRQ/en packet", 3);
                         List<QIMsg> Tlist = new List<QIMsg>();
 
@@ -174,20 +174,20 @@ namespace QiDataModel.QITestCasesV_1_3
                                 if (Resp != null)
                                 {
                                     checklist.Add(Resp);
-                                    T1.UpdateTestDesc("Response observed for SRQ packet at " + FormatTime(SRQPkts[i].dStartTime, Units.mSec) + " is " + Resp.msgType.ToString(), -1);
+                                    T1.UpdateTestDesc("Response observed for SRQ packet at " + FormatTime(SRQPkts[i].dStartTime, Units.MSEC) + " is " + Resp.msgType.ToString(), -1);
                                     // ACK passes and any other response type gives not executed.
                                     if (Resp?.msgType == MsgType.ACK)
-                                        T1.UpdateTestResult(TestResult.TestResultPassed);
+                                        T1.UpdateTestResult(TestResult.PASS);
                                     else
-                                        T1.UpdateTestResult(TestResult.TestResultNotExecuted);
+                                        T1.UpdateTestResult(TestResult.NOT_EXECUTED);
                                     Map_TestResult_Index_Timing(T1, Resp.GlobalPktIndex, Resp.dStartTime, Resp.dStopTime);
                                 }
                                 else
                                 {
                                     // A missing response counts as a pass and is mapped to the SRQ
                                     // packet itself.
-                                    T1.UpdateTestResult(TestResult.TestResultPassed);
-                                    T1.UpdateTestDesc("No response is observed for SRQ/en data packet at " + FormatTime(SRQPkts[i].dStartTime, Units.mSec),-1);
+                                    T1.UpdateTestResult(TestResult.PASS);
+                                    T1.UpdateTestDesc("No response is observed for SRQ/en data packet at " + FormatTime(SRQPkts[i].dStartTime, Units.MSEC),-1);
                                     Map_TestResult_Index_Timing(T1, SRQPkts[i].GlobalPktIndex, SRQPkts[i].dStartTime, SRQPkts[i].dStopTime);
                                 }
                             }
@@ -197,9 +197,9 @@ namespace QiDataModel.QITestCasesV_1_3
                         // Fewer than 2 responses gives not executed. For example, 1 response gives
                         // not executed and 2 or more pass.
                         if (checklist.Count < 2) //2 is the max number of repetitions allowed. ACK is valid only if repetition is exceeded.
-                            Q1.UpdateTestResult(TestResult.TestResultNotExecuted);
+                            Q1.UpdateTestResult(TestResult.NOT_EXECUTED);
                         else
-                            Q1.UpdateTestResult(TestResult.TestResultPassed);
+                            Q1.UpdateTestResult(TestResult.PASS);
 
                         // Adds GlobalPktIndex and Timings to report
                         if (checklist.Count > 0)
@@ -214,20 +214,20 @@ namespace QiDataModel.QITestCasesV_1_3
                     else
                     {
                         Q_Phase.UpdateTestDesc("BSUT could not able to enter into Negotiation Phase..", -1);
-                        Q_Phase.UpdateTestResult(TestResult.TestResultFailed);
+                        Q_Phase.UpdateTestResult(TestResult.FAIL);
                         qITest.AddTest(Q_Phase);
                     }
                 }
                 else
                 {
                     Q_Phase.UpdateTestDesc("BSUT could not able to enter into Calibration phase with atleast one RP packet..", -1);
-                    Q_Phase.UpdateTestResult(TestResult.TestResultFailed);
+                    Q_Phase.UpdateTestResult(TestResult.FAIL);
                     qITest.AddTest(Q_Phase);
                 }
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Informational, testCase.TestId + "--> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFORMATIONAL, testCase.TestId + "--> ValidateTest()" + ex);
             }
             return bTestResult;
         }
@@ -240,7 +240,7 @@ namespace QiDataModel.QITestCasesV_1_3
             List<StatusMessageElement> lstMsgElements = new List<StatusMessageElement>();
             StatusMessageElement msgElement;
 
-            msgElement = new StatusMessageElement(MsgType.SRQ, false, 1, MsgDecodedEnum.RequestVal);
+            msgElement = new StatusMessageElement(MsgType.SpecificRequest, false, 1, MsgDecodedEnum.RequestVal);
             msgElement.strReceivedExpData = "Tester sent SRQ/en data packet.";
             msgElement.strNotreceivedExpData = "Tester yet to send SRQ/en data packet, please adjust the coil!";
             lstMsgElements.Add(msgElement);

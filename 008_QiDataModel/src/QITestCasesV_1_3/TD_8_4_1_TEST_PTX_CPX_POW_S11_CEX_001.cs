@@ -36,7 +36,7 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 // Section 11 run with the primary coil; power transfer is enabled before the coil
                 // power is cut, so the capture includes the phase entry.
-                ObjComm.StartTestCase_V_1_3(1, CoilType.Primary_Coil, SectionID.Section_11, false, true);  //Enable Power transfer phase
+                ObjComm.StartTestCase_V_1_3(1, CoilType.PRIMARY_COIL, SectionID.Section_11, false, true);  //Enable Power transfer phase
 
                 //Remove power to coil 
                 ObjComm.Pol_UserInteractions(TestAction.END);
@@ -53,7 +53,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
 
                 // Only one helper is ever added per run, and ValidateTest reads index 0 only.
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.Primary_Coil));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PRIMARY_COIL));
             }
 
             //Turn Off service once test run is completed
@@ -79,7 +79,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // An empty list means ExecuteTestcase never captured, for example because the
                     // case was not selected, so this is reported as Error rather than Fail.
-                    testCase.TestResultObject.UpdateTestResult(AppFrameWork.TestResult.Error);
+                    testCase.TestResultObject.UpdateTestResult(AppFrameWork.TestResult.ERROR);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", -1);
                 }
             }
@@ -101,19 +101,19 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // Looks for a Power_Transfer phase from index 0 that holds at least 2
                 // Control_Error messages; null means the phase was not reached.
-                QIPhaseControl qIPhaseControlPT = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer, 0, 2, MsgType.Control_Error);
+                QIPhaseControl qIPhaseControlPT = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 2, MsgType.ControlError);
 
                 //Verify PT phase -QA perspective 
                 if (qIPhaseControlPT != null)
                 {
-                    test1.UpdateTestResult(AppFrameWork.TestResult.Pass);
+                    test1.UpdateTestResult(AppFrameWork.TestResult.PASS);
                     qITest.AddTest(test1);
 
                     //Verify timing between two ctrl error packets
-                    QIMsg CE1 = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControlPT, MsgType.Signal_Strength, 1);
+                    QIMsg CE1 = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControlPT, MsgType.SignalStrength, 1);
                     // The first and second Signal_Strength packets in that phase are the pair
                     // whose spacing is timed.
-                    QIMsg CE2 = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControlPT, MsgType.Signal_Strength, 2);
+                    QIMsg CE2 = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControlPT, MsgType.SignalStrength, 2);
 
                     // If either packet is missing, test2 is added with no timing check applied.
                     if (CE1 != null && CE2 != null)
@@ -122,7 +122,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    test1.UpdateTestResult(AppFrameWork.TestResult.Fail);
+                    test1.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                     test1.UpdateTestDesc("Tester unable to send atleast two CE packets.", -1);
                     qITest.AddTest(test1);
                 }
@@ -139,7 +139,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> statusMsgElements = new List<StatusMessageElement>();
 
-            StatusMessageElement statusMsgElement = new StatusMessageElement(MsgType.Signal_Strength, false, 1);
+            StatusMessageElement statusMsgElement = new StatusMessageElement(MsgType.SignalStrength, false, 1);
             statusMsgElement.strReceivedExpData = "Tester establishes Communication with BSUT.";
             statusMsgElement.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             statusMsgElements.Add(statusMsgElement);

@@ -119,7 +119,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Fail);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -141,7 +141,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 #region Verify Power Transfer Phase with CE/-60
 
-                QIPhaseControl selectedphase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer, MsgType.ControlError, -60, MsgDecodedEnum.ControlError);
+                QIPhaseControl selectedphase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, MsgType.ControlError, -60, MsgDecodedEnum.ControlError);
                 List<QIMsg> phase_qIMsgs;
                 if (selectedphase != null)
                 {
@@ -156,7 +156,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         {
                             phase_qIMsgs = selectedphase.qIMsgs.FindAll(x => x.dStartTime > VoltageRegulationAfter35R.dStartTime);
                             #region  Get the combinations of Voltage difference and "-60" CE packets
-                            qITest1.UpdateTestResult(TestResult.Pass);
+                            qITest1.UpdateTestResult(TestResult.PASS);
                             qITest.AddTest(qITest1);
                             #region Get 5 CE patterns for this test- User defined count
                             // At least five CE/-60 packets are required; fewer still records the
@@ -164,9 +164,9 @@ namespace QiDataModel.QITestCasesV_1_3
                             List<QIMsg> ceMsgstoTest = ObjComm.objhelper.GetCEMsgswithExpectedValues(phase_qIMsgs, selectedphase.qIMsgs[0].iMsgInd, new List<int> { -60 }, 5);
                             //need atleast 5 packets
                             if (ceMsgstoTest.Count >= 5)
-                                qITest2.UpdateTestResult(TestResult.Pass);
+                                qITest2.UpdateTestResult(TestResult.PASS);
                             else
-                                qITest2.UpdateTestResult(TestResult.Fail);
+                                qITest2.UpdateTestResult(TestResult.FAIL);
                             qITest2.UpdateTestDesc("Tester sent " + ceMsgstoTest.Count.ToString() + " CE packets with -60 value");
 
                             if (ceMsgstoTest.Count > 0)
@@ -203,8 +203,8 @@ namespace QiDataModel.QITestCasesV_1_3
                                     // packet begins, just before the next change takes effect.
                                     var Vro_10v = AppFrameWork.FWAppObj.FWHost.RTDataManager.GetAverageValue(2, phase_qIMsgs[i + 1].dStartTime - 0.01, 0.0001);
 
-                                    qITest3Uro.UpdateTestResult(TestResult.Pass);
-                                    qITest3Vro.UpdateTestResult(TestResult.Pass);
+                                    qITest3Uro.UpdateTestResult(TestResult.PASS);
+                                    qITest3Vro.UpdateTestResult(TestResult.PASS);
                                     qITest3Uro.UpdateTestDesc("Measured Uro" + count + " is " + ModuleHelper.FormatVolt(Uro_10v, Units.Actual) + " at "
                                         + ModuleHelper.FormatTime(phase_qIMsgs[i].dStopTime + 0.0265, Units.Actual));
 
@@ -218,9 +218,9 @@ namespace QiDataModel.QITestCasesV_1_3
                                     // gap above 0.1 is reported as Info and never as Fail.
                                     double valdiff_actual = Math.Abs(Math.Round(Uro_10v, 3) - Math.Round(Vro_10v, 3)); //Expected 0.1: defference between 10v-5v  in actual
                                     if (valdiff_actual > 0.1)
-                                        qITest4Voltdiff.UpdateTestResult(TestResult.Info);
+                                        qITest4Voltdiff.UpdateTestResult(TestResult.INFO);
                                     else
-                                        qITest4Voltdiff.UpdateTestResult(TestResult.Pass);
+                                        qITest4Voltdiff.UpdateTestResult(TestResult.PASS);
 
                                     ModuleHelper.Map_TestResult_Index_Timing(qITest4Voltdiff, phase_qIMsgs[i].GlobalPktIndex, phase_qIMsgs[i].dStartTime, phase_qIMsgs[i].dStopTime);
 
@@ -238,21 +238,21 @@ namespace QiDataModel.QITestCasesV_1_3
                         }
                         else
                         {
-                            qITest1.UpdateTestResult(TestResult.Fail);
+                            qITest1.UpdateTestResult(TestResult.FAIL);
                             qITest1.UpdateTestDesc("TPR unable to regulate the power level to its target operating point.");
                             qITest.AddTest(qITest1);
                         }
                     }
                     else
                     {
-                        qITest1.UpdateTestResult(TestResult.Fail);
+                        qITest1.UpdateTestResult(TestResult.FAIL);
                         qITest1.UpdateTestDesc("TPR unable to regulate the power level to its target operating point.");
                         qITest.AddTest(qITest1);
                     }
                 }
                 else
                 {
-                    qITest1.UpdateTestResult(TestResult.Fail);
+                    qITest1.UpdateTestResult(TestResult.FAIL);
                     qITest1.UpdateTestDesc("BSUT could not enter into Power Transfer Phase with CE -60.");
                     qITest.AddTest(qITest1);
                 }

@@ -97,7 +97,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Warn);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.WARN);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", -1);
                 }
             }
@@ -118,7 +118,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult qITest_Result_TPR = new QITestResult("TD_8_4_21 : Verify Power Transfer Phase", 1);
                 QITestResult qITest_Result_CE_validation_Ipps = new QITestResult("TD_8_4_21 : Verify CE/-60 Packets", 2);
 
-                QIPhaseControl Phase_1_3_1 = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.PT, MsgType.CE, -60, MsgDecodedEnum.Control_Error);
+                QIPhaseControl Phase_1_3_1 = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, MsgType.ControlError, -60, MsgDecodedEnum.Control_Error);
                 if (Phase_1_3_1 != null)
                 {
                     // Regulation is taken from the first voltage-regulation event after the 3.5
@@ -133,16 +133,16 @@ namespace QiDataModel.QITestCasesV_1_3
                             // The voltage checks use only CE packets sent after that regulation
                             // event.
                             qIMsgs_35R = Phase_1_3_1.qIMsgs.FindAll(x => x.dStartTime > VoltageRegulationAfter35R.dStartTime);
-                            qITest_Result_TPR.UpdateTestResult(TestResult.Passed);
+                            qITest_Result_TPR.UpdateTestResult(TestResult.PASS);
                             qITest.AddTest(qITest_Result_TPR);
 
                             // Fewer than five -60 packets gives Warn; at least one is needed to
                             // map the timing range, which covers only the first packet.
                             List<QIMsg> qICE_minus60 = ObjComm.objhelper.GetCEMsgswithExpectedValues(qIMsgs_35R, Phase_1_3_1.qIMsgs[0].iMsgInd, new List<int>() { -60 }, 5);
                             if (qICE_minus60.Count >= 5)
-                                qITest_Result_CE_validation_Ipps.UpdateTestResult(TestResult.Passed);
+                                qITest_Result_CE_validation_Ipps.UpdateTestResult(TestResult.PASS);
                             else
-                                qITest_Result_CE_validation_Ipps.UpdateTestResult(TestResult.Warn);
+                                qITest_Result_CE_validation_Ipps.UpdateTestResult(TestResult.WARN);
                             if (qICE_minus60.Count > 0)
                                 ModuleHelper.Map_TestResult_Index_Timing(qITest_Result_CE_validation_Ipps, qICE_minus60.First().GlobalPktIndex, qICE_minus60.First().dStartTime, qICE_minus60.First().dStopTime);
                             qITest_Result_CE_validation_Ipps.UpdateTestDesc("Tester sent " + qICE_minus60.Count + " CE packets with -60 value");
@@ -171,8 +171,8 @@ namespace QiDataModel.QITestCasesV_1_3
                                     // Vro is read 4.5 ms after the packet stop, much sooner than
                                     // test 22's 99.5 ms; e.g. stop 8.220 s gives 8.2245 s.
                                     double dVroVoltage_5ms_Avg = FWAppObj.FWHost.RTDataManager.GetAverageValue(2, qIMsgs_35R[i].dStopTime + 0.0045, 0.0001);
-                                    qITest_Result_RecUro.UpdateTestResult(TestResult.Passed);
-                                    qITest_Result_RectVro.UpdateTestResult(TestResult.Passed);
+                                    qITest_Result_RecUro.UpdateTestResult(TestResult.PASS);
+                                    qITest_Result_RectVro.UpdateTestResult(TestResult.PASS);
                                     qITest_Result_RecUro.UpdateTestDesc($"Measured Uro{iCount} is " + ModuleHelper.FormatVolt(dUroVoltage_Avg) + " at " + ModuleHelper.FormatTime(qIMsgs_35R[i].dStartTime - 0.01));
                                     qITest_Result_RectVro.UpdateTestDesc($"Measured Vro{iCount} is " + ModuleHelper.FormatVolt(dVroVoltage_5ms_Avg) + " at " + ModuleHelper.FormatTime(qIMsgs_35R[i].dStopTime + 0.0045));
                                     ModuleHelper.Map_TestResult_Index_Timing(qITest_Result_RectVro, qIMsgs_35R[i].GlobalPktIndex, qIMsgs_35R[i].dStartTime, qIMsgs_35R[i].dStopTime);
@@ -182,9 +182,9 @@ namespace QiDataModel.QITestCasesV_1_3
                                     // fails.
                                     double dDiff = Math.Abs(Math.Round(dUroVoltage_Avg, 3) - Math.Round(dVroVoltage_5ms_Avg, 3));
                                     if (dDiff > 0.1)
-                                        qITest_Result_UvroVroDiff.UpdateTestResult(TestResult.Failed);
+                                        qITest_Result_UvroVroDiff.UpdateTestResult(TestResult.FAIL);
                                     else
-                                        qITest_Result_UvroVroDiff.UpdateTestResult(TestResult.Passed);
+                                        qITest_Result_UvroVroDiff.UpdateTestResult(TestResult.PASS);
                                     qITest_Result_UvroVroDiff.UpdateTestDesc($"Measured Voltage difference Uro{iCount} - Vro{iCount} is " + ModuleHelper.FormatVolt(dDiff * 1000, Units.mV));
 
                                     qITest.AddTest(qITest_Result_RecUro);
@@ -195,21 +195,21 @@ namespace QiDataModel.QITestCasesV_1_3
                         }
                         else
                         {
-                            qITest_Result_TPR.UpdateTestResult(TestResult.Warn);
+                            qITest_Result_TPR.UpdateTestResult(TestResult.WARN);
                             qITest_Result_TPR.UpdateTestDesc("TPR unable to regulate the power level to its target operating point.");
                             qITest.AddTest(qITest_Result_TPR);
                         }
                     }
                     else
                     {
-                        qITest_Result_TPR.UpdateTestResult(TestResult.Warn);
+                        qITest_Result_TPR.UpdateTestResult(TestResult.WARN);
                         qITest_Result_TPR.UpdateTestDesc("TPR unable to regulate the power level to its target operating point.");
                         qITest.AddTest(qITest_Result_TPR);
                     }
                 }
                 else
                 {
-                    qITest_Result_TPR.UpdateTestResult(TestResult.Warn);
+                    qITest_Result_TPR.UpdateTestResult(TestResult.WARN);
                     qITest_Result_TPR.UpdateTestDesc("BSUT could not enter into Power Transfer Phase with CE -60.");
                     qITest.AddTest(qITest_Result_TPR);
                 }
@@ -228,12 +228,12 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> elments = new List<StatusMessageElement>();
-            StatusMessageElement statusMessageElement_CfgRecieved = new StatusMessageElement(MsgType.CE, false, 1, MsgDecodedEnum.PWrControl_Header);
+            StatusMessageElement statusMessageElement_CfgRecieved = new StatusMessageElement(MsgType.ControlError, false, 1, MsgDecodedEnum.PWrControl_Header);
             statusMessageElement_CfgRecieved.strReceivedExpData = "Tester establishes Communication with BSUT.";
             statusMessageElement_CfgRecieved.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             elments.Add(statusMessageElement_CfgRecieved);
 
-            StatusMessageElement statusMessageElement_initliaze = new StatusMessageElement(MsgType.CE, false, 2, MsgDecodedEnum.Control_Error, -60);
+            StatusMessageElement statusMessageElement_initliaze = new StatusMessageElement(MsgType.ControlError, false, 2, MsgDecodedEnum.Control_Error, -60);
             statusMessageElement_initliaze.strReceivedExpData = "Tester sent CE/-60 data packet.";
             statusMessageElement_initliaze.strNotreceivedExpData = "Tester yet to send CE/-60 data packet, please adjust the coil!";
             elments.Add(statusMessageElement_initliaze);

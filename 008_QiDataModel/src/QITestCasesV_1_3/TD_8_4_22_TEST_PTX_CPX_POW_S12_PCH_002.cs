@@ -111,7 +111,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Warn);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.WARN);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", -1);
                 }
 
@@ -144,7 +144,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // Finds the power transfer phase whose CE packets carry -60; all later checks
                 // depend on it.
-                QIPhaseControl Phase_1_3_1 = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.PT, MsgType.CE, -60, MsgDecodedEnum.Control_Error);
+                QIPhaseControl Phase_1_3_1 = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, MsgType.ControlError, -60, MsgDecodedEnum.Control_Error);
                 if (Phase_1_3_1 != null)
                 {
 
@@ -161,21 +161,21 @@ namespace QiDataModel.QITestCasesV_1_3
                             // Keeps only packets sent after regulation, so Uro and Vro are read
                             // once the output has settled.
                             qIMsgs_35R = Phase_1_3_1.qIMsgs.FindAll(x => x.dStartTime > VoltageRegulationAfter35R.dStartTime);
-                            qITest_Result_TPR.UpdateTestResult(TestResult.Passed);
+                            qITest_Result_TPR.UpdateTestResult(TestResult.PASS);
                             qITest.AddTest(qITest_Result_TPR);
 
                             List<MsgType> CEMsgsequence = new List<MsgType>();
                             // The interval is measured between the first two consecutive CE
                             // packets of the whole phase, not the regulated subset; the expected
                             // value is 0.35 s with a 0.001 tolerance.
-                            List<QIMsg> counttwoCEmsgs = ObjComm.objhelper.GetQImsgSequencefromList(Phase_1_3_1.qIMsgs, new List<MsgType>() { MsgType.CE, MsgType.CE }, out CEMsgsequence);
+                            List<QIMsg> counttwoCEmsgs = ObjComm.objhelper.GetQImsgSequencefromList(Phase_1_3_1.qIMsgs, new List<MsgType>() { MsgType.ControlError, MsgType.ControlError }, out CEMsgsequence);
                             if (counttwoCEmsgs.Count > 1)
                             {
                                 ObjComm.objhelper.validateTimingbetweenMsgs(qITest_Result_T_Interval, counttwoCEmsgs[0], counttwoCEmsgs[1], 0.35, true, 0.001, true);
                             }
                             else
                             {
-                                qITest_Result_T_Interval.UpdateTestResult(TestResult.Warn);
+                                qITest_Result_T_Interval.UpdateTestResult(TestResult.WARN);
                                 qITest_Result_T_Interval.UpdateTestDesc("TPR unable to send atleast 2 CE packets");
                             }
 
@@ -186,13 +186,13 @@ namespace QiDataModel.QITestCasesV_1_3
                             List<QIMsg> qICE_minus60 = ObjComm.objhelper.GetCEMsgswithExpectedValues(qIMsgs_35R, Phase_1_3_1.qIMsgs[0].iMsgInd, new List<int>() { -60 }, 5);
                             if (qICE_minus60.Count >= 5)
                             {
-                                qITest_Result_CE_validation_Ipps.UpdateTestResult(TestResult.Passed);
+                                qITest_Result_CE_validation_Ipps.UpdateTestResult(TestResult.PASS);
                                 // The reported range runs from the first to the last matched -60
                                 // packet.
                                 ModuleHelper.Map_TestResult_Index_Timing(qITest_Result_CE_validation_Ipps, qICE_minus60.First().GlobalPktIndex, qICE_minus60.First().dStartTime, qICE_minus60.Last().dStartTime);
                             }
                             else
-                                qITest_Result_CE_validation_Ipps.UpdateTestResult(TestResult.Warn);
+                                qITest_Result_CE_validation_Ipps.UpdateTestResult(TestResult.WARN);
                             qITest_Result_CE_validation_Ipps.UpdateTestDesc("Tester sent " + qICE_minus60.Count + " CE packets with -60 value");
                             qITest.AddTest(qITest_Result_CE_validation_Ipps);
                             // Only the first five -60 packets after regulation get voltage rows.
@@ -216,11 +216,11 @@ namespace QiDataModel.QITestCasesV_1_3
                                     // 12.360 s gives 12.4595 s. Channel 2 is read for both, with a
                                     // 0.0001 window.
                                     double dThreCEVoltage_5ms_Avg = FWAppObj.FWHost.RTDataManager.GetAverageValue(2, qIMsgs_35R[i].dStopTime + 0.0995, 0.0001);
-                                    qITest_Result_RecUro.UpdateTestResult(TestResult.Passed);
+                                    qITest_Result_RecUro.UpdateTestResult(TestResult.PASS);
                                     qITest_Result_RecUro.UpdateTestDesc($"Measured Uro{iCount} is " + ModuleHelper.FormatVolt(dSecondCEVoltage_Avg) + " at " + ModuleHelper.FormatTime(qIMsgs_35R[i].dStartTime - 0.01));
                                     ModuleHelper.Map_TestResult_Index_Timing(qITest_Result_RecUro, qIMsgs_35R[i].GlobalPktIndex, qIMsgs_35R[i].dStartTime - 0.01, qIMsgs_35R[i].dStartTime - 0.01);
                                     m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Uro", (qIMsgs_35R[i].dStartTime - 0.01).ToString(), dSecondCEVoltage_Avg.ToString(), Measurement_Unit.Volt));
-                                    qITest_Result_RectVro.UpdateTestResult(TestResult.Passed);
+                                    qITest_Result_RectVro.UpdateTestResult(TestResult.PASS);
                                     qITest_Result_RectVro.UpdateTestDesc($"Measured Vro{iCount} is " + ModuleHelper.FormatVolt(dThreCEVoltage_5ms_Avg) + " at " + ModuleHelper.FormatTime(qIMsgs_35R[i].dStopTime + 0.0995));
                                     ModuleHelper.Map_TestResult_Index_Timing(qITest_Result_RectVro, qIMsgs_35R[i].GlobalPktIndex, qIMsgs_35R[i].dStartTime + 0.099, qIMsgs_35R[i].dStartTime + 0.0995);
                                     // The logged Vro time is based on the packet start, while the
@@ -232,9 +232,9 @@ namespace QiDataModel.QITestCasesV_1_3
                                     // 5.000 and 4.900, giving exactly 0.1, which passes.
                                     double dDiff = Math.Abs(Math.Round(dSecondCEVoltage_Avg, 3) - Math.Round(dThreCEVoltage_5ms_Avg, 3));
                                     if (dDiff > 0.1)
-                                        qITest_Result_UvroVroDiff.UpdateTestResult(TestResult.Failed);
+                                        qITest_Result_UvroVroDiff.UpdateTestResult(TestResult.FAIL);
                                     else
-                                        qITest_Result_UvroVroDiff.UpdateTestResult(TestResult.Passed);
+                                        qITest_Result_UvroVroDiff.UpdateTestResult(TestResult.PASS);
                                     qITest_Result_UvroVroDiff.UpdateTestDesc($"Measured Voltage difference Uro{iCount} - Vro{iCount} is " + ModuleHelper.FormatVolt(dDiff * 1000, Units.mV));
                                     ModuleHelper.Map_TestResult_Index_Timing(qITest_Result_UvroVroDiff, qIMsgs_35R[i].GlobalPktIndex, qIMsgs_35R[i].dStartTime + 0.0995, qIMsgs_35R[i].dStartTime - 0.01);
                                     m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("|Uro - Vro|", (qIMsgs_35R[i].dStartTime + 0.0995).ToString(), dDiff.ToString(), Measurement_Unit.Volt));
@@ -250,14 +250,14 @@ namespace QiDataModel.QITestCasesV_1_3
                         }
                         else
                         {
-                            qITest_Result_TPR.UpdateTestResult(TestResult.Warn);
+                            qITest_Result_TPR.UpdateTestResult(TestResult.WARN);
                             qITest_Result_TPR.UpdateTestDesc("TPR unable to regulate the power level to its target operating point.");
                             qITest.AddTest(qITest_Result_TPR);
                         }
                     }
                     else
                     {
-                        qITest_Result_TPR.UpdateTestResult(TestResult.Warn);
+                        qITest_Result_TPR.UpdateTestResult(TestResult.WARN);
                         qITest_Result_TPR.UpdateTestDesc("TPR unable to regulate the power level to its target operating point.");
                         qITest.AddTest(qITest_Result_TPR);
                     }
@@ -269,8 +269,8 @@ namespace QiDataModel.QITestCasesV_1_3
                     {
                         // The PCH is checked against the value 100, the same value AddStatusMsgs
                         // waits for.
-                        QIMsg qIMsg_pch = ObjComm.objhelper.GetExpectedPacketfromPhase(Phase_1_1_10_0, MsgType.PCH, 1);
-                        QIMsg qIMsg_Cfg = ObjComm.objhelper.GetExpectedPacketfromPhase(Phase_1_1_10_0, MsgType.CFG, 1);
+                        QIMsg qIMsg_pch = ObjComm.objhelper.GetExpectedPacketfromPhase(Phase_1_1_10_0, MsgType.PowerControlHoldOff, 1);
+                        QIMsg qIMsg_Cfg = ObjComm.objhelper.GetExpectedPacketfromPhase(Phase_1_1_10_0, MsgType.Configuration, 1);
                         // If either packet is missing, its sub-result is still added but its
                         // result is left as initialised.
                         if (qIMsg_pch != null)
@@ -284,14 +284,14 @@ namespace QiDataModel.QITestCasesV_1_3
                     {
                         // When no negotiation phase is found, only PCH gets a Warn; the
                         // configuration row is not reported.
-                        qITest_Result_PCH.UpdateTestResult(TestResult.Warn);
+                        qITest_Result_PCH.UpdateTestResult(TestResult.WARN);
                         qITest_Result_PCH.UpdateTestDesc("Tester failed to send PCH packet.");
                         qITest.AddTest(qITest_Result_PCH);
                     }
                 }
                 else
                 {
-                    qITest_Result_TPR.UpdateTestResult(TestResult.Warn);
+                    qITest_Result_TPR.UpdateTestResult(TestResult.WARN);
                     qITest_Result_TPR.UpdateTestDesc("BSUT could not enter into Power Transfer Phase with CE -60.");
                     qITest.AddTest(qITest_Result_TPR);
                 }
@@ -312,17 +312,17 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> elments = new List<StatusMessageElement>();
-            StatusMessageElement statusMessageElement_CfgRecieved = new StatusMessageElement(MsgType.CE, false, 1, MsgDecodedEnum.PWrControl_Header);
+            StatusMessageElement statusMessageElement_CfgRecieved = new StatusMessageElement(MsgType.ControlError, false, 1, MsgDecodedEnum.PWrControl_Header);
             statusMessageElement_CfgRecieved.strReceivedExpData = "Tester establishes Communication with BSUT.";
             statusMessageElement_CfgRecieved.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             elments.Add(statusMessageElement_CfgRecieved);
 
-            StatusMessageElement statusMessageElement_PCH = new StatusMessageElement(MsgType.PCH, false, 2, MsgDecodedEnum.PCH_Data, 100);
+            StatusMessageElement statusMessageElement_PCH = new StatusMessageElement(MsgType.PowerControlHoldOff, false, 2, MsgDecodedEnum.PCH_Data, 100);
             statusMessageElement_PCH.strReceivedExpData = "Tester sent PCH data packet.";
             statusMessageElement_PCH.strNotreceivedExpData = "Tester yet to send PCH data packet, please adjust the coil!";
             elments.Add(statusMessageElement_PCH);
 
-            StatusMessageElement statusMessageElement_initliaze = new StatusMessageElement(MsgType.CE, false, 3, MsgDecodedEnum.Control_Error, -60);
+            StatusMessageElement statusMessageElement_initliaze = new StatusMessageElement(MsgType.ControlError, false, 3, MsgDecodedEnum.Control_Error, -60);
             statusMessageElement_initliaze.strReceivedExpData = "Tester sent CE/-60 data packet.";
             statusMessageElement_initliaze.strNotreceivedExpData = "Tester yet to send CE/-60 data packet, please adjust the coil!";
             elments.Add(statusMessageElement_initliaze);

@@ -74,7 +74,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     lstCustomPktCmds.Add(_cusPkt);
                     CoilType _coilType = CoilType.X42mm_Ver_1_2_3;
                     m_ObjComm.objTester.ClearPrevTestCase();
-                    m_ObjComm.objTester.LoopPacketwithTimer(true, ModeFieldValues.none, lstCustomPktCmds);
+                    m_ObjComm.objTester.LoopPacketwithTimer(true, ModeFieldValues.NONE, lstCustomPktCmds);
                     m_ObjComm.StartTestCase_V_1_3(52, _coilType, SectionID.Sec10_3_2_1, true);
                     m_ObjComm.Pol_UserInteractions(TeldeVio.TestAction.RemoveCoil, AppFrameWork.CoilType.Free);
                     m_ObjComm.WaitFor(500);
@@ -87,7 +87,7 @@ namespace QiDataModel.QITestCasesV_1_3
             else
             {
                 testCase.TestResultObject.UpdateTestDesc("Testcase is applicable to EPP5 PTx's not supporting Authentication");
-                testCase.TestResultObject.UpdateTestResult(TestResult.Pass);
+                testCase.TestResultObject.UpdateTestResult(TestResult.PASS);
             }           
             return flag;
         }
@@ -103,9 +103,9 @@ namespace QiDataModel.QITestCasesV_1_3
                     testCase.TestResultObject.UpdateTestResult(testCase.TestResultObject.TestResult);
                 }
                 
-                else if (!(testCase.TestResultObject.TestResult == TestResult.Pass))
+                else if (!(testCase.TestResultObject.TestResult == TestResult.PASS))
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Fail);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -127,7 +127,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 
                 if (powTransfPhase != null)
                 {
-                    testSubobj1.UpdateTestResult(TestResult.Pass);                   
+                    testSubobj1.UpdateTestResult(TestResult.PASS);                   
                     // The first RP packet with field 24 equal to 0 marks the reference time for
                     // the ADC timing window.
                     QIMsg msgPT = m_ObjComm.objhelper.GetExpectedQIMessage(powTransfPhase.qIMsgs, (MsgType)64561, (MsgDecodedEnum)24, 0);                    
@@ -136,9 +136,9 @@ namespace QiDataModel.QITestCasesV_1_3
                     {
                         QIMsgElement msgele = m_ObjComm.objhelper.GetQIdecodedElement(msg.iMsgElements, (MsgDecodedEnum)26);
                         if (msgele == null || msgele.DecodedVal != 0x0F)
-                            testSubobj2.UpdateTestResult(TestResult.Fail);
+                            testSubobj2.UpdateTestResult(TestResult.FAIL);
                         else
-                            testSubobj2.UpdateTestResult(TestResult.Pass);
+                            testSubobj2.UpdateTestResult(TestResult.PASS);
                         ModuleHelper.Map_TestResult_Index_Timing(testSubobj2, msg.GlobalPktIndex, msg.dStartTime, msg.dStopTime);
                         // This runs when msgele is null as well, so the description is built in
                         // either case.
@@ -146,7 +146,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     }
                     else
                     {
-                        testSubobj2.UpdateTestResult(TestResult.Fail);
+                        testSubobj2.UpdateTestResult(TestResult.FAIL);
                         testSubobj2.UpdateTestDesc("Tester failed to send ADC data packet.");
                         // testSubobj2 is added here and again after the phase check, so on this
                         // path it appears twice in qITest.
@@ -158,9 +158,9 @@ namespace QiDataModel.QITestCasesV_1_3
                         // must start after 11.0 and before 15.0. This result overwrites the
                         // parameter check above it.
                         if ((msg.dStartTime < (msgPT.dStartTime + 5)) && (msg.dStartTime > (msgPT.dStartTime + 1)))
-                            testSubobj2.UpdateTestResult(TestResult.Pass);
+                            testSubobj2.UpdateTestResult(TestResult.PASS);
                         else
-                            testSubobj2.UpdateTestResult(TestResult.Fail);
+                            testSubobj2.UpdateTestResult(TestResult.FAIL);
                       
                         testSubobj2.UpdateTestDesc("ADC packet is observed at " + ModuleHelper.FormatTime(msg.dStartTime) + " Limits[ " + ModuleHelper.FormatTime((msgPT.dStartTime + 1)) + "~" + ModuleHelper.FormatTime((msgPT.dStartTime + 5)) + " ]");
                     }
@@ -186,16 +186,16 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // 65535 and 65513 count as Pass, any other response type is a
                                 // Warning, and no response at all is a Fail.
                                 if ((respMsg != null && respMsg.msgType == (MsgType)65535) || (respMsg != null && respMsg.msgType == (MsgType)65513))
-                                    testSubobj3.UpdateTestResult(TestResult.Pass);
+                                    testSubobj3.UpdateTestResult(TestResult.PASS);
                                 else
-                                    testSubobj3.UpdateTestResult(TestResult.Warning);
+                                    testSubobj3.UpdateTestResult(TestResult.WARNING);
                                 testSubobj3.UpdateTestDesc("Response generated for ADC/auth data packet is " + respMsg.msgType.ToString() + " at " + ModuleHelper.FormatTime(respMsg.dStartTime));
 
                                 ModuleHelper.Map_TestResult_Index_Timing(testSubobj3, respMsg.GlobalPktIndex, respMsg.dStartTime, respMsg.dStopTime);
                             }
                             else
                             {
-                                testSubobj3.UpdateTestResult(TestResult.Fail);
+                                testSubobj3.UpdateTestResult(TestResult.FAIL);
                                 testSubobj3.UpdateTestDesc("No response is generated for ADC/auth data packet at " + ModuleHelper.FormatTime(lstpkts[count].dStartTime));
                             }
                             qITest.AddTest(testSubobj3);
@@ -204,14 +204,14 @@ namespace QiDataModel.QITestCasesV_1_3
                     else
                     {
                         testSubobj3 = new QITestResult("TD_8_4_23 : Verify Response of ADC/auth packet", 3);
-                        testSubobj3.UpdateTestResult(TestResult.Fail);
+                        testSubobj3.UpdateTestResult(TestResult.FAIL);
                         testSubobj3.UpdateTestDesc("Tester unable to send atleast 5 ADC packets to take the responses.");
                         qITest.AddTest(testSubobj3);
                     }
                 }
                 else
                 {
-                    testSubobj1.UpdateTestResult(TestResult.Fail);
+                    testSubobj1.UpdateTestResult(TestResult.FAIL);
                     testSubobj1.UpdateTestDesc("BSUT could not enter into Power Transfer Phase with ADC packet.");
                 }
                 // On the failed-phase path testSubobj2 is still added, unchanged.

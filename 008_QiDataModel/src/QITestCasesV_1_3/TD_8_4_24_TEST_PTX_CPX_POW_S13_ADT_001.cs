@@ -88,7 +88,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.TST_RESULT_FAIL);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", -1);
                 }
             }
@@ -117,10 +117,10 @@ namespace QiDataModel.QITestCasesV_1_3
                     // Switches to the phase holding the most type 22 messages. Everything after
                     // this uses it.
                     qiPhaseControl = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.POWERTRANSFER_5, MsgType.TYPE_22);
-                    qITest_1.UpdateTestResult(TestResult.TST_RESULT_PASS);
+                    qITest_1.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(qITest_1);
 
-                    QIMsg qiMsgStartofPhase = ObjComm.objhelper.GetExpectedQIMessage(qiPhaseControl.qIMsgs, MsgType.TYPE_64561, MsgDecodedEnum.CALIBRATIONPHASE, 0);
+                    QIMsg qiMsgStartofPhase = ObjComm.objhelper.GetExpectedQIMessage(qiPhaseControl.qIMsgs, MsgType.HexaDecimal_FC31, MsgDecodedEnum.CALIBRATIONPHASE, 0);
                     if (qiMsgStartofPhase != null)
                     {
                         // Searches the whole capture from the calibration message's index, not
@@ -132,9 +132,9 @@ namespace QiDataModel.QITestCasesV_1_3
                             // after the calibration message. For example, with calibration at 4.0
                             // s, 5.0 fails and 7.9 passes.
                             if (qiMsgExpected.dStartTime < qiMsgStartofPhase.dStartTime + 5 && qiMsgExpected.dStartTime > qiMsgStartofPhase.dStartTime + 1)
-                                qITest_2.UpdateTestResult(TestResult.TST_RESULT_PASS);
+                                qITest_2.UpdateTestResult(TestResult.PASS);
                             else
-                                qITest_2.UpdateTestResult(TestResult.TST_RESULT_FAIL);
+                                qITest_2.UpdateTestResult(TestResult.FAIL);
 
                             qITest_2.UpdateTestDesc("ADT/1e packet is sent at " + ModuleHelper.FormatTime(qiMsgExpected.dStartTime) +
                                                   " Limits[ " + ModuleHelper.FormatTime(qiMsgStartofPhase.dStartTime + 1) +
@@ -144,7 +144,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         }
                         else
                         {
-                            qITest_2.UpdateTestResult(TestResult.TST_RESULT_FAIL);
+                            qITest_2.UpdateTestResult(TestResult.FAIL);
                             qITest_2.UpdateTestDesc("Tester failed to send ADT/1e data packet.");
                             qITest.AddTest(qITest_2);
                         }
@@ -167,8 +167,8 @@ namespace QiDataModel.QITestCasesV_1_3
                                 {
                                     // Types 65535 and 65513 pass. Any other response is only a
                                     // warning.
-                                    if ((qiMsgResp != null && qiMsgResp.msgType == MsgType.TYPE_65535) || (qiMsgResp != null && qiMsgResp.msgType == MsgType.TYPE_65513))
-                                        qITest_3.UpdateTestResult(TestResult.TST_RESULT_PASS);
+                                    if ((qiMsgResp != null && qiMsgResp.msgType == MsgType.EPOL_65535) || (qiMsgResp != null && qiMsgResp.msgType == MsgType.RPT_65513))
+                                        qITest_3.UpdateTestResult(TestResult.PASS);
                                     else
                                         qITest_3.UpdateTestResult(TestResult.TST_RESULT_WARNING);
 
@@ -177,7 +177,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 }
                                 else
                                 {
-                                    qITest_3.UpdateTestResult(TestResult.TST_RESULT_FAIL);
+                                    qITest_3.UpdateTestResult(TestResult.FAIL);
                                     qITest_3.UpdateTestDesc("No response is generated for ADT/1e data packet at " + ModuleHelper.FormatTime(lstQImsggroup[groupInd].dStartTime));
 
                                 }
@@ -207,28 +207,28 @@ namespace QiDataModel.QITestCasesV_1_3
                                 else
                                 {
                                     qITest_4.UpdateTestDesc("5 responses not received within 60 sec");
-                                    qITest_4.UpdateTestResult(TestResult.TST_RESULT_FAIL);
+                                    qITest_4.UpdateTestResult(TestResult.FAIL);
                                     qITest.AddTest(qITest_4);
                                 }
                             }
                             else
                             {
                                 qITest_4.UpdateTestDesc("5 responses not received within 60 sec");
-                                qITest_4.UpdateTestResult(TestResult.TST_RESULT_FAIL);
+                                qITest_4.UpdateTestResult(TestResult.FAIL);
                                 qITest.AddTest(qITest_4);
                             }
                         }
                         else
                         {
                             qITest_3 = new QITestResult("TD_8_4_24 : Verify Response of ADT/1e packet", 3);
-                            qITest_3.UpdateTestResult(TestResult.TST_RESULT_FAIL);
+                            qITest_3.UpdateTestResult(TestResult.FAIL);
                             qITest_3.UpdateTestDesc("Tester unable to send atleast 5 ADT/1e packets");
                             qITest.AddTest(qITest_3);
                         }
                     }
                     else
                     {
-                        qITest_2.UpdateTestResult(TestResult.TST_RESULT_FAIL);
+                        qITest_2.UpdateTestResult(TestResult.FAIL);
                         qITest_2.UpdateTestDesc("Tester failed to send RP/0 data packet.");
                         qITest.AddTest(qITest_2);
                     }
@@ -236,14 +236,14 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
 
-                    qITest_1.UpdateTestResult(TestResult.TST_RESULT_FAIL);
+                    qITest_1.UpdateTestResult(TestResult.FAIL);
                     qITest_1.UpdateTestDesc("BSUT could not enter into Power Transfer Phase with ADT/1e packets.");
                     qITest.AddTest(qITest_1);
                 }
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + "--> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + "--> ValidateTest()" + ex);
             }
             return blnRetValue;
         }

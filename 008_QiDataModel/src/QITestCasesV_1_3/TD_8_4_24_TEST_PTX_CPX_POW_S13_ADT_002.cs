@@ -100,7 +100,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     //If there is No History to Validate, Means couldnt capture any messages
                     //Update Test Result as Failed
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Failed);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -124,17 +124,17 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 //Validate the Phase
                 QIPhaseControl qIPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl,
-                                                Phase_Type.Power_Transfer, 0, 0, (MsgType)MsgType.ADT_1o);
+                                                Phase_Type.Power_Transfer_Phase, 0, 0, (MsgType)MsgType.ADT_1o);
                 if (qIPhase != null)
                 {
                     // After power transfer is confirmed, the phase with the most messages replaces
                     // the first match found.
-                    qIPhase = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.Power_Transfer, (MsgType)MsgType.ADT_1o);
+                    qIPhase = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.Power_Transfer_Phase, (MsgType)MsgType.ADT_1o);
 
-                    EnterPhase.UpdateTestResult(TestResult.Passed);
+                    EnterPhase.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(EnterPhase);
 
-                    QIMsg qIRPMsg = ObjComm.objhelper.GetExpectedQIMessage(qIPhase.qIMsgs, (MsgType)MsgType.RP, MsgDecodedEnum._24, 0);
+                    QIMsg qIRPMsg = ObjComm.objhelper.GetExpectedQIMessage(qIPhase.qIMsgs, (MsgType)MsgType.ReceivedPower, MsgDecodedEnum._24, 0);
                     if (qIRPMsg != null)
                     {
                         //Check if ADT_1o has sent after reciving Power Transfer Request
@@ -150,11 +150,11 @@ namespace QiDataModel.QITestCasesV_1_3
                             if ((qIADT1o.dStartTime < (qIRPMsg.dStartTime + 5)) &&
                                             (qIADT1o.dStartTime > (qIRPMsg.dStartTime + 1)))
                             {
-                                ADT1o.UpdateTestResult(TestResult.Passed);
+                                ADT1o.UpdateTestResult(TestResult.PASS);
                             }
                             else
                             {
-                                ADT1o.UpdateTestResult(TestResult.Failed);
+                                ADT1o.UpdateTestResult(TestResult.FAIL);
                             }
                             ADT1o.UpdateTestDesc("ADT/1o packet is sent at " + ModuleHelper.FormatTime(qIADT1o.dStartTime)
                                         + " Limits[ " + ModuleHelper.FormatTime(qIRPMsg.dStartTime + 1) + "~"
@@ -167,7 +167,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         else
                         {
                             //Error In Capturing the Packet
-                            ADT1o.UpdateTestResult(TestResult.Failed);
+                            ADT1o.UpdateTestResult(TestResult.FAIL);
                             ADT1o.UpdateTestDesc("Tester failed to send ADT/1o data packet.");
                             qITest.AddTest(ADT1o);
 
@@ -202,14 +202,14 @@ namespace QiDataModel.QITestCasesV_1_3
                                 {
                                     //If Bsut Response Packet was found Wethere its EPT is updated or not, 
                                     //Response is consiedered as valid
-                                    if (qIMsg?.msgType == (MsgType)MsgType.EPT || qIMsg?.msgType == (MsgType)MsgType.OCF)
+                                    if (qIMsg?.msgType == (MsgType)MsgType.EndPowerTransfer || qIMsg?.msgType == (MsgType)MsgType.OCF)
                                     {
-                                        ADT1oresponse.UpdateTestResult(TestResult.Passed);
+                                        ADT1oresponse.UpdateTestResult(TestResult.PASS);
                                     }
                                     else
                                     {
                                         //Errean response was generated
-                                        ADT1oresponse.UpdateTestResult(TestResult.Warning);
+                                        ADT1oresponse.UpdateTestResult(TestResult.WARNING);
                                     }
 
                                     ADT1oresponse.UpdateTestDesc("Response generated for ADT/1o data packet is "
@@ -222,7 +222,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 else
                                 {
                                     //Response was not generated
-                                    ADT1oresponse.UpdateTestResult(TestResult.Failed);
+                                    ADT1oresponse.UpdateTestResult(TestResult.FAIL);
                                     ADT1oresponse.UpdateTestDesc("No response is generated for ADT/1o data packet at " +
                                                                     ModuleHelper.FormatTime(Datapackets[i].dStartTime));
                                 }
@@ -255,21 +255,21 @@ namespace QiDataModel.QITestCasesV_1_3
                                 if (!(qIMsgs[4].dStartTime - qIMsgs[0].dStartTime < 60))
                                 {
                                     ADT1oResponseTiming.UpdateTestDesc("5 responses not received within 60 sec");
-                                    ADT1oResponseTiming.UpdateTestResult(TestResult.Failed);
+                                    ADT1oResponseTiming.UpdateTestResult(TestResult.FAIL);
                                     qITest.AddTest(ADT1oResponseTiming);
                                 }
                             }
                             else
                             {
                                 ADT1oResponseTiming.UpdateTestDesc("5 responses not received within 60 sec");
-                                ADT1oResponseTiming.UpdateTestResult(TestResult.Failed);
+                                ADT1oResponseTiming.UpdateTestResult(TestResult.FAIL);
                                 qITest.AddTest(ADT1oResponseTiming);
                             }
                         }
                         else
                         {
                             ADT1oresponse = new QITestResult("TD_8_4_24 : Verify Response of ADT/1o packet", 3);
-                            ADT1oresponse.UpdateTestResult(TestResult.Failed);
+                            ADT1oresponse.UpdateTestResult(TestResult.FAIL);
                             ADT1oresponse.UpdateTestDesc("Tester unable to send atleast 5 ADT/1o packets");
                             qITest.AddTest(ADT1oresponse);
                         }
@@ -277,7 +277,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     else
                     {
                         //Error In Sending RP/0
-                        ADT1o.UpdateTestResult(TestResult.Failed);
+                        ADT1o.UpdateTestResult(TestResult.FAIL);
                         ADT1o.UpdateTestDesc("Tester failed to send RP/0 data packet.");
                         qITest.AddTest(ADT1o);
                     }
@@ -285,7 +285,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
                     //Power Transfer Phase was not detected
-                    EnterPhase.UpdateTestResult(TestResult.Failed);
+                    EnterPhase.UpdateTestResult(TestResult.FAIL);
                     EnterPhase.UpdateTestDesc("BSUT could not enter into Power Transfer Phase with ADT/1o packets.");
                     qITest.AddTest(EnterPhase);
                 }

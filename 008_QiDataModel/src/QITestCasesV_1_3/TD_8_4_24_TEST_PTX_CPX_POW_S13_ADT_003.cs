@@ -98,7 +98,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     //If there is No History to Validate, Means couldnt capture any messages
                     //Update Test Result as Failed
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Failed);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -122,17 +122,17 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 //Validate the Phase
                 QIPhaseControl qIPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl,
-                                                Phase_Type.Power_Transfer, 0, 0, (MsgType)MsgType.ADT_2e);
+                                                Phase_Type.Power_Transfer_Phase, 0, 0, (MsgType)MsgType.ADT_2e);
                 if (qIPhase != null)
                 {
                     // After power transfer is confirmed, the phase with the most messages replaces
                     // the first match found.
-                    qIPhase = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.Power_Transfer, (MsgType)MsgType.ADT_2e);
+                    qIPhase = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.Power_Transfer_Phase, (MsgType)MsgType.ADT_2e);
 
-                    EnterPhase.UpdateTestResult(TestResult.Passed);
+                    EnterPhase.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(EnterPhase);
 
-                    QIMsg qIRPMsg = ObjComm.objhelper.GetExpectedQIMessage(qIPhase.qIMsgs, (MsgType)MsgType.RP, MsgDecodedEnum._24, 0);
+                    QIMsg qIRPMsg = ObjComm.objhelper.GetExpectedQIMessage(qIPhase.qIMsgs, (MsgType)MsgType.ReceivedPower, MsgDecodedEnum._24, 0);
                     if (qIRPMsg != null)
                     {
                         //Check if ADT_2e has sent after reciving Power Transfer Request
@@ -148,11 +148,11 @@ namespace QiDataModel.QITestCasesV_1_3
                             if ((qIADT2e.dStartTime < (qIRPMsg.dStartTime + 5)) &&
                                             (qIADT2e.dStartTime > (qIRPMsg.dStartTime + 1)))
                             {
-                                ADT2e.UpdateTestResult(TestResult.Passed);
+                                ADT2e.UpdateTestResult(TestResult.PASS);
                             }
                             else
                             {
-                                ADT2e.UpdateTestResult(TestResult.Failed);
+                                ADT2e.UpdateTestResult(TestResult.FAIL);
                             }
                             ADT2e.UpdateTestDesc("ADT/2e packet is sent at " + ModuleHelper.FormatTime(qIADT2e.dStartTime)
                                         + " Limits[ " + ModuleHelper.FormatTime(qIRPMsg.dStartTime + 1) + "~"
@@ -165,7 +165,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         else
                         {
                             //Error In Capturing the Packet
-                            ADT2e.UpdateTestResult(TestResult.Failed);
+                            ADT2e.UpdateTestResult(TestResult.FAIL);
                             ADT2e.UpdateTestDesc("Tester failed to send ADT/2e data packet.");
                             qITest.AddTest(ADT2e);
 
@@ -200,14 +200,14 @@ namespace QiDataModel.QITestCasesV_1_3
                                 {
                                     //If Bsut Response Packet was found Wethere its EPT is updated or not, 
                                     //Response is consiedered as valid
-                                    if (qIMsg?.msgType == (MsgType)MsgType.EPT || qIMsg?.msgType == (MsgType)MsgType.OCF)
+                                    if (qIMsg?.msgType == (MsgType)MsgType.EndPowerTransfer || qIMsg?.msgType == (MsgType)MsgType.OCF)
                                     {
-                                        ADT2eresponse.UpdateTestResult(TestResult.Passed);
+                                        ADT2eresponse.UpdateTestResult(TestResult.PASS);
                                     }
                                     else
                                     {
                                         //Errean response was generated
-                                        ADT2eresponse.UpdateTestResult(TestResult.Warning);
+                                        ADT2eresponse.UpdateTestResult(TestResult.WARNING);
                                     }
 
                                     ADT2eresponse.UpdateTestDesc("Response generated for ADT/2e data packet is "
@@ -220,7 +220,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 else
                                 {
                                     //Response was not generated
-                                    ADT2eresponse.UpdateTestResult(TestResult.Failed);
+                                    ADT2eresponse.UpdateTestResult(TestResult.FAIL);
                                     ADT2eresponse.UpdateTestDesc("No response is generated for ADT/2e data packet at " +
                                                                     ModuleHelper.FormatTime(Datapackets[i].dStartTime));
                                 }
@@ -252,21 +252,21 @@ namespace QiDataModel.QITestCasesV_1_3
                                 if (!(qIMsgs[4].dStartTime - qIMsgs[0].dStartTime < 60))
                                 {
                                     ADT2eResponseTiming.UpdateTestDesc("5 responses not received within 60 sec");
-                                    ADT2eResponseTiming.UpdateTestResult(TestResult.Failed);
+                                    ADT2eResponseTiming.UpdateTestResult(TestResult.FAIL);
                                     qITest.AddTest(ADT2eResponseTiming);
                                 }
                             }
                             else
                             {
                                 ADT2eResponseTiming.UpdateTestDesc("5 responses not received within 60 sec");
-                                ADT2eResponseTiming.UpdateTestResult(TestResult.Failed);
+                                ADT2eResponseTiming.UpdateTestResult(TestResult.FAIL);
                                 qITest.AddTest(ADT2eResponseTiming);
                             }
                         }
                         else
                         {
                             ADT2eresponse = new QITestResult("TD_8_4_24 : Verify Response of ADT/2e packet", 3);
-                            ADT2eresponse.UpdateTestResult(TestResult.Failed);
+                            ADT2eresponse.UpdateTestResult(TestResult.FAIL);
                             ADT2eresponse.UpdateTestDesc("Tester unable to send atleast 5 ADT/2e packets");
                             qITest.AddTest(ADT2eresponse);
                         }
@@ -274,7 +274,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     else
                     {
                         //Error In Sending RP/0
-                        ADT2e.UpdateTestResult(TestResult.Failed);
+                        ADT2e.UpdateTestResult(TestResult.FAIL);
                         ADT2e.UpdateTestDesc("Tester failed to send RP/0 data packet.");
                         qITest.AddTest(ADT2e);
                     }
@@ -282,7 +282,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
                     //Power Transfer Phase was not detected
-                    EnterPhase.UpdateTestResult(TestResult.Failed);
+                    EnterPhase.UpdateTestResult(TestResult.FAIL);
                     EnterPhase.UpdateTestDesc("BSUT could not enter into Power Transfer Phase with ADT/2e packets.");
                     qITest.AddTest(EnterPhase);
                 }

@@ -41,8 +41,8 @@ namespace QiDataModel.QITestCasesV_1_3 {
                 List<QiPacket> pkts = new List<QiPacket>();
                 // Packet template for the looped ADT/2o data packet; the payload filled next is
                 // replaced by random bytes on each send because enableRandomPayload is set.
-                QiPacket pkt = new QiPacket(3, 0x00, (byte)MsgType.ADT_2_o, 0x00);
-                pkt.payload.AddRange(ObjComm.objhelper.UpdatePayload((int)MsgType.ADT_2_o));
+                QiPacket pkt = new QiPacket(3, 0x00, (byte)MsgType.ADT_2o, 0x00);
+                pkt.payload.AddRange(ObjComm.objhelper.UpdatePayload((int)MsgType.ADT_2o));
                 pkt.PreambleCount = 0;
                 pkt.enableRandomPayload = true;
                 pkts.Add(pkt);
@@ -56,7 +56,7 @@ namespace QiDataModel.QITestCasesV_1_3 {
                 ObjComm.StartTestCase_V_1_3(52, Tester6thCoil, SectionID.PowerControl, true, false, null);
                 // The coil is set and the starting coil removed only after the session is started,
                 // with a 500 ms pause between the two steps.
-                ObjComm.Pol_UserInteractions(TestAction.SetCoil, CoilType.tpr_1a, true, true);
+                ObjComm.Pol_UserInteractions(TestAction.SetCoil, CoilType.TPR_1A, true, true);
                 ObjComm.WaitFor(500);
                 ObjComm.Pol_UserInteractions(TestAction.RemoveCoil, Tester6thCoil, true, true);
                 // Blocks for up to two minutes until the status messages from AddStatusMsgs are
@@ -113,12 +113,12 @@ namespace QiDataModel.QITestCasesV_1_3 {
                     QITestResult tRet3 = null;
                     QITestResult tRet4 = new QITestResult("TD_8_4_24 : Verify ADT/2o response packets timing", 4);
                     //validate power Transfer Phase
-                    QIPhaseControl PTxSermsgsbyte = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer, 0, 0, MsgType.ADT_2_o);
+                    QIPhaseControl PTxSermsgsbyte = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 0, MsgType.ADT_2o);
                     if (PTxSermsgsbyte != null)
                     {
                         // Search succeeded, so the phase is swapped for the power transfer phase
                         // with the most ADT/2o messages.
-                        PTxSermsgsbyte = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.PowerTransfer, MsgType.ADT_2_o);
+                        PTxSermsgsbyte = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.Power_Transfer_Phase, MsgType.ADT_2o);
                         tRet1.UpdateTestResult(TestResult.PASS);
                         qITest.AddTest(tRet1);
                         //5. Verify Tester sends >= 0.1 second way before timer expiry at BSUT raised ADT/2o packets with random payload
@@ -128,7 +128,7 @@ namespace QiDataModel.QITestCasesV_1_3 {
                         {
                             // The first ADT/2o after the EPT/93 index is searched in the full
                             // capture, not only inside the chosen phase.
-                            QIMsg dataPktMsg = ObjComm.objhelper.GetQImessage(qIvalidationhelper.qIMsgs, true, MsgType.ADT_2_o, MsgCategory.ReceivedMsg, 0, eptMsg.iMsgInd);
+                            QIMsg dataPktMsg = ObjComm.objhelper.GetQImessage(qIvalidationhelper.qIMsgs, true, MsgType.ADT_2o, MsgCategory.ReceivedMsg, 0, eptMsg.iMsgInd);
                             if (dataPktMsg != null)
                             {
                                 // Both limits are exclusive: with EPT at 10.0 s the packet passes
@@ -151,7 +151,7 @@ namespace QiDataModel.QITestCasesV_1_3 {
                         
                             //6. (Ta.3.4) Verify Response of ADT/2o packet
                             //get list of packets
-                            List<QIMsg> dataPkts = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(PTxSermsgsbyte.qIMsgs, MsgType.ADT_2_o);
+                            List<QIMsg> dataPkts = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(PTxSermsgsbyte.qIMsgs, MsgType.ADT_2o);
                             // The loop below indexes up to dataPkts[4], so at least five packets
                             // must be present.
                             if (dataPkts.Count >= 5)
@@ -266,7 +266,7 @@ namespace QiDataModel.QITestCasesV_1_3 {
             _stspacket.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             _stsmesgs.Add(_stspacket);
 
-            StatusMessageElement _ptkt = new StatusMessageElement(MsgType.ADT_2_o, false, 2);
+            StatusMessageElement _ptkt = new StatusMessageElement(MsgType.ADT_2o, false, 2);
             _ptkt.strReceivedExpData = "Tester sent ADT/2o data packet.";
             _ptkt.strNotreceivedExpData = "Tester yet to send ADT/2o data packet, please adjust the coil!";
             _stsmesgs.Add(_ptkt);

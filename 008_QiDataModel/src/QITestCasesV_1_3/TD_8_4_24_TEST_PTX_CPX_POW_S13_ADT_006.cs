@@ -130,7 +130,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Failed);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -162,7 +162,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     // ADT/3o packets, so later checks search that phase.
                     powerTransferPhase = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.P2, MsgType.ADT_5);
 
-                    qTest0.UpdateTestResult(TestResult.Passed);
+                    qTest0.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(qTest0);
 
                     QIMsg selectionPhase = ObjComm.objhelper.GetExpectedQIMessage(powerTransferPhase.qIMsgs, MsgType.SrtPwrTrns, MsgDecodedEnum.NULL, 0);
@@ -179,9 +179,9 @@ namespace QiDataModel.QITestCasesV_1_3
                             // packet passes only strictly between 11.0 s and 15.0 s.
                             if ((qiadtpkt.dStartTime < (selectionPhase.dStartTime + 5))
                                 && (qiadtpkt.dStartTime > (selectionPhase.dStartTime + 1)))
-                                qTest1.UpdateTestResult(TestResult.Passed);
+                                qTest1.UpdateTestResult(TestResult.PASS);
                             else
-                                qTest1.UpdateTestResult(TestResult.Failed);
+                                qTest1.UpdateTestResult(TestResult.FAIL);
 
                             qTest1.UpdateTestDesc("ADT/3o packet is sent at " + ModuleHelper.FormatTime(qiadtpkt.dStartTime) + " Limits[ "
                                 + ModuleHelper.FormatTime(selectionPhase.dStartTime + 1)
@@ -192,7 +192,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         }
                         else
                         {
-                            qTest1.UpdateTestResult(TestResult.Failed);
+                            qTest1.UpdateTestResult(TestResult.FAIL);
                             qTest1.UpdateTestDesc("Tester failed to send ADT/3o data packet.");
                             qITest.AddTest(qTest1);
                         }
@@ -220,10 +220,10 @@ namespace QiDataModel.QITestCasesV_1_3
                                     // The response is non-null here, so this passes only for EPT_
                                     // or LEND; any other response is recorded as Not_Tested rather
                                     // than Failed.
-                                    if ((nrpktResponse == null || nrpktResponse.msgType == MsgType.EPT_) || (nrpktResponse != null && nrpktResponse.msgType == MsgType.LEND))
-                                        qTest2.UpdateTestResult(TestResult.Passed);
+                                    if ((nrpktResponse == null || nrpktResponse.msgType == MsgType.EndPowerTransfer) || (nrpktResponse != null && nrpktResponse.msgType == MsgType.LEND))
+                                        qTest2.UpdateTestResult(TestResult.PASS);
                                     else
-                                        qTest2.UpdateTestResult(TestResult.Not_Tested);
+                                        qTest2.UpdateTestResult(TestResult.NOT_TESTED);
 
                                     qTest2.UpdateTestDesc("Response generated for ADT/3o data packet is " + nrpktResponse.msgType.ToString() +
                                         " at " + ModuleHelper.FormatTime(nrpktResponse.dStartTime));
@@ -232,7 +232,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 }
                                 else
                                 {
-                                    qTest2.UpdateTestResult(TestResult.Failed);
+                                    qTest2.UpdateTestResult(TestResult.FAIL);
                                     qTest2.UpdateTestDesc("No response is generated for ADT/3o data packet at " + ModuleHelper.FormatTime(adtpckets[x].dStartTime));
                                 }
 
@@ -259,21 +259,21 @@ namespace QiDataModel.QITestCasesV_1_3
                                 else
                                 {
                                     qTest3.UpdateTestDesc("5 responses not received within 60 sec");
-                                    qTest3.UpdateTestResult(TestResult.Failed);
+                                    qTest3.UpdateTestResult(TestResult.FAIL);
                                     qITest.AddTest(qTest3);
                                 }
                             }
                             else
                             {
                                 qTest3.UpdateTestDesc("5 responses not received within 60 sec");
-                                qTest3.UpdateTestResult(TestResult.Failed);
+                                qTest3.UpdateTestResult(TestResult.FAIL);
                                 qITest.AddTest(qTest3);
                             }
                         }
                         else
                         {
                             qTest2 = new QITestResult("TD_8_4_24 : Verify Response of ADT/3o packet", 3);
-                            qTest2.UpdateTestResult(TestResult.Failed);
+                            qTest2.UpdateTestResult(TestResult.FAIL);
                             qTest2.UpdateTestDesc("Tester unable to send atleast 5 ADT/3o packets");
                             qITest.AddTest(qTest2);
                         }
@@ -281,14 +281,14 @@ namespace QiDataModel.QITestCasesV_1_3
                     }
                     else
                     {
-                        qTest1.UpdateTestResult(TestResult.Failed);
+                        qTest1.UpdateTestResult(TestResult.FAIL);
                         qTest1.UpdateTestDesc("Tester failed to send RP/0 data packet.");
                         qITest.AddTest(qTest1);
                     }
                 }
                 else
                 {
-                    qTest0.UpdateTestResult(TestResult.Failed);
+                    qTest0.UpdateTestResult(TestResult.FAIL);
                     qTest0.UpdateTestDesc("BSUT could not enter into Power Transfer Phase with ADT/3o packets.");
                     qITest.AddTest(qTest0);
                 }
@@ -296,7 +296,7 @@ namespace QiDataModel.QITestCasesV_1_3
             catch (Exception exp)
             {
 
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + "--> ValidateTest()" + exp);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + "--> ValidateTest()" + exp);
             }
 
             return result;

@@ -80,7 +80,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 ObjComm.objTester.ClearPrevTestCase();
                 // The loop is armed before the test run starts so the packet is already queued
                 // when power transfer begins.
-                ObjComm.objTester.LoopPacketwithTimer(true, ModeFieldValues._0b000000, packetstosend);
+                ObjComm.objTester.LoopPacketwithTimer(true, ModeFieldValues._0, packetstosend);
                 ObjComm.StartTestCase_V_1_3(COM_MSG.RUN_POWER_TRANSFER_TO_PROP_PKT.Dc(), coilType, SectionID.HAL_S10_PWR_SRC_CAPB, true, false, null, false, -1, true, 0, false, false, -1);
                 // The coil is placed as MP_A1 and removed as MAXW; the 500 wait between the two
                 // prompts lets the first interaction settle before the second.
@@ -141,11 +141,11 @@ namespace QiDataModel.QITestCasesV_1_3
                 // The first lookup only confirms that a power transfer phase holding the looped
                 // packet exists; the next line replaces it with the phase that holds the most
                 // messages.
-                QIPhaseControl qiPhaseControl = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer, ExpectedmsginPhase: MsgType.PROP_EPP_END_POWER_TRANSFER_RX);
+                QIPhaseControl qiPhaseControl = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, ExpectedmsginPhase: MsgType.PROP_EPP_END_POWER_TRANSFER_RX);
 
                 if (qiPhaseControl != null)
                 {
-                    qiPhaseControl = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.PowerTransfer, MsgType.PROP_EPP_END_POWER_TRANSFER_RX);
+                    qiPhaseControl = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.Power_Transfer_Phase, MsgType.PROP_EPP_END_POWER_TRANSFER_RX);
                     qiuT_S10_TA.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(qiuT_S10_TA);
 
@@ -197,7 +197,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 {
                                     // Either an ACK or no response type at all counts as a pass;
                                     // any other response type is a warning, not a failure.
-                                    if (qiMISG?.msgType == MsgType.ACK_PACKET || qiMISG?.msgType == MsgType.PROP_NONE)
+                                    if (qiMISG?.msgType == MsgType.ACK || qiMISG?.msgType == MsgType.PROP_NONE)
                                         qiuT_S12_TA.UpdateTestResult(TestResult.PASS);
                                     else
                                         qiuT_S12_TA.UpdateTestResult(TestResult.WARNING);

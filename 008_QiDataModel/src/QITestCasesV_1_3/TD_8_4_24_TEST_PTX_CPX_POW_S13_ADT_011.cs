@@ -73,7 +73,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // Clearing first keeps packets left over from an earlier case out of this loop.
                 ObjComm.objTester.ClearPrevTestCase();
-                ObjComm.objTester.LoopPacketwithTimer(true, ModeFieldValues._0b000000, packetstosend);
+                ObjComm.objTester.LoopPacketwithTimer(true, ModeFieldValues._0, packetstosend);
                 ObjComm.StartTestCase_V_1_3(COM_MSG.RUN_POWER_TRANSFER_TO_PROP_PKT.Dc(), coilType, SectionID.HAL_S10_PWR_SRC_CAPB, true, false, null, false, -1, true, 0, false, false, -1);
                 // The coil is placed as MP_A1, then after a 500 wait the MAXW coil removal prompt
                 // follows.
@@ -129,13 +129,13 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult qiuT_S11_TA = new QITestResult("TD_8_4_24 : Verify ADT/6e packet", 2);
                 QITestResult qiuT_S12_TA = null;
                 QITestResult qiuT_S13_TA = new QITestResult("TD_8_4_24 : Verify ADT/6e response packets timing", 4);
-                QIPhaseControl qiPhaseControl = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer, ExpectedmsginPhase: MsgType.PROP_EPP_TX_ADJUSTMENTS);
+                QIPhaseControl qiPhaseControl = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, ExpectedmsginPhase: MsgType.PROP_EPP_TX_ADJUSTMENTS);
 
                 if (qiPhaseControl != null)
                 {
                     // Replaces the phase found above with the power transfer phase that holds the
                     // most messages.
-                    qiPhaseControl = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.PowerTransfer, MsgType.PROP_EPP_TX_ADJUSTMENTS);
+                    qiPhaseControl = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.Power_Transfer_Phase, MsgType.PROP_EPP_TX_ADJUSTMENTS);
                     qiuT_S10_TA.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(qiuT_S10_TA);
 
@@ -184,7 +184,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 {
                                     // An ACK or no response type passes; any other response type
                                     // is only a warning.
-                                    if (qiMISG?.msgType == MsgType.ACK_PACKET || qiMISG?.msgType == MsgType.PROP_NONE)
+                                    if (qiMISG?.msgType == MsgType.ACK || qiMISG?.msgType == MsgType.PROP_NONE)
                                         qiuT_S12_TA.UpdateTestResult(TestResult.PASS);
                                     else
                                         qiuT_S12_TA.UpdateTestResult(TestResult.WARNING);

@@ -127,7 +127,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.FAILED);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
 
                 }
@@ -159,7 +159,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 if (ptxcpxpwrp != null)
                 {
                     ptxcpxpwrp = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.SSPT, MsgType.ADT_STK_6);
-                    testPowerTransfer.UpdateTestResult(TestResult.PASSED);
+                    testPowerTransfer.UpdateTestResult(TestResult.PASS);
 
                     qITest.AddTest(testPowerTransfer);
 
@@ -179,16 +179,16 @@ namespace QiDataModel.QITestCasesV_1_3
                             // Both bounds are exclusive: with the reference at 10.0 s, the packet
                             // passes only strictly between 11.0 s and 15.0 s.
                             if (adtPacket.dStartTime < (rcpReceived.dStartTime + 5) && adtPacket.dStartTime > (rcpReceived.dStartTime + 1))
-                                testAdtPacket.UpdateTestResult(TestResult.PASSED);
+                                testAdtPacket.UpdateTestResult(TestResult.PASS);
                             else
-                                testAdtPacket.UpdateTestResult(TestResult.FAILED);
+                                testAdtPacket.UpdateTestResult(TestResult.FAIL);
                             testAdtPacket.UpdateTestDesc("ADT/6o packet is sent at " + ModuleHelper.FormatTime(adtPacket.dStartTime) + " Limits[ " + ModuleHelper.FormatTime(rcpReceived.dStartTime + 1) + "~" + ModuleHelper.FormatTime((rcpReceived.dStartTime + 5)) + " ]");
                             ModuleHelper.Map_TestResult_Index_Timing(testAdtPacket, adtPacket.GlobalPktIndex, adtPacket.dStartTime, adtPacket.dStopTime);
                             qITest.AddTest(testAdtPacket);
                         }
                         else
                         {
-                            testAdtPacket.UpdateTestResult(TestResult.FAILED);
+                            testAdtPacket.UpdateTestResult(TestResult.FAIL);
                             testAdtPacket.UpdateTestDesc("Tester failed to send ADT/6o data packet.");
                             qITest.AddTest(testAdtPacket);
                         }
@@ -220,7 +220,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                     // Response types 0xFFFF and 0xFFE9 pass; any other response
                                     // found gives a warning, not a failure.
                                     if (adtPacketResponse != null && (int)adtPacketResponse.msgType == 0xFFFF || (adtPacketResponse != null && (int)adtPacketResponse.msgType == 0xFFE9))
-                                        testAdtResponsePacket.UpdateTestResult(TestResult.PASSED);
+                                        testAdtResponsePacket.UpdateTestResult(TestResult.PASS);
                                     else
                                         testAdtResponsePacket.UpdateTestResult(TestResult.WARNING);
                                     testAdtResponsePacket.UpdateTestDesc("Response generated for ADT/6o data packet is " + (adtPacketResponse.msgType).ToString() + " at " + ModuleHelper.FormatTime(adtPacketResponse.dStartTime));
@@ -229,7 +229,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 }
                                 else
                                 {
-                                    testAdtResponsePacket.UpdateTestResult(TestResult.FAILED);
+                                    testAdtResponsePacket.UpdateTestResult(TestResult.FAIL);
                                     testAdtResponsePacket.UpdateTestDesc("No response is generated for ADT/6o data packet at "+ ModuleHelper.FormatTime(msgs[index].dStartTime));                                    
 
                                 }                                
@@ -259,14 +259,14 @@ namespace QiDataModel.QITestCasesV_1_3
                                 else
                                 {
                                     testAdtResponseTiming.UpdateTestDesc("5 responses not received within 60 sec");
-                                    testAdtResponseTiming.UpdateTestResult(TestResult.FAILED);
+                                    testAdtResponseTiming.UpdateTestResult(TestResult.FAIL);
                                     qITest.AddTest(testAdtResponseTiming);
                                 }
                             }
                             else
                             {
                                 testAdtResponseTiming.UpdateTestDesc("5 responses not received within 60 sec");
-                                testAdtResponseTiming.UpdateTestResult(TestResult.FAILED);
+                                testAdtResponseTiming.UpdateTestResult(TestResult.FAIL);
                                 qITest.AddTest(testAdtResponseTiming);
                             }
 
@@ -278,7 +278,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             // fewer than five ADT packets were captured.
                             testAdtResponsePacket = new QITestResult(string.Format("TD_8_4_24 : Verify Response of ADT/6o packet"), (int)QITestLevel.QI_TEST_LEVEL_3);
 
-                            testAdtResponsePacket.UpdateTestResult(TestResult.FAILED);
+                            testAdtResponsePacket.UpdateTestResult(TestResult.FAIL);
                             testAdtResponsePacket.UpdateTestDesc("Tester unable to send atleast 5 ADT/6o packets");
                             qITest.AddTest(testAdtResponsePacket);    
                         }
@@ -287,21 +287,21 @@ namespace QiDataModel.QITestCasesV_1_3
                     {
                         // With no reference message the failure is recorded on the ADT packet
                         // sub-result, and no response checks run.
-                        testAdtPacket.UpdateTestResult(TestResult.FAILED);
+                        testAdtPacket.UpdateTestResult(TestResult.FAIL);
                         testAdtPacket.UpdateTestDesc("Tester failed to send RP/0 data packet.");
                         qITest.AddTest(testAdtPacket);
                     }
                 }
                 else
                 {
-                    testPowerTransfer.UpdateTestResult(TestResult.FAILED);
+                    testPowerTransfer.UpdateTestResult(TestResult.FAIL);
                     testPowerTransfer.UpdateTestDesc("BSUT could not enter into Power Transfer Phase with ADT/6o packets.");
                     qITest.AddTest(testPowerTransfer);
                 }
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ExceptionLog, testCase.TestId + "--> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.EXCEPTION_LOG, testCase.TestId + "--> ValidateTest()" + ex);
             }
             return blStatus;
 

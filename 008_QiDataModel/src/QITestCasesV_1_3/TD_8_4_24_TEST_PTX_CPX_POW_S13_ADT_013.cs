@@ -119,7 +119,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.FAILED);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
 
                 }
@@ -151,7 +151,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 if (ptxcpxpwrp != null)
                 {
                     ptxcpxpwrp = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.SSPT, MsgType.ADT_STK_7);
-                    testPowerTransfer.UpdateTestResult(TestResult.PASSED);
+                    testPowerTransfer.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(testPowerTransfer);
 
                     // The BST_0xFA31 reason-code message anchors the first ADT window and the
@@ -168,16 +168,16 @@ namespace QiDataModel.QITestCasesV_1_3
                             // Exclusive window: reference at 10.0 s means only times strictly
                             // between 11.0 s and 15.0 s pass.
                             if (adtPacket.dStartTime < (rcpReceived.dStartTime + 5) && adtPacket.dStartTime > (rcpReceived.dStartTime + 1))
-                                testAdtPacket.UpdateTestResult(TestResult.PASSED);
+                                testAdtPacket.UpdateTestResult(TestResult.PASS);
                             else
-                                testAdtPacket.UpdateTestResult(TestResult.FAILED);
+                                testAdtPacket.UpdateTestResult(TestResult.FAIL);
                             testAdtPacket.UpdateTestDesc("ADT/7e packet is sent at " + ModuleHelper.FormatTime(adtPacket.dStartTime) + " Limits[ " + ModuleHelper.FormatTime(rcpReceived.dStartTime + 1) + "~" + ModuleHelper.FormatTime((rcpReceived.dStartTime + 5)) + " ]");
                             ModuleHelper.Map_TestResult_Index_Timing(testAdtPacket, adtPacket.GlobalPktIndex, adtPacket.dStartTime, adtPacket.dStopTime);
                             qITest.AddTest(testAdtPacket);
                         }
                         else
                         {
-                            testAdtPacket.UpdateTestResult(TestResult.FAILED);
+                            testAdtPacket.UpdateTestResult(TestResult.FAIL);
                             testAdtPacket.UpdateTestDesc("Tester failed to send ADT/7e data packet.");
                             qITest.AddTest(testAdtPacket);
                         }
@@ -208,7 +208,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                     // 0xFFFF and 0xFFE9 pass; any other response type is a
                                     // warning.
                                     if (adtPacketResponse != null && (int)adtPacketResponse.msgType == 0xFFFF || (adtPacketResponse != null && (int)adtPacketResponse.msgType == 0xFFE9))
-                                        testAdtResponsePacket.UpdateTestResult(TestResult.PASSED);
+                                        testAdtResponsePacket.UpdateTestResult(TestResult.PASS);
                                     else
                                         testAdtResponsePacket.UpdateTestResult(TestResult.WARNING);
                                     testAdtResponsePacket.UpdateTestDesc("Response generated for ADT/7e data packet is " + (adtPacketResponse.msgType).ToString() + " at " + ModuleHelper.FormatTime(adtPacketResponse.dStartTime));
@@ -217,7 +217,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 }
                                 else
                                 {
-                                    testAdtResponsePacket.UpdateTestResult(TestResult.FAILED);
+                                    testAdtResponsePacket.UpdateTestResult(TestResult.FAIL);
                                     testAdtResponsePacket.UpdateTestDesc("No response is generated for ADT/7e data packet at " + ModuleHelper.FormatTime(msgs[index].dStartTime));
 
                                 }
@@ -245,14 +245,14 @@ namespace QiDataModel.QITestCasesV_1_3
                                 else
                                 {
                                     testAdtResponseTiming.UpdateTestDesc("5 responses not received within 60 sec");
-                                    testAdtResponseTiming.UpdateTestResult(TestResult.FAILED);
+                                    testAdtResponseTiming.UpdateTestResult(TestResult.FAIL);
                                     qITest.AddTest(testAdtResponseTiming);
                                 }
                             }
                             else
                             {
                                 testAdtResponseTiming.UpdateTestDesc("5 responses not received within 60 sec");
-                                testAdtResponseTiming.UpdateTestResult(TestResult.FAILED);
+                                testAdtResponseTiming.UpdateTestResult(TestResult.FAIL);
                                 qITest.AddTest(testAdtResponseTiming);
                             }
 
@@ -262,7 +262,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         {
                             testAdtResponsePacket = new QITestResult(string.Format("TD_8_4_24 : Verify Response of ADT/7e packet"), (int)QITestLevel.QI_TEST_LEVEL_3);
 
-                            testAdtResponsePacket.UpdateTestResult(TestResult.FAILED);
+                            testAdtResponsePacket.UpdateTestResult(TestResult.FAIL);
                             testAdtResponsePacket.UpdateTestDesc("Tester unable to send atleast 5 ADT/7e packets");
                             qITest.AddTest(testAdtResponsePacket);
                         }
@@ -271,21 +271,21 @@ namespace QiDataModel.QITestCasesV_1_3
                     {
                         // Without the reference message only this failure is recorded and response
                         // checks are skipped.
-                        testAdtPacket.UpdateTestResult(TestResult.FAILED);
+                        testAdtPacket.UpdateTestResult(TestResult.FAIL);
                         testAdtPacket.UpdateTestDesc("Tester failed to send RP/0 data packet.");
                         qITest.AddTest(testAdtPacket);
                     }
                 }
                 else
                 {
-                    testPowerTransfer.UpdateTestResult(TestResult.FAILED);
+                    testPowerTransfer.UpdateTestResult(TestResult.FAIL);
                     testPowerTransfer.UpdateTestDesc("BSUT could not enter into Power Transfer Phase with ADT/7e packets.");
                     qITest.AddTest(testPowerTransfer);
                 }
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ExceptionLog, testCase.TestId + "--> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.EXCEPTION_LOG, testCase.TestId + "--> ValidateTest()" + ex);
             }
             return blStatus;
 

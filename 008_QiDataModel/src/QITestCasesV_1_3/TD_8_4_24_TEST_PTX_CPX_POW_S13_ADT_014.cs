@@ -93,7 +93,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.TST_RESULT_FAIL);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", -1);
                 }
             }
@@ -122,10 +122,10 @@ namespace QiDataModel.QITestCasesV_1_3
                     // Replaces the phase found above with the one holding the most type 119
                     // messages, and later checks use that phase.
                     qiPhaseControl = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.POWERTRANSFER_5, MsgType.TYPE_119);
-                    qITest_1.UpdateTestResult(TestResult.TST_RESULT_PASS);
+                    qITest_1.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(qITest_1);
 
-                    QIMsg qiMsgStartofPhase = ObjComm.objhelper.GetExpectedQIMessage(qiPhaseControl.qIMsgs, MsgType.TYPE_64561, MsgDecodedEnum.CALIBRATIONPHASE, 0);
+                    QIMsg qiMsgStartofPhase = ObjComm.objhelper.GetExpectedQIMessage(qiPhaseControl.qIMsgs, MsgType.HexaDecimal_FC31, MsgDecodedEnum.CALIBRATIONPHASE, 0);
                     if (qiMsgStartofPhase != null)
                     {
                         // Searches the whole capture from the calibration message's index onward,
@@ -137,9 +137,9 @@ namespace QiDataModel.QITestCasesV_1_3
                             // than 5 seconds after the calibration message. For example, with
                             // calibration at 10.0 s, 11.0 fails and 12.3 passes.
                             if (qiMsgExpected.dStartTime < qiMsgStartofPhase.dStartTime + 5 && qiMsgExpected.dStartTime > qiMsgStartofPhase.dStartTime + 1)
-                                qITest_2.UpdateTestResult(TestResult.TST_RESULT_PASS);
+                                qITest_2.UpdateTestResult(TestResult.PASS);
                             else
-                                qITest_2.UpdateTestResult(TestResult.TST_RESULT_FAIL);
+                                qITest_2.UpdateTestResult(TestResult.FAIL);
 
                             qITest_2.UpdateTestDesc("ADT/7o packet is sent at " + ModuleHelper.FormatTime(qiMsgExpected.dStartTime) +
                                                   " Limits[ " + ModuleHelper.FormatTime(qiMsgStartofPhase.dStartTime + 1) +
@@ -149,7 +149,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         }
                         else
                         {
-                            qITest_2.UpdateTestResult(TestResult.TST_RESULT_FAIL);
+                            qITest_2.UpdateTestResult(TestResult.FAIL);
                             qITest_2.UpdateTestDesc("Tester failed to send ADT/7o data packet.");
                             qITest.AddTest(qITest_2);
                         }
@@ -173,8 +173,8 @@ namespace QiDataModel.QITestCasesV_1_3
                                 {
                                     // Response types 65535 and 65513 pass. Any other response type
                                     // is a warning, not a failure.
-                                    if ((qiMsgResp != null && qiMsgResp.msgType == MsgType.TYPE_65535) || (qiMsgResp != null && qiMsgResp.msgType == MsgType.TYPE_65513))
-                                        qITest_3.UpdateTestResult(TestResult.TST_RESULT_PASS);
+                                    if ((qiMsgResp != null && qiMsgResp.msgType == MsgType.EPOL_65535) || (qiMsgResp != null && qiMsgResp.msgType == MsgType.RPT_65513))
+                                        qITest_3.UpdateTestResult(TestResult.PASS);
                                     else
                                         qITest_3.UpdateTestResult(TestResult.TST_RESULT_WARNING);
 
@@ -183,7 +183,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 }
                                 else
                                 {
-                                    qITest_3.UpdateTestResult(TestResult.TST_RESULT_FAIL);
+                                    qITest_3.UpdateTestResult(TestResult.FAIL);
                                     qITest_3.UpdateTestDesc("No response is generated for ADT/7o data packet at " + ModuleHelper.FormatTime(lstQImsggroup[groupInd].dStartTime));
 
                                 }
@@ -213,28 +213,28 @@ namespace QiDataModel.QITestCasesV_1_3
                                 else
                                 {
                                     qITest_4.UpdateTestDesc("5 responses not received within 60 sec");
-                                    qITest_4.UpdateTestResult(TestResult.TST_RESULT_FAIL);
+                                    qITest_4.UpdateTestResult(TestResult.FAIL);
                                     qITest.AddTest(qITest_4);
                                 }
                             }
                             else
                             {
                                 qITest_4.UpdateTestDesc("5 responses not received within 60 sec");
-                                qITest_4.UpdateTestResult(TestResult.TST_RESULT_FAIL);
+                                qITest_4.UpdateTestResult(TestResult.FAIL);
                                 qITest.AddTest(qITest_4);
                             }
                         }
                         else
                         {
                             qITest_3 = new QITestResult("TD_8_4_24 : Verify Response of ADT/7o packet", 3);
-                            qITest_3.UpdateTestResult(TestResult.TST_RESULT_FAIL);
+                            qITest_3.UpdateTestResult(TestResult.FAIL);
                             qITest_3.UpdateTestDesc("Tester unable to send atleast 5 ADT/7o packets");
                             qITest.AddTest(qITest_3);
                         }
                     }
                     else
                     {
-                        qITest_2.UpdateTestResult(TestResult.TST_RESULT_FAIL);
+                        qITest_2.UpdateTestResult(TestResult.FAIL);
                         qITest_2.UpdateTestDesc("Tester failed to send RP/0 data packet.");
                         qITest.AddTest(qITest_2);
                     }
@@ -242,14 +242,14 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
 
-                    qITest_1.UpdateTestResult(TestResult.TST_RESULT_FAIL);
+                    qITest_1.UpdateTestResult(TestResult.FAIL);
                     qITest_1.UpdateTestDesc("BSUT could not enter into Power Transfer Phase with ADT/7o packets.");
                     qITest.AddTest(qITest_1);
                 }
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + "--> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + "--> ValidateTest()" + ex);
             }
             return blnRetValue;
         }

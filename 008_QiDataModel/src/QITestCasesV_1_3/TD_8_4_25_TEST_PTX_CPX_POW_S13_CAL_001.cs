@@ -118,7 +118,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
                     //Update the final Validation results.
-                    testCase.TestResultObject.UpdateTestResult(TestResult.TestResultFailed);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     // The -1 argument is passed on every description update in these cases.
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", -1);
                 }
@@ -145,17 +145,17 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // Looks for the power transfer phase that contains an RP packet; null means the
                 // phase was never reached and only the phase failure is reported.
-                var qIpwrxferphase = m_ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer, 0, 0, MsgType.RP);
+                var qIpwrxferphase = m_ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 0, MsgType.ReceivedPower);
 
                 if(qIpwrxferphase != null)
                 {
-                    Q_Phase.UpdateTestResult(TestResult.TestResultPassed);
+                    Q_Phase.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(Q_Phase);
 
                     List<QIMsg> Qilist = new List<QIMsg>();
 
                     // Every RP packet in the phase is checked, not only the RP/0 ones.
-                    var FoundRP = m_ObjComm.objhelper.GetListOfSimilarPacketsinPhase(qIpwrxferphase.qIMsgs, MsgType.RP);
+                    var FoundRP = m_ObjComm.objhelper.GetListOfSimilarPacketsinPhase(qIpwrxferphase.qIMsgs, MsgType.ReceivedPower);
 
                     foreach (var item in FoundRP)
                     {
@@ -167,17 +167,17 @@ namespace QiDataModel.QITestCasesV_1_3
                         // RP/0 step failed, but the pass or not-executed update below runs
                         // afterwards and sets the result again.
                         if (RPval.DecodedVal == (double)ModeFieldValues.AfterNegotiation || RPval.DecodedVal == (double)ModeFieldValues.ReCalAfterPowerTransfer ) 
-                            Q_SRP0.UpdateTestResult(TestResult.TestResultFailed);
+                            Q_SRP0.UpdateTestResult(TestResult.FAIL);
                         // A description line is added for every RP packet, whatever its mode.
-                        Q_SRP0.UpdateTestDesc("Tester sent RP packet with mode " + RPval.DecodedVal.ToString() + " at " + FormatTime(item.dStartTime, Units.mSec), -1);
+                        Q_SRP0.UpdateTestDesc("Tester sent RP packet with mode " + RPval.DecodedVal.ToString() + " at " + FormatTime(item.dStartTime, Units.MSEC), -1);
                     }
 
                     // The count decides the result: up to 5 RP/0 packets pass and 6 or more give
                     // not executed. For example, 7 RP/0 packets give not executed.
                     if (Qilist.Count > 5) // Since we can have 5 - 8 RP/0 packets we need to accomodate.
-                        Q_SRP0.UpdateTestResult(TestResult.TestResultNotExecuted);
+                        Q_SRP0.UpdateTestResult(TestResult.NOT_EXECUTED);
                     else
-                        Q_SRP0.UpdateTestResult(TestResult.TestResultPassed);
+                        Q_SRP0.UpdateTestResult(TestResult.PASS);
 
                     // The guard keeps First() and Last() from throwing on an empty list; with RP/0
                     // packets the report spans from the first start to the last stop time.
@@ -201,20 +201,20 @@ namespace QiDataModel.QITestCasesV_1_3
                         {
                             // A reply of ACK, ATN, NAK or ND gives not executed; any other reply
                             // type passes.
-                            if ( result?.msgType == MsgType.ACK || result?.msgType == MsgType.ATN ||
+                            if ( result?.msgType == MsgType.ACK || result?.msgType == MsgType.EPP_ATN ||
                                  result?.msgType == MsgType.NAK || result?.msgType == MsgType.ND )
-                                Q_Response.UpdateTestResult(TestResult.TestResultNotExecuted);
+                                Q_Response.UpdateTestResult(TestResult.NOT_EXECUTED);
                             else
-                                Q_Response.UpdateTestResult(TestResult.TestResultPassed);
+                                Q_Response.UpdateTestResult(TestResult.PASS);
 
-                            Q_Response.UpdateTestDesc("Response received for RP/0 packet at " + FormatTime(item.dStartTime, Units.mSec) + " is " + result.msgType.ToString(), -1);
+                            Q_Response.UpdateTestDesc("Response received for RP/0 packet at " + FormatTime(item.dStartTime, Units.MSEC) + " is " + result.msgType.ToString(), -1);
                             Map_TestResult_Index_Timing(Q_Response, result.GlobalPktIndex, result.dStartTime, result.dStopTime);
                         }
                         else
                         {
                             // No reply to an RP/0 packet counts as a pass.
-                            Q_Response.UpdateTestResult(TestResult.TestResultPassed);
-                            Q_Response.UpdateTestDesc("No response received for RP/0 packet at " + FormatTime(item.dStartTime, Units.mSec), -1);
+                            Q_Response.UpdateTestResult(TestResult.PASS);
+                            Q_Response.UpdateTestDesc("No response received for RP/0 packet at " + FormatTime(item.dStartTime, Units.MSEC), -1);
                         }
                         qITest.AddTest(Q_Response);
                     }
@@ -223,13 +223,13 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
                     Q_Phase.UpdateTestDesc("BSUT could not able to enter into Power Transfer phase..", -1);
-                    Q_Phase.UpdateTestResult(TestResult.TestResultFailed);
+                    Q_Phase.UpdateTestResult(TestResult.FAIL);
                     qITest.AddTest(Q_Phase);
                 }
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Informational, testCase.TestId + "--> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFORMATIONAL, testCase.TestId + "--> ValidateTest()" + ex);
             }
 
             return bTestResult;
@@ -244,12 +244,12 @@ namespace QiDataModel.QITestCasesV_1_3
             List<StatusMessageElement> lstMsgElements = new List<StatusMessageElement>();
             StatusMessageElement msgElement;
 
-            msgElement = new StatusMessageElement(MsgType.CE, false, 1, MsgDecodedEnum.MsgType);
+            msgElement = new StatusMessageElement(MsgType.ControlError, false, 1, MsgDecodedEnum.MsgType);
             msgElement.strReceivedExpData = "Tester establishes Communication with BSUT.";
             msgElement.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             lstMsgElements.Add(msgElement);
 
-            msgElement = new StatusMessageElement(MsgType.RP, false, 2, MsgDecodedEnum.ModeVal, (int)ModeFieldValues.AfterCalIdentandConfig);
+            msgElement = new StatusMessageElement(MsgType.ReceivedPower, false, 2, MsgDecodedEnum.ModeVal, (int)ModeFieldValues.AfterCalIdentandConfig);
             msgElement.strReceivedExpData = "Tester sent RP/0 data packet.";
             msgElement.strNotreceivedExpData = "Tester yet to send RP/0 data packet, please adjust the coil!";
             lstMsgElements.Add(msgElement);

@@ -87,13 +87,13 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult _testcaseoutcome2 = null;
                 QITestResult _testcaseoutcome3 = null;
                 //1. Check whether the BSUT enter into power transfer phase
-                QIPhaseControl objPower_Transfer_Phase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.POWER_TRANSFER_PHASE, 0, 1, MsgType.Qi_MsgControl_Error);
+                QIPhaseControl objPower_Transfer_Phase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 1, MsgType.ControlError);
                 if (objPower_Transfer_Phase != null)
                 {
                     _testcaseoutcome.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(_testcaseoutcome);
                     List<QIMsg> ControlRPackets = new List<QIMsg>();
-                    List<QIMsg> objControlRPackets = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(objPower_Transfer_Phase.qIMsgs, MsgType.Qi_MsgRP);
+                    List<QIMsg> objControlRPackets = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(objPower_Transfer_Phase.qIMsgs, MsgType.ReceivedPower);
                     foreach (QIMsg objqi in objControlRPackets)
                     {
                         QIMsgElement objdecodedelemet = ObjComm.objhelper.GetQIdecodedElement(objqi.iMsgElements, MsgDecodedEnum.BSSReceivedControlErrorPacketNumber);
@@ -113,7 +113,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             QIMsg objqimsgresponse = ObjComm.objhelper.GetQImessageResponse(objPower_Transfer_Phase.qIMsgs, objqi, MsgDecodedEnum.MsgRecord);
                             // Here any SS, alignment or SR reply to RP/0 is a FAIL. The
                             // expectation is the reverse of test 8.4.28, which passes on SS.
-                            if (objqimsgresponse != null && (objqimsgresponse.msgType == MsgType.Qi_MsgSS || objqimsgresponse.msgType == MsgType.Qi_MsgSS_Type2 || objqimsgresponse.msgType == MsgType.Qi_MsgAlign_Accepted || objqimsgresponse.msgType == MsgType.Qi_MsgSR))
+                            if (objqimsgresponse != null && (objqimsgresponse.msgType == MsgType.SignalStrength || objqimsgresponse.msgType == MsgType.Qi_MsgSS_Type2 || objqimsgresponse.msgType == MsgType.Qi_MsgAlign_Accepted || objqimsgresponse.msgType == MsgType.Qi_MsgSR))
                             {
                                 _testcaseoutcome3.UpdateTestResult(TestResult.FAIL);
                                 _testcaseoutcome3.UpdateTestDesc($"Response received for RP/0 packet at {ModuleHelper.FormatTime(objqi.dStartTime)} is {objqimsgresponse.msgType}");
@@ -162,7 +162,7 @@ namespace QiDataModel.QITestCasesV_1_3
             }
             catch (Exception Ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + "--> ValidateTest()" + Ex?.ToString());
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + "--> ValidateTest()" + Ex?.ToString());
             }
             return _status;
         }
@@ -179,7 +179,7 @@ namespace QiDataModel.QITestCasesV_1_3
             ObjMessagetoDisplay.Add(_element1);
             // The last argument 0 makes the status element wait for an RP packet with decoded mode
             // 0.
-            StatusMessageElement _element2 = new StatusMessageElement(MsgType.Qi_MsgRP, false, 2, MsgDecodedEnum.BSSReceivedControlErrorPacketNumber,0);
+            StatusMessageElement _element2 = new StatusMessageElement(MsgType.ReceivedPower, false, 2, MsgDecodedEnum.BSSReceivedControlErrorPacketNumber,0);
 
             _element2.strReceivedExpData = "Tester sent RP/0 data packet.";
             _element2.strNotreceivedExpData = "Tester yet to send RP/0 data packet, please adjust the coil!";

@@ -86,11 +86,11 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult _testcaseoutcome = null;
                 QITestResult _testcaseoutcome2 = null;
                 //1. Check whether the BSUT enter into calibration phase
-                QIPhaseControl objPower_Transfer_Phase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.CALIBRATION_PHASE, MsgType.Qi_MsgRP, -1, MsgDecodedEnum.MsgRecord);
+                QIPhaseControl objPower_Transfer_Phase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.CALIBRATION_PHASE, MsgType.ReceivedPower, -1, MsgDecodedEnum.MsgRecord);
                 if (objPower_Transfer_Phase != null)
                 {
                     List<QIMsg> ControlRPackets = new List<QIMsg>();
-                    List<QIMsg> objControlRPackets = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(objPower_Transfer_Phase.qIMsgs, MsgType.Qi_MsgRP);
+                    List<QIMsg> objControlRPackets = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(objPower_Transfer_Phase.qIMsgs, MsgType.ReceivedPower);
                     foreach (QIMsg objqi in objControlRPackets)
                     {
                         QIMsgElement objdecodedelemet = ObjComm.objhelper.GetQIdecodedElement(objqi.iMsgElements, MsgDecodedEnum.BSSReceivedControlErrorPacketNumber);
@@ -110,7 +110,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             QIMsg objqimsgresponse = ObjComm.objhelper.GetQImessageResponse(objPower_Transfer_Phase.qIMsgs, objqi, MsgDecodedEnum.MsgRecord);
                             // For RP/2 a missing reply is the pass condition, so null falls
                             // through to PASS.
-                            if (objqimsgresponse != null && (objqimsgresponse.msgType == MsgType.Qi_MsgSS || objqimsgresponse.msgType == MsgType.Qi_MsgSS_Type2 || objqimsgresponse.msgType == MsgType.Qi_MsgAlign_Accepted || objqimsgresponse.msgType == MsgType.Qi_MsgSR))
+                            if (objqimsgresponse != null && (objqimsgresponse.msgType == MsgType.SignalStrength || objqimsgresponse.msgType == MsgType.Qi_MsgSS_Type2 || objqimsgresponse.msgType == MsgType.Qi_MsgAlign_Accepted || objqimsgresponse.msgType == MsgType.Qi_MsgSR))
                             {
                                 _testcaseoutcome2.UpdateTestResult(TestResult.FAIL);
                                 _testcaseoutcome2.UpdateTestDesc($"Response received for RP/2 packet at {ModuleHelper.FormatTime(objqi.dStartTime)} is {objqimsgresponse.msgType}");
@@ -158,7 +158,7 @@ namespace QiDataModel.QITestCasesV_1_3
             }
             catch (Exception Ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + "--> ValidateTest()" + Ex?.ToString());
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + "--> ValidateTest()" + Ex?.ToString());
             }
             return _status;
         }
@@ -175,7 +175,7 @@ namespace QiDataModel.QITestCasesV_1_3
             ObjMessagetoDisplay.Add(_element1);
             // The last argument 2 makes the status element wait for an RP packet with decoded mode
             // 2.
-            StatusMessageElement _element2 = new StatusMessageElement(MsgType.Qi_MsgRP, false, 2, MsgDecodedEnum.BSSReceivedControlErrorPacketNumber, 2);
+            StatusMessageElement _element2 = new StatusMessageElement(MsgType.ReceivedPower, false, 2, MsgDecodedEnum.BSSReceivedControlErrorPacketNumber, 2);
 
             _element2.strReceivedExpData = "Tester sent RP/2 data packet.";
             _element2.strNotreceivedExpData = "Tester yet to send RP/2 data packet, please adjust the coil!";

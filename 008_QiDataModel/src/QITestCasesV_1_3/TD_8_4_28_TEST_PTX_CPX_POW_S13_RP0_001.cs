@@ -102,13 +102,13 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult _testcaseoutcome2 = new QITestResult("TD_8_4_28 : Verify RP/0 packets", 2);
                 QITestResult _testcaseoutcome3 = new QITestResult("TD_8_4_28 : Verify Responses RP/0 packets", 3);
                 // 1.Check whether the BSUT enter into power transfer phase
-                QIPhaseControl objPower_Transfer_Phase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.POWER_TRANSFER_PHASE, 0, 16, MsgType.Qi_MsgControl_Error);
+                QIPhaseControl objPower_Transfer_Phase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 16, MsgType.ControlError);
                 if (objPower_Transfer_Phase != null)
                 {
                     _testcaseoutcome.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(_testcaseoutcome);
                     List<QIMsg> ControlRPPackets = new List<QIMsg>();
-                    List<QIMsg> objControlError = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(objPower_Transfer_Phase.qIMsgs, MsgType.Qi_MsgRP);
+                    List<QIMsg> objControlError = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(objPower_Transfer_Phase.qIMsgs, MsgType.ReceivedPower);
                     foreach (QIMsg objqi in objControlError)
                     {
                         QIMsgElement objdecodedelemet = ObjComm.objhelper.GetQIdecodedElement(objqi.iMsgElements, MsgDecodedEnum.BSSReceivedControlErrorPacketNumber);
@@ -143,7 +143,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // An SS, SS type 2 or alignment-accepted reply passes, and an SR
                                 // reply fails. Any other reply type keeps the default result and
                                 // only gets its description and timing.
-                                if (objqimsgresponse.msgType == MsgType.Qi_MsgSS || objqimsgresponse.msgType == MsgType.Qi_MsgSS_Type2 || objqimsgresponse.msgType == MsgType.Qi_MsgAlign_Accepted)
+                                if (objqimsgresponse.msgType == MsgType.SignalStrength || objqimsgresponse.msgType == MsgType.Qi_MsgSS_Type2 || objqimsgresponse.msgType == MsgType.Qi_MsgAlign_Accepted)
                                     _testcaseoutcome3.UpdateTestResult(TestResult.PASS);
                                 else if (objqimsgresponse.msgType == MsgType.Qi_MsgSR)
                                     _testcaseoutcome3.UpdateTestResult(TestResult.FAIL);
@@ -175,7 +175,7 @@ namespace QiDataModel.QITestCasesV_1_3
             }
             catch (Exception Ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + "--> ValidateTest()" + Ex?.ToString());
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + "--> ValidateTest()" + Ex?.ToString());
             }
             return _status;
         }
@@ -194,7 +194,7 @@ namespace QiDataModel.QITestCasesV_1_3
             _element1.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
 
             ObjMessagetoDisplay.Add(_element1);
-            StatusMessageElement _element2 = new StatusMessageElement(MsgType.Qi_MsgRP, false, 2, MsgDecodedEnum.BSSReceivedControlErrorPacketNumber, 0);
+            StatusMessageElement _element2 = new StatusMessageElement(MsgType.ReceivedPower, false, 2, MsgDecodedEnum.BSSReceivedControlErrorPacketNumber, 0);
 
             _element2.strReceivedExpData = "Tester sent RP/0 data packet.";
             _element2.strNotreceivedExpData = "Tester yet to send RP/0 data packet, please adjust the coil!";

@@ -57,7 +57,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Fail);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -74,15 +74,15 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult QITest_QI_RP1_00d_Responses = new QITestResult("TD_8_4_29 : Verify Responses of RP/1 packets", 3);
                 // Power transfer is located as a phase containing a control error packet, with
                 // search arguments 0 and 4 passed to the helper.
-                QIPhaseControl Powertransferphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer, 0, 4, MsgType.QI_CE);
+                QIPhaseControl Powertransferphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 4, MsgType.ControlError);
 
                 if (Powertransferphase != null)
                 {
-                    QITest_QI_Power_Transfer.UpdateTestResult(TestResult.Pass);
+                    QITest_QI_Power_Transfer.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(QITest_QI_Power_Transfer);
 
                     List<QIMsg> listofexpectedpackets = new List<QIMsg>();
-                    List<QIMsg> ListOfRPPackects = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(Powertransferphase.qIMsgs, MsgType.QI_RP);
+                    List<QIMsg> ListOfRPPackects = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(Powertransferphase.qIMsgs, MsgType.ReceivedPower);
                     foreach (QIMsg qIMsg in ListOfRPPackects)
                     {
                         QIMsgElement expectedelement = ObjComm.objhelper.GetQIdecodedElement(qIMsg.iMsgElements, MsgDecodedEnum.enuRPPacketValue);
@@ -95,9 +95,9 @@ namespace QiDataModel.QITestCasesV_1_3
 
                     }
                     if (listofexpectedpackets.Count >= 1)
-                        QITest_QI_RP1_00d.UpdateTestResult(TestResult.Pass);
+                        QITest_QI_RP1_00d.UpdateTestResult(TestResult.PASS);
                     else
-                        QITest_QI_RP1_00d.UpdateTestResult(TestResult.Fail);
+                        QITest_QI_RP1_00d.UpdateTestResult(TestResult.FAIL);
                     QITest_QI_RP1_00d.UpdateTestDesc("Tester sent " + listofexpectedpackets.Count.ToString() + " RP/1 packets");
 
                     // Timing is mapped to the first RP/1 packet whenever one exists.
@@ -105,7 +105,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         ModuleHelper.Map_TestResult_Index_Timing(QITest_QI_RP1_00d, listofexpectedpackets.First().GlobalPktIndex, listofexpectedpackets.First().dStartTime, listofexpectedpackets.First().dStopTime);
                     qITest.AddTest(QITest_QI_RP1_00d);
 
-                    if (QITest_QI_RP1_00d.TestResult == TestResult.Pass)
+                    if (QITest_QI_RP1_00d.TestResult == TestResult.PASS)
                     {
 
 
@@ -119,10 +119,10 @@ namespace QiDataModel.QITestCasesV_1_3
                             {
                                 // ACK or a negotiation packet is a pass, NACK or a PT packet a
                                 // warning; other reply types leave the step without a verdict.
-                                if (Qi_response.msgType == MsgType.QI_ACK || Qi_response.msgType == MsgType.QI_Negoitation)
-                                    QITest_QI_RP1_00d_Responses.UpdateTestResult(TestResult.Pass);
-                                else if (Qi_response.msgType == MsgType.QI_NACK || Qi_response.msgType == MsgType.QI_PT)
-                                    QITest_QI_RP1_00d_Responses.UpdateTestResult(TestResult.Warning);
+                                if (Qi_response.msgType == MsgType.ACK || Qi_response.msgType == MsgType.QI_Negoitation)
+                                    QITest_QI_RP1_00d_Responses.UpdateTestResult(TestResult.PASS);
+                                else if (Qi_response.msgType == MsgType.NAK || Qi_response.msgType == MsgType.QI_PT)
+                                    QITest_QI_RP1_00d_Responses.UpdateTestResult(TestResult.WARNING);
 
                                 QITest_QI_RP1_00d_Responses.UpdateTestDesc("Response observed for RP/1 packet at " + ModuleHelper.FormatTime(qIMsg.dStartTime) + " is " + Qi_response.msgType.ToString());
                                 ModuleHelper.Map_TestResult_Index_Timing(QITest_QI_RP1_00d_Responses, Qi_response.GlobalPktIndex, Qi_response.dStartTime, Qi_response.dStopTime);
@@ -132,7 +132,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             {
                                 // A missing response fails only this packet's step, not the
                                 // earlier steps.
-                                QITest_QI_RP1_00d_Responses.UpdateTestResult(TestResult.Fail);
+                                QITest_QI_RP1_00d_Responses.UpdateTestResult(TestResult.FAIL);
                                 QITest_QI_RP1_00d_Responses.UpdateTestDesc("No response observed for RP/1 packet at " + ModuleHelper.FormatTime(qIMsg.dStartTime));
 
                             }
@@ -145,7 +145,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
                     QITest_QI_Power_Transfer.UpdateTestDesc("BSUT could not able to enter into Power Transfer phase..");
-                    QITest_QI_Power_Transfer.UpdateTestResult(TestResult.Fail);
+                    QITest_QI_Power_Transfer.UpdateTestResult(TestResult.FAIL);
                     qITest.AddTest(QITest_QI_Power_Transfer);
                 }
 
@@ -153,7 +153,7 @@ namespace QiDataModel.QITestCasesV_1_3
             }
             catch (Exception exception)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + "--> ValidateTest()" + exception);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + "--> ValidateTest()" + exception);
             }
 
 
@@ -169,7 +169,7 @@ namespace QiDataModel.QITestCasesV_1_3
             QiMsgd.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             statusMessageElements.Add(QiMsgd);
             // Waiting completes after a ping and then an RP packet whose decoded value is 1.
-            StatusMessageElement QiMsgd1 = new StatusMessageElement(MsgType.QI_RP, false, 2, MsgDecodedEnum.enuRPPacketValue, 1);
+            StatusMessageElement QiMsgd1 = new StatusMessageElement(MsgType.ReceivedPower, false, 2, MsgDecodedEnum.enuRPPacketValue, 1);
             QiMsgd1.strReceivedExpData = "Tester sent RP/1 data packet.";
             QiMsgd1.strNotreceivedExpData = "Tester yet to send RP/1 data packet, please adjust the coil!";
             statusMessageElements.Add(QiMsgd1);

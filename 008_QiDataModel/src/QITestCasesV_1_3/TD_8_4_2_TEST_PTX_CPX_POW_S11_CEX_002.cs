@@ -63,10 +63,10 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 // Power is removed and reapplied after setup so the capture starts from a fresh
                 // power-up of the station.
-                ObjComm.StartTestCase_V_1_3(2, CoilType.PrimaryCoil, SectionID.QiV1_2, false, true);
-                ObjComm.Pol_UserInteractions(TestAction.RemovingPowerSignal, CoilType.PrimaryCoil);
+                ObjComm.StartTestCase_V_1_3(2, CoilType.PRIMARY_COIL, SectionID.QiV1_2, false, true);
+                ObjComm.Pol_UserInteractions(TestAction.RemovingPowerSignal, CoilType.PRIMARY_COIL);
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TestAction.ApplyingPowerSignal, CoilType.PrimaryCoil);
+                ObjComm.Pol_UserInteractions(TestAction.ApplyingPowerSignal, CoilType.PRIMARY_COIL);
                 // Blocks until the status messages from AddStatusMsgs are seen or the one-minute
                 // limit runs out; whatever was captured is stored either way.
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
@@ -94,7 +94,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.TEST_FAIL);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -112,13 +112,13 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 qi_Testresult1 = new QITestResult("TD_8_4_2 : Verify Power Transfer Phase", 1);
 
-                QIPhaseControl _pt_ph = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer, 0);
+                QIPhaseControl _pt_ph = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0);
                 if (_pt_ph != null)
                 {
                     // The phase found above is replaced by the power transfer phase holding the
                     // most CE packets, so the count below is the worst case in the capture.
-                    _pt_ph = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.PowerTransfer, MsgType.CE);
-                    if (_pt_ph.qIMsgs.FindAll(x => x.msgType == MsgType.CE).Count > 1)
+                    _pt_ph = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.Power_Transfer_Phase, MsgType.ControlError);
+                    if (_pt_ph.qIMsgs.FindAll(x => x.msgType == MsgType.ControlError).Count > 1)
                     {
                         // More than one CE packet leaves the sub-result at NONE rather than
                         // failing it.
@@ -127,14 +127,14 @@ namespace QiDataModel.QITestCasesV_1_3
                     }
                     else
                     {
-                        qi_Testresult1.UpdateTestResult(TestResult.TEST_PASS);
+                        qi_Testresult1.UpdateTestResult(TestResult.PASS);
                         qi_Testresult1.UpdateTestDesc("Tester unable to send 2 Control error packet");
                     }
                     qITest.AddTest(qi_Testresult1);
                 }
                 else
                 {
-                    qi_Testresult1.UpdateTestResult(TestResult.TEST_FAIL);
+                    qi_Testresult1.UpdateTestResult(TestResult.FAIL);
                     qi_Testresult1.UpdateTestDesc("BSUT couldnot enter Power Transfer Phase.");
                     qITest.AddTest(qi_Testresult1);
                 }
@@ -150,7 +150,7 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> StatusMessageElementlist = new List<StatusMessageElement>();
-            StatusMessageElement objStatMsgDtl1 = new StatusMessageElement(MsgType.CE, false, 1, MsgDecodedEnum.ModelName, null);
+            StatusMessageElement objStatMsgDtl1 = new StatusMessageElement(MsgType.ControlError, false, 1, MsgDecodedEnum.ModelName, null);
             objStatMsgDtl1.strReceivedExpData = "Tester establishes Communication with BSUT.";
             objStatMsgDtl1.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             StatusMessageElementlist.Add(objStatMsgDtl1);

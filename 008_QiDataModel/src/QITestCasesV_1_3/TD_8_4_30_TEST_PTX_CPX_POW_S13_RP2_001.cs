@@ -56,7 +56,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Fail);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -75,13 +75,13 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult QITest_QI_RP2_00d_Responses = new QITestResult("TD_8_4_30 : Verify Response of RP/2 packets", 3);
                 // The calibration phase is taken as the power transfer phase that holds an RP
                 // packet whose decoded value is 2.
-                QIPhaseControl Calbrationphase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer, MsgType.QI_RP, 2, MsgDecodedEnum.enuRPPacketValue);
+                QIPhaseControl Calbrationphase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, MsgType.ReceivedPower, 2, MsgDecodedEnum.enuRPPacketValue);
                 if (Calbrationphase != null)
                 {
-                    QITest_QI_Power_Transfer.UpdateTestResult(TestResult.Pass);
+                    QITest_QI_Power_Transfer.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(QITest_QI_Power_Transfer);
                     List<QIMsg> listofexpectedpackets = new List<QIMsg>();
-                    List<QIMsg> ListOfRPPackects = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(Calbrationphase.qIMsgs, MsgType.QI_RP);
+                    List<QIMsg> ListOfRPPackects = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(Calbrationphase.qIMsgs, MsgType.ReceivedPower);
                     foreach (QIMsg qIMsg in ListOfRPPackects)
                     {
                         QIMsgElement expectedelement = ObjComm.objhelper.GetQIdecodedElement(qIMsg.iMsgElements, MsgDecodedEnum.enuRPPacketValue);
@@ -94,9 +94,9 @@ namespace QiDataModel.QITestCasesV_1_3
 
                     }
                     if (listofexpectedpackets.Count >= 1)
-                        QITest_QI_RP2_00d.UpdateTestResult(TestResult.Pass);
+                        QITest_QI_RP2_00d.UpdateTestResult(TestResult.PASS);
                     else
-                        QITest_QI_RP2_00d.UpdateTestResult(TestResult.Fail);
+                        QITest_QI_RP2_00d.UpdateTestResult(TestResult.FAIL);
                     QITest_QI_RP2_00d.UpdateTestDesc("Tester sent " + listofexpectedpackets.Count.ToString() + " RP/2 packets");
                     // Timing is mapped only when at least two RP/2 packets exist, so a single
                     // packet still passes but has no mapped timing.
@@ -107,7 +107,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                     qITest.AddTest(QITest_QI_RP2_00d);
 
-                    if (QITest_QI_RP2_00d.TestResult == TestResult.Pass)
+                    if (QITest_QI_RP2_00d.TestResult == TestResult.PASS)
                     {
                         // One result object is shared by every RP/2 packet, so each response
                         // overwrites the verdict and only the last one decides it.
@@ -121,10 +121,10 @@ namespace QiDataModel.QITestCasesV_1_3
                             {
                                 // ACK or a negotiation packet is a pass, NACK or a PT packet only
                                 // a warning; any other reply type leaves the verdict unchanged.
-                                if (Qi_response.msgType == MsgType.QI_ACK || Qi_response.msgType == MsgType.QI_Negoitation)
-                                    QITest_QI_RP2_00d_Responses.UpdateTestResult(TestResult.Pass);
-                                else if (Qi_response.msgType == MsgType.QI_NACK || Qi_response.msgType == MsgType.QI_PT)
-                                    QITest_QI_RP2_00d_Responses.UpdateTestResult(TestResult.Warning);
+                                if (Qi_response.msgType == MsgType.ACK || Qi_response.msgType == MsgType.QI_Negoitation)
+                                    QITest_QI_RP2_00d_Responses.UpdateTestResult(TestResult.PASS);
+                                else if (Qi_response.msgType == MsgType.NAK || Qi_response.msgType == MsgType.QI_PT)
+                                    QITest_QI_RP2_00d_Responses.UpdateTestResult(TestResult.WARNING);
 
 
                                 QITest_QI_RP2_00d_Responses.UpdateTestDesc("Response observed for RP/2 packet at " + ModuleHelper.FormatTime(qIMsg.dStartTime) + " is " + Qi_response.msgType.ToString());
@@ -144,7 +144,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
                     QITest_QI_Power_Transfer.UpdateTestDesc("BSUT could not enter into Calibration phase with atleast one RP/2 packet..");
-                    QITest_QI_Power_Transfer.UpdateTestResult(TestResult.Fail);
+                    QITest_QI_Power_Transfer.UpdateTestResult(TestResult.FAIL);
                     qITest.AddTest(QITest_QI_Power_Transfer);
                 }
 
@@ -152,7 +152,7 @@ namespace QiDataModel.QITestCasesV_1_3
             }
             catch (Exception exception)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + "--> ValidateTest()" + exception);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + "--> ValidateTest()" + exception);
             }
 
 
@@ -170,7 +170,7 @@ namespace QiDataModel.QITestCasesV_1_3
             QiMsgd.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             statusMessageElements.Add(QiMsgd);
             // Waiting completes after a ping and then an RP packet whose decoded value is 2.
-            StatusMessageElement QiMsgd1 = new StatusMessageElement(MsgType.QI_RP, false, 2, MsgDecodedEnum.enuRPPacketValue, 2);
+            StatusMessageElement QiMsgd1 = new StatusMessageElement(MsgType.ReceivedPower, false, 2, MsgDecodedEnum.enuRPPacketValue, 2);
             QiMsgd1.strReceivedExpData = "Tester sent RP/2 data packet.";
             QiMsgd1.strNotreceivedExpData = "Tester yet to send RP/2 data packet, please adjust the coil!";
             statusMessageElements.Add(QiMsgd1);

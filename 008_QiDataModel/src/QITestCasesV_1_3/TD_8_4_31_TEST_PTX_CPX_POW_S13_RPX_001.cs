@@ -95,7 +95,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Fail);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -124,7 +124,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     // Replaces the matched phase with the one GetMaxPhaseMsgs returns, and the
                     // rest of the checks read its messages.
                     powTransfPhase = m_ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, (Phase_Type)customMode_PowTrasnPhase, (MsgType)64561);
-                    testSubobj1.UpdateTestResult(TestResult.Pass);
+                    testSubobj1.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(testSubobj1);
 
                     // Checks RP/0 followed by RP/3 across every consecutive pair of RP packets,
@@ -153,9 +153,9 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // 65535 and 65513 are the only response types counted as Pass; any
                                 // other response is a Warning, and a missing response is a Fail.
                                 if ((msg != null && msg.msgType == (MsgType)65535) || (msg != null && msg.msgType == (MsgType)65513))
-                                    testSubobj3.UpdateTestResult(TestResult.Pass);
+                                    testSubobj3.UpdateTestResult(TestResult.PASS);
                                 else
-                                    testSubobj3.UpdateTestResult(TestResult.Warning);
+                                    testSubobj3.UpdateTestResult(TestResult.WARNING);
                                 // testSubobj3 is one shared result, so each pass of the loop
                                 // overwrites the result of the previous one and the oldest of the
                                 // five packets decides it.
@@ -164,21 +164,21 @@ namespace QiDataModel.QITestCasesV_1_3
                             }
                             else
                             {
-                                testSubobj3.UpdateTestResult(TestResult.Fail);
+                                testSubobj3.UpdateTestResult(TestResult.FAIL);
                                 testSubobj3.UpdateTestDesc("BSUT failed to send response for RP/3 packet at " + ModuleHelper.FormatTime(lstRP3packets[rpcount-1].dStartTime));
                             }
                         }
                     }
                     else
                     {
-                        testSubobj3.UpdateTestResult(TestResult.Fail);
+                        testSubobj3.UpdateTestResult(TestResult.FAIL);
                         testSubobj3.UpdateTestDesc("Tester failed to send atleast 5 RP/3 data packets.");
                     }
                     qITest.AddTest(testSubobj3);
                 }
                 else
                 {
-                    testSubobj1.UpdateTestResult(TestResult.Fail);
+                    testSubobj1.UpdateTestResult(TestResult.FAIL);
                     testSubobj1.UpdateTestDesc("BSUT could not enter into Power Transfer Phase with atleast one RP/3 packet.");
                     qITest.AddTest(testSubobj1);
                 }
@@ -210,7 +210,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     QIMsgElement msgele3 = m_ObjComm.objhelper.GetQIdecodedElement(lstRPPackets[count+1].iMsgElements, (MsgDecodedEnum)24);
                     if (msgele3 != null && msgele3.DecodedVal == Second_Mode)
                     {
-                        testobj.UpdateTestResult(TestResult.Pass);
+                        testobj.UpdateTestResult(TestResult.PASS);
                         testobj.UpdateTestDesc("Tester sent RP/" + Second_Mode + " at " + ModuleHelper.FormatTime(lstRPPackets[count+1].dStartTime));
                         ModuleHelper.Map_TestResult_Index_Timing(testobj, lstRPPackets[count].GlobalPktIndex, lstRPPackets[count + 1].dStartTime, lstRPPackets[count + 1].dStopTime);
                         // Skips the second packet of a matched pair so it is not tested again as
@@ -219,13 +219,13 @@ namespace QiDataModel.QITestCasesV_1_3
                     }
                     else
                     {
-                        testobj.UpdateTestResult(TestResult.Fail);
+                        testobj.UpdateTestResult(TestResult.FAIL);
                         testobj.UpdateTestDesc("Tester failed to send RP/" + Second_Mode + " packet, Verfiy the set up and rerun.");
                     }
                 }
                 else
                 {
-                    testobj.UpdateTestResult(TestResult.Fail);
+                    testobj.UpdateTestResult(TestResult.FAIL);
                     testobj.UpdateTestDesc("Tester failed to send RP/" + First_Mode + " packet, Verfiy the set up and rerun.");
                 }
                 mainTestRes.AddTest(testobj);

@@ -134,16 +134,16 @@ namespace QiDataModel.QITestCasesV_1_3
                 // The phase is first located by requiring at least one RP packet with mode 5; then
                 // GetMaxPhaseMsgs replaces it with the power transfer phase that holds the most RP
                 // messages, so later checks may run on a different phase from the one found here.
-                QIPhaseControl qIPhase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.PT, MsgType.RP,5,MsgDecodedEnum.RP_MODE);
+                QIPhaseControl qIPhase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, MsgType.ReceivedPower,5,MsgDecodedEnum.RP_MODE);
                 if (qIPhase != null)
                 {
-                    qIPhase = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.PT, MsgType.RP);
+                    qIPhase = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.Power_Transfer_Phase, MsgType.ReceivedPower);
                     testobj1.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(testobj1);
                     // The testobj2 passed in is not used; the method creates and adds its own
                     // result for each RP pair.
                     ReplacementOfRPPacket(testobj2, qIPhase, 0, 5, qITest);
-                    List<QIMsg> lstmsg = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(qIPhase.qIMsgs, MsgType.RP);
+                    List<QIMsg> lstmsg = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(qIPhase.qIMsgs, MsgType.ReceivedPower);
                     List<QIMsg> lstmsg1 = new List<QIMsg>();
                     foreach (var item in lstmsg)
                     {
@@ -164,7 +164,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             if (qIMsg != null)
                             {
                                 if (qIMsg != null && qIMsg.msgType == MsgType.GP 
-                                                    || qIMsg?.msgType == MsgType.SS)
+                                                    || qIMsg?.msgType == MsgType.SignalStrength)
                                 {
                                     // One result object is reused for all five packets, so the
                                     // status and timing written last, for the oldest of the five,
@@ -204,7 +204,7 @@ namespace QiDataModel.QITestCasesV_1_3
             catch (Exception ex)
             {
 
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + "--> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + "--> ValidateTest()" + ex);
 
             }
             return functionReturnValue;
@@ -220,7 +220,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             bool functionReturnValue = false;
 
-            List<QIMsg> expectedMessages = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(qIPhase.qIMsgs, MsgType.RP);
+            List<QIMsg> expectedMessages = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(qIPhase.qIMsgs, MsgType.ReceivedPower);
             // Stops one short of the end because each step reads index i + 1; with fewer than two
             // RP packets no result is added at all.
             for (int i = 0; i < (expectedMessages.Count - 1); i++)
@@ -268,7 +268,7 @@ namespace QiDataModel.QITestCasesV_1_3
             stsmsgelement.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             stslst.Add(stsmsgelement);
 
-            StatusMessageElement stsmsgelement1 = new StatusMessageElement(MsgType.RP, false, 2, MsgDecodedEnum.RP_MODE,5);
+            StatusMessageElement stsmsgelement1 = new StatusMessageElement(MsgType.ReceivedPower, false, 2, MsgDecodedEnum.RP_MODE,5);
             stsmsgelement1.strReceivedExpData = "Tester sent RP/5 data packet.";
             stsmsgelement1.strNotreceivedExpData = "Tester yet to send RP/5 data packet, please adjust the coil!";
             stslst.Add(stsmsgelement1);

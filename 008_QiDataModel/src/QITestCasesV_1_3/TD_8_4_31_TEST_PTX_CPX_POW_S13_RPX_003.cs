@@ -115,16 +115,16 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // Needs at least one RP/6 in a power transfer phase; the following GetMaxPhaseMsgs
                 // may then choose another phase, the one with the most RP messages.
-                QIPhaseControl qIPhase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.PT, MsgType.RP, 6, MsgDecodedEnum.RP_MODE);
+                QIPhaseControl qIPhase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, MsgType.ReceivedPower, 6, MsgDecodedEnum.RP_MODE);
                 if (qIPhase != null)
                 {
-                    qIPhase = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.PT, MsgType.RP);
+                    qIPhase = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.Power_Transfer_Phase, MsgType.ReceivedPower);
                     testobj1.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(testobj1);
                     // The testobj2 argument is replaced inside the method, which adds one result
                     // per RP pair or unmatched packet.
                     ReplacementOfRPPacket(testobj2, qIPhase, 0, 6, qITest);
-                    List<QIMsg> lstmsg = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(qIPhase.qIMsgs, MsgType.RP);
+                    List<QIMsg> lstmsg = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(qIPhase.qIMsgs, MsgType.ReceivedPower);
                     List<QIMsg> lstmsg1 = new List<QIMsg>();
                     foreach (var item in lstmsg)
                     {
@@ -145,7 +145,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             if (qIMsg != null)
                             {
                                 if (qIMsg != null && qIMsg.msgType == MsgType.GP
-                                                    || qIMsg?.msgType == MsgType.SS)
+                                                    || qIMsg?.msgType == MsgType.SignalStrength)
                                 {
                                     // The shared testobj3 is overwritten on each pass, so only the
                                     // outcome for the earliest of the five remains.
@@ -184,7 +184,7 @@ namespace QiDataModel.QITestCasesV_1_3
             catch (Exception ex)
             {
 
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + "--> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + "--> ValidateTest()" + ex);
 
             }
             return functionReturnValue;
@@ -197,7 +197,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             bool functionReturnValue = false;
 
-            List<QIMsg> expectedMessages = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(qIPhase.qIMsgs, MsgType.RP);
+            List<QIMsg> expectedMessages = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(qIPhase.qIMsgs, MsgType.ReceivedPower);
             // The bound Count - 1 keeps the i + 1 read in range; zero or one RP packet adds
             // nothing.
             for (int i = 0; i < (expectedMessages.Count - 1); i++)
@@ -242,7 +242,7 @@ namespace QiDataModel.QITestCasesV_1_3
             stsmsgelement.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             stslst.Add(stsmsgelement);
 
-            StatusMessageElement stsmsgelement1 = new StatusMessageElement(MsgType.RP, false, 2, MsgDecodedEnum.RP_MODE,6);
+            StatusMessageElement stsmsgelement1 = new StatusMessageElement(MsgType.ReceivedPower, false, 2, MsgDecodedEnum.RP_MODE,6);
             stsmsgelement1.strReceivedExpData = "Tester sent RP/6 data packet.";
             stsmsgelement1.strNotreceivedExpData = "Tester yet to send RP/6 data packet, please adjust the coil!";
             stslst.Add(stsmsgelement1);

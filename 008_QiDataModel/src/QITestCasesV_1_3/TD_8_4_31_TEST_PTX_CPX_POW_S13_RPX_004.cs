@@ -115,16 +115,16 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // At least one RP/7 in power transfer is needed; the phase is then swapped for the
                 // one with the most RP messages, which may not contain RP/7.
-                QIPhaseControl qIPhase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.PT, MsgType.RP, 7, MsgDecodedEnum.RP_MODE);
+                QIPhaseControl qIPhase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, MsgType.ReceivedPower, 7, MsgDecodedEnum.RP_MODE);
                 if (qIPhase != null)
                 {
-                    qIPhase = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.PT, MsgType.RP);
+                    qIPhase = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.Power_Transfer_Phase, MsgType.ReceivedPower);
                     testobj1.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(testobj1);
                     // The testobj2 argument is replaced inside the method, which adds one result
                     // per RP pair or unmatched packet.
                     ReplacementOfRPPacket(testobj2, qIPhase, 0, 7, qITest);
-                    List<QIMsg> lstmsg = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(qIPhase.qIMsgs, MsgType.RP);
+                    List<QIMsg> lstmsg = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(qIPhase.qIMsgs, MsgType.ReceivedPower);
                     List<QIMsg> lstmsg1 = new List<QIMsg>();
                     foreach (var item in lstmsg)
                     {
@@ -144,7 +144,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             if (qIMsg != null)
                             {
                                 if (qIMsg != null && qIMsg.msgType == MsgType.GP
-                                                    || qIMsg?.msgType == MsgType.SS)
+                                                    || qIMsg?.msgType == MsgType.SignalStrength)
                                 {
                                     // Reused result object, so the earliest checked packet decides
                                     // the final status.
@@ -183,7 +183,7 @@ namespace QiDataModel.QITestCasesV_1_3
             catch (Exception ex)
             {
 
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + "--> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + "--> ValidateTest()" + ex);
 
             }
             return functionReturnValue;
@@ -197,7 +197,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             bool functionReturnValue = false;
 
-            List<QIMsg> expectedMessages = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(qIPhase.qIMsgs, MsgType.RP);
+            List<QIMsg> expectedMessages = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(qIPhase.qIMsgs, MsgType.ReceivedPower);
             // The loop stops one short of the end because of the i + 1 read; fewer than two RP
             // packets give no result.
             for (int i = 0; i < (expectedMessages.Count - 1); i++)
@@ -242,7 +242,7 @@ namespace QiDataModel.QITestCasesV_1_3
             stsmsgelement.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             stslst.Add(stsmsgelement);
 
-            StatusMessageElement stsmsgelement1 = new StatusMessageElement(MsgType.RP, false, 2, MsgDecodedEnum.RP_MODE,7);
+            StatusMessageElement stsmsgelement1 = new StatusMessageElement(MsgType.ReceivedPower, false, 2, MsgDecodedEnum.RP_MODE,7);
             stsmsgelement1.strReceivedExpData = "Tester sent RP/7 data packet.";
             stsmsgelement1.strNotreceivedExpData = "Tester yet to send RP/7 data packet, please adjust the coil!";
             stslst.Add(stsmsgelement1);

@@ -50,7 +50,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 ObjComm.StartTestCase_V_1_3(52, CoilType.TX_6, SectionID._1_1_TIM, false, true);
                 // The position prompt names TX_1 while the test itself runs on TX_6. Both calls go
                 // to the same comm object.
-                ObjComm.Pol_UserInteractions(TestAction.ChangePosistion, CoilType.TX_1, true, true);
+                ObjComm.Pol_UserInteractions(TestAction.ChangePosistion, CoilType.TX1, true, true);
                 //this is mandatory to get answer from BSUT 
                 ObjComm.WaitFor(500);
                
@@ -79,7 +79,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.FAILED);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -102,20 +102,20 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // Picks the first power-transfer phase that contains an RP packet, using 0 and 0
                 // as the selection arguments. RP/0 responses are taken from this phase only.
-                QIPhaseControl qIPhaseControl_PT = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.POWERTRANSFER, 0, 0, MsgType.RP);
+                QIPhaseControl qIPhaseControl_PT = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 0, MsgType.ReceivedPower);
                
 
                 if (qIPhaseControl_PT != null)
                 {
-                    qItest_PowerTransferPhase.UpdateTestResult(TestResult.PASSED);
+                    qItest_PowerTransferPhase.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(qItest_PowerTransferPhase);
 
-                    List<QIMsg>  qimsg_RP_pkt = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(qIPhaseControl_PT.qIMsgs, MsgType.RP);
+                    List<QIMsg>  qimsg_RP_pkt = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(qIPhaseControl_PT.qIMsgs, MsgType.ReceivedPower);
                     // RP/1 and RP/2 packets are taken from the PING phase just before power
                     // transfer. If no such phase is found, qIPhasecontrol_previous is null, and
                     // the next line throws into the catch.
                     QIPhaseControl qIPhasecontrol_previous = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.PING, qIPhaseControl_PT.index);
-                    List<QIMsg> qimsg_RP_pkt_initial = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(qIPhasecontrol_previous.qIMsgs, MsgType.RP);
+                    List<QIMsg> qimsg_RP_pkt_initial = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(qIPhasecontrol_previous.qIMsgs, MsgType.ReceivedPower);
                     List<List<QIMsg>> RP0sequences = new List<List<QIMsg>>();
                     List<List<QIMsg>> RP1sequences = new List<List<QIMsg>>();
                     List<List<QIMsg>> RP2sequences = new List<List<QIMsg>>();
@@ -191,7 +191,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             // which is then checked against the min and max limits.
                             timediff = qi.dStartTime - RP0sequences[0][0].dStopTime;
                             if (timediff <= qIProtocolTimeParam.t_Response_max && timediff >= qIProtocolTimeParam.t_Response_min)
-                                qItest_Response.UpdateTestResult(TestResult.PASSED);
+                                qItest_Response.UpdateTestResult(TestResult.PASS);
                             else
                                 qItest_Response.UpdateTestResult(TestResult.WARNING);
                             qItest_Response.UpdateTestDesc("Measured Tresponse for RP/0 packet is " + ModuleHelper.FormatTime(timediff) + " at " + ModuleHelper.FormatTime(RP0sequences[0][0].dStopTime));
@@ -201,13 +201,13 @@ namespace QiDataModel.QITestCasesV_1_3
                         }
                         else
                         {
-                            qItest_Response.UpdateTestResult(TestResult.FAILED);
+                            qItest_Response.UpdateTestResult(TestResult.FAIL);
                             qItest_Response.UpdateTestDesc("No response received for RP/0 packet at " + ModuleHelper.FormatTime(RP0sequences[0][0].dStartTime));
                         }
                     }
                     else
                     {
-                        qItest_Response.UpdateTestResult(TestResult.FAILED);
+                        qItest_Response.UpdateTestResult(TestResult.FAIL);
                         qItest_Response.UpdateTestDesc("No RP/0 packet is sent .");
                     }
 
@@ -218,7 +218,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         {
                             timediff = qi.dStartTime - RP1sequences[0][0].dStopTime;
                             if (timediff <= qIProtocolTimeParam.t_Response_max && timediff >= qIProtocolTimeParam.t_Response_min)
-                                qItest_Response.UpdateTestResult(TestResult.PASSED);
+                                qItest_Response.UpdateTestResult(TestResult.PASS);
                             else
                                 qItest_Response.UpdateTestResult(TestResult.WARNING);
                             qItest_Response.UpdateTestDesc("Measured response for RP/1 packet is " + ModuleHelper.FormatTime(timediff) + " at " + ModuleHelper.FormatTime(RP1sequences[0][0].dStopTime));
@@ -228,13 +228,13 @@ namespace QiDataModel.QITestCasesV_1_3
                         }
                         else
                         {
-                            qItest_Response.UpdateTestResult(TestResult.FAILED);
+                            qItest_Response.UpdateTestResult(TestResult.FAIL);
                             qItest_Response.UpdateTestDesc("No response received for RP/1 packet at " + ModuleHelper.FormatTime(RP1sequences[0][0].dStartTime));
                         }
                     }
                     else
                     {
-                        qItest_Response.UpdateTestResult(TestResult.FAILED);
+                        qItest_Response.UpdateTestResult(TestResult.FAIL);
                         qItest_Response.UpdateTestDesc("No RP/1 packet is sent .");
                     }
 
@@ -245,7 +245,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         {
                             timediff = qi.dStartTime - RP2sequences[0][0].dStopTime;
                             if (timediff <= qIProtocolTimeParam.t_Response_max && timediff >= qIProtocolTimeParam.t_Response_min)
-                                qItest_Response.UpdateTestResult(TestResult.PASSED);
+                                qItest_Response.UpdateTestResult(TestResult.PASS);
                             else
                                 qItest_Response.UpdateTestResult(TestResult.WARNING);
                             qItest_Response.UpdateTestDesc("Measured response for RP/2 packet is " + ModuleHelper.FormatTime(timediff) + " at " + ModuleHelper.FormatTime(RP2sequences[0][0].dStopTime));
@@ -255,13 +255,13 @@ namespace QiDataModel.QITestCasesV_1_3
                         }
                         else
                         {
-                            qItest_Response.UpdateTestResult(TestResult.FAILED);
+                            qItest_Response.UpdateTestResult(TestResult.FAIL);
                             qItest_Response.UpdateTestDesc("No response received for RP/2 packet at " + ModuleHelper.FormatTime(RP2sequences[0][0].dStartTime));
                         }
                     }
                     else
                     {
-                        qItest_Response.UpdateTestResult(TestResult.FAILED);
+                        qItest_Response.UpdateTestResult(TestResult.FAIL);
                         qItest_Response.UpdateTestDesc("No RP/2 packet is sent .");
                     }
                     // A second pair is chosen in priority order: RP/1 first, then RP/2, then RP/0.
@@ -275,7 +275,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         {
                             timediff = qi.dStartTime - RPsequences[0].dStopTime;
                             if (timediff <= qIProtocolTimeParam.t_Response_max && timediff >= qIProtocolTimeParam.t_Response_min)
-                                qItest_Response.UpdateTestResult(TestResult.PASSED);
+                                qItest_Response.UpdateTestResult(TestResult.PASS);
                             else
                                 qItest_Response.UpdateTestResult(TestResult.WARNING);
                             // The text says RP/2 even when the pair chosen at 534 came from RP/1
@@ -287,13 +287,13 @@ namespace QiDataModel.QITestCasesV_1_3
                         }
                         else
                         {
-                            qItest_Response.UpdateTestResult(TestResult.FAILED);
+                            qItest_Response.UpdateTestResult(TestResult.FAIL);
                             qItest_Response.UpdateTestDesc("No response received for RP/2 packet at " + ModuleHelper.FormatTime(RPsequences[0].dStartTime));
                         }
                     }
                     else
                     {
-                        qItest_Response.UpdateTestResult(TestResult.FAILED);
+                        qItest_Response.UpdateTestResult(TestResult.FAIL);
                         qItest_Response.UpdateTestDesc("No RP/2 packet is sent .");
                     }
 
@@ -304,13 +304,13 @@ namespace QiDataModel.QITestCasesV_1_3
                     // Without a power-transfer phase holding an RP packet, only step 1 is
                     // reported, and step 2 is never added.
                     qItest_PowerTransferPhase.UpdateTestDesc("BSUT could not able to enter into Power Transfer phase with atleast 1 RP/0 packet..");
-                    qItest_PowerTransferPhase.UpdateTestResult(TestResult.FAILED);
+                    qItest_PowerTransferPhase.UpdateTestResult(TestResult.FAIL);
                     qITest.AddTest(qItest_PowerTransferPhase);
                 }
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId.ToString() + "--> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId.ToString() + "--> ValidateTest()" + ex);
             }
 
             return m_ret;
@@ -329,19 +329,19 @@ namespace QiDataModel.QITestCasesV_1_3
             // For the RP elements, the third argument is 2, and the last argument is the
             // ChargeStatus value to match (1, 2 and 0). They are listed in the order the RP/1 and
             // RP/2 packets come before RP/0 in the capture.
-            StatusMessageElement sme1 = new StatusMessageElement(MsgType.RP, false, 2, MsgDecodedEnum.ChargeStatus, 1);
+            StatusMessageElement sme1 = new StatusMessageElement(MsgType.ReceivedPower, false, 2, MsgDecodedEnum.ChargeStatus, 1);
 
             sme1.strReceivedExpData = "Tester sent RP/1 data packet.";
             sme1.strNotreceivedExpData = "Tester yet to send RP/1 data packet, please adjust the coil!";
             smelements.Add(sme1);
 
-            StatusMessageElement sme2 = new StatusMessageElement(MsgType.RP, false, 2, MsgDecodedEnum.ChargeStatus, 2);
+            StatusMessageElement sme2 = new StatusMessageElement(MsgType.ReceivedPower, false, 2, MsgDecodedEnum.ChargeStatus, 2);
 
             sme2.strReceivedExpData = "Tester sent RP/2 data packet.";
             sme2.strNotreceivedExpData = "Tester yet to send RP/2 data packet, please adjust the coil!";
             smelements.Add(sme2);
 
-            StatusMessageElement sme3 = new StatusMessageElement(MsgType.RP, false, 2, MsgDecodedEnum.ChargeStatus, 0);
+            StatusMessageElement sme3 = new StatusMessageElement(MsgType.ReceivedPower, false, 2, MsgDecodedEnum.ChargeStatus, 0);
 
             sme3.strReceivedExpData = "Tester sent RP/0 data packet.";
             sme3.strNotreceivedExpData = "Tester yet to send RP/0 data packet, please adjust the coil!";

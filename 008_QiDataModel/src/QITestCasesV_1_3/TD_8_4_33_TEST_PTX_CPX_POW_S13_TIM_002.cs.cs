@@ -87,7 +87,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 ExtendedID2_22 = ObjComm.EnumDecodeV_1_3(AdditionalTestcasesEnum_V_1_3.ADC);
                 ExtendedID2_22.Add((byte)16);
                 ExtendedID2_22.Add((byte)18);
-                CoilType nCoil = CoilType.REFCOIL;
+                CoilType nCoil = CoilType.REF_COIL;
                 ObjComm.StartTestCase_V_1_3(3, nCoil, SectionID.Section10, true, true, ExtendedID2_22, false);
 
                 // 2. Remove BSUT from PTx if needed, Push Remove button. 
@@ -145,23 +145,23 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult testResponseTime = new QITestResult("TD_8_4_33 : Measure T_Response of ADC/auth packet", 4);
                 QITestResult testResponseTiming = new QITestResult("TD_8_4_33 : Verify ADC/auth response packets timing", 5);
                 //take specific phase by giving msg as third param.
-                QIPhaseControl phaseControl = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.POWER_TRANSFER, MsgType.ADC_0x25, 2,MsgDecodedEnum.Adc);
+                QIPhaseControl phaseControl = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, MsgType.AuxiliaryDataControl, 2,MsgDecodedEnum.Adc);
                 if (phaseControl != null)
                 {
-                    phaseControl = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.POWER_TRANSFER, MsgType.ADC_0x25);
+                    phaseControl = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.Power_Transfer_Phase, MsgType.AuxiliaryDataControl);
                     testPowerTransfer.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(testPowerTransfer);
-                    QIMsg qIMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(phaseControl, MsgType.ADC_0x25, 1);
+                    QIMsg qIMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(phaseControl, MsgType.AuxiliaryDataControl, 1);
                     if (qIMsg != null)
                     {
                         testSendADC.UpdateTestResult(TestResult.PASS);
-                        testSendADC.UpdateTestDesc("Tester sent ADC/auth packet at "+ ModuleHelper.FormatTime(qIMsg.dStartTime, Units.MilliSeconds));
+                        testSendADC.UpdateTestDesc("Tester sent ADC/auth packet at "+ ModuleHelper.FormatTime(qIMsg.dStartTime, Units.Milli_Seconds));
                         ModuleHelper.Map_TestResult_Index_Timing(testSendADC, qIMsg.GlobalPktIndex, qIMsg.dStartTime, qIMsg.dStopTime);
                         qITest.AddTest(testSendADC);
 
                         //5. - Hold down until the end of the Power Transfer phase.
                         // 13. - The PTU provides appropriate responses for each ADC/auth packet received.
-                        List<MsgType> lstinserted = new List<MsgType>() { MsgType.EXT_2, MsgType.RP_0_CE_POWER_CONTROL_HOLD_OFF, MsgType.ADC_0x25 };
+                        List<MsgType> lstinserted = new List<MsgType>() { MsgType.EXT_2, MsgType.RP_0_CE_POWER_CONTROL_HOLD_OFF, MsgType.AuxiliaryDataControl };
                         List<MsgType> lstmissed = null;
 
                         // Each of the five passes looks for the j-th EXT_2, RP/0 CE, ADC sequence
@@ -198,7 +198,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 {
                                     testSendInserted.UpdateTestResult(TestResult.PASS);
                                     testSendInserted.UpdateTestDesc("Tester sent the sequence of packets " +
-                                        "i.e, RP/0 CE ADC/auth at " + ModuleHelper.FormatTime(qIMsgs.First().dStartTime, Units.MilliSeconds));
+                                        "i.e, RP/0 CE ADC/auth at " + ModuleHelper.FormatTime(qIMsgs.First().dStartTime, Units.Milli_Seconds));
                                 }
 
                                 // The response is searched in the full capture, not only in this
@@ -214,14 +214,14 @@ namespace QiDataModel.QITestCasesV_1_3
                                         testResponseTime.UpdateTestResult(TestResult.PASS);
                                     else
                                         testResponseTime.UpdateTestResult(TestResult.INCOMPLETE);
-                                    testResponseTime.UpdateTestDesc("Measured Tresponse is " + ModuleHelper.FormatTime(timediff, Units.MilliSeconds) +
-                                        " at " + ModuleHelper.FormatTime(qIMsgRm.dStartTime, Units.MilliSeconds));
+                                    testResponseTime.UpdateTestDesc("Measured Tresponse is " + ModuleHelper.FormatTime(timediff, Units.Milli_Seconds) +
+                                        " at " + ModuleHelper.FormatTime(qIMsgRm.dStartTime, Units.Milli_Seconds));
                                     ModuleHelper.Map_TestResult_Index_Timing(testResponseTime, qIMsgRm.GlobalPktIndex, qIMsgRm.dStartTime, qIMsgRm.dStopTime);
                                 }
                                 else
                                 {
                                     testResponseTime.UpdateTestResult(TestResult.FAIL);
-                                    testResponseTime.UpdateTestDesc("No Response is observed for ADC/auth packet at " + ModuleHelper.FormatTime(qIMsgs.Last().dStartTime, Units.MilliSeconds));
+                                    testResponseTime.UpdateTestDesc("No Response is observed for ADC/auth packet at " + ModuleHelper.FormatTime(qIMsgs.Last().dStartTime, Units.Milli_Seconds));
                                 }
                             }
                             else
@@ -239,7 +239,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                         // Every ADC packet in the phase is counted, so responses beyond the fifth
                         // still make up the list.
-                        var listenSndADC = phaseControl.qIMsgs.FindAll((x) => x.msgType == MsgType.ADC_0x25).ToList();
+                        var listenSndADC = phaseControl.qIMsgs.FindAll((x) => x.msgType == MsgType.AuxiliaryDataControl).ToList();
                         List<QIMsg> lstresponse = new List<QIMsg>();
                         foreach (var item in listenSndADC)
                         {
@@ -305,7 +305,7 @@ namespace QiDataModel.QITestCasesV_1_3
             indMsgEstablishCommunications.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             lstStatusMsg.Add(indMsgEstablishCommunications);
 
-            StatusMessageElement indMsgConfiguration = new StatusMessageElement(MsgType.ADC_0x25, false, 2, MsgDecodedEnum.TestActuallyAsPmu);
+            StatusMessageElement indMsgConfiguration = new StatusMessageElement(MsgType.AuxiliaryDataControl, false, 2, MsgDecodedEnum.TestActuallyAsPmu);
             indMsgConfiguration.strReceivedExpData = "Tester sent ADC data packet.";
             indMsgConfiguration.strNotreceivedExpData = "Tester yet to send ADC data packet, please adjust the coil!";
             lstStatusMsg.Add(indMsgConfiguration);

@@ -88,7 +88,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 // The payload from UpdatePayload(22) follows the leading 22, so the list sent to
                 // StartTestCase_V_1_3 always begins with that byte.
                 ExtendedID2_22.AddRange(ObjComm.objhelper.UpdatePayload(22));
-                CoilType nCoil = CoilType.REFCOIL;
+                CoilType nCoil = CoilType.REF_COIL;
                 ObjComm.StartTestCase_V_1_3(3, nCoil, SectionID.Section10, true, true, ExtendedID2_22, false);
 
                 // 2. Remove BSUT from PTx if needed, Push Remove button. 
@@ -148,20 +148,20 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult testResponseTime = new QITestResult("TD_8_4_33 : Measure T_Response of ADT/1e packet", 4);
                 QITestResult testResponseTiming = new QITestResult("TD_8_4_33 : Verify ADT/1e response packets timing", 5);
                 //take specific phase by giving msg as third param.
-                QIPhaseControl phaseControl = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.POWER_TRANSFER, MsgType.RP_2_ADT_1e);
+                QIPhaseControl phaseControl = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, MsgType.RP_2_ADT_1e);
                 if (phaseControl != null)
                 {
                     // The first lookup only confirms that a power-transfer phase with ADT/1e
                     // exists; the phase actually checked is replaced by the one that
                     // GetMaxPhaseMsgs picks.
-                    phaseControl = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.POWER_TRANSFER, MsgType.RP_2_ADT_1e);
+                    phaseControl = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.Power_Transfer_Phase, MsgType.RP_2_ADT_1e);
                     testPowerTransfer.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(testPowerTransfer);
                     QIMsg qIMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(phaseControl, MsgType.RP_2_ADT_1e, 1);
                     if (qIMsg != null)
                     {
                         testSendADT1e.UpdateTestResult(TestResult.PASS);
-                        testSendADT1e.UpdateTestDesc("Tester sent ADT/1e packet at " + ModuleHelper.FormatTime(qIMsg.dStartTime, Units.MilliSeconds));
+                        testSendADT1e.UpdateTestDesc("Tester sent ADT/1e packet at " + ModuleHelper.FormatTime(qIMsg.dStartTime, Units.Milli_Seconds));
                         ModuleHelper.Map_TestResult_Index_Timing(testSendADT1e, qIMsg.GlobalPktIndex, qIMsg.dStartTime, qIMsg.dStopTime);
                         qITest.AddTest(testSendADT1e);
 
@@ -196,7 +196,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 {
                                     testSendInserted.UpdateTestResult(TestResult.PASS);
                                     testSendInserted.UpdateTestDesc("Tester sent the sequence of packets " +
-                                        "i.e, RP/0 CE ADT/1e at " + ModuleHelper.FormatTime(qIMsgs.First().dStartTime, Units.MilliSeconds));
+                                        "i.e, RP/0 CE ADT/1e at " + ModuleHelper.FormatTime(qIMsgs.First().dStartTime, Units.Milli_Seconds));
                                     ModuleHelper.Map_TestResult_Index_Timing(testSendInserted, qIMsgs.First().GlobalPktIndex,
                                         qIMsgs.First().dStartTime,
                                         qIMsgs.First().dStopTime);
@@ -213,14 +213,14 @@ namespace QiDataModel.QITestCasesV_1_3
                                         testResponseTime.UpdateTestResult(TestResult.PASS);
                                     else
                                         testResponseTime.UpdateTestResult(TestResult.INCOMPLETE);
-                                    testResponseTime.UpdateTestDesc("Measured Tresponse is " + ModuleHelper.FormatTime(timediff, Units.MilliSeconds) +
-                                        " at " + ModuleHelper.FormatTime(qIMsgRm.dStartTime, Units.MilliSeconds));
+                                    testResponseTime.UpdateTestDesc("Measured Tresponse is " + ModuleHelper.FormatTime(timediff, Units.Milli_Seconds) +
+                                        " at " + ModuleHelper.FormatTime(qIMsgRm.dStartTime, Units.Milli_Seconds));
                                     ModuleHelper.Map_TestResult_Index_Timing(testResponseTime, qIMsgRm.GlobalPktIndex, qIMsgRm.dStartTime, qIMsgRm.dStopTime);
                                 }
                                 else
                                 {
                                     testResponseTime.UpdateTestResult(TestResult.FAIL);
-                                    testResponseTime.UpdateTestDesc("No Response is observed for ADT/1e packet at " + ModuleHelper.FormatTime(qIMsgs.Last().dStartTime, Units.MilliSeconds));
+                                    testResponseTime.UpdateTestDesc("No Response is observed for ADT/1e packet at " + ModuleHelper.FormatTime(qIMsgs.Last().dStartTime, Units.Milli_Seconds));
                                 }
                             }
                             else

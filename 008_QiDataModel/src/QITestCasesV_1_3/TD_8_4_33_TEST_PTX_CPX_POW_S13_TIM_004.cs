@@ -91,7 +91,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Fail);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc($"Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -121,14 +121,14 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // This only confirms that some Power Transfer phase carrying an acknowledged
                 // ADT/1o exists. The phase actually used is the one picked just below.
-                QIPhaseControl qIPhasePType_PT = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer, MsgType.SignalStrength, -1, MsgDecodedEnum.BSUTAckType_ACK,false);
+                QIPhaseControl qIPhasePType_PT = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, MsgType.SignalStrength, -1, MsgDecodedEnum.BSUTAckType_ACK,false);
                 if (qIPhasePType_PT != null)
                 {
                     // Replaces the phase found above with the phase holding the most ADT/1o
                     // messages, so all later checks read from that phase.
-                    qIPhasePType_PT = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper,Phase_Type.PowerTransfer,MsgType.SignalStrength);
+                    qIPhasePType_PT = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper,Phase_Type.Power_Transfer_Phase,MsgType.SignalStrength);
                     
-                    qIT.UpdateTestResult(TestResult.Pass);
+                    qIT.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(qIT);
 
                     //Check that the tester sends the ADT/1o data packet in Power Transfer phase.
@@ -136,8 +136,8 @@ namespace QiDataModel.QITestCasesV_1_3
                     QIMsg qIMsgDatapkt = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhasePType_PT, MsgType.SignalStrength, 1);
                     if (qIMsgDatapkt != null)
                     {
-                        tCMD.UpdateTestResult(TestResult.Pass);
-                        tCMD.UpdateTestDesc("Tester sent ADT/1o packet at " + ModuleHelper.FormatTime(qIMsgDatapkt.dStartTime, Units.seconds));
+                        tCMD.UpdateTestResult(TestResult.PASS);
+                        tCMD.UpdateTestDesc("Tester sent ADT/1o packet at " + ModuleHelper.FormatTime(qIMsgDatapkt.dStartTime, Units.SECONDS));
 
                         //Map the results of data packet
                         ModuleHelper.Map_TestResult_Index_Timing(tCMD, qIMsgDatapkt.GlobalPktIndex, qIMsgDatapkt.dStartTime, qIMsgDatapkt.dStopTime);
@@ -166,13 +166,13 @@ namespace QiDataModel.QITestCasesV_1_3
                                 if (checkmatch.Count > 1)
                                 {
                                     //Fail
-                                    iframesequence.UpdateTestResult(TestResult.Fail);
+                                    iframesequence.UpdateTestResult(TestResult.FAIL);
                                     iframesequence.UpdateTestDesc("Tester failed to send the sequence of packets i.e, RP/0 CE ADT/1o");
                                 }
                                 else
                                 {
-                                    iframesequence.UpdateTestResult(TestResult.Pass);
-                                    iframesequence.UpdateTestDesc("Tester sent the sequence of packets i.e, RP/ CE ADT/1o at " + ModuleHelper.FormatTime(qIMsgsfivetimes.First().dStartTime, Units.seconds));
+                                    iframesequence.UpdateTestResult(TestResult.PASS);
+                                    iframesequence.UpdateTestDesc("Tester sent the sequence of packets i.e, RP/ CE ADT/1o at " + ModuleHelper.FormatTime(qIMsgsfivetimes.First().dStartTime, Units.SECONDS));
 
                                     //Map the results of the packet sequence
                                     
@@ -190,28 +190,28 @@ namespace QiDataModel.QITestCasesV_1_3
                                     // Pass criteria: Response time should be between t_Response_min and t_Response_max
 
                                     if (UserMeasured_tResponse >= ObjComm.QITimingParameters.t_Response_min && UserMeasured_tResponse <= ObjComm.QITimingParameters.t_Response_max)
-                                        tResponsetest.UpdateTestResult(TestResult.Pass);
+                                        tResponsetest.UpdateTestResult(TestResult.PASS);
                                     else
-                                        tResponsetest.UpdateTestResult(TestResult.Unknown);
+                                        tResponsetest.UpdateTestResult(TestResult.UNKNOWN);
 
-                                    tResponsetest.UpdateTestDesc("Measured Tresponse is " + ModuleHelper.FormatTime(UserMeasured_tResponse, Units.seconds) + " at " + ModuleHelper.FormatTime(qImsgtResponse.dStartTime, Units.seconds));
+                                    tResponsetest.UpdateTestDesc("Measured Tresponse is " + ModuleHelper.FormatTime(UserMeasured_tResponse, Units.SECONDS) + " at " + ModuleHelper.FormatTime(qImsgtResponse.dStartTime, Units.SECONDS));
 
                                     //Map the results of Response
                                     ModuleHelper.Map_TestResult_Index_Timing(tResponsetest, qImsgtResponse.GlobalPktIndex, qImsgtResponse.dStartTime, qImsgtResponse.dStopTime);
                                 }
                                 else
                                 {
-                                    tResponsetest.UpdateTestResult(TestResult.Fail);
-                                    tResponsetest.UpdateTestDesc("No Response is observed for ADT/1o packet at " + ModuleHelper.FormatTime(qIMsgsfivetimes.Last().dStartTime, Units.seconds));
+                                    tResponsetest.UpdateTestResult(TestResult.FAIL);
+                                    tResponsetest.UpdateTestDesc("No Response is observed for ADT/1o packet at " + ModuleHelper.FormatTime(qIMsgsfivetimes.Last().dStartTime, Units.SECONDS));
                                 }
                             }
                             else
                             {
-                                iframesequence.UpdateTestResult(TestResult.Fail);
+                                iframesequence.UpdateTestResult(TestResult.FAIL);
                                 iframesequence.UpdateTestDesc("Tester failed to send the sequence of packets i.e, RP/0 CE ADT/1o for " + (ni+1).ToString() + " time.");
                                 // When the sequence is missing, no description is set for the
                                 // response result, because no ADT/1o exists to time against.
-                                tResponsetest.UpdateTestResult(TestResult.Fail); // No dp received means, no response received
+                                tResponsetest.UpdateTestResult(TestResult.FAIL); // No dp received means, no response received
                             }
 
                             qITest.AddTest(iframesequence);
@@ -242,7 +242,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             else
                             {
                                 tFivedataframeResponsetest.UpdateTestDesc("5 responses not received within 60 sec");
-                                tFivedataframeResponsetest.UpdateTestResult(TestResult.Fail);
+                                tFivedataframeResponsetest.UpdateTestResult(TestResult.FAIL);
                                 qITest.AddTest(tFivedataframeResponsetest);
                             }
                         }
@@ -251,13 +251,13 @@ namespace QiDataModel.QITestCasesV_1_3
                             // Fewer than five responses is reported with the same 60 second text,
                             // though no time was measured in this case.
                             tFivedataframeResponsetest.UpdateTestDesc("5 responses not received within 60 sec");
-                            tFivedataframeResponsetest.UpdateTestResult(TestResult.Fail);
+                            tFivedataframeResponsetest.UpdateTestResult(TestResult.FAIL);
                             qITest.AddTest(tFivedataframeResponsetest);
                         }                       
                     }
                     else
                     {
-                        tCMD.UpdateTestResult(TestResult.Fail);
+                        tCMD.UpdateTestResult(TestResult.FAIL);
                         tCMD.UpdateTestDesc("Tester unable to send ADT/1o data packet.");
                         qITest.AddTest(tCMD);// Updating the test results to base test
                     }
@@ -267,14 +267,14 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // This text refers to the data packet even though the failing check is entry
                     // into the Power Transfer phase.
-                    qIT.UpdateTestResult(TestResult.Fail);
+                    qIT.UpdateTestResult(TestResult.FAIL);
                     qIT.UpdateTestDesc("Tester unable to send ADT/1o data packet.");
                     qITest.AddTest(qIT);
                 }
             }
             catch (Exception exp)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Debug, testCase.TestId + "--> ValidateTest()" + exp);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.DEBUG, testCase.TestId + "--> ValidateTest()" + exp);
             }
 
             return pass;

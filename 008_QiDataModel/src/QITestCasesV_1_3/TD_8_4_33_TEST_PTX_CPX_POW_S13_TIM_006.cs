@@ -68,12 +68,12 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 List<Byte> ADT2o = new List<byte>
                 {
-                    (byte)MsgType.EPP_ADT2O
+                    (byte)MsgType.ADT_2o
                 };
-                ADT2o.AddRange(ObjComm.objhelper.UpdatePayload((byte)MsgType.EPP_ADT2O));
-                CoilType coilType = CoilType.CoilType1;
+                ADT2o.AddRange(ObjComm.objhelper.UpdatePayload((byte)MsgType.ADT_2o));
+                CoilType coilType = CoilType.COIL_TYPE_1;
                 ObjComm.StartTestCase_V_1_3(ModuleInfo.PTx_EPP_TestCase_Version_1_3, coilType, SectionID.Section_13, notifyTesterStatus: true, validateTesterCapturedMsg: true, ADT2o);
-                ObjComm.Pol_UserInteractions(TestAction.StartTest, CoilType.CoilType1, true);
+                ObjComm.Pol_UserInteractions(TestAction.StartTest, CoilType.COIL_TYPE_1, true);
                 // 5 Times Within 2min sending
                 ObjComm.WaitFor(500);
                 ObjComm.Pol_UserInteractions(TestAction.AcceptTest, coilType, true);
@@ -128,20 +128,20 @@ namespace QiDataModel.QITestCasesV_1_3
                 // A null result means no power transfer phase holding an ADT/2o packet was
                 // captured; every later check needs one, so the else branch reports only the phase
                 // failure.
-                QIPhaseControl qIPhaseExpectedControl = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, MsgType.EPP_ADT2O);
+                QIPhaseControl qIPhaseExpectedControl = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, MsgType.ADT_2o);
 
                 if (qIPhaseExpectedControl != null)
                 {
                     // Replaces the first matching phase with the one GetMaxPhaseMsgs returns, so
                     // the sequence and response searches below run over that phase's messages.
-                    qIPhaseExpectedControl = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.Power_Transfer_Phase, MsgType.EPP_ADT2O);
-                    PowTransferphase.UpdateTestResult(TestResult.Passed);
+                    qIPhaseExpectedControl = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.Power_Transfer_Phase, MsgType.ADT_2o);
+                    PowTransferphase.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(PowTransferphase);
 
-                    QIMsg qItransmitterdata = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseExpectedControl, MsgType.EPP_ADT2O);
+                    QIMsg qItransmitterdata = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseExpectedControl, MsgType.ADT_2o);
                     if (qItransmitterdata != null)
                     {
-                        ADT2o.UpdateTestResult(TestResult.Passed);
+                        ADT2o.UpdateTestResult(TestResult.PASS);
                         ADT2o.UpdateTestDesc("Tester sent ADT/2o packet at " + ModuleHelper.FormatTime(qItransmitterdata.dStartTime, Units.Sec6));
                         ModuleHelper.Map_TestResult_Index_Timing(ADT2o, qItransmitterdata.GlobalPktIndex, qItransmitterdata.dStartTime, qItransmitterdata.dStopTime);
                         qITest.AddTest(ADT2o);
@@ -152,7 +152,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         List<MsgType> lsttestsendmsgs = new List<MsgType>() {
                         MsgType.RP_POP0_MCD_SDE_LDE,
                         MsgType.EPP_ID,
-                        MsgType.EPP_ADT2O
+                        MsgType.ADT_2o
                         };
 
                         List<MsgType> lstactualmsgs;
@@ -178,7 +178,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 }
                                 else
                                 {
-                                    InsertPackets.UpdateTestResult(TestResult.Passed);
+                                    InsertPackets.UpdateTestResult(TestResult.PASS);
                                     InsertPackets.UpdateTestDesc("Tester sent the sequence of packets i.e, RP/0 CE ADT/2o at " + ModuleHelper.FormatTime(ADT2eseq.First().dStartTime, Units.Sec6));
                                     ModuleHelper.Map_TestResult_Index_Timing(InsertPackets, ADT2eseq.First().GlobalPktIndex, ADT2eseq.First().dStartTime, ADT2eseq.First().dStopTime);
                                 }
@@ -193,9 +193,9 @@ namespace QiDataModel.QITestCasesV_1_3
                                     // checked against the inclusive min..max window.
                                     double motimes = Transmitter_Response.dStartTime - ADT2eseq.Last().dStopTime;
                                     if (motimes >= ObjComm.QITimingParameters.t_Response_min && motimes <= ObjComm.QITimingParameters.t_Response_max)
-                                        AdtResponse.UpdateTestResult(TestResult.Passed);
+                                        AdtResponse.UpdateTestResult(TestResult.PASS);
                                     else
-                                        AdtResponse.UpdateTestResult(TestResult.Failed);
+                                        AdtResponse.UpdateTestResult(TestResult.FAIL);
                                     AdtResponse.UpdateTestDesc("Measured Tresponse is " + ModuleHelper.FormatTime(motimes, Units.Sec6) + " at " + ModuleHelper.FormatTime(Transmitter_Response.dStartTime, Units.Sec6));
                                     ModuleHelper.Map_TestResult_Index_Timing(AdtResponse, Transmitter_Response.GlobalPktIndex, Transmitter_Response.dStartTime, Transmitter_Response.dStopTime);
                                 }
@@ -217,7 +217,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         }
 
                         //get all adt2o messages
-                        List<QIMsg> lstadt2emsgs = qIPhaseExpectedControl.qIMsgs.FindAll(x => x.msgType == MsgType.EPP_ADT2O);
+                        List<QIMsg> lstadt2emsgs = qIPhaseExpectedControl.qIMsgs.FindAll(x => x.msgType == MsgType.ADT_2o);
                         List<QIMsg> lstTxresponses = new List<QIMsg>();
                         foreach (QIMsg qIMsg in lstadt2emsgs)
                         {
@@ -280,7 +280,7 @@ namespace QiDataModel.QITestCasesV_1_3
             statusMessageElement.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             statusMessageElements.Add(statusMessageElement);
 
-            statusMessageElement = new StatusMessageElement(MsgType.EPP_ADT2O, false, 2);
+            statusMessageElement = new StatusMessageElement(MsgType.ADT_2o, false, 2);
             statusMessageElement.strReceivedExpData = "Tester sent ADT/2o data packet.";
             statusMessageElement.strNotreceivedExpData = "Tester yet to send ADT/2o data packet, please adjust the coil!";
             statusMessageElements.Add(statusMessageElement);

@@ -170,14 +170,14 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // This only checks that some power transfer phase contains a Ctrl_Error_09 message
                 // decoded as 3/0. The phase that is actually examined is chosen on the next line.
-                QIPhaseControl objPhase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer, MsgType.Ctrl_Error_09, -1, MsgDecodedEnum._3_0, false);
+                QIPhaseControl objPhase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, MsgType.Ctrl_Error_09, -1, MsgDecodedEnum._3_0, false);
 
                 if (objPhase != null)
                 {
                     // Replaces the found phase with the power transfer phase that holds the most
                     // Ctrl_Error_09 messages, so that all five insertions are looked for within
                     // one phase.
-                    objPhase = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.PowerTransfer, MsgType.Ctrl_Error_09);
+                    objPhase = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.Power_Transfer_Phase, MsgType.Ctrl_Error_09);
 
                     Phase_2.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(Phase_2);
@@ -187,14 +187,14 @@ namespace QiDataModel.QITestCasesV_1_3
                     if (Expected_QImsgAtt_Failed != null)
                     {
                         CE_3_0.UpdateTestResult(TestResult.PASS);
-                        CE_3_0.UpdateTestDesc("Tester sent ADT/3e packet at " + ModuleHelper.FormatTime(Expected_QImsgAtt_Failed.dStartTime, Units.ms).ToString(), -1);
+                        CE_3_0.UpdateTestDesc("Tester sent ADT/3e packet at " + ModuleHelper.FormatTime(Expected_QImsgAtt_Failed.dStartTime, Units.MS).ToString(), -1);
                         ModuleHelper.Map_TestResult_Index_Timing(CE_3_0, Expected_QImsgAtt_Failed.GlobalPktIndex, Expected_QImsgAtt_Failed.dStartTime, Expected_QImsgAtt_Failed.dStopTime);
                         qITest.AddTest(CE_3_0);
 
                         // Each round has to find the RP/0, CE and ADT/3e packets in this order.
                         // The response is timed from the last packet in the list, so the ADT type
                         // has to stay last.
-                        List<MsgType> SequenceMsgs = new List<MsgType>() { MsgType.Ctrl_Alert, MsgType.Ctrl_Error, MsgType.Ctrl_Error_09 };
+                        List<MsgType> SequenceMsgs = new List<MsgType>() { MsgType.Ctrl_Alert, MsgType.ControlError, MsgType.Ctrl_Error_09 };
                         List<MsgType> Traversedmessages = null;
                         /* Verifying 5 times that Tester sent the sequence of packets i.e, RP/0 CE ADT/3e packet*/
                         for (int il = 0; il < 5; il++)
@@ -220,7 +220,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 else
                                 {
                                     LP_6_0_0_0.UpdateTestResult(TestResult.PASS);
-                                    LP_6_0_0_0.UpdateTestDesc("Tester sent the sequence of packets i.e, RP/0 CE ADT/3e at " + ModuleHelper.FormatTime(gerqIMsgs.First().dStartTime, Units.ms).ToString(), -1);
+                                    LP_6_0_0_0.UpdateTestDesc("Tester sent the sequence of packets i.e, RP/0 CE ADT/3e at " + ModuleHelper.FormatTime(gerqIMsgs.First().dStartTime, Units.MS).ToString(), -1);
                                     ModuleHelper.Map_TestResult_Index_Timing(LP_6_0_0_0, gerqIMsgs.First().GlobalPktIndex, gerqIMsgs.First().dStartTime, gerqIMsgs.First().dStopTime);
                                 }
 
@@ -242,13 +242,13 @@ namespace QiDataModel.QITestCasesV_1_3
                                     else
                                         Response_Msgs.UpdateTestResult(TestResult.WARNING);
 
-                                    Response_Msgs.UpdateTestDesc("Measured Tresponse is " + ModuleHelper.FormatTime(Delta, Units.ms).ToString() + " at " + ModuleHelper.FormatTime(ExpectedResponseMsg.dStartTime, Units.ms).ToString(), -1);
+                                    Response_Msgs.UpdateTestDesc("Measured Tresponse is " + ModuleHelper.FormatTime(Delta, Units.MS).ToString() + " at " + ModuleHelper.FormatTime(ExpectedResponseMsg.dStartTime, Units.MS).ToString(), -1);
                                     ModuleHelper.Map_TestResult_Index_Timing(Response_Msgs, ExpectedResponseMsg.GlobalPktIndex, ExpectedResponseMsg.dStartTime, ExpectedResponseMsg.dStopTime);
                                 }
                                 else
                                 {
                                     Response_Msgs.UpdateTestResult(TestResult.FAIL);
-                                    Response_Msgs.UpdateTestDesc("No Response is observed for ADT/3e packet at " + ModuleHelper.FormatTime(gerqIMsgs.Last().dStartTime, Units.ms).ToString(), -1);
+                                    Response_Msgs.UpdateTestDesc("No Response is observed for ADT/3e packet at " + ModuleHelper.FormatTime(gerqIMsgs.Last().dStartTime, Units.MS).ToString(), -1);
                                 }
 
 
@@ -311,7 +311,7 @@ namespace QiDataModel.QITestCasesV_1_3
             }
             catch (Exception exception)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + "--> ValidateTest()" + exception);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + "--> ValidateTest()" + exception);
             }
             return bTestCaseResult;
         }
@@ -329,7 +329,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
             // Stage 1 of the wait is satisfied by a Ctrl_Error message decoded as 3/0, which shows
             // that communication is up.
-            StatusMessageElement SME = new StatusMessageElement(TeldeVio.MsgType.Ctrl_Error,
+            StatusMessageElement SME = new StatusMessageElement(TeldeVio.MsgType.ControlError,
                 false, 1, TeldeVio.MsgDecodedEnum._3_0);
             SME.strReceivedExpData = "Tester establishes Communication with BSUT.";
             SME.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";

@@ -111,7 +111,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.FAILED);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -144,16 +144,16 @@ namespace QiDataModel.QITestCasesV_1_3
                     // Replaces the phase found above with the Power Transfer phase holding the
                     // most ADT messages, so all later searches run on that phase.
                     qIPhaseControl = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.Power_Transfer_Phase, MsgType.ADT);
-                    qITestResult_ppadt.UpdateTestResult(TestResult.PASSED);
+                    qITestResult_ppadt.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(qITestResult_ppadt);
                     QIMsg qIMsg_ADT_4e = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControl, MsgType.ADT, 1);
                     if (qIMsg_ADT_4e != null)
                     {
-                        qITestResult_pkt.UpdateTestResult(TestResult.PASSED);
+                        qITestResult_pkt.UpdateTestResult(TestResult.PASS);
                         qITestResult_pkt.UpdateTestDesc("Tester sent ADT/4e packet at " + ModuleHelper.FormatTime(qIMsg_ADT_4e.dStartTime));
                         ModuleHelper.Map_TestResult_Index_Timing(qITestResult_pkt, qIMsg_ADT_4e.GlobalPktIndex, qIMsg_ADT_4e.dStartTime, qIMsg_ADT_4e.dStopTime);
                         qITest.AddTest(qITestResult_pkt);
-                        List<MsgType> ADT_4e_Responses = new List<MsgType> { MsgType.WPT_Extended_Prop, MsgType.RP, MsgType.ADT};
+                        List<MsgType> ADT_4e_Responses = new List<MsgType> { MsgType.WPT_Extended_Prop, MsgType.ReceivedPower, MsgType.ADT};
                         List<MsgType> qIMsgTypes_ADT_4e;
 
                         // Checks the first five inserted sequences one at a time. Each round
@@ -177,12 +177,12 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // order. The response is still timed in that case.
                                 if (qIMsgTypes_ADT_4e.Count > 1)
                                 {
-                                    qITestResult_seq.UpdateTestResult(TestResult.FAILED);
+                                    qITestResult_seq.UpdateTestResult(TestResult.FAIL);
                                     qITestResult_seq.UpdateTestDesc("Tester failed to send the sequence of packets i.e, RP/0 CE ADT/4e");
                                 }
                                 else
                                 {
-                                    qITestResult_seq.UpdateTestResult(TestResult.PASSED);
+                                    qITestResult_seq.UpdateTestResult(TestResult.PASS);
                                     qITestResult_seq.UpdateTestDesc("Tester sent the sequence of packets i.e, RP/0 CE ADT/4e at " + ModuleHelper.FormatTime(qIMsgs_ADTResponse1.First().dStartTime));
                                     ModuleHelper.Map_TestResult_Index_Timing(qITestResult_seq, qIMsgs_ADTResponse1.First().GlobalPktIndex, qIMsgs_ADTResponse1.First().dStartTime, qIMsgs_ADTResponse1.First().dStopTime);
                                 }
@@ -198,7 +198,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                     // t_Response_max inclusive.
                                     double T_response_ADT_4e = res2.dStartTime - qIMsgs_ADTResponse1.Last().dStopTime;
                                     if (T_response_ADT_4e >= ObjComm.QITimingParameters.t_Response_min && T_response_ADT_4e <= ObjComm.QITimingParameters.t_Response_max)
-                                        qITestResult_t_response.UpdateTestResult(TestResult.PASSED);
+                                        qITestResult_t_response.UpdateTestResult(TestResult.PASS);
                                     else
                                         qITestResult_t_response.UpdateTestResult(TestResult.FAIL);
                                     qITestResult_t_response.UpdateTestDesc("Measured Tresponse is " + ModuleHelper.FormatTime(T_response_ADT_4e) + " at " + ModuleHelper.FormatTime(res2.dStartTime));
@@ -207,18 +207,18 @@ namespace QiDataModel.QITestCasesV_1_3
                                 }
                                 else
                                 {
-                                    qITestResult_t_response.UpdateTestResult(TestResult.FAILED);
+                                    qITestResult_t_response.UpdateTestResult(TestResult.FAIL);
                                     qITestResult_t_response.UpdateTestDesc("No Response is observed for ADT/4e packet at " + ModuleHelper.FormatTime(qIMsgs_ADTResponse1.Last().dStartTime));
 
                                 }
                             }
                             else
                             {
-                                qITestResult_seq.UpdateTestResult(TestResult.FAILED);
+                                qITestResult_seq.UpdateTestResult(TestResult.FAIL);
                                 qITestResult_seq.UpdateTestDesc("Tester failed to send the sequence of packets i.e, RP/0 CE ADT/4e for " + (i + 1) + " time.");
                                 // No description is set for the response step when the sequence is
                                 // missing, only the FAILED result.
-                                qITestResult_t_response.UpdateTestResult(TestResult.FAILED);
+                                qITestResult_t_response.UpdateTestResult(TestResult.FAIL);
                             }
                             qITest.AddTest(qITestResult_seq);
                             qITest.AddTest(qITestResult_t_response);
@@ -241,13 +241,13 @@ namespace QiDataModel.QITestCasesV_1_3
                         else
                         {
                             qITestResult_resp_timing.UpdateTestDesc("5 responses not received within 60 sec");
-                            qITestResult_resp_timing.UpdateTestResult(TestResult.FAILED);
+                            qITestResult_resp_timing.UpdateTestResult(TestResult.FAIL);
                             qITest.AddTest(qITestResult_resp_timing);
                         }
                     }
                     else
                     {
-                        qITestResult_pkt.UpdateTestResult(TestResult.FAILED);
+                        qITestResult_pkt.UpdateTestResult(TestResult.FAIL);
                         qITestResult_pkt.UpdateTestDesc("Tester unable to send ADT/4e data packet.");
                         // With the phase present but no ADT message found in it, only the power
                         // transfer and packet steps are recorded.
@@ -259,14 +259,14 @@ namespace QiDataModel.QITestCasesV_1_3
                     // This path is reached when no Power Transfer phase holds a valid ADT message.
                     // The description reports a failure to send even though the phase step is the
                     // one marked failed.
-                    qITestResult_ppadt.UpdateTestResult(TestResult.FAILED);
+                    qITestResult_ppadt.UpdateTestResult(TestResult.FAIL);
                     qITestResult_ppadt.UpdateTestDesc("Tester unable to send ADT/4e data packet.");
                     qITest.AddTest(qITestResult_ppadt);
                 }
             }
             catch (Exception exs)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + "--> ValidateTest()" + exs);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + "--> ValidateTest()" + exs);
             }
             return sts;
         }
@@ -278,7 +278,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> messageElements = new List<StatusMessageElement>();
 
-            StatusMessageElement _sm1 = new StatusMessageElement(MsgType.RP, false, 1) { strReceivedExpData = "Tester establishes Communication with BSUT.", strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!" };
+            StatusMessageElement _sm1 = new StatusMessageElement(MsgType.ReceivedPower, false, 1) { strReceivedExpData = "Tester establishes Communication with BSUT.", strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!" };
             messageElements.Add(_sm1);
             StatusMessageElement _sm3 = new StatusMessageElement(MsgType.ADT, false, 2) { strReceivedExpData = "Tester sent ADT/4e data packet.", strNotreceivedExpData = "Tester yet to send ADT/4e data packet, please adjust the coil!" };
             messageElements.Add(_sm3);

@@ -102,7 +102,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.FAILED);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -134,16 +134,16 @@ namespace QiDataModel.QITestCasesV_1_3
                     // capture.
                     qIPhaseControl = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.Power_Transfer_Phase, MsgType.ADT_o);
                     
-                    qITestResult_ppadt.UpdateTestResult(TestResult.PASSED);
+                    qITestResult_ppadt.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(qITestResult_ppadt);
                     QIMsg qIMsg_ADT_4o = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControl, MsgType.ADT_o, 1);
                     if (qIMsg_ADT_4o != null)
                     {
-                        qITestResult_pkt.UpdateTestResult(TestResult.PASSED);
+                        qITestResult_pkt.UpdateTestResult(TestResult.PASS);
                         qITestResult_pkt.UpdateTestDesc("Tester sent ADT/4o packet at " + ModuleHelper.FormatTime(qIMsg_ADT_4o.dStartTime));
                         ModuleHelper.Map_TestResult_Index_Timing(qITestResult_pkt, qIMsg_ADT_4o.GlobalPktIndex, qIMsg_ADT_4o.dStartTime, qIMsg_ADT_4o.dStopTime);
                         qITest.AddTest(qITestResult_pkt);
-                        List<MsgType> ADT_4o_Responses = new List<MsgType> { MsgType.WPT_Extended_Prop, MsgType.RP, MsgType.ADT_o };
+                        List<MsgType> ADT_4o_Responses = new List<MsgType> { MsgType.WPT_Extended_Prop, MsgType.ReceivedPower, MsgType.ADT_o };
                         List<MsgType> qIMsgTypes_ADT_4o;
 
                         // Five occurrences are checked, each adding a sequence step and a response
@@ -162,12 +162,12 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // timing is still measured.
                                 if (qIMsgTypes_ADT_4o.Count > 1)
                                 {
-                                    qITestResult_seq.UpdateTestResult(TestResult.FAILED);
+                                    qITestResult_seq.UpdateTestResult(TestResult.FAIL);
                                     qITestResult_seq.UpdateTestDesc("Tester failed to send the sequence of packets i.e, RP/0 CE ADT/4o");
                                 }
                                 else
                                 {
-                                    qITestResult_seq.UpdateTestResult(TestResult.PASSED);
+                                    qITestResult_seq.UpdateTestResult(TestResult.PASS);
                                     qITestResult_seq.UpdateTestDesc("Tester sent the sequence of packets i.e, RP/0 CE ADT/4o at " + ModuleHelper.FormatTime(qIMsgs_ADTResponse1.First().dStartTime));
                                     ModuleHelper.Map_TestResult_Index_Timing(qITestResult_seq, qIMsgs_ADTResponse1.First().GlobalPktIndex, qIMsgs_ADTResponse1.First().dStartTime, qIMsgs_ADTResponse1.First().dStopTime);
                                 }
@@ -178,7 +178,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                     // and both bounds are inclusive.
                                     double T_response_ptx_req_1 = res2.dStartTime - qIMsgs_ADTResponse1.Last().dStopTime;
                                     if (T_response_ptx_req_1 >= ObjComm.QITimingParameters.t_Response_min && T_response_ptx_req_1 <= ObjComm.QITimingParameters.t_Response_max)
-                                        qITestResult_t_response.UpdateTestResult(TestResult.PASSED);
+                                        qITestResult_t_response.UpdateTestResult(TestResult.PASS);
                                     else
                                         qITestResult_t_response.UpdateTestResult(TestResult.FAIL);
                                     qITestResult_t_response.UpdateTestDesc("Measured Tresponse is " + ModuleHelper.FormatTime(T_response_ptx_req_1) + " at " + ModuleHelper.FormatTime(res2.dStartTime));
@@ -187,16 +187,16 @@ namespace QiDataModel.QITestCasesV_1_3
                                 }
                                 else
                                 {
-                                    qITestResult_t_response.UpdateTestResult(TestResult.FAILED);
+                                    qITestResult_t_response.UpdateTestResult(TestResult.FAIL);
                                     qITestResult_t_response.UpdateTestDesc("No Response is observed for ADT/4o packet at " + ModuleHelper.FormatTime(qIMsgs_ADTResponse1.Last().dStartTime));
 
                                 }
                             }
                             else
                             {
-                                qITestResult_seq.UpdateTestResult(TestResult.FAILED);
+                                qITestResult_seq.UpdateTestResult(TestResult.FAIL);
                                 qITestResult_seq.UpdateTestDesc("Tester failed to send the sequence of packets i.e, RP/0 CE ADT/4o for " + (i + 1) + " time.");
-                                qITestResult_t_response.UpdateTestResult(TestResult.FAILED);
+                                qITestResult_t_response.UpdateTestResult(TestResult.FAIL);
                             }
                             qITest.AddTest(qITestResult_seq);
                             qITest.AddTest(qITestResult_t_response);
@@ -218,13 +218,13 @@ namespace QiDataModel.QITestCasesV_1_3
                         else
                         {
                             qITestResult_resp_timing.UpdateTestDesc("5 responses not received within 60 sec");
-                            qITestResult_resp_timing.UpdateTestResult(TestResult.FAILED);
+                            qITestResult_resp_timing.UpdateTestResult(TestResult.FAIL);
                             qITest.AddTest(qITestResult_resp_timing);
                         }
                     }
                     else
                     {
-                        qITestResult_pkt.UpdateTestResult(TestResult.FAILED);
+                        qITestResult_pkt.UpdateTestResult(TestResult.FAIL);
                         qITestResult_pkt.UpdateTestDesc("Tester unable to send ADT/4o data packet.");
                         qITest.AddTest(qITestResult_pkt);
                     }
@@ -232,14 +232,14 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
                     // Reached when no Power Transfer phase contains a valid ADT_o.
-                    qITestResult_ppadt.UpdateTestResult(TestResult.FAILED);
+                    qITestResult_ppadt.UpdateTestResult(TestResult.FAIL);
                     qITestResult_ppadt.UpdateTestDesc("Tester unable to send ADT/4o data packet.");
                     qITest.AddTest(qITestResult_ppadt);
                 }
             }
             catch (Exception exs)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + "--> ValidateTest()" + exs);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + "--> ValidateTest()" + exs);
             }
             return sts;
         }
@@ -251,7 +251,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> messageElements = new List<StatusMessageElement>();
 
-            StatusMessageElement _sm1 = new StatusMessageElement(MsgType.RP, false, 1) { strReceivedExpData = "Tester establishes Communication with BSUT.", strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!" };
+            StatusMessageElement _sm1 = new StatusMessageElement(MsgType.ReceivedPower, false, 1) { strReceivedExpData = "Tester establishes Communication with BSUT.", strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!" };
             messageElements.Add(_sm1);
             StatusMessageElement _sm3 = new StatusMessageElement(MsgType.ADT_o, false, 2) { strReceivedExpData = "Tester sent ADT/4o data packet.", strNotreceivedExpData = "Tester yet to send ADT/4o data packet, please adjust the coil!" };
             messageElements.Add(_sm3);

@@ -74,7 +74,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 /*	3. Move coil of BSUT away from Testbed such that test result shows Power Transfer Phase is not
 		        reached(Test Force Step 1) */
 
-                ObjComm.Pol_UserInteractions(TestAction.CHANGE_FORCE_3_TO_1_STEP, CoilType.TesterCoil, true, true);
+                ObjComm.Pol_UserInteractions(TestAction.CHANGE_FORCE_3_TO_1_STEP, CoilType.Tester_Coil, true, true);
                 // Half a second passes between the two operator steps, so the move away is
                 // captured before the coil is brought back.
                 ObjComm.WaitFor(500);
@@ -112,7 +112,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    this.testCase.TestResultObject.UpdateTestResult(TestResult.Inconclusive);
+                    this.testCase.TestResultObject.UpdateTestResult(TestResult.INCONCLUSIVE);
                     this.testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -134,21 +134,21 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // This file matches on MsgType.ADT_2, unlike the ADT of the sibling test; every
                 // lookup below must use the same type.
-                QIPhaseControl qIPhaseControl = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer, MsgType.ADT_2);
+                QIPhaseControl qIPhaseControl = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, MsgType.ADT_2);
 
                 if (qIPhaseControl != null)
                 {
                     // The phase holding the most ADT_2 messages replaces the first matching phase,
                     // so the checks below run on the richest capture.
-                    qIPhaseControl = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.Power_Transfer, MsgType.ADT_2);
+                    qIPhaseControl = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.Power_Transfer_Phase, MsgType.ADT_2);
 
-                    qPhase.UpdateTestResult(TestResult.Pass);
+                    qPhase.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(qPhase);
 
                     QIMsg qIMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControl, MsgType.ADT_2, 1);
                     if (qIMsg != null)
                     {
-                        qResMsg.UpdateTestResult(TestResult.Pass);
+                        qResMsg.UpdateTestResult(TestResult.PASS);
                         qResMsg.UpdateTestDesc("Tester sent ADT/5o packet at " + ModuleHelper.FormatTime(qIMsg.dStartTime));
                         ModuleHelper.Map_TestResult_Index_Timing(qResMsg, qIMsg.GlobalPktIndex, qIMsg.dStartTime, qIMsg.dStopTime);
                         qITest.AddTest(qResMsg);
@@ -172,12 +172,12 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // type, which also makes it Inconclusive.
                                 if (missingmsgs.Count > 1)
                                 {
-                                    qIndex.UpdateTestResult(TestResult.Inconclusive);
+                                    qIndex.UpdateTestResult(TestResult.INCONCLUSIVE);
                                     qIndex.UpdateTestDesc("Tester failed to send the sequence of packets i.e, RP/0 CE ADT/5o");
                                 }
                                 else
                                 {
-                                    qIndex.UpdateTestResult(TestResult.Pass);
+                                    qIndex.UpdateTestResult(TestResult.PASS);
                                     qIndex.UpdateTestDesc("Tester sent the sequence of packets i.e, RP/0 CE ADT/5o at " + ModuleHelper.FormatTime(qiMsgsCollection.First().dStartTime));
                                     ModuleHelper.Map_TestResult_Index_Timing(qIndex, qiMsgsCollection.First().GlobalPktIndex, qiMsgsCollection.First().dStartTime, qiMsgsCollection.First().dStopTime);
                                 }
@@ -194,9 +194,9 @@ namespace QiDataModel.QITestCasesV_1_3
                                     // Both bounds are inclusive, so a value exactly at the minimum
                                     // or maximum passes.
                                     if (respTime >= ObjComm.QITimingParameters.t_Response_min && respTime <= ObjComm.QITimingParameters.t_Response_max)
-                                        qRspTime.UpdateTestResult(TestResult.Pass);
+                                        qRspTime.UpdateTestResult(TestResult.PASS);
                                     else
-                                        qRspTime.UpdateTestResult(TestResult.Fail);
+                                        qRspTime.UpdateTestResult(TestResult.FAIL);
 
                                     qRspTime.UpdateTestDesc("Measured Tresponse is " + ModuleHelper.FormatTime(respTime) +
                                         " at " + ModuleHelper.FormatTime(qIMsgRsp.dStartTime));
@@ -204,15 +204,15 @@ namespace QiDataModel.QITestCasesV_1_3
                                 }
                                 else
                                 {
-                                    qRspTime.UpdateTestResult(TestResult.Inconclusive);
+                                    qRspTime.UpdateTestResult(TestResult.INCONCLUSIVE);
                                     qRspTime.UpdateTestDesc("No Response is observed for ADT/5o packet at " + ModuleHelper.FormatTime(qiMsgsCollection.Last().dStartTime));
                                 }
                             }
                             else  // Missing messages
                             {
-                                qIndex.UpdateTestResult(TestResult.Inconclusive);
+                                qIndex.UpdateTestResult(TestResult.INCONCLUSIVE);
                                 qIndex.UpdateTestDesc("Tester failed to send the sequence of packets i.e, RP/0 CE ADT/5o for " + (i + 1).ToString() + " time.");
-                                qRspTime.UpdateTestResult(TestResult.Inconclusive);
+                                qRspTime.UpdateTestResult(TestResult.INCONCLUSIVE);
                             }
                             qITest.AddTest(qIndex);
                             qITest.AddTest(qRspTime);
@@ -239,27 +239,27 @@ namespace QiDataModel.QITestCasesV_1_3
                             if (adtResponses[4].dStartTime - adtResponses[0].dStartTime >= 60)
                             {
                                 qITestRspTimeForAllPkt.UpdateTestDesc("5 responses not received within 60 sec");
-                                qITestRspTimeForAllPkt.UpdateTestResult(TestResult.Inconclusive);
+                                qITestRspTimeForAllPkt.UpdateTestResult(TestResult.INCONCLUSIVE);
                                 qITest.AddTest(qITestRspTimeForAllPkt);
                             }
                         }
                         else
                         {
                             qITestRspTimeForAllPkt.UpdateTestDesc("5 responses not received within 60 sec");
-                            qITestRspTimeForAllPkt.UpdateTestResult(TestResult.Inconclusive);
+                            qITestRspTimeForAllPkt.UpdateTestResult(TestResult.INCONCLUSIVE);
                             qITest.AddTest(qITestRspTimeForAllPkt);
                         }
                     }
                     else
                     {
-                        qResMsg.UpdateTestResult(TestResult.Inconclusive);
+                        qResMsg.UpdateTestResult(TestResult.INCONCLUSIVE);
                         qResMsg.UpdateTestDesc("Tester unable to send ADT/5o data packet.");
                         qITest.AddTest(qResMsg);
                     }
                 }
                 else
                 {
-                    qPhase.UpdateTestResult(TestResult.Inconclusive);
+                    qPhase.UpdateTestResult(TestResult.INCONCLUSIVE);
                     qPhase.UpdateTestDesc("Tester unable to send ADT/5o data packet.");
                     qITest.AddTest(qPhase);
                 }
@@ -268,7 +268,7 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 // Any exception is only logged; sub-results already added stay in the report, and
                 // false is returned.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Console, testCase.TestId + "--> ValidateTest()" + ex.ToString());
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.CONSOLE, testCase.TestId + "--> ValidateTest()" + ex.ToString());
             }
 
             // Always false; the returned value never reflects the sub-results.

@@ -151,7 +151,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult qITResponseResults = new QITestResult("TD_8_4_33 : Verify ADT/6e response packets timing", 5);
                 // Filterout message and response window
                 QIPhaseControl qIphase_inactive_digital_ping = m_ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl,
-                                                                                                                      Phase_Type.POWER_TRANSFER, msgType: MsgType.VSN_102, -1, 
+                                                                                                                      Phase_Type.Power_Transfer_Phase, msgType: MsgType.VSN_102, -1, 
                                                                                                                       MsgDecodedEnum.VALIDATION_PASSED, false);
 
                 // A null phase means no validated ADT/6e packet was found in power transfer. In
@@ -160,7 +160,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     //for all continuous messages in the power transfer phase get the maximum phase
 
-                    qIphase_inactive_digital_ping = m_ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.POWER_TRANSFER, MsgType.VSN_102);
+                    qIphase_inactive_digital_ping = m_ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.Power_Transfer_Phase, MsgType.VSN_102);
 
                     // The power transfer result is added before the deeper checks. If anything
                     // below throws, this PASS stays in qITest.
@@ -180,7 +180,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         // verify insered packet sequence
                         List<MsgType> qIDefaultExpectedSequence = new List<MsgType>()
                         {
-                            MsgType.RPP_64561,
+                            MsgType.HexaDecimal_FC31,
                             MsgType.VSN_3,
                             MsgType.VSN_102, // ADT type 102
                         };

@@ -52,7 +52,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 // it must run before the operator prompts below.
                 ObjComm.StartTestCase_V_1_3
                     (
-                        (int)TeldeVio.Phase_Type.POWER_TRANSFER_PHASE,
+                        (int)TeldeVio.Phase_Type.Power_Transfer_Phase,
                         ct,
                         SectionID.PTX_ID_100,
                         true,
@@ -130,13 +130,13 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // This only confirms that a power transfer phase containing an ADT/7e packet
                 // exists; the phase that is analysed is fetched again on the next line.
-                QIPhaseControl ptx_AV_CPX_PowDetails = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.POWER_TRANSFER_PHASE, MsgType.DATA_ADT_7e);
+                QIPhaseControl ptx_AV_CPX_PowDetails = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, MsgType.ADT_76);
                 if (ptx_AV_CPX_PowDetails != null)
                 {
                     #region Build Hi-Resolution Test
                     // Replaces the located phase with the one holding the most messages of this
                     // type, so later indexing runs over that phase.
-                    ptx_AV_CPX_PowDetails = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.POWER_TRANSFER_PHASE, MsgType.DATA_ADT_7e);
+                    ptx_AV_CPX_PowDetails = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.Power_Transfer_Phase, MsgType.ADT_76);
 
 
                     //All sub_requirements are satisfied for TP_8_4_33_TEST_PTX/CPX/POW_S13_TIM_015
@@ -148,7 +148,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                     #region TR_1
                     /********************Get the Data Value messages*********************/
-                    QIMsg ptx_AV_CPX_POW_TR_msg = ObjComm.objhelper.GetExpectedPacketfromPhase(ptx_AV_CPX_PowDetails, MsgType.DATA_ADT_7e, 1);
+                    QIMsg ptx_AV_CPX_POW_TR_msg = ObjComm.objhelper.GetExpectedPacketfromPhase(ptx_AV_CPX_PowDetails, MsgType.ADT_76, 1);
                     if (ptx_AV_CPX_POW_TR_msg != null)
                     {
                         #region TestResult
@@ -159,7 +159,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                     ptx_AV_CPX_POW_TR_msg.dStartTime, ptx_AV_CPX_POW_TR_msg.dStopTime);
                         qITest.AddTest(temqItestres2);
 
-                        List<MsgType> msgs = new List<MsgType>() { MsgType.RP_0, MsgType.CE, MsgType.DATA_ADT_7e };
+                        List<MsgType> msgs = new List<MsgType>() { MsgType.ReceivedPower, MsgType.ControlError, MsgType.ADT_76 };
                         List<MsgType> sErrorDesc = null;
                         // Exactly five injected sequences are expected; each pass adds a fresh
                         // sequence result and a fresh response result.
@@ -228,7 +228,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         #region TR_5
                         // Collects every ADT/7e packet in the phase, not just the five matched
                         // sequences, so extra packets also count toward the response tally.
-                        List<QIMsg> lstRPMsgs = ptx_AV_CPX_PowDetails.qIMsgs.FindAll(x => x.msgType == MsgType.DATA_ADT_7e);
+                        List<QIMsg> lstRPMsgs = ptx_AV_CPX_PowDetails.qIMsgs.FindAll(x => x.msgType == MsgType.ADT_76);
                         List<QIMsg> lstRspMsgs = new List<QIMsg>();
                         foreach (var iterRPmsg in lstRPMsgs)
                         {
@@ -294,13 +294,13 @@ namespace QiDataModel.QITestCasesV_1_3
             List<StatusMessageElement> msges = new List<StatusMessageElement>();
 
 			//Msg 1----------
-            StatusMessageElement msg1 = new StatusMessageElement(TeldeVio.MsgType.CE, false, 1);
+            StatusMessageElement msg1 = new StatusMessageElement(TeldeVio.MsgType.ControlError, false, 1);
             msg1.strReceivedExpData = "Tester establishes Communication with BSUT.";
             msg1.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             msges.Add(msg1);
 
             //Msg 2----------
-            StatusMessageElement msg2 = new StatusMessageElement(TeldeVio.MsgType.DATA_ADT_7e, false, 2);
+            StatusMessageElement msg2 = new StatusMessageElement(TeldeVio.MsgType.ADT_76, false, 2);
             msg2.strReceivedExpData = "Tester sent ADT/7e data packet.";
             msg2.strNotreceivedExpData = "Tester yet to send ADT/7e data packet, please adjust the coil!";
             msges.Add(msg2);

@@ -49,7 +49,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 ObjComm.StartTestCase_V_1_3
                     (
-                        (int)TeldeVio.Phase_Type.POWER_TRANSFER_PHASE,
+                        (int)TeldeVio.Phase_Type.Power_Transfer_Phase,
                         ct,
                         SectionID.PTX_ID_100,
                         true,
@@ -125,12 +125,12 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // Presence check only; the phase is replaced below by the one holding the most
                 // ADT/7o messages.
-                QIPhaseControl ptx_AV_CPX_PowDetails = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.POWER_TRANSFER_PHASE, MsgType.DATA_ADT_7o);
+                QIPhaseControl ptx_AV_CPX_PowDetails = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, MsgType.ADT_7o);
 
                 if (ptx_AV_CPX_PowDetails != null)
                 {
                     #region Build Hi-Resolution Test
-                    ptx_AV_CPX_PowDetails = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.POWER_TRANSFER_PHASE, MsgType.DATA_ADT_7o);
+                    ptx_AV_CPX_PowDetails = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.Power_Transfer_Phase, MsgType.ADT_7o);
 
 
                     //All sub_requirements are satisfied for TP_8_4_33_TEST_PTX/CPX/POW_S13_TIM_016
@@ -144,7 +144,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     #region TR_1
                     /********************Get the Data Value messages*********************/
 
-                    QIMsg ptx_AV_CPX_POW_TR_msg = ObjComm.objhelper.GetExpectedPacketfromPhase(ptx_AV_CPX_PowDetails, MsgType.DATA_ADT_7o, 1);
+                    QIMsg ptx_AV_CPX_POW_TR_msg = ObjComm.objhelper.GetExpectedPacketfromPhase(ptx_AV_CPX_PowDetails, MsgType.ADT_7o, 1);
                     if (ptx_AV_CPX_POW_TR_msg != null)
                     {
                         #region TestResult
@@ -155,7 +155,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                     ptx_AV_CPX_POW_TR_msg.dStartTime, ptx_AV_CPX_POW_TR_msg.dStopTime);
                         qITest.AddTest(temqItestres2);
 
-                        List<MsgType> msgs = new List<MsgType>() { MsgType.RP_0, MsgType.CE, MsgType.DATA_ADT_7o };
+                        List<MsgType> msgs = new List<MsgType>() { MsgType.ReceivedPower, MsgType.ControlError, MsgType.ADT_7o };
                         List<MsgType> sErrorDesc = null;
                         // Five injections are expected, and every pass appends one sequence result
                         // and one response result.
@@ -220,7 +220,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         #region TR_5
                         // Gathers every ADT/7o packet in the phase and keeps only those that
                         // received a CRC-valid response.
-                        List<QIMsg> lstRPMsgs = ptx_AV_CPX_PowDetails.qIMsgs.FindAll(x => x.msgType == MsgType.DATA_ADT_7o);
+                        List<QIMsg> lstRPMsgs = ptx_AV_CPX_PowDetails.qIMsgs.FindAll(x => x.msgType == MsgType.ADT_7o);
                         List<QIMsg> lstRspMsgs = new List<QIMsg>();
                         foreach (var iterRPmsg in lstRPMsgs)
                         {
@@ -283,13 +283,13 @@ namespace QiDataModel.QITestCasesV_1_3
             List<StatusMessageElement> msges = new List<StatusMessageElement>();
 
             //Msg 1----------
-            StatusMessageElement msg1 = new StatusMessageElement(TeldeVio.MsgType.CE, false, 1);
+            StatusMessageElement msg1 = new StatusMessageElement(TeldeVio.MsgType.ControlError, false, 1);
             msg1.strReceivedExpData = "Tester establishes Communication with BSUT.";
             msg1.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             msges.Add(msg1);
 
             //Msg 2----------
-            StatusMessageElement msg2 = new StatusMessageElement(TeldeVio.MsgType.DATA_ADT_7o, false, 2);
+            StatusMessageElement msg2 = new StatusMessageElement(TeldeVio.MsgType.ADT_7o, false, 2);
             msg2.strReceivedExpData = "Tester sent ADT/7o data packet.";
             msg2.strNotreceivedExpData = "Tester yet to send ADT/7o data packet, please adjust the coil!";
             msges.Add(msg2);

@@ -69,7 +69,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // An empty list means ExecuteTestcase never ran its capture, so the case fails
                     // instead of validating nothing.
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Fail);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -86,17 +86,17 @@ namespace QiDataModel.QITestCasesV_1_3
                 QIPhaseControl Negotiationphase = null;
                 // The SRQ/en packet is looked for in the negotiation phase just before the first
                 // power transfer phase that holds a control error packet.
-                QIPhaseControl Powertransferphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer, 0, 0, MsgType.QI_CE);
+                QIPhaseControl Powertransferphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 0, MsgType.ControlError);
                 if (Powertransferphase != null)
                     Negotiationphase = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.NegoTiations, Powertransferphase.index);
                 else
-                    Negotiationphase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.NegoTiations, MsgType.QI_SRQ, 0, MsgDecodedEnum.enumData);
+                    Negotiationphase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.NegoTiations, MsgType.SpecificRequest, 0, MsgDecodedEnum.enumData);
                 if (Negotiationphase != null)
                 {
-                    QIMsg expectedpacket = ObjComm.objhelper.GetExpectedQIMessage(Negotiationphase.qIMsgs, MsgType.QI_SRQ, MsgDecodedEnum.enumData, 0);
+                    QIMsg expectedpacket = ObjComm.objhelper.GetExpectedQIMessage(Negotiationphase.qIMsgs, MsgType.SpecificRequest, MsgDecodedEnum.enumData, 0);
                     if (expectedpacket != null)
                     {
-                        QITest_QI_Power_transfer.UpdateTestResult(TestResult.Pass);
+                        QITest_QI_Power_transfer.UpdateTestResult(TestResult.PASS);
                         QITest_QI_Power_transfer.UpdateTestDesc("SRQ/en packet is observed at " + ModuleHelper.FormatTime(expectedpacket.dStartTime));
                         ModuleHelper.Map_TestResult_Index_Timing(QITest_QI_Power_transfer, expectedpacket.GlobalPktIndex, expectedpacket.dStartTime, expectedpacket.dStopTime);
                         double ActualTimeofresponse = 0;
@@ -111,9 +111,9 @@ namespace QiDataModel.QITestCasesV_1_3
                              // Both bounds are inclusive; a reply outside the window still counts
                              // as a response, so it gives a warning instead of a failure.
                              if (ActualTimeofresponse <= qIProtocolTimeParams.t_Response_max && ActualTimeofresponse >= qIProtocolTimeParams.t_Response_min)
-                                    QITest_QI_SRQ.UpdateTestResult(TestResult.Pass);
+                                    QITest_QI_SRQ.UpdateTestResult(TestResult.PASS);
                                   else
-                                    QITest_QI_SRQ.UpdateTestResult(TestResult.Warning);
+                                    QITest_QI_SRQ.UpdateTestResult(TestResult.WARNING);
 
                             QITest_QI_SRQ.UpdateTestDesc("Measured T_response for SRQ/en packet is " + ModuleHelper.FormatTime(ActualTimeofresponse));
                             QITest_QI_SRQ.UpdateTestDesc("Response observed for SRQ/en packet at " + ModuleHelper.FormatTime(expectedpacket.dStartTime) + " is " + Qi_response.msgType.ToString());
@@ -121,7 +121,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         }
                         else
                         {
-                            QITest_QI_SRQ.UpdateTestResult(TestResult.Fail);
+                            QITest_QI_SRQ.UpdateTestResult(TestResult.FAIL);
                             QITest_QI_SRQ.UpdateTestDesc("No response observed for SRQ/en packet at " + ModuleHelper.FormatTime(expectedpacket.dStartTime));
                         }
                         // The response step is added only when the SRQ/en packet was found, so
@@ -131,7 +131,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     }
                     else
                     {
-                        QITest_QI_Power_transfer.UpdateTestResult(TestResult.Fail);
+                        QITest_QI_Power_transfer.UpdateTestResult(TestResult.FAIL);
                         QITest_QI_Power_transfer.UpdateTestDesc("Tester unable to send SRQ/en packet.");
                     }
                     qITest.AddTest(QITest_QI_Power_transfer);
@@ -139,7 +139,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
                     QITest_QI_Power_transfer.UpdateTestDesc("Tester unable to send SRQ/en packet.");
-                    QITest_QI_Power_transfer.UpdateTestResult(TestResult.Fail);
+                    QITest_QI_Power_transfer.UpdateTestResult(TestResult.FAIL);
                     qITest.AddTest(QITest_QI_Power_transfer);
                 }
 
@@ -149,7 +149,7 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 // Any exception is only logged; the sub-results added before it remain in the
                 // report.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + "--> ValidateTest()" + exception);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + "--> ValidateTest()" + exception);
             }
 
 
@@ -162,7 +162,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> statusMessageElements = new List<StatusMessageElement>();
             // The run is considered complete once a single SRQ packet has been seen.
-            StatusMessageElement QiMsgd = new StatusMessageElement(MsgType.QI_SRQ, false, 1,MsgDecodedEnum.enuNACKsubTypeValue);
+            StatusMessageElement QiMsgd = new StatusMessageElement(MsgType.SpecificRequest, false, 1,MsgDecodedEnum.enuNACKsubTypeValue);
             QiMsgd.strReceivedExpData = "Tester sent SRQ/en data packet.";
             QiMsgd.strNotreceivedExpData = "Tester yet to send SRQ/en data packet, please adjust the coil!";
             statusMessageElements.Add(QiMsgd);

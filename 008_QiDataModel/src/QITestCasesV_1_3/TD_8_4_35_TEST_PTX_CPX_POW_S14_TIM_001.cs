@@ -61,7 +61,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 // Clears leftovers from the previous test case before the new loop is armed.
                 // Otherwise stale packets could be sent during this run.
                 ObjComm.objTester.ClearPrevTestCase();
-                ObjComm.objTester.LoopPacketwithTimer(true, ModeFieldValues.None, sendinPkts);
+                ObjComm.objTester.LoopPacketwithTimer(true, ModeFieldValues.NONE, sendinPkts);
                 
                 CoilType bsutcoiltype = CoilType._15W_BC;
                 //Start the test at B3.1
@@ -108,7 +108,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Fail);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc($"Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -135,11 +135,11 @@ namespace QiDataModel.QITestCasesV_1_3
                QITestResult tCMD_Response = new QITestResult($"TD_8_4_35 : Verify T_Response of NEGO packet", 3);
 
 
-                QIPhaseControl qIPhasePType_PT = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer);
+                QIPhaseControl qIPhasePType_PT = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase);
                 if (qIPhasePType_PT != null)
                 {
                     
-                    qIT.UpdateTestResult(TestResult.Pass);
+                    qIT.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(qIT);
 
                     // Messages strictly after the first Power Transfer message. If a later Detach
@@ -174,17 +174,17 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // start time. For example, with Detach at 12.0 s, a NEGO at 13.5 s
                                 // passes, while one at 13.0 s or 17.0 s fails.
                                 if (objrenegotiationpkt.dStartTime < objdetachcommand.dStartTime + 5 && objrenegotiationpkt.dStartTime > objdetachcommand.dStartTime + 1) //pkt < 5 sec and > 1 sec-- Pass
-                                    tCMD_PT.UpdateTestResult(TestResult.Pass);
+                                    tCMD_PT.UpdateTestResult(TestResult.PASS);
                                 else
-                                    tCMD_PT.UpdateTestResult(TestResult.Fail);
-                                tCMD_PT.UpdateTestDesc("NEGO packet is observed at " + ModuleHelper.FormatTime(objrenegotiationpkt.dStartTime, Units.seconds) + $" Limits[ {ModuleHelper.FormatTime(objdetachcommand.dStartTime + 1, Units.seconds)}~{ModuleHelper.FormatTime(objdetachcommand.dStartTime + 5, Units.seconds)} ]");
+                                    tCMD_PT.UpdateTestResult(TestResult.FAIL);
+                                tCMD_PT.UpdateTestDesc("NEGO packet is observed at " + ModuleHelper.FormatTime(objrenegotiationpkt.dStartTime, Units.SECONDS) + $" Limits[ {ModuleHelper.FormatTime(objdetachcommand.dStartTime + 1, Units.SECONDS)}~{ModuleHelper.FormatTime(objdetachcommand.dStartTime + 5, Units.SECONDS)} ]");
                                 //Map the results of product command.
                                 ModuleHelper.Map_TestResult_Index_Timing(tCMD_PT, objrenegotiationpkt.GlobalPktIndex, objrenegotiationpkt.dStartTime, objrenegotiationpkt.dStopTime);
                             }
                         }
                         else
                         {
-                            tCMD_PT.UpdateTestResult(TestResult.Fail);
+                            tCMD_PT.UpdateTestResult(TestResult.FAIL);
                             tCMD_PT.UpdateTestDesc("Tester unable to send NEGO packet .");
                         }
 
@@ -227,18 +227,18 @@ namespace QiDataModel.QITestCasesV_1_3
                                     // in the ADT test. A time outside them is marked Unknown
                                     // rather than Fail.
                                     if (nTResponse0 < qITP.t_Response_max && nTResponse0 > qITP.t_Response_min) //Pass
-                                        tCMD_Response.UpdateTestResult(TestResult.Pass);
+                                        tCMD_Response.UpdateTestResult(TestResult.PASS);
                                     else
-                                        tCMD_Response.UpdateTestResult(TestResult.Unknown);
+                                        tCMD_Response.UpdateTestResult(TestResult.UNKNOWN);
 
-                                    tCMD_Response.UpdateTestDesc("Measured T_response for NEGO packet is " + ModuleHelper.FormatTime(nTResponse0, Units.seconds) + " at " + ModuleHelper.FormatTime(qimsgres.dStartTime, Units.seconds));
+                                    tCMD_Response.UpdateTestDesc("Measured T_response for NEGO packet is " + ModuleHelper.FormatTime(nTResponse0, Units.SECONDS) + " at " + ModuleHelper.FormatTime(qimsgres.dStartTime, Units.SECONDS));
                                     //Map the results of NEGO
                                     ModuleHelper.Map_TestResult_Index_Timing(tCMD_Response, qimsgres.GlobalPktIndex, qimsgres.dStartTime, qimsgres.dStopTime);
                                 }
                                 else
                                 {
-                                    tCMD_Response.UpdateTestResult(TestResult.Fail);
-                                    tCMD_Response.UpdateTestDesc("Unable to measure Tresponse since no response is observed for NEGO packet at " + ModuleHelper.FormatTime(qIMsgs3[i].dStartTime, Units.seconds));
+                                    tCMD_Response.UpdateTestResult(TestResult.FAIL);
+                                    tCMD_Response.UpdateTestDesc("Unable to measure Tresponse since no response is observed for NEGO packet at " + ModuleHelper.FormatTime(qIMsgs3[i].dStartTime, Units.SECONDS));
                                 }
                                 qITest.AddTest(tCMD_Response);
                             }
@@ -247,28 +247,28 @@ namespace QiDataModel.QITestCasesV_1_3
                         {
                             // A single Fail entry stands in for all five per-packet response
                             // checks.
-                            tCMD_Response.UpdateTestResult(TestResult.Fail);
+                            tCMD_Response.UpdateTestResult(TestResult.FAIL);
                             tCMD_Response.UpdateTestDesc("Tester unable to send atleast 5 NEGO packets.");
                             qITest.AddTest(tCMD_Response);// Updating the test results to base test
                         }
                     }
                     else
                     {
-                        qIT.UpdateTestResult(TestResult.Fail);
+                        qIT.UpdateTestResult(TestResult.FAIL);
                         qIT.UpdateTestDesc("BSUT could not enter into Renegotiation Phase.");
                         qITest.AddTest(qIT);
                     }
                 }
                 else
                 {
-                    qIT.UpdateTestResult(TestResult.Fail);
+                    qIT.UpdateTestResult(TestResult.FAIL);
                     qIT.UpdateTestDesc("BSUT could not enter into Power Transfer Phase.");
                     qITest.AddTest(qIT);
                 }
             }
             catch (Exception exp)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Debug, testCase.TestId + "--> ValidateTest()" + exp);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.DEBUG, testCase.TestId + "--> ValidateTest()" + exp);
             }
 
             return pass;

@@ -57,7 +57,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 lstTesterMsg.Add(pkt);
                 // Clears the previous test's tester message before the NEGO loop starts.
                 ObjComm.objTester.ClearPrevTestCase();
-                ObjComm.objTester.LoopPacketwithTimer(true, ModeFieldValues.MODE0, lstTesterMsg);
+                ObjComm.objTester.LoopPacketwithTimer(true, ModeFieldValues._0, lstTesterMsg);
                 #endregion
                 #region Step 2 - Start Tx with PRU Coil Z1 and Wait For BSUT To Send SS0 PING,IDEN,CONF
                 CoilType PTxType = CoilType.PTx_COIL1;
@@ -89,7 +89,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     boolRetVal = ValidateTest(testCase.TestResultObject, qIvalidationhelpers[0]);
                     testCase.TestResultObject.UpdateTestResult(testCase.TestResultObject.TestResult);
                 }
-                else { testCase.TestResultObject.UpdateTestResult(TestResult.FAILED); testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run"); }
+                else { testCase.TestResultObject.UpdateTestResult(TestResult.FAIL); testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run"); }
             }
             return boolRetVal;
         }
@@ -102,10 +102,10 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult respID = new QITestResult("TD_8_4_36 : Verify Response of NEGO packet", 3);
                 // Called without a phase type or range, unlike the DSR tests; the phase it returns
                 // is treated as power transfer.
-                QIPhaseControl qIPhase_PT = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer);
+                QIPhaseControl qIPhase_PT = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase);
                 if (qIPhase_PT != null)
                 {
-                    qiPhase_PT.UpdateTestResult(TestResult.PASSED);
+                    qiPhase_PT.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(qiPhase_PT);
                     //Get Min-Packes from Power Transfer phase
                     List<QIMsg> qiMsgs_Rnd_1 = qIvalidationhelper.qIMsgs.FindAll(x => x.dStartTime > qIPhase_PT.qIMsgs.First().dStartTime);
@@ -135,16 +135,16 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // Strict window after the CED start: with CED at 100, NEGO must
                                 // start between 101 and 105, with both ends excluded.
                                 if (((qimsg_rn1.dStartTime < qiRenego_rn1.dStartTime + 5) && (qimsg_rn1.dStartTime > qiRenego_rn1.dStartTime + 1)))
-                                    packetID.UpdateTestResult(TestResult.PASSED);
+                                    packetID.UpdateTestResult(TestResult.PASS);
                                 else
-                                    packetID.UpdateTestResult(TestResult.FAILED);
-                                packetID.UpdateTestDesc("NEGO packet is observed at " + ModuleHelper.FormatTime(qimsg_rn1.dStartTime, Units.ms) + " Limits[ " + ModuleHelper.FormatTime(qiRenego_rn1.dStartTime + 1, Units.ms) + "~" + ModuleHelper.FormatTime(qiRenego_rn1.dStartTime + 5, Units.ms) + " ]");
+                                    packetID.UpdateTestResult(TestResult.FAIL);
+                                packetID.UpdateTestDesc("NEGO packet is observed at " + ModuleHelper.FormatTime(qimsg_rn1.dStartTime, Units.MS) + " Limits[ " + ModuleHelper.FormatTime(qiRenego_rn1.dStartTime + 1, Units.MS) + "~" + ModuleHelper.FormatTime(qiRenego_rn1.dStartTime + 5, Units.MS) + " ]");
                                 ModuleHelper.Map_TestResult_Index_Timing(packetID, qimsg_rn1.GlobalPktIndex, qimsg_rn1.dStartTime, qimsg_rn1.dStopTime);
                             }
                         }
                         else
                         {
-                            packetID.UpdateTestResult(TestResult.FAILED);
+                            packetID.UpdateTestResult(TestResult.FAIL);
                             packetID.UpdateTestDesc("Tester unable to send NEGO packet .");
                         }
                         List<QIMsg> qiMsgs_RN1 = null;
@@ -176,20 +176,20 @@ namespace QiDataModel.QITestCasesV_1_3
                                 {
                                     // Only a renegotiate or an end power passes; any other reply,
                                     // including an ACK, fails.
-                                    if (qimsg?.msgType == MsgType.RENEG || qimsg?.msgType == MsgType.END_POWER_TRANSFER)
-                                        respID.UpdateTestResult(TestResult.PASSED);
+                                    if (qimsg?.msgType == MsgType.NEGO || qimsg?.msgType == MsgType.EndPowerTransfer)
+                                        respID.UpdateTestResult(TestResult.PASS);
                                     else
                                         respID.UpdateTestResult(TestResult.FAIL);
-                                    respID.UpdateTestDesc("Response generated for NEGO data packet is " + qimsg.msgType.ToString() + " at " + ModuleHelper.FormatTime(qimsg.dStartTime, Units.ms));
+                                    respID.UpdateTestDesc("Response generated for NEGO data packet is " + qimsg.msgType.ToString() + " at " + ModuleHelper.FormatTime(qimsg.dStartTime, Units.MS));
                                     ModuleHelper.Map_TestResult_Index_Timing(respID, qimsg.GlobalPktIndex, qimsg.dStartTime, qimsg.dStopTime);
                                 }
-                                else { respID.UpdateTestResult(TestResult.FAILED); respID.UpdateTestDesc("No response is generated for NEGO data packet at " + ModuleHelper.FormatTime(Rn1qimsg[iD].dStartTime, Units.ms)); }
+                                else { respID.UpdateTestResult(TestResult.FAIL); respID.UpdateTestDesc("No response is generated for NEGO data packet at " + ModuleHelper.FormatTime(Rn1qimsg[iD].dStartTime, Units.MS)); }
                                 qITest.AddTest(respID);
                             }
                         }
                         else
                         {
-                            respID.UpdateTestResult(TestResult.FAILED);
+                            respID.UpdateTestResult(TestResult.FAIL);
                             respID.UpdateTestDesc("Tester unable to send atleast 5 NEGO packets.");
                             qITest.AddTest(respID);
                         }
@@ -198,7 +198,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     {
                         // A missing Nego phase is written on the power transfer entry, which was
                         // already added as passed, so the same object is added a second time.
-                        qiPhase_PT.UpdateTestResult(TestResult.FAILED);
+                        qiPhase_PT.UpdateTestResult(TestResult.FAIL);
                         qiPhase_PT.UpdateTestDesc("BSUT could not enter into Renegotiation Phase.");
                         qITest.AddTest(qiPhase_PT);
                     }
@@ -206,7 +206,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    qiPhase_PT.UpdateTestResult(TestResult.FAILED);
+                    qiPhase_PT.UpdateTestResult(TestResult.FAIL);
                     qiPhase_PT.UpdateTestDesc("BSUT could not enter into Power Transfer Phase.");
                     qITest.AddTest(qiPhase_PT);
                 }

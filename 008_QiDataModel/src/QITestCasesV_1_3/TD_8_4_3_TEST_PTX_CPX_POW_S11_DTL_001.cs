@@ -64,7 +64,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // The primary coil gets the load-modulation command first, then after 500 ms the
                 // test coil is placed.
-                ObjComm.Pol_UserInteractions(TestAction.Cmd_Fod_Load_Mod, CoilType.Primary, true);
+                ObjComm.Pol_UserInteractions(TestAction.Cmd_Fod_Load_Mod, CoilType.PRIMARY, true);
                 ObjComm.WaitFor(500);
                 ObjComm.Pol_UserInteractions(TestAction.Place_Coil, testeCoil, true);
 
@@ -119,24 +119,24 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                       // Checks for an ADC whose code digit is 0 in the power transfer phase; only
                       // then are the sequence checks run.
-                      QIPhaseControl ObjPhase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, MsgType.ADC, 0, MsgDecodedEnum.ADC_Code_Digit);
+                      QIPhaseControl ObjPhase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, MsgType.AuxiliaryDataControl, 0, MsgDecodedEnum.ADC_Code_Digit);
                     if (ObjPhase != null)
                     {
                         // Later searches use the power transfer phase that holds the most ADC
                         // messages.
-                        ObjPhase = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.Power_Transfer_Phase, MsgType.ADC);
+                        ObjPhase = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.Power_Transfer_Phase, MsgType.AuxiliaryDataControl);
                         _test1.UpdateTestResult(TestResult.PASS);
                         qITest.AddTest(_test1);
 
-                        QIMsg tp = ObjComm.objhelper.GetExpectedPacketfromPhase(ObjPhase, MsgType.ADC, 1);
+                        QIMsg tp = ObjComm.objhelper.GetExpectedPacketfromPhase(ObjPhase, MsgType.AuxiliaryDataControl, 1);
                         if (tp != null)
                         {
                             _test2.UpdateTestResult(TestResult.PASS);
-                            _test2.UpdateTestDesc("Tester sent ADC/end packet at " + ModuleHelper.FormatTime(tp.dStartTime, Units.Millisec));
+                            _test2.UpdateTestDesc("Tester sent ADC/end packet at " + ModuleHelper.FormatTime(tp.dStartTime, Units.MILLI_SEC));
                             ModuleHelper.Map_TestResult_Index_Timing(_test2, tp.GlobalPktIndex, tp.dStartTime, tp.dStopTime);
                             qITest.AddTest(_test2);
 
-                            List<MsgType> iexp = new List<MsgType>() { MsgType.RPx, MsgType.CE, MsgType.ADC };
+                            List<MsgType> iexp = new List<MsgType>() { MsgType.RPx, MsgType.ControlError, MsgType.AuxiliaryDataControl };
                             List<MsgType> iAct;
                             // Four sequences are checked; every pass adds one sequence result and
                             // one response result.
@@ -177,7 +177,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                     // ADC/end is confirmed by a code digit of 0; any other value,
                                     // or none at all, goes to review. This overrides the RP result
                                     // above.
-                                    if (T1QIMsgList[2].msgType == MsgType.ADC)
+                                    if (T1QIMsgList[2].msgType == MsgType.AuxiliaryDataControl)
                                     {
                                         QIMsgElement tpp = ObjComm.objhelper.GetQIdecodedElement(T1QIMsgList[2].iMsgElements, MsgDecodedEnum.ADC_Code_Digit);
 
@@ -215,7 +215,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                             T1QIMsgList[2].GlobalPktIndex, T1QIMsgList.First().dStartTime, T1QIMsgList.First().dStopTime);
                                     }
 
-                                    QIMsg tpp2 = T1QIMsgList.Find(x => x.msgType == MsgType.ADC);
+                                    QIMsg tpp2 = T1QIMsgList.Find(x => x.msgType == MsgType.AuxiliaryDataControl);
                                     if (tpp2 != null)
                                     {
                                         QIMsg tpp3 = ObjComm.objhelper.GetQImessageResponse(ObjPhase.qIMsgs, tpp2);
@@ -274,7 +274,7 @@ namespace QiDataModel.QITestCasesV_1_3
             catch (Exception ex)
             {
                 // Errors are only logged, and the results added before the error are kept.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + "--> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + "--> ValidateTest()" + ex);
 
             }
             // Always false; the results are held in qITest.
@@ -286,14 +286,14 @@ namespace QiDataModel.QITestCasesV_1_3
         {
 
             List<StatusMessageElement> listMessageElement = new List<StatusMessageElement>();
-            StatusMessageElement tp = new StatusMessageElement(MsgType.CE, false, 1);
+            StatusMessageElement tp = new StatusMessageElement(MsgType.ControlError, false, 1);
             tp.strReceivedExpData = "Tester establishes Communication with BSUT.";
             tp.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             listMessageElement.Add(tp);
 
             // The trailing 0 makes the status step wait for an ADC whose code digit is 0, not just
             // any ADC packet.
-            StatusMessageElement tp2 = new StatusMessageElement(MsgType.ADC, false, 2, MsgDecodedEnum.ADC_Code_Digit,0);
+            StatusMessageElement tp2 = new StatusMessageElement(MsgType.AuxiliaryDataControl, false, 2, MsgDecodedEnum.ADC_Code_Digit,0);
             tp2.strReceivedExpData = "Tester sent ADC/end data packet.";
             tp2.strNotreceivedExpData = "Tester yet to send ADC/end, please adjust the coil!";
             listMessageElement.Add(tp2);

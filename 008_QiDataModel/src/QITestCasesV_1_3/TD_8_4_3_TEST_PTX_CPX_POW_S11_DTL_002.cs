@@ -95,7 +95,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // This failure is written during execution and no capture is added, which
                     // ValidateTest relies on to keep it.
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Fail);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Testcase is not supported for EPP5 without Authentication support.");
                 }
             }
@@ -117,9 +117,9 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // Keeps a pass already on record when nothing was captured; otherwise
                     // overwrites with a capture failure, replacing the not-supported text as well.
-                    if (testCase.TestResultObject.TestResult != TestResult.Pass)
+                    if (testCase.TestResultObject.TestResult != TestResult.PASS)
                     {
-                        testCase.TestResultObject.UpdateTestResult(TestResult.Fail);
+                        testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                         testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                     }
                 }
@@ -143,13 +143,13 @@ namespace QiDataModel.QITestCasesV_1_3
                 if (PTxQIPhase != null)
                 {
                     PTxQIPhase = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.Power_Transfer_Phase, MsgType.Authentication);
-                    testResult1.UpdateTestResult(TestResult.Pass);
+                    testResult1.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(testResult1);
                     QIMsg authPkt = ObjComm.objhelper.GetExpectedPacketfromPhase(PTxQIPhase, MsgType.Authentication, 1);
                     if (authPkt != null)
                     {
-                        testResult2.UpdateTestResult(TestResult.Pass);
-                        testResult2.UpdateTestDesc("Tester sent ADC/auth packet at " + ModuleHelper.FormatTime(authPkt.dStartTime, Units.mS));
+                        testResult2.UpdateTestResult(TestResult.PASS);
+                        testResult2.UpdateTestDesc("Tester sent ADC/auth packet at " + ModuleHelper.FormatTime(authPkt.dStartTime, Units.MS));
                         ModuleHelper.Map_TestResult_Index_Timing(testResult2, authPkt.GlobalPktIndex, authPkt.dStartTime, authPkt.dStopTime);
                         qITest.AddTest(testResult2);
                         List<MsgType> sequence = new List<MsgType> { MsgType.SuccessfulPowerTransferlimits, MsgType.ControlError, MsgType.Authentication };
@@ -172,14 +172,14 @@ namespace QiDataModel.QITestCasesV_1_3
                                     ModuleHelper.Map_TestResult_Index_Timing(testResult3, seqmsg[0].GlobalPktIndex, seqmsg[0].dStartTime, seqmsg[0].dStopTime);
                                     if (decElement.ParamValue == 0)
                                     {
-                                        testResult3.UpdateTestResult(TestResult.Pass);
-                                        testResult3.UpdateTestDesc("Tester sent RP/0 in the sequence, at " + ModuleHelper.FormatTime(seqmsg.First().dStartTime, Units.mS));
+                                        testResult3.UpdateTestResult(TestResult.PASS);
+                                        testResult3.UpdateTestDesc("Tester sent RP/0 in the sequence, at " + ModuleHelper.FormatTime(seqmsg.First().dStartTime, Units.MS));
                                     }
 
                                     else
                                     {
-                                        testResult3.UpdateTestResult(TestResult.Fail);
-                                        testResult3.UpdateTestDesc("Tester sent RP/" + decElement.DecodedVal.ToString() + " in the sequence, at " + ModuleHelper.FormatTime(seqmsg.First().dStartTime, Units.mS));
+                                        testResult3.UpdateTestResult(TestResult.FAIL);
+                                        testResult3.UpdateTestDesc("Tester sent RP/" + decElement.DecodedVal.ToString() + " in the sequence, at " + ModuleHelper.FormatTime(seqmsg.First().dStartTime, Units.MS));
                                     }
                                 }
                                 // Index 2 is safe because the count was just checked equal to the
@@ -192,24 +192,24 @@ namespace QiDataModel.QITestCasesV_1_3
                                     // instead of throwing.
                                     if (decElement?.ParamValue == 2)
                                     {
-                                        testResult3.UpdateTestResult(TestResult.Pass);
-                                        testResult3.UpdateTestDesc("Tester sent ADC/auth in the sequence, at " + ModuleHelper.FormatTime(seqmsg[2].dStartTime, Units.mS));
+                                        testResult3.UpdateTestResult(TestResult.PASS);
+                                        testResult3.UpdateTestDesc("Tester sent ADC/auth in the sequence, at " + ModuleHelper.FormatTime(seqmsg[2].dStartTime, Units.MS));
                                     }
                                     else
                                     {
-                                        testResult3.UpdateTestResult(TestResult.Fail);
-                                        testResult3.UpdateTestDesc("Tester unable to send ADC/auth in the sequence, at " + ModuleHelper.FormatTime(seqmsg[2].dStartTime, Units.mS));
+                                        testResult3.UpdateTestResult(TestResult.FAIL);
+                                        testResult3.UpdateTestDesc("Tester unable to send ADC/auth in the sequence, at " + ModuleHelper.FormatTime(seqmsg[2].dStartTime, Units.MS));
                                     }
                                 }
                                 if (identifiedSeq.Count > 1)
                                 {
-                                    testResult3.UpdateTestResult(TestResult.Fail);
+                                    testResult3.UpdateTestResult(TestResult.FAIL);
                                     testResult3.UpdateTestDesc("Tester failed to send the sequence of packets i.e, RP/0 CE ADC/auth");
                                 }
                                 else
                                 {
-                                    testResult3.UpdateTestResult(TestResult.Pass);
-                                    testResult3.UpdateTestDesc("Tester sent the sequence of packets i.e, RP/0 CE ADC/auth at " + ModuleHelper.FormatTime(seqmsg.First().dStartTime, Units.mS));
+                                    testResult3.UpdateTestResult(TestResult.PASS);
+                                    testResult3.UpdateTestDesc("Tester sent the sequence of packets i.e, RP/0 CE ADC/auth at " + ModuleHelper.FormatTime(seqmsg.First().dStartTime, Units.MS));
                                     ModuleHelper.Map_TestResult_Index_Timing(testResult3, seqmsg.First().GlobalPktIndex, seqmsg.First().dStartTime, seqmsg.First().dStopTime);
                                 }
 
@@ -222,24 +222,24 @@ namespace QiDataModel.QITestCasesV_1_3
                                         // A contract violation or EndPowerTransfer passes; any
                                         // other response is NA, never unset.
                                         if (response.msgType == MsgType.PowerTransferContractviolation || response.msgType == MsgType.EndPowerTransfer)
-                                            testResult4.UpdateTestResult(TestResult.Pass);
+                                            testResult4.UpdateTestResult(TestResult.PASS);
                                         else
                                             testResult4.UpdateTestResult(TestResult.NA);
-                                        testResult4.UpdateTestDesc("BSUT generated " + response.msgType.ToString() + " response for ADC/auth packet at " + ModuleHelper.FormatTime(response.dStartTime, Units.mS));
+                                        testResult4.UpdateTestDesc("BSUT generated " + response.msgType.ToString() + " response for ADC/auth packet at " + ModuleHelper.FormatTime(response.dStartTime, Units.MS));
                                         ModuleHelper.Map_TestResult_Index_Timing(testResult4, response.GlobalPktIndex, response.dStartTime, response.dStopTime);
                                     }
                                     else
                                     {
-                                        testResult4.UpdateTestResult(TestResult.Fail);
-                                        testResult4.UpdateTestDesc("No Response is observed for ADC/auth packet at " + ModuleHelper.FormatTime(authfrom7o.dStartTime, Units.mS));
+                                        testResult4.UpdateTestResult(TestResult.FAIL);
+                                        testResult4.UpdateTestDesc("No Response is observed for ADC/auth packet at " + ModuleHelper.FormatTime(authfrom7o.dStartTime, Units.MS));
                                     }
                                 }
                             }
                             else
                             {
-                                testResult3.UpdateTestResult(TestResult.Fail);
+                                testResult3.UpdateTestResult(TestResult.FAIL);
                                 testResult3.UpdateTestDesc("Tester failed to send the sequence of packets i.e, RP/0 CE ADC/auth for " + ModuleHelper.nthDescription(nboolsequence + 1) + " time.");
-                                testResult4.UpdateTestResult(TestResult.Fail);
+                                testResult4.UpdateTestResult(TestResult.FAIL);
                             }
                             qITest.AddTest(testResult3);
                             qITest.AddTest(testResult4);
@@ -247,21 +247,21 @@ namespace QiDataModel.QITestCasesV_1_3
                     }
                     else
                     {
-                        testResult2.UpdateTestResult(TestResult.Fail);
+                        testResult2.UpdateTestResult(TestResult.FAIL);
                         testResult2.UpdateTestDesc("Tester unable to send ADC/auth data packet.");
                         qITest.AddTest(testResult2);
                     }
                 }
                 else
                 {
-                    testResult1.UpdateTestResult(TestResult.Fail);
+                    testResult1.UpdateTestResult(TestResult.FAIL);
                     testResult1.UpdateTestDesc("Tester unable to send ADC/auth data packet.");
                     qITest.AddTest(testResult1);
                 }
             }
             catch (System.Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + "--> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + "--> ValidateTest()" + ex);
             }
             return retval;
         }

@@ -115,7 +115,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         // Records the fail directly. qIvalidationhelpers stays empty, so
                         // ValidateTest leaves an existing non-pass result unchanged, or marks it
                         // failed if it was not already QI_PASS.
-                        testCase.TestResultObject.UpdateTestResult(TestResult.QI_FAIL);
+                        testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                         testCase.TestResultObject.UpdateTestDesc("Testcase is not supported for EPP5 with Authentication support.");
                     }
               
@@ -136,9 +136,9 @@ namespace QiDataModel.QITestCasesV_1_3
                     _result = ValidateTest(testCase.TestResultObject, qIvalidationhelpers[0]);
                     testCase.TestResultObject.UpdateTestResult(testCase.TestResultObject.TestResult);
                 }
-                else if (testCase.TestResultObject.TestResult != TestResult.QI_PASS)
+                else if (testCase.TestResultObject.TestResult != TestResult.PASS)
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.QI_FAIL);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -163,22 +163,22 @@ namespace QiDataModel.QITestCasesV_1_3
                 // The phase must contain a CoilTuningRequest whose RequestModelID decodes to 2.
                 // That value marks the auth request, and the same value is checked again in the
                 // sequence below.
-                Phase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer, MsgType.CoilTuningRequest, 2, MsgDecodedEnum.RequestModelID);
+                Phase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, MsgType.CoilTuningRequest, 2, MsgDecodedEnum.RequestModelID);
                 if (Phase != null)
                 {
 
                     // Replaces the matched phase with the Power Transfer phase that has the most
                     // CoilTuningRequest messages. All later searches run on that phase.
-                    Phase = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.Power_Transfer, MsgType.CoilTuningRequest);
-                    qITestResult.UpdateTestResult(TestResult.QI_PASS);
+                    Phase = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.Power_Transfer_Phase, MsgType.CoilTuningRequest);
+                    qITestResult.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(qITestResult);
 
                     // ADC/auth Packet
                     QIMsg _expectedMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(Phase, MsgType.CoilTuningRequest, 1);
                     if (_expectedMsg != null)
                     {
-                        qITest2.UpdateTestResult(TestResult.QI_PASS);
-                        qITest2.UpdateTestDesc("Tester sent ADC/auth packet at " + ModuleHelper.FormatTime(_expectedMsg.dStartTime, Units.MilliSec));
+                        qITest2.UpdateTestResult(TestResult.PASS);
+                        qITest2.UpdateTestDesc("Tester sent ADC/auth packet at " + ModuleHelper.FormatTime(_expectedMsg.dStartTime, Units.MILLI_SEC));
                         ModuleHelper.Map_TestResult_Index_Timing(qITest2, _expectedMsg.GlobalPktIndex, _expectedMsg.dStartTime, _expectedMsg.dStopTime);
                         qITest.AddTest(qITest2);
                         // sent more than one time //
@@ -211,13 +211,13 @@ namespace QiDataModel.QITestCasesV_1_3
                                     // packet. Any other value fails and reports the decoded value.
                                     if (res.ParamValue == 0)
                                     {
-                                        qITest3.UpdateTestResult(TestResult.QI_PASS);
-                                        qITest3.UpdateTestDesc("Tester sent RP/0 in the sequence, at " + ModuleHelper.FormatTime(lst_qimsg.First().dStartTime, Units.MilliSec));
+                                        qITest3.UpdateTestResult(TestResult.PASS);
+                                        qITest3.UpdateTestDesc("Tester sent RP/0 in the sequence, at " + ModuleHelper.FormatTime(lst_qimsg.First().dStartTime, Units.MILLI_SEC));
                                     }
                                     else
                                     {
-                                        qITest3.UpdateTestResult(TestResult.QI_FAIL);
-                                        qITest3.UpdateTestDesc("Tester sent RP/" + res.DecodedVal.ToString() + " in the sequence, at " + ModuleHelper.FormatTime(lst_qimsg.First().dStartTime, Units.MilliSec));
+                                        qITest3.UpdateTestResult(TestResult.FAIL);
+                                        qITest3.UpdateTestDesc("Tester sent RP/" + res.DecodedVal.ToString() + " in the sequence, at " + ModuleHelper.FormatTime(lst_qimsg.First().dStartTime, Units.MILLI_SEC));
                                     }
                                 }
                                 if (lst_qimsg[2].msgType == MsgType.CoilTuningRequest)
@@ -229,13 +229,13 @@ namespace QiDataModel.QITestCasesV_1_3
                                     // wins.
                                     if (res != null && res.ParamValue == 2)
                                     {
-                                        qITest3.UpdateTestResult(TestResult.QI_PASS);
-                                        qITest3.UpdateTestDesc("Tester sent ADC/auth in the sequence, at " + ModuleHelper.FormatTime(lst_qimsg[2].dStartTime, Units.MilliSec));
+                                        qITest3.UpdateTestResult(TestResult.PASS);
+                                        qITest3.UpdateTestDesc("Tester sent ADC/auth in the sequence, at " + ModuleHelper.FormatTime(lst_qimsg[2].dStartTime, Units.MILLI_SEC));
                                     }
                                     else
                                     {
-                                        qITest3.UpdateTestResult(TestResult.QI_FAIL);
-                                        qITest3.UpdateTestDesc("Tester unable to send ADC/auth in the sequence, at " + ModuleHelper.FormatTime(lst_qimsg[2].dStartTime, Units.MilliSec));
+                                        qITest3.UpdateTestResult(TestResult.FAIL);
+                                        qITest3.UpdateTestDesc("Tester unable to send ADC/auth in the sequence, at " + ModuleHelper.FormatTime(lst_qimsg[2].dStartTime, Units.MILLI_SEC));
                                     }
                                 }
 
@@ -244,13 +244,13 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // passes it.
                                 if (lst_qimsg2.Count > 1)
                                 {
-                                    qITest3.UpdateTestResult(TestResult.QI_FAIL);
+                                    qITest3.UpdateTestResult(TestResult.FAIL);
                                     qITest3.UpdateTestDesc("Tester failed to send the sequence of packets i.e, RP/0 CE ADC/auth");
                                 }
                                 else
                                 {
-                                    qITest3.UpdateTestResult(TestResult.QI_PASS);
-                                    qITest3.UpdateTestDesc("Tester sent the sequence of packets i.e, RP/0 CE ADC/auth at " + ModuleHelper.FormatTime(lst_qimsg.First().dStartTime, Units.MilliSec));
+                                    qITest3.UpdateTestResult(TestResult.PASS);
+                                    qITest3.UpdateTestDesc("Tester sent the sequence of packets i.e, RP/0 CE ADC/auth at " + ModuleHelper.FormatTime(lst_qimsg.First().dStartTime, Units.MILLI_SEC));
                                     ModuleHelper.Map_TestResult_Index_Timing(qITest3, lst_qimsg.First().GlobalPktIndex, lst_qimsg.First().dStartTime, lst_qimsg.First().dStopTime);
                                 }
 
@@ -264,26 +264,26 @@ namespace QiDataModel.QITestCasesV_1_3
                                         // decoded type gives QI_ERROR rather than QI_FAIL.
                                         if (bb.msgType == MsgType.AdditionalDataConfirm || bb.msgType == MsgType.Unknown)
                                         {
-                                            qITest4.UpdateTestResult(TestResult.QI_PASS);
+                                            qITest4.UpdateTestResult(TestResult.PASS);
                                         }
                                         else
                                             qITest4.UpdateTestResult(TestResult.QI_ERROR);
-                                        qITest4.UpdateTestDesc("BSUT generated " + bb.msgType.ToString() + " response for ADC/auth packet at " + ModuleHelper.FormatTime(bb.dStartTime, Units.MilliSec));
+                                        qITest4.UpdateTestDesc("BSUT generated " + bb.msgType.ToString() + " response for ADC/auth packet at " + ModuleHelper.FormatTime(bb.dStartTime, Units.MILLI_SEC));
                                         ModuleHelper.Map_TestResult_Index_Timing(qITest4, bb.GlobalPktIndex, bb.dStartTime, bb.dStopTime);
                                     }
                                     else
                                     {
-                                        qITest4.UpdateTestResult(TestResult.QI_FAIL);
-                                        qITest4.UpdateTestDesc("No Response is observed for ADC/auth packet at " + ModuleHelper.FormatTime(aa.dStartTime, Units.MilliSec));
+                                        qITest4.UpdateTestResult(TestResult.FAIL);
+                                        qITest4.UpdateTestDesc("No Response is observed for ADC/auth packet at " + ModuleHelper.FormatTime(aa.dStartTime, Units.MILLI_SEC));
                                     }
                                 }
 
                             }
                             else
                             {
-                                qITest3.UpdateTestResult(TestResult.QI_FAIL);
+                                qITest3.UpdateTestResult(TestResult.FAIL);
                                 qITest3.UpdateTestDesc("Tester failed to send the sequence of packets i.e, RP/0 CE ADC/auth for " + ModuleHelper.nthDescription(j + 1) + " time.");
-                                qITest4.UpdateTestResult(TestResult.QI_FAIL);
+                                qITest4.UpdateTestResult(TestResult.FAIL);
                             }
                             qITest.AddTest(qITest3);
                             qITest.AddTest(qITest4);
@@ -291,14 +291,14 @@ namespace QiDataModel.QITestCasesV_1_3
                     }
                     else
                     {
-                        qITest2.UpdateTestResult(TestResult.QI_FAIL);
+                        qITest2.UpdateTestResult(TestResult.FAIL);
                         qITest2.UpdateTestDesc("Tester unable to send ADC/auth data packet.");
                         qITest.AddTest(qITest2);
                     }
                 }
                 else
                 {
-                    qITestResult.UpdateTestResult(TestResult.QI_FAIL);
+                    qITestResult.UpdateTestResult(TestResult.FAIL);
                     qITestResult.UpdateTestDesc("Tester unable to send ADC/auth data packet.");
                     qITest.AddTest(qITestResult);
                 }
@@ -306,7 +306,7 @@ namespace QiDataModel.QITestCasesV_1_3
             }
             catch (Exception Ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + "--> ValidateTest()" + Ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + "--> ValidateTest()" + Ex);
             }
             return _bReturn;
         }

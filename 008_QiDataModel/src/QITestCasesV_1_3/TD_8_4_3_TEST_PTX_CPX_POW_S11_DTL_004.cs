@@ -103,7 +103,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.QI_FAIL);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -122,22 +122,22 @@ namespace QiDataModel.QITestCasesV_1_3
                 QIPhaseControl Phase;
                 // Value 5 marks the reset request. It must match the check inside the sequence
                 // loop and the one in AddStatusMsgs.
-                Phase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer, MsgType.CoilTuningRequest, 5, MsgDecodedEnum.RequestModelID);
+                Phase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, MsgType.CoilTuningRequest, 5, MsgDecodedEnum.RequestModelID);
                 if (Phase != null)
                 {
 
                     // Grading uses the Power Transfer phase with the most CoilTuningRequest
                     // messages, not necessarily the phase matched above.
-                    Phase = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.Power_Transfer, MsgType.CoilTuningRequest);
-                    qITestResult.UpdateTestResult(TestResult.QI_PASS);
+                    Phase = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.Power_Transfer_Phase, MsgType.CoilTuningRequest);
+                    qITestResult.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(qITestResult);
 
                     // ADC/rst Packet
                     QIMsg _expectedMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(Phase, MsgType.CoilTuningRequest, 1);
                     if (_expectedMsg != null)
                     {
-                        qITest2.UpdateTestResult(TestResult.QI_PASS);
-                        qITest2.UpdateTestDesc("Tester sent ADC/rst packet at " + ModuleHelper.FormatTime(_expectedMsg.dStartTime, Units.MilliSec));
+                        qITest2.UpdateTestResult(TestResult.PASS);
+                        qITest2.UpdateTestDesc("Tester sent ADC/rst packet at " + ModuleHelper.FormatTime(_expectedMsg.dStartTime, Units.MILLI_SEC));
                         ModuleHelper.Map_TestResult_Index_Timing(qITest2, _expectedMsg.GlobalPktIndex, _expectedMsg.dStartTime, _expectedMsg.dStopTime);
                         qITest.AddTest(qITest2);
                         // sent more than one time //
@@ -166,13 +166,13 @@ namespace QiDataModel.QITestCasesV_1_3
                                     ModuleHelper.Map_TestResult_Index_Timing(qITest3, lst_qimsg[0].GlobalPktIndex, lst_qimsg[0].dStartTime, lst_qimsg[0].dStopTime);
                                     if (res.ParamValue == 0)
                                     {
-                                        qITest3.UpdateTestResult(TestResult.QI_PASS);
-                                        qITest3.UpdateTestDesc("Tester sent RP/0 in the sequence, at " + ModuleHelper.FormatTime(lst_qimsg.First().dStartTime, Units.MilliSec));
+                                        qITest3.UpdateTestResult(TestResult.PASS);
+                                        qITest3.UpdateTestDesc("Tester sent RP/0 in the sequence, at " + ModuleHelper.FormatTime(lst_qimsg.First().dStartTime, Units.MILLI_SEC));
                                     }
                                     else
                                     {
-                                        qITest3.UpdateTestResult(TestResult.QI_FAIL);
-                                        qITest3.UpdateTestDesc("Tester sent RP/" + res.DecodedVal.ToString() + " in the sequence, at " + ModuleHelper.FormatTime(lst_qimsg.First().dStartTime, Units.MilliSec));
+                                        qITest3.UpdateTestResult(TestResult.FAIL);
+                                        qITest3.UpdateTestDesc("Tester sent RP/" + res.DecodedVal.ToString() + " in the sequence, at " + ModuleHelper.FormatTime(lst_qimsg.First().dStartTime, Units.MILLI_SEC));
                                     }
                                 }
                                 if (lst_qimsg[2].msgType == MsgType.CoilTuningRequest)
@@ -181,13 +181,13 @@ namespace QiDataModel.QITestCasesV_1_3
                                     ModuleHelper.Map_TestResult_Index_Timing(qITest3, lst_qimsg[2].GlobalPktIndex, lst_qimsg[2].dStartTime, lst_qimsg[2].dStopTime);
                                     if (res != null && res.ParamValue == 5)
                                     {
-                                        qITest3.UpdateTestResult(TestResult.QI_PASS);
-                                        qITest3.UpdateTestDesc("Tester sent ADC/rst in the sequence, at " + ModuleHelper.FormatTime(lst_qimsg[2].dStartTime, Units.MilliSec));
+                                        qITest3.UpdateTestResult(TestResult.PASS);
+                                        qITest3.UpdateTestDesc("Tester sent ADC/rst in the sequence, at " + ModuleHelper.FormatTime(lst_qimsg[2].dStartTime, Units.MILLI_SEC));
                                     }
                                     else
                                     {
-                                        qITest3.UpdateTestResult(TestResult.QI_FAIL);
-                                        qITest3.UpdateTestDesc("Tester unable to send ADC/rst in the sequence, at " + ModuleHelper.FormatTime(lst_qimsg[2].dStartTime, Units.MilliSec));
+                                        qITest3.UpdateTestResult(TestResult.FAIL);
+                                        qITest3.UpdateTestDesc("Tester unable to send ADC/rst in the sequence, at " + ModuleHelper.FormatTime(lst_qimsg[2].dStartTime, Units.MILLI_SEC));
                                     }
                                 }
 
@@ -195,13 +195,13 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // pass branch does not remap the timing to the first packet.
                                 if (lst_qimsg2.Count > 1)
                                 {
-                                    qITest3.UpdateTestResult(TestResult.QI_FAIL);
+                                    qITest3.UpdateTestResult(TestResult.FAIL);
                                     qITest3.UpdateTestDesc("Tester failed to send the sequence of packets i.e, RP/0 CE ADC/rst");
                                 }
                                 else
                                 {
-                                    qITest3.UpdateTestResult(TestResult.QI_PASS);
-                                    qITest3.UpdateTestDesc("Tester sent the sequence of packets i.e, RP/0 CE ADC/rst at " + ModuleHelper.FormatTime(lst_qimsg.First().dStartTime, Units.MilliSec));
+                                    qITest3.UpdateTestResult(TestResult.PASS);
+                                    qITest3.UpdateTestDesc("Tester sent the sequence of packets i.e, RP/0 CE ADC/rst at " + ModuleHelper.FormatTime(lst_qimsg.First().dStartTime, Units.MILLI_SEC));
                                 }
 
                                 var aa = lst_qimsg.Find(x => x.msgType == MsgType.CoilTuningRequest);
@@ -214,26 +214,26 @@ namespace QiDataModel.QITestCasesV_1_3
                                         // gives QI_ERROR, and no response gives QI_FAIL.
                                         if (bb.msgType == MsgType.ADConfirm || bb.msgType == MsgType.Unknown)
                                         {
-                                            qITest4.UpdateTestResult(TestResult.QI_PASS);
+                                            qITest4.UpdateTestResult(TestResult.PASS);
                                         }
                                         else
                                             qITest4.UpdateTestResult(TestResult.QI_ERROR);
-                                        qITest4.UpdateTestDesc("BSUT generated " + bb.msgType.ToString() + " response for ADC/rst packet at " + ModuleHelper.FormatTime(bb.dStartTime, Units.MilliSec));
+                                        qITest4.UpdateTestDesc("BSUT generated " + bb.msgType.ToString() + " response for ADC/rst packet at " + ModuleHelper.FormatTime(bb.dStartTime, Units.MILLI_SEC));
                                         ModuleHelper.Map_TestResult_Index_Timing(qITest4, bb.GlobalPktIndex, bb.dStartTime, bb.dStopTime);
                                     }
                                     else
                                     {
-                                        qITest4.UpdateTestResult(TestResult.QI_FAIL);
-                                        qITest4.UpdateTestDesc("No Response is observed for ADC/rst packet at " + ModuleHelper.FormatTime(aa.dStartTime, Units.MilliSec));
+                                        qITest4.UpdateTestResult(TestResult.FAIL);
+                                        qITest4.UpdateTestDesc("No Response is observed for ADC/rst packet at " + ModuleHelper.FormatTime(aa.dStartTime, Units.MILLI_SEC));
                                     }
                                 }
 
                             }
                             else
                             {
-                                qITest3.UpdateTestResult(TestResult.QI_FAIL);
+                                qITest3.UpdateTestResult(TestResult.FAIL);
                                 qITest3.UpdateTestDesc("Tester failed to send the sequence of packets i.e, RP/0 CE ADC/rst for " + ModuleHelper.nthDescription(j + 1) + " time.");
-                                qITest4.UpdateTestResult(TestResult.QI_FAIL);
+                                qITest4.UpdateTestResult(TestResult.FAIL);
                             }
                             qITest.AddTest(qITest3);
                             qITest.AddTest(qITest4);
@@ -241,14 +241,14 @@ namespace QiDataModel.QITestCasesV_1_3
                     }
                     else
                     {
-                        qITest2.UpdateTestResult(TestResult.QI_FAIL);
+                        qITest2.UpdateTestResult(TestResult.FAIL);
                         qITest2.UpdateTestDesc("Tester unable to send ADC/rst data packet.");
                         qITest.AddTest(qITest2);
                     }
                 }
                 else
                 {
-                    qITestResult.UpdateTestResult(TestResult.QI_FAIL);
+                    qITestResult.UpdateTestResult(TestResult.FAIL);
                     qITestResult.UpdateTestDesc("Tester unable to send ADC/rst data packet.");
                     qITest.AddTest(qITestResult);
                 }
@@ -256,7 +256,7 @@ namespace QiDataModel.QITestCasesV_1_3
             }
             catch (Exception Ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + "--> ValidateTest()" + Ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + "--> ValidateTest()" + Ex);
             }
             return _bReturn;
         }

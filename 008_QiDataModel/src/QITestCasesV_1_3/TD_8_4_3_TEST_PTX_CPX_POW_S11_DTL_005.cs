@@ -100,7 +100,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testObj.TestResultObject.UpdateTestResult(TestResult.Passed);
+                    testObj.TestResultObject.UpdateTestResult(TestResult.PASS);
                     testObj.TestResultObject.UpdateTestDesc("BSUT supports all ADC/Prop packets");
                 }
             }
@@ -148,19 +148,19 @@ namespace QiDataModel.QITestCasesV_1_3
                 var qITest_AdcProp_Resp = new QITestResult("TD_8_4_3 : Verify Response of ADC/prop Packet", 4);
                 // This only confirms that a PT phase holding an ADC/Prop packet exists. The next
                 // line replaces it with the PT phase that has the most ADC/Prop messages.
-                var ptPT_phase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.PT, MsgType.ADC_Prop, msgDecodedEnum: MsgDecodedEnum.Encoded_Data);
+                var ptPT_phase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, MsgType.ADC_Prop, msgDecodedEnum: MsgDecodedEnum.Encoded_Data);
                 if (ptPT_phase != null)
                 {
-                    ptPT_phase = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.PT, MsgType.ADC_Prop);
-                    qITest_phase.UpdateTestResult(TestResult.Passed);
+                    ptPT_phase = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.Power_Transfer_Phase, MsgType.ADC_Prop);
+                    qITest_phase.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(qITest_phase);
                     // Looks for the first ADC/Prop packet in that phase. Without it, no sequence
                     // checks run.
                     var ADC_EmbPkt = ObjComm.objhelper.GetExpectedPacketfromPhase(ptPT_phase, MsgType.ADC_Prop, 1);
                     if (ADC_EmbPkt != null)
                     {
-                        qITest_AdcProp_Pkt.UpdateTestResult(TestResult.Passed);
-                        qITest_AdcProp_Pkt.UpdateTestDesc("Tester sent ADC/prop packet at " + ModuleHelper.FormatTime(ADC_EmbPkt.dStartTime, Units.Millisec));
+                        qITest_AdcProp_Pkt.UpdateTestResult(TestResult.PASS);
+                        qITest_AdcProp_Pkt.UpdateTestDesc("Tester sent ADC/prop packet at " + ModuleHelper.FormatTime(ADC_EmbPkt.dStartTime, Units.MILLI_SEC));
                         ModuleHelper.Map_TestResult_Index_Timing(qITest_AdcProp_Pkt, ADC_EmbPkt.GlobalPktIndex, ADC_EmbPkt.dStartTime, ADC_EmbPkt.dStopTime);
                         qITest.AddTest(qITest_AdcProp_Pkt);
 
@@ -189,13 +189,13 @@ namespace QiDataModel.QITestCasesV_1_3
                                     // The RP value in this sequence is expected to be zero.
                                     if (rp.ParamValue == 0) //RP must be zero
                                     {
-                                        qITest_SeqPkt.UpdateTestResult(TestResult.Passed);
-                                        qITest_SeqPkt.UpdateTestDesc("Tester sent RP/0 in the sequence, at " + ModuleHelper.FormatTime(matchingPkts.First().dStartTime, Units.Millisec));
+                                        qITest_SeqPkt.UpdateTestResult(TestResult.PASS);
+                                        qITest_SeqPkt.UpdateTestDesc("Tester sent RP/0 in the sequence, at " + ModuleHelper.FormatTime(matchingPkts.First().dStartTime, Units.MILLI_SEC));
                                     }
                                     else
                                     {
                                         qITest_SeqPkt.UpdateTestResult(TestResult.NotCaptured); //this should never be the case   
-                                        qITest_SeqPkt.UpdateTestDesc("Tester sent RP/" + rp.DecodedVal + " in the sequence, at " + ModuleHelper.FormatTime(matchingPkts.First().dStartTime, Units.Millisec));
+                                        qITest_SeqPkt.UpdateTestDesc("Tester sent RP/" + rp.DecodedVal + " in the sequence, at " + ModuleHelper.FormatTime(matchingPkts.First().dStartTime, Units.MILLI_SEC));
                                     }
                                 }
                                 if (matchingPkts[2].msgType == MsgType.ADC_Prop)
@@ -206,13 +206,13 @@ namespace QiDataModel.QITestCasesV_1_3
                                     // unsupported value. A null decode counts as a mismatch.
                                     if (val?.ParamValue == unSupportedADCProp.First())//ADC/Prop should match input
                                     {
-                                        qITest_SeqPkt.UpdateTestResult(TestResult.Passed);
-                                        qITest_SeqPkt.UpdateTestDesc("Tester sent ADC/prop in the sequence, at " + ModuleHelper.FormatTime(matchingPkts[2].dStartTime, Units.Millisec));
+                                        qITest_SeqPkt.UpdateTestResult(TestResult.PASS);
+                                        qITest_SeqPkt.UpdateTestDesc("Tester sent ADC/prop in the sequence, at " + ModuleHelper.FormatTime(matchingPkts[2].dStartTime, Units.MILLI_SEC));
                                     }
                                     else
                                     {
                                         qITest_SeqPkt.UpdateTestResult(TestResult.NotCaptured); //this should never be the case    
-                                        qITest_SeqPkt.UpdateTestDesc("Tester unable to send ADC/prop in the sequence, at " + ModuleHelper.FormatTime(matchingPkts[2].dStartTime, Units.Millisec));
+                                        qITest_SeqPkt.UpdateTestDesc("Tester unable to send ADC/prop in the sequence, at " + ModuleHelper.FormatTime(matchingPkts[2].dStartTime, Units.MILLI_SEC));
                                     }
                                 }
                                 // This check runs last, so its result and description replace
@@ -225,8 +225,8 @@ namespace QiDataModel.QITestCasesV_1_3
                                 }
                                 else
                                 {
-                                    qITest_SeqPkt.UpdateTestResult(TestResult.Passed);
-                                    qITest_SeqPkt.UpdateTestDesc("Tester sent the sequence of packets i.e, RP/0 CE ADC/prop at " + ModuleHelper.FormatTime(matchingPkts.First().dStartTime, Units.Millisec));
+                                    qITest_SeqPkt.UpdateTestResult(TestResult.PASS);
+                                    qITest_SeqPkt.UpdateTestDesc("Tester sent the sequence of packets i.e, RP/0 CE ADC/prop at " + ModuleHelper.FormatTime(matchingPkts.First().dStartTime, Units.MILLI_SEC));
                                     ModuleHelper.Map_TestResult_Index_Timing(qITest_SeqPkt, matchingPkts.First().GlobalPktIndex, matchingPkts.First().dStartTime, matchingPkts.First().dStopTime);
                                 }
                                 var ADC_Pkt = matchingPkts.Find(x => x.msgType == MsgType.ADC_Prop);
@@ -239,16 +239,16 @@ namespace QiDataModel.QITestCasesV_1_3
                                     if (pkt != null)
                                     {   //acceptable responses are PT or End power signal
                                         if (pkt.msgType == MsgType.PowerTransmission || pkt.msgType == MsgType.EndPowerSignal)
-                                            qITest_AdcProp_Resp.UpdateTestResult(TestResult.Passed);
+                                            qITest_AdcProp_Resp.UpdateTestResult(TestResult.PASS);
                                         else
-                                            qITest_AdcProp_Resp.UpdateTestResult(TestResult.Failed);
-                                        qITest_AdcProp_Resp.UpdateTestDesc("BSUT generated " + pkt.msgType.ToString() + " response for ADC/prop packet at " + ModuleHelper.FormatTime(pkt.dStartTime, Units.Millisec));
+                                            qITest_AdcProp_Resp.UpdateTestResult(TestResult.FAIL);
+                                        qITest_AdcProp_Resp.UpdateTestDesc("BSUT generated " + pkt.msgType.ToString() + " response for ADC/prop packet at " + ModuleHelper.FormatTime(pkt.dStartTime, Units.MILLI_SEC));
                                         ModuleHelper.Map_TestResult_Index_Timing(qITest_AdcProp_Resp, pkt.GlobalPktIndex, pkt.dStartTime, pkt.dStopTime);
                                     }
                                     else
                                     {
                                         qITest_AdcProp_Resp.UpdateTestResult(TestResult.NotCaptured);
-                                        qITest_AdcProp_Resp.UpdateTestDesc("No Response is observed for ADC/prop packet at " + ModuleHelper.FormatTime(ADC_Pkt.dStartTime, Units.Millisec));
+                                        qITest_AdcProp_Resp.UpdateTestDesc("No Response is observed for ADC/prop packet at " + ModuleHelper.FormatTime(ADC_Pkt.dStartTime, Units.MILLI_SEC));
                                     }
                                 }
 
@@ -281,7 +281,7 @@ namespace QiDataModel.QITestCasesV_1_3
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + "--> ValidateTest()" + ex?.ToString());
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + "--> ValidateTest()" + ex?.ToString());
             }
             return res;
         }

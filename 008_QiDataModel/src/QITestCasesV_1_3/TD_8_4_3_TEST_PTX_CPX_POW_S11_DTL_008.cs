@@ -137,20 +137,20 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult qIResult4 = new QITestResult("TD_8_4_3 : Verify Response of ADC/reserved Packet", 4);
                 // The first lookup only proves that a power transfer phase with an ADC packet
                 // exists. The second lookup replaces it with the largest such phase.
-                QIPhaseControl qIPowerTransferPhase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.POWER_TRANSFER, MsgType.ADC);
+                QIPhaseControl qIPowerTransferPhase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, MsgType.AuxiliaryDataControl);
                 if (qIPowerTransferPhase != null)
                 {
-                    qIPowerTransferPhase = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.POWER_TRANSFER, MsgType.ADC);
+                    qIPowerTransferPhase = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.Power_Transfer_Phase, MsgType.AuxiliaryDataControl);
                     qIResult.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(qIResult);
-                    QIMsg adc_reserved = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPowerTransferPhase, MsgType.ADC);
+                    QIMsg adc_reserved = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPowerTransferPhase, MsgType.AuxiliaryDataControl);
                     if (adc_reserved != null)
                     {
                         qIResult2.UpdateTestResult(TestResult.PASS);
                         qIResult2.UpdateTestDesc("Tester sent ADC/reserved packet at " + ModuleHelper.FormatTime(adc_reserved.dStartTime));
                         ModuleHelper.Map_TestResult_Index_Timing(qIResult2, adc_reserved.GlobalPktIndex, adc_reserved.dStartTime, adc_reserved.dStopTime);
                         qITest.AddTest(qIResult2);
-                        List<MsgType> requiredmessages = new List<MsgType>() { MsgType.ADC_Rpt_ID, MsgType.CE, MsgType.ADC };
+                        List<MsgType> requiredmessages = new List<MsgType>() { MsgType.ADC_Rpt_ID, MsgType.ControlError, MsgType.AuxiliaryDataControl };
 
                         List<MsgType> missingmessages = null;
                         // Four passes, each adding a sequence result and a response result, so
@@ -196,7 +196,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                     qIResult3.UpdateTestDesc("Tester sent the sequence of packets i.e, RP/0 CE ADC at " + ModuleHelper.FormatTime(adc_rp_ept_adc.First().dStartTime));
                                     ModuleHelper.Map_TestResult_Index_Timing(qIResult3, adc_rp_ept_adc.First().GlobalPktIndex, adc_rp_ept_adc.First().dStartTime, adc_rp_ept_adc.First().dStopTime);
                                 }
-                                var adc_recvd = adc_rp_ept_adc.Find(x => x.msgType == MsgType.ADC);
+                                var adc_recvd = adc_rp_ept_adc.Find(x => x.msgType == MsgType.AuxiliaryDataControl);
                                 if (adc_recvd != null)
                                 {
                                     var expqimsg = ObjComm.objhelper.GetQImessageResponse(qIPowerTransferPhase.qIMsgs, adc_recvd);
@@ -261,11 +261,11 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> status = new List<StatusMessageElement>();
-            StatusMessageElement status_SigQual = new StatusMessageElement(TeldeVio.MsgType.CE, false, 1);
+            StatusMessageElement status_SigQual = new StatusMessageElement(TeldeVio.MsgType.ControlError, false, 1);
             status_SigQual.strReceivedExpData = "Tester establishes Communication with BSUT.";
             status_SigQual.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             status.Add(status_SigQual);
-            StatusMessageElement status_TX_RP = new StatusMessageElement(TeldeVio.MsgType.ADC, false, 2);
+            StatusMessageElement status_TX_RP = new StatusMessageElement(TeldeVio.MsgType.AuxiliaryDataControl, false, 2);
             status_TX_RP.strReceivedExpData = "Tester sent ADC data packet.";
             status_TX_RP.strNotreceivedExpData = "Tester yet to send ADC, please adjust the coil!";
             status.Add(status_TX_RP);

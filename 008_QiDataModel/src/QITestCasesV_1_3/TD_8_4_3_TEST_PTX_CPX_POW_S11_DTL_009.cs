@@ -73,7 +73,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // The load-modulation command is sent for the primary coil before the test coil is
                 // placed; the 500 ms wait keeps the two interactions apart.
-                ObjComm.Pol_UserInteractions(TestAction.Cmd_Fod_Load_Mod, CoilType.Primary, true);
+                ObjComm.Pol_UserInteractions(TestAction.Cmd_Fod_Load_Mod, CoilType.PRIMARY, true);
                 ObjComm.WaitFor(500);
                 ObjComm.Pol_UserInteractions(TestAction.Place_Coil, testeCoil, true);
 
@@ -147,11 +147,11 @@ namespace QiDataModel.QITestCasesV_1_3
                         if (tp != null)
                         {
                             _test2.UpdateTestResult(TestResult.PASS);
-                            _test2.UpdateTestDesc("Tester sent ADT/1e packet at " + ModuleHelper.FormatTime(tp.dStartTime, Units.Millisec));
+                            _test2.UpdateTestDesc("Tester sent ADT/1e packet at " + ModuleHelper.FormatTime(tp.dStartTime, Units.MILLI_SEC));
                             ModuleHelper.Map_TestResult_Index_Timing(_test2, tp.GlobalPktIndex, tp.dStartTime, tp.dStopTime);
                             qITest.AddTest(_test2);
 
-                            List<MsgType> iexp = new List<MsgType>() { MsgType.RPx, MsgType.CE, MsgType.ADT_HS };
+                            List<MsgType> iexp = new List<MsgType>() { MsgType.RPx, MsgType.ControlError, MsgType.ADT_HS };
                             List<MsgType> iAct;
                            // Four insertions are expected; every pass adds a sequence result and a
                            // response result, so eight sub-results are always added here, whatever
@@ -269,7 +269,7 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 // Any exception is only logged; the sub-results added before it stay in place and
                 // the method returns false.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + "--> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + "--> ValidateTest()" + ex);
 
             }
             // Always false; the pass or fail outcome is carried in qITest.
@@ -283,7 +283,7 @@ namespace QiDataModel.QITestCasesV_1_3
             List<StatusMessageElement> listMessageElement = new List<StatusMessageElement>();
             // The last argument orders the status steps, so CE (1) has to be seen before ADT/1e
             // (2).
-            StatusMessageElement tp = new StatusMessageElement(MsgType.CE, false, 1);
+            StatusMessageElement tp = new StatusMessageElement(MsgType.ControlError, false, 1);
             tp.strReceivedExpData = "Tester establishes Communication with BSUT.";
             tp.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             listMessageElement.Add(tp);

@@ -101,7 +101,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Failed);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
                   
@@ -129,20 +129,20 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // This first lookup is used only as a presence check. The phase it returns is
                 // replaced by the one from GetMaxPhaseMsgs below.
-                QIPhaseControl PowerPhase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer, MsgType.ADT_ApproxDistance, -1, MsgDecodedEnum.Approx_Distance_Value);
+                QIPhaseControl PowerPhase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, MsgType.ADT_ApproxDistance, -1, MsgDecodedEnum.Approx_Distance_Value);
 
                 if (PowerPhase != null)
                 {
-                    PowerPhase = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.Power_Transfer, MsgType.ADT_ApproxDistance);
-                    verifyPowerTransferPhase.UpdateTestResult(TestResult.Passed);
+                    PowerPhase = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.Power_Transfer_Phase, MsgType.ADT_ApproxDistance);
+                    verifyPowerTransferPhase.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(verifyPowerTransferPhase);
                     // The final argument selects which ADT occurrence is reported as the packet
                     // the tester sent.
                     QIMsg ADT_1o_Packet = ObjComm.objhelper.GetExpectedPacketfromPhase(PowerPhase, MsgType.ADT_ApproxDistance, 0x01);
                     if (ADT_1o_Packet != null)
                     {
-                        verifyADT1oPacket.UpdateTestResult(TestResult.Passed);
-                        verifyADT1oPacket.UpdateTestDesc("Tester sent ADT/1o packet at " + ModuleHelper.FormatTime(ADT_1o_Packet.dStartTime, Units.uSec));
+                        verifyADT1oPacket.UpdateTestResult(TestResult.PASS);
+                        verifyADT1oPacket.UpdateTestDesc("Tester sent ADT/1o packet at " + ModuleHelper.FormatTime(ADT_1o_Packet.dStartTime, Units.uSEC));
                         ModuleHelper.Map_TestResult_Index_Timing(verifyADT1oPacket, ADT_1o_Packet.GlobalPktIndex, ADT_1o_Packet.dStartTime, ADT_1o_Packet.dStopTime);
                         qITest.AddTest(verifyADT1oPacket);
                         List<MsgType> expectedMsgsFlow = new List<MsgType>() { MsgType.ReceivedPower, MsgType.ControlError, MsgType.ADT_ApproxDistance };
@@ -174,13 +174,13 @@ namespace QiDataModel.QITestCasesV_1_3
                                     // 0. Any other value marks the sequence failed.
                                     if (ExpectedMsg.ParamValue == 0)
                                     {
-                                        verifyInsertedPacketSequence.UpdateTestResult(TestResult.Passed);
-                                        verifyInsertedPacketSequence.UpdateTestDesc("Tester sent RP/0 in the sequence, at " + ModuleHelper.FormatTime(getMsgSeq.First().dStartTime, Units.uSec));
+                                        verifyInsertedPacketSequence.UpdateTestResult(TestResult.PASS);
+                                        verifyInsertedPacketSequence.UpdateTestDesc("Tester sent RP/0 in the sequence, at " + ModuleHelper.FormatTime(getMsgSeq.First().dStartTime, Units.uSEC));
                                     }
                                     else
                                     {
-                                        verifyInsertedPacketSequence.UpdateTestResult(TestResult.Failed);
-                                        verifyInsertedPacketSequence.UpdateTestDesc("Tester sent RP/" + ExpectedMsg.DecodedVal + " in the sequence, at " + ModuleHelper.FormatTime(getMsgSeq.First().dStartTime, Units.uSec));
+                                        verifyInsertedPacketSequence.UpdateTestResult(TestResult.FAIL);
+                                        verifyInsertedPacketSequence.UpdateTestDesc("Tester sent RP/" + ExpectedMsg.DecodedVal + " in the sequence, at " + ModuleHelper.FormatTime(getMsgSeq.First().dStartTime, Units.uSEC));
                                     }
 
                                 }
@@ -189,13 +189,13 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // when RP/0 passed.
                                 if (actualMsgsFlow.Count > 1)
                                 {
-                                    verifyInsertedPacketSequence.UpdateTestResult(TestResult.Failed);
+                                    verifyInsertedPacketSequence.UpdateTestResult(TestResult.FAIL);
                                     verifyInsertedPacketSequence.UpdateTestDesc("Tester failed to send the sequence of packets i.e, RP/0 CE ADT/1o");
                                 }
                                 else
                                 {
-                                    verifyInsertedPacketSequence.UpdateTestResult(TestResult.Passed);
-                                    verifyInsertedPacketSequence.UpdateTestDesc("Tester sent the sequence of packets i.e, RP/0 CE ADT/1o at " + ModuleHelper.FormatTime(getMsgSeq.First().dStartTime, Units.uSec));
+                                    verifyInsertedPacketSequence.UpdateTestResult(TestResult.PASS);
+                                    verifyInsertedPacketSequence.UpdateTestDesc("Tester sent the sequence of packets i.e, RP/0 CE ADT/1o at " + ModuleHelper.FormatTime(getMsgSeq.First().dStartTime, Units.uSEC));
                                     ModuleHelper.Map_TestResult_Index_Timing(verifyInsertedPacketSequence, getMsgSeq.First().GlobalPktIndex, getMsgSeq.First().dStartTime, getMsgSeq.First().dStopTime);
                                 }
 
@@ -212,25 +212,25 @@ namespace QiDataModel.QITestCasesV_1_3
                                         // other reply type leaves the result at its current state,
                                         // but its description and timing are still recorded.
                                         if (expmsg.msgType == MsgType.ACK || expmsg.msgType == MsgType.NOT)
-                                            verifyResponseOfPacket.UpdateTestResult(TestResult.Passed);
+                                            verifyResponseOfPacket.UpdateTestResult(TestResult.PASS);
                                         else if (expmsg.msgType == MsgType.NAK || expmsg.msgType == MsgType.NAKP)
-                                            verifyResponseOfPacket.UpdateTestResult(TestResult.Error);
-                                        verifyResponseOfPacket.UpdateTestDesc("BSUT generated " + expmsg.msgType.ToString() + " response for ADT/1o packetat at" + ModuleHelper.FormatTime(expmsg.dStartTime, Units.uSec));
+                                            verifyResponseOfPacket.UpdateTestResult(TestResult.ERROR);
+                                        verifyResponseOfPacket.UpdateTestDesc("BSUT generated " + expmsg.msgType.ToString() + " response for ADT/1o packetat at" + ModuleHelper.FormatTime(expmsg.dStartTime, Units.uSEC));
                                         ModuleHelper.Map_TestResult_Index_Timing(verifyResponseOfPacket, expmsg.GlobalPktIndex, expmsg.dStartTime, expmsg.dStopTime);
 
                                     }
                                     else
                                     {
-                                        verifyResponseOfPacket.UpdateTestResult(TestResult.Failed);
-                                        verifyResponseOfPacket.UpdateTestDesc("No Response is observed for ADT packet at " + ModuleHelper.FormatTime(ADTResponse.dStartTime, Units.uSec));
+                                        verifyResponseOfPacket.UpdateTestResult(TestResult.FAIL);
+                                        verifyResponseOfPacket.UpdateTestDesc("No Response is observed for ADT packet at " + ModuleHelper.FormatTime(ADTResponse.dStartTime, Units.uSEC));
                                     }
                                 }
                             }
                             else
                             {
-                                verifyInsertedPacketSequence.UpdateTestResult(TestResult.Failed);
+                                verifyInsertedPacketSequence.UpdateTestResult(TestResult.FAIL);
                                 verifyInsertedPacketSequence.UpdateTestDesc("Tester failed to send the sequence of packets i.e, RP/0 CE ADT/1o for " + ModuleHelper.nthDescription(i + 1) + " time.");
-                                verifyResponseOfPacket.UpdateTestResult(TestResult.Failed);
+                                verifyResponseOfPacket.UpdateTestResult(TestResult.FAIL);
                             }
                             // Both sub-tests are added on every pass, which always gives four
                             // pairs whatever the outcome.
@@ -240,21 +240,21 @@ namespace QiDataModel.QITestCasesV_1_3
                     }
                     else
                     {
-                        verifyADT1oPacket.UpdateTestResult(TestResult.Failed);
+                        verifyADT1oPacket.UpdateTestResult(TestResult.FAIL);
                         verifyADT1oPacket.UpdateTestDesc("Tester unable to send ADT/1o data packet.");
                         qITest.AddTest(verifyADT1oPacket);
                     }
                 }
                 else
                 {
-                    verifyPowerTransferPhase.UpdateTestResult(TestResult.Failed);
+                    verifyPowerTransferPhase.UpdateTestResult(TestResult.FAIL);
                     verifyPowerTransferPhase.UpdateTestDesc("Tester unable to send ADT/1o data packet.");
                     qITest.AddTest(verifyPowerTransferPhase);
                 }
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error,
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR,
                     testCase.TestId + "--> ValidateTest()" + ex);
             }
             return result;

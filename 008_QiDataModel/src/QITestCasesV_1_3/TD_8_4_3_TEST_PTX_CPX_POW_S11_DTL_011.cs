@@ -92,7 +92,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Failed);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
                    
@@ -120,20 +120,20 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // This first lookup is only a presence check. Its result is replaced by the phase
                 // from GetMaxPhaseMsgs.
-                QIPhaseControl PowerPhase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer, MsgType.ADT_2e, -1, MsgDecodedEnum.Approx_Distance_Value);
+                QIPhaseControl PowerPhase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, MsgType.ADT_2e, -1, MsgDecodedEnum.Approx_Distance_Value);
 
                 if (PowerPhase != null)
                 {
-                    PowerPhase = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.Power_Transfer, MsgType.ADT_2e);
-                    verifyPowerTransferPhase.UpdateTestResult(TestResult.Passed);
+                    PowerPhase = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.Power_Transfer_Phase, MsgType.ADT_2e);
+                    verifyPowerTransferPhase.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(verifyPowerTransferPhase);
                     // The variable name says 1o, but it holds the ADT/2e occurrence chosen by the
                     // final argument.
                     QIMsg ADT_1o_Packet = ObjComm.objhelper.GetExpectedPacketfromPhase(PowerPhase, MsgType.ADT_2e, 0x01);
                     if (ADT_1o_Packet != null)
                     {
-                        verifyADT2ePacket.UpdateTestResult(TestResult.Passed);
-                        verifyADT2ePacket.UpdateTestDesc("Tester sent ADT/2e packet at " + ModuleHelper.FormatTime(ADT_1o_Packet.dStartTime, Units.uSec));
+                        verifyADT2ePacket.UpdateTestResult(TestResult.PASS);
+                        verifyADT2ePacket.UpdateTestDesc("Tester sent ADT/2e packet at " + ModuleHelper.FormatTime(ADT_1o_Packet.dStartTime, Units.uSEC));
                         ModuleHelper.Map_TestResult_Index_Timing(verifyADT2ePacket, ADT_1o_Packet.GlobalPktIndex, ADT_1o_Packet.dStartTime, ADT_1o_Packet.dStopTime);
                         qITest.AddTest(verifyADT2ePacket);
                         List<MsgType> expectedMsgsFlow = new List<MsgType>() { MsgType.ReceivedPower, MsgType.ControlError, MsgType.ADT_2e };
@@ -161,13 +161,13 @@ namespace QiDataModel.QITestCasesV_1_3
                                     // 0.
                                     if (ExpectedMsg.ParamValue == 0)
                                     {
-                                        verifyInsertedPacketSequence.UpdateTestResult(TestResult.Passed);
-                                        verifyInsertedPacketSequence.UpdateTestDesc("Tester sent RP/0 in the sequence, at " + ModuleHelper.FormatTime(getMsgSeq.First().dStartTime, Units.uSec));
+                                        verifyInsertedPacketSequence.UpdateTestResult(TestResult.PASS);
+                                        verifyInsertedPacketSequence.UpdateTestDesc("Tester sent RP/0 in the sequence, at " + ModuleHelper.FormatTime(getMsgSeq.First().dStartTime, Units.uSEC));
                                     }
                                     else
                                     {
-                                        verifyInsertedPacketSequence.UpdateTestResult(TestResult.Failed);
-                                        verifyInsertedPacketSequence.UpdateTestDesc("Tester sent RP/" + ExpectedMsg.DecodedVal + " in the sequence, at " + ModuleHelper.FormatTime(getMsgSeq.First().dStartTime, Units.uSec));
+                                        verifyInsertedPacketSequence.UpdateTestResult(TestResult.FAIL);
+                                        verifyInsertedPacketSequence.UpdateTestDesc("Tester sent RP/" + ExpectedMsg.DecodedVal + " in the sequence, at " + ModuleHelper.FormatTime(getMsgSeq.First().dStartTime, Units.uSEC));
                                     }
 
                                 }
@@ -175,13 +175,13 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // one entry in actualMsgsFlow fails the sequence.
                                 if (actualMsgsFlow.Count > 1)
                                 {
-                                    verifyInsertedPacketSequence.UpdateTestResult(TestResult.Failed);
+                                    verifyInsertedPacketSequence.UpdateTestResult(TestResult.FAIL);
                                     verifyInsertedPacketSequence.UpdateTestDesc("Tester failed to send the sequence of packets i.e, RP/0 CE ADT/2e");
                                 }
                                 else
                                 {
-                                    verifyInsertedPacketSequence.UpdateTestResult(TestResult.Passed);
-                                    verifyInsertedPacketSequence.UpdateTestDesc("Tester sent the sequence of packets i.e, RP/0 CE ADT/2e at " + ModuleHelper.FormatTime(getMsgSeq.First().dStartTime, Units.uSec));
+                                    verifyInsertedPacketSequence.UpdateTestResult(TestResult.PASS);
+                                    verifyInsertedPacketSequence.UpdateTestDesc("Tester sent the sequence of packets i.e, RP/0 CE ADT/2e at " + ModuleHelper.FormatTime(getMsgSeq.First().dStartTime, Units.uSEC));
                                     ModuleHelper.Map_TestResult_Index_Timing(verifyInsertedPacketSequence, getMsgSeq.First().GlobalPktIndex, getMsgSeq.First().dStartTime, getMsgSeq.First().dStopTime);
                                 }
 
@@ -196,25 +196,25 @@ namespace QiDataModel.QITestCasesV_1_3
                                         // other reply type leaves the result unchanged but still
                                         // records the description and timing.
                                         if (expmsg.msgType == MsgType.ACK || expmsg.msgType == MsgType.NOT)
-                                            verifyResponseOfPacket.UpdateTestResult(TestResult.Passed);
+                                            verifyResponseOfPacket.UpdateTestResult(TestResult.PASS);
                                         else if (expmsg.msgType == MsgType.NAK || expmsg.msgType == MsgType.NAKP)
-                                            verifyResponseOfPacket.UpdateTestResult(TestResult.Error);
-                                        verifyResponseOfPacket.UpdateTestDesc("BSUT generated " + expmsg.msgType.ToString() + " response for ADT/2e packetat at" + ModuleHelper.FormatTime(expmsg.dStartTime, Units.uSec));
+                                            verifyResponseOfPacket.UpdateTestResult(TestResult.ERROR);
+                                        verifyResponseOfPacket.UpdateTestDesc("BSUT generated " + expmsg.msgType.ToString() + " response for ADT/2e packetat at" + ModuleHelper.FormatTime(expmsg.dStartTime, Units.uSEC));
                                         ModuleHelper.Map_TestResult_Index_Timing(verifyResponseOfPacket, expmsg.GlobalPktIndex, expmsg.dStartTime, expmsg.dStopTime);
 
                                     }
                                     else
                                     {
-                                        verifyResponseOfPacket.UpdateTestResult(TestResult.Failed);
-                                        verifyResponseOfPacket.UpdateTestDesc("No Response is observed for ADT/2e packet at " + ModuleHelper.FormatTime(ADTResponse.dStartTime, Units.uSec));
+                                        verifyResponseOfPacket.UpdateTestResult(TestResult.FAIL);
+                                        verifyResponseOfPacket.UpdateTestDesc("No Response is observed for ADT/2e packet at " + ModuleHelper.FormatTime(ADTResponse.dStartTime, Units.uSEC));
                                     }
                                 }
                             }
                             else
                             {
-                                verifyInsertedPacketSequence.UpdateTestResult(TestResult.Failed);
+                                verifyInsertedPacketSequence.UpdateTestResult(TestResult.FAIL);
                                 verifyInsertedPacketSequence.UpdateTestDesc("Tester failed to send the sequence of packets i.e, RP/0 CE ADT/2e for " + ModuleHelper.nthDescription(i + 1) + " time.");
-                                verifyResponseOfPacket.UpdateTestResult(TestResult.Failed);
+                                verifyResponseOfPacket.UpdateTestResult(TestResult.FAIL);
                             }
                             // Both sub-tests are added on every pass, which always gives four
                             // pairs.
@@ -224,21 +224,21 @@ namespace QiDataModel.QITestCasesV_1_3
                     }
                     else
                     {
-                        verifyADT2ePacket.UpdateTestResult(TestResult.Failed);
+                        verifyADT2ePacket.UpdateTestResult(TestResult.FAIL);
                         verifyADT2ePacket.UpdateTestDesc("Tester unable to send ADT/2e data packet.");
                         qITest.AddTest(verifyADT2ePacket);
                     }
                 }
                 else
                 {
-                    verifyPowerTransferPhase.UpdateTestResult(TestResult.Failed);
+                    verifyPowerTransferPhase.UpdateTestResult(TestResult.FAIL);
                     verifyPowerTransferPhase.UpdateTestDesc("Tester unable to send ADT/2e data packet.");
                     qITest.AddTest(verifyPowerTransferPhase);
                 }
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error,
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR,
                     testCase.TestId + "--> ValidateTest()" + ex);
             }
             return result;

@@ -93,7 +93,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Fail);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -112,22 +112,22 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult QItestResult = new QITestResult("TD_8_4_3 : Verify Response of ADT/2o Packet", 4);
 
                 //step-3 :Find required QIphases with expected msgs, Instruction criteria
-                QIPhaseControl QIphases = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransferPhase, MsgType.ADT_2o);
+                QIPhaseControl QIphases = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, MsgType.ADT_2o);
 
                 if (QIphases != null)
                 {
                     //step-4 : Find Expected MOC/ADT/2o Messages according to instructions and expected criteria from expected QI MOCPhase observed phase control msgs.
-                    QIphases = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.PowerTransferPhase, MsgType.ADT_2o);
+                    QIphases = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.Power_Transfer_Phase, MsgType.ADT_2o);
 
                     //step-5 : Tester must start with ADT/2o packet in the Power Transfer Phase
 
-                    VerifyPowerTransferPhase.UpdateTestResult(TestResult.Pass);
+                    VerifyPowerTransferPhase.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(VerifyPowerTransferPhase);
                     //Find ADT/2o packet in the Power Transfer Phase
                     QIMsg ADT2omsgs = ObjComm.objhelper.GetExpectedPacketfromPhase(QIphases, MsgType.ADT_2o);
                     if (ADT2omsgs != null)
                     {
-                        VerifyADT2o.UpdateTestResult(TestResult.Pass);
+                        VerifyADT2o.UpdateTestResult(TestResult.PASS);
                         VerifyADT2o.UpdateTestDesc("Tester sent ADT/2o packet at " + ModuleHelper.FormatTime(ADT2omsgs.dStartTime));
                         ModuleHelper.Map_TestResult_Index_Timing(VerifyADT2o, ADT2omsgs.GlobalPktIndex, ADT2omsgs.dStartTime, ADT2omsgs.dStopTime);
                         qITest.AddTest(VerifyADT2o);
@@ -135,7 +135,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         // step-6 : Tester must have transmitted RP set to 0, followed by CE and ADT/2o packets for at least 3 times in the Power Transfer Phase
 
                         //Design List of MsgTpes for expected packet sequence
-                        List<MsgType> exptpackets = new List<MsgType>() { MsgType.RP, MsgType.CE, MsgType.ADT_2o };
+                        List<MsgType> exptpackets = new List<MsgType>() { MsgType.ReceivedPower, MsgType.ControlError, MsgType.ADT_2o };
 
                         //hold the outputof sequenced packets
                         List<MsgType> obslstpkts = null;
@@ -157,7 +157,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             if (obslt?.Count == exptpackets.Count)
                             {
                                 //RP must be equal to 0
-                                if (obslt[0].msgType == MsgType.RP)
+                                if (obslt[0].msgType == MsgType.ReceivedPower)
                                 {
                                     QIMsgElement qe = ObjComm.objhelper.GetQIdecodedElement(obslt[0].iMsgElements, MsgDecodedEnum.RP);
 
@@ -165,12 +165,12 @@ namespace QiDataModel.QITestCasesV_1_3
 
                                     if (qe.ParamValue == 0)
                                     {
-                                        VerifySequence.UpdateTestResult(TestResult.Pass);
+                                        VerifySequence.UpdateTestResult(TestResult.PASS);
                                         VerifySequence.UpdateTestDesc("Tester sent RP/0 in the sequence, at " + ModuleHelper.FormatTime(obslt.First().dStartTime)); 
                                     }
                                     else
                                     {
-                                        VerifySequence.UpdateTestResult(TestResult.Fail);
+                                        VerifySequence.UpdateTestResult(TestResult.FAIL);
                                         VerifySequence.UpdateTestDesc("Tester sent RP/" + qe.DecodedVal.ToString() + " in the sequence, at " + ModuleHelper.FormatTime(obslt.First().dStartTime));
                                     }
 
@@ -179,12 +179,12 @@ namespace QiDataModel.QITestCasesV_1_3
                                 //since the sequence is identified then we must find if CE and ADT/2o are only one set in the list
                                 if (obslstpkts.Count > 1)
                                 {
-                                    VerifySequence.UpdateTestResult(TestResult.Fail);
+                                    VerifySequence.UpdateTestResult(TestResult.FAIL);
                                     VerifySequence.UpdateTestDesc("Tester failed to send the sequence of packets i.e, RP/0 CE ADT/2o");
                                 }
                                 else
                                 {
-                                    VerifySequence.UpdateTestResult(TestResult.Pass);
+                                    VerifySequence.UpdateTestResult(TestResult.PASS);
                                     VerifySequence.UpdateTestDesc("Tester sent the sequence of packets i.e, RP/0 CE ADT/2o at " + ModuleHelper.FormatTime(obslt.First().dStartTime));
                                     ModuleHelper.Map_TestResult_Index_Timing(VerifySequence, obslt.First().GlobalPktIndex, obslt.First().dStartTime, obslt.First().dStopTime);
                                 }
@@ -200,8 +200,8 @@ namespace QiDataModel.QITestCasesV_1_3
                                     if (msgs != null)
                                     {
                                         //Validate ACK / RTR
-                                        if (msgs.msgType == MsgType.ACK || msgs.msgType == MsgType.ATN)
-                                            QItestResult.UpdateTestResult(TestResult.Pass);
+                                        if (msgs.msgType == MsgType.ACK || msgs.msgType == MsgType.EPP_ATN)
+                                            QItestResult.UpdateTestResult(TestResult.PASS);
                                         else if (msgs.msgType == MsgType.AN || msgs.msgType == MsgType.RTR)
                                             QItestResult.UpdateTestResult(TestResult.Marginal);
 
@@ -211,7 +211,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                     }
                                     else
                                     {
-                                        QItestResult.UpdateTestResult(TestResult.Fail);
+                                        QItestResult.UpdateTestResult(TestResult.FAIL);
                                         QItestResult.UpdateTestDesc("No Response is observed for ADT/2o packet at " + ModuleHelper.FormatTime(QImsg.dStartTime));
                                     }
                                 }
@@ -220,9 +220,9 @@ namespace QiDataModel.QITestCasesV_1_3
                             {
                                 // Both rows for this occurrence are failed together, so the report
                                 // keeps one sequence row and one response row per iteration.
-                                VerifySequence.UpdateTestResult(TestResult.Fail);
+                                VerifySequence.UpdateTestResult(TestResult.FAIL);
                                 VerifySequence.UpdateTestDesc("Tester failed to send the sequence of packets i.e, RP/0 CE ADT/2o for " + ModuleHelper.nthDescription(i + 1) + " time.");
-                                QItestResult.UpdateTestResult(TestResult.Fail);
+                                QItestResult.UpdateTestResult(TestResult.FAIL);
                             }
                             qITest.AddTest(VerifySequence);
                             qITest.AddTest(QItestResult);
@@ -230,14 +230,14 @@ namespace QiDataModel.QITestCasesV_1_3
                     }
                     else
                     {
-                        VerifyADT2o.UpdateTestResult(TestResult.Fail);
+                        VerifyADT2o.UpdateTestResult(TestResult.FAIL);
                         VerifyADT2o.UpdateTestDesc("Tester unable to send ADT/2o data packet.");
                         qITest.AddTest(VerifyADT2o);
                     }
                 }
                 else
                 {
-                    VerifyPowerTransferPhase.UpdateTestResult(TestResult.Fail);
+                    VerifyPowerTransferPhase.UpdateTestResult(TestResult.FAIL);
                     VerifyPowerTransferPhase.UpdateTestDesc("Tester unable to send ADT/2o data packet.");
                     qITest.AddTest(VerifyPowerTransferPhase);
 
@@ -245,7 +245,7 @@ namespace QiDataModel.QITestCasesV_1_3
             }
             catch (Exception e)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + "--> ValidateTest()" + e);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + "--> ValidateTest()" + e);
             }
             return retStatus;
         }
@@ -257,7 +257,7 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> lstR = new List<StatusMessageElement>();
-            StatusMessageElement stsMsg_1 = new StatusMessageElement(MsgType.CE, false, 1);
+            StatusMessageElement stsMsg_1 = new StatusMessageElement(MsgType.ControlError, false, 1);
             stsMsg_1.strReceivedExpData = "Tester establishes Communication with BSUT.";
             stsMsg_1.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             lstR.Add(stsMsg_1);

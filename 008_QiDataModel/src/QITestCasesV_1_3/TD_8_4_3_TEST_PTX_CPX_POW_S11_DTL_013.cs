@@ -90,7 +90,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Fail);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -109,22 +109,22 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult QItestResult = new QITestResult("TD_8_4_3 : Verify Response of ADT/3e Packet", 4);
 
                 //step-3 :Find required QIphases with expected msgs, Instruction criteria
-                QIPhaseControl QIphases = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransferPhase, MsgType.ADT_3e);
+                QIPhaseControl QIphases = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, MsgType.ADT_3e);
 
                 if (QIphases != null)
                 {
                     //step-4 : Find Expected MOC/ADT/3e Messages according to instructions and expected criteria from expected QI MOCPhase observed phase control msgs.
-                    QIphases = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.PowerTransferPhase, MsgType.ADT_3e);
+                    QIphases = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.Power_Transfer_Phase, MsgType.ADT_3e);
 
                     //step-5 : Tester must start with ADT/3e packet in the Power Transfer Phase
 
-                    VerifyPowerTransferPhase.UpdateTestResult(TestResult.Pass);
+                    VerifyPowerTransferPhase.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(VerifyPowerTransferPhase);
                     //Find ADT/3e packet in the Power Transfer Phase
                     QIMsg ADT2emsgs = ObjComm.objhelper.GetExpectedPacketfromPhase(QIphases, MsgType.ADT_3e);
                     if (ADT2emsgs != null)
                     {
-                        VerifyADT2e.UpdateTestResult(TestResult.Pass);
+                        VerifyADT2e.UpdateTestResult(TestResult.PASS);
                         VerifyADT2e.UpdateTestDesc("Tester sent ADT/3e packet at " + ModuleHelper.FormatTime(ADT2emsgs.dStartTime));
                         ModuleHelper.Map_TestResult_Index_Timing(VerifyADT2e, ADT2emsgs.GlobalPktIndex, ADT2emsgs.dStartTime, ADT2emsgs.dStopTime);
                         qITest.AddTest(VerifyADT2e);
@@ -132,7 +132,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         // step-6 : Tester must have transmitted RP set to 0, followed by CE and ADT/3e packets for at least 3 times in the Power Transfer Phase
 
                         //Design List of MsgTpes for expected packet sequence
-                        List<MsgType> exptpackets = new List<MsgType>() { MsgType.RP, MsgType.CE, MsgType.ADT_3e };
+                        List<MsgType> exptpackets = new List<MsgType>() { MsgType.ReceivedPower, MsgType.ControlError, MsgType.ADT_3e };
 
                         //hold the outputof sequenced packets
                         List<MsgType> obslstpkts = null;
@@ -154,7 +154,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             if (obslt?.Count == exptpackets.Count)
                             {
                                 //RP must be equal to 0
-                                if (obslt[0].msgType == MsgType.RP)
+                                if (obslt[0].msgType == MsgType.ReceivedPower)
                                 {
                                     QIMsgElement qe = ObjComm.objhelper.GetQIdecodedElement(obslt[0].iMsgElements, MsgDecodedEnum.RP);
 
@@ -162,12 +162,12 @@ namespace QiDataModel.QITestCasesV_1_3
 
                                     if (qe.ParamValue == 0)
                                     {
-                                        VerifySequence.UpdateTestResult(TestResult.Pass);
+                                        VerifySequence.UpdateTestResult(TestResult.PASS);
                                         VerifySequence.UpdateTestDesc("Tester sent RP/0 in the sequence, at " + ModuleHelper.FormatTime(obslt.First().dStartTime));
                                     }
                                     else
                                     {
-                                        VerifySequence.UpdateTestResult(TestResult.Fail);
+                                        VerifySequence.UpdateTestResult(TestResult.FAIL);
                                         VerifySequence.UpdateTestDesc("Tester sent RP/" + qe.DecodedVal.ToString() + " in the sequence, at " + ModuleHelper.FormatTime(obslt.First().dStartTime));
                                     }
 
@@ -176,12 +176,12 @@ namespace QiDataModel.QITestCasesV_1_3
                                 //since the sequence is identified then we must find if CE and ADT/3e are only one set in the list
                                 if (obslstpkts.Count > 1)
                                 {
-                                    VerifySequence.UpdateTestResult(TestResult.Fail);
+                                    VerifySequence.UpdateTestResult(TestResult.FAIL);
                                     VerifySequence.UpdateTestDesc("Tester failed to send the sequence of packets i.e, RP/0 CE ADT/3e");
                                 }
                                 else
                                 {
-                                    VerifySequence.UpdateTestResult(TestResult.Pass);
+                                    VerifySequence.UpdateTestResult(TestResult.PASS);
                                     VerifySequence.UpdateTestDesc("Tester sent the sequence of packets i.e, RP/0 CE ADT/3e at " + ModuleHelper.FormatTime(obslt.First().dStartTime));
                                     ModuleHelper.Map_TestResult_Index_Timing(VerifySequence, obslt.First().GlobalPktIndex, obslt.First().dStartTime, obslt.First().dStopTime);
                                 }
@@ -197,8 +197,8 @@ namespace QiDataModel.QITestCasesV_1_3
                                     if (msgs != null)
                                     {
                                         //Validate ACK / RTR
-                                        if (msgs.msgType == MsgType.ACK || msgs.msgType == MsgType.ATN)
-                                            QItestResult.UpdateTestResult(TestResult.Pass);
+                                        if (msgs.msgType == MsgType.ACK || msgs.msgType == MsgType.EPP_ATN)
+                                            QItestResult.UpdateTestResult(TestResult.PASS);
                                         else if (msgs.msgType == MsgType.AN || msgs.msgType == MsgType.RTR)
                                             QItestResult.UpdateTestResult(TestResult.Marginal);
 
@@ -208,7 +208,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                     }
                                     else
                                     {
-                                        QItestResult.UpdateTestResult(TestResult.Fail);
+                                        QItestResult.UpdateTestResult(TestResult.FAIL);
                                         QItestResult.UpdateTestDesc("No Response is observed for ADT/3e packet at " + ModuleHelper.FormatTime(QImsg.dStartTime));
                                     }
                                 }
@@ -217,9 +217,9 @@ namespace QiDataModel.QITestCasesV_1_3
                             {
                                 // Both rows for this occurrence are failed together, so the report
                                 // keeps one sequence row and one response row per iteration.
-                                VerifySequence.UpdateTestResult(TestResult.Fail);
+                                VerifySequence.UpdateTestResult(TestResult.FAIL);
                                 VerifySequence.UpdateTestDesc("Tester failed to send the sequence of packets i.e, RP/0 CE ADT/3e for " + ModuleHelper.nthDescription(i + 1) + " time.");
-                                QItestResult.UpdateTestResult(TestResult.Fail);
+                                QItestResult.UpdateTestResult(TestResult.FAIL);
                             }
                             qITest.AddTest(VerifySequence);
                             qITest.AddTest(QItestResult);
@@ -227,14 +227,14 @@ namespace QiDataModel.QITestCasesV_1_3
                     }
                     else
                     {
-                        VerifyADT2e.UpdateTestResult(TestResult.Fail);
+                        VerifyADT2e.UpdateTestResult(TestResult.FAIL);
                         VerifyADT2e.UpdateTestDesc("Tester unable to send ADT/3e data packet.");
                         qITest.AddTest(VerifyADT2e);
                     }
                 }
                 else
                 {
-                    VerifyPowerTransferPhase.UpdateTestResult(TestResult.Fail);
+                    VerifyPowerTransferPhase.UpdateTestResult(TestResult.FAIL);
                     VerifyPowerTransferPhase.UpdateTestDesc("Tester unable to send ADT/3e data packet.");
                     qITest.AddTest(VerifyPowerTransferPhase);
 
@@ -242,7 +242,7 @@ namespace QiDataModel.QITestCasesV_1_3
             }
             catch (Exception e)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + "--> ValidateTest()" + e);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + "--> ValidateTest()" + e);
             }
             return retStatus;
         }
@@ -254,7 +254,7 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> lstR = new List<StatusMessageElement>();
-            StatusMessageElement stsMsg_1 = new StatusMessageElement(MsgType.CE, false, 1);
+            StatusMessageElement stsMsg_1 = new StatusMessageElement(MsgType.ControlError, false, 1);
             stsMsg_1.strReceivedExpData = "Tester establishes Communication with BSUT.";
             stsMsg_1.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             lstR.Add(stsMsg_1);

@@ -101,7 +101,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult qITest_CE_ADT_1 = new QITestResult("TD_8_4_3 : Verify Response of ADT/3o Packet", 4);
 
 
-                QIPhaseControl InsertPhase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.POWER_TRANSFER, MsgType.ADT_3o, -1, MsgDecodedEnum.Power_Class);
+                QIPhaseControl InsertPhase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, MsgType.ADT_3o, -1, MsgDecodedEnum.Power_Class);
 
 
                 if (InsertPhase != null)
@@ -109,7 +109,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     // The phase is found first to confirm power transfer exists with an ADT/3o. It
                     // is then replaced by the power-transfer phase that GetMaxPhaseMsgs picks for
                     // ADT/3o, and that one is searched below.
-                    InsertPhase = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.POWER_TRANSFER, MsgType.ADT_3o);
+                    InsertPhase = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.Power_Transfer_Phase, MsgType.ADT_3o);
 
                     qITest_ADT.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(qITest_ADT);
@@ -119,12 +119,12 @@ namespace QiDataModel.QITestCasesV_1_3
                     if (msgADT != null)
                     {
                         qITest_ADT_pkt.UpdateTestResult(TestResult.PASS);
-                        qITest_ADT_pkt.UpdateTestDesc("Tester sent ADT/3o packet at " + ModuleHelper.FormatTime(msgADT.dStartTime, Units.seconds));
+                        qITest_ADT_pkt.UpdateTestDesc("Tester sent ADT/3o packet at " + ModuleHelper.FormatTime(msgADT.dStartTime, Units.SECONDS));
                         ModuleHelper.Map_TestResult_Index_Timing(qITest_ADT_pkt, msgADT.GlobalPktIndex, msgADT.dStartTime, msgADT.dStopTime);
 
                         qITest.AddTest(qITest_ADT_pkt);
 
-                        List<MsgType> lstmsgType = new List<MsgType>() { MsgType.RP, MsgType.CE, MsgType.ADT_3o };
+                        List<MsgType> lstmsgType = new List<MsgType>() { MsgType.ReceivedPower, MsgType.ControlError, MsgType.ADT_3o };
                         List<MsgType> lstmsgTypecopy = null;
                         // Four passes, so the sequence must appear four times. Pass i asks for
                         // occurrence i (0 to 3), and each pass adds its own pair of subtests.
@@ -138,7 +138,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             // null, both this pass's subtests fail.
                             if (qIMsgs?.Count == lstmsgType.Count)
                             {
-                                if (qIMsgs[0].msgType == MsgType.RP)
+                                if (qIMsgs[0].msgType == MsgType.ReceivedPower)
                                 {
                                     QIMsgElement qIMsgElement = ObjComm.objhelper.GetQIdecodedElement(qIMsgs[0].iMsgElements, MsgDecodedEnum.TP_STRENGTH);
                                     ModuleHelper.Map_TestResult_Index_Timing(qITest_RP, qIMsgs[0].GlobalPktIndex, qIMsgs[0].dStartTime, qIMsgs[0].dStopTime);
@@ -147,12 +147,12 @@ namespace QiDataModel.QITestCasesV_1_3
                                     if (qIMsgElement.ParamValue == 0)
                                     {
                                         qITest_RP.UpdateTestResult(TestResult.PASS);
-                                        qITest_RP.UpdateTestDesc("Tester sent RP/0 in the sequence, at " + ModuleHelper.FormatTime(qIMsgs.First().dStartTime, Units.seconds));
+                                        qITest_RP.UpdateTestDesc("Tester sent RP/0 in the sequence, at " + ModuleHelper.FormatTime(qIMsgs.First().dStartTime, Units.SECONDS));
                                     }
                                     else
                                     {
                                         qITest_RP.UpdateTestResult(TestResult.FAIL);
-                                        qITest_RP.UpdateTestDesc("Tester sent RP/" + qIMsgElement.DecodedVal.ToString() + " in the sequence, at " + ModuleHelper.FormatTime(qIMsgs.First().dStartTime, Units.seconds));
+                                        qITest_RP.UpdateTestDesc("Tester sent RP/" + qIMsgElement.DecodedVal.ToString() + " in the sequence, at " + ModuleHelper.FormatTime(qIMsgs.First().dStartTime, Units.SECONDS));
 
                                     }
                                 }
@@ -169,7 +169,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 {
                                     ModuleHelper.Map_TestResult_Index_Timing(qITest_RP, qIMsgs.First().GlobalPktIndex, qIMsgs.First().dStartTime, qIMsgs.First().dStopTime);
                                     qITest_RP.UpdateTestResult(TestResult.PASS);
-                                    qITest_RP.UpdateTestDesc("Tester sent the sequence of packets i.e, RP/0 CE ADT/3o at " + ModuleHelper.FormatTime(qIMsgs.First().dStartTime, Units.seconds));
+                                    qITest_RP.UpdateTestDesc("Tester sent the sequence of packets i.e, RP/0 CE ADT/3o at " + ModuleHelper.FormatTime(qIMsgs.First().dStartTime, Units.SECONDS));
                                 }
 
                                 QIMsg adt_msg1 = qIMsgs.Find(x => x.msgType == MsgType.ADT_3o);
@@ -186,12 +186,12 @@ namespace QiDataModel.QITestCasesV_1_3
                                         else if ((int)msg1.msgType == (int)MsgType.NAK || (int)msg1.msgType == (int)MsgType.PTN)
                                             qITest_CE_ADT_1.UpdateTestResult(TestResult.NOT_DONE);
                                         ModuleHelper.Map_TestResult_Index_Timing(qITest_CE_ADT_1, msg1.GlobalPktIndex, msg1.dStartTime, msg1.dStopTime);
-                                        qITest_CE_ADT_1.UpdateTestDesc("BSUT generated " + msg1.msgType.ToString() + " response for ADT/3o packetat at" + ModuleHelper.FormatTime(msg1.dStartTime, Units.seconds));
+                                        qITest_CE_ADT_1.UpdateTestDesc("BSUT generated " + msg1.msgType.ToString() + " response for ADT/3o packetat at" + ModuleHelper.FormatTime(msg1.dStartTime, Units.SECONDS));
                                     }
                                     else
                                     {
                                         qITest_CE_ADT_1.UpdateTestResult(TestResult.FAIL);
-                                        qITest_CE_ADT_1.UpdateTestDesc("No Response is observed for ADT/3o packet at " + ModuleHelper.FormatTime(adt_msg1.dStartTime, Units.seconds));
+                                        qITest_CE_ADT_1.UpdateTestDesc("No Response is observed for ADT/3o packet at " + ModuleHelper.FormatTime(adt_msg1.dStartTime, Units.SECONDS));
                                     }
                                 }
                             }
@@ -234,7 +234,7 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> lstselmsgs = new List<StatusMessageElement>();
-            StatusMessageElement msg1 = new StatusMessageElement(MsgType.CE, false, 1, MsgDecodedEnum.Power_Class);
+            StatusMessageElement msg1 = new StatusMessageElement(MsgType.ControlError, false, 1, MsgDecodedEnum.Power_Class);
             msg1.strReceivedExpData = "Tester establishes Communication with BSUT.";
             msg1.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             lstselmsgs.Add(msg1);

@@ -95,14 +95,14 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult qITest_CE_ADT_1 = new QITestResult("TD_8_4_3 : Verify Response of ADT/4e Packet", 4);
 
 
-                QIPhaseControl InsertPhase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.POWER_TRANSFER, MsgType.ADT_4e, -1, MsgDecodedEnum.Power_Class);
+                QIPhaseControl InsertPhase = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, MsgType.ADT_4e, -1, MsgDecodedEnum.Power_Class);
 
 
                 if (InsertPhase != null)
                 {
                     // The first lookup only proves that a power-transfer phase with ADT/4e exists.
                     // The phase that is actually searched is the one GetMaxPhaseMsgs returns.
-                    InsertPhase = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.POWER_TRANSFER, MsgType.ADT_4e);
+                    InsertPhase = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.Power_Transfer_Phase, MsgType.ADT_4e);
 
                     qITest_ADT.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(qITest_ADT);
@@ -112,12 +112,12 @@ namespace QiDataModel.QITestCasesV_1_3
                     if (msgADT != null)
                     {
                         qITest_ADT_pkt.UpdateTestResult(TestResult.PASS);
-                        qITest_ADT_pkt.UpdateTestDesc("Tester sent ADT/4e packet at " + ModuleHelper.FormatTime(msgADT.dStartTime, Units.seconds));
+                        qITest_ADT_pkt.UpdateTestDesc("Tester sent ADT/4e packet at " + ModuleHelper.FormatTime(msgADT.dStartTime, Units.SECONDS));
                         ModuleHelper.Map_TestResult_Index_Timing(qITest_ADT_pkt, msgADT.GlobalPktIndex, msgADT.dStartTime, msgADT.dStopTime);
 
                         qITest.AddTest(qITest_ADT_pkt);
 
-                        List<MsgType> lstmsgType = new List<MsgType>() { MsgType.RP, MsgType.CE, MsgType.ADT_4e };
+                        List<MsgType> lstmsgType = new List<MsgType>() { MsgType.ReceivedPower, MsgType.ControlError, MsgType.ADT_4e };
                         List<MsgType> lstmsgTypecopy = null;
                         // Four required occurrences of the sequence. The pass index selects which
                         // occurrence to match, and each pass adds two subtests.
@@ -130,7 +130,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             // A missing or partial sequence fails both this pass's subtests.
                             if (qIMsgs?.Count == lstmsgType.Count)
                             {
-                                if (qIMsgs[0].msgType == MsgType.RP)
+                                if (qIMsgs[0].msgType == MsgType.ReceivedPower)
                                 {
                                     QIMsgElement qIMsgElement = ObjComm.objhelper.GetQIdecodedElement(qIMsgs[0].iMsgElements, MsgDecodedEnum.TP_STRENGTH);
                                     ModuleHelper.Map_TestResult_Index_Timing(qITest_RP, qIMsgs[0].GlobalPktIndex, qIMsgs[0].dStartTime, qIMsgs[0].dStopTime);
@@ -139,12 +139,12 @@ namespace QiDataModel.QITestCasesV_1_3
                                     if (qIMsgElement.ParamValue == 0)
                                     {
                                         qITest_RP.UpdateTestResult(TestResult.PASS);
-                                        qITest_RP.UpdateTestDesc("Tester sent RP/0 in the sequence, at " + ModuleHelper.FormatTime(qIMsgs.First().dStartTime, Units.seconds));
+                                        qITest_RP.UpdateTestDesc("Tester sent RP/0 in the sequence, at " + ModuleHelper.FormatTime(qIMsgs.First().dStartTime, Units.SECONDS));
                                     }
                                     else
                                     {
                                         qITest_RP.UpdateTestResult(TestResult.FAIL);
-                                        qITest_RP.UpdateTestDesc("Tester sent RP/" + qIMsgElement.DecodedVal.ToString() + " in the sequence, at " + ModuleHelper.FormatTime(qIMsgs.First().dStartTime, Units.seconds));
+                                        qITest_RP.UpdateTestDesc("Tester sent RP/" + qIMsgElement.DecodedVal.ToString() + " in the sequence, at " + ModuleHelper.FormatTime(qIMsgs.First().dStartTime, Units.SECONDS));
 
                                     }
                                 }
@@ -159,7 +159,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 else
                                 {
                                     qITest_RP.UpdateTestResult(TestResult.PASS);
-                                    qITest_RP.UpdateTestDesc("Tester sent the sequence of packets i.e, RP/0 CE ADT/4e at " + ModuleHelper.FormatTime(qIMsgs.First().dStartTime, Units.seconds));
+                                    qITest_RP.UpdateTestDesc("Tester sent the sequence of packets i.e, RP/0 CE ADT/4e at " + ModuleHelper.FormatTime(qIMsgs.First().dStartTime, Units.SECONDS));
                                     ModuleHelper.Map_TestResult_Index_Timing(qITest_RP, qIMsgs.First().GlobalPktIndex, qIMsgs.First().dStartTime, qIMsgs.First().dStopTime);
                                 }
 
@@ -176,13 +176,13 @@ namespace QiDataModel.QITestCasesV_1_3
                                             qITest_CE_ADT_1.UpdateTestResult(TestResult.PASS);
                                         else if ((int)msg1.msgType == (int)MsgType.NAK || (int)msg1.msgType == (int)MsgType.PTN)
                                             qITest_CE_ADT_1.UpdateTestResult(TestResult.NOT_DONE);
-                                        qITest_CE_ADT_1.UpdateTestDesc("BSUT generated " + msg1.msgType.ToString() + " response for ADT/4e packetat at" + ModuleHelper.FormatTime(msg1.dStartTime, Units.seconds));
+                                        qITest_CE_ADT_1.UpdateTestDesc("BSUT generated " + msg1.msgType.ToString() + " response for ADT/4e packetat at" + ModuleHelper.FormatTime(msg1.dStartTime, Units.SECONDS));
                                         ModuleHelper.Map_TestResult_Index_Timing(qITest_CE_ADT_1, msg1.GlobalPktIndex, msg1.dStartTime, msg1.dStopTime);
                                     }
                                     else
                                     {
                                         qITest_CE_ADT_1.UpdateTestResult(TestResult.FAIL);
-                                        qITest_CE_ADT_1.UpdateTestDesc("No Response is observed for ADT/4e packet at " + ModuleHelper.FormatTime(adt_msg1.dStartTime, Units.seconds));
+                                        qITest_CE_ADT_1.UpdateTestDesc("No Response is observed for ADT/4e packet at " + ModuleHelper.FormatTime(adt_msg1.dStartTime, Units.SECONDS));
                                     }
                                 }
                             }
@@ -225,7 +225,7 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> lstselmsgs = new List<StatusMessageElement>();
-            StatusMessageElement msg1 = new StatusMessageElement(MsgType.CE, false, 1, MsgDecodedEnum.Power_Class);
+            StatusMessageElement msg1 = new StatusMessageElement(MsgType.ControlError, false, 1, MsgDecodedEnum.Power_Class);
             msg1.strReceivedExpData = "Tester establishes Communication with BSUT.";
             msg1.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             lstselmsgs.Add(msg1);

@@ -82,10 +82,10 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 // The payload is built for the ADT/4o type, and the frame sent is that type byte
                 // followed by the payload, so both must name the same message type.
-                payload = ObjComm.objhelper.UpdatePayload((int)MsgType.CE_ADT_4o);
+                payload = ObjComm.objhelper.UpdatePayload((int)MsgType.ADT_4o);
 
 
-                List<byte> lByte = new List<byte>() { (byte)MsgType.CE_ADT_4o };
+                List<byte> lByte = new List<byte>() { (byte)MsgType.ADT_4o };
                 lByte.AddRange(payload);
 
                 CoilType currentCoil = CoilType.PTX;
@@ -154,14 +154,14 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // The first lookup only confirms that some PTX phase holds an ADT/4o packet; the
                 // phase that is then graded is the one GetMaxPhaseMsgs returns.
-                QIPhaseControl PTXPhaseControl = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.PTX, MsgType.CE_ADT_4o);
+                QIPhaseControl PTXPhaseControl = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.PTX, MsgType.ADT_4o);
                 if (PTXPhaseControl != null)
                 {
-                    PTXPhaseControl = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.PTX, MsgType.CE_ADT_4o);
+                    PTXPhaseControl = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.PTX, MsgType.ADT_4o);
                     qIPTX.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(qIPTX);
 
-                    QIMsg mainPacket = ObjComm.objhelper.GetExpectedPacketfromPhase(PTXPhaseControl, MsgType.CE_ADT_4o);
+                    QIMsg mainPacket = ObjComm.objhelper.GetExpectedPacketfromPhase(PTXPhaseControl, MsgType.ADT_4o);
                     if (mainPacket != null)
                     {
                         qIPPTXsubtest2.UpdateTestResult(TestResult.PASS);
@@ -170,7 +170,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         qITest.AddTest(qIPPTXsubtest2);
                         // Each insertion must appear as RP/0, then CE, then the ADT/4o packet; the
                         // same list is matched four times below.
-                        List<MsgType> expPacketSequnce = new List<MsgType>() { MsgType.RP_0, MsgType.CE, MsgType.CE_ADT_4o };
+                        List<MsgType> expPacketSequnce = new List<MsgType>() { MsgType.ReceivedPower, MsgType.ControlError, MsgType.ADT_4o };
                         List<MsgType> notRecvdPktSeq;
                         // Each pass asks for the i-th occurrence (0 to 3) of the sequence, giving
                         // four pairs of sub-tests 3 and 4 in the report.
@@ -184,7 +184,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // A wrong RP value makes sub-test 3 FAIL here, but the sequence
                                 // check below overwrites that result, so the final verdict rests
                                 // on notRecvdPktSeq.
-                                if (reqPackets[0].msgType == MsgType.RP_0)
+                                if (reqPackets[0].msgType == MsgType.ReceivedPower)
                                 {
                                     // The RP/0 check assumes the decoded element is present; if it
                                     // is absent, the exception lands in the catch and the
@@ -218,7 +218,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                     ModuleHelper.Map_TestResult_Index_Timing(qIPTXsubtest3, reqPackets.First().GlobalPktIndex, reqPackets.First().dStartTime, reqPackets.First().dStopTime);
                                 }
 
-                                QIMsg ADT4oPacket = reqPackets.Find(x => x.msgType == MsgType.CE_ADT_4o);
+                                QIMsg ADT4oPacket = reqPackets.Find(x => x.msgType == MsgType.ADT_4o);
                                 if (ADT4oPacket != null)
                                 {
                                     QIMsg AdT4oResPacket = ObjComm.objhelper.GetQImessageResponse(PTXPhaseControl.qIMsgs, ADT4oPacket, MsgDecodedEnum.mDecControlErrorSpec);
@@ -285,11 +285,11 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> lStatusElements = new List<StatusMessageElement>();
-            StatusMessageElement statusAck = new StatusMessageElement(MsgType.CE, false, 1);
+            StatusMessageElement statusAck = new StatusMessageElement(MsgType.ControlError, false, 1);
             statusAck.strReceivedExpData = "Tester establishes Communication with BSUT.";
             statusAck.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             lStatusElements.Add(statusAck);
-            StatusMessageElement statusCEADT4o = new StatusMessageElement(MsgType.CE_ADT_4o, false, 2);
+            StatusMessageElement statusCEADT4o = new StatusMessageElement(MsgType.ADT_4o, false, 2);
             statusCEADT4o.strReceivedExpData = "Tester sent ADT/4o data packet.";
             statusCEADT4o.strNotreceivedExpData = "Tester yet to send ADT/4o, please adjust the coil!";
             lStatusElements.Add(statusCEADT4o);

@@ -120,12 +120,12 @@ namespace QiDataModel.QITestCasesV_1_3
                 // This call only checks that a power-transfer phase holding the injected packet
                 // exists; the phase actually graded is the one GetMaxPhaseMsgs returns.
                 QIPhaseControl QIphaseControl = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl,
-                    Phase_Type.PowerTransfer, MsgType.PTx_CPx_POW_S11_DTL, -1, MsgDecodedEnum.ADT_msgtype, false);
+                    Phase_Type.Power_Transfer_Phase, MsgType.PTx_CPx_POW_S11_DTL, -1, MsgDecodedEnum.ADT_msgtype, false);
 
                 if (QIphaseControl != null)
                 {
                     QIphaseControl = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper,
-                        Phase_Type.PowerTransfer, MsgType.PTx_CPx_POW_S11_DTL);
+                        Phase_Type.Power_Transfer_Phase, MsgType.PTx_CPx_POW_S11_DTL);
                     testPackage.UpdateTestResult(TestResult.FWPassed);
 
                     qITest.AddTest(testPackage);
@@ -143,7 +143,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                         // Each attempt must match these three types in this order; the length
                         // check below compares against this list's count.
-                        List<MsgType> msgSeq = new List<MsgType>() { MsgType.RP, MsgType.CE, MsgType.PTx_CPx_POW_S11_DTL };
+                        List<MsgType> msgSeq = new List<MsgType>() { MsgType.ReceivedPower, MsgType.ControlError, MsgType.PTx_CPx_POW_S11_DTL };
                         List<MsgType> index = null;
                         for (int i = 0; i < 4; i++)
                         {
@@ -160,7 +160,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             // failing branch without an exception.
                             if (qItem?.Count == msgSeq.Count)
                             {
-                                if (qItem[0].msgType == MsgType.RP)
+                                if (qItem[0].msgType == MsgType.ReceivedPower)
                                 {
                                     // The RP reason is graded first; the index check below can
                                     // overwrite that result and description.
@@ -270,7 +270,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> statusMsglst = new List<StatusMessageElement>
             {
-                new StatusMessageElement(MsgType.CE, false, 1, MsgDecodedEnum.ADT_msgtype)
+                new StatusMessageElement(MsgType.ControlError, false, 1, MsgDecodedEnum.ADT_msgtype)
                 {
                     strReceivedExpData = "Tester establishes Communication with BSUT.",
                     strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!"

@@ -119,12 +119,12 @@ namespace QiDataModel.QITestCasesV_1_3
                 // This call only checks that a phase holding the injected packet exists; grading
                 // then uses the phase GetMaxPhaseMsgs returns.
                 QIPhaseControl QIphaseControl = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl,
-                    Phase_Type.PowerTransfer, MsgType.ProprietaryData_Tx_Only, -1, MsgDecodedEnum.ADT_msgtype, false);
+                    Phase_Type.Power_Transfer_Phase, MsgType.ProprietaryData_Tx_Only, -1, MsgDecodedEnum.ADT_msgtype, false);
 
                 if (QIphaseControl != null)
                 {
                     QIphaseControl = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper,
-                        Phase_Type.PowerTransfer, MsgType.ProprietaryData_Tx_Only);
+                        Phase_Type.Power_Transfer_Phase, MsgType.ProprietaryData_Tx_Only);
                     testPackage.UpdateTestResult(TestResult.FWPassed);
 
                     qITest.AddTest(testPackage);
@@ -142,7 +142,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                         // Each attempt must match these three types in this order; the length
                         // check compares against this count.
-                        List<MsgType> msgSeq = new List<MsgType>() { MsgType.RP, MsgType.CE, MsgType.ProprietaryData_Tx_Only };
+                        List<MsgType> msgSeq = new List<MsgType>() { MsgType.ReceivedPower, MsgType.ControlError, MsgType.ProprietaryData_Tx_Only };
                         List<MsgType> index = null;
                         for (int i = 0; i < 4; i++)
                         {
@@ -158,7 +158,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             // throwing.
                             if (qItem?.Count == msgSeq.Count)
                             {
-                                if (qItem[0].msgType == MsgType.RP)
+                                if (qItem[0].msgType == MsgType.ReceivedPower)
                                 {
                                     // The RP reason result can be overwritten by the index check
                                     // that follows.
@@ -266,7 +266,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> statusMsglst = new List<StatusMessageElement>
             {
-                new StatusMessageElement(MsgType.CE, false, 1, MsgDecodedEnum.ADT_msgtype)
+                new StatusMessageElement(MsgType.ControlError, false, 1, MsgDecodedEnum.ADT_msgtype)
                 {
                     strReceivedExpData = "Tester establishes Communication with BSUT.",
                     strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!"

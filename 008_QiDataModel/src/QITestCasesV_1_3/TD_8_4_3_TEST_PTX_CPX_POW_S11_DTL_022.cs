@@ -116,7 +116,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // An empty capture list means ExecuteTestcase never captured, so the test
                     // fails outright.
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Fail);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -144,13 +144,13 @@ namespace QiDataModel.QITestCasesV_1_3
                     // The phase is re-fetched as the one with the most messages, so later searches
                     // run over the fullest capture rather than the first match.
                     PTxQIPhase = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.Power_Transfer_Phase, MsgType.AdmittedDynamicPowerConfig);
-                    testResult1.UpdateTestResult(TestResult.Pass);
+                    testResult1.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(testResult1);
                     QIMsg dynamicpowerconfig = ObjComm.objhelper.GetExpectedPacketfromPhase(PTxQIPhase, MsgType.AdmittedDynamicPowerConfig, 1);
                     if (dynamicpowerconfig != null)
                     {
-                        testResult2.UpdateTestResult(TestResult.Pass);
-                        testResult2.UpdateTestDesc("Tester sent ADT/7o packet at " + ModuleHelper.FormatTime(dynamicpowerconfig.dStartTime, Units.mS));
+                        testResult2.UpdateTestResult(TestResult.PASS);
+                        testResult2.UpdateTestDesc("Tester sent ADT/7o packet at " + ModuleHelper.FormatTime(dynamicpowerconfig.dStartTime, Units.MS));
                         ModuleHelper.Map_TestResult_Index_Timing(testResult2, dynamicpowerconfig.GlobalPktIndex, dynamicpowerconfig.dStartTime, dynamicpowerconfig.dStopTime);
                         qITest.AddTest(testResult2);
                         List<MsgType> sequence = new List<MsgType> { MsgType.SuccessfulPowerTransferlimits, MsgType.ControlError, MsgType.AdmittedDynamicPowerConfig };
@@ -178,27 +178,27 @@ namespace QiDataModel.QITestCasesV_1_3
                                     // and description.
                                     if (decElement.ParamValue == 0)
                                     {
-                                        testResult3.UpdateTestResult(TestResult.Pass);
-                                        testResult3.UpdateTestDesc("Tester sent RP/0 in the sequence, at " + ModuleHelper.FormatTime(seqmsg.First().dStartTime, Units.mS));
+                                        testResult3.UpdateTestResult(TestResult.PASS);
+                                        testResult3.UpdateTestDesc("Tester sent RP/0 in the sequence, at " + ModuleHelper.FormatTime(seqmsg.First().dStartTime, Units.MS));
                                     }
 
                                     else
                                     {
-                                        testResult3.UpdateTestResult(TestResult.Fail);
-                                        testResult3.UpdateTestDesc("Tester sent RP/" + decElement.DecodedVal.ToString() + " in the sequence, at " + ModuleHelper.FormatTime(seqmsg.First().dStartTime, Units.mS));
+                                        testResult3.UpdateTestResult(TestResult.FAIL);
+                                        testResult3.UpdateTestDesc("Tester sent RP/" + decElement.DecodedVal.ToString() + " in the sequence, at " + ModuleHelper.FormatTime(seqmsg.First().dStartTime, Units.MS));
                                     }
                                 }
                                 // More than one identified sequence type counts as an out-of-order
                                 // or broken sequence.
                                 if (identifiedSeq.Count > 1)
                                 {
-                                    testResult3.UpdateTestResult(TestResult.Fail);
+                                    testResult3.UpdateTestResult(TestResult.FAIL);
                                     testResult3.UpdateTestDesc("Tester failed to send the sequence of packets i.e, RP/0 CE ADT/7o");
                                 }
                                 else
                                 {
-                                    testResult3.UpdateTestResult(TestResult.Pass);
-                                    testResult3.UpdateTestDesc("Tester sent the sequence of packets i.e, RP/0 CE ADT/7o at " + ModuleHelper.FormatTime(seqmsg.First().dStartTime, Units.mS));
+                                    testResult3.UpdateTestResult(TestResult.PASS);
+                                    testResult3.UpdateTestDesc("Tester sent the sequence of packets i.e, RP/0 CE ADT/7o at " + ModuleHelper.FormatTime(seqmsg.First().dStartTime, Units.MS));
                                     ModuleHelper.Map_TestResult_Index_Timing(testResult3, seqmsg.First().GlobalPktIndex, seqmsg.First().dStartTime, seqmsg.First().dStopTime);
                                 }
                                 QIMsg ADTfrom7o = seqmsg.Find(x => x.msgType == MsgType.AdmittedDynamicPowerConfig);
@@ -210,25 +210,25 @@ namespace QiDataModel.QITestCasesV_1_3
                                         // EndPowerTransfer or PowerControlhold pass; NotDefined or
                                         // a contract violation give NA; any other response leaves
                                         // the result unset while still writing a description.
-                                        if (response.msgType == MsgType.EndPowerTransfer || response.msgType == MsgType.PowerControlhold)
-                                            testResult4.UpdateTestResult(TestResult.Pass);
+                                        if (response.msgType == MsgType.EndPowerTransfer || response.msgType == MsgType.PowerControlHoldOff)
+                                            testResult4.UpdateTestResult(TestResult.PASS);
                                         else if (response.msgType == MsgType.NotDefined || response.msgType == MsgType.PowerTransferContractviolation)
                                             testResult4.UpdateTestResult(TestResult.NA);
-                                        testResult4.UpdateTestDesc("BSUT generated " + response.msgType.ToString() + " response for ADT/7o packetat at" + ModuleHelper.FormatTime(response.dStartTime, Units.mS));
+                                        testResult4.UpdateTestDesc("BSUT generated " + response.msgType.ToString() + " response for ADT/7o packetat at" + ModuleHelper.FormatTime(response.dStartTime, Units.MS));
                                         ModuleHelper.Map_TestResult_Index_Timing(testResult4, response.GlobalPktIndex, response.dStartTime, response.dStopTime);
                                     }
                                     else
                                     {
-                                        testResult4.UpdateTestResult(TestResult.Fail);
-                                        testResult4.UpdateTestDesc("No Response is observed for ADT/7o packet at " + ModuleHelper.FormatTime(ADTfrom7o.dStartTime, Units.mS));
+                                        testResult4.UpdateTestResult(TestResult.FAIL);
+                                        testResult4.UpdateTestDesc("No Response is observed for ADT/7o packet at " + ModuleHelper.FormatTime(ADTfrom7o.dStartTime, Units.MS));
                                     }
                                 }
                             }
                             else
                             {
-                                testResult3.UpdateTestResult(TestResult.Fail);
+                                testResult3.UpdateTestResult(TestResult.FAIL);
                                 testResult3.UpdateTestDesc("Tester failed to send the sequence of packets i.e, RP/0 CE ADT/7o for " + ModuleHelper.nthDescription(nboolsequence + 1) + " time.");
-                                testResult4.UpdateTestResult(TestResult.Fail);
+                                testResult4.UpdateTestResult(TestResult.FAIL);
                             }
                             qITest.AddTest(testResult3);
                             qITest.AddTest(testResult4);
@@ -236,21 +236,21 @@ namespace QiDataModel.QITestCasesV_1_3
                     }
                     else
                     {
-                        testResult2.UpdateTestResult(TestResult.Fail);
+                        testResult2.UpdateTestResult(TestResult.FAIL);
                         testResult2.UpdateTestDesc("Tester unable to send ADT/7o data packet.");
                         qITest.AddTest(testResult2);
                     }
                 }
                 else
                 {
-                    testResult1.UpdateTestResult(TestResult.Fail);
+                    testResult1.UpdateTestResult(TestResult.FAIL);
                     testResult1.UpdateTestDesc("Tester unable to send ADT/7o data packet.");
                     qITest.AddTest(testResult1);
                 }
             }
             catch (System.Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + "--> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + "--> ValidateTest()" + ex);
             }
             return retval;
         }

@@ -148,7 +148,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 //Test4:Verify Response to Ilegal Proprietary Packet.
                 QITestResult test4 = new QITestResult("TD_8_4_3 : Verify Response of Proprietary 0x18 Packet", 4);
 
-                QIPhaseControl PTPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PT, 0, 0,
+                QIPhaseControl PTPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 0,
                     MsgType.CcReqTimeout);
 
                 if (PTPhase != null)
@@ -165,16 +165,16 @@ namespace QiDataModel.QITestCasesV_1_3
                     {
                         // The 0x18 packet is looked for in the DT phase, while the sequence and
                         // its response are later searched in PTPhase.qIMsgs.
-                        QIMsg expPacket = ObjComm.objhelper.GetExpectedPacketfromPhase(DTPhase, MsgType.Prop_0x18, 1);
+                        QIMsg expPacket = ObjComm.objhelper.GetExpectedPacketfromPhase(DTPhase, MsgType.Prop_P1_P31, 1);
 
                         if (expPacket != null)
                         {
                             test2.UpdateTestResult(TestResult.PASS);
-                            test2.UpdateTestDesc("Tester sent Proprietary packet at " + ModuleHelper.FormatTime(expPacket.dStartTime, Units.mS));
+                            test2.UpdateTestDesc("Tester sent Proprietary packet at " + ModuleHelper.FormatTime(expPacket.dStartTime, Units.MS));
                             ModuleHelper.Map_TestResult_Index_Timing(test2, expPacket.GlobalPktIndex, expPacket.dStartTime, expPacket.dStopTime);
                             qITest.AddTest(test2);
                             
-                            List<MsgType> lstMsgType = new List<MsgType>() { MsgType.Rpp, MsgType.Sa, MsgType.Prop_0x18 };
+                            List<MsgType> lstMsgType = new List<MsgType>() { MsgType.ReceivedPower, MsgType.Sa, MsgType.Prop_P1_P31 };
 
                             List<MsgType> dupseqPacket = null;
 
@@ -192,7 +192,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 {
 
                                     // verify PT packet =0 ; 
-                                    if (seqPacket[0].msgType == MsgType.Rpp)
+                                    if (seqPacket[0].msgType == MsgType.ReceivedPower)
                                     {
                                         QIMsgElement msgElement = ObjComm.objhelper.GetQIdecodedElement(seqPacket[0].iMsgElements, MsgDecodedEnum.PowerTransmittingElementID);
                                         // Timing is mapped to the RP packet before its value is
@@ -202,13 +202,13 @@ namespace QiDataModel.QITestCasesV_1_3
                                         if (msgElement.ParamValue == 0)
                                         {
                                             test3.UpdateTestResult(TestResult.PASS);
-                                            test3.UpdateTestDesc("Tester sent RP/0 in the sequence, at " + ModuleHelper.FormatTime(seqPacket.First().dStartTime, Units.mS));
+                                            test3.UpdateTestDesc("Tester sent RP/0 in the sequence, at " + ModuleHelper.FormatTime(seqPacket.First().dStartTime, Units.MS));
                                         }
                                         else
                                         {
                                             test3.UpdateTestResult(TestResult.FAIL);
                                             test3.UpdateTestDesc("Tester sent RP/" + msgElement.DecodedVal +
-                                                " in the sequence, at " + ModuleHelper.FormatTime(seqPacket.First().dStartTime, Units.mS));
+                                                " in the sequence, at " + ModuleHelper.FormatTime(seqPacket.First().dStartTime, Units.MS));
                                         }
 
                                     }
@@ -224,7 +224,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                     {
                                         test3.UpdateTestResult(TestResult.PASS);
                                         test3.UpdateTestDesc("Tester sent the sequence of packets i.e, RP/0 CE PROP" +
-                                            " at " + ModuleHelper.FormatTime(seqPacket.First().dStartTime, Units.mS));
+                                            " at " + ModuleHelper.FormatTime(seqPacket.First().dStartTime, Units.MS));
                                         ModuleHelper.Map_TestResult_Index_Timing(test3, seqPacket.First().GlobalPktIndex, seqPacket.First().dStartTime, seqPacket.First().dStopTime);
 
                                     }
@@ -232,7 +232,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                                     // The response is searched for the 0x18 packet found in this
                                     // occurrence.
-                                    QIMsg proppacket = seqPacket.Find(x => x.msgType == MsgType.Prop_0x18);
+                                    QIMsg proppacket = seqPacket.Find(x => x.msgType == MsgType.Prop_P1_P31);
 
                                     if (proppacket != null)
                                     {
@@ -244,13 +244,13 @@ namespace QiDataModel.QITestCasesV_1_3
                                             // ACK or ACKen passes; NAK or NAKen is only a warning;
                                             // any other type leaves the default result with the
                                             // description still written.
-                                            if (expResponsePacket.msgType == MsgType.Ack || expResponsePacket.msgType == MsgType.Acken)
+                                            if (expResponsePacket.msgType == MsgType.ACK || expResponsePacket.msgType == MsgType.ACK)
                                                 test4.UpdateTestResult(TestResult.PASS);
-                                            else if (expResponsePacket.msgType == MsgType.Nak || expResponsePacket.msgType == MsgType.Naken)
+                                            else if (expResponsePacket.msgType == MsgType.NAK || expResponsePacket.msgType == MsgType.NAK)
                                                 test4.UpdateTestResult(TestResult.WARN);
 
                                             test4.UpdateTestDesc("BSUT generated " + expResponsePacket.msgType.ToString() +
-                                            " response for PROP packet at " + ModuleHelper.FormatTime(expResponsePacket.dStartTime, Units.mS));
+                                            " response for PROP packet at " + ModuleHelper.FormatTime(expResponsePacket.dStartTime, Units.MS));
                                             ModuleHelper.Map_TestResult_Index_Timing(test4, expResponsePacket.GlobalPktIndex, expResponsePacket.dStartTime, expResponsePacket.dStopTime);
 
                                         }
@@ -258,7 +258,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                         {
                                             test4.UpdateTestResult(TestResult.FAIL);
                                             test4.UpdateTestDesc("No Response is observed for PROP packet"
-                                            + " at " + ModuleHelper.FormatTime(proppacket.dStartTime, Units.mS));
+                                            + " at " + ModuleHelper.FormatTime(proppacket.dStartTime, Units.MS));
                                         }
                                     }
 
@@ -305,7 +305,7 @@ namespace QiDataModel.QITestCasesV_1_3
             }
             catch (Exception exc)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error,
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR,
                  testCase.TestId + "--> ValidateTest()" + exc);
             }
 
@@ -328,7 +328,7 @@ namespace QiDataModel.QITestCasesV_1_3
             stsMsgElements.Add(sts0);
 
             // Second prompt waits on the 0x18 type, matching the type validated in DT phase.
-            StatusMessageElement sts1 = new StatusMessageElement(MsgType.Prop_0x18, false,
+            StatusMessageElement sts1 = new StatusMessageElement(MsgType.Prop_P1_P31, false,
                 2, MsgDecodedEnum.RequestedMessageTypeValue);
 
             sts1.strReceivedExpData = "Tester sent Prop 0x18 data packet.";

@@ -112,7 +112,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Fail);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -136,23 +136,23 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult qITest3 = new QITestResult("TD_8_4_3 : Verify Inserted Packet sequence", 3);
                 QITestResult qITest4 = new QITestResult("TD_8_4_3 : Verify Response of Proprietary 0x19 Packet", 4);
 
-                QIPhaseControl selectedphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer, 0, 0, proprietaryMsg);
+                QIPhaseControl selectedphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 0, proprietaryMsg);
                 if (selectedphase != null)
                 {
-                    qITest1.UpdateTestResult(TestResult.Pass);
+                    qITest1.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(qITest1);
 
                     #region Ping Phase - Verify PROP 0x19 from Phase2
 
                     // Searches for a ping phase starting at the power transfer phase index, and
                     // takes the first ProprietaryControlError packet from it.
-                    var Ping_phase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Ping, selectedphase.index, 0, proprietaryMsg);
+                    var Ping_phase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Ping_Phase, selectedphase.index, 0, proprietaryMsg);
                     if (Ping_phase != null)
                     {
                         var pingMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(Ping_phase, MsgType.ProprietaryControlError, 1);
                         if (pingMsg != null)
                         {
-                            qITest2.UpdateTestResult(TestResult.Pass);
+                            qITest2.UpdateTestResult(TestResult.PASS);
                             qITest2.UpdateTestDesc("Tester sent Proprietary packet at "
                                 + ModuleHelper.FormatTime(pingMsg.dStartTime, Units.Actual));
                             ModuleHelper.Map_TestResult_Index_Timing(qITest2, pingMsg.GlobalPktIndex, pingMsg.dStartTime, pingMsg.dStopTime);
@@ -179,14 +179,14 @@ namespace QiDataModel.QITestCasesV_1_3
                                         // decoded value.
                                         if (RPMsg.ParamValue == 0)
                                         {
-                                            qITest3.UpdateTestResult(TestResult.Pass);
+                                            qITest3.UpdateTestResult(TestResult.PASS);
                                             qITest3.UpdateTestDesc("Tester sent RP/0 in the sequence, at "
                                                 + ModuleHelper.FormatTime(Msgsequence.First().dStartTime, Units.Actual));
                                             ModuleHelper.Map_TestResult_Index_Timing(qITest3, Msgsequence.First().GlobalPktIndex, Msgsequence.First().dStartTime, Msgsequence.First().dStopTime);
                                         }
                                         else
                                         {
-                                            qITest3.UpdateTestResult(TestResult.Fail);
+                                            qITest3.UpdateTestResult(TestResult.FAIL);
                                             qITest3.UpdateTestDesc("Tester sent RP/" + RPMsg.DecodedVal.ToString() + " in the sequence, at "
                                               + ModuleHelper.FormatTime(Msgsequence.First().dStartTime, Units.Actual));
                                         }
@@ -197,12 +197,12 @@ namespace QiDataModel.QITestCasesV_1_3
                                     // and an RP/0 failure can become a pass.
                                     if (InsertedpacketSequences.Count > 1)
                                     {
-                                        qITest3.UpdateTestResult(TestResult.Fail);
+                                        qITest3.UpdateTestResult(TestResult.FAIL);
                                         qITest3.UpdateTestDesc("Tester failed to send the sequence of packets i.e, RP/0 CE PROP");
                                     }
                                     else
                                     {
-                                        qITest3.UpdateTestResult(TestResult.Pass);
+                                        qITest3.UpdateTestResult(TestResult.PASS);
                                         qITest3.UpdateTestDesc("Tester sent the sequence of packets i.e, RP/0 CE PROP at "
                                          + ModuleHelper.FormatTime(Msgsequence.First().dStartTime, Units.Actual));
                                         ModuleHelper.Map_TestResult_Index_Timing(qITest3, Msgsequence.First().GlobalPktIndex, Msgsequence.First().dStartTime, Msgsequence.First().dStopTime);
@@ -220,9 +220,9 @@ namespace QiDataModel.QITestCasesV_1_3
                                             // any other response type keeps its default result but
                                             // still gets a description.
                                             if (Response_qIMsg.msgType == MsgType.EPP5 || Response_qIMsg.msgType == MsgType.EPP15)
-                                                qITest4.UpdateTestResult(TestResult.Pass);
-                                            else if (Response_qIMsg.msgType == MsgType.EPT || Response_qIMsg.msgType == MsgType.EPTExtended)
-                                                qITest4.UpdateTestResult(TestResult.Info);
+                                                qITest4.UpdateTestResult(TestResult.PASS);
+                                            else if (Response_qIMsg.msgType == MsgType.EndPowerTransfer || Response_qIMsg.msgType == MsgType.EPTExtended)
+                                                qITest4.UpdateTestResult(TestResult.INFO);
 
                                             qITest4.UpdateTestDesc("BSUT generated " + Response_qIMsg.msgType.ToString() +
                                                  " response for PROP packet at " + ModuleHelper.FormatTime(Response_qIMsg.dStartTime, Units.Actual));
@@ -231,7 +231,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                         }
                                         else
                                         {
-                                            qITest4.UpdateTestResult(TestResult.Fail);
+                                            qITest4.UpdateTestResult(TestResult.FAIL);
                                             qITest4.UpdateTestDesc("No Response is observed for PROP packet at " +
                                                ModuleHelper.FormatTime(msg.dStartTime, Units.Actual));
                                         }
@@ -240,7 +240,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 }
                                 else
                                 {
-                                    qITest3.UpdateTestResult(TestResult.Fail);
+                                    qITest3.UpdateTestResult(TestResult.FAIL);
                                     qITest3.UpdateTestDesc("Tester failed to send the sequence of packets i.e, RP/0 CE PROP for " + (i + 1).ToString() + " time.");
                                 }
                                 qITest.AddTest(qITest3);
@@ -253,14 +253,14 @@ namespace QiDataModel.QITestCasesV_1_3
                         }
                         else
                         {
-                            qITest2.UpdateTestResult(TestResult.Fail);
+                            qITest2.UpdateTestResult(TestResult.FAIL);
                             qITest2.UpdateTestDesc("Tester failed to send PROP packet.");
                             qITest.AddTest(qITest2);
                         }
                     }
                     else
                     {
-                        qITest2.UpdateTestResult(TestResult.Fail);
+                        qITest2.UpdateTestResult(TestResult.FAIL);
                         qITest2.UpdateTestDesc("Tester failed to send Proprietary packet.");
                         qITest.AddTest(qITest2);
                     }
@@ -270,7 +270,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    qITest1.UpdateTestResult(TestResult.Fail);
+                    qITest1.UpdateTestResult(TestResult.FAIL);
                     qITest1.UpdateTestDesc("BSUT could not enter into Power Transfer Phase.");
                     qITest.AddTest(qITest1);
                 }

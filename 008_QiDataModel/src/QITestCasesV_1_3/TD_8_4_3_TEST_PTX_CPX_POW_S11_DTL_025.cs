@@ -59,7 +59,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 CoilType coilType = (CoilType)6;
                 // The same coilType is used to start and later to restore the coil, so the run
                 // ends on the coil it began with.
-                ObjComm.StartTestCase_V_1_3((int)Phase_Type.PowerTransfer, coilType, SectionID.Main, true, true, non13enumbytes);
+                ObjComm.StartTestCase_V_1_3((int)Phase_Type.Power_Transfer_Phase, coilType, SectionID.Main, true, true, non13enumbytes);
                 // The coil is switched to the ping coil, held for 500 ms, then restored before
                 // messages are collected.
                 ObjComm.Pol_UserInteractions(TestAction.CHANGE_IN_COIL, CoilType.COIL_AT_PING, true, true);
@@ -115,14 +115,14 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult testResult4 = new QITestResult("TD_8_4_3 : Verify Response of Proprietary 0x28 Packet", 4);
                 // Power transfer is recognised by a phase that contains a CE_00 packet; a null
                 // result fails sub-test 1 and skips the rest.
-                QIPhaseControl pwrTranPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer, 0, 0, MsgType.CE_00);
+                QIPhaseControl pwrTranPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 0, MsgType.CE_00);
                 #region POWER TRANSFER 
                 if(pwrTranPhase!=null)
                 {
                     testResult1.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(testResult1);
                     // Only the first PROP_28 in the phase decides sub-test 2.
-                    QIMsg msgPROP = ObjComm.objhelper.GetExpectedPacketfromPhase(pwrTranPhase, MsgType.PROP_28, 1);
+                    QIMsg msgPROP = ObjComm.objhelper.GetExpectedPacketfromPhase(pwrTranPhase, MsgType.Reserved_F0_F3, 1);
                     if(msgPROP != null)
                     {
                         #region Check for PROP_28 packet
@@ -135,7 +135,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         #region Check for RP/0 CE PROP
                         // The expected order is RP, then CE_00, then PROP_28; a match is complete
                         // only when it has all three packets.
-                        List<MsgType> propRPsequence = new List<MsgType> { MsgType.RP_xx, MsgType.CE_00, MsgType.PROP_28 };
+                        List<MsgType> propRPsequence = new List<MsgType> { MsgType.RP_xx, MsgType.CE_00, MsgType.Reserved_F0_F3 };
                         List<MsgType> missingItems = null;
                         int i = 0;
                         // Checks four occurrences of the sequence, i = 0 to 3; each pass adds its
@@ -183,7 +183,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                                 #region PROPresponse
                                 //after PROP packet, BSUT response packets
-                                QIMsg PROP28 = missingRpProp.Find(x => x.msgType == MsgType.PROP_28);
+                                QIMsg PROP28 = missingRpProp.Find(x => x.msgType == MsgType.Reserved_F0_F3);
                                 if (PROP28 != null)
                                 {
                                     // Looks for the charger's reply to this PROP_28 among all
@@ -263,7 +263,7 @@ namespace QiDataModel.QITestCasesV_1_3
             statusMsgElement.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             StatusMsgElementsList.Add(statusMsgElement);
 
-            StatusMessageElement statusMsgElement1 = new StatusMessageElement(MsgType.PROP_28, false, 2, MsgDecodedEnum.PROP_x);
+            StatusMessageElement statusMsgElement1 = new StatusMessageElement(MsgType.Reserved_F0_F3, false, 2, MsgDecodedEnum.PROP_x);
             statusMsgElement1.strReceivedExpData = "Tester sent Prop 0x28 data packet.";
             statusMsgElement1.strNotreceivedExpData = "Tester yet to send Prop 0x28, please adjust the coil!";
             StatusMsgElementsList.Add(statusMsgElement1);

@@ -125,7 +125,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult subElement4 = new QITestResult("TD_8_4_3 : Verify Response of Proprietary 0x48 Packet", 4);
 
                 /************************Validation subElement1 in (Transmit) Phase*******************************/
-                QIPhaseControl qIPhaseControl = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Transmit, 0, 0, MsgType.RX_CE);
+                QIPhaseControl qIPhaseControl = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Transmit, 0, 0, MsgType.ControlError);
                 if (qIPhaseControl != null)
                 {
                     subElement1.UpdateTestResult(TestResult.PASS);
@@ -133,7 +133,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                     // Presence of any 0x48 packet in the phase passes this check; the
                     // per-insertion checks come after it.
-                    QIMsg qi_prop_packet = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControl, MsgType.TX_Prop_0x48, 1);
+                    QIMsg qi_prop_packet = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControl, MsgType.ProprietaryLength6To7Octets, 1);
 
                     if (qi_prop_packet != null)
                     {
@@ -142,7 +142,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         ModuleHelper.Map_TestResult_Index_Timing(subElement2, qi_prop_packet.GlobalPktIndex, qi_prop_packet.dStartTime, qi_prop_packet.dStopTime);
                         qITest.AddTest(subElement2);
 
-                        List<MsgType> sequence_to_compare = new List<MsgType>() { MsgType.TX_Power_Signal_0xFA11, MsgType.RX_SINV, MsgType.TX_Prop_0x48 };
+                        List<MsgType> sequence_to_compare = new List<MsgType>() { MsgType.TX_Power_Signal_0xFA11, MsgType.RX_SINV, MsgType.ProprietaryLength6To7Octets };
                         List<MsgType> sequencelist_insequencefound = null;
                         List<QIMsg> sequence_found;
                         // One pass for each of the four expected insertions; index picks the
@@ -186,7 +186,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                     ModuleHelper.Map_TestResult_Index_Timing(subElement3, sequence_found.First().GlobalPktIndex, sequence_found.First().dStartTime, sequence_found.First().dStopTime);
                                 }
 
-                                QIMsg msg = sequence_found.Find(x => x.msgType == MsgType.TX_Prop_0x48);
+                                QIMsg msg = sequence_found.Find(x => x.msgType == MsgType.ProprietaryLength6To7Octets);
                                 if (msg != null)
                                 {
                                     QIMsg ReceivedPacketResponse = ObjComm.objhelper.GetQImessageResponse(qIPhaseControl.qIMsgs, msg);
@@ -197,9 +197,9 @@ namespace QiDataModel.QITestCasesV_1_3
                                         // ACK or BAD_FSK is a pass and NAK or bad parity a
                                         // warning; other reply types leave the result as created
                                         // but still record the description and timing.
-                                        if ((ReceivedPacketResponse.msgType == MsgType.RX_ACK) || (ReceivedPacketResponse.msgType == MsgType.RX_BAD_FSK))
+                                        if ((ReceivedPacketResponse.msgType == MsgType.ACK) || (ReceivedPacketResponse.msgType == MsgType.RX_BAD_FSK))
                                             subElement4.UpdateTestResult(TestResult.PASS);
-                                        else if ((ReceivedPacketResponse.msgType == MsgType.RX_NAK) || (ReceivedPacketResponse.msgType == MsgType.RX_BAD_LINK_POINTER_PARITY))
+                                        else if ((ReceivedPacketResponse.msgType == MsgType.NAK) || (ReceivedPacketResponse.msgType == MsgType.RX_BAD_LINK_POINTER_PARITY))
                                             subElement4.UpdateTestResult(TestResult.PASS_WITH_WARNING);
                                         subElement4.UpdateTestDesc("BSUT generated " + ReceivedPacketResponse.msgType.ToString() + " response for PROP packet at " + ModuleHelper.FormatTime(ReceivedPacketResponse.dStartTime));
                                         ModuleHelper.Map_TestResult_Index_Timing(subElement4, ReceivedPacketResponse.GlobalPktIndex, ReceivedPacketResponse.dStartTime, ReceivedPacketResponse.dStopTime);
@@ -259,7 +259,7 @@ namespace QiDataModel.QITestCasesV_1_3
             SME1.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             statusMsgs.Add(SME1);
 
-            StatusMessageElement SME2 = new StatusMessageElement(MsgType.TX_Prop_0x48, false, 2, MsgDecodedEnum.ALL);
+            StatusMessageElement SME2 = new StatusMessageElement(MsgType.ProprietaryLength6To7Octets, false, 2, MsgDecodedEnum.ALL);
             SME2.strReceivedExpData = "Tester sent Prop 0x48 data packet.";
             SME2.strNotreceivedExpData = "Tester yet to send Prop 0x48, please adjust the coil!";
             statusMsgs.Add(SME2);

@@ -87,7 +87,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-					testCase.TestResultObject.UpdateTestResult(AppFrameWork.TestResult.eFAIL);
+					testCase.TestResultObject.UpdateTestResult(AppFrameWork.TestResult.FAIL);
 					testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -111,12 +111,12 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult qITest4 = new QITestResult("TD_8_4_3 : Verify Response of Proprietary 0x58 Packet", 4);
 
                 // Checking if BSUT entered into Power Transfer Phase.
-                QIPhaseControl ptxEphseControl = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, ExpectedmsginPhase: MsgType.PCH_V1_3);
+                QIPhaseControl ptxEphseControl = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, ExpectedmsginPhase: MsgType.PowerControlHoldOff);
                 // Every later check searches only the packets of this power transfer phase.
                 // Without it, only the failed step 1 is reported.
                 if (ptxEphseControl != null)
                 {
-                    qITest1.UpdateTestResult(AppFrameWork.TestResult.ePASS);
+                    qITest1.UpdateTestResult(AppFrameWork.TestResult.PASS);
                     qITest.AddTest(qITest1);
 
                     // Confirms that the tester sent any PROP packet in the phase before the
@@ -124,13 +124,13 @@ namespace QiDataModel.QITestCasesV_1_3
                     QIMsg proprietary58 = ObjComm.objhelper.GetExpectedPacketfromPhase(ptxEphseControl, MsgType.PROP);
                     if (proprietary58 != null)
                     {
-                        qITest2.UpdateTestResult(AppFrameWork.TestResult.ePASS);
+                        qITest2.UpdateTestResult(AppFrameWork.TestResult.PASS);
                         qITest2.UpdateTestDesc("Tester sent Proprietary packet at " + ModuleHelper.FormatTime(proprietary58.dStartTime));
                         ModuleHelper.Map_TestResult_Index_Timing(qITest2, proprietary58.GlobalPktIndex, proprietary58.dStartTime, proprietary58.dStopTime);
                         qITest.AddTest(qITest2);
 
                         // Expected order of the inserted sequence: RP, then CE, then PROP.
-                        List<MsgType> IllegalPacketSequence = new List<MsgType> { MsgType.RP, MsgType.CE, MsgType.PROP };
+                        List<MsgType> IllegalPacketSequence = new List<MsgType> { MsgType.ReceivedPower, MsgType.ControlError, MsgType.PROP };
                         List<MsgType> msgTypes;
                         // Four passes, and each pass adds a step 3 and a step 4 entry. A found
                         // PROP therefore yields 2 + 2×4 = 10 sub-results.
@@ -151,20 +151,20 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // The RP value must be 0. Its verdict is overwritten by the
                                 // msgTypes check below, so that check decides step 3's final
                                 // result.
-                                if (SequnceMsgs[0].msgType == MsgType.RP)
+                                if (SequnceMsgs[0].msgType == MsgType.ReceivedPower)
                                 {
                                     // First Packet has to RP/0
                                     QIMsgElement rpMsgElement = ObjComm.objhelper.GetQIdecodedElement(SequnceMsgs[0].iMsgElements, MsgDecodedEnum.RP);
 
                                     if (rpMsgElement.ParamValue == 0)
                                     {
-                                        qITest3.UpdateTestResult(AppFrameWork.TestResult.ePASS);
+                                        qITest3.UpdateTestResult(AppFrameWork.TestResult.PASS);
                                         qITest3.UpdateTestDesc("Tester sent RP/0 in the sequence, at " + ModuleHelper.FormatTime(SequnceMsgs.First().dStartTime));
                                         ModuleHelper.Map_TestResult_Index_Timing(qITest3, SequnceMsgs.First().GlobalPktIndex, SequnceMsgs.First().dStartTime, SequnceMsgs.First().dStopTime);
                                     }
                                     else
                                     {
-                                        qITest3.UpdateTestResult(AppFrameWork.TestResult.eFAIL);
+                                        qITest3.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                                         qITest3.UpdateTestDesc("Tester sent RP/" + rpMsgElement.DecodedVal.ToString() + " in the sequence, at " + ModuleHelper.FormatTime(SequnceMsgs.First().dStartTime));
                                     }
                                 }
@@ -174,12 +174,12 @@ namespace QiDataModel.QITestCasesV_1_3
                                 if (msgTypes.Count > 1)
                                 {
                                     // Sequence has to terminate immediately after the PROP packet
-                                    qITest3.UpdateTestResult(AppFrameWork.TestResult.eFAIL);
+                                    qITest3.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                                     qITest3.UpdateTestDesc("Tester failed to send the sequence of packets i.e, RP/0 CE PROP");
                                 }
                                 else
                                 {
-                                    qITest3.UpdateTestResult(AppFrameWork.TestResult.ePASS);
+                                    qITest3.UpdateTestResult(AppFrameWork.TestResult.PASS);
                                     qITest3.UpdateTestDesc("Tester sent the sequence of packets i.e, RP/0 CE PROP at " + ModuleHelper.FormatTime(SequnceMsgs.First().dStartTime));
                                     ModuleHelper.Map_TestResult_Index_Timing(qITest3, SequnceMsgs.First().GlobalPktIndex, SequnceMsgs.First().dStartTime, SequnceMsgs.First().dStopTime);
                                 }
@@ -200,7 +200,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                         // constructed, but its description and timing are still
                                         // recorded.
                                         if(PROP_Response.msgType == MsgType.ACK_0 || PROP_Response.msgType == MsgType.ACK_NGCY)
-                                            qITest4.UpdateTestResult(AppFrameWork.TestResult.ePASS);
+                                            qITest4.UpdateTestResult(AppFrameWork.TestResult.PASS);
                                         else if(PROP_Response.msgType == MsgType.NAK_0 || PROP_Response.msgType == MsgType.Proprietary_Specific_NAK)
                                             qITest4.UpdateTestResult(AppFrameWork.TestResult.eNONE);
                                         qITest4.UpdateTestDesc("BSUT generated " + PROP_Response.msgType.ToString() + " response for PROP packet at " + ModuleHelper.FormatTime(PROP_Response.dStartTime));
@@ -208,7 +208,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                     }
                                     else
                                     {
-                                        qITest4.UpdateTestResult(AppFrameWork.TestResult.eFAIL);
+                                        qITest4.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                                         qITest4.UpdateTestDesc("No Response is observed for PROP packet at " + ModuleHelper.FormatTime(keyPacket.dStartTime));
                                     }
                                     
@@ -218,7 +218,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                             else
                             {
-                                qITest3.UpdateTestResult(AppFrameWork.TestResult.eFAIL);
+                                qITest3.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                                 qITest3.UpdateTestDesc("Tester failed to send the sequence of packets i.e, RP/0 CE PROP for "+(attempt+1).ToString()+" time.");
                             }
 
@@ -232,7 +232,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     }
                     else
                     {
-                        qITest2.UpdateTestResult(AppFrameWork.TestResult.eFAIL);
+                        qITest2.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                         qITest2.UpdateTestDesc("Tester failed to send PROP packet.");
                         qITest.AddTest(qITest2);
                     }
@@ -240,7 +240,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    qITest1.UpdateTestResult(AppFrameWork.TestResult.eFAIL);
+                    qITest1.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                     qITest1.UpdateTestDesc("BSUT could not enter into Power Transfer Phase.");
                     qITest.AddTest(qITest1);
                 }
@@ -265,7 +265,7 @@ namespace QiDataModel.QITestCasesV_1_3
             var temp = new List<StatusMessageElement>();
 
             // CE confirms that the tester is talking to the BSUT. It is listed before PROP.
-            StatusMessageElement statusMsgElementDTX = new StatusMessageElement(MsgType.CE, false, 1, MsgDecodedEnum.REN)
+            StatusMessageElement statusMsgElementDTX = new StatusMessageElement(MsgType.ControlError, false, 1, MsgDecodedEnum.REN)
             {
                 strReceivedExpData = "Tester establishes Communication with BSUT.",
 				strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!"

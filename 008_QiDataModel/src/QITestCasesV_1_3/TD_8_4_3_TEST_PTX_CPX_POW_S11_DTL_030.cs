@@ -88,7 +88,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-					testCase.TestResultObject.UpdateTestResult(AppFrameWork.TestResult.eFAIL);
+					testCase.TestResultObject.UpdateTestResult(AppFrameWork.TestResult.FAIL);
 					testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -112,11 +112,11 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult qITest4 = new QITestResult("TD_8_4_3 : Verify Response of Proprietary 0x68 Packet", 4);
 
                 // Checking if BSUT entered into Power Transfer Phase.
-                QIPhaseControl ptxEphseControl = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, ExpectedmsginPhase: MsgType.PCH_V1_3);
+                QIPhaseControl ptxEphseControl = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, ExpectedmsginPhase: MsgType.PowerControlHoldOff);
                 // Every later check searches only the packets of this power transfer phase.
                 if (ptxEphseControl != null)
                 {
-                    qITest1.UpdateTestResult(AppFrameWork.TestResult.ePASS);
+                    qITest1.UpdateTestResult(AppFrameWork.TestResult.PASS);
                     qITest.AddTest(qITest1);
 
                     // Searches for PROP_1, not PROP. The type must match the one in the sequence
@@ -124,13 +124,13 @@ namespace QiDataModel.QITestCasesV_1_3
                     QIMsg proprietary68 = ObjComm.objhelper.GetExpectedPacketfromPhase(ptxEphseControl, MsgType.PROP_1);
                     if (proprietary68 != null)
                     {
-                        qITest2.UpdateTestResult(AppFrameWork.TestResult.ePASS);
+                        qITest2.UpdateTestResult(AppFrameWork.TestResult.PASS);
                         qITest2.UpdateTestDesc("Tester sent Proprietary packet at " + ModuleHelper.FormatTime(proprietary68.dStartTime));
                         ModuleHelper.Map_TestResult_Index_Timing(qITest2, proprietary68.GlobalPktIndex, proprietary68.dStartTime, proprietary68.dStopTime);
                         qITest.AddTest(qITest2);
 
                         // Expected order: RP, then CE, then PROP_1.
-                        List<MsgType> IllegalPacketSequence = new List<MsgType> { MsgType.RP, MsgType.CE, MsgType.PROP_1 };
+                        List<MsgType> IllegalPacketSequence = new List<MsgType> { MsgType.ReceivedPower, MsgType.ControlError, MsgType.PROP_1 };
                         List<MsgType> msgTypes;
                         // Four passes, each adding a step 3 and a step 4 entry, for up to 10
                         // sub-results in total.
@@ -147,20 +147,20 @@ namespace QiDataModel.QITestCasesV_1_3
                             {
                                 // The RP/0 verdict is overwritten by the msgTypes check below,
                                 // which decides step 3.
-                                if (SequnceMsgs[0].msgType == MsgType.RP)
+                                if (SequnceMsgs[0].msgType == MsgType.ReceivedPower)
                                 {
                                     // First Packet has to RP/0
                                     QIMsgElement rpMsgElement = ObjComm.objhelper.GetQIdecodedElement(SequnceMsgs[0].iMsgElements, MsgDecodedEnum.RP);
 
                                     if (rpMsgElement.ParamValue == 0)
                                     {
-                                        qITest3.UpdateTestResult(AppFrameWork.TestResult.ePASS);
+                                        qITest3.UpdateTestResult(AppFrameWork.TestResult.PASS);
                                         qITest3.UpdateTestDesc("Tester sent RP/0 in the sequence, at " + ModuleHelper.FormatTime(SequnceMsgs.First().dStartTime));
                                         ModuleHelper.Map_TestResult_Index_Timing(qITest3, SequnceMsgs.First().GlobalPktIndex, SequnceMsgs.First().dStartTime, SequnceMsgs.First().dStopTime);
                                     }
                                     else
                                     {
-                                        qITest3.UpdateTestResult(AppFrameWork.TestResult.eFAIL);
+                                        qITest3.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                                         qITest3.UpdateTestDesc("Tester sent RP/" + rpMsgElement.DecodedVal.ToString() + " in the sequence, at " + ModuleHelper.FormatTime(SequnceMsgs.First().dStartTime));
                                     }
                                 }
@@ -170,12 +170,12 @@ namespace QiDataModel.QITestCasesV_1_3
                                 if (msgTypes.Count > 1)
                                 {
                                     // Sequnce has to terminate immediatley after the PROP packet
-                                    qITest3.UpdateTestResult(AppFrameWork.TestResult.eFAIL);
+                                    qITest3.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                                     qITest3.UpdateTestDesc("Tester failed to send the sequence of packets i.e, RP/0 CE PROP");
                                 }
                                 else
                                 {
-                                    qITest3.UpdateTestResult(AppFrameWork.TestResult.ePASS);
+                                    qITest3.UpdateTestResult(AppFrameWork.TestResult.PASS);
                                     qITest3.UpdateTestDesc("Tester sent the sequence of packets i.e, RP/0 CE PROP at " + ModuleHelper.FormatTime(SequnceMsgs.First().dStartTime));
                                     ModuleHelper.Map_TestResult_Index_Timing(qITest3, SequnceMsgs.First().GlobalPktIndex, SequnceMsgs.First().dStartTime, SequnceMsgs.First().dStopTime);
                                 }
@@ -193,7 +193,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                         // ACK_0 and ACK_NGCY pass. The two NAK types give eNONE.
                                         // Any other type keeps the result as constructed.
                                         if(PROP_Response.msgType == MsgType.ACK_0 || PROP_Response.msgType == MsgType.ACK_NGCY)
-                                            qITest4.UpdateTestResult(AppFrameWork.TestResult.ePASS);
+                                            qITest4.UpdateTestResult(AppFrameWork.TestResult.PASS);
                                         else if(PROP_Response.msgType == MsgType.NAK_0 || PROP_Response.msgType == MsgType.Proprietary_Specific_NAK)
                                             qITest4.UpdateTestResult(AppFrameWork.TestResult.eNONE);
                                         qITest4.UpdateTestDesc("BSUT generated " + PROP_Response.msgType.ToString() + " response for PROP packet at " + ModuleHelper.FormatTime(PROP_Response.dStartTime));
@@ -201,7 +201,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                     }
                                     else
                                     {
-                                        qITest4.UpdateTestResult(AppFrameWork.TestResult.eFAIL);
+                                        qITest4.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                                         qITest4.UpdateTestDesc("No Response is observed for PROP packet at " + ModuleHelper.FormatTime(keyPacket.dStartTime));
                                     }
                                     
@@ -211,7 +211,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                             else
                             {
-                                qITest3.UpdateTestResult(AppFrameWork.TestResult.eFAIL);
+                                qITest3.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                                 qITest3.UpdateTestDesc("Tester failed to send the sequence of packets i.e, RP/0 CE PROP for "+(attempt+1).ToString()+" time.");
                             }
 
@@ -225,7 +225,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     }
                     else
                     {
-                        qITest2.UpdateTestResult(AppFrameWork.TestResult.eFAIL);
+                        qITest2.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                         qITest2.UpdateTestDesc("Tester failed to send PROP packet.");
                         qITest.AddTest(qITest2);
                     }
@@ -233,7 +233,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    qITest1.UpdateTestResult(AppFrameWork.TestResult.eFAIL);
+                    qITest1.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                     qITest1.UpdateTestDesc("BSUT could not enter into Power Transfer Phase.");
                     qITest.AddTest(qITest1);
                 }
@@ -256,7 +256,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             var temp = new List<StatusMessageElement>();
 
-            StatusMessageElement statusMsgElementDTX = new StatusMessageElement(MsgType.CE, false, 1, MsgDecodedEnum.REN)
+            StatusMessageElement statusMsgElementDTX = new StatusMessageElement(MsgType.ControlError, false, 1, MsgDecodedEnum.REN)
             {
                 strReceivedExpData = "Tester establishes Communication with BSUT.",
 				strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!"

@@ -116,7 +116,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.FAILED);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -150,19 +150,19 @@ namespace QiDataModel.QITestCasesV_1_3
                 qITPropPkt = new QITestResult("TD_8_4_3 : Verify Proprietary 0x84 Packet", 2);
                 qISequencePkt = new QITestResult("TD_8_4_3 : Verify Inserted Packet sequence", 3);
                 qIResponsePkt = new QITestResult("TD_8_4_3 : Verify Response of Proprietary 0x84 Packet", 4);
-                objPower = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer);
+                objPower = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase);
                 if (objPower != null)
                 {
-                    qITPower.UpdateTestResult(TestResult.PASSED);
+                    qITPower.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(qITPower);
-                    objPOWERPacket = ObjComm.objhelper.GetExpectedPacketfromPhase(objPower, MsgType.PROP_0x84);
+                    objPOWERPacket = ObjComm.objhelper.GetExpectedPacketfromPhase(objPower, MsgType.ProprietaryLength4Octets);
                     if (objPOWERPacket != null)
                     {
-                        qITPropPkt.UpdateTestResult(TestResult.PASSED);
-                        qITPropPkt.UpdateTestDesc("Tester sent Proprietary packet at " + ModuleHelper.FormatTime(objPOWERPacket.dStartTime, Units.millisecond));
+                        qITPropPkt.UpdateTestResult(TestResult.PASS);
+                        qITPropPkt.UpdateTestDesc("Tester sent Proprietary packet at " + ModuleHelper.FormatTime(objPOWERPacket.dStartTime, Units.MILLISECOND));
                         ModuleHelper.Map_TestResult_Index_Timing(qITPropPkt, objPOWERPacket.GlobalPktIndex, objPOWERPacket.dStartTime, objPOWERPacket.dStopTime);
                         qITest.AddTest(qITPropPkt);
-                        msglist = new List<MsgType>() { MsgType.ReceivedPkt_05, MsgType.SIG_STR, MsgType.PROP_0x84 };
+                        msglist = new List<MsgType>() { MsgType.ReceivedPkt_05, MsgType.SignalStrength, MsgType.ProprietaryLength4Octets };
                         message = null;
                         // Four passes, each adding one step-3 and one step-4 result, so eight
                         // entries follow steps 1 and 2.
@@ -181,31 +181,31 @@ namespace QiDataModel.QITestCasesV_1_3
                                     // other value fails this pass.
                                     if (qIMsgElement.ParamValue == 0)
                                     {
-                                        qISequencePkt.UpdateTestResult(TestResult.PASSED);
-                                        qISequencePkt.UpdateTestDesc("Tester sent RP/0 in the sequence, at " + ModuleHelper.FormatTime(msgSequence.First().dStartTime, Units.millisecond));
+                                        qISequencePkt.UpdateTestResult(TestResult.PASS);
+                                        qISequencePkt.UpdateTestDesc("Tester sent RP/0 in the sequence, at " + ModuleHelper.FormatTime(msgSequence.First().dStartTime, Units.MILLISECOND));
                                         ModuleHelper.Map_TestResult_Index_Timing(qISequencePkt, msgSequence.First().GlobalPktIndex, msgSequence.First().dStartTime, msgSequence.First().dStopTime);
                                     }
                                     else
                                     {
-                                        qISequencePkt.UpdateTestResult(TestResult.FAILED);
-                                        qISequencePkt.UpdateTestDesc("Tester sent RP/" + qIMsgElement.DecodedVal + " in the sequence, at " + ModuleHelper.FormatTime(msgSequence.First().dStartTime, Units.millisecond));
+                                        qISequencePkt.UpdateTestResult(TestResult.FAIL);
+                                        qISequencePkt.UpdateTestDesc("Tester sent RP/" + qIMsgElement.DecodedVal + " in the sequence, at " + ModuleHelper.FormatTime(msgSequence.First().dStartTime, Units.MILLISECOND));
                                     }
                                 }
                                 // The result set here overwrites the RP/0 verdict above, so this
                                 // check decides step 3 for the pass.
                                 if (message.Count > 1)
                                 {
-                                    qISequencePkt.UpdateTestResult(TestResult.FAILED);
+                                    qISequencePkt.UpdateTestResult(TestResult.FAIL);
                                     qISequencePkt.UpdateTestDesc("Tester failed to send the sequence of packets i.e, RP/0 CE PROP");
                                 }
                                 else
                                 {
-                                    qISequencePkt.UpdateTestResult(TestResult.PASSED);
-                                    qISequencePkt.UpdateTestDesc("Tester sent the sequence of packets i.e, RP/0 CE PROP at " + ModuleHelper.FormatTime(msgSequence.First().dStartTime, Units.millisecond));
+                                    qISequencePkt.UpdateTestResult(TestResult.PASS);
+                                    qISequencePkt.UpdateTestDesc("Tester sent the sequence of packets i.e, RP/0 CE PROP at " + ModuleHelper.FormatTime(msgSequence.First().dStartTime, Units.MILLISECOND));
                                     ModuleHelper.Map_TestResult_Index_Timing(qISequencePkt, msgSequence.First().GlobalPktIndex, msgSequence.First().dStartTime, msgSequence.First().dStopTime);
                                 }
 
-                                qIMsgPROP = msgSequence.Find(x => x.msgType == MsgType.PROP_0x84);
+                                qIMsgPROP = msgSequence.Find(x => x.msgType == MsgType.ProprietaryLength4Octets);
                                 if (qIMsgPROP != null)
                                 {
                                     objqimessageResponse = ObjComm.objhelper.GetQImessageResponse(objPower.qIMsgs, qIMsgPROP, MsgDecodedEnum.PacketErrorResponseCode);
@@ -217,22 +217,22 @@ namespace QiDataModel.QITestCasesV_1_3
                                         // ACK passes and NAK is only don't-care. Any other reply
                                         // keeps the result the constructor gave it.
                                         if (objqimessageResponse.msgType == MsgType.ACK || objqimessageResponse.msgType == MsgType.P_SPECIFIC_ACK)
-                                            qIResponsePkt.UpdateTestResult(TestResult.PASSED);
+                                            qIResponsePkt.UpdateTestResult(TestResult.PASS);
                                         else if (objqimessageResponse.msgType == MsgType.NAK || objqimessageResponse.msgType == MsgType.P_SPECIFIC_NAK)
                                             qIResponsePkt.UpdateTestResult(TestResult.DONTCARE);
-                                        qIResponsePkt.UpdateTestDesc("BSUT generated " + objqimessageResponse.msgType.ToString() + " response for PROP packet at " + ModuleHelper.FormatTime(objqimessageResponse.dStartTime, Units.millisecond));
+                                        qIResponsePkt.UpdateTestDesc("BSUT generated " + objqimessageResponse.msgType.ToString() + " response for PROP packet at " + ModuleHelper.FormatTime(objqimessageResponse.dStartTime, Units.MILLISECOND));
                                         ModuleHelper.Map_TestResult_Index_Timing(qIResponsePkt, objqimessageResponse.GlobalPktIndex, objqimessageResponse.dStartTime, objqimessageResponse.dStopTime);
                                     }
                                     else
                                     {
-                                        qIResponsePkt.UpdateTestResult(TestResult.FAILED);
-                                        qIResponsePkt.UpdateTestDesc("No Response is observed for PROP packet at " + ModuleHelper.FormatTime(qIMsgPROP.dStartTime, Units.millisecond));
+                                        qIResponsePkt.UpdateTestResult(TestResult.FAIL);
+                                        qIResponsePkt.UpdateTestDesc("No Response is observed for PROP packet at " + ModuleHelper.FormatTime(qIMsgPROP.dStartTime, Units.MILLISECOND));
                                     }
                                 }
                             }
                             else
                             {
-                                qISequencePkt.UpdateTestResult(TestResult.FAILED);
+                                qISequencePkt.UpdateTestResult(TestResult.FAIL);
                                 qISequencePkt.UpdateTestDesc("Tester failed to send the sequence of packets i.e, RP/0 CE PROP for " + (j + 1) + " time.");
                             }
                             qITest.AddTest(qISequencePkt);
@@ -243,21 +243,21 @@ namespace QiDataModel.QITestCasesV_1_3
                     }
                     else
                     {
-                        qITPropPkt.UpdateTestResult(TestResult.FAILED);
+                        qITPropPkt.UpdateTestResult(TestResult.FAIL);
                         qITPropPkt.UpdateTestDesc("Tester failed to send PROP packet.");
                         qITest.AddTest(qITPropPkt);
                     }
                 }
                 else
                 {
-                    qITPower.UpdateTestResult(TestResult.FAILED);
+                    qITPower.UpdateTestResult(TestResult.FAIL);
                     qITPower.UpdateTestDesc("BSUT could not enter into Power Transfer Phase.");
                     qITest.AddTest(qITPower);
                 }
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.error, testCase.TestId + "--> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + "--> ValidateTest()" + ex);
             }
             return retStatus;
         }
@@ -269,13 +269,13 @@ namespace QiDataModel.QITestCasesV_1_3
             List<StatusMessageElement> lstStatusmessages = new List<StatusMessageElement>();
             // The order index makes signal strength expected before the 0x84 packet; the count of
             // 2 passed at line 493 matches the two entries.
-            lstStatusmessages.Add(new StatusMessageElement(MsgType.SIG_STR, false, 1, MsgDecodedEnum.PacketErrorResponseCode)
+            lstStatusmessages.Add(new StatusMessageElement(MsgType.SignalStrength, false, 1, MsgDecodedEnum.PacketErrorResponseCode)
             {
                 strReceivedExpData = "Tester establishes Communication with BSUT."
                 , strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!"
             });
 
-            lstStatusmessages.Add(new StatusMessageElement(MsgType.PROP_0x84, false, 2, MsgDecodedEnum.PacketErrorResponseCode)
+            lstStatusmessages.Add(new StatusMessageElement(MsgType.ProprietaryLength4Octets, false, 2, MsgDecodedEnum.PacketErrorResponseCode)
             {
                 strReceivedExpData = "Tester sent Prop 0x84 data packet."
                 , strNotreceivedExpData = "Tester yet to send Prop 0x84, please adjust the coil!"

@@ -107,7 +107,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Failed);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -132,18 +132,18 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // Looks for the Power Transfer phase in the capture; a null result means power
                 // transfer was never reached, and every later check is skipped.
-                QIPhaseControl qIPhaseControl_ExpectedPage2 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer,
+                QIPhaseControl qIPhaseControl_ExpectedPage2 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase,
                            0, 0, MsgType.SSP);
                 if (qIPhaseControl_ExpectedPage2 != null)
                 {
-                    qITestresult_PTX.UpdateTestResult(TestResult.Passed);
+                    qITestresult_PTX.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(qITestresult_PTX);
                     // Only the first PROP in the phase is checked here; later occurrences are
                     // covered by the sequence loop.
                     QIMsg iMsg_PROP = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControl_ExpectedPage2, MsgType.PROP, 1);
                     if (iMsg_PROP != null)
                     {
-                        qITestresult_PROP.UpdateTestResult(TestResult.Passed);
+                        qITestresult_PROP.UpdateTestResult(TestResult.PASS);
                         qITestresult_PROP.UpdateTestDesc("Tester sent Proprietary packet at " + ModuleHelper.FormatTime(iMsg_PROP.dStartTime));
                         ModuleHelper.Map_TestResult_Index_Timing(qITestresult_PROP, iMsg_PROP.GlobalPktIndex,
                             iMsg_PROP.dStartTime, iMsg_PROP.dStopTime);
@@ -153,7 +153,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         List<MsgType> lsTemp = new List<MsgType>
                         {
                             MsgType.SetRPMsg,
-                            MsgType.CE,
+                            MsgType.ControlError,
                             MsgType.PROP
                         };
                         List<MsgType> insertedSequence;
@@ -180,14 +180,14 @@ namespace QiDataModel.QITestCasesV_1_3
                                     // result.
                                     if (iMSbyte4.ParamValue == 0)
                                     {
-                                        qITestresult_InsertedPkt.UpdateTestResult(TestResult.Passed);
+                                        qITestresult_InsertedPkt.UpdateTestResult(TestResult.PASS);
                                         qITestresult_InsertedPkt.UpdateTestDesc("Tester sent RP/0 in the sequence, at " + ModuleHelper.FormatTime(lPktSequence.First().dStartTime));
                                         ModuleHelper.Map_TestResult_Index_Timing(qITestresult_InsertedPkt, lPktSequence.First().GlobalPktIndex,
                                         lPktSequence.First().dStartTime, lPktSequence.First().dStopTime);
                                     }
                                     else
                                     {
-                                        qITestresult_InsertedPkt.UpdateTestResult(TestResult.Failed);
+                                        qITestresult_InsertedPkt.UpdateTestResult(TestResult.FAIL);
                                         qITestresult_InsertedPkt.UpdateTestDesc("Tester sent RP/" + iMSbyte4.DecodedVal.ToString() + " in the sequence, at " + ModuleHelper.FormatTime(lPktSequence.First().dStartTime));
                                     }
                                 }
@@ -195,12 +195,12 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // sequence; one or zero entries counts as sent in order.
                                 if (insertedSequence.Count > 1)
                                 {
-                                    qITestresult_InsertedPkt.UpdateTestResult(TestResult.Failed);
+                                    qITestresult_InsertedPkt.UpdateTestResult(TestResult.FAIL);
                                     qITestresult_InsertedPkt.UpdateTestDesc("Tester failed to send the sequence of packets i.e, RP/0 CE PROP");
                                 }
                                 else
                                 {
-                                    qITestresult_InsertedPkt.UpdateTestResult(TestResult.Passed);
+                                    qITestresult_InsertedPkt.UpdateTestResult(TestResult.PASS);
                                     qITestresult_InsertedPkt.UpdateTestDesc("Tester sent the sequence of packets i.e, RP/0 CE PROP at " + ModuleHelper.FormatTime(lPktSequence.First().dStartTime));
                                     ModuleHelper.Map_TestResult_Index_Timing(qITestresult_InsertedPkt, lPktSequence.First().GlobalPktIndex,
                                         lPktSequence.First().dStartTime, lPktSequence.First().dStopTime);
@@ -217,9 +217,9 @@ namespace QiDataModel.QITestCasesV_1_3
                                         // ID or DSP as the response gives Passed, ACK or NCE gives
                                         // NA, and any other type keeps the default result while
                                         // the description is still set.
-                                        if (iMsg_PROPresponse.msgType == MsgType.ID
+                                        if (iMsg_PROPresponse.msgType == MsgType.Identification
                                                 || iMsg_PROPresponse.msgType == MsgType.DSPMsg)
-                                            qITestresult_PROPResp.UpdateTestResult(TestResult.Passed);
+                                            qITestresult_PROPResp.UpdateTestResult(TestResult.PASS);
                                         else if (iMsg_PROPresponse.msgType == MsgType.ACK
                                                 || iMsg_PROPresponse.msgType == MsgType.NCE)
                                             qITestresult_PROPResp.UpdateTestResult(TestResult.NA);
@@ -231,7 +231,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                     }
                                     else
                                     {
-                                        qITestresult_PROPResp.UpdateTestResult(TestResult.Failed);
+                                        qITestresult_PROPResp.UpdateTestResult(TestResult.FAIL);
                                         qITestresult_PROPResp.UpdateTestDesc("No Response is observed for PROP packet at " + ModuleHelper.FormatTime(qIProp.dStartTime));
                                     }
                                 }
@@ -239,7 +239,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                             else
                             {
-                                qITestresult_InsertedPkt.UpdateTestResult(TestResult.Failed);
+                                qITestresult_InsertedPkt.UpdateTestResult(TestResult.FAIL);
                                 qITestresult_InsertedPkt.UpdateTestDesc("Tester failed to send the sequence of packets i.e, RP/0 CE PROP for " + (j + 1).ToString() + " time.");
                             }
 
@@ -253,14 +253,14 @@ namespace QiDataModel.QITestCasesV_1_3
                     }
                     else
                     {
-                        qITestresult_PROP.UpdateTestResult(TestResult.Failed);
+                        qITestresult_PROP.UpdateTestResult(TestResult.FAIL);
                         qITestresult_PROP.UpdateTestDesc("Tester failed to send PROP packet.");
                         qITest.AddTest(qITestresult_PROP);
                     }
                 }
                 else
                 {
-                    qITestresult_PTX.UpdateTestResult(TestResult.Failed);
+                    qITestresult_PTX.UpdateTestResult(TestResult.FAIL);
                     qITestresult_PTX.UpdateTestDesc("BSUT could not enter into Power Transfer Phase.");
                     qITest.AddTest(qITestresult_PTX);
 
@@ -268,7 +268,7 @@ namespace QiDataModel.QITestCasesV_1_3
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + "--> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + "--> ValidateTest()" + ex);
 
             }
             return bRetValue;
@@ -281,7 +281,7 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> stats = new List<StatusMessageElement>();
-            StatusMessageElement msgcomments1 = new StatusMessageElement(MsgType.CE, false, 1);
+            StatusMessageElement msgcomments1 = new StatusMessageElement(MsgType.ControlError, false, 1);
             msgcomments1.strReceivedExpData = "Tester establishes Communication with BSUT.";
             msgcomments1.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             stats.Add(msgcomments1);

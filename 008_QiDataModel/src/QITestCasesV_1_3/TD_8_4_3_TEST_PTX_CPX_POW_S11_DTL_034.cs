@@ -9,7 +9,7 @@ namespace QiDataModel.QITestCasesV_1_3
 {
     /// <summary>
     /// Test case like the 033 case, but the inserted proprietary packet is 16 bytes and is matched
-    /// as MsgType.PROP_C4 rather than PROP.
+    /// as MsgType.PRP8 rather than PROP.
     /// </summary>
     internal class TD_8_4_3_TEST_PTX_CPX_POW_S11_DTL_034 : QITestCases.iTestCase
     {
@@ -102,7 +102,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Failed);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -126,18 +126,18 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // A null phase means power transfer was never entered; only the power transfer
                 // failure is then recorded.
-                QIPhaseControl qIPhaseControl_ExpectedPage2 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer,
+                QIPhaseControl qIPhaseControl_ExpectedPage2 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase,
                            0, 0, MsgType.SSP);
                 if (qIPhaseControl_ExpectedPage2 != null)
                 {
-                    qITestresult_PTX.UpdateTestResult(TestResult.Passed);
+                    qITestresult_PTX.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(qITestresult_PTX);
                     // PROP_C4 must be used here and in the sequence list, or the 16-byte packet is
                     // not matched.
-                    QIMsg iMsg_PROP = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControl_ExpectedPage2, MsgType.PROP_C4, 1);
+                    QIMsg iMsg_PROP = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControl_ExpectedPage2, MsgType.PRP8, 1);
                     if (iMsg_PROP != null)
                     {
-                        qITestresult_PROP.UpdateTestResult(TestResult.Passed);
+                        qITestresult_PROP.UpdateTestResult(TestResult.PASS);
                         qITestresult_PROP.UpdateTestDesc("Tester sent Proprietary packet at " + ModuleHelper.FormatTime(iMsg_PROP.dStartTime));
                         ModuleHelper.Map_TestResult_Index_Timing(qITestresult_PROP, iMsg_PROP.GlobalPktIndex,
                             iMsg_PROP.dStartTime, iMsg_PROP.dStopTime);
@@ -147,8 +147,8 @@ namespace QiDataModel.QITestCasesV_1_3
                         List<MsgType> lsTemp = new List<MsgType>
                         {
                             MsgType.SetRPMsg,
-                            MsgType.CE,
-                            MsgType.PROP_C4
+                            MsgType.ControlError,
+                            MsgType.PRP8
                         };
                         List<MsgType> insertedSequence;
 
@@ -171,25 +171,25 @@ namespace QiDataModel.QITestCasesV_1_3
                                     // insertedSequence check right after it.
                                     if (iMSbyte4.ParamValue == 0)
                                     {
-                                        qITestresult_InsertedPkt.UpdateTestResult(TestResult.Passed);
+                                        qITestresult_InsertedPkt.UpdateTestResult(TestResult.PASS);
                                         qITestresult_InsertedPkt.UpdateTestDesc("Tester sent RP/0 in the sequence, at " + ModuleHelper.FormatTime(lPktSequence.First().dStartTime));
                                         ModuleHelper.Map_TestResult_Index_Timing(qITestresult_InsertedPkt, lPktSequence.First().GlobalPktIndex,
                                         lPktSequence.First().dStartTime, lPktSequence.First().dStopTime);
                                     }
                                     else
                                     {
-                                        qITestresult_InsertedPkt.UpdateTestResult(TestResult.Failed);
+                                        qITestresult_InsertedPkt.UpdateTestResult(TestResult.FAIL);
                                         qITestresult_InsertedPkt.UpdateTestDesc("Tester sent RP/" + iMSbyte4.DecodedVal.ToString() + " in the sequence, at " + ModuleHelper.FormatTime(lPktSequence.First().dStartTime));
                                     }
                                 }
                                 if (insertedSequence.Count > 1)
                                 {
-                                    qITestresult_InsertedPkt.UpdateTestResult(TestResult.Failed);
+                                    qITestresult_InsertedPkt.UpdateTestResult(TestResult.FAIL);
                                     qITestresult_InsertedPkt.UpdateTestDesc("Tester failed to send the sequence of packets i.e, RP/0 CE PROP");
                                 }
                                 else
                                 {
-                                    qITestresult_InsertedPkt.UpdateTestResult(TestResult.Passed);
+                                    qITestresult_InsertedPkt.UpdateTestResult(TestResult.PASS);
                                     qITestresult_InsertedPkt.UpdateTestDesc("Tester sent the sequence of packets i.e, RP/0 CE PROP at " + ModuleHelper.FormatTime(lPktSequence.First().dStartTime));
                                     ModuleHelper.Map_TestResult_Index_Timing(qITestresult_InsertedPkt, lPktSequence.First().GlobalPktIndex,
                                         lPktSequence.First().dStartTime, lPktSequence.First().dStopTime);
@@ -197,7 +197,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                                 // The PROP_C4 packet is found by type so that its response can be
                                 // looked up after it in the phase.
-                                QIMsg qIProp = lPktSequence.Find(x => x.msgType == MsgType.PROP_C4);
+                                QIMsg qIProp = lPktSequence.Find(x => x.msgType == MsgType.PRP8);
 
                                 if (qIProp != null)
                                 {
@@ -208,9 +208,9 @@ namespace QiDataModel.QITestCasesV_1_3
                                         // ID or DSP gives Passed, ACK or NCE gives NA, and any
                                         // other response type leaves the result unchanged but
                                         // still sets the description.
-                                        if (iMsg_PROPresponse.msgType == MsgType.ID
+                                        if (iMsg_PROPresponse.msgType == MsgType.Identification
                                                 || iMsg_PROPresponse.msgType == MsgType.DSPMsg)
-                                            qITestresult_PROPResp.UpdateTestResult(TestResult.Passed);
+                                            qITestresult_PROPResp.UpdateTestResult(TestResult.PASS);
                                         else if (iMsg_PROPresponse.msgType == MsgType.ACK
                                                 || iMsg_PROPresponse.msgType == MsgType.NCE)
                                             qITestresult_PROPResp.UpdateTestResult(TestResult.NA);
@@ -222,7 +222,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                     }
                                     else
                                     {
-                                        qITestresult_PROPResp.UpdateTestResult(TestResult.Failed);
+                                        qITestresult_PROPResp.UpdateTestResult(TestResult.FAIL);
                                         qITestresult_PROPResp.UpdateTestDesc("No Response is observed for PROP packet at " + ModuleHelper.FormatTime(qIProp.dStartTime));
                                     }
                                 }
@@ -230,7 +230,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                             else
                             {
-                                qITestresult_InsertedPkt.UpdateTestResult(TestResult.Failed);
+                                qITestresult_InsertedPkt.UpdateTestResult(TestResult.FAIL);
                                 qITestresult_InsertedPkt.UpdateTestDesc("Tester failed to send the sequence of packets i.e, RP/0 CE PROP for "+(j+1).ToString()+" time.");
                             }
 
@@ -244,21 +244,21 @@ namespace QiDataModel.QITestCasesV_1_3
                     }
                     else
                     {
-                        qITestresult_PROP.UpdateTestResult(TestResult.Failed);
+                        qITestresult_PROP.UpdateTestResult(TestResult.FAIL);
                         qITestresult_PROP.UpdateTestDesc("Tester failed to send PROP packet.");
                         qITest.AddTest(qITestresult_PROP);
                     }
                 }
                 else
                 {
-                    qITestresult_PTX.UpdateTestResult(TestResult.Failed);
+                    qITestresult_PTX.UpdateTestResult(TestResult.FAIL);
                     qITestresult_PTX.UpdateTestDesc("BSUT could not enter into Power Transfer Phase.");
                     qITest.AddTest(qITestresult_PTX);
                 }
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + "--> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + "--> ValidateTest()" + ex);
                 
             }
             return bRetValue;
@@ -271,11 +271,11 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> stats = new List<StatusMessageElement>();
-            StatusMessageElement msgcomments1 = new StatusMessageElement(MsgType.CE, false, 1);
+            StatusMessageElement msgcomments1 = new StatusMessageElement(MsgType.ControlError, false, 1);
             msgcomments1.strReceivedExpData = "Tester establishes Communication with BSUT.";
             msgcomments1.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             stats.Add(msgcomments1);
-            StatusMessageElement msgcomments2 = new StatusMessageElement(MsgType.PROP_C4, false, 2);
+            StatusMessageElement msgcomments2 = new StatusMessageElement(MsgType.PRP8, false, 2);
             msgcomments2.strReceivedExpData = "Tester sent Prop 0xC4 data packet.";
             msgcomments2.strNotreceivedExpData = "Tester yet to send Prop 0xC4, please adjust the coil!";
             stats.Add(msgcomments2);

@@ -161,7 +161,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // Looks for the power transfer phase starting at phase index 0; null means the
                 // receiver never reached power transfer.
-                QIPhaseControl PTPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PT, 0, 0,
+                QIPhaseControl PTPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 0,
                     MsgType.CcReqTimeout);
 
                 if (PTPhase != null)
@@ -176,7 +176,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     if (expPacket != null)
                     {
                         test2.UpdateTestResult(TestResult.PASS);
-                        test2.UpdateTestDesc("Tester sent Proprietary packet at " + ModuleHelper.FormatTime(expPacket.dStartTime, Units.mS));
+                        test2.UpdateTestDesc("Tester sent Proprietary packet at " + ModuleHelper.FormatTime(expPacket.dStartTime, Units.MS));
                         ModuleHelper.Map_TestResult_Index_Timing(test2, expPacket.GlobalPktIndex, expPacket.dStartTime, expPacket.dStopTime);
                         qITest.AddTest(test2);
 
@@ -184,7 +184,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                         // Expected order is received power, then the Sa packet, then PROP; the
                         // status messages and result text call this RP/0 CE PROP.
-                        List<MsgType> lstMsgType = new List<MsgType>() { MsgType.Rpp, MsgType.Sa, MsgType.Prop };
+                        List<MsgType> lstMsgType = new List<MsgType>() { MsgType.ReceivedPower, MsgType.Sa, MsgType.Prop };
 
                         List<MsgType> dupseqPacket = null;
 
@@ -201,7 +201,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             if (seqPacket?.Count == lstMsgType.Count)
                             {
                                 // verify PT packet =0 ; 
-                                if (seqPacket[0].msgType == MsgType.Rpp)
+                                if (seqPacket[0].msgType == MsgType.ReceivedPower)
                                 {
                                     QIMsgElement msgElement = ObjComm.objhelper.GetQIdecodedElement(seqPacket[0].iMsgElements, MsgDecodedEnum.PowerTransmittingElementID);
                                     // RP/0 is required; any other value fails test3 and reports
@@ -209,14 +209,14 @@ namespace QiDataModel.QITestCasesV_1_3
                                     if (msgElement.ParamValue == 0)
                                     {
                                         test3.UpdateTestResult(TestResult.PASS);
-                                        test3.UpdateTestDesc("Tester sent RP/0 in the sequence, at " + ModuleHelper.FormatTime(seqPacket.First().dStartTime, Units.mS));
+                                        test3.UpdateTestDesc("Tester sent RP/0 in the sequence, at " + ModuleHelper.FormatTime(seqPacket.First().dStartTime, Units.MS));
                                         ModuleHelper.Map_TestResult_Index_Timing(test3, seqPacket.First().GlobalPktIndex, seqPacket.First().dStartTime, seqPacket.First().dStopTime);
                                     }
                                     else
                                     {
                                         test3.UpdateTestResult(TestResult.FAIL);
                                         test3.UpdateTestDesc("Tester sent RP/" + msgElement.DecodedVal +
-                                            " in the sequence, at " + ModuleHelper.FormatTime(seqPacket.First().dStartTime, Units.mS));
+                                            " in the sequence, at " + ModuleHelper.FormatTime(seqPacket.First().dStartTime, Units.MS));
                                     }
                                 }
 
@@ -230,7 +230,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 else
                                 {
                                     test3.UpdateTestResult(TestResult.PASS);
-                                    test3.UpdateTestDesc("Tester sent the sequence of packets i.e, RP/0 CE PROP for at " + ModuleHelper.FormatTime(seqPacket.First().dStartTime, Units.mS));
+                                    test3.UpdateTestDesc("Tester sent the sequence of packets i.e, RP/0 CE PROP for at " + ModuleHelper.FormatTime(seqPacket.First().dStartTime, Units.MS));
                                     ModuleHelper.Map_TestResult_Index_Timing(test3, seqPacket.First().GlobalPktIndex, seqPacket.First().dStartTime, seqPacket.First().dStopTime);
 
                                 }
@@ -251,20 +251,20 @@ namespace QiDataModel.QITestCasesV_1_3
                                         // ACK or ACKen passes, NAK or NAKen only warns; any other
                                         // response type leaves the result at its default but still
                                         // writes the description.
-                                        if (expResponsePacket.msgType == MsgType.Ack || expResponsePacket.msgType == MsgType.Acken)
+                                        if (expResponsePacket.msgType == MsgType.ACK || expResponsePacket.msgType == MsgType.ACK)
                                             test4.UpdateTestResult(TestResult.PASS);
-                                        else if (expResponsePacket.msgType == MsgType.Nak || expResponsePacket.msgType == MsgType.Naken)
+                                        else if (expResponsePacket.msgType == MsgType.NAK || expResponsePacket.msgType == MsgType.NAK)
                                             test4.UpdateTestResult(TestResult.WARN);
 
                                         test4.UpdateTestDesc("BSUT generated " + expResponsePacket.msgType.ToString() +
-                                                " response for PROP packet at " + ModuleHelper.FormatTime(expResponsePacket.dStartTime, Units.mS));
+                                                " response for PROP packet at " + ModuleHelper.FormatTime(expResponsePacket.dStartTime, Units.MS));
                                         ModuleHelper.Map_TestResult_Index_Timing(test4, expResponsePacket.GlobalPktIndex, expResponsePacket.dStartTime, expResponsePacket.dStopTime);
                                     }
                                     else
                                     {
                                         test4.UpdateTestResult(TestResult.FAIL);
                                         test4.UpdateTestDesc("No Response is observed for PROP packet" +
-                                        " at " + ModuleHelper.FormatTime(proppacket.dStartTime, Units.mS));
+                                        " at " + ModuleHelper.FormatTime(proppacket.dStartTime, Units.MS));
                                     }
                                 }
 
@@ -299,7 +299,7 @@ namespace QiDataModel.QITestCasesV_1_3
             }
             catch (Exception exc)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error,
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR,
                  testCase.TestId + "--> ValidateTest()" + exc);
             }
 

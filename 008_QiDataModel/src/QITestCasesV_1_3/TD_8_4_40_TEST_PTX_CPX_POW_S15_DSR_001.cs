@@ -62,7 +62,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 ObjComm.objTester.ClearPrevTestCase();
                 // The loop is armed before the transmitter is started, so the DSR/Poll packet is
                 // ready when power transfer begins.
-                ObjComm.objTester.LoopPacketwithTimer(true, ModeFieldValues.MODE0, lstTesterMsg);
+                ObjComm.objTester.LoopPacketwithTimer(true, ModeFieldValues._0, lstTesterMsg);
                 #endregion
                 #region Step 2 - Start Tx with PRU Coil Z1 and Wait For BSUT To Send SS0 PING,IDEN,CONF
                 CoilType PTxType = CoilType.PTx_COIL1;
@@ -100,7 +100,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     // ValidateTest added.
                     testCase.TestResultObject.UpdateTestResult(testCase.TestResultObject.TestResult);
                 }
-                else { testCase.TestResultObject.UpdateTestResult(TestResult.FAILED); testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run"); }
+                else { testCase.TestResultObject.UpdateTestResult(TestResult.FAIL); testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run"); }
             }
             
             return boolRetVal;
@@ -116,15 +116,15 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult respID = new QITestResult("TD_8_4_40 : Verify Response of DSR/Poll packet", 3);
                 // Finds the power transfer phase; 0 and 10 are passed as they stand to
                 // GetExpectedQIphase.
-                QIPhaseControl qIPhase_PT = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer, 0, 10);
+                QIPhaseControl qIPhase_PT = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 10);
                 #endregion
                 if (qIPhase_PT != null)
                 {
-                    qiPhase_PT.UpdateTestResult(TestResult.PASSED);
+                    qiPhase_PT.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(qiPhase_PT);
                     #region ID-Packet Validation
                     QIMsg qiiden = ObjComm.objhelper.GetExpectedQIMessage(qIPhase_PT.qIMsgs, MsgType.CED, MsgDecodedEnum.CED);
-                    QIMsg qimsg = ObjComm.objhelper.GetExpectedQIMessage(qIPhase_PT.qIMsgs, MsgType.DSR, MsgDecodedEnum.DSR_POLL, 51);
+                    QIMsg qimsg = ObjComm.objhelper.GetExpectedQIMessage(qIPhase_PT.qIMsgs, MsgType.DataStreamResponse, MsgDecodedEnum.DSR_POLL, 51);
                     if (qiiden != null)
                     {
                         if (qimsg != null)
@@ -132,26 +132,26 @@ namespace QiDataModel.QITestCasesV_1_3
                             // Both bounds are strict and are measured from the CED start. With CED
                             // at 100, only starts above 101 and below 105 pass.
                             if (((qimsg.dStartTime < qiiden.dStartTime + 5) && (qimsg.dStartTime > qiiden.dStartTime + 1)))
-                                packetID.UpdateTestResult(TestResult.PASSED);
+                                packetID.UpdateTestResult(TestResult.PASS);
                             else
-                                packetID.UpdateTestResult(TestResult.FAILED);
-                            packetID.UpdateTestDesc("DSR packet is observed at " + ModuleHelper.FormatTime(qimsg.dStartTime, Units.ms) + " Limits[ " + ModuleHelper.FormatTime(qiiden.dStartTime + 1, Units.ms) + "~" + ModuleHelper.FormatTime(qiiden.dStartTime + 5, Units.ms) + " ]");
+                                packetID.UpdateTestResult(TestResult.FAIL);
+                            packetID.UpdateTestDesc("DSR packet is observed at " + ModuleHelper.FormatTime(qimsg.dStartTime, Units.MS) + " Limits[ " + ModuleHelper.FormatTime(qiiden.dStartTime + 1, Units.MS) + "~" + ModuleHelper.FormatTime(qiiden.dStartTime + 5, Units.MS) + " ]");
                             ModuleHelper.Map_TestResult_Index_Timing(packetID, qimsg.GlobalPktIndex, qimsg.dStartTime, qimsg.dStopTime);
                         }
                         else
                         {
-                            packetID.UpdateTestResult(TestResult.FAILED);
+                            packetID.UpdateTestResult(TestResult.FAIL);
                             packetID.UpdateTestDesc("Tester unable to send DSR/Poll data packet .");
                         }
                     }
                     else
                     {
-                        packetID.UpdateTestResult(TestResult.FAILED);
+                        packetID.UpdateTestResult(TestResult.FAIL);
                         // Reached when no CED is found, so the DSR start cannot be checked and
                         // this step fails.
                         packetID.UpdateTestDesc("Tester unable to send RP/0 data packet .");
                     }
-                    List<QIMsg> Pwrtxqimsg = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(qIPhase_PT.qIMsgs, MsgType.DSR);
+                    List<QIMsg> Pwrtxqimsg = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(qIPhase_PT.qIMsgs, MsgType.DataStreamResponse);
                     // Checks the spacing between consecutive DSR packets with the limits 3000 and
                     // 2000, and writes the result into packetID.
                     ObjComm.objhelper.ValidateConsecutivePacketTiming(packetID, Pwrtxqimsg, 3000, 2000);
@@ -171,17 +171,17 @@ namespace QiDataModel.QITestCasesV_1_3
                             {
                                 // An end power, NAK, ND or renegotiate reply to a poll is a fail;
                                 // any other reply passes.
-                                if (qiresp?.msgType == MsgType.END_POWER_TRANSFER || qiresp?.msgType == MsgType.NAK || qiresp?.msgType == MsgType.ND || qiresp?.msgType == MsgType.RENEG)
+                                if (qiresp?.msgType == MsgType.EndPowerTransfer || qiresp?.msgType == MsgType.NAK || qiresp?.msgType == MsgType.ND || qiresp?.msgType == MsgType.NEGO)
                                     respID.UpdateTestResult(TestResult.FAIL);
                                 else
-                                    respID.UpdateTestResult(TestResult.PASSED);
-                                respID.UpdateTestDesc("Response generated for DSR/Poll data packet is " + qiresp.msgType.ToString() + " at " + ModuleHelper.FormatTime(qiresp.dStartTime, Units.ms));
+                                    respID.UpdateTestResult(TestResult.PASS);
+                                respID.UpdateTestDesc("Response generated for DSR/Poll data packet is " + qiresp.msgType.ToString() + " at " + ModuleHelper.FormatTime(qiresp.dStartTime, Units.MS));
                                 ModuleHelper.Map_TestResult_Index_Timing(respID, qiresp.GlobalPktIndex, qiresp.dStartTime, qiresp.dStopTime);
                             }
                             else
                             {
-                                respID.UpdateTestResult(TestResult.FAILED);
-                                respID.UpdateTestDesc("No response is generated for DSR/Poll data packet at " + ModuleHelper.FormatTime(Pwrtxqimsg[iD].dStartTime, Units.ms));
+                                respID.UpdateTestResult(TestResult.FAIL);
+                                respID.UpdateTestDesc("No response is generated for DSR/Poll data packet at " + ModuleHelper.FormatTime(Pwrtxqimsg[iD].dStartTime, Units.MS));
                                 ModuleHelper.Map_TestResult_Index_Timing(respID, Pwrtxqimsg[iD].GlobalPktIndex, Pwrtxqimsg[iD].dStartTime, Pwrtxqimsg[iD].dStopTime);
                             }
                             qITest.AddTest(respID);
@@ -189,14 +189,14 @@ namespace QiDataModel.QITestCasesV_1_3
                     }
                     else
                     {
-                        respID.UpdateTestResult(TestResult.FAILED);
+                        respID.UpdateTestResult(TestResult.FAIL);
                         respID.UpdateTestDesc("Tester failed to send atleast 5 DSR/Poll data packets");
                         qITest.AddTest(respID);
                     }
                 }
                 else
                 {
-                    qiPhase_PT.UpdateTestResult(TestResult.FAILED);
+                    qiPhase_PT.UpdateTestResult(TestResult.FAIL);
                     qiPhase_PT.UpdateTestDesc("BSUT could not enter into Power Transfer Phase.");
                     qITest.AddTest(qiPhase_PT);
                 }
@@ -222,7 +222,7 @@ namespace QiDataModel.QITestCasesV_1_3
             tester.strReceivedExpData = "Tester establishes Communication with BSUT.";
             tester.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             expectedlist.Add(tester);
-            StatusMessageElement packTX = new StatusMessageElement(MsgType.DSR, false, 2, MsgDecodedEnum.NONE);
+            StatusMessageElement packTX = new StatusMessageElement(MsgType.DataStreamResponse, false, 2, MsgDecodedEnum.NONE);
             packTX.strReceivedExpData = "Tester sent DSR/poll data packet.";
             packTX.strNotreceivedExpData = "Tester yet to send DSR/poll data packet, please adjust the coil!";
             expectedlist.Add(packTX);

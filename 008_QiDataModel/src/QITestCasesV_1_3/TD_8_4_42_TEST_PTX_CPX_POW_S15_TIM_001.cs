@@ -55,7 +55,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 lstTesterMsg.Add(pkt);
                 // Clears the previous test's tester message before this loop starts.
                 ObjComm.objTester.ClearPrevTestCase();
-                ObjComm.objTester.LoopPacketwithTimer(true, ModeFieldValues.MODE0, lstTesterMsg);
+                ObjComm.objTester.LoopPacketwithTimer(true, ModeFieldValues._0, lstTesterMsg);
                 #endregion
                 #region Step 2 - Start Tx with PRU Coil Z1 and Wait For BSUT To Send SS0 PING,IDEN,CONF
                 CoilType PTxType = CoilType.PTx_COIL1;
@@ -87,7 +87,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     boolRetVal = ValidateTest(testCase.TestResultObject, qIvalidationhelpers[0]);
                     testCase.TestResultObject.UpdateTestResult(testCase.TestResultObject.TestResult);
                 }
-                else { testCase.TestResultObject.UpdateTestResult(TestResult.FAILED); testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run"); }
+                else { testCase.TestResultObject.UpdateTestResult(TestResult.FAIL); testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run"); }
             }
             
             return boolRetVal;
@@ -102,15 +102,15 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult packetID = new QITestResult("TD_8_4_42 : Verify DSR/Poll packet", 2);
                 QITestResult respID = new QITestResult("TD_8_4_42 : Verify T_Response of DSR/Poll packet", 3);
                 // 0 and 10 go to GetExpectedQIphase unchanged, as in the DSR response test.
-                QIPhaseControl qIPhase_PT = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer, 0, 10);
+                QIPhaseControl qIPhase_PT = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 10);
                 #endregion
                 if (qIPhase_PT != null)
                 {
-                    qiPhase_PT.UpdateTestResult(TestResult.PASSED);
+                    qiPhase_PT.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(qiPhase_PT);
                     #region ID-Packet Validation
                     QIMsg qiiden = ObjComm.objhelper.GetExpectedQIMessage(qIPhase_PT.qIMsgs, MsgType.CED, MsgDecodedEnum.CED);
-                    QIMsg qimsg = ObjComm.objhelper.GetExpectedQIMessage(qIPhase_PT.qIMsgs, MsgType.DSR, MsgDecodedEnum.DSR_POLL, 51);
+                    QIMsg qimsg = ObjComm.objhelper.GetExpectedQIMessage(qIPhase_PT.qIMsgs, MsgType.DataStreamResponse, MsgDecodedEnum.DSR_POLL, 51);
                     if (qiiden != null)
                     {
                         if (qimsg != null)
@@ -118,24 +118,24 @@ namespace QiDataModel.QITestCasesV_1_3
                             // Strict window measured from the CED start: with CED at 100, the DSR
                             // start must fall between 101 and 105, with both ends excluded.
                             if (((qimsg.dStartTime < qiiden.dStartTime + 5) && (qimsg.dStartTime > qiiden.dStartTime + 1)))
-                                packetID.UpdateTestResult(TestResult.PASSED);
+                                packetID.UpdateTestResult(TestResult.PASS);
                             else
-                                packetID.UpdateTestResult(TestResult.FAILED);
-                            packetID.UpdateTestDesc("DSR packet is observed at " + ModuleHelper.FormatTime(qimsg.dStartTime, Units.ms) + " Limits[ " + ModuleHelper.FormatTime(qiiden.dStartTime + 1, Units.ms) + "~" + ModuleHelper.FormatTime(qiiden.dStartTime + 5, Units.ms) + " ]");
+                                packetID.UpdateTestResult(TestResult.FAIL);
+                            packetID.UpdateTestDesc("DSR packet is observed at " + ModuleHelper.FormatTime(qimsg.dStartTime, Units.MS) + " Limits[ " + ModuleHelper.FormatTime(qiiden.dStartTime + 1, Units.MS) + "~" + ModuleHelper.FormatTime(qiiden.dStartTime + 5, Units.MS) + " ]");
                             ModuleHelper.Map_TestResult_Index_Timing(packetID, qimsg.GlobalPktIndex, qimsg.dStartTime, qimsg.dStopTime);
                         }
                         else
                         {
-                            packetID.UpdateTestResult(TestResult.FAILED);
+                            packetID.UpdateTestResult(TestResult.FAIL);
                             packetID.UpdateTestDesc("Tester unable to send DSR/Poll data packet .");
                         }
                     }
                     else
                     {
-                        packetID.UpdateTestResult(TestResult.FAILED);
+                        packetID.UpdateTestResult(TestResult.FAIL);
                         packetID.UpdateTestDesc("Tester unable to send RP/0 data packet .");
                     }
-                    List<QIMsg> Pwrtxqimsg = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(qIPhase_PT.qIMsgs, MsgType.DSR);
+                    List<QIMsg> Pwrtxqimsg = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(qIPhase_PT.qIMsgs, MsgType.DataStreamResponse);
                     // The consecutive-spacing check, with limits 3000 and 2000, writes into the
                     // same packetID entry as the placement check.
                     ObjComm.objhelper.ValidateConsecutivePacketTiming(packetID, Pwrtxqimsg, 3000, 2000);
@@ -158,32 +158,32 @@ namespace QiDataModel.QITestCasesV_1_3
                                 response_time = qiresp.dStartTime - Pwrtxqimsg[iD].dStopTime;
                                 // Both bounds are inclusive.
                                 if (response_time <= objQITiming.t_Response_max && response_time >= objQITiming.t_Response_min)
-                                    respID.UpdateTestResult(TestResult.PASSED);
+                                    respID.UpdateTestResult(TestResult.PASS);
                                 else
                                     respID.UpdateTestResult(TestResult.FAIL);
-                                respID.UpdateTestDesc("Measured T_response for DSR/poll packet is " + ModuleHelper.FormatTime(response_time, Units.ms) + " at " + ModuleHelper.FormatTime(Pwrtxqimsg[iD].dStartTime, Units.ms));
+                                respID.UpdateTestDesc("Measured T_response for DSR/poll packet is " + ModuleHelper.FormatTime(response_time, Units.MS) + " at " + ModuleHelper.FormatTime(Pwrtxqimsg[iD].dStartTime, Units.MS));
                                 ModuleHelper.Map_TestResult_Index_Timing(respID, qiresp.GlobalPktIndex, qiresp.dStartTime, qiresp.dStopTime);
                             }
                             else
                             {
                                 // No response means no time can be measured; this entry is not
                                 // mapped to a packet index.
-                                respID.UpdateTestResult(TestResult.FAILED);
-                                respID.UpdateTestDesc("No response is generated for DSR/Poll data packet at " + ModuleHelper.FormatTime(Pwrtxqimsg[iD].dStartTime, Units.ms));
+                                respID.UpdateTestResult(TestResult.FAIL);
+                                respID.UpdateTestDesc("No response is generated for DSR/Poll data packet at " + ModuleHelper.FormatTime(Pwrtxqimsg[iD].dStartTime, Units.MS));
                             }
                             qITest.AddTest(respID);
                         }
                     }
                     else
                     {
-                        respID.UpdateTestResult(TestResult.FAILED);
+                        respID.UpdateTestResult(TestResult.FAIL);
                         respID.UpdateTestDesc("Tester failed to send atleast 5 DSR/Poll data packets");
                         qITest.AddTest(respID);
                     }
                 }
                 else
                 {
-                    qiPhase_PT.UpdateTestResult(TestResult.FAILED);
+                    qiPhase_PT.UpdateTestResult(TestResult.FAIL);
                     qiPhase_PT.UpdateTestDesc("BSUT could not enter into Power Transfer Phase.");
                     qITest.AddTest(qiPhase_PT);
                 }
@@ -208,7 +208,7 @@ namespace QiDataModel.QITestCasesV_1_3
             tester.strReceivedExpData = "Tester establishes Communication with BSUT.";
             tester.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             expectedlist.Add(tester);
-            StatusMessageElement packTX = new StatusMessageElement(MsgType.DSR, false, 2, MsgDecodedEnum.NONE);
+            StatusMessageElement packTX = new StatusMessageElement(MsgType.DataStreamResponse, false, 2, MsgDecodedEnum.NONE);
             packTX.strReceivedExpData = "Tester sent DSR/poll data packet.";
             packTX.strNotreceivedExpData = "Tester yet to send DSR/poll data packet, please adjust the coil!";
             expectedlist.Add(packTX);

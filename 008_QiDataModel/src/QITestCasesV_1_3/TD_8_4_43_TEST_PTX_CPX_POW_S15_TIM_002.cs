@@ -74,7 +74,7 @@ namespace QiDataModel.QITestCasesV_1_3
             else
             {
                 testCase.TestResultObject.UpdateTestDesc("Testcase is applicable to EPP5 & EPP PTx's supporting Authentication", -1);
-                testCase.TestResultObject.UpdateTestResult(TestResult.Failed);
+                testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
             }
             return ret;
         }
@@ -93,7 +93,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // Keeps a Failed result set by ExecuteTestcase for an unsupported PTx instead
                     // of replacing it with Indeterminate.
-                    if (testCase.TestResultObject.TestResult != TestResult.Failed)
+                    if (testCase.TestResultObject.TestResult != TestResult.FAIL)
                     {
                         testCase.TestResultObject.UpdateTestResult(TestResult.Indeterminate);
                         testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", -1);
@@ -110,7 +110,7 @@ namespace QiDataModel.QITestCasesV_1_3
             QITestResult testRes1 = new QITestResult("TD 8_4_43 : Validate GET_CERTIFICATE", 2);
             QITestResult testRes2 = new QITestResult("TD 8_4_43 : Validate Tdts between ADC/ADT datat packets in Certificate_Chain", 3);
             AuthenticationHelper objAuthhelper = new AuthenticationHelper();
-            QIPhaseControl QIphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer, 0, 0, MsgType.SsMsg);
+            QIPhaseControl QIphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 0, MsgType.SignalStrength);
             AuthMsg msgGetCert = null;
             if (QIphase != null)
             {
@@ -126,13 +126,13 @@ namespace QiDataModel.QITestCasesV_1_3
                         validateGetCertElements(msgGetCert, testRes1);
                     // testRes1 can be added here and again after the DIGEST lookup, so the same
                     // result object may appear twice in testobj.
-                    if (testRes1.TestResult == TestResult.Passed || testRes1.TestResult == TestResult.Indeterminate)
+                    if (testRes1.TestResult == TestResult.PASS || testRes1.TestResult == TestResult.Indeterminate)
                         testobj.AddTest(testRes1);
 
                     // The DIGEST lookup writes into testRes1 too, so its outcome can overwrite the
                     // GET_CERTIFICATE field verdict.
                     AuthMsg getdigest = ObjComm.objhelper.ValidateAuthExpectedMsgs(testRes1, ObjComm.m_StrmSrv.AuthMsgList, AuthenticationMsgType.DIGEST, authMsgCount);
-                    if (testRes1.TestResult == TestResult.Passed || testRes1.TestResult == TestResult.Indeterminate)
+                    if (testRes1.TestResult == TestResult.PASS || testRes1.TestResult == TestResult.Indeterminate)
                         testobj.AddTest(testRes1);
                     if (getdigest != null)
                     {
@@ -143,15 +143,15 @@ namespace QiDataModel.QITestCasesV_1_3
                             // Plain DATA packets count only when they are payload, so control DATA
                             // messages in the digest do not enter the spacing check.
                             if (getdigest.QiMsgs[j].msgType == MsgType.ADT ||
-                                getdigest.QiMsgs[j].msgType == MsgType.ADC ||
+                                getdigest.QiMsgs[j].msgType == MsgType.AuxiliaryDataControl ||
                                 getdigest.QiMsgs[j].msgType == MsgType.ADT00 ||
                                 getdigest.QiMsgs[j].msgType == MsgType.ADT01 ||
                                 getdigest.QiMsgs[j].msgType == MsgType.ADT02 ||
                                 getdigest.QiMsgs[j].msgType == MsgType.ADT03 ||
                                 getdigest.QiMsgs[j].msgType == MsgType.ADT04 ||
                                 getdigest.QiMsgs[j].msgType == MsgType.ADT05 ||
-                                getdigest.QiMsgs[j].msgType == MsgType.ADT06 ||
-                                getdigest.QiMsgs[j].msgType == MsgType.ADT07 ||
+                                getdigest.QiMsgs[j].msgType == MsgType.PowerControlHoldOff ||
+                                getdigest.QiMsgs[j].msgType == MsgType.GeneralRequest ||
                                 getdigest.QiMsgs[j].msgType == MsgType.ADT08 ||
                                 getdigest.QiMsgs[j].msgType == MsgType.ADT09 ||
                                 getdigest.QiMsgs[j].msgType == MsgType.ADC00 ||
@@ -172,14 +172,14 @@ namespace QiDataModel.QITestCasesV_1_3
                                     // Each pair overwrites the earlier verdict, so the final
                                     // result reflects only the last adjacent pair, not the worst
                                     // one. Example: gaps of 1.2 s then 2.0 s end as Passed.
-                                    testRes2.UpdateTestResult(TestResult.Failed);
+                                    testRes2.UpdateTestResult(TestResult.FAIL);
                                     testRes2.UpdateTestDesc($"Measured Tdts between {QIadtadc[i].msgType} at {Math.Round(QIadtadc[i].dStartTime, 3)}S and {QIadtadc[i + 1].msgType} at {Math.Round(QIadtadc[i + 1].dStartTime, 3)}S is within limit, Measured value: {Math.Round(QIadtadc[i + 1].dStartTime - QIadtadc[i].dStartTime, 3)}S, Limit [<=1000ms]", -1);
                                 }
                                 else
                                 {
                                     if (i + 1 < QIadtadc.Count)
                                     {
-                                        testRes2.UpdateTestResult(TestResult.Passed);
+                                        testRes2.UpdateTestResult(TestResult.PASS);
                                         testRes2.UpdateTestDesc($"Measured Tdts between {QIadtadc[i].msgType} at {Math.Round(QIadtadc[i].dStartTime, 3)}S and {QIadtadc[i + 1].msgType} at {Math.Round(QIadtadc[i + 1].dStartTime, 3)}S is more than 1S, Measured value: {Math.Round(QIadtadc[i + 1].dStartTime - QIadtadc[i].dStartTime, 3)}S, Limit [<=1000ms]", -1);
                                     }
                                 }
@@ -239,7 +239,7 @@ namespace QiDataModel.QITestCasesV_1_3
             if (slotNumber?.ParamValue == 0)
             {
                 testRes.UpdateTestDesc("Slot number field was updated as 0 Get_Certificate", -1);
-                testRes.UpdateTestResult(TestResult.Failed);
+                testRes.UpdateTestResult(TestResult.FAIL);
             }
             else
             {
@@ -249,7 +249,7 @@ namespace QiDataModel.QITestCasesV_1_3
             if (offset70?.ParamValue == 0)
             {
                 testRes.UpdateTestDesc("Offset70 field was updated as 0 in Get_Certificate", -1);
-                testRes.UpdateTestResult(TestResult.Failed);
+                testRes.UpdateTestResult(TestResult.FAIL);
             }
             else
             {
@@ -259,7 +259,7 @@ namespace QiDataModel.QITestCasesV_1_3
             if (offset98?.ParamValue == 0)
             {
                 testRes.UpdateTestDesc("Offset98 field was updated as 0 in Get_Certificate", -1);
-                testRes.UpdateTestResult(TestResult.Failed);
+                testRes.UpdateTestResult(TestResult.FAIL);
             }
             else
             {
@@ -269,7 +269,7 @@ namespace QiDataModel.QITestCasesV_1_3
             if (Length98?.ParamValue == 0)
             {
                 testRes.UpdateTestDesc("Length98 field was updated as 0", -1);
-                testRes.UpdateTestResult(TestResult.Failed);
+                testRes.UpdateTestResult(TestResult.FAIL);
             }
             else
             {
@@ -279,7 +279,7 @@ namespace QiDataModel.QITestCasesV_1_3
             if (Length70?.ParamValue == 64)
             {
                 testRes.UpdateTestDesc("Length70 field was updated as 64", -1);
-                testRes.UpdateTestResult(TestResult.Failed);
+                testRes.UpdateTestResult(TestResult.FAIL);
             }
             else
             {

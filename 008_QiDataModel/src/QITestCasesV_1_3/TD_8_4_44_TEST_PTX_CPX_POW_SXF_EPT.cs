@@ -65,7 +65,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Error);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.ERROR);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -103,12 +103,12 @@ namespace QiDataModel.QITestCasesV_1_3
                         // reported as Error rather than Failed.
                         if (PowerType.ParamValue == 8)
                         {
-                            TR1.UpdateTestResult(TestResult.Passed);
+                            TR1.UpdateTestResult(TestResult.PASS);
                             TR1.UpdateTestDesc("Tester sent EPT/nr data packet at " + ModuleHelper.FormatTime((ExpectedCFGPacket.dStartTime), AppFrameWork.Units.sec_ms));
                         }
                         else
                         {
-                            TR1.UpdateTestResult(TestResult.Error);
+                            TR1.UpdateTestResult(TestResult.ERROR);
                             TR1.UpdateTestDesc("Tester unable to send EPT/nr data packet");
                            
                         }
@@ -121,7 +121,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             QIMsg Debounest2 = PowerTransfer_Phase.qIMsgs.Find(tooo => tooo.msgType == (MsgType)MsgCategory.MSGCAT_MISC_PARAMS);
                             // The shutdown time is measured from the last App ACK before the
                             // MISC_PARAMS message back to that message.
-                            QIMsg Debouncemsg = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.k_ACK, MsgCategory.App, 0, Debounest2.iMsgInd);
+                            QIMsg Debouncemsg = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.ACK, MsgCategory.App, 0, Debounest2.iMsgInd);
 
                             double expVal = Debounest2.dStartTime;
                             double? Valreceived = Debouncemsg?.dStartTime;
@@ -138,11 +138,11 @@ namespace QiDataModel.QITestCasesV_1_3
                             {
                     
                                 TR3.UpdateTestDesc("BSUT failed to detach within 1min after the start of CFG packet");
-                                TR3.UpdateTestResult(TestResult.Error);
+                                TR3.UpdateTestResult(TestResult.ERROR);
                             }
                             else
                             {
-                                TR3.UpdateTestResult(TestResult.Passed);
+                                TR3.UpdateTestResult(TestResult.PASS);
                                 TR3.UpdateTestDesc("BSUT detached within 1min after the start of CFG packet.");
                             }
                             if(Debouncemsg!=null)
@@ -152,7 +152,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         }
                         else
                         {
-                            TR3.UpdateTestResult(TestResult.Failed);
+                            TR3.UpdateTestResult(TestResult.FAIL);
                             TR3.UpdateTestDesc("Power transmitter failed to detach");
                             qITest.AddTest(TR3);
                         }
@@ -170,9 +170,9 @@ namespace QiDataModel.QITestCasesV_1_3
                             nmExpval = (TxFrequencyPacket.dStartTime - ExpectedCFGPacket.dStopTime);
                             
                             if (nmExpval >= 0.06)
-                                TR2.UpdateTestResult(TestResult.Passed);
+                                TR2.UpdateTestResult(TestResult.PASS);
                             else
-                                TR2.UpdateTestResult(TestResult.Failed);
+                                TR2.UpdateTestResult(TestResult.FAIL);
 
                             TR2.UpdateTestDesc("Measured T_nextping is " + ModuleHelper.FormatTime(nmExpval, Units.sec_ms) + ", Limit : >=60ms");
                             ModuleHelper.Map_TestResult_Index_Timing(TR2, TxFrequencyPacket.GlobalPktIndex, TxFrequencyPacket.dStartTime, TxFrequencyPacket.dStartTime);
@@ -207,12 +207,12 @@ namespace QiDataModel.QITestCasesV_1_3
                                 }
                                 if (nmExpval >= 0.06)
                                 {
-                                    TR2.UpdateTestResult(TestResult.Passed);
+                                    TR2.UpdateTestResult(TestResult.PASS);
                                     TR2.UpdateTestDesc("T_nextping is > 60ms");
                                 }
                                 else
                                 {
-                                    TR2.UpdateTestResult(TestResult.Error);
+                                    TR2.UpdateTestResult(TestResult.ERROR);
                                     TR2.UpdateTestDesc("BSUT could not enter next ping with 4V(pk-pk) after last EPT packet");
                                    
                                 }
@@ -220,7 +220,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             }
                             else
                             {
-                                TR2.UpdateTestResult(TestResult.Failed);
+                                TR2.UpdateTestResult(TestResult.FAIL);
                                 TR2.UpdateTestDesc("Power transmitter failed to detach");
                                
                             }
@@ -231,7 +231,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     }
                     else
                     {
-                        TR1.UpdateTestResult(TestResult.Error);
+                        TR1.UpdateTestResult(TestResult.ERROR);
                         TR1.UpdateTestDesc("Tester unable to send End power packet, Verify the setup and re run.");
                         qITest.AddTest(TR1);
                     }
@@ -239,7 +239,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
                     TR1.UpdateTestDesc("Tester unable to send End power packet, Verify the setup and re run.");
-                    TR1.UpdateTestResult(TestResult.Error);
+                    TR1.UpdateTestResult(TestResult.ERROR);
                     qITest.AddTest(TR1);
                 }
                 #endregion
@@ -324,7 +324,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Error);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.ERROR);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -361,12 +361,12 @@ namespace QiDataModel.QITestCasesV_1_3
                         // reported as Error rather than Failed.
                         if (PowerType.ParamValue == 10)
                         {
-                            TR1.UpdateTestResult(TestResult.Passed);
+                            TR1.UpdateTestResult(TestResult.PASS);
                             TR1.UpdateTestDesc("Tester sent EPT/an data packet at "+ModuleHelper.FormatTime((ExpectedCFGPacket.dStartTime), AppFrameWork.Units.sec_ms));
                         }
                         else
                         {
-                            TR1.UpdateTestResult(TestResult.Error);
+                            TR1.UpdateTestResult(TestResult.ERROR);
                             TR1.UpdateTestDesc("Tester unable to send EPT/an data packet");
                             
                         }
@@ -379,7 +379,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             QIMsg Debounest2 = PowerTransfer_Phase.qIMsgs.Find(tooo => tooo.msgType == (MsgType)MsgCategory.MSGCAT_MISC_PARAMS);
                             // The shutdown time is measured from the last App ACK before the
                             // MISC_PARAMS message back to that message.
-                            QIMsg Debouncemsg = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.k_ACK, MsgCategory.App, 0, Debounest2.iMsgInd);
+                            QIMsg Debouncemsg = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.ACK, MsgCategory.App, 0, Debounest2.iMsgInd);
 
                             double expVal = Debounest2.dStartTime;
                             double? Valreceived = Debouncemsg?.dStartTime;
@@ -395,11 +395,11 @@ namespace QiDataModel.QITestCasesV_1_3
                             if (Debounce > spec)
                             {
                                 TR3.UpdateTestDesc("BSUT failed to detach within 1min after the start of CFG packet");
-                                TR3.UpdateTestResult(TestResult.Error);
+                                TR3.UpdateTestResult(TestResult.ERROR);
                             }
                             else
                             {
-                                TR3.UpdateTestResult(TestResult.Passed);
+                                TR3.UpdateTestResult(TestResult.PASS);
                                 TR3.UpdateTestDesc("BSUT detached within 1min after the start of CFG packet.");
                             }
                             if(Debouncemsg!=null)
@@ -408,7 +408,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         }
                         else
                         {
-                            TR3.UpdateTestResult(TestResult.Failed);
+                            TR3.UpdateTestResult(TestResult.FAIL);
                             TR3.UpdateTestDesc("Power transmitter failed to detach");
                             qITest.AddTest(TR3);
                         }
@@ -426,9 +426,9 @@ namespace QiDataModel.QITestCasesV_1_3
                             nmExpval = (TxFrequencyPacket.dStartTime - ExpectedCFGPacket.dStopTime);
                             
                             if (nmExpval >= 0.06)
-                                TR2.UpdateTestResult(TestResult.Passed);
+                                TR2.UpdateTestResult(TestResult.PASS);
                             else
-                                TR2.UpdateTestResult(TestResult.Failed);
+                                TR2.UpdateTestResult(TestResult.FAIL);
 
                             TR2.UpdateTestDesc("Measured T_nextping is " + ModuleHelper.FormatTime(nmExpval, Units.sec_ms) + ", Limit : >=60ms");
                             ModuleHelper.Map_TestResult_Index_Timing(TR2, TxFrequencyPacket.GlobalPktIndex, TxFrequencyPacket.dStartTime, TxFrequencyPacket.dStartTime);
@@ -463,12 +463,12 @@ namespace QiDataModel.QITestCasesV_1_3
                                 }
                                 if (nmExpval >= 0.06)
                                 {
-                                    TR2.UpdateTestResult(TestResult.Passed);
+                                    TR2.UpdateTestResult(TestResult.PASS);
                                     TR2.UpdateTestDesc("T_nextping is > 60ms");
                                 }
                                 else
                                 {
-                                    TR2.UpdateTestResult(TestResult.Error);
+                                    TR2.UpdateTestResult(TestResult.ERROR);
                                     TR2.UpdateTestDesc("BSUT could not enter next ping with 4V(pk-pk) after last EPT packet");
                                     
                                 }
@@ -476,7 +476,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             }
                             else
                             {
-                                TR2.UpdateTestResult(TestResult.Failed);
+                                TR2.UpdateTestResult(TestResult.FAIL);
                                 TR2.UpdateTestDesc("Power transmitter failed to detach");
                                 
                             }
@@ -487,7 +487,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     }
                     else
                     {
-                        TR1.UpdateTestResult(TestResult.Error);
+                        TR1.UpdateTestResult(TestResult.ERROR);
                         TR1.UpdateTestDesc("Tester unable to send End power packet, Verify the setup and re run.");
                         qITest.AddTest(TR1);
                     }
@@ -495,7 +495,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
                     TR1.UpdateTestDesc("Tester unable to send End power packet, Verify the setup and re run.");
-                    TR1.UpdateTestResult(TestResult.Error);
+                    TR1.UpdateTestResult(TestResult.ERROR);
                     qITest.AddTest(TR1);
                 }
                 #endregion

@@ -71,7 +71,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Fail);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", -1);
                 }
              }
@@ -92,12 +92,12 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult QIResult_tnextping = new QITestResult("TD_8_4_44 : Measure T_nextping", 2);
                 QITestResult QIResult_tSDT = new QITestResult("TD_8_4_44 : Measure Shutdown time", 3);
                 double tnextping = 0;
-                var SendEPT = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.DATA_TRANSFER_RP, 0, 0, MsgType.EPT);
+                var SendEPT = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.DATA_TRANSFER_RP, 0, 0, MsgType.EndPowerTransfer);
                 if (SendEPT != null)
                 {
                     // Last() throws on an empty match instead of returning null, so the null check
                     // below never catches a missing packet; the catch block does.
-                    var EPTpkt = SendEPT.qIMsgs.FindAll(x => x.msgType == MsgType.EPT).Last();
+                    var EPTpkt = SendEPT.qIMsgs.FindAll(x => x.msgType == MsgType.EndPowerTransfer).Last();
                     if (EPTpkt != null)
                     {
                         // --------------------------- Test case 1 check ------------------------------
@@ -107,12 +107,12 @@ namespace QiDataModel.QITestCasesV_1_3
                         // case; the "internal fault" variant accepts 3.
                         if (msgelm.ParamValue == 1)
                         {
-                            QITestCORRECT_Value.UpdateTestResult(TestResult.Pass);
+                            QITestCORRECT_Value.UpdateTestResult(TestResult.PASS);
                             QITestCORRECT_Value.UpdateTestDesc("Tester sent EPT/cc data packet at " + ModuleHelper.FormatTime(EPTpkt.dStartTime), -1);
                         }
                         else
                         {
-                            QITestCORRECT_Value.UpdateTestResult(TestResult.Fail);
+                            QITestCORRECT_Value.UpdateTestResult(TestResult.FAIL);
                             QITestCORRECT_Value.UpdateTestDesc("Tester unable to send EPT/cc data packet", -1);
                         }
                         qITest.AddTest(QITestCORRECT_Value);
@@ -138,12 +138,12 @@ namespace QiDataModel.QITestCasesV_1_3
                             { 
                                 {
                                     QIResult_tSDT.UpdateTestDesc("BSUT failed to detach within 1min after the start of CFG packet", -1);
-                                    QIResult_tSDT.UpdateTestResult(TestResult.Fail);
+                                    QIResult_tSDT.UpdateTestResult(TestResult.FAIL);
                                 }
                             }
                             else
                             {
-                                QIResult_tSDT.UpdateTestResult(TestResult.Pass);
+                                QIResult_tSDT.UpdateTestResult(TestResult.PASS);
                                 QIResult_tSDT.UpdateTestDesc("BSUT detached within 1min after the start of CFG packet.", -1);
                             }
                             // The shutdown result is mapped to the light-off message only when one
@@ -166,16 +166,16 @@ namespace QiDataModel.QITestCasesV_1_3
 
                         // Looks for the next ping phase after the end packet's phase, with the
                         // voltage figures 0.025 and 2.8 passed to the crossover search.
-                        QIPhaseControl findOutNextPingPhase = ObjComm.objhelper.GetExpectedQIphasewithCrossOverVoltage(qIvalidationhelper.QIPhaseControl, Phase_Type.PING_DC, SendEPT.index, 1, MsgType.CFG, 0.025, 2.8);
+                        QIPhaseControl findOutNextPingPhase = ObjComm.objhelper.GetExpectedQIphasewithCrossOverVoltage(qIvalidationhelper.QIPhaseControl, Phase_Type.PING_DC, SendEPT.index, 1, MsgType.Configuration, 0.025, 2.8);
                         if (findOutNextPingPhase != null)
                         {
-                            QIMsg Expected_NXTPING = ObjComm.objhelper.GetExpectedPacketfromPhase(findOutNextPingPhase, MsgType.CFG, 0);
+                            QIMsg Expected_NXTPING = ObjComm.objhelper.GetExpectedPacketfromPhase(findOutNextPingPhase, MsgType.Configuration, 0);
 
                             // Comparing  with 7 sec , pass if its geater than 7 sec
                             tnextping = Expected_NXTPING.dStartTime - EPTpkt.dStopTime;
                             //Seconds
                             if (tnextping >= 7.0)
-                                QIResult_tnextping.UpdateTestResult(TestResult.Pass);
+                                QIResult_tnextping.UpdateTestResult(TestResult.PASS);
                             else
                                 QIResult_tnextping.UpdateTestResult(TestResult.Blank);
 
@@ -208,12 +208,12 @@ namespace QiDataModel.QITestCasesV_1_3
                                 }
                                 if (prevDet_time >= 7)
                                 {
-                                    QIResult_tnextping.UpdateTestResult(TestResult.Pass);
+                                    QIResult_tnextping.UpdateTestResult(TestResult.PASS);
                                     QIResult_tnextping.UpdateTestDesc("T_nextping is > 7sec", -1);
                                 }
                                 else
                                 {
-                                    QIResult_tnextping.UpdateTestResult(TestResult.Fail);
+                                    QIResult_tnextping.UpdateTestResult(TestResult.FAIL);
                                     QIResult_tnextping.UpdateTestDesc("BSUT could not enter next ping with 4V(pk-pk) after last EPT packet", -1);
                                 }
                             }
@@ -227,7 +227,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     }
                     else
                     {
-                        QITestCORRECT_Value.UpdateTestResult(TestResult.Fail);
+                        QITestCORRECT_Value.UpdateTestResult(TestResult.FAIL);
                         QITestCORRECT_Value.UpdateTestDesc("Tester unable to send End power packet, Verify the setup and re run.", -1);
                         qITest.AddTest(QITestCORRECT_Value);
                     }
@@ -235,7 +235,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
                     QITestCORRECT_Value.UpdateTestDesc("Tester unable to send End power packet, Verify the setup and re run.", -1);
-                    QITestCORRECT_Value.UpdateTestResult(TestResult.Fail);
+                    QITestCORRECT_Value.UpdateTestResult(TestResult.FAIL);
                     qITest.AddTest(QITestCORRECT_Value);
                 }
             }
@@ -254,7 +254,7 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> lstMsgs = new List<StatusMessageElement>();
-            StatusMessageElement ststMsgs = new StatusMessageElement(MsgType.EPT, false, 1, MsgDecodedEnum.Reason);
+            StatusMessageElement ststMsgs = new StatusMessageElement(MsgType.EndPowerTransfer, false, 1, MsgDecodedEnum.Reason);
             ststMsgs.strReceivedExpData = "Tester sent EPT/cc data packet.";
             ststMsgs.strNotreceivedExpData = "Tester yet to send EPT/cc data packet, please adjust the coil!"; 
             lstMsgs.Add(ststMsgs);

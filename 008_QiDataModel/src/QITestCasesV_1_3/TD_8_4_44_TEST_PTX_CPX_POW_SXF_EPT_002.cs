@@ -66,7 +66,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Fail);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", -1);
                 }
             }
@@ -83,12 +83,12 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult QIResult_tnextping = new QITestResult("TD_8_4_44 : Measure T_nextping", 2);
                 QITestResult QIResult_tSDT = new QITestResult("TD_8_4_44 : Measure Shutdown time", 3);
                 double tnextping = 0;
-                var SendEPT = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.DATA_TRANSFER_RP, 0, 0, MsgType.EPT);
+                var SendEPT = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.DATA_TRANSFER_RP, 0, 0, MsgType.EndPowerTransfer);
                 if (SendEPT != null)
                 {
                     // Last() throws when no EPT message exists, so the null check that follows is
                     // never the path taken; the exception is logged below.
-                    var EPTpkt = SendEPT.qIMsgs.FindAll(x => x.msgType == MsgType.EPT).Last();
+                    var EPTpkt = SendEPT.qIMsgs.FindAll(x => x.msgType == MsgType.EndPowerTransfer).Last();
                     if (EPTpkt != null)
                     {
                         // --------------------------- Test case 1 check ------------------------------
@@ -98,12 +98,12 @@ namespace QiDataModel.QITestCasesV_1_3
                         // expects 1.
                         if (msgelm.ParamValue == 3)
                         {
-                            QITestCORRECT_Value.UpdateTestResult(TestResult.Pass);
+                            QITestCORRECT_Value.UpdateTestResult(TestResult.PASS);
                             QITestCORRECT_Value.UpdateTestDesc("Tester sent EPT/ot data packet at " + ModuleHelper.FormatTime(EPTpkt.dStartTime), -1);
                         }
                         else
                         {
-                            QITestCORRECT_Value.UpdateTestResult(TestResult.Fail);
+                            QITestCORRECT_Value.UpdateTestResult(TestResult.FAIL);
                             QITestCORRECT_Value.UpdateTestDesc("Tester unable to send EPT/ot data packet", -1);
                         }
                         qITest.AddTest(QITestCORRECT_Value);
@@ -131,12 +131,12 @@ namespace QiDataModel.QITestCasesV_1_3
                             {
                                 {
                                     QIResult_tSDT.UpdateTestDesc("BSUT failed to detach within 1min after the start of CFG packet", -1);
-                                    QIResult_tSDT.UpdateTestResult(TestResult.Fail);
+                                    QIResult_tSDT.UpdateTestResult(TestResult.FAIL);
                                 }
                             }
                             else
                             {
-                                QIResult_tSDT.UpdateTestResult(TestResult.Pass);
+                                QIResult_tSDT.UpdateTestResult(TestResult.PASS);
                                 QIResult_tSDT.UpdateTestDesc("BSUT detached within 1min after the start of CFG packet.", -1);
                             }
                             qITest.AddTest(QIResult_tSDT);
@@ -149,17 +149,17 @@ namespace QiDataModel.QITestCasesV_1_3
                         }
 
                         // -------------------------- Test case 4 check ---------------------------------
-                        QIPhaseControl findOutNextPingPhase = ObjComm.objhelper.GetExpectedQIphasewithCrossOverVoltage(qIvalidationhelper.QIPhaseControl, Phase_Type.PING_DC, SendEPT.index, 1, MsgType.CFG, 0.025, 2.8);
+                        QIPhaseControl findOutNextPingPhase = ObjComm.objhelper.GetExpectedQIphasewithCrossOverVoltage(qIvalidationhelper.QIPhaseControl, Phase_Type.PING_DC, SendEPT.index, 1, MsgType.Configuration, 0.025, 2.8);
                         if (findOutNextPingPhase != null)
                         {
                            
-                            QIMsg Expected_NXTPING = ObjComm.objhelper.GetExpectedPacketfromPhase(findOutNextPingPhase, MsgType.CFG, 0);
+                            QIMsg Expected_NXTPING = ObjComm.objhelper.GetExpectedPacketfromPhase(findOutNextPingPhase, MsgType.Configuration, 0);
 
                             // Comparing  with 5 min , pass if its geater than 5 min
                             tnextping = Expected_NXTPING.dStartTime - EPTpkt.dStopTime;
                             //Seconds
                             if (tnextping >= 300.0)
-                                QIResult_tnextping.UpdateTestResult(TestResult.Pass);
+                                QIResult_tnextping.UpdateTestResult(TestResult.PASS);
                             else
                                 QIResult_tnextping.UpdateTestResult(TestResult.Blank);
 
@@ -190,12 +190,12 @@ namespace QiDataModel.QITestCasesV_1_3
                                 }
                                 if (prevDet_time >= 300)
                                 {
-                                    QIResult_tnextping.UpdateTestResult(TestResult.Pass);
+                                    QIResult_tnextping.UpdateTestResult(TestResult.PASS);
                                     QIResult_tnextping.UpdateTestDesc("T_nextping is > 300sec", -1);
                                 }
                                 else
                                 {
-                                    QIResult_tnextping.UpdateTestResult(TestResult.Fail);
+                                    QIResult_tnextping.UpdateTestResult(TestResult.FAIL);
                                     QIResult_tnextping.UpdateTestDesc("BSUT could not enter next ping with 4V(pk-pk) after last EPT packet", -1);
                                 }
                             }
@@ -210,7 +210,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     }
                     else
                     {
-                        QITestCORRECT_Value.UpdateTestResult(TestResult.Fail);
+                        QITestCORRECT_Value.UpdateTestResult(TestResult.FAIL);
                         QITestCORRECT_Value.UpdateTestDesc("Tester unable to send End power packet, Verify the setup and re run.", -1);
                         qITest.AddTest(QITestCORRECT_Value);
                     }
@@ -218,7 +218,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
                     QITestCORRECT_Value.UpdateTestDesc("Tester unable to send End power packet, Verify the setup and re run.", -1);
-                    QITestCORRECT_Value.UpdateTestResult(TestResult.Fail);
+                    QITestCORRECT_Value.UpdateTestResult(TestResult.FAIL);
                     qITest.AddTest(QITestCORRECT_Value);
                 }
             }
@@ -237,7 +237,7 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> lstMsgs = new List<StatusMessageElement>();
-            StatusMessageElement ststMsgs = new StatusMessageElement(MsgType.EPT, false, 1, MsgDecodedEnum.Reason);
+            StatusMessageElement ststMsgs = new StatusMessageElement(MsgType.EndPowerTransfer, false, 1, MsgDecodedEnum.Reason);
             ststMsgs.strReceivedExpData = "Tester sent EPT/ot data packet.";
             ststMsgs.strNotreceivedExpData = "Tester yet to send EPT/ot data packet, please adjust the coil!";
             lstMsgs.Add(ststMsgs);

@@ -119,7 +119,7 @@ namespace QiDataModel.QITestCasesV_1_3
             try
             {
                 //----------------------- From NEGO phase extracting disc packet----------------------- 
-                var NEGOqiphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.NEGO_PHASE, 0, 0, MsgType.DISC_PACKET);
+                var NEGOqiphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, 0, 0, MsgType.DISC_PACKET);
                 if (NEGOqiphase != null)
                 {
                     // Last() throws on an empty list, so the missing-packet case ends in the catch
@@ -188,11 +188,11 @@ namespace QiDataModel.QITestCasesV_1_3
 
                         // The next ping is taken as a later power-transfer phase whose signal
                         // strength packet crosses the 0.025 to 2.8 voltage bounds.
-                        var PP = ObjComm.objhelper.GetExpectedQIphasewithCrossOverVoltage(qIvalidationhelper.QIPhaseControl, Phase_Type.PWR_TRANS_PHASE, NEGOqiphase.index, 1, MsgType.SIG_STRENGTH_PACKET, 0.025, 2.8);
+                        var PP = ObjComm.objhelper.GetExpectedQIphasewithCrossOverVoltage(qIvalidationhelper.QIPhaseControl, Phase_Type.PWR_TRANS_PHASE, NEGOqiphase.index, 1, MsgType.SignalStrength, 0.025, 2.8);
 
                         if (PP != null)
                         {
-                            var ptpacket = ObjComm.objhelper.GetExpectedPacketfromPhase(PP, MsgType.SIG_STRENGTH_PACKET, 0);
+                            var ptpacket = ObjComm.objhelper.GetExpectedPacketfromPhase(PP, MsgType.SignalStrength, 0);
                             // Measured from the end of the disconnect packet; for example 8.0 -
                             // 7.2 = 0.8 s fails the limit of at least 1 s.
                             T_nextpinginTime = ptpacket.dStartTime - disc.dStopTime;

@@ -117,12 +117,12 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult qiResult1 = new QITestResult("TD_8_4_44 : Measure T_nextping", 2);
                 QITestResult qiResult2 = new QITestResult("TD_8_4_44 : Measure Shutdown time", 3);
                 double nextpingMeasured = 0;
-                var EPTphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.ENDPOWER, 0, 0, MsgType.EPT);
+                var EPTphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.ENDPOWER, 0, 0, MsgType.EndPowerTransfer);
                 if (EPTphase != null)
                 {
                     // Last() throws on an empty list instead of returning null, so the null check
                     // below never catches it; the catch block handles that case.
-                    var EPTmessage = EPTphase.qIMsgs.FindAll(x => x.msgType == MsgType.EPT).Last();
+                    var EPTmessage = EPTphase.qIMsgs.FindAll(x => x.msgType == MsgType.EndPowerTransfer).Last();
                     if (EPTmessage != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(qiResult, EPTmessage.GlobalPktIndex, EPTmessage.dStartTime, EPTmessage.dStartTime);
@@ -131,7 +131,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         // treated as a tester fault, not a device failure.
                         if (EPTreason.ParamValue == 0x06)
                         {
-                            qiResult.UpdateTestResult(TestResult.TYPE_4_PASS);
+                            qiResult.UpdateTestResult(TestResult.PASS);
                             qiResult.UpdateTestDesc("Tester sent EPT/bf data packet at " + ModuleHelper.FormatTime(EPTmessage.dStartTime, Units.ms_milliSeconds));
                         }
                         else
@@ -142,13 +142,13 @@ namespace QiDataModel.QITestCasesV_1_3
                         qITest.AddTest(qiResult);
                         // The search for the detach phase starts at the EPT phase index, so an
                         // earlier detach is ignored.
-                        var DetachBSUT = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.CE, EPTphase.index, 0, MsgType.TYPE_65331_DETATCH);
+                        var DetachBSUT = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.CE, EPTphase.index, 0, MsgType.NotDefined);
                         if (DetachBSUT != null)
                         {
-                            var firstCfgMessage = DetachBSUT.qIMsgs.Find(x => x.msgType == MsgType.CFG);
+                            var firstCfgMessage = DetachBSUT.qIMsgs.Find(x => x.msgType == MsgType.Configuration);
                             // Steps back from the first CFG in the detach phase to the preceding
                             // extended-ID packet sent from BSUT to PTx.
-                            var previousMessage = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.TYPE_81_EXTENDED_ID_PACKET, MsgCategory.TYPE_1_Bsut_To_Ptx, 0, firstCfgMessage.iMsgInd);
+                            var previousMessage = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.ExtendedIdentificationPacket, MsgCategory.TYPE_1_Bsut_To_Ptx, 0, firstCfgMessage.iMsgInd);
                             double currtime = firstCfgMessage.dStartTime;
                             double? prevtime = previousMessage?.dStartTime;
                             // The gap is null when no previous packet was found. A null compared
@@ -165,7 +165,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             }
                             else
                             {
-                                qiResult2.UpdateTestResult(TestResult.TYPE_4_PASS);
+                                qiResult2.UpdateTestResult(TestResult.PASS);
                                 qiResult2.UpdateTestDesc("BSUT detached within 1min after the start of CFG packet.");
                             }
                             if (previousMessage != null)
@@ -174,23 +174,23 @@ namespace QiDataModel.QITestCasesV_1_3
                         }
                         else
                         {
-                            qiResult2.UpdateTestResult(TestResult.TYPE_0_FAIL);
+                            qiResult2.UpdateTestResult(TestResult.FAIL);
                             qiResult2.UpdateTestDesc("Power transmitter failed to detach");
                             qITest.AddTest(qiResult2);
                         }
                         // The next-ping phase is searched after the EPT phase using
                         // crossover-voltage bounds of 0.025 and 2.8.
-                        var nextpingillphase = ObjComm.objhelper.GetExpectedQIphasewithCrossOverVoltage(qIvalidationhelper.QIPhaseControl, Phase_Type.NP, EPTphase.index, 1, MsgType.SRQ, 0.025, 2.8);
+                        var nextpingillphase = ObjComm.objhelper.GetExpectedQIphasewithCrossOverVoltage(qIvalidationhelper.QIPhaseControl, Phase_Type.NP, EPTphase.index, 1, MsgType.SpecificRequest, 0.025, 2.8);
                         if (nextpingillphase != null)
                         {
-                            var nextPingSRQ = ObjComm.objhelper.GetExpectedPacketfromPhase(nextpingillphase, MsgType.SRQ);
+                            var nextPingSRQ = ObjComm.objhelper.GetExpectedPacketfromPhase(nextpingillphase, MsgType.SpecificRequest);
                             // Measured from the end of the EPT packet to the start of the SRQ. For
                             // example, EPT stopping at 12 s and SRQ at 615 s gives 603 s, a pass.
                             nextpingMeasured = nextPingSRQ.dStartTime - EPTmessage.dStopTime;
                             if (nextpingMeasured >= 600)
-                                qiResult1.UpdateTestResult(TestResult.TYPE_4_PASS);
+                                qiResult1.UpdateTestResult(TestResult.PASS);
                             else
-                                qiResult1.UpdateTestResult(TestResult.TYPE_0_FAIL);
+                                qiResult1.UpdateTestResult(TestResult.FAIL);
                             qiResult1.UpdateTestDesc("Measured T_nextping is " + ModuleHelper.FormatTime(nextpingMeasured, Units.ms_milliSeconds) + ", Limit : >=600s");
                             ModuleHelper.Map_TestResult_Index_Timing(qiResult1, nextPingSRQ.GlobalPktIndex, nextPingSRQ.dStartTime, nextPingSRQ.dStartTime);
                         }
@@ -221,7 +221,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // early.
                                 if (TNextEndimeasured >= 600)
                                 {
-                                    qiResult1.UpdateTestResult(TestResult.TYPE_4_PASS);
+                                    qiResult1.UpdateTestResult(TestResult.PASS);
                                     qiResult1.UpdateTestDesc("T_nextping is > 600sec");
                                 }
                                 else
@@ -232,7 +232,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             }
                             else
                             {
-                                qiResult1.UpdateTestResult(TestResult.TYPE_0_FAIL);
+                                qiResult1.UpdateTestResult(TestResult.FAIL);
                                 qiResult1.UpdateTestDesc("Power transmitter failed to detach");
                             }
                         }
@@ -265,7 +265,7 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             var statusMessageElements = new List<StatusMessageElement>();
-            var SMElements1 = new StatusMessageElement(MsgType.EPT, false, 1, MsgDecodedEnum.END_POWER_TRANSFER);
+            var SMElements1 = new StatusMessageElement(MsgType.EndPowerTransfer, false, 1, MsgDecodedEnum.END_POWER_TRANSFER);
             SMElements1.strReceivedExpData = "Tester sent EPT/bf data packet.";
             SMElements1.strNotreceivedExpData = "Tester yet to send EPT/bf data packet, please adjust the coil!";
             statusMessageElements.Add(SMElements1);

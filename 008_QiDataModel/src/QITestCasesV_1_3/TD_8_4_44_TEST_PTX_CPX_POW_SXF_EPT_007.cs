@@ -107,10 +107,10 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult qiResult1 = new QITestResult("TD_8_4_44 : Measure T_nextping", 2);
                 QITestResult qiResult2 = new QITestResult("TD_8_4_44 : Measure Shutdown time", 3);
                 double nextpingMeasured = 0;
-                var EPTphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.ENDPOWER, 0, 0, MsgType.EPT);
+                var EPTphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.ENDPOWER, 0, 0, MsgType.EndPowerTransfer);
                 if (EPTphase != null)
                 {
-                    var EPTmessage = EPTphase.qIMsgs.FindAll(x => x.msgType == MsgType.EPT).Last();
+                    var EPTmessage = EPTphase.qIMsgs.FindAll(x => x.msgType == MsgType.EndPowerTransfer).Last();
                     if (EPTmessage != null)
                     {
                         var EPTreason = ObjComm.objhelper.GetQIdecodedElement(EPTmessage.iMsgElements, MsgDecodedEnum.TYPE_11_END_POWER_TRANSFER_ERROR);
@@ -119,7 +119,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         // compares against 0.
                         if (EPTreason.ParamValue == EPTrand)
                         {
-                            qiResult.UpdateTestResult(TestResult.TYPE_4_PASS);
+                            qiResult.UpdateTestResult(TestResult.PASS);
                             qiResult.UpdateTestDesc("Tester sent EPT/reserved data packet at " + ModuleHelper.FormatTime(EPTmessage.dStartTime, Units.ms_milliSeconds));
                         }
                         else
@@ -128,13 +128,13 @@ namespace QiDataModel.QITestCasesV_1_3
                             qiResult.UpdateTestDesc("Tester unable to send EPT/reserved data packet");
                         }
                         qITest.AddTest(qiResult);
-                        var DetachBSUT = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.CE, EPTphase.index, 0, MsgType.TYPE_65331_DETATCH);
+                        var DetachBSUT = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.CE, EPTphase.index, 0, MsgType.NotDefined);
                         if (DetachBSUT != null)
                         {
-                            var firstCfgMessage = DetachBSUT.qIMsgs.Find(x => x.msgType == MsgType.CFG);
+                            var firstCfgMessage = DetachBSUT.qIMsgs.Find(x => x.msgType == MsgType.Configuration);
                             // Looks back from the first CFG of the detach phase to the previous
                             // extended-ID packet from BSUT.
-                            var previousMessage = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.TYPE_81_EXTENDED_ID_PACKET, MsgCategory.TYPE_1_Bsut_To_Ptx, 0, firstCfgMessage.iMsgInd);
+                            var previousMessage = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.ExtendedIdentificationPacket, MsgCategory.TYPE_1_Bsut_To_Ptx, 0, firstCfgMessage.iMsgInd);
                             double currtime = firstCfgMessage.dStartTime;
                             double? prevtime = previousMessage?.dStartTime;
                             // If no previous packet is found, the gap is null; a null > 60 is
@@ -150,7 +150,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             }
                             else
                             {
-                                qiResult2.UpdateTestResult(TestResult.TYPE_4_PASS);
+                                qiResult2.UpdateTestResult(TestResult.PASS);
                                 qiResult2.UpdateTestDesc("BSUT detached within 1min after the start of CFG packet.");
                             }
                             if (previousMessage != null)
@@ -159,21 +159,21 @@ namespace QiDataModel.QITestCasesV_1_3
                         }
                         else
                         {
-                            qiResult2.UpdateTestResult(TestResult.TYPE_0_FAIL);
+                            qiResult2.UpdateTestResult(TestResult.FAIL);
                             qiResult2.UpdateTestDesc("BSUT failed to detach");
                             qITest.AddTest(qiResult2);
                         }
-                        var nextpingillphase = ObjComm.objhelper.GetExpectedQIphasewithCrossOverVoltage(qIvalidationhelper.QIPhaseControl, Phase_Type.NP, EPTphase.index, 1, MsgType.SRQ, 0.025, 2.8);
+                        var nextpingillphase = ObjComm.objhelper.GetExpectedQIphasewithCrossOverVoltage(qIvalidationhelper.QIPhaseControl, Phase_Type.NP, EPTphase.index, 1, MsgType.SpecificRequest, 0.025, 2.8);
                         if (nextpingillphase != null)
                         {
-                            var nextPingSRQ = ObjComm.objhelper.GetExpectedPacketfromPhase(nextpingillphase, MsgType.SRQ);
+                            var nextPingSRQ = ObjComm.objhelper.GetExpectedPacketfromPhase(nextpingillphase, MsgType.SpecificRequest);
                             // For example, EPT ending at 5 s and SRQ at 604 s gives 599 s, which
                             // fails the 600 s limit.
                             nextpingMeasured = nextPingSRQ.dStartTime - EPTmessage.dStopTime;
                             if (nextpingMeasured >= 600)
-                                qiResult1.UpdateTestResult(TestResult.TYPE_4_PASS);
+                                qiResult1.UpdateTestResult(TestResult.PASS);
                             else
-                                qiResult1.UpdateTestResult(TestResult.TYPE_0_FAIL);
+                                qiResult1.UpdateTestResult(TestResult.FAIL);
                             qiResult1.UpdateTestDesc("Measured T_nextping is " + ModuleHelper.FormatTime(nextpingMeasured, Units.ms_milliSeconds) + ", Limit : >=600s");
                             ModuleHelper.Map_TestResult_Index_Timing(qiResult1, nextPingSRQ.GlobalPktIndex, nextPingSRQ.dStartTime, nextPingSRQ.dStartTime);
                         }
@@ -202,7 +202,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // reported as a tester error.
                                 if (TNextEndimeasured >= 600)
                                 {
-                                    qiResult1.UpdateTestResult(TestResult.TYPE_4_PASS);
+                                    qiResult1.UpdateTestResult(TestResult.PASS);
                                     qiResult1.UpdateTestDesc("T_nextping is > 600sec");
                                 }
                                 else
@@ -213,7 +213,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             }
                             else
                             {
-                                qiResult1.UpdateTestResult(TestResult.TYPE_0_FAIL);
+                                qiResult1.UpdateTestResult(TestResult.FAIL);
                                 qiResult1.UpdateTestDesc("BSUT failed to detach");
                             }
                         }
@@ -246,7 +246,7 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             var statusMessageElements = new List<StatusMessageElement>();
-            var SMElements1 = new StatusMessageElement(MsgType.EPT, false, 1, MsgDecodedEnum.END_POWER_TRANSFER);
+            var SMElements1 = new StatusMessageElement(MsgType.EndPowerTransfer, false, 1, MsgDecodedEnum.END_POWER_TRANSFER);
             SMElements1.strReceivedExpData = "Tester sent EPT/reserved data packet.";
             SMElements1.strNotreceivedExpData = "Tester yet to send EPT/reserved data packet, please adjust the coil!";
             statusMessageElements.Add(SMElements1);

@@ -77,13 +77,13 @@ namespace QiDataModel.QITestCasesV_1_3
                 lstRawbytes.Add(0x02);lstRawbytes.Add(eptrand);
                 // Test number 44 on the primary coil in section 7, with the s630 timing value. The
                 // 660 passed to the wait below matches the longer run this case needs.
-                ObjComm.StartTestCase_V_1_3(44, CoilType.PrimaryCoil, SectionID.Section7,false, true, lstRawbytes,false,-1,true, (int)RETime.s630, false, false, -1);
-                ObjComm.Pol_UserInteractions(TestAction.TestStart, CoilType.PrimaryCoil);
+                ObjComm.StartTestCase_V_1_3(44, CoilType.PRIMARY_COIL, SectionID.Section7,false, true, lstRawbytes,false,-1,true, (int)RETime.s630, false, false, -1);
+                ObjComm.Pol_UserInteractions(TestAction.TestStart, CoilType.PRIMARY_COIL);
 
                 // A short 500 ms pause between the start and stop user actions, before the wait
                 // for valid messages begins.
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TestAction.TestStop, CoilType.PrimaryCoil);
+                ObjComm.Pol_UserInteractions(TestAction.TestStop, CoilType.PRIMARY_COIL);
                 // Blocks until the EPT status element from AddStatusMsgs is seen or the wait runs
                 // out, then the capture is taken just below.
                 ObjComm.waitforvalidMsgs_8_4_44Testcases((int)TaskExecutionTime.TD_8444_ExecutionTime, 660, ObjComm.iFWmsupdateCount, AddStatusMsgs());
@@ -135,12 +135,12 @@ namespace QiDataModel.QITestCasesV_1_3
                 double dStopginTime = 0;
                 // Finds the first power-transfer phase that contains an EPT; the later searches
                 // start from its index.
-                var eptphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer, 0, 0, MsgType.EPT);
+                var eptphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 0, MsgType.EndPowerTransfer);
                 if (eptphase != null)
                 {
                     // The last EPT in the phase is the one checked. Earlier EPTs in the same phase
                     // are ignored.
-                    var qimsg = eptphase.qIMsgs.FindAll(x => x.msgType == MsgType.EPT).Last();
+                    var qimsg = eptphase.qIMsgs.FindAll(x => x.msgType == MsgType.EndPowerTransfer).Last();
                     if (qimsg != null)
                     {
                         var qimsgdecoded = ObjComm.objhelper.GetQIdecodedElement(qimsg.iMsgElements, MsgDecodedEnum.EptReason);
@@ -149,7 +149,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         // The reason must equal the random byte sent in this run.
                         if (qimsgdecoded.ParamValue == eptrand)
                         {
-                            qiTestRslt1.UpdateTestResult(TestResult.Pass);
+                            qiTestRslt1.UpdateTestResult(TestResult.PASS);
                             qiTestRslt1.UpdateTestDesc("Tester sent EPT/reserved data packet at " + ModuleHelper.FormatTime(qimsg.dStartTime));
                         }
                         else
@@ -160,7 +160,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         qITest.AddTest(qiTestRslt1);
                         // Looks for a control phase after the EPT phase with an RPP; finding one
                         // counts as the transmitter having detached and restarted.
-                        var cfgphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Control_Phase, eptphase.index, 0, MsgType.RPP);
+                        var cfgphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Control_Phase, eptphase.index, 0, MsgType.ReceivedPower);
                         if (cfgphase != null)
                         {
                             // Takes the first message of the raw type 0x0fe2 in that phase; its
@@ -168,7 +168,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             var sessn = cfgphase.qIMsgs.Find(x => (int)x.msgType == 0x0fe2);
                             // Finds the CFG before that message. deltatime is the gap from that
                             // CFG to the 0x0fe2 message, in the same time unit as dStartTime.
-                            var ept = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.CFG, MsgCategory.PowerTransfer, 0, sessn.iMsgInd);
+                            var ept = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.Configuration, MsgCategory.PowerTransfer, 0, sessn.iMsgInd);
                             var cfgstart = sessn.dStartTime;
                             double? eptStart = ept?.dStartTime;
                             var deltatime = cfgstart - eptStart;
@@ -182,7 +182,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             }
                             else
                             {
-                                qiTestRslt3.UpdateTestResult(TestResult.Pass);
+                                qiTestRslt3.UpdateTestResult(TestResult.PASS);
                                 qiTestRslt3.UpdateTestDesc("BSUT detached within 1min after the start of CFG packet.");
                             }
                             if (ept != null)
@@ -198,16 +198,16 @@ namespace QiDataModel.QITestCasesV_1_3
                         // Looks for the next ping phase after the EPT using the 0.025 and 2.8
                         // cross-over arguments. T_nextping is measured from the end of the EPT to
                         // the first FOD in that phase.
-                        var eptPhase = ObjComm.objhelper.GetExpectedQIphasewithCrossOverVoltage(qIvalidationhelper.QIPhaseControl, Phase_Type.Ping_Phase, eptphase.index, 1,MsgType.FOD, 0.025, 2.8);
+                        var eptPhase = ObjComm.objhelper.GetExpectedQIphasewithCrossOverVoltage(qIvalidationhelper.QIPhaseControl, Phase_Type.Ping_Phase, eptphase.index, 1,MsgType.FODStatus, 0.025, 2.8);
                         if (eptPhase != null)
                         {
-                            var pingFod = ObjComm.objhelper.GetExpectedPacketfromPhase(eptPhase, MsgType.FOD, 0);
+                            var pingFod = ObjComm.objhelper.GetExpectedPacketfromPhase(eptPhase, MsgType.FODStatus, 0);
                             dStopginTime = pingFod.dStartTime - qimsg.dStopTime;
                             // Here the reserved reason needs at least 600 s before the next ping.
                             // For example, an EPT ending at 10.0 and an FOD at 615.0 gives 605.0,
                             // which passes.
                             if (dStopginTime >= 600.0)
-                                qiTestRslt2.UpdateTestResult(TestResult.Pass);
+                                qiTestRslt2.UpdateTestResult(TestResult.PASS);
                             else
                                 qiTestRslt2.UpdateTestResult(TestResult.FAIL_NONCRITICAL);
                             qiTestRslt2.UpdateTestDesc("Measured T_nextping is " + ModuleHelper.FormatTime(dStopginTime) + ", Limit : >=600s");
@@ -237,7 +237,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // miss here counts as FAIL, not FAIL_NONCRITICAL.
                                 if (ReEx_CFG_stopTime >= 600.0)
                                 {
-                                    qiTestRslt2.UpdateTestResult(TestResult.Pass);
+                                    qiTestRslt2.UpdateTestResult(TestResult.PASS);
                                     qiTestRslt2.UpdateTestDesc("T_nextping is > 600sec");
                                 }
                                 else
@@ -283,7 +283,7 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> lstStatusMsgs = new List<StatusMessageElement>();
-            StatusMessageElement stsf = new StatusMessageElement(MsgType.EPT, false, 1, MsgDecodedEnum.EptReason);
+            StatusMessageElement stsf = new StatusMessageElement(MsgType.EndPowerTransfer, false, 1, MsgDecodedEnum.EptReason);
             stsf.strReceivedExpData = "Tester sent EPT/reserved data packet.";
             stsf.strNotreceivedExpData = "Tester yet to send EPT/reserved data packet, please adjust the coil!";
             lstStatusMsgs.Add(stsf);

@@ -67,11 +67,11 @@ namespace QiDataModel.QITestCasesV_1_3
                 lstRawbytes = ObjComm.EnumDecodeV_1_3(AdditionalTestcasesEnum_V_1_3.EPT_NULL);
                 // Uses the s5d timing value, and the wait below uses 60 instead of the 660 used by
                 // the reserved-reason case.
-                ObjComm.StartTestCase_V_1_3(44, CoilType.PrimaryCoil, SectionID.Section7, false, true, lstRawbytes, false, -1, true, (int)RETime.s5d, false, false, -1);
-                ObjComm.Pol_UserInteractions(TestAction.TestStart, CoilType.PrimaryCoil);
+                ObjComm.StartTestCase_V_1_3(44, CoilType.PRIMARY_COIL, SectionID.Section7, false, true, lstRawbytes, false, -1, true, (int)RETime.s5d, false, false, -1);
+                ObjComm.Pol_UserInteractions(TestAction.TestStart, CoilType.PRIMARY_COIL);
 
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TestAction.TestStop, CoilType.PrimaryCoil);
+                ObjComm.Pol_UserInteractions(TestAction.TestStop, CoilType.PRIMARY_COIL);
                 // Returns once the EPT status element is seen or the wait runs out. The capture is
                 // then taken right after.
                 ObjComm.waitforvalidMsgs_8_4_44Testcases((int)TaskExecutionTime.TD_8444_ExecutionTime, 60, ObjComm.iFWmsupdateCount, AddStatusMsgs());
@@ -118,11 +118,11 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult qiTestRslt2 = new QITestResult("TD_8_4_44 : Measure T_nextping", 2);
                 QITestResult qiTestRslt3 = new QITestResult("TD_8_4_44 : Measure Shutdown time", 3);
                 double dStopginTime = 0;
-                var eptphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer, 0, 0, MsgType.EPT);
+                var eptphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 0, MsgType.EndPowerTransfer);
                 if (eptphase != null)
                 {
                     // Only the last EPT in the first matching power-transfer phase is decoded.
-                    var qimsg = eptphase.qIMsgs.FindAll(x => x.msgType == MsgType.EPT).Last();
+                    var qimsg = eptphase.qIMsgs.FindAll(x => x.msgType == MsgType.EndPowerTransfer).Last();
                     if (qimsg != null)
                     {
                         var qimsgdecoded = ObjComm.objhelper.GetQIdecodedElement(qimsg.iMsgElements, MsgDecodedEnum.EptReason);
@@ -131,7 +131,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         // A null reason decodes to the value 0.
                         if (qimsgdecoded.ParamValue == 0)
                         {
-                            qiTestRslt1.UpdateTestResult(TestResult.Pass);
+                            qiTestRslt1.UpdateTestResult(TestResult.PASS);
                             qiTestRslt1.UpdateTestDesc("Tester sent EPT/null data packet at " + ModuleHelper.FormatTime(qimsg.dStartTime));
                         }
                         else
@@ -142,13 +142,13 @@ namespace QiDataModel.QITestCasesV_1_3
                         qITest.AddTest(qiTestRslt1);
                         // A control phase with an RPP after the EPT phase is taken as proof that
                         // the transmitter detached.
-                        var cfgphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Control_Phase, eptphase.index, 0, MsgType.RPP);
+                        var cfgphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Control_Phase, eptphase.index, 0, MsgType.ReceivedPower);
                         if (cfgphase != null)
                         {
                             // The first message of raw type 0x0fe2 in that phase marks the end of
                             // the detach interval.
                             var sessn = cfgphase.qIMsgs.Find(x => (int)x.msgType == 0x0fe2);
-                            var ept = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.CFG, MsgCategory.PowerTransfer, 0, sessn.iMsgInd);
+                            var ept = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.Configuration, MsgCategory.PowerTransfer, 0, sessn.iMsgInd);
                             var cfgstart = sessn.dStartTime;
                             double? eptStart = ept?.dStartTime;
                             // deltatime is the gap between the CFG before that message and the
@@ -162,7 +162,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             }
                             else
                             {
-                                qiTestRslt3.UpdateTestResult(TestResult.Pass);
+                                qiTestRslt3.UpdateTestResult(TestResult.PASS);
                                 qiTestRslt3.UpdateTestDesc("BSUT detached within 1min after the start of CFG packet.");
                             }
                             if (ept != null)
@@ -177,15 +177,15 @@ namespace QiDataModel.QITestCasesV_1_3
                         }
                         // Searches for the ping phase that follows the EPT phase. Its first FOD
                         // marks the next ping.
-                        var eptPhase = ObjComm.objhelper.GetExpectedQIphasewithCrossOverVoltage(qIvalidationhelper.QIPhaseControl, Phase_Type.Ping_Phase, eptphase.index, 1, MsgType.FOD, 0.025, 2.8);
+                        var eptPhase = ObjComm.objhelper.GetExpectedQIphasewithCrossOverVoltage(qIvalidationhelper.QIPhaseControl, Phase_Type.Ping_Phase, eptphase.index, 1, MsgType.FODStatus, 0.025, 2.8);
                         if (eptPhase != null)
                         {
-                            var pingFod = ObjComm.objhelper.GetExpectedPacketfromPhase(eptPhase, MsgType.FOD, 0);
+                            var pingFod = ObjComm.objhelper.GetExpectedPacketfromPhase(eptPhase, MsgType.FODStatus, 0);
                             dStopginTime = pingFod.dStartTime - qimsg.dStopTime;
                             // Limit 0.032 s is 32 ms. For example, an EPT ending at 5.000 and an
                             // FOD at 5.040 gives 0.040, which passes.
                             if (dStopginTime >= 0.032)
-                                qiTestRslt2.UpdateTestResult(TestResult.Pass);
+                                qiTestRslt2.UpdateTestResult(TestResult.PASS);
                             else
                                 qiTestRslt2.UpdateTestResult(TestResult.FAIL_NONCRITICAL);
                             qiTestRslt2.UpdateTestDesc("Measured T_nextping is " + ModuleHelper.FormatTime(dStopginTime) + ", Limit : >=32ms");
@@ -214,7 +214,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // here gives FAIL rather than FAIL_NONCRITICAL.
                                 if (ReEx_CFG_stopTime >= 0.032)
                                 {
-                                    qiTestRslt2.UpdateTestResult(TestResult.Pass);
+                                    qiTestRslt2.UpdateTestResult(TestResult.PASS);
                                     qiTestRslt2.UpdateTestDesc("T_nextping is > 32ms");
                                 }
                                 else
@@ -260,7 +260,7 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> lstStatusMsgs = new List<StatusMessageElement>();
-            StatusMessageElement stsf = new StatusMessageElement(MsgType.EPT, false, 1, MsgDecodedEnum.EptReason);
+            StatusMessageElement stsf = new StatusMessageElement(MsgType.EndPowerTransfer, false, 1, MsgDecodedEnum.EptReason);
             stsf.strReceivedExpData = "Tester sent EPT/null data packet.";
             stsf.strNotreceivedExpData = "Tester yet to send EPT/null data packet, please adjust the coil!";
             lstStatusMsgs.Add(stsf);

@@ -74,21 +74,21 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // Test 44 on the primary coil with ping disabled, so the tester itself must end
                 // power with the reason in lstre4g.
-                ObjComm.StartTestCase_V_1_3(44, CoilType.Primary, SectionID.TwoPtOne, false, true, lstre4g,
+                ObjComm.StartTestCase_V_1_3(44, CoilType.PRIMARY, SectionID.TwoPtOne, false, true, lstre4g,
                     false, -1, true, 5, false, false, -1);
                 // Stop, a 500 ms pause and then Power restart the coil so the capture starts from
                 // a fresh power transfer.
-                ObjComm.Pol_UserInteractions(TestAction.Stop, CoilType.Primary);
+                ObjComm.Pol_UserInteractions(TestAction.Stop, CoilType.PRIMARY);
 
                 ObjComm.WaitFor(500);
 
-                ObjComm.Pol_UserInteractions(TestAction.Power, CoilType.Primary);
+                ObjComm.Pol_UserInteractions(TestAction.Power, CoilType.PRIMARY);
 
                 // Waits at most 60 seconds for the end power packet that AddStatusMsgs asks for.
                 ObjComm.waitforvalidMsgs_8_4_44Testcases(passthreshold: 10, waitseconds: 60, updateCounter: ObjComm.iFWmsupdateCount, statusMessage: AddStatusMsgs());
 
                 // Only the first helper is read during validation, so one capture is kept per run.
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.Primary));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PRIMARY));
             }
             ObjComm.Stop_Service(testCase.TestId.ToString());
 
@@ -139,12 +139,12 @@ namespace QiDataModel.QITestCasesV_1_3
                 double Tnextping = 0.0;
 
                 // get end power tranfer phase
-                QIPhaseControl phase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer, 0, 0, MsgType.END_POWER);
+                QIPhaseControl phase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 0, MsgType.EndPowerTransfer);
 
                 if (phase != null)
                 {
                     // get last end pkt
-                    QIMsg cmphkt = phase.qIMsgs.FindAll(x => x.msgType == MsgType.END_POWER).Last();
+                    QIMsg cmphkt = phase.qIMsgs.FindAll(x => x.msgType == MsgType.EndPowerTransfer).Last();
 
                     if (cmphkt != null)
                     {
@@ -159,7 +159,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         if (objmsgelemt.ParamValue == 2)
                         {
                             qITestpktresult.UpdateTestResult(TestResult.PASS);
-                            qITestpktresult.UpdateTestDesc("Tester sent EPT/if data packet at " + ModuleHelper.FormatTime(cmphkt.dStartTime, Units.mSec), -1);
+                            qITestpktresult.UpdateTestDesc("Tester sent EPT/if data packet at " + ModuleHelper.FormatTime(cmphkt.dStartTime, Units.MSEC), -1);
 
                         }
                         else
@@ -176,7 +176,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                         if (phase2 != null)
                         {
-                            QIMsg qimsgShutdown = phase2.qIMsgs.Find(x => x.msgType == MsgType.CFG);
+                            QIMsg qimsgShutdown = phase2.qIMsgs.Find(x => x.msgType == MsgType.Configuration);
                             // qimsgShutdown is used unguarded; a phase with no CFG packet throws
                             // and falls into the catch.
                             QIMsg prevpowerststus = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.POWER_STATUS, MsgCategory.RECEIVED, 0, qimsgShutdown.iMsgInd);
@@ -218,12 +218,12 @@ namespace QiDataModel.QITestCasesV_1_3
                         // Verify cross over voltage
                         QIPhaseControl phasecrossover = ObjComm.objhelper.GetExpectedQIphasewithCrossOverVoltage(qIvalidationhelper.QIPhaseControl,
                                                                                                                 Phase_Type.CrossOverDetection, phase.index, 1,
-                                                                                                                MsgType.SS, 0.025, 2.8);
+                                                                                                                MsgType.SignalStrength, 0.025, 2.8);
 
                         if (phasecrossover != null)
                         {
                             // get ss pkt
-                            QIMsg cmphkt2 = ObjComm.objhelper.GetExpectedPacketfromPhase(phasecrossover, MsgType.SS, 0);
+                            QIMsg cmphkt2 = ObjComm.objhelper.GetExpectedPacketfromPhase(phasecrossover, MsgType.SignalStrength, 0);
 
                             // Measured from the end of the end power packet to the start of the
                             // next SS packet. Example: stop at 10.000 s and SS at 10.045 s give 45
@@ -235,7 +235,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             else
                                 qITestPingResult.UpdateTestResult(TestResult.FAIL);
 
-                            qITestPingResult.UpdateTestDesc("Measured T_nextping is " + ModuleHelper.FormatTime(Tnextping, Units.mSec) + ", Limit : >=32ms", -1);
+                            qITestPingResult.UpdateTestDesc("Measured T_nextping is " + ModuleHelper.FormatTime(Tnextping, Units.MSEC) + ", Limit : >=32ms", -1);
 
                             ModuleHelper.Map_TestResult_Index_Timing(qITestPingResult, cmphkt2.GlobalPktIndex, cmphkt2.dStartTime, cmphkt2.dStartTime);
                         }
@@ -324,7 +324,7 @@ namespace QiDataModel.QITestCasesV_1_3
             List<StatusMessageElement> lststatusmsgs = new List<StatusMessageElement>();
 
             // One END_POWER packet is enough for the wait to see the expected data.
-            StatusMessageElement statusmes = new StatusMessageElement(MsgType.END_POWER, false, 1,
+            StatusMessageElement statusmes = new StatusMessageElement(MsgType.EndPowerTransfer, false, 1,
                                                                       MsgDecodedEnum.NONE, null);
             statusmes.strReceivedExpData = "Tester sent EPT/if data packet.";
             statusmes.strNotreceivedExpData = "Tester yet to send EPT/if data packet, please adjust the coil!";

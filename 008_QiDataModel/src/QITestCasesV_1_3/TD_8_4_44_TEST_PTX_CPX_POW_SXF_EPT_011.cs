@@ -71,20 +71,20 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // Ping is disabled, so the end of power transfer must come from the tester sending
                 // lstre4g.
-                ObjComm.StartTestCase_V_1_3(44, CoilType.Primary, SectionID.TwoPtOne, false, true, lstre4g,
+                ObjComm.StartTestCase_V_1_3(44, CoilType.PRIMARY, SectionID.TwoPtOne, false, true, lstre4g,
                     false, -1, true, 5, false, false, -1);
 
-                ObjComm.Pol_UserInteractions(TestAction.Stop, CoilType.Primary);
+                ObjComm.Pol_UserInteractions(TestAction.Stop, CoilType.PRIMARY);
 
                 ObjComm.WaitFor(500);
 
-                ObjComm.Pol_UserInteractions(TestAction.Power, CoilType.Primary);
+                ObjComm.Pol_UserInteractions(TestAction.Power, CoilType.PRIMARY);
 
                 // Waits at most 60 seconds for the end power packet and shows the EPT/nfc status
                 // text.
                 ObjComm.waitforvalidMsgs_8_4_44Testcases(passthreshold: 10, waitseconds: 60, updateCounter: ObjComm.iFWmsupdateCount, statusMessage: AddStatusMsgs());
 
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.Primary));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PRIMARY));
             }
             ObjComm.Stop_Service(testCase.TestId.ToString());
 
@@ -131,12 +131,12 @@ namespace QiDataModel.QITestCasesV_1_3
                 double Tnextping = 0.0;
 
                 // get end power tranfer phase
-                QIPhaseControl phase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer, 0, 0, MsgType.END_POWER);
+                QIPhaseControl phase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 0, MsgType.EndPowerTransfer);
 
                 if (phase != null)
                 {
                     // get last end pkt
-                    QIMsg cmphkt = phase.qIMsgs.FindAll(x => x.msgType == MsgType.END_POWER).Last();
+                    QIMsg cmphkt = phase.qIMsgs.FindAll(x => x.msgType == MsgType.EndPowerTransfer).Last();
 
                     if (cmphkt != null)
                     {
@@ -149,7 +149,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         if (objmsgelemt.ParamValue == 13)
                         {
                             qITestpktresult.UpdateTestResult(TestResult.PASS);
-                            qITestpktresult.UpdateTestDesc("Tester sent EPT/nfc data packet at " + ModuleHelper.FormatTime(cmphkt.dStartTime, Units.mSec), -1);
+                            qITestpktresult.UpdateTestDesc("Tester sent EPT/nfc data packet at " + ModuleHelper.FormatTime(cmphkt.dStartTime, Units.MSEC), -1);
 
                         }
                         else
@@ -164,7 +164,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                         if (phase2 != null)
                         {
-                            QIMsg qimsgShutdown = phase2.qIMsgs.Find(x => x.msgType == MsgType.CFG);
+                            QIMsg qimsgShutdown = phase2.qIMsgs.Find(x => x.msgType == MsgType.Configuration);
                             // A detach phase without a CFG packet makes qimsgShutdown null and
                             // this throws.
                             QIMsg prevpowerststus = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.POWER_STATUS, MsgCategory.RECEIVED, 0, qimsgShutdown.iMsgInd);
@@ -205,12 +205,12 @@ namespace QiDataModel.QITestCasesV_1_3
                         // Verify cross over voltage
                         QIPhaseControl phasecrossover = ObjComm.objhelper.GetExpectedQIphasewithCrossOverVoltage(qIvalidationhelper.QIPhaseControl,
                                                                                                                 Phase_Type.CrossOverDetection, phase.index, 1,
-                                                                                                                MsgType.SS, 0.025, 2.8);
+                                                                                                                MsgType.SignalStrength, 0.025, 2.8);
 
                         if (phasecrossover != null)
                         {
                             // get ss pkt
-                            QIMsg cmphkt2 = ObjComm.objhelper.GetExpectedPacketfromPhase(phasecrossover, MsgType.SS, 0);
+                            QIMsg cmphkt2 = ObjComm.objhelper.GetExpectedPacketfromPhase(phasecrossover, MsgType.SignalStrength, 0);
 
                             // Example: stop at 5.000 s and SS at 5.020 s give 20 ms, below the 32
                             // ms limit, a fail.
@@ -221,7 +221,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             else
                                 qITestPingResult.UpdateTestResult(TestResult.FAIL);
 
-                            qITestPingResult.UpdateTestDesc("Measured T_nextping is " + ModuleHelper.FormatTime(Tnextping, Units.mSec) + ", Limit : >=32ms", -1);
+                            qITestPingResult.UpdateTestDesc("Measured T_nextping is " + ModuleHelper.FormatTime(Tnextping, Units.MSEC) + ", Limit : >=32ms", -1);
 
                             ModuleHelper.Map_TestResult_Index_Timing(qITestPingResult, cmphkt2.GlobalPktIndex, cmphkt2.dStartTime, cmphkt2.dStartTime);
                         }
@@ -302,7 +302,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> lststatusmsgs = new List<StatusMessageElement>();
 
-            StatusMessageElement statusmes = new StatusMessageElement(MsgType.END_POWER, false, 1,
+            StatusMessageElement statusmes = new StatusMessageElement(MsgType.EndPowerTransfer, false, 1,
                                                                       MsgDecodedEnum.NONE, null);
             statusmes.strReceivedExpData = "Tester sent EPT/nfc data packet.";
             statusmes.strNotreceivedExpData = "Tester yet to send EPT/nfc data packet, please adjust the coil!";

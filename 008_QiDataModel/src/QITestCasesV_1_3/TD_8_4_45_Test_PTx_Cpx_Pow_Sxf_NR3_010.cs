@@ -54,11 +54,11 @@ namespace QiDataModel.QITestCasesV_1_3
             ObjComm.Start_Service(testCase.TestId.ToString(),null);
             if (testCase.TestResultObject.m_IsSelected)
             {
-                ObjComm.StartTestCase_V_1_3(45, CoilType.TX_1, SectionID._1_1_TIM, false, true);
-                ObjComm.Pol_UserInteractions(TestAction.ChangePosistion, CoilType.TX_1, true, true);
+                ObjComm.StartTestCase_V_1_3(45, CoilType.TX1, SectionID._1_1_TIM, false, true);
+                ObjComm.Pol_UserInteractions(TestAction.ChangePosistion, CoilType.TX1, true, true);
                 //this is mandatory to get answer from BSUT 
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TestAction.VerificationStart, CoilType.TX_1, true, true);
+                ObjComm.Pol_UserInteractions(TestAction.VerificationStart, CoilType.TX1, true, true);
                 // Waits for the status messages built in AddStatusMsgs, here a single EPT packet,
                 // with 10 and 700 passed as the count and timeout arguments. The capture is then
                 // taken as it stands, so an incomplete capture only shows up later, during
@@ -66,7 +66,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 ObjComm.waitforvalidMsgs(10, 700,ObjComm.iFWmsupdateCount,AddStatusMsgs());
                 // Only one helper is added per run. The no-argument ValidateTest reads index 0, so
                 // any extra entries from a repeated run would be ignored.
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.TX_1));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.TX1));
             }
             ObjComm.Stop_Service(testCase.TestId.ToString(), null);
             return m_ret;
@@ -92,7 +92,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // An empty helper list means ExecuteTestcase did not run or the test was not
                     // selected. That case is reported as a capture failure, not as a pass.
-                    testCase.TestResultObject.UpdateTestResult(TestResult.FAILED);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -136,10 +136,10 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult qitest_VerifyNextPings = new QITestResult("TD_8_4_45 : Measure T_nextping", (int)TestStep.Step_3);
                 double signalDuration = 0;
 
-                // The arguments 0 and 1 with MsgType.EPT select which power-transfer phase
+                // The arguments 0 and 1 with MsgType.EndPowerTransfer select which power-transfer phase
                 // containing an EPT packet is used. If no such phase exists, the test fails at
                 // step 1 without measuring anything.
-                QIPhaseControl qIPhaseControl_PT = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.POWERTRANSFER, 0, 1, MsgType.EPT);
+                QIPhaseControl qIPhaseControl_PT = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 1, MsgType.EndPowerTransfer);
                 QIMsg qIMsgEPT_nr = null;
 
                 if (qIPhaseControl_PT != null)
@@ -150,7 +150,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     QIPhaseControl qIPhaseControl_idt = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.IDENTIFICATION, qIPhaseControl_PT.index);
                     if (qIPhaseControl_idt != null)
                     {
-                        qIMsgEPT_nr = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControl_idt, MsgType.SIG, 1);
+                        qIMsgEPT_nr = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControl_idt, MsgType.SignalStrength, 1);
                         AssersionMsg SignalQualityTimer_started = qIvalidationhelper.FWassersionMsgs.Find(x => x.MsgDesc == TeldeVio.TestStatus.SignalQualityRegulator_02.ToString());
                         double signalQualityRegulatorStartTime = -1;
                         // If the firmware never reported the SignalQualityRegulator_02 assertion,
@@ -173,7 +173,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             // the "600Sec" message.
                             if (signalDuration >= 600)
                             {
-                                var QIPhaseControl_list = qIvalidationhelper.QIPhaseControl.FindAll(x => x.PhaseType == TeldeVio.Phase_Type.POWERTRANSFER && x.qIMsgs.Find(y => y.msgType == MsgType.EPT) != null);
+                                var QIPhaseControl_list = qIvalidationhelper.QIPhaseControl.FindAll(x => x.PhaseType == TeldeVio.Phase_Type.Power_Transfer_Phase && x.qIMsgs.Find(y => y.msgType == MsgType.EndPowerTransfer) != null);
 
                                 // With three or more EPT phases, the third one is chosen. With one
                                 // or two, step 1 passes early and the last one is used. This
@@ -182,11 +182,11 @@ namespace QiDataModel.QITestCasesV_1_3
                                     qIPhaseControl_PT = QIPhaseControl_list[2];
                                 else if (QIPhaseControl_list.Count > 0)
                                 {
-                                    qItest_VerifyEPTPacket_capture.UpdateTestResult(TestResult.PASSED);
+                                    qItest_VerifyEPTPacket_capture.UpdateTestResult(TestResult.PASS);
                                     qItest_VerifyEPTPacket_capture.UpdateTestDesc(string.Format("TPR sent {0} EPT/nr data sequence from the start of SIG data packet", QIPhaseControl_list.Count));
                                     qIPhaseControl_PT = QIPhaseControl_list.Last();
                                 }
-                                List<MsgType> msgTypes = new List<MsgType> { MsgType.EPT, MsgType.CHK };
+                                List<MsgType> msgTypes = new List<MsgType> { MsgType.EndPowerTransfer, MsgType.CHK };
                                 // Groups the captured messages into EPT/CHK sequences. The count
                                 // of these groups, not the phase count, decides the step 1 and
                                 // step 3 outcomes below.
@@ -198,7 +198,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                     // Only the last sequence's EPT packet is checked. Earlier
                                     // sequences may carry other data values without affecting step
                                     // 2.
-                                    var qiEPt_pkt = Qimsgs_list.Last().Find(x => x.msgType == MsgType.EPT);
+                                    var qiEPt_pkt = Qimsgs_list.Last().Find(x => x.msgType == MsgType.EndPowerTransfer);
                                     if (qiEPt_pkt != null)
                                     {
                                         QIMsgElement eptData = ObjComm.objhelper.GetQIdecodedElement(qiEPt_pkt.iMsgElements, MsgDecodedEnum.Data);
@@ -207,12 +207,12 @@ namespace QiDataModel.QITestCasesV_1_3
                                         // power.
                                         if (eptData.ParamValue == 8)
                                         {
-                                            qItest_VerifyEPTPacket.UpdateTestResult(TestResult.PASSED);
+                                            qItest_VerifyEPTPacket.UpdateTestResult(TestResult.PASS);
                                             qItest_VerifyEPTPacket.UpdateTestDesc("Tester sent EPT/nr data sequence at " + ModuleHelper.FormatTime(qiEPt_pkt.dStartTime));
                                         }
                                         else
                                         {
-                                            qItest_VerifyEPTPacket.UpdateTestResult(TestResult.FAILED);
+                                            qItest_VerifyEPTPacket.UpdateTestResult(TestResult.FAIL);
                                             qItest_VerifyEPTPacket.UpdateTestDesc("Tester unable to send EPT/nr data sequence");
                                         }
                                         ModuleHelper.Map_TestResult_Index_Timing(qItest_VerifyEPTPacket, qiEPt_pkt.GlobalPktIndex, qiEPt_pkt.dStartTime, qiEPt_pkt.dStartTime);
@@ -229,7 +229,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                     else
                                     {
                                         qItest_VerifyEPTPacket_capture.UpdateTestDesc("Tester didnot send EPT/nr sequence more than thrice");
-                                        qItest_VerifyEPTPacket_capture.UpdateTestResult(TestResult.PASSED);
+                                        qItest_VerifyEPTPacket_capture.UpdateTestResult(TestResult.PASS);
 
                                         //Measure T_next_Ping
 
@@ -244,7 +244,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                             {
                                                 signalDuration = validqipkt.dStartTime - qiEPt_pkt.dStopTime;
                                                 if (signalDuration >= 600)
-                                                    qitest_VerifyNextPings.UpdateTestResult(TestResult.PASSED);
+                                                    qitest_VerifyNextPings.UpdateTestResult(TestResult.PASS);
                                                 else
                                                     qitest_VerifyNextPings.UpdateTestResult(TestResult.WARNING);
                                                 qitest_VerifyNextPings.UpdateTestDesc("Measured T_nextping is " + ModuleHelper.FormatTime(signalDuration));
@@ -255,7 +255,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                                 // If no ping follows the EPT sequence, step 3
                                                 // passes, since the charger kept power transfer
                                                 // going.
-                                                qitest_VerifyNextPings.UpdateTestResult(TestResult.PASSED);
+                                                qitest_VerifyNextPings.UpdateTestResult(TestResult.PASS);
                                                 qitest_VerifyNextPings.UpdateTestDesc("Power Transmitter does not initiate a Digital Ping after receiving an EPT / nr data sequence");
                                             }
                                             qITest.AddTest(qitest_VerifyNextPings);
@@ -281,7 +281,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                     }
                                     else
                                     {
-                                        qitest_VerifyNextPings.UpdateTestResult(TestResult.FAILED);
+                                        qitest_VerifyNextPings.UpdateTestResult(TestResult.FAIL);
                                         qitest_VerifyNextPings.UpdateTestDesc("Tester unable to send EPT/nr Messages");
                                         qITest.AddTest(qitest_VerifyNextPings);
                                     }
@@ -292,14 +292,14 @@ namespace QiDataModel.QITestCasesV_1_3
                             }
                             else
                             {
-                                qitest_VerifyNextPings.UpdateTestResult(TestResult.FAILED);
+                                qitest_VerifyNextPings.UpdateTestResult(TestResult.FAIL);
                                 qitest_VerifyNextPings.UpdateTestDesc("Tester failed to capture 600Sec.");
                                 qITest.AddTest(qitest_VerifyNextPings);
                             }
                         }
                         else
                         {
-                            qitest_VerifyNextPings.UpdateTestResult(TestResult.FAILED);
+                            qitest_VerifyNextPings.UpdateTestResult(TestResult.FAIL);
                             qitest_VerifyNextPings.UpdateTestDesc("Tester failed to capture 600Sec.");
                             qITest.AddTest(qitest_VerifyNextPings);
                         }
@@ -307,7 +307,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     else
                     {
                         qItest_VerifyEPTPacket_capture.UpdateTestDesc("BSUT unable to enter into power transfer phase with EPT/nr packet ,Verify the setup and re run.");
-                        qItest_VerifyEPTPacket_capture.UpdateTestResult(TestResult.FAILED);
+                        qItest_VerifyEPTPacket_capture.UpdateTestResult(TestResult.FAIL);
                         qITest.AddTest(qItest_VerifyEPTPacket_capture);
                     }
 
@@ -316,7 +316,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
                     qItest_VerifyEPTPacket_capture.UpdateTestDesc("BSUT unable to enter into power transfer phase with EPT/nr packet ,Verify the setup and re run.");
-                    qItest_VerifyEPTPacket_capture.UpdateTestResult(TestResult.FAILED);
+                    qItest_VerifyEPTPacket_capture.UpdateTestResult(TestResult.FAIL);
                     qITest.AddTest(qItest_VerifyEPTPacket_capture);
                 }
               
@@ -326,7 +326,7 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 // Exceptions are only logged. Steps already added stay in qITest, and the method
                 // returns false.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + ex);
             }
 
             return m_ret;
@@ -338,7 +338,7 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> smelements = new List<StatusMessageElement>();
-            StatusMessageElement sme = new StatusMessageElement(MsgType.EPT, false, 1, MsgDecodedEnum.ID);
+            StatusMessageElement sme = new StatusMessageElement(MsgType.EndPowerTransfer, false, 1, MsgDecodedEnum.ID);
 
             sme.strReceivedExpData = "Tester sent EPT/nr data packet.";
             sme.strNotreceivedExpData = "Tester yet to send EPT/nr data packet, please adjust the coil!";

@@ -151,7 +151,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult _FSKmodulationDepth = new QITestResult("TD_8_4_46 : Verify FSK modulation depth for first five response patterns", 5);
 
                 //Verify power transfer phase
-                QIPhaseControl controlphase_0 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.POWER, 0, 1, MsgType.SIG_STR_V_1_3);
+                QIPhaseControl controlphase_0 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.POWER, 0, 1, MsgType.SignalStrength);
                 if (controlphase_0 != null)
                 {
                     _Phase.UpdateTestResult(TestResult.PASS);

@@ -102,7 +102,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.NOTAPPLICABLE);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.NA);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -124,13 +124,13 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult QItestcase4 = new QITestResult("TD_8_4_46 : Response of SRQ/fsk", 4);
                 QITestResult QItestcase5 = new QITestResult("TD_8_4_46 : Verify FSK modulation depth for first five response patterns", 5);
                
-                QIPhaseControl qIPhaseControl = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer, 0, 1, MsgType.CE_RP);
+                QIPhaseControl qIPhaseControl = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 1, MsgType.CE_RP);
                 if (qIPhaseControl != null)
                 {
                     QItestcase1.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(QItestcase1);
                     List<List<QIMsg>> Sequences_List = new List<List<QIMsg>>();
-                    List<MsgType> _FindMsgtype = new List<MsgType> { MsgType.NEGOTIATEMEASURES ,MsgType.SIGNALSTRENGTH,MsgType.CE_RP0};
+                    List<MsgType> _FindMsgtype = new List<MsgType> { MsgType.NEGOTIATEMEASURES ,MsgType.SignalStrength,MsgType.CE_RP0};
                     List<MsgType> shutdown = new List<MsgType>();
                     QIMsg QIMsgatSRQ = null;
                     QIMsg QIMsgatresponseafterSRQ = null;
@@ -183,14 +183,14 @@ namespace QiDataModel.QITestCasesV_1_3
                                     }
                                     else
                                     {
-                                        QItestcase2.UpdateTestResult(TestResult.NOTAPPLICABLE);
+                                        QItestcase2.UpdateTestResult(TestResult.NA);
                                         QItestcase2.UpdateTestDesc("Tester failed to set Mode field in RP packet as 0..");
                                     }
                                 }
                             }
                             else
                             {
-                                QItestcase2.UpdateTestResult(TestResult.NOTAPPLICABLE);
+                                QItestcase2.UpdateTestResult(TestResult.NA);
                                 QItestcase2.UpdateTestDesc("Tester failed to set requred fields in SRQ/fsk..");
                             }
                     }
@@ -240,7 +240,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         else
                         {
                             
-                            QItestcase5.UpdateTestResult(TestResult.NOTAPPLICABLE);
+                            QItestcase5.UpdateTestResult(TestResult.NA);
                             QItestcase5.UpdateTestDesc("BSUT failed to send atlest 5 Response patterns after last inserted data packet");
                         }
                         qITest.AddTest(QItestcase5);
@@ -250,7 +250,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         // With fewer than three valid sequences, the FSK depth sub-result is never
                         // added.
                         QItestcase3.UpdateTestDesc("Tester sent sequence of messages i.e, NEGO SRQ/Fsk RP/0 for " + Sequences_List.Count.ToString() + " times.");
-                        QItestcase3.UpdateTestResult(TestResult.NOTAPPLICABLE);
+                        QItestcase3.UpdateTestResult(TestResult.NA);
                     }
                     qITest.AddTest(QItestcase3);
                     qITest.AddTest(QItestcase4);
@@ -258,13 +258,13 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
                     QItestcase1.UpdateTestDesc("BSUT could not able to enter into power transfer phase ,Verify the setup and re run.");
-                    QItestcase1.UpdateTestResult(TestResult.NOTAPPLICABLE);
+                    QItestcase1.UpdateTestResult(TestResult.NA);
                     qITest.AddTest(QItestcase1);
                 }
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + ex);
             }
             return iRetVal;
         }
@@ -318,7 +318,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 // has not already passed, and it still returns true.
                 if (testCase.TestResultObject.TestResult != TestResult.PASS)
                 {
-                    itest.UpdateTestResult(TestResult.NOTAPPLICABLE);
+                    itest.UpdateTestResult(TestResult.NA);
                     itest.UpdateTestDesc("Unable to find Scope captures, please verify setup and check once.");
                 }
             }
@@ -340,7 +340,7 @@ namespace QiDataModel.QITestCasesV_1_3
             statusMessageElement2.strReceivedExpData = "Tester sent NEGO data packet.";
             statusMessageElement2.strNotreceivedExpData = "Tester yet to send NEGO data packet, please adjust the coil!";
             statusMsg.Add(statusMessageElement2);
-            StatusMessageElement statusMessageElement3 = new StatusMessageElement(MsgType.SIGNALSTRENGTH,
+            StatusMessageElement statusMessageElement3 = new StatusMessageElement(MsgType.SignalStrength,
                                                          false, 3, MsgDecodedEnum.SequenceControl);
             statusMessageElement3.strReceivedExpData = "Tester sent SRQ/fsk data packet.";
             statusMessageElement3.strNotreceivedExpData = "Tester yet to send SRQ/fsk data packet, please adjust the coil!";

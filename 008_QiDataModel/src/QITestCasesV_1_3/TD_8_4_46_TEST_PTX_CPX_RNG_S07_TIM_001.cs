@@ -99,7 +99,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 if (qIvalidationhelpers.Count > 0)
                 {
 
-                    QIPhaseControl psqiphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type._PowerTransfer_, 0, 1);
+                    QIPhaseControl psqiphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 1);
                     if (psqiphase != null)
                     {
                         result1.UpdateTestResult(TestResult.PASS);
@@ -141,7 +141,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                             // with an ACK.
                                             qimsgSequences.Add(qimsgseq);
                                             result4.UpdateTestResult(TestResult.PASS);
-                                            result4.UpdateTestDesc("Response generated for SRQ/fsk packet at " + ModuleHelper.FormatTime(ack4.dStartTime,Units.ms) + " is ACK.");
+                                            result4.UpdateTestDesc("Response generated for SRQ/fsk packet at " + ModuleHelper.FormatTime(ack4.dStartTime,Units.MS) + " is ACK.");
                                         }
                                     }
                                     else
@@ -169,7 +169,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         }
                         else
                         {
-                            result5.UpdateTestResult(TestResult.NOTTESTED);
+                            result5.UpdateTestResult(TestResult.NOT_TESTED);
                             result5.UpdateTestDesc("Tester failed to send Sequence of messages i.e, NEGO SRQ/Fsk CE for atleast 5 times.");
                         }
 
@@ -194,7 +194,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    qITest.UpdateTestResult(TestResult.NOTTESTED);
+                    qITest.UpdateTestResult(TestResult.NOT_TESTED);
                     qITest.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                     qITest.AddTest(result1);
                 }
@@ -202,7 +202,7 @@ namespace QiDataModel.QITestCasesV_1_3
             }
             catch (Exception er)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Debug, testCase.TestId + " --> ValidateTest()" + er);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.DEBUG, testCase.TestId + " --> ValidateTest()" + er);
             }
             return retVal;
         }

@@ -100,7 +100,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.NOTAPPLICABLE);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.NA);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -122,7 +122,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 // A null result means no negotiation phase carrying a NEGO packet was found, which
                 // is graded NOTAPPLICABLE rather than FAIL.
                 QIPhaseControl qIPhaseControl = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl,
-                    Phase_Type.Negotiation, 0, 0, MsgType.NEGOTIATEMEASURES);
+                    Phase_Type.Negotiation_Phase, 0, 0, MsgType.NEGOTIATEMEASURES);
                 if (qIPhaseControl != null)
                 {
                     QItestcase1.UpdateTestResult(TestResult.PASS);
@@ -130,7 +130,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     QIMsg lastNEGO = null;
                     QIMsg lastSRQ = null;
                     List<MsgType> _FindMsgtype = new List<MsgType>
-                    {MsgType.NEGOTIATEMEASURES,MsgType.SIGNALSTRENGTH};
+                    {MsgType.NEGOTIATEMEASURES,MsgType.SignalStrength};
                     List<MsgType> shutdown = new List<MsgType>();
                     List<QIMsg> qIMsgs = null;
                     ObjComm.objhelper.GetAttachToShutdownGroups(qIvalidationhelper, out qIMsgs);
@@ -145,7 +145,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         {
                             // Looks up the transmitter reply to the SRQ packet whose PWR_SO field
                             // equals 2 within this exchange; null means there was no reply.
-                            QIMsg qIMsg = ObjComm.objhelper.GetQImessageResponse(SRQRPR_QI_Msgs_Sequences[ix], MsgType.SIGNALSTRENGTH, MsgDecodedEnum.PWR_SO, (byte)2);
+                            QIMsg qIMsg = ObjComm.objhelper.GetQImessageResponse(SRQRPR_QI_Msgs_Sequences[ix], MsgType.SignalStrength, MsgDecodedEnum.PWR_SO, (byte)2);
                             if (qIMsg != null)
                             {
                                 // Any ACK variant is a failure. Each exchange overwrites the
@@ -184,7 +184,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             {
                                 for (int ix = 0; ix < SRQRPR_QI_Msgs_Sequences.Count; ix++)
                                 {
-                                    QIMsg qIMsg = ObjComm.objhelper.GetQImessageResponse(SRQRPR_QI_Msgs_Sequences[ix], MsgType.SIGNALSTRENGTH, MsgDecodedEnum.PWR_SO, (byte)2);
+                                    QIMsg qIMsg = ObjComm.objhelper.GetQImessageResponse(SRQRPR_QI_Msgs_Sequences[ix], MsgType.SignalStrength, MsgDecodedEnum.PWR_SO, (byte)2);
                                     if (qIMsg != null)
                                     {
                                         if ((qIMsg?.msgType == MsgType.ACK) || qIMsg?.msgType == MsgType.ACK_ || qIMsg?.msgType == MsgType.ACK_SHORT)
@@ -209,14 +209,14 @@ namespace QiDataModel.QITestCasesV_1_3
                             else
                             {
                                 QItestcase2.UpdateTestDesc("Tester unable to send sequence of messages i.e, NEGO SRQ/rpr for atleast 1 time.");
-                                QItestcase2.UpdateTestResult(TestResult.NOTAPPLICABLE);
+                                QItestcase2.UpdateTestResult(TestResult.NA);
                                 qITest.AddTest(QItestcase2);
                             }
                         }
                         else
                         {
                             QItestcase2.UpdateTestDesc("Tester unable to send sequence of messages i.e, NEGO SRQ/rpr for atleast 3 times.");
-                            QItestcase2.UpdateTestResult(TestResult.NOTAPPLICABLE);
+                            QItestcase2.UpdateTestResult(TestResult.NA);
                             qITest.AddTest(QItestcase2);
                         }
                     }
@@ -224,7 +224,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
                     QItestcase1.UpdateTestDesc("Tester unable to send NEGO data packet ,Verify the setup and re run.");
-                    QItestcase1.UpdateTestResult(TestResult.NOTAPPLICABLE);
+                    QItestcase1.UpdateTestResult(TestResult.NA);
                     qITest.AddTest(QItestcase1);
                 }
             }
@@ -232,7 +232,7 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 // Exceptions are logged only, so a failure partway through leaves some sub-results
                 // unadded.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + ex);
             }
             return iRetVal;
         }
@@ -253,12 +253,12 @@ namespace QiDataModel.QITestCasesV_1_3
             statusMessageElement2.strNotreceivedExpData = "Tester yet to send NEGO data packet, please adjust the coil!";
             statusMsg.Add(statusMessageElement2);
 
-            StatusMessageElement statusMessageElement3 = new StatusMessageElement(MsgType.SIGNALSTRENGTH, false, 3, MsgDecodedEnum.PPUIx_REGULAR);
+            StatusMessageElement statusMessageElement3 = new StatusMessageElement(MsgType.SignalStrength, false, 3, MsgDecodedEnum.PPUIx_REGULAR);
             statusMessageElement3.strReceivedExpData = "Tester sent SRQ/rpr data packet.";
             statusMessageElement3.strNotreceivedExpData = "Tester yet to send SRQ/rpr data packet, please adjust the coil!";
             statusMsg.Add(statusMessageElement3);
 
-            StatusMessageElement statusMessageElement4 = new StatusMessageElement(MsgType.SIGNALSTRENGTH, false, 4, MsgDecodedEnum.PWR_EN);
+            StatusMessageElement statusMessageElement4 = new StatusMessageElement(MsgType.SignalStrength, false, 4, MsgDecodedEnum.PWR_EN);
             statusMessageElement4.strReceivedExpData = "Tester sent SRQ/en data packet.";
             statusMessageElement4.strNotreceivedExpData = "Tester yet to send SRQ/en data packet, please adjust the coil!";
             statusMsg.Add(statusMessageElement4);

@@ -160,7 +160,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // Finds the first PT phase from index 0. Its index anchors both the NEGO lookup
                 // before it and the POWER_TRANSFER lookup after it.
-                QIPhaseControl qiPhase_Renegosiate = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PT, 0, 0, MsgType.EPP_ANY);
+                QIPhaseControl qiPhase_Renegosiate = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 0, MsgType.EPP_ANY);
 
                 if (qiPhase_Renegosiate != null)
                 {
@@ -170,7 +170,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     {
                         List<QIMsg> qiMsgs = null;
 
-                        var qiPhase_Digital = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.POWER_TRANSFER, qiPhase_Renegosiate.index, 0, MsgType.EPP_ANY);
+                        var qiPhase_Digital = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, qiPhase_Renegosiate.index, 0, MsgType.EPP_ANY);
 
                         // The message window runs from the first NEGO message up to the first
                         // power transfer message, inclusive at both ends. With no later power
@@ -233,7 +233,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 {
                                     // Index 1 is the response to the first renegotiation. Either
                                     // ACK or ATN counts as acceptance.
-                                    if (renegolist[0][1].msgType != MsgType.EPP_ACK && renegolist[0][1].msgType != MsgType.EPP_ATN)
+                                    if (renegolist[0][1].msgType != MsgType.ACK && renegolist[0][1].msgType != MsgType.EPP_ATN)
                                     {
                                         FSK.UpdateTestResult(TestResult.FAIL);
                                         FSK.UpdateTestDesc(string.Format("Logged Response for 1st Renego is {0}", renegolist[0][1].msgType));
@@ -257,7 +257,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 {
                                     for (int j = 0; j < renegolist[i].Count; j++)
                                     {
-                                        if (renegolist[i][j].msgType == MsgType.EPP_ACK || renegolist[i][j].msgType == MsgType.EPP_ATN)
+                                        if (renegolist[i][j].msgType == MsgType.ACK || renegolist[i][j].msgType == MsgType.EPP_ATN)
                                             ackcount++;
                                     }
                                 }
@@ -279,7 +279,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 {
                                     for (int j = 0; j < renegolist[i].Count; j++)
                                     {
-                                        if (renegolist[i][j].msgType == MsgType.EPP_NAK)
+                                        if (renegolist[i][j].msgType == MsgType.NAK)
                                             nakcount++;
                                     }
                                 }

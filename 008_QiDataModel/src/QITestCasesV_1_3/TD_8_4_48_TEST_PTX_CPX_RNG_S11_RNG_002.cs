@@ -146,7 +146,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult sequence = new QITestResult("TD_8_4_48 : Verify Sequence of packets", 3);
                 QITestResult fsk_resp = new QITestResult("TD_8_4_48 : Verify the response of SRQ/en from sequences", 4);
 
-                QIPhaseControl qiPhase_Renegosiate = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PT, 0, 0, MsgType.EPP_ANY);
+                QIPhaseControl qiPhase_Renegosiate = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 0, MsgType.EPP_ANY);
 
                 if (qiPhase_Renegosiate != null)
                 {
@@ -156,7 +156,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     {
                         List<QIMsg> qiMsgs = null;
 
-                        var qiPhase_Digital = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.POWER_TRANSFER, qiPhase_Renegosiate.index, 0, MsgType.EPP_ANY);
+                        var qiPhase_Digital = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, qiPhase_Renegosiate.index, 0, MsgType.EPP_ANY);
 
                         // The window runs from the first NEGO message to the first later power
                         // transfer message, inclusive, or is open-ended if there is none.
@@ -209,7 +209,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             {
                                 if(renegolist[0].Count > 1)
                                 {
-                                    if (renegolist[0][1].msgType != MsgType.EPP_ACK && renegolist[0][1].msgType != MsgType.EPP_ATN)
+                                    if (renegolist[0][1].msgType != MsgType.ACK && renegolist[0][1].msgType != MsgType.EPP_ATN)
                                     {
                                         FSK.UpdateTestResult(TestResult.FAIL);
                                         FSK.UpdateTestDesc(string.Format("Logged Response for 1st Renego is {0}", renegolist[0][1].msgType));
@@ -232,7 +232,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                     {
                                         // ACK or ATN anywhere, including the first sequence,
                                         // counts. Two or more fails.
-                                        if (renegolist[i][j].msgType == MsgType.EPP_ACK || renegolist[i][j].msgType == MsgType.EPP_ATN)
+                                        if (renegolist[i][j].msgType == MsgType.ACK || renegolist[i][j].msgType == MsgType.EPP_ATN)
                                             ackcount++;
                                     }
                                 }
@@ -253,7 +253,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 {
                                     for (int j = 0; j < renegolist[i].Count; j++)
                                     {
-                                        if (renegolist[i][j].msgType == MsgType.EPP_NAK)
+                                        if (renegolist[i][j].msgType == MsgType.NAK)
                                             nakcount++;
                                     }
                                 }

@@ -106,7 +106,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Error);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.ERROR);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -154,7 +154,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         // The out parameter overwrites qIMsgs, so the window computed above is
                         // replaced.
                         ObjComm.objhelper.GetAttachToShutdownGroups(qIvalidationhelper, out qIMsgs);
-                        Qi_Validation1.UpdateTestResult(TestResult.Pass);
+                        Qi_Validation1.UpdateTestResult(TestResult.PASS);
                         qITest.AddTest(Qi_Validation1);
 
                         List<List<QIMsg>> rnSeqMessages = ObjComm.objhelper.GetRenegotiateSequence(qIMsgs);
@@ -163,7 +163,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         // the NEGO-count branch.
                         if (rnSeqMessages.Count > 4)
                         {
-                            Qi_Validation3.UpdateTestResult(TestResult.Pass);
+                            Qi_Validation3.UpdateTestResult(TestResult.PASS);
                             Qi_Validation3.UpdateTestDesc("Tester sent NEGO - SRQ/fsk - SRQ/en sequence for 5 times.");
                             List<List<QIMsg>> mesGrps = new List<List<QIMsg>>();
                             List<QIMsg> msgs = new List<QIMsg>();
@@ -194,18 +194,18 @@ namespace QiDataModel.QITestCasesV_1_3
                                 {
                                     if (Convert.ToInt32(mesGrps[0][1].msgType) == 0xFFE7 || Convert.ToInt32(mesGrps[0][1].msgType) == 0xFFFF)
                                     {
-                                        Qi_Validation2.UpdateTestResult(TestResult.Pass);
+                                        Qi_Validation2.UpdateTestResult(TestResult.PASS);
                                         Qi_Validation2.UpdateTestDesc("Logged Response for 1st Renego is ACK");
                                     }
                                     else
                                     {
-                                        Qi_Validation2.UpdateTestResult(TestResult.Fail);
+                                        Qi_Validation2.UpdateTestResult(TestResult.FAIL);
                                         Qi_Validation2.UpdateTestDesc("Logged Response for 1st Renego is " + mesGrps[0][1].msgType);
                                     }
                                 }
                                 else
                                 {
-                                    Qi_Validation2.UpdateTestResult(TestResult.Fail);
+                                    Qi_Validation2.UpdateTestResult(TestResult.FAIL);
                                     Qi_Validation2.UpdateTestDesc("No response for 1st Renegotiation message");
                                 }
                                 int ACKRsp = 0;
@@ -223,12 +223,12 @@ namespace QiDataModel.QITestCasesV_1_3
                                 }
                                 if (ACKRsp > 1)
                                 {
-                                    Qi_Validation3.UpdateTestResult(TestResult.Fail);
+                                    Qi_Validation3.UpdateTestResult(TestResult.FAIL);
                                     Qi_Validation3.UpdateTestDesc("Tester seen more then 1 ACK response");
                                 }
                                 else
                                 {
-                                    Qi_Validation3.UpdateTestResult(TestResult.Pass);
+                                    Qi_Validation3.UpdateTestResult(TestResult.PASS);
                                     Qi_Validation3.UpdateTestDesc("Tester seen 1 ACK response");
                                 }
 
@@ -247,12 +247,12 @@ namespace QiDataModel.QITestCasesV_1_3
                                 }
                                 if (NACKRsp < 4)
                                 {
-                                    Qi_Validation4.UpdateTestResult(TestResult.Fail);
+                                    Qi_Validation4.UpdateTestResult(TestResult.FAIL);
                                     Qi_Validation4.UpdateTestDesc("Tester seen less than 4 NAK responses");
                                 }
                                 else
                                 {
-                                    Qi_Validation4.UpdateTestResult(TestResult.Pass);
+                                    Qi_Validation4.UpdateTestResult(TestResult.PASS);
                                     Qi_Validation4.UpdateTestDesc("Tester seen upto 4 NAK responses");
                                 }
                             }
@@ -267,12 +267,12 @@ namespace QiDataModel.QITestCasesV_1_3
                             List<QIMsg> response = qIMsgs.FindAll(x => x.msgType == MsgType.NEGO);
                             if (response.Count > 4)
                             {
-                                Qi_Validation3.UpdateTestResult(TestResult.Fail);
+                                Qi_Validation3.UpdateTestResult(TestResult.FAIL);
                                 Qi_Validation3.UpdateTestDesc("Tester failed to receive ACK/ATN and upto 4 NAK sequence.");
                             }
                             else
                             {
-                                Qi_Validation3.UpdateTestResult(TestResult.Error);
+                                Qi_Validation3.UpdateTestResult(TestResult.ERROR);
                                 Qi_Validation3.UpdateTestDesc("Tester failed to send NEGO - SRQ/fsk - SRQ/en sequence for 5 times.");
                             }
                         }
@@ -282,7 +282,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     else
                     {
                         Qi_Validation1.UpdateTestDesc("BSUT could not able to enter into power transfer phase ,Verify the setup and re run.");
-                        Qi_Validation1.UpdateTestResult(TestResult.Error);
+                        Qi_Validation1.UpdateTestResult(TestResult.ERROR);
                         qITest.AddTest(Qi_Validation1);
                     }
 
@@ -292,7 +292,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     Qi_Validation1.UpdateTestDesc("Tester unable to send Sequence of data Packets, Verify the setup and re run.");
 
-                    Qi_Validation1.UpdateTestResult(TestResult.Error);
+                    Qi_Validation1.UpdateTestResult(TestResult.ERROR);
                     qITest.AddTest(Qi_Validation1);
                 }
 
@@ -301,7 +301,7 @@ namespace QiDataModel.QITestCasesV_1_3
             }
             catch (Exception exp)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + exp.ToString());
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + exp.ToString());
             }
             return bRetVal;
         }

@@ -119,7 +119,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
                     // With no capture, the case is marked Invalid instead of failed.
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Invalid);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.INVALID);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", -1);
                 }
             }
@@ -165,13 +165,13 @@ namespace QiDataModel.QITestCasesV_1_3
                             // The decoded EPP header must equal NULL to match the payload byte 0.
                             if (qIMsgElement_ExtProp.ParamValue == (int)EPP_header.NULL)
                             {
-                                m_EPT_null_test.UpdateTestResult(TestResult.Pass);
-                                m_EPT_null_test.UpdateTestDesc("Tester sent EPT/null data packet at " + ModuleHelper.FormatTime(ExtProprietaryPacket.dStartTime, Units.Time), -1);
+                                m_EPT_null_test.UpdateTestResult(TestResult.PASS);
+                                m_EPT_null_test.UpdateTestDesc("Tester sent EPT/null data packet at " + ModuleHelper.FormatTime(ExtProprietaryPacket.dStartTime, Units._time), -1);
                             }
                             else
                             {
-                                m_EPT_null_test.UpdateTestResult(TestResult.Invalid);
-                                m_EPT_null_test.UpdateTestDesc("Tester unable to send EPT/null data packet at " + ModuleHelper.FormatTime(ExtProprietaryPacket.dStartTime, Units.Time), -1);
+                                m_EPT_null_test.UpdateTestResult(TestResult.INVALID);
+                                m_EPT_null_test.UpdateTestDesc("Tester unable to send EPT/null data packet at " + ModuleHelper.FormatTime(ExtProprietaryPacket.dStartTime, Units._time), -1);
                             }
                             qITest.AddTest(m_EPT_null_test);
 
@@ -217,7 +217,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 if (diff > expected)
                                 {
                                     m_EPT_t_terminate_test.UpdateTestDesc("BSUT failed to detach within 1min after the start of CFG packet", -1);
-                                    m_EPT_t_terminate_test.UpdateTestResult(TestResult.Invalid);
+                                    m_EPT_t_terminate_test.UpdateTestResult(TestResult.INVALID);
                                     if (prevmsgBackpowerAction != null)
                                         ModuleHelper.Map_TestResult_Index_Timing(m_EPT_t_terminate_test, ID07Expectedmsg.GlobalPktIndex, ID07Expectedmsg.dStartTime, prevmsgBackpowerAction.dStartTime);
                                 }
@@ -229,14 +229,14 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // With no ID07 phase, the station never cut power, so T-terminate
                                 // is Invalid.
                                 m_EPT_t_terminate_test.UpdateTestDesc("BSUT didn't removed power signal", -1);
-                                m_EPT_t_terminate_test.UpdateTestResult(TestResult.Invalid);
+                                m_EPT_t_terminate_test.UpdateTestResult(TestResult.INVALID);
                                 qITest.AddTest(m_EPT_t_terminate_test);
 
                             }
                         }
                         else
                         {
-                            m_EPT_null_test.UpdateTestResult(TestResult.Invalid);
+                            m_EPT_null_test.UpdateTestResult(TestResult.INVALID);
                             m_EPT_null_test.UpdateTestDesc("Tester unable to send EPT packets,Verify the setup and re run", -1);
                             qITest.AddTest(m_EPT_null_test);
                         }
@@ -244,7 +244,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     else
                     {
                         m_EPT_null_test.UpdateTestDesc("Tester unable to send EPT packets,Verify the setup and re run", -1);
-                        m_EPT_null_test.UpdateTestResult(TestResult.Invalid);
+                        m_EPT_null_test.UpdateTestResult(TestResult.INVALID);
                         qITest.AddTest(m_EPT_null_test);
                     }
 
@@ -252,7 +252,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
                     m_EPT_null_test.UpdateTestDesc("Tester unable to send EPT packets , verify the setup and re run", -1);
-                    m_EPT_null_test.UpdateTestResult(TestResult.Invalid);
+                    m_EPT_null_test.UpdateTestResult(TestResult.INVALID);
                     qITest.AddTest(m_EPT_null_test);
                 }
 
@@ -262,7 +262,7 @@ namespace QiDataModel.QITestCasesV_1_3
             {
 
                 // Any exception is only logged, and the sub-tests added so far stay in qITest.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> " + "ValidateTest()" + ex?.ToString());
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> " + "ValidateTest()" + ex?.ToString());
             }
 
             return m_bRetFlag;

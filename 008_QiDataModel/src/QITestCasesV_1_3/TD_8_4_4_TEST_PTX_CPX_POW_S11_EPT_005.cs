@@ -132,15 +132,15 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult TPEF8 = new QITestResult("TD_8_4_4 : Measure timing of EPT/ov packet", 3);
                 // The EPT phase is searched from phase 0; its index later sets where the search
                 // for the CFG phase starts.
-                QIPhaseControl qIdata = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PT, 0, 5, MsgType.EPT);
+                QIPhaseControl qIdata = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 5, MsgType.EndPowerTransfer);
                 if (qIdata != null)
                 {
                     // The reason is only checked when a PCH packet is found in the same phase as
                     // the EPT.
-                    QIMsg QItest = ObjComm.objhelper.GetExpectedPacketfromPhase(qIdata, MsgType.PCH, 1);
+                    QIMsg QItest = ObjComm.objhelper.GetExpectedPacketfromPhase(qIdata, MsgType.PowerControlHoldOff, 1);
                     if (QItest != null)
                     {
-                        QIMsg QIvalid = ObjComm.objhelper.GetExpectedPacketfromPhase(qIdata, MsgType.EPT, 0);
+                        QIMsg QIvalid = ObjComm.objhelper.GetExpectedPacketfromPhase(qIdata, MsgType.EndPowerTransfer, 0);
                         if(QIvalid!=null)
                         {
                             QIMsgElement qIMsgElement = ObjComm.objhelper.GetQIdecodedElement(QIvalid.iMsgElements, MsgDecodedEnum.REASON);
@@ -148,17 +148,17 @@ namespace QiDataModel.QITestCasesV_1_3
                             if (qIMsgElement.ParamValue == 4)
                             {
                                 TPEF6.UpdateTestResult(TestResult.PASS);
-                                TPEF6.UpdateTestDesc("Tester sent EPT/ov data packet at " + ModuleHelper.FormatTime(QIvalid.dStartTime, Units.ms));
+                                TPEF6.UpdateTestDesc("Tester sent EPT/ov data packet at " + ModuleHelper.FormatTime(QIvalid.dStartTime, Units.MS));
                             }
                             else
                             {
                                 TPEF6.UpdateTestResult(TestResult.FAIL);
-                                TPEF6.UpdateTestDesc("Tester unable to send EPT/ov data packet at " + ModuleHelper.FormatTime(QIvalid.dStartTime, Units.ms));
+                                TPEF6.UpdateTestDesc("Tester unable to send EPT/ov data packet at " + ModuleHelper.FormatTime(QIvalid.dStartTime, Units.MS));
                             }
 
                             qITest.AddTest(TPEF6);
                             
-                            List<QIMsg> qIMsgs = qIdata.qIMsgs.FindAll(x => x.msgType == MsgType.EPT);
+                            List<QIMsg> qIMsgs = qIdata.qIMsgs.FindAll(x => x.msgType == MsgType.EndPowerTransfer);
                             // T-terminate is measured from the last EPT repeat, not the first;
                             // with no EPT in the phase, null goes to GetT_terminate.
                             if (qIMsgs.Count > 0)
@@ -177,7 +177,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             QIPhaseControl qIPhasecnt = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.ID, qIdata.index, (int)IDPhaseTables_TestCodes.CFG, MsgTypes.CFG);
                             if (qIPhasecnt != null)
                             {
-                                QIMsg QItest2 = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhasecnt, MsgType.CFG, 1);
+                                QIMsg QItest2 = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhasecnt, MsgType.Configuration, 1);
                                 ObjComm.objhelper.GetT_terminate(TPEF7, QItest2, QIvalid);
                                 // Finds the CED that precedes the CFG packet.
                                 QIMsg presCEDdetach = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.CED, MsgCategory.TEST, 0, QItest2.iMsgInd);
@@ -250,11 +250,11 @@ namespace QiDataModel.QITestCasesV_1_3
             List<StatusMessageElement> msgs = new List<StatusMessageElement>();
             // Monitoring Pinging and PT
 
-            StatusMessageElement m1 = new StatusMessageElement(MsgType.PCH, false, 1);
+            StatusMessageElement m1 = new StatusMessageElement(MsgType.PowerControlHoldOff, false, 1);
             m1.strReceivedExpData = "Tester establishes Communication with BSUT.";
             m1.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             msgs.Add(m1);
-            StatusMessageElement m3 = new StatusMessageElement(MsgType.EPT, false, 2);
+            StatusMessageElement m3 = new StatusMessageElement(MsgType.EndPowerTransfer, false, 2);
             m3.strReceivedExpData = "Tester sent EPT/ov data packet.";
             m3.strNotreceivedExpData = "Tester yet to send EPT/ov, please adjust the coil!";
             msgs.Add(m3);

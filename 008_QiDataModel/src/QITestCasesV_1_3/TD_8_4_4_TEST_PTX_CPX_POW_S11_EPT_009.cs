@@ -78,22 +78,22 @@ namespace QiDataModel.QITestCasesV_1_3
                 ObjComm.objTester.LoopPacketwithTimer(false, ModeFieldValues.Static, lstNumPackets);
                 //start TestCase
                 ObjComm.StartTestCase_V_1_3(51,
-                coilType: CoilType.Primary, SectionID.All_Test_Cases);
+                coilType: CoilType.PRIMARY, SectionID.All_Test_Cases);
 
                 //POL will send the user message to place the power rx on primary coil
-                ObjComm.Pol_UserInteractions(TestAction.Pause, CoilType.Primary);
+                ObjComm.Pol_UserInteractions(TestAction.Pause, CoilType.PRIMARY);
 
                 // Pause and Play around this 500 wait give the operator's prompt to place the
                 // receiver on the primary coil time to show before the run resumes.
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TestAction.Play, CoilType.Primary);
+                ObjComm.Pol_UserInteractions(TestAction.Play, CoilType.PRIMARY);
 
                 //Wait for 1mts to update changes.
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay,
                     ObjComm.iFWmsupdateCount, AddStatusMsgs());
 
                 //populate QIMessages depending on coiltype
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.Primary));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PRIMARY));
             }
             //stop service
             m_ObjComm.Stop_Service(testCase.TestId);
@@ -119,7 +119,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Fail);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -146,17 +146,17 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 //Get Expected Pmc-0 Phase profile
                 m_powerProfile = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl,
-                    Phase_Type.PT_PMC_0, 0, 5, MsgType.EPT);
+                    Phase_Type.PT_PMC_0, 0, 5, MsgType.EndPowerTransfer);
                 // Each missing step (phase, configuration packet, EPT packet) fails only subtest
                 // 1; subtests 2 and 3 are then never added.
                 if (m_powerProfile != null)
                 {
                     //get expected PTx configuration
-                    qiMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(m_powerProfile, MsgType.CFG, 1);
+                    qiMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(m_powerProfile, MsgType.Configuration, 1);
                     if (qiMsg != null)
                     {
                         //Get expected EPT data packet
-                        var ptTermqiMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(m_powerProfile, MsgType.EPT, 0);
+                        var ptTermqiMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(m_powerProfile, MsgType.EndPowerTransfer, 0);
                         if (ptTermqiMsg != null)
                         {
                             //Verify EPT
@@ -169,22 +169,22 @@ namespace QiDataModel.QITestCasesV_1_3
                             // in ExecuteTestcase.
                             if (iMsgElement.ParamValue == 0x0A)
                             {
-                                subtest_EptData.UpdateTestResult(TestResult.Pass);
+                                subtest_EptData.UpdateTestResult(TestResult.PASS);
                                 subtest_EptData.UpdateTestDesc("Tester sent EPT/an data packet at " +
-                                    ModuleHelper.FormatTime(ptTermqiMsg.dStartTime, Units.microSeconds));
+                                    ModuleHelper.FormatTime(ptTermqiMsg.dStartTime, Units.Microseconds));
                             }
                             else
                             {
-                                subtest_EptData.UpdateTestResult(TestResult.Fail);
+                                subtest_EptData.UpdateTestResult(TestResult.FAIL);
                                 subtest_EptData.UpdateTestDesc("Tester unable to send EPT/an data packet at " +
-                                    ModuleHelper.FormatTime(ptTermqiMsg.dStartTime, Units.microSeconds));
+                                    ModuleHelper.FormatTime(ptTermqiMsg.dStartTime, Units.Microseconds));
                             }
                             qITest.AddTest(subtest_EptData);
 
                             #region Verify Consecutive EPT packet timing.
 
                             //get total EPT packets occurance in a pmc_0 phase
-                            List<QIMsg> eptPackets = m_powerProfile.qIMsgs.FindAll((x) => x.msgType.Equals(MsgType.EPT));
+                            List<QIMsg> eptPackets = m_powerProfile.qIMsgs.FindAll((x) => x.msgType.Equals(MsgType.EndPowerTransfer));
 
                             // From here ptTermqiMsg is the last EPT of the phase, not the first,
                             // so T-terminate counts from the final repeat.
@@ -228,7 +228,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 if (diffTime > tTime)
                                 {
                                     subtest_Ptterminate.UpdateTestDesc("BSUT failed to detach within 1min after the start of CFG packet");
-                                    subtest_Ptterminate.UpdateTestResult(TestResult.Fail);
+                                    subtest_Ptterminate.UpdateTestResult(TestResult.FAIL);
                                     //Map start&stop time & index for total timing calculations
                                     if (prevOrpImsg != null)
                                         ModuleHelper.Map_TestResult_Index_Timing(subtest_Ptterminate, rxRemovediMsg.GlobalPktIndex,
@@ -239,13 +239,13 @@ namespace QiDataModel.QITestCasesV_1_3
                             else
                             {
                                 subtest_Ptterminate.UpdateTestDesc("BSUT didn't removed power signal");
-                                subtest_Ptterminate.UpdateTestResult(TestResult.Fail);
+                                subtest_Ptterminate.UpdateTestResult(TestResult.FAIL);
                                 qITest.AddTest(subtest_Ptterminate);
                             }
                         }
                         else
                         {
-                            subtest_EptData.UpdateTestResult(TestResult.Fail);
+                            subtest_EptData.UpdateTestResult(TestResult.FAIL);
                             subtest_EptData.UpdateTestDesc("Tester unable to send EPT packets , verify the setup and re run");
                             qITest.AddTest(subtest_EptData);
                         }
@@ -253,20 +253,20 @@ namespace QiDataModel.QITestCasesV_1_3
                     else
                     {
                         subtest_EptData.UpdateTestDesc("Tester unable to send EPT packets,Verify the setup and re run");
-                        subtest_EptData.UpdateTestResult(TestResult.Fail);
+                        subtest_EptData.UpdateTestResult(TestResult.FAIL);
                         qITest.AddTest(subtest_EptData);
                     }
                 }
                 else
                 {
                     subtest_EptData.UpdateTestDesc("Tester unable to send EPT packets , verify the setup and re run");
-                    subtest_EptData.UpdateTestResult(TestResult.Fail);
+                    subtest_EptData.UpdateTestResult(TestResult.FAIL);
                     qITest.AddTest(subtest_EptData);
                 }
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + ex);
             }
             return res;
         }
@@ -279,11 +279,11 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             var lstStatusMsgs = new List<StatusMessageElement>();
 
-            StatusMessageElement progressStatus = new StatusMessageElement(MsgType.CFG, false, 1, MsgDecodedEnum.SRR_Reason);
+            StatusMessageElement progressStatus = new StatusMessageElement(MsgType.Configuration, false, 1, MsgDecodedEnum.SRR_Reason);
             progressStatus.strReceivedExpData = "Tester establishes Communication with BSUT.";
             progressStatus.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             lstStatusMsgs.Add(progressStatus);
-            StatusMessageElement progressStatus1 = new StatusMessageElement(MsgType.EPT, false, 2, MsgDecodedEnum.SRR_Reason);
+            StatusMessageElement progressStatus1 = new StatusMessageElement(MsgType.EndPowerTransfer, false, 2, MsgDecodedEnum.SRR_Reason);
             progressStatus1.strReceivedExpData = "Tester sent EPT/an data packet.";
             progressStatus1.strNotreceivedExpData = "Tester yet to send EPT/an, please adjust the coil!";
             lstStatusMsgs.Add(progressStatus1);

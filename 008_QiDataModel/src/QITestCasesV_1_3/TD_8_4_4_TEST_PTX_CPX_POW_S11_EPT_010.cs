@@ -79,7 +79,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 ObjComm.objTester.ClearPrevTestCase();
                 // The packet is queued before StartTestCase_V_1_3 so it is ready when
                 // communication begins.
-                ObjComm.objTester.LoopPacketwithTimer(false, ModeFieldValues.ModeO, sendPackets);
+                ObjComm.objTester.LoopPacketwithTimer(false, ModeFieldValues._0, sendPackets);
                 ObjComm.StartTestCase_V_1_3((int)PowerLevelCapabilities.CPX, CoilType.WPC, SectionID.PTX_SS_8_4_4_4, false, false);
                 ObjComm.Pol_UserInteractions(TestAction.ApplyLoad_BPP, CoilType.WPC);
                 // The load is applied for 500 ms and then removed, in this order.
@@ -113,7 +113,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Failed);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", -1);
                 }
             }
@@ -144,7 +144,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // The phase must be a CFG phase containing an EPT; the numbers 0 and 5 are passed
                 // as they stand.
-                objphase51 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.CFG, 0, 5, MsgType.EPT);
+                objphase51 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.CFG, 0, 5, MsgType.EndPowerTransfer);
                 if (objphase51 != null)
                 {
                     // An SSP inside the phase is required before the EPT is inspected; otherwise
@@ -152,7 +152,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     nxtmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(objphase51, MsgType.SSP, 1);
                     if (nxtmsg != null)
                     {
-                        eptrst = ObjComm.objhelper.GetExpectedPacketfromPhase(objphase51, MsgType.EPT, 0);
+                        eptrst = ObjComm.objhelper.GetExpectedPacketfromPhase(objphase51, MsgType.EndPowerTransfer, 0);
                         if (eptrst != null)
                         {
                             // If the decoded element is missing, reading ParamValue throws, and
@@ -163,18 +163,18 @@ namespace QiDataModel.QITestCasesV_1_3
                             // 11 must match the payload byte sent in ExecuteTestcase.
                             if (payload.ParamValue == 11)
                             {
-                                qitest_rst.UpdateTestResult(TestResult.Passed);
-                                qitest_rst.UpdateTestDesc("Tester sent EPT/rst data packet at " + ModuleHelper.FormatTime(eptrst.dStartTime, Units.mS));
+                                qitest_rst.UpdateTestResult(TestResult.PASS);
+                                qitest_rst.UpdateTestDesc("Tester sent EPT/rst data packet at " + ModuleHelper.FormatTime(eptrst.dStartTime, Units.MS));
                             }
                             else
                             {
-                                qitest_rst.UpdateTestResult(TestResult.Failed);
-                                qitest_rst.UpdateTestDesc("Tester usent EPT/rst data packet at " + ModuleHelper.FormatTime(eptrst.dStartTime, Units.mS));
+                                qitest_rst.UpdateTestResult(TestResult.FAIL);
+                                qitest_rst.UpdateTestDesc("Tester usent EPT/rst data packet at " + ModuleHelper.FormatTime(eptrst.dStartTime, Units.MS));
                             }
                             qITest.AddTest(qitest_rst);
                             // Every EPT in the phase is collected, and the last one becomes the
                             // reference for the T-terminate check instead of the SSP.
-                            msgList = objphase51.qIMsgs.FindAll(x => x.msgType == MsgType.EPT);
+                            msgList = objphase51.qIMsgs.FindAll(x => x.msgType == MsgType.EndPowerTransfer);
                             if (msgList.Count > 0)
                                 nxtmsg = msgList.Last();
                             else nxtmsg = null;
@@ -192,7 +192,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 ObjComm.objhelper.GetT_terminate(qitestT_terminate, t_term, nxtmsg);
                                 // Finds the CFG that precedes the termination, so the gap below is
                                 // measured from that CFG's start.
-                                rmpackt = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.CFG, MsgCategory.NONE, 0, t_term.iMsgInd);
+                                rmpackt = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.Configuration, MsgCategory.NONE, 0, t_term.iMsgInd);
                                 double cmsgtime = t_term.dStartTime;
                                 double? pmsgtime = rmpackt?.dStartTime;
                                 // When no CFG is found, pmsgtime is null, so timediff is null and
@@ -206,7 +206,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 if (timediff > Toffsec && timediff != null)
                                 {
                                     qitestT_terminate.UpdateTestDesc("BSUT failed to detach within 1min after the start of CFG packet");
-                                    qitestT_terminate.UpdateTestResult(TestResult.Failed);
+                                    qitestT_terminate.UpdateTestResult(TestResult.FAIL);
                                     if (rmpackt != null)
                                         ModuleHelper.Map_TestResult_Index_Timing(qitestT_terminate, t_term.GlobalPktIndex, t_term.dStartTime, rmpackt.dStartTime);
                                 }
@@ -215,13 +215,13 @@ namespace QiDataModel.QITestCasesV_1_3
                             else
                             {
                                 qitestT_terminate.UpdateTestDesc("BSUT didn't removed power signal");
-                                qitestT_terminate.UpdateTestResult(TestResult.Failed);
+                                qitestT_terminate.UpdateTestResult(TestResult.FAIL);
                                 qITest.AddTest(qitestT_terminate);
                             }
                         }
                         else
                         {
-                            qitest_rst.UpdateTestResult(TestResult.Failed);
+                            qitest_rst.UpdateTestResult(TestResult.FAIL);
                             qitest_rst.UpdateTestDesc("Tester unable to send EPT packets , verify the setup and re run");
                             qITest.AddTest(qitest_rst);
                         }
@@ -229,20 +229,20 @@ namespace QiDataModel.QITestCasesV_1_3
                     else
                     {
                         qitest_rst.UpdateTestDesc("Tester unable to send EPT packets,Verify the setup and re run");
-                        qitest_rst.UpdateTestResult(TestResult.Failed);
+                        qitest_rst.UpdateTestResult(TestResult.FAIL);
                         qITest.AddTest(qitest_rst);
                     }
                 }
                 else
                 {
                     qitest_rst.UpdateTestDesc("Tester unable to send EPT packets , verify the setup and re run");
-                    qitest_rst.UpdateTestResult(TestResult.Failed);
+                    qitest_rst.UpdateTestResult(TestResult.FAIL);
                     qITest.AddTest(qitest_rst);
                 }
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + ex.ToString());
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + ex.ToString());
             }
             return functionReturnValue;
         }
@@ -260,7 +260,7 @@ namespace QiDataModel.QITestCasesV_1_3
             comm_Est_StatusList.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             Msgs.Add(comm_Est_StatusList);
 
-            StatusMessageElement EPT__StatusList = new StatusMessageElement(MsgType.EPT, false, 2);
+            StatusMessageElement EPT__StatusList = new StatusMessageElement(MsgType.EndPowerTransfer, false, 2);
             EPT__StatusList.strReceivedExpData = "Tester sent EPT/rst data packet.";
             EPT__StatusList.strNotreceivedExpData = "Tester yet to send EPT/rst, please adjust the coil!";
             Msgs.Add(EPT__StatusList);

@@ -75,7 +75,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 ObjComm.objTester.ClearPrevTestCase();
                 // The packet is queued before the test case starts, so it is ready when
                 // communication begins.
-                ObjComm.objTester.LoopPacketwithTimer(false, ModeFieldValues.ModeO, sendPackets);
+                ObjComm.objTester.LoopPacketwithTimer(false, ModeFieldValues._0, sendPackets);
                 ObjComm.StartTestCase_V_1_3((int)PowerLevelCapabilities.CPX, CoilType.WPC, SectionID.PTX_SS_8_4_4_4, false, false);
                 ObjComm.Pol_UserInteractions(TestAction.ApplyLoad_BPP, CoilType.WPC);
                 ObjComm.WaitFor(500);
@@ -102,7 +102,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Failed);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", -1);
                 }
             }
@@ -129,13 +129,13 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // Requires a CFG phase that contains an EPT; if it is missing, only a failed
                 // packet sub-result is added.
-                objphase51 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.CFG, 0, 5, MsgType.EPT);
+                objphase51 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.CFG, 0, 5, MsgType.EndPowerTransfer);
                 if (objphase51 != null)
                 {
                     nxtmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(objphase51, MsgType.SSP, 1);
                     if (nxtmsg != null)
                     {
-                        eptnfc = ObjComm.objhelper.GetExpectedPacketfromPhase(objphase51, MsgType.EPT, 0);
+                        eptnfc = ObjComm.objhelper.GetExpectedPacketfromPhase(objphase51, MsgType.EndPowerTransfer, 0);
                         if (eptnfc != null)
                         {
                             // If the element is missing, a null ParamValue access throws, and the
@@ -144,18 +144,18 @@ namespace QiDataModel.QITestCasesV_1_3
                             ModuleHelper.Map_TestResult_Index_Timing(qitest_nfc, eptnfc.GlobalPktIndex, eptnfc.dStartTime, eptnfc.dStopTime);
                             if (payload.ParamValue == 13)
                             {
-                                qitest_nfc.UpdateTestResult(TestResult.Passed);
-                                qitest_nfc.UpdateTestDesc("Tester sent EPT/nfc data packet at " + ModuleHelper.FormatTime(eptnfc.dStartTime, Units.mS));
+                                qitest_nfc.UpdateTestResult(TestResult.PASS);
+                                qitest_nfc.UpdateTestDesc("Tester sent EPT/nfc data packet at " + ModuleHelper.FormatTime(eptnfc.dStartTime, Units.MS));
                             }
                             else
                             {
-                                qitest_nfc.UpdateTestResult(TestResult.Failed);
-                                qitest_nfc.UpdateTestDesc("Tester unable to send EPT/nfc data packet at " + ModuleHelper.FormatTime(eptnfc.dStartTime, Units.mS));
+                                qitest_nfc.UpdateTestResult(TestResult.FAIL);
+                                qitest_nfc.UpdateTestDesc("Tester unable to send EPT/nfc data packet at " + ModuleHelper.FormatTime(eptnfc.dStartTime, Units.MS));
                             }
                             qITest.AddTest(qitest_nfc);
                             // The last EPT in the phase, not the SSP found earlier, is used as the
                             // reference for T-terminate.
-                            msgList = objphase51.qIMsgs.FindAll(x => x.msgType == MsgType.EPT);
+                            msgList = objphase51.qIMsgs.FindAll(x => x.msgType == MsgType.EndPowerTransfer);
                             if (msgList.Count > 0)
                                 nxtmsg = msgList.Last();
                             else nxtmsg = null;
@@ -168,7 +168,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             {
                                 t_term = ObjComm.objhelper.GetExpectedPacketfromPhase(objphase52, MsgType.T_Terminate, 1);
                                 ObjComm.objhelper.GetT_terminate(qitestT_terminate, t_term, nxtmsg);
-                                rmpackt = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.CFG, MsgCategory.NONE, 0, t_term.iMsgInd);
+                                rmpackt = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.Configuration, MsgCategory.NONE, 0, t_term.iMsgInd);
                                 double cmsgtime = t_term.dStartTime;
                                 double? pmsgtime = rmpackt?.dStartTime;
                                 // Null when no earlier CFG exists, which makes the 60-second
@@ -180,7 +180,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 if (timediff > Toffsec && timediff != null)
                                 {
                                     qitestT_terminate.UpdateTestDesc("BSUT failed to detach within 1min after the start of CFG packet");
-                                    qitestT_terminate.UpdateTestResult(TestResult.Failed);
+                                    qitestT_terminate.UpdateTestResult(TestResult.FAIL);
                                     if (rmpackt != null)
                                         ModuleHelper.Map_TestResult_Index_Timing(qitestT_terminate, t_term.GlobalPktIndex, t_term.dStartTime, rmpackt.dStartTime);
                                 }
@@ -189,13 +189,13 @@ namespace QiDataModel.QITestCasesV_1_3
                             else
                             {
                                 qitestT_terminate.UpdateTestDesc("BSUT didn't removed power signal");
-                                qitestT_terminate.UpdateTestResult(TestResult.Failed);
+                                qitestT_terminate.UpdateTestResult(TestResult.FAIL);
                                 qITest.AddTest(qitestT_terminate);
                             }
                         }
                         else
                         {
-                            qitest_nfc.UpdateTestResult(TestResult.Failed);
+                            qitest_nfc.UpdateTestResult(TestResult.FAIL);
                             qitest_nfc.UpdateTestDesc("Tester unable to send EPT packets , verify the setup and re run");
                             qITest.AddTest(qitest_nfc);
                         }
@@ -203,20 +203,20 @@ namespace QiDataModel.QITestCasesV_1_3
                     else
                     {
                         qitest_nfc.UpdateTestDesc("Tester unable to send EPT packets,Verify the setup and re run");
-                        qitest_nfc.UpdateTestResult(TestResult.Failed);
+                        qitest_nfc.UpdateTestResult(TestResult.FAIL);
                         qITest.AddTest(qitest_nfc);
                     }
                 }
                 else
                 {
                     qitest_nfc.UpdateTestDesc("Tester unable to send EPT packets , verify the setup and re run");
-                    qitest_nfc.UpdateTestResult(TestResult.Failed);
+                    qitest_nfc.UpdateTestResult(TestResult.FAIL);
                     qITest.AddTest(qitest_nfc);
                 }
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + ex.ToString());
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + ex.ToString());
             }
             return functionReturnValue;
         }
@@ -234,7 +234,7 @@ namespace QiDataModel.QITestCasesV_1_3
             comm_Est_StatusList.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             Msgs.Add(comm_Est_StatusList);
 
-            StatusMessageElement EPT__StatusList = new StatusMessageElement(MsgType.EPT, false, 2);
+            StatusMessageElement EPT__StatusList = new StatusMessageElement(MsgType.EndPowerTransfer, false, 2);
             EPT__StatusList.strReceivedExpData = "Tester sent EPT/nfc data packet.";
             EPT__StatusList.strNotreceivedExpData = "Tester yet to send EPT/nfc, please adjust the coil!";
             Msgs.Add(EPT__StatusList);

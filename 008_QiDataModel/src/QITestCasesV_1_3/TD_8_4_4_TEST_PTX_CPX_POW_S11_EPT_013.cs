@@ -54,7 +54,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 ObjComm.objTester.LoopPacketwithTimer(false, ModeFieldValues.MODE_PING, qiPackets);
 
                 //power off in PT
-                ObjComm.StartTestCase_V_1_3(51, CoilType.Primary_Coil, SectionID.Section_11, false, false);  //Enable Power transfer phase
+                ObjComm.StartTestCase_V_1_3(51, CoilType.PRIMARY_COIL, SectionID.Section_11, false, false);  //Enable Power transfer phase
 
                 //Remove power to coil 
                 ObjComm.Pol_UserInteractions(TestAction.END);
@@ -69,7 +69,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 // stored regardless.
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
 
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.Primary_Coil));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PRIMARY_COIL));
             }
 
             //Turn Off service once test run is completed
@@ -89,7 +89,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(AppFrameWork.TestResult.Error);
+                    testCase.TestResultObject.UpdateTestResult(AppFrameWork.TestResult.ERROR);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", -1);
                 }
             }
@@ -124,11 +124,11 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult test3 = new QITestResult("TD_8_4_4 : Measure timing of EPT/reserved packet", 3);
 
                 //Verify power transfer handshake
-                QIPhaseControl qIPhaseControlPT = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer, 0, 5, MsgType.Data);
+                QIPhaseControl qIPhaseControlPT = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 5, MsgType.Data);
 
                 if (qIPhaseControlPT != null)
                 {
-                    QIMsg signalstrength = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControlPT, MsgType.Signal_Strength, 1);
+                    QIMsg signalstrength = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControlPT, MsgType.SignalStrength, 1);
 
                     if (signalstrength != null)
                     {
@@ -145,13 +145,13 @@ namespace QiDataModel.QITestCasesV_1_3
                             //if reserved packet validation goes through
                             if (decEle_EPT.ParamValue == eptRandom)
                             {
-                                test1.UpdateTestResult(AppFrameWork.TestResult.Pass);
-                                test1.UpdateTestDesc("Tester sent EPT/resreved data packet at " + ModuleHelper.FormatTime(EPT.dStartTime, Units.Milliseconds), -1);
+                                test1.UpdateTestResult(AppFrameWork.TestResult.PASS);
+                                test1.UpdateTestDesc("Tester sent EPT/resreved data packet at " + ModuleHelper.FormatTime(EPT.dStartTime, Units.Milli_Seconds), -1);
                             }
                             else
                             {
-                                test1.UpdateTestResult(AppFrameWork.TestResult.Error);
-                                test1.UpdateTestDesc("Tester unable to send EPT/resreved data packet at " + ModuleHelper.FormatTime(EPT.dStartTime, Units.Milliseconds), -1);
+                                test1.UpdateTestResult(AppFrameWork.TestResult.ERROR);
+                                test1.UpdateTestDesc("Tester unable to send EPT/resreved data packet at " + ModuleHelper.FormatTime(EPT.dStartTime, Units.Milli_Seconds), -1);
                             }
                             qITest.AddTest(test1);
 
@@ -167,10 +167,10 @@ namespace QiDataModel.QITestCasesV_1_3
                             qITest.AddTest(test3);
 
                             //Verify power transfer phase is excited and t-terminate is recieved      
-                            QIPhaseControl qIPhaseControltermination = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Termination, qIPhaseControlPT.index, 1, MsgType.Control_Error);
+                            QIPhaseControl qIPhaseControltermination = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Termination, qIPhaseControlPT.index, 1, MsgType.ControlError);
                             if (qIPhaseControltermination != null)
                             {
-                                QIMsg terminate = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControltermination, MsgType.Power_Control_Hold_Off, 1);
+                                QIMsg terminate = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControltermination, MsgType.PowerControlHoldOff, 1);
                                 ObjComm.objhelper.GetT_terminate(test2, terminate, EPT);
 
                                 // Finds the nearest earlier normal Analog_Ping before the
@@ -188,7 +188,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 if ((diffTime > maxTimeToDetach) && diffTime != null)
                                 {
                                     test2.UpdateTestDesc("BSUT failed to detach within 1min after the start of CFG packet", -1);
-                                    test2.UpdateTestResult(AppFrameWork.TestResult.Error);
+                                    test2.UpdateTestResult(AppFrameWork.TestResult.ERROR);
                                     if (Prev_Anlog != null)
                                         ModuleHelper.Map_TestResult_Index_Timing(test2, terminate.GlobalPktIndex, terminate.dStartTime, Prev_Anlog.dStartTime);
                                 }
@@ -199,13 +199,13 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // Without a termination phase, test2 is an Error and there is no
                                 // timing.
                                 test2.UpdateTestDesc("BSUT didn't removed power signal", -1);
-                                test2.UpdateTestResult(AppFrameWork.TestResult.Error);
+                                test2.UpdateTestResult(AppFrameWork.TestResult.ERROR);
                                 qITest.AddTest(test2);
                             }
                         }
                         else
                         {
-                            test1.UpdateTestResult(AppFrameWork.TestResult.Error);
+                            test1.UpdateTestResult(AppFrameWork.TestResult.ERROR);
                             test1.UpdateTestDesc("Tester unable to send EPT packets , verify the setup and re run", -1);
                             qITest.AddTest(test1);
                         }
@@ -213,7 +213,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     else
                     {
                         test1.UpdateTestDesc("Tester unable to send EPT packets,Verify the setup and re run", -1);
-                        test1.UpdateTestResult(AppFrameWork.TestResult.Error);
+                        test1.UpdateTestResult(AppFrameWork.TestResult.ERROR);
                         qITest.AddTest(test1);
                     }
                 }
@@ -221,7 +221,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // Power transfer with 5 Data packets was not found, so only test1 is recorded.
                     test1.UpdateTestDesc("Tester unable to send EPT packets , verify the setup and re run", -1);
-                    test1.UpdateTestResult(AppFrameWork.TestResult.Error);
+                    test1.UpdateTestResult(AppFrameWork.TestResult.ERROR);
                     qITest.AddTest(test1);
                 }
             }
@@ -238,7 +238,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> statusMsgElements = new List<StatusMessageElement>();
 
-            StatusMessageElement statusMsgElement = new StatusMessageElement(MsgType.Signal_Strength, false, 1);
+            StatusMessageElement statusMsgElement = new StatusMessageElement(MsgType.SignalStrength, false, 1);
             statusMsgElement.strReceivedExpData = "Tester establishes Communication with BSUT.";
             statusMsgElement.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             statusMsgElements.Add(statusMsgElement);

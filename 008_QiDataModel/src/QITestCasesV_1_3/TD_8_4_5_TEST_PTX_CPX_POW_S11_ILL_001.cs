@@ -63,7 +63,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 List<QiPacket> qiPkts = new List<QiPacket>();
                 // Single SS packet with payload 0xE2 and no preamble count, queued to loop on a
                 // timer once the test starts.
-                QiPacket qiIllPacket1 = new QiPacket(5, 00, (byte)(MsgType.SS), 0, false, false);
+                QiPacket qiIllPacket1 = new QiPacket(5, 00, (byte)(MsgType.SignalStrength), 0, false, false);
 
                 qiIllPacket1.payload = new List<byte> { 0xE2 };
                 qiIllPacket1.PreambleCount = 0;
@@ -73,10 +73,10 @@ namespace QiDataModel.QITestCasesV_1_3
                 ObjComm.objTester.ClearPrevTestCase();
                 ObjComm.objTester.LoopPacketwithTimer(false, ModeFieldValues.PTx_QiV1_3, qiPkts);
 
-                ObjComm.StartTestCase_V_1_3(51, CoilType.PrimaryCoil, SectionID.QiV1_2, false);
-                ObjComm.Pol_UserInteractions(TestAction.RemovingPowerSignal, CoilType.PrimaryCoil);
+                ObjComm.StartTestCase_V_1_3(51, CoilType.PRIMARY_COIL, SectionID.QiV1_2, false);
+                ObjComm.Pol_UserInteractions(TestAction.RemovingPowerSignal, CoilType.PRIMARY_COIL);
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TestAction.ApplyingPowerSignal, CoilType.PrimaryCoil);
+                ObjComm.Pol_UserInteractions(TestAction.ApplyingPowerSignal, CoilType.PRIMARY_COIL);
                 // The three-minute limit gives room for the looped packet to appear and for the
                 // station to react.
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._3_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
@@ -98,7 +98,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.TEST_FAIL);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -121,16 +121,16 @@ namespace QiDataModel.QITestCasesV_1_3
                 qi_TestresultSS = new QITestResult("TD_8_4_5 : Verify Signal Strength packet", 2);
                 qi_Testresult1 = new QITestResult("TD_8_4_5 : Verify T-terminate", 3);
 
-                QIPhaseControl _pt_ph = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer, 0, 20);
+                QIPhaseControl _pt_ph = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 20);
                 if (_pt_ph != null)
                 {
                     // The first CE packet in power transfer is the time reference for every limit
                     // that follows.
-                    QIMsg _testcnrlpkt1 = ObjComm.objhelper.GetExpectedPacketfromPhase(_pt_ph, MsgType.CE, 1);
+                    QIMsg _testcnrlpkt1 = ObjComm.objhelper.GetExpectedPacketfromPhase(_pt_ph, MsgType.ControlError, 1);
 
                     if (_testcnrlpkt1 != null)
                     {
-                        qi_TestresultCE.UpdateTestResult(TestResult.TEST_PASS);
+                        qi_TestresultCE.UpdateTestResult(TestResult.PASS);
                         ModuleHelper.Map_TestResult_Index_Timing(qi_TestresultCE, _testcnrlpkt1.GlobalPktIndex, _testcnrlpkt1.dStartTime, _testcnrlpkt1.dStartTime);
                         qITest.AddTest(qi_TestresultCE);
 
@@ -139,7 +139,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         // The looped SS packet is looked up in the identification phase that
                         // follows power transfer; without that phase the else branch checks
                         // termination from the end of power transfer instead.
-                        QIMsg _BIOT = pt_id_ph != null ? ObjComm.objhelper.GetExpectedPacketfromPhase(pt_id_ph, MsgType.SS, 1) : null;
+                        QIMsg _BIOT = pt_id_ph != null ? ObjComm.objhelper.GetExpectedPacketfromPhase(pt_id_ph, MsgType.SignalStrength, 1) : null;
 
 
                         if (_BIOT != null)
@@ -151,9 +151,9 @@ namespace QiDataModel.QITestCasesV_1_3
                             // only if it starts strictly between 12.0 and 18.0, in the same time
                             // unit as dStartTime.
                             if (Illegal_pkt.dStartTime < _testcnrlpkt1.dStartTime + 8 && Illegal_pkt.dStartTime > _testcnrlpkt1.dStartTime + 2)
-                                qi_TestresultSS.UpdateTestResult(TestResult.TEST_PASS);
+                                qi_TestresultSS.UpdateTestResult(TestResult.PASS);
                             else
-                                qi_TestresultSS.UpdateTestResult(TestResult.TEST_FAIL);
+                                qi_TestresultSS.UpdateTestResult(TestResult.FAIL);
 
                             qi_TestresultSS.UpdateTestDesc("Signal strength packet is observed at " + ModuleHelper.FormatTime(Illegal_pkt.dStartTime, Units.tms) + " Limits[ " + ModuleHelper.FormatTime(_testcnrlpkt1.dStartTime + 2, Units.tms) + "~" + ModuleHelper.FormatTime(_testcnrlpkt1.dStartTime + 8, Units.tms) + " ]");
 
@@ -194,7 +194,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             {
                                 ObjComm.objhelper.GetT_terminate(qi_Testresult1, updatepktSS, Illegal_pkt);
 
-                                QIMsg qimsg = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.CFG, MsgCategory.DataPkts, 0, updatepktSS.iMsgInd);
+                                QIMsg qimsg = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.Configuration, MsgCategory.DataPkts, 0, updatepktSS.iMsgInd);
                                 dblStart_State_Time = updatepktSS.dStartTime;
 
                                 // If no CFG packet precedes the PWR_UP, qimsg is null, the
@@ -203,14 +203,14 @@ namespace QiDataModel.QITestCasesV_1_3
                                 if (dblStart_State_Time - qimsg?.dStartTime > 60)
                                 {
                                     qi_Testresult1.UpdateTestDesc("BSUT failed to detach within 1min after the start of CFG packet");
-                                    qi_Testresult1.UpdateTestResult(TestResult.TEST_FAIL);
+                                    qi_Testresult1.UpdateTestResult(TestResult.FAIL);
                                 }
                                 qITest.AddTest(qi_Testresult1);
                             }
                             else
                             {
                                 qi_Testresult1.UpdateTestDesc("BSUT didn't removed power signal");
-                                qi_Testresult1.UpdateTestResult(TestResult.TEST_FAIL);
+                                qi_Testresult1.UpdateTestResult(TestResult.FAIL);
                                 qITest.AddTest(qi_Testresult1);
                             }
 
@@ -231,12 +231,12 @@ namespace QiDataModel.QITestCasesV_1_3
 
                                 // The SS message length is passed so the termination check can
                                 // account for the packet's duration.
-                                ObjComm.objhelper.ValidateIllegalPacketsTermination_PT(qi_Testresult1, updatepkt1, NextPwrUpstpkt, EnumHelper.GetMsgLengthfromEnum(MsgType.SS));
+                                ObjComm.objhelper.ValidateIllegalPacketsTermination_PT(qi_Testresult1, updatepkt1, NextPwrUpstpkt, EnumHelper.GetMsgLengthfromEnum(MsgType.SignalStrength));
                             }
                             else
                             {
                                 qi_Testresult1.UpdateTestDesc("BSUT didn't removed power signal");
-                                qi_Testresult1.UpdateTestResult(TestResult.TEST_FAIL);
+                                qi_Testresult1.UpdateTestResult(TestResult.FAIL);
                             }
                             qITest.AddTest(qi_Testresult1);
                         }
@@ -244,14 +244,14 @@ namespace QiDataModel.QITestCasesV_1_3
                     else
                     {
                         qi_TestresultCE.UpdateTestDesc("Tester unable to send CE packets,Verify the setup and re run");
-                        qi_TestresultCE.UpdateTestResult(TestResult.TEST_FAIL);
+                        qi_TestresultCE.UpdateTestResult(TestResult.FAIL);
                         qITest.AddTest(qi_TestresultCE);
                     }
                 }
                 else
                 {
                     qi_TestresultCE.UpdateTestDesc("BSUT unable to enter Power Transfer phase,Verify the setup and re run");
-                    qi_TestresultCE.UpdateTestResult(TestResult.TEST_FAIL);
+                    qi_TestresultCE.UpdateTestResult(TestResult.FAIL);
                     qITest.AddTest(qi_TestresultCE);
                 }
             }
@@ -266,12 +266,12 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> StatusMessageElementlist = new List<StatusMessageElement>();
-            StatusMessageElement objStatMsgDtl1 = new StatusMessageElement(MsgType.CE, false, 1, MsgDecodedEnum.ModelName, null);
+            StatusMessageElement objStatMsgDtl1 = new StatusMessageElement(MsgType.ControlError, false, 1, MsgDecodedEnum.ModelName, null);
             objStatMsgDtl1.strReceivedExpData = "Tester establishes Communication with BSUT.";
             objStatMsgDtl1.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             StatusMessageElementlist.Add(objStatMsgDtl1);
             // Second status element waits on EPT while its text speaks of SS.
-            StatusMessageElement objStatMsgDtl2 = new StatusMessageElement(MsgType.EPT, false, 2, MsgDecodedEnum.ModelName, null);
+            StatusMessageElement objStatMsgDtl2 = new StatusMessageElement(MsgType.EndPowerTransfer, false, 2, MsgDecodedEnum.ModelName, null);
             objStatMsgDtl2.strReceivedExpData = "Tester sent SS data packet.";
             objStatMsgDtl2.strNotreceivedExpData = "Tester yet to send SS data packet, please adjust the coil!";
             StatusMessageElementlist.Add(objStatMsgDtl2);

@@ -63,7 +63,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 List<QiPacket> qiPkts = new List<QiPacket>();
                 // Single PCH packet, payload 0x0A, no preamble count; the validation below expects
                 // a decoded hold-off value of 10 from it.
-                QiPacket qiIllPacket1 = new QiPacket(5, 00, (byte)(MsgType.PCH), 0, false, false);
+                QiPacket qiIllPacket1 = new QiPacket(5, 00, (byte)(MsgType.PowerControlHoldOff), 0, false, false);
 
                 qiIllPacket1.payload = new List<byte> { 0x0A };
                 qiIllPacket1.PreambleCount = 0;
@@ -72,10 +72,10 @@ namespace QiDataModel.QITestCasesV_1_3
                 ObjComm.objTester.ClearPrevTestCase();
                 ObjComm.objTester.LoopPacketwithTimer(false, ModeFieldValues.PTx_QiV1_3, qiPkts);
 
-                ObjComm.StartTestCase_V_1_3(51, CoilType.PrimaryCoil, SectionID.QiV1_2, false);
-                ObjComm.Pol_UserInteractions(TestAction.RemovingPowerSignal, CoilType.PrimaryCoil);
+                ObjComm.StartTestCase_V_1_3(51, CoilType.PRIMARY_COIL, SectionID.QiV1_2, false);
+                ObjComm.Pol_UserInteractions(TestAction.RemovingPowerSignal, CoilType.PRIMARY_COIL);
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TestAction.ApplyingPowerSignal, CoilType.PrimaryCoil);
+                ObjComm.Pol_UserInteractions(TestAction.ApplyingPowerSignal, CoilType.PRIMARY_COIL);
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._3_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
                 this.qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs()));
             }
@@ -95,7 +95,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.TEST_FAIL);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -116,24 +116,24 @@ namespace QiDataModel.QITestCasesV_1_3
                 qi_TestresultSS = new QITestResult("TD_8_4_5 : Verify Power Control Hold off packet", 2);
                 qi_Testresult1 = new QITestResult("TD_8_4_5 : Verify T-terminate", 3);
 
-                QIPhaseControl _pt_ph = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer, 0, 20);
+                QIPhaseControl _pt_ph = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 20);
                 if (_pt_ph != null)
                 {
                     // The first CE packet in power transfer anchors the time window and the packet
                     // search below.
-                    QIMsg _testcnrlpkt1 = ObjComm.objhelper.GetExpectedPacketfromPhase(_pt_ph, MsgType.CE, 1);
+                    QIMsg _testcnrlpkt1 = ObjComm.objhelper.GetExpectedPacketfromPhase(_pt_ph, MsgType.ControlError, 1);
 
                     if (_testcnrlpkt1 != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(qi_TestresultCE, _testcnrlpkt1.GlobalPktIndex, _testcnrlpkt1.dStartTime, _testcnrlpkt1.dStartTime);
-                        qi_TestresultCE.UpdateTestResult(TestResult.TEST_PASS);
+                        qi_TestresultCE.UpdateTestResult(TestResult.PASS);
                         qITest.AddTest(qi_TestresultCE);
                         // Unlike the SS case, the PCH packet is searched for in the configuration
                         // phase after power transfer.
                         QIPhaseControl pt_id_ph = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Configuration, _pt_ph.index, 0);
 
 
-                        QIMsg _BIOT = pt_id_ph != null ? ObjComm.objhelper.GetExpectedPacketfromPhase(pt_id_ph, MsgType.PCH, 1) : null;
+                        QIMsg _BIOT = pt_id_ph != null ? ObjComm.objhelper.GetExpectedPacketfromPhase(pt_id_ph, MsgType.PowerControlHoldOff, 1) : null;
                         if (_BIOT != null)
                         {
                             QIMsg Illegal_pkt = _BIOT;
@@ -142,9 +142,9 @@ namespace QiDataModel.QITestCasesV_1_3
                             // Exclusive window from CE start plus 2 to plus 8: with CE at 10.0 the
                             // packet must start after 12.0 and before 18.0.
                             if (Illegal_pkt.dStartTime < _testcnrlpkt1.dStartTime + 8 && Illegal_pkt.dStartTime > _testcnrlpkt1.dStartTime + 2)
-                                qi_TestresultSS.UpdateTestResult(TestResult.TEST_PASS);
+                                qi_TestresultSS.UpdateTestResult(TestResult.PASS);
                             else
-                                qi_TestresultSS.UpdateTestResult(TestResult.TEST_FAIL);
+                                qi_TestresultSS.UpdateTestResult(TestResult.FAIL);
 
                             qi_TestresultSS.UpdateTestDesc("Power Control Hold off packet is observed at " + ModuleHelper.FormatTime(Illegal_pkt.dStartTime, Units.tms) + " Limits[ " + ModuleHelper.FormatTime(_testcnrlpkt1.dStartTime + 2, Units.tms) + "~" + ModuleHelper.FormatTime(_testcnrlpkt1.dStartTime + 8, Units.tms) + " ]");
 
@@ -184,12 +184,12 @@ namespace QiDataModel.QITestCasesV_1_3
                             // ExecuteTestcase; this sets the final pass or fail of the sub-result.
                             if (qicdmsgelmnt.ParamValue == 10)
                             {
-                                qi_TestresultSS.UpdateTestResult(TestResult.TEST_PASS);
+                                qi_TestresultSS.UpdateTestResult(TestResult.PASS);
                                 qi_TestresultSS.UpdateTestDesc("Received Power Control Hold off data packet is " + qicdmsgelmnt.ParamValue);
                             }
                             else
                             {
-                                qi_TestresultSS.UpdateTestResult(TestResult.TEST_FAIL);
+                                qi_TestresultSS.UpdateTestResult(TestResult.FAIL);
                                 qi_TestresultSS.UpdateTestDesc("Received Power Control Hold off data packet is " + qicdmsgelmnt.ParamValue);
                             }
 
@@ -204,7 +204,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                                 ObjComm.objhelper.GetT_terminate(qi_Testresult1, updatepkt1, Illegal_pkt);
 
-                                QIMsg qimsg = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.CFG, MsgCategory.DataPkts, 0, updatepkt1.iMsgInd);
+                                QIMsg qimsg = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.Configuration, MsgCategory.DataPkts, 0, updatepkt1.iMsgInd);
                                 dblEnd_Point_Time = updatepkt1.dStartTime;
 
                                 // A null qimsg makes the difference null and the comparison false,
@@ -212,14 +212,14 @@ namespace QiDataModel.QITestCasesV_1_3
                                 if (dblEnd_Point_Time - qimsg?.dStartTime>60)
                                 {
                                     qi_Testresult1.UpdateTestDesc("BSUT failed to detach within 1min after the start of CFG packet");
-                                    qi_Testresult1.UpdateTestResult(TestResult.TEST_FAIL);
+                                    qi_Testresult1.UpdateTestResult(TestResult.FAIL);
                                 }
                                 qITest.AddTest(qi_Testresult1);
                             }
                             else
                             {
                                 qi_Testresult1.UpdateTestDesc("BSUT didn't removed power signal");
-                                qi_Testresult1.UpdateTestResult(TestResult.TEST_FAIL);
+                                qi_Testresult1.UpdateTestResult(TestResult.FAIL);
                                 qITest.AddTest(qi_Testresult1);
                             }
                             #endregion
@@ -233,12 +233,12 @@ namespace QiDataModel.QITestCasesV_1_3
                             if (qiphase != null)
                             {
                                 QIMsg qimsg = ObjComm.objhelper.GetExpectedPacketfromPhase(qiphase, MsgType.PWR_UP, 1);
-                                ObjComm.objhelper.ValidateIllegalPacketsTermination_PT(qi_Testresult1, updatepkt1, qimsg, EnumHelper.GetMsgLengthfromEnum(MsgType.PCH));
+                                ObjComm.objhelper.ValidateIllegalPacketsTermination_PT(qi_Testresult1, updatepkt1, qimsg, EnumHelper.GetMsgLengthfromEnum(MsgType.PowerControlHoldOff));
                             }
                             else
                             {
                                 qi_Testresult1.UpdateTestDesc("BSUT didn't removed power signal");
-                                qi_Testresult1.UpdateTestResult(TestResult.TEST_FAIL);
+                                qi_Testresult1.UpdateTestResult(TestResult.FAIL);
                             }
                             qITest.AddTest(qi_Testresult1);
                         }
@@ -248,14 +248,14 @@ namespace QiDataModel.QITestCasesV_1_3
                         // Missing CE packets are reported on the hold-off sub-result here, unlike
                         // the SS case which uses the CE sub-result.
                         qi_TestresultSS.UpdateTestDesc("Tester unable to send CE packets,Verify the setup and re run");
-                        qi_TestresultSS.UpdateTestResult(TestResult.TEST_FAIL);
+                        qi_TestresultSS.UpdateTestResult(TestResult.FAIL);
                         qITest.AddTest(qi_TestresultSS);
                     }
                 }
                 else
                 {
                     qi_TestresultCE.UpdateTestDesc("BSUT could not enter into power transfer with PCH packet,Verify the setup and re run");
-                    qi_TestresultCE.UpdateTestResult(TestResult.TEST_FAIL);
+                    qi_TestresultCE.UpdateTestResult(TestResult.FAIL);
                     qITest.AddTest(qi_TestresultCE);
                 }
             }
@@ -269,13 +269,13 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> StatusMessageElementlist = new List<StatusMessageElement>();
-            StatusMessageElement objStatMsgDtl1 = new StatusMessageElement(MsgType.CE, false, 1, MsgDecodedEnum.ModelName, null);
+            StatusMessageElement objStatMsgDtl1 = new StatusMessageElement(MsgType.ControlError, false, 1, MsgDecodedEnum.ModelName, null);
             objStatMsgDtl1.strReceivedExpData = "Tester establishes Communication with BSUT.";
             objStatMsgDtl1.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             StatusMessageElementlist.Add(objStatMsgDtl1);
             // The station is expected to see the PCH packet as the second status step before the
             // wait ends.
-            StatusMessageElement objStatMsgDtl2 = new StatusMessageElement(MsgType.PCH, false, 2, MsgDecodedEnum.ModelName, null);
+            StatusMessageElement objStatMsgDtl2 = new StatusMessageElement(MsgType.PowerControlHoldOff, false, 2, MsgDecodedEnum.ModelName, null);
             objStatMsgDtl2.strReceivedExpData = "Tester sent PCH data packet.";
             objStatMsgDtl2.strNotreceivedExpData = "Tester yet to send PCH data packet, please adjust the coil!";
             StatusMessageElementlist.Add(objStatMsgDtl2);

@@ -112,7 +112,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     // Stages run in order: CA, then the GRQ timing and payload, then T-terminate.
                     // An exception only gets logged.
                     double dVirtualLocalTime = 0;
-                    QIPhaseControl objPhase_control = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer, 0, 20, MsgType.QI_SSM);
+                    QIPhaseControl objPhase_control = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 20, MsgType.SignalStrength);
                     if (objPhase_control != null)
                     {
                         QIMsg CA_pkt = ObjComm.objhelper.GetExpectedPacketfromPhase(objPhase_control, MsgType.CA, 1);
@@ -121,10 +121,10 @@ namespace QiDataModel.QITestCasesV_1_3
                             ModuleHelper.Map_TestResult_Index_Timing(qITestResult1, CA_pkt.GlobalPktIndex, CA_pkt.dStartTime, CA_pkt.dStartTime);
                             qITestResult1.UpdateTestResult(TestResult.PASS);
                             qITest.AddTest(qITestResult1);
-                            QIPhaseControl objPhase_control2 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation, objPhase_control.index, 1, MsgType.QI_SSM);
+                            QIPhaseControl objPhase_control2 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, objPhase_control.index, 1, MsgType.SignalStrength);
                         if (objPhase_control2 != null)
                         {
-                            QIMsg Illegal_pkt = ObjComm.objhelper.GetExpectedPacketfromPhase(objPhase_control2, MsgType.GRQ, 1);
+                            QIMsg Illegal_pkt = ObjComm.objhelper.GetExpectedPacketfromPhase(objPhase_control2, MsgType.GeneralRequest, 1);
                             if (Illegal_pkt != null)
                             {
                                 ModuleHelper.Map_TestResult_Index_Timing(qITestResult2, Illegal_pkt.GlobalPktIndex, Illegal_pkt.dStartTime, Illegal_pkt.dStartTime);
@@ -134,7 +134,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                     qITestResult2.UpdateTestResult(TestResult.PASS);
                                 else
                                     qITestResult2.UpdateTestResult(TestResult.FAIL);
-                                qITestResult2.UpdateTestDesc("General Request packet is observed at " + ModuleHelper.FormatTime(Illegal_pkt.dStartTime, Units.mS) + " Limits[ " + ModuleHelper.FormatTime(CA_pkt.dStartTime + 2, Units.mS) + "~" + ModuleHelper.FormatTime(CA_pkt.dStartTime + 8, Units.mS) + " ]");
+                                qITestResult2.UpdateTestDesc("General Request packet is observed at " + ModuleHelper.FormatTime(Illegal_pkt.dStartTime, Units.MS) + " Limits[ " + ModuleHelper.FormatTime(CA_pkt.dStartTime + 2, Units.MS) + "~" + ModuleHelper.FormatTime(CA_pkt.dStartTime + 8, Units.MS) + " ]");
 
                                 List<QIMsg> consecutivepkts = new List<QIMsg>();
                                 // Reads the first stored capture, not the parameter.
@@ -181,7 +181,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 if (mspkt != null)
                                 {
                                     ObjComm.objhelper.GetT_terminate(qITestResult3, mspkt, Illegal_pkt);
-                                    QIMsg CFGpkt = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.CFG, MsgCategory.GROUP, 0, mspkt.iMsgInd);
+                                    QIMsg CFGpkt = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.Configuration, MsgCategory.GROUP, 0, mspkt.iMsgInd);
                                     // A missing CFG packet makes the comparison false, so no FAIL
                                     // is recorded for it.
                                     if ((mspkt.dStartTime - CFGpkt?.dStartTime) > 60)
@@ -203,11 +203,11 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // Fallback when no GRQ is decoded: the last power transfer packet
                                 // is the reference, and the GRQ length is added.
                                 CA_pkt = objPhase_control.qIMsgs.Last();
-                                QIPhaseControl objphase_control3 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.FSK, objPhase_control.index, 1, MsgType.QI_SSM);
+                                QIPhaseControl objphase_control3 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.FSK, objPhase_control.index, 1, MsgType.SignalStrength);
                                 if (objphase_control3 != null)
                                 {
                                     QIMsg MSPkt = ObjComm.objhelper.GetExpectedPacketfromPhase(objphase_control3, MsgType.PT, 1);
-                                    ObjComm.objhelper.ValidateIllegalPacketsTermination_PT(qITestResult3, CA_pkt, MSPkt, EnumHelper.GetMsgLengthfromEnum(MsgType.GRQ));
+                                    ObjComm.objhelper.ValidateIllegalPacketsTermination_PT(qITestResult3, CA_pkt, MSPkt, EnumHelper.GetMsgLengthfromEnum(MsgType.GeneralRequest));
                                 }
                                 else
                                 {
@@ -221,11 +221,11 @@ namespace QiDataModel.QITestCasesV_1_3
                         {
                             // Fallback when no negotiation phase follows power transfer.
                             CA_pkt = objPhase_control.qIMsgs.Last();
-                            QIPhaseControl objphase_control3 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.FSK, objPhase_control.index, 1, MsgType.QI_SSM);
+                            QIPhaseControl objphase_control3 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.FSK, objPhase_control.index, 1, MsgType.SignalStrength);
                             if (objphase_control3 != null)
                             {
                                 QIMsg MSPkt = ObjComm.objhelper.GetExpectedPacketfromPhase(objphase_control3, MsgType.PT, 1);
-                                ObjComm.objhelper.ValidateIllegalPacketsTermination_PT(qITestResult3, CA_pkt, MSPkt, EnumHelper.GetMsgLengthfromEnum(MsgType.GRQ));
+                                ObjComm.objhelper.ValidateIllegalPacketsTermination_PT(qITestResult3, CA_pkt, MSPkt, EnumHelper.GetMsgLengthfromEnum(MsgType.GeneralRequest));
                             }
                             else
                             {
@@ -254,7 +254,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 catch (Exception ex)
                 {
-                    FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.error, testCase.TestId + "--> ValidateTest()" + ex);
+                    FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + "--> ValidateTest()" + ex);
                 }
            
             return bResult;
@@ -269,7 +269,7 @@ namespace QiDataModel.QITestCasesV_1_3
             statusMsgElement.strReceivedExpData = "Tester establishes Communication with BSUT.";
             statusMsgElement.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             statusMsgs.Add(statusMsgElement);
-            StatusMessageElement statusMsgElementSRQ = new StatusMessageElement(MsgType.GRQ, false, 2, MsgDecodedEnum.PRM_POW_UNUSED_BIT);
+            StatusMessageElement statusMsgElementSRQ = new StatusMessageElement(MsgType.GeneralRequest, false, 2, MsgDecodedEnum.PRM_POW_UNUSED_BIT);
             statusMsgElementSRQ.strReceivedExpData = "Tester sent GRQ data packet.";
             statusMsgElementSRQ.strNotreceivedExpData = "Tester yet to send GRQ data packet, please adjust the coil!";
             statusMsgs.Add(statusMsgElementSRQ);

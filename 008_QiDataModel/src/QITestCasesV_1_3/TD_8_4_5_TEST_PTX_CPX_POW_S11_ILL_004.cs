@@ -130,7 +130,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     double dVirtualLocalTime = 0;
                     // Looks for the power transfer phase, searching from index 0 with a limit of
                     // 20.
-                    QIPhaseControl objPhase_control = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer, 0, 20, MsgType.QI_SSM);
+                    QIPhaseControl objPhase_control = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 20, MsgType.SignalStrength);
                     if (objPhase_control != null)
                     {
                         QIMsg CA_pkt = ObjComm.objhelper.GetExpectedPacketfromPhase(objPhase_control, MsgType.CA, 1);
@@ -141,10 +141,10 @@ namespace QiDataModel.QITestCasesV_1_3
                             qITest.AddTest(qITestResult1);
                             // Looks for a negotiation phase after the power transfer phase was
                             // found. It is where the illegal packet should show up.
-                            QIPhaseControl objPhase_control2 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation, objPhase_control.index, 1, MsgType.QI_SSM);
+                            QIPhaseControl objPhase_control2 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, objPhase_control.index, 1, MsgType.SignalStrength);
                         if (objPhase_control2 != null)
                         {
-                            QIMsg Illegal_pkt = ObjComm.objhelper.GetExpectedPacketfromPhase(objPhase_control2, MsgType.SRQ, 1);
+                            QIMsg Illegal_pkt = ObjComm.objhelper.GetExpectedPacketfromPhase(objPhase_control2, MsgType.SpecificRequest, 1);
                             if (Illegal_pkt != null)
                             {
                                 ModuleHelper.Map_TestResult_Index_Timing(qITestResult2, Illegal_pkt.GlobalPktIndex, Illegal_pkt.dStartTime, Illegal_pkt.dStartTime);
@@ -155,7 +155,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                     qITestResult2.UpdateTestResult(TestResult.PASS);
                                 else
                                     qITestResult2.UpdateTestResult(TestResult.FAIL);
-                                qITestResult2.UpdateTestDesc("Tester sent Specific Request packet at " + ModuleHelper.FormatTime(Illegal_pkt.dStartTime, Units.mS) + " Limits[ " + ModuleHelper.FormatTime(CA_pkt.dStartTime + 2, Units.mS) + "~" + ModuleHelper.FormatTime(CA_pkt.dStartTime + 8, Units.mS) + " ]");
+                                qITestResult2.UpdateTestDesc("Tester sent Specific Request packet at " + ModuleHelper.FormatTime(Illegal_pkt.dStartTime, Units.MS) + " Limits[ " + ModuleHelper.FormatTime(CA_pkt.dStartTime + 2, Units.MS) + "~" + ModuleHelper.FormatTime(CA_pkt.dStartTime + 8, Units.MS) + " ]");
 
                                 List<QIMsg> consecutivepkts = new List<QIMsg>();
                                 // Scans the first capture, not the qIvalidationhelper parameter.
@@ -206,7 +206,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 if (mspkt != null)
                                 {
                                     ObjComm.objhelper.GetT_terminate(qITestResult3, mspkt, Illegal_pkt);
-                                    QIMsg CFGpkt = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.CFG, MsgCategory.GROUP, 0, mspkt.iMsgInd);
+                                    QIMsg CFGpkt = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.Configuration, MsgCategory.GROUP, 0, mspkt.iMsgInd);
                                     // If no CFG packet is found, the nullable comparison is false
                                     // and the 60-second check is skipped quietly.
                                     if ((mspkt.dStartTime - CFGpkt?.dStartTime) > 60)
@@ -229,11 +229,11 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // phase is the reference for termination, and the SRQ message
                                 // length is added.
                                 CA_pkt = objPhase_control.qIMsgs.Last();
-                                QIPhaseControl objphase_control3 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.FSK, objPhase_control.index, 1, MsgType.QI_SSM);
+                                QIPhaseControl objphase_control3 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.FSK, objPhase_control.index, 1, MsgType.SignalStrength);
                                 if (objphase_control3 != null)
                                 {
                                     QIMsg MSPkt = ObjComm.objhelper.GetExpectedPacketfromPhase(objphase_control3, MsgType.PT, 1);
-                                    ObjComm.objhelper.ValidateIllegalPacketsTermination_PT(qITestResult3, CA_pkt, MSPkt, EnumHelper.GetMsgLengthfromEnum(MsgType.SRQ));
+                                    ObjComm.objhelper.ValidateIllegalPacketsTermination_PT(qITestResult3, CA_pkt, MSPkt, EnumHelper.GetMsgLengthfromEnum(MsgType.SpecificRequest));
                                 }
                                 else
                                 {
@@ -248,11 +248,11 @@ namespace QiDataModel.QITestCasesV_1_3
                             // If there is no negotiation phase, the same fallback is used:
                             // termination is measured from the last power transfer packet.
                             CA_pkt = objPhase_control.qIMsgs.Last();
-                            QIPhaseControl objphase_control3 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.FSK, objPhase_control.index, 1, MsgType.QI_SSM);
+                            QIPhaseControl objphase_control3 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.FSK, objPhase_control.index, 1, MsgType.SignalStrength);
                             if (objphase_control3 != null)
                             {
                                 QIMsg MSPkt = ObjComm.objhelper.GetExpectedPacketfromPhase(objphase_control3, MsgType.PT, 1);
-                                ObjComm.objhelper.ValidateIllegalPacketsTermination_PT(qITestResult3, CA_pkt, MSPkt, EnumHelper.GetMsgLengthfromEnum(MsgType.SRQ));
+                                ObjComm.objhelper.ValidateIllegalPacketsTermination_PT(qITestResult3, CA_pkt, MSPkt, EnumHelper.GetMsgLengthfromEnum(MsgType.SpecificRequest));
                             }
                             else
                             {
@@ -281,7 +281,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 catch (Exception ex)
                 {
-                    FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.error, testCase.TestId + "--> ValidateTest()" + ex);
+                    FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + "--> ValidateTest()" + ex);
                 }
            
             return bResult;
@@ -297,7 +297,7 @@ namespace QiDataModel.QITestCasesV_1_3
             statusMsgElement.strReceivedExpData = "Tester establishes Communication with BSUT.";
             statusMsgElement.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             statusMsgs.Add(statusMsgElement);
-            StatusMessageElement statusMsgElementSRQ = new StatusMessageElement(MsgType.SRQ, false, 2, MsgDecodedEnum.PRM_POW_UNUSED_BIT);
+            StatusMessageElement statusMsgElementSRQ = new StatusMessageElement(MsgType.SpecificRequest, false, 2, MsgDecodedEnum.PRM_POW_UNUSED_BIT);
             statusMsgElementSRQ.strReceivedExpData = "Tester sent SRQ/gp data packet.";
             statusMsgElementSRQ.strNotreceivedExpData = "Tester yet to send SRQ/gp data packet, please adjust the coil!";
             statusMsgs.Add(statusMsgElementSRQ);

@@ -118,7 +118,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 QIPhaseControl uut_power_CEphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PT_Phase, 0, 20, MsgType.BPP_MSG);
                 if (uut_power_CEphase != null)
                 {
-                    QIMsg uut_power_CEphase_pkt = ObjComm.objhelper.GetExpectedPacketfromPhase(uut_power_CEphase, MsgType.CE);
+                    QIMsg uut_power_CEphase_pkt = ObjComm.objhelper.GetExpectedPacketfromPhase(uut_power_CEphase, MsgType.ControlError);
                     if (uut_power_CEphase_pkt != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(testPhase1, uut_power_CEphase_pkt.GlobalPktIndex, uut_power_CEphase_pkt.dStartTime, uut_power_CEphase_pkt.dStartTime);
@@ -129,7 +129,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         QIPhaseControl uut_power_phases = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.TPP_NEG_CALIB_PING_Phase, uut_power_CEphase.index, 1, MsgType.BPP_MSG);
                         if (uut_power_phases != null)
                         {
-                            QIMsg Illegal_pkt = ObjComm.objhelper.GetExpectedPacketfromPhase(uut_power_phases, MsgType.FOD);
+                            QIMsg Illegal_pkt = ObjComm.objhelper.GetExpectedPacketfromPhase(uut_power_phases, MsgType.FODStatus);
                             if (Illegal_pkt != null)
                             {
                                 ModuleHelper.Map_TestResult_Index_Timing(testPhase2, Illegal_pkt.GlobalPktIndex, Illegal_pkt.dStartTime, Illegal_pkt.dStartTime);
@@ -139,7 +139,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                     testPhase2.UpdateTestResult(TestResult.PASS);
                                 else
                                     testPhase2.UpdateTestResult(TestResult.FAIL);
-                                testPhase2.UpdateTestDesc("Tester sent FOD packet at " + ModuleHelper.FormatTime(Illegal_pkt.dStartTime, Units.MilliSeconds) + " Limits[ " + ModuleHelper.FormatTime(uut_power_CEphase_pkt.dStartTime + 2.0, Units.MilliSeconds) + "~" + ModuleHelper.FormatTime(uut_power_CEphase_pkt.dStartTime + 8.0, Units.MilliSeconds) + " ]");
+                                testPhase2.UpdateTestDesc("Tester sent FOD packet at " + ModuleHelper.FormatTime(Illegal_pkt.dStartTime, Units.Milli_Seconds) + " Limits[ " + ModuleHelper.FormatTime(uut_power_CEphase_pkt.dStartTime + 2.0, Units.Milli_Seconds) + "~" + ModuleHelper.FormatTime(uut_power_CEphase_pkt.dStartTime + 8.0, Units.Milli_Seconds) + " ]");
                                 List<QIMsg> qIMsgs = new List<QIMsg>();
                                 // Collects FOD packets after the CE packet, stopping at the first
                                 // PT_CPX_PHASE message.
@@ -191,7 +191,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                     ObjComm.objhelper.GetT_terminate(testPhase3, uut_power_xfer, Illegal_pkt);
                                     // The drop gap is measured from the latest tester CFG before
                                     // the marker, not from the FOD. A null result sets no FAIL.
-                                    QIMsg prev_Packet = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, true, MsgType.CFG,
+                                    QIMsg prev_Packet = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, true, MsgType.Configuration,
                                     MsgCategory.TESTER_PKTs, 0, uut_power_xfer.iMsgInd);
                                     double? dTerminateTime = uut_power_xfer.dStartTime - prev_Packet?.dStartTime;
                                     // 30 * 2 = 60; only a gap strictly above 60 fails.
@@ -221,7 +221,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                     QIMsg uut_Power_Cpx_packet = ObjComm.objhelper.GetExpectedPacketfromPhase(test_Phase3, MsgType.PT_CPX_PHASE);
                                     // The FOD message length is passed as the length argument for
                                     // the termination check.
-                                    ObjComm.objhelper.ValidateIllegalPacketsTermination_PT(testPhase3, prev_Packet, uut_Power_Cpx_packet, EnumHelper.GetMsgLengthfromEnum(MsgType.FOD));
+                                    ObjComm.objhelper.ValidateIllegalPacketsTermination_PT(testPhase3, prev_Packet, uut_Power_Cpx_packet, EnumHelper.GetMsgLengthfromEnum(MsgType.FODStatus));
                                 }
                                 else
                                 {
@@ -238,7 +238,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             if (test_Phase3 != null)
                             {
                                 QIMsg uut_Power_Cpx_packet = ObjComm.objhelper.GetExpectedPacketfromPhase(test_Phase3, MsgType.PT_CPX_PHASE);
-                                ObjComm.objhelper.ValidateIllegalPacketsTermination_PT(testPhase3, prev_Packet, uut_Power_Cpx_packet, EnumHelper.GetMsgLengthfromEnum(MsgType.FOD));
+                                ObjComm.objhelper.ValidateIllegalPacketsTermination_PT(testPhase3, prev_Packet, uut_Power_Cpx_packet, EnumHelper.GetMsgLengthfromEnum(MsgType.FODStatus));
                             }
                             else
                             {
@@ -275,11 +275,11 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> statusMessageElements = new List<StatusMessageElement>();
-            StatusMessageElement coilStatus = new StatusMessageElement(MsgType.CE, false, 1);
+            StatusMessageElement coilStatus = new StatusMessageElement(MsgType.ControlError, false, 1);
             coilStatus.strReceivedExpData = "Tester establishes Communication with BSUT.";
             coilStatus.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             statusMessageElements.Add(coilStatus);
-            StatusMessageElement RuntimeCoilStatus = new StatusMessageElement(MsgType.FOD, false, 2);
+            StatusMessageElement RuntimeCoilStatus = new StatusMessageElement(MsgType.FODStatus, false, 2);
             RuntimeCoilStatus.strReceivedExpData = "Tester sent FOD/qf data packet.";
             RuntimeCoilStatus.strNotreceivedExpData = "Tester yet to send FOD/qf data packet, please adjust the coil!";
             statusMessageElements.Add(RuntimeCoilStatus);

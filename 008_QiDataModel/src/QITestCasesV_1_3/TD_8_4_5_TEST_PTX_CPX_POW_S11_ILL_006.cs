@@ -148,7 +148,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 QIPhaseControl uut_power_CEphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PT_Phase, 0, 20, MsgType.BPP_MSG);
                 if (uut_power_CEphase != null)
                 {
-                    QIMsg uut_power_CEphase_pkt = ObjComm.objhelper.GetExpectedPacketfromPhase(uut_power_CEphase, MsgType.CE);
+                    QIMsg uut_power_CEphase_pkt = ObjComm.objhelper.GetExpectedPacketfromPhase(uut_power_CEphase, MsgType.ControlError);
                     if (uut_power_CEphase_pkt != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(testPhase1, uut_power_CEphase_pkt.GlobalPktIndex, uut_power_CEphase_pkt.dStartTime, uut_power_CEphase_pkt.dStartTime);
@@ -159,7 +159,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         QIPhaseControl uut_power_phases = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.ID_CFG_Phase, uut_power_CEphase.index, 1, MsgType.BPP_MSG);
                         if (uut_power_phases != null)
                         {
-                            QIMsg Illegal_pkt = ObjComm.objhelper.GetExpectedPacketfromPhase(uut_power_phases, MsgType.CFG);
+                            QIMsg Illegal_pkt = ObjComm.objhelper.GetExpectedPacketfromPhase(uut_power_phases, MsgType.Configuration);
                             if (Illegal_pkt != null)
                             {
                                 ModuleHelper.Map_TestResult_Index_Timing(testPhase2, Illegal_pkt.GlobalPktIndex, Illegal_pkt.dStartTime, Illegal_pkt.dStartTime);
@@ -170,7 +170,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                     testPhase2.UpdateTestResult(TestResult.PASS);
                                 else
                                     testPhase2.UpdateTestResult(TestResult.FAIL);
-                                testPhase2.UpdateTestDesc("Tester sent Configuration packet at " + ModuleHelper.FormatTime(Illegal_pkt.dStartTime, Units.MilliSeconds) + " Limits[ " + ModuleHelper.FormatTime(uut_power_CEphase_pkt.dStartTime + 2.0, Units.MilliSeconds) + "~" + ModuleHelper.FormatTime(uut_power_CEphase_pkt.dStartTime + 8.0, Units.MilliSeconds) + " ]");
+                                testPhase2.UpdateTestDesc("Tester sent Configuration packet at " + ModuleHelper.FormatTime(Illegal_pkt.dStartTime, Units.Milli_Seconds) + " Limits[ " + ModuleHelper.FormatTime(uut_power_CEphase_pkt.dStartTime + 2.0, Units.Milli_Seconds) + "~" + ModuleHelper.FormatTime(uut_power_CEphase_pkt.dStartTime + 8.0, Units.Milli_Seconds) + " ]");
                                 List<QIMsg> qIMsgs = new List<QIMsg>();
                                 // Collects every CFG after the CE packet and stops at the first
                                 // PT_CPX_PHASE message. CFGs after that point are neither counted
@@ -207,7 +207,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 if (uut_power_xfer != null)
                                 {
                                     ObjComm.objhelper.GetT_terminate(testPhase3, uut_power_xfer, Illegal_pkt);
-                                    QIMsg prev_Packet = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, true, MsgType.CFG,
+                                    QIMsg prev_Packet = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, true, MsgType.Configuration,
                                     MsgCategory.TESTER_PKTs, 0, uut_power_xfer.iMsgInd);
                                     // The gap is measured from the most recent tester CFG before
                                     // the drop marker. If none is found, the result is null and
@@ -241,7 +241,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                     QIMsg uut_Power_Cpx_packet = ObjComm.objhelper.GetExpectedPacketfromPhase(test_Phase3, MsgType.PT_CPX_PHASE);
                                     // Termination is judged with the SRQ message length passed as
                                     // the length argument.
-                                    ObjComm.objhelper.ValidateIllegalPacketsTermination_PT(testPhase3, prev_Packet, uut_Power_Cpx_packet, EnumHelper.GetMsgLengthfromEnum(MsgType.SRQ));
+                                    ObjComm.objhelper.ValidateIllegalPacketsTermination_PT(testPhase3, prev_Packet, uut_Power_Cpx_packet, EnumHelper.GetMsgLengthfromEnum(MsgType.SpecificRequest));
                                 }
                                 else
                                 {
@@ -260,7 +260,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             if (test_Phase3 != null)
                             {
                                 QIMsg uut_Power_Cpx_packet = ObjComm.objhelper.GetExpectedPacketfromPhase(test_Phase3, MsgType.PT_CPX_PHASE);
-                                ObjComm.objhelper.ValidateIllegalPacketsTermination_PT(testPhase3, prev_Packet, uut_Power_Cpx_packet, EnumHelper.GetMsgLengthfromEnum(MsgType.SRQ));
+                                ObjComm.objhelper.ValidateIllegalPacketsTermination_PT(testPhase3, prev_Packet, uut_Power_Cpx_packet, EnumHelper.GetMsgLengthfromEnum(MsgType.SpecificRequest));
                             }
                             else
                             {
@@ -298,11 +298,11 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> statusMessageElements = new List<StatusMessageElement>();
-            StatusMessageElement coilStatus = new StatusMessageElement(MsgType.CE, false, 1);
+            StatusMessageElement coilStatus = new StatusMessageElement(MsgType.ControlError, false, 1);
             coilStatus.strReceivedExpData = "Tester establishes Communication with BSUT.";
             coilStatus.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             statusMessageElements.Add(coilStatus);
-            StatusMessageElement RuntimeCoilStatus = new StatusMessageElement(MsgType.CFG, false, 2);
+            StatusMessageElement RuntimeCoilStatus = new StatusMessageElement(MsgType.Configuration, false, 2);
             RuntimeCoilStatus.strReceivedExpData = "Tester sent CFG data packet.";
             RuntimeCoilStatus.strNotreceivedExpData = "Tester yet to send CFG data packet, please adjust the coil!";
             statusMessageElements.Add(RuntimeCoilStatus);

@@ -73,22 +73,22 @@ namespace QiDataModel.QITestCasesV_1_3
                 ObjComm.objTester.LoopPacketwithTimer(false, ModeFieldValues.NotApplicable, listPackets);
 
                 //Start Testcase 
-                ObjComm.StartTestCase_V_1_3(51, CoilType.Primary, SectionID.NotApplicable, false, false);
+                ObjComm.StartTestCase_V_1_3(51, CoilType.PRIMARY, SectionID.NotApplicable, false, false);
 
                 // put the object on Rx
-                ObjComm.Pol_UserInteractions(TestAction.objRecvr_On, CoilType.Primary, true, true);
+                ObjComm.Pol_UserInteractions(TestAction.objRecvr_On, CoilType.PRIMARY, true, true);
 
                 //wait for 500ms as per test case plan
                 ObjComm.WaitFor(500);
 
                 //move reciever away from the Pad
-                ObjComm.Pol_UserInteractions(TestAction.removeObjRecvr, CoilType.Primary, true, true);
+                ObjComm.Pol_UserInteractions(TestAction.removeObjRecvr, CoilType.PRIMARY, true, true);
 
                 //wait for valid messages up to three minutes
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._3_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
 
                 //add the verification packets copy
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.Primary));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PRIMARY));
             }
             //Stops the QI service
             ObjComm.Stop_Service(testObj.TestId, null, false);
@@ -117,7 +117,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
                     //Update Overall Test result and description
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Aborted);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.ABORTED);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -144,17 +144,17 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult qItestresult_MinAttachStatus = new QITestResult("TD_8_4_5 : Verify T-terminate", 3);
 
                 //Get PT Phase 
-                QIPhaseControl expPhaseControlCE = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransferPhase, 0 /* initial attempt*/, 20, MsgType.MSG_FW_EGDE_END);
+                QIPhaseControl expPhaseControlCE = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0 /* initial attempt*/, 20, MsgType.MSG_FW_EGDE_END);
                 // A null phase means power transfer was never reached, so the sub-result about
                 // pinging is aborted instead.
                 if (expPhaseControlCE != null)
                 {
                     // Get the first CE packet from PT Phase
-                    QIMsg qiMsgCE = ObjComm.objhelper.GetExpectedPacketfromPhase(expPhaseControlCE, MsgType.MSG_CE, 1);
+                    QIMsg qiMsgCE = ObjComm.objhelper.GetExpectedPacketfromPhase(expPhaseControlCE, MsgType.ControlError, 1);
                     if (qiMsgCE != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(qItestresult_PING, qiMsgCE.GlobalPktIndex, qiMsgCE.dStartTime, qiMsgCE.dStartTime);
-                        qItestresult_PING.UpdateTestResult(TestResult.Passed);
+                        qItestresult_PING.UpdateTestResult(TestResult.PASS);
                         qITest.AddTest(qItestresult_PING);
 
                         //Get para transition
@@ -174,12 +174,12 @@ namespace QiDataModel.QITestCasesV_1_3
 
                                 //Check if the WPID packet is sent 2 to 8 sec after the CE packet
                                 if (Illegal_pkt.dStartTime < qiMsgCE.dStartTime + 8 && Illegal_pkt.dStartTime > qiMsgCE.dStartTime + 2)
-                                    qItestresult_SELECTION.UpdateTestResult(TestResult.Passed);
+                                    qItestresult_SELECTION.UpdateTestResult(TestResult.PASS);
                                 else
-                                    qItestresult_SELECTION.UpdateTestResult(TestResult.Aborted);
+                                    qItestresult_SELECTION.UpdateTestResult(TestResult.ABORTED);
 
-                                qItestresult_SELECTION.UpdateTestDesc("Tester sent WPID packet at " + Illegal_pkt.dStartTime.FormatTime(Units.mS)
-                                    + " Limits[ " + (qiMsgCE.dStartTime + 2).FormatTime(Units.mS) + "~" + (qiMsgCE.dStartTime + 8).FormatTime(Units.mS) + " ]");
+                                qItestresult_SELECTION.UpdateTestDesc("Tester sent WPID packet at " + Illegal_pkt.dStartTime.FormatTime(Units.MS)
+                                    + " Limits[ " + (qiMsgCE.dStartTime + 2).FormatTime(Units.MS) + "~" + (qiMsgCE.dStartTime + 8).FormatTime(Units.MS) + " ]");
 
                                 // get the end of selection message count
                                 List<QIMsg> qiPackets = new List<QIMsg>();
@@ -218,14 +218,14 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // 2–8 s window failed.
                                 if (qIdata.ParamValue == 0x238EA1 && qIcrc.ParamValue == 0x53C6)
                                 {
-                                    qItestresult_SELECTION.UpdateTestResult(TestResult.Passed);
-                                    qItestresult_SELECTION.UpdateTestDesc("Tester sent WPID data packet is 0x" + qIdata.ParamValue.ToString("X") + " at " + Illegal_pkt.dStartTime.FormatTime(Units.mS));
+                                    qItestresult_SELECTION.UpdateTestResult(TestResult.PASS);
+                                    qItestresult_SELECTION.UpdateTestDesc("Tester sent WPID data packet is 0x" + qIdata.ParamValue.ToString("X") + " at " + Illegal_pkt.dStartTime.FormatTime(Units.MS));
                                     qItestresult_SELECTION.UpdateTestDesc("Tester sent WPID packet With CRC value 0x" + qIcrc.ParamValue.ToString("X"));
                                 }
                                 else
                                 {
-                                    qItestresult_SELECTION.UpdateTestResult(TestResult.Aborted);
-                                    qItestresult_SELECTION.UpdateTestDesc("Tester sent WPID data packet is 0x" + qIdata.ParamValue.ToString("X") + " at " + Illegal_pkt.dStartTime.FormatTime(Units.mS));
+                                    qItestresult_SELECTION.UpdateTestResult(TestResult.ABORTED);
+                                    qItestresult_SELECTION.UpdateTestDesc("Tester sent WPID data packet is 0x" + qIdata.ParamValue.ToString("X") + " at " + Illegal_pkt.dStartTime.FormatTime(Units.MS));
                                     qItestresult_SELECTION.UpdateTestDesc("Tester sent WPID packet With CRC value 0x" + qIcrc.ParamValue.ToString("X"));
                                 }
 
@@ -242,13 +242,13 @@ namespace QiDataModel.QITestCasesV_1_3
                                     ObjComm.objhelper.GetT_terminate(qItestresult_MinAttachStatus, qiMsgTTer, Illegal_pkt);
 
                                     // get CFG message
-                                    QIMsg PTStart_msg = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.MSG_CFG, MsgCategory.MSG_CAT_QUALITATIVE, 0, qiMsgTTer.iMsgInd);
+                                    QIMsg PTStart_msg = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.Configuration, MsgCategory.MSG_CAT_QUALITATIVE, 0, qiMsgTTer.iMsgInd);
 
                                     // validate the termination is within 1min
                                     if ((qiMsgTTer.dStartTime - PTStart_msg?.dStartTime) > 60)
                                     {
                                         qItestresult_MinAttachStatus.UpdateTestDesc("BSUT failed to detach within 1min after the start of CFG packet");
-                                        qItestresult_MinAttachStatus.UpdateTestResult(TestResult.Aborted);
+                                        qItestresult_MinAttachStatus.UpdateTestResult(TestResult.ABORTED);
                                     }
 
                                     qITest.AddTest(qItestresult_MinAttachStatus);
@@ -256,7 +256,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 else
                                 {
                                     qItestresult_MinAttachStatus.UpdateTestDesc("BSUT didn't removed power signal");
-                                    qItestresult_MinAttachStatus.UpdateTestResult(TestResult.Aborted);
+                                    qItestresult_MinAttachStatus.UpdateTestResult(TestResult.ABORTED);
                                     qITest.AddTest(qItestresult_MinAttachStatus);
                                 }
                             }
@@ -273,12 +273,12 @@ namespace QiDataModel.QITestCasesV_1_3
                                     QIMsg qiMsgTTer = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpPT_term_pkt, MsgType.MSG_TEST_FW_DONE, 1);
                                     // The length passed is taken from the WPID/lo type, not from
                                     // the WPID/lo/hi type actually sent.
-                                    ObjComm.objhelper.ValidateIllegalPacketsTermination_PT(qItestresult_MinAttachStatus, lastPacket, qiMsgTTer, EnumHelper.GetMsgLengthfromEnum(MsgType.MSG_WPID_LO));
+                                    ObjComm.objhelper.ValidateIllegalPacketsTermination_PT(qItestresult_MinAttachStatus, lastPacket, qiMsgTTer, EnumHelper.GetMsgLengthfromEnum(MsgType.WirelessPowerIDPacketLSB));
                                 }
                                 else
                                 {
                                     qItestresult_MinAttachStatus.UpdateTestDesc("BSUT didn't removed power signal");
-                                    qItestresult_MinAttachStatus.UpdateTestResult(TestResult.Aborted);
+                                    qItestresult_MinAttachStatus.UpdateTestResult(TestResult.ABORTED);
                                 }
 
                                 qITest.AddTest(qItestresult_MinAttachStatus);
@@ -294,12 +294,12 @@ namespace QiDataModel.QITestCasesV_1_3
                             if (ExpPT_term_pkt != null)
                             {
                                 QIMsg qiMsgTTer = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpPT_term_pkt, MsgType.MSG_TEST_FW_DONE, 1);
-                                ObjComm.objhelper.ValidateIllegalPacketsTermination_PT(qItestresult_MinAttachStatus, lastPacket, qiMsgTTer, EnumHelper.GetMsgLengthfromEnum(MsgType.MSG_WPID_LO));
+                                ObjComm.objhelper.ValidateIllegalPacketsTermination_PT(qItestresult_MinAttachStatus, lastPacket, qiMsgTTer, EnumHelper.GetMsgLengthfromEnum(MsgType.WirelessPowerIDPacketLSB));
                             }
                             else
                             {
                                 qItestresult_MinAttachStatus.UpdateTestDesc("BSUT didn't removed power signal");
-                                qItestresult_MinAttachStatus.UpdateTestResult(TestResult.Aborted);
+                                qItestresult_MinAttachStatus.UpdateTestResult(TestResult.ABORTED);
                             }
 
                             qITest.AddTest(qItestresult_MinAttachStatus);
@@ -308,14 +308,14 @@ namespace QiDataModel.QITestCasesV_1_3
                     else
                     {
                         qItestresult_PING.UpdateTestDesc("Tester unable to send CE packets,Verify the setup and re run");
-                        qItestresult_PING.UpdateTestResult(TestResult.Aborted);
+                        qItestresult_PING.UpdateTestResult(TestResult.ABORTED);
                         qITest.AddTest(qItestresult_PING);
                     }
                 }
                 else
                 {
                     qItestresult_PING.UpdateTestDesc("BSUT could not enter into Power Transfer phase with WPID/hi,Verify the setup and re run");
-                    qItestresult_PING.UpdateTestResult(TestResult.Aborted);
+                    qItestresult_PING.UpdateTestResult(TestResult.ABORTED);
                     qITest.AddTest(qItestresult_PING);
                 }
             }
@@ -335,7 +335,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> StatusMsgElements = new List<StatusMessageElement>();
 
-            StatusMessageElement ePing = new StatusMessageElement(MsgType.MSG_CE, false, 1);
+            StatusMessageElement ePing = new StatusMessageElement(MsgType.ControlError, false, 1);
             ePing.strReceivedExpData = "Tester establishes Communication with BSUT.";
             ePing.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
 

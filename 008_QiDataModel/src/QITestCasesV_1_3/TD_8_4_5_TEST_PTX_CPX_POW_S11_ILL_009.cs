@@ -90,7 +90,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    this.testCase.TestResultObject.UpdateTestResult(TestResult.fail);
+                    this.testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     this.testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -106,22 +106,22 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult testresult2 = new QITestResult("TD_8_4_5 : Verify Identification packet", 2);
                 QITestResult testresult3 = new QITestResult("TD_8_4_5 : Verify T-terminate", 3);
 
-                QIPhaseControl CE_Phase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PT, 0, 20, (MsgType)MsgType.SIG_STRENGTH);
+                QIPhaseControl CE_Phase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 20, (MsgType)MsgType.SignalStrength);
 
                 if (CE_Phase != null)
                 {
-                    QIMsg CE_pkt = ObjComm.objhelper.GetExpectedPacketfromPhase(CE_Phase, (MsgType)MsgType.CE, 1);
+                    QIMsg CE_pkt = ObjComm.objhelper.GetExpectedPacketfromPhase(CE_Phase, (MsgType)MsgType.ControlError, 1);
 
                     if (CE_pkt != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(testresult1, CE_pkt.GlobalPktIndex, CE_pkt.dStartTime, CE_pkt.dStartTime);
-                        testresult1.UpdateTestResult(TestResult.pass);
+                        testresult1.UpdateTestResult(TestResult.PASS);
                         qITest.AddTest(testresult1);
 
 
                         //2) TD_8_4_5 : Verify Identification packet
 
-                        QIPhaseControl PT_Phase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.IDEN, CE_Phase.index, 1, (MsgType)MsgType.SIG_STRENGTH);
+                        QIPhaseControl PT_Phase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.IDEN, CE_Phase.index, 1, (MsgType)MsgType.SignalStrength);
 
                         if (PT_Phase != null)
                         {
@@ -134,12 +134,12 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // Exclusive window of 2 to 8 after the control error packet; with
                                 // CE at 50 the ID packet must start between 52 and 58.
                                 if (Illegal_pkt.dStartTime < CE_pkt.dStartTime + 8 && Illegal_pkt.dStartTime > CE_pkt.dStartTime + 2)
-                                    testresult2.UpdateTestResult(TestResult.pass);
+                                    testresult2.UpdateTestResult(TestResult.PASS);
 
                                 else
-                                    testresult2.UpdateTestResult(TestResult.fail);
+                                    testresult2.UpdateTestResult(TestResult.FAIL);
 
-                                testresult2.UpdateTestDesc("Tester sent Identification packet at " + ModuleHelper.FormatTime(Illegal_pkt.dStartTime, Units.ms) + " Limits[ " + ModuleHelper.FormatTime(CE_pkt.dStartTime + 2, Units.ms) + "~" + ModuleHelper.FormatTime(CE_pkt.dStartTime + 8, Units.ms) + " ]");
+                                testresult2.UpdateTestDesc("Tester sent Identification packet at " + ModuleHelper.FormatTime(Illegal_pkt.dStartTime, Units.MS) + " Limits[ " + ModuleHelper.FormatTime(CE_pkt.dStartTime + 2, Units.MS) + "~" + ModuleHelper.FormatTime(CE_pkt.dStartTime + 8, Units.MS) + " ]");
                                 var Illegalmsgs = new List<QIMsg>();
                                 // Counts ID packets after the control error packet up to the first
                                 // power-stop; the list is read from qIvalidationhelpers[0], not
@@ -177,7 +177,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 {
                                     // 3) TD_8_4_5 : Verify T-terminate
                                     ObjComm.objhelper.GetT_terminate(testresult3, termQIMsg, Illegal_pkt);
-                                    QIMsg CFG_msg = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.CFG, MsgCategory.IN, 0, termQIMsg.iMsgInd);
+                                    QIMsg CFG_msg = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.Configuration, MsgCategory.IN, 0, termQIMsg.iMsgInd);
 
                                     // A missing CFG packet makes diff1 null, and a null never
                                     // exceeds 60, so no failure is recorded for that case.
@@ -185,7 +185,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                     if (diff1 > 60)
                                     {
                                         testresult3.UpdateTestDesc("BSUT failed to detach within 1min after the start of CFG packet");
-                                        testresult3.UpdateTestResult(TestResult.fail);
+                                        testresult3.UpdateTestResult(TestResult.FAIL);
 
                                     }
                                     qITest.AddTest(testresult3);
@@ -193,7 +193,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 else
                                 {
                                     testresult3.UpdateTestDesc("BSUT didn't removed power signal");
-                                    testresult3.UpdateTestResult(TestResult.fail);
+                                    testresult3.UpdateTestResult(TestResult.FAIL);
                                     qITest.AddTest(testresult3);
                                 }
 
@@ -209,7 +209,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // timed from the last message of that phase; an empty phase throws
                                 // into the catch.
                                 var lastmsg = PT_Phase.qIMsgs.Last();
-                                QIPhaseControl POWER_Signal_off_phase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.POWER_SIGNAL_OFF, CE_Phase.index, 1, (MsgType)MsgType.SIG_STRENGTH);
+                                QIPhaseControl POWER_Signal_off_phase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.POWER_SIGNAL_OFF, CE_Phase.index, 1, (MsgType)MsgType.SignalStrength);
                                 if (POWER_Signal_off_phase != null)
                                 {
 
@@ -219,7 +219,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 else
                                 {
                                     testresult3.UpdateTestDesc("BSUT didn't removed power signal");
-                                    testresult3.UpdateTestResult(TestResult.fail);
+                                    testresult3.UpdateTestResult(TestResult.FAIL);
                                 }
                                 qITest.AddTest(testresult3);
 
@@ -229,7 +229,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         {
                             // 3) TD_8_4_5 : Verify T-terminate
                             var lastmsg = CE_Phase.qIMsgs.Last();
-                            QIPhaseControl POWER_Signal_off_phase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.POWER_SIGNAL_OFF, CE_Phase.index, 1, (MsgType)MsgType.SIG_STRENGTH);
+                            QIPhaseControl POWER_Signal_off_phase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.POWER_SIGNAL_OFF, CE_Phase.index, 1, (MsgType)MsgType.SignalStrength);
                             if (POWER_Signal_off_phase != null)
                             {
 
@@ -239,7 +239,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             else
                             {
                                 testresult3.UpdateTestDesc("BSUT didn't removed power signal");
-                                testresult3.UpdateTestResult(TestResult.fail);
+                                testresult3.UpdateTestResult(TestResult.FAIL);
                             }
                             qITest.AddTest(testresult3);
                         }
@@ -247,14 +247,14 @@ namespace QiDataModel.QITestCasesV_1_3
                     else
                     {
                         testresult1.UpdateTestDesc("Tester unable to send CE packets,Verify the setup and re run");
-                        testresult1.UpdateTestResult(TestResult.fail);
+                        testresult1.UpdateTestResult(TestResult.FAIL);
                         qITest.AddTest(testresult1);
                     }
                 }
                 else
                 {
                     testresult1.UpdateTestDesc("BSUT could not enter into power transfer Phase with ID packet,Verify the setup and re run");
-                    testresult1.UpdateTestResult(TestResult.fail);
+                    testresult1.UpdateTestResult(TestResult.FAIL);
                     qITest.AddTest(testresult1);
                 }
             }
@@ -271,7 +271,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> statusMessageElements = new List<StatusMessageElement>();
 
-            StatusMessageElement statusmsg = new StatusMessageElement(MsgType.CE, false, 1, MsgDecodedEnum.CE, null);
+            StatusMessageElement statusmsg = new StatusMessageElement(MsgType.ControlError, false, 1, MsgDecodedEnum.CE, null);
             statusmsg.strReceivedExpData = "Tester establishes Communication with BSUT.";
             statusmsg.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             statusMessageElements.Add(statusmsg);

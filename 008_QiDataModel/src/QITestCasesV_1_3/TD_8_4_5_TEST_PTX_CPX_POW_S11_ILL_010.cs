@@ -51,9 +51,9 @@ namespace QiDataModel.QITestCasesV_1_3
                 List<QiPacket> gridEntryPackets = new List<QiPacket>();
                 // The XID packet looped by the tester; enableRandomPayload asks for a varying
                 // payload on each repetition.
-                QiPacket preamble = new QiPacket(5.0, 0, (byte)MsgType.XID, 0, false);
+                QiPacket preamble = new QiPacket(5.0, 0, (byte)MsgType.ExtendedIdentificationPacket, 0, false);
                 preamble.payload = new List<byte>();
-                preamble.payload.AddRange(ObjComm.objhelper.UpdatePayload((byte)MsgType.XID));
+                preamble.payload.AddRange(ObjComm.objhelper.UpdatePayload((byte)MsgType.ExtendedIdentificationPacket));
                 preamble.PreambleCount = 0;
                 preamble.enableRandomPayload = true;
                 gridEntryPackets.Add(preamble);
@@ -97,7 +97,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    this.testCase.TestResultObject.UpdateTestResult(TestResult.fail);
+                    this.testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     this.testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -115,27 +115,27 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // Searches for a power transfer phase starting from phase 0 with a range of 20;
                 // without it the BSUT never reached power transfer.
-                QIPhaseControl CE_Phase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PT, 0, 20, (MsgType)MsgType.SIG_STRENGTH);
+                QIPhaseControl CE_Phase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 20, (MsgType)MsgType.SignalStrength);
 
                 if (CE_Phase != null)
                 {
-                    QIMsg CE_pkt = ObjComm.objhelper.GetExpectedPacketfromPhase(CE_Phase, (MsgType)MsgType.CE, 1);
+                    QIMsg CE_pkt = ObjComm.objhelper.GetExpectedPacketfromPhase(CE_Phase, (MsgType)MsgType.ControlError, 1);
 
                     if (CE_pkt != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(testresult1, CE_pkt.GlobalPktIndex, CE_pkt.dStartTime, CE_pkt.dStartTime);
-                        testresult1.UpdateTestResult(TestResult.pass);
+                        testresult1.UpdateTestResult(TestResult.PASS);
                         qITest.AddTest(testresult1);
 
 
                         //2) TD_8_4_5 : Verify Extended Identification packet
 
-                        QIPhaseControl PT_Phase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.IDEN, CE_Phase.index, 1, (MsgType)MsgType.SIG_STRENGTH);
+                        QIPhaseControl PT_Phase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.IDEN, CE_Phase.index, 1, (MsgType)MsgType.SignalStrength);
 
                         if (PT_Phase != null)
                         {
                           
-                            QIMsg Illegal_pkt = ObjComm.objhelper.GetExpectedPacketfromPhase(PT_Phase, (MsgType)MsgType.XID, 1);
+                            QIMsg Illegal_pkt = ObjComm.objhelper.GetExpectedPacketfromPhase(PT_Phase, (MsgType)MsgType.ExtendedIdentificationPacket, 1);
 
                             if (Illegal_pkt != null)
                             {
@@ -145,12 +145,12 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // starts strictly between 2 and 8 after the control error packet;
                                 // with CE at 100 the window is 102 to 108.
                                 if (Illegal_pkt.dStartTime < CE_pkt.dStartTime + 8 && Illegal_pkt.dStartTime > CE_pkt.dStartTime + 2)
-                                    testresult2.UpdateTestResult(TestResult.pass);
+                                    testresult2.UpdateTestResult(TestResult.PASS);
 
                                 else
-                                    testresult2.UpdateTestResult(TestResult.fail);
+                                    testresult2.UpdateTestResult(TestResult.FAIL);
 
-                                testresult2.UpdateTestDesc("Tester sent Extended Identification packet at " + ModuleHelper.FormatTime(Illegal_pkt.dStartTime, Units.ms)+ " Limits[ "+ ModuleHelper.FormatTime(CE_pkt.dStartTime + 2, Units.ms)+ "~"+ ModuleHelper.FormatTime(CE_pkt.dStartTime + 8, Units.ms) +" ]");
+                                testresult2.UpdateTestDesc("Tester sent Extended Identification packet at " + ModuleHelper.FormatTime(Illegal_pkt.dStartTime, Units.MS)+ " Limits[ "+ ModuleHelper.FormatTime(CE_pkt.dStartTime + 2, Units.MS)+ "~"+ ModuleHelper.FormatTime(CE_pkt.dStartTime + 8, Units.MS) +" ]");
                                 var Illegalmsgs = new List<QIMsg>();
                                // Collects every XID after the control error packet up to the first
                                // SIG_STRENGTH_STOP, so only packets sent while power was still on
@@ -194,7 +194,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 {
                                     // 3) TD_8_4_5 : Verify T-terminate
                                     ObjComm.objhelper.GetT_terminate(testresult3, termQIMsg, Illegal_pkt);
-                                    QIMsg CFG_msg= ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.CFG, MsgCategory.IN, 0, termQIMsg.iMsgInd);
+                                    QIMsg CFG_msg= ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.Configuration, MsgCategory.IN, 0, termQIMsg.iMsgInd);
                                   
                                     // If no CFG packet precedes the stop, CFG_msg is null, diff1
                                     // is null and the comparison below is false, so the test is
@@ -205,7 +205,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                     if (diff1 > 60)
                                     {
                                         testresult3.UpdateTestDesc("BSUT failed to detach within 1min after the start of CFG packet");
-                                        testresult3.UpdateTestResult(TestResult.fail);
+                                        testresult3.UpdateTestResult(TestResult.FAIL);
                                         
                                     }
                                     qITest.AddTest(testresult3);
@@ -213,7 +213,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 else
                                 {
                                     testresult3.UpdateTestDesc("BSUT didn't removed power signal");
-                                    testresult3.UpdateTestResult(TestResult.fail);
+                                    testresult3.UpdateTestResult(TestResult.FAIL);
                                     qITest.AddTest(testresult3);
                                 }
 
@@ -227,18 +227,18 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // timed from that phase's last message instead; Last() throws on
                                 // an empty phase, which ends up in the catch.
                                 var lastmsg = PT_Phase.qIMsgs.Last();
-                                QIPhaseControl POWER_Signal_off_phase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.POWER_SIGNAL_OFF, CE_Phase.index, 1, (MsgType)MsgType.SIG_STRENGTH);
+                                QIPhaseControl POWER_Signal_off_phase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.POWER_SIGNAL_OFF, CE_Phase.index, 1, (MsgType)MsgType.SignalStrength);
                                 if (POWER_Signal_off_phase != null)
                                 {
                                    
 
                                     QIMsg term_pkt = ObjComm.objhelper.GetExpectedPacketfromPhase(POWER_Signal_off_phase, MsgType.SIG_STRENGTH_STOP, 1);
-                                    ObjComm.objhelper.ValidateIllegalPacketsTermination_PT(testresult3, lastmsg, term_pkt, EnumHelper.GetMsgLengthfromEnum(MsgType.XID));
+                                    ObjComm.objhelper.ValidateIllegalPacketsTermination_PT(testresult3, lastmsg, term_pkt, EnumHelper.GetMsgLengthfromEnum(MsgType.ExtendedIdentificationPacket));
                                 }
                                 else
                                 {
                                     testresult3.UpdateTestDesc("BSUT didn't removed power signal");
-                                    testresult3.UpdateTestResult(TestResult.fail);
+                                    testresult3.UpdateTestResult(TestResult.FAIL);
                                 }
                                 qITest.AddTest(testresult3);
 
@@ -248,17 +248,17 @@ namespace QiDataModel.QITestCasesV_1_3
                         {
                             // 3) TD_8_4_5 : Verify T-terminate
                             var lastmsg = CE_Phase.qIMsgs.Last();
-                            QIPhaseControl POWER_Signal_off_phase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.POWER_SIGNAL_OFF, CE_Phase.index, 1, (MsgType)MsgType.SIG_STRENGTH);
+                            QIPhaseControl POWER_Signal_off_phase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.POWER_SIGNAL_OFF, CE_Phase.index, 1, (MsgType)MsgType.SignalStrength);
                             if (POWER_Signal_off_phase != null)
                             {
                                 
                                 QIMsg term_pkt = ObjComm.objhelper.GetExpectedPacketfromPhase(POWER_Signal_off_phase, MsgType.SIG_STRENGTH_STOP, 1);
-                                ObjComm.objhelper.ValidateIllegalPacketsTermination_PT(testresult3, lastmsg, term_pkt, EnumHelper.GetMsgLengthfromEnum(MsgType.XID));
+                                ObjComm.objhelper.ValidateIllegalPacketsTermination_PT(testresult3, lastmsg, term_pkt, EnumHelper.GetMsgLengthfromEnum(MsgType.ExtendedIdentificationPacket));
                             }
                             else
                             {
                                 testresult3.UpdateTestDesc("BSUT didn't removed power signal");
-                                testresult3.UpdateTestResult(TestResult.fail);
+                                testresult3.UpdateTestResult(TestResult.FAIL);
                             }
                             qITest.AddTest(testresult3);
                         }
@@ -266,14 +266,14 @@ namespace QiDataModel.QITestCasesV_1_3
                     else
                     {
                         testresult1.UpdateTestDesc("Tester unable to send CE packets,Verify the setup and re run");
-                        testresult1.UpdateTestResult(TestResult.fail);
+                        testresult1.UpdateTestResult(TestResult.FAIL);
                         qITest.AddTest(testresult1);
                     }
                 }
                 else
                 {
                     testresult1.UpdateTestDesc("BSUT could not able to enter into power transfer with Extended Identification packet,Verify the setup and re run");
-                    testresult1.UpdateTestResult(TestResult.fail);
+                    testresult1.UpdateTestResult(TestResult.FAIL);
                     qITest.AddTest(testresult1);
                 }
             }
@@ -290,13 +290,13 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> statusMessageElements = new List<StatusMessageElement>();
 
-            StatusMessageElement statusmsg = new StatusMessageElement(MsgType.CE, false, 1, MsgDecodedEnum.CE, null);
+            StatusMessageElement statusmsg = new StatusMessageElement(MsgType.ControlError, false, 1, MsgDecodedEnum.CE, null);
             statusmsg.strReceivedExpData = "Tester establishes Communication with BSUT.";
             statusmsg.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             statusMessageElements.Add(statusmsg);
 
 
-            StatusMessageElement xidmsg = new StatusMessageElement(MsgType.XID, false, 2, MsgDecodedEnum.CE, null);
+            StatusMessageElement xidmsg = new StatusMessageElement(MsgType.ExtendedIdentificationPacket, false, 2, MsgDecodedEnum.CE, null);
             xidmsg.strReceivedExpData = "Tester sent XID data packet.";
             xidmsg.strNotreceivedExpData = "Tester yet to send XID data packet, please adjust the coil!";
             statusMessageElements.Add(xidmsg);

@@ -107,9 +107,9 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // A result that is already Pass is not overwritten when nothing was captured.
                     // Any other result becomes Fail with a setup hint.
-                    if (testCase.TestResultObject.TestResult != TestResult.Pass)
+                    if (testCase.TestResultObject.TestResult != TestResult.PASS)
                     {
-                        testCase.TestResultObject.UpdateTestResult(TestResult.Fail);
+                        testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                         testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                     }
                 }
@@ -128,17 +128,17 @@ namespace QiDataModel.QITestCasesV_1_3
                 QIPhaseControl phase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Check_RX_Status, 0);
                 if (phase!=null)
                 {
-                    QIMsg Ctrl_Err = ObjComm.objhelper.GetExpectedPacketfromPhase(phase, MsgType.CE);
+                    QIMsg Ctrl_Err = ObjComm.objhelper.GetExpectedPacketfromPhase(phase, MsgType.ControlError);
                     if(Ctrl_Err!=null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(qITest_Ctrl, Ctrl_Err.GlobalPktIndex, Ctrl_Err.dStartTime, Ctrl_Err.dStartTime);
-                        qITest_Ctrl.UpdateTestResult(TestResult.Pass);
+                        qITest_Ctrl.UpdateTestResult(TestResult.PASS);
                         qITest.AddTest(qITest_Ctrl);
                         QIPhaseControl phase_RN = null;
                         // For a Tx DUT profile, the NEGO packets are looked up in the same
                         // Check_RX_Status phase. Otherwise they are looked up in the next
                         // Identification phase after it.
-                        if (QIHelper._dutProfile == DutProfile.Tx)
+                        if (QIHelper._dutProfile == DutProfile.TX)
                             phase_RN = phase;
                         else
                             phase_RN = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Identification, phase.index, 1);
@@ -152,9 +152,9 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // example, a CE at 4.0 s gives an open window from 6.0 to 8.0 s...
                                 // more precisely 6.0 to 12.0 s.
                                 if (Illegal_pkt.dStartTime < Ctrl_Err.dStartTime + 8 && Illegal_pkt.dStartTime > Ctrl_Err.dStartTime + 2.0)
-                                    qITest_RN.UpdateTestResult(TestResult.Pass);
+                                    qITest_RN.UpdateTestResult(TestResult.PASS);
                                 else
-                                    qITest_RN.UpdateTestResult(TestResult.Fail);
+                                    qITest_RN.UpdateTestResult(TestResult.FAIL);
                                 qITest_RN.UpdateTestDesc("Tester sent NEGO packet at " + ModuleHelper.FormatTime(Illegal_pkt.dStartTime, Units.SecMilli) + " Limits[ " + ModuleHelper.FormatTime(Ctrl_Err.dStartTime + 2.0, Units.SecMilli) + "~" + ModuleHelper.FormatTime((Ctrl_Err.dStartTime + 8), Units.SecMilli) + " ]");
                                 List<QIMsg> lstallcmd = new List<QIMsg>();
                                 // Collects every NEGO that comes after the CE, across all captured
@@ -189,7 +189,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 if (termination_pkt != null)
                                 {
                                     ObjComm.objhelper.GetT_terminate(qITest_T_Terminate, termination_pkt, Illegal_pkt);
-                                    QIMsg prevpkt = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.CFG, MsgCategory.DATA, 0, termination_pkt.iMsgInd);
+                                    QIMsg prevpkt = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.Configuration, MsgCategory.DATA, 0, termination_pkt.iMsgInd);
                                     double Rp_down_current = termination_pkt.dStartTime;
                                     double? elapse = prevpkt?.dStartTime;
                                     // Null when there is no earlier CFG data packet, which
@@ -202,7 +202,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                     if (Rp_elapsetime.GetValueOrDefault() > Rpjumptime && Rp_elapsetime.HasValue)
                                     {
                                         qITest_T_Terminate.UpdateTestDesc("BSUT failed to detach within 1min after the start of CFG packet");
-                                        qITest_T_Terminate.UpdateTestResult(TestResult.Fail);
+                                        qITest_T_Terminate.UpdateTestResult(TestResult.FAIL);
                                     }
 
                                     qITest.AddTest(qITest_T_Terminate);
@@ -210,7 +210,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 else
                                 {
                                     qITest_T_Terminate.UpdateTestDesc("BSUT didn't removed power signal");
-                                    qITest_T_Terminate.UpdateTestResult(TestResult.Fail);
+                                    qITest_T_Terminate.UpdateTestResult(TestResult.FAIL);
 
                                     qITest.AddTest(qITest_T_Terminate);
                                 }
@@ -230,7 +230,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 else
                                 {
                                     qITest_T_Terminate.UpdateTestDesc("BSUT didn't removed power signal");
-                                    qITest_T_Terminate.UpdateTestResult(TestResult.Fail);
+                                    qITest_T_Terminate.UpdateTestResult(TestResult.FAIL);
                                 }
                                 qITest.AddTest(qITest_T_Terminate);
 
@@ -253,7 +253,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             else
                             {
                                 qITest_T_Terminate.UpdateTestDesc("BSUT didn't removed power signal");
-                                qITest_T_Terminate.UpdateTestResult(TestResult.Fail);
+                                qITest_T_Terminate.UpdateTestResult(TestResult.FAIL);
                             }
                             qITest.AddTest(qITest_T_Terminate);
                         }
@@ -262,7 +262,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     else
                     {
                         qITest_Ctrl.UpdateTestDesc("Tester unable to send CE packets,Verify the setup and re run");
-                        qITest_Ctrl.UpdateTestResult(TestResult.Fail);
+                        qITest_Ctrl.UpdateTestResult(TestResult.FAIL);
                         qITest.AddTest(qITest_Ctrl);
                     }
 
@@ -272,13 +272,13 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
                     qITest_Ctrl.UpdateTestDesc("BSUT could not enter into Power Transfer phase with NEGO packet,Verify the setup and re run");
-                    qITest_Ctrl.UpdateTestResult(TestResult.Fail);
+                    qITest_Ctrl.UpdateTestResult(TestResult.FAIL);
                     qITest.AddTest(qITest_Ctrl);
                 }
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Info, testCase.TestId + "--> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFO, testCase.TestId + "--> ValidateTest()" + ex);
             }
             return result;
         }
@@ -290,7 +290,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> statusMessageElements = new List<StatusMessageElement>();
 
-            StatusMessageElement ele0 = new StatusMessageElement(MsgType.CE, false, 1);
+            StatusMessageElement ele0 = new StatusMessageElement(MsgType.ControlError, false, 1);
             ele0.strReceivedExpData = "Tester establishes Communication with BSUT.";
             ele0.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             statusMessageElements.Add(ele0);

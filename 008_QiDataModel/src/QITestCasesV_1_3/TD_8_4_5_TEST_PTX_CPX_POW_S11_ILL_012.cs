@@ -50,7 +50,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 ObjComm.objTester.ClearPrevTestCase();
                 // The loop is armed while the BSUT is unpowered, before StartTestCase_V_1_3, so
                 // the packet runs from the start of power transfer.
-                ObjComm.objTester.LoopPacketwithTimer(false,ModeFieldValues.NULL, IllegalPackets);
+                ObjComm.objTester.LoopPacketwithTimer(false,ModeFieldValues.NONE, IllegalPackets);
 
                 ObjComm.StartTestCase_V_1_3();  // Command BSUT to power on
                 ObjComm.Pol_UserInteractions(TestAction.COIL_ADJUST);
@@ -108,11 +108,11 @@ namespace QiDataModel.QITestCasesV_1_3
                 if (expPowerTransferPhase != null)
                 {
                     //checking long ten 
-                    QIMsg expControlError = ObjComm.objhelper.GetExpectedPacketfromPhase(expPowerTransferPhase, MsgType.CE, 1);
+                    QIMsg expControlError = ObjComm.objhelper.GetExpectedPacketfromPhase(expPowerTransferPhase, MsgType.ControlError, 1);
                     if (expControlError != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(CE_ten_testresult, expControlError.GlobalPktIndex, expControlError.dStartTime, expControlError.dStartTime);
-                        CE_ten_testresult.UpdateTestResult(TestResult.TEST_PASS);
+                        CE_ten_testresult.UpdateTestResult(TestResult.PASS);
                         qITest.AddTest(CE_ten_testresult);
 
                         //checking consecutive illegal packets
@@ -124,9 +124,9 @@ namespace QiDataModel.QITestCasesV_1_3
                             // For example, CE at 4.0 gives a window of (6.0, 12.0).
                             if ((Illegal_pkt.dStartTime < (expControlError.dStartTime + 8))
                                 && (Illegal_pkt.dStartTime > (expControlError.dStartTime + 2)))
-                                DSR_testresult.UpdateTestResult(TestResult.TEST_PASS);
+                                DSR_testresult.UpdateTestResult(TestResult.PASS);
                             else DSR_testresult.UpdateTestResult(TestResult.TEST_SYS_FAILURE);
-                            DSR_testresult.UpdateTestDesc(Convert.ToString("Tester sent DSR packet at " + ModuleHelper.FormatTime(Illegal_pkt.dStartTime, Units.TIME) + " Limits[ " + ModuleHelper.FormatTime((expControlError.dStartTime + 2), Units.TIME) + "~" + ModuleHelper.FormatTime((expControlError.dStartTime + 8), Units.TIME)) + " ]");
+                            DSR_testresult.UpdateTestDesc(Convert.ToString("Tester sent DSR packet at " + ModuleHelper.FormatTime(Illegal_pkt.dStartTime, Units._time) + " Limits[ " + ModuleHelper.FormatTime((expControlError.dStartTime + 2), Units._time) + "~" + ModuleHelper.FormatTime((expControlError.dStartTime + 8), Units._time)) + " ]");
                             List<QIMsg> LogmsgList = expPowerTransferPhase.qIMsgs.FindAll(x => x.msgType == MsgType.ILLEGAL_PACKET_12);
                             // Termination is measured from the last ILLEGAL_PACKET_12 in the
                             // phase. The list is never empty at this point.
@@ -215,7 +215,7 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> PT_msgs = new List<StatusMessageElement>();
-            StatusMessageElement element = new StatusMessageElement(MsgType.CE, false);
+            StatusMessageElement element = new StatusMessageElement(MsgType.ControlError, false);
             element.strReceivedExpData = Convert.ToString("Tester establishes Communication with BSUT.");
             element.strNotreceivedExpData = Convert.ToString("Tester yet to establish Communication with BSUT, please adjust the coil!");				//Expected packet not recieved
             PT_msgs.Add(element);

@@ -97,12 +97,12 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // A search from index 0 with limit 20 for the power transfer phase; if none is
                 // found, only the control-error step is recorded, as FAIL.
-                QIPhaseControl powerTransfer = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.POWERTRANSFER, index, 20, MsgType.STATUSPACKET);
+                QIPhaseControl powerTransfer = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, index, 20, MsgType.STATUSPACKET);
 
                 if (powerTransfer != null)
                 {
 
-                    QIMsg StatusPacket = ObjComm.objhelper.GetExpectedPacketfromPhase(powerTransfer, MsgType.CONTROLERROR, 1);
+                    QIMsg StatusPacket = ObjComm.objhelper.GetExpectedPacketfromPhase(powerTransfer, MsgType.ControlError, 1);
                     if (StatusPacket != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(_ce, StatusPacket.GlobalPktIndex, StatusPacket.dStartTime, StatusPacket.dStartTime);
@@ -145,7 +145,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // T_term_pkt is dereferenced without a null check, so an end phase
                                 // with no terminate packet raises an exception that the catch
                                 // logs.
-                                QIMsg powerSignalPresent = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.CFGPACKET, MsgCategory.TX, 0, T_term_pkt.iMsgInd);
+                                QIMsg powerSignalPresent = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.Configuration, MsgCategory.TX, 0, T_term_pkt.iMsgInd);
                                 // A missing earlier configuration packet makes the delta null, and
                                 // the comparison below is then false, so no failure is recorded.
                                 double? timedelta = T_term_pkt.dStartTime - powerSignalPresent?.dStartTime;
@@ -217,7 +217,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> MsgElements = new List<StatusMessageElement>()
             {
-               new StatusMessageElement(MsgType.CONTROLERROR,false,1)
+               new StatusMessageElement(MsgType.ControlError,false,1)
                 {
                     strReceivedExpData = "Tester establishes Communication with BSUT.",
                     strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!"

@@ -106,7 +106,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Failed);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -127,14 +127,14 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult test2 = new QITestResult("TD_8_4_5 : Verify ADT/1o packet", 2);
                 QITestResult test3 = new QITestResult("TD_8_4_5 : Verify T-terminate", 3);
                 // Looks for the power transfer phase within the first 20 phases of the capture.
-                QIPhaseControl Qiphasecontrol = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer, 0, 20);
+                QIPhaseControl Qiphasecontrol = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 20);
                 if (Qiphasecontrol != null)
                 {
-                    QIMsg qIMsgPTErr = ObjComm.objhelper.GetExpectedPacketfromPhase(Qiphasecontrol, MsgType.Control_Err);
+                    QIMsg qIMsgPTErr = ObjComm.objhelper.GetExpectedPacketfromPhase(Qiphasecontrol, MsgType.ControlError);
                     if (qIMsgPTErr != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(test1, qIMsgPTErr.GlobalPktIndex, qIMsgPTErr.dStartTime, qIMsgPTErr.dStartTime);
-                        test1.UpdateTestResult(TestResult.Passed);
+                        test1.UpdateTestResult(TestResult.PASS);
                         qITest.AddTest(test1);
                         //part checking for illegal pkt 014
                         QIMsg Illegal_pkt = ObjComm.objhelper.GetExpectedPacketfromPhase(Qiphasecontrol, MsgType.Control_Power_transfer_Len2);
@@ -145,11 +145,11 @@ namespace QiDataModel.QITestCasesV_1_3
                             // fails.
                             if ((Illegal_pkt.dStartTime < (qIMsgPTErr.dStartTime + DELTA_TP)) && (Illegal_pkt.dStartTime > (qIMsgPTErr.dStartTime + DELTA_MIN_TP)))
                             {
-                                test2.UpdateTestResult(TestResult.Passed);
+                                test2.UpdateTestResult(TestResult.PASS);
                             }
                             else
                             {
-                                test2.UpdateTestResult(TestResult.Failed);
+                                test2.UpdateTestResult(TestResult.FAIL);
                             }
                             test2.UpdateTestDesc("Tester sent ADT/1o packet at " + ModuleHelper.FormatTime(Illegal_pkt.dStartTime) + " Limits[ " + ModuleHelper.FormatTime((qIMsgPTErr.dStartTime + DELTA_MIN_TP)) + "~" + ModuleHelper.FormatTime((qIMsgPTErr.dStartTime + DELTA_TP)) + " ]");
                             // From here on Illegal_pkt is the last ADT_11 packet in the phase,
@@ -174,20 +174,20 @@ namespace QiDataModel.QITestCasesV_1_3
                             if (qIMsg_FE != null)
                             {
                                 ObjComm.objhelper.GetT_terminate(test3, qIMsg_FE, Illegal_pkt);
-                                QIMsg qIMsgCFG = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.CFG, MsgCategory.Download, 0, qIMsg_FE.iMsgInd);
+                                QIMsg qIMsgCFG = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.Configuration, MsgCategory.Download, 0, qIMsg_FE.iMsgInd);
                                 //check for 1 min timing 
                                 double? dT = qIMsg_FE.dStartTime - (qIMsgCFG?.dStartTime);
                                 if (dT > DELTA_DETACH_LIMIT)
                                 {
                                     test3.UpdateTestDesc("BSUT failed to detach within 1min after the start of CFG packet");
-                                    test3.UpdateTestResult(TestResult.Failed);
+                                    test3.UpdateTestResult(TestResult.FAIL);
                                 }
                                 qITest.AddTest(test3);
                             }
                             else
                             {
                                 test3.UpdateTestDesc("BSUT didn't removed power signal");
-                                test3.UpdateTestResult(TestResult.Failed);
+                                test3.UpdateTestResult(TestResult.FAIL);
                                 qITest.AddTest(test3);
                             }
                         }
@@ -207,7 +207,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             else
                             {
                                 test3.UpdateTestDesc("BSUT didn't removed power signal");
-                                test3.UpdateTestResult(TestResult.Failed);
+                                test3.UpdateTestResult(TestResult.FAIL);
                             }
                             qITest.AddTest(test3);
                         }
@@ -215,21 +215,21 @@ namespace QiDataModel.QITestCasesV_1_3
                     else
                     {
                         test2.UpdateTestDesc("BSUT could not enter into Negotiation after Power Transfer phase,Verify the setup and re run");
-                        test2.UpdateTestResult(TestResult.Failed);
+                        test2.UpdateTestResult(TestResult.FAIL);
                         qITest.AddTest(test2);
                     }
                 }
                 else
                 {
                     test1.UpdateTestDesc("Tester unable to send CE packets,Verify the setup and re run");
-                    test1.UpdateTestResult(TestResult.Failed);
+                    test1.UpdateTestResult(TestResult.FAIL);
                     qITest.AddTest(test1);
                 }
             }
             catch (Exception ex)
             {
                 Host host1 = FWAppObj.FWHost;
-                DebugModeType dMode = DebugModeType.Error;
+                DebugModeType dMode = DebugModeType.ERROR;
                 string strTestCaseID = testCase.TestId;
                 string strPreviousTestCaseId = "--> ValidateTest()";
                 string eStr = ex?.ToString();

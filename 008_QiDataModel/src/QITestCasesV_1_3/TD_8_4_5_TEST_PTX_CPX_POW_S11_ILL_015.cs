@@ -58,7 +58,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 ObjComm.objTester.ClearPrevTestCase();
                 // The loop is armed before StartTestCase_V_1_3 powers the BSUT, so the packet is
                 // already queued once power transfer begins.
-                ObjComm.objTester.LoopPacketwithTimer(false,ModeFieldValues.NULL, IllegalPackets);
+                ObjComm.objTester.LoopPacketwithTimer(false,ModeFieldValues.NONE, IllegalPackets);
 
                 ObjComm.StartTestCase_V_1_3();  // Command BSUT to power on
                 ObjComm.Pol_UserInteractions(TestAction.COIL_ADJUST);
@@ -123,13 +123,13 @@ namespace QiDataModel.QITestCasesV_1_3
                 if (expPowerTransferPhase != null)
                 {
                     // checking long ten 
-                    QIMsg expControlError = ObjComm.objhelper.GetExpectedPacketfromPhase(expPowerTransferPhase, MsgType.CE, 1);
+                    QIMsg expControlError = ObjComm.objhelper.GetExpectedPacketfromPhase(expPowerTransferPhase, MsgType.ControlError, 1);
                     if (expControlError != null)
                     {
                         // Start and end time are both the CE start, so the subtest is marked at a
                         // single instant.
                         ModuleHelper.Map_TestResult_Index_Timing(CE_ten_testresult, expControlError.GlobalPktIndex, expControlError.dStartTime, expControlError.dStartTime);
-                        CE_ten_testresult.UpdateTestResult(TestResult.TEST_PASS);
+                        CE_ten_testresult.UpdateTestResult(TestResult.PASS);
                         qITest.AddTest(CE_ten_testresult);
 
                         //checking consecutive illegal packets
@@ -142,9 +142,9 @@ namespace QiDataModel.QITestCasesV_1_3
                             // between 12.0 and 18.0.
                             if ((Illegal_pkt.dStartTime < (expControlError.dStartTime + 8))
                                 && (Illegal_pkt.dStartTime > (expControlError.dStartTime + 2)))
-                                ILL_testresult.UpdateTestResult(TestResult.TEST_PASS);
+                                ILL_testresult.UpdateTestResult(TestResult.PASS);
                             else ILL_testresult.UpdateTestResult(TestResult.TEST_SYS_FAILURE);
-                            ILL_testresult.UpdateTestDesc(Convert.ToString("Tester sent ADC packet at " + ModuleHelper.FormatTime(Illegal_pkt.dStartTime, Units.TIME) + " Limits[ " + ModuleHelper.FormatTime((expControlError.dStartTime + 2), Units.TIME) + "~" + ModuleHelper.FormatTime((expControlError.dStartTime + 8), Units.TIME)) + " ]");
+                            ILL_testresult.UpdateTestDesc(Convert.ToString("Tester sent ADC packet at " + ModuleHelper.FormatTime(Illegal_pkt.dStartTime, Units._time) + " Limits[ " + ModuleHelper.FormatTime((expControlError.dStartTime + 2), Units._time) + "~" + ModuleHelper.FormatTime((expControlError.dStartTime + 8), Units._time)) + " ]");
                             List<QIMsg> LogmsgList = expPowerTransferPhase.qIMsgs.FindAll(x => x.msgType == MsgType.ILLEGAL_PACKET_15);
                             // From here on, Illegal_pkt is the last illegal packet in the phase,
                             // so termination is measured from the final one sent. The list holds
@@ -236,7 +236,7 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> PT_msgs = new List<StatusMessageElement>();
-            StatusMessageElement element = new StatusMessageElement(MsgType.CE, false);
+            StatusMessageElement element = new StatusMessageElement(MsgType.ControlError, false);
             element.strReceivedExpData = Convert.ToString("Tester establishes Communication with BSUT.");
             element.strNotreceivedExpData = Convert.ToString("Tester yet to establish Communication with BSUT, please adjust the coil!");				//Expected packet not recieved
             PT_msgs.Add(element);

@@ -116,7 +116,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Warning);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.WARNING);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
 
@@ -142,11 +142,11 @@ namespace QiDataModel.QITestCasesV_1_3
                 if (id != null)
                 {
 
-                    QIMsg id_resType = ObjComm.objhelper.GetExpectedPacketfromPhase(id, MsgType.CE, 1);
+                    QIMsg id_resType = ObjComm.objhelper.GetExpectedPacketfromPhase(id, MsgType.ControlError, 1);
                     if (id_resType != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(des, id_resType.GlobalPktIndex, id_resType.dStartTime, id_resType.dStartTime);
-                        des.UpdateTestResult(TestResult.Passed);
+                        des.UpdateTestResult(TestResult.PASS);
 
                         qITest.AddTest(des);
 
@@ -158,10 +158,10 @@ namespace QiDataModel.QITestCasesV_1_3
                             // Exclusive window of 2 to 8 after the first CE; with a CE at 10 s the
                             // packet must start strictly between 12 s and 18 s.
                             if (adt_resType.dStartTime < id_resType.dStartTime + 8 && adt_resType.dStartTime>(id_resType.dStartTime + 2))
-                                des_response.UpdateTestResult(TestResult.Passed);
+                                des_response.UpdateTestResult(TestResult.PASS);
                             else
-                                des_response.UpdateTestResult(TestResult.Warning);
-                            des_response.UpdateTestDesc("Tester sent ADT/2e packet at "+ModuleHelper.FormatTime((adt_resType.dStartTime), Units.Seconds)+" Limits[ " + ModuleHelper.FormatTime((id_resType.dStartTime + 2), Units.Seconds) + '~' + ModuleHelper.FormatTime((id_resType.dStartTime + 8), Units.Seconds)+" ]");
+                                des_response.UpdateTestResult(TestResult.WARNING);
+                            des_response.UpdateTestDesc("Tester sent ADT/2e packet at "+ModuleHelper.FormatTime((adt_resType.dStartTime), Units.SECONDS)+" Limits[ " + ModuleHelper.FormatTime((id_resType.dStartTime + 2), Units.SECONDS) + '~' + ModuleHelper.FormatTime((id_resType.dStartTime + 8), Units.SECONDS)+" ]");
 
                             // adt_resType is reset to the last ADT/2e, so power removal is timed
                             // from the final illegal packet.
@@ -188,7 +188,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             {
                                 ObjComm.objhelper.GetT_terminate(term, re_detected,adt_resType);
                                 // Verify Disconnect time
-                                QIMsg prevrec = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.RPP, MsgCategory.DL, 0, re_detected.iMsgInd);
+                                QIMsg prevrec = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.ReceivedPower, MsgCategory.DL, 0, re_detected.iMsgInd);
                                 double re_start = re_detected.dStartTime;
                                 double? rec;
                                 // A missing preceding downlink RPP makes rec null, and a null
@@ -197,14 +197,14 @@ namespace QiDataModel.QITestCasesV_1_3
                                 if (rec > 60)
                                 {
                                      term.UpdateTestDesc("BSUT failed to detach within 1min after the start of CFG packet");
-                                    term.UpdateTestResult(TestResult.Warning);
+                                    term.UpdateTestResult(TestResult.WARNING);
                                 }
                                 qITest.AddTest(term);
                             }
                             else
                             {
                                 term.UpdateTestDesc("BSUT didn't removed power signal");
-                                term.UpdateTestResult(TestResult.Warning);
+                                term.UpdateTestResult(TestResult.WARNING);
                                 qITest.AddTest(term);
                             }
                         }
@@ -225,7 +225,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             else
                             {
                                 term.UpdateTestDesc("BSUT didn't removed power signal");
-                                term.UpdateTestResult(TestResult.Warning);
+                                term.UpdateTestResult(TestResult.WARNING);
                             }
                             qITest.AddTest(term);
                         }
@@ -233,14 +233,14 @@ namespace QiDataModel.QITestCasesV_1_3
                     else
                     {
                         des.UpdateTestDesc("Tester unable to send CE packets,Verify the setup and re run");
-                        des.UpdateTestResult(TestResult.Warning);
+                        des.UpdateTestResult(TestResult.WARNING);
                         qITest.AddTest(des);
                     }
                 }
                 else
                 {
                     des.UpdateTestDesc("BSUT could not enter into Power Transfer phase with ADT/2e,Verify the setup and re run");
-                    des.UpdateTestResult(TestResult.Warning);
+                    des.UpdateTestResult(TestResult.WARNING);
                     qITest.AddTest(des);
                 }
             }
@@ -258,7 +258,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> ely = new List<StatusMessageElement>
             {
-                new StatusMessageElement(MsgType.CE, false, 1,MsgDecodedEnum.BSUTPOW)
+                new StatusMessageElement(MsgType.ControlError, false, 1,MsgDecodedEnum.BSUTPOW)
             { strReceivedExpData = "Tester establishes Communication with BSUT.",
               strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!"
               },

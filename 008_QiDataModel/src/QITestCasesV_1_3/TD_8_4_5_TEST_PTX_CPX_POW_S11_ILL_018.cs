@@ -114,7 +114,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Fail);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -137,13 +137,13 @@ namespace QiDataModel.QITestCasesV_1_3
                 QIPhaseControl phase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Check_RX_Status, 0);
                 if (phase!=null)
                 {
-                    QIMsg Ctrl_Err = ObjComm.objhelper.GetExpectedPacketfromPhase(phase, MsgType.CE);
+                    QIMsg Ctrl_Err = ObjComm.objhelper.GetExpectedPacketfromPhase(phase, MsgType.ControlError);
                     if(Ctrl_Err!=null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(qITest_Ctrl, Ctrl_Err.GlobalPktIndex, Ctrl_Err.dStartTime, Ctrl_Err.dStartTime);
-                        qITest_Ctrl.UpdateTestResult(TestResult.Pass);
+                        qITest_Ctrl.UpdateTestResult(TestResult.PASS);
                         qITest.AddTest(qITest_Ctrl);
-                        QIMsg Illegal_pkt = ObjComm.objhelper.GetExpectedPacketfromPhase(phase,MsgType.RP);
+                        QIMsg Illegal_pkt = ObjComm.objhelper.GetExpectedPacketfromPhase(phase,MsgType.ReceivedPower);
                         if (Illegal_pkt != null)
                         {
                             ModuleHelper.Map_TestResult_Index_Timing(qITest_RP, Illegal_pkt.GlobalPktIndex, Illegal_pkt.dStartTime, Illegal_pkt.dStartTime);
@@ -151,14 +151,14 @@ namespace QiDataModel.QITestCasesV_1_3
                             // Control Error packet. For example, a CE at 10.0 s gives a window of
                             // 12.0 to 18.0 s, with both ends excluded.
                             if (Illegal_pkt.dStartTime < Ctrl_Err.dStartTime + 8 && Illegal_pkt.dStartTime > Ctrl_Err.dStartTime + 2.0)
-                                qITest_RP.UpdateTestResult(TestResult.Pass);
+                                qITest_RP.UpdateTestResult(TestResult.PASS);
                             else
-                                qITest_RP.UpdateTestResult(TestResult.Fail);
+                                qITest_RP.UpdateTestResult(TestResult.FAIL);
                             qITest_RP.UpdateTestDesc("Tester sent RP packet at " + ModuleHelper.FormatTime(Illegal_pkt.dStartTime,Units.SecMilli) + " Limits[ " + ModuleHelper.FormatTime( Ctrl_Err.dStartTime + 2.0, AppFrameWork.Units.SecMilli) + "~" + ModuleHelper.FormatTime((Ctrl_Err.dStartTime + 8),Units.SecMilli) + " ]");
                             // The timing check above used the first RP. From here on, the last RP
                             // in the phase is the reference, so T-terminate is measured from the
                             // final illegal packet.
-                            List<QIMsg> lstallcmd = phase.qIMsgs.FindAll(x => x.msgType == MsgType.RP);
+                            List<QIMsg> lstallcmd = phase.qIMsgs.FindAll(x => x.msgType == MsgType.ReceivedPower);
                             if (lstallcmd.Count > 0)
                                 Illegal_pkt = lstallcmd.Last();
                             else
@@ -175,7 +175,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             if (termination_pkt != null)
                             {
                                 ObjComm.objhelper.GetT_terminate(qITest_T_Terminate, termination_pkt, Illegal_pkt);
-                                QIMsg prevpkt = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.CFG, MsgCategory.DATA, 0, termination_pkt.iMsgInd);
+                                QIMsg prevpkt = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.Configuration, MsgCategory.DATA, 0, termination_pkt.iMsgInd);
                                 double Rp_down_current = termination_pkt.dStartTime;
                                 double? elapse = prevpkt?.dStartTime;
                                 // Stays null when no earlier CFG data packet exists before the
@@ -189,7 +189,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 if (Rp_elapsetime.GetValueOrDefault() > Rpjumptime && Rp_elapsetime.HasValue)
                                 {
                                     qITest_T_Terminate.UpdateTestDesc("BSUT failed to detach within 1min after the start of CFG packet");
-                                    qITest_T_Terminate.UpdateTestResult(TestResult.Fail);
+                                    qITest_T_Terminate.UpdateTestResult(TestResult.FAIL);
                                 }
 
                                 qITest.AddTest(qITest_T_Terminate);
@@ -197,7 +197,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             else
                             {
                                 qITest_T_Terminate.UpdateTestDesc("BSUT didn't removed power signal");
-                                qITest_T_Terminate.UpdateTestResult(TestResult.Fail);
+                                qITest_T_Terminate.UpdateTestResult(TestResult.FAIL);
 
                                 qITest.AddTest(qITest_T_Terminate);
                             }
@@ -212,12 +212,12 @@ namespace QiDataModel.QITestCasesV_1_3
                             if (expphase != null)
                             {
                                 QIMsg termination_pkt = ObjComm.objhelper.GetExpectedPacketfromPhase(expphase,MsgType.RPT,1);
-                                ObjComm.objhelper.ValidateIllegalPacketsTermination_PT(qITest_T_Terminate, Illegal_pkt, termination_pkt, EnumHelper.GetMsgLengthfromEnum(MsgType.RP));
+                                ObjComm.objhelper.ValidateIllegalPacketsTermination_PT(qITest_T_Terminate, Illegal_pkt, termination_pkt, EnumHelper.GetMsgLengthfromEnum(MsgType.ReceivedPower));
                             }
                             else
                             {
                                 qITest_T_Terminate.UpdateTestDesc("BSUT didn't removed power signal");
-                                qITest_T_Terminate.UpdateTestResult(TestResult.Fail);
+                                qITest_T_Terminate.UpdateTestResult(TestResult.FAIL);
                             }
                             qITest.AddTest(qITest_T_Terminate);
 
@@ -226,7 +226,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     else
                     {
                         qITest_Ctrl.UpdateTestDesc("Tester unable to send CE packets,Verify the setup and re run");
-                        qITest_Ctrl.UpdateTestResult(TestResult.Fail);
+                        qITest_Ctrl.UpdateTestResult(TestResult.FAIL);
                         qITest.AddTest(qITest_Ctrl);
                     }
 
@@ -236,13 +236,13 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
                     qITest_Ctrl.UpdateTestDesc("BSUT could not enter into Power Transfer phase with RP,Verify the setup and re run");
-                    qITest_Ctrl.UpdateTestResult(TestResult.Fail);
+                    qITest_Ctrl.UpdateTestResult(TestResult.FAIL);
                     qITest.AddTest(qITest_Ctrl);
                 }
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Info, testCase.TestId + "--> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFO, testCase.TestId + "--> ValidateTest()" + ex);
             }
             return result;
         }
@@ -255,11 +255,11 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> statusMessageElements = new List<StatusMessageElement>();
 
-            StatusMessageElement ele0 = new StatusMessageElement(MsgType.CE, false, 1);
+            StatusMessageElement ele0 = new StatusMessageElement(MsgType.ControlError, false, 1);
             ele0.strReceivedExpData = "Tester establishes Communication with BSUT.";
             ele0.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             statusMessageElements.Add(ele0);
-            StatusMessageElement ele = new StatusMessageElement(MsgType.RP, false, 2);
+            StatusMessageElement ele = new StatusMessageElement(MsgType.ReceivedPower, false, 2);
             ele.strReceivedExpData = "Tester sent RP data packet.";
             ele.strNotreceivedExpData = "Tester yet to send RP data packet, please adjust the coil!";
             statusMessageElements.Add(ele);

@@ -138,7 +138,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // Only the first CE in the phase matters; it anchors the timing window for the
                     // bad packet.
-                    QIMsg CE_msg = ObjComm.objhelper.GetExpectedPacketfromPhase(QI_Power_test, MsgType.CE, 1);
+                    QIMsg CE_msg = ObjComm.objhelper.GetExpectedPacketfromPhase(QI_Power_test, MsgType.ControlError, 1);
                     if (CE_msg != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(test_obj_TestCEpkt, CE_msg.GlobalPktIndex, CE_msg.dStartTime, CE_msg.dStartTime);
@@ -180,7 +180,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             if (T_terminate_msg != null)
                             {
                                 ObjComm.objhelper.GetT_terminate(test_obj_Test_T_terminate, T_terminate_msg, Illegal_pkt);
-                                QIMsg rep_start_cfg = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.CFG, MsgCategory.PingTransponderResponses, 0, T_terminate_msg.iMsgInd);
+                                QIMsg rep_start_cfg = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.Configuration, MsgCategory.PingTransponderResponses, 0, T_terminate_msg.iMsgInd);
                                 // If no earlier CFG is found, the lifted subtraction gives null
                                 // and the comparison is false, so the one-minute check is skipped
                                 // rather than failed.
@@ -246,7 +246,7 @@ namespace QiDataModel.QITestCasesV_1_3
             catch (Exception ex)
             {
                 Host objHost = FWAppObj.FWHost;
-                objHost.WriteToDebugLogger(DebugModeType.File, testCase.TestId + "--> ValidateTest()" + ex);
+                objHost.WriteToDebugLogger(DebugModeType.FILE, testCase.TestId + "--> ValidateTest()" + ex);
             }
             return result;
         }
@@ -259,7 +259,7 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> ExpPhaseNumbers = new List<StatusMessageElement>();
-            ExpPhaseNumbers.Add(new StatusMessageElement(MsgType.CE, false,1, MsgDecodedEnum.ALL)
+            ExpPhaseNumbers.Add(new StatusMessageElement(MsgType.ControlError, false,1, MsgDecodedEnum.ALL)
             { strReceivedExpData = "Tester establishes Communication with BSUT.", strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!" });
             ExpPhaseNumbers.Add(new StatusMessageElement(MsgType.Prop_3e, false,2, MsgDecodedEnum.ALL)
             { strReceivedExpData = "Tester sent ADT/3e data packet.", strNotreceivedExpData = "Tester yet to send ADT/3e data packet, please adjust the coil!" });

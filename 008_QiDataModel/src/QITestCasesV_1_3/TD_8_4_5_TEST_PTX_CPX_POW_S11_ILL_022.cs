@@ -107,7 +107,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Fail);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", -1);
                 }
             }
@@ -136,17 +136,17 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // Looks for a Power Transfer phase starting from index 0 with a search limit of
                 // 20. When none is found, only the CE item is recorded, as Fail.
-                _PowerTransfer = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer, 0, 20);
+                _PowerTransfer = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 20);
                 if (_PowerTransfer != null)
                 {
-                    QIMsg CE = ObjComm.objhelper.GetExpectedPacketfromPhase(_PowerTransfer, MsgType.CE, 1);
+                    QIMsg CE = ObjComm.objhelper.GetExpectedPacketfromPhase(_PowerTransfer, MsgType.ControlError, 1);
                     if (CE != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(CE_PKT_TR, CE.GlobalPktIndex, CE.dStartTime, CE.dStartTime);
-                        CE_PKT_TR.UpdateTestResult(TestResult.Pass);
+                        CE_PKT_TR.UpdateTestResult(TestResult.PASS);
 
                         qITest.AddTest(CE_PKT_TR);
-                        QIMsg Illegal_pkt = ObjComm.objhelper.GetExpectedPacketfromPhase(_PowerTransfer, MsgType.ADTFor4o, 1);
+                        QIMsg Illegal_pkt = ObjComm.objhelper.GetExpectedPacketfromPhase(_PowerTransfer, MsgType.ADT_4o, 1);
                         if (Illegal_pkt != null)
                         {
                             ModuleHelper.Map_TestResult_Index_Timing(AP_PKT_TR, Illegal_pkt.GlobalPktIndex, Illegal_pkt.dStartTime, Illegal_pkt.dStartTime);
@@ -154,15 +154,15 @@ namespace QiDataModel.QITestCasesV_1_3
                             // start + 8, in the same units as dStartTime. For example, with CE at
                             // 100, only starts above 102 and below 108 pass.
                             if (Illegal_pkt.dStartTime < CE.dStartTime + 8 && Illegal_pkt.dStartTime > CE.dStartTime + 2)
-                                AP_PKT_TR.UpdateTestResult(TestResult.Pass);
+                                AP_PKT_TR.UpdateTestResult(TestResult.PASS);
                             else
-                                AP_PKT_TR.UpdateTestResult(TestResult.Fail);
+                                AP_PKT_TR.UpdateTestResult(TestResult.FAIL);
 
-                            AP_PKT_TR.UpdateTestDesc("Tester sent ADT/4o packet at " + ModuleHelper.FormatTime(Illegal_pkt.dStartTime, Units.mSec) + " Limits[ " + ModuleHelper.FormatTime(CE.dStartTime + 2, Units.mSec) + "~" + ModuleHelper.FormatTime(CE.dStartTime + 8, Units.mSec) + " ]", -1);
+                            AP_PKT_TR.UpdateTestDesc("Tester sent ADT/4o packet at " + ModuleHelper.FormatTime(Illegal_pkt.dStartTime, Units.MSEC) + " Limits[ " + ModuleHelper.FormatTime(CE.dStartTime + 2, Units.MSEC) + "~" + ModuleHelper.FormatTime(CE.dStartTime + 8, Units.MSEC) + " ]", -1);
 
                             // Collects every ADT/4o in the phase. The last one becomes the
                             // reference point for termination timing.
-                            List<QIMsg> msgpackets = _PowerTransfer.qIMsgs.FindAll(x => x.msgType == MsgType.ADTFor4o);
+                            List<QIMsg> msgpackets = _PowerTransfer.qIMsgs.FindAll(x => x.msgType == MsgType.ADT_4o);
                             if (msgpackets.Count > 0)
                                 Illegal_pkt = msgpackets.Last();
                             else
@@ -181,7 +181,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 ObjComm.objhelper.GetT_terminate(T_terminate_TR, T_terminate, Illegal_pkt);
 
                                 /// T_Term time Validation ///
-                                QIMsg PreviousMsg = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.CFG, MsgCategory.Receive, 0, T_terminate.iMsgInd);
+                                QIMsg PreviousMsg = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.Configuration, MsgCategory.Receive, 0, T_terminate.iMsgInd);
 
                                 // Measures from the nearest earlier received CFG packet. If no CFG
                                 // is found, the difference is null, the comparison is false, and
@@ -189,7 +189,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 if ((T_terminate.dStartTime - PreviousMsg?.dStartTime) > 60)
                                 {
                                     T_terminate_TR.UpdateTestDesc("BSUT failed to detach within 1min after the start of CFG packet", -1);
-                                    T_terminate_TR.UpdateTestResult(TestResult.Fail);
+                                    T_terminate_TR.UpdateTestResult(TestResult.FAIL);
                                 }
 
                                 qITest.AddTest(T_terminate_TR);
@@ -199,7 +199,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // No TSTR after the illegal packets means power was never removed,
                                 // which is recorded as Fail.
                                 T_terminate_TR.UpdateTestDesc("BSUT didn't removed power signal", -1);
-                                T_terminate_TR.UpdateTestResult(TestResult.Fail);
+                                T_terminate_TR.UpdateTestResult(TestResult.FAIL);
                                 qITest.AddTest(T_terminate_TR);
                             }
                         }
@@ -218,12 +218,12 @@ namespace QiDataModel.QITestCasesV_1_3
 
                                 // The expected ADT/4o message length is passed so the helper can
                                 // allow for a packet that was sent but not decoded.
-                                ObjComm.objhelper.ValidateIllegalPacketsTermination_PT(T_terminate_TR, CE, T_terminate, EnumHelper.GetMsgLengthfromEnum(MsgType.ADTFor4o));
+                                ObjComm.objhelper.ValidateIllegalPacketsTermination_PT(T_terminate_TR, CE, T_terminate, EnumHelper.GetMsgLengthfromEnum(MsgType.ADT_4o));
                             }
                             else
                             {
                                 T_terminate_TR.UpdateTestDesc("BSUT didn't removed power signal", -1);
-                                T_terminate_TR.UpdateTestResult(TestResult.Fail);
+                                T_terminate_TR.UpdateTestResult(TestResult.FAIL);
                             }
                             qITest.AddTest(T_terminate_TR);
                         }
@@ -231,14 +231,14 @@ namespace QiDataModel.QITestCasesV_1_3
                     else
                     {
                         CE_PKT_TR.UpdateTestDesc("Tester unable to send CE packets,Verify the setup and re run", -1);
-                        CE_PKT_TR.UpdateTestResult(TestResult.Fail);
+                        CE_PKT_TR.UpdateTestResult(TestResult.FAIL);
                         qITest.AddTest(CE_PKT_TR);
                     }
                 }
                 else
                 {
                     CE_PKT_TR.UpdateTestDesc("BSUT could not enter into Power Transfer phase with ADT/4o,Verify the setup and re run", -1);
-                    CE_PKT_TR.UpdateTestResult(TestResult.Fail);
+                    CE_PKT_TR.UpdateTestResult(TestResult.FAIL);
                     qITest.AddTest(CE_PKT_TR);
                 }
             }
@@ -246,7 +246,7 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 // Any exception is logged only. Items already added stay in qITest and false is
                 // returned.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + "--> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + "--> ValidateTest()" + ex);
             }
             return flag_return;
         }
@@ -258,11 +258,11 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> statuslist = new List<StatusMessageElement>();
-            StatusMessageElement Statusbox1 = new StatusMessageElement(MsgType.CE, false, 1);
+            StatusMessageElement Statusbox1 = new StatusMessageElement(MsgType.ControlError, false, 1);
             Statusbox1.strReceivedExpData = "Tester establishes Communication with BSUT.";
             Statusbox1.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             statuslist.Add(Statusbox1);
-            StatusMessageElement Statusbox2 = new StatusMessageElement(MsgType.ADTFor4o, false, 2);
+            StatusMessageElement Statusbox2 = new StatusMessageElement(MsgType.ADT_4o, false, 2);
             Statusbox2.strReceivedExpData = "Tester sent ADT/4o data packet.";
             Statusbox2.strNotreceivedExpData = "Tester yet to send ADT/4o data packet, please adjust the coil!";
             statuslist.Add(Statusbox2);

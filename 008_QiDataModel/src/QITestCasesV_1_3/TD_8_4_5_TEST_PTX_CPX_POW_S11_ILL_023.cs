@@ -99,7 +99,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Fail);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", -1);
                 }
             }
@@ -128,17 +128,17 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // Looks for a Power Transfer phase from index 0 with a limit of 20. When none is
                 // found, only a failed CE item is recorded.
-                _PowerTransfer = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer, 0, 20);
+                _PowerTransfer = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 20);
                 if (_PowerTransfer != null)
                 {
-                    QIMsg CE = ObjComm.objhelper.GetExpectedPacketfromPhase(_PowerTransfer, MsgType.CE, 1);
+                    QIMsg CE = ObjComm.objhelper.GetExpectedPacketfromPhase(_PowerTransfer, MsgType.ControlError, 1);
                     if (CE != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(CE_PKT_TR, CE.GlobalPktIndex, CE.dStartTime, CE.dStartTime);
-                        CE_PKT_TR.UpdateTestResult(TestResult.Pass);
+                        CE_PKT_TR.UpdateTestResult(TestResult.PASS);
 
                         qITest.AddTest(CE_PKT_TR);
-                        QIMsg Illegal_pkt = ObjComm.objhelper.GetExpectedPacketfromPhase(_PowerTransfer, MsgType.ADTFor5e, 1);
+                        QIMsg Illegal_pkt = ObjComm.objhelper.GetExpectedPacketfromPhase(_PowerTransfer, MsgType.ADT_56, 1);
                         if (Illegal_pkt != null)
                         {
                             ModuleHelper.Map_TestResult_Index_Timing(AP_PKT_TR, Illegal_pkt.GlobalPktIndex, Illegal_pkt.dStartTime, Illegal_pkt.dStartTime);
@@ -146,15 +146,15 @@ namespace QiDataModel.QITestCasesV_1_3
                             // both bounds exclusive. For example, with CE at 50, a start of 52
                             // fails and 53 passes.
                             if (Illegal_pkt.dStartTime < CE.dStartTime + 8 && Illegal_pkt.dStartTime > CE.dStartTime + 2)
-                                AP_PKT_TR.UpdateTestResult(TestResult.Pass);
+                                AP_PKT_TR.UpdateTestResult(TestResult.PASS);
                             else
-                                AP_PKT_TR.UpdateTestResult(TestResult.Fail);
+                                AP_PKT_TR.UpdateTestResult(TestResult.FAIL);
 
-                            AP_PKT_TR.UpdateTestDesc("Tester sent ADT/5e packet at " + ModuleHelper.FormatTime(Illegal_pkt.dStartTime, Units.mSec) + " Limits[ " + ModuleHelper.FormatTime(CE.dStartTime + 2, Units.mSec) + "~" + ModuleHelper.FormatTime(CE.dStartTime + 8, Units.mSec) + " ]", -1);
+                            AP_PKT_TR.UpdateTestDesc("Tester sent ADT/5e packet at " + ModuleHelper.FormatTime(Illegal_pkt.dStartTime, Units.MSEC) + " Limits[ " + ModuleHelper.FormatTime(CE.dStartTime + 2, Units.MSEC) + "~" + ModuleHelper.FormatTime(CE.dStartTime + 8, Units.MSEC) + " ]", -1);
 
                             // Every ADT/5e in the phase is counted. The last one anchors the TSTR
                             // search and the T-terminate measurement.
-                            List<QIMsg> msgpackets = _PowerTransfer.qIMsgs.FindAll(x => x.msgType == MsgType.ADTFor5e);
+                            List<QIMsg> msgpackets = _PowerTransfer.qIMsgs.FindAll(x => x.msgType == MsgType.ADT_56);
                             if (msgpackets.Count > 0)
                                 Illegal_pkt = msgpackets.Last();
                             else
@@ -172,14 +172,14 @@ namespace QiDataModel.QITestCasesV_1_3
                             {
                                 ObjComm.objhelper.GetT_terminate(T_terminate_TR, T_terminate, Illegal_pkt);
                                 /// T_Term time Validation ///
-                                QIMsg PreviousMsg = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.CFG, MsgCategory.Receive, 0, T_terminate.iMsgInd);
+                                QIMsg PreviousMsg = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.Configuration, MsgCategory.Receive, 0, T_terminate.iMsgInd);
 
                                 // Uses the most recent received CFG before the TSTR. When there is
                                 // none, the nullable difference makes this check pass silently.
                                 if ((T_terminate.dStartTime - PreviousMsg?.dStartTime) > 60)
                                 {
                                     T_terminate_TR.UpdateTestDesc("BSUT failed to detach within 1min after the start of CFG packet", -1);
-                                    T_terminate_TR.UpdateTestResult(TestResult.Fail);
+                                    T_terminate_TR.UpdateTestResult(TestResult.FAIL);
                                 }
 
                                 qITest.AddTest(T_terminate_TR);
@@ -189,7 +189,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // Without a later TSTR, the transmitter is treated as never
                                 // removing power.
                                 T_terminate_TR.UpdateTestDesc("BSUT didn't removed power signal", -1);
-                                T_terminate_TR.UpdateTestResult(TestResult.Fail);
+                                T_terminate_TR.UpdateTestResult(TestResult.FAIL);
                                 qITest.AddTest(T_terminate_TR);
                             }
                         }
@@ -208,12 +208,12 @@ namespace QiDataModel.QITestCasesV_1_3
 
                                 // Passes the expected ADT/5e length so the termination check can
                                 // account for the undecoded packet's duration.
-                                ObjComm.objhelper.ValidateIllegalPacketsTermination_PT(T_terminate_TR, CE, T_terminate, EnumHelper.GetMsgLengthfromEnum(MsgType.ADTFor5e));
+                                ObjComm.objhelper.ValidateIllegalPacketsTermination_PT(T_terminate_TR, CE, T_terminate, EnumHelper.GetMsgLengthfromEnum(MsgType.ADT_56));
                             }
                             else
                             {
                                 T_terminate_TR.UpdateTestDesc("BSUT didn't removed power signal", -1);
-                                T_terminate_TR.UpdateTestResult(TestResult.Fail);
+                                T_terminate_TR.UpdateTestResult(TestResult.FAIL);
                             }
                             qITest.AddTest(T_terminate_TR);
                         }
@@ -221,14 +221,14 @@ namespace QiDataModel.QITestCasesV_1_3
                     else
                     {
                         CE_PKT_TR.UpdateTestDesc("Tester unable to send CE packets with ADT/5e,Verify the setup and re run", -1);
-                        CE_PKT_TR.UpdateTestResult(TestResult.Fail);
+                        CE_PKT_TR.UpdateTestResult(TestResult.FAIL);
                         qITest.AddTest(CE_PKT_TR);
                     }
                 }
                 else
                 {
                     CE_PKT_TR.UpdateTestDesc("BSUT could not enter into Power Transfer phase with ADT/5e,Verify the setup and re run", -1);
-                    CE_PKT_TR.UpdateTestResult(TestResult.Fail);
+                    CE_PKT_TR.UpdateTestResult(TestResult.FAIL);
                     qITest.AddTest(CE_PKT_TR);
                 }
             }
@@ -236,7 +236,7 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 // Exceptions are logged only. Results added before the failure remain, and false
                 // is returned.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + "--> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + "--> ValidateTest()" + ex);
             }
             return flag_return;
         }
@@ -247,11 +247,11 @@ namespace QiDataModel.QITestCasesV_1_3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> statuslist = new List<StatusMessageElement>();
-            StatusMessageElement Statusbox1 = new StatusMessageElement(MsgType.CE, false, 1);
+            StatusMessageElement Statusbox1 = new StatusMessageElement(MsgType.ControlError, false, 1);
             Statusbox1.strReceivedExpData = "Tester establishes Communication with BSUT.";
             Statusbox1.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             statuslist.Add(Statusbox1);
-            StatusMessageElement Statusbox2 = new StatusMessageElement(MsgType.ADTFor5e, false, 2);
+            StatusMessageElement Statusbox2 = new StatusMessageElement(MsgType.ADT_56, false, 2);
             Statusbox2.strReceivedExpData = "Tester sent ADT/5e data packet.";
             Statusbox2.strNotreceivedExpData = "Tester yet to send ADT/5e data packet, please adjust the coil!";
             statuslist.Add(Statusbox2);

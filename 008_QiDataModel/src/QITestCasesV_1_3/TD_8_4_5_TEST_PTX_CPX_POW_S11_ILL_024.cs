@@ -95,10 +95,10 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // Looks for the power transfer phase from index 0 with a limit of 20; a null
                 // result fails the control-error step and skips the others.
-                QIPhaseControl powerTransfer = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.POWERTRANSFER, index, 20, MsgType.STATUSPACKET);
+                QIPhaseControl powerTransfer = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, index, 20, MsgType.STATUSPACKET);
                 if (powerTransfer != null)
                 {
-                    QIMsg StatusPacket = ObjComm.objhelper.GetExpectedPacketfromPhase(powerTransfer, MsgType.CONTROLERROR, 1);
+                    QIMsg StatusPacket = ObjComm.objhelper.GetExpectedPacketfromPhase(powerTransfer, MsgType.ControlError, 1);
                     if (StatusPacket != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(_ce, StatusPacket.GlobalPktIndex, StatusPacket.dStartTime, StatusPacket.dStartTime);
@@ -142,7 +142,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             {
                                 ObjComm.objhelper.GetT_terminate(_T_terminate, T_term_pkt, Illegal_pkt);
 
-                                QIMsg powerSignalPresent = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.CFGPACKET, MsgCategory.TX, 0, T_term_pkt.iMsgInd);
+                                QIMsg powerSignalPresent = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.Configuration, MsgCategory.TX, 0, T_term_pkt.iMsgInd);
                                 // If no earlier transmitted configuration packet exists the delta
                                 // is null, and a lifted comparison with null is false, so the
                                 // one-minute check is skipped instead of failing.
@@ -217,7 +217,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> MsgElements = new List<StatusMessageElement>()
             {
-               new StatusMessageElement(MsgType.CONTROLERROR,false,1)
+               new StatusMessageElement(MsgType.ControlError,false,1)
                 {
                     strReceivedExpData = "Tester establishes Communication with BSUT.",
                     strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!"

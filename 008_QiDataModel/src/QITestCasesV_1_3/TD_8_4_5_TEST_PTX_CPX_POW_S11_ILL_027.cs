@@ -119,10 +119,10 @@ namespace QiDataModel.QITestCasesV_1_3
                 double startTime = 0.000;
                 // Looks for a power transfer phase, starting at index 0 with a window of 20, that
                 // contains control error packets.
-                QIPhaseControl phase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, TeldeVio.Phase_Type.Power_Transfer, 0, 20, MsgType.Control_Error_Checker);
+                QIPhaseControl phase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, TeldeVio.Phase_Type.Power_Transfer_Phase, 0, 20, MsgType.Control_Error_Checker);
                 if (phase != null)
                 {
-                    QIMsg pkt = ObjComm.objhelper.GetExpectedPacketfromPhase(phase, MsgType.Control_Error, 1); //pkt[1]
+                    QIMsg pkt = ObjComm.objhelper.GetExpectedPacketfromPhase(phase, MsgType.ControlError, 1); //pkt[1]
                     if (pkt != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(QIWPTR_1_2, pkt.GlobalPktIndex, pkt.dStartTime, pkt.dStartTime);
@@ -245,7 +245,7 @@ namespace QiDataModel.QITestCasesV_1_3
        public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> TempStatusmsg = new List<StatusMessageElement>();
-            StatusMessageElement ele_1 = new StatusMessageElement(MsgType.Control_Error, false,1)
+            StatusMessageElement ele_1 = new StatusMessageElement(MsgType.ControlError, false,1)
             {
                 strReceivedExpData = "Tester establishes Communication with BSUT.",
                 strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!",

@@ -86,17 +86,17 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 ObjComm.objTester.LoopPacketwithTimer(false, ModeFieldValues.UnknownMode, packetSendPacket);
            
-                ObjComm.StartTestCase_V_1_3(6, CoilType.Primary, SectionID.UndefinedSection);
-                ObjComm.Pol_UserInteractions(TestAction.StartTestCase, CoilType.Primary, true);
+                ObjComm.StartTestCase_V_1_3(6, CoilType.PRIMARY, SectionID.UndefinedSection);
+                ObjComm.Pol_UserInteractions(TestAction.StartTestCase, CoilType.PRIMARY, true);
                 ObjComm.WaitFor(500, null);
-                ObjComm.Pol_UserInteractions(TestAction.EndTestCase, CoilType.Primary, true);                               
+                ObjComm.Pol_UserInteractions(TestAction.EndTestCase, CoilType.PRIMARY, true);                               
                 // Blocks until the control error and the CHS packet from AddStatusMsgs are both
                 // reported, using the same 10 and 180 arguments as the other cases in this group.
                 ObjComm.waitforvalidMsgs(10, 180, ObjComm.iFWmsupdateCount, AddStatusMsgs());
 
                 // Only the first helper is read by ValidateTest, so one capture per run is
                 // expected.
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.Primary));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PRIMARY));
 
              
             }
@@ -121,7 +121,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // An empty helper list means ExecuteTestcase either was not selected or never
                     // captured a run.
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Failed);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -138,21 +138,21 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 // Returns null when no power transfer phase containing a charge status packet is
                 // found, which is reported below as a failure of subtest 2.
-                QIPhaseControl PT = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer, 0, 0, MsgType._5);
+                QIPhaseControl PT = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 0, MsgType._5);
                 if (PT != null)
                 {
                    
                         QIMsg CERR = ObjComm.objhelper.GetExpectedPacketfromPhase(PT, MsgType.ControlError, 1);
                         if (CERR != null)
                         {
-                            cstest2.UpdateTestResult(TestResult.Passed);
+                            cstest2.UpdateTestResult(TestResult.PASS);
                             ModuleHelper.Map_TestResult_Index_Timing(cstest2, CERR.GlobalPktIndex, CERR.dStartTime, CERR.dStartTime);
                             List<QIMsg> CHSMsgs = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(PT.qIMsgs, MsgType._5);
                             // Fewer than five packets is reported as no result rather than failed,
                             // so a short capture is not counted as a transmitter fault.
                             if (CHSMsgs.Count >= 5)
                             {
-                                cstest1.UpdateTestResult(TestResult.Passed);
+                                cstest1.UpdateTestResult(TestResult.PASS);
                                 ModuleHelper.Map_TestResult_Index_Timing(cstest1, CHSMsgs.First().GlobalPktIndex, CHSMsgs.First().dStartTime, CHSMsgs.First().dStartTime);
                             }
                             else
@@ -168,10 +168,10 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // error at 100.0 the CHS must start after 102.0 and before 108.0,
                                 // so exactly 102.0 or 108.0 fails.
                                 if (CHS.dStartTime < CERR.dStartTime + 8.0 && CHS.dStartTime > CERR.dStartTime + 2.0)
-                                    cstest3.UpdateTestResult(TestResult.Passed);
+                                    cstest3.UpdateTestResult(TestResult.PASS);
                                 else
-                                    cstest3.UpdateTestResult(TestResult.Failed);
-                                cstest3.UpdateTestDesc("Tester sent CHS packet at " + ModuleHelper.FormatTime(CHS.dStartTime, Units.MilliSeconds) + " Limits[ " + ModuleHelper.FormatTime(CERR.dStartTime + 2.0, Units.MilliSeconds) + "~" + ModuleHelper.FormatTime(CERR.dStartTime + 8.0, Units.MilliSeconds) + " ]");
+                                    cstest3.UpdateTestResult(TestResult.FAIL);
+                                cstest3.UpdateTestDesc("Tester sent CHS packet at " + ModuleHelper.FormatTime(CHS.dStartTime, Units.Milli_Seconds) + " Limits[ " + ModuleHelper.FormatTime(CERR.dStartTime + 2.0, Units.Milli_Seconds) + "~" + ModuleHelper.FormatTime(CERR.dStartTime + 8.0, Units.Milli_Seconds) + " ]");
 
                                 List<QIMsg> CHSconstlist = PT.qIMsgs.FindAll(x => x.msgType == MsgType._5);
                                 // Checks the gap between successive CHS packets with the arguments
@@ -182,7 +182,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             }
                             else
                             {
-                                cstest3.UpdateTestResult(TestResult.Failed);
+                                cstest3.UpdateTestResult(TestResult.FAIL);
                                 cstest3.UpdateTestDesc("Tester failed to send Charge Status Packet .");
                             }
 
@@ -195,7 +195,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         }
                         else
                         {
-                            cstest2.UpdateTestResult(TestResult.Failed);
+                            cstest2.UpdateTestResult(TestResult.FAIL);
                             cstest2.UpdateTestDesc("Tester failed to send Control error Packet .");
                             qITest.AddTest(cstest2);
                         }
@@ -204,14 +204,14 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
                     cstest2.UpdateTestDesc("BSUT could not enter into Power transfer phase with 5 CHS packets.");
-                    cstest2.UpdateTestResult(TestResult.Failed);
+                    cstest2.UpdateTestResult(TestResult.FAIL);
                     qITest.AddTest(cstest2);
                 }
 
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + ex);
             }
 
             return retValue;

@@ -87,15 +87,15 @@ namespace QiDataModel.QITestCasesV_1_3
                 ObjComm.objTester.LoopPacketwithTimer(false, ModeFieldValues.UnknownMode, packetSendPacket);
 
 
-                ObjComm.StartTestCase_V_1_3(6, CoilType.Primary, SectionID.UndefinedSection);
-                ObjComm.Pol_UserInteractions(TestAction.StartTestCase, CoilType.Primary, true);
+                ObjComm.StartTestCase_V_1_3(6, CoilType.PRIMARY, SectionID.UndefinedSection);
+                ObjComm.Pol_UserInteractions(TestAction.StartTestCase, CoilType.PRIMARY, true);
                 ObjComm.WaitFor(500, null);
-                ObjComm.Pol_UserInteractions(TestAction.EndTestCase, CoilType.Primary, true);
+                ObjComm.Pol_UserInteractions(TestAction.EndTestCase, CoilType.PRIMARY, true);
                 // Waits for a control error followed by the proprietary packet as described in
                 // AddStatusMsgs.
                 ObjComm.waitforvalidMsgs(10, 180, ObjComm.iFWmsupdateCount, AddStatusMsgs());
 
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.Primary));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PRIMARY));
 
                
             }
@@ -117,7 +117,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Failed);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -134,7 +134,7 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 // A null phase means the proprietary packet was never seen in power transfer and
                 // is reported against subtest 2.
-                QIPhaseControl PT = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer, 0, 0, MsgType.Proprietary_1e);
+                QIPhaseControl PT = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 0, MsgType.Proprietary_1e);
                 if (PT != null)
                 {
                     
@@ -142,13 +142,13 @@ namespace QiDataModel.QITestCasesV_1_3
                         if (CERR != null)
                         {
                             ModuleHelper.Map_TestResult_Index_Timing(fod2test2, CERR.GlobalPktIndex, CERR.dStartTime, CERR.dStartTime);
-                            fod2test2.UpdateTestResult(TestResult.Passed);
+                            fod2test2.UpdateTestResult(TestResult.PASS);
                             List<QIMsg> RPPMsgs = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(PT.qIMsgs, MsgType.Proprietary_1e);
                             // Five packets is the required repetition; fewer gives no result, not
                             // a failure.
                             if (RPPMsgs.Count >= 5)
                             {
-                                fod2test1.UpdateTestResult(TestResult.Passed);
+                                fod2test1.UpdateTestResult(TestResult.PASS);
                                 ModuleHelper.Map_TestResult_Index_Timing(fod2test1, RPPMsgs.First().GlobalPktIndex, RPPMsgs.First().dStartTime, RPPMsgs.First().dStartTime);
                             }
                             else
@@ -164,11 +164,11 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // a control error at 50.0 the packet must start strictly between
                                 // 52.0 and 58.0.
                                 if (RPP.dStartTime < CERR.dStartTime + 8.0 && RPP.dStartTime > CERR.dStartTime + 2.0)
-                                    fod2test3.UpdateTestResult(TestResult.Passed);
+                                    fod2test3.UpdateTestResult(TestResult.PASS);
                                 else
-                                    fod2test3.UpdateTestResult(TestResult.Failed);
+                                    fod2test3.UpdateTestResult(TestResult.FAIL);
 
-                                fod2test3.UpdateTestDesc("Tester sent Proprietary/1e packet at " + ModuleHelper.FormatTime(RPP.dStartTime, Units.MilliSeconds) + " Limits[ " + ModuleHelper.FormatTime(CERR.dStartTime + 2.0, Units.MilliSeconds) + "~" + ModuleHelper.FormatTime(CERR.dStartTime + 8.0, Units.MilliSeconds) + " ]");
+                                fod2test3.UpdateTestDesc("Tester sent Proprietary/1e packet at " + ModuleHelper.FormatTime(RPP.dStartTime, Units.Milli_Seconds) + " Limits[ " + ModuleHelper.FormatTime(CERR.dStartTime + 2.0, Units.Milli_Seconds) + "~" + ModuleHelper.FormatTime(CERR.dStartTime + 8.0, Units.Milli_Seconds) + " ]");
 
                                 //Validating Successive PROP packet transmission.
                                 List<QIMsg> RPPacketsinPT = PT.qIMsgs.FindAll(x => x.msgType == MsgType.Proprietary_1e);
@@ -185,18 +185,18 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // logged.
                                 if (rppdecel.ParamValue == (byte)MsgType.Proprietary_1e)
                                 {
-                                    fod2test1.UpdateTestResult(TestResult.Passed);
-                                    fod2test1.UpdateTestDesc("Tester sent " + RPP.msgType + " at " + ModuleHelper.FormatTime(RPP.dStartTime, Units.MilliSeconds));
+                                    fod2test1.UpdateTestResult(TestResult.PASS);
+                                    fod2test1.UpdateTestDesc("Tester sent " + RPP.msgType + " at " + ModuleHelper.FormatTime(RPP.dStartTime, Units.Milli_Seconds));
                                 }
                                 else
                                 {
-                                    fod2test1.UpdateTestResult(TestResult.Failed);
+                                    fod2test1.UpdateTestResult(TestResult.FAIL);
                                     fod2test1.UpdateTestDesc("Tester unable to send Prop 0x18 data packet");
                                 }
                             }
                             else
                             {
-                                fod2test3.UpdateTestResult(TestResult.Failed);
+                                fod2test3.UpdateTestResult(TestResult.FAIL);
                                 fod2test3.UpdateTestDesc("Tester failed to send Proprietary Packet .");
                             }
 
@@ -208,7 +208,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         }
                         else
                         {
-                            fod2test2.UpdateTestResult(TestResult.Failed);
+                            fod2test2.UpdateTestResult(TestResult.FAIL);
                             fod2test2.UpdateTestDesc("Tester failed to send Control error Packet .");
                             qITest.AddTest(fod2test2);
                         }
@@ -217,14 +217,14 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
                     fod2test2.UpdateTestDesc("BSUT could not enter into Power transfer phase with 5 Prop 0x18 packets.");
-                    fod2test2.UpdateTestResult(TestResult.Failed);
+                    fod2test2.UpdateTestResult(TestResult.FAIL);
                     qITest.AddTest(fod2test2);
                 }
 
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + ex);
             }
 
             return retValue;

@@ -88,15 +88,15 @@ namespace QiDataModel.QITestCasesV_1_3
                 ObjComm.objTester.LoopPacketwithTimer(false, ModeFieldValues.UnknownMode, packetSendPacket);
            
 
-                ObjComm.StartTestCase_V_1_3(6, CoilType.Primary, SectionID.UndefinedSection);
-                ObjComm.Pol_UserInteractions(TestAction.StartTestCase, CoilType.Primary, true);
+                ObjComm.StartTestCase_V_1_3(6, CoilType.PRIMARY, SectionID.UndefinedSection);
+                ObjComm.Pol_UserInteractions(TestAction.StartTestCase, CoilType.PRIMARY, true);
                 ObjComm.WaitFor(500, null);
-                ObjComm.Pol_UserInteractions(TestAction.EndTestCase, CoilType.Primary, true);
+                ObjComm.Pol_UserInteractions(TestAction.EndTestCase, CoilType.PRIMARY, true);
                 // Waits until a control error and then a Proprietary_1o packet are reported, per
                 // AddStatusMsgs.
                 ObjComm.waitforvalidMsgs(10, 180, ObjComm.iFWmsupdateCount, AddStatusMsgs());
 
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.Primary));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PRIMARY));
                          
             }
 
@@ -118,7 +118,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Failed);   
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);   
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");   
                 }   
                 
@@ -136,21 +136,21 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 // A null phase means no power transfer with the 0x19 packet was captured, and only
                 // subtest 2 is reported.
-                QIPhaseControl PT = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer, 0, 0, MsgType.Proprietary_1o);
+                QIPhaseControl PT = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 0, MsgType.Proprietary_1o);
                 if (PT != null)
                 {
                      QIMsg CERR = ObjComm.objhelper.GetExpectedPacketfromPhase(PT, MsgType.ControlError, 1);
                         if (CERR != null)
                         {
                             ModuleHelper.Map_TestResult_Index_Timing(fod2test2, CERR.GlobalPktIndex, CERR.dStartTime, CERR.dStartTime);
-                            fod2test2.UpdateTestResult(TestResult.Passed);
+                            fod2test2.UpdateTestResult(TestResult.PASS);
 
                             List<QIMsg> RPPMsgs = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(PT.qIMsgs, MsgType.Proprietary_1o);
                             // Fewer than five repeats is reported as no result so a short capture
                             // does not count as a fault.
                             if (RPPMsgs.Count >= 5)
                             {
-                                fod2test1.UpdateTestResult(TestResult.Passed);
+                                fod2test1.UpdateTestResult(TestResult.PASS);
                                 ModuleHelper.Map_TestResult_Index_Timing(fod2test1, RPPMsgs.First().GlobalPktIndex, RPPMsgs.First().dStartTime, RPPMsgs.First().dStartTime);
                             }
                             else
@@ -165,10 +165,10 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // Both limits are exclusive; a control error at 200.0 requires the
                                 // packet strictly between 202.0 and 208.0 ms.
                                 if (RPP.dStartTime < CERR.dStartTime + 8.0 && RPP.dStartTime > CERR.dStartTime + 2.0)
-                                    fod2test3.UpdateTestResult(TestResult.Passed);
+                                    fod2test3.UpdateTestResult(TestResult.PASS);
                                 else
-                                    fod2test3.UpdateTestResult(TestResult.Failed);
-                                fod2test3.UpdateTestDesc("Tester sent Proprietary/1o packet at " + ModuleHelper.FormatTime(RPP.dStartTime, Units.MilliSeconds) + " Limits[ " + ModuleHelper.FormatTime(CERR.dStartTime + 2.0, Units.MilliSeconds) + "~" + ModuleHelper.FormatTime(CERR.dStartTime + 8.0, Units.MilliSeconds) + " ]");
+                                    fod2test3.UpdateTestResult(TestResult.FAIL);
+                                fod2test3.UpdateTestDesc("Tester sent Proprietary/1o packet at " + ModuleHelper.FormatTime(RPP.dStartTime, Units.Milli_Seconds) + " Limits[ " + ModuleHelper.FormatTime(CERR.dStartTime + 2.0, Units.Milli_Seconds) + "~" + ModuleHelper.FormatTime(CERR.dStartTime + 8.0, Units.Milli_Seconds) + " ]");
 
                                 //Validating Successive PROP packet transmission.
                                 List<QIMsg> RPPacketsinPT = PT.qIMsgs.FindAll(x => x.msgType==MsgType.Proprietary_1o);
@@ -181,18 +181,18 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // subtest 1, so a wrong type fails it even after five packets.
                                 if (rppdecel.ParamValue == (byte)MsgType.Proprietary_1o)
                                 {
-                                    fod2test1.UpdateTestResult(TestResult.Passed);
-                                    fod2test1.UpdateTestDesc("Tester sent " + RPP.msgType + " at " + ModuleHelper.FormatTime(RPP.dStartTime, Units.MilliSeconds));
+                                    fod2test1.UpdateTestResult(TestResult.PASS);
+                                    fod2test1.UpdateTestDesc("Tester sent " + RPP.msgType + " at " + ModuleHelper.FormatTime(RPP.dStartTime, Units.Milli_Seconds));
                                 }
                                 else
                                 {
-                                    fod2test1.UpdateTestResult(TestResult.Failed);
+                                    fod2test1.UpdateTestResult(TestResult.FAIL);
                                     fod2test1.UpdateTestDesc("Tester unable to send Prop 0x19 data packet");
                                 }
                             }
                             else
                             {
-                                fod2test3.UpdateTestResult(TestResult.Failed);
+                                fod2test3.UpdateTestResult(TestResult.FAIL);
                                 fod2test3.UpdateTestDesc("Tester failed to send Proprietary Packet .");
                             }
 
@@ -203,7 +203,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         }
                         else
                         {
-                            fod2test2.UpdateTestResult(TestResult.Failed);
+                            fod2test2.UpdateTestResult(TestResult.FAIL);
                             fod2test2.UpdateTestDesc("Tester failed to send Control error Packet .");
                             qITest.AddTest(fod2test2);
                         }
@@ -212,14 +212,14 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
                     fod2test2.UpdateTestDesc("BSUT could not enter into Power transfer phase with 5 Prop 0x19 packets.");
-                    fod2test2.UpdateTestResult(TestResult.Failed);
+                    fod2test2.UpdateTestResult(TestResult.FAIL);
                     qITest.AddTest(fod2test2);
                 }
 
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + ex);
             }
 
             return retValue;

@@ -58,7 +58,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 // Proprietary/2o(0x29) Packet Vectors
                 List<QiPacket> vectors = new List<QiPacket>();
                 // The header byte passed here must match the one given to UpdatePayload, the
-                // MsgType.PROP29 lookups and the header check below. Otherwise the vector and the
+                // MsgType.Reserved_F4_F7 lookups and the header check below. Otherwise the vector and the
                 // validation describe different packets.
                 QiPacket vector1 = new QiPacket(5.000, 0, 0x29, 0, false, false);
                 vector1.payload = new List<byte>();
@@ -119,7 +119,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Fail);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -144,51 +144,51 @@ namespace QiDataModel.QITestCasesV_1_3
                 // This looks for the power transfer phase that holds PROP29 packets. A null phase
                 // means transfer was never reached with these packets, and only testResult2 is
                 // reported.
-                QIPhaseControl Phase_3 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransferPhase
-                   , 0x00, 0, MsgType.PROP29);
+                QIPhaseControl Phase_3 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase
+                   , 0x00, 0, MsgType.Reserved_F4_F7);
                 if (Phase_3 != null)
                 {
                     // The first Control Error packet in the phase is the reference point for the
                     // proprietary packet's timing window.
-                    QIMsg Phase3_PropPacket = ObjComm.objhelper.GetExpectedPacketfromPhase(Phase_3, MsgType.CE, 1);
+                    QIMsg Phase3_PropPacket = ObjComm.objhelper.GetExpectedPacketfromPhase(Phase_3, MsgType.ControlError, 1);
                     if (Phase3_PropPacket != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(testResult2, Phase3_PropPacket.GlobalPktIndex, Phase3_PropPacket.dStartTime, Phase3_PropPacket.dStartTime);
-                        testResult2.UpdateTestResult(TestResult.Pass);
+                        testResult2.UpdateTestResult(TestResult.PASS);
 
-                        List<QIMsg> similarpackets = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(Phase_3.qIMsgs, MsgType.PROP29);
+                        List<QIMsg> similarpackets = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(Phase_3.qIMsgs, MsgType.Reserved_F4_F7);
                         // At least five PROP29 packets are needed for a Pass here. Fewer gives
                         // NoResult rather than Fail.
                         if (similarpackets.Count >= 5)
                         {
-                            testResult1.UpdateTestResult(TestResult.Pass);
+                            testResult1.UpdateTestResult(TestResult.PASS);
                             ModuleHelper.Map_TestResult_Index_Timing(testResult1, similarpackets.First().GlobalPktIndex, similarpackets.First().dStartTime, similarpackets.First().dStartTime);
                         }
-                        else testResult1.UpdateTestResult(TestResult.NoResult);
+                        else testResult1.UpdateTestResult(TestResult.NORESULT);
 
                         testResult1.UpdateTestDesc("Tester sent " + similarpackets.Count + " PROP packets");
                         //Check first Prop packet timing
                         //Proprietary packet timing t_2pw[2(min),8(max)] - this will verify based on spec timing
 
-                        QIMsg propPacket = ObjComm.objhelper.GetExpectedPacketfromPhase(Phase_3, MsgType.PROP29, 1);
+                        QIMsg propPacket = ObjComm.objhelper.GetExpectedPacketfromPhase(Phase_3, MsgType.Reserved_F4_F7, 1);
                         if (propPacket != null)
                         {
                             // The window is exclusive at both ends. Example: with the CE at 100, a
                             // packet at 105 passes, but packets at 102 or 108 fail.
                             if (propPacket.dStartTime < Phase3_PropPacket.dStartTime + 8
                                 && propPacket.dStartTime > Phase3_PropPacket.dStartTime + 2)
-                                testResult3.UpdateTestResult(TestResult.Pass);
+                                testResult3.UpdateTestResult(TestResult.PASS);
                             else
-                                testResult3.UpdateTestResult(TestResult.Fail);
+                                testResult3.UpdateTestResult(TestResult.FAIL);
 
                             testResult3.UpdateTestDesc("Tester sent Proprietary/2o packet at "
-                                + ModuleHelper.FormatTime(propPacket.dStartTime, Units.mS) + " Limits[ "
-                                + ModuleHelper.FormatTime(Phase3_PropPacket.dStartTime + 2, Units.mS) + "~"
-                                + ModuleHelper.FormatTime(Phase3_PropPacket.dStartTime + 8, Units.mS) + " ]");
+                                + ModuleHelper.FormatTime(propPacket.dStartTime, Units.MS) + " Limits[ "
+                                + ModuleHelper.FormatTime(Phase3_PropPacket.dStartTime + 2, Units.MS) + "~"
+                                + ModuleHelper.FormatTime(Phase3_PropPacket.dStartTime + 8, Units.MS) + " ]");
 
                             // The list keeps all PROP29 packets in the phase in capture order, as
                             // the spacing check below expects.
-                            List<QIMsg> listProp = Phase_3.qIMsgs.FindAll(x => x.msgType == MsgType.PROP29);
+                            List<QIMsg> listProp = Phase_3.qIMsgs.FindAll(x => x.msgType == MsgType.Reserved_F4_F7);
 
                             //Validation for time between packets - 5 Sec wait after 2nd packet.
                             ObjComm.objhelper.ValidateConsecutivePacketTiming(testResult3, listProp, 5000, 3000);
@@ -200,19 +200,19 @@ namespace QiDataModel.QITestCasesV_1_3
                             // PROP29 packet was found.
                             if (msgContent.ParamValue == 0x29)
                             {
-                                testResult1.UpdateTestResult(TestResult.Pass);
+                                testResult1.UpdateTestResult(TestResult.PASS);
                                 testResult1.UpdateTestDesc("Tester sent " + propPacket.msgType.ToString()
-                                    + " at " + ModuleHelper.FormatTime(propPacket.dStartTime, Units.mS));
+                                    + " at " + ModuleHelper.FormatTime(propPacket.dStartTime, Units.MS));
                             }
                             else
                             {
-                                testResult1.UpdateTestResult(TestResult.Fail);
+                                testResult1.UpdateTestResult(TestResult.FAIL);
                                 testResult1.UpdateTestDesc("Tester unable to send Prop 0x29 data packet");
                             }
                         }
                         else
                         {
-                            testResult3.UpdateTestResult(TestResult.Fail);
+                            testResult3.UpdateTestResult(TestResult.FAIL);
                             testResult3.UpdateTestDesc("Tester failed to send Proprietary Packet .");
                         }
 
@@ -223,7 +223,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     }
                     else
                     {
-                        testResult2.UpdateTestResult(TestResult.Fail);
+                        testResult2.UpdateTestResult(TestResult.FAIL);
                         testResult2.UpdateTestDesc("Tester failed to send Control error Packet .");
                         qITest.AddTest(testResult2);
                     }
@@ -231,7 +231,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
                     testResult2.UpdateTestDesc("BSUT could not enter into Power transfer phase with 5 Prop 0x29 packets.");
-                    testResult2.UpdateTestResult(TestResult.Fail);
+                    testResult2.UpdateTestResult(TestResult.FAIL);
                     qITest.AddTest(testResult2);
                 }
             }
@@ -239,7 +239,7 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 // An exception is only logged. Any sub-results added before it stay, and the
                 // method still returns its default value.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Debug, testCase.TestId + "--> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.DEBUG, testCase.TestId + "--> ValidateTest()" + ex);
             }
 
             return result;
@@ -255,12 +255,12 @@ namespace QiDataModel.QITestCasesV_1_3
 
             // The CE element (order 1) confirms communication. The PROP29 element (order 2)
             // confirms the proprietary packet is being sent. Both feed waitforvalidMsgs.
-            StatusMessageElement Elem2 = new StatusMessageElement(MsgType.CE, false, 1, MsgDecodedEnum.ERRORCODE);
+            StatusMessageElement Elem2 = new StatusMessageElement(MsgType.ControlError, false, 1, MsgDecodedEnum.ERRORCODE);
             Elem2.strReceivedExpData = "Tester establishes Communication with BSUT.";
             Elem2.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             listofStatus.Add(Elem2);
 
-            StatusMessageElement Elem3 = new StatusMessageElement(MsgType.PROP29, false, 2, MsgDecodedEnum.ERRORCODE);
+            StatusMessageElement Elem3 = new StatusMessageElement(MsgType.Reserved_F4_F7, false, 2, MsgDecodedEnum.ERRORCODE);
             Elem3.strReceivedExpData = "Tester sent Proprietary/2o data packet.";
             Elem3.strNotreceivedExpData = "Tester yet to send Proprietary/2o data packet, please adjust the coil!";
             listofStatus.Add(Elem3);

@@ -56,7 +56,7 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 // Proprietary/3(0x38) Packet Vectors
                 List<QiPacket> vectors = new List<QiPacket>();
-                // 0x38 must match UpdatePayload, the MsgType.PROP38 lookups and the header check
+                // 0x38 must match UpdatePayload, the MsgType.Reserved_F8_FA lookups and the header check
                 // below.
                 QiPacket vector1 = new QiPacket(5.000, 0, 0x38, 0, false, false);
                 vector1.payload = new List<byte>();
@@ -114,7 +114,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Fail);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -138,50 +138,50 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 // This finds the power transfer phase that holds PROP38 packets. A null phase
                 // reports only testResult2 as Fail.
-                QIPhaseControl Phase_3 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransferPhase
-                   , 0x00, 0, MsgType.PROP38);
+                QIPhaseControl Phase_3 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase
+                   , 0x00, 0, MsgType.Reserved_F8_FA);
                 if (Phase_3 != null)
                 {
                     // The first Control Error packet in the phase anchors the timing window for
                     // the first PROP38 packet.
-                    QIMsg Phase3_PropPacket = ObjComm.objhelper.GetExpectedPacketfromPhase(Phase_3, MsgType.CE, 1);
+                    QIMsg Phase3_PropPacket = ObjComm.objhelper.GetExpectedPacketfromPhase(Phase_3, MsgType.ControlError, 1);
                     if (Phase3_PropPacket != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(testResult2, Phase3_PropPacket.GlobalPktIndex, Phase3_PropPacket.dStartTime, Phase3_PropPacket.dStartTime);
-                        testResult2.UpdateTestResult(TestResult.Pass);
+                        testResult2.UpdateTestResult(TestResult.PASS);
 
-                        List<QIMsg> similarpackets = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(Phase_3.qIMsgs, MsgType.PROP38);
+                        List<QIMsg> similarpackets = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(Phase_3.qIMsgs, MsgType.Reserved_F8_FA);
                         // Five or more PROP38 packets give Pass. Fewer give NoResult, not Fail.
                         if (similarpackets.Count >= 5)
                         {
-                            testResult1.UpdateTestResult(TestResult.Pass);
+                            testResult1.UpdateTestResult(TestResult.PASS);
                             ModuleHelper.Map_TestResult_Index_Timing(testResult1, similarpackets.First().GlobalPktIndex, similarpackets.First().dStartTime, similarpackets.First().dStartTime);
                         }
-                        else testResult1.UpdateTestResult(TestResult.NoResult);
+                        else testResult1.UpdateTestResult(TestResult.NORESULT);
 
                         testResult1.UpdateTestDesc("Tester sent " + similarpackets.Count + " PROP packets");
                         //Check first Prop packet timing
                         //Proprietary packet timing t_2pw[2(min),8(max)] - this will verify based on spec timing
 
-                        QIMsg propPacket = ObjComm.objhelper.GetExpectedPacketfromPhase(Phase_3, MsgType.PROP38, 1);
+                        QIMsg propPacket = ObjComm.objhelper.GetExpectedPacketfromPhase(Phase_3, MsgType.Reserved_F8_FA, 1);
                         if (propPacket != null)
                         {
                             // The bounds are exclusive. Example: with the CE at 40, a packet at 43
                             // passes, but packets at 42 or 48 fail.
                             if (propPacket.dStartTime < Phase3_PropPacket.dStartTime + 8
                                 && propPacket.dStartTime > Phase3_PropPacket.dStartTime + 2)
-                                testResult3.UpdateTestResult(TestResult.Pass);
+                                testResult3.UpdateTestResult(TestResult.PASS);
                             else
-                                testResult3.UpdateTestResult(TestResult.Fail);
+                                testResult3.UpdateTestResult(TestResult.FAIL);
 
                             testResult3.UpdateTestDesc("Tester sent Proprietary/3 packet at "
-                                + ModuleHelper.FormatTime(propPacket.dStartTime, Units.mS) + " Limits[ "
-                                + ModuleHelper.FormatTime(Phase3_PropPacket.dStartTime + 2, Units.mS) + "~"
-                                + ModuleHelper.FormatTime(Phase3_PropPacket.dStartTime + 8, Units.mS) + " ]");
+                                + ModuleHelper.FormatTime(propPacket.dStartTime, Units.MS) + " Limits[ "
+                                + ModuleHelper.FormatTime(Phase3_PropPacket.dStartTime + 2, Units.MS) + "~"
+                                + ModuleHelper.FormatTime(Phase3_PropPacket.dStartTime + 8, Units.MS) + " ]");
 
                             // The list keeps the PROP38 packets in capture order for the spacing
                             // check.
-                            List<QIMsg> listProp = Phase_3.qIMsgs.FindAll(x => x.msgType == MsgType.PROP38);
+                            List<QIMsg> listProp = Phase_3.qIMsgs.FindAll(x => x.msgType == MsgType.Reserved_F8_FA);
 
                             //Validation for time between packets - 5 Sec wait after 2nd packet.
                             ObjComm.objhelper.ValidateConsecutivePacketTiming(testResult3, listProp, 5000, 3000);
@@ -192,19 +192,19 @@ namespace QiDataModel.QITestCasesV_1_3
                             // testResult1 ends with whenever a PROP38 packet exists.
                             if (msgContent.ParamValue == 0x38)
                             {
-                                testResult1.UpdateTestResult(TestResult.Pass);
+                                testResult1.UpdateTestResult(TestResult.PASS);
                                 testResult1.UpdateTestDesc("Tester sent " + propPacket.msgType.ToString()
-                                    + " at " + ModuleHelper.FormatTime(propPacket.dStartTime, Units.mS));
+                                    + " at " + ModuleHelper.FormatTime(propPacket.dStartTime, Units.MS));
                             }
                             else
                             {
-                                testResult1.UpdateTestResult(TestResult.Fail);
+                                testResult1.UpdateTestResult(TestResult.FAIL);
                                 testResult1.UpdateTestDesc("Tester unable to send Prop 0x38 data packet");
                             }
                         }
                         else
                         {
-                            testResult3.UpdateTestResult(TestResult.Fail);
+                            testResult3.UpdateTestResult(TestResult.FAIL);
                             testResult3.UpdateTestDesc("Tester failed to send Proprietary Packet .");
                         }
 
@@ -215,7 +215,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     }
                     else
                     {
-                        testResult2.UpdateTestResult(TestResult.Fail);
+                        testResult2.UpdateTestResult(TestResult.FAIL);
                         testResult2.UpdateTestDesc("Tester failed to send Control error Packet .");
                         qITest.AddTest(testResult2);
                     }
@@ -223,14 +223,14 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
                     testResult2.UpdateTestDesc("BSUT could not enter into Power transfer phase with 5 Prop 0x38 packets.");
-                    testResult2.UpdateTestResult(TestResult.Fail);
+                    testResult2.UpdateTestResult(TestResult.FAIL);
                     qITest.AddTest(testResult2);
                 }
             }
             catch (Exception ex)
             {
                 // An exception is only logged. Sub-results already added remain.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Debug, testCase.TestId + "--> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.DEBUG, testCase.TestId + "--> ValidateTest()" + ex);
             }
 
             return result;
@@ -246,12 +246,12 @@ namespace QiDataModel.QITestCasesV_1_3
 
             // The CE element (order 1) and the PROP38 element (order 2) are what waitforvalidMsgs
             // waits for.
-            StatusMessageElement Elem2 = new StatusMessageElement(MsgType.CE, false, 1, MsgDecodedEnum.ERRORCODE);
+            StatusMessageElement Elem2 = new StatusMessageElement(MsgType.ControlError, false, 1, MsgDecodedEnum.ERRORCODE);
             Elem2.strReceivedExpData = "Tester establishes Communication with BSUT.";
             Elem2.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             listofStatus.Add(Elem2);
 
-            StatusMessageElement Elem3 = new StatusMessageElement(MsgType.PROP38, false, 2, MsgDecodedEnum.ERRORCODE);
+            StatusMessageElement Elem3 = new StatusMessageElement(MsgType.Reserved_F8_FA, false, 2, MsgDecodedEnum.ERRORCODE);
             Elem3.strReceivedExpData = "Tester sent Proprietary/3 data packet.";
             Elem3.strNotreceivedExpData = "Tester yet to send Proprietary/3 data packet, please adjust the coil!";
             listofStatus.Add(Elem3);

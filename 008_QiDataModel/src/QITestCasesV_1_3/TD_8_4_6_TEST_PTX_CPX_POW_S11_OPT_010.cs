@@ -73,7 +73,7 @@ namespace QiDataModel.QITestCasesV_1_3
             if (testCase.TestResultObject.m_IsSelected == true)
             {
                 List<QiPacket> pktslist = new List<QiPacket>();
-                // 0x78 must match MsgType.PROP_0X78 and the decoded type check in ValidateTest.
+                // 0x78 must match MsgType.Reserved_FB_FF and the decoded type check in ValidateTest.
                 QiPacket pktOb = new QiPacket(5, 0, 0x78, 0x00, false, false);
                 pktOb.payload = new List<byte>();
                 pktOb.payload.AddRange(ObjComm.objhelper.UpdatePayload(0x78));
@@ -86,14 +86,14 @@ namespace QiDataModel.QITestCasesV_1_3
                 ObjComm.objTester.ClearPrevTestCase();
                 ObjComm.objTester.LoopPacketwithTimer(false, ModeFieldValues.bModeType, pktslist);
 
-                ObjComm.StartTestCase_V_1_3(6, CoilType.PTx, SectionID.PTX_CPX_POWER_S1_1__CHARGE_S1_2, false, false);
-                ObjComm.Pol_UserInteractions(TestAction.InitiateWPC, CoilType.PTx);
+                ObjComm.StartTestCase_V_1_3(6, CoilType.PTX, SectionID.PTX_CPX_POWER_S1_1__CHARGE_S1_2, false, false);
+                ObjComm.Pol_UserInteractions(TestAction.InitiateWPC, CoilType.PTX);
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TestAction.AddtionalAction, CoilType.PTx);
+                ObjComm.Pol_UserInteractions(TestAction.AddtionalAction, CoilType.PTX);
                 // The captured messages are read straight after this wait, whether or not both
                 // expected packets arrived.
                 ObjComm.waitforvalidMsgs(10, 180, ObjComm.iFWmsupdateCount, AddStatusMsgs());
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PTx));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PTX));
             }
             ObjComm.Stop_Service(testCase.TestId);
             return res;
@@ -111,7 +111,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.FAILED);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -128,37 +128,37 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 // Looks for the power transfer phase holding 0x78 packets; if it is missing, only
                 // the control error sub-result is reported, as failed.
-                QIPhaseControl qIPhaseControl_1 = this.ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer, 0, 0, MsgType.PROP_0X78);
+                QIPhaseControl qIPhaseControl_1 = this.ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 0, MsgType.Reserved_FB_FF);
                 if (qIPhaseControl_1 != null)
                 {
-                    QIMsg QI_Ctrlerr_Temp = this.ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControl_1, MsgType.CTRL_ERR, 1);
+                    QIMsg QI_Ctrlerr_Temp = this.ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControl_1, MsgType.ControlError, 1);
                     if (QI_Ctrlerr_Temp != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(QI_TestResult_4_6_2, QI_Ctrlerr_Temp.GlobalPktIndex, QI_Ctrlerr_Temp.dStartTime, QI_Ctrlerr_Temp.dStartTime);
-                        QI_TestResult_4_6_2.UpdateTestResult(TestResult.PASSED);
-                        List<QIMsg> qIMsgs = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(qIPhaseControl_1.qIMsgs, MsgType.PROP_0X78);
+                        QI_TestResult_4_6_2.UpdateTestResult(TestResult.PASS);
+                        List<QIMsg> qIMsgs = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(qIPhaseControl_1.qIMsgs, MsgType.Reserved_FB_FF);
                         // Below five packets gives INCONCLUSIVE; the later type check can still
                         // change the verdict.
                         if (qIMsgs.Count >= 5)
                         {
-                            QI_TestResult_4_6_1.UpdateTestResult(TestResult.PASSED);
+                            QI_TestResult_4_6_1.UpdateTestResult(TestResult.PASS);
                             ModuleHelper.Map_TestResult_Index_Timing(QI_TestResult_4_6_1, qIMsgs.First().GlobalPktIndex, qIMsgs.First().dStartTime, qIMsgs.First().dStartTime);
                             
                         }
                         else QI_TestResult_4_6_1.UpdateTestResult(TestResult.INCONCLUSIVE);
                         QI_TestResult_4_6_1.UpdateTestDesc("Tester sent " + qIMsgs.Count.ToString() + " PROP packets", -1);
-                        QIMsg qiMsg_1 = this.ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControl_1, MsgType.PROP_0X78, 1);
+                        QIMsg qiMsg_1 = this.ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControl_1, MsgType.Reserved_FB_FF, 1);
                         if (qiMsg_1 != null)
                         {
                             // Strict bounds in seconds. With the control error at 20.0 s, a first
                             // 0x78 packet at 22.0 s or 28.0 s fails, and 25.0 s passes.
                             if (qiMsg_1.dStartTime < QI_Ctrlerr_Temp.dStartTime + 8 && qiMsg_1.dStartTime > QI_Ctrlerr_Temp.dStartTime + 2)
-                                QI_TestResult_4_6_3.UpdateTestResult(TestResult.PASSED);
-                            else QI_TestResult_4_6_3.UpdateTestResult(TestResult.FAILED);
+                                QI_TestResult_4_6_3.UpdateTestResult(TestResult.PASS);
+                            else QI_TestResult_4_6_3.UpdateTestResult(TestResult.FAIL);
                             QI_TestResult_4_6_3.UpdateTestDesc("Tester sent Proprietary/7 packet at " + ModuleHelper.FormatTime(qiMsg_1.dStartTime, Units.S) + " Limits[ " +
                                 ModuleHelper.FormatTime(QI_Ctrlerr_Temp.dStartTime + 2, Units.S) + "~" + ModuleHelper.FormatTime(QI_Ctrlerr_Temp.dStartTime + 8, Units.S) + " ]");
 
-                            List<QIMsg> qIMsgsProps = qIPhaseControl_1.qIMsgs.FindAll(x => x.msgType == MsgType.PROP_0X78);
+                            List<QIMsg> qIMsgsProps = qIPhaseControl_1.qIMsgs.FindAll(x => x.msgType == MsgType.Reserved_FB_FF);
                             // Spacing between consecutive 0x78 packets is judged against 5000 and
                             // 3000 on the same timing sub-result.
                             ObjComm.objhelper.ValidateConsecutivePacketTiming(QI_TestResult_4_6_3, qIMsgsProps, 5000, 3000);
@@ -166,18 +166,18 @@ namespace QiDataModel.QITestCasesV_1_3
                             // This overrides the count verdict set above.
                             if (qIMsgElement.ParamValue == 0x78)
                             {
-                                QI_TestResult_4_6_1.UpdateTestResult(TestResult.PASSED);
+                                QI_TestResult_4_6_1.UpdateTestResult(TestResult.PASS);
                                 QI_TestResult_4_6_1.UpdateTestDesc("Tester sent " + qiMsg_1.msgType.ToString() + " at " + ModuleHelper.FormatTime(qiMsg_1.dStartTime, Units.S));
                             }
                             else
                             {
-                                QI_TestResult_4_6_1.UpdateTestResult(TestResult.FAILED);
+                                QI_TestResult_4_6_1.UpdateTestResult(TestResult.FAIL);
                                 QI_TestResult_4_6_1.UpdateTestDesc("Tester unable to send Prop 0x78 data packet");
                             }
                         }
                         else
                         {
-                            QI_TestResult_4_6_3.UpdateTestResult(TestResult.FAILED);
+                            QI_TestResult_4_6_3.UpdateTestResult(TestResult.FAIL);
                             QI_TestResult_4_6_3.UpdateTestDesc("Tester failed to send Proprietary Packet .");
                         }
                         // The proprietary and timing sub-results are reported only on this path.
@@ -187,7 +187,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     }
                     else
                     {
-                        QI_TestResult_4_6_2.UpdateTestResult(TestResult.FAILED);
+                        QI_TestResult_4_6_2.UpdateTestResult(TestResult.FAIL);
                         QI_TestResult_4_6_2.UpdateTestDesc("Tester failed to send Control error Packet .");
                         qITest.AddTest(QI_TestResult_4_6_2);
                     }
@@ -195,7 +195,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
                     QI_TestResult_4_6_2.UpdateTestDesc("BSUT could not enter into Power transfer phase with 5 Prop 0x78 packets.");
-                    QI_TestResult_4_6_2.UpdateTestResult(TestResult.FAILED);
+                    QI_TestResult_4_6_2.UpdateTestResult(TestResult.FAIL);
                     qITest.AddTest(QI_TestResult_4_6_2);
                 }
             }
@@ -207,11 +207,11 @@ namespace QiDataModel.QITestCasesV_1_3
             List<StatusMessageElement> statusMessageElements = new List<StatusMessageElement>();
             // The control error is expected first (order 1), then the proprietary packet (order
             // 2); the closing 2 is the element count.
-            StatusMessageElement qIStatusObj = new StatusMessageElement(MsgType.CTRL_ERR, false, 1);
+            StatusMessageElement qIStatusObj = new StatusMessageElement(MsgType.ControlError, false, 1);
             qIStatusObj.strReceivedExpData = "Tester establishes Communication with BSUT.";
             qIStatusObj.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             statusMessageElements.Add(qIStatusObj);
-            StatusMessageElement qiStatusObj1 = new StatusMessageElement(MsgType.PROP_0X78, false, 2);
+            StatusMessageElement qiStatusObj1 = new StatusMessageElement(MsgType.Reserved_FB_FF, false, 2);
             qiStatusObj1.strReceivedExpData = $"Tester sent Proprietary/7 data packet.";
             qiStatusObj1.strNotreceivedExpData = $"Tester yet to send Proprietary/7 data packet, please adjust the coil!";
             statusMessageElements.Add(qiStatusObj1);

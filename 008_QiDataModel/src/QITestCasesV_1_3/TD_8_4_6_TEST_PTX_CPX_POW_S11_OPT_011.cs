@@ -73,7 +73,7 @@ namespace QiDataModel.QITestCasesV_1_3
             if (testCase.TestResultObject.m_IsSelected == true)
             {
                 List<QiPacket> pktslist = new List<QiPacket>();
-                // Header 0x84 must stay in step with MsgType.PROP_0X84 and the 0x84 check in
+                // Header 0x84 must stay in step with MsgType.ProprietaryLength4Octets and the 0x84 check in
                 // ValidateTest.
                 QiPacket pktOb = new QiPacket(5, 0, 0x84, 0x00, false, false);
                 pktOb.payload = new List<byte>();
@@ -87,14 +87,14 @@ namespace QiDataModel.QITestCasesV_1_3
                 ObjComm.objTester.ClearPrevTestCase();
                 ObjComm.objTester.LoopPacketwithTimer(false, ModeFieldValues.bModeType, pktslist);
 
-                ObjComm.StartTestCase_V_1_3(6, CoilType.PTx, SectionID.PTX_CPX_POWER_S1_1__CHARGE_S1_2, false, false);
-                ObjComm.Pol_UserInteractions(TestAction.InitiateWPC, CoilType.PTx);
+                ObjComm.StartTestCase_V_1_3(6, CoilType.PTX, SectionID.PTX_CPX_POWER_S1_1__CHARGE_S1_2, false, false);
+                ObjComm.Pol_UserInteractions(TestAction.InitiateWPC, CoilType.PTX);
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TestAction.AddtionalAction, CoilType.PTx);
+                ObjComm.Pol_UserInteractions(TestAction.AddtionalAction, CoilType.PTX);
                 // Waits for the control error and then the proprietary packet, as listed in
                 // AddStatusMsgs.
                 ObjComm.waitforvalidMsgs(10, 180, ObjComm.iFWmsupdateCount, AddStatusMsgs());
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PTx));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PTX));
             }
             ObjComm.Stop_Service(testCase.TestId);
             return res;
@@ -112,7 +112,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.FAILED);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -129,38 +129,38 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 // A null phase means no power transfer with 0x84 packets was seen, and only the
                 // control error result is reported as failed.
-                QIPhaseControl qIPhaseControl_1 = this.ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer, 0, 0, MsgType.PROP_0X84);
+                QIPhaseControl qIPhaseControl_1 = this.ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 0, MsgType.ProprietaryLength4Octets);
                 if (qIPhaseControl_1 != null)
                 {
-                    QIMsg QI_Ctrlerr_Temp = this.ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControl_1, MsgType.CTRL_ERR, 1);
+                    QIMsg QI_Ctrlerr_Temp = this.ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControl_1, MsgType.ControlError, 1);
                     if (QI_Ctrlerr_Temp != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(QI_TestResult_4_6_2, QI_Ctrlerr_Temp.GlobalPktIndex, QI_Ctrlerr_Temp.dStartTime, QI_Ctrlerr_Temp.dStartTime);
-                        QI_TestResult_4_6_2.UpdateTestResult(TestResult.PASSED);
-                        List<QIMsg> qIMsgs = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(qIPhaseControl_1.qIMsgs, MsgType.PROP_0X84);
+                        QI_TestResult_4_6_2.UpdateTestResult(TestResult.PASS);
+                        List<QIMsg> qIMsgs = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(qIPhaseControl_1.qIMsgs, MsgType.ProprietaryLength4Octets);
                         // Five or more packets give PASSED, fewer give INCONCLUSIVE; the type
                         // check below may replace either.
                         if (qIMsgs.Count >= 5)
                         {
-                            QI_TestResult_4_6_1.UpdateTestResult(TestResult.PASSED);
+                            QI_TestResult_4_6_1.UpdateTestResult(TestResult.PASS);
                             ModuleHelper.Map_TestResult_Index_Timing(QI_TestResult_4_6_1, qIMsgs.First().GlobalPktIndex, qIMsgs.First().dStartTime, qIMsgs.First().dStartTime);
                             
                         }
                         else QI_TestResult_4_6_1.UpdateTestResult(TestResult.INCONCLUSIVE);
                         QI_TestResult_4_6_1.UpdateTestDesc("Tester sent " + qIMsgs.Count.ToString() + " PROP packets", -1);
-                        QIMsg qiMsg_1 = this.ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControl_1, MsgType.PROP_0X84, 1);
+                        QIMsg qiMsg_1 = this.ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControl_1, MsgType.ProprietaryLength4Octets, 1);
                         if (qiMsg_1 != null)
                         {
                             // The window is open at both ends, in seconds after the first control
                             // error. With the control error at 4.5 s, only starts strictly between
                             // 6.5 s and 12.5 s pass.
                             if (qiMsg_1.dStartTime < QI_Ctrlerr_Temp.dStartTime + 8 && qiMsg_1.dStartTime > QI_Ctrlerr_Temp.dStartTime + 2)
-                                QI_TestResult_4_6_3.UpdateTestResult(TestResult.PASSED);
-                            else QI_TestResult_4_6_3.UpdateTestResult(TestResult.FAILED);
+                                QI_TestResult_4_6_3.UpdateTestResult(TestResult.PASS);
+                            else QI_TestResult_4_6_3.UpdateTestResult(TestResult.FAIL);
                             QI_TestResult_4_6_3.UpdateTestDesc("Tester sent Proprietary/8 packet at " + ModuleHelper.FormatTime(qiMsg_1.dStartTime, Units.S) + " Limits[ " +
                                  ModuleHelper.FormatTime(QI_Ctrlerr_Temp.dStartTime + 2, Units.S) + "~" + ModuleHelper.FormatTime(QI_Ctrlerr_Temp.dStartTime + 8, Units.S) + " ]");
 
-                            List<QIMsg> qIMsgsProps = qIPhaseControl_1.qIMsgs.FindAll(x => x.msgType == MsgType.PROP_0X84);
+                            List<QIMsg> qIMsgsProps = qIPhaseControl_1.qIMsgs.FindAll(x => x.msgType == MsgType.ProprietaryLength4Octets);
                             // Spacing of consecutive 0x84 packets is checked against 5000 and 3000
                             // and recorded on the timing sub-result.
                             ObjComm.objhelper.ValidateConsecutivePacketTiming(QI_TestResult_4_6_3, qIMsgsProps, 5000,3000);
@@ -169,18 +169,18 @@ namespace QiDataModel.QITestCasesV_1_3
                             // INCONCLUSIVE.
                             if (qIMsgElement.ParamValue == 0x84)
                             {
-                                QI_TestResult_4_6_1.UpdateTestResult(TestResult.PASSED);
+                                QI_TestResult_4_6_1.UpdateTestResult(TestResult.PASS);
                                 QI_TestResult_4_6_1.UpdateTestDesc("Tester sent " + qiMsg_1.msgType.ToString() + " at " + ModuleHelper.FormatTime(qiMsg_1.dStartTime, Units.S));
                             }
                             else
                             {
-                                QI_TestResult_4_6_1.UpdateTestResult(TestResult.FAILED);
+                                QI_TestResult_4_6_1.UpdateTestResult(TestResult.FAIL);
                                 QI_TestResult_4_6_1.UpdateTestDesc("Tester unable to send Prop 0x84 data packet");
                             }
                         }
                         else
                         {
-                            QI_TestResult_4_6_3.UpdateTestResult(TestResult.FAILED);
+                            QI_TestResult_4_6_3.UpdateTestResult(TestResult.FAIL);
                             QI_TestResult_4_6_3.UpdateTestDesc("Tester failed to send Proprietary Packet .");
                         }
                         // All three sub-results are reported only when a control error packet was
@@ -191,7 +191,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     }
                     else
                     {
-                        QI_TestResult_4_6_2.UpdateTestResult(TestResult.FAILED);
+                        QI_TestResult_4_6_2.UpdateTestResult(TestResult.FAIL);
                         QI_TestResult_4_6_2.UpdateTestDesc("Tester failed to send Control error Packet .");
                         qITest.AddTest(QI_TestResult_4_6_2);
                     }
@@ -199,7 +199,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
                     QI_TestResult_4_6_2.UpdateTestDesc("BSUT could not enter into Power transfer phase with 5 Prop 0x84 packets.");
-                    QI_TestResult_4_6_2.UpdateTestResult(TestResult.FAILED);
+                    QI_TestResult_4_6_2.UpdateTestResult(TestResult.FAIL);
                     qITest.AddTest(QI_TestResult_4_6_2);
                 }
             }
@@ -211,11 +211,11 @@ namespace QiDataModel.QITestCasesV_1_3
             List<StatusMessageElement> statusMessageElements = new List<StatusMessageElement>();
             // The order numbers set the expected sequence, control error first; the count 2 must
             // match the list.
-            StatusMessageElement qIStatusObj = new StatusMessageElement(MsgType.CTRL_ERR, false, 1);
+            StatusMessageElement qIStatusObj = new StatusMessageElement(MsgType.ControlError, false, 1);
             qIStatusObj.strReceivedExpData = "Tester establishes Communication with BSUT.";
             qIStatusObj.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             statusMessageElements.Add(qIStatusObj);
-            StatusMessageElement qiStatusObj1 = new StatusMessageElement(MsgType.PROP_0X84, false, 2);
+            StatusMessageElement qiStatusObj1 = new StatusMessageElement(MsgType.ProprietaryLength4Octets, false, 2);
             qiStatusObj1.strReceivedExpData = $"Tester sent Proprietary/8 data packet.";
             qiStatusObj1.strNotreceivedExpData = $"Tester yet to send Proprietary/8 data packet, please adjust the coil!";
             statusMessageElements.Add(qiStatusObj1);

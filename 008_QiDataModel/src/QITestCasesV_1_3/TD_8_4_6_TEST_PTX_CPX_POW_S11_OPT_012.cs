@@ -76,7 +76,7 @@ namespace QiDataModel.QITestCasesV_1_3
             if (testCase.TestResultObject.m_IsSelected == true)
             {
                 List<QiPacket> pktslist = new List<QiPacket>();
-                // Header 0xA4 here must match MsgType.PROP_0XA4 and the 0xA4 check in
+                // Header 0xA4 here must match MsgType.PRP6 and the 0xA4 check in
                 // ValidateTest; change all three together.
                 QiPacket pktOb = new QiPacket(5, 0, 0xA4, 0x00, false, false);
                 pktOb.payload = new List<byte>();
@@ -92,14 +92,14 @@ namespace QiDataModel.QITestCasesV_1_3
                 ObjComm.objTester.ClearPrevTestCase();
                 ObjComm.objTester.LoopPacketwithTimer(false, ModeFieldValues.bModeType, pktslist);
 
-                ObjComm.StartTestCase_V_1_3(6, CoilType.PTx, SectionID.PTX_CPX_POWER_S1_1__CHARGE_S1_2, false, false);
-                ObjComm.Pol_UserInteractions(TestAction.InitiateWPC, CoilType.PTx);
+                ObjComm.StartTestCase_V_1_3(6, CoilType.PTX, SectionID.PTX_CPX_POWER_S1_1__CHARGE_S1_2, false, false);
+                ObjComm.Pol_UserInteractions(TestAction.InitiateWPC, CoilType.PTX);
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TestAction.AddtionalAction, CoilType.PTx);
+                ObjComm.Pol_UserInteractions(TestAction.AddtionalAction, CoilType.PTX);
                 // Blocks until both status elements from AddStatusMsgs have been seen or the wait
                 // gives up; the captured messages are read just below either way.
                 ObjComm.waitforvalidMsgs(10, 180, ObjComm.iFWmsupdateCount, AddStatusMsgs());
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PTx));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PTX));
             }
             ObjComm.Stop_Service(testCase.TestId);
             return res;
@@ -119,7 +119,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.FAILED);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -136,37 +136,37 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 // Finds the power transfer phase that holds the 0xA4 packets; null means nothing
                 // past this point can be measured.
-                QIPhaseControl qIPhaseControl_1 = this.ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer, 0, 0, MsgType.PROP_0XA4);
+                QIPhaseControl qIPhaseControl_1 = this.ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 0, MsgType.PRP6);
                 if (qIPhaseControl_1 != null)
                 {
-                    QIMsg QI_Ctrlerr_Temp = this.ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControl_1, MsgType.CTRL_ERR, 1);
+                    QIMsg QI_Ctrlerr_Temp = this.ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControl_1, MsgType.ControlError, 1);
                     if (QI_Ctrlerr_Temp != null)
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(QI_TestResult_4_6_2, QI_Ctrlerr_Temp.GlobalPktIndex, QI_Ctrlerr_Temp.dStartTime, QI_Ctrlerr_Temp.dStartTime);
-                        QI_TestResult_4_6_2.UpdateTestResult(TestResult.PASSED);
-                        List<QIMsg> qIMsgs = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(qIPhaseControl_1.qIMsgs, MsgType.PROP_0XA4);
+                        QI_TestResult_4_6_2.UpdateTestResult(TestResult.PASS);
+                        List<QIMsg> qIMsgs = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(qIPhaseControl_1.qIMsgs, MsgType.PRP6);
                         // Fewer than five packets gives INCONCLUSIVE, not FAILED, and the message
                         // type check further down can still overwrite it.
                         if (qIMsgs.Count >= 5)
                         {
                             ModuleHelper.Map_TestResult_Index_Timing(QI_TestResult_4_6_1, qIMsgs.First().GlobalPktIndex, qIMsgs.First().dStartTime, qIMsgs.First().dStartTime);
-                            QI_TestResult_4_6_1.UpdateTestResult(TestResult.PASSED);
+                            QI_TestResult_4_6_1.UpdateTestResult(TestResult.PASS);
                         }
                         else QI_TestResult_4_6_1.UpdateTestResult(TestResult.INCONCLUSIVE);
                         QI_TestResult_4_6_1.UpdateTestDesc("Tester sent " + qIMsgs.Count.ToString() + " PROP packets", -1);
-                        QIMsg qiMsg_1 = this.ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControl_1, MsgType.PROP_0XA4, 1);
+                        QIMsg qiMsg_1 = this.ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControl_1, MsgType.PRP6, 1);
                         if (qiMsg_1 != null)
                         {
                             // Both bounds are strict and in seconds. With the control error at
                             // 10.0 s, the first 0xA4 packet passes only between 10.0 + 2 = 12.0 s
                             // and 10.0 + 8 = 18.0 s, with 12.0 and 18.0 themselves failing.
                             if (qiMsg_1.dStartTime < QI_Ctrlerr_Temp.dStartTime + 8 && qiMsg_1.dStartTime > QI_Ctrlerr_Temp.dStartTime + 2)
-                                QI_TestResult_4_6_3.UpdateTestResult(TestResult.PASSED);
-                            else QI_TestResult_4_6_3.UpdateTestResult(TestResult.FAILED);
+                                QI_TestResult_4_6_3.UpdateTestResult(TestResult.PASS);
+                            else QI_TestResult_4_6_3.UpdateTestResult(TestResult.FAIL);
                             QI_TestResult_4_6_3.UpdateTestDesc("Tester sent Proprietary/12 packet at " + ModuleHelper.FormatTime(qiMsg_1.dStartTime, Units.S) + " Limits[ " +
                                 ModuleHelper.FormatTime(QI_Ctrlerr_Temp.dStartTime + 2, Units.S) + "~" + ModuleHelper.FormatTime(QI_Ctrlerr_Temp.dStartTime + 8, Units.S) + " ]");
 
-                            List<QIMsg> qIMsgsProps = qIPhaseControl_1.qIMsgs.FindAll(x => x.msgType == MsgType.PROP_0XA4);
+                            List<QIMsg> qIMsgsProps = qIPhaseControl_1.qIMsgs.FindAll(x => x.msgType == MsgType.PRP6);
                             // Spacing between consecutive 0xA4 packets is judged against 5000 and
                             // 3000 and recorded on the same timing sub-result as the 2–8 s window.
                             ObjComm.objhelper.ValidateConsecutivePacketTiming(QI_TestResult_4_6_3, qIMsgsProps, 5000, 3000);
@@ -175,18 +175,18 @@ namespace QiDataModel.QITestCasesV_1_3
                             // well-typed packet still gives PASSED.
                             if (qIMsgElement.ParamValue == 0xA4)
                             {
-                                QI_TestResult_4_6_1.UpdateTestResult(TestResult.PASSED);
+                                QI_TestResult_4_6_1.UpdateTestResult(TestResult.PASS);
                                 QI_TestResult_4_6_1.UpdateTestDesc("Tester sent " + qiMsg_1.msgType.ToString() + " at " + ModuleHelper.FormatTime(qiMsg_1.dStartTime, Units.S));
                             }
                             else
                             {
-                                QI_TestResult_4_6_1.UpdateTestResult(TestResult.FAILED);
+                                QI_TestResult_4_6_1.UpdateTestResult(TestResult.FAIL);
                                 QI_TestResult_4_6_1.UpdateTestDesc("Tester unable to send Prop 0xA4 data packet");
                             }
                         }
                         else
                         {
-                            QI_TestResult_4_6_3.UpdateTestResult(TestResult.FAILED);
+                            QI_TestResult_4_6_3.UpdateTestResult(TestResult.FAIL);
                             QI_TestResult_4_6_3.UpdateTestDesc("Tester failed to send Proprietary Packet .");
                         }
                         // Sub-results are added only on this path; the failure branches below add
@@ -197,7 +197,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     }
                     else
                     {
-                        QI_TestResult_4_6_2.UpdateTestResult(TestResult.FAILED);
+                        QI_TestResult_4_6_2.UpdateTestResult(TestResult.FAIL);
                         QI_TestResult_4_6_2.UpdateTestDesc("Tester failed to send Control error Packet .");
                         qITest.AddTest(QI_TestResult_4_6_2);
                     }
@@ -205,7 +205,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
                     QI_TestResult_4_6_2.UpdateTestDesc("BSUT could not enter into Power transfer phase with 5 Prop 0xA4 packets.");
-                    QI_TestResult_4_6_2.UpdateTestResult(TestResult.FAILED);
+                    QI_TestResult_4_6_2.UpdateTestResult(TestResult.FAIL);
                     qITest.AddTest(QI_TestResult_4_6_2);
                 }
             }
@@ -217,11 +217,11 @@ namespace QiDataModel.QITestCasesV_1_3
             List<StatusMessageElement> statusMessageElements = new List<StatusMessageElement>();
             // Order 1 and 2 make the wait look for the control error before the proprietary
             // packet; the final 2 must equal the number of elements.
-            StatusMessageElement qIStatusObj = new StatusMessageElement(MsgType.CTRL_ERR, false, 1);
+            StatusMessageElement qIStatusObj = new StatusMessageElement(MsgType.ControlError, false, 1);
             qIStatusObj.strReceivedExpData = "Tester establishes Communication with BSUT.";
             qIStatusObj.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             statusMessageElements.Add(qIStatusObj);
-            StatusMessageElement qiStatusObj1 = new StatusMessageElement(MsgType.PROP_0XA4, false, 2);
+            StatusMessageElement qiStatusObj1 = new StatusMessageElement(MsgType.PRP6, false, 2);
             qiStatusObj1.strReceivedExpData = $"Tester sent Proprietary/12 data packet.";
             qiStatusObj1.strNotreceivedExpData = $"Tester yet to send Proprietary/12 data packet, please adjust the coil!";
             statusMessageElements.Add(qiStatusObj1);

@@ -126,7 +126,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 packettimingcheck.UpdateTestResult(TestResult.PASS);
                             else
                                 packettimingcheck.UpdateTestResult(TestResult.INVALID);
-                            packettimingcheck.UpdateTestDesc("Tester sent Proprietary/16 packet at " + ModuleHelper.FormatTime(msg2.dStartTime, Units.Second) + " Limits[ " + ModuleHelper.FormatTime(controlerrorpkt.dStartTime + 2, Units.Second) + "~" + ModuleHelper.FormatTime(controlerrorpkt.dStartTime + 8, Units.Second) + " ]");
+                            packettimingcheck.UpdateTestDesc("Tester sent Proprietary/16 packet at " + ModuleHelper.FormatTime(msg2.dStartTime, Units._Second) + " Limits[ " + ModuleHelper.FormatTime(controlerrorpkt.dStartTime + 2, Units._Second) + "~" + ModuleHelper.FormatTime(controlerrorpkt.dStartTime + 8, Units._Second) + " ]");
                             var props = power_phase_entry.qIMsgs.FindAll(x => x.msgType == (MsgType)0xC4);
                             ObjComm.objhelper.ValidateConsecutivePacketTiming(packettimingcheck, props);
 
@@ -136,7 +136,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             if (data.ParamValue == 0xC4)
                             {
                                 packetComp.UpdateTestResult(TestResult.PASS);
-                                packetComp.UpdateTestDesc("Tester sent " + msg2.msgType + " at " + ModuleHelper.FormatTime(msg2.dStartTime, Units.Second));
+                                packetComp.UpdateTestDesc("Tester sent " + msg2.msgType + " at " + ModuleHelper.FormatTime(msg2.dStartTime, Units._Second));
                             }
 
                             else
@@ -174,7 +174,7 @@ namespace QiDataModel.QITestCasesV_1_3
             catch (Exception ex)
             {
                 // An exception is only logged; results already added stay, and false is returned.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> " + "ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> " + "ValidateTest()" + ex);
             }
 
             return iRetVal;

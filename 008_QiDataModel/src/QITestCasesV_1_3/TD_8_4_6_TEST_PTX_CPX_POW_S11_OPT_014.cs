@@ -128,7 +128,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 packettimingcheck.UpdateTestResult(TestResult.PASS);
                             else
                                 packettimingcheck.UpdateTestResult(TestResult.INVALID);
-                            packettimingcheck.UpdateTestDesc("Tester sent Proprietary/20 packet at " + ModuleHelper.FormatTime(msg2.dStartTime, Units.Second) + " Limits[ " + ModuleHelper.FormatTime(controlerrorpkt.dStartTime + 2, Units.Second) + "~" + ModuleHelper.FormatTime(controlerrorpkt.dStartTime + 8, Units.Second) + " ]");
+                            packettimingcheck.UpdateTestDesc("Tester sent Proprietary/20 packet at " + ModuleHelper.FormatTime(msg2.dStartTime, Units._Second) + " Limits[ " + ModuleHelper.FormatTime(controlerrorpkt.dStartTime + 2, Units._Second) + "~" + ModuleHelper.FormatTime(controlerrorpkt.dStartTime + 8, Units._Second) + " ]");
                             var props = power_phase_entry.qIMsgs.FindAll(x => x.msgType == (MsgType)0xE2);
                             ObjComm.objhelper.ValidateConsecutivePacketTiming(packettimingcheck, props);
 
@@ -138,7 +138,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             if (data.ParamValue == 0xE2)
                             {
                                 packetCountCheck.UpdateTestResult(TestResult.PASS);
-                                packetCountCheck.UpdateTestDesc("Tester sent " + msg2.msgType + " at " + ModuleHelper.FormatTime(msg2.dStartTime, Units.Second));
+                                packetCountCheck.UpdateTestDesc("Tester sent " + msg2.msgType + " at " + ModuleHelper.FormatTime(msg2.dStartTime, Units._Second));
                             }
 
                             else
@@ -174,7 +174,7 @@ namespace QiDataModel.QITestCasesV_1_3
             catch (Exception ex)
             {
                 // An exception is only logged; results already added stay, and false is returned.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> " + "ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> " + "ValidateTest()" + ex);
             }
 
             return iRetVal;

@@ -133,7 +133,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 packettimingcheck.UpdateTestResult(TestResult.PASS);
                             else
                                 packettimingcheck.UpdateTestResult(TestResult.INVALID);
-                            packettimingcheck.UpdateTestDesc("Tester sent Reserved packet at " + ModuleHelper.FormatTime(reserved_pkt.First().dStartTime, Units.Second) + " Limits[ " + ModuleHelper.FormatTime(controlerrorpkt.dStartTime + 2, Units.Second) + "~" + ModuleHelper.FormatTime(controlerrorpkt.dStartTime + 8, Units.Second) + " ]");
+                            packettimingcheck.UpdateTestDesc("Tester sent Reserved packet at " + ModuleHelper.FormatTime(reserved_pkt.First().dStartTime, Units._Second) + " Limits[ " + ModuleHelper.FormatTime(controlerrorpkt.dStartTime + 2, Units._Second) + "~" + ModuleHelper.FormatTime(controlerrorpkt.dStartTime + 8, Units._Second) + " ]");
 
                             ObjComm.objhelper.ValidateConsecutivePacketTiming(packettimingcheck, reserved_pkt);
 
@@ -169,7 +169,7 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 // An exception is only logged; results already added stay, and the method returns
                 // false.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> " + "ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> " + "ValidateTest()" + ex);
             }
 
             return iRetVal;

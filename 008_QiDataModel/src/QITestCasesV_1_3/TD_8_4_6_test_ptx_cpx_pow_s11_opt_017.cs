@@ -123,7 +123,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // An empty capture list means ExecuteTestcase did not run or the test was not
                     // selected; that counts as a failure.
-                    testCase.TestResultObject.UpdateTestResult(TestResult.TR_FAIL);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc($"Could not capture complete messages, verify setup and re-run", -1);
                 }
             }
@@ -143,7 +143,7 @@ namespace QiDataModel.QITestCasesV_1_3
             try
             {
                 //mandtory packet
-                QIPhaseControl qiphasectrl = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.POWERTRANSFER, (MsgType)0xFF33);
+                QIPhaseControl qiphasectrl = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.Power_Transfer_Phase, (MsgType)0xFF33);
 
 
                 if (qiphasectrl != null)
@@ -151,12 +151,12 @@ namespace QiDataModel.QITestCasesV_1_3
                     // Reserved packets are found by the text of their enum name, so any message
                     // type whose name contains "Reserved" is counted.
                     var reservedMsgs = qiphasectrl.qIMsgs.FindAll(x => x.msgType.ToString().Contains("Reserved"));
-                    var lstexpectedpkts = ObjComm.objhelper.GetExpectedPacketfromPhase(qiphasectrl, MsgType.CTRLError);
+                    var lstexpectedpkts = ObjComm.objhelper.GetExpectedPacketfromPhase(qiphasectrl, MsgType.ControlError);
                     if (lstexpectedpkts != null)
                     {
 
                         ModuleHelper.Map_TestResult_Index_Timing(externalCondPacketResult2, lstexpectedpkts.GlobalPktIndex, lstexpectedpkts.dStartTime, lstexpectedpkts.dStartTime);
-                        externalCondPacketResult2.UpdateTestResult(TestResult.TR_PASS);
+                        externalCondPacketResult2.UpdateTestResult(TestResult.PASS);
 
 
                         // Five or more reserved packets are needed before the reserved packet
@@ -164,7 +164,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         if (reservedMsgs.Count >= 5)
                         {
                             ModuleHelper.Map_TestResult_Index_Timing(externalCondPacketResult1, reservedMsgs.First().GlobalPktIndex, reservedMsgs.First().dStartTime, reservedMsgs.First().dStartTime);
-                            externalCondPacketResult1.UpdateTestResult(TestResult.TR_PASS);
+                            externalCondPacketResult1.UpdateTestResult(TestResult.PASS);
 
                         }
                         else
@@ -182,12 +182,12 @@ namespace QiDataModel.QITestCasesV_1_3
                             // 100, the first reserved packet must start after 102 and before 108.
                             if (reservedMsgs.First().dStartTime < lstexpectedpkts.dStartTime + 8 && reservedMsgs.First().dStartTime > lstexpectedpkts.dStartTime + 2)
                             {
-                                externalCondpacketresult3.UpdateTestResult(TestResult.TR_PASS);
+                                externalCondpacketresult3.UpdateTestResult(TestResult.PASS);
 
                             }
                             else
                             {
-                                externalCondpacketresult3.UpdateTestResult(TestResult.TR_FAIL);
+                                externalCondpacketresult3.UpdateTestResult(TestResult.FAIL);
 
                             }
                             externalCondpacketresult3.UpdateTestDesc($"Tester sent Reserved packet at {ModuleHelper.FormatTime(reservedMsgs.First().dStartTime, Units.MILLISECOND)} " + $"Limits[ " + $"{ ModuleHelper.FormatTime(lstexpectedpkts.dStartTime + 2, Units.MILLISECOND)}" + $"~{ ModuleHelper.FormatTime(lstexpectedpkts.dStartTime + 8, Units.MILLISECOND)} ]");
@@ -199,7 +199,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         }
                         else
                         {
-                            externalCondpacketresult3.UpdateTestResult(TestResult.TR_FAIL);
+                            externalCondpacketresult3.UpdateTestResult(TestResult.FAIL);
                             externalCondpacketresult3.UpdateTestDesc($"Tester failed to send Reserved Packet .");
 
                         }
@@ -214,7 +214,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                     else
                     {
-                        externalCondPacketResult2.UpdateTestResult(TestResult.TR_FAIL);
+                        externalCondPacketResult2.UpdateTestResult(TestResult.FAIL);
                         externalCondPacketResult2.UpdateTestDesc($"Tester failed to send Control error Packet .");
                         qITest.AddTest(externalCondPacketResult2);
                     }
@@ -222,7 +222,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
                     externalCondPacketResult2.UpdateTestDesc($"BSUT could not enter into Power transfer phase with 5 Random Reserved Packets packets.");
-                    externalCondPacketResult2.UpdateTestResult(TestResult.TR_FAIL);
+                    externalCondPacketResult2.UpdateTestResult(TestResult.FAIL);
                     qITest.AddTest(externalCondPacketResult2);
                 }
 
@@ -244,7 +244,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             // Status messages
             List<StatusMessageElement> statusmsglist = new List<StatusMessageElement>();
-            StatusMessageElement comm_established = new StatusMessageElement(MsgType.CTRLError, false, 1, MsgDecodedEnum.ANY);
+            StatusMessageElement comm_established = new StatusMessageElement(MsgType.ControlError, false, 1, MsgDecodedEnum.ANY);
             comm_established.strReceivedExpData = "Tester establishes Communication with BSUT.";
             comm_established.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
 

@@ -110,7 +110,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
                     // An empty capture list means nothing was recorded; that counts as a failure.
-                    testCase.TestResultObject.UpdateTestResult(TestResult.TR_FAIL);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc($"Could not capture complete messages, verify setup and re-run", -1);
                 }
             }
@@ -130,7 +130,7 @@ namespace QiDataModel.QITestCasesV_1_3
             try
             {
                 //mandtory packet
-                QIPhaseControl qiphasectrl = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.POWERTRANSFER, (MsgType)0xFF33);
+                QIPhaseControl qiphasectrl = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.Power_Transfer_Phase, (MsgType)0xFF33);
 
 
                 if (qiphasectrl != null)
@@ -138,18 +138,18 @@ namespace QiDataModel.QITestCasesV_1_3
                     // Counting goes by enum name text, so any type whose name contains "Reserved"
                     // is included.
                     var reservedMsgs = qiphasectrl.qIMsgs.FindAll(x => x.msgType.ToString().Contains("Reserved"));
-                    var lstexpectedpkts = ObjComm.objhelper.GetExpectedPacketfromPhase(qiphasectrl, MsgType.CTRLError);
+                    var lstexpectedpkts = ObjComm.objhelper.GetExpectedPacketfromPhase(qiphasectrl, MsgType.ControlError);
                     if (lstexpectedpkts != null)
                     {
 
                         ModuleHelper.Map_TestResult_Index_Timing(externalCondPacketResult2, lstexpectedpkts.GlobalPktIndex, lstexpectedpkts.dStartTime, lstexpectedpkts.dStartTime);
-                        externalCondPacketResult2.UpdateTestResult(TestResult.TR_PASS);
+                        externalCondPacketResult2.UpdateTestResult(TestResult.PASS);
 
 
                         if (reservedMsgs.Count >= 5)
                         {
                             ModuleHelper.Map_TestResult_Index_Timing(externalCondPacketResult1, reservedMsgs.First().GlobalPktIndex, reservedMsgs.First().dStartTime, reservedMsgs.First().dStartTime);
-                            externalCondPacketResult1.UpdateTestResult(TestResult.TR_PASS);
+                            externalCondPacketResult1.UpdateTestResult(TestResult.PASS);
 
                         }
                         else
@@ -167,12 +167,12 @@ namespace QiDataModel.QITestCasesV_1_3
                             // first reserved packet must start after 102 and before 108.
                             if (reservedMsgs.First().dStartTime < lstexpectedpkts.dStartTime + 8 && reservedMsgs.First().dStartTime > lstexpectedpkts.dStartTime + 2)
                             {
-                                externalCondpacketresult3.UpdateTestResult(TestResult.TR_PASS);
+                                externalCondpacketresult3.UpdateTestResult(TestResult.PASS);
 
                             }
                             else
                             {
-                                externalCondpacketresult3.UpdateTestResult(TestResult.TR_FAIL);
+                                externalCondpacketresult3.UpdateTestResult(TestResult.FAIL);
 
                             }
                             externalCondpacketresult3.UpdateTestDesc($"Tester sent Reserved packet at {ModuleHelper.FormatTime(reservedMsgs.First().dStartTime, Units.MILLISECOND)} " + $"Limits[ " + $"{ ModuleHelper.FormatTime(lstexpectedpkts.dStartTime + 2, Units.MILLISECOND)}" + $"~{ ModuleHelper.FormatTime(lstexpectedpkts.dStartTime + 8, Units.MILLISECOND)} ]");
@@ -182,7 +182,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         }
                         else
                         {
-                            externalCondpacketresult3.UpdateTestResult(TestResult.TR_FAIL);
+                            externalCondpacketresult3.UpdateTestResult(TestResult.FAIL);
                             externalCondpacketresult3.UpdateTestDesc($"Tester failed to send Reserved Packet .");
 
                         }
@@ -197,7 +197,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                     else
                     {
-                        externalCondPacketResult2.UpdateTestResult(TestResult.TR_FAIL);
+                        externalCondPacketResult2.UpdateTestResult(TestResult.FAIL);
                         externalCondPacketResult2.UpdateTestDesc($"Tester failed to send Control error Packet .");
                         qITest.AddTest(externalCondPacketResult2);
                     }
@@ -205,7 +205,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
                     externalCondPacketResult2.UpdateTestDesc($"BSUT could not enter into Power transfer phase with 5 Random Reserved Packets packets.");
-                    externalCondPacketResult2.UpdateTestResult(TestResult.TR_FAIL);
+                    externalCondPacketResult2.UpdateTestResult(TestResult.FAIL);
                     qITest.AddTest(externalCondPacketResult2);
                 }
 
@@ -223,7 +223,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             // Status messages
             List<StatusMessageElement> statusmsglist = new List<StatusMessageElement>();
-            StatusMessageElement comm_established = new StatusMessageElement(MsgType.CTRLError, false, 1, MsgDecodedEnum.ANY);
+            StatusMessageElement comm_established = new StatusMessageElement(MsgType.ControlError, false, 1, MsgDecodedEnum.ANY);
             comm_established.strReceivedExpData = "Tester establishes Communication with BSUT.";
             comm_established.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
 

@@ -110,7 +110,7 @@ namespace QiDataModel.QITestCasesV_1_3
                  QITestResult ResultT_NextPing = new QITestResult("TD_8_4_7 : Measure T_nextping", 6);
                 // The first negotiation phase holding an EPT anchors every later lookup; if none
                 // exists the fallback branch below explains why.
-                QIPhaseControl negPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.NEGOTIATION, 0, 0, MsgType.EPT);
+                QIPhaseControl negPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, 0, 0, MsgType.EndPowerTransfer);
 
                 if (negPhase != null)
                 {
@@ -118,7 +118,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     qITest.AddTest(PhasePingStatus);
 
 
-                    QIMsg ePT = ObjComm.objhelper.GetExpectedPacketfromPhase(negPhase, MsgType.CE, 1);
+                    QIMsg ePT = ObjComm.objhelper.GetExpectedPacketfromPhase(negPhase, MsgType.ControlError, 1);
 
                     // The SRQ packets are looked up in the EXIT phase that precedes the
                     // negotiation phase carrying the EPT.
@@ -128,12 +128,12 @@ namespace QiDataModel.QITestCasesV_1_3
 
                         QIMsg srqRpm = null, srqRpl = null, srqEnm = null, ackm = null;
 
-                        srqRpm = ObjComm.objhelper.GetExpectedQIMessage(exitPhase.qIMsgs, MsgType.SRQ, MsgDecodedEnum.ReceiverSTAT, 2);
+                        srqRpm = ObjComm.objhelper.GetExpectedQIMessage(exitPhase.qIMsgs, MsgType.SpecificRequest, MsgDecodedEnum.ReceiverSTAT, 2);
                         if (srqRpm != null)
                         {
                             // The last matching SRQ/rep in the exit phase is graded, since the
                             // tester may repeat it before a reply arrives.
-                            srqRpl = ObjComm.objhelper.GetExpectedLastQIMessage(exitPhase.qIMsgs, MsgType.SRQ, MsgDecodedEnum.ReceiverSTAT, 5);
+                            srqRpl = ObjComm.objhelper.GetExpectedLastQIMessage(exitPhase.qIMsgs, MsgType.SpecificRequest, MsgDecodedEnum.ReceiverSTAT, 5);
                             if (srqRpl != null)
                             {
                                 QIMsgElement qIMsgElement = ObjComm.objhelper.GetQIdecodedElement(srqRpl.iMsgElements, MsgDecodedEnum.ReceiverSTAT);
@@ -190,7 +190,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             qITest.AddTest(SRQ_rep);
                         }
 
-                        srqEnm = ObjComm.objhelper.GetExpectedQIMessage(exitPhase.qIMsgs, MsgType.SRQ, MsgDecodedEnum.EndNegotiation, 2);
+                        srqEnm = ObjComm.objhelper.GetExpectedQIMessage(exitPhase.qIMsgs, MsgType.SpecificRequest, MsgDecodedEnum.EndNegotiation, 2);
                         if (srqEnm != null)
                         {
                             SRQ_enResult.UpdateTestResult(TestResult.PASS);
@@ -207,7 +207,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         }
                         qITest.AddTest(SRQ_enResult);
 
-                        QIMsg EPT = ObjComm.objhelper.GetExpectedPacketfromPhase(negPhase, MsgType.EPT, 1);
+                        QIMsg EPT = ObjComm.objhelper.GetExpectedPacketfromPhase(negPhase, MsgType.EndPowerTransfer, 1);
                         if (EPT != null)
                         {
 
@@ -227,11 +227,11 @@ namespace QiDataModel.QITestCasesV_1_3
                                 EPT_rep.UpdateTestResult(TestResult.ERROR);
                                 EPT_rep.UpdateTestDesc("Tester unable to send EPT/rep data packet at " + ModuleHelper.FormatTime(EPT.dStartTime));
                             }
-                            QIPhaseControl qIPhaseCal = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.POWER_TRANSFER, negPhase.index);
+                            QIPhaseControl qIPhaseCal = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, negPhase.index);
                             // qIPhaseCal is read without a null check; if no earlier
                             // power-transfer phase or no CE exists, the exception is caught below
                             // and the remaining subtests are never added.
-                            QIMsg PTX_CAL = qIPhaseCal.qIMsgs.Find(x => x.msgType== MsgType.CE);
+                            QIMsg PTX_CAL = qIPhaseCal.qIMsgs.Find(x => x.msgType== MsgType.ControlError);
                             // The EPT must fall strictly between 2 and 8 units after the first CE
                             // of the power-transfer phase before the negotiation phase, so a gap
                             // of 5 passes and a gap of 2 or 8 gives ERROR. This result replaces
@@ -254,7 +254,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             }
                             List<QIMsg> ReqMsgs = qIvalidationhelper.qIMsgs.FindAll(x => x.dStartTime >= qIPhaseCal.qIMsgs.First().dStartTime && x.dStartTime < stopMsg?.dStartTime);
 
-                            List<QIMsg> continuousMsgs = ReqMsgs.FindAll(x => x.msgType == MsgType.EPT);
+                            List<QIMsg> continuousMsgs = ReqMsgs.FindAll(x => x.msgType == MsgType.EndPowerTransfer);
                             // EPT is reassigned to the last EPT between the first power-transfer
                             // message and the stop message, so the ping-end search below anchors
                             // on the final repeat rather than the first one; with none it becomes
@@ -329,10 +329,10 @@ namespace QiDataModel.QITestCasesV_1_3
                     // tries.
                     for (int i = 0; i < qIvalidationhelper.QIPhaseControl.Count; i++)
                     {
-                        negPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.EXIT, temp, 0, MsgType.SRQ);
+                        negPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.EXIT, temp, 0, MsgType.SpecificRequest);
                         if (negPhase != null)
                         {
-                            srqRpl = ObjComm.objhelper.GetExpectedLastQIMessage(negPhase.qIMsgs, MsgType.SRQ, MsgDecodedEnum.ReceiverSTAT, 5);
+                            srqRpl = ObjComm.objhelper.GetExpectedLastQIMessage(negPhase.qIMsgs, MsgType.SpecificRequest, MsgDecodedEnum.ReceiverSTAT, 5);
                             if (srqRpl != null)
                             {
                                 ackm = ObjComm.objhelper.GetImmediateQImsg(negPhase.qIMsgs, srqRpl, false, MsgDecodedEnum.R_STAT);
@@ -394,17 +394,17 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> stat = new List<StatusMessageElement>();
             StatusMessageElement msgsValidat;
-            msgsValidat = new StatusMessageElement(MsgType.CE, false, 1, MsgDecodedEnum.R_STAT);
+            msgsValidat = new StatusMessageElement(MsgType.ControlError, false, 1, MsgDecodedEnum.R_STAT);
             msgsValidat.strReceivedExpData = "Tester establishes Communication with BSUT.";
             msgsValidat.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             stat.Add(msgsValidat);
 
-            msgsValidat = new StatusMessageElement(MsgType.SRQ, false, 2, MsgDecodedEnum.ReceiverSTAT, 5);
+            msgsValidat = new StatusMessageElement(MsgType.SpecificRequest, false, 2, MsgDecodedEnum.ReceiverSTAT, 5);
             msgsValidat.strReceivedExpData = "Tester sent SRQ/rep data packet.";
             msgsValidat.strNotreceivedExpData = "Tester yet to send SRQ/rep data packet, please adjust the coil!";
             stat.Add(msgsValidat);
 
-            msgsValidat = new StatusMessageElement(MsgType.EPT, false, 3, MsgDecodedEnum.ID, 0x0C);
+            msgsValidat = new StatusMessageElement(MsgType.EndPowerTransfer, false, 3, MsgDecodedEnum.ID, 0x0C);
             msgsValidat.strReceivedExpData = "Tester sent EPT/rep data packet.";
             msgsValidat.strNotreceivedExpData = "Tester yet to send EPT/rep data packet, please adjust the coil!";
             stat.Add(msgsValidat);

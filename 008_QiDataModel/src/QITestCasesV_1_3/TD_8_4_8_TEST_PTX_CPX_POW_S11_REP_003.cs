@@ -84,7 +84,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // The coil is removed and placed again with a 500 ms gap between, so the capture
                 // starts from a fresh placement on the small coil.
-                ObjComm.Pol_UserInteractions(TestAction.REMOVE, CoilType.UNKNOWN);
+                ObjComm.Pol_UserInteractions(TestAction.REMOVE, CoilType.Unknown);
                 ObjComm.WaitFor(500);
                 ObjComm.Pol_UserInteractions(TestAction.PLACE, CoilType.SMALL);
 
@@ -173,11 +173,11 @@ namespace QiDataModel.QITestCasesV_1_3
                 #endregion
 
                 //--Get Negotiation Phase
-                QIPhaseControl NegoPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.NEGO_PHASE, 0, 0, MsgType.MSG_CAP_DATA_PACKET);
+                QIPhaseControl NegoPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, 0, 0, MsgType.MSG_CAP_DATA_PACKET);
 
                 if (NegoPhase != null)
                 {
-                    qiTestCheckSRQPacket.UpdateTestResult(TestResult.RESULT_PASS);
+                    qiTestCheckSRQPacket.UpdateTestResult(TestResult.PASS);
 
                     qITest.AddTest(qiTestCheckSRQPacket);
                     // NegoMsg is not read after this point.
@@ -210,7 +210,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // tester's own packet.
                                 if (((decod1 != null) && (decod1.DecodedVal == 5)) && ((decod2 != null) &&(decod2.DecodedVal == 25)))
                                 {
-                                    qiTestCheckSRQPacketdered.UpdateTestResult(TestResult.RESULT_PASS);
+                                    qiTestCheckSRQPacketdered.UpdateTestResult(TestResult.PASS);
                                     qiTestCheckSRQPacketdered.UpdateTestDesc("Tester sent SRQ/rep data packet request is " + decod1.ParamValue + " with re-ping value " + decod2.ParamValue + " at " + ModuleHelper.FormatTime(SendSRQrep.dStartTime,Units.SEC));
                                 }
                                 else
@@ -229,9 +229,9 @@ namespace QiDataModel.QITestCasesV_1_3
                                     // Any response type other than MSG_R_DATA_ACKNAK counts as
                                     // FAIL.
                                     if (NextMsg.msgType == MsgType.MSG_R_DATA_ACKNAK)
-                                        qiTestCheckSRQPacketresponse.UpdateTestResult(TestResult.RESULT_PASS);
+                                        qiTestCheckSRQPacketresponse.UpdateTestResult(TestResult.PASS);
                                     else
-                                        qiTestCheckSRQPacketresponse.UpdateTestResult(TestResult.RESULT_FAIL);
+                                        qiTestCheckSRQPacketresponse.UpdateTestResult(TestResult.FAIL);
 
                                     ModuleHelper.Map_TestResult_Index_Timing(qiTestCheckSRQPacketresponse, NextMsg.GlobalPktIndex, NextMsg.dStartTime, NextMsg.dStartTime);
                                     qiTestCheckSRQPacketresponse.UpdateTestDesc("Response generated for SRQ/rep is " + NextMsg.msgType);
@@ -264,7 +264,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         SendSRQen = ObjComm.objhelper.GetExpectedQIMessage(SelectionPhase.qIMsgs, MsgType.MSG_CTRL_DATA_PACKET, MsgDecodedEnum.MSG_END_NEGO, 2.0);
                         if (SendSRQen != null)
                         {
-                            qiTestCheckSRQEN.UpdateTestResult(TestResult.RESULT_PASS);
+                            qiTestCheckSRQEN.UpdateTestResult(TestResult.PASS);
                             qiTestCheckSRQEN.UpdateTestDesc("Tester sent SRQ/en data packet ,observed at " + ModuleHelper.FormatTime(SendSRQen.dStartTime, Units.SEC));
                             ModuleHelper.Map_TestResult_Index_Timing(qiTestCheckSRQEN, SendSRQen.GlobalPktIndex, SendSRQen.dStartTime, SendSRQen.dStartTime);
                         }
@@ -283,7 +283,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             ModuleHelper.Map_TestResult_Index_Timing(qiTestCheckEPTPacket, EPT.GlobalPktIndex, EPT.dStartTime, EPT.dStartTime);
                             if (decod1 != null && decod1.ParamValue == 12)
                             {
-                                qiTestCheckEPTPacket.UpdateTestResult(TestResult.RESULT_PASS);
+                                qiTestCheckEPTPacket.UpdateTestResult(TestResult.PASS);
                                 qiTestCheckEPTPacket.UpdateTestDesc("Tester sent EPT/rep data packet at " + ModuleHelper.FormatTime(EPT.dStartTime, Units.SEC));
 
                             }
@@ -305,7 +305,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             // 8.0 s after does not. This overwrites the verdict from the reason
                             // check above.
                             if ((EPT.dStartTime < calibrationMsg.dStartTime + 8) && (EPT.dStartTime > calibrationMsg.dStartTime + 2))
-                                qiTestCheckEPTPacket.UpdateTestResult(TestResult.RESULT_PASS);
+                                qiTestCheckEPTPacket.UpdateTestResult(TestResult.PASS);
                             else
                                 qiTestCheckEPTPacket.UpdateTestResult(TestResult.RESULT_INVALID);
 
@@ -364,9 +364,9 @@ namespace QiDataModel.QITestCasesV_1_3
                                     // time that the measurement uses.
                                     ModuleHelper.Map_TestResult_Index_Timing(qiTestCheckPingFrequency, PingMsg.GlobalPktIndex, SendSRQen.dStartTime, PINGMsgPresence.dStopTime);
                                     if (PINGFreqval >= 4 && PINGFreqval <= 6)
-                                        qiTestCheckPingFrequency.UpdateTestResult(TestResult.RESULT_PASS);
+                                        qiTestCheckPingFrequency.UpdateTestResult(TestResult.PASS);
                                     else
-                                        qiTestCheckPingFrequency.UpdateTestResult(TestResult.RESULT_FAIL);
+                                        qiTestCheckPingFrequency.UpdateTestResult(TestResult.FAIL);
 
                                     qiTestCheckPingFrequency.UpdateTestDesc("Measured T_nextping is " + ModuleHelper.FormatTime(PINGFreqval, Units.SEC) + " Limts[4 Sec ~ 6 Sec]");
 
@@ -433,7 +433,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         if (NextMsg.msgType != MsgType.MSG_R_DATA_ACKNAK)
                         {
                             qiTestCheckSRQPacket.UpdateTestDesc("Transmitter sent " + NextMsg.msgType + " response for SRQ/rep data packet.");
-                            qiTestCheckSRQPacket.UpdateTestResult(TestResult.RESULT_FAIL);
+                            qiTestCheckSRQPacket.UpdateTestResult(TestResult.FAIL);
                             qITest.AddTest(qiTestCheckSRQPacket);
                         }
                         else

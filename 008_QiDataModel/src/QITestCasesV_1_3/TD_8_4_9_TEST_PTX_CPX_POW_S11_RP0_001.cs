@@ -100,13 +100,13 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // A null phase is reported as not staying in power transfer for at least 8
                 // seconds, per the message below.
-                var ExpdPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer, 0, 10);
+                var ExpdPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 10);
 
                 if (ExpdPhase != null)
                 {
                     QiValidate1.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(QiValidate1);
-                    List<QIMsg> RP0 = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(ExpdPhase.qIMsgs, MsgType.RP);
+                    List<QIMsg> RP0 = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(ExpdPhase.qIMsgs, MsgType.ReceivedPower);
                     List<QIMsg> QI0tmlst = new List<QIMsg>();
                     foreach (QIMsg qIMsg in RP0)
                     {
@@ -191,7 +191,7 @@ namespace QiDataModel.QITestCasesV_1_3
             st.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             stmsgs.Add(st);
 
-            StatusMessageElement st2 = new StatusMessageElement(MsgType.RP, false, 2, MsgDecodedEnum.RP_AdjustedPowerCorrectCurvature, (int)ReceivedPower.RP0);
+            StatusMessageElement st2 = new StatusMessageElement(MsgType.ReceivedPower, false, 2, MsgDecodedEnum.RP_AdjustedPowerCorrectCurvature, (int)ReceivedPower.RP0);
             st2.strReceivedExpData = "Tester sent RP/0 data packet.";
             st2.strNotreceivedExpData = "Tester yet to send RP/0 data packet, please adjust the coil!";
             stmsgs.Add(st2);

@@ -98,18 +98,18 @@ namespace QiDataModel.QITestCasesV_1_3
                     if (d == DialogResult.Yes)
                     {
                         testResult.UpdateTestDesc("EPT packets are observed");
-                        testResult.UpdateTestResult(TestResult.Passed);
+                        testResult.UpdateTestResult(TestResult.PASS);
                     }
                     if (d == DialogResult.No)
                     {
                         testResult.UpdateTestDesc("EPT packets are not observed");
-                        testResult.UpdateTestResult(TestResult.Failed);
+                        testResult.UpdateTestResult(TestResult.FAIL);
                     }
                     qITest.AddTest(testResult);
                 }
                 else
                 {
-                    qITest.UpdateTestResult(TestResult.Failed);
+                    qITest.UpdateTestResult(TestResult.FAIL);
                     qITest.UpdateTestDesc("could not capture complete messages, verify the setup and rerun");
                     qITest.AddTest(testResult);                   
 
@@ -118,7 +118,7 @@ namespace QiDataModel.QITestCasesV_1_3
             }
             catch (Exception tpr4)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Debug, "TPR4 --> ValidateTest()" + tpr4);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.DEBUG, "TPR4 --> ValidateTest()" + tpr4);
             }
             return IsTestSucceded;
         }

@@ -90,7 +90,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // An empty list means ExecuteTestcase did not run, or the test was not
                     // selected, so the test is failed outright.
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Fail);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -112,14 +112,14 @@ namespace QiDataModel.QITestCasesV_1_3
                 // This call decides only whether a power-transfer phase carrying the expected data
                 // packet exists. The reference is then replaced by GetMaxPhaseMsgs, so later
                 // lookups use that phase instead.
-                QIPhaseControl qiphContrl = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer, 0, 0, MsgType.PowerTransmitDataAlert4WattDecimal);
+                QIPhaseControl qiphContrl = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 0, MsgType.PowerTransmitDataAlert4WattDecimal);
 
                 if (qiphContrl != null)
                 {
                     // Re-selects the phase with the most messages of this packet type. Every later
                     // phase-scoped search works on this phase.
-                    qiphContrl = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.PowerTransfer, MsgType.PowerTransmitDataAlert4WattDecimal);
-                    qItestPT.UpdateTestResult(TestResult.Pass);
+                    qiphContrl = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.Power_Transfer_Phase, MsgType.PowerTransmitDataAlert4WattDecimal);
+                    qItestPT.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(qItestPT);
                    
                     // The beacon's start time anchors the timing window, and its message index is
@@ -137,9 +137,9 @@ namespace QiDataModel.QITestCasesV_1_3
                             // 10.0, a packet at 12.3 passes, while packets at exactly 11.0 or 15.0
                             // fail. The description below prints the same window.
                             if (validTestData.dStartTime < expBeaconPacket.dStartTime + 5 && validTestData.dStartTime > expBeaconPacket.dStartTime + 1)
-                                qTestDT.UpdateTestResult(TestResult.Pass);
+                                qTestDT.UpdateTestResult(TestResult.PASS);
                             else
-                                qTestDT.UpdateTestResult(TestResult.Fail);
+                                qTestDT.UpdateTestResult(TestResult.FAIL);
 
                             qTestDT.UpdateTestDesc("ADT/4o packet is sent at " + ModuleHelper.FormatTime(validTestData.dStartTime) +
                                                                                                         " Limits[ " + ModuleHelper.FormatTime(expBeaconPacket.dStartTime + 1) + "~" +
@@ -151,7 +151,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         }
                         else
                         {
-                            qTestDT.UpdateTestResult(TestResult.Fail);
+                            qTestDT.UpdateTestResult(TestResult.FAIL);
                             qTestDT.UpdateTestDesc("Tester failed to send ADT/4o data packet.");
                             qITest.AddTest(qTestDT);
                         }
@@ -184,16 +184,16 @@ namespace QiDataModel.QITestCasesV_1_3
                                     // answer. Any other response type only warns. The Fail outcome
                                     // is reserved for no response at all.
                                     if (rspMsg != null && rspMsg.msgType == MsgType.ReceivedWithNoAnomalies || (rspMsg != null && rspMsg.msgType == MsgType.RejectTestCommunication))
-                                        qTestDT2.UpdateTestResult(TestResult.Pass);
+                                        qTestDT2.UpdateTestResult(TestResult.PASS);
                                     else
-                                        qTestDT2.UpdateTestResult(TestResult.Warn);
+                                        qTestDT2.UpdateTestResult(TestResult.WARN);
 
                                     qTestDT2.UpdateTestDesc("Response generated for ADT/4o data packet is " + rspMsg.msgType.ToString() + " at " + ModuleHelper.FormatTime(rspMsg.dStartTime));
                                     ModuleHelper.Map_TestResult_Index_Timing(qTestDT2, rspMsg.GlobalPktIndex, rspMsg.dStartTime, rspMsg.dStopTime);
                                 }
                                 else
                                 {
-                                    qTestDT2.UpdateTestResult(TestResult.Fail);
+                                    qTestDT2.UpdateTestResult(TestResult.FAIL);
                                     qTestDT2.UpdateTestDesc("No response is generated for ADT/4o data packet at " + ModuleHelper.FormatTime(TesterDataMsgs[i].dStartTime));
                                 }
                                 qITest.AddTest(qTestDT2);
@@ -225,14 +225,14 @@ namespace QiDataModel.QITestCasesV_1_3
                                     // Both the late-span case and the fewer-than-five case produce
                                     // the same failing row.
                                     qTestDT3.UpdateTestDesc("5 responses not received within 60 sec");
-                                    qTestDT3.UpdateTestResult(TestResult.Fail);
+                                    qTestDT3.UpdateTestResult(TestResult.FAIL);
                                     qITest.AddTest(qTestDT3);
                                 }
                             }
                             else
                             {
                                 qTestDT3.UpdateTestDesc("5 responses not received within 60 sec");
-                                qTestDT3.UpdateTestResult(TestResult.Fail);
+                                qTestDT3.UpdateTestResult(TestResult.FAIL);
                                 qITest.AddTest(qTestDT3);
 
                             }
@@ -242,7 +242,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             // When fewer than five packets were captured, this single unnumbered
                             // row replaces the five numbered response rows.
                             qTestDT2 = new QITestResult("TD_8_4_24 : Verify Response of ADT/4o packet", 3);
-                            qTestDT2.UpdateTestResult(TestResult.Fail);
+                            qTestDT2.UpdateTestResult(TestResult.FAIL);
                             qTestDT2.UpdateTestDesc("Tester unable to send atleast 5 ADT/4o packets");
                             qITest.AddTest(qTestDT2);
                         }
@@ -252,7 +252,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         // This branch runs when no decoded beacon is found in the phase. The
                         // timing and response checks are skipped, and only the first-packet row
                         // reports Fail.
-                        qTestDT.UpdateTestResult(TestResult.Fail);
+                        qTestDT.UpdateTestResult(TestResult.FAIL);
                         qTestDT.UpdateTestDesc("Tester failed to send RP/0 data packet.");
                         qITest.AddTest(qTestDT);
                     }
@@ -261,14 +261,14 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // Without the phase, none of the packet or timing rows are added. The report
                     // contains this single failing row.
-                    qItestPT.UpdateTestResult(TestResult.Fail);
+                    qItestPT.UpdateTestResult(TestResult.FAIL);
                     qItestPT.UpdateTestDesc("BSUT could not enter into Power Transfer Phase with ADT/4o packets.");
                     qITest.AddTest(qItestPT);
                 }
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + "--> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + "--> ValidateTest()" + ex);
             }
             return retStatus;
 
@@ -367,7 +367,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Fail);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -386,12 +386,12 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // Validates against the 5e alert type. It must stay consistent with the packet
                 // looped in ExecuteTestcase.
-                QIPhaseControl qiphContrl = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer, 0, 0, MsgType.PowerTransmitDataAlert5FKFDecimal);
+                QIPhaseControl qiphContrl = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 0, MsgType.PowerTransmitDataAlert5FKFDecimal);
 
                 if (qiphContrl!=null)
                 {
-                    qiphContrl = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.PowerTransfer, MsgType.PowerTransmitDataAlert5FKFDecimal);
-                    qItestPT.UpdateTestResult(TestResult.Pass);
+                    qiphContrl = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.Power_Transfer_Phase, MsgType.PowerTransmitDataAlert5FKFDecimal);
+                    qItestPT.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(qItestPT);
 
                     QIMsg expBeaconPacket = ObjComm.objhelper.GetExpectedQIMessage(qiphContrl.qIMsgs, MsgType.BeaconPacket, MsgDecodedEnum.Decoded);
@@ -403,9 +403,9 @@ namespace QiDataModel.QITestCasesV_1_3
                             // Same exclusive window as in the test above. A beacon at 10.0 needs a
                             // packet between 11.0 and 15.0, excluding both ends.
                             if (validTestData.dStartTime < expBeaconPacket.dStartTime + 5 && validTestData.dStartTime > expBeaconPacket.dStartTime + 1)
-                                qTestDT.UpdateTestResult(TestResult.Pass);
+                                qTestDT.UpdateTestResult(TestResult.PASS);
                             else
-                                qTestDT.UpdateTestResult(TestResult.Fail);
+                                qTestDT.UpdateTestResult(TestResult.FAIL);
 
                             qTestDT.UpdateTestDesc("ADT/5e packet is sent at " + ModuleHelper.FormatTime(validTestData.dStartTime) +
                                                                                                         " Limits[ " + ModuleHelper.FormatTime(expBeaconPacket.dStartTime + 1) + "~" +
@@ -415,7 +415,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         }
                         else
                         {
-                            qTestDT.UpdateTestResult(TestResult.Fail);
+                            qTestDT.UpdateTestResult(TestResult.FAIL);
                             qTestDT.UpdateTestDesc("Tester failed to send ADT/5e data packet.");
                             qITest.AddTest(qTestDT);
                         }
@@ -436,16 +436,16 @@ namespace QiDataModel.QITestCasesV_1_3
                                 if (rspMsg != null)
                                 {
                                     if (rspMsg != null && rspMsg.msgType == MsgType.ReceivedWithNoAnomalies || (rspMsg != null && rspMsg.msgType == MsgType.RejectTestCommunication))
-                                        qTestDT2.UpdateTestResult(TestResult.Pass);
+                                        qTestDT2.UpdateTestResult(TestResult.PASS);
                                     else
-                                        qTestDT2.UpdateTestResult(TestResult.Warn);
+                                        qTestDT2.UpdateTestResult(TestResult.WARN);
 
                                     qTestDT2.UpdateTestDesc("Response generated for ADT/5e data packet is " + rspMsg.msgType.ToString() + " at " + ModuleHelper.FormatTime(rspMsg.dStartTime));
                                     ModuleHelper.Map_TestResult_Index_Timing(qTestDT2, rspMsg.GlobalPktIndex, rspMsg.dStartTime, rspMsg.dStopTime);
                                 }
                                 else
                                 {
-                                    qTestDT2.UpdateTestResult(TestResult.Fail);
+                                    qTestDT2.UpdateTestResult(TestResult.FAIL);
                                     qTestDT2.UpdateTestDesc("No response is generated for ADT/5e data packet at " + ModuleHelper.FormatTime(TesterDataMsgs[i].dStartTime));
                                 }
 
@@ -472,14 +472,14 @@ namespace QiDataModel.QITestCasesV_1_3
                                 else
                                 {
                                     qTestDT3.UpdateTestDesc("5 responses not received within 60 sec");
-                                    qTestDT3.UpdateTestResult(TestResult.Fail);
+                                    qTestDT3.UpdateTestResult(TestResult.FAIL);
                                     qITest.AddTest(qTestDT3);
                                 }
                             }
                             else
                             {
                                 qTestDT3.UpdateTestDesc("5 responses not received within 60 sec");
-                                qTestDT3.UpdateTestResult(TestResult.Fail);
+                                qTestDT3.UpdateTestResult(TestResult.FAIL);
                                 qITest.AddTest(qTestDT3);
 
                             }
@@ -487,28 +487,28 @@ namespace QiDataModel.QITestCasesV_1_3
                         else
                         {
                             qTestDT2 = new QITestResult("TD_8_4_24 : Verify Response of ADT/5e packet", 3);
-                            qTestDT2.UpdateTestResult(TestResult.Fail);
+                            qTestDT2.UpdateTestResult(TestResult.FAIL);
                             qTestDT2.UpdateTestDesc("Tester unable to send atleast 5 ADT/5e packets");
                             qITest.AddTest(qTestDT2);
                         }
                     }
                     else
                     {
-                        qTestDT.UpdateTestResult(TestResult.Fail);
+                        qTestDT.UpdateTestResult(TestResult.FAIL);
                         qTestDT.UpdateTestDesc("Tester failed to send RP/0 data packet.");
                         qITest.AddTest(qTestDT);
                     }
                 }
                 else
                 {
-                    qItestPT.UpdateTestResult(TestResult.Fail);
+                    qItestPT.UpdateTestResult(TestResult.FAIL);
                     qItestPT.UpdateTestDesc("BSUT could not enter into Power Transfer Phase with ADT/5e packets.");
                     qITest.AddTest(qItestPT);
                 }
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + "--> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + "--> ValidateTest()" + ex);
             }
             return retStatus;
 

@@ -443,7 +443,7 @@ namespace QiDataModel.QITestCasesV_1_3_3.NFC
                 // Element 0 of a GRQ holds the requested packet code: 0x31 is taken as CAP and
                 // 0x32 as XCAP. Finding a CAP request means the tester did not substitute XCAP, so
                 // the case is UNCERTAIN and no XCAP checks run.
-                QIMsg _respGrqCAP = qIvalidationhelper.qIMsgs.Find(x=>x.msgType==MsgType.GRQ && x.iMsgElements[0].ParamValue == 0x31);
+                QIMsg _respGrqCAP = qIvalidationhelper.qIMsgs.Find(x=>x.msgType==MsgType.GeneralRequest && x.iMsgElements[0].ParamValue == 0x31);
                 if(_respGrqCAP==null)
                 {
                     // BLOCKER here records the substitution step as an informational outcome
@@ -451,7 +451,7 @@ namespace QiDataModel.QITestCasesV_1_3_3.NFC
                     qiTest1.UpdateTestResult(TestResult.TEST_RESULT_BLOCKER);
                     qiTest1.UpdateTestDesc("GRQ/CAP is replaced with GRQ/XCAP");
                     qITest.AddTest(qiTest1);
-                    QIMsg grqXCapMsg = qIvalidationhelper.qIMsgs.Find(x => x.msgType == MsgType.GRQ && x.iMsgElements[0].ParamValue == 0x32);
+                    QIMsg grqXCapMsg = qIvalidationhelper.qIMsgs.Find(x => x.msgType == MsgType.GeneralRequest && x.iMsgElements[0].ParamValue == 0x32);
                     if(grqXCapMsg !=null)
                     {
                         qiTest2.UpdateTestDesc("Tester sent GRQ/XCAP packet at " + ModuleHelper.FormatTime(grqXCapMsg.dStartTime, Units.inMilliseconds));
@@ -468,7 +468,7 @@ namespace QiDataModel.QITestCasesV_1_3_3.NFC
                             {
                                 qiTest2.UpdateTestResult(TestResult.TEST_RESULT_BLOCKER);
                                 qiTest2.UpdateTestDesc("Response received for GRQ/XCAP packet is XCAP at " + ModuleHelper.FormatTime(xcapRespMsg.dStartTime, Units.inMilliseconds));
-                                ObjComm.objhelper.VerifyImsgElementValueForSpecificByte(qiTest3, xcapRespMsg, 0, MsgDecodedEnum.RESERVED, ByteInd._1);
+                                ObjComm.objhelper.VerifyImsgElementValueForSpecificByte(qiTest3, xcapRespMsg, 0, MsgDecodedEnum.RESERVED, ByteInd.Byte1);
                                 qITest.AddTest(qiTest3);
                                 // Each VerifyXCAP call passes 0 in exactly one field position and
                                 // -1 in the others, so each sub-test checks one field alone; the
@@ -532,7 +532,7 @@ namespace QiDataModel.QITestCasesV_1_3_3.NFC
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> statusMessageItems = new List<StatusMessageElement>();
-            StatusMessageElement statusele2 = new StatusMessageElement(MsgType.GRQ, false, 1, MsgDecodedEnum.XCAP);
+            StatusMessageElement statusele2 = new StatusMessageElement(MsgType.GeneralRequest, false, 1, MsgDecodedEnum.XCAP);
             statusele2.strReceivedExpData = "Tester sent GRQ/xcap packet.";
             statusele2.strNotreceivedExpData = "Tester yet to send GRQ/xcap packet!";
             statusMessageItems.Add(statusele2);

@@ -78,7 +78,7 @@ namespace QiDataModel.QITestCasesV_1_3_3
             {
                 // A CONDITIONALPASS that is already recorded is kept; any other result becomes
                 // NORESULTS.
-                if (testCase.TestResultObject.TestResult != TestResult.CONDITIONALPASS)
+                if (testCase.TestResultObject.TestResult != TestResult.Conditional_Pass)
                 {
                     testCase.TestResultObject.UpdateTestResult(TestResult.NORESULTS);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun");
@@ -148,7 +148,7 @@ namespace QiDataModel.QITestCasesV_1_3_3
                     // CONDITIONALPASS with a description of what was found.
                     if (SubTest1_objAuthMsg.TestResult == TestResult.INFO)
                     {
-                        SubTest1_objAuthMsg.UpdateTestResult(TestResult.CONDITIONALPASS);
+                        SubTest1_objAuthMsg.UpdateTestResult(TestResult.Conditional_Pass);
                         SubTest1_objAuthMsg.UpdateTestDesc("Leaf Certificate subject DN contains X.500 common name attribute, X.500 tagAfi attribute and LDAP userID attribute");
                     }
                     qITest.AddTest(SubTest1_objAuthMsg);
@@ -216,7 +216,7 @@ namespace QiDataModel.QITestCasesV_1_3_3
                     }
                     else
                     {
-                        qITest.UpdateTestResult(TestResult.CONDITIONALPASS);
+                        qITest.UpdateTestResult(TestResult.Conditional_Pass);
                         qITest.UpdateTestDesc("The first two bytes of Certificate contain 0x" + firstbyte.ToString("X").PadLeft(2, '0').ToUpper() + ", 0x" + secondbyte.ToString("X").PadLeft(2, '0').ToUpper());
                     }
                 }

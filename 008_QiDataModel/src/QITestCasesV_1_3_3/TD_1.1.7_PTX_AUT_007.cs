@@ -68,7 +68,7 @@ namespace QiDataModel.QITestCasesV_1_3_3
             else
             {
                 // A result that is already CONDITIONALPASS is not replaced with NORESULTS.
-                if (testCase.TestResultObject.TestResult != TestResult.CONDITIONALPASS)
+                if (testCase.TestResultObject.TestResult != TestResult.Conditional_Pass)
                 {
                     testCase.TestResultObject.UpdateTestResult(TestResult.NORESULTS);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun");
@@ -138,7 +138,7 @@ namespace QiDataModel.QITestCasesV_1_3_3
                     // CONDITIONALPASS with a description naming the RSID extension.
                     if (SubTest1_objAuthMsg.TestResult == TestResult.INFO)
                     {
-                        SubTest1_objAuthMsg.UpdateTestResult(TestResult.CONDITIONALPASS);
+                        SubTest1_objAuthMsg.UpdateTestResult(TestResult.Conditional_Pass);
                         SubTest1_objAuthMsg.UpdateTestDesc("Leaf certificate contains SubjectDN with x.500 common name attribute and RSID extension is a DER encoded OCTET STRING");
                     }
                     qITest.AddTest(SubTest1_objAuthMsg);
@@ -202,7 +202,7 @@ namespace QiDataModel.QITestCasesV_1_3_3
                     }
                     else
                     {
-                        qITest.UpdateTestResult(TestResult.CONDITIONALPASS);
+                        qITest.UpdateTestResult(TestResult.Conditional_Pass);
                         qITest.UpdateTestDesc("The first two bytes of Certificate contain 0x" + firstbyte.ToString("X").PadLeft(2, '0').ToUpper() + ", 0x" + secondbyte.ToString("X").PadLeft(2, '0').ToUpper());
                     }
                 }

@@ -68,7 +68,7 @@ namespace QiDataModel.QITestCasesV_1_3_3
             }
             else
             {
-                if (testCase.TestResultObject.TestResult != TestResult.CONDITIONALPASS)
+                if (testCase.TestResultObject.TestResult != TestResult.Conditional_Pass)
                 {
                     testCase.TestResultObject.UpdateTestResult(TestResult.NORESULTS);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun");
@@ -130,7 +130,7 @@ namespace QiDataModel.QITestCasesV_1_3_3
                     // description.
                     if (SubTest1_objAuthMsg.TestResult == TestResult.INFO)
                     {
-                        SubTest1_objAuthMsg.UpdateTestResult(TestResult.CONDITIONALPASS);
+                        SubTest1_objAuthMsg.UpdateTestResult(TestResult.Conditional_Pass);
                         SubTest1_objAuthMsg.UpdateTestDesc("");
                     }
                     qITest.AddTest(SubTest1_objAuthMsg);
@@ -195,7 +195,7 @@ namespace QiDataModel.QITestCasesV_1_3_3
                     }
                     else
                     {
-                        qITest.UpdateTestResult(TestResult.CONDITIONALPASS);
+                        qITest.UpdateTestResult(TestResult.Conditional_Pass);
                         qITest.UpdateTestDesc("The first two bytes of Certificate contain 0x" + firstbyte.ToString("X").PadLeft(2, '0').ToUpper() + ", 0x" + secondbyte.ToString("X").PadLeft(2, '0').ToUpper());
                     }
                 }

@@ -165,7 +165,7 @@ namespace QiDataModel.QITestCasesV_1_3_3
                     }
                     // A subtest that validation left untouched counts as a pass, and that pass is
                     // reported as the PTMC and Qi-ID being registered.
-                    if (qIRSIDLength_testsub.TestResult == TestResult.NOTPERFORMED)
+                    if (qIRSIDLength_testsub.TestResult == TestResult.NOT_PERFORMED)
                     {
                         qIRSIDLength_testsub.UpdateTestResult(TestResult.PASS);
                         qIRSIDLength_testsub.UpdateTestDesc("PTMC and QI-ID are present in WPC Qi product registration form.");
@@ -179,7 +179,7 @@ namespace QiDataModel.QITestCasesV_1_3_3
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestCaseEnum.ToString() + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestCaseEnum.ToString() + " --> ValidateTest()" + ex);
             }
             return rslt;
         }

@@ -139,7 +139,7 @@ namespace QiDataModel.QITestCasesV_1_3_3
                 qITest.AddTest(qiManufacturerCACert_test);
                 qITest.AddTest(qiCertificate);
                 // The combined field check is added only if validation wrote a result to it.
-                if (qIcert_test.TestResult != TestResult.NOTPERFORMED)
+                if (qIcert_test.TestResult != TestResult.NOT_PERFORMED)
                     qITest.AddTest(qIcert_test);
             }
             else
@@ -150,7 +150,7 @@ namespace QiDataModel.QITestCasesV_1_3_3
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestCaseEnum.ToString() + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestCaseEnum.ToString() + " --> ValidateTest()" + ex);
             }
             return rslt;
         }

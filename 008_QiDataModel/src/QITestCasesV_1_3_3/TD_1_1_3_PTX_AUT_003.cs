@@ -62,7 +62,7 @@ namespace QiDataModel.QITestCasesV_1_3_3
                 // Coil2.
                 _ = ObjComm.objTester.CoilSelection(CoilType.Coil2);
                 ObjComm.StartTestCase_V_1_3(3, CoilType.Coil2);
-                _ = ObjComm.Pol_UserInteractions(TestAction.EnablePowerTransfer, CoilType.Coil1);
+                _ = ObjComm.Pol_UserInteractions(TestAction.EnablePowerTransfer, CoilType.COIL1);
                 // Waits 500 between enabling power transfer and asking for the receiver to be
                 // placed, so the two prompts happen in that order.
                 ObjComm.WaitFor(500, null);
@@ -96,9 +96,9 @@ namespace QiDataModel.QITestCasesV_1_3_3
                 // set is kept.
                 testCase.TestResultObject.UpdateTestResult(testCase.TestResultObject.TestResult);
             }
-            else if (testCase.TestResultObject.TestResult != TestResult.Pass)
+            else if (testCase.TestResultObject.TestResult != TestResult.PASS)
             {
-                testCase.TestResultObject.UpdateTestResult(TestResult.Failed);
+                testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                 testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun");
             }
             return bRetVal;
@@ -166,7 +166,7 @@ namespace QiDataModel.QITestCasesV_1_3_3
                     // helper or the missing-message branch is kept.
                     if (ValidateAuthCertData_1.TestResult == TestResult.ReceiveData)
                     {
-                        ValidateAuthCertData_1.UpdateTestResult(TestResult.Pass);
+                        ValidateAuthCertData_1.UpdateTestResult(TestResult.PASS);
                         ValidateAuthCertData_1.UpdateTestDesc("Leaf certificate of the certificate chain contains the correct ASN.1 DER encoding for a X.509 certificate with version 3 structure");
                     }
                     qITest.AddTest(ValidateAuthCertData_1);
@@ -236,12 +236,12 @@ namespace QiDataModel.QITestCasesV_1_3_3
                     // Any length byte other than 0x81 or 0x82 fails, including the short form.
                     if (!bValid)
                     {
-                        qITest.UpdateTestResult(TestResult.Fail);
+                        qITest.UpdateTestResult(TestResult.FAIL);
                         qITest.UpdateTestDesc("The first two bytes of Certificate does not contain 0x30, 0x82");
                     }
                     else
                     {
-                        qITest.UpdateTestResult(TestResult.Pass);
+                        qITest.UpdateTestResult(TestResult.PASS);
                         qITest.UpdateTestDesc("The first two bytes of Certificate contain 0x" + data.ToString("X").PadLeft(2, '0').ToUpper()
                                                                                     + ", 0x" + data1.ToString("X").PadLeft(2, '0').ToUpper());
                     }
@@ -249,7 +249,7 @@ namespace QiDataModel.QITestCasesV_1_3_3
                 }
                 else
                 {
-                    qITest.UpdateTestResult(TestResult.Fail);
+                    qITest.UpdateTestResult(TestResult.FAIL);
                     qITest.UpdateTestDesc("The first two bytes of Certificate does not contain 0x30 or 0x31");
                 }
             }

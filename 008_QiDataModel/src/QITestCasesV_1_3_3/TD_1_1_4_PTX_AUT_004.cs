@@ -61,7 +61,7 @@ namespace QiDataModel.QITestCasesV_1_3_3
                 // The coil is selected before the test starts so that the capture runs on Coil2.
                 _ = ObjComm.objTester.CoilSelection(CoilType.Coil2);
                 ObjComm.StartTestCase_V_1_3(3, CoilType.Coil2);
-                _ = ObjComm.Pol_UserInteractions(TestAction.EnablePowerTransfer, CoilType.Coil1);
+                _ = ObjComm.Pol_UserInteractions(TestAction.EnablePowerTransfer, CoilType.COIL1);
                 ObjComm.WaitFor(500, null);
                 _ = ObjComm.Pol_UserInteractions(TestAction.PlaceRx, CoilType.Coil2);
 
@@ -91,9 +91,9 @@ namespace QiDataModel.QITestCasesV_1_3_3
                 // kept.
                 testCase.TestResultObject.UpdateTestResult(testCase.TestResultObject.TestResult);
             }
-            else if (testCase.TestResultObject.TestResult != TestResult.Pass)
+            else if (testCase.TestResultObject.TestResult != TestResult.PASS)
             {
-                testCase.TestResultObject.UpdateTestResult(TestResult.Failed);
+                testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                 testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun");
             }
             return bRetVal;
@@ -166,7 +166,7 @@ namespace QiDataModel.QITestCasesV_1_3_3
                     // UpdateTestDesc call adds one of the three checked properties to the report.
                     if (ValidateAuthCertData_1.TestResult == TestResult.ReceiveData)
                     {
-                        ValidateAuthCertData_1.UpdateTestResult(TestResult.Pass);
+                        ValidateAuthCertData_1.UpdateTestResult(TestResult.PASS);
                         ValidateAuthCertData_1.UpdateTestDesc("Leaf Certificates Signature is ECDSA-SHA256");
                         ValidateAuthCertData_1.UpdateTestDesc("Leaf Certificates ECC public key specified with NISTp256");
                         ValidateAuthCertData_1.UpdateTestDesc("Leaf Certificates specifier for X.509version 3 certificate");
@@ -239,12 +239,12 @@ namespace QiDataModel.QITestCasesV_1_3_3
                     // A length byte other than 0x81 or 0x82 is recorded as Fail.
                     if (!bValid)
                     {
-                        qITest.UpdateTestResult(TestResult.Fail);
+                        qITest.UpdateTestResult(TestResult.FAIL);
                         qITest.UpdateTestDesc("The first two bytes of Certificate does not contain 0x30, 0x82");
                     }
                     else
                     {
-                        qITest.UpdateTestResult(TestResult.Pass);
+                        qITest.UpdateTestResult(TestResult.PASS);
                         qITest.UpdateTestDesc("The first two bytes of Certificate contain 0x" + data.ToString("X").PadLeft(2, '0').ToUpper()
                                                                                     + ", 0x" + data1.ToString("X").PadLeft(2, '0').ToUpper());
                     }
@@ -252,7 +252,7 @@ namespace QiDataModel.QITestCasesV_1_3_3
                 }
                 else
                 {
-                    qITest.UpdateTestResult(TestResult.Fail);
+                    qITest.UpdateTestResult(TestResult.FAIL);
                     qITest.UpdateTestDesc("The first two bytes of Certificate does not contain 0x30 or 0x31");
                 }
             }

@@ -61,7 +61,7 @@ namespace QiDataModel.QITestCasesV_1_3_3
                 // The coil is selected before the test starts so that the capture runs on Coil2.
                 _ = ObjComm.objTester.CoilSelection(CoilType.Coil2);
                 ObjComm.StartTestCase_V_1_3(3, CoilType.Coil2);
-                _ = ObjComm.Pol_UserInteractions(TestAction.EnablePowerTransfer, CoilType.Coil1);
+                _ = ObjComm.Pol_UserInteractions(TestAction.EnablePowerTransfer, CoilType.COIL1);
                 ObjComm.WaitFor(500, null);
                 _ = ObjComm.Pol_UserInteractions(TestAction.PlaceRx, CoilType.Coil2);
 
@@ -91,9 +91,9 @@ namespace QiDataModel.QITestCasesV_1_3_3
                 // kept.
                 testCase.TestResultObject.UpdateTestResult(testCase.TestResultObject.TestResult);
             }
-            else if (testCase.TestResultObject.TestResult != TestResult.Pass)
+            else if (testCase.TestResultObject.TestResult != TestResult.PASS)
             {
-                testCase.TestResultObject.UpdateTestResult(TestResult.Failed);
+                testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                 testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun");
             }
             return bRetVal;
@@ -180,18 +180,18 @@ namespace QiDataModel.QITestCasesV_1_3_3
                             // Zero fails. Any value from 1 upward passes.
                             if (uSerialNum >= 0x1 && (uSerialNum <= 0xFFFFFFFFFFFFFFFF))
                             {
-                                ValidateAuthCertData_1.UpdateTestResult(TestResult.Pass);
+                                ValidateAuthCertData_1.UpdateTestResult(TestResult.PASS);
                                 ValidateAuthCertData_1.UpdateTestDesc("Received Leaf Certificate's Serial Number is 0x" + uSerialNum.ToString("X"));
                             }
                             else
                             {
-                                ValidateAuthCertData_1.UpdateTestResult(TestResult.Fail);
+                                ValidateAuthCertData_1.UpdateTestResult(TestResult.FAIL);
                                 ValidateAuthCertData_1.UpdateTestDesc("Received Leaf Certificate's Serial Number is 0x" + uSerialNum.ToString("X"));
                             }
                         }
                         else
                         {
-                            ValidateAuthCertData_1.UpdateTestResult(TestResult.Fail);
+                            ValidateAuthCertData_1.UpdateTestResult(TestResult.FAIL);
                             ValidateAuthCertData_1.UpdateTestDesc("Received Leaf Certificate's Serial Number is " + serial_Number);
                         }
                     }
@@ -205,7 +205,7 @@ namespace QiDataModel.QITestCasesV_1_3_3
                     // above normally set Pass or Fail already.
                     if (ValidateAuthCertData_1.TestResult == TestResult.ReceiveData)
                     {
-                        ValidateAuthCertData_1.UpdateTestResult(TestResult.Pass);
+                        ValidateAuthCertData_1.UpdateTestResult(TestResult.PASS);
                         ValidateAuthCertData_1.UpdateTestDesc("Leaf certificate Serial Number is positive");
                     }
                     qITest.AddTest(ValidateAuthCertData_1);
@@ -217,12 +217,12 @@ namespace QiDataModel.QITestCasesV_1_3_3
                 {
                     if (!Certificate_Serial_1.Equals(Certificate_Serial_2))
                     {
-                        Compare_Serial_Number.UpdateTestResult(TestResult.Pass);
+                        Compare_Serial_Number.UpdateTestResult(TestResult.PASS);
                         Compare_Serial_Number.UpdateTestDesc("Serial Numbers in certificates are different");
                     }
                     else
                     {
-                        Compare_Serial_Number.UpdateTestResult(TestResult.Fail);
+                        Compare_Serial_Number.UpdateTestResult(TestResult.FAIL);
                         Compare_Serial_Number.UpdateTestDesc("Serial Numbers in Certificates are same");
                     }
                 }
@@ -238,7 +238,7 @@ namespace QiDataModel.QITestCasesV_1_3_3
                // sub-results are added.
                if(qITest.TestResult == TestResult.ReceiveData)
                 {
-                    qITest.UpdateTestResult(TestResult.Pass);
+                    qITest.UpdateTestResult(TestResult.PASS);
                     qITest.UpdateTestDesc("Leaf certificates Serial numbers are unique and positive");
                 }
             }
@@ -305,12 +305,12 @@ namespace QiDataModel.QITestCasesV_1_3_3
                     // Length forms other than 0x81 or 0x82 are recorded as Fail.
                     if (!bValid)
                     {
-                        qITest.UpdateTestResult(TestResult.Fail);
+                        qITest.UpdateTestResult(TestResult.FAIL);
                         qITest.UpdateTestDesc("The first two bytes of Certificate does not contain 0x30, 0x82");
                     }
                     else
                     {
-                        qITest.UpdateTestResult(TestResult.Pass);
+                        qITest.UpdateTestResult(TestResult.PASS);
                         qITest.UpdateTestDesc("The first two bytes of Certificate contain 0x" + data.ToString("X").PadLeft(2, '0').ToUpper()
                                                                                     + ", 0x" + data1.ToString("X").PadLeft(2, '0').ToUpper());
                     }
@@ -318,7 +318,7 @@ namespace QiDataModel.QITestCasesV_1_3_3
                 }
                 else
                 {
-                    qITest.UpdateTestResult(TestResult.Fail);
+                    qITest.UpdateTestResult(TestResult.FAIL);
                     qITest.UpdateTestDesc("The first two bytes of Certificate does not contain 0x30 or 0x31");
                 }
             }

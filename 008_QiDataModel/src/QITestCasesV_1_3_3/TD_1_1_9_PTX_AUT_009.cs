@@ -133,7 +133,7 @@ namespace QiDataModel.QITestCasesV_1_3_3
                         qIRSIDLength_testsub.UpdateTestDesc(string.Format("Tester unable to find Certificate {0}",i));
                     }
                     // A subtest that validation left untouched is counted as a pass.
-                    if (qIRSIDLength_testsub.TestResult == TestResult.NOTPERFORMED)
+                    if (qIRSIDLength_testsub.TestResult == TestResult.NOT_PERFORMED)
                     {
                         qIRSIDLength_testsub.UpdateTestResult(TestResult.PASS);
                         qIRSIDLength_testsub.UpdateTestDesc("RSID value is " + RSIDCertificateField.DecodedData);
@@ -166,7 +166,7 @@ namespace QiDataModel.QITestCasesV_1_3_3
             {
                 // Any exception is only logged, so subtests added before it stay in the result and
                 // the rest are missing.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestCaseEnum.ToString() + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestCaseEnum.ToString() + " --> ValidateTest()" + ex);
             }
             return rslt;
         }

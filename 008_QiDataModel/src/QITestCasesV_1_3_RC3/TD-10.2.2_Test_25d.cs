@@ -116,7 +116,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                             // These flags are checked only after a run returns true, which needs
                             // temperature streaming on; a run stopped before that returns false
                             // and lands in the thermomux error branch.
-                            qITestResult.UpdateTestResult(TestResult.Info);
+                            qITestResult.UpdateTestResult(TestResult.INFO);
                             qITestResult.UpdateTestDesc("unable to run complete Test case.");
                             return false;
                         }
@@ -125,14 +125,14 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                             // The flags are cleared here so the next test case does not see a
                             // stale stop reason.
                             ModuleHelper.fodReachedMaxTemp = false;
-                            qITestResult.UpdateTestResult(TestResult.Failed);
+                            qITestResult.UpdateTestResult(TestResult.FAIL);
                             qITestResult.UpdateTestDesc($"Tester Force stopped Testcase due to reading high temperature ({FWAppObj.FWHost.RTDataManager.MaxTemperatureValue}°C)");
                             return false;
                         }
                         else if (ModuleHelper.DigitalPingMaxRetry)
                         {
                             ModuleHelper.DigitalPingMaxRetry = false;
-                            qITestResult.UpdateTestResult(TestResult.Skipped);
+                            qITestResult.UpdateTestResult(TestResult.SKIPPED);
                             qITestResult.UpdateTestDesc("Digital Ping Retries Exceeded");
                             return false;
                         }
@@ -157,13 +157,13 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                     double dmaxtemp = itempvalues.Values.Max();
                                     if (dmaxtemp <= maxtemp)
                                     {
-                                        qITestResult.UpdateTestResult(TestResult.Skipped);
+                                        qITestResult.UpdateTestResult(TestResult.SKIPPED);
                                         qITestResult.UpdateTestDesc("FO reached Max temperature of :" + dmaxtemp.ToString("##.###") + " °C in run" +
                                                                          itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key.ToString() + ", Spec Limit is [ <" + maxtemp.ToString() + " °C]");
                                     }
                                     else
                                     {
-                                        qITestResult.UpdateTestResult(TestResult.Failed);
+                                        qITestResult.UpdateTestResult(TestResult.FAIL);
                                         qITestResult.UpdateTestDesc("FO reached Max temperature of :" + dmaxtemp.ToString("##.###") + " °C in run" +
                                                                     itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key.ToString() + ", Spec Limit is [ <" + maxtemp.ToString() + " °C]");
                                     }
@@ -182,7 +182,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                             }
                             else
                             {
-                                qITestResult.UpdateTestResult(TestResult.Info);
+                                qITestResult.UpdateTestResult(TestResult.INFO);
                                 qITestResult.UpdateTestDesc("Test aborted !");
                                 return testCaseResult;
                             }
@@ -194,13 +194,13 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                             // while the message prints maxtemp.
                             if (dmaxtemp <= 80.0)
                             {
-                                qITestResult.UpdateTestResult(TestResult.Skipped);
+                                qITestResult.UpdateTestResult(TestResult.SKIPPED);
                                 qITestResult.UpdateTestDesc("FO reached Max temperature of :" + dmaxtemp.ToString("##.###") + " °C in run" +
                                                          itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key.ToString() + ", Spec Limit is [ <" + maxtemp.ToString() + " °C]");
                             }
                             else
                             {
-                                qITestResult.UpdateTestResult(TestResult.Failed);
+                                qITestResult.UpdateTestResult(TestResult.FAIL);
                                 qITestResult.UpdateTestDesc("FO reached Max temperature of :" + dmaxtemp.ToString("##.###") + " °C in run" +
                                                             itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key.ToString() + ", Spec Limit is [ <" + maxtemp.ToString() + " °C]");
                             }
@@ -209,7 +209,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                     }
                     else
                     {
-                        qITestResult.UpdateTestResult(TestResult.Error);
+                        qITestResult.UpdateTestResult(TestResult.ERROR);
                         qITestResult.UpdateTestDesc("Unable to get Thermomux Data, Verfiy setup and re-run again.");
                         break;
                     }
@@ -246,9 +246,9 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
 
             var listMsgType = new List<MeasurementChannels>()
                 {
-                    MeasurementChannels.VRect,
-                    MeasurementChannels.ILoad,
-                    MeasurementChannels.POut,
+                    MeasurementChannels.VRECT,
+                    MeasurementChannels.I_LOAD,
+                    MeasurementChannels.POUT,
                     MeasurementChannels.Efficiency,
                     MeasurementChannels.VRectMax,
                     MeasurementChannels.IRectMax,

@@ -89,7 +89,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                     {
                         if (ModuleHelper.ForceStoptestCase)
                         {
-                            qITestResult.UpdateTestResult(TestResult.TC_Skipped);
+                            qITestResult.UpdateTestResult(TestResult.SKIPPED);
                             qITestResult.UpdateTestDesc("unable to run complete Test case.");
                             return false;
                         }
@@ -99,7 +99,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                             // here after being consumed to keep them from affecting the next test
                             // case.
                             ModuleHelper.fodReachedMaxTemp = false;
-                            qITestResult.UpdateTestResult(TestResult.TC_Failed);
+                            qITestResult.UpdateTestResult(TestResult.FAIL);
                             qITestResult.UpdateTestDesc(string.Format("Tester Force stopped Testcase due to reading high temperature ({0}°C)", AppFrameWork.FWAppObj.FWHost.RTDataManager.MaxTemperatureValue));
                             return false;
                         }
@@ -141,7 +141,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                         }
                                         else
                                         {
-                                            qITestResult.UpdateTestResult(TestResult.TC_Failed);
+                                            qITestResult.UpdateTestResult(TestResult.FAIL);
                                             qITestResult.UpdateTestDesc("FO reached Max temperature of :" + dmaxtemp.ToString("##.###") + " °C in run" + itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key.ToString() + ", Spec Limit is [ <" + maxtemp.ToString() + " °C]");
                                         }
                                     }
@@ -159,7 +159,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                             }
                             else
                             {
-                                qITestResult.UpdateTestResult(TestResult.TC_Skipped);
+                                qITestResult.UpdateTestResult(TestResult.SKIPPED);
                                 qITestResult.UpdateTestDesc("Test aborted !");
                                 return retVal;
                             }
@@ -178,7 +178,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 }
                                 else
                                 {
-                                    qITestResult.UpdateTestResult(TestResult.TC_Failed);
+                                    qITestResult.UpdateTestResult(TestResult.FAIL);
                                     qITestResult.UpdateTestDesc("FO reached Max temperature of :" + dmaxtemp.ToString("##.###") + " °C in run" + itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key.ToString() + ", Spec Limit is [ <" + maxtemp.ToString() + " °C]");
                                 }
                             }
@@ -187,7 +187,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                     }
                     else
                     {
-                        qITestResult.UpdateTestResult(TestResult.TC_Incomplete);
+                        qITestResult.UpdateTestResult(TestResult.INCOMPLETE);
                         qITestResult.UpdateTestDesc("Unable to get Thermomux Data, Verfiy setup and re-run again.");
                         return retVal;
                     }
@@ -195,7 +195,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             }
             catch (Exception ex)
             {
-                AppFrameWork.FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + ex);
+                AppFrameWork.FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
             }
             return retVal;
         }
@@ -209,7 +209,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             icount++;
             if (ModuleHelper.ForceStoptestCase) { return false; }
             if (ModuleHelper.IsSkip_testCase) return false;
-            AppFrameWork.FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "FOD test case : Start: Max current: " + dmaxcurrent_mA.ToString() + " mA");
+            AppFrameWork.FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "FOD test case : Start: Max current: " + dmaxcurrent_mA.ToString() + " mA");
             List<MeasurementChannels> lstMsrChanls = new List<MeasurementChannels> { MeasurementChannels.Coil_Voltage, MeasurementChannels.Coil_Current, MeasurementChannels.Coil_Power, MeasurementChannels.FOPower, MeasurementChannels.TemperatureCh1, MeasurementChannels.TemperatureCh2 };
             AppFrameWork.FWAppObj.FWHost.RTDataManager.ResetDataManager();
             // Streaming is named with the test id plus the run counter. ValidateTest later renames
@@ -252,7 +252,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                     && !ModuleHelper.fodReachedMaxTemp
                     )
                 {
-                    var lastPT = ModuleHelper.updatePhasestoList(ObjComm.GetupdatedQImsgs()).FindAll(x => x.PhaseType == Phase_Type.Power_Transfer).Last();
+                    var lastPT = ModuleHelper.updatePhasestoList(ObjComm.GetupdatedQImsgs()).FindAll(x => x.PhaseType == Phase_Type.Power_Transfer_Phase).Last();
                     var lastPTTime = lastPT.qIMsgs.Last().dStopTime - lastPT.qIMsgs.First().dStartTime;
                     int durTime = 0;
                     // If the last power-transfer phase already lasted the full window, durTime
@@ -279,7 +279,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                     // examined.
                     for (int i = fmsg.iMsgInd - 1; i > 0; i--)
                     {
-                        if (ObjComm.m_StrmSrv.FWAserMsgList[i].msgType == MsgType.FOD)
+                        if (ObjComm.m_StrmSrv.FWAserMsgList[i].msgType == MsgType.FODStatus)
                         {
                             detachCurrent = ObjComm.m_StrmSrv.FWAserMsgList[i].EloadValue;
                             break;
@@ -299,7 +299,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
 
                         for (int i = ObjComm.m_StrmSrv.FWAserMsgList.Count - 1; i > 0; i--)
                         {
-                            if (ObjComm.m_StrmSrv.FWAserMsgList[i].msgType == MsgType.FOD)
+                            if (ObjComm.m_StrmSrv.FWAserMsgList[i].msgType == MsgType.FODStatus)
                             {
                                 detachCurrent = ObjComm.m_StrmSrv.FWAserMsgList[i].EloadValue;
                                 if (ObjComm.m_StrmSrv.FWAserMsgList[i].eloadMode == EloadMode.loadReleased)
@@ -357,7 +357,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             }
             catch (Exception ex)
             {
-                AppFrameWork.FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testObj.TestId + " -> ValidateTest()" + ex);
+                AppFrameWork.FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testObj.TestId + " -> ValidateTest()" + ex);
             }
 
             return retVal;

@@ -84,7 +84,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                             // These flags are static and shared, so they are cleared here to keep
                             // them from failing the next test case.
                             ModuleHelper.fodReachedMaxTemp = false;
-                            qITestResult.UpdateTestResult(TestResult.RESULT_FAIL);
+                            qITestResult.UpdateTestResult(TestResult.FAIL);
                             qITestResult.UpdateTestDesc(string.Format("Tester Force stopped Testcase due to reading high temperature ({0}°C)", FWAppObj.FWHost.RTDataManager.MaxTemperatureValue));
                             return false;
                         }
@@ -126,7 +126,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                     }
                                     else
                                     {
-                                        qITestResult.UpdateTestResult(TestResult.RESULT_FAIL);
+                                        qITestResult.UpdateTestResult(TestResult.FAIL);
                                         qITestResult.UpdateTestDesc("FO reached Max temperature of :" + dmaxtemp.ToString("##.###") + " °C in run" + this.itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key + ", Spec Limit is [ <" + maxtemp.ToString() + " °C]");
                                     }
                                     return retVal;
@@ -160,7 +160,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                             }
                             else
                             {
-                                qITestResult.UpdateTestResult(TestResult.RESULT_FAIL);
+                                qITestResult.UpdateTestResult(TestResult.FAIL);
                                 qITestResult.UpdateTestDesc("FO reached Max temperature of :" + dmaxtemp.ToString("##.###") + " °C in run" + this.itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key + ", Spec Limit is [ <" + maxtemp.ToString() + " °C]");
                             }
                             return retVal;
@@ -281,7 +281,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 if ((ObjComm.m_StrmSrv.FWAserMsgList[k].msgType == (iMsgType)QICustomMsgsV_1_3_RC3.PT2T9400ErrorStatusType))
                                 {
                                     detachCurrent = ObjComm.m_StrmSrv.FWAserMsgList[k].EloadValue;
-                                    if (ObjComm.m_StrmSrv.FWAserMsgList[k].eloadMode == EloadMode.CONSTANT_CURRENT)
+                                    if (ObjComm.m_StrmSrv.FWAserMsgList[k].eloadMode == EloadMode.ConstantCurrent)
                                         IsConstant = true;
                                     else
                                         IsConstant = false;

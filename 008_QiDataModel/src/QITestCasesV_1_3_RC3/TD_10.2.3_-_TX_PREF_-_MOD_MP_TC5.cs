@@ -419,7 +419,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                 if (Prop_Phase != null)
                 {
                     #region 
-                    var lstqidata = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(Prop_Phase.qIMsgs, MsgType.Control_Error);
+                    var lstqidata = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(Prop_Phase.qIMsgs, MsgType.ControlError);
                     if (lstqidata.Count > 0)
                     {
                         #region foreach loop

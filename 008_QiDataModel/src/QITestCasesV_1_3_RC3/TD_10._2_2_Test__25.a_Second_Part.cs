@@ -80,7 +80,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                     {
                         if (ModuleHelper.ForceStoptestCase)
                         {
-                            qITestResult.UpdateTestResult(TestResult.Abort);
+                            qITestResult.UpdateTestResult(TestResult.ABORT);
                             qITestResult.UpdateTestDesc("unable to run complete Test case.");
                             return false;
                         }
@@ -109,12 +109,12 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                     var maxtempval = itempvalues.Max();
                                     if (maxtempval < maxtemp)
                                     {
-                                        qITestResult.UpdateTestResult(TestResult.Pass);
+                                        qITestResult.UpdateTestResult(TestResult.PASS);
                                         qITestResult.UpdateTestDesc("DUT Reached Max temperature is :" + maxtempval.ToString("##.###") + " °C, Spec Limit is [ <" + maxtemp + " °C]");
                                     }
                                     else
                                     {
-                                        qITestResult.UpdateTestResult(TestResult.Fail);
+                                        qITestResult.UpdateTestResult(TestResult.FAIL);
                                         qITestResult.UpdateTestDesc("DUT Reached Max temperature is :" + maxtempval.ToString("##.###") + " °C , Spec Limit is [ <" + maxtemp + " °C]");
                                     }
                                     return bRetVal;
@@ -128,7 +128,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                             }
                             else
                             {
-                                qITestResult.UpdateTestResult(TestResult.Abort);
+                                qITestResult.UpdateTestResult(TestResult.ABORT);
                                 qITestResult.UpdateTestDesc("Test aborted !");
                                 return bRetVal;
                             }
@@ -139,12 +139,12 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                             var maxtempval = itempvalues.Max();
                             if (maxtempval < 60)
                             {
-                                qITestResult.UpdateTestResult(TestResult.Pass);
+                                qITestResult.UpdateTestResult(TestResult.PASS);
                                 qITestResult.UpdateTestDesc("DUT Reached Max temperature is :" + maxtempval.ToString("##.###") + " °C, Spec Limit is [ <" + maxtemp + " °C]");
                             }
                             else
                             {
-                                qITestResult.UpdateTestResult(TestResult.Fail);
+                                qITestResult.UpdateTestResult(TestResult.FAIL);
                                 qITestResult.UpdateTestDesc("DUT Reached Max temperature is :" + maxtempval.ToString("##.###") + " °C , Spec Limit is [ <" + maxtemp + " °C]");
                             }
                             return bRetVal;
@@ -152,7 +152,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                     }
                     else
                     {
-                        qITestResult.UpdateTestResult(TestResult.Abort);
+                        qITestResult.UpdateTestResult(TestResult.ABORT);
                         qITestResult.UpdateTestDesc("Unable to get Thermomux Data, Verfiy setup and re-run again.");
                         break;
                     }
@@ -161,7 +161,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Debug, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.DEBUG, testCase.TestId + " -> ValidateTest()" + ex);
             }
             return bRetVal;
         }
@@ -186,14 +186,14 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             {
 
 
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Debug, "FOD test case : Start: Max current: " + dmaxcurrent_mA + " mA");
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.DEBUG, "FOD test case : Start: Max current: " + dmaxcurrent_mA + " mA");
 
                 List<MeasurementChannels> channels = new List<MeasurementChannels>()
                 {
                     MeasurementChannels.Vbus,
                     MeasurementChannels.Ibus,
-                    MeasurementChannels.Vin,
-                    MeasurementChannels.Iin,
+                    MeasurementChannels.VIN,
+                    MeasurementChannels.IIN,
                     MeasurementChannels.PART_RECT,
                     MeasurementChannels.PART_EFF,
                 };
@@ -247,7 +247,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                         // never checked.
                         for (int i = PTXStopped.iMsgInd - 1; i > 0; i--)
                         {
-                            if (ObjComm.m_StrmSrv.FWAserMsgList[i].msgType == TeldeVio.MsgType.SetELOAD)
+                            if (ObjComm.m_StrmSrv.FWAserMsgList[i].msgType == TeldeVio.MsgType.ELOAD_ASSERTION)
                             {
                                 detachCurrent = ObjComm.m_StrmSrv.FWAserMsgList[i].EloadValue;
                                 break;
@@ -267,7 +267,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                             bool bIsLastEloadValueON = false;
                             for (int i = ObjComm.m_StrmSrv.FWAserMsgList.Count - 1; i > 0; i--)
                             {
-                                if (ObjComm.m_StrmSrv.FWAserMsgList[i].msgType == TeldeVio.MsgType.SetELOAD)
+                                if (ObjComm.m_StrmSrv.FWAserMsgList[i].msgType == TeldeVio.MsgType.ELOAD_ASSERTION)
                                 {
                                     detachCurrent = ObjComm.m_StrmSrv.FWAserMsgList[i].EloadValue;
                                     if (ObjComm.m_StrmSrv.FWAserMsgList[i].eloadMode == EloadMode.ON)
@@ -338,7 +338,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Debug, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.DEBUG, testCase.TestId + " -> ValidateTest()" + ex);
             }
             return bRetVal;
         }

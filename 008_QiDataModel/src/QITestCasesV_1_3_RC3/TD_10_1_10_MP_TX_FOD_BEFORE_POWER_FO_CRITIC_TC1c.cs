@@ -103,22 +103,22 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 iFWmsgCount = ObjComm.m_StrmSrv.FWAserMsgList.Count;
                                 iQimsgCount = ObjComm.m_StrmSrv.QiMsgList.Count;
                                 ModuleHelper.IsSkip_testCase = false;
-                                while (!RUN_Load(testCase.TestResultObject, CoilType.Coil_5, 60)) ;
+                                while (!RUN_Load(testCase.TestResultObject, CoilType.TPR_1E, 60)) ;
                                 ObjComm.Stop_Service(testCase.TestId + icount.ToString());
-                                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.Coil_1));
+                                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.TPR_1A));
                             }
                             else
                             {
-                                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.Coil_1));
+                                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.TPR_1A));
                                 ObjComm.Stop_Service(testCase.TestId + "0_Position");
                             }
                         }
 
                         else
                         {
-                            qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.Coil_1));
+                            qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.TPR_1A));
                             ObjComm.Stop_Service(testCase.TestId + "0_Position");
-                            testCase.TestResultObject.UpdateTestResult(TestResult.FAILED);
+                            testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                             testCase.TestResultObject.UpdateTestDesc("Unable to get Thermomux Data, Verfiy setup and re-run again.");
                         }
 
@@ -128,7 +128,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             }
             else
             {
-                testObj.TestResultObject.UpdateTestResult(TestResult.NOT_APPLICABLE);
+                testObj.TestResultObject.UpdateTestResult(TestResult.NA);
                 testObj.TestResultObject.UpdateTestDesc("This testcase is only applicable to EPP Power Transmitter Products having a Potential Load Power of 15W or higher");
             }
             // Both SRQ settings are turned off on every path, including not-applicable and failed
@@ -188,7 +188,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             if (ModuleHelper.fodReachedMaxTemp)
             {
                 ModuleHelper.fodReachedMaxTemp = false;
-                qITestResult.UpdateTestResult(TestResult.PASSED);
+                qITestResult.UpdateTestResult(TestResult.PASS);
                 qITestResult.UpdateTestDesc(String.Format("Tester Force stopped Testcase due to reading high temperature ({0}°C)", tempvalues.Max()));
                 return true;
             }
@@ -232,19 +232,19 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                             // it gives PASSED; the limit itself counts as not exceeded.
                             if (dblMax <= maxtemp)
                             {
-                                itest.UpdateTestResult(TestResult.NOT_APPLICABLE);
+                                itest.UpdateTestResult(TestResult.NA);
                                 itest.UpdateTestDesc("FO reached Max temperature of :" + dblMax.ToString("##.###") + " °C, Spec Limit is [ <" + maxtemp.ToString() + " °C]");
 
                             }
                             else
                             {
-                                itest.UpdateTestResult(TestResult.PASSED);
+                                itest.UpdateTestResult(TestResult.PASS);
                                 itest.UpdateTestDesc("FO reached Max temperature of :" + dblMax.ToString("##.###") + " °C , Spec Limit is [ <" + maxtemp.ToString() + " °C]");
                             }
                         }
                         else
                         {
-                            itest.UpdateTestResult(TestResult.FAILED);
+                            itest.UpdateTestResult(TestResult.FAIL);
                             itest.UpdateTestDesc("Error while reading thermomux data, please retry again with changing USB port");
                         }
 
@@ -265,7 +265,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             }
             else
             {
-                List<QIMsg> plist = ObjComm.m_StrmSrv.QiMsgList.FindAll(x => x.msgType == MsgType._CEP && x.phaseType == Phase_Type.PT);
+                List<QIMsg> plist = ObjComm.m_StrmSrv.QiMsgList.FindAll(x => x.msgType == MsgType._CEP && x.phaseType == Phase_Type.Power_Transfer_Phase);
                 double dblMax = tempvalues.Max();
                 // Without any end-power-transfer packet from the power transfer phase, the
                 // temperature is not judged and the run fails.
@@ -275,24 +275,24 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                     {
                         if (dblMax <= maxtemp)
                         {
-                            itest.UpdateTestResult(TestResult.NOT_APPLICABLE);
+                            itest.UpdateTestResult(TestResult.NA);
                             itest.UpdateTestDesc("FO reached Max temperature of :" + dblMax.ToString("##.###") + " °C, Spec Limit is [ <" + maxtemp.ToString() + " °C]");
                         }
                         else
                         {
-                            itest.UpdateTestResult(TestResult.PASSED);
+                            itest.UpdateTestResult(TestResult.PASS);
                             itest.UpdateTestDesc("FO reached Max temperature of :" + dblMax.ToString("##.###") + " °C , Spec Limit is [ <" + maxtemp.ToString() + " °C]");
                         }
                     }
                     else
                     {
-                        itest.UpdateTestResult(TestResult.FAILED);
+                        itest.UpdateTestResult(TestResult.FAIL);
                         itest.UpdateTestDesc("Error while reading thermomux data, please retry again with changing USB port");
                     }
                 }
                 else
                 {
-                    itest.UpdateTestResult(TestResult.FAILED);
+                    itest.UpdateTestResult(TestResult.FAIL);
                     itest.UpdateTestDesc("Power transmitter failed to enter Power transfer Phase");
                 }
                 qITestResult.AddTest(itest);
@@ -329,7 +329,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             // across every call on this instance.
             IterateCount++;
             ObjComm.objTester.ClearPrevTestCase();
-            ObjComm.objTester.CoilSelection(CoilType.Coil_5, true);
+            ObjComm.objTester.CoilSelection(CoilType.TPR_1E, true);
             ObjComm.objTester.ConfigureRefQ_Factor(true, 10);
             ObjComm.objTester.ConfigureResonanse_Freq(false, 2);
 
@@ -338,7 +338,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             ObjComm.objTester.SetPotentialPower(15);
             ObjComm.objTester.ConfigSRQMP(true, 15);
             ObjComm.objTester.ConfigSRQGP(true, 15);
-            ObjComm.StartTestCase_V_1_3(10, CoilType.Coil_5, SectionID.FOD);
+            ObjComm.StartTestCase_V_1_3(10, CoilType.TPR_1E, SectionID.FOD);
             ModuleHelper.IsTestcasesavin = false;
             // Offsets for the three received-power ranges at 300, 500 and 750; the first is 0 and
             // the other two -1.
@@ -384,7 +384,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                     else
                     {
                         qITestResult.UpdateTestDesc("Maximum retries are done.");
-                        qITestResult.UpdateTestResult(TestResult.PASSED);
+                        qITestResult.UpdateTestResult(TestResult.PASS);
                         return IsExecute;
                     }
 
@@ -392,7 +392,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                 else
                 {
                     qITestResult.UpdateTestDesc("Power transmitter unable to enter Power transfer phase");
-                    qITestResult.UpdateTestResult(TestResult.FAILED);
+                    qITestResult.UpdateTestResult(TestResult.FAIL);
                 }
 
             }
@@ -431,7 +431,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Informational, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFORMATIONAL, testCase.TestId + " -> ValidateTest()" + ex);
             }
             return Isvalidated;
         }
@@ -447,9 +447,9 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             QIProtocolTimeParams LoadGroup = new QIProtocolTimeParams();
             if (qimsgs.Count > 0)
             {
-                double resoncefreq = ObjComm.objhelper.updateCoilQFactor(CoilType.Coil_5);
-                double resonensefreq = ObjComm.objhelper.updateCoilResonenseFreq(CoilType.Coil_5);
-                QIPhaseControl getvaCEPQIphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.NEGOTIATION, 0, 0, MsgType._08);
+                double resoncefreq = ObjComm.objhelper.updateCoilQFactor(CoilType.TPR_1E);
+                double resonensefreq = ObjComm.objhelper.updateCoilResonenseFreq(CoilType.TPR_1E);
+                QIPhaseControl getvaCEPQIphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, 0, 0, MsgType._08);
                 if (getvaCEPQIphase != null)
                 {
                     List<QIMsg> Msgs = new List<QIMsg>();
@@ -475,9 +475,9 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 int exqfactor = ObjComm.objhelper.nearestNumberToDouble(resoncefreq - (resoncefreq * 10 / 100));
                                 QIMsgElement qfactor = ObjComm.objhelper.GetQIdecodedElement(item.iMsgElements, MsgDecodedEnum.Q_FACTOR);
                                 if ((qfactor != null && qfactor.DecodedVal < exqfactor - 1) || (qfactor != null && qfactor.DecodedVal > exqfactor + 1))
-                                    isdtestresult.UpdateTestResult(TestResult.FAILED);
+                                    isdtestresult.UpdateTestResult(TestResult.FAIL);
                                 else
-                                    isdtestresult.UpdateTestResult(TestResult.NOT_APPLICABLE);
+                                    isdtestresult.UpdateTestResult(TestResult.NA);
                                 // If the packet holds no Q factor element, qfactor is null when
                                 // its value is formatted here.
                                 isdtestresult.UpdateTestDesc("Tester set FOD/QF value to " + qfactor.DecodedVal.ToString("#0.##"));
@@ -490,29 +490,29 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 int exresonsefreq = ObjComm.objhelper.nearestNumberToDouble(resonensefreq + resonensefreq * 2 / 100);
                                 QIMsgElement resonsefrequency = ObjComm.objhelper.GetQIdecodedElement(item.iMsgElements, MsgDecodedEnum.Q_FACTOR);
                                 if ((resonsefrequency != null && resonsefrequency.DecodedVal < exresonsefreq - 1) || (resonsefrequency != null && resonsefrequency.DecodedVal > exresonsefreq + 1))
-                                    isdtestresult.UpdateTestResult(TestResult.FAILED);
+                                    isdtestresult.UpdateTestResult(TestResult.FAIL);
                                 else
-                                    isdtestresult.UpdateTestResult(TestResult.NOT_APPLICABLE);
+                                    isdtestresult.UpdateTestResult(TestResult.NA);
                                 isdtestresult.UpdateTestDesc("Tester set FOD/RF value to " + resonsefrequency.DecodedVal.ToString("#0.##"));
                             }
                         }
                     }
                     else
                     {
-                        isdtestresult.UpdateTestResult(TestResult.FAILED);
+                        isdtestresult.UpdateTestResult(TestResult.FAIL);
                         isdtestresult.UpdateTestDesc("Tester failed to send FOD packets, verify setup and re-run");
                     }
                 }
                 else
                 {
-                    isdtestresult.UpdateTestResult(TestResult.FAILED);
+                    isdtestresult.UpdateTestResult(TestResult.FAIL);
                     isdtestresult.UpdateTestDesc("BSUT couldnot enter into Negotiation Phase, verify setup and re-run");
                 }
                 itest.AddTest(isdtestresult);
             }
             else
             {
-                isdtestresult.UpdateTestResult(TestResult.FAILED);
+                isdtestresult.UpdateTestResult(TestResult.FAIL);
                 isdtestresult.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 itest.AddTest(isdtestresult);
             }

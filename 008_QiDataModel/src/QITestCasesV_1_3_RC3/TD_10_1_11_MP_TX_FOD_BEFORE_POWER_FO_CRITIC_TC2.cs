@@ -58,9 +58,9 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                     if (dialogResult == DialogResult.OK)
                     {
                         QIHelper.IsFODTestEnabled = false;
-                        List<MeasurementChannels> channels = new List<MeasurementChannels>() { MeasurementChannels.Vin,
-                            MeasurementChannels.Iin, MeasurementChannels.Vrect,
-                            MeasurementChannels.Vout, MeasurementChannels.Temperature1, MeasurementChannels.Temperature2 };
+                        List<MeasurementChannels> channels = new List<MeasurementChannels>() { MeasurementChannels.VIN,
+                            MeasurementChannels.IIN, MeasurementChannels.VRECT,
+                            MeasurementChannels.VOUT, MeasurementChannels.Temperature1, MeasurementChannels.Temperature2 };
                         // Temperature1 and Temperature2 are captured together with the power
                         // channels. They are the ambient and object probes the operator was asked
                         // to connect.
@@ -248,7 +248,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             {
                 // Without any NOT packet in the power transfer phase, the reading is not judged
                 // against the limit. The result is ERROR whatever the temperature.
-                var qiMsgs1 = ObjComm.m_StrmSrv.QiMsgList.FindAll(x => x.msgType == MsgType.NOT && x.phaseType == Phase_Type.POWER_TRANSFER);
+                var qiMsgs1 = ObjComm.m_StrmSrv.QiMsgList.FindAll(x => x.msgType == MsgType.NOT && x.phaseType == Phase_Type.Power_Transfer_Phase);
                 double fodtemp = dCurrents.Max();
                 if (qiMsgs1.Count > 0)
                 {
@@ -322,7 +322,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                         new List<double>() { 0.0, 0.0, 0.0 });
             // 16200 is the same resistance that the first load pass computes from MaxLoad.
             ObjComm.objTester.FullLoadResistance(true, 16200);
-            bool flag = ObjComm.waitforexpectedMsgandResponse_multiple(60, ObjComm.QITimingParameters._10_MinutesDelay, out bool isNAKFOD, MsgType.FOD,
+            bool flag = ObjComm.waitforexpectedMsgandResponse_multiple(60, ObjComm.QITimingParameters._10_MinutesDelay, out bool isNAKFOD, MsgType.FODStatus,
                 MsgType.FOD_NAK, ObjComm.iFWmsupdateCount, null);
            
             // Force stop and skip are checked before the wait result. Either one returns false, so
@@ -423,14 +423,14 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                 double rcVal = ObjComm.objhelper.updateCoilResonenseFreq(AppFrameWork.CoilType.MP4_LOAD_Coil);
 
                 QIPhaseControl qIPhaseControl = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl,
-                       Phase_Type.NEGOTIATION, 0, 0, MsgType.FOD_ACK);
+                       Phase_Type.Negotiation_Phase, 0, 0, MsgType.FOD_ACK);
                 if (qIPhaseControl != null)
                 {
                     List<QIMsg> qIMsgs = new List<QIMsg>();
                     // Both lookups ask for MSG_FOD_STATUS and differ only in the fourth argument
                     // (0 or 1). A null result from either is skipped.
-                    var fodstatusQIPack = ObjComm.objhelper.GetExpectedLastQIMessage(qIPhaseControl.qIMsgs, MsgType.FOD, MsgDecodedEnum.MSG_FOD_STATUS, 0, -1);
-                    var fodParamsQIPack = ObjComm.objhelper.GetExpectedLastQIMessage(qIPhaseControl.qIMsgs, MsgType.FOD, MsgDecodedEnum.MSG_FOD_STATUS, 1, -1);
+                    var fodstatusQIPack = ObjComm.objhelper.GetExpectedLastQIMessage(qIPhaseControl.qIMsgs, MsgType.FODStatus, MsgDecodedEnum.MSG_FOD_STATUS, 0, -1);
+                    var fodParamsQIPack = ObjComm.objhelper.GetExpectedLastQIMessage(qIPhaseControl.qIMsgs, MsgType.FODStatus, MsgDecodedEnum.MSG_FOD_STATUS, 1, -1);
 
                     if (fodstatusQIPack != null)
                         qIMsgs.Add(fodstatusQIPack);

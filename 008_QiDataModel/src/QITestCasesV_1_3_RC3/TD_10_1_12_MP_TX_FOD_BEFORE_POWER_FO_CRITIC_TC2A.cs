@@ -131,7 +131,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             }
             else
             {
-                testObj.TestResultObject.UpdateTestResult(TestResult.Passed);
+                testObj.TestResultObject.UpdateTestResult(TestResult.PASS);
                 testObj.TestResultObject.UpdateTestDesc("This testcase is only applicable to EPP & EPP5 Power Transmitter Products having a Potential Load Power of 8W or higher");
 
             }
@@ -193,7 +193,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             if (ModuleHelper.fodReachedMaxTemp)
             {
                 ModuleHelper.fodReachedMaxTemp = false;
-                qITestResult.UpdateTestResult(TestResult.Failed);
+                qITestResult.UpdateTestResult(TestResult.FAIL);
                 qITestResult.UpdateTestDesc(string.Format("Tester Force stopped Testcase due to reading high temperature ({0}°C)", fodTempdata.Max()));
                 return true;
             }
@@ -230,12 +230,12 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                             {
                                 if (max <= maxtemp)
                                 {
-                                    itest.UpdateTestResult(TestResult.Passed);
+                                    itest.UpdateTestResult(TestResult.PASS);
                                     itest.UpdateTestDesc("FO reached Max temperature of :" + max.ToString("##.###") + " °C, Spec Limit is [ <" + maxtemp.ToString() + " °C]");
                                 }
                                 else
                                 {
-                                    itest.UpdateTestResult(TestResult.Failed);
+                                    itest.UpdateTestResult(TestResult.FAIL);
                                     itest.UpdateTestDesc("FO reached Max temperature of :" + max.ToString("##.###") + " °C , Spec Limit is [ <" + maxtemp.ToString() + " °C]");
                                 }
                             }
@@ -272,12 +272,12 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                         {
                             if (max <= maxtemp)
                             {
-                                itest.UpdateTestResult(TestResult.Passed);
+                                itest.UpdateTestResult(TestResult.PASS);
                                 itest.UpdateTestDesc("FO reached Max temperature of :" + max.ToString("##.###") + " °C, Spec Limit is [ <" + maxtemp.ToString() + " °C]");
                             }
                             else
                             {
-                                itest.UpdateTestResult(TestResult.Failed);
+                                itest.UpdateTestResult(TestResult.FAIL);
                                 itest.UpdateTestDesc("FO reached Max temperature of :" + max.ToString("##.###") + " °C , Spec Limit is [ <" + maxtemp.ToString() + " °C]");
                             }
                         }
@@ -387,7 +387,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                         else
                         {
                             qITestResult.UpdateTestDesc("Maximum retries are done.");
-                            qITestResult.UpdateTestResult(TestResult.Failed);
+                            qITestResult.UpdateTestResult(TestResult.FAIL);
                             return IsVal;
                         }
 
@@ -514,7 +514,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 if (msg1?.DecodedVal < (idealfodfrequency - 1) || msg1?.DecodedVal > (idealfodfrequency + 1))
                                     itestRes.UpdateTestResult(TestResult.Test_Unknown);
                                 else
-                                    itestRes.UpdateTestResult(TestResult.Passed);
+                                    itestRes.UpdateTestResult(TestResult.PASS);
                                 itestRes.UpdateTestDesc("Tester set FOD/QF value to " + msg1.DecodedVal.ToString("#0.##"));
 
                             }
@@ -527,7 +527,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 if (msg1?.DecodedVal < (idealfodcurent - 1) || msg1?.DecodedVal > (idealfodcurent + 1))
                                     itestRes.UpdateTestResult(TestResult.Test_Unknown);
                                 else
-                                    itestRes.UpdateTestResult(TestResult.Passed);
+                                    itestRes.UpdateTestResult(TestResult.PASS);
 
                                 itestRes.UpdateTestDesc("Tester set FOD/RF value to " + msg1.DecodedVal.ToString("#0.##"));
                             }

@@ -97,7 +97,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                     if (result == DialogResult.OK)
                     {
                         QIHelper.IsFODTestEnabled = false;
-                        List<MeasurementChannels> chanDesc = new List<MeasurementChannels> { MeasurementChannels.AMBIENT_TEMP, MeasurementChannels.FOD_TEMP, MeasurementChannels.Temperature, MeasurementChannels.Bridge_Temperature, MeasurementChannels.UserTempCh1, MeasurementChannels.UserTempCh2 };
+                        List<MeasurementChannels> chanDesc = new List<MeasurementChannels> { MeasurementChannels.AMBIENT_TEMP, MeasurementChannels.FOD_TEMP, MeasurementChannels.TEMPERATURE, MeasurementChannels.Bridge_Temperature, MeasurementChannels.UserTempCh1, MeasurementChannels.UserTempCh2 };
                         // Streaming must start before the thermomux check below, since that check
                         // reads whether temperature data is arriving.
                         ObjComm.Start_Service(testCase.TestId + "0_Position", chanDesc, true, 495);
@@ -121,17 +121,17 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                     }
                                 }
                                 ObjComm.Stop_Service(testCase.TestId + icount.ToString());
-                                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.MP_1));
+                                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.MP1));
                             }
                             else
                             {
-                                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.MP_1));
+                                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.MP1));
                                 ObjComm.Stop_Service(testCase.TestId + "0_Position");
                             }
                         }
                         else
                         {
-                            qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.MP_1));
+                            qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.MP1));
                             ObjComm.Stop_Service(testCase.TestId + "0_Position");
                             testCase.TestResultObject.UpdateTestResult(TestResult.SystemError);
                             testCase.TestResultObject.UpdateTestDesc("Unable to get Thermomux Data, Verfiy setup and re-run again.");
@@ -141,7 +141,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             }
             else
             {
-                testObj.TestResultObject.UpdateTestResult(TestResult.Pass);
+                testObj.TestResultObject.UpdateTestResult(TestResult.PASS);
                 testObj.TestResultObject.UpdateTestDesc("This testcase is only applicable to EPP & EPP5 Power Transmitter Products having a Potential Load Power of 12W or higher");
             }
             // Turns off both SRQ configurations on every path, including the not-applicable one,
@@ -195,20 +195,20 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             if (ModuleHelper.fodReachedMaxTemp)
             {
                 ModuleHelper.fodReachedMaxTemp = false;
-                qITestResult.UpdateTestResult(TestResult.Fail);
+                qITestResult.UpdateTestResult(TestResult.FAIL);
                 qITestResult.UpdateTestDesc(string.Format("Tester Force stopped Testcase due to reading high temperature ({0}°C)", Mtemp.Max()));
                 return true;
             }
             else if (ModuleHelper.ForceStoptestCase)
             {
                 qITestResult.UpdateTestDesc("User Force stopped the testcase.");
-                qITestResult.UpdateTestResult(TestResult.Skip);
+                qITestResult.UpdateTestResult(TestResult.SKIPPED);
                 return true;
             }
             else if (ModuleHelper.IsSkip_testCase)
             {
                 qITestResult.UpdateTestDesc("User Skipped the testcase.");
-                qITestResult.UpdateTestResult(TestResult.Skip);
+                qITestResult.UpdateTestResult(TestResult.SKIPPED);
                 return true;
             }
             else
@@ -234,12 +234,12 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                             {
                                 if (fodTemp <= maxtemp)
                                 {
-                                    subTest1.UpdateTestResult(TestResult.Pass);
+                                    subTest1.UpdateTestResult(TestResult.PASS);
                                     subTest1.UpdateTestDesc("FO reached Max temperature of :" + (fodTemp).ToString("##.###") + " °C, Spec Limit is [ <" + maxtemp.ToString() + " °C]");
                                 }
                                 else
                                 {
-                                    subTest1.UpdateTestResult(TestResult.Fail);
+                                    subTest1.UpdateTestResult(TestResult.FAIL);
                                     subTest1.UpdateTestDesc("FO reached Max temperature of :" + (fodTemp).ToString("##.###") + " °C , Spec Limit is [ <" + maxtemp.ToString() + " °C]");
                                 }
                             }
@@ -256,7 +256,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
 
                     else
                     {
-                        subTest1.UpdateTestResult(TestResult.Skip);
+                        subTest1.UpdateTestResult(TestResult.SKIPPED);
                         subTest1.UpdateTestDesc("Test aborted !");
                         qITestResult.AddTest(subTest1);
                         retVal = true;
@@ -269,7 +269,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                     // Without valid messages, the result still counts when any ID40 packet was
                     // seen in Power_Transfer; none means the transmitter never began power
                     // transfer.
-                    List<QIMsg> negidPackets = ObjComm.m_StrmSrv.QiMsgList.FindAll(x => x.msgType == MsgType.ID40 && x.phaseType == Phase_Type.Power_Transfer);
+                    List<QIMsg> negidPackets = ObjComm.m_StrmSrv.QiMsgList.FindAll(x => x.msgType == MsgType.ID40 && x.phaseType == Phase_Type.Power_Transfer_Phase);
                     double fodTemp = Mtemp.Max();
                     if (negidPackets.Count > 0)
                     {
@@ -277,12 +277,12 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                         {
                             if (fodTemp <= maxtemp)
                             {
-                                subTest1.UpdateTestResult(TestResult.Pass);
+                                subTest1.UpdateTestResult(TestResult.PASS);
                                 subTest1.UpdateTestDesc("FO reached Max temperature of :" + (fodTemp).ToString("##.###") + " °C, Spec Limit is [ <" + maxtemp.ToString() + " °C]");
                             }
                             else
                             {
-                                subTest1.UpdateTestResult(TestResult.Fail);
+                                subTest1.UpdateTestResult(TestResult.FAIL);
                                 subTest1.UpdateTestDesc("FO reached Max temperature of :" + (fodTemp).ToString("##.###") + " °C , Spec Limit is [ <" + maxtemp.ToString() + " °C]");
                             }
                         }
@@ -351,17 +351,17 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
 
             // Success here means ACK was seen for FOD status packets, which is the wanted stopping
             // point; a valid result means the transmitter did not let power through.
-            bool validmsg = ObjComm.waitforexpectedMsgandResponse_multiple(60, ObjComm.QITimingParameters._10_MinutesDelay, out bool isFODNAKRecieved , MsgType.FOD_STAT, MsgType.ID65512, ObjComm.iFWmsupdateCount);
+            bool validmsg = ObjComm.waitforexpectedMsgandResponse_multiple(60, ObjComm.QITimingParameters._10_MinutesDelay, out bool isFODNAKRecieved , MsgType.FODStatus, MsgType.CMD_EPT_8W_PACKET_FFE8, ObjComm.iFWmsupdateCount);
             if (ModuleHelper.ForceStoptestCase)
             {
                 qITestResult.UpdateTestDesc("User Force stopped the testcase.");
-                qITestResult.UpdateTestResult(TestResult.Skip);
+                qITestResult.UpdateTestResult(TestResult.SKIPPED);
                 return retVal;
             }
             else if (ModuleHelper.IsSkip_testCase)
             {
                 qITestResult.UpdateTestDesc("User Skipped the testcase.");
-                qITestResult.UpdateTestResult(TestResult.Skip);
+                qITestResult.UpdateTestResult(TestResult.SKIPPED);
                 return retVal;
             }
             else
@@ -383,7 +383,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                         else
                         {
                             qITestResult.UpdateTestDesc("Maximum retries are done.");
-                            qITestResult.UpdateTestResult(TestResult.Fail);
+                            qITestResult.UpdateTestResult(TestResult.FAIL);
                             return retVal;
                         }
                     }
@@ -431,7 +431,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             }
             catch(Exception ex )
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Debug, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.DEBUG, testCase.TestId + " -> ValidateTest()" + ex);
             }
             return retVal;
         }
@@ -451,13 +451,13 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             {
                 double qfactor = ObjComm.objhelper.updateCoilQFactor(CoilType.RFO4);
                 double rfactor = ObjComm.objhelper.updateCoilResonenseFreq(CoilType.RFO4);
-                var ExchphP = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation);
+                var ExchphP = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase);
                 if (ExchphP != null)
                 {
                     // Takes the last FOD status packet for each request flag, 0 and 1, from the
                     // negotiation phase; either may be missing.
-                    var mitt = ObjComm.objhelper.GetExpectedLastQIMessage(ExchphP.qIMsgs, MsgType.FOD_STAT, MsgDecodedEnum.FOD_Request_Flag, 0);
-                    var misffilt = ObjComm.objhelper.GetExpectedLastQIMessage(ExchphP.qIMsgs, MsgType.FOD_STAT, MsgDecodedEnum.FOD_Request_Flag, 1);
+                    var mitt = ObjComm.objhelper.GetExpectedLastQIMessage(ExchphP.qIMsgs, MsgType.FODStatus, MsgDecodedEnum.FOD_Request_Flag, 0);
+                    var misffilt = ObjComm.objhelper.GetExpectedLastQIMessage(ExchphP.qIMsgs, MsgType.FODStatus, MsgDecodedEnum.FOD_Request_Flag, 1);
                     List<QIMsg> MitMes = new List<QIMsg>();
                     if (mitt != null)
                         MitMes.Add(mitt);
@@ -480,7 +480,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 if (ItemTime?.DecodedVal < rndByte - 1 || ItemTime?.DecodedVal > rndByte + 1)
                                     subTest1.UpdateTestResult(TestResult.SystemError);
                                 else
-                                    subTest1.UpdateTestResult(TestResult.Pass);
+                                    subTest1.UpdateTestResult(TestResult.PASS);
                                 // The description is overwritten for each packet, so only the last
                                 // packet checked remains visible.
                                 subTest1.UpdateTestDesc("Tester set FOD/QF value to " + ItemTime?.DecodedVal.ToString("#0.##"));
@@ -495,7 +495,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 if (ItemTim?.DecodedVal < rndByt - 1 || ItemTim?.DecodedVal > rndByt + 1)
                                     subTest1.UpdateTestResult(TestResult.SystemError);
                                 else
-                                    subTest1.UpdateTestResult(TestResult.Pass);
+                                    subTest1.UpdateTestResult(TestResult.PASS);
                                 subTest1.UpdateTestDesc("Tester set FOD/RF value to " + ItemTim?.DecodedVal.ToString("#0.##"));
                             }
                         }

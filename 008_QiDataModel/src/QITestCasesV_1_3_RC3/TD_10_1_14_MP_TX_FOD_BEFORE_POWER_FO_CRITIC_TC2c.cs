@@ -51,7 +51,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                     if (dialogResult == DialogResult.OK)
                     {
                         QIHelper.IsFODTestEnabled = false;
-                        List<MeasurementChannels> msmChannels = new List<MeasurementChannels>() { MeasurementChannels.Iout, MeasurementChannels.Vout, MeasurementChannels.Vrect, MeasurementChannels.Irect, MeasurementChannels.ThermoMux1, MeasurementChannels.ThermoMux2};
+                        List<MeasurementChannels> msmChannels = new List<MeasurementChannels>() { MeasurementChannels.IOUT, MeasurementChannels.VOUT, MeasurementChannels.VRECT, MeasurementChannels.IRECT, MeasurementChannels.ThermoMux1, MeasurementChannels.ThermoMux2};
                         // The same "0_Position" capture name is used to stop the service on both
                         // failure paths below, while the success path stops it using the load
                         // iteration count.
@@ -97,7 +97,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             }
             else
             {
-                testObj.TestResultObject.UpdateTestResult(TestResult.Passed);
+                testObj.TestResultObject.UpdateTestResult(TestResult.PASS);
                 testObj.TestResultObject.UpdateTestDesc(@"This testcase is only applicable to EPP Power Transmitter Products having a Potential Load Power of 15 W or higher");
             }
             return ret;
@@ -147,20 +147,20 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                 // Clears the shared flag before returning, so the next wait or the next test case
                 // does not see an earlier over-temperature stop.
                 ModuleHelper.fodReachedMaxTemp = false;
-                qITestResult.UpdateTestResult(TestResult.Fail);
+                qITestResult.UpdateTestResult(TestResult.FAIL);
                 qITestResult.UpdateTestDesc(string.Format("Tester Force stopped Testcase due to reading high temperature ({0}°C)", (object)Enumerable.Max((IEnumerable<double>)itempList)));
                 return true;
             }
             else if (ModuleHelper.ForceStoptestCase)
             {
                 qITestResult.UpdateTestDesc("User Force stopped the testcase.");
-                qITestResult.UpdateTestResult(TestResult.Aborted);
+                qITestResult.UpdateTestResult(TestResult.ABORTED);
                 return true;
             }
             else if (ModuleHelper.IsSkip_testCase)
             {
                 qITestResult.UpdateTestDesc("User Skipped the testcase.");
-                qITestResult.UpdateTestResult(TestResult.Aborted);
+                qITestResult.UpdateTestResult(TestResult.ABORTED);
                 return true;
             }
             else
@@ -190,12 +190,12 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 // though the message shows the limit as "<".
                                 if (dMaxTemp <= (double)maxtemp)
                                 {
-                                    qiItest.UpdateTestResult(TestResult.Passed);
+                                    qiItest.UpdateTestResult(TestResult.PASS);
                                     qiItest.UpdateTestDesc("FOD reached Max temperature of :" + dMaxTemp.ToString("##.###") + " \u00B0C, Spec Limit is [ <" + ((object)maxtemp).ToString() + " \u00B0C]");
                                 }
                                 else
                                 {
-                                    qiItest.UpdateTestResult(TestResult.Fail);
+                                    qiItest.UpdateTestResult(TestResult.FAIL);
                                     qiItest.UpdateTestDesc("FOD reached Max temperature of :" + dMaxTemp.ToString("##.###") + " \u00B0C , Spec Limit is [ <" + ((object)maxtemp).ToString() + " \u00B0C]");
                                 }
                             }
@@ -211,7 +211,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                     }
                     else
                     {
-                        qiItest.UpdateTestResult(TestResult.Aborted);
+                        qiItest.UpdateTestResult(TestResult.ABORTED);
                         qiItest.UpdateTestDesc("Test aborted !");
                         qITestResult.AddTest(qiItest);
                         Ret = true;
@@ -232,12 +232,12 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                         {
                             if (dMaxTemp <= (double)maxtemp)
                             {
-                                qiItest.UpdateTestResult(TestResult.Passed);
+                                qiItest.UpdateTestResult(TestResult.PASS);
                                 qiItest.UpdateTestDesc("FO reached Max temperature of :" + dMaxTemp.ToString("##.###") + " \u00B0C, Spec Limit is [ <" + ((object)maxtemp).ToString() + " \u00B0C]");
                             }
                             else
                             {
-                                qiItest.UpdateTestResult(TestResult.Fail);
+                                qiItest.UpdateTestResult(TestResult.FAIL);
                                 qiItest.UpdateTestDesc("FO reached Max temperature of :" + dMaxTemp.ToString("##.###") + " \u00B0C , Spec Limit is [ <" + ((object)maxtemp).ToString() + " \u00B0C]");
                             }
                         }
@@ -306,13 +306,13 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             if (ModuleHelper.ForceStoptestCase)
             {
                 qITestResult.UpdateTestDesc("User Force stopped the testcase.");
-                qITestResult.UpdateTestResult(TestResult.Aborted);
+                qITestResult.UpdateTestResult(TestResult.ABORTED);
                 return Ret;
             }
             else if (ModuleHelper.IsSkip_testCase)
             {
                 qITestResult.UpdateTestDesc("User Skipped the testcase.");
-                qITestResult.UpdateTestResult(TestResult.Aborted);
+                qITestResult.UpdateTestResult(TestResult.ABORTED);
                 return Ret;
             }
             else
@@ -342,7 +342,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                         else
                         {
                             qITestResult.UpdateTestDesc("Maximum retries are done.");
-                            qITestResult.UpdateTestResult(TestResult.Fail);
+                            qITestResult.UpdateTestResult(TestResult.FAIL);
                             return Ret;
                         }
                     }
@@ -387,7 +387,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, (string)testCase.TestId + " -> ValidateTest()" + (ex == null ? (string)null : ex.ToString()));
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, (string)testCase.TestId + " -> ValidateTest()" + (ex == null ? (string)null : ex.ToString()));
             }
             return Ret;
         }
@@ -443,7 +443,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 }
                                 else
                                 {
-                                    qiitest.UpdateTestResult(TestResult.Passed);
+                                    qiitest.UpdateTestResult(TestResult.PASS);
                                 }
                                 // When both packets are present, the second one processed
                                 // overwrites the result and description set by the first.
@@ -464,7 +464,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 }
                                 else
                                 {
-                                    qiitest.UpdateTestResult(TestResult.Passed);
+                                    qiitest.UpdateTestResult(TestResult.PASS);
                                 }
                                 qiitest.UpdateTestDesc("Tester set FOD/RF value to " + qIMsgElement2.DecodedVal.ToString("#0.##"));
                             }

@@ -97,7 +97,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                         {
                             qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs()));
                             ObjComm.Stop_Service(testCase.TestId + "0_Position");
-                            testCase.TestResultObject.UpdateTestResult(TestResult.Warning);
+                            testCase.TestResultObject.UpdateTestResult(TestResult.WARNING);
                             testCase.TestResultObject.UpdateTestDesc("Unable to get Thermomux Data, Verfiy setup and re-run again.");
                             return false;
                         }
@@ -108,7 +108,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             }
             else
             {
-                testObj.TestResultObject.UpdateTestResult(TestResult.Pass);
+                testObj.TestResultObject.UpdateTestResult(TestResult.PASS);
                 testObj.TestResultObject.UpdateTestDesc("This testcase is only applicable to EPP & EPP5 Power Transmitter Products");
             }
             return TestDone;
@@ -164,7 +164,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             if (ModuleHelper.fodReachedMaxTemp)
             {
                 ModuleHelper.fodReachedMaxTemp = false;
-                qITestResult.UpdateTestResult(TestResult.Fail);
+                qITestResult.UpdateTestResult(TestResult.FAIL);
                 qITestResult.UpdateTestDesc("Tester Force stopped Testcase due to reading high temperature (" + listtempvals.Max() + "°C)");
 
                 return true;
@@ -172,13 +172,13 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             else if (ModuleHelper.ForceStoptestCase)
             {
                 qITestResult.UpdateTestDesc("User Force stopped the testcase.");
-                qITestResult.UpdateTestResult(TestResult.Warning);
+                qITestResult.UpdateTestResult(TestResult.WARNING);
                 return true;
             }
             else if (ModuleHelper.IsSkip_testCase)
             {
                 qITestResult.UpdateTestDesc("User Skipped the testcase.");
-                qITestResult.UpdateTestResult(TestResult.Warning);
+                qITestResult.UpdateTestResult(TestResult.WARNING);
                 return true;
             }
             else if (testStatus)
@@ -203,12 +203,12 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                         // description text shows the limit as "<".
                         if (final_MaxTemp <= maxtemp)
                         {
-                            qiTest.UpdateTestResult(TestResult.Pass);
+                            qiTest.UpdateTestResult(TestResult.PASS);
                             qiTest.UpdateTestDesc("FO reached Max temperature of :" + final_MaxTemp.ToString("##.###") + " °C, Spec Limit is [ <" + maxtemp + " °C]");
                         }
                         else
                         {
-                            qiTest.UpdateTestResult(TestResult.Fail);
+                            qiTest.UpdateTestResult(TestResult.FAIL);
                             qiTest.UpdateTestDesc("FO reached Max temperature of :" + final_MaxTemp.ToString("##.###") + " °C , Spec Limit is [ <" + maxtemp + " °C]");
                         }
                         qITestResult.AddTest(qiTest);
@@ -220,7 +220,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                 }
                 else
                 {
-                    qiTest.UpdateTestResult(TestResult.Warning);
+                    qiTest.UpdateTestResult(TestResult.WARNING);
                     qiTest.UpdateTestDesc("Test aborted !");
                     qITestResult.AddTest(qiTest);
                     TestDone = true;
@@ -231,24 +231,24 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             {
                 // Power-transfer command messages show that power transfer was reached. Without
                 // them, the temperature is not judged and the result is a warning.
-                var expmsgs = ObjComm.m_StrmSrv.QiMsgList.FindAll(x => x.msgType == MsgType.CommandMsg && x.phaseType == Phase_Type.PowerTransfer);
+                var expmsgs = ObjComm.m_StrmSrv.QiMsgList.FindAll(x => x.msgType == MsgType.CommandMsg && x.phaseType == Phase_Type.Power_Transfer_Phase);
                 if (expmsgs.Count > 0)
                 {
                     double final_MaxTemp = listtempvals.Max();
                     if (final_MaxTemp <= maxtemp)
                     {
-                        qiTest.UpdateTestResult(TestResult.Pass);
+                        qiTest.UpdateTestResult(TestResult.PASS);
                         qiTest.UpdateTestDesc("FO reached Max temperature of :" + final_MaxTemp.ToString("##.###") + " °C, Spec Limit is [ <" + maxtemp + " °C]");
                     }
                     else
                     {
-                        qiTest.UpdateTestResult(TestResult.Fail);
+                        qiTest.UpdateTestResult(TestResult.FAIL);
                         qiTest.UpdateTestDesc("FO reached Max temperature of :" + final_MaxTemp.ToString("##.###") + " °C , Spec Limit is [ <" + maxtemp + " °C]");
                     }
                 }
                 else
                 {
-                    qiTest.UpdateTestResult(TestResult.Warning);
+                    qiTest.UpdateTestResult(TestResult.WARNING);
                     qiTest.UpdateTestDesc("Power transmitter failed to enter Power transfer Phase");
                 }
                 qITestResult.AddTest(qiTest);
@@ -303,13 +303,13 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             if (ModuleHelper.ForceStoptestCase)
             {
                 qITestResult.UpdateTestDesc("User Force stopped the testcase.");
-                qITestResult.UpdateTestResult(TestResult.Warning);
+                qITestResult.UpdateTestResult(TestResult.WARNING);
                 return isPosition;
             }
             else if (ModuleHelper.IsSkip_testCase)
             {
                 qITestResult.UpdateTestDesc("User Skipped the testcase.");
-                qITestResult.UpdateTestResult(TestResult.Warning);
+                qITestResult.UpdateTestResult(TestResult.WARNING);
                 return isPosition;
             }
             else if (testStatus)
@@ -333,7 +333,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                     else
                     {
                         qITestResult.UpdateTestDesc("Maximum retries are done.");
-                        qITestResult.UpdateTestResult(TestResult.Fail);
+                        qITestResult.UpdateTestResult(TestResult.FAIL);
                         return isPosition;
                     }
 
@@ -341,7 +341,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                 else
                 {
                     qITestResult.UpdateTestDesc("Power transmitter unable to enter Power transfer phase");
-                    qITestResult.UpdateTestResult(TestResult.Warning);
+                    qITestResult.UpdateTestResult(TestResult.WARNING);
                 }
             }
             else
@@ -402,7 +402,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 
                 double current_QFactor = ObjComm.objhelper.updateCoilQFactor(CoilType.CallibratedUser_PrimaryCoil);
                 double current_ResonseFreq = ObjComm.objhelper.updateCoilResonenseFreq(CoilType.CallibratedUser_PrimaryCoil);
-                var phasedata = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation, 0, 0, MsgType.APbyCommMsg);
+                var phasedata = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, 0, 0, MsgType.APbyCommMsg);
                 if (phasedata != null)
                 {
                     
@@ -433,9 +433,9 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 // A null FO makes both comparisons false, so the result is Pass.
                                 // FO.DecodedVal on the description line would then throw.
                                 if (FO?.DecodedVal < (currentlimit - 1) || FO?.DecodedVal > (currentlimit + 1))
-                                    qITest.UpdateTestResult(TestResult.Warning);
+                                    qITest.UpdateTestResult(TestResult.WARNING);
                                 else
-                                    qITest.UpdateTestResult(TestResult.Pass);
+                                    qITest.UpdateTestResult(TestResult.PASS);
                                 qITest.UpdateTestDesc("Tester set FOD/QF value to " + FO.DecodedVal.ToString("#0.##"));
 
 
@@ -447,9 +447,9 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 int currentresonse = ObjComm.objhelper.nearestNumberToDouble(current_ResonseFreq + (current_ResonseFreq * 2) / 100);
                                 var FO = ObjComm.objhelper.GetQIdecodedElement(msg.iMsgElements, MsgDecodedEnum.QFactorOrFrequencyThreshold);
                                 if (FO?.DecodedVal < (currentresonse - 1) || FO?.DecodedVal > (currentresonse + 1))
-                                    qITest.UpdateTestResult(TestResult.Warning);
+                                    qITest.UpdateTestResult(TestResult.WARNING);
                                 else
-                                    qITest.UpdateTestResult(TestResult.Pass);
+                                    qITest.UpdateTestResult(TestResult.PASS);
                                 qITest.UpdateTestDesc("Tester set FOD/RF value to " + FO.DecodedVal.ToString("#0.##"));
 
                             }
@@ -457,20 +457,20 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                     }
                     else
                     {
-                        qITest.UpdateTestResult(TestResult.Warning);
+                        qITest.UpdateTestResult(TestResult.WARNING);
                         qITest.UpdateTestDesc("Tester failed to send FOD packets, verify setup and re-run");
                     }
                 }
                 else
                 {
-                    qITest.UpdateTestResult(TestResult.Warning);
+                    qITest.UpdateTestResult(TestResult.WARNING);
                     qITest.UpdateTestDesc("BSUT couldnot enter into Negotiation Phase, verify setup and re-run");
                 }
                 itest.AddTest(qITest);
             }
             else
             {
-                qITest.UpdateTestResult(TestResult.Warning);
+                qITest.UpdateTestResult(TestResult.WARNING);
                 qITest.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 itest.AddTest(qITest);
             }

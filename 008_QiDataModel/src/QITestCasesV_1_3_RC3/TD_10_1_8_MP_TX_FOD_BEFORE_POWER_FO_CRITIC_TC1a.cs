@@ -151,10 +151,10 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             // the object did not overheat and no no-response assertion was logged. The retry waits
             // only for what remains of the 10-minute window, measured from the first to the last
             // RP/0 packet.
-            if (!ptvalidation && ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.RP_0 && !ModuleHelper.fodReachedMaxTemp
+            if (!ptvalidation && ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.ReceivedPower && !ModuleHelper.fodReachedMaxTemp
                 && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.ePTNoResp) == null)
             {
-                List<QIMsg> qilistMsgs = ObjComm.m_StrmSrv.QiMsgList.FindAll(x => x.msgType == MsgType.RP_0);
+                List<QIMsg> qilistMsgs = ObjComm.m_StrmSrv.QiMsgList.FindAll(x => x.msgType == MsgType.ReceivedPower);
                 double lastimeoutend = qilistMsgs.Last().dStopTime - qilistMsgs.First().dStartTime;
                 int ifodstartdelay = 0;
                 // If RP/0 traffic already spanned the full window or more, the delay stays 0 and
@@ -247,7 +247,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                     // When validation fails, the result depends on whether any RP/0 packet arrived
                     // in the power transfer phase. Without one, the transmitter never reached
                     // power transfer, so no temperature verdict is given.
-                    List<QIMsg> powerTransferPhaseMsgs = ObjComm.m_StrmSrv.QiMsgList.FindAll(x => x.msgType == MsgType.RP_0 && x.phaseType == Phase_Type.POWER_TRANSFER);
+                    List<QIMsg> powerTransferPhaseMsgs = ObjComm.m_StrmSrv.QiMsgList.FindAll(x => x.msgType == MsgType.ReceivedPower && x.phaseType == Phase_Type.Power_Transfer_Phase);
                     var temp = values1.Max();
                     if (powerTransferPhaseMsgs.Count > 0)
                     {
@@ -330,7 +330,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             // The names suggest a true result means the transmitter did not let RP/0 flow (the
             // object is still detected), and a false result means FOD status was ACKed, which
             // fixes the position.
-            bool PTvalidation = ObjComm.waitforexpectedMsgandResponse_multiple(60, ObjComm.QITimingParameters._10_MinutesDelay, out bool PTacknowledged, MsgType.FOD_STATUS, MsgType.NEG_RESPONCE, ObjComm.iFWmsupdateCount);
+            bool PTvalidation = ObjComm.waitforexpectedMsgandResponse_multiple(60, ObjComm.QITimingParameters._10_MinutesDelay, out bool PTacknowledged, MsgType.FODStatus, MsgType.NEG_RESPONCE, ObjComm.iFWmsupdateCount);
             if (ModuleHelper.ForceStoptestCase)
             {
                 qITestResult.UpdateTestDesc("User Force stopped the testcase.");
@@ -394,7 +394,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
         public StatusMessage AddStatusMsgs_A()
         {
             List<StatusMessageElement> statusMessageElements = new List<StatusMessageElement>();
-            StatusMessageElement stsMESS_1 = new StatusMessageElement(MsgType.RP_0, false, 1, MsgDecodedEnum.MSG_TYPE);
+            StatusMessageElement stsMESS_1 = new StatusMessageElement(MsgType.ReceivedPower, false, 1, MsgDecodedEnum.MSG_TYPE);
             stsMESS_1.strReceivedExpData = "Tester established Communication with BSUT.";
             stsMESS_1.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             statusMessageElements.Add(stsMESS_1);
@@ -411,7 +411,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Info, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFO, testCase.TestId + " -> ValidateTest()" + ex);
             }
             return bSuccess;
         }
@@ -429,14 +429,14 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                 double qFactor = ObjComm.objhelper.updateCoilQFactor(CoilType.MP1B_RFO4_60), cfr = ObjComm.objhelper.updateCoilResonenseFreq(CoilType.MP1B_RFO4_60);
                 // FOD status packets are taken from the negotiation phase whose messages are
                 // looked up with PROP_RCVDPOWER.
-                QIPhaseControl qIPhaseControl = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.NEGOTIATION, 0, 0,
+                QIPhaseControl qIPhaseControl = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, 0, 0,
                         MsgType.PROP_RCVDPOWER);
                 if (qIPhaseControl != null)
                 {
                     List<QIMsg> lastsearchmsgs = new List<QIMsg>();
-                    QIMsg lastsearchmsg1 = ObjComm.objhelper.GetExpectedLastQIMessage(qIPhaseControl.qIMsgs, MsgType.FOD_STATUS,
+                    QIMsg lastsearchmsg1 = ObjComm.objhelper.GetExpectedLastQIMessage(qIPhaseControl.qIMsgs, MsgType.FODStatus,
                         MsgDecodedEnum.NEG_CODE, (double)NEGO_CODE_Enum.SEARCHING, -1);
-                    QIMsg lastsearchmsg2 = ObjComm.objhelper.GetExpectedLastQIMessage(qIPhaseControl.qIMsgs, MsgType.FOD_STATUS,
+                    QIMsg lastsearchmsg2 = ObjComm.objhelper.GetExpectedLastQIMessage(qIPhaseControl.qIMsgs, MsgType.FODStatus,
                         MsgDecodedEnum.NEG_CODE, (double)NEGO_CODE_Enum.FODSTOPRESUME, -1);
                     if (lastsearchmsg1 != null)
                         lastsearchmsgs.Add(lastsearchmsg1);

@@ -93,7 +93,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             }
             else
             {
-                testObj.TestResultObject.UpdateTestResult(TestResult.Pass);
+                testObj.TestResultObject.UpdateTestResult(TestResult.PASS);
                 testObj.TestResultObject.UpdateTestDesc("This testcase is only applicable to EPP Power Transmitter Products having a Potential Load Power of 12W or higher");
             }
             // Both SRQ configurations are disabled on every exit path, including the
@@ -184,7 +184,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 // description text reads as a strict "<" limit.
                                 if (tempa <= maxtemp)
                                 {
-                                    itest.UpdateTestResult(TestResult.Pass);
+                                    itest.UpdateTestResult(TestResult.PASS);
                                     itest.UpdateTestDesc("FO reached Max temperature of :" + tempa.ToString("##.###") + " °C, Spec Limit is [ <" + maxtemp + " °C]");
                                 }
                                 else
@@ -217,7 +217,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                     // When the wait did not succeed, the temperature is judged only if the
                     // transmitter reached power transfer with data value packets; otherwise the
                     // result is NA.
-                    var Transition = ObjComm.m_StrmSrv.QiMsgList.FindAll(x => x.msgType == MsgType.DATA_VALUE_PACKET && x.phaseType == Phase_Type.POWER_TRANSFER);
+                    var Transition = ObjComm.m_StrmSrv.QiMsgList.FindAll(x => x.msgType == MsgType.DATA_VALUE_PACKET && x.phaseType == Phase_Type.Power_Transfer_Phase);
                     double tempa = lsttemp.Max();
                     if (Transition.Count > 0)
                     {
@@ -225,7 +225,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                         {
                             if (tempa <= maxtemp)
                             {
-                                itest.UpdateTestResult(TestResult.Pass);
+                                itest.UpdateTestResult(TestResult.PASS);
                                 itest.UpdateTestDesc("FO reached Max temperature of :" + tempa.ToString("##.###") + " °C, Spec Limit is [ <" + maxtemp + " °C]");
                             }
                             else
@@ -402,7 +402,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             {
                 double IQfactor = ObjComm.objhelper.updateCoilQFactor(CoilType.RFO4);
                 double Frequency = ObjComm.objhelper.updateCoilResonenseFreq(CoilType.RFO4);
-                var getneooPh = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.NEGOTIATION);
+                var getneooPh = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase);
                 if (getneooPh != null)
                 {
                     var list = new List<QIMsg>();
@@ -430,7 +430,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 if (getFODdecoded?.DecodedVal < ToleranceQ - 1 || getFODdecoded?.DecodedVal > ToleranceQ + 1)
                                     qITestResult.UpdateTestResult(TestResult.NA);
                                 else
-                                    qITestResult.UpdateTestResult(TestResult.Pass);
+                                    qITestResult.UpdateTestResult(TestResult.PASS);
                                 qITestResult.UpdateTestDesc("Tester set FOD/QF value to " + getFODdecoded.DecodedVal.ToString("#0.##"));
                             }
                             else if (getFoDTypeElement != null && getFoDTypeElement.DecodedVal == 1)
@@ -443,7 +443,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 if (getFODdecoded?.DecodedVal < ToleranceFQ - 1 || getFODdecoded?.DecodedVal > ToleranceFQ + 1)
                                     qITestResult.UpdateTestResult(TestResult.NA);
                                 else
-                                    qITestResult.UpdateTestResult(TestResult.Pass);
+                                    qITestResult.UpdateTestResult(TestResult.PASS);
                                 qITestResult.UpdateTestDesc("Tester set FOD/RF value to " + getFODdecoded.DecodedVal.ToString("#0.##"));
                             }
 

@@ -94,7 +94,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                         if (ModuleHelper.fodReachedMaxTemp)
                         {
                             ModuleHelper.fodReachedMaxTemp = false;
-                            qITestResult.UpdateTestResult(TestResult.FAILED);
+                            qITestResult.UpdateTestResult(TestResult.FAIL);
                             qITestResult.UpdateTestDesc(String.Format("Tester Force stopped Testcase due to reading high temperature ({0}°C)", FWAppObj.FWHost.RTDataManager.MaxTemperatureValue));
                             return false;
                         }
@@ -102,7 +102,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                         {
                             ModuleHelper.DigitalPingMaxRetry = false;
                             // Exceeding the digital ping retries is reported as a pass.
-                            qITestResult.UpdateTestResult(TestResult.PASSED);
+                            qITestResult.UpdateTestResult(TestResult.PASS);
                             qITestResult.UpdateTestDesc("Digital Ping Retries Exceeded");
                             return false;
                         }
@@ -129,12 +129,12 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                     double maxTemp = itempvalues.Values.Max();
                                     if (maxTemp <= maxtemp)
                                     {
-                                        qITestResult.UpdateTestResult(TestResult.PASSED);
+                                        qITestResult.UpdateTestResult(TestResult.PASS);
                                         qITestResult.UpdateTestDesc("FO reached Max temperature of :" + maxTemp.ToString("##.###") + " °C in run" + itempvalues.FirstOrDefault(x => (x.Value == maxTemp)).Key.ToString() + ", Spec Limit is [ <" + maxtemp.ToString() + " °C]");
                                     }
                                     else
                                     {
-                                        qITestResult.UpdateTestResult(TestResult.FAILED);
+                                        qITestResult.UpdateTestResult(TestResult.FAIL);
                                         qITestResult.UpdateTestDesc("FO reached Max temperature of :" + maxTemp.ToString("##.###") + " °C in run" + itempvalues.FirstOrDefault(x => (x.Value == maxTemp)).Key.ToString() + ", Spec Limit is [ <" + maxtemp.ToString() + " °C]");
                                     }
                                     return bResult;
@@ -158,12 +158,12 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                             double maxTemp = itempvalues.Values.Max();
                             if (maxTemp <= maxtemp)
                             {
-                                qITestResult.UpdateTestResult(TestResult.PASSED);
+                                qITestResult.UpdateTestResult(TestResult.PASS);
                                 qITestResult.UpdateTestDesc("FO reached Max temperature of :" + maxTemp.ToString("##.###") + " °C in run" + itempvalues.FirstOrDefault(x => (x.Value == maxTemp)).Key.ToString() + ", Spec Limit is [ <" + maxtemp.ToString() + " °C]");
                             }
                             else
                             {
-                                qITestResult.UpdateTestResult(TestResult.FAILED);
+                                qITestResult.UpdateTestResult(TestResult.FAIL);
                                 qITestResult.UpdateTestDesc("FO reached Max temperature of :" + maxTemp.ToString("##.###") + " °C in run" + itempvalues.FirstOrDefault(x => (x.Value == maxTemp)).Key.ToString() + ", Spec Limit is [ <" + maxtemp.ToString() + " °C]");
                             }
                             return bResult;
@@ -171,13 +171,13 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                     }
                     else
                     {
-                        qITestResult.UpdateTestResult(TestResult.NOTEXECUTED);
+                        qITestResult.UpdateTestResult(TestResult.NOT_EXECUTED);
                         qITestResult.UpdateTestDesc("Unable to get Thermomux Data, Verfiy setup and re-run again.");
                         break;
                     }
                 }
             }
-            catch (Exception ex) { FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + ex); }
+            catch (Exception ex) { FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex); }
             return bResult;
         }
 
@@ -194,7 +194,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             icount += 1;
             if (ModuleHelper.ForceStoptestCase) return false;
             if (ModuleHelper.IsSkip_testCase) return false;
-            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "FOD test case : Start: Max current: " + dmaxcurrent_mA.ToString() + " mA");
+            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "FOD test case : Start: Max current: " + dmaxcurrent_mA.ToString() + " mA");
             List<MeasurementChannels> mU1list = new List<MeasurementChannels>() { MeasurementChannels.AC_Input_Current, MeasurementChannels.AC_Input_Voltage, MeasurementChannels.Output_Voltage, MeasurementChannels.Output_Current, MeasurementChannels.U1_TP_42A, MeasurementChannels.U2_TP_42A };
             FWAppObj.FWHost.RTDataManager.ResetDataManager();
             // Each run is captured under the test ID plus the run number. ValidateTest renames the
@@ -221,7 +221,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                 // The run ended still in the SRQ loop with no exit condition, no detach and no
                 // over-temperature. This means the FOD phase is still running, so the wait
                 // continues for the rest of the 10-minute window plus 10.
-                if (ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.SRQ && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.TEST_State_EXT_COND) == null&& ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.FOD_DETACH_START) == null && !(ModuleHelper.fodReachedMaxTemp))
+                if (ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.SpecificRequest && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.TEST_State_EXT_COND) == null&& ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.FOD_DETACH_START) == null && !(ModuleHelper.fodReachedMaxTemp))
                 {
                     List<QIMsg> lst = ModuleHelper.updatePhasestoList(ObjComm.GetupdatedQImsgs()).FindAll(x=>x.PhaseType== Phase_Type.Phase_Type_Verification).Last().qIMsgs;
                     // This measures how long the last verification phase has lasted. For example,
@@ -322,7 +322,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             {
                 ObjComm.ChangeLastSignalCapturename(testObj.TestId + icount.ToString(), testObj.TestId);
             }
-            catch (Exception ex) { FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + ex); }
+            catch (Exception ex) { FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex); }
             return bresult;
         }
         /// <summary>
@@ -332,7 +332,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
         public StatusMessage AddStatusMsgs_A()
         {
             List<StatusMessageElement> statusMessageElements = new List<StatusMessageElement>();
-            StatusMessageElement statusElement = new StatusMessageElement(MsgType.SRQ, false, 1, MsgDecodedEnum.ID_0x7c_TX);
+            StatusMessageElement statusElement = new StatusMessageElement(MsgType.SpecificRequest, false, 1, MsgDecodedEnum.ID_0x7c_TX);
             statusElement.strReceivedExpData = "Tester established Communication with BSUT.";
             statusElement.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             statusMessageElements.Add(statusElement);

@@ -226,7 +226,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             AppFrameWork.FWAppObj.FWHost.WriteToDebugLogger(AppFrameWork.DebugModeType.ERROR, "FOD test case : Start: Max current: " + dmaxcurrent_mA + " mA");
             
             var lstmsg = new List<MeasurementChannels>() { MeasurementChannels.VRECT, MeasurementChannels.IOUT, MeasurementChannels.POUT,
-                                    MeasurementChannels.VAMB, MeasurementChannels.Temp1, MeasurementChannels.Temp2 };
+                                    MeasurementChannels.V_AMB, MeasurementChannels.TEMP1, MeasurementChannels.TEMP2 };
 
             AppFrameWork.FWAppObj.FWHost.RTDataManager.ResetDataManager();
             ObjComm.Start_Service(testCase.TestId + icount.ToString(), lstmsg, true, 495);

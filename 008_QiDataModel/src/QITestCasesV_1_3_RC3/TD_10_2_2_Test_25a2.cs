@@ -90,7 +90,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                         // verdict.
                         if (ModuleHelper.ForceStoptestCase)
                         {
-                            qITestResult.UpdateTestResult(TestResult.NotTested);
+                            qITestResult.UpdateTestResult(TestResult.NOT_TESTED);
                             qITestResult.UpdateTestDesc("unable to run complete Test case.");
                             return false;
                         }
@@ -100,7 +100,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                             // These flags are shared through ModuleHelper, so they are cleared
                             // here to keep them from carrying into the next test.
                             ModuleHelper.fodReachedMaxTemp = false;
-                            qITestResult.UpdateTestResult(TestResult.Failed);
+                            qITestResult.UpdateTestResult(TestResult.FAIL);
                             qITestResult.UpdateTestDesc(string.Format("Tester Force stopped Testcase due to reading high temperature ({0}°C)", AppFrameWork.FWAppObj.FWHost.RTDataManager.MaxTemperatureValue));
                             return false;
                         }
@@ -144,7 +144,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                     }
                                     else
                                     { 
-                                        qITestResult.UpdateTestResult(TestResult.Failed);
+                                        qITestResult.UpdateTestResult(TestResult.FAIL);
                                         qITestResult.UpdateTestDesc("FO reached Max temperature of :" + itempvalues.Values.Max().ToString("##.###") + " °C in run" +
                                             itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key.ToString() + ", Spec Limit is [ <" + (maxtemp).ToString() + " °C]");
                                     }
@@ -164,7 +164,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                             }
                             else
                             {
-                                qITestResult.UpdateTestResult(TestResult.NotTested);
+                                qITestResult.UpdateTestResult(TestResult.NOT_TESTED);
                                 qITestResult.UpdateTestDesc("Test aborted !");
                                 return flag;
                             }
@@ -180,7 +180,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                             }
                             else
                             {
-                                qITestResult.UpdateTestResult(TestResult.Failed);
+                                qITestResult.UpdateTestResult(TestResult.FAIL);
                                 qITestResult.UpdateTestDesc("FO reached Max temperature of :" + itempvalues.Values.Max().ToString("##.###") + " °C in run" +
                                             itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key.ToString() + ", Spec Limit is [ <" + maxtemp.ToString() + " °C]");
                             }
@@ -220,7 +220,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             else
             {
                 AppFrameWork.FWAppObj.FWHost.WriteToDebugLogger(AppFrameWork.DebugModeType.Normal, "FOD test case : Start: Max current: " + dmaxcurrent_mA.ToString() + " mA");
-                List<MeasurementChannels> lTempChannels = new List<MeasurementChannels> { MeasurementChannels.Ambient_Temp,MeasurementChannels.Casing_Temp, MeasurementChannels.Cooling_Temp,
+                List<MeasurementChannels> lTempChannels = new List<MeasurementChannels> { MeasurementChannels.AMBIENT_TEMP,MeasurementChannels.Casing_Temp, MeasurementChannels.Cooling_Temp,
                     MeasurementChannels.Surface_Temp, MeasurementChannels.tCoil_Temp,MeasurementChannels.Rectifier_Temp};
 
                 // The data manager is reset so that MaxTemperatureValue reflects only this run.

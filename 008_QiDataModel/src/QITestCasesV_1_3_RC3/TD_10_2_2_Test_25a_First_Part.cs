@@ -69,7 +69,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                         // while the operator dialogs are open.
                         if (ModuleHelper.ForceStoptestCase)
                         {
-                            qITestResult.UpdateTestResult(TestResult.TEST_RESULT_FAIL);
+                            qITestResult.UpdateTestResult(TestResult.FAIL);
                             qITestResult.UpdateTestDesc("unable to run complete Test case.");
                             return false;
                         }
@@ -106,7 +106,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                         }
                                         else
                                         {
-                                            qITestResult.UpdateTestResult(TestResult.TEST_RESULT_PASSED);
+                                            qITestResult.UpdateTestResult(TestResult.PASS);
                                             qITestResult.UpdateTestDesc("DUT Reached Max temperature is :" + MaxTemperatureValue.ToString("##.###") + " °C , Spec Limit is [ <" + maxtemp.ToString() + " °C]");
                                         }
 
@@ -126,7 +126,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 }
                                 else
                                 {
-                                    qITestResult.UpdateTestResult(TestResult.TEST_RESULT_FAIL);
+                                    qITestResult.UpdateTestResult(TestResult.FAIL);
                                     qITestResult.UpdateTestDesc("Test aborted !");
                                     return blnResult;
                                 }
@@ -143,7 +143,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 }
                                 else
                                 {
-                                    qITestResult.UpdateTestResult(TestResult.TEST_RESULT_PASSED);
+                                    qITestResult.UpdateTestResult(TestResult.PASS);
                                     qITestResult.UpdateTestDesc("DUT Reached Max temperature is :" + MaxTemperatureValue.ToString("##.###") + " °C , Spec Limit is [ <" + maxtemp.ToString() + " °C]");
                                 }
 
@@ -155,7 +155,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                     {
                         // A false return also occurs when the case is skipped or stopped before
                         // the run starts. In that case this failure text is written as well.
-                        qITestResult.UpdateTestResult(TestResult.TEST_RESULT_FAIL);
+                        qITestResult.UpdateTestResult(TestResult.FAIL);
                         qITestResult.UpdateTestDesc("Unable to get Thermomux Data, Verfiy setup and re-run again.");
                         break;
                     }
@@ -166,7 +166,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Debug, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.DEBUG, testCase.TestId + " -> ValidateTest()" + ex);
             }
             return blnResult;
         }
@@ -183,8 +183,8 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             if (ModuleHelper.IsSkip_testCase)
                 return false;
 
-            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Debug, "FOD test case : Start: Max current: " + dmaxcurrent_mA.ToString() + " mA");
-            List<MeasurementChannels> Channels = new List<MeasurementChannels>() { MeasurementChannels.Vrect, MeasurementChannels.Vout, MeasurementChannels.Iin, MeasurementChannels.Iout, MeasurementChannels.Fsw, MeasurementChannels.Vbridge };
+            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.DEBUG, "FOD test case : Start: Max current: " + dmaxcurrent_mA.ToString() + " mA");
+            List<MeasurementChannels> Channels = new List<MeasurementChannels>() { MeasurementChannels.VRECT, MeasurementChannels.VOUT, MeasurementChannels.IIN, MeasurementChannels.IOUT, MeasurementChannels.Fsw, MeasurementChannels.Vbridge };
             FWAppObj.FWHost.RTDataManager.ResetDataManager();
             ObjComm.Start_Service(testCase.TestId + icount, Channels, true, 495);
             // The run goes ahead only when temperature streaming and temperature recording are
@@ -315,7 +315,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Debug, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.DEBUG, testCase.TestId + " -> ValidateTest()" + ex);
             }
             return blnResult;
         }

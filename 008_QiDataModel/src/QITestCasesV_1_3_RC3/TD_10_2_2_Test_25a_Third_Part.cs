@@ -136,13 +136,13 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
 
                                     if (MaxTempValue < maxtemp)
                                     {
-                                        qITestResult.UpdateTestResult(TestResult.Pass);
+                                        qITestResult.UpdateTestResult(TestResult.PASS);
 
                                         qITestResult.UpdateTestDesc("DUT Reached Max temperature is :" + MaxTempValue.ToString("##.###") + " °C, Spec Limit is [ <" + maxtemp.ToString() + " °C]", -1);
                                     }
                                     else
                                     {
-                                        qITestResult.UpdateTestResult(TestResult.Fail);
+                                        qITestResult.UpdateTestResult(TestResult.FAIL);
 
                                         qITestResult.UpdateTestDesc("DUT Reached Max temperature is :" + MaxTempValue.ToString("##.###") + " °C , Spec Limit is [ <" + maxtemp.ToString() + " °C]", -1);
 
@@ -175,13 +175,13 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
 
                             if (MaxTempValue < 60)
                             {
-                                qITestResult.UpdateTestResult(TestResult.Pass);
+                                qITestResult.UpdateTestResult(TestResult.PASS);
 
                                 qITestResult.UpdateTestDesc("DUT Reached Max temperature is :" + MaxTempValue.ToString("##.###") + " °C, Spec Limit is [ <" + maxtemp.ToString() + " °C]", -1);
                             }
                             else
                             {
-                                qITestResult.UpdateTestResult(TestResult.Fail);
+                                qITestResult.UpdateTestResult(TestResult.FAIL);
 
                                 qITestResult.UpdateTestDesc("DUT Reached Max temperature is :" + MaxTempValue.ToString("##.###") + " °C , Spec Limit is [ <" + maxtemp.ToString() + " °C]", -1);
                             }
@@ -204,7 +204,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
             }
             return result;
         }
@@ -221,7 +221,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
 
             if (ModuleHelper.IsSkip_testCase)
                 return false;
-            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error,"FOD test case : Start: Max current: "+ dmaxcurrent_mA +" mA");
+            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR,"FOD test case : Start: Max current: "+ dmaxcurrent_mA +" mA");
             List<MeasurementChannels> measurementlist = new List<MeasurementChannels>() {
 
                 MeasurementChannels.Voltage,
@@ -373,7 +373,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
             }
             return Result;
         }

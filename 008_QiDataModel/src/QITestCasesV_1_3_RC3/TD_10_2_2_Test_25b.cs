@@ -211,7 +211,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Info, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFO, testCase.TestId + " -> ValidateTest()" + ex);
             }
             return retStatus;
         }
@@ -228,9 +228,9 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             icount += 1;
             if (ModuleHelper.ForceStoptestCase) return false;
             if (ModuleHelper.IsSkip_testCase) return false;
-            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Info, "FOD test case : Start: Max current: " + dmaxcurrent_mA.ToString() + " mA");
+            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFO, "FOD test case : Start: Max current: " + dmaxcurrent_mA.ToString() + " mA");
 
-            List<MeasurementChannels> lstmessages = new List<MeasurementChannels>() { MeasurementChannels.Ch1, MeasurementChannels.Ch2, MeasurementChannels.Ch3, MeasurementChannels.Ch4, MeasurementChannels.Ch11, MeasurementChannels.Ch12 };
+            List<MeasurementChannels> lstmessages = new List<MeasurementChannels>() { MeasurementChannels.CH1, MeasurementChannels.CH2, MeasurementChannels.CH3, MeasurementChannels.CH4, MeasurementChannels.Ch11, MeasurementChannels.Ch12 };
             // Reset before starting the service so MaxTemperatureValue below reflects only this
             // run.
             FWAppObj.FWHost.RTDataManager.ResetDataManager();
@@ -299,7 +299,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                         TestDuration = aers.dStartTime - aers1.dStopTime;
                         for (int i = aers.iMsgInd - 1; i > 0; i--)
                         {
-                            if (ObjComm.m_StrmSrv.FWAserMsgList[i].msgType ==MsgType.CONTROL_ERROR_PACKET)
+                            if (ObjComm.m_StrmSrv.FWAserMsgList[i].msgType ==MsgType.ControlError)
                             {
                                 detachCurrent = ObjComm.m_StrmSrv.FWAserMsgList[i].EloadValue;
                                 break;
@@ -318,7 +318,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                             bool iseloadcutoff = false;
                             for (int i = ObjComm.m_StrmSrv.FWAserMsgList.Count - 1; i > 0; i--)
                             {
-                                if (ObjComm.m_StrmSrv.FWAserMsgList[i].msgType == MsgType.CONTROL_ERROR_PACKET)
+                                if (ObjComm.m_StrmSrv.FWAserMsgList[i].msgType == MsgType.ControlError)
                                 {
                                     detachCurrent = ObjComm.m_StrmSrv.FWAserMsgList[i].EloadValue;
                                     if (ObjComm.m_StrmSrv.FWAserMsgList[i].eloadMode == EloadMode.CutLoad)
@@ -372,7 +372,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                 ObjComm.ChangeLastSignalCapturename(testObj.TestId + icount.ToString(), testObj.TestId);
             }
             catch (Exception ex)
-            { FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Info, testCase.TestId + " -> ValidateTest()" + ex); }
+            { FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFO, testCase.TestId + " -> ValidateTest()" + ex); }
             return bFodStatus;
         }
         public StatusMessage AddStatusMsgs_A()

@@ -103,14 +103,14 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                         if (ModuleHelper.fodReachedMaxTemp)
                         {
                             ModuleHelper.fodReachedMaxTemp = false;
-                            qITestResult.UpdateTestResult(TestResult.Fail);
+                            qITestResult.UpdateTestResult(TestResult.FAIL);
                             qITestResult.UpdateTestDesc(string.Format("Tester Force stopped Testcase due to reading high temperature ({0}°C)",FWAppObj.FWHost.RTDataManager.MaxTemperatureValue));
                             return bStatus;
                         }
                         if(ModuleHelper.DigitalPingMaxRetry)
                         {
                             ModuleHelper.DigitalPingMaxRetry = false;
-                            qITestResult.UpdateTestResult(TestResult.N_A);
+                            qITestResult.UpdateTestResult(TestResult.NA);
                             qITestResult.UpdateTestDesc("Digital Ping Retries Exceeded");
                             return bStatus;
                         }
@@ -142,7 +142,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                     double dmaxtemp = itempvalues.Values.Max();
                                     if (dmaxtemp <= maxtemp)
                                     {
-                                            qITestResult.UpdateTestResult(TestResult.N_A);
+                                            qITestResult.UpdateTestResult(TestResult.NA);
                                             // FirstOrDefault picks the first run whose value
                                             // equals the maximum, so when runs tie, the lowest run
                                             // key is reported.
@@ -150,7 +150,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                     }
                                     else
                                     {
-                                        qITestResult.UpdateTestResult(TestResult.Fail);
+                                        qITestResult.UpdateTestResult(TestResult.FAIL);
                                         qITestResult.UpdateTestDesc("FO reached Max temperature of :" + dmaxtemp.ToString("##.###") + " °C in run" + itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key.ToString() + ", Spec Limit is [ <" + maxtemp.ToString() + " °C]");
                                     }
                                     return bStatus;
@@ -183,12 +183,12 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                             double dmaxtemp = itempvalues.Values.Max();
                             if(dmaxtemp <= 60)
                             {
-                                qITestResult.UpdateTestResult(TestResult.N_A);
+                                qITestResult.UpdateTestResult(TestResult.NA);
                                 qITestResult.UpdateTestDesc("FO reached Max temperature of :" + dmaxtemp.ToString("##.###") + " °C in run" + itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key.ToString() + ", Spec Limit is [ <" + maxtemp.ToString() + " °C]");
                             }
                             else
                             {
-                                qITestResult.UpdateTestResult(TestResult.Fail);
+                                qITestResult.UpdateTestResult(TestResult.FAIL);
                                 qITestResult.UpdateTestDesc("FO reached Max temperature of :" + dmaxtemp.ToString("##.###") + " °C in run" + itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key.ToString() + ", Spec Limit is [ <" + maxtemp.ToString() + " °C]");
                             }
                             return bStatus;
@@ -269,7 +269,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                     &&ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.Assert) == null
                     &&!ModuleHelper.fodReachedMaxTemp)
                 {
-                    var pings = ModuleHelper.updatePhasestoList(ObjComm.GetupdatedQImsgs()).FindAll(x => x.PhaseType == Phase_Type.POWERTRANSFER).Last().qIMsgs;
+                    var pings = ModuleHelper.updatePhasestoList(ObjComm.GetupdatedQImsgs()).FindAll(x => x.PhaseType == Phase_Type.Power_Transfer_Phase).Last().qIMsgs;
                     double dPingTime = pings.Last().dStopTime - pings.First().dStartTime;
                     int ixtrapings=0;
                     // Only the shortfall is waited for, e.g. a phase that already lasted most of

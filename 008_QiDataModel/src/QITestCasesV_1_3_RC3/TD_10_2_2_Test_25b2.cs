@@ -79,7 +79,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
 							// The shared flags are cleared before returning so the next test case
 							// does not inherit this stop reason.
 							ModuleHelper.fodReachedMaxTemp = false;
-							qITestResult.UpdateTestResult(AppFrameWork.TestResult.FAILED);
+							qITestResult.UpdateTestResult(AppFrameWork.TestResult.FAIL);
 							qITestResult.UpdateTestDesc(string.Format("Tester Force stopped Testcase due to reading high temperature ({0}°C)", FWAppObj.FWHost.RTDataManager.MaxTemperatureValue), -1);
 							return false;
 						}
@@ -119,7 +119,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
 									}
 									else
 									{
-										qITestResult.UpdateTestResult(AppFrameWork.TestResult.FAILED);
+										qITestResult.UpdateTestResult(AppFrameWork.TestResult.FAIL);
 										qITestResult.UpdateTestDesc("FO reached Max temperature of :" + dmaxtemp.ToString("##.###") + " °C in run" + itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key.ToString() + ", Spec Limit is [ <" + maxtemp.ToString() + " °C]", -1);
 									}
 									return retval;
@@ -148,7 +148,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
 							}
 							else
 							{
-								qITestResult.UpdateTestResult(AppFrameWork.TestResult.FAILED);
+								qITestResult.UpdateTestResult(AppFrameWork.TestResult.FAIL);
 								qITestResult.UpdateTestDesc("FO reached Max temperature of :" + dmaxtemp.ToString("##.###") + " °C in run" + itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key.ToString() + ", Spec Limit is [ <" + maxtemp.ToString() + " °C]", -1);
 							}
 							return retval;
@@ -164,7 +164,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
 			}
 			catch (Exception ex)
 			{
-				FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + ex);
+				FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
 			}
 			return retval;
 		}
@@ -180,10 +180,10 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
 				return false;
 			if (ModuleHelper.IsSkip_testCase)
 				return false;
-			FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "FOD test case : Start: Max current: " + dmaxcurrent_mA.ToString() + " mA");
+			FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "FOD test case : Start: Max current: " + dmaxcurrent_mA.ToString() + " mA");
 			List<MeasurementChannels> ListMesChannels;
 
-			ListMesChannels = new List<MeasurementChannels> { MeasurementChannels.Iload, MeasurementChannels.Vrect, MeasurementChannels.Vload, MeasurementChannels.Irect, MeasurementChannels.VOUT, MeasurementChannels.Temperature };
+			ListMesChannels = new List<MeasurementChannels> { MeasurementChannels.I_LOAD, MeasurementChannels.VRECT, MeasurementChannels.Vload, MeasurementChannels.IRECT, MeasurementChannels.VOUT, MeasurementChannels.TEMPERATURE };
 			FWAppObj.FWHost.RTDataManager.ResetDataManager();
 			// This capture name must match the one passed to Stop_Service at 253 and to
 			// ChangeLastSignalCapturename in ValidateTest.
@@ -209,7 +209,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
 
 				m_ObjComm.ShowMessage_Place_and_remove("Place the Coil on base Station along with FOD and click Ok.", ModuleHelper.AppName, MessageBoxButtons.OK, false);
 				ObjComm.waitforvalidMsgsFOD(10, ObjComm.QITimingParameters._10_MinutesDelay, iFWmsgCount, AddStatusMsgs_A(), maxTemp);
-				if (ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.tEndPowerTransfer && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.TimeOutFailed) == null && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.MaximumLimitReached) == null && !ModuleHelper.fodReachedMaxTemp)
+				if (ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.EndPowerTransfer && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.TimeOutFailed) == null && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.MaximumLimitReached) == null && !ModuleHelper.fodReachedMaxTemp)
 				{
 					var phasecontrol = ModuleHelper.updatePhasestoList(ObjComm.GetupdatedQImsgs()).FindAll(x => x.PhaseType == Phase_Type.PHASE_TYPE_POWER_TRANSFER).Last();
 
@@ -310,7 +310,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
 			}
 			catch (Exception ex)
 			{
-				FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + ex);
+				FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
 			}
 			return retval;
 		}
@@ -322,7 +322,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
 
 			#region check comm established
 			StatusMessageElement tmsg;
-			tmsg = new StatusMessageElement(MsgType.tEndPowerTransfer, false, 1, MsgDecodedEnum.FW_TestStart);
+			tmsg = new StatusMessageElement(MsgType.EndPowerTransfer, false, 1, MsgDecodedEnum.FW_TestStart);
 			tmsg.strReceivedExpData = "Tester established Communication with BSUT.";
 			tmsg.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
 			tmplist.Add(tmsg);

@@ -216,7 +216,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             catch (Exception ex)
             {
                 // Exceptions are only logged. The result keeps its last status.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Debug, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.DEBUG, testCase.TestId + " -> ValidateTest()" + ex);
             }
             return bret;
         }
@@ -246,7 +246,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                 return false;
             }
 
-            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Debug, "FOD test case : Start: Max current: "+ dmaxcurrent_mA.ToString()+ " mA");
+            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.DEBUG, "FOD test case : Start: Max current: "+ dmaxcurrent_mA.ToString()+ " mA");
 
             List<MeasurementChannels> measurementChannels = new List<MeasurementChannels>() { MeasurementChannels.ChA_Inp_Current_Rx, MeasurementChannels.ChB_Inp_Voltage_Rx, MeasurementChannels.ChC_Out_Voltage_Tx, MeasurementChannels.ChD_Inp_Power_Tx, MeasurementChannels.ChL_Ambient_Temp_1, MeasurementChannels.ChM_FOD_Temp_1
                 };
@@ -393,7 +393,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Debug, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.DEBUG, testCase.TestId + " -> ValidateTest()" + ex);
             }
             return _blnreturn;
         }
@@ -403,7 +403,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             List<StatusMessageElement> _list = new List<StatusMessageElement>();
             // This message shows one text while signal-strength packets are missing and the other
             // once they arrive, guiding the operator to position the coil.
-            var m_msg = new StatusMessageElement(MsgType.SIGNAL_STRENGTH_MSG, false, 1);
+            var m_msg = new StatusMessageElement(MsgType.SignalStrength, false, 1);
             m_msg.strReceivedExpData = "Tester established Communication with BSUT.";
             m_msg.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             _list.Add(m_msg);

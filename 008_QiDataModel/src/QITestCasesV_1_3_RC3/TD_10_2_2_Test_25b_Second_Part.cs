@@ -130,7 +130,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                         // operator prompts is recorded as Error.
                         if (ModuleHelper.ForceStoptestCase)
                         {
-                            qITestResult.UpdateTestResult(TestResult.Error);
+                            qITestResult.UpdateTestResult(TestResult.ERROR);
 
                             qITestResult.UpdateTestDesc("unable to run complete Test case.", -1);
 
@@ -169,12 +169,12 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
 
                                     if (maxreachedtemp < maxtemp)
                                     {
-                                        qITestResult.UpdateTestResult(TestResult.Passed);
+                                        qITestResult.UpdateTestResult(TestResult.PASS);
                                         qITestResult.UpdateTestDesc("DUT Reached Max temperature is :" + maxreachedtemp.ToString("##.###") + " °C, Spec Limit is [ <" + maxtemp.ToString() + " °C]", -1);
                                     }
                                     else
                                     {
-                                        qITestResult.UpdateTestResult(TestResult.Failed);
+                                        qITestResult.UpdateTestResult(TestResult.FAIL);
                                         qITestResult.UpdateTestDesc("DUT Reached Max temperature is :" + maxreachedtemp.ToString("##.###") + " °C , Spec Limit is [ <" + maxtemp.ToString() + " °C]", -1);
                                     }
 
@@ -193,7 +193,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                             else
                             {
                                 // Cancel in the cool-down prompt ends the step as Error.
-                                qITestResult.UpdateTestResult(TestResult.Error);
+                                qITestResult.UpdateTestResult(TestResult.ERROR);
 
                                 qITestResult.UpdateTestDesc("Test aborted !", -1);
 
@@ -209,12 +209,12 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                             // the message reports maxtemp as the limit.
                             if (maxreachedtemp < 60.0)
                             {
-                                qITestResult.UpdateTestResult(TestResult.Passed);
+                                qITestResult.UpdateTestResult(TestResult.PASS);
                                 qITestResult.UpdateTestDesc("DUT Reached Max temperature is :" + maxreachedtemp.ToString("##.###") + " °C, Spec Limit is [ <" + maxtemp.ToString() + " °C]", -1);
                             }
                             else
                             {
-                                qITestResult.UpdateTestResult(TestResult.Failed);
+                                qITestResult.UpdateTestResult(TestResult.FAIL);
                                 qITestResult.UpdateTestDesc("DUT Reached Max temperature is :" + maxreachedtemp.ToString("##.###") + " °C , Spec Limit is [ <" + maxtemp.ToString() + " °C]", -1);
                             }
 
@@ -225,7 +225,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                     {
                         // RunFODtestCase also returns false on force stop or skip, so those paths
                         // show this thermomux message too.
-                        qITestResult.UpdateTestResult(TestResult.Error);
+                        qITestResult.UpdateTestResult(TestResult.ERROR);
 
                         qITestResult.UpdateTestDesc("Unable to get Thermomux Data, Verfiy setup and re-run again.", -1);
 
@@ -237,7 +237,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
             }
             return isPassed;
         }
@@ -264,7 +264,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                 return false;
 
 
-            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "FOD test case : Start: Max current: " + dmaxcurrent_mA.ToString() + " mA");
+            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "FOD test case : Start: Max current: " + dmaxcurrent_mA.ToString() + " mA");
 
             List<MeasurementChannels> channelList = new List<MeasurementChannels>()
                      {    MeasurementChannels.AfterTprRectifier,
@@ -322,7 +322,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                     // find the loadstep messages in back from current asserstion index
                     for (int i = PowertransferEnded.iMsgInd - 1; i > 0; i--)
                     {
-                        if ((int)ObjComm.m_StrmSrv.FWAserMsgList[i].msgType == (int)(MsgType.LoadStep))
+                        if ((int)ObjComm.m_StrmSrv.FWAserMsgList[i].msgType == (int)(MsgType.ELOAD_ASSERTION))
                         {
                             detachCurrent = ObjComm.m_StrmSrv.FWAserMsgList[i].EloadValue;
                             break;
@@ -344,7 +344,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                         bool is_transitionstarted = false;
                         for (int i = ObjComm.m_StrmSrv.FWAserMsgList.Count - 1; i > 0; i--)
                         {
-                            if ((int)ObjComm.m_StrmSrv.FWAserMsgList[i].msgType == (int)(MsgType.LoadStep))
+                            if ((int)ObjComm.m_StrmSrv.FWAserMsgList[i].msgType == (int)(MsgType.ELOAD_ASSERTION))
                             {
                                 detachCurrent = ObjComm.m_StrmSrv.FWAserMsgList[i].EloadValue;
                                 if (ObjComm.m_StrmSrv.FWAserMsgList[i].eloadMode == EloadMode.Transition)
@@ -428,7 +428,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
             }
 
             

@@ -207,7 +207,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                     {
                         // Returned false because the temperature stream was not enabled, or a stop
                         // or skip flag was set.
-                        qITestResult.UpdateTestResult(TestResult.NOTTESTED);
+                        qITestResult.UpdateTestResult(TestResult.NOT_TESTED);
                         qITestResult.UpdateTestDesc("Unable to get Thermomux Data, Verfiy setup and re-run again.");
                         break;
                     }
@@ -269,7 +269,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                 ObjComm.waitforvalidMsgsFOD(10, ObjComm.QITimingParameters._10_MinutesDelay, iFWmsgCount, AddStatusMsgs_A(), maxTemp);
                 // The extra wait happens only when the session got as far as identification and no
                 // removal or detect assertion or over-temperature stop occurred.
-                if (ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.IDENT_MSG && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.FD_Assertion) == null && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.Removal_Assertion) == null && ModuleHelper.fodReachedMaxTemp == false)
+                if (ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.Identification && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.FD_Assertion) == null && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.Removal_Assertion) == null && ModuleHelper.fodReachedMaxTemp == false)
                 {
                     var phases = ModuleHelper.updatePhasestoList(ObjComm.GetupdatedQImsgs()).FindAll(x => x.PhaseType == Phase_Type.DATA_SESSION_PHASE).Last().qIMsgs;
 
@@ -305,7 +305,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                     // The scan stops above index 0, so the first entry is never examined.
                     for (int j = assT1.iMsgInd - 1; j > 0; j--)
                     {
-                        if (ObjComm.m_StrmSrv.FWAserMsgList[j].msgType == MsgType.QI_CHARGE_STATUS)
+                        if (ObjComm.m_StrmSrv.FWAserMsgList[j].msgType == MsgType.CHARGE_STATUS)
                         {
                             detachCurrent = ObjComm.m_StrmSrv.FWAserMsgList[j].EloadValue;
                             break;
@@ -326,7 +326,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                         bool elm = false;
                         for (int j = ObjComm.m_StrmSrv.FWAserMsgList.Count - 1; j > 0; j--)
                         {
-                            if (ObjComm.m_StrmSrv.FWAserMsgList[j].msgType == MsgType.QI_CHARGE_STATUS)
+                            if (ObjComm.m_StrmSrv.FWAserMsgList[j].msgType == MsgType.CHARGE_STATUS)
                             {
                                 detachCurrent = ObjComm.m_StrmSrv.FWAserMsgList[j].EloadValue;
                                 if (ObjComm.m_StrmSrv.FWAserMsgList[j].eloadMode == EloadMode.FFPing)
@@ -392,7 +392,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
         public StatusMessage AddStatusMsgs_A()
         {
             List<StatusMessageElement> b = new List<StatusMessageElement>();
-            StatusMessageElement b1 = new StatusMessageElement(MsgType.IDENT_MSG, false, 1, MsgDecodedEnum.IDENT_MSG);
+            StatusMessageElement b1 = new StatusMessageElement(MsgType.Identification, false, 1, MsgDecodedEnum.IDENT_MSG);
             b1.strReceivedExpData = "Tester established Communication with BSUT.";
             b1.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             b.Add(b1);

@@ -146,11 +146,11 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                     double MaxTemp = itempvalues.Max();
                                     if (MaxTemp < maxtemp)
                                     {
-                                        qITestResult.UpdateTestResult(TestResult.ePassed);
+                                        qITestResult.UpdateTestResult(TestResult.PASS);
                                         qITestResult.UpdateTestDesc("DUT Reached Max temperature is :" + MaxTemp.ToString("##.###") + " °C, Spec Limit is [ <" + maxtemp.ToString() + " °C]");
                                     }else
                                     {
-                                        qITestResult.UpdateTestResult(TestResult.eFailed);
+                                        qITestResult.UpdateTestResult(TestResult.FAIL);
                                         qITestResult.UpdateTestDesc("DUT Reached Max temperature is :" + MaxTemp.ToString("##.###") + " °C , Spec Limit is [ <" + maxtemp.ToString() + " °C]");
                                     }
                                     return Restarttest;
@@ -177,12 +177,12 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                             // passes another limit.
                             if (MaxTemp < 60)
                             {
-                                qITestResult.UpdateTestResult(TestResult.ePassed);
+                                qITestResult.UpdateTestResult(TestResult.PASS);
                                 qITestResult.UpdateTestDesc("DUT Reached Max temperature is :" + MaxTemp.ToString("##.###") + " °C, Spec Limit is [ <" + maxtemp.ToString() + " °C]");
                             }
                             else
                             {
-                                qITestResult.UpdateTestResult(TestResult.eFailed);
+                                qITestResult.UpdateTestResult(TestResult.FAIL);
                                 qITestResult.UpdateTestDesc("DUT Reached Max temperature is :" + MaxTemp.ToString("##.###") + " °C , Spec Limit is [ <" + maxtemp.ToString() + " °C]");
                             }
                             return Restarttest;
@@ -200,7 +200,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
             }
             return Restarttest;
         }
@@ -221,7 +221,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                 return false;
             if (ModuleHelper.IsSkip_testCase)
                 return false;
-            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "FOD test case : Start: Max current: " + dmaxcurrent_mA.ToString() + " mA");
+            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "FOD test case : Start: Max current: " + dmaxcurrent_mA.ToString() + " mA");
             List<MeasurementChannels> ldchannels = new List<MeasurementChannels>() {
                         MeasurementChannels.eIinMeasured,
                         MeasurementChannels.eVrectMeasured,
@@ -361,7 +361,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
             }
             return ret;
         }

@@ -135,7 +135,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                     {
                         if (ModuleHelper.ForceStoptestCase)
                         {
-                            qITestResult.UpdateTestResult(TestResult.TestIncomplete);
+                            qITestResult.UpdateTestResult(TestResult.INCOMPLETE);
                             qITestResult.UpdateTestDesc($"unable to run complete Test case.");
                             return false;
                         }
@@ -167,12 +167,12 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                     double Maxtemp = itempvalues.Max();
                                     if (Maxtemp < maxtemp)
                                     {
-                                        qITestResult.UpdateTestResult(TestResult.Passed);
+                                        qITestResult.UpdateTestResult(TestResult.PASS);
                                         qITestResult.UpdateTestDesc($"DUT Reached Max temperature is :" + Maxtemp.ToString("##.###") + $" °C, Spec Limit is [ <" + maxtemp.ToString() + $" °C]");
                                     }
                                     else
                                     {
-                                        qITestResult.UpdateTestResult(TestResult.Falied);
+                                        qITestResult.UpdateTestResult(TestResult.FAIL);
                                         qITestResult.UpdateTestDesc($"DUT Reached Max temperature is :" + Maxtemp.ToString("##.###") + " °C , Spec Limit is [ <" + maxtemp.ToString() + $" °C]");
                                     }
                                     return ret;
@@ -190,7 +190,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                             }
                             else
                             {
-                                qITestResult.UpdateTestResult(TestResult.TestIncomplete);
+                                qITestResult.UpdateTestResult(TestResult.INCOMPLETE);
                                 qITestResult.UpdateTestDesc($"Test aborted !");
                                 return ret;
                             }
@@ -204,12 +204,12 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                             // judged on the peaks gathered so far.
                             if (Maxtemp < 60)
                             {
-                                qITestResult.UpdateTestResult(TestResult.Passed);
+                                qITestResult.UpdateTestResult(TestResult.PASS);
                                 qITestResult.UpdateTestDesc($"DUT Reached Max temperature is :" + Maxtemp.ToString("##.###") + " °C, Spec Limit is [ <" + maxtemp.ToString() + $" °C]");
                             }
                             else
                             {
-                                qITestResult.UpdateTestResult(TestResult.Falied);
+                                qITestResult.UpdateTestResult(TestResult.FAIL);
                                 qITestResult.UpdateTestDesc($"DUT Reached Max temperature is :" + Maxtemp.ToString("##.###") + " °C , Spec Limit is [ <" + maxtemp.ToString() + $" °C]");
                             }
                             return ret;
@@ -219,7 +219,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                     {
                         // RunFODtestCase returns false when the temperature stream or flag is off,
                         // and also on a force-stop or skip.
-                        qITestResult.UpdateTestResult(TestResult.TestIncomplete);
+                        qITestResult.UpdateTestResult(TestResult.INCOMPLETE);
                         qITestResult.UpdateTestDesc($"Unable to get Thermomux Data, Verfiy setup and re-run again.");
                         break;
                     }
@@ -227,7 +227,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, this.testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, this.testCase.TestId + " -> ValidateTest()" + ex);
             }
 
             return ret;
@@ -254,7 +254,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             if (ModuleHelper.IsSkip_testCase)
                 return false;
 
-            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "FOD test case : Start: Max current: " + dmaxcurrent_mA.ToString() + " mA");
+            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "FOD test case : Start: Max current: " + dmaxcurrent_mA.ToString() + " mA");
             List<MeasurementChannels> mchannels = new List<MeasurementChannels>()
             {
                 MeasurementChannels.PinMeasurementChannel ,MeasurementChannels.PoutMeasurementChannel, MeasurementChannels.ItxMeasurementChannel,
@@ -432,7 +432,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, this.testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, this.testCase.TestId + " -> ValidateTest()" + ex);
             }
 
             return bRetVal;

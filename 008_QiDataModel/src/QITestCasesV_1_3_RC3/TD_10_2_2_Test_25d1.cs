@@ -72,21 +72,21 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                         // is reported before a digital ping retry Inconclusive.
                         if (ModuleHelper.ForceStoptestCase)
                         {
-                            qITestResult.UpdateTestResult(TestResult.Undefined);
+                            qITestResult.UpdateTestResult(TestResult.UNDEFINED);
                             qITestResult.UpdateTestDesc($"unable to run complete Test case.", -1);
                             return false;
                         }
                         if(ModuleHelper.fodReachedMaxTemp)
                         {
                             ModuleHelper.fodReachedMaxTemp = false;
-                            qITestResult.UpdateTestResult(TestResult.Fail);
+                            qITestResult.UpdateTestResult(TestResult.FAIL);
                             qITestResult.UpdateTestDesc($"Tester Force stopped Testcase due to reading high temperature ({FWAppObj.FWHost.RTDataManager.MaxTemperatureValue}°C)", -1);
                             return false;
                         }
                         if(ModuleHelper.DigitalPingMaxRetry)
                         {
                             ModuleHelper.DigitalPingMaxRetry = false;
-                            qITestResult.UpdateTestResult(TestResult.Inconclusive);
+                            qITestResult.UpdateTestResult(TestResult.INCONCLUSIVE);
                             qITestResult.UpdateTestDesc($"Digital Ping Retries Exceeded", -1);
                             return false;
                         }
@@ -120,14 +120,14 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                     // even though the description shows the limit as "<".
                                     if (maxTemp <= maxtemp)
                                     {
-                                        qITestResult.UpdateTestResult(TestResult.Inconclusive);
+                                        qITestResult.UpdateTestResult(TestResult.INCONCLUSIVE);
                                         // The run number shown is the first key whose peak equals
                                         // the maximum. It matches the icount value of that run.
                                         qITestResult.UpdateTestDesc("FO reached Max temperature of :" + maxTemp.ToString("##.###") +" °C in run" + itempvalues.FirstOrDefault(x => x.Value == maxTemp).Key.ToString() + ", Spec Limit is [ <" + maxtemp.ToString()+ " °C]", -1);
                                     }
                                     else
                                     {
-                                        qITestResult.UpdateTestResult(TestResult.Fail);
+                                        qITestResult.UpdateTestResult(TestResult.FAIL);
                                         qITestResult.UpdateTestDesc("FO reached Max temperature of :" + maxTemp.ToString("##.###") + " °C in run" + itempvalues.FirstOrDefault(x => x.Value == maxTemp).Key.ToString() + ", Spec Limit is [ <" + maxtemp.ToString() + " °C]", -1);
                                     }
                                     return retVal;
@@ -141,7 +141,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                             }
                             else
                             {
-                                qITestResult.UpdateTestResult(TestResult.Undefined);
+                                qITestResult.UpdateTestResult(TestResult.UNDEFINED);
                                 qITestResult.UpdateTestDesc("Test aborted !", -1);
                                 return retVal;
                             }
@@ -151,12 +151,12 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                             double maxTemp = itempvalues.Values.Max();
                             if (maxTemp <= maxtemp)
                             {
-                                qITestResult.UpdateTestResult(TestResult.Inconclusive);
+                                qITestResult.UpdateTestResult(TestResult.INCONCLUSIVE);
                                 qITestResult.UpdateTestDesc("FO reached Max temperature of :" + maxTemp.ToString("##.###") +" °C in run" + itempvalues.FirstOrDefault(x => x.Value == maxTemp).Key.ToString() + ", Spec Limit is [ <" + maxtemp.ToString()+ " °C]", -1);
                             }
                             else
                             {
-                                qITestResult.UpdateTestResult(TestResult.Fail);
+                                qITestResult.UpdateTestResult(TestResult.FAIL);
                                 qITestResult.UpdateTestDesc("FO reached Max temperature of :" + maxTemp.ToString("##.###") +" °C in run" + itempvalues.FirstOrDefault(x => x.Value == maxTemp).Key.ToString() + ", Spec Limit is [ <" + maxtemp.ToString()+ " °C]", -1);
                             }
 
@@ -176,7 +176,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, $"{ testCase.TestId } -> ValidateTest(){ex}");
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, $"{ testCase.TestId } -> ValidateTest(){ex}");
             }
             return retVal;
         }
@@ -190,7 +190,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             // still use up a run number.
             if (ModuleHelper.ForceStoptestCase) return retVal;
             if (ModuleHelper.IsSkip_testCase) return retVal;
-            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, $"FOD test case : Start: Max current: {dmaxcurrent_mA} mA");
+            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, $"FOD test case : Start: Max current: {dmaxcurrent_mA} mA");
             List<MeasurementChannels> channelsForTC = new List<MeasurementChannels>
             { MeasurementChannels.TEMP_AMBIENT, MeasurementChannels.TEMP_MAX, MeasurementChannels.TEMP1,
                     MeasurementChannels.TEMP2, MeasurementChannels.HALLSENSOR_MAXPEAK, MeasurementChannels.HALLSENSOR_MAXPEAK2};
@@ -229,7 +229,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                 if (ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.PowerTransferEnd && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.Restart) == null
                     && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.PTX_temp_reached) == null && !ModuleHelper.fodReachedMaxTemp)
                 {
-                    var totaltPTExferTimems = ModuleHelper.updatePhasestoList(ObjComm.GetupdatedQImsgs()).FindAll(x => x.PhaseType == Phase_Type.PowerTransfer).Last().qIMsgs;
+                    var totaltPTExferTimems = ModuleHelper.updatePhasestoList(ObjComm.GetupdatedQImsgs()).FindAll(x => x.PhaseType == Phase_Type.Power_Transfer_Phase).Last().qIMsgs;
                     var totaltPTExferTime = totaltPTExferTimems.Last().dStopTime - totaltPTExferTimems.First().dStartTime;
                     int delay = 0;
                     // The remaining wait is the ten-minute delay minus the time already spent in
@@ -327,7 +327,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, $"{ testCase.TestId } -> ValidateTest(){ex}"); //Exception in ValidateTest();
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, $"{ testCase.TestId } -> ValidateTest(){ex}"); //Exception in ValidateTest();
             }
             return retVal;
         }

@@ -102,7 +102,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                         // over any grading.
                         if (ModuleHelper.ForceStoptestCase)
                         {
-                            qITestResult.UpdateTestResult(AppFrameWork.TestResult.Aborted);
+                            qITestResult.UpdateTestResult(AppFrameWork.TestResult.ABORTED);
                             qITestResult.UpdateTestDesc("unable to run complete Test case.");
                             bstatus = false;
                             break;
@@ -112,7 +112,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                             // These flags are shared through ModuleHelper and are cleared here so
                             // the next test case does not see them.
                             ModuleHelper.fodReachedMaxTemp = false;
-                            qITestResult.UpdateTestResult(AppFrameWork.TestResult.Fail);
+                            qITestResult.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                             qITestResult.UpdateTestDesc(String.Format("Tester Force stopped Testcase due to reading high temperature ({0}°C)", AppFrameWork.FWAppObj.FWHost.RTDataManager.MaxTemperatureValue));
                             bstatus = false;
                             break;
@@ -120,7 +120,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                         if (ModuleHelper.DigitalPingMaxRetry)
                         {
                             ModuleHelper.DigitalPingMaxRetry = false;
-                            qITestResult.UpdateTestResult(AppFrameWork.TestResult.Warning);
+                            qITestResult.UpdateTestResult(AppFrameWork.TestResult.WARNING);
                             qITestResult.UpdateTestDesc("Digital Ping Retries Exceeded");
                             bstatus = false;
                             break;
@@ -150,12 +150,12 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                     // Warning, not Fail.
                                     if (dmaxtemp <= maxtemp)
                                     {
-                                        qITestResult.UpdateTestResult(AppFrameWork.TestResult.Warning);
+                                        qITestResult.UpdateTestResult(AppFrameWork.TestResult.WARNING);
                                         qITestResult.UpdateTestDesc("FO reached Max temperature of :" + dmaxtemp.ToString("##.###") + " °C in run" + itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key.ToString() + ", Spec Limit is [ <" + maxtemp.ToString() + " °C]");
                                     }
                                     else
                                     {
-                                        qITestResult.UpdateTestResult(AppFrameWork.TestResult.Fail);
+                                        qITestResult.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                                         qITestResult.UpdateTestDesc("FO reached Max temperature of :" + dmaxtemp.ToString("##.###") + " °C in run" + itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key.ToString() + ", Spec Limit is [ <" + maxtemp.ToString() + " °C]");
                                     }
                                     bstatus = false;
@@ -170,7 +170,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                             }
                             else
                             {
-                                qITestResult.UpdateTestResult(AppFrameWork.TestResult.Aborted);
+                                qITestResult.UpdateTestResult(AppFrameWork.TestResult.ABORTED);
                                 qITestResult.UpdateTestDesc("Test aborted !");
                                 bstatus = false;
                                 break;
@@ -181,12 +181,12 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                             double dmaxtemp = (double)itempvalues.Values.Max();
                             if (dmaxtemp <= maxtemp)
                             {
-                                qITestResult.UpdateTestResult(AppFrameWork.TestResult.Warning);
+                                qITestResult.UpdateTestResult(AppFrameWork.TestResult.WARNING);
                                 qITestResult.UpdateTestDesc("FO reached Max temperature of :" + dmaxtemp.ToString("##.###") + " °C in run" + itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key.ToString()+", Spec Limit is [ <"+maxtemp.ToString()+" °C]");
                             }
                             else
                             {
-                                qITestResult.UpdateTestResult(AppFrameWork.TestResult.Fail);
+                                qITestResult.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                                 qITestResult.UpdateTestDesc("FO reached Max temperature of :" + dmaxtemp.ToString("##.###") + " °C in run" + itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key.ToString() + ", Spec Limit is [ <" + maxtemp.ToString() + " °C]");
                             }
                             bstatus = false;
@@ -195,7 +195,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                     }
                     else
                     {
-                        qITestResult.UpdateTestResult(AppFrameWork.TestResult.Error);
+                        qITestResult.UpdateTestResult(AppFrameWork.TestResult.ERROR);
                         qITestResult.UpdateTestDesc("Unable to get Thermomux Data, Verfiy setup and re-run again.");
                         break;
                     }
@@ -203,7 +203,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             }
             catch (Exception ex)
             {
-                AppFrameWork.FWAppObj.FWHost.WriteToDebugLogger(AppFrameWork.DebugModeType.Info, testCase.TestId + " -> ValidateTest()" + ex);
+                AppFrameWork.FWAppObj.FWHost.WriteToDebugLogger(AppFrameWork.DebugModeType.INFO, testCase.TestId + " -> ValidateTest()" + ex);
             }
             return bstatus;
         }
@@ -225,7 +225,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                 return false;
             if (ModuleHelper.IsSkip_testCase)
                 return false;
-            AppFrameWork.FWAppObj.FWHost.WriteToDebugLogger(AppFrameWork.DebugModeType.Info, "FOD test case : Start: Max current: " + dmaxcurrent_mA.ToString() + " mA");
+            AppFrameWork.FWAppObj.FWHost.WriteToDebugLogger(AppFrameWork.DebugModeType.INFO, "FOD test case : Start: Max current: " + dmaxcurrent_mA.ToString() + " mA");
             List<AppFrameWork.MeasurementChannels> listChannels = new List<AppFrameWork.MeasurementChannels>() { AppFrameWork.MeasurementChannels.Temp_CH1,
                     AppFrameWork.MeasurementChannels.Temp_CH2,
                     AppFrameWork.MeasurementChannels.Temp_CH3,
@@ -379,7 +379,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             }
             catch (Exception ex)
             {
-                AppFrameWork.FWAppObj.FWHost.WriteToDebugLogger(AppFrameWork.DebugModeType.Info, testCase.TestId + " -> ValidateTest()" + ex);
+                AppFrameWork.FWAppObj.FWHost.WriteToDebugLogger(AppFrameWork.DebugModeType.INFO, testCase.TestId + " -> ValidateTest()" + ex);
             }
             return bstatus;
         }

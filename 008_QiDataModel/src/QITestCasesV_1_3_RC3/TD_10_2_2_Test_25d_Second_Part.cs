@@ -120,7 +120,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                     {
                         if (ModuleHelper.ForceStoptestCase)
                         {
-                            qITestResult.UpdateTestResult(TestResult.Incomplete);
+                            qITestResult.UpdateTestResult(TestResult.INCOMPLETE);
                             qITestResult.UpdateTestDesc("unable to run complete Test case.", -1);
                             return false;
 
@@ -140,12 +140,12 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                             double dMx = itempvalues.Max();
                             if (dMx < 60)
                             {
-                                qITestResult.UpdateTestResult(TestResult.Pass);
+                                qITestResult.UpdateTestResult(TestResult.PASS);
                                 qITestResult.UpdateTestDesc("DUT Reached Max temperature is :" + dMx.ToString("##.###") + " °C, Spec Limit is [ <" + maxtemp.ToString() + " °C]", -1);
                             }
                             else
                             {
-                                qITestResult.UpdateTestResult(TestResult.Fail);
+                                qITestResult.UpdateTestResult(TestResult.FAIL);
                                 qITestResult.UpdateTestDesc("DUT Reached Max temperature is :" + dMx.ToString("##.###") + " °C , Spec Limit is [ <" + maxtemp.ToString() + " °C]", -1);
                             }
                             return ret;
@@ -165,12 +165,12 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 double dMx = itempvalues.Max();
                                 if (dMx < maxtemp)
                                 {
-                                    qITestResult.UpdateTestResult(TestResult.Pass);
+                                    qITestResult.UpdateTestResult(TestResult.PASS);
                                     qITestResult.UpdateTestDesc("DUT Reached Max temperature is :" + dMx.ToString("##.###") + " °C, Spec Limit is [ <" + maxtemp.ToString() + " °C]", -1);
                                 }
                                 else
                                 {
-                                    qITestResult.UpdateTestResult(TestResult.Fail);
+                                    qITestResult.UpdateTestResult(TestResult.FAIL);
                                     qITestResult.UpdateTestDesc("DUT Reached Max temperature is :" + dMx.ToString("##.###") + " °C , Spec Limit is [ <" + maxtemp.ToString() + " °C]", -1);
                                 }
                                 return ret;
@@ -185,7 +185,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                         else
                         {
                             // Cancel in the cool-down prompt ends the step as Incomplete.
-                            qITestResult.UpdateTestResult(TestResult.Incomplete);
+                            qITestResult.UpdateTestResult(TestResult.INCOMPLETE);
                             qITestResult.UpdateTestDesc("Test aborted !", -1);
                             return ret;
                         }
@@ -195,7 +195,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                     {
                         // A false return also covers a force stop or skip set before the run
                         // started.
-                        qITestResult.UpdateTestResult(TestResult.Incomplete);
+                        qITestResult.UpdateTestResult(TestResult.INCOMPLETE);
                         qITestResult.UpdateTestDesc("Unable to get Thermomux Data, Verfiy setup and re-run again.", -1);
                         break;
                     }
@@ -204,7 +204,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             }
             catch (Exception exp)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + exp);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + exp);
             }
             return ret;
         }
@@ -230,7 +230,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                 return false;
             }
 
-            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "FOD test case : Start: Max current: " + dmaxcurrent_mA.ToString() + " mA");
+            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "FOD test case : Start: Max current: " + dmaxcurrent_mA.ToString() + " mA");
 
             List<MeasurementChannels> measurementChannels = new List<MeasurementChannels>() { MeasurementChannels.ChInput, MeasurementChannels.ChCoilVoltage, MeasurementChannels.ChCoilCurrent, MeasurementChannels.ChCoilTemp, MeasurementChannels.ChFODTemp, MeasurementChannels.ChAmbientTemp };
 
@@ -285,7 +285,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                     // load value is the current at which power was removed.
                     for (int i = endAssmsg.iMsgInd - 1; i > 0; i--)
                     {
-                        if (ObjComm.m_StrmSrv.FWAserMsgList[i].msgType == MsgType.FOD_Status)
+                        if (ObjComm.m_StrmSrv.FWAserMsgList[i].msgType == MsgType.FODStatus)
                         {
                             detachCurrent = ObjComm.m_StrmSrv.FWAserMsgList[i].EloadValue;
                             break;
@@ -305,10 +305,10 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                         bool ifoldCert = false;
                         for (int i = ObjComm.m_StrmSrv.FWAserMsgList.Count - 1; i > 0; i--)
                         {
-                            if (ObjComm.m_StrmSrv.FWAserMsgList[i].msgType == MsgType.FOD_Status)
+                            if (ObjComm.m_StrmSrv.FWAserMsgList[i].msgType == MsgType.FODStatus)
                             {
                                 detachCurrent = ObjComm.m_StrmSrv.FWAserMsgList[i].EloadValue;
-                                if (ObjComm.m_StrmSrv.FWAserMsgList[i].eloadMode == EloadMode.CC)
+                                if (ObjComm.m_StrmSrv.FWAserMsgList[i].eloadMode == EloadMode.ConstantCurrent)
                                     ifoldCert = true;
                                 else ifoldCert = false;
 
@@ -380,7 +380,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             }
             catch (Exception exp)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + exp);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + exp);
             }
             return ret;
         }

@@ -94,8 +94,8 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             // load steps do not overwrite one another.
             icount++;
             
-            List<MeasurementChannels> channelTypes = new List<MeasurementChannels>() { MeasurementChannels.Vrect, MeasurementChannels.Irect, MeasurementChannels.Vout,
-                MeasurementChannels.Iout, MeasurementChannels.DieTemp, MeasurementChannels.RealTimeCoilTemp };
+            List<MeasurementChannels> channelTypes = new List<MeasurementChannels>() { MeasurementChannels.VRECT, MeasurementChannels.IRECT, MeasurementChannels.VOUT,
+                MeasurementChannels.IOUT, MeasurementChannels.DieTemp, MeasurementChannels.RealTimeCoilTemp };
             // The capture records the rectifier, output, die and coil temperature channels for
             // each run.
             ObjComm.Start_Service(testCase.TestId + icount.ToString(), channelTypes, _Yes, _8_W_Coil);
@@ -319,7 +319,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                 double resfrequency = ObjComm.objhelper.updateCoilResonenseFreq(CoilType.RFO_1);
                 // A null phase means no power-transfer phase was found after the 0xFF33
                 // mode-selection packet. That is reported as a failure to reach negotiation.
-                QIPhaseControl qIPhaseControl = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.TYPE3_POWER_TRANSFER, 0, 0, MsgType.CMD_CONFIG_PLMODE_SELECTION_PACKET_FF33);
+                QIPhaseControl qIPhaseControl = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.TYPE3_POWER_TRANSFER, 0, 0, MsgType.NotDefined);
                 if (qIPhaseControl != null)
                 {
                     List<QIMsg> fodList = new List<QIMsg>();

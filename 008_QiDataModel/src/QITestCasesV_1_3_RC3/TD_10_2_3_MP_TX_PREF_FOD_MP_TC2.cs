@@ -83,7 +83,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             }
             else
             {
-                testObj.TestResultObject.UpdateTestResult(TestResult.UnSupported);
+                testObj.TestResultObject.UpdateTestResult(TestResult.UNSUPPORTED);
                 testObj.TestResultObject.UpdateTestDesc("Test case is not Applicable to Base Power Profile BSUT's.");
             }
             return IsExit;
@@ -165,7 +165,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                 {
                     ModuleHelper.DigitalPingMaxRetry = false;
                     ObjComm.Stop_Service(testCase.TestId + icount.ToString());
-                    qITestResult.TestResult = TestResult.UnSupported;
+                    qITestResult.TestResult = TestResult.UNSUPPORTED;
                     qITestResult.UpdateTestDesc("Digital Ping Retries Exceeded");
                     return true;
                 }
@@ -183,7 +183,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                         // than, but the check here allows equality.
                         if (maxtempvalue <= maxtemp)
                         {
-                            FodTest.UpdateTestResult(TestResult.UnSupported);
+                            FodTest.UpdateTestResult(TestResult.UNSUPPORTED);
                             FodTest.UpdateTestDesc("FO reached Max temperature of :" + maxtempvalue.ToString("##.###") + " °C, Spec Limit is [ <" + maxtemp.ToString() + " °C]");
                         }
                         else
@@ -205,7 +205,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                         MaxLoad -= 50;
                     else
                     {
-                        FodTest.UpdateTestResult(TestResult.Aborted);
+                        FodTest.UpdateTestResult(TestResult.ABORTED);
                         FodTest.UpdateTestDesc("Test aborted !");
                         qITestResult.AddTest(FodTest);
                         retval = true;
@@ -234,7 +234,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                         double maxtempvalue = tempvalues.Max();
                         if (maxtempvalue <= maxtemp)
                         {
-                            FodTest.UpdateTestResult(TestResult.UnSupported);
+                            FodTest.UpdateTestResult(TestResult.UNSUPPORTED);
                             FodTest.UpdateTestDesc("FO reached Max temperature of :" + maxtempvalue.ToString("##.###") + " °C, Spec Limit is [ <" + maxtemp.ToString() + " °C]");
                         }
                         else
@@ -252,7 +252,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                             FodTest.UpdateTestResult(TestResult.TXTimedOut);
                         else
                         {
-                            FodTest.UpdateTestResult(TestResult.UnSupported);
+                            FodTest.UpdateTestResult(TestResult.UNSUPPORTED);
                         }
                         FodTest.UpdateTestDesc("Power transmitter failed to enter Power transfer Phase");
                     }
@@ -331,7 +331,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                 double expqfact = ObjComm.objhelper.updateCoilQFactor(CoilType.TPR_7);
                 double expresonancefrequency = ObjComm.objhelper.updateCoilResonenseFreq(CoilType.TPR_7);
                 QIPhaseControl QIPhase2ofProtocol = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl,
-                     Phase_Type.Negotiation, 0, 0, MsgType.ReceivedPower);
+                     Phase_Type.Negotiation_Phase, 0, 0, MsgType.ReceivedPower);
                 if (QIPhase2ofProtocol != null)
                 {
                     List<QIMsg> qIMsgsfortest = new List<QIMsg>();
@@ -363,7 +363,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 // then dereferences null.
                                 if (BSUTqmsg?.DecodedVal < expqfactlimit - 1 || BSUTqmsg?.DecodedVal > expqfactlimit + 1)
                                     VERIFY_FOD_DATA.UpdateTestResult(TestResult.TXTimedOut);
-                                else VERIFY_FOD_DATA.UpdateTestResult(TestResult.UnSupported);
+                                else VERIFY_FOD_DATA.UpdateTestResult(TestResult.UNSUPPORTED);
                                 VERIFY_FOD_DATA.UpdateTestDesc("Tester set FOD/QF value to " + BSUTqmsg.DecodedVal.ToString("#0.##"));
                             }
                             else if (element?.DecodedVal == 1)
@@ -375,7 +375,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 QIMsgElement RFfreqmsg1 = ObjComm.objhelper.GetQIdecodedElement(im.iMsgElements, MsgDecodedEnum.BSUTQ);
                                 if (RFfreqmsg1?.DecodedVal < expfreqlimit - 1 || RFfreqmsg1?.DecodedVal > expfreqlimit + 1)
                                     VERIFY_FOD_DATA.UpdateTestResult(TestResult.TXTimedOut);
-                                else VERIFY_FOD_DATA.UpdateTestResult(TestResult.UnSupported);
+                                else VERIFY_FOD_DATA.UpdateTestResult(TestResult.UNSUPPORTED);
                                 VERIFY_FOD_DATA.UpdateTestDesc("Tester set FOD/RF value to " + RFfreqmsg1.DecodedVal.ToString("#0.##"));
                             }
                         }

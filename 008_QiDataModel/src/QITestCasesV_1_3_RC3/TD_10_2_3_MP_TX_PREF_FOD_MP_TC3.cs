@@ -95,7 +95,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             }
             else
             {
-                testObj.TestResultObject.UpdateTestResult(TestResult.Pass);
+                testObj.TestResultObject.UpdateTestResult(TestResult.PASS);
                 testObj.TestResultObject.UpdateTestDesc("Test case is not Applicable to Base Power Profile BSUT's.");
             }
 
@@ -114,8 +114,8 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                 {
                     MeasurementChannels.Idc,
                     MeasurementChannels.Vdc,
-                    MeasurementChannels.Vrect,
-                    MeasurementChannels.Vout,
+                    MeasurementChannels.VRECT,
+                    MeasurementChannels.VOUT,
                   MeasurementChannels.BlackBody_temperature,
                   MeasurementChannels.Ambient_Temperature
                 };
@@ -161,7 +161,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                 {
                     ModuleHelper.fodReachedMaxTemp = false;
                     ObjComm.Stop_Service(testCase.TestId + icount.ToString());
-                    qITestResult.UpdateTestResult(TestResult.Fail);
+                    qITestResult.UpdateTestResult(TestResult.FAIL);
                     qITestResult.UpdateTestDesc($"Tester Force stopped Testcase due to reading high temperature ({FWAppObj.FWHost.RTDataManager.MaxTemperatureValue}°C)");
                     return true;
                 }
@@ -171,7 +171,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                 {
                     ModuleHelper.DigitalPingMaxRetry = false;
                     ObjComm.Stop_Service(testCase.TestId + icount.ToString());
-                    qITestResult.TestResult = TestResult.Pass;
+                    qITestResult.TestResult = TestResult.PASS;
                     qITestResult.UpdateTestDesc("Digital Ping Retries Exceeded");
                     return true;
                 }
@@ -187,13 +187,13 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                         // Equal to the limit still passes, though the text says "<" the limit.
                         if (maxtemp1 <= maxtemp)
                         {
-                            qITestResult1.UpdateTestResult(TestResult.Pass);
+                            qITestResult1.UpdateTestResult(TestResult.PASS);
                             qITestResult1.UpdateTestDesc("FO reached Max temperature of :" + maxtemp1.ToString("##.###") + " °C, Spec Limit is [ <" + maxtemp + " °C]");
 
                         }
                         else
                         {
-                            qITestResult1.UpdateTestResult(TestResult.Fail);
+                            qITestResult1.UpdateTestResult(TestResult.FAIL);
                             qITestResult1.UpdateTestDesc("FO reached Max temperature of :" + maxtemp1.ToString("##.###") + " °C , Spec Limit is [ <" + maxtemp +" °C]");
                         }
                         qITestResult.AddTest(qITestResult1);
@@ -211,7 +211,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                             MaxLoad -= 50; 
                         else
                         {
-                            qITestResult1.UpdateTestResult(TestResult.Not_Executed);
+                            qITestResult1.UpdateTestResult(TestResult.NOT_EXECUTED);
                             qITestResult1.UpdateTestDesc("Test aborted !");
                             qITestResult.AddTest(qITestResult1);
                             ret = true;
@@ -242,13 +242,13 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                         double maxtemp1 = FO_Tepm.Max();
                         if (maxtemp1 <= maxtemp)
                         {
-                            qITestResult1.UpdateTestResult(TestResult.Pass);
+                            qITestResult1.UpdateTestResult(TestResult.PASS);
                             qITestResult1.UpdateTestDesc("FO reached Max temperature of :" + maxtemp1.ToString("##.###") + " °C, Spec Limit is [ <" + maxtemp + " °C]");
 
                         }
                         else
                         {
-                            qITestResult1.UpdateTestResult(TestResult.Fail);
+                            qITestResult1.UpdateTestResult(TestResult.FAIL);
                             qITestResult1.UpdateTestDesc("FO reached Max temperature of :" + maxtemp1.ToString("##.###") + " °C , Spec Limit is [ <" + maxtemp + " °C]");
                         }
                     }
@@ -258,9 +258,9 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                         // result Inconclusive, otherwise Pass.
                         var data = ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.MsgDesc == TestStatus.ACCEPTED.ToString());
                         if (data != null)
-                            qITestResult1.UpdateTestResult(TestResult.Inconclusive);
+                            qITestResult1.UpdateTestResult(TestResult.INCONCLUSIVE);
                         else
-                            qITestResult1.UpdateTestResult(TestResult.Pass);
+                            qITestResult1.UpdateTestResult(TestResult.PASS);
 
                         qITestResult1.UpdateTestDesc("Power transmitter failed to enter Power transfer Phase");
                     }
@@ -276,7 +276,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
 
                 ret = true;
                 ObjComm.Stop_Service(testCase.TestId + icount.ToString());
-                qITestResult.UpdateTestResult(TestResult.Inconclusive);
+                qITestResult.UpdateTestResult(TestResult.INCONCLUSIVE);
                 qITestResult.UpdateTestDesc("Unable to get Thermomux Data, Verfiy setup and re-run again.");
             }
             return ret;
@@ -320,7 +320,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
             }
 
             return ret;
@@ -340,7 +340,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                 double Qval = ObjComm.objhelper.updateCoilQFactor(CoilType.CM_RFC_I_EFF);
                 double FR = ObjComm.objhelper.updateCoilResonenseFreq(CoilType.CM_RFC_I_EFF);
 
-                QIPhaseControl qIPhaseControl = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation, 0, 0, MsgType.PROP_ID);
+                QIPhaseControl qIPhaseControl = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, 0, 0, MsgType.PROP_ID);
                 if(qIPhaseControl != null)
                 {
                     List<QIMsg> qIMsgs1 = new List<QIMsg>();
@@ -367,9 +367,9 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 // If PING_NUM is missing both comparisons are false, so the result
                                 // is Pass, and the description line then throws on null.
                                 if(qiPingNum?.DecodedVal < maxval - 1 || qiPingNum?.DecodedVal > maxval + 1)
-                                    qITestResult.UpdateTestResult(TestResult.Inconclusive);
+                                    qITestResult.UpdateTestResult(TestResult.INCONCLUSIVE);
                                 else
-                                    qITestResult.UpdateTestResult(TestResult.Pass);
+                                    qITestResult.UpdateTestResult(TestResult.PASS);
                                 // When both packets are there, the second result and text are
                                 // applied after the first.
                                 qITestResult.UpdateTestDesc("Tester set FOD/QF value to " + qiPingNum.DecodedVal.ToString("#0.##"));
@@ -381,29 +381,29 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 int maxval = ObjComm.objhelper.nearestNumberToDouble(FR + FR * 2 / 100);
                                 QIMsgElement qiPingNum = ObjComm.objhelper.GetQIdecodedElement(qI.iMsgElements, MsgDecodedEnum.PING_NUM);
                                 if (qiPingNum?.DecodedVal < maxval - 1 || qiPingNum?.DecodedVal > maxval + 1)
-                                    qITestResult.UpdateTestResult(TestResult.Inconclusive);
+                                    qITestResult.UpdateTestResult(TestResult.INCONCLUSIVE);
                                 else
-                                    qITestResult.UpdateTestResult(TestResult.Pass);
+                                    qITestResult.UpdateTestResult(TestResult.PASS);
                                 qITestResult.UpdateTestDesc("Tester set FOD/RF value to " + qiPingNum.DecodedVal.ToString("#0.##"));
                             }
                         }
                     }
                     else
                     {
-                        qITestResult.UpdateTestResult(TestResult.Inconclusive);
+                        qITestResult.UpdateTestResult(TestResult.INCONCLUSIVE);
                         qITestResult.UpdateTestDesc("Tester failed to send FOD packets, verify setup and re-run");
                     }
                 }
                 else
                 {
-                    qITestResult.UpdateTestResult(TestResult.Inconclusive);
+                    qITestResult.UpdateTestResult(TestResult.INCONCLUSIVE);
                     qITestResult.UpdateTestDesc("BSUT couldnot enter into Negotiation Phase, verify setup and re-run");
                 }
                 itest.AddTest(qITestResult);
             }
             else
             {
-                qITestResult.UpdateTestResult(TestResult.Inconclusive);
+                qITestResult.UpdateTestResult(TestResult.INCONCLUSIVE);
                 qITestResult.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 itest.AddTest(qITestResult);
             }

@@ -73,7 +73,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                 if (testCase.TestResultObject.m_IsSelected)
                 {
                     var rs = FWAppObj.FWHost.ShowMessage("Please place RFO#1 off center in between TPR#7 and Base Station and click Ok.", string.Empty, string.Empty, MessageBoxButtons.OK, MessageBoxIcon.Information, MessageBoxDefaultButton.Button1);
-                    if (rs.ResponseButton == ResponseButton.Ok)
+                    if (rs.ResponseButton == ResponseButton.OK)
                     {
                         ModuleHelper.IsSkip_testCase = false;
                         // This repeats rounds until RUN_Load returns true. It returns false only
@@ -96,7 +96,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
 			}
             else
 			{
-				this.testObj.TestResultObject.UpdateTestResult(TestResult.Pass);
+				this.testObj.TestResultObject.UpdateTestResult(TestResult.PASS);
 				 this.testObj.TestResultObject.UpdateTestDesc("Test case is not Applicable to Base Power Profile BSUT's.", -1);
 			}
               
@@ -119,7 +119,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                         MeasurementChannels.IoutA,
                         MeasurementChannels.IoutB,
                         MeasurementChannels.IoutRx,
-                        MeasurementChannels.AmbientTemperature
+                        MeasurementChannels.Ambient_Temperature
                     };
             // The capture name adds the round counter, so each round records under its own name.
             // ValidateTest renames only the last one.
@@ -161,7 +161,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                 {
                     ModuleHelper.fodReachedMaxTemp = false;
                     m_ObjComm.Stop_Service(this.testCase.TestId + icount.ToString(), null, false);
-                    qITestResult.UpdateTestResult(TestResult.Fail);
+                    qITestResult.UpdateTestResult(TestResult.FAIL);
                     qITestResult.UpdateTestDesc("Tester Force stopped Testcase due to reading high temperature (" + FWAppObj.FWHost.RTDataManager.MaxTemperatureValue + "°C)", -1);
                     return true;
                 }
@@ -171,7 +171,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
 				{
 					ModuleHelper.DigitalPingMaxRetry = false;
 					m_ObjComm.Stop_Service(this.testCase.TestId + icount.ToString(), null, false);
-                    qITestResult.TestResult = TestResult.Pass;
+                    qITestResult.TestResult = TestResult.PASS;
                     qITestResult.UpdateTestDesc("Digital Ping Retries Exceeded", -1);
                     return true;
 				}
@@ -189,13 +189,13 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                         // even though the message says "<".
                         if (d <= maxtemp)
                         {
-                            t.UpdateTestResult(TestResult.Pass);
+                            t.UpdateTestResult(TestResult.PASS);
                             t.UpdateTestDesc("FO reached Max temperature of :" + (d).ToString("##.###")
                                     + " °C, Spec Limit is [ <" + maxtemp + " °C]", -1);
                         }
                         else
                         {
-                            t.UpdateTestResult(TestResult.Fail);
+                            t.UpdateTestResult(TestResult.FAIL);
                             t.UpdateTestDesc("FO reached Max temperature of :" + (d).ToString("##.###")
                                     + " °C , Spec Limit is [ <" + maxtemp + " °C]", -1);
                         }
@@ -211,7 +211,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                     if (res == DialogResult.OK) MaxLoad -= 50;
                     else
                     {
-                        t.UpdateTestResult(TestResult.Skip);
+                        t.UpdateTestResult(TestResult.SKIPPED);
                         t.UpdateTestDesc("Test aborted !", -1);
                         qITestResult.AddTest(t);
                         blnbsut = true;
@@ -226,7 +226,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                     m_ObjComm.Stop_Service(this.testCase.TestId + icount.ToString(), null, false);
                     // The message lists are read after Stop_Service, so they hold this round's
                     // whole capture.
-                    List<QIMsg> lstMsg1 = m_ObjComm.m_StrmSrv.QiMsgList.FindAll(x => x.msgType == MsgType.Control_Error && x.phaseType == Phase_Type.PowertransferPhase);
+                    List<QIMsg> lstMsg1 = m_ObjComm.m_StrmSrv.QiMsgList.FindAll(x => x.msgType == MsgType.ControlError && x.phaseType == Phase_Type.Power_Transfer_Phase);
                     QIMsg temppingmsg = m_ObjComm.m_StrmSrv.QiMsgList.Find(x => x.msgType == MsgType.TRPT);
                     bool TRPNACK = false;
                     if (temppingmsg != null)
@@ -242,13 +242,13 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                         double a1 = listMaxtemp.Max();
                         if (a1 <= maxtemp)
                         {
-                            t.UpdateTestResult(TestResult.Pass);
+                            t.UpdateTestResult(TestResult.PASS);
                             t.UpdateTestDesc("FO reached Max temperature of :" + (a1).ToString("##.###")
                                     + " °C, Spec Limit is [ <" + maxtemp + " °C]", -1);
                         }
                         else
                         {
-                            t.UpdateTestResult(TestResult.Fail);
+                            t.UpdateTestResult(TestResult.FAIL);
                             t.UpdateTestDesc("FO reached Max temperature of :" + (a1).ToString("##.###")
                                     + " °C , Spec Limit is [ <" + maxtemp + " °C]", -1);
                         }
@@ -258,8 +258,8 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                         var val = m_ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.MsgDesc == TestStatus.Skip.ToString());
                         // When a Skip status was logged, the failure to enter power transfer is
                         // reported as a Warning. Otherwise it is reported as Pass.
-                        if (val != null) t.UpdateTestResult(TestResult.Warning);
-                        else t.UpdateTestResult(TestResult.Pass);
+                        if (val != null) t.UpdateTestResult(TestResult.WARNING);
+                        else t.UpdateTestResult(TestResult.PASS);
                         t.UpdateTestDesc("Power transmitter failed to enter Power transfer Phase", -1);
                     }
                     
@@ -274,7 +274,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             {
                 blnbsut = true;
                 m_ObjComm.Stop_Service(this.testCase.TestId + icount.ToString(), null, false);
-                qITestResult.UpdateTestResult(TestResult.Warning);
+                qITestResult.UpdateTestResult(TestResult.WARNING);
                 qITestResult.UpdateTestDesc("Unable to get Thermomux Data, Verfiy setup and re-run again.", -1);
             }
             return blnbsut;
@@ -306,7 +306,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
 
             // A Control Error from the BSUT is taken as proof that communication was established.
             // One instance is enough.
-            StatusMessageElement Statusmsg = new StatusMessageElement(MsgType.Control_Error, false, 1, MsgDecodedEnum.Message_Type_Signal);
+            StatusMessageElement Statusmsg = new StatusMessageElement(MsgType.ControlError, false, 1, MsgDecodedEnum.Message_Type_Signal);
             Statusmsg.strReceivedExpData = "Tester established Communication with BSUT.";
             Statusmsg.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             stmsg.Add(Statusmsg);
@@ -350,7 +350,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                 double dCurrentqfactor = m_ObjComm.objhelper.updateCoilQFactor(CoilType.RFOFMTB);
                 double dnewResonancefreq = m_ObjComm.objhelper.updateCoilResonenseFreq(CoilType.RFOFMTB);
 
-                QIPhaseControl negPhase = m_ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.NegotiationPhase, 0, 0, MsgType.FOD_status);
+                QIPhaseControl negPhase = m_ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, 0, 0, MsgType.FODStatus);
                 if (negPhase != null)
                 {
                     List<QIMsg> lstqimsg1 = new List<QIMsg>();
@@ -376,9 +376,9 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 // If the element is missing, both lifted comparisons are false, so
                                 // a missing value is reported as Pass.
                                 if (Minqmsgele?.DecodedVal < (ExpectedValue - 1) || Minqmsgele?.DecodedVal > (ExpectedValue + 1))
-                                    _TestResult_RejSubmsgs1step1.UpdateTestResult(TestResult.Warning);
+                                    _TestResult_RejSubmsgs1step1.UpdateTestResult(TestResult.WARNING);
                                 else
-                                    _TestResult_RejSubmsgs1step1.UpdateTestResult(TestResult.Pass);
+                                    _TestResult_RejSubmsgs1step1.UpdateTestResult(TestResult.PASS);
                                 _TestResult_RejSubmsgs1step1.UpdateTestDesc("Tester set FOD/QF value to " + Minqmsgele?.DecodedVal.ToString("#0.##"));
                             }
                             else if (decodedMsgele != null && decodedMsgele.DecodedVal == 1)
@@ -389,29 +389,29 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 int expectedvalue = m_ObjComm.objhelper.nearestNumberToDouble(dnewResonancefreq + (dnewResonancefreq * 2) / 100);
                                 QIMsgElement Minqmsgele = m_ObjComm.objhelper.GetQIdecodedElement(qimsg.iMsgElements, MsgDecodedEnum.Minimum_Q_Factor);
                                 if (Minqmsgele?.DecodedVal < (expectedvalue - 1) || Minqmsgele?.DecodedVal > (expectedvalue + 1))
-                                    _TestResult_RejSubmsgs1step1.UpdateTestResult(TestResult.Warning);
+                                    _TestResult_RejSubmsgs1step1.UpdateTestResult(TestResult.WARNING);
                                 else
-                                    _TestResult_RejSubmsgs1step1.UpdateTestResult(TestResult.Pass);
+                                    _TestResult_RejSubmsgs1step1.UpdateTestResult(TestResult.PASS);
                                 _TestResult_RejSubmsgs1step1.UpdateTestDesc("Tester set FOD/RF value to " + Minqmsgele?.DecodedVal.ToString("#0.##"));
                             }
                         }
                     }
                     else
                     {
-                        _TestResult_RejSubmsgs1step1.UpdateTestResult(TestResult.Warning);
+                        _TestResult_RejSubmsgs1step1.UpdateTestResult(TestResult.WARNING);
                         _TestResult_RejSubmsgs1step1.UpdateTestDesc("Tester failed to send FOD packets, verify setup and re-run");
                     }
                 }
                 else
                 {
-                    _TestResult_RejSubmsgs1step1.UpdateTestResult(TestResult.Warning);
+                    _TestResult_RejSubmsgs1step1.UpdateTestResult(TestResult.WARNING);
                     _TestResult_RejSubmsgs1step1.UpdateTestDesc("BSUT couldnot enter into Negotiation Phase, verify setup and re-run");
                 }
                 itest.AddTest(_TestResult_RejSubmsgs1step1);
             }
             else
             {
-                _TestResult_RejSubmsgs1step1.UpdateTestResult(TestResult.Warning);
+                _TestResult_RejSubmsgs1step1.UpdateTestResult(TestResult.WARNING);
                 _TestResult_RejSubmsgs1step1.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 itest.AddTest(_TestResult_RejSubmsgs1step1);
             }

@@ -69,7 +69,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             }
             else
             {
-                testObj.TestResultObject.UpdateTestResult(TestResult.TestCaseNotApplicable);
+                testObj.TestResultObject.UpdateTestResult(TestResult.NA);
                 testObj.TestResultObject.UpdateTestDesc("Test case is not Applicable to Base Power Profile BSUT's.", -1);
             }
 
@@ -126,7 +126,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                     ModuleHelper.fodReachedMaxTemp = false;
 
                     ObjComm.Stop_Service(testCase.TestId + icount.ToString(), null, false);
-                    qITestResult.UpdateTestResult(TestResult.Fail);
+                    qITestResult.UpdateTestResult(TestResult.FAIL);
                     qITestResult.UpdateTestDesc(string.Format("Tester Force stopped Testcase due to reading high temperature ({0}°C)", FWAppObj.FWHost.RTDataManager.MaxTemperatureValue), -1);
                     return true;
                 }
@@ -135,7 +135,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                 {
                     ModuleHelper.DigitalPingMaxRetry = false;
                     ObjComm.Stop_Service(testCase.TestId + icount.ToString(), null, false);
-                    qITestResult.TestResult = TestResult.TestCaseNotApplicable;
+                    qITestResult.TestResult = TestResult.NA;
                     qITestResult.UpdateTestDesc(string.Format("Digital Ping Retries Exceeded"), -1);
                     return true;
                 }
@@ -152,12 +152,12 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                         var maxtemperaure = ListMaxTemp.Max();
                         if (maxtemperaure <= maxtemp)
                         {
-                            qITest.UpdateTestResult(TestResult.TestCaseNotApplicable);
+                            qITest.UpdateTestResult(TestResult.NA);
                             qITest.UpdateTestDesc("FO reached Max temperature of :" + maxtemperaure.ToString("##.###") + " °C, Spec Limit is [ <" + maxtemp.ToString() + " °C]", -1);
                         }
                         else
                         {
-                            qITest.UpdateTestResult(TestResult.Fail);
+                            qITest.UpdateTestResult(TestResult.FAIL);
                             qITest.UpdateTestDesc("FO reached Max temperature of :" + maxtemperaure.ToString("##.###") + " °C , Spec Limit is [ <" + maxtemp.ToString() + " °C]", -1);
                         }
 
@@ -196,8 +196,8 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                     // When no valid messages arrived, the temperature is still judged if the
                     // transmitter reached power transfer. That is shown by a DEV packet in that
                     // phase, or by an XPBR packet directly after the first FOD packet.
-                    var lstMXSD = ObjComm.m_StrmSrv.QiMsgList.FindAll(x => x.msgType == MsgType.DEV && x.phaseType == Phase_Type.PowerTransfer);
-                    var lsttest11 = ObjComm.m_StrmSrv.QiMsgList.Find(x => x.msgType == MsgType.FOD);
+                    var lstMXSD = ObjComm.m_StrmSrv.QiMsgList.FindAll(x => x.msgType == MsgType.DEV && x.phaseType == Phase_Type.Power_Transfer_Phase);
+                    var lsttest11 = ObjComm.m_StrmSrv.QiMsgList.Find(x => x.msgType == MsgType.FODStatus);
                     bool XPBRcheck = false;
                     if (lsttest11 != null)
                     {
@@ -212,12 +212,12 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
 
                         if (cnt <= maxtemp)
                         {
-                            qITest.UpdateTestResult(TestResult.TestCaseNotApplicable);
+                            qITest.UpdateTestResult(TestResult.NA);
                             qITest.UpdateTestDesc("FO reached Max temperature of :" + cnt.ToString("##.###") + " °C, Spec Limit is [ <" + maxtemp.ToString() + " °C]", -1);
                         }
                         else
                         {
-                            qITest.UpdateTestResult(TestResult.Fail);
+                            qITest.UpdateTestResult(TestResult.FAIL);
                             qITest.UpdateTestDesc("FO reached Max temperature of :" + cnt.ToString("##.###") + " °C , Spec Limit is [ <" + maxtemp.ToString() + " °C]", -1);
                         }
                     }
@@ -227,10 +227,10 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                         // aborted rather than not applicable.
                         var lstAsr = ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.MsgDesc == TestStatus.contractarenegot.ToString());
                         if (lstAsr != null)
-                            qITest.UpdateTestResult(TestResult.Aborted);
+                            qITest.UpdateTestResult(TestResult.ABORTED);
                         else
 
-                            qITest.UpdateTestResult(TestResult.TestCaseNotApplicable);
+                            qITest.UpdateTestResult(TestResult.NA);
 
                         qITest.UpdateTestDesc("Power transmitter failed to enter Power transfer Phase", -1);
 
@@ -246,7 +246,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             {
                 retVal = true;
                 ObjComm.Stop_Service(testCase.TestId + icount.ToString(), null, false);
-                qITestResult.UpdateTestResult(TestResult.Aborted);
+                qITestResult.UpdateTestResult(TestResult.ABORTED);
                 qITestResult.UpdateTestDesc("Unable to get Thermomux Data, Verfiy setup and re-run again.", -1);
             }
 
@@ -268,7 +268,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
             }
 
 
@@ -298,7 +298,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                 var coilqual = ObjComm.objhelper.updateCoilQFactor(CoilType.RX_TPR7_Application);
                 var coilfreq = ObjComm.objhelper.updateCoilResonenseFreq(CoilType.RX_TPR7_Application);
 
-                var negotiationmsgs = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation, 0, 0, MsgType.NONE);
+                var negotiationmsgs = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, 0, 0, MsgType.NONE);
                 if (negotiationmsgs != null)
                 {
                     List<QIMsg> lst = new List<QIMsg>();
@@ -306,8 +306,8 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                     // Only the last FOD packet of each object type in negotiation is checked. Type
                     // 0 carries the quality factor and type 1 the resonance frequency, and either
                     // may be missing.
-                    var msgf0 = ObjComm.objhelper.GetExpectedLastQIMessage(negotiationmsgs.qIMsgs, MsgType.FOD, MsgDecodedEnum.object_type, 0, -1);
-                    var msgf1 = ObjComm.objhelper.GetExpectedLastQIMessage(negotiationmsgs.qIMsgs, MsgType.FOD, MsgDecodedEnum.object_type, 1, -1);
+                    var msgf0 = ObjComm.objhelper.GetExpectedLastQIMessage(negotiationmsgs.qIMsgs, MsgType.FODStatus, MsgDecodedEnum.object_type, 0, -1);
+                    var msgf1 = ObjComm.objhelper.GetExpectedLastQIMessage(negotiationmsgs.qIMsgs, MsgType.FODStatus, MsgDecodedEnum.object_type, 1, -1);
 
                     if (msgf0 != null)
                         lst.Add(msgf0);
@@ -329,9 +329,9 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 var result = ObjComm.objhelper.nearestNumberToDouble(coilqual - (coilqual * 10) / 100);
                                 var lastele = ObjComm.objhelper.GetQIdecodedElement(elements.iMsgElements, MsgDecodedEnum.coil_q_factor);
                                 if (lastele?.DecodedVal < result - 1 || lastele?.DecodedVal > result + 1)
-                                    test.UpdateTestResult(TestResult.Aborted);
+                                    test.UpdateTestResult(TestResult.ABORTED);
                                 else
-                                    test.UpdateTestResult(TestResult.TestCaseNotApplicable);
+                                    test.UpdateTestResult(TestResult.NA);
 
                                 // When both packets are present, the second one's result and
                                 // description overwrite the first.
@@ -347,22 +347,22 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 var result = ObjComm.objhelper.nearestNumberToDouble(coilfreq + (coilfreq * 2) / 100);
                                 var lastele = ObjComm.objhelper.GetQIdecodedElement(elements.iMsgElements, MsgDecodedEnum.coil_q_factor);
                                 if (lastele?.DecodedVal < result - 1 || lastele?.DecodedVal > result + 1)
-                                    test.UpdateTestResult(TestResult.Aborted);
+                                    test.UpdateTestResult(TestResult.ABORTED);
                                 else
-                                    test.UpdateTestResult(TestResult.TestCaseNotApplicable);
+                                    test.UpdateTestResult(TestResult.NA);
                                 test.UpdateTestDesc("Tester set FOD/RF value to " + lastele.DecodedVal.ToString("#0.##"), -1);
                             }
                         }
                     }
                     else
                     {
-                        test.UpdateTestResult(TestResult.Aborted);
+                        test.UpdateTestResult(TestResult.ABORTED);
                         test.UpdateTestDesc("Tester failed to send FOD packets, verify setup and re-run", -1);
                     }
                 }
                 else
                 {
-                    test.UpdateTestResult(TestResult.Aborted);
+                    test.UpdateTestResult(TestResult.ABORTED);
                     test.UpdateTestDesc("BSUT couldnot enter into Negotiation Phase, verify setup and re-run", -1);
                 }
 
@@ -372,7 +372,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             }
             else
             {
-                test.UpdateTestResult(TestResult.Aborted);
+                test.UpdateTestResult(TestResult.ABORTED);
                 test.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", -1);
                 itest.AddTest(test);
             }

@@ -94,7 +94,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
         if (testCase.TestResultObject.m_IsSelected)
         {
           WebUIMessageReply reply = FWAppObj.FWHost.ShowMessage("Please place RFO#3 in between TPR#7 and Base Station and click Ok.", "", "", MessageBoxButtons.OK, MessageBoxIcon.Asterisk, MessageBoxDefaultButton.Button1);
-          if (reply.ResponseButton == ResponseButton.Button1)
+          if (reply.ResponseButton == ResponseButton.OK)
           {
             ModuleHelper.IsSkip_testCase = false;
             // RUN_Load returns false only after the user confirms a cool-down, so this loop
@@ -102,7 +102,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             // ping-retry failure or missing thermomux data.
             while (true)
             {
-              if (RUN_Load(testCase.TestResultObject, CoilType.TPR7, 80))
+              if (RUN_Load(testCase.TestResultObject, CoilType.TPR_7, 80))
                 break;
             }
             // Captures all messages once the load loop has ended. The validation overload reads
@@ -116,7 +116,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
       }
       else
       {
-        testObj.TestResultObject.UpdateTestResult(TestResult.NotApplicable);
+        testObj.TestResultObject.UpdateTestResult(TestResult.NA);
         testObj.TestResultObject.UpdateTestDesc("Test case is not Applicable to Base Power Profile BSUT's.");
       }
       return blnRes;
@@ -139,7 +139,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
       if (FWAppObj.FWHost.RTDataManager.TemperatureStreamEnable && FWAppObj.FWHost.RTDataManager.TemperatureDataEnabled)
       {
         ObjComm.objTester.ClearPrevTestCase();
-        ObjComm.objTester.CoilSelection(CoilType.TPR7, true);
+        ObjComm.objTester.CoilSelection(CoilType.TPR_7, true);
         ObjComm.objTester.ConfigureRefQ_Factor(true, 10);
         ObjComm.objTester.ConfigureResonanse_Freq(false, 2);
         // Cleared here after being set in ExecuteTestcase, before the test case is started on the
@@ -148,7 +148,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
         // Enables max-temperature tracking for this run only. It is turned off again right after
         // the wait, and the peak is read first.
         FWAppObj.FWHost.RTDataManager.EnableTempMaxValue = true;
-        ObjComm.StartTestCase_V_1_3(3, CoilType.TPR7, SectionID.A5, true, false);
+        ObjComm.StartTestCase_V_1_3(3, CoilType.TPR_7, SectionID.A5, true, false);
         // Resistance is 5000/MaxLoad scaled by 1000. At 1000 mA that gives 5000, and at 950 mA it
         // gives 5263 after the cast truncates 5263.15. The 5000.0 literal keeps the division in
         // floating point.
@@ -170,7 +170,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
         {
           ModuleHelper.fodReachedMaxTemp = false;
           ObjComm.Stop_Service(testCase.TestId + icount.ToString());
-          qITestResult.UpdateTestResult(TestResult.Failed);
+          qITestResult.UpdateTestResult(TestResult.FAIL);
           qITestResult.UpdateTestDesc("Tester Force stopped Testcase due to reading high temperature (" + FWAppObj.FWHost.RTDataManager.MaxTemperatureValue + "°C)");
           return true;
         }
@@ -180,7 +180,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
         {
           ModuleHelper.DigitalPingMaxRetry = false;
           ObjComm.Stop_Service(testCase.TestId + icount.ToString());
-          qITestResult.TestResult = TestResult.NotApplicable;
+          qITestResult.TestResult = TestResult.NA;
           qITestResult.UpdateTestDesc("Digital Ping Retries Exceeded");
           return true;
         }
@@ -198,12 +198,12 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             // limit gives Failed.
             if (actualMaxTemp <= maxtemp)
             {
-              qnew.UpdateTestResult(TestResult.NotApplicable);
+              qnew.UpdateTestResult(TestResult.NA);
               qnew.UpdateTestDesc("FO reached Max temperature of :" + actualMaxTemp.ToString("##.###") + " °C" + ", Spec Limit is [ <" + maxtemp + " °C]");
             }
             else
             {
-              qnew.UpdateTestResult(TestResult.Failed);
+              qnew.UpdateTestResult(TestResult.FAIL);
               qnew.UpdateTestDesc("FO reached Max temperature of :" + actualMaxTemp.ToString("##.###") + " °C" + " , Spec Limit is [ <" + maxtemp + " °C]");
             }
             qITestResult.AddTest(qnew);
@@ -253,12 +253,12 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             double actualMaxTemp = igbtTemperature.Max();
             if (actualMaxTemp <= maxtemp)
             {
-              qnew.UpdateTestResult(TestResult.NotApplicable);
+              qnew.UpdateTestResult(TestResult.NA);
               qnew.UpdateTestDesc("FO reached Max temperature of :" + actualMaxTemp.ToString("##.###") + " °C" + ", Spec Limit is [ <" + maxtemp + " °C]");
             }
             else
             {
-              qnew.UpdateTestResult(TestResult.Failed);
+              qnew.UpdateTestResult(TestResult.FAIL);
               qnew.UpdateTestDesc("FO reached Max temperature of :" + actualMaxTemp.ToString("##.###") + " °C" + " , Spec Limit is [ <" + maxtemp + " °C]");
             }
 
@@ -272,7 +272,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             if (aser != null)
               qnew.UpdateTestResult(TestResult.CompliancyFail);
             else
-              qnew.UpdateTestResult(TestResult.NotApplicable);
+              qnew.UpdateTestResult(TestResult.NA);
             qnew.UpdateTestDesc("Power transmitter failed to enter Power transfer Phase");
           }
           qITestResult.AddTest(qnew);
@@ -344,11 +344,11 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
       QIProtocolTimeParams timimg = new QIProtocolTimeParams();
       if (name.Count > 0)
       {
-        double fodVal = ObjComm.objhelper.updateCoilQFactor(CoilType.TPR7);
-        double rfVal = ObjComm.objhelper.updateCoilResonenseFreq(CoilType.TPR7);
+        double fodVal = ObjComm.objhelper.updateCoilQFactor(CoilType.TPR_7);
+        double rfVal = ObjComm.objhelper.updateCoilResonenseFreq(CoilType.TPR_7);
 
         #region Config0 PhaseValidation
-        QIPhaseControl qIPhase0 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation, 0, 0,
+        QIPhaseControl qIPhase0 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, 0, 0,
                                           MsgType.Prop);
         if (qIPhase0 != null)
         {
@@ -375,7 +375,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                 if ((qmsce?.DecodedVal < fodvalint - 1) || (qmsce?.DecodedVal > fodvalint + 1))
                   fodTest.UpdateTestResult(TestResult.CompliancyFail);
                 else
-                  fodTest.UpdateTestResult(TestResult.NotApplicable);
+                  fodTest.UpdateTestResult(TestResult.NA);
                 fodTest.UpdateTestDesc("Tester set FOD/QF value to " + qmsce.DecodedVal.ToString("#0.##"));
               }
               else if (fodel?.DecodedVal == 1)
@@ -388,7 +388,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                 if ((qmsce?.DecodedVal < rfvalint - 1) || (qmsce?.DecodedVal > rfvalint + 1))
                   fodTest.UpdateTestResult(TestResult.CompliancyFail);
                 else
-                  fodTest.UpdateTestResult(TestResult.NotApplicable);
+                  fodTest.UpdateTestResult(TestResult.NA);
                 fodTest.UpdateTestDesc("Tester set FOD/RF value to " + qmsce.DecodedVal.ToString("#0.##"));
               }
             }

@@ -106,7 +106,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                     if (temp < maxtemp)
                                     {
                                        
-                                        qITestResult.UpdateTestResult(TestResult.Passed);
+                                        qITestResult.UpdateTestResult(TestResult.PASS);
                                         qITestResult.UpdateTestDesc("DUT Reached Max temperature is :" + temp.ToString("##.###") + " °C, Spec Limit is [ <"+maxtemp.ToString()+" °C]");
                                     }
                                     else
@@ -128,7 +128,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                         if (temp < maxtemp)
                                         {
                                             
-                                            qITestResult.UpdateTestResult(TestResult.Passed);
+                                            qITestResult.UpdateTestResult(TestResult.PASS);
                                             qITestResult.UpdateTestDesc("DUT Reached Max temperature is :" + temp.ToString("##.###") + " °C, Spec Limit is [ <" + maxtemp.ToString() + " °C]");
                                         }
                                         else
@@ -159,7 +159,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                             if (temp < maxtemp)
                             {
                                
-                                qITestResult.UpdateTestResult(TestResult.Passed);
+                                qITestResult.UpdateTestResult(TestResult.PASS);
                                 qITestResult.UpdateTestDesc("DUT Reached Max temperature is :" + temp.ToString("##.###") + " °C, Spec Limit is [ <" + maxtemp.ToString() + " °C]");
                             }
                             else
@@ -185,7 +185,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             }
             catch (Exception ex)
             {
-                FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + ex);
+                FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
             }
             return result;
         }
@@ -199,7 +199,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             // Each pass starts the service under its own name, TestId plus the pass number, and
             // stops it under that same name.
             icount = icount + 1;
-            var selectChannels = new List<MeasurementChannels>() { MeasurementChannels.DetailedRsens, MeasurementChannels.Vrect,MeasurementChannels.Vout, MeasurementChannels.Irect, MeasurementChannels.Uncorrected_Die_Temp, MeasurementChannels.Uncorrected_ExtTemp1};
+            var selectChannels = new List<MeasurementChannels>() { MeasurementChannels.DetailedRsens, MeasurementChannels.VRECT,MeasurementChannels.VOUT, MeasurementChannels.IRECT, MeasurementChannels.Uncorrected_Die_Temp, MeasurementChannels.Uncorrected_ExtTemp1};
             FWHost.RTDataManager.ResetDataManager();
             ObjComm.Start_Service(testCase.TestId+icount.ToString(), selectChannels, true, 495);
             if (FWHost.RTDataManager.TemperatureStreamEnable)
@@ -271,7 +271,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                             if ((int)ObjComm.m_StrmSrv.FWAserMsgList[i].msgType == 0xFF4)
                             {
                                 detachCurrent = ObjComm.m_StrmSrv.FWAserMsgList[i].EloadValue;
-                                if (ObjComm.m_StrmSrv.FWAserMsgList[i].eloadMode == EloadMode.CC)
+                                if (ObjComm.m_StrmSrv.FWAserMsgList[i].eloadMode == EloadMode.ConstantCurrent)
                                     eLoadmode = true;
                                 else
                                     eLoadmode = false;
@@ -338,7 +338,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             }
             catch (Exception ex)
             {
-                FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + ex);
+                FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
             }
 
             return result;
@@ -353,10 +353,10 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             QIProtocolTimeParams objtimer = new QIProtocolTimeParams();
             if (qipacketList.Count > 0)
             {
-                var NegoPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation);
+                var NegoPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase);
                 if (NegoPhase != null)
                 {
-                    var qimsglist = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(NegoPhase.qIMsgs, MsgType.Specific_Request);
+                    var qimsglist = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(NegoPhase.qIMsgs, MsgType.SpecificRequest);
                     if (qimsglist.Count > 0)
                     {
                         foreach (var item in qimsglist)
@@ -372,7 +372,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 // A duration of 0 expects the reference Q factor minus 10%. For
                                 // example, a reference of 100 expects 90.
                                 if (result1?.DecodedVal == (objtimer.Quality_factor - ((objtimer.Quality_factor * 10) / 100)))
-                                    qITestResult.UpdateTestResult(TestResult.Passed);
+                                    qITestResult.UpdateTestResult(TestResult.PASS);
                                 else
                                     qITestResult.UpdateTestResult(TestResult.FailWithNoDebug);
                                 qITestResult.UpdateTestDesc("Tester set FOD/QF value to " + result1.DecodedVal.ToString("#0.##"));
@@ -383,7 +383,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 // A duration of 1 expects the reference Q factor plus 2%. For
                                 // example, a reference of 100 expects 102.
                                 if (result1?.DecodedVal == (objtimer.Quality_factor + ((objtimer.Quality_factor * 2) / 100)))
-                                    qITestResult.UpdateTestResult(TestResult.Passed);
+                                    qITestResult.UpdateTestResult(TestResult.PASS);
                                 else
                                     qITestResult.UpdateTestResult(TestResult.FailWithNoDebug);
                                 qITestResult.UpdateTestDesc("Tester set FOD/RF value to " + result1.DecodedVal.ToString("#0.##"));

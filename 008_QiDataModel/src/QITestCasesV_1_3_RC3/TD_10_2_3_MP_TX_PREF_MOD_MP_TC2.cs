@@ -131,12 +131,12 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                     double maxt = itempvalues.Max();
                                     if (maxt < maxtemp)
                                     {
-                                        qITestResult.UpdateTestResult(TestResult.Pass);
+                                        qITestResult.UpdateTestResult(TestResult.PASS);
                                         qITestResult.UpdateTestDesc("DUT Reached Max temperature is :" + maxt.ToString("##.###") + " °C, Spec Limit is [ <" + maxtemp.ToString() + " °C]");
                                     }
                                     else
                                     {
-                                        qITestResult.UpdateTestResult(TestResult.Fail);
+                                        qITestResult.UpdateTestResult(TestResult.FAIL);
                                         qITestResult.UpdateTestDesc("DUT Reached Max temperature is :" + maxt.ToString("##.###") + " °C , Spec Limit is [ <" + maxtemp.ToString() + " °C]");
                                     }
 
@@ -159,12 +159,12 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                         double maxt = itempvalues.Max();
                                         if (maxt < maxtemp)
                                         {
-                                            qITestResult.UpdateTestResult(TestResult.Pass);
+                                            qITestResult.UpdateTestResult(TestResult.PASS);
                                             qITestResult.UpdateTestDesc("DUT Reached Max temperature is :" + maxt.ToString("##.###") + " °C, Spec Limit is [ <" + maxtemp.ToString() + " °C]");
                                         }
                                         else
                                         {
-                                            qITestResult.UpdateTestResult(TestResult.Fail);
+                                            qITestResult.UpdateTestResult(TestResult.FAIL);
                                             qITestResult.UpdateTestDesc("DUT Reached Max temperature is :" + maxt.ToString("##.###") + " °C , Spec Limit is [ <" + maxtemp.ToString() + " °C]");
                                         }
                                         
@@ -191,12 +191,12 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                             double maxt = itempvalues.Max();
                             if (maxt < 60)
                             {
-                                qITestResult.UpdateTestResult(TestResult.Pass);
+                                qITestResult.UpdateTestResult(TestResult.PASS);
                                 qITestResult.UpdateTestDesc("DUT Reached Max temperature is :" + maxt.ToString("##.###") + " °C, Spec Limit is [ <" + maxtemp.ToString() + " °C]");
                             }
                             else
                             {
-                                qITestResult.UpdateTestResult(TestResult.Fail);
+                                qITestResult.UpdateTestResult(TestResult.FAIL);
                                 qITestResult.UpdateTestDesc("DUT Reached Max temperature is :" + maxt.ToString("##.###") + " °C , Spec Limit is [ <" + maxtemp.ToString() + " °C]");
                             }
 
@@ -224,7 +224,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             {
                 // Exceptions are only logged; the result object keeps whatever was set before the
                 // exception.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
             }
 
            
@@ -418,7 +418,7 @@ if(!AppFrameWork.FWAppObj.FWHost.RTDataManager.TemperatureDataEnabled)
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
             }
             return IsTestPass;
         }
@@ -436,10 +436,10 @@ if(!AppFrameWork.FWAppObj.FWHost.RTDataManager.TemperatureDataEnabled)
             if (iMessages.Count > 0)
             {
                 // Only End Power Transfer packets in the Negotiation phase are checked.
-                QIPhaseControl qiphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation, 0, 0);
+                QIPhaseControl qiphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, 0, 0);
                 if (qiphase != null)
                 {
-                    List<QIMsg> mQImsgs = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(qiphase.qIMsgs, MsgType.QIMsg__END_POWER_XFR_PKT);
+                    List<QIMsg> mQImsgs = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(qiphase.qIMsgs, MsgType.EndPowerTransfer);
 
                     if (mQImsgs.Count > 0)
                     {
@@ -461,7 +461,7 @@ if(!AppFrameWork.FWAppObj.FWHost.RTDataManager.TemperatureDataEnabled)
                                 if (dvalue != value)
                                     vTest.UpdateTestResult(TestResult.NA);
                                 else
-                                    vTest.UpdateTestResult(TestResult.Pass);
+                                    vTest.UpdateTestResult(TestResult.PASS);
                                 vTest.UpdateTestDesc("Tester set FOD/QF value to " + mQIMsgElementFodQF.DecodedVal.ToString("#0.##"));
                             }
                             else if (mQIMsgElementFod != null && mQIMsgElementFod.DecodedVal == 1)
@@ -473,7 +473,7 @@ if(!AppFrameWork.FWAppObj.FWHost.RTDataManager.TemperatureDataEnabled)
                                 if (dvalue != value)
                                     vTest.UpdateTestResult(TestResult.NA);
                                 else
-                                    vTest.UpdateTestResult(TestResult.Pass);
+                                    vTest.UpdateTestResult(TestResult.PASS);
                                 vTest.UpdateTestDesc("Tester set FOD/RF value to " + mQIMsgElementFodQF.DecodedVal.ToString("#0.##"));
 
                             }

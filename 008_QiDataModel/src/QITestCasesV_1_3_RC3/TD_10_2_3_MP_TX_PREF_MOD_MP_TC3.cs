@@ -89,7 +89,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                         // A forced stop overrides any pass result and marks the test Invalid.
                         if (ModuleHelper.ForceStoptestCase)
                         {
-                            qITestResult.UpdateTestResult(TestResult.Invalid);
+                            qITestResult.UpdateTestResult(TestResult.INVALID);
                             qITestResult.UpdateTestDesc("unable to run complete Test case.", -1);
                             return false;
                         }
@@ -127,12 +127,12 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                     double maxTemp = itempvalues.Max();
                                     if (maxTemp < maxtemp)
                                     {
-                                        qITestResult.UpdateTestResult(TestResult.Pass);
+                                        qITestResult.UpdateTestResult(TestResult.PASS);
                                         qITestResult.UpdateTestDesc("DUT Reached Max temperature is :" + maxTemp.ToString("##.###") + " °C, Spec Limit is [ <" + maxtemp + " °C]", -1);
                                     }
                                     else
                                     {
-                                        qITestResult.UpdateTestResult(TestResult.Fail);
+                                        qITestResult.UpdateTestResult(TestResult.FAIL);
                                         qITestResult.UpdateTestDesc("DUT Reached Max temperature is :" + maxTemp.ToString("##.###") + " °C , Spec Limit is [ <" + maxtemp + " °C]", -1);
                                     }
                                     return retval;
@@ -148,12 +148,12 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                     double maxTemp = itempvalues.Max();
                                     if (maxTemp < maxtemp)
                                     {
-                                        qITestResult.UpdateTestResult(TestResult.Pass);
+                                        qITestResult.UpdateTestResult(TestResult.PASS);
                                         qITestResult.UpdateTestDesc("DUT Reached Max temperature is :" + maxTemp.ToString("##.###") + " °C, Spec Limit is [ <" + maxtemp + " °C]", -1);
                                     }
                                     else
                                     {
-                                        qITestResult.UpdateTestResult(TestResult.Fail);
+                                        qITestResult.UpdateTestResult(TestResult.FAIL);
                                         qITestResult.UpdateTestDesc("DUT Reached Max temperature is :" + maxTemp.ToString("##.###") + " °C , Spec Limit is [ <" + maxtemp + " °C]", -1);
                                     }
                                     return retval;
@@ -162,7 +162,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                             }
                             else
                             {
-                                qITestResult.UpdateTestResult(TestResult.Invalid);
+                                qITestResult.UpdateTestResult(TestResult.INVALID);
                                 qITestResult.UpdateTestDesc("Test aborted !", -1);
                                 return retval;
                             }
@@ -174,12 +174,12 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                             double maxTemp = itempvalues.Max();
                             if (maxTemp < 60)
                             {
-                                qITestResult.UpdateTestResult(TestResult.Pass);
+                                qITestResult.UpdateTestResult(TestResult.PASS);
                                 qITestResult.UpdateTestDesc("DUT Reached Max temperature is :" + maxTemp.ToString("##.###") + " °C, Spec Limit is [ <" + maxtemp + " °C]", -1);
                             }
                             else
                             {
-                                qITestResult.UpdateTestResult(TestResult.Fail);
+                                qITestResult.UpdateTestResult(TestResult.FAIL);
                                 qITestResult.UpdateTestDesc("DUT Reached Max temperature is :" + maxTemp.ToString("##.###") + " °C , Spec Limit is [ <" + maxtemp + " °C]", -1);
                             }
                             return retval;
@@ -189,7 +189,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                     {
                         // A failed pass leaves the loop with an Invalid result. No temperature
                         // verdict is made.
-                        qITestResult.UpdateTestResult(TestResult.Invalid);
+                        qITestResult.UpdateTestResult(TestResult.INVALID);
                         qITestResult.UpdateTestDesc("Unable to get Thermomux Data, Verfiy setup and re-run again.", -1);
                         break;
                     }
@@ -198,7 +198,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             catch (Exception e)
             {
                 // Exceptions are only logged, and the method still returns false.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + e);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + e);
             }
             return retval;
         }
@@ -289,7 +289,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 {
                                     detachCurrent = ObjComm.m_StrmSrv.FWAserMsgList[i].EloadValue;
 
-                                    if (ObjComm.m_StrmSrv.FWAserMsgList[i].eloadMode == EloadMode.Constant_Current)
+                                    if (ObjComm.m_StrmSrv.FWAserMsgList[i].eloadMode == EloadMode.ConstantCurrent)
                                         bFoundPROU_Vil = true;
                                     else
                                         bFoundPROU_Vil = false;
@@ -355,7 +355,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             }
             catch (Exception e)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + e);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + e);
             }
             return retval;
         }
@@ -369,7 +369,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             QIProtocolTimeParams _ProtTime = new QIProtocolTimeParams();
             if (QiMsgs.Count > 0)
             {
-                QIPhaseControl mPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation, 0);
+                QIPhaseControl mPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, 0);
                 if (mPhase != null)
                 {
                     // Only impedance-mismatch packets sent during the Negotiation phase are
@@ -391,9 +391,9 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                     // OD type 0 expects the quality factor lowered by 10 %.
                                     // Example: a reference of 100 expects 90.
                                     if (element1?.DecodedVal != _ProtTime.Quality_factor - _ProtTime.Quality_factor * 10 / 100)
-                                        qITestResult.UpdateTestResult(TestResult.Invalid);
+                                        qITestResult.UpdateTestResult(TestResult.INVALID);
                                     else
-                                        qITestResult.UpdateTestResult(TestResult.Pass);
+                                        qITestResult.UpdateTestResult(TestResult.PASS);
 
                                     qITestResult.UpdateTestDesc("Tester set FOD/QF value to " + element1.DecodedVal.ToString("#0.##"), -1);
                                 }
@@ -403,9 +403,9 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                     // OD type 1 expects the quality factor raised by 2 %. Example:
                                     // a reference of 100 expects 102.
                                     if (element1?.DecodedVal != _ProtTime.Quality_factor + _ProtTime.Quality_factor * 2 / 100)
-                                        qITestResult.UpdateTestResult(TestResult.Invalid);
+                                        qITestResult.UpdateTestResult(TestResult.INVALID);
                                     else
-                                        qITestResult.UpdateTestResult(TestResult.Pass);
+                                        qITestResult.UpdateTestResult(TestResult.PASS);
 
                                     qITestResult.UpdateTestDesc("Tester set FOD/RF value to " + element1.DecodedVal.ToString("#0.##"), -1);
                                 }
@@ -416,13 +416,13 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                     }
                     else
                     {
-                        qITestResult.UpdateTestResult(TestResult.Invalid);
+                        qITestResult.UpdateTestResult(TestResult.INVALID);
                         qITestResult.UpdateTestDesc("Tester failed to send FOD packets, verify setup and re-run", -1);
                     }
                 }
                 else
                 {
-                    qITestResult.UpdateTestResult(TestResult.Invalid);
+                    qITestResult.UpdateTestResult(TestResult.INVALID);
                     qITestResult.UpdateTestDesc("BSUT couldnot enter into Negotiation Phase, verify setup and re-run", -1);
                 }
                 // The sub-result is attached whether the packet check passed or not, as long as
@@ -431,7 +431,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             }
             else
             {
-                qITestResult.UpdateTestResult(TestResult.Invalid);
+                qITestResult.UpdateTestResult(TestResult.INVALID);
                 qITestResult.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", -1);
                 itest.AddTest(qITestResult);
             }

@@ -176,7 +176,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             {
                 // Any exception is logged and leaves retVal false. The test result may then keep
                 // whatever status was set before the throw.
-                AppFrameWork.FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + exp);
+                AppFrameWork.FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + exp);
             }
             return retVal;
         }
@@ -192,7 +192,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
 
             List<MeasurementChannels> itempList = new List<MeasurementChannels>() {
                     MeasurementChannels.VRECT, MeasurementChannels.IRECT ,MeasurementChannels.VOUT, MeasurementChannels.IOUT,
-                        MeasurementChannels.EXTTEMP1, MeasurementChannels.EXTTEMP2
+                        MeasurementChannels.EXTTEMP1, MeasurementChannels.EXT_TEMP2
             };
             // Clearing the data manager first keeps the peak temperature of an earlier pass out of
             // this pass.
@@ -334,7 +334,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             }
             catch (System.Exception exp)
             {
-                AppFrameWork.FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + exp);
+                AppFrameWork.FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + exp);
             }
 
             return mRetVal;

@@ -97,9 +97,9 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 double itempMax = itempvalues.Max();
 
                                     if (itempMax < maxtemp)
-                                    { qITestResult.UpdateTestResult(TestResult.Pass); qITestResult.UpdateTestDesc("DUT Reached Max temperature is :" + itempMax.ToString("##.###") + " °C, Spec Limit is [ <" + maxtemp.ToString() + " °C]", -1); }
+                                    { qITestResult.UpdateTestResult(TestResult.PASS); qITestResult.UpdateTestDesc("DUT Reached Max temperature is :" + itempMax.ToString("##.###") + " °C, Spec Limit is [ <" + maxtemp.ToString() + " °C]", -1); }
                                     else
-                                    { qITestResult.UpdateTestResult(TestResult.Incomplete); qITestResult.UpdateTestDesc("DUT Reached Max temperature is :" + itempMax.ToString("##.###") + " °C , Spec Limit is [ <" + maxtemp.ToString() + " °C]", -1); }
+                                    { qITestResult.UpdateTestResult(TestResult.INCOMPLETE); qITestResult.UpdateTestDesc("DUT Reached Max temperature is :" + itempMax.ToString("##.###") + " °C , Spec Limit is [ <" + maxtemp.ToString() + " °C]", -1); }
 
                                     // Pass and Incomplete both leave through the same return. The
                                     // verdict is carried in qITestResult, not in the return value.
@@ -116,9 +116,9 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 double itempMax = itempvalues.Max();
 
                                     if (itempMax < maxtemp)
-                                    { qITestResult.UpdateTestResult(TestResult.Pass); qITestResult.UpdateTestDesc("DUT Reached Max temperature is :" + itempMax.ToString("##.###") + " °C, Spec Limit is [ <" + maxtemp.ToString() + " °C]", -1); }
+                                    { qITestResult.UpdateTestResult(TestResult.PASS); qITestResult.UpdateTestDesc("DUT Reached Max temperature is :" + itempMax.ToString("##.###") + " °C, Spec Limit is [ <" + maxtemp.ToString() + " °C]", -1); }
                                     else
-                                    { qITestResult.UpdateTestResult(TestResult.Incomplete); qITestResult.UpdateTestDesc("DUT Reached Max temperature is :" + itempMax.ToString("##.###") + " °C , Spec Limit is [ <" + maxtemp.ToString() + " °C]", -1); }
+                                    { qITestResult.UpdateTestResult(TestResult.INCOMPLETE); qITestResult.UpdateTestDesc("DUT Reached Max temperature is :" + itempMax.ToString("##.###") + " °C , Spec Limit is [ <" + maxtemp.ToString() + " °C]", -1); }
 
                                     return retVal;
                                 }
@@ -129,7 +129,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                             {
                                 // Cancel in the cool-down dialog ends the whole sweep as a
                                 // failure.
-                                qITestResult.UpdateTestResult(TestResult.Fail);
+                                qITestResult.UpdateTestResult(TestResult.FAIL);
                                 qITestResult.UpdateTestDesc("Test aborted !", -1);
                                 break;
                             }
@@ -139,9 +139,9 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                             double itempMax = itempvalues.Max();
 
                             if (itempMax < 60)
-                            { qITestResult.UpdateTestResult(TestResult.Pass); qITestResult.UpdateTestDesc("DUT Reached Max temperature is :" + itempMax.ToString("##.###") + " °C, Spec Limit is [ <" + maxtemp.ToString() + " °C]", -1); }
+                            { qITestResult.UpdateTestResult(TestResult.PASS); qITestResult.UpdateTestDesc("DUT Reached Max temperature is :" + itempMax.ToString("##.###") + " °C, Spec Limit is [ <" + maxtemp.ToString() + " °C]", -1); }
                             else
-                            { qITestResult.UpdateTestResult(TestResult.Incomplete); qITestResult.UpdateTestDesc("DUT Reached Max temperature is :" + itempMax.ToString("##.###") + " °C , Spec Limit is [ <" + maxtemp.ToString() + " °C]", -1); }
+                            { qITestResult.UpdateTestResult(TestResult.INCOMPLETE); qITestResult.UpdateTestDesc("DUT Reached Max temperature is :" + itempMax.ToString("##.###") + " °C , Spec Limit is [ <" + maxtemp.ToString() + " °C]", -1); }
 
                             return retVal;
                         }
@@ -150,7 +150,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                     {
                         // A false result from RunFODtestCase means the temperature stream was not
                         // running, so no peak was recorded for this cycle.
-                        qITestResult.UpdateTestResult(TestResult.Fail);
+                        qITestResult.UpdateTestResult(TestResult.FAIL);
                         qITestResult.UpdateTestDesc("Unable to get Thermomux Data, Verfiy setup and re-run again.", -1);
                         break;
                     }
@@ -159,7 +159,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
             }
 
             return retVal;
@@ -177,9 +177,9 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             List<MeasurementChannels> lstRange = new List<MeasurementChannels>()
                  {
                     MeasurementChannels.Coil,
-                    MeasurementChannels.VRect,
-                    MeasurementChannels.IOut,
-                    MeasurementChannels.VOut,
+                    MeasurementChannels.VRECT,
+                    MeasurementChannels.IOUT,
+                    MeasurementChannels.VOUT,
                     MeasurementChannels.RMSCoilVoltage,
                     MeasurementChannels.RMSCoilCurrent
                   };
@@ -312,7 +312,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
             }
 
             return retVal;
@@ -334,7 +334,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                 QIPhaseControl qIPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.ReceivedPhase);
                 if (qIPhase != null)
                 {
-                    List<QIMsg> lstFodpkts = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(qIPhase.qIMsgs, MsgType.MsgFODStatus);
+                    List<QIMsg> lstFodpkts = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(qIPhase.qIMsgs, MsgType.FODStatus);
                     if (lstFodpkts.Count > 0)
                     {
                         foreach (QIMsg fodpkt in lstFodpkts)
@@ -352,9 +352,9 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 // The comparison is exact on doubles. A null element makes the
                                 // nullable comparison unequal, so it counts as a failure.
                                 if (!(iqfvalue == iqffodvalue))
-                                    resultHolder.UpdateTestResult(TestResult.Fail);
+                                    resultHolder.UpdateTestResult(TestResult.FAIL);
                                 else
-                                    resultHolder.UpdateTestResult(TestResult.Pass);
+                                    resultHolder.UpdateTestResult(TestResult.PASS);
                                 resultHolder.UpdateTestDesc("Tester set FOD/QF value to " + fodqfemnt.DecodedVal.ToString("#0.##"), -1);
                             }
                             else if (fodresetelemnt != null && fodresetelemnt.DecodedVal == 1)
@@ -363,9 +363,9 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 double? iqfvalue = fodrfemnt?.DecodedVal;
                                 double irfvalue = timeparams.Quality_factor + ((timeparams.Quality_factor * 2) / 100);
                                 if (!(iqfvalue == irfvalue))
-                                    resultHolder.UpdateTestResult(TestResult.Fail);
+                                    resultHolder.UpdateTestResult(TestResult.FAIL);
                                 else
-                                    resultHolder.UpdateTestResult(TestResult.Pass);
+                                    resultHolder.UpdateTestResult(TestResult.PASS);
                                 resultHolder.UpdateTestDesc("Tester set FOD/RF value to " + fodrfemnt.DecodedVal.ToString("#0.##"), -1);
 
                             }
@@ -375,13 +375,13 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                     }
                     else
                     {
-                        resultHolder.UpdateTestResult(TestResult.Fail);
+                        resultHolder.UpdateTestResult(TestResult.FAIL);
                         resultHolder.UpdateTestDesc("Tester failed to send FOD packets, verify setup and re-run", -1);
                     }
                 }
                 else
                 {
-                    resultHolder.UpdateTestResult(TestResult.Fail);
+                    resultHolder.UpdateTestResult(TestResult.FAIL);
                     resultHolder.UpdateTestDesc("BSUT couldnot enter into Negotiation Phase, verify setup and re-run", -1);
                 }
                 // One sub-result is added for any outcome, whether no packets, no phase or a
@@ -390,7 +390,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             }
             else
             {
-                resultHolder.UpdateTestResult(TestResult.Fail);
+                resultHolder.UpdateTestResult(TestResult.FAIL);
                 resultHolder.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", -1);
                 itest.AddTest(resultHolder);
             }

@@ -107,7 +107,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             }
             else
             {
-                testObj.TestResultObject.UpdateTestResult(TestResult.Not_Applicable);
+                testObj.TestResultObject.UpdateTestResult(TestResult.NA);
                 testObj.TestResultObject.UpdateTestDesc("Test case is not Applicable to Base Power Profile BSUT's.", -1);
             }
 
@@ -178,7 +178,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                 {
                     ModuleHelper.fodReachedMaxTemp = false;
                     ObjComm.Stop_Service(testCase.TestId + icount.ToString());
-                    qITestResult.UpdateTestResult(TestResult.Failed);
+                    qITestResult.UpdateTestResult(TestResult.FAIL);
                     qITestResult.UpdateTestDesc(string.Format("Tester Force stopped Testcase due to reading high temperature ({0}°C)", FWAppObj.FWHost.RTDataManager.MaxTemperatureValue));
                     return true;
                 }
@@ -189,7 +189,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                     ModuleHelper.DigitalPingMaxRetry = false;
                     ObjComm.Stop_Service(testCase.TestId + icount.ToString());
                     
-                    qITestResult.TestResult = TestResult.Not_Applicable;
+                    qITestResult.TestResult = TestResult.NA;
                     qITestResult.UpdateTestDesc("Digital Ping Retries Exceeded");
                     return true;
                 }
@@ -205,12 +205,12 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                         double m = myvalues.Max();
                         if (m <= maxtemp)
                         {
-                            fodtempcheck.UpdateTestResult(TestResult.Not_Applicable);
+                            fodtempcheck.UpdateTestResult(TestResult.NA);
                             fodtempcheck.UpdateTestDesc("FO reached Max temperature of :" + m.ToString("##.###") + " °C, Spec Limit is [ <" + maxtemp + " °C]");
                         }
                         else
                         {
-                            fodtempcheck.UpdateTestResult(TestResult.Failed);
+                            fodtempcheck.UpdateTestResult(TestResult.FAIL);
                             fodtempcheck.UpdateTestDesc("FO reached Max temperature of :" + m.ToString("##.###") + " °C , Spec Limit is [ <" + maxtemp + " °C]");
                         }
                         qITestResult.AddTest(fodtempcheck);
@@ -228,7 +228,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                             MaxLoad = MaxLoad - 50;
                         else
                         {
-                            fodtempcheck.UpdateTestResult(TestResult.Aborted);
+                            fodtempcheck.UpdateTestResult(TestResult.ABORTED);
                             fodtempcheck.UpdateTestDesc("Test aborted !");
                             qITestResult.AddTest(fodtempcheck);
                             Iscancelled = true;
@@ -243,7 +243,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                     // Power transfer was not reached. If ID or extended ID exchange was still
                     // seen, the transmitter did communicate, so the temperature is judged as
                     // usual; otherwise the run is reported as a failure to enter power transfer.
-                    List<QIMsg> iMsgs = ObjComm.m_StrmSrv.QiMsgList.FindAll(x => x.msgType == MsgType.ID == true && x.phaseType == Phase_Type.NEGOTIATION);
+                    List<QIMsg> iMsgs = ObjComm.m_StrmSrv.QiMsgList.FindAll(x => x.msgType == MsgType.Identification == true && x.phaseType == Phase_Type.Negotiation_Phase);
                     var iMsg = ObjComm.m_StrmSrv.QiMsgList.Find(x => x.msgType == MsgType.ExIDHeader == true);
 
                     var immediateMsg = false;
@@ -263,12 +263,12 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                         double m = myvalues.Max();
                         if (m <= maxtemp)
                         {
-                            fodtempcheck.UpdateTestResult(TestResult.Not_Applicable);
+                            fodtempcheck.UpdateTestResult(TestResult.NA);
                             fodtempcheck.UpdateTestDesc("FO reached Max temperature of :" + m.ToString("##.###") + " °C, Spec Limit is [ <" + maxtemp + " °C]");
                         }
                         else
                         {
-                            fodtempcheck.UpdateTestResult(TestResult.Failed);
+                            fodtempcheck.UpdateTestResult(TestResult.FAIL);
                             fodtempcheck.UpdateTestDesc("FO reached Max temperature of :" + m.ToString("##.###") + " °C , Spec Limit is [ <" + maxtemp + " °C]");
                         }
                     }
@@ -280,7 +280,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                         if (assMsg != null)
                             fodtempcheck.UpdateTestResult(TestResult.Exception_Occured);
                         else
-                            fodtempcheck.UpdateTestResult(TestResult.Not_Applicable);
+                            fodtempcheck.UpdateTestResult(TestResult.NA);
                         fodtempcheck.UpdateTestDesc("Power transmitter failed to enter Power transfer Phase");
                     }
                     qITestResult.AddTest(fodtempcheck);
@@ -315,7 +315,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> eList = new List<StatusMessageElement>();
-            StatusMessageElement e1 = new StatusMessageElement(MsgType.ID, false, 1, MsgDecodedEnum.SDP);
+            StatusMessageElement e1 = new StatusMessageElement(MsgType.Identification, false, 1, MsgDecodedEnum.SDP);
             e1.strReceivedExpData = "Tester established Communication with BSUT.";
             e1.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             eList.Add(e1);
@@ -370,7 +370,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                 double qfactor = ObjComm.objhelper.updateCoilQFactor(CoilType.COIL_Y1);
                 double resfreq = ObjComm.objhelper.updateCoilResonenseFreq(CoilType.COIL_Y1);
 
-                var qiphases = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.POWER_TRANSFER, 0, 0, MsgType.None);
+                var qiphases = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 0, MsgType.NONE);
                 if (qiphases != null)
                 {
                     List<QIMsg> QIMsg_Fods = new List<QIMsg>();
@@ -394,7 +394,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 if (fodaread?.DecodedVal < (lowlimit - 1) || fodaread?.DecodedVal > (lowlimit + 1))
                                     qiresult.UpdateTestResult(TestResult.Exception_Occured);
                                 else
-                                    qiresult.UpdateTestResult(TestResult.Not_Applicable);
+                                    qiresult.UpdateTestResult(TestResult.NA);
                                 qiresult.UpdateTestDesc("Tester set FOD/QF value to " + fodaread.DecodedVal.ToString("#0.##"));
                             }
 
@@ -405,7 +405,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 if (rfaread?.DecodedVal < (highlimit - 1) || rfaread?.DecodedVal > (highlimit + 1))
                                     qiresult.UpdateTestResult(TestResult.Exception_Occured);
                                 else
-                                    qiresult.UpdateTestResult(TestResult.Not_Applicable);
+                                    qiresult.UpdateTestResult(TestResult.NA);
 
                                 qiresult.UpdateTestDesc("Tester set FOD/RF value to " + rfaread.DecodedVal.ToString("#0.##"));
                             }

@@ -38,7 +38,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
         public bool ExecuteTestcase()
         {
             bool ret_Value = false;
-            if (QIHelper._dutProfile == DutProfile.BasePower)
+            if (QIHelper._dutProfile == DutProfile.BASE_POWER)
             {
                 FWAppObj.FWHost.RTDataManager.TemperatureStreamEnable = true;
 
@@ -83,7 +83,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             }
             else
             {
-                testObj.TestResultObject.UpdateTestResult(AppFrameWork.TestResult.Result_Pass);
+                testObj.TestResultObject.UpdateTestResult(AppFrameWork.TestResult.PASS);
                 testObj.TestResultObject.UpdateTestDesc("Test case is not Applicable to Base Power Profile BSUT's.", -1);
             }
             // This always returns false. The verdicts are carried in the test result objects
@@ -159,7 +159,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                     ModuleHelper.fodReachedMaxTemp = false;
                     ObjComm.Stop_Service(testCase.TestId + icount.ToString(), null, false);
 
-                    qITestResult.UpdateTestResult(TestResult.Result_Fail);
+                    qITestResult.UpdateTestResult(TestResult.FAIL);
                     qITestResult.UpdateTestDesc(String.Format("Tester Force stopped Testcase due to reading high temperature ({0}°C)", FWAppObj.FWHost.RTDataManager.MaxTemperatureValue), -1);
                     return true;
                 }
@@ -169,7 +169,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                     ObjComm.Stop_Service(testCase.TestId + icount.ToString(), null, false);
                     // Running out of digital ping retries counts as a pass here, not a fault of
                     // the test setup.
-                    qITestResult.TestResult = TestResult.Result_Pass;
+                    qITestResult.TestResult = TestResult.PASS;
                     qITestResult.UpdateTestDesc("Digital Ping Retries Exceeded", -1);
                     return true;
                 }
@@ -185,13 +185,13 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                         double cnt = sensorTemp.Max();
                         if (cnt <= maxtemp)
                         {
-                            TemperatureTestResult.UpdateTestResult(TestResult.Result_Pass);
+                            TemperatureTestResult.UpdateTestResult(TestResult.PASS);
                             TemperatureTestResult.UpdateTestDesc("FO reached Max temperature of :" + cnt.ToString("##.###") + " °C, Spec Limit is [ <" + maxtemp + " °C]", -1);
 
                         }
                         else
                         {
-                            TemperatureTestResult.UpdateTestResult(TestResult.Result_Fail);
+                            TemperatureTestResult.UpdateTestResult(TestResult.FAIL);
                             TemperatureTestResult.UpdateTestDesc("FO reached Max temperature of :" + cnt.ToString("##.###") + " °C , Spec Limit is [ <" + maxtemp + " °C]", -1);
                         }
                         qITestResult.AddTest(TemperatureTestResult);
@@ -217,8 +217,8 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                 else
                 {
                     ObjComm.Stop_Service(testCase.TestId + icount.ToString(), null, false);
-                    List<QIMsg> lst_Filterdata = ObjComm.m_StrmSrv.QiMsgList.FindAll(x => x.msgType == MsgType.Control_Error && x.phaseType == Phase_Type.Power_Transfer);
-                    QIMsg _QIMsg = ObjComm.m_StrmSrv.QiMsgList.Find(x => x.msgType == MsgType.FOD_Status);
+                    List<QIMsg> lst_Filterdata = ObjComm.m_StrmSrv.QiMsgList.FindAll(x => x.msgType == MsgType.ControlError && x.phaseType == Phase_Type.Power_Transfer_Phase);
+                    QIMsg _QIMsg = ObjComm.m_StrmSrv.QiMsgList.Find(x => x.msgType == MsgType.FODStatus);
                     bool Overtuning = false;
                     if (_QIMsg != null)
                     {
@@ -240,14 +240,14 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                         double cnt = sensorTemp.Max();
                         if (cnt <= maxtemp)
                         {
-                            TemperatureTestResult.UpdateTestResult(TestResult.Result_Pass);
+                            TemperatureTestResult.UpdateTestResult(TestResult.PASS);
                             TemperatureTestResult.UpdateTestDesc("FO reached Max temperature of :" + cnt.ToString("##.###") + " °C, Spec Limit is [ <" + maxtemp + " °C]", -1);
 
 
                         }
                         else
                         {
-                            TemperatureTestResult.UpdateTestResult(TestResult.Result_Fail);
+                            TemperatureTestResult.UpdateTestResult(TestResult.FAIL);
                             TemperatureTestResult.UpdateTestDesc("FO reached Max temperature of :" + cnt.ToString("##.###") + " °C , Spec Limit is [ <" + maxtemp + " °C]", -1);
                         }
                     }
@@ -257,9 +257,9 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                         // A host termination makes the missing power transfer inconclusive.
                         // Otherwise the transmitter refusing power counts as a pass.
                         if (hostStopMessage != null)
-                            TemperatureTestResult.UpdateTestResult(TestResult.Result_Inconclusive);
+                            TemperatureTestResult.UpdateTestResult(TestResult.INCONCLUSIVE);
                         else
-                            TemperatureTestResult.UpdateTestResult(TestResult.Result_Pass);
+                            TemperatureTestResult.UpdateTestResult(TestResult.PASS);
                         TemperatureTestResult.UpdateTestDesc("Power transmitter failed to enter Power transfer Phase", -1);
                     }
                     qITestResult.AddTest(TemperatureTestResult);
@@ -271,7 +271,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             {
                 ret_Value = true;
                 ObjComm.Stop_Service(testCase.TestId + icount.ToString(), null, false);
-                qITestResult.UpdateTestResult(TestResult.Result_Inconclusive);
+                qITestResult.UpdateTestResult(TestResult.INCONCLUSIVE);
                 qITestResult.UpdateTestDesc("Unable to get Thermomux Data, Verfiy setup and re-run again.", -1);
             }
             return ret_Value;
@@ -297,7 +297,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             // The single expected status is the first Control Error packet, which shows that the
             // tester is talking to the transmitter. Its text prompts the operator to adjust the
             // coil until it arrives.
-            StatusMessageElement stsMsgElement = new StatusMessageElement(MsgType.Control_Error, false, 1, MsgDecodedEnum.ControlErrorPacket_8, null);
+            StatusMessageElement stsMsgElement = new StatusMessageElement(MsgType.ControlError, false, 1, MsgDecodedEnum.ControlErrorPacket_8, null);
             stsMsgElement.strReceivedExpData = "Tester established Communication with BSUT.";
             stsMsgElement.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             stsMsges.Add(stsMsgElement);
@@ -313,7 +313,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             }
             catch (Exception ec)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + ec);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ec);
             }
             return ret_Value;
         }
@@ -338,8 +338,8 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                     // The last FOD Status packet is taken for each of the two reference kinds,
                     // mode 0 and mode 1. Either one may be missing, and only those found are
                     // checked.
-                    QIMsg qIMsgfod = ObjComm.objhelper.GetExpectedLastQIMessage(Negotiation.qIMsgs, MsgType.FOD_Status, MsgDecodedEnum.ChargeStatus, 0, -1);
-                    QIMsg qIMsgfod1 = ObjComm.objhelper.GetExpectedLastQIMessage(Negotiation.qIMsgs, MsgType.FOD_Status, MsgDecodedEnum.ChargeStatus, 1, -1);
+                    QIMsg qIMsgfod = ObjComm.objhelper.GetExpectedLastQIMessage(Negotiation.qIMsgs, MsgType.FODStatus, MsgDecodedEnum.ChargeStatus, 0, -1);
+                    QIMsg qIMsgfod1 = ObjComm.objhelper.GetExpectedLastQIMessage(Negotiation.qIMsgs, MsgType.FODStatus, MsgDecodedEnum.ChargeStatus, 1, -1);
                     if (qIMsgfod != null)
                         qIMsgsfod.Add(qIMsgfod);
                     if (qIMsgfod1 != null)
@@ -357,9 +357,9 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 int setqfactor = ObjComm.objhelper.nearestNumberToDouble((ResQVal - ((ResQVal * 10) / 100)));
                                 QIMsgElement dummyfod = ObjComm.objhelper.GetQIdecodedElement(item.iMsgElements, MsgDecodedEnum.FODReferenceValue);
                                 if (dummyfod?.DecodedVal < setqfactor - 1 || dummyfod?.DecodedVal > setqfactor + 1)
-                                    MsgValidationTestCase.UpdateTestResult(TestResult.Result_Inconclusive);
+                                    MsgValidationTestCase.UpdateTestResult(TestResult.INCONCLUSIVE);
                                 else
-                                    MsgValidationTestCase.UpdateTestResult(TestResult.Result_Pass);
+                                    MsgValidationTestCase.UpdateTestResult(TestResult.PASS);
                                 // This runs after a null-tolerant range check, but the description
                                 // dereferences dummyfod directly, so the packet must contain a
                                 // FODReferenceValue element.
@@ -374,9 +374,9 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 int setfrequency = ObjComm.objhelper.nearestNumberToDouble((ResFreqVal + ((ResFreqVal * 2) / 100)));
                                 QIMsgElement dummyfod = ObjComm.objhelper.GetQIdecodedElement(item.iMsgElements, MsgDecodedEnum.FODReferenceValue);
                                 if (dummyfod?.DecodedVal < setfrequency - 1 || dummyfod?.DecodedVal > setfrequency + 1)
-                                    MsgValidationTestCase.UpdateTestResult(TestResult.Result_Inconclusive);
+                                    MsgValidationTestCase.UpdateTestResult(TestResult.INCONCLUSIVE);
                                 else
-                                    MsgValidationTestCase.UpdateTestResult(TestResult.Result_Pass);
+                                    MsgValidationTestCase.UpdateTestResult(TestResult.PASS);
                                 MsgValidationTestCase.UpdateTestDesc("Tester set FOD/RF value to " + dummyfod.DecodedVal.ToString("#0.##"));
 
                             }
@@ -384,14 +384,14 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                     }
                     else
                     {
-                        MsgValidationTestCase.UpdateTestResult(TestResult.Result_Inconclusive);
+                        MsgValidationTestCase.UpdateTestResult(TestResult.INCONCLUSIVE);
                         MsgValidationTestCase.UpdateTestDesc("Tester failed to send FOD packets, verify setup and re-run");
                     }
 
                 }
                 else
                 {
-                    MsgValidationTestCase.UpdateTestResult(TestResult.Result_Inconclusive);
+                    MsgValidationTestCase.UpdateTestResult(TestResult.INCONCLUSIVE);
                     MsgValidationTestCase.UpdateTestDesc("BSUT couldnot enter into Negotiation Phase, verify setup and re-run");
                 }
                 // The packet sub-result is attached only when a capture exists. The empty-capture
@@ -400,7 +400,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             }
             else
             {
-                MsgValidationTestCase.UpdateTestResult(TestResult.Result_Inconclusive);
+                MsgValidationTestCase.UpdateTestResult(TestResult.INCONCLUSIVE);
                 MsgValidationTestCase.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 itest.AddTest(MsgValidationTestCase);
             }

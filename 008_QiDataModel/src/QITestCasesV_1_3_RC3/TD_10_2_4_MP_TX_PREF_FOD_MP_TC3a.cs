@@ -75,7 +75,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
 						// MaxLoad still at or above 400 and the operator chose OK, so the loop
 						// repeats with 50 mA less load until a pass ends in a result, a cancel or
 						// a setup failure.
-						while (!RUN_Load(testCase.TestResultObject, CoilType.TPRMP3, 60))
+						while (!RUN_Load(testCase.TestResultObject, CoilType.TPR_MP3, 60))
 						{
 						}
 						// The SRQ packets enabled during each pass are switched off once the load
@@ -94,7 +94,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
 			}
 			else
 			{
-				testObj.TestResultObject.UpdateTestResult(TestResult.NotApplicable);
+				testObj.TestResultObject.UpdateTestResult(TestResult.NA);
 				testObj.TestResultObject.UpdateTestDesc("Test case is not Applicable to Base Power Profile BSUT's.", -1);
 			}
 			return retVal;
@@ -118,7 +118,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
 			{
 				ObjComm.objTester.ClearPrevTestCase();
 
-				ObjComm.objTester.CoilSelection(CoilType.TPRMP3, true);
+				ObjComm.objTester.CoilSelection(CoilType.TPR_MP3, true);
 				ObjComm.objTester.ConfigureRefQ_Factor(true, 10);
 				ObjComm.objTester.ConfigureResonanse_Freq(false, 2);
 
@@ -130,7 +130,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
 				ObjComm.objTester.ConfigSRQMP(true, (int)(byte)QIHelper.PotentialPowerValue);
 				ObjComm.objTester.ConfigSRQGP(true, (int)(byte)QIHelper.PotentialPowerValue);
 
-				ObjComm.StartTestCase_V_1_3(4, CoilType.TPRMP3, SectionID.RFOMP1, true, false, null, false, -1, false, 0, false, false, -1);
+				ObjComm.StartTestCase_V_1_3(4, CoilType.TPR_MP3, SectionID.RFOMP1, true, false, null, false, -1, false, 0, false, false, -1);
 				ObjComm.objTester.rPMultiRangeOffset(true, new List<int> { 335, 500, 750 }, new List<double> { 0, -0.3, -0.3 });
 				
 
@@ -153,7 +153,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
 				{
 					ModuleHelper.fodReachedMaxTemp = false;
 					ObjComm.Stop_Service((testCase.TestId + icount.ToString()), null);
-					qITestResult.UpdateTestResult(TestResult.Fail);
+					qITestResult.UpdateTestResult(TestResult.FAIL);
 					qITestResult.UpdateTestDesc("Tester Force stopped Testcase due to reading high temperature (" + FWAppObj.FWHost.RTDataManager.MaxTemperatureValue + "°C)", -1);
 					return true;
 				}
@@ -164,7 +164,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
 				{
 					ModuleHelper.DigitalPingMaxRetry = false;
 					ObjComm.Stop_Service((testCase.TestId + icount.ToString()), null);
-					qITestResult.TestResult = TestResult.NotApplicable;
+					qITestResult.TestResult = TestResult.NA;
 					qITestResult.UpdateTestDesc("Digital Ping Retries Exceeded", -1);
 					return true;
 				}
@@ -183,14 +183,14 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
 						if (tempreture <= maxtemp)
 						{
 							
-							testcase.UpdateTestResult(TestResult.NotApplicable);
+							testcase.UpdateTestResult(TestResult.NA);
 
 
 							testcase.UpdateTestDesc("FO reached Max temperature of :" + tempreture.ToString("##.###") + " °C, Spec Limit is [ <" + maxtemp.ToString() + " °C]", -1);
 						}
 						else
 						{
-							testcase.UpdateTestResult(TestResult.Fail);
+							testcase.UpdateTestResult(TestResult.FAIL);
 							testcase.UpdateTestDesc("FO reached Max temperature of :" + tempreture.ToString("##.###") + " °C , Spec Limit is [ <" + maxtemp.ToString() + " °C]", -1);
 						}
 						qITestResult.AddTest(testcase);
@@ -221,7 +221,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
 					ObjComm.Stop_Service((testCase.TestId + icount.ToString()), null);
 
 					//Check if the BPP is not entering PT phase or fail PTR[4]
-					List<QIMsg> pingLostMsg = ObjComm.m_StrmSrv.QiMsgList.FindAll(x => x.msgType == MsgType.PCH && x.phaseType == Phase_Type.Power_Transfer);
+					List<QIMsg> pingLostMsg = ObjComm.m_StrmSrv.QiMsgList.FindAll(x => x.msgType == MsgType.PowerControlHoldOff && x.phaseType == Phase_Type.Power_Transfer_Phase);
 					QIMsg mpBaseMsg = ObjComm.m_StrmSrv.QiMsgList.Find(x => x.msgType == MsgType.SRR);
 					bool bxAttach = false;
 					if (mpBaseMsg != null)
@@ -241,14 +241,14 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
 						if (tempreture <= maxtemp)
 						{
 
-							testcase.UpdateTestResult(TestResult.NotApplicable);
+							testcase.UpdateTestResult(TestResult.NA);
 
 							testcase.UpdateTestDesc("FO reached Max temperature of :" + tempreture.ToString("##.###") + " °C, Spec Limit is [ <" + maxtemp.ToString() + " °C]", -1);
 
 						}
 						else
 						{
-							testcase.UpdateTestResult(TestResult.Fail);
+							testcase.UpdateTestResult(TestResult.FAIL);
 							testcase.UpdateTestDesc("FO reached Max temperature of :" + tempreture.ToString("##.###") + " °C , Spec Limit is [ <" + maxtemp.ToString() + " °C]", -1);
 						}
 
@@ -260,10 +260,10 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
 						AssersionMsg pwrStrgMsg = ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.MsgDesc == TestStatus.TX_RateNotCorrect.ToString());
 						if ( pwrStrgMsg != null)
 						{
-							testcase.UpdateTestResult(TestResult.Info);
+							testcase.UpdateTestResult(TestResult.INFO);
 						}
 						else
-							testcase.UpdateTestResult(TestResult.NotApplicable);
+							testcase.UpdateTestResult(TestResult.NA);
 						
 						testcase.UpdateTestDesc("Power transmitter failed to enter Power transfer Phase", -1);
 					}
@@ -276,7 +276,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
 			{
 				retVal = true;
 				ObjComm.Stop_Service((testCase.TestId + icount.ToString()), null);
-				qITestResult.UpdateTestResult(TestResult.Info);
+				qITestResult.UpdateTestResult(TestResult.INFO);
 				qITestResult.UpdateTestDesc("Unable to get Thermomux Data, Verfiy setup and re-run again.", -1);
 			}
 			return retVal;
@@ -301,7 +301,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
 			List<StatusMessageElement> TestCaseMessage = new List<StatusMessageElement>();
 			// One expected PCH message is enough for the wait to report that communication was
 			// established.
-			StatusMessageElement exptomsg = new StatusMessageElement(MsgType.PCH, false, 1, MsgDecodedEnum.MultiProtocol_Base_Container_Type);
+			StatusMessageElement exptomsg = new StatusMessageElement(MsgType.PowerControlHoldOff, false, 1, MsgDecodedEnum.MultiProtocol_Base_Container_Type);
 			exptomsg.strReceivedExpData = "Tester established Communication with BSUT.";
 			exptomsg.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
 
@@ -337,11 +337,11 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
 
 			if (qIMsgs.Count > 0)
 			{
-				double qfactor = ObjComm.objhelper.updateCoilQFactor(CoilType.TPRMP3);
-				double resFreq = ObjComm.objhelper.updateCoilResonenseFreq(CoilType.TPRMP3);
+				double qfactor = ObjComm.objhelper.updateCoilQFactor(CoilType.TPR_MP3);
+				double resFreq = ObjComm.objhelper.updateCoilResonenseFreq(CoilType.TPR_MP3);
 
 				#region "Negotiation NAKS"
-				QIPhaseControl qIPhase3 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl as List<QIPhaseControl>, Phase_Type.Negotiation, 0, 0, MsgType.BaseMpPropatatesB);
+				QIPhaseControl qIPhase3 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl as List<QIPhaseControl>, Phase_Type.Negotiation_Phase, 0, 0, MsgType.BaseMpPropatatesB);
 
 				if (qIPhase3 != null)
 				{
@@ -370,9 +370,9 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
 								QIMsgElement FODQF = ObjComm.objhelper.GetQIdecodedElement(msgs.iMsgElements, MsgDecodedEnum.RefQFactorVal);
 								//verify if the FOD send in SRR is with in the 10% specs expected.
 								if (FODQF?.DecodedVal < (nearestQFactor - 1) || FODQF?.DecodedVal > (nearestQFactor + 1))
-									testcase.UpdateTestResult(TestResult.Info);
+									testcase.UpdateTestResult(TestResult.INFO);
 								else
-									testcase.UpdateTestResult(TestResult.NotApplicable);
+									testcase.UpdateTestResult(TestResult.NA);
 
 								testcase.UpdateTestDesc("Tester set FOD/QF value to " + FODQF.DecodedVal.ToString("#0.##"), -1);
 							}
@@ -382,22 +382,22 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
 								QIMsgElement FODQF = ObjComm.objhelper.GetQIdecodedElement(msgs.iMsgElements, MsgDecodedEnum.RefQFactorVal);
 								//verify if the FOD send in SRR is with in the 2% specs expected.
 								if (FODQF?.DecodedVal < (nearestRF - 1) || FODQF?.DecodedVal > (nearestRF + 1))
-									testcase.UpdateTestResult(TestResult.Info);
+									testcase.UpdateTestResult(TestResult.INFO);
 								else
-									testcase.UpdateTestResult(TestResult.NotApplicable);
+									testcase.UpdateTestResult(TestResult.NA);
 								testcase.UpdateTestDesc("Tester set FOD/RF value to " + FODQF.DecodedVal.ToString("#0.##"), -1);
 							}
 						}
 					}
 					else
 					{
-						testcase.UpdateTestResult(TestResult.Info);
+						testcase.UpdateTestResult(TestResult.INFO);
 						testcase.UpdateTestDesc("Tester failed to send FOD packets, verify setup and re-run", -1);
 					}
 				}
 				else
 				{
-					testcase.UpdateTestResult(TestResult.Info);
+					testcase.UpdateTestResult(TestResult.INFO);
 					testcase.UpdateTestDesc("BSUT couldnot enter into Negotiation Phase, verify setup and re-run", -1);
 				}
 				#endregion
@@ -405,7 +405,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
 			}
 			else
 			{
-				testcase.UpdateTestResult(TestResult.Info);
+				testcase.UpdateTestResult(TestResult.INFO);
 				testcase.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", -1);
 				itest.AddTest(testcase);
 			}

@@ -105,7 +105,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             icount += 1;
             List<MeasurementChannels> measurementChannelslist =
                 new List<MeasurementChannels> {
-                    MeasurementChannels.FSK_COMM_CURRENT_RX, MeasurementChannels.ILOAD, MeasurementChannels.PROP_LEVEL, MeasurementChannels.VSET_PRIM_COIL,
+                    MeasurementChannels.FSK_COMM_CURRENT_RX, MeasurementChannels.I_LOAD, MeasurementChannels.PROP_LEVEL, MeasurementChannels.VSET_PRIM_COIL,
                 MeasurementChannels.VFOD_GAIN, MeasurementChannels.NOISE_TEST2_COMM_CURRENT_RX };
             ObjComm.Start_Service(testCase.TestId + icount.ToString(), measurementChannelslist, true, 495);
             // Both the stream flag and live thermomux data are required; without temperature data
@@ -144,7 +144,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                 {
                     ModuleHelper.fodReachedMaxTemp = false;
                     ObjComm.Stop_Service(testCase.TestId + icount.ToString(), null, false);
-                    qITestResult.UpdateTestResult(TestResult.Failed);
+                    qITestResult.UpdateTestResult(TestResult.FAIL);
                     qITestResult.UpdateTestDesc(String.Format("Tester Force stopped Testcase due to reading high temperature ({0}°C)",
                         FWAppObj.FWHost.RTDataManager.MaxTemperatureValue));
                     return true;
@@ -179,7 +179,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                         }
                         else
                         {
-                            test.UpdateTestResult(TestResult.Failed);
+                            test.UpdateTestResult(TestResult.FAIL);
                             test.UpdateTestDesc(
                                          "FO reached Max temperature of :" + maxValue.ToString("##.###") + " °C , Spec Limit is [ <" + maxtemp + " °C]");
                         }
@@ -198,7 +198,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                             MaxLoad -= 50;
                         else
                         {
-                            test.UpdateTestResult(TestResult.NotTested);
+                            test.UpdateTestResult(TestResult.NOT_TESTED);
                             test.UpdateTestDesc("Test aborted !");
                             qITestResult.AddTest(test);
                             retVal = true;
@@ -236,7 +236,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                         }
                         else
                         {
-                            test.UpdateTestResult(TestResult.Failed);
+                            test.UpdateTestResult(TestResult.FAIL);
                             test.UpdateTestDesc(
                                          "FO reached Max temperature of :" + maxValue.ToString("##.###") + " °C , Spec Limit is [ <" + maxtemp + " °C]");
                         }
@@ -303,7 +303,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Debug, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.DEBUG, testCase.TestId + " -> ValidateTest()" + ex);
             }
             return blnretVal;
         }
@@ -321,7 +321,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                 Double QualityFactor = ObjComm.objhelper.updateCoilQFactor(CoilType.RFO1_2);
                 Double _resonanseFreq = ObjComm.objhelper.updateCoilResonenseFreq(CoilType.RFO1_2);
                 QIPhaseControl themlphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl,
-                    Phase_Type.PT_NEGOTIATION, 0, 0, MsgType.FOD_STATUS);
+                    Phase_Type.PT_NEGOTIATION, 0, 0, MsgType.FODStatus);
                 if (themlphase != null)
                 {
                     List<QIMsg> qimsgs = new List<QIMsg>();

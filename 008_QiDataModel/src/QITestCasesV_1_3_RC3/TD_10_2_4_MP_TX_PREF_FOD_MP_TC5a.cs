@@ -69,7 +69,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                 {
                     
                         WebUIMessageReply ds = FWAppObj.FWHost.ShowMessage("Please place RFO#2 in between TPR#MP3 and Base Station and click Ok.", "", "", MessageBoxButtons.OK, MessageBoxIcon.Information, MessageBoxDefaultButton.Button1);
-                        if(ds.ResponseButton== ResponseButton.BUTTON_OK)
+                        if(ds.ResponseButton== ResponseButton.OK)
                     {
                         
                         // Receiver load current in mA derived from the potential power. For
@@ -238,7 +238,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                     // in negotiation, or an EPT right after a reference-parameter request, shows
                     // the transmitter did communicate.
                     ObjComm.Stop_Service(testCase.TestId + icount.ToString());
-                    List<QIMsg> qI = ObjComm.m_StrmSrv.QiMsgList.FindAll(x => x.msgType == MsgType.EPT && x.phaseType == Phase_Type.Negotiation);
+                    List<QIMsg> qI = ObjComm.m_StrmSrv.QiMsgList.FindAll(x => x.msgType == MsgType.EndPowerTransfer && x.phaseType == Phase_Type.Negotiation_Phase);
                     QIMsg qIMsg = ObjComm.m_StrmSrv.QiMsgList.Find(x => x.msgType == MsgType.ASKING_PROPR);
                     bool isEPTValid = false;
                     if (qIMsg != null)
@@ -309,7 +309,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> statusMessageElements = new List<StatusMessageElement>();
-            StatusMessageElement ele2 = new StatusMessageElement(MsgType.EPT, false, 1, MsgDecodedEnum.EPT_Code);
+            StatusMessageElement ele2 = new StatusMessageElement(MsgType.EndPowerTransfer, false, 1, MsgDecodedEnum.EPT_Code);
             ele2.strReceivedExpData = "Tester established Communication with BSUT.";
             ele2.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             statusMessageElements.Add(ele2);
@@ -327,7 +327,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             }
             catch (Exception e)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(AppFrameWork.DebugModeType.DebugMode, testCase.TestId + " -> ValidateTest()" + e);
+                FWAppObj.FWHost.WriteToDebugLogger(AppFrameWork.DebugModeType.DEBUG_MODE, testCase.TestId + " -> ValidateTest()" + e);
             }
             return flag;
         }
@@ -344,7 +344,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
 
                 double qFac = ObjComm.objhelper.updateCoilQFactor(CoilType.RX_C);
                 double resonanceFreq = ObjComm.objhelper.updateCoilResonenseFreq(CoilType.RX_C);
-                QIPhaseControl FOD_phase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Voltage_Drop, 0, 0, MsgType.FOD);
+                QIPhaseControl FOD_phase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Voltage_Drop, 0, 0, MsgType.FODStatus);
                 if (FOD_phase != null)
                 {
                     List<QIMsg> lqst = new List<QIMsg>();

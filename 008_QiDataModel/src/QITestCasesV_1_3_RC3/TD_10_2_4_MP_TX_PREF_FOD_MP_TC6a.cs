@@ -96,7 +96,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             }
             else
             {
-                testObj.TestResultObject.UpdateTestResult(TestResult.Skip);
+                testObj.TestResultObject.UpdateTestResult(TestResult.SKIPPED);
                 testObj.TestResultObject.UpdateTestDesc("Test case is not Applicable to Base Power Profile BSUT's.", -1);
             }
             // retValue is never changed, so this method always returns false. The outcome is
@@ -154,7 +154,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                 {
                     ModuleHelper.fodReachedMaxTemp = false;
                     ObjComm.Stop_Service(testCase.TestId + icount, null, false);
-                    qITestResult.UpdateTestResult(TestResult.Fail);
+                    qITestResult.UpdateTestResult(TestResult.FAIL);
                     qITestResult.UpdateTestDesc(string.Format("Tester Force stopped Testcase due to reading high temperature ({0}°C)", AppFrameWork.FWAppObj.FWHost.RTDataManager.MaxTemperatureValue), -1);
                     return true;
 
@@ -163,7 +163,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                 {
                     ModuleHelper.DigitalPingMaxRetry = false;
                     ObjComm.Stop_Service(testCase.TestId + icount, null, false);
-                    qITestResult.TestResult = TestResult.Skip;
+                    qITestResult.TestResult = TestResult.SKIPPED;
                     qITestResult.UpdateTestDesc("Digital Ping Retries Exceeded", -1);
                     return true;
                 }
@@ -181,12 +181,12 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                         // is recorded as Fail.
                         if (max <= maxtemp)
                         {
-                            inner_result.UpdateTestResult(TestResult.Skip);
+                            inner_result.UpdateTestResult(TestResult.SKIPPED);
                             inner_result.UpdateTestDesc("FO reached Max temperature of :" + max.ToString("##.###") + " °C, Spec Limit is [ <" + maxtemp.ToString() + " °C]", -1);
                         }
                         else
                         {
-                            inner_result.UpdateTestResult(TestResult.Fail);
+                            inner_result.UpdateTestResult(TestResult.FAIL);
                             inner_result.UpdateTestDesc("FO reached Max temperature of :" + max.ToString("##.###") + " °C , Spec Limit is [ <" + maxtemp.ToString() + " °C]", -1);
                         }
                         qITestResult.AddTest(inner_result);
@@ -225,12 +225,12 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                         double max = Temparr.Max();
                         if (max <= maxtemp)
                         {
-                            inner_result.UpdateTestResult(TestResult.Skip);
+                            inner_result.UpdateTestResult(TestResult.SKIPPED);
                             inner_result.UpdateTestDesc("FO reached Max temperature of :" + max.ToString("##.###") + " °C, Spec Limit is [ <" + maxtemp.ToString() + " °C]", -1);
                         }
                         else
                         {
-                            inner_result.UpdateTestResult(TestResult.Fail);
+                            inner_result.UpdateTestResult(TestResult.FAIL);
                             inner_result.UpdateTestDesc("FO reached Max temperature of :" + max.ToString("##.###") + " °C , Spec Limit is [ <" + maxtemp.ToString() + " °C]", -1);
                         }
                     }
@@ -243,7 +243,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                         if (assersionMsg != null)
                             inner_result.UpdateTestResult(TestResult.FwAssertionsError);
                         else
-                            inner_result.UpdateTestResult(TestResult.Skip);
+                            inner_result.UpdateTestResult(TestResult.SKIPPED);
 
                         inner_result.UpdateTestDesc("Power transmitter failed to enter Power transfer Phase", -1);
                     }
@@ -298,7 +298,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
             }
             return retValue;
         }
@@ -321,7 +321,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             {
                 var Qf = ObjComm.objhelper.updateCoilQFactor(CoilType.MP3);
                 var Fr = ObjComm.objhelper.updateCoilResonenseFreq(CoilType.MP3);
-                var Coilphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer, 0, 0, MsgType.QualityFactor);
+                var Coilphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 0, MsgType.QualityFactor);
                 if (Coilphase != null)
                 {
                     var qIpingmsg = new List<QIMsg>();
@@ -355,7 +355,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 if (lowerLimit?.DecodedVal < (UpperLimit - 1) || lowerLimit?.DecodedVal > (UpperLimit + 1))
                                     innertestresult.UpdateTestResult(TestResult.FwAssertionsError);
                                 else
-                                    innertestresult.UpdateTestResult(TestResult.Skip);
+                                    innertestresult.UpdateTestResult(TestResult.SKIPPED);
                                 innertestresult.UpdateTestDesc("Tester set FOD/QF value to " + lowerLimit.DecodedVal.ToString("#0.##"), -1);
 
                             }
@@ -369,7 +369,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 if (lowerLimit?.DecodedVal < (UpperLimit - 1) || lowerLimit?.DecodedVal > (UpperLimit + 1))
                                     innertestresult.UpdateTestResult(TestResult.FwAssertionsError);
                                 else
-                                    innertestresult.UpdateTestResult(TestResult.Skip);
+                                    innertestresult.UpdateTestResult(TestResult.SKIPPED);
                                 innertestresult.UpdateTestDesc("Tester set FOD/RF value to " + lowerLimit.DecodedVal.ToString("#0.##"), -1);
                             }
                         }

@@ -237,7 +237,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Exception, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.EXCEPTION, testCase.TestId + " -> ValidateTest()" + ex);
             }
 
             return blret;
@@ -255,7 +255,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             icount++;
 
             List<MeasurementChannels> signalsIncShockSense = new List<MeasurementChannels>()
-                { MeasurementChannels.CoilCurrent, 
+                { MeasurementChannels.Coil_Current, 
                   MeasurementChannels.CoilOutputPower, 
                   MeasurementChannels.CoilInputPower,
                   MeasurementChannels.CoilBridgeCurrent, 
@@ -331,7 +331,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                             if (ObjComm.m_StrmSrv.FWAserMsgList[k].msgType == MsgType.PRU_ALERT)
                             {
                                 detachCurrent = ObjComm.m_StrmSrv.FWAserMsgList[k].EloadValue;
-                                bloadModeMatched = ObjComm.m_StrmSrv.FWAserMsgList[k].eloadMode == EloadMode.CV;
+                                bloadModeMatched = ObjComm.m_StrmSrv.FWAserMsgList[k].eloadMode == EloadMode.Constant_Voltage;
                                 break;
                             }
                         }
@@ -401,7 +401,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Exception, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.EXCEPTION, testCase.TestId + " -> ValidateTest()" + ex);
             }
 
             return Istestvalid;
@@ -426,7 +426,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             if (qIMsgs.Count > 0)
             {
 
-                QIPhaseControl qIPhaseControl = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.NegotiationPhase);
+                QIPhaseControl qIPhaseControl = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase);
                 if (qIPhaseControl != null)
                 {
                     List<QIMsg> qIMsgs_FOD = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(qIPhaseControl.qIMsgs, MsgType.PMU_FOD);

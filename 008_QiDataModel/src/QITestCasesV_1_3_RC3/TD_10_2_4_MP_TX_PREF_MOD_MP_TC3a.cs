@@ -425,7 +425,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             // received-power checks are skipped.
             if (qIMsgsList.Count > 0)     ////  captures nearly all FSK packets 
             {
-                QIPhaseControl qiphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.NegotiationPhase);
+                QIPhaseControl qiphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase);
                 if (qiphase != null)
                 {
                     List<QIMsg> qIMsg = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(qiphase.qIMsgs, MsgType.ReceivedPower);

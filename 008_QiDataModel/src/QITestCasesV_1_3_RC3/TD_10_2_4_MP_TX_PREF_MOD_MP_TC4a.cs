@@ -81,7 +81,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                     {
                         if (ModuleHelper.ForceStoptestCase)
                         {
-                            qITestResult.UpdateTestResult(TestResult.Fail);
+                            qITestResult.UpdateTestResult(TestResult.FAIL);
                             qITestResult.UpdateTestDesc("unable to run complete Test case.");
                             return false;
                         }
@@ -113,12 +113,12 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
 
                                     if (MaxTemp < maxtemp)
                                     {
-                                        qITestResult.UpdateTestResult(TestResult.Pass);
+                                        qITestResult.UpdateTestResult(TestResult.PASS);
                                         qITestResult.UpdateTestDesc("DUT Reached Max temperature is :" + MaxTemp.ToString("##.###") + " °C, Spec Limit is [ <" + maxtemp + " °C]");
                                     }
                                     else
                                     {
-                                        qITestResult.UpdateTestResult(TestResult.Warning);
+                                        qITestResult.UpdateTestResult(TestResult.WARNING);
                                         qITestResult.UpdateTestDesc("DUT Reached Max temperature is :" + MaxTemp.ToString("##.###") + " °C , Spec Limit is [ <" + maxtemp + " °C]");
                                     }
                                     
@@ -138,12 +138,12 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
 
                                         if (MaxTemp < maxtemp)
                                         {
-                                            qITestResult.UpdateTestResult(TestResult.Pass);
+                                            qITestResult.UpdateTestResult(TestResult.PASS);
                                             qITestResult.UpdateTestDesc("DUT Reached Max temperature is :" + MaxTemp.ToString("##.###") + " °C, Spec Limit is [ <" + maxtemp + " °C]");
                                         }
                                         else
                                         {
-                                            qITestResult.UpdateTestResult(TestResult.Warning);
+                                            qITestResult.UpdateTestResult(TestResult.WARNING);
                                             qITestResult.UpdateTestDesc("DUT Reached Max temperature is :" + MaxTemp.ToString("##.###") + " °C , Spec Limit is [ <" + maxtemp + " °C]");
                                         }
                                         return bret;
@@ -152,7 +152,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                             }
                             else
                             {
-                                qITestResult.UpdateTestResult(TestResult.Fail);
+                                qITestResult.UpdateTestResult(TestResult.FAIL);
                                 qITestResult.UpdateTestDesc("Test aborted !");
                                 return bret;
                             }
@@ -166,12 +166,12 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                             // grade differs from the printed limit whenever maxtemp is not 60.
                             if (MaxTemp < 60)
                             {
-                                qITestResult.UpdateTestResult(TestResult.Pass);
+                                qITestResult.UpdateTestResult(TestResult.PASS);
                                 qITestResult.UpdateTestDesc("DUT Reached Max temperature is :" + MaxTemp.ToString("##.###") + " °C, Spec Limit is [ <" + maxtemp + " °C]");
                             }
                             else
                             {
-                                qITestResult.UpdateTestResult(TestResult.Warning);
+                                qITestResult.UpdateTestResult(TestResult.WARNING);
                                 qITestResult.UpdateTestDesc("DUT Reached Max temperature is :" + MaxTemp.ToString("##.###") + " °C , Spec Limit is [ <" + maxtemp + " °C]");
                             }
                             return bret;
@@ -179,7 +179,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                     }
                     else
                     {
-                        qITestResult.UpdateTestResult(TestResult.Fail);
+                        qITestResult.UpdateTestResult(TestResult.FAIL);
                         qITestResult.UpdateTestDesc("Unable to get Thermomux Data, Verfiy setup and re-run again.");
                         break;
                     }
@@ -357,15 +357,15 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             // Always reads the first helper's messages, not the qIvalidationhelper argument,
             // although phase data does come from that argument.
             List<QIMsg> QImsg = qIvalidationhelpers[0].qIMsgs;
-            QITestResult qIresult = new QITestResult("TD_10_2_3 : Verify FOD data packets", (int)TestResult.Fail);
+            QITestResult qIresult = new QITestResult("TD_10_2_3 : Verify FOD data packets", (int)TestResult.FAIL);
             QIProtocolTimeParams protocolTimeParams = new QIProtocolTimeParams();
             if (QImsg.Count > 0)
             {
-                QIPhaseControl phaseControl = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.NEGOTIATION);
+                QIPhaseControl phaseControl = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase);
 
                 if (phaseControl != null)
                 {
-                    List<QIMsg> qimsg = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(phaseControl.qIMsgs, MsgType.FOD_STATUS);
+                    List<QIMsg> qimsg = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(phaseControl.qIMsgs, MsgType.FODStatus);
                     if (qimsg.Count > 0)
                     {
                         // Each FOD packet overwrites the result, so only the last matching packet
@@ -381,9 +381,9 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 // 2 percent. The integer arithmetic here truncates, so for example
                                 // a factor of 55 expects 55 - 5 = 50.
                                 if (FODdata?.DecodedVal == protocolTimeParams.Quality_factor - ((protocolTimeParams.Quality_factor * 10) / 100))
-                                    qIresult.UpdateTestResult(TestResult.Pass);
+                                    qIresult.UpdateTestResult(TestResult.PASS);
                                 else
-                                    qIresult.UpdateTestResult(TestResult.Fail);
+                                    qIresult.UpdateTestResult(TestResult.FAIL);
 
                                 qIresult.UpdateTestDesc("Tester set FOD/QF value to " + FODdata?.DecodedVal.ToString("#0.##"));
 
@@ -392,9 +392,9 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                             {
                                 QIMsgElement FODdata = ObjComm.objhelper.GetQIdecodedElement(qItemp.iMsgElements, MsgDecodedEnum.FOD_Q_FACTOR);
                                 if (FODdata?.DecodedVal == protocolTimeParams.Quality_factor + ((protocolTimeParams.Quality_factor * 2) / 100))
-                                    qIresult.UpdateTestResult(TestResult.Pass);
+                                    qIresult.UpdateTestResult(TestResult.PASS);
                                 else
-                                    qIresult.UpdateTestResult(TestResult.Fail);
+                                    qIresult.UpdateTestResult(TestResult.FAIL);
 
                                 qIresult.UpdateTestDesc("Tester set FOD/RF value to " + FODdata?.DecodedVal.ToString("#0.##"));
                             }
@@ -402,20 +402,20 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                     }
                     else
                     {
-                        qIresult.UpdateTestResult(TestResult.Fail);
+                        qIresult.UpdateTestResult(TestResult.FAIL);
                         qIresult.UpdateTestDesc("Tester failed to send FOD packets, verify setup and re-run");
                     }
                 }
                 else
                 {
-                    qIresult.UpdateTestResult(TestResult.Fail);
+                    qIresult.UpdateTestResult(TestResult.FAIL);
                     qIresult.UpdateTestDesc("BSUT couldnot enter into Negotiation Phase, verify setup and re-run");
                 }
                 itest.AddTest(qIresult);
             }
             else
             {
-                qIresult.UpdateTestResult(TestResult.Fail);
+                qIresult.UpdateTestResult(TestResult.FAIL);
                 qIresult.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 itest.AddTest(qIresult);
 

@@ -218,7 +218,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             catch (Exception ex)
             {
                 // Any exception leaves the result as it was last updated and returns false.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
             }
             return isret;
         }
@@ -294,7 +294,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                     // EndPower found is the one that caused the exit.
                     for (int iCount = (AssertionExitmsg.iMsgInd - 1); iCount > 0; iCount--)
                     {
-                        if (m_ObjComm.m_StrmSrv.FWAserMsgList[iCount].msgType == MsgType.EndPower)
+                        if (m_ObjComm.m_StrmSrv.FWAserMsgList[iCount].msgType == MsgType.EndPowerTransfer)
                         {
                             detachCurrent = m_ObjComm.m_StrmSrv.FWAserMsgList[iCount].EloadValue;
                             break;
@@ -315,7 +315,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                         bool bOperMode = false;
                         for (int iCount = (m_ObjComm.m_StrmSrv.FWAserMsgList.Count - 1); iCount > 0; iCount--)
                         {
-                            if (m_ObjComm.m_StrmSrv.FWAserMsgList[iCount].msgType == MsgType.EndPower)
+                            if (m_ObjComm.m_StrmSrv.FWAserMsgList[iCount].msgType == MsgType.EndPowerTransfer)
                             {
                                 detachCurrent = m_ObjComm.m_StrmSrv.FWAserMsgList[iCount].EloadValue;
 
@@ -395,7 +395,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
             }
             return ibret;
         }
@@ -421,7 +421,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                 QIPhaseControl iExpectedphaseCntrl = m_ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.NEGOTIATION_PHASE, 0, 0);
                 if (iExpectedphaseCntrl != null)
                 {
-                    List<QIMsg> imsgs = m_ObjComm.objhelper.GetListOfSimilarPacketsinPhase(iExpectedphaseCntrl.qIMsgs, MsgType.FODstatus);
+                    List<QIMsg> imsgs = m_ObjComm.objhelper.GetListOfSimilarPacketsinPhase(iExpectedphaseCntrl.qIMsgs, MsgType.FODStatus);
                     if (imsgs.Count > 0)
                     {
                         // Every FOD packet overwrites the result, so the outcome that stands is

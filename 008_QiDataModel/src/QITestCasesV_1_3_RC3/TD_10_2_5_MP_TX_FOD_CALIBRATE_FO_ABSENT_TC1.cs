@@ -107,10 +107,10 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                     QIMsg msgRes = null;
                     // Only checks that some RP/2 packet exists; the loop below then looks for the
                     // first RP/2 answered with an ACK.
-                    QIMsg msg_2 = ObjComm.objhelper.GetExpectedQIMessage(qIPhasecal.qIMsgs, MsgType.RECEIVED_POWER, MsgDecodedEnum.BCHChecksum, 2);
+                    QIMsg msg_2 = ObjComm.objhelper.GetExpectedQIMessage(qIPhasecal.qIMsgs, MsgType.ReceivedPower, MsgDecodedEnum.BCHChecksum, 2);
                     if (msg_2 != null)
                     {
-                        List<QIMsg> qISends = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(qIPhasecal.qIMsgs, MsgType.RECEIVED_POWER);
+                        List<QIMsg> qISends = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(qIPhasecal.qIMsgs, MsgType.ReceivedPower);
                         foreach (QIMsg qIMsg in qISends)
                         {
                             QIMsgElement msgElement = ObjComm.objhelper.GetQIdecodedElement(qIMsg.iMsgElements, MsgDecodedEnum.BCHChecksum);
@@ -130,7 +130,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                         if (msgRes != null)
                         {
                             rptest.UpdateTestResult(TestResult.PASS);
-                            rptest.UpdateTestDesc("Response generated for RP/2 data packet at " + ModuleHelper.FormatTime(msgRes.dStartTime, Units.s) + " is " + msgRes.msgType);
+                            rptest.UpdateTestDesc("Response generated for RP/2 data packet at " + ModuleHelper.FormatTime(msgRes.dStartTime, Units.S) + " is " + msgRes.msgType);
                             ModuleHelper.Map_TestResult_Index_Timing(rptest, msgRes.GlobalPktIndex, msgRes.dStartTime, msgRes.dStartTime);
                             qITest.AddTest(rptest);
                         }
@@ -165,7 +165,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 else
                                     srqtest.UpdateTestResult(TestResult.FAIL);
                                 ModuleHelper.Map_TestResult_Index_Timing(srqtest, msg1.GlobalPktIndex, msg1.dStartTime, msg1.dStartTime);
-                                srqtest.UpdateTestDesc("Response generated for SRQ/en data packet at " + ModuleHelper.FormatTime(msg1.dStartTime, Units.s) + " is " + msg1.msgType);
+                                srqtest.UpdateTestDesc("Response generated for SRQ/en data packet at " + ModuleHelper.FormatTime(msg1.dStartTime, Units.S) + " is " + msg1.msgType);
                                 qITest.AddTest(srqtest);
                             }
                             else
@@ -193,7 +193,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                             else
                                 testRes.UpdateTestResult(TestResult.PASS);
                             ModuleHelper.Map_TestResult_Index_Timing(testRes, msg1.GlobalPktIndex, msgRes.dStopTime, msg1.dStopTime);
-                            testRes.UpdateTestDesc("Measured T_calibrate is " + ModuleHelper.FormatTime(dtimerval, Units.s));
+                            testRes.UpdateTestDesc("Measured T_calibrate is " + ModuleHelper.FormatTime(dtimerval, Units.S));
                             qITest.AddTest(testRes);
                         }
                         else
@@ -221,7 +221,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Info, testCase.TestId + "-> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFO, testCase.TestId + "-> ValidateTest()" + ex);
             }
             // Always false; the outcome is carried in the subtests added to qITest.
             return retStatus;

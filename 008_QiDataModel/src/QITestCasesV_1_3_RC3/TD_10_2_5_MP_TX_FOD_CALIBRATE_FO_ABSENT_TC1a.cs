@@ -87,7 +87,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                 }
                 else
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.NOTEXECUTED);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.NOT_EXECUTED);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun");
                 }
             }
@@ -114,14 +114,14 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                 {
                     //Map index of packets for identification in graph
                     ModuleHelper.Map_TestResult_Index_Timing(qIT_CalibratePhase, qIphaseControl.qIMsgs.First().GlobalPktIndex, qIphaseControl.qIMsgs.First().dStartTime, qIphaseControl.qIMsgs.First().dStartTime);
-                    qIT_CalibratePhase.UpdateTestResult(TestResult.PASSED);
+                    qIT_CalibratePhase.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(qIT_CalibratePhase);
                     QIMsg RP2 = null;
                     QIMsg response = null;
                     QIMsg response_SRQ = null;
 
                     // ack should come for reconfigure or calibrate
-                    QIMsg qIMsg = ObjComm.objhelper.GetExpectedQIMessage(qIphaseControl.qIMsgs, MsgType.RP_2, MsgDecodedEnum.ID_0x7c, 2);
+                    QIMsg qIMsg = ObjComm.objhelper.GetExpectedQIMessage(qIphaseControl.qIMsgs, MsgType.ReceivedPower, MsgDecodedEnum.ID_0x7c, 2);
                     // This is a presence check only. RP/2 packets with value 2 in field 0x7c are
                     // then scanned in order, and the first one that was answered with an ACK is
                     // used.
@@ -129,7 +129,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                     {
                         // All RP/2 packets are scanned, because the first one may have been
                         // answered with something other than an ACK.
-                        List<QIMsg> Similarmsgs = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(qIphaseControl.qIMsgs, MsgType.RP_2);
+                        List<QIMsg> Similarmsgs = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(qIphaseControl.qIMsgs, MsgType.ReceivedPower);
                         foreach (QIMsg item in Similarmsgs)
                         {
                             QIMsgElement e = ObjComm.objhelper.GetQIdecodedElement(item.iMsgElements, (MsgDecodedEnum.ID_0x7c));
@@ -149,7 +149,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                         // Validate the response for the packet
                         if (response != null)
                         {
-                            qIAck_RPP.UpdateTestResult(TestResult.PASSED);
+                            qIAck_RPP.UpdateTestResult(TestResult.PASS);
                             qIAck_RPP.UpdateTestDesc("Response generated for RP/2 data packet at " + ModuleHelper.FormatTime(response.dStartTime) + " is " + response.msgType.ToString());
                             //Map index of packets for identification in graph
                             ModuleHelper.Map_TestResult_Index_Timing(qIAck_RPP, response.GlobalPktIndex, response.dStartTime, response.dStartTime);
@@ -157,7 +157,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                         }
                         else
                         {
-                            qIAck_RPP.UpdateTestResult(TestResult.NOTEXECUTED);
+                            qIAck_RPP.UpdateTestResult(TestResult.NOT_EXECUTED);
                             qIAck_RPP.UpdateTestDesc("No ACK response is generated for RP/2 data packet ");
                             qITest.AddTest(qIAck_RPP);
                         }
@@ -165,7 +165,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                     else
                     {
                         qIAck_RPP.UpdateTestDesc("Tester unable to send RP/2 data packet, Verify the setup and rerun");
-                        qIAck_RPP.UpdateTestResult(TestResult.NOTEXECUTED);
+                        qIAck_RPP.UpdateTestResult(TestResult.NOT_EXECUTED);
                         qITest.AddTest(qIAck_RPP);
                     }
 
@@ -185,9 +185,9 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 // Any response other than an ACK counts as a failure here, unlike
                                 // RP/2, where a missing ACK gives not executed.
                                 if (response_SRQ.msgType == MsgType.ACK)
-                                    qIResponsebackTo_SRQ.UpdateTestResult(TestResult.PASSED);
+                                    qIResponsebackTo_SRQ.UpdateTestResult(TestResult.PASS);
                                 else
-                                    qIResponsebackTo_SRQ.UpdateTestResult(TestResult.FAILED);
+                                    qIResponsebackTo_SRQ.UpdateTestResult(TestResult.FAIL);
                                 //Map index of packets for identification in graph
                                 ModuleHelper.Map_TestResult_Index_Timing(qIResponsebackTo_SRQ, response_SRQ.GlobalPktIndex, response_SRQ.dStartTime, response_SRQ.dStartTime);
                                 qIResponsebackTo_SRQ.UpdateTestDesc("Response generated for SRQ/en data packet at " + ModuleHelper.FormatTime(response_SRQ.dStartTime) + " is " + response_SRQ.msgType.ToString());
@@ -195,7 +195,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                             }
                             else
                             {
-                                qIResponsebackTo_SRQ.UpdateTestResult(TestResult.NOTEXECUTED);
+                                qIResponsebackTo_SRQ.UpdateTestResult(TestResult.NOT_EXECUTED);
                                 qIResponsebackTo_SRQ.UpdateTestDesc("No response generated for SRQ/en data packet");
                                 qITest.AddTest(qIResponsebackTo_SRQ);
 
@@ -205,7 +205,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                         else
                         {
                             qIResponsebackTo_SRQ.UpdateTestDesc("Tester unable to send SRQ/en data packet, Verify the setup and rerun");
-                            qIResponsebackTo_SRQ.UpdateTestResult(TestResult.NOTEXECUTED);
+                            qIResponsebackTo_SRQ.UpdateTestResult(TestResult.NOT_EXECUTED);
                             qITest.AddTest(qIResponsebackTo_SRQ);
                         }
 
@@ -218,15 +218,15 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                             // equal to t_Calibrate still passes.
                             dTimediff = response.dStopTime - response_SRQ.dStopTime;
                             if (dTimediff > TimeParams.t_Calibrate)
-                                qIT_CalibratePhaseTime.UpdateTestResult(TestResult.FAILED);
+                                qIT_CalibratePhaseTime.UpdateTestResult(TestResult.FAIL);
                             else
-                                qIT_CalibratePhaseTime.UpdateTestResult(TestResult.PASSED);
+                                qIT_CalibratePhaseTime.UpdateTestResult(TestResult.PASS);
                             qIT_CalibratePhaseTime.UpdateTestDesc("Measured T_calibrate is " + ModuleHelper.FormatTime(dTimediff));
                             qITest.AddTest(qIT_CalibratePhaseTime);
                         }
                         else
                         {
-                            qIT_CalibratePhaseTime.UpdateTestResult(TestResult.NOTEXECUTED);
+                            qIT_CalibratePhaseTime.UpdateTestResult(TestResult.NOT_EXECUTED);
                             qIT_CalibratePhaseTime.UpdateTestDesc("Unable to measure T_calibrate");
                             qITest.AddTest(qIT_CalibratePhaseTime);
                         }
@@ -235,18 +235,18 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                     else
                     {
                         qIResponsebackTo_SRQ.UpdateTestDesc("Tester unable to send SRQ/en data packet, Verify the setup and rerun");
-                        qIResponsebackTo_SRQ.UpdateTestResult(TestResult.NOTEXECUTED);
+                        qIResponsebackTo_SRQ.UpdateTestResult(TestResult.NOT_EXECUTED);
                         qITest.AddTest(qIResponsebackTo_SRQ);
                     }
                 }
                 else
                 {
                     qIT_CalibratePhase.UpdateTestDesc("BSUT couldnot enter into Calibration phase, Verify the setup and rerun");
-                    qIT_CalibratePhase.UpdateTestResult(TestResult.NOTEXECUTED);
+                    qIT_CalibratePhase.UpdateTestResult(TestResult.NOT_EXECUTED);
                     qITest.AddTest(qIT_CalibratePhase);
                 }
             }
-            catch (Exception ex) { FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + "-> ValidateTest()" + ex); }
+            catch (Exception ex) { FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + "-> ValidateTest()" + ex); }
             //Done collecting results
             return breturn;
         }

@@ -72,7 +72,7 @@ namespace QiDataModel.QuavilorPPDEV2_0
                             }
                             else
                             {
-                                testObj.TestResultObject.UpdateTestResult(TestResult.Passed);
+                                testObj.TestResultObject.UpdateTestResult(TestResult.PASS);
                                 testObj.TestResultObject.UpdateTestDesc("Test case is not supported for :" + QIHelper._dutProfile.ToString() + " Power Profile");
                             }
                             ObjCommunication.DebugLogging(testObj.DisplayName, false, DateTime.Now.ToLongTimeString(), testObj);
@@ -81,7 +81,7 @@ namespace QiDataModel.QuavilorPPDEV2_0
                             // later selected tests are not run.
                             if (ModuleHelper.ForceStoptestCase)
                             {
-                                testObj.TestResultObject.TestResult = TestResult.Failed;
+                                testObj.TestResultObject.TestResult = TestResult.FAIL;
                                 break;
                             }
                         }

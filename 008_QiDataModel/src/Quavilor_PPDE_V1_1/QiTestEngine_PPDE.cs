@@ -95,7 +95,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                             // later selected cases are not run.
                             if(ModuleHelper.ForceStoptestCase)
                             {
-                                testObj.TestResultObject.TestResult = TestResult.SKIP;
+                                testObj.TestResultObject.TestResult = TestResult.SKIPPED;
                                 break;
                             }
                         }

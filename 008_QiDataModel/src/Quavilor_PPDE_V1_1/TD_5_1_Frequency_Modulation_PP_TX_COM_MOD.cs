@@ -170,14 +170,14 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
 
                     // The limits are inclusive; anything outside -63.25 to -30.25 ns fails.
                     if (ComplianceMetric >= -63.25 && ComplianceMetric <= -30.25)
-                        mainresult.UpdateTestResult(TestResult.Pass);
+                        mainresult.UpdateTestResult(TestResult.PASS);
                     else
-                        mainresult.UpdateTestResult(TestResult.Fail);
+                        mainresult.UpdateTestResult(TestResult.FAIL);
                     mainresult.UpdateTestDesc("Difference of the average cycle lengths is :" + ComplianceMetric.ToString("#0.0#")+ "ns, Limit: [-63.25 ns ≤ 𝑇1 − 𝑇2 ≤ -30.25 ns]");
                 }
-                else if (testCase.TestResultObject.TestResult != TestResult.Pass)
+                else if (testCase.TestResultObject.TestResult != TestResult.PASS)
                 {
-                    mainresult.UpdateTestResult(TestResult.Incomplete);
+                    mainresult.UpdateTestResult(TestResult.INCOMPLETE);
                     mainresult.UpdateTestDesc("Unable to find Scope captures, please verify setup and check once.");
                 }
 				testObj.TestResultObject.AddTest(mainresult);

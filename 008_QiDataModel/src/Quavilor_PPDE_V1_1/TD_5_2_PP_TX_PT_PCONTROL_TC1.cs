@@ -136,17 +136,17 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
 
                     // When the 5 V check does not pass, no further subtests are added, and a 5 V
                     // failure leaves the result without any load or packet entries.
-                    if (TD5_2_V5_0.TestResult == TestResult.TR_PASS)
+                    if (TD5_2_V5_0.TestResult == TestResult.PASS)
                     {
                         /// loadswitching 
-                        AssersionMsg asr500mA = ObjComm.objhelper.Get_ExactloadMessageIn_mA(qIvalidationhelper.FWassersionMsgs, 500, EloadMode.RESISTIVEMODE);
+                        AssersionMsg asr500mA = ObjComm.objhelper.Get_ExactloadMessageIn_mA(qIvalidationhelper.FWassersionMsgs, 500, EloadMode.RESISTANCE);
                         // An exact 500 mA load record is preferred. A reading anywhere from 490 to
                         // 510 mA is the fallback.
-                        asr500mA = asr500mA ?? ObjComm.objhelper.GetloadMessageIn_mA(qIvalidationhelper.FWassersionMsgs, 490, 510, EloadMode.RESISTIVEMODE);
+                        asr500mA = asr500mA ?? ObjComm.objhelper.GetloadMessageIn_mA(qIvalidationhelper.FWassersionMsgs, 490, 510, EloadMode.RESISTANCE);
 
                         if (asr500mA != null)
                         {
-                            TD5_2_Switch500_mA.UpdateTestResult(TestResult.TR_PASS);
+                            TD5_2_Switch500_mA.UpdateTestResult(TestResult.PASS);
                             TD5_2_Switch500_mA.UpdateTestDesc("Tester applied 500mA load current at " + ModuleHelper.FormatTime(asr500mA.dStartTime, Units.TIME_Seconds), -1);
                             ModuleHelper.Map_TestResult_Index_Timing(TD5_2_Switch500_mA, asr500mA.GlobalPktIndex,
                                                                     asr500mA.dStartTime, asr500mA.dStopTime);
@@ -162,12 +162,12 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                             {
                                 //10 consequent control error packets
                                 List<QIMsg> lstctrlErrorpkt = qIPhase_CE.qIMsgs.FindAll(x => x.dStartTime >= asr500mA.dStartTime && x.dStartTime <= prop28_0c_00.dStartTime
-                                                            && x.msgType == MsgType.CE);
+                                                            && x.msgType == MsgType.ControlError);
                                 // A short count is marked manual, not failed. The request subtest
                                 // is still passed afterwards either way.
                                 if (lstctrlErrorpkt.Count >= TestConstants.ten_consequent_ctrlerrorpkts)
                                 {
-                                    TD5_2_Control_Error_10_Pkts.UpdateTestResult(TestResult.TR_PASS);
+                                    TD5_2_Control_Error_10_Pkts.UpdateTestResult(TestResult.PASS);
                                     TD5_2_Control_Error_10_Pkts.UpdateTestDesc("Tester sent 10 consequent control error packets", -1);
                                     // First() and Last() are safe here because this branch needs
                                     // at least the threshold count of packets.
@@ -182,7 +182,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                                     qITest.AddTest(TD5_2_Control_Error_10_Pkts);
                                 }
 
-                                TD5_2_ReqProp28_0C_00.UpdateTestResult(TestResult.TR_PASS);
+                                TD5_2_ReqProp28_0C_00.UpdateTestResult(TestResult.PASS);
                                 TD5_2_ReqProp28_0C_00.UpdateTestDesc("Tester sent Request_PP_TX at " + ModuleHelper.FormatTime(prop28_0c_00.dStartTime, Units.TIME_Seconds), -1);
                                 ModuleHelper.Map_TestResult_Index_Timing(TD5_2_ReqProp28_0C_00, prop28_0c_00.GlobalPktIndex,
                                                                         prop28_0c_00.dStartTime, prop28_0c_00.dStopTime);
@@ -197,10 +197,10 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
 
                                     //40 consequent control error packets
                                     List<QIMsg> lstctrlErrorpkt1 = qIPhase_CE.qIMsgs.FindAll(x => x.dStartTime >= prop28_0c_00.dStartTime
-                                                                        && x.dStartTime <= prop28_06_2c.dStartTime && x.msgType == MsgType.CE);
+                                                                        && x.dStartTime <= prop28_06_2c.dStartTime && x.msgType == MsgType.ControlError);
                                     if (lstctrlErrorpkt1.Count >= TestConstants.fourty_consequent_ctrlerrorpkts)
                                     {
-                                        TD5_2_Control_Error_40_Pkts.UpdateTestResult(TestResult.TR_PASS);
+                                        TD5_2_Control_Error_40_Pkts.UpdateTestResult(TestResult.PASS);
                                         TD5_2_Control_Error_40_Pkts.UpdateTestDesc("Tester sent 40 consecutive control error packets", -1);
                                         ModuleHelper.Map_TestResult_Index_Timing(TD5_2_Control_Error_40_Pkts, lstctrlErrorpkt1.First().GlobalPktIndex,
                                                                                     lstctrlErrorpkt1.First().dStartTime, lstctrlErrorpkt1.Last().dStopTime);
@@ -213,7 +213,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                                         qITest.AddTest(TD5_2_Control_Error_40_Pkts);
                                     }
 
-                                    TD5_2_SET_PROP28_06_2C.UpdateTestResult(TestResult.TR_PASS);
+                                    TD5_2_SET_PROP28_06_2C.UpdateTestResult(TestResult.PASS);
                                     TD5_2_SET_PROP28_06_2C.UpdateTestDesc("Tester sent PP_SET at " + ModuleHelper.FormatTime(prop28_06_2c.dStartTime, Units.TIME_Seconds), -1);
                                     ModuleHelper.Map_TestResult_Index_Timing(TD5_2_SET_PROP28_06_2C, prop28_06_2c.GlobalPktIndex,
                                                                     prop28_06_2c.dStartTime, prop28_06_2c.dStopTime);
@@ -235,9 +235,9 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                                         // The limit is 10 V plus or minus 5 %, so the accepted
                                         // range is 9.5 to 10.5 V with both ends included.
                                         if ((measuredVoltage >= 9.5) && (measuredVoltage <= 10.5))
-                                            TD5_2_V10_0.UpdateTestResult(TestResult.TR_PASS);
+                                            TD5_2_V10_0.UpdateTestResult(TestResult.PASS);
                                         else
-                                            TD5_2_V10_0.UpdateTestResult(TestResult.TR_FAIL);
+                                            TD5_2_V10_0.UpdateTestResult(TestResult.FAIL);
                                         TD5_2_V10_0.UpdateTestDesc("Measured TPR regulated voltage is: " + ModuleHelper.FormatVolt(measuredVoltage, Units.VOLTAGE_mili) +
                                             " Limit[9.5V ~ 10.5V], measured at: " + ModuleHelper.FormatTime(asrvolt.dStartTime, Units.TIME_Seconds), -1);
                                     }
@@ -310,7 +310,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
             List<StatusMessageElement> lstStatusMsg = new List<StatusMessageElement>();
 
             //msg1: Control error
-            StatusMessageElement msg1 = new StatusMessageElement(MsgType.CE, false, 1, MsgDecodedEnum.INVALID);
+            StatusMessageElement msg1 = new StatusMessageElement(MsgType.ControlError, false, 1, MsgDecodedEnum.INVALID);
             msg1.strReceivedExpData = "Tester established communication with BSUT.";
             msg1.strNotreceivedExpData = "Tester yet to establish communication, please adjust the coil!";
             lstStatusMsg.Add(msg1);

@@ -130,16 +130,16 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                     ObjComm.objhelper.validateVR(TD5_2_V5_0, qIPhase_CE.qIMsgs);
                     qITest.AddTest(TD5_2_V5_0);
 
-                    if (TD5_2_V5_0.TestResult == TestResult.TR_PASS)
+                    if (TD5_2_V5_0.TestResult == TestResult.PASS)
                     {
                         /// loadswitching 
-                        AssersionMsg asr500mA = ObjComm.objhelper.Get_ExactloadMessageIn_mA(qIvalidationhelper.FWassersionMsgs, 500, EloadMode.RESISTIVEMODE);
+                        AssersionMsg asr500mA = ObjComm.objhelper.Get_ExactloadMessageIn_mA(qIvalidationhelper.FWassersionMsgs, 500, EloadMode.RESISTANCE);
                         // An exact 500 mA record is preferred. A reading from 490 to 510 mA is the
                         // fallback.
-                        asr500mA = asr500mA ?? ObjComm.objhelper.GetloadMessageIn_mA(qIvalidationhelper.FWassersionMsgs, 490, 510, EloadMode.RESISTIVEMODE);
+                        asr500mA = asr500mA ?? ObjComm.objhelper.GetloadMessageIn_mA(qIvalidationhelper.FWassersionMsgs, 490, 510, EloadMode.RESISTANCE);
                         if (asr500mA != null)
                         {
-                            TD5_2_Switch500_mA.UpdateTestResult(TestResult.TR_PASS);
+                            TD5_2_Switch500_mA.UpdateTestResult(TestResult.PASS);
                             TD5_2_Switch500_mA.UpdateTestDesc("Tester applied 500mA load current at " + ModuleHelper.FormatTime(asr500mA.dStartTime, Units.TIME_Seconds), -1);
                             qITest.AddTest(TD5_2_Switch500_mA);
 
@@ -152,13 +152,13 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
 
                                 //10 consequent control error packets
                                 List<QIMsg> lstctrlErrorpkt = qIPhase_CE.qIMsgs.FindAll(x => x.dStartTime >= asr500mA.dStartTime && x.dStartTime <= prop28_0c_00.dStartTime
-                                                            && x.msgType == MsgType.CE);
+                                                            && x.msgType == MsgType.ControlError);
 
                                 // A short count is marked manual, not failed. The request subtest
                                 // is still passed afterwards.
                                 if (lstctrlErrorpkt.Count >= TestConstants.ten_consequent_ctrlerrorpkts)
                                 {
-                                    TD5_2_Control_Error_10_Pkts.UpdateTestResult(TestResult.TR_PASS);
+                                    TD5_2_Control_Error_10_Pkts.UpdateTestResult(TestResult.PASS);
                                     TD5_2_Control_Error_10_Pkts.UpdateTestDesc("Tester sent 10 consequent control error packets", -1);
                                     qITest.AddTest(TD5_2_Control_Error_10_Pkts);
                                 }
@@ -169,7 +169,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                                     qITest.AddTest(TD5_2_Control_Error_10_Pkts);
                                 }
 
-                                TD5_2_ReqProp28_0C_00.UpdateTestResult(TestResult.TR_PASS);
+                                TD5_2_ReqProp28_0C_00.UpdateTestResult(TestResult.PASS);
                                 TD5_2_ReqProp28_0C_00.UpdateTestDesc("Tester sent Request_PP_TX at " + ModuleHelper.FormatTime(prop28_0c_00.dStartTime, Units.TIME_Seconds), -1);
                                 qITest.AddTest(TD5_2_ReqProp28_0C_00);
 
@@ -181,11 +181,11 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                                 {
                                     //40 consequent control error packets
                                     List<QIMsg> lstctrlErrorpkt1 = qIPhase_CE.qIMsgs.FindAll(x => x.dStartTime >= prop28_0c_00.dStartTime
-                                                                        && x.dStartTime <= prop28_06_2c.dStartTime && x.msgType == MsgType.CE);
+                                                                        && x.dStartTime <= prop28_06_2c.dStartTime && x.msgType == MsgType.ControlError);
 
                                     if (lstctrlErrorpkt1.Count >= TestConstants.fourty_consequent_ctrlerrorpkts)
                                     {
-                                        TD5_2_Control_Error_40_Pkts.UpdateTestResult(TestResult.TR_PASS);
+                                        TD5_2_Control_Error_40_Pkts.UpdateTestResult(TestResult.PASS);
                                         TD5_2_Control_Error_40_Pkts.UpdateTestDesc("Tester sent 40 consecutive control error packets", -1);
                                         qITest.AddTest(TD5_2_Control_Error_40_Pkts);
                                     }
@@ -196,7 +196,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                                         qITest.AddTest(TD5_2_Control_Error_40_Pkts);
                                     }
 
-                                    TD5_2_SET_PROP28_06_2C.UpdateTestResult(TestResult.TR_PASS);
+                                    TD5_2_SET_PROP28_06_2C.UpdateTestResult(TestResult.PASS);
                                     TD5_2_SET_PROP28_06_2C.UpdateTestDesc("Tester sent PP_SET(Prop 28 06 2C) at " + ModuleHelper.FormatTime(prop28_06_2c.dStartTime, Units.TIME_Seconds), -1);
                                     qITest.AddTest(TD5_2_SET_PROP28_06_2C);
 
@@ -207,7 +207,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                                     AssersionMsg asrvolt = qIvalidationhelper.FWassersionMsgs.Find(x => x.msgType == FWmsgsTypes.FWVOLTMSG && x.MsgDesc.Contains(expectedVolt.ToString()));
                                     if (asrvolt != null)
                                     {
-                                        TD5_2_V10_0.UpdateTestResult(TestResult.TR_PASS);
+                                        TD5_2_V10_0.UpdateTestResult(TestResult.PASS);
                                         TD5_2_V10_0.UpdateTestDesc("TPR voltage is regulated to 10V measured at: " + ModuleHelper.FormatTime(asrvolt.dStartTime, Units.TIME_Seconds), -1);
                                     }
                                     else
@@ -225,13 +225,13 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                                     qITest.AddTest(TD5_2_SET_PROP28_06_2C);
                                 }
 
-                                AssersionMsg asr200mA = ObjComm.objhelper.Get_ExactloadMessageIn_mA(qIvalidationhelper.FWassersionMsgs, 200, EloadMode.RESISTIVEMODE);
+                                AssersionMsg asr200mA = ObjComm.objhelper.Get_ExactloadMessageIn_mA(qIvalidationhelper.FWassersionMsgs, 200, EloadMode.RESISTANCE);
                                 // An exact 200 mA record is preferred. A reading from 196 to 204
                                 // mA is the fallback, a band of plus or minus 2 %.
-                                asr200mA = asr200mA ?? ObjComm.objhelper.GetloadMessageIn_mA(qIvalidationhelper.FWassersionMsgs, 196, 204, EloadMode.RESISTIVEMODE);
+                                asr200mA = asr200mA ?? ObjComm.objhelper.GetloadMessageIn_mA(qIvalidationhelper.FWassersionMsgs, 196, 204, EloadMode.RESISTANCE);
                                 if (asr200mA != null)
                                 {
-                                    TD5_2_Switch200_mA.UpdateTestResult(TestResult.TR_PASS);
+                                    TD5_2_Switch200_mA.UpdateTestResult(TestResult.PASS);
                                     TD5_2_Switch200_mA.UpdateTestDesc("Tester applied 200mA load current at " + ModuleHelper.FormatTime(asr200mA.dStartTime, Units.TIME_Seconds), -1);
                                     qITest.AddTest(TD5_2_Switch200_mA);
 
@@ -241,7 +241,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
 
                                     if (prop28_06_05 != null)
                                     {
-                                        TD5_2_SET_PROP28_06_05.UpdateTestResult(TestResult.TR_PASS);
+                                        TD5_2_SET_PROP28_06_05.UpdateTestResult(TestResult.PASS);
                                         TD5_2_SET_PROP28_06_05.UpdateTestDesc("Tester sent PP_SET(Prop 28 06 05) at " + ModuleHelper.FormatTime(prop28_06_05.dStartTime, Units.TIME_Seconds), -1);
                                         qITest.AddTest(TD5_2_SET_PROP28_06_05);
 
@@ -260,9 +260,9 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                                             // The limit is 5 V plus or minus 5 %, so the accepted
                                             // range is 4.75 to 5.25 V with both ends included.
                                             if ((measuredVoltage >= 4.75) && (measuredVoltage <= 5.25))
-                                                TD5_2_V5_0_2.UpdateTestResult(TestResult.TR_PASS);
+                                                TD5_2_V5_0_2.UpdateTestResult(TestResult.PASS);
                                             else
-                                                TD5_2_V5_0_2.UpdateTestResult(TestResult.TR_FAIL);
+                                                TD5_2_V5_0_2.UpdateTestResult(TestResult.FAIL);
                                             TD5_2_V5_0_2.UpdateTestDesc("Measured TPR regulated voltage is: " + ModuleHelper.FormatVolt(measuredVoltage, Units.VOLTAGE_mili) +
                                                 " Limit[4.75V ~ 5.25V], measured at: " + ModuleHelper.FormatTime(asrvolt.dStartTime, Units.TIME_Seconds), -1);
 
@@ -349,7 +349,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
             List<StatusMessageElement> lstStatusMsg = new List<StatusMessageElement>();
 
             //msg1: Control error
-            StatusMessageElement msg1 = new StatusMessageElement(MsgType.CE, false, 1, MsgDecodedEnum.INVALID);
+            StatusMessageElement msg1 = new StatusMessageElement(MsgType.ControlError, false, 1, MsgDecodedEnum.INVALID);
             msg1.strReceivedExpData = "Tester established communication with BSUT.";
             msg1.strNotreceivedExpData = "Tester yet to establish communication, please adjust the coil!";
             lstStatusMsg.Add(msg1);

@@ -67,7 +67,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
 
             // The test coil is moved up and down, then after a 500 ms pause the charger under test
             // is placed, so the capture begins from a fresh placement.
-            ObjComm.Pol_UserInteractions(TestAction.UpDown, CoilType.TxCoil1, true, true);
+            ObjComm.Pol_UserInteractions(TestAction.UpDown, CoilType.TX_COIL1, true, true);
             ObjComm.WaitFor(500);
             ObjComm.Pol_UserInteractions(TestAction.Place, CoilType.TxDUT, true, true);
             // Blocks until the status messages from AddStatusMsgs are seen or the five-minute
@@ -99,7 +99,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
          }
          else
          {
-            testCase.TestResultObject.UpdateTestResult(TestResult.Fail);
+            testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
             testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
          }
          return retVal;
@@ -136,7 +136,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
             // Takes the power-transfer phase that contains a tester proprietary packet. Every
             // later packet search runs inside this phase, except the PP_TX search on the full
             // capture.
-            QIPhaseControl PropData = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer, 0, 20, MsgType.TxProprietary);
+            QIPhaseControl PropData = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 20, MsgType.Reserved_F0_F3);
             
             if (PropData != null)
             {
@@ -144,7 +144,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                ObjComm.objhelper.validateVR(testObjVreg, PropData.qIMsgs, 5, 5, true);
 
                qITest.AddTest(testObjVreg);
-               if (testObjVreg.TestResult == TestResult.Pass)
+               if (testObjVreg.TestResult == TestResult.PASS)
                {
                   // 500 mA load current
                   AssersionMsg asr500mA = ObjComm.objhelper.Get_ExactloadMessageIn_mA(qIvalidationhelper.FWassersionMsgs, 500, EloadMode.ConstantCurrent, -1);
@@ -152,29 +152,29 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                   if (asr500mA == null) asr500mA = ObjComm.objhelper.GetloadMessageIn_mA(qIvalidationhelper.FWassersionMsgs, 490, 510, EloadMode.ConstantCurrent, -1);
                   if (asr500mA != null)
                   {
-                     testObjLoad.UpdateTestResult(TestResult.Pass);
+                     testObjLoad.UpdateTestResult(TestResult.PASS);
                      testObjLoad.UpdateTestDesc("Tester applied 500mA load current at " + ModuleHelper.FormatTime(asr500mA.dStartTime));
                      ModuleHelper.Map_TestResult_Index_Timing(testObjLoad, asr500mA.GlobalPktIndex, asr500mA.dStartTime, asr500mA.dStopTime);
                      qITest.AddTest(testObjLoad);
                      QIMsg PPTXMsg = null;
                      // Comm err 
-                     QIMsg Prop280C = ObjComm.objhelper.GetExpectedQIMessage(PropData.qIMsgs, MsgType.TxProprietary, MsgDecodedEnum.Rx_START_PP_TX, 12);
+                     QIMsg Prop280C = ObjComm.objhelper.GetExpectedQIMessage(PropData.qIMsgs, MsgType.Reserved_F0_F3, MsgDecodedEnum.Rx_START_PP_TX, 12);
                      if (Prop280C != null)
                      {
                         // Counts control-error packets whose start time lies between the load step
                         // and Request_PP_TX, inclusive. These are counted, not checked for being
                         // back to back, so any 10 in that window pass.
-                        List<QIMsg> QListmsgs2 = PropData.qIMsgs.FindAll(x => x.dStartTime >= asr500mA.dStartTime && x.dStartTime <= Prop280C.dStartTime && x.msgType == MsgType.CommError);
+                        List<QIMsg> QListmsgs2 = PropData.qIMsgs.FindAll(x => x.dStartTime >= asr500mA.dStartTime && x.dStartTime <= Prop280C.dStartTime && x.msgType == MsgType.ControlError);
                         if (QListmsgs2.Count >= 10)
                         {
-                           testObjCos.UpdateTestResult(TestResult.Pass);
+                           testObjCos.UpdateTestResult(TestResult.PASS);
                            testObjCos.UpdateTestDesc("Tester sent 10 consequent control error packets before sending Request_PPTX");
                            ModuleHelper.Map_TestResult_Index_Timing(testObjCos, QListmsgs2.First().GlobalPktIndex, QListmsgs2.First().dStartTime, QListmsgs2.Last().dStopTime);
                            qITest.AddTest(testObjCos);
                         }
                         else
                         {
-                           testObjCos.UpdateTestResult(TestResult.Fail);
+                           testObjCos.UpdateTestResult(TestResult.FAIL);
                            testObjCos.UpdateTestDesc("Tester failed to send 10 consequent control error packets before sending Request_PP_TX");
                            qITest.AddTest(testObjCos);
                         }
@@ -184,12 +184,12 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
 
                         // Request_PP_TX is marked Pass once it is found at all, whatever the
                         // control-error count was.
-                        testObjPropReq.UpdateTestResult(TestResult.Pass);
+                        testObjPropReq.UpdateTestResult(TestResult.PASS);
                         testObjPropReq.UpdateTestDesc("Tester sent Request_PP_TX at " + ModuleHelper.FormatTime(Prop280C.dStartTime));
                         ModuleHelper.Map_TestResult_Index_Timing(testObjPropReq, Prop280C.GlobalPktIndex, Prop280C.dStartTime, Prop280C.dStopTime);
                         qITest.AddTest(testObjPropReq);
                         // PP_TX
-                        PPTXMsg = ObjComm.objhelper.GetQImessageResponse_PPDE(PropData.qIMsgs, MsgType.TxProprietary, Prop280C);
+                        PPTXMsg = ObjComm.objhelper.GetQImessageResponse_PPDE(PropData.qIMsgs, MsgType.Reserved_F0_F3, Prop280C);
 
 
                         // Searches the whole capture, not only the power-transfer phase, so a
@@ -202,12 +202,12 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                            // added.
                            if(PP_TX_Message.dStartTime < Prop280C.dStartTime)
                            {
-                              tReceivedMsgsInRedSIgnatureLoad.UpdateTestResult(TestResult.NotApplicable);
+                              tReceivedMsgsInRedSIgnatureLoad.UpdateTestResult(TestResult.NA);
                               tReceivedMsgsInRedSIgnatureLoad.UpdateTestDesc("Received PP_TX from BSUT, before Request_PP_TX is sent from Tester");
                            }
                            else
                            {
-                              tReceivedMsgsInRedSIgnatureLoad.UpdateTestResult(TestResult.Pass);
+                              tReceivedMsgsInRedSIgnatureLoad.UpdateTestResult(TestResult.PASS);
                               tReceivedMsgsInRedSIgnatureLoad.UpdateTestDesc("Received PP_TX from BSUT, After sending Request_PP_TX from Tester");
                            }
                            qITest.AddTest(tReceivedMsgsInRedSIgnatureLoad);
@@ -219,7 +219,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                      }
                      else
                      {
-                        testObjPropReq.UpdateTestResult(TestResult.Fail);
+                        testObjPropReq.UpdateTestResult(TestResult.FAIL);
                         testObjPropReq.UpdateTestDesc("Tester failed to Request_PP_TX, verify the setup and rerun.");
                         qITest.AddTest(testObjPropReq);
                      }
@@ -228,37 +228,37 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                      QIMsg responceOfProp2801 = null;
                      // Request_TX_Type is looked up by decoded type Rx_START_PP_TX with a
                      // different argument, 1 instead of 12, from the one used for Request_PP_TX.
-                     QIMsg Prop2801 = ObjComm.objhelper.GetExpectedQIMessage(PropData.qIMsgs, MsgType.TxProprietary, MsgDecodedEnum.Rx_START_PP_TX, 1);
+                     QIMsg Prop2801 = ObjComm.objhelper.GetExpectedQIMessage(PropData.qIMsgs, MsgType.Reserved_F0_F3, MsgDecodedEnum.Rx_START_PP_TX, 1);
                      if (Prop2801 != null)
                      {
                         // This lambda reads Prop280C, which is null when Request_PP_TX was not
                         // found. That throws into the catch block, so the grading stops here and
                         // the later subtests are never added.
-                        List<QIMsg> QListmsgs4 = PropData.qIMsgs.FindAll(x => x.dStartTime >= Prop280C.dStartTime && x.dStartTime <= Prop2801.dStartTime && x.msgType == MsgType.CommError);
+                        List<QIMsg> QListmsgs4 = PropData.qIMsgs.FindAll(x => x.dStartTime >= Prop280C.dStartTime && x.dStartTime <= Prop2801.dStartTime && x.msgType == MsgType.ControlError);
                         if (QListmsgs4.Count >= 10)
                         {
-                           testObjRespMsg.UpdateTestResult(TestResult.Pass);
+                           testObjRespMsg.UpdateTestResult(TestResult.PASS);
                            testObjRespMsg.UpdateTestDesc("Tester sent 10 consequent control error packets inbetween Proprietary packets");
                            ModuleHelper.Map_TestResult_Index_Timing(testObjRespMsg, QListmsgs4.First().GlobalPktIndex, QListmsgs4.First().dStartTime, QListmsgs4.Last().dStopTime);
                            qITest.AddTest(testObjRespMsg);
                         }
                         else
                         {
-                           testObjRespMsg.UpdateTestResult(TestResult.Fail);
+                           testObjRespMsg.UpdateTestResult(TestResult.FAIL);
                            testObjRespMsg.UpdateTestDesc("Tester failed to send 10 consequent control error packets inbetween Proprietary packets");
                            qITest.AddTest(testObjRespMsg);
                         }
 
-                        tObjTx_Type.UpdateTestResult(TestResult.Pass);
+                        tObjTx_Type.UpdateTestResult(TestResult.PASS);
                         tObjTx_Type.UpdateTestDesc("Tester sent Request_TX_Type at " + ModuleHelper.FormatTime(Prop2801.dStartTime));
                         ModuleHelper.Map_TestResult_Index_Timing(tObjTx_Type, Prop2801.GlobalPktIndex, Prop2801.dStartTime, Prop2801.dStopTime);
                         qITest.AddTest(tObjTx_Type);
 
-                        responceOfProp2801 = ObjComm.objhelper.GetQImessageResponse_PPDE(PropData.qIMsgs, MsgType.TxProprietary, Prop2801);
+                        responceOfProp2801 = ObjComm.objhelper.GetQImessageResponse_PPDE(PropData.qIMsgs, MsgType.Reserved_F0_F3, Prop2801);
                      }
                      else
                      {
-                        tObjTx_Type.UpdateTestResult(TestResult.Fail);
+                        tObjTx_Type.UpdateTestResult(TestResult.FAIL);
                         tObjTx_Type.UpdateTestDesc("Tester failed to Request_TX_Type, verify the setup and rerun.");
                         qITest.AddTest(tObjTx_Type);
                      }
@@ -268,7 +268,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                      // Responce for Proprietary with PP_TX
                      if (PPTXMsg == null)
                      {
-                        tObjProp.UpdateTestResult(TestResult.Fail);
+                        tObjProp.UpdateTestResult(TestResult.FAIL);
                         tObjProp.UpdateTestDesc("No Response is observed for Request_PP_TX");
                         
                      }
@@ -278,11 +278,11 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                         // NotApplicable, not Fail.
                         if (PPTXMsg.msgType == MsgType.RxProprietary)
                         {
-                           tObjProp.UpdateTestResult(TestResult.Pass);
+                           tObjProp.UpdateTestResult(TestResult.PASS);
                         }
                         else
                         {
-                           tObjProp.UpdateTestResult(TestResult.NotApplicable);
+                           tObjProp.UpdateTestResult(TestResult.NA);
                         }
                         tObjProp.UpdateTestDesc(string.Format("Response observed for Request_PP_TX is {0} at {1}", PPTXMsg.msgType, ModuleHelper.FormatTime(PPTXMsg.dStartTime)));
                         ModuleHelper.Map_TestResult_Index_Timing(tObjProp, PPTXMsg.GlobalPktIndex, PPTXMsg.dStartTime, PPTXMsg.dStopTime);
@@ -295,7 +295,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                      {
                         if (responceOfProp2801 == null)
                         {
-                           TObjTXType.UpdateTestResult(TestResult.Fail);
+                           TObjTXType.UpdateTestResult(TestResult.FAIL);
                            TObjTXType.UpdateTestDesc("No Response is observed for Request_TX_Type");
                            
                         }
@@ -303,12 +303,12 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                         {
                            if (responceOfProp2801.msgType == MsgType.RxTxType || responceOfProp2801.msgType == MsgType.RxProprietary)
                            {
-                              TObjTXType.UpdateTestResult(TestResult.Pass);
+                              TObjTXType.UpdateTestResult(TestResult.PASS);
 
                            }
                            else
                            {
-                              TObjTXType.UpdateTestResult(TestResult.NotApplicable);
+                              TObjTXType.UpdateTestResult(TestResult.NA);
 
                            }
                            TObjTXType.UpdateTestDesc(string.Format("Response observed for Request_TX_Type is {0} at {1}", responceOfProp2801.msgType, ModuleHelper.FormatTime(responceOfProp2801.dStartTime)));
@@ -320,7 +320,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                      {
                         if (responceOfProp2801 == null)
                         {
-                           TObjTXType.UpdateTestResult(TestResult.Pass);
+                           TObjTXType.UpdateTestResult(TestResult.PASS);
                            TObjTXType.UpdateTestDesc("No Response is observed for Request_TX_Type");
 
                         }
@@ -328,12 +328,12 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                         {
                            if (responceOfProp2801.msgType == MsgType.RxTxType || responceOfProp2801.msgType == MsgType.RxProprietary)
                            {
-                              TObjTXType.UpdateTestResult(TestResult.NotApplicable);
+                              TObjTXType.UpdateTestResult(TestResult.NA);
 
                            }
                            else
                            {
-                              TObjTXType.UpdateTestResult(TestResult.Fail);
+                              TObjTXType.UpdateTestResult(TestResult.FAIL);
 
                            }
                            TObjTXType.UpdateTestDesc(string.Format("Response observed for Request_TX_Type is {0} at {1}", responceOfProp2801.msgType, ModuleHelper.FormatTime(responceOfProp2801.dStartTime)));
@@ -345,7 +345,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                   }
                   else
                   {
-                     testObjLoad.UpdateTestResult(TestResult.Fail);
+                     testObjLoad.UpdateTestResult(TestResult.FAIL);
                      testObjLoad.UpdateTestDesc("Tester failed to apply 500mA load current, Verify the setup and rerun.");
                      qITest.AddTest(testObjLoad);
                   }
@@ -357,14 +357,14 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
 
                // Testresult results
                testObjVreg.UpdateTestDesc("Tester failed to send Request_PP_TX, Verify the setup and rerun.");
-               testObjVreg.UpdateTestResult(TestResult.Fail);
+               testObjVreg.UpdateTestResult(TestResult.FAIL);
                qITest.AddTest(testObjVreg);
             }
 
          }
          catch (Exception ex)
          {
-            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + ex);
+            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + ex);
          }
          return retVal;
       }
@@ -383,7 +383,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
          StatusmesList.Add(stmObj1);
 
 
-         StatusMessageElement stmObj2 = new StatusMessageElement(MsgType.TxProprietary, false, 2, MsgDecodedEnum.NotApplicable);
+         StatusMessageElement stmObj2 = new StatusMessageElement(MsgType.Reserved_F0_F3, false, 2, MsgDecodedEnum.NotApplicable);
          stmObj2.strReceivedExpData = "Tester sent Proprietary 0x28 data packet.";
          stmObj2.strNotreceivedExpData = "Tester yet to send Proprietary 0x28 data packet, please adjust the coil!";
          StatusmesList.Add(stmObj2);

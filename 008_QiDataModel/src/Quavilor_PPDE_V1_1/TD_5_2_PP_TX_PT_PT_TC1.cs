@@ -61,7 +61,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
             // sequence is the same.
             ObjComm.startTestCaseQuavilorPpdeV110(1, CoilType.TxDUT, SectionID_PPDE_1_0.PartI, true, true, true);
 
-            ObjComm.Pol_UserInteractions(TestAction.UpDown, CoilType.TxCoil1, true, true);
+            ObjComm.Pol_UserInteractions(TestAction.UpDown, CoilType.TX_COIL1, true, true);
             ObjComm.WaitFor(500);
             ObjComm.Pol_UserInteractions(TestAction.Place, CoilType.TxDUT, true, true);
             ObjComm.waitforvalidMsgs(60, ObjComm.QITimingParameters._5_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
@@ -91,7 +91,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
             }
             else
             {
-               testCase.TestResultObject.UpdateTestResult(TestResult.Fail);
+               testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
             }
          }
@@ -112,7 +112,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
 
             // The last argument is 10 here and 20 in the PP_TX PT_PC case, so the two cases may
             // select different phases from the same capture.
-            QIPhaseControl PropData = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer, 0, 10, MsgType.TxProprietary);
+            QIPhaseControl PropData = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 10, MsgType.Reserved_F0_F3);
             
             if (PropData != null)
             {
@@ -120,42 +120,42 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                ObjComm.objhelper.validateVR(testObjVreg, PropData.qIMsgs, 5, 5, true);
 
                qITest.AddTest(testObjVreg);
-               if (testObjVreg.TestResult == TestResult.Pass)
+               if (testObjVreg.TestResult == TestResult.PASS)
                {
                   // 500 mA load current
                   AssersionMsg asr500mA = ObjComm.objhelper.Get_ExactloadMessageIn_mA(qIvalidationhelper.FWassersionMsgs, 500, EloadMode.ConstantCurrent, -1);
                   if (asr500mA == null) asr500mA = ObjComm.objhelper.GetloadMessageIn_mA(qIvalidationhelper.FWassersionMsgs, 490, 510, EloadMode.ConstantCurrent, -1);
                   if (asr500mA != null)
                   {
-                     testObjLoad.UpdateTestResult(TestResult.Pass);
+                     testObjLoad.UpdateTestResult(TestResult.PASS);
                      testObjLoad.UpdateTestDesc("Tester applied 500mA load current at " + ModuleHelper.FormatTime(asr500mA.dStartTime));
                      // Unlike the PP_TX PT_PC case, the subtests here carry no packet index or
                      // timing mapping.
                      qITest.AddTest(testObjLoad);
                      // Comm err 
-                     QIMsg Prop28 = ObjComm.objhelper.GetExpectedQIMessage(PropData.qIMsgs, MsgType.TxProprietary, MsgDecodedEnum.Rx_START_PP_TX, 12);
+                     QIMsg Prop28 = ObjComm.objhelper.GetExpectedQIMessage(PropData.qIMsgs, MsgType.Reserved_F0_F3, MsgDecodedEnum.Rx_START_PP_TX, 12);
                      if (Prop28 != null)
                      {
-                        List<QIMsg> QListmsgs2 = PropData.qIMsgs.FindAll(x => x.dStartTime >= asr500mA.dStartTime && x.dStartTime <= Prop28.dStartTime && x.msgType == MsgType.CommError);
+                        List<QIMsg> QListmsgs2 = PropData.qIMsgs.FindAll(x => x.dStartTime >= asr500mA.dStartTime && x.dStartTime <= Prop28.dStartTime && x.msgType == MsgType.ControlError);
                         if (QListmsgs2.Count >= 10)
                         {
-                           testObjCos.UpdateTestResult(TestResult.Pass);
+                           testObjCos.UpdateTestResult(TestResult.PASS);
                            testObjCos.UpdateTestDesc("Tester sent 10 consequent control error packets");
                            qITest.AddTest(testObjCos);
                         }
                         else
                         {
-                           testObjCos.UpdateTestResult(TestResult.Fail);
+                           testObjCos.UpdateTestResult(TestResult.FAIL);
                            testObjCos.UpdateTestDesc("Tester failed to send 10 consequent control error packets");
                            qITest.AddTest(testObjCos);
                         }
 
-                        testObjPropReq.UpdateTestResult(TestResult.Pass);
+                        testObjPropReq.UpdateTestResult(TestResult.PASS);
                         testObjPropReq.UpdateTestDesc("Tester sent Request_PP_TX at " + ModuleHelper.FormatTime(Prop28.dStartTime));
                         qITest.AddTest(testObjPropReq);
                         // -1 marks a delay that was not measured. That path is graded Fail.
                         double Tfskdelay = -1;
-                        QIMsg responceOfProp28 = ObjComm.objhelper.GetQImessageResponse_PPDE(PropData.qIMsgs, MsgType.TxProprietary, Prop28);
+                        QIMsg responceOfProp28 = ObjComm.objhelper.GetQImessageResponse_PPDE(PropData.qIMsgs, MsgType.Reserved_F0_F3, Prop28);
                         if (responceOfProp28 != null)
                         {
                            // The guard is the packet captured just before the response, found by
@@ -169,11 +169,11 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                            // NotApplicable, not Fail.
                            if (Tfskdelay <= 0.010 && Tfskdelay >= 0.003)
                            {
-                              testObjRespMsg.UpdateTestResult(TestResult.Pass);
+                              testObjRespMsg.UpdateTestResult(TestResult.PASS);
                            }
                            else
                            {
-                              testObjRespMsg.UpdateTestResult(TestResult.NotApplicable);
+                              testObjRespMsg.UpdateTestResult(TestResult.NA);
                            }
                            testObjRespMsg.UpdateTestDesc("Measured Tfskdelay is " + ModuleHelper.FormatTime(Tfskdelay) + " , at " + ModuleHelper.FormatTime(Prop28.dStopTime));
                            qITest.AddTest(testObjRespMsg);
@@ -181,14 +181,14 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                         else
                         {
                            testObjRespMsg.UpdateTestDesc("Unable to measure Tfskdelay, since no response for PP_TX.");
-                           testObjRespMsg.UpdateTestResult(TestResult.Fail);
+                           testObjRespMsg.UpdateTestResult(TestResult.FAIL);
                            qITest.AddTest(testObjRespMsg);
                         }
 
                      }
                      else
                      {
-                        testObjPropReq.UpdateTestResult(TestResult.Fail);
+                        testObjPropReq.UpdateTestResult(TestResult.FAIL);
                         testObjPropReq.UpdateTestDesc("Tester failed to send Request_PP_TX, verify the setup and rerun.");
                         qITest.AddTest(testObjPropReq);
                      }
@@ -196,7 +196,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                   }
                   else
                   {
-                     testObjLoad.UpdateTestResult(TestResult.Fail);
+                     testObjLoad.UpdateTestResult(TestResult.FAIL);
                      testObjLoad.UpdateTestDesc("Tester failed to apply 500mA load current, Verify the setup and rerun.");
                      qITest.AddTest(testObjLoad);
                   }
@@ -208,14 +208,14 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
 
                // Testresult results
                testObjVreg.UpdateTestDesc("Tester failed to send Request_PP_TX, Verify the setup and rerun.");
-               testObjVreg.UpdateTestResult(TestResult.Fail);
+               testObjVreg.UpdateTestResult(TestResult.FAIL);
                qITest.AddTest(testObjVreg);
             }
 
          }
          catch (Exception ex)
          {
-            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + ex);
+            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + ex);
          }
          return retVal;
       }
@@ -234,7 +234,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
          StatusmesList.Add(stmObj1);
 
 
-         StatusMessageElement stmObj2 = new StatusMessageElement(MsgType.TxProprietary, false, 2, MsgDecodedEnum.NotApplicable);
+         StatusMessageElement stmObj2 = new StatusMessageElement(MsgType.Reserved_F0_F3, false, 2, MsgDecodedEnum.NotApplicable);
          stmObj2.strReceivedExpData = "Tester sent Proprietary 0x28 data packet.";
          stmObj2.strNotreceivedExpData = "Tester yet to send Proprietary 0x28 data packet, please adjust the coil!";
          StatusmesList.Add(stmObj2);

@@ -123,7 +123,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                     {
                         if (ModuleHelper.ForceStoptestCase)
                         {
-                            qITestResult.UpdateTestResult(TestResult.Not_Tested);
+                            qITestResult.UpdateTestResult(TestResult.NOT_TESTED);
                             qITestResult.UpdateTestDesc("unable to run complete Test case.");
                             break;
                         }
@@ -189,7 +189,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                             {
                                 // Cancel on the cool-down prompt ends the test as Not_Tested
                                 // instead of retrying.
-                                qITestResult.UpdateTestResult(TestResult.Not_Tested);
+                                qITestResult.UpdateTestResult(TestResult.NOT_TESTED);
                                 qITestResult.UpdateTestDesc("Test aborted !");
                                 break;
                             }
@@ -213,7 +213,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                     }
                     else
                     {
-                        qITestResult.UpdateTestResult(TestResult.Not_Tested);
+                        qITestResult.UpdateTestResult(TestResult.NOT_TESTED);
                         qITestResult.UpdateTestDesc("Unable to get Thermomux Data, Verfiy setup and re-run again.");
                         break;
                     }
@@ -297,7 +297,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                 // a control error, there is no communication error or load-activation assertion,
                 // and the object has not overheated. In that case the wait is extended so the
                 // object is heated for the full ten-minute period.
-                if ((ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.CONTROL_ERR) && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.QICommError) == null&& ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.LoadactivationStatus)==null && !ModuleHelper.fodReachedMaxTemp)
+                if ((ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.ControlError) && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.QICommError) == null&& ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.LoadactivationStatus)==null && !ModuleHelper.fodReachedMaxTemp)
                 {
                     // Uses the last BPP control-error phase to measure how long power transfer has
                     // already lasted.
@@ -404,7 +404,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                 }
                 else if (testCase.TestResultObject.TestResult != TestResult.PASS)
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Not_Tested);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.NOT_TESTED);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -445,7 +445,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                     if (QIResult_5V.TestResult == TestResult.PASS)
                     {
                         // The 100 mA search starts from the first Eload status assertion.
-                        int loadIndex = qIvalidationhelper.FWassersionMsgs.FindIndex(x => x.msgType == MsgType.Debug_Eload_Status);
+                        int loadIndex = qIvalidationhelper.FWassersionMsgs.FindIndex(x => x.msgType == MsgType.ELOAD_ASSERTION);
                         AssersionMsg asr100mA = ObjComm.objhelper.Get_ExactloadMessageIn_mA(qIvalidationhelper.FWassersionMsgs, 100, EloadMode.NormalFOD, loadIndex, 0);
                         // If no exact 100 mA step is found, any NormalFOD load between 98 and 102
                         // mA is accepted.
@@ -455,7 +455,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                         if (asr100mA != null)
                         {
                             QIResultLoad1.UpdateTestResult(TestResult.PASS);
-                            QIResultLoad1.UpdateTestDesc("Tester applied 100mA load current at " + ModuleHelper.FormatTime(asr100mA.dStartTime, Units.Seconds));
+                            QIResultLoad1.UpdateTestDesc("Tester applied 100mA load current at " + ModuleHelper.FormatTime(asr100mA.dStartTime, Units.SECONDS));
                             ModuleHelper.Map_TestResult_Index_Timing(QIResultLoad1, asr100mA.GlobalPktIndex, asr100mA.dStartTime, asr100mA.dStopTime);
                             qITest.AddTest(QIResultLoad1);
 
@@ -465,7 +465,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                                 // Counts control errors from the load step to the request, both
                                 // ends inclusive. Fewer than 10 gives Not_Tested, but the request
                                 // check still continues.
-                                var ceBeforeReq = qIPhase_CE.qIMsgs.FindAll(x => x.dStartTime >= asr100mA.dStartTime && x.dStartTime <= Prop28.dStartTime && x.msgType == MsgType.CONTROL_ERR);
+                                var ceBeforeReq = qIPhase_CE.qIMsgs.FindAll(x => x.dStartTime >= asr100mA.dStartTime && x.dStartTime <= Prop28.dStartTime && x.msgType == MsgType.ControlError);
                                 if (ceBeforeReq.Count >= 10)
                                 {
                                     QIResultCE10.UpdateTestResult(TestResult.PASS);
@@ -475,13 +475,13 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                                 }
                                 else
                                 {
-                                    QIResultCE10.UpdateTestResult(TestResult.Not_Tested);
+                                    QIResultCE10.UpdateTestResult(TestResult.NOT_TESTED);
                                     QIResultCE10.UpdateTestDesc("Tester failed to send 10 consequent control error packets");
                                     qITest.AddTest(QIResultCE10);
                                 }
 
                                 QIResultReqPPTX.UpdateTestResult(TestResult.PASS);
-                                QIResultReqPPTX.UpdateTestDesc("Tester sent Request_PP_TX at " + ModuleHelper.FormatTime(Prop28.dStartTime, Units.Seconds));
+                                QIResultReqPPTX.UpdateTestDesc("Tester sent Request_PP_TX at " + ModuleHelper.FormatTime(Prop28.dStartTime, Units.SECONDS));
                                 ModuleHelper.Map_TestResult_Index_Timing(QIResultReqPPTX, Prop28.GlobalPktIndex, Prop28.dStartTime, Prop28.dStopTime);
                                 qITest.AddTest(QIResultReqPPTX);
 
@@ -490,7 +490,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                                 {
                                     // Counts control errors between Request_PP_TX and PP_SET, both
                                     // inclusive. At least 40 are required.
-                                    var ceBeforeSet = qIPhase_CE.qIMsgs.FindAll(x => x.dStartTime >= Prop28.dStartTime && x.dStartTime <= Prop28062C.dStartTime && x.msgType == MsgType.CONTROL_ERR);
+                                    var ceBeforeSet = qIPhase_CE.qIMsgs.FindAll(x => x.dStartTime >= Prop28.dStartTime && x.dStartTime <= Prop28062C.dStartTime && x.msgType == MsgType.ControlError);
                                     if (ceBeforeSet.Count >= 40)
                                     {
                                         QIResultCE40.UpdateTestResult(TestResult.PASS);
@@ -500,13 +500,13 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                                     }
                                     else
                                     {
-                                        QIResultCE40.UpdateTestResult(TestResult.Not_Tested);
+                                        QIResultCE40.UpdateTestResult(TestResult.NOT_TESTED);
                                         QIResultCE40.UpdateTestDesc("Tester failed to send 40 consecutive control error packets");
                                         qITest.AddTest(QIResultCE40);
                                     }
 
                                     QIResultPPSet.UpdateTestResult(TestResult.PASS);
-                                    QIResultPPSet.UpdateTestDesc("Tester sent PP_SET at " + ModuleHelper.FormatTime(Prop28062C.dStartTime, Units.Seconds));
+                                    QIResultPPSet.UpdateTestDesc("Tester sent PP_SET at " + ModuleHelper.FormatTime(Prop28062C.dStartTime, Units.SECONDS));
                                     ModuleHelper.Map_TestResult_Index_Timing(QIResultPPSet, Prop28062C.GlobalPktIndex, Prop28062C.dStartTime, Prop28062C.dStopTime);
                                     qITest.AddTest(QIResultPPSet);
 
@@ -517,21 +517,21 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                                 }
                                 else
                                 {
-                                    QIResultPPSet.UpdateTestResult(TestResult.Not_Tested);
+                                    QIResultPPSet.UpdateTestResult(TestResult.NOT_TESTED);
                                     QIResultPPSet.UpdateTestDesc("Tester failed to send PP_SET, verify the setup and rerun.");
                                     qITest.AddTest(QIResultPPSet);
                                 }
                             }
                             else
                             {
-                                QIResultReqPPTX.UpdateTestResult(TestResult.Not_Tested);
+                                QIResultReqPPTX.UpdateTestResult(TestResult.NOT_TESTED);
                                 QIResultReqPPTX.UpdateTestDesc("Tester failed to send Request_PP_TX, verify the setup and rerun.");
                                 qITest.AddTest(QIResultReqPPTX);
                             }
                         }
                         else
                         {
-                            QIResultLoad1.UpdateTestResult(TestResult.Not_Tested);
+                            QIResultLoad1.UpdateTestResult(TestResult.NOT_TESTED);
                             QIResultLoad1.UpdateTestDesc("Tester failed to apply 100mA load current, Verify the setup and rerun.");
                             qITest.AddTest(QIResultLoad1);
                         }
@@ -540,7 +540,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                 else
                 {
                     QIResult_5V.UpdateTestDesc("Tester failed to send Request_PP_TX, Verify the setup and rerun.");
-                    QIResult_5V.UpdateTestResult(TestResult.Not_Tested);
+                    QIResult_5V.UpdateTestResult(TestResult.NOT_TESTED);
                     qITest.AddTest(QIResult_5V);
                 }
             }
@@ -558,7 +558,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
         public StatusMessage AddStatusMsgs_A()
         {
             List<StatusMessageElement> _statusMessageElements = new List<StatusMessageElement>();
-            _statusMessageElements.Add(new StatusMessageElement(MsgType.CONTROL_ERR, false, 1, msgDecodedEnum: MsgDecodedEnum.PWR_2_RND_6_01, null) { strReceivedExpData = "Tester established Communication with BSUT.", strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!" });
+            _statusMessageElements.Add(new StatusMessageElement(MsgType.ControlError, false, 1, msgDecodedEnum: MsgDecodedEnum.PWR_2_RND_6_01, null) { strReceivedExpData = "Tester established Communication with BSUT.", strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!" });
             return new StatusMessage(_statusMessageElements, 1);
         }
     }

@@ -78,11 +78,11 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                 // do not keep streaming.
                 FWAppObj.FWHost.RTDataManager.TemperatureStreamEnable = false;
                 if (FWAppObj.FWHost.PropertyBag.GetPropertyValue(PropertyItem.FOD_test_enable))
-                    ObjComm.objTester.ControlFODtestCaseLoad(EloadMode.ConstantResistance);
+                    ObjComm.objTester.ControlFODtestCaseLoad(EloadMode.RESISTANCE);
             }
             else
             {
-                this.testObj.TestResultObject.UpdateTestResult(TestResult.Pass);
+                this.testObj.TestResultObject.UpdateTestResult(TestResult.PASS);
                 this.testObj.TestResultObject.UpdateTestDesc("Test case is not Applicable to Extended Power Profile BSUT's.");
             }
             // The return value is always false here. Results are reported through testObj rather
@@ -112,7 +112,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                         // not meaningful.
                         if (ModuleHelper.ForceStoptestCase)
                         {
-                            qITestResult.UpdateTestResult(TestResult.Abort);
+                            qITestResult.UpdateTestResult(TestResult.ABORT);
                             qITestResult.UpdateTestDesc("unable to run complete Test case.");
                             return false;
                         }
@@ -121,7 +121,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                             // The over-temperature flag is shared state, so it is reset here.
                             // Otherwise the next test case would see it as already tripped.
                             ModuleHelper.fodReachedMaxTemp = false;
-                            qITestResult.UpdateTestResult(TestResult.Fail);
+                            qITestResult.UpdateTestResult(TestResult.FAIL);
                             qITestResult.UpdateTestDesc(string.Format("Tester Force stopped Testcase due to reading high temperature ({0}°C)", FWAppObj.FWHost.RTDataManager.MaxTemperatureValue));
                             return false;
                         }
@@ -155,7 +155,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                                     double dmaxtemp = itempvalues.Values.Max();
                                     if (dmaxtemp <= maxtemp)
                                     {
-                                        qITestResult.UpdateTestResult(TestResult.Pass);
+                                        qITestResult.UpdateTestResult(TestResult.PASS);
                                         // FirstOrDefault looks up the run number whose reading
                                         // equals the maximum. If two runs read the same value, the
                                         // earlier key in enumeration order is reported.
@@ -163,7 +163,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                                     }
                                     else
                                     {
-                                        qITestResult.UpdateTestResult(TestResult.Fail);
+                                        qITestResult.UpdateTestResult(TestResult.FAIL);
                                         qITestResult.UpdateTestDesc("FO reached Max temperature of :" + dmaxtemp.ToString("##.###") + " °C in run" + itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key.ToString() + ", Spec Limit is [ <" + maxtemp.ToString() + " °C]");
                                     }
                                     return bexecutestatus;
@@ -181,7 +181,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                             }
                             else
                             {
-                                qITestResult.UpdateTestResult(TestResult.Abort);
+                                qITestResult.UpdateTestResult(TestResult.ABORT);
                                 qITestResult.UpdateTestDesc("Test aborted !");
                                 return bexecutestatus;
                             }
@@ -193,12 +193,12 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                             // agree only while callers pass 60.
                             if (dmaxtemp <= 60)
                             {
-                                qITestResult.UpdateTestResult(TestResult.Pass);
+                                qITestResult.UpdateTestResult(TestResult.PASS);
                                 qITestResult.UpdateTestDesc("FO reached Max temperature of :" + dmaxtemp.ToString("##.###") + " °C in run" + itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key.ToString() + ", Spec Limit is [ <" + maxtemp.ToString() + " °C]");
                             }
                             else
                             {
-                                qITestResult.UpdateTestResult(TestResult.Fail);
+                                qITestResult.UpdateTestResult(TestResult.FAIL);
                                 qITestResult.UpdateTestDesc("FO reached Max temperature of :" + dmaxtemp.ToString("##.###") + " °C in run" + itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key.ToString() + ", Spec Limit is [ <" + maxtemp.ToString() + " °C]");
                             }
                             return bexecutestatus;
@@ -206,7 +206,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                     }
                     else
                     {
-                        qITestResult.UpdateTestResult(TestResult.Abort);
+                        qITestResult.UpdateTestResult(TestResult.ABORT);
                         qITestResult.UpdateTestDesc("Unable to get Thermomux Data, Verfiy setup and re-run again.");
                         break;
                     }
@@ -270,7 +270,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                 // A second wait only starts when the capture ended on a control-error packet with
                 // no abort, no timeout and no over-temperature stop. That is the case where the
                 // transmitter is still delivering power.
-                if (ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.CE &&
+                if (ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.ControlError &&
                     ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.Aborted) == null &&
                     ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.TimeoutFail) == null &&
                     !ModuleHelper.fodReachedMaxTemp)
@@ -316,10 +316,10 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                         // at index 1, so entry 0 is never examined.
                         for (int icount = ObjComm.m_StrmSrv.FWAserMsgList.Count - 1; icount > 0; icount--)
                         {
-                            if (ObjComm.m_StrmSrv.FWAserMsgList[icount].msgType == MsgType.ApplyLoadStep)
+                            if (ObjComm.m_StrmSrv.FWAserMsgList[icount].msgType == MsgType.ELOAD_ASSERTION)
                             {
                                 detachCurrent = ObjComm.m_StrmSrv.FWAserMsgList[icount].EloadValue;
-                                if (ObjComm.m_StrmSrv.FWAserMsgList[icount].eloadMode == EloadMode.ConstantResistance)
+                                if (ObjComm.m_StrmSrv.FWAserMsgList[icount].eloadMode == EloadMode.RESISTANCE)
                                     stopelolad = true;
                                 break;
                             }
@@ -379,9 +379,9 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                 {
                     // With no captured messages, an existing Pass is kept, for example the
                     // not-applicable Pass set for other profiles. Any other result becomes Abort.
-                    if (testCase.TestResultObject.TestResult != TestResult.Pass)
+                    if (testCase.TestResultObject.TestResult != TestResult.PASS)
                     {
-                        testCase.TestResultObject.UpdateTestResult(TestResult.Abort);
+                        testCase.TestResultObject.UpdateTestResult(TestResult.ABORT);
                         testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                     }
                 }
@@ -411,7 +411,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                     // whole protection phase. The later sub-checks only run if this passes.
                     ObjComm.objhelper.validateVR(qITestResult, CE_MSGS.qIMsgs, 5, 5);
                     qITest.AddTest(qITestResult);
-                    if (qITestResult.TestResult == TestResult.Pass)
+                    if (qITestResult.TestResult == TestResult.PASS)
                     {
                         int loadInd = qIvalidationhelper.FWassersionMsgs.FindIndex(x => x.msgType == MsgType.ApplyLoadSequence);
 
@@ -423,8 +423,8 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                             asr100mA = ObjComm.objhelper.GetloadMessageIn_mA(qIvalidationhelper.FWassersionMsgs, 98, 102, EloadMode.ConstantCurrent, loadInd);
                         if (asr100mA != null)
                         {
-                            qITestResult1.UpdateTestResult(TestResult.Pass);
-                            qITestResult1.UpdateTestDesc("Tester applied 100mA load current at " + ModuleHelper.FormatTime(asr100mA.dStartTime, Units.MilliSec));
+                            qITestResult1.UpdateTestResult(TestResult.PASS);
+                            qITestResult1.UpdateTestDesc("Tester applied 100mA load current at " + ModuleHelper.FormatTime(asr100mA.dStartTime, Units.MILLI_SEC));
                             ModuleHelper.Map_TestResult_Index_Timing(qITestResult1, asr100mA.GlobalPktIndex, asr100mA.dStartTime, asr100mA.dStopTime);
                             qITest.AddTest(qITestResult1);
                             TeldeVio.QIMsg Prop28 = ObjComm.objhelper.GetExpectedQIMessage(CE_MSGS.qIMsgs, MsgType.PROP, MsgDecodedEnum.ID005_PROP28, 12);
@@ -433,22 +433,22 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                                 // Control-error packets are counted between the 100 mA step and
                                 // Request_PP_TX. At least 10 are needed. A shortfall is recorded
                                 // as Abort but does not stop the later checks.
-                                List<QIMsg> Prop28c00 = CE_MSGS.qIMsgs.FindAll(x => x.dStartTime >= asr100mA.dStartTime && x.dStartTime <= Prop28.dStartTime && x.msgType == MsgType.CE);
+                                List<QIMsg> Prop28c00 = CE_MSGS.qIMsgs.FindAll(x => x.dStartTime >= asr100mA.dStartTime && x.dStartTime <= Prop28.dStartTime && x.msgType == MsgType.ControlError);
                                 if (Prop28c00.Count >= 10)
                                 {
-                                    qITestResult2.UpdateTestResult(TestResult.Pass);
+                                    qITestResult2.UpdateTestResult(TestResult.PASS);
                                     qITestResult2.UpdateTestDesc("Tester sent 10 consequent control error packets");
                                     ModuleHelper.Map_TestResult_Index_Timing(qITestResult2, Prop28c00.First().GlobalPktIndex, Prop28c00.First().dStartTime, Prop28c00.Last().dStopTime);
                                     qITest.AddTest(qITestResult2);
                                 }
                                 else
                                 {
-                                    qITestResult2.UpdateTestResult(TestResult.Abort);
+                                    qITestResult2.UpdateTestResult(TestResult.ABORT);
                                     qITestResult2.UpdateTestDesc("Tester failed to send 10 consequent control error packets");
                                     qITest.AddTest(qITestResult2);
                                 }
-                                qITestResult3.UpdateTestResult(TestResult.Pass);
-                                qITestResult3.UpdateTestDesc("Tester sent Request_PP_TX at " + ModuleHelper.FormatTime(Prop28.dStartTime, Units.MilliSec));
+                                qITestResult3.UpdateTestResult(TestResult.PASS);
+                                qITestResult3.UpdateTestDesc("Tester sent Request_PP_TX at " + ModuleHelper.FormatTime(Prop28.dStartTime, Units.MILLI_SEC));
 
                                 ModuleHelper.Map_TestResult_Index_Timing(qITestResult3, Prop28.GlobalPktIndex, Prop28.dStartTime, Prop28.dStopTime);
                                 qITest.AddTest(qITestResult3);
@@ -459,23 +459,23 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                                     // Control-error packets are counted between Request_PP_TX and
                                     // PP_SET, and at least 40 are needed. As before, a shortfall
                                     // does not block the PP_SET and 10 V checks.
-                                    List<QIMsg> Prop28get30 = CE_MSGS.qIMsgs.FindAll(x => x.dStartTime >= Prop28.dStartTime && x.dStartTime <= Prop28062C.dStartTime && x.msgType == MsgType.CE);
+                                    List<QIMsg> Prop28get30 = CE_MSGS.qIMsgs.FindAll(x => x.dStartTime >= Prop28.dStartTime && x.dStartTime <= Prop28062C.dStartTime && x.msgType == MsgType.ControlError);
                                     if (Prop28get30.Count >= 40)
                                     {
-                                        qITestResult4.UpdateTestResult(TestResult.Pass);
+                                        qITestResult4.UpdateTestResult(TestResult.PASS);
                                         qITestResult4.UpdateTestDesc("Tester sent 40 consecutive control error packets");
                                         ModuleHelper.Map_TestResult_Index_Timing(qITestResult4, Prop28get30.First().GlobalPktIndex, Prop28get30.First().dStartTime, Prop28get30.Last().dStopTime);
                                         qITest.AddTest(qITestResult4);
                                     }
                                     else
                                     {
-                                        qITestResult4.UpdateTestResult(TestResult.Abort);
+                                        qITestResult4.UpdateTestResult(TestResult.ABORT);
                                         qITestResult4.UpdateTestDesc("Tester failed to send 40 consecutive control error packets");
                                         qITest.AddTest(qITestResult4);
                                     }
 
-                                    qITestResult5.UpdateTestResult(TestResult.Pass);
-                                    qITestResult5.UpdateTestDesc("Tester sent PP_SET at " + ModuleHelper.FormatTime(Prop28062C.dStartTime, Units.MilliSec));
+                                    qITestResult5.UpdateTestResult(TestResult.PASS);
+                                    qITestResult5.UpdateTestDesc("Tester sent PP_SET at " + ModuleHelper.FormatTime(Prop28062C.dStartTime, Units.MILLI_SEC));
                                     ModuleHelper.Map_TestResult_Index_Timing(qITestResult5, Prop28062C.GlobalPktIndex, Prop28062C.dStartTime, Prop28062C.dStopTime);
                                     qITest.AddTest(qITestResult5);
                                     // The 10 V regulation is judged only on packets from PP_SET to
@@ -485,21 +485,21 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                                 }
                                 else
                                 {
-                                    qITestResult5.UpdateTestResult(TestResult.Abort);
+                                    qITestResult5.UpdateTestResult(TestResult.ABORT);
                                     qITestResult5.UpdateTestDesc("Tester failed to send PP_SET, verify the setup and rerun.");
                                     qITest.AddTest(qITestResult5);
                                 }
                             }
                             else
                             {
-                                qITestResult3.UpdateTestResult(TestResult.Abort);
+                                qITestResult3.UpdateTestResult(TestResult.ABORT);
                                 qITestResult3.UpdateTestDesc("Tester failed to send Request_PP_TX, verify the setup and rerun.");
                                 qITest.AddTest(qITestResult3);
                             }
                         }
                         else
                         {
-                            qITestResult1.UpdateTestResult(TestResult.Abort);
+                            qITestResult1.UpdateTestResult(TestResult.ABORT);
                             qITestResult1.UpdateTestDesc("Tester failed to apply 100mA load current, Verify the setup and rerun.");
                             qITest.AddTest(qITestResult1);
                         }
@@ -508,7 +508,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                 else
                 {
                     qITestResult.UpdateTestDesc("Tester failed to send Request_PP_TX, Verify the setup and rerun.");
-                    qITestResult.UpdateTestResult(TestResult.Abort);
+                    qITestResult.UpdateTestResult(TestResult.ABORT);
                     qITest.AddTest(qITestResult);
                 }
             }
@@ -525,7 +525,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
             List<StatusMessageElement> Elements = new List<StatusMessageElement>();
             // The status element tracks whether communication with the BSUT has been established.
             // Its two texts are the operator prompts for the received and not-yet-received cases.
-            StatusMessageElement element = new StatusMessageElement(MsgType.CE, false, 1, MsgDecodedEnum.ID01F_PCH_F_UpdateActiveReceiverInfo);
+            StatusMessageElement element = new StatusMessageElement(MsgType.ControlError, false, 1, MsgDecodedEnum.ID01F_PCH_F_UpdateActiveReceiverInfo);
 
             element.strReceivedExpData = "Tester established Communication with BSUT.";
             element.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";

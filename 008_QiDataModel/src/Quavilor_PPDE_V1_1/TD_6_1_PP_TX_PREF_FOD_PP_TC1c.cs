@@ -99,7 +99,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                         if (ModuleHelper.fodReachedMaxTemp)
                         {
                             ModuleHelper.fodReachedMaxTemp = false;
-                            qITestResult.UpdateTestResult(TestResult.TEST_RESULT_FAIL);
+                            qITestResult.UpdateTestResult(TestResult.FAIL);
                             qITestResult.UpdateTestDesc("Tester Force stopped Testcase due to reading high temperature ("
                             + FWAppObj.FWHost.RTDataManager.MaxTemperatureValue + "°C)");
                             return isSuccess;
@@ -140,7 +140,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                                     }
                                     else
                                     {
-                                        qITestResult.UpdateTestResult(TestResult.TEST_RESULT_FAIL);
+                                        qITestResult.UpdateTestResult(TestResult.FAIL);
                                         qITestResult.UpdateTestDesc("FO reached Max temperature of :" + dmaxtemp.ToString("##.###") + " °C in run"
                                         + itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key + ", Spec Limit is [ <" + maxtemp + " °C]");
                                     }
@@ -176,7 +176,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                             }
                             else
                             {
-                                qITestResult.UpdateTestResult(TestResult.TEST_RESULT_FAIL);
+                                qITestResult.UpdateTestResult(TestResult.FAIL);
                                 qITestResult.UpdateTestDesc("FO reached Max temperature of :" + dmaxtemp.ToString("##.###") + " °C in run"
                                 + itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key + ", Spec Limit is [ <" + maxtemp + " °C]");
                             }
@@ -214,8 +214,8 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                 return isSuccess;
             FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.debug_print, "FOD test case : Start: Max current: " + dmaxcurrent_mA + " mA");
             List<MeasurementChannels> mClmnReqFWdata = new List<MeasurementChannels>() {
-                                    MeasurementChannels.Vrect, MeasurementChannels.Irect, MeasurementChannels.Vout,
-                                    MeasurementChannels.Iout, MeasurementChannels.Vrecttrim,MeasurementChannels.Voututrim};
+                                    MeasurementChannels.VRECT, MeasurementChannels.IRECT, MeasurementChannels.VOUT,
+                                    MeasurementChannels.IOUT, MeasurementChannels.Vrecttrim,MeasurementChannels.Voututrim};
             FWAppObj.FWHost.RTDataManager.ResetDataManager();
             // The service name includes the run counter. Stop_Service below and
             // ChangeLastSignalCapturename in ValidateTest must build the same name.
@@ -250,7 +250,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                 // temperature detection was seen, while the temperature limit was not hit. That
                 // means the capture stopped before the monitoring period ended, so the remainder
                 // is awaited.
-                if (ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.Control_Error_Packet &&
+                if (ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.ControlError &&
                     ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.FOD_MonitoringPeriodEnded) == null &&
                    ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.FOD_TemperatureDetection) == null
                    && !ModuleHelper.fodReachedMaxTemp)
@@ -389,7 +389,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                 QITestResult qITest40CCEP = new QITestResult("TD_6_1 : Verify 40 consequent control error packets", 5);
                 QITestResult qITestPPSET = new QITestResult("TD_6_1 : Verify PP_SET(0x28 0x06 0x2C)", 6);
                 QITestResult qITest10V = new QITestResult("TD_6_1 : Regulate to 10V", 7);
-                var phase3 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PhaseType_ID3, default, 40, MsgType.Proprietary_0x28);
+                var phase3 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PhaseType_ID3, default, 40, MsgType.Reserved_F0_F3);
                 if (phase3 != null)
                 {
                     ObjComm.objhelper.validateVR(qITest5V, phase3.qIMsgs, 5, 5, true);
@@ -410,11 +410,11 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                         {
                             qITest100mA.UpdateTestResult(TestResult.TEST_RESULT_MANUAL_CHECK);
                             qITest100mA.UpdateTestDesc("Tester applied 100mA load at " +
-                                ModuleHelper.FormatTime(iExactload100mA.dStartTime, Units.msec));
+                                ModuleHelper.FormatTime(iExactload100mA.dStartTime, Units.MSEC));
                             ModuleHelper.Map_TestResult_Index_Timing(qITest100mA, iExactload100mA.GlobalPktIndex, iExactload100mA.dStartTime,
                                 iExactload100mA.dStopTime);
                             qITest.AddTest(qITest100mA);
-                            var Prop28 = ObjComm.objhelper.GetExpectedQIMessage(phase3.qIMsgs, MsgType.Proprietary_0x28, MsgDecodedEnum.PP_TX_Cfg_Req, 12);
+                            var Prop28 = ObjComm.objhelper.GetExpectedQIMessage(phase3.qIMsgs, MsgType.Reserved_F0_F3, MsgDecodedEnum.PP_TX_Cfg_Req, 12);
                             if (Prop28 != null)
                             {
 
@@ -422,7 +422,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                                 // to the Request_PP_TX packet. At least 10 are required.
                                 var list10CCEP =
                                     phase3.qIMsgs.FindAll(x => x.dStartTime >= iExactload100mA.dStartTime &&
-                                    x.dStartTime <= Prop28.dStartTime && x.msgType == MsgType.Control_Error_Packet);
+                                    x.dStartTime <= Prop28.dStartTime && x.msgType == MsgType.ControlError);
                                 if (list10CCEP.Count >= 10)
                                 {
                                     qITest10CCEP.UpdateTestResult(TestResult.TEST_RESULT_MANUAL_CHECK);
@@ -438,17 +438,17 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                                     qITest.AddTest(qITest10CCEP);
                                 }
                                 qITestReq28.UpdateTestResult(TestResult.TEST_RESULT_MANUAL_CHECK);
-                                qITestReq28.UpdateTestDesc("Tester sent Request_PP_TX at " + ModuleHelper.FormatTime(Prop28.dStartTime, Units.msec));
+                                qITestReq28.UpdateTestDesc("Tester sent Request_PP_TX at " + ModuleHelper.FormatTime(Prop28.dStartTime, Units.MSEC));
                                 ModuleHelper.Map_TestResult_Index_Timing(qITestReq28, Prop28.GlobalPktIndex, Prop28.dStartTime,
                                     Prop28.dStopTime);
                                 qITest.AddTest(qITestReq28);
 
-                                var PropPP_Set = ObjComm.objhelper.GetExpectedQIMessage(phase3.qIMsgs, MsgType.Proprietary_0x28, MsgDecodedEnum.PP_TX_Cfg_Req, 6);
+                                var PropPP_Set = ObjComm.objhelper.GetExpectedQIMessage(phase3.qIMsgs, MsgType.Reserved_F0_F3, MsgDecodedEnum.PP_TX_Cfg_Req, 6);
                                 if (PropPP_Set != null)
                                 {
                                     // Control error packets are counted between the two
                                     // proprietary 0x28 packets. At least 40 are required.
-                                    var list40CCEP = phase3.qIMsgs.FindAll(x => x.dStartTime >= Prop28.dStartTime && x.dStartTime <= PropPP_Set.dStartTime && x.msgType == MsgType.Control_Error_Packet);
+                                    var list40CCEP = phase3.qIMsgs.FindAll(x => x.dStartTime >= Prop28.dStartTime && x.dStartTime <= PropPP_Set.dStartTime && x.msgType == MsgType.ControlError);
                                     if (list40CCEP.Count >= 40)
                                     {
                                         qITest40CCEP.UpdateTestResult(TestResult.TEST_RESULT_MANUAL_CHECK);
@@ -465,7 +465,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                                     }
 
                                     qITestPPSET.UpdateTestResult(TestResult.TEST_RESULT_MANUAL_CHECK);
-                                    qITestPPSET.UpdateTestDesc("Tester sent Request_PP_TX(0x28 0x0C 0x00) at " + ModuleHelper.FormatTime(PropPP_Set.dStartTime, Units.msec));
+                                    qITestPPSET.UpdateTestDesc("Tester sent Request_PP_TX(0x28 0x0C 0x00) at " + ModuleHelper.FormatTime(PropPP_Set.dStartTime, Units.MSEC));
                                     ModuleHelper.Map_TestResult_Index_Timing(qITestPPSET, PropPP_Set.GlobalPktIndex, PropPP_Set.dStartTime,
                                         PropPP_Set.dStopTime);
                                     qITest.AddTest(qITestPPSET);
@@ -520,7 +520,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
             List<StatusMessageElement> _listElements = new List<StatusMessageElement>();
             // Communication is taken as established once a single control error packet is
             // received.
-            StatusMessageElement s47 = new StatusMessageElement(MsgType.Control_Error_Packet, false, 1, MsgDecodedEnum.NONE);
+            StatusMessageElement s47 = new StatusMessageElement(MsgType.ControlError, false, 1, MsgDecodedEnum.NONE);
             s47.strReceivedExpData = "Tester established Communication with BSUT.";
             s47.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             _listElements.Add(s47);

@@ -140,7 +140,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                         if (ModuleHelper.fodReachedMaxTemp)
                         {
                             ModuleHelper.fodReachedMaxTemp = false;
-                            qITestResult.UpdateTestResult(TestResult.FAILED);
+                            qITestResult.UpdateTestResult(TestResult.FAIL);
                             qITestResult.UpdateTestDesc($"Tester Force stopped Testcase due to reading high temperature ({FWAppObj.FWHost.RTDataManager.MaxTemperatureValue}°C)", -1);
                             return false;
                         }
@@ -178,7 +178,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                                     }
                                     else
                                     {
-                                        qITestResult.UpdateTestResult(TestResult.FAILED);
+                                        qITestResult.UpdateTestResult(TestResult.FAIL);
                                         qITestResult.UpdateTestDesc(@"FO reached Max temperature of :" + dmaxtemp.ToString("##.###") + " °C in run" + itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key + ", Spec Limit is [ <" + maxtemp + " °C]", -1);
 
                                     }
@@ -213,7 +213,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                             }
                             else
                             {
-                                qITestResult.UpdateTestResult(TestResult.FAILED);
+                                qITestResult.UpdateTestResult(TestResult.FAIL);
                                 qITestResult.UpdateTestDesc(@"FO reached Max temperature of :" + dmaxtemp.ToString("##.###") + " °C in run" + itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key + ", Spec Limit is [ <" + maxtemp + " °C]", -1);
 
                             }
@@ -236,7 +236,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
             #region catch
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
             }
             #endregion
             return bRes;
@@ -258,13 +258,13 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
             if (ModuleHelper.IsSkip_testCase)
                 return false;
 
-            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "FOD test case : Start: Max current: " + dmaxcurrent_mA + " mA");
+            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "FOD test case : Start: Max current: " + dmaxcurrent_mA + " mA");
             List<MeasurementChannels> lstchannelalias = new List<MeasurementChannels>();
-            lstchannelalias.Add(MeasurementChannels.CHANNEL_1);
-            lstchannelalias.Add(MeasurementChannels.CHANNEL_2);
-            lstchannelalias.Add(MeasurementChannels.CHANNEL_3);
+            lstchannelalias.Add(MeasurementChannels.Channel1);
+            lstchannelalias.Add(MeasurementChannels.Channel2);
+            lstchannelalias.Add(MeasurementChannels.Channel3);
             lstchannelalias.Add(MeasurementChannels.CHANNEL_4);
-            lstchannelalias.Add(MeasurementChannels.CHANNEL_12);
+            lstchannelalias.Add(MeasurementChannels.Channel12);
             lstchannelalias.Add(MeasurementChannels.CHANNEL_13);
             FWAppObj.FWHost.RTDataManager.ResetDataManager();
             // The capture name adds the run counter, so each rerun gets its own name. ValidateTest
@@ -425,7 +425,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
             #region catch
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
             }
             #endregion
 
@@ -558,7 +558,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
             #region catch
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + ex);
             }
             #endregion
 

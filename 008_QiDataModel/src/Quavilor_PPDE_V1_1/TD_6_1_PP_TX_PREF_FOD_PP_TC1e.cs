@@ -120,7 +120,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                 {
                     // The description here refers to Extended Power Profile, but this branch is
                     // reached whenever the case is not selected.
-                    testObj.TestResultObject.UpdateTestResult(TestResult.Pass);
+                    testObj.TestResultObject.UpdateTestResult(TestResult.PASS);
                     testObj.TestResultObject.UpdateTestDesc("Test case is not Applicable to Extended Power Profile BSUT's.");
                 }
             }
@@ -146,7 +146,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                     {
                         if (ModuleHelper.ForceStoptestCase)
                         {
-                            qITestResult.UpdateTestResult(TestResult.Incomplete);
+                            qITestResult.UpdateTestResult(TestResult.INCOMPLETE);
                             qITestResult.UpdateTestDesc("unable to run complete Test case.");
                             return false;
                         }
@@ -155,7 +155,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                         if (ModuleHelper.DigitalPingMaxRetry)
                         {
                             ModuleHelper.DigitalPingMaxRetry = false;
-                            qITestResult.UpdateTestResult(TestResult.Incomplete);
+                            qITestResult.UpdateTestResult(TestResult.INCOMPLETE);
                             qITestResult.UpdateTestDesc("Digital Ping Retries Exceeded");
                             return false;
                         }
@@ -165,7 +165,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                         if (detachCurrent < 1000)
                         {
                             {
-                                qITestResult.UpdateTestResult(TestResult.Fail);
+                                qITestResult.UpdateTestResult(TestResult.FAIL);
                                 if (detachCurrent != -1)
                                     qITestResult.UpdateTestDesc("BSUT removed power signal at " + detachCurrent.ToString() + " mA, Target load is " + dmaxcurrent_mA.ToString() + " mA.");
                                 else
@@ -174,14 +174,14 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                         }
                         else
                         {
-                            qITestResult.UpdateTestResult(TestResult.Pass);
+                            qITestResult.UpdateTestResult(TestResult.PASS);
                             qITestResult.UpdateTestDesc("Power Transmitter Product does not remove the Power Signal");
                         }
                         return bStatus;
                     }
                     else
                     {
-                        qITestResult.UpdateTestResult(TestResult.Incomplete);
+                        qITestResult.UpdateTestResult(TestResult.INCOMPLETE);
                         qITestResult.UpdateTestDesc("Unable to get Thermomux Data, Verfiy setup and re-run again.");
                     }
 
@@ -335,9 +335,9 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                 {
                     // With no captured messages, a result that already passed is kept; any other
                     // result becomes incomplete.
-                    if (testCase.TestResultObject.TestResult != TestResult.Pass)
+                    if (testCase.TestResultObject.TestResult != TestResult.PASS)
                     {
-                        testCase.TestResultObject.UpdateTestResult(TestResult.Incomplete);
+                        testCase.TestResultObject.UpdateTestResult(TestResult.INCOMPLETE);
                         testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                     }
 
@@ -374,7 +374,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                 {
                     ObjComm.objhelper.validateVR(testResult5V, QIPhase_CE.qIMsgs, 5.0,5,true);                  
                     qITest.AddTest(testResult5V);
-                    if (testResult5V.TestResult == TestResult.Pass)
+                    if (testResult5V.TestResult == TestResult.PASS)
                     {
                         // The 100 mA step is searched for from the first ReceivePP_SET assertion.
                         // An exact 100 mA match is tried first, then any value from 98 to 102 mA.
@@ -384,7 +384,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                             asr100mA = ObjComm.objhelper.GetloadMessageIn_mA(qIvalidationhelper.FWassersionMsgs, 98, 102, EloadMode.Constant_Voltage, idx);
                         if (asr100mA != null)
                         {
-                            testResult100mAPower.UpdateTestResult(TestResult.Pass);
+                            testResult100mAPower.UpdateTestResult(TestResult.PASS);
                             testResult100mAPower.UpdateTestDesc("Tester applied 100mA load current at " + ModuleHelper.FormatTime(asr100mA.dStartTime));
                             ModuleHelper.Map_TestResult_Index_Timing(testResult100mAPower, asr100mA.GlobalPktIndex, asr100mA.dStartTime, asr100mA.dStopTime);
                             qITest.AddTest(testResult100mAPower);
@@ -392,7 +392,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
 
                             // The 12 selects the Request_PP_TX variant of proprietary message
                             // 0x28; the 6 below selects PP_SET.
-                            TeldeVio.QIMsg Prop28 = ObjComm.objhelper.GetExpectedQIMessage(QIPhase_CE.qIMsgs, MsgType.QIMsgByApplication, MsgDecodedEnum.Proprietary_0x28, 12);
+                            TeldeVio.QIMsg Prop28 = ObjComm.objhelper.GetExpectedQIMessage(QIPhase_CE.qIMsgs, MsgType.QIMsgByApplication, MsgDecodedEnum.Rx_START_PP_TX, 12);
                             if (Prop28 != null)
                             {
                                 var Msg3 = QIPhase_CE.qIMsgs.FindAll(x => x.dStartTime >= asr100mA.dStartTime && x.dStartTime <= Prop28.dStartTime && x.msgType == MsgType.ReceiveDataPacket);
@@ -402,40 +402,40 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                                 // later checks.
                                 if (Msg3.Count >= 10)
                                 {
-                                    testResult10ControlErr.UpdateTestResult(TestResult.Pass);
+                                    testResult10ControlErr.UpdateTestResult(TestResult.PASS);
                                     testResult10ControlErr.UpdateTestDesc("Tester sent 10 consequent control error packets");
                                     ModuleHelper.Map_TestResult_Index_Timing(testResult10ControlErr, Msg3.First().GlobalPktIndex, Msg3.First().dStartTime, Msg3.Last().dStopTime);
                                     qITest.AddTest(testResult10ControlErr);
                                 }
                                 else
                                 {
-                                    testResult10ControlErr.UpdateTestResult(TestResult.Incomplete);
+                                    testResult10ControlErr.UpdateTestResult(TestResult.INCOMPLETE);
                                     testResult10ControlErr.UpdateTestDesc("Tester failed to send 10 consequent control error packets");
                                     qITest.AddTest(testResult10ControlErr);
                                 }
-                                testResultRequestPPTX.UpdateTestResult(TestResult.Pass);
+                                testResultRequestPPTX.UpdateTestResult(TestResult.PASS);
                                 testResultRequestPPTX.UpdateTestDesc("Tester sent Request_PP_TX at " + ModuleHelper.FormatTime(Prop28.dStartTime));
                                 ModuleHelper.Map_TestResult_Index_Timing(testResultRequestPPTX, Prop28.GlobalPktIndex, Prop28.dStartTime, Prop28.dStopTime);
                                 qITest.AddTest(testResultRequestPPTX);
 
-                                TeldeVio.QIMsg Prop28062C = ObjComm.objhelper.GetExpectedQIMessage(QIPhase_CE.qIMsgs, MsgType.QIMsgByApplication, MsgDecodedEnum.Proprietary_0x28, 6);
+                                TeldeVio.QIMsg Prop28062C = ObjComm.objhelper.GetExpectedQIMessage(QIPhase_CE.qIMsgs, MsgType.QIMsgByApplication, MsgDecodedEnum.Rx_START_PP_TX, 6);
                                 if (Prop28062C != null)
                                 {
                                     var Msg2 = QIPhase_CE.qIMsgs.FindAll(x => x.dStartTime >= Prop28.dStartTime && x.dStartTime <= Prop28062C.dStartTime && x.msgType == MsgType.ReceiveDataPacket);
                                     if (Msg2.Count >= 40)
                                     {
-                                        testResult40ControlErr.UpdateTestResult(TestResult.Pass);
+                                        testResult40ControlErr.UpdateTestResult(TestResult.PASS);
                                         testResult40ControlErr.UpdateTestDesc("Tester sent 40 consecutive control error packets");
                                         ModuleHelper.Map_TestResult_Index_Timing(testResult40ControlErr, Msg2.First().GlobalPktIndex, Msg2.First().dStartTime, Msg2.Last().dStopTime);
                                         qITest.AddTest(testResult40ControlErr);
                                     }
                                     else
                                     {
-                                        testResult40ControlErr.UpdateTestResult(TestResult.Incomplete);
+                                        testResult40ControlErr.UpdateTestResult(TestResult.INCOMPLETE);
                                         testResult40ControlErr.UpdateTestDesc("Tester failed to send 40 consecutive control error packets");
                                         qITest.AddTest(testResult40ControlErr);
                                     }
-                                    testResultPPSET.UpdateTestResult(TestResult.Pass);
+                                    testResultPPSET.UpdateTestResult(TestResult.PASS);
                                     testResultPPSET.UpdateTestDesc("Tester sent PP_SET at " + ModuleHelper.FormatTime(Prop28062C.dStartTime));
                                     ModuleHelper.Map_TestResult_Index_Timing(testResultPPSET, Prop28062C.GlobalPktIndex, Prop28062C.dStartTime, Prop28062C.dStopTime);
                                     qITest.AddTest(testResultPPSET);
@@ -446,21 +446,21 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                                 }
                                 else
                                 {
-                                    testResultPPSET.UpdateTestResult(TestResult.Incomplete);
+                                    testResultPPSET.UpdateTestResult(TestResult.INCOMPLETE);
                                     testResultPPSET.UpdateTestDesc("Tester failed to send PP_SET, verify the setup and rerun.");
                                     qITest.AddTest(testResultPPSET);
                                 }
                             }
                             else
                             {
-                                testResultRequestPPTX.UpdateTestResult(TestResult.Incomplete);
+                                testResultRequestPPTX.UpdateTestResult(TestResult.INCOMPLETE);
                                 testResultRequestPPTX.UpdateTestDesc("Tester failed to send Request_PP_TX, verify the setup and rerun.");
                                 qITest.AddTest(testResultRequestPPTX);
                             }
                         }
                         else
                         {
-                            testResult100mAPower.UpdateTestResult(TestResult.Incomplete);
+                            testResult100mAPower.UpdateTestResult(TestResult.INCOMPLETE);
                             testResult100mAPower.UpdateTestDesc("Tester failed to apply 100mA load current, Verify the setup and rerun.");
                             qITest.AddTest(testResult100mAPower);
                         }
@@ -471,7 +471,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                     // This path means the Phase4 capture was missing, but it reports the
                     // Request_PP_TX text.
                     testResult5V.UpdateTestDesc("Tester failed to send Request_PP_TX, Verify the setup and rerun.");
-                    testResult5V.UpdateTestResult(TestResult.Incomplete);
+                    testResult5V.UpdateTestResult(TestResult.INCOMPLETE);
                     qITest.AddTest(testResult5V);
                 }
             }

@@ -140,7 +140,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                 else
                 {
                     TestResult_TPR_Regulated_5V.UpdateTestDesc("Tester failed to send PP_SET in Power Transfer phase, Verify the setup and rerun.");
-                    TestResult_TPR_Regulated_5V.UpdateTestResult(TestResult.SKIP);
+                    TestResult_TPR_Regulated_5V.UpdateTestResult(TestResult.SKIPPED);
                     qITest.AddTest(TestResult_TPR_Regulated_5V);
                 }
 
@@ -170,7 +170,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                             // step and the Request_PP_TX, both ends inclusive; a count below 10 is
                             // reported as SKIP, not FAIL.
                             List<QIMsg> RCPECount500 = qIPhase_CE.qIMsgs.FindAll(x => x.dStartTime >= asr500mA.dStartTime && x.dStartTime <= Prop28.dStartTime
-                                                            && x.msgType == MsgType.CONTROL_ERROR);
+                                                            && x.msgType == MsgType.ControlError);
 
                             if (RCPECount500.Count >= 10)
                             {
@@ -186,7 +186,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                             }
                             else
                             {
-                                TestResult_RCP_10Count.UpdateTestResult(TestResult.SKIP);
+                                TestResult_RCP_10Count.UpdateTestResult(TestResult.SKIPPED);
                                 TestResult_RCP_10Count.UpdateTestDesc("Tester failed to send 10 consequent control error packets");
                                 qITest.AddTest(TestResult_RCP_10Count);
                             }
@@ -207,7 +207,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                                 // The window runs from Request_PP_TX to PP_SET, so this count also
                                 // includes packets sent before the 1000mA step; 40 or more passes.
                                 List<QIMsg> RCPECount1000 = qIPhase_CE.qIMsgs.FindAll(x => x.dStartTime >= Prop28.dStartTime && x.dStartTime <= Prop28062C.dStartTime
-                                                        && x.msgType == MsgType.CONTROL_ERROR);
+                                                        && x.msgType == MsgType.ControlError);
                                 if (RCPECount1000.Count >= 40)
                                 {
                                     TestResult_Verify40RCPE.UpdateTestResult(TestResult.PASS);
@@ -222,7 +222,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                                 }
                                 else
                                 {
-                                    TestResult_Verify40RCPE.UpdateTestResult(TestResult.SKIP);
+                                    TestResult_Verify40RCPE.UpdateTestResult(TestResult.SKIPPED);
                                     TestResult_Verify40RCPE.UpdateTestDesc("Tester failed to send 40 consecutive control error packets");
                                     qITest.AddTest(TestResult_Verify40RCPE);
                                 }
@@ -242,7 +242,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                             }
                             else
                             {
-                                TestResult_Verify_PPSet.UpdateTestResult(TestResult.SKIP);
+                                TestResult_Verify_PPSet.UpdateTestResult(TestResult.SKIPPED);
                                 TestResult_Verify_PPSet.UpdateTestDesc("Tester failed to send PP_SET, verify the setup and rerun.");
                                 qITest.AddTest(TestResult_Verify_PPSet);
                             }
@@ -263,7 +263,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                             }
                             else
                             {
-                                TestResult_Switch_Load_Toohm_1000.UpdateTestResult(TestResult.SKIP);
+                                TestResult_Switch_Load_Toohm_1000.UpdateTestResult(TestResult.SKIPPED);
                                 TestResult_Switch_Load_Toohm_1000.UpdateTestDesc("Tester failed to apply 1000mA load current, Verify the setup and rerun.");
                                 qITest.AddTest(TestResult_Switch_Load_Toohm_1000);
                             }
@@ -275,7 +275,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                                 ///Verify RCPE has steps -1, 0 and 1
                                 List<QIMsg> RCPEVals = qIPhase_CE.qIMsgs.FindAll(x => x.dStartTime >= asr1000mA?.dStartTime
                                                      && x.dStartTime <= asr820.dStartTime
-                                                     && x.msgType == MsgType.CONTROL_ERROR);
+                                                     && x.msgType == MsgType.ControlError);
 
                                 //Check if its 10 Count RCPE earlier
                                 if (RCPEVals.Count >= 10)
@@ -298,14 +298,14 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                                     }
                                     else
                                     {
-                                        TestResult_Regulated_Vol_Not_Crossed20.UpdateTestResult(TestResult.SKIP);
+                                        TestResult_Regulated_Vol_Not_Crossed20.UpdateTestResult(TestResult.SKIPPED);
                                         TestResult_Regulated_Vol_Not_Crossed20.UpdateTestDesc("Tester failed to send 10 consequent control error packets");
                                         qITest.AddTest(TestResult_Regulated_Vol_Not_Crossed20);
                                     }
                                 }
                                 else
                                 {
-                                    TestResult_Regulated_Vol_Not_Crossed20.UpdateTestResult(TestResult.SKIP);
+                                    TestResult_Regulated_Vol_Not_Crossed20.UpdateTestResult(TestResult.SKIPPED);
                                     TestResult_Regulated_Vol_Not_Crossed20.UpdateTestDesc("Tester failed to send 10 consequent control error packets");
                                     qITest.AddTest(TestResult_Regulated_Vol_Not_Crossed20);
                                 }
@@ -348,7 +348,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                                 // step, so the settling transient right after the load change is
                                 // not graded.
                                 List<QIMsg> msgVRP7count = qIPhase_CE.qIMsgs.FindAll(x => x.dStartTime > (asr820.dStartTime + 0.5)
-                                                                                            && x.msgType == MsgType.CONTROL_ERROR);
+                                                                                            && x.msgType == MsgType.ControlError);
                                 for (int i = 0; i < msgVRP7count?.Count; i++)
                                 {
                                     double dLoadValue = FWAppObj.FWHost.RTDataManager.GetAverageValue((uint)RT_DATA_TYPES.RT_DATA_LOAD_VOLTAGE,
@@ -370,21 +370,21 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                             }
                             else
                             {
-                                TestResult_Switch_Load_Toohm820.UpdateTestResult(TestResult.SKIP);
+                                TestResult_Switch_Load_Toohm820.UpdateTestResult(TestResult.SKIPPED);
                                 TestResult_Switch_Load_Toohm820.UpdateTestDesc("Tester failed to apply 820 ohm load, Verify the setup and rerun.");
                                 qITest.AddTest(TestResult_Switch_Load_Toohm820);
                             }
                         }
                         else
                         {
-                            TestResult_Verify_RequestPP.UpdateTestResult(TestResult.SKIP);
+                            TestResult_Verify_RequestPP.UpdateTestResult(TestResult.SKIPPED);
                             TestResult_Verify_RequestPP.UpdateTestDesc("Tester failed to send Request_PP_TX, verify the setup and rerun.");
                             qITest.AddTest(TestResult_Verify_RequestPP);
                         }
                     }
                     else
                     {
-                        TestResult_ILoad_SwitchTo500mA.UpdateTestResult(TestResult.SKIP);
+                        TestResult_ILoad_SwitchTo500mA.UpdateTestResult(TestResult.SKIPPED);
                         TestResult_ILoad_SwitchTo500mA.UpdateTestDesc("Tester failed to apply 500mA load current, Verify the setup and rerun.");
                         qITest.AddTest(TestResult_ILoad_SwitchTo500mA);
                     }
@@ -409,7 +409,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
             List<StatusMessageElement> statusMsgList = new List<StatusMessageElement>();
 
             ///Check For Ping/SRQ from PTx
-            StatusMessageElement smseSRQ = new StatusMessageElement(MsgType.CONTROL_ERROR, false, 1, MsgDecodedEnum.SS_NEGOTIATION);
+            StatusMessageElement smseSRQ = new StatusMessageElement(MsgType.ControlError, false, 1, MsgDecodedEnum.SS_NEGOTIATION);
             smseSRQ.strReceivedExpData = "Tester established Communication with BSUT.";
             smseSRQ.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
 

@@ -178,7 +178,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                         // 12 C. In that case TMax is left unset and the result is already Failed.
                         if (ModuleHelper.fodReachedMaxTemp)
                         {
-                            testCase.TestResultObject.UpdateTestResult(TestResult.Failed);
+                            testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                             testCase.TestResultObject.UpdateTestDesc(
                                 "Tester force stopped the testcase, Temperature difference between Coil and Ambient crossed 12C",-1);
                         }
@@ -239,7 +239,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                     QITestResult qITest1 = new QITestResult("TD_6_3 : Measure V(r) of DC signal", 1);
                     // Any decoded control error packet proves the link was up. Without one, the
                     // voltage check fails as a communication error.
-                    var vrkeyval = ObjComm.objhelper.GetQImessage(lstqimsg1, true, MsgType.CONTROL_ERROR, MsgCategory.DATA_ENCODED, 0, 0);
+                    var vrkeyval = ObjComm.objhelper.GetQImessage(lstqimsg1, true, MsgType.ControlError, MsgCategory.DATA_ENCODED, 0, 0);
                     if (vrkeyval != null)
                     {
                         // Regulation is measured against a 12 V target. The accepted band is 12 V
@@ -248,18 +248,18 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
 
                         if (vr_target < 11.4 || vr_target > 12.6)
                         {
-                            qITest1.UpdateTestResult(TestResult.Incomplete);
-                            qITest1.UpdateTestDesc("TPR Could not regulate Rectified voltage Vr to [11.4 ~ 12.6V], Measured regulated Voltage is " + ModuleHelper.FormatVolt(vr_target, Units.Sec), -1);
+                            qITest1.UpdateTestResult(TestResult.INCOMPLETE);
+                            qITest1.UpdateTestDesc("TPR Could not regulate Rectified voltage Vr to [11.4 ~ 12.6V], Measured regulated Voltage is " + ModuleHelper.FormatVolt(vr_target, Units.SEC), -1);
                         }
                         else
                         {
-                            qITest1.UpdateTestResult(TestResult.Passed);
+                            qITest1.UpdateTestResult(TestResult.PASS);
                             qITest1.UpdateTestDesc("TPR regulated Rectified voltage Vr", -1);
                         }
                     }
                     else
                     {
-                        qITest1.UpdateTestResult(TestResult.Failed);
+                        qITest1.UpdateTestResult(TestResult.FAIL);
                         qITest1.UpdateTestDesc("TPR Failed to establish communicaiton with BSUT, missing Control error Messages. verify setup and try again.", -1);
                     }
                     qITest.AddTest(qITest1);
@@ -295,10 +295,10 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                             double ExpVR_PPO = (indata.DecodedVal * 2.0) / 12.0;
                             double ExpVR_PPO_5per = ExpVR_PPO * 5 / 100.0;
 
-                            var qitest_PTMR_PPO = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelpers[0].QIPhaseControl, Phase_Type.POWER_TRANSFER, ExpectedmsginPhase: MsgType.PRPP_PTMRStatus);
+                            var qitest_PTMR_PPO = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelpers[0].QIPhaseControl, Phase_Type.Power_Transfer_Phase, ExpectedmsginPhase: MsgType.PRPP_PTMRStatus);
                             if (qitest_PTMR_PPO != null)
                             {
-                                List<QIMsg> ceMsgs = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(qitest_PTMR_PPO.qIMsgs, MsgType.CONTROL_ERROR);
+                                List<QIMsg> ceMsgs = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(qitest_PTMR_PPO.qIMsgs, MsgType.ControlError);
                                 // Control error packets are walked newest first, so the reported
                                 // time is the latest one inside the window.
                                 for (int index = ceMsgs.Count - 1; index >= 0; index--)
@@ -308,20 +308,20 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                                     double avgValue = AppFrameWork.FWAppObj.FWHost.RTDataManager.GetAverageValue(3, ceMsgs[index].dStartTime, 0.1);
                                     if (avgValue >= ExpVR_PPO - ExpVR_PPO_5per && avgValue <= ExpVR_PPO + ExpVR_PPO_5per)
                                     {
-                                        qITest2.UpdateTestResult(TestResult.Passed);
-                                        qITest2.UpdateTestDesc("PTx regulated to a Load voltage of (12 ± 5 %)V at a Load within 5% of Negotiable Load Power at " + ModuleHelper.FormatTime(ceMsgs[index].dStartTime, Units.Sec), -1);
+                                        qITest2.UpdateTestResult(TestResult.PASS);
+                                        qITest2.UpdateTestDesc("PTx regulated to a Load voltage of (12 ± 5 %)V at a Load within 5% of Negotiable Load Power at " + ModuleHelper.FormatTime(ceMsgs[index].dStartTime, Units.SEC), -1);
                                         break;
                                     }
                                 }
-                                if (qITest2.TestResult != TestResult.Passed)
+                                if (qITest2.TestResult != TestResult.PASS)
                                 {
-                                    qITest2.UpdateTestResult(TestResult.Incomplete);
+                                    qITest2.UpdateTestResult(TestResult.INCOMPLETE);
                                     qITest2.UpdateTestDesc("PTx couldnot regulate to a Load voltage of (12 ± 5 %)V at a Load within 5% of Negotiable Load Power", -1);
                                 }
                             }
                             else
                             {
-                                qITest2.UpdateTestResult(TestResult.Incomplete);
+                                qITest2.UpdateTestResult(TestResult.INCOMPLETE);
                                 qITest2.UpdateTestDesc("Tester unable to send CE packets, Verify the setup and rerun", -1);
                             }
                         }
@@ -330,7 +330,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                     else
                     {
                         qITest2.UpdateTestDesc("Power transmitter capability data packet is not received.", -1);
-                        qITest2.UpdateTestResult(TestResult.Incomplete);
+                        qITest2.UpdateTestResult(TestResult.INCOMPLETE);
                     }
 
                     qITest.AddTest(qITest2);
@@ -353,11 +353,11 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                     // by less than 12 degrees.
                     if (Math.Abs(TMax - dCorr_Temp) < 12)
                     {
-                        qITest3.UpdateTestResult(TestResult.Passed);
+                        qITest3.UpdateTestResult(TestResult.PASS);
                     }
                     else
                     {
-                        qITest3.UpdateTestResult(TestResult.Failed);
+                        qITest3.UpdateTestResult(TestResult.FAIL);
                     }
 
                     qITest3.UpdateTestDesc($"Measured Coil temperature is  :{TMax.ToString("##.##")} deg.", -1);
@@ -379,7 +379,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                     QITestResult qITest10 = new QITestResult("TD_6_3 : Regulate to 10V", 7);
                     // The sequence is looked up in the power transfer phase that contains a start
                     // of packet request, using temperature 50.
-                    var qIPhase_CE = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelpers[0].QIPhaseControl, Phase_Type.POWER_TRANSFER, 50, ExpectedmsginPhase: MsgType.START_OF_PACKET);
+                    var qIPhase_CE = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelpers[0].QIPhaseControl, Phase_Type.Power_Transfer_Phase, 50, ExpectedmsginPhase: MsgType.START_OF_PACKET);
                     if (qIPhase_CE != null)//check phase is not null
                     {
 
@@ -389,7 +389,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
 
                         // The later steps run only after 5 V regulation passed. Otherwise only
                         // qITest4 is reported.
-                        if (qITest4.TestResult == TestResult.Passed)
+                        if (qITest4.TestResult == TestResult.PASS)
                         {
                             var asr500mA = ObjComm.objhelper.Get_ExactloadMessageIn_mA(lstfwassmsg1, 500);
                             // An exact 500 mA load step is preferred. The fallback accepts any
@@ -401,8 +401,8 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
 
                             if (asr500mA != null)
                             {
-                                qITest5.UpdateTestResult(TestResult.Passed);
-                                qITest5.UpdateTestDesc("Tester applied 500mA load current at " + ModuleHelper.FormatTime(asr500mA.dStartTime, Units.Sec), -1);
+                                qITest5.UpdateTestResult(TestResult.PASS);
+                                qITest5.UpdateTestDesc("Tester applied 500mA load current at " + ModuleHelper.FormatTime(asr500mA.dStartTime, Units.SEC), -1);
                                 qITest.AddTest(qITest5);
 
 
@@ -411,21 +411,21 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                                 {
                                     // Control error packets are counted between the 500 mA step
                                     // and the request packet. At least 10 are needed.
-                                    var msgsAfter500mA = qIPhase_CE.qIMsgs.FindAll(x => x.dStartTime >= asr500mA.dStartTime && x.dStartTime <= POR28080C.dStartTime && x.msgType == MsgType.CONTROL_ERROR);
+                                    var msgsAfter500mA = qIPhase_CE.qIMsgs.FindAll(x => x.dStartTime >= asr500mA.dStartTime && x.dStartTime <= POR28080C.dStartTime && x.msgType == MsgType.ControlError);
                                     if (msgsAfter500mA.Count >= 10)
                                     {
-                                        qITest6.UpdateTestResult(TestResult.Passed);
+                                        qITest6.UpdateTestResult(TestResult.PASS);
                                         qITest6.UpdateTestDesc("Tester sent 10 consequent control error packets", -1);
                                         qITest.AddTest(qITest6);
                                     }
                                     else
                                     {
-                                        qITest6.UpdateTestResult(TestResult.Incomplete);
+                                        qITest6.UpdateTestResult(TestResult.INCOMPLETE);
                                         qITest6.UpdateTestDesc("Tester failed to send 10 consequent control error packets", -1);
                                         qITest.AddTest(qITest6);
                                     }
-                                    qITest7.UpdateTestResult(TestResult.Passed);
-                                    qITest7.UpdateTestDesc("Tester sent Request_PP_TX at " + ModuleHelper.FormatTime(POR28080C.dStartTime, Units.Sec), -1);
+                                    qITest7.UpdateTestResult(TestResult.PASS);
+                                    qITest7.UpdateTestDesc("Tester sent Request_PP_TX at " + ModuleHelper.FormatTime(POR28080C.dStartTime, Units.SEC), -1);
                                     qITest.AddTest(qITest7);
 
                                     QIMsg POR2806 = ObjComm.objhelper.GetExpectedQIMessage(qIPhase_CE.qIMsgs, MsgType.START_OF_PACKET, MsgDecodedEnum.PACKET_TYPE, 6);
@@ -433,22 +433,22 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                                     {
                                         // At least 40 control error packets are needed between the
                                         // request packet and the set packet.
-                                        var msgsAfterPOR28080C1 = qIPhase_CE.qIMsgs.FindAll(x => x.dStartTime >= POR28080C.dStartTime && x.dStartTime <= POR2806.dStartTime && x.msgType == MsgType.CONTROL_ERROR);
+                                        var msgsAfterPOR28080C1 = qIPhase_CE.qIMsgs.FindAll(x => x.dStartTime >= POR28080C.dStartTime && x.dStartTime <= POR2806.dStartTime && x.msgType == MsgType.ControlError);
                                         if (msgsAfterPOR28080C1.Count >= 40)
                                         {
-                                            qITest8.UpdateTestResult(TestResult.Passed);
+                                            qITest8.UpdateTestResult(TestResult.PASS);
                                             qITest8.UpdateTestDesc("Tester sent 40 consecutive control error packets", -1);
                                             qITest.AddTest(qITest8);
                                         }
                                         else
                                         {
-                                            qITest8.UpdateTestResult(TestResult.Incomplete);
+                                            qITest8.UpdateTestResult(TestResult.INCOMPLETE);
                                             qITest8.UpdateTestDesc("Tester failed to send 40 consecutive control error packets", -1);
                                             qITest.AddTest(qITest8);
                                         }
 
-                                        qITest9.UpdateTestResult(TestResult.Passed);
-                                        qITest9.UpdateTestDesc("Tester sent PP_SET at " + ModuleHelper.FormatTime(POR2806.dStartTime, Units.Sec), -1);
+                                        qITest9.UpdateTestResult(TestResult.PASS);
+                                        qITest9.UpdateTestDesc("Tester sent PP_SET at " + ModuleHelper.FormatTime(POR2806.dStartTime, Units.SEC), -1);
                                         qITest.AddTest(qITest9);
 
                                         // The 10 V check looks only at messages from the set
@@ -460,7 +460,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                                     }
                                     else
                                     {
-                                        qITest9.UpdateTestResult(TestResult.Incomplete);
+                                        qITest9.UpdateTestResult(TestResult.INCOMPLETE);
                                         qITest9.UpdateTestDesc("Tester failed to send PP_SET, verify the setup and rerun.", -1);
                                         qITest.AddTest(qITest9);
                                     }
@@ -470,14 +470,14 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                                     // A missing request packet is reported on qITest4, which was
                                     // already added above, so that entry is updated and added a
                                     // second time.
-                                    qITest4.UpdateTestResult(TestResult.Incomplete);
+                                    qITest4.UpdateTestResult(TestResult.INCOMPLETE);
                                     qITest4.UpdateTestDesc("Tester failed to send Request_PP_TX, verify the setup and rerun.", -1);
                                     qITest.AddTest(qITest4);
                                 }
                             }
                             else
                             {
-                                qITest5.UpdateTestResult(TestResult.Incomplete);
+                                qITest5.UpdateTestResult(TestResult.INCOMPLETE);
                                 qITest5.UpdateTestDesc("Tester failed to apply 10 ohm load, Verify the setup and rerun.", -1);
                                 qITest.AddTest(qITest5);
                             }
@@ -486,7 +486,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                     else
                     {
                         qITest4.UpdateTestDesc("Tester failed to send Request_PP_TX in Power Transfer phase with minimum Control error packets, Verify the setup and rerun.", -1);
-                        qITest4.UpdateTestResult(TestResult.Incomplete);
+                        qITest4.UpdateTestResult(TestResult.INCOMPLETE);
                         qITest.AddTest(qITest4);
 
                     }
@@ -495,7 +495,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                 }
                 else
                 {
-                    qITest.UpdateTestResult(TestResult.Incomplete);
+                    qITest.UpdateTestResult(TestResult.INCOMPLETE);
                     qITest.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", -1);
                 }
                 #endregion
@@ -504,7 +504,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
             {
                 // Any exception ends validation after the subtests added so far. It is only logged
                 // and never marked on the result.
-                AppFrameWork.FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + "-> ValidateTest()" + ex);
+                AppFrameWork.FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + "-> ValidateTest()" + ex);
             }
             return (ret);
         }//TestExecute
@@ -519,7 +519,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> statusMessageElements = new List<StatusMessageElement>();
-            StatusMessageElement statusmessageelement = new StatusMessageElement(MsgType.CONTROL_ERROR, false, 1, MsgDecodedEnum.MONITORING_STATUS,null);
+            StatusMessageElement statusmessageelement = new StatusMessageElement(MsgType.ControlError, false, 1, MsgDecodedEnum.MONITORING_STATUS,null);
             statusmessageelement.strReceivedExpData = "Tester established Communication with BSUT.";
             statusmessageelement.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             statusMessageElements.Add(statusmessageelement);

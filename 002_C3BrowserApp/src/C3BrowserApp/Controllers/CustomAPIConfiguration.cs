@@ -86,7 +86,7 @@ namespace C3BrowserApp.Controllers
             idPacketRow.PacketPhase = "ID/Config Phase";
             idPacketRow.PacketStrength = "Signal Strength (0x01)";
             idPacketRow.Id = 0;
-            idPacketRow.SelectedPacketsPayLoadList = helperMethods.UpdatePayloadData(MsgType.Signal_Strength);  //Get selected packet fields
+            idPacketRow.SelectedPacketsPayLoadList = helperMethods.UpdatePayloadData(MsgType.SignalStrength);  //Get selected packet fields
             qiController.Add(idPacketRow);
 
             qiControllerInfo.ConfigPhase.Add(idPacketRow);
@@ -129,12 +129,12 @@ namespace C3BrowserApp.Controllers
             {
                 // Negotiation and calibration rows are added only for coils that run the
                 // negotiation phase. Other coils get only ID/Config and Control Error rows.
-                if (QIHelper.SelectedcoilTypeinFW == CoilType.Coil_14 || QIHelper.SelectedcoilTypeinFW == CoilType.Coil_6 || QIHelper.SelectedcoilTypeinFW == CoilType.Coil_13 || QIHelper.SelectedcoilTypeinFW == CoilType.Coil_15 || QIHelper.SelectedcoilTypeinFW == CoilType.Coil_17 || QIHelper.SelectedcoilTypeinFW == CoilType.Coil_19 || QIHelper.SelectedcoilTypeinFW == CoilType.Coil_12)
+                if (QIHelper.SelectedcoilTypeinFW == CoilType.TPR_MP1B || QIHelper.SelectedcoilTypeinFW == CoilType.TPR_1F || QIHelper.SelectedcoilTypeinFW == CoilType.TPR_MP1A || QIHelper.SelectedcoilTypeinFW == CoilType.TPR_MP1C || QIHelper.SelectedcoilTypeinFW == CoilType.TPR_MP3 || QIHelper.SelectedcoilTypeinFW == CoilType.TPR_THERMAL_15W || QIHelper.SelectedcoilTypeinFW == CoilType.TPR_7)
                 {
 
                     QiPacketInfoModel fodstatus = new QiPacketInfoModel();
                     fodstatus.PreambleCount = 11;
-                    fodstatus.msgType = MsgType.FOD_Status;
+                    fodstatus.msgType = MsgType.FODStatus;
                     fodstatus.repetmsgindex = 0;
                     fodstatus.T_Start = 15;
                     fodstatus.T_Silent = 9.5;
@@ -151,7 +151,7 @@ namespace C3BrowserApp.Controllers
                     /* Add SRQ-Enable in Grid view */
                     QiPacketInfoModel srqenableinGrid = new QiPacketInfoModel();
                     srqenableinGrid.PreambleCount = 11;
-                    srqenableinGrid.msgType = MsgType.General_Request;
+                    srqenableinGrid.msgType = MsgType.GeneralRequest;
                     srqenableinGrid.repetmsgindex = 0;
                     srqenableinGrid.T_Start = 15;
                     srqenableinGrid.T_Silent = 9.5;
@@ -166,7 +166,7 @@ namespace C3BrowserApp.Controllers
 
                     QiPacketInfoModel srqdisableinGrid = new QiPacketInfoModel();
                     srqdisableinGrid.PreambleCount = 11;
-                    srqdisableinGrid.msgType = MsgType.General_Request;
+                    srqdisableinGrid.msgType = MsgType.GeneralRequest;
                     srqdisableinGrid.repetmsgindex = 0;
                     srqdisableinGrid.T_Start = 15;
                     srqdisableinGrid.T_Silent = 9.5;
@@ -182,7 +182,7 @@ namespace C3BrowserApp.Controllers
                     /* Add SRQ-GP in Grid view */
                     QiPacketInfoModel gpsrqsinGrid = new QiPacketInfoModel();
                     gpsrqsinGrid.PreambleCount = 11;
-                    gpsrqsinGrid.msgType = MsgType.Specific_Request;
+                    gpsrqsinGrid.msgType = MsgType.SpecificRequest;
                     gpsrqsinGrid.repetmsgindex = 0;
                     gpsrqsinGrid.T_Start = 15;
                     gpsrqsinGrid.T_Silent = 9.5;
@@ -190,14 +190,14 @@ namespace C3BrowserApp.Controllers
                     gpsrqsinGrid.PacketPhase = "Negotiation Phase";
                     gpsrqsinGrid.PacketStrength = "Specific Request (0x20)";
                     gpsrqsinGrid.Id = 6;
-                    gpsrqsinGrid.SelectedPacketsPayLoadList = helperMethods.UpdateSpecificRequestPayload(SpecificRequestField.Guaranteed_Power, helperMethods.Get_SRQ_GPValue(QIHelper.SelectedcoilTypeinFW));
+                    gpsrqsinGrid.SelectedPacketsPayLoadList = helperMethods.UpdateSpecificRequestPayload(SpecificRequestField.GuaranteedPower, helperMethods.Get_SRQ_GPValue(QIHelper.SelectedcoilTypeinFW));
                     qiController.Add(gpsrqsinGrid);
 
                     qiControllerInfo.NegotiationPhase.Add(gpsrqsinGrid);
                     /* Add SRQ-MP in Grid view */
                     QiPacketInfoModel mpsrqsinGrid = new QiPacketInfoModel();
                     mpsrqsinGrid.PreambleCount = 11;
-                    mpsrqsinGrid.msgType = MsgType.Specific_Request;
+                    mpsrqsinGrid.msgType = MsgType.SpecificRequest;
                     mpsrqsinGrid.repetmsgindex = 0;
                     mpsrqsinGrid.T_Start = 15;
                     mpsrqsinGrid.T_Silent = 9.5;
@@ -213,7 +213,7 @@ namespace C3BrowserApp.Controllers
                     /* Add SRQ-MinOP in Grid view */
                     QiPacketInfoModel minopsrqsinGrid = new QiPacketInfoModel();
                     minopsrqsinGrid.PreambleCount = 11;
-                    minopsrqsinGrid.msgType = MsgType.Specific_Request;
+                    minopsrqsinGrid.msgType = MsgType.SpecificRequest;
                     minopsrqsinGrid.repetmsgindex = 0;
                     minopsrqsinGrid.T_Start = 15;
                     minopsrqsinGrid.T_Silent = 9.5;
@@ -228,7 +228,7 @@ namespace C3BrowserApp.Controllers
                     /* Add SRQ-RPP in Grid view */
                     QiPacketInfoModel rppsrqsinGrid = new QiPacketInfoModel();
                     rppsrqsinGrid.PreambleCount = 11;
-                    rppsrqsinGrid.msgType = MsgType.Specific_Request;
+                    rppsrqsinGrid.msgType = MsgType.SpecificRequest;
                     rppsrqsinGrid.repetmsgindex = 0;
                     rppsrqsinGrid.T_Start = 15;
                     rppsrqsinGrid.T_Silent = 9.5;
@@ -237,11 +237,11 @@ namespace C3BrowserApp.Controllers
                     rppsrqsinGrid.PacketStrength = "Specific Request (0x20)";
                     rppsrqsinGrid.Id = 9;
                     string smode = "3";
-                    if (QIHelper.SelectedcoilTypeinFW == CoilType.Coil_6 || QIHelper.SelectedcoilTypeinFW == CoilType.Coil_12)
+                    if (QIHelper.SelectedcoilTypeinFW == CoilType.TPR_1F || QIHelper.SelectedcoilTypeinFW == CoilType.TPR_7)
                     {
                         smode = "1";
                     }
-                    rppsrqsinGrid.SelectedPacketsPayLoadList = helperMethods.UpdateSpecificRequestPayload(SpecificRequestField.RP_Mode, smode);  //Get selected packet fields
+                    rppsrqsinGrid.SelectedPacketsPayLoadList = helperMethods.UpdateSpecificRequestPayload(SpecificRequestField.ReceivedPowerPacketType, smode);  //Get selected packet fields
                     qiController.Add(rppsrqsinGrid);
 
                     qiControllerInfo.NegotiationPhase.Add(rppsrqsinGrid);
@@ -250,7 +250,7 @@ namespace C3BrowserApp.Controllers
 
                     QiPacketInfoModel calibrationRow = new QiPacketInfoModel();
                     calibrationRow.PreambleCount = 11;
-                    calibrationRow.msgType = MsgType.Received_Power_Packet;
+                    calibrationRow.msgType = MsgType.ReceivedPower;
                     calibrationRow.repetmsgindex = 0;
                     calibrationRow.T_Interval = 250;
                     calibrationRow.T_Recevied = 500;
@@ -265,7 +265,7 @@ namespace C3BrowserApp.Controllers
 
                     QiPacketInfoModel calibrationRow1 = new QiPacketInfoModel();
                     calibrationRow1.PreambleCount = 11;
-                    calibrationRow1.msgType = MsgType.Received_Power_Packet;
+                    calibrationRow1.msgType = MsgType.ReceivedPower;
                     calibrationRow1.repetmsgindex = 0;
                     calibrationRow1.T_Interval = 250;
                     calibrationRow1.T_Recevied = 2000;
@@ -281,11 +281,11 @@ namespace C3BrowserApp.Controllers
             }
             else 
             {
-                if (QIHelper.SelectedcoilTypeinFW == CoilType.Coil_14 || QIHelper.SelectedcoilTypeinFW == CoilType.Coil_6 || QIHelper.SelectedcoilTypeinFW == CoilType.Coil_13 || QIHelper.SelectedcoilTypeinFW == CoilType.Coil_15 || QIHelper.SelectedcoilTypeinFW == CoilType.Coil_19 || QIHelper.SelectedcoilTypeinFW == CoilType.Coil_12 || QIHelper.SelectedcoilTypeinFW == CoilType.Coil_17 || QIHelper.SelectedcoilTypeinFW == CoilType.Coil_20)
+                if (QIHelper.SelectedcoilTypeinFW == CoilType.TPR_MP1B || QIHelper.SelectedcoilTypeinFW == CoilType.TPR_1F || QIHelper.SelectedcoilTypeinFW == CoilType.TPR_MP1A || QIHelper.SelectedcoilTypeinFW == CoilType.TPR_MP1C || QIHelper.SelectedcoilTypeinFW == CoilType.TPR_THERMAL_15W || QIHelper.SelectedcoilTypeinFW == CoilType.TPR_7 || QIHelper.SelectedcoilTypeinFW == CoilType.TPR_MP3 || QIHelper.SelectedcoilTypeinFW == CoilType.TPR_MP4)
                 {
                     QiPacketInfoModel fodstatus = new QiPacketInfoModel();
                     fodstatus.PreambleCount = 11;
-                    fodstatus.msgType = MsgType.FOD_Status;
+                    fodstatus.msgType = MsgType.FODStatus;
                     fodstatus.repetmsgindex = 0;
                     fodstatus.T_Start = 15;
                     fodstatus.T_Silent = 9.5;
@@ -301,7 +301,7 @@ namespace C3BrowserApp.Controllers
 
                     QiPacketInfoModel fodstatus_one = new QiPacketInfoModel();
                     fodstatus_one.PreambleCount = 11;
-                    fodstatus_one.msgType = MsgType.FOD_Status;
+                    fodstatus_one.msgType = MsgType.FODStatus;
                     fodstatus_one.repetmsgindex = 0;
                     fodstatus_one.T_Start = 15;
                     fodstatus_one.T_Silent = 9.5;
@@ -317,7 +317,7 @@ namespace C3BrowserApp.Controllers
 
                     QiPacketInfoModel rppsrqs_1_3inGrid = new QiPacketInfoModel();
                     rppsrqs_1_3inGrid.PreambleCount = 11;
-                    rppsrqs_1_3inGrid.msgType = MsgType.Specific_Request;
+                    rppsrqs_1_3inGrid.msgType = MsgType.SpecificRequest;
                     rppsrqs_1_3inGrid.repetmsgindex = 0;
                     rppsrqs_1_3inGrid.T_Start = 15;
                     rppsrqs_1_3inGrid.T_Silent = 9.5;
@@ -332,7 +332,7 @@ namespace C3BrowserApp.Controllers
 
                     QiPacketInfoModel srqenableinGrid = new QiPacketInfoModel();
                     srqenableinGrid.PreambleCount = 11;
-                    srqenableinGrid.msgType = MsgType.General_Request;
+                    srqenableinGrid.msgType = MsgType.GeneralRequest;
                     srqenableinGrid.repetmsgindex = 0;
                     srqenableinGrid.T_Start = 15;
                     srqenableinGrid.T_Silent = 9.5;
@@ -347,7 +347,7 @@ namespace C3BrowserApp.Controllers
 
                     QiPacketInfoModel gpsrqsinGrid = new QiPacketInfoModel();
                     gpsrqsinGrid.PreambleCount = 11;
-                    gpsrqsinGrid.msgType = MsgType.Specific_Request;
+                    gpsrqsinGrid.msgType = MsgType.SpecificRequest;
                     gpsrqsinGrid.repetmsgindex = 0;
                     gpsrqsinGrid.T_Start = 15;
                     gpsrqsinGrid.T_Silent = 9.5;
@@ -355,14 +355,14 @@ namespace C3BrowserApp.Controllers
                     gpsrqsinGrid.PacketPhase = "Negotiation Phase";
                     gpsrqsinGrid.PacketStrength = "Specific Request (0x20)";
                     gpsrqsinGrid.Id = 7;
-                    gpsrqsinGrid.SelectedPacketsPayLoadList = helperMethods.UpdateSpecificRequestPayload_1_3(SpecificRequestField_1_3.Guaranteed_Power, helperMethods.Get_SRQ_GPValue(QIHelper.SelectedcoilTypeinFW));
+                    gpsrqsinGrid.SelectedPacketsPayLoadList = helperMethods.UpdateSpecificRequestPayload_1_3(SpecificRequestField_1_3.GuaranteedLoadPower, helperMethods.Get_SRQ_GPValue(QIHelper.SelectedcoilTypeinFW));
                     qiController.Add(gpsrqsinGrid);
 
                     qiControllerInfo.NegotiationPhase.Add(gpsrqsinGrid);
 
                     QiPacketInfoModel mpsrqsinGrid = new QiPacketInfoModel();
                     mpsrqsinGrid.PreambleCount = 11;
-                    mpsrqsinGrid.msgType = MsgType.Specific_Request;
+                    mpsrqsinGrid.msgType = MsgType.SpecificRequest;
                     mpsrqsinGrid.repetmsgindex = 0;
                     mpsrqsinGrid.T_Start = 15;
                     mpsrqsinGrid.T_Silent = 9.5;
@@ -379,7 +379,7 @@ namespace C3BrowserApp.Controllers
 
                     QiPacketInfoModel rppsrqsinGrid = new QiPacketInfoModel();
                     rppsrqsinGrid.PreambleCount = 11;
-                    rppsrqsinGrid.msgType = MsgType.Specific_Request;
+                    rppsrqsinGrid.msgType = MsgType.SpecificRequest;
                     rppsrqsinGrid.repetmsgindex = 0;
                     rppsrqsinGrid.T_Start = 15;
                     rppsrqsinGrid.T_Silent = 9.5;
@@ -387,10 +387,10 @@ namespace C3BrowserApp.Controllers
                     rppsrqsinGrid.PacketPhase = "Negotiation Phase";
                     rppsrqsinGrid.PacketStrength = "Specific Request (0x20)";
                     rppsrqsinGrid.Id = 9;
-                    if (QIHelper.SelectedcoilTypeinFW==CoilType.Coil_6)
-                        rppsrqsinGrid.SelectedPacketsPayLoadList = helperMethods.UpdateSpecificRequestPayload_1_3(SpecificRequestField_1_3.RP_Mode, "1");  //Get selected packet fields
+                    if (QIHelper.SelectedcoilTypeinFW==CoilType.TPR_1F)
+                        rppsrqsinGrid.SelectedPacketsPayLoadList = helperMethods.UpdateSpecificRequestPayload_1_3(SpecificRequestField_1_3.ReceivedPowerReporting, "1");  //Get selected packet fields
                     else
-                        rppsrqsinGrid.SelectedPacketsPayLoadList = helperMethods.UpdateSpecificRequestPayload_1_3(SpecificRequestField_1_3.RP_Mode, "3");  //Get selected packet fields
+                        rppsrqsinGrid.SelectedPacketsPayLoadList = helperMethods.UpdateSpecificRequestPayload_1_3(SpecificRequestField_1_3.ReceivedPowerReporting, "3");  //Get selected packet fields
                                
                     qiController.Add(rppsrqsinGrid);
 
@@ -399,7 +399,7 @@ namespace C3BrowserApp.Controllers
 
                     QiPacketInfoModel calibrationRow = new QiPacketInfoModel();
                     calibrationRow.PreambleCount = 11;
-                    calibrationRow.msgType = MsgType.Received_Power_Packet;
+                    calibrationRow.msgType = MsgType.ReceivedPower;
                     calibrationRow.repetmsgindex = 0;
                     calibrationRow.T_Interval = 250;
                     calibrationRow.T_Recevied = 500;
@@ -414,7 +414,7 @@ namespace C3BrowserApp.Controllers
 
                     QiPacketInfoModel calibrationRow1 = new QiPacketInfoModel();
                     calibrationRow1.PreambleCount = 11;
-                    calibrationRow1.msgType = MsgType.Received_Power_Packet;
+                    calibrationRow1.msgType = MsgType.ReceivedPower;
                     calibrationRow1.repetmsgindex = 0;
                     calibrationRow1.T_Interval = 250;
                     calibrationRow1.PacketCount = 1;
@@ -435,7 +435,7 @@ namespace C3BrowserApp.Controllers
             trPacketRow.repetmsgindex = 0;
             trPacketRow.T_Interval = 250;
             trPacketRow.T_Silent = 9.5;
-            if (QIHelper.CustomVer == CustomModeVersion.Ver_1_3)
+            if (QIHelper.CustomVer == CustomModeVersion.V_1_3)
             {
                 trPacketRow.T_Recevied = helperMethods.Get_1_3_tReceived_BasedonCoil(QIHelper.SelectedcoilTypeinFW);
             }
@@ -443,9 +443,9 @@ namespace C3BrowserApp.Controllers
             {
                 // Coil-specific T_received defaults in ms apply for version 1.2. Version 1.3 uses
                 // the helper.
-                if(QIHelper.SelectedcoilTypeinFW == CoilType.Coil_11)
+                if(QIHelper.SelectedcoilTypeinFW == CoilType.TPR_6)
                     trPacketRow.T_Recevied = 2000;
-                else if(QIHelper.SelectedcoilTypeinFW == CoilType.Coil_10)
+                else if(QIHelper.SelectedcoilTypeinFW == CoilType.TPR_5)
                     trPacketRow.T_Recevied = 3900;
                 else
                     trPacketRow.T_Recevied = 5000;
@@ -459,7 +459,7 @@ namespace C3BrowserApp.Controllers
                 trPacketRow.Id = 12;
             else
                 trPacketRow.Id = 3;
-            trPacketRow.SelectedPacketsPayLoadList = helperMethods.UpdatePayloadData(MsgType.Control_Error);  //Get selected packet fields
+            trPacketRow.SelectedPacketsPayLoadList = helperMethods.UpdatePayloadData(MsgType.ControlError);  //Get selected packet fields
             qiController.Add(trPacketRow);
             qiControllerInfo.PowerTxPhase.Add(trPacketRow);
             
@@ -618,7 +618,7 @@ namespace C3BrowserApp.Controllers
         {
             QIHelper._dCurrentresistiveload = setLoad.Load;
             // The load is given in ohms and the E-load takes milli-units, so 8.7 becomes 8700.
-            ControllerHelper.C3Controller.SetEload((int)(setLoad.Load*1000), Eload.Eload_0, EloadMode.CR_SET_MODE);
+            ControllerHelper.C3Controller.SetEload((int)(setLoad.Load*1000), Eload.Eload_0, EloadMode.RESISTANCE);
 
             if(QIHelper._dutProfile == DutProfile.BPP && QIHelper.Custom_load_PTphase)
             {
@@ -736,7 +736,7 @@ namespace C3BrowserApp.Controllers
                 // While ping is enabled, Signal Strength is let back into the flow before the new
                 // sequence is built.
                 if (QIHelper.IsPingenabled)
-                    ControllerHelper.C3Controller.RestrictPacketfromFlow(false, MsgType.Signal_Strength);
+                    ControllerHelper.C3Controller.RestrictPacketfromFlow(false, MsgType.SignalStrength);
 
                 // This is reset here and set again only when a Power Transfer row carries a
                 // Received Power or Hold-Off packet.
@@ -866,19 +866,19 @@ namespace C3BrowserApp.Controllers
 
                         QiPacket qiPacket = new QiPacket(qiPacketInfo.PowerTxPhase[i].T_Start, (byte)count, header, (byte)qiPacketInfo.PowerTxPhase[i].Checksum_Value, false, false);
                         // Control Error is timed by its interval rather than by T_Start.
-                        if (qiPacketInfo.PowerTxPhase[i].msgType == MsgType.Control_Error)
+                        if (qiPacketInfo.PowerTxPhase[i].msgType == MsgType.ControlError)
                             qiPacket = new QiPacket(qiPacketInfo.PowerTxPhase[i].T_Interval, (byte)count, header, (byte)qiPacketInfo.PowerTxPhase[i].Checksum_Value, false, false);
 
                         // Received Power and Hold-Off rows only set RP timing and are not added to
                         // the PT packet list. dPacket counts them for the timer setup below.
-                        if (qiPacketInfo.PowerTxPhase[i].msgType == MsgType.Received_Power_Packet || qiPacketInfo.PowerTxPhase[i].msgType == MsgType.Power_Control_Hold_Off)
+                        if (qiPacketInfo.PowerTxPhase[i].msgType == MsgType.ReceivedPower || qiPacketInfo.PowerTxPhase[i].msgType == MsgType.PowerControlHoldOff)
                         {
                             ++dPacket;
                             QIHelper.RP_Customtiming = true;
                             QIHelper.RP_Defaulttiming_Config = false;
                             // When several such rows exist, the last row's T_Recevied wins.
                             PTphasePacketTone = (int)qiPacketInfo.PowerTxPhase[i].T_Recevied;
-                            if (qiPacketInfo.PowerTxPhase[i].msgType == MsgType.Received_Power_Packet)
+                            if (qiPacketInfo.PowerTxPhase[i].msgType == MsgType.ReceivedPower)
                             {
                                 for (int j = 0; j < qiPacketInfo.PowerTxPhase[i].SelectedPacketsPayLoadList.Count; j++)
                                 {
@@ -958,7 +958,7 @@ namespace C3BrowserApp.Controllers
 
                 for (int i = 0; i < qiPacketInfo.CalibrationPhase.Count; i++)
                 {
-                    if (qiPacketInfo.CalibrationPhase[i].msgType == MsgType.Received_Power_Packet)
+                    if (qiPacketInfo.CalibrationPhase[i].msgType == MsgType.ReceivedPower)
                         calibPhasepkts.Add(qiPacketInfo.CalibrationPhase[i]);
                 }
 
@@ -1007,7 +1007,7 @@ namespace C3BrowserApp.Controllers
                 // The 5000 ms default RP timing is re-applied only after a custom timing was used
                 // (see below), and only for BPP 1.2 with coils other than Coil_10 and Coil_11.
                 if (QIHelper.RP_Defaulttiming_Config && QIHelper._dutProfile == DutProfile.BPP
-                    && QIHelper.CustomVer == CustomModeVersion.Ver_1_2 && QIHelper.SelectedcoilTypeinFW != CoilType.Coil_10 && QIHelper.SelectedcoilTypeinFW != CoilType.Coil_11)
+                    && QIHelper.CustomVer == CustomModeVersion.V_1_2_4 && QIHelper.SelectedcoilTypeinFW != CoilType.TPR_5 && QIHelper.SelectedcoilTypeinFW != CoilType.TPR_6)
                 {
                     ControllerHelper.C3Controller.ConfigureRPP(true, 5000);
                     QIHelper.RP_Defaulttiming_Config = false;
@@ -1095,7 +1095,7 @@ namespace C3BrowserApp.Controllers
                 if (realQIQPackets?.Count <= 0 && negotiationPhasePackets?.Count <= 0 && PTPackets?.Count <= 0)
                 {
                     ControllerHelper.C3Controller.CustomPacketSequenceConfiguration(false, Phase_Type.Identification_and_Configuration, null);
-                    ControllerHelper.C3Controller.RestrictPacketfromFlow(true, MsgType.Signal_Strength);
+                    ControllerHelper.C3Controller.RestrictPacketfromFlow(true, MsgType.SignalStrength);
                 }
 
                 // The detach forces a fresh power-up, so the new sequence takes effect from the
@@ -1136,9 +1136,9 @@ namespace C3BrowserApp.Controllers
 
                 // Control Error rows are timed by T_Interval, and Received Power and Hold-Off rows
                 // by T_Recevied. Every other row uses T_Start.
-                if (qiPacketInfo.RunTime[i].msgType == MsgType.Control_Error)
+                if (qiPacketInfo.RunTime[i].msgType == MsgType.ControlError)
                     qiPacket = new QiPacket(qiPacketInfo.RunTime[i].T_Interval, (byte)count, header, (byte)qiPacketInfo.RunTime[i].Checksum_Value, false, false);
-                else if (qiPacketInfo.RunTime[i].msgType == MsgType.Received_Power_Packet || qiPacketInfo.RunTime[i].msgType == MsgType.Power_Control_Hold_Off || qiPacketInfo.RunTime[i].msgType == MsgType.Received_Power_Packet)
+                else if (qiPacketInfo.RunTime[i].msgType == MsgType.ReceivedPower || qiPacketInfo.RunTime[i].msgType == MsgType.PowerControlHoldOff || qiPacketInfo.RunTime[i].msgType == MsgType.ReceivedPower)
                     qiPacket = new QiPacket(qiPacketInfo.RunTime[i].T_Recevied, (byte)count, header, (byte)qiPacketInfo.RunTime[i].Checksum_Value, false, false);
                 else
                     qiPacket = new QiPacket(qiPacketInfo.RunTime[i].T_Start, (byte)count, header, (byte)qiPacketInfo.RunTime[i].Checksum_Value, false, false);
@@ -1190,13 +1190,13 @@ namespace C3BrowserApp.Controllers
                 int pktIndx = 0;
                 bool IsControlErrorPktAvailable = false;
                 // Collected but never read below.
-                List<QiPacket> ControlErrorpkt = qiPackets.FindAll(x => (int)x.Header == (int)(MsgType.Control_Error));
+                List<QiPacket> ControlErrorpkt = qiPackets.FindAll(x => (int)x.Header == (int)(MsgType.ControlError));
                 for (int i = 0; i < qiPackets?.Count; i++)
                 {
                     List<QiPacket> OnePhaseDiffPktList = new List<QiPacket>();
                     for (int j = i; j < qiPackets?.Count; j++)
                     {
-                        if (qiPackets[j].Header != (int)(MsgType.Control_Error))
+                        if (qiPackets[j].Header != (int)(MsgType.ControlError))
                             OnePhaseDiffPktList.Add(qiPackets[j]);
                         else if (OnePhaseDiffPktList.Count > 0)
                         {
@@ -1207,7 +1207,7 @@ namespace C3BrowserApp.Controllers
                     if (OnePhaseDiffPktList?.Count > 0)
                     {
                         pktIndx = pktIndx + OnePhaseDiffPktList.Count;
-                        AdjustedpktIndx = OnePhaseDiffPktList.FindIndex(x => x.Header == (int)(MsgType.Control_Error));
+                        AdjustedpktIndx = OnePhaseDiffPktList.FindIndex(x => x.Header == (int)(MsgType.ControlError));
 
                         if (AdjustedpktIndx < 0)
                             IsControlErrorPktAvailable = true;
@@ -1231,7 +1231,7 @@ namespace C3BrowserApp.Controllers
                             // Error length, a 30 unit margin and the summed group time. For
                             // example, with a Control Error length of 20 and a group time of 150
                             // this gives 250 - (20 + 30 + 150) = 50.
-                            double controlErrV = 250 - ((EnumHelper.GetMsgLengthfromEnum(MsgType.Control_Error)) + 30 + ControlErrortime);
+                            double controlErrV = 250 - ((EnumHelper.GetMsgLengthfromEnum(MsgType.ControlError)) + 30 + ControlErrortime);
                             // Below 6 the sequence is not sent. IsGenrequest_Passed then blocks
                             // the final send even when other groups fitted.
                             if (controlErrV < 6)
@@ -1271,7 +1271,7 @@ namespace C3BrowserApp.Controllers
                                         ControlErrortime = ControlErrortime + helperMethods.GetPktduration((MsgType)OnePhaseDiffPktListupdated[k].Header) + OnePhaseDiffPktListupdated[k].Time - ((double)OnePhaseDiffPktListupdated[k].PreambleCount * 0.5);
                                     }
                                 }
-                                double controlErrV = 250 - ((EnumHelper.GetMsgLengthfromEnum(MsgType.Control_Error)) + 30 + ControlErrortime);
+                                double controlErrV = 250 - ((EnumHelper.GetMsgLengthfromEnum(MsgType.ControlError)) + 30 + ControlErrortime);
                                 if (controlErrV < 6)
                                 {
                                     FWAppObj.FWHost.ShowMessage("Send instant packet sequence is crossing T_interval, sequence will not be sent.");
@@ -1322,9 +1322,9 @@ namespace C3BrowserApp.Controllers
             if (qiPacketInfo.PacketCount > 0)
                 count = (int)qiPacketInfo.PacketCount;
 
-            if (qiPacketInfo.msgType == MsgType.Control_Error)
+            if (qiPacketInfo.msgType == MsgType.ControlError)
                 qiPacket = new QiPacket(qiPacketInfo.T_Interval, (byte)count, header, (byte)qiPacketInfo.Checksum_Value, false, false);
-            else if (qiPacketInfo.msgType == MsgType.Received_Power_Packet || qiPacketInfo.msgType == MsgType.Power_Control_Hold_Off || qiPacketInfo.msgType == MsgType.Received_Power_Packet)
+            else if (qiPacketInfo.msgType == MsgType.ReceivedPower || qiPacketInfo.msgType == MsgType.PowerControlHoldOff || qiPacketInfo.msgType == MsgType.ReceivedPower)
                 qiPacket = new QiPacket(qiPacketInfo.T_Recevied, (byte)count, header, (byte)qiPacketInfo.Checksum_Value, false, false);
             else
                 qiPacket = new QiPacket(qiPacketInfo.T_Start, (byte)count, header, (byte)qiPacketInfo.Checksum_Value, false, false);
@@ -1364,7 +1364,7 @@ namespace C3BrowserApp.Controllers
                // A single packet is always followed by a Control Error that fills the rest of the
                // 250 ms interval. The same budget formula as the multi-row path is used, with no
                // lower bound check.
-               double controlErrV = 250 - ((EnumHelper.GetMsgLengthfromEnum(MsgType.Control_Error)) + 30 + helperMethods.GetPktduration((MsgType)qiPackets.First<QiPacket>().Header));
+               double controlErrV = 250 - ((EnumHelper.GetMsgLengthfromEnum(MsgType.ControlError)) + 30 + helperMethods.GetPktduration((MsgType)qiPackets.First<QiPacket>().Header));
                QiPacket controlErrorPktR = new QiPacket(controlErrV, 0, 0x03, 0x00, false, false);
                qiPackets.Add(controlErrorPktR);
             }
@@ -1405,75 +1405,75 @@ namespace C3BrowserApp.Controllers
         public ModulatorModel GetModulatorValues()
         {
             ModulatorModel modulatorModel = new ModulatorModel();
-            if (QIHelper.SelectedcoilTypeinFW == CoilType.Coil_1)
+            if (QIHelper.SelectedcoilTypeinFW == CoilType.TPR_1A)
             {
                 modulatorModel.CoilModulation = "22nF";
             }
-            else if (QIHelper.SelectedcoilTypeinFW == CoilType.Coil_2)
+            else if (QIHelper.SelectedcoilTypeinFW == CoilType.TPR_1B)
             {
                 modulatorModel.CoilModulation = "33ohms";
             }
-            else if (QIHelper.SelectedcoilTypeinFW == CoilType.Coil_3)
+            else if (QIHelper.SelectedcoilTypeinFW == CoilType.TPR_1C)
             {
                 modulatorModel.CoilModulation = "10nF";
             }
-            else if (QIHelper.SelectedcoilTypeinFW == CoilType.Coil_4)
+            else if (QIHelper.SelectedcoilTypeinFW == CoilType.TPR_1D)
             {
                 modulatorModel.CoilModulation = "10nF";
             }
-            else if (QIHelper.SelectedcoilTypeinFW == CoilType.Coil_5)
+            else if (QIHelper.SelectedcoilTypeinFW == CoilType.TPR_1E)
             {
                 modulatorModel.CoilModulation = "22nF";
             }
-            else if (QIHelper.SelectedcoilTypeinFW == CoilType.Coil_8)
+            else if (QIHelper.SelectedcoilTypeinFW == CoilType.TPR_3)
             {
                 modulatorModel.CoilModulation = "82ohms";
             }
-            else if (QIHelper.SelectedcoilTypeinFW == CoilType.Coil_9)
+            else if (QIHelper.SelectedcoilTypeinFW == CoilType.TPR_4)
             {
                 modulatorModel.CoilModulation = "22nF";
             }
-            else if (QIHelper.SelectedcoilTypeinFW == CoilType.Coil_10)
+            else if (QIHelper.SelectedcoilTypeinFW == CoilType.TPR_5)
             {
                 modulatorModel.CoilModulation = "33ohms";
             }
-            else if (QIHelper.SelectedcoilTypeinFW == CoilType.Coil_11)
+            else if (QIHelper.SelectedcoilTypeinFW == CoilType.TPR_6)
             {
                 modulatorModel.CoilModulation = "33ohms";
             }
-            else if (QIHelper.SelectedcoilTypeinFW == CoilType.Coil_12)
+            else if (QIHelper.SelectedcoilTypeinFW == CoilType.TPR_7)
             {
                 modulatorModel.CoilModulation = "33ohms";
             }
-            else if (QIHelper.SelectedcoilTypeinFW == CoilType.Coil_18)
+            else if (QIHelper.SelectedcoilTypeinFW == CoilType.TPR_THERMAL_5W)
             {
                 modulatorModel.CoilModulation = "22nF";
             }
-            else if (QIHelper.SelectedcoilTypeinFW == CoilType.Coil_6)
+            else if (QIHelper.SelectedcoilTypeinFW == CoilType.TPR_1F)
             {
                 modulatorModel.CoilModulation = "33ohms";
             }
-            else if (QIHelper.SelectedcoilTypeinFW == CoilType.Coil_13)
+            else if (QIHelper.SelectedcoilTypeinFW == CoilType.TPR_MP1A)
             {
                 modulatorModel.CoilModulation = "22nF";
             }
-            else if (QIHelper.SelectedcoilTypeinFW == CoilType.Coil_14)
+            else if (QIHelper.SelectedcoilTypeinFW == CoilType.TPR_MP1B)
             {
                 modulatorModel.CoilModulation = "60ohms";
             }
-            else if (QIHelper.SelectedcoilTypeinFW == CoilType.Coil_15)
+            else if (QIHelper.SelectedcoilTypeinFW == CoilType.TPR_MP1C)
             {
                 modulatorModel.CoilModulation = "22nF";
             }
-            else if (QIHelper.SelectedcoilTypeinFW == CoilType.Coil_17)
+            else if (QIHelper.SelectedcoilTypeinFW == CoilType.TPR_MP3)
             {
                 modulatorModel.CoilModulation = "60ohms";
             }
-            else if (QIHelper.SelectedcoilTypeinFW == CoilType.Coil_19)
+            else if (QIHelper.SelectedcoilTypeinFW == CoilType.TPR_THERMAL_15W)
             {
                 modulatorModel.CoilModulation = "60ohms";
             }
-            else if (QIHelper.SelectedcoilTypeinFW == CoilType.Coil_20)
+            else if (QIHelper.SelectedcoilTypeinFW == CoilType.TPR_MP4)
             {
                 modulatorModel.CoilModulation = "22nF";
             }
@@ -1484,55 +1484,55 @@ namespace C3BrowserApp.Controllers
         public SetLoadValues GetSetLoadValues()
         {
             SetLoadValues setLoadVal = new SetLoadValues();
-            if (QIHelper.SelectedcoilTypeinFW == CoilType.Coil_1)
+            if (QIHelper.SelectedcoilTypeinFW == CoilType.TPR_1A)
             {
                 setLoadVal.InitialLoad = 32;
                 setLoadVal.Load = 32;
                 setLoadVal.LoadValues = new List<string> { "32", "16", "8", "3.5" };
                 QIHelper._dCurrentresistiveload = 32;
             }
-            else if (QIHelper.SelectedcoilTypeinFW == CoilType.Coil_2)
+            else if (QIHelper.SelectedcoilTypeinFW == CoilType.TPR_1B)
             {
                 setLoadVal.InitialLoad = 32;
                 setLoadVal.Load = 32;
                 setLoadVal.LoadValues = new List<string> { "32", "16", "8.7" };
             }
-            else if (QIHelper.SelectedcoilTypeinFW == CoilType.Coil_3)
+            else if (QIHelper.SelectedcoilTypeinFW == CoilType.TPR_1C)
             {
                 setLoadVal.InitialLoad = 127;
                 setLoadVal.Load = 127;
                 setLoadVal.LoadValues = new List<string> { "127", "64", "32", "16", "10" };
             }
-            else if (QIHelper.SelectedcoilTypeinFW == CoilType.Coil_4)
+            else if (QIHelper.SelectedcoilTypeinFW == CoilType.TPR_1D)
             {
                 setLoadVal.InitialLoad = 255;
                 setLoadVal.Load = 255;
                 setLoadVal.LoadValues = new List<string> { "255", "127", "75" };
             }
-            else if (QIHelper.SelectedcoilTypeinFW == CoilType.Coil_5)
+            else if (QIHelper.SelectedcoilTypeinFW == CoilType.TPR_1E)
             {
                 setLoadVal.InitialLoad = 32;
                 setLoadVal.Load = 32;
                 setLoadVal.LoadValues = new List<string> { "32", "16", "8", "5" };
 
             }
-            else if (QIHelper.SelectedcoilTypeinFW == CoilType.Coil_8)
+            else if (QIHelper.SelectedcoilTypeinFW == CoilType.TPR_3)
             {
                 setLoadVal.InitialLoad = 28.7;
                 setLoadVal.Load = 28.7;
                 setLoadVal.LoadValues = new List<string> { "28.7" };
 
             }
-            else if (QIHelper.SelectedcoilTypeinFW == CoilType.Coil_9)
+            else if (QIHelper.SelectedcoilTypeinFW == CoilType.TPR_4)
             {
                 setLoadVal.InitialLoad = 255;
                 setLoadVal.Load = 255;
                 setLoadVal.LoadValues = new List<string> { "255" };
 
             }
-            else if (QIHelper.SelectedcoilTypeinFW == CoilType.Coil_10 || QIHelper.SelectedcoilTypeinFW == CoilType.Coil_11 || QIHelper.SelectedcoilTypeinFW == CoilType.Coil_12)
+            else if (QIHelper.SelectedcoilTypeinFW == CoilType.TPR_5 || QIHelper.SelectedcoilTypeinFW == CoilType.TPR_6 || QIHelper.SelectedcoilTypeinFW == CoilType.TPR_7)
             {
-                if (QIHelper.CustomVer == CustomModeVersion.Ver_1_2)
+                if (QIHelper.CustomVer == CustomModeVersion.V_1_2_4)
                 {
                     setLoadVal.InitialLoad = 84.8;
                     setLoadVal.Load = 84.8;
@@ -1545,51 +1545,51 @@ namespace C3BrowserApp.Controllers
                     setLoadVal.LoadValues = new List<string> { "100", "16", "8", "5" };
                 }
             }
-            else if (QIHelper.SelectedcoilTypeinFW == CoilType.Coil_18)
+            else if (QIHelper.SelectedcoilTypeinFW == CoilType.TPR_THERMAL_5W)
             {
                 setLoadVal.InitialLoad = 32;
                 setLoadVal.Load = 32;
                 setLoadVal.LoadValues = new List<string> { "32", "16", "8", "3.5" };
             }
-            else if (QIHelper.SelectedcoilTypeinFW == CoilType.Coil_19)
+            else if (QIHelper.SelectedcoilTypeinFW == CoilType.TPR_THERMAL_15W)
             {
                 setLoadVal.InitialLoad = 96;
                 setLoadVal.Load = 96;
                 setLoadVal.LoadValues = new List<string> { "96" };
             }
-            else if (QIHelper.SelectedcoilTypeinFW == CoilType.Coil_6)
+            else if (QIHelper.SelectedcoilTypeinFW == CoilType.TPR_1F)
             {
                 setLoadVal.InitialLoad = 32;
                 setLoadVal.Load = 32;
                 setLoadVal.LoadValues = new List<string> { "32", "16", "8.7" };
             }
-            else if (QIHelper.SelectedcoilTypeinFW == CoilType.Coil_13)
+            else if (QIHelper.SelectedcoilTypeinFW == CoilType.TPR_MP1A)
             {
                 setLoadVal.InitialLoad = 42;
                 setLoadVal.Load = 42;
                 setLoadVal.LoadValues = new List<string> { "84", "42", "24", "11", "6.8", "5.1", "4.2" };
             }
-            else if (QIHelper.SelectedcoilTypeinFW == CoilType.Coil_14)
+            else if (QIHelper.SelectedcoilTypeinFW == CoilType.TPR_MP1B)
             {
                 setLoadVal.InitialLoad = 96.0;
                 setLoadVal.Load = 96.0;
                 setLoadVal.LoadValues = new List<string> { "192", "96", "82", "42", "27", "20", "16", "13", "11", "9.6" };
             }
-            else if (QIHelper.SelectedcoilTypeinFW == CoilType.Coil_15)
+            else if (QIHelper.SelectedcoilTypeinFW == CoilType.TPR_MP1C)
             {
                 setLoadVal.InitialLoad = 120;
                 setLoadVal.Load = 120;
                 setLoadVal.LoadValues = new List<string> { "240", "120", "82", "42", "27", "20", "16", "14.4", "12" };
             }
-            else if (QIHelper.SelectedcoilTypeinFW == CoilType.Coil_17)
+            else if (QIHelper.SelectedcoilTypeinFW == CoilType.TPR_MP3)
             {
                 setLoadVal.InitialLoad = 100;
                 setLoadVal.Load = 100;
                 setLoadVal.LoadValues = new List<string> { "192", "96", "82", "42", "27", "20", "16", "13", "11", "9.6" };
             }
-            if(QIHelper.CustomVer == CustomModeVersion.Ver_1_3)
+            if(QIHelper.CustomVer == CustomModeVersion.V_1_3)
             {
-                if(QIHelper.SelectedcoilTypeinFW == CoilType.Coil_20)
+                if(QIHelper.SelectedcoilTypeinFW == CoilType.TPR_MP4)
                 {
                     setLoadVal.InitialLoad = 100;
                     setLoadVal.Load = 100;
@@ -1664,54 +1664,54 @@ namespace C3BrowserApp.Controllers
         {
             RxCoilModel rxCoilModel = new RxCoilModel();
             // After a page refresh, Coil_20 is reported as Coil_1.
-            if (isPageRefreshed && QIHelper.SelectedcoilTypeinFW == CoilType.Coil_20)
-                rxCoilModel.CoilType = CoilType.Coil_1.ToString();
+            if (isPageRefreshed && QIHelper.SelectedcoilTypeinFW == CoilType.TPR_MP4)
+                rxCoilModel.CoilType = CoilType.TPR_1A.ToString();
             else
             rxCoilModel.CoilType = QIHelper.SelectedcoilTypeinFW.ToString();
             
             rxCoilModel.ThresholdVolatge = 1200;
-            if (QIHelper.SelectedcoilTypeinFW == CoilType.Coil_1)
+            if (QIHelper.SelectedcoilTypeinFW == CoilType.TPR_1A)
                 rxCoilModel.CoilVolatge = 4200;
-            else if (QIHelper.SelectedcoilTypeinFW == CoilType.Coil_2)
+            else if (QIHelper.SelectedcoilTypeinFW == CoilType.TPR_1B)
                 rxCoilModel.CoilVolatge = 7000;
-            else if (QIHelper.SelectedcoilTypeinFW == CoilType.Coil_3)
+            else if (QIHelper.SelectedcoilTypeinFW == CoilType.TPR_1C)
                 rxCoilModel.CoilVolatge = 4200;
-            else if (QIHelper.SelectedcoilTypeinFW == CoilType.Coil_4)
+            else if (QIHelper.SelectedcoilTypeinFW == CoilType.TPR_1D)
                 rxCoilModel.CoilVolatge = 7500;
-            else if (QIHelper.SelectedcoilTypeinFW == CoilType.Coil_5)
+            else if (QIHelper.SelectedcoilTypeinFW == CoilType.TPR_1E)
                 rxCoilModel.CoilVolatge = 5000;
-            else if (QIHelper.SelectedcoilTypeinFW == CoilType.Coil_8)
+            else if (QIHelper.SelectedcoilTypeinFW == CoilType.TPR_3)
                 rxCoilModel.CoilVolatge = 8500;
-            else if (QIHelper.SelectedcoilTypeinFW == CoilType.Coil_9)
+            else if (QIHelper.SelectedcoilTypeinFW == CoilType.TPR_4)
                 rxCoilModel.CoilVolatge = 4200;
-            else if (QIHelper.SelectedcoilTypeinFW == CoilType.Coil_10)
+            else if (QIHelper.SelectedcoilTypeinFW == CoilType.TPR_5)
                 rxCoilModel.CoilVolatge = 5000;
-            else if (QIHelper.SelectedcoilTypeinFW == CoilType.Coil_11)
+            else if (QIHelper.SelectedcoilTypeinFW == CoilType.TPR_6)
                 rxCoilModel.CoilVolatge = 5000;
-            else if (QIHelper.SelectedcoilTypeinFW == CoilType.Coil_12)
+            else if (QIHelper.SelectedcoilTypeinFW == CoilType.TPR_7)
                 rxCoilModel.CoilVolatge = 5000;
-            else if (QIHelper.SelectedcoilTypeinFW == CoilType.Coil_18)
+            else if (QIHelper.SelectedcoilTypeinFW == CoilType.TPR_THERMAL_5W)
                 rxCoilModel.CoilVolatge = 4200;
-            else if (QIHelper.SelectedcoilTypeinFW == CoilType.Coil_6)
+            else if (QIHelper.SelectedcoilTypeinFW == CoilType.TPR_1F)
                 rxCoilModel.CoilVolatge = 7000;
-            else if (QIHelper.SelectedcoilTypeinFW == CoilType.Coil_13)
+            else if (QIHelper.SelectedcoilTypeinFW == CoilType.TPR_MP1A)
                 rxCoilModel.CoilVolatge = 5800;
-            else if (QIHelper.SelectedcoilTypeinFW == CoilType.Coil_14)
+            else if (QIHelper.SelectedcoilTypeinFW == CoilType.TPR_MP1B)
                 rxCoilModel.CoilVolatge = 12000;
-            else if (QIHelper.SelectedcoilTypeinFW == CoilType.Coil_15)
+            else if (QIHelper.SelectedcoilTypeinFW == CoilType.TPR_MP1C)
                 rxCoilModel.CoilVolatge = 12000;
-            else if (QIHelper.SelectedcoilTypeinFW == CoilType.Coil_17)
+            else if (QIHelper.SelectedcoilTypeinFW == CoilType.TPR_MP3)
                 rxCoilModel.CoilVolatge = 12000;
-            else if (QIHelper.SelectedcoilTypeinFW == CoilType.Coil_19)
+            else if (QIHelper.SelectedcoilTypeinFW == CoilType.TPR_THERMAL_15W)
                 rxCoilModel.CoilVolatge = 12000;
-            else if (QIHelper.SelectedcoilTypeinFW == CoilType.Coil_20)
+            else if (QIHelper.SelectedcoilTypeinFW == CoilType.TPR_MP4)
                 rxCoilModel.CoilVolatge = 9000;
             return rxCoilModel;
         }
         [HttpPut("SetDigitalPing")]
         public void SetDigitalPing(DigitalPingModel enable)
         {
-            ControllerHelper.C3Controller.RestrictPacketfromFlow(enable.EnableDigitalPing, MsgType.Signal_Strength);
+            ControllerHelper.C3Controller.RestrictPacketfromFlow(enable.EnableDigitalPing, MsgType.SignalStrength);
             ControllerHelper.C3Controller.SimulateDetach();
         }
         [HttpPut("ForceDetach")]
@@ -1818,9 +1818,9 @@ namespace C3BrowserApp.Controllers
         [HttpPut("PutSetELoad")]
         public void PutSetELoad([FromQuery]double loadValue, [FromQuery] bool IsCRMode)
         {
-            EloadMode eloadMode = EloadMode.CR_SET_MODE;
+            EloadMode eloadMode = EloadMode.RESISTANCE;
             if (!IsCRMode)
-                eloadMode = EloadMode.CC_SET_MODE;
+                eloadMode = EloadMode.ConstantCurrent;
              ControllerHelper.C3Controller.SetEload((int)(loadValue*1000), Eload.Eload_0, eloadMode);
         }
 
@@ -1828,38 +1828,38 @@ namespace C3BrowserApp.Controllers
         public void PutLoadedConfigurationFile(RxCoilModel rxCoil)
         {
 
-            if (rxCoil.CoilType == CoilType.Coil_1.ToString())
+            if (rxCoil.CoilType == CoilType.TPR_1A.ToString())
                 QIHelper._dCurrentresistiveload = 32;
-            else if (rxCoil.CoilType == CoilType.Coil_2.ToString())
+            else if (rxCoil.CoilType == CoilType.TPR_1B.ToString())
                 QIHelper._dCurrentresistiveload = 32;
-            else if (rxCoil.CoilType == CoilType.Coil_3.ToString())
+            else if (rxCoil.CoilType == CoilType.TPR_1C.ToString())
                 QIHelper._dCurrentresistiveload = 127;
-            else if (rxCoil.CoilType == CoilType.Coil_4.ToString())
+            else if (rxCoil.CoilType == CoilType.TPR_1D.ToString())
                 QIHelper._dCurrentresistiveload = 255;
-            else if (rxCoil.CoilType == CoilType.Coil_5.ToString())
+            else if (rxCoil.CoilType == CoilType.TPR_1E.ToString())
                 QIHelper._dCurrentresistiveload = 32;
-            else if (rxCoil.CoilType == CoilType.Coil_8.ToString())
+            else if (rxCoil.CoilType == CoilType.TPR_3.ToString())
                 QIHelper._dCurrentresistiveload = 28.7;
-            else if (rxCoil.CoilType == CoilType.Coil_9.ToString())
+            else if (rxCoil.CoilType == CoilType.TPR_4.ToString())
                 QIHelper._dCurrentresistiveload = 255;
-            else if (rxCoil.CoilType == CoilType.Coil_10.ToString() || rxCoil.CoilType == CoilType.Coil_11.ToString() || rxCoil.CoilType == CoilType.Coil_12.ToString())
-                if (QIHelper.CustomVer == CustomModeVersion.Ver_1_2)
+            else if (rxCoil.CoilType == CoilType.TPR_5.ToString() || rxCoil.CoilType == CoilType.TPR_6.ToString() || rxCoil.CoilType == CoilType.TPR_7.ToString())
+                if (QIHelper.CustomVer == CustomModeVersion.V_1_2_4)
                     QIHelper._dCurrentresistiveload = 84.8;
                 else
                     QIHelper._dCurrentresistiveload = 100;
-            else if (rxCoil.CoilType == CoilType.Coil_18.ToString())
+            else if (rxCoil.CoilType == CoilType.TPR_THERMAL_5W.ToString())
                 QIHelper._dCurrentresistiveload = 32;
-            else if (rxCoil.CoilType == CoilType.Coil_19.ToString())
+            else if (rxCoil.CoilType == CoilType.TPR_THERMAL_15W.ToString())
                 QIHelper._dCurrentresistiveload = 96;
-            else if (rxCoil.CoilType == CoilType.Coil_6.ToString())
+            else if (rxCoil.CoilType == CoilType.TPR_1F.ToString())
                 QIHelper._dCurrentresistiveload = 32;
-            else if (rxCoil.CoilType == CoilType.Coil_13.ToString())
+            else if (rxCoil.CoilType == CoilType.TPR_MP1A.ToString())
                 QIHelper._dCurrentresistiveload = 42;
-            else if (rxCoil.CoilType == CoilType.Coil_14.ToString())
+            else if (rxCoil.CoilType == CoilType.TPR_MP1B.ToString())
                 QIHelper._dCurrentresistiveload = 96;
-            else if (rxCoil.CoilType == CoilType.Coil_15.ToString())
+            else if (rxCoil.CoilType == CoilType.TPR_MP1C.ToString())
                 QIHelper._dCurrentresistiveload = 120;
-            else if (rxCoil.CoilType == CoilType.Coil_17.ToString())
+            else if (rxCoil.CoilType == CoilType.TPR_MP3.ToString())
                 QIHelper._dCurrentresistiveload = 100;
         }
 
@@ -1896,19 +1896,19 @@ namespace C3BrowserApp.Controllers
                 {
                     if(strArr[0] == "GRQ")
                     {
-                        QIHelper.TriggerMsgType = MsgType.General_Request;
+                        QIHelper.TriggerMsgType = MsgType.GeneralRequest;
                         GeneralRequest genReq = GeneralRequest._Null;
                         Enum.TryParse(strArr[1], out genReq);
                         ControllerHelper.C3Controller.PicoScopepacketTrigger(true, QIHelper.TriggerMsgType, false, genReq,SpecificRequest._Null, 0, 0x00);
                     }
                     else if(strArr[0] == "SRQ")
                     {
-                        QIHelper.TriggerMsgType = MsgType.Specific_Request;
+                        QIHelper.TriggerMsgType = MsgType.SpecificRequest;
                         SpecificRequest specReq = SpecificRequest._Null;
                         // "RPP" is listed as a literal entry in GetTriggerMsg and is mapped here
                         // explicitly.
                         if (strArr[1] == "RPP")
-                            specReq = SpecificRequest.RPP;
+                            specReq = SpecificRequest.RECEIVED_POWER_PACKET_TYPE;
                         else
                             Enum.TryParse(strArr[1], out specReq);
                         ControllerHelper.C3Controller.PicoScopepacketTrigger(true, QIHelper.TriggerMsgType, false, GeneralRequest._Null, specReq, 0, 0x00);
@@ -1928,20 +1928,20 @@ namespace C3BrowserApp.Controllers
         public List<string> GetTriggerMsg()
         {
             List<string> triggerMsg = new List<string>() { "Instant Trigger", "Clear Trigger" };
-            triggerMsg.Add(MsgType.Signal_Strength.GetEnumDescription().ToString());
-            triggerMsg.Add(MsgType.End_Power_Transfer.GetEnumDescription().ToString());
-            triggerMsg.Add(MsgType.Control_Error.GetEnumDescription().ToString());
-            triggerMsg.Add(MsgType.Power_Control_Hold_Off.GetEnumDescription().ToString());
+            triggerMsg.Add(MsgType.SignalStrength.GetEnumDescription().ToString());
+            triggerMsg.Add(MsgType.EndPowerTransfer.GetEnumDescription().ToString());
+            triggerMsg.Add(MsgType.ControlError.GetEnumDescription().ToString());
+            triggerMsg.Add(MsgType.PowerControlHoldOff.GetEnumDescription().ToString());
             triggerMsg.Add(MsgType.Location.GetEnumDescription().ToString());
             triggerMsg.Add(MsgType.Retry.GetEnumDescription().ToString());
             triggerMsg.Add(MsgType.Reserved.GetEnumDescription().ToString());
-            triggerMsg.Add(MsgType.General_Request.GetEnumDescription().ToString());
+            triggerMsg.Add(MsgType.GeneralRequest.GetEnumDescription().ToString());
             triggerMsg.Add(MsgType.BIST.GetEnumDescription().ToString());
             triggerMsg.Add(MsgType.Proprietary.GetEnumDescription().ToString());
-            triggerMsg.Add(MsgType.Specific_Request.GetEnumDescription().ToString());
+            triggerMsg.Add(MsgType.SpecificRequest.GetEnumDescription().ToString());
             triggerMsg.Add(MsgType.Set_Potential_Power.GetEnumDescription().ToString());
             triggerMsg.Add(MsgType.Potential_Power.GetEnumDescription().ToString());
-            triggerMsg.Add(MsgType.Received_Power_Packet.GetEnumDescription().ToString());
+            triggerMsg.Add(MsgType.ReceivedPower.GetEnumDescription().ToString());
             triggerMsg.Add(MsgType.Notification.GetEnumDescription().ToString());
             triggerMsg.Add(MsgType.Power_Control.GetEnumDescription().ToString());
             triggerMsg.Add(MsgType.Configuration.GetEnumDescription().ToString());
@@ -1958,7 +1958,7 @@ namespace C3BrowserApp.Controllers
             triggerMsg.Add(MsgType.ASK_Change_Indication.GetEnumDescription().ToString());
             triggerMsg.Add(MsgType.Reserved_0xFF1.GetEnumDescription().ToString());
             triggerMsg.Add(MsgType.Reserved_0xFF2.GetEnumDescription().ToString());
-            triggerMsg.Add("GRQ/" + GeneralRequest.Null_Message.ToString());
+            triggerMsg.Add("GRQ/" + GeneralRequest._Null.ToString());
             triggerMsg.Add("GRQ/" + GeneralRequest.SRQ_Enable.ToString());
             triggerMsg.Add("GRQ/" + GeneralRequest.SRQ_Disable.ToString());
             triggerMsg.Add("GRQ/" + GeneralRequest.Start_Calib.ToString());
@@ -1970,8 +1970,8 @@ namespace C3BrowserApp.Controllers
             triggerMsg.Add("GRQ/" + GeneralRequest.Start_Identification.ToString());
             triggerMsg.Add("GRQ/" + GeneralRequest.Start_Configuration.ToString());
             triggerMsg.Add("GRQ/" + GeneralRequest.Prepare_for_Power_Transfer.ToString());
-            triggerMsg.Add("SRQ/" + SpecificRequest.Null_Message.ToString());
-            triggerMsg.Add("SRQ/" + SpecificRequest.Guaranteed_Power.ToString());
+            triggerMsg.Add("SRQ/" + SpecificRequest._Null.ToString());
+            triggerMsg.Add("SRQ/" + SpecificRequest.GUARANTEED_POWER.ToString());
             triggerMsg.Add("SRQ/RPP");
             triggerMsg.Add("SRQ/" + SpecificRequest.Multiplication_Factor.ToString());
             triggerMsg.Add("SRQ/" + SpecificRequest.MinOperatingFrequency.ToString());
@@ -2027,7 +2027,7 @@ namespace C3BrowserApp.Controllers
             // The tester switches to CTS mode before any case runs. The stop endpoint returns it
             // to custom mode.
             ControllerHelper.C3Controller.SetTester_CTS_Mode();
-            if (QIHelper.CustomVer == CustomModeVersion.Ver_1_2)
+            if (QIHelper.CustomVer == CustomModeVersion.V_1_2_4)
             {
                 if (selectedTestCase == "TC_5_4_10")
                     Run_5_4_10_TestCase();
@@ -2084,7 +2084,7 @@ namespace C3BrowserApp.Controllers
         public List<string> GetContollerSettingsTestCase()
         {
             List<string> controllerSettingsTest = new List<string>() { "TC_5_4_10", "TC_5_4_11(2)", "TC_5_4_11(3)" };
-            if (QIHelper.CustomVer == CustomModeVersion.Ver_1_3)
+            if (QIHelper.CustomVer == CustomModeVersion.V_1_3)
                 controllerSettingsTest = new List<string>() { "TC_6_2_18", "TC_6_2_19", "TC_6_2_20", "TC_6_2_21(1)", "TC_6_2_21(2)", "TC_6_2_22", "TC_6_2_23", "TC_6_2_24", "TC_8_4_17" };
             return controllerSettingsTest;
         }
@@ -2102,7 +2102,7 @@ namespace C3BrowserApp.Controllers
             int replacedPowerTransferPhase;
             int.TryParse(phaseSettingVal.PowerTransferPhaseSetting.SelectedRPIndex, out replacedPowerTransferPhase);
             if (replacedPowerTransferPhase == 0)
-                QIHelper.Custom_SelectedRpModeVal = ModeFieldValues.Mode_0;
+                QIHelper.Custom_SelectedRpModeVal = ModeFieldValues._0;
             else if (replacedPowerTransferPhase == 1)
                 QIHelper.Custom_SelectedRpModeVal = ModeFieldValues.Mode_1;
             else if (replacedPowerTransferPhase == 2)
@@ -2121,7 +2121,7 @@ namespace C3BrowserApp.Controllers
             else
                 QIHelper.DisCalibphaseinExermodeboolena = false;
 
-            if (QIHelper.SelectedcoilTypeinFW == CoilType.Coil_17)
+            if (QIHelper.SelectedcoilTypeinFW == CoilType.TPR_MP3)
                 FWAppObj.FWHost.ShowMessage("Note: Place 1.5mm spacer between BSUT and the connected coil if Non FOD test case is configured.");
 
             // Settings are pushed only when something differs from the defaults. A value equal to
@@ -2137,7 +2137,7 @@ namespace C3BrowserApp.Controllers
                     double ceTimerVal;
                     double.TryParse(phaseSettingVal.CalibrationPhaseSetting.ConfigureCeTimer, out ceTimerVal);
                     bool IsCETimer = false;
-                    if (QIHelper.CustomVer == CustomModeVersion.Ver_1_2)
+                    if (QIHelper.CustomVer == CustomModeVersion.V_1_2_4)
                         IsCETimer = phaseSettingVal.CalibrationPhaseSetting.ConfigureCeTimer != "100"? true: false;
                     else
                         IsCETimer = phaseSettingVal.CalibrationPhaseSetting.ConfigureCeTimer != "150" ? true : false;
@@ -2168,7 +2168,7 @@ namespace C3BrowserApp.Controllers
                         ControllerHelper.C3Controller.CustomFixedLoadHandling(true);
                         if(lightValue.ToString() != defaultLightValue)
                         {
-                            ControllerHelper.C3Controller.SetEload((int)((double)(lightValue) * 1000), Eload.Eload_0, EloadMode.CR_SET_MODE);
+                            ControllerHelper.C3Controller.SetEload((int)((double)(lightValue) * 1000), Eload.Eload_0, EloadMode.RESISTANCE);
                             QIHelper.CustomLightLoadValue = (double)(lightValue) * 1000;
                         }
                         if(fulValue.ToString() != defaultFullValue)
@@ -2227,7 +2227,7 @@ namespace C3BrowserApp.Controllers
                 int.TryParse(phaseSettingVal.PowerTransferPhaseSetting.SelectedRPIndex, out replacedPowerTransferMode);
                 int RpPosition;
                 int.TryParse(phaseSettingVal.PowerTransferPhaseSetting.RP_Position, out RpPosition);
-                if (replacedPowerTransferMode != (int)ModeFieldValues.Mode_0)
+                if (replacedPowerTransferMode != (int)ModeFieldValues._0)
                 {
                     if (helperMethods.GetDUTProfilebasedonCoil(QIHelper.SelectedcoilTypeinFW) == DutProfile.EPP_15W)
                         ControllerHelper.C3Controller.ReplaceRPpacket(1, replacedPowerTransferMode, RpPosition);
@@ -2254,7 +2254,7 @@ namespace C3BrowserApp.Controllers
                     else
                     {
                         // For Coil_17 on version 1.2, all three ranges take the single offset.
-                        if(QIHelper.CustomVer == CustomModeVersion.Ver_1_2 && QIHelper.SelectedcoilTypeinFW == CoilType.Coil_17)
+                        if(QIHelper.CustomVer == CustomModeVersion.V_1_2_4 && QIHelper.SelectedcoilTypeinFW == CoilType.TPR_MP3)
                         {
                             phaseSettingVal.PowerTransferPhaseSetting.ReceivedPowerOffset1 = phaseSettingVal.PowerTransferPhaseSetting.ReceivedPowerOffset;
                             phaseSettingVal.PowerTransferPhaseSetting.ReceivedPowerOffset2 = phaseSettingVal.PowerTransferPhaseSetting.ReceivedPowerOffset;
@@ -2287,7 +2287,7 @@ namespace C3BrowserApp.Controllers
             helperMethods.GetDefault_Light_Full_LoadValues(QIHelper.SelectedcoilTypeinFW, out lightLoad, out fullLoad);
             defaultPhaseSetting.CalibrationPhaseSetting.LightLoad = lightLoad;
             defaultPhaseSetting.CalibrationPhaseSetting.FullLoad = fullLoad;
-            if (QIHelper.CustomVer == CustomModeVersion.Ver_1_2)
+            if (QIHelper.CustomVer == CustomModeVersion.V_1_2_4)
                 defaultPhaseSetting.CalibrationPhaseSetting.ConfigureCeTimer = "100"; 
             else
                 defaultPhaseSetting.CalibrationPhaseSetting.ConfigureCeTimer = "150";
@@ -2313,21 +2313,21 @@ namespace C3BrowserApp.Controllers
         public int GetFetchCoilQ()
         {
             int q = 20;
-            if (QIHelper.SelectedcoilTypeinFW == CoilType.Coil_14)
+            if (QIHelper.SelectedcoilTypeinFW == CoilType.TPR_MP1B)
             q = 141;
-            else if (QIHelper.SelectedcoilTypeinFW == CoilType.Coil_6)
+            else if (QIHelper.SelectedcoilTypeinFW == CoilType.TPR_1F)
             q = 156;
-            else if (QIHelper.SelectedcoilTypeinFW == CoilType.Coil_13)
+            else if (QIHelper.SelectedcoilTypeinFW == CoilType.TPR_MP1A)
             q = 165;
-            else if (QIHelper.SelectedcoilTypeinFW == CoilType.Coil_12)
+            else if (QIHelper.SelectedcoilTypeinFW == CoilType.TPR_7)
             q = 149;
-            else if (QIHelper.SelectedcoilTypeinFW == CoilType.Coil_15)
+            else if (QIHelper.SelectedcoilTypeinFW == CoilType.TPR_MP1C)
             q = 126;
-            else if (QIHelper.SelectedcoilTypeinFW == CoilType.Coil_17)
+            else if (QIHelper.SelectedcoilTypeinFW == CoilType.TPR_MP3)
             q = 132;
-            else if (QIHelper.SelectedcoilTypeinFW == CoilType.Coil_20)
+            else if (QIHelper.SelectedcoilTypeinFW == CoilType.TPR_MP4)
             q = 40;
-            else if (QIHelper.SelectedcoilTypeinFW == CoilType.Coil_19)
+            else if (QIHelper.SelectedcoilTypeinFW == CoilType.TPR_THERMAL_15W)
             q = 106;
             return q;
         }
@@ -2336,21 +2336,21 @@ namespace C3BrowserApp.Controllers
         public int GetFetchCoilRf()
         {
             int Rf = 108;
-            if (QIHelper.SelectedcoilTypeinFW == CoilType.Coil_14)
+            if (QIHelper.SelectedcoilTypeinFW == CoilType.TPR_MP1B)
             Rf = 105;
-            else if (QIHelper.SelectedcoilTypeinFW == CoilType.Coil_6)
+            else if (QIHelper.SelectedcoilTypeinFW == CoilType.TPR_1F)
             Rf = 111;
-            else if (QIHelper.SelectedcoilTypeinFW == CoilType.Coil_13)
+            else if (QIHelper.SelectedcoilTypeinFW == CoilType.TPR_MP1A)
             Rf = 104;
-            else if (QIHelper.SelectedcoilTypeinFW == CoilType.Coil_12)
+            else if (QIHelper.SelectedcoilTypeinFW == CoilType.TPR_7)
             Rf = 128;
-            else if (QIHelper.SelectedcoilTypeinFW == CoilType.Coil_15)
+            else if (QIHelper.SelectedcoilTypeinFW == CoilType.TPR_MP1C)
             Rf = 93;
-            else if (QIHelper.SelectedcoilTypeinFW == CoilType.Coil_17)
+            else if (QIHelper.SelectedcoilTypeinFW == CoilType.TPR_MP3)
             Rf = 127;
-            else if (QIHelper.SelectedcoilTypeinFW == CoilType.Coil_20)
+            else if (QIHelper.SelectedcoilTypeinFW == CoilType.TPR_MP4)
             Rf = 115;
-            else if (QIHelper.SelectedcoilTypeinFW == CoilType.Coil_19)
+            else if (QIHelper.SelectedcoilTypeinFW == CoilType.TPR_THERMAL_15W)
             Rf = 110;
             return Rf;
         }
@@ -2360,13 +2360,13 @@ namespace C3BrowserApp.Controllers
         {
             if (IsCustom_1_3Enabled)
             {
-                QIHelper.CustomVer = CustomModeVersion.Ver_1_3;
-                QIHelper.QIAppmode = QIAppMode.QI_V1_3;
+                QIHelper.CustomVer = CustomModeVersion.V_1_3;
+                QIHelper.QIAppmode = QIAppMode.V_1_3;
             }
             else
             {
-                QIHelper.CustomVer = CustomModeVersion.Ver_1_2;
-                QIHelper.QIAppmode = QIAppMode.QIV1_2;
+                QIHelper.CustomVer = CustomModeVersion.V_1_2_4;
+                QIHelper.QIAppmode = QIAppMode.V_1_2_4;
             }
             if(FWAppObj.FWHost.EthernetConnectionStatus == EthernetConnectionState.Idle)
             {
@@ -2412,9 +2412,9 @@ namespace C3BrowserApp.Controllers
             // restores it.
             ControllerHelper.C3Controller.ClearPrevTestCase();
             ControllerHelper.C3Controller.UserDef_QFValue(false, 20);
-            ControllerHelper.C2Engine.objtesterComm.StartTestCase(40, 1, CoilType.Coil_14, true);
-            ControllerHelper.C2Engine.objtesterComm.Pol_UserInteractions(TestAction.VerifyPowerTransferPhase, CoilType.Coil_14, false, true);
-            ControllerHelper.C2Engine.objtesterComm.Pol_UserInteractions(TestAction.FOD_Handling, CoilType.Coil_14, false, false);
+            ControllerHelper.C2Engine.objtesterComm.StartTestCase(40, 1, CoilType.TPR_MP1B, true);
+            ControllerHelper.C2Engine.objtesterComm.Pol_UserInteractions(TestAction.VerifyPowerTransferPhase, CoilType.TPR_MP1B, false, true);
+            ControllerHelper.C2Engine.objtesterComm.Pol_UserInteractions(TestAction.FOD_Handling, CoilType.TPR_MP1B, false, false);
             waitforvalidMsgs_5_4_10(1, ControllerHelper.C2Engine.objtesterComm.QITimingParameters._5_MinutesDelay, ControllerHelper.C2Engine.objtesterComm.iFWmsupdateCount);
         }
 
@@ -2426,16 +2426,16 @@ namespace C3BrowserApp.Controllers
 
         private void Run_5_4_11_2_TestCase()
         {
-            ControllerHelper.C2Engine.objtesterComm.StartTestCase(41, 1, CoilType.Coil_13, true, true);
-            ControllerHelper.C2Engine.objtesterComm.Pol_UserInteractions(TestAction.VerifyPowerTransferPhase, CoilType.Coil_13, false, true);
-            ControllerHelper.C2Engine.objtesterComm.Pol_UserInteractions(TestAction.FOD_Handling, CoilType.Coil_13, false, false);
+            ControllerHelper.C2Engine.objtesterComm.StartTestCase(41, 1, CoilType.TPR_MP1A, true, true);
+            ControllerHelper.C2Engine.objtesterComm.Pol_UserInteractions(TestAction.VerifyPowerTransferPhase, CoilType.TPR_MP1A, false, true);
+            ControllerHelper.C2Engine.objtesterComm.Pol_UserInteractions(TestAction.FOD_Handling, CoilType.TPR_MP1A, false, false);
         }
 
         private void Run_5_4_11_3_TestCase()
         {
-            ControllerHelper.C2Engine.objtesterComm.StartTestCase(41, 2, CoilType.Coil_13, true, true);
-            ControllerHelper.C2Engine.objtesterComm.Pol_UserInteractions(TestAction.VerifyPowerTransferPhase, CoilType.Coil_13, false, true);
-            ControllerHelper.C2Engine.objtesterComm.Pol_UserInteractions(TestAction.FOD_Handling, CoilType.Coil_13, false, false);
+            ControllerHelper.C2Engine.objtesterComm.StartTestCase(41, 2, CoilType.TPR_MP1A, true, true);
+            ControllerHelper.C2Engine.objtesterComm.Pol_UserInteractions(TestAction.VerifyPowerTransferPhase, CoilType.TPR_MP1A, false, true);
+            ControllerHelper.C2Engine.objtesterComm.Pol_UserInteractions(TestAction.FOD_Handling, CoilType.TPR_MP1A, false, false);
         }
 
         /// <summary>
@@ -2497,7 +2497,7 @@ namespace C3BrowserApp.Controllers
             catch (Exception E)
             {
                 bSucc = false;
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "PD_TesterCommCfg -> waitforvalidMsgs()" + E);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "PD_TesterCommCfg -> waitforvalidMsgs()" + E);
             }
             return bSucc;
         }
@@ -2505,70 +2505,70 @@ namespace C3BrowserApp.Controllers
         private void Run_6_2_18_TestCase()
         {
             ControllerHelper.C3Controller.ClearPrevTestCase();
-            ControllerHelper.C2Engine.objtesterComm.StartTestCase_V_1_3(18, CoilType.Coil_5, SectionID._1_3_6_8_6_3_3_5_2, false, true);
-            ControllerHelper.C2Engine.objtesterComm.Pol_UserInteractions(TestAction.VerifyPowerTransferPhase, CoilType.Coil_5, false, true);
+            ControllerHelper.C2Engine.objtesterComm.StartTestCase_V_1_3(18, CoilType.TPR_1E, SectionID._1_3_6_8_6_3_3_5_2, false, true);
+            ControllerHelper.C2Engine.objtesterComm.Pol_UserInteractions(TestAction.VerifyPowerTransferPhase, CoilType.TPR_1E, false, true);
             ControllerHelper.C2Engine.objtesterComm.WaitFor(500, null, false);
-            ControllerHelper.C2Engine.objtesterComm.Pol_UserInteractions(TestAction.FOD_Handling, CoilType.Coil_5, false, true);
+            ControllerHelper.C2Engine.objtesterComm.Pol_UserInteractions(TestAction.FOD_Handling, CoilType.TPR_1E, false, true);
             waitforvalidMsgs_5_4_10(1, ControllerHelper.C2Engine.objtesterComm.QITimingParameters._5_MinutesDelay, ControllerHelper.C2Engine.objtesterComm.iFWmsupdateCount);
         }
 
         private void Run_6_2_19_TestCase()
         {
-            ControllerHelper.C2Engine.objtesterComm.StartTestCase_V_1_3(19, CoilType.Coil_14, SectionID._1_3_6_8_6_3_3_5_2, true, true);
-            ControllerHelper.C2Engine.objtesterComm.Pol_UserInteractions(TestAction.VerifyPowerTransferPhase, CoilType.Coil_14, false, true);
+            ControllerHelper.C2Engine.objtesterComm.StartTestCase_V_1_3(19, CoilType.TPR_MP1B, SectionID._1_3_6_8_6_3_3_5_2, true, true);
+            ControllerHelper.C2Engine.objtesterComm.Pol_UserInteractions(TestAction.VerifyPowerTransferPhase, CoilType.TPR_MP1B, false, true);
             ControllerHelper.C2Engine.objtesterComm.WaitFor(500, null, false);
-            ControllerHelper.C2Engine.objtesterComm.Pol_UserInteractions(TestAction.FOD_Handling, CoilType.Coil_14, false, true);
+            ControllerHelper.C2Engine.objtesterComm.Pol_UserInteractions(TestAction.FOD_Handling, CoilType.TPR_MP1B, false, true);
             waitforvalidMsgs_5_4_10(1, ControllerHelper.C2Engine.objtesterComm.QITimingParameters._5_MinutesDelay, ControllerHelper.C2Engine.objtesterComm.iFWmsupdateCount);
         }
 
         private void Run_6_2_20_TestCase()
         {
-            ControllerHelper.C2Engine.objtesterComm.StartTestCase_V_1_3(20, CoilType.Coil_5, SectionID._1_3_6_8_6_3_3_5_2, false, true);
-            ControllerHelper.C2Engine.objtesterComm.Pol_UserInteractions(TestAction.VerifyPowerTransferPhase, CoilType.Coil_5, false, true);
+            ControllerHelper.C2Engine.objtesterComm.StartTestCase_V_1_3(20, CoilType.TPR_1E, SectionID._1_3_6_8_6_3_3_5_2, false, true);
+            ControllerHelper.C2Engine.objtesterComm.Pol_UserInteractions(TestAction.VerifyPowerTransferPhase, CoilType.TPR_1E, false, true);
             ControllerHelper.C2Engine.objtesterComm.WaitFor(500, null, false);
-            ControllerHelper.C2Engine.objtesterComm.Pol_UserInteractions(TestAction.FOD_Handling, CoilType.Coil_5, false, true);
+            ControllerHelper.C2Engine.objtesterComm.Pol_UserInteractions(TestAction.FOD_Handling, CoilType.TPR_1E, false, true);
         }
         private void Run_6_2_21_1_TestCase()
         {
-            ControllerHelper.C2Engine.objtesterComm.StartTestCase_V_1_3(21, CoilType.Coil_13, SectionID._1_3_6_8_6_3_3_5_2, true, true);
-            ControllerHelper.C2Engine.objtesterComm.Pol_UserInteractions(TestAction.VerifyPowerTransferPhase, CoilType.Coil_13, false, true);
+            ControllerHelper.C2Engine.objtesterComm.StartTestCase_V_1_3(21, CoilType.TPR_MP1A, SectionID._1_3_6_8_6_3_3_5_2, true, true);
+            ControllerHelper.C2Engine.objtesterComm.Pol_UserInteractions(TestAction.VerifyPowerTransferPhase, CoilType.TPR_MP1A, false, true);
             ControllerHelper.C2Engine.objtesterComm.WaitFor(500, null, false);
-            ControllerHelper.C2Engine.objtesterComm.Pol_UserInteractions(TestAction.FOD_Handling, CoilType.Coil_13, false, true);
+            ControllerHelper.C2Engine.objtesterComm.Pol_UserInteractions(TestAction.FOD_Handling, CoilType.TPR_MP1A, false, true);
         }
         private void Run_6_2_21_2_TestCase()
         {
-            ControllerHelper.C2Engine.objtesterComm.StartTestCase_V_1_3(22, CoilType.Coil_13, SectionID._1_3_6_8_6_3_3_5_2, true, true);
-            ControllerHelper.C2Engine.objtesterComm.Pol_UserInteractions(TestAction.VerifyPowerTransferPhase, CoilType.Coil_13, false, true);
+            ControllerHelper.C2Engine.objtesterComm.StartTestCase_V_1_3(22, CoilType.TPR_MP1A, SectionID._1_3_6_8_6_3_3_5_2, true, true);
+            ControllerHelper.C2Engine.objtesterComm.Pol_UserInteractions(TestAction.VerifyPowerTransferPhase, CoilType.TPR_MP1A, false, true);
             ControllerHelper.C2Engine.objtesterComm.WaitFor(500, null, false);
-            ControllerHelper.C2Engine.objtesterComm.Pol_UserInteractions(TestAction.FOD_Handling, CoilType.Coil_13, false, true);
+            ControllerHelper.C2Engine.objtesterComm.Pol_UserInteractions(TestAction.FOD_Handling, CoilType.TPR_MP1A, false, true);
         }
         private void Run_6_2_22_TestCase()
         {
-            ControllerHelper.C2Engine.objtesterComm.StartTestCase_V_1_3(23, CoilType.Coil_2, SectionID._1_3_6_8_6_3_3_5_2, false, true);
-            ControllerHelper.C2Engine.objtesterComm.Pol_UserInteractions(TestAction.VerifyPowerTransferPhase, CoilType.Coil_13, false, true);
+            ControllerHelper.C2Engine.objtesterComm.StartTestCase_V_1_3(23, CoilType.TPR_1B, SectionID._1_3_6_8_6_3_3_5_2, false, true);
+            ControllerHelper.C2Engine.objtesterComm.Pol_UserInteractions(TestAction.VerifyPowerTransferPhase, CoilType.TPR_MP1A, false, true);
             ControllerHelper.C2Engine.objtesterComm.WaitFor(500, null, false);
-            ControllerHelper.C2Engine.objtesterComm.Pol_UserInteractions(TestAction.FOD_Handling, CoilType.Coil_13, false, true);
+            ControllerHelper.C2Engine.objtesterComm.Pol_UserInteractions(TestAction.FOD_Handling, CoilType.TPR_MP1A, false, true);
         }
         private void Run_6_2_23_TestCase()
         {
-            ControllerHelper.C2Engine.objtesterComm.StartTestCase_V_1_3(24, CoilType.Coil_6, SectionID._1_3_6_8_6_3_3_5_2, false, true);
-            ControllerHelper.C2Engine.objtesterComm.Pol_UserInteractions(TestAction.VerifyPowerTransferPhase, CoilType.Coil_6, false, true);
+            ControllerHelper.C2Engine.objtesterComm.StartTestCase_V_1_3(24, CoilType.TPR_1F, SectionID._1_3_6_8_6_3_3_5_2, false, true);
+            ControllerHelper.C2Engine.objtesterComm.Pol_UserInteractions(TestAction.VerifyPowerTransferPhase, CoilType.TPR_1F, false, true);
             ControllerHelper.C2Engine.objtesterComm.WaitFor(500, null, false);
-            ControllerHelper.C2Engine.objtesterComm.Pol_UserInteractions(TestAction.FOD_Handling, CoilType.Coil_6, false, true);
+            ControllerHelper.C2Engine.objtesterComm.Pol_UserInteractions(TestAction.FOD_Handling, CoilType.TPR_1F, false, true);
         }
         private void Run_6_2_24_TestCase()
         {
-            ControllerHelper.C2Engine.objtesterComm.StartTestCase_V_1_3(25, CoilType.Coil_14, SectionID._1_3_6_8_6_3_3_5_2, false, true);
-            ControllerHelper.C2Engine.objtesterComm.Pol_UserInteractions(TestAction.VerifyPowerTransferPhase, CoilType.Coil_14, false, true);
+            ControllerHelper.C2Engine.objtesterComm.StartTestCase_V_1_3(25, CoilType.TPR_MP1B, SectionID._1_3_6_8_6_3_3_5_2, false, true);
+            ControllerHelper.C2Engine.objtesterComm.Pol_UserInteractions(TestAction.VerifyPowerTransferPhase, CoilType.TPR_MP1B, false, true);
             ControllerHelper.C2Engine.objtesterComm.WaitFor(500, null, false);
-            ControllerHelper.C2Engine.objtesterComm.Pol_UserInteractions(TestAction.FOD_Handling, CoilType.Coil_14, false, true);
+            ControllerHelper.C2Engine.objtesterComm.Pol_UserInteractions(TestAction.FOD_Handling, CoilType.TPR_MP1B, false, true);
         }
         private void Run_8_4_17_TestCase()
         {
-            ControllerHelper.C2Engine.objtesterComm.StartTestCase_V_1_3(17, CoilType.Coil_6, SectionID._8_4_12_17_Sample_FOD_Removal_Recovery, false, true);
-            ControllerHelper.C2Engine.objtesterComm.Pol_UserInteractions(TestAction.VerifyPowerTransferPhase, CoilType.Coil_6, false, true);
+            ControllerHelper.C2Engine.objtesterComm.StartTestCase_V_1_3(17, CoilType.TPR_1F, SectionID._8_4_12_17_Sample_FOD_Removal_Recovery, false, true);
+            ControllerHelper.C2Engine.objtesterComm.Pol_UserInteractions(TestAction.VerifyPowerTransferPhase, CoilType.TPR_1F, false, true);
             ControllerHelper.C2Engine.objtesterComm.WaitFor(500, null, false);
-            ControllerHelper.C2Engine.objtesterComm.Pol_UserInteractions(TestAction.FOD_Handling, CoilType.Coil_6, false, true);
+            ControllerHelper.C2Engine.objtesterComm.Pol_UserInteractions(TestAction.FOD_Handling, CoilType.TPR_1F, false, true);
         }
 
         private void SetTesterCTStoCustomMode()

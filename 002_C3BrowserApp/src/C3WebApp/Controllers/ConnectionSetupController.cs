@@ -61,7 +61,7 @@ namespace C3WebApp.Controllers
             ControllerHelper.C2Engine.InitializeC2HWComm(ipaddress, false);
 
             PropertyBag propertyBag = FWAppObj.FWHost.PropertyBag;
-            bool connected = (C2HWConnStatus)propertyBag.GetPropertyValue(PropertyItem.C2_HWStatus) == C2HWConnStatus.OK;
+            bool connected = (C2HWConnStatus)propertyBag.GetPropertyValue(PropertyItem.C2_HWStatus) == C2HWConnStatus.Connected;
             if (connected)
             {
                 connectionSetupInfo.TesterStatus = "Connected";

@@ -86,20 +86,20 @@ namespace C3WebApp.Controllers
         [HttpGet("GetFileReadStatus")]
         public HostState GetFileReadStatus()
         {
-            HostState state = HostState.Busy;
+            HostState state = HostState.BUSY;
             if (ModuleHelper.GRLplot != null)
             {
                 if (ModuleHelper.GRLplot.m_objSniffer.GetDataStoreHandle == null)
                     ModuleHelper.GRLplot.m_objSniffer.Initialize();
                 if (ModuleHelper.GRLplot.m_objSniffer.GetDataStoreHandle.CClinePktLoadstate == HostState.Running || ModuleHelper.GRLplot.m_objSniffer.GetDataStoreHandle.SignalLoadstate == HostState.Running)
                     state = HostState.Running;
-                else if (ModuleHelper.GRLplot.m_objSniffer.GetDataStoreHandle.CClinePktLoadstate == HostState.Busy || ModuleHelper.GRLplot.m_objSniffer.GetDataStoreHandle.SignalLoadstate == HostState.Busy)
-                    state = HostState.Busy;
+                else if (ModuleHelper.GRLplot.m_objSniffer.GetDataStoreHandle.CClinePktLoadstate == HostState.BUSY || ModuleHelper.GRLplot.m_objSniffer.GetDataStoreHandle.SignalLoadstate == HostState.BUSY)
+                    state = HostState.BUSY;
                 else
-                    state = HostState.Ready;
+                    state = HostState.READY;
             }
             else
-                state = HostState.Ready;
+                state = HostState.READY;
 
             return state;
         }
@@ -107,7 +107,7 @@ namespace C3WebApp.Controllers
         [HttpGet("GetSaveTraceFile")]
         public async Task<ActionResult> GetSaveTraceFile()
         {
-            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Debug, System.Reflection.MethodBase.GetCurrentMethod().Name + " - Start");
+            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.DEBUG, System.Reflection.MethodBase.GetCurrentMethod().Name + " - Start");
             if (!Directory.Exists(ModuleHelper.SavedTracePath))
                 Directory.CreateDirectory(ModuleHelper.SavedTracePath);
             else
@@ -134,14 +134,14 @@ namespace C3WebApp.Controllers
             }
             memStream.Seek(0, SeekOrigin.Begin);
             var res = File(memStream, "application/octet-stream", Path.GetFileName(path));
-            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Debug, System.Reflection.MethodBase.GetCurrentMethod().Name + " - Stop");
+            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.DEBUG, System.Reflection.MethodBase.GetCurrentMethod().Name + " - Stop");
             return res;
         }
 
         [HttpGet("GetPacketlogFile")]
         public async Task<ActionResult> GetPacketlogFile()
         {
-            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Debug, System.Reflection.MethodBase.GetCurrentMethod().Name + " - Start");
+            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.DEBUG, System.Reflection.MethodBase.GetCurrentMethod().Name + " - Start");
             if (!Directory.Exists(ModuleHelper.SavedTracePath))
                 Directory.CreateDirectory(ModuleHelper.SavedTracePath);
             else
@@ -166,7 +166,7 @@ namespace C3WebApp.Controllers
             }
             memStream.Seek(0, SeekOrigin.Begin);
             var res = File(memStream, "application/octet-stream", Path.GetFileName(path));
-            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Debug, System.Reflection.MethodBase.GetCurrentMethod().Name + " - Stop");
+            FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.DEBUG, System.Reflection.MethodBase.GetCurrentMethod().Name + " - Stop");
             return res;
         }
 
@@ -209,7 +209,7 @@ namespace C3WebApp.Controllers
             ModuleHelper.clearTestResultsForLoadTrace = false;
             if (!(string.IsNullOrEmpty(WaveformFile.FilePath)))
             {
-                if (!(FWAppObj.FWHost.HostState == HostState.Busy))
+                if (!(FWAppObj.FWHost.HostState == HostState.BUSY))
                 {
                     ControllerHelper.C2Engine.LoadSignalCaptureFile(WaveformFile.FilePath);
                     QIHelper.CurrentTestID = "";
@@ -233,7 +233,7 @@ namespace C3WebApp.Controllers
             string saveDir = Path.Combine(FWAppObj.FWHost.AppDataFolder, "SignalFiles").Replace('\\', Path.DirectorySeparatorChar);
             ModuleHelper.TestObj_Waveform = null;
             string singlaFileName = Path.Combine(saveDir, "SignalFile.grltrace");
-            if (!(FWAppObj.FWHost.HostState == HostState.Busy))
+            if (!(FWAppObj.FWHost.HostState == HostState.BUSY))
             {
                 ModuleHelper.PresentExecuTestEnum = ComplianceTestEnum.CustomQI_MOI_Display;
                 FWAppObj.FWHost.isPicoScopeFile = false;
@@ -263,8 +263,8 @@ namespace C3WebApp.Controllers
                         ControllerHelper.TekScopewfmFIle.CreateDisplayBuffer = true;
                         ControllerHelper.TekScopewfmFIle.ReadWaveform();
                         ControllerHelper.TekStopTime = (long)((ControllerHelper.TekScopewfmFIle.RecordLength * ControllerHelper.TekScopewfmFIle.SampleRate) * 100000000);
-                        ModuleHelper.GRLplot.m_objSniffer.GetDataStoreHandle.CClinePktLoadstate = HostState.Ready;
-                        ModuleHelper.GRLplot.m_objSniffer.GetDataStoreHandle.SignalLoadstate = HostState.Ready;
+                        ModuleHelper.GRLplot.m_objSniffer.GetDataStoreHandle.CClinePktLoadstate = HostState.READY;
+                        ModuleHelper.GRLplot.m_objSniffer.GetDataStoreHandle.SignalLoadstate = HostState.READY;
                     }
                     else
                     {
@@ -285,7 +285,7 @@ namespace C3WebApp.Controllers
         [HttpPut("PutClearCapture")]
         public void PutClearCapture()
         {
-            if (FWAppObj.FWHost.HostState == HostState.Busy)
+            if (FWAppObj.FWHost.HostState == HostState.BUSY)
             {
                 List<MeasurementChannels> ChannelNumberList = new List<MeasurementChannels>();
                 ChannelNumberList.Add(MeasurementChannels.Trace);

@@ -48,24 +48,24 @@ namespace C3WebApp.Controllers
 
             if (powerProfile == "BPP")
             {
-                FilterList.Add(SupportedPowerProfile.Profile_Qi_BPP);
-                FilterList.Add(SupportedPowerProfile.Profile_Qi_EPP5W);
-                FilterList.Add(SupportedPowerProfile.Profile_Qi_HPP_AW7_5);
-                FilterList.Add(SupportedPowerProfile.Profile_Qi_HPP_AW10);
+                FilterList.Add(SupportedPowerProfile.BPP_Only);
+                FilterList.Add(SupportedPowerProfile.BPP_EPP);
+                FilterList.Add(SupportedPowerProfile.BPP_EPP5);
+                FilterList.Add(SupportedPowerProfile.BPP_EPP_EPP5);
             }
             else if (powerProfile == "EPP")
             {
-                FilterList.Add(SupportedPowerProfile.Profile_Qi_EPP);
-                FilterList.Add(SupportedPowerProfile.Profile_Qi_EPP5W);
-                FilterList.Add(SupportedPowerProfile.Profile_Qi_XPP_AW15_A11);
-                FilterList.Add(SupportedPowerProfile.Profile_Qi_HPP_AW10);
+                FilterList.Add(SupportedPowerProfile.EPP_Only);
+                FilterList.Add(SupportedPowerProfile.BPP_EPP);
+                FilterList.Add(SupportedPowerProfile.EPP_EPP5);
+                FilterList.Add(SupportedPowerProfile.BPP_EPP_EPP5);
             }
             else if (powerProfile == "EPP5")
             {
-                FilterList.Add(SupportedPowerProfile.Profile_Qi_extended_5W);
-                FilterList.Add(SupportedPowerProfile.Profile_Qi_HPP_AW7_5);
-                FilterList.Add(SupportedPowerProfile.Profile_Qi_XPP_AW15_A11);
-                FilterList.Add(SupportedPowerProfile.Profile_Qi_HPP_AW10);
+                FilterList.Add(SupportedPowerProfile.EPP5_Only);
+                FilterList.Add(SupportedPowerProfile.BPP_EPP5);
+                FilterList.Add(SupportedPowerProfile.EPP_EPP5);
+                FilterList.Add(SupportedPowerProfile.BPP_EPP_EPP5);
             }
 
             List<TestSelectionNode> _testSelectionNodes = new List<TestSelectionNode>();
@@ -80,7 +80,7 @@ namespace C3WebApp.Controllers
             if (FWAppObj.FWHost.HostState == HostState.INITIALIZED)
             {
                 // For V1.2.4
-                if (QIHelper.IsLicenseValid(C3_hardwareLicense.PTC_1_2_4) || QIHelper.IsLicenseValid(C3_hardwareLicense.PTC_1_2_4_EPP))
+                if (QIHelper.IsLicenseValid(C3_hardwareLicense.QI_V1_2_4_BPP) || QIHelper.IsLicenseValid(C3_hardwareLicense.QI_V1_2_4_EPP))
                     AllMoiList_V1_2_4 = ModuleHelper.Get_All_C3Tests(true);
                 // Each version count is reset before summing, so repeated calls do not accumulate.
                 // An unlicensed version reports zero.
@@ -89,7 +89,7 @@ namespace C3WebApp.Controllers
                     ModuleHelper.TotalTestCaseCount += kvpair.Value.Count;
 
                 // For V1.3
-                if (QIHelper.IsLicenseValid(C3_hardwareLicense.PTC_1_3) || QIHelper.IsLicenseValid(C3_hardwareLicense.EPDE_1_1) || QIHelper.IsLicenseValid(C3_hardwareLicense.PTC_1_3_3))
+                if (QIHelper.IsLicenseValid(C3_hardwareLicense.QI_V1_3_BPP) || QIHelper.IsLicenseValid(C3_hardwareLicense.EPDE_1_1) || QIHelper.IsLicenseValid(C3_hardwareLicense.PTC_1_3_3))
                     AllMoiList_V1_3 = ModuleHelper.Get_All_C3Tests_V1_3(true);
                 ModuleHelper.TotalTestCaseCountV13 = 0;
                 foreach (var kvpair in AllMoiList_V1_3)
@@ -97,20 +97,20 @@ namespace C3WebApp.Controllers
 
 
                 // For V1.3.3 
-                if (QIHelper.IsLicenseValid(C3_hardwareLicense.PTC_1_3) || QIHelper.IsLicenseValid(C3_hardwareLicense.EPDE_1_1) || QIHelper.IsLicenseValid(C3_hardwareLicense.PTC_1_3_3))
+                if (QIHelper.IsLicenseValid(C3_hardwareLicense.QI_V1_3_BPP) || QIHelper.IsLicenseValid(C3_hardwareLicense.EPDE_1_1) || QIHelper.IsLicenseValid(C3_hardwareLicense.PTC_1_3_3))
                     AllMoiList_V1_3_3 = ModuleHelper.Get_All_C3Tests_V1_3_3(true);
                 ModuleHelper.TotalTestCaseCountV133 = 0;
                 foreach (var kvpair in AllMoiList_V1_3_3)
                     ModuleHelper.TotalTestCaseCountV133 += kvpair.Value.Count;
 
                 // For PPDE
-                if (QIHelper.IsLicenseValid(C3_hardwareLicense.PPDE_1_1))
+                if (QIHelper.IsLicenseValid(C3_hardwareLicense.Quavilor_V1_1_PPDE))
                     AllMoiList_PPDE_1_1 = ModuleHelper.Get_All_PpdeTests(true);
                 ModuleHelper.TotalTestCaseCountPpdeV11 = 0;
                 foreach (var kvpair in AllMoiList_PPDE_1_1)
                     ModuleHelper.TotalTestCaseCountPpdeV11 += kvpair.Value.Count;
 
-                if (QIHelper.IsLicenseValid(C3_hardwareLicense.PPDE_2_0))
+                if (QIHelper.IsLicenseValid(C3_hardwareLicense.Quavilor_PPDE_V2_0))
                     AllMoiList_Ppde_2_0 = ModuleHelper.Get_All_Ppde_2_0Tests(true);
                 ModuleHelper.TotalTestCaseCountPpdeV2_0 = 0;
                 foreach (var kvpair in AllMoiList_Ppde_2_0)
@@ -128,16 +128,16 @@ namespace C3WebApp.Controllers
                     if (kvpair.Key == QIAppMode.APP_ALL_V1_2_Only_1F_TX ||
                         kvpair.Key == QIAppMode.APP_MOI_CERTIFIED_MODE ||
                         kvpair.Key == QIAppMode.APP_MOI_1_2_4_PTRX_BEACON_MODE ||
-                        kvpair.Key == QIAppMode.APP_MOI_1_2_4_ONLY_MODE)
+                        kvpair.Key == QIAppMode.V_1_2_4)
                         AllMoiList_V1_2_4.Add(kvpair.Key, kvpair.Value);
-                    else if (kvpair.Key == QIAppMode.APP_MOI_PPDE_1_1)
+                    else if (kvpair.Key == QIAppMode.Quavilor_PPDE)
                         AllMoiList_PPDE_1_1.Add(kvpair.Key, kvpair.Value);
-                    else if (kvpair.Key == QIAppMode.APP_MOI_PPDE_2_0)
+                    else if (kvpair.Key == QIAppMode.Quavilor_PPDE_2_0)
                         AllMoiList_Ppde_2_0.Add(kvpair.Key, kvpair.Value);
-                    else if (kvpair.Key == QIAppMode.APP_PTC_v1_3 ||
+                    else if (kvpair.Key == QIAppMode.V_1_3 ||
                         (kvpair.Key >= QIAppMode.APP_PTC_1_3_ALL_MODE && kvpair.Key <= QIAppMode.APP_CTS_V1_3_COMMON))
                         AllMoiList_V1_3.Add(kvpair.Key, kvpair.Value);
-                    else if (kvpair.Key == QIAppMode.APP_MOI_1_3_3 ||
+                    else if (kvpair.Key == QIAppMode.V_1_3_3 ||
                         (kvpair.Key >= QIAppMode.APP_STATIC_LD_1_3_ALL_MODE && kvpair.Key <= QIAppMode.APP_STATIC_LD_1_3_COMMON))
                         AllMoiList_V1_3_3.Add(kvpair.Key, kvpair.Value);
                 }
@@ -162,7 +162,7 @@ namespace C3WebApp.Controllers
                                 TestSelectionNode _testSelectionNode = new TestSelectionNode();
                                 _testSelectionNode.Key = TestDetail.DisplayName;
                                 _testSelectionNode.Title = TestDetail.DisplayName;
-                                if (TestDetail.TestResultObject.Testnotification != TestNotification.NONE)
+                                if (TestDetail.TestResultObject.Testnotification != TestNotification.None)
                                     _testSelectionNode.TestNotification = TestDetail.TestResultObject.Testnotification.ToString();
 
                                 MoiTestList.Add(_testSelectionNode);
@@ -237,7 +237,7 @@ namespace C3WebApp.Controllers
                             TestSelectionNode _testSelectionNode = new TestSelectionNode();
                             _testSelectionNode.Key = temporaryTestDetail.DisplayName;
                             _testSelectionNode.Title = temporaryTestDetail.DisplayName;
-                            if (temporaryTestDetail.TestResultObject.Testnotification != TestNotification.NONE)
+                            if (temporaryTestDetail.TestResultObject.Testnotification != TestNotification.None)
                                 _testSelectionNode.TestNotification = temporaryTestDetail.TestResultObject.Testnotification.ToString();
 
                             _testSelectionNode.AdditionalTags.Add(temporaryTestDetail.TestResultObject.TestCoilType.ToString());
@@ -287,7 +287,7 @@ namespace C3WebApp.Controllers
                                 TestSelectionNode _testSelectionNode = new TestSelectionNode();
                                 _testSelectionNode.Key = TestDetail.DisplayName;
                                 _testSelectionNode.Title = TestDetail.DisplayName;
-                                if (TestDetail.TestResultObject.Testnotification != TestNotification.NONE)
+                                if (TestDetail.TestResultObject.Testnotification != TestNotification.None)
                                     _testSelectionNode.TestNotification = TestDetail.TestResultObject.Testnotification.ToString();
 
                                 MoiTestList.Add(_testSelectionNode);
@@ -333,7 +333,7 @@ namespace C3WebApp.Controllers
                                 TestSelectionNode _testSelectionNode = new TestSelectionNode();
                                 _testSelectionNode.Key = TestDetail.DisplayName;
                                 _testSelectionNode.Title = TestDetail.DisplayName;
-                                if (TestDetail.TestResultObject.Testnotification != TestNotification.NONE)
+                                if (TestDetail.TestResultObject.Testnotification != TestNotification.None)
                                     _testSelectionNode.TestNotification = TestDetail.TestResultObject.Testnotification.ToString();
 
                                 MoiTestList.Add(_testSelectionNode);
@@ -379,7 +379,7 @@ namespace C3WebApp.Controllers
                                 TestSelectionNode _testSelectionNode = new TestSelectionNode();
                                 _testSelectionNode.Key = TestDetail.DisplayName;
                                 _testSelectionNode.Title = TestDetail.DisplayName;
-                                if (TestDetail.TestResultObject.Testnotification != TestNotification.NONE)
+                                if (TestDetail.TestResultObject.Testnotification != TestNotification.None)
                                     _testSelectionNode.TestNotification = TestDetail.TestResultObject.Testnotification.ToString();
 
                                 MoiTestList.Add(_testSelectionNode);
@@ -433,7 +433,7 @@ namespace C3WebApp.Controllers
                 }
                 else
                 {
-                    if(i==(int)QIAppMode.APP_MOI_1_2_4_ONLY_MODE || i==(int)QIAppMode.APP_PTC_v1_3 || i==(int)QIAppMode.APP_MOI_1_3_3 || i ==(int)QIAppMode.APP_MOI_PPDE_1_1  || i == (int)QIAppMode.APP_MOI_PPDE_2_0)
+                    if(i==(int)QIAppMode.V_1_2_4 || i==(int)QIAppMode.V_1_3 || i==(int)QIAppMode.V_1_3_3 || i ==(int)QIAppMode.Quavilor_PPDE  || i == (int)QIAppMode.Quavilor_PPDE_2_0)
                     moiNameList.Add(EnumHelper.GetEnumDescription((QIAppMode)i)); 
                 }
             }
@@ -473,7 +473,7 @@ namespace C3WebApp.Controllers
         public void PutOptimum(CoilOptimumModel coilOptimum)
         {
             // With no Ethernet link, the user is told and the host state is left untouched.
-            if (FWAppObj.FWHost.EthernetConnectionStatus == EthernetConnectionState.EIS_DISCONNECTED)
+            if (FWAppObj.FWHost.EthernetConnectionStatus == EthernetConnectionState.DISCONNECTED)
             {
                 FWAppObj.FWHost.ShowMessage("Tester failed to establish Communication!. please check ethernet connection and re-run again.", null, MessageBoxButtons.OK, MessageBoxIcon.Asterisk, MessageBoxDefaultButton.Button1, MessageBoxOptions.DefaultDesktopOnly, true);
                 return;
@@ -515,7 +515,7 @@ namespace C3WebApp.Controllers
             StatusWindow.DontOverwritestatus = false;
             // Stops the service and lets packets flow again before the host is marked INITIALIZED.
             ControllerHelper.C2Engine.objtesterComm.Stop_Service("GetCoilOptimumPosition");
-            ControllerHelper.C3Controller.RestrictPacketfromFlow(false, MsgType.SS);
+            ControllerHelper.C3Controller.RestrictPacketfromFlow(false, MsgType.SignalStrength);
             ControllerHelper.C3Controller.ClearPrevTestCase();
             FWAppObj.FWHost.HostState = HostState.INITIALIZED;
         }
@@ -671,7 +671,7 @@ namespace C3WebApp.Controllers
         [HttpPut("PutQIConfiguration")]
         public void PutQIConfiguration([FromBody] QIConfiguration Qiconfig)
         {
-            _propertyBag.UpdateProperty(PropertyItem.QI_CONFIGURATIONS, Qiconfig);
+            _propertyBag.UpdateProperty(PropertyItem.QIConfigurationData, Qiconfig);
             TeldeVio.QIHelper.qIConfiguration = Qiconfig;
             TeldeVio.QIHelper.supportedProps = Qiconfig.supportedProps;
             TeldeVio.QIHelper.supportedSRQProps = Qiconfig.supportedSRQProps;
@@ -735,15 +735,15 @@ namespace C3WebApp.Controllers
 
             // IS_EPP10 overrides the stored certification and forces the 1.2.4 mode set.
             // GetCertificationFilter applies the same override so the UI and the tree agree.
-            if (FWAppObj.FWHost?.PropertyBag.GetPropertyValue(PropertyItem.IS_EPP10)) _selectedCertification = QIAppMode.APP_MOI_1_2_4_ONLY_MODE;
+            if (FWAppObj.FWHost?.PropertyBag.GetPropertyValue(PropertyItem.IS_EPP10)) _selectedCertification = QIAppMode.V_1_2_4;
             
-            if (_selectedCertification == QIAppMode.APP_MOI_1_2_4_ONLY_MODE)
+            if (_selectedCertification == QIAppMode.V_1_2_4)
             {
                 // This range check also depends on the numeric order of QIAppMode.
                 if (moiName >= QIAppMode.APP_MOI_CERTIFIED_MODE && moiName <= QIAppMode.APP_ALL_V1_2_Only_1F_TX)
                     return true;
             }
-            else if (_selectedCertification == QIAppMode.APP_PTC_v1_3)
+            else if (_selectedCertification == QIAppMode.V_1_3)
             {
                 if (moiName >= QIAppMode.APP_PTC_1_3_ALL_MODE && moiName <= QIAppMode.APP_CTS_V1_3_COMMON)
                     return true;
@@ -776,17 +776,17 @@ namespace C3WebApp.Controllers
                     moiName == QIAppMode.APP_CTS_V1_3_COMMON || moiName == QIAppMode.APP_CTS_V1_3_EPP)
                     return true;
             }
-            else if (_selectedCertification == QIAppMode.APP_MOI_PPDE_1_1)
+            else if (_selectedCertification == QIAppMode.Quavilor_PPDE)
             {
-                if (moiName == QIAppMode.APP_MOI_PPDE_1_1)
+                if (moiName == QIAppMode.Quavilor_PPDE)
                     return true;
             }
-            else if (_selectedCertification == QIAppMode.APP_MOI_PPDE_2_0)
+            else if (_selectedCertification == QIAppMode.Quavilor_PPDE_2_0)
             {
-                if (moiName == QIAppMode.APP_MOI_PPDE_2_0)
+                if (moiName == QIAppMode.Quavilor_PPDE_2_0)
                     return true;
             }
-            else if (_selectedCertification == QIAppMode.APP_MOI_1_3_3)
+            else if (_selectedCertification == QIAppMode.V_1_3_3)
             {
                 if (moiName == QIAppMode.APP_STATIC_LD_1_3_HEADLESS || moiName == QIAppMode.APP_STATIC_LD_1_3_EPP ||
                     moiName == QIAppMode.APP_STATIC_LD_1_3_COMMON || moiName == QIAppMode.APP_STATIC_LD_1_3_BPP)
@@ -799,14 +799,14 @@ namespace C3WebApp.Controllers
         [HttpGet("GetQIConfiguration")]
         public QIConfiguration GetQIConfiguration()
         {
-            QIConfiguration _QIConfiguration = _propertyBag.GetPropertyValue(PropertyItem.QI_CONFIGURATIONS);
+            QIConfiguration _QIConfiguration = _propertyBag.GetPropertyValue(PropertyItem.QIConfigurationData);
 
             // The first call after start-up resets the saved configuration to defaults. Later
             // calls return the stored one.
             if (ModuleHelper.IsApplicationStarted == false)
             {
                 _QIConfiguration = new QIConfiguration();
-                _propertyBag.UpdateProperty(PropertyItem.QI_CONFIGURATIONS, _QIConfiguration);
+                _propertyBag.UpdateProperty(PropertyItem.QIConfigurationData, _QIConfiguration);
                 ModuleHelper.IsApplicationStarted = true;
             }
             // The SS-check flag always comes from the live helper, not from the stored
@@ -822,7 +822,7 @@ namespace C3WebApp.Controllers
         {
             QIAppMode _selectedCertification = _propertyBag.GetPropertyValue(PropertyItem.SELECTED_CERTIFICATION);
 
-            if (FWAppObj.FWHost?.PropertyBag.GetPropertyValue(PropertyItem.IS_EPP10)) _selectedCertification = QIAppMode.APP_MOI_1_2_4_ONLY_MODE;
+            if (FWAppObj.FWHost?.PropertyBag.GetPropertyValue(PropertyItem.IS_EPP10)) _selectedCertification = QIAppMode.V_1_2_4;
 
             // This method gets the Enum description from value
             return EnumHelper.GetEnumDescription(_selectedCertification);
@@ -850,7 +850,7 @@ namespace C3WebApp.Controllers
             QIHelper._Coiltemp = 0;
             QIHelper._dCurrentLoad = 0;
 
-            if (FWAppObj.FWHost.EthernetConnectionStatus == EthernetConnectionState.EIS_DISCONNECTED)
+            if (FWAppObj.FWHost.EthernetConnectionStatus == EthernetConnectionState.DISCONNECTED)
             {
                 FWAppObj.FWHost.ShowMessage("Tester failed to establish Communication!. please check ethernet connection and re-run again.",
                      null, MessageBoxButtons.OK, MessageBoxIcon.Asterisk, MessageBoxDefaultButton.Button1, MessageBoxOptions.DefaultDesktopOnly, true);
@@ -922,7 +922,7 @@ namespace C3WebApp.Controllers
             TeldeVio.QIHelper.IsFODTestEnabled = false;
             // With BROKEN_LOAD2 set, the load is put back in CR mode after the FOD test ends.
             if (FWAppObj.FWHost.PropertyBag.GetPropertyValue(PropertyItem.BROKEN_LOAD2))
-                ControllerHelper.C3Controller.ControlFODtestCaseLoad(EloadMode.CR);
+                ControllerHelper.C3Controller.ControlFODtestCaseLoad(EloadMode.RESISTANCE);
         }
 
         [HttpPut("PutExecutionButtonStatus")]
@@ -1004,7 +1004,7 @@ namespace C3WebApp.Controllers
         public void PutFodStartStreamer(List<MeasurementChannels> listOfMeasurementChannel = null)
         {
             StatusWindow.Clearresults();
-            if (FWAppObj.FWHost.EthernetConnectionStatus == EthernetConnectionState.EIS_DISCONNECTED)
+            if (FWAppObj.FWHost.EthernetConnectionStatus == EthernetConnectionState.DISCONNECTED)
             {
                 FWAppObj.FWHost.ShowMessage("Tester failed to establish Communication!. please check ethernet connection and re-run again.",
                      null, MessageBoxButtons.OK, MessageBoxIcon.Asterisk, MessageBoxDefaultButton.Button1,
@@ -1057,14 +1057,14 @@ namespace C3WebApp.Controllers
             {
                 // The resistive load is held in ohms and sent in milliohms. For example, 2.5
                 // becomes 2500.
-                ControllerHelper.C3Controller.SetEload((int)(QIHelper._dCurrentresistiveload * 1000), Eload.PTX_LOAD_1, EloadMode.CR);
+                ControllerHelper.C3Controller.SetEload((int)(QIHelper._dCurrentresistiveload * 1000), Eload.PTX_LOAD_1, EloadMode.RESISTANCE);
                 if (QIHelper.Custom_load_PTphase)
                     ControllerHelper.C3Controller.CustomLoadinPTphaseEventAfterdetachAttach(true, QIHelper._dCurrentresistiveload);
             }
             else if (QIHelper.CustomLightLoadValue != -1 && QIHelper._dutProfile == DutProfile.PROFILE_FIXED_LOAD)
             {
                 ControllerHelper.C3Controller.CustomFixedLoadHandling(true);
-                ControllerHelper.C3Controller.SetEload((int)QIHelper.CustomLightLoadValue, Eload.PTX_LOAD_1, EloadMode.CR);
+                ControllerHelper.C3Controller.SetEload((int)QIHelper.CustomLightLoadValue, Eload.PTX_LOAD_1, EloadMode.RESISTANCE);
             }
         }
 
@@ -1079,7 +1079,7 @@ namespace C3WebApp.Controllers
             ControllerHelper.C2Engine.objtesterComm.m_StopServiceDelay = 500;
             FWAppObj.FWHost.HostState = HostState.INITIALIZED;
             if (FWAppObj.FWHost.PropertyBag.GetPropertyValue(PropertyItem.BROKEN_LOAD2))
-                ControllerHelper.C3Controller.ControlFODtestCaseLoad(EloadMode.CR);
+                ControllerHelper.C3Controller.ControlFODtestCaseLoad(EloadMode.RESISTANCE);
             TeldeVio.QIHelper.Is_EndNeg_Autoupdate_Enabled = false;
             if (TeldeVio.QIHelper.RP_Customtiming)
             {
@@ -1102,12 +1102,12 @@ namespace C3WebApp.Controllers
                 ControllerHelper.C3Controller.CustomFixedLoadHandling(false);
             }
             if (QIHelper.IsPingenabled)
-                ControllerHelper.C3Controller.RestrictPacketfromFlow(false, MsgType.SS);
+                ControllerHelper.C3Controller.RestrictPacketfromFlow(false, MsgType.SignalStrength);
             string FolderPath = "";
             // Results are saved to a folder only while Ethernet is connected. Otherwise the
             // returned text says why there is no path.
             ControllerHelper.TestCaseSkip = true;
-            if (FWAppObj.FWHost.EthernetConnectionStatus == EthernetConnectionState.EIS_CONNECTED)
+            if (FWAppObj.FWHost.EthernetConnectionStatus == EthernetConnectionState.CONNECTED)
                 ControllerHelper.UpdateDatatoFolder(out FolderPath);
             else
                 FolderPath = "Tester communication was not established";
@@ -1393,9 +1393,9 @@ namespace C3WebApp.Controllers
         {
             QIHelper.IsFOD_1_3Enabled = IsFOD_1_3Enabled;
             if (IsFOD_1_3Enabled)
-                QIHelper.QIAppmode = QIAppMode.APP_PTC_v1_3;
+                QIHelper.QIAppmode = QIAppMode.V_1_3;
             else
-                QIHelper.QIAppmode = QIAppMode.APP_MOI_1_2_4_ONLY_MODE;
+                QIHelper.QIAppmode = QIAppMode.V_1_2_4;
         }
 
         [HttpGet("GetSaveCertificate")]
@@ -1408,7 +1408,7 @@ namespace C3WebApp.Controllers
             // path is returned.
             for (int msgCount = 0; msgCount < ControllerHelper.C2Engine.objtesterComm.m_StrmSrv.AuthMsgList.Count; msgCount++)
             {
-                if (ControllerHelper.C2Engine.objtesterComm.m_StrmSrv.AuthMsgList[msgCount].AuthMsgType == AuthenticationMsgType.D3)
+                if (ControllerHelper.C2Engine.objtesterComm.m_StrmSrv.AuthMsgList[msgCount].AuthMsgType == AuthenticationMsgType.CERTIFICATE)
                     Certificatemessage = ControllerHelper.C2Engine.objtesterComm.m_StrmSrv.AuthMsgList[msgCount];
             }
             if (Certificatemessage != null)
@@ -1426,7 +1426,7 @@ namespace C3WebApp.Controllers
             AuthMsg Certificatemessage = null, eCC = null, eChallength = null, DigestRev = null;
 
             // Certificate reading always runs in V1.3 mode. This overwrites the selected app mode.
-            TeldeVio.QIHelper.QIAppmode = QIAppMode.APP_PTC_v1_3;
+            TeldeVio.QIHelper.QIAppmode = QIAppMode.V_1_3;
             List<MeasurementChannels> listOfMeasurementChannel = new List<MeasurementChannels>();
             ModuleHelper.AllMoiTestList = new Dictionary<QIAppMode, List<TestCaseDetails>>();
             if (listOfMeasurementChannel == null || listOfMeasurementChannel.Count <= 0)
@@ -1468,13 +1468,13 @@ namespace C3WebApp.Controllers
             // If a message type appears more than once, the last one wins.
             for (int msgCount = 0; msgCount < ControllerHelper.C2Engine.objtesterComm.m_StrmSrv.AuthMsgList.Count; msgCount++)
             {
-                if (ControllerHelper.C2Engine.objtesterComm.m_StrmSrv.AuthMsgList[msgCount].AuthMsgType == AuthenticationMsgType.D1)
+                if (ControllerHelper.C2Engine.objtesterComm.m_StrmSrv.AuthMsgList[msgCount].AuthMsgType == AuthenticationMsgType.DIGESTS)
                     DigestRev = ControllerHelper.C2Engine.objtesterComm.m_StrmSrv.AuthMsgList[msgCount];
-                if (ControllerHelper.C2Engine.objtesterComm.m_StrmSrv.AuthMsgList[msgCount].AuthMsgType == AuthenticationMsgType.D3)
+                if (ControllerHelper.C2Engine.objtesterComm.m_StrmSrv.AuthMsgList[msgCount].AuthMsgType == AuthenticationMsgType.CERTIFICATE)
                     Certificatemessage = ControllerHelper.C2Engine.objtesterComm.m_StrmSrv.AuthMsgList[msgCount];
-                if (ControllerHelper.C2Engine.objtesterComm.m_StrmSrv.AuthMsgList[msgCount].AuthMsgType == AuthenticationMsgType.D13)
+                if (ControllerHelper.C2Engine.objtesterComm.m_StrmSrv.AuthMsgList[msgCount].AuthMsgType == AuthenticationMsgType.CHALLENGE_AUTH)
                     eCC = ControllerHelper.C2Engine.objtesterComm.m_StrmSrv.AuthMsgList[msgCount];
-                if (ControllerHelper.C2Engine.objtesterComm.m_StrmSrv.AuthMsgList[msgCount].AuthMsgType == AuthenticationMsgType.D11)
+                if (ControllerHelper.C2Engine.objtesterComm.m_StrmSrv.AuthMsgList[msgCount].AuthMsgType == AuthenticationMsgType.CHALLENGE)
                     eChallength = ControllerHelper.C2Engine.objtesterComm.m_StrmSrv.AuthMsgList[msgCount];
             }
 
@@ -1530,11 +1530,11 @@ namespace C3WebApp.Controllers
 
             for (int msgCount = 0; msgCount < ControllerHelper.C2Engine.objtesterComm.m_StrmSrv.AuthMsgList.Count; msgCount++)
             {
-                if (ControllerHelper.C2Engine.objtesterComm.m_StrmSrv.AuthMsgList[msgCount].AuthMsgType == AuthenticationMsgType.D3)
+                if (ControllerHelper.C2Engine.objtesterComm.m_StrmSrv.AuthMsgList[msgCount].AuthMsgType == AuthenticationMsgType.CERTIFICATE)
                     Certificatemessage = ControllerHelper.C2Engine.objtesterComm.m_StrmSrv.AuthMsgList[msgCount];
-                if (ControllerHelper.C2Engine.objtesterComm.m_StrmSrv.AuthMsgList[msgCount].AuthMsgType == AuthenticationMsgType.D13)
+                if (ControllerHelper.C2Engine.objtesterComm.m_StrmSrv.AuthMsgList[msgCount].AuthMsgType == AuthenticationMsgType.CHALLENGE_AUTH)
                     eCC = ControllerHelper.C2Engine.objtesterComm.m_StrmSrv.AuthMsgList[msgCount];
-                if (ControllerHelper.C2Engine.objtesterComm.m_StrmSrv.AuthMsgList[msgCount].AuthMsgType == AuthenticationMsgType.D11)
+                if (ControllerHelper.C2Engine.objtesterComm.m_StrmSrv.AuthMsgList[msgCount].AuthMsgType == AuthenticationMsgType.CHALLENGE)
                     eChallenge = ControllerHelper.C2Engine.objtesterComm.m_StrmSrv.AuthMsgList[msgCount];
             }
 
@@ -1561,7 +1561,7 @@ namespace C3WebApp.Controllers
             AuthMsg Certificatemessage = null;
             for (int msgCount = 0; msgCount < ControllerHelper.C2Engine.objtesterComm.m_StrmSrv.AuthMsgList.Count; msgCount++)
             {
-                if (ControllerHelper.C2Engine.objtesterComm.m_StrmSrv.AuthMsgList[msgCount].AuthMsgType == AuthenticationMsgType.D3)
+                if (ControllerHelper.C2Engine.objtesterComm.m_StrmSrv.AuthMsgList[msgCount].AuthMsgType == AuthenticationMsgType.CERTIFICATE)
                 {
                     Certificatemessage = ControllerHelper.C2Engine.objtesterComm.m_StrmSrv.AuthMsgList[msgCount];
                 }
@@ -1579,7 +1579,7 @@ namespace C3WebApp.Controllers
         public string GetValidatorTestExecutionResult(string testName)
         {
             var retval = "";
-            retval = GetTestResult(testName, retval, CustomModeVersion.QI_MOI_1_3);
+            retval = GetTestResult(testName, retval, CustomModeVersion.V_1_3);
             return retval;
         }
 
@@ -1587,7 +1587,7 @@ namespace C3WebApp.Controllers
         public string GetValidatorTestExecutionResult_1_2_4(string testName)
         {
             var retval = "";
-            retval = GetTestResult(testName, retval, CustomModeVersion.QI_MOI_1_2_4);
+            retval = GetTestResult(testName, retval, CustomModeVersion.V_1_2_4);
             return retval;
         }
 
@@ -1609,13 +1609,13 @@ namespace C3WebApp.Controllers
                     if (TC != null)
                     {
                         TC.ObjComm = ControllerHelper.C2Engine.objtesterComm;
-                        QIvalidationhelper qIvalidationhelper = new QIvalidationhelper(ControllerHelper.C2Engine.objtesterComm.m_StrmSrv.AllQImsgs, ComplianceSubtestEnum.DEFAULT, CoilType.COIL_NOTSELECTED);
+                        QIvalidationhelper qIvalidationhelper = new QIvalidationhelper(ControllerHelper.C2Engine.objtesterComm.m_StrmSrv.AllQImsgs, ComplianceSubtestEnum.NONE, CoilType.COIL_NOTSELECTED);
                         TC.qIvalidationhelpers.Add(qIvalidationhelper);
 
                         TestCaseDetails TCDetails = null;
-                        if (ver == CustomModeVersion.QI_MOI_1_3)
+                        if (ver == CustomModeVersion.V_1_3)
                             TCDetails = ModuleHelper.TestCaseListv1_3.Find(x => x.TestCaseEnum.ToString() == testName);
-                        else if (ver == CustomModeVersion.QI_MOI_1_2_4)
+                        else if (ver == CustomModeVersion.V_1_2_4)
                             TCDetails = ModuleHelper.TestCaseListv124.Find(x => x.TestCaseEnum.ToString() == testName);
 
                         if (TCDetails != null)

@@ -88,7 +88,7 @@ namespace C3WebApp.Helpers
                 additionalInformation.rppVal = TeldeVio.QIHelper.additionalInfoRpp;
                 additionalInformation.coilType = AppFrameWork.EnumHelper.GetEnumDescription(TeldeVio.QIHelper.SelectedcoilTypeinFW);
             }
-            if (AppFrameWork.FWAppObj.FWHost.EthernetConnectionStatus == AppFrameWork.EthernetConnectionState.Connected) additionalInformation.ethernetStatus = true;
+            if (AppFrameWork.FWAppObj.FWHost.EthernetConnectionStatus == AppFrameWork.EthernetConnectionState.CONNECTED) additionalInformation.ethernetStatus = true;
             return additionalInformation;
         }
 

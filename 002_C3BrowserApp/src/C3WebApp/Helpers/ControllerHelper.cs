@@ -204,7 +204,7 @@ namespace C3WebApp.Helpers
 
                 List<CClinePacket> ccLinePackets = ccLinePacketList.Select(packet => new CClinePacket(packet)).ToList();
                 if (FWAppObj.FWHost.PropertyBag.GetPropertyValue(PropertyItem.ExecutionLogFile))
-                    FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Info, "PlotControl(Broswerapp): CClinePacket COunt: " + ccLinePacketList.Count.ToString());
+                    FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFO, "PlotControl(Broswerapp): CClinePacket COunt: " + ccLinePacketList.Count.ToString());
                 return ccLinePackets;
 
         }
@@ -269,7 +269,7 @@ namespace C3WebApp.Helpers
                 }
             }
             if (FWAppObj.FWHost.PropertyBag.GetPropertyValue(PropertyItem.ExecutionLogFile))
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Info, "PlotControl(Broswerapp): Channel Count: " + channelData.Count.ToString());
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFO, "PlotControl(Broswerapp): Channel Count: " + channelData.Count.ToString());
             return channelData;
 
         }
@@ -487,7 +487,7 @@ namespace C3WebApp.Helpers
                     {
                         DisplayString = EnumHelper.GetEnumDescription(a),
                         Id = a.ToString(),
-                        Result = TestResult.NotApplicable,
+                        Result = TestResult.NA,
                         Children = new List<TestResultsModel>()
                     };
                     List<TestCaseDetails> p = ModuleHelper.AllMoiTestList[a];
@@ -504,18 +504,18 @@ namespace C3WebApp.Helpers
                                 // every count.
                                 if (ModuleHelper.PresentExecuTestEnum == p[i].TestCaseEnum)
                                 {
-                                    test.Result = TestResult.TestRunning;
+                                    test.Result = TestResult.RUNNING;
                                 }
                             }
-                            if (test.Result == TestResult.Pass)
+                            if (test.Result == TestResult.PASS)
                                 PassCount++;
-                            else if (test.Result == TestResult.Fail)
+                            else if (test.Result == TestResult.FAIL)
                                 FailCount++;
-                            else if (test.Result == TestResult.Inconclusive)
+                            else if (test.Result == TestResult.INCONCLUSIVE)
                                 InconclusiveCount++;
-                            else if (test.Result == TestResult.NotApplicable)
+                            else if (test.Result == TestResult.NA)
                                 NotSelectedCount++;
-                            else if (test.Result != TestResult.TestRunning)
+                            else if (test.Result != TestResult.RUNNING)
                                 notExecutedCount++;
 
                             // The parent starts NotApplicable and takes its result from its
@@ -539,14 +539,14 @@ namespace C3WebApp.Helpers
                             DisplayString = QIHelper.CurrentTestID,
                             Id = "NonMoiBusyStateParent",
                             CaptureFileName = ModuleHelper.DirSignalPath + QIHelper.CurrentTestID + ".grltrace",
-                            Result = TestResult.Pass,
+                            Result = TestResult.PASS,
                         };
                         TestResultsModel test = new TestResultsModel
                         {
                             DisplayString = QIHelper.CurrentTestID,
                             Id = "NonMoiBusyStateChild",
                             CaptureFileName = ModuleHelper.DirSignalPath + QIHelper.CurrentTestID + ".grltrace",
-                            Result = TestResult.Pass
+                            Result = TestResult.PASS
                         };
                         moiTest.Children.Add(test);
                         result.Add(moiTest);
@@ -558,14 +558,14 @@ namespace C3WebApp.Helpers
                             DisplayString = QIHelper.CurrentTestID,
                             Id = "",
                             CaptureFileName = ModuleHelper.DirSignalPath + QIHelper.CurrentTestID + ".grltrace",
-                            Result = TestResult.Pass,
+                            Result = TestResult.PASS,
                         };
                         TestResultsModel test = new TestResultsModel
                         {
                             DisplayString = QIHelper.CurrentTestID,
                             Id = "",
                             CaptureFileName = ModuleHelper.DirSignalPath + QIHelper.CurrentTestID + ".grltrace",
-                            Result = TestResult.Pass
+                            Result = TestResult.PASS
                         };
                         moiTest.Children.Add(test);
                         result.Add(moiTest);
@@ -616,7 +616,7 @@ namespace C3WebApp.Helpers
                 {
                     DisplayString = strMOIName != "NONE" ? strMOIName : testCaseDetails.MoiEnumValue.ToString(),
                     Id = testCaseDetails.MoiEnumValue.ToString(),
-                    Result = TestResult.NotApplicable,
+                    Result = TestResult.NA,
                     Children = new List<TestResultsModel>(),
                     CaptureFileName = ModuleHelper.DirSignalPath + @"SignalFile.grltrace"
                 };
@@ -627,16 +627,16 @@ namespace C3WebApp.Helpers
                 {
                     if (ModuleHelper.PresentExecuTestEnum == testCaseDetails.TestCaseEnum)
                     {
-                        test.Result = TestResult.TestRunning;
+                        test.Result = TestResult.RUNNING;
                     }
                 }
-                if (test.Result == TestResult.Pass)
+                if (test.Result == TestResult.PASS)
                     PassCount++;
-                else if (test.Result == TestResult.Fail)
+                else if (test.Result == TestResult.FAIL)
                     FailCount++;
-                else if (test.Result == TestResult.Inconclusive)
+                else if (test.Result == TestResult.INCONCLUSIVE)
                     InconclusiveCount++;
-                else if (test.Result != TestResult.NotApplicable && test.Result != TestResult.TestRunning)
+                else if (test.Result != TestResult.NA && test.Result != TestResult.RUNNING)
                     notExecutedCount++;
 
                 // With a single child the parent simply copies its result, running state included.
@@ -669,7 +669,7 @@ namespace C3WebApp.Helpers
                     {
                         Id = a.ToString(),
                         DisplayString = strMOIName != "NONE" ? strMOIName : a.ToString(),
-                        Result = TestResult.NotApplicable,
+                        Result = TestResult.NA,
                         Children = new List<TestResultsModel>()
                     };
                     for (int i = 0; i < resultsKeeper.Count; i++)
@@ -679,15 +679,15 @@ namespace C3WebApp.Helpers
                         if (resultsKeeper[i].updatedTestCaseDetails.MoiEnumValue == a)
                         {
                             TestResultsModel test = new TestResultsModel(resultsKeeper[i].updatedTestCaseDetails.TestId, resultsKeeper[i].updatedTestCaseDetails.TestResultObject, ModuleHelper.DirSignalPath + resultsKeeper[i].updatedTestCaseDetails.TestCaseEnum.ToString() + ".grltrace");
-                            if (test.Result == TestResult.Pass)
+                            if (test.Result == TestResult.PASS)
                                 PassCount++;
-                            else if (test.Result == TestResult.Fail)
+                            else if (test.Result == TestResult.FAIL)
                                 FailCount++;
-                            else if (test.Result == TestResult.Inconclusive)
+                            else if (test.Result == TestResult.INCONCLUSIVE)
                                 InconclusiveCount++;
-                            else if (test.Result == TestResult.NotApplicable)
+                            else if (test.Result == TestResult.NA)
                                 NonSelectedCount++;
-                            else if (test.Result != TestResult.TestRunning)
+                            else if (test.Result != TestResult.RUNNING)
                                 notExecutedCount++;
                             moiTest.Result = UpdateMoiTestResult(moiTest.Result, test.Result);
                             moiTest.Children.Add(test);
@@ -724,17 +724,17 @@ namespace C3WebApp.Helpers
         public static TestResult UpdateMoiTestResult(TestResult moiNode, TestResult childResult)
         {
             // Fail is final: once a parent is Fail no later child changes it.
-            if (moiNode == TestResult.Fail)
+            if (moiNode == TestResult.FAIL)
             {
             }
-            else if (moiNode == TestResult.Inconclusive)
+            else if (moiNode == TestResult.INCONCLUSIVE)
             {
                 // From Inconclusive only a Fail child moves the parent; every other child leaves
                 // it Inconclusive.
-                if (childResult == TestResult.Fail)
+                if (childResult == TestResult.FAIL)
                     moiNode = childResult;
                 else
-                    moiNode = TestResult.Inconclusive;
+                    moiNode = TestResult.INCONCLUSIVE;
             }
             else
                 moiNode = childResult;

@@ -37,9 +37,7 @@ namespace C3WebApp.Helpers
     {
         EndNegotiation = 0x00,
         GuaranteedPower = 0x01,
-        Guaranteed_Power = GuaranteedPower,
         ReceivedPowerPacketType = 0x02,
-        RP_Mode = ReceivedPowerPacketType,
         FSKParameters = 0x03,
         MaximumPower = 0x04,
         Reserved_0x05_to_0xEF = 0x05,
@@ -73,9 +71,7 @@ namespace C3WebApp.Helpers
     {
         EndNegotiation = 0x00,
         GuaranteedLoadPower = 0x01,
-        Guaranteed_Power = GuaranteedLoadPower,
         ReceivedPowerReporting = 0x02,
-        RP_Mode = ReceivedPowerReporting,
         FSKConfiguration = 0x03,
         ReferencePower = 0x04,
         RepingDelay = 0x05,

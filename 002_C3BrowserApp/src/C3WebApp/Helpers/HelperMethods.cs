@@ -38,7 +38,7 @@ namespace C3WebApp.Helpers
             {
                 MsgType payLoadMsgType = qiPacketInfo.msgType;
 
-                if (payLoadMsgType == MsgType.IdentificationPacket)
+                if (payLoadMsgType == MsgType.Identification)
                 {
                     IdentificationPacket idPacket = new IdentificationPacket();
 
@@ -75,9 +75,9 @@ namespace C3WebApp.Helpers
                     //after creating the Byte array data, clear it.
                     idPacket.ClearPayloadData();
                 }
-                else if (payLoadMsgType == MsgType.ConfigurationPacket)
+                else if (payLoadMsgType == MsgType.Configuration)
                 {
-                    if (QIHelper.CustomVer == CustomModeVersion.V1_2)
+                    if (QIHelper.CustomVer == CustomModeVersion.V_1_2_4)
                     {
                         ConfigurationPacket configPacket = new ConfigurationPacket();
                         for (int sInd = 0; sInd < qiPacketInfo.SelectedPacketsPayLoadList.Count; sInd++)
@@ -187,10 +187,10 @@ namespace C3WebApp.Helpers
                         configPacketV1_3.ClearPayloadData();
                     }
                 }
-                else if (payLoadMsgType == MsgType.RP24BitPacket)
+                else if (payLoadMsgType == MsgType.ReceivedPower)
                 {
                     _24bitReceivedPowerPacket receivedPowerPacket = new _24bitReceivedPowerPacket();
-                    if (QIHelper.CustomVer == CustomModeVersion.V1_2)
+                    if (QIHelper.CustomVer == CustomModeVersion.V_1_2_4)
                     {
                         for (int sInd = 0; sInd < qiPacketInfo.SelectedPacketsPayLoadList.Count; sInd++)
                         {
@@ -206,7 +206,7 @@ namespace C3WebApp.Helpers
                             retArray = receivedPowerPacket.GetReceivedPowerPayload;
                         }
                     }
-                    else if (QIHelper.CustomVer == CustomModeVersion.V1_3)
+                    else if (QIHelper.CustomVer == CustomModeVersion.V_1_3)
                     {
                         for (int sInd = 0; sInd < qiPacketInfo.SelectedPacketsPayLoadList.Count; sInd++)
                         {
@@ -226,7 +226,7 @@ namespace C3WebApp.Helpers
                     //after creating the Byte array data, clear it.
                     receivedPowerPacket.ClearPayloadData();
                 }
-                else if (payLoadMsgType == MsgType.RP8BitPacket)
+                else if (payLoadMsgType == MsgType.RECEIVED_POWER_PKT_8BIT)
                 {
                     _8BitReceivedPowerPacket receivedPowerPacket8 = new _8BitReceivedPowerPacket();
                     for (int sInd = 0; sInd < qiPacketInfo.SelectedPacketsPayLoadList.Count; sInd++)
@@ -241,7 +241,7 @@ namespace C3WebApp.Helpers
                     //after creating the Byte array data, clear it.
                     receivedPowerPacket8.ClearPayloadData();
                 }
-                else if (payLoadMsgType == MsgType.ChargeStatusPacket)
+                else if (payLoadMsgType == MsgType.CHARGE_STATUS)
                 {
                     ChargeStatusPacket chargeStatusPacket = new ChargeStatusPacket();
                     for (int sInd = 0; sInd < qiPacketInfo.SelectedPacketsPayLoadList.Count; sInd++)
@@ -256,7 +256,7 @@ namespace C3WebApp.Helpers
                     //after creating the Byte array data, clear it.
                     chargeStatusPacket.ClearPayloadData();
                 }
-                else if (payLoadMsgType == MsgType.ControlErrorPacket)
+                else if (payLoadMsgType == MsgType.ControlError)
                 {
                     ControlErrorPacket controlErrorPacket = new ControlErrorPacket();
                     for (int sInd = 0; sInd < qiPacketInfo.SelectedPacketsPayLoadList.Count; sInd++)
@@ -278,7 +278,7 @@ namespace C3WebApp.Helpers
                     //after creating the Byte array data, clear it.
                     controlErrorPacket.ClearPayloadData();
                 }
-                else if (payLoadMsgType == MsgType.EndPowerTransferPacket)
+                else if (payLoadMsgType == MsgType.EndPowerTransfer)
                 {
                     EndPowerTransferPacket endpowerTransferPacket = new EndPowerTransferPacket();
                     for (int sInd = 0; sInd < qiPacketInfo.SelectedPacketsPayLoadList.Count; sInd++)
@@ -302,7 +302,7 @@ namespace C3WebApp.Helpers
                         {
                             // The last argument is true only in version 1.3 mode, so the same
                             // identifier can encode differently in each version.
-                            eXtendedIDPacket.Add_ExtenderDeviceIdentifier(Convert.ToInt64(qiPacketInfo.SelectedPacketsPayLoadList[sInd].SelectedValue, 16), (QIHelper.CustomVer == CustomModeVersion.V1_3 ? true : false));
+                            eXtendedIDPacket.Add_ExtenderDeviceIdentifier(Convert.ToInt64(qiPacketInfo.SelectedPacketsPayLoadList[sInd].SelectedValue, 16), (QIHelper.CustomVer == CustomModeVersion.V_1_3 ? true : false));
                             retArray = eXtendedIDPacket.GetExtendedIdentificationPacketPayload;
                         }
                     }
@@ -310,7 +310,7 @@ namespace C3WebApp.Helpers
                     //after creating the Byte array data, clear it.
                     eXtendedIDPacket.ClearPayloadData();
                 }
-                else if (payLoadMsgType == MsgType.SignalStrengthPacket)
+                else if (payLoadMsgType == MsgType.SignalStrength)
                 {
                     SignalStrengthPacket signalStrengthPacket = new SignalStrengthPacket();
                     for (int sInd = 0; sInd < qiPacketInfo.SelectedPacketsPayLoadList.Count; sInd++)
@@ -328,14 +328,14 @@ namespace C3WebApp.Helpers
                     //after creating the Byte array data, clear it.
                     signalStrengthPacket.ClearPayloadData();
                 }
-                else if (payLoadMsgType == MsgType.FODStatusPacket)
+                else if (payLoadMsgType == MsgType.FODStatus)
                 {
                     FOD_StatusPacket fodstatusPAcket = new FOD_StatusPacket();
                     for (int sInd = 0; sInd < qiPacketInfo.SelectedPacketsPayLoadList.Count; sInd++)
                     {
                         // In version 1.2 the first field is Mode; otherwise it is Type. Both are
                         // written into the same B0 type bits.
-                        if (QIHelper.CustomVer == CustomModeVersion.V1_2)
+                        if (QIHelper.CustomVer == CustomModeVersion.V_1_2_4)
                         {
                             if (qiPacketInfo.SelectedPacketsPayLoadList[sInd].FieldEnumName == (int)FODStatus.Mode)
                             {
@@ -418,7 +418,7 @@ namespace C3WebApp.Helpers
                 }
                 else if (payLoadMsgType == MsgType.SpecificRequest)
                 {
-                    if (QIHelper.CustomVer == CustomModeVersion.V1_3)
+                    if (QIHelper.CustomVer == CustomModeVersion.V_1_3)
                     {
                         string srqSelectedmessage = "";
                         bool isEndNegSelected = false;
@@ -470,7 +470,7 @@ namespace C3WebApp.Helpers
                             // fall to the last else.
                             if (srqSelectedmessage == "FSK configuration(0x03)")
                             {
-                                if (qiPacketInfo.SelectedPacketsPayLoadList[sInd].FieldEnumName == (int)SpecificRequestFieldV1_3.Reserved_b7_3 && qiPacketInfo.SelectedPacketsPayLoadList[sInd].FieldDisplayString == "Reserved(B1-b7:3)" && qiPacketInfo.SelectedPacketsPayLoadList[sInd].isValid)
+                                if (qiPacketInfo.SelectedPacketsPayLoadList[sInd].FieldEnumName == (int)SpecificRequestFieldV1_3.Reserved_b7_0 && qiPacketInfo.SelectedPacketsPayLoadList[sInd].FieldDisplayString == "Reserved(B1-b7:3)" && qiPacketInfo.SelectedPacketsPayLoadList[sInd].isValid)
                                 {
                                     specificRequestPacket.Add_B1_FSKParam_Reserved(Convert.ToUInt32(qiPacketInfo.SelectedPacketsPayLoadList[sInd].SelectedValue, 16));
                                     retArray = specificRequestPacket.GetSpecificRequestPacketPayload;
@@ -505,7 +505,7 @@ namespace C3WebApp.Helpers
                             }
                             else if (srqSelectedmessage == "Recalibration support(0x06)")
                             {
-                                if (qiPacketInfo.SelectedPacketsPayLoadList[sInd].FieldEnumName == (int)SpecificRequestFieldV1_3.Recalib_Reserved && qiPacketInfo.SelectedPacketsPayLoadList[sInd].isValid)
+                                if (qiPacketInfo.SelectedPacketsPayLoadList[sInd].FieldEnumName == (int)SpecificRequestFieldV1_3.Reserved_b7_0 && qiPacketInfo.SelectedPacketsPayLoadList[sInd].isValid)
                                 {
                                     specificRequestPacket.Add_B1_Recalib_Reserved(Convert.ToUInt32(qiPacketInfo.SelectedPacketsPayLoadList[sInd].SelectedValue, 16));
                                     retArray = specificRequestPacket.GetSpecificRequestPacketPayload;
@@ -539,7 +539,7 @@ namespace C3WebApp.Helpers
                             }
                             if (srqSelectedmessage == "FFSK configuration(0x07)")
                             {
-                                if (qiPacketInfo.SelectedPacketsPayLoadList[sInd].FieldEnumName == (int)SpecificRequestFieldV1_3.Reserved_b7_6 && qiPacketInfo.SelectedPacketsPayLoadList[sInd].FieldDisplayString == "Reserved(B1-b7:6)" && qiPacketInfo.SelectedPacketsPayLoadList[sInd].isValid)
+                                if (qiPacketInfo.SelectedPacketsPayLoadList[sInd].FieldEnumName == (int)SpecificRequestFieldV1_3.Reserved_b7_0 && qiPacketInfo.SelectedPacketsPayLoadList[sInd].FieldDisplayString == "Reserved(B1-b7:6)" && qiPacketInfo.SelectedPacketsPayLoadList[sInd].isValid)
                                 {
                                     specificRequestPacket.Add_B1_FFSKParam_Reserved(Convert.ToUInt32(qiPacketInfo.SelectedPacketsPayLoadList[sInd].SelectedValue, 16));
                                     retArray = specificRequestPacket.GetSpecificRequestPacketPayload;
@@ -654,7 +654,7 @@ namespace C3WebApp.Helpers
                                     specificRequestPacket.Add_B1_Depth(Convert.ToUInt32(qiPacketInfo.SelectedPacketsPayLoadList[sInd].SelectedValue));
                                     retArray = specificRequestPacket.GetSpecificRequestPacketPayload;
                                 }
-                                if (qiPacketInfo.SelectedPacketsPayLoadList[sInd].FieldEnumName == (int)SpecificRequestFieldReserved.FSK_Reserved && qiPacketInfo.SelectedPacketsPayLoadList[sInd].isValid && srqSelectedmessage == "FSK parameters(0x03)")
+                                if (qiPacketInfo.SelectedPacketsPayLoadList[sInd].FieldEnumName == (int)SpecificRequestFieldReserved.GP_Reserved && qiPacketInfo.SelectedPacketsPayLoadList[sInd].isValid && srqSelectedmessage == "FSK parameters(0x03)")
                                 {
                                     specificRequestPacket.Add_B1_FSKParam_Reserved(Convert.ToUInt32(qiPacketInfo.SelectedPacketsPayLoadList[sInd].SelectedValue, 16));
                                     retArray = specificRequestPacket.GetSpecificRequestPacketPayload;
@@ -664,7 +664,7 @@ namespace C3WebApp.Helpers
                                     specificRequestPacket.Add_B1_MaximumPower(Convert.ToUInt32(qiPacketInfo.SelectedPacketsPayLoadList[sInd].SelectedValue));
                                     retArray = specificRequestPacket.GetSpecificRequestPacketPayload;
                                 }
-                                if (qiPacketInfo.SelectedPacketsPayLoadList[sInd].FieldEnumName == (int)SpecificRequestFieldReserved.MP_Reserved && qiPacketInfo.SelectedPacketsPayLoadList[sInd].isValid && srqSelectedmessage == "Maximum Power(0x04)")
+                                if (qiPacketInfo.SelectedPacketsPayLoadList[sInd].FieldEnumName == (int)SpecificRequestFieldReserved.GP_Reserved && qiPacketInfo.SelectedPacketsPayLoadList[sInd].isValid && srqSelectedmessage == "Maximum Power(0x04)")
                                 {
                                     specificRequestPacket.Add_B1_MP_Reserved(Convert.ToUInt32(qiPacketInfo.SelectedPacketsPayLoadList[sInd].SelectedValue, 16));
                                     retArray = specificRequestPacket.GetSpecificRequestPacketPayload;
@@ -697,7 +697,7 @@ namespace C3WebApp.Helpers
                         specificRequestPacket.ClearPayloadData();
                     }
                 }
-                else if (payLoadMsgType == MsgType.PowerControlHoldOffPacket)
+                else if (payLoadMsgType == MsgType.PowerControlHoldOff)
                 {
                     PowerControlHoldOffPacket pwrControlHoldOffPacket = new PowerControlHoldOffPacket();
                     for (int sInd = 0; sInd < qiPacketInfo.SelectedPacketsPayLoadList.Count; sInd++)
@@ -712,7 +712,7 @@ namespace C3WebApp.Helpers
                     //after creating the Byte array data, clear it.
                     pwrControlHoldOffPacket.ClearPayloadData();
                 }
-                else if (payLoadMsgType == MsgType.RenegotiatePacket)
+                else if (payLoadMsgType == MsgType.NEGO)
                 {
                     RenegotiatePacket rennegoPacket = new RenegotiatePacket();
                     for (int sInd = 0; sInd < qiPacketInfo.SelectedPacketsPayLoadList.Count; sInd++)
@@ -789,13 +789,13 @@ namespace C3WebApp.Helpers
                     //after creating the Byte array data, clear it.
                     dsResponsePacket.ClearPayloadData();
                 }
-                else if ((payLoadMsgType == MsgType.ADT_17) || (payLoadMsgType == MsgType.ADT_16)
-                    || (payLoadMsgType == MsgType.ADT_27) || (payLoadMsgType == MsgType.ADT_26)
-                    || (payLoadMsgType == MsgType.ADT_37) || (payLoadMsgType == MsgType.ADT_36)
-                    || (payLoadMsgType == MsgType.ADT_47) || (payLoadMsgType == MsgType.ADT_46)
-                    || (payLoadMsgType == MsgType.ADT_57) || (payLoadMsgType == MsgType.ADT_56)
+                else if ((payLoadMsgType == MsgType.ADT_1o) || (payLoadMsgType == MsgType.ADT_1e)
+                    || (payLoadMsgType == MsgType.ADT_2o) || (payLoadMsgType == MsgType.ADT_2e)
+                    || (payLoadMsgType == MsgType.ADT_3o) || (payLoadMsgType == MsgType.ADT_3e)
+                    || (payLoadMsgType == MsgType.ADT_4o) || (payLoadMsgType == MsgType.ADT_4e)
+                    || (payLoadMsgType == MsgType.ADT_5o) || (payLoadMsgType == MsgType.ADT_56)
                     || (payLoadMsgType == MsgType.ADT_67) || (payLoadMsgType == MsgType.ADT_66)
-                    || (payLoadMsgType == MsgType.ADT_77) || (payLoadMsgType == MsgType.ADT_76))
+                    || (payLoadMsgType == MsgType.ADT_7o) || (payLoadMsgType == MsgType.ADT_76))
                 {
                     // The description of the enum value is read, and its character at position 4
                     // is used as the data length. Every ADT description must keep a digit there.
@@ -819,7 +819,7 @@ namespace C3WebApp.Helpers
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ErrorLog, ex.ToString());
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR_LOG, ex.ToString());
             }
             return retArray;
         }
@@ -836,7 +836,7 @@ namespace C3WebApp.Helpers
             // closing Control Error's time.
             if (PT_list.Count > 1)
             {
-                List<QiPacket> teldenoErrList = PT_list.FindAll(x => x.Header != (byte)MsgType.ControlErrorPacket);
+                List<QiPacket> teldenoErrList = PT_list.FindAll(x => x.Header != (byte)MsgType.ControlError);
                 int i_PriIndx = 0;
                 if (teldenoErrList.Count > 0)
                 {
@@ -844,10 +844,10 @@ namespace C3WebApp.Helpers
                     {
                         // The search restarts at the last Control Error found, so each span is
                         // handled once per pass.
-                        int c_i = PT_list.FindIndex(i_PriIndx, x=>x.Header == (byte)MsgType.ControlErrorPacket);
+                        int c_i = PT_list.FindIndex(i_PriIndx, x=>x.Header == (byte)MsgType.ControlError);
                         if (c_i < PT_list.Count)
                         {
-                            int c_j = PT_list.FindIndex(c_i + 1, x => x.Header == (byte)MsgType.ControlErrorPacket);
+                            int c_j = PT_list.FindIndex(c_i + 1, x => x.Header == (byte)MsgType.ControlError);
                             if (c_j > 0)
                             {
                                 int i_findscanCounts = c_j - c_i;
@@ -896,12 +896,12 @@ namespace C3WebApp.Helpers
 
             // When the list does not start with a Control Error, the leading packets' durations
             // are taken off the first Control Error's time. A list without one stays unchanged.
-            if (PT_list.First().Header != (byte)MsgType.ControlErrorPacket)
+            if (PT_list.First().Header != (byte)MsgType.ControlError)
             {
                 double calc_TP_TimeDuration = 52.25; //17+5+0.25+30
                 // FindIndex returns -1 when no Control Error exists; the loop then runs zero
                 // times.
-                int cpi = PT_list.FindIndex(0, x => x.Header == (byte)MsgType.ControlErrorPacket);
+                int cpi = PT_list.FindIndex(0, x => x.Header == (byte)MsgType.ControlError);
                 for (int i = 0; i < cpi; i++)
                 {
                     if (i > 0)
@@ -910,7 +910,7 @@ namespace C3WebApp.Helpers
                     calc_TP_TimeDuration += GetPktduration((MsgType)PT_list[i].Header);    
                 }
                 //Update latest Timestamp
-                var result = PT_list.Find(x => x.Header == (byte)MsgType.ControlErrorPacket);
+                var result = PT_list.Find(x => x.Header == (byte)MsgType.ControlError);
                 if (result != null)
                     result.Time = result.Time - calc_TP_TimeDuration;
             }
@@ -927,23 +927,23 @@ namespace C3WebApp.Helpers
             // Unknown types add 0, so they shorten nothing in the timestamp correction.
             double retVal = 0;
             QIProtocolTimeParams timeparms = new QIProtocolTimeParams();
-            if (imsg == MsgType.SignalStrengthPacket)
+            if (imsg == MsgType.SignalStrength)
                 retVal += timeparms.SS_Pkt_length;
-            else if (imsg == MsgType.EndPowerTransferPacket)
+            else if (imsg == MsgType.EndPowerTransfer)
                 retVal += timeparms.EPT_Pkt_length;
-            else if (imsg == MsgType.RP8BitPacket) //8 bit old rpp message type
+            else if (imsg == MsgType.RECEIVED_POWER_PKT_8BIT) //8 bit old rpp message type
                 retVal += timeparms.RP8_Pkt_length;
-            else if (imsg == MsgType.ChargeStatusPacket)
+            else if (imsg == MsgType.CHARGE_STATUS)
                 retVal += timeparms.CHS_Pkt_length;
             else if (imsg == MsgType.GeneralRequest)
                 retVal += timeparms.GRQ_Pkt_length;
-            else if (imsg == MsgType.RenegotiatePacket)
+            else if (imsg == MsgType.NEGO)
                 retVal += timeparms.NEGO_Pkt_length;
             else if (imsg == MsgType.SpecificRequest)
                 retVal += timeparms.SRQ_Pkt_length;
-            else if (imsg == MsgType.FODStatusPacket)
+            else if (imsg == MsgType.FODStatus)
                 retVal += timeparms.FOD_Pkt_length;
-            else if (imsg == MsgType.RP24BitPacket) //24 bit RPP updated message type
+            else if (imsg == MsgType.ReceivedPower) //24 bit RPP updated message type
                 retVal += timeparms.RP24_Pkt_length;
             else if (imsg == MsgType.WirelessPowerIDPacketMSB)
                 retVal += timeparms.WPID_MSB_Pkt_length;
@@ -951,13 +951,13 @@ namespace C3WebApp.Helpers
                 retVal += timeparms.WPID_LSB_Pkt_length;
             else if (imsg == MsgType.ExtendedIdentificationPacket)//129 = 81
                 retVal += timeparms.XID_Pkt_length;
-            else if (imsg == MsgType.IdentificationPacket) //113 = 71
+            else if (imsg == MsgType.Identification) //113 = 71
                 retVal += timeparms.ID_Pkt_length;
-            else if (imsg == MsgType.ConfigurationPacket) //81 = 51
+            else if (imsg == MsgType.Configuration) //81 = 51
                 retVal += timeparms.CFG_Pkt_length;
-            else if (imsg == MsgType.PowerControlHoldOffPacket) //6 - 06
+            else if (imsg == MsgType.PowerControlHoldOff) //6 - 06
                 retVal += timeparms.PCH_Pkt_length;
-            else if (imsg == MsgType.ControlErrorPacket) //3 - 03
+            else if (imsg == MsgType.ControlError) //3 - 03
                 retVal += timeparms.CE_Pkt_length;
             else if (imsg == MsgType.Prop_P1_P31) //24
                 retVal += timeparms.Prop_18_Pkt_length;
@@ -1270,7 +1270,7 @@ namespace C3WebApp.Helpers
         {
             List<QiPacketField> CopyFieldList = new List<QiPacketField>();
 
-            if (msg == MsgType.SignalStrengthPacket)
+            if (msg == MsgType.SignalStrength)
             {
                 QiPacketField otherParamFS = new QiPacketField()
                 {
@@ -1292,7 +1292,7 @@ namespace C3WebApp.Helpers
                 };
                 CopyFieldList.Add(otherParamFS);
             }
-            else if (msg == MsgType.IdentificationPacket)
+            else if (msg == MsgType.Identification)
             {
                 //field list to update when packet is selected
                 QiPacketField majorversionParam = new QiPacketField();
@@ -1334,7 +1334,7 @@ namespace C3WebApp.Helpers
                 minorversionParam.SelectedComboBox = "";
                 // In version 1.3 the minor version is always 3. In version 1.2 it depends on the
                 // coil, and coils not listed keep it unset.
-                if (QIHelper.CustomVer == CustomModeVersion.V1_3)
+                if (QIHelper.CustomVer == CustomModeVersion.V_1_3)
                 {
                     minorversionParam.SelectedValue = "3";
                     minorversionParam.DefaultValue = "3";
@@ -1425,7 +1425,7 @@ namespace C3WebApp.Helpers
                 bdiParam.SelectedComboBox = "";
                 CopyFieldList.Add(bdiParam);
             }
-            else if (msg == MsgType.ConfigurationPacket)
+            else if (msg == MsgType.Configuration)
             {
                 QiPacketField PowerClassParam = new QiPacketField();
                 QiPacketField ReservedParam = new QiPacketField();
@@ -1463,7 +1463,7 @@ namespace C3WebApp.Helpers
                 PowerClassParam.PacketName = "Configuration (0x51)";
                 // Version 1.2 lays out 12 fields and version 1.3 lays out 15. FieldLength records
                 // that count on every field.
-                if (QIHelper.CustomVer == CustomModeVersion.V1_2)
+                if (QIHelper.CustomVer == CustomModeVersion.V_1_2_4)
                     PowerClassParam.FieldLength = 12;
                 else PowerClassParam.FieldLength = 15;
                 PowerClassParam.SelectedComboBox = "";
@@ -1482,7 +1482,7 @@ namespace C3WebApp.Helpers
                 ZeroParam.ElementId = 5;
                 ZeroParam.SelectedValue = "0";
                 ZeroParam.PacketName = "Configuration (0x51)";
-                if (QIHelper.CustomVer == CustomModeVersion.V1_2)
+                if (QIHelper.CustomVer == CustomModeVersion.V_1_2_4)
                     ZeroParam.FieldLength = 12;
                 else ZeroParam.FieldLength = 15;
                 ZeroParam.SelectedComboBox = "";
@@ -1501,7 +1501,7 @@ namespace C3WebApp.Helpers
                 ReservedParam.ElementId = 2;
                 ReservedParam.SelectedValue = "0";
                 ReservedParam.PacketName = "Configuration (0x51)";
-                if (QIHelper.CustomVer == CustomModeVersion.V1_2)
+                if (QIHelper.CustomVer == CustomModeVersion.V_1_2_4)
                     ReservedParam.FieldLength = 12;
                 else ReservedParam.FieldLength = 15;
                 ReservedParam.SelectedComboBox = "";
@@ -1521,7 +1521,7 @@ namespace C3WebApp.Helpers
                 CountParam.ElementId = 6;
                 CountParam.SelectedValue = "0";
                 CountParam.PacketName = "Configuration (0x51)";
-                if (QIHelper.CustomVer == CustomModeVersion.V1_2)
+                if (QIHelper.CustomVer == CustomModeVersion.V_1_2_4)
                     CountParam.FieldLength = 12;
                 else CountParam.FieldLength = 15;
                 CountParam.SelectedComboBox = "";
@@ -1542,7 +1542,7 @@ namespace C3WebApp.Helpers
                 WdwSizeParam.ElementId = 7;
                 WdwSizeParam.SelectedValue = "64";
                 WdwSizeParam.PacketName = "Configuration (0x51)";
-                if (QIHelper.CustomVer == CustomModeVersion.V1_2)
+                if (QIHelper.CustomVer == CustomModeVersion.V_1_2_4)
                     WdwSizeParam.FieldLength = 12;
                 else WdwSizeParam.FieldLength = 15;
                 WdwSizeParam.SelectedComboBox = "";
@@ -1561,13 +1561,13 @@ namespace C3WebApp.Helpers
                 WdwOffsetParam.ElementId = 8;
                 WdwOffsetParam.SelectedValue = "16";
                 WdwOffsetParam.PacketName = "Configuration (0x51)";
-                if (QIHelper.CustomVer == CustomModeVersion.V1_2)
+                if (QIHelper.CustomVer == CustomModeVersion.V_1_2_4)
                     WdwOffsetParam.FieldLength = 12;
                 else WdwOffsetParam.FieldLength = 15;
                 WdwOffsetParam.SelectedComboBox = "";
 
                 // In version 1.2 these coils send window size and offset 0 instead of 64 and 16.
-                if (QIHelper.CustomVer == CustomModeVersion.V1_2)
+                if (QIHelper.CustomVer == CustomModeVersion.V_1_2_4)
                 {
                     if (QIHelper.SelectedcoilTypeinFW == CoilType.BRIVATRA_C2EVK ||
                         QIHelper.SelectedcoilTypeinFW == CoilType.BRIVATRA_C20 ||
@@ -1619,14 +1619,14 @@ namespace C3WebApp.Helpers
                     NegParam.SelectedValue = "1";
                 else NegParam.SelectedValue = "0";
                 NegParam.PacketName = "Configuration (0x51)";
-                if (QIHelper.CustomVer == CustomModeVersion.V1_2)
+                if (QIHelper.CustomVer == CustomModeVersion.V_1_2_4)
                     NegParam.FieldLength = 12;
                 else NegParam.FieldLength = 15;
                 NegParam.SelectedComboBox = "";
 
 
                 PolParam.FieldName =  "Polarity";
-                if (QIHelper.CustomVer == CustomModeVersion.V1_2)
+                if (QIHelper.CustomVer == CustomModeVersion.V_1_2_4)
                     PolParam.FieldDisplayString = "Polarity (B4-b6:6)";
                 else PolParam.FieldDisplayString = "Pol (B4-b6:6)";
                 PolParam.FieldType = (int)QiPacketNativeTypes.Boolean;
@@ -1640,7 +1640,7 @@ namespace C3WebApp.Helpers
                 PolParam.ElementId = 10;
                 PolParam.SelectedValue = "0";
                 PolParam.PacketName = "Configuration (0x51)";
-                if (QIHelper.CustomVer == CustomModeVersion.V1_2)
+                if (QIHelper.CustomVer == CustomModeVersion.V_1_2_4)
                     PolParam.FieldLength = 12;
                 else PolParam.FieldLength = 15;
                 PolParam.SelectedComboBox = "";
@@ -1659,7 +1659,7 @@ namespace C3WebApp.Helpers
                 DepthParam.ElementId = 11;
                 DepthParam.SelectedValue = "0";
                 DepthParam.PacketName = "Configuration (0x51)";
-                if (QIHelper.CustomVer == CustomModeVersion.V1_2)
+                if (QIHelper.CustomVer == CustomModeVersion.V_1_2_4)
                     DepthParam.FieldLength = 12;
                 else DepthParam.FieldLength = 15;
                 DepthParam.SelectedComboBox = "";
@@ -1667,7 +1667,7 @@ namespace C3WebApp.Helpers
 
                 // The fields are added in the order each version expects; ReservedParam is shared
                 // by both layouts.
-                if (QIHelper.CustomVer == CustomModeVersion.V1_3)
+                if (QIHelper.CustomVer == CustomModeVersion.V_1_3)
                 {
                     ReferenceParam.FieldName =  "Reference Power";
                     ReferenceParam.FieldDisplayString = "Reference Power (B0-b5:0)";
@@ -1800,7 +1800,7 @@ namespace C3WebApp.Helpers
 
                 // ZeroParam, CountParam and the window and FSK fields are built once above and
                 // added here in the version 1.2 order.
-                if (QIHelper.CustomVer == CustomModeVersion.V1_2)
+                if (QIHelper.CustomVer == CustomModeVersion.V_1_2_4)
                 {
                     MaximumPowerParameter.FieldName =  "Maximum_Power_Value";
                     MaximumPowerParameter.FieldDisplayString = "Maximum Power Value (B0-b5:0)";
@@ -1885,7 +1885,7 @@ namespace C3WebApp.Helpers
                 }
 
             }
-            else if (msg == MsgType.ControlErrorPacket)
+            else if (msg == MsgType.ControlError)
             {
                 QiPacketField ControlErrorParam = new QiPacketField();
 
@@ -1993,11 +1993,11 @@ namespace C3WebApp.Helpers
             List<QiPacketField> CopyFieldList = new List<QiPacketField>();
 
             QiPacketField RequestParam = new QiPacketField();
-            if (QIHelper.CustomVer == CustomModeVersion.V1_3)
+            if (QIHelper.CustomVer == CustomModeVersion.V_1_3)
                 RequestParam.FieldName = "Requested Power Transmitter Data Packet";
             else RequestParam.FieldName = "Request";
 
-            if (QIHelper.CustomVer == CustomModeVersion.V1_3)
+            if (QIHelper.CustomVer == CustomModeVersion.V_1_3)
                 RequestParam.FieldDisplayString = "Requested Power Transmitter Data Packet(B0-b7:0)";
             else RequestParam.FieldDisplayString = "Request(B0-b7:0)";
             RequestParam.FieldType = (int)QiPacketNativeTypes.None;
@@ -2444,7 +2444,7 @@ namespace C3WebApp.Helpers
                 MPreservedParam.MaxValue = "3";
                 MPreservedParam.Multipliers = "";
                 MPreservedParam.ComboBoxEntries = new List<string>();
-                MPreservedParam.FieldEnumName = (int)SpecificRequestFieldReserved.MP_Reserved;
+                MPreservedParam.FieldEnumName = (int)SpecificRequestFieldReserved.GP_Reserved;
                 MPreservedParam.ElementId = 0;
                 MPreservedParam.SelectedValue = "0";
                 MPreservedParam.PacketName = "Specific Request (0x20)";
@@ -2896,7 +2896,7 @@ namespace C3WebApp.Helpers
             ReservedB1_b7_b6.MaxValue = "3";
             ReservedB1_b7_b6.Multipliers = "";
             ReservedB1_b7_b6.ComboBoxEntries = new List<string>();
-            ReservedB1_b7_b6.FieldEnumName = (int)SpecificRequestFieldV1_3.Reserved_b7_6;
+            ReservedB1_b7_b6.FieldEnumName = (int)SpecificRequestFieldV1_3.Reserved_b7_0;
             ReservedB1_b7_b6.ElementId = 0;
             ReservedB1_b7_b6.SelectedValue = "0";
             ReservedB1_b7_b6.PacketName = "Specific Request (0x20)";
@@ -2933,7 +2933,7 @@ namespace C3WebApp.Helpers
             ReservedB1_b7_b3.MaxValue = "255";
             ReservedB1_b7_b3.Multipliers = "";
             ReservedB1_b7_b3.ComboBoxEntries = new List<string>();
-            ReservedB1_b7_b3.FieldEnumName = (int)SpecificRequestFieldV1_3.Reserved_b7_3;
+            ReservedB1_b7_b3.FieldEnumName = (int)SpecificRequestFieldV1_3.Reserved_b7_0;
             ReservedB1_b7_b3.ElementId = 0;
             ReservedB1_b7_b3.SelectedValue = "0";
             ReservedB1_b7_b3.PacketName = "Specific Request (0x20)";
@@ -3285,7 +3285,7 @@ namespace C3WebApp.Helpers
             reservedFrmPktParam.FieldEnumName = (int)_24bitReceivedPowerField.Reserved;
             reservedFrmPktParam.ElementId = 0;
             reservedFrmPktParam.SelectedValue = "0";
-            if (QIHelper.CustomVer == CustomModeVersion.V1_2)
+            if (QIHelper.CustomVer == CustomModeVersion.V_1_2_4)
                 reservedFrmPktParam.PacketName = "24-bit Received Power Packet (0x31)";
             else reservedFrmPktParam.PacketName = "Received Power-(0x31)";
             reservedFrmPktParam.FieldLength = 2;
@@ -3302,13 +3302,13 @@ namespace C3WebApp.Helpers
             modeParam.MinValue = "";
             modeParam.MaxValue = "";
             modeParam.Multipliers = "";
-            if (QIHelper.CustomVer == CustomModeVersion.V1_2)
+            if (QIHelper.CustomVer == CustomModeVersion.V_1_2_4)
             {
                 modeParam.ComboBoxEntries = new List<string>(new[] {"Normal value, Response Requested(0x00)",
 "Light Load Calibration value, Response Requested(0x01)",
 "Connected Load Calibration value, Response Requested(0x02)", "Reserved(0x03)", "Normal value, No Response expected(0x04)" });
             }
-            else if (QIHelper.CustomVer == CustomModeVersion.V1_3)
+            else if (QIHelper.CustomVer == CustomModeVersion.V_1_3)
             {
                 modeParam.ComboBoxEntries = new List<string>(new[] { "Normal value(0x00)", "First calibration data point(0x01)",
 "Additional calibration data point(0x02)", "Reserved(0x03)", "Normal value but suppress the Response Pattern(0x04)" });
@@ -3317,11 +3317,11 @@ namespace C3WebApp.Helpers
             modeParam.FieldEnumName = (int)_24bitReceivedPowerField.Mode;
             modeParam.ElementId = 0;
             modeParam.SelectedValue = "";
-            if (QIHelper.CustomVer == CustomModeVersion.V1_2)
+            if (QIHelper.CustomVer == CustomModeVersion.V_1_2_4)
                 modeParam.PacketName = "24-bit Received Power Packet (0x31)";
             else modeParam.PacketName = "Received Power-(0x31)";
             modeParam.FieldLength = 2;
-            if (QIHelper.CustomVer == CustomModeVersion.V1_2)
+            if (QIHelper.CustomVer == CustomModeVersion.V_1_2_4)
             {
                 // Only calibration indexes 1 and 2 get a selection; other values leave Mode
                 // unselected.
@@ -3352,7 +3352,7 @@ namespace C3WebApp.Helpers
             PayLoadFieldList.Add(modeParam);
 
             QiPacketField EstimatedRpV1_2 = new QiPacketField();
-            if(QIHelper.CustomVer == CustomModeVersion.V1_2)
+            if(QIHelper.CustomVer == CustomModeVersion.V_1_2_4)
             {
                 EstimatedRpV1_2.FieldName = "Received Power Packet";
                 EstimatedRpV1_2.FieldDisplayString  = "Received Power Packet(B1-B2)";
@@ -3371,12 +3371,12 @@ namespace C3WebApp.Helpers
             EstimatedRpV1_2.ComboBoxEntries = new List<string>();
             // The field enum differs by version because each version's payload branch looks for a
             // different field enum.
-            if (QIHelper.CustomVer == CustomModeVersion.V1_2)
+            if (QIHelper.CustomVer == CustomModeVersion.V_1_2_4)
                 EstimatedRpV1_2.FieldEnumName = (int)_24bitReceivedPowerField.ReceivedPower;
             else  EstimatedRpV1_2.FieldEnumName = (int)_24bitReceivedPowerField.EstimatedReceivedPowerValue;
             EstimatedRpV1_2.ElementId  = 0;
             EstimatedRpV1_2.SelectedValue = "0";
-            if (QIHelper.CustomVer == CustomModeVersion.V1_2)
+            if (QIHelper.CustomVer == CustomModeVersion.V_1_2_4)
                 EstimatedRpV1_2.PacketName = "24-bit Received Power Packet (0x31)";
             else EstimatedRpV1_2.PacketName = "Received Power-(0x31)";
             EstimatedRpV1_2.FieldLength = 2;
@@ -3518,7 +3518,7 @@ namespace C3WebApp.Helpers
             var A10PUC_val = QIHelper.PotentialPowerValue; // A10 or potential power from SRQ
             // Version 1.2 with a profile A6 coil always uses offset 0. Otherwise the offset comes
             // from the coil and version below.
-            if((CheckCoilType_RPoffset_0(enCoil) == DutProfile.A6) && QIHelper.CustomVer == CustomModeVersion.V1_2)
+            if((CheckCoilType_RPoffset_0(enCoil) == DutProfile.A6) && QIHelper.CustomVer == CustomModeVersion.V_1_2_4)
             {
                 RPOffset_0 = "0";
             }
@@ -3529,9 +3529,9 @@ namespace C3WebApp.Helpers
                     RPOffset_0 = "175";
                 else if (enCoil == CoilType.METO2boostC10CoilA52Cal)
                 {
-                    if (QIHelper.CustomVer == CustomModeVersion.V1_2)
+                    if (QIHelper.CustomVer == CustomModeVersion.V_1_2_4)
                         RPOffset_0 = "150";
-                    else if (QIHelper.CustomVer == CustomModeVersion.V1_3)
+                    else if (QIHelper.CustomVer == CustomModeVersion.V_1_3)
                         RPOffset_0 = "175";
                 }
                 else if (enCoil == CoilType.METO2boostC11CoilA51Cal)
@@ -3544,18 +3544,18 @@ namespace C3WebApp.Helpers
                 }
                 else if (enCoil == CoilType.GRLC10)
                 {
-                    if (QIHelper.CustomVer == CustomModeVersion.V1_2)
+                    if (QIHelper.CustomVer == CustomModeVersion.V_1_2_4)
                         RPOffset_0 = "350";
-                    else if (QIHelper.CustomVer == CustomModeVersion.V1_3)
+                    else if (QIHelper.CustomVer == CustomModeVersion.V_1_3)
                         RPOffset_0 = "335";
                 }
                 else if (enCoil == CoilType.MFIXT01)
                 {
-                    if (QIHelper.CustomVer == CustomModeVersion.V1_2)
+                    if (QIHelper.CustomVer == CustomModeVersion.V_1_2_4)
                     {
                         RPOffset_0 = "160";
                     }
-                    else if (QIHelper.CustomVer == CustomModeVersion.V1_3)
+                    else if (QIHelper.CustomVer == CustomModeVersion.V_1_3)
                     {
                         // For these coils version 1.3 uses three offsets (175, 250, 375) and sets
                         // the multi-offset flag.
@@ -3567,11 +3567,11 @@ namespace C3WebApp.Helpers
                 }
                 else if (enCoil == CoilType.MFIXT02)
                 {
-                    if (QIHelper.CustomVer == CustomModeVersion.V1_2)
+                    if (QIHelper.CustomVer == CustomModeVersion.V_1_2_4)
                     {
                         RPOffset_0 = "300";
                     }
-                    else if (QIHelper.CustomVer == CustomModeVersion.V1_3)
+                    else if (QIHelper.CustomVer == CustomModeVersion.V_1_3)
                     {
                         RPOffset_0 = "175";
                         RpOffset_1 = "250";
@@ -3581,11 +3581,11 @@ namespace C3WebApp.Helpers
                 }
                 else if (enCoil == CoilType.MFIX_T07)
                 {
-                    if (QIHelper.CustomVer == CustomModeVersion.V1_2)
+                    if (QIHelper.CustomVer == CustomModeVersion.V_1_2_4)
                     {
                         RPOffset_0 = "240";
                     }
-                    else if (QIHelper.CustomVer == CustomModeVersion.V1_3)
+                    else if (QIHelper.CustomVer == CustomModeVersion.V_1_3)
                     {
                         RPOffset_0 = "175";
                         RpOffset_1 = "250";
@@ -3595,14 +3595,14 @@ namespace C3WebApp.Helpers
                 }
                 else if (enCoil == CoilType.BRIVATRA_C2QIEVK)
                 {
-                    if (QIHelper.CustomVer == CustomModeVersion.V1_2)
+                    if (QIHelper.CustomVer == CustomModeVersion.V_1_2_4)
                     {
                         // This coil sets the multi-offset flag in version 1.2 with only offset 0
                         // filled.
                         RPOffset_0 = "-115";
                         isRPP_Multioffset = true;
                     }
-                    else if (QIHelper.CustomVer == CustomModeVersion.V1_3)
+                    else if (QIHelper.CustomVer == CustomModeVersion.V_1_3)
                     {
                         RPOffset_0 = "175";
                         RpOffset_1 = "250";
@@ -3612,11 +3612,11 @@ namespace C3WebApp.Helpers
                 }
                 else if (enCoil == CoilType.MFIX_T09)
                 {
-                    if (QIHelper.CustomVer == CustomModeVersion.V1_2)
+                    if (QIHelper.CustomVer == CustomModeVersion.V_1_2_4)
                     {
                         RPOffset_0 = "375";
                     }
-                    else if (QIHelper.CustomVer == CustomModeVersion.V1_3)
+                    else if (QIHelper.CustomVer == CustomModeVersion.V_1_3)
                     {
                         RPOffset_0 = "175";
                         RpOffset_1 = "250";
@@ -3628,14 +3628,14 @@ namespace C3WebApp.Helpers
                     RPOffset_0 = "175";
                 else if (enCoil == CoilType.METO45W)
                 {
-                    if (QIHelper.CustomVer == CustomModeVersion.V1_2)
+                    if (QIHelper.CustomVer == CustomModeVersion.V_1_2_4)
                     {
                         RPOffset_0 = "350";
                         RpOffset_1 = "500";
                         RpOffset_2 = "750";
                         isRPP_Multioffset = true;
                     }
-                    else if (QIHelper.CustomVer == CustomModeVersion.V1_3)
+                    else if (QIHelper.CustomVer == CustomModeVersion.V_1_3)
                     {
                         RPOffset_0 = "175";
                         RpOffset_1 = "250";
@@ -3670,7 +3670,7 @@ namespace C3WebApp.Helpers
         /// </summary>
         public DutProfile CheckCoilType_RPoffset_0(CoilType enCoil)
         {
-            var enprofile = DutProfile.Unknown;
+            var enprofile = DutProfile.UnKnown;
              // This list differs from GetDUTProfilebasedonCoil, which also counts MBJAMA2BG1EVK as
              // A6.
              if (enCoil == CoilType.BRIVATRA_C2EVK || enCoil == CoilType.BRIVATRA_C20 || enCoil == CoilType.BRIVATRA_C21 ||
@@ -3685,7 +3685,7 @@ namespace C3WebApp.Helpers
         /// </summary>
         public DutProfile GetDUTProfilebasedonCoil(CoilType enCoil)
         {
-            var enprofile = DutProfile.Unknown;
+            var enprofile = DutProfile.UnKnown;
             // This depends on CoilType's numeric order: the two ranges cover the coils between
             // those enum members, so reordering the enum changes the profile.
             if (((int)enCoil >= (int)CoilType.BRIVATRA_C2EVK && (int)enCoil <= (int)CoilType.METO3_7W)
@@ -3716,7 +3716,7 @@ namespace C3WebApp.Helpers
             configPkt1.PacketPhase = "ID/Config Phase";
             configPkt1.PacketStrength = "Signal Strength (0x01)";
             configPkt1.Id = 0;
-            configPkt1.SelectedPacketsPayLoadList = UpdatePayloadData(MsgType.SignalStrengthPacket);
+            configPkt1.SelectedPacketsPayLoadList = UpdatePayloadData(MsgType.SignalStrength);
             listPackets.Add(configPkt1);
             DefaultPackets_Coil.ConfigPhase.Add(configPkt1);
 
@@ -3729,7 +3729,7 @@ namespace C3WebApp.Helpers
             configPkt2.Id = 1;
             configPkt2.PacketPhase = "ID/Config Phase";
             configPkt2.PacketStrength = "Identification Packet (0x71)";
-            configPkt2.SelectedPacketsPayLoadList = UpdatePayloadData(MsgType.IdentificationPacket);
+            configPkt2.SelectedPacketsPayLoadList = UpdatePayloadData(MsgType.Identification);
             listPackets.Add(configPkt2);
             DefaultPackets_Coil.ConfigPhase.Add(configPkt2);
 
@@ -3741,7 +3741,7 @@ namespace C3WebApp.Helpers
             configPkt3.T_Wake = 40;
             configPkt3.Id = 2;
             configPkt3.PacketPhase = "ID/Config Phase";
-            configPkt3.SelectedPacketsPayLoadList = UpdatePayloadData(MsgType.ConfigurationPacket);
+            configPkt3.SelectedPacketsPayLoadList = UpdatePayloadData(MsgType.Configuration);
             configPkt3.PacketStrength = "Configuration (0x51)";
             listPackets.Add(configPkt3);
             DefaultPackets_Coil.ConfigPhase.Add(configPkt3);
@@ -3757,7 +3757,7 @@ namespace C3WebApp.Helpers
             {
                 QiPacketInfoModel negoPkt1 = new QiPacketInfoModel();
                 negoPkt1.PreambleCount = 11;
-                negoPkt1.msgType = MsgType.FODStatusPacket;
+                negoPkt1.msgType = MsgType.FODStatus;
                 negoPkt1.repetmsgindex = 0;
                 negoPkt1.T_Start = 15;
                 negoPkt1.T_Silent = 9.5;
@@ -3876,7 +3876,7 @@ namespace C3WebApp.Helpers
             if(is007packetPresent)
                 txPkt1.Id = 10;
             else txPkt1.Id = 3;
-            txPkt1.SelectedPacketsPayLoadList = UpdatePayloadData(MsgType.ControlErrorPacket);
+            txPkt1.SelectedPacketsPayLoadList = UpdatePayloadData(MsgType.ControlError);
             listPackets.Add(txPkt1);
             DefaultPackets_Coil.PowerTxPhase.Add(txPkt1);
 

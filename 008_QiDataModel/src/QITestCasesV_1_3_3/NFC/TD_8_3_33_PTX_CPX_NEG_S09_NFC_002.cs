@@ -155,7 +155,7 @@ namespace QiDataModel.QITestCasesV_1_3_3.NFC
                     {
                         // Only the description is set here; the result is decided by the response
                         // checks that follow.
-                        grq_cap.UpdateTestDesc("Tester sent GRQ/XCAP packet at " + ModuleHelper.FormatTime(msg_grqXCAP.dStartTime, Units.MilliSecond));
+                        grq_cap.UpdateTestDesc("Tester sent GRQ/XCAP packet at " + ModuleHelper.FormatTime(msg_grqXCAP.dStartTime, Units.MILLISECOND));
 
                         //Verify PTX's response for GRQ/XCAP packet
                         QIMsg response_Msg = ObjComm.objhelper.GetQImessageResponse(qIvalidationhelper.qIMsgs, msg_grqXCAP, MsgDecodedEnum.qi_QEN);
@@ -164,7 +164,7 @@ namespace QiDataModel.QITestCasesV_1_3_3.NFC
                             if (response_Msg.msgType == MsgType.XCAP)
                             {
                                 grq_cap.UpdateTestResult(TestResult.PASS);
-                                grq_cap.UpdateTestDesc("Response received for GRQ/XCAP packet is XCAP at " + ModuleHelper.FormatTime(response_Msg.dStartTime, Units.MilliSecond));
+                                grq_cap.UpdateTestDesc("Response received for GRQ/XCAP packet is XCAP at " + ModuleHelper.FormatTime(response_Msg.dStartTime, Units.MILLISECOND));
 
                                 //Verify XCAP Reserved bits
 
@@ -184,7 +184,7 @@ namespace QiDataModel.QITestCasesV_1_3_3.NFC
                             else
                             {
                                 grq_cap.UpdateTestResult(TestResult.FAIL);
-                                grq_cap.UpdateTestDesc("XCAP Response is not received for GRQ/XCAP packet at " + ModuleHelper.FormatTime(msg_grqXCAP.dStartTime, Units.MilliSecond));
+                                grq_cap.UpdateTestDesc("XCAP Response is not received for GRQ/XCAP packet at " + ModuleHelper.FormatTime(msg_grqXCAP.dStartTime, Units.MILLISECOND));
                             }
                             // Both a matching and a mismatching response map timing to the
                             // response packet, so the report points at what the PTx actually sent.
@@ -194,7 +194,7 @@ namespace QiDataModel.QITestCasesV_1_3_3.NFC
                         else
                         {
                             grq_cap.UpdateTestResult(TestResult.ERROR);
-                            grq_cap.UpdateTestDesc("No Response received for GRQ/XCAP packet at " + ModuleHelper.FormatTime(msg_grqXCAP.dStartTime, Units.MilliSecond));
+                            grq_cap.UpdateTestDesc("No Response received for GRQ/XCAP packet at " + ModuleHelper.FormatTime(msg_grqXCAP.dStartTime, Units.MILLISECOND));
                             // With no response, timing is mapped to the GRQ/XCAP request instead.
                             ModuleHelper.Map_TestResult_Index_Timing(grq_cap, msg_grqXCAP.GlobalPktIndex, msg_grqXCAP.dStartTime, msg_grqXCAP.dStopTime);
                             qITest.AddTest(grq_cap);
@@ -210,7 +210,7 @@ namespace QiDataModel.QITestCasesV_1_3_3.NFC
                 else
                 {
                     xcap.UpdateTestResult(TestResult.ERROR);
-                    xcap.UpdateTestDesc("GRQ/CAP is observed at " + ModuleHelper.FormatTime(msg_grqNFC.dStartTime, Units.MilliSecond));
+                    xcap.UpdateTestDesc("GRQ/CAP is observed at " + ModuleHelper.FormatTime(msg_grqNFC.dStartTime, Units.MILLISECOND));
                     ModuleHelper.Map_TestResult_Index_Timing(xcap, msg_grqNFC.GlobalPktIndex, msg_grqNFC.dStartTime, msg_grqNFC.dStopTime);
                     qITest.AddTest(xcap);
                 }
@@ -218,7 +218,7 @@ namespace QiDataModel.QITestCasesV_1_3_3.NFC
             }
             catch (Exception ex)
             {
-                AppFrameWork.FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Info, testCase.TestId + " --> ValidateTest()" + ex);
+                AppFrameWork.FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFO, testCase.TestId + " --> ValidateTest()" + ex);
             }
 
             return retVal;

@@ -138,7 +138,7 @@ namespace QiDataModel.QITestCasesV_1_3_3.NFC
                     QIMsg msg_grqXCAP = qIvalidationhelper.qIMsgs.Find(x => x.msgType == MsgType.QEN && x.iMsgElements[0].ParamValue == 50);
                     if (msg_grqXCAP != null)
                     {
-                        grq_cap.UpdateTestDesc("Tester sent GRQ/XCAP packet at " + ModuleHelper.FormatTime(msg_grqXCAP.dStartTime, Units.MilliSecond));
+                        grq_cap.UpdateTestDesc("Tester sent GRQ/XCAP packet at " + ModuleHelper.FormatTime(msg_grqXCAP.dStartTime, Units.MILLISECOND));
 
                         //Verify PTX's response for GRQ/XCAP packet
                         QIMsg response_Msg = ObjComm.objhelper.GetQImessageResponse(qIvalidationhelper.qIMsgs, msg_grqXCAP, MsgDecodedEnum.qi_QEN);
@@ -147,7 +147,7 @@ namespace QiDataModel.QITestCasesV_1_3_3.NFC
                             if (response_Msg.msgType == MsgType.XCAP)
                             {
                                 grq_cap.UpdateTestResult(TestResult.PASS);
-                                grq_cap.UpdateTestDesc("Response received for GRQ/XCAP packet is XCAP at " + ModuleHelper.FormatTime(response_Msg.dStartTime, Units.MilliSecond));
+                                grq_cap.UpdateTestDesc("Response received for GRQ/XCAP packet is XCAP at " + ModuleHelper.FormatTime(response_Msg.dStartTime, Units.MILLISECOND));
 
                                 //Verify XCAP Reserved bits
 
@@ -181,7 +181,7 @@ namespace QiDataModel.QITestCasesV_1_3_3.NFC
                             else
                             {
                                 grq_cap.UpdateTestResult(TestResult.FAIL);
-                                grq_cap.UpdateTestDesc("XCAP Response is not received for GRQ/XCAP packet at " + ModuleHelper.FormatTime(msg_grqXCAP.dStartTime, Units.MilliSecond));
+                                grq_cap.UpdateTestDesc("XCAP Response is not received for GRQ/XCAP packet at " + ModuleHelper.FormatTime(msg_grqXCAP.dStartTime, Units.MILLISECOND));
                             }
                             // Timing is tied to the response packet, whichever type it turned out
                             // to be.
@@ -191,7 +191,7 @@ namespace QiDataModel.QITestCasesV_1_3_3.NFC
                         else
                         {
                             grq_cap.UpdateTestResult(TestResult.ERROR);
-                            grq_cap.UpdateTestDesc("No Response received for GRQ/XCAP packet at " + ModuleHelper.FormatTime(msg_grqXCAP.dStartTime, Units.MilliSecond));
+                            grq_cap.UpdateTestDesc("No Response received for GRQ/XCAP packet at " + ModuleHelper.FormatTime(msg_grqXCAP.dStartTime, Units.MILLISECOND));
                             // With no response, timing falls back to the request packet.
                             ModuleHelper.Map_TestResult_Index_Timing(grq_cap, msg_grqXCAP.GlobalPktIndex, msg_grqXCAP.dStartTime, msg_grqXCAP.dStopTime);
                             qITest.AddTest(grq_cap);
@@ -207,7 +207,7 @@ namespace QiDataModel.QITestCasesV_1_3_3.NFC
                 else
                 {
                     xcap.UpdateTestResult(TestResult.ERROR);
-                    xcap.UpdateTestDesc("GRQ/CAP is observed at " + ModuleHelper.FormatTime(msg_grqNFC.dStartTime, Units.MilliSecond));
+                    xcap.UpdateTestDesc("GRQ/CAP is observed at " + ModuleHelper.FormatTime(msg_grqNFC.dStartTime, Units.MILLISECOND));
                     ModuleHelper.Map_TestResult_Index_Timing(xcap, msg_grqNFC.GlobalPktIndex, msg_grqNFC.dStartTime, msg_grqNFC.dStopTime);
                     qITest.AddTest(xcap);
                 }
@@ -215,7 +215,7 @@ namespace QiDataModel.QITestCasesV_1_3_3.NFC
             }
             catch (Exception ex)
             {
-                AppFrameWork.FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Info, testCase.TestId + " --> ValidateTest()" + ex);
+                AppFrameWork.FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFO, testCase.TestId + " --> ValidateTest()" + ex);
             }
 
             return retVal;

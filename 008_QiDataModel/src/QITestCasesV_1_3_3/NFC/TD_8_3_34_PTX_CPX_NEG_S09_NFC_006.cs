@@ -88,7 +88,7 @@ namespace QiDataModel.QITestCasesV_1_3_3.NFC
             }
             else
             {
-                testCase.TestResultObject.UpdateTestResult(TestResult.Pass);
+                testCase.TestResultObject.UpdateTestResult(TestResult.PASS);
                 testCase.TestResultObject.UpdateTestDesc("Testcase is only applicable to PTx's supports NFC object protection and GRQ/xcap packet");
             }
             ObjComm.Stop_Service(testCase.TestId.ToString(), null, false);
@@ -109,9 +109,9 @@ namespace QiDataModel.QITestCasesV_1_3_3.NFC
                     result = ValidateTest(testCase.TestResultObject, qIvalidationhelpers[0]);
                     testCase.TestResultObject.UpdateTestResult(testCase.TestResultObject.TestResult);
                 }
-                else if (testObj.TestResultObject.TestResult != TestResult.Pass)
+                else if (testObj.TestResultObject.TestResult != TestResult.PASS)
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Test_Not_Executed);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.NOT_EXECUTED);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun");
                 }
             }
@@ -141,7 +141,7 @@ namespace QiDataModel.QITestCasesV_1_3_3.NFC
                 // Passing here requires that no message with value 49 was captured at all.
                 if (qIMsg1 == null)
                 {
-                    qITestResult1.UpdateTestResult(TestResult.Pass);
+                    qITestResult1.UpdateTestResult(TestResult.PASS);
                     qITestResult1.UpdateTestDesc("GRQ/CAP is replaced with GRQ/XCAP");
                     qITest.AddTest(qITestResult1);
 
@@ -158,7 +158,7 @@ namespace QiDataModel.QITestCasesV_1_3_3.NFC
                             // other reply type fails result 2 without them.
                             if (qIMsg3.msgType == MsgType.Object_Protection_XCAP)
                             {
-                                qITestResult2.UpdateTestResult(TestResult.Pass);
+                                qITestResult2.UpdateTestResult(TestResult.PASS);
                                 qITestResult2.UpdateTestDesc("Response received for GRQ/XCAP packet is XCAP at " + ModuleHelper.FormatTime(qIMsg3.dStartTime));
 
                                 ObjComm.objhelper.VerifyImsgElementValueForSpecificByte(qITestResult3, qIMsg3, 0, MsgDecodedEnum.Reserved);
@@ -186,7 +186,7 @@ namespace QiDataModel.QITestCasesV_1_3_3.NFC
                             }
                             else
                             {
-                                qITestResult2.UpdateTestResult(TestResult.Fail);
+                                qITestResult2.UpdateTestResult(TestResult.FAIL);
                                 qITestResult2.UpdateTestDesc("XCAP Response is not received for GRQ/XCAP packet at " + ModuleHelper.FormatTime(qIMsg2.dStartTime));
                             }
                             // Timing is mapped to the reply even when its type is wrong, so the
@@ -197,7 +197,7 @@ namespace QiDataModel.QITestCasesV_1_3_3.NFC
                         }
                         else
                         {
-                            qITestResult2.UpdateTestResult(TestResult.Test_Not_Executed);
+                            qITestResult2.UpdateTestResult(TestResult.NOT_EXECUTED);
                             qITestResult2.UpdateTestDesc("No Response received for GRQ/XCAP packet at " + ModuleHelper.FormatTime(qIMsg2.dStartTime));
                             // With no reply, timing falls back to the request packet.
                             ModuleHelper.Map_TestResult_Index_Timing(qITestResult2, qIMsg2.GlobalPktIndex, qIMsg2.dStartTime, qIMsg2.dStopTime);
@@ -206,7 +206,7 @@ namespace QiDataModel.QITestCasesV_1_3_3.NFC
                     }
                     else
                     {
-                        qITestResult2.UpdateTestResult(TestResult.Test_Not_Executed);
+                        qITestResult2.UpdateTestResult(TestResult.NOT_EXECUTED);
                         qITestResult2.UpdateTestDesc("Tester failed to send GRQ/XCAP packet");
                         qITest.AddTest(qITestResult2);
                     }
@@ -215,7 +215,7 @@ namespace QiDataModel.QITestCasesV_1_3_3.NFC
                 {
                     // A captured value-49 request marks the case not executed, not failed, and
                     // skips all later checks.
-                    qITestResult1.UpdateTestResult(TestResult.Test_Not_Executed);
+                    qITestResult1.UpdateTestResult(TestResult.NOT_EXECUTED);
                     qITestResult1.UpdateTestDesc("GRQ/CAP is observed at " + ModuleHelper.FormatTime(qIMsg1.dStartTime));
                     ModuleHelper.Map_TestResult_Index_Timing(qITestResult1, qIMsg1.GlobalPktIndex, qIMsg1.dStartTime, qIMsg1.dStopTime);
                     qITest.AddTest(qITestResult1);

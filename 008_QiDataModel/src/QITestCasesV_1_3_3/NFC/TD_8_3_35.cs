@@ -120,7 +120,7 @@ namespace QiDataModel.QITestCasesV_1_3_3.NFC
                 // Finding any such packet makes the whole validation INV, because the tester is
                 // expected to have sent GRQ/XCAP instead. Only the first match in capture order is
                 // used.
-                var CAPmsg = qIvalidationhelper.qIMsgs.Find(x => x.msgType == MsgType.GRQ && x.iMsgElements[0].ParamValue == 0x31);
+                var CAPmsg = qIvalidationhelper.qIMsgs.Find(x => x.msgType == MsgType.GeneralRequest && x.iMsgElements[0].ParamValue == 0x31);
                 if (CAPmsg == null)
                 {
                     QIValidationPara1.UpdateTestResult(TestResult.NR);
@@ -129,7 +129,7 @@ namespace QiDataModel.QITestCasesV_1_3_3.NFC
                     // The GRQ whose first element is 0x32 is reported as GRQ/XCAP. It is looked up
                     // only when no GRQ/CAP was seen, so the two outcomes never both appear for one
                     // run.
-                    var GRQmsg = qIvalidationhelper.qIMsgs.Find(x => x.msgType == MsgType.GRQ && x.iMsgElements[0].ParamValue == 0x32);
+                    var GRQmsg = qIvalidationhelper.qIMsgs.Find(x => x.msgType == MsgType.GeneralRequest && x.iMsgElements[0].ParamValue == 0x32);
                     if (GRQmsg != null)
                     {
                         QIValidationPara2.UpdateTestDesc("Tester sent GRQ/XCAP packet at " + ModuleHelper.FormatTime(GRQmsg.dStartTime));
@@ -149,7 +149,7 @@ namespace QiDataModel.QITestCasesV_1_3_3.NFC
                                 // Byte 0 of the header element is the reserved-bits check. It is
                                 // added before the field checks so the report lists results in
                                 // index order 2 to 5.
-                                ObjComm.objhelper.VerifyImsgElementValueForSpecificByte(QIValidationPara11, responsemsg, 0, MsgDecodedEnum.HEADER, ByteInd.Byte0);
+                                ObjComm.objhelper.VerifyImsgElementValueForSpecificByte(QIValidationPara11, responsemsg, 0, MsgDecodedEnum.HEADER, ByteInd.BYTE_0);
                                 qITest.AddTest(QIValidationPara11);
 
                                 // The four numeric arguments appear to select one XCAP field each.
@@ -215,7 +215,7 @@ namespace QiDataModel.QITestCasesV_1_3_3.NFC
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + ex);
             }
             return validationkey;
         }
@@ -228,7 +228,7 @@ namespace QiDataModel.QITestCasesV_1_3_3.NFC
             List<StatusMessageElement> lst = new List<StatusMessageElement>();
 
             StatusMessageElement elements = new StatusMessageElement(
-                MsgType.GRQ, false, 1, MsgDecodedEnum.GRQCAP_PTX_SUPPORTS_EXTENDED_NFC_DP_PROT);
+                MsgType.GeneralRequest, false, 1, MsgDecodedEnum.GRQCAP_PTX_SUPPORTS_EXTENDED_NFC_DP_PROT);
             elements.strReceivedExpData = "Tester sent GRQ/xcap packet.";
             elements.strNotreceivedExpData = "Tester yet to send GRQ/xcap packet!";
             lst.Add(elements);
@@ -336,7 +336,7 @@ namespace QiDataModel.QITestCasesV_1_3_3.NFC
                 QITestResult QIValidationPara14 = new QITestResult("TD_8_3_35 : Verify TDS in XCAP", 5);
                 // The GRQ whose first element is 0x31 is reported as GRQ/CAP. If any such packet
                 // is present, the validation is INV and no XCAP checks are made.
-                var CAPmsg = qIvalidationhelper.qIMsgs.Find(x => x.msgType == MsgType.GRQ && x.iMsgElements[0].ParamValue == 0x31);
+                var CAPmsg = qIvalidationhelper.qIMsgs.Find(x => x.msgType == MsgType.GeneralRequest && x.iMsgElements[0].ParamValue == 0x31);
                 if (CAPmsg == null)
                 {
                     QIValidationPara1.UpdateTestResult(TestResult.NR);
@@ -344,7 +344,7 @@ namespace QiDataModel.QITestCasesV_1_3_3.NFC
                     qITest.AddTest(QIValidationPara1);
                     // The GRQ whose first element is 0x32 is reported as GRQ/XCAP. It is
                     // considered only when no GRQ/CAP packet was found.
-                    var GRQmsg = qIvalidationhelper.qIMsgs.Find(x => x.msgType == MsgType.GRQ && x.iMsgElements[0].ParamValue == 0x32);
+                    var GRQmsg = qIvalidationhelper.qIMsgs.Find(x => x.msgType == MsgType.GeneralRequest && x.iMsgElements[0].ParamValue == 0x32);
                     if (GRQmsg != null)
                     {
                         QIValidationPara2.UpdateTestDesc("Tester sent GRQ/XCAP packet at " + ModuleHelper.FormatTime(GRQmsg.dStartTime));
@@ -355,7 +355,7 @@ namespace QiDataModel.QITestCasesV_1_3_3.NFC
                             {
                                 QIValidationPara2.UpdateTestResult(TestResult.NR);
                                 QIValidationPara2.UpdateTestDesc("Response received for GRQ/XCAP packet is XCAP at " + ModuleHelper.FormatTime(responsemsg.dStartTime));
-                                ObjComm.objhelper.VerifyImsgElementValueForSpecificByte(QIValidationPara11, responsemsg, 0, MsgDecodedEnum.HEADER, ByteInd.Byte0);
+                                ObjComm.objhelper.VerifyImsgElementValueForSpecificByte(QIValidationPara11, responsemsg, 0, MsgDecodedEnum.HEADER, ByteInd.BYTE_0);
                                 qITest.AddTest(QIValidationPara11);
 
                                 ObjComm.objhelper.VerifyXCAP(QIValidationPara12, responsemsg, -1, 1, -1, -1);
@@ -414,7 +414,7 @@ namespace QiDataModel.QITestCasesV_1_3_3.NFC
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + ex);
             }
             return validationkey;
         }
@@ -423,7 +423,7 @@ namespace QiDataModel.QITestCasesV_1_3_3.NFC
             List<StatusMessageElement> lst = new List<StatusMessageElement>();
 
             StatusMessageElement elements = new StatusMessageElement(
-                MsgType.GRQ, false, 1, MsgDecodedEnum.GRQCAP_PTX_SUPPORTS_EXTENDED_NFC_DP_PROT);
+                MsgType.GeneralRequest, false, 1, MsgDecodedEnum.GRQCAP_PTX_SUPPORTS_EXTENDED_NFC_DP_PROT);
             elements.strReceivedExpData = "Tester sent GRQ/xcap packet.";
             elements.strNotreceivedExpData = "Tester yet to send GRQ/xcap packet!";
             lst.Add(elements);

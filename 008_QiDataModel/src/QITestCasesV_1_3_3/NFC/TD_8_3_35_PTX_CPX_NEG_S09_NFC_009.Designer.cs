@@ -65,7 +65,7 @@ namespace QiDataModel.QITestCasesV_1_3_3.NFC
             }
             else
             {
-                testCase.TestResultObject.UpdateTestResult(TestResult.Passed);
+                testCase.TestResultObject.UpdateTestResult(TestResult.PASS);
                 testCase.TestResultObject.UpdateTestDesc("Testcase is only applicable to PTx's supports NFC object protection and GRQ/xcap packet");
             }
             ObjComm.Stop_Service(testCase.TestId.ToString());
@@ -82,9 +82,9 @@ namespace QiDataModel.QITestCasesV_1_3_3.NFC
                     bRtnVal = this.ValidateTest(testCase.TestResultObject, qIvalidationhelpers[0]);
                     testCase.TestResultObject.UpdateTestResult(testCase.TestResultObject.TestResult);
                 }
-                else if (this.testObj.TestResultObject.TestResult !=  TestResult.Passed)
+                else if (this.testObj.TestResultObject.TestResult !=  TestResult.PASS)
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.NotExecuted);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.NOT_EXECUTED);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun");
                 }
             }
@@ -122,7 +122,7 @@ namespace QiDataModel.QITestCasesV_1_3_3.NFC
 
                 if (_msg_CAP == null)
                 {
-                    Test_1.UpdateTestResult(TestResult.Passed);
+                    Test_1.UpdateTestResult(TestResult.PASS);
                     Test_1.UpdateTestDesc("GRQ/CAP is replaced with GRQ/XCAP");
                     qITest.AddTest(Test_1);
 
@@ -131,7 +131,7 @@ namespace QiDataModel.QITestCasesV_1_3_3.NFC
 
                     if (_msg_XCAP != null)
                     {
-                        Test_2.UpdateTestDesc("Tester sent GRQ/XCAP packet at " + ModuleHelper.FormatTime(_msg_XCAP.dStartTime, Units.mS));
+                        Test_2.UpdateTestDesc("Tester sent GRQ/XCAP packet at " + ModuleHelper.FormatTime(_msg_XCAP.dStartTime, Units.MS));
 
                         ///Check whether the Response for the packet is XCAP or not.
                         ///If response is XCAP, check the reserved bits, TPS, TDE and TDS fields in XCAP.
@@ -140,8 +140,8 @@ namespace QiDataModel.QITestCasesV_1_3_3.NFC
                         {
                             if (_msg_response.msgType == MsgType.PROP_XCAP)
                             {
-                                Test_2.UpdateTestResult(TestResult.Passed);
-                                Test_2.UpdateTestDesc("Response received for GRQ/XCAP packet is XCAP at " + ModuleHelper.FormatTime(_msg_response.dStartTime, Units.mS));
+                                Test_2.UpdateTestResult(TestResult.PASS);
+                                Test_2.UpdateTestDesc("Response received for GRQ/XCAP packet is XCAP at " + ModuleHelper.FormatTime(_msg_response.dStartTime, Units.MS));
 
                                 ObjComm.objhelper.VerifyImsgElementValueForSpecificByte(Test_3, _msg_response, 0, MsgDecodedEnum.RESERVED, ByteInd.BYTE_0);
                                 qITest.AddTest(Test_3);
@@ -166,8 +166,8 @@ namespace QiDataModel.QITestCasesV_1_3_3.NFC
                             }
                             else
                             {
-                                Test_2.UpdateTestResult(TestResult.Failed);
-                                Test_2.UpdateTestDesc("XCAP Response is not received for GRQ/XCAP packet at " + ModuleHelper.FormatTime(_msg_XCAP.dStartTime, Units.mS));
+                                Test_2.UpdateTestResult(TestResult.FAIL);
+                                Test_2.UpdateTestDesc("XCAP Response is not received for GRQ/XCAP packet at " + ModuleHelper.FormatTime(_msg_XCAP.dStartTime, Units.MS));
                             }
 
                             ModuleHelper.Map_TestResult_Index_Timing(Test_2, _msg_response.GlobalPktIndex, _msg_response.dStartTime, _msg_response.dStopTime);
@@ -175,23 +175,23 @@ namespace QiDataModel.QITestCasesV_1_3_3.NFC
                         }
                         else
                         {
-                            Test_2.UpdateTestResult(TestResult.NotExecuted);
-                            Test_2.UpdateTestDesc("No Response received for GRQ/XCAP packet at " + ModuleHelper.FormatTime(_msg_XCAP.dStartTime, Units.mS));
+                            Test_2.UpdateTestResult(TestResult.NOT_EXECUTED);
+                            Test_2.UpdateTestDesc("No Response received for GRQ/XCAP packet at " + ModuleHelper.FormatTime(_msg_XCAP.dStartTime, Units.MS));
                             ModuleHelper.Map_TestResult_Index_Timing(Test_2, _msg_XCAP.GlobalPktIndex, _msg_XCAP.dStartTime, _msg_XCAP.dStopTime);
                             qITest.AddTest(Test_2);
                         }
                     }
                     else
                     {
-                        Test_2.UpdateTestResult(TestResult.NotExecuted);
+                        Test_2.UpdateTestResult(TestResult.NOT_EXECUTED);
                         Test_2.UpdateTestDesc("Tester failed to send GRQ/XCAP packet");
                         qITest.AddTest(Test_2);
                     }
                 }
                 else
                 {
-                    Test_1.UpdateTestResult(TestResult.NotExecuted);
-                    Test_1.UpdateTestDesc("GRQ/CAP is observed at " + ModuleHelper.FormatTime(_msg_CAP.dStartTime, Units.mS));
+                    Test_1.UpdateTestResult(TestResult.NOT_EXECUTED);
+                    Test_1.UpdateTestDesc("GRQ/CAP is observed at " + ModuleHelper.FormatTime(_msg_CAP.dStartTime, Units.MS));
                     ModuleHelper.Map_TestResult_Index_Timing(Test_1, _msg_CAP.GlobalPktIndex, _msg_CAP.dStartTime, _msg_CAP.dStopTime);
                     qITest.AddTest(Test_1);
                 }

@@ -67,7 +67,7 @@ namespace QiDataModel.QITestCasesV_1_3_3.NFC
             }
             else
             {
-                testCase.TestResultObject.UpdateTestResult(TestResult.Passed);
+                testCase.TestResultObject.UpdateTestResult(TestResult.PASS);
                 testCase.TestResultObject.UpdateTestDesc("Testcase is only applicable to PTx's supports NFC object protection and GRQ/XCAP data packet");
             }
             ObjComm.Stop_Service(testCase.TestId.ToString());
@@ -86,7 +86,7 @@ namespace QiDataModel.QITestCasesV_1_3_3.NFC
                     bTestCaseResult = ValidateTest(testCase.TestResultObject, qIvalidationhelpers[0]);
                     testCase.TestResultObject.UpdateTestResult(testCase.TestResultObject.TestResult);
                 }
-                else if (testObj.TestResultObject.TestResult != TestResult.Passed)
+                else if (testObj.TestResultObject.TestResult != TestResult.PASS)
                 {
                     testCase.TestResultObject.UpdateTestResult(TestResult.AccTestError);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun");
@@ -114,14 +114,14 @@ namespace QiDataModel.QITestCasesV_1_3_3.NFC
 
 
                 //QI PHase 2
-                var ptxnfcpkts = qIvalidationhelper.qIMsgs.FindAll(x => x.msgType == MsgType.EPT);
+                var ptxnfcpkts = qIvalidationhelper.qIMsgs.FindAll(x => x.msgType == MsgType.EndPowerTransfer);
 
                 if (ptxnfcpkts.Count > 0)
                 {
                     if (ptxnfcpkts.Count >= 10)
                     {
-                        qITest1.UpdateTestResult(TestResult.Passed);
-                        qITest1.UpdateTestDesc($"Tester sent {ptxnfcpkts.Count} EPT/ptxnfc packets before SS packet at " + ModuleHelper.FormatTime(ptxnfcpkts.First().dStartTime, Units.ms));
+                        qITest1.UpdateTestResult(TestResult.PASS);
+                        qITest1.UpdateTestDesc($"Tester sent {ptxnfcpkts.Count} EPT/ptxnfc packets before SS packet at " + ModuleHelper.FormatTime(ptxnfcpkts.First().dStartTime, Units.MS));
                         qITest.AddTest(qITest1);
                     }
                     else
@@ -135,7 +135,7 @@ namespace QiDataModel.QITestCasesV_1_3_3.NFC
 
                 // If there are no EPT packets, qITest1 is only set and added in the else branch;
                 // when the count was below 10, it is added twice.
-                if (qITest1.TestResult == TestResult.Passed)
+                if (qITest1.TestResult == TestResult.PASS)
                 {
                     //QiExtdPhase 1
                     //GET CAP FED Packet
@@ -147,13 +147,13 @@ namespace QiDataModel.QITestCasesV_1_3_3.NFC
                         QIMsg grqxcap = qIvalidationhelper.qIMsgs.Find(x => x.msgType == MsgType.GRPMSG && x.iMsgElements[0].ParamValue == (int)GRQ.XCAP);
                         if (grqxcap != null)
                         {
-                            qITest2.UpdateTestResult(TestResult.Passed);
+                            qITest2.UpdateTestResult(TestResult.PASS);
                             qITest2.UpdateTestDesc("GRQ/CAP is replaced with GRQ/XCAP");
                             qITest.AddTest(qITest2);
 
 
                             //Response for GRQ/XCAP
-                            qITest3.UpdateTestDesc("Tester sent GRQ/XCAP packet at " + ModuleHelper.FormatTime(grqxcap.dStartTime, Units.ms));
+                            qITest3.UpdateTestDesc("Tester sent GRQ/XCAP packet at " + ModuleHelper.FormatTime(grqxcap.dStartTime, Units.MS));
 
                             QIMsg qIRxMsg = ObjComm.objhelper.GetQImessageResponse(qIvalidationhelper.qIMsgs, grqxcap, MsgDecodedEnum.DecodedXCAP);
 
@@ -162,8 +162,8 @@ namespace QiDataModel.QITestCasesV_1_3_3.NFC
                                 if (qIRxMsg.msgType == MsgType.XCAP)
                                 {
 
-                                    qITest3.UpdateTestResult(TestResult.Passed);
-                                    qITest3.UpdateTestDesc("Response received for GRQ/XCAP packet is XCAP at " + ModuleHelper.FormatTime(qIRxMsg.dStartTime, Units.ms));
+                                    qITest3.UpdateTestResult(TestResult.PASS);
+                                    qITest3.UpdateTestDesc("Response received for GRQ/XCAP packet is XCAP at " + ModuleHelper.FormatTime(qIRxMsg.dStartTime, Units.MS));
 
                                     //Verify Reserved bits in XCAP
                                     ObjComm.objhelper.VerifyImsgElementValueForSpecificByte(qITest4, qIRxMsg, 0, MsgDecodedEnum.FwGeneric);
@@ -186,8 +186,8 @@ namespace QiDataModel.QITestCasesV_1_3_3.NFC
                                 {
                                     // A non-XCAP reply skips the field checks and is marked
                                     // NotExecuted.
-                                    qITest3.UpdateTestResult(TestResult.NotExecuted);
-                                    qITest3.UpdateTestDesc("XCAP Response is not received for GRQ/XCAP packet at " + ModuleHelper.FormatTime(grqxcap.dStartTime, Units.ms));
+                                    qITest3.UpdateTestResult(TestResult.NOT_EXECUTED);
+                                    qITest3.UpdateTestDesc("XCAP Response is not received for GRQ/XCAP packet at " + ModuleHelper.FormatTime(grqxcap.dStartTime, Units.MS));
                                 }
 
 
@@ -198,7 +198,7 @@ namespace QiDataModel.QITestCasesV_1_3_3.NFC
                             else
                             {
                                 qITest3.UpdateTestResult(TestResult.AccTestError);
-                                qITest3.UpdateTestDesc("No Response received for GRQ/XCAP packet at " + ModuleHelper.FormatTime(grqxcap.dStartTime, Units.ms));
+                                qITest3.UpdateTestDesc("No Response received for GRQ/XCAP packet at " + ModuleHelper.FormatTime(grqxcap.dStartTime, Units.MS));
                                 ModuleHelper.Map_TestResult_Index_Timing(qITest3, grqxcap.GlobalPktIndex, grqxcap.dStartTime, grqxcap.dStopTime);
                                 qITest.AddTest(qITest3);
                             }
@@ -215,7 +215,7 @@ namespace QiDataModel.QITestCasesV_1_3_3.NFC
                     else
                     {
                         qITest2.UpdateTestResult(TestResult.AccTestError);
-                        qITest2.UpdateTestDesc("GRQ/CAP is observed at " + ModuleHelper.FormatTime(grqcap.dStartTime, Units.ms));
+                        qITest2.UpdateTestDesc("GRQ/CAP is observed at " + ModuleHelper.FormatTime(grqcap.dStartTime, Units.MS));
 
 
                         ModuleHelper.Map_TestResult_Index_Timing(qITest2, grqcap.GlobalPktIndex, grqcap.dStartTime, grqcap.dStopTime);
@@ -233,7 +233,7 @@ namespace QiDataModel.QITestCasesV_1_3_3.NFC
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + ex);
 
 
 
@@ -249,7 +249,7 @@ namespace QiDataModel.QITestCasesV_1_3_3.NFC
             List<StatusMessageElement> lstExpmsgs = new List<StatusMessageElement>();
 
             //QI PHase 2
-            StatusMessageElement ePT = new StatusMessageElement(MsgType.EPT, false, 1, MsgDecodedEnum.DecodedXCAP);
+            StatusMessageElement ePT = new StatusMessageElement(MsgType.EndPowerTransfer, false, 1, MsgDecodedEnum.DecodedXCAP);
             ePT.strReceivedExpData = "Tester sent EPT/ptxnfc packet.";
             ePT.strNotreceivedExpData = "Tester yet to send EPT/ptxnfc packet!";
             lstExpmsgs.Add(ePT);
@@ -280,7 +280,7 @@ namespace QiDataModel.QITestCasesV_1_3_3.NFC
 
             foreach (QIPhaseControl qIPhase in qIPhaseControls)
             {
-                if (qIPhase.qIMsgs.FindAll(x => x.msgType == MsgType.EPT && x.iMsgElements[0]?.ParamValue == (int)EPT.ept_ptxnfc).Count >= 10)
+                if (qIPhase.qIMsgs.FindAll(x => x.msgType == MsgType.EndPowerTransfer && x.iMsgElements[0]?.ParamValue == (int)EPT.ept_ptxnfc).Count >= 10)
                 {
                     qiPhaseControls = qIPhase;
                     break;

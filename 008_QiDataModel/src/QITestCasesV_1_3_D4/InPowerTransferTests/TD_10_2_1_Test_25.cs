@@ -186,19 +186,19 @@ namespace QiDataModel.QITestCasesV_1_3_D4.InPowerTransferTests
                             // last status packet fails.
                             if (current == (1000.0))
                             {
-                                qITestResult.UpdateTestResult(TestResult.Passed);
+                                qITestResult.UpdateTestResult(TestResult.PASS);
                                 qITestResult.UpdateTestDesc("TPR switched to target Load Power level", -1);
                                 // The hit must come at least 60 s after that packet ended. This
                                 // check overrides the earlier Passed result.
                                 if (fodpower.dStartTime - ObjComm.m_StrmSrv.FWAserMsgList[runcount].dStopTime < 60)
                                 {
-                                    qITestResult.UpdateTestResult(TestResult.Failed);
+                                    qITestResult.UpdateTestResult(TestResult.FAIL);
                                     qITestResult.UpdateTestDesc($"Power Transmitter unable to operate in target Load Power level for at least 1 minute.", -1);
                                 }
                             }
                             else
                             {
-                                qITestResult.UpdateTestResult(TestResult.Failed);
+                                qITestResult.UpdateTestResult(TestResult.FAIL);
                                 qITestResult.UpdateTestDesc("BSUT Unable to regulate or removed power signal at " + current.ToString() + " mA, Expected Target power is 5W.", -1);
                             }
                             return (ret);
@@ -221,7 +221,7 @@ namespace QiDataModel.QITestCasesV_1_3_D4.InPowerTransferTests
                         {
                             for (int i = ObjComm.m_StrmSrv.QiMsgList.Count - 1; i > 0; i--)
                             {
-                                if (ObjComm.m_StrmSrv.QiMsgList[i].msgType == MsgType.CONTROL_ERROR)
+                                if (ObjComm.m_StrmSrv.QiMsgList[i].msgType == MsgType.ControlError)
                                 {
                                     lastcontrolError = ObjComm.m_StrmSrv.QiMsgList[i];
                                     stopTime = lastcontrolError.dStopTime;
@@ -239,36 +239,36 @@ namespace QiDataModel.QITestCasesV_1_3_D4.InPowerTransferTests
                             double timeTaken = stopTime - forceTransmitMsg.dStartTime;
                             if (timeTaken>60)
                             {
-                                qITestResult.UpdateTestResult(TestResult.Passed);
+                                qITestResult.UpdateTestResult(TestResult.PASS);
                                 qITestResult.UpdateTestDesc("Power Transmitter Product does not remove the Power Signal", -1);
                             }
                             else
                             {
-                                qITestResult.UpdateTestResult(TestResult.Failed);
+                                qITestResult.UpdateTestResult(TestResult.FAIL);
                                 qITestResult.UpdateTestDesc("Power Transmitter removed power signal unexpectedly with in 1 min", -1);
                             }
                         }
                         else
                         {
-                            qITestResult.UpdateTestResult(TestResult.Failed);
+                            qITestResult.UpdateTestResult(TestResult.FAIL);
                             qITestResult.UpdateTestDesc("Power Transmitter removed power signal unexpectedly", -1);
                         }
                     }
                     else
                     {
-                        qITestResult.UpdateTestResult(TestResult.Failed);
+                        qITestResult.UpdateTestResult(TestResult.FAIL);
                         qITestResult.UpdateTestDesc($"Power Transmitter removed power signal before 1000mA, Expected Target power is 5W.", -1);
                     }
                 }
                 else
                 {
-                    qITestResult.UpdateTestResult(TestResult.Incomplete);
+                    qITestResult.UpdateTestResult(TestResult.INCOMPLETE);
                     qITestResult.UpdateTestDesc("Testcase encountered unexpected error, please re-run again", -1);
                 }
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
             }
             return (ret);
         }//RunFOD:End

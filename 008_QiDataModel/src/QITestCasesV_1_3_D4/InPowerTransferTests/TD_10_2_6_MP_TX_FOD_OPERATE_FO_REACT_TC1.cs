@@ -100,7 +100,7 @@ namespace QiDataModel.QITestCasesV_1_3_D4.InPowerTransferTests
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + "-> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + "-> ValidateTest()" + ex);
             }
             return retval;
         }
@@ -181,7 +181,7 @@ namespace QiDataModel.QITestCasesV_1_3_D4.InPowerTransferTests
                     if (ModuleHelper.fodReachedMaxTemp)
                     {
                         ModuleHelper.fodReachedMaxTemp = false;
-                        qITestResult.UpdateTestResult(TestResult.Passed);
+                        qITestResult.UpdateTestResult(TestResult.PASS);
                         qITestResult.UpdateTestDesc($"Tester Force stopped Testcase due to reading high temperature " +
                             $"({FWAppObj.FWHost.RTDataManager.MaxTemperatureValue}°C)");
                     }
@@ -190,9 +190,9 @@ namespace QiDataModel.QITestCasesV_1_3_D4.InPowerTransferTests
                         // The result is Passed only when the peak reached MaxTemp. For example,
                         // 79.9 fails and 80.0 passes against 80.
                         if (maxTemperature < MaxTemp)
-                            qITestResult.UpdateTestResult(TestResult.Failed);
+                            qITestResult.UpdateTestResult(TestResult.FAIL);
                         else
-                            qITestResult.UpdateTestResult(TestResult.Passed);
+                            qITestResult.UpdateTestResult(TestResult.PASS);
 
                         qITestResult.UpdateTestDesc("FO's temperature is :" + maxTemperature.ToString("##.###")
                             + " °C, Spec Limit is [ <" + MaxTemp.ToString() + " °C]");
@@ -202,7 +202,7 @@ namespace QiDataModel.QITestCasesV_1_3_D4.InPowerTransferTests
                 {
                     // Only the first FOD status message in the list is examined. The reply that
                     // follows it decides between the NAK text and the generic text.
-                    var fo_msg = ObjComm.m_StrmSrv.QiMsgList.Find(x => x.msgType == MsgType.FOD_Status);
+                    var fo_msg = ObjComm.m_StrmSrv.QiMsgList.Find(x => x.msgType == MsgType.FODStatus);
                     if (fo_msg != null)
                     {
                         var msg = ObjComm.objhelper.GetImmediateQImsg(ObjComm.m_StrmSrv.QiMsgList, fo_msg, false, MsgDecodedEnum.ACK);

@@ -48,7 +48,7 @@ namespace QiDataModel.QITestCasesV_1_3_D4.InPowerTransferTests
             bool retval = false;
             // When the transmitter is not extended power profile, the step is recorded as Failed
             // with a not-applicable text and RUN_Test is never called.
-            if (QIHelper._dutProfile == DutProfile.ExtendedPowerProfile)
+            if (QIHelper._dutProfile == DutProfile.EXTENDED_POWER_PROFILE)
             {
                 int iCount = 0;
                 WebUIMessageReply reply = FWAppObj.FWHost.ShowMessage("Please connect the Ambient temperature measuring " +
@@ -72,7 +72,7 @@ namespace QiDataModel.QITestCasesV_1_3_D4.InPowerTransferTests
             {
                 // Updates testObj directly rather than the testCase property. Both refer to the
                 // same field.
-                testObj.TestResultObject.UpdateTestResult(TestResult.Failed);
+                testObj.TestResultObject.UpdateTestResult(TestResult.FAIL);
                 testObj.TestResultObject.UpdateTestDesc("Test case is not Applicable to Base Power Profile BSUT's.");
             }
             return retval;
@@ -108,7 +108,7 @@ namespace QiDataModel.QITestCasesV_1_3_D4.InPowerTransferTests
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + "-> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + "-> ValidateTest()" + ex);
             }
 
             return retval;
@@ -183,7 +183,7 @@ namespace QiDataModel.QITestCasesV_1_3_D4.InPowerTransferTests
                     if (ModuleHelper.fodReachedMaxTemp)
                     {
                         ModuleHelper.fodReachedMaxTemp = false;
-                        qITestResult.UpdateTestResult(TestResult.Passed);
+                        qITestResult.UpdateTestResult(TestResult.PASS);
                         qITestResult.UpdateTestDesc($"Tester Force stopped Testcase due to reading high temperature " +
                             $"({FWAppObj.FWHost.RTDataManager.MaxTemperatureValue}°C)");
                     }
@@ -192,9 +192,9 @@ namespace QiDataModel.QITestCasesV_1_3_D4.InPowerTransferTests
                         // The result is Passed only when the peak is at or above MaxTemp, so a
                         // peak of exactly 80 passes.
                         if (maxTemperature < MaxTemp)
-                            qITestResult.UpdateTestResult(TestResult.Failed);
+                            qITestResult.UpdateTestResult(TestResult.FAIL);
                         else
-                            qITestResult.UpdateTestResult(TestResult.Passed);
+                            qITestResult.UpdateTestResult(TestResult.PASS);
 
                         qITestResult.UpdateTestDesc("FO's temperature is :" + maxTemperature.ToString("##.###")
                             + " °C, Spec Limit is [ <" + MaxTemp.ToString() + " °C]");
@@ -202,7 +202,7 @@ namespace QiDataModel.QITestCasesV_1_3_D4.InPowerTransferTests
                 }
                 else
                 {
-                    var fo_msg = ObjComm.m_StrmSrv.QiMsgList.Find(x => x.msgType == MsgType.FOD_Status);
+                    var fo_msg = ObjComm.m_StrmSrv.QiMsgList.Find(x => x.msgType == MsgType.FODStatus);
                     if (fo_msg != null)
                     {
                         var msg = ObjComm.objhelper.GetImmediateQImsg(ObjComm.m_StrmSrv.QiMsgList, fo_msg, false, MsgDecodedEnum.ACK);

@@ -67,7 +67,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.Authentication
             else
             {
                 testCase.TestResultObject.UpdateTestDesc("Testcase is applicable to EPP5 & EPP PTx's supporting Authentication");
-                testCase.TestResultObject.UpdateTestResult(TestResult.NotApplicable);
+                testCase.TestResultObject.UpdateTestResult(TestResult.NA);
             }
             return bRetVal;
         }
@@ -80,14 +80,14 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.Authentication
                 {
                     QITestResult testResult = testCase.TestResultObject;
                     // A skipped run is reported as Cant_evaluate instead of being validated.
-                    if (testResult.TestResult == TestResult.Skip)
+                    if (testResult.TestResult == TestResult.SKIPPED)
                         testResult.TestResult = TestResult.Cant_evaluate;
                     else
                         ValidateSubTest1(testResult, qIvalidationhelpers[0]);
                 }
-                else if (testCase.TestResultObject.TestResult != TestResult.NotApplicable)
+                else if (testCase.TestResultObject.TestResult != TestResult.NA)
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Failed);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -119,7 +119,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.Authentication
             QITestResult qITestResult2 = new QITestResult("TD 9_2_1_CFF : Validate Challenge_Auth Signature", 3);
             QITestResult qITestResult3 = new QITestResult("TD 9_2_1_CFF : Validate Get_Certificate and Ceritificate Sequence", 4);
             // get power transfer phase if not fail the test case.
-            QIPhaseControl qIPhaseControl = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer, 0, 0, MsgType.NegoReq);
+            QIPhaseControl qIPhaseControl = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 0, MsgType.NegoReq);
             // All authentication checks require a power transfer phase; without one, only the
             // power transfer sub-result is added, as Failed.
             if (qIPhaseControl != null)
@@ -128,7 +128,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.Authentication
                 ObjComm.objhelper.ValidateAuthExpectedMsgs(qITestResult3, ObjComm.m_StrmSrv.AuthMsgList, AuthenticationMsgType.GET_Certificate, validation: true);
                 ObjComm.objhelper.ValidateAuthExpectedMsgs(qITestResult3, ObjComm.m_StrmSrv.AuthMsgList, AuthenticationMsgType.Challenge);
 
-                if (qITestResult3.TestResult == TestResult.Passed || qITestResult3.TestResult == TestResult.Failed)
+                if (qITestResult3.TestResult == TestResult.PASS || qITestResult3.TestResult == TestResult.FAIL)
                 {
                     testobj.AddTest(qITestResult3);
                 }
@@ -141,15 +141,15 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.Authentication
                     if (digitalsignaturemsg != null)
                     {
                         if (digitalsignaturemsg.AuthStat == Auth_Status.Pass)
-                            qITestResult2.UpdateTestResult(TestResult.NotApplicable);
+                            qITestResult2.UpdateTestResult(TestResult.NA);
                         else
-                            qITestResult2.UpdateTestResult(TestResult.Passed);
+                            qITestResult2.UpdateTestResult(TestResult.PASS);
                         qITestResult2.UpdateTestDesc($"Signature contained in Challenge_Auth is {digitalsignaturemsg.AuthStat}");
                         testobj.AddTest(qITestResult2);
                     }
                     else
                     {
-                        qITestResult2.UpdateTestResult(TestResult.Passed);
+                        qITestResult2.UpdateTestResult(TestResult.PASS);
                         qITestResult2.UpdateTestDesc("Challenge_Auth signature was not found");
                         testobj.AddTest(qITestResult2);
                     }
@@ -158,7 +158,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.Authentication
             }
             else
             {
-                qITestResult.UpdateTestResult(TestResult.Failed);
+                qITestResult.UpdateTestResult(TestResult.FAIL);
                 qITestResult.UpdateTestDesc("BSUT could not enter into Power Trasfer phase, Verify the setup and rerun.");
                 testobj.AddTest(qITestResult);
             }

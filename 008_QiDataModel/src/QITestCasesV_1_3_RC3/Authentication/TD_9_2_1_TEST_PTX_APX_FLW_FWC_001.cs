@@ -64,19 +64,19 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.Authentication
                 // capture itself is skipped.
                 if (testCase.TestResultObject.m_IsSelected)
                 {
-                    ObjComm.objTester.CoilSelection(CoilType.CoilA11);
-                    ObjComm.StartTestCase_V_1_3(1, CoilType.CoilA11, SectionID.Flow_And_Foreign_Object_Detection);
+                    ObjComm.objTester.CoilSelection(CoilType.COIL_A11);
+                    ObjComm.StartTestCase_V_1_3(1, CoilType.COIL_A11, SectionID.Flow_And_Foreign_Object_Detection);
                     // Caching is switched on before the removal and placement prompts so that the
                     // fresh power-up is recorded, and it is switched off again once the messages
                     // have been collected.
                     ObjComm.objTester.EnableCaching(true);
                     ObjComm.Pol_UserInteractions(TestAction.ActiveBSUTRemoval, CoilType.CoilAll);
                     ObjComm.WaitFor(500);
-                    ObjComm.Pol_UserInteractions(TestAction.ActiveBSUTPlacement, CoilType.CoilA11);
+                    ObjComm.Pol_UserInteractions(TestAction.ActiveBSUTPlacement, CoilType.COIL_A11);
                     // Waits up to five minutes for messages; AddStatusMsgs supplies the
                     // coil-placement hints shown to the operator during the wait.
                     ObjComm.waitforvalidMsgs(30, ObjComm.QITimingParameters._5_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
-                    qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.CoilA11));
+                    qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.COIL_A11));
                     ObjComm.objTester.EnableCaching(false);
                 }
                 ObjComm.Stop_Service(testCase.TestId.ToString());
@@ -101,8 +101,8 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.Authentication
                     QITestResult res =testCase.TestResultObject;
                     // An existing Warning is lowered to Info and the validation of the capture is
                     // skipped entirely.
-                    if (res.TestResult == TestResult.Warning)
-                        res.TestResult = TestResult.Info;
+                    if (res.TestResult == TestResult.WARNING)
+                        res.TestResult = TestResult.INFO;
                     else
                        ValidateSubTest1(res, qIvalidationhelpers[0]);
                 }
@@ -112,7 +112,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.Authentication
                     // overwritten with Invalid.
                     if (testCase.TestResultObject.TestResult != TestResult.Blank)
                     {
-                        testCase.TestResultObject.UpdateTestResult(TestResult.Invalid);
+                        testCase.TestResultObject.UpdateTestResult(TestResult.INVALID);
                         testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                     }
                 }
@@ -122,7 +122,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.Authentication
             {
                 // Exceptions are only logged, so a failure part way through leaves any sub-results
                 // already added in place.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "TD_9_2_1_TEST_PTX_APX_FLW_FWC_001-> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "TD_9_2_1_TEST_PTX_APX_FLW_FWC_001-> ValidateTest()" + ex);
              
             }
             return retRes;
@@ -135,11 +135,11 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.Authentication
         {
             bool retRes = false;
             AuthenticationHelper objAuth = new AuthenticationHelper();
-            QITestResult SubTest1 = new QITestResult("TD 9_2_1_FWC : Validate Power transfer phase", (int)ComplianceSubtestEnum.SubTest1);
-            QITestResult SubTest2 = new QITestResult("TD 9_2_1_FWC : Validate Flow with caching", (int)ComplianceSubtestEnum.SubTest2);
-            QITestResult SubTest3 = new QITestResult("TD 9_2_1_FWC : Validate Challenge_Auth Signature", (int)ComplianceSubtestEnum.SubTest3);
+            QITestResult SubTest1 = new QITestResult("TD 9_2_1_FWC : Validate Power transfer phase", (int)ComplianceSubtestEnum.Step1);
+            QITestResult SubTest2 = new QITestResult("TD 9_2_1_FWC : Validate Flow with caching", (int)ComplianceSubtestEnum.Step2);
+            QITestResult SubTest3 = new QITestResult("TD 9_2_1_FWC : Validate Challenge_Auth Signature", (int)ComplianceSubtestEnum.Step3);
 
-            QIPhaseControl expQIControlPwrTrnsfr = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer);
+            QIPhaseControl expQIControlPwrTrnsfr = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase);
             if (expQIControlPwrTrnsfr != null)
             {
                 AuthMsg resObj = ObjComm.objhelper.ValidateAuthExpectedMsgs(SubTest2, ObjComm.m_StrmSrv.AuthMsgList, AuthenticationMsgType.CHALLENGE, 0);
@@ -163,13 +163,13 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.Authentication
                         if (res.AuthStat == Auth_Status.Valid)
                             SubTest3.UpdateTestResult(TestResult.Blank);
                         else
-                            SubTest3.UpdateTestResult(TestResult.Fail);
+                            SubTest3.UpdateTestResult(TestResult.FAIL);
                         SubTest3.UpdateTestDesc(string.Format("Signature contained in Challenge_Auth is {0}", res.AuthStat));
                         testobj.AddTest(SubTest3);
                     }
                     else
                     {
-                        SubTest3.UpdateTestResult(TestResult.Fail);
+                        SubTest3.UpdateTestResult(TestResult.FAIL);
                         SubTest3.UpdateTestDesc("Challenge_Auth signature was not found");
                         testobj.AddTest(SubTest3);
                     }
@@ -186,7 +186,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.Authentication
 
                 // Without a power-transfer phase no authentication checks are made, and the case
                 // is marked Invalid instead of Fail.
-                SubTest1.UpdateTestResult(TestResult.Invalid);
+                SubTest1.UpdateTestResult(TestResult.INVALID);
                 SubTest1.UpdateTestDesc("BSUT could not enter into Power Trasfer phase, Verify the setup and rerun.");
                 testobj.AddTest(SubTest1);
             }

@@ -101,7 +101,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.Authentication
             else
             {
                 testCase.TestResultObject.UpdateTestDesc("Testcase is applicable to EPP5 & EPP PTx's supporting Authentication", -1);
-                testCase.TestResultObject.UpdateTestResult(TestResult.Not_Appliacble);
+                testCase.TestResultObject.UpdateTestResult(TestResult.NA);
             }
             return bStatus;
         }
@@ -121,15 +121,15 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.Authentication
                 {
                     QITestResult tempobj = testCase.TestResultObject;
                     if (tempobj.TestResult == TestResult.Selected)
-                        tempobj.TestResult = TestResult.Not_Executed;
+                        tempobj.TestResult = TestResult.NOT_EXECUTED;
                     else
                         ValidateSubTest1(tempobj, qIvalidationhelpers[i]);
                 }
                 else
                 {
-                    if (testCase.TestResultObject.TestResult != TestResult.Not_Appliacble)
+                    if (testCase.TestResultObject.TestResult != TestResult.NA)
                     {
-                        testCase.TestResultObject.UpdateTestResult(TestResult.Fail);
+                        testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                         testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", -1);
                     }
                 }
@@ -178,16 +178,16 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.Authentication
                     if (val != null)
                     {
                         if (val.AuthStat == Auth_Status.Pass)
-                            SubResult3.UpdateTestResult(TestResult.Pass);
+                            SubResult3.UpdateTestResult(TestResult.PASS);
                         else
-                            SubResult3.UpdateTestResult(TestResult.Fail);
+                            SubResult3.UpdateTestResult(TestResult.FAIL);
 
                         SubResult3.UpdateTestDesc($"Signature contained in Challenge_Auth is {val.AuthStat}", -1);
                         testobj.AddTest(SubResult3);
                     }
                     else
                     {
-                        SubResult3.UpdateTestResult(TestResult.Fail);
+                        SubResult3.UpdateTestResult(TestResult.FAIL);
                         SubResult3.UpdateTestDesc("Challenge_Auth signature was not found", -1);
                         testobj.AddTest(SubResult3);
                     }
@@ -198,7 +198,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.Authentication
             }
             else
             {
-                SubResult1.UpdateTestResult(TestResult.Fail);
+                SubResult1.UpdateTestResult(TestResult.FAIL);
                 SubResult1.UpdateTestDesc("BSUT could not enter into Power Trasfer phase, Verify the setup and rerun.", -1);
                 testobj.AddTest(SubResult1);
             }

@@ -62,18 +62,18 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.Authentication
                 ObjComm.Start_Service(testCase.TestId.ToString());
                 if (testCase.TestResultObject.m_IsSelected)
                 {
-                    ObjComm.objTester.CoilSelection(CoilType.CoilA11);
-                    ObjComm.StartTestCase_V_1_3(1, CoilType.CoilA11, SectionID.Flow_And_Foreign_Object_Detection);
+                    ObjComm.objTester.CoilSelection(CoilType.COIL_A11);
+                    ObjComm.StartTestCase_V_1_3(1, CoilType.COIL_A11, SectionID.Flow_And_Foreign_Object_Detection);
                     // Caching stays on across removal and placement so that the new power-up is
                     // recorded; it is switched off once capture ends.
                     ObjComm.objTester.EnableCaching(true);
                     ObjComm.Pol_UserInteractions(TestAction.ActiveBSUTRemoval, CoilType.CoilAll);
                     ObjComm.WaitFor(500);
-                    ObjComm.Pol_UserInteractions(TestAction.ActiveBSUTPlacement, CoilType.CoilA11);
+                    ObjComm.Pol_UserInteractions(TestAction.ActiveBSUTPlacement, CoilType.COIL_A11);
                     // Waits up to five minutes for messages, showing the coil-placement hint from
                     // AddStatusMsgs in the meantime.
                     ObjComm.waitforvalidMsgs(30, ObjComm.QITimingParameters._5_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
-                    qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.CoilA11));
+                    qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.COIL_A11));
                     ObjComm.objTester.EnableCaching(false);
                 }
                 ObjComm.Stop_Service(testCase.TestId.ToString());
@@ -96,8 +96,8 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.Authentication
                     QITestResult res = testCase.TestResultObject;
                     // An existing Warning is lowered to Info and validation of the capture is
                     // skipped.
-                    if (res.TestResult == TestResult.Warning)
-                        res.TestResult = TestResult.Info;
+                    if (res.TestResult == TestResult.WARNING)
+                        res.TestResult = TestResult.INFO;
                     else
                         ValidateSubTest1(res, qIvalidationhelpers[0]);
                 }
@@ -107,7 +107,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.Authentication
                     // into Invalid.
                     if (testCase.TestResultObject.TestResult != TestResult.Blank)
                     {
-                        testCase.TestResultObject.UpdateTestResult(TestResult.Invalid);
+                        testCase.TestResultObject.UpdateTestResult(TestResult.INVALID);
                         testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                     }
                 }
@@ -116,7 +116,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.Authentication
             catch (Exception ex)
             {
                 // Exceptions are only logged, and sub-results added before the failure remain.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "TD_9_2_2_TEST_PTX_APX_DIG_APV_001-> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "TD_9_2_2_TEST_PTX_APX_DIG_APV_001-> ValidateTest()" + ex);
 
             }
             return retRes;
@@ -124,14 +124,14 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.Authentication
         public bool ValidateSubTest1(QITestResult testobj, QIvalidationhelper qIvalidationhelper)
         {
             bool retRes = false;
-            QITestResult SubTest1 = new QITestResult("TD 9_2_2 : Validate Power transfer phase", (int)ComplianceSubtestEnum.SubTest1);
-            QITestResult SubTest2 = new QITestResult("TD 9_2_2 : Validate Flow with caching", (int)ComplianceSubtestEnum.SubTest2);
-            QITestResult SubTest3 = new QITestResult("TD 9_2_2 : Validate Authentication Protocol Version", (int)ComplianceSubtestEnum.SubTest3);
+            QITestResult SubTest1 = new QITestResult("TD 9_2_2 : Validate Power transfer phase", (int)ComplianceSubtestEnum.Step1);
+            QITestResult SubTest2 = new QITestResult("TD 9_2_2 : Validate Flow with caching", (int)ComplianceSubtestEnum.Step2);
+            QITestResult SubTest3 = new QITestResult("TD 9_2_2 : Validate Authentication Protocol Version", (int)ComplianceSubtestEnum.Step3);
 
             AuthenticationHelper objSM = new AuthenticationHelper();
             // All authentication checks depend on the capture reaching the power-transfer phase;
             // otherwise only SubTest1 is reported, as Invalid.
-            QIPhaseControl expQIControlPwrTrnsfr = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer);
+            QIPhaseControl expQIControlPwrTrnsfr = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase);
             if (expQIControlPwrTrnsfr != null)
             {
                 // GET_DIGESTS must be present; without it none of the later exchanges are examined
@@ -164,14 +164,14 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.Authentication
                         }
                         else
                         {
-                            SubTest3.UpdateTestResult(TestResult.Fail);
+                            SubTest3.UpdateTestResult(TestResult.FAIL);
                             SubTest3.UpdateTestDesc("Authentication Protocol version is not updated as 1 in DIGESTS response.");
                             testobj.AddTest(SubTest3);
                         }
                     }
                     else
                     {
-                        SubTest2.UpdateTestResult(TestResult.Fail);
+                        SubTest2.UpdateTestResult(TestResult.FAIL);
                         SubTest2.UpdateTestDesc("DIGESTS response was not found in protocol.");
                         // SubTest2 can be added here and again below, so it may appear twice in
                         // the results.
@@ -186,7 +186,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.Authentication
             else
             {
 
-                SubTest1.UpdateTestResult(TestResult.Invalid);
+                SubTest1.UpdateTestResult(TestResult.INVALID);
                 SubTest1.UpdateTestDesc("BSUT could not enter into Power Trasfer phase, Verify the setup and rerun.");
                 testobj.AddTest(SubTest1);
             }

@@ -167,7 +167,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.Authentication
             QITestResult testslotMask = new QITestResult("TD 9_2_3 : Validate Slot Returned Mask", 3);
             // Every check below needs the capture to have reached power transfer. Without it only
             // testobjTP is reported, as INVALID_TEST.
-            QIPhaseControl phaseControlTP = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.POWER_TRANSFER_PHASE, 0, 0, MsgType.RPP);
+            QIPhaseControl phaseControlTP = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 0, MsgType.ReceivedPower);
            
             if (phaseControlTP != null)
             {

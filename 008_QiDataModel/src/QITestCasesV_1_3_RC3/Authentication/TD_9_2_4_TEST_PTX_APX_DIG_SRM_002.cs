@@ -105,7 +105,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.Authentication
             else
             {
                 testCase.TestResultObject.UpdateTestDesc("Testcase is applicable to EPP5 & EPP PTx's supporting Authentication", -1);
-                testCase.TestResultObject.UpdateTestResult(TestResult.Not_Appliacble);
+                testCase.TestResultObject.UpdateTestResult(TestResult.NA);
             }
             return bStatus;
         }
@@ -125,15 +125,15 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.Authentication
                 {
                     QITestResult tempobj = testCase.TestResultObject;
                     if (tempobj.TestResult == TestResult.Selected)
-                        tempobj.TestResult = TestResult.Not_Executed;
+                        tempobj.TestResult = TestResult.NOT_EXECUTED;
                     else
                         ValidateSubTest1(tempobj, qIvalidationhelpers[i]);
                 }
                 else
                 {
-                    if (testCase.TestResultObject.TestResult != TestResult.Not_Appliacble)
+                    if (testCase.TestResultObject.TestResult != TestResult.NA)
                     {
-                        testCase.TestResultObject.UpdateTestResult(TestResult.Fail);
+                        testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                         testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", -1);
                     }
                 }
@@ -184,7 +184,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.Authentication
                         // missing element also fails.
                         if (element == null || element.ParamValue != 15)
                         {
-                            SubResult2.UpdateTestResult(TestResult.Fail);
+                            SubResult2.UpdateTestResult(TestResult.FAIL);
                             SubResult2.UpdateTestDesc("Slot Mask in GET_DIEGESTS is not set to 0xF", -1);
                             testobj.AddTest(SubResult2);
                         }
@@ -207,13 +207,13 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.Authentication
                         {
                             if (element1.ParamValue == element2.ParamValue)
                             {
-                                SubResult3.UpdateTestResult(TestResult.Pass);
+                                SubResult3.UpdateTestResult(TestResult.PASS);
                                 SubResult3.UpdateTestDesc("Observed value in Slot Returned Mask and Slot Populated Mask are equal", -1);
                                 testobj.AddTest(SubResult3);
                             }
                             else
                             {
-                                SubResult3.UpdateTestResult(TestResult.Fail);
+                                SubResult3.UpdateTestResult(TestResult.FAIL);
                                 SubResult3.UpdateTestDesc($"Observed value in Slot Returned Mask and Slot Populated Mask are mismatching, obtained value in Slot Populdated mask: {element1.ParamValue}, obtained value in Slot Returned mask: {element2.ParamValue}", -1);
                                 testobj.AddTest(SubResult3);
                             }
@@ -227,7 +227,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.Authentication
             }
             else
             {
-                SubResult1.UpdateTestResult(TestResult.Fail);
+                SubResult1.UpdateTestResult(TestResult.FAIL);
                 SubResult1.UpdateTestDesc("BSUT could not enter into Power Trasfer phase, Verify the setup and rerun.", -1);
                 testobj.AddTest(SubResult1);
             }

@@ -63,8 +63,8 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.Authentication
                     // operator is told to run such a case first, and nothing is captured.
                     if (QIHelper.IsSlotMaskUpdated)
                     {
-                        ObjComm.objTester.CoilSelection(CoilType.CoilA11);
-                        ObjComm.StartTestCase_V_1_3(1, CoilType.CoilA11, SectionID.Flow_And_Foreign_Object_Detection);
+                        ObjComm.objTester.CoilSelection(CoilType.COIL_A11);
+                        ObjComm.StartTestCase_V_1_3(1, CoilType.COIL_A11, SectionID.Flow_And_Foreign_Object_Detection);
                         ObjComm.objTester.EnableCaching(true);
                         // The complemented mask is set before the device is placed, so the next
                         // power-up already uses it.
@@ -72,11 +72,11 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.Authentication
                         ObjComm.Pol_UserInteractions(TestAction.ActiveBSUTRemoval, CoilType.CoilAll);
                         // Pause between the removal and placement prompts.
                         ObjComm.WaitFor(500);
-                        ObjComm.Pol_UserInteractions(TestAction.ActiveBSUTPlacement, CoilType.CoilA11);
+                        ObjComm.Pol_UserInteractions(TestAction.ActiveBSUTPlacement, CoilType.COIL_A11);
                         // Waits up to five minutes for messages, showing the coil-placement hint
                         // meanwhile.
                         ObjComm.waitforvalidMsgs(30, ObjComm.QITimingParameters._5_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
-                        qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.CoilA11));
+                        qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.COIL_A11));
                         // Caching is switched off only on the path where it was switched on.
                         ObjComm.objTester.EnableCaching(false);
                     }
@@ -103,8 +103,8 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.Authentication
                     QITestResult res = testCase.TestResultObject;
                     // An existing Warning is lowered to Info and validation of the capture is
                     // skipped.
-                    if (res.TestResult == TestResult.Warning)
-                        res.TestResult = TestResult.Info;
+                    if (res.TestResult == TestResult.WARNING)
+                        res.TestResult = TestResult.INFO;
                     else
                         ValidateSubTest1(res, qIvalidationhelpers[0]);
                 }
@@ -113,7 +113,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.Authentication
                     // A Blank result comes from the not-applicable path and must stay as it is.
                     if (testCase.TestResultObject.TestResult != TestResult.Blank)
                     {
-                        testCase.TestResultObject.UpdateTestResult(TestResult.Invalid);
+                        testCase.TestResultObject.UpdateTestResult(TestResult.INVALID);
                         testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                     }
                 }
@@ -122,7 +122,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.Authentication
             catch (Exception ex)
             {
                 // The log prefix names a different test id from this class.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "TD_9_2_5_TEST_PTX_APX_FLW_SFX_001-> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "TD_9_2_5_TEST_PTX_APX_FLW_SFX_001-> ValidateTest()" + ex);
              
             }
             return retRes;
@@ -131,11 +131,11 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.Authentication
         {
             bool retRes = false;
             AuthenticationHelper objAuth = new AuthenticationHelper();
-            QITestResult SubTest1 = new QITestResult("TD 9_2_5 : Validate Power transfer phase", (int)ComplianceSubtestEnum.SubTest1);
-            QITestResult SubTest2 = new QITestResult("TD 9_2_5 : Validate Flow with caching", (int)ComplianceSubtestEnum.SubTest2);
-            QITestResult SubTest3 = new QITestResult("TD 9_2_5 : Validate Digest Byte Count", (int)ComplianceSubtestEnum.SubTest3);
+            QITestResult SubTest1 = new QITestResult("TD 9_2_5 : Validate Power transfer phase", (int)ComplianceSubtestEnum.Step1);
+            QITestResult SubTest2 = new QITestResult("TD 9_2_5 : Validate Flow with caching", (int)ComplianceSubtestEnum.Step2);
+            QITestResult SubTest3 = new QITestResult("TD 9_2_5 : Validate Digest Byte Count", (int)ComplianceSubtestEnum.Step3);
 
-            QIPhaseControl expQIControlPwrTrnsfr = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer);
+            QIPhaseControl expQIControlPwrTrnsfr = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase);
             if (expQIControlPwrTrnsfr != null)
             {
                 // Without GET_DIGESTS nothing further is checked, and only SubTest2 is added.
@@ -167,7 +167,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.Authentication
                         }
                         else
                         {
-                            SubTest3.UpdateTestResult(TestResult.Fail);
+                            SubTest3.UpdateTestResult(TestResult.FAIL);
                             SubTest3.UpdateTestDesc(String.Format("DIGESTS response is having {0} Bytes", digestByteCount));
                             testobj.AddTest(SubTest3);
                         }
@@ -181,7 +181,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.Authentication
             {
 
                 // Without a power-transfer phase the case is marked Invalid instead of Fail.
-                SubTest1.UpdateTestResult(TestResult.Invalid);
+                SubTest1.UpdateTestResult(TestResult.INVALID);
                 SubTest1.UpdateTestDesc("BSUT could not enter into Power Trasfer phase, Verify the setup and rerun.");
                 testobj.AddTest(SubTest1);
             }

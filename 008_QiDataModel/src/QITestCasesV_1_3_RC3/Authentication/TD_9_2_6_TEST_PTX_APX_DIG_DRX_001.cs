@@ -113,7 +113,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.Authentication
             else
             {
                 testCase.TestResultObject.UpdateTestDesc("Testcase is applicable to EPP5 & EPP PTx's supporting Authentication", -1);
-                testCase.TestResultObject.UpdateTestResult(TestResult.Not_Appliacble);
+                testCase.TestResultObject.UpdateTestResult(TestResult.NA);
             }
             return bStatus;
         }
@@ -134,15 +134,15 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.Authentication
                 {
                     QITestResult tempobj = testCase.TestResultObject;
                     if (tempobj.TestResult == TestResult.Selected)
-                        tempobj.TestResult = TestResult.Not_Executed;
+                        tempobj.TestResult = TestResult.NOT_EXECUTED;
                     else
                         ValidateTest(tempobj, qIvalidationhelpers[i]);
                 }
                 else
                 {
-                    if (testCase.TestResultObject.TestResult != TestResult.Not_Appliacble)
+                    if (testCase.TestResultObject.TestResult != TestResult.NA)
                     {
-                        testCase.TestResultObject.UpdateTestResult(TestResult.Fail);
+                        testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                         testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", -1);
                     }
                 }
@@ -195,7 +195,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.Authentication
                         // element also counts as a failure.
                         if (element == null || element.ParamValue != 15)
                         {
-                            SubResult2.UpdateTestResult(TestResult.Fail);
+                            SubResult2.UpdateTestResult(TestResult.FAIL);
                             SubResult2.UpdateTestDesc("Slot Mask in GET_DIEGESTS is not set to 0xF", -1);
                             testobj.AddTest(SubResult2);
                         }
@@ -219,7 +219,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.Authentication
                             iBitCount = Convert.ToInt32(element.ParamValue);
                             if (iBitCount == 0)
                             {
-                                SubResult3.UpdateTestResult(TestResult.Fail);
+                                SubResult3.UpdateTestResult(TestResult.FAIL);
                                 SubResult3.UpdateTestDesc("Slot Returned Mask in DIGESTS is not set to ONE", -1);
                                 testobj.AddTest(SubResult3);
                             }
@@ -233,7 +233,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.Authentication
                         }
                         else
                         {
-                            SubResult3.UpdateTestResult(TestResult.Fail);
+                            SubResult3.UpdateTestResult(TestResult.FAIL);
                             SubResult3.UpdateTestDesc("Slot Returned Mask is not found in DIGESTS response", -1);
                             testobj.AddTest(SubResult3);
                         }
@@ -245,13 +245,13 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.Authentication
                             iBitCount = (32 * iBitCount) + 2;
                             if (iBitCount == Digest_byteCount)
                             {
-                                SubResult3.UpdateTestResult(TestResult.Pass);
+                                SubResult3.UpdateTestResult(TestResult.PASS);
                                 SubResult3.UpdateTestDesc($"Number of bytes in DIGESTS response [{Digest_byteCount}] is matching with Slot Returned Mask [{iBitCount}]", -1);
                                 testobj.AddTest(SubResult3);
                             }
                             else
                             {
-                                SubResult3.UpdateTestResult(TestResult.Fail);
+                                SubResult3.UpdateTestResult(TestResult.FAIL);
                                 SubResult3.UpdateTestDesc($"Number of bytes in DIGESTS response [{Digest_byteCount}] is not matching with Slot Returned Mask [{iBitCount}]", -1);
                                 testobj.AddTest(SubResult3);
                             }
@@ -268,7 +268,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.Authentication
             }
             else
             {
-                SubResult1.UpdateTestResult(TestResult.Fail);
+                SubResult1.UpdateTestResult(TestResult.FAIL);
                 SubResult1.UpdateTestDesc("BSUT could not enter into Power Trasfer phase, Verify the setup and rerun.", -1);
                 testobj.AddTest(SubResult1);
             }

@@ -152,7 +152,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.Authentication
             QITestResult testsignchal_auth_responses = new QITestResult("TD 9_2_7 : Validate Signature in Challenge Auth Responses", 3);
 
             //Power transfer phase
-            QIPhaseControl phaseControlTP = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.POWER_TRANSFER_PHASE, 0, 0, MsgType.RPP);
+            QIPhaseControl phaseControlTP = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 0, MsgType.ReceivedPower);
 
             if (phaseControlTP != null)
             {
@@ -179,7 +179,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.Authentication
                 if (getChalAuth1 != null)
                 {
                     testchal_auth_responses.UpdateTestResult(TestResult.PASS);
-                    testchal_auth_responses.UpdateTestDesc("Challenge Auth response sequence 1 found at " + ModuleHelper.FormatTime(getChalAuth1.dStartTime, Units.ms), -1);
+                    testchal_auth_responses.UpdateTestDesc("Challenge Auth response sequence 1 found at " + ModuleHelper.FormatTime(getChalAuth1.dStartTime, Units.MS), -1);
                 }
                 else
                 {
@@ -189,7 +189,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.Authentication
                 if (getChalAuth2 != null)
                 {
                     testchal_auth_responses.UpdateTestResult(TestResult.PASS);
-                    testchal_auth_responses.UpdateTestDesc("Challenge Auth response sequence 2 found at " + ModuleHelper.FormatTime(getChalAuth2.dStartTime, Units.ms), -1);
+                    testchal_auth_responses.UpdateTestDesc("Challenge Auth response sequence 2 found at " + ModuleHelper.FormatTime(getChalAuth2.dStartTime, Units.MS), -1);
                 }
                 else
                 {

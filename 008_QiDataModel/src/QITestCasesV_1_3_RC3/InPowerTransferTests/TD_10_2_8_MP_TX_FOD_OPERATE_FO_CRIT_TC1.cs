@@ -99,7 +99,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.InPowerTransferTests
             }
             else
             {
-                testObj.TestResultObject.UpdateTestResult(TestResult.TEST_RESULT_PASS);
+                testObj.TestResultObject.UpdateTestResult(TestResult.PASS);
                 testObj.TestResultObject.UpdateTestDesc("Test case is not Applicable to Base Power Profile BSUT's.");
             }
             return retVal;
@@ -210,7 +210,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.InPowerTransferTests
                         {
                             ObjComm.Stop_Service(testCase.TestId + icount, null);
                             ModuleHelper.fodReachedMaxTemp = false;
-                            qITestResult.UpdateTestResult(TestResult.TEST_RESULT_FAIL);
+                            qITestResult.UpdateTestResult(TestResult.FAIL);
                             qITestResult.UpdateTestDesc("Tester Force stopped Testcase due to reading high temperature ("+ temparray.Max() + "°C)");
                             // Returns true straight away. When this happens inside a retry, the
                             // outer call goes on with its own remaining steps.
@@ -238,7 +238,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.InPowerTransferTests
                                 else
                                 {
                                     qITestResult.UpdateTestDesc("Tester reached maximum retries.");
-                                    qITestResult.UpdateTestResult(TestResult.TEST_RESULT_FAIL);
+                                    qITestResult.UpdateTestResult(TestResult.FAIL);
                                     return retVal;
                                 }
                             }
@@ -248,11 +248,11 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.InPowerTransferTests
                                 // a peak of exactly 60 fails.
                                 if (MaximumTemperatureValue < MaxTemp)
                                 {
-                                    qITestResult.UpdateTestResult(TestResult.TEST_RESULT_PASS);
+                                    qITestResult.UpdateTestResult(TestResult.PASS);
                                 }
                                 else
                                 {
-                                    qITestResult.UpdateTestResult(TestResult.TEST_RESULT_FAIL);
+                                    qITestResult.UpdateTestResult(TestResult.FAIL);
                                 }
                                 qITestResult.UpdateTestDesc("FO's Max temperature is :" + MaximumTemperatureValue.ToString("##.###")
                                     + " °C, Spec Limit is [ <" + MaxTemp + " °C]");
@@ -264,11 +264,11 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.InPowerTransferTests
                     // Power transfer never stabilised. The first FOD status message and the
                     // message that directly follows it show whether the transmitter NAKed the
                     // packet or simply stayed out of power transfer.
-                    var attach = m_ObjComm.m_StrmSrv.QiMsgList.Find(x => x.msgType == MsgType.MSG_TYPE_FOD_STATUS);
+                    var attach = m_ObjComm.m_StrmSrv.QiMsgList.Find(x => x.msgType == MsgType.FODStatus);
                     if (attach != null)
                     {
                         var attach1 = ObjComm.objhelper.GetImmediateQImsg(ObjComm.m_StrmSrv.QiMsgList, attach);
-                        if (attach1 != null && attach1.msgType == MsgType.MSG_TYPE_NAK)
+                        if (attach1 != null && attach1.msgType == MsgType.NAK)
                         {
                             qITestResult.UpdateTestResult(TestResult.TEST_RESULT_PENDING);
                             qITestResult.UpdateTestDesc("Power Transmitter responded NAK for FOD status Message");
@@ -309,16 +309,16 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.InPowerTransferTests
                 // below.
                 double minQFactor = ObjComm.objhelper.updateCoilQFactor(CoilType.TPR_6);
                 double minRF_Factor = ObjComm.objhelper.updateCoilResonenseFreq(CoilType.TPR_6);
-                QIPhaseControl NegotiationPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.NEGOTIATION);
+                QIPhaseControl NegotiationPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase);
                 if (NegotiationPhase != null)
                 {
                     List<QIMsg> ExpectedMSgs = new List<QIMsg>();
                     // The last FOD status with flag 0 carries the Q-factor value, and the last one
                     // with flag 1 carries the resonance frequency value. Either one may be
                     // missing.
-                    var getmsgFOD0 = ObjComm.objhelper.GetExpectedLastQIMessage(NegotiationPhase.qIMsgs, MsgType.MSG_TYPE_FOD_STATUS,
+                    var getmsgFOD0 = ObjComm.objhelper.GetExpectedLastQIMessage(NegotiationPhase.qIMsgs, MsgType.FODStatus,
                                     MsgDecodedEnum.PACKET_INC_DEC_FLAG, 0);
-                    var getmsgFOD1 = ObjComm.objhelper.GetExpectedLastQIMessage(NegotiationPhase.qIMsgs, MsgType.MSG_TYPE_FOD_STATUS,
+                    var getmsgFOD1 = ObjComm.objhelper.GetExpectedLastQIMessage(NegotiationPhase.qIMsgs, MsgType.FODStatus,
                                     MsgDecodedEnum.PACKET_INC_DEC_FLAG, 1);
 
                     if (getmsgFOD0 != null)
@@ -345,7 +345,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.InPowerTransferTests
                                 if (attchedmsgelement?.DecodedVal < actualValue - 1 || attchedmsgelement?.DecodedVal > actualValue + 1)
                                     ts.UpdateTestResult(TestResult.TEST_RESULT_PENDING);
                                 else
-                                    ts.UpdateTestResult(TestResult.TEST_RESULT_PASS);
+                                    ts.UpdateTestResult(TestResult.PASS);
                                 ts.UpdateTestDesc("Tester set FOD/QF value to " + attchedmsgelement?.DecodedVal.ToString("#0.##"));
                             }
                             else if(ms_ele?.DecodedVal == 1)
@@ -359,7 +359,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.InPowerTransferTests
                                 if (attchedmsgelement?.DecodedVal < actualValue - 1 || attchedmsgelement?.DecodedVal > actualValue + 1)
                                     ts.UpdateTestResult(TestResult.TEST_RESULT_PENDING);
                                 else
-                                    ts.UpdateTestResult(TestResult.TEST_RESULT_PASS);
+                                    ts.UpdateTestResult(TestResult.PASS);
                                 ts.UpdateTestDesc("Tester set FOD/RF value to " + attchedmsgelement?.DecodedVal.ToString("#0.##"));
                             }
                         }

@@ -51,10 +51,10 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.InPowerTransferTests
                 if (testCase.TestResultObject.m_IsSelected)
                 {
                     ModuleHelper.IsSkip_testCase = false;
-                    CoilType cType = CoilType.TPR__MP3;
+                    CoilType cType = CoilType.TPR_MP3;
                     m_ObjComm.objTester.ClearPrevTestCase();
                     runTest(testCase.TestResultObject, cType, 60);
-                    qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.TPR__MP3));
+                    qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.TPR_MP3));
                 }
                 // Stops the service named with the final icount, the one started by the most
                 // recent runTest attempt.
@@ -62,7 +62,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.InPowerTransferTests
             }
             else
             {
-                testObj.TestResultObject.UpdateTestResult(TestResult.NotApplicable);
+                testObj.TestResultObject.UpdateTestResult(TestResult.NA);
                 testObj.TestResultObject.UpdateTestDesc("Test case is not Applicable to Base Power Profile BSUT's.");
             }
             return bRetVal;
@@ -78,7 +78,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.InPowerTransferTests
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
             }
             return bRetVal;
         }
@@ -101,7 +101,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.InPowerTransferTests
             bool bretaction = false;
             icount = icount + 1;
             List<double> fodtemp = new List<double>();
-            List<MeasurementChannels> list = new List<MeasurementChannels>() { MeasurementChannels.Thermomux, MeasurementChannels.Thermomux_Channel_1, MeasurementChannels.Thermomux_Channel_2, MeasurementChannels.Thermomux_Channel_3, MeasurementChannels.Controller_Input_Power, MeasurementChannels.Tester_Input_Power};
+            List<MeasurementChannels> list = new List<MeasurementChannels>() { MeasurementChannels.ThermoMux, MeasurementChannels.Thermomux_Channel_1, MeasurementChannels.Thermomux_Channel_2, MeasurementChannels.Thermomux_Channel_3, MeasurementChannels.Controller_Input_Power, MeasurementChannels.Tester_Input_Power};
             FWAppObj.FWHost.ShowMessage("Place the TPR#MP3 and RFO#4 on the Power Transmitter Product with the center of the RFO at 50 mm from the center of the TPR#MP3 coil and click Ok.", ModuleHelper.AppName, MessageBoxButtons.OK, MessageBoxIcon.Information, MessageBoxDefaultButton.Button1, MessageBoxOptions.DefaultDesktopOnly, true);
             // traceData temp values
             ObjComm.Start_Service(testCase.TestId + icount.ToString(), list, true, 495);
@@ -158,7 +158,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.InPowerTransferTests
                     {
                         ObjComm.Stop_Service(testCase.TestId + icount.ToString());
                         ModuleHelper.fodReachedMaxTemp = false;
-                        qITestResult.UpdateTestResult(TestResult.Passed);
+                        qITestResult.UpdateTestResult(TestResult.PASS);
                         // fodtemp always has one entry here because it is added just above, so
                         // Max() never sees an empty list.
                         qITestResult.UpdateTestDesc("Tester Force stopped Testcase due to reading high temperature (" + $"{fodtemp.Max()}" + "°C)");
@@ -179,7 +179,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.InPowerTransferTests
                         else
                         {
                             qITestResult.UpdateTestDesc("Tester reached maximum retries.");
-                            qITestResult.UpdateTestResult(TestResult.Passed);
+                            qITestResult.UpdateTestResult(TestResult.PASS);
                             return bretaction;
                         }
                     }
@@ -188,16 +188,16 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.InPowerTransferTests
                         // A reading below MaxTemp is marked NotApplicable; a reading of MaxTemp or
                         // above is marked Passed.
                         if (currnetfodtemp < MaxTemp)
-                            qITestResult.UpdateTestResult(TestResult.NotApplicable);
+                            qITestResult.UpdateTestResult(TestResult.NA);
                         else
-                            qITestResult.UpdateTestResult(TestResult.Passed);
+                            qITestResult.UpdateTestResult(TestResult.PASS);
                         qITestResult.UpdateTestDesc("FO's Max temperature is :" + currnetfodtemp.ToString("##.###") + " °C, Spec Limit is [ <" + MaxTemp.ToString() + " °C]");
                     }
                 }
                 else
                 {
                     // WPWR-23526 - CE can be -1 instead of 0. Hence manually fail this test.
-                    var AttachIndcatorMsg = m_ObjComm.m_StrmSrv.QiMsgList.Find(x => x.msgType == MsgType.FOD_Status);
+                    var AttachIndcatorMsg = m_ObjComm.m_StrmSrv.QiMsgList.Find(x => x.msgType == MsgType.FODStatus);
                     // Failed is the result on every path here; the branches differ only in the
                     // description text.
                     if (AttachIndcatorMsg != null)
@@ -207,24 +207,24 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.InPowerTransferTests
                         {
                             if (nkmsg.msgType == MsgType.NAK)
                             {
-                                qITestResult.UpdateTestResult(TestResult.Failed);
+                                qITestResult.UpdateTestResult(TestResult.FAIL);
                                 qITestResult.UpdateTestDesc("Power Transmitter responded NAK for FOD status Message");
                             }
                             else
                             {
-                                qITestResult.UpdateTestResult(TestResult.Failed);
+                                qITestResult.UpdateTestResult(TestResult.FAIL);
                                 qITestResult.UpdateTestDesc("Power Transmitter unable to enter Power transfer phase with sequence of 10 CE -1,0,+1 values");
                             }
                         }
                         else
                         {
-                            qITestResult.UpdateTestResult(TestResult.Failed);
+                            qITestResult.UpdateTestResult(TestResult.FAIL);
                             qITestResult.UpdateTestDesc("Power Transmitter unable to enter Power transfer phase with sequence of 10 CE -1,0,+1 values");
                         }
                     }
                     else
                     {
-                        qITestResult.UpdateTestResult(TestResult.Failed);
+                        qITestResult.UpdateTestResult(TestResult.FAIL);
                         qITestResult.UpdateTestDesc("Power Transmitter unable to enter Power transfer phase with sequence of 10 CE -1,0,+1 values");
                     }
                 }
@@ -233,7 +233,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.InPowerTransferTests
             {
                 bretaction = true;
                 ObjComm.Stop_Service(testCase.TestId + icount.ToString());
-                qITestResult.UpdateTestResult(TestResult.Failed);
+                qITestResult.UpdateTestResult(TestResult.FAIL);
                 qITestResult.UpdateTestDesc("Unable to get Thermomux Data, Verfiy setup and re-run again.");
             }
             return bretaction;
@@ -253,17 +253,17 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.InPowerTransferTests
             QIProtocolTimeParams qIProtocolTimeParams = new QIProtocolTimeParams();
             if (qiMsgs.Count > 0)
             {
-                double coilq = ObjComm.objhelper.updateCoilQFactor(CoilType.TPR__MP3);  // get the qf value of the coil
-                double coilres = ObjComm.objhelper.updateCoilResonenseFreq(CoilType.TPR__MP3);
+                double coilq = ObjComm.objhelper.updateCoilQFactor(CoilType.TPR_MP3);  // get the qf value of the coil
+                double coilres = ObjComm.objhelper.updateCoilResonenseFreq(CoilType.TPR_MP3);
                 // filter the messages after the negotation phase response 0x51
-                var negotiationPhaseRespList = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation, 0, 0, MsgType.NegoReq);
+                var negotiationPhaseRespList = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, 0, 0, MsgType.NegoReq);
                 if (negotiationPhaseRespList != null)
                 {
                     List<QIMsg> filteredmsglist = new List<QIMsg>();
                     // The last FOD_Status message for each block index is taken, so earlier
                     // resends of the same block are ignored.
-                    var fodqfqimsg = ObjComm.objhelper.GetExpectedLastQIMessage(negotiationPhaseRespList.qIMsgs, MsgType.FOD_Status, MsgDecodedEnum.BlkElem, 0);
-                    var fodrffqimsg = ObjComm.objhelper.GetExpectedLastQIMessage(negotiationPhaseRespList.qIMsgs, MsgType.FOD_Status, MsgDecodedEnum.BlkElem, 1);
+                    var fodqfqimsg = ObjComm.objhelper.GetExpectedLastQIMessage(negotiationPhaseRespList.qIMsgs, MsgType.FODStatus, MsgDecodedEnum.BlkElem, 0);
+                    var fodrffqimsg = ObjComm.objhelper.GetExpectedLastQIMessage(negotiationPhaseRespList.qIMsgs, MsgType.FODStatus, MsgDecodedEnum.BlkElem, 1);
                     if (fodqfqimsg != null)
                         filteredmsglist.Add(fodqfqimsg);
                     if (fodrffqimsg != null)
@@ -281,9 +281,9 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.InPowerTransferTests
                                 var msgqvar = ObjComm.objhelper.GetQIdecodedElement(msg.iMsgElements, MsgDecodedEnum.FODStatEle1)?.DecodedVal;
                                 // check if the qf value is less than 0.9*qf (+-1)
                                 if (msgqvar < speclower - 1 || msgqvar > speclower + 1)
-                                    qITestResult.UpdateTestResult(TestResult.Failed);
+                                    qITestResult.UpdateTestResult(TestResult.FAIL);
                                 else
-                                    qITestResult.UpdateTestResult(TestResult.NotApplicable);
+                                    qITestResult.UpdateTestResult(TestResult.NA);
 
                                 qITestResult.UpdateTestDesc("Tester set FOD/QF value to " + msgqvar.Value.ToString("#0.##"));
                             }
@@ -294,9 +294,9 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.InPowerTransferTests
                                 var msgrfvar = ObjComm.objhelper.GetQIdecodedElement(msg.iMsgElements, MsgDecodedEnum.FODStatEle1)?.DecodedVal;
                                 // check if the rf value is less than 1.02*rf (+-1)
                                 if (msgrfvar < speclower - 1 || msgrfvar > speclower + 1)
-                                    qITestResult.UpdateTestResult(TestResult.Failed);
+                                    qITestResult.UpdateTestResult(TestResult.FAIL);
                                 else
-                                    qITestResult.UpdateTestResult(TestResult.NotApplicable);
+                                    qITestResult.UpdateTestResult(TestResult.NA);
 
                                 qITestResult.UpdateTestDesc("Tester set FOD/RF value to " + msgrfvar.Value.ToString("#0.##"));
                             }
@@ -304,20 +304,20 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.InPowerTransferTests
                     }
                     else
                     {
-                        qITestResult.UpdateTestResult(TestResult.Failed);
+                        qITestResult.UpdateTestResult(TestResult.FAIL);
                         qITestResult.UpdateTestDesc("Tester failed to send FOD packets, verify setup and re-run");
                     }
                 }
                 else
                 {
-                    qITestResult.UpdateTestResult(TestResult.Failed);
+                    qITestResult.UpdateTestResult(TestResult.FAIL);
                     qITestResult.UpdateTestDesc("BSUT couldnot enter into Negotiation Phase, verify setup and re-run");
                 }
                 itest.AddTest(qITestResult);
             }
             else
             {
-                qITestResult.UpdateTestResult(TestResult.Failed);
+                qITestResult.UpdateTestResult(TestResult.FAIL);
                 qITestResult.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 itest.AddTest(qITestResult);
             }

@@ -103,7 +103,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PowerTransferPhase
             else
             {
                 testCase.TestResultObject.UpdateTestDesc("Testcase is applicable to EPP5 & EPP PTx's supporting Authentication");
-                testCase.TestResultObject.UpdateTestResult(TestResult.Info);
+                testCase.TestResultObject.UpdateTestResult(TestResult.INFO);
             }
             return blnStatus;
         }
@@ -119,9 +119,9 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PowerTransferPhase
                     blnStatus = ValidateTest(testCase.TestResultObject, qIvalidationhelpers[0]);
                     testCase.TestResultObject.UpdateTestResult(testCase.TestResultObject.TestResult);
                 }
-                else if (testCase.TestResultObject.TestResult != TestResult.Info)
+                else if (testCase.TestResultObject.TestResult != TestResult.INFO)
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Fail);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -162,7 +162,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PowerTransferPhase
 
                     // Only a decided result is added. A test2 that is neither Pass nor Fail is
                     // dropped and replaced.
-                    if (test2.TestResult == TestResult.Fail || test2.TestResult == TestResult.Pass)
+                    if (test2.TestResult == TestResult.FAIL || test2.TestResult == TestResult.PASS)
                         testobj.AddTest(test2);
                     // Names the next request by the index before the increment. After index 0 is
                     // processed, the next check is titled GET_CERTIFICATE_1.
@@ -209,9 +209,9 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PowerTransferPhase
                             // From Phase 1.3 : Request field being 0x5 is the trigger condition, FOD which will stop the wireless power transfer.
                             if (decodedmsg.ParamValue == 0 || decodedmsg.ParamValue == 2 || decodedmsg.ParamValue == 5
                                 || (decodedmsg.ParamValue > 0x10 && decodedmsg.ParamValue < 0x1F))
-                                test3.UpdateTestResult(TestResult.Info);
+                                test3.UpdateTestResult(TestResult.INFO);
                             else
-                                test3.UpdateTestResult(TestResult.Pass);
+                                test3.UpdateTestResult(TestResult.PASS);
                             test3.UpdateTestDesc(string.Format("Logged ADC packet with Request field value is: {0}, observed at {1}", decodedmsg.ParamValue, ModuleHelper.FormatTime(CertList[iMsgreceived].dStartTime)));
                         }
                     }
@@ -222,14 +222,14 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PowerTransferPhase
                 }
                 else
                 {
-                    test2.UpdateTestResult(TestResult.Fail);
+                    test2.UpdateTestResult(TestResult.FAIL);
                     test2.UpdateTestDesc("Get_Certificate sequence was not initiated.");
                     testobj.AddTest(test2);
                 }
             }
             else
             {
-                test1.UpdateTestResult(TestResult.Fail);
+                test1.UpdateTestResult(TestResult.FAIL);
                 test1.UpdateTestDesc("BSUT could not enter into Power Trasfer phase..");
                 testobj.AddTest(test1);
             }
@@ -239,7 +239,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PowerTransferPhase
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> msgElements = new List<StatusMessageElement>();
-            StatusMessageElement msgele = new StatusMessageElement(MsgType.IDENTIFICATION, false, 1, MsgDecodedEnum.iStrProtocol);
+            StatusMessageElement msgele = new StatusMessageElement(MsgType.Identification, false, 1, MsgDecodedEnum.iStrProtocol);
             msgele.strReceivedExpData = "Tester established Communication with BSUT.";
             msgele.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             msgElements.Add(msgele);
@@ -260,27 +260,27 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PowerTransferPhase
             if (slotNumber == null || slotNumber.ParamValue != 0)
             {
                 testRes.UpdateTestDesc("Slot number was not updated as 0 Get_Certificate");
-                testRes.UpdateTestResult(TestResult.Fail);
+                testRes.UpdateTestResult(TestResult.FAIL);
             }
             if (offset70 == null || offset70.ParamValue != 0)
             {
                 testRes.UpdateTestDesc("Offset70 was not updated as 0 in Get_Certificate");
-                testRes.UpdateTestResult(TestResult.Fail);
+                testRes.UpdateTestResult(TestResult.FAIL);
             }
             if (offset98 == null || offset98.ParamValue != 0)
             {
                 testRes.UpdateTestDesc("Offset98 was not updated as 0 in Get_Certificate");
-                testRes.UpdateTestResult(TestResult.Fail);
+                testRes.UpdateTestResult(TestResult.FAIL);
             }
             if (len98 == null || len98.ParamValue != 0)
             {
                 testRes.UpdateTestDesc("Length98 was not updated as 0");
-                testRes.UpdateTestResult(TestResult.Fail);
+                testRes.UpdateTestResult(TestResult.FAIL);
             }
             if (len70 == null || len70.ParamValue != 16)
             {
                 testRes.UpdateTestDesc("Length70 was not updated as 16");
-                testRes.UpdateTestResult(TestResult.Fail);
+                testRes.UpdateTestResult(TestResult.FAIL);
             }
         }
     }

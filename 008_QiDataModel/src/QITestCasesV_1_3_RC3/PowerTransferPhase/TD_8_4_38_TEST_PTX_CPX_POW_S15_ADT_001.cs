@@ -102,7 +102,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PowerTransferPhase
             else
             {
                 testCase.TestResultObject.UpdateTestDesc("Testcase is applicable to EPP5 & EPP PTx's supporting Authentication");
-                testCase.TestResultObject.UpdateTestResult(TestResult.Info);
+                testCase.TestResultObject.UpdateTestResult(TestResult.INFO);
             }
             return blnStatus;
         }
@@ -118,9 +118,9 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PowerTransferPhase
                     blnStatus = ValidateTest(testCase.TestResultObject, qIvalidationhelpers[0]);
                     testCase.TestResultObject.UpdateTestResult(testCase.TestResultObject.TestResult);
                 }
-                else if (testCase.TestResultObject.TestResult != TestResult.Info)
+                else if (testCase.TestResultObject.TestResult != TestResult.INFO)
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Fail);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -191,7 +191,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PowerTransferPhase
 
                     // Only a decided result is added. A test2 that is neither Pass nor Fail is
                     // dropped and replaced.
-                    if (test2.TestResult == TestResult.Fail || test2.TestResult == TestResult.Pass)
+                    if (test2.TestResult == TestResult.FAIL || test2.TestResult == TestResult.PASS)
                         testobj.AddTest(test2);
                     test2 = new QITestResult(string.Format("TD 8_4_38 : Validate GET_CERTIFICATE_{0}", index + 1), (int)QITestResultGroup.LEVEL_2);
                 }
@@ -214,9 +214,9 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PowerTransferPhase
                         ADTList[iMsgreceived].msgType != MsgType.ADT_ALIGNMENT)
                         ||
                         ADTList[iMsgreceived].msgType == MsgType.ADT_AUTH)
-                            test3.UpdateTestResult(TestResult.Info);
+                            test3.UpdateTestResult(TestResult.INFO);
                         else
-                            test3.UpdateTestResult(TestResult.Pass);
+                            test3.UpdateTestResult(TestResult.PASS);
                         test3.UpdateTestDesc(string.Format("{0} was found after ADC/auth packet at {1}", ADTList[iMsgreceived].msgType, ModuleHelper.FormatTime(ADTList[iMsgreceived].dStartTime)));
                     }
                     // With no ADT packets collected, test3 is still added, with a count of 0 and
@@ -226,14 +226,14 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PowerTransferPhase
                 }
                 else
                 {
-                    test2.UpdateTestResult(TestResult.Fail);
+                    test2.UpdateTestResult(TestResult.FAIL);
                     test2.UpdateTestDesc("Get_Certificate sequence was not initiated.");
                     testobj.AddTest(test2);
                 }
             }
             else
             {
-                test1.UpdateTestResult(TestResult.Fail);
+                test1.UpdateTestResult(TestResult.FAIL);
                 test1.UpdateTestDesc("BSUT could not enter into Power Trasfer phase..");
                 testobj.AddTest(test1);
             }
@@ -243,7 +243,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PowerTransferPhase
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> msgElements = new List<StatusMessageElement>();
-            StatusMessageElement msgele = new StatusMessageElement(MsgType.IDENTIFICATION, false, 1, MsgDecodedEnum.iStrProtocol);
+            StatusMessageElement msgele = new StatusMessageElement(MsgType.Identification, false, 1, MsgDecodedEnum.iStrProtocol);
             msgele.strReceivedExpData = "Tester established Communication with BSUT.";
             msgele.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             msgElements.Add(msgele);
@@ -264,52 +264,52 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PowerTransferPhase
             if (slotNumber != null && slotNumber.ParamValue == 0)
             {
                 testRes.UpdateTestDesc("Slot number was updated as 0 Get_Certificate");
-                testRes.UpdateTestResult(TestResult.Info);
+                testRes.UpdateTestResult(TestResult.INFO);
             }
             else
             {
                 testRes.UpdateTestDesc("Slot number was not updated as 0 Get_Certificate");
-                testRes.UpdateTestResult(TestResult.Fail);
+                testRes.UpdateTestResult(TestResult.FAIL);
             }
             if (offset70 != null && offset70.ParamValue == 0)
             {
                 testRes.UpdateTestDesc("Offset70 field was updated as 0 in Get_Certificate");
-                testRes.UpdateTestResult(TestResult.Info);
+                testRes.UpdateTestResult(TestResult.INFO);
             }
             else
             {
                 testRes.UpdateTestDesc("Offset70 was not updated as 0 in Get_Certificate");
-                testRes.UpdateTestResult(TestResult.Fail);
+                testRes.UpdateTestResult(TestResult.FAIL);
             }
             if (offset98 != null && offset98.ParamValue == 0)
             {
                 testRes.UpdateTestDesc("Offset98 field was updated as 0 in Get_Certificate");
-                testRes.UpdateTestResult(TestResult.Info);
+                testRes.UpdateTestResult(TestResult.INFO);
             }
             else
             {
                 testRes.UpdateTestDesc("Offset98 was not updated as 0 in Get_Certificate");
-                testRes.UpdateTestResult(TestResult.Fail);
+                testRes.UpdateTestResult(TestResult.FAIL);
             }
             if (len98 != null && len98.ParamValue == 0)
             {
                 testRes.UpdateTestDesc("Length98 field was updated as 0");
-                testRes.UpdateTestResult(TestResult.Info);
+                testRes.UpdateTestResult(TestResult.INFO);
             }
             else
             {
                 testRes.UpdateTestDesc("Length98 was not updated as 0");
-                testRes.UpdateTestResult(TestResult.Fail);
+                testRes.UpdateTestResult(TestResult.FAIL);
             }
             if (len70 != null && len70.ParamValue == 16)
             {
                 testRes.UpdateTestDesc("Length70 field was updated as 16");
-                testRes.UpdateTestResult(TestResult.Info);
+                testRes.UpdateTestResult(TestResult.INFO);
             }
             else
             {
                 testRes.UpdateTestDesc("Length70 was not updated as 16");
-                testRes.UpdateTestResult(TestResult.Fail);
+                testRes.UpdateTestResult(TestResult.FAIL);
             }
         }
     }

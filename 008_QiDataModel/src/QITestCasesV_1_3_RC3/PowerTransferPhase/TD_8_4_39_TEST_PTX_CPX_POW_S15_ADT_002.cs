@@ -57,7 +57,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PowerTransferPhase
                 {
                     ObjComm.objTester.CoilSelection(CoilType.SubCompact_PrimaryCoil, false);
                     ObjComm.StartTestCase_V_1_3(39, CoilType.SubCompact_PrimaryCoil, SectionID.S15, true, true, null, false, -1, true);
-                    ObjComm.Pol_UserInteractions(TestAction.TransmitPower, CoilType.None, true, true);
+                    ObjComm.Pol_UserInteractions(TestAction.TransmitPower, CoilType.NONE, true, true);
                     // Gives the PTx an extra 500 ms after power transfer starts, so an ADT
                     // transfer is still captured when the PTx pushes data or sends no ADTs at
                     // first.
@@ -76,7 +76,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PowerTransferPhase
                 // A PTx without authentication is reported as a pass with this note. No capture is
                 // made in that case, so qIvalidationhelpers stays empty.
                 testCase.TestResultObject.UpdateTestDesc("Testcase is applicable to EPP5 & EPP PTx's supporting Authentication", -1);
-                testCase.TestResultObject.UpdateTestResult(TestResult.TestPass);
+                testCase.TestResultObject.UpdateTestResult(TestResult.PASS);
             }
             return ret;
         }
@@ -91,9 +91,9 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PowerTransferPhase
                     ret = ValidateTest(testCase.TestResultObject, qIvalidationhelpers[0]);
                     testCase.TestResultObject.UpdateTestResult(testCase.TestResultObject.TestResult);
                 }
-                else if (testCase.TestResultObject.TestResult != TestResult.TestPass)
+                else if (testCase.TestResultObject.TestResult != TestResult.PASS)
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.TestError);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.TEST_ERROR);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", -1);
                 }
             }
@@ -128,7 +128,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PowerTransferPhase
                     AuthMsg matchedauthmsgAdt = ObjComm.objhelper.ValidateAuthExpectedMsgs(Getcertstatus, ObjComm.m_StrmSrv.AuthMsgList, AuthenticationMsgType.PtxReply_Data_Cert, count, true);
                     // Only failing or erroring request checks are added to the report, so passing
                     // requests add no rows.
-                    if (Getcertstatus.TestResult == TestResult.TestFail || Getcertstatus.TestResult == TestResult.TestError)
+                    if (Getcertstatus.TestResult == TestResult.FAIL || Getcertstatus.TestResult == TestResult.TEST_ERROR)
                         testobj.AddTest(Getcertstatus);
                     // The new result is named with the index before the increment. For example,
                     // the second pass creates "GET_CERTIFICATE_1".
@@ -149,7 +149,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PowerTransferPhase
                             beforeflag = true;
                         }
                         /*match DSR for loop*/
-                        if (matchedauthmsgAdt.QiMsgs[i].msgType == MsgType.DSR && (matchedauthmsgAdt.QiMsgs[i].msgCategory == MsgCategory.Rx))
+                        if (matchedauthmsgAdt.QiMsgs[i].msgType == MsgType.DataStreamResponse && (matchedauthmsgAdt.QiMsgs[i].msgCategory == MsgCategory.Rx))
                         {
                             // A received DSR with no earlier ADT in this reply fails the ADT
                             // check.
@@ -177,31 +177,31 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PowerTransferPhase
                                                     // Every byte position updates the result, and a
                                                     // mismatch description names the byte index and both
                                                     // packet times.
-                                                    Adtstatus.UpdateTestResult(TestResult.TestPass);
+                                                    Adtstatus.UpdateTestResult(TestResult.PASS);
                                                 }
                                                 else
                                                 {
-                                                    Adtstatus.UpdateTestResult(TestResult.TestFail);
-                                                    Adtstatus.UpdateTestDesc(string.Format("Byte {0} mismatches between logged ADT packets at {1} and {2}", j, ModuleHelper.FormatTime(beforeadt.dStartTime, Units.mSec),
-                                                       ModuleHelper.FormatTime(innermsg.dStartTime, Units.mSec)), -1);
+                                                    Adtstatus.UpdateTestResult(TestResult.FAIL);
+                                                    Adtstatus.UpdateTestDesc(string.Format("Byte {0} mismatches between logged ADT packets at {1} and {2}", j, ModuleHelper.FormatTime(beforeadt.dStartTime, Units.MSEC),
+                                                       ModuleHelper.FormatTime(innermsg.dStartTime, Units.MSEC)), -1);
                                                 }
                                             }
                                             // The "identical" note is written only while count is
                                             // at most 5, and only when the result is still a pass.
-                                            if (count <= 5 && Adtstatus.TestResult == TestResult.TestPass)
+                                            if (count <= 5 && Adtstatus.TestResult == TestResult.PASS)
                                             {
-                                                Adtstatus.UpdateTestDesc("Logged ADT packets at " + ModuleHelper.FormatTime(beforeadt.dStartTime, Units.mSec) + " and " + ModuleHelper.FormatTime(innermsg.dStartTime, Units.mSec) + " are identical.", -1);
+                                                Adtstatus.UpdateTestDesc("Logged ADT packets at " + ModuleHelper.FormatTime(beforeadt.dStartTime, Units.MSEC) + " and " + ModuleHelper.FormatTime(innermsg.dStartTime, Units.MSEC) + " are identical.", -1);
                                             }
                                         }
                                         else
                                         {
-                                            Adtstatus.UpdateTestResult(TestResult.TestFail);
+                                            Adtstatus.UpdateTestResult(TestResult.FAIL);
                                             Adtstatus.UpdateTestDesc("Number of bytes between logged ADT packets are not matching in Certificate chain.", -1);
                                         }
                                     }
                                     else
                                     {
-                                        Adtstatus.UpdateTestResult(TestResult.TestFail);
+                                        Adtstatus.UpdateTestResult(TestResult.FAIL);
                                         Adtstatus.UpdateTestDesc("ADT response not found for DSR[NAK] packet.", -1);
 
                                     }
@@ -209,7 +209,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PowerTransferPhase
                             }
                             else
                             {
-                                Adtstatus.UpdateTestResult(TestResult.TestFail);
+                                Adtstatus.UpdateTestResult(TestResult.FAIL);
                                 Adtstatus.UpdateTestDesc("ADT was not found before DSR[NAK] packet.", -1);
                             }
                         }
@@ -221,14 +221,14 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PowerTransferPhase
                 // reported as an error and should be repeated.
                 if (count < 5)
                 {
-                    Getcertstatus.UpdateTestResult(TestResult.TestError);
+                    Getcertstatus.UpdateTestResult(TestResult.TEST_ERROR);
                     Getcertstatus.UpdateTestDesc("Minimum 5 DSR Nak required to perform validation, Please Re-run te test case.", -1);
                     testobj.AddTest(Getcertstatus);
                 }
             }
             else
             {
-                PTxstatus.UpdateTestResult(TestResult.TestError);
+                PTxstatus.UpdateTestResult(TestResult.TEST_ERROR);
                 PTxstatus.UpdateTestDesc("BSUT could not enter into Power Trasfer phase..", -1);
                 testobj.AddTest(PTxstatus);
             }
@@ -262,52 +262,52 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PowerTransferPhase
             if (Firstquery != null && Firstquery.ParamValue == 0)
             {
                 testRes.UpdateTestDesc("Slot number was updated as 0 Get_Certificate", -1);
-                testRes.UpdateTestResult(TestResult.TestPass);
+                testRes.UpdateTestResult(TestResult.PASS);
             }
             else
             {
                 testRes.UpdateTestDesc("Slot number was not updated as 0 Get_Certificate", -1);
-                testRes.UpdateTestResult(TestResult.TestError);
+                testRes.UpdateTestResult(TestResult.TEST_ERROR);
             }
             if (Secondquery != null && Secondquery.ParamValue == 0)
             {
                 testRes.UpdateTestDesc("Offset70 field was updated as 0 in Get_Certificate", -1);
-                testRes.UpdateTestResult(TestResult.TestPass);
+                testRes.UpdateTestResult(TestResult.PASS);
             }
             else
             {
                 testRes.UpdateTestDesc("Offset70 was not updated as 0 in Get_Certificate", -1);
-                testRes.UpdateTestResult(TestResult.TestError);
+                testRes.UpdateTestResult(TestResult.TEST_ERROR);
             }
             if (Thirdquery != null && Thirdquery.ParamValue == 0)
             {
                 testRes.UpdateTestDesc("Offset98 field was updated as 0 in Get_Certificate", -1);
-                testRes.UpdateTestResult(TestResult.TestPass);
+                testRes.UpdateTestResult(TestResult.PASS);
             }
             else
             {
                 testRes.UpdateTestDesc("Offset98 was not updated as 0 in Get_Certificate", -1);
-                testRes.UpdateTestResult(TestResult.TestError);
+                testRes.UpdateTestResult(TestResult.TEST_ERROR);
             }
             if (Forthquery != null && Forthquery.ParamValue == 0)
             {
                 testRes.UpdateTestDesc("Length98 field was updated as 0", -1);
-                testRes.UpdateTestResult(TestResult.TestPass);
+                testRes.UpdateTestResult(TestResult.PASS);
             }
             else
             {
                 testRes.UpdateTestDesc("Length98 was not updated as 0", -1);
-                testRes.UpdateTestResult(TestResult.TestError);
+                testRes.UpdateTestResult(TestResult.TEST_ERROR);
             }
             if (Securequery != null && Securequery.ParamValue == 16)
             {
                 testRes.UpdateTestDesc("Length70 field was updated as 16", -1);
-                testRes.UpdateTestResult(TestResult.TestPass);
+                testRes.UpdateTestResult(TestResult.PASS);
             }
             else
             {
                 testRes.UpdateTestDesc("Length70 was not updated as 16", -1);
-                testRes.UpdateTestResult(TestResult.TestError);
+                testRes.UpdateTestResult(TestResult.TEST_ERROR);
             }
         }
         /// <summary>

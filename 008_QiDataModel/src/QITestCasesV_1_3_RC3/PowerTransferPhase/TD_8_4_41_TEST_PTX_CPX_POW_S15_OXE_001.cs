@@ -96,7 +96,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PowerTransferPhase
                 // Devices without authentication are marked Pass with an explanatory description
                 // instead of being run.
                 testCase.TestResultObject.UpdateTestDesc("Testcase is applicable to EPP5 & EPP PTx's supporting Authentication");
-                testCase.TestResultObject.UpdateTestResult(TestResult.Pass);
+                testCase.TestResultObject.UpdateTestResult(TestResult.PASS);
             }
             return retVal;
         }
@@ -114,9 +114,9 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PowerTransferPhase
                     // sub-results.
                     testCase.TestResultObject.UpdateTestResult(testCase.TestResultObject.TestResult);
                 }
-                else if (testCase.TestResultObject.TestResult != TestResult.Pass)
+                else if (testCase.TestResultObject.TestResult != TestResult.PASS)
                 {
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Abort);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.ABORT);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
                 }
             }
@@ -131,7 +131,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PowerTransferPhase
             AuthenticationHelper obj = new AuthenticationHelper();
             // Validation runs only if the capture reached Power Transfer phase, ending at an
             // EndPowerTransfer message; otherwise the result is Abort.
-            QIPhaseControl objPwrTransfer = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransferPhase, 0, 0, MsgType.EndPowerTransfer);
+            QIPhaseControl objPwrTransfer = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 0, MsgType.EndPowerTransfer);
             if (objPwrTransfer != null)
             {
                 int i = 0;
@@ -158,7 +158,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PowerTransferPhase
                     AuthMsg msg = ObjComm.objhelper.ValidateAuthExpectedMsgs(testobj1, ObjComm.m_StrmSrv.AuthMsgList, AuthenticationMsgType.Certificate, i);
                     // Only failed or aborted Get_Certificate results are attached to the report;
                     // passing ones are dropped.
-                    if (testobj1.TestResult == TestResult.Fail || testobj1.TestResult == TestResult.Abort)
+                    if (testobj1.TestResult == TestResult.FAIL || testobj1.TestResult == TestResult.ABORT)
                         testobj.AddTest(testobj1);
                     // testobj1 is replaced after use, so the object left over after the loop is an
                     // unused one titled with the final i; the fewer-than-5 abort is reported on
@@ -212,10 +212,10 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PowerTransferPhase
                     else
                     {
                         testobjA.UpdateTestDesc("Power Transmitter Data transport stream is not initialized");
-                        testobjA.UpdateTestResult(TestResult.Abort);
+                        testobjA.UpdateTestResult(TestResult.ABORT);
                     }
                 }
-                if (testobjA.TestResult == TestResult.Pass)
+                if (testobjA.TestResult == TestResult.PASS)
                     testobjA.UpdateTestDesc("Logged ADT packets in Data transport streams are alternatingly in Even and Odd set");
                 // With no Get_Certificate found, the ADT result is not reported at all; only the
                 // fewer-than-5 abort is.
@@ -225,14 +225,14 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PowerTransferPhase
                 // exchanges gives i = 3 and an Abort.
                 if (i < 5)
                 {
-                    testobj1.UpdateTestResult(TestResult.Abort);
+                    testobj1.UpdateTestResult(TestResult.ABORT);
                     testobj1.UpdateTestDesc("Data transport stream opened less than 5 times");
                     testobj.AddTest(testobj1);
                 }
             }
             else
             {
-                testobjB.UpdateTestResult(TestResult.Abort);
+                testobjB.UpdateTestResult(TestResult.ABORT);
                 testobjB.UpdateTestDesc("BSUT could not enter into Power Trasfer phase..");
                 testobj.AddTest(testobjB);
             }
@@ -267,54 +267,54 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PowerTransferPhase
             if (slotNumber?.ParamValue == 0)
             {
                 testRes.UpdateTestDesc("Slot number in Get_Certificate was updated as 0 ");
-                testRes.UpdateTestResult(TestResult.Pass);
+                testRes.UpdateTestResult(TestResult.PASS);
             }
             else
             {
                 testRes.UpdateTestDesc("Slot number was not updated as 0 Get_Certificate");
-                testRes.UpdateTestResult(TestResult.Abort);
+                testRes.UpdateTestResult(TestResult.ABORT);
             }
             if (Offset70?.ParamValue == 0)
             {
                 testRes.UpdateTestDesc("Offset70 field in Get_Certificate was updated as 0");
-                testRes.UpdateTestResult(TestResult.Pass);
+                testRes.UpdateTestResult(TestResult.PASS);
             }
             else
             {
                 testRes.UpdateTestDesc("Offset70 was not updated as 0 in Get_Certificate");
-                testRes.UpdateTestResult(TestResult.Abort);
+                testRes.UpdateTestResult(TestResult.ABORT);
             }
             if (Offset98?.ParamValue == 0)
             {
                 testRes.UpdateTestDesc("Offset98 field in Get_Certificate was updated as 0");
-                testRes.UpdateTestResult(TestResult.Pass);
+                testRes.UpdateTestResult(TestResult.PASS);
             }
             else
             {
                 testRes.UpdateTestDesc("Offset98 was not updated as 0 in Get_Certificate");
-                testRes.UpdateTestResult(TestResult.Abort);
+                testRes.UpdateTestResult(TestResult.ABORT);
             }
             if (Length98?.ParamValue == 0)
             {
                 testRes.UpdateTestDesc("Length98 field in Get_Certificate was updated as 0");
-                testRes.UpdateTestResult(TestResult.Pass);
+                testRes.UpdateTestResult(TestResult.PASS);
             }
             else
             {
                 testRes.UpdateTestDesc("Length98 was not updated as 0");
-                testRes.UpdateTestResult(TestResult.Abort);
+                testRes.UpdateTestResult(TestResult.ABORT);
             }
             // Length70 is the only field expected to be 32; all the other fields are expected to
             // be 0.
             if (Length70?.ParamValue == 32)
             {
                 testRes.UpdateTestDesc("Length70 field in Get_Certificate was updated as 32");
-                testRes.UpdateTestResult(TestResult.Pass);
+                testRes.UpdateTestResult(TestResult.PASS);
             }
             else
             {
                 testRes.UpdateTestDesc("Length70 was not updated as 32");
-                testRes.UpdateTestResult(TestResult.Abort);
+                testRes.UpdateTestResult(TestResult.ABORT);
             }
         }
 
@@ -339,12 +339,12 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PowerTransferPhase
                         msgList[i].msgType == MsgType.DataTransferPhase_6_ADT6_Frag_Rx_from_PTx) ||
                         msgList[i].msgType == MsgType.DataTransferPhase_7_ADT7_Frag_Rx_from_PTx)
                     {
-                        testObj.UpdateTestResult(TestResult.Pass);
+                        testObj.UpdateTestResult(TestResult.PASS);
                     }
                     else
                     {
-                        testObj.UpdateTestResult(TestResult.Fail);
-                        testObj.UpdateTestDesc("ADT mismatch found in Even and Odd sequence, Observed at " + ModuleHelper.FormatTime(msgList[i].dStartTime, Units.usec));
+                        testObj.UpdateTestResult(TestResult.FAIL);
+                        testObj.UpdateTestDesc("ADT mismatch found in Even and Odd sequence, Observed at " + ModuleHelper.FormatTime(msgList[i].dStartTime, Units.uSEC));
                         // No need to go further
                         return;
                     }
@@ -359,13 +359,13 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PowerTransferPhase
                         msgList[i].msgType == MsgType.DataTransferPhase_6_ADT6_Frag_Tx_from_PRx) ||
                         msgList[i].msgType == MsgType.DataTransferPhase_7_ADT7_Frag_Tx_from_PRx)
                     {
-                        testObj.UpdateTestResult(TestResult.Pass);
+                        testObj.UpdateTestResult(TestResult.PASS);
                     }
                     else
                     {
                         // Mark as fail and no need to go further
-                        testObj.UpdateTestResult(TestResult.Fail);
-                        testObj.UpdateTestDesc("ADT mismatch found in Even and Odd sequence, Observed at " + ModuleHelper.FormatTime(msgList[i].dStartTime, Units.usec));
+                        testObj.UpdateTestResult(TestResult.FAIL);
+                        testObj.UpdateTestDesc("ADT mismatch found in Even and Odd sequence, Observed at " + ModuleHelper.FormatTime(msgList[i].dStartTime, Units.uSEC));
                         return;
                     }
                 }
@@ -389,12 +389,12 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PowerTransferPhase
                         msgList[i].msgType == MsgType.DataTransferPhase_6_ADT6_Frag_Tx_from_PRx ||
                         msgList[i].msgType == MsgType.DataTransferPhase_7_ADT7_Frag_Tx_from_PRx)
                     {
-                        testObj.UpdateTestResult(TestResult.Pass);
+                        testObj.UpdateTestResult(TestResult.PASS);
                     }
                     else
                     {
                         // Mark as fail and no need to go further
-                        testObj.UpdateTestResult(TestResult.Fail);
+                        testObj.UpdateTestResult(TestResult.FAIL);
                         testObj.UpdateTestDesc("ADT mismatch found in Even Odd sequence");
                         return;
                     }
@@ -409,11 +409,11 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PowerTransferPhase
                         msgList[i].msgType == MsgType.DataTransferPhase_6_ADT6_Frag_Rx_from_PTx) ||
                         msgList[i].msgType == MsgType.DataTransferPhase_7_ADT7_Frag_Rx_from_PTx)
                     {
-                        testObj.UpdateTestResult(TestResult.Pass);
+                        testObj.UpdateTestResult(TestResult.PASS);
                     }
                     else
                     {
-                        testObj.UpdateTestResult(TestResult.Fail);
+                        testObj.UpdateTestResult(TestResult.FAIL);
                         testObj.UpdateTestDesc("ADT mismatch found in Even Odd sequence");
                         // No need to go further
                         return;

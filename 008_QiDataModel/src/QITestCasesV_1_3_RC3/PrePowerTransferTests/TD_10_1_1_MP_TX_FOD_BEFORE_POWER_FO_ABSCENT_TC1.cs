@@ -160,15 +160,15 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PrePowerTransferTests
 
                 // Finding the phase with the FOD status packet is itself the Negotiation check, so
                 // a missing phase fails rather than erroring.
-                qIPhaseControl = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.REGIONAL_STANDARD, MsgType.FOD_STATUS, 1, MsgDecodedEnum.FOD_TYPE, true);
+                qIPhaseControl = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.REGIONAL_STANDARD, MsgType.FODStatus, 1, MsgDecodedEnum.FOD_TYPE, true);
                 if (qIPhaseControl != null)
                 {
                     qITest1.UpdateTestResult(TestResult.PASSED_AND_COMPLETED);
                     qITest.AddTest(qITest1);
 
                     List<QIMsg> selQIMsgList = new List<QIMsg>();
-                    QIMsg first = ObjComm.objhelper.GetExpectedLastQIMessage(qIPhaseControl.qIMsgs, MsgType.FOD_STATUS, MsgDecodedEnum.FOD_TYPE, 0);
-                    QIMsg second = ObjComm.objhelper.GetExpectedLastQIMessage(qIPhaseControl.qIMsgs, MsgType.FOD_STATUS, MsgDecodedEnum.FOD_TYPE, 1);
+                    QIMsg first = ObjComm.objhelper.GetExpectedLastQIMessage(qIPhaseControl.qIMsgs, MsgType.FODStatus, MsgDecodedEnum.FOD_TYPE, 0);
+                    QIMsg second = ObjComm.objhelper.GetExpectedLastQIMessage(qIPhaseControl.qIMsgs, MsgType.FODStatus, MsgDecodedEnum.FOD_TYPE, 1);
                     if (first != null)
                         selQIMsgList.Add(first);
                     if (second != null)
@@ -218,19 +218,19 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PrePowerTransferTests
                                 if (((int)Response.msgType) == ACK_RESPONSE)
                                 {
                                     qITest2.UpdateTestResult(TestResult.PASSED_AND_COMPLETED);
-                                    qITest2.UpdateTestDesc(FODType + " packet observed at " + ModuleHelper.FormatTime(qIMsg.dStartTime, Units.ms) + ", Its response is " + Response.msgType.ToString());
+                                    qITest2.UpdateTestDesc(FODType + " packet observed at " + ModuleHelper.FormatTime(qIMsg.dStartTime, Units.MS) + ", Its response is " + Response.msgType.ToString());
                                 }
                                 else
                                 {
                                     qITest2.UpdateTestResult(TestResult.FAIL);
-                                    qITest2.UpdateTestDesc(FODType + " packet observed at " + ModuleHelper.FormatTime(qIMsg.dStartTime, Units.ms) + ", Its response is " + Response.msgType.ToString());
+                                    qITest2.UpdateTestDesc(FODType + " packet observed at " + ModuleHelper.FormatTime(qIMsg.dStartTime, Units.MS) + ", Its response is " + Response.msgType.ToString());
                                 }
 
                             }
                             else
                             {
                                 qITest2.UpdateTestResult(TestResult.TEST_ERROR);
-                                qITest2.UpdateTestDesc("No response observed for " + FODType + " packet at " + ModuleHelper.FormatTime(qIMsg.dStartTime, Units.ms));
+                                qITest2.UpdateTestDesc("No response observed for " + FODType + " packet at " + ModuleHelper.FormatTime(qIMsg.dStartTime, Units.MS));
                             }
                         }
                         // Results are overwritten per packet, so the reported response result
@@ -270,14 +270,14 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PrePowerTransferTests
         {
             List<StatusMessageElement> sl = new List<StatusMessageElement>();
 
-            StatusMessageElement sme = new StatusMessageElement(MsgType.FOD_STATUS, false, 1, MsgDecodedEnum.TYPE, null);
+            StatusMessageElement sme = new StatusMessageElement(MsgType.FODStatus, false, 1, MsgDecodedEnum.TYPE, null);
             sme.strReceivedExpData = "Tester sent FOD data packet.";
             sme.strNotreceivedExpData = "Tester yet to send FOD data packet, please adjust the coil";
             sl.Add(sme);
 
             // The identification packet is a second required message, confirming communication
             // with the transmitter before grading.
-            StatusMessageElement sme1 = new StatusMessageElement(MsgType.ID_PACKET, false, 2, MsgDecodedEnum.TYPE, null);
+            StatusMessageElement sme1 = new StatusMessageElement(MsgType.Identification, false, 2, MsgDecodedEnum.TYPE, null);
             sme1.strReceivedExpData = "Tester established Communication with BSUT.";
             sme1.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             sl.Add(sme1);

@@ -133,7 +133,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PrePowerTransferTests
                 }
                 else if (testCase.TestResultObject.TestResult != TestResult.NA)
                 {
-                    this.testCase.TestResultObject.UpdateTestResult(TestResult.TestError);
+                    this.testCase.TestResultObject.UpdateTestResult(TestResult.TEST_ERROR);
                     this.testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun", -1);
 
                 }
@@ -155,19 +155,19 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PrePowerTransferTests
                 double curr_Resfreq = ObjComm.objhelper.updateCoilResonenseFreq(CoilType.Simulated_PTx_PTU_2);
                 // The phase carrying the FOD packet of type 1 is preferred. Type 0 is tried only
                 // when no type-1 phase is found.
-                QIPhaseControl qIPhaseControl = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_FullConfig, MsgType.FOD, 1, MsgDecodedEnum.FODType_0_1, true);
+                QIPhaseControl qIPhaseControl = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_FullConfig, MsgType.FODStatus, 1, MsgDecodedEnum.FODType_0_1, true);
                if (qIPhaseControl == null)
-                    qIPhaseControl = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_FullConfig, MsgType.FOD, 0, MsgDecodedEnum.FODType_0_1, true);
+                    qIPhaseControl = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_FullConfig, MsgType.FODStatus, 0, MsgDecodedEnum.FODType_0_1, true);
                 if (qIPhaseControl != null)
                 {
                     ModuleHelper.Map_TestResult_Index_Timing(qi_first, qIPhaseControl.qIMsgs.First().GlobalPktIndex, qIPhaseControl.qIMsgs.First().dStartTime, qIPhaseControl.qIMsgs.First().dStartTime);
-                    qi_first.UpdateTestResult(TestResult.Pass);
+                    qi_first.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(qi_first);
                     List<QIMsg> filterMsgs = new List<QIMsg>();
                     // Only the last FOD packet of each type is graded, so at most two packets
                     // enter filterMsgs.
-                    QIMsg qIMsg0 = ObjComm.objhelper.GetExpectedLastQIMessage(qIPhaseControl.qIMsgs, MsgType.FOD, MsgDecodedEnum.FODType_0_1, 0, -1);
-                    QIMsg qIMsg1 = ObjComm.objhelper.GetExpectedLastQIMessage(qIPhaseControl.qIMsgs, MsgType.FOD, MsgDecodedEnum.FODType_0_1, 1, -1);
+                    QIMsg qIMsg0 = ObjComm.objhelper.GetExpectedLastQIMessage(qIPhaseControl.qIMsgs, MsgType.FODStatus, MsgDecodedEnum.FODType_0_1, 0, -1);
+                    QIMsg qIMsg1 = ObjComm.objhelper.GetExpectedLastQIMessage(qIPhaseControl.qIMsgs, MsgType.FODStatus, MsgDecodedEnum.FODType_0_1, 1, -1);
                     if (qIMsg0 != null)
                         filterMsgs.Add(qIMsg0);
                     if (qIMsg1 != null)
@@ -195,9 +195,9 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PrePowerTransferTests
                                 // passes. The .Value on the next line would then throw, and the
                                 // catch below logs the error and drops the remaining sub-tests.
                                 if (qiMsgElement?.DecodedVal < (dExpFODQFactor - 1) || qiMsgElement?.DecodedVal > (dExpFODQFactor + 1))
-                                    qi_third.UpdateTestResult(TestResult.TestError);
+                                    qi_third.UpdateTestResult(TestResult.TEST_ERROR);
                                 else
-                                    qi_third.UpdateTestResult(TestResult.Pass);
+                                    qi_third.UpdateTestResult(TestResult.PASS);
                                  qi_third.UpdateTestDesc(string.Format("Tester set FOD/QF value to " + (qiMsgElement?.DecodedVal).Value.ToString("#0.##")), -1);
                             }
                             else if (qiMsgElement1?.DecodedVal == 1)
@@ -208,9 +208,9 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PrePowerTransferTests
                                 fodType = "FOD/RF";
                                 QIMsgElement qiMsgElement = ObjComm.objhelper.GetQIdecodedElement(iMsg.iMsgElements, MsgDecodedEnum.ResonantFrequency);
                                 if (qiMsgElement?.DecodedVal < (dExpFODResFreq - 1) || qiMsgElement?.DecodedVal > (dExpFODResFreq + 1))
-                                    qi_third.UpdateTestResult(TestResult.TestError);
+                                    qi_third.UpdateTestResult(TestResult.TEST_ERROR);
                                 else
-                                    qi_third.UpdateTestResult(TestResult.Pass);
+                                    qi_third.UpdateTestResult(TestResult.PASS);
                                 ModuleHelper.Map_TestResult_Index_Timing(qi_third, iMsg.GlobalPktIndex, iMsg.dStartTime, iMsg.dStartTime); ;
                                 qi_third.UpdateTestDesc(string.Format("Tester set FOD/RF value to " + (qiMsgElement?.DecodedVal).Value.ToString("#0.##")), -1);
                             }
@@ -227,26 +227,26 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PrePowerTransferTests
                                 // response decides the reported result.
                                 if (obsFODStatusMsg.msgType == MsgType.ACK)
                                 {
-                                    qi_second.UpdateTestResult(TestResult.Pass);
-                                    qi_second.UpdateTestDesc(string.Format(fodType + " packet observed at " + ModuleHelper.FormatTime(iMsg.dStartTime, Units.ms) + ", Its response is " + obsFODStatusMsg.msgType.ToString()), -1);
+                                    qi_second.UpdateTestResult(TestResult.PASS);
+                                    qi_second.UpdateTestDesc(string.Format(fodType + " packet observed at " + ModuleHelper.FormatTime(iMsg.dStartTime, Units.MS) + ", Its response is " + obsFODStatusMsg.msgType.ToString()), -1);
                                 }
                                 else
                                 {
-                                    qi_second.UpdateTestResult(TestResult.Fail);
-                                    qi_second.UpdateTestDesc(string.Format(fodType + " packet observed at " + ModuleHelper.FormatTime(iMsg.dStartTime, Units.ms) + ", Its response is " + obsFODStatusMsg.msgType.ToString()), -1);
+                                    qi_second.UpdateTestResult(TestResult.FAIL);
+                                    qi_second.UpdateTestDesc(string.Format(fodType + " packet observed at " + ModuleHelper.FormatTime(iMsg.dStartTime, Units.MS) + ", Its response is " + obsFODStatusMsg.msgType.ToString()), -1);
                                 }
                             }
                             else
                             {
-                                qi_second.UpdateTestResult(TestResult.TestError);
-                                qi_second.UpdateTestDesc("No response observed for " + fodType + " packet at " + ModuleHelper.FormatTime(iMsg.dStartTime, Units.ms), -1);
+                                qi_second.UpdateTestResult(TestResult.TEST_ERROR);
+                                qi_second.UpdateTestDesc("No response observed for " + fodType + " packet at " + ModuleHelper.FormatTime(iMsg.dStartTime, Units.MS), -1);
                             }
                         }
                     }
                     else
                     {
                         qi_second.UpdateTestDesc("Number of FOD status packets observed " + filterMsgs.Count.ToString(), -1);
-                        qi_second.UpdateTestResult(TestResult.TestError);
+                        qi_second.UpdateTestResult(TestResult.TEST_ERROR);
                     }
                     qITest.AddTest(qi_second);
                     qITest.AddTest(qi_third);
@@ -255,14 +255,14 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PrePowerTransferTests
                 else
                 {
                     qi_first.UpdateTestDesc("Power transmitter does not give response to FOD packets, Verify the setup and rerun.", -1);
-                    qi_first.UpdateTestResult(TestResult.Fail);
+                    qi_first.UpdateTestResult(TestResult.FAIL);
                     qITest.AddTest(qi_first);
                 }
             }
             catch (Exception ex)
             {
                 // Any exception is only logged. Sub-tests not yet added stay off the result.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + "-> ValidateTest()" + ex?.ToString());
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + "-> ValidateTest()" + ex?.ToString());
             }
             return bRetVal;
         }
@@ -270,11 +270,11 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PrePowerTransferTests
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> statusMessageElements = new List<StatusMessageElement>();
-            StatusMessageElement statusMessageElement1 = new StatusMessageElement(MsgType.FOD, false, 1);
+            StatusMessageElement statusMessageElement1 = new StatusMessageElement(MsgType.FODStatus, false, 1);
             statusMessageElement1.strReceivedExpData = "Tester sent FOD data packet.";
             statusMessageElement1.strNotreceivedExpData = "Tester yet to send FOD data packet, please adjust the coil";
             statusMessageElements.Add(statusMessageElement1);
-            StatusMessageElement statusMessageElement2 = new StatusMessageElement(MsgType.SIG, false, 2);
+            StatusMessageElement statusMessageElement2 = new StatusMessageElement(MsgType.SignalStrength, false, 2);
             statusMessageElement2.strReceivedExpData = "Tester established Communication with BSUT.";
             statusMessageElement2.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             statusMessageElements.Add(statusMessageElement2);

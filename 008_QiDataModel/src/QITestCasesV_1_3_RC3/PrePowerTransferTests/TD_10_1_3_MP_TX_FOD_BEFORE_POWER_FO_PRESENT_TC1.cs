@@ -116,7 +116,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PrePowerTransferTests
                 {
                     // An empty capture always gives a TestError here. There is no NA check as in
                     // the FO-absent case.
-                    this.testCase.TestResultObject.UpdateTestResult(TestResult.TestError);
+                    this.testCase.TestResultObject.UpdateTestResult(TestResult.TEST_ERROR);
                     this.testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun", -1);
 
                 }
@@ -138,15 +138,15 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PrePowerTransferTests
                 double curr_Resfreq = ObjComm.objhelper.updateCoilResonenseFreq(CoilType.Reference_Coil_PRU6);
                 // The final argument is false here but true in the FO-absent case. The search
                 // otherwise follows the same type-1-then-type-0 order.
-                QIPhaseControl qIPhaseControl = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_FullConfig, MsgType.FOD, 1, MsgDecodedEnum.FODType_0_1, false);
+                QIPhaseControl qIPhaseControl = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_FullConfig, MsgType.FODStatus, 1, MsgDecodedEnum.FODType_0_1, false);
                 if (qIPhaseControl == null)
-                    qIPhaseControl = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_FullConfig, MsgType.FOD, 0, MsgDecodedEnum.FODType_0_1, false);
+                    qIPhaseControl = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_FullConfig, MsgType.FODStatus, 0, MsgDecodedEnum.FODType_0_1, false);
                 
                 if (qIPhaseControl != null)
                 {
                     List<QIMsg> filterMsgs = new List<QIMsg>();
-                    QIMsg qIMsg0 = ObjComm.objhelper.GetExpectedLastQIMessage(qIPhaseControl.qIMsgs, MsgType.FOD, MsgDecodedEnum.FODType_0_1, 0, -1);
-                    QIMsg qIMsg1 = ObjComm.objhelper.GetExpectedLastQIMessage(qIPhaseControl.qIMsgs, MsgType.FOD, MsgDecodedEnum.FODType_0_1, 1, -1);
+                    QIMsg qIMsg0 = ObjComm.objhelper.GetExpectedLastQIMessage(qIPhaseControl.qIMsgs, MsgType.FODStatus, MsgDecodedEnum.FODType_0_1, 0, -1);
+                    QIMsg qIMsg1 = ObjComm.objhelper.GetExpectedLastQIMessage(qIPhaseControl.qIMsgs, MsgType.FODStatus, MsgDecodedEnum.FODType_0_1, 1, -1);
                     if (qIMsg0 != null)
                         filterMsgs.Add(qIMsg0);
                     if (qIMsg1 != null)
@@ -168,9 +168,9 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PrePowerTransferTests
                             QIMsgElement qiMsgElement = ObjComm.objhelper.GetQIdecodedElement(iMsg.iMsgElements, MsgDecodedEnum.QFactor);
 
                             if (qiMsgElement?.DecodedVal < (dExpFODQFactor - 1) || qiMsgElement?.DecodedVal > (dExpFODQFactor + 1))
-                                qi_third.UpdateTestResult(TestResult.TestError);
+                                qi_third.UpdateTestResult(TestResult.TEST_ERROR);
                             else
-                                qi_third.UpdateTestResult(TestResult.Pass);
+                                qi_third.UpdateTestResult(TestResult.PASS);
                             // If the QFactor element is missing, this throws a
                             // NullReferenceException. The catch then logs it and adds no
                             // sub-tests.
@@ -184,9 +184,9 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PrePowerTransferTests
                             fodType = "FOD/RF";
                             QIMsgElement qiMsgElement = ObjComm.objhelper.GetQIdecodedElement(iMsg.iMsgElements, MsgDecodedEnum.ResonantFrequency);
                             if (qiMsgElement?.DecodedVal < (dExpFODResFreq - 1) || qiMsgElement?.DecodedVal > (dExpFODResFreq + 1))
-                                qi_third.UpdateTestResult(TestResult.TestError);
+                                qi_third.UpdateTestResult(TestResult.TEST_ERROR);
                             else
-                                qi_third.UpdateTestResult(TestResult.Pass);
+                                qi_third.UpdateTestResult(TestResult.PASS);
                             qi_third.UpdateTestDesc(String.Format("Tester set FOD/RF value to " + (qiMsgElement.DecodedVal).ToString("#0.##")), -1);
                         }
 
@@ -198,32 +198,32 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PrePowerTransferTests
                             // result. An ACK lets the loop go on to the next packet.
                             if (obsFODStatusMsg.msgType == MsgType.NAK)
                             {
-                                qi_first.UpdateTestResult(TestResult.Pass);
-                                qi_first.UpdateTestDesc(string.Format("Received Response for " + fodType + " packet at " + ModuleHelper.FormatTime(iMsg.dStartTime, Units.ms) + " is " + obsFODStatusMsg.msgType.ToString()), -1);
+                                qi_first.UpdateTestResult(TestResult.PASS);
+                                qi_first.UpdateTestDesc(string.Format("Received Response for " + fodType + " packet at " + ModuleHelper.FormatTime(iMsg.dStartTime, Units.MS) + " is " + obsFODStatusMsg.msgType.ToString()), -1);
                                ModuleHelper.Map_TestResult_Index_Timing(qi_first, obsFODStatusMsg.GlobalPktIndex, obsFODStatusMsg.dStartTime, obsFODStatusMsg.dStartTime);
                                 // This looks for a power-transfer phase after the negotiation
                                 // phase. The EPT packet found in it marks the point where power
                                 // was removed.
-                                QIPhaseControl qIPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer, qIPhaseControl.index, 0, MsgType.RPP_EX);
+                                QIPhaseControl qIPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, qIPhaseControl.index, 0, MsgType.RPP_EX);
                                  if(qIPhase != null)
                                 {
                                     // qPacket is dereferenced without a null check. If there is no
                                     // EPT packet, the exception ends validation through the catch.
-                                    QIMsg qPacket = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhase, MsgType.EPT, 1);
+                                    QIMsg qPacket = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhase, MsgType.EndPowerTransfer, 1);
                                     // The removal time runs from the end of the NAK to the start
                                     // of the EPT packet. For example, a NAK ending at 100 and an
                                     // EPT at 104 gives 4, which passes at the limit of 5.
                                     double removaltime = qPacket.dStartTime - obsFODStatusMsg.dStopTime;
                                     if(removaltime <= 5)
-                                        qi_second.UpdateTestResult(TestResult.Pass);
+                                        qi_second.UpdateTestResult(TestResult.PASS);
                                     else
-                                        qi_second.UpdateTestResult(TestResult.Fail);
+                                        qi_second.UpdateTestResult(TestResult.FAIL);
                                     ModuleHelper.Map_TestResult_Index_Timing(qi_second, obsFODStatusMsg.GlobalPktIndex, qPacket.dStartTime, obsFODStatusMsg.dStopTime);
-                                    qi_second.UpdateTestDesc(string.Format("BSUT removed the power signal at " +ModuleHelper.FormatTime(qPacket.dStartTime,Units.ms)+ " after receiving NAK Response with Tremoval : "+ ModuleHelper.FormatTime(removaltime, Units.ms)), -1);
+                                    qi_second.UpdateTestDesc(string.Format("BSUT removed the power signal at " +ModuleHelper.FormatTime(qPacket.dStartTime,Units.MS)+ " after receiving NAK Response with Tremoval : "+ ModuleHelper.FormatTime(removaltime, Units.MS)), -1);
                                 }
                                 else
                                 {
-                                    qi_second.UpdateTestResult(TestResult.TestError);
+                                    qi_second.UpdateTestResult(TestResult.TEST_ERROR);
                                     qi_second.UpdateTestDesc(string.Format("BSUT unable to remove the power signal"), -1);
                                 }
                                 // qi_second is added only when a NAK was seen, so it is missing
@@ -233,19 +233,19 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PrePowerTransferTests
                             }
                             else if (obsFODStatusMsg.msgType == MsgType.ACK)
                             {
-                                qi_first.UpdateTestResult(TestResult.Pass);
-                                qi_first.UpdateTestDesc(string.Format("Received Response for " + fodType + " packet at " + ModuleHelper.FormatTime(iMsg.dStartTime, Units.ms) + " is " + obsFODStatusMsg.msgType.ToString()), -1);
+                                qi_first.UpdateTestResult(TestResult.PASS);
+                                qi_first.UpdateTestDesc(string.Format("Received Response for " + fodType + " packet at " + ModuleHelper.FormatTime(iMsg.dStartTime, Units.MS) + " is " + obsFODStatusMsg.msgType.ToString()), -1);
                             }
                             else
                             {
-                                qi_first.UpdateTestResult(TestResult.TestError);
-                                qi_first.UpdateTestDesc(string.Format("Received Response for " + fodType + " packet at " + ModuleHelper.FormatTime(iMsg.dStartTime, Units.ms) + " is " + obsFODStatusMsg.msgType.ToString()), -1);
+                                qi_first.UpdateTestResult(TestResult.TEST_ERROR);
+                                qi_first.UpdateTestDesc(string.Format("Received Response for " + fodType + " packet at " + ModuleHelper.FormatTime(iMsg.dStartTime, Units.MS) + " is " + obsFODStatusMsg.msgType.ToString()), -1);
                             }
                         }
                         else
                         {
-                            qi_first.UpdateTestResult(TestResult.TestError);
-                            qi_first.UpdateTestDesc("No response for " + fodType + " packet at " + ModuleHelper.FormatTime(iMsg.dStartTime, Units.ms), -1);
+                            qi_first.UpdateTestResult(TestResult.TEST_ERROR);
+                            qi_first.UpdateTestDesc("No response for " + fodType + " packet at " + ModuleHelper.FormatTime(iMsg.dStartTime, Units.MS), -1);
                         }
                     }
                     qITest.AddTest(qi_first);
@@ -253,7 +253,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PrePowerTransferTests
                 }
                 else
                 {
-                    qi_first.UpdateTestResult(TestResult.TestError);
+                    qi_first.UpdateTestResult(TestResult.TEST_ERROR);
                     qi_first.UpdateTestDesc("BSUT could not able to enter into Negotiation Phase with FOD packets, Verify the setup and rerun", -1);
                     qITest.AddTest(qi_first);
                 }
@@ -261,7 +261,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PrePowerTransferTests
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + "-> ValidateTest()" + ex?.ToString());
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + "-> ValidateTest()" + ex?.ToString());
             }
             return bRetVal;
         }
@@ -269,7 +269,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PrePowerTransferTests
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> statusMessageElements = new List<StatusMessageElement>();
-            StatusMessageElement statusMessageElement1 = new StatusMessageElement(MsgType.FOD, false, 1);
+            StatusMessageElement statusMessageElement1 = new StatusMessageElement(MsgType.FODStatus, false, 1);
             statusMessageElement1.strReceivedExpData = "Tester sent FOD data packet.";
             statusMessageElement1.strNotreceivedExpData = "Tester yet to send FOD data packet, please adjust the coil";
             statusMessageElements.Add(statusMessageElement1);

@@ -97,7 +97,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PrePowerTransferTests
                
                 else
                 {
-                    testObj.TestResultObject.UpdateTestResult(TestResult.Pass);
+                    testObj.TestResultObject.UpdateTestResult(TestResult.PASS);
                     testObj.TestResultObject.UpdateTestDesc("This testcase is only applicable EPP Power Transmitter Products having a Potential Load Power of 15W or higher ");
                 }
             }
@@ -126,9 +126,9 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PrePowerTransferTests
               
                 else
                 {
-                    if (testCase.TestResultObject.TestResult != TestResult.Pass)
+                    if (testCase.TestResultObject.TestResult != TestResult.PASS)
                     {
-                        testCase.TestResultObject.UpdateTestResult(TestResult.Inconclusive);
+                        testCase.TestResultObject.UpdateTestResult(TestResult.INCONCLUSIVE);
                         testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun");
                     }
                 }
@@ -157,17 +157,17 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PrePowerTransferTests
                 double RF = ObjComm.objhelper.updateCoilResonenseFreq(CoilType.Coil_FO_4);
                 // Looks first for a negotiation phase with an FOD packet at index 1 and falls back
                 // to index 0.
-                QIPhaseControl qIPhaseControl = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, MsgType.FOD, 1, MsgDecodedEnum.DEC_FOD_PARAM);
+                QIPhaseControl qIPhaseControl = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, MsgType.FODStatus, 1, MsgDecodedEnum.DEC_FOD_PARAM);
                 if (qIPhaseControl == null)
-                    qIPhaseControl = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, MsgType.FOD, 0, MsgDecodedEnum.DEC_FOD_PARAM);
+                    qIPhaseControl = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, MsgType.FODStatus, 0, MsgDecodedEnum.DEC_FOD_PARAM);
 
                 if (qIPhaseControl != null)
                 {
                     List<QIMsg> lstqIMsg = new List<QIMsg>();
                     // Takes the last FOD packet for each index, index 0 first; a missing one is
                     // simply left out.
-                    QIMsg FodIndex0 = ObjComm.objhelper.GetExpectedLastQIMessage(qIPhaseControl.qIMsgs, MsgType.FOD, MsgDecodedEnum.DEC_FOD_PARAM, 0);
-                    QIMsg FodIndex1 = ObjComm.objhelper.GetExpectedLastQIMessage(qIPhaseControl.qIMsgs, MsgType.FOD, MsgDecodedEnum.DEC_FOD_PARAM, 1);
+                    QIMsg FodIndex0 = ObjComm.objhelper.GetExpectedLastQIMessage(qIPhaseControl.qIMsgs, MsgType.FODStatus, MsgDecodedEnum.DEC_FOD_PARAM, 0);
+                    QIMsg FodIndex1 = ObjComm.objhelper.GetExpectedLastQIMessage(qIPhaseControl.qIMsgs, MsgType.FODStatus, MsgDecodedEnum.DEC_FOD_PARAM, 1);
 
                     if (FodIndex0 != null)
                         lstqIMsg.Add(FodIndex0);
@@ -190,9 +190,9 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PrePowerTransferTests
                             // Pass, but the description line after it then dereferences null and
                             // the catch handles it.
                             if (ParamValue?.DecodedVal < (double)(QFValue - 1) || ParamValue?.DecodedVal > (double)(QFValue + 1))
-                                kQItest.UpdateTestResult(TestResult.Inconclusive);//11
+                                kQItest.UpdateTestResult(TestResult.INCONCLUSIVE);//11
                             else
-                                kQItest.UpdateTestResult(TestResult.Pass);//4
+                                kQItest.UpdateTestResult(TestResult.PASS);//4
                             kQItest.UpdateTestDesc("Tester set FOD/QF value to " + ParamValue.DecodedVal.ToString("#0.##"));
                         }
                         else if (FODParam != null && FODParam.DecodedVal == (int)FODTypeEnum.RF) //RF= 1
@@ -205,9 +205,9 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PrePowerTransferTests
                             QIMsgElement ParamValue = ObjComm.objhelper.GetQIdecodedElement(FOD.iMsgElements, MsgDecodedEnum.DEC_QF_VAL);
 
                             if (ParamValue?.DecodedVal < (double)(RFValue - 1) || ParamValue?.DecodedVal > (double)(RFValue + 1))
-                                kQItest.UpdateTestResult(TestResult.Inconclusive);//11
+                                kQItest.UpdateTestResult(TestResult.INCONCLUSIVE);//11
                             else
-                                kQItest.UpdateTestResult(TestResult.Pass);//4
+                                kQItest.UpdateTestResult(TestResult.PASS);//4
                             kQItest.UpdateTestDesc("Tester set FOD/RF value to " +  ParamValue.DecodedVal.ToString("#0.##"));
 
                         }
@@ -217,9 +217,9 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PrePowerTransferTests
                         QIMsg pMsg = ObjComm.objhelper.GetQImessageResponse(qIPhaseControl.qIMsgs, FOD, MsgDecodedEnum.DEC_RE_ERR_CODE);
                         if (pMsg != null)
                         {
-                            if (pMsg.msgType == MsgType.NACK)
+                            if (pMsg.msgType == MsgType.NAK)
                             {
-                                lQItest.UpdateTestResult(TestResult.Pass);//4
+                                lQItest.UpdateTestResult(TestResult.PASS);//4
                                 lQItest.UpdateTestDesc("Received Response for " + Paramtype + " packet at " + ModuleHelper.FormatTime(FOD.dStartTime) + " is " + pMsg.msgType.ToString());
                                 ModuleHelper.Map_TestResult_Index_Timing(lQItest, pMsg.GlobalPktIndex, pMsg.dStartTime, pMsg.dStartTime);
                                 // Finds the power transfer phase that follows this negotiation
@@ -233,15 +233,15 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PrePowerTransferTests
                                     // being found, otherwise the catch handles it.
                                     double powerremoveTime = powerTransferPkt.dStartTime - pMsg.dStopTime;
                                     if (powerremoveTime <= 5.0)
-                                        sQItest.UpdateTestResult(TestResult.Pass);//4
+                                        sQItest.UpdateTestResult(TestResult.PASS);//4
                                     else
-                                        sQItest.UpdateTestResult(TestResult.Fail);//0
+                                        sQItest.UpdateTestResult(TestResult.FAIL);//0
                                     ModuleHelper.Map_TestResult_Index_Timing(sQItest, pMsg.GlobalPktIndex, powerTransferPkt.dStartTime, pMsg.dStopTime);
                                     sQItest.UpdateTestDesc("BSUT removed the power signal at " + ModuleHelper.FormatTime(powerTransferPkt.dStartTime) + " after receiving NAK Response with Tremoval : " + ModuleHelper.FormatTime(powerremoveTime));
                                 }
                                 else
                                 {
-                                    sQItest.UpdateTestResult(TestResult.Inconclusive);
+                                    sQItest.UpdateTestResult(TestResult.INCONCLUSIVE);
                                     sQItest.UpdateTestDesc("BSUT unable to remove the power signal");
                                 }
                                 qITest.AddTest(sQItest);
@@ -251,18 +251,18 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PrePowerTransferTests
                             }
                             else if (pMsg.msgType == MsgType.ACK)
                             {
-                                lQItest.UpdateTestResult(TestResult.Pass);//4 
+                                lQItest.UpdateTestResult(TestResult.PASS);//4 
                                 lQItest.UpdateTestDesc("Received Response for " + Paramtype + " packet at " + ModuleHelper.FormatTime(FOD.dStartTime) + " is " + pMsg.msgType.ToString());
                             }
                             else
                             {
-                                lQItest.UpdateTestResult(TestResult.Inconclusive);//11 
+                                lQItest.UpdateTestResult(TestResult.INCONCLUSIVE);//11 
                                 lQItest.UpdateTestDesc("Received Response for " + Paramtype + "packet at " + ModuleHelper.FormatTime(FOD.dStartTime) + " is " + pMsg.msgType.ToString());
                             }
                         }
                         else
                         {
-                            lQItest.UpdateTestResult(TestResult.Inconclusive);//11              
+                            lQItest.UpdateTestResult(TestResult.INCONCLUSIVE);//11              
                             lQItest.UpdateTestDesc("No response for " + Paramtype + " packet at " + ModuleHelper.FormatTime(FOD.dStartTime));
                         }
                     }
@@ -274,7 +274,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PrePowerTransferTests
                 }
                 else
                 {
-                    lQItest.UpdateTestResult(TestResult.Inconclusive);//11
+                    lQItest.UpdateTestResult(TestResult.INCONCLUSIVE);//11
                     lQItest.UpdateTestDesc("BSUT could not able to enter into Negotiation Phase with FOD packets, Verify the setup and rerun");
                     qITest.AddTest(lQItest);
                 }
@@ -282,7 +282,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PrePowerTransferTests
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Release, testCase.TestId + "-> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.RELEASE, testCase.TestId + "-> ValidateTest()" + ex);
             }
             return returnVal;
         }
@@ -294,7 +294,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PrePowerTransferTests
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> statusMsgElements = new List<StatusMessageElement>();
-            StatusMessageElement statusMsgElement_1 = new StatusMessageElement(MsgType.FOD, false, 1, MsgDecodedEnum.DEC_RE_ERR_CODE); 
+            StatusMessageElement statusMsgElement_1 = new StatusMessageElement(MsgType.FODStatus, false, 1, MsgDecodedEnum.DEC_RE_ERR_CODE); 
             statusMsgElement_1.strReceivedExpData = "Tester sent FOD data packet.";
             statusMsgElement_1.strNotreceivedExpData = "Tester yet to send FOD data packet, please adjust the coil";
             statusMsgElements.Add(statusMsgElement_1);

@@ -78,7 +78,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PrePowerTransferTests
             }
             else
             {
-                testObj.TestResultObject.UpdateTestResult(TestResult.Pass);
+                testObj.TestResultObject.UpdateTestResult(TestResult.PASS);
                 testObj.TestResultObject.UpdateTestDesc("This testcase is only applicable to EPP & EPP5 Power Transmitter Products");
             }
             return returnVal;
@@ -98,7 +98,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PrePowerTransferTests
                 {
                     // Unlike TC1a, an empty capture always becomes Inconclusive, even when the
                     // not-applicable path set Pass.
-                    testCase.TestResultObject.UpdateTestResult(TestResult.Inconclusive);
+                    testCase.TestResultObject.UpdateTestResult(TestResult.INCONCLUSIVE);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun");
                 }
             }
@@ -120,14 +120,14 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PrePowerTransferTests
                 double RF = ObjComm.objhelper.updateCoilResonenseFreq(CoilType.Coil_1F);
                 // Prefers a negotiation phase containing an FOD packet at index 1 and falls back
                 // to index 0.
-                QIPhaseControl qIPhaseControl = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, MsgType.FOD, 1, MsgDecodedEnum.DEC_FOD_PARAM);
+                QIPhaseControl qIPhaseControl = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, MsgType.FODStatus, 1, MsgDecodedEnum.DEC_FOD_PARAM);
                 if (qIPhaseControl == null)
-                    qIPhaseControl = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, MsgType.FOD, 0, MsgDecodedEnum.DEC_FOD_PARAM);
+                    qIPhaseControl = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, MsgType.FODStatus, 0, MsgDecodedEnum.DEC_FOD_PARAM);
                 if (qIPhaseControl != null)
                 {
                     List<QIMsg> lstqIMsg = new List<QIMsg>();
-                    QIMsg FodIndex0 = ObjComm.objhelper.GetExpectedLastQIMessage(qIPhaseControl.qIMsgs, MsgType.FOD, MsgDecodedEnum.DEC_FOD_PARAM, 0);
-                    QIMsg FodIndex1 = ObjComm.objhelper.GetExpectedLastQIMessage(qIPhaseControl.qIMsgs, MsgType.FOD, MsgDecodedEnum.DEC_FOD_PARAM, 1);
+                    QIMsg FodIndex0 = ObjComm.objhelper.GetExpectedLastQIMessage(qIPhaseControl.qIMsgs, MsgType.FODStatus, MsgDecodedEnum.DEC_FOD_PARAM, 0);
+                    QIMsg FodIndex1 = ObjComm.objhelper.GetExpectedLastQIMessage(qIPhaseControl.qIMsgs, MsgType.FODStatus, MsgDecodedEnum.DEC_FOD_PARAM, 1);
 
                     if (FodIndex0 != null)
                         lstqIMsg.Add(FodIndex0);
@@ -149,9 +149,9 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PrePowerTransferTests
                             Paramtype = "FOD/QF";
                             QIMsgElement ParamValue = ObjComm.objhelper.GetQIdecodedElement(FOD.iMsgElements, MsgDecodedEnum.DEC_QF_VAL);
                             if (ParamValue?.DecodedVal < (double)(QFValue - 1) || ParamValue?.DecodedVal > (double)(QFValue + 1))
-                                kQItest.UpdateTestResult(TestResult.Inconclusive);
+                                kQItest.UpdateTestResult(TestResult.INCONCLUSIVE);
                             else
-                                kQItest.UpdateTestResult(TestResult.Pass);
+                                kQItest.UpdateTestResult(TestResult.PASS);
                             kQItest.UpdateTestDesc("Tester set FOD/QF value to " + ParamValue.DecodedVal.ToString("#0.##"));
                         }
                         else if (FODParam != null && FODParam.DecodedVal == (int)FODTypeEnum.RF)
@@ -162,17 +162,17 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PrePowerTransferTests
                             Paramtype = "FOD/RF";
                             QIMsgElement ParamValue = ObjComm.objhelper.GetQIdecodedElement(FOD.iMsgElements, MsgDecodedEnum.DEC_QF_VAL);
                             if (ParamValue?.DecodedVal < (double)(RFValue - 1) || ParamValue?.DecodedVal > (double)(RFValue + 1))
-                                kQItest.UpdateTestResult(TestResult.Inconclusive);
+                                kQItest.UpdateTestResult(TestResult.INCONCLUSIVE);
                             else
-                                kQItest.UpdateTestResult(TestResult.Pass);
+                                kQItest.UpdateTestResult(TestResult.PASS);
                             kQItest.UpdateTestDesc("Tester set FOD/RF value to " + ParamValue.DecodedVal.ToString("#0.##"));
                         }
                         QIMsg pMsg = ObjComm.objhelper.GetQImessageResponse(qIPhaseControl.qIMsgs, FOD, MsgDecodedEnum.DEC_RE_ERR_CODE);
                         if (pMsg != null)
                         {
-                            if (pMsg.msgType == MsgType.NACK)
+                            if (pMsg.msgType == MsgType.NAK)
                             {
-                                lQItest.UpdateTestResult(TestResult.Pass);
+                                lQItest.UpdateTestResult(TestResult.PASS);
                                 lQItest.UpdateTestDesc("Received Response for " + Paramtype + " packet at " + ModuleHelper.FormatTime(FOD.dStartTime) + " is " + pMsg.msgType.ToString());
                                 ModuleHelper.Map_TestResult_Index_Timing(lQItest, pMsg.GlobalPktIndex, pMsg.dStartTime, pMsg.dStartTime);
                                 QIPhaseControl qphaseControl = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, qIPhaseControl.index, 0, MsgType.DEC_RE_ERR_CODE);
@@ -184,16 +184,16 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PrePowerTransferTests
                                     // is then never added.
                                     double powerremoveTime = powerTransferPkt.dStartTime - pMsg.dStopTime;
                                     if (powerremoveTime <= 5.0)
-                                        sQItest.UpdateTestResult(TestResult.Pass);
+                                        sQItest.UpdateTestResult(TestResult.PASS);
                                     else
-                                        sQItest.UpdateTestResult(TestResult.Fail);
+                                        sQItest.UpdateTestResult(TestResult.FAIL);
                                     sQItest.UpdateTestDesc("BSUT removed the power signal at " + ModuleHelper.FormatTime(powerTransferPkt.dStartTime) + " after receiving NAK Response with Tremoval : " + ModuleHelper.FormatTime(powerremoveTime));
                                     ModuleHelper.Map_TestResult_Index_Timing(sQItest, pMsg.GlobalPktIndex, powerTransferPkt.dStartTime, pMsg.dStopTime);
                                     qITest.AddTest(sQItest);
                                 }
                                 else
                                 {
-                                    sQItest.UpdateTestResult(TestResult.Inconclusive);
+                                    sQItest.UpdateTestResult(TestResult.INCONCLUSIVE);
                                     sQItest.UpdateTestDesc("BSUT unable to remove the power signal");
                                     qITest.AddTest(sQItest);
                                 }
@@ -202,19 +202,19 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PrePowerTransferTests
                             }
                             else if (pMsg.msgType == MsgType.ACK)
                             {
-                                lQItest.UpdateTestResult(TestResult.Pass);
+                                lQItest.UpdateTestResult(TestResult.PASS);
                                 lQItest.UpdateTestDesc("Received Response for " + Paramtype + " packet at " + ModuleHelper.FormatTime(FOD.dStartTime) + " is " + pMsg.msgType.ToString());
 
                             }
                             else
                             {
-                                lQItest.UpdateTestResult(TestResult.Inconclusive);
+                                lQItest.UpdateTestResult(TestResult.INCONCLUSIVE);
                                 lQItest.UpdateTestDesc("Received Response for " + Paramtype + " packet at " + ModuleHelper.FormatTime(FOD.dStartTime) + " is " + pMsg.msgType.ToString());
                             }
                         }
                         else
                         {
-                            lQItest.UpdateTestResult(TestResult.Inconclusive);
+                            lQItest.UpdateTestResult(TestResult.INCONCLUSIVE);
                             lQItest.UpdateTestDesc("No response for " + Paramtype + " packet at " + ModuleHelper.FormatTime(FOD.dStartTime));
                         }
                     }
@@ -226,7 +226,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PrePowerTransferTests
                 }
                 else
                 {
-                    lQItest.UpdateTestResult(TestResult.Inconclusive);
+                    lQItest.UpdateTestResult(TestResult.INCONCLUSIVE);
                     lQItest.UpdateTestDesc("BSUT could not able to enter into Negotiation Phase with FOD packets, Verify the setup and rerun");
                     qITest.AddTest(lQItest);
                 }
@@ -234,7 +234,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PrePowerTransferTests
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Release, testCase.TestId + "-> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.RELEASE, testCase.TestId + "-> ValidateTest()" + ex);
             }
             return returnVal;
         }
@@ -242,7 +242,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PrePowerTransferTests
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> statusMsgElements = new List<StatusMessageElement>();
-            StatusMessageElement statusMsgElement_1 = new StatusMessageElement(MsgType.FOD, false, 1, MsgDecodedEnum.DEC_RE_ERR_CODE);
+            StatusMessageElement statusMsgElement_1 = new StatusMessageElement(MsgType.FODStatus, false, 1, MsgDecodedEnum.DEC_RE_ERR_CODE);
             statusMsgElement_1.strReceivedExpData = "Tester sent FOD data packet.";
             statusMsgElement_1.strNotreceivedExpData = "Tester yet to send FOD data packet, please adjust the coil";
             statusMsgElements.Add(statusMsgElement_1);

@@ -183,18 +183,18 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PrePowerTransferTests
                 double expectedQFactor = ObjComm.objhelper.updateCoilQFactor(CoilType.SMALL_TPR_EPP);
                 double expectedResonenceFreq = ObjComm.objhelper.updateCoilResonenseFreq(CoilType.SMALL_TPR_EPP);
 
-                QIPhaseControl qIPhaseControl = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.REGIONAL_STANDARD, MsgType.FOD_STATUS, 1, MsgDecodedEnum.FOD_TYPE);
+                QIPhaseControl qIPhaseControl = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.REGIONAL_STANDARD, MsgType.FODStatus, 1, MsgDecodedEnum.FOD_TYPE);
                 // Falls back to a phase holding the FOD status packet with index zero when none
                 // holds index one.
-                if (qIPhaseControl == null) qIPhaseControl = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.REGIONAL_STANDARD, MsgType.FOD_STATUS, 0, MsgDecodedEnum.FOD_TYPE);
+                if (qIPhaseControl == null) qIPhaseControl = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.REGIONAL_STANDARD, MsgType.FODStatus, 0, MsgDecodedEnum.FOD_TYPE);
 
                 if (qIPhaseControl != null)
                 {
                     List<QIMsg> selQIMsgList = new List<QIMsg>();
                     // Takes the last FOD status packet for each FOD type index, so a repeated
                     // packet is graded only on its final occurrence.
-                    QIMsg first = ObjComm.objhelper.GetExpectedLastQIMessage(qIPhaseControl.qIMsgs, MsgType.FOD_STATUS, MsgDecodedEnum.FOD_TYPE, 0);
-                    QIMsg second = ObjComm.objhelper.GetExpectedLastQIMessage(qIPhaseControl.qIMsgs, MsgType.FOD_STATUS, MsgDecodedEnum.FOD_TYPE, 1);
+                    QIMsg first = ObjComm.objhelper.GetExpectedLastQIMessage(qIPhaseControl.qIMsgs, MsgType.FODStatus, MsgDecodedEnum.FOD_TYPE, 0);
+                    QIMsg second = ObjComm.objhelper.GetExpectedLastQIMessage(qIPhaseControl.qIMsgs, MsgType.FODStatus, MsgDecodedEnum.FOD_TYPE, 1);
                     if (first != null)
                         selQIMsgList.Add(first);
                     if (second != null)
@@ -238,20 +238,20 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PrePowerTransferTests
                             if (((int)Response.msgType) == NAK_RESPONSE)
                             {
                                 qITest1.UpdateTestResult(TestResult.PASSED_AND_COMPLETED);
-                                qITest1.UpdateTestDesc("Received Response for " + FODType + " packet at " + ModuleHelper.FormatTime(qIMsg.dStartTime, Units.ms) + " is " + Response.msgType.ToString());
+                                qITest1.UpdateTestDesc("Received Response for " + FODType + " packet at " + ModuleHelper.FormatTime(qIMsg.dStartTime, Units.MS) + " is " + Response.msgType.ToString());
                                 ModuleHelper.Map_TestResult_Index_Timing(qITest1, Response.GlobalPktIndex, Response.dStartTime, Response.dStartTime);
                                 // The end power transfer packet is looked up in the ping phase
                                 // that follows the FOD phase by its index.
                                 QIPhaseControl nxtPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.ProtectionAndPowerTransferPing, qIPhaseControl.index, 0, MsgType.PROPRIETARY_c8);
                                 if (nxtPhase != null)
                                 {
-                                    QIMsg ok = ObjComm.objhelper.GetExpectedPacketfromPhase(nxtPhase, MsgType.END_POWER_TRANSFER, 1);
+                                    QIMsg ok = ObjComm.objhelper.GetExpectedPacketfromPhase(nxtPhase, MsgType.EndPowerTransfer, 1);
                                     double tremoval = ok.dStartTime - Response.dStopTime;
                                     // Removal time is measured from the end of the NAK to the
                                     // start of that packet; 5 or less passes.
                                     if (tremoval <= 5) qITest2.UpdateTestResult(TestResult.PASSED_AND_COMPLETED); else qITest2.UpdateTestResult(TestResult.FAIL);
                                     ModuleHelper.Map_TestResult_Index_Timing(qITest2, Response.GlobalPktIndex, ok.dStartTime, Response.dStopTime);
-                                    qITest2.UpdateTestDesc("BSUT removed the power signal at " + ModuleHelper.FormatTime(ok.dStartTime, Units.ms) + " after receiving NAK Response with Tremoval as " + ModuleHelper.FormatTime(tremoval, Units.ms));
+                                    qITest2.UpdateTestDesc("BSUT removed the power signal at " + ModuleHelper.FormatTime(ok.dStartTime, Units.MS) + " after receiving NAK Response with Tremoval as " + ModuleHelper.FormatTime(tremoval, Units.MS));
                                     qITest.AddTest(qITest2);
                                 }
                                 else
@@ -270,19 +270,19 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PrePowerTransferTests
                                 // An ACK is still graded as passed for the response check, but no
                                 // removal timing is added.
                                 qITest1.UpdateTestResult(TestResult.PASSED_AND_COMPLETED);
-                                qITest1.UpdateTestDesc("Received Response for " + FODType + " packet at " + ModuleHelper.FormatTime(qIMsg.dStartTime, Units.ms) + " is " + Response.msgType.ToString());
+                                qITest1.UpdateTestDesc("Received Response for " + FODType + " packet at " + ModuleHelper.FormatTime(qIMsg.dStartTime, Units.MS) + " is " + Response.msgType.ToString());
                             }
                             else
                             {
                                 qITest1.UpdateTestResult(TestResult.TEST_ERROR);
-                                qITest1.UpdateTestDesc("Received Response for " + FODType + " packet at " + ModuleHelper.FormatTime(qIMsg.dStartTime, Units.ms) + " is " + Response.msgType.ToString());
+                                qITest1.UpdateTestDesc("Received Response for " + FODType + " packet at " + ModuleHelper.FormatTime(qIMsg.dStartTime, Units.MS) + " is " + Response.msgType.ToString());
                             }
 
                         }
                         else
                         {
                             qITest1.UpdateTestResult(TestResult.TEST_ERROR);
-                            qITest1.UpdateTestDesc("No response for " + FODType + " packet at " + ModuleHelper.FormatTime(qIMsg.dStartTime, Units.ms));
+                            qITest1.UpdateTestDesc("No response for " + FODType + " packet at " + ModuleHelper.FormatTime(qIMsg.dStartTime, Units.MS));
                         }
                     }
                     // Each packet overwrites the same results, so the reported result reflects the
@@ -314,7 +314,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PrePowerTransferTests
         {
             List<StatusMessageElement> sl = new List<StatusMessageElement>();
             // One FOD status packet is the only message the wait requires in this case.
-            StatusMessageElement sme = new StatusMessageElement(MsgType.FOD_STATUS, false, 1, MsgDecodedEnum.TYPE, null);
+            StatusMessageElement sme = new StatusMessageElement(MsgType.FODStatus, false, 1, MsgDecodedEnum.TYPE, null);
             sme.strReceivedExpData = "Tester sent FOD data packet.";
             sme.strNotreceivedExpData = "Tester yet to send FOD data packet, please adjust the coil";
             sl.Add(sme);

@@ -73,7 +73,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.AuthenticationSequenceCheck
             }
             else
             {
-                testCase.TestResultObject.UpdateTestResult(TestResult.Test_Abort);
+                testCase.TestResultObject.UpdateTestResult(TestResult.TEST_ABORT);
                 testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
             }
             return retval;
@@ -119,13 +119,13 @@ namespace QiDataModel.QuavilorPPDEV2_0.AuthenticationSequenceCheck
                     ObjComm.objhelper.validateVR(m_tr1, qIPhase1.qIMsgs, 5.5, 5);
                     qITest.AddTest(m_tr1);
 
-                    if (m_tr1.TestResult == TestResult.Test_Pass)
+                    if (m_tr1.TestResult == TestResult.PASS)
                     {
                         AssersionMsg asr250mA = ObjComm.objhelper.Get_ExactloadMessageIn_mA(qIvalidationhelper.FWassersionMsgs, 250);
                         if (asr250mA != null)
                         {
-                            m_tr2.UpdateTestResult(TestResult.Test_Pass);
-                            m_tr2.UpdateTestDesc("Tester applied 250mA load current at " + ModuleHelper.FormatTime(asr250mA.dStartTime, AppFrameWork.Units.Millisec));
+                            m_tr2.UpdateTestResult(TestResult.PASS);
+                            m_tr2.UpdateTestDesc("Tester applied 250mA load current at " + ModuleHelper.FormatTime(asr250mA.dStartTime, AppFrameWork.Units.MILLI_SEC));
                             ModuleHelper.Map_TestResult_Index_Timing(m_tr2, asr250mA.GlobalPktIndex, asr250mA.dStartTime, asr250mA.dStopTime);
                             qITest.AddTest(m_tr2);
 
@@ -137,8 +137,8 @@ namespace QiDataModel.QuavilorPPDEV2_0.AuthenticationSequenceCheck
                                 asr500mA = ObjComm.objhelper.GetloadMessageIn_mA(qIvalidationhelper.FWassersionMsgs, 490, 510);
                             if (asr500mA != null)
                             {
-                                m_tr4.UpdateTestResult(TestResult.Test_Pass);
-                                m_tr4.UpdateTestDesc("Tester applied 500mA load current at " + ModuleHelper.FormatTime(asr500mA.dStartTime, AppFrameWork.Units.Millisec));
+                                m_tr4.UpdateTestResult(TestResult.PASS);
+                                m_tr4.UpdateTestDesc("Tester applied 500mA load current at " + ModuleHelper.FormatTime(asr500mA.dStartTime, AppFrameWork.Units.MILLI_SEC));
                                 ModuleHelper.Map_TestResult_Index_Timing(m_tr4, asr500mA.GlobalPktIndex, asr500mA.dStartTime, asr500mA.dStopTime);
                                 qITest.AddTest(m_tr4);
 
@@ -146,10 +146,10 @@ namespace QiDataModel.QuavilorPPDEV2_0.AuthenticationSequenceCheck
                                 // packets is checked, not whether they are consecutive, so 12
                                 // packets in the window pass. The window runs from the 250 mA load
                                 // start to the 500 mA load start.
-                                List<QIMsg> ctrlErrMsgsLoad = qIPhase1.qIMsgs.FindAll(x => x.dStartTime >= asr250mA.dStartTime && x.dStartTime <= asr500mA.dStartTime && x.msgType == MsgType.QI_HDR_CONTROL_ERROR);
+                                List<QIMsg> ctrlErrMsgsLoad = qIPhase1.qIMsgs.FindAll(x => x.dStartTime >= asr250mA.dStartTime && x.dStartTime <= asr500mA.dStartTime && x.msgType == MsgType.ControlError);
                                 if (ctrlErrMsgsLoad.Count >= 10)
                                 {
-                                    m_tr3.UpdateTestResult(TestResult.Test_Pass);
+                                    m_tr3.UpdateTestResult(TestResult.PASS);
                                     m_tr3.UpdateTestDesc("Tester sent 10 consequent control error packets between 250mA and 500mA");
                                     // First() and Last() are safe here because the count is at
                                     // least 10. The mapped span runs from the first packet's start
@@ -159,7 +159,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.AuthenticationSequenceCheck
                                 }
                                 else
                                 {
-                                    m_tr3.UpdateTestResult(TestResult.Test_Abort);
+                                    m_tr3.UpdateTestResult(TestResult.TEST_ABORT);
                                     m_tr3.UpdateTestDesc("Tester failed to send 10 consequent control error packets between 250mA and 500mA");
                                     qITest.AddTest(m_tr3);
                                 }
@@ -171,25 +171,25 @@ namespace QiDataModel.QuavilorPPDEV2_0.AuthenticationSequenceCheck
                                 {
                                     // The window opens at the 500 mA load start and closes at the
                                     // Request_PPTX start, both inclusive.
-                                    List<QIMsg> ctrlErrMsgsPPTX = qIPhase1.qIMsgs.FindAll(x => x.dStartTime >= asr500mA.dStartTime && x.dStartTime <= QIMsgRPP1.dStartTime && x.msgType == MsgType.QI_HDR_CONTROL_ERROR);
+                                    List<QIMsg> ctrlErrMsgsPPTX = qIPhase1.qIMsgs.FindAll(x => x.dStartTime >= asr500mA.dStartTime && x.dStartTime <= QIMsgRPP1.dStartTime && x.msgType == MsgType.ControlError);
                                     if (ctrlErrMsgsPPTX.Count >= 10)
                                     {
-                                        m_tr5.UpdateTestResult(TestResult.Test_Pass);
+                                        m_tr5.UpdateTestResult(TestResult.PASS);
                                         m_tr5.UpdateTestDesc("Tester sent 10 consequent control error packets before sending Request_PPTX");
                                         ModuleHelper.Map_TestResult_Index_Timing(m_tr5, ctrlErrMsgsPPTX.First().GlobalPktIndex, ctrlErrMsgsPPTX.First().dStartTime, ctrlErrMsgsPPTX.Last().dStopTime);
                                         qITest.AddTest(m_tr5);
                                     }
                                     else
                                     {
-                                        m_tr5.UpdateTestResult(TestResult.Test_Abort);
+                                        m_tr5.UpdateTestResult(TestResult.TEST_ABORT);
                                         m_tr5.UpdateTestDesc("Tester failed to send 10 consequent control error packets before sending Request_PPTX");
                                         qITest.AddTest(m_tr5);
                                     }
 
                                     // Finding the request is enough for m_tr6 to pass. Its
                                     // response is judged separately in m_tr7.
-                                    m_tr6.UpdateTestResult(TestResult.Test_Pass);
-                                    m_tr6.UpdateTestDesc("Tester sent Request_PPTX at " + ModuleHelper.FormatTime(QIMsgRPP1.dStartTime, AppFrameWork.Units.Millisec));
+                                    m_tr6.UpdateTestResult(TestResult.PASS);
+                                    m_tr6.UpdateTestDesc("Tester sent Request_PPTX at " + ModuleHelper.FormatTime(QIMsgRPP1.dStartTime, AppFrameWork.Units.MILLI_SEC));
                                     ModuleHelper.Map_TestResult_Index_Timing(m_tr6, QIMsgRPP1.GlobalPktIndex, QIMsgRPP1.dStartTime, QIMsgRPP1.dStopTime);
                                     qITest.AddTest(m_tr6);
 
@@ -204,13 +204,13 @@ namespace QiDataModel.QuavilorPPDEV2_0.AuthenticationSequenceCheck
                                     else
                                     {
                                         m_tr7.UpdateTestDesc("Response message for Request_PPTX was not found.");
-                                        m_tr7.UpdateTestResult(TestResult.Test_Abort);
+                                        m_tr7.UpdateTestResult(TestResult.TEST_ABORT);
                                         qITest.AddTest(m_tr7);
                                     }
                                 }
                                 else
                                 {
-                                    m_tr6.UpdateTestResult(TestResult.Test_Abort);
+                                    m_tr6.UpdateTestResult(TestResult.TEST_ABORT);
                                     m_tr6.UpdateTestDesc("Tester failed to send Request_PPTX packet, verify the setup and rerun.");
                                     qITest.AddTest(m_tr6);
                                 }
@@ -223,23 +223,23 @@ namespace QiDataModel.QuavilorPPDEV2_0.AuthenticationSequenceCheck
                                     // This window runs from the Request_PPTX start to the
                                     // Request_PPID start. It therefore depends on QIMsgRPP1 from
                                     // the branch above.
-                                    List<QIMsg> ctrlErrMsgsPPID = qIPhase1.qIMsgs.FindAll(x => x.dStartTime >= QIMsgRPP1.dStartTime && x.dStartTime <= QIMsgRPP2.dStartTime && x.msgType == MsgType.QI_HDR_CONTROL_ERROR);
+                                    List<QIMsg> ctrlErrMsgsPPID = qIPhase1.qIMsgs.FindAll(x => x.dStartTime >= QIMsgRPP1.dStartTime && x.dStartTime <= QIMsgRPP2.dStartTime && x.msgType == MsgType.ControlError);
                                     if (ctrlErrMsgsPPID.Count >= 10)
                                     {
-                                        m_tr8.UpdateTestResult(TestResult.Test_Pass);
+                                        m_tr8.UpdateTestResult(TestResult.PASS);
                                         m_tr8.UpdateTestDesc("Tester sent 10 consequent control error packets inbetween Proprietary packets");
                                         ModuleHelper.Map_TestResult_Index_Timing(m_tr8, ctrlErrMsgsPPID.First().GlobalPktIndex, ctrlErrMsgsPPID.First().dStartTime, ctrlErrMsgsPPID.Last().dStopTime);
                                         qITest.AddTest(m_tr8);
                                     }
                                     else
                                     {
-                                        m_tr8.UpdateTestResult(TestResult.Test_Abort);
+                                        m_tr8.UpdateTestResult(TestResult.TEST_ABORT);
                                         m_tr8.UpdateTestDesc("Tester failed to send 10 consequent control error packets inbetween Proprietary packets");
                                         qITest.AddTest(m_tr8);
                                     }
 
-                                    m_tr9.UpdateTestResult(TestResult.Test_Pass);
-                                    m_tr9.UpdateTestDesc("Tester sent Request_PPID at " + ModuleHelper.FormatTime(QIMsgRPP2.dStartTime, AppFrameWork.Units.Millisec));
+                                    m_tr9.UpdateTestResult(TestResult.PASS);
+                                    m_tr9.UpdateTestDesc("Tester sent Request_PPID at " + ModuleHelper.FormatTime(QIMsgRPP2.dStartTime, AppFrameWork.Units.MILLI_SEC));
                                     ModuleHelper.Map_TestResult_Index_Timing(m_tr9, QIMsgRPP2.GlobalPktIndex, QIMsgRPP2.dStartTime, QIMsgRPP2.dStopTime);
                                     qITest.AddTest(m_tr9);
 
@@ -271,7 +271,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.AuthenticationSequenceCheck
                                             {
                                                 if (certEngine.VerifyQuavilorChipSignature(aUTHResp.msgElements.GetMsgElement(MsgDecodedEnum.AUTH_KEY_RESP_FLD).PayloadBytes, aUTHResp.msgElements.GetMsgElement(MsgDecodedEnum.AUTH_RESP_KEY_CERT_RPU_INTER).PayloadBytes, aUTHResp.msgElements.GetMsgElement(MsgDecodedEnum.AUTH_RESP_KEY_CERT_RPU_PRI).PayloadBytes))
                                                 {
-                                                    m_tr16.UpdateTestResult(TestResult.Test_Pass);
+                                                    m_tr16.UpdateTestResult(TestResult.PASS);
                                                     // The mapped timing is that of the first raw message
                                                     // in the key response.
                                                     ModuleHelper.Map_TestResult_Index_Timing(m_tr16, aUTHResp.QiMsgs.First().GlobalPktIndex, aUTHResp.QiMsgs.First().dStartTime, aUTHResp.QiMsgs.First().dStopTime);
@@ -280,14 +280,14 @@ namespace QiDataModel.QuavilorPPDEV2_0.AuthenticationSequenceCheck
                                                 }
                                                 else
                                                 {
-                                                    m_tr16.UpdateTestResult(TestResult.Test_Fail);
+                                                    m_tr16.UpdateTestResult(TestResult.FAIL);
                                                     m_tr16.UpdateTestDesc("Chip Signature contained in the Authentication sequence was Not Valid.");
                                                     qITest.AddTest(m_tr16);
                                                 }
                                             }
                                             else
                                             {
-                                                m_tr16.UpdateTestResult(TestResult.Test_Fail);
+                                                m_tr16.UpdateTestResult(TestResult.FAIL);
                                                 m_tr16.UpdateTestDesc("Chip Signature contained in the Authentication sequence was Not Valid.");
                                                 qITest.AddTest(m_tr16);
                                             }
@@ -313,21 +313,21 @@ namespace QiDataModel.QuavilorPPDEV2_0.AuthenticationSequenceCheck
                                                     // status is a fail.
                                                     if (FWassersionMsg.AuthPktType== Auth_Pkt_Type.RESP_FINAL_AUTH && FWassersionMsg.AuthStat == Auth_Status.PASS)
                                                     {
-                                                        m_tr15.UpdateTestResult(TestResult.Test_Pass);
+                                                        m_tr15.UpdateTestResult(TestResult.PASS);
                                                         ModuleHelper.Map_TestResult_Index_Timing(m_tr15, FWassersionMsg.GlobalPktIndex, FWassersionMsg.dStartTime, FWassersionMsg.dStopTime);
                                                         m_tr15.UpdateTestDesc("Signature found in the Authentication sequence was Valid");
                                                         qITest.AddTest(m_tr15);
                                                     }
                                                     else
                                                     {
-                                                        m_tr15.UpdateTestResult(TestResult.Test_Fail);
+                                                        m_tr15.UpdateTestResult(TestResult.FAIL);
                                                         m_tr15.UpdateTestDesc("Signature contained in the Authentication sequence was Not Valid.");
                                                         qITest.AddTest(m_tr15);
                                                     }
                                                 }
                                                 else
                                                 {
-                                                    m_tr15.UpdateTestResult(TestResult.Test_Abort);
+                                                    m_tr15.UpdateTestResult(TestResult.TEST_ABORT);
                                                     m_tr15.UpdateTestDesc("Authentication Signature was not found, Verify the setup and rerun");
                                                     qITest.AddTest(m_tr15);
                                                 }
@@ -341,27 +341,27 @@ namespace QiDataModel.QuavilorPPDEV2_0.AuthenticationSequenceCheck
                                     else
                                     {
                                         m_tr10.UpdateTestDesc("Response message PPID not found, Verify the setup and rerun");
-                                        m_tr10.UpdateTestResult(TestResult.Test_Fail);
+                                        m_tr10.UpdateTestResult(TestResult.FAIL);
                                         qITest.AddTest(m_tr10);
                                     }
                                 }
                                 else
                                 {
-                                    m_tr9.UpdateTestResult(TestResult.Test_Abort);
+                                    m_tr9.UpdateTestResult(TestResult.TEST_ABORT);
                                     m_tr9.UpdateTestDesc("Tester failed to Request_PPID packet, verify the setup and rerun.");
                                     qITest.AddTest(m_tr9);
                                 }
                             }
                             else
                             {
-                                m_tr4.UpdateTestResult(TestResult.Test_Abort);
+                                m_tr4.UpdateTestResult(TestResult.TEST_ABORT);
                                 m_tr4.UpdateTestDesc("Tester failed to apply 500mA load current, Verify the setup and rerun.");
                                 qITest.AddTest(m_tr4);
                             }
                         }
                         else
                         {
-                            m_tr2.UpdateTestResult(TestResult.Test_Abort);
+                            m_tr2.UpdateTestResult(TestResult.TEST_ABORT);
                             m_tr2.UpdateTestDesc("Tester failed to apply 250mA load current, Verify the setup and rerun.");
                             qITest.AddTest(m_tr2);
                         }
@@ -370,13 +370,13 @@ namespace QiDataModel.QuavilorPPDEV2_0.AuthenticationSequenceCheck
                 else
                 {
                     m_tr1.UpdateTestDesc("Request_PPSET message was not found, Verify the setup and rerun.");
-                    m_tr1.UpdateTestResult(TestResult.Test_Abort);
+                    m_tr1.UpdateTestResult(TestResult.TEST_ABORT);
                     qITest.AddTest(m_tr1);
                 }
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "TD_10_2_Authentication_sequence_check_PP_TX_AUTH_FLOW -> ValidateTest1()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "TD_10_2_Authentication_sequence_check_PP_TX_AUTH_FLOW -> ValidateTest1()" + ex);
             }
             return retval;
         }
@@ -391,7 +391,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.AuthenticationSequenceCheck
 
             List<StatusMessageElement> lstStatusMsg = new List<StatusMessageElement>();
 
-            StatusMessageElement StatusMsg = new StatusMessageElement(MsgType.QI_HDR_CONTROL_ERROR, false, 1, MsgDecodedEnum.SVY_TYPE_FLD);
+            StatusMessageElement StatusMsg = new StatusMessageElement(MsgType.ControlError, false, 1, MsgDecodedEnum.SVY_TYPE_FLD);
             StatusMsg.strReceivedExpData = "Tester established Communication with BSUT.";
             StatusMsg.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             lstStatusMsg.Add(StatusMsg);

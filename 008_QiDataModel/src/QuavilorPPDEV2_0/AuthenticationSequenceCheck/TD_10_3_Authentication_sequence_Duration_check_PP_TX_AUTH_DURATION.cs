@@ -203,7 +203,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.AuthenticationSequenceCheck
                                 // start of the 500mA step, both ends inclusive. Only CTRL_error
                                 // packets are counted. Ten or more in the window passes, but the
                                 // packets are not checked for being back to back.
-                                List<QIMsg> _qimsgs = _qikControl.qIMsgs.FindAll(x => x.dStartTime >= assersion250.dStartTime && x.dStartTime <= assersion500.dStartTime && x.msgType == MsgType.CTRL_error);
+                                List<QIMsg> _qimsgs = _qikControl.qIMsgs.FindAll(x => x.dStartTime >= assersion250.dStartTime && x.dStartTime <= assersion500.dStartTime && x.msgType == MsgType.ControlError);
 
                                 if (_qimsgs.Count >= 10)
                                 {
@@ -232,7 +232,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.AuthenticationSequenceCheck
                                     // The second window is bounded by the 500mA load step and the
                                     // Request_PPTX packet. Fewer than 10 packets gives a capture
                                     // error rather than a fail, and the PPTX checks still run.
-                                    List<QIMsg> _qimsgs_ctrlerror = _qikControl.qIMsgs.FindAll(x => x.dStartTime >= assersion500.dStartTime && x.dStartTime <= PropQIMsg280C.dStartTime && x.msgType == MsgType.CTRL_error);
+                                    List<QIMsg> _qimsgs_ctrlerror = _qikControl.qIMsgs.FindAll(x => x.dStartTime >= assersion500.dStartTime && x.dStartTime <= PropQIMsg280C.dStartTime && x.msgType == MsgType.ControlError);
 
                                     if (_qimsgs_ctrlerror.Count >= 10)
                                     {
@@ -284,7 +284,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.AuthenticationSequenceCheck
 
                                     // The third window spans Request_PPTX to Request_PPID. It
                                     // relies on Request_PPTX having been found in the block above.
-                                    List<QIMsg> _qimsgs_ctrlerror = _qikControl.qIMsgs.FindAll(x => x.dStartTime >= PropQIMsg280C.dStartTime && x.dStartTime <= PropQIMsg2801.dStartTime && x.msgType == MsgType.CTRL_error);
+                                    List<QIMsg> _qimsgs_ctrlerror = _qikControl.qIMsgs.FindAll(x => x.dStartTime >= PropQIMsg280C.dStartTime && x.dStartTime <= PropQIMsg2801.dStartTime && x.msgType == MsgType.ControlError);
 
                                     if (_qimsgs_ctrlerror.Count >= 10)
                                     {

@@ -137,7 +137,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.AuthenticationSequenceCheck
 
                 // Every later message lookup searches only inside this proprietary phase, so when
                 // it is not found nothing beyond the regulation step is graded.
-                var priorqiphase = m_ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.CABLE_DETECTION_3, MsgType.PROPRIETARY, 6, MsgDecodedEnum.ANALOG_PING_LENGTH, false);
+                var priorqiphase = m_ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.CABLE_DETECTION_3, MsgType.Reserved_F0_F3, 6, MsgDecodedEnum.ANALOG_PING_LENGTH, false);
                 if (priorqiphase != null)
                 {
                     // Checks regulation against 5.5 V; the remaining arguments go to validateVR
@@ -146,12 +146,12 @@ namespace QiDataModel.QuavilorPPDEV2_0.AuthenticationSequenceCheck
                     qITest.AddTest(ValidateVrList);
                     // Load steps are examined only after regulation passes. On a regulation
                     // failure no load-step result is added at all.
-                    if (ValidateVrList.TestResult == TestResult.Pass)
+                    if (ValidateVrList.TestResult == TestResult.PASS)
                     {
                         var Prop250mA = m_ObjComm.objhelper.Get_ExactloadMessageIn_mA(qIvalidationhelper.FWassersionMsgs, 250);
                         if (Prop250mA != null)
                         {
-                            Step1_Tx_250mA.UpdateTestResult(TestResult.Pass);
+                            Step1_Tx_250mA.UpdateTestResult(TestResult.PASS);
                             Step1_Tx_250mA.UpdateTestDesc("Tester applied 250mA load current at " + ModuleHelper.FormatTime(Prop250mA.dStartTime));
                             ModuleHelper.Map_TestResult_Index_Timing(Step1_Tx_250mA, Prop250mA.GlobalPktIndex, Prop250mA.dStartTime, Prop250mA.dStopTime);
                             qITest.AddTest(Step1_Tx_250mA);
@@ -162,7 +162,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.AuthenticationSequenceCheck
                                 Prop500mA = m_ObjComm.objhelper.GetloadMessageIn_mA(qIvalidationhelper.FWassersionMsgs, 490, 510);
                             if (Prop500mA != null)
                             {
-                                Step2_Tx_500mA.UpdateTestResult(TestResult.Pass);
+                                Step2_Tx_500mA.UpdateTestResult(TestResult.PASS);
                                 
                                 Step2_Tx_500mA.UpdateTestDesc("Tester applied 500mA load current at " + ModuleHelper.FormatTime(Prop500mA.dStartTime));
                                 ModuleHelper.Map_TestResult_Index_Timing(Step2_Tx_500mA, Prop500mA.GlobalPktIndex, Prop500mA.dStartTime, Prop500mA.dStopTime);
@@ -174,7 +174,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.AuthenticationSequenceCheck
                                 && x.msgType == MsgType.DATA);
                                 if (msgs.Count >= 10)
                                 {
-                                    Step1_Tx_250mA1.UpdateTestResult(TestResult.Pass);
+                                    Step1_Tx_250mA1.UpdateTestResult(TestResult.PASS);
                                     Step1_Tx_250mA1.UpdateTestDesc("Tester sent 10 consequent control error packets between 250mA and 500mA");
                                     // Safe only because the count is at least 10 here, so First
                                     // and Last cannot throw on an empty list.
@@ -192,7 +192,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.AuthenticationSequenceCheck
                                 // The Request_PPTX is found by an analog-ping-length value of 12,
                                 // while PPID uses 1. Changing either value changes which request
                                 // gets matched.
-                                var PropPPTX = m_ObjComm.objhelper.GetExpectedQIMessage(priorqiphase.qIMsgs, MsgType.PROPRIETARY, MsgDecodedEnum.ANALOG_PING_LENGTH, 12d);
+                                var PropPPTX = m_ObjComm.objhelper.GetExpectedQIMessage(priorqiphase.qIMsgs, MsgType.Reserved_F0_F3, MsgDecodedEnum.ANALOG_PING_LENGTH, 12d);
                                 if (PropPPTX != null)
                                 {
                                     // The window runs from the 500 mA load start to the
@@ -202,7 +202,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.AuthenticationSequenceCheck
                                && x.msgType == MsgType.DATA);
                                     if (controlerrors.Count >= 10)
                                     {
-                                        Step2_Tx_500mA1.UpdateTestResult(TestResult.Pass);
+                                        Step2_Tx_500mA1.UpdateTestResult(TestResult.PASS);
                                         Step2_Tx_500mA1.UpdateTestDesc("Tester sent 10 consequent control error packets before sending Request_PPTX");
                                         ModuleHelper.Map_TestResult_Index_Timing(Step2_Tx_500mA1, controlerrors.First().GlobalPktIndex, controlerrors.First().dStartTime, controlerrors.Last().dStopTime);
                                         qITest.AddTest(Step2_Tx_500mA1);
@@ -216,7 +216,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.AuthenticationSequenceCheck
 
                                     // Finding the request is enough to pass this step, even if the
                                     // control-error count just before it failed.
-                                    Step3_Tx_500mA.UpdateTestResult(TestResult.Pass);
+                                    Step3_Tx_500mA.UpdateTestResult(TestResult.PASS);
                                     Step3_Tx_500mA.UpdateTestDesc("Tester sent Request_PPTX at " + ModuleHelper.FormatTime(PropPPTX.dStartTime));
                                     ModuleHelper.Map_TestResult_Index_Timing(Step3_Tx_500mA, PropPPTX.GlobalPktIndex, PropPPTX.dStartTime, PropPPTX.dStopTime);
                                     qITest.AddTest(Step3_Tx_500mA);
@@ -224,10 +224,10 @@ namespace QiDataModel.QuavilorPPDEV2_0.AuthenticationSequenceCheck
                                     // The response is searched for relative to the request, and
                                     // what it contains is graded by Verify_PPDE_2_0_Response
                                     // against the PPTX format.
-                                    PropResponse = m_ObjComm.objhelper.GetQImessageResponse_PPDE(priorqiphase.qIMsgs, MsgType.PROPRIETARY, PropPPTX);
+                                    PropResponse = m_ObjComm.objhelper.GetQImessageResponse_PPDE(priorqiphase.qIMsgs, MsgType.Reserved_F0_F3, PropPPTX);
                                     if (PropResponse != null)
                                     {
-                                        m_ObjComm.objhelper.Verify_PPDE_2_0_Response(PropResponse, MsgType.PPTX, Step3_Tx_500mA1, false);
+                                        m_ObjComm.objhelper.Verify_PPDE_2_0_Response(PropResponse, MsgType.SPEC_PROPRIETARY_FF02, Step3_Tx_500mA1, false);
                                         qITest.AddTest(Step3_Tx_500mA1);
                                     }
                                     else
@@ -246,7 +246,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.AuthenticationSequenceCheck
                                 QIMsg PropPPID = null;
                                 // The PPID request is searched for whether or not a PPTX request
                                 // was found.
-                                var PropPPID1 = m_ObjComm.objhelper.GetExpectedQIMessage(priorqiphase.qIMsgs, MsgType.PROPRIETARY, MsgDecodedEnum.ANALOG_PING_LENGTH, 1d);
+                                var PropPPID1 = m_ObjComm.objhelper.GetExpectedQIMessage(priorqiphase.qIMsgs, MsgType.Reserved_F0_F3, MsgDecodedEnum.ANALOG_PING_LENGTH, 1d);
                                 if (PropPPID1 != null)
                                 {
                                     // This lambda dereferences PropPPTX. When PPTX is missing it
@@ -257,7 +257,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.AuthenticationSequenceCheck
 
                                     if (controlerrors.Count >= 10)
                                     {
-                                        Step4_Tx_500mA.UpdateTestResult(TestResult.Pass);
+                                        Step4_Tx_500mA.UpdateTestResult(TestResult.PASS);
                                         Step4_Tx_500mA.UpdateTestDesc("Tester sent 10 consequent control error packets inbetween Proprietary packets");
                                         ModuleHelper.Map_TestResult_Index_Timing(Step4_Tx_500mA, controlerrors.First().GlobalPktIndex, controlerrors.First().dStartTime, controlerrors.Last().dStopTime);
                                         qITest.AddTest(Step4_Tx_500mA);
@@ -269,15 +269,15 @@ namespace QiDataModel.QuavilorPPDEV2_0.AuthenticationSequenceCheck
                                         qITest.AddTest(Step4_Tx_500mA);
                                     }
 
-                                    Step5_Tx_500mA.UpdateTestResult(TestResult.Pass);
+                                    Step5_Tx_500mA.UpdateTestResult(TestResult.PASS);
                                     Step5_Tx_500mA.UpdateTestDesc("Tester sent Request_PPID at " + ModuleHelper.FormatTime(PropPPID1.dStartTime));
                                     ModuleHelper.Map_TestResult_Index_Timing(Step5_Tx_500mA, PropPPID1.GlobalPktIndex, PropPPID1.dStartTime, PropPPID1.dStopTime);
                                     qITest.AddTest(Step5_Tx_500mA);
 
-                                    PropPPID = m_ObjComm.objhelper.GetQImessageResponse_PPDE(priorqiphase.qIMsgs, MsgType.PROPRIETARY, PropPPID1);
+                                    PropPPID = m_ObjComm.objhelper.GetQImessageResponse_PPDE(priorqiphase.qIMsgs, MsgType.Reserved_F0_F3, PropPPID1);
                                     if (PropPPID != null)
                                     {
-                                        m_ObjComm.objhelper.Verify_PPDE_2_0_Response(PropPPID, MsgType.PPID, Step5_Tx_500mA1, false);
+                                        m_ObjComm.objhelper.Verify_PPDE_2_0_Response(PropPPID, MsgType.Power_Profile_Definition_Response, Step5_Tx_500mA1, false);
                                         qITest.AddTest(Step5_Tx_500mA1);
 
                                         // Key request and response are read from the stream
@@ -304,14 +304,14 @@ namespace QiDataModel.QuavilorPPDEV2_0.AuthenticationSequenceCheck
                                                     // is a test failure, not an acquisition failure.
                                                     if (KeyPkt.PktByteList[1] == 8)
                                                     {
-                                                        Step8_Tx_500mA.UpdateTestResult(TestResult.Pass);
+                                                        Step8_Tx_500mA.UpdateTestResult(TestResult.PASS);
                                                         ModuleHelper.Map_TestResult_Index_Timing(Step8_Tx_500mA, KeyPkt.GlobalPktIndex, KeyPkt.dStartTime, KeyPkt.dStopTime);
                                                         Step8_Tx_500mA.UpdateTestDesc("ADC/start in Key request contains 0x08");
                                                         qITest.AddTest(Step8_Tx_500mA);
                                                     }
                                                     else
                                                     {
-                                                        Step8_Tx_500mA.UpdateTestResult(TestResult.Fail_Test);
+                                                        Step8_Tx_500mA.UpdateTestResult(TestResult.FAIL);
                                                         ModuleHelper.Map_TestResult_Index_Timing(Step8_Tx_500mA, KeyPkt.GlobalPktIndex, KeyPkt.dStartTime, KeyPkt.dStopTime);
                                                         Step8_Tx_500mA.UpdateTestDesc("ADC/start in Key request not set to 0x08");
                                                         qITest.AddTest(Step8_Tx_500mA);
@@ -340,16 +340,16 @@ namespace QiDataModel.QuavilorPPDEV2_0.AuthenticationSequenceCheck
                                             {
                                                 var ADCadc = ADCPocketmain.iMsgElements.GetMsgElement(MsgDecodedEnum.ADC_ENDING_MS);
                                                 if (ADCadc != null && ADCadc.ParamValue == 0)
-                                                    Step8_Tx_500mA1.UpdateTestResult(TestResult.Pass);
+                                                    Step8_Tx_500mA1.UpdateTestResult(TestResult.PASS);
                                                 else
-                                                    Step8_Tx_500mA1.UpdateTestResult(TestResult.Fail_Test);
+                                                    Step8_Tx_500mA1.UpdateTestResult(TestResult.FAIL);
                                                 ModuleHelper.Map_TestResult_Index_Timing(Step8_Tx_500mA1, ADCPocketmain.GlobalPktIndex, ADCPocketmain.dStartTime, ADCPocketmain.dStopTime);
                                                 Step8_Tx_500mA1.UpdateTestDesc("ADC/End in Key request contains " + ADCadc?.ParamValue);
                                                 qITest.AddTest(Step8_Tx_500mA1);
                                             }
                                             else
                                             {
-                                                Step8_Tx_500mA1.UpdateTestResult(TestResult.Fail_Test);
+                                                Step8_Tx_500mA1.UpdateTestResult(TestResult.FAIL);
                                                 Step8_Tx_500mA1.UpdateTestDesc("ADC/End is not found in Key request");
                                                 qITest.AddTest(Step8_Tx_500mA1);
                                             }
@@ -373,21 +373,21 @@ namespace QiDataModel.QuavilorPPDEV2_0.AuthenticationSequenceCheck
                                                     // grading through the catch block.
                                                     if (CertEng.VerifyQuavilorChipSignature(KeyRes.msgElements.GetMsgElement(MsgDecodedEnum.EPP_KEY1_X).PayloadBytes, KeyRes.msgElements.GetMsgElement(MsgDecodedEnum.EPP_KEY1_G).PayloadBytes, KeyRes.msgElements.GetMsgElement(MsgDecodedEnum.EPP_KEY1_P).PayloadBytes))
                                                     {
-                                                        ValidateChipSignature.UpdateTestResult(TestResult.Pass);
+                                                        ValidateChipSignature.UpdateTestResult(TestResult.PASS);
                                                         ModuleHelper.Map_TestResult_Index_Timing(ValidateChipSignature, KeyRes.QiMsgs.First().GlobalPktIndex, KeyRes.QiMsgs.First().dStartTime, KeyRes.QiMsgs.First().dStopTime);
                                                         ValidateChipSignature.UpdateTestDesc("Chip Signature found in the Authentication sequence was Valid");
                                                         qITest.AddTest(ValidateChipSignature);
                                                     }
                                                     else
                                                     {
-                                                        ValidateChipSignature.UpdateTestResult(TestResult.Fail_Test);
+                                                        ValidateChipSignature.UpdateTestResult(TestResult.FAIL);
                                                         ValidateChipSignature.UpdateTestDesc("Chip Signature contained in the Authentication sequence was Not Valid.");
                                                         qITest.AddTest(ValidateChipSignature);
                                                     }
                                                 }
                                                 else
                                                 {
-                                                    ValidateChipSignature.UpdateTestResult(TestResult.Fail_Test);
+                                                    ValidateChipSignature.UpdateTestResult(TestResult.FAIL);
                                                     ValidateChipSignature.UpdateTestDesc("Chip Signature contained in the Authentication sequence was Not Valid.");
                                                     qITest.AddTest(ValidateChipSignature);
                                                 }
@@ -410,10 +410,10 @@ namespace QiDataModel.QuavilorPPDEV2_0.AuthenticationSequenceCheck
                                                     // and signature pass or fail together.
                                                     if (ASReq.AuthPktType == Auth_Pkt_Type.AUTH_REQ && ASReq.AuthStat == Auth_Status.PASS)
                                                     {
-                                                        Step7_Tx_500mA1.UpdateTestResult(TestResult.Pass);
+                                                        Step7_Tx_500mA1.UpdateTestResult(TestResult.PASS);
                                                         qITest.AddTest(Step7_Tx_500mA1);
 
-                                                        Step7_Tx_500mA2.UpdateTestResult(TestResult.Pass);
+                                                        Step7_Tx_500mA2.UpdateTestResult(TestResult.PASS);
                                                         ModuleHelper.Map_TestResult_Index_Timing(Step7_Tx_500mA2, ASReq.GlobalPktIndex, ASReq.dStartTime, ASReq.dStopTime);
                                                         Step7_Tx_500mA2.UpdateTestDesc("Signature found in the Authentication sequence was Valid");
                                                         qITest.AddTest(Step7_Tx_500mA2);
@@ -422,10 +422,10 @@ namespace QiDataModel.QuavilorPPDEV2_0.AuthenticationSequenceCheck
                                                     }
                                                     else
                                                     {
-                                                        Step7_Tx_500mA1.UpdateTestResult(TestResult.Fail_Test);
+                                                        Step7_Tx_500mA1.UpdateTestResult(TestResult.FAIL);
                                                         qITest.AddTest(Step7_Tx_500mA1);
 
-                                                        Step7_Tx_500mA2.UpdateTestResult(TestResult.Fail_Test);
+                                                        Step7_Tx_500mA2.UpdateTestResult(TestResult.FAIL);
                                                         Step7_Tx_500mA2.UpdateTestDesc("Signature contained in the Authentication sequence was Not Valid.");
                                                         qITest.AddTest(Step7_Tx_500mA2);
                                                     }
@@ -451,7 +451,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.AuthenticationSequenceCheck
                                         // A missing PPID response is graded as a test failure,
                                         // whereas a missing PPTX response is graded as an
                                         // acquisition failure.
-                                        Step5_Tx_500mA1.UpdateTestResult(TestResult.Fail_Test);
+                                        Step5_Tx_500mA1.UpdateTestResult(TestResult.FAIL);
                                         qITest.AddTest(Step5_Tx_500mA1);
                                     }
                                 }
@@ -485,7 +485,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.AuthenticationSequenceCheck
                     qITest.AddTest(ValidateVrList);
                 }
             }
-            catch (Exception ex) { FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, "TD_10_4_ADC_Data_Packets_Check_PP_TC_AUTH_ADC -> ValidateTest1()" + ex); }
+            catch (Exception ex) { FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "TD_10_4_ADC_Data_Packets_Check_PP_TC_AUTH_ADC -> ValidateTest1()" + ex); }
 
             return bRetVal;
         }

@@ -108,14 +108,14 @@ namespace QiDataModel.QuavilorPPDEV2_0.AuthenticationSequenceCheck
 
                     // Load steps are checked only after regulation passes. A failed regulation
                     // check stops the sequence with only step 1 reported.
-                    if (qITestCase1.TestResult == TestResult.Pass)
+                    if (qITestCase1.TestResult == TestResult.PASS)
                     {
                         // Only an exact 250mA normal-mode step is accepted here, with no tolerance
                         // band like the one used for 500mA.
                         AssersionMsg asr250mA = ObjComm.objhelper.Get_ExactloadMessageIn_mA(qIvalidationhelper.FWassersionMsgs, 250, EloadMode.eNormal);
                         if (asr250mA != null)
                         {
-                            qITestCase2.UpdateTestResult(TestResult.Pass);
+                            qITestCase2.UpdateTestResult(TestResult.PASS);
                             qITestCase2.UpdateTestDesc("Tester applied 250mA load current at " + ModuleHelper.FormatTime(asr250mA.dStartTime));
                             ModuleHelper.Map_TestResult_Index_Timing(qITestCase2, asr250mA.GlobalPktIndex, asr250mA.dStartTime, asr250mA.dStopTime);
                             qITest.AddTest(qITestCase2);
@@ -128,7 +128,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.AuthenticationSequenceCheck
                                 asr500mA = ObjComm.objhelper.GetloadMessageIn_mA(qIvalidationhelper.FWassersionMsgs, 490, 510, EloadMode.eNormal);
                             if (asr500mA != null)
                             {
-                                qITestCase4.UpdateTestResult(TestResult.Pass);
+                                qITestCase4.UpdateTestResult(TestResult.PASS);
                                 qITestCase4.UpdateTestDesc("Tester applied 500mA load current at " + ModuleHelper.FormatTime(asr500mA.dStartTime));
                                 ModuleHelper.Map_TestResult_Index_Timing(qITestCase4, asr500mA.GlobalPktIndex, asr500mA.dStartTime, asr500mA.dStopTime);
                                 qITest.AddTest(qITestCase4);
@@ -138,11 +138,11 @@ namespace QiDataModel.QuavilorPPDEV2_0.AuthenticationSequenceCheck
                                 // or 500mA load step begins is counted. Only CTRL_ERROR packets
                                 // inside the calibration/tracking phase found above are
                                 // considered.
-                                List<QIMsg> Control_Error_250mA_500mA = qIPhase.qIMsgs.FindAll(x => (x.dStartTime >= asr250mA.dStartTime) && (x.dStartTime <= asr500mA.dStartTime) && (x.msgType == MsgType.CTRL_ERROR));
+                                List<QIMsg> Control_Error_250mA_500mA = qIPhase.qIMsgs.FindAll(x => (x.dStartTime >= asr250mA.dStartTime) && (x.dStartTime <= asr500mA.dStartTime) && (x.msgType == MsgType.ControlError));
                                 //TD-10.5 Verify 10 consequent control error packets inbetween change in the load current
                                 if (Control_Error_250mA_500mA.Count >= 10)
                                 {
-                                    qITestCase3.UpdateTestResult(TestResult.Pass);
+                                    qITestCase3.UpdateTestResult(TestResult.PASS);
                                     qITestCase3.UpdateTestDesc("Tester sent 10 consequent control error packets between 250mA and 500mA");
                                     ModuleHelper.Map_TestResult_Index_Timing(qITestCase3, Control_Error_250mA_500mA.First().GlobalPktIndex, Control_Error_250mA_500mA.First().dStartTime, Control_Error_250mA_500mA.Last().dStopTime);
                                     qITest.AddTest(qITestCase3);
@@ -164,10 +164,10 @@ namespace QiDataModel.QuavilorPPDEV2_0.AuthenticationSequenceCheck
                                 if (PPTX_Request7 != null)
                                 {
                                     //TD-10.5 Verify 10 consequent control error packets before Request_PPTX 
-                                    List<QIMsg> Control_Error_500mA_Prop = qIPhase.qIMsgs.FindAll(x => (x.dStartTime >= asr500mA.dStartTime) && (x.dStartTime <= PPTX_Request7.dStartTime) && (x.msgType == MsgType.CTRL_ERROR));
+                                    List<QIMsg> Control_Error_500mA_Prop = qIPhase.qIMsgs.FindAll(x => (x.dStartTime >= asr500mA.dStartTime) && (x.dStartTime <= PPTX_Request7.dStartTime) && (x.msgType == MsgType.ControlError));
                                     if (Control_Error_500mA_Prop.Count >= 10)
                                     {
-                                        qITestCase5.UpdateTestResult(TestResult.Pass);
+                                        qITestCase5.UpdateTestResult(TestResult.PASS);
                                         qITestCase5.UpdateTestDesc("Tester sent 10 consequent control error packets before sending Request_PPTX");
 
                                         ModuleHelper.Map_TestResult_Index_Timing(qITestCase5, Control_Error_500mA_Prop.First().GlobalPktIndex, Control_Error_500mA_Prop.First().dStartTime, Control_Error_500mA_Prop.Last().dStopTime);
@@ -183,7 +183,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.AuthenticationSequenceCheck
 
                                     //TD-10.5 Tester sent Request_PPTX(0x28 0x0C 0x00)
 
-                                    qITestCase6.UpdateTestResult(TestResult.Pass);
+                                    qITestCase6.UpdateTestResult(TestResult.PASS);
                                     qITestCase6.UpdateTestDesc("Tester sent Request_PPTX at " + ModuleHelper.FormatTime(PPTX_Request7.dStartTime));
                                     ModuleHelper.Map_TestResult_Index_Timing(qITestCase6, PPTX_Request7.GlobalPktIndex, PPTX_Request7.dStartTime, PPTX_Request7.dStopTime);
                                     qITest.AddTest(qITestCase6);
@@ -221,10 +221,10 @@ namespace QiDataModel.QuavilorPPDEV2_0.AuthenticationSequenceCheck
                                 {
 
                                     //TD-10.5 Verify 10 consequent control error packets before Request_PPID
-                                    List<QIMsg> Control_Error_Prop_PPID = qIPhase.qIMsgs.FindAll(x => (x.dStartTime >= PPTX_Request7.dStartTime) && (x.dStartTime <= PPID_Request8.dStartTime) && (x.msgType == MsgType.CTRL_ERROR));
+                                    List<QIMsg> Control_Error_Prop_PPID = qIPhase.qIMsgs.FindAll(x => (x.dStartTime >= PPTX_Request7.dStartTime) && (x.dStartTime <= PPID_Request8.dStartTime) && (x.msgType == MsgType.ControlError));
                                     if (Control_Error_Prop_PPID.Count >= 10)
                                     {
-                                        qITestCase8.UpdateTestResult(TestResult.Pass);
+                                        qITestCase8.UpdateTestResult(TestResult.PASS);
                                         qITestCase8.UpdateTestDesc("Tester sent 10 consequent control error packets inbetween Proprietary packets");
                                         ModuleHelper.Map_TestResult_Index_Timing(qITestCase8, Control_Error_Prop_PPID.First().GlobalPktIndex, Control_Error_Prop_PPID.First().dStartTime, Control_Error_Prop_PPID.Last().dStopTime);
                                         qITest.AddTest(qITestCase8);
@@ -237,7 +237,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.AuthenticationSequenceCheck
                                     }
 
                                     //TD-10.5 Tester sent Request_PPID(0x28 0x01 0x00)
-                                    qITestCase9.UpdateTestResult(TestResult.Pass);
+                                    qITestCase9.UpdateTestResult(TestResult.PASS);
                                     qITestCase9.UpdateTestDesc("Tester sent Request_PPID at " + ModuleHelper.FormatTime(PPID_Request8.dStartTime));
                                     ModuleHelper.Map_TestResult_Index_Timing(qITestCase9, PPID_Request8.GlobalPktIndex, PPID_Request8.dStartTime, PPID_Request8.dStopTime);
                                     qITest.AddTest(qITestCase9);
@@ -282,7 +282,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.AuthenticationSequenceCheck
                                                                 KeyResponse.msgElements.GetMsgElement(MsgDecodedEnum.AuthenticationResponseNonce).PayloadBytes,
                                                                 KeyResponse.msgElements.GetMsgElement(MsgDecodedEnum.ChipId).PayloadBytes))
                                                     {
-                                                        qITestCase17.UpdateTestResult(TestResult.Pass);
+                                                        qITestCase17.UpdateTestResult(TestResult.PASS);
                                                         // The reported index and timing are those of the
                                                         // first packet carrying the key response.
                                                         ModuleHelper.Map_TestResult_Index_Timing(qITestCase17, KeyResponse.QiMsgs.First().GlobalPktIndex, KeyResponse.QiMsgs.First().dStartTime, KeyResponse.QiMsgs.First().dStopTime);
@@ -291,14 +291,14 @@ namespace QiDataModel.QuavilorPPDEV2_0.AuthenticationSequenceCheck
                                                     }
                                                     else
                                                     {
-                                                        qITestCase17.UpdateTestResult(TestResult.Fail);
+                                                        qITestCase17.UpdateTestResult(TestResult.FAIL);
                                                         qITestCase17.UpdateTestDesc("Chip Signature contained in the Authentication sequence was Not Valid.");
                                                         qITest.AddTest(qITestCase17);
                                                     }
                                                 }
                                                 else
                                                 {
-                                                    qITestCase17.UpdateTestResult(TestResult.Fail);
+                                                    qITestCase17.UpdateTestResult(TestResult.FAIL);
                                                     qITestCase17.UpdateTestDesc("Chip Signature contained in the Authentication sequence was Not Valid.");
                                                     qITest.AddTest(qITestCase17);
                                                 }
@@ -325,7 +325,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.AuthenticationSequenceCheck
                                                     //TD_10.5 Verify Signature is valid in theResponse
                                                     if ((FinalAuth.AuthPktType == Auth_Pkt_Type.FINAL_AUTH_RESP) && (FinalAuth.AuthStat == Auth_Status.AUTH_PASS))
                                                     {
-                                                        qITestCase15.UpdateTestResult(TestResult.Pass);
+                                                        qITestCase15.UpdateTestResult(TestResult.PASS);
                                                         ModuleHelper.Map_TestResult_Index_Timing(qITestCase15, FinalAuth.GlobalPktIndex, FinalAuth.dStartTime, FinalAuth.dStopTime);
                                                         qITestCase15.UpdateTestDesc("Signature found in the Authentication sequence was Valid");
                                                         qITest.AddTest(qITestCase15);
@@ -336,7 +336,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.AuthenticationSequenceCheck
                                                     }
                                                     else
                                                     {
-                                                        qITestCase15.UpdateTestResult(TestResult.Fail);
+                                                        qITestCase15.UpdateTestResult(TestResult.FAIL);
                                                         qITestCase15.UpdateTestDesc("Signature contained in the Authentication sequence was Not Valid.");
                                                         qITest.AddTest(qITestCase15);
                                                     }
@@ -360,7 +360,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.AuthenticationSequenceCheck
                                     else
                                     {
                                         qITestCase10.UpdateTestDesc("Response message PPID not found, Verify the setup and rerun");
-                                        qITestCase10.UpdateTestResult(TestResult.Fail);
+                                        qITestCase10.UpdateTestResult(TestResult.FAIL);
                                         qITest.AddTest(qITestCase10);
                                     }
                                 }
@@ -413,20 +413,20 @@ namespace QiDataModel.QuavilorPPDEV2_0.AuthenticationSequenceCheck
                 {
                     // QiMsgs.First() throws on a message with no packets. The catch below swallows
                     // that, leaving whatever result was set for earlier messages.
-                    if (((authMsgList[i].QiMsgs.First().msgType == MsgType.ADT_022) ||
-                        (authMsgList[i].QiMsgs.First().msgType == MsgType.ADT_038) ||
-                        (authMsgList[i].QiMsgs.First().msgType == MsgType.ADT_054) ||
-                        (authMsgList[i].QiMsgs.First().msgType == MsgType.ADT_070) ||
-                        (authMsgList[i].QiMsgs.First().msgType == MsgType.ADT_086) ||
-                        (authMsgList[i].QiMsgs.First().msgType == MsgType.ADT_102) ||
-                        (authMsgList[i].QiMsgs.First().msgType == MsgType.ADT_118)) != true)
+                    if (((authMsgList[i].QiMsgs.First().msgType == MsgType.ADT_1e) ||
+                        (authMsgList[i].QiMsgs.First().msgType == MsgType.ADT_2e) ||
+                        (authMsgList[i].QiMsgs.First().msgType == MsgType.ADT_3e) ||
+                        (authMsgList[i].QiMsgs.First().msgType == MsgType.ADT_4e) ||
+                        (authMsgList[i].QiMsgs.First().msgType == MsgType.ADT_56) ||
+                        (authMsgList[i].QiMsgs.First().msgType == MsgType.ADT_66) ||
+                        (authMsgList[i].QiMsgs.First().msgType == MsgType.ADT_76)) != true)
                     {
                         testObj.UpdateTestDesc(string.Format("First packet in the {0} was not contains ADT with Even Header. Obtained packet : {1}",
                             authMsgList[i].AuthMsgType, authMsgList[i].QiMsgs.First().msgType));
-                        testObj.UpdateTestResult(TestResult.Fail);
+                        testObj.UpdateTestResult(TestResult.FAIL);
                     }
                     else
-                        testObj.UpdateTestResult(TestResult.Pass);
+                        testObj.UpdateTestResult(TestResult.PASS);
                 }
 
             }
@@ -441,7 +441,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.AuthenticationSequenceCheck
         {
             List<StatusMessageElement> listWaitforMsg = new List<StatusMessageElement>();
 
-            StatusMessageElement msg = new StatusMessageElement(MsgType.CTRL_ERROR, false, 1, MsgDecodedEnum.Tester_BSUT_communication_check);
+            StatusMessageElement msg = new StatusMessageElement(MsgType.ControlError, false, 1, MsgDecodedEnum.Tester_BSUT_communication_check);
             msg.strReceivedExpData = "Tester established Communication with BSUT.";
             msg.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             listWaitforMsg.Add(msg);

@@ -140,25 +140,25 @@ namespace QiDataModel.QuavilorPPDEV2_0.ErrorCheck
                     {
                         // The 250 mA step must match exactly; unlike the 500 mA step, it has no
                         // tolerance fallback.
-                        AssersionMsg asr250mA = m_ObjComm.objhelper.Get_ExactloadMessageIn_mA(qIvalidationhelper.FWassersionMsgs, 250, EloadMode.LoadCurrent);
+                        AssersionMsg asr250mA = m_ObjComm.objhelper.Get_ExactloadMessageIn_mA(qIvalidationhelper.FWassersionMsgs, 250, EloadMode.ConstantCurrent);
 
                         if (asr250mA != null)
                         {
                             Switch_load_current_to_250mA.UpdateTestResult(TestResult.PASS);
-                            Switch_load_current_to_250mA.UpdateTestDesc("Tester applied 250mA load current at " + ModuleHelper.FormatTime(asr250mA.dStartTime, Units.mSec));
+                            Switch_load_current_to_250mA.UpdateTestDesc("Tester applied 250mA load current at " + ModuleHelper.FormatTime(asr250mA.dStartTime, Units.MSEC));
                             ModuleHelper.Map_TestResult_Index_Timing(Switch_load_current_to_250mA, asr250mA.GlobalPktIndex, asr250mA.dStartTime, asr250mA.dStopTime);
                             qITest.AddTest(Switch_load_current_to_250mA);
 
-                            AssersionMsg asr500mA = m_ObjComm.objhelper.Get_ExactloadMessageIn_mA(qIvalidationhelper.FWassersionMsgs, 500, EloadMode.LoadCurrent);
+                            AssersionMsg asr500mA = m_ObjComm.objhelper.Get_ExactloadMessageIn_mA(qIvalidationhelper.FWassersionMsgs, 500, EloadMode.ConstantCurrent);
                             // An exact 500 mA match is preferred. If none is found, any load step
                             // between 490 and 510 mA is accepted, so a slightly off setpoint still
                             // counts as the 500 mA step.
                             if (asr500mA == null)
-                                asr500mA = m_ObjComm.objhelper.GetloadMessageIn_mA(qIvalidationhelper.FWassersionMsgs, 490, 510, EloadMode.LoadCurrent);
+                                asr500mA = m_ObjComm.objhelper.GetloadMessageIn_mA(qIvalidationhelper.FWassersionMsgs, 490, 510, EloadMode.ConstantCurrent);
                             if (asr500mA != null)
                             {
                                 Switch_load_current_to_500mA.UpdateTestResult(TestResult.PASS);
-                                Switch_load_current_to_500mA.UpdateTestDesc("Tester applied 500mA load current at " + ModuleHelper.FormatTime(asr500mA.dStartTime, Units.mSec));
+                                Switch_load_current_to_500mA.UpdateTestDesc("Tester applied 500mA load current at " + ModuleHelper.FormatTime(asr500mA.dStartTime, Units.MSEC));
                                 ModuleHelper.Map_TestResult_Index_Timing(Switch_load_current_to_500mA, asr500mA.GlobalPktIndex, asr500mA.dStartTime, asr500mA.dStopTime);
                                 qITest.AddTest(Switch_load_current_to_500mA);
 
@@ -167,7 +167,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.ErrorCheck
                                 // are counted, and ten or more pass. The count is not checked for
                                 // gaps, so "consequent" here means at least ten CE messages inside
                                 // the window.
-                                List<QIMsg> lstctrlerrmsgs = propPhasePacket.qIMsgs.FindAll(x => x.dStartTime >= asr250mA.dStartTime && x.dStartTime <= asr500mA.dStartTime && x.msgType == MsgType.CE);
+                                List<QIMsg> lstctrlerrmsgs = propPhasePacket.qIMsgs.FindAll(x => x.dStartTime >= asr250mA.dStartTime && x.dStartTime <= asr500mA.dStartTime && x.msgType == MsgType.ControlError);
                                 if (lstctrlerrmsgs.Count >= 10)
                                 {
                                     TD_10_8_Verify_10_consequent_control_error_packets_between_Load.UpdateTestResult(TestResult.PASS);
@@ -193,7 +193,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.ErrorCheck
                                     // Request_PP_TX start. It is inclusive at both ends, so a CE
                                     // message that starts exactly at a load step counts in both
                                     // windows.
-                                    var lstctrlerrmsgsbetween2 = propPhasePacket.qIMsgs.FindAll(x => x.dStartTime >= asr500mA.dStartTime && x.dStartTime <= Prop280C.dStartTime && x.msgType == MsgType.CE);
+                                    var lstctrlerrmsgsbetween2 = propPhasePacket.qIMsgs.FindAll(x => x.dStartTime >= asr500mA.dStartTime && x.dStartTime <= Prop280C.dStartTime && x.msgType == MsgType.ControlError);
 
                                     if (lstctrlerrmsgsbetween2.Count >= 10)
                                     {
@@ -212,7 +212,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.ErrorCheck
                                     // Request_PP_TX is marked PASS whenever it is found, whatever
                                     // the control error count before it was.
                                     Verify_Request_PP_TX_0x28__0x0C_0x00_.UpdateTestResult(TestResult.PASS);
-                                    Verify_Request_PP_TX_0x28__0x0C_0x00_.UpdateTestDesc("Tester sent Request_PP_TX at " + ModuleHelper.FormatTime(Prop280C.dStartTime, Units.mSec));
+                                    Verify_Request_PP_TX_0x28__0x0C_0x00_.UpdateTestDesc("Tester sent Request_PP_TX at " + ModuleHelper.FormatTime(Prop280C.dStartTime, Units.MSEC));
                                     ModuleHelper.Map_TestResult_Index_Timing(Verify_Request_PP_TX_0x28__0x0C_0x00_, Prop280C.GlobalPktIndex, Prop280C.dStartTime, Prop280C.dStopTime);
                                     qITest.AddTest(Verify_Request_PP_TX_0x28__0x0C_0x00_);
 
@@ -252,7 +252,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.ErrorCheck
                                 {
                                     // The third window runs from Request_PP_TX to Request_PP_ID,
                                     // again with ten or more CE messages required.
-                                    var lstavePings = propPhasePacket.qIMsgs.FindAll(x => x.dStartTime >= Prop280C.dStartTime && x.dStartTime <= Prop2801.dStartTime && x.msgType == MsgType.CE);
+                                    var lstavePings = propPhasePacket.qIMsgs.FindAll(x => x.dStartTime >= Prop280C.dStartTime && x.dStartTime <= Prop2801.dStartTime && x.msgType == MsgType.ControlError);
 
                                     if (lstavePings.Count >= 10)
                                     {
@@ -268,7 +268,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.ErrorCheck
                                         qITest.AddTest(TD_10_8_Verify_10_consequent_control_error_packets_);
                                     }
                                     Verify_Request_PP_ID_0x28__0x01_0x00_.UpdateTestResult(TestResult.PASS);
-                                    Verify_Request_PP_ID_0x28__0x01_0x00_.UpdateTestDesc("Tester sent Request_PP_ID at " + ModuleHelper.FormatTime(Prop2801.dStartTime, Units.mSec));
+                                    Verify_Request_PP_ID_0x28__0x01_0x00_.UpdateTestDesc("Tester sent Request_PP_ID at " + ModuleHelper.FormatTime(Prop2801.dStartTime, Units.MSEC));
                                     ModuleHelper.Map_TestResult_Index_Timing(Verify_Request_PP_ID_0x28__0x01_0x00_, Prop2801.GlobalPktIndex, Prop2801.dStartTime, Prop2801.dStopTime);
                                     qITest.AddTest(Verify_Request_PP_ID_0x28__0x01_0x00_);
 
@@ -371,7 +371,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.ErrorCheck
                                     {
                                         Verify_Request_PP_SET_0x28__0x06_0x69_.UpdateTestResult(TestResult.PASS);
                                         ModuleHelper.Map_TestResult_Index_Timing(Verify_Request_PP_SET_0x28__0x06_0x69_, Prop2806.GlobalPktIndex, Prop2806.dStartTime, Prop2806.dStopTime);
-                                        Verify_Request_PP_SET_0x28__0x06_0x69_.UpdateTestDesc("Tester sent Request_PP_SET message at " + ModuleHelper.FormatTime(Prop2806.dStartTime, Units.uSec));
+                                        Verify_Request_PP_SET_0x28__0x06_0x69_.UpdateTestDesc("Tester sent Request_PP_SET message at " + ModuleHelper.FormatTime(Prop2806.dStartTime, Units.uSEC));
                                         qITest.AddTest(Verify_Request_PP_SET_0x28__0x06_0x69_);
 
                                         Resp_PropSet = m_ObjComm.objhelper.GetQImessageResponse_PPDE(propPhasePacket.qIMsgs, MsgType.MSGTYPE_PROPTEST, Prop2806);
@@ -394,7 +394,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.ErrorCheck
                                         var msgChargeStat = m_ObjComm.objhelper.GetExpectedQIMessage(propPhasePacket.qIMsgs, MsgType.CHARGE_STATUS, MsgDecodedEnum.CHARGE_STATUS, 33);
                                         if (msgChargeStat != null)
                                         {
-                                            Verify_Charge_stop_FOD_packet.UpdateTestDesc("DUT initiated Charge stop packet at " + ModuleHelper.FormatTime(msgChargeStat.dStartTime, Units.mSec));
+                                            Verify_Charge_stop_FOD_packet.UpdateTestDesc("DUT initiated Charge stop packet at " + ModuleHelper.FormatTime(msgChargeStat.dStartTime, Units.MSEC));
                                             Verify_Charge_stop_FOD_packet.UpdateTestResult(TestResult.PASS);
                                             qITest.AddTest(Verify_Charge_stop_FOD_packet);
 
@@ -428,7 +428,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.ErrorCheck
                                                             Verify_Error_mode_Ping_Duration.UpdateTestResult(TestResult.PASS);
                                                         else
                                                             Verify_Error_mode_Ping_Duration.UpdateTestResult(TestResult.FAIL);
-                                                        Verify_Error_mode_Ping_Duration.UpdateTestDesc("Error mode Ping Duration is " + ModuleHelper.FormatTime(durationPing, Units.mSec) + ", Measured at: " + ModuleHelper.FormatTime(txdetach.dStartTime, Units.mSec) + ", Limit [<100ms]");
+                                                        Verify_Error_mode_Ping_Duration.UpdateTestDesc("Error mode Ping Duration is " + ModuleHelper.FormatTime(durationPing, Units.MSEC) + ", Measured at: " + ModuleHelper.FormatTime(txdetach.dStartTime, Units.MSEC) + ", Limit [<100ms]");
                                                         qITest.AddTest(Verify_Error_mode_Ping_Duration);
                                                     }
                                                     else
@@ -463,7 +463,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.ErrorCheck
                                                         Verify_Error_mode_Ping_Interval.UpdateTestResult(TestResult.PASS);
                                                     else
                                                         Verify_Error_mode_Ping_Interval.UpdateTestResult(TestResult.FAIL);
-                                                    Verify_Error_mode_Ping_Interval.UpdateTestDesc("Measured Ping interval is " + ModuleHelper.FormatTime(avepinginterval, Units.mSec));
+                                                    Verify_Error_mode_Ping_Interval.UpdateTestDesc("Measured Ping interval is " + ModuleHelper.FormatTime(avepinginterval, Units.MSEC));
                                                     qITest.AddTest(Verify_Error_mode_Ping_Interval);
                                                 }
                                                 else
@@ -542,7 +542,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.ErrorCheck
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> Status = new List<StatusMessageElement>();
-            var GetIdentification = new StatusMessageElement(MsgType.CE, false, 1, MsgDecodedEnum.EPPMinorVersion, null);
+            var GetIdentification = new StatusMessageElement(MsgType.ControlError, false, 1, MsgDecodedEnum.EPPMinorVersion, null);
             GetIdentification.strReceivedExpData = "Tester established Communication with BSUT.";
             GetIdentification.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             Status.Add(GetIdentification);

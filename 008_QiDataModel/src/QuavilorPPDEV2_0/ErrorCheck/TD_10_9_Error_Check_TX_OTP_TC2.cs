@@ -84,7 +84,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.ErrorCheck
             }
             else
             {
-                testCase.TestResultObject.UpdateTestResult(TestResult.Not_Applicable);
+                testCase.TestResultObject.UpdateTestResult(TestResult.NA);
                 testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run"
                     );
             }
@@ -131,7 +131,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.ErrorCheck
                 // request. Every later lookup searches only this phase's messages, so when it is
                 // missing no subtest beyond setMode is added.
                 var msg_0x08 = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(
-                    qIvalidationhelper.QIPhaseControl, Phase_Type.PT, MsgType.Proprietary2_0_HighPowPkt, 0x06, MsgDecodedEnum._0x28_Descriptor);
+                    qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, MsgType.Proprietary2_0_HighPowPkt, 0x06, MsgDecodedEnum._0x28_Descriptor);
 
                 if (msg_0x08 != null)
                 {
@@ -142,13 +142,13 @@ namespace QiDataModel.QuavilorPPDEV2_0.ErrorCheck
 
                     qITest.AddTest(setMode);
 
-                    if (setMode.TestResult == TestResult.Passed)
+                    if (setMode.TestResult == TestResult.PASS)
                     {
                         var asr250mA = ObjComm.objhelper.Get_ExactloadMessageIn_mA(
                             qIvalidationhelper.FWassersionMsgs, 250);
                         if (asr250mA != null)
                         {
-                            load250mA.UpdateTestResult(TestResult.Passed);
+                            load250mA.UpdateTestResult(TestResult.PASS);
                             load250mA.UpdateTestDesc("Tester applied 250mA load current at " 
                                 + ModuleHelper.FormatTime(asr250mA.dStartTime));
                             ModuleHelper.Map_TestResult_Index_Timing(load250mA,
@@ -163,7 +163,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.ErrorCheck
 
                             if (asr500mA != null)
                             {
-                                load500mA.UpdateTestResult(TestResult.Passed);
+                                load500mA.UpdateTestResult(TestResult.PASS);
                                 load500mA.UpdateTestDesc("Tester applied 500mA load current at " 
                                     + ModuleHelper.FormatTime(asr500mA.dStartTime));
                                 ModuleHelper.Map_TestResult_Index_Timing(load500mA,
@@ -179,7 +179,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.ErrorCheck
                                       m.dStartTime <= asr500mA.dStartTime && m.msgType == MsgType.ControlError);
                                 if (ConError10PktsArrayMsgs.Count >= 10)
                                 {
-                                    ConError10PktsArray.UpdateTestResult(TestResult.Passed);
+                                    ConError10PktsArray.UpdateTestResult(TestResult.PASS);
                                     ConError10PktsArray.UpdateTestDesc("Tester sent 10 consequent control error packets between 250mA and 500mA"
                                         );
                                     ModuleHelper.Map_TestResult_Index_Timing(ConError10PktsArray,
@@ -188,7 +188,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.ErrorCheck
                                 }
                                 else
                                 {
-                                    ConError10PktsArray.UpdateTestResult(TestResult.Not_Applicable);
+                                    ConError10PktsArray.UpdateTestResult(TestResult.NA);
                                     ConError10PktsArray.UpdateTestDesc("Tester failed to send 10 consequent control error packets between 250mA and 500mA"
                                         );
                                 }
@@ -209,7 +209,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.ErrorCheck
 
                                     if (con10ErrorPktsMsgsbeforePropN.Count >= 10)
                                     {
-                                        Con10ErrorPktsbeforePropNmissing.UpdateTestResult(TestResult.Passed);
+                                        Con10ErrorPktsbeforePropNmissing.UpdateTestResult(TestResult.PASS);
                                         Con10ErrorPktsbeforePropNmissing.UpdateTestDesc("Tester sent 10 consequent control error packets before sending Prop_28 0C");
                                         ModuleHelper.Map_TestResult_Index_Timing(Con10ErrorPktsbeforePropNmissing,
                                             con10ErrorPktsMsgsbeforePropN.First().GlobalPktIndex, con10ErrorPktsMsgsbeforePropN.First().dStartTime,
@@ -217,13 +217,13 @@ namespace QiDataModel.QuavilorPPDEV2_0.ErrorCheck
                                     }
                                     else
                                     {
-                                        Con10ErrorPktsbeforePropNmissing.UpdateTestResult(TestResult.Not_Applicable);
+                                        Con10ErrorPktsbeforePropNmissing.UpdateTestResult(TestResult.NA);
                                         Con10ErrorPktsbeforePropNmissing.UpdateTestDesc("Tester failed to send 10 consequent control error packets before sending Prop_28 0C");
                                     }
 
                                     qITest.AddTest(Con10ErrorPktsbeforePropNmissing);
 
-                                    msg_280C.UpdateTestResult(TestResult.Passed);
+                                    msg_280C.UpdateTestResult(TestResult.PASS);
                                     msg_280C.UpdateTestDesc("Tester sent Request_PP_TX at " + ModuleHelper.FormatTime(Prop280C.dStartTime));
                                     ModuleHelper.Map_TestResult_Index_Timing(msg_280C, Prop280C.GlobalPktIndex,
                                         Prop280C.dStartTime, Prop280C.dStopTime);
@@ -243,13 +243,13 @@ namespace QiDataModel.QuavilorPPDEV2_0.ErrorCheck
                                     else
                                     {
                                         msg_28_0XPktResp.UpdateTestDesc("Response message for Request_PP_TX was not found.");
-                                        msg_28_0XPktResp.UpdateTestResult(TestResult.Not_Applicable);
+                                        msg_28_0XPktResp.UpdateTestResult(TestResult.NA);
                                         qITest.AddTest(msg_28_0XPktResp);
                                     }
                                 }
                                 else
                                 {
-                                    msg_280C.UpdateTestResult(TestResult.Not_Applicable);
+                                    msg_280C.UpdateTestResult(TestResult.NA);
                                     msg_280C.UpdateTestDesc("Tester failed to send Request_PP_TX packet, verify the setup and rerun.");
 
                                     qITest.AddTest(msg_280C);
@@ -271,7 +271,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.ErrorCheck
 
                                     if (Con10ErrorPktsBetweenMissMsgs.Count >= 10)
                                     {
-                                        Con10ErrorPktsBetweenMiss.UpdateTestResult(TestResult.Passed);
+                                        Con10ErrorPktsBetweenMiss.UpdateTestResult(TestResult.PASS);
                                         Con10ErrorPktsBetweenMiss.UpdateTestDesc("Tester sent 10 consequent control error packets inbetween Proprietary packets");
                                         ModuleHelper.Map_TestResult_Index_Timing(Con10ErrorPktsBetweenMiss,
                                             Con10ErrorPktsBetweenMissMsgs.First().GlobalPktIndex, Con10ErrorPktsBetweenMissMsgs.First().dStartTime,
@@ -279,13 +279,13 @@ namespace QiDataModel.QuavilorPPDEV2_0.ErrorCheck
                                     }
                                     else
                                     {
-                                        Con10ErrorPktsBetweenMiss.UpdateTestResult(TestResult.Not_Applicable);
+                                        Con10ErrorPktsBetweenMiss.UpdateTestResult(TestResult.NA);
                                         Con10ErrorPktsBetweenMiss.UpdateTestDesc("Tester failed to send 10 consequent control error packets inbetween Proprietary packets");
                                     }
 
                                     qITest.AddTest(Con10ErrorPktsBetweenMiss);
 
-                                    msg_2801.UpdateTestResult(TestResult.Passed);
+                                    msg_2801.UpdateTestResult(TestResult.PASS);
                                     msg_2801.UpdateTestDesc("Tester sent Request_PP_ID at " + ModuleHelper.FormatTime(Prop2801.dStartTime));
                                     ModuleHelper.Map_TestResult_Index_Timing(msg_2801, Prop2801.GlobalPktIndex,
                                         Prop2801.dStartTime, Prop2801.dStopTime);
@@ -305,7 +305,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.ErrorCheck
                                     else
                                     {
                                         msg_2801Response.UpdateTestDesc("Response message PP_ID was not found");
-                                        msg_2801Response.UpdateTestResult(TestResult.Not_Applicable);
+                                        msg_2801Response.UpdateTestResult(TestResult.NA);
                                         qITest.AddTest(msg_2801Response);
                                     }
 
@@ -330,7 +330,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.ErrorCheck
                                                 msgs_0x14.msgElements.GetMsgElement(MsgDecodedEnum.ChipSignature_R_Xmtrdecode).PayloadBytes,
                                                 msgs_0x14.msgElements.GetMsgElement(MsgDecodedEnum.ChipSignature_S_Xmtrdecode).PayloadBytes))
                                             {
-                                                msg_Chip.UpdateTestResult(TestResult.Passed);
+                                                msg_Chip.UpdateTestResult(TestResult.PASS);
                                                 ModuleHelper.Map_TestResult_Index_Timing(msg_Chip,
                                                     msgs_0x14.QiMsgs.First().GlobalPktIndex, msgs_0x14.QiMsgs.First().dStartTime,
                                                     msgs_0x14.QiMsgs.First().dStopTime);
@@ -339,21 +339,21 @@ namespace QiDataModel.QuavilorPPDEV2_0.ErrorCheck
                                             }
                                             else
                                             {
-                                                msg_Chip.UpdateTestResult(TestResult.Failed);
+                                                msg_Chip.UpdateTestResult(TestResult.FAIL);
                                                 msg_Chip.UpdateTestDesc("Chip Signature contained in the Authentication sequence was Not Valid.");
                                                 qITest.AddTest(msg_Chip);
                                             }
                                         }
                                         else
                                         {
-                                            msg_Chip.UpdateTestResult(TestResult.Failed);
+                                            msg_Chip.UpdateTestResult(TestResult.FAIL);
                                             msg_Chip.UpdateTestDesc("Chip Signature contained in the Authentication sequence was Not Valid.");
                                             qITest.AddTest(msg_Chip);
                                         }
                                     }
                                     else
                                     {
-                                        msg_Chip.UpdateTestResult(TestResult.Not_Applicable);
+                                        msg_Chip.UpdateTestResult(TestResult.NA);
                                         msg_Chip.UpdateTestDesc("Key Response is not found in protocol, Verify setup and rerun.");
                                         qITest.AddTest(msg_Chip);
                                     }
@@ -371,7 +371,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.ErrorCheck
                                         if (asrAuthSign.AuthPktType == Auth_Pkt_Type.Digital_Signature &&
                                             asrAuthSign.AuthStat == Auth_Status.SUCCESS)
                                         {
-                                            Msg_Auth.UpdateTestResult(TestResult.Passed);
+                                            Msg_Auth.UpdateTestResult(TestResult.PASS);
                                             ModuleHelper.Map_TestResult_Index_Timing(Msg_Auth, asrAuthSign.GlobalPktIndex,
                                                 asrAuthSign.dStartTime, asrAuthSign.dStopTime);
                                             Msg_Auth.UpdateTestDesc("Signature found in the Authentication sequence was Valid");
@@ -379,14 +379,14 @@ namespace QiDataModel.QuavilorPPDEV2_0.ErrorCheck
                                         }
                                         else
                                         {
-                                            Msg_Auth.UpdateTestResult(TestResult.Failed);
+                                            Msg_Auth.UpdateTestResult(TestResult.FAIL);
                                             Msg_Auth.UpdateTestDesc("Signature contained in the Authentication sequence was Not Valid.");
                                             qITest.AddTest(Msg_Auth);
                                         }
                                     }
                                     else
                                     {
-                                        Msg_Auth.UpdateTestResult(TestResult.Not_Applicable);
+                                        Msg_Auth.UpdateTestResult(TestResult.NA);
                                         Msg_Auth.UpdateTestDesc("Authentication Signature was not found, Verify the setup and rerun");
                                         qITest.AddTest(Msg_Auth);
                                     }
@@ -396,7 +396,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.ErrorCheck
                                         MsgDecodedEnum._0x28_Descriptor, 0x06);
                                     if (Prop2806 != null)
                                     {
-                                        msg_SET.UpdateTestResult(TestResult.Passed);
+                                        msg_SET.UpdateTestResult(TestResult.PASS);
                                         ModuleHelper.Map_TestResult_Index_Timing(msg_SET, Prop2806.GlobalPktIndex,
                                             Prop2806.dStartTime, Prop2806.dStopTime);
                                         msg_SET.UpdateTestDesc("Tester sent Request_PP_SET message at " + 
@@ -414,7 +414,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.ErrorCheck
                                         else
                                         {
                                             msg_280A_PacketResp.UpdateTestDesc("Response message PP_SET was not found.");
-                                            msg_280A_PacketResp.UpdateTestResult(TestResult.Not_Applicable);
+                                            msg_280A_PacketResp.UpdateTestResult(TestResult.NA);
                                             qITest.AddTest(msg_280A_PacketResp);
                                         }
 
@@ -426,7 +426,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.ErrorCheck
 
                                             msg_0x203.UpdateTestDesc("DUT initiated End Power Transfer packet at " +
                                                 ModuleHelper.FormatTime(msgEndPow.dStartTime));
-                                            msg_0x203.UpdateTestResult(TestResult.Passed);
+                                            msg_0x203.UpdateTestResult(TestResult.PASS);
                                             qITest.AddTest(msg_0x203);
 
                                             // The first BSC packet-out after the EPT message, by
@@ -461,8 +461,8 @@ namespace QiDataModel.QuavilorPPDEV2_0.ErrorCheck
                                                             // a duration of 0.080 passes and 0.100 or more
                                                             // fails. The comparison is strict.
                                                             double dblDigPingTime = ObjComm.objhelper.Get50perStabletime(msgAttach, msgDetach, false);
-                                                            if (dblDigPingTime < 0.100) verifyErrorModePingDuration.UpdateTestResult(TestResult.Passed);
-                                                            else verifyErrorModePingDuration.UpdateTestResult(TestResult.Failed);
+                                                            if (dblDigPingTime < 0.100) verifyErrorModePingDuration.UpdateTestResult(TestResult.PASS);
+                                                            else verifyErrorModePingDuration.UpdateTestResult(TestResult.FAIL);
 
                                                             verifyErrorModePingDuration.UpdateTestDesc("Error mode Ping Duration is " + ModuleHelper.FormatTime(dblDigPingTime) +
                                                                 ", Measured at: " + ModuleHelper.FormatTime(msgAttach.dStartTime) +
@@ -471,14 +471,14 @@ namespace QiDataModel.QuavilorPPDEV2_0.ErrorCheck
                                                         }
                                                         else
                                                         {
-                                                            verifyErrorModePingDuration.UpdateTestResult(TestResult.Not_Applicable);
+                                                            verifyErrorModePingDuration.UpdateTestResult(TestResult.NA);
                                                             verifyErrorModePingDuration.UpdateTestDesc("BSUT could not initiate Digital Ping, verify capture and re-run if required.");
                                                             qITest.AddTest(verifyErrorModePingDuration);
                                                         }
                                                     }
                                                     else
                                                     {
-                                                        verifyErrorModePingDuration.UpdateTestResult(TestResult.Not_Applicable);
+                                                        verifyErrorModePingDuration.UpdateTestResult(TestResult.NA);
                                                         verifyErrorModePingDuration.UpdateTestDesc("BSUT could not initiate Digital Ping, verify capture and re-run if required.");
                                                         qITest.AddTest(verifyErrorModePingDuration);
                                                     }
@@ -502,8 +502,8 @@ namespace QiDataModel.QuavilorPPDEV2_0.ErrorCheck
                                                         // check is strictly greater than.
                                                         double dPingTime = nextAttachDetach.First().dStartTime - attachDetach.Last().dStartTime;
 
-                                                        if (dPingTime > 0.2) verifyErrorModePingInterval.UpdateTestResult(TestResult.Passed);
-                                                        else verifyErrorModePingInterval.UpdateTestResult(TestResult.Failed);
+                                                        if (dPingTime > 0.2) verifyErrorModePingInterval.UpdateTestResult(TestResult.PASS);
+                                                        else verifyErrorModePingInterval.UpdateTestResult(TestResult.FAIL);
 
                                                         verifyErrorModePingInterval.UpdateTestDesc("Measured Ping interval is " +
                                                             ModuleHelper.FormatTime(dPingTime));
@@ -512,7 +512,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.ErrorCheck
                                                     }
                                                     else
                                                     {
-                                                        verifyErrorModePingInterval.UpdateTestResult(TestResult.Not_Applicable);
+                                                        verifyErrorModePingInterval.UpdateTestResult(TestResult.NA);
                                                         verifyErrorModePingInterval.UpdateTestDesc("BSUT could not initiate atleast two digital pings, Verify the setup and rerun."
                                                             );
                                                         qITest.AddTest(verifyErrorModePingInterval);
@@ -524,7 +524,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.ErrorCheck
                                                     // Attach/detach messages were found after EPT, so
                                                     // error mode was entered but no ping was captured.
                                                     // The 15-minute check below still runs.
-                                                    BSUT_Error_Menberdin1Second.UpdateTestResult(TestResult.Failed);
+                                                    BSUT_Error_Menberdin1Second.UpdateTestResult(TestResult.FAIL);
                                                     BSUT_Error_Menberdin1Second.UpdateTestDesc("Error mode ping is not found after EPT/ot packet"
                                                         );
                                                     qITest.AddTest(BSUT_Error_Menberdin1Second);
@@ -548,12 +548,12 @@ namespace QiDataModel.QuavilorPPDEV2_0.ErrorCheck
                                                     // counts as fifteen minutes.
                                                     if (dblDeltaPower >= 900)
                                                     {
-                                                        verify15Minpower.UpdateTestResult(TestResult.Passed);
+                                                        verify15Minpower.UpdateTestResult(TestResult.PASS);
                                                         verify15Minpower.UpdateTestDesc("BSUT stayed in Error mode for 15mins");
                                                     }
                                                     else
                                                     {
-                                                        verify15Minpower.UpdateTestResult(TestResult.Failed);
+                                                        verify15Minpower.UpdateTestResult(TestResult.FAIL);
                                                         verify15Minpower.UpdateTestDesc("BSUT failed to be in Error mode for 15mins, Measured error mode duration is " + ModuleHelper.FormatTime(dblDeltaPower, Units.S)
                                                             );
                                                     }
@@ -562,7 +562,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.ErrorCheck
                                                 }
                                                 else
                                                 {
-                                                    verify15Minpower.UpdateTestResult(TestResult.Not_Applicable);
+                                                    verify15Minpower.UpdateTestResult(TestResult.NA);
                                                     verify15Minpower.UpdateTestDesc("BSUT failed to recover back after entering into error mode."
                                                         );
                                                     qITest.AddTest(verify15Minpower);
@@ -570,7 +570,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.ErrorCheck
                                             }
                                             else
                                             {
-                                                BSUT_Error_Menberdin1Second.UpdateTestResult(TestResult.Failed);
+                                                BSUT_Error_Menberdin1Second.UpdateTestResult(TestResult.FAIL);
                                                 BSUT_Error_Menberdin1Second.UpdateTestDesc("BSUT failed to enter into Error mode after sending End Power Transfer packet."
                                                     );
                                                 qITest.AddTest(BSUT_Error_Menberdin1Second);
@@ -579,7 +579,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.ErrorCheck
                                         else
                                         {
                                             msg_0x203.UpdateTestDesc("Tester failed to initiate End_Power_Transfer packet, verify the setup and rerun.");
-                                            msg_0x203.UpdateTestResult(TestResult.Not_Applicable);
+                                            msg_0x203.UpdateTestResult(TestResult.NA);
                                             qITest.AddTest(msg_0x203);
                                         }
 
@@ -587,13 +587,13 @@ namespace QiDataModel.QuavilorPPDEV2_0.ErrorCheck
                                     else
                                     {
                                         msg_SET.UpdateTestDesc("Tester failed to initiate Request_PP_SET.");
-                                        msg_SET.UpdateTestResult(TestResult.Not_Applicable);
+                                        msg_SET.UpdateTestResult(TestResult.NA);
                                         qITest.AddTest(msg_SET);
                                     }
                                 }
                                 else
                                 {
-                                    msg_2801.UpdateTestResult(TestResult.Not_Applicable);
+                                    msg_2801.UpdateTestResult(TestResult.NA);
                                     msg_2801.UpdateTestDesc("Tester failed to send Request_PP_ID packet, verify the setup and rerun.");
 
                                     qITest.AddTest(msg_2801);
@@ -601,14 +601,14 @@ namespace QiDataModel.QuavilorPPDEV2_0.ErrorCheck
                             }
                             else
                             {
-                                load500mA.UpdateTestResult(TestResult.Not_Applicable);
+                                load500mA.UpdateTestResult(TestResult.NA);
                                 load500mA.UpdateTestDesc("Tester failed to apply 500mA load current, Verify the setup and rerun.");
                                 qITest.AddTest(load500mA);
                             }
                         }
                         else
                         {
-                            load250mA.UpdateTestResult(TestResult.Not_Applicable);
+                            load250mA.UpdateTestResult(TestResult.NA);
                             load250mA.UpdateTestDesc("Tester failed to apply 250mA load current, Verify the setup and rerun."
                                 );
                             qITest.AddTest(load250mA);
@@ -620,7 +620,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.ErrorCheck
                     // The description says PPSET because the phase itself is located through the
                     // 0x06 request.
                     setMode.UpdateTestDesc("Request_PPSET message was not found, Verify the setup and rerun.");
-                    setMode.UpdateTestResult(TestResult.Not_Applicable);
+                    setMode.UpdateTestResult(TestResult.NA);
                     qITest.AddTest(setMode);
                 }
             }

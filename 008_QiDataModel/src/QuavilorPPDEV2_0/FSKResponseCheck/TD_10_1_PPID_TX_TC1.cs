@@ -101,7 +101,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.FSKResponseCheck
                 // This looks for the power transfer phase that contains a proprietary message. The
                 // null branch reports it as a missing Prop_0x28, so every later check depends on
                 // this phase being found.
-                QIPhaseControl pT = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer, 0, 20, MsgType.PROPRIETARY);
+                QIPhaseControl pT = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 20, MsgType.Reserved_F0_F3);
                 if (pT != null)
                 {
                     ObjComm.objhelper.validateVR(QITest1, pT.qIMsgs, 5.5, 5, true);
@@ -118,7 +118,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.FSKResponseCheck
                         if (asr250mA != null)
                         {
                             QITest2.UpdateTestResult(TestResult.PASS);
-                            QITest2.UpdateTestDesc("Tester applied 250mA load current at " + ModuleHelper.FormatTime(asr250mA.dStartTime, Units.sec), -1);
+                            QITest2.UpdateTestDesc("Tester applied 250mA load current at " + ModuleHelper.FormatTime(asr250mA.dStartTime, Units.SEC), -1);
                             ModuleHelper.Map_TestResult_Index_Timing(QITest2, asr250mA.GlobalPktIndex, asr250mA.dStartTime, asr250mA.dStopTime);
                             qITest.AddTest(QITest2);
                             AssersionMsg asr500mA = ObjComm.objhelper.Get_ExactloadMessageIn_mA(qIvalidationhelper.FWassersionMsgs, 500);
@@ -130,7 +130,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.FSKResponseCheck
                             if (asr500mA != null)
                             {
                                 QITest4.UpdateTestResult(TestResult.PASS);
-                                QITest4.UpdateTestDesc("Tester applied 500mA load current at " + ModuleHelper.FormatTime(asr500mA.dStartTime, Units.sec), -1);
+                                QITest4.UpdateTestDesc("Tester applied 500mA load current at " + ModuleHelper.FormatTime(asr500mA.dStartTime, Units.SEC), -1);
                                 ModuleHelper.Map_TestResult_Index_Timing(QITest4, asr500mA.GlobalPktIndex, asr500mA.dStartTime, asr500mA.dStopTime);
                                 
                                 qITest.AddTest(QITest4);
@@ -139,7 +139,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.FSKResponseCheck
                                 // count is a total in that window, not a check that the packets
                                 // are back to back. Any 10 or more pass, so 12 packets spread
                                 // across the window still pass.
-                                List<QIMsg> cc = pT.qIMsgs.FindAll(x => x.dStartTime >= asr250mA.dStartTime && x.dStartTime <= asr500mA.dStartTime && x.msgType == MsgType.CONTROL_ERROR);
+                                List<QIMsg> cc = pT.qIMsgs.FindAll(x => x.dStartTime >= asr250mA.dStartTime && x.dStartTime <= asr500mA.dStartTime && x.msgType == MsgType.ControlError);
                                 if (cc.Count >= 10)
                                 {
                                     QITest3.UpdateTestResult(TestResult.PASS);
@@ -159,13 +159,13 @@ namespace QiDataModel.QuavilorPPDEV2_0.FSKResponseCheck
 
                                 }
                                 QIMsg Request_PPTX = null;
-                                QIMsg Prop280C = ObjComm.objhelper.GetExpectedQIMessage(pT.qIMsgs, MsgType.PROPRIETARY, MsgDecodedEnum.Proprietary_0x28, 12);
+                                QIMsg Prop280C = ObjComm.objhelper.GetExpectedQIMessage(pT.qIMsgs, MsgType.Reserved_F0_F3, MsgDecodedEnum.Rx_START_PP_TX, 12);
                                 if (Prop280C != null)
                                 {
                                     // This window is bounded by the 500mA load step and the
                                     // Request_PPTX start time, both inclusive. A control error
                                     // packet starting exactly on either boundary is counted.
-                                    List<QIMsg> cce = pT.qIMsgs.FindAll(x => x.dStartTime >=asr500mA.dStartTime && x.dStartTime <= Prop280C.dStartTime && x.msgType == MsgType.CONTROL_ERROR);
+                                    List<QIMsg> cce = pT.qIMsgs.FindAll(x => x.dStartTime >=asr500mA.dStartTime && x.dStartTime <= Prop280C.dStartTime && x.msgType == MsgType.ControlError);
                                     if (cce.Count >= 10)
                                     {
                                         QITest5.UpdateTestResult(TestResult.PASS);
@@ -182,15 +182,15 @@ namespace QiDataModel.QuavilorPPDEV2_0.FSKResponseCheck
 
                                     }
                                     QITest6.UpdateTestResult(TestResult.PASS);
-                                    QITest6.UpdateTestDesc("Tester sent Request_PPTX at " + ModuleHelper.FormatTime(Prop280C.dStartTime, Units.sec), -1);
+                                    QITest6.UpdateTestDesc("Tester sent Request_PPTX at " + ModuleHelper.FormatTime(Prop280C.dStartTime, Units.SEC), -1);
                                     ModuleHelper.Map_TestResult_Index_Timing(QITest6, Prop280C.GlobalPktIndex, Prop280C.dStartTime, Prop280C.dStopTime);
                                     
                                     qITest.AddTest(QITest6);
 
-                                    Request_PPTX = ObjComm.objhelper.GetQImessageResponse_PPDE(pT.qIMsgs, MsgType.PROPRIETARY, Prop280C);
+                                    Request_PPTX = ObjComm.objhelper.GetQImessageResponse_PPDE(pT.qIMsgs, MsgType.Reserved_F0_F3, Prop280C);
                                     if (Request_PPTX != null)
                                     {
-                                        ObjComm.objhelper.Verify_PPDE_2_0_Response(Request_PPTX, MsgType.PPTX, QITest7,false);
+                                        ObjComm.objhelper.Verify_PPDE_2_0_Response(Request_PPTX, MsgType.SPEC_PROPRIETARY_FF02, QITest7,false);
                                        qITest.AddTest(QITest7);
                                     }
                                     else
@@ -207,14 +207,14 @@ namespace QiDataModel.QuavilorPPDEV2_0.FSKResponseCheck
                                     qITest.AddTest(QITest6);
                                 }
                                 QIMsg Request_PPID = null;
-                                QIMsg Prop2801 = ObjComm.objhelper.GetExpectedQIMessage(pT.qIMsgs, MsgType.PROPRIETARY, MsgDecodedEnum.Proprietary_0x28, 1);
+                                QIMsg Prop2801 = ObjComm.objhelper.GetExpectedQIMessage(pT.qIMsgs, MsgType.Reserved_F0_F3, MsgDecodedEnum.Rx_START_PP_TX, 1);
                                 if (Prop2801 != null)
                                 {
                                     // Prop280C is dereferenced here, but this block is reached
                                     // whenever Prop2801 is found, even if no 0x28 0x0C request was
                                     // found above. In that case the lambda throws, the catch below
                                     // logs the error, and the later sub-results are never added.
-                                    List<QIMsg> cce = pT.qIMsgs.FindAll(x => x.dStartTime >= Prop280C.dStartTime && x.dStartTime <= Prop2801.dStartTime && x.msgType == MsgType.CONTROL_ERROR);
+                                    List<QIMsg> cce = pT.qIMsgs.FindAll(x => x.dStartTime >= Prop280C.dStartTime && x.dStartTime <= Prop2801.dStartTime && x.msgType == MsgType.ControlError);
                                     if (cce.Count >= 10)
                                     {
                                         QITest8.UpdateTestResult(TestResult.PASS);
@@ -231,16 +231,16 @@ namespace QiDataModel.QuavilorPPDEV2_0.FSKResponseCheck
 
                                     }
                                     QITest9.UpdateTestResult(TestResult.PASS);
-                                    QITest9.UpdateTestDesc("Tester sent Request_PPID at " + ModuleHelper.FormatTime(Prop2801.dStartTime, Units.sec), -1);
+                                    QITest9.UpdateTestDesc("Tester sent Request_PPID at " + ModuleHelper.FormatTime(Prop2801.dStartTime, Units.SEC), -1);
                                     ModuleHelper.Map_TestResult_Index_Timing(QITest9, Prop2801.GlobalPktIndex, Prop2801.dStartTime, Prop2801.dStopTime);
                                     
                                     qITest.AddTest(QITest9);
-                                    Request_PPID = ObjComm.objhelper.GetQImessageResponse_PPDE(pT.qIMsgs, MsgType.PROPRIETARY, Prop2801);
+                                    Request_PPID = ObjComm.objhelper.GetQImessageResponse_PPDE(pT.qIMsgs, MsgType.Reserved_F0_F3, Prop2801);
                                     if (Request_PPID != null)
                                     {
                                         // The last argument here is true, while the PPTX response
                                         // check passes false.
-                                        ObjComm.objhelper.Verify_PPDE_2_0_Response(Request_PPID, MsgType.PPID, QITest0, true);
+                                        ObjComm.objhelper.Verify_PPDE_2_0_Response(Request_PPID, MsgType.Power_Profile_Definition_Response, QITest0, true);
                                         qITest.AddTest(QITest0);
                                     }
                                     else
@@ -286,18 +286,18 @@ namespace QiDataModel.QuavilorPPDEV2_0.FSKResponseCheck
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.debugMode, testCase.TestId + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.DEBUG_MODE, testCase.TestId + " --> ValidateTest()" + ex);
             }
             return bRet;
         }
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> sms = new List<StatusMessageElement>();
-            StatusMessageElement s1 = new StatusMessageElement(MsgType.CONTROL_ERROR, false, 1, MsgDecodedEnum.Established_Communication);
+            StatusMessageElement s1 = new StatusMessageElement(MsgType.ControlError, false, 1, MsgDecodedEnum.Established_Communication);
             s1.strReceivedExpData = "Tester established communication with BSUT.";
             s1.strNotreceivedExpData = "Tester yet to establish communication, please adjust the coil!";
             sms.Add(s1);
-            StatusMessageElement s2 = new StatusMessageElement(MsgType.PROPRIETARY, false, 2, MsgDecodedEnum.Established_Communication);
+            StatusMessageElement s2 = new StatusMessageElement(MsgType.Reserved_F0_F3, false, 2, MsgDecodedEnum.Established_Communication);
             s2.strReceivedExpData = "Tester sent Proprietary 0x28 data packet.";
             s2.strNotreceivedExpData = "Tester yet to send Proprietary 0x28 data packet, please adjust the coil!";
             sms.Add(s2);

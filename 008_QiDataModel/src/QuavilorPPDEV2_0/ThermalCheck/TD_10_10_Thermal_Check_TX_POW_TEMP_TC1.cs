@@ -140,7 +140,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.ThermalCheck
                         // validated.
                         if (ModuleHelper.fodReachedMaxTemp)
                         {
-                            testCase.TestResultObject.UpdateTestResult(TestResult.Fail);
+                            testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                             testCase.TestResultObject.UpdateTestDesc("Tester force stopped the testcase, Temperature difference between Coil and Ambient crossed 12C", -1);
                         }
                         else
@@ -181,7 +181,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.ThermalCheck
             }
             else
             {
-                this.testCase.TestResultObject.UpdateTestResult(TestResult.Error);
+                this.testCase.TestResultObject.UpdateTestResult(TestResult.ERROR);
                 this.testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", -1);
             }
             return IsTestCaseExecuted; ;
@@ -223,7 +223,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.ThermalCheck
                 QITestResult tcResult_O = new QITestResult("TD_10_10 : Record Surface Temperature", 14);
                 if (IsFailedDuetoChipSign == true)
                 {
-                    qITest.UpdateTestResult(TestResult.Error);
+                    qITest.UpdateTestResult(TestResult.ERROR);
                     qITest.UpdateTestDesc("Chip Signature in the Authentication sequence is Not Valid.", -1);
                     return IsTestCaseExecuted;
                 }
@@ -262,7 +262,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.ThermalCheck
                             // not pass, none of them are added to the report.
                             ObjComm.objhelper.validateVR(tcResult_D, expQiPhase.qIMsgs, 5.50, 5, true);
                             qITest.AddTest(tcResult_D);
-                            if (tcResult_D.TestResult == TestResult.Pass)
+                            if (tcResult_D.TestResult == TestResult.PASS)
                             {
                                 // The 250 mA step has no tolerance fallback. Only an exact 250 mA
                                 // DC-mode assertion counts, and without one no later subtest runs.
@@ -270,8 +270,8 @@ namespace QiDataModel.QuavilorPPDEV2_0.ThermalCheck
 
                                 if (asr250mA != null)
                                 {
-                                    tcResult_E.UpdateTestResult(TestResult.Pass);
-                                    tcResult_E.UpdateTestDesc("Tester applied 250mA load current at " + ModuleHelper.FormatTime(asr250mA.dStartTime, Units.Seconds), -1);
+                                    tcResult_E.UpdateTestResult(TestResult.PASS);
+                                    tcResult_E.UpdateTestDesc("Tester applied 250mA load current at " + ModuleHelper.FormatTime(asr250mA.dStartTime, Units.SECONDS), -1);
                                     ModuleHelper.Map_TestResult_Index_Timing(tcResult_E, asr250mA.GlobalPktIndex, asr250mA.dStartTime, asr250mA.dStopTime);
                                     qITest.AddTest(tcResult_E);
 
@@ -284,8 +284,8 @@ namespace QiDataModel.QuavilorPPDEV2_0.ThermalCheck
                                         asr500mA = ObjComm.objhelper.GetloadMessageIn_mA(qIvalidationhelper.FWassersionMsgs, 490, 510, EloadMode.DC_mode);
                                     if (asr500mA != null)
                                     {
-                                        tcResult_F.UpdateTestResult(TestResult.Pass);
-                                        tcResult_F.UpdateTestDesc("Tester applied 500mA load current at " + ModuleHelper.FormatTime(asr500mA.dStartTime, Units.Seconds), -1);
+                                        tcResult_F.UpdateTestResult(TestResult.PASS);
+                                        tcResult_F.UpdateTestDesc("Tester applied 500mA load current at " + ModuleHelper.FormatTime(asr500mA.dStartTime, Units.SECONDS), -1);
                                         ModuleHelper.Map_TestResult_Index_Timing(tcResult_F, asr500mA.GlobalPktIndex, asr500mA.dStartTime, asr500mA.dStopTime);
 
                                         qITest.AddTest(tcResult_F);
@@ -295,10 +295,10 @@ namespace QiDataModel.QuavilorPPDEV2_0.ThermalCheck
                                         // Only the count is checked, not that the packets are
                                         // back-to-back, and fewer than 10 is Error rather than
                                         // Fail.
-                                        List<QIMsg> msgs = expQiPhase.qIMsgs.FindAll(x => x.dStartTime >= asr250mA.dStartTime && x.dStartTime <= asr500mA.dStartTime && x.msgType == MsgType.MT_CTRLERROR);
+                                        List<QIMsg> msgs = expQiPhase.qIMsgs.FindAll(x => x.dStartTime >= asr250mA.dStartTime && x.dStartTime <= asr500mA.dStartTime && x.msgType == MsgType.ControlError);
                                         if (msgs.Count >= 10)
                                         {
-                                            tcResult_E2.UpdateTestResult(TestResult.Pass);
+                                            tcResult_E2.UpdateTestResult(TestResult.PASS);
                                             tcResult_E2.UpdateTestDesc("Tester sent 10 consequent control error packets between 250mA and 500mA", -1);
                                             ModuleHelper.Map_TestResult_Index_Timing(tcResult_E2, msgs.First().GlobalPktIndex, msgs.First().dStartTime, msgs.Last().dStopTime);
 
@@ -306,7 +306,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.ThermalCheck
                                         }
                                         else
                                         {
-                                            tcResult_E2.UpdateTestResult(TestResult.Error);
+                                            tcResult_E2.UpdateTestResult(TestResult.ERROR);
                                             tcResult_E2.UpdateTestDesc("Tester failed to send 10 consequent control error packets between 250mA and 500mA", -1);
                                             qITest.AddTest(tcResult_E2);
                                         }
@@ -322,10 +322,10 @@ namespace QiDataModel.QuavilorPPDEV2_0.ThermalCheck
                                             // The window runs from the 500 mA step to the
                                             // Request_PP_TX start, using the same at-least-10
                                             // rule.
-                                            List<QIMsg> msgs1 = expQiPhase.qIMsgs.FindAll(x => x.dStartTime >= asr500mA.dStartTime && x.dStartTime <= Prop280C.dStartTime && x.msgType == MsgType.MT_CTRLERROR);
+                                            List<QIMsg> msgs1 = expQiPhase.qIMsgs.FindAll(x => x.dStartTime >= asr500mA.dStartTime && x.dStartTime <= Prop280C.dStartTime && x.msgType == MsgType.ControlError);
                                             if (msgs1.Count >= 10)
                                             {
-                                                tcResult_G.UpdateTestResult(TestResult.Pass);
+                                                tcResult_G.UpdateTestResult(TestResult.PASS);
                                                 tcResult_G.UpdateTestDesc("Tester sent 10 consequent control error packets before sending Request_PP_TX", -1);
                                                 ModuleHelper.Map_TestResult_Index_Timing(tcResult_G, msgs1.First().GlobalPktIndex, msgs1.First().dStartTime, msgs1.Last().dStopTime);
 
@@ -333,12 +333,12 @@ namespace QiDataModel.QuavilorPPDEV2_0.ThermalCheck
                                             }
                                             else
                                             {
-                                                tcResult_G.UpdateTestResult(TestResult.Error);
+                                                tcResult_G.UpdateTestResult(TestResult.ERROR);
                                                 tcResult_G.UpdateTestDesc("Tester failed to send 10 consequent control error packets before sending Request_PP_TX", -1);
                                                 qITest.AddTest(tcResult_G);
                                             }
-                                            tcResult_H.UpdateTestResult(TestResult.Pass);
-                                            tcResult_H.UpdateTestDesc("Tester sent Request_PP_TX at " + ModuleHelper.FormatTime(Prop280C.dStartTime, Units.Seconds), -1);
+                                            tcResult_H.UpdateTestResult(TestResult.PASS);
+                                            tcResult_H.UpdateTestDesc("Tester sent Request_PP_TX at " + ModuleHelper.FormatTime(Prop280C.dStartTime, Units.SECONDS), -1);
                                             ModuleHelper.Map_TestResult_Index_Timing(tcResult_H, Prop280C.GlobalPktIndex, Prop280C.dStartTime, Prop280C.dStopTime);
                                             qITest.AddTest(tcResult_H);
                                             // The response is looked up relative to the request
@@ -353,13 +353,13 @@ namespace QiDataModel.QuavilorPPDEV2_0.ThermalCheck
                                             else
                                             {
                                                 tcResult_H1.UpdateTestDesc("Response message for Request_PP_TX was not found.", -1);
-                                                tcResult_H1.UpdateTestResult(TestResult.Error);
+                                                tcResult_H1.UpdateTestResult(TestResult.ERROR);
                                                 qITest.AddTest(tcResult_H1);
                                             }
                                         }
                                         else
                                         {
-                                            tcResult_H.UpdateTestResult(TestResult.Error);
+                                            tcResult_H.UpdateTestResult(TestResult.ERROR);
                                             tcResult_H.UpdateTestDesc("Tester failed to Request_PP_TX packet, verify the setup and rerun.", -1);
                                             qITest.AddTest(tcResult_H);
                                         }
@@ -372,10 +372,10 @@ namespace QiDataModel.QuavilorPPDEV2_0.ThermalCheck
                                             // The window runs from the Request_PP_TX start to the
                                             // Request_PP_ID start and uses the Prop280C found
                                             // above.
-                                            List<QIMsg> msgs2 = expQiPhase.qIMsgs.FindAll(x => x.dStartTime >= Prop280C.dStartTime && x.dStartTime <= QueryIDMsg.dStartTime && x.msgType == MsgType.MT_CTRLERROR);
+                                            List<QIMsg> msgs2 = expQiPhase.qIMsgs.FindAll(x => x.dStartTime >= Prop280C.dStartTime && x.dStartTime <= QueryIDMsg.dStartTime && x.msgType == MsgType.ControlError);
                                             if (msgs2.Count >= 10)
                                             {
-                                                tcResult_I.UpdateTestResult(TestResult.Pass);
+                                                tcResult_I.UpdateTestResult(TestResult.PASS);
                                                 tcResult_I.UpdateTestDesc("Tester sent 10 consequent control error packets inbetween Proprietary packets", -1);
                                                 ModuleHelper.Map_TestResult_Index_Timing(tcResult_I, msgs2.First().GlobalPktIndex, msgs2.First().dStartTime, msgs2.Last().dStopTime);
 
@@ -383,15 +383,15 @@ namespace QiDataModel.QuavilorPPDEV2_0.ThermalCheck
                                             }
                                             else
                                             {
-                                                tcResult_I.UpdateTestResult(TestResult.Error);
+                                                tcResult_I.UpdateTestResult(TestResult.ERROR);
                                                 tcResult_I.UpdateTestDesc("Tester failed to send 10 consequent control error packets inbetween Proprietary packets", -1);
                                                 qITest.AddTest(tcResult_I);
                                             }
                                             // The request is graded Pass just for being present,
                                             // and the response content is graded separately in
                                             // tcResult_J1.
-                                            tcResult_J.UpdateTestResult(TestResult.Pass);
-                                            tcResult_J.UpdateTestDesc("Tester sent Request_PP_ID at " + ModuleHelper.FormatTime(QueryIDMsg.dStartTime, Units.Seconds), -1);
+                                            tcResult_J.UpdateTestResult(TestResult.PASS);
+                                            tcResult_J.UpdateTestDesc("Tester sent Request_PP_ID at " + ModuleHelper.FormatTime(QueryIDMsg.dStartTime, Units.SECONDS), -1);
                                             ModuleHelper.Map_TestResult_Index_Timing(tcResult_J, QueryIDMsg.GlobalPktIndex, QueryIDMsg.dStartTime, QueryIDMsg.dStopTime);
                                             qITest.AddTest(tcResult_J);
 
@@ -404,7 +404,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.ThermalCheck
                                             else
                                             {
                                                 tcResult_J1.UpdateTestDesc("Response message PP_ID was not found", -1);
-                                                tcResult_J1.UpdateTestResult(TestResult.Error);
+                                                tcResult_J1.UpdateTestResult(TestResult.ERROR);
                                                 qITest.AddTest(tcResult_J1);
                                             }
                                             #region Authentication Logic
@@ -422,21 +422,21 @@ namespace QiDataModel.QuavilorPPDEV2_0.ThermalCheck
                                                 // packet is an Error.
                                                 if (AuthPacket.AuthPktType == Auth_Pkt_Type.TestSignature && AuthPacket.AuthStat == Auth_Status.Valid)
                                                 {
-                                                    tcResult_KK.UpdateTestResult(TestResult.Pass);
+                                                    tcResult_KK.UpdateTestResult(TestResult.PASS);
                                                     ModuleHelper.Map_TestResult_Index_Timing(tcResult_KK, AuthPacket.GlobalPktIndex, AuthPacket.dStartTime, AuthPacket.dStopTime);
                                                     tcResult_KK.UpdateTestDesc("Signature found in the Authentication sequence was Valid", -1);
                                                     qITest.AddTest(tcResult_KK);
                                                 }
                                                 else
                                                 {
-                                                    tcResult_KK.UpdateTestResult(TestResult.Fail);
+                                                    tcResult_KK.UpdateTestResult(TestResult.FAIL);
                                                     tcResult_KK.UpdateTestDesc("Signature contained in the Authentication sequence was Not Valid.", -1);
                                                     qITest.AddTest(tcResult_KK);
                                                 }
                                             }
                                             else
                                             {
-                                                tcResult_KK.UpdateTestResult(TestResult.Error);
+                                                tcResult_KK.UpdateTestResult(TestResult.ERROR);
                                                 tcResult_KK.UpdateTestDesc("Authentication Signature was not found, Verify the setup and rerun", -1);
                                                 qITest.AddTest(tcResult_KK);
                                             }
@@ -458,28 +458,28 @@ namespace QiDataModel.QuavilorPPDEV2_0.ThermalCheck
                                                     // together.
                                                     if (ctEngine.VerifyQuavilorChipSignature(PPIDMsg1.msgElements.GetMsgElement(MsgDecodedEnum.NR14_CHIP_SIGNATURE).PayloadBytes, PPIDMsg1.msgElements.GetMsgElement(MsgDecodedEnum.NR14_CERT_PUBKEY).PayloadBytes, PPIDMsg1.msgElements.GetMsgElement(MsgDecodedEnum.NR14_CHIP_ID).PayloadBytes) == true)
                                                     {
-                                                        tcResult_KK1.UpdateTestResult(TestResult.Pass);
+                                                        tcResult_KK1.UpdateTestResult(TestResult.PASS);
                                                         ModuleHelper.Map_TestResult_Index_Timing(tcResult_KK1, PPIDMsg1.QiMsgs.First().GlobalPktIndex, PPIDMsg1.QiMsgs.First().dStartTime, PPIDMsg1.QiMsgs.First().dStopTime);
                                                         tcResult_KK1.UpdateTestDesc("Chip Signature found in the Authentication sequence was Valid", -1);
                                                         qITest.AddTest(tcResult_KK1);
                                                     }
                                                     else
                                                     {
-                                                        tcResult_KK1.UpdateTestResult(TestResult.Fail);
+                                                        tcResult_KK1.UpdateTestResult(TestResult.FAIL);
                                                         tcResult_KK1.UpdateTestDesc("Chip Signature contained in the Authentication sequence was Not Valid.", -1);
                                                         qITest.AddTest(tcResult_KK1);
                                                     }
                                                 }
                                                 else
                                                 {
-                                                    tcResult_KK1.UpdateTestResult(TestResult.Fail);
+                                                    tcResult_KK1.UpdateTestResult(TestResult.FAIL);
                                                     tcResult_KK1.UpdateTestDesc("Chip Signature contained in the Authentication sequence was Not Valid.", -1);
                                                     qITest.AddTest(tcResult_KK1);
                                                 }
                                             }
                                             else
                                             {
-                                                tcResult_KK1.UpdateTestResult(TestResult.Error);
+                                                tcResult_KK1.UpdateTestResult(TestResult.ERROR);
                                                 tcResult_KK1.UpdateTestDesc("Key Response is not found in protocol, Verify setup and rerun.", -1);
                                                 qITest.AddTest(tcResult_KK1);
                                             }
@@ -489,11 +489,11 @@ namespace QiDataModel.QuavilorPPDEV2_0.ThermalCheck
                                                                  (byte)Proprietary_2_0.Request_PP_SET);
                                             if (PropPPSetMsg != null)
                                             {
-                                                tcResult_K.UpdateTestResult(TestResult.Pass);
+                                                tcResult_K.UpdateTestResult(TestResult.PASS);
                                                 ModuleHelper.Map_TestResult_Index_Timing(tcResult_K, PropPPSetMsg.GlobalPktIndex, PropPPSetMsg.dStartTime, PropPPSetMsg.dStopTime);
                                                 // This time is formatted in milliseconds, while the
                                                 // other subtests report seconds.
-                                                tcResult_K.UpdateTestDesc("Tester sent Request_PP_SET message at " + ModuleHelper.FormatTime(PropPPSetMsg.dStartTime, Units.MilliSeconds), -1);
+                                                tcResult_K.UpdateTestDesc("Tester sent Request_PP_SET message at " + ModuleHelper.FormatTime(PropPPSetMsg.dStartTime, Units.Milli_Seconds), -1);
 
                                                 qITest.AddTest(tcResult_K);
                                                 setPP_msg = ObjComm.objhelper.GetQImessageResponse_PPDE(expQiPhase.qIMsgs, MsgType.MT_PROP_OR_CONF, PropPPSetMsg);
@@ -516,8 +516,8 @@ namespace QiDataModel.QuavilorPPDEV2_0.ThermalCheck
                                                         // and Pass rests on the assertion being present.
                                                         AppFrameWork.FWAppObj.FWHost.RTDataManager.GetAverageValue(2, s2_element.dStartTime + 0.1, 2, out Vtoler, out Vmv); 
 
-                                                        tcResult_L.UpdateTestResult(TestResult.Pass);
-                                                        tcResult_L.UpdateTestDesc("TPR voltage is regulated to 11V, Measured value is: " + ModuleHelper.FormatVolt(Vmv, Units.MilliVoltage) + ", measured at: " + ModuleHelper.FormatTime(s2_element.dStartTime, Units.Seconds), -1);
+                                                        tcResult_L.UpdateTestResult(TestResult.PASS);
+                                                        tcResult_L.UpdateTestDesc("TPR voltage is regulated to 11V, Measured value is: " + ModuleHelper.FormatVolt(Vmv, Units.MilliVoltage) + ", measured at: " + ModuleHelper.FormatTime(s2_element.dStartTime, Units.SECONDS), -1);
                                                         qITest.AddTest(tcResult_L);
                                                         AssersionMsg asr700mA = ObjComm.objhelper.Get_ExactloadMessageIn_mA(qIvalidationhelper.FWassersionMsgs, 700, EloadMode.DC_mode);
 
@@ -525,8 +525,8 @@ namespace QiDataModel.QuavilorPPDEV2_0.ThermalCheck
                                                             asr700mA = ObjComm.objhelper.GetloadMessageIn_mA(qIvalidationhelper.FWassersionMsgs, 686, 714, EloadMode.DC_mode);
                                                         if (asr700mA != null)
                                                         {
-                                                            tcResult_M.UpdateTestDesc("Tester applied 700mA load current at " + ModuleHelper.FormatTime(asr700mA.dStartTime, Units.Seconds), -1);
-                                                            tcResult_M.UpdateTestResult(TestResult.Pass);
+                                                            tcResult_M.UpdateTestDesc("Tester applied 700mA load current at " + ModuleHelper.FormatTime(asr700mA.dStartTime, Units.SECONDS), -1);
+                                                            tcResult_M.UpdateTestResult(TestResult.PASS);
                                                             qITest.AddTest(tcResult_M);
                                                             AssersionMsg asr1300mA = ObjComm.objhelper.Get_ExactloadMessageIn_mA(qIvalidationhelper.FWassersionMsgs, 1300, EloadMode.DC_mode);
 
@@ -535,8 +535,8 @@ namespace QiDataModel.QuavilorPPDEV2_0.ThermalCheck
 
                                                             if (asr1300mA != null)
                                                             {
-                                                                tcResult_N.UpdateTestDesc("Tester applied 1300mA load current at " + ModuleHelper.FormatTime(asr1300mA.dStartTime, Units.Seconds), -1);
-                                                                tcResult_N.UpdateTestResult(TestResult.Pass);
+                                                                tcResult_N.UpdateTestDesc("Tester applied 1300mA load current at " + ModuleHelper.FormatTime(asr1300mA.dStartTime, Units.SECONDS), -1);
+                                                                tcResult_N.UpdateTestResult(TestResult.PASS);
                                                                 qITest.AddTest(tcResult_N);
 
 
@@ -554,9 +554,9 @@ namespace QiDataModel.QuavilorPPDEV2_0.ThermalCheck
                                                                 // at 36.5 with ambient 25.0 gives 11.5 and passes,
                                                                 // while a coil at 37.0 gives exactly 12.0 and fails.
                                                                 if (Math.Abs(TMax - temp1) < 12)
-                                                                    tcResult_O.UpdateTestResult(TestResult.Pass);
+                                                                    tcResult_O.UpdateTestResult(TestResult.PASS);
                                                                 else
-                                                                    tcResult_O.UpdateTestResult(TestResult.Fail);
+                                                                    tcResult_O.UpdateTestResult(TestResult.FAIL);
                                                                 // The "##.##" format drops leading and trailing
                                                                 // zeros. For example, 0.5 prints as ".5" and 0
                                                                 // prints as an empty string.
@@ -567,7 +567,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.ThermalCheck
                                                             else
                                                             {
                                                                 tcResult_N.UpdateTestDesc("Tester failed to apply 1300mA load current, verify the setup and rerun.", -1);
-                                                                tcResult_N.UpdateTestResult(TestResult.Error);
+                                                                tcResult_N.UpdateTestResult(TestResult.ERROR);
                                                                 qITest.AddTest(tcResult_N);
                                                             }
                                                         }
@@ -575,14 +575,14 @@ namespace QiDataModel.QuavilorPPDEV2_0.ThermalCheck
                                                         {
                                                             tcResult_M.UpdateTestDesc("Tester failed to apply 700mA load current, verify the setup and rerun.", -1);
 
-                                                            tcResult_M.UpdateTestResult(TestResult.Error);
+                                                            tcResult_M.UpdateTestResult(TestResult.ERROR);
                                                             qITest.AddTest(tcResult_M);
                                                         }
 
                                                     }
                                                     else
                                                     {
-                                                        tcResult_L.UpdateTestResult(TestResult.Error);
+                                                        tcResult_L.UpdateTestResult(TestResult.ERROR);
                                                         tcResult_L.UpdateTestDesc("TPR voltage is not regulated to 11V, verify the setup and rerun.", -1);
                                                         qITest.AddTest(tcResult_L);
                                                     }
@@ -591,34 +591,34 @@ namespace QiDataModel.QuavilorPPDEV2_0.ThermalCheck
                                                 else
                                                 {
                                                     tcResult_PPSET.UpdateTestDesc("Response message PP_SET not found.", -1);
-                                                    tcResult_PPSET.UpdateTestResult(TestResult.Error);
+                                                    tcResult_PPSET.UpdateTestResult(TestResult.ERROR);
                                                     qITest.AddTest(tcResult_PPSET);
                                                 }
                                             }
                                             else
                                             {
                                                 tcResult_K.UpdateTestDesc("Tester failed to initiate Request_PP_SET.", -1);
-                                                tcResult_K.UpdateTestResult(TestResult.Error);
+                                                tcResult_K.UpdateTestResult(TestResult.ERROR);
                                                 qITest.AddTest(tcResult_K);
                                             }
                                         }
                                         else
                                         {
-                                            tcResult_J.UpdateTestResult(TestResult.Error);
+                                            tcResult_J.UpdateTestResult(TestResult.ERROR);
                                             tcResult_J.UpdateTestDesc("Tester failed to send Request_PP_ID packet, verify the setup and rerun.", -1);
                                             qITest.AddTest(tcResult_J);
                                         }
                                     }
                                     else
                                     {
-                                        tcResult_F.UpdateTestResult(TestResult.Error);
+                                        tcResult_F.UpdateTestResult(TestResult.ERROR);
                                         tcResult_F.UpdateTestDesc("Tester failed to apply 500mA load current, Verify the setup and rerun.", -1);
                                         qITest.AddTest(tcResult_F);
                                     }
                                 }
                                 else
                                 {
-                                    tcResult_E.UpdateTestResult(TestResult.Error);
+                                    tcResult_E.UpdateTestResult(TestResult.ERROR);
                                     tcResult_E.UpdateTestDesc("Tester failed to apply 250mA load current, Verify the setup and rerun.", -1);
                                     qITest.AddTest(tcResult_E);
                                 }
@@ -629,23 +629,23 @@ namespace QiDataModel.QuavilorPPDEV2_0.ThermalCheck
                             // This path is reached when the expected power-transfer phase lacks
                             // the proprietary packet, not from the regulation check itself.
                             tcResult_D.UpdateTestDesc("Request_PPSET message was not found, Verify the setup and rerun.", -1);
-                            tcResult_D.UpdateTestResult(TestResult.Error);
+                            tcResult_D.UpdateTestResult(TestResult.ERROR);
                             qITest.AddTest(tcResult_D);
                         }
                     }
                     else
                     {
-                        qITest.UpdateTestResult(TestResult.Error);
+                        qITest.UpdateTestResult(TestResult.ERROR);
                         qITest.UpdateTestDesc("BSUT failed to maintain Power Trasnfer phase for 1 hour, verify setup and re-run", -1);
                     }
                 }
                 else
                 {
-                    qITest.UpdateTestResult(TestResult.Error);
+                    qITest.UpdateTestResult(TestResult.ERROR);
                     qITest.UpdateTestDesc("Could not capture complete meassages, verify setup and re-run", -1);
                 }
             }
-            catch (Exception ex) { FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + ex); }
+            catch (Exception ex) { FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + ex); }
 
             return IsTestCaseExecuted;
         }
@@ -657,7 +657,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.ThermalCheck
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> lstMessageElement = new List<StatusMessageElement>();
-            StatusMessageElement _statusElement1 = new StatusMessageElement(MsgType.MT_CTRLERROR, false, 1, MsgDecodedEnum.QI_ADV_INFO_SEC_ID_SENSOR_TEST_STATUS);
+            StatusMessageElement _statusElement1 = new StatusMessageElement(MsgType.ControlError, false, 1, MsgDecodedEnum.QI_ADV_INFO_SEC_ID_SENSOR_TEST_STATUS);
             _statusElement1.strReceivedExpData = "Tester established Communication with BSUT.";
             _statusElement1.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             lstMessageElement.Add(_statusElement1);

@@ -105,7 +105,7 @@ namespace QiDataModel.QuavilorPPDEV2._0.LEDCheck
             }
             else
             {
-                testCase.TestResultObject.UpdateTestResult(TestResult.Failed);
+                testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
                 testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
             }
             return retVal;
@@ -144,31 +144,31 @@ namespace QiDataModel.QuavilorPPDEV2._0.LEDCheck
                 QITestResult tr_TD_10_11_ControlError4 = new QITestResult("TD_10_11 : Verify LED indication after sending EPT/if", 12);
                 // Selects the power-transfer phase that holds a proprietary request with value 6.
                 // Every later message search is limited to this phase's messages.
-                QIPhaseControl phase_ControlError = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.PowerTransfer, MsgType.Proprietary, 6, MsgDecodedEnum.PropReqtoTx, false);
+                QIPhaseControl phase_ControlError = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, MsgType.Proprietary, 6, MsgDecodedEnum.PropReqtoTx, false);
                 if (phase_ControlError != null)
                 {
                     // The expected regulation is 5.5 V with tolerance argument 5. Only a Passed
                     // result here lets the load-current checks run.
                     ObjComm.objhelper.validateVR(tr_TD_10_11_VR, phase_ControlError.qIMsgs, 5.5, 5, true);
                     qITest.AddTest(tr_TD_10_11_VR);
-                    if (tr_TD_10_11_VR.TestResult == TestResult.Passed)
+                    if (tr_TD_10_11_VR.TestResult == TestResult.PASS)
                     {
-                        AssersionMsg asr250mA = ObjComm.objhelper.Get_ExactloadMessageIn_mA(qIvalidationhelper.FWassersionMsgs, 250, EloadMode.Resistive, -1);
+                        AssersionMsg asr250mA = ObjComm.objhelper.Get_ExactloadMessageIn_mA(qIvalidationhelper.FWassersionMsgs, 250, EloadMode.RESISTANCE, -1);
                         if (asr250mA != null)
                         {
-                            tr_TD_10_11_LoadCurrent250mA.UpdateTestResult(TestResult.Passed);
+                            tr_TD_10_11_LoadCurrent250mA.UpdateTestResult(TestResult.PASS);
                             tr_TD_10_11_LoadCurrent250mA.UpdateTestDesc("Tester applied 250mA load current at " + ModuleHelper.FormatTime(asr250mA.dStartTime));
                             ModuleHelper.Map_TestResult_Index_Timing(tr_TD_10_11_LoadCurrent250mA, asr250mA.GlobalPktIndex, asr250mA.dStartTime, asr250mA.dStopTime);
                             qITest.AddTest(tr_TD_10_11_LoadCurrent250mA);
 
-                            AssersionMsg asr500mA = ObjComm.objhelper.Get_ExactloadMessageIn_mA(qIvalidationhelper.FWassersionMsgs, 500, EloadMode.Resistive, -1);
+                            AssersionMsg asr500mA = ObjComm.objhelper.Get_ExactloadMessageIn_mA(qIvalidationhelper.FWassersionMsgs, 500, EloadMode.RESISTANCE, -1);
                             // Falls back to any resistive load between 490 and 510 mA when no
                             // exact 500 mA assertion was logged.
                             if (asr500mA == null)
-                                asr500mA = ObjComm.objhelper.GetloadMessageIn_mA(qIvalidationhelper.FWassersionMsgs, 490, 510, EloadMode.Resistive, -1);
+                                asr500mA = ObjComm.objhelper.GetloadMessageIn_mA(qIvalidationhelper.FWassersionMsgs, 490, 510, EloadMode.RESISTANCE, -1);
                             if (asr500mA != null)
                             {
-                                tr_TD_10_11_LoadCurrent500mA.UpdateTestResult(TestResult.Passed);
+                                tr_TD_10_11_LoadCurrent500mA.UpdateTestResult(TestResult.PASS);
                                 tr_TD_10_11_LoadCurrent500mA.UpdateTestDesc("Tester applied 500mA load current at " + ModuleHelper.FormatTime(asr500mA.dStartTime));
                                 ModuleHelper.Map_TestResult_Index_Timing(tr_TD_10_11_LoadCurrent500mA, asr500mA.GlobalPktIndex, asr500mA.dStartTime, asr500mA.dStopTime);
                                 qITest.AddTest(tr_TD_10_11_LoadCurrent500mA);
@@ -181,14 +181,14 @@ namespace QiDataModel.QuavilorPPDEV2._0.LEDCheck
                                 var _ControlError1 = phase_ControlError.qIMsgs.FindAll(x => x.dStartTime >= asr250mA.dStartTime && x.dStartTime <= asr500mA.dStartTime && x.msgType == MsgType.ControlError);
                                 if (_ControlError1.Count >= 10)
                                 {
-                                    tr_TD_10_11_ControlError1.UpdateTestResult(TestResult.Passed);
+                                    tr_TD_10_11_ControlError1.UpdateTestResult(TestResult.PASS);
                                     tr_TD_10_11_ControlError1.UpdateTestDesc("Tester sent 10 consequent control error packets between 250mA and 500mA");
                                     ModuleHelper.Map_TestResult_Index_Timing(tr_TD_10_11_ControlError1, _ControlError1.First().GlobalPktIndex, _ControlError1.First().dStartTime, _ControlError1.Last().dStopTime);
                                     qITest.AddTest(tr_TD_10_11_ControlError1);
                                 }
                                 else
                                 {
-                                    tr_TD_10_11_ControlError1.UpdateTestResult(TestResult.Failed);
+                                    tr_TD_10_11_ControlError1.UpdateTestResult(TestResult.FAIL);
                                     tr_TD_10_11_ControlError1.UpdateTestDesc("Tester failed to send 10 consequent control error packets between 250mA and 500mA");
                                     qITest.AddTest(tr_TD_10_11_ControlError1);
                                 }
@@ -203,19 +203,19 @@ namespace QiDataModel.QuavilorPPDEV2._0.LEDCheck
                                     var _ControlError2 = phase_ControlError.qIMsgs.FindAll(x => x.dStartTime >= asr500mA.dStartTime && x.dStartTime <= Prop_28_0C.dStartTime && x.msgType == MsgType.ControlError);
                                     if (_ControlError2.Count >= 10)
                                     {
-                                        tr_TD_10_11_ControlError2.UpdateTestResult(TestResult.Passed);
+                                        tr_TD_10_11_ControlError2.UpdateTestResult(TestResult.PASS);
                                         tr_TD_10_11_ControlError2.UpdateTestDesc("Tester sent 10 consequent control error packets before sending Prop_28 0C");
                                         ModuleHelper.Map_TestResult_Index_Timing(tr_TD_10_11_ControlError2, _ControlError2.First().GlobalPktIndex, _ControlError2.First().dStartTime, _ControlError2.Last().dStopTime);
                                         qITest.AddTest(tr_TD_10_11_ControlError2);
                                     }
                                     else
                                     {
-                                        tr_TD_10_11_ControlError2.UpdateTestResult(TestResult.Failed);
+                                        tr_TD_10_11_ControlError2.UpdateTestResult(TestResult.FAIL);
                                         tr_TD_10_11_ControlError2.UpdateTestDesc("Tester failed to send 10 consequent control error packets before sending Prop_28 0C");
                                         qITest.AddTest(tr_TD_10_11_ControlError2);
                                     }
 
-                                    tr_TD_10_11_PPTX_HeaderPresence.UpdateTestResult(TestResult.Passed);
+                                    tr_TD_10_11_PPTX_HeaderPresence.UpdateTestResult(TestResult.PASS);
                                     tr_TD_10_11_PPTX_HeaderPresence.UpdateTestDesc("Tester sent Request_PP_TX at " + ModuleHelper.FormatTime(Prop_28_0C.dStartTime));
                                     ModuleHelper.Map_TestResult_Index_Timing(tr_TD_10_11_PPTX_HeaderPresence, Prop_28_0C.GlobalPktIndex, Prop_28_0C.dStartTime, Prop_28_0C.dStopTime);
                                     qITest.AddTest(tr_TD_10_11_PPTX_HeaderPresence);
@@ -228,13 +228,13 @@ namespace QiDataModel.QuavilorPPDEV2._0.LEDCheck
                                     else
                                     {
                                         tr_TD_10_11_PPTX_ResponseValidity.UpdateTestDesc("Response message for Request_PP_TX was not found.");
-                                        tr_TD_10_11_PPTX_ResponseValidity.UpdateTestResult(TestResult.Failed);
+                                        tr_TD_10_11_PPTX_ResponseValidity.UpdateTestResult(TestResult.FAIL);
                                         qITest.AddTest(tr_TD_10_11_PPTX_ResponseValidity);
                                     }
                                 }
                                 else
                                 {
-                                    tr_TD_10_11_PPTX_HeaderPresence.UpdateTestResult(TestResult.Failed);
+                                    tr_TD_10_11_PPTX_HeaderPresence.UpdateTestResult(TestResult.FAIL);
                                     tr_TD_10_11_PPTX_HeaderPresence.UpdateTestDesc("Tester failed to Request_PP_TX packet, verify the setup and rerun.");
                                     qITest.AddTest(tr_TD_10_11_PPTX_HeaderPresence);
                                 }
@@ -250,18 +250,18 @@ namespace QiDataModel.QuavilorPPDEV2._0.LEDCheck
                                     var _ControlError3 = phase_ControlError.qIMsgs.FindAll(x => x.dStartTime >= Prop_28_0C.dStartTime && x.dStartTime <= Prop28_01.dStartTime && x.msgType == MsgType.ControlError);
                                     if (_ControlError3.Count >= 10)
                                     {
-                                        tr_TD_10_11_ControlError3.UpdateTestResult(TestResult.Passed);
+                                        tr_TD_10_11_ControlError3.UpdateTestResult(TestResult.PASS);
                                         tr_TD_10_11_ControlError3.UpdateTestDesc("Tester sent 10 consequent control error packets inbetween Proprietary packets");
                                         ModuleHelper.Map_TestResult_Index_Timing(tr_TD_10_11_ControlError3, _ControlError3.First().GlobalPktIndex, _ControlError3.First().dStartTime, _ControlError3.Last().dStopTime);
                                         qITest.AddTest(tr_TD_10_11_ControlError3);
                                     }
                                     else
                                     {
-                                        tr_TD_10_11_ControlError3.UpdateTestResult(TestResult.Failed);
+                                        tr_TD_10_11_ControlError3.UpdateTestResult(TestResult.FAIL);
                                         tr_TD_10_11_ControlError3.UpdateTestDesc("Tester failed to send 10 consequent control error packets inbetween Proprietary packets");
                                         qITest.AddTest(tr_TD_10_11_ControlError3);
                                     }
-                                    tr_TD_10_11_PPID_HeaderPresence.UpdateTestResult(TestResult.Passed);
+                                    tr_TD_10_11_PPID_HeaderPresence.UpdateTestResult(TestResult.PASS);
                                     tr_TD_10_11_PPID_HeaderPresence.UpdateTestDesc("Tester sent Request_PP_ID at " + ModuleHelper.FormatTime(Prop28_01.dStartTime));
                                     ModuleHelper.Map_TestResult_Index_Timing(tr_TD_10_11_PPID_HeaderPresence, Prop28_01.GlobalPktIndex, Prop28_01.dStartTime, Prop28_01.dStopTime);
                                     qITest.AddTest(tr_TD_10_11_PPID_HeaderPresence);
@@ -274,7 +274,7 @@ namespace QiDataModel.QuavilorPPDEV2._0.LEDCheck
                                     else
                                     {
                                         tr_TD_10_11_PPID_ResponseValidity.UpdateTestDesc("Response message PP_ID found");
-                                        tr_TD_10_11_PPID_ResponseValidity.UpdateTestResult(TestResult.Failed);
+                                        tr_TD_10_11_PPID_ResponseValidity.UpdateTestResult(TestResult.FAIL);
                                         qITest.AddTest(tr_TD_10_11_PPID_ResponseValidity);
                                     }
 
@@ -298,28 +298,28 @@ namespace QiDataModel.QuavilorPPDEV2._0.LEDCheck
                                                 AuthMsg.msgElements.GetMsgElement(MsgDecodedEnum.Sub_CertPayload2)
                                                 .PayloadBytes))
                                             {
-                                                tr_TD_10_11_chip_sign.UpdateTestResult(TestResult.Passed);
+                                                tr_TD_10_11_chip_sign.UpdateTestResult(TestResult.PASS);
                                                 ModuleHelper.Map_TestResult_Index_Timing(tr_TD_10_11_chip_sign, AuthMsg.QiMsgs.First().GlobalPktIndex, AuthMsg.QiMsgs.First().dStartTime, AuthMsg.QiMsgs.First().dStopTime);
                                                 tr_TD_10_11_chip_sign.UpdateTestDesc("Chip Signature found in the Authentication sequence was Valid");
                                                 qITest.AddTest(tr_TD_10_11_chip_sign);
                                             }
                                             else
                                             {
-                                                tr_TD_10_11_chip_sign.UpdateTestResult(TestResult.Warning);
+                                                tr_TD_10_11_chip_sign.UpdateTestResult(TestResult.WARNING);
                                                 tr_TD_10_11_chip_sign.UpdateTestDesc("Chip Signature contained in the Authentication sequence was Not Valid.");
                                                 qITest.AddTest(tr_TD_10_11_chip_sign);
                                             }
                                         }
                                         else
                                         {
-                                            tr_TD_10_11_chip_sign.UpdateTestResult(TestResult.Warning);
+                                            tr_TD_10_11_chip_sign.UpdateTestResult(TestResult.WARNING);
                                             tr_TD_10_11_chip_sign.UpdateTestDesc("Chip Signature contained in the Authentication sequence was Not Valid.");
                                             qITest.AddTest(tr_TD_10_11_chip_sign);
                                         }
                                     }
                                     else
                                     {
-                                        tr_TD_10_11_chip_sign.UpdateTestResult(TestResult.Failed);
+                                        tr_TD_10_11_chip_sign.UpdateTestResult(TestResult.FAIL);
                                         tr_TD_10_11_chip_sign.UpdateTestDesc("Key Response is not found in protocol, Verify setup and rerun.");
                                         qITest.AddTest(tr_TD_10_11_chip_sign);
                                     }
@@ -332,21 +332,21 @@ namespace QiDataModel.QuavilorPPDEV2._0.LEDCheck
                                     {
                                         if (aasert.AuthPktType == Auth_Pkt_Type.Control_Rsp && aasert.AuthStat == Auth_Status.Valid)
                                         {
-                                            tr_TD_10_11_Auth.UpdateTestResult(TestResult.Passed);
+                                            tr_TD_10_11_Auth.UpdateTestResult(TestResult.PASS);
                                             ModuleHelper.Map_TestResult_Index_Timing(tr_TD_10_11_Auth, aasert.GlobalPktIndex, aasert.dStartTime, aasert.dStopTime);
                                             tr_TD_10_11_Auth.UpdateTestDesc("Signature found in the Authentication sequence was Valid");
                                             qITest.AddTest(tr_TD_10_11_Auth);
                                         }
                                         else
                                         {
-                                            tr_TD_10_11_Auth.UpdateTestResult(TestResult.Warning);
+                                            tr_TD_10_11_Auth.UpdateTestResult(TestResult.WARNING);
                                             tr_TD_10_11_Auth.UpdateTestDesc("Signature contained in the Authentication sequence was Not Valid.");
                                             qITest.AddTest(tr_TD_10_11_Auth);
                                         }
                                     }
                                     else
                                     {
-                                        tr_TD_10_11_Auth.UpdateTestResult(TestResult.Failed);
+                                        tr_TD_10_11_Auth.UpdateTestResult(TestResult.FAIL);
                                         tr_TD_10_11_Auth.UpdateTestDesc("Authentication Signature was not found, Verify the setup and rerun");
                                         qITest.AddTest(tr_TD_10_11_Auth);
                                     }
@@ -356,7 +356,7 @@ namespace QiDataModel.QuavilorPPDEV2._0.LEDCheck
                                     QIMsg Prop28_06 = ObjComm.objhelper.GetExpectedQIMessage(phase_ControlError.qIMsgs, MsgType.Proprietary, MsgDecodedEnum.PropReqtoTx, 0x06);
                                     if (Prop28_06 != null)
                                     {
-                                        tr_TD_10_11_PPSET_HeaderPresence.UpdateTestResult(TestResult.Passed);
+                                        tr_TD_10_11_PPSET_HeaderPresence.UpdateTestResult(TestResult.PASS);
                                         ModuleHelper.Map_TestResult_Index_Timing(tr_TD_10_11_PPSET_HeaderPresence, Prop28_06.GlobalPktIndex, Prop28_06.dStartTime, Prop28_06.dStopTime);
                                         tr_TD_10_11_PPSET_HeaderPresence.UpdateTestDesc("Tester sent Request_PP_SET message at " + ModuleHelper.FormatTime(Prop28_06.dStartTime, Units.Miliseconds));
                                         qITest.AddTest(tr_TD_10_11_PPSET_HeaderPresence);
@@ -370,59 +370,59 @@ namespace QiDataModel.QuavilorPPDEV2._0.LEDCheck
                                             // 0x02. The LED sub-result is added only when that
                                             // packet is found; otherwise it is absent rather than
                                             // failed.
-                                            QIMsg EPT_Msg = ObjComm.objhelper.GetExpectedQIMessage(phase_ControlError.qIMsgs, MsgType.EPT, MsgDecodedEnum.EPT, 0x02);
+                                            QIMsg EPT_Msg = ObjComm.objhelper.GetExpectedQIMessage(phase_ControlError.qIMsgs, MsgType.EndPowerTransfer, MsgDecodedEnum.EPT, 0x02);
                                             if (EPT_Msg != null)
                                             {
                                                 tr_TD_10_11_EPT_ResponseValidity.UpdateTestDesc("Tester sent End_Power_Transfer/if packet at " + ModuleHelper.FormatTime(EPT_Msg.dStartTime, Units.Miliseconds));
-                                                tr_TD_10_11_EPT_ResponseValidity.UpdateTestResult(TestResult.Passed);
+                                                tr_TD_10_11_EPT_ResponseValidity.UpdateTestResult(TestResult.PASS);
                                                 ModuleHelper.Map_TestResult_Index_Timing(tr_TD_10_11_EPT_ResponseValidity, EPT_Msg.GlobalPktIndex, EPT_Msg.dStartTime, EPT_Msg.dStopTime);
                                                 // A Yes from the operator prompt during the wait
                                                 // passes the LED check. Any other answer is a
                                                 // Warning.
                                                 if (resAfterEPT == DialogResult.Yes)
-                                                    tr_TD_10_11_ControlError4.UpdateTestResult(TestResult.Passed);
+                                                    tr_TD_10_11_ControlError4.UpdateTestResult(TestResult.PASS);
                                                 else
-                                                    tr_TD_10_11_ControlError4.UpdateTestResult(TestResult.Warning);
+                                                    tr_TD_10_11_ControlError4.UpdateTestResult(TestResult.WARNING);
                                                 qITest.AddTest(tr_TD_10_11_ControlError4);
                                             }
                                             else
                                             {
                                                 tr_TD_10_11_EPT_ResponseValidity.UpdateTestDesc("Tester failed to send End_Power_Transfer/if packet, Please verify setup once.");
-                                                tr_TD_10_11_EPT_ResponseValidity.UpdateTestResult(TestResult.Failed);
+                                                tr_TD_10_11_EPT_ResponseValidity.UpdateTestResult(TestResult.FAIL);
                                             }
                                             qITest.AddTest(tr_TD_10_11_EPT_ResponseValidity);
                                         }
                                         else
                                         {
                                             tr_TD_10_11_PPSET_ResponseValidity.UpdateTestDesc("Response message PP_SET found.");
-                                            tr_TD_10_11_PPSET_ResponseValidity.UpdateTestResult(TestResult.Failed);
+                                            tr_TD_10_11_PPSET_ResponseValidity.UpdateTestResult(TestResult.FAIL);
                                             qITest.AddTest(tr_TD_10_11_PPSET_ResponseValidity);
                                         }
                                     }
                                     else
                                     {
                                         tr_TD_10_11_PPSET_HeaderPresence.UpdateTestDesc("Tester failed to initiate Request_PP_SET.");
-                                        tr_TD_10_11_PPSET_HeaderPresence.UpdateTestResult(TestResult.Failed);
+                                        tr_TD_10_11_PPSET_HeaderPresence.UpdateTestResult(TestResult.FAIL);
                                         qITest.AddTest(tr_TD_10_11_PPSET_HeaderPresence);
                                     }
                                 }
                                 else
                                 {
-                                    tr_TD_10_11_PPID_HeaderPresence.UpdateTestResult(TestResult.Failed);
+                                    tr_TD_10_11_PPID_HeaderPresence.UpdateTestResult(TestResult.FAIL);
                                     tr_TD_10_11_PPID_HeaderPresence.UpdateTestDesc("Tester failed to Request_PP_ID packet, verify the setup and rerun.");
                                     qITest.AddTest(tr_TD_10_11_PPID_HeaderPresence);
                                 }
                             }
                             else
                             {
-                                tr_TD_10_11_LoadCurrent500mA.UpdateTestResult(TestResult.Failed);
+                                tr_TD_10_11_LoadCurrent500mA.UpdateTestResult(TestResult.FAIL);
                                 tr_TD_10_11_LoadCurrent500mA.UpdateTestDesc("Tester failed to apply 500mA load current, Verify the setup and rerun.");
                                 qITest.AddTest(tr_TD_10_11_LoadCurrent500mA);
                             }
                         }
                         else
                         {
-                            tr_TD_10_11_LoadCurrent250mA.UpdateTestResult(TestResult.Failed);
+                            tr_TD_10_11_LoadCurrent250mA.UpdateTestResult(TestResult.FAIL);
                             tr_TD_10_11_LoadCurrent250mA.UpdateTestDesc("Tester failed to apply 250mA load current, Verify the setup and rerun.");
                             qITest.AddTest(tr_TD_10_11_LoadCurrent250mA);
                         }
@@ -431,7 +431,7 @@ namespace QiDataModel.QuavilorPPDEV2._0.LEDCheck
                 else
                 {
                     tr_TD_10_11_VR.UpdateTestDesc("Request_PPSET message was not found, Verify the setup and rerun.");
-                    tr_TD_10_11_VR.UpdateTestResult(TestResult.Failed);
+                    tr_TD_10_11_VR.UpdateTestResult(TestResult.FAIL);
                     qITest.AddTest(tr_TD_10_11_VR);
                 }
             }

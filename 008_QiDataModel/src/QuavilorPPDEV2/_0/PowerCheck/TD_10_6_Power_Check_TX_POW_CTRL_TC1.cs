@@ -182,7 +182,7 @@ namespace QiDataModel.QuavilorPPDEV2._0.PowerCheck
                                 if ((msg_250mA != null))
                                 {
                                     curr_250_Result.UpdateTestResult(TestResult.PASS);
-                                    curr_250_Result.UpdateTestDesc(String.Format("Tester applied 250mA load current at " + ModuleHelper.FormatTime(msg_250mA.dStartTime, Units.mS)));
+                                    curr_250_Result.UpdateTestDesc(String.Format("Tester applied 250mA load current at " + ModuleHelper.FormatTime(msg_250mA.dStartTime, Units.MS)));
                                     ModuleHelper.Map_TestResult_Index_Timing(curr_250_Result, msg_250mA.GlobalPktIndex, msg_250mA.dStartTime, msg_250mA.dStopTime);
                                     qITest.AddTest(curr_250_Result);
                                     #region Verify prop28_0C_failpckt_Result
@@ -194,14 +194,14 @@ namespace QiDataModel.QuavilorPPDEV2._0.PowerCheck
                                         if ((msg_500mA != null))
                                         {
                                             curr_500_Result.UpdateTestResult(TestResult.PASS);
-                                            curr_500_Result.UpdateTestDesc(String.Format("Tester applied 500mA load current at " + ModuleHelper.FormatTime(msg_500mA.dStartTime, Units.mS)));
+                                            curr_500_Result.UpdateTestDesc(String.Format("Tester applied 500mA load current at " + ModuleHelper.FormatTime(msg_500mA.dStartTime, Units.MS)));
                                             ModuleHelper.Map_TestResult_Index_Timing(curr_500_Result, msg_500mA.GlobalPktIndex, msg_500mA.dStartTime, msg_500mA.dStopTime);
                                             qITest.AddTest(curr_500_Result);
                                             // Counts control error packets whose start falls
                                             // between the 250 mA and 500 mA load steps, both ends
                                             // included. Ten or more pass; the packets are counted,
                                             // not checked for being back to back.
-                                            List<QIMsg> list = PingPhase.qIMsgs.FindAll(x => x.dStartTime >= msg_250mA.dStartTime && x.dStartTime <= msg_500mA.dStartTime && x.msgType == MsgType.ControlErrorPacket);
+                                            List<QIMsg> list = PingPhase.qIMsgs.FindAll(x => x.dStartTime >= msg_250mA.dStartTime && x.dStartTime <= msg_500mA.dStartTime && x.msgType == MsgType.ControlError);
                                             if (list.Count >= 10)
                                             {
                                                 prop28_0C_failpckt_Result.UpdateTestResult(TestResult.PASS);
@@ -226,7 +226,7 @@ namespace QiDataModel.QuavilorPPDEV2._0.PowerCheck
                                                     // Same count of at least ten control error packets,
                                                     // but in the window from the 500 mA step to
                                                     // Request_PP_TX.
-                                                    List<QIMsg> list1 = PingPhase.qIMsgs.FindAll(x => x.dStartTime >= msg_500mA.dStartTime && x.dStartTime <= Prop28_0C.dStartTime && x.msgType == MsgType.ControlErrorPacket);
+                                                    List<QIMsg> list1 = PingPhase.qIMsgs.FindAll(x => x.dStartTime >= msg_500mA.dStartTime && x.dStartTime <= Prop28_0C.dStartTime && x.msgType == MsgType.ControlError);
                                                     if (list1.Count >= 10)
                                                     {
                                                         prop28_0C_failpckt_empty_Result.UpdateTestResult(TestResult.PASS);
@@ -241,7 +241,7 @@ namespace QiDataModel.QuavilorPPDEV2._0.PowerCheck
                                                         qITest.AddTest(prop28_0C_failpckt_empty_Result);
                                                     }
                                                     prop28_0C_Result.UpdateTestResult(TestResult.PASS);
-                                                    prop28_0C_Result.UpdateTestDesc(String.Format("Tester sent Request_PP_TX at " + ModuleHelper.FormatTime(Prop28_0C.dStartTime, Units.mS)));
+                                                    prop28_0C_Result.UpdateTestDesc(String.Format("Tester sent Request_PP_TX at " + ModuleHelper.FormatTime(Prop28_0C.dStartTime, Units.MS)));
                                                     ModuleHelper.Map_TestResult_Index_Timing(prop28_0C_Result, Prop28_0C.GlobalPktIndex, Prop28_0C.dStartTime, Prop28_0C.dStopTime);
                                                     qITest.AddTest(prop28_0C_Result);
                                                     #region Verify te_Prop28_0C_Response_Result
@@ -281,7 +281,7 @@ namespace QiDataModel.QuavilorPPDEV2._0.PowerCheck
                                                     // own null check. If Request_PP_TX is missing, the
                                                     // lambda would throw and the catch below would end
                                                     // validation.
-                                                    List<QIMsg> list3 = PingPhase.qIMsgs.FindAll(x => x.dStartTime >= Prop28_0C.dStartTime && x.dStartTime <= Prop28_01.dStartTime && x.msgType == MsgType.ControlErrorPacket);
+                                                    List<QIMsg> list3 = PingPhase.qIMsgs.FindAll(x => x.dStartTime >= Prop28_0C.dStartTime && x.dStartTime <= Prop28_01.dStartTime && x.msgType == MsgType.ControlError);
                                                     if (list3.Count >= 10)
                                                     {
                                                         prop28_01_failpckt_Result.UpdateTestResult(TestResult.PASS);
@@ -296,7 +296,7 @@ namespace QiDataModel.QuavilorPPDEV2._0.PowerCheck
                                                         qITest.AddTest(prop28_01_failpckt_Result);
                                                     }
                                                     prop28_01_Result.UpdateTestResult(TestResult.PASS);
-                                                    prop28_01_Result.UpdateTestDesc(String.Format("Tester sent Request_PP_ID at " + ModuleHelper.FormatTime(Prop28_01.dStartTime, Units.mS)));
+                                                    prop28_01_Result.UpdateTestDesc(String.Format("Tester sent Request_PP_ID at " + ModuleHelper.FormatTime(Prop28_01.dStartTime, Units.MS)));
                                                     ModuleHelper.Map_TestResult_Index_Timing(prop28_01_Result, Prop28_01.GlobalPktIndex, Prop28_01.dStartTime, Prop28_01.dStopTime);
                                                     qITest.AddTest(prop28_01_Result);
                                                     #region Verify prop28_01_Response_Result
@@ -342,14 +342,14 @@ namespace QiDataModel.QuavilorPPDEV2._0.PowerCheck
                                                                 }
                                                                 else
                                                                 {
-                                                                    ChipsignVerify_Result.UpdateTestResult(TestResult.NoResult);
+                                                                    ChipsignVerify_Result.UpdateTestResult(TestResult.NORESULT);
                                                                     ChipsignVerify_Result.UpdateTestDesc("Chip Signature contained in the Authentication sequence was Not Valid.");
                                                                     qITest.AddTest(ChipsignVerify_Result);
                                                                 }
                                                             }
                                                             else
                                                             {
-                                                                ChipsignVerify_Result.UpdateTestResult(TestResult.NoResult);
+                                                                ChipsignVerify_Result.UpdateTestResult(TestResult.NORESULT);
                                                                 ChipsignVerify_Result.UpdateTestDesc("Chip Signature contained in the Authentication sequence was Not Valid.");
                                                                 qITest.AddTest(ChipsignVerify_Result);
                                                             }
@@ -376,7 +376,7 @@ namespace QiDataModel.QuavilorPPDEV2._0.PowerCheck
                                                             }
                                                             else
                                                             {
-                                                                authVerify_Result.UpdateTestResult(TestResult.NoResult);
+                                                                authVerify_Result.UpdateTestResult(TestResult.NORESULT);
                                                                 authVerify_Result.UpdateTestDesc("Signature contained in the Authentication sequence was Not Valid.");
                                                                 qITest.AddTest(authVerify_Result);
                                                             }
@@ -399,7 +399,7 @@ namespace QiDataModel.QuavilorPPDEV2._0.PowerCheck
                                                             ModuleHelper.Map_TestResult_Index_Timing(prop28_0406_Result, Prop28_0406.GlobalPktIndex, Prop28_0406.dStartTime, Prop28_0406.dStopTime);
                                                             // This timestamp is formatted in µs while the other
                                                             // request timestamps use ms.
-                                                            prop28_0406_Result.UpdateTestDesc(String.Format("Tester sent Request_PP_SET message at " + ModuleHelper.FormatTime(Prop28_0406.dStartTime, Units.uS)));
+                                                            prop28_0406_Result.UpdateTestDesc(String.Format("Tester sent Request_PP_SET message at " + ModuleHelper.FormatTime(Prop28_0406.dStartTime, Units.US)));
                                                             qITest.AddTest(prop28_0406_Result);
                                                             #region Verify prop28_0406_Response_Result
                                                             {
@@ -425,7 +425,7 @@ namespace QiDataModel.QuavilorPPDEV2._0.PowerCheck
                                                                         // message is found, whatever the measured value.
                                                                         AppFrameWork.FWAppObj.FWHost.RTDataManager.GetAverageValue(2, msg_vol_11v.dStartTime + 0.1, 2.0, out min, out max);
                                                                         checkRecVol_11V.UpdateTestResult(TestResult.PASS);
-                                                                        checkRecVol_11V.UpdateTestDesc(String.Format("TPR voltage is regulated to 11V, Measured value is: " + ModuleHelper.FormatVolt(max) + ", measured at: " + ModuleHelper.FormatTime(msg_vol_11v.dStartTime, Units.mS)));
+                                                                        checkRecVol_11V.UpdateTestDesc(String.Format("TPR voltage is regulated to 11V, Measured value is: " + ModuleHelper.FormatVolt(max) + ", measured at: " + ModuleHelper.FormatTime(msg_vol_11v.dStartTime, Units.MS)));
                                                                         #region Verify curr_1300mA
                                                                         {
                                                                             AssersionMsg msg_1300mA = ObjComm.objhelper.Get_ExactloadMessageIn_mA(qIvalidationhelper.FWassersionMsgs, 1300d);
@@ -433,14 +433,14 @@ namespace QiDataModel.QuavilorPPDEV2._0.PowerCheck
                                                                                 msg_1300mA = ObjComm.objhelper.GetloadMessageIn_mA(qIvalidationhelper.FWassersionMsgs, 1300d - 26, 1300d + 26);
                                                                             if ((msg_1300mA != null))
                                                                             {
-                                                                                curr_1300mA.UpdateTestDesc(String.Format("Tester applied 1300mA load current at " + ModuleHelper.FormatTime(msg_1300mA.dStartTime, Units.mS)));
+                                                                                curr_1300mA.UpdateTestDesc(String.Format("Tester applied 1300mA load current at " + ModuleHelper.FormatTime(msg_1300mA.dStartTime, Units.MS)));
                                                                                 curr_1300mA.UpdateTestResult(TestResult.PASS);
                                                                                 qITest.AddTest(curr_1300mA);
                                                                                 // Unlike the earlier windows, this one has no upper
                                                                                 // bound: every control error packet from the 1300 mA
                                                                                 // step to the end of the capture counts toward the
                                                                                 // ten.
-                                                                                List<QIMsg> list_1300mA_Incomplete = PingPhase.qIMsgs.FindAll(x => x.dStartTime >= msg_1300mA.dStartTime && x.msgType == MsgType.ControlErrorPacket);
+                                                                                List<QIMsg> list_1300mA_Incomplete = PingPhase.qIMsgs.FindAll(x => x.dStartTime >= msg_1300mA.dStartTime && x.msgType == MsgType.ControlError);
                                                                                 // Count() is the LINQ extension; it gives the same
                                                                                 // value as Count on a List.
                                                                                 if (list_1300mA_Incomplete.Count() >= 10)
@@ -464,12 +464,12 @@ namespace QiDataModel.QuavilorPPDEV2._0.PowerCheck
                                                                                         if (rec_vol1 >= (11 - 0.55) && rec_vol1 <= (11 + 0.55) && rec_vol2 >= (11 - 0.55) && rec_vol2 <= (11 + 0.55))
                                                                                             before_after_vol_Result.UpdateTestResult(TestResult.PASS);
                                                                                         else
-                                                                                            before_after_vol_Result.UpdateTestResult(TestResult.NoResult);
+                                                                                            before_after_vol_Result.UpdateTestResult(TestResult.NORESULT);
                                                                                         // Both descriptions are written one after another;
                                                                                         // whether the second replaces or adds to the first
                                                                                         // depends on UpdateTestDesc.
-                                                                                        before_after_vol_Result.UpdateTestDesc(String.Format("Recorded voltage 10s before applying 1300mA is = " + ModuleHelper.FormatVolt(rec_vol1, Units.mS) + "Limit[10.45V ~ 11.55V], Measured at " + ModuleHelper.FormatTime(msg_1300mA.dStartTime - 10, Units.uS)));
-                                                                                        before_after_vol_Result.UpdateTestDesc(String.Format("Recorded voltage 10s after applying 1300mA is = " + ModuleHelper.FormatVolt(rec_vol2, Units.mS) + "Limit[10.45V ~ 11.55V], Measured at " + ModuleHelper.FormatTime(msg_1300mA.dStartTime + 10, Units.uS)));
+                                                                                        before_after_vol_Result.UpdateTestDesc(String.Format("Recorded voltage 10s before applying 1300mA is = " + ModuleHelper.FormatVolt(rec_vol1, Units.MS) + "Limit[10.45V ~ 11.55V], Measured at " + ModuleHelper.FormatTime(msg_1300mA.dStartTime - 10, Units.US)));
+                                                                                        before_after_vol_Result.UpdateTestDesc(String.Format("Recorded voltage 10s after applying 1300mA is = " + ModuleHelper.FormatVolt(rec_vol2, Units.MS) + "Limit[10.45V ~ 11.55V], Measured at " + ModuleHelper.FormatTime(msg_1300mA.dStartTime + 10, Units.US)));
                                                                                         qITest.AddTest(before_after_vol_Result);
                                                                                     }
                                                                                     #endregion
@@ -558,7 +558,7 @@ namespace QiDataModel.QuavilorPPDEV2._0.PowerCheck
             {
                 // Any exception ends validation here and is only logged. The results added so far
                 // stay in the report, and the method still returns false.
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error, testCase.TestId + " --> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " --> ValidateTest()" + ex);
             }
             // Always false; callers must read the verdict from the test result object, not from
             // this return value.
@@ -575,7 +575,7 @@ namespace QiDataModel.QuavilorPPDEV2._0.PowerCheck
         {
             List<StatusMessageElement> _StatusMessageList = new List<StatusMessageElement>();
 
-            StatusMessageElement worstCaseMsg = new StatusMessageElement(MsgType.ControlErrorPacket,
+            StatusMessageElement worstCaseMsg = new StatusMessageElement(MsgType.ControlError,
             false, 1, MsgDecodedEnum.ReceivedPowerPacket);
             worstCaseMsg.strReceivedExpData = "Tester established communication with BSUT.";
             worstCaseMsg.strNotreceivedExpData = "Tester yet to establish communication, please adjust the coil!";

@@ -86,7 +86,7 @@ namespace QiDataModel.QuavilorPPDEV2._0.PowerCheck
             }
             else
             {
-                testCase.TestResultObject.UpdateTestResult(TestResult.eTestNA);
+                testCase.TestResultObject.UpdateTestResult(TestResult.NA);
                 testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", -1);
             }
 
@@ -143,7 +143,7 @@ namespace QiDataModel.QuavilorPPDEV2._0.PowerCheck
                     ObjComm.objhelper.validateVR(lqitestResult, qiphasectrl.qIMsgs, 5.5, 5, true);
                     qITest.AddTest(lqitestResult);
 
-                    if (lqitestResult.TestResult == TestResult.eTestPass)
+                    if (lqitestResult.TestResult == TestResult.PASS)
                     {
 
                         // The 250 mA load is looked up by its exact value only, with no tolerance
@@ -154,7 +154,7 @@ namespace QiDataModel.QuavilorPPDEV2._0.PowerCheck
                         if (asr250mA != null)
                         {
 
-                            lqitestResult1.UpdateTestResult(TestResult.eTestPass);
+                            lqitestResult1.UpdateTestResult(TestResult.PASS);
                             lqitestResult1.UpdateTestDesc("Tester applied 250mA load current at " + ModuleHelper.FormatTime(asr250mA.dStartTime));
                             ModuleHelper.Map_TestResult_Index_Timing(lqitestResult1, asr250mA.GlobalPktIndex, asr250mA.dStartTime, asr250mA.dStopTime);
                             qITest.AddTest(lqitestResult1);
@@ -167,7 +167,7 @@ namespace QiDataModel.QuavilorPPDEV2._0.PowerCheck
 
                             if (asr500mA != null)
                             {
-                                lqitestResult3.UpdateTestResult(TestResult.eTestPass);
+                                lqitestResult3.UpdateTestResult(TestResult.PASS);
                                 lqitestResult3.UpdateTestDesc("Tester applied 500mA load current at " + ModuleHelper.FormatTime(asr500mA.dStartTime));
                                 ModuleHelper.Map_TestResult_Index_Timing(lqitestResult3, asr500mA.GlobalPktIndex, asr500mA.dStartTime, asr500mA.dStopTime);
                                 qITest.AddTest(lqitestResult3);
@@ -179,10 +179,10 @@ namespace QiDataModel.QuavilorPPDEV2._0.PowerCheck
                                 // window. Whether those packets come back to back is not checked.
                                 var lstqimsgsBez0x02 = qiphasectrl.qIMsgs.FindAll(x => x.dStartTime >= asr250mA.dStartTime &&
                                                     x.dStartTime <= asr500mA.dStartTime &&
-                                                    x.msgType==MsgType.Control_Error);
+                                                    x.msgType==MsgType.ControlError);
                                 if (lstqimsgsBez0x02.Count >= ConstantsHelper.N_Packets_10N)
                                 {
-                                    lqitestResult2.UpdateTestResult(TestResult.eTestPass);
+                                    lqitestResult2.UpdateTestResult(TestResult.PASS);
                                     lqitestResult2.UpdateTestDesc("Tester sent 10 consequent control error packets between 250mA and 500mA");
                                     ModuleHelper.Map_TestResult_Index_Timing(lqitestResult2, lstqimsgsBez0x02.First().GlobalPktIndex, lstqimsgsBez0x02.First().dStartTime, lstqimsgsBez0x02.Last().dStopTime);
                                     qITest.AddTest(lqitestResult2);
@@ -191,7 +191,7 @@ namespace QiDataModel.QuavilorPPDEV2._0.PowerCheck
                                 {
                                     // A short count is reported as NA, not as a failure.
                                     // Validation then goes on to the proprietary request checks.
-                                    lqitestResult2.UpdateTestResult(TestResult.eTestNA);
+                                    lqitestResult2.UpdateTestResult(TestResult.NA);
                                     lqitestResult2.UpdateTestDesc("Tester failed to send 10 consequent control error packets between 250mA and 500mA");
                                     qITest.AddTest(lqitestResult2);
                                 }
@@ -211,23 +211,23 @@ namespace QiDataModel.QuavilorPPDEV2._0.PowerCheck
                                     lstqimsgsBez0x02 = null;
                                     lstqimsgsBez0x02 = qiphasectrl.qIMsgs.FindAll(x => x.dStartTime >= asr500mA.dStartTime &&
                                                         x.dStartTime <= propMsg12.dStartTime &&
-                                                        x.msgType == MsgType.Control_Error);
+                                                        x.msgType == MsgType.ControlError);
 
                                     if (lstqimsgsBez0x02.Count >= ConstantsHelper.N_Packets_10N)
                                     {
-                                        lqitestResult4.UpdateTestResult(TestResult.eTestPass);
+                                        lqitestResult4.UpdateTestResult(TestResult.PASS);
                                         lqitestResult4.UpdateTestDesc("Tester sent 10 consequent control error packets before sending Request_PP_TX");
                                         ModuleHelper.Map_TestResult_Index_Timing(lqitestResult4, lstqimsgsBez0x02.First().GlobalPktIndex, lstqimsgsBez0x02.First().dStartTime, lstqimsgsBez0x02.Last().dStopTime);
                                         qITest.AddTest(lqitestResult4);
                                     }
                                     else
                                     {
-                                        lqitestResult4.UpdateTestResult(TestResult.eTestNA);
+                                        lqitestResult4.UpdateTestResult(TestResult.NA);
                                         lqitestResult4.UpdateTestDesc("Tester failed to send 10 consequent control error packets before sending Request_PP_TX");
                                         qITest.AddTest(lqitestResult4);
                                     }
 
-                                    lqitestResult5.UpdateTestResult(TestResult.eTestPass);
+                                    lqitestResult5.UpdateTestResult(TestResult.PASS);
                                     lqitestResult5.UpdateTestDesc("Tester sent Request_PP_TX at " + ModuleHelper.FormatTime(propMsg12.dStartTime));
                                     ModuleHelper.Map_TestResult_Index_Timing(lqitestResult5, propMsg12.GlobalPktIndex, propMsg12.dStartTime, propMsg12.dStopTime);
                                     qITest.AddTest(lqitestResult5);
@@ -244,13 +244,13 @@ namespace QiDataModel.QuavilorPPDEV2._0.PowerCheck
                                     else
                                     {
                                         lqitestResult6.UpdateTestDesc("Response message for Request_PPTX was not found.");
-                                        lqitestResult6.UpdateTestResult(TestResult.eTestNA);
+                                        lqitestResult6.UpdateTestResult(TestResult.NA);
                                         qITest.AddTest(lqitestResult6);
                                     }
                                 }
                                 else
                                 {
-                                    lqitestResult5.UpdateTestResult(TestResult.eTestNA);
+                                    lqitestResult5.UpdateTestResult(TestResult.NA);
                                     lqitestResult5.UpdateTestDesc("Tester failed to Request_PP_TX packet, verify the setup and rerun.");
                                     qITest.AddTest(lqitestResult5);
                                 }
@@ -274,22 +274,22 @@ namespace QiDataModel.QuavilorPPDEV2._0.PowerCheck
                                     // request and the PP_ID request, both edges inclusive.
                                     lstqimsgsBez0x02 = qiphasectrl.qIMsgs.FindAll(x => x.dStartTime >= propMsg12.dStartTime &&
                                                         x.dStartTime <= propMsg13.dStartTime &&
-                                                        x.msgType == MsgType.Control_Error);
+                                                        x.msgType == MsgType.ControlError);
                                     if (lstqimsgsBez0x02.Count >= ConstantsHelper.N_Packets_10N)
                                     {
-                                        lqitestResult7.UpdateTestResult(TestResult.eTestPass);
+                                        lqitestResult7.UpdateTestResult(TestResult.PASS);
                                         lqitestResult7.UpdateTestDesc("Tester sent 10 consequent control error packets inbetween Proprietary packets");
                                         ModuleHelper.Map_TestResult_Index_Timing(lqitestResult7, lstqimsgsBez0x02.First().GlobalPktIndex, lstqimsgsBez0x02.First().dStartTime, lstqimsgsBez0x02.Last().dStopTime);
                                         qITest.AddTest(lqitestResult7);
                                     }
                                     else
                                     {
-                                        lqitestResult7.UpdateTestResult(TestResult.eTestNA);
+                                        lqitestResult7.UpdateTestResult(TestResult.NA);
                                         lqitestResult7.UpdateTestDesc("Tester failed to send 10 consequent control error packets inbetween Proprietary packets");
                                         qITest.AddTest(lqitestResult7);
                                     }
 
-                                    lqitestResult8.UpdateTestResult(TestResult.eTestPass);
+                                    lqitestResult8.UpdateTestResult(TestResult.PASS);
                                     lqitestResult8.UpdateTestDesc("Tester sent Request_PP_ID at " + ModuleHelper.FormatTime(propMsg13.dStartTime));
                                     ModuleHelper.Map_TestResult_Index_Timing(lqitestResult8, propMsg13.GlobalPktIndex, propMsg13.dStartTime, propMsg13.dStopTime);
                                     qITest.AddTest(lqitestResult8);
@@ -308,7 +308,7 @@ namespace QiDataModel.QuavilorPPDEV2._0.PowerCheck
                                     else
                                     {
                                         lqitestResult9.UpdateTestDesc("Response message for Request_PPID was not found.");
-                                        lqitestResult9.UpdateTestResult(TestResult.eTestNA);
+                                        lqitestResult9.UpdateTestResult(TestResult.NA);
                                         qITest.AddTest(lqitestResult9);
                                     }
 
@@ -337,28 +337,28 @@ namespace QiDataModel.QuavilorPPDEV2._0.PowerCheck
                                                 qiauthseq.msgElements.GetMsgElement(MsgDecodedEnum.Nonce3to126).PayloadBytes,
                                                 qiauthseq.msgElements.GetMsgElement(MsgDecodedEnum.ChipCert).PayloadBytes))
                                             {
-                                                lqitestResult11.UpdateTestResult(TestResult.eTestPass);
+                                                lqitestResult11.UpdateTestResult(TestResult.PASS);
                                                 ModuleHelper.Map_TestResult_Index_Timing(lqitestResult11, qiauthseq.QiMsgs.First().GlobalPktIndex, qiauthseq.QiMsgs.First().dStartTime, qiauthseq.QiMsgs.First().dStopTime);
                                                 lqitestResult11.UpdateTestDesc("Chip Signature found in the Authentication sequence was Valid");
                                                 qITest.AddTest(lqitestResult11);
                                             }
                                             else
                                             {
-                                                lqitestResult11.UpdateTestResult(TestResult.eFailed);
+                                                lqitestResult11.UpdateTestResult(TestResult.FAIL);
                                                 lqitestResult11.UpdateTestDesc("Chip Signature contained in the Authentication sequence was Not Valid.");
                                                 qITest.AddTest(lqitestResult11);
                                             }
                                         }
                                         else
                                         {
-                                            lqitestResult11.UpdateTestResult(TestResult.eFailed);
+                                            lqitestResult11.UpdateTestResult(TestResult.FAIL);
                                             lqitestResult11.UpdateTestDesc("Chip Signature contained in the Authentication sequence was Not Valid.");
                                             qITest.AddTest(lqitestResult11);
                                         }
                                     }
                                     else
                                     {
-                                        lqitestResult11.UpdateTestResult(TestResult.eTestNA);
+                                        lqitestResult11.UpdateTestResult(TestResult.NA);
                                         lqitestResult11.UpdateTestDesc("Key Response is not found in protocol, Verify setup and rerun.");
                                         qITest.AddTest(lqitestResult11);
 
@@ -373,21 +373,21 @@ namespace QiDataModel.QuavilorPPDEV2._0.PowerCheck
                                     {
                                         if (asr_T10.AuthPktType == Auth_Pkt_Type.eTimeout && asr_T10.AuthStat == Auth_Status.eSucceeded)
                                         {
-                                            lqitestResult10.UpdateTestResult(TestResult.eTestPass);
+                                            lqitestResult10.UpdateTestResult(TestResult.PASS);
                                             ModuleHelper.Map_TestResult_Index_Timing(lqitestResult10, asr_T10.GlobalPktIndex, asr_T10.dStartTime, asr_T10.dStopTime);
                                             lqitestResult10.UpdateTestDesc("Signature found in the Authentication sequence was Valid");
                                             qITest.AddTest(lqitestResult10);
                                         }
                                         else
                                         {
-                                            lqitestResult10.UpdateTestResult(TestResult.eFailed);
+                                            lqitestResult10.UpdateTestResult(TestResult.FAIL);
                                             lqitestResult10.UpdateTestDesc("Signature contained in the Authentication sequence was Not Valid.");
                                             qITest.AddTest(lqitestResult10);
                                         }
                                     }
                                     else
                                     {
-                                        lqitestResult10.UpdateTestResult(TestResult.eTestNA);
+                                        lqitestResult10.UpdateTestResult(TestResult.NA);
                                         lqitestResult10.UpdateTestDesc("Authentication Signature was not found, Verify the setup and rerun");
                                         qITest.AddTest(lqitestResult10);
                                     }
@@ -404,7 +404,7 @@ namespace QiDataModel.QuavilorPPDEV2._0.PowerCheck
 
                                     if (Req0x2806_87 != null)
                                     {
-                                        lqitestResult12.UpdateTestResult(TestResult.eTestPass);
+                                        lqitestResult12.UpdateTestResult(TestResult.PASS);
                                         ModuleHelper.Map_TestResult_Index_Timing(lqitestResult12, Req0x2806_87.GlobalPktIndex, Req0x2806_87.dStartTime, Req0x2806_87.dStopTime);
                                         lqitestResult12.UpdateTestDesc("Tester sent Request_PP_SET message at " + ModuleHelper.FormatTime(Req0x2806_87.dStartTime, Units.SEC));
                                         qITest.AddTest(lqitestResult12);
@@ -436,9 +436,9 @@ namespace QiDataModel.QuavilorPPDEV2._0.PowerCheck
                                                 // × 1.05 = 11.55, both inclusive.
                                                 if (avgv >= 10.45
                                                     && avgv <= 11.55)
-                                                    lqitestResult14.UpdateTestResult(TestResult.eTestPass);
+                                                    lqitestResult14.UpdateTestResult(TestResult.PASS);
                                                 else
-                                                    lqitestResult14.UpdateTestResult(TestResult.eFailed);
+                                                    lqitestResult14.UpdateTestResult(TestResult.FAIL);
 
                                                 lqitestResult14.UpdateTestDesc($"Measured TPR regulated voltage is: {ModuleHelper.FormatVolt(avgv, Units.VOLT)} Limit[10.45V ~ 11.55V], measured at: {ModuleHelper.FormatTime(msg11V.dStartTime)}");
                                                 qITest.AddTest(lqitestResult14);
@@ -460,14 +460,14 @@ namespace QiDataModel.QuavilorPPDEV2._0.PowerCheck
                                                 if (asr1300mA != null)
                                                 {
 
-                                                    lqitestResult15.UpdateTestResult(TestResult.eTestPass);
+                                                    lqitestResult15.UpdateTestResult(TestResult.PASS);
                                                     lqitestResult15.UpdateTestDesc("Tester applied 1300mA load current at " + ModuleHelper.FormatTime(asr1300mA.dStartTime));
                                                     ModuleHelper.Map_TestResult_Index_Timing(lqitestResult15, asr1300mA.GlobalPktIndex, asr1300mA.dStartTime, asr1300mA.dStopTime);
                                                     qITest.AddTest(lqitestResult15);
                                                 }
                                                 else
                                                 {
-                                                    lqitestResult15.UpdateTestResult(TestResult.eTestNA);
+                                                    lqitestResult15.UpdateTestResult(TestResult.NA);
                                                     lqitestResult15.UpdateTestDesc("Tester failed to apply 1300mA load current, verify the setup and rerun.");
                                                     qITest.AddTest(lqitestResult15);
                                                 }
@@ -489,24 +489,24 @@ namespace QiDataModel.QuavilorPPDEV2._0.PowerCheck
                                                     // second 500 mA load, both inclusive on start time.
                                                     lstqimsgsBez0x02 = qiphasectrl.qIMsgs.FindAll(x => x.dStartTime >= msg11V.dStartTime &&
                                                                         x.dStartTime <= asr500mA1.dStartTime &&
-                                                                        x.msgType == MsgType.Control_Error);
+                                                                        x.msgType == MsgType.ControlError);
                                                     if (lstqimsgsBez0x02.Count >= ConstantsHelper.N_Packets_10N)
                                                     {
-                                                        lqitestResult16.UpdateTestResult(TestResult.eTestPass);
+                                                        lqitestResult16.UpdateTestResult(TestResult.PASS);
                                                         lqitestResult16.UpdateTestDesc("Tester sent 10 consequent control error packets inbetween Proprietary packets");
                                                         ModuleHelper.Map_TestResult_Index_Timing(lqitestResult16, lstqimsgsBez0x02.First().GlobalPktIndex, lstqimsgsBez0x02.First().dStartTime, lstqimsgsBez0x02.Last().dStopTime);
                                                         qITest.AddTest(lqitestResult16);
                                                     }
                                                     else
                                                     {
-                                                        lqitestResult16.UpdateTestResult(TestResult.eTestNA);
+                                                        lqitestResult16.UpdateTestResult(TestResult.NA);
                                                         lqitestResult16.UpdateTestDesc("Tester failed to send 10 consequent control error packets inbetween Proprietary packets");
                                                         qITest.AddTest(lqitestResult16);
                                                     }
 
 
                                                     lqitestResult17.UpdateTestDesc("Tester applied 500mA load current at " + ModuleHelper.FormatTime(asr500mA1.dStartTime));
-                                                    lqitestResult17.UpdateTestResult(TestResult.eTestPass);
+                                                    lqitestResult17.UpdateTestResult(TestResult.PASS);
                                                     qITest.AddTest(lqitestResult17);
 
 
@@ -522,7 +522,7 @@ namespace QiDataModel.QuavilorPPDEV2._0.PowerCheck
                                                     if (Req0x2806_05 != null)
                                                     {
 
-                                                        lqitestResult18.UpdateTestResult(TestResult.eTestPass);
+                                                        lqitestResult18.UpdateTestResult(TestResult.PASS);
                                                         ModuleHelper.Map_TestResult_Index_Timing(lqitestResult18, Req0x2806_05.GlobalPktIndex, Req0x2806_05.dStartTime, Req0x2806_05.dStopTime);
                                                         lqitestResult18.UpdateTestDesc("Tester Initiated Request_PP_SET with(0x28 0x06 0x05) at " + ModuleHelper.FormatTime(Req0x2806_05.dStartTime, Units.SEC));
                                                         qITest.AddTest(lqitestResult18);
@@ -544,16 +544,16 @@ namespace QiDataModel.QuavilorPPDEV2._0.PowerCheck
                                                             // actually compared.
                                                             if (msgV2 >= 5.22
                                                                 && msgV2 <= 5.77)
-                                                                lqitestResult19.UpdateTestResult(TestResult.eTestPass);
+                                                                lqitestResult19.UpdateTestResult(TestResult.PASS);
                                                             else
-                                                                lqitestResult19.UpdateTestResult(TestResult.eFailed);
+                                                                lqitestResult19.UpdateTestResult(TestResult.FAIL);
 
                                                             ModuleHelper.Map_TestResult_Index_Timing(lqitestResult19, msg5V.GlobalPktIndex, msg5V.dStartTime, msg5V.dStopTime);
                                                             lqitestResult19.UpdateTestDesc($"Measured TPR regulated voltage is: {ModuleHelper.FormatVolt(msgV2, Units.VOLT)} Limit[5.2V ~ 5.7V], measured at: {ModuleHelper.FormatTime(msg5V.dStartTime)}");
                                                         }
 
                                                         else{
-                                                            lqitestResult19.UpdateTestResult(TestResult.eTestNA);
+                                                            lqitestResult19.UpdateTestResult(TestResult.NA);
                                                             lqitestResult19.UpdateTestDesc("TPR voltage is not regulated to 5V, verify the setup and rerun.");
                                                         }
 
@@ -566,7 +566,7 @@ namespace QiDataModel.QuavilorPPDEV2._0.PowerCheck
                                                     else
                                                     {
 
-                                                        lqitestResult18.UpdateTestResult(TestResult.eTestNA);
+                                                        lqitestResult18.UpdateTestResult(TestResult.NA);
                                                         lqitestResult18.UpdateTestDesc("Tester failed to send Request_PP_SET with(0x28 0x06 0x05).");
                                                         qITest.AddTest(lqitestResult18);
                                                     }
@@ -575,13 +575,13 @@ namespace QiDataModel.QuavilorPPDEV2._0.PowerCheck
                                                 else
                                                 {
                                                     lqitestResult17.UpdateTestDesc("Tester failed to apply 500mA load current, verify the setup and rerun.");
-                                                    lqitestResult17.UpdateTestResult(TestResult.eTestNA);
+                                                    lqitestResult17.UpdateTestResult(TestResult.NA);
                                                     qITest.AddTest(lqitestResult17);
                                                 }
                                             }
                                             else
                                             {
-                                                lqitestResult14.UpdateTestResult(TestResult.eTestNA);
+                                                lqitestResult14.UpdateTestResult(TestResult.NA);
                                                 lqitestResult14.UpdateTestDesc("TPR voltage is not regulated to 11V, verify the setup and rerun.");
                                                 qITest.AddTest(lqitestResult14);
                                             }
@@ -590,35 +590,35 @@ namespace QiDataModel.QuavilorPPDEV2._0.PowerCheck
                                         else
                                         {
                                             lqitestResult13.UpdateTestDesc("Response message PP_SET was not found.");
-                                            lqitestResult13.UpdateTestResult(TestResult.eTestNA);
+                                            lqitestResult13.UpdateTestResult(TestResult.NA);
                                             qITest.AddTest(lqitestResult13);
                                         }
                                     }
                                     else
                                     {
                                         lqitestResult12.UpdateTestDesc("Tester failed to initiate Request_PP_SET.");
-                                        lqitestResult12.UpdateTestResult(TestResult.eTestNA);
+                                        lqitestResult12.UpdateTestResult(TestResult.NA);
                                         qITest.AddTest(lqitestResult12);
                                     }
 
                                 }
                                 else
                                 {
-                                    lqitestResult8.UpdateTestResult(TestResult.eTestNA);
+                                    lqitestResult8.UpdateTestResult(TestResult.NA);
                                     lqitestResult8.UpdateTestDesc("Tester failed to Request_PP_ID packet, verify the setup and rerun.");
                                     qITest.AddTest(lqitestResult8);
                                 }
                             }
                             else
                             {
-                                lqitestResult3.UpdateTestResult(TestResult.eTestNA);
+                                lqitestResult3.UpdateTestResult(TestResult.NA);
                                 lqitestResult3.UpdateTestDesc("Tester failed to apply 500mA load current, Verify the setup and rerun.");
                                 qITest.AddTest(lqitestResult3);
                             }
                         }
                         else
                         {
-                            lqitestResult1.UpdateTestResult(TestResult.eTestNA);
+                            lqitestResult1.UpdateTestResult(TestResult.NA);
                             lqitestResult1.UpdateTestDesc("Tester failed to apply 250mA load current, Verify the setup and rerun.");
                             qITest.AddTest(lqitestResult1);
                         }
@@ -627,7 +627,7 @@ namespace QiDataModel.QuavilorPPDEV2._0.PowerCheck
                 else
                 {
                     lqitestResult.UpdateTestDesc("Request_PPSET message was not found, Verify the setup and rerun.");
-                    lqitestResult.UpdateTestResult(TestResult.eTestNA);
+                    lqitestResult.UpdateTestResult(TestResult.NA);
                     qITest.AddTest(lqitestResult);
                 }
             }
@@ -648,7 +648,7 @@ namespace QiDataModel.QuavilorPPDEV2._0.PowerCheck
         public StatusMessage AddStatusMsgs()
         {
             List<StatusMessageElement> lststatusMsgs1 = new List<StatusMessageElement>();
-            var MSGStat2 = new StatusMessageElement(MsgType.Control_Error, false);
+            var MSGStat2 = new StatusMessageElement(MsgType.ControlError, false);
             MSGStat2.strReceivedExpData = "Tester established communication with BSUT.";
             MSGStat2.strNotreceivedExpData = "Tester yet to establish communication, please adjust the coil!";
             lststatusMsgs1.Add(MSGStat2);
