@@ -83,8 +83,7 @@ namespace Tests
             Assert.Equal("96", EnumHelper.GetCoilLoadFromEnum(CoilType.TPR_MP1B));
             Assert.Equal("9.6", EnumHelper.GetPTPhaseLoadFromEnum(CoilType.TPR_MP1B));
             Assert.Equal("150:175", EnumHelper.GetRpOffsetFromEnum(CoilType.TPR_1F));
-            // An alias reads the attributes of the member it names; a coil without them gives null.
-            Assert.Equal("5", EnumHelper.GetCoilVoltageFromEnum(CoilType.TPR_5));
+            // A coil without them gives null.
             Assert.Null(EnumHelper.GetCoilVoltageFromEnum(CoilType.TPR_2));
             Assert.Equal(CoilType.TPR_THERMAL_15W, "TPR_THERMAL_15W".GetEnumFromDescription<CoilType>());
             Assert.Equal("Quavilor PPDE V1.1", EnumHelper.GetEnumDescription(QIAppMode.Quavilor_PPDE));
@@ -103,7 +102,41 @@ namespace Tests
             // The five certifications offered to the user are the values 1 to 15.
             foreach (QIAppMode mode in new[] { QIAppMode.V_1_2_4, QIAppMode.V_1_3, QIAppMode.V_1_3_3, QIAppMode.Quavilor_PPDE, QIAppMode.Quavilor_PPDE_2_0 })
                 Assert.InRange((int)mode, 1, 15);
-            Assert.Equal(QIAppMode.Quavilor_PPDE, QIAppMode.Quavilor_PPDE);
+        }
+
+        /// <summary>
+        /// ToString, JSON and Enum.GetName print one name of a value, whichever the runtime picks:
+        /// every value of the parts' enums has one name, but for the first commit's own alias.
+        /// </summary>
+        [Fact]
+        public void EveryEnumValueHasOneName()
+        {
+            string[] firstCommitAliases = { "QiDataModel.SupportedPowerProfile: NONE, BPP_Only" };
+            var shared = new System.Collections.Generic.List<string>();
+            foreach (Assembly part in new[] { typeof(Host).Assembly, typeof(C3WebApp.Helpers.ControllerHelper).Assembly,
+                typeof(PacketModuleLib.SpecificRequestFieldV1_3).Assembly, typeof(MiveFen.EthernetConnectionState).Assembly,
+                typeof(PelvoTec.DataStore).Assembly, typeof(TelroTra.Qi_Controller).Assembly, typeof(TeldeVio.MsgType).Assembly,
+                typeof(QiDataModel.ModuleHelper).Assembly })
+            {
+                Type[] types;
+                try { types = part.GetTypes(); }
+                catch (ReflectionTypeLoadException e) { types = e.Types; }
+                foreach (Type type in types)
+                {
+                    if (type == null || !type.IsEnum)
+                        continue;
+                    var byValue = new System.Collections.Generic.Dictionary<string, string>();
+                    foreach (FieldInfo field in type.GetFields(BindingFlags.Public | BindingFlags.Static))
+                    {
+                        string value = Convert.ToString(field.GetRawConstantValue());
+                        byValue[value] = byValue.ContainsKey(value) ? byValue[value] + ", " + field.Name : field.Name;
+                    }
+                    foreach (string names in byValue.Values)
+                        if (names.Contains(",") && Array.IndexOf(firstCommitAliases, type.FullName + ": " + names) < 0)
+                            shared.Add(type.FullName + ": " + names);
+                }
+            }
+            Assert.Empty(shared);
         }
 
         [Fact]

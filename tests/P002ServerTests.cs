@@ -160,7 +160,7 @@ namespace Tests
 
                 JObject state = JObject.Parse(P002Server.Get("api/App/GetAppState"));
                 Assert.Equal("INITIALIZED", (string)state["appState"]);
-                Assert.Equal("ESTABLISHED", (string)state["connectionState"]);
+                Assert.Equal("CONNECTED", (string)state["connectionState"]);
                 Assert.Contains("127.0.0.1", P002Server.Get("api/ConnectionSetup/GetIPAddressHistory"));
                 // Without a licence no test group is listed.
                 Assert.Empty(JArray.Parse(P002Server.Get("api/TestConfiguration/GetTestCaseList/EPP")));
@@ -182,7 +182,9 @@ namespace Tests
             Assert.True(sw.Elapsed < TimeSpan.FromSeconds(20));
             Assert.Equal("Disconnected", (string)info["testerStatus"]);
             Assert.Equal("NA", (string)info["serialNumber"]);
-            Assert.NotEqual("INITIALIZED", (string)JObject.Parse(P002Server.Get("api/App/GetAppState"))["appState"]);
+            JObject state = JObject.Parse(P002Server.Get("api/App/GetAppState"));
+            Assert.NotEqual("INITIALIZED", (string)state["appState"]);
+            Assert.Equal("DISCONNECTED", (string)state["connectionState"]);
         }
     }
 }

@@ -24,7 +24,7 @@ namespace Tests
         [InlineData(MsgType.CTLERRPKT_0x41, 0x41, 33.0)]
         [InlineData(MsgType.ADT_4o, 0x47, 33.0)]
         [InlineData(MsgType.Reserved_E8, 0xE8, 132.0)]
-        public void SpellingsOfAPacketShareItsHeaderAndDuration(MsgType type, int header, double durationMs)
+        public void APacketTypeHasItsHeaderAndDuration(MsgType type, int header, double durationMs)
         {
             Assert.Equal(header, (int)type);
             Assert.Equal(durationMs, type.GetMsgLengthfromEnum());

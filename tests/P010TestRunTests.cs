@@ -371,8 +371,8 @@ namespace Tests
             string report = Directory.GetFiles(root, "UnitTestReport_*.html").Single();
             string html = File.ReadAllText(report);
             Assert.Contains("DUT pings removed", html);
-            Assert.Contains(">" + TestResult.FAIL + "<", html);
-            Assert.Contains(">" + TestResult.PASS + "<", html);
+            Assert.Contains(">FAIL<", html);
+            Assert.Contains(">PASS<", html);
         }
 
         /// <summary>
@@ -406,7 +406,7 @@ namespace Tests
                 }
                 Assert.Contains("magnetic", (string)box["message"]);
                 Assert.Equal("EXECUTING", (string)Newtonsoft.Json.Linq.JObject.Parse(P002Server.Get("api/App/GetAppState"))["appState"]);
-                P002Server.Put("api/App/PutMessageBoxResponse", "{\"responseButton\":\"OK_YES\",\"selectedComboBoxValue\":\"PASS\"}");
+                P002Server.Put("api/App/PutMessageBoxResponse", "{\"responseButton\":\"OK\",\"selectedComboBoxValue\":\"PASS\"}");
                 string state = null;
                 while (sw.Elapsed.TotalSeconds < 60)
                 {
@@ -418,6 +418,16 @@ namespace Tests
                 Assert.Equal("IDLE", state);
                 TestCaseDetails ran = ModuleHelper.AllMoiTestList.Values.SelectMany(x => x).Single();
                 Assert.True(ran.TestResultObject.TestResult == TestResult.PASS, P010Run.Describe(ran));
+                // The result reads PASS in the poll and in the run's HTML and CSV reports, "Pass" in
+                // the JSON report (its camel-cased name).
+                Assert.Contains("\"result\":\"PASS\"", P002Server.Get("api/TestConfiguration/GetPolingBucketData"));
+                PropertyBag bag = FWAppObj.FWHost.PropertyBag;
+                string report = ModuleHelper.DirTempreport + "\\" + ModuleHelper.RemoveSpecialCharacters(bag.GetPropertyValue(PropertyItem.MANUFACTURE_NAME)) + "_" +
+                    ModuleHelper.RemoveSpecialCharacters(bag.GetPropertyValue(PropertyItem.DUTModelNo)) + "_BRIVATRA_C3_Report";
+                Assert.Contains(">PASS<", File.ReadAllText(report + ".html"));
+                string csv = Directory.GetFiles(Path.GetDirectoryName(Path.GetFullPath(report))).Single(f => Path.GetFileName(f).StartsWith(Path.GetFileName(report) + "_") && f.EndsWith(".csv"));
+                Assert.Contains(row.TestResultObject.TestName + ",PASS", File.ReadAllText(csv));
+                Assert.Equal("Pass", ControllerHelper.C2Engine.objtesterComm.QiTestInfo.TestResult);
             }
             finally
             {

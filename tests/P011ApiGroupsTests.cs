@@ -215,10 +215,14 @@ namespace Tests
             List<double> values = plot["displayDataChunk"].Select(v => (double)v).ToList();
             Assert.True(values.Count > 10 && values.Max() > 1 && values.Min() < -1, plot.ToString());
             // The packets of the capture came back with it: the identification packet.
-            Assert.Contains("71 13 00 5A 00 00 00 01 39", P002Server.Get("api/Plot/GetCCLinePackets?stopTime=0&lastPacketIndex=0"));
+            string packets = P002Server.Get("api/Plot/GetCCLinePackets?stopTime=0&lastPacketIndex=0");
+            Assert.Contains("71 13 00 5A 00 00 00 01 39", packets);
+            // Each packet type prints one name: the scenario's first packets.
+            Assert.Equal(new[] { "SignalStrength", "Identification", "Configuration" },
+                JArray.Parse(packets).Where(p => (string)p["description"] == "QIPacket").Select(p => (string)p["pktType"]).Take(3));
             // The packet filter picks one packet type.
-            JArray filtered = JArray.Parse(P002Server.Get("api/Plot/GetFilteredPackets?Filteredpacket=ID_PACKET"));
-            Assert.True(filtered.Count == 1 && (string)filtered[0]["pktType"] == "ID_PACKET", filtered.ToString());
+            JArray filtered = JArray.Parse(P002Server.Get("api/Plot/GetFilteredPackets?Filteredpacket=Identification"));
+            Assert.True(filtered.Count == 1 && (string)filtered[0]["pktType"] == "Identification", filtered.ToString());
             // The loaded trace downloads again as a zip holding the packets (a zip names its entries in plain text).
             using (WebClient c = new WebClient())
                 Assert.Contains("CClineData.bin", System.Text.Encoding.ASCII.GetString(c.DownloadData(P002Server.BaseAddress + "api/Plot/GetSaveTraceFile")));
@@ -237,7 +241,7 @@ namespace Tests
                 Stopwatch sw = Stopwatch.StartNew();
                 while (!P002Server.Get("api/App/GetMessageBox").Contains("Read Certificates") && sw.Elapsed.TotalSeconds < 30)
                     System.Threading.Thread.Sleep(200);
-                P002Server.Put("api/App/PutMessageBoxResponse", "{\"responseButton\":\"OK_YES\"}");
+                P002Server.Put("api/App/PutMessageBoxResponse", "{\"responseButton\":\"OK\"}");
                 JObject cert = JObject.Parse(read.Result);
                 Assert.True((bool)cert.GetValue("CCvalidSigned", StringComparison.OrdinalIgnoreCase));
                 Assert.True((bool)cert.GetValue("IsChallengeSigValid", StringComparison.OrdinalIgnoreCase));
@@ -341,6 +345,10 @@ namespace Tests
                 byte[] eload = Qi_Controller.EthernetCommunication.ReadBlock(Qi_Controller.REG_SET_ELOAD);
                 Assert.Equal((int)TeldeVio.EloadMode.ConstantCurrent, BitConverter.ToUInt16(eload, 1));
                 Assert.Equal(500, BitConverter.ToInt32(eload, 3));
+                // The coil's rectified voltage: TPR_1B's 7 V.
+                P002Server.Put("api/CustomAPIConfiguration/PutRxCoil", "{\"CoilType\":\"TPR_1B\"}");
+                Assert.True(Qi_Controller.EthernetCommunication.ReadReg(Qi_Controller.REG_RECTIFIED_VOLT, out value));
+                Assert.Equal(7000u, value);
 
                 Assert.Equal("12.5", P002Server.Get("api/CustomAPIConfiguration/GetReceivedPowerValue"));
                 Assert.Equal(87, (int)JObject.Parse(P002Server.Get("api/CustomAPIConfiguration/GetReadSignalstrength"))["signalStrengthValue"]);
@@ -367,7 +375,7 @@ namespace Tests
                 JObject selected = JObject.Parse(Put("api/TestConfiguration/PutCurrentTemperatureReadings", "{\"ThermoMuxChannel1\":1,\"ThermoMuxChannel2\":1}"));
                 Assert.Equal(37.25, (double)selected["ThermoMuxChannel2"]);
 
-                P002Server.Put("api/TestConfiguration/PutFodTestExecutionStart", "{\"selectedCoil\":\"Coil_1\",\"MaxLoad\":\"1000\",\"MinLoad\":\"100\",\"RampLoad\":\"50\",\"TestDuration\":\"10\"}");
+                P002Server.Put("api/TestConfiguration/PutFodTestExecutionStart", "{\"selectedCoil\":\"TPR_1A\",\"MaxLoad\":\"1000\",\"MinLoad\":\"100\",\"RampLoad\":\"50\",\"TestDuration\":\"10\"}");
                 uint value;
                 Assert.True(Qi_Controller.EthernetCommunication.ReadReg(Qi_Controller.REG_MAXIMUM_LOAD, out value));
                 Assert.Equal(1000u, value & 0xFFFF);

@@ -9,7 +9,7 @@ namespace AppFrameWork
     /// </summary>
     public static class EnumHelper
     {
-        // A member may have aliases (Fail = FAIL); ToString() can name any of them, so the attribute is
+        // A value may have two names (SupportedPowerProfile.BPP_Only = NONE); ToString() names one, so the attribute is
         // looked up on every member of the same value, the named one first.
         private static T GetMemberAttribute<T>(Enum value) where T : Attribute
         {

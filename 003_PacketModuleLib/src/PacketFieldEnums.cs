@@ -138,8 +138,7 @@ namespace PacketModuleLib
 
     /// <summary>
     /// Reserved bits of the v1.2 Specific Request parameter. The field lists mark every reserved
-    /// row GP_Reserved and the builder tells them apart by the selected request, so the three
-    /// names are one row number.
+    /// row GP_Reserved and the builder tells them apart by the selected request.
     /// </summary>
     public enum SpecificRequestFieldReserved
     {

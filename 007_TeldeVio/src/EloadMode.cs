@@ -1,8 +1,7 @@
 namespace TeldeVio
 {
     /// <summary>
-    /// Modes of the controller's electronic load (AssersionMsg.eloadMode). The spellings of one
-    /// mode (constant current, resistance, constant voltage, constant power) are aliases.
+    /// Modes of the controller's electronic load (AssersionMsg.eloadMode).
     /// </summary>
     public enum EloadMode
     {

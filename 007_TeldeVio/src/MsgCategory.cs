@@ -2,8 +2,7 @@ namespace TeldeVio
 {
     /// <summary>
     /// Category of a decoded message (QI packet, controller assertion, test action, ...).
-    /// The spellings of "controller assertion" are one category (FW_Assert); WPC names the
-    /// same: the controller's assertions of the WPC test specification.
+    /// The controller's assertions (of the WPC test specification) are the category FW_Assert.
     /// </summary>
     public enum MsgCategory
     {

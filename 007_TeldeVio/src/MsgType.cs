@@ -7,7 +7,7 @@ namespace TeldeVio
     /// header byte; a packet or response from the transmitter (ACK/NAK/ND/ATN patterns, its data
     /// packets) has 0x100 + that byte; the controller's own assertion and event messages have
     /// 16-bit codes (those the test cases write as numbers keep them; the others from 0x1000 up).
-    /// Spellings of one message are aliases of one value. Each Qi packet carries its duration in ms
+    /// Each value has one name. Each Qi packet carries its duration in ms
     /// as DefaultValue: (1 header + payload bytes + 1 checksum) x 11 bits x 0.5 ms, the payload
     /// size following from the header byte (Qi: 0x00-0x1F 1 byte, 0x20-0x7F 2 + (h - 0x20) / 16,
     /// 0x80-0xDF 8 + (h - 0x80) / 8, 0xE0-0xFF 20 + (h - 0xE0) / 4).

@@ -2,8 +2,6 @@ namespace TeldeVio
 {
     /// <summary>
     /// Kinds of phase the decoded packet stream is grouped into (QIPhaseControl.PhaseType).
-    /// Spellings of the phases the decoder assigns (ping, identification and configuration,
-    /// negotiation, power transfer) are aliases of them.
     /// </summary>
     public enum Phase_Type
     {

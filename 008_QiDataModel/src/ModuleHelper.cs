@@ -247,7 +247,7 @@ namespace QiDataModel
 
         /// <summary>
         /// Sorts a Units value by the scale its name denotes; the enum has many spellings of each
-        /// scale (ms, mSec, MilliSeconds...), so the name decides, not the number.
+        /// scale (MS, MSEC, Milli_Seconds...), so the name decides, not the number.
         /// </summary>
         private static Scale ScaleOf(Units unit)
         {
