@@ -2352,5 +2352,35 @@ namespace QiDataModel
         [Description("TD 8.1.6 TEST_PTX_CPX_PNG_SXF_RST_002")]
         [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
         TD_8_1_6_TEST_PTX_CPX_PNG_SXF_RST_002 = 1029,
+        [Description("TD 5.2.1 Test_1")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_5_2_1_Test_1 = 1030,
+        [Description("TD 5.4.5 User_interface_transfer_in_progress")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_5_4_5_User_interface_transfer_in_progress = 1031,
+        [Description("TD 5.4.6 User_interface_transfer_complete")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_5_4_6_User_interface_transfer_complete = 1032,
+        [Description("TD 5.4.7 User_interface_fault")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_5_4_7_User_interface_fault = 1033,
+        [Description("TD 8.4.21 TEST_PTX_CPX_POW_S12_PCH_001")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_4_21_TEST_PTX_CPX_POW_S12_PCH_001 = 1034,
+        [Description("TD 8.4.22 TEST_PTX_CPX_POW_S12_PCH_002")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_8_4_22_TEST_PTX_CPX_POW_S12_PCH_002 = 1035,
+        [Description("TD 10.1.1 MP_TX_FOD_BEFORE_POWER_FO_ABSCENT_TC1")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_10_1_1_MP_TX_FOD_BEFORE_POWER_FO_ABSCENT_TC1 = 1036,
+        [Description("TD 10.1.6 MP_TX_FOD_BEFORE_POWER_FO_PRESENT_TC2a")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_10_1_6_MP_TX_FOD_BEFORE_POWER_FO_PRESENT_TC2a = 1037,
+        [Description("TD 10.2.4 MP_TX_PREF_MOD_MP_TC2a")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_10_2_4_MP_TX_PREF_MOD_MP_TC2a = 1038,
+        [Description("TD 10.10 Thermal_Check_TX_POW_TEMP_TC1")]
+        [DefaultValue(SupportedPowerProfile.BPP_EPP_EPP5)]
+        TD_10_10_Thermal_Check_TX_POW_TEMP_TC1 = 1039,
     }
 }

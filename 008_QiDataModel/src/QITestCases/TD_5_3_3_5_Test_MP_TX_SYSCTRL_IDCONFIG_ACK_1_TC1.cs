@@ -289,7 +289,7 @@ namespace QiDataModel.QITestCases
                     m_signallane.ReadSignal(outloaction, 45);
                     m_signallane.UpdateEdgeCrossings(m_signallane.m_Signal.HighValue, m_signallane.m_Signal.LowValue, 0, m_signallane.m_Signal.DataChunkBuffer.Length);
                     List<PowerCycleTimeperiod> packetTimeperiodslist = m_signallane.GetTimePeriods();
-                    double BitCount = m_signallane.GetCyclesPerBitCount(m_signallane.GetTimePeriods(), m_signallane.GetoperatingFreq(packetTimeperiodslist));
+                    double BitCount = m_signallane.GetCyclesPerBitCount(m_signallane.GetTimePeriods(), m_signallane.GetoperatingFreq(packetTimeperiodslist), true, 0);
                     
                     // The acknowledge must hold each frequency for 253 to 259 power cycles, both
                     // limits included.

@@ -283,7 +283,7 @@ namespace QiDataModel.QITestCases
             if (File.Exists(Filelocation))
             {
                 QISignalLane CommonSignal = new QISignalLane();
-                CommonSignal.ReadSignal(Filelocation, CHANNEL_NUM.LANE_COMMON);
+                CommonSignal.ReadSignal(Filelocation);
                 CommonSignal.UpdateEdgeCrossings(CommonSignal.m_Signal.HighValue, CommonSignal.m_Signal.LowValue, 0, CommonSignal.m_Signal.DataChunkBuffer.Length);
                 double avgi;
                 double ststddev;
@@ -335,7 +335,7 @@ namespace QiDataModel.QITestCases
             if (File.Exists(Filelocation))
             {
                 QISignalLane CommonSignal = new QISignalLane();
-                CommonSignal.ReadSignal(Filelocation, CHANNEL_NUM.LANE_COMMON);
+                CommonSignal.ReadSignal(Filelocation);
                 CommonSignal.UpdateEdgeCrossings(CommonSignal.m_Signal.HighValue, CommonSignal.m_Signal.LowValue, 0, CommonSignal.m_Signal.DataChunkBuffer.Length);
                 double avgi;
                 double ststddev;

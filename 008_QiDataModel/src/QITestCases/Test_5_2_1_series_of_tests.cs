@@ -33,7 +33,7 @@ namespace QiDataModel.QITestCases
                 string conclusion = "Pass if enteres into Power Transfer Phase as FAIL ";
 
                 //step1.
-                ObjComm.StartTestCase(BrkEnum.Break_After_RX, 1, CoilType.Reference_Coil_LB, false, true, true);/*BSTP*/
+                ObjComm.StartTestCase(3, 1, CoilType.Reference_Coil_LB, false, true, true);/*BSTP*/
                 
                 // Coil_1 is switched off and, after a 500 ms wait, the reference coil is switched
                 // on, so each run starts a fresh session on the reference coil rather than
@@ -72,7 +72,7 @@ namespace QiDataModel.QITestCases
                         // check, so a skipped run never adds an entry and the count stays below
                         // four.
                         qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.Test_1, CoilType.Reference_Coil_LB));
-                        ObjComm.StartTestCase(BrkEnum.Break_After_RX, 1, CoilType.Reference_Coil_LB, false, true, true);/*BSTP*/
+                        ObjComm.StartTestCase(3, 1, CoilType.Reference_Coil_LB, false, true, true);/*BSTP*/
                         
                         ObjComm.Pol_UserInteractions(TestAction.TurnOff, CoilType.Coil_1);
                         ObjComm.WaitFor(500);
@@ -103,7 +103,7 @@ namespace QiDataModel.QITestCases
                                 StatusWindow.Status = "Repeat Test Case 2 more times!";
                                 StatusWindow.RunTimertoPausestatus(10000);
                                 qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.Test_1, CoilType.Reference_Coil_LB));
-                                ObjComm.StartTestCase(BrkEnum.Break_After_RX, 1, CoilType.Reference_Coil_LB, false, true, true);/*BSTP*/
+                                ObjComm.StartTestCase(3, 1, CoilType.Reference_Coil_LB, false, true, true);/*BSTP*/
                                 
                                 ObjComm.Pol_UserInteractions(TestAction.TurnOff, CoilType.Coil_1);
                                 ObjComm.WaitFor(500);
@@ -134,7 +134,7 @@ namespace QiDataModel.QITestCases
                                         qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.Test_1, CoilType.Reference_Coil_LB));
                                         StatusWindow.Status = "Repeat Test Case 1 more time!";
                                         StatusWindow.RunTimertoPausestatus(10000);
-                                        ObjComm.StartTestCase(BrkEnum.Break_After_RX, 1, CoilType.Reference_Coil_LB, false, true, true);/*BSTP*/
+                                        ObjComm.StartTestCase(3, 1, CoilType.Reference_Coil_LB, false, true, true);/*BSTP*/
                                         
                                         ObjComm.Pol_UserInteractions(TestAction.TurnOff, CoilType.Coil_1);
                                         // This last wait passes two extra arguments that the
@@ -302,7 +302,7 @@ namespace QiDataModel.QITestCases
                         // scope in that state.
                         ObjComm.objTester.PicoScopepacketTrigger(false, MsgType.DigitalPing, false, GeneralRequest.ExitPowerTransfer, SpecificRequest.Null);
 
-                        ObjComm.StartTestCase(BrkEnum.Break_After_COMMAND, 1, cointype, true, true, true); /*BAC*/
+                        ObjComm.StartTestCase(4, 1, cointype, true, true, true); /*BAC*/
                         
                         ObjComm.Pol_UserInteractions(TestAction.TurnOff, CoilType.Coil_1);
                         ObjComm.Pol_UserInteractions(TestAction.TurnOn, cointype, true, false);

@@ -155,7 +155,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     List<QIMsg> qIMsgs_35R = Phase_1_3_1.qIMsgs;
                     if (asr35R !=null)
                     {
-                        AssersionMsg VoltageRegulationAfter35R = (qIvalidationhelper.FWassersionMsgs).Find(x => x.msgType == BRIVATRA_FW_MessageType.VOLTAGE_REGULATION && x.dStartTime > asr35R.dStartTime);
+                        AssersionMsg VoltageRegulationAfter35R = (qIvalidationhelper.FWassersionMsgs).Find(x => x.msgType == MsgType.VoltageRegulation && x.dStartTime > asr35R.dStartTime);
                         if (VoltageRegulationAfter35R!=null)
                         {
                             // Keeps only packets sent after regulation, so Uro and Vro are read

@@ -266,7 +266,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                     // current. The walk stops above index 0, so entry 0 is never checked.
                     for (int imgctr = tstmsg.iMsgInd - 1; imgctr > 0; imgctr--)
                     {
-                        if ((ComplianceMsgs)ObjComm.m_StrmSrv.FWAserMsgList[imgctr].msgType == ComplianceMsgs.ELOAD)
+                        if (ObjComm.m_StrmSrv.FWAserMsgList[imgctr].msgType == MsgType.ELOAD_ASSERTION)
                         {
                             detachCurrent = ObjComm.m_StrmSrv.FWAserMsgList[imgctr].EloadValue;
                             break;
@@ -286,7 +286,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                         bool b_isallidle = false;
                         for (int imgctr = ObjComm.m_StrmSrv.FWAserMsgList.Count - 1; imgctr > 0; imgctr--)
                         {
-                            if ((ComplianceMsgs)ObjComm.m_StrmSrv.FWAserMsgList[imgctr].msgType == ComplianceMsgs.ELOAD)
+                            if (ObjComm.m_StrmSrv.FWAserMsgList[imgctr].msgType == MsgType.ELOAD_ASSERTION)
                             {
                                 detachCurrent = ObjComm.m_StrmSrv.FWAserMsgList[imgctr].EloadValue;
                                 // Only the latest load message decides whether the load was left

@@ -182,7 +182,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PrePowerTransferTests
                             string FODType = "FOD";
                             QIProtocolTimeParams qIProtocolTimeParams = new QIProtocolTimeParams();
                             QIMsgElement FOD_Type = ObjComm.objhelper.GetQIdecodedElement(qIMsg.iMsgElements, MsgDecodedEnum.FOD_TYPE);
-                            if (FOD_Type?.DecodedVal == (int)FOD_Type_Enum.Primary_Cell_Type)
+                            if (FOD_Type?.DecodedVal == (int)FODTypeEnum.QF)
                             {
                                 //QF Nearest Number to the Coil Q_factor in percentage
                                 int QFactor = ObjComm.objhelper.nearestNumberToDouble(expectedQFactor + (expectedQFactor * 10 / 100));
@@ -194,7 +194,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PrePowerTransferTests
                                     qITest3.UpdateTestResult(TestResult.PASSED_AND_COMPLETED);
                                 qITest3.UpdateTestDesc("Tester set FOD/QF value to " + Factor.DecodedVal.ToString("#0.##"));
                             }
-                            else if (FOD_Type?.DecodedVal == (int)FOD_Type_Enum.Primary_Cell_Legacy_Type)
+                            else if (FOD_Type?.DecodedVal == (int)FODTypeEnum.RF)
                             {
                                 //ResonenceFreq_ERVOffset nearest number to the Coil Resonence Frequency
                                 int ResonenceFreq = ObjComm.objhelper.nearestNumberToDouble(expectedResonenceFreq - (expectedResonenceFreq * 2 / 100));
