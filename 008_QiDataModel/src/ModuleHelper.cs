@@ -39,7 +39,11 @@ namespace QiDataModel
         public static bool DigitalPingMaxRetry = false;
         public static bool IsTestcasesavin = false;
         public static bool IsReportSave = true;
-        public static bool IsThermomuxEnableReq = false;
+        /// <summary>
+        /// False while a FOD run (PutFodTestExecutionStart) streams the temperatures: the
+        /// temperature routes then answer the streamed values. Otherwise they read the TC-08.
+        /// </summary>
+        public static bool IsThermomuxEnableReq = true;
         public static bool clearTestResultsForLoadTrace = false;
         public static bool isTestConfigExecution = false;
         public static bool Disable_Popup = false;
