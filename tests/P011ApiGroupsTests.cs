@@ -187,8 +187,11 @@ namespace Tests
                 Stopwatch sw = Stopwatch.StartNew();
                 while (client.GetAllQIMessages(true).Count < 5 && sw.Elapsed.TotalSeconds < 20)
                     System.Threading.Thread.Sleep(200);
-                // Stopping the capture saves it as the capture's trace file.
-                client.StopCapture();
+                // Stopping the capture saves it as the capture's trace file and moves the packet
+                // log into the folder it answers.
+                string folder = P002Server.Get("api/TestConfiguration/GetStopStreamer");
+                Assert.Contains("ID_PACKET", File.ReadAllText(folder + "\\" + TeldeVio.QIHelper.LoadConfigJSON_FileName + ".log"));
+                Assert.False(File.Exists(FWAppObj.FWHost.AppDataFolder + "LogFiles\\packetData.log"));
                 // The packets shown after the load come from the file, as in a server started afresh.
                 FWAppObj.FWHost.RTDataManager.ResetDataManager();
             }
@@ -196,8 +199,42 @@ namespace Tests
             {
                 P010Run.Stop(standIn);
             }
-            // The saved file goes back as the plot page uploads one.
             string trace = (ModuleHelper.DirSignalPath + "QiSignalCapture.grltrace").Replace('\\', Path.DirectorySeparatorChar);
+            LoadAndPlotChannel0(trace);
+            // The packets of the capture came back with it: the identification packet.
+            Assert.Contains("71 13 00 5A 00 00 00 01 39", P002Server.Get("api/Plot/GetCCLinePackets?stopTime=0&lastPacketIndex=0"));
+            // The packet filter picks one packet type.
+            JArray filtered = JArray.Parse(P002Server.Get("api/Plot/GetFilteredPackets?Filteredpacket=ID_PACKET"));
+            Assert.True(filtered.Count == 1 && (string)filtered[0]["pktType"] == "ID_PACKET", filtered.ToString());
+            // The loaded trace downloads again as a zip holding the packets (a zip names its entries in plain text).
+            using (WebClient c = new WebClient())
+                Assert.Contains("CClineData.bin", System.Text.Encoding.ASCII.GetString(c.DownloadData(P002Server.BaseAddress + "api/Plot/GetSaveTraceFile")));
+
+            // A capture started right after the load (another DUT: manufacturer 0x005B) is saved
+            // with its own packets and channels, and loads again.
+            standIn = ConnectServer("t=0 qi 01 80\nt=30 qi 71 13 00 5B 00 00 00 01\nt=90 qi 51 0A 00 00 00 00\n");
+            try
+            {
+                client.StartCapture();
+                Stopwatch sw = Stopwatch.StartNew();
+                while (!client.GetAllQIMessages(true).Exists(p => p.Header_Payload.sRawData.StartsWith("71 13 00 5B")) && sw.Elapsed.TotalSeconds < 20)
+                    System.Threading.Thread.Sleep(200);
+                client.StopCapture();
+            }
+            finally
+            {
+                Disconnect(standIn);
+            }
+            LoadAndPlotChannel0(trace);
+            string packets = P002Server.Get("api/Plot/GetCCLinePackets?stopTime=0&lastPacketIndex=0");
+            Assert.Contains("71 13 00 5B 00 00 00 01 38", packets);
+            Assert.DoesNotContain("71 13 00 5A", packets);
+        }
+
+        /// <summary>The trace goes back as the plot page uploads one; channel 0 (the coil
+        /// voltage: the stand-in's sine) plots from it.</summary>
+        static void LoadAndPlotChannel0(string trace)
+        {
             using (var http = new System.Net.Http.HttpClient())
             using (var form = new System.Net.Http.MultipartFormDataContent())
             {
@@ -211,17 +248,8 @@ namespace Tests
             double stop = double.Parse(P002Server.Get("api/Plot/GetWaveformStopTime"), System.Globalization.CultureInfo.InvariantCulture) * 1e-8;
             JObject plot = JObject.Parse(P002Server.Get(string.Format(System.Globalization.CultureInfo.InvariantCulture,
                 "api/Plot/GetPlotData?startTime={0}&stopTime={1}&numberOfSamples=100&channelNumber=0", start, stop)));
-            // Channel 0 is the coil voltage: the stand-in's sine.
             List<double> values = plot["displayDataChunk"].Select(v => (double)v).ToList();
             Assert.True(values.Count > 10 && values.Max() > 1 && values.Min() < -1, plot.ToString());
-            // The packets of the capture came back with it: the identification packet.
-            Assert.Contains("71 13 00 5A 00 00 00 01 39", P002Server.Get("api/Plot/GetCCLinePackets?stopTime=0&lastPacketIndex=0"));
-            // The packet filter picks one packet type.
-            JArray filtered = JArray.Parse(P002Server.Get("api/Plot/GetFilteredPackets?Filteredpacket=ID_PACKET"));
-            Assert.True(filtered.Count == 1 && (string)filtered[0]["pktType"] == "ID_PACKET", filtered.ToString());
-            // The loaded trace downloads again as a zip holding the packets (a zip names its entries in plain text).
-            using (WebClient c = new WebClient())
-                Assert.Contains("CClineData.bin", System.Text.Encoding.ASCII.GetString(c.DownloadData(P002Server.BaseAddress + "api/Plot/GetSaveTraceFile")));
         }
 
         [Fact]
@@ -250,6 +278,8 @@ namespace Tests
                 JArray auth = JArray.Parse(P002Server.Get("api/Plot/GetAuthenticationMessages"));
                 Assert.Equal(new[] { TeldeVio.AuthenticationMsgType.DIGESTS, TeldeVio.AuthenticationMsgType.CERTIFICATE, TeldeVio.AuthenticationMsgType.CHALLENGE, TeldeVio.AuthenticationMsgType.CHALLENGE_AUTH },
                     auth.Select(a => (TeldeVio.AuthenticationMsgType)Enum.Parse(typeof(TeldeVio.AuthenticationMsgType), (string)a["pktType"])).ToArray());
+                // The packet log holds the read's packets.
+                Assert.Contains("#### Read Certificate", P002Server.Get("api/Plot/GetPacketlogFile"));
             }
             finally
             {

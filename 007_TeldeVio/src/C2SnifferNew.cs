@@ -160,7 +160,8 @@ namespace TeldeVio
         }
 
         /// <summary>
-        /// Shows the given channels from now on.
+        /// Starts the plot afresh (a capture or test starts): the data store drops what it holds,
+        /// a loaded trace included, and shows the given channels from now on.
         /// </summary>
         public void ResetPlot(List<MeasurementChannels> channelList)
         {
@@ -169,6 +170,7 @@ namespace TeldeVio
                 _measurementChannels = channelList;
                 if (m_DataStore != null)
                 {
+                    m_DataStore.ClearAllData();
                     m_DataStore.ClearChannelList();
                     m_DataStore.UpdateChannelList(channelList);
                 }

@@ -142,11 +142,14 @@ namespace C3WebApp.Controllers
         public async Task<ActionResult> GetPacketlogFile()
         {
             FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Debug, System.Reflection.MethodBase.GetCurrentMethod().Name + " - Start");
-            if (!Directory.Exists(ModuleHelper.SavedTracePath))
-                Directory.CreateDirectory(ModuleHelper.SavedTracePath);
+            // The copy goes where GetSaveTraceFile puts the trace, in the platform's form; on
+            // Windows this is the same folder.
+            string savedTracePath = ModuleHelper.SavedTracePath.Replace('\\', Path.DirectorySeparatorChar);
+            if (!Directory.Exists(savedTracePath))
+                Directory.CreateDirectory(savedTracePath);
             else
             {
-                DirectoryInfo di = new DirectoryInfo(ModuleHelper.SavedTracePath);
+                DirectoryInfo di = new DirectoryInfo(savedTracePath);
                 foreach (FileInfo file in di.GetFiles())
                 {
                     if (file.Extension.Contains(".log"))
@@ -155,10 +158,11 @@ namespace C3WebApp.Controllers
             }
 
             string signalFiles = "GRL_Signal_File_" + DateTime.Now.ToString("yyyyMMddHHmmss");
-            string strcopy = FWAppObj.FWHost.AppDataFolder + @"\LogFiles\packetData.log";
-            System.IO.File.Copy(strcopy, ModuleHelper.SavedTracePath + @"\" + signalFiles + ".log");
+            // The packet log as ModuleHelper.LogpacketData writes it.
+            string strcopy = FWAppObj.FWHost.AppDataFolder + @"LogFiles\packetData.log";
+            string path = Path.Combine(savedTracePath, signalFiles + ".log");
+            System.IO.File.Copy(strcopy, path);
 
-            string path = Path.Combine(Directory.GetCurrentDirectory(), "wwwroot", ModuleHelper.SavedTracePath + @"\" + signalFiles + ".log");
             MemoryStream memStream = new MemoryStream();
             using (FileStream stream = new FileStream(path, FileMode.Open))
             {

@@ -39,7 +39,7 @@ namespace C3WebApp.Helpers
                     Directory.CreateDirectory(dirname);
                 }
 
-                string sourcePath = FWAppObj.FWHost.AppDataFolder + "\\LogFiles" + "\\packetData.log";
+                string sourcePath = FWAppObj.FWHost.AppDataFolder + "LogFiles" + "\\packetData.log";
                 string destPath = dirname + "\\" + QIHelper.LoadConfigJSON_FileName + ".log";
 
                 if (System.IO.File.Exists(sourcePath))

@@ -751,7 +751,7 @@ namespace C3WebApp.Helpers
             // and any error is ignored, so the caller is never told if a delete failed.
             try
             {
-                var strpktFileloc = FWAppObj.FWHost.AppDataFolder + @"\LogFiles\packetData.log";
+                var strpktFileloc = FWAppObj.FWHost.AppDataFolder + @"LogFiles\packetData.log";
                 if (File.Exists(strpktFileloc))
                     File.Delete(strpktFileloc);
                 var jsonFileLoc = FWAppObj.FWHost.AppDataFolder + @"\LogFiles\TempFile.json";
