@@ -96,6 +96,8 @@ namespace Tests
             Assert.StartsWith("{", P002Server.Get("api/ReportViewer/GetJsonFilesTree"));
             Assert.Equal(5, JArray.Parse(P002Server.Get("api/TestConfiguration/GetAppModeList")).Count);
             Assert.Equal("<5W", (string)JObject.Parse(P002Server.Get("api/CustomAPIConfiguration/GetTxCoil")).GetValue("Selected_PP_Value", StringComparison.OrdinalIgnoreCase));
+            // A Qi packet in the body.
+            P002Server.Put("api/CustomAPIConfiguration/PutPacketConfiguration", "{\"Time\":40,\"PacketCount\":0,\"Header\":1,\"payload\":[128]}");
 
             JObject swagger = JObject.Parse(P002Server.Get("swagger/v0.1/swagger.json"));
             string paths = string.Join(" ", ((JObject)swagger["paths"]).Properties().Select(p => p.Name));

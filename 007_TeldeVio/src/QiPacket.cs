@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Newtonsoft.Json;
 
 namespace TeldeVio
 {
@@ -31,6 +32,7 @@ namespace TeldeVio
         public bool enableRandomReservedPayload;
         public bool IsRetryDisabled;
 
+        [JsonConstructor]
         public QiPacket(double time, byte packetCount, byte header = 0, byte checksumValue = 0, bool randomPayload = false, bool randomReservedPayload = false)
         {
             Time = time;
