@@ -171,6 +171,22 @@ namespace Tests
             {
                 P010Run.Stop(standIn);
             }
+            // The validator grades the capture with a test's validation (the test tables loaded
+            // as the test list loads them) and keeps the result for the exerciser-mode report.
+            ModuleHelper.Get_All_C3Tests_V1_3(true);
+            string test = ComplianceTestEnum.TD_8_1_2_TEST_PTX_CPX_PNG_S01_ILL_040.ToString();
+            Assert.StartsWith(test.Replace("TD_", "") + "  -  ", P002Server.Get("api/TestConfiguration/GetValidatorTestExecutionResult/" + test));
+            string unit = (FWAppObj.FWHost.AppDataFolder + "Report\\UnitTestFiles").Replace('\\', Path.DirectorySeparatorChar);
+            string em = Path.Combine(unit, "EMUnitTestOutFiles", test.Replace("TD_", "") + "_EC.json");
+            // The automatic-mode result the report sets it against is put there by hand.
+            Directory.CreateDirectory(Path.Combine(unit, "AutoModeTestOutFiles"));
+            File.Copy(em, Path.Combine(unit, "AutoModeTestOutFiles", Path.GetFileName(em)), true);
+            foreach (string old in Directory.GetFiles(unit, "ExerciserModeUnitTestReport_*.html"))
+                File.Delete(old);
+            P002Server.Put("api/TestConfiguration/PutAutomationTestResult", "");
+            string report = File.ReadAllText(Directory.GetFiles(unit, "ExerciserModeUnitTestReport_*.html").Single());
+            Assert.Contains("TEST_PTX_CPX_PNG_S01_ILL_040", report);
+            Assert.Contains(">OK<", report);
         }
 
         [Fact]

@@ -1601,7 +1601,8 @@ namespace C3WebApp.Controllers
             {
                 Assembly AT = Assembly.Load("QiDataModel");
                 Type T = AT.GetTypes().FirstOrDefault(t => t.Name == testName);
-                string path = FWAppObj.FWHost.AppDataFolder + "Report\\UnitTestFiles\\EMUnitTestOutFiles\\";
+                // The folder PutAutomationTestResult lists, in the platform's form.
+                string path = (FWAppObj.FWHost.AppDataFolder + "Report\\UnitTestFiles\\EMUnitTestOutFiles").Replace('\\', Path.DirectorySeparatorChar);
 
                 if (T != null)
                 {
@@ -1637,7 +1638,7 @@ namespace C3WebApp.Controllers
                                 Directory.CreateDirectory(path);
 
                             // Each run overwrites the file for that test name.
-                            using (StreamWriter outputFile = new StreamWriter(path+testName_temp+ "_EC.json"))
+                            using (StreamWriter outputFile = new StreamWriter(Path.Combine(path, testName_temp + "_EC.json")))
                             {
                                 outputFile.WriteLine(result.ToString());
                             }
