@@ -348,6 +348,8 @@ namespace Tests
                 FWAppObj.FWHost.PropertyBag.UpdateProperty(PropertyItem.Enable_UnitTest_Data, false);
             }
             Assert.True(live.TestResultObject.TestResult == TestResult.PASS, P010Run.Describe(live));
+            // The run's coil and rectifier samples are saved beside its messages.
+            Assert.True(File.Exists(Path.Combine(unit, id.ToString(), "RTDCoilChunk.json")) && File.Exists(Path.Combine(unit, id.ToString(), "RTDRectChunk.json")));
 
             QI_Engine engine = ControllerHelper.C2Engine;
             string root = Path.Combine(unit, "AutomationUnitTesting");

@@ -2563,7 +2563,8 @@ GetMaxValueOfChannel(int ichannel, double startTime, double stopTime)
         {
             try
             {
-                string folderpath = FWAppObj.FWHost.AppDataFolder + "Report\\UnitTestFiles\\";
+                // Where JSONfileforPackets puts the test's messages, in the platform's form.
+                string folderpath = (FWAppObj.FWHost.AppDataFolder + "Report\\UnitTestFiles").Replace('\\', Path.DirectorySeparatorChar);
                 // Determine whether the directory exists.
                 if (!Directory.Exists(folderpath))
                 {
@@ -2571,7 +2572,7 @@ GetMaxValueOfChannel(int ichannel, double startTime, double stopTime)
                     Directory.CreateDirectory(folderpath);
                 }
 
-                string folderpath1 = folderpath + TestName + "\\";
+                string folderpath1 = Path.Combine(folderpath, TestName);
                 // Determine whether the directory exists.
                 if (!Directory.Exists(folderpath1))
                 {
@@ -2584,18 +2585,18 @@ GetMaxValueOfChannel(int ichannel, double startTime, double stopTime)
                 if (FWAppObj.FWHost.RTDataManager.RTDataStore_Rect?.Count > 0)
                 {
                     List<DecodedDataChunk> rtdatachunk = GetDecodedValuesforcompletechunk(FWAppObj.FWHost.RTDataManager.RTDataStore_Rect);
-                    File.WriteAllText(folderpath1 + "RTDRectChunk.json", JsonConvert.SerializeObject(rtdatachunk));
+                    File.WriteAllText(Path.Combine(folderpath1, "RTDRectChunk.json"), JsonConvert.SerializeObject(rtdatachunk));
                 }
 
                 if (FWAppObj.FWHost.RTDataManager.RTDataStore_Coil?.Count > 0)
                 {
                     List<DecodedDataChunk> rtdatachunk = GetDecodedValuesforcompletechunk(FWAppObj.FWHost.RTDataManager.RTDataStore_Coil);
-                    File.WriteAllText(folderpath1 + "RTDCoilChunk.json", JsonConvert.SerializeObject(rtdatachunk));
+                    File.WriteAllText(Path.Combine(folderpath1, "RTDCoilChunk.json"), JsonConvert.SerializeObject(rtdatachunk));
                 }
                 if (FWAppObj.FWHost.RTDataManager.RTDataStore_Temp?.Count > 0)
                 {
                     List<DecodedDataChunk> rtdatachunk = GetDecodedValuesforcompletechunk(FWAppObj.FWHost.RTDataManager.RTDataStore_Temp);
-                    File.WriteAllText(folderpath1 + "RTDTempChunk.json", JsonConvert.SerializeObject(rtdatachunk));
+                    File.WriteAllText(Path.Combine(folderpath1, "RTDTempChunk.json"), JsonConvert.SerializeObject(rtdatachunk));
 
                 }
 

@@ -1947,9 +1947,9 @@ namespace QiDataModel
         /// </summary>
         public void GererateUnitTestCasesforExercisermode()
         {
-            string strTempFile = FWAppObj.FWHost.AppDataFolder + "Report" + @"\UnitTestFiles\";
-            string strEMTempFile = strTempFile + @"EMUnitTestOutFiles\";
-            string strAMTempFile = strTempFile + @"AutoModeTestOutFiles\";
+            string strTempFile = (FWAppObj.FWHost.AppDataFolder + "Report" + @"\UnitTestFiles").Replace('\\', Path.DirectorySeparatorChar);
+            string strEMTempFile = Path.Combine(strTempFile, "EMUnitTestOutFiles");
+            string strAMTempFile = Path.Combine(strTempFile, "AutoModeTestOutFiles");
             string fileNameGet = "";
             List<TestCaseDetails> objtestEMtemp = new List<TestCaseDetails>();
             List<TestCaseDetails> objtestAMtemp = new List<TestCaseDetails>();
