@@ -108,7 +108,7 @@ namespace QiDataModel.QITestCases
             {
                 // Coil 23 is the default; a potential power of 6 or less (after the cast to int)
                 // selects coil 7 instead.
-                CoilType coilnumber = CoilType.Coil_23;
+                CoilType coilnumber = CoilType.TPR_THERMAL_PP_15W;
                 if ((int)ModuleHelper.potentialPower <= 6)
                     coilnumber = CoilType.TPR_2;
 

@@ -102,7 +102,7 @@ namespace QiDataModel.QITestCases
 
             if (QIHelper._dutProfile == DutProfile.EXTENDED_POWER_PROFILE)
             {
-                CoilType coilnumber = CoilType.Coil_23;
+                CoilType coilnumber = CoilType.TPR_THERMAL_PP_15W;
                 if ((int)ModuleHelper.potentialPower <= 6)
                     coilnumber = CoilType.TPR_2;
                 #region Test Case 1

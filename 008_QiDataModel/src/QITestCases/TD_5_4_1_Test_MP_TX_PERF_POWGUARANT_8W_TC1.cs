@@ -62,12 +62,12 @@ namespace QiDataModel.QITestCases
                     m_ObjComm.Start_Service(testObj.TestId, null, false, 95);
                     if (testCase.TestResultObject.m_IsSelected)
                     {
-                        m_ObjComm.StartTestCase(27, 7, CoilType.COIL13);
+                        m_ObjComm.StartTestCase(27, 7, CoilType.TPR_MP1A);
                         m_ObjComm.Pol_UserInteractions(TestAction.DigitalPing);
                         m_ObjComm.WaitFor(500);
 
                         #region Pol_UserInteractions
-                        m_ObjComm.Pol_UserInteractions(TestAction.FOD, CoilType.COIL13);
+                        m_ObjComm.Pol_UserInteractions(TestAction.FOD, CoilType.TPR_MP1A);
                         // Waits up to the five-minute delay for the status sequence built by
                         // AddStatusMsgs_MP1A.
                         m_ObjComm.waitforvalidMsgs(10, m_ObjComm.QITimingParameters._5_MinutesDelay, m_ObjComm.iFWmsupdateCount,
@@ -80,7 +80,7 @@ namespace QiDataModel.QITestCases
                         }
 
                         // Only the first helper is validated, so one capture per run is expected.
-                        qIvalidationhelpers.Add(new QIvalidationhelper(m_ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.COIL13));
+                        qIvalidationhelpers.Add(new QIvalidationhelper(m_ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.TPR_MP1A));
 
                         #endregion
 
@@ -225,7 +225,7 @@ namespace QiDataModel.QITestCases
                             double pktrcvd2 = pkttdvd2/2;
                             if ((pktrcvd2) < 8)
                             {
-                                prevcalratio = (Math.Pow(double.Parse(EnumHelper.GetCoilVoltageFromEnum(CoilType.COIL13)), 2) / (pktrcvd2));
+                                prevcalratio = (Math.Pow(double.Parse(EnumHelper.GetCoilVoltageFromEnum(CoilType.TPR_MP1A)), 2) / (pktrcvd2));
                             }
 
                             // Searches all firmware assertion messages backward from the end for

@@ -47,9 +47,9 @@ namespace QiDataModel.QITestCases
                         // The order matters: the device is detached, switched to the USB supply
                         // and then the load is placed, so the power-transfer phase that follows
                         // starts from the limited source.
-                        ObjComm.Pol_UserInteractions(TestAction.DetachObject, CoilType.COIL1);
-                        ObjComm.Pol_UserInteractions(TestAction.WIRELESS_CHARGER_USB, CoilType.COIL1);
-                        ObjComm.Pol_UserInteractions(TestAction.PlacefullfaradCapcitor, CoilType.COIL1);
+                        ObjComm.Pol_UserInteractions(TestAction.DetachObject, CoilType.TPR_1A);
+                        ObjComm.Pol_UserInteractions(TestAction.WIRELESS_CHARGER_USB, CoilType.TPR_1A);
+                        ObjComm.Pol_UserInteractions(TestAction.PlacefullfaradCapcitor, CoilType.TPR_1A);
                         // Blocks until the status list from AddStatusMsgs is satisfied or the
                         // five-minute delay expires. That window has to cover the 180 s
                         // limited-power watch raised by the 3.5 ohm step.

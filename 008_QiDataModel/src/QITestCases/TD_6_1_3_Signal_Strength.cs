@@ -58,7 +58,7 @@ namespace QiDataModel.QITestCases
 
                         double _Freq = 0.0, volatge = 0.0, time_start = 0.0;
 
-                        CoilType coilType = CoilType.Coil11;
+                        CoilType coilType = CoilType.TPR_6;
 
                         if (testCase.TestResultObject.m_IsSelected)
                         {

@@ -46,7 +46,7 @@ namespace QiDataModel.QITestCases
                 {
                     if (ScopeControl.ScopeConnectionStatus)
                     {
-                        CoilType coilType = CoilType.Coil14;
+                        CoilType coilType = CoilType.TPR_MP1B;
                         ObjComm.objTester.CoilSelection(coilType);
                         ObjComm.Start_Service(testObj.TestId, null, false, 95);
                         // The single acquisition is armed before the Configuration packet trigger
@@ -57,7 +57,7 @@ namespace QiDataModel.QITestCases
                         ObjComm.StartTestCase_V_1_3(2, coilType, SectionID.Section_6, true, true, null, false, -1, true, 0);
 
                         // Power-off targets Coil1 while power-on uses Coil14.
-                        ObjComm.Pol_UserInteractions(TestAction.PowerOff, CoilType.COIL1, true, true);
+                        ObjComm.Pol_UserInteractions(TestAction.PowerOff, CoilType.TPR_1A, true, true);
                         ObjComm.Pol_UserInteractions(TestAction.PowerOn, coilType, true, false);
                         ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._5_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
 

@@ -84,25 +84,25 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // Unlike ILL_029, this case uses mode 1 and passes true as the fourth flag, while
                 // sending the same ADT5 packet.
-                ObjComm.StartTestCase_V_1_3(1, CoilType.COIL1,
+                ObjComm.StartTestCase_V_1_3(1, CoilType.TPR_1A,
                     SectionID.TEST_PTX_CPX_PNG_S01, true, true, getinputparams, false, -1, true);
 
                 // START has to come before TEST. The 500 ms wait between them gives the charger
                 // time to begin pinging.
-                ObjComm.Pol_UserInteractions(TestAction.START, CoilType.COIL1, true, true);
+                ObjComm.Pol_UserInteractions(TestAction.START, CoilType.TPR_1A, true, true);
 
                 //wait for 500 ms before evaluating TX blocks
                 ObjComm.WaitFor(500);
 
                 //Evaluate pinging
-                ObjComm.Pol_UserInteractions(TestAction.TEST, CoilType.COIL1, true, true);
+                ObjComm.Pol_UserInteractions(TestAction.TEST, CoilType.TPR_1A, true, true);
 
                 // The second argument here is the literal 1, where cases ILL_024 to ILL_029 pass
                 // the one-minute timing parameter.
                 ObjComm.waitforvalidMsgs(10, 1, ObjComm.iFWmsupdateCount, AddStatusMsgs());
 
                 // Only one helper is ever added per run, and ValidateTest reads only index 0.
-                this.qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.COIL1));
+                this.qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.TPR_1A));
 
             }
             //---End of TD_8_1_2_TEST_PTX_CPX_PNG_S01_ILL_023---

@@ -82,25 +82,25 @@ namespace QiDataModel.QITestCasesV_1_3
                 getinputparams = ObjComm.EnumDecodeV_1_3(AdditionalTestcasesEnum_V_1_3.Illegal_WPID_HI, -1);
                 // This case uses mode 2 with the fourth flag false, which matches the other cases
                 // in this group except ILL_022 and ILL_023.
-                ObjComm.StartTestCase_V_1_3(2, CoilType.COIL1,
+                ObjComm.StartTestCase_V_1_3(2, CoilType.TPR_1A,
                     SectionID.TEST_PTX_CPX_PNG_S01, false, true, getinputparams, false, -1, true);
 
                 // START has to come before TEST. The 500 ms wait between them gives the charger
                 // time to begin pinging.
-                ObjComm.Pol_UserInteractions(TestAction.START, CoilType.COIL1, true, true);
+                ObjComm.Pol_UserInteractions(TestAction.START, CoilType.TPR_1A, true, true);
 
                 //wait for 500 ms before evaluating TX blocks
                 ObjComm.WaitFor(500);
 
                 //Evaluate pinging
-                ObjComm.Pol_UserInteractions(TestAction.TEST, CoilType.COIL1, true, true);
+                ObjComm.Pol_UserInteractions(TestAction.TEST, CoilType.TPR_1A, true, true);
 
                 // This blocks for up to the one-minute timing parameter until a WPID/hi packet is
                 // reported as sent.
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
 
                 // Only one helper is ever added per run, and ValidateTest reads only index 0.
-                this.qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.COIL1));
+                this.qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.TPR_1A));
 
             }
             //---End of TD_8_1_2_TEST_PTX_CPX_PNG_S01_ILL_027---

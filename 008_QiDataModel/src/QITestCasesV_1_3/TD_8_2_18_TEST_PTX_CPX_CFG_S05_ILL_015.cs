@@ -41,10 +41,10 @@ namespace QiDataModel.QITestCasesV_1_3
                 // The payload encoding Illegal_SRQ_RPR is handed to StartTestCase_V_1_3 as the
                 // scenario data.
                 Data = ObjComm.EnumDecodeV_1_3(AdditionalTestcasesEnum_V_1_3.Illegal_SRQ_RPR);
-                ObjComm.StartTestCase_V_1_3(18, CoilType.COIL1, SectionID.BModel1, false, true, Data);
-                ObjComm.Pol_UserInteractions(TestAction.DetachObject, CoilType.COIL1);
+                ObjComm.StartTestCase_V_1_3(18, CoilType.TPR_1A, SectionID.BModel1, false, true, Data);
+                ObjComm.Pol_UserInteractions(TestAction.DetachObject, CoilType.TPR_1A);
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TestAction.PlacefullfaradCapcitor, CoilType.COIL1);
+                ObjComm.Pol_UserInteractions(TestAction.PlacefullfaradCapcitor, CoilType.TPR_1A);
                 // Waits up to 180 for the CFG and SRQ status entries. Counting starts from
                 // iFWmsupdateCount, so earlier firmware messages are ignored.
                 ObjComm.waitforvalidMsgs(10, 180, ObjComm.iFWmsupdateCount, AddStatusMsgs());

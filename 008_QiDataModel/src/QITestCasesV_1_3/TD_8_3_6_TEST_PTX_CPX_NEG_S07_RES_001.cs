@@ -101,14 +101,14 @@ namespace QiDataModel.QITestCasesV_1_3
                 customdata.Add(0x9C);
                 // The class value is cast to serve as the coil type as well.
                 ObjComm.StartTestCase_V_1_3((byte)PowerRxOperatingClasses.PowerRxClass6_19W_30W, (AppFrameWork.CoilType)PowerRxOperatingClasses.PowerRxClass6_19W_30W, SectionID.PTx_843_40_to_870_365W, customData: customdata);
-                ObjComm.Pol_UserInteractions(TestAction.ResetsBSS, CoilType.COIL1, true);
+                ObjComm.Pol_UserInteractions(TestAction.ResetsBSS, CoilType.TPR_1A, true);
                 // The 500 ms pause separates the reset from the start of the test.
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TestAction.StartQiTest, CoilType.Coil6, true);
+                ObjComm.Pol_UserInteractions(TestAction.StartQiTest, CoilType.TPR_1F, true);
                 // Waits for the status condition below, then takes the captured messages as one
                 // set.
                 ObjComm.waitforvalidMsgs(10, 180, ObjComm.iFWmsupdateCount, AddStatusMsgs());
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.Coil6));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.TPR_1F));
             }
             ObjComm.Stop_Service(testCase.TestId.ToString());
             // Always false; the verdict lives in the recorded result objects.

@@ -105,15 +105,15 @@ namespace QiDataModel.QITestCasesV_1_3
                 // The power class value is also cast to a coil type here, so both arguments carry
                 // the same number.
                 ObjComm.StartTestCase_V_1_3((byte)PowerRxOperatingClasses.PowerRxClass6_19W_30W, (AppFrameWork.CoilType)PowerRxOperatingClasses.PowerRxClass6_19W_30W, SectionID.PTx_843_40_to_870_365W, customData: customdata);
-                ObjComm.Pol_UserInteractions(TestAction.ResetsBSS, CoilType.COIL1, true);
+                ObjComm.Pol_UserInteractions(TestAction.ResetsBSS, CoilType.TPR_1A, true);
                 // The 500 ms pause separates the reset from the test start, so the transmitter is
                 // back in a known state before the second interaction.
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TestAction.StartQiTest, CoilType.Coil6, true);
+                ObjComm.Pol_UserInteractions(TestAction.StartQiTest, CoilType.TPR_1F, true);
                 // Blocks until the status message below is satisfied or the limits run out. The
                 // captured messages are then taken once, as a single validation set.
                 ObjComm.waitforvalidMsgs(10, 180, ObjComm.iFWmsupdateCount, AddStatusMsgs());
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.Coil6));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.TPR_1F));
             }
             ObjComm.Stop_Service(testCase.TestId.ToString());
             // Always returns false; the outcome is carried in the recorded test results, not in

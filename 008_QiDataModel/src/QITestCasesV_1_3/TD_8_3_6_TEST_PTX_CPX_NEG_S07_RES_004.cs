@@ -103,15 +103,15 @@ namespace QiDataModel.QITestCasesV_1_3
                 customdata.Add(0x39);
                 // The power class value doubles as the coil type through a cast.
                 ObjComm.StartTestCase_V_1_3((byte)PowerRxOperatingClasses.PowerRxClass6_19W_30W, (AppFrameWork.CoilType)PowerRxOperatingClasses.PowerRxClass6_19W_30W, SectionID.PTx_843_40_to_870_365W ,customData: customdata);
-                ObjComm.Pol_UserInteractions(TestAction.ResetsBSS, CoilType.COIL1, true);
+                ObjComm.Pol_UserInteractions(TestAction.ResetsBSS, CoilType.TPR_1A, true);
                 // The 500 ms gap lets the reset finish before the test is started on the other
                 // coil.
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TestAction.StartQiTest, CoilType.Coil6, true);
+                ObjComm.Pol_UserInteractions(TestAction.StartQiTest, CoilType.TPR_1F, true);
                 // Waits for the status condition below, then captures the messages once for
                 // validation.
                 ObjComm.waitforvalidMsgs(10, 180, ObjComm.iFWmsupdateCount, AddStatusMsgs());
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.Coil6));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.TPR_1F));
             }
             ObjComm.Stop_Service(testCase.TestId.ToString());
             // Always false; results are carried by the recorded test result objects.

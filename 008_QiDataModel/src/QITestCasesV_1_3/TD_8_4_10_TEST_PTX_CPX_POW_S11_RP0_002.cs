@@ -55,13 +55,13 @@ namespace QiDataModel.QITestCasesV_1_3
 
             if (testCase.TestResultObject.m_IsSelected == true)
             {   //Send TD_8_4_10 Start Test notification!!
-                ObjComm.StartTestCase_V_1_3(10, CoilType.COIL4, SectionID.Two);
-                ObjComm.Pol_UserInteractions(TestAction.InsertCoil, CoilType.COIL1, true, true);
+                ObjComm.StartTestCase_V_1_3(10, CoilType.TPR_1D, SectionID.Two);
+                ObjComm.Pol_UserInteractions(TestAction.InsertCoil, CoilType.TPR_1A, true, true);
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TestAction.RemoveCoil, CoilType.COIL4, true, true);
+                ObjComm.Pol_UserInteractions(TestAction.RemoveCoil, CoilType.TPR_1D, true, true);
                 // Waits with a literal 180 where cases 11 and 12 use the two-minute parameter.
                 ObjComm.waitforvalidMsgs(10, 180, ObjComm.iFWmsupdateCount, AddStatusMsgs());
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.COIL4));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.TPR_1D));
 
             }
             ObjComm.Stop_Service(testCase.TestId);

@@ -58,12 +58,12 @@ namespace QiDataModel.QITestCasesV_1_3
             {   //Send TD_8_4_11 Start Test notification!!
                 // Unlike cases 9, 10 and 12, this call passes two extra flags, true and false,
                 // positionally.
-                ObjComm.StartTestCase_V_1_3(11, CoilType.COIL4, SectionID.Two, true, false);
-                ObjComm.Pol_UserInteractions(TestAction.InsertCoil, CoilType.COIL1, true, true);
+                ObjComm.StartTestCase_V_1_3(11, CoilType.TPR_1D, SectionID.Two, true, false);
+                ObjComm.Pol_UserInteractions(TestAction.InsertCoil, CoilType.TPR_1A, true, true);
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TestAction.RemoveCoil, CoilType.COIL4, true, true);
+                ObjComm.Pol_UserInteractions(TestAction.RemoveCoil, CoilType.TPR_1D, true, true);
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._2_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.COIL4));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.TPR_1D));
 
             }
             ObjComm.Stop_Service(testCase.TestId);

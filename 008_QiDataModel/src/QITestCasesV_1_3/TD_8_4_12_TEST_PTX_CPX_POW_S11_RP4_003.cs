@@ -62,16 +62,16 @@ namespace QiDataModel.QITestCasesV_1_3
             if (testCase.TestResultObject.m_IsSelected == true)
             {
                 //Send TD_8_4_12 Start Test notification!!
-                ObjComm.StartTestCase_V_1_3(12, CoilType.COIL4, SectionID.Two);
+                ObjComm.StartTestCase_V_1_3(12, CoilType.TPR_1D, SectionID.Two);
                 // The operator is asked to insert coil 1 and then remove coil 4, with a 500 ms
                 // pause between the prompts.
-                ObjComm.Pol_UserInteractions(TestAction.InsertCoil, CoilType.COIL1, true, true);
+                ObjComm.Pol_UserInteractions(TestAction.InsertCoil, CoilType.TPR_1A, true, true);
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TestAction.RemoveCoil, CoilType.COIL4, true, true);
+                ObjComm.Pol_UserInteractions(TestAction.RemoveCoil, CoilType.TPR_1D, true, true);
                 // Waits up to the two-minute timing parameter for the status messages built in
                 // AddStatusMsgs; whatever was captured by then is stored, complete or not.
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._2_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.COIL4));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.TPR_1D));
 
             }
             ObjComm.Stop_Service(testCase.TestId);

@@ -56,12 +56,12 @@ namespace QiDataModel.QITestCasesV_1_3
 
             if (testCase.TestResultObject.m_IsSelected == true)
             {   //Send TD_8_4_9 Start Test notification!!
-                ObjComm.StartTestCase_V_1_3(9, CoilType.COIL4, SectionID.Two);
-                ObjComm.Pol_UserInteractions(TestAction.InsertCoil, CoilType.COIL1, true, true);
+                ObjComm.StartTestCase_V_1_3(9, CoilType.TPR_1D, SectionID.Two);
+                ObjComm.Pol_UserInteractions(TestAction.InsertCoil, CoilType.TPR_1A, true, true);
                 ObjComm.WaitFor(500);
-                ObjComm.Pol_UserInteractions(TestAction.RemoveCoil, CoilType.COIL4, true, true);
+                ObjComm.Pol_UserInteractions(TestAction.RemoveCoil, CoilType.TPR_1D, true, true);
                 ObjComm.waitforvalidMsgs(10, 180, ObjComm.iFWmsupdateCount, AddStatusMsgs());
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.COIL4));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.TPR_1D));
 
             }
             ObjComm.Stop_Service(testCase.TestId);

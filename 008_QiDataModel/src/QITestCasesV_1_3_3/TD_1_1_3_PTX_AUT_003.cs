@@ -60,19 +60,19 @@ namespace QiDataModel.QITestCasesV_1_3_3
             {
                 // The coil is selected before StartTestCase_V_1_3 so that the test starts on
                 // Coil2.
-                _ = ObjComm.objTester.CoilSelection(CoilType.Coil2);
-                ObjComm.StartTestCase_V_1_3(3, CoilType.Coil2);
-                _ = ObjComm.Pol_UserInteractions(TestAction.EnablePowerTransfer, CoilType.COIL1);
+                _ = ObjComm.objTester.CoilSelection(CoilType.TPR_1B);
+                ObjComm.StartTestCase_V_1_3(3, CoilType.TPR_1B);
+                _ = ObjComm.Pol_UserInteractions(TestAction.EnablePowerTransfer, CoilType.TPR_1A);
                 // Waits 500 between enabling power transfer and asking for the receiver to be
                 // placed, so the two prompts happen in that order.
                 ObjComm.WaitFor(500, null);
-                _ = ObjComm.Pol_UserInteractions(TestAction.PlaceRx, CoilType.Coil2);
+                _ = ObjComm.Pol_UserInteractions(TestAction.PlaceRx, CoilType.TPR_1B);
 
                 // Blocks until authentication messages arrive or the ten-minute delay passes. The
                 // status message list is empty, so no status element is required.
                 _ = ObjComm.waitforvalidMsgs133Authentication(30, ObjComm.QITimingParameters._10_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
                 // Only one message set is stored per run; ValidateTest reads index 0.
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.Coil2));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.TPR_1B));
 
             }
 

@@ -59,17 +59,17 @@ namespace QiDataModel.QITestCasesV_1_3_3
             if (testCase.TestResultObject.m_IsSelected)
             {
                 // The coil is selected before the test starts so that the capture runs on Coil2.
-                _ = ObjComm.objTester.CoilSelection(CoilType.Coil2);
-                ObjComm.StartTestCase_V_1_3(3, CoilType.Coil2);
-                _ = ObjComm.Pol_UserInteractions(TestAction.EnablePowerTransfer, CoilType.COIL1);
+                _ = ObjComm.objTester.CoilSelection(CoilType.TPR_1B);
+                ObjComm.StartTestCase_V_1_3(3, CoilType.TPR_1B);
+                _ = ObjComm.Pol_UserInteractions(TestAction.EnablePowerTransfer, CoilType.TPR_1A);
                 ObjComm.WaitFor(500, null);
-                _ = ObjComm.Pol_UserInteractions(TestAction.PlaceRx, CoilType.Coil2);
+                _ = ObjComm.Pol_UserInteractions(TestAction.PlaceRx, CoilType.TPR_1B);
 
                 // Waits up to the ten-minute delay for authentication messages. No status elements
                 // are required.
                 _ = ObjComm.waitforvalidMsgs133Authentication(30, ObjComm.QITimingParameters._10_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
                 // Stores the one message set that ValidateTest reads at index 0.
-                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.Coil2));
+                qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.TPR_1B));
 
             }
 

@@ -196,7 +196,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                     ObjComm.objTester.ClearPrevTestCase();
                     Thread.Sleep(30);
                     
-                    ObjComm.objTester.CoilSelection(CoilType.Coil10);
+                    ObjComm.objTester.CoilSelection(CoilType.TPR_5);
                     Thread.Sleep(20);
                     
                     ObjComm.objTester.ConfigureRefQ_Factor(true, 10);
@@ -212,7 +212,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                     QIHelper.IsFODTestEnabled = true;
                     Qi_Controller.mConfigFODtesttimeDuration_mS = 600;
 
-                    ObjComm.StartTestCase_V_1_3(1, CoilType.Coil10, SectionID.FOD, false,true);
+                    ObjComm.StartTestCase_V_1_3(1, CoilType.TPR_5, SectionID.FOD, false,true);
 
                     FWAppObj.FWHost.ShowMessage("Place the Coil on base Station along with FOD and click Ok.", ModuleHelper.AppName, MessageBoxButtons.OK, MessageBoxIcon.Asterisk, MessageBoxDefaultButton.Button1, MessageBoxOptions.DefaultDesktopOnly, true);
 

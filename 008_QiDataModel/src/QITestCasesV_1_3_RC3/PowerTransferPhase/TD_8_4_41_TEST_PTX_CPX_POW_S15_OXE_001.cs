@@ -79,15 +79,15 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PowerTransferPhase
                 ObjComm.Start_Service(testCase.TestId);
                 if (testCase.TestResultObject.m_IsSelected)
                 {
-                    ObjComm.objTester.CoilSelection(CoilType.Coil2);
-                    ObjComm.StartTestCase_V_1_3(41, CoilType.Coil2, SectionID.section15);
+                    ObjComm.objTester.CoilSelection(CoilType.TPR_1B);
+                    ObjComm.StartTestCase_V_1_3(41, CoilType.TPR_1B, SectionID.section15);
                     ObjComm.Pol_UserInteractions(TestAction.Pol_UserInteractions);
                     ObjComm.WaitFor(500);
-                    ObjComm.Pol_UserInteractions(TestAction.Remove_TX_PowerOff, CoilType.Coil2);
+                    ObjComm.Pol_UserInteractions(TestAction.Remove_TX_PowerOff, CoilType.TPR_1B);
                     // The wait is capped at 5 minutes, and the tester-communication status message
                     // is shown until communication is established.
                     ObjComm.waitforvalidMsgs(30, ObjComm.QITimingParameters._5_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
-                    qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.Coil2));
+                    qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.TPR_1B));
                 }
                 ObjComm.Stop_Service(testCase.TestId.ToString());
             }
