@@ -5,8 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Text;
-using System.Text.RegularExpressions;
 using System.Threading;
 using AppFrameWork;
 using C3WebApp.Helpers;
@@ -25,30 +23,13 @@ namespace Tests
     {
         static int s_Port;
 
-        /// <summary>The stand-in with a scenario; the names the scenario uses get their current
-        /// enum values as "code" lines, so the stand-in's table can never be out of step.</summary>
+        /// <summary>The stand-in with one of its scenario files, started as the README starts it.</summary>
         public static Process StartStandIn(string scenario, int port = Qi_Controller.EthernetCommunication.DefaultPort)
         {
             s_Port = port;
             Assert.False(PortInUse(s_Port), "port " + port + " is taken; stop the stand-in running there");
             string dir = AppDomain.CurrentDomain.BaseDirectory;
-            string text = File.ReadAllText(Path.Combine(dir, "scenarios", scenario + ".txt"));
-            StringBuilder codes = new StringBuilder();
-            foreach (Match m in Regex.Matches(text, @"^\s*t=\d+\s+(?:every=\d+\s+count=\d+\s+)?(action|assert|event)\s+(\w+)(.*)$", RegexOptions.Multiline))
-            {
-                if (m.Groups[1].Value == "action")
-                {
-                    AddCode(codes, typeof(TeldeVio.TestAction), m.Groups[2].Value);
-                    AddCode(codes, typeof(TeldeVio.TestStatus), m.Groups[2].Value);
-                }
-                else
-                    AddCode(codes, typeof(TeldeVio.MsgType), m.Groups[2].Value);
-                foreach (Match o in Regex.Matches(m.Groups[3].Value, @"(action|status)=(\w+)"))
-                    AddCode(codes, o.Groups[1].Value == "action" ? typeof(TeldeVio.TestAction) : typeof(TeldeVio.TestStatus), o.Groups[2].Value);
-            }
-            AddCode(codes, typeof(QiDataModel.AssertionMsgType), "GENERATE_TEST_RISING_EDGE_ON_TRIG_EXT_OUTPUT", "MsgType");
-            string file = Path.Combine(Path.GetTempPath(), "p010-" + Guid.NewGuid().ToString("N") + ".txt");
-            File.WriteAllText(file, codes + text);
+            string file = Path.Combine(dir, "scenarios", scenario + ".txt");
             var psi = new ProcessStartInfo("mono", "\"" + Path.Combine(dir, "C3ControllerStandIn.exe") + "\" --port " + s_Port + " \"" + file + "\"")
             {
                 UseShellExecute = false,
@@ -75,12 +56,6 @@ namespace Tests
             {
                 return false;
             }
-        }
-
-        static void AddCode(StringBuilder codes, Type table, string name, string tableName = null)
-        {
-            if (Enum.IsDefined(table, name))
-                codes.AppendLine("code " + (tableName ?? table.Name) + " " + name + " " + Convert.ToInt32(Enum.Parse(table, name)));
         }
 
         public static void Stop(Process standIn)
