@@ -269,7 +269,7 @@ namespace C3ControllerStandIn
                 return data;
             }
             for (int w = 0; w < 4; w++)
-                AddWord(data, 15, (int)((next >> (12 * w)) & 0xFFF));
+                AddWord(data, dma, 15, (int)((next >> (12 * w)) & 0xFFF));
             Scenario s = m_Scenario;
             for (long f = 0; f < frames; f++)
             {
@@ -277,25 +277,26 @@ namespace C3ControllerStandIn
                 double phase = 2 * Math.PI * s.AdcFreqHz * (tick * 1e-8);
                 if (dma == 1)
                 {
-                    AddWord(data, 0, s.CoilVMid + (int)Math.Round(s.CoilVAmp * Math.Sin(phase)));
-                    AddWord(data, 1, s.CoilIMid + (int)Math.Round(s.CoilIAmp * Math.Sin(phase - Math.PI / 6)));
+                    AddWord(data, 1, 0, s.CoilVMid + (int)Math.Round(s.CoilVAmp * Math.Sin(phase)));
+                    AddWord(data, 1, 1, s.CoilIMid + (int)Math.Round(s.CoilIAmp * Math.Sin(phase - Math.PI / 6)));
                 }
                 else
                 {
-                    AddWord(data, 0, s.RectV);
-                    AddWord(data, 1, s.RectI);
+                    AddWord(data, 2, 0, s.RectV);
+                    AddWord(data, 2, 1, s.RectI);
                 }
             }
             m_NextSampleTick[dma] = next + frames * period;
             return data;
         }
 
-        private static void AddWord(List<byte> data, int channel, int value)
+        private static void AddWord(List<byte> data, int dma, int channel, int value)
         {
             value = Math.Max(0, Math.Min(4095, value));
-            // Samples carry their channel in bits 15-13; the timestamp words, channel 15, in bits
-            // 15-12 (their top three bits 111 tell them apart).
-            int word = channel == 15 ? (channel << 12) | value : (channel << 13) | value;
+            // DMA1 samples carry their channel in bits 15-12, DMA2 samples in bits 15-13; the
+            // timestamp words, channel 15, in bits 15-12 (on DMA2 their top three bits 111 tell
+            // them apart).
+            int word = channel == 15 || dma == 1 ? (channel << 12) | value : (channel << 13) | value;
             data.Add((byte)(word & 0xFF));
             data.Add((byte)(word >> 8));
         }

@@ -66,8 +66,9 @@
 //   word0 0x00FF0000  filler: bytes 4-11 stamp (now); no message. Sent after every batch of
 //                     records, because a record's marker is only found once a byte follows it.
 //
-// DMA1 (coil) and DMA2 (rectified) chunks: 16-bit LE words, bits 15-13 channel, 12-0 value
-// (timestamp words: bits 15-12 = 15, 11-0 value).
+// DMA1 (coil) and DMA2 (rectified) chunks: 16-bit LE words, 12-bit values; the channel in bits
+// 15-12 (DMA1) or 15-13 (DMA2), as the program's readers take them (timestamp words: bits
+// 15-12 = 15, 11-0 value).
 // Each chunk starts with a timestamp (four words with channel 15, 12 bits each, low bits first:
 // 48 bits of 10 ns ticks), then frames of channel 0 and channel 1 samples every 24 (DMA1: coil
 // voltage and current, sines) or 105 (DMA2: rectified voltage and current) ticks x (subsampling
