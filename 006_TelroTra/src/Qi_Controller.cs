@@ -373,8 +373,47 @@ namespace TelroTra
             QIHelper.LicenseInfo.UpdateLicense(sys.License);
             QIHelper.LicenseInfo.UpdateTemporaryLicense(sys.TEMP_LICENSE, sys.License_End_Date, sys.License_End_Month, sys.License_End_Year);
             if (FWAppObj.FWHost != null && FWAppObj.FWHost.RTDataManager != null)
+            {
                 FWAppObj.FWHost.RTDataManager.IsValidCalibrationDataRead = calibRead && CalibrationHelper.BoardCaliData.ADC_BANK_CalData.Count > 0;
+                foreach (KeyValuePair<SysData.ADC_Channel, MeasurementChannels> probe in ExtProbeChannels)
+                    if (CalibrationHelper.BoardCaliData.ADC_BANK_CalData.ContainsKey(probe.Key))
+                        FWAppObj.FWHost.RTDataManager.ChannelCalibrationInfo[probe.Value] = ToCalibrationData(probe.Value, CalibrationHelper.BoardCaliData.ADC_BANK_CalData[probe.Key]);
+            }
             return FwVersion.Length > 0;
+        }
+
+        /// <summary>
+        /// The external probe inputs whose FRAM calibration the data manager's table takes, under
+        /// the channels the engine reads their multiplication factors from after a valid
+        /// calibration read (QI_Engine.UpdateExtProbing). The coil current factor is read from
+        /// the coil current channel, which keeps the data manager's default calibration.
+        /// </summary>
+        static readonly Dictionary<SysData.ADC_Channel, MeasurementChannels> ExtProbeChannels = new Dictionary<SysData.ADC_Channel, MeasurementChannels>
+        {
+            { SysData.ADC_Channel.BANK6_EXT_Coil_Voltage_Plus, MeasurementChannels.CoilVoltPlus },
+            { SysData.ADC_Channel.BANK6_EXT_Coil_Voltage_Minus, MeasurementChannels.CoilVoltMinus },
+            { SysData.ADC_Channel.BANK6_EXT_Rectified_voltage, MeasurementChannels.RectVoltPlus },
+            { SysData.ADC_Channel.BANK6_EXT_Rectified_Current, MeasurementChannels.RectAMPMinus },
+        };
+
+        /// <summary>
+        /// FRAM calibration points (ADC reading -> measured value) as gradient segments between
+        /// neighbouring points, in the form of the data manager's default table: ADC counts per
+        /// unit, keyed by the segment's first measured value.
+        /// </summary>
+        static CalibrationData ToCalibrationData(MeasurementChannels channel, SysData.Data.ADC_Channel_Calibration_Data fram)
+        {
+            CalibrationData data = new CalibrationData(channel, 0);
+            for (int i = 0; i + 1 < fram.CalData.Count; i++)
+            {
+                double adc = (int)fram.CalData.GetKey(i), nextAdc = (int)fram.CalData.GetKey(i + 1);
+                double measured = (double)fram.CalData.GetByIndex(i), nextMeasured = (double)fram.CalData.GetByIndex(i + 1);
+                if (nextMeasured == measured)
+                    continue;
+                double gradient = (nextAdc - adc) / (nextMeasured - measured);
+                data.Gradient[(int)measured] = new Gradientinfo(gradient, adc, nextAdc, adc - gradient * measured);
+            }
+            return data;
         }
 
         public string GetControllerSerialNo()

@@ -31,7 +31,8 @@
 //   idn <text>                           boards SOM=1 BASE=2 ELOAD=1 NOISE=1   (board revisions)
 //   mfg 2025-03 [location]               cal 2025-06-01 due 2026-06-01 [name <text>]
 //   adc coilV=2038:1500 coilI=2051:600 rectV=1482 rectI=808 freq=1000   (raw 12-bit mid:amplitude;
-//                                        these defaults read 0 V / 0 A sines, 5.0 V and 0.25 A)
+//                                        these defaults read 0 V / 0 A sines, 5.0 V and 0.25 A;
+//                                        the FRAM's ADC calibration blocks take these levels)
 //   code <Table> <Name> <value>          adds a name to the code tables (see codes.txt)
 //   reg 0x0043 0x0102                    a register's value at power-on and after SYSTEM_RESET
 //                                        (e.g. a read-only one such as the e-load version)
