@@ -24,7 +24,11 @@ namespace TelroTra
     ///   byte  21    packet byte count n (header, message, checksum)
     ///   bytes 22-23 0
     ///   bytes 24..  the n packet bytes, zero padded to a multiple of 4
-    ///   A one-byte packet is a PTx response pattern (msgType 0x100 + pattern).
+    ///   A packet's msgType is its header byte; a one-byte packet is a PTx response pattern
+    ///   (msgType 0x100 + pattern: ACK 0x1FF, NAK 0x100, ND 0x155, ATN 0x133), and so is a packet
+    ///   of the DUT (the transmitter) whose 0x100 + header MsgType names (its identification
+    ///   0x130 and capability 0x131: the waits and test cases compare them so, while they compare
+    ///   the DUT's data transport and other packets by their header byte).
     ///   processed-info bit0 = the tester sent the packet.
     ///
     /// Controller assertion record, first word 0 (12 bytes; QIStreamerData appends the selected
@@ -154,11 +158,11 @@ namespace TelroTra
             else if (count > 1)
             {
                 byte header = msg.PktByteList[0];
-                msg.msgType = (MsgType)header;
+                msg.msgType = (MsgType)(!msg.IsTesterMsg && Enum.IsDefined(typeof(MsgType), 0x100 + header) ? 0x100 + header : header);
                 msg.Checksum = msg.PktByteList[count - 1];
                 // A packet of the DUT (the transmitter) answers the tester's packets.
                 msg.msgCategory = msg.IsTesterMsg ? MsgCategory.QIPacket : MsgCategory.Response;
-                DecodeElements(msg, header, msg.PktByteList.GetRange(1, count - 2));
+                DecodeElements(msg, (int)msg.msgType, msg.PktByteList.GetRange(1, count - 2));
                 if (!msg.IsTesterMsg && count == 3)
                     DecodePpdeResponse(msg, header, msg.PktByteList[1]);
                 msg.iMsgElements.Add(Element(MsgDecodedEnum.CRC, msg.Checksum));
@@ -216,9 +220,10 @@ namespace TelroTra
         }
 
         /// <summary>
-        /// The fields of the common packets (Qi header values).
+        /// The fields of the common packets (MsgType values: the tester's header bytes, the DUT's
+        /// identification 0x130 and capability 0x131).
         /// </summary>
-        static void DecodeElements(QIMsg msg, byte header, List<byte> payload)
+        static void DecodeElements(QIMsg msg, int header, List<byte> payload)
         {
             if (payload.Count == 0)
                 return;
@@ -244,6 +249,18 @@ namespace TelroTra
                     msg.iMsgElements.Add(Element(MsgDecodedEnum.RP_MODE, payload[0] & 0x07));
                     if (payload.Count > 2)
                         msg.iMsgElements.Add(Element(MsgDecodedEnum.RP, (payload[1] << 8) | payload[2]));
+                    break;
+                case 0x130: // the DUT's identification: version (major, minor nibbles), manufacturer code
+                    msg.iMsgElements.Add(Element(MsgDecodedEnum.MAJOR_VERSION, payload[0] >> 4));
+                    msg.iMsgElements.Add(Element(MsgDecodedEnum.MINOR_VERSION, payload[0] & 0x0F));
+                    if (payload.Count > 2)
+                        msg.iMsgElements.Add(Element(MsgDecodedEnum.MANUFACTURE_CODE, (payload[1] << 8) | payload[2]));
+                    break;
+                case 0x131: // the DUT's capability: power class (B0 bits 7-6), guaranteed and potential power (0.5 W)
+                    msg.iMsgElements.Add(Element(MsgDecodedEnum.CFG_POWER_CLASS, payload[0] >> 6));
+                    msg.iMsgElements.Add(Element(MsgDecodedEnum.GUAR_POWER_CAP, payload[0] & 0x3F));
+                    if (payload.Count > 1)
+                        msg.iMsgElements.Add(Element(MsgDecodedEnum.POT_POWER_CAP, payload[1] & 0x3F));
                     break;
                 case 0x71:
                     if (payload.Count > 2)
