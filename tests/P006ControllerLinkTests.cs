@@ -1,11 +1,16 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using AppFrameWork;
+using Newtonsoft.Json.Linq;
 using TelroTra;
 using Xunit;
 
@@ -13,8 +18,8 @@ namespace Tests
 {
     /// <summary>
     /// Qi_Controller over its link against a loopback peer that answers READ_VERSION, READ_SERIAL
-    /// and READ_FRAM in the documented framing. The link is static, so these tests share one
-    /// collection.
+    /// and READ_FRAM in the documented framing, and through the server's routes against the
+    /// controller stand-in. The link is static, so these tests share one collection.
     /// </summary>
     [Collection("C3 controller link")]
     public class P006ControllerLinkTests
@@ -173,6 +178,75 @@ namespace Tests
             Assert.True((DateTime.Now - start).TotalMilliseconds < Qi_Controller.EthernetCommunication.ConnectTimeout_ms + 1000);
             Assert.False(Qi_Controller.EthernetCommunication.IsConnected);
             Assert.Equal(new byte[12], new Qi_Controller().ReadDMAData(DMAList.DMA0_QiPacketStream, "test"));
+        }
+
+        /// <summary>The server (P002Server) connected through api/ConnectionSetup to the stand-in
+        /// playing one of its scenarios on a free port.</summary>
+        static Process ConnectStandIn(string scenario)
+        {
+            P002Server.Start();
+            int port = P002Server.FreePort();
+            FWAppObj.FWHost.PropertyBag.UpdateProperty(PropertyItem.C2_HWPort, port.ToString());
+            Process standIn = P010Run.StartStandIn(scenario, port);
+            Assert.Equal("Connected", (string)JObject.Parse(P002Server.Get("api/ConnectionSetup/127.0.0.1"))["testerStatus"]);
+            return standIn;
+        }
+
+        [Fact]
+        public void GetCapabilitiesAnswersWithTheDutsIdentificationAndCapabilityOnACalibratedController()
+        {
+            Process standIn = ConnectStandIn("read_capabilities");
+            try
+            {
+                // The stand-in's FRAM carries ADC calibration: the external probe factors follow from it.
+                Assert.True(FWAppObj.FWHost.RTDataManager.IsValidCalibrationDataRead);
+                Assert.Contains("Rect_V_Voltage_Plus", P002Server.Get("api/TestConfiguration/GetMultiplicationfactors"));
+
+                Task<string> read = Task.Run(() => P002Server.Get("api/TestConfiguration/GetCapabilities"));
+                // The route asks the operator to place the coil first.
+                Stopwatch sw = Stopwatch.StartNew();
+                while (!P002Server.Get("api/App/GetMessageBox").Contains("place the Coil") && sw.Elapsed.TotalSeconds < 30)
+                    Thread.Sleep(200);
+                P002Server.Put("api/App/PutMessageBoxResponse", "{\"responseButton\":\"OK_YES\"}");
+                Assert.True(read.Wait(60000), "GetCapabilities did not answer");
+                JObject caps = JObject.Parse(read.Result);
+                Assert.Equal(1, (int)caps["majorVersion"]);
+                Assert.Equal(3, (int)caps["minorVersion"]);
+                Assert.Equal("0x002A", (string)caps["manufacturerCode"]);
+                Assert.Equal(5.0, (double)caps["guaranteedPower"]);
+                Assert.Equal(15.0, (double)caps["potentialPower"]);
+            }
+            finally
+            {
+                P010Run.Stop(standIn);
+            }
+        }
+
+        [Fact]
+        public void APacketsPreambleAndCorruptChecksumSentByTheClientReachTheController()
+        {
+            Process standIn = ConnectStandIn("generic_ping_id_cfg_pt");
+            try
+            {
+                MiveFen.BrivatraC3Controller client = new MiveFen.BrivatraC3Controller();
+                typeof(MiveFen.BrivatraC3Controller).GetField("strUlr", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(client, P002Server.BaseAddress + "api/");
+                client.SendMessages(new List<MiveFen.QiPacketInfoModel> { new MiveFen.QiPacketInfoModel { PacketStrength = "Signal Strength (0x01)", PayLoad = "80", PreambleCount = 14, CorruptCheckSumBox = true, PacketCount = 2 } });
+
+                // enable, packet count, then header, payload length, payload, time f64, count,
+                // preamble count, checksum mode, checksum value, index, phase, flags.
+                foreach (ushort reg in new[] { Qi_Controller.REG_CUSTOM_PREAMBLE, Qi_Controller.REG_CUSTOM_CHECKSUM })
+                {
+                    byte[] block = Qi_Controller.EthernetCommunication.ReadBlock(reg);
+                    Assert.Equal(new byte[] { 1, 1, 0x01, 1, 0x80 }, block.Take(5).ToArray());
+                    Assert.Equal(2, block[13]);
+                    Assert.Equal(14, block[14]);
+                    Assert.Equal((byte)TeldeVio.CustomChucksumMode.ToOverride, block[15]);
+                }
+            }
+            finally
+            {
+                P010Run.Stop(standIn);
+            }
         }
     }
 }

@@ -190,6 +190,7 @@ namespace MiveFen
         public double T_Interval;
         public double PreambleCount;
         public double T_Silent;
+        [Newtonsoft.Json.JsonProperty("CorruptCheckSum")] // the server's name of the flag
         public bool CorruptCheckSumBox;
         public double T_Wake;
         public double PacketCount;

@@ -9,7 +9,10 @@ namespace TelroTra
     /// <summary>
     /// Test configuration members of the controller API: each writes its register (WRITE_REG)
     /// or, when it carries packets or several values, its block register (WRITE_BLOCK; packets
-    /// as count, then header, payload length and payload per packet).
+    /// as count u8, then per packet: header u8, payload length u8, payload, time f64, packet
+    /// count u8, preamble count u8, checksum mode u8 (CustomChucksumMode), checksum value u8,
+    /// index u16, phase u16 (Phase_Type), flags u8: bit0 random payload, bit1 random reserved
+    /// payload, bit2 retry disabled).
     /// </summary>
     public partial class Qi_Controller
     {
@@ -183,6 +186,14 @@ namespace TelroTra
                 bytes.Add(packet.Header);
                 bytes.Add((byte)packet.payload.Count);
                 bytes.AddRange(packet.payload);
+                bytes.AddRange(BitConverter.GetBytes(packet.Time));
+                bytes.Add(packet.PacketCount);
+                bytes.Add((byte)packet.PreambleCount);
+                bytes.Add((byte)packet.ChucksumMode);
+                bytes.Add(packet.Chucksumvalue);
+                AddU16(bytes, packet.packetInd);
+                AddU16(bytes, (int)packet.Phase_Type);
+                bytes.Add((byte)((packet.enableRandomPayload ? 1 : 0) | (packet.enableRandomReservedPayload ? 2 : 0) | (packet.IsRetryDisabled ? 4 : 0)));
             }
         }
         #endregion
