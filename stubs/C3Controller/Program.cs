@@ -31,7 +31,8 @@
 //   idn <text>                           boards SOM=1 BASE=2 ELOAD=1 NOISE=1   (board revisions)
 //   mfg 2025-03 [location]               cal 2025-06-01 due 2026-06-01 [name <text>]
 //   adc coilV=2038:1500 coilI=2051:600 rectV=1482 rectI=808 freq=1000   (raw 12-bit mid:amplitude;
-//                                        these defaults read 0 V / 0 A sines, 5.0 V and 0.25 A)
+//                                        these defaults read 0 V / 0 A sines, 5.0 V and 0.25 A;
+//                                        the FRAM's ADC calibration blocks take these levels)
 //   code <Table> <Name> <value>          adds a name to the code tables (see codes.txt)
 //   reg 0x0043 0x0102                    a register's value at power-on and after SYSTEM_RESET
 //                                        (e.g. a read-only one such as the e-load version)
@@ -66,8 +67,9 @@
 //   word0 0x00FF0000  filler: bytes 4-11 stamp (now); no message. Sent after every batch of
 //                     records, because a record's marker is only found once a byte follows it.
 //
-// DMA1 (coil) and DMA2 (rectified) chunks: 16-bit LE words, bits 15-13 channel, 12-0 value
-// (timestamp words: bits 15-12 = 15, 11-0 value).
+// DMA1 (coil) and DMA2 (rectified) chunks: 16-bit LE words, 12-bit values; the channel in bits
+// 15-12 (DMA1) or 15-13 (DMA2), as the program's readers take them (timestamp words: bits
+// 15-12 = 15, 11-0 value).
 // Each chunk starts with a timestamp (four words with channel 15, 12 bits each, low bits first:
 // 48 bits of 10 ns ticks), then frames of channel 0 and channel 1 samples every 24 (DMA1: coil
 // voltage and current, sines) or 105 (DMA2: rectified voltage and current) ticks x (subsampling
