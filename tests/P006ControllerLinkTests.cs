@@ -207,7 +207,7 @@ namespace Tests
                 Stopwatch sw = Stopwatch.StartNew();
                 while (!P002Server.Get("api/App/GetMessageBox").Contains("place the Coil") && sw.Elapsed.TotalSeconds < 30)
                     Thread.Sleep(200);
-                P002Server.Put("api/App/PutMessageBoxResponse", "{\"responseButton\":\"OK_YES\"}");
+                P002Server.Put("api/App/PutMessageBoxResponse", "{\"responseButton\":\"OK\"}");
                 Assert.True(read.Wait(60000), "GetCapabilities did not answer");
                 JObject caps = JObject.Parse(read.Result);
                 Assert.Equal(1, (int)caps["majorVersion"]);

@@ -263,6 +263,8 @@ namespace Tests
             }
             JArray channels = JArray.Parse(P002Server.Get("api/Plot/GetChannelList"));
             Assert.Contains(0, channels.Select(c => (int)c));
+            // Coil current is channel 1 (the DMA1 words carry the channel in bits 12-15).
+            Assert.Contains(1, channels.Select(c => (int)c));
             // The start time is given in seconds, the stop time in 10 ns ticks.
             double start = double.Parse(P002Server.Get("api/Plot/GetWaveformStartTime"), System.Globalization.CultureInfo.InvariantCulture);
             double stop = double.Parse(P002Server.Get("api/Plot/GetWaveformStopTime"), System.Globalization.CultureInfo.InvariantCulture) * 1e-8;

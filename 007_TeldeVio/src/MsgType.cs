@@ -3,9 +3,9 @@ using System.ComponentModel;
 namespace TeldeVio
 {
     /// <summary>
-    /// Kinds of message the controller reports. A Qi packet from the receiver has the value of its
-    /// header byte; a packet or response from the transmitter (ACK/NAK/ND/ATN patterns, its data
-    /// packets) has 0x100 + that byte; the controller's own assertion and event messages have
+    /// Kinds of message the controller reports. A Qi packet has the value of its header byte; a
+    /// response pattern of the transmitter (ACK/NAK/ND/ATN) and its identification and capability
+    /// packets have 0x100 + that byte; the controller's own assertion and event messages have
     /// 16-bit codes (those the test cases write as numbers keep them; the others from 0x1000 up).
     /// Each value has one name. Each Qi packet carries its duration in ms
     /// as DefaultValue: (1 header + payload bytes + 1 checksum) x 11 bits x 0.5 ms, the payload
