@@ -223,5 +223,15 @@ namespace Tests
                 Directory.Delete(dir, true);
             }
         }
+
+        [Fact]
+        public void TheUnsupportedProprietaryPacketIsTheOneTheConfigurationLeavesOut()
+        {
+            CreateEngine();
+            // As the QI configuration lists the DUT's proprietary packets: all but 0x68.
+            List<string> supported = new[] { "0x18", "0x19", "0x28", "0x29", "0x38", "0x48", "0x58", "0x78", "0x84", "0xA4", "0xC4", "0xE2" }
+                .Select(h => "Prop " + h).ToList();
+            Assert.Equal(TeldeVio.MsgType.Proprietary_0x68, m_TesterComm.objhelper.getUnsupportedPropPacket(supported));
+        }
     }
 }

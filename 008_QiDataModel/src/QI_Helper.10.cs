@@ -366,8 +366,8 @@ namespace QiDataModel {
         }
 
         public List<MsgType> getRandomPropPacket(int numofElementsTobeinList) {
-            List<MsgType> propPackets = new List<MsgType>() { MsgType.Prop_P1_P31, MsgType.Prop_N1f_N128, MsgType.Reserved_F0_F3, MsgType.Reserved_F4_F7, MsgType.Reserved_F8_FA, MsgType.ProprietaryLength6To7Octets,
-                MsgType.PRIV, MsgType.DATA, MsgType.Reserved_FB_FF, MsgType.ProprietaryLength4Octets, MsgType.PRP6, MsgType.PRP8, MsgType.PRP20 };
+            List<MsgType> propPackets = new List<MsgType>() { MsgType.Proprietary_0x18, MsgType.Proprietary_0x19, MsgType.Proprietary_0x28, MsgType.Proprietary_0x29, MsgType.Proprietary_0x38, MsgType.Proprietary_0x48,
+                MsgType.Proprietary_0x58, MsgType.Proprietary_0x68, MsgType.Proprietary_0x78, MsgType.Proprietary_0x84, MsgType.Proprietary_0xA4, MsgType.Proprietary_0xC4, MsgType.Proprietary_0xE2 };
             List<MsgType> NewList = new List<MsgType>();
             // Types are distinct because duplicates are retried. A requested count larger than the
             // number of types that can be picked never ends.

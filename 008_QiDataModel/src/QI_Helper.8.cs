@@ -479,9 +479,9 @@ namespace QiDataModel
 
             MsgType msgtype = MsgType.UNKNOWN;
             Random rnd = new Random();
-            List<String> allProps = new List<string>() { "Prop_P1_P31", "Prop_N1f_N128", "Reserved_F0_F3", "Reserved_F4_F7",
-            "Reserved_F8_FA", "ProprietaryLength6To7Octets", "PRIV", "DATA", "Reserved_FB_FF",
-            "ProprietaryLength4Octets","PRP6", "PRP8","PRP20"};
+            List<String> allProps = new List<string>() { "Proprietary_0x18", "Proprietary_0x19", "Proprietary_0x28", "Proprietary_0x29",
+            "Proprietary_0x38", "Proprietary_0x48", "Proprietary_0x58", "Proprietary_0x68", "Proprietary_0x78",
+            "Proprietary_0x84","Proprietary_0xA4", "Proprietary_0xC4","Proprietary_0xE2"};
 
             do
             {
@@ -493,7 +493,7 @@ namespace QiDataModel
                 }
                 else if (supportedProps.Count == allProps.Count)
                 {
-                    msgtype = MsgType.DATA;
+                    msgtype = MsgType.Proprietary_0x68;
                     break;
                 }
                 if (supportedProps.Count > 0)
@@ -537,9 +537,9 @@ namespace QiDataModel
             List<byte> bytelst = new List<byte>();
             Random rnd = new Random();
             MsgType msgtype = MsgType.UNKNOWN;
-            List<String> allProps = new List<string>() { "Prop_P1_P31", "Prop_N1f_N128", "Reserved_F0_F3", "Reserved_F4_F7",
-            "Reserved_F8_FA", "ProprietaryLength6To7Octets", "PRIV", "DATA", "Reserved_FB_FF",
-            "ProprietaryLength4Octets","PRP6", "PRP8","PRP20"};
+            List<String> allProps = new List<string>() { "Proprietary_0x18", "Proprietary_0x19", "Proprietary_0x28", "Proprietary_0x29",
+            "Proprietary_0x38", "Proprietary_0x48", "Proprietary_0x58", "Proprietary_0x68", "Proprietary_0x78",
+            "Proprietary_0x84","Proprietary_0xA4", "Proprietary_0xC4","Proprietary_0xE2"};
 
             do
             {
@@ -692,55 +692,55 @@ namespace QiDataModel
             int byteCnt = 0;
             switch (msgtype)
             {
-                case MsgType.Prop_P1_P31:
+                case MsgType.Proprietary_0x18:
                     byteCnt = 1;
                     bytelst.Add(0x18);
                     break;
-                case MsgType.Prop_N1f_N128:
+                case MsgType.Proprietary_0x19:
                     byteCnt = 1;
                     bytelst.Add(0x19);
                     break;
-                case MsgType.Reserved_F0_F3:
+                case MsgType.Proprietary_0x28:
                     byteCnt = 2;
                     bytelst.Add(0x28);
                     break;
-                case MsgType.Reserved_F4_F7:
+                case MsgType.Proprietary_0x29:
                     byteCnt = 2;
                     bytelst.Add(0x29);
                     break;
-                case MsgType.Reserved_F8_FA:
+                case MsgType.Proprietary_0x38:
                     byteCnt = 3;
                     bytelst.Add(0x38);
                     break;
-                case MsgType.ProprietaryLength6To7Octets:
+                case MsgType.Proprietary_0x48:
                     byteCnt = 4;
                     bytelst.Add(0x48);
                     break;
-                case MsgType.PRIV:
+                case MsgType.Proprietary_0x58:
                     byteCnt = 5;
                     bytelst.Add(0x58);
                     break;
-                case MsgType.DATA:
+                case MsgType.Proprietary_0x68:
                     byteCnt = 6;
                     bytelst.Add(0x68);
                     break;
-                case MsgType.Reserved_FB_FF:
+                case MsgType.Proprietary_0x78:
                     byteCnt = 7;
                     bytelst.Add(0x78);
                     break;
-                case MsgType.ProprietaryLength4Octets:
+                case MsgType.Proprietary_0x84:
                     byteCnt = 8;
                     bytelst.Add(0x84);
                     break;
-                case MsgType.PRP6:
+                case MsgType.Proprietary_0xA4:
                     byteCnt = 12;
                     bytelst.Add(0xA4);
                     break;
-                case MsgType.PRP8:
+                case MsgType.Proprietary_0xC4:
                     byteCnt = 16;
                     bytelst.Add(0xC4);
                     break;
-                case MsgType.PRP20:
+                case MsgType.Proprietary_0xE2:
                     byteCnt = 20;
                     bytelst.Add(0xE2);
                     break;
@@ -766,34 +766,34 @@ namespace QiDataModel
             byte retval = 0x1E;
             switch (msgType)
             {
-                case MsgType.Prop_P1_P31:
+                case MsgType.Proprietary_0x18:
                     retval = 0x1E;
                     break;
-                case MsgType.Prop_N1f_N128:
+                case MsgType.Proprietary_0x19:
                     retval = 0x1F;
                     break;
-                case MsgType.Reserved_F0_F3:
+                case MsgType.Proprietary_0x28:
                     retval = 0x2E;
                     break;
-                case MsgType.Reserved_F4_F7:
+                case MsgType.Proprietary_0x29:
                     retval = 0x2F;
                     break;
-                case MsgType.Reserved_F8_FA:
+                case MsgType.Proprietary_0x38:
                     retval = 0x3F;
                     break;
-                case MsgType.ProprietaryLength6To7Octets:
+                case MsgType.Proprietary_0x48:
                     retval = 0x4F;
                     break;
-                case MsgType.PRIV:
+                case MsgType.Proprietary_0x58:
                     retval = 0x5F;
                     break;
-                case MsgType.DATA:
+                case MsgType.Proprietary_0x68:
                     retval = 0x6F;
                     break;
-                case MsgType.Reserved_FB_FF:
+                case MsgType.Proprietary_0x78:
                     retval = 0x7F;
                     break;
-                case MsgType.ProprietaryLength4Octets:
+                case MsgType.Proprietary_0x84:
                     retval = 0x8F;
                     break;
                 default:

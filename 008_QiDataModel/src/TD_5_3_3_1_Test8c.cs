@@ -246,7 +246,7 @@ namespace QiDataModel
                         //5.3.3.1_#8c(1)In ID Phase TESTER shall transmit‘Identification packet’ following the ‘signal strength packet’ 
                         List<MsgType> expectedpktarray = new List<MsgType>()
                         {
-                            MsgType.Identification,MsgType.Prop_P1_P31,MsgType.Prop_N1f_N128,MsgType.Reserved_F0_F3,MsgType.Reserved_F4_F7,MsgType.Reserved_F8_FA,MsgType.ProprietaryLength6To7Octets,MsgType.PRIV,MsgType.Configuration
+                            MsgType.Identification,MsgType.Proprietary_0x18,MsgType.Proprietary_0x19,MsgType.Proprietary_0x28,MsgType.Proprietary_0x29,MsgType.Proprietary_0x38,MsgType.Proprietary_0x48,MsgType.Proprietary_0x58,MsgType.Configuration
                         };
                         // On false only 1.g is added and 1.d to 1.f and 1.h are left out of the
                         // report.
@@ -256,13 +256,13 @@ namespace QiDataModel
                                 , 0, -1, -1, 0);//5.3.3.1_#8c(1d)
                             // All seven proprietary checks write into the same qiTetsobj5 row, so
                             // that one row carries the combined outcome of all seven.
-                            m_ObjComm.objhelper.VerifyProprietaryPacket(qiTetsobj5, ObjComm.objhelper.GetExpectedPacketfromPhase(Idphase, MsgType.Prop_P1_P31, 1), 0);//5.3.3.1_#8c(1e)
-                            m_ObjComm.objhelper.VerifyProprietaryPacket(qiTetsobj5, ObjComm.objhelper.GetExpectedPacketfromPhase(Idphase, MsgType.Prop_N1f_N128, 1), 0);
-                            m_ObjComm.objhelper.VerifyProprietaryPacket(qiTetsobj5, ObjComm.objhelper.GetExpectedPacketfromPhase(Idphase, MsgType.Reserved_F0_F3, 1), 0);
-                            m_ObjComm.objhelper.VerifyProprietaryPacket(qiTetsobj5, ObjComm.objhelper.GetExpectedPacketfromPhase(Idphase, MsgType.Reserved_F4_F7, 1), 0);
-                            m_ObjComm.objhelper.VerifyProprietaryPacket(qiTetsobj5, ObjComm.objhelper.GetExpectedPacketfromPhase(Idphase, MsgType.Reserved_F8_FA, 1), 0);
-                            m_ObjComm.objhelper.VerifyProprietaryPacket(qiTetsobj5, ObjComm.objhelper.GetExpectedPacketfromPhase(Idphase, MsgType.ProprietaryLength6To7Octets, 1), 0);
-                            m_ObjComm.objhelper.VerifyProprietaryPacket(qiTetsobj5, ObjComm.objhelper.GetExpectedPacketfromPhase(Idphase, MsgType.PRIV, 1), 0);
+                            m_ObjComm.objhelper.VerifyProprietaryPacket(qiTetsobj5, ObjComm.objhelper.GetExpectedPacketfromPhase(Idphase, MsgType.Proprietary_0x18, 1), 0);//5.3.3.1_#8c(1e)
+                            m_ObjComm.objhelper.VerifyProprietaryPacket(qiTetsobj5, ObjComm.objhelper.GetExpectedPacketfromPhase(Idphase, MsgType.Proprietary_0x19, 1), 0);
+                            m_ObjComm.objhelper.VerifyProprietaryPacket(qiTetsobj5, ObjComm.objhelper.GetExpectedPacketfromPhase(Idphase, MsgType.Proprietary_0x28, 1), 0);
+                            m_ObjComm.objhelper.VerifyProprietaryPacket(qiTetsobj5, ObjComm.objhelper.GetExpectedPacketfromPhase(Idphase, MsgType.Proprietary_0x29, 1), 0);
+                            m_ObjComm.objhelper.VerifyProprietaryPacket(qiTetsobj5, ObjComm.objhelper.GetExpectedPacketfromPhase(Idphase, MsgType.Proprietary_0x38, 1), 0);
+                            m_ObjComm.objhelper.VerifyProprietaryPacket(qiTetsobj5, ObjComm.objhelper.GetExpectedPacketfromPhase(Idphase, MsgType.Proprietary_0x48, 1), 0);
+                            m_ObjComm.objhelper.VerifyProprietaryPacket(qiTetsobj5, ObjComm.objhelper.GetExpectedPacketfromPhase(Idphase, MsgType.Proprietary_0x58, 1), 0);
                             // Besides the packet itself, only the first two fields are pinned
                             // (0x07 and 0); the -1 arguments leave the rest open.
                             m_ObjComm.objhelper.VerifyConfigurationPacket(qiTetsobj6, ObjComm.objhelper.GetExpectedPacketfromPhase(Idphase, MsgType.Configuration, 1), 0x07, 0, -1, -1, -1, -1, -1, -1);//5.3.3.1_#8c(1.f)

@@ -125,7 +125,7 @@ namespace QiDataModel
                     QIMsg _CFGCaptured = null;
                     // Here the match is on the 0x84-specific message type, so packets of the other
                     // proprietary headers are ignored.
-                    List<QIMsg> _CFGMsgList = qIvalidationhelper.qIMsgs.FindAll(x => x.msgType == MsgType.ProprietaryLength4Octets);
+                    List<QIMsg> _CFGMsgList = qIvalidationhelper.qIMsgs.FindAll(x => x.msgType == MsgType.Proprietary_0x84);
 
                     foreach (QIMsg _CFGmsg in _CFGMsgList)
                     {
@@ -208,7 +208,7 @@ namespace QiDataModel
                 List<StatusMessageElement> statElements = new List<StatusMessageElement>();
                 // The expected type must match the filter used in ValidateTest, or capture and
                 // validation disagree.
-                StatusMessageElement qiendPt = new StatusMessageElement(MsgType.ProprietaryLength4Octets, false, 1, MsgDecodedEnum.TPU);
+                StatusMessageElement qiendPt = new StatusMessageElement(MsgType.Proprietary_0x84, false, 1, MsgDecodedEnum.TPU);
                 qiendPt.strReceivedExpData = "Tester sent Proprietary 0x84 data packet.";
                 qiendPt.strNotreceivedExpData = "Tester yet to send Proprietary 0x84 data packet, please adjust the coil!";
                 statElements.Add(qiendPt);

@@ -122,7 +122,7 @@ namespace QiDataModel
                     QiDataModel.QITestResult tstRs_10_151 = new QiDataModel.QITestResult("TD_8_3_9 : Verify the Response of Proprietary/12 packet", 2);
                     QIMsg _CFGCaptured = null;
                     // Only messages typed as 0xA4 proprietary are candidates.
-                    List<QIMsg> _CFGMsgList = qIvalidationhelper.qIMsgs.FindAll(x => x.msgType == MsgType.PRP6);
+                    List<QIMsg> _CFGMsgList = qIvalidationhelper.qIMsgs.FindAll(x => x.msgType == MsgType.Proprietary_0xA4);
 
                     foreach (QIMsg _CFGmsg in _CFGMsgList)
                     {
@@ -203,7 +203,7 @@ namespace QiDataModel
             {
                 List<StatusMessageElement> statElements = new List<StatusMessageElement>();
                 // Must use the same message type as the filter in ValidateTest.
-                StatusMessageElement qiendPt = new StatusMessageElement(MsgType.PRP6, false, 1, MsgDecodedEnum.TPU);
+                StatusMessageElement qiendPt = new StatusMessageElement(MsgType.Proprietary_0xA4, false, 1, MsgDecodedEnum.TPU);
                 qiendPt.strReceivedExpData = "Tester sent Proprietary 0xA4 data packet.";
                 qiendPt.strNotreceivedExpData = "Tester yet to send Proprietary 0xA4 data packet, please adjust the coil!";
                 statElements.Add(qiendPt);

@@ -143,11 +143,11 @@ namespace QiDataModel.QITestCases
                     List<AssersionMsg> FWassersionMsgs = ipktdata.FWassersionMsgs;
 
                     QITestResult res = new QITestResult("5.3.2.4(1.a) : Initiate Tester message at 40mS after BSUT initiate Digital Ping ", (int)_Spec_5_3_3.H);
-                    List<MsgType> proMsg = new List<MsgType>() { MsgType.Reserved_F0_F3, MsgType.SignalStrength, MsgType.Reserved_F4_F7 };
+                    List<MsgType> proMsg = new List<MsgType>() { MsgType.Proprietary_0x28, MsgType.SignalStrength, MsgType.Proprietary_0x29 };
                     // The Digital Ping phase found here is reused for the preamble check and as
                     // the search start for the final phase.
                     QIPhaseControl ninthQiphase = m_ObjComm.objhelper.GetExpectedQIphase(ipktdata.QIPhaseControl, Phase_Type.Digital_Ping, 0, (int)ParameterValSet.QI_1_2, MsgType.NONE);
-                    List<QIMsg> attach0x28signalStrength = ObjComm.objhelper.GetAttachSignalStrengthDetach(allmsgs, new List<MsgType>() { MsgType.Reserved_F0_F3, MsgType.SignalStrength, MsgType.Reserved_F4_F7 });
+                    List<QIMsg> attach0x28signalStrength = ObjComm.objhelper.GetAttachSignalStrengthDetach(allmsgs, new List<MsgType>() { MsgType.Proprietary_0x28, MsgType.SignalStrength, MsgType.Proprietary_0x29 });
                     if (attach0x28signalStrength.Count > 0)
                     {
                         var dQuresponse = attach0x28signalStrength[0];
@@ -222,7 +222,7 @@ namespace QiDataModel.QITestCases
                                     // finalphasesignalstrenthdetach is not used; the stable-time
                                     // measurement reads the 0x29 packet from the captured list
                                     // instead.
-                                    var finalphasesignalstrenthdetach = ObjComm.objhelper.GetExpectedPacketfromPhase(fphase, MsgType.Reserved_F4_F7,1);
+                                    var finalphasesignalstrenthdetach = ObjComm.objhelper.GetExpectedPacketfromPhase(fphase, MsgType.Proprietary_0x29,1);
                                     double pingterm4 = -1;
                                     if (ModuleHelper.IsManualMode)
                                         pingterm4 = dpingTerm2;

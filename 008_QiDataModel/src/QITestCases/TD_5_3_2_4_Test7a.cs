@@ -132,7 +132,7 @@ namespace QiDataModel.QITestCases
                     // Digital Ping phase that holds the 0x28 packet.
                     var PreviousQiphase = m_ObjComm.objhelper.GetPreviousQIPhase(ipktdata.QIPhaseControl, Phase_Type.Digital_Ping, nextQiphase.index);
 
-                    var dQuresponse = ObjComm.objhelper.GetExpectedPacketfromPhase(PreviousQiphase, MsgType.Reserved_F0_F3);
+                    var dQuresponse = ObjComm.objhelper.GetExpectedPacketfromPhase(PreviousQiphase, MsgType.Proprietary_0x28);
 
 
 
@@ -146,7 +146,7 @@ namespace QiDataModel.QITestCases
 
                     if (nextQiphase != null)
                     {
-                        var proseriesLast = ObjComm.objhelper.GetExpectedPacketfromPhase(nextQiphase, MsgType.Prop_P1_P31);
+                        var proseriesLast = ObjComm.objhelper.GetExpectedPacketfromPhase(nextQiphase, MsgType.Proprietary_0x18);
 
                         if (proseriesLast != null)
                         {
@@ -193,7 +193,7 @@ namespace QiDataModel.QITestCases
                         var fphase = m_ObjComm.objhelper.GetExpectedQIphase(ipktdata.QIPhaseControl, Phase_Type.Final, nextQiphase.index, (int)ParameterValSet.QI_0_255, MsgType.NONE);
                         if (fphase != null)
                         {
-                            var finalphasesignalstrenthdetach = ObjComm.objhelper.GetExpectedPacketfromPhase(fphase, MsgType.Reserved_F4_F7);
+                            var finalphasesignalstrenthdetach = ObjComm.objhelper.GetExpectedPacketfromPhase(fphase, MsgType.Proprietary_0x29);
                             double pingterm2 = -1;
                             if (ModuleHelper.IsManualMode)
                                 pingterm2 = dpingTerm3;
@@ -253,7 +253,7 @@ namespace QiDataModel.QITestCases
             var list = new List<StatusMessageElement>
             {
 
-                new StatusMessageElement(MsgType.Prop_P1_P31, false, 1, (MsgDecodedEnum)HexEnum.TX_SIGNATURE_STATUS_PKT)
+                new StatusMessageElement(MsgType.Proprietary_0x18, false, 1, (MsgDecodedEnum)HexEnum.TX_SIGNATURE_STATUS_PKT)
                 {
 
                     strReceivedExpData ="Tester sent Proprietary 0x18 message.",

@@ -237,7 +237,7 @@ namespace QiDataModel.QITestCases
                     // verify identification packet ,proprietary packets , configuration packets
 
                     List<MsgType> lstPktTypes = new List<MsgType> {     // Note need to verify all identification packet information before comparing with next packets.
-                    MsgType.Identification, MsgType.DATA,MsgType.Reserved_FB_FF,MsgType.ProprietaryLength4Octets,MsgType.PRP6,MsgType.PRP8,MsgType.PRP20,MsgType.Configuration};
+                    MsgType.Identification, MsgType.Proprietary_0x68,MsgType.Proprietary_0x78,MsgType.Proprietary_0x84,MsgType.Proprietary_0xA4,MsgType.Proprietary_0xC4,MsgType.Proprietary_0xE2,MsgType.Configuration};
                     // Subtest 1.g holds the outcome of this check. When it fails, only 1.g is
                     // added, and subtests 1.d to 1.f and 1.h are left out of the report.
                     if (m_ObjComm.objhelper.ValidateIdentificationAndConfigurationPhase(subtest_7, qiPhasectrlPing, lstPktTypes, 19, false)) // Fail subtest if proper inormation is not validated. 
@@ -246,12 +246,12 @@ namespace QiDataModel.QITestCases
                                           0); // Update inputs if dont wants to compare from interface file.  // update BSUT timing at last.
 
                         // Load expected data for Control packets.
-                        m_ObjComm.objhelper.VerifyProprietaryPacket(subtest_5, ObjComm.objhelper.GetExpectedPacketfromPhase(qiPhasectrlPing, MsgType.DATA, 1));  // Passing all control packets
-                        m_ObjComm.objhelper.VerifyProprietaryPacket(subtest_5, ObjComm.objhelper.GetExpectedPacketfromPhase(qiPhasectrlPing, MsgType.Reserved_FB_FF, 1));  // Passing all control packets
-                        m_ObjComm.objhelper.VerifyProprietaryPacket(subtest_5, ObjComm.objhelper.GetExpectedPacketfromPhase(qiPhasectrlPing, MsgType.ProprietaryLength4Octets, 1));  // Passing all control packets
-                        m_ObjComm.objhelper.VerifyProprietaryPacket(subtest_5, ObjComm.objhelper.GetExpectedPacketfromPhase(qiPhasectrlPing, MsgType.PRP6, 1));  // Passing all control packets
-                        m_ObjComm.objhelper.VerifyProprietaryPacket(subtest_5, ObjComm.objhelper.GetExpectedPacketfromPhase(qiPhasectrlPing, MsgType.PRP8, 1));  // Passing all control packets
-                        m_ObjComm.objhelper.VerifyProprietaryPacket(subtest_5, ObjComm.objhelper.GetExpectedPacketfromPhase(qiPhasectrlPing, MsgType.PRP20, 1));  // Passing all control packets
+                        m_ObjComm.objhelper.VerifyProprietaryPacket(subtest_5, ObjComm.objhelper.GetExpectedPacketfromPhase(qiPhasectrlPing, MsgType.Proprietary_0x68, 1));  // Passing all control packets
+                        m_ObjComm.objhelper.VerifyProprietaryPacket(subtest_5, ObjComm.objhelper.GetExpectedPacketfromPhase(qiPhasectrlPing, MsgType.Proprietary_0x78, 1));  // Passing all control packets
+                        m_ObjComm.objhelper.VerifyProprietaryPacket(subtest_5, ObjComm.objhelper.GetExpectedPacketfromPhase(qiPhasectrlPing, MsgType.Proprietary_0x84, 1));  // Passing all control packets
+                        m_ObjComm.objhelper.VerifyProprietaryPacket(subtest_5, ObjComm.objhelper.GetExpectedPacketfromPhase(qiPhasectrlPing, MsgType.Proprietary_0xA4, 1));  // Passing all control packets
+                        m_ObjComm.objhelper.VerifyProprietaryPacket(subtest_5, ObjComm.objhelper.GetExpectedPacketfromPhase(qiPhasectrlPing, MsgType.Proprietary_0xC4, 1));  // Passing all control packets
+                        m_ObjComm.objhelper.VerifyProprietaryPacket(subtest_5, ObjComm.objhelper.GetExpectedPacketfromPhase(qiPhasectrlPing, MsgType.Proprietary_0xE2, 1));  // Passing all control packets
 
                         m_ObjComm.objhelper.VerifyConfigurationPacket(subtest_6, ObjComm.objhelper.GetExpectedPacketfromPhase(qiPhasectrlPing, MsgType.Configuration, 1)); // Passing all control values as 0 for configuration packet
                         testobj.AddTest(subtest_4);

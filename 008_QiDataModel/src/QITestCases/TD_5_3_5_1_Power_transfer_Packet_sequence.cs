@@ -377,7 +377,7 @@ namespace QiDataModel.QITestCases
                 QITestResult qiTestPacketSeq = new QITestResult("TD 5_3_5_1_#16(b)(1.b) : Verify the Packet sequence", 2);
                 QITestResult qiTestTStatemachine = new QITestResult("TD 5_3_5_1_#16(b)(1.d) : Verify Tsilent", 4);
 
-                List<MsgType> msgTypes = new List<MsgType>() { MsgType.PRP20, MsgType.PRIV };
+                List<MsgType> msgTypes = new List<MsgType>() { MsgType.Proprietary_0xE2, MsgType.Proprietary_0x58 };
                 // The first and last messages of this phase define how long the BSUT stayed in
                 // power transfer.
                 QIPhaseControl qiPhaseobj = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 8);
@@ -407,7 +407,7 @@ namespace QiDataModel.QITestCases
 
                     // Collects control error, 0xE2 and 0x58 packets from the phase in sequence.
                     // The types found are returned through idmsgTypes.
-                    List<QIMsg> testqimsgs = m_ObjComm.objhelper.GetQImsgSequencefromList(qiPhaseobj.qIMsgs, new List<MsgType>() { MsgType.ControlError, MsgType.PRP20, MsgType.PRIV }, out idmsgTypes);
+                    List<QIMsg> testqimsgs = m_ObjComm.objhelper.GetQImsgSequencefromList(qiPhaseobj.qIMsgs, new List<MsgType>() { MsgType.ControlError, MsgType.Proprietary_0xE2, MsgType.Proprietary_0x58 }, out idmsgTypes);
 
                     // At least three packets are needed because two gaps are timed below.
                     if (testqimsgs.Count >= 3)
@@ -450,19 +450,19 @@ namespace QiDataModel.QITestCases
 
 
             bool foundcase1 = false;
-            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.Prop_P1_P31);
-            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.Prop_N1f_N128);
-            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.Reserved_F0_F3);
-            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.Reserved_F4_F7);
-            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.Reserved_F8_FA);
-            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.ProprietaryLength6To7Octets);
-            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.PRIV);
-            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.DATA);
-            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.Reserved_FB_FF);
-            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.ProprietaryLength4Octets);
-            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.PRP6);
-            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.PRP8);
-            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.PRP20);
+            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.Proprietary_0x18);
+            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.Proprietary_0x19);
+            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.Proprietary_0x28);
+            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.Proprietary_0x29);
+            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.Proprietary_0x38);
+            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.Proprietary_0x48);
+            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.Proprietary_0x58);
+            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.Proprietary_0x68);
+            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.Proprietary_0x78);
+            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.Proprietary_0x84);
+            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.Proprietary_0xA4);
+            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.Proprietary_0xC4);
+            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.Proprietary_0xE2);
 
             return retVal;
         }
@@ -523,7 +523,7 @@ namespace QiDataModel.QITestCases
             statusmsg1.strNotreceivedExpData = "Tester yet to establishes Communication with BSUT, please adjust the coil!";
             StatusMessageList.Add(statusmsg1);
 
-            StatusMessageElement statusmsg2 = new StatusMessageElement(MsgType.Prop_P1_P31, false, 2);
+            StatusMessageElement statusmsg2 = new StatusMessageElement(MsgType.Proprietary_0x18, false, 2);
             statusmsg2.strReceivedExpData = "Tester sent Proprietary messages between Control Error messages.";
             statusmsg2.strNotreceivedExpData = "Tester yet to send Proprietary messages, please adjust the coil !";
             StatusMessageList.Add(statusmsg2);
@@ -542,7 +542,7 @@ namespace QiDataModel.QITestCases
             statusmsg1.strNotreceivedExpData = "Tester yet to establishes Communication with BSUT, please adjust the coil!";
             StatusMessageList.Add(statusmsg1);
 
-            StatusMessageElement statusmsg2 = new StatusMessageElement(MsgType.PRIV, false, 2);
+            StatusMessageElement statusmsg2 = new StatusMessageElement(MsgType.Proprietary_0x58, false, 2);
             statusmsg2.strReceivedExpData = "Tester sent Proprietary 0xE2 and 0x58 messages.";
             statusmsg2.strNotreceivedExpData = "Tester yet to send Proprietary messages, please adjust the coil !";
             StatusMessageList.Add(statusmsg2);

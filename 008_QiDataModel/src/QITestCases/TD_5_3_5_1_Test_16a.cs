@@ -120,19 +120,19 @@ namespace QiDataModel.QITestCases
         {
             bool bRes = false;
             bool chequeexists = false;
-            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.Prop_P1_P31);
-            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.Prop_N1f_N128);
-            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.Reserved_F0_F3);
-            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.Reserved_F4_F7);
-            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.Reserved_F8_FA);
-            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.ProprietaryLength6To7Octets);
-            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.PRIV);
-            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.DATA);
-            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.Reserved_FB_FF);
-            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.ProprietaryLength4Octets);
-            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.PRP6);
-            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.PRP8);
-            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.PRP20);
+            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.Proprietary_0x18);
+            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.Proprietary_0x19);
+            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.Proprietary_0x28);
+            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.Proprietary_0x29);
+            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.Proprietary_0x38);
+            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.Proprietary_0x48);
+            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.Proprietary_0x58);
+            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.Proprietary_0x68);
+            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.Proprietary_0x78);
+            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.Proprietary_0x84);
+            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.Proprietary_0xA4);
+            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.Proprietary_0xC4);
+            ValidatepropMessages(qITest, qIPhase.qIMsgs, MsgType.Proprietary_0xE2);
 
             return bRes;
         }
@@ -173,7 +173,7 @@ namespace QiDataModel.QITestCases
 
             // The status wait treats the first proprietary NULL packet as proof that proprietary
             // packets are flowing; the other types are not waited for.
-            StatusMessageElement statusMsgElem24 = new StatusMessageElement(MsgType.Prop_P1_P31, false, 2)
+            StatusMessageElement statusMsgElem24 = new StatusMessageElement(MsgType.Proprietary_0x18, false, 2)
             {
                 strReceivedExpData = "Tester sent Proprietary messages between Control Error messages.",
                 strNotreceivedExpData = "Tester yet to send Proprietary messages, please adjust the coil !"

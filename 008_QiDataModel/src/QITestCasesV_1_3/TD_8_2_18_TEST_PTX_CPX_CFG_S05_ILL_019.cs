@@ -125,7 +125,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 QIPhaseControl FODPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.SubscriptionExchnage, 0, 1, MsgType.PROXIMITY);
                 if (FODPhase != null)
                 {
-                    QIMsg FODPkt = ObjComm.objhelper.GetExpectedPacketfromPhase(FODPhase, MsgType.DATA, 1);
+                    QIMsg FODPkt = ObjComm.objhelper.GetExpectedPacketfromPhase(FODPhase, MsgType.Proprietary_0x68, 1);
                     if (FODPkt != null)
                     {
                         // The configuration packet is looked up in the Ping phase before the
@@ -212,7 +212,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     // With no subscription exchange phase, termination is judged from the whole
                     // capture using the DATA packet length.
-                    ObjComm.objhelper.ValidateIllegalPacketsTermination_Neg(PacketValidation, qIvalidationhelper, MsgType.DATA.GetMsgLengthfromEnum());
+                    ObjComm.objhelper.ValidateIllegalPacketsTermination_Neg(PacketValidation, qIvalidationhelper, MsgType.Proprietary_0x68.GetMsgLengthfromEnum());
                     qITest.AddTest(PacketValidation);
                 }
             }
@@ -233,7 +233,7 @@ namespace QiDataModel.QITestCasesV_1_3
             msgpartxFSK.strReceivedExpData = "Tester sent Configuration packet.";
             msgpartxFSK.strNotreceivedExpData = "Tester yet to send configuration packet, please adjust the coil!";
             msgs.Add(msgpartxFSK);
-            StatusMessageElement msgpartxFSK1 = new StatusMessageElement(TeldeVio.MsgType.DATA, false, 2, MsgDecodedEnum.PID);
+            StatusMessageElement msgpartxFSK1 = new StatusMessageElement(TeldeVio.MsgType.Proprietary_0x68, false, 2, MsgDecodedEnum.PID);
             msgpartxFSK1.strReceivedExpData = "Tester sent FOD status data packet.";
             msgpartxFSK1.strNotreceivedExpData = "Tester yet to send FOD status data packet, please adjust the coil!";
             msgs.Add(msgpartxFSK1);

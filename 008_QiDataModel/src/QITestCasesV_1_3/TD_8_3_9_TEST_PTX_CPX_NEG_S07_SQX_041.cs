@@ -91,7 +91,7 @@ namespace QiDataModel.QITestCasesV_1_3
             {
 
                 // The header byte 0xC4 goes first and UpdatePayload supplies the remaining bytes
-                // for that header. ValidateTest finds the packet through MsgType.PRP8.
+                // for that header. ValidateTest finds the packet through MsgType.Proprietary_0xC4.
                 List<byte> payload = new List<byte>() { 0xC4 };                  //WPCNG v1.3 section 8.3.9 TD added additional test step 5 
                 payload.AddRange(ObjComm.objhelper.UpdatePayload(0xC4));
                 ObjComm.StartTestCase_V_1_3(9, CoilType.COIL_TX, SectionID.QI_CERT_LOG_SECTION_15, false, true, payload);                                            
@@ -148,7 +148,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // The first Proprietary_196 packet that has a CFG/ep earlier in the capture is
                 // chosen. Later repeats are ignored.
-                List<QIMsg> qIMsgs = qIvalidationhelper.qIMsgs.FindAll(x => x.msgType == MsgType.PRP8);
+                List<QIMsg> qIMsgs = qIvalidationhelper.qIMsgs.FindAll(x => x.msgType == MsgType.Proprietary_0xC4);
                 foreach (var prop in qIMsgs)
                 {
                     QIMsg m_CFG = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.EXTENDED_CONFIGURATION, MsgCategory.SIGNAL, 0, prop.iMsgInd);
@@ -236,7 +236,7 @@ namespace QiDataModel.QITestCasesV_1_3
             List<StatusMessageElement> Status = new List<StatusMessageElement>();
             // Collection watches for one Proprietary_196 packet with its request/response ID
             // decoded.
-            StatusMessageElement Propriy16 = new StatusMessageElement(MsgType.PRP8, false, 1, MsgDecodedEnum.REQUEST_RESPONSE_ID);  //status,count,part,decode
+            StatusMessageElement Propriy16 = new StatusMessageElement(MsgType.Proprietary_0xC4, false, 1, MsgDecodedEnum.REQUEST_RESPONSE_ID);  //status,count,part,decode
             Propriy16.strReceivedExpData = "Tester sent Proprietary 0xC4 data packet.";
             Propriy16.strNotreceivedExpData = "Tester yet to send Proprietary 0xC4 data packet, please adjust the coil!";
             Status.Add(Propriy16);

@@ -91,7 +91,7 @@ namespace QiDataModel.QITestCasesV_1_3
             {
 
                 // Header 0xE2 first, then the bytes UpdatePayload builds for it. Detection relies
-                // on MsgType.PRP20 matching this header.
+                // on MsgType.Proprietary_0xE2 matching this header.
                 List<byte> payload = new List<byte>() { 0xE2 };                  
                 payload.AddRange(ObjComm.objhelper.UpdatePayload(0xE2));
                 ObjComm.StartTestCase_V_1_3(9, CoilType.COIL_TX, SectionID.QI_CERT_LOG_SECTION_15, false, true, payload);                                         
@@ -147,7 +147,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 QIMsg m_msg = null;
 
                 // Only the first Proprietary_226 packet preceded by a CFG/ep packet is graded.
-                List<QIMsg> qIMsgs = qIvalidationhelper.qIMsgs.FindAll(x => x.msgType == MsgType.PRP20);
+                List<QIMsg> qIMsgs = qIvalidationhelper.qIMsgs.FindAll(x => x.msgType == MsgType.Proprietary_0xE2);
                 foreach (var prop in qIMsgs)
                 {
                     QIMsg m_CFG = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.EXTENDED_CONFIGURATION, MsgCategory.SIGNAL, 0, prop.iMsgInd);
@@ -234,7 +234,7 @@ namespace QiDataModel.QITestCasesV_1_3
             List<StatusMessageElement> Status = new List<StatusMessageElement>();
             // Collection watches for one Proprietary_226 packet with its request/response ID
             // decoded.
-            StatusMessageElement Propriy20 = new StatusMessageElement(MsgType.PRP20, false, 1, MsgDecodedEnum.REQUEST_RESPONSE_ID);  //status,count,part,decode
+            StatusMessageElement Propriy20 = new StatusMessageElement(MsgType.Proprietary_0xE2, false, 1, MsgDecodedEnum.REQUEST_RESPONSE_ID);  //status,count,part,decode
             Propriy20.strReceivedExpData = "Tester sent Proprietary 0xE2 data packet.";
             Propriy20.strNotreceivedExpData = "Tester yet to send Proprietary 0xE2 data packet, please adjust the coil!";
             Status.Add(Propriy20);

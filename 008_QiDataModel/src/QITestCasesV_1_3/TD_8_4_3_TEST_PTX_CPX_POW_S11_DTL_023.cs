@@ -165,7 +165,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     {
                         // The 0x18 packet is looked for in the DT phase, while the sequence and
                         // its response are later searched in PTPhase.qIMsgs.
-                        QIMsg expPacket = ObjComm.objhelper.GetExpectedPacketfromPhase(DTPhase, MsgType.Prop_P1_P31, 1);
+                        QIMsg expPacket = ObjComm.objhelper.GetExpectedPacketfromPhase(DTPhase, MsgType.Proprietary_0x18, 1);
 
                         if (expPacket != null)
                         {
@@ -174,7 +174,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             ModuleHelper.Map_TestResult_Index_Timing(test2, expPacket.GlobalPktIndex, expPacket.dStartTime, expPacket.dStopTime);
                             qITest.AddTest(test2);
                             
-                            List<MsgType> lstMsgType = new List<MsgType>() { MsgType.ReceivedPower, MsgType.Sa, MsgType.Prop_P1_P31 };
+                            List<MsgType> lstMsgType = new List<MsgType>() { MsgType.ReceivedPower, MsgType.Sa, MsgType.Proprietary_0x18 };
 
                             List<MsgType> dupseqPacket = null;
 
@@ -232,7 +232,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                                     // The response is searched for the 0x18 packet found in this
                                     // occurrence.
-                                    QIMsg proppacket = seqPacket.Find(x => x.msgType == MsgType.Prop_P1_P31);
+                                    QIMsg proppacket = seqPacket.Find(x => x.msgType == MsgType.Proprietary_0x18);
 
                                     if (proppacket != null)
                                     {
@@ -328,7 +328,7 @@ namespace QiDataModel.QITestCasesV_1_3
             stsMsgElements.Add(sts0);
 
             // Second prompt waits on the 0x18 type, matching the type validated in DT phase.
-            StatusMessageElement sts1 = new StatusMessageElement(MsgType.Prop_P1_P31, false,
+            StatusMessageElement sts1 = new StatusMessageElement(MsgType.Proprietary_0x18, false,
                 2, MsgDecodedEnum.RequestedMessageTypeValue);
 
             sts1.strReceivedExpData = "Tester sent Prop 0x18 data packet.";

@@ -122,7 +122,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     testResult1.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(testResult1);
                     // Only the first PROP_29 in the phase decides sub-test 2.
-                    QIMsg msgPROP = ObjComm.objhelper.GetExpectedPacketfromPhase(pwrTranPhase, MsgType.Reserved_F4_F7, 1);
+                    QIMsg msgPROP = ObjComm.objhelper.GetExpectedPacketfromPhase(pwrTranPhase, MsgType.Proprietary_0x29, 1);
                     if(msgPROP != null)
                     {
                         #region Check for PROP_29 packet
@@ -135,7 +135,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         #region Check for RP/0 CE PROP_29
                         // The expected order is RP, then CE_00, then PROP_29; a match is complete
                         // only when it has all three packets.
-                        List<MsgType> propRPsequence = new List<MsgType> { MsgType.RP_xx, MsgType.CE_00, MsgType.Reserved_F4_F7 };
+                        List<MsgType> propRPsequence = new List<MsgType> { MsgType.RP_xx, MsgType.CE_00, MsgType.Proprietary_0x29 };
                         List<MsgType> missingItems = null;
                         int i = 0;
                         // Checks four occurrences of the sequence, i = 0 to 3; each pass adds its
@@ -183,7 +183,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                                 #region PROPresponse
                                 //after PROP_29 packet, BSUT response packets
-                                QIMsg PROP28 = missingRpProp.Find(x => x.msgType == MsgType.Reserved_F4_F7);
+                                QIMsg PROP28 = missingRpProp.Find(x => x.msgType == MsgType.Proprietary_0x29);
                                 if (PROP28 != null)
                                 {
                                     // Looks for the charger's reply to this PROP_29 among all
@@ -263,7 +263,7 @@ namespace QiDataModel.QITestCasesV_1_3
             statusMsgElement.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             StatusMsgElementsList.Add(statusMsgElement);
 
-            StatusMessageElement statusMsgElement1 = new StatusMessageElement(MsgType.Reserved_F4_F7, false, 2, MsgDecodedEnum.PROP_x);
+            StatusMessageElement statusMsgElement1 = new StatusMessageElement(MsgType.Proprietary_0x29, false, 2, MsgDecodedEnum.PROP_x);
             statusMsgElement1.strReceivedExpData = "Tester sent Prop 0x29 data packet.";
             statusMsgElement1.strNotreceivedExpData = "Tester yet to send Prop 0x29, please adjust the coil!";
             StatusMsgElementsList.Add(statusMsgElement1);

@@ -139,7 +139,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                     // Only needs one 0x38 packet anywhere in the phase to pass; the per-insertion
                     // checks below look for the full sequence.
-                    QIMsg qi_prop_packet = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControl, MsgType.Reserved_F8_FA, 1);
+                    QIMsg qi_prop_packet = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControl, MsgType.Proprietary_0x38, 1);
 
                     if (qi_prop_packet != null)
                     {
@@ -148,7 +148,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         ModuleHelper.Map_TestResult_Index_Timing(subElement2, qi_prop_packet.GlobalPktIndex, qi_prop_packet.dStartTime, qi_prop_packet.dStopTime);
                         qITest.AddTest(subElement2);
 
-                        List<MsgType> sequence_to_compare = new List<MsgType>() { MsgType.TX_Power_Signal_0xFA11, MsgType.RX_SINV, MsgType.Reserved_F8_FA };
+                        List<MsgType> sequence_to_compare = new List<MsgType>() { MsgType.TX_Power_Signal_0xFA11, MsgType.RX_SINV, MsgType.Proprietary_0x38 };
                         List<MsgType> sequencelist_insequencefound = null;
                         List<QIMsg> sequence_found;
                         // Four passes, one per expected insertion; index selects which occurrence
@@ -201,7 +201,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                                 // The response is looked up for the PROP packet of this
                                 // occurrence, not the first one found earlier.
-                                QIMsg msg = sequence_found.Find(x => x.msgType == MsgType.Reserved_F8_FA);
+                                QIMsg msg = sequence_found.Find(x => x.msgType == MsgType.Proprietary_0x38);
                                 if (msg != null)
                                 {
                                     QIMsg ReceivedPacketResponse = ObjComm.objhelper.GetQImessageResponse(qIPhaseControl.qIMsgs, msg);
@@ -275,7 +275,7 @@ namespace QiDataModel.QITestCasesV_1_3
             SME1.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             statusMsgs.Add(SME1);
 
-            StatusMessageElement SME2 = new StatusMessageElement(MsgType.Reserved_F8_FA, false, 2, MsgDecodedEnum.ALL);
+            StatusMessageElement SME2 = new StatusMessageElement(MsgType.Proprietary_0x38, false, 2, MsgDecodedEnum.ALL);
             SME2.strReceivedExpData = "Tester sent Prop 0x38 data packet.";
             SME2.strNotreceivedExpData = "Tester yet to send Prop 0x38, please adjust the coil!";
             statusMsgs.Add(SME2);

@@ -133,7 +133,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                     // Presence of any 0x48 packet in the phase passes this check; the
                     // per-insertion checks come after it.
-                    QIMsg qi_prop_packet = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControl, MsgType.ProprietaryLength6To7Octets, 1);
+                    QIMsg qi_prop_packet = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControl, MsgType.Proprietary_0x48, 1);
 
                     if (qi_prop_packet != null)
                     {
@@ -142,7 +142,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         ModuleHelper.Map_TestResult_Index_Timing(subElement2, qi_prop_packet.GlobalPktIndex, qi_prop_packet.dStartTime, qi_prop_packet.dStopTime);
                         qITest.AddTest(subElement2);
 
-                        List<MsgType> sequence_to_compare = new List<MsgType>() { MsgType.TX_Power_Signal_0xFA11, MsgType.RX_SINV, MsgType.ProprietaryLength6To7Octets };
+                        List<MsgType> sequence_to_compare = new List<MsgType>() { MsgType.TX_Power_Signal_0xFA11, MsgType.RX_SINV, MsgType.Proprietary_0x48 };
                         List<MsgType> sequencelist_insequencefound = null;
                         List<QIMsg> sequence_found;
                         // One pass for each of the four expected insertions; index picks the
@@ -186,7 +186,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                     ModuleHelper.Map_TestResult_Index_Timing(subElement3, sequence_found.First().GlobalPktIndex, sequence_found.First().dStartTime, sequence_found.First().dStopTime);
                                 }
 
-                                QIMsg msg = sequence_found.Find(x => x.msgType == MsgType.ProprietaryLength6To7Octets);
+                                QIMsg msg = sequence_found.Find(x => x.msgType == MsgType.Proprietary_0x48);
                                 if (msg != null)
                                 {
                                     QIMsg ReceivedPacketResponse = ObjComm.objhelper.GetQImessageResponse(qIPhaseControl.qIMsgs, msg);
@@ -259,7 +259,7 @@ namespace QiDataModel.QITestCasesV_1_3
             SME1.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             statusMsgs.Add(SME1);
 
-            StatusMessageElement SME2 = new StatusMessageElement(MsgType.ProprietaryLength6To7Octets, false, 2, MsgDecodedEnum.ALL);
+            StatusMessageElement SME2 = new StatusMessageElement(MsgType.Proprietary_0x48, false, 2, MsgDecodedEnum.ALL);
             SME2.strReceivedExpData = "Tester sent Prop 0x48 data packet.";
             SME2.strNotreceivedExpData = "Tester yet to send Prop 0x48, please adjust the coil!";
             statusMsgs.Add(SME2);

@@ -157,14 +157,14 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     qITPower.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(qITPower);
-                    objPOWERPacket = ObjComm.objhelper.GetExpectedPacketfromPhase(objPower, MsgType.Reserved_FB_FF);
+                    objPOWERPacket = ObjComm.objhelper.GetExpectedPacketfromPhase(objPower, MsgType.Proprietary_0x78);
                     if (objPOWERPacket != null)
                     {
                         qITPropPkt.UpdateTestResult(TestResult.PASS);
                         qITPropPkt.UpdateTestDesc("Tester sent Proprietary packet at " + ModuleHelper.FormatTime(objPOWERPacket.dStartTime, Units.MILLISECOND));
                         ModuleHelper.Map_TestResult_Index_Timing(qITPropPkt, objPOWERPacket.GlobalPktIndex, objPOWERPacket.dStartTime, objPOWERPacket.dStopTime);
                         qITest.AddTest(qITPropPkt);
-                        msglist = new List<MsgType>() { MsgType.ReceivedPkt_05, MsgType.SignalStrength, MsgType.Reserved_FB_FF };
+                        msglist = new List<MsgType>() { MsgType.ReceivedPkt_05, MsgType.SignalStrength, MsgType.Proprietary_0x78 };
                         message = null;
                         // The sequence is looked for four times; each pass adds one step-3 result
                         // and one step-4 result, so a full run reports eight entries after steps 1
@@ -208,7 +208,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                     ModuleHelper.Map_TestResult_Index_Timing(qISequencePkt, msgSequence.First().GlobalPktIndex, msgSequence.First().dStartTime, msgSequence.First().dStopTime);
                                 }
 
-                                qIMsgPROP = msgSequence.Find(x => x.msgType == MsgType.Reserved_FB_FF);
+                                qIMsgPROP = msgSequence.Find(x => x.msgType == MsgType.Proprietary_0x78);
                                 if (qIMsgPROP != null)
                                 {
                                     objqimessageResponse = ObjComm.objhelper.GetQImessageResponse(objPower.qIMsgs, qIMsgPROP, MsgDecodedEnum.PacketErrorResponseCode);
@@ -279,7 +279,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 , strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!"
             });
 
-            lstStatusmessages.Add(new StatusMessageElement(MsgType.Reserved_FB_FF, false, 2, MsgDecodedEnum.PacketErrorResponseCode)
+            lstStatusmessages.Add(new StatusMessageElement(MsgType.Proprietary_0x78, false, 2, MsgDecodedEnum.PacketErrorResponseCode)
             {
                 strReceivedExpData = "Tester sent Prop 0x78 data packet."
                 , strNotreceivedExpData = "Tester yet to send Prop 0x78, please adjust the coil!"

@@ -155,14 +155,14 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     qITPower.UpdateTestResult(TestResult.PASS);
                     qITest.AddTest(qITPower);
-                    objPOWERPacket = ObjComm.objhelper.GetExpectedPacketfromPhase(objPower, MsgType.ProprietaryLength4Octets);
+                    objPOWERPacket = ObjComm.objhelper.GetExpectedPacketfromPhase(objPower, MsgType.Proprietary_0x84);
                     if (objPOWERPacket != null)
                     {
                         qITPropPkt.UpdateTestResult(TestResult.PASS);
                         qITPropPkt.UpdateTestDesc("Tester sent Proprietary packet at " + ModuleHelper.FormatTime(objPOWERPacket.dStartTime, Units.MILLISECOND));
                         ModuleHelper.Map_TestResult_Index_Timing(qITPropPkt, objPOWERPacket.GlobalPktIndex, objPOWERPacket.dStartTime, objPOWERPacket.dStopTime);
                         qITest.AddTest(qITPropPkt);
-                        msglist = new List<MsgType>() { MsgType.ReceivedPkt_05, MsgType.SignalStrength, MsgType.ProprietaryLength4Octets };
+                        msglist = new List<MsgType>() { MsgType.ReceivedPkt_05, MsgType.SignalStrength, MsgType.Proprietary_0x84 };
                         message = null;
                         // Four passes, each adding one step-3 and one step-4 result, so eight
                         // entries follow steps 1 and 2.
@@ -205,7 +205,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                     ModuleHelper.Map_TestResult_Index_Timing(qISequencePkt, msgSequence.First().GlobalPktIndex, msgSequence.First().dStartTime, msgSequence.First().dStopTime);
                                 }
 
-                                qIMsgPROP = msgSequence.Find(x => x.msgType == MsgType.ProprietaryLength4Octets);
+                                qIMsgPROP = msgSequence.Find(x => x.msgType == MsgType.Proprietary_0x84);
                                 if (qIMsgPROP != null)
                                 {
                                     objqimessageResponse = ObjComm.objhelper.GetQImessageResponse(objPower.qIMsgs, qIMsgPROP, MsgDecodedEnum.PacketErrorResponseCode);
@@ -275,7 +275,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 , strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!"
             });
 
-            lstStatusmessages.Add(new StatusMessageElement(MsgType.ProprietaryLength4Octets, false, 2, MsgDecodedEnum.PacketErrorResponseCode)
+            lstStatusmessages.Add(new StatusMessageElement(MsgType.Proprietary_0x84, false, 2, MsgDecodedEnum.PacketErrorResponseCode)
             {
                 strReceivedExpData = "Tester sent Prop 0x84 data packet."
                 , strNotreceivedExpData = "Tester yet to send Prop 0x84, please adjust the coil!"

@@ -9,7 +9,7 @@ namespace QiDataModel.QITestCasesV_1_3
 {
     /// <summary>
     /// Test case like the 033 case, but the inserted proprietary packet is 16 bytes and is matched
-    /// as MsgType.PRP8 rather than PROP.
+    /// as MsgType.Proprietary_0xC4 rather than PROP.
     /// </summary>
     internal class TD_8_4_3_TEST_PTX_CPX_POW_S11_DTL_034 : QITestCases.iTestCase
     {
@@ -134,7 +134,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     qITest.AddTest(qITestresult_PTX);
                     // PROP_C4 must be used here and in the sequence list, or the 16-byte packet is
                     // not matched.
-                    QIMsg iMsg_PROP = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControl_ExpectedPage2, MsgType.PRP8, 1);
+                    QIMsg iMsg_PROP = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControl_ExpectedPage2, MsgType.Proprietary_0xC4, 1);
                     if (iMsg_PROP != null)
                     {
                         qITestresult_PROP.UpdateTestResult(TestResult.PASS);
@@ -148,7 +148,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         {
                             MsgType.SetRPMsg,
                             MsgType.ControlError,
-                            MsgType.PRP8
+                            MsgType.Proprietary_0xC4
                         };
                         List<MsgType> insertedSequence;
 
@@ -197,7 +197,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                                 // The PROP_C4 packet is found by type so that its response can be
                                 // looked up after it in the phase.
-                                QIMsg qIProp = lPktSequence.Find(x => x.msgType == MsgType.PRP8);
+                                QIMsg qIProp = lPktSequence.Find(x => x.msgType == MsgType.Proprietary_0xC4);
 
                                 if (qIProp != null)
                                 {
@@ -275,7 +275,7 @@ namespace QiDataModel.QITestCasesV_1_3
             msgcomments1.strReceivedExpData = "Tester establishes Communication with BSUT.";
             msgcomments1.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             stats.Add(msgcomments1);
-            StatusMessageElement msgcomments2 = new StatusMessageElement(MsgType.PRP8, false, 2);
+            StatusMessageElement msgcomments2 = new StatusMessageElement(MsgType.Proprietary_0xC4, false, 2);
             msgcomments2.strReceivedExpData = "Tester sent Prop 0xC4 data packet.";
             msgcomments2.strNotreceivedExpData = "Tester yet to send Prop 0xC4, please adjust the coil!";
             stats.Add(msgcomments2);

@@ -156,7 +156,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 getdigest.QiMsgs[j].msgType == MsgType.ADT09 ||
                                 getdigest.QiMsgs[j].msgType == MsgType.ADC00 ||
                                 getdigest.QiMsgs[j].msgType == MsgType.ADC01 ||
-                                (getdigest.QiMsgs[j].msgType == MsgType.DATA && getdigest.QiMsgs[j].msgCategory == MsgCategory.Payload))
+                                (getdigest.QiMsgs[j].msgType == MsgType.Proprietary_0x68 && getdigest.QiMsgs[j].msgCategory == MsgCategory.Payload))
                                 QIadtadc.Add(getdigest.QiMsgs[j]);
                         }
                         if (QIadtadc.Count > 0)

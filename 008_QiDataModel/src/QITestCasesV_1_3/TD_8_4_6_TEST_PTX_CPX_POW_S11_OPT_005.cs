@@ -58,7 +58,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 // Proprietary/2o(0x29) Packet Vectors
                 List<QiPacket> vectors = new List<QiPacket>();
                 // The header byte passed here must match the one given to UpdatePayload, the
-                // MsgType.Reserved_F4_F7 lookups and the header check below. Otherwise the vector and the
+                // MsgType.Proprietary_0x29 lookups and the header check below. Otherwise the vector and the
                 // validation describe different packets.
                 QiPacket vector1 = new QiPacket(5.000, 0, 0x29, 0, false, false);
                 vector1.payload = new List<byte>();
@@ -145,7 +145,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 // means transfer was never reached with these packets, and only testResult2 is
                 // reported.
                 QIPhaseControl Phase_3 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase
-                   , 0x00, 0, MsgType.Reserved_F4_F7);
+                   , 0x00, 0, MsgType.Proprietary_0x29);
                 if (Phase_3 != null)
                 {
                     // The first Control Error packet in the phase is the reference point for the
@@ -156,7 +156,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         ModuleHelper.Map_TestResult_Index_Timing(testResult2, Phase3_PropPacket.GlobalPktIndex, Phase3_PropPacket.dStartTime, Phase3_PropPacket.dStartTime);
                         testResult2.UpdateTestResult(TestResult.PASS);
 
-                        List<QIMsg> similarpackets = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(Phase_3.qIMsgs, MsgType.Reserved_F4_F7);
+                        List<QIMsg> similarpackets = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(Phase_3.qIMsgs, MsgType.Proprietary_0x29);
                         // At least five PROP29 packets are needed for a Pass here. Fewer gives
                         // NoResult rather than Fail.
                         if (similarpackets.Count >= 5)
@@ -170,7 +170,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         //Check first Prop packet timing
                         //Proprietary packet timing t_2pw[2(min),8(max)] - this will verify based on spec timing
 
-                        QIMsg propPacket = ObjComm.objhelper.GetExpectedPacketfromPhase(Phase_3, MsgType.Reserved_F4_F7, 1);
+                        QIMsg propPacket = ObjComm.objhelper.GetExpectedPacketfromPhase(Phase_3, MsgType.Proprietary_0x29, 1);
                         if (propPacket != null)
                         {
                             // The window is exclusive at both ends. Example: with the CE at 100, a
@@ -188,7 +188,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                             // The list keeps all PROP29 packets in the phase in capture order, as
                             // the spacing check below expects.
-                            List<QIMsg> listProp = Phase_3.qIMsgs.FindAll(x => x.msgType == MsgType.Reserved_F4_F7);
+                            List<QIMsg> listProp = Phase_3.qIMsgs.FindAll(x => x.msgType == MsgType.Proprietary_0x29);
 
                             //Validation for time between packets - 5 Sec wait after 2nd packet.
                             ObjComm.objhelper.ValidateConsecutivePacketTiming(testResult3, listProp, 5000, 3000);
@@ -260,7 +260,7 @@ namespace QiDataModel.QITestCasesV_1_3
             Elem2.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             listofStatus.Add(Elem2);
 
-            StatusMessageElement Elem3 = new StatusMessageElement(MsgType.Reserved_F4_F7, false, 2, MsgDecodedEnum.ERRORCODE);
+            StatusMessageElement Elem3 = new StatusMessageElement(MsgType.Proprietary_0x29, false, 2, MsgDecodedEnum.ERRORCODE);
             Elem3.strReceivedExpData = "Tester sent Proprietary/2o data packet.";
             Elem3.strNotreceivedExpData = "Tester yet to send Proprietary/2o data packet, please adjust the coil!";
             listofStatus.Add(Elem3);

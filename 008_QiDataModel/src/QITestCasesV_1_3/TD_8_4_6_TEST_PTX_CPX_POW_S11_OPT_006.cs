@@ -56,7 +56,7 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 // Proprietary/3(0x38) Packet Vectors
                 List<QiPacket> vectors = new List<QiPacket>();
-                // 0x38 must match UpdatePayload, the MsgType.Reserved_F8_FA lookups and the header check
+                // 0x38 must match UpdatePayload, the MsgType.Proprietary_0x38 lookups and the header check
                 // below.
                 QiPacket vector1 = new QiPacket(5.000, 0, 0x38, 0, false, false);
                 vector1.payload = new List<byte>();
@@ -139,7 +139,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 // This finds the power transfer phase that holds PROP38 packets. A null phase
                 // reports only testResult2 as Fail.
                 QIPhaseControl Phase_3 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase
-                   , 0x00, 0, MsgType.Reserved_F8_FA);
+                   , 0x00, 0, MsgType.Proprietary_0x38);
                 if (Phase_3 != null)
                 {
                     // The first Control Error packet in the phase anchors the timing window for
@@ -150,7 +150,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         ModuleHelper.Map_TestResult_Index_Timing(testResult2, Phase3_PropPacket.GlobalPktIndex, Phase3_PropPacket.dStartTime, Phase3_PropPacket.dStartTime);
                         testResult2.UpdateTestResult(TestResult.PASS);
 
-                        List<QIMsg> similarpackets = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(Phase_3.qIMsgs, MsgType.Reserved_F8_FA);
+                        List<QIMsg> similarpackets = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(Phase_3.qIMsgs, MsgType.Proprietary_0x38);
                         // Five or more PROP38 packets give Pass. Fewer give NoResult, not Fail.
                         if (similarpackets.Count >= 5)
                         {
@@ -163,7 +163,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         //Check first Prop packet timing
                         //Proprietary packet timing t_2pw[2(min),8(max)] - this will verify based on spec timing
 
-                        QIMsg propPacket = ObjComm.objhelper.GetExpectedPacketfromPhase(Phase_3, MsgType.Reserved_F8_FA, 1);
+                        QIMsg propPacket = ObjComm.objhelper.GetExpectedPacketfromPhase(Phase_3, MsgType.Proprietary_0x38, 1);
                         if (propPacket != null)
                         {
                             // The bounds are exclusive. Example: with the CE at 40, a packet at 43
@@ -181,7 +181,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                             // The list keeps the PROP38 packets in capture order for the spacing
                             // check.
-                            List<QIMsg> listProp = Phase_3.qIMsgs.FindAll(x => x.msgType == MsgType.Reserved_F8_FA);
+                            List<QIMsg> listProp = Phase_3.qIMsgs.FindAll(x => x.msgType == MsgType.Proprietary_0x38);
 
                             //Validation for time between packets - 5 Sec wait after 2nd packet.
                             ObjComm.objhelper.ValidateConsecutivePacketTiming(testResult3, listProp, 5000, 3000);
@@ -251,7 +251,7 @@ namespace QiDataModel.QITestCasesV_1_3
             Elem2.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             listofStatus.Add(Elem2);
 
-            StatusMessageElement Elem3 = new StatusMessageElement(MsgType.Reserved_F8_FA, false, 2, MsgDecodedEnum.ERRORCODE);
+            StatusMessageElement Elem3 = new StatusMessageElement(MsgType.Proprietary_0x38, false, 2, MsgDecodedEnum.ERRORCODE);
             Elem3.strReceivedExpData = "Tester sent Proprietary/3 data packet.";
             Elem3.strNotreceivedExpData = "Tester yet to send Proprietary/3 data packet, please adjust the coil!";
             listofStatus.Add(Elem3);

@@ -73,7 +73,7 @@ namespace QiDataModel.QITestCasesV_1_3
             if (testCase.TestResultObject.m_IsSelected == true)
             {
                 List<QiPacket> pktslist = new List<QiPacket>();
-                // 0x78 must match MsgType.Reserved_FB_FF and the decoded type check in ValidateTest.
+                // 0x78 must match MsgType.Proprietary_0x78 and the decoded type check in ValidateTest.
                 QiPacket pktOb = new QiPacket(5, 0, 0x78, 0x00, false, false);
                 pktOb.payload = new List<byte>();
                 pktOb.payload.AddRange(ObjComm.objhelper.UpdatePayload(0x78));
@@ -128,7 +128,7 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 // Looks for the power transfer phase holding 0x78 packets; if it is missing, only
                 // the control error sub-result is reported, as failed.
-                QIPhaseControl qIPhaseControl_1 = this.ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 0, MsgType.Reserved_FB_FF);
+                QIPhaseControl qIPhaseControl_1 = this.ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 0, MsgType.Proprietary_0x78);
                 if (qIPhaseControl_1 != null)
                 {
                     QIMsg QI_Ctrlerr_Temp = this.ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControl_1, MsgType.ControlError, 1);
@@ -136,7 +136,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(QI_TestResult_4_6_2, QI_Ctrlerr_Temp.GlobalPktIndex, QI_Ctrlerr_Temp.dStartTime, QI_Ctrlerr_Temp.dStartTime);
                         QI_TestResult_4_6_2.UpdateTestResult(TestResult.PASS);
-                        List<QIMsg> qIMsgs = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(qIPhaseControl_1.qIMsgs, MsgType.Reserved_FB_FF);
+                        List<QIMsg> qIMsgs = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(qIPhaseControl_1.qIMsgs, MsgType.Proprietary_0x78);
                         // Below five packets gives INCONCLUSIVE; the later type check can still
                         // change the verdict.
                         if (qIMsgs.Count >= 5)
@@ -147,7 +147,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         }
                         else QI_TestResult_4_6_1.UpdateTestResult(TestResult.INCONCLUSIVE);
                         QI_TestResult_4_6_1.UpdateTestDesc("Tester sent " + qIMsgs.Count.ToString() + " PROP packets", -1);
-                        QIMsg qiMsg_1 = this.ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControl_1, MsgType.Reserved_FB_FF, 1);
+                        QIMsg qiMsg_1 = this.ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControl_1, MsgType.Proprietary_0x78, 1);
                         if (qiMsg_1 != null)
                         {
                             // Strict bounds in seconds. With the control error at 20.0 s, a first
@@ -158,7 +158,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             QI_TestResult_4_6_3.UpdateTestDesc("Tester sent Proprietary/7 packet at " + ModuleHelper.FormatTime(qiMsg_1.dStartTime, Units.S) + " Limits[ " +
                                 ModuleHelper.FormatTime(QI_Ctrlerr_Temp.dStartTime + 2, Units.S) + "~" + ModuleHelper.FormatTime(QI_Ctrlerr_Temp.dStartTime + 8, Units.S) + " ]");
 
-                            List<QIMsg> qIMsgsProps = qIPhaseControl_1.qIMsgs.FindAll(x => x.msgType == MsgType.Reserved_FB_FF);
+                            List<QIMsg> qIMsgsProps = qIPhaseControl_1.qIMsgs.FindAll(x => x.msgType == MsgType.Proprietary_0x78);
                             // Spacing between consecutive 0x78 packets is judged against 5000 and
                             // 3000 on the same timing sub-result.
                             ObjComm.objhelper.ValidateConsecutivePacketTiming(QI_TestResult_4_6_3, qIMsgsProps, 5000, 3000);
@@ -211,7 +211,7 @@ namespace QiDataModel.QITestCasesV_1_3
             qIStatusObj.strReceivedExpData = "Tester establishes Communication with BSUT.";
             qIStatusObj.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             statusMessageElements.Add(qIStatusObj);
-            StatusMessageElement qiStatusObj1 = new StatusMessageElement(MsgType.Reserved_FB_FF, false, 2);
+            StatusMessageElement qiStatusObj1 = new StatusMessageElement(MsgType.Proprietary_0x78, false, 2);
             qiStatusObj1.strReceivedExpData = $"Tester sent Proprietary/7 data packet.";
             qiStatusObj1.strNotreceivedExpData = $"Tester yet to send Proprietary/7 data packet, please adjust the coil!";
             statusMessageElements.Add(qiStatusObj1);

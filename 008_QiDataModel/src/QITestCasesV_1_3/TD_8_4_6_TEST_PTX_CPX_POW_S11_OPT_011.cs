@@ -73,7 +73,7 @@ namespace QiDataModel.QITestCasesV_1_3
             if (testCase.TestResultObject.m_IsSelected == true)
             {
                 List<QiPacket> pktslist = new List<QiPacket>();
-                // Header 0x84 must stay in step with MsgType.ProprietaryLength4Octets and the 0x84 check in
+                // Header 0x84 must stay in step with MsgType.Proprietary_0x84 and the 0x84 check in
                 // ValidateTest.
                 QiPacket pktOb = new QiPacket(5, 0, 0x84, 0x00, false, false);
                 pktOb.payload = new List<byte>();
@@ -129,7 +129,7 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 // A null phase means no power transfer with 0x84 packets was seen, and only the
                 // control error result is reported as failed.
-                QIPhaseControl qIPhaseControl_1 = this.ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 0, MsgType.ProprietaryLength4Octets);
+                QIPhaseControl qIPhaseControl_1 = this.ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 0, MsgType.Proprietary_0x84);
                 if (qIPhaseControl_1 != null)
                 {
                     QIMsg QI_Ctrlerr_Temp = this.ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControl_1, MsgType.ControlError, 1);
@@ -137,7 +137,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(QI_TestResult_4_6_2, QI_Ctrlerr_Temp.GlobalPktIndex, QI_Ctrlerr_Temp.dStartTime, QI_Ctrlerr_Temp.dStartTime);
                         QI_TestResult_4_6_2.UpdateTestResult(TestResult.PASS);
-                        List<QIMsg> qIMsgs = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(qIPhaseControl_1.qIMsgs, MsgType.ProprietaryLength4Octets);
+                        List<QIMsg> qIMsgs = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(qIPhaseControl_1.qIMsgs, MsgType.Proprietary_0x84);
                         // Five or more packets give PASSED, fewer give INCONCLUSIVE; the type
                         // check below may replace either.
                         if (qIMsgs.Count >= 5)
@@ -148,7 +148,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         }
                         else QI_TestResult_4_6_1.UpdateTestResult(TestResult.INCONCLUSIVE);
                         QI_TestResult_4_6_1.UpdateTestDesc("Tester sent " + qIMsgs.Count.ToString() + " PROP packets", -1);
-                        QIMsg qiMsg_1 = this.ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControl_1, MsgType.ProprietaryLength4Octets, 1);
+                        QIMsg qiMsg_1 = this.ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControl_1, MsgType.Proprietary_0x84, 1);
                         if (qiMsg_1 != null)
                         {
                             // The window is open at both ends, in seconds after the first control
@@ -160,7 +160,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             QI_TestResult_4_6_3.UpdateTestDesc("Tester sent Proprietary/8 packet at " + ModuleHelper.FormatTime(qiMsg_1.dStartTime, Units.S) + " Limits[ " +
                                  ModuleHelper.FormatTime(QI_Ctrlerr_Temp.dStartTime + 2, Units.S) + "~" + ModuleHelper.FormatTime(QI_Ctrlerr_Temp.dStartTime + 8, Units.S) + " ]");
 
-                            List<QIMsg> qIMsgsProps = qIPhaseControl_1.qIMsgs.FindAll(x => x.msgType == MsgType.ProprietaryLength4Octets);
+                            List<QIMsg> qIMsgsProps = qIPhaseControl_1.qIMsgs.FindAll(x => x.msgType == MsgType.Proprietary_0x84);
                             // Spacing of consecutive 0x84 packets is checked against 5000 and 3000
                             // and recorded on the timing sub-result.
                             ObjComm.objhelper.ValidateConsecutivePacketTiming(QI_TestResult_4_6_3, qIMsgsProps, 5000,3000);
@@ -215,7 +215,7 @@ namespace QiDataModel.QITestCasesV_1_3
             qIStatusObj.strReceivedExpData = "Tester establishes Communication with BSUT.";
             qIStatusObj.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             statusMessageElements.Add(qIStatusObj);
-            StatusMessageElement qiStatusObj1 = new StatusMessageElement(MsgType.ProprietaryLength4Octets, false, 2);
+            StatusMessageElement qiStatusObj1 = new StatusMessageElement(MsgType.Proprietary_0x84, false, 2);
             qiStatusObj1.strReceivedExpData = $"Tester sent Proprietary/8 data packet.";
             qiStatusObj1.strNotreceivedExpData = $"Tester yet to send Proprietary/8 data packet, please adjust the coil!";
             statusMessageElements.Add(qiStatusObj1);

@@ -76,7 +76,7 @@ namespace QiDataModel.QITestCasesV_1_3
             if (testCase.TestResultObject.m_IsSelected == true)
             {
                 List<QiPacket> pktslist = new List<QiPacket>();
-                // Header 0xA4 here must match MsgType.PRP6 and the 0xA4 check in
+                // Header 0xA4 here must match MsgType.Proprietary_0xA4 and the 0xA4 check in
                 // ValidateTest; change all three together.
                 QiPacket pktOb = new QiPacket(5, 0, 0xA4, 0x00, false, false);
                 pktOb.payload = new List<byte>();
@@ -136,7 +136,7 @@ namespace QiDataModel.QITestCasesV_1_3
             {
                 // Finds the power transfer phase that holds the 0xA4 packets; null means nothing
                 // past this point can be measured.
-                QIPhaseControl qIPhaseControl_1 = this.ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 0, MsgType.PRP6);
+                QIPhaseControl qIPhaseControl_1 = this.ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 0, MsgType.Proprietary_0xA4);
                 if (qIPhaseControl_1 != null)
                 {
                     QIMsg QI_Ctrlerr_Temp = this.ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControl_1, MsgType.ControlError, 1);
@@ -144,7 +144,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     {
                         ModuleHelper.Map_TestResult_Index_Timing(QI_TestResult_4_6_2, QI_Ctrlerr_Temp.GlobalPktIndex, QI_Ctrlerr_Temp.dStartTime, QI_Ctrlerr_Temp.dStartTime);
                         QI_TestResult_4_6_2.UpdateTestResult(TestResult.PASS);
-                        List<QIMsg> qIMsgs = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(qIPhaseControl_1.qIMsgs, MsgType.PRP6);
+                        List<QIMsg> qIMsgs = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(qIPhaseControl_1.qIMsgs, MsgType.Proprietary_0xA4);
                         // Fewer than five packets gives INCONCLUSIVE, not FAILED, and the message
                         // type check further down can still overwrite it.
                         if (qIMsgs.Count >= 5)
@@ -154,7 +154,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         }
                         else QI_TestResult_4_6_1.UpdateTestResult(TestResult.INCONCLUSIVE);
                         QI_TestResult_4_6_1.UpdateTestDesc("Tester sent " + qIMsgs.Count.ToString() + " PROP packets", -1);
-                        QIMsg qiMsg_1 = this.ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControl_1, MsgType.PRP6, 1);
+                        QIMsg qiMsg_1 = this.ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControl_1, MsgType.Proprietary_0xA4, 1);
                         if (qiMsg_1 != null)
                         {
                             // Both bounds are strict and in seconds. With the control error at
@@ -166,7 +166,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             QI_TestResult_4_6_3.UpdateTestDesc("Tester sent Proprietary/12 packet at " + ModuleHelper.FormatTime(qiMsg_1.dStartTime, Units.S) + " Limits[ " +
                                 ModuleHelper.FormatTime(QI_Ctrlerr_Temp.dStartTime + 2, Units.S) + "~" + ModuleHelper.FormatTime(QI_Ctrlerr_Temp.dStartTime + 8, Units.S) + " ]");
 
-                            List<QIMsg> qIMsgsProps = qIPhaseControl_1.qIMsgs.FindAll(x => x.msgType == MsgType.PRP6);
+                            List<QIMsg> qIMsgsProps = qIPhaseControl_1.qIMsgs.FindAll(x => x.msgType == MsgType.Proprietary_0xA4);
                             // Spacing between consecutive 0xA4 packets is judged against 5000 and
                             // 3000 and recorded on the same timing sub-result as the 2–8 s window.
                             ObjComm.objhelper.ValidateConsecutivePacketTiming(QI_TestResult_4_6_3, qIMsgsProps, 5000, 3000);
@@ -221,7 +221,7 @@ namespace QiDataModel.QITestCasesV_1_3
             qIStatusObj.strReceivedExpData = "Tester establishes Communication with BSUT.";
             qIStatusObj.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             statusMessageElements.Add(qIStatusObj);
-            StatusMessageElement qiStatusObj1 = new StatusMessageElement(MsgType.PRP6, false, 2);
+            StatusMessageElement qiStatusObj1 = new StatusMessageElement(MsgType.Proprietary_0xA4, false, 2);
             qiStatusObj1.strReceivedExpData = $"Tester sent Proprietary/12 data packet.";
             qiStatusObj1.strNotreceivedExpData = $"Tester yet to send Proprietary/12 data packet, please adjust the coil!";
             statusMessageElements.Add(qiStatusObj1);

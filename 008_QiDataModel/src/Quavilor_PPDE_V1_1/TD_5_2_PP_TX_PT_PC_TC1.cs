@@ -136,7 +136,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
             // Takes the power-transfer phase that contains a tester proprietary packet. Every
             // later packet search runs inside this phase, except the PP_TX search on the full
             // capture.
-            QIPhaseControl PropData = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 20, MsgType.Reserved_F0_F3);
+            QIPhaseControl PropData = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 20, MsgType.Proprietary_0x28);
             
             if (PropData != null)
             {
@@ -158,7 +158,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                      qITest.AddTest(testObjLoad);
                      QIMsg PPTXMsg = null;
                      // Comm err 
-                     QIMsg Prop280C = ObjComm.objhelper.GetExpectedQIMessage(PropData.qIMsgs, MsgType.Reserved_F0_F3, MsgDecodedEnum.Rx_START_PP_TX, 12);
+                     QIMsg Prop280C = ObjComm.objhelper.GetExpectedQIMessage(PropData.qIMsgs, MsgType.Proprietary_0x28, MsgDecodedEnum.Rx_START_PP_TX, 12);
                      if (Prop280C != null)
                      {
                         // Counts control-error packets whose start time lies between the load step
@@ -189,7 +189,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                         ModuleHelper.Map_TestResult_Index_Timing(testObjPropReq, Prop280C.GlobalPktIndex, Prop280C.dStartTime, Prop280C.dStopTime);
                         qITest.AddTest(testObjPropReq);
                         // PP_TX
-                        PPTXMsg = ObjComm.objhelper.GetQImessageResponse_PPDE(PropData.qIMsgs, MsgType.Reserved_F0_F3, Prop280C);
+                        PPTXMsg = ObjComm.objhelper.GetQImessageResponse_PPDE(PropData.qIMsgs, MsgType.Proprietary_0x28, Prop280C);
 
 
                         // Searches the whole capture, not only the power-transfer phase, so a
@@ -228,7 +228,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                      QIMsg responceOfProp2801 = null;
                      // Request_TX_Type is looked up by decoded type Rx_START_PP_TX with a
                      // different argument, 1 instead of 12, from the one used for Request_PP_TX.
-                     QIMsg Prop2801 = ObjComm.objhelper.GetExpectedQIMessage(PropData.qIMsgs, MsgType.Reserved_F0_F3, MsgDecodedEnum.Rx_START_PP_TX, 1);
+                     QIMsg Prop2801 = ObjComm.objhelper.GetExpectedQIMessage(PropData.qIMsgs, MsgType.Proprietary_0x28, MsgDecodedEnum.Rx_START_PP_TX, 1);
                      if (Prop2801 != null)
                      {
                         // This lambda reads Prop280C, which is null when Request_PP_TX was not
@@ -254,7 +254,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                         ModuleHelper.Map_TestResult_Index_Timing(tObjTx_Type, Prop2801.GlobalPktIndex, Prop2801.dStartTime, Prop2801.dStopTime);
                         qITest.AddTest(tObjTx_Type);
 
-                        responceOfProp2801 = ObjComm.objhelper.GetQImessageResponse_PPDE(PropData.qIMsgs, MsgType.Reserved_F0_F3, Prop2801);
+                        responceOfProp2801 = ObjComm.objhelper.GetQImessageResponse_PPDE(PropData.qIMsgs, MsgType.Proprietary_0x28, Prop2801);
                      }
                      else
                      {
@@ -383,7 +383,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
          StatusmesList.Add(stmObj1);
 
 
-         StatusMessageElement stmObj2 = new StatusMessageElement(MsgType.Reserved_F0_F3, false, 2, MsgDecodedEnum.NotApplicable);
+         StatusMessageElement stmObj2 = new StatusMessageElement(MsgType.Proprietary_0x28, false, 2, MsgDecodedEnum.NotApplicable);
          stmObj2.strReceivedExpData = "Tester sent Proprietary 0x28 data packet.";
          stmObj2.strNotreceivedExpData = "Tester yet to send Proprietary 0x28 data packet, please adjust the coil!";
          StatusmesList.Add(stmObj2);

@@ -112,7 +112,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
 
             // The last argument is 10 here and 20 in the PP_TX PT_PC case, so the two cases may
             // select different phases from the same capture.
-            QIPhaseControl PropData = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 10, MsgType.Reserved_F0_F3);
+            QIPhaseControl PropData = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 10, MsgType.Proprietary_0x28);
             
             if (PropData != null)
             {
@@ -133,7 +133,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                      // timing mapping.
                      qITest.AddTest(testObjLoad);
                      // Comm err 
-                     QIMsg Prop28 = ObjComm.objhelper.GetExpectedQIMessage(PropData.qIMsgs, MsgType.Reserved_F0_F3, MsgDecodedEnum.Rx_START_PP_TX, 12);
+                     QIMsg Prop28 = ObjComm.objhelper.GetExpectedQIMessage(PropData.qIMsgs, MsgType.Proprietary_0x28, MsgDecodedEnum.Rx_START_PP_TX, 12);
                      if (Prop28 != null)
                      {
                         List<QIMsg> QListmsgs2 = PropData.qIMsgs.FindAll(x => x.dStartTime >= asr500mA.dStartTime && x.dStartTime <= Prop28.dStartTime && x.msgType == MsgType.ControlError);
@@ -155,7 +155,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                         qITest.AddTest(testObjPropReq);
                         // -1 marks a delay that was not measured. That path is graded Fail.
                         double Tfskdelay = -1;
-                        QIMsg responceOfProp28 = ObjComm.objhelper.GetQImessageResponse_PPDE(PropData.qIMsgs, MsgType.Reserved_F0_F3, Prop28);
+                        QIMsg responceOfProp28 = ObjComm.objhelper.GetQImessageResponse_PPDE(PropData.qIMsgs, MsgType.Proprietary_0x28, Prop28);
                         if (responceOfProp28 != null)
                         {
                            // The guard is the packet captured just before the response, found by
@@ -234,7 +234,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
          StatusmesList.Add(stmObj1);
 
 
-         StatusMessageElement stmObj2 = new StatusMessageElement(MsgType.Reserved_F0_F3, false, 2, MsgDecodedEnum.NotApplicable);
+         StatusMessageElement stmObj2 = new StatusMessageElement(MsgType.Proprietary_0x28, false, 2, MsgDecodedEnum.NotApplicable);
          stmObj2.strReceivedExpData = "Tester sent Proprietary 0x28 data packet.";
          stmObj2.strNotreceivedExpData = "Tester yet to send Proprietary 0x28 data packet, please adjust the coil!";
          StatusmesList.Add(stmObj2);

@@ -389,7 +389,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                 QITestResult qITest40CCEP = new QITestResult("TD_6_1 : Verify 40 consequent control error packets", 5);
                 QITestResult qITestPPSET = new QITestResult("TD_6_1 : Verify PP_SET(0x28 0x06 0x2C)", 6);
                 QITestResult qITest10V = new QITestResult("TD_6_1 : Regulate to 10V", 7);
-                var phase3 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PhaseType_ID3, default, 40, MsgType.Reserved_F0_F3);
+                var phase3 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PhaseType_ID3, default, 40, MsgType.Proprietary_0x28);
                 if (phase3 != null)
                 {
                     ObjComm.objhelper.validateVR(qITest5V, phase3.qIMsgs, 5, 5, true);
@@ -414,7 +414,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                             ModuleHelper.Map_TestResult_Index_Timing(qITest100mA, iExactload100mA.GlobalPktIndex, iExactload100mA.dStartTime,
                                 iExactload100mA.dStopTime);
                             qITest.AddTest(qITest100mA);
-                            var Prop28 = ObjComm.objhelper.GetExpectedQIMessage(phase3.qIMsgs, MsgType.Reserved_F0_F3, MsgDecodedEnum.PP_TX_Cfg_Req, 12);
+                            var Prop28 = ObjComm.objhelper.GetExpectedQIMessage(phase3.qIMsgs, MsgType.Proprietary_0x28, MsgDecodedEnum.PP_TX_Cfg_Req, 12);
                             if (Prop28 != null)
                             {
 
@@ -443,7 +443,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                                     Prop28.dStopTime);
                                 qITest.AddTest(qITestReq28);
 
-                                var PropPP_Set = ObjComm.objhelper.GetExpectedQIMessage(phase3.qIMsgs, MsgType.Reserved_F0_F3, MsgDecodedEnum.PP_TX_Cfg_Req, 6);
+                                var PropPP_Set = ObjComm.objhelper.GetExpectedQIMessage(phase3.qIMsgs, MsgType.Proprietary_0x28, MsgDecodedEnum.PP_TX_Cfg_Req, 6);
                                 if (PropPP_Set != null)
                                 {
                                     // Control error packets are counted between the two

@@ -727,13 +727,13 @@ namespace C3WebApp.Helpers
                     //after creating the Byte array data, clear it.
                     rennegoPacket.ClearPayloadData();
                 }
-                else if ((payLoadMsgType == MsgType.Prop_P1_P31) || (payLoadMsgType == MsgType.Prop_N1f_N128)
-                    || (payLoadMsgType == MsgType.Reserved_F0_F3) || (payLoadMsgType == MsgType.Reserved_F4_F7)
-                    || (payLoadMsgType == MsgType.Reserved_F8_FA) || (payLoadMsgType == MsgType.ProprietaryLength6To7Octets)
-                    || (payLoadMsgType == MsgType.PRIV) || (payLoadMsgType == MsgType.DATA)
-                    || (payLoadMsgType == MsgType.Reserved_FB_FF) || (payLoadMsgType == MsgType.ProprietaryLength4Octets)
-                    || (payLoadMsgType == MsgType.PRP6) || (payLoadMsgType == MsgType.PRP8)
-                    || (payLoadMsgType == MsgType.PRP20))
+                else if ((payLoadMsgType == MsgType.Proprietary_0x18) || (payLoadMsgType == MsgType.Proprietary_0x19)
+                    || (payLoadMsgType == MsgType.Proprietary_0x28) || (payLoadMsgType == MsgType.Proprietary_0x29)
+                    || (payLoadMsgType == MsgType.Proprietary_0x38) || (payLoadMsgType == MsgType.Proprietary_0x48)
+                    || (payLoadMsgType == MsgType.Proprietary_0x58) || (payLoadMsgType == MsgType.Proprietary_0x68)
+                    || (payLoadMsgType == MsgType.Proprietary_0x78) || (payLoadMsgType == MsgType.Proprietary_0x84)
+                    || (payLoadMsgType == MsgType.Proprietary_0xA4) || (payLoadMsgType == MsgType.Proprietary_0xC4)
+                    || (payLoadMsgType == MsgType.Proprietary_0xE2))
                 {
                     retArray = GetProprietaryPayload(qiPacketInfo.SelectedPacketsPayLoadList);
                 }
@@ -959,31 +959,31 @@ namespace C3WebApp.Helpers
                 retVal += timeparms.PCH_Pkt_length;
             else if (imsg == MsgType.ControlError) //3 - 03
                 retVal += timeparms.CE_Pkt_length;
-            else if (imsg == MsgType.Prop_P1_P31) //24
+            else if (imsg == MsgType.Proprietary_0x18) //24
                 retVal += timeparms.Prop_18_Pkt_length;
-            else if (imsg == MsgType.Prop_N1f_N128) //25
+            else if (imsg == MsgType.Proprietary_0x19) //25
                 retVal += timeparms.Prop_19_Pkt_length;
-            else if (imsg == MsgType.Reserved_F0_F3) //40
+            else if (imsg == MsgType.Proprietary_0x28) //40
                 retVal += timeparms.Prop_28_Pkt_length;
-            else if (imsg == MsgType.Reserved_F4_F7) //41
+            else if (imsg == MsgType.Proprietary_0x29) //41
                 retVal += timeparms.Prop_29_Pkt_length;
-            else if (imsg == MsgType.Reserved_F8_FA) //56
+            else if (imsg == MsgType.Proprietary_0x38) //56
                 retVal += timeparms.Prop_38_Pkt_length;
-            else if (imsg == MsgType.ProprietaryLength6To7Octets) //72
+            else if (imsg == MsgType.Proprietary_0x48) //72
                 retVal += timeparms.Prop_48_Pkt_length;
-            else if (imsg == MsgType.PRIV) //88
+            else if (imsg == MsgType.Proprietary_0x58) //88
                 retVal += timeparms.Prop_58_Pkt_length;
-            else if (imsg == MsgType.DATA) //104
+            else if (imsg == MsgType.Proprietary_0x68) //104
                 retVal += timeparms.Prop_68_Pkt_length;
-            else if (imsg == MsgType.Reserved_FB_FF) //120
+            else if (imsg == MsgType.Proprietary_0x78) //120
                 retVal += timeparms.Prop_78_Pkt_length;
-            else if (imsg == MsgType.ProprietaryLength4Octets) //132
+            else if (imsg == MsgType.Proprietary_0x84) //132
                 retVal += timeparms.Prop_84_Pkt_length;
-            else if (imsg == MsgType.PRP6) //164
+            else if (imsg == MsgType.Proprietary_0xA4) //164
                 retVal += timeparms.Prop_A4_Pkt_length;
-            else if (imsg == MsgType.PRP8) //196
+            else if (imsg == MsgType.Proprietary_0xC4) //196
                 retVal += timeparms.Prop_C4_Pkt_length;
-            else if (imsg == MsgType.PRP20) //226
+            else if (imsg == MsgType.Proprietary_0xE2) //226
                 retVal += timeparms.Prop_E2_Pkt_length;
 
             return retVal;

@@ -137,7 +137,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.AuthenticationSequenceCheck
 
                 // Every later message lookup searches only inside this proprietary phase, so when
                 // it is not found nothing beyond the regulation step is graded.
-                var priorqiphase = m_ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.CABLE_DETECTION_3, MsgType.Reserved_F0_F3, 6, MsgDecodedEnum.ANALOG_PING_LENGTH, false);
+                var priorqiphase = m_ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.CABLE_DETECTION_3, MsgType.Proprietary_0x28, 6, MsgDecodedEnum.ANALOG_PING_LENGTH, false);
                 if (priorqiphase != null)
                 {
                     // Checks regulation against 5.5 V; the remaining arguments go to validateVR
@@ -171,7 +171,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.AuthenticationSequenceCheck
                                 // and 500 mA load starts, with both ends inclusive. The check is
                                 // count-only: any 10 data packets pass, consecutive or not.
                                 var msgs = priorqiphase.qIMsgs.FindAll(x => x.dStartTime >= Prop250mA.dStartTime && x.dStartTime <= Prop500mA.dStartTime
-                                && x.msgType == MsgType.DATA);
+                                && x.msgType == MsgType.Proprietary_0x68);
                                 if (msgs.Count >= 10)
                                 {
                                     Step1_Tx_250mA1.UpdateTestResult(TestResult.PASS);
@@ -192,14 +192,14 @@ namespace QiDataModel.QuavilorPPDEV2_0.AuthenticationSequenceCheck
                                 // The Request_PPTX is found by an analog-ping-length value of 12,
                                 // while PPID uses 1. Changing either value changes which request
                                 // gets matched.
-                                var PropPPTX = m_ObjComm.objhelper.GetExpectedQIMessage(priorqiphase.qIMsgs, MsgType.Reserved_F0_F3, MsgDecodedEnum.ANALOG_PING_LENGTH, 12d);
+                                var PropPPTX = m_ObjComm.objhelper.GetExpectedQIMessage(priorqiphase.qIMsgs, MsgType.Proprietary_0x28, MsgDecodedEnum.ANALOG_PING_LENGTH, 12d);
                                 if (PropPPTX != null)
                                 {
                                     // The window runs from the 500 mA load start to the
                                     // Request_PPTX start, and is counted the same way as the 250
                                     // mA to 500 mA window.
                                     var controlerrors = priorqiphase.qIMsgs.FindAll(x => x.dStartTime >= Prop500mA.dStartTime && x.dStartTime <= PropPPTX.dStartTime
-                               && x.msgType == MsgType.DATA);
+                               && x.msgType == MsgType.Proprietary_0x68);
                                     if (controlerrors.Count >= 10)
                                     {
                                         Step2_Tx_500mA1.UpdateTestResult(TestResult.PASS);
@@ -224,7 +224,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.AuthenticationSequenceCheck
                                     // The response is searched for relative to the request, and
                                     // what it contains is graded by Verify_PPDE_2_0_Response
                                     // against the PPTX format.
-                                    PropResponse = m_ObjComm.objhelper.GetQImessageResponse_PPDE(priorqiphase.qIMsgs, MsgType.Reserved_F0_F3, PropPPTX);
+                                    PropResponse = m_ObjComm.objhelper.GetQImessageResponse_PPDE(priorqiphase.qIMsgs, MsgType.Proprietary_0x28, PropPPTX);
                                     if (PropResponse != null)
                                     {
                                         m_ObjComm.objhelper.Verify_PPDE_2_0_Response(PropResponse, MsgType.SPEC_PROPRIETARY_FF02, Step3_Tx_500mA1, false);
@@ -246,14 +246,14 @@ namespace QiDataModel.QuavilorPPDEV2_0.AuthenticationSequenceCheck
                                 QIMsg PropPPID = null;
                                 // The PPID request is searched for whether or not a PPTX request
                                 // was found.
-                                var PropPPID1 = m_ObjComm.objhelper.GetExpectedQIMessage(priorqiphase.qIMsgs, MsgType.Reserved_F0_F3, MsgDecodedEnum.ANALOG_PING_LENGTH, 1d);
+                                var PropPPID1 = m_ObjComm.objhelper.GetExpectedQIMessage(priorqiphase.qIMsgs, MsgType.Proprietary_0x28, MsgDecodedEnum.ANALOG_PING_LENGTH, 1d);
                                 if (PropPPID1 != null)
                                 {
                                     // This lambda dereferences PropPPTX. When PPTX is missing it
                                     // throws a NullReferenceException, and the catch block then
                                     // ends all remaining grading.
                                     var controlerrors = priorqiphase.qIMsgs.FindAll(x => x.dStartTime >= PropPPTX.dStartTime && x.dStartTime <= PropPPID1.dStartTime
-                              && x.msgType == MsgType.DATA);
+                              && x.msgType == MsgType.Proprietary_0x68);
 
                                     if (controlerrors.Count >= 10)
                                     {
@@ -274,7 +274,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.AuthenticationSequenceCheck
                                     ModuleHelper.Map_TestResult_Index_Timing(Step5_Tx_500mA, PropPPID1.GlobalPktIndex, PropPPID1.dStartTime, PropPPID1.dStopTime);
                                     qITest.AddTest(Step5_Tx_500mA);
 
-                                    PropPPID = m_ObjComm.objhelper.GetQImessageResponse_PPDE(priorqiphase.qIMsgs, MsgType.Reserved_F0_F3, PropPPID1);
+                                    PropPPID = m_ObjComm.objhelper.GetQImessageResponse_PPDE(priorqiphase.qIMsgs, MsgType.Proprietary_0x28, PropPPID1);
                                     if (PropPPID != null)
                                     {
                                         m_ObjComm.objhelper.Verify_PPDE_2_0_Response(PropPPID, MsgType.Power_Profile_Definition_Response, Step5_Tx_500mA1, false);
@@ -501,7 +501,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.AuthenticationSequenceCheck
             List< StatusMessageElement > statusMsgs = new List<StatusMessageElement>();
             // A received control-error packet is taken as proof that communication is established,
             // which is why the text asks for a coil adjustment while it is absent.
-            StatusMessageElement ComStablisZero = new StatusMessageElement(MsgType.DATA, false, 1, MsgDecodedEnum.CONTROL_ERROR_VALUE);
+            StatusMessageElement ComStablisZero = new StatusMessageElement(MsgType.Proprietary_0x68, false, 1, MsgDecodedEnum.CONTROL_ERROR_VALUE);
             ComStablisZero.strReceivedExpData = "Tester established Communication with BSUT.";
             ComStablisZero.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
             statusMsgs.Add(ComStablisZero);

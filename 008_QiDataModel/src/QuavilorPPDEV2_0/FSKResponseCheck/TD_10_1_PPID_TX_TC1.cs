@@ -101,7 +101,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.FSKResponseCheck
                 // This looks for the power transfer phase that contains a proprietary message. The
                 // null branch reports it as a missing Prop_0x28, so every later check depends on
                 // this phase being found.
-                QIPhaseControl pT = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 20, MsgType.Reserved_F0_F3);
+                QIPhaseControl pT = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 20, MsgType.Proprietary_0x28);
                 if (pT != null)
                 {
                     ObjComm.objhelper.validateVR(QITest1, pT.qIMsgs, 5.5, 5, true);
@@ -159,7 +159,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.FSKResponseCheck
 
                                 }
                                 QIMsg Request_PPTX = null;
-                                QIMsg Prop280C = ObjComm.objhelper.GetExpectedQIMessage(pT.qIMsgs, MsgType.Reserved_F0_F3, MsgDecodedEnum.Rx_START_PP_TX, 12);
+                                QIMsg Prop280C = ObjComm.objhelper.GetExpectedQIMessage(pT.qIMsgs, MsgType.Proprietary_0x28, MsgDecodedEnum.Rx_START_PP_TX, 12);
                                 if (Prop280C != null)
                                 {
                                     // This window is bounded by the 500mA load step and the
@@ -187,7 +187,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.FSKResponseCheck
                                     
                                     qITest.AddTest(QITest6);
 
-                                    Request_PPTX = ObjComm.objhelper.GetQImessageResponse_PPDE(pT.qIMsgs, MsgType.Reserved_F0_F3, Prop280C);
+                                    Request_PPTX = ObjComm.objhelper.GetQImessageResponse_PPDE(pT.qIMsgs, MsgType.Proprietary_0x28, Prop280C);
                                     if (Request_PPTX != null)
                                     {
                                         ObjComm.objhelper.Verify_PPDE_2_0_Response(Request_PPTX, MsgType.SPEC_PROPRIETARY_FF02, QITest7,false);
@@ -207,7 +207,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.FSKResponseCheck
                                     qITest.AddTest(QITest6);
                                 }
                                 QIMsg Request_PPID = null;
-                                QIMsg Prop2801 = ObjComm.objhelper.GetExpectedQIMessage(pT.qIMsgs, MsgType.Reserved_F0_F3, MsgDecodedEnum.Rx_START_PP_TX, 1);
+                                QIMsg Prop2801 = ObjComm.objhelper.GetExpectedQIMessage(pT.qIMsgs, MsgType.Proprietary_0x28, MsgDecodedEnum.Rx_START_PP_TX, 1);
                                 if (Prop2801 != null)
                                 {
                                     // Prop280C is dereferenced here, but this block is reached
@@ -235,7 +235,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.FSKResponseCheck
                                     ModuleHelper.Map_TestResult_Index_Timing(QITest9, Prop2801.GlobalPktIndex, Prop2801.dStartTime, Prop2801.dStopTime);
                                     
                                     qITest.AddTest(QITest9);
-                                    Request_PPID = ObjComm.objhelper.GetQImessageResponse_PPDE(pT.qIMsgs, MsgType.Reserved_F0_F3, Prop2801);
+                                    Request_PPID = ObjComm.objhelper.GetQImessageResponse_PPDE(pT.qIMsgs, MsgType.Proprietary_0x28, Prop2801);
                                     if (Request_PPID != null)
                                     {
                                         // The last argument here is true, while the PPTX response
@@ -297,7 +297,7 @@ namespace QiDataModel.QuavilorPPDEV2_0.FSKResponseCheck
             s1.strReceivedExpData = "Tester established communication with BSUT.";
             s1.strNotreceivedExpData = "Tester yet to establish communication, please adjust the coil!";
             sms.Add(s1);
-            StatusMessageElement s2 = new StatusMessageElement(MsgType.Reserved_F0_F3, false, 2, MsgDecodedEnum.Established_Communication);
+            StatusMessageElement s2 = new StatusMessageElement(MsgType.Proprietary_0x28, false, 2, MsgDecodedEnum.Established_Communication);
             s2.strReceivedExpData = "Tester sent Proprietary 0x28 data packet.";
             s2.strNotreceivedExpData = "Tester yet to send Proprietary 0x28 data packet, please adjust the coil!";
             sms.Add(s2);
