@@ -201,7 +201,7 @@ namespace Tests
                 P002Server.Get("api/Plot/GetFileReadStatus");
                 client.StartCapture();
                 Stopwatch sw = Stopwatch.StartNew();
-                while (client.GetAllQIMessages(true).Count < 5 && sw.Elapsed.TotalSeconds < 20)
+                while (!client.GetAllQIMessages(true).Exists(p => p.Header_Payload.sRawData.StartsWith("51 0A")) && sw.Elapsed.TotalSeconds < 20)
                     System.Threading.Thread.Sleep(200);
                 // Stopping the capture saves it as the capture's trace file and moves the packet
                 // log into the folder it answers.
