@@ -345,8 +345,8 @@ namespace AppFrameWork
                             {
                                 double Min2 = 0;
                                 double Max2= 0;
-                                double.TryParse(this.m_Min, out Min2);
-                                double.TryParse(this.m_Max, out Max2);
+                                if (!double.TryParse(this.m_Min, out Min2)) Min2 = double.NaN;
+                                if (!double.TryParse(this.m_Max, out Max2)) Max2 = double.NaN;
                                 if (!double.IsNaN(Min2))
                                 {
                                     if (x < Min2)
@@ -376,8 +376,8 @@ namespace AppFrameWork
                             {
                                 float Min2 = 0;
                                 float Max2 = 0;
-                                float.TryParse(this.m_Min, out  Min2);
-                                float.TryParse(this.m_Max, out  Max2);
+                                if (!float.TryParse(this.m_Min, out  Min2)) Min2 = float.NaN;
+                                if (!float.TryParse(this.m_Max, out  Max2)) Max2 = float.NaN;
                                 if (!float.IsNaN(Min2))
                                 {
                                     if (x < Min2)
