@@ -317,6 +317,7 @@ namespace AppFrameWork
                         break;
                     case BRIVATRAWfmType.AnalogWaveForm:
                         break;
+                    case BRIVATRAWfmType.AdcWaveForm:
                     case BRIVATRAWfmType.ScopeWaveForm:
                         {
                             retVal = Read12BitADCDataFile(readStartIndex, readLength);
@@ -353,10 +354,9 @@ namespace AppFrameWork
             CloseReadFile();
             try
             {
-                // The QD file name keeps only the text before the first dot. For example,
-                // "run.a.gwfm" becomes "run.qd.gwfm".
-                string[] tempFileName = m_FileName.Split('.');
-                string qdFileName = tempFileName[0] + ".qd.gwfm";
+                // The QD file lies in the same folder, and its name keeps only the file name's
+                // text before the first dot. For example, "run.a.gwfm" becomes "run.qd.gwfm".
+                string qdFileName = Path.Combine(Path.GetDirectoryName(m_FileName), Path.GetFileName(m_FileName).Split('.')[0] + ".qd.gwfm");
                 QD_Data.Clear();
                 if (File.Exists(qdFileName))
                 {
@@ -402,7 +402,7 @@ namespace AppFrameWork
                                 // exception is caught below, and the lookup keeps only the groups
                                 // added before it.
                                 m_QDLookup.Add(prevTStampValueInHexTicks, new QDDetails(prevTStampValueInHexTicks, prevTimeStampValue, prevQDVolt, prevQDVoltInOhm, startSampleIndex, sampleCount));
-                                sampleCount = 0;
+                                sampleCount = 1;
                             }
                             else
                             { sampleCount++;}
@@ -492,8 +492,7 @@ namespace AppFrameWork
             CloseReadFile();
             try
             {
-                    string[] tempFileName = m_FileName.Split('.');
-                    string qdFileName = tempFileName[0] + ".qd.gwfm";
+                    string qdFileName = Path.Combine(Path.GetDirectoryName(m_FileName), Path.GetFileName(m_FileName).Split('.')[0] + ".qd.gwfm");
                     if (File.Exists(qdFileName))
                     {
                         OpenFileForReading(qdFileName);
@@ -571,9 +570,8 @@ namespace AppFrameWork
                 }
                 m_FileReader.BaseStream.Seek(StartIndex, SeekOrigin.Begin);
                 List<ushort> recordData = new List<ushort>();
-                // Reads requiredLength-1 words, so the decoded chunk is always at least one sample
-                // shorter than requiredLength.
-                for (int i = 0; i < (requiredLength - 1); i++)
+                // Reads requiredLength words, one per stored sample.
+                for (int i = 0; i < requiredLength; i++)
                 {
                     recordData.Add(m_FileReader.ReadUInt16());
 
@@ -605,6 +603,7 @@ namespace AppFrameWork
             catch (Exception ee)
             {
                 FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.STATUS, "BRIVATRAWfm->Read12BitADCDataFile()" + ee);
+                return false;
             }
             return true;
         }
@@ -1840,9 +1839,9 @@ namespace AppFrameWork
                     }
                     else
                     {
-                        // Aligned indexes map to buffer slot (index-ChunkStartIndex)/ratio. For
-                        // example, with ChunkStartIndex 0 and ratio 4, index 12 maps to slot 3.
-                        return DataChunkBuffer[(index - ChunkStartIndex) / m_WfmHeader.subSampleRatio];
+                        // Aligned indexes map to buffer slot index-ChunkStartIndex, the same slots
+                        // used above. For example, with ChunkStartIndex 0, index 12 maps to slot 12.
+                        return DataChunkBuffer[index - ChunkStartIndex];
                     }
 
                 }
@@ -1872,11 +1871,10 @@ namespace AppFrameWork
             {
                 minValue = double.MaxValue;
                 maxValue = double.MinValue;
-                // This uses getSampleIndex, which wraps modulo ChunkLength, unlike the other range
-                // queries. An empty range leaves minValue at double.MaxValue and maxValue at
-                // double.MinValue.
-                long startIndex = getSampleIndex(startTime);
-                long stopIndex = getSampleIndex(stopTime);
+                // This uses getUnsafeSampleIndex, like the other range queries. An empty range
+                // leaves minValue at double.MaxValue and maxValue at double.MinValue.
+                long startIndex = getUnsafeSampleIndex(startTime);
+                long stopIndex = getUnsafeSampleIndex(stopTime);
                 for (long index = startIndex; index < stopIndex; index++)
                 {
                     double val = GetSafeData(index);
