@@ -301,6 +301,7 @@ namespace AppFrameWork
                 // wide.
                 double binWidth = (this.m_MaxValue - this.m_MinValue) / 256.0;
                 double[] dataChunkBuffer = this.m_DataChunkBuffer;
+                Array.Clear(this.m_HistogramData, 0, this.m_HistogramData.Length);
                 for (long i = 0L; i < this.m_ChunkLength; i++)
                 {
                     // A sample equal to MaxValue lands in index 256, and samples below MinValue
@@ -308,8 +309,8 @@ namespace AppFrameWork
                     int index = (int)((dataChunkBuffer[i] - this.m_MinValue) / binWidth);
                     if ((index >= 0) && (index < 256))
                     {
-                        // Counts add onto whatever the histogram already holds, since this method
-                        // does not clear it.
+                        // The histogram is cleared before this loop, so counts cover this chunk
+                        // only.
                         this.m_HistogramData[index]++;
                         this.m_AvgHistogramData[index] = 0L;
                     }
@@ -1102,7 +1103,7 @@ namespace AppFrameWork
                 EdgeType waveformEdgeType = EdgeType.NO_EDGE;
 
                 //Check if the buffer has the data, else read it from the file/db
-                if (startIndex > this.ChunkEndIndex)
+                if ((startIndex < this.ChunkStartIndex) || (startIndex >= this.ChunkEndIndex))
                 {
                     if (startIndex > this.RecordLength)
                     {
@@ -1191,6 +1192,7 @@ namespace AppFrameWork
                 {
                     newEdgeType = EdgeType.FALLING;
                 }
+                double previousSample = (calcStart > 0) ? dataBuffer[calcStart - 1] : dataBuffer[calcStart];
                 for (index = calcStart; index < calcEnd; index++)
                 {
                     if (index >= this.ChunkLength)
@@ -1201,6 +1203,7 @@ namespace AppFrameWork
                         }
                         calcEnd = 0;
                         calcEnd = endIndex - this.ChunkStartIndex;
+                        index = 0;
                     }
                     if ((newEdgeType == EdgeType.RISING) && (dataBuffer[index] >= lowRefValue))
                     { //Rising Edge
@@ -1212,10 +1215,11 @@ namespace AppFrameWork
                             if ((edgeRef.Type == EdgeType.BOTH)
                                     || (edgeRef.Type == EdgeType.RISING))
                             { //Calculate the cross over
-                                // When the edge is at index 0 of a chunk, index − 1 is read as
-                                // well. The position is the previous index plus the fraction, in
-                                // absolute samples, as in FindEdgeCrossings.
-                                double refLocation = (lowRefValue - dataBuffer[index - 1]) / (dataBuffer[index] - dataBuffer[index - 1]);
+                                // The previous sample is kept across chunk reads, so an edge at
+                                // index 0 of a chunk uses the last sample before it. The position
+                                // is the previous index plus the fraction, in absolute samples, as
+                                // in FindEdgeCrossings.
+                                double refLocation = (dataBuffer[index] != previousSample) ? (lowRefValue - previousSample) / (dataBuffer[index] - previousSample) : 1.0;
                                 
                                 edgeCrossing = this.ChunkStartIndex + index + refLocation;
                                 edgeCrossing--;
@@ -1237,7 +1241,7 @@ namespace AppFrameWork
                             if ((edgeRef.Type == EdgeType.BOTH)
                                     || (edgeRef.Type == EdgeType.FALLING))
                             { //Calculate the cross over
-                                double refLocation = (lowRefValue - dataBuffer[index - 1]) / (dataBuffer[index] - dataBuffer[index - 1]);
+                                double refLocation = (dataBuffer[index] != previousSample) ? (lowRefValue - previousSample) / (dataBuffer[index] - previousSample) : 1.0;
                                 edgeCrossing = this.ChunkStartIndex + index + refLocation;
                                 edgeCrossing--;
                             }
@@ -1262,6 +1266,7 @@ namespace AppFrameWork
                         newEdgeType = EdgeType.FALLING;
                     }
 
+                    previousSample = dataBuffer[index];
                     if (index == this.ChunkLength)
                     { // Request for next chunk
                         if (!this.ReadNextChunk())
@@ -1403,6 +1408,7 @@ namespace AppFrameWork
                 {
                     return EdgeType.NO_EDGE;
                 }
+                index = ((long)signalIndex) - this.m_ChunkStartIndex + 1L;
             }
             // The search end is relative to the current chunk and is recomputed after each chunk
             // read.
@@ -1450,6 +1456,15 @@ namespace AppFrameWork
                 }
                 while (bufferIndex < searchEnd)
                 {
+                    if (bufferIndex >= this.m_ChunkLength)
+                    {
+                        if (!this.ReadNextChunk())
+                        {
+                            return EdgeType.NO_EDGE;
+                        }
+                        searchEnd = this.m_RecordLength - this.m_ChunkStartIndex;
+                        bufferIndex = 0L;
+                    }
                     if ((searchEdgeType == EdgeType.RISING) && (this.m_DataChunkBuffer[bufferIndex] >= this.m_Edge.Reference))
                     {
                         if ((this.m_Edge.Type == EdgeType.BOTH) || (this.m_Edge.Type == EdgeType.RISING))
