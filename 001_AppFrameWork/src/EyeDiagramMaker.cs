@@ -436,7 +436,7 @@ namespace AppFrameWork
                                 int Xindex = (int)(Math.Floor((i / heightResizeFactor)));
                                 try
                                 {
-                                    eyePlot[Xindex, Yindex] = m_EyeDiagramHitMatrix[i, j];
+                                    eyePlot[Xindex, Yindex] += m_EyeDiagramHitMatrix[i, j];
                                 }
                                 catch (Exception ex)
                                 {
