@@ -1477,8 +1477,8 @@ namespace AppFrameWork
                     currentTimeStamp = currentTimeStamp + ticksPerSample;
                     sampleCount++;
                 }
-                minValue = avg.Min();
-                maxValue = avg.Max();
+                minValue = avg.Count > 0 ? avg.Min() : -1;
+                maxValue = avg.Count > 0 ? avg.Max() : -1;
                 average = (sampleValue / sampleCount);
 
             }
@@ -2186,6 +2186,8 @@ GetMaxValueOfChannel(int ichannel, double startTime, double stopTime)
             // The search narrows between the remembered index m_LastAccessedChunk and one end of
             // the list. This field is shared by coil, rectified and temperature lookups.
             int last = lsChunks.Count;
+            if (m_LastAccessedChunk >= last)
+                m_LastAccessedChunk = Math.Max(0, last - 1);
 
 
             // lsChunks must not be empty. The hint index is read before any search, and
