@@ -561,6 +561,7 @@ namespace AppFrameWork
 				// This file lives under m_TempFilePath\AppData, not under AppDataFolder\AppData
 				// where the bags are kept.
 				string TimestampFilePath = m_TempFilePath + "AppData\\" + "DebugLogger_TimeStamp.txt";
+				Directory.CreateDirectory(m_TempFilePath + "AppData\\");
 
 				if (Mode == TimeStampDebugMode.CreateFile)
 				{
