@@ -110,8 +110,8 @@ namespace AppFrameWork
 
         #region old Constructor
         /// <summary>
-        /// Same defaults as the portrait case of the main constructor. m_Host stays null, so any
-        /// caught exception in this instance throws again when it tries to log.
+        /// Same defaults as the portrait case of the main constructor. m_Host stays null, so
+        /// caught exceptions in this instance are not logged.
         /// </summary>
         public ReportModule_PDF()
 	    {
@@ -157,7 +157,7 @@ namespace AppFrameWork
             }
             catch (System.Exception ex)
             {
-                m_Host.WriteToDebugLogger(DebugModeType.STATUS, "Reportmodule_PDF : Add_SubTitle() ", ex);
+                m_Host?.WriteToDebugLogger(DebugModeType.STATUS, "Reportmodule_PDF : Add_SubTitle() ", ex);
                 success = false;
             }
 
@@ -183,7 +183,7 @@ namespace AppFrameWork
             }
             catch (System.Exception ex)
             {
-                m_Host.WriteToDebugLogger(DebugModeType.STATUS, "Reportmodule_PDF : Add_SubTitle() ", ex);
+                m_Host?.WriteToDebugLogger(DebugModeType.STATUS, "Reportmodule_PDF : Add_SubTitle() ", ex);
                 success = false;
             }
 
@@ -220,7 +220,7 @@ namespace AppFrameWork
             }
             catch (System.Exception ex)
             {
-                m_Host.WriteToDebugLogger(DebugModeType.STATUS, "Reportmodule_PDF : Add_ParameterValuePair() ", ex);
+                m_Host?.WriteToDebugLogger(DebugModeType.STATUS, "Reportmodule_PDF : Add_ParameterValuePair() ", ex);
                 success = false;
             }
 
@@ -254,7 +254,7 @@ namespace AppFrameWork
             }
             catch (System.Exception ex)
             {
-                m_Host.WriteToDebugLogger(DebugModeType.STATUS, "Reportmodule_PDF : Add_ParameterValuePair() ", ex);
+                m_Host?.WriteToDebugLogger(DebugModeType.STATUS, "Reportmodule_PDF : Add_ParameterValuePair() ", ex);
                 success = false;
             }
 
@@ -300,7 +300,7 @@ namespace AppFrameWork
             }
             catch (System.Exception ex)
             {
-                m_Host.WriteToDebugLogger(DebugModeType.STATUS, "Reportmodule_PDF : Add_ParameterValuePair() ", ex);
+                m_Host?.WriteToDebugLogger(DebugModeType.STATUS, "Reportmodule_PDF : Add_ParameterValuePair() ", ex);
                 retVal = false;
             }
 
@@ -348,7 +348,7 @@ namespace AppFrameWork
             }
             catch (System.Exception ex)
             {
-                m_Host.WriteToDebugLogger(DebugModeType.STATUS, "ReportModule: AddHeaderInfo() ", ex);
+                m_Host?.WriteToDebugLogger(DebugModeType.STATUS, "ReportModule: AddHeaderInfo() ", ex);
                 success = false;
             }
             return success;
@@ -437,7 +437,7 @@ namespace AppFrameWork
             }
             catch (System.Exception ex)
             {
-                m_Host.WriteToDebugLogger(DebugModeType.STATUS, "ReportModule: AddReportedImages() ", ex);
+                m_Host?.WriteToDebugLogger(DebugModeType.STATUS, "ReportModule: AddReportedImages() ", ex);
                 success = false;
             }
             return success;
@@ -454,7 +454,7 @@ namespace AppFrameWork
             }
             catch (System.Exception ex)
             {
-                m_Host.WriteToDebugLogger(DebugModeType.STATUS, "ReportModule_PDF : StartNewPage() ", ex);
+                m_Host?.WriteToDebugLogger(DebugModeType.STATUS, "ReportModule_PDF : StartNewPage() ", ex);
             }
         }
 
@@ -622,8 +622,8 @@ namespace AppFrameWork
                 }
                 for (int iCnt = 0; iCnt < titleRow.Count; iCnt++)
                 {
-                    double width = A4_WIDTH / titleRow.Count;
-                    // A header column with no matching size entry falls back to A4_WIDTH / count.
+                    double width = 100.0 / titleRow.Count;
+                    // A header column with no matching size entry falls back to 100 / count percent.
                     // That value then goes through the same percentage formula as the explicit
                     // sizes.
                     if (iCnt < columnSizes.Count)
@@ -696,7 +696,7 @@ namespace AppFrameWork
             }
             catch (System.Exception ex)
             {
-                m_Host.WriteToDebugLogger(DebugModeType.STATUS, "ReportModule : CreateReportTable() ", ex);
+                m_Host?.WriteToDebugLogger(DebugModeType.STATUS, "ReportModule : CreateReportTable() ", ex);
                 return false;
             }
         }
@@ -731,7 +731,7 @@ namespace AppFrameWork
             }
             catch (System.Exception ex)
             {
-                m_Host.WriteToDebugLogger(DebugModeType.STATUS, "ReportModulePDF : SaveReportToFile(string fileName)", ex);
+                m_Host?.WriteToDebugLogger(DebugModeType.STATUS, "ReportModulePDF : SaveReportToFile(string fileName)", ex);
                 return false;
             }
         }
@@ -893,7 +893,7 @@ namespace AppFrameWork
                 }
                 for (int iCnt = 0; iCnt < titleRow1.Count; iCnt++)
                 {
-                    double width = A4_WIDTH / titleRow1.Count;
+                    double width = 100.0 / titleRow1.Count;
                     if (iCnt < columnSizes1.Count)
                     {
                         width = columnSizes1[iCnt];
@@ -966,7 +966,7 @@ namespace AppFrameWork
                             cellCount2 = 1;
                             if (bLeftDummyRows)
                             {
-                                for (int marg2 = 0; marg2 < 3 ; marg2++, kCnt2++)
+                                for (int marg2 = 0; marg2 < 3 && kCnt2 < rowData2.Count; marg2++, kCnt2++)
                                 {
                                     cellCount2++;
                                     if (rowData2[kCnt2] == null)
@@ -1002,7 +1002,7 @@ namespace AppFrameWork
             }
             catch (System.Exception ex)
             {
-                m_Host.WriteToDebugLogger(DebugModeType.STATUS, "ReportModule : CreateReportTable() ", ex);
+                m_Host?.WriteToDebugLogger(DebugModeType.STATUS, "ReportModule : CreateReportTable() ", ex);
                 return false;
             }
         }
