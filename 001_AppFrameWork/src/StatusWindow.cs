@@ -49,9 +49,9 @@ namespace AppFrameWork
         {
             signalStrengthValue = 0;
             SignalStrengthVoltage = 0.0;
-            // Runs before the lock and pause flags are reset, so a locked or paused status keeps
-            // its old text here.
-            Status = "";
+            // Writes the field directly, so the text is cleared even while the status is locked
+            // or paused.
+            _status = "";
             TestCurrentstep = "";
             MaxSignalStrengthValue = 0;
             MaxSignalStrengthVoltage = 0;
