@@ -365,6 +365,7 @@ namespace AppFrameWork
                 // Width of one bin. For example, MinValue 0 and MaxValue 5.12 give 0.02 per bin.
                 double range = (m_MaxValue - m_MinValue) / 256;
                 double[] dataRef = m_DataChunkBuffer;
+                Array.Clear(m_HistogramData, 0, NUMBER_OF_HISTOGRAM_BINS);
                 for (long loop = 0; loop < m_ChunkLength; loop++)
                 {
                     // With the 0.02 bin width, a sample of 1.0 falls in bin 50. A sample equal to
@@ -499,7 +500,7 @@ namespace AppFrameWork
                     // Of the two secondary peaks, the one closer to the main peak is paired with
                     // it. The main peak becomes the low level when the partner lies above it, and
                     // the high level otherwise.
-                    if ((maxIndex - nextMaxFallIndex) < (nextMaxRiseIndex - maxIndex))
+                    if (nextMaxFallIndex == 0 || (nextMaxRiseIndex != 0 && (nextMaxRiseIndex - maxIndex) < (maxIndex - nextMaxFallIndex)))
                     {
                         m_HighValue = (nextMaxRiseIndex * range) + m_MinValue;
                         m_LowValue = (maxIndex * range) + m_MinValue;
@@ -1119,7 +1120,7 @@ namespace AppFrameWork
                 try
                 {
                     /// setting the data for the display
-                    if (startIndex > ChunkEndIndex)
+                    if (startIndex < ChunkStartIndex || startIndex >= ChunkEndIndex)
                     {
                         if (startIndex > RecordLength)
                             return false;
@@ -1134,6 +1135,8 @@ namespace AppFrameWork
                                 pos = 0;
                             if (!ReadWaveform(pos, dataRef.Length))
                                 return false;
+                            // A read may put the chunk in a new array (BRIVATRAWfm does).
+                            dataRef = DataChunkBuffer;
                         }
                     }
 
@@ -1198,6 +1201,9 @@ namespace AppFrameWork
                     else
                         presentEdgeType = EdgeType.FALLING;
 
+                    // The previous sample is kept across chunk reads, so an edge at offset 0 of a
+                    // chunk is interpolated from the last sample before it.
+                    double prevSample = (sIndex > 0) ? dataRef[sIndex - 1] : dataRef[sIndex];
                     for (index = sIndex; index < eIndex; index++)
                     {
                         if (index >= ChunkLength)
@@ -1207,13 +1213,14 @@ namespace AppFrameWork
                             // After a chunk is read, the end is recomputed relative to the new
                             // chunk start.
                             eIndex = endIndex - ChunkStartIndex;
+                            index = 0;
                         }
 
                         if (presentEdgeType == EdgeType.RISING && dataRef[index] >= Reference)
                         {
                             if (edgeRef.Type == EdgeType.BOTH || edgeRef.Type == EdgeType.RISING)
                             {
-                                satisfiedPercent = (Reference - dataRef[index - 1]) / (dataRef[index] - dataRef[index - 1]);
+                                satisfiedPercent = (dataRef[index] != prevSample) ? (Reference - prevSample) / (dataRef[index] - prevSample) : 1.0;
                                 edgeCrossing = ChunkStartIndex + index + satisfiedPercent - 1;
                             }
                             edgeType = EdgeType.RISING;
@@ -1224,7 +1231,7 @@ namespace AppFrameWork
                         {
                             if (edgeRef.Type == EdgeType.BOTH || edgeRef.Type == EdgeType.FALLING)
                             {
-                                satisfiedPercent = (Reference - dataRef[index - 1]) / (dataRef[index] - dataRef[index - 1]);
+                                satisfiedPercent = (dataRef[index] != prevSample) ? (Reference - prevSample) / (dataRef[index] - prevSample) : 1.0;
                                 edgeCrossing = ChunkStartIndex + index + satisfiedPercent - 1;
                             }
                             edgeType = EdgeType.FALLING;
@@ -1237,6 +1244,7 @@ namespace AppFrameWork
                         else if (dataRef[index] > highRef)
                             presentEdgeType = EdgeType.FALLING;
 
+                        prevSample = dataRef[index];
                         if (index == ChunkLength)
                         {
                             if (!ReadNextChunk())
@@ -1279,6 +1287,7 @@ namespace AppFrameWork
             {
                 if (!ReadWaveform((long)signalIndex))
                     return EdgeType.NO_EDGE;
+                startPosition = (long)signalIndex - m_ChunkStartIndex + 1;
             }
 
             long endPosition = m_RecordLength - m_ChunkStartIndex;
@@ -1327,6 +1336,13 @@ namespace AppFrameWork
                 // the far threshold re-arms for the other direction.
                 for (; index < endPosition; index++)
                 {
+                    if (index >= m_ChunkLength)
+                    {
+                        if (!ReadNextChunk())
+                            return EdgeType.NO_EDGE;
+                        endPosition = m_RecordLength - m_ChunkStartIndex;
+                        index = 0;
+                    }
                     if (nextEdge == EdgeType.RISING && m_DataChunkBuffer[index] >= m_Edge.Reference)
                     {
                         if (m_Edge.Type == EdgeType.BOTH || m_Edge.Type == EdgeType.RISING)
