@@ -360,11 +360,6 @@ namespace AppFrameWork.TCPIPServer
                 byte[] dataIn = new byte[numBytesRecieved];
                 Array.Copy(e.Buffer, dataIn, numBytesRecieved);
 
-                if (!s.ReceiveAsync(e))
-                {
-                    ReceiveCompleted(s, e);
-                }
-
                 string strData = System.Text.Encoding.Default.GetString(dataIn);
                 TCPIPCommand oCommand = TCPIPCommand.Deserialize(strData);
                 if (oCommand.Command.Count != 0)
