@@ -1226,11 +1226,11 @@ namespace C3WebApp.Controllers
         public GetCapabilitiesModel GetCapabilities()
         {
             GetCapabilitiesModel _ReadCaps = new GetCapabilitiesModel();
+            // Remembers the app mode, switches to custom mode for the read, and restores it
+            // before decoding.
+            QIAppMode _selAppMode = TeldeVio.QIHelper.QIAppmode;
             try
             {
-                // Remembers the app mode, switches to custom mode for the read, and restores it
-                // before decoding.
-                QIAppMode _selAppMode = TeldeVio.QIHelper.QIAppmode;
                 TeldeVio.QIHelper.objgetCap = new GetDutCap();
                 ModuleHelper.AllMoiTestList = new Dictionary<QIAppMode, List<TestCaseDetails>>();
                 TeldeVio.QIHelper.QIAppmode = QIAppMode.APP_MOI_CUSTOMIZED;
@@ -1373,7 +1373,15 @@ namespace C3WebApp.Controllers
                     FWAppObj.FWHost.HostState = HostState.INITIALIZED;
                 }
             }
-            catch (Exception) { }
+            catch (Exception)
+            {
+                TeldeVio.QIHelper.QIAppmode = _selAppMode;
+                if (FWAppObj.FWHost.HostState == HostState.BUSY)
+                {
+                    ControllerHelper.C2Engine.objtesterComm.Stop_Service("ReadCapabilities");
+                    FWAppObj.FWHost.HostState = HostState.INITIALIZED;
+                }
+            }
 
             return _ReadCaps;
         }
