@@ -53,15 +53,10 @@ namespace C3WebApp.Helpers
 				List<byte> dataBytes;
 				cvData = cvt.EncodeGeneric(cert1.DataType, certificate.ManufacturerCertificate.Version.Value);
 				// Only the first byte of the original tag header is reused, so the rebuilt field
-				// is always tag, one length byte, then content; a field that originally used a
-				// multi-byte length is replaced by a shorter one, and SaveEditedCertificateChanges
-				// receives the old TotalBytesLength to know how many bytes it replaces.
-				dataBytes = new List<byte>() { cert1.TagHeader[0] };
-				// The length is written as one byte, so this rebuilt field only holds a short-form
-				// length; an encoded value of 128 bytes or more would set the high bit and be read
-				// as a long-form length prefix, and over 255 bytes the cast wraps (300 becomes
-				// 44).
-				dataBytes.Add((byte)cvData.Length);
+				// is tag, DER length (short form below 128 bytes, long form above), then content,
+				// and SaveEditedCertificateChanges receives the old TotalBytesLength to know how
+				// many bytes it replaces.
+				dataBytes = new List<byte>(AuthASN1Decoder.EncodeHeader(cert1.TagHeader[0], cvData.Length));
 				dataBytes.AddRange(cvData);
 				// The offset and length come from the field list built from the unedited
 				// certificate. If an earlier edit changed a field's size, later offsets may no
@@ -79,8 +74,7 @@ namespace C3WebApp.Helpers
 				byte[] cvData;
 				List<byte> dataBytes;
 				cvData = cvt.EncodeGeneric(cert1.DataType, certificate.ManufacturerCertificate.SerialNumber.Value);
-				dataBytes = new List<byte>() { cert1.TagHeader[0] };
-				dataBytes.Add((byte)cvData.Length);
+				dataBytes = new List<byte>(AuthASN1Decoder.EncodeHeader(cert1.TagHeader[0], cvData.Length));
 				dataBytes.AddRange(cvData);
 				decoder.SaveEditedCertificateChanges(authTree, cert1.DataType, dataBytes.ToArray(), cert1.OffSet, cert1.TotalBytesLength);
 			}
@@ -93,8 +87,7 @@ namespace C3WebApp.Helpers
 				byte[] cvData;
 				List<byte> dataBytes;
 				cvData = cvt.EncodeGeneric(cert1.DataType, certificate.ManufacturerCertificate.Signature.Value);
-				dataBytes = new List<byte>() { cert1.TagHeader[0] };
-				dataBytes.Add((byte)cvData.Length);
+				dataBytes = new List<byte>(AuthASN1Decoder.EncodeHeader(cert1.TagHeader[0], cvData.Length));
 				dataBytes.AddRange(cvData);
 				decoder.SaveEditedCertificateChanges(authTree, cert1.DataType, dataBytes.ToArray(), cert1.OffSet, cert1.TotalBytesLength);
 			}
@@ -106,8 +99,7 @@ namespace C3WebApp.Helpers
 				byte[] cvData;
 				List<byte> dataBytes;
 				cvData = cvt.EncodeGeneric(cert1.DataType, certificate.ManufacturerCertificate.Issuer.Value);
-				dataBytes = new List<byte>() { cert1.TagHeader[0] };
-				dataBytes.Add((byte)cvData.Length);
+				dataBytes = new List<byte>(AuthASN1Decoder.EncodeHeader(cert1.TagHeader[0], cvData.Length));
 				dataBytes.AddRange(cvData);
 				decoder.SaveEditedCertificateChanges(authTree, cert1.DataType, dataBytes.ToArray(), cert1.OffSet, cert1.TotalBytesLength);
 			}
@@ -119,8 +111,7 @@ namespace C3WebApp.Helpers
 				byte[] cvData;
 				List<byte> dataBytes;
 				cvData = cvt.EncodeGeneric(cert1.DataType, certificate.ManufacturerCertificate.ValidityNotBefore.Value);
-				dataBytes = new List<byte>() { cert1.TagHeader[0] };
-				dataBytes.Add((byte)cvData.Length);
+				dataBytes = new List<byte>(AuthASN1Decoder.EncodeHeader(cert1.TagHeader[0], cvData.Length));
 				dataBytes.AddRange(cvData);
 				decoder.SaveEditedCertificateChanges(authTree, cert1.DataType, dataBytes.ToArray(), cert1.OffSet, cert1.TotalBytesLength);
 			}
@@ -133,8 +124,7 @@ namespace C3WebApp.Helpers
 				byte[] cvData;
 				List<byte> dataBytes;
 				cvData = cvt.EncodeGeneric(cert1.DataType, certificate.ManufacturerCertificate.ValidityNotAfter.Value);
-				dataBytes = new List<byte>() { cert1.TagHeader[0] };
-				dataBytes.Add((byte)cvData.Length);
+				dataBytes = new List<byte>(AuthASN1Decoder.EncodeHeader(cert1.TagHeader[0], cvData.Length));
 				dataBytes.AddRange(cvData);
 				decoder.SaveEditedCertificateChanges(authTree, cert1.DataType, dataBytes.ToArray(), cert1.OffSet, cert1.TotalBytesLength);
 			}
@@ -147,8 +137,7 @@ namespace C3WebApp.Helpers
 				byte[] cvData;
 				List<byte> dataBytes;
 				cvData = cvt.EncodeGeneric(cert1.DataType, certificate.ManufacturerCertificate.Subject.Value);
-				dataBytes = new List<byte>() { cert1.TagHeader[0] };
-				dataBytes.Add((byte)cvData.Length);
+				dataBytes = new List<byte>(AuthASN1Decoder.EncodeHeader(cert1.TagHeader[0], cvData.Length));
 				dataBytes.AddRange(cvData);
 				decoder.SaveEditedCertificateChanges(authTree, cert1.DataType, dataBytes.ToArray(), cert1.OffSet, cert1.TotalBytesLength);
 			}
@@ -163,8 +152,7 @@ namespace C3WebApp.Helpers
 				byte[] cvData;
 				List<byte> dataBytes;
 				cvData = cvt.EncodeGeneric(cert1.DataType, certificate.ManufacturerCertificate.SubjectPublicKeyInfoAlgorithm.Value);
-				dataBytes = new List<byte>() { cert1.TagHeader[0] };
-				dataBytes.Add((byte)cvData.Length);
+				dataBytes = new List<byte>(AuthASN1Decoder.EncodeHeader(cert1.TagHeader[0], cvData.Length));
 				dataBytes.AddRange(cvData);
 				decoder.SaveEditedCertificateChanges(authTree, cert1.DataType, dataBytes.ToArray(), cert1.OffSet, cert1.TotalBytesLength);
 			}
@@ -175,8 +163,7 @@ namespace C3WebApp.Helpers
 				byte[] cvData;
 				List<byte> dataBytes;
 				cvData = cvt.EncodeGeneric(cert1.DataType, certificate.ManufacturerCertificate.SubjectPublicKeyInfoAlgorithm1.Value);
-				dataBytes = new List<byte>() { cert1.TagHeader[0] };
-				dataBytes.Add((byte)cvData.Length);
+				dataBytes = new List<byte>(AuthASN1Decoder.EncodeHeader(cert1.TagHeader[0], cvData.Length));
 				dataBytes.AddRange(cvData);
 				decoder.SaveEditedCertificateChanges(authTree, cert1.DataType, dataBytes.ToArray(), cert1.OffSet, cert1.TotalBytesLength);
 			}
@@ -188,8 +175,7 @@ namespace C3WebApp.Helpers
 				byte[] cvData;
 				List<byte> dataBytes;
 				cvData = cvt.EncodeGeneric(cert1.DataType, certificate.ManufacturerCertificate.SubjectPublicKeyInfoSubjectPublicKey.Value);
-				dataBytes = new List<byte>() { cert1.TagHeader[0] };
-				dataBytes.Add((byte)cvData.Length);
+				dataBytes = new List<byte>(AuthASN1Decoder.EncodeHeader(cert1.TagHeader[0], cvData.Length));
 				dataBytes.AddRange(cvData);
 				decoder.SaveEditedCertificateChanges(authTree, cert1.DataType, dataBytes.ToArray(), cert1.OffSet, cert1.TotalBytesLength);
 			}
@@ -201,8 +187,7 @@ namespace C3WebApp.Helpers
 				byte[] cvData;
 				List<byte> dataBytes;
 				cvData = cvt.EncodeGeneric(cert1.DataType, certificate.ManufacturerCertificate.Extensions1.Value);
-				dataBytes = new List<byte>() { cert1.TagHeader[0] };
-				dataBytes.Add((byte)cvData.Length);
+				dataBytes = new List<byte>(AuthASN1Decoder.EncodeHeader(cert1.TagHeader[0], cvData.Length));
 				dataBytes.AddRange(cvData);
 				decoder.SaveEditedCertificateChanges(authTree, cert1.DataType, dataBytes.ToArray(), cert1.OffSet, cert1.TotalBytesLength);
 			}
@@ -215,8 +200,7 @@ namespace C3WebApp.Helpers
 				byte[] cvData;
 				List<byte> dataBytes;
 				cvData = cvt.EncodeGeneric(cert1.DataType, certificate.ManufacturerCertificate.Extensions1Critical.Value);
-				dataBytes = new List<byte>() { cert1.TagHeader[0] };
-				dataBytes.Add((byte)cvData.Length);
+				dataBytes = new List<byte>(AuthASN1Decoder.EncodeHeader(cert1.TagHeader[0], cvData.Length));
 				dataBytes.AddRange(cvData);
 				decoder.SaveEditedCertificateChanges(authTree, cert1.DataType, dataBytes.ToArray(), cert1.OffSet, cert1.TotalBytesLength);
 			}
@@ -228,8 +212,7 @@ namespace C3WebApp.Helpers
 				byte[] cvData;
 				List<byte> dataBytes;
 				cvData = cvt.EncodeGeneric(cert1.DataType, certificate.ManufacturerCertificate.Extensions1ExtnValueCA.Value);
-				dataBytes = new List<byte>() { cert1.TagHeader[0] };
-				dataBytes.Add((byte)cvData.Length);
+				dataBytes = new List<byte>(AuthASN1Decoder.EncodeHeader(cert1.TagHeader[0], cvData.Length));
 				dataBytes.AddRange(cvData);
 				decoder.SaveEditedCertificateChanges(authTree, cert1.DataType, dataBytes.ToArray(), cert1.OffSet, cert1.TotalBytesLength);
 			}
@@ -241,8 +224,7 @@ namespace C3WebApp.Helpers
 				byte[] cvData;
 				List<byte> dataBytes;
 				cvData = cvt.EncodeGeneric(cert1.DataType, certificate.ManufacturerCertificate.Extensions1ExtnValuePathLenConstraint.Value);
-				dataBytes = new List<byte>() { cert1.TagHeader[0] };
-				dataBytes.Add((byte)cvData.Length);
+				dataBytes = new List<byte>(AuthASN1Decoder.EncodeHeader(cert1.TagHeader[0], cvData.Length));
 				dataBytes.AddRange(cvData);
 				decoder.SaveEditedCertificateChanges(authTree, cert1.DataType, dataBytes.ToArray(), cert1.OffSet, cert1.TotalBytesLength);
 			}
@@ -254,8 +236,7 @@ namespace C3WebApp.Helpers
 				byte[] cvData;
 				List<byte> dataBytes;
 				cvData = cvt.EncodeGeneric(cert1.DataType, certificate.ManufacturerCertificate.Extensions2.Value);
-				dataBytes = new List<byte>() { cert1.TagHeader[0] };
-				dataBytes.Add((byte)cvData.Length);
+				dataBytes = new List<byte>(AuthASN1Decoder.EncodeHeader(cert1.TagHeader[0], cvData.Length));
 				dataBytes.AddRange(cvData);
 				decoder.SaveEditedCertificateChanges(authTree, cert1.DataType, dataBytes.ToArray(), cert1.OffSet, cert1.TotalBytesLength);
 			}
@@ -267,8 +248,7 @@ namespace C3WebApp.Helpers
 				byte[] cvData;
 				List<byte> dataBytes;
 				cvData = cvt.EncodeGeneric(cert1.DataType, certificate.ManufacturerCertificate.Extensions2Critical.Value);
-				dataBytes = new List<byte>() { cert1.TagHeader[0] };
-				dataBytes.Add((byte)cvData.Length);
+				dataBytes = new List<byte>(AuthASN1Decoder.EncodeHeader(cert1.TagHeader[0], cvData.Length));
 				dataBytes.AddRange(cvData);
 				decoder.SaveEditedCertificateChanges(authTree, cert1.DataType, dataBytes.ToArray(), cert1.OffSet, cert1.TotalBytesLength);
 			}
@@ -280,8 +260,7 @@ namespace C3WebApp.Helpers
 				byte[] cvData;
 				List<byte> dataBytes;
 				cvData = cvt.EncodeGeneric(cert1.DataType, certificate.ManufacturerCertificate.Extensions2ExtnValue.Value);
-				dataBytes = new List<byte>() { cert1.TagHeader[0] };
-				dataBytes.Add((byte)cvData.Length);
+				dataBytes = new List<byte>(AuthASN1Decoder.EncodeHeader(cert1.TagHeader[0], cvData.Length));
 				dataBytes.AddRange(cvData);
 				decoder.SaveEditedCertificateChanges(authTree, cert1.DataType, dataBytes.ToArray(), cert1.OffSet, cert1.TotalBytesLength);
 			}
