@@ -43,13 +43,8 @@ namespace C3WebApp.Helpers
             {
                 byte[] encodedBytes = Encode.EncodeGeneric(decodedField.DataType, certificate.ProductCertificate.Version.Value);
                 // Only the first tag byte is kept, so the rebuilt field has a one-byte tag, then
-                // one length byte, then the encoded content.
-                var byteList = new List<byte>() { decodedField.TagHeader[0] };
-                // The length is written as a single byte, so this form only holds for short
-                // values. An encoded value of 200 bytes still gives one length byte of 200 (0xC8),
-                // and a value of 300 bytes wraps to 44 (0x2C), so the length no longer matches the
-                // content.
-                byteList.Add((byte)encodedBytes.Length);
+                // the DER length (one byte below 128, long form above), then the encoded content.
+                var byteList = new List<byte>(AuthASN1Decoder.EncodeHeader(decodedField.TagHeader[0], encodedBytes.Length));
                 byteList.AddRange(encodedBytes);
                 // The field's original offset and total length are passed along, so the save call
                 // can tell which region of the tree the new bytes take the place of.
@@ -59,8 +54,7 @@ namespace C3WebApp.Helpers
             if (decodedField?.DecodedData != certificate.ProductCertificate?.SerialNumber.Value)
             {
                 byte[] encodedBytes = Encode.EncodeGeneric(decodedField.DataType, certificate.ProductCertificate.SerialNumber.Value);
-                var byteList = new List<byte>() { decodedField.TagHeader[0] };
-                byteList.Add((byte)encodedBytes.Length);
+                var byteList = new List<byte>(AuthASN1Decoder.EncodeHeader(decodedField.TagHeader[0], encodedBytes.Length));
                 byteList.AddRange(encodedBytes);
                 dCert.SaveEditedCertificateChanges(tree, decodedField.DataType, byteList.ToArray(), decodedField.OffSet, decodedField.TotalBytesLength);
             }
@@ -70,8 +64,7 @@ namespace C3WebApp.Helpers
             if (decodedField.DecodedData != certificate.ProductCertificate.Signature.Value)
             {
                 byte[] encodedBytes = Encode.EncodeGeneric(decodedField.DataType, certificate.ProductCertificate.Signature.Value);
-                var byteList = new List<byte>() { decodedField.TagHeader[0] };
-                byteList.Add((byte)encodedBytes.Length);
+                var byteList = new List<byte>(AuthASN1Decoder.EncodeHeader(decodedField.TagHeader[0], encodedBytes.Length));
                 byteList.AddRange(encodedBytes);
                 dCert.SaveEditedCertificateChanges(tree, decodedField.DataType, byteList.ToArray(), decodedField.OffSet, decodedField.TotalBytesLength);
             }
@@ -79,8 +72,7 @@ namespace C3WebApp.Helpers
             if (decodedField.DecodedData != certificate.ProductCertificate.Issuer.Value)
             {
                 byte[] encodedBytes = Encode.EncodeGeneric(decodedField.DataType, certificate.ProductCertificate.Issuer.Value);
-                var byteList = new List<byte>() { decodedField.TagHeader[0] };
-                byteList.Add((byte)encodedBytes.Length);
+                var byteList = new List<byte>(AuthASN1Decoder.EncodeHeader(decodedField.TagHeader[0], encodedBytes.Length));
                 byteList.AddRange(encodedBytes);
                 dCert.SaveEditedCertificateChanges(tree, decodedField.DataType, byteList.ToArray(), decodedField.OffSet, decodedField.TotalBytesLength);
             }
@@ -88,8 +80,7 @@ namespace C3WebApp.Helpers
             if (decodedField.DecodedData != certificate.ProductCertificate.ValidityNotBefore.Value)
             {
                 byte[] encodedBytes = Encode.EncodeGeneric(decodedField.DataType, certificate.ProductCertificate.ValidityNotBefore.Value);
-                var byteList = new List<byte>() { decodedField.TagHeader[0] };
-                byteList.Add((byte)encodedBytes.Length);
+                var byteList = new List<byte>(AuthASN1Decoder.EncodeHeader(decodedField.TagHeader[0], encodedBytes.Length));
                 byteList.AddRange(encodedBytes);
                 dCert.SaveEditedCertificateChanges(tree, decodedField.DataType, byteList.ToArray(), decodedField.OffSet, decodedField.TotalBytesLength);
             }
@@ -97,8 +88,7 @@ namespace C3WebApp.Helpers
             if (decodedField.DecodedData != certificate.ProductCertificate.ValidityNotAfter.Value)
             {
                 byte[] encodedBytes = Encode.EncodeGeneric(decodedField.DataType, certificate.ProductCertificate.ValidityNotAfter.Value);
-                var byteList = new List<byte>() { decodedField.TagHeader[0] };
-                byteList.Add((byte)encodedBytes.Length);
+                var byteList = new List<byte>(AuthASN1Decoder.EncodeHeader(decodedField.TagHeader[0], encodedBytes.Length));
                 byteList.AddRange(encodedBytes);
                 dCert.SaveEditedCertificateChanges(tree, decodedField.DataType, byteList.ToArray(), decodedField.OffSet, decodedField.TotalBytesLength);
             }
@@ -106,8 +96,7 @@ namespace C3WebApp.Helpers
             if (decodedField.DecodedData != certificate.ProductCertificate.SubjectAttribute1.Value)
             {
                 byte[] encodedBytes = Encode.EncodeGeneric(decodedField.DataType, certificate.ProductCertificate.SubjectAttribute1.Value);
-                var byteList = new List<byte>() { decodedField.TagHeader[0] };
-                byteList.Add((byte)encodedBytes.Length);
+                var byteList = new List<byte>(AuthASN1Decoder.EncodeHeader(decodedField.TagHeader[0], encodedBytes.Length));
                 byteList.AddRange(encodedBytes);
                 dCert.SaveEditedCertificateChanges(tree, decodedField.DataType, byteList.ToArray(), decodedField.OffSet, decodedField.TotalBytesLength);
             }
@@ -118,8 +107,7 @@ namespace C3WebApp.Helpers
             if (decodedField.Value.Count > 0 && decodedField.DecodedData != certificate.ProductCertificate.SubjectAttribute2.Value)
             {
                 byte[] encodedBytes = Encode.EncodeGeneric(decodedField.DataType, certificate.ProductCertificate.SubjectAttribute2.Value);
-                var byteList = new List<byte>() { decodedField.TagHeader[0] };
-                byteList.Add((byte)encodedBytes.Length);
+                var byteList = new List<byte>(AuthASN1Decoder.EncodeHeader(decodedField.TagHeader[0], encodedBytes.Length));
                 byteList.AddRange(encodedBytes);
                 dCert.SaveEditedCertificateChanges(tree, decodedField.DataType, byteList.ToArray(), decodedField.OffSet, decodedField.TotalBytesLength);
             }
@@ -129,8 +117,7 @@ namespace C3WebApp.Helpers
             if (decodedField.Value.Count > 0 && decodedField.DecodedData != certificate.ProductCertificate.SubjectAttribute3.Value)
             {
                 byte[] encodedBytes = Encode.EncodeGeneric(decodedField.DataType, certificate.ProductCertificate.SubjectAttribute3.Value);
-                var byteList = new List<byte>() { decodedField.TagHeader[0] };
-                byteList.Add((byte)encodedBytes.Length);
+                var byteList = new List<byte>(AuthASN1Decoder.EncodeHeader(decodedField.TagHeader[0], encodedBytes.Length));
                 byteList.AddRange(encodedBytes);
                 dCert.SaveEditedCertificateChanges(tree, decodedField.DataType, byteList.ToArray(), decodedField.OffSet, decodedField.TotalBytesLength);
             }
@@ -140,8 +127,7 @@ namespace C3WebApp.Helpers
             if (decodedField.DecodedData != certificate.ProductCertificate.SubjectPublicKeyInfoAlgorithm.Value)
             {
                 byte[] encodedBytes = Encode.EncodeGeneric(decodedField.DataType, certificate.ProductCertificate.SubjectPublicKeyInfoAlgorithm.Value);
-                var byteList = new List<byte>() { decodedField.TagHeader[0] };
-                byteList.Add((byte)encodedBytes.Length);
+                var byteList = new List<byte>(AuthASN1Decoder.EncodeHeader(decodedField.TagHeader[0], encodedBytes.Length));
                 byteList.AddRange(encodedBytes);
                 dCert.SaveEditedCertificateChanges(tree, decodedField.DataType, byteList.ToArray(), decodedField.OffSet, decodedField.TotalBytesLength);
             }
@@ -149,8 +135,7 @@ namespace C3WebApp.Helpers
             if (decodedField.DecodedData != certificate.ProductCertificate.SubjectPublicKeyInfoAlgorithm1.Value)
             {
                 byte[] encodedBytes = Encode.EncodeGeneric(decodedField.DataType, certificate.ProductCertificate.SubjectPublicKeyInfoAlgorithm1.Value);
-                var byteList = new List<byte>() { decodedField.TagHeader[0] };
-                byteList.Add((byte)encodedBytes.Length);
+                var byteList = new List<byte>(AuthASN1Decoder.EncodeHeader(decodedField.TagHeader[0], encodedBytes.Length));
                 byteList.AddRange(encodedBytes);
                 dCert.SaveEditedCertificateChanges(tree, decodedField.DataType, byteList.ToArray(), decodedField.OffSet, decodedField.TotalBytesLength);
             }
@@ -158,8 +143,7 @@ namespace C3WebApp.Helpers
             if (decodedField.DecodedData != certificate.ProductCertificate.SubjectPublicKeyInfoSubjectPublicKey.Value)
             {
                 byte[] encodedBytes = Encode.EncodeGeneric(decodedField.DataType, certificate.ProductCertificate.SubjectPublicKeyInfoSubjectPublicKey.Value);
-                var byteList = new List<byte>() { decodedField.TagHeader[0] };
-                byteList.Add((byte)encodedBytes.Length);
+                var byteList = new List<byte>(AuthASN1Decoder.EncodeHeader(decodedField.TagHeader[0], encodedBytes.Length));
                 byteList.AddRange(encodedBytes);
                 dCert.SaveEditedCertificateChanges(tree, decodedField.DataType, byteList.ToArray(), decodedField.OffSet, decodedField.TotalBytesLength);
             }
@@ -167,8 +151,7 @@ namespace C3WebApp.Helpers
             if (decodedField.DecodedData != certificate.ProductCertificate.Extensions1.Value)
             {
                 byte[] encodedBytes = Encode.EncodeGeneric(decodedField.DataType, certificate.ProductCertificate.Extensions1.Value);
-                var byteList = new List<byte>() { decodedField.TagHeader[0] };
-                byteList.Add((byte)encodedBytes.Length);
+                var byteList = new List<byte>(AuthASN1Decoder.EncodeHeader(decodedField.TagHeader[0], encodedBytes.Length));
                 byteList.AddRange(encodedBytes);
                 dCert.SaveEditedCertificateChanges(tree, decodedField.DataType, byteList.ToArray(), decodedField.OffSet, decodedField.TotalBytesLength);
             }
@@ -178,8 +161,7 @@ namespace C3WebApp.Helpers
             if (decodedField.DecodedData != certificate.ProductCertificate.Extensions1Critical.Value)
             {
                 byte[] encodedBytes = Encode.EncodeGeneric(decodedField.DataType, certificate.ProductCertificate.Extensions1Critical.Value);
-                var byteList = new List<byte>() { decodedField.TagHeader[0] };
-                byteList.Add((byte)encodedBytes.Length);
+                var byteList = new List<byte>(AuthASN1Decoder.EncodeHeader(decodedField.TagHeader[0], encodedBytes.Length));
                 byteList.AddRange(encodedBytes);
                 dCert.SaveEditedCertificateChanges(tree, decodedField.DataType, byteList.ToArray(), decodedField.OffSet, decodedField.TotalBytesLength);
             }
@@ -187,8 +169,7 @@ namespace C3WebApp.Helpers
             if (decodedField.DecodedData != certificate.ProductCertificate.Extensions1ExtnValue.Value)
             {
                 byte[] encodedBytes = Encode.EncodeGeneric(decodedField.DataType, certificate.ProductCertificate.Extensions1ExtnValue.Value);
-                var byteList = new List<byte>() { decodedField.TagHeader[0] };
-                byteList.Add((byte)encodedBytes.Length);
+                var byteList = new List<byte>(AuthASN1Decoder.EncodeHeader(decodedField.TagHeader[0], encodedBytes.Length));
                 byteList.AddRange(encodedBytes);
                 dCert.SaveEditedCertificateChanges(tree, decodedField.DataType, byteList.ToArray(), decodedField.OffSet, decodedField.TotalBytesLength);
             }
