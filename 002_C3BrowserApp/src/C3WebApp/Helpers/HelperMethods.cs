@@ -446,9 +446,9 @@ namespace C3WebApp.Helpers
                                     // this version. Its value is read from the valid
                                     // "Reserved(B0-b7:0)" field, if there is one.
                                     var result = qiPacketInfo.SelectedPacketsPayLoadList.Find(x => x.isValid && x.FieldDisplayString == "Reserved(B0-b7:0)");
-                                    // A missing field yields null, which fails the "" test below,
-                                    // so the index is then written as the request byte.
-                                    b0_02frmfiledVal = result != null ? result.SelectedValue : null;
+                                    // A missing field takes the request byte from the hex digits
+                                    // in the label, as for the later entries.
+                                    b0_02frmfiledVal = result != null ? result.SelectedValue : Convert.ToUInt32(qiPacketInfo.SelectedPacketsPayLoadList[sInd].SelectedComboBox.Substring(14, 2), 16).ToString();
                                 }
                                 if (Convert.ToUInt32(qiPacketInfo.SelectedPacketsPayLoadList[sInd].SelectedComboBoxEntryIndex) > 8 && selectedItemEnumHex != "")
                                 {
@@ -1165,8 +1165,9 @@ namespace C3WebApp.Helpers
                 MsgType = (byte)qiPacketInfo.ConfigPhase[cInfo].msgType;
                 checksum = MsgType;
 
-                // payloadArray is not reset inside the loop, so a packet with no selected fields
-                // reuses the previous packet's payload in its checksum.
+                // payloadArray is reset for each packet, so a packet with no selected fields
+                // has only its header in its checksum.
+                payloadArray = new byte[0];
                 if (qiPacketInfo.ConfigPhase[cInfo].SelectedPacketsPayLoadList.Count > 0)
                     payloadArray = GetPayLoadByteArray(qiPacketInfo.ConfigPhase[cInfo]);
                 
@@ -1191,6 +1192,7 @@ namespace C3WebApp.Helpers
                 MsgType = (byte)qiPacketInfo.NegotiationPhase[pInfo].msgType;
                 checksum = MsgType;
 
+                payloadArray = new byte[0];
                 if (qiPacketInfo.NegotiationPhase[pInfo].SelectedPacketsPayLoadList.Count > 0)
                     payloadArray = GetPayLoadByteArray(qiPacketInfo.NegotiationPhase[pInfo]);
 
@@ -1211,6 +1213,7 @@ namespace C3WebApp.Helpers
                 MsgType = (byte)qiPacketInfo.PowerTxPhase[pInfo].msgType;
                 checksum = MsgType;
 
+                payloadArray = new byte[0];
                 if (qiPacketInfo.PowerTxPhase[pInfo].SelectedPacketsPayLoadList.Count > 0)
                     payloadArray = GetPayLoadByteArray(qiPacketInfo.PowerTxPhase[pInfo]);
 
@@ -1232,6 +1235,7 @@ namespace C3WebApp.Helpers
                 MsgType = (byte)qiPacketInfo.RunTime[rInfo].msgType;
                 checksum = MsgType;
 
+                payloadArray = new byte[0];
                 if (qiPacketInfo.RunTime[rInfo].SelectedPacketsPayLoadList.Count > 0)
                     payloadArray = GetPayLoadByteArray(qiPacketInfo.RunTime[rInfo]);
 
@@ -2138,9 +2142,13 @@ namespace C3WebApp.Helpers
                 RequestParam.SelectedComboBox = "Proprietary(0xFD)"; RequestParam.SelectedComboBoxEntryIndex = "20";
             }
             else if (fieldEnum == SpecificRequestField.Proprietary_0xFE)
-                RequestParam.SelectedComboBox = "Proprietary(0xFE)";
+            {
+                RequestParam.SelectedComboBox = "Proprietary(0xFE)"; RequestParam.SelectedComboBoxEntryIndex = "21";
+            }
             else if (fieldEnum == SpecificRequestField.Proprietary_0xFF)
-                RequestParam.SelectedComboBox = "Proprietary(0xFF)";
+            {
+                RequestParam.SelectedComboBox = "Proprietary(0xFF)"; RequestParam.SelectedComboBoxEntryIndex = "22";
+            }
             PayLoadFieldList.Add(RequestParam);
 
             // Every option carries all the byte-1 fields. Those not used by the chosen request are
