@@ -93,11 +93,11 @@ namespace C3WebApp
 		public void ConfigureServices(IServiceCollection services)
 		{
 
-			// Any origin, method and header may call the API; controllers opt in through
-			// EnableCors with this policy name.
+			// Only the locally launched page's origin may call the API, with any method and header;
+			// controllers opt in through EnableCors with this policy name.
 			services.AddCors(o => o.AddPolicy("MyPolicy", builder =>
 			{
-				builder.AllowAnyOrigin()
+				builder.WithOrigins("http://localhost:3003", "http://127.0.0.1:3003")
 					   .AllowAnyMethod()
 					   .AllowAnyHeader();
 
