@@ -130,9 +130,9 @@ namespace MiveFen
             if (eloadMode == EloadMode.CC_Mode)
                 ECrMode = false;
 
-            // dLoad.ToString() uses the current culture, so on a system with a comma decimal
-            // separator 2.5 is sent as "2,5".
-            Post(strUlr + UrlAppMode.CustomAPIConfiguration.ToString() + "/PutSetELoad?loadValue=" + dLoad.ToString() + "&IsCRMode=" + ECrMode.ToString(), "", strContentType, "PUT");
+            // dLoad is formatted with the invariant culture, so 2.5 is sent as "2.5" on any
+            // system.
+            Post(strUlr + UrlAppMode.CustomAPIConfiguration.ToString() + "/PutSetELoad?loadValue=" + dLoad.ToString(System.Globalization.CultureInfo.InvariantCulture) + "&IsCRMode=" + ECrMode.ToString(), "", strContentType, "PUT");
             return GetConnectionStatus();
        
         }
@@ -306,13 +306,13 @@ namespace MiveFen
         }
         /// <summary>
         /// Returns 0 when the request fails or the body does not parse as a number; parsing uses
-        /// the current culture.
+        /// the invariant culture.
         /// </summary>
         public double GetReceivedPowerValue()
         {
             string Result = Get(strUlr + UrlAppMode.CustomAPIConfiguration.ToString() + "/GetReceivedPowerValue");
             Double power = 0;
-            Double.TryParse(Result, out power);
+            Double.TryParse(Result, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out power);
 
             return power;
 
