@@ -275,9 +275,9 @@ namespace PelvoTec
                 myDisplayChunk.AbsoluteEndTime = displayChunk.EndLongTime;
                 myDisplayChunk.StartDataLongTime = (actualDistanceScale > inStartTime) ? (long)(actualDistanceScale / CLOCK_TICK_TIME) : (long)(inStartTime / CLOCK_TICK_TIME);
                 myDisplayChunk.EndDataLongTime = inEndTime < actualDistanceEnd ? (long)(inEndTime / CLOCK_TICK_TIME) : (long)(actualDistanceEnd / CLOCK_TICK_TIME);
-                // Only the maximum is divided by 1000; the minimum is passed through unchanged.
+                // Both the maximum and the minimum are divided by 1000.
                 myDisplayChunk.YaxisMax = m_Buffer1.YAxisMax / 1000;
-                myDisplayChunk.YaxisMin = m_Buffer1.YAxisMin;
+                myDisplayChunk.YaxisMin = m_Buffer1.YAxisMin / 1000;
                 
 
 
@@ -736,7 +736,7 @@ namespace PelvoTec
 
         public void Dispose()
         {
-            m_Buffer0.Close();
+            m_Buffer0?.Close();
             GC.SuppressFinalize(this);
         }
         #endregion
