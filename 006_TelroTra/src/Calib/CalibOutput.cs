@@ -74,7 +74,6 @@ namespace TelroTra.Calib
                                     break;
                             }
                         } catch (Exception e) { HelperModule.Debug("CalibOutput.Write() :", e); }
-                        jj++; ii++;
                     }
 
                     if (ii >= input.Count)
