@@ -121,8 +121,8 @@ namespace TelroTra.Communication
         }
 
         /// <summary>
-        /// Rebuilds SerialComports keyed by description. Two ports with the same description make
-        /// Add throw ArgumentException, which this catch does not handle. Returns true only when
+        /// Rebuilds SerialComports keyed by description; a repeated description gets its device ID
+        /// appended to keep keys distinct. Returns true only when
         /// more than one port is found.
         /// </summary>
         private static Boolean DetectSerialPort()
@@ -140,6 +140,8 @@ namespace TelroTra.Communication
                     string desc = item["Description"].ToString();
                     string deviceId = item["DeviceID"].ToString();
 
+                    if (SerialComports.ContainsKey(desc))
+                        desc = desc + " (" + deviceId + ")";
                     SerialComports.Add(desc, deviceId);
                 }
 
