@@ -63,8 +63,8 @@ namespace TelroTra.Communication
         }
 
         /// <summary>
-        /// Returns 0 when the meter is not open, when the read fails, or when the reply does not
-        /// parse. That is indistinguishable from a true 0 V reading.
+        /// Returns 0 when the meter is not open or when the reply does not parse. That is
+        /// indistinguishable from a true 0 V reading. A failed read or write is logged and gives NaN.
         /// </summary>
         public static double GetVoltage()
         {
@@ -92,14 +92,15 @@ namespace TelroTra.Communication
             }
             catch (Exception ex)
             {
-                ex.ToString();
+                value = double.NaN;
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.DebugError, "DigitalMultimeter : GetVoltage() " + ex);
             }
             return value;
         }
 
         /// <summary>
-        /// Same sequence as GetVoltage, but in DC current mode; a failed or unparsed read also
-        /// gives 0.
+        /// Same sequence as GetVoltage, but in DC current mode; an unparsed reply also gives 0 and
+        /// a failed read or write is logged and gives NaN.
         /// </summary>
         public static double GetCurrent()
         {
@@ -124,7 +125,8 @@ namespace TelroTra.Communication
             }
             catch (Exception ex)
             {
-                ex.ToString();
+                value = double.NaN;
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.DebugError, "DigitalMultimeter : GetCurrent() " + ex);
             }
             return value;
         }
