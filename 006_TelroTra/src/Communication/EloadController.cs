@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 
 using AppFrameWork;
@@ -105,8 +106,8 @@ namespace TelroTra.Communication
         }
 
         /// <summary>
-        /// The result starts false and no path sets it to true, so callers cannot use the return
-        /// value to tell success from failure.
+        /// The result follows the channel setter and stays false if an exception is thrown, so
+        /// callers can use the return value to tell success from failure.
         /// </summary>
         public bool ConfigEload(double dVolt, double dCh1Data,double dCh2Data, EloadModeConfig Modeconfig = EloadModeConfig.ConstantCurrent)
         {
@@ -119,9 +120,9 @@ namespace TelroTra.Communication
                 // before the next write; with 30 ms and about ten writes, configuring takes
                 // roughly 0.3 s.
                 System.Threading.Thread.Sleep(m_iConfigTimeout);
-                // The double is formatted with the current culture, so a comma decimal separator
-                // would reach the instrument as, for example, "5,5".
-                m_VisaObj.WriteString("CONF:VOLT:ON " + dVolt.ToString() + "\n");
+                // The double is formatted with the invariant culture, so the instrument always
+                // receives a dot as the decimal separator.
+                m_VisaObj.WriteString("CONF:VOLT:ON " + dVolt.ToString(CultureInfo.InvariantCulture) + "\n");
                 System.Threading.Thread.Sleep(m_iConfigTimeout);
                 if (Modeconfig == EloadModeConfig.ConstantPower)
                     m_VisaObj.WriteString("MODE CPH\n");
@@ -137,9 +138,9 @@ namespace TelroTra.Communication
                 // The two channel values are read as power in constant power mode and as current
                 // in every other mode, matching the mode command sent above.
                 if (Modeconfig == EloadModeConfig.ConstantPower)
-                    SetPower(dCh1Data, dCh2Data);
+                    b_Status = SetPower(dCh1Data, dCh2Data);
                 else
-                    SetCurrent(dCh1Data,dCh2Data);
+                    b_Status = SetCurrent(dCh1Data,dCh2Data);
                 m_VisaObj.WriteString("Current:Static:Rise 0.100\n");
                 System.Threading.Thread.Sleep(m_iConfigTimeout);
                 m_VisaObj.WriteString("Current:Static:Fall 0.100\n");
@@ -229,18 +230,17 @@ namespace TelroTra.Communication
         }
 
         /// <summary>
-        /// The result stays false even when both writes succeed, unlike SetPower, which returns
-        /// true on success.
+        /// The result is true when both writes succeed, like SetPower, and false on an exception.
         /// </summary>
         public bool SetCurrent(double dCh1Cur, double dCh2Cur)
         {
-            bool b_Status = false;
+            bool b_Status = true;
             try
             {
                 System.Threading.Thread.Sleep(m_iConfigTimeout);
-                m_VisaObj.WriteString("Current:Static:L1 " + dCh1Cur.ToString() + "\n");
+                m_VisaObj.WriteString("Current:Static:L1 " + dCh1Cur.ToString(CultureInfo.InvariantCulture) + "\n");
                 System.Threading.Thread.Sleep(m_iConfigTimeout);
-                m_VisaObj.WriteString("Current:Static:L2 " + dCh2Cur.ToString() + "\n");
+                m_VisaObj.WriteString("Current:Static:L2 " + dCh2Cur.ToString(CultureInfo.InvariantCulture) + "\n");
                 System.Threading.Thread.Sleep(m_iConfigTimeout);
             }
             catch (Exception ex)
@@ -258,9 +258,9 @@ namespace TelroTra.Communication
             try
             {
                 System.Threading.Thread.Sleep(m_iConfigTimeout);
-                m_VisaObj.WriteString("POWer:Static:L1 " + dCh1Pwr.ToString() + "\n");
+                m_VisaObj.WriteString("POWer:Static:L1 " + dCh1Pwr.ToString(CultureInfo.InvariantCulture) + "\n");
                 System.Threading.Thread.Sleep(m_iConfigTimeout);
-                m_VisaObj.WriteString("POWer:Static:L2 " + dCh2Pwr.ToString() + "\n");
+                m_VisaObj.WriteString("POWer:Static:L2 " + dCh2Pwr.ToString(CultureInfo.InvariantCulture) + "\n");
                 System.Threading.Thread.Sleep(m_iConfigTimeout);
             }
             catch (Exception ex)
@@ -274,12 +274,12 @@ namespace TelroTra.Communication
         }
 
         /// <summary>
-        /// The result stays false on every path, so the return value does not report whether the
-        /// load switched.
+        /// The result is true when the command is sent and false on an exception, so the return
+        /// value reports whether the load switched.
         /// </summary>
         public bool TournOnOffLoad(bool bOn)
         {
-            bool b_Status = false;
+            bool b_Status = true;
             try
             {
                 if (bOn)
