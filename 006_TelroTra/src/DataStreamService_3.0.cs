@@ -168,8 +168,7 @@ namespace TelroTra
                 // The folder name ends in the test name with spaces already replaced by
                 // underscores; an empty test name gives the SignalFiles root itself.
                 m_SignalDirPath = "C:\\BRIVATRA\\BRIVATRA-C3_Browser_App\\SignalFiles\\" + m_Testname + "\\";
-                // This deletion is async void and is not awaited, so it may still be running after
-                // the board has been reset and configured.
+                // The deletion finishes before the board is reset and configured.
                 DeleteFilesifExisted(m_SignalDirPath);
                 ResetBoard();
                 FWAppObj.FWHost.RTDataManager.ResetDataManager();

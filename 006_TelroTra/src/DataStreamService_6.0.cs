@@ -13,13 +13,13 @@ namespace TelroTra
         /// Delete the files and sub folders (up to two levels) of the given folder and the folder itself,
         /// before new signal files are generated.
         /// </summary>
-        private async void DeleteFilesifExisted(string foldername)
+        private void DeleteFilesifExisted(string foldername)
         {
             // Deletes at most three levels of files and two of folders. A deeper subfolder makes
             // Directory.Delete throw, and that exception is ignored.
             try
             {
-                await Task.Run(() =>
+                Task.Run(() =>
                 {
                     if (Directory.Exists(foldername))
                     {
@@ -59,7 +59,7 @@ namespace TelroTra
                         }
                         Directory.Delete(foldername);
                     }
-                });
+                }).Wait();
             }
             catch (Exception)
             {
