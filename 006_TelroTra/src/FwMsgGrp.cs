@@ -47,7 +47,7 @@ namespace TelroTra
 
 
         /// <summary>
-        /// Sums only TxTimer, exactly like GetTotalTime_TX; RxExpTimer is not counted.
+        /// Sums TxTimer and RxExpTimer of every message in the list.
         /// </summary>
         public int GetTotalTime_TxRx()
         {
@@ -55,6 +55,7 @@ namespace TelroTra
             for (int i = 0; i < msgList.Count; i++)
             {
                 time += (int)msgList[i].TxTimer;
+                time += (int)msgList[i].RxExpTimer;
             }
             return time;
         }
