@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
+using System.Globalization;
 
 namespace TelroTra
 {
@@ -45,11 +46,10 @@ namespace TelroTra
                     // CRLF line endings keeps a trailing '\r' on each line.
                     String line = sr.ReadToEnd();
                     string[] fileLines1dim = line.Split('\n');
-                    // The row count is the number of pieces minus one, which assumes the file ends
-                    // with a newline. Example: "a\nb\n" splits into 3 pieces and gives 2 rows. A
-                    // file without a final newline has one more line than rows, and its last line
-                    // indexes past the array.
-                    covlDefVals.doffvalues = new double[fileLines1dim.Length - 1, 6];
+                    // The row count is the number of pieces, less the empty piece left after a
+                    // final newline. Example: "a\nb\n" splits into 3 pieces and gives 2 rows, and
+                    // "a\nb" splits into 2 pieces and also gives 2 rows.
+                    covlDefVals.doffvalues = new double[fileLines1dim[fileLines1dim.Length - 1] == "" ? fileLines1dim.Length - 1 : fileLines1dim.Length, 6];
                     for (int j = 0; j < fileLines1dim.Length; j++)
                     {
                         // Empty pieces are skipped and their row stays all zeros. This includes
@@ -67,9 +67,8 @@ namespace TelroTra
                                     vals[k] = vals[k].Replace('\r', ' ');
                                 // A blank or unparsable field, such as the empty fields at the end
                                 // of a table's last row, is stored as 0. The parse uses the
-                                // current culture, so a comma-decimal culture reads these values
-                                // differently.
-                                double.TryParse(vals[k], out double valuereslt);
+                                // invariant culture, so a dot is always the decimal separator.
+                                double.TryParse(vals[k], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double valuereslt);
                                 covlDefVals.doffvalues[j, k] = valuereslt;
                             }
                         }
@@ -301,7 +300,7 @@ namespace TelroTra
                         if (vals[k].Contains('\r'))
                             vals[k] = vals[k].Replace('\r', ' ');
                         // The two empty fields that end most built-in tables are stored as 0.
-                        double.TryParse(vals[k], out double valuereslt);
+                        double.TryParse(vals[k], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double valuereslt);
                         covlDefVals.doffvalues[j, k] = valuereslt;
                     }
                 }
