@@ -190,8 +190,8 @@ namespace TelroTra
                         int minsize = 16;
                         //minsize is critical, it prevents charging subsystem messages being processed.
                         //because max charging subsystem messages like b3, b9, 27 and should be min 14 bytes
-                        int cwindex = 0;
-                        do
+                        int cwindex = m_iChunkStInd - codeWordSize;
+                        while (enumerator.MoveNext())
                         {
                             cwindex = enumerator.Current;
                             cwindex += m_iChunkStInd;
@@ -243,7 +243,7 @@ namespace TelroTra
                                     }
                                 }
                             }
-                        } while (enumerator.MoveNext());
+                        }
 
                         // The next scan resumes just past the last marker seen. Bytes after it are
                         // scanned again on the next call, once more data can complete a frame.
