@@ -672,7 +672,7 @@ namespace TelroTra
             return true;
         }
 
-        /// <summary>Current ThermoMux readings, one per channel in use.</summary>
+        /// <summary>Current ThermoMux readings of channels 1 to 8, in channel order.</summary>
         public List<float> GetCurrentTempValues()
         {
             return ThermoMuxLogger.GetThermoLoggerObject().GetCurrentTempVales();

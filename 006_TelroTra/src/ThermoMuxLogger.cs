@@ -221,9 +221,9 @@ namespace TelroTra
 
                 for (u = 0; u < _ConfiguredChannels.Count; u++)
                 {
-                    // u is the position in the list, not the ThermoMuxChannel value, so reads come
-                    // from channel index 0 upward whatever the list holds.
-                    result = USBTC08Imports.Imports.TC08GetTemp(_handle, temperature[u], times, size, out overflow[u], u, USBTC08Imports.Imports.TempUnit.USBTC08_UNITS_CENTIGRADE, 0);
+                    // u is the position in the list; the read uses the ThermoMuxChannel value held
+                    // at that position.
+                    result = USBTC08Imports.Imports.TC08GetTemp(_handle, temperature[u], times, size, out overflow[u], (Int16)_ConfiguredChannels[u], USBTC08Imports.Imports.TempUnit.USBTC08_UNITS_CENTIGRADE, 0);
                     Thread.Sleep(10);
                 }
 
@@ -242,10 +242,9 @@ namespace TelroTra
                     }
                     else
                     {
-                        // The first sample is added unfiltered, so an empty read still gives each
-                        // channel one (0, 0) entry.
-                        _temperaturRawVals.Add(_ConfiguredChannels[c], new List<MuxtemperatureData>() { new MuxtemperatureData((double)times[0] / 1000, temperature[c][0]) });
-                        for (int r = 1; r < temperature[c].Length; r++)
+                        // Creates the channel's list, then adds the samples that pass the filter.
+                        _temperaturRawVals.Add(_ConfiguredChannels[c], new List<MuxtemperatureData>());
+                        for (int r = 0; r < temperature[c].Length; r++)
                         {
                             if (times[r] != 0 && temperature[c][r] != 0)
                                 _temperaturRawVals[_ConfiguredChannels[c]].Add(new MuxtemperatureData((double)times[r] / 1000, temperature[c][r]));
@@ -278,7 +277,7 @@ namespace TelroTra
 
                 for (u = 0; u < _ConfiguredChannels.Count; u++)
                 {
-                    result = USBTC08Imports.Imports.TC08GetTemp(_handle, temperature[u], times, size, out overflow[u], u, USBTC08Imports.Imports.TempUnit.USBTC08_UNITS_CENTIGRADE, 0);
+                    result = USBTC08Imports.Imports.TC08GetTemp(_handle, temperature[u], times, size, out overflow[u], (Int16)_ConfiguredChannels[u], USBTC08Imports.Imports.TempUnit.USBTC08_UNITS_CENTIGRADE, 0);
                     Thread.Sleep(10);
                 }
 
@@ -362,14 +361,10 @@ namespace TelroTra
 
                 if (result == PICO_OK)
                 {
-                    // Takes indexes 1 to 7 only, and skips readings at or below zero, so list
-                    // positions do not map to fixed channels.
-                    for (u = 1; u < 8; u++)
+                    // Takes indexes 1 to 8, so list position u - 1 always holds channel u.
+                    for (u = 1; u <= USBTC08_MAX_CHANNELS; u++)
                     {
-                        if (_temp[u] > 0)
-                        {
-                            _Vals.Add((float)Math.Round(_temp[u] , 2));
-                        }
+                        _Vals.Add((float)Math.Round(_temp[u] , 2));
                     }
                 }
             }
