@@ -14,9 +14,9 @@ namespace QiDataModel
     public partial class BRIVATRA_Report_Module
     {
         /// <summary>
-        /// Builds the compliance PDF into folderLocation and returns true; any exception thrown
-        /// while building or saving is logged and turns the result into false. timeStamp is not
-        /// read here.
+        /// Builds the compliance PDF into folderLocation and returns true if it is saved; a failed
+        /// save, or any exception thrown while building or saving (logged), turns the result into
+        /// false. timeStamp is not read here.
         /// </summary>
         public bool GeneratePDF_Report(string timeStamp, string folderLocation)
         {
@@ -341,10 +341,11 @@ namespace QiDataModel
                 // be set before the save.
                 PIc.isPieResultReq = true;
 
-                // The save result is not checked, so the method returns true even when
-                // SaveReportToFile reports failure; only an exception turns the result into false.
-                if (rpt.SaveReportToFile(mFileName, PIc))
+                // A save that SaveReportToFile reports as failed, like an exception, turns the
+                // result into false.
+                if (!rpt.SaveReportToFile(mFileName, PIc))
                 {
+                    res = false;
                 }
 
             }
