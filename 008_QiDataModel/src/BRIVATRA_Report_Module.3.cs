@@ -326,8 +326,9 @@ namespace QiDataModel
 
                 objpdfInfoClass.isPieResultReq = true;
 
-                if (objReportModule_PDF.SaveReportToFile(tempFilename, objpdfInfoClass))
+                if (!objReportModule_PDF.SaveReportToFile(tempFilename, objpdfInfoClass))
                 {
+                    bRetVal = false;
                 }
 
             }
