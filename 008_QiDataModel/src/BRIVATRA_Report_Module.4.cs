@@ -14,10 +14,10 @@ namespace QiDataModel
     public partial class BRIVATRA_Report_Module
     {
         /// <summary>
-        /// Builds the parent summary PDF and returns true, or false when any step throws; a failure
-        /// is logged rather than rethrown. timeStamp is not read in this method. The target path is
-        /// built from folderLocation and the sanitised manufacturer and model names, so
-        /// StrManufactureTxt and StrModalNoTxt must be set before calling.
+        /// Builds the parent summary PDF and returns true, or false when the save fails or any step
+        /// throws; a failure is logged rather than rethrown. timeStamp is not read in this method.
+        /// The target path is built from folderLocation and the sanitised manufacturer and model
+        /// names, so StrManufactureTxt and StrModalNoTxt must be set before calling.
         /// </summary>
         public bool GenerateParentPDF_Report(string timeStamp, string folderLocation)
         {
@@ -355,12 +355,12 @@ namespace QiDataModel
 
                 #endregion
 
-                // The pie chart is requested on pdfInfo, which carries the counts set above. The
-                // result of SaveReportToFile is not used, so a failed save still returns true
-                // unless it throws.
+                // The pie chart is requested on pdfInfo, which carries the counts set above. A
+                // failed save makes the method return false.
                 pdfInfo.isPieResultReq = true;
-                if (pdf.SaveReportToFile(reportPath, pdfInfo))
+                if (!pdf.SaveReportToFile(reportPath, pdfInfo))
                 {
+                    isSuccess = false;
                 }
             }
             catch (Exception e)
