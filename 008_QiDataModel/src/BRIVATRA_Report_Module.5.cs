@@ -19,8 +19,8 @@ namespace QiDataModel
         /// <summary>
         /// Builds the final PDF report at folderLocation, named
         /// "&lt;manufacturer&gt;_&lt;model&gt;_BRIVATRA_C3_Final_Report.pdf" from the cleaned
-        /// manufacturer and model text. It returns false only when an exception is thrown and
-        /// logged. The result of SaveReportToFile does not change the return value.
+        /// manufacturer and model text. It returns false when the save fails or an exception is
+        /// thrown and logged.
         /// </summary>
         public bool GenerateParentPDF_Report_NOK9(string timeStamp, string folderLocation)
         {
@@ -340,8 +340,9 @@ namespace QiDataModel
                 // Must be set before SaveReportToFile, because pdfInfoObj is passed in with it.
                 pdfInfoObj.isPieResultReq = true;
                 //Saving File
-                if (RMObj.SaveReportToFile(FileName, pdfInfoObj))
+                if (!RMObj.SaveReportToFile(FileName, pdfInfoObj))
                 {
+                    bRet = false;
                 }
             }
             catch (Exception ex)
@@ -552,6 +553,7 @@ namespace QiDataModel
                     XW.WriteStartElement("Load_Information");
                     XW.WriteEndElement();
 
+                    XW.WriteEndElement();
                     XW.WriteEndElement();
 
                     // The tag name of the next element depends on the source type. OFFLINE writes
