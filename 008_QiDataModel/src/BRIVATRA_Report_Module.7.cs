@@ -246,7 +246,7 @@ namespace QiDataModel
                         // Serial numbers are 1-based to match pktCount in the detail section.
                         column = new AppFrameWork.HtmlColumn((i+1).ToString(), 100, 0, false, HorizontalAlign.Left, new Color());
                         rowItems.Add(column);
-                        column = new AppFrameWork.HtmlColumn(newresults.TestResultObject.TestName , 395, 5, false, HorizontalAlign.Left, new Color());
+                        column = new AppFrameWork.HtmlColumn(newresults.TestId.ToString() , 395, 5, false, HorizontalAlign.Left, new Color());
                         rowItems.Add(column);
                         column = new AppFrameWork.HtmlColumn(newresults.TestResultObject.TestName, 900, 0, false, HorizontalAlign.Left, new Color());
                         rowItems.Add(column);
