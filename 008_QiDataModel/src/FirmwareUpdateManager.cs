@@ -171,15 +171,25 @@ Note2. If the above step(Note1) Fails, remove the SD card, connect it to the Tes
                     consoleOut += proc.StandardOutput.ReadToEnd();
                     proc.WaitForExit();
                     Thread.Sleep(5000);
-                    bool updatesucess = true;
+                    bool updatesucess = proc.ExitCode == 0;
 
                     AppFrameWork.FWAppObj.FWHost.WriteToDebugLogger(AppFrameWork.DebugModeType.Details, "Console output_Port1: -> " + consoleOut);
-                    // Success is set whenever the tool runs to completion; its output is only
-                    // logged and not checked.
-                    isSuccess = true;
-                    AppFrameWork.FWAppObj.FWHost.PropertyBag.UpdateProperty(AppFrameWork.PropertyItem.Holder_FSKEloadFirmwareVersion, ModuleHelper.EloadVersion);
-                    AppFrameWork.FWAppObj.FWHost.ShowMessage("Eload firmware updated successfully, Click Ok to power cycle the controller.",
-                                                           AppFrameWork.FWAppObj.FWHost.AppDisplayName, MessageBoxButtons.OK, MessageBoxIcon.Information);
+                    // Success follows the tool's exit code; its output is only logged and not
+                    // checked.
+                    if (updatesucess)
+                    {
+                        isSuccess = true;
+                        AppFrameWork.FWAppObj.FWHost.PropertyBag.UpdateProperty(AppFrameWork.PropertyItem.Holder_FSKEloadFirmwareVersion, ModuleHelper.EloadVersion);
+                        AppFrameWork.FWAppObj.FWHost.ShowMessage("Eload firmware updated successfully, Click Ok to power cycle the controller.",
+                                                               AppFrameWork.FWAppObj.FWHost.AppDisplayName, MessageBoxButtons.OK, MessageBoxIcon.Information);
+                    }
+                    else
+                    {
+                        DialogResult failRes = AppFrameWork.FWAppObj.FWHost.ShowMessage("Eload firmware update failed, Click Ok to power cycle the controller.",
+                                         "Load Firmware Update Failed", MessageBoxButtons.OK, MessageBoxIcon.Error,
+                                                  MessageBoxDefaultButton.Button1, MessageBoxOptions.DefaultDesktopOnly, true);
+                        isSuccess = failRes == DialogResult.OK;
+                    }
 
                 }
                 else
