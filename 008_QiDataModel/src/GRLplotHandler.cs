@@ -10,8 +10,7 @@ namespace QiDataModel
     public class GRLplotHandler
     {
         /// <summary>
-        /// The same list instance is handed to the sniffer, until ShowPlot replaces this field with
-        /// a different list.
+        /// The same list instance is handed to the sniffer, at construction and again by ShowPlot.
         /// </summary>
         private List<MeasurementChannels> m_PlotDisplayChannel;
         public TeldeVio.C2SnifferNew m_objSniffer = null;
@@ -27,7 +26,7 @@ namespace QiDataModel
         public List<MeasurementChannels> GetSignalList
         {
             // Returns the sniffer's own channel list, which may differ from the list kept by this
-            // handler.
+            // handler once ResetPlot has given the sniffer another list.
             get { return m_objSniffer._measurementChannels; }
         }
 
@@ -54,13 +53,13 @@ namespace QiDataModel
                         else
                         {
                             channelList = new List<MeasurementChannels>();
-                            // A copy is taken so that the list handed to the sniffer at
-                            // construction is not the one stored after this call.
+                            // A copy of the last used channels becomes the new list.
                             channelList.AddRange(m_PlotDisplayChannel);
 
                         }
                     }
                     m_PlotDisplayChannel = channelList;
+                    m_objSniffer._measurementChannels = m_PlotDisplayChannel;
                     m_plotvisibility = plotvisibility;
                     InitializePlotThread();
                 }
