@@ -291,7 +291,7 @@ namespace QiDataModel.QITestCases
                         if (ModuleHelper.IsManualMode)
                             Vrec = dRefVolt;
                         else
-                            Vrec = FWAppObj.FWHost.RTDataManager.GetAverageValue(QISignalTypes.ToPSU_VRec_CH_D, measuredFreqTime, 0.01d);
+                            Vrec = FWAppObj.FWHost.RTDataManager.GetAverageValue(QISignalTypes.ToPSU_VRec_CH_D, vrectmeasured.Item2, 0.01d);
 
                         if (coilType == CoilType.TPR_15Watt_Coil_3)
                         {
