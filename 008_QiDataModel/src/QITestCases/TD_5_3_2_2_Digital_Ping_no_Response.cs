@@ -218,6 +218,7 @@ namespace QiDataModel.QITestCases
                     }
                     else
                     {
+                        missingMsgTypes.AddRange(expectedMsgTypes);
                         ObjComm.objhelper.Updatemissingpackettotestcase(qITest, missingMsgTypes);
                     }
                 }
