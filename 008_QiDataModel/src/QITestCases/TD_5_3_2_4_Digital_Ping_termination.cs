@@ -201,9 +201,8 @@ namespace QiDataModel.QITestCases
                         if (ModuleHelper.IsManualMode && status)
                         {
                             QITestResult testreuslt = testCase.TestResultObject.TestList.Find(x => x.m_SubtestEnum == ComplianceSubtestEnum.Test_6a);
-                            // Index 1 is this subtest's capture only when subtest 1 also ran and
-                            // added its entry first.
-                            this.ValidateSubtest2(testreuslt, this._qivalidation[1], input_value);
+                            // The last entry is the capture added just above for this subtest.
+                            this.ValidateSubtest2(testreuslt, this._qivalidation[this._qivalidation.Count - 1], input_value);
                         }
                     }
                     #endregion
@@ -253,9 +252,8 @@ namespace QiDataModel.QITestCases
                         if (ModuleHelper.IsManualMode && status)
                         {
                             QITestResult testreuslt = testCase.TestResultObject.TestList.Find(x => x.m_SubtestEnum == ComplianceSubtestEnum.Test_7a);
-                            // Index 2 assumes entries were added for subtests 1 and 2 before this
-                            // one.
-                            this.ValidateSubtest3(testreuslt, this._qivalidation[2], input_value);
+                            // The last entry is the capture added just above for this subtest.
+                            this.ValidateSubtest3(testreuslt, this._qivalidation[this._qivalidation.Count - 1], input_value);
                         }
                     }
                     #endregion
@@ -304,9 +302,8 @@ namespace QiDataModel.QITestCases
                         if (ModuleHelper.IsManualMode && status)
                         {
                             QITestResult testreuslt = testCase.TestResultObject.TestList.Find(x => x.m_SubtestEnum == ComplianceSubtestEnum.Test_7b);
-                            // Index 3 assumes entries were added for subtests 1 to 3 before this
-                            // one.
-                            this.ValidateSubtest4(testreuslt, this._qivalidation[3], input_value);
+                            // The last entry is the capture added just above for this subtest.
+                            this.ValidateSubtest4(testreuslt, this._qivalidation[this._qivalidation.Count - 1], input_value);
                         }
                     }
                     #endregion
@@ -354,8 +351,8 @@ namespace QiDataModel.QITestCases
                         if (ModuleHelper.IsManualMode && status)
                         {
                             QITestResult testreuslt = testCase.TestResultObject.TestList.Find(x => x.m_SubtestEnum == ComplianceSubtestEnum.Test_7c);
-                            // Index 4 assumes entries were added for all four earlier subtests.
-                            this.ValidateSubtest5(testreuslt, this._qivalidation[4], input_value);
+                            // The last entry is the capture added just above for this subtest.
+                            this.ValidateSubtest5(testreuslt, this._qivalidation[this._qivalidation.Count - 1], input_value);
                         }
                     }
                     #endregion
