@@ -96,14 +96,14 @@ namespace QiDataModel.QITestCases
         {
             bool bret = false;
 
-            // Unlike test 8d there is no manual-mode check here, so this grading also runs after a
-            // manual run.
+            // As in test 8d, a manual run is already graded in ExecuteTestcase, so it is not
+            // graded again here.
             if (qIvalidationhelpers.Count > 0)
             {
                 QITestResult testobj = testCase.TestResultObject;
                 if (testobj.TestResult == TestResult.SKIPPED)
                     testobj.TestResult = TestResult.NotSelected;
-                else
+                else if (ModuleHelper.IsManualMode == false)
                     ValidateSubtest1(testobj, qIvalidationhelpers[0]);
             }
             else
