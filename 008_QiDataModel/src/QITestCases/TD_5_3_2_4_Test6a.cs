@@ -17,6 +17,7 @@ namespace QiDataModel.QITestCases
         QI_TesterCommCfg m_ObjComm = null;
         TestCaseDetails testObj = null;
         List<QIvalidationhelper> _qivalidation = null;
+        bool m_bManualValidated = false;
         public TestCaseDetails testCase
         {
             get { return testObj; }
@@ -49,6 +50,7 @@ namespace QiDataModel.QITestCases
                 var msg = "Monitor Picoscope application and measure Tpingterm1 Time interval from header byte of Proprietary packet 0x28 to 50% stable value of BSUT remove signal.," + Environment.NewLine + "Update Measured values." + Environment.NewLine;
                 var xmsg = "Update Measured Tpingterm1 Time ";
                 double DTpingterm1 = 0;
+                m_bManualValidated = false;
                 // Nothing is captured or validated unless this test is selected, and ValidateTest
                 // then reports an observation for the empty helper list.
                 if (testCase.TestResultObject.m_IsSelected)
@@ -88,9 +90,10 @@ namespace QiDataModel.QITestCases
                     if (ModuleHelper.IsManualMode && dwait)
                     {
                         QITestResult res = testCase.TestResultObject;
-                        // Manual mode validates here right after the prompt; ValidateTest later
-                        // validates the same helper again with the default time of -1.
+                        // Manual mode validates here right after the prompt; ValidateTest then
+                        // does not validate the same helper again.
                         ValidateSubtest2(res, qIvalidationhelpers[0], DTpingterm1);
+                        m_bManualValidated = true;
                     }
                 }
             }
@@ -113,7 +116,7 @@ namespace QiDataModel.QITestCases
                 // added.
                 if (res.TestResult == TestResult.USER_SKIPPED)
                     res.TestResult = TestResult.SKIPPED;
-                else
+                else if (!m_bManualValidated)
                     ValidateSubtest2(res, qIvalidationhelpers[0]);
             }
             else
@@ -252,6 +255,12 @@ namespace QiDataModel.QITestCases
                                 testObj.AddTest(res);
                                 return false;
                             }
+                        }
+                        else
+                        {
+                            res.UpdateTestResult(TestResult.OBSERVATION);
+                            res.UpdateTestDesc("Tester could not initiated Signal strength, verify setup and re-run again.", (int)QIEnum.CertificationReportDetail);
+                            testObj.AddTest(res);
                         }
                     }
                     else
