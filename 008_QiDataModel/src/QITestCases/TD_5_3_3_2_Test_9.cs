@@ -202,6 +202,13 @@ namespace QiDataModel.QITestCases
                 {
                     StableWirelesspower_qiMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPh1ping, (MsgType.Data_ID), 1);
 
+                    if (qIMsgStrengthEnd == null || StableWirelesspower_qiMsg == null)
+                    {
+                        iTestObjTprt.UpdateTestResult(ModuleHelper._QiTestResult.INVALID);
+                        iTestObjTprt.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", -1);
+                    }
+                    else
+                    {
                     double Ackresponse = 0;
                     if (ModuleHelper.IsManualMode)
                     {
@@ -220,6 +227,7 @@ namespace QiDataModel.QITestCases
 
                     // The measurement is logged with the Data_PS start time as its timestamp.
                     m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Tpackettiming", qIMsgStrengthEnd.dStartTime.ToString(), Ackresponse.ToString(), Measurement_Unit.SECONDS, "None"));
+                    }
 
                     testobj.AddTest(iTestObjTprt);
                 }
