@@ -188,6 +188,13 @@ namespace QiDataModel.QITestCases
 				if(currphase!=null)
 				{
 					ACheatingmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(currphase,MsgType.AC_SIGNALTX,1);
+					if(acsignalmsg==null || ACheatingmsg==null)
+					{
+						x7.UpdateTestResult(TestResult.CONDITION_FAIL);
+						x7.UpdateTestDesc("AC signal packets were not captured, verify setup and re-run.");
+						testobj.AddTest(x7);
+						return functionReturnValue;
+					}
 					double pwr = 0;
 					if(ModuleHelper.IsManualMode) pwr = Tcommerror;
 					else pwr = ObjComm.objhelper.Get50perStabletime(acsignalmsg,ACheatingmsg);
@@ -197,8 +204,7 @@ namespace QiDataModel.QITestCases
 					if(pwr>= 0.118 && pwr< 0.152) x7.UpdateTestResult(TestResult.PASS);
 					else x7.UpdateTestResult(TestResult.FAIL);
 					x7.UpdateTestDesc(" Time interval (Tcommerror) of AC signal is "+ModuleHelper.FormatTime(pwr,Units.SEC)+"Limit [118ms ~ 152ms]");
-					// acsignalmsg is dereferenced here without a null check, unlike
-					// signalstrengthmsg.
+					// acsignalmsg and ACheatingmsg were checked for null above.
 					ModuleHelper.Map_TestResult_Timing(x7,acsignalmsg.dStartTime,ACheatingmsg.dStopTime);
 					m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Tcommerror",acsignalmsg.dStartTime.ToString(),pwr.ToString(),Measurement_Unit.SEC));
 					testobj.AddTest(x7);
