@@ -167,17 +167,19 @@ namespace QiDataModel.QITestCases
                     _stopTxpkt = ObjComm.objhelper.GetExpectedPacketfromPhase(_initial_qp, MsgType.ChargeComplete, 1);
                     if (ModuleHelper.IsManualMode)
                         t50perstable = Toutofrange;
-                    else t50perstable = ObjComm.objhelper.Get50perStabletime(_StartDigitalPingpkt, _stopTxpkt);
+                    else if (_StartDigitalPingpkt != null && _stopTxpkt != null)
+                        t50perstable = ObjComm.objhelper.Get50perStabletime(_StartDigitalPingpkt, _stopTxpkt);
                     // Pass window is half-open in seconds: 0.149 passes, 0.239 fails. With manual
                     // mode and no value entered, Toutofrange stays 0 from ExecuteTestcase and this
                     // check fails.
                     if (t50perstable >= 0.149 && t50perstable < 0.239) _subtest8.UpdateTestResult(TestResult.PASS);
                     else _subtest8.UpdateTestResult(TestResult.FAIL);
                     _subtest8.UpdateTestDesc(" Time interval (Toutofrange) of AC signal is " + ModuleHelper.FormatTime(t50perstable, Units.MS) + "Limit [149ms ~ 239ms]");
-                    // _StartDigitalPingpkt and _stopTxpkt are dereferenced here without a null
-                    // check. If either packet is missing from its phase, this throws instead of
-                    // recording a result.
-                    ModuleHelper.Map_TestResult_Index_Timing(_subtest8, _StartDigitalPingpkt.GlobalPktIndex, _StartDigitalPingpkt.dStartTime, _stopTxpkt.dStopTime);
+                    // _StartDigitalPingpkt and _stopTxpkt are mapped only when both were found.
+                    // If either packet is missing from its phase, the mapping is skipped and the
+                    // result is still recorded.
+                    if (_StartDigitalPingpkt != null && _stopTxpkt != null)
+                        ModuleHelper.Map_TestResult_Index_Timing(_subtest8, _StartDigitalPingpkt.GlobalPktIndex, _StartDigitalPingpkt.dStartTime, _stopTxpkt.dStopTime);
                     testobj.AddTest(_subtest8);
                 }
                 else
@@ -223,14 +225,17 @@ namespace QiDataModel.QITestCases
                         _stopTxpkt = ObjComm.objhelper.GetExpectedPacketfromPhase(_initial_qp, MsgType.ChargeComplete, 1);
                         if (ModuleHelper.IsManualMode)
                             t50perstable = Toutofrange;
-                        else t50perstable = ObjComm.objhelper.Get50perStabletime(_StartDigitalPingpkt, _stopTxpkt);
+                        else if (_StartDigitalPingpkt != null && _stopTxpkt != null)
+                            t50perstable = ObjComm.objhelper.Get50perStabletime(_StartDigitalPingpkt, _stopTxpkt);
                         if (t50perstable >= 0.149 && t50perstable < 0.239) _subtest8.UpdateTestResult(TestResult.PASS);
                         else _subtest8.UpdateTestResult(TestResult.FAIL);
                         _subtest8.UpdateTestDesc(" Time interval (Toutofrange) of AC signal is " + ModuleHelper.FormatTime(t50perstable, Units.MS) + "Limit [149ms ~ 239ms]");
-                        ModuleHelper.Map_TestResult_Index_Timing(_subtest8, _StartDigitalPingpkt.GlobalPktIndex, _StartDigitalPingpkt.dStartTime, _stopTxpkt.dStopTime);
+                        if (_StartDigitalPingpkt != null && _stopTxpkt != null)
+                            ModuleHelper.Map_TestResult_Index_Timing(_subtest8, _StartDigitalPingpkt.GlobalPktIndex, _StartDigitalPingpkt.dStartTime, _stopTxpkt.dStopTime);
                         // Only the fallback branch of test 13 records Toutofrange as a
                         // measurement. The primary branch above does not.
-                        m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Toutofrange", _StartDigitalPingpkt.dStartTime.ToString(), t50perstable.ToString(), Measurement_Unit.ms));
+                        if (_StartDigitalPingpkt != null)
+                            m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Toutofrange", _StartDigitalPingpkt.dStartTime.ToString(), t50perstable.ToString(), Measurement_Unit.ms));
                         testobj.AddTest(_subtest8);
                     }
                     else
@@ -407,12 +412,15 @@ namespace QiDataModel.QITestCases
                     _stopTxpkt = ObjComm.objhelper.GetExpectedPacketfromPhase(_initial_qp, MsgType.ChargeComplete, 1);
                     if (ModuleHelper.IsManualMode)
                         t50perstable = Toutofrange;
-                    else t50perstable = ObjComm.objhelper.Get50perStabletime(_StartDigitalPingpkt, _stopTxpkt);
+                    else if (_StartDigitalPingpkt != null && _stopTxpkt != null)
+                        t50perstable = ObjComm.objhelper.Get50perStabletime(_StartDigitalPingpkt, _stopTxpkt);
                     if (t50perstable >= 0.149 && t50perstable < 0.239) _subtest8.UpdateTestResult(TestResult.PASS);
                     else _subtest8.UpdateTestResult(TestResult.FAIL);
                     _subtest8.UpdateTestDesc(" Time interval (Toutofrange) of AC signal is " + ModuleHelper.FormatTime(t50perstable, Units.MS) + "Limit [149ms ~ 239ms]");
-                    ModuleHelper.Map_TestResult_Index_Timing(_subtest8, _StartDigitalPingpkt.GlobalPktIndex, _StartDigitalPingpkt.dStartTime, _stopTxpkt.dStopTime);
-                    m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Toutofrange", _StartDigitalPingpkt.dStartTime.ToString(), t50perstable.ToString(), Measurement_Unit.ms));
+                    if (_StartDigitalPingpkt != null && _stopTxpkt != null)
+                        ModuleHelper.Map_TestResult_Index_Timing(_subtest8, _StartDigitalPingpkt.GlobalPktIndex, _StartDigitalPingpkt.dStartTime, _stopTxpkt.dStopTime);
+                    if (_StartDigitalPingpkt != null)
+                        m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Toutofrange", _StartDigitalPingpkt.dStartTime.ToString(), t50perstable.ToString(), Measurement_Unit.ms));
                     testobj.AddTest(_subtest8);
                 }
                 else
@@ -461,15 +469,17 @@ namespace QiDataModel.QITestCases
                         _stopTxpkt = ObjComm.objhelper.GetExpectedPacketfromPhase(_initial_qp, MsgType.ChargeComplete, 1);
                         if (ModuleHelper.IsManualMode)
                             t50perstable = Toutofrange;
-                        else t50perstable = ObjComm.objhelper.Get50perStabletime(_StartDigitalPingpkt, _stopTxpkt);
+                        else if (_StartDigitalPingpkt != null && _stopTxpkt != null)
+                            t50perstable = ObjComm.objhelper.Get50perStabletime(_StartDigitalPingpkt, _stopTxpkt);
                         if (t50perstable >= 0.149 && t50perstable < 0.239) _subtest8.UpdateTestResult(TestResult.PASS);
                         else _subtest8.UpdateTestResult(TestResult.FAIL);
                         _subtest8.UpdateTestDesc(" Time interval (Toutofrange) of AC signal is " + ModuleHelper.FormatTime(t50perstable, Units.MS) + "Limit [149ms ~ 239ms]");
-                        m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Toutofrange", _StartDigitalPingpkt.dStartTime.ToString(), t50perstable.ToString(), Measurement_Unit.ms));
                         // In this branch the measurement is added before the result timing is
-                        // mapped. Both use _StartDigitalPingpkt, so a missing packet throws at the
-                        // first of these calls.
-                        ModuleHelper.Map_TestResult_Index_Timing(_subtest8, _StartDigitalPingpkt.GlobalPktIndex, _StartDigitalPingpkt.dStartTime, _stopTxpkt.dStopTime);
+                        // mapped. Each is recorded only when the packets it uses were found.
+                        if (_StartDigitalPingpkt != null)
+                            m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Toutofrange", _StartDigitalPingpkt.dStartTime.ToString(), t50perstable.ToString(), Measurement_Unit.ms));
+                        if (_StartDigitalPingpkt != null && _stopTxpkt != null)
+                            ModuleHelper.Map_TestResult_Index_Timing(_subtest8, _StartDigitalPingpkt.GlobalPktIndex, _StartDigitalPingpkt.dStartTime, _stopTxpkt.dStopTime);
                         testobj.AddTest(_subtest8);
                     }
                     else
