@@ -238,7 +238,7 @@ namespace QiDataModel.QITestCases
                     {
                         pingduration = Tcountlow;
                     }
-                    else
+                    else if (DigitalPing != null && PowerTermination != null)
                     {
                         // Automatic mode derives Tcountlow from the digital ping and the
                         // termination packet in the capture.
@@ -257,11 +257,14 @@ namespace QiDataModel.QITestCases
                     }
 
                     Subtest8.UpdateTestDesc(" Time interval (Tcountlow) of AC signal is " + ModuleHelper.FormatTime(pingduration, Units.MILLISECOND) + "Limit [201ms ~ 239ms]");
-                    // The measurement uses DigitalPing without a null check, so a missing ping
-                    // packet throws here.
-                    m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Tcountlow", DigitalPing.dStartTime.ToString(), pingduration.ToString(), Measurement_Unit.s, "None"));
+                    // The measurement and timing map are recorded only when both the ping and
+                    // termination packets were found.
+                    if (DigitalPing != null && PowerTermination != null)
+                    {
+                        m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Tcountlow", DigitalPing.dStartTime.ToString(), pingduration.ToString(), Measurement_Unit.s, "None"));
 
-                    ModuleHelper.Map_TestResult_Index_Timing(Subtest8, DigitalPing.GlobalPktIndex, DigitalPing.dStartTime, PowerTermination.dStopTime);
+                        ModuleHelper.Map_TestResult_Index_Timing(Subtest8, DigitalPing.GlobalPktIndex, DigitalPing.dStartTime, PowerTermination.dStopTime);
+                    }
                     testobj.AddTest(Subtest8);
                 }
                 else
