@@ -171,7 +171,7 @@ namespace QiDataModel.QITestCases
                         if (PT != null)
                         {
                             // If power transfer is found but has no end power transfer packet,
-                            // subtest 4 is never added to the results.
+                            // subtest 4 fails as when no power transfer is found.
                             QIMsg EPT = m_ObjComm.objhelper.GetExpectedPacketfromPhase(PT, MsgType.EndPowerTransfer,1);
                             if (EPT != null)
                             {
@@ -184,6 +184,12 @@ namespace QiDataModel.QITestCases
                                     Subtest4.UpdateTestResult(TestResult.FAIL);
                                 Subtest4.UpdateTestDesc("BSUT removed power signal at " + ModuleHelper.FormatTime(timing, Units.millisec_units) + ", Limit is <2Sec");
                                 ModuleHelper.Map_TestResult_Index_Timing(Subtest4, Nego.qIMsgs.Last().GlobalPktIndex, Nego.qIMsgs.Last().dStopTime, EPT.dStartTime);
+                                testobj.AddTest(Subtest4);
+                            }
+                            else
+                            {
+                                Subtest4.UpdateTestResult(TestResult.FAIL);
+                                Subtest4.UpdateTestDesc("BSUT could not terminate Power.");
                                 testobj.AddTest(Subtest4);
                             }
                         }
