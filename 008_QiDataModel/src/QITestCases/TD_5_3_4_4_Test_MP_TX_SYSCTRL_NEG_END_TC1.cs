@@ -89,6 +89,8 @@ namespace QiDataModel.QITestCases
                         //// Start Service
                         ObjComm.Start_Service(testObj.TestId, null, false, 95);
                         icount = 0;
+                        Waveformlocation.Clear();
+                        qIvalidationhelpers.Clear();
                         // Order matters: calls 1-6 feed the negotiation limits (indices 0-5) and
                         // calls 7-10 feed the Received Power limits (indices 6-9). The last
                         // argument tells the trigger which Received Power packet to fire on.
