@@ -77,7 +77,7 @@ namespace QiDataModel.QITestCases
         }
         /// <summary>
         /// Returns false on every path; the outcome is carried by TestResultObject. Exceptions are
-        /// only logged, so a crash mid-validation leaves the sub-results added up to that point.
+        /// logged and mark the result as ERR, keeping the sub-results added up to that point.
         /// </summary>
         public bool ValidateTest()
         {
@@ -100,6 +100,7 @@ namespace QiDataModel.QITestCases
             catch (Exception e)
             {
                 FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.AllErrors, testCase.TestId + " -> ValidateTest()" + e); //this is critical error
+                testCase.TestResultObject.UpdateTestResult(TestResult.ERR);
             }
             return flag;
         }
