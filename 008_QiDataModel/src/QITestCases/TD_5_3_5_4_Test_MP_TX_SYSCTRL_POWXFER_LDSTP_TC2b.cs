@@ -293,6 +293,7 @@ namespace QiDataModel.QITestCases
                         testobj.AddTest(testResult9);
                         testobj.AddTest(testResult10);
                         testobj.AddTest(testResult11);
+                        testobj.AddTest(testResult12);
                     }
                     else
                     {
