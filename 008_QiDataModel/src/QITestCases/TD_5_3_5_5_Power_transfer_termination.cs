@@ -124,7 +124,6 @@ namespace QiDataModel.QITestCases
                 // accuracy factor of 0.25.
                 m_ObjComm.objhelper.ValidatepingPhase(tr_1, objHelper, 40, 0.25);
                 testobj.AddTest(tr_1);
-                // The Signal Strength row is built but never added to testobj.
                 if (msgSST != null)
                     tr_3.UpdateTestResult(TestResult.PASS);
                 else
@@ -132,6 +131,7 @@ namespace QiDataModel.QITestCases
                     tr_3.UpdateTestResult(TestResult.WARNING);
                     tr_3.UpdateTestDesc("Tester Could not sent Signal Strength message, verify setup and re-run.");
                 }
+                testobj.AddTest(tr_3);
                 objHelper = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.IDENTIFICATION_AND_CONFIGURATION, objHelper.index);
                 m_ObjComm.objhelper.ValidatePreamble(tr_2, objHelper, 11);
                 testobj.AddTest(tr_2);
@@ -152,15 +152,21 @@ namespace QiDataModel.QITestCases
                 objHelper = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Power_Transfer_Phase, objHelper.index);
                 msgEndPt = m_ObjComm.objhelper.GetExpectedPacketfromPhase(objHelper, MsgType.EndPowerTransfer, 1);
                 m_ObjComm.objhelper.VerifyEndPowerTransferPacket(tr_7, msgEndPt, 0);
+                testobj.AddTest(tr_7);
 
                 objHelper = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.POST_TRANSFER, objHelper.index);
                 msgPtx = m_ObjComm.objhelper.GetExpectedPacketfromPhase(objHelper, MsgType.Power_Transmitter_Status_Packet, 1);
                 // Tendpower is the time between the stop of the End Power Transfer packet and the
                 // stop of the following transmitter status packet, in seconds. For example, 0.030
-                // - 0.010 = 0.020 is a pass. Either packet being null throws here.
-                double dtendpower = msgPtx.dStopTime - msgEndPt.dStopTime;
+                // - 0.010 = 0.020 is a pass. A missing packet is reported as a warning.
+                double dtendpower = (msgPtx != null && msgEndPt != null) ? msgPtx.dStopTime - msgEndPt.dStopTime : double.NaN;
+                if (double.IsNaN(dtendpower))
+                {
+                    tr_8.UpdateTestResult(TestResult.WARNING);
+                    tr_8.UpdateTestDesc("Tester could not send End Power Transfer or Power Transmitter Status message, verify setup and re-run.");
+                }
                 // The limit is 28 ms, written in seconds.
-                if (dtendpower <= 0.028)
+                else if (dtendpower <= 0.028)
                 {
                     tr_8.UpdateTestResult(TestResult.PASS);
                     tr_8.UpdateTestDesc("Measured Tendpower value is: "+ ModuleHelper.FormatTime(dtendpower, Units.MS) + ", Limit : <=28mS");
