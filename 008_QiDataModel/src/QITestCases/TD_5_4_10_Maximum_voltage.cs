@@ -109,17 +109,17 @@ namespace QiDataModel.QITestCases
                     tr_2.UpdateTestDesc("TPR_MP1A could not switched its load to " + 820 + " ohms.verify setup and re-run.");
                 }
                 testobj.AddTest(tr_2);
-                // The tr_3 row is filled in by these checks but never added to testobj.
+                // The tr_3 row is filled in by these checks and then added to testobj.
                 if (m_ObjComm.objhelper.ValidateBSUT_PTC(tr_3, QiPktData.QIPhaseControl, 15))
                 {
                     if (m_ObjComm.objhelper.ValidatePowerTransferPhase(tr_3, objHelper, 12))
                     {
                     }
                 }
-                // The tr_5 row is only recorded when the check at 21 succeeds, so a failed check
-                // leaves no row.
-                if (m_ObjComm.objhelper.ValidateBSUT_PTC(tr_5, QiPktData.QIPhaseControl, 21))
-                    testobj.AddTest(tr_5);
+                testobj.AddTest(tr_3);
+                // The tr_5 row is recorded whether the check at 21 succeeds or fails.
+                m_ObjComm.objhelper.ValidateBSUT_PTC(tr_5, QiPktData.QIPhaseControl, 21);
+                testobj.AddTest(tr_5);
             }
             else
             {
