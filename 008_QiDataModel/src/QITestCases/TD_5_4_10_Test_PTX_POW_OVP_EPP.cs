@@ -143,9 +143,8 @@ namespace QiDataModel.QITestCases
                     double vRectLoad = 0.00;
 
                     QITestResult dummy = new QITestResult("TD_5_4_10 : dummy", 6);
-                    // msgNext marks where the window starts. If it is null, the comparison below
-                    // with msgNext?.dStartTime is false, so no CE message is checked and check 3
-                    // defaults to Verify.
+                    // msgNext marks where the window starts. If it is null, the window starts at
+                    // the beginning of the phase.
                     var msgNext = m_ObjComm.objhelper.GetNextMsg(dummy, qiPhasectrl.qIMsgs, qiPhasectrl.qIMsgs.First(), MsgType.SignalStrength, MsgDecodedEnum.MsgDecoded_Signalstrength, 2, new List<MsgType>() { MsgType.SPP }, false);
                     var Previousmsg = m_ObjComm.objhelper.GetListOfSimilarPacketsinPhase(qiPhasectrl.qIMsgs, MsgType.ControlError);
 
@@ -155,7 +154,7 @@ namespace QiDataModel.QITestCases
                     // first one above 15 V stops the scan.
                     foreach (var item in Previousmsg)
                     {
-                        if ((item.dStartTime < loadMsg.dStartTime) && (item.dStartTime> msgNext?.dStartTime))
+                        if ((item.dStartTime < loadMsg.dStartTime) && (msgNext == null || item.dStartTime > msgNext.dStartTime))
                         {
                             vRectLoad = FWAppObj.FWHost.RTDataManager.GetAverageValue(2, (item.dStartTime+.01), .1);
                             if (vRectLoad>15)
