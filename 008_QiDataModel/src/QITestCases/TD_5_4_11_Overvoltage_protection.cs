@@ -344,7 +344,7 @@ namespace QiDataModel.QITestCases
         }
         /// <summary>
         /// Checks the second subtest with a fixed load of 20 then 2.4 kOhm. Subtest2 is evaluated
-        /// here but never added to testobj, so its verdict does not appear in the report.
+        /// here and added to testobj after Subtest3.
         /// </summary>
         public bool ValidateSubtestEPP3(QITestResult testobj, QIvalidationhelper QiPktData)
         {
@@ -389,6 +389,7 @@ namespace QiDataModel.QITestCases
                 {
                     Subtest2.UpdateTestResult(TestResult.eTbd);
                 }
+                testobj.AddTest(Subtest2);
                 double cerrrecd = 0;
                 if (Loadmsg1 != null)
                 {
