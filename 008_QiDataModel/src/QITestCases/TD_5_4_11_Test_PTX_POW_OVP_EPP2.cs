@@ -39,9 +39,9 @@ namespace QiDataModel.QITestCases
         }
         List<QIvalidationhelper> _qivalidation = null;
         /// <summary>
-        /// Starts as the potential power, then is replaced by the first-load resistance once
-        /// validation works it out. AddStatusMsgs_1 is called during ExecuteTestcase, before that
-        /// replacement.
+        /// Starts as the potential power. ExecuteTestcase sets it to the first-load resistance
+        /// derived from that power before AddStatusMsgs_1 is called, and validation later
+        /// replaces it with the resistance it works out.
         /// </summary>
         double FirstLoad_Status_Msg = QIHelper.PotentialPowerValue;
         public TD_5_4_11_Test_PTX_POW_OVP_EPP2()
@@ -63,6 +63,7 @@ namespace QiDataModel.QITestCases
                 if (testCase.TestResultObject.m_IsSelected)
                 {
                     double PPower = QIHelper.PotentialPowerValue;
+                    FirstLoad_Status_Msg = (100.0 / PPower < 11.0) ? 11.0 : ObjComm.objhelper.getUptoNvaluesInDouble(100.0 / PPower, 3);
                     ObjComm.StartTestCase((int)TestCase.TD_5_4_11_PTX_POW_OVP, 1, CoilType.MP1ACoil, true, true, true);
                     ObjComm.Pol_UserInteractions(TestAction.Activate_Only, CoilType.InductionCoil, true, true);
                     ObjComm.Pol_UserInteractions(TestAction.Activate_and_Place, CoilType.MP1ACoil, true, true);
@@ -246,9 +247,9 @@ namespace QiDataModel.QITestCases
                         RV_2= 0;
                         if(asr2400ohms != null)
                         {
-                            // The window ends before the 2400 ohm assertion, so no packet here is
-                            // later than that assertion plus 0.5 s, and this scan finds nothing.
-                            foreach (QIMsg item in PTphaseMsgs2)
+                            // Scans power transfer phase COMMToggle packets later than the
+                            // 2400 ohm assertion plus 0.5 s.
+                            foreach (QIMsg item in m_ObjComm.objhelper.GetListOfSimilarPacketsinPhase(QiPktData.qIMsgs, TeldeVio.MsgType.COMMToggle).FindAll(x => x.phaseType == Phase_Type.ePTphase))
                             {
                                 if (item.dStartTime > asr2400ohms.dStartTime + 0.5)
                                 {
