@@ -206,9 +206,9 @@ namespace QiDataModel.QITestCases
                             else
                                 qSubtest1.UpdateTestResult(TestResult.FAIL);
                             qSubtest1.UpdateTestDesc("Tester sent " + count + " CE's with -1,0 and 1 CE values before applying 2.4K ohm.", -1);
-                            // First() throws on an empty list, and ValidateTest's catch then logs
-                            // it, so the remaining subtests are not added.
-                            ModuleHelper.Map_TestResult_Index_Timing(qSubtest1, lst_qi.First().GlobalPktIndex, lst_qi.First().dStartTime, lst_qi.First().dStopTime);
+                            // Index and timing are mapped only when at least one packet was found.
+                            if (lst_qi.Count > 0)
+                                ModuleHelper.Map_TestResult_Index_Timing(qSubtest1, lst_qi.First().GlobalPktIndex, lst_qi.First().dStartTime, lst_qi.First().dStopTime);
                             testobj.AddTest(qSubtest1);
 
                             // asrohms is already non-null here, so this check always passes.
@@ -242,12 +242,10 @@ namespace QiDataModel.QITestCases
                             vrval = 0;
                             if (asr2400ohms != null)
                             {
-                                foreach (var item in lst_qi)
+                                foreach (var item in ObjComm.objhelper.GetListOfSimilarPacketsinPhase(QiPktData.qIMsgs, MsgType.ControlError).FindAll(x => x.phaseType == Phase_Type.Power_Transfer_Phase))
                                 {
-                                    // The 16 V check only looks at packets more than 0.5 s after
-                                    // the 2400 ohm switch; lst_qi holds only packets before that
-                                    // switch, so this loop finds no such packet and the subtest
-                                    // completes.
+                                    // The 16 V check only looks at power-transfer control error
+                                    // packets more than 0.5 s after the 2400 ohm switch.
                                     if (item.dStartTime > (asr2400ohms.dStartTime + 0.5))
                                     {
                                         vrval = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)QIDataIndex.Vrect, item.dStartTime + 0.01, 0.1);
