@@ -151,9 +151,10 @@ namespace QiDataModel.QITestCases
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run", -1);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                testCase.TestResultObject.UpdateTestResult(TestResult.NON_CONFORMANCE);
+                testCase.TestResultObject.UpdateTestDesc("Validation could not be completed: " + ex.Message, -1);
             }
             return bRetVal;
         }
@@ -247,11 +248,11 @@ namespace QiDataModel.QITestCases
                         // The end load defaults to 12 ohms. It is lowered only when half of the
                         // maximum power from the configuration packet is below 12.
                         double endload = 12;
-                        // This assumes the capture contains a CONFIGURATION_2 packet. Its field 11
+                        // When the capture contains a CONFIGURATION_2 packet, its field 11
                         // supplies the maximum power that decides the end load.
                         QIMsg calibrationmsgs = QiPktData.qIMsgs.Find(x => ((int)x.msgType == (int)MsgType.CONFIGURATION_2));
-                        double max_power = m_ObjComm.objhelper.GetQIdecodedElement(calibrationmsgs.iMsgElements, MsgDecodedEnum.CONFIGURATION_2_Field_11).DecodedVal;
-                        if ((max_power / 2) < 12)
+                        double max_power = calibrationmsgs == null ? 0 : m_ObjComm.objhelper.GetQIdecodedElement(calibrationmsgs.iMsgElements, MsgDecodedEnum.CONFIGURATION_2_Field_11).DecodedVal;
+                        if (calibrationmsgs != null && (max_power / 2) < 12)
                         {
                             // End load is the coil voltage squared, divided by half the maximum
                             // power. If the coil voltage is 12 and the maximum power is 20, then
