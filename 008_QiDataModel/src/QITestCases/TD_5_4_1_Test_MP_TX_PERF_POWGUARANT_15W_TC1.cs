@@ -89,7 +89,7 @@ namespace QiDataModel.QITestCases
                         m_ObjComm.StartTestCase((int)REICDID.EPP1, (int)ChargeCapability.PS1_ColNode1U, CoilType.MP1B, true, true, true);
 
                         //Tune the Vrect(12V)
-                        m_ObjComm.Pol_UserInteractions(TestAction.SEND_NOTIFICATION, CoilType.MP1A, true, true);
+                        m_ObjComm.Pol_UserInteractions(TestAction.SEND_NOTIFICATION, CoilType.MP1B, true, true);
 
                         // This gives the notification time to take effect before the quit action
                         // is sent.
@@ -155,6 +155,8 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception Ex)
             {
+                testCase.TestResultObject.UpdateTestResult(TestResult.ScriptError);
+                testCase.TestResultObject.UpdateTestDesc("Validation error: " + Ex.Message, -1);
             }
             return bReturn;
         }
@@ -253,10 +255,10 @@ namespace QiDataModel.QITestCases
                         // value, and its decoded Vout feeds the RectVoltage calculation below.
                         QIMsg ctlerrmsg = QiPktData.qIMsgs.Find(x => (int)x.msgType == 65329);
 
-                        double vout = m_ObjComm.objhelper.GetQIdecodedElement(ctlerrmsg.iMsgElements, MsgDecodedEnum.Vout).DecodedVal;
+                        double vout = ctlerrmsg != null ? m_ObjComm.objhelper.GetQIdecodedElement(ctlerrmsg.iMsgElements, MsgDecodedEnum.Vout).DecodedVal : 0;
                         // Vout is halved before the comparison, so only decoded values below 30
                         // replace the default.
-                        if (vout / 2 < 15)
+                        if (ctlerrmsg != null && vout / 2 < 15)
                         {
                             //Calculatge RectVoltage
                             RectVoltage = Math.Pow(Double.Parse(EnumHelper.GetCoilVoltageFromEnum(CoilType.MP1B)), 2) / (vout / 2);
