@@ -295,6 +295,7 @@ namespace QiDataModel.QITestCases
         public bool RunFOD(int dmaxcurrent_mA, QITestResult qITestResult, int maxtemp)
         {
             bool bretVal = false;
+            itempvalues.Clear();
             try
             {
                 // Repeats a placement while the transmitter keeps cutting power early at more than
@@ -493,7 +494,7 @@ namespace QiDataModel.QITestCases
                 #region start QST
 
                 // Peak tracking is turned on only between the start of the test and the end of the
-                // message wait. MaxTemperatureValue then reflects this pass alone, because
+                // hold-off wait. MaxTemperatureValue then reflects this pass alone, because
                 // ResetDataManager ran beforehand.
                 FWAppObj.FWHost.RTDataManager.EnableTempMaxValue = true;
 
@@ -511,12 +512,12 @@ namespace QiDataModel.QITestCases
                 ObjComm.waitforvalidMsgsFOD(10, ObjComm.QITimingParameters._10_MinutesDelay, iFWmsgCount, AddStatusMsgs_A());
 
 
-                FWAppObj.FWHost.RTDataManager.EnableTempMaxValue = false;
+                // Peak tracking stays on through the hold-off wait; the peak is read after it.
                
-                double Maxtemp = FWAppObj.FWHost.RTDataManager.MaxTemperatureValue;
+                double Maxtemp = 0;
                
 
-                itempvalues.Add(Maxtemp);
+
 
                 #region TestDuration
 
@@ -601,6 +602,10 @@ namespace QiDataModel.QITestCases
                     }
                 }
                 #endregion
+
+                FWAppObj.FWHost.RTDataManager.EnableTempMaxValue = false;
+                Maxtemp = FWAppObj.FWHost.RTDataManager.MaxTemperatureValue;
+                itempvalues.Add(Maxtemp);
             }
             else
             {
