@@ -261,16 +261,19 @@ namespace QiDataModel.QITestCases
                 // If power loss was the last message and no voltage-limit, detection or
                 // overtemperature event occurred, the wait is extended by the time still left of
                 // the ten minutes measured over the last ADT phase, plus 10.
-                if (ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.PowerLoss && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.VOLT_LIMIT_REACHED) == null && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.FOD_DETECTED) == null && ModuleHelper.fodReachedMaxTemp == false)
+                if (ObjComm.m_StrmSrv.QiMsgList.Any() && ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.PowerLoss && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.VOLT_LIMIT_REACHED) == null && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.FOD_DETECTED) == null && ModuleHelper.fodReachedMaxTemp == false)
                 {
-                  // Last() throws if no ADT phase exists, and that exception reaches the catch in
-                  // RunFOD.
-                  var phases =  ModuleHelper.updatePhasestoList(ObjComm.GetupdatedQImsgs()).FindAll(x => x.PhaseType == Phase_Type.ADT).Last().qIMsgs;
+                  // The wait is not extended if no ADT phase exists.
+                  var adtPhases =  ModuleHelper.updatePhasestoList(ObjComm.GetupdatedQImsgs()).FindAll(x => x.PhaseType == Phase_Type.ADT);
+                  if (adtPhases.Count > 0)
+                  {
+                    var phases = adtPhases.Last().qIMsgs;
                     var duration = phases.Last().dStopTime - phases.First().dStartTime;
                     int improvisetimecount = 0;
                     if (duration < ObjComm.QITimingParameters._10_MinutesDelay)
                         improvisetimecount = ObjComm.QITimingParameters._10_MinutesDelay - (int)duration;
                     ObjComm.waitforvalidMsgsFOD(10, improvisetimecount + 10, iFWmsgCount, null, maxTemp);
+                  }
                 }
                 FWAppObj.FWHost.RTDataManager.EnableTempMaxValue = false;
                 double maxTempvalue = FWAppObj.FWHost.RTDataManager.MaxTemperatureValue;
