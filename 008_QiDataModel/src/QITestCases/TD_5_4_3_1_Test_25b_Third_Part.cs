@@ -214,6 +214,8 @@ namespace QiDataModel.QITestCases
             // The capture name carries the run number so each rerun gets its own capture.
             // ValidateTest renames the last one back to the plain test id.
             ObjComm.Start_Service(testCase.TestId + icount, dataChannels);
+            try
+            {
 
             // Without both the stream flag and live temperature data, the run is not started.
             // detachCurrent still gets the requested current.
@@ -329,8 +331,13 @@ namespace QiDataModel.QITestCases
                 detachCurrent = dmaxcurrent_mA;
                 ret = false;
             }
-            ModuleHelper.IsTestcasesavin = false;
-            ObjComm.Stop_Service(testCase.TestId + icount);
+            }
+            finally
+            {
+                FWAppObj.FWHost.RTDataManager.EnableTempMaxValue = false;
+                ModuleHelper.IsTestcasesavin = false;
+                ObjComm.Stop_Service(testCase.TestId + icount);
+            }
             return ret;
 
         }
