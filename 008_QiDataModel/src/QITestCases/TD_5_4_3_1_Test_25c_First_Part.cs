@@ -269,20 +269,24 @@ namespace QiDataModel.QITestCases
                 ObjComm.waitforvalidMsgsFOD(10, ObjComm.QITimingParameters._10_MinutesDelay, iFWmsgCount, AddStatusMsgs_A(), maxTemp, false);
                 // A second wait runs only if the last message is still a firmware receive, neither
                 // FOD pass nor fail was asserted, and the temperature limit was not hit.
-                if (ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.FW_Msg_RX &&
+                if (ObjComm.m_StrmSrv.QiMsgList.Any() && ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.FW_Msg_RX &&
                     ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.FOD_Test_Failed) == null && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.FOD_Test_Passed) == null &&
                     !ModuleHelper.fodReachedMaxTemp )
                 {
-                    var qIPhaseControls = (ModuleHelper.updatePhasestoList(ObjComm.GetupdatedQImsgs())).FindAll(x => x.PhaseType == Phase_Type.Digitalping).Last().qIMsgs;
+                    var digitalPingPhases = (ModuleHelper.updatePhasestoList(ObjComm.GetupdatedQImsgs())).FindAll(x => x.PhaseType == Phase_Type.Digitalping);
+                    if (digitalPingPhases.Any() && digitalPingPhases.Last().qIMsgs.Any())
+                    {
+                        var qIPhaseControls = digitalPingPhases.Last().qIMsgs;
 
-                    // The extra wait tops the digital-ping phase up to the ten-minute delay, plus
-                    // 10, in the same units. For example, a 400 phase against a 600 delay gives
-                    // addtime 200 and a wait of 210.
-                    double voltageWitnTime = qIPhaseControls.Last().dStopTime - qIPhaseControls.First().dStartTime;
-                    int addtime = 0;
-                    if (voltageWitnTime < ObjComm.QITimingParameters._10_MinutesDelay)
-                        addtime = ObjComm.QITimingParameters._10_MinutesDelay - (int)(voltageWitnTime);
-                    ObjComm.waitforvalidMsgsFOD(10, addtime + 10, iFWmsgCount,null, maxTemp, false);
+                        // The extra wait tops the digital-ping phase up to the ten-minute delay, plus
+                        // 10, in the same units. For example, a 400 phase against a 600 delay gives
+                        // addtime 200 and a wait of 210.
+                        double voltageWitnTime = qIPhaseControls.Last().dStopTime - qIPhaseControls.First().dStartTime;
+                        int addtime = 0;
+                        if (voltageWitnTime < ObjComm.QITimingParameters._10_MinutesDelay)
+                            addtime = ObjComm.QITimingParameters._10_MinutesDelay - (int)(voltageWitnTime);
+                        ObjComm.waitforvalidMsgsFOD(10, addtime + 10, iFWmsgCount,null, maxTemp, false);
+                    }
                 }
                 FWAppObj.FWHost.RTDataManager.EnableTempMaxValue = false;
                 double dmaxtemp = FWAppObj.FWHost.RTDataManager.MaxTemperatureValue;
