@@ -255,6 +255,8 @@ namespace QiDataModel.QITestCases
             // describe this run only.
             FWAppObj.FWHost.RTDataManager.ResetDataManager();
             this.ObjComm.Start_Service(this.testCase.TestId + this.icount.ToString(), measurementChannels, true, 495);
+            try
+            {
             // Without both the temperature stream and its data the run cannot be judged, so it
             // returns false and RunFOD reports a setup problem.
             if (AppFrameWork.FWAppObj.FWHost.RTDataManager.TemperatureStreamEnable && AppFrameWork.FWAppObj.FWHost.RTDataManager.TemperatureDataEnabled)
@@ -364,10 +366,14 @@ namespace QiDataModel.QITestCases
                 detachCurrent = dmaxcurrent_mA;
                 flag = false;
             }
+            }
+            finally
+            {
             ModuleHelper.IsTestcasesavin = false;
             // The service is stopped on every path after the stop and skip checks, including runs
             // where no temperature data arrived.
             this.ObjComm.Stop_Service(this.testCase.TestId + this.icount.ToString(), null,false);
+            }
             return flag;
         }
 
