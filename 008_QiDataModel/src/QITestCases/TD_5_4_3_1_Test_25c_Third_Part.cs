@@ -54,6 +54,7 @@ namespace QiDataModel.QITestCases
         {
             bool bStatus = false;
             iFWmsgCount = 0;
+            itempvalues.Clear();
             // Temperature streaming must be on before RunFODtestCase checks
             // TemperatureStreamEnable, and it is switched off again after the run.
             FWAppObj.FWHost.RTDataManager.TemperatureStreamEnable = true;
@@ -199,6 +200,8 @@ namespace QiDataModel.QITestCases
             catch (Exception ex)
             {
                 FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.FileLog, testCase.TestId + " -> ValidateTest()" + ex);
+                qITestResult.UpdateTestResult(TestResult.COMERROR);
+                qITestResult.UpdateTestDesc("Unable to run complete Test case.", -1);
             }
             return bRetry;
         }
@@ -230,6 +233,8 @@ namespace QiDataModel.QITestCases
             // reflect this run.
             FWAppObj.FWHost.RTDataManager.ResetDataManager();
             ObjComm.Start_Service(testCase.TestId + icount, capture_Channels, true, 495);
+            try
+            {
 
             // Without both temperature flags no peak temperature can be recorded, so the run is
             // reported as failed and detachCurrent is set to the requested maximum.
@@ -335,8 +340,13 @@ namespace QiDataModel.QITestCases
             }
             // Stop_Service always runs, even after a failed temperature check, so capture is not
             // left running.
-            ModuleHelper.IsTestcasesavin = false;
-            ObjComm.Stop_Service(testCase.TestId + icount, null, false);
+            }
+            finally
+            {
+                FWAppObj.FWHost.RTDataManager.EnableTempMaxValue = false;
+                ModuleHelper.IsTestcasesavin = false;
+                ObjComm.Stop_Service(testCase.TestId + icount, null, false);
+            }
             return bStatus;
         }
 
