@@ -115,7 +115,7 @@ namespace QiDataModel.QITestCases
                         }
                         // The 550 bound comes from the out value that RunFODtestCase fills with
                         // the test duration, not a temperature; a duration outside (0, 550) goes
-                        // to the else branch and is judged against 60 instead of maxtemp.
+                        // to the else branch and is judged at once against maxtemp.
                         if (temTempMaxVal > 0 && temTempMaxVal < 550)
                         {
                             DialogResult dres = DialogResult.None;
@@ -174,9 +174,8 @@ namespace QiDataModel.QITestCases
                         else
                         {
                             double dmaxtemp = itempvalues.Values.Max();
-                            // This branch judges against a fixed 60 °C while the message still
-                            // quotes maxtemp as the limit.
-                            if (dmaxtemp <= 60)
+                            // This branch judges against maxtemp, the limit the message quotes.
+                            if (dmaxtemp <= maxtemp)
                             {
                                 qITestResult.UpdateTestResult(TestResult.PASS);
                                 qITestResult.UpdateTestDesc("FO reached Max temperature of :" + dmaxtemp.ToString("##.###") + " °C in run" + itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key.ToString() +
@@ -229,6 +228,8 @@ namespace QiDataModel.QITestCases
             FWAppObj.FWHost.RTDataManager.ResetDataManager();
             ObjComm.Start_Service(testCase.TestId + icount.ToString(), mChannels, true, 495);
 
+            try
+            {
             if (FWAppObj.FWHost.RTDataManager.TemperatureStreamEnable && FWAppObj.FWHost.RTDataManager.TemperatureDataEnabled)
             {
                 retFlag = true;
@@ -345,8 +346,12 @@ namespace QiDataModel.QITestCases
                 detachCurrent = dmaxcurrent_mA;
                 retFlag = false;
             }
-            ModuleHelper.IsTestcasesavin = false;
-            ObjComm.Stop_Service(testCase.TestId + icount.ToString());
+            }
+            finally
+            {
+                ModuleHelper.IsTestcasesavin = false;
+                ObjComm.Stop_Service(testCase.TestId + icount.ToString());
+            }
             return retFlag;
         }
 
