@@ -219,9 +219,9 @@ namespace QiDataModel.QITestCases
                         {
                             double dmaxtemp = itempvalues.Values.Max();
 
-                            // This branch scores against a fixed 60 °C, not the maxtemp argument,
-                            // while the description still quotes maxtemp as the limit.
-                            if (dmaxtemp <= 60)
+                            // This branch scores against the maxtemp argument, which the
+                            // description also quotes as the limit.
+                            if (dmaxtemp <= maxtemp)
                             {
                                 qITestResult.UpdateTestResult(TestResult.PASS);
                                 qITestResult.UpdateTestDesc("FO reached Max temperature of :" + dmaxtemp.ToString("##.###") + " °C in run" + itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key.ToString() + ", Spec Limit is [ <" + maxtemp.ToString() + " °C]", -1);
