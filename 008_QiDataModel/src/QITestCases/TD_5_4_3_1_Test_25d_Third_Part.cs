@@ -164,9 +164,9 @@ namespace QiDataModel.QITestCases
                         else
                         {
                             double dmaxtemp = itempvalues.Values.Max();
-                            // A full-length run is judged against a fixed 60 °C, while the message
-                            // still quotes maxtemp as the limit.
-                            if (dmaxtemp <= 60)
+                            // A full-length run is judged against maxtemp, the limit the message
+                            // quotes.
+                            if (dmaxtemp <= maxtemp)
                             {
                                 qITestResult.UpdateTestResult(TestResult.NotExecutedFullRun);
                                 qITestResult.UpdateTestDesc("FO reached Max temperature of :" + dmaxtemp.ToString("##.###") + " °C in run" + itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key.ToString() + ", Spec Limit is [ <" + maxtemp.ToString() + " °C]", -1);
