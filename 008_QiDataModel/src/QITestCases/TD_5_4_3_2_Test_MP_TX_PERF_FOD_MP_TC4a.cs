@@ -294,6 +294,8 @@ namespace QiDataModel.QITestCases
 
             FWAppObj.FWHost.RTDataManager.ResetDataManager();
             ObjComm.Start_Service(testCase.TestId + icount.ToString(), objmcc, true, 95);
+            try
+            {
 
             // Both flags must be set for thermal data to be recorded; without them the run is
             // reported as a setup error by the caller.
@@ -449,10 +451,14 @@ namespace QiDataModel.QITestCases
                 detachCurrent = dmaxcurrent_mA;
                 ret = false;
             }
-            ModuleHelper.IsTestcasesavin = false;
-            // The service is stopped on both branches so every Start_Service call is paired with a
-            // stop under the same capture name.
-            ObjComm.Stop_Service(testCase.TestId + icount.ToString());
+            }
+            finally
+            {
+                ModuleHelper.IsTestcasesavin = false;
+                // The service is stopped on both branches so every Start_Service call is paired with a
+                // stop under the same capture name.
+                ObjComm.Stop_Service(testCase.TestId + icount.ToString());
+            }
             return ret;
 
 
