@@ -316,7 +316,7 @@ namespace QiDataModel.QITestCases
                 // The key is unique per run because the counter is incremented on every call.
                 itempvalues.Add(icount, tempval);
 
-                var masserfoundmsg = ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.ForeignObject_Found);
+                var masserfoundmsg = ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.ForeignObject_Found || x.testStatus == TestStatus.Foreignobject_Found);
                 var passserfoundmsg = ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.PowerTxStarted);
 
                 if (masserfoundmsg != null && passserfoundmsg != null)
