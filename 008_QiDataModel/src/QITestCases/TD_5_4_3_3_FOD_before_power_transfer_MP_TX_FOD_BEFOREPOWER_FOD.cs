@@ -231,7 +231,7 @@ namespace QiDataModel.QITestCases
                         if (qIvalidationhelpers[i].CompSubtestEnum == ComplianceSubtestEnum.Test_MP_TX_FOD_BEFOREPOWER_FO_PRESENT_TC2a)
                         {
                             QITestResult qitest = testCase.TestResultObject.TestList.Find(x => x.m_SubtestEnum == ComplianceSubtestEnum.Test_MP_TX_FOD_BEFOREPOWER_FO_PRESENT_TC2a);
-                            ValidateSubtest3(qitest, qIvalidationhelpers[i]);
+                            ValidateSubtest6(qitest, qIvalidationhelpers[i]);
                         }
                         if (qIvalidationhelpers[i].CompSubtestEnum == ComplianceSubtestEnum.Test_MP_TX_FOD_BEFOREPOWER_FO_CRITIC_TC1)
                         {
@@ -444,7 +444,7 @@ namespace QiDataModel.QITestCases
                         // The renegotiation phase is searched from the negotiation phase's index,
                         // so only a renegotiation at or after that point is used.
                         QIPhaseControl renegotiation = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.RENEGOTIATION_PHASE, NegotiationPhase.index);
-                        if (renegotiation != null)
+                        if (renegotiation != null && ObjComm.objhelper.GetExpectedPacketfromPhase(renegotiation, MsgType.PRIVATE_INFORMATION, 1) != null)
                         {
                             QIMsg SSPacket = ObjComm.objhelper.GetExpectedPacketfromPhase(renegotiation, MsgType.PRIVATE_INFORMATION, 1);
                             // The gap is measured from the end of the FOD status response to the
@@ -530,7 +530,7 @@ namespace QiDataModel.QITestCases
                         }
                         double timingsout = 0;
                         QIPhaseControl renegotiation = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.RENEGOTIATION_PHASE, NegotiationPhase.index);
-                        if (renegotiation != null)
+                        if (renegotiation != null && ObjComm.objhelper.GetExpectedPacketfromPhase(renegotiation, MsgType.PRIVATE_INFORMATION, 1) != null)
                         {
                             QIMsg SSPacket = ObjComm.objhelper.GetExpectedPacketfromPhase(renegotiation, MsgType.PRIVATE_INFORMATION, 1);
                             // Same measurement and 0.010 limit as in ValidateSubtest3.
@@ -622,7 +622,7 @@ namespace QiDataModel.QITestCases
                             SRQ_End_timing.UpdateTestDesc("SRQ/en data packet is observed at " + ModuleHelper.FormatTime(Endpacket.dStartTime));
                             qitest.AddTest(SRQ_End_timing);
                             QIPhaseControl renegotiation = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.RENEGOTIATION_PHASE, NegotiationPhase.index);
-                            if (renegotiation != null)
+                            if (renegotiation != null && ObjComm.objhelper.GetExpectedPacketfromPhase(renegotiation, MsgType.PRIVATE_INFORMATION, 1) != null)
                             {
                                 QIMsg SSPacket = ObjComm.objhelper.GetExpectedPacketfromPhase(renegotiation, MsgType.PRIVATE_INFORMATION, 1);
                                 // Here the gap is measured from the start of the END_DATA_FOD
@@ -721,7 +721,7 @@ namespace QiDataModel.QITestCases
                             SRQ_End_timing.UpdateTestDesc("SRQ/en data packet is observed at " + ModuleHelper.FormatTime(Endpacket.dStartTime));
                             qitest.AddTest(SRQ_End_timing);
                             QIPhaseControl renegotiation = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.RENEGOTIATION_PHASE, NegotiationPhase.index);
-                            if (renegotiation != null)
+                            if (renegotiation != null && ObjComm.objhelper.GetExpectedPacketfromPhase(renegotiation, MsgType.PRIVATE_INFORMATION, 1) != null)
                             {
                                 QIMsg SSPacket = ObjComm.objhelper.GetExpectedPacketfromPhase(renegotiation, MsgType.PRIVATE_INFORMATION, 1);
                                 // Same measurement and 0.030 limit as in ValidateSubtest5.
