@@ -52,9 +52,9 @@ namespace QiDataModel.QITestCases
         public bool ExecuteTestcase()
         {
             bool bResult = false;
-            // Only BPP profiles run the test; every other profile is marked Not Applicable.
+            // Only EPP profiles run the test; every other profile is marked Not Applicable.
             // bResult is never set, so this method always returns false.
-            if (QIHelper._dutProfile == DutProfile.BPP)
+            if (QIHelper._dutProfile == DutProfile.EPP)
             {
                 if (testCase.TestResultObject.m_IsSelected)
                 {
