@@ -93,9 +93,8 @@ namespace QiDataModel.QITestCases
             {
                 ObjComm.Start_Service(testCase.TestId, enlstChannels, true, 495);
                 int itestObject = 0;
-                // The sub-steps read list entries zero to seven, so the list needs eight entries;
-                // with exactly seven, reaching TestCase8 indexes past the end.
-                if (testCase.TestResultObject.TestList.Count >= 7)
+                // The sub-steps read list entries zero to seven, so the list needs eight entries.
+                if (testCase.TestResultObject.TestList.Count >= 8)
                 {
                     // Without temperature data enabled nothing runs, but the service started above
                     // is still stopped below.
