@@ -175,7 +175,7 @@ namespace QiDataModel.QITestCases
 
                     // A null result here means no later selection phase was captured, which this
                     // test reports as the base station not terminating power after the EPT packet.
-                    if ((object)qIP != null)
+                    if ((object)qIP != null && (object)qiPing != null && (object)m_ObjComm.objhelper.GetExpectedPacketfromPhase(qIP, MsgType.MSR_MSG_FOD_STATUS, 1) != null)
                     {
                         qiEpt = m_ObjComm.objhelper.GetExpectedPacketfromPhase(qIP, MsgType.MSR_MSG_FOD_STATUS, 1);
                         // Tcomplete runs from the end of the End Power Transfer packet in the
@@ -372,7 +372,7 @@ namespace QiDataModel.QITestCases
                     testobj.AddTest(s71);
                     testobj.AddTest(s72);
 
-                    if ((object)qIP != null)
+                    if ((object)qIP != null && (object)qiEptSent != null && (object)m_ObjComm.objhelper.GetExpectedPacketfromPhase(qIP, MsgType.MSR_MSG_FOD_STATUS, 1) != null)
                     {
                         qiRemoved = m_ObjComm.objhelper.GetExpectedPacketfromPhase(qIP, MsgType.MSR_MSG_FOD_STATUS, 1);
                         // Tfault is measured the same way as Tcomplete: from EPT stop to the first
