@@ -143,8 +143,7 @@ namespace QiDataModel.QITestCases
                     double dValRecVal = -1;
                     if (ModuleHelper.IsManualMode == true)
                         iOPf = doperFreq;
-                    else
-                        fwOPf = m_ObjComm.objhelper.GetFrequencymsg(FWAssersion, lastdigPingPkt.iMsgInd, out dValRecVal);
+                    fwOPf = m_ObjComm.objhelper.GetFrequencymsg(FWAssersion, lastdigPingPkt.iMsgInd, out dValRecVal);
 
                     // Every rectified voltage message is averaged on channel 2 over 0.0001 s at
                     // its start time.
@@ -191,7 +190,8 @@ namespace QiDataModel.QITestCases
                     }
                     else
                     {
-                        iOPf = fwOPf.F_operatingFreq_KHz ;
+                        if (ModuleHelper.IsManualMode == false || doperFreq == -1)
+                            iOPf = fwOPf.F_operatingFreq_KHz ;
                         ModuleHelper.Map_TestResult_Index_Timing(qitestOPfreq, fwOPf.GlobalPktIndex, fwOPf.dStartTime, fwOPf.dStartTime);
                     }
                     // Catches a frequency of -1, which is the "not measured" value carried in
