@@ -53,8 +53,8 @@ namespace QiDataModel.QITestCases
                         // An extra 500 wait with no status display runs before the Est action
                         // here.
                         ObjComm.WaitFor(500, null, false, 0, null, false);
-                        // Est goes to the left coil while setup and the ping use TPRCoil2.
-                        ObjComm.Pol_UserInteractions(TestAction.Est, CoilType.LeftCoil);
+                        // Est, setup and the ping all use TPRCoil2.
+                        ObjComm.Pol_UserInteractions(TestAction.Est, CoilType.TPRCoil2);
                         ObjComm.WaitFor(500, null, false, this.ObjComm.iFWmsupdateCount, AddStatusMsgs(), false);
                         bool bResult = ObjComm.Pol_UserInteractions(TestAction.DigitalPing, CoilType.TPRCoil2);
                         if (bResult)
