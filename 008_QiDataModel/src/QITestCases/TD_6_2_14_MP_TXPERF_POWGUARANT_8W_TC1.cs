@@ -189,7 +189,8 @@ namespace QiDataModel.QITestCases
                         // consecutive load switches. Here the window runs from the 84 ohm switch
                         // to the 42 ohm switch, so the packets judged belong only to the 84 ohm
                         // step. Reordering the lookups would shift every window by one step.
-                        m_ObjComm.objhelper.ValidateControlErrormsg(subtestCER_84, m_ObjComm.objhelper.GetControlErrorMsgsFromphase(PTPhaseMsgsAfterLodSwicth84, LdRes84.iMsgInd, LdRes42.iMsgInd), 12, 0, 5);
+                        if (LdRes84 != null && LdRes42 != null)
+                            m_ObjComm.objhelper.ValidateControlErrormsg(subtestCER_84, m_ObjComm.objhelper.GetControlErrorMsgsFromphase(PTPhaseMsgsAfterLodSwicth84, LdRes84.iMsgInd, LdRes42.iMsgInd), 12, 0, 5);
                         AssersionMsg LdRes24 = ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, 24, EloadMode.RESISTANCE, 42);
                         if (LdRes24 != null)
                         {
@@ -207,7 +208,8 @@ namespace QiDataModel.QITestCases
                         }
                         testobj.AddTest(subtestLod24);
 
-                        m_ObjComm.objhelper.ValidateControlErrormsg(subtestCER_42, m_ObjComm.objhelper.GetControlErrorMsgsFromphase(PTPhaseMsgsAfterLodSwicth84, LdRes42.iMsgInd, LdRes24.iMsgInd), 12, 0, 5);
+                        if (LdRes42 != null && LdRes24 != null)
+                            m_ObjComm.objhelper.ValidateControlErrormsg(subtestCER_42, m_ObjComm.objhelper.GetControlErrorMsgsFromphase(PTPhaseMsgsAfterLodSwicth84, LdRes42.iMsgInd, LdRes24.iMsgInd), 12, 0, 5);
                         AssersionMsg LdRes11 = ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, 11, EloadMode.RESISTANCE, 24);
                         if (LdRes11 != null)
                         {
@@ -225,7 +227,8 @@ namespace QiDataModel.QITestCases
                         }
                         testobj.AddTest(subtestLod11);
 
-                        m_ObjComm.objhelper.ValidateControlErrormsg(subtestCER_24, m_ObjComm.objhelper.GetControlErrorMsgsFromphase(PTPhaseMsgsAfterLodSwicth84, LdRes24.iMsgInd, LdRes11.iMsgInd), 12, 0, 5);
+                        if (LdRes24 != null && LdRes11 != null)
+                            m_ObjComm.objhelper.ValidateControlErrormsg(subtestCER_24, m_ObjComm.objhelper.GetControlErrorMsgsFromphase(PTPhaseMsgsAfterLodSwicth84, LdRes24.iMsgInd, LdRes11.iMsgInd), 12, 0, 5);
                         AssersionMsg LdRes6_8 = ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, 6.8, EloadMode.RESISTANCE, 11);
                         if (LdRes6_8 != null)
                         {
@@ -242,7 +245,8 @@ namespace QiDataModel.QITestCases
                             subtestLod6_8.UpdateTestDesc("TPR_MP1B could not switched its load to 6.8ohms.verify setup and re-run.");
                         }
                         testobj.AddTest(subtestLod6_8);
-                        m_ObjComm.objhelper.ValidateControlErrormsg(subtestCER_11, m_ObjComm.objhelper.GetControlErrorMsgsFromphase(PTPhaseMsgsAfterLodSwicth84, LdRes11.iMsgInd, LdRes6_8.iMsgInd), 12, 0, 5);
+                        if (LdRes11 != null && LdRes6_8 != null)
+                            m_ObjComm.objhelper.ValidateControlErrormsg(subtestCER_11, m_ObjComm.objhelper.GetControlErrorMsgsFromphase(PTPhaseMsgsAfterLodSwicth84, LdRes11.iMsgInd, LdRes6_8.iMsgInd), 12, 0, 5);
                         AssersionMsg LdRes5_1 = ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, 5.1, EloadMode.RESISTANCE, 6.8);
                         if (LdRes5_1 != null)
                         {
@@ -259,7 +263,8 @@ namespace QiDataModel.QITestCases
                             subtestLod5_1.UpdateTestDesc("TPR_MP1B could not switched its load to 13ohms.verify setup and re-run.");
                         }
                         testobj.AddTest(subtestLod5_1);
-                        m_ObjComm.objhelper.ValidateControlErrormsg(subtestCER_6_8, m_ObjComm.objhelper.GetControlErrorMsgsFromphase(PTPhaseMsgsAfterLodSwicth84, LdRes6_8.iMsgInd, LdRes5_1.iMsgInd), 12, 0, 5);
+                        if (LdRes6_8 != null && LdRes5_1 != null)
+                            m_ObjComm.objhelper.ValidateControlErrormsg(subtestCER_6_8, m_ObjComm.objhelper.GetControlErrorMsgsFromphase(PTPhaseMsgsAfterLodSwicth84, LdRes6_8.iMsgInd, LdRes5_1.iMsgInd), 12, 0, 5);
                         AssersionMsg LdRes4_2 = ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, 4.2, EloadMode.RESISTANCE, 5.1);
                         if (LdRes4_2 != null)
                         {
@@ -277,7 +282,8 @@ namespace QiDataModel.QITestCases
                         }
                         testobj.AddTest(subtestLod4_2);
 
-                        m_ObjComm.objhelper.ValidateControlErrormsg(subtestCER_5_1, m_ObjComm.objhelper.GetControlErrorMsgsFromphase(PTPhaseMsgsAfterLodSwicth84, LdRes5_1.iMsgInd, LdRes4_2.iMsgInd), 12, 0, 5);
+                        if (LdRes5_1 != null && LdRes4_2 != null)
+                            m_ObjComm.objhelper.ValidateControlErrormsg(subtestCER_5_1, m_ObjComm.objhelper.GetControlErrorMsgsFromphase(PTPhaseMsgsAfterLodSwicth84, LdRes5_1.iMsgInd, LdRes4_2.iMsgInd), 12, 0, 5);
                         double dEndtime = 0.0;
                         // The Vr subtest is added to the report only when the 4.2 ohm switch was
                         // found. Without it, the result list has no Vr entry at all.
