@@ -202,10 +202,10 @@ namespace QiDataModel.QITestCases
                     testobj.AddTest(subtest_EAP1_MP2);
 
                     double dfinalload = 4.205;
-                    // Find returns null when no PropMsg was captured. The next line dereferences
-                    // the result, so a PropMsg must be present in the phase data.
+                    // Find returns null when no PropMsg was captured. The received power is then
+                    // left as NaN, so the comparison below is false and the default load is kept.
                     QIMsg PMRmsg = QiPktData.qIMsgs.Find(x => x.msgType == MsgType.PropMsg);
-                    double prmv = m_ObjComm.objhelper.GetQIdecodedElement(PMRmsg.iMsgElements, MsgDecodedEnum.Power_Meas_Received).DecodedVal;
+                    double prmv = PMRmsg != null ? m_ObjComm.objhelper.GetQIdecodedElement(PMRmsg.iMsgElements, MsgDecodedEnum.Power_Meas_Received).DecodedVal : double.NaN;
                     // The calibration load's resistance is derived from the received power value.
                     // Half of it is treated as the power, and if that is under 8, the load is coil
                     // voltage squared over that power. Example: a value of 12 gives a power of 6;
