@@ -266,11 +266,12 @@ namespace QiDataModel.QITestCases
                         // Checks the control-error packets that fall between the 192 Ω and 96 Ω
                         // load messages, using their message indices as bounds. This result is
                         // added to the report only near the end.
-                        ObjComm.objhelper.ValidateControlErrormsg(qiestResultobjMsg1,
-                            ObjComm.objhelper.GetControlErrorMsgsFromphase(PowerPhase12V,
-                            msg1.iMsgInd, msg2.iMsgInd),
-                            12,0,5
-                            );
+                        if (msg1 != null && msg2 != null)
+                            ObjComm.objhelper.ValidateControlErrormsg(qiestResultobjMsg1,
+                                ObjComm.objhelper.GetControlErrorMsgsFromphase(PowerPhase12V,
+                                msg1.iMsgInd, msg2.iMsgInd),
+                                12,0,5
+                                );
 
 
 
@@ -307,11 +308,12 @@ namespace QiDataModel.QITestCases
                         testobj.AddTest(qiestResultobjLoad4);
 
 
-                        ObjComm.objhelper.ValidateControlErrormsg(qiestResultobjMsg2,
-                                           ObjComm.objhelper.GetControlErrorMsgsFromphase(PowerPhase12V,
-                                           msg2.iMsgInd, msg3.iMsgInd),
-                                           12,0,5
-                                           );
+                        if (msg2 != null && msg3 != null)
+                            ObjComm.objhelper.ValidateControlErrormsg(qiestResultobjMsg2,
+                                               ObjComm.objhelper.GetControlErrorMsgsFromphase(PowerPhase12V,
+                                               msg2.iMsgInd, msg3.iMsgInd),
+                                               12,0,5
+                                               );
 
 
                         TeldeVio.AssersionMsg msg4 = ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, 42, EloadMode.RESISTANCE, 82);
@@ -349,11 +351,12 @@ namespace QiDataModel.QITestCases
 
 
 
-                        ObjComm.objhelper.ValidateControlErrormsg(qiestResultobjMsg3,
-                                           ObjComm.objhelper.GetControlErrorMsgsFromphase(PowerPhase12V,
-                                           msg3.iMsgInd, msg4.iMsgInd),
-                                           12, 0, 5
-                                           );
+                        if (msg3 != null && msg4 != null)
+                            ObjComm.objhelper.ValidateControlErrormsg(qiestResultobjMsg3,
+                                               ObjComm.objhelper.GetControlErrorMsgsFromphase(PowerPhase12V,
+                                               msg3.iMsgInd, msg4.iMsgInd),
+                                               12, 0, 5
+                                               );
 
 
                         TeldeVio.AssersionMsg msg5 = ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, 27, EloadMode.RESISTANCE, 42);
@@ -390,11 +393,12 @@ namespace QiDataModel.QITestCases
                         testobj.AddTest(qiestResultobjLoad6);
 
 
-                        ObjComm.objhelper.ValidateControlErrormsg(qiestResultobjMsg4,
-                                           ObjComm.objhelper.GetControlErrorMsgsFromphase(PowerPhase12V,
-                                           msg4.iMsgInd, msg5.iMsgInd),
-                                           12, 0, 5
-                                           );
+                        if (msg4 != null && msg5 != null)
+                            ObjComm.objhelper.ValidateControlErrormsg(qiestResultobjMsg4,
+                                               ObjComm.objhelper.GetControlErrorMsgsFromphase(PowerPhase12V,
+                                               msg4.iMsgInd, msg5.iMsgInd),
+                                               12, 0, 5
+                                               );
 
                         TeldeVio.AssersionMsg msg6 = ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, 20, EloadMode.RESISTANCE, 27);
                         if (msg6 != null)
@@ -427,11 +431,12 @@ namespace QiDataModel.QITestCases
                         }
                         testobj.AddTest(qiestResultobjLoad7);
 
-                        ObjComm.objhelper.ValidateControlErrormsg(qiestResultobjMsg5,
-                                           ObjComm.objhelper.GetControlErrorMsgsFromphase(PowerPhase12V,
-                                           msg5.iMsgInd, msg6.iMsgInd),
-                                           12, 0, 5
-                                           );
+                        if (msg5 != null && msg6 != null)
+                            ObjComm.objhelper.ValidateControlErrormsg(qiestResultobjMsg5,
+                                               ObjComm.objhelper.GetControlErrorMsgsFromphase(PowerPhase12V,
+                                               msg5.iMsgInd, msg6.iMsgInd),
+                                               12, 0, 5
+                                               );
 
 
                         TeldeVio.AssersionMsg msg7 = ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, 16, EloadMode.RESISTANCE, 20);
@@ -466,11 +471,12 @@ namespace QiDataModel.QITestCases
                         }
                         testobj.AddTest(qiestResultobjLoad8);
 
-                        ObjComm.objhelper.ValidateControlErrormsg(qiestResultobjMsg6,
-                                           ObjComm.objhelper.GetControlErrorMsgsFromphase(PowerPhase12V,
-                                           msg6.iMsgInd, msg7.iMsgInd),
-                                           12, 0, 5
-                                           );
+                        if (msg6 != null && msg7 != null)
+                            ObjComm.objhelper.ValidateControlErrormsg(qiestResultobjMsg6,
+                                               ObjComm.objhelper.GetControlErrorMsgsFromphase(PowerPhase12V,
+                                               msg6.iMsgInd, msg7.iMsgInd),
+                                               12, 0, 5
+                                               );
 
 
                         TeldeVio.AssersionMsg msg8 = ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, 13, EloadMode.RESISTANCE, 16);
@@ -506,11 +512,12 @@ namespace QiDataModel.QITestCases
                         testobj.AddTest(qiestResultobjLoad9);
 
 
-                        ObjComm.objhelper.ValidateControlErrormsg(qiestResultobjMsg7,
-                                           ObjComm.objhelper.GetControlErrorMsgsFromphase(PowerPhase12V,
-                                           msg7.iMsgInd, msg8.iMsgInd),
-                                           12, 0, 5
-                                           );
+                        if (msg7 != null && msg8 != null)
+                            ObjComm.objhelper.ValidateControlErrormsg(qiestResultobjMsg7,
+                                               ObjComm.objhelper.GetControlErrorMsgsFromphase(PowerPhase12V,
+                                               msg7.iMsgInd, msg8.iMsgInd),
+                                               12, 0, 5
+                                               );
 
 
 
@@ -547,11 +554,12 @@ namespace QiDataModel.QITestCases
                         }
 
                         testobj.AddTest(qiestResultobjLoad10);
-                        ObjComm.objhelper.ValidateControlErrormsg(qiestResultobjMsg8,
-                                      ObjComm.objhelper.GetControlErrorMsgsFromphase(PowerPhase12V,
-                                      msg8.iMsgInd, msg9.iMsgInd),
-                                      12, 0, 5
-                                      );
+                        if (msg8 != null && msg9 != null)
+                            ObjComm.objhelper.ValidateControlErrormsg(qiestResultobjMsg8,
+                                          ObjComm.objhelper.GetControlErrorMsgsFromphase(PowerPhase12V,
+                                          msg8.iMsgInd, msg9.iMsgInd),
+                                          12, 0, 5
+                                          );
 
                         TeldeVio.QIMsg ctrlerrorMsgwith0value = null;
                         double dVrafterCtrl0 = 0;
@@ -594,11 +602,12 @@ namespace QiDataModel.QITestCases
                         testobj.AddTest(qiestResultobjLoad11);
 
                       
-                        ObjComm.objhelper.ValidateControlErrormsg(qiestResultobjMsg9,
-                                             ObjComm.objhelper.GetControlErrorMsgsFromphase(PowerPhase12V,
-                                             msg9.iMsgInd, msg10.iMsgInd),
-                                             12, 0, 5
-                                             );
+                        if (msg9 != null && msg10 != null)
+                            ObjComm.objhelper.ValidateControlErrormsg(qiestResultobjMsg9,
+                                                 ObjComm.objhelper.GetControlErrorMsgsFromphase(PowerPhase12V,
+                                                 msg9.iMsgInd, msg10.iMsgInd),
+                                                 12, 0, 5
+                                                 );
 
 
                         #region voltage check
