@@ -656,7 +656,7 @@ namespace QiDataModel.QITestCases
                                             // This reads a 10 ms average ending 40 ms before that
                                             // packet starts, so the sample does not overlap the
                                             // packet itself.
-                                            v = AppFrameWork.FWAppObj.FWHost.RTDataManager.GetAverageValue(2, tempmsg.dStartTime - 0.04, 0.01);
+                                            v = AppFrameWork.FWAppObj.FWHost.RTDataManager.GetAverageValue(3, tempmsg.dStartTime - 0.04, 0.01);
 
                                             // The limits are 12 V plus or minus 5 percent: 12 ×
                                             // 0.95 = 11.4 and 12 × 1.05 = 12.6. Both ends are
