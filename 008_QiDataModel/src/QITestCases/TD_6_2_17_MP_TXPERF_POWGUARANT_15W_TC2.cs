@@ -232,9 +232,9 @@ namespace QiDataModel.QITestCases
                         testobj.AddTest(subTest3);
                         // Control error packets are taken between the message indices of the
                         // previous load step and this one, and must show regulation near 12 with
-                        // the same tolerance arguments as subtest 1. This call dereferences both
-                        // load messages, so it needs both to have been found.
-                        ObjComm.objhelper.ValidateControlErrormsg(subTest13, ObjComm.objhelper.GetControlErrorMsgsFromphase(qI_Phase_Ctrl_Power_with_current_192Ohms, testAssersionMsg192ohms.iMsgInd, testAssersionMsg96ohms.iMsgInd), 12, 0, 5);
+                        // the same tolerance arguments as subtest 1. If either load message is
+                        // missing, the subtest is marked as failed.
+                        ValidateControlErrorStep(subTest13, qI_Phase_Ctrl_Power_with_current_192Ohms, testAssersionMsg192ohms, testAssersionMsg96ohms);
 
                         //TPR MP1B apply load using RD170
                         AssersionMsg testAssersionMsg82ohms = ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, 82, EloadMode.RD170, 96);
@@ -260,7 +260,7 @@ namespace QiDataModel.QITestCases
                             subTest4.UpdateTestDesc("TPR_MP1B could not switched its load to 82ohms.verify setup and re-run.", -1);
                         }
                         testobj.AddTest(subTest4);
-                        ObjComm.objhelper.ValidateControlErrormsg(subTest14, ObjComm.objhelper.GetControlErrorMsgsFromphase(qI_Phase_Ctrl_Power_with_current_192Ohms, testAssersionMsg96ohms.iMsgInd, testAssersionMsg82ohms.iMsgInd), 12, 0, 5);
+                        ValidateControlErrorStep(subTest14, qI_Phase_Ctrl_Power_with_current_192Ohms, testAssersionMsg96ohms, testAssersionMsg82ohms);
                         //TPR MP1B apply load using RD170
                         AssersionMsg testAssersionMsg42ohms = ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, 42, EloadMode.RD170, 82);
                         if (testAssersionMsg42ohms != null)
@@ -285,7 +285,7 @@ namespace QiDataModel.QITestCases
                             subTest5.UpdateTestDesc("TPR_MP1B could not switched its load to 42ohms.verify setup and re-run.", -1);
                         }
                         testobj.AddTest(subTest5);
-                        ObjComm.objhelper.ValidateControlErrormsg(subTest15, ObjComm.objhelper.GetControlErrorMsgsFromphase(qI_Phase_Ctrl_Power_with_current_192Ohms, testAssersionMsg82ohms.iMsgInd, testAssersionMsg42ohms.iMsgInd), 12, 0, 5);
+                        ValidateControlErrorStep(subTest15, qI_Phase_Ctrl_Power_with_current_192Ohms, testAssersionMsg82ohms, testAssersionMsg42ohms);
 
                         //TPR MP1B apply load using RD170
                         AssersionMsg testAssersionMsg27ohms = ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, 27, EloadMode.RD170, 42);
@@ -311,7 +311,7 @@ namespace QiDataModel.QITestCases
                             subTest6.UpdateTestDesc("TPR_MP1B could not switched its load to 27ohms.verify setup and re-run.", -1);
                         }
                         testobj.AddTest(subTest6);
-                        ObjComm.objhelper.ValidateControlErrormsg(subTest16, ObjComm.objhelper.GetControlErrorMsgsFromphase(qI_Phase_Ctrl_Power_with_current_192Ohms, testAssersionMsg42ohms.iMsgInd, testAssersionMsg27ohms.iMsgInd), 12, 0, 5);
+                        ValidateControlErrorStep(subTest16, qI_Phase_Ctrl_Power_with_current_192Ohms, testAssersionMsg42ohms, testAssersionMsg27ohms);
 
                         //TPR MP1B apply load using RD170
                         AssersionMsg testAssersionMsg20ohms = ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, 20, EloadMode.RD170, 27);
@@ -337,7 +337,7 @@ namespace QiDataModel.QITestCases
                             subTest7.UpdateTestDesc("TPR_MP1B could not switched its load to 20ohms.verify setup and re-run.", -1);
                         }
                         testobj.AddTest(subTest7);
-                        ObjComm.objhelper.ValidateControlErrormsg(subTest17, ObjComm.objhelper.GetControlErrorMsgsFromphase(qI_Phase_Ctrl_Power_with_current_192Ohms, testAssersionMsg27ohms.iMsgInd, testAssersionMsg20ohms.iMsgInd), 12, 0, 5);
+                        ValidateControlErrorStep(subTest17, qI_Phase_Ctrl_Power_with_current_192Ohms, testAssersionMsg27ohms, testAssersionMsg20ohms);
 
                         //TPR MP1B apply load using RD170
                         AssersionMsg testAssersionMsg16ohms = ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, 16, EloadMode.RD170, 20);
@@ -365,7 +365,7 @@ namespace QiDataModel.QITestCases
                             subTest8.UpdateTestDesc("TPR_MP1B could not switched its load to 16ohms.verify setup and re-run.", -1);
                         }
                         testobj.AddTest(subTest8);
-                        ObjComm.objhelper.ValidateControlErrormsg(subTest18, ObjComm.objhelper.GetControlErrorMsgsFromphase(qI_Phase_Ctrl_Power_with_current_192Ohms, testAssersionMsg20ohms.iMsgInd, testAssersionMsg16ohms.iMsgInd), 12, 0, 5);
+                        ValidateControlErrorStep(subTest18, qI_Phase_Ctrl_Power_with_current_192Ohms, testAssersionMsg20ohms, testAssersionMsg16ohms);
 
                         //TPR MP1B apply load using RD170
                         AssersionMsg testAssersionMsg13ohms = ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, 13, EloadMode.RD170, 16);
@@ -392,7 +392,7 @@ namespace QiDataModel.QITestCases
                             subTest9.UpdateTestDesc("TPR_MP1B could not switched its load to 13ohms.verify setup and re-run.", -1);
                         }
                         testobj.AddTest(subTest9);
-                        ObjComm.objhelper.ValidateControlErrormsg(subTest19, ObjComm.objhelper.GetControlErrorMsgsFromphase(qI_Phase_Ctrl_Power_with_current_192Ohms, testAssersionMsg16ohms.iMsgInd, testAssersionMsg13ohms.iMsgInd), 12, 0, 5);
+                        ValidateControlErrorStep(subTest19, qI_Phase_Ctrl_Power_with_current_192Ohms, testAssersionMsg16ohms, testAssersionMsg13ohms);
 
                         //TPR MP1B apply load using RD170
                         AssersionMsg testAssersionMsg11ohms = ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, 11, EloadMode.RD170, 13);
@@ -419,14 +419,13 @@ namespace QiDataModel.QITestCases
                             subTest10.UpdateTestDesc("TPR_MP1B could not switched its load to 11ohms.verify setup and re-run.", -1);
                         }
                         testobj.AddTest(subTest10);
-                        ObjComm.objhelper.ValidateControlErrormsg(subTest20, ObjComm.objhelper.GetControlErrorMsgsFromphase(qI_Phase_Ctrl_Power_with_current_192Ohms, testAssersionMsg13ohms.iMsgInd, testAssersionMsg11ohms.iMsgInd), 12, 0, 5);
+                        ValidateControlErrorStep(subTest20, qI_Phase_Ctrl_Power_with_current_192Ohms, testAssersionMsg13ohms, testAssersionMsg11ohms);
 
                         //TPR MP1B apply load using RD170
                         AssersionMsg testAssersionMsg9p6ohms = ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, 9.6, EloadMode.RD170, 11);
-                        // The branch below depends on this second 192 ohm lookup, while the
-                        // samples inside it are taken from the 9.6 ohm message.
-                        AssersionMsg TestAssersion192ohms = ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, 192, EloadMode.RD170);
-                        if (TestAssersion192ohms != null)
+                        // The branch below depends on the 9.6 ohm message, and the samples
+                        // inside it are taken from that message.
+                        if (testAssersionMsg9p6ohms != null)
                         {
                             double igain = AppFrameWork.FWAppObj.FWHost.RTDataManager.GetAverageValue((int)AD_CHANNEL.PING_BACK_AVERAGE_CURRENT, testAssersionMsg9p6ohms.dStartTime + 1, 0.5);
                             double vrect = AppFrameWork.FWAppObj.FWHost.RTDataManager.GetAverageValue((int)AD_CHANNEL.RECT_AVERAGE_VOLT, testAssersionMsg9p6ohms.dStartTime + 1, 0.5);
@@ -450,7 +449,7 @@ namespace QiDataModel.QITestCases
                             subTest11.UpdateTestDesc("TPR_MP1B could not switched its load to 9.6ohms.verify setup and re-run.", -1);
                         }
                         testobj.AddTest(subTest11);
-                        ObjComm.objhelper.ValidateControlErrormsg(subTest21, ObjComm.objhelper.GetControlErrorMsgsFromphase(qI_Phase_Ctrl_Power_with_current_192Ohms, testAssersionMsg11ohms.iMsgInd, testAssersionMsg9p6ohms.iMsgInd), 12, 0, 5);
+                        ValidateControlErrorStep(subTest21, qI_Phase_Ctrl_Power_with_current_192Ohms, testAssersionMsg11ohms, testAssersionMsg9p6ohms);
 
                         // Stays 0 when there is no 9.6 ohm message. In that case subtest 12 is not
                         // added at all.
@@ -526,6 +525,14 @@ namespace QiDataModel.QITestCases
                 testobj.AddTest(subTest1);
             }
             return bRetstatus;
+        }
+
+        private void ValidateControlErrorStep(QITestResult subTest, QIPhaseControl phase, AssersionMsg prevMsg, AssersionMsg curMsg)
+        {
+            if (prevMsg != null && curMsg != null)
+                ObjComm.objhelper.ValidateControlErrormsg(subTest, ObjComm.objhelper.GetControlErrorMsgsFromphase(phase, prevMsg.iMsgInd, curMsg.iMsgInd), 12, 0, 5);
+            else
+                subTest.UpdateTestResult(QITestResult.QI_RESULT_FAIL);
         }
         /// <summary>
         /// Defines the sequence the run waits for: ping received as step 1, then one load reached
