@@ -627,9 +627,9 @@ namespace QiDataModel.QITestCases
                                             vectoattx96ohm = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)ANALYSIS_ITEM.Vrect_TX, msgatfinalload.dStartTime - 0.040, 0.010);
                                             // The rectified voltage must stay within 12 V ± 5%,
                                             // which is 11.4 to 12.6 V. A reading outside that
-                                            // range is marked INCOMPLETE, not FAILED.
+                                            // range is marked FAIL.
                                             if (vectoattx96ohm < 11.4 || vectoattx96ohm > 12.6)
-                                                objReadVr_TestResul.UpdateTestResult(TestResult.INCOMPLETE);
+                                                objReadVr_TestResul.UpdateTestResult(TestResult.FAIL);
                                             else
                                                 objReadVr_TestResul.UpdateTestResult(TestResult.CONDITIONALLY_PASSED);
                                             objReadVr_TestResul.UpdateTestDesc("Measured voltage is " + ModuleHelper.FormatVolt((double)vectoattx96ohm) + " ,at " + ModuleHelper.FormatTime(msgatfinalload.dStartTime-0.040) + " Limits[11.4v ~ 12.6v]");
