@@ -148,12 +148,12 @@ namespace QiDataModel.QITestCases
 
 					QITestResult otherRes = new QITestResult("TD_6_2_18 : dummy", 6);
 					// The start of the window is the received-power packet with mode 2. If none is
-					// found, the null comparison below is false and the 11 V check finds nothing.
+					// found, the window starts at the beginning of the phase.
 					QIMsg nextMsg = ObjComm.objhelper.GetNextMsg(otherRes, QiPacketData.qIMsgs, QiPacketData.qIMsgs.First(), MsgType.ReceivedPower, (MsgDecodedEnum)ReceivedPowerPkt.ModeValue, 2, new List<MsgType> { MsgType.SerNum }, false);
 					List<QIMsg> controlErrorResultList = ObjComm.objhelper.GetListOfSimilarPacketsinPhase(QiPacketData.qIMsgs, MsgType.ControlError);
 					foreach (QIMsg item1 in controlErrorResultList)
 					{
-						if (item1.dStartTime < switchMsg.dStartTime && item1.dStartTime > nextMsg?.dStartTime)
+						if (item1.dStartTime < switchMsg.dStartTime && (nextMsg == null || item1.dStartTime > nextMsg.dStartTime))
 						{
 							// Vr is averaged over 0.01 s starting 0.1 s after the packet ends.
 							// Anything over 11 V before the switch is a Fail.
