@@ -145,6 +145,7 @@ namespace QiDataModel.QITestCases
                             m_ObjComm.objhelper.VerifyIdentificationPacket(subTest3, Identifypkt, 0);
                             m_ObjComm.objhelper.VerifyConfigurationPacket(subTest21, configpkt, 1);
                             m_ObjComm.objhelper.VerifyPowerControlHoldOffPacket(subTest20, hldoffMsg, 50);
+                            testobj.AddTest(subTest3);
                             testobj.AddTest(subTest20);
                             testobj.AddTest(subTest21);
                         }
