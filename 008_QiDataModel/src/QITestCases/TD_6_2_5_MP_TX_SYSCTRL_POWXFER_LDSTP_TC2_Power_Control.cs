@@ -171,11 +171,12 @@ namespace QiDataModel.QITestCases
                     expmsgPCH = this.m_ObjComm.objhelper.GetExpectedPacketfromPhase(Tstart25ID_Table, MsgType.PowerControlHoldOff, 1);
 
 
-                    // The result of obj_3 is computed here, but only obj_4 and obj_5 are added to
+                    // The results of obj_3, obj_4 and obj_5 are computed here and added to
                     // the results.
                     this.m_ObjComm.objhelper.VerifyIdentificationPacket(obj_3, expmsgIdTab1, 0 , -1, -1, 0);
                     this.m_ObjComm.objhelper.VerifyConfigurationPacket(obj_5, expmsgConf, 1);
                     this.m_ObjComm.objhelper.VerifyPowerControlHoldOffPacket(obj_4, expmsgPCH, 50);
+                    testobj.AddTest(obj_3);
                     testobj.AddTest(obj_4);
                     testobj.AddTest(obj_5);
                 }
