@@ -247,6 +247,7 @@ namespace QiDataModel.QITestCases
                 {
                     Test12.UpdateTestResult(TestResult.PASS);
                     Test12.UpdateTestDesc("TPR send ten CE/0 data packets, one CE/-60 data packet, and ten CE/0 data packets at " + ModuleHelper.FormatTime(Pwrtrans10.dStartTime, Units.SECS));
+                    testobj.AddTest(Test12);
                     double dInitialVoltage = 0, dFinalVol = 0, dMinTime = Pwrtrans10.dStopTime, dMaxVolTime = Pwrtrans10.dStopTime;
                     // Samples are taken 44, 74 and 104 ms after the CE -60 packet ends, each
                     // averaged over a 2 ms window on channel 2. For example, a stop time of 1.200
