@@ -147,9 +147,19 @@ namespace QiDataModel.QITestCases
             if (!ModuleHelper.IsManualMode)
             {
                 bResult = ValidateTest(testCase.TestResultObject);
-                // The overall result is copied from the first sub-result only, so it needs at
-                // least one entry in TestList or an exception is thrown.
-                testCase.TestResultObject.UpdateTestResult(testCase.TestResultObject.TestList[0].TestResult);
+                // The overall result is FAIL if any sub-result failed, else the first non-PASS
+                // sub-result, else PASS; with no sub-results it is left as already set.
+                var subResults = testCase.TestResultObject.TestList;
+                if (subResults.Any())
+                {
+                    var notPassed = subResults.Where(t => t.TestResult != TestResult.PASS);
+                    if (notPassed.Any(t => t.TestResult == TestResult.FAIL))
+                        testCase.TestResultObject.UpdateTestResult(TestResult.FAIL);
+                    else if (notPassed.Any())
+                        testCase.TestResultObject.UpdateTestResult(notPassed.First().TestResult);
+                    else
+                        testCase.TestResultObject.UpdateTestResult(TestResult.PASS);
+                }
             }
             return bResult;
         }
