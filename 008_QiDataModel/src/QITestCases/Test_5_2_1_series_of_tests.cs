@@ -48,10 +48,10 @@ namespace QiDataModel.QITestCases
                     //Pico Scope Monitoring
                     if (ModuleHelper.IsManualMode)
                     {
-                        FWAppObj.FWHost.ShowMessage(msg, testObj.TestCaseEnum.ToString(), MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                        DialogResult dr = FWAppObj.FWHost.ShowMessage(msg, testObj.TestCaseEnum.ToString(), MessageBoxButtons.YesNo, MessageBoxIcon.Asterisk);
                         QITestResult obj = new QITestResult("TD_5.2.1(1): Establish_Communication_with_BSUT_and_Regulate_Vr(8.5V)", 1);
-                        obj.UpdateTestResult(obj.TestResult);
-                        obj.UpdateTestDesc("BSUT entered into Power Transfer phase.");
+                        obj.UpdateTestResult(dr == DialogResult.Yes ? TestResult.PASS : TestResult.FAIL);
+                        obj.UpdateTestDesc(dr == DialogResult.Yes ? "BSUT entered into Power Transfer phase." : "BSUT did not enter into Power Transfer phase.");
                         testCase.TestResultObject.AddTest(obj);
                     }
                     else
@@ -82,10 +82,10 @@ namespace QiDataModel.QITestCases
                             //Pico Scope Monitoring
                             if (ModuleHelper.IsManualMode)
                             {
-                                FWAppObj.FWHost.ShowMessage(msg, testObj.TestCaseEnum.ToString(), MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                                DialogResult dr = FWAppObj.FWHost.ShowMessage(msg, testObj.TestCaseEnum.ToString(), MessageBoxButtons.YesNo, MessageBoxIcon.Asterisk);
                                 QITestResult obj = new QITestResult("TD_5.2.1(1): Establish_Communication_with_BSUT_and_Regulate_Vr(8.5V)", 1);
-                                obj.UpdateTestResult(obj.TestResult);
-                                obj.UpdateTestDesc("BSUT entered into Power Transfer phase.");
+                                obj.UpdateTestResult(dr == DialogResult.Yes ? TestResult.PASS : TestResult.FAIL);
+                                obj.UpdateTestDesc(dr == DialogResult.Yes ? "BSUT entered into Power Transfer phase." : "BSUT did not enter into Power Transfer phase.");
                                 testCase.TestResultObject.AddTest(obj);
                             }
                             else
@@ -113,10 +113,10 @@ namespace QiDataModel.QITestCases
                                     //Pico Scope Monitoring
                                     if (ModuleHelper.IsManualMode)
                                     {
-                                        FWAppObj.FWHost.ShowMessage(msg, testObj.TestCaseEnum.ToString(), MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                                        DialogResult dr = FWAppObj.FWHost.ShowMessage(msg, testObj.TestCaseEnum.ToString(), MessageBoxButtons.YesNo, MessageBoxIcon.Asterisk);
                                         QITestResult obj = new QITestResult("TD_5.2.1(1): Establish_Communication_with_BSUT_and_Regulate_Vr(8.5V)", 1);
-                                        obj.UpdateTestResult(obj.TestResult);
-                                        obj.UpdateTestDesc("BSUT entered into Power Transfer phase.");
+                                        obj.UpdateTestResult(dr == DialogResult.Yes ? TestResult.PASS : TestResult.FAIL);
+                                        obj.UpdateTestDesc(dr == DialogResult.Yes ? "BSUT entered into Power Transfer phase." : "BSUT did not enter into Power Transfer phase.");
                                         testCase.TestResultObject.AddTest(obj);
                                     }
                                     else
@@ -147,10 +147,10 @@ namespace QiDataModel.QITestCases
                                             //Pico Scope Monitoring
                                             if (ModuleHelper.IsManualMode)
                                             {
-                                                FWAppObj.FWHost.ShowMessage(msg, testObj.TestCaseEnum.ToString(), MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                                                DialogResult dr = FWAppObj.FWHost.ShowMessage(msg, testObj.TestCaseEnum.ToString(), MessageBoxButtons.YesNo, MessageBoxIcon.Asterisk);
                                                 QITestResult obj = new QITestResult("TD_5.2.1(1): Establish_Communication_with_BSUT_and_Regulate_Vr(8.5V)", 1);
-                                                obj.UpdateTestResult(obj.TestResult);
-                                                obj.UpdateTestDesc("BSUT entered into Power Transfer phase.");
+                                                obj.UpdateTestResult(dr == DialogResult.Yes ? TestResult.PASS : TestResult.FAIL);
+                                                obj.UpdateTestDesc(dr == DialogResult.Yes ? "BSUT entered into Power Transfer phase." : "BSUT did not enter into Power Transfer phase.");
                                                 testCase.TestResultObject.AddTest(obj);
                                             }
                                             else
