@@ -42,9 +42,10 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult ObjTestResult1 = new QITestResult("TD_5_1_1 : Test for DUT", 1);
 
                 WebUIMessageReply ObjReply = FWAppObj.FWHost.ShowMessage("Please move the magnetic film over the DUT from left to right.", "MagneticPresenceTestCase.png", ModuleHelper.AppName, new List<string> { "PASS", "FAIL" });
-                // If the reply text does not parse as a TestResult, outcome stays at
-                // default(TestResult). That default value is what gets recorded.
-                Enum.TryParse(ObjReply.UserTextBoxInput, out TestResult outcome);
+                // The operator's pick comes back as the selected combo box value. If it does not
+                // parse as a TestResult, outcome stays at default(TestResult). That default value
+                // is what gets recorded.
+                Enum.TryParse(ObjReply.SelectedComboBoxValue, out TestResult outcome);
                 ObjTestResult1.TestResult = outcome;
                 if (ObjTestResult1.TestResult == TestResult.PASS)
                 {
