@@ -186,10 +186,11 @@ namespace QiDataModel.QITestCasesV_1_3
                         if (qICEmsginRange != null)
                         {
                             // Less than 120 time units between that message and the end of the
-                            // phase marks NR, but the loop below can still turn it into FAIL or
-                            // PASS.
+                            // phase marks NR, but the loop below can still turn it into FAIL.
+                            bool bDetached = false;
                             if (qiphase1750.qIMsgs.Last().dStopTime - qICEmsginRange.dStartTime < 120)
                             {
+                                bDetached = true;
                                 qIloadVoltage.UpdateTestResult(TestResult.NR);
                                 qIloadVoltage.UpdateTestDesc("BSUT detached while regulating voltage in final step");
                             }
@@ -212,15 +213,16 @@ namespace QiDataModel.QITestCasesV_1_3
                                     break;
                                 }
                             }
-                            // PASS here also replaces an NR set by the 120 check above.
-                            if (qIloadVoltage.TestResult != TestResult.FAIL)
+                            // PASS is not given when the 120 check above set NR.
+                            if (!bDetached && qIloadVoltage.TestResult != TestResult.FAIL)
                             {
                                 qIloadVoltage.UpdateTestResult(TestResult.PASS);
                                 qIloadVoltage.UpdateTestDesc("BSUT does not exceeded 7.5V in Step5.");
-                                // list.Last() throws when no CE packet followed the CHARGE_CONTROL
-                                // message; the catch then logs it and this subtest is never added.
-                                // dCompValue is the last sample taken, or 0 when none was.
-                                m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Rectified voltage", (list.Last().dStopTime + 0.1).ToString(), dCompValue.ToString(), Measurement_Unit.VOLT, "None"));
+                                // The measurement is recorded only when a CE packet followed the
+                                // CHARGE_CONTROL message.
+                                // dCompValue is the last sample taken.
+                                if (list.Count > 0)
+                                    m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Rectified voltage", (list.Last().dStopTime + 0.1).ToString(), dCompValue.ToString(), Measurement_Unit.VOLT, "None"));
                             }
                         }
                         else
