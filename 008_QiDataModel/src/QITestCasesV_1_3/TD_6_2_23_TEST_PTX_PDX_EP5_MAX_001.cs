@@ -68,7 +68,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     ObjComm.objTester.CEFixedSlowIncreamenetEnable(true);
                     // Sequence id 24 here against 23 in the 6.2.22 case; section A15 is shared.
                     ObjComm.StartTestCase_V_1_3(24, targetCoil, SectionID.QI_SectionA15);
-                    ObjComm.Pol_UserInteractions(TestAction.START, CoilType.PRMC_COIL);
+                    ObjComm.Pol_UserInteractions(TestAction.START, targetCoil);
                     ObjComm.WaitFor(500);
                     ObjComm.Pol_UserInteractions(TestAction.STOP, targetCoil);
 
@@ -85,8 +85,8 @@ namespace QiDataModel.QITestCasesV_1_3
             }
             else
             {
-                // A non-EPP5 device passes here; in automatic mode ValidateTest then overwrites
-                // this with NR, because no capture was stored.
+                // A non-EPP5 device passes here; ValidateTest keeps this result, as it marks NR
+                // only for EPP5 runs with no stored capture.
                 testCase.TestResultObject.UpdateTestResult(TestResult.PASS);
                 testCase.TestResultObject.UpdateTestDesc("Test Case is applicable to EPP5 Transmitters.");
             }
@@ -103,7 +103,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     ValidateTest(testCase.TestResultObject, qIvalidationhelpers[0]);
                     testCase.TestResultObject.UpdateTestResult(testCase.TestResultObject.TestResult);
                 }
-                else
+                else if (QIHelper._dutProfile == DutProfile.EPP5)
                 {
                     testCase.TestResultObject.UpdateTestResult(TestResult.NR);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
@@ -172,8 +172,8 @@ namespace QiDataModel.QITestCasesV_1_3
 
                         if (qICEmsginRange != null)
                         {
-                            // A window under 120 gives NR, but the loop and the PASS branch below
-                            // still overwrite it.
+                            // A window under 120 gives NR, which only a FAIL from the loop below
+                            // overwrites.
                             if (qiphase1750.qIMsgs.Last().dStopTime - qICEmsginRange.dStartTime < 120)
                             {
                                 qIloadVoltage.UpdateTestResult(TestResult.NR);
@@ -195,10 +195,10 @@ namespace QiDataModel.QITestCasesV_1_3
                                     break;
                                 }
                             }
-                            // Reaching this point without FAIL always gives PASS, replacing an NR
-                            // from the 120 check; an empty list throws at Last() and goes to the
+                            // Reaching this point without FAIL and with a full window gives PASS;
+                            // an empty list throws at Last() and goes to the
                             // catch.
-                            if (qIloadVoltage.TestResult != TestResult.FAIL)
+                            if (qIloadVoltage.TestResult != TestResult.FAIL && qiphase1750.qIMsgs.Last().dStopTime - qICEmsginRange.dStartTime >= 120)
                             {
                                 qIloadVoltage.UpdateTestResult(TestResult.PASS);
                                 qIloadVoltage.UpdateTestDesc("BSUT does not exceeded 7.5V in Step5.");
