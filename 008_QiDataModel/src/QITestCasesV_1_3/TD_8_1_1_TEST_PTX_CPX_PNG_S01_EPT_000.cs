@@ -167,6 +167,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             if (psqiphaseptx_two != null)
                             {
                                 QIMsg detachpingmsgpowtr = ObjComm.objhelper.GetExpectedPacketfromPhase(psqiphaseptx_two, MsgType._AnalogPing_, 1);
+                                if (detachpingmsgpowtr != null)
                                 {
                                     // T_terminate runs from the end of the EPT packet to the start
                                     // of the first analog ping after detach, in seconds; for
@@ -224,6 +225,12 @@ namespace QiDataModel.QITestCasesV_1_3
                                       
 
                                     }
+                                }
+                                else
+                                {
+                                    tterminatetest.UpdateTestDesc("Unable to measure T_terminate, no analog ping found after detach");
+                                    tterminatetest.UpdateTestResult(TestResult.FAIL);
+                                    qITest.AddTest(tterminatetest);
                                 }
                             }
                             else
