@@ -137,9 +137,13 @@ namespace QiDataModel.QITestCasesV_1_3
                 if (qIvalidationhelpers.Count > 0)
                 {
                     isExceptionOccured = ValidateTest(testCase.TestResultObject, qIvalidationhelpers[0]);
-                    // Validate812 has already written TestResult, so this applies that same value
-                    // again through UpdateTestResult.
-                    testCase.TestResultObject.UpdateTestResult(testCase.TestResultObject.TestResult);
+                    // When Validate812 completed it has already written TestResult, so this applies
+                    // that same value again through UpdateTestResult; after an exception the result
+                    // is a framework error.
+                    if (isExceptionOccured)
+                        testCase.TestResultObject.UpdateTestResult(TestResult.TEST_RESULT_FW_ERR);
+                    else
+                        testCase.TestResultObject.UpdateTestResult(testCase.TestResultObject.TestResult);
                 }
                 else
                 {
@@ -168,6 +172,7 @@ namespace QiDataModel.QITestCasesV_1_3
             }
             catch (Exception ex)
             {
+                isExceptionOccured = true;
                 FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.REGULAR, testCase.TestId + " --> ValidateTest()" + ex);
             }
 
