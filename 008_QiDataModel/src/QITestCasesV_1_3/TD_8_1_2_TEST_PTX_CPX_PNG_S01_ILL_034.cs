@@ -137,9 +137,9 @@ namespace QiDataModel.QITestCasesV_1_3
                 if (qIvalidationhelpers.Count > 0)
                 {
                     isExceptionOccured = ValidateTest(testCase.TestResultObject, qIvalidationhelpers[0]);
-                    // Validate812 has already written TestResult, so this applies that same value
-                    // again through UpdateTestResult.
-                    testCase.TestResultObject.UpdateTestResult(testCase.TestResultObject.TestResult);
+                    // When Validate812 completed it has already written TestResult, so this applies that
+                    // same value again through UpdateTestResult; otherwise the result is a framework error.
+                    testCase.TestResultObject.UpdateTestResult(isExceptionOccured ? TestResult.TEST_RESULT_FW_ERR : testCase.TestResultObject.TestResult);
                 }
                 else
                 {
@@ -169,6 +169,7 @@ namespace QiDataModel.QITestCasesV_1_3
             catch (Exception ex)
             {
                 FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.REGULAR, testCase.TestId + " --> ValidateTest()" + ex);
+                isExceptionOccured = true;
             }
 
             return isExceptionOccured;
