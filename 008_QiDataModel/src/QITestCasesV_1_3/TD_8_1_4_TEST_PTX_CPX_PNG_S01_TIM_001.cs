@@ -134,6 +134,12 @@ namespace QiDataModel.QITestCasesV_1_3
                             Test1.UpdateTestDesc("Tester set Twake as " + ModuleHelper.FormatTime(twake, Units.MS), -1);
                             qITest.AddTest(Test1);
                         }
+                        else
+                        {
+                            Test1.UpdateTestResult(TestResult.ERROR);
+                            Test1.UpdateTestDesc("Tester unable to send SS or configuration packet, Verify the setup and rerun", -1);
+                            qITest.AddTest(Test1);
+                        }
                     }
                     else
                     {
