@@ -201,12 +201,12 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // the first ping after it, in seconds.
                                 dTnoPower = pingMsg1.dStartTime - pingMsg.dStopTime;
 
-                                // A gap of 0.032 seconds or more gives NOT_TESTED; anything
-                                // shorter passes.
+                                // A gap of 0.032 seconds or more passes; anything
+                                // shorter fails.
                                 if (dTnoPower >= 0.032)
-                                    qITestResultObj.UpdateTestResult(TestResult.NOT_TESTED);
-                                else
                                     qITestResultObj.UpdateTestResult(TestResult.PASS);
+                                else
+                                    qITestResultObj.UpdateTestResult(TestResult.FAIL);
 
                                 ModuleHelper.Map_TestResult_Index_Timing(qITestResultObj, pingMsg.GlobalPktIndex, 
                                     pingMsg.dStopTime, pingMsg1.dStartTime);
