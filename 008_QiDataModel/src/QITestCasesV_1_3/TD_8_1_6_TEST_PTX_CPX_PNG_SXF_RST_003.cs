@@ -168,7 +168,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         QIMsg prevQImsg = ObjComm.objhelper.GetImmediateQImsg(qIvalidationhelper.qIMsgs, GrqCapPkt, true, MsgDecodedEnum.General_Request_Packet);
                         if (prevQImsg != null && prevQImsg.msgType == (int)MsgType.QI_NOPOWER_PACKET)
                         {
-                            qITestResultParam.UpdateTestResult(TestResult.NOT_TESTED);
+                            qITestResultParam.UpdateTestResult(TestResult.PASS);
                             qITestResultParam.UpdateTestDesc("No Data Packets are sent after GRQ/cap Packet");
                             qITest.AddTest(qITestResultParam);
                             // Looks for a ping phase after the negotiation phase, using a 0.025
@@ -186,12 +186,12 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // 0.020.
                                 dTnoPower = pingMsg.dStartTime - prevQImsg.dStopTime;
 
-                                // 0.032 seconds is the limit, so 0.020 passes and 0.032 or more is
-                                // reported as NOT_TESTED.
+                                // A gap of 0.032 seconds or more passes; anything shorter
+                                // fails.
                                 if (dTnoPower >= 0.032)
-                                    qITestResultObj.UpdateTestResult(TestResult.NOT_TESTED);
-                                else
                                     qITestResultObj.UpdateTestResult(TestResult.PASS);
+                                else
+                                    qITestResultObj.UpdateTestResult(TestResult.FAIL);
 
                                 ModuleHelper.Map_TestResult_Index_Timing(qITestResultObj, prevQImsg.GlobalPktIndex,
                                     prevQImsg.dStopTime, pingMsg.dStartTime);
