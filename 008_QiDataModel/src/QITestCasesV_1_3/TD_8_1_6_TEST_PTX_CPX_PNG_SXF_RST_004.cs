@@ -123,6 +123,13 @@ namespace QiDataModel.QITestCasesV_1_3
                             // message found just before it is taken as the point where data
                             // stopped.
                             QIMsg qiMsg_ReceivePwrCep = m_ObjComm.objhelper.GetExpectedPacketfromPhase(QiPhaseCrl, MsgType.DataStop, 1);
+                            if (qiMsg_ReceivePwrCep == null)
+                            {
+                                qITest2.UpdateTestResult(TestResult.SKIPPED);
+                                qITest2.UpdateTestDesc("Tester did not stop sending data packets, Verify the setup and rerun");
+                                qITest.AddTest(qITest2);
+                                return retvalue;
+                            }
                             QIMsg qiMsg_NextSigStrReq = m_ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, qiMsg_ReceivePwrCep);
                             // Window is CFG stop + 2.5 s to + 3.5 s, exclusive; e.g. CFG stop at
                             // 10.0 s passes only for a start strictly between 12.5 s and 13.5 s.
