@@ -59,7 +59,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 // from the start.
                 ObjComm.objTester.LoopPacketwithTimer(false, ModeFieldValues.Power_transfer_and_not_unspecified, lstPacket);
                 ObjComm.StartTestCase_V_1_3(10,CoilType.Type1, SectionID.section7, false, false);
-                ObjComm.Pol_UserInteractions(TestAction.StartTimer, CoilType.Run,true,true);
+                ObjComm.Pol_UserInteractions(TestAction.StartTimer, CoilType.Type1,true,true);
                 ObjComm.WaitFor(500);
                 ObjComm.Pol_UserInteractions(TestAction.StopTimer, CoilType.Type1, true, true);
                 // Waits up to 180 on one EPT packet, polling every 10.
