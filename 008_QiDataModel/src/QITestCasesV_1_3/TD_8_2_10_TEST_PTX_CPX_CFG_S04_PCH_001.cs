@@ -118,9 +118,9 @@ namespace QiDataModel.QITestCasesV_1_3
                             // Starting from the hold-off phase index means only a termination
                             // after the packet is measured.
                             QIPhaseControl terminateQIphaseControl = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.ExpectedTerminate, digitalPingPhaseControl.index, 1, MsgType.MSG_40ms_QIMessageStarts);
-                            if (terminateQIphaseControl != null)
+                            var c = terminateQIphaseControl != null ? ObjComm.objhelper.GetExpectedPacketfromPhase(terminateQIphaseControl, MsgType.MSG_4ms_QIMessageEnds, 1) : null;
+                            if (c != null)
                             {
-                                var c = ObjComm.objhelper.GetExpectedPacketfromPhase(terminateQIphaseControl, MsgType.MSG_4ms_QIMessageEnds, 1);
                                 measuredTterminate = c.dStartTime - powerControlHoldOffMsg.dStopTime;
                                 // The packet-based measurement is logged here before the limit
                                 // check, so it is recorded even if the voltage-based check
@@ -175,8 +175,8 @@ namespace QiDataModel.QITestCasesV_1_3
                             }
                             else
                             {
-                                // With no terminate phase, the transmitter never removed power, so
-                                // the case fails.
+                                // With no terminate phase or no end packet in it, the transmitter
+                                // never removed power, so the case fails.
                                 qITest2.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
                                 qITest2.UpdateTestResult(TestResult.FAIL);
                                 qITest.AddTest(qITest2);
