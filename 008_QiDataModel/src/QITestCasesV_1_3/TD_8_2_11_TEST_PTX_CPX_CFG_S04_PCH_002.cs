@@ -123,9 +123,9 @@ namespace QiDataModel.QITestCasesV_1_3
                             // The terminate phase is searched only after the hold-off phase index,
                             // so an earlier power removal is not counted.
                             QIPhaseControl terminateQIphaseControl = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.ExpectedTerminate, digitalPingPhaseControl.index, 1, MsgType.MSG_40ms_QIMessageStarts);
-                            if (terminateQIphaseControl != null)
+                            var c = terminateQIphaseControl != null ? ObjComm.objhelper.GetExpectedPacketfromPhase(terminateQIphaseControl, MsgType.MSG_4ms_QIMessageEnds, 1) : null;
+                            if (c != null)
                             {
-                                var c = ObjComm.objhelper.GetExpectedPacketfromPhase(terminateQIphaseControl, MsgType.MSG_4ms_QIMessageEnds, 1);
                                 // T_terminate runs from the end of the hold-off packet to the
                                 // start of power removal, in seconds. For example, 1.250 s minus
                                 // 1.230 s gives 0.020 s, which passes.
@@ -180,8 +180,8 @@ namespace QiDataModel.QITestCasesV_1_3
                             }
                             else
                             {
-                                // No terminate phase after the hold-off phase means power was
-                                // never removed.
+                                // No terminate phase after the hold-off phase, or no end packet
+                                // in it, means power was never removed.
                                 qITest2.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
                                 qITest2.UpdateTestResult(TestResult.FAIL);
                                 qITest.AddTest(qITest2);
@@ -226,6 +226,8 @@ namespace QiDataModel.QITestCasesV_1_3
             catch (Exception ex) 
             {
                 FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ExceptionData, testCase.TestId + " --> ValidateTest()" + ex);
+                qITest.UpdateTestResult(TestResult.TESTER_ERROR);
+                qITest.UpdateTestDesc("Validation could not be completed, verify setup and re-run");
             }
             return rvalue;
         }
