@@ -159,7 +159,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         //Measure tterminate
                         TeldeVio.QIPhaseControl objITPphase = ObjComm.objhelper.GetExpectedQIphase(
                         qIvalidationhelper.QIPhaseControl, TeldeVio.Phase_Type.TransmitterAttached, 1, 3, TeldeVio.MsgType.NEG);
-                        TeldeVio.QIPhaseControl objDtPphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, TeldeVio.Phase_Type.TransmitterTeardown, objITPphase.index, 1, TeldeVio.MsgType.NEG);
+                        TeldeVio.QIPhaseControl objDtPphase = objITPphase == null ? null : ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, TeldeVio.Phase_Type.TransmitterTeardown, objITPphase.index, 1, TeldeVio.MsgType.NEG);
                         if (objDtPphase != null)
                         {
 
