@@ -150,7 +150,9 @@ namespace QiDataModel.QITestCasesV_1_3
                                 ModuleHelper.Map_TestResult_Index_Timing(testValidation, cfgPkt.GlobalPktIndex, cfgPkt.dStartTime, cfgPkt.dStopTime);
                                 // Both outcomes record Manual or FAIL_To_Capture, never PASS, so
                                 // this step always needs human review.
-                                if (cfgPkt.msgType == pkt81.msgType)
+                                if (req_specific.DecodedVal != 1)
+                                    qITest.AddTest(testValidation);
+                                else if (cfgPkt.msgType == pkt81.msgType)
                                 {
                                     testValidation.UpdateTestResult(TestResult.MANUAL);
                                     testValidation.UpdateTestDesc("SRQ packet is sent next immediate to CFG packet");
