@@ -122,7 +122,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                     // of the next Recognition packet. For example, SRQ ending at
                                     // 1.000 s with Recognition at 1.020 s gives 20 ms, which
                                     // passes the 28 ms limit.
-                                    magneticFieldDetachTime = RecognitionPacket.dStartTime - SRQData.dStopTime;
+                                    magneticFieldDetachTime = RecognitionPacket != null ? RecognitionPacket.dStartTime - SRQData.dStopTime : double.MaxValue;
                                     if (magneticFieldDetachTime <= 28E-3)
                                     {
                                         Subtest2.UpdateTestDesc("Measured T_terminate is " + ModuleHelper.FormatTime(magneticFieldDetachTime));
