@@ -155,8 +155,11 @@ namespace QiDataModel.QITestCasesV_1_3
                                 ModuleHelper.Map_TestResult_Index_Timing(PacketValidation, CfgPkt2.GlobalPktIndex, CfgPkt2.dStartTime, CfgPkt2.dStopTime);
                                 if (CfgPkt2.msgType == SRQPkt.msgType)
                                 {
-                                    PacketValidation.UpdateTestResult(TestResult.PASS);
-                                    PacketValidation.UpdateTestDesc("SRQ packet is sent next after to CFG packet");
+                                    if (SRQ.DecodedVal == 1)
+                                    {
+                                        PacketValidation.UpdateTestResult(TestResult.PASS);
+                                        PacketValidation.UpdateTestDesc("SRQ packet is sent next after to CFG packet");
+                                    }
                                     qITest.AddTest(PacketValidation);
                                 }
                                 else
