@@ -157,8 +157,11 @@ namespace QiDataModel.QITestCasesV_1_3
                                 ModuleHelper.Map_TestResult_Index_Timing(PacketValidation, CfgPkt2.GlobalPktIndex, CfgPkt2.dStartTime, CfgPkt2.dStopTime);
                                 if (CfgPkt2.msgType == FODPkt.msgType)
                                 {
-                                    PacketValidation.UpdateTestResult(TestResult.PASS);
-                                    PacketValidation.UpdateTestDesc("FOD packet is sent next after to CFG packet");
+                                    if (PacketValidation.TestResult != TestResult.NA)
+                                    {
+                                        PacketValidation.UpdateTestResult(TestResult.PASS);
+                                        PacketValidation.UpdateTestDesc("FOD packet is sent next after to CFG packet");
+                                    }
                                     qITest.AddTest(PacketValidation);
                                 }
                                 else
