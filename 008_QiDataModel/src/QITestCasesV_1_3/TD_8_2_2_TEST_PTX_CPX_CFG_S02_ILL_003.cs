@@ -90,10 +90,10 @@ namespace QiDataModel.QITestCasesV_1_3
                     // station stores it.
                     testCase.TestResultObject.UpdateTestResult(testCase.TestResultObject.TestResult); //Store test result in main test station
                 }
-                else
+                else if (testCase.TestResultObject.m_IsSelected)
                 {
-                    // An empty helper list means ExecuteTestcase never captured, for example
-                    // because the case was not selected.
+                    // An empty helper list for a selected case means ExecuteTestcase did not
+                    // capture complete messages.
                     testCase.TestResultObject.UpdateTestResult(TestResult.FAILED_OPERATORERROR);
 
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
