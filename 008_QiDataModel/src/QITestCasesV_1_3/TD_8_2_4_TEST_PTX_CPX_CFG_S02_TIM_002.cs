@@ -165,8 +165,14 @@ namespace QiDataModel.QITestCasesV_1_3
                         {
                             QIMsg ACKTermperiod = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpectedTERM, MsgType.ACK, 1);
 
-                            // ACKTermperiod is not null-checked. A missing ACK throws, the
-                            // exception is only logged, and no timing sub-result is added.
+                            // A missing ACK is reported as a failed timing sub-result.
+                            if (ACKTermperiod == null)
+                            {
+                                objTenxT_next.UpdateTestResult(TestResult.FAIL);
+                                objTenxT_next.UpdateTestDesc("BSUT failed to send ACK, T_next + T_terminate could not be measured");
+                                qITest.AddTest(objTenxT_next);
+                                return bRetVal;
+                            }
                             Ttotal = ACKTermperiod.dStartTime - CFGMsg.dStopTime;
                         }
                         else
