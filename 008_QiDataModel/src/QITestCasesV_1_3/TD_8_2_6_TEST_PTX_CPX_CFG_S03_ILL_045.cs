@@ -147,13 +147,15 @@ namespace QiDataModel.QITestCasesV_1_3
                     qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PTX));
                 }
 
-                // Stop_Service is skipped when an exception occurs above, because the catch block
-                // is empty.
-                ObjComm.Stop_Service(testCase.TestId.ToString(), null);
             }
             catch (Exception ex)
             {
 
+            }
+            finally
+            {
+                // Stop_Service runs even when an exception occurs above.
+                ObjComm.Stop_Service(testCase.TestId.ToString(), null);
             }
 
             // This always returns false; the result lives in TestResultObject.
