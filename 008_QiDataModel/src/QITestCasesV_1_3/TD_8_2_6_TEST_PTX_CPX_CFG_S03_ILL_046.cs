@@ -110,10 +110,12 @@ namespace QiDataModel.QITestCasesV_1_3
         public bool ExecuteTestcase()
         {
             bool retVal = false;
+            bool serviceStarted = false;
 
             try
             {
                 ObjComm.Start_Service(testCase.TestId.ToString(), null);
+                serviceStarted = true;
 
                 if (testCase.TestResultObject.m_IsSelected)
                 {
@@ -138,11 +140,17 @@ namespace QiDataModel.QITestCasesV_1_3
                     qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PTX));
                 }
 
-                ObjComm.Stop_Service(testCase.TestId.ToString(), null);
             }
             catch (Exception ex)
             {
 
+            }
+            finally
+            {
+                if (serviceStarted)
+                {
+                    ObjComm.Stop_Service(testCase.TestId.ToString(), null);
+                }
             }
 
             return retVal;
