@@ -150,13 +150,15 @@ namespace QiDataModel.QITestCasesV_1_3
                     qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.PTX));
                 }
 
-                // Stop_Service runs even when the case is not selected, but it is skipped if
-                // anything above throws, because the catch block is empty.
-                ObjComm.Stop_Service(testCase.TestId.ToString(), null);
             }
             catch (Exception ex)
             {
 
+            }
+            finally
+            {
+                // Stop_Service runs even when the case is not selected or anything above throws.
+                ObjComm.Stop_Service(testCase.TestId.ToString(), null);
             }
 
             // This always returns false; the outcome is reported through TestResultObject.
