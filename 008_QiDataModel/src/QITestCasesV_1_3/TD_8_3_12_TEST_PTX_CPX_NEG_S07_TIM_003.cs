@@ -181,11 +181,10 @@ namespace QiDataModel.QITestCasesV_1_3
 
                             //Measure T_Total
                             QIPhaseControl qiPhase2 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.FOD, qiPhase1.index, 0, MsgType.PowerControl);
-                            if (qiPhase2 != null)
+                            // The CHR_OPR packet is looked up only when the later phase exists.
+                            QIMsg qiMsg3 = qiPhase2 != null ? ObjComm.objhelper.GetExpectedPacketfromPhase(qiPhase2, MsgType.CHR_OPR, 1) : null;
+                            if (qiMsg3 != null)
                             {
-                                // No null check on the CHR_OPR packet; if it is missing, the next
-                                // line throws and the catch only logs it.
-                                QIMsg qiMsg3 = ObjComm.objhelper.GetExpectedPacketfromPhase(qiPhase2, MsgType.CHR_OPR, 1);
 
                                 // T_total runs from the end of the response to the start of
                                 // CHR_OPR. For example, 12.0 minus 11.9 gives 0.1 in capture time
