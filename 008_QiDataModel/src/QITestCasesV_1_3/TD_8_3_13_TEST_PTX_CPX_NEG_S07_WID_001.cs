@@ -87,7 +87,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 itUID_List.Add(0xB2);
                 // Same section number and flags as the lo variant; only the bytes differ.
                 ObjComm.StartTestCase_V_1_3(13, CoilType.PRIMARY_COIL, SectionID.Negotiation, false, true, itUID_List);
-                ObjComm.Pol_UserInteractions(TestAction.Start, CoilType.FieldCoil, true, true);
+                ObjComm.Pol_UserInteractions(TestAction.Start, CoilType.PRIMARY_COIL, true, true);
                 ObjComm.WaitFor(500);
                 ObjComm.Pol_UserInteractions(TestAction.Stop, CoilType.PRIMARY_COIL, true, true);
                 // Blocks until the DATA_hi and CE messages from AddStatusMsgs are seen, or the
