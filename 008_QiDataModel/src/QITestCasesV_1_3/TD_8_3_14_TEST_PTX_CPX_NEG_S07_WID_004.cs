@@ -242,14 +242,12 @@ namespace QiDataModel.QITestCasesV_1_3
                                         tr4.UpdateTestDesc("No response is generated for WPID/hi packet");
                                     }
                                     // The WPID/lo response is judged on the same tr4 record after
-                                    // the WPID/hi one, so it is the last update made to that
-                                    // record.
+                                    // the WPID/hi one. An ACK or NAK keeps the WPID/hi verdict, so
+                                    // a WPID/hi packet left unanswered is not turned into PASS.
                                     QIMsg response1 = ObjComm.objhelper.GetQImessageResponse(qIvalidationhelper.qIMsgs, packet2, MsgDecodedEnum.ACK);
                                     if (response1 != null)
                                     {
-                                        if (response1.msgType == MsgType.ACK || response1.msgType == MsgType.NAK)
-                                            tr4.UpdateTestResult(TestResult.PASS);
-                                        else
+                                        if (response1.msgType != MsgType.ACK && response1.msgType != MsgType.NAK)
                                             tr4.UpdateTestResult(TestResult.FAIL);
 
                                         tr4.UpdateTestDesc("Response for WPID/lo packet is " + response1.msgType.ToString());
