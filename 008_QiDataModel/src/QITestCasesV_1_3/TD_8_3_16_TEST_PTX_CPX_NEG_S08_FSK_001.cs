@@ -53,7 +53,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 m_bytes.Add(1);
                 // Unlike TD_8_3_17, no negotiation mode is switched around this run.
                 ObjComm.StartTestCase_V_1_3(16, CoilType.NCGT4, SectionID.SEC_15, false, true, m_bytes);
-                ObjComm.Pol_UserInteractions(TestAction.PLACE_COIL, CoilType.WPT_0);
+                ObjComm.Pol_UserInteractions(TestAction.PLACE_COIL, CoilType.NCGT4);
                 ObjComm.WaitFor(500);
                 ObjComm.Pol_UserInteractions(TestAction.REMOVE_COIL, CoilType.NCGT4);
                 // Waits for the two status messages from AddStatusMsgs, counting from the current
