@@ -62,7 +62,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 // Negotiation is switched before the test starts talking to the coil and switched
                 // back at the end, so both calls must stay around the capture.
                 ObjComm.objTester.negotiateGuarenteedPowerbasedonPotentialPower(true);
-                ObjComm.Pol_UserInteractions(TestAction.PLACE_COIL, CoilType.WPT_0);
+                ObjComm.Pol_UserInteractions(TestAction.PLACE_COIL, CoilType.NCGT4);
                 // The coil is placed, given 500 before removal is polled, and only then are
                 // messages awaited; reordering these changes what the capture window sees.
                 ObjComm.WaitFor(500);
