@@ -211,9 +211,9 @@ namespace QiDataModel.QITestCasesV_1_3
                             {
                                 qITest2.UpdateTestResult(TestResult.TEST_RESULT_UNDETERMINED);
 
-                                // This branch is also reached when temp_qIMsg2 is null, so it
-                                // dereferences that value.
-                                qITest2.UpdateTestDesc("Tester sent " + temp_qIMsg2.msgType.ToString() + " as next immediate to GRQ/cap packet");
+                                // This branch is also reached when temp_qIMsg2 is null, which is
+                                // reported as no packet.
+                                qITest2.UpdateTestDesc("Tester sent " + (temp_qIMsg2 != null ? temp_qIMsg2.msgType.ToString() : "no packet") + " as next immediate to GRQ/cap packet");
 
                             }
 
