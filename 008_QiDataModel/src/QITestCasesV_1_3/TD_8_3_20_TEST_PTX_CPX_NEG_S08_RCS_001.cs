@@ -162,9 +162,9 @@ namespace QiDataModel.QITestCasesV_1_3
                            {
                                q341_2.UpdateTestResult(TestResult.TESTCASE_NOT_STARTED);
                                // This branch runs when SRQ is null or not an SRQ. In the null case
-                               // the dereference throws, and the exception skips the remaining
-                               // steps.
-                               q341_2.UpdateTestDesc("Tester sent " + SRQ.msgType.ToString() + " as next immediate to SRQ/en packet");
+                               // the description reports that no packet was sent, and the
+                               // remaining steps still run.
+                               q341_2.UpdateTestDesc("Tester sent " + (SRQ != null ? SRQ.msgType.ToString() : "no packet") + " as next immediate to SRQ/en packet");
                            }
 
                                qITest.AddTest(q341_2);
