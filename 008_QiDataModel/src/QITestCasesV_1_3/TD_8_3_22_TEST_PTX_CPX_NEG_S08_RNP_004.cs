@@ -50,8 +50,8 @@ namespace QiDataModel.QITestCasesV_1_3
                 payload.Add((byte)reserved.First());
                 payload.AddRange(ObjComm.objhelper.UpdatePayload((byte)reserved.First()));
                 ObjComm.StartTestCase_V_1_3((byte)NegativeTestPktID.PTx_CPx_RNP_NEG_S08_NP, CoilType.NOM_A, SectionID.SECTION_9, false, true, payload);
-                // Placement is on MIN_A while removal and capture use NOM_A.
-                ObjComm.Pol_UserInteractions(TestAction.DevicePresent, CoilType.MIN_A);
+                // Placement, removal and capture all use NOM_A.
+                ObjComm.Pol_UserInteractions(TestAction.DevicePresent, CoilType.NOM_A);
 
                 ObjComm.WaitFor(500);
 
