@@ -58,7 +58,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         SectionID.Negotiation, false,
                         true, arbitraryRNPpacket,
                         false, -1, true);
-                    ObjComm.Pol_UserInteractions(TestAction.UserAction_Ping, CoilType.HPP_Coil, true);
+                    ObjComm.Pol_UserInteractions(TestAction.UserAction_Ping, CoilType.HCP_Coil, true);
                     ObjComm.WaitFor(500);
                     ObjComm.Pol_UserInteractions(TestAction.UserAction_Remove, CoilType.HCP_Coil, true);
                     // Waits on the status message from AddStatusMsgs, which watches for the chosen
