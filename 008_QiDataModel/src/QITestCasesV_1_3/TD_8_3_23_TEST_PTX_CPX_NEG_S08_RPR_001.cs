@@ -241,7 +241,7 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> StatusMessageElements = new List<StatusMessageElement>();
 
-            StatusMessageElement srq_rpr_pkt = new StatusMessageElement(MsgType.SpecificRequest, false, 1, MsgDecodedEnum.IdentificationBlockSize_5_MD);
+            StatusMessageElement srq_rpr_pkt = new StatusMessageElement(MsgType.SpecificRequest, false, 1, MsgDecodedEnum.ReferencePowerNumerator_RPR_MD);
 
             srq_rpr_pkt.strReceivedExpData = "Tester sent SRQ/rpr data packet.";
             srq_rpr_pkt.strNotreceivedExpData = "Tester yet to send SRQ/rpr data packet, please adjust the coil!";
