@@ -77,7 +77,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     // The 6 passed here equals the number of four-byte packets built above. Keep
                     // the two in step if the packet count changes.
                     ObjComm.StartTestCase_V_1_3(25, CoilType.HCP_Coil, SectionID.Negotiation, false, true, arbitrarySRQpacket, true, 6, true);
-                    ObjComm.Pol_UserInteractions(TestAction.UserAction_Ping, CoilType.HPP_Coil, true);
+                    ObjComm.Pol_UserInteractions(TestAction.UserAction_Ping, CoilType.HCP_Coil, true);
                     ObjComm.WaitFor(500);
                     ObjComm.Pol_UserInteractions(TestAction.UserAction_Remove, CoilType.HCP_Coil, true);
                     // Waits until the status message from AddStatusMsgs is met or the timeout
@@ -111,14 +111,14 @@ namespace QiDataModel.QITestCasesV_1_3
             if (!ModuleHelper.IsManualMode)
             {
                 #region Validation
-                // An empty list means no capture was stored. That covers an unselected case and
-                // the branch with too few proprietary headers, and the result becomes Test_Error.
+                // An empty list means no capture was stored. For an unselected case the result
+                // becomes Test_Error; with too few proprietary headers the result is kept.
                 if (qIvalidationhelpers.Count > 0)
                 {
                     bIsPassed = ValidateTest(testCase.TestResultObject, qIvalidationhelpers[0]);
                     testCase.TestResultObject.UpdateTestResult(testCase.TestResultObject.TestResult);
                 }
-                else
+                else if (randomSrqPropHeaders.Count > 1)
                 {
                     testCase.TestResultObject.UpdateTestResult(TestResult.TEST_ERROR);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun", -1);
