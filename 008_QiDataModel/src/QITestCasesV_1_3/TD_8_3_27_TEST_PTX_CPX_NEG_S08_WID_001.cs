@@ -156,7 +156,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult testresulttest = new QITestResult("TD_8_3_27 : Verify the Response of WPID/hi packet", 3);
                 // 5206620 is 0x4F725C, the manufacturer value built from the first three injected
                 // bytes, so the phase search finds the injected WPID.
-                QIPhaseControl qIPhaseControl = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.QI_ForeignObjectDetection, MsgType.QI_WPID, 5206620, MsgDecodedEnum.QI_WPID_MFNVAL, false);
+                QIPhaseControl qIPhaseControl = ObjComm.objhelper.GetExpectedQIPhaseWithExpectedMsg(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, MsgType.QI_WPID, 5206620, MsgDecodedEnum.QI_WPID_MFNVAL, false);
 
                 if (qIPhaseControl != null)
                 {
