@@ -181,7 +181,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 {
                     var AdditionalType = ObjComm.objhelper.GetQIdecodedElement(GRQmsgs.iMsgElements, MsgDecodedEnum.DI_Additional_Type);
 
-                    if (AdditionalType.DecodedVal == 0x30)
+                    if (AdditionalType != null && AdditionalType.DecodedVal == 0x30)
                     {
                         // This searches back from the candidate's index for the nearest strict
                         // APT_LPT_REQ.
