@@ -58,7 +58,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 // cases.
                 bEPTdata = ObjComm.EnumDecodeV_1_3(AdditionalTestcasesEnum_V_1_3.EPT_BF);
                 ObjComm.StartTestCase_V_1_3(3, CoilType.HPP, SectionID.CUSTOM_8_3_3, false, true, bEPTdata);
-                ObjComm.Pol_UserInteractions(TestAction.ACTION_PLACE_COIL_ON_INTERFACE_SIGNALING, CoilType.LPP);
+                ObjComm.Pol_UserInteractions(TestAction.ACTION_PLACE_COIL_ON_INTERFACE_SIGNALING, CoilType.HPP);
                 ObjComm.WaitFor(500);
                 ObjComm.Pol_UserInteractions(TestAction.ACTION_REMOVE_COIL, CoilType.HPP);
                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
