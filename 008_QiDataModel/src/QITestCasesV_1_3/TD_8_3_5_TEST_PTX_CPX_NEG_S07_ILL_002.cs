@@ -168,10 +168,10 @@ namespace QiDataModel.QITestCasesV_1_3
                         qITest.AddTest(Verify_Timingbw_Packetstoreplaced);
                         //Calibration or wait for command from tester
                         var QIphasecalibration = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.CALIBRATION, QIphaseCrossConnection.index, 1);
-                        if (QIphasecalibration != null)
+                        // Step 5 : Loop with packets that BSUT sends 
+                        var qiconfigmsg = QIphasecalibration != null ? ObjComm.objhelper.GetExpectedPacketfromPhase(QIphasecalibration, MsgType.Configuration) : null;
+                        if (qiconfigmsg != null)
                         {
-                            // Step 5 : Loop with packets that BSUT sends 
-                            var qiconfigmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(QIphasecalibration, MsgType.Configuration);
                             //if ( power transfer is terminated with the detach condition (< 8 V)):
                             ObjComm.objhelper.GetT_terminate(BSUT_Shouldnt_detach, qiconfigmsg, objdesc_msg);
                             // When there is no earlier power DESC packet, delta is null and FAIL
@@ -199,7 +199,8 @@ namespace QiDataModel.QITestCasesV_1_3
                         }
                         else //BSUT doesnt send any Calibration or CFG packets
                         {
-                            // With no CALIBRATION phase, T_terminate passes.
+                            // With no CALIBRATION phase, or no CFG packet in it, T_terminate
+                            // passes.
                             BSUT_Shouldnt_detach.UpdateTestDesc("BSUT failed to detach , Tterminate > 28ms");
                             BSUT_Shouldnt_detach.UpdateTestResult(TestResult.PASS);
                             qITest.AddTest(BSUT_Shouldnt_detach);
