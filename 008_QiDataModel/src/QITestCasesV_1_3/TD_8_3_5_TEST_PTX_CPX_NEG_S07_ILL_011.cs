@@ -154,37 +154,44 @@ namespace QiDataModel.QITestCasesV_1_3
 
               //Get Negotation packet, below function helps you get req packet type from any qiphase object
               QIMsg Neg = ObjComm.objhelper.GetExpectedPacketfromPhase(qiphasedetach, MsgType.CFG_V20x);
-              // Neg is not null-checked. A Pickup phase without a CFG packet throws here, and the
-              // exception is caught below.
-              ObjComm.objhelper.GetT_terminate(qIT_terminate, Neg, qIMsgADT_3e);
-              //Required to calculate Timing
-              double dTerminate = Neg.dStartTime;
-
-              /// if the packet type is going to be same always, we can hardcode like below
-              //CF_2[1]    FOD  3Q has been seen from BSUT (in response of ADT-3o/3e) when there is FOD on BSUT
-              QIMsg FwdPowerfree_ntf_QIMsgNAK = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false,
-                MsgType.Proprietary_CF2, MsgCategory.FDO_Proprietary, 0, Neg.iMsgInd);
-              // Null when no earlier CF2 packet exists. The null delta then fails the comparison,
-              // so the FAIL branch is skipped.
-              double? dT_Minus1min = FwdPowerfree_ntf_QIMsgNAK?.dStartTime;
-
-              double? dTflags_delta = dTerminate - dT_Minus1min;
-              double T1_Min = 60;
-              // FAIL only when the CFG packet starts more than 60 time units after CF2. For
-              // example, 75 - 10 = 65 gives FAIL.
-              if (dTflags_delta > T1_Min)
+              // A Pickup phase without a CFG packet gives FAIL.
+              if (Neg == null)
               {
-                qIT_terminate.UpdateTestDesc("BSUT failed to detach within 1min after the start of CFG packet");
+                qIT_terminate.UpdateTestDesc("CFG packet not found in the Pickup phase, T_terminate cannot be measured");
                 qIT_terminate.UpdateTestResult(TestResult.FAIL);
-                ModuleHelper.Map_TestResult_Index_Timing(qIT_terminate, Neg.GlobalPktIndex, Neg.dStartTime, FwdPowerfree_ntf_QIMsgNAK.dStartTime);
+              }
+              else
+              {
+                ObjComm.objhelper.GetT_terminate(qIT_terminate, Neg, qIMsgADT_3e);
+                //Required to calculate Timing
+                double dTerminate = Neg.dStartTime;
+
+                /// if the packet type is going to be same always, we can hardcode like below
+                //CF_2[1]    FOD  3Q has been seen from BSUT (in response of ADT-3o/3e) when there is FOD on BSUT
+                QIMsg FwdPowerfree_ntf_QIMsgNAK = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false,
+                  MsgType.Proprietary_CF2, MsgCategory.FDO_Proprietary, 0, Neg.iMsgInd);
+                // Null when no earlier CF2 packet exists. The null delta then fails the comparison,
+                // so the FAIL branch is skipped.
+                double? dT_Minus1min = FwdPowerfree_ntf_QIMsgNAK?.dStartTime;
+
+                double? dTflags_delta = dTerminate - dT_Minus1min;
+                double T1_Min = 60;
+                // FAIL only when the CFG packet starts more than 60 time units after CF2. For
+                // example, 75 - 10 = 65 gives FAIL.
+                if (dTflags_delta > T1_Min)
+                {
+                  qIT_terminate.UpdateTestDesc("BSUT failed to detach within 1min after the start of CFG packet");
+                  qIT_terminate.UpdateTestResult(TestResult.FAIL);
+                  ModuleHelper.Map_TestResult_Index_Timing(qIT_terminate, Neg.GlobalPktIndex, Neg.dStartTime, FwdPowerfree_ntf_QIMsgNAK.dStartTime);
+                }
               }
               qITest.AddTest(qIT_terminate);
             }
             else
             {
               qIT_terminate.UpdateTestDesc("BSUT failed to detach , Tterminate > 28ms");
-              // A missing Pickup phase gives NONE, not FAIL.
-              qIT_terminate.UpdateTestResult(TestResult.NONE);
+              // A missing Pickup phase gives FAIL.
+              qIT_terminate.UpdateTestResult(TestResult.FAIL);
               qITest.AddTest(qIT_terminate);
             }
 
