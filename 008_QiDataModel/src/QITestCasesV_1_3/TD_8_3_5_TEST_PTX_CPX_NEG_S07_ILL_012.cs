@@ -106,8 +106,8 @@ namespace QiDataModel.QITestCasesV_1_3
     }
 
     /// <summary>
-    /// Any exception is only logged, so the sub-results added before the throw stay in qITest while
-    /// the rest are missing.
+    /// Any exception is logged and fails the case; the sub-results added before the throw stay in
+    /// qITest while the rest are missing.
     /// </summary>
     public bool ValidateTest(QITestResult qITest, QIvalidationhelper qIvalidationhelper)
     {
@@ -158,37 +158,44 @@ namespace QiDataModel.QITestCasesV_1_3
 
               //Get Negotation packet, below function helps you get req packet type from any qiphase object
               QIMsg Neg = ObjComm.objhelper.GetExpectedPacketfromPhase(qiphasedetach, MsgType.CFG_V20x);
-              // Neg is not null-checked. A Pickup phase without a CFG packet throws here, and the
-              // exception is caught below.
-              ObjComm.objhelper.GetT_terminate(qIT_terminate, Neg, qIMsgADT_3o);
-              //Required to calculate Timing
-              double dTerminate = Neg.dStartTime;
-
-              /// if the packet type is going to be same always, we can hardcode like below
-              //CF_2[1]    FOD  3Q has been seen from BSUT (in response of ADT-3o/3e) when there is FOD on BSUT
-              QIMsg qINAK_CF_2 = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false,
-                MsgType.Proprietary_CF2, MsgCategory.FDO_Proprietary, 0, Neg.iMsgInd);
-              // Null when no CF2 packet comes before the CFG packet. dTflags_delta is then null,
-              // the comparison is false, and T_terminate keeps the value GetT_terminate gave it.
-              double? dT_Minus1min = qINAK_CF_2?.dStartTime;
-
-              double? dTflags_delta = dTerminate - dT_Minus1min;
-              double T1_Min = 60;
-              // FAIL only when the CFG packet starts more than 60 time units after the earlier CF2
-              // packet. For example, 75 - 10 = 65 > 60 gives FAIL.
-              if (dTflags_delta > T1_Min)
+              // A Pickup phase without a CFG packet gives FAIL.
+              if (Neg == null)
               {
-                qIT_terminate.UpdateTestDesc("BSUT failed to detach within 1min after the start of CFG packet");
+                qIT_terminate.UpdateTestDesc("CFG packet not found in the Pickup phase, T_terminate cannot be measured");
                 qIT_terminate.UpdateTestResult(TestResult.FAIL);
-                ModuleHelper.Map_TestResult_Index_Timing(qIT_terminate, Neg.GlobalPktIndex, Neg.dStartTime, qINAK_CF_2.dStartTime);
+              }
+              else
+              {
+                ObjComm.objhelper.GetT_terminate(qIT_terminate, Neg, qIMsgADT_3o);
+                //Required to calculate Timing
+                double dTerminate = Neg.dStartTime;
+
+                /// if the packet type is going to be same always, we can hardcode like below
+                //CF_2[1]    FOD  3Q has been seen from BSUT (in response of ADT-3o/3e) when there is FOD on BSUT
+                QIMsg qINAK_CF_2 = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false,
+                  MsgType.Proprietary_CF2, MsgCategory.FDO_Proprietary, 0, Neg.iMsgInd);
+                // Null when no CF2 packet comes before the CFG packet. dTflags_delta is then null,
+                // the comparison is false, and T_terminate keeps the value GetT_terminate gave it.
+                double? dT_Minus1min = qINAK_CF_2?.dStartTime;
+
+                double? dTflags_delta = dTerminate - dT_Minus1min;
+                double T1_Min = 60;
+                // FAIL only when the CFG packet starts more than 60 time units after the earlier CF2
+                // packet. For example, 75 - 10 = 65 > 60 gives FAIL.
+                if (dTflags_delta > T1_Min)
+                {
+                  qIT_terminate.UpdateTestDesc("BSUT failed to detach within 1min after the start of CFG packet");
+                  qIT_terminate.UpdateTestResult(TestResult.FAIL);
+                  ModuleHelper.Map_TestResult_Index_Timing(qIT_terminate, Neg.GlobalPktIndex, Neg.dStartTime, qINAK_CF_2.dStartTime);
+                }
               }
               qITest.AddTest(qIT_terminate);
             }
             else
             {
               qIT_terminate.UpdateTestDesc("BSUT failed to detach , Tterminate > 28ms");
-              // When there is no Pickup phase, the result is NONE rather than FAIL.
-              qIT_terminate.UpdateTestResult(TestResult.NONE);
+              // When there is no Pickup phase, the result is FAIL.
+              qIT_terminate.UpdateTestResult(TestResult.FAIL);
               qITest.AddTest(qIT_terminate);
             }
 
@@ -250,6 +257,7 @@ namespace QiDataModel.QITestCasesV_1_3
       catch (Exception ex)
       {
         FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.LOG_ERROR, testCase.TestId.ToString() + "--> ValidateTest()" + ex);
+        qITest.UpdateTestResult(TestResult.FAIL);
       }
       return bStatus;
     }
