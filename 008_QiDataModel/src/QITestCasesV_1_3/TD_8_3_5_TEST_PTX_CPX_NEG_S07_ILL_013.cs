@@ -63,7 +63,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 // The gap is 78 minus the ADT packet length, which matches the expected spacing of
                 // 60 checked at Step 4 when the length is 18.
                 ObjComm.objTester.Configurable_PacketTOPacket_timing(78 - (int)ObjComm.QITimingParameters.ADT_4_Pkt_length);
-                ObjComm.Pol_UserInteractions(TestAction.SET_EXT_SIGNAL_HIGH, CoilType.CPR, true, true);
+                ObjComm.Pol_UserInteractions(TestAction.SET_EXT_SIGNAL_HIGH, CoilType.CPT, true, true);
                 ObjComm.WaitFor(500);
                 ObjComm.Pol_UserInteractions(TestAction.SET_EXT_SIGNAL_LOW, CoilType.CPT, true, true);
                 // Waits up to one minute for the ADT status element from AddStatusMsgs.
@@ -161,21 +161,28 @@ namespace QiDataModel.QITestCasesV_1_3
                             if (qIPhaseControl1 != null)
                             {
                                 QIMsg qIMsg1 = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControl1, MsgType.DC_RPP_CAL, 1);
-                                // A null CAL packet makes qIMsg1.iMsgInd on the next line throw,
-                                // and the catch ends validation.
-                                ObjComm.objhelper.GetT_terminate(QITstep2, qIMsg1, qIMsg);
-                                QIMsg _Posttx = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.DC_RPP_STR, MsgCategory.PTX, 0, qIMsg1.iMsgInd);
-                                var qIMsg1T = qIMsg1.dStartTime;
-                                var timeout_T = _Posttx?.dStartTime;
-                                // A missing STR leaves _timeout null, so the comparison is false
-                                // and the fail branch is skipped.
-                                double? _timeout = qIMsg1T - timeout_T;
-                                double maxTimeout = 60;
-                                if (_timeout > maxTimeout)
+                                // Without a CAL packet, T_terminate is not measured.
+                                if (qIMsg1 == null)
                                 {
-                                    QITstep2.UpdateTestDesc("BSUT failed to detach within 1min after the start of CFG packet");
-                                    QITstep2.UpdateTestResult(TestResult.FAIL);
-                                    ModuleHelper.Map_TestResult_Index_Timing(QITstep2, qIMsg1.GlobalPktIndex, qIMsg1.dStartTime, _Posttx.dStartTime);
+                                    QITstep2.UpdateTestDesc("CAL packet not found, T_terminate not measured");
+                                    QITstep2.UpdateTestResult(TestResult.TST_NOT_TESTED);
+                                }
+                                else
+                                {
+                                    ObjComm.objhelper.GetT_terminate(QITstep2, qIMsg1, qIMsg);
+                                    QIMsg _Posttx = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.DC_RPP_STR, MsgCategory.PTX, 0, qIMsg1.iMsgInd);
+                                    var qIMsg1T = qIMsg1.dStartTime;
+                                    var timeout_T = _Posttx?.dStartTime;
+                                    // A missing STR leaves _timeout null, so the comparison is false
+                                    // and the fail branch is skipped.
+                                    double? _timeout = qIMsg1T - timeout_T;
+                                    double maxTimeout = 60;
+                                    if (_timeout > maxTimeout)
+                                    {
+                                        QITstep2.UpdateTestDesc("BSUT failed to detach within 1min after the start of CFG packet");
+                                        QITstep2.UpdateTestResult(TestResult.FAIL);
+                                        ModuleHelper.Map_TestResult_Index_Timing(QITstep2, qIMsg1.GlobalPktIndex, qIMsg1.dStartTime, _Posttx.dStartTime);
+                                    }
                                 }
                                 qITest.AddTest(QITstep2);
                             }
