@@ -188,24 +188,30 @@ namespace QiDataModel.QITestCasesV_1_3
                             if (qIPhaseControl1 != null)
                             {
                                 QIMsg qIMsg1 = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControl1, MsgType.DC_RPP_CAL, 1);
-                                // If the phase has no CAL packet, qIMsg1 is null and the
-                                // qIMsg1.iMsgInd on the next line throws, which ends validation
-                                // through the catch.
-                                ObjComm.objhelper.GetT_terminate(QITstep2, qIMsg1, qIMsg);
-                                QIMsg _Posttx = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.DC_RPP_STR, MsgCategory.PTX, 0, qIMsg1.iMsgInd);
-                                var qIMsg1T = qIMsg1.dStartTime;
-                                var timeout_T = _Posttx?.dStartTime;
-                                // When no earlier PTX STR is found, _timeout is null and the
-                                // comparison is false, so Step 2 is left as GetT_terminate set it.
-                                double? _timeout = qIMsg1T - timeout_T;
-                                // Maximum gap, in seconds, between the preceding STR and the CAL
-                                // start; 60 matches the one-minute wording of the message.
-                                double maxTimeout = 60;
-                                if (_timeout > maxTimeout)
+                                // Without a CAL packet, T_terminate is not measured.
+                                if (qIMsg1 == null)
                                 {
-                                    QITstep2.UpdateTestDesc("BSUT failed to detach within 1min after the start of CFG packet");
-                                    QITstep2.UpdateTestResult(TestResult.FAIL);
-                                    ModuleHelper.Map_TestResult_Index_Timing(QITstep2, qIMsg1.GlobalPktIndex,qIMsg1.dStartTime, _Posttx.dStartTime);
+                                    QITstep2.UpdateTestDesc("CAL packet not found, T_terminate not measured");
+                                    QITstep2.UpdateTestResult(TestResult.TST_NOT_TESTED);
+                                }
+                                else
+                                {
+                                    ObjComm.objhelper.GetT_terminate(QITstep2, qIMsg1, qIMsg);
+                                    QIMsg _Posttx = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.DC_RPP_STR, MsgCategory.PTX, 0, qIMsg1.iMsgInd);
+                                    var qIMsg1T = qIMsg1.dStartTime;
+                                    var timeout_T = _Posttx?.dStartTime;
+                                    // When no earlier PTX STR is found, _timeout is null and the
+                                    // comparison is false, so Step 2 is left as GetT_terminate set it.
+                                    double? _timeout = qIMsg1T - timeout_T;
+                                    // Maximum gap, in seconds, between the preceding STR and the CAL
+                                    // start; 60 matches the one-minute wording of the message.
+                                    double maxTimeout = 60;
+                                    if (_timeout > maxTimeout)
+                                    {
+                                        QITstep2.UpdateTestDesc("BSUT failed to detach within 1min after the start of CFG packet");
+                                        QITstep2.UpdateTestResult(TestResult.FAIL);
+                                        ModuleHelper.Map_TestResult_Index_Timing(QITstep2, qIMsg1.GlobalPktIndex,qIMsg1.dStartTime, _Posttx.dStartTime);
+                                    }
                                 }
                                 qITest.AddTest(QITstep2);
                             }
