@@ -84,7 +84,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 L.Add(0x6F);
                 // Section 6, where the lo and hi cases use 13.
                 ObjComm.StartTestCase_V_1_3(6, CoilType.PRIMARY_COIL, SectionID.Negotiation, false, true, L);
-                ObjComm.Pol_UserInteractions(TestAction.Start, CoilType.FieldCoil, true, true);
+                ObjComm.Pol_UserInteractions(TestAction.Start, CoilType.PRIMARY_COIL, true, true);
                 ObjComm.WaitFor(500);
                 ObjComm.Pol_UserInteractions(TestAction.Stop, CoilType.PRIMARY_COIL, true, true);
                 ObjComm.waitforvalidMsgs(10, 180, ObjComm.iFWmsupdateCount, AddStatusMsgs());
