@@ -187,7 +187,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                             // Requires FOD command 3 with first octet 0x3F. A mismatch is reported
                             // as an error, since it reflects the tester, not the transmitter.
-                            if ((third_octet.DecodedVal == 3) && (SecondOcte.DecodedVal == 0x3F))
+                            if ((third_octet != null) && (SecondOcte != null) && (third_octet.DecodedVal == 3) && (SecondOcte.DecodedVal == 0x3F))
                             {
                                 //assigning FOD packet for further verification.
                                 objFODpktSignal = SpecificReqpktSig;
