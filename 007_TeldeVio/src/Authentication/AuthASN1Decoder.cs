@@ -13,7 +13,7 @@ namespace TeldeVio
     public class AuthASN1Decoder
     {
         private readonly byte[] m_Data;
-        // Edits saved so far: offset in the unedited bytes and the change of size.
+        // Edits saved so far: offset in the unedited bytes and the certificate's change of size.
         private readonly List<KeyValuePair<int, int>> m_Edits = new List<KeyValuePair<int, int>>();
 
         public int Offset { get; private set; }
@@ -139,15 +139,15 @@ namespace TeldeVio
         /// in the unedited certificate by iNewElement (a whole element, header included), sets
         /// the lengths of every element around it to match, and rebuilds the tree from the result.
         /// Offsets of the unedited certificate stay valid for later calls: the size changes of
-        /// earlier edits before an offset are added to it. iDataType is the field's type; the new
-        /// bytes already carry it.
+        /// earlier edits before an offset (the element's and its enclosing length headers') are
+        /// added to it. iDataType is the field's type; the new bytes already carry it.
         /// </summary>
         public void SaveEditedCertificateChanges(AuthTree tree, ASN1DataType iDataType, byte[] iNewElement, int iOffset, int iOldTotalLength)
         {
             int shift = m_Edits.Where(e => e.Key < iOffset).Sum(e => e.Value);
             int current = iOffset + shift - tree.pOffset;
             byte[] edited = Replace(tree.RawData, current, iOldTotalLength, iNewElement);
-            m_Edits.Add(new KeyValuePair<int, int>(iOffset, iNewElement.Length - iOldTotalLength));
+            m_Edits.Add(new KeyValuePair<int, int>(iOffset, edited.Length - tree.RawData.Length));
 
             var root = new AuthASN1Decoder(edited, 0);
             tree.Header = root.GetHeader();
