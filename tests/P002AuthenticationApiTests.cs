@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using C3WebApp.Helpers;
+using C3WebApp.Models;
 using TeldeVio;
 using Xunit;
 
@@ -79,6 +80,21 @@ namespace Tests
             edited.UpdateCertificateFields(tree.RawData.ToList());
             Assert.Equal("", edited.ErrorMessage);
             Assert.Equal("CACA-2-LONGER", Field(edited.certificateFields, MsgDecodedEnum.CertificateSubject));
+        }
+
+        [Fact]
+        public void EditedFieldOf128BytesOrMoreIsWrittenWithItsDerLength()
+        {
+            var chain = new AuthenticationAPI().DecodeCertificateChainBytes(Chain);
+            var model = new AuthCertificate { ManufacturerCertificate = ControllerHelper.GetManufaturereCertificate(chain) };
+            string subject = new string('S', 200);
+            model.ManufacturerCertificate.Subject.Value = subject;
+            var edited = new ManufacturerCACert();
+            edited.UpdateCertificateFields(ControllerHelper.GetUpdatedManufacturereBytes(chain.ManufacturerCertificate, model));
+            Assert.Equal("", edited.ErrorMessage);
+            Assert.Equal(subject, Field(edited.certificateFields, MsgDecodedEnum.CertificateSubject));
+            // Fields after it are still found where the longer lengths moved them.
+            Assert.Equal(Field(chain.ManufacturerCertificate.certificateFields, MsgDecodedEnum.CertificateSubjectPublicKey), Field(edited.certificateFields, MsgDecodedEnum.CertificateSubjectPublicKey));
         }
     }
 }
