@@ -193,6 +193,58 @@ namespace Tests
             Assert.Equal(25.4, signal.GetSafeData(4), 6);
         }
 
+        /// <summary>Stores chunks of constant samples, one every 1,000,000 ticks (10 ms), for a
+        /// channel pair, and marks them read up to the last chunk.</summary>
+        private static void AddChunks(System.Collections.Generic.List<RTDataChunk> store, int firstChannel, int count, short code)
+        {
+            for (int i = 0; i < count; i++)
+            {
+                RTDataChunk chunk = new RTDataChunk(i * 1000000L);
+                for (int ch = firstChannel; ch <= firstChannel + 1; ch++)
+                    chunk.ChannelInfo.Add(ch, new RTChannelData(new System.Collections.Generic.List<short>(System.Linq.Enumerable.Repeat(code, 250))));
+                store.Add(chunk);
+            }
+        }
+
+        [Fact]
+        public void RectifiedValuesDoNotDependOnAnEarlierCoilLookup()
+        {
+            GetHost();
+            GRLRTDataManager data = new GRLRTDataManager();
+            AddChunks(data.RTDataStore_Coil, 0, 10, 2150);
+            AddChunks(data.RTDataStore_Rect, 2, 3, 2150);
+            data.m_LastADCTimeStamp_coil = data.RTDataStore_Coil[9].TimeStamp;
+            data.m_LastADCTimeStamp_rect = data.RTDataStore_Rect[2].TimeStamp;
+
+            // A coil reading in chunk 8 of 10, then a rectified reading in chunk 1 of 3: the
+            // rectified value is the one it has without the coil reading before it.
+            double rectified = data.GetValueAtTime(2, 1000010L);
+            Assert.NotEqual(0, rectified);
+            data.GetValueAtTime(0, 8000010L);
+            Assert.Equal(rectified, data.GetValueAtTime(2, 1000010L));
+
+            // A window after the last read sample has no samples: the windowed min/max is -1
+            // as in the per-sample mode.
+            double min, max, minTime, maxTime;
+            data.GetAverageValue(2, 5000000L, 2000000L, out min, out max, out minTime, out maxTime, 10);
+            Assert.Equal(-1, min);
+            Assert.Equal(-1, max);
+        }
+
+        [Fact]
+        public void ClearingTheResultsClearsALockedOrPausedStatus()
+        {
+            StatusWindow.Status = "Remove and Place the Coil";
+            StatusWindow.DontOverwritestatus = true;
+            StatusWindow.Clearresults();
+            Assert.Equal("", StatusWindow.Status);
+
+            StatusWindow.Status = "Selected Coil Type: TPR_MP1B";
+            StatusWindow.RunTimertoPausestatus(1000);
+            StatusWindow.Clearresults();
+            Assert.Equal("", StatusWindow.Status);
+        }
+
         [Fact]
         public void FactoryRefusesAFileWithoutTheWaveformSignature()
         {
