@@ -246,6 +246,29 @@ namespace Tests
         }
 
         [Fact]
+        public void StreamedWaveformFileIsReadBackWhole()
+        {
+            Host host = GetHost();
+            string path = NewTempFolder() + "stream.gwfm";
+            // Made as the data streamer makes its files: SetStreamProperties marks it an ADC
+            // waveform.
+            BRIVATRAWfm writer = new BRIVATRAWfm(path, true, BRIVATRAWfmType.ASDesign);
+            writer.SetStreamProperties(-1, 1E6, 1, 0, 12, 0, 0, false, false, (int)MeasurementChannels.Temperature_Channel1);
+            writer.ADCSampleRateTicks = 100;
+            int[] codes = { 2500, 2510, 2520, 2530, 2540, 2550 };
+            Assert.True(writer.AddPoints(codes, codes.Length, 0));
+            Assert.True(writer.CloseWriteFile());
+
+            ISignal signal = host.SignalClassFactory.GetSignalObject(path);
+            Assert.True(signal.ReadWaveform());
+            Assert.Equal(codes.Length, signal.RecordLength);
+            Assert.Equal(25.0, signal.GetSafeData(0), 6);
+            Assert.Equal(25.5, signal.GetSafeData(5), 6);
+            // A chunk that cannot be read from before the record start is not reported as read.
+            Assert.False(signal.ReadWaveform(-1000, 10));
+        }
+
+        [Fact]
         public void FactoryRefusesAFileWithoutTheWaveformSignature()
         {
             string path = NewTempFolder() + "notes.wfm";
