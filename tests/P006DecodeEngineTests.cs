@@ -122,6 +122,29 @@ namespace Tests
         }
 
         [Fact]
+        public void RecordsArrivingInSmallPiecesAreAllDecoded()
+        {
+            List<byte> stream = new List<byte>();
+            AddRecord(stream, EventRecord(99000000, 99100000, MsgType.Digital_Ping), 0);
+            AddRecord(stream, PacketRecord(100000000, 100250000, 0x01, 0x80, 0x81), 0x01);
+            stream.AddRange(new byte[] { 0, 0, 0, 0 });
+
+            // The decode timer runs while the first record is still incomplete.
+            QIStreamerData data = new QIStreamerData();
+            int[] cuts = { 0, 20, 30, 38, stream.Count };
+            for (int i = 1; i < cuts.Length; i++)
+            {
+                Assert.True(data.AddCClineRawData(Chunk(stream.GetRange(cuts[i - 1], cuts[i] - cuts[i - 1]))));
+                data.DecodeCClineData();
+            }
+
+            QImessageDecodeEngine engine = data.objpdDecode;
+            Assert.Equal(2, engine.QImsgList.Count);
+            Assert.Equal(MsgType.Digital_Ping, engine.QImsgList[0].msgType);
+            Assert.Equal(MsgType.SignalStrength, engine.QImsgList[1].msgType);
+        }
+
+        [Fact]
         public void AChunkWithoutPayloadIsAnError()
         {
             QIStreamerData data = new QIStreamerData();
