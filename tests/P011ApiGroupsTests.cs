@@ -458,6 +458,31 @@ namespace Tests
         }
 
         [Fact]
+        public void TemperatureRoutesKeepEachReadingOnItsChannelWhenOneIsBelowZero()
+        {
+            // Cold junction, then channel 1 (ambient, a cold chamber) and channel 2 (coil).
+            string temps = Path.GetTempFileName();
+            File.WriteAllText(temps, "20.0 -4.5 30.0");
+            Environment.SetEnvironmentVariable("USBTC08_TEMPS", temps);
+            Process standIn = ConnectServer("");
+            try
+            {
+                JObject t = JObject.Parse(P002Server.Get("api/TestConfiguration/GetAmbientandCoilTemperatures"));
+                Assert.Equal(-4.5, (double)t["ambientTemp"]);
+                Assert.Equal(30.0, (double)t["coilTemp"]);
+
+                JObject selected = JObject.Parse(Put("api/TestConfiguration/PutCurrentTemperatureReadings", "{\"ThermoMuxChannel1\":1,\"ThermoMuxChannel2\":1}"));
+                Assert.Equal(-4.5, (double)selected["ThermoMuxChannel1"]);
+                Assert.Equal(30.0, (double)selected["ThermoMuxChannel2"]);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("USBTC08_TEMPS", null);
+                Disconnect(standIn);
+            }
+        }
+
+        [Fact]
         public void FirmwareUpdateFlashesTheEloadOnlyWhenTheControllerReportsAnOlderVersionAndPowerCyclesAfterAFailedUpdate()
         {
             // The controller reports e-load firmware 1.2; the program's bundled one is 1.5.
