@@ -233,5 +233,55 @@ namespace Tests
                 .Select(h => "Prop " + h).ToList();
             Assert.Equal(TeldeVio.MsgType.Proprietary_0x68, m_TesterComm.objhelper.getUnsupportedPropPacket(supported));
         }
+
+        /// <summary>
+        /// A capture as the 5.4.6 and 5.4.7 cases see it: a power transfer phase (the tester's End
+        /// Power Transfer packet among the DUT's packets), then the selection phase that follows.
+        /// </summary>
+        private static List<TeldeVio.iMsg> EndPowerCapture(int eptCode, bool withEpt, bool withFodStatus)
+        {
+            List<TeldeVio.iMsg> msgs = new List<TeldeVio.iMsg>();
+            Action<TeldeVio.MsgType, TeldeVio.Phase_Type, double> add = (type, phase, start) =>
+            {
+                TeldeVio.QIMsg m = new TeldeVio.QIMsg { msgType = type, phaseType = phase, dStartTime = start, dStopTime = start + 0.01, GlobalPktIndex = msgs.Count };
+                if (type == TeldeVio.MsgType.MSR_MSG_EPT)
+                    m.iMsgElements.Add(new TeldeVio.QIMsgElement { msgDecoded = TeldeVio.MsgDecodedEnum.EndPowerTransferCode, ParamValue = eptCode, DecodedVal = eptCode });
+                msgs.Add(m);
+            };
+            for (int i = 0; i < 4; i++)
+                add(TeldeVio.MsgType.MSR_MSG_PRU_STATIC, TeldeVio.Phase_Type.Power_Transfer_Phase, 1.0 + 0.1 * i);
+            add(withEpt ? TeldeVio.MsgType.MSR_MSG_EPT : TeldeVio.MsgType.MSR_MSG_PRU_STATIC, TeldeVio.Phase_Type.Power_Transfer_Phase, 1.5);
+            add(TeldeVio.MsgType.MSR_MSG_PRU_STATIC, TeldeVio.Phase_Type.SELECTION_PHASE, 2.0);
+            if (withFodStatus)
+                add(TeldeVio.MsgType.MSR_MSG_FOD_STATUS, TeldeVio.Phase_Type.SELECTION_PHASE, 2.1);
+            return msgs;
+        }
+
+        [Theory]
+        [InlineData(true, false)]
+        [InlineData(false, true)]
+        public void TheEndPowerTimingStepIsReportedWhenItsPacketsAreMissing(bool withEpt, bool withFodStatus)
+        {
+            CreateEngine();
+            // 5.4.6 measures Tcomplete, 5.4.7 Tfault, from the End Power Transfer packet to the FOD
+            // status of the next selection phase; a capture without one of them still reports the
+            // step, as the base station not terminating power.
+            iTestCase[] cases = { new TD_5_4_6_Test_28(), new TD_5_4_7_Test_29() };
+            int[] codes = { 1, 2 };
+            string[] steps = { "Verify Tcomplete", "Verify Tfault" };
+            for (int i = 0; i < cases.Length; i++)
+            {
+                iTestCase test = cases[i];
+                test.ObjComm = m_TesterComm;
+                test.testCase = new TestCaseDetails(ComplianceTestEnum.OTHERS, "End power", TestGroup.NONE, "END_POWER");
+                test.qIvalidationhelpers = new List<QIvalidationhelper> { new QIvalidationhelper(EndPowerCapture(codes[i], withEpt, withFodStatus)) };
+                test.ValidateTest();
+
+                QITestResult step = test.testCase.TestResultObject.TestList.SingleOrDefault(x => x.TestName.Contains(steps[i]));
+                Assert.True(step != null, test.GetType().Name + " reports no step " + steps[i]);
+                Assert.Equal(TestResult.ERROR, step.TestResult);
+                Assert.Contains("could not terminate Power", step.TestDesc);
+            }
+        }
     }
 }
