@@ -283,5 +283,100 @@ namespace Tests
                 Assert.Contains("could not terminate Power", step.TestDesc);
             }
         }
+
+        /// A decoded packet of a capture: its type, the phase the controller named, its times and
+        /// its decoded fields (field, value pairs).
+        /// </summary>
+        private static TeldeVio.QIMsg Packet(TeldeVio.MsgType type, TeldeVio.Phase_Type phase, double start, params int[] fields)
+        {
+            TeldeVio.QIMsg msg = new TeldeVio.QIMsg { msgType = type, phaseType = phase, dStartTime = start, dStopTime = start + 0.005, msgCategory = TeldeVio.MsgCategory.QIPacket };
+            for (int i = 0; i + 1 < fields.Length; i += 2)
+                msg.iMsgElements.Add(new TeldeVio.QIMsgElement { msgDecoded = (TeldeVio.MsgDecodedEnum)fields[i], ParamValue = fields[i + 1], DecodedVal = fields[i + 1] });
+            return msg;
+        }
+
+        /// <summary>
+        /// Grades a capture with a v1.3 test case as the engine's validator does (QI_Engine's unit
+        /// test replay): the class found by name, the capture as its only validation helper.
+        /// </summary>
+        private static QITestResult Validate(string testCase, params TeldeVio.QIMsg[] capture)
+        {
+            CreateEngine();
+            Type type = typeof(ModuleHelper).Assembly.GetTypes().First(t => t.Name == testCase);
+            iTestCase test = (iTestCase)Activator.CreateInstance(type);
+            test.ObjComm = m_TesterComm;
+            test.qIvalidationhelpers = new List<QIvalidationhelper> { new QIvalidationhelper(capture.Cast<TeldeVio.iMsg>().ToList()) };
+            ComplianceTestEnum id = (ComplianceTestEnum)Enum.Parse(typeof(ComplianceTestEnum), testCase);
+            test.testCase = new TestCaseDetails(id, testCase, TestGroup.V_1_3_TEST_CASES, "", false, QIAppMode.CustomMode);
+            test.ValidateTest();
+            return test.testCase.TestResultObject;
+        }
+
+        /// <summary>
+        /// The timing step of a case that measures the DUT's power removal (or its ACK) after the
+        /// tester's packet: graded PASS when the capture shows it in time, FAIL when it never shows
+        /// it, and never left out of a case that then passes on its packet step alone.
+        /// </summary>
+        [Theory]
+        [InlineData("TD_8_2_10_TEST_PTX_CPX_CFG_S04_PCH_001", true)]
+        [InlineData("TD_8_2_10_TEST_PTX_CPX_CFG_S04_PCH_001", false)]
+        [InlineData("TD_8_2_11_TEST_PTX_CPX_CFG_S04_PCH_002", true)]
+        [InlineData("TD_8_2_11_TEST_PTX_CPX_CFG_S04_PCH_002", false)]
+        [InlineData("TD_8_2_4_TEST_PTX_CPX_CFG_S02_TIM_002", true)]
+        [InlineData("TD_8_2_4_TEST_PTX_CPX_CFG_S02_TIM_002", false)]
+        public void TheTimingStepIsGradedWhetherOrNotTheDutEndsInTime(string testCase, bool dutEnds)
+        {
+            List<TeldeVio.QIMsg> capture = new List<TeldeVio.QIMsg>();
+            if (testCase.StartsWith("TD_8_2_4_"))
+            {
+                capture.Add(Packet(TeldeVio.MsgType._MSPT, TeldeVio.Phase_Type._QPing, 0.100));
+                capture.Add(Packet(TeldeVio.MsgType._IDT, TeldeVio.Phase_Type._QPing, 0.110));
+                capture.Add(Packet(TeldeVio.MsgType._MSPT, TeldeVio.Phase_Type._None, 0.120));
+                if (dutEnds)
+                    capture.Add(Packet(TeldeVio.MsgType.ACK, TeldeVio.Phase_Type._None, 0.140));
+            }
+            else
+            {
+                int holdOff = testCase.Contains("PCH_001") ? 4 : 101;
+                capture.Add(Packet(TeldeVio.MsgType.SignalStrength, TeldeVio.Phase_Type.QPCINITIALDATAXFR, 0.100));
+                capture.Add(Packet(TeldeVio.MsgType.PowerControlHoldOff, TeldeVio.Phase_Type.QPCINITIALDATAXFR, 0.110, (int)TeldeVio.MsgDecodedEnum.power_control_hold_off_time_field, holdOff));
+                capture.Add(Packet(TeldeVio.MsgType.MSG_40ms_QIMessageStarts, TeldeVio.Phase_Type.ExpectedTerminate, 0.120));
+                if (dutEnds)
+                    capture.Add(Packet(TeldeVio.MsgType.MSG_4ms_QIMessageEnds, TeldeVio.Phase_Type.ExpectedTerminate, 0.130));
+            }
+            QITestResult result = Validate(testCase, capture.ToArray());
+
+            TestResult expected = dutEnds ? TestResult.PASS : TestResult.FAIL;
+            QITestResult timing = result.TestList.SingleOrDefault(x => x.TestName.Contains("Measure T_"));
+            Assert.True(timing != null, "no timing step");
+            Assert.Equal(expected, timing.TestResult);
+            Assert.Equal(expected, result.TestResult);
+        }
+
+        /// <summary>
+        /// The tester's illegal packet directly follows the configuration packet: its step passes
+        /// when the packet carries the value under test and stays NA when it carries another.
+        /// </summary>
+        [Theory]
+        [InlineData("TD_8_2_18_TEST_PTX_CPX_CFG_S05_ILL_018", 1, TestResult.PASS)]
+        [InlineData("TD_8_2_18_TEST_PTX_CPX_CFG_S05_ILL_018", 2, TestResult.NA)]
+        [InlineData("TD_8_2_18_TEST_PTX_CPX_CFG_S05_ILL_019", 0x39, TestResult.PASS)]
+        [InlineData("TD_8_2_18_TEST_PTX_CPX_CFG_S05_ILL_019", 0x20, TestResult.NA)]
+        public void AnIllegalPacketIsGradedByTheValueItCarries(string testCase, int value, TestResult expected)
+        {
+            TeldeVio.QIMsg illegal = testCase.EndsWith("018")
+                ? Packet(TeldeVio.MsgType.SpecificRequest, TeldeVio.Phase_Type.SubscriptionExchnage, 0.120, (int)TeldeVio.MsgDecodedEnum.SRQJustificationCode, value)
+                : Packet(TeldeVio.MsgType.Proprietary_0x68, TeldeVio.Phase_Type.SubscriptionExchnage, 0.120, (int)TeldeVio.MsgDecodedEnum.ProvideFODSupportData, value);
+            QITestResult result = Validate(testCase,
+                Packet(TeldeVio.MsgType.PRM, TeldeVio.Phase_Type.Ping_Phase, 0.100),
+                illegal,
+                Packet(TeldeVio.MsgType.PROXIMITY, TeldeVio.Phase_Type.SubscriptionExchnage, 0.130),
+                Packet(TeldeVio.MsgType.PROXIMITY, TeldeVio.Phase_Type.Termination, 0.135),
+                Packet(TeldeVio.MsgType.EndPowerTransfer, TeldeVio.Phase_Type.Termination, 0.140));
+
+            Assert.Equal(3, result.TestList.Count);
+            Assert.Equal(expected, result.TestList[0].TestResult);
+            Assert.Equal(TestResult.PASS, result.TestList[1].TestResult);
+        }
     }
 }
