@@ -378,5 +378,91 @@ namespace Tests
             Assert.Equal(expected, result.TestList[0].TestResult);
             Assert.Equal(TestResult.PASS, result.TestList[1].TestResult);
         }
+
+        /// Grades a capture with a test case's own validation as the validator does it
+        /// (QI_Engine.RunUnitTestCases): the class found by its name, the capture in one
+        /// QIvalidationhelper, ValidateTest.
+        /// </summary>
+        private static QITestResult Grade(ComplianceTestEnum test, List<TeldeVio.iMsg> capture)
+        {
+            CreateEngine();
+            Type type = typeof(ModuleHelper).Assembly.GetTypes().First(t => t.Name == test.ToString());
+            iTestCase testCase = (iTestCase)Activator.CreateInstance(type);
+            testCase.ObjComm = m_TesterComm;
+            testCase.qIvalidationhelpers = new List<QIvalidationhelper> { new QIvalidationhelper(capture) };
+            testCase.testCase = new TestCaseDetails(test, test.ToString(), TestGroup.V_1_3_TEST_CASES, "", false, QIAppMode.CustomMode);
+            testCase.ValidateTest();
+            return testCase.testCase.TestResultObject;
+        }
+
+        /// <summary>A capture: one packet per entry, 50 ms apart, in the phase it names.</summary>
+        private static List<TeldeVio.iMsg> Capture(params (TeldeVio.MsgType type, TeldeVio.Phase_Type phase, TeldeVio.MsgCategory category)[] packets)
+        {
+            List<TeldeVio.iMsg> capture = new List<TeldeVio.iMsg>();
+            foreach (var packet in packets)
+            {
+                double start = 1 + 0.05 * capture.Count;
+                capture.Add(new TeldeVio.QIMsg { msgType = packet.type, phaseType = packet.phase, msgCategory = packet.category, dStartTime = start, dStopTime = start + 0.02 });
+            }
+            return capture;
+        }
+
+        private static QITestResult Step(QITestResult result, string name)
+        {
+            return result.TestList.SingleOrDefault(x => x.TestName.EndsWith(name));
+        }
+
+        public static IEnumerable<object[]> WpidCaptures()
+        {
+            TeldeVio.Phase_Type id = TeldeVio.Phase_Type.IDPHASE, neg = TeldeVio.Phase_Type.NEGOTIATION_PHASE, err = TeldeVio.Phase_Type.ERROR;
+            TeldeVio.MsgCategory tester = TeldeVio.MsgCategory.Tester, response = TeldeVio.MsgCategory.ResponseType_2;
+            // The transmitter leaves WPID/hi unanswered and answers WPID/lo with ACK.
+            yield return new object[] { ComplianceTestEnum.TD_8_3_14_TEST_PTX_CPX_NEG_S07_WID_003, Capture(
+                (TeldeVio.MsgType.Identification, id, tester), (TeldeVio.MsgType.CFG_WPID_hi, neg, tester), (TeldeVio.MsgType.CFG_WPID_lo, neg, tester),
+                (TeldeVio.MsgType.ACK, neg, response), (TeldeVio.MsgType.ControlError, err, tester), (TeldeVio.MsgType.ControlError, err, tester)) };
+            yield return new object[] { ComplianceTestEnum.TD_8_3_14_TEST_PTX_CPX_NEG_S07_WID_004, Capture(
+                (TeldeVio.MsgType.Identification, id, tester), (TeldeVio.MsgType.CFG_WPID_lo, neg, tester), (TeldeVio.MsgType.ACK, neg, response),
+                (TeldeVio.MsgType.CFG_WPID_hi, neg, tester), (TeldeVio.MsgType.ControlError, err, tester), (TeldeVio.MsgType.ControlError, err, tester)) };
+        }
+
+        [Theory]
+        [MemberData(nameof(WpidCaptures))]
+        public void AnUnansweredWpidHiPacketIsNotPassedByTheAnswerToWpidLo(ComplianceTestEnum test, List<TeldeVio.iMsg> capture)
+        {
+            QITestResult result = Grade(test, capture);
+            QITestResult responses = Step(result, "Verify Response of WPID packets");
+            Assert.NotNull(responses);
+            Assert.Equal(TestResult.INCOMPLETE, responses.TestResult);
+            Assert.Contains("No response is generated for WPID/hi packet", responses.TestDesc);
+            Assert.Contains("Response for WPID/lo packet is ACK", responses.TestDesc);
+            Assert.NotEqual(TestResult.PASS, result.TestResult);
+        }
+
+        public static IEnumerable<object[]> TerminateCapturesWithoutTheClosingPacket()
+        {
+            TeldeVio.MsgCategory tester = TeldeVio.MsgCategory.Tester;
+            TeldeVio.Phase_Type rpp = TeldeVio.Phase_Type.RPP, performing = TeldeVio.Phase_Type.Performing_RPP;
+            // A Performing_RPP phase without its CAL packet.
+            yield return new object[] { ComplianceTestEnum.TD_8_3_5_TEST_PTX_CPX_NEG_S07_ILL_013, Capture(
+                (TeldeVio.MsgType.DC_RPP_RPT, rpp, tester), (TeldeVio.MsgType.ADT, rpp, tester), (TeldeVio.MsgType.DC_RPP_RPT, performing, tester)), TestResult.TST_NOT_TESTED };
+            yield return new object[] { ComplianceTestEnum.TD_8_3_5_TEST_PTX_CPX_NEG_S07_ILL_014, Capture(
+                (TeldeVio.MsgType.DC_RPP_RPT, rpp, tester), (TeldeVio.MsgType.ADT_4o, rpp, tester), (TeldeVio.MsgType.DC_RPP_RPT, performing, tester)), TestResult.TST_NOT_TESTED };
+            // A CALIBRATION phase without a CFG packet: the DUT did not detach, which this case
+            // passes.
+            List<TeldeVio.iMsg> chs = Capture((TeldeVio.MsgType.CS, TeldeVio.Phase_Type.Power_Transfer_Phase, tester), (TeldeVio.MsgType.SignalStrength, TeldeVio.Phase_Type.CALIBRATION, tester));
+            chs[0].iMsgElements.Add(new TeldeVio.QIMsgElement { msgDecoded = TeldeVio.MsgDecodedEnum.EXTENDED_PREAMBLE, ParamValue = 0x52, DecodedVal = 0x52 });
+            yield return new object[] { ComplianceTestEnum.TD_8_3_5_TEST_PTX_CPX_NEG_S07_ILL_002, chs, TestResult.PASS };
+        }
+
+        [Theory]
+        [MemberData(nameof(TerminateCapturesWithoutTheClosingPacket))]
+        public void TTerminateIsGradedAndTheSrqStepStillRunsWhenThePacketEndingItIsMissing(ComplianceTestEnum test, List<TeldeVio.iMsg> capture, TestResult terminate)
+        {
+            QITestResult result = Grade(test, capture);
+            QITestResult step = Step(result, "Measure T_terminate");
+            Assert.True(step != null, string.Join(" | ", result.TestList.Select(x => x.TestName)));
+            Assert.Equal(terminate, step.TestResult);
+            Assert.NotNull(Step(result, "Verify SRQ/GP packet"));
+        }
     }
 }
