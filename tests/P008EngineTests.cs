@@ -201,6 +201,37 @@ namespace Tests
         }
 
         [Fact]
+        public void TheFinalHtmlReportListsEachTestUnderItsTestId()
+        {
+            CreateEngine();
+            TestCaseDetails test = BuildResultSet();
+            string dir = Path.Combine(Path.GetTempPath(), "p008-final-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            List<ResultsKeeperInfo> saved = ModuleHelper.resultsKeeper;
+            string savedFolder = ModuleHelper.CurrentReportFolder;
+            BRIVATRA_Report_Module report = new BRIVATRA_Report_Module { m_SelectHTML = true, StrManufactureTxt = "Acme", StrModalNoTxt = "Q-1" };
+            try
+            {
+                ModuleHelper.resultsKeeper = new List<ResultsKeeperInfo> { new ResultsKeeperInfo { updatedTestCaseDetails = test } };
+                // The report is also copied into the current report folder.
+                ModuleHelper.CurrentReportFolder = dir;
+                report.GenerateParentHTML_Report("2026-01-01 10:00:00", dir);
+                string html = File.ReadAllText(report.mFileName);
+                // The Result Summary row: Sl No, Test ID, Test Name, Test Result.
+                string row = html.Split('\n').Single(x => x.Contains(">Sample test<"));
+                Assert.Matches(">1</td><td [^>]*>SAMPLE_TEST</td><td [^>]*>Sample test</td>", row);
+            }
+            finally
+            {
+                ModuleHelper.resultsKeeper = saved;
+                ModuleHelper.CurrentReportFolder = savedFolder;
+                if (File.Exists(report.mFileName))
+                    File.Delete(report.mFileName);
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
         public void TheRunCsvHasOneRowPerSelectedTestAndItsSteps()
         {
             CreateEngine();
@@ -222,6 +253,84 @@ namespace Tests
                 ModuleHelper.AllSelectedTestCases = saved;
                 Directory.Delete(dir, true);
             }
+        }
+
+        /// <summary>
+        /// One decoded packet of a capture, in the phase the decoder put it in.
+        /// </summary>
+        private static TeldeVio.QIMsg Packet(TeldeVio.Phase_Type phase, TeldeVio.MsgType type, double start, params TeldeVio.QIMsgElement[] fields)
+        {
+            TeldeVio.QIMsg msg = new TeldeVio.QIMsg { phaseType = phase, msgType = type, dStartTime = start, dStartheaderTime = start, dStopTime = start + 0.005, PreambleCount = 11 };
+            msg.iMsgElements.AddRange(fields);
+            return msg;
+        }
+
+        /// <summary>
+        /// Tests 13 and 13a grade T_Packettiming from the digital ping to the charge complete
+        /// packet; a capture that lacks either still gets that step in the result, as a failure.
+        /// </summary>
+        [Theory]
+        [InlineData(false, TeldeVio.MsgType.ChargeComplete)]
+        [InlineData(false, TeldeVio.MsgType.SPEED_DETECTION)]
+        [InlineData(true, TeldeVio.MsgType.ChargeComplete)]
+        [InlineData(true, TeldeVio.MsgType.SPEED_DETECTION)]
+        public void Test13GradesPacketTimingAsFailedWhenThePingOrChargeCompleteIsMissing(bool test13a, TeldeVio.MsgType missing)
+        {
+            CreateEngine();
+            List<TeldeVio.iMsg> capture = new List<TeldeVio.iMsg>
+            {
+                Packet(TeldeVio.Phase_Type.Ping_Phase, TeldeVio.MsgType.SPEED_DETECTION, 1.000),
+                Packet(TeldeVio.Phase_Type.Ping_Phase, TeldeVio.MsgType.SignalStrength, 1.040),
+                Packet(TeldeVio.Phase_Type.SelectionPhase, TeldeVio.MsgType.CHARGE_STATUS, 1.060),
+                Packet(TeldeVio.Phase_Type.SelectionPhase, TeldeVio.MsgType.CHARGE_STATUS, 1.080),
+                Packet(TeldeVio.Phase_Type.SelectionPhase, TeldeVio.MsgType.CHARGE_STATUS, 1.100),
+                Packet(TeldeVio.Phase_Type.Power_Transfer_Phase, TeldeVio.MsgType.CHARGE_STATUS, 1.120),
+                Packet(TeldeVio.Phase_Type.Power_Transfer_Phase, TeldeVio.MsgType.ChargeComplete, 1.180),
+            };
+            capture.RemoveAll(x => x.msgType == missing);
+            QIvalidationhelper helper = new QIvalidationhelper(capture);
+            QITestResult result = new QITestResult("5.3.3.4");
+            if (test13a)
+                new TD_5_3_3_4_Test_13a().ValidateSubtest2(result, helper);
+            else
+                new TD_5_3_3_4_Test_13().ValidateSubtest1(result, helper);
+
+            QITestResult timing = result.TestList.Single(x => x.TestName.EndsWith(": Verify time T_Packettiming"));
+            Assert.Equal(TestResult.FAIL, timing.TestResult);
+        }
+
+        /// <summary>
+        /// Test 22 (5.3.5.5) reports the End Power Transfer packet it checked and the signal
+        /// strength step; Tendpower without the transmitter status packet is a warning.
+        /// </summary>
+        [Fact]
+        public void PowerTransferTerminationReportsEachStepAndWarnsWhenTendpowerCannotBeMeasured()
+        {
+            CreateEngine();
+            Func<bool, List<TeldeVio.iMsg>> capture = withStatus =>
+            {
+                List<TeldeVio.iMsg> msgs = new List<TeldeVio.iMsg>
+                {
+                    Packet(TeldeVio.Phase_Type.DIGITAL_PING, TeldeVio.MsgType.SignalStrength, 1.000),
+                    Packet(TeldeVio.Phase_Type.IDENTIFICATION_AND_CONFIGURATION, TeldeVio.MsgType.Configuration, 1.020),
+                    Packet(TeldeVio.Phase_Type.Power_Transfer_Phase, TeldeVio.MsgType.EndPowerTransfer, 1.100,
+                        new TeldeVio.QIMsgElement { msgDecoded = TeldeVio.MsgDecodedEnum.EndPowerTransferCode, ParamValue = 0 }),
+                };
+                if (withStatus)
+                    msgs.Add(Packet(TeldeVio.Phase_Type.POST_TRANSFER, TeldeVio.MsgType.Power_Transmitter_Status_Packet, 1.115));
+                return msgs;
+            };
+
+            QITestResult complete = new QITestResult("5.3.5.5");
+            new TD_5_3_5_5_Power_transfer_termination().ValidateSubtest1(complete, new QIvalidationhelper(capture(true)));
+            Assert.Equal(TestResult.PASS, complete.TestList.Single(x => x.TestName.Contains("#22(1.c)")).TestResult);
+            Assert.Equal(TestResult.PASS, complete.TestList.Single(x => x.TestName.Contains("#22(2)")).TestResult);
+            Assert.Equal(TestResult.PASS, complete.TestList.Single(x => x.TestName.Contains("#22(3)")).TestResult);
+
+            QITestResult noStatus = new QITestResult("5.3.5.5");
+            new TD_5_3_5_5_Power_transfer_termination().ValidateSubtest1(noStatus, new QIvalidationhelper(capture(false)));
+            Assert.Equal(TestResult.PASS, noStatus.TestList.Single(x => x.TestName.Contains("#22(2)")).TestResult);
+            Assert.Equal(TestResult.WARNING, noStatus.TestList.Single(x => x.TestName.Contains("#22(3)")).TestResult);
         }
 
         [Fact]
