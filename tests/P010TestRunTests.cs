@@ -298,6 +298,50 @@ namespace Tests
         }
 
         /// <summary>
+        /// The manual check asks the operator PASS or FAIL in a combo box; the pick (as
+        /// PutMessageBoxResponse hands it on) is the check's result.
+        /// </summary>
+        [Fact]
+        public void TheMechanicalCheckRecordsTheOperatorsPick()
+        {
+            ControllerHelper unused = ControllerHelper.GetControllerHelper;
+            foreach (TestResult pick in new[] { TestResult.PASS, TestResult.FAIL })
+            {
+                var test = new QiDataModel.QITestCasesV_1_3.Mechanical_Test_1();
+                test.testCase = new TestCaseDetails(ComplianceTestEnum.Mechanical_Test_1, "Mechanical_Test_1", TestGroup.V_1_3_TEST_CASES, "", false, QIAppMode.CustomMode);
+                test.testCase.TestResultObject.m_IsSelected = true;
+                WebUIMessageReply before = FWAppObj.FWHost.UIMessageResponse;
+                Thread run = new Thread(() => test.ExecuteTestcase()) { IsBackground = true };
+                run.Start();
+                Stopwatch sw = Stopwatch.StartNew();
+                while (!(FWAppObj.FWHost.UIMessage != null && FWAppObj.FWHost.UIMessage.IsValid && FWAppObj.FWHost.UIMessageResponse != before) && sw.Elapsed.TotalSeconds < 10)
+                    Thread.Sleep(50);
+                Assert.Contains("magnetic film", FWAppObj.FWHost.UIMessage.Message);
+                FWAppObj.FWHost.UIMessageResponse.SelectedComboBoxValue = pick.ToString();
+                P010Run.Answer(ResponseButton.OK);
+                Assert.True(run.Join(10000), "the check did not end after the answer");
+                Assert.Equal(pick, test.testCase.TestResultObject.TestList.Single().TestResult);
+            }
+        }
+
+        /// <summary>
+        /// The load-modulation case graded (as the validator grades a saved capture) with fewer
+        /// captures than its four placements reports that, and does not throw.
+        /// </summary>
+        [Fact]
+        public void TheLoadModulationCaseWithoutItsFourPlacementsIsReportedNotThrown()
+        {
+            ControllerHelper unused = ControllerHelper.GetControllerHelper;
+            var test = new QiDataModel.QITestCases.TD_7_1_1_Load_Modulation();
+            test.testCase = new TestCaseDetails(ComplianceTestEnum.TD_7_1_1_Load_Modulation, "TD_7_1_1_Load_Modulation", TestGroup.V_1_3_TEST_CASES, "", false, QIAppMode.CustomMode);
+            test.qIvalidationhelpers.Add(new QIvalidationhelper(new List<TeldeVio.iMsg>(), TeldeVio.ComplianceSubtestEnum.NONE));
+            ModuleHelper.IsManualMode = false;
+            test.ValidateTest();
+            Assert.Equal(TestResult.UNKNOWN, test.testCase.TestResultObject.TestResult);
+            Assert.Contains("Could not capture complete messages", test.testCase.TestResultObject.TestDesc);
+        }
+
+        /// <summary>
         /// The validator (QI_Engine.RunUnitTestCases) grades the message files a live run saved
         /// (under the Enable_UnitTest_Data setting) again with the test's own validation: the
         /// capture as it is, and a copy with the DUT's pings taken out, whose Modifications.json
