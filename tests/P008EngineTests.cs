@@ -256,16 +256,6 @@ namespace Tests
         }
 
         /// <summary>
-        /// One decoded packet of a capture, in the phase the decoder put it in.
-        /// </summary>
-        private static TeldeVio.QIMsg Packet(TeldeVio.Phase_Type phase, TeldeVio.MsgType type, double start, params TeldeVio.QIMsgElement[] fields)
-        {
-            TeldeVio.QIMsg msg = new TeldeVio.QIMsg { phaseType = phase, msgType = type, dStartTime = start, dStartheaderTime = start, dStopTime = start + 0.005, PreambleCount = 11 };
-            msg.iMsgElements.AddRange(fields);
-            return msg;
-        }
-
-        /// <summary>
         /// Tests 13 and 13a grade T_Packettiming from the digital ping to the charge complete
         /// packet; a capture that lacks either still gets that step in the result, as a failure.
         /// </summary>
@@ -279,13 +269,13 @@ namespace Tests
             CreateEngine();
             List<TeldeVio.iMsg> capture = new List<TeldeVio.iMsg>
             {
-                Packet(TeldeVio.Phase_Type.Ping_Phase, TeldeVio.MsgType.SPEED_DETECTION, 1.000),
-                Packet(TeldeVio.Phase_Type.Ping_Phase, TeldeVio.MsgType.SignalStrength, 1.040),
-                Packet(TeldeVio.Phase_Type.SelectionPhase, TeldeVio.MsgType.CHARGE_STATUS, 1.060),
-                Packet(TeldeVio.Phase_Type.SelectionPhase, TeldeVio.MsgType.CHARGE_STATUS, 1.080),
-                Packet(TeldeVio.Phase_Type.SelectionPhase, TeldeVio.MsgType.CHARGE_STATUS, 1.100),
-                Packet(TeldeVio.Phase_Type.Power_Transfer_Phase, TeldeVio.MsgType.CHARGE_STATUS, 1.120),
-                Packet(TeldeVio.Phase_Type.Power_Transfer_Phase, TeldeVio.MsgType.ChargeComplete, 1.180),
+                Packet(TeldeVio.MsgType.SPEED_DETECTION, TeldeVio.Phase_Type.Ping_Phase, 1.000),
+                Packet(TeldeVio.MsgType.SignalStrength, TeldeVio.Phase_Type.Ping_Phase, 1.040),
+                Packet(TeldeVio.MsgType.CHARGE_STATUS, TeldeVio.Phase_Type.SelectionPhase, 1.060),
+                Packet(TeldeVio.MsgType.CHARGE_STATUS, TeldeVio.Phase_Type.SelectionPhase, 1.080),
+                Packet(TeldeVio.MsgType.CHARGE_STATUS, TeldeVio.Phase_Type.SelectionPhase, 1.100),
+                Packet(TeldeVio.MsgType.CHARGE_STATUS, TeldeVio.Phase_Type.Power_Transfer_Phase, 1.120),
+                Packet(TeldeVio.MsgType.ChargeComplete, TeldeVio.Phase_Type.Power_Transfer_Phase, 1.180),
             };
             capture.RemoveAll(x => x.msgType == missing);
             QIvalidationhelper helper = new QIvalidationhelper(capture);
@@ -311,13 +301,12 @@ namespace Tests
             {
                 List<TeldeVio.iMsg> msgs = new List<TeldeVio.iMsg>
                 {
-                    Packet(TeldeVio.Phase_Type.DIGITAL_PING, TeldeVio.MsgType.SignalStrength, 1.000),
-                    Packet(TeldeVio.Phase_Type.IDENTIFICATION_AND_CONFIGURATION, TeldeVio.MsgType.Configuration, 1.020),
-                    Packet(TeldeVio.Phase_Type.Power_Transfer_Phase, TeldeVio.MsgType.EndPowerTransfer, 1.100,
-                        new TeldeVio.QIMsgElement { msgDecoded = TeldeVio.MsgDecodedEnum.EndPowerTransferCode, ParamValue = 0 }),
+                    Packet(TeldeVio.MsgType.SignalStrength, TeldeVio.Phase_Type.DIGITAL_PING, 1.000),
+                    Packet(TeldeVio.MsgType.Configuration, TeldeVio.Phase_Type.IDENTIFICATION_AND_CONFIGURATION, 1.020),
+                    Packet(TeldeVio.MsgType.EndPowerTransfer, TeldeVio.Phase_Type.Power_Transfer_Phase, 1.100, (int)TeldeVio.MsgDecodedEnum.EndPowerTransferCode, 0),
                 };
                 if (withStatus)
-                    msgs.Add(Packet(TeldeVio.Phase_Type.POST_TRANSFER, TeldeVio.MsgType.Power_Transmitter_Status_Packet, 1.115));
+                    msgs.Add(Packet(TeldeVio.MsgType.Power_Transmitter_Status_Packet, TeldeVio.Phase_Type.POST_TRANSFER, 1.115));
                 return msgs;
             };
 
@@ -393,8 +382,9 @@ namespace Tests
             }
         }
 
-        /// A decoded packet of a capture: its type, the phase the controller named, its times and
-        /// its decoded fields (field, value pairs).
+        /// <summary>
+        /// A decoded packet of a capture: its type, the phase it was put in, its times and its
+        /// decoded fields (field, value pairs).
         /// </summary>
         private static TeldeVio.QIMsg Packet(TeldeVio.MsgType type, TeldeVio.Phase_Type phase, double start, params int[] fields)
         {
@@ -405,38 +395,21 @@ namespace Tests
         }
 
         /// <summary>
-        /// Grades a capture with a v1.3 test case as the engine's validator does (QI_Engine's unit
-        /// test replay): the class found by name, the capture as its only validation helper.
-        /// </summary>
-        private static QITestResult Validate(string testCase, params TeldeVio.QIMsg[] capture)
-        {
-            CreateEngine();
-            Type type = typeof(ModuleHelper).Assembly.GetTypes().First(t => t.Name == testCase);
-            iTestCase test = (iTestCase)Activator.CreateInstance(type);
-            test.ObjComm = m_TesterComm;
-            test.qIvalidationhelpers = new List<QIvalidationhelper> { new QIvalidationhelper(capture.Cast<TeldeVio.iMsg>().ToList()) };
-            ComplianceTestEnum id = (ComplianceTestEnum)Enum.Parse(typeof(ComplianceTestEnum), testCase);
-            test.testCase = new TestCaseDetails(id, testCase, TestGroup.V_1_3_TEST_CASES, "", false, QIAppMode.CustomMode);
-            test.ValidateTest();
-            return test.testCase.TestResultObject;
-        }
-
-        /// <summary>
         /// The timing step of a case that measures the DUT's power removal (or its ACK) after the
         /// tester's packet: graded PASS when the capture shows it in time, FAIL when it never shows
         /// it, and never left out of a case that then passes on its packet step alone.
         /// </summary>
         [Theory]
-        [InlineData("TD_8_2_10_TEST_PTX_CPX_CFG_S04_PCH_001", true)]
-        [InlineData("TD_8_2_10_TEST_PTX_CPX_CFG_S04_PCH_001", false)]
-        [InlineData("TD_8_2_11_TEST_PTX_CPX_CFG_S04_PCH_002", true)]
-        [InlineData("TD_8_2_11_TEST_PTX_CPX_CFG_S04_PCH_002", false)]
-        [InlineData("TD_8_2_4_TEST_PTX_CPX_CFG_S02_TIM_002", true)]
-        [InlineData("TD_8_2_4_TEST_PTX_CPX_CFG_S02_TIM_002", false)]
-        public void TheTimingStepIsGradedWhetherOrNotTheDutEndsInTime(string testCase, bool dutEnds)
+        [InlineData(ComplianceTestEnum.TD_8_2_10_TEST_PTX_CPX_CFG_S04_PCH_001, true)]
+        [InlineData(ComplianceTestEnum.TD_8_2_10_TEST_PTX_CPX_CFG_S04_PCH_001, false)]
+        [InlineData(ComplianceTestEnum.TD_8_2_11_TEST_PTX_CPX_CFG_S04_PCH_002, true)]
+        [InlineData(ComplianceTestEnum.TD_8_2_11_TEST_PTX_CPX_CFG_S04_PCH_002, false)]
+        [InlineData(ComplianceTestEnum.TD_8_2_4_TEST_PTX_CPX_CFG_S02_TIM_002, true)]
+        [InlineData(ComplianceTestEnum.TD_8_2_4_TEST_PTX_CPX_CFG_S02_TIM_002, false)]
+        public void TheTimingStepIsGradedWhetherOrNotTheDutEndsInTime(ComplianceTestEnum testCase, bool dutEnds)
         {
-            List<TeldeVio.QIMsg> capture = new List<TeldeVio.QIMsg>();
-            if (testCase.StartsWith("TD_8_2_4_"))
+            List<TeldeVio.iMsg> capture = new List<TeldeVio.iMsg>();
+            if (testCase == ComplianceTestEnum.TD_8_2_4_TEST_PTX_CPX_CFG_S02_TIM_002)
             {
                 capture.Add(Packet(TeldeVio.MsgType._MSPT, TeldeVio.Phase_Type._QPing, 0.100));
                 capture.Add(Packet(TeldeVio.MsgType._IDT, TeldeVio.Phase_Type._QPing, 0.110));
@@ -446,14 +419,14 @@ namespace Tests
             }
             else
             {
-                int holdOff = testCase.Contains("PCH_001") ? 4 : 101;
+                int holdOff = testCase == ComplianceTestEnum.TD_8_2_10_TEST_PTX_CPX_CFG_S04_PCH_001 ? 4 : 101;
                 capture.Add(Packet(TeldeVio.MsgType.SignalStrength, TeldeVio.Phase_Type.QPCINITIALDATAXFR, 0.100));
                 capture.Add(Packet(TeldeVio.MsgType.PowerControlHoldOff, TeldeVio.Phase_Type.QPCINITIALDATAXFR, 0.110, (int)TeldeVio.MsgDecodedEnum.power_control_hold_off_time_field, holdOff));
                 capture.Add(Packet(TeldeVio.MsgType.MSG_40ms_QIMessageStarts, TeldeVio.Phase_Type.ExpectedTerminate, 0.120));
                 if (dutEnds)
                     capture.Add(Packet(TeldeVio.MsgType.MSG_4ms_QIMessageEnds, TeldeVio.Phase_Type.ExpectedTerminate, 0.130));
             }
-            QITestResult result = Validate(testCase, capture.ToArray());
+            QITestResult result = Grade(testCase, capture);
 
             TestResult expected = dutEnds ? TestResult.PASS : TestResult.FAIL;
             QITestResult timing = result.TestList.SingleOrDefault(x => x.TestName.Contains("Measure T_"));
@@ -467,27 +440,28 @@ namespace Tests
         /// when the packet carries the value under test and stays NA when it carries another.
         /// </summary>
         [Theory]
-        [InlineData("TD_8_2_18_TEST_PTX_CPX_CFG_S05_ILL_018", 1, TestResult.PASS)]
-        [InlineData("TD_8_2_18_TEST_PTX_CPX_CFG_S05_ILL_018", 2, TestResult.NA)]
-        [InlineData("TD_8_2_18_TEST_PTX_CPX_CFG_S05_ILL_019", 0x39, TestResult.PASS)]
-        [InlineData("TD_8_2_18_TEST_PTX_CPX_CFG_S05_ILL_019", 0x20, TestResult.NA)]
-        public void AnIllegalPacketIsGradedByTheValueItCarries(string testCase, int value, TestResult expected)
+        [InlineData(ComplianceTestEnum.TD_8_2_18_TEST_PTX_CPX_CFG_S05_ILL_018, 1, TestResult.PASS)]
+        [InlineData(ComplianceTestEnum.TD_8_2_18_TEST_PTX_CPX_CFG_S05_ILL_018, 2, TestResult.NA)]
+        [InlineData(ComplianceTestEnum.TD_8_2_18_TEST_PTX_CPX_CFG_S05_ILL_019, 0x39, TestResult.PASS)]
+        [InlineData(ComplianceTestEnum.TD_8_2_18_TEST_PTX_CPX_CFG_S05_ILL_019, 0x20, TestResult.NA)]
+        public void AnIllegalPacketIsGradedByTheValueItCarries(ComplianceTestEnum testCase, int value, TestResult expected)
         {
-            TeldeVio.QIMsg illegal = testCase.EndsWith("018")
+            TeldeVio.QIMsg illegal = testCase == ComplianceTestEnum.TD_8_2_18_TEST_PTX_CPX_CFG_S05_ILL_018
                 ? Packet(TeldeVio.MsgType.SpecificRequest, TeldeVio.Phase_Type.SubscriptionExchnage, 0.120, (int)TeldeVio.MsgDecodedEnum.SRQJustificationCode, value)
                 : Packet(TeldeVio.MsgType.Proprietary_0x68, TeldeVio.Phase_Type.SubscriptionExchnage, 0.120, (int)TeldeVio.MsgDecodedEnum.ProvideFODSupportData, value);
-            QITestResult result = Validate(testCase,
+            QITestResult result = Grade(testCase, new List<TeldeVio.iMsg> {
                 Packet(TeldeVio.MsgType.PRM, TeldeVio.Phase_Type.Ping_Phase, 0.100),
                 illegal,
                 Packet(TeldeVio.MsgType.PROXIMITY, TeldeVio.Phase_Type.SubscriptionExchnage, 0.130),
                 Packet(TeldeVio.MsgType.PROXIMITY, TeldeVio.Phase_Type.Termination, 0.135),
-                Packet(TeldeVio.MsgType.EndPowerTransfer, TeldeVio.Phase_Type.Termination, 0.140));
+                Packet(TeldeVio.MsgType.EndPowerTransfer, TeldeVio.Phase_Type.Termination, 0.140) });
 
             Assert.Equal(3, result.TestList.Count);
             Assert.Equal(expected, result.TestList[0].TestResult);
             Assert.Equal(TestResult.PASS, result.TestList[1].TestResult);
         }
 
+        /// <summary>
         /// Grades a capture with a test case's own validation as the validator does it
         /// (QI_Engine.RunUnitTestCases): the class found by its name, the capture in one
         /// QIvalidationhelper, ValidateTest.
