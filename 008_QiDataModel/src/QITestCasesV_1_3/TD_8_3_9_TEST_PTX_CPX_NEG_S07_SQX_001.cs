@@ -61,7 +61,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 templist.Add((byte)00);
                 templist.Add(fodSupport);
                 ObjComm.StartTestCase_V_1_3(9, CoilType.Type1, SectionID.section9, false, true, templist);
-                ObjComm.Pol_UserInteractions(TestAction.StartTimer, CoilType.Run, true, true);
+                ObjComm.Pol_UserInteractions(TestAction.StartTimer, CoilType.Type1, true, true);
                 ObjComm.WaitFor(500);
                 ObjComm.Pol_UserInteractions(TestAction.StopTimer, CoilType.Type1, true, true);
                 // Waits until one FOD packet decoded by subtype is seen or the one-minute limit
