@@ -148,9 +148,9 @@ namespace QiDataModel.QITestCasesV_1_3
                     //Check WPID/lo validation for GID and DID
                     QIMsgElement wpidlogid = ObjComm.objhelper.GetQIdecodedElement(_QIMsg.iMsgElements, MsgDecodedEnum.WPID_LOGID);
                     QIMsgElement wpidlodid = ObjComm.objhelper.GetQIdecodedElement(_QIMsg.iMsgElements, MsgDecodedEnum.WPID_LODID);
-                    // A cfg packet lacking these decoded elements would make the element null
-                    // here; the exception ends validation through the catch below.
-                    if ((wpidlogid.ParamValue == 0x236321) && (wpidlodid.ParamValue == 0x53CE))
+                    // A cfg packet lacking these decoded elements leaves the element null here;
+                    // such a packet is skipped.
+                    if ((wpidlogid?.ParamValue == 0x236321) && (wpidlodid?.ParamValue == 0x53CE))
                     {
                         QIMsg QImsg = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.ep, MsgCategory.cmd,
                             0, _QIMsg.iMsgInd);
