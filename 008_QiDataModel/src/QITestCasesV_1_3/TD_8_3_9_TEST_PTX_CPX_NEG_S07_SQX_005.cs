@@ -225,7 +225,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             // ACK or ND reply is graded not-tested rather than failed.
                             if (qIMsgResponse.msgType == MsgType.IPP_NAK)
                                 qITest2.UpdateTestResult(TestResult.PASS);
-                            else if (qIMsgResponse.msgType == MsgType.PING || qIMsgResponse.msgType == MsgType.IPP_ACK || qIMsgResponse.msgType == MsgType.IPP_SUSPECT)
+                            else if (qIMsgResponse.msgType == MsgType.PING || qIMsgResponse.msgType == MsgType.IPP_ACK || qIMsgResponse.msgType == MsgType.ND)
                                 qITest2.UpdateTestResult(TestResult.NOT_TESTED);
                             else
                                 qITest2.UpdateTestResult(TestResult.FAIL);

@@ -184,7 +184,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             // fails.
                             if (qIMsgResponse.msgType == MsgType.IPP_ACK)
                                 qITest2.UpdateTestResult(TestResult.PASS);
-                            else if (qIMsgResponse.msgType == MsgType.PING || qIMsgResponse.msgType == MsgType.IPP_NAK || qIMsgResponse.msgType == MsgType.IPP_SUSPECT)
+                            else if (qIMsgResponse.msgType == MsgType.PING || qIMsgResponse.msgType == MsgType.IPP_NAK || qIMsgResponse.msgType == MsgType.ND)
                                 qITest2.UpdateTestResult(TestResult.NOT_TESTED);
                             else
                                 qITest2.UpdateTestResult(TestResult.FAIL);
