@@ -131,8 +131,8 @@ namespace QiDataModel.QITestCasesV_1_3
                             QI4tmlst.Add(qIMsg);
                         }
                     }
-                    // Fewer than 15 RP/4 packets only gives a warning. At 15 or more, any earlier
-                    // RP/0 FAIL is overwritten by PASS.
+                    // Fewer than 15 RP/4 packets gives a warning. At 15 or more, PASS is given.
+                    // An earlier RP/0 FAIL is kept in both cases.
                     if (QI4tmlst.Count>=15)
                     {
                         QitestResRP4.UpdateTestResult(TestResult.PASS);
@@ -144,6 +144,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         QI4tmlst.RemoveRange(15,((QI4tmlst.Count)-15));
 
                        
+                        bool bResponse = false;
                         foreach (QIMsg qIMsg in QI4tmlst)
                         {
                             // Looks up a response to this packet among the phase messages. No
@@ -151,15 +152,16 @@ namespace QiDataModel.QITestCasesV_1_3
                             QIMsg cstat = ObjComm.objhelper.GetQImessageResponse(ExpdPhase.qIMsgs, qIMsg, MsgDecodedEnum.CommunicationEstablished);
                             if (cstat == null)
                             {
-                                // Results are overwritten per packet, so the last of the 15
-                                // decides the final timing/response verdict.
-                                QitestT_RxRP.UpdateTestResult(TestResult.PASS);
+                                // A response to any of the 15 packets keeps the WARNING
+                                // verdict for the timing/response check.
+                                if (!bResponse) QitestT_RxRP.UpdateTestResult(TestResult.PASS);
                                 QitestT_RxRP.UpdateTestDesc($"No response is observed for RP/4 packet at "+ModuleHelper.FormatTime(qIMsg.dStartTime, Units.MILLI_SEC), -1);
 
                             }
 
                             else
                             {
+                                bResponse = true;
                                 QitestT_RxRP.UpdateTestResult(TestResult.WARNING);
                                 QitestT_RxRP.UpdateTestDesc($"Response obtained for RP/4 packet at " + ModuleHelper.FormatTime(qIMsg.dStartTime,Units.MILLI_SEC) + " is " + cstat.msgType.ToString(), -1);
                             }
