@@ -56,7 +56,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 //Start the test by sending command 17
                 ObjComm.StartTestCase_V_1_3(17, CoilType.SmallSprung);
                 // Adjust the coil to get proper detection.  
-                ObjComm.Pol_UserInteractions(TestAction.PlaceCoil, CoilType.AC_Biased_0008);
+                ObjComm.Pol_UserInteractions(TestAction.PlaceCoil, CoilType.SmallSprung);
                 // Half-second pause after placement so detection settles before the operator is
                 // asked to move the coil away.
                 ObjComm.WaitFor(500);
@@ -266,13 +266,17 @@ namespace QiDataModel.QITestCasesV_1_3
                             QIPhaseControl objCFGQIPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.CFGActive, objQIPhase.index, 0, MsgType.EndPT_DATA);
                             if (objCFGQIPhase != null)
                             {
-                                // objCmd8 is used without a null check; if it is missing, the
-                                // exception is logged and iTest3 is never added.
+                                // When RP8 was sent but objCmd8 is missing, iTest3 is reported as NA.
                                 QIMsg objCmd8 = ObjComm.objhelper.GetExpectedPacketfromPhase(objCFGQIPhase, MsgType.ENDPT1, 1);
 
                                 //Step 3. Calculate T_Terminte and validate the same
                                 double dTimeDiff = 0.0;
-                                if(objRP8 !=null)
+                                if (objRP8 != null && objCmd8 == null)
+                                {
+                                    iTest3.UpdateTestResult(TestResult.NA);
+                                    iTest3.UpdateTestDesc("BSUT didn't removed power signal");
+                                }
+                                else if(objRP8 !=null)
                                 {
                                     // T_terminate runs from the end of RP8 to the start of
                                     // end-power, e.g. 10.020 s - 10.000 s = 20 ms, which passes
