@@ -142,7 +142,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         ModuleHelper.Map_TestResult_Index_Timing(testSubobj2, msg.GlobalPktIndex, msg.dStartTime, msg.dStopTime);
                         // This runs when msgele is null as well, so the description is built in
                         // either case.
-                        testSubobj2.UpdateTestDesc("Tester set ADC/auth parameter to 0x"+ msgele.ParamValue.ToString("X") + " expected is 0x0F.");
+                        testSubobj2.UpdateTestDesc("Tester set ADC/auth parameter to " + (msgele == null ? "none" : "0x" + msgele.ParamValue.ToString("X")) + " expected is 0x0F.");
                     }
                     else
                     {
