@@ -9,7 +9,7 @@ namespace QiDataModel.QITestCasesV_1_3
 {
     /// <summary>
     /// Grades RP/2 packets sent in the calibration phase. Any SS, alignment or SR reply to one of
-    /// them is a FAIL, and the total RP count must not exceed 5.
+    /// them is a FAIL, and the total RP/2 count must not exceed 5.
     /// </summary>
     class TD_8_4_27_TEST_PTX_CPX_POW_S13_CAL_003 : iTestCase
     {
@@ -135,13 +135,13 @@ namespace QiDataModel.QITestCasesV_1_3
                         }
                     }
                     _testcaseoutcome = new QITestResult($"TD_8_4_27 : Verify RP/2 packets count", 2);
-                    // Counts every RP packet in the phase, not only the RP/2 ones. For example, 6
-                    // packets of mixed modes gives FAIL, and 5 gives PASS.
-                    if (objControlRPackets.Count > 5)
+                    // Counts only the RP/2 packets in the phase. For example, 6 RP/2
+                    // packets gives FAIL, and 5 gives PASS.
+                    if (ControlRPackets.Count > 5)
                         _testcaseoutcome.UpdateTestResult(TestResult.FAIL);
                     else
                         _testcaseoutcome.UpdateTestResult(TestResult.PASS);
-                    _testcaseoutcome.UpdateTestDesc($"Tester sent {objControlRPackets.Count} RP/2 packets");
+                    _testcaseoutcome.UpdateTestDesc($"Tester sent {ControlRPackets.Count} RP/2 packets");
                     // Timing is attached only when a packet exists, because First() throws on an
                     // empty list.
                     if(objControlRPackets.Count > 0)
