@@ -120,9 +120,8 @@ namespace QiDataModel.QITestCasesV_1_3
                     _pt_ph = ObjComm.objhelper.GetMaxPhaseMsgs(qIvalidationhelper, Phase_Type.Power_Transfer_Phase, MsgType.ControlError);
                     if (_pt_ph.qIMsgs.FindAll(x => x.msgType == MsgType.ControlError).Count > 1)
                     {
-                        // More than one CE packet leaves the sub-result at NONE rather than
-                        // failing it.
-                        qi_Testresult1.UpdateTestResult(TestResult.NONE);
+                        // More than one CE packet fails the sub-result.
+                        qi_Testresult1.UpdateTestResult(TestResult.FAIL);
                         qi_Testresult1.UpdateTestDesc("Tester sent second Control error packets");
                     }
                     else
