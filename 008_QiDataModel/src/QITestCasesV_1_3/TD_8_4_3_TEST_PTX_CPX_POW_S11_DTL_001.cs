@@ -175,8 +175,8 @@ namespace QiDataModel.QITestCasesV_1_3
                                     }
 
                                     // ADC/end is confirmed by a code digit of 0; any other value,
-                                    // or none at all, goes to review. This overrides the RP result
-                                    // above.
+                                    // or none at all, goes to review. A pass here keeps an RP result
+                                    // above that was set to review.
                                     if (T1QIMsgList[2].msgType == MsgType.AuxiliaryDataControl)
                                     {
                                         QIMsgElement tpp = ObjComm.objhelper.GetQIdecodedElement(T1QIMsgList[2].iMsgElements, MsgDecodedEnum.ADC_Code_Digit);
@@ -185,7 +185,8 @@ namespace QiDataModel.QITestCasesV_1_3
                                                 T1QIMsgList[2].GlobalPktIndex, T1QIMsgList[2].dStartTime, T1QIMsgList[2].dStopTime);
                                         if (tpp != null && tpp.ParamValue == 0)
                                         {
-                                            _test3.UpdateTestResult(TestResult.PASS);
+                                            if (_test3.TestResult != TestResult.NEEDS_REVIEW)
+                                                _test3.UpdateTestResult(TestResult.PASS);
                                             _test3.UpdateTestDesc("Tester sent ADC/end in the sequence, at "
                                                 + ModuleHelper.FormatTime(T1QIMsgList[2].dStartTime));
                                         }
@@ -197,14 +198,14 @@ namespace QiDataModel.QITestCasesV_1_3
                                         }
                                     }
 
-                                    // Whichever branch runs here decides the final sequence result
-                                    // and replaces both checks above.
+                                    // A wrong order goes to review; otherwise a pass is set only
+                                    // when neither check above went to review.
                                     if (iAct.Count > 1)
                                     {
                                         _test3.UpdateTestResult(TestResult.NEEDS_REVIEW);
                                         _test3.UpdateTestDesc("Tester failed to send the sequence of packets i.e, RP/0 CE ADC/end");
                                     }
-                                    else
+                                    else if (_test3.TestResult != TestResult.NEEDS_REVIEW)
                                     {
                                         _test3.UpdateTestResult(TestResult.PASS);
                                         _test3.UpdateTestDesc("Tester sent the sequence of packets i.e, RP/0 CE ADC/end at "

@@ -206,7 +206,8 @@ namespace QiDataModel.QITestCasesV_1_3
                                     // unsupported value. A null decode counts as a mismatch.
                                     if (val?.ParamValue == unSupportedADCProp.First())//ADC/Prop should match input
                                     {
-                                        qITest_SeqPkt.UpdateTestResult(TestResult.PASS);
+                                        if (qITest_SeqPkt.TestResult != TestResult.NotCaptured)
+                                            qITest_SeqPkt.UpdateTestResult(TestResult.PASS);
                                         qITest_SeqPkt.UpdateTestDesc("Tester sent ADC/prop in the sequence, at " + ModuleHelper.FormatTime(matchingPkts[2].dStartTime, Units.MILLI_SEC));
                                     }
                                     else
@@ -215,15 +216,14 @@ namespace QiDataModel.QITestCasesV_1_3
                                         qITest_SeqPkt.UpdateTestDesc("Tester unable to send ADC/prop in the sequence, at " + ModuleHelper.FormatTime(matchingPkts[2].dStartTime, Units.MILLI_SEC));
                                     }
                                 }
-                                // This check runs last, so its result and description replace
-                                // whatever the RP and value checks set. Up to one missing packet
-                                // is still reported as Passed.
+                                // This check runs last; it passes the sequence only when the RP
+                                // and value checks above did not set NotCaptured.
                                 if (missingPkts.Count > 1)
                                 {
                                     qITest_SeqPkt.UpdateTestResult(TestResult.NotCaptured);
                                     qITest_SeqPkt.UpdateTestDesc("Tester failed to send the sequence of packets i.e, RP/0 CE ADC/prop");
                                 }
-                                else
+                                else if (qITest_SeqPkt.TestResult != TestResult.NotCaptured)
                                 {
                                     qITest_SeqPkt.UpdateTestResult(TestResult.PASS);
                                     qITest_SeqPkt.UpdateTestDesc("Tester sent the sequence of packets i.e, RP/0 CE ADC/prop at " + ModuleHelper.FormatTime(matchingPkts.First().dStartTime, Units.MILLI_SEC));

@@ -192,14 +192,14 @@ namespace QiDataModel.QITestCasesV_1_3
                                         }
                                     }
 
-                                    // This overwrites the RP result just set; the final sequence
-                                    // verdict depends only on iAct.
+                                    // A wrong order goes to review; otherwise a pass is set only
+                                    // when the RP check above did not go to review.
                                     if (iAct.Count > 1)
                                     {
                                         _test3.UpdateTestResult(TestResult.NEEDS_REVIEW);
                                         _test3.UpdateTestDesc("Tester failed to send the sequence of packets i.e, RP/0 CE ADT/1e");
                                     }
-                                    else
+                                    else if (_test3.TestResult != TestResult.NEEDS_REVIEW)
                                     {
                                         _test3.UpdateTestResult(TestResult.PASS);
                                         _test3.UpdateTestDesc("Tester sent the sequence of packets i.e, RP/0 CE ADT/1e at "
