@@ -85,7 +85,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     lstPayload.Add(0x20);
                     CoilType nCoilType = CoilType.Profile6;
                     ObjComm.StartTestCase_V_1_3(3, nCoilType, SectionID.Power_Transfer, true, true, lstPayload);
-                    ObjComm.Pol_UserInteractions(TestAction.Start, CoilType.Ptx50, true, true);
+                    ObjComm.Pol_UserInteractions(TestAction.Start, nCoilType, true, true);
                     ObjComm.WaitFor(500);
                     ObjComm.Pol_UserInteractions(TestAction.Stop, nCoilType, true, true);
                     ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._2_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());

@@ -83,9 +83,8 @@ namespace QiDataModel.QITestCasesV_1_3
                 lstMsg.AddRange(payload);
                 CoilType nCoilType = CoilType.Profile6;
                 ObjComm.StartTestCase_V_1_3(3, nCoilType, SectionID.Power_Transfer, true, true, lstMsg);
-                // Starts with the Ptx50 coil but stops with Profile6, the coil the test case was
-                // started with; the two calls are not symmetric.
-                ObjComm.Pol_UserInteractions(TestAction.Start, CoilType.Ptx50, true, true);
+                // Starts and stops with Profile6, the coil the test case was started with.
+                ObjComm.Pol_UserInteractions(TestAction.Start, nCoilType, true, true);
                 ObjComm.WaitFor(500);
                 ObjComm.Pol_UserInteractions(TestAction.Stop, nCoilType, true, true);
                 // Blocks until the status messages below are seen or the two-minute delay runs
