@@ -94,7 +94,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 // so every later check looks for CE_ADT_4o in the PTX phase.
                 ObjComm.StartTestCase_V_1_3(3, currentCoil, SectionID.SID_BATTERY_CHARGING, true, true, lByte);
                 // A signal loss is applied before the coil is removed so that power transfer ends.
-                ObjComm.Pol_UserInteractions(TestAction.SignalLoss, CoilType.PRU_CAL);
+                ObjComm.Pol_UserInteractions(TestAction.SignalLoss, currentCoil);
 
                 // This pause of 500 gives the signal loss time to take effect before the coil is
                 // removed.
