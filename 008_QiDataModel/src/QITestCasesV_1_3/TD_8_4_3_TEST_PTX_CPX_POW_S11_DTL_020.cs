@@ -63,7 +63,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     false, -1, true, 0, false, false, -1);
                 // The coil prompt comes after StartTestCase_V_1_3 and before the wait, so the
                 // injected list is already set when the user places the coil.
-                ObjComm.Pol_UserInteractions(TestAction.Place_Coil, CoilType.BrivatraResonant, true, true);
+                ObjComm.Pol_UserInteractions(TestAction.Place_Coil, objtype, true, true);
                 ObjComm.WaitFor(500, null, false, 0);
                 ObjComm.Pol_UserInteractions(TestAction.Observe_Insert_Msgs, objtype, true, true);
                 // Blocks until the messages in AddStatusMsgs are seen or the two-minute limit runs
@@ -179,13 +179,13 @@ namespace QiDataModel.QITestCasesV_1_3
                                 }
 
                                 // When index holds more than one entry, the sequence is failed;
-                                // otherwise the pass overwrites any RP reason failure set above.
+                                // otherwise it passes unless the RP reason above already failed it.
                                 if (index.Count > 1)
                                 {
                                     testPackageResponse.UpdateTestResult(TestResult.FWFailed);
                                     testPackageResponse.UpdateTestDesc("Tester failed to send the sequence of packets i.e, RP/0 CE ADT/6o");
                                 }
-                                else
+                                else if (testPackageResponse.TestResult != TestResult.FWFailed)
                                 {
                                     testPackageResponse.UpdateTestResult(TestResult.FWPassed);
                                     testPackageResponse.UpdateTestDesc("Tester sent the sequence of packets i.e, RP/0 CE ADT/6o at " + ModuleHelper.FormatTime(qItem.First().dStartTime));

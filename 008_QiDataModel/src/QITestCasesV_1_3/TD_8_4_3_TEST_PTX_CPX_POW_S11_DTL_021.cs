@@ -178,14 +178,14 @@ namespace QiDataModel.QITestCasesV_1_3
                                 }
 
 
-                                // More than one entry in index fails the sequence; otherwise the
-                                // pass overwrites any RP reason failure above.
+                                // More than one entry in index fails the sequence; otherwise it
+                                // passes unless the RP reason above already failed it.
                                 if (index.Count > 1)
                                 {
                                     testPackageResponse.UpdateTestResult(TestResult.FWFailed);
                                     testPackageResponse.UpdateTestDesc("Tester failed to send the sequence of packets i.e, RP/0 CE ADT/7e");
                                 }
-                                else
+                                else if (testPackageResponse.TestResult != TestResult.FWFailed)
                                 {
                                     testPackageResponse.UpdateTestResult(TestResult.FWPassed);
                                     testPackageResponse.UpdateTestDesc("Tester sent the sequence of packets i.e, RP/0 CE ADT/7e at " + ModuleHelper.FormatTime(qItem.First().dStartTime));
