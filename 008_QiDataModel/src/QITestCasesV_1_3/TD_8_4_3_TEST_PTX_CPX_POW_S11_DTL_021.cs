@@ -63,7 +63,7 @@ namespace QiDataModel.QITestCasesV_1_3
                     false, -1, true, 0, false, false, -1);
                 // The coil prompt comes after StartTestCase_V_1_3 so the injected list is already
                 // set when the user places the coil.
-                ObjComm.Pol_UserInteractions(TestAction.Place_Coil, CoilType.BrivatraResonant, true, true);
+                ObjComm.Pol_UserInteractions(TestAction.Place_Coil, objtype, true, true);
                 ObjComm.WaitFor(500, null, false, 0);
                 ObjComm.Pol_UserInteractions(TestAction.Observe_Insert_Msgs, objtype, true, true);
                 // Blocks until the status messages are seen or the two-minute limit runs out; the
