@@ -186,6 +186,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 List<QIMsg> seqPacket = ObjComm.objhelper.GetQImsgSequencefromList(PTPhase.qIMsgs, lstMsgType, out dupseqPacket, index, true);
 
                                 test3 = new QITestResult("TD_8_4_3 : Verify Inserted Packet sequence", 3);
+                                test4 = null;
 
 
                                 if (seqPacket?.Count == lstMsgType.Count)
@@ -271,9 +272,10 @@ namespace QiDataModel.QITestCasesV_1_3
                                     test3.UpdateTestDesc("Tester failed to send the sequence of packets i.e, RP/0 CE PROP for " + (index + 1) + " time.");
                                 }
                                 qITest.AddTest(test3);
-                                // When no sequence or PROP was found, test4 is the earlier object,
-                                // so a previous verdict or the unset initial one is added again.
-                                qITest.AddTest(test4);
+                                // test4 is only added when a response check was made for this
+                                // occurrence.
+                                if (test4 != null)
+                                    qITest.AddTest(test4);
 
                             }
                         }

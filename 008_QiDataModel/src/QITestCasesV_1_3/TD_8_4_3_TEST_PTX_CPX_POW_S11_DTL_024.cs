@@ -169,6 +169,7 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // New result objects are made on every pass so each insertion is
                                 // reported on its own.
                                 qITest3 = new QITestResult("TD_8_4_3 : Verify Inserted Packet sequence", 3);
+                                qITest4 = null;
                                 if (Msgsequence?.Count == arr_MsgtypeExpected.Count)
                                 {
                                     //Ping-0x11 RP from BSUT has to be 0
@@ -244,9 +245,10 @@ namespace QiDataModel.QITestCasesV_1_3
                                     qITest3.UpdateTestDesc("Tester failed to send the sequence of packets i.e, RP/0 CE PROP for " + (i + 1).ToString() + " time.");
                                 }
                                 qITest.AddTest(qITest3);
-                                // qITest4 is added even when no PROP is found; it then holds the
-                                // object from an earlier pass or the unused one made at the start.
-                                qITest.AddTest(qITest4);
+                                // qITest4 is only added when a response check was made for this
+                                // occurrence.
+                                if (qITest4 != null)
+                                    qITest.AddTest(qITest4);
                             }
 
                             #endregion

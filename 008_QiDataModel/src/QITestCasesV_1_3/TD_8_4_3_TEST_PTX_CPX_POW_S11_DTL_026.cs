@@ -139,13 +139,14 @@ namespace QiDataModel.QITestCasesV_1_3
                         List<MsgType> missingItems = null;
                         int i = 0;
                         // Checks four occurrences of the sequence, i = 0 to 3; each pass adds its
-                        // own sequence and response results, so a full run adds eight.
+                        // own sequence result, and a response result when a PROP_29 is found.
                         while (i < 4)
                         {
                             List<QIMsg> missingRpProp = ObjComm.objhelper.GetQImsgSequencefromList(pwrTranPhase.qIMsgs, propRPsequence, out missingItems, i, true);
                             // A fresh result each pass keeps an earlier pass's verdict from
                             // carrying over.
                             testResult3 = new QITestResult("TD_8_4_3 : Verify Inserted Packet sequence", 3);
+                            testResult4 = null;
                             // A null list makes this comparison false, so a missing sequence is
                             // reported as FAIL for pass i + 1.
                             if (missingRpProp?.Count == propRPsequence.Count)
@@ -219,7 +220,8 @@ namespace QiDataModel.QITestCasesV_1_3
                                 testResult3.UpdateTestDesc("Tester failed to send the sequence of packets i.e, RP/0 CE PROP for " + (i + 1).ToString() + " time.");
                             }
                             qITest.AddTest(testResult3);
-                            qITest.AddTest(testResult4);
+                            if (testResult4 != null)
+                                qITest.AddTest(testResult4);
                             i += 1;
                         }
                         #endregion Check for RP/0 CE PROP

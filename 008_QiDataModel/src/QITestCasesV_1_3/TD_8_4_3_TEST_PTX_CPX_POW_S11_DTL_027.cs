@@ -159,6 +159,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             // A fresh sub-result per pass, so each insertion is reported on its
                             // own.
                             subElement3 = new QITestResult("TD_8_4_3 : Verify Inserted Packet 0x38 sequence", 3);
+                            subElement4 = null;
                             // A null or partial match counts as a missing insertion and fails this
                             // pass.
                             if (sequence_found?.Count == sequence_to_compare.Count)
@@ -232,11 +233,11 @@ namespace QiDataModel.QITestCasesV_1_3
                                 subElement3.UpdateTestResult(TestResult.FAIL);
                                 subElement3.UpdateTestDesc("Tester failed to send the sequence of packets i.e, RP/0 CE PROP for " + (index + 1) + " time.");
                             }
-                            // subElement4 is added every pass even when no sequence was found, so
-                            // it can repeat the previous pass's result or the untouched initial
-                            // object.
+                            // subElement4 is only added when a response check was made for this
+                            // occurrence.
                             qITest.AddTest(subElement3);
-                            qITest.AddTest(subElement4);
+                            if (subElement4 != null)
+                                qITest.AddTest(subElement4);
                         }
 
                     }

@@ -151,6 +151,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         {
                             sequence_found = ObjComm.objhelper.GetQImsgSequencefromList(qIPhaseControl.qIMsgs, sequence_to_compare, out sequencelist_insequencefound, index);
                             subElement3 = new QITestResult("TD_8_4_3 : Verify Inserted Packet sequence", 3);
+                            subElement4 = null;
                             // A missing or incomplete sequence fails this pass with its ordinal,
                             // for example "for 3 time" when index is 2.
                             if (sequence_found?.Count == sequence_to_compare.Count)
@@ -218,9 +219,10 @@ namespace QiDataModel.QITestCasesV_1_3
                                 subElement3.UpdateTestDesc("Tester failed to send the sequence of packets i.e, RP/0 CE PROP for " + (index + 1) + " time.");
                             }
                             qITest.AddTest(subElement3);
-                            // Added on every pass, including passes with no sequence, where it
-                            // repeats the last response result or the initial object.
-                            qITest.AddTest(subElement4);
+                            // subElement4 is only added when a response check was made for this
+                            // occurrence.
+                            if (subElement4 != null)
+                                qITest.AddTest(subElement4);
                         }
 
                     }

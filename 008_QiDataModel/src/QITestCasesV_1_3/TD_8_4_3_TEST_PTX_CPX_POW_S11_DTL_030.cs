@@ -141,6 +141,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             // A fresh step 3 result is made per pass, so verdicts do not carry
                             // between passes.
                             qITest3 = new QITestResult("TD_8_4_3 : Verify Inserted Packet sequence", 3);
+                            qITest4 = null;
                             
                             // A null list fails this comparison and falls into the failure branch.
                             if (SequnceMsgs?.Count == IllegalPacketSequence.Count)
@@ -216,10 +217,11 @@ namespace QiDataModel.QITestCasesV_1_3
                             }
 
 
-                            // Both results are added on every pass. When no PROP_1 is found, step
-                            // 4 is the result from before this pass.
+                            // Step 4 is only added when a response check was made for this
+                            // occurrence.
                             qITest.AddTest(qITest3);
-                            qITest.AddTest(qITest4);
+                            if (qITest4 != null)
+                                qITest.AddTest(qITest4);
 
                         }
                     }

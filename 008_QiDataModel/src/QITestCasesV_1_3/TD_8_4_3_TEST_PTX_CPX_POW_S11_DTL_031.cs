@@ -173,6 +173,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         {
                             msgSequence = ObjComm.objhelper.GetQImsgSequencefromList(objPower.qIMsgs, msglist, out message, j);
                             qISequencePkt = new QITestResult("TD_8_4_3 : Verify Inserted Packet sequence", 3);
+                            qIResponsePkt = null;
                             // A null sequence counts as a miss through the null-conditional, and
                             // so does a partial match shorter than the three expected types.
                             if (msgSequence?.Count == msglist.Count)
@@ -240,9 +241,10 @@ namespace QiDataModel.QITestCasesV_1_3
                                 qISequencePkt.UpdateTestDesc("Tester failed to send the sequence of packets i.e, RP/0 CE PROP for " + (j + 1) + " time.");
                             }
                             qITest.AddTest(qISequencePkt);
-                            // Added even when no sequence was found; on the first pass that is the
-                            // unset step-4 object from the initialisation.
-                            qITest.AddTest(qIResponsePkt);
+                            // qIResponsePkt is only added when a response check was made for this
+                            // occurrence.
+                            if (qIResponsePkt != null)
+                                qITest.AddTest(qIResponsePkt);
                         }
                     }
                     else

@@ -168,6 +168,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             // Fresh result objects are created on each pass so that every pass
                             // adds its own entries to qITest.
                             qITestresult_InsertedPkt = new QITestResult("TD_8_4_3 : Verify Inserted Packet sequence", 3);
+                            qITestresult_PROPResp = null;
                             // The null-conditional makes a missing sequence compare unequal to 3
                             // and fall through to the failure branch.
                             if (lPktSequence?.Count == lsTemp.Count)
@@ -244,9 +245,10 @@ namespace QiDataModel.QITestCasesV_1_3
                             }
 
                             qITest.AddTest(qITestresult_InsertedPkt);
-                            // When no PROP is found on a pass, the response result from the
-                            // previous pass, or the initial one, is added again.
-                            qITest.AddTest(qITestresult_PROPResp);
+                            // qITestresult_PROPResp is only added when a response check was
+                            // made for this occurrence.
+                            if (qITestresult_PROPResp != null)
+                                qITest.AddTest(qITestresult_PROPResp);
                         }
 
 

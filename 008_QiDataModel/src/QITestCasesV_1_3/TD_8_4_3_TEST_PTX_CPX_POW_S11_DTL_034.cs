@@ -160,6 +160,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             List<QIMsg> lPktSequence = ObjComm.objhelper.GetQImsgSequencefromList(qIPhaseControl_ExpectedPage2.qIMsgs,
                                                     lsTemp, out insertedSequence, j, true);
                             qITestresult_InsertedPkt = new QITestResult("TD_8_4_3 : Verify Inserted Packet sequence", 3);
+                            qITestresult_PROPResp = null;
                             // A null or short sequence fails this pass and adds its result along
                             // with the response result that is still current.
                             if (lPktSequence?.Count == lsTemp.Count)
@@ -235,9 +236,10 @@ namespace QiDataModel.QITestCasesV_1_3
                             }
 
                             qITest.AddTest(qITestresult_InsertedPkt);
-                            // If this pass found no PROP_C4, the response result added here is the
-                            // one left over from an earlier pass.
-                            qITest.AddTest(qITestresult_PROPResp);
+                            // qITestresult_PROPResp is only added when a response check was
+                            // made for this occurrence.
+                            if (qITestresult_PROPResp != null)
+                                qITest.AddTest(qITestresult_PROPResp);
                         }
 
 
