@@ -197,6 +197,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             // A fresh test3 per pass, so one occurrence's verdict does not carry
                             // into the next.
                             test3 = new QITestResult("TD_8_4_3 : Verify Inserted Packet sequence", 3);
+                            test4 = null;
 
                             if (seqPacket?.Count == lstMsgType.Count)
                             {
@@ -275,9 +276,10 @@ namespace QiDataModel.QITestCasesV_1_3
                                 test3.UpdateTestDesc("Tester failed to send the sequence of packets i.e, RP/0 CE PROP for " + (index + 1) + " time.");
                             }
                             qITest.AddTest(test3);
-                            // test4 is not recreated when no sequence or no PROP was found, so the
-                            // previous occurrence's test4 object is added again.
-                            qITest.AddTest(test4);
+                            // test4 is only added when a response check was made for this
+                            // occurrence.
+                            if (test4 != null)
+                                qITest.AddTest(test4);
                         }
 
                     }
