@@ -128,13 +128,13 @@ namespace QiDataModel.QITestCasesV_1_3
                             // beginning of shutdown.
                             var ptxdet = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.LIGHT_OFF_REASON, MsgCategory.DIGITAL, 0, qIMsg_FOD.iMsgInd);//++ find the ligoff
                             double dFODst = qIMsg_FOD.dStartTime;
-                            // When no earlier message is found, diff is null and the lifted
-                            // comparison "null > 60" is false, so the sub-test falls to Pass.
+                            // When no earlier message is found, diff is null and the sub-test
+                            // fails, since no shutdown time can be measured.
                             double? diff = dFODst - ptxdet?.dStartTime;
                             // Shutdown limit in seconds: a light-off at 10.0 s followed by a ping
                             // at 75.0 s gives 65.0 > 60 and fails.
                             double upper_limit = 60.0;
-                            if (diff > upper_limit)
+                            if (diff == null || diff > upper_limit)
                             { 
                                 {
                                     QIResult_tSDT.UpdateTestDesc("BSUT failed to detach within 1min after the start of CFG packet", -1);
@@ -177,7 +177,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             if (tnextping >= 7.0)
                                 QIResult_tnextping.UpdateTestResult(TestResult.PASS);
                             else
-                                QIResult_tnextping.UpdateTestResult(TestResult.Blank);
+                                QIResult_tnextping.UpdateTestResult(TestResult.FAIL);
 
                             QIResult_tnextping.UpdateTestDesc("Measured T_nextping is " + ModuleHelper.FormatTime(tnextping) + ", Limit : >=7sec", -1);
                             // Note that the start and stop arguments here are passed as the CFG
