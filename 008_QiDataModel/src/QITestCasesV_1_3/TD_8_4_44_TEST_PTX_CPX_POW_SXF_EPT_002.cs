@@ -121,13 +121,13 @@ namespace QiDataModel.QITestCasesV_1_3
                             // packet's index and timing, not to the light-off message.
                             ModuleHelper.Map_TestResult_Index_Timing(QIResult_tSDT, EPTpkt.GlobalPktIndex, EPTpkt.dStartTime, EPTpkt.dStopTime);
                             double dFODst = qIMsg_FOD.dStartTime;
-                            // A missing light-off message makes diff null, and the comparison
-                            // against 60 then takes the Pass branch.
+                            // A missing light-off message makes diff null, which is reported
+                            // as Fail.
                             double? diff = dFODst - ptxdet?.dStartTime;
                             double upper_limit = 60.0;
                             // Example: a light-off at 100.0 s and a ping at 150.0 s give 50.0 s,
                             // within the 60 s limit.
-                            if (diff > upper_limit)
+                            if (diff == null || diff > upper_limit)
                             {
                                 {
                                     QIResult_tSDT.UpdateTestDesc("BSUT failed to detach within 1min after the start of CFG packet", -1);
@@ -161,7 +161,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             if (tnextping >= 300.0)
                                 QIResult_tnextping.UpdateTestResult(TestResult.PASS);
                             else
-                                QIResult_tnextping.UpdateTestResult(TestResult.Blank);
+                                QIResult_tnextping.UpdateTestResult(TestResult.FAIL);
 
 
                             QIResult_tnextping.UpdateTestDesc("Measured T_nextping is " + ModuleHelper.FormatTime(tnextping) + ", Limit : >=300s", -1);
