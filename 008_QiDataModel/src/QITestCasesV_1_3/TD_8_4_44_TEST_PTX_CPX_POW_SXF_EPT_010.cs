@@ -177,10 +177,10 @@ namespace QiDataModel.QITestCasesV_1_3
                         if (phase2 != null)
                         {
                             QIMsg qimsgShutdown = phase2.qIMsgs.Find(x => x.msgType == MsgType.Configuration);
-                            // qimsgShutdown is used unguarded; a phase with no CFG packet throws
-                            // and falls into the catch.
-                            QIMsg prevpowerststus = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.POWER_STATUS, MsgCategory.RECEIVED, 0, qimsgShutdown.iMsgInd);
-                            double result = qimsgShutdown.dStartTime;
+                            // A detach phase without a CFG packet leaves qimsgShutdown null and
+                            // the gap null.
+                            QIMsg prevpowerststus = qimsgShutdown == null ? null : ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.POWER_STATUS, MsgCategory.RECEIVED, 0, qimsgShutdown.iMsgInd);
+                            double? result = qimsgShutdown?.dStartTime;
                             double? result2 = prevpowerststus?.dStartTime;
 
                             // Gap from the last received power status to the CFG packet, in

@@ -165,10 +165,10 @@ namespace QiDataModel.QITestCasesV_1_3
                         if (phase2 != null)
                         {
                             QIMsg qimsgShutdown = phase2.qIMsgs.Find(x => x.msgType == MsgType.Configuration);
-                            // A detach phase without a CFG packet makes qimsgShutdown null and
-                            // this throws.
-                            QIMsg prevpowerststus = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.POWER_STATUS, MsgCategory.RECEIVED, 0, qimsgShutdown.iMsgInd);
-                            double result = qimsgShutdown.dStartTime;
+                            // A detach phase without a CFG packet leaves qimsgShutdown null and
+                            // the gap null.
+                            QIMsg prevpowerststus = qimsgShutdown == null ? null : ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.POWER_STATUS, MsgCategory.RECEIVED, 0, qimsgShutdown.iMsgInd);
+                            double? result = qimsgShutdown?.dStartTime;
                             double? result2 = prevpowerststus?.dStartTime;
 
                             // A gap over 60 s is an error; a missing power status gives null and
