@@ -167,7 +167,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         // Up to five occurrences of NEGO, SRQ/fsk, PN are looked up, and
                         // incomplete ones are skipped.
                         List<QIMsg> TempList = ObjComm.objhelper.GetQImsgSequencefromList(qIvalidationhelper.qIMsgs, PacketSequences_0,out outmsgtype, i);
-                        if (outmsgtype.Count > 1) continue;
+                        if (TempList.Count < PacketSequences_0.Count) continue;
 
                         // Index 1 is the SRQ/fsk packet in this sequence.
                         qIMsg_SRQ = TempList[1];
@@ -231,9 +231,9 @@ namespace QiDataModel.QITestCasesV_1_3
                             {
                                 double modulation = mods[i].F_operatingFreq_KHz;
 
-                                // The bounds are exclusive, from -75.25 to -15.25, which is wider
-                                // than the limit quoted in the description.
-                                if (modulation > -75.25 && modulation < -15.25)
+                                // The bounds are inclusive, from -63.25 to -30.25, matching the
+                                // limit quoted in the description.
+                                if (modulation >= -63.25 && modulation <= -30.25)
                                 {
                                     _FSKmodulationDepth.UpdateTestResult(TestResult.PASS);
                                 }
@@ -307,8 +307,8 @@ namespace QiDataModel.QITestCasesV_1_3
                     else itest.UpdateTestResult(TestResult.FAIL);
                     itest.UpdateTestDesc("Difference of the average cycle lengths is :" + avgdiff.ToString("#0.0#") + "ns, Limit: [-63.25 ns ≤ 𝑇1 − 𝑇2 ≤ -30.25 ns]");
 
-                    // Each assignment replaces the previous one, so the order of the three checks
-                    // matters for the final verdict.
+                    // UpdateTestResult keeps a FAIL, so a later check does not replace an earlier
+                    // FAIL with PASS and any failing check decides the final verdict.
                     if (standarddeviation <= 8) itest.UpdateTestResult(TestResult.PASS);
                     else itest.UpdateTestResult(TestResult.FAIL);
                     itest.UpdateTestDesc("standard deviation of f_op is :" + standarddeviation.ToString("#0.0#") + "ns Limit :[<=8ns]");
