@@ -136,17 +136,15 @@ namespace QiDataModel.QITestCasesV_1_3
                     QIMsg QIMsgatresponseafterSRQ = null;
                     QIMsg qIMsg = null;
                     // Checks up to five NEGO, SRQ, RP0 sequences by index; an index whose lookup
-                    // reports more than one shutdown message is skipped.
+                    // returns no complete sequence is skipped.
                     for (int i = 0; i < 5; i++)
                     {
                         List<QIMsg> QIMsgsSequence = ObjComm.objhelper.GetQImsgSequencefromList(qIvalidationhelper.qIMsgs,_FindMsgtype,out shutdown,i,true);
-                        if (shutdown.Count > 1)
+                        if (QIMsgsSequence.Count < _FindMsgtype.Count)
                         {
                             continue;
                         }
-                        // Index 1 is taken as the SRQ and the last entry as the RP packet, so each
-                        // sequence must hold at least two messages or this throws and the catch
-                        // ends grading.
+                        // Index 1 is taken as the SRQ and the last entry as the RP packet.
                         QIMsgatSRQ = QIMsgsSequence[1];
                         QIMsgatresponseafterSRQ = QIMsgsSequence.Last();
                         if (QIMsgatSRQ != null)
@@ -219,10 +217,10 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // The assertion's frequency field is read as the modulation depth
                                 // value.
                                 double _fskdepth = filteredassersionMsgs_[i].F_operatingFreq_KHz;
-                                // The pass window is -75.25 to -15.25, wider than the -63.25 to
-                                // -30.25 limits stated in the text below. The first reading
+                                // The pass window is -63.25 to -30.25, the limits stated in the
+                                // text below. The first reading
                                 // outside the window fails and stops the loop.
-                                if (_fskdepth > -75.25 && _fskdepth < -15.25)
+                                if (_fskdepth >= -63.25 && _fskdepth <= -30.25)
                                 {
                                     QItestcase5.UpdateTestResult(TestResult.PASS);
                                 }
@@ -295,8 +293,8 @@ namespace QiDataModel.QITestCasesV_1_3
                     else
                         itest.UpdateTestResult(TestResult.FAIL);
                     itest.UpdateTestDesc("Difference of the average cycle lengths is :" + fsk_val.ToString("#0.0#") + "ns, Limit: [-63.25 ns ≤ 𝑇1 − 𝑇2 ≤ -30.25 ns]");
-                    // Each of the three checks overwrites the result, so only the last
-                    // standard-deviation check decides PASS or FAIL. The descriptions are all
+                    // UpdateTestResult keeps a FAIL, so later checks do not turn it back to
+                    // PASS. The descriptions are all
                     // appended.
                     if (stdDev_lowtohigh <= 8)
                         itest.UpdateTestResult(TestResult.PASS);
