@@ -146,9 +146,9 @@ namespace QiDataModel.QITestCasesV_1_3
                         // by index i.
                         List<QIMsg> TempList = ObjComm.objhelper.GetQImsgSequencefromList(qIvalidationhelper.qIMsgs, PacketSequences_0, out outmsgtype, i);
 
-                        // More than one unmatched type in outmsgtype means this occurrence is
-                        // incomplete, so it is skipped without setting a verdict.
-                        if (outmsgtype.Count > 1) continue;
+                        // An occurrence that is not a complete sequence is skipped without
+                        // setting a verdict.
+                        if (TempList.Count < PacketSequences_0.Count) continue;
                         // Despite its name, qIMsg_SRQ holds the first packet (NEGO), and
                         // qIMsg_rePRATIO holds the SRQ/fsk packet.
                         qIMsg_SRQ = TempList[0];
@@ -164,9 +164,9 @@ namespace QiDataModel.QITestCasesV_1_3
                             {
                                 if (qIMsg_rePRATIO != null)
                                 {
-                                    // The sequence is added here and may be added again on ACK
-                                    // below, so one occurrence can count twice toward the
-                                    // three-sequence threshold.
+                                    // The sequence is added here once; the ACK check below
+                                    // does not add it a second time, so one occurrence counts
+                                    // once toward the three-sequence threshold.
                                     Sequences_List.Add(TempList);
 
 
@@ -200,7 +200,6 @@ namespace QiDataModel.QITestCasesV_1_3
                                                 QIMsg qIMsg = ObjComm.objhelper.GetQImessageResponse(qIvalidationhelper.qIMsgs, qIMsg_rePRATIO, MsgDecodedEnum.Response);
                                                 if (qIMsg != null && qIMsg.msgType == MsgType.ACK)
                                                 {
-                                                    Sequences_List.Add(TempList);
                                                     _ResponsePatterns.UpdateTestResult(TestResult.PASS);
                                                     _ResponsePatterns.UpdateTestDesc("Response generated for SRQ/fsk packet at " + ModuleHelper.FormatTime(qIMsg.dStartTime, Units.US) + " is ACK.");
                                                     ModuleHelper.Map_TestResult_Index_Timing(_ResponsePatterns, qIMsg.GlobalPktIndex, qIMsg.dStartTime, qIMsg.dStartTime);
@@ -261,9 +260,9 @@ namespace QiDataModel.QITestCasesV_1_3
                             {
                                 double modulation = mods[i].F_operatingFreq_KHz;
 
-                                // The bounds are exclusive and wider than the limit of -63.25 to
-                                // -30.25 quoted in the message. For example, -70 passes here.
-                                if (modulation > -75.25 && modulation < -15.25)
+                                // The bounds are inclusive and match the limit of -63.25 to
+                                // -30.25 quoted in the message. For example, -70 fails here.
+                                if (modulation >= -63.25 && modulation <= -30.25)
                                 {
                                     _FSKmodulationDepth.UpdateTestResult(TestResult.PASS);
                                 }
