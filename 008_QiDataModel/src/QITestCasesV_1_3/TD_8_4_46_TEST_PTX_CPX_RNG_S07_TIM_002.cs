@@ -122,9 +122,9 @@ namespace QiDataModel.QITestCasesV_1_3
                         {
                             List<QIMsg> qimsgseq = ObjComm.objhelper.GetQImsgSequencefromList(qIvalidationhelper.qIMsgs, mesgs, out foundmesgs, i, true);
 
-                            // Only results where foundmesgs holds at most one entry are examined;
-                            // anything else is skipped.
-                            if (foundmesgs.Count > 1)
+                            // Only results where qimsgseq holds the whole sequence in mesgs are
+                            // examined; anything else is skipped.
+                            if (qimsgseq.Count < mesgs.Count)
                             {
                             }
                             else
