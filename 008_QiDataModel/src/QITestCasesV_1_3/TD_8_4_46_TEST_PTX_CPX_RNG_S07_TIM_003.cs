@@ -116,7 +116,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         {
                             List<QIMsg> qimsgseq = ObjComm.objhelper.GetQImsgSequencefromList(qIvalidationhelper.qIMsgs, mesgs, out foundmesgs, i, true);
 
-                            if (foundmesgs.Count > 1)
+                            if (qimsgseq.Count < mesgs.Count)
                             {
                             }
                             else
