@@ -70,7 +70,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 // Most of these arguments are passed through to the tester unexplained. Only 50,
                 // the coil, the section and the request bytes are specific to this case.
                 ObjComm.StartTestCase_V_1_3(50, c, SectionID.Section11, true, true, coilresistance_ExecuteTestParams, false, -1, true, 0, false, false, -1);
-                ObjComm.Pol_UserInteractions(TestAction.Start, CoilType.WPC_H, true, true);
+                ObjComm.Pol_UserInteractions(TestAction.Start, c, true, true);
                 ObjComm.WaitFor(500);
                 ObjComm.Pol_UserInteractions(TestAction.Stop, c, true, true);
                 // Blocks until the four status messages from AddStatusMsgs are seen or the wait
