@@ -64,7 +64,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 coilresistance_ExecuteTestParams.Add(parameter2);
                 CoilType c = CoilType.PRC;
                 ObjComm.StartTestCase_V_1_3(50, c, SectionID.Section11, true, true, coilresistance_ExecuteTestParams, false, -1, true, 0, false, false, -1);
-                ObjComm.Pol_UserInteractions(TestAction.Start, CoilType.WPC_H, true, true);
+                ObjComm.Pol_UserInteractions(TestAction.Start, c, true, true);
                 ObjComm.WaitFor(500);
                 ObjComm.Pol_UserInteractions(TestAction.Stop, c, true, true);
                 // No status messages are passed here, unlike 001, so AddStatusMsgs below is not
