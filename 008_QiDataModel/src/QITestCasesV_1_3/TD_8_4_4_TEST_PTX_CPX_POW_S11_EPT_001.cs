@@ -195,9 +195,9 @@ namespace QiDataModel.QITestCasesV_1_3
                             // Searches for the Phase Three ID07 message after the EPT phase, which
                             // marks the point where the station ends power.
                             QIPhaseControl curQIPhase_ID070007 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PhaseThree, EPT.index, 1, MsgType.ID07_Expected);
-                            if (curQIPhase_ID070007 != null)
+                            QIMsg ID07Expectedmsg = curQIPhase_ID070007 != null ? ObjComm.objhelper.GetExpectedPacketfromPhase(curQIPhase_ID070007, MsgType.ID07_Actual, 1) : null;
+                            if (ID07Expectedmsg != null)
                             {
-                                QIMsg ID07Expectedmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(curQIPhase_ID070007, MsgType.ID07_Actual, 1);
                                 // T-terminate is measured from the last EPT packet to the ID07
                                 // message.
                                 ObjComm.objhelper.GetT_terminate(m_EPT_t_terminate_test, ID07Expectedmsg, ExtProprietaryPacket);
@@ -226,7 +226,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             }
                             else
                             {
-                                // With no ID07 phase, the station never cut power, so T-terminate
+                                // With no ID07 message, the station never cut power, so T-terminate
                                 // is Invalid.
                                 m_EPT_t_terminate_test.UpdateTestDesc("BSUT didn't removed power signal", -1);
                                 m_EPT_t_terminate_test.UpdateTestResult(TestResult.INVALID);
