@@ -235,9 +235,11 @@ namespace QiDataModel.QITestCasesV_1_3
             }
             catch (Exception ex)
             {
-                // The exception is logged and dropped; sub-results added before it stay in qITest,
-                // and false is returned.
+                // The exception is logged and the result is set to FAIL; sub-results added before
+                // it stay in qITest, and false is returned.
                 FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Normal, testCase.TestId + "--> ValidateTest()" + ex.ToString());
+                qITest.UpdateTestResult(TestResult.FAIL);
+                qITest.UpdateTestDesc("Could not validate captured messages, verify setup and re-run");
 
             }
             return ret;
