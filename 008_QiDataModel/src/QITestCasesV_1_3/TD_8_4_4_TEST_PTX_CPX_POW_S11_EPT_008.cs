@@ -203,6 +203,13 @@ namespace QiDataModel.QITestCasesV_1_3
                             if (expectedColQImsg != null)
                             {
                                 var rxRemovediMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(expectedColQImsg, MsgType.PropSCS_CapabilitiesResponse, 1);
+                                if (rxRemovediMsg == null)
+                                {
+                                    subtest_Ptterminate.UpdateTestDesc("BSUT didn't removed power signal");
+                                    subtest_Ptterminate.UpdateTestResult(TestResult.FAIL);
+                                    qITest.AddTest(subtest_Ptterminate);
+                                    return res;
+                                }
 
                                 //Validate pt-termiantion,if it is defann then it fails
                                 ObjComm.objhelper.GetT_terminate(subtest_Ptterminate, rxRemovediMsg, ptTermqiMsg);
