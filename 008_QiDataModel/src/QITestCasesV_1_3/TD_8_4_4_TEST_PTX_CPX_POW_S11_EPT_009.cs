@@ -209,6 +209,13 @@ namespace QiDataModel.QITestCasesV_1_3
                             if (expectedColQImsg != null)
                             {
                                 var rxRemovediMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(expectedColQImsg, MsgType.PropSCS_CapabilitiesResponse, 1);
+                                if (rxRemovediMsg == null)
+                                {
+                                    subtest_Ptterminate.UpdateTestDesc("Could not capture capabilities response packet after power removal, verify setup and re-run");
+                                    subtest_Ptterminate.UpdateTestResult(TestResult.FAIL);
+                                    qITest.AddTest(subtest_Ptterminate);
+                                    return res;
+                                }
 
                                 //Validate pt-termiantion,if it is defann then it fails
                                 ObjComm.objhelper.GetT_terminate(subtest_Ptterminate, rxRemovediMsg, ptTermqiMsg);
