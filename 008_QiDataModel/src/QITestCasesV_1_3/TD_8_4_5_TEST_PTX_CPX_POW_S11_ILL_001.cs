@@ -176,7 +176,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             if (BIOT_Msg.Count > 0)
                                 Illegal_pkt = BIOT_Msg.Last();
                             else
-                                Illegal_pkt = null;
+                                Illegal_pkt = _BIOT;
 
 
                             qi_TestresultSS.UpdateTestDesc("Tester sent " + BIOT_Msg.Count.ToString() + " consecutive SS packets.");

@@ -167,7 +167,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             if (BIOT_Msg.Count > 0)
                                 Illegal_pkt = BIOT_Msg.Last();
                             else
-                                Illegal_pkt = null;
+                                Illegal_pkt = _BIOT;
 
                             qi_TestresultSS.UpdateTestDesc("Tester sent " + BIOT_Msg.Count.ToString() + " consecutive PCH packets.");
 
@@ -176,8 +176,8 @@ namespace QiDataModel.QITestCasesV_1_3
                             ObjComm.objhelper.ValidateConsecutivePacketTiming(qi_TestresultSS, BIOT_Msg, 5000, 3000);
 
 
-                            // If no PCH packet was collected, Illegal_pkt is null here and the
-                            // exception is caught and logged, leaving this sub-result unadded.
+                            // If no PCH packet was collected, the PCH packet found in the phase
+                            // stays the reference.
                             QIMsgElement qicdmsgelmnt = ObjComm.objhelper.GetQIdecodedElement(Illegal_pkt.iMsgElements, MsgDecodedEnum.HoldOffValue);
 
                             // The decoded hold-off value must be 10, the value looped by

@@ -153,8 +153,6 @@ namespace QiDataModel.QITestCasesV_1_3
                                 if (consecutivepkts.Count > 0)
                                     Illegal_pkt = consecutivepkts.Last();
 
-                                else
-                                    Illegal_pkt = null;
                                 qITestResult2.UpdateTestDesc("Tester sent " + consecutivepkts.Count + " consecutive GRQ packets.");
                                 ObjComm.objhelper.ValidateConsecutivePacketTiming(qITestResult2, consecutivepkts, (5.0d * 1000), (3.0d * 1000));
 

@@ -176,8 +176,6 @@ namespace QiDataModel.QITestCasesV_1_3
                                 if (consecutivepkts.Count > 0)
                                     Illegal_pkt = consecutivepkts.Last();
 
-                                else
-                                    Illegal_pkt = null;
                                 qITestResult2.UpdateTestDesc("Tester sent " + consecutivepkts.Count + " consecutive SRQ packets.");
                                 // Checks the spacing of the repeated packets with the values 5000
                                 // and 3000, which are the seconds expressions multiplied by 1000.

@@ -162,8 +162,6 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // content check and the termination check.
                                 if (qIMsgs.Count > 0)
                                     Illegal_pkt = qIMsgs.Last();
-                                else
-                                    Illegal_pkt = null;
                                 testPhase2.UpdateTestDesc("Tester sent " + qIMsgs.Count + " consecutive FOD/qf packets.");
                                 ObjComm.objhelper.ValidateConsecutivePacketTiming(testPhase2, qIMsgs, 5000, 3000);
 

@@ -193,8 +193,6 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // termination check, not the first CFG found in the phase.
                                 if (qIMsgs.Count > 0)
                                     Illegal_pkt = qIMsgs.Last();
-                                else
-                                    Illegal_pkt = null;
                                 testPhase2.UpdateTestDesc("Tester sent " + qIMsgs.Count + " consecutive CFG packets.");
                                 // Applies the consecutive-packet timing limits, 5000 and 3000, to
                                 // the collected CFGs. With fewer than two packets there is no gap

@@ -202,8 +202,6 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // to it.
                                 if (qiPackets.Count > 0)
                                     Illegal_pkt = qiPackets.Last();
-                                else
-                                    Illegal_pkt = null;
 
                                 qItestresult_SELECTION.UpdateTestDesc("Tester sent " + qiPackets.Count.ToString() + " consecutive WPID/hi packets.");
 

@@ -157,12 +157,9 @@ namespace QiDataModel.QITestCasesV_1_3
                                 }
 
                                 // Termination is timed from the last ID packet sent. If none lie
-                                // after CE, Illegal_pkt becomes null and the Find below throws
-                                // into the catch.
+                                // after CE, the ID packet found in the phase stays the reference.
                                 if (Illegalmsgs.Count > 0)
                                     Illegal_pkt = Illegalmsgs.Last();
-                                else
-                                    Illegal_pkt = null;
 
                                 testresult2.UpdateTestDesc("Tester sent " + Illegalmsgs.Count + " consecutive ID packets.");
 

@@ -171,12 +171,9 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // From here Illegal_pkt is the last XID sent, so termination is
                                 // timed from the final illegal packet and not the first.
                                 // Illegalmsgs always holds at least the packet found above if it
-                                // lies after CE, but if it is empty Illegal_pkt becomes null and
-                                // the Find below would throw into the catch.
+                                // lies after CE; if it is empty, that packet stays the reference.
                                 if (Illegalmsgs.Count > 0)
                                     Illegal_pkt = Illegalmsgs.Last();
-                                else
-                                    Illegal_pkt = null;
 
                                 testresult2.UpdateTestDesc("Tester sent " + Illegalmsgs.Count + " consecutive XID packets.");
 
