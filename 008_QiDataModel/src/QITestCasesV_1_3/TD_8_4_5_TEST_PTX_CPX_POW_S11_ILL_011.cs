@@ -174,12 +174,12 @@ namespace QiDataModel.QITestCasesV_1_3
                                     }
                                 }
                                 // The last collected NEGO becomes the reference for T-terminate.
-                                // If none were collected it becomes null, and the Find below would
-                                // throw into the logging catch.
+                                // If none were collected, the NEGO found in phase_RN stays the
+                                // reference.
                                 if (lstallcmd.Count > 0)
                                     Illegal_pkt = lstallcmd.Last();
                                 else
-                                    Illegal_pkt = null;
+                                    Illegal_pkt = ObjComm.objhelper.GetExpectedPacketfromPhase(phase_RN, MsgType.NEGO);
                                 qITest_RN.UpdateTestDesc("Tester sent " + lstallcmd.Count.ToString() + " consecutive NEGO packets.");
                                 // Consecutive NEGO spacing is checked against the same 5000.0 and
                                 // 3000.0 limits as the RP variant.
