@@ -56,9 +56,9 @@ namespace QiDataModel.QITestCasesV_1_3
                 // and power-removal step.
                 ObjComm.StartTestCase_V_1_3(7, CoilType.MFP_TX_S11_NO_SHORTING_PNTS_3, SectionID.ID_10, true, false, List_EnablePropIEs, false, -1, true);
 
-                // Power is applied on the A33 coil, held 500 ms, then removed from the S11 coil
+                // Power is applied on the S11 coil, held 500 ms, then removed from the S11 coil
                 // before waiting for the expected status messages.
-                ObjComm.Pol_UserInteractions(TestAction.SetPower, CoilType.TEST_A33, true);
+                ObjComm.Pol_UserInteractions(TestAction.SetPower, CoilType.MFP_TX_S11_NO_SHORTING_PNTS_3, true);
                 ObjComm.WaitFor(500);
                 ObjComm.Pol_UserInteractions(TestAction.RemovePower, CoilType.MFP_TX_S11_NO_SHORTING_PNTS_3, true);
                 // Waits until the three status messages from AddStatusMsgs are seen or the timeout
