@@ -158,8 +158,8 @@ namespace QiDataModel.QITestCasesV_1_3
         public bool ValidateTest(QITestResult qITest, QIvalidationhelper qIvalidationhelper)
         {
             // Each sub-test is added to qITest exactly once on every path it reaches; any
-            // exception drops the remaining sub-tests and is only logged, and the method returns
-            // false.
+            // exception drops the remaining sub-tests, is logged and marks the result invalid,
+            // and the method returns false.
             bool retval = false;
             try
             {
@@ -259,8 +259,8 @@ namespace QiDataModel.QITestCasesV_1_3
                             qITest.AddTest(qiTestCheckSRQPacketdered);
                         }
 
-                        // SendSRQen can be null here; it is dereferenced further down in the ping
-                        // check.
+                        // SendSRQen can be null here; the ping check then records the stop time
+                        // instead.
                         SendSRQen = ObjComm.objhelper.GetExpectedQIMessage(SelectionPhase.qIMsgs, MsgType.MSG_CTRL_DATA_PACKET, MsgDecodedEnum.MSG_END_NEGO, 2.0);
                         if (SendSRQen != null)
                         {
@@ -296,15 +296,16 @@ namespace QiDataModel.QITestCasesV_1_3
                             #region EPT Packet evaluation
                             QIPhaseControl qIPhaseCalibration = ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.CALIBRATION_PHASE, NegoPhase.index);
                             // This assumes a calibration phase exists before the negotiation phase
-                            // that contains a MSG_PROP_TRANSPARENT message; if not, the resulting
-                            // null is caught by the outer catch and the remaining sub-tests are
-                            // not added.
-                            QIMsg calibrationMsg = qIPhaseCalibration.qIMsgs.Find(m => m.msgType == MsgType.MSG_PROP_TRANSPARENT);
+                            // that contains a MSG_PROP_TRANSPARENT message; if not, the EPT timing
+                            // check is marked invalid.
+                            QIMsg calibrationMsg = qIPhaseCalibration?.qIMsgs.Find(m => m.msgType == MsgType.MSG_PROP_TRANSPARENT);
+                            if (calibrationMsg != null)
+                            {
                             // Both bounds are strict and measured in seconds from the calibration
                             // message: an EPT 5.0 s after it passes (2 < 5 < 8), while one exactly
-                            // 8.0 s after does not. This overwrites the verdict from the reason
-                            // check above.
-                            if ((EPT.dStartTime < calibrationMsg.dStartTime + 8) && (EPT.dStartTime > calibrationMsg.dStartTime + 2))
+                            // 8.0 s after does not. An INVALID verdict from the reason check above
+                            // is kept.
+                            if ((EPT.dStartTime < calibrationMsg.dStartTime + 8) && (EPT.dStartTime > calibrationMsg.dStartTime + 2) && (qiTestCheckEPTPacket.TestResult != TestResult.RESULT_INVALID))
                                 qiTestCheckEPTPacket.UpdateTestResult(TestResult.PASS);
                             else
                                 qiTestCheckEPTPacket.UpdateTestResult(TestResult.RESULT_INVALID);
@@ -328,7 +329,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             // EPT is reassigned to the last CE packet in the window, so the ping
                             // timing below is measured from that packet and not from the
                             // negotiation-phase EPT. If there are none, EPT is null and the ping
-                            // lookup throws into the catch.
+                            // timing is marked invalid.
                             if (nextCEpackets.Count > 0)
                                 EPT = nextCEpackets.Last();
                             else
@@ -338,6 +339,12 @@ namespace QiDataModel.QITestCasesV_1_3
                             // The CE spacing limits are given in milliseconds, 5000 ± 3000, which
                             // matches the [5 ± 3] s range quoted in the description above.
                             ObjComm.objhelper.ValidateConsecutivePacketTiming(qiTestCheckEPTPacket, nextCEpackets, 5000, 3000);
+                            }
+                            else
+                            {
+                                qiTestCheckEPTPacket.UpdateTestResult(TestResult.RESULT_INVALID);
+                                qiTestCheckEPTPacket.UpdateTestDesc("No calibration phase observed before the EPT/rep packet.");
+                            }
                             #endregion
 
                             qITest.AddTest(qiTestCheckEPTPacket);
@@ -354,21 +361,29 @@ namespace QiDataModel.QITestCasesV_1_3
                                 {
                                     // T_nextping is measured from the end of the first forced stop
                                     // after the reference CE packet to the start of the ping; if
-                                    // there is no such stop, the null is caught by the outer
-                                    // catch.
-                                    QIMsg PINGMsgPresence = qIvalidationhelper.qIMsgs.Find(x => (x.msgType == MsgType.MSG_QIVAL_FORCED_STOP) && (x.dStartTime > EPT.dStartTime));
+                                    // there is no such stop, or no reference CE packet, the
+                                    // sub-test is marked invalid.
+                                    QIMsg PINGMsgPresence = qIvalidationhelper.qIMsgs.Find(x => (EPT != null) && (x.msgType == MsgType.MSG_QIVAL_FORCED_STOP) && (x.dStartTime > EPT.dStartTime));
+                                    if (PINGMsgPresence == null)
+                                    {
+                                        qiTestCheckPingFrequency.UpdateTestResult(TestResult.RESULT_INVALID);
+                                        qiTestCheckPingFrequency.UpdateTestDesc("No forced stop observed after the last CE packet.");
+                                    }
+                                    else
+                                    {
                                     // For example, a stop ending at 12.0 s and a ping at 17.0 s
                                     // give 5.0 s, which passes the inclusive range 4 to 6.
                                     PINGFreqval = PingMsg.dStartTime - PINGMsgPresence.dStopTime;
-                                    // The recorded start timing is the SRQ/en time, not the stop
-                                    // time that the measurement uses.
-                                    ModuleHelper.Map_TestResult_Index_Timing(qiTestCheckPingFrequency, PingMsg.GlobalPktIndex, SendSRQen.dStartTime, PINGMsgPresence.dStopTime);
+                                    // The recorded start timing is the SRQ/en time when one was
+                                    // seen, otherwise the stop time that the measurement uses.
+                                    ModuleHelper.Map_TestResult_Index_Timing(qiTestCheckPingFrequency, PingMsg.GlobalPktIndex, SendSRQen != null ? SendSRQen.dStartTime : PINGMsgPresence.dStopTime, PINGMsgPresence.dStopTime);
                                     if (PINGFreqval >= 4 && PINGFreqval <= 6)
                                         qiTestCheckPingFrequency.UpdateTestResult(TestResult.PASS);
                                     else
                                         qiTestCheckPingFrequency.UpdateTestResult(TestResult.FAIL);
 
                                     qiTestCheckPingFrequency.UpdateTestDesc("Measured T_nextping is " + ModuleHelper.FormatTime(PINGFreqval, Units.SEC) + " Limts[4 Sec ~ 6 Sec]");
+                                    }
 
                                 }
                                 else
@@ -455,6 +470,7 @@ namespace QiDataModel.QITestCasesV_1_3
             catch (Exception ex)
             {
                 FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFO, testCase.TestId.ToString() + "--> ValidateTest()" + ex);
+                qITest.UpdateTestResult(TestResult.RESULT_INVALID);
             }
             return retval;
         }
