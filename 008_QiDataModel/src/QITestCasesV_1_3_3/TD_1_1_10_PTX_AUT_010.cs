@@ -119,10 +119,10 @@ namespace QiDataModel.QITestCasesV_1_3_3
                         QIMsg qIMsg = ObjComm.objhelper.GetExpectedQIMessage(qIvalidationhelper.qIMsgs, MsgType.AuthenticationMsg, MsgDecodedEnum.AUTCAPS, -1);
                         if (qIMsg != null)
                         {
-                            // Packet bytes 2 and 3 hold the PTMC and are decoded as UTF-8 text to
-                            // compare with the certificate.
+                            // Packet bytes 2 and 3 hold the PTMC and are written as four hex
+                            // characters to compare with the certificate.
                             byte[] manufacturer = new byte[2] { qIMsg.PktByteList[2], qIMsg.PktByteList[3] };
-                            PTMC_Get_Cap= Encoding.UTF8.GetString(manufacturer);
+                            PTMC_Get_Cap = BitConverter.ToString(manufacturer).Replace("-", "");
                         }
                         else if (QIHelper.IsGetCapsValUpdated) //Get CAPS message PTMC from cfg
                         {
