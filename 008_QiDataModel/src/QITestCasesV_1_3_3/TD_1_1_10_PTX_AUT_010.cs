@@ -110,7 +110,7 @@ namespace QiDataModel.QITestCasesV_1_3_3
                         List<byte> TX_SubjectDN = new List<byte>();
                         TX_SubjectDN.AddRange(PTMC_Capscert.Value);
                         // Keeps the first four bytes of the issuer DN; if it is shorter than four
-                        // bytes, RemoveRange throws and the catch only logs it.
+                        // bytes, RemoveRange throws and the catch marks the test invalid.
                         TX_SubjectDN.RemoveRange(4, TX_SubjectDN.Count - 4);
                         string PTMC_Subject = Encoding.UTF8.GetString(TX_SubjectDN.ToArray());
                         string PTMC_Get_Cap = "";
@@ -180,6 +180,8 @@ namespace QiDataModel.QITestCasesV_1_3_3
             catch (Exception ex)
             {
                 FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestCaseEnum.ToString() + " --> ValidateTest()" + ex);
+                qITest.UpdateTestResult(TestResult.INVALID_TEST);
+                qITest.UpdateTestDesc("Could not validate captured certificate messages, Verify the setup and rerun", -1);
             }
             return rslt;
         }

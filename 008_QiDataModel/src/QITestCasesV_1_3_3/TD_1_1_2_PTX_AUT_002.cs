@@ -148,7 +148,8 @@ namespace QiDataModel.QITestCasesV_1_3_3
                         ManufacturerCACert manufacturerCACert = new ManufacturerCACert();
 
                         // If a Manufacturer_Certificate element is missing, the null access below
-                        // throws. The catch then logs it and stops any further certificates.
+                        // throws. The catch then logs it, marks the test invalid and stops any
+                        // further certificates.
                         manufacturerCACert.UpdateCertificateFields(certificaterawStreamValue.PayloadBytes, null, 0);
 
                         // Verify Product Certificate
@@ -165,11 +166,13 @@ namespace QiDataModel.QITestCasesV_1_3_3
 
                         // Each pass looks for a Challenge_1 assertion later than the one matched
                         // before. On the first pass the default AssersionMsg's dStartTime is the
-                        // lower bound. A failed search returns null, so the AuthStat read throws
-                        // into the catch.
-                        iFWmsg = qIvalidationhelper.FWassersionMsgs.Find((x) => x.AuthPktType == Auth_Pkt_Type.Challenge_1 && x.dStartTime > iFWmsg.dStartTime);
+                        // lower bound. A failed search returns null, which leaves the previous
+                        // match in place and skips the status check.
+                        AssersionMsg iChallengeMsg = qIvalidationhelper.FWassersionMsgs.Find((x) => x.AuthPktType == Auth_Pkt_Type.Challenge_1 && x.dStartTime > iFWmsg.dStartTime);
+                        if (iChallengeMsg != null)
+                            iFWmsg = iChallengeMsg;
 
-                        if (iFWmsg.AuthStat == Auth_Status.DUT_failed)
+                        if (iChallengeMsg != null && iFWmsg.AuthStat == Auth_Status.DUT_failed)
                         {
                             testresult.UpdateTestResult(TestResult.FAIL);
                             testresult.UpdateTestDesc("Failed to validate manufacturer certificate against WPC production root CA certificate", -1);
@@ -198,6 +201,8 @@ namespace QiDataModel.QITestCasesV_1_3_3
             catch (Exception ex)
             {
                 FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Nilgiris, testCase.TestCaseEnum.ToString() + " --> ValidateTest()" + ex);
+                qITest.UpdateTestResult(TestResult.INVALID_TEST);
+                qITest.UpdateTestDesc("Could not validate captured certificate messages, Verify the setup and rerun", -1);
             }
             return bReturn;
         }

@@ -174,9 +174,11 @@ namespace QiDataModel.QITestCasesV_1_3_3
             }
             catch (Exception ex)
             {
-                // Exceptions are logged and not rethrown. Sub-results already added stay in the
-                // report.
+                // Exceptions are logged and mark the test invalid. Sub-results already added stay
+                // in the report.
                 FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Standard, testCase.TestCaseEnum.ToString() + " --> ValidateTest()" + ex);
+                qITest.UpdateTestResult(TestResult.INVALID_TEST);
+                qITest.UpdateTestDesc("Could not validate captured certificate messages, Verify the setup and rerun", -1);
             }
             return bRetVal;
         }

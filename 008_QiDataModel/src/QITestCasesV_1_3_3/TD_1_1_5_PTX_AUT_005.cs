@@ -245,8 +245,10 @@ namespace QiDataModel.QITestCasesV_1_3_3
             catch (Exception ex)
             {
                 // Exceptions, including a missing serial field or a parse overflow, are logged and
-                // not rethrown. Sub-results added earlier stay in the report.
+                // mark the test invalid. Sub-results added earlier stay in the report.
                 FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Standard, testCase.TestCaseEnum.ToString() + " --> ValidateTest()" + ex);
+                qITest.UpdateTestResult(TestResult.INVALID_TEST);
+                qITest.UpdateTestDesc("Could not validate captured certificate messages, Verify the setup and rerun", -1);
             }
             return bRetVal;
         }

@@ -164,9 +164,11 @@ namespace QiDataModel.QITestCasesV_1_3_3
             }
             catch (Exception ex)
             {
-                // Any exception is only logged, so subtests added before it stay in the result and
-                // the rest are missing.
+                // Any exception is logged and marks the test invalid; subtests added before it stay
+                // in the result and the rest are missing.
                 FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestCaseEnum.ToString() + " --> ValidateTest()" + ex);
+                qITest.UpdateTestResult(TestResult.INVALID_TEST);
+                qITest.UpdateTestDesc("Could not validate captured certificate messages, Verify the setup and rerun", -1);
             }
             return rslt;
         }
