@@ -152,11 +152,10 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.Authentication
                     // case.
                     if (resObj != null)
                     {
-                        // The result is used without a null check, so a DIGESTS message that lacks
-                        // this element throws and ends up in the catch of ValidateTest.
+                        // A DIGESTS message that lacks this element fails SubTest3.
                         QIMsgElement AuthProtocolVersionEle = ObjComm.objhelper.GetQIdecodedElement(resObj.msgElements, MsgDecodedEnum.AuthProtocolVersion);
                         // Only version 1 is accepted; any other value fails SubTest3.
-                        if (AuthProtocolVersionEle.ParamValue == 1)
+                        if (AuthProtocolVersionEle != null && AuthProtocolVersionEle.ParamValue == 1)
                         {
                             SubTest3.UpdateTestResult(TestResult.Blank);
                             SubTest3.UpdateTestDesc("Authentication Protocol version is updated as 1 in DIGESTS response.");
