@@ -220,11 +220,10 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.Authentication
                         int outcuont = 0;
                         for (int iMsgcount = 0; iMsgcount < FWassersionMagcheck.Count; iMsgcount++)
                         {
-                            // Only entries 0 and 2 of the Challenge_Auth assertions are judged,
-                            // and are numbered 1 and 2 in the description. With exactly two
-                            // entries only the first is judged, and the last one judged sets the
-                            // final verdict.
-                            if (iMsgcount == 0 || iMsgcount == 2)
+                            // Only entries 0 and 1 of the Challenge_Auth assertions are judged,
+                            // and are numbered 1 and 2 in the description. A FAIL for either
+                            // entry is kept as the final verdict.
+                            if (iMsgcount == 0 || iMsgcount == 1)
                             {
                                 outcuont = outcuont + 1;
 
