@@ -141,21 +141,25 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PowerTransferPhase
                 // requests found, and it is checked against 5 below.
                 while (ObjComm.objhelper.ValidateAuthExpectedMsgs(testobj1, ObjComm.m_StrmSrv.AuthMsgList, AuthenticationMsgType.Get_Certificate, i) != null)
                 {
-                    // testobjA is recreated for every certificate exchange, so only the last
-                    // exchange's ADT verdict reaches the report after the loop.
+                    // testobjA is recreated for every certificate exchange; a failed or aborted
+                    // earlier exchange is attached first, and the last one is reported after the loop.
+                    if (i > 0 && (testobjA.TestResult == TestResult.FAIL || testobjA.TestResult == TestResult.ABORT))
+                        testobj.AddTest(testobjA);
                     testobjA = new QITestResult(string.Format("TD 8_4_41 : Validate PTx ADT data packets in Certificate_Chain {0}", i + 1), 3);
                     QITestResult TC8_4_41_GET_CERT = new QITestResult("", 2);
                     // A fresh throwaway result object is used here so this lookup does not
                     // overwrite testobj1, whose verdict was set by the loop condition and is
                     // refined by validateGetCertElements.
                     authmsg = ObjComm.objhelper.ValidateAuthExpectedMsgs(TC8_4_41_GET_CERT, ObjComm.m_StrmSrv.AuthMsgList, AuthenticationMsgType.Get_Certificate, i);
-                    if (authmsg != null)
-                        validateGetCertElements(authmsg, testobj1);
                     // The Certificate reply at the same index supplies the ADT packets; when it is
                     // not found msg is null and the null-conditional loop bound below evaluates
                     // false, so the packet list stays empty and the stream is reported as not
                     // initialized.
                     AuthMsg msg = ObjComm.objhelper.ValidateAuthExpectedMsgs(testobj1, ObjComm.m_StrmSrv.AuthMsgList, AuthenticationMsgType.Certificate, i);
+                    // The field checks run after the Certificate lookup, whose Pass would otherwise
+                    // replace their Abort.
+                    if (authmsg != null)
+                        validateGetCertElements(authmsg, testobj1);
                     // Only failed or aborted Get_Certificate results are attached to the report;
                     // passing ones are dropped.
                     if (testobj1.TestResult == TestResult.FAIL || testobj1.TestResult == TestResult.ABORT)
@@ -260,10 +264,9 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PowerTransferPhase
             QIMsgElement Offset98 = ObjComm.objhelper.GetQIdecodedElement(msgGetCert.msgElements, MsgDecodedEnum.OFFSET98);
             QIMsgElement Length98 = ObjComm.objhelper.GetQIdecodedElement(msgGetCert.msgElements, MsgDecodedEnum.Length98);
             QIMsgElement Length70 = ObjComm.objhelper.GetQIdecodedElement(msgGetCert.msgElements, MsgDecodedEnum.Length70);
-            // Each check overwrites the same description and result, so only the last check
-            // (Length70) determines the final verdict; an earlier Abort is replaced by a later
-            // Pass. A missing element yields null, and the null comparison goes to the Abort
-            // branch.
+            // Each check overwrites the same description and result, but the checks stop at
+            // the first Abort so it is kept. A missing element yields null, and the null
+            // comparison goes to the Abort branch.
             if (slotNumber?.ParamValue == 0)
             {
                 testRes.UpdateTestDesc("Slot number in Get_Certificate was updated as 0 ");
@@ -274,6 +277,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PowerTransferPhase
                 testRes.UpdateTestDesc("Slot number was not updated as 0 Get_Certificate");
                 testRes.UpdateTestResult(TestResult.ABORT);
             }
+            if (testRes.TestResult == TestResult.ABORT) return;
             if (Offset70?.ParamValue == 0)
             {
                 testRes.UpdateTestDesc("Offset70 field in Get_Certificate was updated as 0");
@@ -284,6 +288,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PowerTransferPhase
                 testRes.UpdateTestDesc("Offset70 was not updated as 0 in Get_Certificate");
                 testRes.UpdateTestResult(TestResult.ABORT);
             }
+            if (testRes.TestResult == TestResult.ABORT) return;
             if (Offset98?.ParamValue == 0)
             {
                 testRes.UpdateTestDesc("Offset98 field in Get_Certificate was updated as 0");
@@ -294,6 +299,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PowerTransferPhase
                 testRes.UpdateTestDesc("Offset98 was not updated as 0 in Get_Certificate");
                 testRes.UpdateTestResult(TestResult.ABORT);
             }
+            if (testRes.TestResult == TestResult.ABORT) return;
             if (Length98?.ParamValue == 0)
             {
                 testRes.UpdateTestDesc("Length98 field in Get_Certificate was updated as 0");
@@ -304,6 +310,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PowerTransferPhase
                 testRes.UpdateTestDesc("Length98 was not updated as 0");
                 testRes.UpdateTestResult(TestResult.ABORT);
             }
+            if (testRes.TestResult == TestResult.ABORT) return;
             // Length70 is the only field expected to be 32; all the other fields are expected to
             // be 0.
             if (Length70?.ParamValue == 32)
