@@ -205,11 +205,9 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PrePowerTransferTests
                                 // phase. The EPT packet found in it marks the point where power
                                 // was removed.
                                 QIPhaseControl qIPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, qIPhaseControl.index, 0, MsgType.RPP_EX);
-                                 if(qIPhase != null)
+                                QIMsg qPacket = qIPhase != null ? ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhase, MsgType.EndPowerTransfer, 1) : null;
+                                 if(qPacket != null)
                                 {
-                                    // qPacket is dereferenced without a null check. If there is no
-                                    // EPT packet, the exception ends validation through the catch.
-                                    QIMsg qPacket = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhase, MsgType.EndPowerTransfer, 1);
                                     // The removal time runs from the end of the NAK to the start
                                     // of the EPT packet. For example, a NAK ending at 100 and an
                                     // EPT at 104 gives 4, which passes at the limit of 5.

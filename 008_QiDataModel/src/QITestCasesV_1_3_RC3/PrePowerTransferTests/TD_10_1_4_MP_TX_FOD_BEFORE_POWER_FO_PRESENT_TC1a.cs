@@ -225,12 +225,12 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PrePowerTransferTests
                                 // Finds the power transfer phase that follows this negotiation
                                 // phase by index.
                                 QIPhaseControl qphaseControl = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, qIPhaseControl.index, 0, MsgType.DEC_RE_ERR_CODE);
-                                if (qphaseControl != null)
+                                QIMsg powerTransferPkt = qphaseControl != null ? ObjComm.objhelper.GetExpectedPacketfromPhase(qphaseControl, MsgType.EPT5, 1) : null;
+                                if (powerTransferPkt != null)
                                 {
-                                    QIMsg powerTransferPkt = ObjComm.objhelper.GetExpectedPacketfromPhase(qphaseControl, MsgType.EPT5, 1);
                                     // Tremoval runs from the end of the NAK to the start of the
-                                    // matched packet; up to 5.0 passes. This depends on a packet
-                                    // being found, otherwise the catch handles it.
+                                    // matched packet; up to 5.0 passes. Without a matched packet
+                                    // the timing result is Inconclusive.
                                     double powerremoveTime = powerTransferPkt.dStartTime - pMsg.dStopTime;
                                     if (powerremoveTime <= 5.0)
                                         sQItest.UpdateTestResult(TestResult.PASS);//4

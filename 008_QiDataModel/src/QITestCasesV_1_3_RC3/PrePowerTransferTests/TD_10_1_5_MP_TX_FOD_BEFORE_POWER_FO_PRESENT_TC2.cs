@@ -176,12 +176,12 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PrePowerTransferTests
                                 lQItest.UpdateTestDesc("Received Response for " + Paramtype + " packet at " + ModuleHelper.FormatTime(FOD.dStartTime) + " is " + pMsg.msgType.ToString());
                                 ModuleHelper.Map_TestResult_Index_Timing(lQItest, pMsg.GlobalPktIndex, pMsg.dStartTime, pMsg.dStartTime);
                                 QIPhaseControl qphaseControl = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, qIPhaseControl.index, 0, MsgType.DEC_RE_ERR_CODE);
-                                if (qphaseControl != null)
+                                QIMsg powerTransferPkt = qphaseControl != null ? ObjComm.objhelper.GetExpectedPacketfromPhase(qphaseControl, MsgType.EPT5, 1) : null;
+                                if (powerTransferPkt != null)
                                 {
-                                    QIMsg powerTransferPkt = ObjComm.objhelper.GetExpectedPacketfromPhase(qphaseControl, MsgType.EPT5, 1);
                                     // Tremoval measured from the end of the NAK; 5.0 or less
-                                    // passes. A missing packet throws into the catch, and sQItest
-                                    // is then never added.
+                                    // passes. Without a matched packet the timing result is
+                                    // Inconclusive.
                                     double powerremoveTime = powerTransferPkt.dStartTime - pMsg.dStopTime;
                                     if (powerremoveTime <= 5.0)
                                         sQItest.UpdateTestResult(TestResult.PASS);

@@ -243,9 +243,9 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PrePowerTransferTests
                                 // The end power transfer packet is looked up in the ping phase
                                 // that follows the FOD phase by its index.
                                 QIPhaseControl nxtPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.ProtectionAndPowerTransferPing, qIPhaseControl.index, 0, MsgType.PROPRIETARY_c8);
-                                if (nxtPhase != null)
+                                QIMsg ok = nxtPhase != null ? ObjComm.objhelper.GetExpectedPacketfromPhase(nxtPhase, MsgType.EndPowerTransfer, 1) : null;
+                                if (ok != null)
                                 {
-                                    QIMsg ok = ObjComm.objhelper.GetExpectedPacketfromPhase(nxtPhase, MsgType.EndPowerTransfer, 1);
                                     double tremoval = ok.dStartTime - Response.dStopTime;
                                     // Removal time is measured from the end of the NAK to the
                                     // start of that packet; 5 or less passes.
