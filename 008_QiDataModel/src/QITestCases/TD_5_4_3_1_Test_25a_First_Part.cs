@@ -275,7 +275,7 @@ namespace QiDataModel.QITestCases
                 // A second wait is needed only when the link is still decoding and no FOD, abort
                 // or over-temperature stop has happened. This tops the power transfer up to the
                 // full ten minutes.
-                if (ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.QIDecode && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.FOD) == null &&
+                if (ObjComm.m_StrmSrv.QiMsgList.Any() && ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.QIDecode && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.FOD) == null &&
                     ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.Abort) == null
                     && !ModuleHelper.fodReachedMaxTemp)
                 {

@@ -316,7 +316,7 @@ namespace QiDataModel.QITestCases
                 // over-temperature or sensor error, and the object did not hit the maximum
                 // temperature. The extra wait tops the power-transfer phase up to the full 10
                 // minutes.
-                if (m_ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.Status_Strm && m_ObjComm.m_StrmSrv.FWAserMsgList.Find(x =>
+                if (m_ObjComm.m_StrmSrv.QiMsgList.Any() && m_ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.Status_Strm && m_ObjComm.m_StrmSrv.FWAserMsgList.Find(x =>
                   x.testStatus == TestStatus.OVERTEMPERATURE) == null && m_ObjComm.m_StrmSrv.FWAserMsgList.Find(x =>
                   x.testStatus == TestStatus.SENSOR_ERROR) == null && ModuleHelper.fodReachedMaxTemp == false)
                 {

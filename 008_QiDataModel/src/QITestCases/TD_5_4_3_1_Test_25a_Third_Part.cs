@@ -267,7 +267,7 @@ namespace QiDataModel.QITestCases
                 // the test neither completed nor exceeded the temperature. It tops the FOD phase
                 // up to the full 10-minute delay plus 10. Example: with a delay of 600 and a phase
                 // of 450, the wait is 150 + 10 = 160.
-                if (ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.FW_Assersion && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.TestComplete) == null && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.TemperatureExceeded) == null && !ModuleHelper.fodReachedMaxTemp)
+                if (ObjComm.m_StrmSrv.QiMsgList.Any() && ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.FW_Assersion && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.TestComplete) == null && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.TemperatureExceeded) == null && !ModuleHelper.fodReachedMaxTemp)
                 {
                     List<QIMsg> lst2message = new List<QIMsg>();
                     List<QIPhaseControl> lstmsgs = ModuleHelper.updatePhasestoList(ObjComm.GetupdatedQImsgs());

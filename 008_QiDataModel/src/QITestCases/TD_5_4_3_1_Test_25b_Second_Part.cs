@@ -268,7 +268,7 @@ namespace QiDataModel.QITestCases
                 // and neither a ping freeze nor a max-temperature event was seen. It tops the wait
                 // up to the ten-minute window, counted from the start of the last digital ping
                 // phase.
-                if (m_ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.FSK_RX && m_ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.PingFreeze) == null && m_ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.TempMaxReached) == null && !ModuleHelper.fodReachedMaxTemp)
+                if (m_ObjComm.m_StrmSrv.QiMsgList.Any() && m_ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.FSK_RX && m_ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.PingFreeze) == null && m_ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.TempMaxReached) == null && !ModuleHelper.fodReachedMaxTemp)
                 {
                     List<QIMsg> qIMsgs = ModuleHelper.updatePhasestoList(ObjComm.GetupdatedQImsgs()).FindAll(x => x.PhaseType == Phase_Type.Digital_Ping_Phase).Last().qIMsgs;
                     var phasedelta = qIMsgs.Last().dStopTime - qIMsgs.First().dStartTime;

@@ -248,7 +248,7 @@ namespace QiDataModel.QITestCases
                 // The run is extended only when the last Qi message starts power transfer, no
                 // communication failure or coil detach was reported, and the temperature cut-off
                 // has not fired.
-                if ((ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.PwrTransferPhaseMsgsStart) && ((ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.Com_Failed) == null)) && ((ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.Coil_UnAtt_Time) == null)) && !ModuleHelper.fodReachedMaxTemp)
+                if ((ObjComm.m_StrmSrv.QiMsgList.Any() && ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.PwrTransferPhaseMsgsStart) && ((ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.Com_Failed) == null)) && ((ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.Coil_UnAtt_Time) == null)) && !ModuleHelper.fodReachedMaxTemp)
                 {
                     List<QIMsg> fodMsgs = ModuleHelper.updatePhasestoList(ObjComm.GetupdatedQImsgs()).FindAll(x => x.PhaseType == Phase_Type.FOD).Last().qIMsgs;
                     double TDuration = fodMsgs.Last().dStopTime - fodMsgs.First().dStartTime;

@@ -283,7 +283,7 @@ namespace QiDataModel.QITestCases
                 // If the charger is still at full power with no foreign-object or FOD assertion,
                 // extend the wait. The goal is a full ten minutes of power transfer before the run
                 // is judged.
-                if ((this.ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.Fullpwr && this.ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.FOREIGNOBJECTS) == null && this.ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.FODD) == null) && !ModuleHelper.fodReachedMaxTemp)
+                if ((this.ObjComm.m_StrmSrv.QiMsgList.Any() && this.ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.Fullpwr && this.ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.FOREIGNOBJECTS) == null && this.ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.FODD) == null) && !ModuleHelper.fodReachedMaxTemp)
                 {
                     var _LastPowerTranserMsgs = ModuleHelper.updatePhasestoList(this.ObjComm.GetupdatedQImsgs()).FindAll(x => x.PhaseType == Phase_Type.Power_Transfer_Phase).Last().qIMsgs;
                     double _lastPowerTransferTime = _LastPowerTranserMsgs.Last().dStopTime - _LastPowerTranserMsgs.First().dStartTime;

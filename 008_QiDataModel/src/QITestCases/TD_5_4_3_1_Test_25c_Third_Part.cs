@@ -264,7 +264,7 @@ namespace QiDataModel.QITestCases
                 ObjComm.waitforvalidMsgsFOD(10, ObjComm.QITimingParameters._10_MinutesDelay, iFWmsgCount, AddStatusMsgs_A(), maxTemp);
                 // If communication started with no FAIL or BREAK assertion and no over-temperature
                 // stop, wait again for the rest of the 10 minute period.
-                if ((ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.STRT && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.FAIL) == null && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.BREAK) == null) && !ModuleHelper.fodReachedMaxTemp)
+                if ((ObjComm.m_StrmSrv.QiMsgList.Any() && ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.STRT && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.FAIL) == null && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.BREAK) == null) && !ModuleHelper.fodReachedMaxTemp)
                 {
                     var Rrun = ModuleHelper.updatePhasestoList(ObjComm.GetupdatedQImsgs()).FindAll(x => x.PhaseType == Phase_Type.PTn).Last();
                     // Time already spent in the last PTn phase. Example: with 600 s in the 10

@@ -257,7 +257,7 @@ namespace QiDataModel.QITestCases
                 // Only when the last stream message is an FOD status message and the firmware has
                 // reported neither PASSED nor FAILED does the wait get extended, so a run already
                 // decided is not held up further.
-                if (m_ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.FOD_STATUS_MSG &&
+                if (m_ObjComm.m_StrmSrv.QiMsgList.Any() && m_ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.FOD_STATUS_MSG &&
                     m_ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.PASSED) == null &&
                     m_ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.FAILED) == null &&
                     !ModuleHelper.fodReachedMaxTemp

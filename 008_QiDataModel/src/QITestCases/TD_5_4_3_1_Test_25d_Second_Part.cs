@@ -321,7 +321,7 @@ namespace QiDataModel.QITestCases
                 // The wait is extended only when the last message is a phase control message, no
                 // StatBaseX80 or FalsePos assertion was seen and the temperature limit was not
                 // reached, that is, while the transmitter is still delivering power.
-                if (ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.PhaseCtrlMsg && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.StatBaseX80) == null
+                if (ObjComm.m_StrmSrv.QiMsgList.Any() && ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.PhaseCtrlMsg && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.StatBaseX80) == null
                     && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.FalsePos) == null && ModuleHelper.fodReachedMaxTemp == false)
                 {
                     List<QIMsg> lstPtrmsgs = ModuleHelper.updatePhasestoList(this.ObjComm.GetupdatedQImsgs()).FindAll(x => x.PhaseType == Phase_Type.PowerTx).Last().qIMsgs;

@@ -249,7 +249,7 @@ namespace QiDataModel.QITestCases
                 // If the last message is an assertion but no start or restart was seen, power
                 // transfer has not yet begun, so the wait is extended by the part of the
                 // ten-minute window not yet covered by the FOD phase, plus 10.
-                if (ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.FWAssertion && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.Started) == null && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.Restarted) == null && !ModuleHelper.fodReachedMaxTemp)
+                if (ObjComm.m_StrmSrv.QiMsgList.Any() && ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.FWAssertion && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.Started) == null && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.Restarted) == null && !ModuleHelper.fodReachedMaxTemp)
                 {
                     List<QIMsg> qIMsgs = ModuleHelper.updatePhasestoList(ObjComm.GetupdatedQImsgs()).FindAll(x => x.PhaseType == Phase_Type.FOD).Last().qIMsgs;
                     double TotalSignalTime = qIMsgs.Last().dStopTime - qIMsgs.First().dStartTime;

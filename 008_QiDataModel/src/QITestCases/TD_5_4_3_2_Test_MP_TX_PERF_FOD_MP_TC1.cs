@@ -287,7 +287,7 @@ namespace QiDataModel.QITestCases
                     // The extra wait is made only when communication is still up, no FOD failure
                     // was asserted and the temperature limit was not reached. Any of those ends
                     // the run early.
-                    if (ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.COMREC &&
+                    if (ObjComm.m_StrmSrv.QiMsgList.Any() && ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.COMREC &&
                        ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.FAIL_FODDetected) == null &&
                        ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.FAIL_FODDetectTimedout) == null &&
                        !ModuleHelper.fodReachedMaxTemp) //should waiting for epp ping Message

@@ -334,7 +334,7 @@ namespace QiDataModel.QITestCases
                 // If power transfer is still running with no skip or over-temperature event, the
                 // wait continues. It runs only for the part of the ten minutes the FOD phase has
                 // not used yet, plus 10.
-                if (m_ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.Power_Signal_Start
+                if (m_ObjComm.m_StrmSrv.QiMsgList.Any() && m_ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.Power_Signal_Start
                      && m_ObjComm.m_StrmSrv.FWAserMsgList.Find(x => (x.testStatus == TestStatus.FOD_Skip_MaxTemp_reached)) == null
                     && m_ObjComm.m_StrmSrv.FWAserMsgList.Find(x => (x.testStatus == TestStatus.FOD_Skip)) == null
                     && !ModuleHelper.fodReachedMaxTemp)

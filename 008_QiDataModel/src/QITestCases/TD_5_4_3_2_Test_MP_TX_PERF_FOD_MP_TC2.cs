@@ -291,7 +291,7 @@ namespace QiDataModel.QITestCases
                 // foreign-object, load-detect or over-temperature stop has occurred. The second
                 // wait covers what remains of the ten minutes, measured over the last
                 // power-transfer phase, plus 10.
-                if ((ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.PowerTransfer) &&
+                if ((ObjComm.m_StrmSrv.QiMsgList.Any() && ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.PowerTransfer) &&
                     ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.ForeignObjectDetected) == null &&
                    ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.EloadDetect) == null && ModuleHelper.fodReachedMaxTemp == false)
                 {

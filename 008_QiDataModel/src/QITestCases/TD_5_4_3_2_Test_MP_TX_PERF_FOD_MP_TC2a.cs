@@ -342,7 +342,7 @@ namespace QiDataModel.QITestCases
                     // The wait is extended only if the session is back at ping with no
                     // end-of-power message and no over-temperature stop. In that case the
                     // remaining part of the 10-minute window is waited out.
-                    if ((ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.PingMsg)
+                    if ((ObjComm.m_StrmSrv.QiMsgList.Any() && ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.PingMsg)
                         && (ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.ActEPTNotReceived) == null)
                         && (ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.ActEPTByFodTemperature) == null) && (!ModuleHelper.fodReachedMaxTemp))
                     {

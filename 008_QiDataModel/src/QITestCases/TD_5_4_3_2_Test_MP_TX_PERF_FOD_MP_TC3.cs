@@ -279,7 +279,7 @@ namespace QiDataModel.QITestCases
                     // high-temperature assertion has appeared, the transmitter is still pinging.
                     // The wait then goes on for whatever is left of the ten-minute window,
                     // measured from the span of the last FOD-test phase.
-                    if (ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.PING && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.FOD_REPDET) == null && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.FOD_TEMP_HIGH) == null && !ModuleHelper.fodReachedMaxTemp)
+                    if (ObjComm.m_StrmSrv.QiMsgList.Any() && ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.PING && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.FOD_REPDET) == null && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.FOD_TEMP_HIGH) == null && !ModuleHelper.fodReachedMaxTemp)
                     {
                         List<QIMsg> tempQIMsgs = ModuleHelper.updatePhasestoList(ObjComm.GetupdatedQImsgs()).FindAll(x => x.PhaseType == Phase_Type.Phase_FOD_Test).Last().qIMsgs;
                         double perviousTestStopTime = tempQIMsgs.Last().dStopTime - tempQIMsgs.First().dStartTime;

@@ -310,7 +310,7 @@ namespace QiDataModel.QITestCases
                     // If the first wait ended in FOD_ACTIVE with no failure, no inconclusive
                     // result and no over-temperature, the transfer is still running. A second wait
                     // then tops it up to the full 10 minutes.
-                    if (ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.FOD_ACTIVE && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.FAILED) == null && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.INCONCLUSIVE) == null && !ModuleHelper.fodReachedMaxTemp)
+                    if (ObjComm.m_StrmSrv.QiMsgList.Any() && ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.FOD_ACTIVE && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.FAILED) == null && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.INCONCLUSIVE) == null && !ModuleHelper.fodReachedMaxTemp)
                     {
                         var updatedqiMsgs = ObjComm.GetupdatedQImsgs();
                         var lastpingqimsgs = ModuleHelper.updatePhasestoList(updatedqiMsgs).FindAll(x => x.PhaseType == Phase_Type.DigitalPing).Last().qIMsgs;

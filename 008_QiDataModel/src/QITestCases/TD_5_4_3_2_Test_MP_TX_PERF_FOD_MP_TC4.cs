@@ -302,7 +302,7 @@ namespace QiDataModel.QITestCases
                     // packet is missing, there was no CEP timeout and the temperature limit was
                     // not reached. In any of those other cases the run is already over.
                     bool bnoassert = false;
-                    if (ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.SignalStrength)
+                    if (ObjComm.m_StrmSrv.QiMsgList.Any() && ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.SignalStrength)
                         if (ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.BSU_ID_Packet_Missing) == null)
                             if (ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.CEP_Timeout) == null)
                                 if (ModuleHelper.fodReachedMaxTemp == false)

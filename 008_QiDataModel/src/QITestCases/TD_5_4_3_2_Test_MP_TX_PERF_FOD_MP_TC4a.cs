@@ -342,7 +342,7 @@ namespace QiDataModel.QITestCases
                 // When communication is still up and no over-temperature or long-FOD event was
                 // seen, the wait is extended so the power phase lasts the full ten-minute period
                 // plus 10.
-                if (ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.COMM &&
+                if (ObjComm.m_StrmSrv.QiMsgList.Any() && ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.COMM &&
                                    ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.FOD_EXCEEDED_MAXTEMP) == null
                                    && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.LONG_FOD) == null
                                    && ModuleHelper.fodReachedMaxTemp == false)

@@ -260,7 +260,7 @@ namespace QiDataModel.QITestCases
                 // Only when the final decoded message is an Identification, with no TestPASS or
                 // TestFAIL assertion and no over-temperature stop, is the run treated as cut
                 // short; it then waits out the rest of the 10 minute window.
-                if (ObjComm.m_StrmSrv.QiMsgList.Last().msgType==MsgType.Identification &&
+                if (ObjComm.m_StrmSrv.QiMsgList.Any() && ObjComm.m_StrmSrv.QiMsgList.Last().msgType==MsgType.Identification &&
                     ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.TestPASS) == null &&
                     ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.TestFAIL) == null && 
                     !ModuleHelper.fodReachedMaxTemp)

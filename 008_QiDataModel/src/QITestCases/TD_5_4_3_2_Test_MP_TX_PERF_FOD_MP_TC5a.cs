@@ -300,7 +300,7 @@ namespace QiDataModel.QITestCases
                 // limit was not hit. In that case the wait is stretched so the configuration phase
                 // plus the extra wait covers the whole delay. For example, with a delay D and a
                 // phase lasting d seconds, the second wait is D - d + 10.
-                if ((ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.CHARGE_STATUS && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.Foreignobject_Found) == null && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.ForeignObject_Found) == null) && !ModuleHelper.fodReachedMaxTemp)
+                if ((ObjComm.m_StrmSrv.QiMsgList.Any() && ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.CHARGE_STATUS && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.Foreignobject_Found) == null && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.ForeignObject_Found) == null) && !ModuleHelper.fodReachedMaxTemp)
                 {
                     var phaseCtrl = ModuleHelper.updatePhasestoList(ObjComm.GetupdatedQImsgs()).FindAll(x => x.PhaseType == Phase_Type.Configuration).Last();
                     double dDuration = phaseCtrl.qIMsgs.Last().dStopTime - phaseCtrl.qIMsgs.First().dStartTime;

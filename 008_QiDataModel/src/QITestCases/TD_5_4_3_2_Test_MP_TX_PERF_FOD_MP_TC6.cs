@@ -279,7 +279,7 @@ namespace QiDataModel.QITestCases
                 // control-error exit, no thermal-timeout exit and no over-temperature stop. It
                 // tops the continuous phase up to the full ten-minute window. For example, a phase
                 // that has lasted 4 minutes is given the remaining 6 minutes plus 10.
-                if ((ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.Identification) && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.ExitControlError) == null && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.ExitThermalTimeout) == null && ModuleHelper.fodReachedMaxTemp == false)
+                if ((ObjComm.m_StrmSrv.QiMsgList.Any() && ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.Identification) && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.ExitControlError) == null && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.ExitThermalTimeout) == null && ModuleHelper.fodReachedMaxTemp == false)
                 {
                     //get the last phase till where it ran
                     List<QIMsg> qimessagesFoduptophases = ModuleHelper.updatePhasestoList(ObjComm.GetupdatedQImsgs()).FindAll(x => x.PhaseType == Phase_Type.ContinousPhase).Last().qIMsgs;

@@ -243,7 +243,7 @@ namespace QiDataModel.QITestCases
                 // The first wait ended while the last message was an assertion and the firmware
                 // had neither aborted nor stopped. A second wait then covers whatever is left of
                 // the 10-minute window.
-                bool bStillTransferring = ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.Assersion
+                bool bStillTransferring = ObjComm.m_StrmSrv.QiMsgList.Any() && ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.Assersion
                     && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.TestAborted) == null
                     && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.TestStopped) == null
                     && !ModuleHelper.fodReachedMaxTemp;

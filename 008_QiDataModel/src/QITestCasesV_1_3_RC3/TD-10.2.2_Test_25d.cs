@@ -284,7 +284,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                 // means the receiver is still in ping, so the wait is extended until the digital
                 // ping phase has used up the full 10-minute window; skipped if the FOD already hit
                 // max temperature.
-                if ((ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.STOP_START_DIGITAL_PING &&
+                if ((ObjComm.m_StrmSrv.QiMsgList.Any() && ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.STOP_START_DIGITAL_PING &&
                                                         ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.END_OF_TEST) == null &&
                                                         ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.TIME_OUT) == null)
                                                          && !ModuleHelper.fodReachedMaxTemp)

@@ -227,7 +227,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                     // The second wait runs only when the link is still in negotiation with no FAIL
                     // or ERROR assertion and no over-temperature stop. It tops the run up to the
                     // full 10-minute window.
-                    if (ObjComm.m_StrmSrv.QiMsgList.Last().msgType == TeldeVio.MsgType.NEGOTIATION && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.FAIL) == null && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.ERROR) == null && ModuleHelper.fodReachedMaxTemp == false)
+                    if (ObjComm.m_StrmSrv.QiMsgList.Any() && ObjComm.m_StrmSrv.QiMsgList.Last().msgType == TeldeVio.MsgType.NEGOTIATION && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.FAIL) == null && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.ERROR) == null && ModuleHelper.fodReachedMaxTemp == false)
                     {
                         List<QIMsg> qiMsgs = ModuleHelper.updatePhasestoList(ObjComm.GetupdatedQImsgs()).FindAll(x => x.PhaseType == Phase_Type.POWERUP).Last().qIMsgs;
                         double TestTime = qiMsgs.Last().dStopTime - qiMsgs.First().dStartTime;

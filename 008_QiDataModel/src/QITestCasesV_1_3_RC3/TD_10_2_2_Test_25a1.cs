@@ -261,7 +261,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                 // The second wait, to reach the full 10 minutes, happens only when the last
                 // message is a text message, the tester logged no ERROR or FAIL, and the
                 // temperature limit was not hit.
-                if (ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.TEXT_MSG && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.ERROR) == null && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.FAIL) == null && !ModuleHelper.fodReachedMaxTemp)
+                if (ObjComm.m_StrmSrv.QiMsgList.Any() && ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.TEXT_MSG && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.ERROR) == null && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.FAIL) == null && !ModuleHelper.fodReachedMaxTemp)
                 {
                     var qimsg = ModuleHelper.updatePhasestoList(ObjComm.GetupdatedQImsgs()).FindAll(x => x.PhaseType == TeldeVio.Phase_Type.Power).Last().qIMsgs;
 

@@ -265,7 +265,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                 // Extended waiting happens only when the last message was an identification
                 // packet, no timeout or assert was seen, and the FO did not overheat. This tops
                 // the power-transfer phase up to the full 10-minute window, plus 10.
-                if(ObjComm.m_StrmSrv.QiMsgList.Last().msgType==MsgType.QIdPkt&& ObjComm.m_StrmSrv.FWAserMsgList.Find(x=>x.testStatus==TestStatus.TIMEOUT)==null 
+                if(ObjComm.m_StrmSrv.QiMsgList.Any() && ObjComm.m_StrmSrv.QiMsgList.Last().msgType==MsgType.QIdPkt&& ObjComm.m_StrmSrv.FWAserMsgList.Find(x=>x.testStatus==TestStatus.TIMEOUT)==null 
                     &&ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.Assert) == null
                     &&!ModuleHelper.fodReachedMaxTemp)
                 {

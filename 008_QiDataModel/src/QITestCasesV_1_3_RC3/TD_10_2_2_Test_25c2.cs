@@ -269,7 +269,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                 ObjComm.waitforvalidMsgsFOD(10, ObjComm.QITimingParameters._10_MinutesDelay, iFWmsgCount, AddStatusMsgs_A(), maxTemp);
                 // The extra wait happens only when the session got as far as identification and no
                 // removal or detect assertion or over-temperature stop occurred.
-                if (ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.Identification && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.FD_Assertion) == null && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.Removal_Assertion) == null && ModuleHelper.fodReachedMaxTemp == false)
+                if (ObjComm.m_StrmSrv.QiMsgList.Any() && ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.Identification && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.FD_Assertion) == null && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.Removal_Assertion) == null && ModuleHelper.fodReachedMaxTemp == false)
                 {
                     var phases = ModuleHelper.updatePhasestoList(ObjComm.GetupdatedQImsgs()).FindAll(x => x.PhaseType == Phase_Type.DATA_SESSION_PHASE).Last().qIMsgs;
 

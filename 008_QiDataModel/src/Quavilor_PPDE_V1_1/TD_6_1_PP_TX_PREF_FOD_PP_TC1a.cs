@@ -297,7 +297,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                 // a control error, there is no communication error or load-activation assertion,
                 // and the object has not overheated. In that case the wait is extended so the
                 // object is heated for the full ten-minute period.
-                if ((ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.ControlError) && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.QICommError) == null&& ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.LoadactivationStatus)==null && !ModuleHelper.fodReachedMaxTemp)
+                if ((ObjComm.m_StrmSrv.QiMsgList.Any() && ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.ControlError) && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.QICommError) == null&& ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.LoadactivationStatus)==null && !ModuleHelper.fodReachedMaxTemp)
                 {
                     // Uses the last BPP control-error phase to measure how long power transfer has
                     // already lasted.

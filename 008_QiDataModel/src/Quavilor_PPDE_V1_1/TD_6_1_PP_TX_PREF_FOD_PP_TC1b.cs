@@ -270,7 +270,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                 // A second wait only starts when the capture ended on a control-error packet with
                 // no abort, no timeout and no over-temperature stop. That is the case where the
                 // transmitter is still delivering power.
-                if (ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.ControlError &&
+                if (ObjComm.m_StrmSrv.QiMsgList.Any() && ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.ControlError &&
                     ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.Aborted) == null &&
                     ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.TimeoutFail) == null &&
                     !ModuleHelper.fodReachedMaxTemp)

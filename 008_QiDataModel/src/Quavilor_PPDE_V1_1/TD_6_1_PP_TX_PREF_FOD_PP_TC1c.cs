@@ -250,7 +250,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                 // temperature detection was seen, while the temperature limit was not hit. That
                 // means the capture stopped before the monitoring period ended, so the remainder
                 // is awaited.
-                if (ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.ControlError &&
+                if (ObjComm.m_StrmSrv.QiMsgList.Any() && ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.ControlError &&
                     ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.FOD_MonitoringPeriodEnded) == null &&
                    ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.FOD_TemperatureDetection) == null
                    && !ModuleHelper.fodReachedMaxTemp)

@@ -297,7 +297,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                 // The extended wait below is needed only when the first wait ended in normal
                 // control error traffic. That means no detach, no over-temperature assertion and
                 // no local temperature stop, so the transmitter is still delivering power.
-                if (ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.QI_CONTROL_ERROR_PACKET_CURRENT && ObjComm.m_StrmSrv.FWAserMsgList.Find(x=>x.testStatus == TestStatus.FOD_DETACH) == null && ObjComm.m_StrmSrv.FWAserMsgList.Find(x=>x.testStatus == TestStatus.FOD_MAX_TEMPERATURE) == null && !ModuleHelper.fodReachedMaxTemp)
+                if (ObjComm.m_StrmSrv.QiMsgList.Any() && ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.QI_CONTROL_ERROR_PACKET_CURRENT && ObjComm.m_StrmSrv.FWAserMsgList.Find(x=>x.testStatus == TestStatus.FOD_DETACH) == null && ObjComm.m_StrmSrv.FWAserMsgList.Find(x=>x.testStatus == TestStatus.FOD_MAX_TEMPERATURE) == null && !ModuleHelper.fodReachedMaxTemp)
                 {
                     // Only the last power transfer phase is used. Its length is measured from the
                     // first message start to the last message stop.
