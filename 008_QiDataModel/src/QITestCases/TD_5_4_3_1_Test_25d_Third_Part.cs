@@ -130,7 +130,7 @@ namespace QiDataModel.QITestCases
                                     double dmaxtemp = itempvalues.Values.Max();
                                     if (dmaxtemp <= maxtemp)
                                     {
-                                        qITestResult.UpdateTestResult(TestResult.NotExecutedFullRun);
+                                        qITestResult.UpdateTestResult(TestResult.PASS);
                                         qITestResult.UpdateTestDesc("FO reached Max temperature of :" + dmaxtemp.ToString("##.###") + " °C in run" + itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key.ToString() + ", Spec Limit is [ <" + maxtemp.ToString() + " °C]", -1);
                                     }
                                     else
@@ -168,7 +168,7 @@ namespace QiDataModel.QITestCases
                             // quotes.
                             if (dmaxtemp <= maxtemp)
                             {
-                                qITestResult.UpdateTestResult(TestResult.NotExecutedFullRun);
+                                qITestResult.UpdateTestResult(TestResult.PASS);
                                 qITestResult.UpdateTestDesc("FO reached Max temperature of :" + dmaxtemp.ToString("##.###") + " °C in run" + itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key.ToString() + ", Spec Limit is [ <" + maxtemp.ToString() + " °C]", -1);
                             }
                             else

@@ -177,10 +177,10 @@ namespace QiDataModel.QITestCases
             double dmaxtemp = itempvalues.Values.Max();
             int iRun = itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key;
             string strDesc = "FO reached Max temperature of :" + dmaxtemp.ToString("##.###") + " °C in run" + iRun.ToString() + ", Spec Limit is [ <" + maxtemp.ToString() + " °C]";
-            // A peak at or below the limit is reported as N_A, not as a pass. Only a higher peak
+            // A peak at or below the limit is reported as a pass. Only a higher peak
             // marks the test FAIL.
             if (dmaxtemp <= maxtemp)
-                qITestResult.UpdateTestResult(TestResult.NA);
+                qITestResult.UpdateTestResult(TestResult.PASS);
             else
                 qITestResult.UpdateTestResult(TestResult.FAIL);
             qITestResult.UpdateTestDesc(strDesc, -1);

@@ -103,8 +103,8 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             bool testCaseResult = false;
             try
             {
-                // Loops one run per load step; every exit path writes a result except a thrown
-                // exception, which is only logged.
+                // Loops one run per load step; every exit path writes a result, a thrown
+                // exception as an error.
                 while (true)
                 {
                     double testDuration = 0;
@@ -157,7 +157,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                     double dmaxtemp = itempvalues.Values.Max();
                                     if (dmaxtemp <= maxtemp)
                                     {
-                                        qITestResult.UpdateTestResult(TestResult.SKIPPED);
+                                        qITestResult.UpdateTestResult(TestResult.PASS);
                                         qITestResult.UpdateTestDesc("FO reached Max temperature of :" + dmaxtemp.ToString("##.###") + " °C in run" +
                                                                          itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key.ToString() + ", Spec Limit is [ <" + maxtemp.ToString() + " °C]");
                                     }
@@ -194,7 +194,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                             // while the message prints maxtemp.
                             if (dmaxtemp <= 80.0)
                             {
-                                qITestResult.UpdateTestResult(TestResult.SKIPPED);
+                                qITestResult.UpdateTestResult(TestResult.PASS);
                                 qITestResult.UpdateTestDesc("FO reached Max temperature of :" + dmaxtemp.ToString("##.###") + " °C in run" +
                                                          itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key.ToString() + ", Spec Limit is [ <" + maxtemp.ToString() + " °C]");
                             }
@@ -218,7 +218,9 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFORMATIONAL, this.testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFORMATIONAL, this.testCase.TestId + " -> RunFOD()" + ex);
+                qITestResult.UpdateTestResult(TestResult.ERROR);
+                qITestResult.UpdateTestDesc("Unable to run complete Test case: " + ex.Message);
             }
 
             return testCaseResult;

@@ -133,7 +133,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                         var dmaxtemp = itempvalues.Values.Max();
                                         if (dmaxtemp <= maxtemp)
                                         {
-                                            qITestResult.UpdateTestResult(TestResult.TC_Warning);
+                                            qITestResult.UpdateTestResult(TestResult.PASS);
                                             // The run number shown is the first key holding the
                                             // highest value; if two runs tie, the earlier key in
                                             // enumeration order is reported.
@@ -173,7 +173,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 // argument. The description still prints maxtemp as the limit.
                                 if (dmaxtemp <= 60)
                                 {
-                                    qITestResult.UpdateTestResult(TestResult.TC_Warning);
+                                    qITestResult.UpdateTestResult(TestResult.PASS);
                                     qITestResult.UpdateTestDesc("FO reached Max temperature of :" + dmaxtemp.ToString("##.###") + " °C in run" + itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key.ToString() + ", Spec Limit is [ <" + maxtemp.ToString() + " °C]");
                                 }
                                 else

@@ -119,7 +119,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                     double dmaxtemp = this.itempvalues.Values.Max();
                                     if (dmaxtemp <= maxtemp)
                                     {
-                                        qITestResult.UpdateTestResult(TestResult.RESULT_ERROR);
+                                        qITestResult.UpdateTestResult(TestResult.PASS);
                                         // When several runs share the same peak value, the lookup
                                         // names the first of them.
                                         qITestResult.UpdateTestDesc("FO reached Max temperature of :" + dmaxtemp.ToString("##.###") + " °C in run" + this.itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key + ", Spec Limit is [ <" + maxtemp.ToString() + " °C]");
@@ -155,7 +155,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                             double dmaxtemp = this.itempvalues.Values.Max();
                             if (dmaxtemp <= 60)
                             {
-                                qITestResult.UpdateTestResult(TestResult.RESULT_ERROR);
+                                qITestResult.UpdateTestResult(TestResult.PASS);
                                 qITestResult.UpdateTestDesc("FO reached Max temperature of :" + dmaxtemp.ToString("##.###") + " °C in run" + this.itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key + ", Spec Limit is [ <" + maxtemp.ToString() + " °C]");
                             }
                             else
@@ -178,7 +178,9 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFO, testCase.TestId + " -> ValidateTest()" + ex);
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFO, testCase.TestId + " -> RunFOD()" + ex);
+                qITestResult.UpdateTestResult(TestResult.RESULT_ERROR);
+                qITestResult.UpdateTestDesc("Unable to run complete Test case: " + ex.Message);
             }
             return retVal;
         }

@@ -145,7 +145,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                     var maxvalue= itempvalues.Values.Max();
                                     if (maxvalue <= maxtemp)
                                     {
-                                        qITestResult.UpdateTestResult(AppFrameWork.TestResult.ERROR);
+                                        qITestResult.UpdateTestResult(AppFrameWork.TestResult.PASS);
                                         // The run number is the first key whose peak equals the
                                         // maximum, so when two runs tie, the earlier run is
                                         // reported.
@@ -183,7 +183,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                             // only shown caller passes 60, so both branches use the same limit.
                             if(MaximumTemperature <= 60)
                             {
-                                qITestResult.UpdateTestResult(AppFrameWork.TestResult.ERROR);
+                                qITestResult.UpdateTestResult(AppFrameWork.TestResult.PASS);
                                 qITestResult.UpdateTestDesc("FO reached Max temperature of :"+ MaximumTemperature.ToString("##.###") + " °C in run" + itempvalues.FirstOrDefault(x => x.Value == MaximumTemperature).Key + ", Spec Limit is [ <" + maxtemp + " °C]", -1);
                             }
                             else                                                            

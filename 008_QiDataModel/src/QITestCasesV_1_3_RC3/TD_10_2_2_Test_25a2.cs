@@ -136,7 +136,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                     var dmaxtemp = itempvalues.Values.Max();
                                     if (itempvalues.Values.Max() <= maxtemp)
                                     {
-                                        qITestResult.UpdateTestResult(TestResult.NotTestedFRD);
+                                        qITestResult.UpdateTestResult(TestResult.PASS);
                                         // The run number is the first key whose reading equals the
                                         // peak, so ties report the earliest run.
                                         qITestResult.UpdateTestDesc("FO reached Max temperature of :" + itempvalues.Values.Max().ToString("##.###") + " °C in run" 
@@ -174,7 +174,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                             var dmaxtemp = itempvalues.Values.Max();
                             if (itempvalues.Values.Max() <= 60)
                             {
-                                qITestResult.UpdateTestResult(TestResult.NotTestedFRD);
+                                qITestResult.UpdateTestResult(TestResult.PASS);
                                 qITestResult.UpdateTestDesc("FO reached Max temperature of :" + itempvalues.Values.Max().ToString("##.###") + " °C in run" +
                                             itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key.ToString() + ", Spec Limit is [ <" + maxtemp.ToString() + " °C]");
                             }

@@ -101,12 +101,12 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                         double MaxTemperatureValue = itempvalues.Max();
                                         if (MaxTemperatureValue < maxtemp)
                                         {
-                                            qITestResult.UpdateTestResult(TestResult.NOT_TESTED);
+                                            qITestResult.UpdateTestResult(TestResult.PASS);
                                             qITestResult.UpdateTestDesc("DUT Reached Max temperature is :" + MaxTemperatureValue.ToString("##.###") + " °C, Spec Limit is [ <" + maxtemp.ToString() + " °C]");
                                         }
                                         else
                                         {
-                                            qITestResult.UpdateTestResult(TestResult.PASS);
+                                            qITestResult.UpdateTestResult(TestResult.FAIL);
                                             qITestResult.UpdateTestDesc("DUT Reached Max temperature is :" + MaxTemperatureValue.ToString("##.###") + " °C , Spec Limit is [ <" + maxtemp.ToString() + " °C]");
                                         }
 
@@ -138,12 +138,12 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 // while the description still reports maxtemp.
                                 if (MaxTemperatureValue < 60)
                                 {
-                                    qITestResult.UpdateTestResult(TestResult.NOT_TESTED);
+                                    qITestResult.UpdateTestResult(TestResult.PASS);
                                     qITestResult.UpdateTestDesc("DUT Reached Max temperature is :" + MaxTemperatureValue.ToString("##.###") + " °C, Spec Limit is [ <" + maxtemp.ToString() + " °C]");
                                 }
                                 else
                                 {
-                                    qITestResult.UpdateTestResult(TestResult.PASS);
+                                    qITestResult.UpdateTestResult(TestResult.FAIL);
                                     qITestResult.UpdateTestDesc("DUT Reached Max temperature is :" + MaxTemperatureValue.ToString("##.###") + " °C , Spec Limit is [ <" + maxtemp.ToString() + " °C]");
                                 }
 

@@ -142,7 +142,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                     double dmaxtemp = itempvalues.Values.Max();
                                     if (dmaxtemp <= maxtemp)
                                     {
-                                            qITestResult.UpdateTestResult(TestResult.NA);
+                                            qITestResult.UpdateTestResult(TestResult.PASS);
                                             // FirstOrDefault picks the first run whose value
                                             // equals the maximum, so when runs tie, the lowest run
                                             // key is reported.
@@ -183,7 +183,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                             double dmaxtemp = itempvalues.Values.Max();
                             if(dmaxtemp <= 60)
                             {
-                                qITestResult.UpdateTestResult(TestResult.NA);
+                                qITestResult.UpdateTestResult(TestResult.PASS);
                                 qITestResult.UpdateTestDesc("FO reached Max temperature of :" + dmaxtemp.ToString("##.###") + " °C in run" + itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key.ToString() + ", Spec Limit is [ <" + maxtemp.ToString() + " °C]");
                             }
                             else

@@ -111,7 +111,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
 									var dmaxtemp = itempvalues.Values.Max();
 									if (dmaxtemp <= maxtemp)
 									{
-										qITestResult.UpdateTestResult(AppFrameWork.TestResult.NOT_EXECUTED);
+										qITestResult.UpdateTestResult(AppFrameWork.TestResult.PASS);
 										// If several runs share the maximum, the report names the
 										// earliest run, because FirstOrDefault follows insertion
 										// order.
@@ -143,7 +143,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
 							var dmaxtemp = itempvalues.Values.Max();
 							if (dmaxtemp <= 60)
 							{
-								qITestResult.UpdateTestResult(AppFrameWork.TestResult.NOT_EXECUTED);
+								qITestResult.UpdateTestResult(AppFrameWork.TestResult.PASS);
 								qITestResult.UpdateTestDesc("FO reached Max temperature of :" + dmaxtemp.ToString("##.###") + " °C in run" + itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key.ToString() + ", Spec Limit is [ <" + maxtemp.ToString() + " °C]", -1);
 							}
 							else

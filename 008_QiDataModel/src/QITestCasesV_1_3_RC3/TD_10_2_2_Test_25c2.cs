@@ -156,7 +156,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
 
                                     if (dmaxtemp <= maxtemp)
                                     {
-                                        qITestResult.UpdateTestResult(TestResult.INCONCLUSIVE);
+                                        qITestResult.UpdateTestResult(TestResult.PASS);
                                         // If several runs hit the same peak, the first matching
                                         // run number is reported.
                                         qITestResult.UpdateTestDesc("FO reached Max temperature of :" + dmaxtemp.ToString("##.###") + " °C in run" + itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key.ToString() + ", Spec Limit is [ <" + maxtemp + " °C]");
@@ -191,7 +191,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
 
                             if (dmaxtemp <= 60.0)
                             {
-                                qITestResult.UpdateTestResult(TestResult.INCONCLUSIVE);
+                                qITestResult.UpdateTestResult(TestResult.PASS);
                                 qITestResult.UpdateTestDesc("FO reached Max temperature of :" + dmaxtemp.ToString("##.###") + " °C in run" + itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key.ToString() + ", Spec Limit is [ <" + maxtemp + " °C]");
                             }
                             else

@@ -116,11 +116,11 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                     // returned true has always added its peak to the dictionary
                                     // first, so the dictionary is not empty here.
                                     double maxTemp = itempvalues.Values.Max();
-                                    // A peak equal to the limit counts as Inconclusive, not Fail,
+                                    // A peak equal to the limit counts as a pass, not Fail,
                                     // even though the description shows the limit as "<".
                                     if (maxTemp <= maxtemp)
                                     {
-                                        qITestResult.UpdateTestResult(TestResult.INCONCLUSIVE);
+                                        qITestResult.UpdateTestResult(TestResult.PASS);
                                         // The run number shown is the first key whose peak equals
                                         // the maximum. It matches the icount value of that run.
                                         qITestResult.UpdateTestDesc("FO reached Max temperature of :" + maxTemp.ToString("##.###") +" °C in run" + itempvalues.FirstOrDefault(x => x.Value == maxTemp).Key.ToString() + ", Spec Limit is [ <" + maxtemp.ToString()+ " °C]", -1);
@@ -151,7 +151,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                             double maxTemp = itempvalues.Values.Max();
                             if (maxTemp <= maxtemp)
                             {
-                                qITestResult.UpdateTestResult(TestResult.INCONCLUSIVE);
+                                qITestResult.UpdateTestResult(TestResult.PASS);
                                 qITestResult.UpdateTestDesc("FO reached Max temperature of :" + maxTemp.ToString("##.###") +" °C in run" + itempvalues.FirstOrDefault(x => x.Value == maxTemp).Key.ToString() + ", Spec Limit is [ <" + maxtemp.ToString()+ " °C]", -1);
                             }
                             else

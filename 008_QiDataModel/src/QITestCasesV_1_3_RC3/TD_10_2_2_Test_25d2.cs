@@ -147,10 +147,10 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                     // entry is present here.
                                     double dmaxtemp = (double)itempvalues.Values.Max();
                                     // The limit is inclusive here: a peak equal to maxtemp gives
-                                    // Warning, not Fail.
+                                    // Pass, not Fail.
                                     if (dmaxtemp <= maxtemp)
                                     {
-                                        qITestResult.UpdateTestResult(AppFrameWork.TestResult.WARNING);
+                                        qITestResult.UpdateTestResult(AppFrameWork.TestResult.PASS);
                                         qITestResult.UpdateTestDesc("FO reached Max temperature of :" + dmaxtemp.ToString("##.###") + " °C in run" + itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key.ToString() + ", Spec Limit is [ <" + maxtemp.ToString() + " °C]");
                                     }
                                     else
@@ -181,7 +181,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                             double dmaxtemp = (double)itempvalues.Values.Max();
                             if (dmaxtemp <= maxtemp)
                             {
-                                qITestResult.UpdateTestResult(AppFrameWork.TestResult.WARNING);
+                                qITestResult.UpdateTestResult(AppFrameWork.TestResult.PASS);
                                 qITestResult.UpdateTestDesc("FO reached Max temperature of :" + dmaxtemp.ToString("##.###") + " °C in run" + itempvalues.FirstOrDefault(x => x.Value == dmaxtemp).Key.ToString()+", Spec Limit is [ <"+maxtemp.ToString()+" °C]");
                             }
                             else
