@@ -478,9 +478,9 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                     isdtestresult.UpdateTestResult(TestResult.FAIL);
                                 else
                                     isdtestresult.UpdateTestResult(TestResult.NA);
-                                // If the packet holds no Q factor element, qfactor is null when
-                                // its value is formatted here.
-                                isdtestresult.UpdateTestDesc("Tester set FOD/QF value to " + qfactor.DecodedVal.ToString("#0.##"));
+                                // If the packet holds no Q factor element, qfactor is null and
+                                // N/A is reported as its value.
+                                isdtestresult.UpdateTestDesc("Tester set FOD/QF value to " + (qfactor != null ? qfactor.DecodedVal.ToString("#0.##") : "N/A"));
                             }
                             else if (getmsgid != null && getmsgid.DecodedVal == 1)
                             {
@@ -493,7 +493,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                     isdtestresult.UpdateTestResult(TestResult.FAIL);
                                 else
                                     isdtestresult.UpdateTestResult(TestResult.NA);
-                                isdtestresult.UpdateTestDesc("Tester set FOD/RF value to " + resonsefrequency.DecodedVal.ToString("#0.##"));
+                                isdtestresult.UpdateTestDesc("Tester set FOD/RF value to " + (resonsefrequency != null ? resonsefrequency.DecodedVal.ToString("#0.##") : "N/A"));
                             }
                         }
                     }
