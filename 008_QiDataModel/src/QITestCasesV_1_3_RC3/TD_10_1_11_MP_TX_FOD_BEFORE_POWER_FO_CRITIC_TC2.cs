@@ -145,11 +145,11 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                 && !QiDataModel.ModuleHelper.fodReachedMaxTemp
                 && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.DUT_NAK) == null)
             {
-                var notMsgs = ObjComm.m_StrmSrv.QiMsgList.FindAll(x => x.msgType == MsgType.NOT);
+                var notMsgs = ObjComm.m_StrmSrv.QiMsgList.Skip(iQimsgCount).Where(x => x.msgType == MsgType.NOT).ToList();
                 // This is the span from the start of the first NOT packet to the end of the last
-                // one. It assumes QiMsgList holds at least one NOT packet, which the Last() check
-                // above guarantees.
-                var time = notMsgs.Last().dStopTime - notMsgs.First().dStartTime;
+                // one, counting only packets received since the last snapshot. With no such
+                // packet the span is 0.
+                var time = notMsgs.Count > 0 ? notMsgs.Last().dStopTime - notMsgs.First().dStartTime : 0;
                 int waitTime = 0;
                 if (time < ObjComm.QITimingParameters._10_MinutesDelay)
                     waitTime = ObjComm.QITimingParameters._10_MinutesDelay - (int)time;
