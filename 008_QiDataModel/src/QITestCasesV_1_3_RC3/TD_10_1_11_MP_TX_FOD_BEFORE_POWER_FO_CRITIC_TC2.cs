@@ -454,13 +454,13 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 var qfvalue = ObjComm.objhelper.GetQIdecodedElement(item.iMsgElements, MsgDecodedEnum.MSG_FOD_PARAMETER_2);
 
                                 // If the parameter element is missing, both comparisons are false
-                                // and the result is PASS. The description line after it would then
-                                // dereference null.
+                                // and the result is PASS. The description line after it then shows
+                                // no value.
                                 if (qfvalue?.DecodedVal < actualqfVal - 1 || qfvalue?.DecodedVal > actualqfVal + 1)
                                     subtest.UpdateTestResult(TestResult.ERROR);
                                 else
                                     subtest.UpdateTestResult(TestResult.PASS);
-                                subtest.UpdateTestDesc("Tester set FOD/QF value to " + qfvalue.DecodedVal.ToString("#0.##"));
+                                subtest.UpdateTestDesc("Tester set FOD/QF value to " + qfvalue?.DecodedVal.ToString("#0.##"));
                             }
                             else if (qgradeElement?.DecodedVal == 1)
                             {
@@ -474,7 +474,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                     subtest.UpdateTestResult(TestResult.ERROR);
                                 else
                                     subtest.UpdateTestResult(TestResult.PASS);
-                                subtest.UpdateTestDesc("Tester set FOD/RF value to " + rfvalue.DecodedVal.ToString("#0.##"));
+                                subtest.UpdateTestDesc("Tester set FOD/RF value to " + rfvalue?.DecodedVal.ToString("#0.##"));
 
                             }
                         }

@@ -515,7 +515,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                     itestRes.UpdateTestResult(TestResult.Test_Unknown);
                                 else
                                     itestRes.UpdateTestResult(TestResult.PASS);
-                                itestRes.UpdateTestDesc("Tester set FOD/QF value to " + msg1.DecodedVal.ToString("#0.##"));
+                                itestRes.UpdateTestDesc("Tester set FOD/QF value to " + msg1?.DecodedVal.ToString("#0.##"));
 
                             }
                             else if (msg2 != null && msg2.DecodedVal == 1)
@@ -529,7 +529,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 else
                                     itestRes.UpdateTestResult(TestResult.PASS);
 
-                                itestRes.UpdateTestDesc("Tester set FOD/RF value to " + msg1.DecodedVal.ToString("#0.##"));
+                                itestRes.UpdateTestDesc("Tester set FOD/RF value to " + msg1?.DecodedVal.ToString("#0.##"));
                             }
                         }
                     }

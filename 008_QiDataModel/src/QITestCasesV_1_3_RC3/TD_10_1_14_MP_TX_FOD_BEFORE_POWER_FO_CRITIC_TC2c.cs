@@ -435,7 +435,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 QIMsgElement qIMsgElement2 = ObjComm.objhelper.GetQIdecodedElement(qIMsg.iMsgElements, MsgDecodedEnum.Coilqvalue);
                                 // If the Coilqvalue element is missing, both lifted comparisons
                                 // are false and the Passed branch runs. The description line after
-                                // that then dereferences the element.
+                                // that then shows no value.
                                 if ((qIMsgElement2?.DecodedVal < resonanceFreq - 1) ||
                                 (qIMsgElement2?.DecodedVal > resonanceFreq + 1))
                                 {
@@ -447,7 +447,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 }
                                 // When both packets are present, the second one processed
                                 // overwrites the result and description set by the first.
-                                qiitest.UpdateTestDesc("Tester set FOD/QF value to " + qIMsgElement2.DecodedVal.ToString("#0.##"));
+                                qiitest.UpdateTestDesc("Tester set FOD/QF value to " + qIMsgElement2?.DecodedVal.ToString("#0.##"));
                             }
                             else if (qIMsgElement != null && qIMsgElement.DecodedVal == 1)
                             {
@@ -466,7 +466,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 {
                                     qiitest.UpdateTestResult(TestResult.PASS);
                                 }
-                                qiitest.UpdateTestDesc("Tester set FOD/RF value to " + qIMsgElement2.DecodedVal.ToString("#0.##"));
+                                qiitest.UpdateTestDesc("Tester set FOD/RF value to " + qIMsgElement2?.DecodedVal.ToString("#0.##"));
                             }
                         }
                     }

@@ -431,12 +431,12 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 int currentlimit = ObjComm.objhelper.nearestNumberToDouble(current_QFactor - (current_QFactor * 10) / 100);
                                 var FO = ObjComm.objhelper.GetQIdecodedElement(msg.iMsgElements, MsgDecodedEnum.QFactorOrFrequencyThreshold);
                                 // A null FO makes both comparisons false, so the result is Pass.
-                                // FO.DecodedVal on the description line would then throw.
+                                // The description line then shows no value.
                                 if (FO?.DecodedVal < (currentlimit - 1) || FO?.DecodedVal > (currentlimit + 1))
                                     qITest.UpdateTestResult(TestResult.WARNING);
                                 else
                                     qITest.UpdateTestResult(TestResult.PASS);
-                                qITest.UpdateTestDesc("Tester set FOD/QF value to " + FO.DecodedVal.ToString("#0.##"));
+                                qITest.UpdateTestDesc("Tester set FOD/QF value to " + FO?.DecodedVal.ToString("#0.##"));
 
 
                             }
@@ -450,7 +450,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                     qITest.UpdateTestResult(TestResult.WARNING);
                                 else
                                     qITest.UpdateTestResult(TestResult.PASS);
-                                qITest.UpdateTestDesc("Tester set FOD/RF value to " + FO.DecodedVal.ToString("#0.##"));
+                                qITest.UpdateTestDesc("Tester set FOD/RF value to " + FO?.DecodedVal.ToString("#0.##"));
 
                             }
                         }

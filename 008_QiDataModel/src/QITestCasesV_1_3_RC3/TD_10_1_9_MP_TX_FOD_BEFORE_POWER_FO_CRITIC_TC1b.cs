@@ -431,7 +431,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                     qITestResult.UpdateTestResult(TestResult.NA);
                                 else
                                     qITestResult.UpdateTestResult(TestResult.PASS);
-                                qITestResult.UpdateTestDesc("Tester set FOD/QF value to " + getFODdecoded.DecodedVal.ToString("#0.##"));
+                                qITestResult.UpdateTestDesc("Tester set FOD/QF value to " + getFODdecoded?.DecodedVal.ToString("#0.##"));
                             }
                             else if (getFoDTypeElement != null && getFoDTypeElement.DecodedVal == 1)
                             {
@@ -444,7 +444,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                     qITestResult.UpdateTestResult(TestResult.NA);
                                 else
                                     qITestResult.UpdateTestResult(TestResult.PASS);
-                                qITestResult.UpdateTestDesc("Tester set FOD/RF value to " + getFODdecoded.DecodedVal.ToString("#0.##"));
+                                qITestResult.UpdateTestDesc("Tester set FOD/RF value to " + getFODdecoded?.DecodedVal.ToString("#0.##"));
                             }
 
                         }

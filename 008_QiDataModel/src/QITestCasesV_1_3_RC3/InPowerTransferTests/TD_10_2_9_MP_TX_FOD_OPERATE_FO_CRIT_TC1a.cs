@@ -285,7 +285,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.InPowerTransferTests
                                 else
                                     qITestResult.UpdateTestResult(TestResult.NA);
 
-                                qITestResult.UpdateTestDesc("Tester set FOD/QF value to " + msgqvar.Value.ToString("#0.##"));
+                                qITestResult.UpdateTestDesc("Tester set FOD/QF value to " + msgqvar?.ToString("#0.##"));
                             }
                             else if (decodedblk != null && decodedblk.DecodedVal == 1)
                             {
@@ -298,7 +298,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.InPowerTransferTests
                                 else
                                     qITestResult.UpdateTestResult(TestResult.NA);
 
-                                qITestResult.UpdateTestDesc("Tester set FOD/RF value to " + msgrfvar.Value.ToString("#0.##"));
+                                qITestResult.UpdateTestDesc("Tester set FOD/RF value to " + msgrfvar?.ToString("#0.##"));
                             }
                         }
                     }

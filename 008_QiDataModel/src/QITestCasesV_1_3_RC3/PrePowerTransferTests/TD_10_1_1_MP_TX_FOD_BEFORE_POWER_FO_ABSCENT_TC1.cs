@@ -192,7 +192,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PrePowerTransferTests
                                     qITest3.UpdateTestResult(TestResult.TEST_ERROR);
                                 else
                                     qITest3.UpdateTestResult(TestResult.PASSED_AND_COMPLETED);
-                                qITest3.UpdateTestDesc("Tester set FOD/QF value to " + Factor.DecodedVal.ToString("#0.##"));
+                                qITest3.UpdateTestDesc("Tester set FOD/QF value to " + Factor?.DecodedVal.ToString("#0.##"));
                             }
                             else if (FOD_Type?.DecodedVal == (int)FODTypeEnum.RF)
                             {
@@ -205,7 +205,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PrePowerTransferTests
                                 else
                                     qITest3.UpdateTestResult(TestResult.PASSED_AND_COMPLETED);
                                 ModuleHelper.Map_TestResult_Index_Timing(qITest3, qIMsg.GlobalPktIndex, qIMsg.dStartTime, qIMsg.dStartTime);
-                                qITest3.UpdateTestDesc("Tester set FOD/RF value to " + FreqOffset.DecodedVal.ToString("#0.##"));
+                                qITest3.UpdateTestDesc("Tester set FOD/RF value to " + FreqOffset?.DecodedVal.ToString("#0.##"));
                             }
                             // Responses are searched across the whole capture here, not only
                             // within the FOD phase.

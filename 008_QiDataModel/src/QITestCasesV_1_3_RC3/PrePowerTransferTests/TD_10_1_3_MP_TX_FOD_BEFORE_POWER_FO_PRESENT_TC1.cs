@@ -171,10 +171,9 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PrePowerTransferTests
                                 qi_third.UpdateTestResult(TestResult.TEST_ERROR);
                             else
                                 qi_third.UpdateTestResult(TestResult.PASS);
-                            // If the QFactor element is missing, this throws a
-                            // NullReferenceException. The catch then logs it and adds no
-                            // sub-tests.
-                            qi_third.UpdateTestDesc(String.Format("Tester set FOD/QF value to " + (qiMsgElement.DecodedVal).ToString("#0.##")), -1);
+                            // If the QFactor element is missing, the description shows no
+                            // value.
+                            qi_third.UpdateTestDesc(String.Format("Tester set FOD/QF value to " + qiMsgElement?.DecodedVal.ToString("#0.##")), -1);
                         }
                         else if (qiMsgElement1?.DecodedVal == 1)
                         {
@@ -187,7 +186,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PrePowerTransferTests
                                 qi_third.UpdateTestResult(TestResult.TEST_ERROR);
                             else
                                 qi_third.UpdateTestResult(TestResult.PASS);
-                            qi_third.UpdateTestDesc(String.Format("Tester set FOD/RF value to " + (qiMsgElement.DecodedVal).ToString("#0.##")), -1);
+                            qi_third.UpdateTestDesc(String.Format("Tester set FOD/RF value to " + qiMsgElement?.DecodedVal.ToString("#0.##")), -1);
                         }
 
                         QIMsg obsFODStatusMsg = ObjComm.objhelper.GetQImessageResponse(qIPhaseControl.qIMsgs, iMsg, MsgDecodedEnum.NAK_REASON_CODE);

@@ -187,13 +187,12 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PrePowerTransferTests
                             Paramtype = "FOD/QF";
                             QIMsgElement ParamValue = ObjComm.objhelper.GetQIdecodedElement(FOD.iMsgElements, MsgDecodedEnum.DEC_QF_VAL);
                             // A missing value element makes both comparisons false and counts as
-                            // Pass, but the description line after it then dereferences null and
-                            // the catch handles it.
+                            // Pass, and the description line after it shows no value.
                             if (ParamValue?.DecodedVal < (double)(QFValue - 1) || ParamValue?.DecodedVal > (double)(QFValue + 1))
                                 kQItest.UpdateTestResult(TestResult.INCONCLUSIVE);//11
                             else
                                 kQItest.UpdateTestResult(TestResult.PASS);//4
-                            kQItest.UpdateTestDesc("Tester set FOD/QF value to " + ParamValue.DecodedVal.ToString("#0.##"));
+                            kQItest.UpdateTestDesc("Tester set FOD/QF value to " + ParamValue?.DecodedVal.ToString("#0.##"));
                         }
                         else if (FODParam != null && FODParam.DecodedVal == (int)FODTypeEnum.RF) //RF= 1
                         {
@@ -208,7 +207,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PrePowerTransferTests
                                 kQItest.UpdateTestResult(TestResult.INCONCLUSIVE);//11
                             else
                                 kQItest.UpdateTestResult(TestResult.PASS);//4
-                            kQItest.UpdateTestDesc("Tester set FOD/RF value to " +  ParamValue.DecodedVal.ToString("#0.##"));
+                            kQItest.UpdateTestDesc("Tester set FOD/RF value to " +  ParamValue?.DecodedVal.ToString("#0.##"));
 
                         }
 

@@ -143,8 +143,8 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PrePowerTransferTests
                         if (FODParam != null && FODParam.DecodedVal == (int)FODTypeEnum.QF)
                         {
                             // QF minus 10% rounded, ±1; for example, QF 30 gives 27, so 26 to 28
-                            // passes. A null value passes the comparison but fails on the
-                            // description and is caught.
+                            // passes. A null value passes the comparison and the description
+                            // shows no value.
                             int QFValue = ObjComm.objhelper.nearestNumberToDouble(QF - (QF * 10.0 / 100.0));
                             Paramtype = "FOD/QF";
                             QIMsgElement ParamValue = ObjComm.objhelper.GetQIdecodedElement(FOD.iMsgElements, MsgDecodedEnum.DEC_QF_VAL);
@@ -152,7 +152,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PrePowerTransferTests
                                 kQItest.UpdateTestResult(TestResult.INCONCLUSIVE);
                             else
                                 kQItest.UpdateTestResult(TestResult.PASS);
-                            kQItest.UpdateTestDesc("Tester set FOD/QF value to " + ParamValue.DecodedVal.ToString("#0.##"));
+                            kQItest.UpdateTestDesc("Tester set FOD/QF value to " + ParamValue?.DecodedVal.ToString("#0.##"));
                         }
                         else if (FODParam != null && FODParam.DecodedVal == (int)FODTypeEnum.RF)
                         {
@@ -165,7 +165,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PrePowerTransferTests
                                 kQItest.UpdateTestResult(TestResult.INCONCLUSIVE);
                             else
                                 kQItest.UpdateTestResult(TestResult.PASS);
-                            kQItest.UpdateTestDesc("Tester set FOD/RF value to " + ParamValue.DecodedVal.ToString("#0.##"));
+                            kQItest.UpdateTestDesc("Tester set FOD/RF value to " + ParamValue?.DecodedVal.ToString("#0.##"));
                         }
                         QIMsg pMsg = ObjComm.objhelper.GetQImessageResponse(qIPhaseControl.qIMsgs, FOD, MsgDecodedEnum.DEC_RE_ERR_CODE);
                         if (pMsg != null)

@@ -216,7 +216,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PrePowerTransferTests
                                 qITest3.UpdateTestResult(TestResult.TEST_ERROR);
                             else
                                 qITest3.UpdateTestResult(TestResult.PASSED_AND_COMPLETED);
-                            qITest3.UpdateTestDesc("Tester set FOD/QF value to " + Factor.DecodedVal.ToString("#0.##"));
+                            qITest3.UpdateTestDesc("Tester set FOD/QF value to " + Factor?.DecodedVal.ToString("#0.##"));
                         }
                         else if (FOD_Type?.DecodedVal == (int)FODTypeEnum.RF)
                         {
@@ -228,7 +228,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3.PrePowerTransferTests
                                 qITest3.UpdateTestResult(TestResult.TEST_ERROR);
                             else
                                 qITest3.UpdateTestResult(TestResult.PASSED_AND_COMPLETED);
-                            qITest3.UpdateTestDesc("Tester set FOD/RF value to " + FreqOffset.DecodedVal.ToString("#0.##"));
+                            qITest3.UpdateTestDesc("Tester set FOD/RF value to " + FreqOffset?.DecodedVal.ToString("#0.##"));
                         }
                         QIMsg Response = ObjComm.objhelper.GetQImessageResponse(qIPhaseControl.qIMsgs, qIMsg, MsgDecodedEnum.TYPE);
                         if (Response != null)
