@@ -230,6 +230,8 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
 
             AppFrameWork.FWAppObj.FWHost.RTDataManager.ResetDataManager();
             ObjComm.Start_Service(testCase.TestId + icount.ToString(), lstmsg, true, 495);
+            try
+            {
             // The run goes ahead only when temperature streaming and data are both enabled.
             // Without them there is no peak to record, and the method returns false.
             if (AppFrameWork.FWAppObj.FWHost.RTDataManager.TemperatureStreamEnable && AppFrameWork.FWAppObj.FWHost.RTDataManager.TemperatureDataEnabled)
@@ -348,8 +350,13 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                 res = false;
             }
             ModuleHelper.IsTestcasesavin = false;
-            // The service is stopped under the same per-run name it was started with.
-            ObjComm.Stop_Service(testCase.TestId + icount.ToString());
+            }
+            finally
+            {
+                FWAppObj.FWHost.RTDataManager.EnableTempMaxValue = false;
+                // The service is stopped under the same per-run name it was started with.
+                ObjComm.Stop_Service(testCase.TestId + icount.ToString());
+            }
 
             return res;
         }
