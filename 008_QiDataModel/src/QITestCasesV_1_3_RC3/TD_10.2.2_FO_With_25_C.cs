@@ -246,7 +246,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                 // If the transmitter is still in power transfer with no fail, FOD detection or
                 // over-temperature, the wait is extended. The extension is whatever is left of the
                 // 10-minute window after the last power-transfer phase, plus 10.
-                if (ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.Ping_Response
+                if (ObjComm.m_StrmSrv.QiMsgList.Any() && ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.Ping_Response
                     && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.Fail) == null
                     && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.FOD_Detected) == null
                     && !ModuleHelper.fodReachedMaxTemp

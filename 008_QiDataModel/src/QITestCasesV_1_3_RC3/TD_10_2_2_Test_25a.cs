@@ -221,7 +221,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                 // The run ended still in the SRQ loop with no exit condition, no detach and no
                 // over-temperature. This means the FOD phase is still running, so the wait
                 // continues for the rest of the 10-minute window plus 10.
-                if (ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.SpecificRequest && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.TEST_State_EXT_COND) == null&& ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.FOD_DETACH_START) == null && !(ModuleHelper.fodReachedMaxTemp))
+                if (ObjComm.m_StrmSrv.QiMsgList.Any() && ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.SpecificRequest && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.TEST_State_EXT_COND) == null&& ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.FOD_DETACH_START) == null && !(ModuleHelper.fodReachedMaxTemp))
                 {
                     List<QIMsg> lst = ModuleHelper.updatePhasestoList(ObjComm.GetupdatedQImsgs()).FindAll(x=>x.PhaseType== Phase_Type.Phase_Type_Verification).Last().qIMsgs;
                     // This measures how long the last verification phase has lasted. For example,

@@ -253,12 +253,15 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                     // trigger pass has been seen. In that case, wait out the rest of the 10-minute
                     // window, measured from the first to the last message of the latest ping
                     // phase.
-                    if (ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.StartTest && ObjComm.m_StrmSrv.FWAserMsgList.Find(x=>x.testStatus== TestStatus.PingPhase_Success)==null
+                    if (ObjComm.m_StrmSrv.QiMsgList.Any() && ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.StartTest && ObjComm.m_StrmSrv.FWAserMsgList.Find(x=>x.testStatus== TestStatus.PingPhase_Success)==null
                         && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.PingPhaseTESTFOD_Trigger_pass) == null
                         && !ModuleHelper.fodReachedMaxTemp)
                     {
-                        var msgs = ModuleHelper.updatePhasestoList(ObjComm.GetupdatedQImsgs()).FindAll(x => x.PhaseType == Phase_Type.PhaseType_PingPhase).Last().qIMsgs;
-                        var timediff = msgs.Last().dStopTime - msgs.First().dStartTime;
+                        var pingPhase = ModuleHelper.updatePhasestoList(ObjComm.GetupdatedQImsgs()).FindAll(x => x.PhaseType == Phase_Type.PhaseType_PingPhase).LastOrDefault();
+                        var msgs = pingPhase != null ? pingPhase.qIMsgs : null;
+                        double timediff = 0;
+                        if (msgs != null && msgs.Any())
+                            timediff = msgs.Last().dStopTime - msgs.First().dStartTime;
                         var waittime = 0;
                         if (timediff < ObjComm.QITimingParameters._10_MinutesDelay)
                             waittime = ObjComm.QITimingParameters._10_MinutesDelay - (int)timediff;

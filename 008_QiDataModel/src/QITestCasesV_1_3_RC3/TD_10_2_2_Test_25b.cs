@@ -262,9 +262,9 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                     ObjComm.waitforvalidMsgsFOD(10, ObjComm.QITimingParameters._10_MinutesDelay, iFWmsgCount, AddStatusMsgs_A(), maxTemp, false);
                     // If the last message is still a digital ping response and no max-temperature
                     // assertion arrived, the FOD phase ended early; this waits the remainder of
-                    // the ten-minute window so the object gets its full heating time. Last()
-                    // throws when QiMsgList is empty, and the exception is only logged by RunFOD.
-                    if (ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.DIGITAL_PING_RESPONSE && 
+                    // the ten-minute window so the object gets its full heating time. An empty
+                    // QiMsgList skips the extra wait.
+                    if (ObjComm.m_StrmSrv.QiMsgList.Any() && ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.DIGITAL_PING_RESPONSE && 
                         ObjComm.m_StrmSrv.FWAserMsgList.Find(x=>x.testStatus==TestStatus.ReportedMaxTempandPTRemovesPowerSignal)==null && 
                         ObjComm.m_StrmSrv.FWAserMsgList.Find(x=>x.testStatus==TestStatus.ReachedMaxTempActualTempDetectedOrNoAdditionalHeating)==null 
                         && ModuleHelper.fodReachedMaxTemp==false)

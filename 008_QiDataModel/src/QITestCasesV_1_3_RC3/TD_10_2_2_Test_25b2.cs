@@ -209,7 +209,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
 
 				m_ObjComm.ShowMessage_Place_and_remove("Place the Coil on base Station along with FOD and click Ok.", ModuleHelper.AppName, MessageBoxButtons.OK, false);
 				ObjComm.waitforvalidMsgsFOD(10, ObjComm.QITimingParameters._10_MinutesDelay, iFWmsgCount, AddStatusMsgs_A(), maxTemp);
-				if (ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.EndPowerTransfer && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.TimeOutFailed) == null && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.MaximumLimitReached) == null && !ModuleHelper.fodReachedMaxTemp)
+				if (ObjComm.m_StrmSrv.QiMsgList.Any() && ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.EndPowerTransfer && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.TimeOutFailed) == null && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.MaximumLimitReached) == null && !ModuleHelper.fodReachedMaxTemp)
 				{
 					var phasecontrol = ModuleHelper.updatePhasestoList(ObjComm.GetupdatedQImsgs()).FindAll(x => x.PhaseType == Phase_Type.PHASE_TYPE_POWER_TRANSFER).Last();
 
