@@ -236,6 +236,8 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             // later reflects only this run.
             FWAppObj.FWHost.RTDataManager.ResetDataManager();
             ObjComm.Start_Service(testCase.TestId + icount.ToString(), amblist, true, 495);
+            try
+            {
             // Without both the temperature stream and its data, nothing is recorded for this run,
             // and returning false makes the caller mark the test invalid.
             if (FWAppObj.FWHost.RTDataManager.TemperatureStreamEnable && FWAppObj.FWHost.RTDataManager.TemperatureDataEnabled)
@@ -336,10 +338,15 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                 detachCurrent = dmaxcurrent_mA;
                 _status = false;
             }
+            }
+            finally
+            {
+            FWAppObj.FWHost.RTDataManager.EnableTempMaxValue = false;
             ModuleHelper.IsTestcasesavin = false;
             // The service is stopped on every path where it was started, using the same
             // run-specific name.
             ObjComm.Stop_Service(testCase.TestId + icount.ToString());
+            }
             return _status;
         }
 
