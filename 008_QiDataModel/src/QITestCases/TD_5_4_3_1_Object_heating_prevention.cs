@@ -414,9 +414,10 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                // Exceptions are only logged. The placement's result is then left as the last
-                // update made before the exception.
+                // Exceptions are logged, and the placement is reported as not completed.
                 FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Normal, "TD_5_4_3_1_Object_heating_prevention -> ValidateTest()" + ex);
+                qITestResult.UpdateTestResult(TestResult.iFormalAbort);
+                qITestResult.UpdateTestDesc("unable to run complete Test case.", -1);
             }
 
             return bretVal;

@@ -207,9 +207,10 @@ namespace QiDataModel.QITestCases
             catch (Exception ex)
             {
                 FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
+                qITestResult.UpdateTestResult(TestResult.Killed);
+                qITestResult.UpdateTestDesc("unable to run complete Test case.");
             }
-            // An exception is only logged, and the result keeps whatever state it had at that
-            // point.
+            // An exception is logged, and the test is reported as not completed.
             return retVal;
         }
 

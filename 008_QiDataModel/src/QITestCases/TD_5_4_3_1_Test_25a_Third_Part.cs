@@ -213,6 +213,8 @@ namespace QiDataModel.QITestCases
             catch (Exception ex)
             {
                 FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
+                qITestResult.UpdateTestResult(TestResult.TestAborted);
+                qITestResult.UpdateTestDesc("unable to run complete Test case.");
             }
             return status;
         }

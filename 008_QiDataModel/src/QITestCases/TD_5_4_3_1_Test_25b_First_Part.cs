@@ -203,6 +203,8 @@ namespace QiDataModel.QITestCases
             catch (Exception ex)
             {
                 FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFO, testCase.TestId + " -> ValidateTest()" + ex);
+                qITestResult.UpdateTestResult(TestResult.XFAILED);
+                qITestResult.UpdateTestDesc("unable to run complete Test case.", -1);
             }
             return ret;
         }

@@ -201,9 +201,10 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                // Exceptions are only logged. The result then keeps whatever was last written to
-                // it.
+                // Exceptions are logged, and the test is reported as not completed.
                 FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.All_Messages, testCase.TestId + " -> ValidateTest()" + ex);
+                qITestResult.UpdateTestResult(TestResult.ABORTED);
+                qITestResult.UpdateTestDesc("unable to run complete Test case.");
             }
             return _state;
         }

@@ -185,6 +185,8 @@ namespace QiDataModel.QITestCases
             catch (Exception ex)
             {
                 FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.EXCEPTION, testCase.TestId + " -> ValidateTest()" + ex);
+                qITestResult.UpdateTestResult(TestResult.ABORTED);
+                qITestResult.UpdateTestDesc("unable to run complete Test case.");
             }
             return ret;
         }

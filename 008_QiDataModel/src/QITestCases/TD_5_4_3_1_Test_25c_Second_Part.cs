@@ -221,6 +221,8 @@ namespace QiDataModel.QITestCases
             catch (Exception eb)
             {
                 FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.LOGGING_ENABLED, testCase.TestId + " -> ValidateTest()" + eb);
+                qITestResult.UpdateTestResult(TestResult.INCOMPLETE);
+                qITestResult.UpdateTestDesc("unable to run complete Test case.", -1);
             }
             return ret;
         }

@@ -206,6 +206,8 @@ namespace QiDataModel.QITestCases
             catch (Exception ex)
             {
                 FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
+                qITestResult.UpdateTestResult(TestResult.TIMEOUT);
+                qITestResult.UpdateTestDesc(string.Format("unable to run complete Test case."), -1);
             }
             return retVal;
         }
@@ -266,7 +268,7 @@ namespace QiDataModel.QITestCases
                     var fodphasecontrolslist = ModuleHelper.updatePhasestoList(this.ObjComm.GetupdatedQImsgs());
 
                     // Takes the last ENDING phase; Last() throws if no ENDING phase was recorded,
-                    // and the outer catch in RunFOD only logs it.
+                    // and the outer catch in RunFOD logs it and reports the test as not completed.
                     var Endingmsgs = fodphasecontrolslist.FindAll(x => x.PhaseType == Phase_Type.ENDING).Last().qIMsgs;
                     var endingtime = Endingmsgs.Last().dStopTime - Endingmsgs.First().dStartTime;
                     int idelay = 0;

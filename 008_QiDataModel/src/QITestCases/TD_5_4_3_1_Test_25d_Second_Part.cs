@@ -247,6 +247,8 @@ namespace QiDataModel.QITestCases
             {
 
                 FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
+                qITestResult.UpdateTestResult(TestResult.TestLogError);
+                qITestResult.UpdateTestDesc("unable to run complete Test case.", -1);
             }
             return retval;
         }

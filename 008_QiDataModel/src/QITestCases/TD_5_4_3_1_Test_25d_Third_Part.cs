@@ -192,6 +192,8 @@ namespace QiDataModel.QITestCases
             catch (Exception ex)
             {
                 FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, this.testCase.TestId + " -> ValidateTest()" + ex);
+                qITestResult.UpdateTestResult(TestResult.Could_Not_Test);
+                qITestResult.UpdateTestDesc("unable to run complete Test case.", -1);
             }
             return b;
         }

@@ -732,6 +732,8 @@ namespace QiDataModel.QITestCases
             catch (System.Exception ex)
             {
                 FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "TD_5_4_3_2 -> ValidateTest()" + ex);
+                qITestResult.UpdateTestResult(TestResult.INCOMPLETE);
+                qITestResult.UpdateTestDesc("unable to run complete Test case.");
             }
             return bStatus;
         }

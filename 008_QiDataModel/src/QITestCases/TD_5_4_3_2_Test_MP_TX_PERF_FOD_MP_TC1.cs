@@ -218,6 +218,8 @@ namespace QiDataModel.QITestCases
             catch (Exception ex)
             {
                 AppFrameWork.FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Minimal, testCase.TestId + " -> ValidateTest()" + ex);
+                qITestResult.UpdateTestResult(TestResult.ABORT);
+                qITestResult.UpdateTestDesc("unable to run complete Test case.");
             }
             return Isretval;
         }

@@ -263,6 +263,8 @@ namespace QiDataModel.QITestCases
             {
                 FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR,
                     testCase.TestId + " -> ValidateTest()" + ex);
+                qITestResult.UpdateTestResult(TestResult.STS_ABORT);
+                qITestResult.UpdateTestDesc("unable to run complete Test case.", -1);
             }
 
             return status;

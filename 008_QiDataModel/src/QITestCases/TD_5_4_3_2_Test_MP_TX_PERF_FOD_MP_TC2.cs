@@ -223,6 +223,8 @@ namespace QiDataModel.QITestCases
             catch (Exception ex)
             {
                 FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
+                qITestResult.UpdateTestResult(TestResult.ABORTED);
+                qITestResult.UpdateTestDesc("unable to run complete Test case.", -1);
             }
 
             return bRetVal;

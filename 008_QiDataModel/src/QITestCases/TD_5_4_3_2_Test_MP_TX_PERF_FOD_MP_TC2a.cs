@@ -264,9 +264,11 @@ namespace QiDataModel.QITestCases
             }
             catch (Exception ex)
             {
-                // Any exception is logged and the result is left as it was. The method returns
-                // false on every path.
+                // Any exception is logged and the test is reported as not completed. The method
+                // returns false on every path.
                 FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
+                qITestResult.UpdateTestResult(TestResult.tAbort);
+                qITestResult.UpdateTestDesc("unable to run complete Test case.",-1);
             }
             return retValue;
         }

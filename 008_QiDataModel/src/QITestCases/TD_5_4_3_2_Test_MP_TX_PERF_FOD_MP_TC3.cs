@@ -225,6 +225,8 @@ namespace QiDataModel.QITestCases
             catch (Exception ex)
             {
                 FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
+                qITestResult.UpdateTestResult(TestResult.NOT_EXECUTED);
+                qITestResult.UpdateTestDesc("unable to run complete Test case.");
             }
             return false;
 

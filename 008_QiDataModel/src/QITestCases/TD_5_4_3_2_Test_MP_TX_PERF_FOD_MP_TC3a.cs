@@ -244,6 +244,8 @@ namespace QiDataModel.QITestCases
             catch (Exception ex)
             {
                 FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex?.ToString());
+                qITestResult.UpdateTestResult(TestResult.Canceled);
+                qITestResult.UpdateTestDesc("unable to run complete Test case.", -1);
             }
             return retVal;
         }

@@ -236,6 +236,8 @@ namespace QiDataModel.QITestCases
             catch (Exception ex)
             {
                 FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, this.testCase.TestId + " -> ValidateTest()" + ex);
+                qITestResult.UpdateTestResult(TestResult.MANUAL_ABORT);
+                qITestResult.UpdateTestDesc("unable to run complete Test case.", -1);
             }
 
             return bRetVal;

@@ -262,6 +262,8 @@ namespace QiDataModel.QITestCases
             catch (Exception e)
             {
                 AppFrameWork.FWAppObj.FWHost.WriteToDebugLogger(AppFrameWork.DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + e);
+                qITestResult.UpdateTestResult(TestResult.TestCaseStopped);
+                qITestResult.UpdateTestDesc("unable to run complete Test case.");
             }
 
             return ret;

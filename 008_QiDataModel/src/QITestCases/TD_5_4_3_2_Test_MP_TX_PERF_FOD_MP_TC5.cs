@@ -202,6 +202,8 @@ namespace QiDataModel.QITestCases
             catch (Exception ex)
             {
                 AppFrameWork.FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, (testCase.TestId + " -> ValidateTest()" + (ex != null ? ex.ToString() : null)));
+                qITestResult.UpdateTestResult(TestResult.Cancelled);
+                qITestResult.UpdateTestDesc("unable to run complete Test case.", -1);
             }
             return res;
         }

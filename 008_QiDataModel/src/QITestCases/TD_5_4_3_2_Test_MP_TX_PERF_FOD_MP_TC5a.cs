@@ -224,6 +224,8 @@ namespace QiDataModel.QITestCases
             catch (Exception exp)
             {
                 FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + exp);
+                qITestResult.UpdateTestResult(TestResult.BrivatraQuit);
+                qITestResult.UpdateTestDesc("unable to run complete Test case.");
             }
             return status;
         }

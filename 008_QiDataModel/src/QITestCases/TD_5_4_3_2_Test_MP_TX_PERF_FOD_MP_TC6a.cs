@@ -165,6 +165,8 @@ namespace QiDataModel.QITestCases
             catch (Exception ex)
             {
                 FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Error_0, testCase.TestId + " -> ValidateTest()" + ex);
+                qITestResult.UpdateTestResult(TestResult.ABORTED);
+                qITestResult.UpdateTestDesc("unable to run complete Test case.", -1);
             }
             return binResult;
         }

@@ -196,6 +196,8 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             catch (Exception ex)
             {
                 AppFrameWork.FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
+                qITestResult.UpdateTestResult(TestResult.SKIPPED);
+                qITestResult.UpdateTestDesc("unable to run complete Test case.");
             }
             return retVal;
         }

@@ -162,6 +162,8 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             catch (Exception ex)
             {
                 FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.DEBUG, testCase.TestId + " -> ValidateTest()" + ex);
+                qITestResult.UpdateTestResult(TestResult.ABORT);
+                qITestResult.UpdateTestDesc("unable to run complete Test case.");
             }
             return bRetVal;
         }

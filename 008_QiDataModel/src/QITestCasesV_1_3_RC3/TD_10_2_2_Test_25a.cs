@@ -124,8 +124,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 if (dRPPPowerReading <= 50)
                                 {
                                     // Max throws on an empty dictionary. It cannot be empty here
-                                    // because the current run has just added its entry. The
-                                    // exception would be caught and only logged.
+                                    // because the current run has just added its entry.
                                     double maxTemp = itempvalues.Values.Max();
                                     if (maxTemp <= maxtemp)
                                     {
@@ -177,7 +176,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                     }
                 }
             }
-            catch (Exception ex) { FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex); }
+            catch (Exception ex) { FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex); qITestResult.UpdateTestResult(TestResult.ABORTED); qITestResult.UpdateTestDesc("unable to run complete Test case."); }
             return bResult;
         }
 

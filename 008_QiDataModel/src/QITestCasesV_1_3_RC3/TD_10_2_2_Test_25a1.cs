@@ -207,6 +207,8 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                 AppFrameWork.FWAppObj.FWHost.WriteToDebugLogger(
                     AppFrameWork.DebugModeType.ERROR,
                     testCase.TestId + " -> ValidateTest()" + ex);
+                qITestResult.UpdateTestResult(AppFrameWork.TestResult.UNABLE_TO_TEST);
+                qITestResult.UpdateTestDesc("unable to run complete Test case.", -1);
             }
 
             return res;

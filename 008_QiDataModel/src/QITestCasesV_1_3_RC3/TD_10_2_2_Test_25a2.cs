@@ -200,6 +200,8 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             catch (Exception ex)
             {
                 AppFrameWork.FWAppObj.FWHost.WriteToDebugLogger(AppFrameWork.DebugModeType.Normal, testCase.TestId + " -> ValidateTest()" + ex);
+                qITestResult.UpdateTestResult(TestResult.NOT_TESTED);
+                qITestResult.UpdateTestDesc("unable to run complete Test case.");
             }
             return flag;
         }//RunFOD

@@ -167,6 +167,8 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             catch (Exception ex)
             {
                 FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.DEBUG, testCase.TestId + " -> ValidateTest()" + ex);
+                qITestResult.UpdateTestResult(TestResult.FAIL);
+                qITestResult.UpdateTestDesc("unable to run complete Test case.");
             }
             return blnResult;
         }

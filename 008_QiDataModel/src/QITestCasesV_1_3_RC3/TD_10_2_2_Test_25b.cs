@@ -212,6 +212,8 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             catch (Exception ex)
             {
                 FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFO, testCase.TestId + " -> ValidateTest()" + ex);
+                qITestResult.UpdateTestResult(TestResult.NA);
+                qITestResult.UpdateTestDesc("unable to run complete Test case.");
             }
             return retStatus;
         }

@@ -205,6 +205,8 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             catch (Exception ex)
             {
                 FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.FileLog, testCase.TestId + " -> ValidateTest()" + ex);
+                qITestResult.UpdateTestResult(TestResult.NOT_EXECUTED);
+                qITestResult.UpdateTestDesc("unable to run complete Test case.");
             }
             return bStatus;
         }

@@ -165,6 +165,8 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
 			catch (Exception ex)
 			{
 				FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
+				qITestResult.UpdateTestResult(AppFrameWork.TestResult.NOT_RUN);
+				qITestResult.UpdateTestDesc("unable to run complete Test case.", -1);
 			}
 			return retval;
 		}

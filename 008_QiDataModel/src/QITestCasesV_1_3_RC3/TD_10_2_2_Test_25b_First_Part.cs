@@ -215,8 +215,10 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             }
             catch (Exception ex)
             {
-                // Exceptions are only logged. The result keeps its last status.
+                // Exceptions are logged, and the test is reported as not completed.
                 FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.DEBUG, testCase.TestId + " -> ValidateTest()" + ex);
+                qITestResult.UpdateTestResult(TestResult.ABORT);
+                qITestResult.UpdateTestDesc("unable to run complete Test case.");
             }
             return bret;
         }

@@ -112,7 +112,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
         /// <summary>
         /// Repeats runs, lowering the maximum load each time, until transfer stops at or below 50
         /// mA, the run outlasts 550 ms, or the operator cancels. Returns false in every path; the
-        /// outcome goes into qITestResult, and exceptions are only logged.
+        /// outcome goes into qITestResult, and an exception is reported as not completed.
         /// </summary>
         public bool RunFOD(int dmaxcurrent_mA, QITestResult qITestResult,int maxtemp)
         {
@@ -238,6 +238,8 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             catch (Exception ex)
             {
                 FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
+                qITestResult.UpdateTestResult(TestResult.ERROR);
+                qITestResult.UpdateTestDesc("unable to run complete Test case.", -1);
             }
             return isPassed;
         }

@@ -108,7 +108,8 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
 
         /// <summary>
         /// Repeats runs, lowering the maximum load each time, until cut-off at or below 50 mA, a
-        /// run of 550 ms or more, or a cancel. Always returns false; exceptions are only logged.
+        /// run of 550 ms or more, or a cancel. Always returns false; an exception is logged
+        /// and reported as a run that could not complete.
         /// </summary>
         public bool RunFOD(int dmaxcurrent_mA, QITestResult qITestResult,int maxtemp)
         {
@@ -228,6 +229,8 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             catch (Exception ex)
             {
                 FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
+                qITestResult.UpdateTestResult(TestResult.ERROR);
+                qITestResult.UpdateTestDesc("unable to run complete Test case.", -1);
             }
             return isPassed;
         }

@@ -92,8 +92,8 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
         }
         /// <summary>
         /// Repeats runs until one yields a verdict. Only the lower-current branch loops again.
-        /// Every other branch returns or breaks after setting the result, and any exception is only
-        /// logged, giving false.
+        /// Every other branch returns or breaks after setting the result, and any exception is
+        /// logged and reported as BLOCKED, giving false.
         /// </summary>
         public bool RunFOD(int dmaxcurrent_mA, QITestResult qITestResult, int maxtemp)
         {
@@ -216,6 +216,8 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             catch (Exception ex)
             {
                 FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFO, testCase.TestId + " -> ValidateTest()" + ex);
+                qITestResult.UpdateTestResult(TestResult.BLOCKED);
+                qITestResult.UpdateTestDesc("unable to run complete Test case.");
             }
             return iResult;
         }

@@ -142,7 +142,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 {
                                     // Max() throws on an empty list. It is safe here because
                                     // RunFODtestCase adds a peak before every true return. Any
-                                    // exception is logged only, with no result written.
+                                    // exception is logged and reported as not completed.
                                     double MaxTemp = itempvalues.Max();
                                     if (MaxTemp < maxtemp)
                                     {
@@ -201,6 +201,8 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             catch (Exception ex)
             {
                 FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
+                qITestResult.UpdateTestResult(TestResult.eError);
+                qITestResult.UpdateTestDesc("unable to run complete Test case.");
             }
             return Restarttest;
         }

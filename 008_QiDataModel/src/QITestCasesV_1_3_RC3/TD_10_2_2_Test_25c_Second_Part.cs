@@ -192,6 +192,8 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             catch (Exception ex)
             {
                 FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
+                qITestResult.UpdateTestResult(TestResult.eError);
+                qITestResult.UpdateTestDesc("unable to run complete Test case.");
             }
             return Restarttest;
         }
@@ -269,7 +271,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                     if (penpingstarttime != null)
                     {
                         // Without completion, the duration is measured to the last received
-                        // message. This throws if AllQImsgs is empty, and RunFOD only logs that.
+                        // message. This throws if AllQImsgs is empty, and RunFOD reports that.
                         TestDuration = (ObjComm.m_StrmSrv.AllQImsgs.Last().dStopTime - penpingstarttime.dStartTime);
                         bool Isconstload = false;
                         for (int x = ObjComm.m_StrmSrv.FWAserMsgList.Count - 1; x > 0; x--)

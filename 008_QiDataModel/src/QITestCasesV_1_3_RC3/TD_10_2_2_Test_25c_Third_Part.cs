@@ -228,6 +228,8 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             catch (Exception ex)
             {
                 FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, this.testCase.TestId + " -> ValidateTest()" + ex);
+                qITestResult.UpdateTestResult(TestResult.INCOMPLETE);
+                qITestResult.UpdateTestDesc($"unable to run complete Test case.");
             }
 
             return ret;

@@ -204,6 +204,8 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             catch (Exception ex)
             {
                 AppFrameWork.FWAppObj.FWHost.WriteToDebugLogger(AppFrameWork.DebugModeType.INFO, testCase.TestId + " -> ValidateTest()" + ex);
+                qITestResult.UpdateTestResult(AppFrameWork.TestResult.ABORTED);
+                qITestResult.UpdateTestDesc("unable to run complete Test case.");
             }
             return bstatus;
         }

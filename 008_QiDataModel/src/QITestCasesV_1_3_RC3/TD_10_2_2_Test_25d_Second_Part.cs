@@ -205,6 +205,8 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             catch (Exception exp)
             {
                 FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + exp);
+                qITestResult.UpdateTestResult(TestResult.INCOMPLETE);
+                qITestResult.UpdateTestDesc("unable to run complete Test case.", -1);
             }
             return ret;
         }

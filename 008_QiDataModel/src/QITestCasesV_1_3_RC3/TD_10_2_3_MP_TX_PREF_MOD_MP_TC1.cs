@@ -186,6 +186,8 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             catch (Exception ex)
             {
                 FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
+                qITestResult.UpdateTestResult(TestResult.FailWithNoDebug);
+                qITestResult.UpdateTestDesc("unable to run complete Test case.");
             }
             return result;
         }

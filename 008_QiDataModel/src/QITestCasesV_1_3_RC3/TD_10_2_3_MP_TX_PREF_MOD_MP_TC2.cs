@@ -222,9 +222,10 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             }
             catch (Exception ex)
             {
-                // Exceptions are only logged; the result object keeps whatever was set before the
-                // exception.
+                // Exceptions are logged, and the test is reported as not completed.
                 FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
+                qITestResult.UpdateTestResult(TestResult.NA);
+                qITestResult.UpdateTestDesc("unable to run complete Test case.");
             }
 
            

@@ -197,8 +197,10 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             }
             catch (Exception e)
             {
-                // Exceptions are only logged, and the method still returns false.
+                // Exceptions are logged and reported as not completed; the method still returns false.
                 FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + e);
+                qITestResult.UpdateTestResult(TestResult.INVALID);
+                qITestResult.UpdateTestDesc("unable to run complete Test case.", -1);
             }
             return retval;
         }

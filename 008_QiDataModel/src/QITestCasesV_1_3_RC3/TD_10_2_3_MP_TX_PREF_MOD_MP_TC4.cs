@@ -174,9 +174,10 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             }
             catch (System.Exception exp)
             {
-                // Any exception is logged and leaves retVal false. The test result may then keep
-                // whatever status was set before the throw.
+                // Any exception is logged, reported as not completed, and leaves retVal false.
                 AppFrameWork.FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + exp);
+                qITestResult.UpdateTestResult(TestResult.FAIL);
+                qITestResult.UpdateTestDesc("unable to run complete Test case.");
             }
             return retVal;
         }

@@ -187,9 +187,11 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             }
             catch (System.Exception ex)
             {
-                // The log label says ValidateTest although this is RunFOD. Any exception leaves
-                // the result as it was at that point.
+                // The log label says ValidateTest although this is RunFOD. Any exception is
+                // reported as a run that could not complete.
                 FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, this.testCase.TestId + " -> ValidateTest()" + ex);
+                qITestResult.UpdateTestResult(TestResult.FAIL);
+                qITestResult.UpdateTestDesc("unable to run complete Test case.");
             }
 
             return b_retvalue;

@@ -229,6 +229,8 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             catch (Exception ex)
             {
                 FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ALL_DEBUG_AND_ERROR, $"{testCase.TestId} -> ValidateTest(){ex}");
+                qITestResult.UpdateTestResult(TestResult.INCOMPLETE);
+                qITestResult.UpdateTestDesc($"unable to run complete Test case.", -1);
             }
             return flag;
         }

@@ -191,6 +191,8 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                 FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Errors,
                     testCase.TestId + " -> ValidateTest()" +
                     ex);
+                qITestResult.UpdateTestResult(TestResult.FAIL);
+                qITestResult.UpdateTestDesc("unable to run complete Test case.");
             }
             return bret;
         }
