@@ -228,7 +228,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                 // PTX_temp_reached and no max-temperature stop does the run keep monitoring, so
                 // the foreign object is observed for the full ten-minute window even after power
                 // transfer ends early.
-                if (ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.PowerTransferEnd && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.Restart) == null
+                if (ObjComm.m_StrmSrv.QiMsgList.Any() && ObjComm.m_StrmSrv.QiMsgList.Last().msgType == MsgType.PowerTransferEnd && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.Restart) == null
                     && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.PTX_temp_reached) == null && !ModuleHelper.fodReachedMaxTemp)
                 {
                     var totaltPTExferTimems = ModuleHelper.updatePhasestoList(ObjComm.GetupdatedQImsgs()).FindAll(x => x.PhaseType == Phase_Type.Power_Transfer_Phase).Last().qIMsgs;
