@@ -266,13 +266,14 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                 // If the transfer is still in ping with no timer-expiry or message-count event and
                 // no over-temperature stop, the wait is extended to fill the rest of the 10-minute
                 // window, measured from the last interference-detection interval.
-                if (ObjComm.m_StrmSrv.QiMsgList.Last().msgType == TeldeVio.MsgType.ping && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TeldeVio.TestStatus.ItTimerExpiry) == null
+                if (ObjComm.m_StrmSrv.QiMsgList.Any() && ObjComm.m_StrmSrv.QiMsgList.Last().msgType == TeldeVio.MsgType.ping && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TeldeVio.TestStatus.ItTimerExpiry) == null
                     && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TeldeVio.TestStatus.ApbMsgCountExceeded) == null
                     && !ModuleHelper.fodReachedMaxTemp)
                 {
-                    // Last() throws if no interference-detection interval was recorded.
-                    var lastinterval = ModuleHelper.updatePhasestoList(ObjComm.GetupdatedQImsgs()).FindAll(x => x.PhaseType == TeldeVio.Phase_Type.InterferenceDetectionTimeInterval).Last().qIMsgs;
-                    var timeAlreadyTaken = lastinterval.Last().dStopTime - lastinterval.First().dStartTime;
+                    // With no interference-detection interval recorded, the whole window is waited.
+                    var lastPhase = ModuleHelper.updatePhasestoList(ObjComm.GetupdatedQImsgs()).FindAll(x => x.PhaseType == TeldeVio.Phase_Type.InterferenceDetectionTimeInterval).LastOrDefault();
+                    var lastinterval = lastPhase != null ? lastPhase.qIMsgs : null;
+                    var timeAlreadyTaken = (lastinterval != null && lastinterval.Any()) ? lastinterval.Last().dStopTime - lastinterval.First().dStartTime : 0;
                     int additionaltime = 0;
                     // If the window has already passed, only the 10-unit margin is waited.
                     if (timeAlreadyTaken < ObjComm.QITimingParameters._10_MinutesDelay)
