@@ -344,11 +344,11 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 // to 46 is INFO and anything else is WARNING.
                                 int Qfactorlower = ObjComm.objhelper.nearestNumberToDouble(QFactor - QFactor * 10 / 100);//buffer 10%
                                 QIMsgElement QfactorElementvalue = ObjComm.objhelper.GetQIdecodedElement(qIMsg.iMsgElements, MsgDecodedEnum.Control_value_47);
-                                if (QfactorElementvalue?.DecodedVal < Qfactorlower - 1 || QfactorElementvalue?.DecodedVal > Qfactorlower + 1)
+                                if (QfactorElementvalue == null || QfactorElementvalue.DecodedVal < Qfactorlower - 1 || QfactorElementvalue.DecodedVal > Qfactorlower + 1)
                                     _fodtest.UpdateTestResult(TestResult.WARNING);
                                 else
                                     _fodtest.UpdateTestResult(TestResult.INFO);
-                                _fodtest.UpdateTestDesc("Tester set FOD/QF value to " + QfactorElementvalue.DecodedVal.ToString("#0.##"), -1);
+                                _fodtest.UpdateTestDesc("Tester set FOD/QF value to " + QfactorElementvalue?.DecodedVal.ToString("#0.##"), -1);
                             }
                             else if (QfactorElement != null && QfactorElement.DecodedVal == 1)
                             {
@@ -356,11 +356,11 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 // allowed. For example, 100 gives 102, so 101 to 103 is INFO.
                                 int resfrequencyupper = ObjComm.objhelper.nearestNumberToDouble(resfrequency + resfrequency * 2 / 100);//buffer 2%
                                 QIMsgElement resfrequencyElementvalue = ObjComm.objhelper.GetQIdecodedElement(qIMsg.iMsgElements, MsgDecodedEnum.Control_value_47);
-                                if (resfrequencyElementvalue?.DecodedVal < resfrequencyupper - 1 || resfrequencyElementvalue?.DecodedVal > resfrequencyupper + 1)
+                                if (resfrequencyElementvalue == null || resfrequencyElementvalue.DecodedVal < resfrequencyupper - 1 || resfrequencyElementvalue.DecodedVal > resfrequencyupper + 1)
                                     _fodtest.UpdateTestResult(TestResult.WARNING);
                                 else
                                     _fodtest.UpdateTestResult(TestResult.INFO);
-                                _fodtest.UpdateTestDesc("Tester set FOD/RF value to " + resfrequencyElementvalue.DecodedVal.ToString("#0.##"), -1);
+                                _fodtest.UpdateTestDesc("Tester set FOD/RF value to " + resfrequencyElementvalue?.DecodedVal.ToString("#0.##"), -1);
                             }
                         }
                     }
