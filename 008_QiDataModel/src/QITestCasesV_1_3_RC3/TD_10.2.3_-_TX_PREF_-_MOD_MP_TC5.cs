@@ -439,10 +439,9 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                     q1.UpdateTestResult(TestResult.PASS);
                                 else
                                     q1.UpdateTestResult(TestResult.ERROR);
-                                // If qfcor is null, this line throws even though the comparison
-                                // above guarded against null. The exception is caught and logged
-                                // by the outer ValidateTest.
-                                q1.UpdateTestDesc("Tester set FOD/QF value to " + qfcor.DecodedVal.ToString("#0.##"));
+                                // If qfcor is null, the comparison above gives ERROR and this line
+                                // shows no value.
+                                q1.UpdateTestDesc("Tester set FOD/QF value to " + qfcor?.DecodedVal.ToString("#0.##"));
                             }
                             else if (timeQF?.DecodedVal == 1)
                             {
@@ -455,7 +454,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                     q1.UpdateTestResult(TestResult.ERROR);
 
 
-                                q1.UpdateTestDesc("Tester set FOD/RF value to " + RFcor.DecodedVal.ToString("#0.##"));
+                                q1.UpdateTestDesc("Tester set FOD/RF value to " + RFcor?.DecodedVal.ToString("#0.##"));
                             }
                             #endregion
                         }

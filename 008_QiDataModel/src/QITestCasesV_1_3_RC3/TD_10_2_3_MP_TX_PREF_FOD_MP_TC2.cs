@@ -359,12 +359,12 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 int expqfactlimit = ObjComm.objhelper.nearestNumberToDouble(expqfact - (expqfact * 10 / 100));
                                 QIMsgElement BSUTqmsg = ObjComm.objhelper.GetQIdecodedElement(im.iMsgElements, MsgDecodedEnum.BSUTQ);
                                 // If the BSUTQ element is missing, both lifted comparisons are
-                                // false, so the value is accepted. The description line after that
-                                // then dereferences null.
+                                // false, so the value is accepted, and the description line after
+                                // that shows no value.
                                 if (BSUTqmsg?.DecodedVal < expqfactlimit - 1 || BSUTqmsg?.DecodedVal > expqfactlimit + 1)
                                     VERIFY_FOD_DATA.UpdateTestResult(TestResult.TXTimedOut);
                                 else VERIFY_FOD_DATA.UpdateTestResult(TestResult.UNSUPPORTED);
-                                VERIFY_FOD_DATA.UpdateTestDesc("Tester set FOD/QF value to " + BSUTqmsg.DecodedVal.ToString("#0.##"));
+                                VERIFY_FOD_DATA.UpdateTestDesc("Tester set FOD/QF value to " + BSUTqmsg?.DecodedVal.ToString("#0.##"));
                             }
                             else if (element?.DecodedVal == 1)
                             {
@@ -376,7 +376,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 if (RFfreqmsg1?.DecodedVal < expfreqlimit - 1 || RFfreqmsg1?.DecodedVal > expfreqlimit + 1)
                                     VERIFY_FOD_DATA.UpdateTestResult(TestResult.TXTimedOut);
                                 else VERIFY_FOD_DATA.UpdateTestResult(TestResult.UNSUPPORTED);
-                                VERIFY_FOD_DATA.UpdateTestDesc("Tester set FOD/RF value to " + RFfreqmsg1.DecodedVal.ToString("#0.##"));
+                                VERIFY_FOD_DATA.UpdateTestDesc("Tester set FOD/RF value to " + RFfreqmsg1?.DecodedVal.ToString("#0.##"));
                             }
                         }
                     }

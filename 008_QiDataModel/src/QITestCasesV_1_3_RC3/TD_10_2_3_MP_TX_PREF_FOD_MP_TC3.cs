@@ -365,14 +365,14 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 int maxval = ObjComm.objhelper.nearestNumberToDouble(Qval - Qval * 10 / 100);
                                 QIMsgElement qiPingNum = ObjComm.objhelper.GetQIdecodedElement(qI.iMsgElements, MsgDecodedEnum.PING_NUM);
                                 // If PING_NUM is missing both comparisons are false, so the result
-                                // is Pass, and the description line then throws on null.
+                                // is Pass, and the description line then shows no value.
                                 if(qiPingNum?.DecodedVal < maxval - 1 || qiPingNum?.DecodedVal > maxval + 1)
                                     qITestResult.UpdateTestResult(TestResult.INCONCLUSIVE);
                                 else
                                     qITestResult.UpdateTestResult(TestResult.PASS);
                                 // When both packets are there, the second result and text are
                                 // applied after the first.
-                                qITestResult.UpdateTestDesc("Tester set FOD/QF value to " + qiPingNum.DecodedVal.ToString("#0.##"));
+                                qITestResult.UpdateTestDesc("Tester set FOD/QF value to " + qiPingNum?.DecodedVal.ToString("#0.##"));
                             }
                             else if (prtC?.DecodedVal == 1)
                             {
@@ -384,7 +384,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                     qITestResult.UpdateTestResult(TestResult.INCONCLUSIVE);
                                 else
                                     qITestResult.UpdateTestResult(TestResult.PASS);
-                                qITestResult.UpdateTestDesc("Tester set FOD/RF value to " + qiPingNum.DecodedVal.ToString("#0.##"));
+                                qITestResult.UpdateTestDesc("Tester set FOD/RF value to " + qiPingNum?.DecodedVal.ToString("#0.##"));
                             }
                         }
                     }

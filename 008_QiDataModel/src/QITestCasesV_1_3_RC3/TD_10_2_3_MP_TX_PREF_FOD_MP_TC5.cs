@@ -335,7 +335,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
 
                                 // When both packets are present, the second one's result and
                                 // description overwrite the first.
-                                test.UpdateTestDesc("Tester set FOD/QF value to " + lastele.DecodedVal.ToString("#0.##"), -1);
+                                test.UpdateTestDesc("Tester set FOD/QF value to " + lastele?.DecodedVal.ToString("#0.##"), -1);
 
                             }
                             else if (lastfodobj?.DecodedVal == 1)
@@ -350,7 +350,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                     test.UpdateTestResult(TestResult.ABORTED);
                                 else
                                     test.UpdateTestResult(TestResult.NA);
-                                test.UpdateTestDesc("Tester set FOD/RF value to " + lastele.DecodedVal.ToString("#0.##"), -1);
+                                test.UpdateTestDesc("Tester set FOD/RF value to " + lastele?.DecodedVal.ToString("#0.##"), -1);
                             }
                         }
                     }

@@ -376,7 +376,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                   fodTest.UpdateTestResult(TestResult.CompliancyFail);
                 else
                   fodTest.UpdateTestResult(TestResult.NA);
-                fodTest.UpdateTestDesc("Tester set FOD/QF value to " + qmsce.DecodedVal.ToString("#0.##"));
+                fodTest.UpdateTestDesc("Tester set FOD/QF value to " + qmsce?.DecodedVal.ToString("#0.##"));
               }
               else if (fodel?.DecodedVal == 1)
               {
@@ -389,7 +389,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                   fodTest.UpdateTestResult(TestResult.CompliancyFail);
                 else
                   fodTest.UpdateTestResult(TestResult.NA);
-                fodTest.UpdateTestDesc("Tester set FOD/RF value to " + qmsce.DecodedVal.ToString("#0.##"));
+                fodTest.UpdateTestDesc("Tester set FOD/RF value to " + qmsce?.DecodedVal.ToString("#0.##"));
               }
             }
           }

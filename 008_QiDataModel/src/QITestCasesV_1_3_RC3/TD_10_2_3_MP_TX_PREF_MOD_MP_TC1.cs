@@ -377,7 +377,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                     qITestResult.UpdateTestResult(TestResult.PASS);
                                 else
                                     qITestResult.UpdateTestResult(TestResult.FailWithNoDebug);
-                                qITestResult.UpdateTestDesc("Tester set FOD/QF value to " + result1.DecodedVal.ToString("#0.##"));
+                                qITestResult.UpdateTestDesc("Tester set FOD/QF value to " + result1?.DecodedVal.ToString("#0.##"));
                             }
                             else if (sleeptime?.DecodedVal == 1)
                             {
@@ -388,7 +388,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                     qITestResult.UpdateTestResult(TestResult.PASS);
                                 else
                                     qITestResult.UpdateTestResult(TestResult.FailWithNoDebug);
-                                qITestResult.UpdateTestDesc("Tester set FOD/RF value to " + result1.DecodedVal.ToString("#0.##"));
+                                qITestResult.UpdateTestDesc("Tester set FOD/RF value to " + result1?.DecodedVal.ToString("#0.##"));
 
                             }
                         }

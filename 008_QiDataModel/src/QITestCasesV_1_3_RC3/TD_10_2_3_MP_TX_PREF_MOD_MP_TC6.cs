@@ -355,7 +355,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                     resultHolder.UpdateTestResult(TestResult.FAIL);
                                 else
                                     resultHolder.UpdateTestResult(TestResult.PASS);
-                                resultHolder.UpdateTestDesc("Tester set FOD/QF value to " + fodqfemnt.DecodedVal.ToString("#0.##"), -1);
+                                resultHolder.UpdateTestDesc("Tester set FOD/QF value to " + fodqfemnt?.DecodedVal.ToString("#0.##"), -1);
                             }
                             else if (fodresetelemnt != null && fodresetelemnt.DecodedVal == 1)
                             {
@@ -366,7 +366,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                     resultHolder.UpdateTestResult(TestResult.FAIL);
                                 else
                                     resultHolder.UpdateTestResult(TestResult.PASS);
-                                resultHolder.UpdateTestDesc("Tester set FOD/RF value to " + fodrfemnt.DecodedVal.ToString("#0.##"), -1);
+                                resultHolder.UpdateTestDesc("Tester set FOD/RF value to " + fodrfemnt?.DecodedVal.ToString("#0.##"), -1);
 
                             }
 
