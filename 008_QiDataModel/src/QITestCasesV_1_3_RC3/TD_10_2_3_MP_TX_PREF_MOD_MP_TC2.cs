@@ -463,7 +463,7 @@ if(!AppFrameWork.FWAppObj.FWHost.RTDataManager.TemperatureDataEnabled)
                                     vTest.UpdateTestResult(TestResult.NA);
                                 else
                                     vTest.UpdateTestResult(TestResult.PASS);
-                                vTest.UpdateTestDesc("Tester set FOD/QF value to " + mQIMsgElementFodQF.DecodedVal.ToString("#0.##"));
+                                vTest.UpdateTestDesc("Tester set FOD/QF value to " + dvalue?.ToString("#0.##"));
                             }
                             else if (mQIMsgElementFod != null && mQIMsgElementFod.DecodedVal == 1)
                             {
@@ -475,7 +475,7 @@ if(!AppFrameWork.FWAppObj.FWHost.RTDataManager.TemperatureDataEnabled)
                                     vTest.UpdateTestResult(TestResult.NA);
                                 else
                                     vTest.UpdateTestResult(TestResult.PASS);
-                                vTest.UpdateTestDesc("Tester set FOD/RF value to " + mQIMsgElementFodQF.DecodedVal.ToString("#0.##"));
+                                vTest.UpdateTestDesc("Tester set FOD/RF value to " + dvalue?.ToString("#0.##"));
 
                             }
                         }
