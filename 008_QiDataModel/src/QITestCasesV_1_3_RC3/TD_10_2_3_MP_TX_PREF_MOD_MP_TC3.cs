@@ -397,7 +397,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                     else
                                         qITestResult.UpdateTestResult(TestResult.PASS);
 
-                                    qITestResult.UpdateTestDesc("Tester set FOD/QF value to " + element1.DecodedVal.ToString("#0.##"), -1);
+                                    qITestResult.UpdateTestDesc("Tester set FOD/QF value to " + element1?.DecodedVal.ToString("#0.##"), -1);
                                 }
                                 else if (element.DecodedVal == 1)
                                 {
@@ -409,7 +409,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                     else
                                         qITestResult.UpdateTestResult(TestResult.PASS);
 
-                                    qITestResult.UpdateTestDesc("Tester set FOD/RF value to " + element1.DecodedVal.ToString("#0.##"), -1);
+                                    qITestResult.UpdateTestDesc("Tester set FOD/RF value to " + element1?.DecodedVal.ToString("#0.##"), -1);
                                 }
                             }
 
