@@ -373,7 +373,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 // of a type decides the outcome.
                                 if (mqfval?.DecodedVal == mrange_max) lres.UpdateTestResult(TestResult.PASS);
                                 else lres.UpdateTestResult(TestResult.FAIL);
-                                lres.UpdateTestDesc("Tester set FOD/QF value to " + mqfval.DecodedVal.ToString("#0.##"));
+                                lres.UpdateTestDesc("Tester set FOD/QF value to " + mqfval?.DecodedVal.ToString("#0.##"));
                             }
                             else if (mfodele != null && mfodele.DecodedVal == 1)
                             {
@@ -381,7 +381,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 double mrange_max = pTimeParams.Quality_factor + (pTimeParams.Quality_factor * 2 / 100);
                                 if (mqfval?.DecodedVal == mrange_max) lres.UpdateTestResult(TestResult.PASS);
                                 else lres.UpdateTestResult(TestResult.FAIL);
-                                lres.UpdateTestDesc("Tester set FOD/RF value to " + mqfval.DecodedVal.ToString("#0.##"));
+                                lres.UpdateTestDesc("Tester set FOD/RF value to " + mqfval?.DecodedVal.ToString("#0.##"));
                             }
                         }
                     }
