@@ -395,7 +395,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                     qiresult.UpdateTestResult(TestResult.Exception_Occured);
                                 else
                                     qiresult.UpdateTestResult(TestResult.NA);
-                                qiresult.UpdateTestDesc("Tester set FOD/QF value to " + fodaread.DecodedVal.ToString("#0.##"));
+                                qiresult.UpdateTestDesc("Tester set FOD/QF value to " + fodaread?.DecodedVal.ToString("#0.##"));
                             }
 
                             else if (fodelement?.DecodedVal == 1)
@@ -407,7 +407,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 else
                                     qiresult.UpdateTestResult(TestResult.NA);
 
-                                qiresult.UpdateTestDesc("Tester set FOD/RF value to " + rfaread.DecodedVal.ToString("#0.##"));
+                                qiresult.UpdateTestDesc("Tester set FOD/RF value to " + rfaread?.DecodedVal.ToString("#0.##"));
                             }
                         }
                     }

@@ -360,10 +360,9 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                     MsgValidationTestCase.UpdateTestResult(TestResult.INCONCLUSIVE);
                                 else
                                     MsgValidationTestCase.UpdateTestResult(TestResult.PASS);
-                                // This runs after a null-tolerant range check, but the description
-                                // dereferences dummyfod directly, so the packet must contain a
-                                // FODReferenceValue element.
-                                MsgValidationTestCase.UpdateTestDesc("Tester set FOD/QF value to " + dummyfod.DecodedVal.ToString("#0.##"));
+                                // This runs after a null-tolerant range check; without a
+                                // FODReferenceValue element the description shows no value.
+                                MsgValidationTestCase.UpdateTestDesc("Tester set FOD/QF value to " + dummyfod?.DecodedVal.ToString("#0.##"));
 
                             }
                             else if (msgElement?.DecodedVal == 1)
@@ -377,7 +376,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                     MsgValidationTestCase.UpdateTestResult(TestResult.INCONCLUSIVE);
                                 else
                                     MsgValidationTestCase.UpdateTestResult(TestResult.PASS);
-                                MsgValidationTestCase.UpdateTestDesc("Tester set FOD/RF value to " + dummyfod.DecodedVal.ToString("#0.##"));
+                                MsgValidationTestCase.UpdateTestDesc("Tester set FOD/RF value to " + dummyfod?.DecodedVal.ToString("#0.##"));
 
                             }
                         }

@@ -365,7 +365,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
 							if (refQFactor != null && refQFactor.DecodedVal == 0)
 							{
 								// A missing value element makes the comparisons false, giving not
-								// applicable, and the description line then dereferences it.
+								// applicable, and the description line then shows no value.
 								int nearestQFactor = ObjComm.objhelper.nearestNumberToDouble(qfactor - (qfactor * 10) / 100);
 								QIMsgElement FODQF = ObjComm.objhelper.GetQIdecodedElement(msgs.iMsgElements, MsgDecodedEnum.RefQFactorVal);
 								//verify if the FOD send in SRR is with in the 10% specs expected.
@@ -374,7 +374,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
 								else
 									testcase.UpdateTestResult(TestResult.NA);
 
-								testcase.UpdateTestDesc("Tester set FOD/QF value to " + FODQF.DecodedVal.ToString("#0.##"), -1);
+								testcase.UpdateTestDesc("Tester set FOD/QF value to " + FODQF?.DecodedVal.ToString("#0.##"), -1);
 							}
 							else if (refQFactor?.DecodedVal == 1)
 							{
@@ -385,7 +385,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
 									testcase.UpdateTestResult(TestResult.INFO);
 								else
 									testcase.UpdateTestResult(TestResult.NA);
-								testcase.UpdateTestDesc("Tester set FOD/RF value to " + FODQF.DecodedVal.ToString("#0.##"), -1);
+								testcase.UpdateTestDesc("Tester set FOD/RF value to " + FODQF?.DecodedVal.ToString("#0.##"), -1);
 							}
 						}
 					}

@@ -370,12 +370,12 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 int targetFrequencyLow = ObjComm.objhelper.nearestNumberToDouble(resonanceFreq + ((resonanceFreq * 2) / 100));
                                 QIMsgElement frequencyvarr = ObjComm.objhelper.GetQIdecodedElement(qmsg.iMsgElements, MsgDecodedEnum.Reference_Qi_value);
                                 // A missing element makes both comparisons false and counts as
-                                // within range. The description line below then dereferences it.
+                                // within range. The description line below then shows no value.
                                 if (frequencyvarr?.DecodedVal < targetFrequencyLow - 1 || frequencyvarr?.DecodedVal > targetFrequencyLow + 1)
                                     testResult.UpdateTestResult(TestResult.INCOMPLETE);
                                 else
                                     testResult.UpdateTestResult(TestResult.NA);
-                                testResult.UpdateTestDesc("Tester set FOD/RF value to " + frequencyvarr.DecodedVal.ToString("#0.##"));
+                                testResult.UpdateTestDesc("Tester set FOD/RF value to " + frequencyvarr?.DecodedVal.ToString("#0.##"));
 
                             }
                             else if (qcom?.DecodedVal == (double)0)
@@ -388,7 +388,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                     testResult.UpdateTestResult(TestResult.INCOMPLETE);
                                 else
                                     testResult.UpdateTestResult(TestResult.NA);
-                                testResult.UpdateTestDesc("Tester set FOD/QF value to " + factorvarr.DecodedVal.ToString("#0.##"));
+                                testResult.UpdateTestDesc("Tester set FOD/QF value to " + factorvarr?.DecodedVal.ToString("#0.##"));
 
                             }
 

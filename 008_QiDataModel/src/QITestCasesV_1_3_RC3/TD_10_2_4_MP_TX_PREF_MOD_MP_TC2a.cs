@@ -400,7 +400,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                               // The comparison is exact equality against the computed value, with
                               // no tolerance.
                               if (el_qf?.DecodedVal != (iparams.Quality_factor - iparams.Quality_factor * 10 / 100)) Test2_sub_1_res.UpdateTestResult(TestResult.FAIL); else Test2_sub_1_res.UpdateTestResult(TestResult.PASS);
-                              Test2_sub_1_res.UpdateTestDesc("Tester set FOD/QF value to " + el_qf.DecodedVal.ToString("#0.##"));
+                              Test2_sub_1_res.UpdateTestDesc("Tester set FOD/QF value to " + el_qf?.DecodedVal.ToString("#0.##"));
                               }
                               else
                               {
@@ -408,7 +408,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                       {
                                         QIMsgElement el_rf = ObjComm.objhelper.GetQIdecodedElement(qImsg.iMsgElements, MsgDecodedEnum.QUALITY_FACTOR);
                                         if (el_rf?.DecodedVal != (iparams.Quality_factor + iparams.Quality_factor * 2 / 100)) Test2_sub_1_res.UpdateTestResult(TestResult.FAIL); else Test2_sub_1_res.UpdateTestResult(TestResult.PASS);
-                                        Test2_sub_1_res.UpdateTestDesc("Tester set FOD/RF value to " + el_rf.DecodedVal.ToString("#0.##"));
+                                        Test2_sub_1_res.UpdateTestDesc("Tester set FOD/RF value to " + el_rf?.DecodedVal.ToString("#0.##"));
                                       }
                                }
                         }

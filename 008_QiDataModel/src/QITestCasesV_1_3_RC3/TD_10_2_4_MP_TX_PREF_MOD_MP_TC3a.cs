@@ -452,7 +452,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                     subtest.UpdateTestResult(TestResult.INCOMPLETE);
                                 else
                                     subtest.UpdateTestResult(TestResult.PASS);
-                                subtest.UpdateTestDesc($"Tester set FOD/QF value to {QIMsgFODQualityValue.DecodedVal.ToString("#0.##")}", -1);
+                                subtest.UpdateTestDesc($"Tester set FOD/QF value to {QIMsgFODQualityValue?.DecodedVal.ToString("#0.##")}", -1);
                             }
                             else if (QIMsgFOD_toggle?.DecodedVal == 1)
                             {
@@ -464,7 +464,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                     subtest.UpdateTestResult(TestResult.INCOMPLETE);
                                 else
                                     subtest.UpdateTestResult(TestResult.PASS);
-                                subtest.UpdateTestDesc($"Tester set FOD/RF value to {QIMsgFODQualityValue.DecodedVal.ToString("#0.##")}", -1);
+                                subtest.UpdateTestDesc($"Tester set FOD/RF value to {QIMsgFODQualityValue?.DecodedVal.ToString("#0.##")}", -1);
                             }
                         }
                     }

@@ -463,7 +463,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                     _testresult.UpdateTestResult(TestResult.FAIL);
                                 else
                                     _testresult.UpdateTestResult(TestResult.PASS);
-                                _testresult.UpdateTestDesc("Tester set FOD/QF value to " + QF_Coilvalue.DecodedVal.ToString("#0.##"));
+                                _testresult.UpdateTestDesc("Tester set FOD/QF value to " + QF_Coilvalue?.DecodedVal.ToString("#0.##"));
                             }
                             else if (iMsgElement != null && iMsgElement.DecodedVal == 1)
                             {
@@ -475,7 +475,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                     _testresult.UpdateTestResult(TestResult.FAIL);
                                 else
                                     _testresult.UpdateTestResult(TestResult.PASS);
-                                _testresult.UpdateTestDesc("Tester set FOD/RF value to " + QF_Coilvalue.DecodedVal.ToString("#0.##"));
+                                _testresult.UpdateTestDesc("Tester set FOD/RF value to " + QF_Coilvalue?.DecodedVal.ToString("#0.##"));
                             }
                         }
                     }
