@@ -350,7 +350,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                     result.UpdateTestResult(TestResult.NeedsInspection);
                                 else
                                     result.UpdateTestResult(TestResult.NA);
-                                result.UpdateTestDesc("Tester set FOD/QF value to " + maxtemp.DecodedVal.ToString("#0.##"));
+                                result.UpdateTestDesc("Tester set FOD/QF value to " + maxtemp?.DecodedVal.ToString("#0.##"));
                             }
                             else
                             if (themlRetools != null && themlRetools.DecodedVal == 1)
@@ -365,7 +365,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                     result.UpdateTestResult(TestResult.NeedsInspection);
                                 else
                                     result.UpdateTestResult(TestResult.NA);
-                                result.UpdateTestDesc("Tester set FOD/RF value to " + maxtemp.DecodedVal.ToString("#0.##"));
+                                result.UpdateTestDesc("Tester set FOD/RF value to " + maxtemp?.DecodedVal.ToString("#0.##"));
                             }
                         }
                     }
