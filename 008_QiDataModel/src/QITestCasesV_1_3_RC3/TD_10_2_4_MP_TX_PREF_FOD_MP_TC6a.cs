@@ -356,7 +356,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                     innertestresult.UpdateTestResult(TestResult.FwAssertionsError);
                                 else
                                     innertestresult.UpdateTestResult(TestResult.SKIPPED);
-                                innertestresult.UpdateTestDesc("Tester set FOD/QF value to " + lowerLimit.DecodedVal.ToString("#0.##"), -1);
+                                innertestresult.UpdateTestDesc("Tester set FOD/QF value to " + lowerLimit?.DecodedVal.ToString("#0.##"), -1);
 
                             }
                             else if (responsetype != null &&  responsetype.DecodedVal == (int)DigitalPingResponseValue.FOD_RF)
@@ -370,7 +370,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                     innertestresult.UpdateTestResult(TestResult.FwAssertionsError);
                                 else
                                     innertestresult.UpdateTestResult(TestResult.SKIPPED);
-                                innertestresult.UpdateTestDesc("Tester set FOD/RF value to " + lowerLimit.DecodedVal.ToString("#0.##"), -1);
+                                innertestresult.UpdateTestDesc("Tester set FOD/RF value to " + lowerLimit?.DecodedVal.ToString("#0.##"), -1);
                             }
                         }
 
