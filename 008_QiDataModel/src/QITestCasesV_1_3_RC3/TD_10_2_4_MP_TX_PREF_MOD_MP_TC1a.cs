@@ -454,7 +454,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 else
                                     testResult.UpdateTestResult(TestResult.PASS);
 
-                                testResult.UpdateTestDesc("Tester set FOD/QF value to " + qIMsgElement.DecodedVal.ToString("#0.##"));
+                                testResult.UpdateTestDesc("Tester set FOD/QF value to " + qIMsgElement?.DecodedVal.ToString("#0.##"));
                             }
                             else if (qIMsgElement_QFACTOR != null && qIMsgElement_QFACTOR.DecodedVal == 1)
                             {
@@ -467,7 +467,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 else
                                     testResult.UpdateTestResult(TestResult.PASS);
 
-                                testResult.UpdateTestDesc("Tester set FOD/RF value to " + qIMsgElement.DecodedVal.ToString("#0.##"));
+                                testResult.UpdateTestDesc("Tester set FOD/RF value to " + qIMsgElement?.DecodedVal.ToString("#0.##"));
                             }
                         }
                     }
