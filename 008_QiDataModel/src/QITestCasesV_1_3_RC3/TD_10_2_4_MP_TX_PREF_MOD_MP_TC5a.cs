@@ -438,7 +438,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 else
                                     itestbuff.UpdateTestResult(TestResult.FAIL);
 
-                                itestbuff.UpdateTestDesc("Tester set FOD/QF value to " + iFodParam.DecodedVal.ToString("#0.##"));
+                                itestbuff.UpdateTestDesc("Tester set FOD/QF value to " + (iFodParam != null ? iFodParam.DecodedVal.ToString("#0.##") : "N/A"));
 
                             }
                             else if (iexpeTableEnable != null && iexpeTableEnable.DecodedVal == 1)
@@ -449,7 +449,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 else
                                     itestbuff.UpdateTestResult(TestResult.FAIL);
 
-                                itestbuff.UpdateTestDesc("Tester set FOD/RF value to " + iFodParam.DecodedVal.ToString("#0.##"));
+                                itestbuff.UpdateTestDesc("Tester set FOD/RF value to " + (iFodParam != null ? iFodParam.DecodedVal.ToString("#0.##") : "N/A"));
                             }
                         }
 
