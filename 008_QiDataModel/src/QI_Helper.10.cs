@@ -118,11 +118,11 @@ namespace QiDataModel {
                             else {
                                 // When no capture index is known, the highest SS rectified voltage
                                 // in the whole trace is used instead.
-                                MaxRvalue = AssersionMsgs.Max(x => x.RectVoltofSS);
+                                MaxRvalue = AssersionMsgs.Count > 0 ? AssersionMsgs.Max(x => x.RectVoltofSS) : MaxRvalue;
                             }
                         }
                         else {
-                            MaxRvalue = AssersionMsgs.Max(x => x.RectVoltofSS);
+                            MaxRvalue = AssersionMsgs.Count > 0 ? AssersionMsgs.Max(x => x.RectVoltofSS) : MaxRvalue;
                         }
 
                         if(QIHelper.CoilOptimumPosition.TryGetValue(testcase.TestCoilType, out maxElementVoltagevalue)) {
