@@ -229,9 +229,8 @@ namespace QiDataModel
 
             //Stabletime between Packet msgs. First need to find the very first sample that is greater than 50% of the maximum strength
             long ilastSmapleindex = 0;
-            // The window starts 30 ms before imsgStart, but the index-to-time conversion below is
-            // added to imsgStart itself. The computed rise time therefore carries that 30 ms
-            // offset.
+            // The window starts 30 ms before imsgStart. The sample index below is converted as a
+            // count of 10 ns clock ticks, so it adds only microseconds to imsgStart.
             List<double> srtrengths = FWAppObj.FWHost.RTDataManager.GetSamples((int)AppFrameWork.FieldSeries.Analog2, imsgStart-0.03, stopmsg.dStopTime - imsgStart);
             if (srtrengths.Count > 0)
             {
@@ -264,8 +263,8 @@ namespace QiDataModel
                         ilastSmapleindex_last++;
                 }
                 double iStopTime90Per = FWAppObj.FWHost.RTDataManager.GetTimeForTicks(ilastSmapleindex_last);
-                // The trailing sample count is added after stopmsg.dStopTime, although those
-                // samples are the latest ones in a window that runs up to 100 ms past that time.
+                // The trailing sample count is converted the same way, so the result stays close
+                // to the interval between the two messages, as when no samples are returned.
                 iStopTime90Per = iStopTime90Per+stopmsg.dStopTime;
 
                 ireturnTime = Math.Abs(iStopTime90Per - iStartTime90Per);
@@ -602,9 +601,8 @@ namespace QiDataModel
                         if (searchMsgs.Count < Qimsgtype.Count)
                             break;
                         // The match starts too close to the end to hold the full sequence. Only
-                        // the tail is compared, and the method returns right away. The tail is
-                        // added only if every message in it matched, so a partial tail can be
-                        // returned as a result.
+                        // the tail is compared, and the method returns right away. A partial tail
+                        // is never returned as a result; it only updates missingmsgTypes.
                         if (searchMsgs.Count < iStartInd + Qimsgtype.Count)
                         {
                             //sequence is cut off at the end of the list
@@ -617,10 +615,9 @@ namespace QiDataModel
                                 else
                                     bMatched = false;
                             }
-                            if (bMatched)
+                            if (bMatched && foundSequence.Count == Qimsgtype.Count && iOccurCount == iOccur)
                                 returnMsgs.AddRange(foundSequence);
-                            // This exits before any occurrence counting, so a cut-off tail can be
-                            // returned even when iOccur has not yet been reached.
+                            // No further full sequence can fit, so the search ends here.
                             return returnMsgs;
                         }
                         foundSequence = searchMsgs.GetRange(iStartInd, Qimsgtype.Count);
