@@ -138,11 +138,9 @@ namespace QiDataModel
 
                     for (int i = 0, j = 0; i < qIMsgslist.Count; i++)
                     {
-                        // The scan stops once fewer than Qimsgtype.Count elements are left after
-                        // i, and any partial match is returned. A match ending in the last
-                        // Qimsgtype.Count - 1 positions is never found, and when qIMsgslist is
-                        // shorter than the pattern the check never fires.
-                        if (i == (qIMsgslist.Count - Qimsgtype.Count))
+                        // The scan stops once a match starting at i - j could no longer fit in
+                        // the list; no match is in progress then, so the list returned is empty.
+                        if ((i - j) > (qIMsgslist.Count - Qimsgtype.Count))
                         {
                             //We are in the end of the list, dont overshot the list
                             return qIMsgsequence;
@@ -611,8 +609,8 @@ namespace QiDataModel
         public List<QIMsg> GetExpectedPhaselist(List<QIMsg> qIPhases_All, List<Phase_Type> expectedPhases)
         {
             List<QIMsg> qIPhases = new List<QIMsg>();
-            // j is set to -1 on a mismatch so that j++ brings it to 0 for the next i. As with the
-            // other scans, the element that mismatched is not retried as a first element.
+            // j is set to -1 on a mismatch so that j++ brings it to 0 for the next i. The element
+            // that mismatched is retried as a first element, and then j++ brings j to 1.
             for (int i = 0, j = 0; (i < qIPhases_All.Count) && (j < expectedPhases.Count); i++, j++)
             {
                 if (qIPhases_All[i].phaseType == expectedPhases[j])
@@ -628,6 +626,11 @@ namespace QiDataModel
                 {
                     j = -1;
                     qIPhases.Clear();
+                    if (qIPhases_All[i].phaseType == expectedPhases[0])
+                    {
+                        qIPhases.Add(qIPhases_All[i]);
+                        j = 0;
+                    }
                 }
             }
             return qIPhases;
@@ -752,11 +755,10 @@ namespace QiDataModel
                     // The packet with imsgindex is excluded. Only the packets after it are
                     // returned.
                     msgstobereturned = qimsgs.GetRange(i + 1, qimsgs.Count - i - 1);
-                    if (!(count == -1))
+                    if (!(count == -1) && count < msgstobereturned.Count)
                     {
-                        // A count larger than the number of packets that follow makes RemoveRange
-                        // throw, and there is no catch here. A count of -1 keeps everything that
-                        // follows.
+                        // A count not smaller than the number of packets that follow keeps
+                        // everything that follows, as does a count of -1.
                         msgstobereturned.RemoveRange(count, msgstobereturned.Count - count);
                     }
                     return msgstobereturned;
@@ -930,9 +932,9 @@ namespace QiDataModel
         {
             bool b = false;
 
-            // The validation result is discarded, so this method always returns false. Only the
-            // test result updates inside the call have an effect.
-            ValidateControlErrormsg(qITest, qIMsgs, vr, 0, tol, isEPP);
+            // The validation result is returned, and the test result updates are made inside the
+            // call.
+            b = ValidateControlErrormsg(qITest, qIMsgs, vr, 0, tol, isEPP);
             return b;
         }
     }
