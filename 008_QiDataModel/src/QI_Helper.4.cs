@@ -281,6 +281,7 @@ namespace QiDataModel
                                 }
                             }
                         }
+                        if (ichkphaseind != checkphases.Count) iPTCindex = -1;
                     }
                     // Once the whole sequence has matched, the search stops and iPTCindex keeps
                     // its Selection index.
@@ -467,7 +468,8 @@ namespace QiDataModel
                 {
                     if (expectedPhase_Msg != null)
                     {
-                        ibackupindex = expectedPhase_Msg.index;
+                        ibackupindex = expectedPhase_Msg.index + 1;
+                        expectedPhase_Msg = null;
                     }
                 }
                 else
@@ -476,8 +478,7 @@ namespace QiDataModel
                 }
                 icounter++;
             }
-            // If no candidate passes the voltage check, this returns the last phase that was
-            // tried, not null.
+            // If no candidate passes the voltage check, this returns null.
             return expectedPhase_Msg;
         }
 
@@ -626,7 +627,7 @@ namespace QiDataModel
         public QIMsg GetQImessageResponse(List<QIMsg> qIMsgs, TeldeVio.MsgType msgType, int istartind = 0)
         {
             QIMsg qIMsg = null;
-            for (int i = 0; i < qIMsgs.Count; i++)
+            for (int i = istartind; i < qIMsgs.Count; i++)
             {
                 if (qIMsgs[i].msgType == msgType)
                 {

@@ -605,7 +605,7 @@ namespace QiDataModel
                                 qITest.UpdateTestDesc("Start of Certification chain found in protocol", -1);
                                 qITest.UpdateTestResult(TestResult.PASS);
 
-                                var _respPAcket = GetQImessageResponse(qIPhase.qIMsgs, qIPhase.qIMsgs[i].msgType, qIPhase.qIMsgs[i].GlobalPktIndex);
+                                var _respPAcket = GetQImessageResponse(qIPhase.qIMsgs, qIPhase.qIMsgs[i].msgType, i);
                                 if (_respPAcket != null)
                                 {
                                     // The byte count is read from the DSR itself, not from its
