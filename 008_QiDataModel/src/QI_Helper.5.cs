@@ -267,6 +267,7 @@ namespace QiDataModel
                 // answered from unanswered.
                 if (requestmsg != null)
                 {
+                    retmsg = GetQImessageResponse(qIPhase.qIMsgs, requestmsg, MsgDecodedEnum.None);
                     if (retmsg != null)
                     {
                         // The result is tied to the response packet's index and timing, not the
@@ -737,14 +738,15 @@ namespace QiDataModel
                             {
                                 if (BitsReq.ParamValue == iRequestField)
                                 {
-                                    // Skipped earlier requests are added too, so with icount > 0
-                                    // the list can hold several requests. Element [1] may then be
-                                    // a request rather than the response.
+                                    // Skipped earlier requests are removed again, so the list
+                                    // holds only the chosen request and, when found, its
+                                    // response.
                                     qimessages.Add(qIPhase.qIMsgs[i]);
                                     if (i + 1 < qIPhase.qIMsgs.Count)
                                     {
                                         if (iFailCounter < icount)
                                         {
+                                            qimessages.Clear();
                                             iFailCounter++;
                                         }
                                         else
@@ -792,6 +794,7 @@ namespace QiDataModel
                                     {
                                         if (iFailCounter < icount)
                                         {
+                                            qimessages.Clear();
                                             iFailCounter++;
                                         }
                                         else
@@ -838,6 +841,7 @@ namespace QiDataModel
                                     {
                                         if (iFailCounter < icount)
                                         {
+                                            qimessages.Clear();
                                             iFailCounter++;
                                         }
                                         else
