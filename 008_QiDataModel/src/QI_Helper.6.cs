@@ -133,8 +133,8 @@ namespace QiDataModel
 
                     // The description shows the halved potential value, so both numbers printed
                     // are on the same scale.
-                    testResult.UpdateTestDesc("Guaranteed Power value = " + GuaranteedPowerVal.DecodedVal.ToString("0.#") + " and Potential Power value = " + 
-                                                                         (PotentialPowerVal.DecodedVal / 2).ToString("0.#"));
+                    testResult.UpdateTestDesc("Guaranteed Power value = " + GuaranteedPowerVal?.DecodedVal.ToString("0.#") + " and Potential Power value = " + 
+                                                                         (PotentialPowerVal?.DecodedVal / 2)?.ToString("0.#"));
                     // The result is tied to the matching renegotiation packet, not to the
                     // capabilities packet.
                     ModuleHelper.Map_TestResult_Index_Timing(testResult, objGP_SRQ.GlobalPktIndex, objGP_SRQ.dStartTime, objGP_SRQ.dStopTime);
@@ -220,7 +220,7 @@ namespace QiDataModel
                     else
                     {
                         testobj.UpdateTestResult(AppFrameWork.TestResult.FAIL);
-                        testobj.UpdateTestDesc("Tester initiated invalid Ext field in Identification message, Tester set Extension field is " + objExtenstionfield.ParamValue.ToString() + ", expected : " + Extfield.ToString());
+                        testobj.UpdateTestDesc("Tester initiated invalid Ext field in Identification message, Tester set Extension field is " + objExtenstionfield?.ParamValue.ToString() + ", expected : " + Extfield.ToString());
                     }
                 }
                 if (MinorVersionField >= 0)
@@ -234,7 +234,7 @@ namespace QiDataModel
                     else
                     {
                         testobj.UpdateTestResult(AppFrameWork.TestResult.FAIL);
-                        testobj.UpdateTestDesc("Tester initiated invalid Minor Version field in Identification message, Tester set Minor version field is " + objMinorVersionfield.ParamValue.ToString() + ", expected : " + MinorVersionField.ToString());
+                        testobj.UpdateTestDesc("Tester initiated invalid Minor Version field in Identification message, Tester set Minor version field is " + objMinorVersionfield?.ParamValue.ToString() + ", expected : " + MinorVersionField.ToString());
                     }
 
                 }
@@ -251,7 +251,7 @@ namespace QiDataModel
                     else
                     {
                         testobj.UpdateTestResult(AppFrameWork.TestResult.FAIL);
-                        testobj.UpdateTestDesc("Tester initiated invalid Major Version field in Identification message, Tester set Major version field is " + objMinorVersionfield.ParamValue.ToString() + ", expected : " + MajorVersionField.ToString());
+                        testobj.UpdateTestDesc("Tester initiated invalid Major Version field in Identification message, Tester set Major version field is " + objMinorVersionfield?.ParamValue.ToString() + ", expected : " + MajorVersionField.ToString());
                     }
 
                 }
@@ -279,7 +279,7 @@ namespace QiDataModel
                         testobj.UpdateTestResult(AppFrameWork.TestResult.FAIL);
                         // PadLeft pads with spaces, not zeros. For example, 0x5A appears as "0x
                         // 5A".
-                        testobj.UpdateTestDesc("Tester initiated invalid PRMC field in Identification message, Tester set PRMC field is 0x" + objPRMCfield.ParamValue.ToString("X").ToUpper().PadLeft(4) + ", expected : 0x" + uiPRMCcode.ToString("X").ToUpper().PadLeft(4));
+                        testobj.UpdateTestDesc("Tester initiated invalid PRMC field in Identification message, Tester set PRMC field is 0x" + objPRMCfield?.ParamValue.ToString("X").ToUpper().PadLeft(4) + ", expected : 0x" + uiPRMCcode.ToString("X").ToUpper().PadLeft(4));
                     }
                 }
             }
@@ -333,7 +333,7 @@ namespace QiDataModel
                     else
                     {
                         testobj.UpdateTestResult(AppFrameWork.TestResult.FAIL);
-                        testobj.UpdateTestDesc("Tester initiated invalid Power Control Hold Off Packet, Tester set field :" + objHoldOfTime.ParamValue.ToString() + " Expected:" + PowerControlHoldOffTimefield.ToString());
+                        testobj.UpdateTestDesc("Tester initiated invalid Power Control Hold Off Packet, Tester set field :" + objHoldOfTime?.ParamValue.ToString() + " Expected:" + PowerControlHoldOffTimefield.ToString());
                     }
                 }
                 else
@@ -370,7 +370,7 @@ namespace QiDataModel
                     else
                     {
                         testobj.UpdateTestResult(AppFrameWork.TestResult.FAIL);
-                        testobj.UpdateTestDesc("Tester initiated invalid Count field in Configuration message, tester set :" + CountFieldElement.ParamValue.ToString() + " Expected :" + CountField.ToString());
+                        testobj.UpdateTestDesc("Tester initiated invalid Count field in Configuration message, tester set :" + CountFieldElement?.ParamValue.ToString() + " Expected :" + CountField.ToString());
                     }
                 }
                 if (PropField >= 0)
@@ -385,7 +385,7 @@ namespace QiDataModel
                     {
 
                         testobj.UpdateTestResult(AppFrameWork.TestResult.FAIL);
-                        testobj.UpdateTestDesc("Tester initiated invalid Prop Field in configuration message, tester Set :" + PropFieldElement.ParamValue.ToString() + " Expected :" + PropField.ToString());
+                        testobj.UpdateTestDesc("Tester initiated invalid Prop Field in configuration message, tester Set :" + PropFieldElement?.ParamValue.ToString() + " Expected :" + PropField.ToString());
                     }
                 }
                 if (NegField >= 0)
@@ -399,7 +399,7 @@ namespace QiDataModel
                     else
                     {
                         testobj.UpdateTestResult(AppFrameWork.TestResult.FAIL);
-                        testobj.UpdateTestDesc("Tester initiated invalid Neg Field in configuration message, tester Set :" + NegFieldElement.ParamValue.ToString() + " Expected :" + NegField.ToString());
+                        testobj.UpdateTestDesc("Tester initiated invalid Neg Field in configuration message, tester Set :" + NegFieldElement?.ParamValue.ToString() + " Expected :" + NegField.ToString());
                     }
                 }
                 if (PolField >= 0)
@@ -413,7 +413,7 @@ namespace QiDataModel
                     else
                     {
                         testobj.UpdateTestResult(AppFrameWork.TestResult.FAIL);
-                        testobj.UpdateTestDesc("Tester initiated invalid Polarity Field in configuration message, tester Set :" + PolFieldElement.ParamValue.ToString() + " Expected :" + PolField.ToString());
+                        testobj.UpdateTestDesc("Tester initiated invalid Polarity Field in configuration message, tester Set :" + PolFieldElement?.ParamValue.ToString() + " Expected :" + PolField.ToString());
                     }
                 }
                 if (DepthField >= 0)
@@ -427,7 +427,7 @@ namespace QiDataModel
                     else
                     {
                         testobj.UpdateTestResult(AppFrameWork.TestResult.FAIL);
-                        testobj.UpdateTestDesc("Tester initiated invalid Depth Field in configuration message, tester Set :" + DepthFieldElement.ParamValue.ToString() + " Expected :" + DepthField.ToString());
+                        testobj.UpdateTestDesc("Tester initiated invalid Depth Field in configuration message, tester Set :" + DepthFieldElement?.ParamValue.ToString() + " Expected :" + DepthField.ToString());
                     }
                 }
                 if (Reservedbits >= 0)
@@ -441,7 +441,7 @@ namespace QiDataModel
                     else
                     {
                         testobj.UpdateTestResult(AppFrameWork.TestResult.FAIL);
-                        testobj.UpdateTestDesc("Tester initiated invalid Reserved Field in configuration message, tester Set :" + ReservedBitsElement.ParamValue.ToString() + " Expected :" + Reservedbits.ToString());
+                        testobj.UpdateTestDesc("Tester initiated invalid Reserved Field in configuration message, tester Set :" + ReservedBitsElement?.ParamValue.ToString() + " Expected :" + Reservedbits.ToString());
                     }
                 }
                 if (ZERObit >= 0)
@@ -455,7 +455,7 @@ namespace QiDataModel
                     else
                     {
                         testobj.UpdateTestResult(AppFrameWork.TestResult.FAIL);
-                        testobj.UpdateTestDesc("Tester initiated invalid Zero field in Configuration message, tester set :" + ZeroBitsElement.ParamValue.ToString() + " Expected :" + ZERObit.ToString());
+                        testobj.UpdateTestDesc("Tester initiated invalid Zero field in Configuration message, tester set :" + ZeroBitsElement?.ParamValue.ToString() + " Expected :" + ZERObit.ToString());
                     }
                 }
                 if (AI >= 0)
@@ -469,7 +469,7 @@ namespace QiDataModel
                     else
                     {
                         testobj.UpdateTestResult(AppFrameWork.TestResult.FAIL);
-                        testobj.UpdateTestDesc("Tester initiated invalid AI field in Configuration message, tester set :" + ZeroBitsElement.ParamValue.ToString() + " Expected :" + AI.ToString());
+                        testobj.UpdateTestDesc("Tester initiated invalid AI field in Configuration message, tester set :" + ZeroBitsElement?.ParamValue.ToString() + " Expected :" + AI.ToString());
                     }
                 }
                 else
@@ -531,7 +531,7 @@ namespace QiDataModel
                     else
                     {
                         testobj.UpdateTestResult(AppFrameWork.TestResult.FAIL);
-                        testobj.UpdateTestDesc("Tester initiated invalid End_Power_Transfer_Code field, Tester set field :" + objEndPowerValue.ParamValue.ToString() + " Expected:" + EndPowerTransferCode.ToString());
+                        testobj.UpdateTestDesc("Tester initiated invalid End_Power_Transfer_Code field, Tester set field :" + objEndPowerValue?.ParamValue.ToString() + " Expected:" + EndPowerTransferCode.ToString());
                     }
                 }
                 else
@@ -567,7 +567,7 @@ namespace QiDataModel
                     else
                     {
                         testobj.UpdateTestResult(AppFrameWork.TestResult.FAIL);
-                        testobj.UpdateTestDesc("Tester initiated invalid Charge Status Value field, Tester set field : 0x" + objChargeStatus.ParamValue.ToString("X") + " Expected: 0x" + ChargeStatusValue.ToString("X"));
+                        testobj.UpdateTestDesc("Tester initiated invalid Charge Status Value field, Tester set field : 0x" + objChargeStatus?.ParamValue.ToString("X") + " Expected: 0x" + ChargeStatusValue.ToString("X"));
                     }
                 }
                 else
