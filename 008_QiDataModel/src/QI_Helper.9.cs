@@ -419,7 +419,7 @@ namespace QiDataModel
                         {
                             var ADT_getDigest = qIPhase.qIMsgs.Find(x => x.msgType == MsgType.ADT &&
                             (x.GlobalPktIndex < qIPhase.qIMsgs[i].GlobalPktIndex) &&
-                             (x.dStartTime > qIPhase.qIMsgs[i].dStopTime));
+                             (x.dStartTime < qIPhase.qIMsgs[i].dStartTime));
 
                             if (ADT_getDigest != null)
                             {
