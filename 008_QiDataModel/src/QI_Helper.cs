@@ -493,9 +493,8 @@ namespace QiDataModel
                                         if (Check_T_response)
                                         {
                                             // T_response is measured as the gap from the stop of
-                                            // qIMsgs[i] to the start of qIMsgs[i + 1], not from
-                                            // Msg_next.
-                                            double meas_T_response = qIMsgs[i + 1].dStartTime - qIMsgs[i].dStopTime;
+                                            // Msg_next to the start of its response.
+                                            double meas_T_response = resp.dStartTime - Msg_next.dStopTime;
                                             if (meas_T_response >= time_params.t_Response_min && meas_T_response <= time_params.t_Response_max)
                                                 itest.UpdateTestResult(TestResult.PASS);
                                             else
@@ -524,8 +523,8 @@ namespace QiDataModel
                             else
                             {
                                 // With no expected responses given, the message returned is
-                                // qIMsgs[i], the one before the matched message, not Msg_next.
-                                retVal = qIMsgs[i];
+                                // Msg_next, the matched message.
+                                retVal = Msg_next;
                                 itest.UpdateTestResult(TestResult.PASS);
                                 itest.UpdateTestDesc(String.Concat(retVal.msgType.ToString(), " is observed at ", FormatTime(retVal.dStartTime, Units.MS)));
                                 break;
@@ -636,8 +635,8 @@ namespace QiDataModel
             AssersionMsg assersionMsg = null;
             int ind = 0;
             // The scan goes backwards from istartind to find previousLoad, and then goes further
-            // back to find retLoad. The outer loop does not break, so a later hit on previousLoad
-            // overwrites the result with its own search.
+            // back to find retLoad. The outer loop stops once a result is found for the hit on
+            // previousLoad nearest to istartind.
             for (int i = istartind - 1; i >= 0; i--)
             {
                 if (msgList[i].EloadValue == previousLoad)
@@ -668,6 +667,8 @@ namespace QiDataModel
                         }
 
                     }
+                    if (assersionMsg != null)
+                        break;
                 }
             }
             return assersionMsg;
