@@ -577,10 +577,10 @@ namespace QiDataModel
                             // packet at or after the START assertion. The result is -1 if there is
                             // none.
                             QImsgCount = m_StrmSrv.QiMsgList.FindIndex(x => ((QIMsg)x).GlobalPktIndex >= assertMsg.GlobalPktIndex);
-                            // A sliced copy is returned only when more messages follow the START
-                            // point than precede it. Otherwise the whole live list is returned,
+                            // A sliced copy from the START point is returned whenever earlier
+                            // packets precede it. Otherwise the whole live list is returned,
                             // not a copy, and callers see later additions.
-                            if (QImsgCount > 0 && (prevcnt - QImsgCount) > QImsgCount)
+                            if (QImsgCount > 0 && prevcnt >= QImsgCount)
                                 result = m_StrmSrv.QiMsgList.GetRange(QImsgCount, prevcnt - QImsgCount);
                             else
                                 result = m_StrmSrv.QiMsgList;
