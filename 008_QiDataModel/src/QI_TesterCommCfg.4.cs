@@ -499,8 +499,9 @@ namespace QiDataModel
                         bool IsJsonFileMoved = false;
                         // The trace is normally named after the test ID with dots turned into
                         // underscores. If no file by that name exists, the last directory file
-                        // whose path contains the ID is renamed to that name. When nothing
-                        // matches, an empty name is passed to the rename.
+                        // named after the ID and a run number (such as ID3 or ID0_Position) is
+                        // renamed to that name. When nothing matches, an empty name is passed to
+                        // the rename.
                         if (!File.Exists(ModuleHelper.DirSignalPath + m_testID + ".grltrace"))
                         {
 							try
@@ -510,7 +511,7 @@ namespace QiDataModel
 
 							foreach (string dir in dirs)
 							{
-							    if(dir.Contains(m_testID))
+							    if(Regex.IsMatch(Path.GetFileNameWithoutExtension(dir), "^" + Regex.Escape(m_testID) + "\\d+(_\\w+)?$"))
 									finalTracePath = dir;
 							}
 							
