@@ -40,10 +40,9 @@ namespace QiDataModel
                 List<double> arry = new List<double>();
 
                 {
-                    // The interval is the sum of TicksPerSample over every chunk, not a per-sample
-                    // average. For example, 4 chunks of 25 ticks each give 100 ticks, which are
-                    // converted to time.
-                    long totalticks = rtDataCollection.Sum(x => x.TicksPerSample);
+                    // The interval is the average of TicksPerSample over every chunk. For example,
+                    // 4 chunks of 25 ticks each give 25 ticks, which are converted to time.
+                    long totalticks = rtDataCollection.Sum(x => x.TicksPerSample) / Math.Max(1, rtDataCollection.Count);
                     string str = ModuleHelper.FormatTime(FWAppObj.FWHost.RTDataManager.GetTimeForTicks(totalticks), Units.MICRO);
                     str = System.Text.RegularExpressions.Regex.Replace(str, "[^0-9.]", "");
                     plotObj.SampleInterval = System.Convert.ToDouble(str);
