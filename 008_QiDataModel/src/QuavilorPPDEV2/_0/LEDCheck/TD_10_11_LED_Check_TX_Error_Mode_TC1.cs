@@ -113,7 +113,7 @@ namespace QiDataModel.QuavilorPPDEV2._0.LEDCheck
         /// <summary>
         /// The checks are nested. A failed 250 mA or 500 mA load step, or a missing power-transfer
         /// phase, skips every later step, so those sub-results are never added. Exceptions are
-        /// logged and swallowed, leaving whatever sub-results were already added.
+        /// logged and the test is graded Failed.
         /// </summary>
         public bool ValidateTest1(QITestResult qITest, QIvalidationhelper qIvalidationhelper)
         {
@@ -243,11 +243,9 @@ namespace QiDataModel.QuavilorPPDEV2._0.LEDCheck
                                 QIMsg Prop28_01 = ObjComm.objhelper.GetExpectedQIMessage(phase_ControlError.qIMsgs, MsgType.Proprietary, MsgDecodedEnum.PropReqtoTx, 0x01);
                                 if (Prop28_01 != null)
                                 {
-                                    // The window starts at Prop_28_0C.dStartTime, so a run where
-                                    // Request_PP_ID is found but Request_PP_TX is not throws a
-                                    // NullReferenceException. The catch block logs it, and the
-                                    // later steps are lost.
-                                    var _ControlError3 = phase_ControlError.qIMsgs.FindAll(x => x.dStartTime >= Prop_28_0C.dStartTime && x.dStartTime <= Prop28_01.dStartTime && x.msgType == MsgType.ControlError);
+                                    // The window starts at Prop_28_0C.dStartTime, or at the
+                                    // 500 mA load change when Request_PP_TX was not found.
+                                    var _ControlError3 = phase_ControlError.qIMsgs.FindAll(x => x.dStartTime >= (Prop_28_0C != null ? Prop_28_0C.dStartTime : asr500mA.dStartTime) && x.dStartTime <= Prop28_01.dStartTime && x.msgType == MsgType.ControlError);
                                     if (_ControlError3.Count >= 10)
                                     {
                                         tr_TD_10_11_ControlError3.UpdateTestResult(TestResult.PASS);
@@ -438,6 +436,8 @@ namespace QiDataModel.QuavilorPPDEV2._0.LEDCheck
             catch (Exception Ex)
             {
                 FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.QiDebug, testCase.TestId + " --> ValidateTest()" + Ex.ToString());
+                qITest.UpdateTestResult(TestResult.FAIL);
+                qITest.UpdateTestDesc("Could not validate complete messages, verify setup and re-run");
             }
             return retVal;
         }
