@@ -271,8 +271,9 @@ namespace QiDataModel.QuavilorPPDEV2._0.PowerCheck
                                 {
                                     lstqimsgsBez0x02 = null;
                                     // This window covers control-error packets between the PP_TX
-                                    // request and the PP_ID request, both edges inclusive.
-                                    lstqimsgsBez0x02 = qiphasectrl.qIMsgs.FindAll(x => x.dStartTime >= propMsg12.dStartTime &&
+                                    // request (or the 500 mA load when that request is missing)
+                                    // and the PP_ID request, both edges inclusive.
+                                    lstqimsgsBez0x02 = qiphasectrl.qIMsgs.FindAll(x => x.dStartTime >= (propMsg12 != null ? propMsg12.dStartTime : asr500mA.dStartTime) &&
                                                         x.dStartTime <= propMsg13.dStartTime &&
                                                         x.msgType == MsgType.ControlError);
                                     if (lstqimsgsBez0x02.Count >= ConstantsHelper.N_Packets_10N)
