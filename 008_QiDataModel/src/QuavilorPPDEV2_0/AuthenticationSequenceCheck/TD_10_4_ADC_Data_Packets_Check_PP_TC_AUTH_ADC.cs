@@ -249,10 +249,9 @@ namespace QiDataModel.QuavilorPPDEV2_0.AuthenticationSequenceCheck
                                 var PropPPID1 = m_ObjComm.objhelper.GetExpectedQIMessage(priorqiphase.qIMsgs, MsgType.Proprietary_0x28, MsgDecodedEnum.ANALOG_PING_LENGTH, 1d);
                                 if (PropPPID1 != null)
                                 {
-                                    // This lambda dereferences PropPPTX. When PPTX is missing it
-                                    // throws a NullReferenceException, and the catch block then
-                                    // ends all remaining grading.
-                                    var controlerrors = priorqiphase.qIMsgs.FindAll(x => x.dStartTime >= PropPPTX.dStartTime && x.dStartTime <= PropPPID1.dStartTime
+                                    // The window starts at PropPPTX. When PPTX is missing no
+                                    // packet matches, so this step is reported as not acquired.
+                                    var controlerrors = priorqiphase.qIMsgs.FindAll(x => PropPPTX != null && x.dStartTime >= PropPPTX.dStartTime && x.dStartTime <= PropPPID1.dStartTime
                               && x.msgType == MsgType.Proprietary_0x68);
 
                                     if (controlerrors.Count >= 10)
@@ -366,11 +365,13 @@ namespace QiDataModel.QuavilorPPDEV2_0.AuthenticationSequenceCheck
                                                 // An empty element list fails the signature with the
                                                 // same description as an invalid one, so the report
                                                 // cannot tell the two apart.
-                                                if (KeyRes.msgElements.Count > 0)
+                                                if (KeyRes.msgElements.Count > 0
+                                                    && KeyRes.msgElements.GetMsgElement(MsgDecodedEnum.EPP_KEY1_X) != null
+                                                    && KeyRes.msgElements.GetMsgElement(MsgDecodedEnum.EPP_KEY1_G) != null
+                                                    && KeyRes.msgElements.GetMsgElement(MsgDecodedEnum.EPP_KEY1_P) != null)
                                                 {
-                                                    // GetMsgElement results are dereferenced directly.
-                                                    // If one key element is missing, the exception ends
-                                                    // grading through the catch block.
+                                                    // All three key elements are present here, so
+                                                    // their payloads can be read directly.
                                                     if (CertEng.VerifyQuavilorChipSignature(KeyRes.msgElements.GetMsgElement(MsgDecodedEnum.EPP_KEY1_X).PayloadBytes, KeyRes.msgElements.GetMsgElement(MsgDecodedEnum.EPP_KEY1_G).PayloadBytes, KeyRes.msgElements.GetMsgElement(MsgDecodedEnum.EPP_KEY1_P).PayloadBytes))
                                                     {
                                                         ValidateChipSignature.UpdateTestResult(TestResult.PASS);
