@@ -261,12 +261,11 @@ namespace QiDataModel.QuavilorPPDEV2_0.ErrorCheck
                                 if (Prop2801 != null)
                                 {
 
-                                    // This window starts at Request_PP_TX. When Prop2801 is found,
-                                    // the lambda dereferences Prop280C even if Request_PP_TX was
-                                    // not found above, and that exception falls into the outer
-                                    // catch, which only logs it.
+                                    // This window starts at Request_PP_TX. When Request_PP_TX was
+                                    // not found above, the window starts at the 500mA assertion
+                                    // instead.
                                     var Con10ErrorPktsBetweenMissMsgs = msg_0x08.qIMsgs.FindAll(m => 
-                                        m.dStartTime >= Prop280C.dStartTime && m.dStartTime <= Prop2801.dStartTime && 
+                                        m.dStartTime >= (Prop280C != null ? Prop280C.dStartTime : asr500mA.dStartTime) && m.dStartTime <= Prop2801.dStartTime && 
                                         m.msgType == MsgType.ControlError);
 
                                     if (Con10ErrorPktsBetweenMissMsgs.Count >= 10)
