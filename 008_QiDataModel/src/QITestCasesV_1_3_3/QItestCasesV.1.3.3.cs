@@ -242,11 +242,11 @@ namespace QiDataModel.QITestCasesV_1_3_3
         {
             Qi_Controller qiController = new Qi_Controller();
             bool retVal = false;
-            try
+            for (int caseIndex = 0; caseIndex < ModuleHelper.SelectedTestCaseList.Count; caseIndex++)
             {
-                for (int caseIndex = 0; caseIndex < ModuleHelper.SelectedTestCaseList.Count; caseIndex++)
+                TestCaseDetails testObj = ModuleHelper.SelectedTestCaseList[caseIndex];
+                try
                 {
-                    TestCaseDetails testObj = ModuleHelper.SelectedTestCaseList[caseIndex];
                     if (!testObj.IsSelected)
                         continue;
 
@@ -262,7 +262,7 @@ namespace QiDataModel.QITestCasesV_1_3_3
                     ModuleHelper.IsSkip_testCase = false;
                     // A fresh instance per case keeps each case's qIvalidationhelpers list empty
                     // at start; the cast requires every matched type to implement iTestCase or the
-                    // exception ends the whole run in the outer catch.
+                    // exception ends this case in the catch below.
                     iTestCase testInstance = (iTestCase)Activator.CreateInstance(testType);
                     ObjCommunication.DebugLogging(testObj.DisplayName, true, DateTime.Now.ToLongTimeString(), testObj);
                     testInstance.ObjComm = ObjCommunication;
@@ -332,10 +332,10 @@ namespace QiDataModel.QITestCasesV_1_3_3
                         break;
                     }
                 }
-            }
-            catch (Exception ex)
-            {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.MessageBox, "QiTestEngine133 -> ExecuteQiTestcases()" + ex);
+                catch (Exception ex)
+                {
+                    FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.MessageBox, "QiTestEngine133 -> ExecuteQiTestcases() " + testObj.TestId + " " + ex);
+                }
             }
             return retVal;
         }

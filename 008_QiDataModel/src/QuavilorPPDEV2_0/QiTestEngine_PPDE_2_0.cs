@@ -24,11 +24,11 @@ namespace QiDataModel.QuavilorPPDEV2_0
         public bool ExecuteQiTestcases()
         {
             bool retVal = false;
-            try
+            for (int i = 0; i < ModuleHelper.SelectedTestCaseList.Count; i++)
             {
-                for (int i = 0; i < ModuleHelper.SelectedTestCaseList.Count; i++)
+                TestCaseDetails testObj = ModuleHelper.SelectedTestCaseList[i];
+                try
                 {
-                    TestCaseDetails testObj = ModuleHelper.SelectedTestCaseList[i];
                     if (testObj.IsSelected)
                     {
                         Assembly assembly = Assembly.GetExecutingAssembly();
@@ -87,10 +87,10 @@ namespace QiDataModel.QuavilorPPDEV2_0
                         }
                     }
                 }
-            }
-            catch (Exception e)
-            {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.QiDebug, "QiTestEngine -> ExecuteQiTestcases()" + e.ToString());
+                catch (Exception e)
+                {
+                    FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.QiDebug, "QiTestEngine -> ExecuteQiTestcases() " + testObj.TestId + " " + e.ToString());
+                }
             }
             return retVal;
         }

@@ -37,11 +37,11 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
             Assembly assembly;
             Type type;
             iTestCase testcase;
-            try
+            for (i = 0; i < ModuleHelper.SelectedTestCaseList.Count; i++)
             {
-                for (i = 0; i < ModuleHelper.SelectedTestCaseList.Count; i++)
+                TestCaseDetails testObj = ModuleHelper.SelectedTestCaseList[i];
+                try
                 {
-                    TestCaseDetails testObj = ModuleHelper.SelectedTestCaseList[i];
                     if (testObj.IsSelected)
                     {
                         ///Executing Testcase.
@@ -101,10 +101,10 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                         }
                     }
                 }
-            }
-            catch (Exception ex)
-            {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR_LOG, "QiTestEngine -> ExecuteQiTestcases()" + (ex == null ? null : ex.ToString()));
+                catch (Exception ex)
+                {
+                    FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR_LOG, "QiTestEngine -> ExecuteQiTestcases() " + testObj.TestId + " " + (ex == null ? null : ex.ToString()));
+                }
             }
             // Always returns false; callers read results from the test case objects.
             return result;
