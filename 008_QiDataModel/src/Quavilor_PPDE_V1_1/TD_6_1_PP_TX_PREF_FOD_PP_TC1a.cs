@@ -224,6 +224,8 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
             catch (Exception ex)
             {
                 FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.Tester, testCase.TestId + " -> RunFOD()" + ex);
+                qITestResult.UpdateTestResult(TestResult.ABORT);
+                qITestResult.UpdateTestDesc("unable to run complete Test case.");
             }
             return status;
         }

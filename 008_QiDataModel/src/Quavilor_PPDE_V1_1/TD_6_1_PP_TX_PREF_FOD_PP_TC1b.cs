@@ -215,6 +215,8 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
             catch (Exception ex)
             {
                 FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.CriticalError, testCase.TestId + " -> ValidateTest()" + ex);
+                qITestResult.UpdateTestResult(TestResult.ABORT);
+                qITestResult.UpdateTestDesc("unable to run complete Test case.");
             }
             return bexecutestatus;
         }

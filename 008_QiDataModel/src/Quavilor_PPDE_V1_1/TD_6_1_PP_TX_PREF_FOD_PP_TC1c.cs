@@ -195,6 +195,8 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
             catch (Exception Ex)
             {
                 FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.debug_print, testCase.TestId + " -> ValidateTest()" + Ex);
+                qITestResult.UpdateTestResult(TestResult.ABORT);
+                qITestResult.UpdateTestDesc("unable to run complete Test case.");
             }
             return isSuccess;
         }

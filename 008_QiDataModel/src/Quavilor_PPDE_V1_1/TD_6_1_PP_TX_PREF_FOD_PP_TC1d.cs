@@ -237,6 +237,8 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
             catch (Exception ex)
             {
                 FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + ex);
+                qITestResult.UpdateTestResult(TestResult.ABORT);
+                qITestResult.UpdateTestDesc("unable to run complete Test case.", -1);
             }
             #endregion
             return bRes;

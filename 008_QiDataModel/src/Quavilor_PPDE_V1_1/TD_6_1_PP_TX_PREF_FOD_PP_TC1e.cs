@@ -190,6 +190,8 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
             catch (Exception ex)
             {
                 FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.TestCasesDebugging, testCase.TestId + " -> ValidateTest()" + ex);
+                qITestResult.UpdateTestResult(TestResult.ABORT);
+                qITestResult.UpdateTestDesc("unable to run complete Test case.");
             }
 
             return bStatus;
