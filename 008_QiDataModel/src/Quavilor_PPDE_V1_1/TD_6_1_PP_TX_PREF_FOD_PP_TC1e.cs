@@ -258,14 +258,15 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                     {
                         TestDuration = Pt.dStartTime - dmaxload.dStopTime;
                         // The load in force at the drop is read from the assertion just before the
-                        // removal message. Find returns null if that index is absent, so
-                        // .EloadValue would throw.
-                        detachCurrent = ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.iMsgInd == Pt.iMsgInd - 1).EloadValue;
+                        // removal message. If that index is absent, the load assertion's value is
+                        // used instead.
+                        AssersionMsg prevMsg = ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.iMsgInd == Pt.iMsgInd - 1);
+                        detachCurrent = (prevMsg ?? dmaxload).EloadValue;
                     }
                 }
                 else
                 {
-                    detachCurrent = dmaxcurrent_mA;
+                    detachCurrent = dmaxload != null ? dmaxcurrent_mA : -1;
                     if (dmaxload != null)
                     {
                         // With no drop, the duration runs from the start of the load to the end of
