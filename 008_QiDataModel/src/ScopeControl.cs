@@ -26,7 +26,7 @@ namespace QiDataModel
         public string ScopeWaveformloc = @"C:\grl\grlqiC3\";
         public string DefaultPCLoc = FWAppObj.FWHost.AppDataFolder + "SignalFiles\\";
         GRLVisaIO m_VisaObject = null;
-        int TIME_OUT = 10;
+        int TIME_OUT = 5000;
 
         public List<TestEquipmentInfo> m_ListOfEquipments = null;
 
@@ -734,7 +734,7 @@ namespace QiDataModel
         {
             for (int i = 1; i <= 4; i++)
             {
-                SaveChannel(i.ToString(), absLocation);
+                SaveChannel(i.ToString(), absLocation + i.ToString());
             }
 
 
@@ -858,7 +858,8 @@ namespace QiDataModel
             m_VisaObject.SetTerminationEnabled(false);
             m_VisaObject.SetTimeOut(100);
             List<byte> MemStream = m_VisaObject.ReadEndOfLine();
-            // Afterwards the timeout is TIME_OUT (10), whatever value was set before the call.
+            m_VisaObject.SetTerminationEnabled(true);
+            // Afterwards the timeout is TIME_OUT (5000), whatever value was set before the call.
             m_VisaObject.SetTimeOut(TIME_OUT);
 
             // Returns "" when nothing was read. Otherwise it creates the folder if needed and
