@@ -298,7 +298,7 @@ namespace QiDataModel
                         double alpha = 0.0;
                         if (ModuleHelper.IsManualMode)
                             alpha = Timpropersequence;
-                        else
+                        else if (PingPkt != null && pwrRqstpacket != null)
                             alpha =ObjComm.objhelper.Get50perStabletime(PingPkt, pwrRqstpacket);
                         // The window is [80 ms, 145 ms) (80 ms + 65 ms). A value outside it is
                         // INCOMPLETE, not FAIL. Example: 0.100 s passes, 0.145 s does not.
@@ -312,7 +312,8 @@ namespace QiDataModel
                         // milliseconds.
                         m_ObjComm.m_MeasurementObj.Add(ModuleHelper.UpdateMeasurementObj("Timpropersequence", "", alpha.ToString(),
                             Measurement_Unit.Secs, "None"));                       
-                        ModuleHelper.Map_TestResult_Index_Timing(qiTetsobj6, PingPkt.GlobalPktIndex, PingPkt.dStartTime, pwrRqstpacket.dStopTime);
+                        if (PingPkt != null && pwrRqstpacket != null)
+                            ModuleHelper.Map_TestResult_Index_Timing(qiTetsobj6, PingPkt.GlobalPktIndex, PingPkt.dStartTime, pwrRqstpacket.dStopTime);
                         testobj.AddTest(qiTetsobj6);
 
                     }
