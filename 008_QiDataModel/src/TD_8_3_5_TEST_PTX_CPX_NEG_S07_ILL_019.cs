@@ -228,12 +228,12 @@ namespace QiDataModel
                             // The power reduction phase is searched from the configuration phase's
                             // index onward, so a phase that came earlier is not matched.
                             QIPhaseControl detatc_phase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Reduction, CFG_done.index, 1, MsgType.TX_Qualification);
-                            if (detatc_phase != null)
+                            QIMsg CFG_dummy = detatc_phase != null ? ObjComm.objhelper.GetExpectedPacketfromPhase(detatc_phase, MsgType.Dummy_CFG_4096_Packet, 1) : null;
+                            if (detatc_phase != null && CFG_dummy != null)
                             {
-                                QIMsg CFG_dummy = ObjComm.objhelper.GetExpectedPacketfromPhase(detatc_phase, MsgType.Dummy_CFG_4096_Packet, 1);
                                 ObjComm.objhelper.GetT_terminate(qit2, CFG_dummy, CFG_done_ADT_6_msg);
 
-                                // CFG_dummy is dereferenced here without a null check. Any
+                                // CFG_dummy is known to be present here. Any
                                 // exception falls into the catch below, which keeps the
                                 // sub-results already added to qITest.
                                 QIMsg phase3 = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.Interrupt, MsgCategory.Qi, 0, CFG_dummy.iMsgInd);
@@ -262,8 +262,9 @@ namespace QiDataModel
                             }
                             else
                             {
-                                // No power reduction phase means the detach was never seen, so
-                                // this sub-result is recorded as Not_Executed rather than Fail.
+                                // No power reduction phase, or no dummy packet in it, means the
+                                // detach was never seen, so this sub-result is recorded as
+                                // Not_Executed rather than Fail.
                                 qit2.UpdateTestDesc("BSUT failed to detach , Tterminate > 28ms", -1);
                                 qit2.UpdateTestResult(TestResult.NOT_EXECUTED);
                                 qITest.AddTest(qit2);
