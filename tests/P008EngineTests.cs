@@ -547,5 +547,38 @@ namespace Tests
             Assert.Equal(terminate, step.TestResult);
             Assert.NotNull(Step(result, "Verify SRQ/GP packet"));
         }
+
+        public static IEnumerable<object[]> TerminateCapturesWithoutTheRemovalPacket()
+        {
+            TeldeVio.Phase_Type pmc = TeldeVio.Phase_Type.PT_PMC_0, col = TeldeVio.Phase_Type.PT_COL;
+            // An EPT run in the PMC-0 phase, then a PT_COL phase without the capabilities response.
+            ComplianceTestEnum[] ept = { ComplianceTestEnum.TD_8_4_4_TEST_PTX_CPX_POW_S11_EPT_007, ComplianceTestEnum.TD_8_4_4_TEST_PTX_CPX_POW_S11_EPT_008, ComplianceTestEnum.TD_8_4_4_TEST_PTX_CPX_POW_S11_EPT_009 };
+            int[] reasons = { 0x06, 0x08, 0x0A };
+            for (int i = 0; i < ept.Length; i++)
+                yield return new object[] { ept[i], new List<TeldeVio.iMsg> {
+                    Packet(TeldeVio.MsgType.Configuration, pmc, 1.0), Packet(TeldeVio.MsgType.SignalStrength, pmc, 1.1),
+                    Packet(TeldeVio.MsgType.SignalStrength, pmc, 1.2), Packet(TeldeVio.MsgType.SignalStrength, pmc, 1.3),
+                    Packet(TeldeVio.MsgType.EndPowerTransfer, pmc, 1.4, (int)TeldeVio.MsgDecodedEnum.EPT_Reason, reasons[i]),
+                    Packet(TeldeVio.MsgType.MinCheck, col, 1.5) } };
+            // Power is cycled right after the CE, so no SS packet lies between the CE and the first
+            // PWR_UP; the SS packet follows in the identification phase.
+            TeldeVio.Phase_Type pt = TeldeVio.Phase_Type.Power_Transfer_Phase;
+            List<TeldeVio.iMsg> ill = new List<TeldeVio.iMsg> { Packet(TeldeVio.MsgType.ControlError, pt, 1.0), Packet(TeldeVio.MsgType.PWR_UP, pt, 1.05) };
+            for (int i = 0; i < 18; i++)
+                ill.Add(Packet(TeldeVio.MsgType.ReceivedPower, pt, 1.1 + 0.05 * i));
+            ill.Add(Packet(TeldeVio.MsgType.SignalStrength, TeldeVio.Phase_Type.Identification, 5.0));
+            yield return new object[] { ComplianceTestEnum.TD_8_4_5_TEST_PTX_CPX_POW_S11_ILL_001, ill };
+        }
+
+        [Theory]
+        [MemberData(nameof(TerminateCapturesWithoutTheRemovalPacket))]
+        public void TTerminateFailsWhenThePacketEndingItIsMissing(ComplianceTestEnum test, List<TeldeVio.iMsg> capture)
+        {
+            QITestResult result = Grade(test, capture);
+            QITestResult step = Step(result, "Verify T-terminate");
+            Assert.True(step != null, string.Join(" | ", result.TestList.Select(x => x.TestName)));
+            Assert.Equal(TestResult.FAIL, step.TestResult);
+            Assert.Equal(TestResult.FAIL, result.TestResult);
+        }
     }
 }
