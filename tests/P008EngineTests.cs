@@ -580,5 +580,39 @@ namespace Tests
             Assert.Equal(TestResult.FAIL, step.TestResult);
             Assert.Equal(TestResult.FAIL, result.TestResult);
         }
+
+        /// <summary>
+        /// 8.4.46: three NEGO, SRQ/fsk, PN sequences, then five modulation-depth assertions of the
+        /// controller; the capture ends on a signal strength packet or on a cut-off fourth sequence.
+        /// </summary>
+        [Theory]
+        [InlineData(-70.0, false, TestResult.FAIL)]
+        [InlineData(-45.0, true, TestResult.PASS)]
+        public void TheFskModulationDepthIsGradedAgainstItsStatedLimit(double depth, bool cutOffSequence, TestResult expected)
+        {
+            TeldeVio.Phase_Type power = TeldeVio.Phase_Type.POWER;
+            int[] srq = { (int)TeldeVio.MsgDecodedEnum.PRAIO, 3, (int)TeldeVio.MsgDecodedEnum.PROTOCOL_CLASS, 0, (int)TeldeVio.MsgDecodedEnum.PROTOCOL_SUBCLASS, 3 };
+            List<TeldeVio.iMsg> capture = new List<TeldeVio.iMsg> { Packet(TeldeVio.MsgType.SignalStrength, power, 1.0) };
+            for (int i = 0; i < 3; i++)
+            {
+                capture.Add(Packet(TeldeVio.MsgType.NEGO_1, power, 2.0 + i));
+                capture.Add(Packet(TeldeVio.MsgType.SRQ_fsk_1_2, power, 2.1 + i, srq));
+                capture.Add(Packet(TeldeVio.MsgType.PN, power, 2.2 + i));
+            }
+            if (cutOffSequence)
+            {
+                capture.Add(Packet(TeldeVio.MsgType.NEGO_1, power, 6.0));
+                capture.Add(Packet(TeldeVio.MsgType.SRQ_fsk_1_2, power, 6.1, srq));
+            }
+            else
+                capture.Add(Packet(TeldeVio.MsgType.SignalStrength, power, 6.0));
+            for (int i = 0; i < 5; i++)
+                capture.Add(new TeldeVio.AssersionMsg { msgType = TeldeVio.MsgType.QI_ASSERT_MODULATION_DEPTH, msgCategory = TeldeVio.MsgCategory.FW_Assert, dStartTime = 5.0 + 0.1 * i, F_operatingFreq_KHz = depth });
+
+            QITestResult result = Grade(ComplianceTestEnum.TD_8_4_46_TEST_PTX_CPX_RNG_S07_ABT_001, capture);
+            QITestResult step = Step(result, "Verify FSK modulation depth for first five response patterns");
+            Assert.True(step != null, string.Join(" | ", result.TestList.Select(x => x.TestName)));
+            Assert.Equal(expected, step.TestResult);
+        }
     }
 }
