@@ -614,5 +614,33 @@ namespace Tests
             Assert.True(step != null, string.Join(" | ", result.TestList.Select(x => x.TestName)));
             Assert.Equal(expected, step.TestResult);
         }
+
+        public static IEnumerable<object[]> DtlSequencesWithANonzeroRp()
+        {
+            TeldeVio.MsgDecodedEnum rp = TeldeVio.MsgDecodedEnum.RP, reason = TeldeVio.MsgDecodedEnum.RP_Reason_Val;
+            yield return new object[] { ComplianceTestEnum.TD_8_4_3_TEST_PTX_CPX_POW_S11_DTL_001, TeldeVio.MsgType.RPx, rp, TeldeVio.MsgType.AuxiliaryDataControl, TestResult.NEEDS_REVIEW };
+            yield return new object[] { ComplianceTestEnum.TD_8_4_3_TEST_PTX_CPX_POW_S11_DTL_009, TeldeVio.MsgType.RPx, rp, TeldeVio.MsgType.ADT_HS, TestResult.NEEDS_REVIEW };
+            yield return new object[] { ComplianceTestEnum.TD_8_4_3_TEST_PTX_CPX_POW_S11_DTL_020, TeldeVio.MsgType.ReceivedPower, reason, TeldeVio.MsgType.PTx_CPx_POW_S11_DTL, TestResult.FWFailed };
+            yield return new object[] { ComplianceTestEnum.TD_8_4_3_TEST_PTX_CPX_POW_S11_DTL_021, TeldeVio.MsgType.ReceivedPower, reason, TeldeVio.MsgType.ProprietaryData_Tx_Only, TestResult.FWFailed };
+        }
+
+        /// <summary>
+        /// TD_8_4_3 DTL cases: the tester's inserted RP, CE, packet sequence with a nonzero RP keeps
+        /// the verdict the RP check gave the sequence step; the checks after it do not pass it.
+        /// </summary>
+        [Theory]
+        [MemberData(nameof(DtlSequencesWithANonzeroRp))]
+        public void ANonzeroRpInTheInsertedSequenceIsNotPassedByTheChecksAfterIt(ComplianceTestEnum test, TeldeVio.MsgType rpType, TeldeVio.MsgDecodedEnum rpField, TeldeVio.MsgType inserted, TestResult expected)
+        {
+            TeldeVio.Phase_Type pt = TeldeVio.Phase_Type.Power_Transfer_Phase;
+            QITestResult result = Grade(test, new List<TeldeVio.iMsg> {
+                Packet(rpType, pt, 1.000, (int)rpField, 3),
+                Packet(TeldeVio.MsgType.ControlError, pt, 1.050),
+                Packet(inserted, pt, 1.100, (int)TeldeVio.MsgDecodedEnum.ADC_Code_Digit, 0) });
+
+            QITestResult sequence = Step(result, "Verify 1st Inserted Packet sequence");
+            Assert.True(sequence != null, string.Join(" | ", result.TestList.Select(x => x.TestName)));
+            Assert.Equal(expected, sequence.TestResult);
+        }
     }
 }
