@@ -642,5 +642,30 @@ namespace Tests
             Assert.True(sequence != null, string.Join(" | ", result.TestList.Select(x => x.TestName)));
             Assert.Equal(expected, sequence.TestResult);
         }
+
+        public static IEnumerable<object[]> FodDataPacketsWithoutTheirValue()
+        {
+            TeldeVio.Phase_Type neg = TeldeVio.Phase_Type.Negotiation_Phase;
+            yield return new object[] { ComplianceTestEnum.TD_10_2_3_MP_TX_PREF_MOD_MP_TC1, TeldeVio.MsgType.SpecificRequest, neg, TeldeVio.MsgDecodedEnum.Duration_of_each_FOD_meaurement_Measured_in_100_ms_LSB, 0 };
+            yield return new object[] { ComplianceTestEnum.TD_10_2_3_MP_TX_PREF_MOD_MP_TC3, TeldeVio.MsgType.ImpedanceMismatch, neg, TeldeVio.MsgDecodedEnum.ODType, 1 };
+            yield return new object[] { ComplianceTestEnum.TD_10_2_3_MP_TX_PREF_MOD_MP_TC4, TeldeVio.MsgType.CommReq_LongDataType, neg, TeldeVio.MsgDecodedEnum.CHR_LDT_Req_Type, 0 };
+            yield return new object[] { ComplianceTestEnum.TD_10_2_3_MP_TX_PREF_MOD_MP_TC6, TeldeVio.MsgType.FODStatus, TeldeVio.Phase_Type.ReceivedPhase, TeldeVio.MsgDecodedEnum.FODResetToDefaults, 0 };
+            yield return new object[] { ComplianceTestEnum.TD_10_2_4_MP_TX_PREF_MOD_MP_TC1a, TeldeVio.MsgType.PMU_FOD, neg, TeldeVio.MsgDecodedEnum.Configure_FOD_settings, 1 };
+            yield return new object[] { ComplianceTestEnum.TD_10_2_4_MP_TX_PREF_MOD_MP_TC2a, TeldeVio.MsgType.POWER_CONTROL_CONTINUITY, TeldeVio.Phase_Type.POWER_NEG_PHASE, TeldeVio.MsgDecodedEnum.FOD_USE, 1 };
+        }
+
+        /// <summary>
+        /// A FOD data packet that names its setting (QF or RF) but carries no decoded value: the
+        /// FOD data step is still reported, with the value missing, not lost to an exception.
+        /// </summary>
+        [Theory]
+        [MemberData(nameof(FodDataPacketsWithoutTheirValue))]
+        public void TheFodDataStepIsReportedWhenThePacketLacksItsValue(ComplianceTestEnum test, TeldeVio.MsgType type, TeldeVio.Phase_Type phase, TeldeVio.MsgDecodedEnum selector, int setting)
+        {
+            QITestResult result = Grade(test, new List<TeldeVio.iMsg> { Packet(type, phase, 0.100, (int)selector, setting) });
+            QITestResult step = Step(result, "Verify FOD data packets");
+            Assert.True(step != null, string.Join(" | ", result.TestList.Select(x => x.TestName)));
+            Assert.Contains("Tester set FOD/" + (setting == 0 ? "QF" : "RF") + " value to", step.TestDesc);
+        }
     }
 }
