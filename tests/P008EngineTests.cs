@@ -667,5 +667,23 @@ namespace Tests
             Assert.True(step != null, string.Join(" | ", result.TestList.Select(x => x.TestName)));
             Assert.Contains("Tester set FOD/" + (setting == 0 ? "QF" : "RF") + " value to", step.TestDesc);
         }
+
+        /// <summary>
+        /// The end power cases of 8.4.44 measure the shutdown time back from the ping to the
+        /// light-off message; without one nothing is measured, so the step is not passed.
+        /// </summary>
+        [Theory]
+        [InlineData(ComplianceTestEnum.TD_8_4_44_TEST_PTX_CPX_POW_SXF_EPT_001, 1)]
+        [InlineData(ComplianceTestEnum.TD_8_4_44_TEST_PTX_CPX_POW_SXF_EPT_002, 3)]
+        public void TheShutdownTimeIsNotPassedWithoutTheLightOffMessage(ComplianceTestEnum test, int reason)
+        {
+            QITestResult result = Grade(test, new List<TeldeVio.iMsg> {
+                Packet(TeldeVio.MsgType.EndPowerTransfer, TeldeVio.Phase_Type.DATA_TRANSFER_RP, 1.000, (int)TeldeVio.MsgDecodedEnum.Reason, reason),
+                Packet(TeldeVio.MsgType.PING_CRAFT, TeldeVio.Phase_Type.SHUTDOWN_CD, 20.000) });
+
+            QITestResult shutdown = Step(result, "Measure Shutdown time");
+            Assert.NotNull(shutdown);
+            Assert.Equal(TestResult.FAIL, shutdown.TestResult);
+        }
     }
 }
