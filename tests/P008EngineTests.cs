@@ -685,5 +685,21 @@ namespace Tests
             Assert.NotNull(shutdown);
             Assert.Equal(TestResult.FAIL, shutdown.TestResult);
         }
+
+        /// <summary>
+        /// A detach phase without a configuration packet still gets its shutdown step reported.
+        /// </summary>
+        [Theory]
+        [InlineData(ComplianceTestEnum.TD_8_4_44_TEST_PTX_CPX_POW_SXF_EPT_010, 2)]
+        [InlineData(ComplianceTestEnum.TD_8_4_44_TEST_PTX_CPX_POW_SXF_EPT_011, 13)]
+        public void TheShutdownStepIsReportedWhenTheDetachPhaseHasNoConfigurationPacket(ComplianceTestEnum test, int code)
+        {
+            QITestResult result = Grade(test, new List<TeldeVio.iMsg> {
+                Packet(TeldeVio.MsgType.EndPowerTransfer, TeldeVio.Phase_Type.Power_Transfer_Phase, 1.000, (int)TeldeVio.MsgDecodedEnum.End_Power_Code, code),
+                Packet(TeldeVio.MsgType.NONE, TeldeVio.Phase_Type.V02toVrectMin, 1.100) });
+
+            Assert.Equal(TestResult.PASS, Step(result, "Verify EPT/" + (code == 2 ? "if" : "nfc") + " packet").TestResult);
+            Assert.NotNull(Step(result, "Measure Shutdown time"));
+        }
     }
 }
