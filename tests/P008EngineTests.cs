@@ -701,5 +701,26 @@ namespace Tests
             Assert.Equal(TestResult.PASS, Step(result, "Verify EPT/" + (code == 2 ? "if" : "nfc") + " packet").TestResult);
             Assert.NotNull(Step(result, "Measure Shutdown time"));
         }
+
+        /// <summary>
+        /// Of four RP/0 CE PROP insertions the capture holds one: only its response is graded, not
+        /// the same response again for each insertion that is missing.
+        /// </summary>
+        [Theory]
+        [InlineData(ComplianceTestEnum.TD_8_4_3_TEST_PTX_CPX_POW_S11_DTL_025, TeldeVio.MsgType.Proprietary_0x28)]
+        [InlineData(ComplianceTestEnum.TD_8_4_3_TEST_PTX_CPX_POW_S11_DTL_026, TeldeVio.MsgType.Proprietary_0x29)]
+        public void AMissingInsertionAddsNoResponseStep(ComplianceTestEnum test, TeldeVio.MsgType prop)
+        {
+            TeldeVio.Phase_Type pt = TeldeVio.Phase_Type.Power_Transfer_Phase;
+            QITestResult result = Grade(test, new List<TeldeVio.iMsg> {
+                Packet(TeldeVio.MsgType.CE_00, pt, 1.0),
+                Packet(TeldeVio.MsgType.RP_xx, pt, 1.1, (int)TeldeVio.MsgDecodedEnum.Control, 0),
+                Packet(TeldeVio.MsgType.CE_00, pt, 1.2),
+                Packet(prop, pt, 1.3),
+                Packet(TeldeVio.MsgType.CE_00, pt, 1.4) });
+
+            Assert.Equal(4, result.TestList.Count(x => x.TestName.EndsWith("Inserted Packet sequence")));
+            Assert.Single(result.TestList, x => x.TestName.Contains("Verify Response of"));
+        }
     }
 }
