@@ -722,5 +722,31 @@ namespace Tests
             Assert.Equal(4, result.TestList.Count(x => x.TestName.EndsWith("Inserted Packet sequence")));
             Assert.Single(result.TestList, x => x.TestName.Contains("Verify Response of"));
         }
+
+        public static IEnumerable<object[]> PowerTransferStepCaptures()
+        {
+            TeldeVio.Phase_Type cal = TeldeVio.Phase_Type.CALIBRATION_PHASE, pt = TeldeVio.Phase_Type.Power_Transfer_Phase;
+            int mode = (int)TeldeVio.MsgDecodedEnum.BSSReceivedControlErrorPacketNumber;
+            // An ADC/auth packet (type 37, field 25 = 2) that lacks its parameter field 26.
+            yield return new object[] { ComplianceTestEnum.TD_8_4_23_TEST_PTX_CPX_POW_S13_ADC_001, new List<TeldeVio.iMsg> {
+                Packet((TeldeVio.MsgType)37, (TeldeVio.Phase_Type)3, 1.0, 25, 2) }, "Verify ADC/auth packet", TestResult.FAIL };
+            // Three RP/2 packets among three RP/0 packets in the calibration phase.
+            yield return new object[] { ComplianceTestEnum.TD_8_4_27_TEST_PTX_CPX_POW_S13_CAL_003, new List<TeldeVio.iMsg> {
+                Packet(TeldeVio.MsgType.ReceivedPower, cal, 1.0, mode, 0), Packet(TeldeVio.MsgType.ReceivedPower, cal, 1.1, mode, 2),
+                Packet(TeldeVio.MsgType.ReceivedPower, cal, 1.2, mode, 0), Packet(TeldeVio.MsgType.ReceivedPower, cal, 1.3, mode, 2),
+                Packet(TeldeVio.MsgType.ReceivedPower, cal, 1.4, mode, 0), Packet(TeldeVio.MsgType.ReceivedPower, cal, 1.5, mode, 2) }, "Verify RP/2 packets count", TestResult.PASS };
+            // Two control error packets in the power transfer phase.
+            yield return new object[] { ComplianceTestEnum.TD_8_4_2_TEST_PTX_CPX_POW_S11_CEX_002, new List<TeldeVio.iMsg> {
+                Packet(TeldeVio.MsgType.ControlError, pt, 1.0), Packet(TeldeVio.MsgType.ControlError, pt, 1.1) }, "Verify Power Transfer Phase", TestResult.FAIL };
+        }
+
+        [Theory]
+        [MemberData(nameof(PowerTransferStepCaptures))]
+        public void APowerTransferStepIsGradedByThePacketsItChecks(ComplianceTestEnum test, List<TeldeVio.iMsg> capture, string step, TestResult expected)
+        {
+            QITestResult found = Step(Grade(test, capture), step);
+            Assert.True(found != null, "no step " + step);
+            Assert.Equal(expected, found.TestResult);
+        }
     }
 }
