@@ -748,5 +748,28 @@ namespace Tests
             Assert.True(found != null, "no step " + step);
             Assert.Equal(expected, found.TestResult);
         }
+
+        /// <summary>
+        /// The DUT answers the tester's injected packet with ND: the response step is graded not
+        /// tested, as NAK and PING are, not failed.
+        /// </summary>
+        [Theory]
+        [InlineData(ComplianceTestEnum.TD_8_3_9_TEST_PTX_CPX_NEG_S07_SQX_042, TeldeVio.MsgType.Proprietary_0xE2)]
+        [InlineData(ComplianceTestEnum.TD_8_3_9_TEST_PTX_CPX_NEG_S07_SQX_041, TeldeVio.MsgType.Proprietary_0xC4)]
+        [InlineData(ComplianceTestEnum.TD_8_3_9_TEST_PTX_CPX_NEG_S07_SQX_005, TeldeVio.MsgType.REQRESPONSE)]
+        public void AnNdReplyToTheInjectedPacketIsGradedNotTested(ComplianceTestEnum test, TeldeVio.MsgType request)
+        {
+            TeldeVio.QIMsg cfg = Packet(TeldeVio.MsgType.EXTENDED_CONFIGURATION, TeldeVio.Phase_Type.NEGOTIATION_PHASE, 1.00);
+            cfg.msgCategory = TeldeVio.MsgCategory.SIGNAL;
+            TeldeVio.QIMsg reply = Packet(TeldeVio.MsgType.ND, TeldeVio.Phase_Type.NEGOTIATION_PHASE, 1.10);
+            reply.msgCategory = TeldeVio.MsgCategory.ResponseType_2;
+            QITestResult result = Grade(test, new List<TeldeVio.iMsg> { cfg,
+                Packet(request, TeldeVio.Phase_Type.NEGOTIATION_PHASE, 1.05, (int)TeldeVio.MsgDecodedEnum.REQUEST_RESPONSE_ID, 1,
+                    (int)TeldeVio.MsgDecodedEnum.MODE, 4, (int)TeldeVio.MsgDecodedEnum.INTERFACE_READ, 5), reply });
+
+            QITestResult response = result.TestList.SingleOrDefault(x => x.TestName.Contains("Verify the Response of"));
+            Assert.True(response != null, string.Join(" | ", result.TestList.Select(x => x.TestName)));
+            Assert.Equal(TestResult.NOT_TESTED, response.TestResult);
+        }
     }
 }
