@@ -771,5 +771,25 @@ namespace Tests
             Assert.True(response != null, string.Join(" | ", result.TestList.Select(x => x.TestName)));
             Assert.Equal(TestResult.NOT_TESTED, response.TestResult);
         }
+
+        /// <summary>
+        /// An ordinary configuration packet without the WPID fields comes before the injected
+        /// WPID/lo packet: it is skipped and the injected packet is still graded.
+        /// </summary>
+        [Fact]
+        public void AWpidLoPacketIsGradedAfterAConfigurationPacketWithoutWpidFields()
+        {
+            TeldeVio.Phase_Type neg = TeldeVio.Phase_Type.NEGOTIATION_PHASE;
+            TeldeVio.QIMsg ep1 = Packet(TeldeVio.MsgType.ep, neg, 1.00), ep2 = Packet(TeldeVio.MsgType.ep, neg, 1.10);
+            ep1.msgCategory = ep2.msgCategory = TeldeVio.MsgCategory.cmd;
+            QITestResult result = Grade(ComplianceTestEnum.TD_8_3_9_TEST_PTX_CPX_NEG_S07_SQX_035, new List<TeldeVio.iMsg> {
+                ep1, Packet(TeldeVio.MsgType.Configuration, neg, 1.05), ep2,
+                Packet(TeldeVio.MsgType.Configuration, neg, 1.15, (int)TeldeVio.MsgDecodedEnum.WPID_LOGID, 0x236321, (int)TeldeVio.MsgDecodedEnum.WPID_LODID, 0x53CE) });
+
+            QITestResult sent = Step(result, "Verify WPID/lo packet");
+            Assert.True(sent != null, string.Join(" | ", result.TestList.Select(x => x.TestName)));
+            Assert.Equal(TestResult.PASS, sent.TestResult);
+            Assert.NotNull(Step(result, "Verify the Response of WPID/lo packet"));
+        }
     }
 }
