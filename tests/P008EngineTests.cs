@@ -812,5 +812,31 @@ namespace Tests
         {
             TTerminateIsGradedAndTheSrqStepStillRunsWhenThePacketEndingItIsMissing(test, capture, terminate);
         }
+
+        /// <summary>
+        /// Fifteen RP/4 packets where only the first draws a response from the DUT: the response
+        /// step stays a WARNING, not the PASS the later unanswered packets would give.
+        /// </summary>
+        [Fact]
+        public void AResponseToAnEarlyRp4PacketIsNotHiddenByLaterUnansweredOnes()
+        {
+            TeldeVio.Phase_Type pt = TeldeVio.Phase_Type.Power_Transfer_Phase;
+            List<TeldeVio.iMsg> capture = new List<TeldeVio.iMsg>();
+            for (int i = 0; i < 15; i++)
+            {
+                capture.Add(Packet(TeldeVio.MsgType.ReceivedPower, pt, 1 + i * 0.1, (int)TeldeVio.MsgDecodedEnum.RP_AdjustedPowerCorrectCurvature, 4));
+                if (i == 0)
+                {
+                    TeldeVio.QIMsg reply = Packet(TeldeVio.MsgType.ACK, pt, 1.05);
+                    reply.msgCategory = TeldeVio.MsgCategory.ResponseType_2;
+                    capture.Add(reply);
+                }
+            }
+            QITestResult result = Grade(ComplianceTestEnum.TD_8_4_11_TEST_PTX_CPX_POW_S11_RP4_001, capture);
+
+            QITestResult response = Step(result, "Verify Response for RP/4 packets");
+            Assert.True(response != null, string.Join(" | ", result.TestList.Select(x => x.TestName)));
+            Assert.Equal(TestResult.WARNING, response.TestResult);
+        }
     }
 }
