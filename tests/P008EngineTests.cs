@@ -838,5 +838,24 @@ namespace Tests
             Assert.True(response != null, string.Join(" | ", result.TestList.Select(x => x.TestName)));
             Assert.Equal(TestResult.WARNING, response.TestResult);
         }
+
+        /// <summary>
+        /// The power transfer phase holds no power control request: step 1.f is still graded
+        /// (INCOMPLETE) instead of the validation ending in a null reference.
+        /// </summary>
+        [Fact]
+        public void TImpropersequenceIsGradedWhenThePowerRequestPacketIsMissing()
+        {
+            TeldeVio.MsgCategory tester = TeldeVio.MsgCategory.Tester;
+            TeldeVio.Phase_Type ping = TeldeVio.Phase_Type.PHASE_PING, id = TeldeVio.Phase_Type.PHASE_ID, pt = TeldeVio.Phase_Type.PHASE_POWER_TRANSFER;
+            QITestResult result = Grade(ComplianceTestEnum.TD_5_3_3_1_Test8b, Capture(
+                (TeldeVio.MsgType.Digital_Ping, ping, tester), (TeldeVio.MsgType.SignalStrength, ping, tester),
+                (TeldeVio.MsgType.BitRate_2kHzFilter, id, tester), (TeldeVio.MsgType.Configuration, id, tester),
+                (TeldeVio.MsgType.BitRate_2kHzFilter, pt, tester), (TeldeVio.MsgType.ControlError, pt, tester)));
+
+            QITestResult step = Step(result, "Verify time T_impropersequence");
+            Assert.True(step != null, string.Join(" | ", result.TestList.Select(x => x.TestName)));
+            Assert.Equal(TestResult.INCOMPLETE, step.TestResult);
+        }
     }
 }
