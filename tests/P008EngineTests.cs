@@ -857,5 +857,25 @@ namespace Tests
             Assert.True(step != null, string.Join(" | ", result.TestList.Select(x => x.TestName)));
             Assert.Equal(TestResult.INCOMPLETE, step.TestResult);
         }
+
+        /// <summary>
+        /// The second occurrence of a sequence is asked for, but only its first packet is left at
+        /// the end of the capture: no sequence is found, rather than that lone packet.
+        /// </summary>
+        [Fact]
+        public void AnIncompleteSequenceAtTheEndOfTheCaptureIsNotReturnedAsFound()
+        {
+            CreateEngine();
+            List<TeldeVio.QIMsg> capture = new List<TeldeVio.QIMsg> {
+                Packet(TeldeVio.MsgType.SignalStrength, TeldeVio.Phase_Type.Ping_Phase, 1.000),
+                Packet(TeldeVio.MsgType.Identification, TeldeVio.Phase_Type.Ping_Phase, 1.020),
+                Packet(TeldeVio.MsgType.SignalStrength, TeldeVio.Phase_Type.Ping_Phase, 1.040) };
+
+            List<TeldeVio.QIMsg> found = m_TesterComm.objhelper.GetQImsgSequencefromList(capture,
+                new List<TeldeVio.MsgType> { TeldeVio.MsgType.SignalStrength, TeldeVio.MsgType.Identification }, out List<TeldeVio.MsgType> missing, 1);
+
+            Assert.Empty(found);
+        }
+
     }
 }
