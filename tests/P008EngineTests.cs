@@ -877,5 +877,23 @@ namespace Tests
             Assert.Empty(found);
         }
 
+        /// <summary>
+        /// A PTC_Detect phase without a qualifying End Power Transfer ends the capture: the
+        /// transmitter's power transfer control is not found, so no phase index is given.
+        /// </summary>
+        [Fact]
+        public void APtcDetectPhaseWithoutItsEndPowerTransferGivesNoPtcIndex()
+        {
+            CreateEngine();
+            List<TeldeVio.QIPhaseControl> phases = new List<TeldeVio.QIPhaseControl>();
+            foreach (TeldeVio.Phase_Type phase in new[] { TeldeVio.Phase_Type.Selection, TeldeVio.Phase_Type.Ping_Phase, TeldeVio.Phase_Type.PTC_Detect })
+            {
+                TeldeVio.QIPhaseControl control = new TeldeVio.QIPhaseControl { index = phases.Count, PhaseType = phase };
+                control.qIMsgs.Add(Packet(TeldeVio.MsgType.ControlError, phase, 1 + 0.05 * phases.Count));
+                phases.Add(control);
+            }
+
+            Assert.Equal(-1, m_TesterComm.objhelper.GetBSUT_PTC_index(phases));
+        }
     }
 }
