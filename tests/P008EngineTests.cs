@@ -895,5 +895,66 @@ namespace Tests
 
             Assert.Equal(-1, m_TesterComm.objhelper.GetBSUT_PTC_index(phases));
         }
+
+        /// <summary>An authentication exchange as the decoder lists it: its type and its decoded fields.</summary>
+        private static TeldeVio.AuthMsg Auth(TeldeVio.AuthenticationMsgType type, double start, params int[] fields)
+        {
+            TeldeVio.AuthMsg msg = new TeldeVio.AuthMsg { AuthMsgType = type, dStartTime = start, dStopTime = start + 0.01 };
+            for (int i = 0; i + 1 < fields.Length; i += 2)
+                msg.msgElements.Add(new TeldeVio.QIMsgElement { msgDecoded = (TeldeVio.MsgDecodedEnum)fields[i], ParamValue = fields[i + 1], DecodedVal = fields[i + 1] });
+            return msg;
+        }
+
+        private static TeldeVio.AssersionMsg Assertion(TeldeVio.Auth_Pkt_Type type, TeldeVio.Auth_Status status, double start)
+        {
+            return new TeldeVio.AssersionMsg { msgCategory = TeldeVio.MsgCategory.FW_Assert, AuthPktType = type, AuthStat = status, dStartTime = start, dStopTime = start + 0.01 };
+        }
+
+        public static IEnumerable<object[]> AuthenticationCapturesWithAFaultyLaterItem()
+        {
+            TeldeVio.Phase_Type pt = TeldeVio.Phase_Type.Power_Transfer_Phase;
+            // The second of two Challenge Auth signatures is invalid.
+            yield return new object[] { ComplianceTestEnum.TD_9_2_7_TEST_PTX_APX_CHA_NDS_001,
+                new List<TeldeVio.iMsg> { Packet(TeldeVio.MsgType.ReceivedPower, pt, 1.0),
+                    Assertion(TeldeVio.Auth_Pkt_Type.Challenge_Auth, TeldeVio.Auth_Status.DUT_passed, 1.1),
+                    Assertion(TeldeVio.Auth_Pkt_Type.Challenge_Auth, TeldeVio.Auth_Status.DUT_failed, 1.2) },
+                new List<TeldeVio.AuthMsg>(), "Validate Signature in Challenge Auth Responses", TestResult.FAIL };
+            // A DIGESTS reply without the protocol version field.
+            yield return new object[] { ComplianceTestEnum.TD_9_2_2_TEST_PTX_APX_DIG_APV_001,
+                new List<TeldeVio.iMsg> { Packet(TeldeVio.MsgType.ReceivedPower, pt, 1.0) },
+                new List<TeldeVio.AuthMsg> { Auth(TeldeVio.AuthenticationMsgType.GET_DIGESTS, 1.1), Auth(TeldeVio.AuthenticationMsgType.DIGESTS, 1.2) },
+                "Validate Authentication Protocol Version", TestResult.FAIL };
+            // A Get_Certificate request for slot 1 whose other fields are right; both exchanges
+            // end with the closing ADT.
+            TeldeVio.AuthMsg request = Auth(TeldeVio.AuthenticationMsgType.Get_Certificate, 1.1,
+                (int)TeldeVio.MsgDecodedEnum.SLOT_NUMBER, 1, (int)TeldeVio.MsgDecodedEnum.OFFSET70, 0, (int)TeldeVio.MsgDecodedEnum.OFFSET98, 0,
+                (int)TeldeVio.MsgDecodedEnum.Length98, 0, (int)TeldeVio.MsgDecodedEnum.Length70, 32);
+            TeldeVio.AuthMsg certificate = Auth(TeldeVio.AuthenticationMsgType.Certificate, 1.2);
+            foreach (TeldeVio.AuthMsg exchange in new[] { request, certificate })
+                exchange.QiMsgs.Add(Packet(TeldeVio.MsgType.ADT, pt, exchange.dStartTime + 0.05, (int)TeldeVio.MsgDecodedEnum.CMD_ECHO, 0));
+            yield return new object[] { ComplianceTestEnum.TD_8_4_41_TEST_PTX_CPX_POW_S15_OXE_001,
+                new List<TeldeVio.iMsg> { Packet(TeldeVio.MsgType.EndPowerTransfer, pt, 1.0) },
+                new List<TeldeVio.AuthMsg> { request, certificate }, "Validate GET_CERTIFICATE", TestResult.ABORT };
+        }
+
+        [Theory]
+        [MemberData(nameof(AuthenticationCapturesWithAFaultyLaterItem))]
+        public void AnAuthenticationStepReportsTheFaultOfALaterItem(ComplianceTestEnum test, List<TeldeVio.iMsg> capture, List<TeldeVio.AuthMsg> exchanges, string stepName, TestResult expected)
+        {
+            CreateEngine();
+            List<TeldeVio.AuthMsg> authMsgs = m_TesterComm.m_StrmSrv.AuthMsgList;
+            authMsgs.AddRange(exchanges);
+            try
+            {
+                QITestResult result = Grade(test, capture);
+                QITestResult step = Step(result, stepName);
+                Assert.True(step != null, string.Join(" | ", result.TestList.Select(x => x.TestName)));
+                Assert.Equal(expected, step.TestResult);
+            }
+            finally
+            {
+                authMsgs.Clear();
+            }
+        }
     }
 }
