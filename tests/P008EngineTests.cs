@@ -956,5 +956,29 @@ namespace Tests
                 authMsgs.Clear();
             }
         }
+
+        /// <summary>
+        /// The transmitter answers the FOD/QF packet with NAK but the capture holds no End Power
+        /// Transfer packet: the timing step is inconclusive and the other steps are still graded.
+        /// </summary>
+        [Theory]
+        [InlineData(ComplianceTestEnum.TD_10_1_4_MP_TX_FOD_BEFORE_POWER_FO_PRESENT_TC1a)]
+        [InlineData(ComplianceTestEnum.TD_10_1_5_MP_TX_FOD_BEFORE_POWER_FO_PRESENT_TC2)]
+        public void AFodNakWithoutEndPowerPacketStillGradesEveryStep(ComplianceTestEnum test)
+        {
+            TeldeVio.QIMsg nak = Packet(TeldeVio.MsgType.NAK, TeldeVio.Phase_Type.Negotiation_Phase, 1.05);
+            nak.msgCategory = TeldeVio.MsgCategory.ResponseType_2;
+            QITestResult result = Grade(test, new List<TeldeVio.iMsg> {
+                Packet(TeldeVio.MsgType.FODStatus, TeldeVio.Phase_Type.Negotiation_Phase, 1.0,
+                    (int)TeldeVio.MsgDecodedEnum.DEC_FOD_PARAM, 0, (int)TeldeVio.MsgDecodedEnum.DEC_QF_VAL, 18),
+                nak,
+                Packet(TeldeVio.MsgType.DEC_RE_ERR_CODE, TeldeVio.Phase_Type.Power_Transfer_Phase, 1.2) });
+
+            QITestResult timing = Step(result, "Verify the Timing for Removal of Power signal");
+            Assert.True(timing != null, string.Join(" | ", result.TestList.Select(x => x.TestName)));
+            Assert.Equal(TestResult.INCONCLUSIVE, timing.TestResult);
+            Assert.Equal(TestResult.PASS, Step(result, "Verify the Response of FOD packets").TestResult);
+            Assert.Equal(TestResult.PASS, Step(result, "Verify FOD packets").TestResult);
+        }
     }
 }
