@@ -535,6 +535,12 @@ namespace Tests
             List<TeldeVio.iMsg> chs = Capture((TeldeVio.MsgType.CS, TeldeVio.Phase_Type.Power_Transfer_Phase, tester), (TeldeVio.MsgType.SignalStrength, TeldeVio.Phase_Type.CALIBRATION, tester));
             chs[0].iMsgElements.Add(new TeldeVio.QIMsgElement { msgDecoded = TeldeVio.MsgDecodedEnum.EXTENDED_PREAMBLE, ParamValue = 0x52, DecodedVal = 0x52 });
             yield return new object[] { ComplianceTestEnum.TD_8_3_5_TEST_PTX_CPX_NEG_S07_ILL_002, chs, TestResult.PASS };
+            // A power reduction phase without the dummy configuration packet.
+            TeldeVio.Phase_Type cfg = TeldeVio.Phase_Type.Configuration_Phase, reduction = TeldeVio.Phase_Type.Power_Reduction;
+            yield return new object[] { ComplianceTestEnum.TD_8_3_5_TEST_PTX_CPX_NEG_S07_ILL_018, Capture(
+                (TeldeVio.MsgType.TX_Qualification, cfg, tester), (TeldeVio.MsgType.ADT_66, cfg, tester), (TeldeVio.MsgType.TX_Qualification, reduction, tester)), TestResult.NOT_EXECUTED };
+            yield return new object[] { ComplianceTestEnum.TD_8_3_5_TEST_PTX_CPX_NEG_S07_ILL_019, Capture(
+                (TeldeVio.MsgType.TX_Qualification, cfg, tester), (TeldeVio.MsgType.ADT_67, cfg, tester), (TeldeVio.MsgType.TX_Qualification, reduction, tester)), TestResult.NOT_EXECUTED };
         }
 
         [Theory]
@@ -790,27 +796,6 @@ namespace Tests
             Assert.True(sent != null, string.Join(" | ", result.TestList.Select(x => x.TestName)));
             Assert.Equal(TestResult.PASS, sent.TestResult);
             Assert.NotNull(Step(result, "Verify the Response of WPID/lo packet"));
-        }
-
-        public static IEnumerable<object[]> PowerReductionCapturesWithoutTheDummyPacket()
-        {
-            TeldeVio.MsgCategory tester = TeldeVio.MsgCategory.Tester;
-            TeldeVio.Phase_Type cfg = TeldeVio.Phase_Type.Configuration_Phase, reduction = TeldeVio.Phase_Type.Power_Reduction;
-            yield return new object[] { ComplianceTestEnum.TD_8_3_5_TEST_PTX_CPX_NEG_S07_ILL_018, Capture(
-                (TeldeVio.MsgType.TX_Qualification, cfg, tester), (TeldeVio.MsgType.ADT_66, cfg, tester), (TeldeVio.MsgType.TX_Qualification, reduction, tester)), TestResult.NOT_EXECUTED };
-            yield return new object[] { ComplianceTestEnum.TD_8_3_5_TEST_PTX_CPX_NEG_S07_ILL_019, Capture(
-                (TeldeVio.MsgType.TX_Qualification, cfg, tester), (TeldeVio.MsgType.ADT_67, cfg, tester), (TeldeVio.MsgType.TX_Qualification, reduction, tester)), TestResult.NOT_EXECUTED };
-        }
-
-        /// <summary>
-        /// A power reduction phase without the dummy configuration packet: T_terminate is graded
-        /// and the SRQ/GP step still runs.
-        /// </summary>
-        [Theory]
-        [MemberData(nameof(PowerReductionCapturesWithoutTheDummyPacket))]
-        public void TTerminateIsGradedWhenThePowerReductionPhaseHasNoDummyPacket(ComplianceTestEnum test, List<TeldeVio.iMsg> capture, TestResult terminate)
-        {
-            TTerminateIsGradedAndTheSrqStepStillRunsWhenThePacketEndingItIsMissing(test, capture, terminate);
         }
 
         /// <summary>
