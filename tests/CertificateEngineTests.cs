@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests
 {
-    public class P008CertificateEngineTests
+    public class CertificateEngineTests
     {
         // A self-signed P-256 test certificate: used as both certificates of the chain, the
         // product certificate is then signed by the manufacturer certificate's key.

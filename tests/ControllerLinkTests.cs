@@ -22,7 +22,7 @@ namespace Tests
     /// controller stand-in. The link is static, so these tests share one collection.
     /// </summary>
     [Collection("C3 controller link")]
-    public class P006ControllerLinkTests
+    public class ControllerLinkTests
     {
         static void EnsureHost()
         {
@@ -180,15 +180,15 @@ namespace Tests
             Assert.Equal(new byte[12], new Qi_Controller().ReadDMAData(DMAList.DMA0_QiPacketStream, "test"));
         }
 
-        /// <summary>The server (P002Server) connected through api/ConnectionSetup to the stand-in
+        /// <summary>The server (InProcessServer) connected through api/ConnectionSetup to the stand-in
         /// playing one of its scenarios on a free port.</summary>
         static Process ConnectStandIn(string scenario)
         {
-            P002Server.Start();
-            int port = P002Server.FreePort();
+            InProcessServer.Start();
+            int port = InProcessServer.FreePort();
             FWAppObj.FWHost.PropertyBag.UpdateProperty(PropertyItem.C2_HWPort, port.ToString());
-            Process standIn = P010Run.StartStandIn(scenario, port);
-            Assert.Equal("Connected", (string)JObject.Parse(P002Server.Get("api/ConnectionSetup/127.0.0.1"))["testerStatus"]);
+            Process standIn = TestRun.StartStandIn(scenario, port);
+            Assert.Equal("Connected", (string)JObject.Parse(InProcessServer.Get("api/ConnectionSetup/127.0.0.1"))["testerStatus"]);
             return standIn;
         }
 
@@ -200,14 +200,14 @@ namespace Tests
             {
                 // The stand-in's FRAM carries ADC calibration: the external probe factors follow from it.
                 Assert.True(FWAppObj.FWHost.RTDataManager.IsValidCalibrationDataRead);
-                Assert.Contains("Rect_V_Voltage_Plus", P002Server.Get("api/TestConfiguration/GetMultiplicationfactors"));
+                Assert.Contains("Rect_V_Voltage_Plus", InProcessServer.Get("api/TestConfiguration/GetMultiplicationfactors"));
 
-                Task<string> read = Task.Run(() => P002Server.Get("api/TestConfiguration/GetCapabilities"));
+                Task<string> read = Task.Run(() => InProcessServer.Get("api/TestConfiguration/GetCapabilities"));
                 // The route asks the operator to place the coil first.
                 Stopwatch sw = Stopwatch.StartNew();
-                while (!P002Server.Get("api/App/GetMessageBox").Contains("place the Coil") && sw.Elapsed.TotalSeconds < 30)
+                while (!InProcessServer.Get("api/App/GetMessageBox").Contains("place the Coil") && sw.Elapsed.TotalSeconds < 30)
                     Thread.Sleep(200);
-                P002Server.Put("api/App/PutMessageBoxResponse", "{\"responseButton\":\"OK\"}");
+                InProcessServer.Put("api/App/PutMessageBoxResponse", "{\"responseButton\":\"OK\"}");
                 Assert.True(read.Wait(60000), "GetCapabilities did not answer");
                 JObject caps = JObject.Parse(read.Result);
                 Assert.Equal(1, (int)caps["majorVersion"]);
@@ -218,7 +218,7 @@ namespace Tests
             }
             finally
             {
-                P010Run.Stop(standIn);
+                TestRun.Stop(standIn);
             }
         }
 
@@ -229,7 +229,7 @@ namespace Tests
             try
             {
                 MiveFen.BrivatraC3Controller client = new MiveFen.BrivatraC3Controller();
-                typeof(MiveFen.BrivatraC3Controller).GetField("strUlr", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(client, P002Server.BaseAddress + "api/");
+                typeof(MiveFen.BrivatraC3Controller).GetField("strUlr", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(client, InProcessServer.BaseAddress + "api/");
                 client.SendMessages(new List<MiveFen.QiPacketInfoModel> { new MiveFen.QiPacketInfoModel { PacketStrength = "Signal Strength (0x01)", PayLoad = "80", PreambleCount = 14, CorruptCheckSumBox = true, PacketCount = 2 } });
 
                 // enable, packet count, then header, payload length, payload, time f64, count,
@@ -245,7 +245,7 @@ namespace Tests
             }
             finally
             {
-                P010Run.Stop(standIn);
+                TestRun.Stop(standIn);
             }
         }
     }

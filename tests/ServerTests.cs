@@ -20,7 +20,7 @@ namespace Tests
     /// The server as Program builds it (Startup, ControllerHelper, QI_Engine), on a free loopback
     /// port, started once for all tests of the collection.
     /// </summary>
-    public static class P002Server
+    public static class InProcessServer
     {
         static readonly object s_lock = new object();
         static IWebHost s_host;
@@ -46,7 +46,7 @@ namespace Tests
                     // MONO_IOMAP=all, Mono 6.8 creates them with backslashes in their names but
                     // looks them up with separators, and its file watchers and directory scans
                     // trip over such names, hence also a content root of its own).
-                    string workDir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "P002-" + Guid.NewGuid().ToString("N"))).FullName;
+                    string workDir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "Server-" + Guid.NewGuid().ToString("N"))).FullName;
                     Environment.CurrentDirectory = workDir;
                     // Startup serves its report folder through a provider that needs the mapped
                     // form of the path (C:/...). Under the test host Mono does not create a
@@ -83,23 +83,23 @@ namespace Tests
     }
 
     [Collection("C3 controller link")]
-    public class P002ServerTests
+    public class ServerTests
     {
         [Fact]
         public void StartedServerAnswersEveryControllerAndListsThemInSwagger()
         {
-            JObject state = JObject.Parse(P002Server.Get("api/App/GetAppState"));
+            JObject state = JObject.Parse(InProcessServer.Get("api/App/GetAppState"));
             Assert.NotNull(state["appState"]);
-            Assert.Equal("false", P002Server.Get("api/ConnectionSetup/GetAPIMode"));
-            Assert.Equal(16, C3WebApp.Helpers.ControllerHelper.GetbytesFromString(P002Server.Get("api/AuthenticationPanel/random-nonce").Trim('"')).Count);
-            Assert.StartsWith("[", P002Server.Get("api/Plot/GetCCLinePackets?stopTime=0&lastPacketIndex=0"));
-            Assert.StartsWith("{", P002Server.Get("api/ReportViewer/GetJsonFilesTree"));
-            Assert.Equal(5, JArray.Parse(P002Server.Get("api/TestConfiguration/GetAppModeList")).Count);
-            Assert.Equal("<5W", (string)JObject.Parse(P002Server.Get("api/CustomAPIConfiguration/GetTxCoil")).GetValue("Selected_PP_Value", StringComparison.OrdinalIgnoreCase));
+            Assert.Equal("false", InProcessServer.Get("api/ConnectionSetup/GetAPIMode"));
+            Assert.Equal(16, C3WebApp.Helpers.ControllerHelper.GetbytesFromString(InProcessServer.Get("api/AuthenticationPanel/random-nonce").Trim('"')).Count);
+            Assert.StartsWith("[", InProcessServer.Get("api/Plot/GetCCLinePackets?stopTime=0&lastPacketIndex=0"));
+            Assert.StartsWith("{", InProcessServer.Get("api/ReportViewer/GetJsonFilesTree"));
+            Assert.Equal(5, JArray.Parse(InProcessServer.Get("api/TestConfiguration/GetAppModeList")).Count);
+            Assert.Equal("<5W", (string)JObject.Parse(InProcessServer.Get("api/CustomAPIConfiguration/GetTxCoil")).GetValue("Selected_PP_Value", StringComparison.OrdinalIgnoreCase));
             // A Qi packet in the body.
-            P002Server.Put("api/CustomAPIConfiguration/PutPacketConfiguration", "{\"Time\":40,\"PacketCount\":0,\"Header\":1,\"payload\":[128]}");
+            InProcessServer.Put("api/CustomAPIConfiguration/PutPacketConfiguration", "{\"Time\":40,\"PacketCount\":0,\"Header\":1,\"payload\":[128]}");
 
-            JObject swagger = JObject.Parse(P002Server.Get("swagger/v0.1/swagger.json"));
+            JObject swagger = JObject.Parse(InProcessServer.Get("swagger/v0.1/swagger.json"));
             string paths = string.Join(" ", ((JObject)swagger["paths"]).Properties().Select(p => p.Name));
             foreach (string controller in new[] { "App", "Plot", "ReportViewer", "AuthenticationPanel", "ConnectionSetup", "TestConfiguration", "CustomAPIConfiguration" })
                 Assert.Contains("/api/" + controller + "/", paths);
@@ -108,7 +108,7 @@ namespace Tests
         [Fact]
         public void UpdateDebugValueSetsTheLinkAndDecoderFlags()
         {
-            P002Server.Put("api/App/PutUpdateDebugValue", "{\"ReadFromFw\":true,\"ReadQIpacketsDatafromFW\":false,\"packetDecodeRawdata\":true}");
+            InProcessServer.Put("api/App/PutUpdateDebugValue", "{\"ReadFromFw\":true,\"ReadQIpacketsDatafromFW\":false,\"packetDecodeRawdata\":true}");
             Assert.True(Qi_Controller.EthernetCommunication.m_DebugRead);
             Assert.False(Qi_Controller.EthernetCommunication.m_DebugRead_QIPkts);
             Assert.True(QImessageDecodeEngine.m_LogBMCDecoded);
@@ -121,7 +121,7 @@ namespace Tests
     /// once with nothing listening.
     /// </summary>
     [Collection("C3 controller link")]
-    public class P002ConnectionSetupTests
+    public class ConnectionSetupTests
     {
         static Process StartStandIn(int port)
         {
@@ -141,8 +141,8 @@ namespace Tests
 
         static int UseFreePort()
         {
-            P002Server.Start();
-            int port = P002Server.FreePort();
+            InProcessServer.Start();
+            int port = InProcessServer.FreePort();
             FWAppObj.FWHost.PropertyBag.UpdateProperty(PropertyItem.C2_HWPort, port.ToString());
             return port;
         }
@@ -153,19 +153,19 @@ namespace Tests
             Process standIn = StartStandIn(UseFreePort());
             try
             {
-                JObject info = JObject.Parse(P002Server.Get("api/ConnectionSetup/127.0.0.1"));
+                JObject info = JObject.Parse(InProcessServer.Get("api/ConnectionSetup/127.0.0.1"));
                 Assert.Equal("Connected", (string)info["testerStatus"]);
                 Assert.StartsWith("9.8.7 / ", (string)info["firmwareVersion"]);
                 Assert.EndsWith("4711", (string)info["serialNumber"]);
                 // The stand-in grants no licence.
                 Assert.All(info["licenseInfo"], l => Assert.NotEqual("PERM", (string)l["moduleStatus"]));
 
-                JObject state = JObject.Parse(P002Server.Get("api/App/GetAppState"));
+                JObject state = JObject.Parse(InProcessServer.Get("api/App/GetAppState"));
                 Assert.Equal("INITIALIZED", (string)state["appState"]);
                 Assert.Equal("CONNECTED", (string)state["connectionState"]);
-                Assert.Contains("127.0.0.1", P002Server.Get("api/ConnectionSetup/GetIPAddressHistory"));
+                Assert.Contains("127.0.0.1", InProcessServer.Get("api/ConnectionSetup/GetIPAddressHistory"));
                 // Without a licence no test group is listed.
-                Assert.Empty(JArray.Parse(P002Server.Get("api/TestConfiguration/GetTestCaseList/EPP")));
+                Assert.Empty(JArray.Parse(InProcessServer.Get("api/TestConfiguration/GetTestCaseList/EPP")));
             }
             finally
             {
@@ -180,11 +180,11 @@ namespace Tests
         {
             UseFreePort();
             Stopwatch sw = Stopwatch.StartNew();
-            JObject info = JObject.Parse(P002Server.Get("api/ConnectionSetup/127.0.0.1"));
+            JObject info = JObject.Parse(InProcessServer.Get("api/ConnectionSetup/127.0.0.1"));
             Assert.True(sw.Elapsed < TimeSpan.FromSeconds(20));
             Assert.Equal("Disconnected", (string)info["testerStatus"]);
             Assert.Equal("NA", (string)info["serialNumber"]);
-            JObject state = JObject.Parse(P002Server.Get("api/App/GetAppState"));
+            JObject state = JObject.Parse(InProcessServer.Get("api/App/GetAppState"));
             Assert.NotEqual("INITIALIZED", (string)state["appState"]);
             Assert.Equal("DISCONNECTED", (string)state["connectionState"]);
         }

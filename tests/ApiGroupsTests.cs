@@ -15,25 +15,25 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The API groups of issue 11 through the in-process server (P002Server, free loopback port),
+    /// The API groups through the in-process server (InProcessServer, free loopback port),
     /// the client library and the console pointed at it, and ModuleHelper against the controller
     /// stand-in on a free loopback port.
     /// </summary>
     [Collection("C3 controller link")]
-    public class P011ApiGroupsTests
+    public class ApiGroupsTests
     {
         /// <summary>The client's base address is fixed to the program's port 3003; point it at the test server.</summary>
         static BrivatraC3Controller Client()
         {
-            P002Server.Start();
+            InProcessServer.Start();
             BrivatraC3Controller client = new BrivatraC3Controller();
-            typeof(BrivatraC3Controller).GetField("strUlr", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(client, P002Server.BaseAddress + "api/");
+            typeof(BrivatraC3Controller).GetField("strUlr", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(client, InProcessServer.BaseAddress + "api/");
             return client;
         }
 
         static Process StartStandIn(out int port, string scenario = "")
         {
-            port = P002Server.FreePort();
+            port = InProcessServer.FreePort();
             string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "C3ControllerStandIn.exe");
             Process p = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" --port " + port + " " + scenario)
             {
@@ -48,51 +48,51 @@ namespace Tests
         [Fact]
         public void UtilitiesAnswerAndAnInvalidProjectFolderNameIsIgnored()
         {
-            Assert.False(string.IsNullOrEmpty(P002Server.Get("api/App/GetSoftwareVersion")));
-            Assert.StartsWith("v", P002Server.Get("api/App/GetURLVersionExtension"));
+            Assert.False(string.IsNullOrEmpty(InProcessServer.Get("api/App/GetSoftwareVersion")));
+            Assert.StartsWith("v", InProcessServer.Get("api/App/GetURLVersionExtension"));
 
-            P002Server.Put("api/App/PutProjectFolderName/P011Project", "");
-            Assert.Equal("P011Project", ModuleHelper.Foldername);
-            P002Server.Put("api/App/PutProjectFolderName/bad%3Cname", "");
-            P002Server.Put("api/App/PutProjectFolderName/..%5C..%5Cout", "");
-            Assert.Equal("P011Project", ModuleHelper.Foldername);
+            InProcessServer.Put("api/App/PutProjectFolderName/ApiGroupsProject", "");
+            Assert.Equal("ApiGroupsProject", ModuleHelper.Foldername);
+            InProcessServer.Put("api/App/PutProjectFolderName/bad%3Cname", "");
+            InProcessServer.Put("api/App/PutProjectFolderName/..%5C..%5Cout", "");
+            Assert.Equal("ApiGroupsProject", ModuleHelper.Foldername);
 
-            P002Server.Put("api/App/PutApplicationActiveStatus/false", "");
+            InProcessServer.Put("api/App/PutApplicationActiveStatus/false", "");
             Assert.False(FWAppObj.FWHost.IsApplicationActive);
-            P002Server.Put("api/App/PutApplicationActiveStatus/true", "");
+            InProcessServer.Put("api/App/PutApplicationActiveStatus/true", "");
             Assert.True(FWAppObj.FWHost.IsApplicationActive);
         }
 
         [Fact]
         public void PlotRoutesAnswerWithoutACapture()
         {
-            Assert.StartsWith("[", P002Server.Get("api/Plot/GetChannelList"));
-            Assert.StartsWith("[", P002Server.Get("api/Plot/GetAuthenticationMessages"));
-            Assert.StartsWith("[", P002Server.Get("api/Plot/GetFilteredPackets"));
-            Assert.Contains("\"", P002Server.Get("api/Plot/GetFileReadStatus"));
+            Assert.StartsWith("[", InProcessServer.Get("api/Plot/GetChannelList"));
+            Assert.StartsWith("[", InProcessServer.Get("api/Plot/GetAuthenticationMessages"));
+            Assert.StartsWith("[", InProcessServer.Get("api/Plot/GetFilteredPackets"));
+            Assert.Contains("\"", InProcessServer.Get("api/Plot/GetFileReadStatus"));
         }
 
         static string Post(string path, object body)
         {
-            P002Server.Start();
+            InProcessServer.Start();
             using (WebClient c = new WebClient())
             {
                 c.Headers[HttpRequestHeader.ContentType] = "application/json";
-                return c.UploadString(P002Server.BaseAddress + path, "POST", Newtonsoft.Json.JsonConvert.SerializeObject(body));
+                return c.UploadString(InProcessServer.BaseAddress + path, "POST", Newtonsoft.Json.JsonConvert.SerializeObject(body));
             }
         }
 
         static string Put(string path, string json)
         {
-            P002Server.Start();
+            InProcessServer.Start();
             using (WebClient c = new WebClient())
             {
                 c.Headers[HttpRequestHeader.ContentType] = "application/json";
-                return c.UploadString(P002Server.BaseAddress + path, "PUT", json);
+                return c.UploadString(InProcessServer.BaseAddress + path, "PUT", json);
             }
         }
 
-        static T AuthSample<T>(string name) => (T)typeof(P002AuthenticationApiTests).GetField(name, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+        static T AuthSample<T>(string name) => (T)typeof(AuthenticationApiTests).GetField(name, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
 
         [Fact]
         public void AuthenticationPanelValidatesTheChainAndTheChallengeAndRejectsABadSignature()
@@ -169,13 +169,13 @@ namespace Tests
             }
             finally
             {
-                P010Run.Stop(standIn);
+                TestRun.Stop(standIn);
             }
             // The validator grades the capture with a test's validation (the test tables loaded
             // as the test list loads them) and keeps the result for the exerciser-mode report.
             ModuleHelper.Get_All_C3Tests_V1_3(true);
             string test = ComplianceTestEnum.TD_8_1_2_TEST_PTX_CPX_PNG_S01_ILL_040.ToString();
-            Assert.StartsWith(test.Replace("TD_", "") + "  -  ", P002Server.Get("api/TestConfiguration/GetValidatorTestExecutionResult/" + test));
+            Assert.StartsWith(test.Replace("TD_", "") + "  -  ", InProcessServer.Get("api/TestConfiguration/GetValidatorTestExecutionResult/" + test));
             string unit = (FWAppObj.FWHost.AppDataFolder + "Report\\UnitTestFiles").Replace('\\', Path.DirectorySeparatorChar);
             string em = Path.Combine(unit, "EMUnitTestOutFiles", test.Replace("TD_", "") + "_EC.json");
             // The automatic-mode result the report sets it against is put there by hand.
@@ -183,7 +183,7 @@ namespace Tests
             File.Copy(em, Path.Combine(unit, "AutoModeTestOutFiles", Path.GetFileName(em)), true);
             foreach (string old in Directory.GetFiles(unit, "ExerciserModeUnitTestReport_*.html"))
                 File.Delete(old);
-            P002Server.Put("api/TestConfiguration/PutAutomationTestResult", "");
+            InProcessServer.Put("api/TestConfiguration/PutAutomationTestResult", "");
             string report = File.ReadAllText(Directory.GetFiles(unit, "ExerciserModeUnitTestReport_*.html").Single());
             Assert.Contains("TEST_PTX_CPX_PNG_S01_ILL_040", report);
             Assert.Contains(">OK<", report);
@@ -198,14 +198,14 @@ namespace Tests
             {
                 Assert.Equal("Connected", client.Initialize("127.0.0.1").TesterStatus);
                 // The plot page polls the file status, which starts the plot's data store.
-                P002Server.Get("api/Plot/GetFileReadStatus");
+                InProcessServer.Get("api/Plot/GetFileReadStatus");
                 client.StartCapture();
                 Stopwatch sw = Stopwatch.StartNew();
                 while (!client.GetAllQIMessages(true).Exists(p => p.Header_Payload.sRawData.StartsWith("51 0A")) && sw.Elapsed.TotalSeconds < 20)
                     System.Threading.Thread.Sleep(200);
                 // Stopping the capture saves it as the capture's trace file and moves the packet
                 // log into the folder it answers.
-                string folder = P002Server.Get("api/TestConfiguration/GetStopStreamer");
+                string folder = InProcessServer.Get("api/TestConfiguration/GetStopStreamer");
                 Assert.Contains("Identification", File.ReadAllText(folder + "\\" + TeldeVio.QIHelper.LoadConfigJSON_FileName + ".log"));
                 Assert.False(File.Exists(FWAppObj.FWHost.AppDataFolder + "LogFiles\\packetData.log"));
                 // The packets shown after the load come from the file, as in a server started afresh.
@@ -213,22 +213,22 @@ namespace Tests
             }
             finally
             {
-                P010Run.Stop(standIn);
+                TestRun.Stop(standIn);
             }
             string trace = (ModuleHelper.DirSignalPath + "QiSignalCapture.grltrace").Replace('\\', Path.DirectorySeparatorChar);
             LoadAndPlotChannel0(trace);
             // The packets of the capture came back with it: the identification packet.
-            string loaded = P002Server.Get("api/Plot/GetCCLinePackets?stopTime=0&lastPacketIndex=0");
+            string loaded = InProcessServer.Get("api/Plot/GetCCLinePackets?stopTime=0&lastPacketIndex=0");
             Assert.Contains("71 13 00 5A 00 00 00 01 39", loaded);
             // Each packet type prints one name: the scenario's first packets.
             Assert.Equal(new[] { "SignalStrength", "Identification", "Configuration" },
                 JArray.Parse(loaded).Where(p => (string)p["description"] == "QIPacket").Select(p => (string)p["pktType"]).Take(3));
             // The packet filter picks one packet type.
-            JArray filtered = JArray.Parse(P002Server.Get("api/Plot/GetFilteredPackets?Filteredpacket=Identification"));
+            JArray filtered = JArray.Parse(InProcessServer.Get("api/Plot/GetFilteredPackets?Filteredpacket=Identification"));
             Assert.True(filtered.Count == 1 && (string)filtered[0]["pktType"] == "Identification", filtered.ToString());
             // The loaded trace downloads again as a zip holding the packets (a zip names its entries in plain text).
             using (WebClient c = new WebClient())
-                Assert.Contains("CClineData.bin", System.Text.Encoding.ASCII.GetString(c.DownloadData(P002Server.BaseAddress + "api/Plot/GetSaveTraceFile")));
+                Assert.Contains("CClineData.bin", System.Text.Encoding.ASCII.GetString(c.DownloadData(InProcessServer.BaseAddress + "api/Plot/GetSaveTraceFile")));
 
             // A capture started right after the load (another DUT: manufacturer 0x005B) is saved
             // with its own packets and channels, and loads again.
@@ -246,7 +246,7 @@ namespace Tests
                 Disconnect(standIn);
             }
             LoadAndPlotChannel0(trace);
-            string packets = P002Server.Get("api/Plot/GetCCLinePackets?stopTime=0&lastPacketIndex=0");
+            string packets = InProcessServer.Get("api/Plot/GetCCLinePackets?stopTime=0&lastPacketIndex=0");
             Assert.Contains("71 13 00 5B 00 00 00 01 38", packets);
             Assert.DoesNotContain("71 13 00 5A", packets);
         }
@@ -259,16 +259,16 @@ namespace Tests
             using (var form = new System.Net.Http.MultipartFormDataContent())
             {
                 form.Add(new System.Net.Http.ByteArrayContent(File.ReadAllBytes(trace)), "WaveformFile", "capture.grltrace");
-                Assert.True(http.PutAsync(P002Server.BaseAddress + "api/Plot/PutWaveformFile", form).Result.IsSuccessStatusCode);
+                Assert.True(http.PutAsync(InProcessServer.BaseAddress + "api/Plot/PutWaveformFile", form).Result.IsSuccessStatusCode);
             }
-            JArray channels = JArray.Parse(P002Server.Get("api/Plot/GetChannelList"));
+            JArray channels = JArray.Parse(InProcessServer.Get("api/Plot/GetChannelList"));
             Assert.Contains(0, channels.Select(c => (int)c));
             // Coil current is channel 1 (the DMA1 words carry the channel in bits 12-15).
             Assert.Contains(1, channels.Select(c => (int)c));
             // The start time is given in seconds, the stop time in 10 ns ticks.
-            double start = double.Parse(P002Server.Get("api/Plot/GetWaveformStartTime"), System.Globalization.CultureInfo.InvariantCulture);
-            double stop = double.Parse(P002Server.Get("api/Plot/GetWaveformStopTime"), System.Globalization.CultureInfo.InvariantCulture) * 1e-8;
-            JObject plot = JObject.Parse(P002Server.Get(string.Format(System.Globalization.CultureInfo.InvariantCulture,
+            double start = double.Parse(InProcessServer.Get("api/Plot/GetWaveformStartTime"), System.Globalization.CultureInfo.InvariantCulture);
+            double stop = double.Parse(InProcessServer.Get("api/Plot/GetWaveformStopTime"), System.Globalization.CultureInfo.InvariantCulture) * 1e-8;
+            JObject plot = JObject.Parse(InProcessServer.Get(string.Format(System.Globalization.CultureInfo.InvariantCulture,
                 "api/Plot/GetPlotData?startTime={0}&stopTime={1}&numberOfSamples=100&channelNumber=0", start, stop)));
             List<double> values = plot["displayDataChunk"].Select(v => (double)v).ToList();
             Assert.True(values.Count > 10 && values.Max() > 1 && values.Min() < -1, plot.ToString());
@@ -277,42 +277,42 @@ namespace Tests
         [Fact]
         public void ReadCertificateVerifiesTheChainAndTheChallengeTheControllerCaptured()
         {
-            P002Server.Start();
+            InProcessServer.Start();
             Process standIn = StartScenario("certificate_read_chain");
             try
             {
-                Assert.Equal("Connected", (string)JObject.Parse(P002Server.Get("api/ConnectionSetup/127.0.0.1"))["testerStatus"]);
-                System.Threading.Tasks.Task<string> read = System.Threading.Tasks.Task.Run(() => P002Server.Get("api/TestConfiguration/GetReadCertificate?Dutname=P011"));
+                Assert.Equal("Connected", (string)JObject.Parse(InProcessServer.Get("api/ConnectionSetup/127.0.0.1"))["testerStatus"]);
+                System.Threading.Tasks.Task<string> read = System.Threading.Tasks.Task.Run(() => InProcessServer.Get("api/TestConfiguration/GetReadCertificate?Dutname=ApiGroups"));
                 // The route asks the operator to replace the coil.
                 Stopwatch sw = Stopwatch.StartNew();
-                while (!P002Server.Get("api/App/GetMessageBox").Contains("Read Certificates") && sw.Elapsed.TotalSeconds < 30)
+                while (!InProcessServer.Get("api/App/GetMessageBox").Contains("Read Certificates") && sw.Elapsed.TotalSeconds < 30)
                     System.Threading.Thread.Sleep(200);
-                P002Server.Put("api/App/PutMessageBoxResponse", "{\"responseButton\":\"OK\"}");
+                InProcessServer.Put("api/App/PutMessageBoxResponse", "{\"responseButton\":\"OK\"}");
                 JObject cert = JObject.Parse(read.Result);
                 Assert.True((bool)cert.GetValue("CCvalidSigned", StringComparison.OrdinalIgnoreCase));
                 Assert.True((bool)cert.GetValue("IsChallengeSigValid", StringComparison.OrdinalIgnoreCase));
                 // The DIGESTS response carries the chain's hash, which the hash route computes.
-                string hash = P002Server.Get("api/TestConfiguration/GetCertificateChainHashBytes");
+                string hash = InProcessServer.Get("api/TestConfiguration/GetCertificateChainHashBytes");
                 Assert.Equal(32, hash.Split(' ').Length);
                 Assert.Equal(hash.Replace(" 0x", "-") + "\n", (string)cert.GetValue("Digest", StringComparison.OrdinalIgnoreCase));
-                Assert.StartsWith("41 0x", P002Server.Get("api/TestConfiguration/GetTBSCalculationBytes"));
+                Assert.StartsWith("41 0x", InProcessServer.Get("api/TestConfiguration/GetTBSCalculationBytes"));
                 // The plot's authentication list holds the four messages of the capture.
-                JArray auth = JArray.Parse(P002Server.Get("api/Plot/GetAuthenticationMessages"));
+                JArray auth = JArray.Parse(InProcessServer.Get("api/Plot/GetAuthenticationMessages"));
                 Assert.Equal(new[] { TeldeVio.AuthenticationMsgType.DIGESTS, TeldeVio.AuthenticationMsgType.CERTIFICATE, TeldeVio.AuthenticationMsgType.CHALLENGE, TeldeVio.AuthenticationMsgType.CHALLENGE_AUTH },
                     auth.Select(a => (TeldeVio.AuthenticationMsgType)Enum.Parse(typeof(TeldeVio.AuthenticationMsgType), (string)a["pktType"])).ToArray());
                 // The packet log holds the read's packets.
-                Assert.Contains("#### Read Certificate", P002Server.Get("api/Plot/GetPacketlogFile"));
+                Assert.Contains("#### Read Certificate", InProcessServer.Get("api/Plot/GetPacketlogFile"));
             }
             finally
             {
-                P010Run.Stop(standIn);
+                TestRun.Stop(standIn);
             }
         }
 
         [Fact]
         public void LoadRampConfiguresTheControllerAndSetsTheRampFlags()
         {
-            P002Server.Start();
+            InProcessServer.Start();
             int port;
             Process standIn = StartStandIn(out port);
             try
@@ -351,20 +351,20 @@ namespace Tests
         /// settings point at.</summary>
         static Process StartScenario(string scenario)
         {
-            int port = P002Server.FreePort();
+            int port = InProcessServer.FreePort();
             FWAppObj.FWHost.PropertyBag.UpdateProperty(PropertyItem.C2_HWPort, port.ToString());
-            return P010Run.StartStandIn(scenario, port);
+            return TestRun.StartStandIn(scenario, port);
         }
 
         static Process ConnectServer(string scenarioLines)
         {
-            P002Server.Start();
+            InProcessServer.Start();
             string scenario = Path.GetTempFileName();
             File.WriteAllText(scenario, scenarioLines);
             int port;
             Process standIn = StartStandIn(out port, "\"" + scenario + "\"");
             FWAppObj.FWHost.PropertyBag.UpdateProperty(PropertyItem.C2_HWPort, port.ToString());
-            Assert.Equal("Connected", (string)JObject.Parse(P002Server.Get("api/ConnectionSetup/127.0.0.1"))["testerStatus"]);
+            Assert.Equal("Connected", (string)JObject.Parse(InProcessServer.Get("api/ConnectionSetup/127.0.0.1"))["testerStatus"]);
             return standIn;
         }
 
@@ -382,8 +382,8 @@ namespace Tests
             Process standIn = ConnectServer("reg 0x0040 87\nreg 0x0041 12500\nreg 0x0080 5200\nreg 0x0081 250\n");
             try
             {
-                P002Server.Put("api/CustomAPIConfiguration/PutSetVoltageValues", "{\"ThresholdVolatge\":600,\"UnderVoltageLimit\":1100,\"OverVoltageDcLimit\":0,\"CoilVolatge\":5000}");
-                P002Server.Put("api/CustomAPIConfiguration/PutSetELoad?loadValue=0.5&IsCRMode=false", "");
+                InProcessServer.Put("api/CustomAPIConfiguration/PutSetVoltageValues", "{\"ThresholdVolatge\":600,\"UnderVoltageLimit\":1100,\"OverVoltageDcLimit\":0,\"CoilVolatge\":5000}");
+                InProcessServer.Put("api/CustomAPIConfiguration/PutSetELoad?loadValue=0.5&IsCRMode=false", "");
                 uint value;
                 Assert.True(Qi_Controller.EthernetCommunication.ReadReg(Qi_Controller.REG_PING_THRESHOLD, out value));
                 Assert.Equal(600u, value);
@@ -394,13 +394,13 @@ namespace Tests
                 Assert.Equal((int)TeldeVio.EloadMode.ConstantCurrent, BitConverter.ToUInt16(eload, 1));
                 Assert.Equal(500, BitConverter.ToInt32(eload, 3));
                 // The coil's rectified voltage: TPR_1B's 7 V.
-                P002Server.Put("api/CustomAPIConfiguration/PutRxCoil", "{\"CoilType\":\"TPR_1B\"}");
+                InProcessServer.Put("api/CustomAPIConfiguration/PutRxCoil", "{\"CoilType\":\"TPR_1B\"}");
                 Assert.True(Qi_Controller.EthernetCommunication.ReadReg(Qi_Controller.REG_RECTIFIED_VOLT, out value));
                 Assert.Equal(7000u, value);
 
-                Assert.Equal("12.5", P002Server.Get("api/CustomAPIConfiguration/GetReceivedPowerValue"));
-                Assert.Equal(87, (int)JObject.Parse(P002Server.Get("api/CustomAPIConfiguration/GetReadSignalstrength"))["signalStrengthValue"]);
-                JObject readings = JObject.Parse(P002Server.Get("api/CustomAPIConfiguration/GetRxCoilRectifiedReadings"));
+                Assert.Equal("12.5", InProcessServer.Get("api/CustomAPIConfiguration/GetReceivedPowerValue"));
+                Assert.Equal(87, (int)JObject.Parse(InProcessServer.Get("api/CustomAPIConfiguration/GetReadSignalstrength"))["signalStrengthValue"]);
+                JObject readings = JObject.Parse(InProcessServer.Get("api/CustomAPIConfiguration/GetRxCoilRectifiedReadings"));
                 Assert.Equal(5.2, (double)readings["rectifiedVoltage"]);
                 Assert.Equal(1.3, (double)readings["rxPower"]);
             }
@@ -421,14 +421,14 @@ namespace Tests
             try
             {
                 // Before any FOD run the temperature route reads the thermo mux.
-                JObject before = JObject.Parse(P002Server.Get("api/TestConfiguration/GetAmbientandCoilTemperatures"));
+                JObject before = JObject.Parse(InProcessServer.Get("api/TestConfiguration/GetAmbientandCoilTemperatures"));
                 Assert.Equal(24.5, (double)before["ambientTemp"]);
                 Assert.Equal(37.25, (double)before["coilTemp"]);
 
                 JObject selected = JObject.Parse(Put("api/TestConfiguration/PutCurrentTemperatureReadings", "{\"ThermoMuxChannel1\":1,\"ThermoMuxChannel2\":1}"));
                 Assert.Equal(37.25, (double)selected["ThermoMuxChannel2"]);
 
-                P002Server.Put("api/TestConfiguration/PutFodTestExecutionStart", "{\"selectedCoil\":\"TPR_1A\",\"MaxLoad\":\"1000\",\"MinLoad\":\"100\",\"RampLoad\":\"50\",\"TestDuration\":\"10\"}");
+                InProcessServer.Put("api/TestConfiguration/PutFodTestExecutionStart", "{\"selectedCoil\":\"TPR_1A\",\"MaxLoad\":\"1000\",\"MinLoad\":\"100\",\"RampLoad\":\"50\",\"TestDuration\":\"10\"}");
                 uint value;
                 Assert.True(Qi_Controller.EthernetCommunication.ReadReg(Qi_Controller.REG_MAXIMUM_LOAD, out value));
                 Assert.Equal(1000u, value & 0xFFFF);
@@ -438,14 +438,14 @@ namespace Tests
                 Assert.Equal(50, BitConverter.ToInt32(fod, 2));
                 // While the run streams, the temperature routes read the thermo mux too.
                 Stopwatch running = Stopwatch.StartNew();
-                while ((double)JObject.Parse(P002Server.Get("api/TestConfiguration/GetAmbientandCoilTemperatures"))["coilTemp"] != 37.25)
+                while ((double)JObject.Parse(InProcessServer.Get("api/TestConfiguration/GetAmbientandCoilTemperatures"))["coilTemp"] != 37.25)
                 {
                     Assert.True(running.Elapsed < TimeSpan.FromSeconds(10), "no temperatures while the FOD run streams");
                     System.Threading.Thread.Sleep(200);
                 }
-                P002Server.Get("api/TestConfiguration/GetFodTestExecutionStop");
+                InProcessServer.Get("api/TestConfiguration/GetFodTestExecutionStop");
 
-                JObject t = JObject.Parse(P002Server.Get("api/TestConfiguration/GetAmbientandCoilTemperatures"));
+                JObject t = JObject.Parse(InProcessServer.Get("api/TestConfiguration/GetAmbientandCoilTemperatures"));
                 Assert.Equal(24.5, (double)t["ambientTemp"]);
                 Assert.Equal(37.25, (double)t["coilTemp"]);
                 Assert.Equal(37.25, (double)t["maxTemp"]);
@@ -467,7 +467,7 @@ namespace Tests
             Process standIn = ConnectServer("");
             try
             {
-                JObject t = JObject.Parse(P002Server.Get("api/TestConfiguration/GetAmbientandCoilTemperatures"));
+                JObject t = JObject.Parse(InProcessServer.Get("api/TestConfiguration/GetAmbientandCoilTemperatures"));
                 Assert.Equal(-4.5, (double)t["ambientTemp"]);
                 Assert.Equal(30.0, (double)t["coilTemp"]);
 
@@ -491,7 +491,7 @@ namespace Tests
             ModuleHelper.EloadVersion = 1.5;
             try
             {
-                System.Threading.Tasks.Task<string> update = System.Threading.Tasks.Task.Run(() => P002Server.Get("api/App/GetUpdateFirmware"));
+                System.Threading.Tasks.Task<string> update = System.Threading.Tasks.Task.Run(() => InProcessServer.Get("api/App/GetUpdateFirmware"));
                 List<string> prompts = new List<string>();
                 int last = 0;
                 Stopwatch sw = Stopwatch.StartNew();
@@ -509,7 +509,7 @@ namespace Tests
                     System.Threading.Thread.Sleep(100);
                     // Cancel the choice of the e-load's serial port: the update fails and the
                     // operator is asked to power cycle.
-                    P002Server.Put("api/App/PutMessageBoxResponse", box.Message.Contains("select eload's COM port") ? "{\"responseButton\":\"Cancel\"}" : "{\"responseButton\":\"OK\"}");
+                    InProcessServer.Put("api/App/PutMessageBoxResponse", box.Message.Contains("select eload's COM port") ? "{\"responseButton\":\"Cancel\"}" : "{\"responseButton\":\"OK\"}");
                 }
                 Assert.True(update.Wait(TimeSpan.FromSeconds(5)), string.Join(" | ", prompts));
                 // No controller SD card here; the e-load update starts because 1.2 < 1.5.

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Tests
 {
-    public class P007Tests
+    public class TeldeVioTests
     {
         [Fact]
         public void QiPacketsCarryTheirHeaderByteAndDuration()

@@ -7,11 +7,11 @@ using Xunit;
 
 namespace Tests
 {
-    public class P001Tests
+    public class AppFrameWorkTests
     {
         private static string NewTempFolder()
         {
-            string folder = Path.Combine(Path.GetTempPath(), "P001_" + Guid.NewGuid().ToString("N"));
+            string folder = Path.Combine(Path.GetTempPath(), "AppFrameWork_" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             return folder + Path.DirectorySeparatorChar;
         }

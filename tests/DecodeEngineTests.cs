@@ -11,7 +11,7 @@ namespace Tests
     /// The Qi packet stream (DMA0): records framed as payload, 3-byte word count, processed-info
     /// byte and twelve 0xFF, read in DMA chunks (2-byte length, 12-byte header, payload).
     /// </summary>
-    public class P006DecodeEngineTests
+    public class DecodeEngineTests
     {
         static void AddTicks(List<byte> bytes, long ticks)
         {

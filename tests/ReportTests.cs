@@ -18,7 +18,7 @@ namespace Tests
     /// controller lists and reads the run's JSON report.
     /// </summary>
     [Collection("C3 controller link")]
-    public class P008ReportTests
+    public class ReportTests
     {
         /// <summary>
         /// One run of one test as the engine ends it: the run's configuration as ExecuteTestCases
@@ -60,7 +60,7 @@ namespace Tests
         [Fact]
         public void ARunWritesItsPdfHtmlAndJsonReports()
         {
-            string id = "P008_" + Guid.NewGuid().ToString("N");
+            string id = "Report_" + Guid.NewGuid().ToString("N");
             string run = WriteRunReports(id);
 
             // The report files are named after the DUT's manufacturer and model.
@@ -78,7 +78,7 @@ namespace Tests
         [Fact]
         public void TheReportViewerListsTheRunsJsonReportAndReadsIt()
         {
-            string id = "P008_" + Guid.NewGuid().ToString("N");
+            string id = "Report_" + Guid.NewGuid().ToString("N");
             WriteRunReports(id);
 
             // GET api/ReportViewer/GetJsonFilesTree, POST api/ReportViewer/PostJsonFilePath

@@ -13,7 +13,7 @@ namespace Tests
     /// The test engine set up as QI_Engine does it (host, ModuleHelper, tester link); the test
     /// tables then name the classes the group engines run.
     /// </summary>
-    public class P008EngineTests
+    public class EngineTests
     {
         private static readonly object m_Lock = new object();
         private static QI_TesterCommCfg m_TesterComm;

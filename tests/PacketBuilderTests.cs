@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Tests
 {
-    public class P003PacketBuilderTests
+    public class PacketBuilderTests
     {
         [Fact]
         public void ConfigurationPacketPlacesEachFieldInItsBits()

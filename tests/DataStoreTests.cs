@@ -14,13 +14,13 @@ namespace Tests
     /// DataStream keeps a channel as a raw sample file plus decimated memory buffers; a saved
     /// trace is the stream serialized with BinaryFormatter plus its raw file.
     /// </summary>
-    public class P005DataStoreTests
+    public class DataStoreTests
     {
         static string TempFolder()
         {
             if (FWAppObj.FWHost == null)
                 FWAppObj.FWHost = new Host();
-            string folder = Path.Combine(Path.GetTempPath(), "P005_" + Guid.NewGuid().ToString("N"));
+            string folder = Path.Combine(Path.GetTempPath(), "DataStore_" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             return folder;
         }

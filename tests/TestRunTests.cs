@@ -19,7 +19,7 @@ namespace Tests
     /// connected through InitializeC2HWComm to the C3 controller stand-in, which runs as a child
     /// process on the controller's fixed port 5002 and plays one scenario of stubs/C3Controller.
     /// </summary>
-    public static class P010Run
+    public static class TestRun
     {
         static int s_Port;
 
@@ -146,18 +146,18 @@ namespace Tests
     }
 
     [Collection("C3 controller link")]
-    public class P010TestRunTests
+    public class TestRunTests
     {
         static TestCaseDetails RunWith(string scenario, ComplianceTestEnum test, int timeoutSecs, Func<bool> whileRunning = null)
         {
-            Process standIn = P010Run.StartStandIn(scenario);
+            Process standIn = TestRun.StartStandIn(scenario);
             try
             {
-                return P010Run.Run(P010Run.Connect(), test, timeoutSecs, whileRunning);
+                return TestRun.Run(TestRun.Connect(), test, timeoutSecs, whileRunning);
             }
             finally
             {
-                P010Run.Stop(standIn);
+                TestRun.Stop(standIn);
             }
         }
 
@@ -165,23 +165,23 @@ namespace Tests
         public void V13InjectionCasePassesWhenTheDutTerminatesInTimeAndFailsWhenItCutsPowerEarly()
         {
             TestCaseDetails pass = RunWith("TD_8_1_2_TEST_PTX_CPX_PNG_S01_ILL_040_pass", ComplianceTestEnum.TD_8_1_2_TEST_PTX_CPX_PNG_S01_ILL_040, 90);
-            Assert.True(pass.TestResultObject.TestResult == TestResult.PASS, P010Run.Describe(pass));
-            Assert.Contains("Measured Tterminate is 12 ms", P010Run.Describe(pass));
+            Assert.True(pass.TestResultObject.TestResult == TestResult.PASS, TestRun.Describe(pass));
+            Assert.Contains("Measured Tterminate is 12 ms", TestRun.Describe(pass));
             // The run switches the stream on before it starts its section: the scenario plays once.
             Assert.Single(ControllerHelper.C2Engine.objtesterComm.m_StrmSrv.FWAserMsgList.ToList(), x => x.testAction == TeldeVio.TestAction.START);
             TestCaseDetails fail = RunWith("TD_8_1_2_TEST_PTX_CPX_PNG_S01_ILL_040_fail", ComplianceTestEnum.TD_8_1_2_TEST_PTX_CPX_PNG_S01_ILL_040, 90);
-            Assert.True(fail.TestResultObject.TestResult == TestResult.FAIL, P010Run.Describe(fail));
-            Assert.Contains("BSUT removed power signal abruptly", P010Run.Describe(fail));
+            Assert.True(fail.TestResultObject.TestResult == TestResult.FAIL, TestRun.Describe(fail));
+            Assert.Contains("BSUT removed power signal abruptly", TestRun.Describe(fail));
         }
 
         [Fact]
         public void V124ChargingCasePassesWhenVrIsRegulatedTo42VAndFailsWhenItIsNot()
         {
             TestCaseDetails pass = RunWith("TD_5_4_5_Test_27_pass", ComplianceTestEnum.TD_5_4_5_Test_27, 90);
-            Assert.True(pass.TestResultObject.TestResult == TestResult.PASS, P010Run.Describe(pass));
-            Assert.Contains("Measured regulated Voltage is 4.2", P010Run.Describe(pass));
+            Assert.True(pass.TestResultObject.TestResult == TestResult.PASS, TestRun.Describe(pass));
+            Assert.Contains("Measured regulated Voltage is 4.2", TestRun.Describe(pass));
             TestCaseDetails fail = RunWith("TD_5_4_5_Test_27_fail", ComplianceTestEnum.TD_5_4_5_Test_27, 90);
-            Assert.True(fail.TestResultObject.TestResult == TestResult.FAIL, P010Run.Describe(fail));
+            Assert.True(fail.TestResultObject.TestResult == TestResult.FAIL, TestRun.Describe(fail));
             Assert.Contains(fail.TestResultObject.TestList, x => x.TestName.Contains("Regulate_Vr(4.2V)") && x.TestResult == TestResult.FAIL);
         }
 
@@ -189,16 +189,16 @@ namespace Tests
         public void V13NegotiationCasePassesWhenTheDutKeepsPowerAfterANegConfiguration()
         {
             TestCaseDetails test = RunWith("TD_8_3_2_TEST_PTX_CPX_NEG_S07_ABT_002_pass", ComplianceTestEnum.TD_8_3_2_TEST_PTX_CPX_NEG_S07_ABT_002, 90);
-            Assert.True(test.TestResultObject.TestResult == TestResult.PASS, P010Run.Describe(test));
-            Assert.Contains("NEG bit as 1", P010Run.Describe(test));
+            Assert.True(test.TestResultObject.TestResult == TestResult.PASS, TestRun.Describe(test));
+            Assert.Contains("NEG bit as 1", TestRun.Describe(test));
         }
 
         [Fact]
         public void V13PowerTransferCasePassesWhenThePhaseHoldsOneControlError()
         {
             TestCaseDetails test = RunWith("TD_8_4_2_TEST_PTX_CPX_POW_S11_CEX_002_pass", ComplianceTestEnum.TD_8_4_2_TEST_PTX_CPX_POW_S11_CEX_002, 90);
-            Assert.True(test.TestResultObject.TestResult == TestResult.PASS, P010Run.Describe(test));
-            Assert.Contains("unable to send 2 Control error packet", P010Run.Describe(test));
+            Assert.True(test.TestResultObject.TestResult == TestResult.PASS, TestRun.Describe(test));
+            Assert.Contains("unable to send 2 Control error packet", TestRun.Describe(test));
         }
 
         [Fact]
@@ -208,22 +208,22 @@ namespace Tests
             Func<bool> answer = () =>
             {
                 if (FWAppObj.FWHost.UIMessage.IsValid && !FWAppObj.FWHost.UIMessageResponse.HasResponse)
-                    P010Run.Answer(ResponseButton.OK);
+                    TestRun.Answer(ResponseButton.OK);
                 return true;
             };
             TestCaseDetails fail = RunWith("TD_10_2_1_Test_25_fail", ComplianceTestEnum.TD_10_2_1_Test_25, 60, answer);
-            Assert.True(fail.TestResultObject.TestResult == TestResult.FAIL, P010Run.Describe(fail));
-            Assert.Contains("removed power signal unexpectedly with in 1 min", P010Run.Describe(fail));
+            Assert.True(fail.TestResultObject.TestResult == TestResult.FAIL, TestRun.Describe(fail));
+            Assert.Contains("removed power signal unexpectedly with in 1 min", TestRun.Describe(fail));
             TestCaseDetails pass = RunWith("TD_10_2_1_Test_25_pass", ComplianceTestEnum.TD_10_2_1_Test_25, 120, answer);
-            Assert.True(pass.TestResultObject.TestResult == TestResult.PASS, P010Run.Describe(pass));
-            Assert.Contains("does not remove the Power Signal", P010Run.Describe(pass));
+            Assert.True(pass.TestResultObject.TestResult == TestResult.PASS, TestRun.Describe(pass));
+            Assert.Contains("does not remove the Power Signal", TestRun.Describe(pass));
         }
 
         [Fact]
         public void Ppde20CasePassesWhenTheDutAnswersPptxAndPpid()
         {
             TestCaseDetails test = RunWith("TD_10_1_PPID_TX_TC1_pass", ComplianceTestEnum.TD_10_1_PPID_TX_TC1, 150);
-            Assert.True(test.TestResultObject.TestResult == TestResult.PASS, P010Run.Describe(test));
+            Assert.True(test.TestResultObject.TestResult == TestResult.PASS, TestRun.Describe(test));
         }
 
         [Fact]
@@ -233,17 +233,17 @@ namespace Tests
             // The case grades nothing of its own (its ValidateTest is empty) and its table entry
             // asks for no signal strength check, so it stays ungraded; it ran its whole sequence.
             Assert.Contains(ControllerHelper.C2Engine.objtesterComm.m_StrmSrv.FWAserMsgList, x => x.testStatus == TeldeVio.TestStatus.PASSED);
-            Assert.True(test.TestResultObject.TestResult == TestResult.NOT_TESTED, P010Run.Describe(test));
+            Assert.True(test.TestResultObject.TestResult == TestResult.NOT_TESTED, TestRun.Describe(test));
         }
 
         [Fact]
         public void PpdeCasePassesWhenTheDutAnswersInTimeAndFailsWhenItDoesNot()
         {
             TestCaseDetails pass = RunWith("TD_5_2_PP_TX_PT_PT_TC1_pass", ComplianceTestEnum.TD_5_2_PP_TX_PT_PT_TC1, 150);
-            Assert.True(pass.TestResultObject.TestResult == TestResult.PASS, P010Run.Describe(pass));
+            Assert.True(pass.TestResultObject.TestResult == TestResult.PASS, TestRun.Describe(pass));
             TestCaseDetails fail = RunWith("TD_5_2_PP_TX_PT_PT_TC1_fail", ComplianceTestEnum.TD_5_2_PP_TX_PT_PT_TC1, 150);
-            Assert.True(fail.TestResultObject.TestResult == TestResult.FAIL, P010Run.Describe(fail));
-            Assert.Contains("no response for PP_TX", P010Run.Describe(fail));
+            Assert.True(fail.TestResultObject.TestResult == TestResult.FAIL, TestRun.Describe(fail));
+            Assert.Contains("no response for PP_TX", TestRun.Describe(fail));
         }
 
         [Fact]
@@ -259,11 +259,11 @@ namespace Tests
                 Thread.Sleep(700);
                 Assert.True(FWAppObj.FWHost.UIMessage.IsValid);
                 FWAppObj.FWHost.UIMessageResponse.SelectedComboBoxValue = "FAIL";
-                P010Run.Answer(ResponseButton.OK);
+                TestRun.Answer(ResponseButton.OK);
                 return false;
             });
             Assert.Contains("magnetic", seen);
-            Assert.True(test.TestResultObject.TestResult == TestResult.FAIL, P010Run.Describe(test));
+            Assert.True(test.TestResultObject.TestResult == TestResult.FAIL, TestRun.Describe(test));
         }
 
         [Fact]
@@ -272,12 +272,12 @@ namespace Tests
             Stopwatch sw = Stopwatch.StartNew();
             TestCaseDetails test = RunWith("TD_5_4_5_Test_27_pass", ComplianceTestEnum.TD_5_4_5_Test_27, 60, () =>
             {
-                if (!P010Run.Seen(ComplianceTestEnum.TD_5_4_5_Test_27, TeldeVio.TestAction.ClickButton_AddCoil))
+                if (!TestRun.Seen(ComplianceTestEnum.TD_5_4_5_Test_27, TeldeVio.TestAction.ClickButton_AddCoil))
                     return true;
                 ModuleHelper.IsSkip_testCase = true;   // PUT api/TestConfiguration/PutSkipTestCase
                 return false;
             });
-            Assert.True(test.TestResultObject.TestResult == TestResult.SKIPPED, P010Run.Describe(test));
+            Assert.True(test.TestResultObject.TestResult == TestResult.SKIPPED, TestRun.Describe(test));
             Assert.True(sw.Elapsed.TotalSeconds < 10, "skip took " + sw.Elapsed);
         }
 
@@ -287,13 +287,13 @@ namespace Tests
             Stopwatch sw = Stopwatch.StartNew();
             TestCaseDetails test = RunWith("TD_8_1_2_TEST_PTX_CPX_PNG_S01_ILL_040_pass", ComplianceTestEnum.TD_8_1_2_TEST_PTX_CPX_PNG_S01_ILL_040, 60, () =>
             {
-                if (!P010Run.Seen(ComplianceTestEnum.TD_8_1_2_TEST_PTX_CPX_PNG_S01_ILL_040, TeldeVio.TestAction.Start))
+                if (!TestRun.Seen(ComplianceTestEnum.TD_8_1_2_TEST_PTX_CPX_PNG_S01_ILL_040, TeldeVio.TestAction.Start))
                     return true;
                 ControllerHelper.C2Engine.StopTestExecution();   // GET api/TestConfiguration/StopTestExecution
                 return false;
             });
             Assert.Equal(HostState.IDLE, FWAppObj.FWHost.HostState);
-            Assert.True(test.TestResultObject.TestResult == TestResult.FAIL, P010Run.Describe(test));
+            Assert.True(test.TestResultObject.TestResult == TestResult.FAIL, TestRun.Describe(test));
             Assert.True(sw.Elapsed.TotalSeconds < 10, "stop took " + sw.Elapsed);
         }
 
@@ -318,7 +318,7 @@ namespace Tests
                     Thread.Sleep(50);
                 Assert.Contains("magnetic film", FWAppObj.FWHost.UIMessage.Message);
                 FWAppObj.FWHost.UIMessageResponse.SelectedComboBoxValue = pick.ToString();
-                P010Run.Answer(ResponseButton.OK);
+                TestRun.Answer(ResponseButton.OK);
                 Assert.True(run.Join(10000), "the check did not end after the answer");
                 Assert.Equal(pick, test.testCase.TestResultObject.TestList.Single().TestResult);
             }
@@ -366,7 +366,7 @@ namespace Tests
             {
                 FWAppObj.FWHost.PropertyBag.UpdateProperty(PropertyItem.Enable_UnitTest_Data, false);
             }
-            Assert.True(live.TestResultObject.TestResult == TestResult.PASS, P010Run.Describe(live));
+            Assert.True(live.TestResultObject.TestResult == TestResult.PASS, TestRun.Describe(live));
             // The run's coil and rectifier samples are saved beside its messages.
             Assert.True(File.Exists(Path.Combine(unit, id.ToString(), "RTDCoilChunk.json")) && File.Exists(Path.Combine(unit, id.ToString(), "RTDRectChunk.json")));
 
@@ -374,8 +374,8 @@ namespace Tests
             string root = Path.Combine(unit, "AutomationUnitTesting");
             if (Directory.Exists(root))
                 Directory.Delete(root, true);
-            string asIs = Directory.CreateDirectory(Path.Combine(root, "P010", id + "-1")).FullName;
-            string noPing = Directory.CreateDirectory(Path.Combine(root, "P010", id + "-2")).FullName;
+            string asIs = Directory.CreateDirectory(Path.Combine(root, "TestRun", id + "-1")).FullName;
+            string noPing = Directory.CreateDirectory(Path.Combine(root, "TestRun", id + "-2")).FullName;
             foreach (string dir in new[] { asIs, noPing })
                 File.Copy(Path.Combine(unit, id.ToString(), "_Assertionmsgs.json"), Path.Combine(dir, "_Assertionmsgs.json"));
             File.Copy(Path.Combine(unit, id.ToString(), "_QImsgs.json"), Path.Combine(asIs, "_QImsgs.json"));
@@ -403,45 +403,45 @@ namespace Tests
         [Fact]
         public void ARunThroughTheApiAsksTheOperatorAndRecordsTheAnswer()
         {
-            Process standIn = P010Run.StartStandIn("generic_ping_id_cfg_pt");
+            Process standIn = TestRun.StartStandIn("generic_ping_id_cfg_pt");
             try
             {
-                P002Server.Start();
-                Newtonsoft.Json.Linq.JObject info = Newtonsoft.Json.Linq.JObject.Parse(P002Server.Get("api/ConnectionSetup/127.0.0.1"));
+                InProcessServer.Start();
+                Newtonsoft.Json.Linq.JObject info = Newtonsoft.Json.Linq.JObject.Parse(InProcessServer.Get("api/ConnectionSetup/127.0.0.1"));
                 Assert.Equal("Connected", (string)info["testerStatus"]);
-                TestCaseDetails row = P010Run.Row(ComplianceTestEnum.TD_5_1_1_Magnet_presence_check).Value;
+                TestCaseDetails row = TestRun.Row(ComplianceTestEnum.TD_5_1_1_Magnet_presence_check).Value;
                 using (WebClient c = new WebClient())
                 {
                     c.Headers[HttpRequestHeader.ContentType] = "application/json";
-                    c.UploadString(P002Server.BaseAddress + "api/TestConfiguration/PostTestListToExecute/0/false", "POST",
+                    c.UploadString(InProcessServer.BaseAddress + "api/TestConfiguration/PostTestListToExecute/0/false", "POST",
                         Newtonsoft.Json.JsonConvert.SerializeObject(new[] { row.TestResultObject.TestName }));
                 }
                 Stopwatch sw = Stopwatch.StartNew();
                 Newtonsoft.Json.Linq.JObject box = null;
                 while (sw.Elapsed.TotalSeconds < 30)
                 {
-                    box = Newtonsoft.Json.Linq.JObject.Parse(P002Server.Get("api/App/GetMessageBox"));
+                    box = Newtonsoft.Json.Linq.JObject.Parse(InProcessServer.Get("api/App/GetMessageBox"));
                     if ((bool)box["isValid"])
                         break;
                     Thread.Sleep(200);
                 }
                 Assert.Contains("magnetic", (string)box["message"]);
-                Assert.Equal("EXECUTING", (string)Newtonsoft.Json.Linq.JObject.Parse(P002Server.Get("api/App/GetAppState"))["appState"]);
-                P002Server.Put("api/App/PutMessageBoxResponse", "{\"responseButton\":\"OK\",\"selectedComboBoxValue\":\"PASS\"}");
+                Assert.Equal("EXECUTING", (string)Newtonsoft.Json.Linq.JObject.Parse(InProcessServer.Get("api/App/GetAppState"))["appState"]);
+                InProcessServer.Put("api/App/PutMessageBoxResponse", "{\"responseButton\":\"OK\",\"selectedComboBoxValue\":\"PASS\"}");
                 string state = null;
                 while (sw.Elapsed.TotalSeconds < 60)
                 {
-                    state = (string)Newtonsoft.Json.Linq.JObject.Parse(P002Server.Get("api/App/GetAppState"))["appState"];
+                    state = (string)Newtonsoft.Json.Linq.JObject.Parse(InProcessServer.Get("api/App/GetAppState"))["appState"];
                     if (state != "EXECUTING")
                         break;
                     Thread.Sleep(200);
                 }
                 Assert.Equal("IDLE", state);
                 TestCaseDetails ran = ModuleHelper.AllMoiTestList.Values.SelectMany(x => x).Single();
-                Assert.True(ran.TestResultObject.TestResult == TestResult.PASS, P010Run.Describe(ran));
+                Assert.True(ran.TestResultObject.TestResult == TestResult.PASS, TestRun.Describe(ran));
                 // The result reads PASS in the poll and in the run's HTML and CSV reports, "Pass" in
                 // the JSON report (its camel-cased name).
-                Assert.Contains("\"result\":\"PASS\"", P002Server.Get("api/TestConfiguration/GetPolingBucketData"));
+                Assert.Contains("\"result\":\"PASS\"", InProcessServer.Get("api/TestConfiguration/GetPolingBucketData"));
                 PropertyBag bag = FWAppObj.FWHost.PropertyBag;
                 string report = ModuleHelper.DirTempreport + "\\" + ModuleHelper.RemoveSpecialCharacters(bag.GetPropertyValue(PropertyItem.MANUFACTURE_NAME)) + "_" +
                     ModuleHelper.RemoveSpecialCharacters(bag.GetPropertyValue(PropertyItem.DUTModelNo)) + "_BRIVATRA_C3_Report";
@@ -452,7 +452,7 @@ namespace Tests
             }
             finally
             {
-                P010Run.Stop(standIn);
+                TestRun.Stop(standIn);
             }
         }
     }
