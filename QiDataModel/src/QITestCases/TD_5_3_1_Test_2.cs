@@ -431,7 +431,7 @@ namespace QiDataModel.QITestCases
                     // manual check gives a ping time of 0, which fails the "> 0" condition.
                     if (ModuleHelper.IsManualMode)
                     {                      
-                            ValidateTest(testCase.TestResultObject,(double)dRes/1000.00);                        
+                            ValidateTest(testCase.TestResultObject,dRes/1000.00);                        
                     }
                 }
             }

@@ -84,7 +84,7 @@ namespace QiDataModel.QITestCases
                         // The run current is 1250 scaled by PotentialPowerValue over 15. Example:
                         // a value of 15 gives 1250 mA and 5 gives 416 mA. The cast truncates the
                         // value before multiplying.
-                        int RunTimeCurrent = ((1250 * (int)ModuleHelper.PotentialPowerValue) / 15);
+                        int RunTimeCurrent = ((1250 * ModuleHelper.PotentialPowerValue) / 15);
                         RunFOD(RunTimeCurrent, testCase.TestResultObject, 60, CoilType.MP3);
                     }
 

@@ -93,7 +93,7 @@ namespace QiDataModel.QITestCases
                         // Integer arithmetic: the power value is truncated first, and multiplying
                         // before dividing keeps precision. For example, 15 gives 1250 mA and 10
                         // gives 12500 / 15 = 833 mA.
-                        int FODMaxCurrent = 1250 * (int)ModuleHelper.PotentialPowerValue / 15;
+                        int FODMaxCurrent = 1250 * ModuleHelper.PotentialPowerValue / 15;
                         RunFOD(FODMaxCurrent, testCase.TestResultObject, 60, CoilType.CoilTypeFODGrade2);
                     }
                 }

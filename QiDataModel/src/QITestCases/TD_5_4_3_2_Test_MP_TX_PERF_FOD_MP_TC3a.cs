@@ -57,7 +57,7 @@ namespace QiDataModel.QITestCases
                         ModuleHelper.IsSkip_testCase = false;
                         // Maximum load scales linearly with the potential power, with 1250 mA at
                         // 15 W; integer arithmetic truncates, so 10 W gives 12500 / 15 = 833 mA.
-                        int dmaxcurrent_mA = 1250 * ((int)ModuleHelper.PotentialPowerValue) / 15;
+                        int dmaxcurrent_mA = 1250 * ModuleHelper.PotentialPowerValue / 15;
 
                         // The limit of 60 is in °C and is compared against the highest temperature
                         // recorded over all runs.

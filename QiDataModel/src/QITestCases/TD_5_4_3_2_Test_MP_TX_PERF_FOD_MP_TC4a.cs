@@ -63,7 +63,7 @@ namespace QiDataModel.QITestCases
                         ModuleHelper.IsSkip_testCase = false;
                         // Scales the maximum load to the potential power, e.g. 15 W gives 1250 mA
                         // and 10 W gives 833 mA (integer division truncates).
-                        int dmaxcurrent_mA = (1250 * (int)ModuleHelper.PotentialPowerValue) / 15;
+                        int dmaxcurrent_mA = (1250 * ModuleHelper.PotentialPowerValue) / 15;
                         RunFOD(dmaxcurrent_mA, testCase.TestResultObject, 60, CoilType.MP_TC4);
 
                     }

@@ -73,7 +73,7 @@ namespace QiDataModel.QITestCases
                     ModuleHelper.IsSkip_testCase = false;
                     // Scales the load so that 15 W maps to 1250 mA. The power value is truncated
                     // to int before the integer division, e.g. 12 W gives 1250*12/15 = 1000 mA.
-                    int i_maxcurrent = (1250 * (int)ModuleHelper.PotentialPowerValue) / 15;
+                    int i_maxcurrent = (1250 * ModuleHelper.PotentialPowerValue) / 15;
                     RunFOD(i_maxcurrent, testCase.TestResultObject, 60, CoilType.MP_A11);
                 }
 

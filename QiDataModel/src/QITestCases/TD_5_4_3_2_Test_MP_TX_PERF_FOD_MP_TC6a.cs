@@ -53,7 +53,7 @@ namespace QiDataModel.QITestCases
                         // The load current scales with potential power: 1250 mA at 15 W. For
                         // example, 10 W gives 1250*10/15 = 833 mA. The int cast drops the fraction
                         // of PotentialPowerValue before the multiply.
-                        int dPower_mW = 1250 * (int)ModuleHelper.PotentialPowerValue / 15;
+                        int dPower_mW = 1250 * ModuleHelper.PotentialPowerValue / 15;
                         RunFOD(dPower_mW, testCase.TestResultObject, 80, CoilType.TPR_MP3);
                     }
                 }

@@ -33,7 +33,7 @@ namespace QiDataModel.QITestCases
         /// cast truncates the potential power before the multiply, so 7.5 gives 1250 * 7 / 15 =
         /// 583.
         /// </summary>
-        int MaxLoad = 1250 * (int)ModuleHelper.PotentialPowerValue / 15;
+        int MaxLoad = 1250 * ModuleHelper.PotentialPowerValue / 15;
         bool IsStramerStart = false;
         int icount = 0;
         #endregion

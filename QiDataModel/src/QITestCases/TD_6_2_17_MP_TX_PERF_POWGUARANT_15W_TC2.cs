@@ -632,7 +632,7 @@ namespace QiDataModel.QITestCases
                                                 objReadVr_TestResul.UpdateTestResult(TestResult.FAIL);
                                             else
                                                 objReadVr_TestResul.UpdateTestResult(TestResult.CONDITIONALLY_PASSED);
-                                            objReadVr_TestResul.UpdateTestDesc("Measured voltage is " + ModuleHelper.FormatVolt((double)vectoattx96ohm) + " ,at " + ModuleHelper.FormatTime(msgatfinalload.dStartTime-0.040) + " Limits[11.4v ~ 12.6v]");
+                                            objReadVr_TestResul.UpdateTestDesc("Measured voltage is " + ModuleHelper.FormatVolt(vectoattx96ohm) + " ,at " + ModuleHelper.FormatTime(msgatfinalload.dStartTime-0.040) + " Limits[11.4v ~ 12.6v]");
                                             ModuleHelper.Map_TestResult_Index_Timing(objReadVr_TestResul, msgatfinalload.GlobalPktIndex, msgatfinalload.dStartTime - 0.040, msgatfinalload.dStopTime - 0.040);
                                             // The measurement is stored against the packet's own
                                             // start time, not the shifted time used for the

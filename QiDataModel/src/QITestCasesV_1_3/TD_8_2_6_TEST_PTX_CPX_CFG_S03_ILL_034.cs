@@ -78,7 +78,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 // interactions are never issued back to back.
                 ObjComm.WaitFor(500);
                 ObjComm.Pol_UserInteractions(TeldeVio.TestAction.WAIT);
-                ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, (int)ObjComm.iFWmsupdateCount, AddStatusMsgs());
+                ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._1_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
                 // Only the first helper is validated later, so a second run on the same instance
                 // adds a capture that is never checked.
                 qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.CoilA));
