@@ -27,16 +27,16 @@ namespace C3WebApp.Helpers
                     Rawdata = Rawdata.Replace("0x", "");
                     Rawdata = Rawdata.Replace("0X", "");
 
-                    var Bera = System.Text.Encoding.ASCII.GetBytes(Rawdata);
+                    var asciiBytes = System.Text.Encoding.ASCII.GetBytes(Rawdata);
                     String strData = "";
-                    for (int i = 0; i < Bera.Length; i++)
+                    for (int i = 0; i < asciiBytes.Length; i++)
                     {
                         // Only ASCII hex digits 0-9, A-F and a-f are kept. Any other character
                         // discards a pending half byte, so "0x1, 0x23" yields just 0x23 and a lone
                         // trailing digit is lost.
-                        if ((Bera[i] >= 48 && Bera[i] <= 57) || (Bera[i] >= 65 && Bera[i] <= 70) || (Bera[i] >= 97 && Bera[i] <= 102))
+                        if ((asciiBytes[i] >= 48 && asciiBytes[i] <= 57) || (asciiBytes[i] >= 65 && asciiBytes[i] <= 70) || (asciiBytes[i] >= 97 && asciiBytes[i] <= 102))
                         {
-                            strData += Convert.ToChar(Bera[i]);
+                            strData += Convert.ToChar(asciiBytes[i]);
                         }
                         else
                         {
