@@ -836,9 +836,9 @@ namespace C3WebApp.Helpers
             // closing Control Error's time.
             if (PT_list.Count > 1)
             {
-                List<QiPacket> teldenoErrList = PT_list.FindAll(x => x.Header != (byte)MsgType.ControlError);
+                List<QiPacket> nonControlErrList = PT_list.FindAll(x => x.Header != (byte)MsgType.ControlError);
                 int i_PriIndx = 0;
-                if (teldenoErrList.Count > 0)
+                if (nonControlErrList.Count > 0)
                 {
                     foreach (QiPacket item in PT_list)
                     {
