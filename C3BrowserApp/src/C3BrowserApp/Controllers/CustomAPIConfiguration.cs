@@ -2449,9 +2449,9 @@ namespace C3BrowserApp.Controllers
             try
             {
                 int icontinue = 1, otimer = 0, t = 1000;
-                List<AssersionMsg> filmTVAsserts = ControllerHelper.C2Engine.objtesterComm.GetupdatedAssertionmsgs(iPrevIndex);
+                List<AssersionMsg> assertionMsgs = ControllerHelper.C2Engine.objtesterComm.GetupdatedAssertionmsgs(iPrevIndex);
                 /* initial wait time - allow defualt messages and packet fields to update */
-                ControllerHelper.C2Engine.objtesterComm.WaitFor(iInitTimeoutSecs * t, filmTVAsserts, true, 0, statusmsgdatalst, true);
+                ControllerHelper.C2Engine.objtesterComm.WaitFor(iInitTimeoutSecs * t, assertionMsgs, true, 0, statusmsgdatalst, true);
 
                 /* Start timer to end testcase*/
                 int testDoneflag = 0;
@@ -2469,10 +2469,10 @@ namespace C3BrowserApp.Controllers
                     {
                         break;
                     }
-                    ControllerHelper.C2Engine.objtesterComm.WaitFor(100, filmTVAsserts, true, 0, null, true);
-                    filmTVAsserts = ControllerHelper.C2Engine.objtesterComm.GetupdatedAssertionmsgs(iPrevIndex);
-                    AssersionMsg asswaitforusersend = filmTVAsserts.Find(x => x.testAction == TestAction.TestControlStart);
-                    AssersionMsg ass500OhmsCondition = filmTVAsserts.Find(x => x.EloadValue == 820);
+                    ControllerHelper.C2Engine.objtesterComm.WaitFor(100, assertionMsgs, true, 0, null, true);
+                    assertionMsgs = ControllerHelper.C2Engine.objtesterComm.GetupdatedAssertionmsgs(iPrevIndex);
+                    AssersionMsg asswaitforusersend = assertionMsgs.Find(x => x.testAction == TestAction.TestControlStart);
+                    AssersionMsg ass500OhmsCondition = assertionMsgs.Find(x => x.EloadValue == 820);
                     if (IswaitforSendingEvent == false && asswaitforusersend != null)
                     {
                         IswaitforSendingEvent = true;
