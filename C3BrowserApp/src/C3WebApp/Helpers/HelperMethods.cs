@@ -1256,7 +1256,7 @@ namespace C3WebApp.Helpers
         {           
             // The XOR runs in an int and only the low byte is kept. The same rule applies as in
             // the phase version: header XOR every payload byte.
-            int checksum = (byte)qiPacket.Header;
+            int checksum = qiPacket.Header;
             for (int i = 0; i < qiPacket.payload.Count; i++)
             {
                 checksum = checksum ^ qiPacket.payload[i];
