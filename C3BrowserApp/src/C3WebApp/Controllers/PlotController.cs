@@ -203,8 +203,7 @@ namespace C3WebApp.Controllers
         [HttpGet("GetPlotData")]
         public ShortDisplayPoint PlotDataGet([FromQuery(Name = "startTime")]double startTime, [FromQuery(Name = "stopTime")]double stopTime, [FromQuery(Name = "numberOfSamples")]int numberOfSamples, [FromQuery(Name = "channelNumber")]int channelNumber)
         {
-            var GetSignalPlotDetails = ControllerHelper.C2Engine.GetSignalPlotDetails(channelNumber, startTime, stopTime, numberOfSamples);
-            return GetSignalPlotDetails;
+            return ControllerHelper.C2Engine.GetSignalPlotDetails(channelNumber, startTime, stopTime, numberOfSamples);
         }
 
         [HttpPut("PutLoadWaveformFile")]
@@ -314,9 +313,7 @@ namespace C3WebApp.Controllers
         [HttpGet("GetWaveformTestResult")]
         public List<TestResultsModel> GetWaveformTestResult()
         {
-            List<TestResultsModel> TestResultsModelList = new List<TestResultsModel>();
-            TestResultsModelList = ControllerHelper.CreateTestResultForWaveform(ModuleHelper.TestObj_Waveform);
-            return TestResultsModelList;
+            return ControllerHelper.CreateTestResultForWaveform(ModuleHelper.TestObj_Waveform);
         }
 
         [HttpGet("GetFilteredPackets")]
