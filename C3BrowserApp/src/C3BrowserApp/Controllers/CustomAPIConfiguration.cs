@@ -558,8 +558,7 @@ namespace C3BrowserApp.Controllers
         [HttpGet("GetStopReadingSignalstrength")]
         public bool GetStopReadingSignalstrength()
         {
-            bool result = false;
-            return result;
+            return false;
         }
         /* Set the coil Modulator values */
         [HttpPut("PutModulatorValues")]

@@ -75,8 +75,7 @@ namespace C3WebApp.Helpers
 
         public static bool GetAddfileNotifier()
         {
-            bool isNotifierState = false;
-            return isNotifierState;
+            return false;
         }
         public static C3BrowserApp.Models.AdditionalInformation GetAdditionalInformation()
         {
