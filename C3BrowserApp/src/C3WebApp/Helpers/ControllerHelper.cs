@@ -40,7 +40,7 @@ namespace C3WebApp.Helpers
             /// <summary>
             /// The singleton instance
             /// </summary>
-            private static ControllerHelper _mModuleHelper;
+            private static ControllerHelper _instance;
             /// <summary>
             /// The configuration q ipackets.
             /// </summary>
@@ -84,11 +84,11 @@ namespace C3WebApp.Helpers
                 // The instance is created on first access only, and its constructor is what fills
                 // every static field above, so code that reads C2Engine, C3Controller or the
                 // others before this getter has run sees null.
-                if (_mModuleHelper == null)
+                if (_instance == null)
                 {
-                    _mModuleHelper = new ControllerHelper();
+                    _instance = new ControllerHelper();
                 }
-                return _mModuleHelper;
+                return _instance;
             }
         }
         #endregion
