@@ -119,7 +119,7 @@ namespace TelroTra
                     // The waits before and after TC08Stop bracket the stop; the handle stays open
                     // and is still positive afterwards.
                     Thread.Sleep(3000);
-                    Int16 result = (Int16)USBTC08Imports.Imports.TC08Stop(_handle);
+                    Int16 result = USBTC08Imports.Imports.TC08Stop(_handle);
                     Thread.Sleep(1000);
                     FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.INFO, "ThermoMuxLogger Stopped");
                     FWAppObj.FWHost.RTDataManager.TemperatureDataEnabled = false;
@@ -144,7 +144,7 @@ namespace TelroTra
                 for (short c = 0; c < _ConfiguredChannels.Count; c++)
                 {
                     retVal = true;
-                    Int16 result = (Int16)USBTC08Imports.Imports.TC08SetChannel(_handle, (Int16)_ConfiguredChannels[c], TC_TYPE_K);
+                    Int16 result = USBTC08Imports.Imports.TC08SetChannel(_handle, (Int16)_ConfiguredChannels[c], TC_TYPE_K);
                     if (!(result == PICO_OK))
                     {
                         FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, "ThermoMuxLogger-> Unable to set Channels- " + c);
