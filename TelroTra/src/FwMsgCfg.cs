@@ -106,11 +106,11 @@ namespace TelroTra
                 // object count in bits 12 to 14, extended flag in bit 15. The type is OR-ed in
                 // unmasked, so type bits above bit 5 can overlap the other fields.
                 UInt32 uiTmp = (UInt32)iMsg;
-                uiTmp = (UInt32)((UInt32)uiTmp | (UInt32)((iSpecRev & 3) << 6));
+                uiTmp = uiTmp | (UInt32)((iSpecRev & 3) << 6);
                 // Only three bits are kept, so object counts above 7 wrap. Example: 9 & 7 gives 1.
-                uiTmp = (UInt32)((UInt32)uiTmp | (UInt32)((iNoDataObj & 7) << 12));
+                uiTmp = uiTmp | (UInt32)((iNoDataObj & 7) << 12);
                 if (isExd == true)
-                    uiTmp = (UInt32)((UInt32)uiTmp | (UInt32)0x8000);
+                    uiTmp = uiTmp | (UInt32)0x8000;
                 // The header is written low byte first. Example: type 1, revision 2, 3 objects,
                 // not extended gives 0x3081, stored as 0x81 then 0x30.
                 MsgHdrPld.Add((byte)(uiTmp & 0x000000FF));
