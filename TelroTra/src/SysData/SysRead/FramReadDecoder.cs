@@ -216,7 +216,7 @@ namespace TelroTra.SysData.SysRead
                         else if (length == RESERVED)
                         {
                             value = "0";
-                            mFramData.ReadOffset += 10;
+                            mFramData.ReadOffset += RESERVED;
                         }
                         else
                         {
