@@ -213,7 +213,7 @@ namespace TelroTra
                 string fileName;
                 for (int chn = 0; chn < chn_cnt; chn++)
                 {
-                    int i3 = (int)(m_AdcChnConfig.GetAllChannels()[chn]);
+                    int channelNumber = (int)(m_AdcChnConfig.GetAllChannels()[chn]);
 
                     foreach (DMAList type in m_DMAReadList)
                     {
@@ -224,17 +224,17 @@ namespace TelroTra
                         {
                             // File name is "<channel name>_<channel number>.gwfm", for example
                             // channel 3 named X gives "X_3.gwfm".
-                            fileName = m_AdcChnConfig.GetAllChannels()[chn].ToString() + "_" + i3.ToString() + ".gwfm";
+                            fileName = m_AdcChnConfig.GetAllChannels()[chn].ToString() + "_" + channelNumber.ToString() + ".gwfm";
 
                         }
 
                         BRIVATRAWfm CSignal = new BRIVATRAWfm(m_SignalDirPath + fileName, true, BRIVATRAWfmType.ASDesign);
-                        CSignal.SetStreamProperties(-1, m_LSADCSampleRate, m_SubSampleRatio, 0, 12, 0, LowPass, ACDC_Coupling, false, i3);
+                        CSignal.SetStreamProperties(-1, m_LSADCSampleRate, m_SubSampleRatio, 0, 12, 0, LowPass, ACDC_Coupling, false, channelNumber);
 
                         // The dictionary Add throws on a duplicate key, so a channel present in
                         // both the AC and DC lists ends the loop through the catch.
                         if (type == DMAList.DMA1_AC_ADC | type == DMAList.DMA2_DC_ADC)
-                            dictBrivatraWmfSignalData.Add(i3, CSignal);
+                            dictBrivatraWmfSignalData.Add(channelNumber, CSignal);
                     }
                 }
 
