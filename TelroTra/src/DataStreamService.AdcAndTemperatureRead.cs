@@ -20,10 +20,8 @@ namespace TelroTra
             {
                 for (int j = 0; j < m_iDMAReadFreq; j++)
                 {
-                    // This buffer is replaced by the result of the read; the blocks are sized by
-                    // the controller's read.
-                    byte[] byteArray = new byte[1024];
-                    byteArray = m_objTester.ReadDMAData(DMAList.DMA1_AC_ADC, "DMA1_AC_ADC");
+                    // The blocks are sized by the controller's read.
+                    byte[] byteArray = m_objTester.ReadDMAData(DMAList.DMA1_AC_ADC, "DMA1_AC_ADC");
                     m_DMACount++;
                     FWAppObj.FWHost.RTDataManager.AddRawADCData(byteArray.Length, byteArray);
 
@@ -77,8 +75,7 @@ namespace TelroTra
                 for (int j = 0; j < m_iDMAReadFreq; j++)
                 {
 
-                    byte[] byteArray = new byte[1024];
-                    byteArray = m_objTester.ReadDMAData(DMAList.DMA2_DC_ADC, "DMA2_DC_ADC");
+                    byte[] byteArray = m_objTester.ReadDMAData(DMAList.DMA2_DC_ADC, "DMA2_DC_ADC");
                     m_DMACount++;
                     FWAppObj.FWHost.RTDataManager.AddDCRawADCData(byteArray.Length, byteArray);
 
@@ -109,8 +106,7 @@ namespace TelroTra
             bool retVal = true;
             try
             {
-                byte[] byteArray = new byte[1024];
-                byteArray = m_objTester.ReadDMAData(DMAList.DMA3_USB_Power, "");
+                byte[] byteArray = m_objTester.ReadDMAData(DMAList.DMA3_USB_Power, "");
                 m_DMACount++;
 
                 if (m_LogRawDmaData)
