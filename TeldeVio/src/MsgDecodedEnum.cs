@@ -1,7 +1,7 @@
 namespace TeldeVio
 {
     /// <summary>
-    /// Names of the decoded fields of a Qi packet or controller message (QIMsgElement.msgDecodedEnum).
+    /// Names of the decoded fields of a Qi packet or controller message (QIMsgElement.msgDecoded).
     /// </summary>
     public enum MsgDecodedEnum
     {
