@@ -21,7 +21,7 @@ namespace PacketModuleLib
             // Only the low 5 bits are kept, shifted into bits 7..3 of byte 0, so 0x1F becomes
             // 0xF8.
             iBit_Req = (iBit_Req & 0x1f) << 3;
-            uint b0 = (uint)(m_AuxilaryDataControlPacketObj[0] | iBit_Req);
+            uint b0 = m_AuxilaryDataControlPacketObj[0] | iBit_Req;
             m_AuxilaryDataControlPacketObj[0] = (byte)b0;
             return true;
         }
