@@ -730,7 +730,7 @@ namespace PelvoTec
                     bool bStatus = true;
 
                     var calibration = AppFrameWork.FWAppObj.FWHost.RTDataManager.ChannelCalibrationInfo;
-                    int index = (int)channel;
+                    int index = channel;
                     if (index < 10)
                     {
                         ds.Gradient = calibration[(MeasurementChannels)index].Gradient;

@@ -180,7 +180,7 @@ namespace PelvoTec
                     if (Double.IsNaN(DisplayValue) || Double.IsInfinity(DisplayValue))
                         DisplayValue = 0;
                     double time = actualDistanceScale + (deltaX * (i));
-                    myDisplayChunk.DisplayDataChunk.Add((double)DisplayValue);
+                    myDisplayChunk.DisplayDataChunk.Add(DisplayValue);
                 }
 
                 myDisplayChunk.AbsoluteStartTime = displayChunk.StartLongTime;
@@ -262,12 +262,12 @@ namespace PelvoTec
                         displayvalue = temp & (0xFFF);
                         displayvalue = displayvalue / 1000;
                     }
-                    double DisplayValue = (double)displayvalue;
+                    double DisplayValue = displayvalue;
                 
                     if (Double.IsNaN(DisplayValue) || Double.IsInfinity(DisplayValue))
                         DisplayValue = 0;
                     double time = actualDistanceScale + (deltaX * (i));
-                    myDisplayChunk.DisplayDataChunk.Add((double)DisplayValue);
+                    myDisplayChunk.DisplayDataChunk.Add(DisplayValue);
                 }
 
 
@@ -382,9 +382,9 @@ namespace PelvoTec
                     // A gradient that is still 0 leaves the offset-corrected value unscaled
                     // instead of dividing by zero.
                     if(gradient != 0)
-                        DisplayValue = (double)(dVal/gradient);
+                        DisplayValue = dVal/gradient;
                     else
-                        DisplayValue = (double)dVal;
+                        DisplayValue = dVal;
                     if (Double.IsNaN(DisplayValue) || Double.IsInfinity(DisplayValue))
                         DisplayValue = 0;
                     double time = actualDistanceScale + (deltaX * (i));
@@ -471,14 +471,14 @@ namespace PelvoTec
                     if (Double.IsNaN(DisplayValue) || Double.IsInfinity(DisplayValue))
                         DisplayValue = 0;
                     double time = actualDistanceScale + (deltaX * (i));
-                    DisplayChunkxx.DisplayDataChunk.Add((double)DisplayValue);
+                    DisplayChunkxx.DisplayDataChunk.Add(DisplayValue);
                     DisplayChunk.Add(new BasePoint(time, DisplayValue));
                 }
                 DisplayChunkxx.AbsoluteStartTime = displayChunk.StartLongTime;
                 // Unlike the padded variants, the data range here is the full retrieved chunk, not
                 // clipped to the request.
-                DisplayChunkxx.StartDataLongTime = (long)displayChunk.StartLongTime;
-                DisplayChunkxx.EndDataLongTime = (long)displayChunk.EndLongTime;
+                DisplayChunkxx.StartDataLongTime = displayChunk.StartLongTime;
+                DisplayChunkxx.EndDataLongTime = displayChunk.EndLongTime;
                 DisplayChunkxx.AbsoluteEndTime = displayChunk.EndLongTime;
                 DisplayChunkxx.YaxisMax = (int)Math.Ceiling(ConvertToNominalValues(m_Buffer1.YAxisMax));
                 DisplayChunkxx.YaxisMin = (int)Math.Floor(ConvertToNominalValues(m_Buffer1.YAxisMin));
@@ -513,7 +513,7 @@ namespace PelvoTec
                     if (Double.IsNaN(DisplayValue) || Double.IsInfinity(DisplayValue))
                         DisplayValue = 0;
                     double time = actualDistanceScale + (deltaX * (i));
-                    myDisplayChunk.DisplayDataChunk.Add((double)DisplayValue);
+                    myDisplayChunk.DisplayDataChunk.Add(DisplayValue);
                 }
             }
 
@@ -561,9 +561,9 @@ namespace PelvoTec
             }
             dVal = (double)lsadcValue - offset;
             if (gradient != 0)
-                dispvalue = (double)(dVal / gradient);
+                dispvalue = dVal / gradient;
             else
-                dispvalue = (double)dVal;
+                dispvalue = dVal;
             return dispvalue;
         }
 
@@ -609,9 +609,9 @@ namespace PelvoTec
             }
             dVal = (double)sdata - offset;
             if (gradient != 0)
-                dispvalue = (double)(dVal / gradient);
+                dispvalue = dVal / gradient;
             else
-                dispvalue = (double)dVal;
+                dispvalue = dVal;
             return dispvalue;
         }
 
