@@ -372,8 +372,8 @@ namespace AppFrameWork
                     // RecordLength 1000 is 500 records.
                     for (int i = 0; i < m_WfmHeader.RecordLength; i += 2)
                     {
-                        double timeStamp = (double)m_FileReader.ReadDouble();
-                        double currentQDValue = 0.0006103515625 * (double)(m_FileReader.ReadDouble());
+                        double timeStamp = m_FileReader.ReadDouble();
+                        double currentQDValue = 0.0006103515625 * m_FileReader.ReadDouble();
 
                         double currentData = 0.0;
                         if (m_WfmHeader.IscurrentFactor)
@@ -504,8 +504,8 @@ namespace AppFrameWork
                         m_FileReader.BaseStream.Seek(StartIndex, SeekOrigin.Begin);
                         for (int i = 0; i < qdDetails.QDGroupSize; i++)
                         {
-                            Double timeStamp = (double)m_FileReader.ReadDouble();
-                            double currentQDValue = 0.0006103515625 * (double)(m_FileReader.ReadDouble());
+                            Double timeStamp = m_FileReader.ReadDouble();
+                            double currentQDValue = 0.0006103515625 * m_FileReader.ReadDouble();
 
                             double currentData = 0.00;
                             if (m_WfmHeader.IscurrentFactor)
@@ -1068,8 +1068,8 @@ namespace AppFrameWork
                 foreach (double key in QD_Data.Keys)
                 {
 
-                    m_FileWriter.Write((double)key);
-                    m_FileWriter.Write((double)QD_Data[key]);
+                    m_FileWriter.Write(key);
+                    m_FileWriter.Write(QD_Data[key]);
                     QDDataCount += 2;
                 }
                 //Write header.

@@ -2397,7 +2397,7 @@ GetMaxValueOfChannel(int ichannel, double startTime, double stopTime)
                         // The slope is in ADC codes per physical unit. For the first channel-0
                         // segment, (2150 − 2038) / (2498 − 0) ≈ 0.04484. The offset is the code at
                         // physical 0, which is 2038 here.
-                        double grad = (double)((stopval - startval) / (stop - start));
+                        double grad = (stopval - startval) / (stop - start);
 
                         double offset = startval - (grad * (start));
 
