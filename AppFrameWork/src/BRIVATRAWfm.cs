@@ -267,8 +267,7 @@ namespace AppFrameWork
         #region BRIVATRAWfmMethods
         public override bool ReadWaveform()
         {
-            bool retVal = ReadWaveform(0, ChunkLength);
-            return retVal;
+            return ReadWaveform(0, ChunkLength);
         }
         public override bool ReadWaveform(long readStartIndex, long readLength)
         {

@@ -1519,8 +1519,7 @@ namespace AppFrameWork
             long startTimeTicks = GetTicksForTime(startTime);
             long timeIntervalInTicks = GetTicksForTime(timeIntervalInSeconds);
 
-            RTDataMeasInfo measInfo = UpdateEdgeList(channelNumber, startTimeTicks, timeIntervalInTicks, edgeRef);
-            return measInfo;
+            return UpdateEdgeList(channelNumber, startTimeTicks, timeIntervalInTicks, edgeRef);
         }
 
         public RTDataMeasInfo

@@ -824,8 +824,7 @@ namespace AppFrameWork
         {
             // A clone is returned, so changes the caller makes do not reach the report being
             // built.
-            Document tempDoc = m_PdfDoc.Clone();
-            return tempDoc;
+            return m_PdfDoc.Clone();
         }
 
         /// <summary>

@@ -478,8 +478,7 @@ namespace MiveFen
         T DeserilizeJSONobject<T>(string Strjson)
         {
             if (Strjson == "") return default(T);
-            T obj = Newtonsoft.Json.JsonConvert.DeserializeObject<T>(Strjson);
-            return obj;
+            return Newtonsoft.Json.JsonConvert.DeserializeObject<T>(Strjson);
         }
         List<T> DeserilizeJSONobjectList<T>(string strjson)
         {

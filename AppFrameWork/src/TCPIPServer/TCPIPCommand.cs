@@ -25,8 +25,7 @@ namespace AppFrameWork.TCPIPServer
                 byte[] data = Encoding.UTF8.GetBytes(strRecieve);
                 memStm.Write(data, 0, data.Length);
                 memStm.Position = 0;
-                TCPIPCommand oRecievedCmd = js.ReadObject(memStm) as TCPIPCommand;
-                return oRecievedCmd;
+                return js.ReadObject(memStm) as TCPIPCommand;
             }
         }
     }
