@@ -1005,7 +1005,7 @@ namespace AppFrameWork
 
             bool retVal = true;
             //try get length first.
-            m_FileReader.BaseStream.Seek(27, SeekOrigin.Begin);
+            m_FileReader.BaseStream.Seek(BRIVATRAWfmHeader.HEADER_LENGTH_POSITION, SeekOrigin.Begin);
             Byte[] headerLength = m_FileReader.ReadBytes(2);
             Int16 Length = BitConverter.ToInt16(headerLength, 0);
             m_FileReader.BaseStream.Seek(0, SeekOrigin.Begin);
