@@ -299,7 +299,7 @@ namespace AppFrameWork
             {
                 // For example, with MinValue 0 and MaxValue 5, each bin is 5 / 256 = 0.01953125
                 // wide.
-                double binWidth = (this.m_MaxValue - this.m_MinValue) / 256.0;
+                double binWidth = (this.m_MaxValue - this.m_MinValue) / NUMBER_OF_HISTOGRAM_BINS;
                 double[] dataChunkBuffer = this.m_DataChunkBuffer;
                 Array.Clear(this.m_HistogramData, 0, this.m_HistogramData.Length);
                 for (long i = 0L; i < this.m_ChunkLength; i++)
@@ -307,7 +307,7 @@ namespace AppFrameWork
                     // A sample equal to MaxValue lands in index 256, and samples below MinValue
                     // give negative indexes. The range check below drops both.
                     int index = (int)((dataChunkBuffer[i] - this.m_MinValue) / binWidth);
-                    if ((index >= 0) && (index < 256))
+                    if ((index >= 0) && (index < NUMBER_OF_HISTOGRAM_BINS))
                     {
                         // The histogram is cleared before this loop, so counts cover this chunk
                         // only.
@@ -318,10 +318,10 @@ namespace AppFrameWork
                 // Smooths each bin by adding up to nine bins above it with weights 0.5, 0.45, 0.40
                 // and so on. The window stops before bin 255, so the top bin never feeds a
                 // neighbour's average.
-                for (int j = 0; j < 256; j++)
+                for (int j = 0; j < NUMBER_OF_HISTOGRAM_BINS; j++)
                 {
                     int windowEnd = j + 10;
-                    if (windowEnd >= 256)
+                    if (windowEnd >= NUMBER_OF_HISTOGRAM_BINS)
                     {
                         windowEnd = 0xff;
                     }
@@ -341,7 +341,7 @@ namespace AppFrameWork
                 // leaves bin 0 with a count of 0.
                 int peakCount = 0;
                 int vhighBin = 0;
-                for (int bin = 0; bin < 256; bin++)
+                for (int bin = 0; bin < NUMBER_OF_HISTOGRAM_BINS; bin++)
                 {
                     if (this.m_AvgHistogramData[bin] > peakCount)
                     {
@@ -354,7 +354,7 @@ namespace AppFrameWork
                 // firstDip stays 0.
                 int firstDip = 0;
                 int vlowBin = 0;
-                for (int upBin = vhighBin; upBin < 256; upBin++)
+                for (int upBin = vhighBin; upBin < NUMBER_OF_HISTOGRAM_BINS; upBin++)
                 {
                     if (this.m_AvgHistogramData[upBin] < (peakCount / 10))
                     {
@@ -369,7 +369,7 @@ namespace AppFrameWork
                 // The second peak above must beat 10% of the main peak. If none does, vlow1Bin
                 // stays 0 and means "not found".
                 vlow1Peak = peakCount / 10;
-                for (int upSearch = firstDip + 1; upSearch < 256; upSearch++)
+                for (int upSearch = firstDip + 1; upSearch < NUMBER_OF_HISTOGRAM_BINS; upSearch++)
                 {
                     if (this.m_AvgHistogramData[upSearch] > vlow1Peak)
                     {
@@ -1350,9 +1350,9 @@ namespace AppFrameWork
             this.m_DataChunkBuffer = new double[this.CHUNK_LENGTH];
             this.m_DisplayBuffer = new double[this.DISPLAY_BUFFER_LENGTH];
 
-            this.m_HistogramData = new long[256];
-            this.m_AvgHistogramData = new long[256];
-            for (int i = 0; i < 256; i++)
+            this.m_HistogramData = new long[NUMBER_OF_HISTOGRAM_BINS];
+            this.m_AvgHistogramData = new long[NUMBER_OF_HISTOGRAM_BINS];
+            for (int i = 0; i < NUMBER_OF_HISTOGRAM_BINS; i++)
             {
                 this.m_HistogramData[i] = 0L;
             }

@@ -363,7 +363,7 @@ namespace AppFrameWork
             try
             {
                 // Width of one bin. For example, MinValue 0 and MaxValue 5.12 give 0.02 per bin.
-                double range = (m_MaxValue - m_MinValue) / 256;
+                double range = (m_MaxValue - m_MinValue) / NUMBER_OF_HISTOGRAM_BINS;
                 double[] dataRef = m_DataChunkBuffer;
                 Array.Clear(m_HistogramData, 0, NUMBER_OF_HISTOGRAM_BINS);
                 for (long loop = 0; loop < m_ChunkLength; loop++)
