@@ -949,19 +949,19 @@ namespace AppFrameWork
 
 			try
 			{
-				bool flag = false;
+				bool writeLog = false;
 				// In DEBUG mode every message is logged. Otherwise only messages passed with the
 				// STATUS mode get through.
 				if (this.DebugMode == DebugModeType.DEBUG)
 				{
-					flag = true;
+					writeLog = true;
 				}
 				else if (objMode == DebugModeType.STATUS)
 				{
-					flag = true;
+					writeLog = true;
 				}
 
-				if (flag)
+				if (writeLog)
 				{
 					// The exception text goes through the queue-based overload, so it reaches the
 					// file on the next timer tick.
