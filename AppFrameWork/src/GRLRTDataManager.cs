@@ -75,7 +75,7 @@ namespace AppFrameWork
         {
             get
             {
-                return (0.00000001);
+                return m_ClkTickTimeSec;
             }
         }
 
@@ -2625,9 +2625,9 @@ GetMaxValueOfChannel(int ichannel, double startTime, double stopTime)
         GetTimeForTicks(long ticks)
         {
             double time = 0;
-            // This literal, m_ClkTickTimeSec, ClockTickTime and the 100000000 divisors must all
+            // m_ClkTickTimeSec, which ClockTickTime also returns, and the 100000000 divisors must all
             // describe the same 10 ns tick.
-            time = ticks * 0.00000001;
+            time = ticks * m_ClkTickTimeSec;
             return time;
         }
         #endregion
