@@ -1,9 +1,0 @@
-using AppFrameWork;
-using TeldeVio;
-
-namespace QiDataModel
-{
-    public partial class QI_Helper
-    {
-    }
-}
