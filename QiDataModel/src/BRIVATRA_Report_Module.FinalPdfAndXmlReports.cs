@@ -387,7 +387,7 @@ namespace QiDataModel
                         reportTable.AddHeader("Average Value", 15);
                         reportTable.AddHeader("Minimum Value", 15);
                         reportTable.AddHeader("Maximum Value", 15);
-                        ArrayList row = (ArrayList)results_Table.GetTableRow(iRowIndex);
+                        ArrayList row = results_Table.GetTableRow(iRowIndex);
 
                         if (row != null)
                         {
@@ -618,7 +618,7 @@ namespace QiDataModel
                         XW.WriteStartElement("Consolidated_Test_Result");
                         for (int i = 0; i < iTestResultCount; i++)
                         {
-                            ArrayList row = (ArrayList)testResultPkts.GetTableRow(i);
+                            ArrayList row = testResultPkts.GetTableRow(i);
                             XW.WriteStartElement("Test_Result");
                             XW.WriteStartElement("Sl_No");
                             XW.WriteString((i + 1).ToString());
@@ -670,7 +670,7 @@ namespace QiDataModel
                         // back through GetSelectedPacketTestInfo.
                         if (m_iSelectedPktIndex < iPacketListCount)
                         {
-                            ArrayList row = (ArrayList)signalPkts.GetTableRow(m_iSelectedPktIndex);
+                            ArrayList row = signalPkts.GetTableRow(m_iSelectedPktIndex);
                             strSelPktDesc = (m_iSelectedPktIndex + 1).ToString() + ". ";
                             strSelPktDesc += row[2].ToString();
                             XW.WriteStartElement("Selected_Packet_Test_Result");

@@ -80,7 +80,7 @@ namespace QiDataModel
                 testreport.DutInfo.PTx.ManufacturingCode = QIHelper.objgetCap?.manufacturerCode;
                 testreport.DutInfo.PTx.TransmitterType = StrTrasnmitterType;
                 // The cast drops any fractional part toward zero, for example 7.9 becomes 7.
-                testreport.DutInfo.PTx.PotentialLoadPower = (int)ModuleHelper.PotentialPowerValue;
+                testreport.DutInfo.PTx.PotentialLoadPower = ModuleHelper.PotentialPowerValue;
                 testreport.DutInfo.PTx.IsWPIDSupported = QIHelper.objgetCap.wpid;
                 testreport.DutInfo.PTx.IsAuthenticationSupported = QIHelper.objgetCap.AI;
                 testreport.DutInfo.PTx.IsSimultaneousIncomingAndOutgoingSupported = QIHelper.objgetCap.dupSupport;
@@ -230,7 +230,7 @@ namespace QiDataModel
 
                 testreport.DutInfo.PTx.ManufacturingCode = QIHelper.objgetCap?.manufacturerCode;
                 testreport.DutInfo.PTx.TransmitterType = StrTrasnmitterType;
-                testreport.DutInfo.PTx.PotentialLoadPower = (int)ModuleHelper.PotentialPowerValue;
+                testreport.DutInfo.PTx.PotentialLoadPower = ModuleHelper.PotentialPowerValue;
                 testreport.DutInfo.PTx.IsWPIDSupported = QIHelper.objgetCap.wpid;
                 testreport.DutInfo.PTx.IsAuthenticationSupported = QIHelper.objgetCap.AI;
                 testreport.DutInfo.PTx.IsSimultaneousIncomingAndOutgoingSupported = QIHelper.objgetCap.dupSupport;

@@ -572,7 +572,7 @@ namespace QiDataModel
 
                     if (msgs[i].msgCategory == MsgCategory.QIDataPacket)
                     {
-                        qIMsg = (QIMsg)msgs[i];
+                        qIMsg = msgs[i];
                         if (qIMsg.msgType == MsgType.ControlError)
                         {
                             QIMsgElement control = GetQIdecodedElement(qIMsg.iMsgElements, MsgDecodedEnum.controlerror);

@@ -576,7 +576,7 @@ namespace QiDataModel
                             // QImsgCount is overwritten here as a side effect with the first
                             // packet at or after the START assertion. The result is -1 if there is
                             // none.
-                            QImsgCount = m_StrmSrv.QiMsgList.FindIndex(x => ((QIMsg)x).GlobalPktIndex >= assertMsg.GlobalPktIndex);
+                            QImsgCount = m_StrmSrv.QiMsgList.FindIndex(x => x.GlobalPktIndex >= assertMsg.GlobalPktIndex);
                             // A sliced copy from the START point is returned whenever earlier
                             // packets precede it. Otherwise the whole live list is returned,
                             // not a copy, and callers see later additions.
@@ -618,17 +618,17 @@ namespace QiDataModel
 
                 index = -1;
                 // Three START marker spellings are tried in turn, all from AllmsgCount onward.
-                index = m_StrmSrv.AllQImsgs.FindIndex(AllmsgCount, x => (x.msgCategory == MsgCategory.TEST_ACTION && ((iMsg)x).MsgDesc == TestAction.TestStart.ToString()));
+                index = m_StrmSrv.AllQImsgs.FindIndex(AllmsgCount, x => (x.msgCategory == MsgCategory.TEST_ACTION && x.MsgDesc == TestAction.TestStart.ToString()));
                 if (index < 0)
-                    index = m_StrmSrv.AllQImsgs.FindIndex(AllmsgCount, x => (x.msgCategory == MsgCategory.TEST_ACTION && ((iMsg)x).MsgDesc == TestAction.START.ToString()));
+                    index = m_StrmSrv.AllQImsgs.FindIndex(AllmsgCount, x => (x.msgCategory == MsgCategory.TEST_ACTION && x.MsgDesc == TestAction.START.ToString()));
                 if (index < 0)
-                    index = m_StrmSrv.AllQImsgs.FindIndex(AllmsgCount, x => (x.msgCategory == MsgCategory.TEST_ACTION && ((iMsg)x).MsgDesc == TestStatus.START.ToString()));
+                    index = m_StrmSrv.AllQImsgs.FindIndex(AllmsgCount, x => (x.msgCategory == MsgCategory.TEST_ACTION && x.MsgDesc == TestStatus.START.ToString()));
 
                 if (index >= 0 && index < m_StrmSrv.AllQImsgs.Count)
                 {//If assertion msg is there get that testcase messages
                     // indx > 0 also rejects a PASS marker at index 0. The range includes the PASS
                     // message itself.
-                    int indx = m_StrmSrv.AllQImsgs.FindIndex(index, x => (x.msgCategory == MsgCategory.TEST_ACTION && ((iMsg)x).MsgDesc == TestStatus.PASS.ToString()));
+                    int indx = m_StrmSrv.AllQImsgs.FindIndex(index, x => (x.msgCategory == MsgCategory.TEST_ACTION && x.MsgDesc == TestStatus.PASS.ToString()));
                     if (indx > 0 && indx < m_StrmSrv.AllQImsgs.Count)
                     {//Get the range to copy all subtestcases handlers
                         result = m_StrmSrv.AllQImsgs.GetRange(index, (indx - index + 1));

@@ -22,7 +22,7 @@ namespace QiDataModel
         /// Received and not-received text and the load in ohms always start cleared, whatever the
         /// caller passes.
         /// </summary>
-        public StatusMessageElement(MsgType msg, bool isFWmsg = false, int stepid = (int)0, MsgDecodedEnum msgDecodedEnum = MsgDecodedEnum.ALL_NONE, int? decoded_param = null)
+        public StatusMessageElement(MsgType msg, bool isFWmsg = false, int stepid = 0, MsgDecodedEnum msgDecodedEnum = MsgDecodedEnum.ALL_NONE, int? decoded_param = null)
         {
             expectedmsg = msg;
             strReceivedExpData = "";
