@@ -228,7 +228,7 @@ namespace QiDataModel
                     else
                     {
                         //Basestation packet attach & detach sequence confirmed
-                        if (qIMsgslist[i].msgType == MsgType.DC_TX_SW_On && FWAppObj.FWHost.RTDataManager.GetAverageValue(2, qIMsgslist[i].dStartTime) > 3 && (qIMsgslist[i + 1].msgType == MsgType.SSResponse))
+                        if (qIMsgslist[i].msgType == MsgType.DC_TX_SW_On && FWAppObj.FWHost.RTDataManager.GetAverageValue((int)FieldSeries.Analog2, qIMsgslist[i].dStartTime) > 3 && (qIMsgslist[i + 1].msgType == MsgType.SSResponse))
                         {
                             dTpduration = qIMsgslist[i + 1].dStartTime - qIMsgslist[i].dStopTime;
                             // The gap from the end of the switch-on packet to the start of the
@@ -292,9 +292,9 @@ namespace QiDataModel
                     // Each candidate is ranked by channel-2 average power at the header start of
                     // its second element. A candidate with fewer than two elements throws, is
                     // logged, and gives an empty result.
-                    double dpower1 = FWAppObj.FWHost.RTDataManager.GetAverageValue(2, details[0][1].dStartheaderTime);
-                    double dpower2 = FWAppObj.FWHost.RTDataManager.GetAverageValue(2, details[1][1].dStartheaderTime);
-                    double dpower3 = FWAppObj.FWHost.RTDataManager.GetAverageValue(2, details[2][1].dStartheaderTime);
+                    double dpower1 = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)FieldSeries.Analog2, details[0][1].dStartheaderTime);
+                    double dpower2 = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)FieldSeries.Analog2, details[1][1].dStartheaderTime);
+                    double dpower3 = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)FieldSeries.Analog2, details[2][1].dStartheaderTime);
                     // The candidate with the highest power wins. On a tie the later candidate is
                     // chosen, because the comparison is strictly greater-than.
                     AttachDetach = dpower1 > dpower2 ? (dpower1 > dpower3 ? details[0] : details[2]) : (dpower2 > dpower3 ? details[1] : details[2]);
@@ -303,8 +303,8 @@ namespace QiDataModel
                 {
                     if (details.Count > 1)
                     {
-                        double dpower1 = FWAppObj.FWHost.RTDataManager.GetAverageValue(2, details[0][1].dStartheaderTime);
-                        double dpower2 = FWAppObj.FWHost.RTDataManager.GetAverageValue(2, details[1][1].dStartheaderTime);
+                        double dpower1 = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)FieldSeries.Analog2, details[0][1].dStartheaderTime);
+                        double dpower2 = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)FieldSeries.Analog2, details[1][1].dStartheaderTime);
                         AttachDetach = dpower1 > dpower2 ? details[0] : details[1];
                     }
                     else if (details.Count > 0)
@@ -812,11 +812,11 @@ namespace QiDataModel
                 // Coil power is averaged on channel 2 starting at the end of the illegal packet. A
                 // value of 0 or less is taken to mean power had already gone before the illegal
                 // packet, and that case is reported as a pass.
-                double tempPower = FWAppObj.FWHost.RTDataManager.GetAverageValue(2, Illegal_pkt.dStopTime, 0.00001);
+                double tempPower = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)FieldSeries.Analog2, Illegal_pkt.dStopTime, 0.00001);
                 // The crossover time is measured on channel 2 from the end of the illegal packet,
                 // and it replaces the detach time as the end point when it is not earlier than
                 // that packet.
-                double ddtempt_terminate = FWAppObj.FWHost.RTDataManager.GetpeaktoPeakCrossoverTime(2, Illegal_pkt.dStopTime, 0.2, 1);
+                double ddtempt_terminate = FWAppObj.FWHost.RTDataManager.GetpeaktoPeakCrossoverTime((int)FieldSeries.Analog2, Illegal_pkt.dStopTime, 0.2, 1);
                 if (tempPower > 0)
                 {
 
