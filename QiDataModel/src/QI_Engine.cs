@@ -1351,12 +1351,12 @@ namespace QiDataModel
                         ModuleHelper.AllSelectedTestCases.AddRange(ModuleHelper.AllMoiTestList[key]);
 
                     // The scope is requested once per pass when any scope-dependent test is
-                    // listed, including enum values 163 to 166.
+                    // listed, including TD 7.2.1 to 7.2.4 (enum values 163 to 166).
                     TestCaseDetails moiSelectedTC = ModuleHelper.AllSelectedTestCases.Find(x => (x.TestCaseEnum == ComplianceTestEnum.TD_5_2_2_Test_MP_TX_COM_MOD_TC2 ||
                     x.TestCaseEnum == ComplianceTestEnum.TD_5_2_2_Test_MP_TX_COM_MOD_TC1 ||
                     x.TestCaseEnum == ComplianceTestEnum.TD_5_3_3_5_Test_MP_TX_SYSCTRL_IDCONFIG_ACK_1_TC1 ||
                     x.TestCaseEnum == ComplianceTestEnum.TD_5_3_4_4_Test_MP_TX_SYSCTRL_NEG_END_TC1 ||
-                    (int)x.TestCaseEnum >= 163 && (int)x.TestCaseEnum <= 166));
+                    (int)x.TestCaseEnum >= (int)ComplianceTestEnum.TD_7_2_1_MP_TX_COM_MOD_TC1_Frequency_Modulation && (int)x.TestCaseEnum <= (int)ComplianceTestEnum.TD_7_2_4_MP_TX_COM_MOD_TC2a_Frequency_Modulation));
                     if (moiSelectedTC != null)
                     {
 
