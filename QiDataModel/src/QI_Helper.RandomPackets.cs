@@ -411,7 +411,7 @@ namespace QiDataModel {
                 // because Next's upper bound is exclusive. Values are distinct, so the count must
                 // fit the range.
                 if(isReserved) {
-                    randomNumber = (byte)rnd.Next(7, 239); ;//As per Mantis: 35552, we need to include 0x07-07, as 0x00-07 are supported.
+                    randomNumber = (byte)rnd.Next(7, 239); ;//we need to include 0x07-07, as 0x00-07 are supported.
                 } else {
                     randomNumber = (byte)rnd.Next(240, 255); ;
                 }
