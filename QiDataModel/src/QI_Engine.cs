@@ -1552,7 +1552,6 @@ namespace QiDataModel
             }
             else
                 ModuleHelper.TestObj_Waveform = null;
-            bool graph_status = false;
             return true;
         }
 

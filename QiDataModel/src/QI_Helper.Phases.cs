@@ -177,8 +177,7 @@ namespace QiDataModel
 
         public bool ValidateNegotiationPhase(QITestResult Qitestobj, QIPhaseControl qIPhase)
         {
-            bool status = true;
-            return status;
+            return true;
         }
 
         public bool Get_PTC_Failure(QITestResult Qitestobj, List<TeldeVio.QIPhaseControl> qIphases, bool isEPP = false)
