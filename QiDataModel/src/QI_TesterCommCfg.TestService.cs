@@ -546,7 +546,7 @@ namespace QiDataModel
                 {
                     // The P2 current is averaged over a 0.005 window starting 0.025 after each
                     // ping's start. Only pings above 2.8 are counted.
-                    double Analog_PingpulseHeight = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)MeasurementChannels.P2_Current, Convert.ToDouble((qIMsgs[i]).dStartTime + 0.025), 0.005);
+                    double Analog_PingpulseHeight = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)MeasurementChannels.P2_Current, (qIMsgs[i]).dStartTime + 0.025, 0.005);
                     if (Analog_PingpulseHeight > 2.8)
                         pingfreqcount++;
                 }

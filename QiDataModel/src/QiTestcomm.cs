@@ -188,7 +188,7 @@ namespace QiDataModel
                     ProtocolTrace prObj = new ProtocolTrace();
                     // dStartTime is in seconds relative to the test start, so it is added to
                     // TestStartTime to give an absolute timestamp.
-                    TimeSpan timeSpan = TimeSpan.FromSeconds(Convert.ToDouble(qimsgsList[i].dStartTime));
+                    TimeSpan timeSpan = TimeSpan.FromSeconds(qimsgsList[i].dStartTime);
                     DateTime convertedTime = ModuleHelper.TestStartTime.AddSeconds(timeSpan.TotalSeconds);
                     prObj.TimeStamp = convertedTime.ToString("yyyy-MM-ddTHH:mm:ss.fff");
                     // Origin defaults to Sent and is switched to Received for messages the tester
