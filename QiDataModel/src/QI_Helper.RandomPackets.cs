@@ -288,44 +288,44 @@ namespace QiDataModel {
         }
 
         public double updateCoilQFactor(CoilType coil) {
-            double num = 20;
+            double qFactor = 20;
             if(coil == CoilType.LF)
-                num = 141.5;
+                qFactor = 141.5;
             else if(coil == CoilType.EFM)
-                num = 156.153;
+                qFactor = 156.153;
             else if(coil == CoilType.HRA7)
-                num = 165.37;
+                qFactor = 165.37;
             else if(coil == CoilType.CPR)
-                num = 148.96;
+                qFactor = 148.96;
             else if(coil == CoilType.B4D)
-                num = 126;
+                qFactor = 126;
             else if(coil == CoilType.StdPad_2015)
-                num = 132;
+                qFactor = 132;
             else if(coil == CoilType.B4B)
-                num = 106;
+                qFactor = 106;
             else if(coil == CoilType.Mestech)
-                num = 40.5;
-            return num;
+                qFactor = 40.5;
+            return qFactor;
         }
         public double updateCoilResonenseFreq(CoilType coil) {
-            double num = 90;
+            double resonanceFreq = 90;
             if(coil == CoilType.LF)
-                num = 105;
+                resonanceFreq = 105;
             else if(coil == CoilType.EFM)
-                num = 111;
+                resonanceFreq = 111;
             else if(coil == CoilType.HRA7)
-                num = 104;
+                resonanceFreq = 104;
             else if(coil == CoilType.CPR)
-                num = 128;
+                resonanceFreq = 128;
             else if(coil == CoilType.B4D)
-                num = 93;
+                resonanceFreq = 93;
             else if(coil == CoilType.StdPad_2015)
-                num = 127;
+                resonanceFreq = 127;
             else if(coil == CoilType.B4B)
-                num = 110;
+                resonanceFreq = 110;
             else if(coil == CoilType.Mestech)
-                num = 115;
-            return num;
+                resonanceFreq = 115;
+            return resonanceFreq;
         }
 
         public int nearestNumberToDouble(double D) {
