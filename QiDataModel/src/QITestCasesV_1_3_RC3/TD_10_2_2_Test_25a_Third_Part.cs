@@ -250,7 +250,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                 ObjComm.objTester.CoilSelection(CoilType.FODcoil_5_0);
                 Thread.Sleep(20);
                 //configure Maximum loads
-                ObjComm.objTester.ConfigureMaximumLoad((int)dmaxcurrent_mA, 1.0);
+                ObjComm.objTester.ConfigureMaximumLoad(dmaxcurrent_mA, 1.0);
                 ObjComm.objTester.ConfigureMinimumLoad(50, 1.0);
                 // Peak tracking is enabled only for the test window, so the value read after the
                 // wait is this pass's maximum.
@@ -295,7 +295,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                     {
                         // With no failure, the duration runs from the start message to the last
                         // received Qi message.
-                        TestDuration = ((double)ObjComm.m_StrmSrv.AllQImsgs.Last().dStopTime - MsgIPmsg500result.dStartTime);
+                        TestDuration = (ObjComm.m_StrmSrv.AllQImsgs.Last().dStopTime - MsgIPmsg500result.dStartTime);
                         var IsResonaceFrq = false;
                         for (int iIndex = (ObjComm.m_StrmSrv.FWAserMsgList.Count - 1); iIndex > 0; iIndex--)
                         {

@@ -299,7 +299,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                 // The controller window is set a little longer than the 550 used as the
                 // full-transfer limit below.
                 Qi_Controller.mConfigFODtesttimeDuration_mS = 600;
-                ObjComm.StartTestCase_V_1_3((int)1, CoilType.Coil_E, SectionID.SectionID13);
+                ObjComm.StartTestCase_V_1_3(1, CoilType.Coil_E, SectionID.SectionID13);
                 m_ObjComm.ShowMessage_Place_and_remove("Place the Coil on base Station along with FOD and click Ok.",
                     ModuleHelper.AppName, MessageBoxButtons.OK, false);
 

@@ -221,7 +221,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                 ObjComm.StartTestCase_V_1_3(2, CoilType.Coil25, SectionID.Section25, false, false, null, false, -1, false, 0, false, false);
 
                 m_ObjComm.ShowMessage_Place_and_remove("Place the Coil on base Station along with FOD and click Ok.", ModuleHelper.AppName, MessageBoxButtons.OK, false);
-                ObjComm.waitforvalidMsgsFOD(10, (int)(ObjComm.QITimingParameters._10_MinutesDelay), iFWmsgCount, AddStatusMsgs_A(), maxTemp);
+                ObjComm.waitforvalidMsgsFOD(10, ObjComm.QITimingParameters._10_MinutesDelay, iFWmsgCount, AddStatusMsgs_A(), maxTemp);
 
 
                 // Only when the last captured message is PowerTransferEnd with no Restart, no

@@ -295,7 +295,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                     TestDuration = strtstatsm.dStartTime - chkstatsm.dStopTime;
                     // The loop stops before index 0, so an ECC message at index 0 is never read
                     // and the detach current stays 0.
-                    for (int i = (int)(strtstatsm.iMsgInd - 1); i > 0; i--)
+                    for (int i = strtstatsm.iMsgInd - 1; i > 0; i--)
                     {
                         if (ObjComm.m_StrmSrv.FWAserMsgList[i].msgType == TeldeVio.MsgType.ecc)
                         {

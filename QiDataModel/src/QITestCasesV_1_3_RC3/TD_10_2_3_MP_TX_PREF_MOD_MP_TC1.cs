@@ -253,9 +253,9 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                     // Its load value is taken as the current at which power was cut.
                     for (int i = lstAsertionmsgStop.iMsgInd - 1; i > 0; i--)
                     {
-                        if ((int)ObjComm.m_StrmSrv.FWAserMsgList[(int)i].msgType == 0xFF4)
+                        if ((int)ObjComm.m_StrmSrv.FWAserMsgList[i].msgType == 0xFF4)
                         {
-                            detachCurrent = ObjComm.m_StrmSrv.FWAserMsgList[(int)i].EloadValue;
+                            detachCurrent = ObjComm.m_StrmSrv.FWAserMsgList[i].EloadValue;
                             break;
                         }
                     }

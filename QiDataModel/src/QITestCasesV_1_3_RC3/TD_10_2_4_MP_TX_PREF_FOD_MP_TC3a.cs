@@ -341,7 +341,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
 				double resFreq = ObjComm.objhelper.updateCoilResonenseFreq(CoilType.TPR_MP3);
 
 				#region "Negotiation NAKS"
-				QIPhaseControl qIPhase3 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl as List<QIPhaseControl>, Phase_Type.Negotiation_Phase, 0, 0, MsgType.BaseMpPropatatesB);
+				QIPhaseControl qIPhase3 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_Phase, 0, 0, MsgType.BaseMpPropatatesB);
 
 				if (qIPhase3 != null)
 				{

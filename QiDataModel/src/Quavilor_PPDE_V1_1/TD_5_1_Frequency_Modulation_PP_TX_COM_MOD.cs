@@ -118,7 +118,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                         ObjComm.Pol_UserInteractions(TestAction.PlacePowerSignal, coilType, true, false);
                         ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._5_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
 
-                        qIvalidationhelpers.Add(new QIvalidationhelper((List<iMsg>)ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, coilType));
+                        qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, coilType));
                         FWAppObj.FWHost.ShowMessage("Verify scope acquired signal or not, if not yet acquired, remove and place the coil again.\n once captured click OK");
                         if (!m_tekcontrol.SaveSignal("1", testCase.TestId, out outloaction))
                         {

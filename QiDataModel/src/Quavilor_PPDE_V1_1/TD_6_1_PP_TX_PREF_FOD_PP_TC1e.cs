@@ -106,7 +106,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                     testCase.TestResultObject.AddTest(QITest);
                     // Validation later reads only the first helper, so this snapshot of the
                     // captured messages must be taken after the run finishes.
-                    qIvalidationhelpers.Add(new QIvalidationhelper((List<iMsg>)ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.GetDefaultProductCoil));
+                    qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.NONE, CoilType.GetDefaultProductCoil));
                    
                    
                     // Temperature streaming is turned off after the run; the load is then set to

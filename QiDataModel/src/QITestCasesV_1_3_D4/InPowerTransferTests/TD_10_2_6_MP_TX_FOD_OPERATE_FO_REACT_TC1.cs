@@ -149,7 +149,7 @@ namespace QiDataModel.QITestCasesV_1_3_D4.InPowerTransferTests
                     false, -1);
                 // Offset 335 is applied to the received power value after the test case is
                 // started, as the order of these calls shows.
-                ObjComm.objTester.ConfigureReceivedPowerOffsetVal(false, (int)(335), true, 0);
+                ObjComm.objTester.ConfigureReceivedPowerOffsetVal(false, 335, true, 0);
 
                 // Waits up to five minutes for a stable power transfer phase. If that phase is
                 // never reached, the branch below explains the failure from the recorded FOD
