@@ -119,11 +119,11 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             // RP_ID, no over-temperature stop has been flagged and no cancelled assertion exists.
             // This lets a transfer that is still in progress run out the rest of its ten-minute
             // window.
-            if (!issuccess && ((QIMsg)ObjComm.m_StrmSrv.QiMsgList.Last<QIMsg>()).msgType == MsgType.RP_ID && !ModuleHelper.fodReachedMaxTemp && ObjComm.m_StrmSrv.FWAserMsgList.Find((Predicate<AssersionMsg>)(x => x.testStatus == TestStatus.Cancelled)) == null)
+            if (!issuccess && ObjComm.m_StrmSrv.QiMsgList.Last<QIMsg>().msgType == MsgType.RP_ID && !ModuleHelper.fodReachedMaxTemp && ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.testStatus == TestStatus.Cancelled) == null)
             {
 
 
-                List<QIMsg> qiMsgList = ObjComm.m_StrmSrv.QiMsgList.FindAll((Predicate<QIMsg>)(x => x.msgType == MsgType.RP_ID));
+                List<QIMsg> qiMsgList = ObjComm.m_StrmSrv.QiMsgList.FindAll(x => x.msgType == MsgType.RP_ID);
                 // The elapsed time runs from the start of the first RP_ID packet to the stop of
                 // the last one. The remaining wait is the ten-minute delay minus that time, and it
                 // is zero once the window has already been used up.
@@ -148,7 +148,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                 // does not see an earlier over-temperature stop.
                 ModuleHelper.fodReachedMaxTemp = false;
                 qITestResult.UpdateTestResult(TestResult.FAIL);
-                qITestResult.UpdateTestDesc(string.Format("Tester Force stopped Testcase due to reading high temperature ({0}°C)", (object)Enumerable.Max((IEnumerable<double>)itempList)));
+                qITestResult.UpdateTestDesc(string.Format("Tester Force stopped Testcase due to reading high temperature ({0}°C)", Enumerable.Max(itempList)));
                 return true;
             }
             else if (ModuleHelper.ForceStoptestCase)
@@ -180,7 +180,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                         MaxLoad -= 50.0;
                         if (MaxLoad <= 400.0)
                         {
-                            double dMaxTemp = Enumerable.Max((IEnumerable<double>)itempList);
+                            double dMaxTemp = Enumerable.Max(itempList);
                             // A maximum of 0 or less is taken to mean that no thermomux reading
                             // arrived, so the result becomes TestNotDone instead of a pass or
                             // fail.
@@ -191,12 +191,12 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 if (dMaxTemp <= (double)maxtemp)
                                 {
                                     qiItest.UpdateTestResult(TestResult.PASS);
-                                    qiItest.UpdateTestDesc("FOD reached Max temperature of :" + dMaxTemp.ToString("##.###") + " \u00B0C, Spec Limit is [ <" + ((object)maxtemp).ToString() + " \u00B0C]");
+                                    qiItest.UpdateTestDesc("FOD reached Max temperature of :" + dMaxTemp.ToString("##.###") + " \u00B0C, Spec Limit is [ <" + maxtemp.ToString() + " \u00B0C]");
                                 }
                                 else
                                 {
                                     qiItest.UpdateTestResult(TestResult.FAIL);
-                                    qiItest.UpdateTestDesc("FOD reached Max temperature of :" + dMaxTemp.ToString("##.###") + " \u00B0C , Spec Limit is [ <" + ((object)maxtemp).ToString() + " \u00B0C]");
+                                    qiItest.UpdateTestDesc("FOD reached Max temperature of :" + dMaxTemp.ToString("##.###") + " \u00B0C , Spec Limit is [ <" + maxtemp.ToString() + " \u00B0C]");
                                 }
                             }
                             else
@@ -224,21 +224,21 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                     // When the wait fails, the temperature is judged only if at least one RP_ID
                     // packet arrived during the power transfer phase. Without one, the transmitter
                     // never delivered power and the result is TestNotDone.
-                    List<QIMsg> qiMsgList = ObjComm.m_StrmSrv.QiMsgList.FindAll((Predicate<QIMsg>)(x => x.msgType == MsgType.RP_ID && x.phaseType == Phase_Type.TypePowerTransfer));
+                    List<QIMsg> qiMsgList = ObjComm.m_StrmSrv.QiMsgList.FindAll(x => x.msgType == MsgType.RP_ID && x.phaseType == Phase_Type.TypePowerTransfer);
                     if (qiMsgList.Count > 0)
                     {
-                        double dMaxTemp = Enumerable.Max((IEnumerable<double>)itempList);
+                        double dMaxTemp = Enumerable.Max(itempList);
                         if (dMaxTemp > 0.0)
                         {
                             if (dMaxTemp <= (double)maxtemp)
                             {
                                 qiItest.UpdateTestResult(TestResult.PASS);
-                                qiItest.UpdateTestDesc("FO reached Max temperature of :" + dMaxTemp.ToString("##.###") + " \u00B0C, Spec Limit is [ <" + ((object)maxtemp).ToString() + " \u00B0C]");
+                                qiItest.UpdateTestDesc("FO reached Max temperature of :" + dMaxTemp.ToString("##.###") + " \u00B0C, Spec Limit is [ <" + maxtemp.ToString() + " \u00B0C]");
                             }
                             else
                             {
                                 qiItest.UpdateTestResult(TestResult.FAIL);
-                                qiItest.UpdateTestDesc("FO reached Max temperature of :" + dMaxTemp.ToString("##.###") + " \u00B0C , Spec Limit is [ <" + ((object)maxtemp).ToString() + " \u00B0C]");
+                                qiItest.UpdateTestDesc("FO reached Max temperature of :" + dMaxTemp.ToString("##.###") + " \u00B0C , Spec Limit is [ <" + maxtemp.ToString() + " \u00B0C]");
                             }
                         }
                         else
@@ -319,7 +319,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             {
                 if (wpt_valid)
                 {
-                    AssersionMsg assersionMsg5 = ObjComm.m_StrmSrv.FWAserMsgList.Find((Predicate<AssersionMsg>)(x => x.MsgDesc == TestStatus.Cancelled.ToString()));
+                    AssersionMsg assersionMsg5 = ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.MsgDesc == TestStatus.Cancelled.ToString());
 
                     if (assersionMsg5 == null)
                     {
@@ -387,7 +387,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             }
             catch (Exception ex)
             {
-                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, (string)testCase.TestId + " -> ValidateTest()" + (ex == null ? (string)null : ex.ToString()));
+                FWAppObj.FWHost.WriteToDebugLogger(DebugModeType.ERROR, testCase.TestId + " -> ValidateTest()" + (ex == null ? null : ex.ToString()));
             }
             return Ret;
         }
