@@ -319,9 +319,9 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             {
                 if (wpt_valid)
                 {
-                    AssersionMsg assersionMsg5 = ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.MsgDesc == TestStatus.Cancelled.ToString());
+                    AssersionMsg cancelledMsg = ObjComm.m_StrmSrv.FWAserMsgList.Find(x => x.MsgDesc == TestStatus.Cancelled.ToString());
 
-                    if (assersionMsg5 == null)
+                    if (cancelledMsg == null)
                     {
                         // If the wait reports success and no cancelled assertion exists, the
                         // object is still blocking power transfer. The user moves it 5 mm outward
@@ -371,10 +371,10 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
 
 
             List<StatusMessageElement> statusMessageElementList = new List<StatusMessageElement>();
-            StatusMessageElement statusMessageElement4 = new StatusMessageElement(MsgType.RP_ID, false, 1, MsgDecodedEnum.DeviceID);
-            statusMessageElement4.strReceivedExpData = "Tester established Communication with BSUT.";
-            statusMessageElement4.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
-            statusMessageElementList.Add(statusMessageElement4);
+            StatusMessageElement statusMessageElement = new StatusMessageElement(MsgType.RP_ID, false, 1, MsgDecodedEnum.DeviceID);
+            statusMessageElement.strReceivedExpData = "Tester established Communication with BSUT.";
+            statusMessageElement.strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!";
+            statusMessageElementList.Add(statusMessageElement);
             return new StatusMessage(statusMessageElementList, 1);
         }
         public bool ValidateTest()
@@ -432,12 +432,12 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 // within ±1 of it; for example, 100 gives 90, so values from 89 to
                                 // 91 pass.
                                 int resonanceFreq = ObjComm.objhelper.nearestNumberToDouble(ProductResfreq - (ProductResfreq * 10.0 / 100.0));
-                                QIMsgElement qIMsgElement2 = ObjComm.objhelper.GetQIdecodedElement(qIMsg.iMsgElements, MsgDecodedEnum.Coilqvalue);
+                                QIMsgElement coilQElement = ObjComm.objhelper.GetQIdecodedElement(qIMsg.iMsgElements, MsgDecodedEnum.Coilqvalue);
                                 // If the Coilqvalue element is missing, both lifted comparisons
                                 // are false and the Passed branch runs. The description line after
                                 // that then shows no value.
-                                if ((qIMsgElement2?.DecodedVal < resonanceFreq - 1) ||
-                                (qIMsgElement2?.DecodedVal > resonanceFreq + 1))
+                                if ((coilQElement?.DecodedVal < resonanceFreq - 1) ||
+                                (coilQElement?.DecodedVal > resonanceFreq + 1))
                                 {
                                     qiitest.UpdateTestResult(TestResult.TestNotDone);
                                 }
@@ -447,7 +447,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 }
                                 // When both packets are present, the second one processed
                                 // overwrites the result and description set by the first.
-                                qiitest.UpdateTestDesc("Tester set FOD/QF value to " + qIMsgElement2?.DecodedVal.ToString("#0.##"));
+                                qiitest.UpdateTestDesc("Tester set FOD/QF value to " + coilQElement?.DecodedVal.ToString("#0.##"));
                             }
                             else if (qIMsgElement != null && qIMsgElement.DecodedVal == 1)
                             {
@@ -456,9 +456,9 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 // checked within ±1; for example, 50 gives 51, so values from 50
                                 // to 52 pass.
                                 int resonanceFreq = ObjComm.objhelper.nearestNumberToDouble(ProductQfactor + (ProductQfactor * 2.0 / 100.0));
-                                QIMsgElement qIMsgElement2 = ObjComm.objhelper.GetQIdecodedElement(qIMsg.iMsgElements, MsgDecodedEnum.Coilqvalue);
-                                if ((qIMsgElement2?.DecodedVal < resonanceFreq - 1) ||
-                                (qIMsgElement2?.DecodedVal > resonanceFreq + 1))
+                                QIMsgElement coilQElement = ObjComm.objhelper.GetQIdecodedElement(qIMsg.iMsgElements, MsgDecodedEnum.Coilqvalue);
+                                if ((coilQElement?.DecodedVal < resonanceFreq - 1) ||
+                                (coilQElement?.DecodedVal > resonanceFreq + 1))
                                 {
                                     qiitest.UpdateTestResult(TestResult.TestNotDone);
                                 }
@@ -466,7 +466,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                                 {
                                     qiitest.UpdateTestResult(TestResult.PASS);
                                 }
-                                qiitest.UpdateTestDesc("Tester set FOD/RF value to " + qIMsgElement2?.DecodedVal.ToString("#0.##"));
+                                qiitest.UpdateTestDesc("Tester set FOD/RF value to " + coilQElement?.DecodedVal.ToString("#0.##"));
                             }
                         }
                     }

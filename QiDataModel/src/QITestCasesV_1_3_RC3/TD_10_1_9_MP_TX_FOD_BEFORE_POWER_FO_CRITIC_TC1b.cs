@@ -363,12 +363,12 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
         {
             List<StatusMessageElement> statusMessageElements = new List<StatusMessageElement>();
 
-            StatusMessageElement statusMessageElement13 = new StatusMessageElement(MsgType.DATA_VALUE_PACKET, false, 1, MsgDecodedEnum.MSGDECODED_ELECT_NEGO_PH_PR, null)
+            StatusMessageElement statusMessageElement = new StatusMessageElement(MsgType.DATA_VALUE_PACKET, false, 1, MsgDecodedEnum.MSGDECODED_ELECT_NEGO_PH_PR, null)
             {
                 strReceivedExpData = "Tester established Communication with BSUT.",
                 strNotreceivedExpData = "Tester yet to establish Communication with BSUT, please adjust the coil!"
             };
-            statusMessageElements.Add(statusMessageElement13);
+            statusMessageElements.Add(statusMessageElement);
 
             return new StatusMessage(statusMessageElements);
         }
