@@ -301,7 +301,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                         // 0 is never examined.
                         for (int i = assertionmsg.iMsgInd - 1; i > 0; i--)
                         {
-                            if ((int)ObjComm.m_StrmSrv.FWAserMsgList[i].msgType == 0xFEC)
+                            if (ObjComm.m_StrmSrv.FWAserMsgList[i].msgType == MsgType.ELOAD_ASSERTION)
                             {
                                 detachCurrent = ObjComm.m_StrmSrv.FWAserMsgList[i].EloadValue;
                                 break;
@@ -321,7 +321,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                             bool iscb = false;
                             for (int i = ObjComm.m_StrmSrv.FWAserMsgList.Count - 1; i > 0; i--)
                             {
-                                if ((int)ObjComm.m_StrmSrv.FWAserMsgList[i].msgType == 0xFEC)
+                                if (ObjComm.m_StrmSrv.FWAserMsgList[i].msgType == MsgType.ELOAD_ASSERTION)
                                 {
                                     detachCurrent = ObjComm.m_StrmSrv.FWAserMsgList[i].EloadValue;
                                     if (ObjComm.m_StrmSrv.FWAserMsgList[i].eloadMode == EloadMode.ConstantCurrent)

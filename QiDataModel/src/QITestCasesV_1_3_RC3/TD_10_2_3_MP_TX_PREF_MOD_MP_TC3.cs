@@ -265,7 +265,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                     // examined.
                     for (int i = ping.iMsgInd - 1; i > 0; i--)
                     {
-                        if ((int)ObjComm.m_StrmSrv.FWAserMsgList[i].msgType == 4076 /*PRU_CTRL & 0xFFF*/)
+                        if (ObjComm.m_StrmSrv.FWAserMsgList[i].msgType == MsgType.ELOAD_ASSERTION /*PRU_CTRL & 0xFFF*/)
                         {
                             detachCurrent = ObjComm.m_StrmSrv.FWAserMsgList[i].EloadValue;
                             break;
@@ -287,7 +287,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                         {
                             for (int i = ObjComm.m_StrmSrv.FWAserMsgList.Count - 1; i > 0; i--)
                             {
-                                if ((int)ObjComm.m_StrmSrv.FWAserMsgList[i].msgType == 4076 /*PRU_CTRL & 0xFFF*/)
+                                if (ObjComm.m_StrmSrv.FWAserMsgList[i].msgType == MsgType.ELOAD_ASSERTION /*PRU_CTRL & 0xFFF*/)
                                 {
                                     detachCurrent = ObjComm.m_StrmSrv.FWAserMsgList[i].EloadValue;
 

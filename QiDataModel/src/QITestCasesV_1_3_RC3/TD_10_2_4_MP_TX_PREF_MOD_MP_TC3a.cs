@@ -304,7 +304,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                     // never checked.
                     for (int ii = (qiproxyPRCModeEnabled.iMsgInd - 1); ii > 0; ii--)
                     {
-                        if ((int)ObjComm.m_StrmSrv.FWAserMsgList[ii].msgType == 0xFEC)
+                        if (ObjComm.m_StrmSrv.FWAserMsgList[ii].msgType == MsgType.ELOAD_ASSERTION)
                         {
                             detachCurrent = ObjComm.m_StrmSrv.FWAserMsgList[ii].EloadValue;
                             break;
@@ -323,7 +323,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
                         bool VparamBeyondRange = false;
                         for (int ii = (ObjComm.m_StrmSrv.FWAserMsgList.Count - 1); ii > 0; ii--)
                         {
-                            if ((int)ObjComm.m_StrmSrv.FWAserMsgList[ii].msgType == 0xFEC)
+                            if (ObjComm.m_StrmSrv.FWAserMsgList[ii].msgType == MsgType.ELOAD_ASSERTION)
                             {
                                 detachCurrent = ObjComm.m_StrmSrv.FWAserMsgList[ii].EloadValue;
                                 if (ObjComm.m_StrmSrv.FWAserMsgList[ii].eloadMode == EloadMode.MaxValueReached)

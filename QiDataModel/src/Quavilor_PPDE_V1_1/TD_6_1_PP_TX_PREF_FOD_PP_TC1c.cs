@@ -302,7 +302,7 @@ namespace QiDataModel.Quavilor_PPDE_V1_1
                         // index 0.
                         for (int i=ObjComm.m_StrmSrv.FWAserMsgList.Count-1;i>0;i--)
                         {
-                            if((int)ObjComm.m_StrmSrv.FWAserMsgList[i].msgType==4076)
+                            if(ObjComm.m_StrmSrv.FWAserMsgList[i].msgType==MsgType.ELOAD_ASSERTION)
                             {
                                 detachCurrent = ObjComm.m_StrmSrv.FWAserMsgList[i].EloadValue;
                                 if (ObjComm.m_StrmSrv.FWAserMsgList[i].eloadMode == EloadMode.FOD)
