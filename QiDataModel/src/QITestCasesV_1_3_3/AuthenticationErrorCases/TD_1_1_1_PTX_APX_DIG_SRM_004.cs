@@ -93,8 +93,7 @@ namespace QiDataModel.QITestCasesV_1_3_3.AuthenticationErrorCases
         }
         public bool ValidateTest()
         {
-            bool ret_val = false;
-            return ret_val;
+            return false;
         }
         /// <summary>
         /// The list is empty, so no specific status elements are required.

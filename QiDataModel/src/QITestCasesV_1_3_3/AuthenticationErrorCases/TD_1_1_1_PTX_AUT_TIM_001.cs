@@ -90,8 +90,7 @@ namespace QiDataModel.QITestCasesV_1_3_3.AuthenticationErrorCases
         }
         public bool ValidateTest()
         {
-            bool ret_val = false;
-            return ret_val;
+            return false;
         }
         /// <summary>
         /// Returns a status message with no elements and a count of 1.

@@ -89,8 +89,7 @@ namespace QiDataModel.QITestCasesV_1_3_3.AuthenticationErrorCases
         }
         public bool ValidateTest()
         {
-            bool ret_val = false;
-            return ret_val;
+            return false;
         }
         /// <summary>
         /// No expected status elements are listed, only a count of 1.

@@ -89,8 +89,7 @@ namespace QiDataModel.QITestCasesV_1_3_3.AuthenticationErrorCases
         }
         public bool ValidateTest()
         {
-            bool ret_val = false;
-            return ret_val;
+            return false;
         }
         /// <summary>
         /// Builds an empty element list with a count of 1.

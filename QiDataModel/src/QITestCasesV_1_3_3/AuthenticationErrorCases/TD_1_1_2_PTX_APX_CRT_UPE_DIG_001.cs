@@ -71,8 +71,7 @@ namespace QiDataModel.QITestCasesV_1_3_3.AuthenticationErrorCases
         /// </summary>
         public bool ValidateTest()
         {
-            bool bTestCaseResult = false;
-            return bTestCaseResult;
+            return false;
         }
         public StatusMessage AddStatusMsgs()
         {

@@ -80,8 +80,7 @@ namespace QiDataModel.QITestCasesV_1_3_D4.InPowerTransferTests
 
         public bool ValidateTest()
         {
-            bool retval = false;
-            return retval;
+            return false;
         }
 
         public bool ValidateTest(QITestResult qITest, QIvalidationhelper qIvalidationhelper)
