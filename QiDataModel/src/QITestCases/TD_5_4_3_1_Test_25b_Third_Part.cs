@@ -285,7 +285,7 @@ namespace QiDataModel.QITestCases
                         // type 0xFEC and takes its load value as the cut-off current. Index 0 is
                         // never checked, so no cut-off current is found if the only match sits
                         // there.
-                        if ((int)ObjComm.m_StrmSrv.FWAserMsgList[iLoctr].msgType == 0xFEC)
+                        if (ObjComm.m_StrmSrv.FWAserMsgList[iLoctr].msgType == MsgType.ELOAD_ASSERTION)
                         {
                             detachCurrent = ObjComm.m_StrmSrv.FWAserMsgList[iLoctr].EloadValue;
                             break;
@@ -304,7 +304,7 @@ namespace QiDataModel.QITestCases
                         // Its load mode decides whether the run ended in auto recovery.
                         for (int iLoctr = (ObjComm.m_StrmSrv.FWAserMsgList.Count - 1); iLoctr > 0; iLoctr--)
                         {
-                            if ((int)ObjComm.m_StrmSrv.FWAserMsgList[iLoctr].msgType == 0xFEC)
+                            if (ObjComm.m_StrmSrv.FWAserMsgList[iLoctr].msgType == MsgType.ELOAD_ASSERTION)
                             {
                                 detachCurrent = ObjComm.m_StrmSrv.FWAserMsgList[iLoctr].EloadValue;
                                 if (ObjComm.m_StrmSrv.FWAserMsgList[iLoctr].eloadMode == EloadMode.Auto_Rcovery)

@@ -320,7 +320,7 @@ namespace QiDataModel.QITestCases
                     // Index 0 is never examined.
                     for (int i = FODmsg.iMsgInd - 1; i > 0; i--)
                     {
-                        if((int)this.ObjComm.m_StrmSrv.FWAserMsgList[i].msgType==0xfec)
+                        if(this.ObjComm.m_StrmSrv.FWAserMsgList[i].msgType == MsgType.ELOAD_ASSERTION)
                         {
                             detachCurrent = this.ObjComm.m_StrmSrv.FWAserMsgList[i].EloadValue;
                             break;
@@ -340,7 +340,7 @@ namespace QiDataModel.QITestCases
 
                         for (int i = ObjComm.m_StrmSrv.FWAserMsgList.Count - 1; i > 0; i--)
                         {
-                            if ((int)ObjComm.m_StrmSrv.FWAserMsgList[i].msgType == 0xfec)
+                            if (ObjComm.m_StrmSrv.FWAserMsgList[i].msgType == MsgType.ELOAD_ASSERTION)
                             {
                                 detachCurrent = ObjComm.m_StrmSrv.FWAserMsgList[i].EloadValue;
                                 if (ObjComm.m_StrmSrv.FWAserMsgList[i].eloadMode == EloadMode.LoadControlOn)

@@ -298,7 +298,7 @@ namespace QiDataModel.QITestCases
                     for (int iMsg_ind = failstatus.iMsgInd - 1; iMsg_ind > 0; iMsg_ind--)
                     {
 
-                        if ((int)m_ObjComm.m_StrmSrv.FWAserMsgList[iMsg_ind].msgType == 4076)
+                        if (m_ObjComm.m_StrmSrv.FWAserMsgList[iMsg_ind].msgType == MsgType.ELOAD_ASSERTION)
                         {
                             detachCurrent = m_ObjComm.m_StrmSrv.FWAserMsgList[iMsg_ind].EloadValue;
                             break;
@@ -318,7 +318,7 @@ namespace QiDataModel.QITestCases
                         for (int iMsg_ind = m_ObjComm.m_StrmSrv.FWAserMsgList.Count - 1; iMsg_ind > 0; iMsg_ind--)
                         {
 
-                            if ((int)m_ObjComm.m_StrmSrv.FWAserMsgList[iMsg_ind].msgType == 4076)
+                            if (m_ObjComm.m_StrmSrv.FWAserMsgList[iMsg_ind].msgType == MsgType.ELOAD_ASSERTION)
                             {
                                 detachCurrent = m_ObjComm.m_StrmSrv.FWAserMsgList[iMsg_ind].EloadValue;
                                 if (m_ObjComm.m_StrmSrv.FWAserMsgList[iMsg_ind].eloadMode == EloadMode.FWFOD)

@@ -275,7 +275,7 @@ namespace QiDataModel.QITestCases
                     // take its load as the cut-off current; index 0 is never checked.
                     for (int i = endmsg.iMsgInd - 1; i > 0; i--)
                     {
-                        if ((int)ObjComm.m_StrmSrv.FWAserMsgList[i].msgType == 0xFEC)
+                        if (ObjComm.m_StrmSrv.FWAserMsgList[i].msgType == MsgType.ELOAD_ASSERTION)
                         {
                             detachCurrent = ObjComm.m_StrmSrv.FWAserMsgList[i].EloadValue;
                             break;
@@ -293,7 +293,7 @@ namespace QiDataModel.QITestCases
                         bool bAbort = false;
                         for (int i = ObjComm.m_StrmSrv.FWAserMsgList.Count - 1; i > 0; i--)
                         {
-                            if ((int)ObjComm.m_StrmSrv.FWAserMsgList[i].msgType == 0xFEC)
+                            if (ObjComm.m_StrmSrv.FWAserMsgList[i].msgType == MsgType.ELOAD_ASSERTION)
                             {
                                 detachCurrent = ObjComm.m_StrmSrv.FWAserMsgList[i].EloadValue;
                                 if (ObjComm.m_StrmSrv.FWAserMsgList[i].eloadMode == EloadMode.Fixed)

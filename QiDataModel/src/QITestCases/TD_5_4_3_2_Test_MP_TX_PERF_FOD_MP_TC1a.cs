@@ -368,7 +368,7 @@ namespace QiDataModel.QITestCases
                     TestDuration = end_FOD.dStartTime - start_FFpower.dStopTime;
                     for (int i = end_FOD.iMsgInd - 1; i > 0; i--)
                     {
-                        if ((int)m_ObjComm.m_StrmSrv.FWAserMsgList[i].msgType == 4076)
+                        if (m_ObjComm.m_StrmSrv.FWAserMsgList[i].msgType == MsgType.ELOAD_ASSERTION)
                         {
                             detachCurrent = m_ObjComm.m_StrmSrv.FWAserMsgList[i].EloadValue;
                             break;
@@ -386,7 +386,7 @@ namespace QiDataModel.QITestCases
                         bool add = false;
                         for (int i = m_ObjComm.m_StrmSrv.FWAserMsgList.Count - 1; i > 0; i--)
                         {
-                            if ((int)m_ObjComm.m_StrmSrv.FWAserMsgList[i].msgType == 4076)
+                            if (m_ObjComm.m_StrmSrv.FWAserMsgList[i].msgType == MsgType.ELOAD_ASSERTION)
                             {
                                 detachCurrent = m_ObjComm.m_StrmSrv.FWAserMsgList[i].EloadValue;
                                 if (m_ObjComm.m_StrmSrv.FWAserMsgList[i].eloadMode == EloadMode.TPTD_Coil)

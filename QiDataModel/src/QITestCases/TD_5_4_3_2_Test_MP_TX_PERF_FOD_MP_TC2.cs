@@ -330,7 +330,7 @@ namespace QiDataModel.QITestCases
                     // index 0 is never examined.
                     for (int ik = enegytransferobj.iMsgInd - 1; ik > 0; ik--)
                     {
-                        if ((int)ObjComm.m_StrmSrv.FWAserMsgList[ik].msgType == 4076)
+                        if (ObjComm.m_StrmSrv.FWAserMsgList[ik].msgType == MsgType.ELOAD_ASSERTION)
                         {
                             detachCurrent = ObjComm.m_StrmSrv.FWAserMsgList[ik].EloadValue;
                             break;
@@ -352,7 +352,7 @@ namespace QiDataModel.QITestCases
                         bool IsNormalRunEnabled = false;
                         for (int ik = ObjComm.m_StrmSrv.FWAserMsgList.Count - 1; ik > 0; ik--)
                         {
-                            if ((int)ObjComm.m_StrmSrv.FWAserMsgList[ik].msgType == 4076)
+                            if (ObjComm.m_StrmSrv.FWAserMsgList[ik].msgType == MsgType.ELOAD_ASSERTION)
                             {
                                 detachCurrent = ObjComm.m_StrmSrv.FWAserMsgList[ik].EloadValue;
 

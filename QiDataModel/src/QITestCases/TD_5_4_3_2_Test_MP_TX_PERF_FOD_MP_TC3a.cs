@@ -346,7 +346,7 @@ namespace QiDataModel.QITestCases
                         // latest one set before power was removed.
                         for (int i = lastPing_assersion.iMsgInd - 1; i > 0; i--)
                         {
-                            if ((int)ObjComm.m_StrmSrv.FWAserMsgList[i].msgType == 4076)
+                            if (ObjComm.m_StrmSrv.FWAserMsgList[i].msgType == MsgType.ELOAD_ASSERTION)
                             {
                                 detachCurrent = ObjComm.m_StrmSrv.FWAserMsgList[i].EloadValue;
                                 break;
@@ -366,7 +366,7 @@ namespace QiDataModel.QITestCases
                             bool retValue = false;
                             for (int i = ObjComm.m_StrmSrv.FWAserMsgList.Count - 1; i > 0; i--)
                             {
-                                if ((int)ObjComm.m_StrmSrv.FWAserMsgList[i].msgType == 4076)
+                                if (ObjComm.m_StrmSrv.FWAserMsgList[i].msgType == MsgType.ELOAD_ASSERTION)
                                 {
                                     detachCurrent = ObjComm.m_StrmSrv.FWAserMsgList[i].EloadValue;
                                     if (ObjComm.m_StrmSrv.FWAserMsgList[i].eloadMode == EloadMode.STEADY_STATE)
