@@ -336,7 +336,7 @@ namespace QiDataModel.QITestCases
                         // Without a cut, the duration is measured from the start of full power to
                         // the last captured message.
                         TestDuration = this.ObjComm.m_StrmSrv.AllQImsgs.Last().dStopTime - Fullpwrmsg.dStartTime;
-                        bool flag2 = false;
+                        bool loadControlOn = false;
 
                         for (int i = ObjComm.m_StrmSrv.FWAserMsgList.Count - 1; i > 0; i--)
                         {
@@ -344,15 +344,15 @@ namespace QiDataModel.QITestCases
                             {
                                 detachCurrent = ObjComm.m_StrmSrv.FWAserMsgList[i].EloadValue;
                                 if (ObjComm.m_StrmSrv.FWAserMsgList[i].eloadMode == EloadMode.LoadControlOn)
-                                    flag2 = true;
+                                    loadControlOn = true;
                                 else
-                                    flag2 = false;
+                                    loadControlOn = false;
                                 break;
                             }
                         }
                         // If the latest 0xfec message shows load control still on, the detach
                         // current is set to -1. This keeps it below the 50 mA threshold in RunFOD.
-                        if (flag2)
+                        if (loadControlOn)
                         {
                             detachCurrent = -1.0;
                             // This assignment changes only the local parameter. It does not affect
