@@ -148,7 +148,7 @@ namespace QiDataModel.QITestCases
                 // Looks for a power transfer phase from index 0; the 5 is passed through unchanged
                 // to the helper, and the 5.4.8 case passes 15 in the same position.
                 qIP = m_ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelpers[0].QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 5, MsgType.MSR_MSG_PRU_STATIC);
-                if ((object)qIP != null)
+                if (qIP != null)
                 {
                     // The packet assigned to qiPing is the End Power Transfer message, not a ping.
                     // It is both checked by VerifyEndPowerTransferPacket and used as the start
@@ -175,7 +175,7 @@ namespace QiDataModel.QITestCases
 
                     // A null result here means no later selection phase was captured, which this
                     // test reports as the base station not terminating power after the EPT packet.
-                    if ((object)qIP != null && (object)qiPing != null && (object)m_ObjComm.objhelper.GetExpectedPacketfromPhase(qIP, MsgType.MSR_MSG_FOD_STATUS, 1) != null)
+                    if (qIP != null && qiPing != null && m_ObjComm.objhelper.GetExpectedPacketfromPhase(qIP, MsgType.MSR_MSG_FOD_STATUS, 1) != null)
                     {
                         qiEpt = m_ObjComm.objhelper.GetExpectedPacketfromPhase(qIP, MsgType.MSR_MSG_FOD_STATUS, 1);
                         // Tcomplete runs from the end of the End Power Transfer packet in the
@@ -354,7 +354,7 @@ namespace QiDataModel.QITestCases
 
                 QIPhaseControl qIP;
                 qIP = m_ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelpers[0].QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 5, MsgType.MSR_MSG_PRU_STATIC);
-                if ((object)qIP != null)
+                if (qIP != null)
                 {
                     // This EPT message is the start point of Tfault; the same packet is fetched
                     // again on the next line for verification, with 2 passed where the 5.4.6 case
@@ -372,7 +372,7 @@ namespace QiDataModel.QITestCases
                     testobj.AddTest(s71);
                     testobj.AddTest(s72);
 
-                    if ((object)qIP != null && (object)qiEptSent != null && (object)m_ObjComm.objhelper.GetExpectedPacketfromPhase(qIP, MsgType.MSR_MSG_FOD_STATUS, 1) != null)
+                    if (qIP != null && qiEptSent != null && m_ObjComm.objhelper.GetExpectedPacketfromPhase(qIP, MsgType.MSR_MSG_FOD_STATUS, 1) != null)
                     {
                         qiRemoved = m_ObjComm.objhelper.GetExpectedPacketfromPhase(qIP, MsgType.MSR_MSG_FOD_STATUS, 1);
                         // Tfault is measured the same way as Tcomplete: from EPT stop to the first
@@ -541,7 +541,7 @@ namespace QiDataModel.QITestCases
                 QITestResult s83 = new QITestResult("5.4.8:  Verify charging in progress indication from BSUT", 3);
                 QIPhaseControl qpc;
                 qpc = m_ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelpers[0].QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 15, MsgType.MSR_MSG_PRU_STATIC);
-                if ((object)qpc!=null)
+                if (qpc != null)
                 {
                     // Steps back from the power transfer phase to the identification and
                     // configuration phase before it; the value is only stored in qpc and not read
