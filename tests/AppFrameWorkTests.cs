@@ -75,6 +75,19 @@ namespace Tests
             Assert.Throws<Exception>(() => bag.GetPropertyValue(PropertyItem.RG_Remarks));
         });
 
+        /// <summary>Calibration code finds a parameter's setter and getter by their key and
+        /// "Set"/"Get" tag: each tagged setter returns nothing, each tagged getter the value.</summary>
+        [Fact]
+        public void BertScopeCalibrationTagsNameSettersSetAndGettersGet()
+        {
+            var wrong = new System.Collections.Generic.List<string>();
+            foreach (MethodInfo method in typeof(IBertScope).GetMethods())
+                foreach (RxCalParamAttribute param in method.GetCustomAttributes(typeof(RxCalParamAttribute), false))
+                    if ((param.Access == "Set") != (method.ReturnType == typeof(void)))
+                        wrong.Add(param.Key + " " + param.Access + ": " + method.Name);
+            Assert.Empty(wrong);
+        }
+
         [Fact]
         public void EnumHelperReadsTheCoilAttributes()
         {

@@ -180,10 +180,10 @@ namespace AppFrameWork
         [RxCalParam("Preshoot", "Pre-shoot", "", "Set"), RunScript(true)]
         void SetPreShoot(double dPreshootInPercent);
 
-        [RxCalParam("DeEmphasis", "De-emphasis", "", "Set"), RunScript(true)]
+        [RxCalParam("DeEmphasis", "De-emphasis", "", "Get"), RunScript(true)]
         double GetCurrentDeEmphasis();
 
-        [RxCalParam("DeEmphasis", "De-emphasis", "", "Get"), RunScript(true)]
+        [RxCalParam("DeEmphasis", "De-emphasis", "", "Set"), RunScript(true)]
         void SetDeEmphasis(double deEmpinPercent);
 
         /// <summary>
