@@ -88,6 +88,37 @@ namespace Tests
             Assert.Empty(wrong);
         }
 
+        /// <summary>A module's remote handler: the static SendCommand that takes the command,
+        /// beside another SendCommand of the module.</summary>
+        public static class RemoteEchoModule
+        {
+            public static string SendCommand(AppFrameWork.TCPIPServer.TCPIPCommand command) => "Echo " + command.Command.Count;
+            public static string SendCommand(string text) => text;
+        }
+
+        [Fact]
+        public void RemoteServerHandsAModuleCommandToItsHandler()
+        {
+            GetHost();
+            var server = new AppFrameWork.TCPIPServer.FWTCPIPServer("127.0.0.1", 53355);
+            server.StartServer();
+            try
+            {
+                var command = new AppFrameWork.TCPIPServer.TCPIPCommand { Command = new System.Collections.Generic.List<object> { "Tests.RemoteEchoModule", "Run" } };
+                using (var client = new System.Net.Sockets.TcpClient("127.0.0.1", 53355))
+                {
+                    byte[] request = System.Text.Encoding.UTF8.GetBytes(AppFrameWork.TCPIPServer.TCPIPCommand.SerializeCommand(command));
+                    client.GetStream().Write(request, 0, request.Length);
+                    client.ReceiveTimeout = 10000;
+                    Assert.Equal("Echo 2", new StreamReader(client.GetStream()).ReadToEnd());
+                }
+            }
+            finally
+            {
+                server.CloseServerThread();
+            }
+        }
+
         [Fact]
         public void EnumHelperReadsTheCoilAttributes()
         {

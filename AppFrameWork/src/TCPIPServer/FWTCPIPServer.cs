@@ -441,7 +441,7 @@ namespace AppFrameWork.TCPIPServer
                                                 {
                                                     if (modules[j].Name.Contains(strType))
                                                     {
-                                                        MethodInfo MI = modules[j].GetMethod("SendCommand");
+                                                        MethodInfo MI = modules[j].GetMethod("SendCommand", BindingFlags.Public | BindingFlags.Static, null, new Type[] { typeof(TCPIPCommand) }, null);
                                                         if (MI != null)
                                                         {
                                                             strReturn = (string)MI.Invoke(null, new object[] { oCommand });
