@@ -76,6 +76,49 @@ namespace Tests
             Assert.Equal(0, store.MaxTime);
         }
 
+        /// <summary>An archive entry of a type that no trace holds; records that it was built.</summary>
+        [Serializable]
+        public class NotATraceEntry
+        {
+            public static bool Built;
+
+            [System.Runtime.Serialization.OnDeserialized]
+            void OnBuilt(System.Runtime.Serialization.StreamingContext context) { Built = true; }
+        }
+
+        [Fact]
+        public void ASavedTraceLoadsAgainAndAnEntryOfAnotherTypeIsNotBuilt()
+        {
+            string folder = TempFolder();
+            DataStore store = new DataStore();
+            store.AddRawData(12, Enumerable.Repeat((short)250, 400).ToList(), 2000, 50);
+            HeaderElement header = new HeaderElement { sRawData = "71 13 00 5A" };
+            header.Childelement.Add(new HeaderElement { sFieldType = "Manufacturer" });
+            store.AddData(new QIPktData(0, 10, 20, false, "Identification", "QIPacket", "", header, false, null, null));
+            Assert.True(store.SaveTrace(folder, "trace"));
+            string trace = Path.Combine(folder, "trace.grltrace");
+
+            // The program's own archive loads back: the channel and the packet with its fields.
+            DataStore loaded = new DataStore();
+            string errorMsg;
+            bool isCClinebin;
+            Assert.True(loaded.LoadTrace(trace, out errorMsg, out isCClinebin), errorMsg);
+            Assert.True(isCClinebin);
+            Assert.Equal(250, loaded.GetValueAtTimeForChannel(12, (2000 + 10 * 50) * 1e-8));
+            Assert.Equal("71 13 00 5A", loaded.PacketData[0].Header_Payload.sRawData);
+            Assert.Equal("Manufacturer", loaded.PacketData[0].Header_Payload.Childelement[0].sFieldType);
+
+            // An archive whose packet entry holds another type (packed from a folder, as SaveTrace
+            // packs copied files): the entry is not built.
+            string copied = TempFolder();
+            using (Stream entry = File.Create(Path.Combine(copied, "CClineData.bin")))
+                new BinaryFormatter().Serialize(entry, new NotATraceEntry());
+            Assert.True(store.SaveTrace(folder, "other", copied));
+            NotATraceEntry.Built = false;
+            Assert.False(new DataStore().LoadTrace(Path.Combine(folder, "other.grltrace"), out errorMsg, out isCClinebin));
+            Assert.False(NotATraceEntry.Built);
+        }
+
         [Fact]
         public void MemoryBufferKeepsThePeaksWhenItMerges()
         {

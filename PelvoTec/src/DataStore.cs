@@ -327,7 +327,7 @@ namespace PelvoTec
                 if (Directory.Exists(toFolder))
                 {
                     string fileNamePacketData = FileBuffer.NativePath(toFolder + "\\CClineData.bin");
-                    IFormatter formatter = new BinaryFormatter();
+                    IFormatter formatter = new BinaryFormatter { Binder = new TraceBinder() };
                     string[] chFolders = Directory.GetFiles(toFolder, "*_DS.bin");
                     string[] rawFiles = Directory.GetFiles(toFolder, "*_DF_*");
                     
@@ -470,7 +470,7 @@ namespace PelvoTec
 
                 if (Directory.Exists(toFolder))
                 {
-                    IFormatter formatter = new BinaryFormatter();
+                    IFormatter formatter = new BinaryFormatter { Binder = new TraceBinder() };
                     string[] chFolders = Directory.GetFiles(toFolder, "*_PS_S*");
                     string[] rawFiles = Directory.GetFiles(toFolder, "*_PS_Ch_R*");
                     foreach (string ss in chFolders)
@@ -538,7 +538,7 @@ namespace PelvoTec
             string[] chFolders = Directory.GetFiles(folderName, "*_DS.bin");
             string[] rawFiles = Directory.GetFiles(folderName, "*_DF_*");
 
-            IFormatter formatter = new BinaryFormatter();
+            IFormatter formatter = new BinaryFormatter { Binder = new TraceBinder() };
             RTDataChunk dataChunk = new RTDataChunk(0, 4000, 0);
             Dictionary<int,RTDataChunk> TempchunkInfo = new Dictionary<int, RTDataChunk>();
             for (int i = 0; i < chFolders.Length; i++)
@@ -989,5 +989,27 @@ namespace PelvoTec
             return d;
         }
 
+        /// <summary>
+        /// Admits only the types a saved trace holds (the channel streams and the packet list), so
+        /// an archive entry naming any other type fails to load instead of being built.
+        /// </summary>
+        private sealed class TraceBinder : SerializationBinder
+        {
+            static readonly HashSet<Type> StoredTypes = new HashSet<Type>
+            {
+                typeof(DataStream), typeof(FileBuffer), typeof(MemoryBuffer), typeof(List<short>),
+                typeof(Dictionary<int, Gradientinfo>), typeof(KeyValuePair<int, Gradientinfo>), EqualityComparer<int>.Default.GetType(),
+                typeof(Gradientinfo), typeof(List<BasePoint>), typeof(BasePoint),
+                typeof(List<QIPktData>), typeof(QIPktData), typeof(List<HeaderElement>), typeof(HeaderElement), typeof(PacketTimeDifference)
+            };
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = Type.GetType(typeName + ", " + assemblyName);
+                if (type == null || !StoredTypes.Contains(type))
+                    throw new SerializationException("Not a trace type: " + typeName);
+                return type;
+            }
+        }
     }
 }
