@@ -180,6 +180,28 @@ namespace Tests
             Assert.Equal(new byte[12], new Qi_Controller().ReadDMAData(DMAList.DMA0_QiPacketStream, "test"));
         }
 
+        [Fact]
+        public void AClosedPowerSupplyAnswersAsNotOpen()
+        {
+            EnsureHost();
+            TcpListener supply = new TcpListener(IPAddress.Loopback, 0);
+            supply.Start();
+            try
+            {
+                TelroTra.Communication.PowerSupply.ResourceName = PowerSupplyType.RigolDP800;
+                Assert.Equal(0, TelroTra.Communication.PowerSupply.Open("TCPIP0::127.0.0.1::" + ((IPEndPoint)supply.LocalEndpoint).Port + "::SOCKET"));
+                TelroTra.Communication.PowerSupply.Close();
+                // Not open: nothing is written and 0 comes back, as before the first Open.
+                Assert.Equal(0, TelroTra.Communication.PowerSupply.SetVoltage("5"));
+                Assert.Equal(0, TelroTra.Communication.PowerSupply.PowerSupplyONOFF(true));
+                Assert.False(TelroTra.Communication.PowerSupply.VerifyVoltage("0"));
+            }
+            finally
+            {
+                supply.Stop();
+            }
+        }
+
         /// <summary>The server (InProcessServer) connected through api/ConnectionSetup to the stand-in
         /// playing one of its scenarios on a free port.</summary>
         static Process ConnectStandIn(string scenario)

@@ -54,6 +54,7 @@ namespace TelroTra.Communication
         {
             // This throws if Open has never been called, because the VISA object is created only
             // in Open.
+            IsOpen = false;
             return mBRIVATRAVisaIOPS.Close();
         }
 
