@@ -120,6 +120,31 @@ namespace Tests
         }
 
         [Fact]
+        public void AScopeTraceLoadsAndLoadsAgain()
+        {
+            // A scope trace: a channel's stream (0_PS_S) and its raw file (0_PS_Ch_R), packed as
+            // SaveTrace packs copied files.
+            string folder = TempFolder();
+            string copied = TempFolder();
+            DataStream stream = new DataStream("ch_0.bin", 500000, 1000000, 50000, copied);
+            stream.StartTime = 1000;
+            stream.AddData(Enumerable.Repeat((short)100, 400).ToList(), 100);
+            stream.Close();
+            using (Stream output = File.Create(Path.Combine(copied, "0_PS_S.bin")))
+                new BinaryFormatter().Serialize(output, stream);
+            File.Move(stream.RawFileName.Replace('\\', Path.DirectorySeparatorChar), Path.Combine(copied, "0_PS_Ch_R.bin"));
+            Assert.True(new DataStore().SaveTrace(folder, "scope", copied));
+
+            DataStore store = new DataStore();
+            string errorMsg;
+            for (int load = 0; load < 2; load++)
+            {
+                Assert.True(store.LoadPicoScopeTraceFile(Path.Combine(folder, "scope.grltrace"), out errorMsg), errorMsg);
+                Assert.Equal(1000 + 400 * 100, store.GetSignalEndTime());
+            }
+        }
+
+        [Fact]
         public void MemoryBufferKeepsThePeaksWhenItMerges()
         {
             MemoryBuffer buffer = new MemoryBuffer(100);

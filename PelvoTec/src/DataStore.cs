@@ -428,7 +428,7 @@ namespace PelvoTec
 
         public bool LoadPicoScopeTraceFile(string foldername, out string Errormsg)
         {
-            bool status = false;
+            bool status = true;
             Errormsg = "";
             try
             {
@@ -444,7 +444,7 @@ namespace PelvoTec
                     return false;
                 }
 
-                string toFolder = AppFrameWork.FWAppObj.FWHost.AppDataFolder + @"SignalFiles\Temp";
+                string toFolder = FileBuffer.NativePath(AppFrameWork.FWAppObj.FWHost.AppDataFolder + @"SignalFiles\Temp");
 
                 // close any existing file streams
                 CloseFileSteamer();
@@ -473,6 +473,7 @@ namespace PelvoTec
                     IFormatter formatter = new BinaryFormatter { Binder = new TraceBinder() };
                     string[] chFolders = Directory.GetFiles(toFolder, "*_PS_S*");
                     string[] rawFiles = Directory.GetFiles(toFolder, "*_PS_Ch_R*");
+                    _chData.Clear();
                     foreach (string ss in chFolders)
                     {
                         string fileName = Path.GetFileName(ss);
@@ -521,6 +522,7 @@ namespace PelvoTec
             }
             catch (System.Exception)
             {
+                status = false;
                 SignalLoadstate = HostState.ERROR;
             }
             return status;
