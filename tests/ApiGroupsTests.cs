@@ -410,6 +410,35 @@ namespace Tests
             }
         }
 
+        /// <summary>Selected run-time rows (labels as the packet table writes them) go to the
+        /// controller in groups that each end with a Control Error; the last group gets one
+        /// appended when it has none.</summary>
+        [Theory]
+        [InlineData("Charge Status (0x05)", "05 03")]
+        [InlineData("Charge Status (0x05)|Control Error (0x03)|General Request (0x07)", "05 03 07 03")]
+        public void SelectedRunTimeRowsAreSentWithAControlErrorClosingEachGroup(string rows, string headers)
+        {
+            Process standIn = ConnectServer("");
+            try
+            {
+                string body = "{\"RunTime\":[" + string.Join(",", rows.Split('|').Select(r =>
+                    "{\"PacketStrength\":\"" + r + "\",\"T_Start\":20,\"T_Interval\":250,\"PreambleCount\":11}")) + "]}";
+                System.Threading.Tasks.Task<string> put = System.Threading.Tasks.Task.Run(() => Put("api/CustomAPIConfiguration/PutSelectedRowQiPacketInformation", body));
+                Assert.True(put.Wait(TimeSpan.FromSeconds(20)), "the request did not end");
+                // Flags, packet count, then per packet: header, payload length, payload, time (8),
+                // count, preamble, checksum mode and value, index (2), phase (2), flags.
+                byte[] sent = Qi_Controller.EthernetCommunication.ReadBlock(Qi_Controller.REG_RUNTIME_PACKETS);
+                List<string> sentHeaders = new List<string>();
+                for (int at = 2; sentHeaders.Count < sent[1]; at += 19 + sent[at + 1])
+                    sentHeaders.Add(sent[at].ToString("X2"));
+                Assert.Equal(headers, string.Join(" ", sentHeaders));
+            }
+            finally
+            {
+                Disconnect(standIn);
+            }
+        }
+
         [Fact]
         public void FodRunConfiguresTheLoadAndTheTemperatureRoutesReadTheThermoMux()
         {

@@ -1195,7 +1195,7 @@ namespace C3BrowserApp.Controllers
                     List<QiPacket> OnePhaseDiffPktList = new List<QiPacket>();
                     for (int j = i; j < qiPackets?.Count; j++)
                     {
-                        if (qiPackets[j].Header != (int)(MsgType.ControlError))
+                        if (qiPackets[j].Header != (int)(MsgType.ControlError) || j == i)
                             OnePhaseDiffPktList.Add(qiPackets[j]);
                         else if (OnePhaseDiffPktList.Count > 0)
                         {
@@ -1208,8 +1208,7 @@ namespace C3BrowserApp.Controllers
                         pktIndx = pktIndx + OnePhaseDiffPktList.Count;
                         AdjustedpktIndx = OnePhaseDiffPktList.FindIndex(x => x.Header == (int)(MsgType.ControlError));
 
-                        if (AdjustedpktIndx < 0)
-                            IsControlErrorPktAvailable = true;
+                        IsControlErrorPktAvailable = AdjustedpktIndx < 0;
 
                         if (IsControlErrorPktAvailable)
                         {
