@@ -76,6 +76,34 @@ namespace Tests
         }
 
         [Fact]
+        public void TheXmlReportHasASectionPerGroupOfTheSelectedTests()
+        {
+            TestCaseDetails test = new TestCaseDetails(ComplianceTestEnum.OTHERS, "Sample test", TestGroup.V_1_3_TEST_CASES, "SAMPLE_XML");
+            test.IsSelected = true;
+            test.TestResultObject.UpdateTestResult(TestResult.PASS);
+            TestCaseDetails notSelected = new TestCaseDetails(ComplianceTestEnum.OTHERS, "Other test", TestGroup.BASE_STATION_TEST_CASES, "OTHER_XML");
+            List<TestCaseDetails> tests = ModuleHelper.TestCaseList;
+            ModuleHelper.TestCaseList = new List<TestCaseDetails> { test, notSelected };
+            string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "Xml-" + Guid.NewGuid().ToString("N"))).FullName;
+            try
+            {
+                new C3_XML_Report_Generation().GenerateXMLReport(folder, "");
+            }
+            finally
+            {
+                ModuleHelper.TestCaseList = tests;
+            }
+            System.Xml.XmlDocument xml = new System.Xml.XmlDocument();
+            xml.LoadXml(File.ReadAllText(folder + "\\GRLReport.xml"));
+            System.Xml.XmlNodeList groups = xml.SelectNodes("/section/section");
+            Assert.Equal(1, groups.Count);
+            Assert.Equal("V_1_3_TEST_CASES", groups[0].Attributes["name"].Value);
+            Assert.Equal("PASS", groups[0]["score"].InnerText);
+            Assert.Equal("SAMPLE_XML", groups[0]["test"].Attributes["TD"].Value);
+            Assert.Equal("Complete", groups[0]["test"].Attributes["status"].Value);
+        }
+
+        [Fact]
         public void TheReportViewerListsTheRunsJsonReportAndReadsIt()
         {
             string id = "Report_" + Guid.NewGuid().ToString("N");

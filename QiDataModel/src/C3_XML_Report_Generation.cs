@@ -143,7 +143,7 @@ namespace QiDataModel
 
             try
             {
-                List<TestGroup> testGroupOrder = new List<TestGroup>();
+                List<TestGroup> testGroupOrder = new List<TestGroup>((TestGroup[])Enum.GetValues(typeof(TestGroup)));
 
                 for (int i = 0; i < testGroupOrder.Count; i++)
                 {
