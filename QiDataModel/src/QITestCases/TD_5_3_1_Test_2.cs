@@ -417,7 +417,8 @@ namespace QiDataModel.QITestCases
                 {
                     if (ModuleHelper.IsManualMode)
                     {
-                        FWAppObj.FWHost.ShowMessage(strHintMessage, testObj.TestCaseEnum.ToString(), MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                        FWAppObj.FWHost.ShowMessage(strHintMessage, testObj.TestCaseEnum.ToString(), MessageBoxButtons.OK, MessageBoxIcon.Asterisk, Istextboxrequired: true);
+                        double.TryParse(FWAppObj.FWHost.UIMessageResponse.UserTextBoxInput, out dRes);
                     }
                     else
                         ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._2_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
@@ -427,8 +428,8 @@ namespace QiDataModel.QITestCases
                         testCase.TestResultObject.UpdateTestDesc("Testcase is skipped", 1);
                     }
                     qIvalidationhelpers.Add(new QIvalidationhelper(ObjComm.Getupdatedmsgs(), ComplianceSubtestEnum.Test_4, CoilType.MAIN_COIL));
-                    // Manual mode validates at once with dRes/1000. dRes is always 0 here, so the
-                    // manual check gives a ping time of 0, which fails the "> 0" condition.
+                    // Manual mode validates at once with dRes/1000: the operator types the ping
+                    // time in ms, and an empty entry leaves 0, which fails the "> 0" condition.
                     if (ModuleHelper.IsManualMode)
                     {                      
                             ValidateTest(testCase.TestResultObject,dRes/1000.00);                        
