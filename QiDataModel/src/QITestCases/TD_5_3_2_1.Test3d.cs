@@ -52,8 +52,9 @@ namespace QiDataModel.QITestCases
                     string strmsg = "Monitor Picoscope application for Rectified Voltage and Operating Frequency excatly after 40ms of BSUT Digital Ping.,"+Environment.NewLine+
                                     "Update Measured values."+Environment.NewLine;
                     string strdAppNoteHeadMsg = "Update Measured Rectified Voltage values ";                                                          
-                    // In manual mode dReqv and dReqc stay 0 and are passed as the reference
-                    // voltage and frequency, so the manual path compares 0 against the limits.
+                    // In manual mode dReqv is the rectified voltage the operator types in the
+                    // prompt (0 if left empty). dReqc stays 0: the frequency is read from the
+                    // capture.
                     double dReqv = 0;
                     double dReqc = 0;                    
                     double doperaFreq = -1;
@@ -65,7 +66,8 @@ namespace QiDataModel.QITestCases
                             {                        
                                 if (ModuleHelper.IsManualMode)
                                 {
-                                    FWAppObj.FWHost.ShowMessage(strmsg, testObj.TestCaseEnum.ToString(),MessageBoxButtons.OK,MessageBoxIcon.Information);
+                                    FWAppObj.FWHost.ShowMessage(strmsg, testObj.TestCaseEnum.ToString(),MessageBoxButtons.OK,MessageBoxIcon.Information, Istextboxrequired: true);
+                                    double.TryParse(FWAppObj.FWHost.UIMessageResponse.UserTextBoxInput, out dReqv);
                                 }
                                 else
                                 {
