@@ -90,7 +90,8 @@ namespace QiDataModel.QITestCases
                             // two-minute timing parameter.
                             if (ModuleHelper.IsManualMode)
                             {
-                                FWAppObj.FWHost.ShowMessage(strMessage1, testObj.TestCaseEnum.ToString(), MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                                FWAppObj.FWHost.ShowMessage(strMessage1, testObj.TestCaseEnum.ToString(), MessageBoxButtons.OK, MessageBoxIcon.Asterisk, Istextboxrequired: true);
+                                double.TryParse(FWAppObj.FWHost.UIMessageResponse.UserTextBoxInput, out T_pingtest);
                             }
                             else
                                 ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._2_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs());
