@@ -60,7 +60,8 @@ namespace QiDataModel.QITestCases
                     {
                         if (ModuleHelper.IsManualMode == true)
                         {
-                            FWAppObj.FWHost.ShowMessage(strInstruction, testObj.TestCaseEnum.ToString(), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Asterisk, System.Windows.Forms.MessageBoxDefaultButton.Button1, System.Windows.Forms.MessageBoxOptions.DefaultDesktopOnly, true, null);
+                            FWAppObj.FWHost.ShowMessage(strInstruction, testObj.TestCaseEnum.ToString(), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Asterisk, System.Windows.Forms.MessageBoxDefaultButton.Button1, System.Windows.Forms.MessageBoxOptions.DefaultDesktopOnly, true, null, true);
+                            double.TryParse(FWAppObj.FWHost.UIMessageResponse.UserTextBoxInput, out bsutvalue);
                         }
                         else
                             ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._2_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs6());   // Verify whether the BSUT entered into Power transfer.
