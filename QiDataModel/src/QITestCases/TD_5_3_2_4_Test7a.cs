@@ -46,8 +46,8 @@ namespace QiDataModel.QITestCases
                 ObjComm.Start_Service(testObj.TestId);
                 var msg = "Monitor Picoscope application and measure Tpingterm1 Time interval from header byte of Proprietary packet 0x28 to 50% stable value of BSUT remove signal.," + Environment.NewLine + "Update Measured values." + Environment.NewLine;
                 var xmsg = "Update Measured Tpingterm1 Time ";
-                // In manual mode this zero is passed on as the measured time, and the Tpingterm2
-                // check only passes if the value is above zero.
+                // In manual mode the time the operator types (in s, 0 if left empty) is passed
+                // on as the measured time, and the Tpingterm2 check only passes if it is above zero.
                 double DTpingterm1 = 0;
                 if (testCase.TestResultObject.m_IsSelected)
                 {
@@ -65,8 +65,11 @@ namespace QiDataModel.QITestCases
                     if (dwait)
                     {
                         if (ModuleHelper.IsManualMode)
+                        {
                             FWAppObj.FWHost.ShowMessage(msg + xmsg, testObj.TestCaseEnum.ToString(),
-                        MessageBoxButtons.OK, MessageBoxIcon.Asterisk, MessageBoxDefaultButton.Button1, MessageBoxOptions.DefaultDesktopOnly, true);
+                        MessageBoxButtons.OK, MessageBoxIcon.Asterisk, MessageBoxDefaultButton.Button1, MessageBoxOptions.DefaultDesktopOnly, true, null, true);
+                            double.TryParse(FWAppObj.FWHost.UIMessageResponse.UserTextBoxInput, out DTpingterm1);
+                        }
                         else ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._2_MinutesDelay, ObjComm.iFWmsupdateCount, AddStatusMsgs7a());
                         if (ModuleHelper.IsSkip_testCase)
                         {
