@@ -103,9 +103,11 @@ namespace QiDataModel.QITestCases
             if (qIvalidationhelpers.Count > 0)
             {
                 QITestResult res = testCase.TestResultObject;
+                // Manual mode grades in ExecuteTestcase with the typed time, as Test6 does. Grading
+                // again here would add a second Tpingterm2 result without a time (-1), which fails.
                 if (res.TestResult == TestResult.USER_SKIPPED)
                     res.TestResult = TestResult.SKIPPED;
-                else
+                else if (!ModuleHelper.IsManualMode)
                     ValidateSubtest3(res, qIvalidationhelpers[0]);
             }
             else
