@@ -113,7 +113,8 @@ namespace QiDataModel.QITestCases
                         {
                             FWAppObj.FWHost.ShowMessage(strpoluser + strpardescription1, testObj.TestCaseEnum.ToString(),
                                                     MessageBoxButtons.OK, MessageBoxIcon.Asterisk,
-                                                    MessageBoxDefaultButton.Button1, MessageBoxOptions.DefaultDesktopOnly, true);
+                                                    MessageBoxDefaultButton.Button1, MessageBoxOptions.DefaultDesktopOnly, true, Istextboxrequired: true);
+                            double.TryParse(FWAppObj.FWHost.UIMessageResponse.UserTextBoxInput, out dpingTerm);
                         }
                         else
                             ObjComm.waitforvalidMsgs(10, ObjComm.QITimingParameters._2_MinutesDelay, ObjComm.iFWmsupdateCount
@@ -134,8 +135,7 @@ namespace QiDataModel.QITestCases
                     // validation logic. 
                     if (ModuleHelper.IsManualMode && _blsRslt)
                     {
-                        // Manual validation passes dpingTerm fixed at 0, so the Tpingterm4 check
-                        // fails because it needs a value above 0.
+                        // Manual validation passes the Tpingterm4 the user typed (in seconds).
                         QITestResult testObj1 = testCase.TestResultObject;
                         ValidateSubtest5(testObj1, qIvalidationhelpers[0], dpingTerm);
                     }
