@@ -53,8 +53,6 @@ namespace QiDataModel.QITestCases
                 {
                     string msg_Pick = "Monitor Picoscope application and measure Tpackettiming to 50% stable value of BSUT .," + Environment.NewLine + "Update Measured values.";
                     string tMimgMsg = "Updated Measured Tpackettiming Time";
-                    // Tpackettiming stays 0 here, so in manual mode the value passed to
-                    // ValidateSubtest1 is 0 and falls below the 77 ms limit.
                     double Tpackettiming = 0;
                     ObjComm.StartTestCase(11, 1, CoilType.TX_COIL);
                     // The attach and detach timers are started 500 ms apart, and only the detach
@@ -66,7 +64,8 @@ namespace QiDataModel.QITestCases
                     {
                         if (ModuleHelper.IsManualMode)
                         {                           
-                            int Result = (int)FWAppObj.FWHost.ShowMessage(msg_Pick, testObj.TestCaseEnum.ToString());
+                            int Result = (int)FWAppObj.FWHost.ShowMessage(msg_Pick, testObj.TestCaseEnum.ToString(), Istextboxrequired: true);
+                            double.TryParse(FWAppObj.FWHost.UIMessageResponse.UserTextBoxInput, out Tpackettiming);
                         }
                         else
                         {
