@@ -61,7 +61,8 @@ namespace QiDataModel.QITestCases
                 {
                     if (ModuleHelper.IsManualMode)
                     {
-                        FWAppObj.FWHost.ShowMessage(UserInstructions, testObj.TestCaseEnum.ToString());
+                        FWAppObj.FWHost.ShowMessage(UserInstructions, testObj.TestCaseEnum.ToString(), Istextboxrequired: true);
+                        double.TryParse(FWAppObj.FWHost.UIMessageResponse.UserTextBoxInput, out dTpackettiming);
                     }
                     else
                     {
