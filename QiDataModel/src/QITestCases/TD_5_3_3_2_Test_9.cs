@@ -504,7 +504,10 @@ namespace QiDataModel.QITestCases
                 {
                     if (ModuleHelper.IsManualMode)
                     {
-                        FWAppObj.FWHost.ShowMessage(UserInstructions, testObj.TestCaseEnum.ToString());
+                        FWAppObj.FWHost.ShowMessage(UserInstructions + TPR_INSTRUCTION_1, testObj.TestCaseEnum.ToString(), Istextboxrequired: true);
+                        double.TryParse(FWAppObj.FWHost.UIMessageResponse.UserTextBoxInput, out dVr1);
+                        FWAppObj.FWHost.ShowMessage(TPR_INSTRUCTION_2, testObj.TestCaseEnum.ToString(), Istextboxrequired: true);
+                        double.TryParse(FWAppObj.FWHost.UIMessageResponse.UserTextBoxInput, out dVr2);
                     }
                     else
                     {
@@ -522,8 +525,7 @@ namespace QiDataModel.QITestCases
                 if (ModuleHelper.IsManualMode && bUsrInputResult)
                 {
                     QITestResult temp = testCase.TestResultObject;
-                    // The voltages passed here stay at 0, so the difference compared in manual
-                    // mode is 0.
+                    // The voltages passed here are the ones the user typed (in volts).
                     ValidateSubtest1(temp, qIvalidationhelpers[0], dVr1, dVr2);
                 }
             }
