@@ -75,7 +75,8 @@ namespace QiDataModel.QITestCases
                                                     System.Windows.Forms.MessageBoxButtons.OK,
                                                     System.Windows.Forms.MessageBoxIcon.Asterisk,
                                                     System.Windows.Forms.MessageBoxDefaultButton.Button1,
-                                                    System.Windows.Forms.MessageBoxOptions.DefaultDesktopOnly, true);
+                                                    System.Windows.Forms.MessageBoxOptions.DefaultDesktopOnly, true, Istextboxrequired: true);
+                            double.TryParse(FWAppObj.FWHost.UIMessageResponse.UserTextBoxInput, out ToutofrangeTime);
                         }
                         else
                         {
@@ -126,7 +127,8 @@ namespace QiDataModel.QITestCases
                                                     System.Windows.Forms.MessageBoxButtons.OK,
                                                     System.Windows.Forms.MessageBoxIcon.Asterisk,
                                                     System.Windows.Forms.MessageBoxDefaultButton.Button1,
-                                                    System.Windows.Forms.MessageBoxOptions.DefaultDesktopOnly, true);
+                                                    System.Windows.Forms.MessageBoxOptions.DefaultDesktopOnly, true, Istextboxrequired: true);
+                            double.TryParse(FWAppObj.FWHost.UIMessageResponse.UserTextBoxInput, out ToutofrangeTime);
                         }
                         else
                         {
@@ -169,7 +171,8 @@ namespace QiDataModel.QITestCases
                                                     System.Windows.Forms.MessageBoxButtons.OK,
                                                     System.Windows.Forms.MessageBoxIcon.Asterisk,
                                                     System.Windows.Forms.MessageBoxDefaultButton.Button1,
-                                                    System.Windows.Forms.MessageBoxOptions.DefaultDesktopOnly, true);
+                                                    System.Windows.Forms.MessageBoxOptions.DefaultDesktopOnly, true, Istextboxrequired: true);
+                            double.TryParse(FWAppObj.FWHost.UIMessageResponse.UserTextBoxInput, out ToutofrangeTime);
                         }
                         else
                         {
@@ -212,7 +215,8 @@ namespace QiDataModel.QITestCases
                                                     System.Windows.Forms.MessageBoxButtons.OK,
                                                     System.Windows.Forms.MessageBoxIcon.Asterisk,
                                                     System.Windows.Forms.MessageBoxDefaultButton.Button1,
-                                                    System.Windows.Forms.MessageBoxOptions.DefaultDesktopOnly, true);
+                                                    System.Windows.Forms.MessageBoxOptions.DefaultDesktopOnly, true, Istextboxrequired: true);
+                            double.TryParse(FWAppObj.FWHost.UIMessageResponse.UserTextBoxInput, out ToutofrangeTime);
                         }
                         else
                         {
