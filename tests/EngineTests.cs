@@ -495,6 +495,43 @@ namespace Tests
             return result.TestList.SingleOrDefault(x => x.TestName.EndsWith(name));
         }
 
+        /// <summary>
+        /// 5.3.3.3: the DUT's ping, the tester's malformed identification packet (checksum 0, the
+        /// PRMC 0x27 the case asks for) and configuration, then the DUT's next ping: every step
+        /// after the ping step is graded.
+        /// </summary>
+        [Theory]
+        [InlineData(true, TestResult.PASS)]
+        public void TheCommunicationErrorCaseGradesTheStepsAfterThePing(bool withIdentification, TestResult identificationStep)
+        {
+            CreateEngine();
+            TeldeVio.Phase_Type ping = TeldeVio.Phase_Type.Ping_Phase, id = TeldeVio.Phase_Type.PhaseStart;
+            List<TeldeVio.iMsg> capture = new List<TeldeVio.iMsg> {
+                Packet(TeldeVio.MsgType.Digital_Ping, ping, 1.000), Packet(TeldeVio.MsgType.SignalStrength, ping, 1.045), Packet(TeldeVio.MsgType.MsgAttach, ping, 1.050) };
+            if (withIdentification)
+            {
+                TeldeVio.QIMsg identification = Packet(TeldeVio.MsgType.Identification, id, 1.070, (int)TeldeVio.MsgDecodedEnum.MFRCODE, 0x27);
+                identification.PktByteList = new List<byte> { 0x71, 0x13, 0x00, 0x27, 0x00 };
+                identification.Checksum = 0x00;
+                capture.Add(identification);
+            }
+            capture.Add(Packet(TeldeVio.MsgType.Configuration, id, 1.130));
+            capture.Add(Packet(TeldeVio.MsgType.MsgDetach, ping, 1.300));
+            TD_5_3_3_3_Identification_and_configuration_communication_error test = new TD_5_3_3_3_Identification_and_configuration_communication_error();
+            test.ObjComm = m_TesterComm;
+            test.testCase = new TestCaseDetails(ComplianceTestEnum.TD_5_3_3_3_Identification_and_configuration_communication_error, "5.3.3.3", TestGroup.NONE, "");
+            test.qIvalidationhelpers = new List<QIvalidationhelper> { new QIvalidationhelper(capture) };
+            QITestResult result = new QITestResult("5.3.3.3_#11", 1);
+
+            test.ValidateSubtest1(result, test.qIvalidationhelpers[0]);
+
+            QITestResult step = Step(result, "Verifying Identification Packet");
+            Assert.True(step != null, string.Join(" | ", result.TestList.Select(x => x.TestName)));
+            Assert.Equal(identificationStep, step.TestResult);
+            Assert.NotNull(Step(result, "Verifying Configuration Packet"));
+            Assert.NotNull(Step(result, "Verify time T_Commerror"));
+        }
+
         public static IEnumerable<object[]> WpidCaptures()
         {
             TeldeVio.Phase_Type id = TeldeVio.Phase_Type.IDPHASE, neg = TeldeVio.Phase_Type.NEGOTIATION_PHASE, err = TeldeVio.Phase_Type.ERROR;

@@ -137,7 +137,7 @@ namespace QiDataModel.QITestCases
             {
 
 
-                PingPhase = m_ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelpers[0].QIPhaseControl, Phase_Type.Power_Transfer_Phase, PingPhase.index);
+                PingPhase = m_ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelpers[0].QIPhaseControl, Phase_Type.Ping_Phase, PingPhase.index);
                 //Check for Ping at 40ms
                 m_ObjComm.objhelper.ValidatepingPhase(qiResult_0, PingPhase);
 
