@@ -498,10 +498,12 @@ namespace Tests
         /// <summary>
         /// 5.3.3.3: the DUT's ping, the tester's malformed identification packet (checksum 0, the
         /// PRMC 0x27 the case asks for) and configuration, then the DUT's next ping: every step
-        /// after the ping step is graded.
+        /// after the ping step is graded, and a capture without the identification packet fails
+        /// its step instead of ending the validation.
         /// </summary>
         [Theory]
         [InlineData(true, TestResult.PASS)]
+        [InlineData(false, TestResult.FAIL)]
         public void TheCommunicationErrorCaseGradesTheStepsAfterThePing(bool withIdentification, TestResult identificationStep)
         {
             CreateEngine();

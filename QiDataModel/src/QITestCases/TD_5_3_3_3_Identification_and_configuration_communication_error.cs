@@ -165,10 +165,10 @@ namespace QiDataModel.QITestCases
                 // checksum check, so only the checksum outcome remains.
                 m_ObjComm.objhelper.VerifyIdentificationPacket(qiResult_3, testerIDMsg, Bit.IGNORE, Bit.IGNORE, Bit.IGNORE, 0x27);
                 //check the checksum
-                Byte expc = ObjComm.objhelper.CalculateChecksum(testerIDMsg.PktByteList);
+                Byte expc = testerIDMsg != null ? ObjComm.objhelper.CalculateChecksum(testerIDMsg.PktByteList) : (byte)0;
                 // A mismatch means the tester did send a malformed packet, which is the expected
                 // behaviour and so passes.
-                if (!(expc == testerIDMsg.Checksum))
+                if (testerIDMsg != null && !(expc == testerIDMsg.Checksum))
                     qiResult_3.UpdateTestResult(TestResult.PASS);
                 else
                 {
