@@ -298,6 +298,27 @@ namespace Tests
         }
 
         /// <summary>
+        /// The DUT pings and ends power without a power transfer phase: the case reports the
+        /// missing phase as its step instead of leaving its result empty.
+        /// </summary>
+        [Theory]
+        [InlineData(ComplianceTestEnum.TD_5_3_1_Object_Placed, TestResult.NotDesignated)]
+        public void ACaptureWithoutPowerTransferIsReportedAsTheCasesStep(ComplianceTestEnum testCase, TestResult expected)
+        {
+            Func<bool> answer = () =>
+            {
+                if (FWAppObj.FWHost.UIMessage.IsValid && !FWAppObj.FWHost.UIMessageResponse.HasResponse)
+                    TestRun.Answer(ResponseButton.OK);
+                return true;
+            };
+            TestCaseDetails test = RunWith("TD_8_1_2_TEST_PTX_CPX_PNG_S01_ILL_040_pass", testCase, 60, answer);
+            QITestResult step = test.TestResultObject.TestList.SingleOrDefault(x => x.TestDesc.Contains("could not enter into power transfer phase"));
+            Assert.True(step != null, TestRun.Describe(test));
+            Assert.Equal(expected, step.TestResult);
+            Assert.Equal(expected, test.TestResultObject.TestResult);
+        }
+
+        /// <summary>
         /// The manual check asks the operator PASS or FAIL in a combo box; the pick (as
         /// PutMessageBoxResponse hands it on) is the check's result.
         /// </summary>

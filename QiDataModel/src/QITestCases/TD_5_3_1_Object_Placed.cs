@@ -130,8 +130,7 @@ namespace QiDataModel.QITestCases
                 // 2 before power transfer
                 var powertranfer = this.m_ObjComm.objhelper.GetExpectedQIphase(this.qIvalidationhelpers[0].QIPhaseControl, Phase_Type.Power_Transfer_Phase);
 
-                // With no power transfer phase the sub-result is marked NotDesignated but never
-                // added to testobj, so it does not show in the report.
+                // With no power transfer phase the sub-result is marked NotDesignated.
                 if (powertranfer != null)
                 {
                     //previous qi phase is if
@@ -164,6 +163,7 @@ namespace QiDataModel.QITestCases
                 {
                     verifyBSUt_Tindication.UpdateTestResult(TestResult.NotDesignated);
                     verifyBSUt_Tindication.UpdateTestDesc("Tester could not enter into power transfer phase , verify the setup and re-run.");
+                    testobj.AddTest(verifyBSUt_Tindication);
                 }
             }
             catch (Exception ex)
