@@ -303,6 +303,7 @@ namespace Tests
         /// </summary>
         [Theory]
         [InlineData(ComplianceTestEnum.TD_5_3_1_Object_Placed, TestResult.NotDesignated)]
+        [InlineData(ComplianceTestEnum.TD_5_3_2_Transfer_In_Progress, TestResult.FAIL)]
         public void ACaptureWithoutPowerTransferIsReportedAsTheCasesStep(ComplianceTestEnum testCase, TestResult expected)
         {
             Func<bool> answer = () =>

@@ -144,10 +144,9 @@ namespace QiDataModel.QITestCases
                 }
                 else
                 {
-                    // This failure is not added to testobj, so a missed power transfer phase
-                    // leaves no sub-result in the report.
                     verifyBSUT_PTC.UpdateTestResult(TestResult.FAIL);
                     verifyBSUT_PTC.UpdateTestDesc("Tester could not enter into power transfer phase,Verify the setup and re-run.");
+                    testobj.AddTest(verifyBSUT_PTC);
                 }
             }
             catch (Exception ex)
