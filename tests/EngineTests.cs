@@ -534,6 +534,52 @@ namespace Tests
             Assert.NotNull(Step(result, "Verify time T_Commerror"));
         }
 
+        /// <summary>
+        /// A manual run: the operator's operating frequency (110 kHz) and rectified voltage (5 V)
+        /// are graded and placed at the tester's frequency measurement after the ping, which is
+        /// looked up as in an automatic run.
+        /// </summary>
+        [Theory]
+        [InlineData(ComplianceTestEnum.TD_5_3_2_3_Test_5)]
+        public void AManualRunGradesTheOperatorsFrequencyAndVoltage(ComplianceTestEnum testCase)
+        {
+            CreateEngine();
+            TransmitterType transmitter = ModuleHelper.transmitterType;
+            ModuleHelper.transmitterType = TransmitterType.TPP7_0;   // 105 kHz to 115 kHz
+            ModuleHelper.IsManualMode = true;
+            try
+            {
+                QITestResult result = new QITestResult("manual run", 1);
+                TeldeVio.Phase_Type ping = TeldeVio.Phase_Type.AnalogPing_D4_Ping, id = TeldeVio.Phase_Type.Identification_D5B_IsPresent;
+                TD_5_3_2_3_Test_5 test = new TD_5_3_2_3_Test_5();
+                test.ObjComm = m_TesterComm;
+                test.testCase = new TestCaseDetails(testCase, testCase.ToString(), TestGroup.NONE, "");
+                test.ValidateTest(result, FrequencyCapture(
+                    Packet(TeldeVio.MsgType.Digital_Ping, ping, 1.000), Packet(TeldeVio.MsgType.QI_ca_Signal_Strength, ping, 1.045),
+                    Packet(TeldeVio.MsgType.Unknown, id, 1.055), Packet(TeldeVio.MsgType.Identification, id, 1.060), Packet(TeldeVio.MsgType.Configuration, id, 1.100)), 110, 5);
+
+                QITestResult frequency = result.TestList.SingleOrDefault(x => x.TestName.Contains("Measure F(op)"));
+                Assert.True(frequency != null, string.Join(" | ", result.TestList.Select(x => x.TestName)));
+                Assert.Equal(TestResult.PASS, frequency.TestResult);
+                Assert.Contains("Operating Frequency is : 110", frequency.TestDesc);
+                Assert.Equal(TestResult.PASS, result.TestList.Single(x => x.TestName.Contains("Measure V(r)")).TestResult);
+            }
+            finally
+            {
+                ModuleHelper.IsManualMode = false;
+                ModuleHelper.transmitterType = transmitter;
+            }
+        }
+
+        /// <summary>The packets with the tester's frequency measurement (108 kHz) after them.</summary>
+        private static QIvalidationhelper FrequencyCapture(params TeldeVio.QIMsg[] packets)
+        {
+            QIvalidationhelper capture = new QIvalidationhelper(packets.Cast<TeldeVio.iMsg>().ToList());
+            capture.FWassersionMsgs.Add(new TeldeVio.AssersionMsg { msgType = TeldeVio.MsgType.GrlMagFrequency, msgCategory = TeldeVio.MsgCategory.GRLGenMsgCatogery,
+                MsgDesc = "Operating frequency", F_operatingFreq_KHz = 108, dStartTime = 1.060, dStopTime = 1.070, iMsgInd = packets.Length });
+            return capture;
+        }
+
         public static IEnumerable<object[]> WpidCaptures()
         {
             TeldeVio.Phase_Type id = TeldeVio.Phase_Type.IDPHASE, neg = TeldeVio.Phase_Type.NEGOTIATION_PHASE, err = TeldeVio.Phase_Type.ERROR;

@@ -176,25 +176,23 @@ namespace QiDataModel.QITestCases
 						// Measure Operating Frequency of Tx Signal
 						double _operatingFrequency = -1;
 						double _frequencyTime = -1;
+						// The frequency message is searched from the signal strength packet's message
+						// index onward, in both modes: its times place both steps. The out time it
+						// returns is the start of the voltage averaging window below.
+						_freqMsg = m_ObjComm.objhelper.GetFrequencymsg(qIvalidationhelper.FWassersionMsgs, _pingpkt.iMsgInd, out _frequencyTime);
+						if (_freqMsg == null)
+						{
+							_stepResult4.UpdateTestResult(AppFrameWork.TestResult.INCOMPLETE);
+							_stepResult4.UpdateTestDesc("Tester Failed to measure Frequency, verify signal and re-run if required.", -1);
+							qITest.AddTest(_stepResult4);
+							// Returning here leaves step 5 unrecorded, so the voltage step is
+							// missing, not failed, when no frequency was measured.
+							return false;
+						}
 						if (ModuleHelper.IsManualMode)
 							_operatingFrequency = dOpepFeq;
 						else
-						{
-							// The frequency message is searched from the signal strength packet's
-							// message index onward. The out time it returns is the start of the
-							// voltage averaging window below.
-							_freqMsg = m_ObjComm.objhelper.GetFrequencymsg(qIvalidationhelper.FWassersionMsgs, _pingpkt.iMsgInd, out _frequencyTime);
-							if (_freqMsg == null)
-							{
-								_stepResult4.UpdateTestResult(AppFrameWork.TestResult.INCOMPLETE);
-								_stepResult4.UpdateTestDesc("Tester Failed to measure Frequency, verify signal and re-run if required.", -1);
-								qITest.AddTest(_stepResult4);
-								// Returning here leaves step 5 unrecorded, so the voltage step is
-								// missing, not failed, when no frequency was measured.
-								return false;
-							}
 							_operatingFrequency = _freqMsg.F_operatingFreq_KHz;
-						}
 						// Catches a manual-mode call that did not supply a frequency, because -1
 						// is the parameter's default.
 						if (_operatingFrequency == -1)
