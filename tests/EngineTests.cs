@@ -541,6 +541,7 @@ namespace Tests
         /// </summary>
         [Theory]
         [InlineData(ComplianceTestEnum.TD_5_3_2_3_Test_5)]
+        [InlineData(ComplianceTestEnum.TD_5_3_2_1_Digital_Ping_Power_Signal_characteristics)]
         public void AManualRunGradesTheOperatorsFrequencyAndVoltage(ComplianceTestEnum testCase)
         {
             CreateEngine();
@@ -550,13 +551,26 @@ namespace Tests
             try
             {
                 QITestResult result = new QITestResult("manual run", 1);
-                TeldeVio.Phase_Type ping = TeldeVio.Phase_Type.AnalogPing_D4_Ping, id = TeldeVio.Phase_Type.Identification_D5B_IsPresent;
-                TD_5_3_2_3_Test_5 test = new TD_5_3_2_3_Test_5();
-                test.ObjComm = m_TesterComm;
-                test.testCase = new TestCaseDetails(testCase, testCase.ToString(), TestGroup.NONE, "");
-                test.ValidateTest(result, FrequencyCapture(
-                    Packet(TeldeVio.MsgType.Digital_Ping, ping, 1.000), Packet(TeldeVio.MsgType.QI_ca_Signal_Strength, ping, 1.045),
-                    Packet(TeldeVio.MsgType.Unknown, id, 1.055), Packet(TeldeVio.MsgType.Identification, id, 1.060), Packet(TeldeVio.MsgType.Configuration, id, 1.100)), 110, 5);
+                if (testCase == ComplianceTestEnum.TD_5_3_2_3_Test_5)
+                {
+                    TeldeVio.Phase_Type ping = TeldeVio.Phase_Type.AnalogPing_D4_Ping, id = TeldeVio.Phase_Type.Identification_D5B_IsPresent;
+                    TD_5_3_2_3_Test_5 test = new TD_5_3_2_3_Test_5();
+                    test.ObjComm = m_TesterComm;
+                    test.testCase = new TestCaseDetails(testCase, testCase.ToString(), TestGroup.NONE, "");
+                    test.ValidateTest(result, FrequencyCapture(
+                        Packet(TeldeVio.MsgType.Digital_Ping, ping, 1.000), Packet(TeldeVio.MsgType.QI_ca_Signal_Strength, ping, 1.045),
+                        Packet(TeldeVio.MsgType.Unknown, id, 1.055), Packet(TeldeVio.MsgType.Identification, id, 1.060), Packet(TeldeVio.MsgType.Configuration, id, 1.100)), 110, 5);
+                }
+                else
+                {
+                    // The BSUT's ping count reported by the tester anchors the frequency lookup.
+                    TeldeVio.QIMsg pings = Packet(TeldeVio.MsgType.BSUTPingCounts, TeldeVio.Phase_Type.Ping_Phase, 1.000);
+                    pings.msgCategory = TeldeVio.MsgCategory.ID020102;
+                    TD_5_3_2_1_Digital_Ping_Power_Signal_characteristics test = new TD_5_3_2_1_Digital_Ping_Power_Signal_characteristics();
+                    test.ObjComm = m_TesterComm;
+                    test.testCase = new TestCaseDetails(testCase, testCase.ToString(), TestGroup.NONE, "");
+                    test.ValidateSubtest(result, FrequencyCapture(pings, Packet(TeldeVio.MsgType.SignalStrength, TeldeVio.Phase_Type.Ping_Phase, 1.045)), CoilType.TestCoil_5, 5, 110);
+                }
 
                 QITestResult frequency = result.TestList.SingleOrDefault(x => x.TestName.Contains("Measure F(op)"));
                 Assert.True(frequency != null, string.Join(" | ", result.TestList.Select(x => x.TestName)));

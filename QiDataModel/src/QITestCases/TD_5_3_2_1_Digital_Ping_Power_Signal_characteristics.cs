@@ -395,14 +395,11 @@ namespace QiDataModel.QITestCases
                     double dOperational_freq = -1;
                     if (ModuleHelper.IsManualMode)
                         dvaluefop = doperFreq;
-                    else
-                        assersionMsgfop = m_ObjComm.objhelper.GetFrequencymsg(assersionMsgs, currentMsg.iMsgInd, out dOperational_freq);
+                    assersionMsgfop = m_ObjComm.objhelper.GetFrequencymsg(assersionMsgs, currentMsg.iMsgInd, out dOperational_freq);
 
-                    // In automatic mode a null frequency message means the tester never reported
-                    // one, so only the frequency check is recorded as Incomplete and the voltage
-                    // check is not added. In manual mode assersionMsgfop is never assigned and
-                    // stays null, so this branch is always taken, dvaluefop is never compared and
-                    // the method returns false here.
+                    // A null frequency message means the tester never reported one, so only the
+                    // frequency check is recorded as Incomplete and the voltage check is not
+                    // added. In manual mode the message only places the operator's values.
                     if (assersionMsgfop == null)
                     {
                         chktestResult.UpdateTestResult(TestResult.INCOMPLETE);
@@ -410,7 +407,7 @@ namespace QiDataModel.QITestCases
                         qITestResult.AddTest(chktestResult);
                         return false;
                     }
-                    else
+                    else if (!ModuleHelper.IsManualMode)
                         dvaluefop = assersionMsgfop.F_operatingFreq_KHz;
 
                     // -1 is the "not measured" marker used throughout this class, for the
