@@ -560,23 +560,21 @@ namespace QiDataModel.QITestCases
                             double dOpeFeq = -1;
                             double sigstr = -1;
                             
+                            // Only frequency messages from the signal strength packet onward
+                            // are considered, in both modes: the message places both steps. The
+                            // time returned also anchors the voltage average below.
+                            FWassersionMsgs = m_ObjComm.objhelper.GetFrequencymsg(qIvalidationhelper.FWassersionMsgs, DigitalpingTermPkt.iMsgInd, out sigstr);
+                            if (FWassersionMsgs == null)
+                            {
+                                qiTest5.UpdateTestResult(TestResult.INCOMPLETE);
+                                qiTest5.UpdateTestDesc("Tester Failed to measure Frequency, verify signal and re-run if required.");
+                                qITest.AddTest(qiTest5);
+                                return false;
+                            }
                             if (ModuleHelper.IsManualMode)
                                 dOpeFeq = dOpepFeq;
                             else
-                            {
-                                // Only frequency messages from the signal strength packet onward
-                                // are considered. The time returned also anchors the voltage
-                                // average below.
-                                FWassersionMsgs = m_ObjComm.objhelper.GetFrequencymsg(qIvalidationhelper.FWassersionMsgs, DigitalpingTermPkt.iMsgInd, out sigstr);
-                                if (FWassersionMsgs == null)
-                                {
-                                    qiTest5.UpdateTestResult(TestResult.INCOMPLETE);
-                                    qiTest5.UpdateTestDesc("Tester Failed to measure Frequency, verify signal and re-run if required.");
-                                    qITest.AddTest(qiTest5);
-                                    return false;
-                                }
                                 dOpeFeq = FWassersionMsgs.F_operatingFreq_KHz;
-                            }
 
                             // A manual frequency left at -1 gives Incomplete and ends validation
                             // before the voltage check.
