@@ -585,6 +585,25 @@ namespace Tests
             }
         }
 
+        /// <summary>
+        /// 5.3.2.3: the identification phase has no ping phase before it in the capture; the
+        /// identification step reports that instead of the case showing no step.
+        /// </summary>
+        [Theory]
+        [InlineData(ComplianceTestEnum.TD_5_3_2_3_Test_5)]
+        [InlineData(ComplianceTestEnum.TD_5_3_2_3_Test_5a)]
+        public void AnIdentificationPhaseWithoutItsPingIsReported(ComplianceTestEnum testCase)
+        {
+            TeldeVio.Phase_Type id = TeldeVio.Phase_Type.Identification_D5B_IsPresent;
+            QITestResult result = Grade(testCase, new List<TeldeVio.iMsg> {
+                Packet(TeldeVio.MsgType.Unknown, id, 1.055), Packet(TeldeVio.MsgType.Identification, id, 1.060), Packet(TeldeVio.MsgType.Configuration, id, 1.100) });
+
+            QITestResult step = result.TestList.SingleOrDefault(x => x.TestName.Contains("Verify Identification and Configuration packet"));
+            Assert.True(step != null, result.TestResult + ": " + string.Join(" | ", result.TestList.Select(x => x.TestName)));
+            Assert.Equal(TestResult.INCOMPLETE, step.TestResult);
+            Assert.Contains("not entered into Ping phase", step.TestDesc);
+        }
+
         /// <summary>The packets with the tester's frequency measurement (108 kHz) after them.</summary>
         private static QIvalidationhelper FrequencyCapture(params TeldeVio.QIMsg[] packets)
         {

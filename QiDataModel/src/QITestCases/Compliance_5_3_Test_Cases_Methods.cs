@@ -244,6 +244,7 @@ namespace QiDataModel.QITestCases
 					{
 						_stepResult3.UpdateTestResult(AppFrameWork.TestResult.INCOMPLETE);
 						_stepResult3.UpdateTestDesc("BSUT not entered into Ping phase, verify setup and re-run", -1);
+						qITest.AddTest(_stepResult3);
 					}
 				}
 				else
@@ -467,6 +468,7 @@ namespace QiDataModel.QITestCases
 					{
 						_stepResult3.UpdateTestResult(AppFrameWork.TestResult.INCOMPLETE);
 						_stepResult3.UpdateTestDesc("BSUT not entered into Ping phase, verify setup and re-run", -1);
+						qITest.AddTest(_stepResult3);
 					}
 				}
 				else

@@ -631,10 +631,9 @@ namespace QiDataModel.QITestCases
                         }
                         else
                         {
-                            // This result is marked but not added, so no sub-test is attached when
-                            // the ping phase is missing.
                             qiTestIdAndConfg.UpdateTestResult(TestResult.FAIL);
                             qiTestIdAndConfg.UpdateTestDesc("BSUT not entered into Ping phase, verify setup and re-run");
+                            qITest.AddTest(qiTestIdAndConfg);
                         }
 
                     }
