@@ -1083,5 +1083,30 @@ namespace Tests
             Assert.Equal(TestResult.PASS, Step(result, "Verify the Response of FOD packets").TestResult);
             Assert.Equal(TestResult.PASS, Step(result, "Verify FOD packets").TestResult);
         }
+
+        /// <summary>
+        /// 5.3.3.5 TC1: the configuration step passes only when the DUT answers in the selection phase.
+        /// </summary>
+        [Theory]
+        [InlineData(true, TestResult.PASS)]
+        [InlineData(false, TestResult.InProcess)]
+        public void TheAcknowledgeStepIsPassedOnlyByTheDutsResponse(bool responds, TestResult expected)
+        {
+            CreateEngine();
+            TeldeVio.Phase_Type select = TeldeVio.Phase_Type.TYPE_SELECT;
+            List<TeldeVio.iMsg> capture = new List<TeldeVio.iMsg> {
+                Packet(TeldeVio.MsgType.Type_StartNeg, select, 1.000), Packet(TeldeVio.MsgType.Identification, select, 1.020), Packet(TeldeVio.MsgType.Configuration, select, 1.080) };
+            if (responds)
+                capture.Add(Packet(TeldeVio.MsgType.Type_BSUT_Accepted, select, 1.090));
+            TD_5_3_3_5_Test_MP_TX_SYSCTRL_IDCONFIG_ACK_1_TC1 test = new TD_5_3_3_5_Test_MP_TX_SYSCTRL_IDCONFIG_ACK_1_TC1();
+            test.ObjComm = m_TesterComm;
+            QITestResult result = new QITestResult("5.3.3.5", 1);
+
+            test.ValidateSubtest2(result, new QIvalidationhelper(capture));
+
+            QITestResult step = Step(result, "Verify Configuration packet");
+            Assert.True(step != null, string.Join(" | ", result.TestList.Select(x => x.TestName)));
+            Assert.Equal(expected, step.TestResult);
+        }
     }
 }

@@ -251,9 +251,6 @@ namespace QiDataModel.QITestCases
                     subts7.UpdateTestDesc("BSUT is not responding");
                     subts7.UpdateTestResult(TestResult.InProcess);
                 }
-                // Pass is set whether or not a response was found, so subtest 1 always ends as
-                // Pass.
-                subts7.UpdateTestResult(TestResult.PASS);
                 testobj.AddTest(subts7);
                 if (Responsedpkt != null)
                 {
