@@ -59,9 +59,9 @@ namespace QiDataModel.QITestCases
         public bool ExecuteTestcase()
         {
             bool functionReturnValue = false;
-            // Runs only for a Base Power profile; every other profile falls through to the
+            // Runs for every profile but Base Power; a Base Power profile falls through to the
             // not-applicable result below.
-            if (QIHelper._dutProfile == DutProfile.BASE_POWER)
+            if (QIHelper._dutProfile != DutProfile.BASE_POWER)
             {
                 // The service is started before the selection checks, so Stop_Service at the end
                 // runs on every path, including when no sub-test is selected.
