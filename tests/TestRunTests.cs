@@ -483,9 +483,9 @@ namespace Tests
         /// 5.3.4.1 runs for an extended power DUT and is not applicable to a Base Power one.
         /// </summary>
         [Theory]
-        [InlineData(DutProfile.EPP, false)]
-        [InlineData(DutProfile.BASE_POWER, true)]
-        public void TheNegotiationCaseIsNotApplicableOnlyToABasePowerDut(DutProfile profile, bool notApplicable)
+        [InlineData(DutProfile.EPP, false, TestResult.NOT_EXECUTED)]
+        [InlineData(DutProfile.BASE_POWER, true, TestResult.NA)]
+        public void TheNegotiationCaseIsNotApplicableOnlyToABasePowerDut(DutProfile profile, bool notApplicable, TestResult expected)
         {
             ControllerHelper unused = ControllerHelper.GetControllerHelper;
             AppFrameWork.C3MoiConfigurations.QIConfiguration config = (AppFrameWork.C3MoiConfigurations.QIConfiguration)FWAppObj.FWHost.PropertyBag.GetPropertyValue(PropertyItem.QIConfigurationData);
@@ -495,6 +495,7 @@ namespace Tests
             {
                 TestCaseDetails test = RunWith("generic_ping_id_cfg_pt", ComplianceTestEnum.TD_5_3_4_1_Response_to_correctly_transmitted_Packets_MP_TX_SYSCTRL_NEG_RESPCOR, 60);
                 Assert.True(notApplicable == test.TestResultObject.TestDesc.Contains("not Applicable"), TestRun.Describe(test));
+                Assert.True(test.TestResultObject.TestResult == expected, TestRun.Describe(test));
             }
             finally
             {

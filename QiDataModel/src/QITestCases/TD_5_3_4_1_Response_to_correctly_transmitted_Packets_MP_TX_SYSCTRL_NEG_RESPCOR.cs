@@ -120,8 +120,8 @@ namespace QiDataModel.QITestCases
         }
         /// <summary>
         /// Grades each stored capture against the result entry with the same subtest tag. With no
-        /// captures at all, the test case is marked NOT_EXECUTED. Any exception is logged and false
-        /// is returned.
+        /// captures at all, a test case that is not NA is marked NOT_EXECUTED. Any exception is
+        /// logged and false is returned.
         /// </summary>
         public bool ValidateTest()
         {
@@ -161,7 +161,7 @@ namespace QiDataModel.QITestCases
                         #endregion
                     }                    
                 }
-                else
+                else if (testCase.TestResultObject.TestResult != TestResult.NA)
                 {
                     testCase.TestResultObject.UpdateTestResult( TestResult.NOT_EXECUTED);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");
