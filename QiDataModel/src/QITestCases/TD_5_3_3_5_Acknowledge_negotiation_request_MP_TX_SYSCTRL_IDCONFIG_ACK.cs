@@ -241,9 +241,9 @@ namespace QiDataModel.QITestCases
                 testobj.AddTest(objPPResuilt1);
                 testobj.AddTest(objPPResuilt2);
 
-                // Reads configpkt.iSubtestmsgind without a null check, so a phase with no
-                // configuration packet throws here.
-                QIMsg responseMsg = ObjComm.objhelper.GetQImessageResponse(QipktData.qIMsgs, MsgType.Configuration, configpkt.iSubtestmsgind);
+                // A phase with no configuration packet (its step failed above) has no response to
+                // look for.
+                QIMsg responseMsg = configpkt == null ? null : ObjComm.objhelper.GetQImessageResponse(QipktData.qIMsgs, MsgType.Configuration, configpkt.iSubtestmsgind);
                 if (responseMsg != null)
                 {
                     objPPResuilt4.UpdateTestResult(TestResult.WARNING);
