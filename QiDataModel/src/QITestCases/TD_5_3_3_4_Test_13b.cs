@@ -76,8 +76,8 @@ namespace QiDataModel.QITestCases
                   + "Update Measured values.";
                 string TestSetupMessage = "Updated Measured Tcountlow Time";
 
-                // In manual mode this stays 0 and is passed on as Tcountlow, so Subtest8 sees 0 s
-                // and falls outside the 201-239 ms window.
+                // In manual mode the operator's measured time (in s) is passed on as Tcountlow and
+                // graded by Subtest8 against the 201-239 ms window.
                 double dTCountLowTime = 0;
                 m_ObjComm.WaitFor(500);
 
@@ -95,7 +95,8 @@ namespace QiDataModel.QITestCases
                 {
                     if (ModuleHelper.IsManualMode == true)
                     {
-                        FWAppObj.FWHost.ShowMessage(strInfotext, testObj.TestCaseEnum.ToString());
+                        FWAppObj.FWHost.ShowMessage(strInfotext, testObj.TestCaseEnum.ToString(), Istextboxrequired: true);
+                        double.TryParse(FWAppObj.FWHost.UIMessageResponse.UserTextBoxInput, out dTCountLowTime);
                     }
                     else
                     {
