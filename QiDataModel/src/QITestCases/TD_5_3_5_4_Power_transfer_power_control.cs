@@ -944,9 +944,8 @@ namespace QiDataModel.QITestCases
                         testResult7.UpdateTestDesc("Rectified Voltages are not in limits, measured voltage is " + ModuleHelper.FormatVolt(potentialvoltagemax) + " , Limits: [7.2V ~ 9.0V]", (int)ErrorCode.NoError);
                     }
                     // These bounds are fixed literals rather than computed from a percentage as in
-                    // ValidateSubtest1. The label still describes them as ±2% around 7.2 and 9.0
-                    // V.
-                    if (measuredvoltage3 < 7.2144 || measuredvoltage3 > 9.018)
+                    // ValidateSubtest1: 7.2 V minus 2% is 7.056 V, and 9.0 V plus 2% is 9.18 V.
+                    if (measuredvoltage3 < 7.056 || measuredvoltage3 > 9.18)
                     {
                         testResult7.UpdateTestResult(TestResult.FAIL);
                         testResult7.UpdateTestDesc("Rectified Voltages are not in limits, measured voltage is " + ModuleHelper.FormatVolt(measuredvoltage3) + " , Limits: [(7.2 - 2%)V ~ (9.0 + 2%)V]", (int)ErrorCode.NoError);
@@ -1247,8 +1246,8 @@ namespace QiDataModel.QITestCases
                         testResult7.UpdateTestResult(TestResult.FAIL);
                         testResult7.UpdateTestDesc("Rectified Voltages are not in limits, measured voltage is " + ModuleHelper.FormatVolt(potentialvoltagemax) + " , Limits: [5.0V ~ 6.8V]", (int)ErrorCode.NoError);
                     }
-                    // Fixed literal bounds, labelled as ±2% around 5.0 and 6.8 V.
-                    if (measuredvoltage3 < (4.99) || measuredvoltage3 > (6.8136))
+                    // Fixed literal bounds: 5.0 V minus 2% is 4.9 V, and 6.8 V plus 2% is 6.936 V.
+                    if (measuredvoltage3 < (4.9) || measuredvoltage3 > (6.936))
                     {
                         testResult7.UpdateTestResult(TestResult.FAIL);
                         testResult7.UpdateTestDesc("Rectified Voltages are not in limits, measured voltage is " + ModuleHelper.FormatVolt(measuredvoltage3) + " , Limits: [(5.0 - 2%)V ~ (6.8+ 2%)V]", (int)ErrorCode.NoError);
