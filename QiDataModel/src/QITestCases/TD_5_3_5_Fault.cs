@@ -166,6 +166,7 @@ namespace QiDataModel.QITestCases
                 {
                     VerifyBSUT_PTC.UpdateTestResult(TestResult.NotDesignated);
                     VerifyBSUT_PTC.UpdateTestDesc("Tester could not enter into power transfer phase , verify the setup and re-run.");
+                    testobj.AddTest(VerifyBSUT_PTC);
                 }
             }
             catch (Exception ex)
