@@ -1108,5 +1108,46 @@ namespace Tests
             Assert.True(step != null, string.Join(" | ", result.TestList.Select(x => x.TestName)));
             Assert.Equal(expected, step.TestResult);
         }
+
+        /// <summary>
+        /// 5.3.7: Vr regulated at 4.2 V, then the 16 ohm load with no power drawn: the load step fails.
+        /// </summary>
+        [Fact]
+        public void TheLimitedPowerLoadStepFailsWhenNoPowerIsDrawn()
+        {
+            CreateEngine();
+            GRLRTDataManager data = FWAppObj.FWHost.RTDataManager;
+            data.ResetDataManager();
+            for (int i = 0; i < 300; i++)
+            {
+                // 10 ms chunks: rectified voltage 4.2 V (code 1246), rectified current at code 0.
+                RTDataChunk chunk = new RTDataChunk(i * 1000000L);
+                chunk.ChannelInfo.Add(2, new RTChannelData(Enumerable.Repeat((short)1246, 250).ToList()));
+                chunk.ChannelInfo.Add(3, new RTChannelData(Enumerable.Repeat((short)0, 250).ToList()));
+                data.RTDataStore_Rect.Add(chunk);
+            }
+            data.m_LastADCTimeStamp_rect = data.RTDataStore_Rect.Last().TimeStamp;
+            List<TeldeVio.iMsg> capture = new List<TeldeVio.iMsg> {
+                Packet(TeldeVio.MsgType.SignalStrength, TeldeVio.Phase_Type.Selection, 0.500),
+                Packet(TeldeVio.MsgType.SignalStrength, TeldeVio.Phase_Type.Ping_Phase, 0.550),
+                Packet(TeldeVio.MsgType.EndPowerTransfer, TeldeVio.Phase_Type.PTC_Detect, 0.600, (int)TeldeVio.MsgDecodedEnum.EndPowerTransferCode, (int)TeldeVio.ControlError.Charge_complete),
+                Packet(TeldeVio.MsgType.EPP_Control_Error, TeldeVio.Phase_Type.Power_Transfer_Phase, 0.800),
+                Packet(TeldeVio.MsgType.rectifiedvoltage, TeldeVio.Phase_Type.Power_Transfer_Phase, 0.900, (int)TeldeVio.MsgDecodedEnum.Rect_Voltage, 0) };
+            for (int i = 0; i < 10; i++)
+                capture.Add(Packet(TeldeVio.MsgType.RecTransInfo, TeldeVio.Phase_Type.PTC, 1.0 + 0.05 * i));
+            capture.Add(new TeldeVio.AssersionMsg { msgCategory = TeldeVio.MsgCategory.FW_Assert, eloadMode = TeldeVio.EloadMode.Application, EloadValue = 16, dStartTime = 1.6, dStopTime = 1.6 });
+            try
+            {
+                QITestResult result = Grade(ComplianceTestEnum.TD_5_3_7_Limited_Power, capture);
+                QITestResult step = Step(result, "Set_TPR_to_16ohms_Load");
+                Assert.True(step != null, string.Join(" | ", result.TestList.Select(x => x.TestName + "=" + x.TestResult)));
+                Assert.Equal(TestResult.FAIL, step.TestResult);
+                Assert.Equal(TestResult.FAIL, result.TestResult);
+            }
+            finally
+            {
+                data.ResetDataManager();
+            }
+        }
     }
 }

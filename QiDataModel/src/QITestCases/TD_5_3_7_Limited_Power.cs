@@ -145,7 +145,7 @@ namespace QiDataModel.QITestCases
                             }
                             else
                             {
-                                TPR16.UpdateTestResult(TestResult.PASS);
+                                TPR16.UpdateTestResult(TestResult.FAIL);
                             }
 
                         }
@@ -169,7 +169,7 @@ namespace QiDataModel.QITestCases
                             }
                             else
                             {
-                                TPR8.UpdateTestResult(TestResult.PASS);
+                                TPR8.UpdateTestResult(TestResult.FAIL);
                             }
 
                         }
@@ -193,7 +193,7 @@ namespace QiDataModel.QITestCases
                             }
                             else
                             {
-                                TPR3_5.UpdateTestResult(TestResult.PASS);
+                                TPR3_5.UpdateTestResult(TestResult.FAIL);
                             }
 
                             //subtest 6. check control error fields
