@@ -1149,5 +1149,29 @@ namespace Tests
                 data.ResetDataManager();
             }
         }
+
+        /// <summary>
+        /// 5.4.3.2 heating prevention on a base power profile BSUT is marked not applicable, as its
+        /// note says, instead of being run.
+        /// </summary>
+        [Fact]
+        public void HeatingPreventionIsNotApplicableToABasePowerProfileBsut()
+        {
+            CreateEngine();
+            var test = new TD_5_4_3_2_Heating_prevention_MP_TX_PERF_FOD_MP { ObjComm = m_TesterComm };
+            test.testCase = new TestCaseDetails(ComplianceTestEnum.TD_5_4_3_2_Heating_prevention_MP_TX_PERF_FOD_MP, "TD_5_4_3_2_Heating_prevention_MP_TX_PERF_FOD_MP", TestGroup.BASE_STATION_TEST_CASES, "", false, QIAppMode.APP_ALL_V1_2_Only_1F_TX);
+            DutProfile saved = TeldeVio.QIHelper._dutProfile;
+            TeldeVio.QIHelper._dutProfile = DutProfile.Base_Power_Profile;
+            try
+            {
+                test.ExecuteTestcase();
+            }
+            finally
+            {
+                TeldeVio.QIHelper._dutProfile = saved;
+            }
+            Assert.Equal(TestResult.NA, test.testCase.TestResultObject.TestResult);
+            Assert.Contains("not Applicable to Base Power Profile", test.testCase.TestResultObject.TestDesc);
+        }
     }
 }

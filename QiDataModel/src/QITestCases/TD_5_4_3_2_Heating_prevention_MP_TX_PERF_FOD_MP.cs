@@ -86,7 +86,7 @@ namespace QiDataModel.QITestCases
             FWAppObj.FWHost.RTDataManager.TemperatureStreamEnable = true;
 
             // Enable FOD parameter from here.
-            if (TeldeVio.QIHelper._dutProfile == DutProfile.Base_Power_Profile)
+            if (TeldeVio.QIHelper._dutProfile != DutProfile.Base_Power_Profile)
             {
                 TeldeVio.QIHelper.IsFODTestEnabled = true;
 
