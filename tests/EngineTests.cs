@@ -1151,6 +1151,28 @@ namespace Tests
         }
 
         /// <summary>
+        /// 5.4.3.3 with a foreign object: the transmitter NAKs the FOD status packet and enters the
+        /// turn-off phase, but the capture holds no End Power Transfer there: the removal timing
+        /// step is still reported.
+        /// </summary>
+        [Fact]
+        public void AFodTurnOffPhaseWithoutEndPowerPacketStillReportsTheRemovalTiming()
+        {
+            TeldeVio.QIMsg nak = Packet(TeldeVio.MsgType.NAK, TeldeVio.Phase_Type.FOD_NegotiationPhase, 1.05);
+            nak.msgCategory = TeldeVio.MsgCategory.ResponseType_2;
+            QITestResult result = Grade(ComplianceTestEnum.TD_5_4_3_3_Test_MP_TX_FOD_BEFOREPOWER_FO_PRESENT_TC1, new List<TeldeVio.iMsg> {
+                Packet(TeldeVio.MsgType.FODStatus, TeldeVio.Phase_Type.FOD_NegotiationPhase, 1.0),
+                nak,
+                Packet(TeldeVio.MsgType.FOD_NEeg, TeldeVio.Phase_Type.FOD_NegotiationPhase, 1.1),
+                Packet(TeldeVio.MsgType.FOD_NEeg, TeldeVio.Phase_Type.TurnOffFODPingPhase, 1.2) });
+
+            Assert.Equal(TestResult.PASS, Step(result, "Response for FOD Status packet").TestResult);
+            QITestResult timing = Step(result, "Verify timing of power signal removal");
+            Assert.True(timing != null, string.Join(" | ", result.TestList.Select(x => x.TestName)));
+            Assert.Equal(TestResult.FAIL, timing.TestResult);
+        }
+
+        /// <summary>
         /// 5.4.3.2 heating prevention on a base power profile BSUT is marked not applicable, as its
         /// note says, instead of being run.
         /// </summary>

@@ -162,9 +162,10 @@ namespace QiDataModel.QITestCases
                         // The turn-off phase is searched only as a child of the negotiation phase
                         // found above.
                         var TurnOffphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl,Phase_Type.TurnOffFODPingPhase,expectedQIPhase.index, ExpectedmsginPhase: MsgType.FOD_NEeg);
-                        if (TurnOffphase != null)
+                        // A turn-off phase without the end-power-transfer message counts as no detach.
+                        var removePowermsg = ObjComm.objhelper.GetExpectedPacketfromPhase(TurnOffphase, MsgType.EndPowerTransfer, 1);
+                        if (removePowermsg != null)
                         {
-                            var removePowermsg = ObjComm.objhelper.GetExpectedPacketfromPhase(TurnOffphase, MsgType.EndPowerTransfer, 1);
                             // The delta is measured from the end of the FOD status response to the
                             // start of the end-power-transfer message. For example, a response
                             // ending at 12.40 s and removal starting at 14.90 s gives 2.50 s,
