@@ -135,7 +135,7 @@ namespace QiDataModel.QITestCases
                         if (qIMsg != null)
                         {
                             ModuleHelper.Map_TestResult_Index_Timing(fodstatus, qIMsg.GlobalPktIndex, qIMsg.dStartTime, qIMsg.dStopTime);
-                            // Only an ACK passes; any other response type gives Error, not Fail.
+                            // Only an ACK passes; any other response type fails.
                             if (qIMsg.msgType == MsgType.ACK)
                             {
                                 fodstatus.UpdateTestDesc("Received response is ACK");
@@ -145,7 +145,7 @@ namespace QiDataModel.QITestCases
                             else
                             {
                                 fodstatus.UpdateTestDesc("Received response is " + qIMsg.msgType.ToString());
-                                fodstatus.UpdateTestResult(TestResult.ERROR);
+                                fodstatus.UpdateTestResult(TestResult.FAIL);
                                 qitest.AddTest(fodstatus);
                             }
                         }
