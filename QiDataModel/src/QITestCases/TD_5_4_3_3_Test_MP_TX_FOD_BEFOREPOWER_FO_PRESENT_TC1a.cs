@@ -147,9 +147,10 @@ namespace QiDataModel.QITestCases
                         }
                         double TurnOff_delta = 0;
                         var TurnOffphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.TurnOffFODPingPhase, expectedQIPhase.index, ExpectedmsginPhase: MsgType.FOD_NEeg);
-                        if (TurnOffphase != null)
+                        // A turn-off phase without the end-power-transfer message counts as no detach.
+                        var removePowermsg = ObjComm.objhelper.GetExpectedPacketfromPhase(TurnOffphase, MsgType.EndPowerTransfer, 1);
+                        if (removePowermsg != null)
                         {
-                            var removePowermsg = ObjComm.objhelper.GetExpectedPacketfromPhase(TurnOffphase, MsgType.EndPowerTransfer, 1);
                             // The delta runs from the stop of the FOD status response to the start
                             // of removal, and the limit is 10 s, the same as in TC1.
                             TurnOff_delta = removePowermsg.dStartTime - FodStatResp.dStopTime;

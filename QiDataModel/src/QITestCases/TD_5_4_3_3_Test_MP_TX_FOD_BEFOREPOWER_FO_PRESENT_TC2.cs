@@ -146,9 +146,10 @@ namespace QiDataModel.QITestCases
                             qitest.AddTest(currtestres3);
 
                             var TurnOffphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.TurnOffFODPingPhase,expectedQIPhase.index, ExpectedmsginPhase: MsgType.FOD_NEeg );
-                            if (TurnOffphase != null)
+                            // A turn-off phase without the end-power-transfer message counts as no detach.
+                            var removePowermsg = ObjComm.objhelper.GetExpectedPacketfromPhase(TurnOffphase, MsgType.EndPowerTransfer, 1);
+                            if (removePowermsg != null)
                             {
-                                var removePowermsg = ObjComm.objhelper.GetExpectedPacketfromPhase(TurnOffphase, MsgType.EndPowerTransfer, 1);
                                 // The delta is measured from the start of the SRQ/en packet, not
                                 // from the FOD status response, and must be under 0.03 s. For
                                 // example, SRQ at 5.200 s and removal at 5.220 s gives 0.020 s,
