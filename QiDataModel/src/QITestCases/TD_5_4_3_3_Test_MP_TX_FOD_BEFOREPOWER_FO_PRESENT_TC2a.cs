@@ -191,12 +191,10 @@ namespace QiDataModel.QITestCases
                             qitest.AddTest(testResultTimer1);
 
                             var _signalremoval = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, _NegPhase.index, 0, MsgType.ID_PROP_RX);
-                            if (_signalremoval != null)
+                            // A power transfer phase without a signal strength packet counts as no detach.
+                            QIMsg _FODDetach = ObjComm.objhelper.GetExpectedPacketfromPhase(_signalremoval, MsgType.MEAS_PACKET_SIGNAL_STRENGTH, 1);
+                            if (_FODDetach != null)
                             {
-                                // If that phase has no signal strength packet, _FODDetach is null
-                                // and the subtraction below throws; the exception is caught and
-                                // logged in ValidateTest.
-                                QIMsg _FODDetach = ObjComm.objhelper.GetExpectedPacketfromPhase(_signalremoval, MsgType.MEAS_PACKET_SIGNAL_STRENGTH, 1);
                                 // Time from the SRQ/en request to the first signal strength packet
                                 // of the next power transfer phase, for example 0.012 s, which
                                 // passes against the 30 ms limit.
