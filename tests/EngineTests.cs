@@ -1152,19 +1152,32 @@ namespace Tests
 
         /// <summary>
         /// 5.4.3.3 with a foreign object: the transmitter NAKs the FOD status packet and enters the
-        /// turn-off phase, but the capture holds no End Power Transfer there: the removal timing
-        /// step is still reported.
+        /// phase where it removes power (the turn-off phase; in TC2a the next power transfer phase),
+        /// but the capture holds no End Power Transfer (TC2a: signal strength packet) there: the
+        /// removal timing step is still reported.
         /// </summary>
-        [Fact]
-        public void AFodTurnOffPhaseWithoutEndPowerPacketStillReportsTheRemovalTiming()
+        [Theory]
+        [InlineData(ComplianceTestEnum.TD_5_4_3_3_Test_MP_TX_FOD_BEFOREPOWER_FO_PRESENT_TC1)]
+        [InlineData(ComplianceTestEnum.TD_5_4_3_3_Test_MP_TX_FOD_BEFOREPOWER_FO_PRESENT_TC1a)]
+        [InlineData(ComplianceTestEnum.TD_5_4_3_3_Test_MP_TX_FOD_BEFOREPOWER_FO_PRESENT_TC2)]
+        [InlineData(ComplianceTestEnum.TD_5_4_3_3_Test_MP_TX_FOD_BEFOREPOWER_FO_PRESENT_TC2a)]
+        public void AFodRemovalPhaseWithoutItsRemovalPacketStillReportsTheRemovalTiming(ComplianceTestEnum testCase)
         {
-            TeldeVio.QIMsg nak = Packet(TeldeVio.MsgType.NAK, TeldeVio.Phase_Type.FOD_NegotiationPhase, 1.05);
+            // TC2 and TC2a look for a negotiation phase of at least 10 packets holding the SRQ/en packet.
+            bool tc2a = testCase == ComplianceTestEnum.TD_5_4_3_3_Test_MP_TX_FOD_BEFOREPOWER_FO_PRESENT_TC2a;
+            TeldeVio.Phase_Type negotiation = tc2a ? TeldeVio.Phase_Type.Negotiation_Phase : TeldeVio.Phase_Type.FOD_NegotiationPhase;
+            TeldeVio.MsgType filler = tc2a ? TeldeVio.MsgType.ID_PROP_RX : TeldeVio.MsgType.FOD_NEeg;
+            TeldeVio.QIMsg nak = Packet(tc2a ? TeldeVio.MsgType.MEAS_PACKET_NAK : TeldeVio.MsgType.NAK, negotiation, 1.05);
             nak.msgCategory = TeldeVio.MsgCategory.ResponseType_2;
-            QITestResult result = Grade(ComplianceTestEnum.TD_5_4_3_3_Test_MP_TX_FOD_BEFOREPOWER_FO_PRESENT_TC1, new List<TeldeVio.iMsg> {
-                Packet(TeldeVio.MsgType.FODStatus, TeldeVio.Phase_Type.FOD_NegotiationPhase, 1.0),
+            List<TeldeVio.iMsg> capture = new List<TeldeVio.iMsg> {
+                Packet(tc2a ? TeldeVio.MsgType.ID_DATA_PACKET_FOD_STATUS_1 : TeldeVio.MsgType.FODStatus, negotiation, 1.0),
                 nak,
-                Packet(TeldeVio.MsgType.FOD_NEeg, TeldeVio.Phase_Type.FOD_NegotiationPhase, 1.1),
-                Packet(TeldeVio.MsgType.FOD_NEeg, TeldeVio.Phase_Type.TurnOffFODPingPhase, 1.2) });
+                tc2a ? Packet(TeldeVio.MsgType.ID_PROP_TX, negotiation, 1.1, (int)TeldeVio.MsgDecodedEnum.SYN_PACKET_OBJECT_MESSAGE, 0)
+                     : Packet(TeldeVio.MsgType.SpecificRequest, negotiation, 1.1, (int)TeldeVio.MsgDecodedEnum.en_field, 0) };
+            for (int i = 0; i < 7; i++)
+                capture.Add(Packet(filler, negotiation, 1.15 + 0.05 * i));
+            capture.Add(Packet(filler, tc2a ? TeldeVio.Phase_Type.Power_Transfer_Phase : TeldeVio.Phase_Type.TurnOffFODPingPhase, 1.6));
+            QITestResult result = Grade(testCase, capture);
 
             Assert.Equal(TestResult.PASS, Step(result, "Response for FOD Status packet").TestResult);
             QITestResult timing = Step(result, "Verify timing of power signal removal");
