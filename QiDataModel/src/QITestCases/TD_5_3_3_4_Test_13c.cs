@@ -73,7 +73,7 @@ namespace QiDataModel.QITestCases
                 string strInfotext = "Monitor Picoscope application and measure Tcountlow to 50% stable value of BSUT .," + Environment.NewLine
                   + "Update Measured values.";
                 string TestSetupMessage = "Updated Measured Tcountlow Time";
-                // Never updated, so manual mode validates with a Tcountlow of 0.
+                // In manual mode the operator's measured time (in s) is the Tcountlow validated.
                 double dTCountLowTime = 0;
                 m_ObjComm.WaitFor(500);
 
@@ -88,7 +88,8 @@ namespace QiDataModel.QITestCases
                 {
                     if (ModuleHelper.IsManualMode == true)
                     {
-                        FWAppObj.FWHost.ShowMessage(strInfotext, testObj.TestCaseEnum.ToString());
+                        FWAppObj.FWHost.ShowMessage(strInfotext, testObj.TestCaseEnum.ToString(), Istextboxrequired: true);
+                        double.TryParse(FWAppObj.FWHost.UIMessageResponse.UserTextBoxInput, out dTCountLowTime);
                     }
                     else
                     {
