@@ -1186,17 +1186,21 @@ namespace Tests
         }
 
         /// <summary>
-        /// 5.4.3.2 heating prevention on a base power profile BSUT is marked not applicable, as its
-        /// note says, instead of being run.
+        /// 5.4.3.2 heating prevention (and the FOD cases with the same profile check) on a base
+        /// power profile BSUT is marked not applicable, as its note says, instead of being run.
         /// </summary>
-        [Fact]
-        public void HeatingPreventionIsNotApplicableToABasePowerProfileBsut()
+        [Theory]
+        [InlineData(ComplianceTestEnum.TD_5_4_3_2_Heating_prevention_MP_TX_PERF_FOD_MP, DutProfile.Base_Power_Profile, TestResult.NA)]
+        [InlineData(ComplianceTestEnum.TD_10_2_3_MP_TX_PREF_FOD_MP_TC1, DutProfile.BASE_POWER, TestResult.INFO)]
+        [InlineData(ComplianceTestEnum.TD_10_2_4_MP_TX_PREF_FOD_MP_TC2a, DutProfile.BASE_POWER, TestResult.PASS)]
+        public void HeatingPreventionIsNotApplicableToABasePowerProfileBsut(ComplianceTestEnum testCase, DutProfile profile, TestResult expected)
         {
             CreateEngine();
-            var test = new TD_5_4_3_2_Heating_prevention_MP_TX_PERF_FOD_MP { ObjComm = m_TesterComm };
-            test.testCase = new TestCaseDetails(ComplianceTestEnum.TD_5_4_3_2_Heating_prevention_MP_TX_PERF_FOD_MP, "TD_5_4_3_2_Heating_prevention_MP_TX_PERF_FOD_MP", TestGroup.BASE_STATION_TEST_CASES, "", false, QIAppMode.APP_ALL_V1_2_Only_1F_TX);
+            iTestCase test = (iTestCase)Activator.CreateInstance(typeof(ModuleHelper).Assembly.GetTypes().First(t => t.Name == testCase.ToString()));
+            test.ObjComm = m_TesterComm;
+            test.testCase = new TestCaseDetails(testCase, testCase.ToString(), TestGroup.BASE_STATION_TEST_CASES, "", false, QIAppMode.APP_ALL_V1_2_Only_1F_TX);
             DutProfile saved = TeldeVio.QIHelper._dutProfile;
-            TeldeVio.QIHelper._dutProfile = DutProfile.Base_Power_Profile;
+            TeldeVio.QIHelper._dutProfile = profile;
             try
             {
                 test.ExecuteTestcase();
@@ -1205,7 +1209,7 @@ namespace Tests
             {
                 TeldeVio.QIHelper._dutProfile = saved;
             }
-            Assert.Equal(TestResult.NA, test.testCase.TestResultObject.TestResult);
+            Assert.Equal(expected, test.testCase.TestResultObject.TestResult);
             Assert.Contains("not Applicable to Base Power Profile", test.testCase.TestResultObject.TestDesc);
         }
     }

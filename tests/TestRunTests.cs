@@ -478,15 +478,16 @@ namespace Tests
                 TestRun.Stop(standIn);
             }
         }
-    
 
         /// <summary>
-        /// 5.3.4.1 runs for an extended power DUT and is not applicable to a Base Power one.
+        /// 5.3.4.1 (and the cases with the same profile check) runs for an extended power DUT and
+        /// is not applicable to a Base Power one.
         /// </summary>
         [Theory]
-        [InlineData(DutProfile.EPP, false, TestResult.NOT_EXECUTED)]
-        [InlineData(DutProfile.BASE_POWER, true, TestResult.NA)]
-        public void TheNegotiationCaseIsNotApplicableOnlyToABasePowerDut(DutProfile profile, bool notApplicable, TestResult expected)
+        [InlineData(ComplianceTestEnum.TD_5_3_4_1_Response_to_correctly_transmitted_Packets_MP_TX_SYSCTRL_NEG_RESPCOR, DutProfile.EPP, false, TestResult.NOT_EXECUTED)]
+        [InlineData(ComplianceTestEnum.TD_5_3_4_1_Response_to_correctly_transmitted_Packets_MP_TX_SYSCTRL_NEG_RESPCOR, DutProfile.BASE_POWER, true, TestResult.NA)]
+        [InlineData(ComplianceTestEnum.TD_5_3_4_2_Negotiation_Packet_Response_Timing_MP_TX_SYSCTRL_NEG_RESPTIME, DutProfile.BASE_POWER, true, TestResult.NA)]
+        public void TheNegotiationCaseIsNotApplicableOnlyToABasePowerDut(ComplianceTestEnum testCase, DutProfile profile, bool notApplicable, TestResult expected)
         {
             ControllerHelper unused = ControllerHelper.GetControllerHelper;
             AppFrameWork.C3MoiConfigurations.QIConfiguration config = (AppFrameWork.C3MoiConfigurations.QIConfiguration)FWAppObj.FWHost.PropertyBag.GetPropertyValue(PropertyItem.QIConfigurationData);
@@ -494,7 +495,7 @@ namespace Tests
             config.DutProfile = profile;
             try
             {
-                TestCaseDetails test = RunWith("generic_ping_id_cfg_pt", ComplianceTestEnum.TD_5_3_4_1_Response_to_correctly_transmitted_Packets_MP_TX_SYSCTRL_NEG_RESPCOR, 60);
+                TestCaseDetails test = RunWith("generic_ping_id_cfg_pt", testCase, 60);
                 Assert.True(notApplicable == test.TestResultObject.TestDesc.Contains("not Applicable"), TestRun.Describe(test));
                 Assert.True(test.TestResultObject.TestResult == expected, TestRun.Describe(test));
             }

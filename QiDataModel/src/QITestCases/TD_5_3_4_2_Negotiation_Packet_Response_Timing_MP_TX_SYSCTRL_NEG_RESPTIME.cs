@@ -56,8 +56,8 @@ namespace QiDataModel.QITestCases
         public bool ExecuteTestcase()
         {
             bool functionReturnValue = false;
-            // Non-Base-Power profiles get NA, the same as in 5.3.4.1.
-            if (QIHelper._dutProfile == DutProfile.BASE_POWER)
+            // A Base Power profile gets NA, the same as in 5.3.4.1.
+            if (QIHelper._dutProfile != DutProfile.BASE_POWER)
             {
                 if (testCase.TestResultObject.TestList.Count > 0)
                 {
@@ -116,7 +116,7 @@ namespace QiDataModel.QITestCases
                         #endregion
                     }
                 }
-                else
+                else if (testCase.TestResultObject.TestResult != TestResult.NA)
                 {
                     testCase.TestResultObject.UpdateTestResult( TestResult.NOT_EXECUTED);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, verify setup and re-run");

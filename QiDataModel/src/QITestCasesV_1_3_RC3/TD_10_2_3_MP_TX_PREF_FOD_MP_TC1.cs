@@ -38,7 +38,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
         public bool ExecuteTestcase()
         {
             bool result = false;
-            if (QIHelper._dutProfile == DutProfile.BASE_POWER)
+            if (QIHelper._dutProfile != DutProfile.BASE_POWER)
             {
                 // The temperature stream must be on before RUN_Load, whose thermomux check depends
                 // on it. It is turned off again after the loop.
@@ -74,7 +74,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
             }
             else
             {
-                // This branch runs only when the DUT profile is not BASE_POWER.
+                // This branch runs only when the DUT profile is BASE_POWER.
                 testObj.TestResultObject.UpdateTestResult(TestResult.INFO);
                 testObj.TestResultObject.UpdateTestDesc("Test case is not Applicable to Base Power Profile BSUT's.", -1);
             }

@@ -38,7 +38,7 @@ namespace QiDataModel.QITestCasesV_1_3_RC3
         public bool ExecuteTestcase()
         {
             bool ret_Value = false;
-            if (QIHelper._dutProfile == DutProfile.BASE_POWER)
+            if (QIHelper._dutProfile != DutProfile.BASE_POWER)
             {
                 FWAppObj.FWHost.RTDataManager.TemperatureStreamEnable = true;
 
