@@ -1212,5 +1212,31 @@ namespace Tests
             Assert.Equal(expected, test.testCase.TestResultObject.TestResult);
             Assert.Contains("not Applicable to Base Power Profile", test.testCase.TestResultObject.TestDesc);
         }
+
+        /// <summary>
+        /// 5.3.4.3 remove power, test cases 2 and 3: a power removal phase without its power
+        /// transfer end packet fails the Tterminate step instead of dropping it.
+        /// </summary>
+        [Theory]
+        [InlineData(1, "Verify Tterminate")]
+        [InlineData(2, "Verify BSUT to terminate Power")]
+        public void ARemovalPhaseWithoutItsRemovalPacketFailsTheTterminateStep(int subtest, string stepName)
+        {
+            CreateEngine();
+            QIvalidationhelper capture = new QIvalidationhelper(new List<TeldeVio.iMsg> {
+                Packet(TeldeVio.MsgType.GeneralRequest, TeldeVio.Phase_Type.Negotiation_Phase, 1.000),
+                Packet(TeldeVio.MsgType.EndPowerTransfer, TeldeVio.Phase_Type.Power_Transfer_Phase, 1.100, (int)TeldeVio.MsgDecodedEnum.EndPowerTransferCode, 10),
+                Packet(TeldeVio.MsgType.ControlError, TeldeVio.Phase_Type.Power_Removal_Phase, 1.120) });
+            TD_5_3_4_3_Negotiation_Remove_Power_MP_TX_SYSCTRL_NEG_RMPOW testCase = new TD_5_3_4_3_Negotiation_Remove_Power_MP_TX_SYSCTRL_NEG_RMPOW { ObjComm = m_TesterComm };
+            QITestResult result = new QITestResult("Test case " + (subtest + 1), subtest);
+            if (subtest == 1)
+                testCase.ValidateSubtest1(result, capture);
+            else
+                testCase.ValidateSubtest2(result, capture);
+
+            QITestResult step = Step(result, stepName);
+            Assert.True(step != null, string.Join(" | ", result.TestList.Select(x => x.TestName)));
+            Assert.Equal(TestResult.FAIL, step.TestResult);
+        }
     }
 }

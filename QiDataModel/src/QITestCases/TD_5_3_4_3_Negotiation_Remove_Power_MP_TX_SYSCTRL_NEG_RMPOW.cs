@@ -256,9 +256,9 @@ namespace QiDataModel.QITestCases
                     // The power removal phase is searched from the power transfer phase index on,
                     // so removal from an earlier phase is not counted.
                     QIPhaseControl nextpowerphase = m_ObjComm.objhelper.GetExpectedQIphase(qiPktdata.QIPhaseControl, Phase_Type.Power_Removal_Phase, powerTransfer_ExpQIPhase.index);
-                    if (nextpowerphase != null)
+                    QIMsg expected = m_ObjComm.objhelper.GetExpectedPacketfromPhase(nextpowerphase, MsgType.Power_Transfer_End, 1);
+                    if (expected != null)
                     {
-                        QIMsg expected = m_ObjComm.objhelper.GetExpectedPacketfromPhase(nextpowerphase, MsgType.Power_Transfer_End, 1);
                         // Times are in seconds, so 0.028 is the 28 ms limit; for example, an end
                         // at 1.000 s and a removal at 1.020 s gives 0.020, which passes.
                         TterminateTimeDiff = expected.dStartTime - actual.dStopTime;
@@ -327,7 +327,8 @@ namespace QiDataModel.QITestCases
                         if (nextpowerphase != null)
                         {
                             QIMsg expected = m_ObjComm.objhelper.GetExpectedPacketfromPhase(nextpowerphase, MsgType.Power_Transfer_End, 1);
-                            // With no removal packet found, no Tterminate result is added at all.
+                            // With no removal packet found, the Tterminate check fails as with
+                            // no removal phase.
                             if (expected != null)
                             {
                                 // The interval runs from the stop time of the last message in the
@@ -339,6 +340,12 @@ namespace QiDataModel.QITestCases
                                 else
                                     verifyTterminate.UpdateTestResult(TestResult.FAIL);
                                 verifyTterminate.UpdateTestDesc("BSUT removed power signal at " + ModuleHelper.FormatTime(TterminateTimeDiff, Units.MILLI_SEC) + ", Limit is <2Sec");
+                                testobj.AddTest(verifyTterminate);
+                            }
+                            else
+                            {
+                                verifyTterminate.UpdateTestResult(TestResult.FAIL);
+                                verifyTterminate.UpdateTestDesc("BSUT could not terminate Power.");
                                 testobj.AddTest(verifyTterminate);
                             }
                         }
