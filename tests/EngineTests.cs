@@ -1238,5 +1238,26 @@ namespace Tests
             Assert.True(step != null, string.Join(" | ", result.TestList.Select(x => x.TestName)));
             Assert.Equal(TestResult.FAIL, step.TestResult);
         }
+
+        /// <summary>
+        /// 5.3.4.3 TC2: the BSUT's CE in the discharging phase 10 ms after the End Power Transfer
+        /// packet passes Tterminate, 40 ms fails it.
+        /// </summary>
+        [Theory]
+        [InlineData(0.010, TestResult.PASS)]
+        [InlineData(0.040, TestResult.FAIL)]
+        public void TterminateAfterTheEndPowerTransferPacketIsGradedAgainst28ms(double? delay, TestResult expected)
+        {
+            TeldeVio.Phase_Type pt = TeldeVio.Phase_Type.Power_Transfer_Phase, discharging = TeldeVio.Phase_Type.Discharging_phase;
+            QITestResult result = Grade(ComplianceTestEnum.TD_5_3_4_3_Test_MP_TX_SYSCTRL_NEG_RMPOW_TC2, new List<TeldeVio.iMsg> {
+                Packet(TeldeVio.MsgType.REAL, pt, 1.000),
+                Packet(TeldeVio.MsgType.EndPowerTransfer, pt, 1.100, (int)TeldeVio.MsgDecodedEnum.EndPowerTransferCode, 10),
+                Packet(TeldeVio.MsgType.REAL, discharging, 1.105 + (delay ?? 0.010)),
+                Packet(delay == null ? TeldeVio.MsgType.REAL : TeldeVio.MsgType.ControlError, discharging, 1.105 + (delay ?? 0.010)) });
+
+            QITestResult step = Step(result, "Verify Tterminate");
+            Assert.True(step != null, string.Join(" | ", result.TestList.Select(x => x.TestName)));
+            Assert.Equal(expected, step.TestResult);
+        }
     }
 }

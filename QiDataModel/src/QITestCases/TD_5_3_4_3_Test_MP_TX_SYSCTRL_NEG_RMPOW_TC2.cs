@@ -182,13 +182,12 @@ namespace QiDataModel.QITestCases
                         // leaving subtest 4 unrecorded.
                         QIMsg qiPacketobj1 = ObjComm.objhelper.GetExpectedPacketfromPhase(phaseobj1, MsgType.ControlError, 1);
                         // Times are in seconds. For example, a CE starting at 1.050 s after an EPT
-                        // ending at 1.020 s gives 0.030 s, which is at least 0.028 and so is
-                        // marked compliant.
+                        // ending at 1.020 s gives 0.030 s, which is at least 0.028 and so fails.
                         Tterminate = qiPacketobj1.dStartTime - qiPacketobj.dStopTime;
                         if (Tterminate < 0.028)
-                            Subtestobj4.UpdateTestResult(TestResult.NA);
+                            Subtestobj4.UpdateTestResult(TestResult.PASS);
                         else
-                            Subtestobj4.UpdateTestResult(TestResult.TEST_COMPLIANT);
+                            Subtestobj4.UpdateTestResult(TestResult.FAIL);
                         ModuleHelper.Map_TestResult_Index_Timing(Subtestobj4, qiPacketobj.GlobalPktIndex, qiPacketobj.dStopTime, qiPacketobj1.dStartTime);
 
                         // Logs the EPT stop time alongside the raw Tterminate value, which is in
