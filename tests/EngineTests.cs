@@ -1241,11 +1241,12 @@ namespace Tests
 
         /// <summary>
         /// 5.3.4.3 TC2: the BSUT's CE in the discharging phase 10 ms after the End Power Transfer
-        /// packet passes Tterminate, 40 ms fails it.
+        /// packet passes Tterminate, 40 ms fails it; a discharging phase without CE is not tested.
         /// </summary>
         [Theory]
         [InlineData(0.010, TestResult.PASS)]
         [InlineData(0.040, TestResult.FAIL)]
+        [InlineData(null, TestResult.NOT_TESTED)]
         public void TterminateAfterTheEndPowerTransferPacketIsGradedAgainst28ms(double? delay, TestResult expected)
         {
             TeldeVio.Phase_Type pt = TeldeVio.Phase_Type.Power_Transfer_Phase, discharging = TeldeVio.Phase_Type.Discharging_phase;

@@ -175,12 +175,10 @@ namespace QiDataModel.QITestCases
                     double Tterminate = 0;
                     //5.3.4.3: power signal removed after EPT
                     QIPhaseControl phaseobj1 = m_ObjComm.objhelper.GetExpectedQIphase(qiPktdata.QIPhaseControl, Phase_Type.Discharging_phase, phaseObject.index, 0, MsgType.REAL);
-                    if (phaseobj1 != null)
+                    // A discharging phase without a CE packet is reported as no discharging phase.
+                    QIMsg qiPacketobj1 = ObjComm.objhelper.GetExpectedPacketfromPhase(phaseobj1, MsgType.ControlError, 1);
+                    if (qiPacketobj1 != null)
                     {
-                        // Reads dStartTime without a null check, so a discharging phase that has
-                        // no CE packet raises an exception. ValidateTest catches and logs it,
-                        // leaving subtest 4 unrecorded.
-                        QIMsg qiPacketobj1 = ObjComm.objhelper.GetExpectedPacketfromPhase(phaseobj1, MsgType.ControlError, 1);
                         // Times are in seconds. For example, a CE starting at 1.050 s after an EPT
                         // ending at 1.020 s gives 0.030 s, which is at least 0.028 and so fails.
                         Tterminate = qiPacketobj1.dStartTime - qiPacketobj.dStopTime;
