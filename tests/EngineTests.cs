@@ -1260,5 +1260,25 @@ namespace Tests
             Assert.True(step != null, string.Join(" | ", result.TestList.Select(x => x.TestName)));
             Assert.Equal(expected, step.TestResult);
         }
+
+        /// <summary>
+        /// 5.3.4.3 TC3: negotiation without SRQ/en, the negotiation end and a power transfer phase
+        /// ending in EPT: the negotiation phase is found and the power removal is timed from it.
+        /// </summary>
+        [Fact]
+        public void NegotiationEndingWithoutSrqEnIsTimedFromTheNegotiationPhase()
+        {
+            TeldeVio.Phase_Type neg = TeldeVio.Phase_Type.Negotiation_Phase, end = TeldeVio.Phase_Type.NegotiationEnd, pt = TeldeVio.Phase_Type.Power_Transfer_Phase;
+            QITestResult result = Grade(ComplianceTestEnum.TD_5_3_4_3_Test_MP_TX_SYSCTRL_NEG_RMPOW_TC3, new List<TeldeVio.iMsg> {
+                Packet(TeldeVio.MsgType.GeneralRequest, neg, 1.000),
+                Packet(TeldeVio.MsgType.PowerControlHoldOff, end, 1.100),
+                Packet(TeldeVio.MsgType.PowerControlHoldOff, pt, 1.200),
+                Packet(TeldeVio.MsgType.EndPowerTransfer, pt, 1.500) });
+
+            Assert.Equal(TestResult.PASS, Step(result, "Verify BSUT entered into Negotiation phase")?.TestResult);
+            QITestResult step = Step(result, "Verify BSUT to terminate Power");
+            Assert.True(step != null, string.Join(" | ", result.TestList.Select(x => x.TestName)));
+            Assert.Equal(TestResult.PASS, step.TestResult);
+        }
     }
 }

@@ -149,7 +149,7 @@ namespace QiDataModel.QITestCases
             {
                 Subtest1.UpdateTestResult(TestResult.PASS);
                 testobj.AddTest(Subtest1);
-                QIPhaseControl Nego = m_ObjComm.objhelper.GetPreviousQIPhase(qiPktdata.QIPhaseControl, Phase_Type.Stop_State, Cal.index);
+                QIPhaseControl Nego = m_ObjComm.objhelper.GetPreviousQIPhase(qiPktdata.QIPhaseControl, Phase_Type.Negotiation_Phase, Cal.index);
                 if (Nego != null)
                 {
                     Subtest2.UpdateTestResult(TestResult.PASS);
