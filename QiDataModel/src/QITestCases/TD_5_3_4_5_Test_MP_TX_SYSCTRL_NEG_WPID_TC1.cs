@@ -148,13 +148,13 @@ namespace QiDataModel.QITestCases
 
                 // ValidateGeneralRequest fills sub2 before the checks below decide whether it is
                 // reported.
-                ObjComm.objhelper.ValidateGeneralRequest(qiphasecontrol, sub2, MsgType.GeneralRequest, 0x31);
+                ObjComm.objhelper.ValidateGeneralRequest(qiphasecontrol, sub2, MsgType.CAP, 0x31);
 
                 var genrequestmsgs = ObjComm.objhelper.GetGeneralRequestmsgs(qiphasecontrol, 0x31);
                 // Index 1 is read, so at least two general request messages are required.
                 if (genrequestmsgs.Count > 1)
                 {
-                    if (genrequestmsgs[1].msgType == MsgType.GeneralRequest)
+                    if (genrequestmsgs[1].msgType == MsgType.CAP)
                     {
                         testobj.AddTest(sub2);
 
