@@ -1282,19 +1282,21 @@ namespace Tests
         }
 
         /// <summary>
-        /// 5.3.4.5 TC1: the transmitter answers the general request for its capability with the
+        /// 5.3.4.5 TC1, TC2: the transmitter answers the general request for its capability with the
         /// capability packet: the WPID step is graded instead of the answer being reported INVALID.
         /// </summary>
-        [Fact]
-        public void ACapabilityAnswerToTheGeneralRequestLetsTheWpidStepBeGraded()
+        [Theory]
+        [InlineData(ComplianceTestEnum.TD_5_3_4_5_Test_MP_TX_SYSCTRL_NEG_WPID_TC1, "Verify WPID packet (0x54)")]
+        [InlineData(ComplianceTestEnum.TD_5_3_4_5_Test_MP_TX_SYSCTRL_NEG_WPID_TC2, "Verify WPID packet (0x55)")]
+        public void ACapabilityAnswerToTheGeneralRequestLetsTheWpidStepBeGraded(ComplianceTestEnum testCase, string wpidStep)
         {
             TeldeVio.Phase_Type neg = TeldeVio.Phase_Type.Negotiation_Phase;
             TeldeVio.QIMsg capability = Packet(TeldeVio.MsgType.CAP, neg, 1.050, (int)TeldeVio.MsgDecodedEnum.BSUT, 1);
             capability.msgCategory = TeldeVio.MsgCategory.ResponseType_2;
-            QITestResult result = Grade(ComplianceTestEnum.TD_5_3_4_5_Test_MP_TX_SYSCTRL_NEG_WPID_TC1, new List<TeldeVio.iMsg> {
+            QITestResult result = Grade(testCase, new List<TeldeVio.iMsg> {
                 Packet(TeldeVio.MsgType.GeneralRequest, neg, 1.000, (int)TeldeVio.MsgDecodedEnum.RequestedField1, 0x31), capability });
 
-            Assert.True(Step(result, "Verify WPID packet (0x54)") != null, string.Join(" | ", result.TestList.Select(x => x.TestName + " " + x.TestResult)));
+            Assert.True(Step(result, wpidStep) != null, string.Join(" | ", result.TestList.Select(x => x.TestName + " " + x.TestResult)));
             Assert.DoesNotContain(result.TestList, x => x.TestResult == TestResult.INVALID);
         }
     }

@@ -143,14 +143,14 @@ namespace QiDataModel.QITestCases
                 sub1.UpdateTestResult(TestResult.OBSERVATION);
                 testobj.AddTest(sub1);
 
-                ObjComm.objhelper.ValidateGeneralRequest(qiphasecontrol, sub2, MsgType.GeneralRequest, 0x31);
+                ObjComm.objhelper.ValidateGeneralRequest(qiphasecontrol, sub2, MsgType.CAP, 0x31);
                 testobj.AddTest(sub2);
 
                 var genrequestmsgs = ObjComm.objhelper.GetGeneralRequestmsgs(qiphasecontrol, 0x31);
                 // Index 1 is read, so at least two general request messages must be present.
                 if (genrequestmsgs.Count > 1)
                 {
-                    if (genrequestmsgs[1].msgType == MsgType.GeneralRequest)
+                    if (genrequestmsgs[1].msgType == MsgType.CAP)
                     {
                         var qiMsgElement = ObjComm.objhelper.GetQIdecodedElement(genrequestmsgs[1].iMsgElements,
                                                                                  MsgDecodedEnum.BSUT);
