@@ -1282,12 +1282,13 @@ namespace Tests
         }
 
         /// <summary>
-        /// 5.3.4.5 TC1, TC2: the transmitter answers the general request for its capability with the
+        /// 5.3.4.5 TC1-TC3: the transmitter answers the general request for its capability with the
         /// capability packet: the WPID step is graded instead of the answer being reported INVALID.
         /// </summary>
         [Theory]
         [InlineData(ComplianceTestEnum.TD_5_3_4_5_Test_MP_TX_SYSCTRL_NEG_WPID_TC1, "Verify WPID packet (0x54)")]
         [InlineData(ComplianceTestEnum.TD_5_3_4_5_Test_MP_TX_SYSCTRL_NEG_WPID_TC2, "Verify WPID packet (0x55)")]
+        [InlineData(ComplianceTestEnum.TD_5_3_4_5_Test_MP_TX_SYSCTRL_NEG_WPID_TC3, "Verify WPID packet (0x55)")]
         public void ACapabilityAnswerToTheGeneralRequestLetsTheWpidStepBeGraded(ComplianceTestEnum testCase, string wpidStep)
         {
             TeldeVio.Phase_Type neg = TeldeVio.Phase_Type.Negotiation_Phase;

@@ -146,7 +146,7 @@ namespace QiDataModel.QITestCases
                 sub1.UpdateTestResult(TestResult.OBSERVATION);
                 testobj.AddTest(sub1);
 
-                ObjComm.objhelper.ValidateGeneralRequest(qiphasecontrol, sub2, MsgType.GeneralRequest, 0x31);
+                ObjComm.objhelper.ValidateGeneralRequest(qiphasecontrol, sub2, MsgType.CAP, 0x31);
                 testobj.AddTest(sub2);
 
                 var genrequestmsgs = ObjComm.objhelper.GetGeneralRequestmsgs(qiphasecontrol, 0x31);
@@ -154,7 +154,7 @@ namespace QiDataModel.QITestCases
                 // required.
                 if (genrequestmsgs.Count > 1)
                 {
-                    if (genrequestmsgs[1].msgType == MsgType.GeneralRequest)
+                    if (genrequestmsgs[1].msgType == MsgType.CAP)
                     {
                         var qiMsgElement = ObjComm.objhelper.GetQIdecodedElement(genrequestmsgs[1].iMsgElements,
                                                                                  MsgDecodedEnum.BSUT);
