@@ -262,7 +262,7 @@ namespace QiDataModel.QITestCases
                         icmd = (QIMsg)imsg;
                         if (icmd.msgType == MsgType.Command)//CommandMsg
                         {
-                            QIMsgElement qIMsgElement = ObjComm.objhelper.GetQIdecodedElement(icmd.iMsgElements, MsgDecodedEnum.guaranteed_power);
+                            QIMsgElement qIMsgElement = ObjComm.objhelper.GetQIdecodedElement(icmd.iMsgElements, MsgDecodedEnum.controlerror);
                             if (qIMsgElement != null)
                             {
                                 int value = QIHelper.ConvertTwosComplementByteToInteger((byte)qIMsgElement.ParamValue);
