@@ -666,6 +666,7 @@ namespace QiDataModel.QITestCases
                             ControlErrrorAfter9_6Ohms.UpdateTestResult(TestResult.FAIL);
                         }
                         testobj.AddTest(ControlErrrorAfter9_6Ohms);
+                        testobj.AddTest(ReceivedGuaranteedPowerIn9_6Ohms);
                     }
                     else
                     {
