@@ -621,10 +621,9 @@ namespace QiDataModel.QITestCases
                                             if (timestamp != null)
                                             {
                                                 receivedVoltageat9_6Ohms = FWAppObj.FWHost.RTDataManager.GetAverageValue(2, timestamp.dStopTime + 0.050, 0.010);
-                                                // A reading outside the window is recorded as not
-                                                // executed rather than failed.
+                                                // A reading outside the window fails the step.
                                                 if ((receivedVoltageat9_6Ohms < 11.4) || (receivedVoltageat9_6Ohms > 12.6))
-                                                    ReceivedGuaranteedPowerIn9_6Ohms.UpdateTestResult(TestResult.NOT_EXECUTED);
+                                                    ReceivedGuaranteedPowerIn9_6Ohms.UpdateTestResult(TestResult.FAIL);
                                                 else
                                                     ReceivedGuaranteedPowerIn9_6Ohms.UpdateTestResult(TestResult.PASS);
                                                 ReceivedGuaranteedPowerIn9_6Ohms.UpdateTestDesc("Measured voltage is " + ModuleHelper.FormatVolt(receivedVoltageat9_6Ohms) + " ,at " + ModuleHelper.FormatTime(timestamp.dStopTime + 0.050) + " Limits[11.4v ~ 12.6v]", -1);
