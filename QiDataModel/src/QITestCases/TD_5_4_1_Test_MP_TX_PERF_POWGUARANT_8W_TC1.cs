@@ -217,15 +217,16 @@ namespace QiDataModel.QITestCases
                             // TimeDemodvd2 value is below 8. For example, a coil voltage of 5 with
                             // a TimeDemodvd2 of 10 gives 25 / 5 = 5.
                             double prevcalratio = 4.205;
-                            // If no Set packet exists, SetMsg is null and the next line throws.
-                            // ValidateTest then swallows the exception and the remaining subtests
-                            // are not added.
+                            // Without a Set packet the default ratio is kept.
                             QIMsg SetMsg = QiPktData.qIMsgs.Find(x => (Msg)x.msgType == Msg.Set);
-                            double pkttdvd2 = m_ObjComm.objhelper.GetQIdecodedElement(SetMsg.iMsgElements, MsgDecodedEnum.TimeDemodvd2).DecodedVal;
-                            double pktrcvd2 = pkttdvd2/2;
-                            if ((pktrcvd2) < 8)
+                            if (SetMsg != null)
                             {
-                                prevcalratio = (Math.Pow(double.Parse(EnumHelper.GetCoilVoltageFromEnum(CoilType.TPR_MP1A)), 2) / (pktrcvd2));
+                                double pkttdvd2 = m_ObjComm.objhelper.GetQIdecodedElement(SetMsg.iMsgElements, MsgDecodedEnum.TimeDemodvd2).DecodedVal;
+                                double pktrcvd2 = pkttdvd2/2;
+                                if ((pktrcvd2) < 8)
+                                {
+                                    prevcalratio = (Math.Pow(double.Parse(EnumHelper.GetCoilVoltageFromEnum(CoilType.TPR_MP1A)), 2) / (pktrcvd2));
+                                }
                             }
 
                             // Searches all firmware assertion messages backward from the end for
