@@ -544,6 +544,7 @@ namespace QiDataModel.QITestCases
                                                     TD04_TestObj_Rectified_Volt_Vr.UpdateTestResult(TestResult.FAIL);
                                                 }
                                             }
+                                            testobj.AddTest(TD04_TestObj_Rectified_Volt_Vr);
                                         }
                                         else
                                         {
