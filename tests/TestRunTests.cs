@@ -305,6 +305,7 @@ namespace Tests
         [InlineData(ComplianceTestEnum.TD_5_3_1_Object_Placed, TestResult.NotDesignated)]
         [InlineData(ComplianceTestEnum.TD_5_3_2_Transfer_In_Progress, TestResult.FAIL)]
         [InlineData(ComplianceTestEnum.TD_5_3_5_Fault, TestResult.NotDesignated)]
+        [InlineData(ComplianceTestEnum.TD_5_3_4_Transfer_Complete, TestResult.NotDesignated)]
         public void ACaptureWithoutPowerTransferIsReportedAsTheCasesStep(ComplianceTestEnum testCase, TestResult expected)
         {
             Func<bool> answer = () =>

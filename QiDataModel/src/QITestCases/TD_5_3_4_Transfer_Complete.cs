@@ -162,9 +162,9 @@ namespace QiDataModel.QITestCases
                 }
                 else
                 {
-                    // As in the other tests, this NotDesignated result is not added to testobj.
                     VerifyBSUT_PTC.UpdateTestResult(TestResult.NotDesignated);
                     VerifyBSUT_PTC.UpdateTestDesc("Tester could not enter into power transfer phase , verify the setup and re-run.");
+                    testobj.AddTest(VerifyBSUT_PTC);
                 }
             }
             catch (Exception ex)
