@@ -1300,5 +1300,29 @@ namespace Tests
             Assert.True(Step(result, wpidStep) != null, string.Join(" | ", result.TestList.Select(x => x.TestName + " " + x.TestResult)));
             Assert.DoesNotContain(result.TestList, x => x.TestResult == TestResult.INVALID);
         }
+        }
+
+        /// <summary>
+        /// 16(a): the packet right after the tester's proprietary packet passes the step only when
+        /// it is a Control Error.
+        /// </summary>
+        [Theory]
+        [InlineData(TeldeVio.MsgType.ControlError, TestResult.Compliance)]
+        [InlineData(TeldeVio.MsgType.ReceivedPower, TestResult.Blank)]
+        public void Test16aPassesAProprietaryPacketOnlyWhenAControlErrorFollowsIt(TeldeVio.MsgType next, TestResult expected)
+        {
+            TeldeVio.Phase_Type pt = TeldeVio.Phase_Type.Power_Transfer_Phase;
+            List<TeldeVio.iMsg> capture = new List<TeldeVio.iMsg>();
+            for (int i = 0; i < 26; i++)
+                capture.Add(Packet(i == 0 ? TeldeVio.MsgType.IDTPKT_0x40 : TeldeVio.MsgType.ControlError, pt, 1 + 0.25 * i));
+            TeldeVio.QIMsg prop = Packet(TeldeVio.MsgType.Proprietary_0xE2, pt, 7.6);
+            prop.msgCategory = TeldeVio.MsgCategory.GeneralQi;
+            capture.Add(prop);
+            capture.Add(Packet(next, pt, 7.7, (int)TeldeVio.MsgDecodedEnum.ExpectedMSg, 1));
+
+            QITestResult step = Step(Grade(ComplianceTestEnum.TD_5_3_5_1_Test_16a, capture), "between successive conrol error packets");
+            Assert.True(step != null, "no proprietary packet step");
+            Assert.Equal(expected, step.TestResult);
+        }
     }
 }

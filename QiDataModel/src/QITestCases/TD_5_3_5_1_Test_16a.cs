@@ -143,10 +143,9 @@ namespace QiDataModel.QITestCases
             QIMsg proppkt = ObjComm.objhelper.GetQImessage(qimsgs, false,propType, MsgCategory.GeneralQi);
             if (proppkt != null)
             {
-               // The message right after the proprietary packet must be an expected message. The
-               // code only checks that it exists, not that it is a Control Error.
+               // The message right after the proprietary packet must be a Control Error.
                QIMsg controlerror = ObjComm.objhelper.GetImmediateQImsg(qimsgs, proppkt, true, MsgDecodedEnum.ExpectedMSg);
-                if (controlerror != null)
+                if (controlerror != null && controlerror.msgType == MsgType.ControlError)
                 {
                     qITest.UpdateTestResult(TestResult.Compliance);
                 }
