@@ -1324,5 +1324,23 @@ namespace Tests
             Assert.True(step != null, "no proprietary packet step");
             Assert.Equal(expected, step.TestResult);
         }
+
+        /// <summary>
+        /// 16(b): a stay of twelve seconds or more in the power transfer phase passes its step, a
+        /// shorter one fails it.
+        /// </summary>
+        [Theory]
+        [InlineData(13.0, TestResult.PASS)]
+        [InlineData(5.0, TestResult.FAIL)]
+        public void Test16bGradesTheStayInPowerTransferByItsLength(double seconds, TestResult expected)
+        {
+            List<TeldeVio.iMsg> capture = new List<TeldeVio.iMsg>();
+            for (int i = 0; i < 8; i++)
+                capture.Add(Packet(i == 0 ? TeldeVio.MsgType.MSG_GEN_REQ_33 : TeldeVio.MsgType.ControlError, TeldeVio.Phase_Type.Power_Transfer_Phase, 1 + seconds * i / 7));
+
+            QITestResult step = Step(Grade(ComplianceTestEnum.TD_5_3_5_1_Test_16b, capture), "continue into power transfer phase.");
+            Assert.True(step != null, "no power transfer step");
+            Assert.Equal(expected, step.TestResult);
+        }
     }
 }

@@ -172,16 +172,15 @@ namespace QiDataModel.QITestCases
                     var endmsg = qiphasecontrol.qIMsgs.Last();
                     var difftime = endmsg.dStopTime - startmsg.dStartTime;
 
-                    // A duration of 12 or more gives OBSERVATION and anything shorter gives PASS,
-                    // which is the reverse of what the description texts suggest.
+                    // A duration of 12 or more gives PASS and anything shorter gives FAIL.
                     if (difftime >= 12)
                     {
-                        sub1.UpdateTestResult(TestResult.OBSERVATION);
+                        sub1.UpdateTestResult(TestResult.PASS);
                         sub1.UpdateTestDesc("BSUT stayed in Power Transfer phase for more than 12seconds");
                     }
                     else
                     {
-                        sub1.UpdateTestResult(TestResult.PASS);
+                        sub1.UpdateTestResult(TestResult.FAIL);
                         sub1.UpdateTestDesc(
                                             "BSUT not stayed in Power Transfer phase for atleast 12 seconds");
                     }
