@@ -1342,5 +1342,26 @@ namespace Tests
             Assert.True(step != null, "no power transfer step");
             Assert.Equal(expected, step.TestResult);
         }
+
+        /// <summary>
+        /// 18: the identification and configuration follow the power transfer phase and no power
+        /// transfer phase comes after them: the detach step is still graded, as failed.
+        /// </summary>
+        [Fact]
+        public void Test18GradesTheDetachWhenNoPowerTransferFollowsTheConfiguration()
+        {
+            List<TeldeVio.iMsg> capture = new List<TeldeVio.iMsg> {
+                Packet(TeldeVio.MsgType.Digital_Ping, TeldeVio.Phase_Type.Digital_Ping, 1.000),
+                Packet(TeldeVio.MsgType.SignalStrength, TeldeVio.Phase_Type.Digital_Ping, 1.045),
+                Packet(TeldeVio.MsgType.IDTPKT_0x40, TeldeVio.Phase_Type.Power_Transfer_Phase, 1.100),
+                Packet(TeldeVio.MsgType.IDTPKT_0x40, TeldeVio.Phase_Type.Singleldt, 2.000),
+                Packet(TeldeVio.MsgType.Identification, TeldeVio.Phase_Type.Singleldt, 2.020),
+                Packet(TeldeVio.MsgType.Configuration, TeldeVio.Phase_Type.Singleldt, 2.040) };
+            capture.ForEach(x => ((TeldeVio.QIMsg)x).dStartheaderTime = x.dStartTime);
+
+            QITestResult step = Step(Grade(ComplianceTestEnum.TD_5_3_5_2_Test_18, capture), "24 seconds after Configuration packet");
+            Assert.True(step != null, "no detach step");
+            Assert.Equal(TestResult.FAIL, step.TestResult);
+        }
     }
 }

@@ -138,9 +138,10 @@ namespace QiDataModel.QITestCases
                 // after that. Idle is the phase where the power packet marking the detach is
                 // expected.
                 qIPhase2 = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Power_Transfer_Phase, qIPhase2.index, 0, MsgType.IDTPKT_0x40);
-                // If the Power_Transfer lookup above returns null, reading its index throws before
-                // the Idle lookup runs.
-                qIPhase2 = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Idle, qIPhase2.index, 0, MsgType.IDTPKT_0x40);
+                // Without that Power_Transfer phase there is no Idle phase to search, and no power
+                // packet is found.
+                if (qIPhase2 != null)
+                    qIPhase2 = m_ObjComm.objhelper.GetExpectedQIphase(QipktData.QIPhaseControl, Phase_Type.Idle, qIPhase2.index, 0, MsgType.IDTPKT_0x40);
 
                 QIMsg qipowertransferpkt = m_ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhase2, MsgType.GeneralRequest, 1);
 
