@@ -1363,5 +1363,21 @@ namespace Tests
             Assert.True(step != null, "no detach step");
             Assert.Equal(TestResult.FAIL, step.TestResult);
         }
+
+        /// <summary>
+        /// 5.3.4: a power transfer phase without the End Power Transfer packet, then the passive
+        /// phase: the Tcomplete step is still in the result, as failed.
+        /// </summary>
+        [Fact]
+        public void TransferCompleteFailsTcompleteWithoutTheEndPowerTransferPacket()
+        {
+            QITestResult result = Grade(ComplianceTestEnum.TD_5_3_4_Transfer_Complete, new List<TeldeVio.iMsg> {
+                Packet(TeldeVio.MsgType.ControlError, TeldeVio.Phase_Type.Power_Transfer_Phase, 1.0),
+                Packet(TeldeVio.MsgType.objectremoved, TeldeVio.Phase_Type.PassivemodePhase, 1.2) });
+
+            QITestResult step = Step(result, "Verify Tcomplete after sending End Power Transfer Packet");
+            Assert.True(step != null, string.Join(" | ", result.TestList.Select(x => x.TestName)));
+            Assert.Equal(TestResult.FAIL, step.TestResult);
+        }
     }
 }

@@ -118,8 +118,7 @@ namespace QiDataModel.QITestCases
 
                 if (powertranfer != null)
                 {
-                    // Can be null if no EPT packet was captured. Then the Tcomplete subtraction
-                    // below throws and is only logged, and VerifyTcomplete is never added.
+                    // Can be null if no EPT packet was captured; Tcomplete then fails below.
                     eptmsg = this.m_ObjComm.objhelper.GetExpectedPacketfromPhase(powertranfer, MsgType.EndPowerTransfer);
 
                     var passivephase = this.m_ObjComm.objhelper.GetExpectedQIphase(this.qIvalidationhelpers[0].QIPhaseControl, Phase_Type.PassivemodePhase, powertranfer.index, 0);
@@ -135,7 +134,7 @@ namespace QiDataModel.QITestCases
                     testobj.AddTest(VerifyBSUT_PTC);
                     testobj.AddTest(VerifyTransmitEnd);
 
-                    if (passivephase != null)
+                    if (passivephase != null && eptmsg != null)
                     {
                         removemsg = this.m_ObjComm.objhelper.GetExpectedPacketfromPhase(passivephase, MsgType.objectremoved);
 
@@ -152,8 +151,9 @@ namespace QiDataModel.QITestCases
                     }
                     else
                     {
-                        // No passive phase after power transfer counts as Failed, not
-                        // NotDesignated, because the capture did reach power transfer.
+                        // No passive phase after power transfer, or no EPT packet to measure from,
+                        // counts as Failed, not NotDesignated, because the capture did reach power
+                        // transfer.
                         VerifyTcomplete.UpdateTestResult(TestResult.FAIL);
                         VerifyTcomplete.UpdateTestDesc("BSUT could not terminate Power after END power transfer Packet");
                     }
