@@ -469,7 +469,7 @@ namespace QiDataModel.QITestCases
 
         /// <summary>
         /// Sets qITest for one proprietary type. It passes only when a tester packet of that type
-        /// exists and another packet follows it immediately.
+        /// exists and a Control Error follows it immediately.
         /// </summary>
         private void ValidatepropMessages(QITestResult qITest, List<QIMsg> qimsgs,MsgType propType)
         {
@@ -479,7 +479,7 @@ namespace QiDataModel.QITestCases
             if (msg != null)
             {
                 QIMsg imnextmsg = ObjComm.objhelper.GetImmediateQImsg(qimsgs, msg);
-                if (imnextmsg != null)
+                if (imnextmsg != null && imnextmsg.msgType == MsgType.ControlError)
                 {
                     qITest.UpdateTestResult(TestResult.PASS);
                 }
