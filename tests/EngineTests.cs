@@ -1300,7 +1300,6 @@ namespace Tests
             Assert.True(Step(result, wpidStep) != null, string.Join(" | ", result.TestList.Select(x => x.TestName + " " + x.TestResult)));
             Assert.DoesNotContain(result.TestList, x => x.TestResult == TestResult.INVALID);
         }
-        }
 
         /// <summary>
         /// 16(a): the packet right after the tester's proprietary packet passes the step only when

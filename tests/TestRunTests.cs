@@ -503,6 +503,7 @@ namespace Tests
             finally
             {
                 config.DutProfile = saved;
+                FWAppObj.FWHost.PropertyBag.SavePropertyFile();
             }
         }
     }
