@@ -1193,7 +1193,7 @@ namespace Tests
         [InlineData(ComplianceTestEnum.TD_5_4_3_2_Heating_prevention_MP_TX_PERF_FOD_MP, DutProfile.Base_Power_Profile, TestResult.NA)]
         [InlineData(ComplianceTestEnum.TD_10_2_3_MP_TX_PREF_FOD_MP_TC1, DutProfile.BASE_POWER, TestResult.INFO)]
         [InlineData(ComplianceTestEnum.TD_10_2_4_MP_TX_PREF_FOD_MP_TC2a, DutProfile.BASE_POWER, TestResult.PASS)]
-        public void HeatingPreventionIsNotApplicableToABasePowerProfileBsut(ComplianceTestEnum testCase, DutProfile profile, TestResult expected)
+        public void AFodCaseIsNotApplicableToABasePowerProfileBsut(ComplianceTestEnum testCase, DutProfile profile, TestResult expected)
         {
             CreateEngine();
             iTestCase test = (iTestCase)Activator.CreateInstance(typeof(ModuleHelper).Assembly.GetTypes().First(t => t.Name == testCase.ToString()));
