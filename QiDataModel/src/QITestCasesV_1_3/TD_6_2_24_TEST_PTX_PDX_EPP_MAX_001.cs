@@ -195,7 +195,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         {
                             // Times are in seconds. If less than 117.6 s separates this CE from
                             // the end of power transfer, the result is set to VerificationFailed,
-                            // but the Vr checks below still run and can overwrite it.
+                            // which only a FAIL from the Vr checks below overwrites.
                             if (qIPhseControl.qIMsgs.Last().dStopTime - CeInRange.dStartTime < 117.6)
                             {
                                 checkVoltTest.UpdateTestResult(TestResult.VerificationFailed);
@@ -222,9 +222,8 @@ namespace QiDataModel.QITestCasesV_1_3
                                     break;
                                 }
                             }
-                            // Any state other than Failed, including the earlier
-                            // VerificationFailed, is overwritten with Passed here.
-                            if (checkVoltTest.TestResult != TestResult.FAIL)
+                            // Passed only without a FAIL and with a full window after the CE.
+                            if (checkVoltTest.TestResult != TestResult.FAIL && qIPhseControl.qIMsgs.Last().dStopTime - CeInRange.dStartTime >= 117.6)
                             {
                                 checkVoltTest.UpdateTestResult(TestResult.PASS);
                                 checkVoltTest.UpdateTestDesc("BSUT does not exceeded 13.7V in Step6.");
