@@ -1378,5 +1378,30 @@ namespace Tests
             Assert.True(step != null, string.Join(" | ", result.TestList.Select(x => x.TestName)));
             Assert.Equal(TestResult.FAIL, step.TestResult);
         }
+
+        /// <summary>
+        /// 8.2.15: the configuration packet, then the transmitter's teardown: an XID 20 ms after
+        /// the configuration passes T_terminate, a teardown without an XID fails it instead of
+        /// leaving the step out of a case that then passes on its configuration step alone.
+        /// </summary>
+        [Theory]
+        [InlineData(true, TestResult.PASS)]
+        [InlineData(false, TestResult.FAIL)]
+        public void ConfigurationCountCaseGradesTTerminateWhetherOrNotTheTeardownHasAnXid(bool withXid, TestResult expected)
+        {
+            TeldeVio.Phase_Type attached = TeldeVio.Phase_Type.TransmitterAttached, teardown = TeldeVio.Phase_Type.TransmitterTeardown;
+            List<TeldeVio.iMsg> capture = new List<TeldeVio.iMsg> {
+                Packet(TeldeVio.MsgType.NEG, attached, 1.000),
+                Packet(TeldeVio.MsgType.Configuration, attached, 1.100, (int)TeldeVio.MsgDecodedEnum.CountField, 1),
+                Packet(TeldeVio.MsgType.NEG, teardown, 1.125) };
+            if (withXid)
+                capture.Add(Packet(TeldeVio.MsgType.ExtendedIdentificationPacket, teardown, 1.125));
+            QITestResult result = Grade(ComplianceTestEnum.TD_8_2_15_TEST_PTX_CPX_CFG_S05_CNT_001, capture);
+
+            QITestResult step = Step(result, "Measure T_terminate");
+            Assert.True(step != null, result.TestResult + ": " + string.Join(" | ", result.TestList.Select(x => x.TestName)));
+            Assert.Equal(expected, step.TestResult);
+            Assert.Equal(expected, result.TestResult);
+        }
     }
 }

@@ -114,11 +114,11 @@ namespace QiDataModel.QITestCasesV_1_3
 
                         //Measure tterminate
                         TeldeVio.QIPhaseControl objDtPphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, TeldeVio.Phase_Type.TransmitterTeardown, objITPphase.index, 1, TeldeVio.MsgType.NEG);
-                        if (objDtPphase != null)
+                        // No teardown phase, or no XID in it, is taken to mean the transmitter
+                        // never detached within the limit, as in TD_8_2_16.
+                        TeldeVio.QIMsg searchobj2 = ObjComm.objhelper.GetExpectedPacketfromPhase(objDtPphase, TeldeVio.MsgType.ExtendedIdentificationPacket, 1);
+                        if (searchobj2 != null)
                         {
-                            // A null XID here throws on the next line, and the catch only logs it,
-                            // so SubTest3 is then not added.
-                            TeldeVio.QIMsg searchobj2 = ObjComm.objhelper.GetExpectedPacketfromPhase(objDtPphase, TeldeVio.MsgType.ExtendedIdentificationPacket, 1);
                             // Seconds from CFG stop to XID start; e.g. 0.030 s exceeds 0.028 s and
                             // goes to the waveform check on channel 2.
                             totalTterminate = searchobj2.dStartTime - searchobj.dStopTime;
