@@ -155,7 +155,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 // The search starts at phase index 0 and looks for one phase holding the specific
                 // request; a null result means the transmitter never reached that point, which is
                 // handled by the negative check at the end.
-                QIPhaseControl Phases_8_2_17 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Phase_4, 0, 1, decodedmsgs.SRQ_AUTH);
+                QIPhaseControl Phases_8_2_17 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Phase_4, 0, 1, MsgType.SpecificRequest);
                 if (Phases_8_2_17 != null)
                 {
                     QIMsg TesterReqPacket = ObjComm.objhelper.GetExpectedPacketfromPhase(Phases_8_2_17, MsgType.SpecificRequest);
