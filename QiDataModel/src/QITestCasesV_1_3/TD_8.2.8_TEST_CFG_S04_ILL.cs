@@ -478,9 +478,9 @@ namespace QiDataModel.QITestCasesV_1_3
 
             if (testCase.TestResultObject.m_IsSelected)
             {
-                // The payload comes from the ADTv2_Restart_6E type. The type byte placed in front
-                // of it on the next line is ADTv1_Restart_6O.
-                payload = ObjComm.objhelper.UpdatePayload((byte)MsgType.ADT_66);
+                // The payload is built for the same ADT/6o type byte that is placed in front of it
+                // below.
+                payload = ObjComm.objhelper.UpdatePayload((byte)MsgType.ADT_67);
                 // This type byte is the one the validation and the status message look for.
                 List<byte> lsttestdata = new List<byte> { (byte)MsgType.ADT_67 };
 
