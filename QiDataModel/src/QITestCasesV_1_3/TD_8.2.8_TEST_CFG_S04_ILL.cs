@@ -117,12 +117,11 @@ namespace QiDataModel.QITestCasesV_1_3
                         // The PROF_DETECT search starts at the test phase index, so only a detach
                         // that comes after the illegal packet is counted.
                         QIPhaseControl phasell = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PROF_DETECT, qipobj.index, 1, MsgType.PWR_TX_CTRL);
-                        if (phasell != null)
+                        // The request can be missing from the found phase; that counts as no
+                        // detach, as a missing phase does.
+                        QIMsg qiI = ObjComm.objhelper.GetExpectedPacketfromPhase(phasell, MsgType.BSU_PRGT_REQ, 1);
+                        if (qiI != null)
                         {
-                            QIMsg qiI = ObjComm.objhelper.GetExpectedPacketfromPhase(phasell, MsgType.BSU_PRGT_REQ, 1);
-                            // qiI can be null here, because the request may be missing from the
-                            // found phase. GetT_terminate gets it as is and sets the pass or fail
-                            // for the timing result.
                             ObjComm.objhelper.GetT_terminate(qIt_2, qiI, qiobj);
                             qITest.AddTest(qIt_2);
                         }
@@ -263,9 +262,9 @@ namespace QiDataModel.QITestCasesV_1_3
                         qIt_1.UpdateTestDesc("Tester sent ADT/7o data packet at " + ModuleHelper.FormatTime(qiobj.dStartTime, Units.MS));
                         qITest.AddTest(qIt_1);
                         QIPhaseControl phasell = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PROF_DETECT, qipobj.index, 1, MsgType.PWR_TX_CTRL);
-                        if (phasell != null)
+                        QIMsg qiI = ObjComm.objhelper.GetExpectedPacketfromPhase(phasell, MsgType.BSU_PRGT_REQ, 1);
+                        if (qiI != null)
                         {
-                            QIMsg qiI = ObjComm.objhelper.GetExpectedPacketfromPhase(phasell, MsgType.BSU_PRGT_REQ, 1);
                             ObjComm.objhelper.GetT_terminate(qIt_2, qiI, qiobj);
                             qITest.AddTest(qIt_2);
                         }
@@ -408,9 +407,9 @@ namespace QiDataModel.QITestCasesV_1_3
                         qIt_1.UpdateTestDesc("Tester sent ID data packet at " + ModuleHelper.FormatTime(qiobj.dStartTime, Units.MS));
                         qITest.AddTest(qIt_1);
                         QIPhaseControl phasell = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PROF_DETECT, qipobj.index, 1, MsgType.PWR_TX_CTRL);
-                        if (phasell != null)
+                        QIMsg qiI = ObjComm.objhelper.GetExpectedPacketfromPhase(phasell, MsgType.BSU_PRGT_REQ, 1);
+                        if (qiI != null)
                         {
-                            QIMsg qiI = ObjComm.objhelper.GetExpectedPacketfromPhase(phasell, MsgType.BSU_PRGT_REQ, 1);
                             ObjComm.objhelper.GetT_terminate(qIt_2, qiI, qiobj);
                             qITest.AddTest(qIt_2);
                         }
@@ -536,9 +535,9 @@ namespace QiDataModel.QITestCasesV_1_3
                         qIt_1.UpdateTestDesc("Tester sent ADT/6o data packet at " + ModuleHelper.FormatTime(qiobj.dStartTime, Units.MS));
                         qITest.AddTest(qIt_1);
                         QIPhaseControl phasell = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PROF_DETECT, qipobj.index, 1, MsgType.PWR_TX_CTRL);
-                        if (phasell != null)
+                        QIMsg qiI = ObjComm.objhelper.GetExpectedPacketfromPhase(phasell, MsgType.BSU_PRGT_REQ, 1);
+                        if (qiI != null)
                         {
-                            QIMsg qiI = ObjComm.objhelper.GetExpectedPacketfromPhase(phasell, MsgType.BSU_PRGT_REQ, 1);
                             ObjComm.objhelper.GetT_terminate(qIt_2, qiI, qiobj);
                             qITest.AddTest(qIt_2);
                         }
