@@ -1378,5 +1378,49 @@ namespace Tests
             Assert.True(step != null, string.Join(" | ", result.TestList.Select(x => x.TestName)));
             Assert.Equal(TestResult.FAIL, step.TestResult);
         }
+
+        /// <summary>
+        /// 5.4.8: a power transfer phase of 15 packets; the operator's answer to the charging
+        /// indication prompt grades the charging step.
+        /// </summary>
+        [Theory]
+        [InlineData(typeof(TD_5_4_8_User_interface_multiple_devices), "PASS", TestResult.PASS)]
+        [InlineData(typeof(TD_5_4_8_User_interface_multiple_devices), "FAIL", TestResult.FAIL)]
+        [InlineData(typeof(TD_5_4_8_Test_30), "PASS", TestResult.PASS)]
+        [InlineData(typeof(TD_5_4_8_Test_30), "FAIL", TestResult.FAIL)]
+        public void TheChargingIndicationStepTakesTheOperatorsAnswer(Type testType, string answer, TestResult expected)
+        {
+            CreateEngine();
+            List<TeldeVio.iMsg> capture = new List<TeldeVio.iMsg>();
+            for (int i = 0; i < 15; i++)
+                capture.Add(Packet(i == 0 ? TeldeVio.MsgType.MSR_MSG_PRU_STATIC : TeldeVio.MsgType.ControlError, TeldeVio.Phase_Type.Power_Transfer_Phase, 1 + 0.25 * i));
+            iTestCase test = (iTestCase)Activator.CreateInstance(testType);
+            test.ObjComm = m_TesterComm;
+            test.qIvalidationhelpers = new List<QIvalidationhelper> { new QIvalidationhelper(capture) };
+            QITestResult result = new QITestResult("5.4.8", 1);
+            // The operator, as PutMessageBoxResponse answers: the prompt is answered once it shows.
+            System.Threading.Tasks.Task operatorAnswer = System.Threading.Tasks.Task.Run(() =>
+            {
+                for (int i = 0; i < 100; i++)
+                {
+                    WebUIMessage box = FWAppObj.FWHost.UIMessage;
+                    WebUIMessageReply reply = FWAppObj.FWHost.UIMessageResponse;
+                    if (box != null && box.IsValid && reply != null && !reply.HasResponse && box.Message.Contains("charging in progress"))
+                    {
+                        reply.SelectedComboBoxValue = answer;
+                        reply.HasResponse = true;
+                        return;
+                    }
+                    System.Threading.Thread.Sleep(100);
+                }
+            });
+
+            testType.GetMethod("ValidateSubtest1").Invoke(test, new object[] { result });
+            operatorAnswer.Wait();
+
+            QITestResult step = Step(result, "Verify charging in progress indication from BSUT");
+            Assert.True(step != null, string.Join(" | ", result.TestList.Select(x => x.TestName)));
+            Assert.Equal(expected, step.TestResult);
+        }
     }
 }

@@ -557,11 +557,13 @@ namespace QiDataModel.QITestCases
                         s81.UpdateTestResult(TestResult.ERROR);
                     testobj.AddTest(s81);
 
-                   // The charging indication is left for the operator to check visually; s83 is
-                   // marked PASS here but is not added to testobj, so it does not appear in the
-                   // result.
+                   // The charging indication is left for the operator to check visually; s83
+                   // passes only when the operator answers PASS.
                    AppFrameWork.StatusWindow.Status = "Verify charging in progress indication from BSUT, then confirm fail / pass.";
-                    s83.UpdateTestResult(TestResult.PASS);
+                    WebUIMessageReply chargingReply = FWAppObj.FWHost.ShowMessage("Verify charging in progress indication from BSUT, then confirm fail / pass.", null,
+                                                             ModuleHelper.AppName, new List<string> { "PASS", "FAIL" });
+                    s83.UpdateTestResult(chargingReply.SelectedComboBoxValue == "PASS" ? TestResult.PASS : TestResult.FAIL);
+                    testobj.AddTest(s83);
 
                 }
                 else

@@ -185,7 +185,7 @@ namespace QiDataModel.QITestCases
                     // again afterwards.
                     qiPTC = m_ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelpers[0].QIPhaseControl, Phase_Type.Initial_PTX_FODPolling, qiPTC.index);
 
-                    // Regulation is checked against 4.2 V; only step (1) is added to testobj.
+                    // Regulation is checked against 4.2 V; step (1) is added to testobj.
                     if (m_ObjComm.objhelper.ValidateBSUT_PTC(Test5_4_8_3_1, qIvalidationhelpers[0].QIPhaseControl, 4.2, 2))
                         Test5_4_8_3_1.UpdateTestResult(TestResult.PASS);
                     else
@@ -196,10 +196,13 @@ namespace QiDataModel.QITestCases
 
 
 
-                    // Prompts the operator to check the charging indication, but the step (3)
-                    // result below is set to Pass without waiting for the reply.
+                    // Prompts the operator to check the charging indication; step (3) passes
+                    // only when the operator answers PASS.
                     StatusWindow.Status = "Verify charging in progress indication from BSUT, then confirm fail / pass.";
-                    Test5_4_8_3_3.UpdateTestResult(TestResult.PASS);
+                    WebUIMessageReply chargingReply = FWAppObj.FWHost.ShowMessage("Verify charging in progress indication from BSUT, then confirm fail / pass.", null,
+                                                             ModuleHelper.AppName, new List<string> { "PASS", "FAIL" });
+                    Test5_4_8_3_3.UpdateTestResult(chargingReply.SelectedComboBoxValue == "PASS" ? TestResult.PASS : TestResult.FAIL);
+                    testobj.AddTest(Test5_4_8_3_3);
 
                 }
 
