@@ -1422,5 +1422,50 @@ namespace Tests
             Assert.True(step != null, string.Join(" | ", result.TestList.Select(x => x.TestName)));
             Assert.Equal(expected, step.TestResult);
         }
+
+        /// <summary>
+        /// 6.2.3: Vr regulated at 7 V, the CE -60 packet in the argument phase, and the
+        /// identification and configuration 15 ms apart: the identification step is reported,
+        /// passed for Ext 0 and failed for another Ext.
+        /// </summary>
+        [Theory]
+        [InlineData(0, TestResult.PASS)]
+        [InlineData(1, TestResult.FAIL)]
+        public void PowerControlReportsTheIdentificationStep(int ext, TestResult expected)
+        {
+            CreateEngine();
+            GRLRTDataManager data = FWAppObj.FWHost.RTDataManager;
+            data.ResetDataManager();
+            for (int i = 0; i < 300; i++)
+            {
+                // 10 ms chunks: rectified voltage 7 V (code 2077).
+                RTDataChunk chunk = new RTDataChunk(i * 1000000L);
+                chunk.ChannelInfo.Add(2, new RTChannelData(Enumerable.Repeat((short)2077, 250).ToList()));
+                data.RTDataStore_Rect.Add(chunk);
+            }
+            data.m_LastADCTimeStamp_rect = data.RTDataStore_Rect.Last().TimeStamp;
+            TeldeVio.Phase_Type init = TeldeVio.Phase_Type.PT_SELECTION_AND_INIT, argument = TeldeVio.Phase_Type.PT_BLE_ARGUMENT;
+            List<TeldeVio.iMsg> capture = new List<TeldeVio.iMsg> {
+                Packet(TeldeVio.MsgType.SignalStrength, TeldeVio.Phase_Type.PT_PHASE_DETECTION, 1.000),
+                Packet(TeldeVio.MsgType.CFG_TX_LIMIT, init, 1.100),
+                Packet(TeldeVio.MsgType.IDT_PRMC_IDENTIFICATION, init, 1.120, (int)TeldeVio.MsgDecodedEnum.Ext, ext),
+                Packet(TeldeVio.MsgType.CFG_POWER_CONTROL, init, 1.140),
+                Packet(TeldeVio.MsgType.CFG_CAPABILITIES, init, 1.160),
+                Packet(TeldeVio.MsgType.rectifiedvoltage, argument, 2.000, (int)TeldeVio.MsgDecodedEnum.Rect_Voltage, 0),
+                Packet(TeldeVio.MsgType.ControlError, argument, 2.100, (int)TeldeVio.MsgDecodedEnum.WPC_CTRL_ERROR_FIELD_POWER_CTRL_VAL, -60) };
+            capture.ForEach(x => ((TeldeVio.QIMsg)x).dStartheaderTime = x.dStartTime);
+            try
+            {
+                QITestResult result = Grade(ComplianceTestEnum.TD_6_2_3_Power_Control, capture);
+                Assert.True(Step(result, "Verify Power control hold off Packet") != null, string.Join(" | ", result.TestList.Select(x => x.TestName + "=" + x.TestResult + " " + x.TestDesc)));
+                QITestResult step = Step(result, "Verify Identification packet");
+                Assert.True(step != null, string.Join(" | ", result.TestList.Select(x => x.TestName)));
+                Assert.Equal(expected, step.TestResult);
+            }
+            finally
+            {
+                data.ResetDataManager();
+            }
+        }
     }
 }

@@ -190,13 +190,12 @@ namespace QiDataModel.QITestCases
                         cfgmsg = this.m_ObjComm.objhelper.GetExpectedPacketfromPhase(qiComPhase, MsgType.CFG_CAPABILITIES, 1);
                         qivsyncmsg = this.m_ObjComm.objhelper.GetExpectedPacketfromPhase(qiComPhase, MsgType.CFG_POWER_CONTROL, 1);
 
-                        // subTestCase2 is filled here but never added to testobj, so the
-                        // identification result does not appear in the report.
                         this.m_ObjComm.objhelper.VerifyIdentificationPacket(subTestCase2, qicfgidentification, 0, -1, -1, 0);
                         this.m_ObjComm.objhelper.VerifyConfigurationPacket(subTestCase4, cfgmsg, 1);
                         // The power control hold-off packet is checked against the value 50.
                         this.m_ObjComm.objhelper.VerifyPowerControlHoldOffPacket(subTestCase3, qivsyncmsg, 50);
 
+                        testobj.AddTest(subTestCase2);
                         testobj.AddTest(subTestCase3);
                         testobj.AddTest(subTestCase4);
                     }
