@@ -1467,5 +1467,31 @@ namespace Tests
                 data.ResetDataManager();
             }
         }
+
+        /// <summary>
+        /// 5.4.4-5.4.8 user interface: a capture that never reaches the phase the case looks for
+        /// reports the first step with that failure instead of leaving it out.
+        /// </summary>
+        [Theory]
+        [InlineData(typeof(TD_5_4_5_User_interface_transfer_in_progress), TestResult.FAIL)]
+        [InlineData(typeof(TD_5_4_6_User_interface_transfer_complete), TestResult.WARNING)]
+        [InlineData(typeof(TD_5_4_7_User_interface_fault), TestResult.WARNING)]
+        [InlineData(typeof(TD_5_4_8_User_interface_multiple_devices), TestResult.WARNING)]
+        public void AUserInterfaceCaseReportsACaptureWithoutItsPhase(Type testType, TestResult expected)
+        {
+            CreateEngine();
+            iTestCase test = (iTestCase)Activator.CreateInstance(testType);
+            test.ObjComm = m_TesterComm;
+            test.qIvalidationhelpers = new List<QIvalidationhelper> { new QIvalidationhelper(new List<TeldeVio.iMsg> {
+                Packet(TeldeVio.MsgType.SignalStrength, TeldeVio.Phase_Type.Ping_Phase, 1.000) }) };
+            QITestResult result = new QITestResult("5.4", 1);
+
+            testType.GetMethod("ValidateSubtest1").Invoke(test, new object[] { result });
+
+            QITestResult step = result.TestList.SingleOrDefault();
+            Assert.True(step != null, string.Join(" | ", result.TestList.Select(x => x.TestName)));
+            Assert.Contains("could not enter into power transfer phase", step.TestDesc);
+            Assert.Equal(expected, step.TestResult);
+        }
     }
 }

@@ -209,11 +209,10 @@ namespace QiDataModel.QITestCases
 
                 else
                 {
-                    // On this branch neither subtest is added to testobj, so the failure text is
-                    // not attached to the result.
                     Test5_4_5_3_1.UpdateTestResult(TestResult.FAIL);
                     Test5_4_5_3_1.UpdateTestDesc("Tester could not enter into power transfer phase," +
                         "Verify the setup and re-run.");
+                    testobj.AddTest(Test5_4_5_3_1);
 
                 }
 

@@ -237,10 +237,9 @@ namespace QiDataModel.QITestCases
 
                 else
                 {
-                    // On this branch no subtest is added to testobj, so this Warning is not
-                    // attached to the result.
                     Test5_4_6_3_1.UpdateTestResult(TestResult.WARNING);
                     Test5_4_6_3_1.UpdateTestDesc("Tester could not enter into power transfer phase , verify the setup and re-run.");
+                    testobj.AddTest(Test5_4_6_3_1);
 
                 }
 

@@ -235,9 +235,9 @@ namespace QiDataModel.QITestCases
 
                 else
                 {
-                    // On this branch no subtest is added to testobj.
                     Test5_4_7_3_1.UpdateTestResult(TestResult.WARNING);
                     Test5_4_7_3_1.UpdateTestDesc("Tester could not enter into power transfer phase , verify the setup and re-run.");
+                    testobj.AddTest(Test5_4_7_3_1);
 
                 }
             }

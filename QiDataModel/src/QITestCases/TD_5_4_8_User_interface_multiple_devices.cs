@@ -209,10 +209,9 @@ namespace QiDataModel.QITestCases
 
                 else
                 {
-                    // On this branch step (1) is not added to testobj, so the Warning does not
-                    // reach the result.
                     Test5_4_8_3_1.UpdateTestResult(TestResult.WARNING);
                     Test5_4_8_3_1.UpdateTestDesc("Tester could not enter into power transfer phase , verify the setup and re-run.");
+                    testobj.AddTest(Test5_4_8_3_1);
 
                 }
             }
