@@ -1473,6 +1473,7 @@ namespace Tests
         /// reports the first step with that failure instead of leaving it out.
         /// </summary>
         [Theory]
+        [InlineData(typeof(TD_5_4_4_User_interface_object_placed), TestResult.INCONCLUSIVE)]
         [InlineData(typeof(TD_5_4_5_User_interface_transfer_in_progress), TestResult.FAIL)]
         [InlineData(typeof(TD_5_4_6_User_interface_transfer_complete), TestResult.WARNING)]
         [InlineData(typeof(TD_5_4_7_User_interface_fault), TestResult.WARNING)]

@@ -151,9 +151,9 @@ namespace QiDataModel.QITestCases
                 }
                 else
                 {
-                    // This inconclusive result is never added to testobj, so it is not reported.
                     qITestResult.UpdateTestResult(TestResult.INCONCLUSIVE);
                     qITestResult.UpdateTestDesc("Tester could not enter into power transfer phase , verify the setup and re-run.",-1);
+                    testobj.AddTest(qITestResult);
                 }
             }
             catch (Exception Ex)
