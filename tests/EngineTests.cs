@@ -1403,5 +1403,121 @@ namespace Tests
             Assert.Equal(expected, step.TestResult);
             Assert.Equal(expected, result.TestResult);
         }
+
+        /// <summary>
+        /// 5.4.8: a power transfer phase of 15 packets; the operator's answer to the charging
+        /// indication prompt grades the charging step.
+        /// </summary>
+        [Theory]
+        [InlineData(typeof(TD_5_4_8_User_interface_multiple_devices), "PASS", TestResult.PASS)]
+        [InlineData(typeof(TD_5_4_8_User_interface_multiple_devices), "FAIL", TestResult.FAIL)]
+        [InlineData(typeof(TD_5_4_8_Test_30), "PASS", TestResult.PASS)]
+        [InlineData(typeof(TD_5_4_8_Test_30), "FAIL", TestResult.FAIL)]
+        public void TheChargingIndicationStepTakesTheOperatorsAnswer(Type testType, string answer, TestResult expected)
+        {
+            CreateEngine();
+            List<TeldeVio.iMsg> capture = new List<TeldeVio.iMsg>();
+            for (int i = 0; i < 15; i++)
+                capture.Add(Packet(i == 0 ? TeldeVio.MsgType.MSR_MSG_PRU_STATIC : TeldeVio.MsgType.ControlError, TeldeVio.Phase_Type.Power_Transfer_Phase, 1 + 0.25 * i));
+            iTestCase test = (iTestCase)Activator.CreateInstance(testType);
+            test.ObjComm = m_TesterComm;
+            test.qIvalidationhelpers = new List<QIvalidationhelper> { new QIvalidationhelper(capture) };
+            QITestResult result = new QITestResult("5.4.8", 1);
+            // The operator, as PutMessageBoxResponse answers: the prompt is answered once it shows.
+            System.Threading.Tasks.Task operatorAnswer = System.Threading.Tasks.Task.Run(() =>
+            {
+                for (int i = 0; i < 100; i++)
+                {
+                    WebUIMessage box = FWAppObj.FWHost.UIMessage;
+                    WebUIMessageReply reply = FWAppObj.FWHost.UIMessageResponse;
+                    if (box != null && box.IsValid && reply != null && !reply.HasResponse && box.Message.Contains("charging in progress"))
+                    {
+                        reply.SelectedComboBoxValue = answer;
+                        reply.HasResponse = true;
+                        return;
+                    }
+                    System.Threading.Thread.Sleep(100);
+                }
+            });
+
+            testType.GetMethod("ValidateSubtest1").Invoke(test, new object[] { result });
+            operatorAnswer.Wait();
+
+            QITestResult step = Step(result, "Verify charging in progress indication from BSUT");
+            Assert.True(step != null, string.Join(" | ", result.TestList.Select(x => x.TestName)));
+            Assert.Equal(expected, step.TestResult);
+        }
+
+        /// <summary>
+        /// 6.2.3: Vr regulated at 7 V, the CE -60 packet in the argument phase, and the
+        /// identification and configuration 15 ms apart: the identification step is reported,
+        /// passed for Ext 0 and failed for another Ext.
+        /// </summary>
+        [Theory]
+        [InlineData(0, TestResult.PASS)]
+        [InlineData(1, TestResult.FAIL)]
+        public void PowerControlReportsTheIdentificationStep(int ext, TestResult expected)
+        {
+            CreateEngine();
+            GRLRTDataManager data = FWAppObj.FWHost.RTDataManager;
+            data.ResetDataManager();
+            for (int i = 0; i < 300; i++)
+            {
+                // 10 ms chunks: rectified voltage 7 V (code 2077).
+                RTDataChunk chunk = new RTDataChunk(i * 1000000L);
+                chunk.ChannelInfo.Add(2, new RTChannelData(Enumerable.Repeat((short)2077, 250).ToList()));
+                data.RTDataStore_Rect.Add(chunk);
+            }
+            data.m_LastADCTimeStamp_rect = data.RTDataStore_Rect.Last().TimeStamp;
+            TeldeVio.Phase_Type init = TeldeVio.Phase_Type.PT_SELECTION_AND_INIT, argument = TeldeVio.Phase_Type.PT_BLE_ARGUMENT;
+            List<TeldeVio.iMsg> capture = new List<TeldeVio.iMsg> {
+                Packet(TeldeVio.MsgType.SignalStrength, TeldeVio.Phase_Type.PT_PHASE_DETECTION, 1.000),
+                Packet(TeldeVio.MsgType.CFG_TX_LIMIT, init, 1.100),
+                Packet(TeldeVio.MsgType.IDT_PRMC_IDENTIFICATION, init, 1.120, (int)TeldeVio.MsgDecodedEnum.Ext, ext),
+                Packet(TeldeVio.MsgType.CFG_POWER_CONTROL, init, 1.140),
+                Packet(TeldeVio.MsgType.CFG_CAPABILITIES, init, 1.160),
+                Packet(TeldeVio.MsgType.rectifiedvoltage, argument, 2.000, (int)TeldeVio.MsgDecodedEnum.Rect_Voltage, 0),
+                Packet(TeldeVio.MsgType.ControlError, argument, 2.100, (int)TeldeVio.MsgDecodedEnum.WPC_CTRL_ERROR_FIELD_POWER_CTRL_VAL, -60) };
+            capture.ForEach(x => ((TeldeVio.QIMsg)x).dStartheaderTime = x.dStartTime);
+            try
+            {
+                QITestResult result = Grade(ComplianceTestEnum.TD_6_2_3_Power_Control, capture);
+                Assert.True(Step(result, "Verify Power control hold off Packet") != null, string.Join(" | ", result.TestList.Select(x => x.TestName + "=" + x.TestResult + " " + x.TestDesc)));
+                QITestResult step = Step(result, "Verify Identification packet");
+                Assert.True(step != null, string.Join(" | ", result.TestList.Select(x => x.TestName)));
+                Assert.Equal(expected, step.TestResult);
+            }
+            finally
+            {
+                data.ResetDataManager();
+            }
+        }
+
+        /// <summary>
+        /// 5.4.4-5.4.8 user interface: a capture that never reaches the phase the case looks for
+        /// reports the first step with that failure instead of leaving it out.
+        /// </summary>
+        [Theory]
+        [InlineData(typeof(TD_5_4_4_User_interface_object_placed), TestResult.INCONCLUSIVE)]
+        [InlineData(typeof(TD_5_4_5_User_interface_transfer_in_progress), TestResult.FAIL)]
+        [InlineData(typeof(TD_5_4_6_User_interface_transfer_complete), TestResult.WARNING)]
+        [InlineData(typeof(TD_5_4_7_User_interface_fault), TestResult.WARNING)]
+        [InlineData(typeof(TD_5_4_8_User_interface_multiple_devices), TestResult.WARNING)]
+        public void AUserInterfaceCaseReportsACaptureWithoutItsPhase(Type testType, TestResult expected)
+        {
+            CreateEngine();
+            iTestCase test = (iTestCase)Activator.CreateInstance(testType);
+            test.ObjComm = m_TesterComm;
+            test.qIvalidationhelpers = new List<QIvalidationhelper> { new QIvalidationhelper(new List<TeldeVio.iMsg> {
+                Packet(TeldeVio.MsgType.SignalStrength, TeldeVio.Phase_Type.Ping_Phase, 1.000) }) };
+            QITestResult result = new QITestResult("5.4", 1);
+
+            testType.GetMethod("ValidateSubtest1").Invoke(test, new object[] { result });
+
+            QITestResult step = result.TestList.SingleOrDefault();
+            Assert.True(step != null, string.Join(" | ", result.TestList.Select(x => x.TestName)));
+            Assert.Contains("could not enter into power transfer phase", step.TestDesc);
+            Assert.Equal(expected, step.TestResult);
+        }
     }
 }
