@@ -1378,5 +1378,34 @@ namespace Tests
             Assert.True(step != null, string.Join(" | ", result.TestList.Select(x => x.TestName)));
             Assert.Equal(TestResult.FAIL, step.TestResult);
         }
+
+        /// <summary>
+        /// 7.2.3 and 7.2.4 frequency modulation on a BSUT whose profile they do not cover: the
+        /// case is not applicable, as in 7.2.1, and validation adds no step, instead of a pass
+        /// with nothing measured.
+        /// </summary>
+        [Theory]
+        [InlineData(ComplianceTestEnum.TD_7_2_3_MP_TX_COM_MOD_TC2_Frequency_Modulation)]
+        [InlineData(ComplianceTestEnum.TD_7_2_4_MP_TX_COM_MOD_TC2a_Frequency_Modulation)]
+        public void AFrequencyModulationCaseOutsideItsProfilesIsNotApplicable(ComplianceTestEnum testCase)
+        {
+            CreateEngine();
+            iTestCase test = (iTestCase)Activator.CreateInstance(typeof(ModuleHelper).Assembly.GetTypes().First(t => t.Name == testCase.ToString()));
+            test.ObjComm = m_TesterComm;
+            test.testCase = new TestCaseDetails(testCase, testCase.ToString(), TestGroup.BASE_STATION_TEST_CASES, "", false, QIAppMode.APP_ALL_V1_2_Only_1F_TX);
+            DutProfile saved = TeldeVio.QIHelper._dutProfile;
+            TeldeVio.QIHelper._dutProfile = DutProfile.BPP;
+            try
+            {
+                test.ExecuteTestcase();
+                test.ValidateTest();
+            }
+            finally
+            {
+                TeldeVio.QIHelper._dutProfile = saved;
+            }
+            Assert.Equal(TestResult.NA, test.testCase.TestResultObject.TestResult);
+            Assert.Empty(test.testCase.TestResultObject.TestList);
+        }
     }
 }

@@ -40,8 +40,8 @@ namespace QiDataModel.QITestCases
         {
             bool blRes = false;
             // Applies to EPP_BPP and EPP_Legacy_Coils with no power check; other profiles are
-            // marked Pass as not applicable. With no scope connected the user is told, and
-            // ValidateTest later finds no file and marks Review.
+            // marked NA. With no scope connected the user is told, and ValidateTest later finds
+            // no file and marks Review.
             if (QIHelper._dutProfile == DutProfile.EPP_BPP || QIHelper._dutProfile == DutProfile.EPP_Legacy_Coils)
             {
                 if (testCase.TestResultObject.m_IsSelected)
@@ -91,7 +91,7 @@ namespace QiDataModel.QITestCases
             }
             else
             {
-                testObj.TestResultObject.UpdateTestResult(TestResult.PASS);
+                testObj.TestResultObject.UpdateTestResult(TestResult.NA);
                 testObj.TestResultObject.UpdateTestDesc("Test case is applicable to EPP with PTx having potential load power <15W or EPP5 BSUT's.");
             }
 
@@ -99,7 +99,7 @@ namespace QiDataModel.QITestCases
         }
 
         /// <summary>
-        /// Skipped when the result is already Pass, which is how the not-applicable case is kept.
+        /// Skipped when the result is already NA, which is how the not-applicable case is kept.
         /// All three sub-tests are always added, including when the file is missing.
         /// </summary>
         public bool ValidateTest()
@@ -107,7 +107,7 @@ namespace QiDataModel.QITestCases
             bool blRes = false;
             try
             {
-                if (!(testObj.TestResultObject.TestResult == TestResult.PASS))
+                if (!(testObj.TestResultObject.TestResult == TestResult.NA))
                 {
                     QITestResult qITestResult_TOT = new QITestResult("TD_7_2_3 : Difference of the average cycle lengths", 1);
                     QITestResult qITestResult_fOP = new QITestResult("TD_7_2_3 : standard deviation of f_op", 2);
@@ -143,9 +143,9 @@ namespace QiDataModel.QITestCases
                     }
                     else
                     {
-                        // This always holds here, because the outer check already excludes Pass.
+                        // This always holds here, because the outer check already excludes NA.
                         // Only the f_mod sub-test gets the description.
-                        if (!(testCase.TestResultObject.TestResult == TestResult.PASS))
+                        if (!(testCase.TestResultObject.TestResult == TestResult.NA))
                         {
                             qITestResult_TOT.UpdateTestResult(TestResult.Review);
                             qITestResult_fOP.UpdateTestResult(TestResult.Review);

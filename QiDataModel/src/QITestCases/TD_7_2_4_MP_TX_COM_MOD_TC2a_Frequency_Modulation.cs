@@ -39,7 +39,7 @@ namespace QiDataModel.QITestCases
         {
             bool blRes = false;
             // The cast truncates, so a potential power of 6.9 becomes 6, is below 7, and takes the
-            // not-applicable Pass branch.
+            // NA branch.
             if (QIHelper._dutProfile == DutProfile.EPP_BPP && !((int)ModuleHelper.potentialPower < 7))
             {
                 if (testCase.TestResultObject.m_IsSelected)
@@ -86,14 +86,14 @@ namespace QiDataModel.QITestCases
             }
             else
             {
-                testObj.TestResultObject.UpdateTestResult(TestResult.PASS);
+                testObj.TestResultObject.UpdateTestResult(TestResult.NA);
                 testObj.TestResultObject.UpdateTestDesc("Test case is applicable to EPP with PTx having potential load power <15W or EPP5 BSUT's.");
             }
             return blRes;
         }
 
         /// <summary>
-        /// Not run when the result is already Pass. All three sub-tests are added whether or not
+        /// Not run when the result is already NA. All three sub-tests are added whether or not
         /// the waveform file exists.
         /// </summary>
         public bool ValidateTest()
@@ -101,7 +101,7 @@ namespace QiDataModel.QITestCases
             bool blRes = false;
             try
             {
-                if (!(testObj.TestResultObject.TestResult == TestResult.PASS))
+                if (!(testObj.TestResultObject.TestResult == TestResult.NA))
                 {
                     QITestResult qITestResult_TOT = new QITestResult("TD_7_2_4 : Difference of the average cycle lengths", 1);
                     QITestResult qITestResult_fOP = new QITestResult("TD_7_2_4 : standard deviation of f_op", 2);
@@ -137,9 +137,9 @@ namespace QiDataModel.QITestCases
                     }
                     else
                     {
-                        // Always true here, because the enclosing check excludes Pass. The Review
+                        // Always true here, because the enclosing check excludes NA. The Review
                         // text is set only on f_mod.
-                        if (!(testCase.TestResultObject.TestResult == TestResult.PASS))
+                        if (!(testCase.TestResultObject.TestResult == TestResult.NA))
                         {
                             qITestResult_TOT.UpdateTestResult(TestResult.Review);
                             qITestResult_fOP.UpdateTestResult(TestResult.Review);
