@@ -1407,5 +1407,57 @@ namespace Tests
             Assert.Equal(TestResult.NA, test.testCase.TestResultObject.TestResult);
             Assert.Empty(test.testCase.TestResultObject.TestList);
         }
+
+        /// <summary>
+        /// 6.1.2 signal strength in a manual run: the operator's operating frequency
+        /// (110 kHz) and rectified voltage (5 V) are graded, and the frequency packet 10 ms after
+        /// the signal strength packet is timed, at the tester's frequency measurement, which is
+        /// looked up as in an automatic run.
+        /// </summary>
+        [Theory]
+        [InlineData(ComplianceTestEnum.TD_6_1_2_Signal_Strength)]
+        public void AManualSignalStrengthRunGradesTheOperatorsFrequencyAndVoltage(ComplianceTestEnum testCase)
+        {
+            CreateEngine();
+            TransmitterType transmitter = ModuleHelper.transmitterType;
+            ModuleHelper.transmitterType = TransmitterType.TPP7_0;   // 105 kHz to 115 kHz
+            ModuleHelper.IsManualMode = true;
+            try
+            {
+                QITestResult result = new QITestResult("manual run", 1);
+                if (testCase == ComplianceTestEnum.TD_6_1_2_Signal_Strength)
+                {
+                    TeldeVio.Phase_Type id = TeldeVio.Phase_Type.Identification;
+                    TD_6_1_2_Signal_Strength test = new TD_6_1_2_Signal_Strength();
+                    test.ObjComm = m_TesterComm;
+                    test.testCase = new TestCaseDetails(testCase, testCase.ToString(), TestGroup.NONE, "");
+                    test.ValidateTest(result, FrequencyCapture(
+                        Packet(TeldeVio.MsgType.SignalStrength, TeldeVio.Phase_Type.Ping_Phase, 1.045), Packet(TeldeVio.MsgType.SS_New_Parameter_SS_xtime, id, 1.055),
+                        Packet(TeldeVio.MsgType.Data_EPT_for_Configuration_QOI_Auth_levels_DDD, id, 1.062), Packet(TeldeVio.MsgType.Configuration, id, 1.080)), 110, 5);
+                }
+                else
+                {
+                    TeldeVio.Phase_Type id = TeldeVio.Phase_Type.Expected;
+                    TD_6_1_3_Signal_Strength test = new TD_6_1_3_Signal_Strength();
+                    test.ObjComm = m_TesterComm;
+                    test.testCase = new TestCaseDetails(testCase, testCase.ToString(), TestGroup.NONE, "");
+                    test.ValidateTest(result, FrequencyCapture(
+                        Packet(TeldeVio.MsgType.SignalStrength, TeldeVio.Phase_Type.Received, 1.045), Packet(TeldeVio.MsgType.NONE, id, 1.055),
+                        Packet(TeldeVio.MsgType.Identification, id, 1.062), Packet(TeldeVio.MsgType.Configuration, id, 1.080)), 110, 5);
+                }
+
+                QITestResult frequency = result.TestList.SingleOrDefault(x => x.TestName.Contains("Measure F(op)"));
+                Assert.True(frequency != null, string.Join(" | ", result.TestList.Select(x => x.TestName)));
+                Assert.Equal(TestResult.PASS, frequency.TestResult);
+                Assert.Contains("Operating Frequency is : 110", frequency.TestDesc);
+                Assert.Equal(TestResult.PASS, result.TestList.Single(x => x.TestName.Contains("Measure V(r)")).TestResult);
+                Assert.Equal(TestResult.PASS, result.TestList.Single(x => x.TestName.Contains("Measurement of Frequency packet")).TestResult);
+            }
+            finally
+            {
+                ModuleHelper.IsManualMode = false;
+                ModuleHelper.transmitterType = transmitter;
+            }
+        }
     }
 }

@@ -155,24 +155,21 @@ namespace QiDataModel.QITestCases
                         qITest.AddTest(qiT_SigStrtTime);
                         double iOPf =- 1 ;
                         double dt = -1;
+                        // Searches for the frequency message from the signal strength packet's
+                        // index onward, in both modes: its times place the frequency packet and
+                        // voltage steps. dt receives the time used later to sample the voltage.
+                        freqMsg = m_ObjComm.objhelper.GetFrequencymsg(qIvalidationhelper.FWassersionMsgs, dsPacket.iMsgInd, out dt);
+                        if (freqMsg == null)
+                        {
+                            qitestOPfreq.UpdateTestResult(TestResult.INCOMPLETE);
+                            qitestOPfreq.UpdateTestDesc("Tester Failed to measure Frequency, verify signal and re-run if required.");
+                            qITest.AddTest(qitestOPfreq);
+                            return bRet;
+                        }
                         if (ModuleHelper.IsManualMode == true)
                             iOPf = dOpepFeq;
                         else
-                        {
-
-                            // Searches for the frequency message from the signal strength packet's
-                            // index onward. dt receives the time used later to sample the voltage.
-                            freqMsg = m_ObjComm.objhelper.GetFrequencymsg(qIvalidationhelper.FWassersionMsgs, dsPacket.iMsgInd, out dt);
-                            if (freqMsg == null)
-                            {
-                                qitestOPfreq.UpdateTestResult(TestResult.INCOMPLETE);
-                                qitestOPfreq.UpdateTestDesc("Tester Failed to measure Frequency, verify signal and re-run if required.");
-                                qITest.AddTest(qitestOPfreq);
-                                return bRet;
-                            }
-                            else
                             iOPf = freqMsg.F_operatingFreq_KHz;
-                        }
 
                         if (iOPf == -1)
                         {
@@ -183,8 +180,6 @@ namespace QiDataModel.QITestCases
                         }
 
                         QIMsg IdenPacket = ObjComm.objhelper.GetExpectedPacketfromPhase(dspPhase, MsgType.SignalStrength);
-                        // In manual mode freqMsg stays null, so this line throws. The exception is
-                        // caught and logged, and subtests 2 to 4 are never added.
                         double dfreqpackTime = freqMsg.dStartTime - dsPacket.dStopTime;
                         // The frequency packet must start 9 to 11 ms, inclusive, after the stop
                         // bit of the signal strength packet. For example, a 10.5 ms gap passes and
