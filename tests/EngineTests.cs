@@ -1409,13 +1409,14 @@ namespace Tests
         }
 
         /// <summary>
-        /// 6.1.2 signal strength in a manual run: the operator's operating frequency
+        /// 6.1.2 and 6.1.3 signal strength in a manual run: the operator's operating frequency
         /// (110 kHz) and rectified voltage (5 V) are graded, and the frequency packet 10 ms after
         /// the signal strength packet is timed, at the tester's frequency measurement, which is
         /// looked up as in an automatic run.
         /// </summary>
         [Theory]
         [InlineData(ComplianceTestEnum.TD_6_1_2_Signal_Strength)]
+        [InlineData(ComplianceTestEnum.TD_6_1_3_Signal_Strength)]
         public void AManualSignalStrengthRunGradesTheOperatorsFrequencyAndVoltage(ComplianceTestEnum testCase)
         {
             CreateEngine();

@@ -171,25 +171,23 @@ namespace QiDataModel.QITestCases
                         double operFreq = -1;
 
                         double _181 = -1;
+                        // _181 comes back from the frequency lookup and is used later as the
+                        // point at which the rectified voltage is averaged, so this lookup must
+                        // run before the voltage read. It runs in both modes: the message's times
+                        // place the frequency packet, frequency and voltage sub-tests.
+                        PT_Assersionmsg = m_ObjComm.objhelper.GetFrequencymsg(qIvalidationhelper.FWassersionMsgs, signalStrengthmsg.iMsgInd, out _181);
+
+                        if (PT_Assersionmsg == null)
+                        {
+                            objTestResult_OperatingFreq.UpdateTestResult(TestResult.Review);
+                            objTestResult_OperatingFreq.UpdateTestDesc("Tester Failed to measure Frequency, verify signal and re-run if required.");
+                            qITest.AddTest(objTestResult_OperatingFreq);
+                            return false;
+                        }
                         if (ModuleHelper.IsManualMode)
                             operFreq = dOpepFeq;
                         else
-                        {
-                            // _181 comes back from the frequency lookup and is used later as the
-                            // point at which the rectified voltage is averaged, so this lookup
-                            // must run before the voltage read.
-                            PT_Assersionmsg = m_ObjComm.objhelper.GetFrequencymsg(qIvalidationhelper.FWassersionMsgs, signalStrengthmsg.iMsgInd, out _181);
-
-                            if (PT_Assersionmsg == null)
-                            {
-                                objTestResult_OperatingFreq.UpdateTestResult(TestResult.Review);
-                                objTestResult_OperatingFreq.UpdateTestDesc("Tester Failed to measure Frequency, verify signal and re-run if required.");
-                                qITest.AddTest(objTestResult_OperatingFreq);
-                                return false;
-                            }
-                            else
-                                operFreq = PT_Assersionmsg.F_operatingFreq_KHz;
-                        }
+                            operFreq = PT_Assersionmsg.F_operatingFreq_KHz;
 
                         // Verify Operating Freq
                         if (operFreq == -1)
@@ -204,9 +202,6 @@ namespace QiDataModel.QITestCases
                         // is fetched from the same phase with the same arguments.
                         QIMsg st36 = ObjComm.objhelper.GetExpectedPacketfromPhase(objPrevQIPhase, MsgType.SignalStrength, 1);
 
-                        // PT_Assersionmsg is set only in automatic mode; in manual mode this line
-                        // throws, and the catch below logs the exception and the remaining
-                        // sub-tests are not added.
                         double timedif = PT_Assersionmsg.dStartTime - st36.dStopTime;
 
                         // The frequency packet must start 9 to 11 ms after the signal-strength
