@@ -213,24 +213,20 @@ namespace QiDataModel.QITestCases
                             //validate for the frequency and regulated voltage.
                             double drefVal = -1;
                             double measuredTime = -1;
-                            // In manual mode FreqPkt stays null. The timing lines that follow
-                            // dereference it, so the exception handler ends validation before any
-                            // frequency verdict is added.
+                            // The frequency message is looked up in both modes: its times place the
+                            // frequency packet timing and the frequency and voltage verdicts.
+                            FreqPkt = m_ObjComm.objhelper.GetFrequencymsg(qIvalidationhelper.FWassersionMsgs, SS_Start.iMsgInd, out measuredTime);   //FW  
+                            if (FreqPkt == null)
+                            {
+                                qi_QITestResult_freq.UpdateTestResult(TestResult.INCONCLUSIVE);
+                                qi_QITestResult_freq.UpdateTestDesc("Tester Failed to measure Frequency, verify signal and re-run if required.");
+                                qITest.AddTest(qi_QITestResult_freq);
+                                return bReturn;
+                            }
                             if (ModuleHelper.IsManualMode)
                                 drefVal = dOpepFeq;
                             else
-                            {
-                                FreqPkt = m_ObjComm.objhelper.GetFrequencymsg(qIvalidationhelper.FWassersionMsgs, SS_Start.iMsgInd, out measuredTime);   //FW  
-                                if (FreqPkt == null)
-                                {
-                                    qi_QITestResult_freq.UpdateTestResult(TestResult.INCONCLUSIVE);
-                                    qi_QITestResult_freq.UpdateTestDesc("Tester Failed to measure Frequency, verify signal and re-run if required.");
-                                    qITest.AddTest(qi_QITestResult_freq);
-                                    return bReturn;
-                                }
                                 drefVal = FreqPkt.F_operatingFreq_KHz;
-
-                            }
 
                             if (drefVal == -1)
                             {
