@@ -385,8 +385,9 @@ namespace QiDataModel.QITestCases
                     double fretime = -1;
                     if (ModuleHelper.IsManualMode)
                         operfreq = doperFreq;
-                    else
-                        assmsg = m_ObjComm.objhelper.GetFrequencymsg(FWassersionMsgs, DigitalPingQi.iMsgInd, out fretime);
+                    // Looked up in both modes: the message's time is where the readings are
+                    // reported, and in automatic mode where the voltage is sampled.
+                    assmsg = m_ObjComm.objhelper.GetFrequencymsg(FWassersionMsgs, DigitalPingQi.iMsgInd, out fretime);
 
                     if (assmsg == null)
                     {
@@ -395,7 +396,8 @@ namespace QiDataModel.QITestCases
                         qITestResult.AddTest(sTest1);
                         return false;
                     }
-                    operfreq = assmsg.F_operatingFreq_KHz;
+                    if (!ModuleHelper.IsManualMode)
+                        operfreq = assmsg.F_operatingFreq_KHz;
 
                     // -1 is the value meaning the tester produced no frequency reading, and it is
                     // handled the same as a missing message.
