@@ -1460,5 +1460,52 @@ namespace Tests
                 ModuleHelper.transmitterType = transmitter;
             }
         }
+
+        /// <summary>
+        /// 6.1.1 power signal characteristics, tests 3b and 3c, in a manual run: the operator's
+        /// operating frequency (110 kHz) and rectified voltage (5 V) are graded at the tester's
+        /// frequency measurement after the digital ping, which is looked up as in an automatic run.
+        /// </summary>
+        [Theory]
+        [InlineData(ComplianceTestEnum.TD_6_1_1_Test_3b_Power_Signal_Characteristics)]
+        [InlineData(ComplianceTestEnum.TD_6_1_1_Test_3c_Power_Signal_Characteristics)]
+        public void AManualPowerSignalRunGradesTheOperatorsFrequencyAndVoltage(ComplianceTestEnum testCase)
+        {
+            CreateEngine();
+            TransmitterType transmitter = ModuleHelper.transmitterType;
+            ModuleHelper.transmitterType = TransmitterType.TPP7_0;   // 105 kHz to 115 kHz
+            ModuleHelper.IsManualMode = true;
+            try
+            {
+                QITestResult result = new QITestResult("manual run", 1);
+                TeldeVio.QIMsg ping = Packet(TeldeVio.MsgType.BSUT_DIGITAL_PING, TeldeVio.Phase_Type.Ping_Phase, 1.000);
+                ping.msgCategory = TeldeVio.MsgCategory.CATG_REQUEST;
+                if (testCase == ComplianceTestEnum.TD_6_1_1_Test_3b_Power_Signal_Characteristics)
+                {
+                    TD_6_1_1_Test_3b_Power_Signal_Characteristics test = new TD_6_1_1_Test_3b_Power_Signal_Characteristics();
+                    test.ObjComm = m_TesterComm;
+                    test.testCase = new TestCaseDetails(testCase, testCase.ToString(), TestGroup.NONE, "");
+                    test.ValidateSubtest(result, FrequencyCapture(ping), CoilType.RightCoil, 5, 110);
+                }
+                else
+                {
+                    TD_6_1_1_Test_3c_Power_Signal_Characteristics test = new TD_6_1_1_Test_3c_Power_Signal_Characteristics();
+                    test.ObjComm = m_TesterComm;
+                    test.testCase = new TestCaseDetails(testCase, testCase.ToString(), TestGroup.NONE, "");
+                    test.ValidateSubtest(result, FrequencyCapture(ping), CoilType.RightCoil, 5, 110);
+                }
+
+                QITestResult frequency = result.TestList.SingleOrDefault(x => x.TestName.Contains("Measure F(op)"));
+                Assert.True(frequency != null, string.Join(" | ", result.TestList.Select(x => x.TestName)));
+                Assert.Equal(TestResult.PASS, frequency.TestResult);
+                Assert.Contains("Operating Frequency is : 110", frequency.TestDesc);
+                Assert.Equal(TestResult.PASS, result.TestList.Single(x => x.TestName.Contains("Measure V(r)")).TestResult);
+            }
+            finally
+            {
+                ModuleHelper.IsManualMode = false;
+                ModuleHelper.transmitterType = transmitter;
+            }
+        }
     }
 }

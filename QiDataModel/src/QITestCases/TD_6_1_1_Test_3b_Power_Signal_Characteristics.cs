@@ -147,13 +147,12 @@ namespace QiDataModel.QITestCases
 
                     AssersionMsg objAssersionMsg = null;
                     double dFrequency = -1;
-                    // In manual mode objAssersionMsg starts null, so a result depends on at least
-                    // one operating-frequency message giving a voltage above zero.
+                    // The frequency message is looked up in both modes; in manual mode it only
+                    // places the operator's values.
                     if (ModuleHelper.IsManualMode)
                         dOperFreq = doperFreq;
-                    else
-                        objAssersionMsg = this.m_ObjComm.objhelper.GetFrequencymsg(FWassersionMsgs,
-                            digitalpng_Packet.iMsgInd, out dFrequency);
+                    objAssersionMsg = this.m_ObjComm.objhelper.GetFrequencymsg(FWassersionMsgs,
+                        digitalpng_Packet.iMsgInd, out dFrequency);
 
                     // Each operating-frequency message is paired with the channel 2 average at its
                     // start time, over a 0.0001 window.
@@ -205,7 +204,7 @@ namespace QiDataModel.QITestCases
                         qITestResult.AddTest(QI_6_1_1);
                         return false;
                     }
-                    else
+                    else if (!ModuleHelper.IsManualMode)
                         dOperFreq = objAssersionMsg.F_operatingFreq_KHz;
 
                     // In automatic mode dOperFreq comes only from the message, so this catches a

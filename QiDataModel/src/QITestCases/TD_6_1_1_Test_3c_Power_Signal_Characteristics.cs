@@ -136,11 +136,12 @@ namespace QiDataModel.QITestCases
                     
                     AssersionMsg objAssersionMsg = null;
                     double dFrequency = -1;
+                    // The frequency message is looked up in both modes; in manual mode it only
+                    // places the operator's values.
                     if (ModuleHelper.IsManualMode)
                         dOperFreq = doperFreq;
-                    else
-                        objAssersionMsg = this.m_ObjComm.objhelper.GetFrequencymsg(FWassersionMsgs,
-                            digitalpng_Packet.iMsgInd, out dFrequency);
+                    objAssersionMsg = this.m_ObjComm.objhelper.GetFrequencymsg(FWassersionMsgs,
+                        digitalpng_Packet.iMsgInd, out dFrequency);
 
                     // Each operating-frequency message is paired with the channel 2 average at its
                     // start over 0.0001.
@@ -190,7 +191,7 @@ namespace QiDataModel.QITestCases
                         qITestResult.AddTest(QI_6_1_1);
                         return false;
                     }
-                    else
+                    else if (!ModuleHelper.IsManualMode)
                         dOperFreq = objAssersionMsg.F_operatingFreq_KHz;
 
                     if (dOperFreq == -1)

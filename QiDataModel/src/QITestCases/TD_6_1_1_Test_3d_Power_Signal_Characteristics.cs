@@ -237,13 +237,11 @@ namespace QiDataModel.QITestCases
                     double drefVal = -1;
                     AssersionMsg assersionMsg = null;
                     double measuredTime = -1;
-                    // In manual mode drefVal is taken from the argument here. It is overwritten
-                    // below by assersionMsg.F_operatingFreq_KHz, so assersionMsg must still be set
-                    // for the check to proceed.
+                    // In manual mode drefVal is taken from the argument here, and the frequency
+                    // message looked up in both modes only places it.
                     if (ModuleHelper.IsManualMode)
                         drefVal = doperFreq;
-                    else
-                        assersionMsg = m_ObjComm.objhelper.GetFrequencymsg(FWmsgscol, qImsg.iMsgInd, out measuredTime);   //FW  
+                    assersionMsg = m_ObjComm.objhelper.GetFrequencymsg(FWmsgscol, qImsg.iMsgInd, out measuredTime);   //FW  
                     // Each firmware rectified voltage message is paired with the analogue average
                     // of channel 2, taken at the message start time.
                     var vmsgs = FWmsgscol.FindAll(x => x.msgType == MsgType_FW.GET_VREC_MSG);
@@ -296,7 +294,8 @@ namespace QiDataModel.QITestCases
                         qITestResult.AddTest(qi_QITestResult_freq);
                         return bReturn;
                     }
-                    drefVal = assersionMsg.F_operatingFreq_KHz;
+                    if (!ModuleHelper.IsManualMode)
+                        drefVal = assersionMsg.F_operatingFreq_KHz;
                     // A frequency of -1 means the tester could not measure it, so the result is
                     // reported as inconclusive rather than failed.
                     if (drefVal == -1)
