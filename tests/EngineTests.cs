@@ -1380,14 +1380,15 @@ namespace Tests
         }
 
         /// <summary>
-        /// 7.2.3 and 7.2.4 frequency modulation on a BSUT whose profile they do not cover: the
-        /// case is not applicable, as in 7.2.1, and validation adds no step, instead of a pass
-        /// with nothing measured.
+        /// 7.2.3 and 7.2.4 frequency modulation, and 6.1.3 signal strength, on a BSUT whose
+        /// profile they do not cover: the case is not applicable, as in 7.2.1, and validation adds
+        /// no step, instead of a pass with nothing measured.
         /// </summary>
         [Theory]
         [InlineData(ComplianceTestEnum.TD_7_2_3_MP_TX_COM_MOD_TC2_Frequency_Modulation)]
         [InlineData(ComplianceTestEnum.TD_7_2_4_MP_TX_COM_MOD_TC2a_Frequency_Modulation)]
-        public void AFrequencyModulationCaseOutsideItsProfilesIsNotApplicable(ComplianceTestEnum testCase)
+        [InlineData(ComplianceTestEnum.TD_6_1_3_Signal_Strength)]
+        public void ACaseOutsideItsProfilesIsNotApplicable(ComplianceTestEnum testCase)
         {
             CreateEngine();
             iTestCase test = (iTestCase)Activator.CreateInstance(typeof(ModuleHelper).Assembly.GetTypes().First(t => t.Name == testCase.ToString()));

@@ -34,7 +34,7 @@ namespace QiDataModel.QITestCases
         #region Interface Implementation
         /// <summary>
         /// Runs only for EPP_BPP or EPP_Legacy_Coils profiles whose potential power, cast to int,
-        /// is 2 or less; any other profile is marked Pass as not applicable, with no capture.
+        /// is 2 or less; any other profile is marked NA, with no capture.
         /// Always returns false.
         /// </summary>
         public bool ExecuteTestcase()
@@ -85,7 +85,7 @@ namespace QiDataModel.QITestCases
                 }
                 else
                 {
-                    testObj.TestResultObject.UpdateTestResult(TestResult.PASS);
+                    testObj.TestResultObject.UpdateTestResult(TestResult.NA);
                     testObj.TestResultObject.UpdateTestDesc("Test case is applicable only to PTx supports EPP & EPP5 with potential load power < 8W.");
                 }
             }
@@ -95,7 +95,7 @@ namespace QiDataModel.QITestCases
 
         /// <summary>
         /// Validates only in automatic mode and only the first captured set. With nothing captured,
-        /// a result already set to Pass (the not-applicable branch) is left alone; any other result
+        /// a result already set to NA (the not-applicable branch) is left alone; any other result
         /// becomes Review.
         /// </summary>
         public bool ValidateTest()
@@ -111,7 +111,7 @@ namespace QiDataModel.QITestCases
                     testCase.TestResultObject.UpdateTestResult(testCase.TestResultObject.TestResult);
 
                 }
-                else if (!(testCase.TestResultObject.TestResult == TestResult.PASS))
+                else if (!(testCase.TestResultObject.TestResult == TestResult.NA))
                 {
                     testCase.TestResultObject.UpdateTestResult(TestResult.Review);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun");

@@ -82,7 +82,7 @@ namespace QiDataModel.QITestCases
             try
             {
                 // Runs only for profile P1 or P2 with a potential power of at least 8 W. For any
-                // other device the case is marked Pass as not applicable, and no capture is made.
+                // other device the case is marked NA, and no capture is made.
                 if ((QIHelper._dutProfile == DutProfile.P2 || QIHelper._dutProfile == DutProfile.P1) && ModuleHelper.potentialPower >= QI_potentialPower_Ch67.PPC_8W)
                 {
                     ObjComm.Start_Service(testCase.TestId.ToString());
@@ -113,10 +113,10 @@ namespace QiDataModel.QITestCases
                 }
                 else
                 {
-                    // A not-applicable device is recorded as Pass. The ValidateTest overload
+                    // A not-applicable device is recorded as NA. The ValidateTest overload
                     // without parameters relies on this, so that an empty capture does not
-                    // override that Pass with Inconclusive.
-                    testObj.TestResultObject.UpdateTestResult(TestResult.PASS);
+                    // override that NA with Inconclusive.
+                    testObj.TestResultObject.UpdateTestResult(TestResult.NA);
                     testObj.TestResultObject.UpdateTestDesc("Test case is applicable only to PTx supports EPP with potential load power >= 8W.");
 
                 }
@@ -153,7 +153,7 @@ namespace QiDataModel.QITestCases
 
 
                 }
-                else if (testCase.TestResultObject.TestResult != TestResult.PASS)
+                else if (testCase.TestResultObject.TestResult != TestResult.NA)
                 {
                     testCase.TestResultObject.UpdateTestResult(TestResult.INCONCLUSIVE);
                     testCase.TestResultObject.UpdateTestDesc("Could not capture complete messages, Verify the setup and rerun");
