@@ -1519,5 +1519,135 @@ namespace Tests
             Assert.Contains("could not enter into power transfer phase", step.TestDesc);
             Assert.Equal(expected, step.TestResult);
         }
+
+        /// <summary>
+        /// 7.2.3 and 7.2.4 frequency modulation, and 6.1.3 signal strength, on a BSUT whose
+        /// profile they do not cover: the case is not applicable, as in 7.2.1, and validation adds
+        /// no step, instead of a pass with nothing measured.
+        /// </summary>
+        [Theory]
+        [InlineData(ComplianceTestEnum.TD_7_2_3_MP_TX_COM_MOD_TC2_Frequency_Modulation)]
+        [InlineData(ComplianceTestEnum.TD_7_2_4_MP_TX_COM_MOD_TC2a_Frequency_Modulation)]
+        [InlineData(ComplianceTestEnum.TD_6_1_3_Signal_Strength)]
+        public void ACaseOutsideItsProfilesIsNotApplicable(ComplianceTestEnum testCase)
+        {
+            CreateEngine();
+            iTestCase test = (iTestCase)Activator.CreateInstance(typeof(ModuleHelper).Assembly.GetTypes().First(t => t.Name == testCase.ToString()));
+            test.ObjComm = m_TesterComm;
+            test.testCase = new TestCaseDetails(testCase, testCase.ToString(), TestGroup.BASE_STATION_TEST_CASES, "", false, QIAppMode.APP_ALL_V1_2_Only_1F_TX);
+            DutProfile saved = TeldeVio.QIHelper._dutProfile;
+            TeldeVio.QIHelper._dutProfile = DutProfile.BPP;
+            try
+            {
+                test.ExecuteTestcase();
+                test.ValidateTest();
+            }
+            finally
+            {
+                TeldeVio.QIHelper._dutProfile = saved;
+            }
+            Assert.Equal(TestResult.NA, test.testCase.TestResultObject.TestResult);
+            Assert.Empty(test.testCase.TestResultObject.TestList);
+        }
+
+        /// <summary>
+        /// 6.1.2 and 6.1.3 signal strength in a manual run: the operator's operating frequency
+        /// (110 kHz) and rectified voltage (5 V) are graded, and the frequency packet 10 ms after
+        /// the signal strength packet is timed, at the tester's frequency measurement, which is
+        /// looked up as in an automatic run.
+        /// </summary>
+        [Theory]
+        [InlineData(ComplianceTestEnum.TD_6_1_2_Signal_Strength)]
+        [InlineData(ComplianceTestEnum.TD_6_1_3_Signal_Strength)]
+        public void AManualSignalStrengthRunGradesTheOperatorsFrequencyAndVoltage(ComplianceTestEnum testCase)
+        {
+            CreateEngine();
+            TransmitterType transmitter = ModuleHelper.transmitterType;
+            ModuleHelper.transmitterType = TransmitterType.TPP7_0;   // 105 kHz to 115 kHz
+            ModuleHelper.IsManualMode = true;
+            try
+            {
+                QITestResult result = new QITestResult("manual run", 1);
+                if (testCase == ComplianceTestEnum.TD_6_1_2_Signal_Strength)
+                {
+                    TeldeVio.Phase_Type id = TeldeVio.Phase_Type.Identification;
+                    TD_6_1_2_Signal_Strength test = new TD_6_1_2_Signal_Strength();
+                    test.ObjComm = m_TesterComm;
+                    test.testCase = new TestCaseDetails(testCase, testCase.ToString(), TestGroup.NONE, "");
+                    test.ValidateTest(result, FrequencyCapture(
+                        Packet(TeldeVio.MsgType.SignalStrength, TeldeVio.Phase_Type.Ping_Phase, 1.045), Packet(TeldeVio.MsgType.SS_New_Parameter_SS_xtime, id, 1.055),
+                        Packet(TeldeVio.MsgType.Data_EPT_for_Configuration_QOI_Auth_levels_DDD, id, 1.062), Packet(TeldeVio.MsgType.Configuration, id, 1.080)), 110, 5);
+                }
+                else
+                {
+                    TeldeVio.Phase_Type id = TeldeVio.Phase_Type.Expected;
+                    TD_6_1_3_Signal_Strength test = new TD_6_1_3_Signal_Strength();
+                    test.ObjComm = m_TesterComm;
+                    test.testCase = new TestCaseDetails(testCase, testCase.ToString(), TestGroup.NONE, "");
+                    test.ValidateTest(result, FrequencyCapture(
+                        Packet(TeldeVio.MsgType.SignalStrength, TeldeVio.Phase_Type.Received, 1.045), Packet(TeldeVio.MsgType.NONE, id, 1.055),
+                        Packet(TeldeVio.MsgType.Identification, id, 1.062), Packet(TeldeVio.MsgType.Configuration, id, 1.080)), 110, 5);
+                }
+
+                QITestResult frequency = result.TestList.SingleOrDefault(x => x.TestName.Contains("Measure F(op)"));
+                Assert.True(frequency != null, string.Join(" | ", result.TestList.Select(x => x.TestName)));
+                Assert.Equal(TestResult.PASS, frequency.TestResult);
+                Assert.Contains("Operating Frequency is : 110", frequency.TestDesc);
+                Assert.Equal(TestResult.PASS, result.TestList.Single(x => x.TestName.Contains("Measure V(r)")).TestResult);
+                Assert.Equal(TestResult.PASS, result.TestList.Single(x => x.TestName.Contains("Measurement of Frequency packet")).TestResult);
+            }
+            finally
+            {
+                ModuleHelper.IsManualMode = false;
+                ModuleHelper.transmitterType = transmitter;
+            }
+        }
+
+        /// <summary>
+        /// 6.1.1 power signal characteristics, tests 3b and 3c, in a manual run: the operator's
+        /// operating frequency (110 kHz) and rectified voltage (5 V) are graded at the tester's
+        /// frequency measurement after the digital ping, which is looked up as in an automatic run.
+        /// </summary>
+        [Theory]
+        [InlineData(ComplianceTestEnum.TD_6_1_1_Test_3b_Power_Signal_Characteristics)]
+        [InlineData(ComplianceTestEnum.TD_6_1_1_Test_3c_Power_Signal_Characteristics)]
+        public void AManualPowerSignalRunGradesTheOperatorsFrequencyAndVoltage(ComplianceTestEnum testCase)
+        {
+            CreateEngine();
+            TransmitterType transmitter = ModuleHelper.transmitterType;
+            ModuleHelper.transmitterType = TransmitterType.TPP7_0;   // 105 kHz to 115 kHz
+            ModuleHelper.IsManualMode = true;
+            try
+            {
+                QITestResult result = new QITestResult("manual run", 1);
+                TeldeVio.QIMsg ping = Packet(TeldeVio.MsgType.BSUT_DIGITAL_PING, TeldeVio.Phase_Type.Ping_Phase, 1.000);
+                ping.msgCategory = TeldeVio.MsgCategory.CATG_REQUEST;
+                if (testCase == ComplianceTestEnum.TD_6_1_1_Test_3b_Power_Signal_Characteristics)
+                {
+                    TD_6_1_1_Test_3b_Power_Signal_Characteristics test = new TD_6_1_1_Test_3b_Power_Signal_Characteristics();
+                    test.ObjComm = m_TesterComm;
+                    test.testCase = new TestCaseDetails(testCase, testCase.ToString(), TestGroup.NONE, "");
+                    test.ValidateSubtest(result, FrequencyCapture(ping), CoilType.RightCoil, 5, 110);
+                }
+                else
+                {
+                    TD_6_1_1_Test_3c_Power_Signal_Characteristics test = new TD_6_1_1_Test_3c_Power_Signal_Characteristics();
+                    test.ObjComm = m_TesterComm;
+                    test.testCase = new TestCaseDetails(testCase, testCase.ToString(), TestGroup.NONE, "");
+                    test.ValidateSubtest(result, FrequencyCapture(ping), CoilType.RightCoil, 5, 110);
+                }
+
+                QITestResult frequency = result.TestList.SingleOrDefault(x => x.TestName.Contains("Measure F(op)"));
+                Assert.True(frequency != null, string.Join(" | ", result.TestList.Select(x => x.TestName)));
+                Assert.Equal(TestResult.PASS, frequency.TestResult);
+                Assert.Contains("Operating Frequency is : 110", frequency.TestDesc);
+                Assert.Equal(TestResult.PASS, result.TestList.Single(x => x.TestName.Contains("Measure V(r)")).TestResult);
+            }
+            finally
+            {
+                ModuleHelper.IsManualMode = false;
+                ModuleHelper.transmitterType = transmitter;
+            }
+        }
     }
 }
