@@ -1378,5 +1378,26 @@ namespace Tests
             Assert.True(step != null, string.Join(" | ", result.TestList.Select(x => x.TestName)));
             Assert.Equal(TestResult.FAIL, step.TestResult);
         }
+
+        /// <summary>
+        /// 6.2.16 12 W power guarantee: a power transfer phase whose load switches were not
+        /// captured fails each load step instead of ending the validation in a null reference.
+        /// </summary>
+        [Fact]
+        public void The12WGuaranteeFailsEachLoadStepWhoseSwitchIsMissing()
+        {
+            List<TeldeVio.iMsg> capture = new List<TeldeVio.iMsg>();
+            for (int i = 0; i < 70; i++)
+                capture.Add(Packet(TeldeVio.MsgType.ControlError, TeldeVio.Phase_Type.Power_Transfer_Phase, 1.0 + 0.05 * i));
+            QITestResult result = Grade(ComplianceTestEnum.TD_6_2_16_MP_TXPERF_POWGUARANT_12W_TC1, capture);
+
+            foreach (string load in new[] { "240ohms Load ", "120Ohms Load", "12ohms Load" })
+            {
+                QITestResult step = Step(result, load);
+                Assert.True(step != null, string.Join(" | ", result.TestList.Select(x => x.TestName)));
+                Assert.Equal(TestResult.FAIL, step.TestResult);
+            }
+            Assert.Equal(TestResult.FAIL, result.TestResult);
+        }
     }
 }

@@ -200,7 +200,8 @@ namespace QiDataModel.QITestCases
 
                         // Verify that BSUT did not send any Control error packet with value out of range of the power signal from the time the load was applied 
                         //until 5ms after the power signal is measured (relevant only for Parts 1A and 2A)
-                        m_ObjComm.objhelper.ValidateControlErrormsg(_Notice13, m_ObjComm.objhelper.GetControlErrorMsgsFromphase(testphase1, _msg1.iMsgInd, _msg2.iMsgInd), 12);
+                        if (_msg1 != null && _msg2 != null)
+                            m_ObjComm.objhelper.ValidateControlErrormsg(_Notice13, m_ObjComm.objhelper.GetControlErrorMsgsFromphase(testphase1, _msg1.iMsgInd, _msg2.iMsgInd), 12);
 
                         // Set TPR to 82 ohms
                         TeldeVio.AssersionMsg _msg3 = ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, 82d, TeldeVio.EloadMode.Stop, 96d);
@@ -231,7 +232,8 @@ namespace QiDataModel.QITestCases
 
                         // Verify that BSUT did not send any Control error packet with value out of range of the power signal from the time the load was applied 
                         //until 5ms after the power signal is measured (relevant only for Parts 1A and 2A)
-                        m_ObjComm.objhelper.ValidateControlErrormsg(_Notice14, m_ObjComm.objhelper.GetControlErrorMsgsFromphase(testphase1, _msg2.iMsgInd, _msg3.iMsgInd), 12);
+                        if (_msg2 != null && _msg3 != null)
+                            m_ObjComm.objhelper.ValidateControlErrormsg(_Notice14, m_ObjComm.objhelper.GetControlErrorMsgsFromphase(testphase1, _msg2.iMsgInd, _msg3.iMsgInd), 12);
 
                         // Set TPR to 42 ohms
                         TeldeVio.AssersionMsg _msg4 = ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, 42d, TeldeVio.EloadMode.Stop, 82d);
@@ -263,7 +265,8 @@ namespace QiDataModel.QITestCases
 
                         // Verify that BSUT did not send any Control error packet with value out of range of the power signal from the time the load was applied 
                         //until 5ms after the power signal is measured (relevant only for Parts 1A and 2A)
-                        m_ObjComm.objhelper.ValidateControlErrormsg(_Notice15, m_ObjComm.objhelper.GetControlErrorMsgsFromphase(testphase1, _msg3.iMsgInd, _msg4.iMsgInd), 12);
+                        if (_msg3 != null && _msg4 != null)
+                            m_ObjComm.objhelper.ValidateControlErrormsg(_Notice15, m_ObjComm.objhelper.GetControlErrorMsgsFromphase(testphase1, _msg3.iMsgInd, _msg4.iMsgInd), 12);
 
                         // Set TPR to 27 ohms
                         TeldeVio.AssersionMsg _msg5 = ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, 27d, TeldeVio.EloadMode.Stop, 42d);
@@ -294,7 +297,8 @@ namespace QiDataModel.QITestCases
 
                         // Verify that BSUT did not send any Control error packet with value out of range of the power signal from the time the load was applied 
                         //until 5ms after the power signal is measured (relevant only for Parts 1A and 2A)
-                        m_ObjComm.objhelper.ValidateControlErrormsg(_Notice16, m_ObjComm.objhelper.GetControlErrorMsgsFromphase(testphase1, _msg4.iMsgInd, _msg5.iMsgInd), 12);
+                        if (_msg4 != null && _msg5 != null)
+                            m_ObjComm.objhelper.ValidateControlErrormsg(_Notice16, m_ObjComm.objhelper.GetControlErrorMsgsFromphase(testphase1, _msg4.iMsgInd, _msg5.iMsgInd), 12);
 
 
                         // Set TPR to 20 ohms
@@ -326,7 +330,8 @@ namespace QiDataModel.QITestCases
 
                         // Verify that BSUT did not send any Control error packet with value out of range of the power signal from the time the load was applied 
                         //until 5ms after the power signal is measured (relevant only for Parts 1A and 2A)
-                        m_ObjComm.objhelper.ValidateControlErrormsg(_Notice17, m_ObjComm.objhelper.GetControlErrorMsgsFromphase(testphase1, _msg5.iMsgInd, _msg6.iMsgInd), 12);
+                        if (_msg5 != null && _msg6 != null)
+                            m_ObjComm.objhelper.ValidateControlErrormsg(_Notice17, m_ObjComm.objhelper.GetControlErrorMsgsFromphase(testphase1, _msg5.iMsgInd, _msg6.iMsgInd), 12);
 
                         // Set TPR to 16 ohms
                         TeldeVio.AssersionMsg _msg7 = ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, 16d, TeldeVio.EloadMode.Stop, 20d);
@@ -357,7 +362,8 @@ namespace QiDataModel.QITestCases
 
                         // Verify that BSUT did not send any Control error packet with value out of range of the power signal from the time the load was applied 
                         //until 5ms after the power signal is measured (relevant only for Parts 1A and 2A)
-                        m_ObjComm.objhelper.ValidateControlErrormsg(_Notice18, m_ObjComm.objhelper.GetControlErrorMsgsFromphase(testphase1, _msg6.iMsgInd, _msg7.iMsgInd), 12);
+                        if (_msg6 != null && _msg7 != null)
+                            m_ObjComm.objhelper.ValidateControlErrormsg(_Notice18, m_ObjComm.objhelper.GetControlErrorMsgsFromphase(testphase1, _msg6.iMsgInd, _msg7.iMsgInd), 12);
 
                         // Set TPR to 13 ohms
                         TeldeVio.AssersionMsg _msg8 = ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, 13d, TeldeVio.EloadMode.Stop, 16d);
@@ -388,7 +394,8 @@ namespace QiDataModel.QITestCases
 
                         // Verify that BSUT did not send any Control error packet with value out of range of the power signal from the time the load was applied 
                         //until 5ms after the power signal is measured (relevant only for Parts 1A and 2A)
-                        m_ObjComm.objhelper.ValidateControlErrormsg(_Notice19, m_ObjComm.objhelper.GetControlErrorMsgsFromphase(testphase1, _msg7.iMsgInd, _msg8.iMsgInd), 12);
+                        if (_msg7 != null && _msg8 != null)
+                            m_ObjComm.objhelper.ValidateControlErrormsg(_Notice19, m_ObjComm.objhelper.GetControlErrorMsgsFromphase(testphase1, _msg7.iMsgInd, _msg8.iMsgInd), 12);
 
                         // Set TPR to 11 ohms
                         TeldeVio.AssersionMsg _msg9 = ObjComm.objhelper.GetloadMessage(QiPktData.FWassersionMsgs, 11d, TeldeVio.EloadMode.Stop, 13d);
@@ -419,7 +426,8 @@ namespace QiDataModel.QITestCases
 
                         // Verify that BSUT did not send any Control error packet with value out of range of the power signal from the time the load was applied 
                         //until 5ms after the power signal is measured (relevant only for Parts 1A and 2A)
-                        m_ObjComm.objhelper.ValidateControlErrormsg(_Notice20, m_ObjComm.objhelper.GetControlErrorMsgsFromphase(testphase1, _msg8.iMsgInd, _msg9.iMsgInd), 12);
+                        if (_msg8 != null && _msg9 != null)
+                            m_ObjComm.objhelper.ValidateControlErrormsg(_Notice20, m_ObjComm.objhelper.GetControlErrorMsgsFromphase(testphase1, _msg8.iMsgInd, _msg9.iMsgInd), 12);
 
                         // Create Status of the testcase for CE validation, number represents the order in which the test points populated, please align with the success criteria steps
                         testobj.AddTest(_Notice13);
