@@ -68,7 +68,7 @@ namespace QiDataModel.QITestCases
                 ObjComm.StartTestCase_V_1_3(WPC_StandardParams.Init_to_Full_pwr, CoilType.RX, SectionID.US1_CalPwr, false, true);
                 // A load is added and then removed after 500 ms. The message capture below starts
                 // only after this switch.
-                ObjComm.Pol_UserInteractions(TestAction.AddLoad, CoilType.TX, true);
+                ObjComm.Pol_UserInteractions(TestAction.AddLoad, CoilType.RX, true);
                 ObjComm.WaitFor(500);
                 ObjComm.Pol_UserInteractions(TestAction.RemoveLoad, CoilType.RX);
                 //Verify that sufficient data is collected which can be used to identify the actual load as fitting the 16 ohms load of the Load Profile.
