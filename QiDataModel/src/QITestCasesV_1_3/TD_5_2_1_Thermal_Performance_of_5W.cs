@@ -322,9 +322,8 @@ namespace QiDataModel.QITestCasesV_1_3
                                 if (Load > 4 || Load < -4)
                                 {
                                     // Samples are taken 0.1 s after each such message. The band
-                                    // 1.14 to 1.26 is 1.2 A ±5%, yet the channel read is Vrect,
-                                    // not Iout.
-                                    A3endonload = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)MeasurementChannels.VRECT, q.dStopTime + 0.1, 0.01);
+                                    // 1.14 to 1.26 is 1.2 A ±5%, read on Iout.
+                                    A3endonload = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)MeasurementChannels.IOUT, q.dStopTime + 0.1, 0.01);
                                     if (A3endonload <= 1.26 && A3endonload >= 1.14)
                                     {
                                         testResult5.UpdateTestResult(TestResult.PASS);
