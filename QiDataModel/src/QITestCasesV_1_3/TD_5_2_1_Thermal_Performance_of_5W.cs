@@ -306,11 +306,11 @@ namespace QiDataModel.QITestCasesV_1_3
                         // check applies to that load step.
                         var corectMsgs = QIPwrtransferPhase.qIMsgs.FindAll(x => x.msgType == MsgType.RS3 && x.dStartTime > asr3ohms.dStartTime);
                         // Looks for a run of 15 consecutive control-error values within -4 to +4
-                        // as the point where regulation is reached; null means it was never
-                        // reached.
+                        // as the point where regulation is reached; an empty list means it was
+                        // never reached.
                         var regulatedMsgs = ObjComm.objhelper.GetMaxConsitiveCEVal(corectMsgs, 15, new List<double>() { -4, -3, -2, -1, 0, 1, 2, 3, 4 });
                         var A3endonload = 0.0;
-                        if (regulatedMsgs != null)
+                        if (regulatedMsgs.Count > 0)
                         {
                             corectMsgs = corectMsgs.FindAll(x => x.dStartTime > regulatedMsgs.First().dStartTime);
                             foreach (TeldeVio.QIMsg q in corectMsgs)
