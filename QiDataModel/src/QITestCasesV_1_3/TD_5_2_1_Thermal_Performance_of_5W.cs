@@ -339,7 +339,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             }
                             // With no control error outside ±4 after regulation, nothing was
                             // checked, and the step passes.
-                            if (testResult5.TestResult == TestResult.NONE)
+                            if (testResult5.TestResult == TestResult.NOT_SUPPORTED)
                             {
                                 testResult5.UpdateTestResult(TestResult.PASS);
                             }
