@@ -306,11 +306,11 @@ namespace QiDataModel.QITestCasesV_1_3
                         // check applies to that load step.
                         var corectMsgs = QIPwrtransferPhase.qIMsgs.FindAll(x => x.msgType == MsgType.RS3 && x.dStartTime > asr3ohms.dStartTime);
                         // Looks for a run of 15 consecutive control-error values within -4 to +4
-                        // as the point where regulation is reached; null means it was never
-                        // reached.
+                        // as the point where regulation is reached; an empty list means it was
+                        // never reached.
                         var regulatedMsgs = ObjComm.objhelper.GetMaxConsitiveCEVal(corectMsgs, 15, new List<double>() { -4, -3, -2, -1, 0, 1, 2, 3, 4 });
                         var A3endonload = 0.0;
-                        if (regulatedMsgs != null)
+                        if (regulatedMsgs.Count > 0)
                         {
                             corectMsgs = corectMsgs.FindAll(x => x.dStartTime > regulatedMsgs.First().dStartTime);
                             foreach (TeldeVio.QIMsg q in corectMsgs)
@@ -322,9 +322,8 @@ namespace QiDataModel.QITestCasesV_1_3
                                 if (Load > 4 || Load < -4)
                                 {
                                     // Samples are taken 0.1 s after each such message. The band
-                                    // 1.14 to 1.26 is 1.2 A ±5%, yet the channel read is Vrect,
-                                    // not Iout.
-                                    A3endonload = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)MeasurementChannels.VRECT, q.dStopTime + 0.1, 0.01);
+                                    // 1.14 to 1.26 is 1.2 A ±5%, read on Iout.
+                                    A3endonload = FWAppObj.FWHost.RTDataManager.GetAverageValue((int)MeasurementChannels.IOUT, q.dStopTime + 0.1, 0.01);
                                     if (A3endonload <= 1.26 && A3endonload >= 1.14)
                                     {
                                         testResult5.UpdateTestResult(TestResult.PASS);
@@ -340,7 +339,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             }
                             // With no control error outside ±4 after regulation, nothing was
                             // checked, and the step passes.
-                            if (testResult5.TestResult == TestResult.NONE)
+                            if (testResult5.TestResult == TestResult.NOT_SUPPORTED)
                             {
                                 testResult5.UpdateTestResult(TestResult.PASS);
                             }
