@@ -1378,5 +1378,49 @@ namespace Tests
             Assert.True(step != null, string.Join(" | ", result.TestList.Select(x => x.TestName)));
             Assert.Equal(TestResult.FAIL, step.TestResult);
         }
+
+        public static IEnumerable<object[]> PacketsRightAfterTheConfiguration()
+        {
+            TeldeVio.Phase_Type selection = TeldeVio.Phase_Type.SELECTION;
+            foreach (bool right in new[] { true, false })
+            {
+                yield return new object[] { ComplianceTestEnum.TD_8_2_17_TEST_PTX_CPX_CFG_S05_ILL_003, selection,
+                    Packet(TeldeVio.MsgType.GeneralRequest, TeldeVio.Phase_Type.IDENTIFICATION, 1.050, (int)TeldeVio.MsgDecodedEnum.GENERAL_REQUEST, right ? 0x31 : 0x32),
+                    TeldeVio.MsgType.ControlError, "Verify GRQ/cap packet", right ? TestResult.PASS : TestResult.NA };
+                yield return new object[] { ComplianceTestEnum.TD_8_2_17_TEST_PTX_CPX_CFG_S05_ILL_007, TeldeVio.Phase_Type.CFG_To_CNF,
+                    Packet(TeldeVio.MsgType.WirelessPowerIDPacketLSB, TeldeVio.Phase_Type.WPT_To_CFG, 1.050, (int)TeldeVio.MsgDecodedEnum.WPID, 2330273, (int)TeldeVio.MsgDecodedEnum.WPID_CRC, right ? 21446 : 21447),
+                    TeldeVio.MsgType.ControlError, "Verify WPID/lo packet", right ? TestResult.PASS : TestResult.ERROR };
+                yield return new object[] { ComplianceTestEnum.TD_8_2_17_TEST_PTX_CPX_CFG_S05_ILL_008, TeldeVio.Phase_Type.CFG_To_CNF,
+                    Packet(TeldeVio.MsgType.ReceivedPower, TeldeVio.Phase_Type.CFG_To_WPT, 1.050, (int)TeldeVio.MsgDecodedEnum._MODE_, 0, (int)TeldeVio.MsgDecodedEnum.CMDBTYPE, right ? 0x3A12 : 0x3A00),
+                    TeldeVio.MsgType.ControlError, "Verify RP/0 packet", right ? TestResult.PASS : TestResult.ERROR };
+                yield return new object[] { ComplianceTestEnum.TD_8_2_17_TEST_PTX_CPX_CFG_S05_ILL_010, TeldeVio.Phase_Type.CT,
+                    Packet(TeldeVio.MsgType.ReceivedPower, TeldeVio.Phase_Type.Power_Transfer_Phase, 1.050, (int)TeldeVio.MsgDecodedEnum._MODE_, 2, (int)TeldeVio.MsgDecodedEnum.ReceiveExpireDelay, right ? 0x3A12 : 0x3A00),
+                    TeldeVio.MsgType.Ltt, "Verify RP/2 packet", right ? TestResult.PASS : TestResult.NOT_TESTED };
+                yield return new object[] { ComplianceTestEnum.TD_8_2_17_TEST_PTX_CPX_CFG_S05_ILL_014, selection,
+                    Packet(TeldeVio.MsgType.DataStreamResponse, TeldeVio.Phase_Type.CONFIG, 1.050, (int)TeldeVio.MsgDecodedEnum.DSR, right ? 0x33 : 0x34),
+                    TeldeVio.MsgType.ControlError, "Verify DSR/poll packet", right ? TestResult.PASS : TestResult.NA };
+            }
+        }
+
+        /// <summary>
+        /// 8.2.17: the tester's packet comes right after the configuration packet: its step keeps
+        /// the grade the packet's value gave it, so a packet with another value is not passed by
+        /// its place.
+        /// </summary>
+        [Theory]
+        [MemberData(nameof(PacketsRightAfterTheConfiguration))]
+        public void APacketRightAfterTheConfigurationIsGradedByTheValueItCarries(ComplianceTestEnum testCase, TeldeVio.Phase_Type configurationPhase, TeldeVio.QIMsg packet, TeldeVio.MsgType next, string stepName, TestResult expected)
+        {
+            // The configuration packet carries the fields the cases tell the next packet apart by.
+            TeldeVio.MsgDecodedEnum tempEnm = TeldeVio.MsgDecodedEnum.tempEnm, tunedFreq = TeldeVio.MsgDecodedEnum.TUNEDFREQ, coilId = TeldeVio.MsgDecodedEnum.CoilID;
+            QITestResult result = Grade(testCase, new List<TeldeVio.iMsg> {
+                Packet(TeldeVio.MsgType.Configuration, configurationPhase, 1.000, (int)tempEnm, 1, (int)tunedFreq, 1, (int)coilId, 1),
+                packet,
+                Packet(next, packet.phaseType, 1.100) });
+
+            QITestResult step = Step(result, stepName);
+            Assert.True(step != null, string.Join(" | ", result.TestList.Select(x => x.TestName)));
+            Assert.Equal(expected, step.TestResult);
+        }
     }
 }

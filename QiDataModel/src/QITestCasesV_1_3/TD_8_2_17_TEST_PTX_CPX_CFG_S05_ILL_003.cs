@@ -172,14 +172,14 @@ namespace QiDataModel.QITestCasesV_1_3
                                     qIPkt_Iden.UpdateTestResult(TestResult.NA);
                                     qIPkt_Iden.UpdateTestDesc("Tester sent GRQ data packet with request as " + _grqelemtnt.ParamValue.ToString("X")+", expected is 31", -1);
                                 }
-                                // The packet right after CFG must be the GRQ; a later match also
-                                // overwrites the request-value result above, and chkpkt is not
-                                // null-checked.
+                                // The packet right after CFG must be the GRQ; a match passes only a
+                                // GRQ with the expected request, and chkpkt is not null-checked.
                                 QIMsg chkpkt = ObjComm.objhelper.GetImmediateQImsg(qIvalidationhelper.qIMsgs, _configpkt, true);
                                 ModuleHelper.Map_TestResult_Index_Timing(qIPkt_Iden, chkpkt.GlobalPktIndex, chkpkt.dStartTime, chkpkt.dStopTime);
                                 if (chkpkt.msgType == _caprqstpkt.msgType)
                                 {
-                                    qIPkt_Iden.UpdateTestResult(TestResult.PASS);
+                                    if (_grqelemtnt.DecodedVal == 0x31)
+                                        qIPkt_Iden.UpdateTestResult(TestResult.PASS);
                                     qIPkt_Iden.UpdateTestDesc("GRQ packet is sent next immediate to CFG packet", -1);
                                     qITest.AddTest(qIPkt_Iden);
                                 }

@@ -173,7 +173,8 @@ namespace QiDataModel.QITestCasesV_1_3
 
                                 if (qImsg7.msgType == cfg_musg.msgType)
                                 {
-                                    qITest1.UpdateTestResult(TestResult.PASS);
+                                    if (qIMsgdecodedEle2.ParamValue == 2330273 && qIMsgdecodedEle3.ParamValue == 21446)
+                                        qITest1.UpdateTestResult(TestResult.PASS);
                                     qITest1.UpdateTestDesc("WPID packet is sent next immediate to CFG packet");
                                     qITest.AddTest(qITest1);
                                 }

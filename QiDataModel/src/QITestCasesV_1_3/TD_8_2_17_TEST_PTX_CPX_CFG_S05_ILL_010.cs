@@ -166,11 +166,12 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // successor throws and ends validation through the catch.
                                 QIMsg ImmedPkt = ObjComm.objhelper.GetImmediateQImsg(qIvalidationhelper.qIMsgs, CFGPacket, true, MsgDecodedEnum.CoilID);
                                 ModuleHelper.Map_TestResult_Index_Timing(qITestSubtest1, ImmedPkt.GlobalPktIndex, ImmedPkt.dStartTime, ImmedPkt.dStopTime);
-                                // Overrides the payload result: the final subtest 1 outcome
-                                // depends only on whether RP/2 directly followed Cfg.
+                                // A payload mismatch keeps its result; otherwise the subtest 1
+                                // outcome depends on whether RP/2 directly followed Cfg.
                                 if (ImmedPkt.msgType == ExpectedPkt_Subtest1.msgType)
                                 {
-                                    qITestSubtest1.UpdateTestResult(TestResult.PASS);
+                                    if (RP_Data.ParamValue == 0x3A12)
+                                        qITestSubtest1.UpdateTestResult(TestResult.PASS);
                                     qITestSubtest1.UpdateTestDesc("RP packet is sent next immediate to CFG packet");
                                     qITest.AddTest(qITestSubtest1);
                                 }

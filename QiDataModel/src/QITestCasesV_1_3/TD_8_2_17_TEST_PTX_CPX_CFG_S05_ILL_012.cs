@@ -189,11 +189,12 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // the specific-request variant, so an empty result throws and
                                 // reaches the catch below.
                                 ModuleHelper.Map_TestResult_Index_Timing(qIPPTerminateReqSubTest, TestercfgNxtPacket.GlobalPktIndex, TestercfgNxtPacket.dStartTime, TestercfgNxtPacket.dStopTime);
-                                // This sets the subtest result again, so the order result replaces
-                                // the payload result set above.
+                                // A payload mismatch keeps its result; otherwise the order result
+                                // sets the subtest result.
                                 if (TestercfgNxtPacket.msgType == TesterReqPacket.msgType)
                                 {
-                                    qIPPTerminateReqSubTest.UpdateTestResult(TestResult.PASS);
+                                    if (qIPPTerminateReqSubTest.TestResult != TestResult.BLANK_TEST)
+                                        qIPPTerminateReqSubTest.UpdateTestResult(TestResult.PASS);
                                     qIPPTerminateReqSubTest.UpdateTestDesc("ADC packet is sent next immediate to CFG packet at " + TesterReqPacket.dStartTime.FormatTime(Units.MILLISECOND));
                                     qITest.AddTest(qIPPTerminateReqSubTest);
                                 }

@@ -186,11 +186,12 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // configuration packet with nothing after it ends validation
                                 // through the catch.
                                 ModuleHelper.Map_TestResult_Index_Timing(qIPPTerminateReqSubTest, TestercfgNxtPacket.GlobalPktIndex, TestercfgNxtPacket.dStartTime, TestercfgNxtPacket.dStopTime);
-                                // This sets the subtest result again, so the order result replaces
-                                // the payload result set above.
+                                // A payload mismatch keeps its result; otherwise the order result
+                                // sets the subtest result.
                                 if (TestercfgNxtPacket.msgType == TesterReqPacket.msgType)
                                 {
-                                    qIPPTerminateReqSubTest.UpdateTestResult(TestResult.PASS);
+                                    if (ADchargestatus.ParamValue == 0x55)
+                                        qIPPTerminateReqSubTest.UpdateTestResult(TestResult.PASS);
                                     qIPPTerminateReqSubTest.UpdateTestDesc("ADT/1e packet is sent next immediate to CFG packetat " + TesterReqPacket.dStartTime.FormatTime(Units.MILLISECOND));
                                     qITest.AddTest(qIPPTerminateReqSubTest);
                                 }

@@ -190,7 +190,8 @@ namespace QiDataModel.QITestCasesV_1_3
                                 ModuleHelper.Map_TestResult_Index_Timing(qIPkt_Iden, chkpkt.GlobalPktIndex, chkpkt.dStartTime, chkpkt.dStopTime);
                                 if (chkpkt.msgType == _idenpkt.msgType)
                                 {
-                                    qIPkt_Iden.UpdateTestResult(TestResult.PASS);
+                                    if (_dsrElement.ParamValue == 0x33)
+                                        qIPkt_Iden.UpdateTestResult(TestResult.PASS);
                                     qIPkt_Iden.UpdateTestDesc("DSR packet is sent immediate after to CFG packetat " + ModuleHelper.FormatTime(_idenpkt.dStartTime, Units.US), -1);
                                     qITest.AddTest(qIPkt_Iden);
                                 }
