@@ -1393,6 +1393,9 @@ namespace Tests
                 yield return new object[] { ComplianceTestEnum.TD_8_2_17_TEST_PTX_CPX_CFG_S05_ILL_008, TeldeVio.Phase_Type.CFG_To_CNF,
                     Packet(TeldeVio.MsgType.ReceivedPower, TeldeVio.Phase_Type.CFG_To_WPT, 1.050, (int)TeldeVio.MsgDecodedEnum._MODE_, 0, (int)TeldeVio.MsgDecodedEnum.CMDBTYPE, right ? 0x3A12 : 0x3A00),
                     TeldeVio.MsgType.ControlError, "Verify RP/0 packet", right ? TestResult.PASS : TestResult.ERROR };
+                yield return new object[] { ComplianceTestEnum.TD_8_2_17_TEST_PTX_CPX_CFG_S05_ILL_009, TeldeVio.Phase_Type.CFG_To_CNF,
+                    Packet(TeldeVio.MsgType.ReceivedPower, TeldeVio.Phase_Type.CFG_To_WPT, 1.050, (int)TeldeVio.MsgDecodedEnum._MODE_, 1, (int)TeldeVio.MsgDecodedEnum.CMDBTYPE, right ? 0x3A12 : 0x3A00),
+                    TeldeVio.MsgType.ControlError, "Verify RP/1 packet", right ? TestResult.PASS : TestResult.ERROR };
                 yield return new object[] { ComplianceTestEnum.TD_8_2_17_TEST_PTX_CPX_CFG_S05_ILL_010, TeldeVio.Phase_Type.CT,
                     Packet(TeldeVio.MsgType.ReceivedPower, TeldeVio.Phase_Type.Power_Transfer_Phase, 1.050, (int)TeldeVio.MsgDecodedEnum._MODE_, 2, (int)TeldeVio.MsgDecodedEnum.ReceiveExpireDelay, right ? 0x3A12 : 0x3A00),
                     TeldeVio.MsgType.Ltt, "Verify RP/2 packet", right ? TestResult.PASS : TestResult.NOT_TESTED };

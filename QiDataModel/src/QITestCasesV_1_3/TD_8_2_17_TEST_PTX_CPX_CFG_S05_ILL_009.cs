@@ -155,7 +155,8 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // packet, otherwise the sequence is not the intended one.
                                 if (qImsg7.msgType == cfg_rp_pkt.msgType)
                                 {
-                                    qITest1.UpdateTestResult(TestResult.PASS);
+                                    if (qIMsgdecodedEle2.ParamValue == 14866)
+                                        qITest1.UpdateTestResult(TestResult.PASS);
                                     qITest1.UpdateTestDesc("RP packet is sent next immediate to CFG packet");
                                     qITest.AddTest(qITest1);
                                 }
