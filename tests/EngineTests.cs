@@ -1425,5 +1425,30 @@ namespace Tests
             Assert.True(step != null, string.Join(" | ", result.TestList.Select(x => x.TestName)));
             Assert.Equal(expected, step.TestResult);
         }
+
+        /// <summary>
+        /// 8.2.2 ILL_032: the tester's ADT/5o packet in negotiation is found, and T_terminate is
+        /// graded: passed when the DUT's termination request follows within 28 ms, failed when no
+        /// response phase follows.
+        /// </summary>
+        [Theory]
+        [InlineData(true, TestResult.PASS)]
+        [InlineData(false, TestResult.FAIL)]
+        public void AnAdt5oPacketInNegotiationIsFoundAndTterminateGraded(bool dutTerminates, TestResult expected)
+        {
+            List<TeldeVio.iMsg> capture = new List<TeldeVio.iMsg> {
+                Packet(TeldeVio.MsgType.PowerTransferUpdate, TeldeVio.Phase_Type.V_1_3_Negotiation, 1.000) };
+            if (dutTerminates)
+            {
+                capture.Add(Packet(TeldeVio.MsgType.V_1_3_Data_TerminationReq, TeldeVio.Phase_Type.CheckForResponse, 1.020));
+                capture.Add(Packet(TeldeVio.MsgType.V_1_3_None, TeldeVio.Phase_Type.CheckForResponse, 1.040));
+            }
+            QITestResult result = Grade(ComplianceTestEnum.TD_8_2_2_TEST_PTX_CPX_CFG_S02_ILL_032, capture);
+
+            Assert.Equal(TestResult.PASS, Step(result, "Verify ADT 5 Odd packet")?.TestResult);
+            QITestResult terminate = Step(result, "Measure T_terminate");
+            Assert.True(terminate != null, string.Join(" | ", result.TestList.Select(x => x.TestName)));
+            Assert.Equal(expected, terminate.TestResult);
+        }
     }
 }

@@ -128,7 +128,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult ADT_5o_ID = new QITestResult("TD_8_2_2 : Verify ADT 5 Odd packet", 1);
                 QITestResult TterminateLessthan3 = new QITestResult("TD_8_2_2 : Measure T_terminate");
                 //Validating ADT-5 ODd for ID
-                QIPhaseControl ADTdetect = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0);
+                QIPhaseControl ADTdetect = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.V_1_3_Negotiation, 0);
                 if (ADTdetect != null)
                 {
                     QIMsg QIMsgADT = ObjComm.objhelper.GetExpectedPacketfromPhase(ADTdetect, MsgType.PowerTransferUpdate);
