@@ -1387,6 +1387,12 @@ namespace Tests
                 yield return new object[] { ComplianceTestEnum.TD_8_2_17_TEST_PTX_CPX_CFG_S05_ILL_003, selection,
                     Packet(TeldeVio.MsgType.GeneralRequest, TeldeVio.Phase_Type.IDENTIFICATION, 1.050, (int)TeldeVio.MsgDecodedEnum.GENERAL_REQUEST, right ? 0x31 : 0x32),
                     TeldeVio.MsgType.ControlError, "Verify GRQ/cap packet", right ? TestResult.PASS : TestResult.NA };
+                yield return new object[] { ComplianceTestEnum.TD_8_2_17_TEST_PTX_CPX_CFG_S05_ILL_005, TeldeVio.Phase_Type.Identification,
+                    Packet(TeldeVio.MsgType.FODReport_PTX, TeldeVio.Phase_Type.Power_InBand, 1.050, (int)TeldeVio.MsgDecodedEnum.Control_PTX, right ? 0x39 : 0x20),
+                    TeldeVio.MsgType.CommonMsgs, "Verify FOD/qf packet", right ? TestResult.MANUAL : TestResult.FAIL_To_Capture };
+                yield return new object[] { ComplianceTestEnum.TD_8_2_17_TEST_PTX_CPX_CFG_S05_ILL_006, TeldeVio.Phase_Type.Identification,
+                    Packet(TeldeVio.MsgType.EndPowerTransfer, TeldeVio.Phase_Type.Power_InBand, 1.050, (int)TeldeVio.MsgDecodedEnum.MFGCode_WPID, 2330273, (int)TeldeVio.MsgDecodedEnum.SerialNumber_WPID, right ? 21446 : 21447),
+                    TeldeVio.MsgType.CommonMsgs, "Verify WPID/hi packet", right ? TestResult.MANUAL : TestResult.FAIL_To_Capture };
                 yield return new object[] { ComplianceTestEnum.TD_8_2_17_TEST_PTX_CPX_CFG_S05_ILL_007, TeldeVio.Phase_Type.CFG_To_CNF,
                     Packet(TeldeVio.MsgType.WirelessPowerIDPacketLSB, TeldeVio.Phase_Type.WPT_To_CFG, 1.050, (int)TeldeVio.MsgDecodedEnum.WPID, 2330273, (int)TeldeVio.MsgDecodedEnum.WPID_CRC, right ? 21446 : 21447),
                     TeldeVio.MsgType.ControlError, "Verify WPID/lo packet", right ? TestResult.PASS : TestResult.ERROR };

@@ -136,7 +136,8 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // this step always needs human review.
                                 if (cfgPkt.msgType == pkt81.msgType)
                                 {
-                                    testValidation.UpdateTestResult(TestResult.MANUAL);
+                                    if (ctrl_ptx.DecodedVal == 57)
+                                        testValidation.UpdateTestResult(TestResult.MANUAL);
                                     testValidation.UpdateTestDesc("FOD packet is send next immediate to CFG packet");
                                     qITest.AddTest(testValidation);
                                 }

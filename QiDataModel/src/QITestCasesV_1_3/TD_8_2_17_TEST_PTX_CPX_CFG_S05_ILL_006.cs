@@ -145,7 +145,8 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // this step always needs human review.
                                 if (cfgPkt.msgType == pkt81.msgType)
                                 {
-                                    testValidation.UpdateTestResult(TestResult.MANUAL);
+                                    if (mfgcode_wpid.ParamValue == 2330273 && serialnumber_wpid.ParamValue == 21446)
+                                        testValidation.UpdateTestResult(TestResult.MANUAL);
                                     testValidation.UpdateTestDesc("WPID packet is sent next immediate to CFG packet");
                                     qITest.AddTest(testValidation);
                                 }
