@@ -176,9 +176,8 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> ObjmsgList = new List<StatusMessageElement>();
 
-            // The wait is keyed on a configuration packet, although the texts name a control error
-            // packet.
-            StatusMessageElement ObjmsgElement0 = new StatusMessageElement(MsgType.Configuration, false, 1, MsgDecodedEnum.RECEIVED_NUM);
+            // The wait is keyed on the control error packet the texts name.
+            StatusMessageElement ObjmsgElement0 = new StatusMessageElement(MsgType.ControlError, false, 1, MsgDecodedEnum.RECEIVED_NUM);
             ObjmsgElement0.strReceivedExpData = "Tester sent Control Error packet.";
             ObjmsgElement0.strNotreceivedExpData = "Tester yet to send Control Error packet, please adjust the coil!";
             ObjmsgList.Add(ObjmsgElement0);
