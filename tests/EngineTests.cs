@@ -1456,5 +1456,45 @@ namespace Tests
             Assert.True(terminate != null, string.Join(" | ", result.TestList.Select(x => x.TestName)));
             Assert.Equal(expected, terminate.TestResult);
         }
+
+        public static IEnumerable<object[]> DetachPhasesWithoutTheirPacket()
+        {
+            TeldeVio.Phase_Type neg = TeldeVio.Phase_Type.V_1_3_Negotiation, response = TeldeVio.Phase_Type.CheckForResponse, cfgToWpt = TeldeVio.Phase_Type.CFG_To_WPT;
+            // A power transfer phase after the FOD/qf packet without the end power transfer packet.
+            yield return new object[] { ComplianceTestEnum.TD_8_2_17_TEST_PTX_CPX_CFG_S05_ILL_005, new List<TeldeVio.iMsg> {
+                Packet(TeldeVio.MsgType.Configuration, TeldeVio.Phase_Type.Identification, 1.000, (int)TeldeVio.MsgDecodedEnum.tempEnm, 1),
+                Packet(TeldeVio.MsgType.FODReport_PTX, TeldeVio.Phase_Type.Power_InBand, 1.050, (int)TeldeVio.MsgDecodedEnum.Control_PTX, 0x39),
+                Packet(TeldeVio.MsgType.CommonMsgs, TeldeVio.Phase_Type.Power_InBand, 1.100),
+                Packet(TeldeVio.MsgType.CommonMsgs, TeldeVio.Phase_Type.Power_Transfer_Phase, 1.150) } };
+            // A power control phase after the RP packet without the end power transfer packet.
+            foreach (int mode in new[] { 0, 1 })
+                yield return new object[] { mode == 0 ? ComplianceTestEnum.TD_8_2_17_TEST_PTX_CPX_CFG_S05_ILL_008 : ComplianceTestEnum.TD_8_2_17_TEST_PTX_CPX_CFG_S05_ILL_009, new List<TeldeVio.iMsg> {
+                    Packet(TeldeVio.MsgType.Configuration, TeldeVio.Phase_Type.CFG_To_CNF, 1.000, (int)TeldeVio.MsgDecodedEnum.TUNEDFREQ, 1),
+                    Packet(TeldeVio.MsgType.ReceivedPower, cfgToWpt, 1.050, (int)TeldeVio.MsgDecodedEnum._MODE_, mode, (int)TeldeVio.MsgDecodedEnum.CMDBTYPE, 0x3A12),
+                    Packet(TeldeVio.MsgType.ControlError, cfgToWpt, 1.100),
+                    Packet(TeldeVio.MsgType.ControlError, TeldeVio.Phase_Type.PMC, 1.150) } };
+            // A response phase after the tester's packet without the termination request.
+            yield return new object[] { ComplianceTestEnum.TD_8_2_2_TEST_PTX_CPX_CFG_S02_ILL_028, new List<TeldeVio.iMsg> {
+                Packet(TeldeVio.MsgType.SignalStrength, TeldeVio.Phase_Type.Ping_Phase, 0.900),
+                Packet(TeldeVio.MsgType.V_1_3_Data_ConfigPwr, neg, 1.000),
+                Packet(TeldeVio.MsgType.V_1_3_None, response, 1.050) } };
+            yield return new object[] { ComplianceTestEnum.TD_8_2_2_TEST_PTX_CPX_CFG_S02_ILL_032, new List<TeldeVio.iMsg> {
+                Packet(TeldeVio.MsgType.PowerTransferUpdate, neg, 1.000),
+                Packet(TeldeVio.MsgType.V_1_3_None, response, 1.050) } };
+        }
+
+        /// <summary>
+        /// 8.2.17 and 8.2.2: the phase after the tester's packet holds no packet of the DUT ending
+        /// power transfer: T_terminate is graded as failed, as without that phase.
+        /// </summary>
+        [Theory]
+        [MemberData(nameof(DetachPhasesWithoutTheirPacket))]
+        public void TTerminateFailsWhenThePhaseAfterTheTestersPacketLacksTheDetachPacket(ComplianceTestEnum test, List<TeldeVio.iMsg> capture)
+        {
+            QITestResult result = Grade(test, capture);
+            QITestResult step = Step(result, "Measure T_terminate");
+            Assert.True(step != null, string.Join(" | ", result.TestList.Select(x => x.TestName)));
+            Assert.Equal(TestResult.FAIL, step.TestResult);
+        }
     }
 }

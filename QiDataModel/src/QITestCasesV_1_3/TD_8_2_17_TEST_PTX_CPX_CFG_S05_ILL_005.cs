@@ -148,18 +148,17 @@ namespace QiDataModel.QITestCasesV_1_3
                                     qITest.AddTest(testValidation);
                                 }
                                 QIPhaseControl power_tx_qiPhaseControl2 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, power_tx_qiPhaseControl1.index, 1, MsgType.CommonMsgs);
-                                if (power_tx_qiPhaseControl2 != null)
+                                QIMsg endPowerPkt = ObjComm.objhelper.GetExpectedPacketfromPhase(power_tx_qiPhaseControl2, MsgType.EndPowerTransfer, 1);
+                                if (endPowerPkt != null)
                                 {
-                                    QIMsg endPowerPkt = ObjComm.objhelper.GetExpectedPacketfromPhase(power_tx_qiPhaseControl2, MsgType.EndPowerTransfer, 1);
-                                    // The end power packet is not null-checked before the timing
-                                    // call.
                                     ObjComm.objhelper.GetT_terminate(TestValidation1, endPowerPkt, pkt81);
                                     qITest.AddTest(TestValidation1);
                                 }
                                 else
                                 {
-                                    // The message quotes a 28 ms limit, but this branch fails
-                                    // without measuring any time.
+                                    // No power transfer phase, or none with an end power packet: the
+                                    // message quotes a 28 ms limit, but this branch fails without
+                                    // measuring any time.
                                     TestValidation1.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
                                     TestValidation1.UpdateTestResult(TestResult.FAIL);
                                     qITest.AddTest(TestValidation1);

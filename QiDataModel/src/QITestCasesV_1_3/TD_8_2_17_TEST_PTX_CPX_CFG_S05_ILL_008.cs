@@ -167,9 +167,9 @@ namespace QiDataModel.QITestCasesV_1_3
                                 }
 
                                 QIPhaseControl qIPhase_PMC = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PMC, qIPhase.index);
-                                if (qIPhase_PMC != null)
+                                QIMsg detach_pkt = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhase_PMC, MsgType.EndPowerTransfer, 1);
+                                if (detach_pkt != null)
                                 {
-                                    QIMsg detach_pkt = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhase_PMC, MsgType.EndPowerTransfer, 1);
                                     // T_terminate is measured from the received power packet to
                                     // the end power transfer packet.
                                     ObjComm.objhelper.GetT_terminate(qITest2, detach_pkt, cfg_rp_pkt);
@@ -177,8 +177,9 @@ namespace QiDataModel.QITestCasesV_1_3
                                 }
                                 else
                                 {
-                                    // Without a power control phase after the illegal packet, the
-                                    // device is taken to have not detached within the limit.
+                                    // Without a power control phase after the illegal packet, or
+                                    // without its end power transfer packet, the device is taken to
+                                    // have not detached within the limit.
                                     qITest2.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
                                     qITest2.UpdateTestResult(TestResult.FAIL);
                                     qITest.AddTest(qITest2);

@@ -168,9 +168,9 @@ namespace QiDataModel.QITestCasesV_1_3
                                 }
 
                                 QIPhaseControl qIPhase_PMC = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PMC, qIPhase.index);
-                                if (qIPhase_PMC != null)
+                                QIMsg detach_pkt = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhase_PMC, MsgType.EndPowerTransfer, 1);
+                                if (detach_pkt != null)
                                 {
-                                    QIMsg detach_pkt = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhase_PMC, MsgType.EndPowerTransfer, 1);
                                     // The termination time runs from the RP packet to the end
                                     // power transfer packet.
                                     ObjComm.objhelper.GetT_terminate(qITest2, detach_pkt, cfg_rp_pkt);
@@ -178,8 +178,9 @@ namespace QiDataModel.QITestCasesV_1_3
                                 }
                                 else
                                 {
-                                    // A missing power control phase is recorded as a failure with
-                                    // no time measured.
+                                    // A missing power control phase, or one without the end power
+                                    // transfer packet, is recorded as a failure with no time
+                                    // measured.
                                     qITest2.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
                                     qITest2.UpdateTestResult(TestResult.FAIL);
                                     qITest.AddTest(qITest2);

@@ -125,9 +125,9 @@ namespace QiDataModel.QITestCasesV_1_3
                         // error counts.
                         QIPhaseControl qiphaseID = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PROTOCOL_ERROR, qIPhaseControlstart.index, PhaseCtrlIndex.SECOND, MsgType.COIL_TEST_READY);
                         //update tterminate result
-                        if (qiphaseID != null)
+                        QIMsg qimessagetterm = ObjComm.objhelper.GetExpectedPacketfromPhase(qiphaseID, MsgType.EndPowerTransfer, PktIdx.SECOND); // Received Packet
+                        if (qimessagetterm != null)
                         {
-                            QIMsg qimessagetterm = ObjComm.objhelper.GetExpectedPacketfromPhase(qiphaseID, MsgType.EndPowerTransfer, PktIdx.SECOND); // Received Packet
                             // T_terminate runs from the control error packet to the second
                             // end-power-transfer packet.
                             ObjComm.objhelper.GetT_terminate(tterminate, qimessagetterm, qimessagePart);
@@ -135,8 +135,9 @@ namespace QiDataModel.QITestCasesV_1_3
                         }
                         else
                         {
-                            // No protocol-error phase means the device did not end power transfer,
-                            // recorded as a failure against the 28 ms limit.
+                            // No protocol-error phase, or none with an end-power-transfer packet,
+                            // means the device did not end power transfer, recorded as a failure
+                            // against the 28 ms limit.
                             tterminate.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
 
                             tterminate.UpdateTestResult(TestResult.FAIL);

@@ -140,18 +140,19 @@ namespace QiDataModel.QITestCasesV_1_3
                         // The search starts after the negotiation phase index and skips None
                         // phases, so only a response to the illegal packet is counted.
                         QIPhaseControl ptx_cfgFail = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.CheckForResponse, NeocationPhase_CFG2.index, 1, MsgType.NONE | MsgType.V_1_3_None);
-                        if (ptx_cfgFail != null)
+                        QIMsg Termreq = ObjComm.objhelper.GetExpectedPacketfromPhase(ptx_cfgFail, MsgType.V_1_3_Data_TerminationReq, 1);
+                        if (Termreq != null)
                         {
-                            QIMsg Termreq = ObjComm.objhelper.GetExpectedPacketfromPhase(ptx_cfgFail, MsgType.V_1_3_Data_TerminationReq, 1);
                             // T_terminate is measured from the configuration packet to the
-                            // termination request. Termreq may be null here.
+                            // termination request.
                             ObjComm.objhelper.GetT_terminate(TterminateLessthan3, Termreq, QIMsgCFG);
                             qITest.AddTest(TterminateLessthan3);
                         }
                         else
                         {
-                            // Without a response phase, the transmitter is taken to have kept
-                            // powering, so this subtest fails.
+                            // Without a response phase, or without a termination request in it,
+                            // the transmitter is taken to have kept powering, so this subtest
+                            // fails.
                             TterminateLessthan3.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
                             TterminateLessthan3.UpdateTestResult(TestResult.FAIL);
                             qITest.AddTest(TterminateLessthan3);

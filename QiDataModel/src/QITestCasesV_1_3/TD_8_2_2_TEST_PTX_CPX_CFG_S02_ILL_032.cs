@@ -144,21 +144,19 @@ namespace QiDataModel.QITestCasesV_1_3
                         // phases, so a response that comes before the illegal packet is never
                         // counted.
                         QIPhaseControl ptx_cfgFail = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.CheckForResponse, ADTdetect.index, 1, MsgType.NONE | MsgType.V_1_3_None); //TERM Detect
-                        if (ptx_cfgFail != null)
+                        QIMsg Termreq = ObjComm.objhelper.GetExpectedPacketfromPhase(ptx_cfgFail, MsgType.V_1_3_Data_TerminationReq, 1);
+                        if (Termreq != null)
                         {
-                            QIMsg Termreq = ObjComm.objhelper.GetExpectedPacketfromPhase(ptx_cfgFail, MsgType.V_1_3_Data_TerminationReq, 1);
-
-
                             // T_terminate is measured from the illegal packet to the termination
-                            // request. Termreq may be null here, and GetT_terminate receives it as
-                            // it is.
+                            // request.
                             ObjComm.objhelper.GetT_terminate(TterminateLessthan3, Termreq, QIMsgADT);
                             qITest.AddTest(TterminateLessthan3);
                         }
                         else
                         {
-                            // Without a response phase after the illegal packet, the transmitter
-                            // is taken to have kept powering, so this subtest fails.
+                            // Without a response phase after the illegal packet, or without a
+                            // termination request in it, the transmitter is taken to have kept
+                            // powering, so this subtest fails.
                             TterminateLessthan3.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
                             TterminateLessthan3.UpdateTestResult(TestResult.FAIL);
                             qITest.AddTest(TterminateLessthan3);
