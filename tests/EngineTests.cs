@@ -1670,5 +1670,123 @@ namespace Tests
             }
             Assert.Equal(TestResult.FAIL, result.TestResult);
         }
+
+        public static IEnumerable<object[]> PacketsRightAfterTheConfiguration()
+        {
+            TeldeVio.Phase_Type selection = TeldeVio.Phase_Type.SELECTION;
+            foreach (bool right in new[] { true, false })
+            {
+                yield return new object[] { ComplianceTestEnum.TD_8_2_17_TEST_PTX_CPX_CFG_S05_ILL_003, selection,
+                    Packet(TeldeVio.MsgType.GeneralRequest, TeldeVio.Phase_Type.IDENTIFICATION, 1.050, (int)TeldeVio.MsgDecodedEnum.GENERAL_REQUEST, right ? 0x31 : 0x32),
+                    TeldeVio.MsgType.ControlError, "Verify GRQ/cap packet", right ? TestResult.PASS : TestResult.NA };
+                yield return new object[] { ComplianceTestEnum.TD_8_2_17_TEST_PTX_CPX_CFG_S05_ILL_005, TeldeVio.Phase_Type.Identification,
+                    Packet(TeldeVio.MsgType.FODReport_PTX, TeldeVio.Phase_Type.Power_InBand, 1.050, (int)TeldeVio.MsgDecodedEnum.Control_PTX, right ? 0x39 : 0x20),
+                    TeldeVio.MsgType.CommonMsgs, "Verify FOD/qf packet", right ? TestResult.MANUAL : TestResult.FAIL_To_Capture };
+                yield return new object[] { ComplianceTestEnum.TD_8_2_17_TEST_PTX_CPX_CFG_S05_ILL_006, TeldeVio.Phase_Type.Identification,
+                    Packet(TeldeVio.MsgType.EndPowerTransfer, TeldeVio.Phase_Type.Power_InBand, 1.050, (int)TeldeVio.MsgDecodedEnum.MFGCode_WPID, 2330273, (int)TeldeVio.MsgDecodedEnum.SerialNumber_WPID, right ? 21446 : 21447),
+                    TeldeVio.MsgType.CommonMsgs, "Verify WPID/hi packet", right ? TestResult.MANUAL : TestResult.FAIL_To_Capture };
+                yield return new object[] { ComplianceTestEnum.TD_8_2_17_TEST_PTX_CPX_CFG_S05_ILL_007, TeldeVio.Phase_Type.CFG_To_CNF,
+                    Packet(TeldeVio.MsgType.WirelessPowerIDPacketLSB, TeldeVio.Phase_Type.WPT_To_CFG, 1.050, (int)TeldeVio.MsgDecodedEnum.WPID, 2330273, (int)TeldeVio.MsgDecodedEnum.WPID_CRC, right ? 21446 : 21447),
+                    TeldeVio.MsgType.ControlError, "Verify WPID/lo packet", right ? TestResult.PASS : TestResult.ERROR };
+                yield return new object[] { ComplianceTestEnum.TD_8_2_17_TEST_PTX_CPX_CFG_S05_ILL_008, TeldeVio.Phase_Type.CFG_To_CNF,
+                    Packet(TeldeVio.MsgType.ReceivedPower, TeldeVio.Phase_Type.CFG_To_WPT, 1.050, (int)TeldeVio.MsgDecodedEnum._MODE_, 0, (int)TeldeVio.MsgDecodedEnum.CMDBTYPE, right ? 0x3A12 : 0x3A00),
+                    TeldeVio.MsgType.ControlError, "Verify RP/0 packet", right ? TestResult.PASS : TestResult.ERROR };
+                yield return new object[] { ComplianceTestEnum.TD_8_2_17_TEST_PTX_CPX_CFG_S05_ILL_009, TeldeVio.Phase_Type.CFG_To_CNF,
+                    Packet(TeldeVio.MsgType.ReceivedPower, TeldeVio.Phase_Type.CFG_To_WPT, 1.050, (int)TeldeVio.MsgDecodedEnum._MODE_, 1, (int)TeldeVio.MsgDecodedEnum.CMDBTYPE, right ? 0x3A12 : 0x3A00),
+                    TeldeVio.MsgType.ControlError, "Verify RP/1 packet", right ? TestResult.PASS : TestResult.ERROR };
+                yield return new object[] { ComplianceTestEnum.TD_8_2_17_TEST_PTX_CPX_CFG_S05_ILL_010, TeldeVio.Phase_Type.CT,
+                    Packet(TeldeVio.MsgType.ReceivedPower, TeldeVio.Phase_Type.Power_Transfer_Phase, 1.050, (int)TeldeVio.MsgDecodedEnum._MODE_, 2, (int)TeldeVio.MsgDecodedEnum.ReceiveExpireDelay, right ? 0x3A12 : 0x3A00),
+                    TeldeVio.MsgType.Ltt, "Verify RP/2 packet", right ? TestResult.PASS : TestResult.NOT_TESTED };
+                yield return new object[] { ComplianceTestEnum.TD_8_2_17_TEST_PTX_CPX_CFG_S05_ILL_014, selection,
+                    Packet(TeldeVio.MsgType.DataStreamResponse, TeldeVio.Phase_Type.CONFIG, 1.050, (int)TeldeVio.MsgDecodedEnum.DSR, right ? 0x33 : 0x34),
+                    TeldeVio.MsgType.ControlError, "Verify DSR/poll packet", right ? TestResult.PASS : TestResult.NA };
+            }
+        }
+
+        /// <summary>
+        /// 8.2.17: the tester's packet comes right after the configuration packet: its step keeps
+        /// the grade the packet's value gave it, so a packet with another value is not passed by
+        /// its place.
+        /// </summary>
+        [Theory]
+        [MemberData(nameof(PacketsRightAfterTheConfiguration))]
+        public void APacketRightAfterTheConfigurationIsGradedByTheValueItCarries(ComplianceTestEnum testCase, TeldeVio.Phase_Type configurationPhase, TeldeVio.QIMsg packet, TeldeVio.MsgType next, string stepName, TestResult expected)
+        {
+            // The configuration packet carries the fields the cases tell the next packet apart by.
+            TeldeVio.MsgDecodedEnum tempEnm = TeldeVio.MsgDecodedEnum.tempEnm, tunedFreq = TeldeVio.MsgDecodedEnum.TUNEDFREQ, coilId = TeldeVio.MsgDecodedEnum.CoilID;
+            QITestResult result = Grade(testCase, new List<TeldeVio.iMsg> {
+                Packet(TeldeVio.MsgType.Configuration, configurationPhase, 1.000, (int)tempEnm, 1, (int)tunedFreq, 1, (int)coilId, 1),
+                packet,
+                Packet(next, packet.phaseType, 1.100) });
+
+            QITestResult step = Step(result, stepName);
+            Assert.True(step != null, string.Join(" | ", result.TestList.Select(x => x.TestName)));
+            Assert.Equal(expected, step.TestResult);
+        }
+
+        /// <summary>
+        /// 8.2.2 ILL_032: the tester's ADT/5o packet in negotiation is found, and T_terminate is
+        /// graded: passed when the DUT's termination request follows within 28 ms, failed when no
+        /// response phase follows.
+        /// </summary>
+        [Theory]
+        [InlineData(true, TestResult.PASS)]
+        [InlineData(false, TestResult.FAIL)]
+        public void AnAdt5oPacketInNegotiationIsFoundAndTterminateGraded(bool dutTerminates, TestResult expected)
+        {
+            List<TeldeVio.iMsg> capture = new List<TeldeVio.iMsg> {
+                Packet(TeldeVio.MsgType.PowerTransferUpdate, TeldeVio.Phase_Type.V_1_3_Negotiation, 1.000) };
+            if (dutTerminates)
+            {
+                capture.Add(Packet(TeldeVio.MsgType.V_1_3_Data_TerminationReq, TeldeVio.Phase_Type.CheckForResponse, 1.020));
+                capture.Add(Packet(TeldeVio.MsgType.V_1_3_None, TeldeVio.Phase_Type.CheckForResponse, 1.040));
+            }
+            QITestResult result = Grade(ComplianceTestEnum.TD_8_2_2_TEST_PTX_CPX_CFG_S02_ILL_032, capture);
+
+            Assert.Equal(TestResult.PASS, Step(result, "Verify ADT 5 Odd packet")?.TestResult);
+            QITestResult terminate = Step(result, "Measure T_terminate");
+            Assert.True(terminate != null, string.Join(" | ", result.TestList.Select(x => x.TestName)));
+            Assert.Equal(expected, terminate.TestResult);
+        }
+
+        public static IEnumerable<object[]> DetachPhasesWithoutTheirPacket()
+        {
+            TeldeVio.Phase_Type neg = TeldeVio.Phase_Type.V_1_3_Negotiation, response = TeldeVio.Phase_Type.CheckForResponse, cfgToWpt = TeldeVio.Phase_Type.CFG_To_WPT;
+            // A power transfer phase after the FOD/qf packet without the end power transfer packet.
+            yield return new object[] { ComplianceTestEnum.TD_8_2_17_TEST_PTX_CPX_CFG_S05_ILL_005, new List<TeldeVio.iMsg> {
+                Packet(TeldeVio.MsgType.Configuration, TeldeVio.Phase_Type.Identification, 1.000, (int)TeldeVio.MsgDecodedEnum.tempEnm, 1),
+                Packet(TeldeVio.MsgType.FODReport_PTX, TeldeVio.Phase_Type.Power_InBand, 1.050, (int)TeldeVio.MsgDecodedEnum.Control_PTX, 0x39),
+                Packet(TeldeVio.MsgType.CommonMsgs, TeldeVio.Phase_Type.Power_InBand, 1.100),
+                Packet(TeldeVio.MsgType.CommonMsgs, TeldeVio.Phase_Type.Power_Transfer_Phase, 1.150) } };
+            // A power control phase after the RP packet without the end power transfer packet.
+            foreach (int mode in new[] { 0, 1 })
+                yield return new object[] { mode == 0 ? ComplianceTestEnum.TD_8_2_17_TEST_PTX_CPX_CFG_S05_ILL_008 : ComplianceTestEnum.TD_8_2_17_TEST_PTX_CPX_CFG_S05_ILL_009, new List<TeldeVio.iMsg> {
+                    Packet(TeldeVio.MsgType.Configuration, TeldeVio.Phase_Type.CFG_To_CNF, 1.000, (int)TeldeVio.MsgDecodedEnum.TUNEDFREQ, 1),
+                    Packet(TeldeVio.MsgType.ReceivedPower, cfgToWpt, 1.050, (int)TeldeVio.MsgDecodedEnum._MODE_, mode, (int)TeldeVio.MsgDecodedEnum.CMDBTYPE, 0x3A12),
+                    Packet(TeldeVio.MsgType.ControlError, cfgToWpt, 1.100),
+                    Packet(TeldeVio.MsgType.ControlError, TeldeVio.Phase_Type.PMC, 1.150) } };
+            // A response phase after the tester's packet without the termination request.
+            yield return new object[] { ComplianceTestEnum.TD_8_2_2_TEST_PTX_CPX_CFG_S02_ILL_028, new List<TeldeVio.iMsg> {
+                Packet(TeldeVio.MsgType.SignalStrength, TeldeVio.Phase_Type.Ping_Phase, 0.900),
+                Packet(TeldeVio.MsgType.V_1_3_Data_ConfigPwr, neg, 1.000),
+                Packet(TeldeVio.MsgType.V_1_3_None, response, 1.050) } };
+            yield return new object[] { ComplianceTestEnum.TD_8_2_2_TEST_PTX_CPX_CFG_S02_ILL_032, new List<TeldeVio.iMsg> {
+                Packet(TeldeVio.MsgType.PowerTransferUpdate, neg, 1.000),
+                Packet(TeldeVio.MsgType.V_1_3_None, response, 1.050) } };
+        }
+
+        /// <summary>
+        /// 8.2.17 and 8.2.2: the phase after the tester's packet holds no packet of the DUT ending
+        /// power transfer: T_terminate is graded as failed, as without that phase.
+        /// </summary>
+        [Theory]
+        [MemberData(nameof(DetachPhasesWithoutTheirPacket))]
+        public void TTerminateFailsWhenThePhaseAfterTheTestersPacketLacksTheDetachPacket(ComplianceTestEnum test, List<TeldeVio.iMsg> capture)
+        {
+            QITestResult result = Grade(test, capture);
+            QITestResult step = Step(result, "Measure T_terminate");
+            Assert.True(step != null, string.Join(" | ", result.TestList.Select(x => x.TestName)));
+            Assert.Equal(TestResult.FAIL, step.TestResult);
+        }
     }
 }

@@ -155,7 +155,8 @@ namespace QiDataModel.QITestCasesV_1_3
                                 // packet, otherwise the sequence is not the intended one.
                                 if (qImsg7.msgType == cfg_rp_pkt.msgType)
                                 {
-                                    qITest1.UpdateTestResult(TestResult.PASS);
+                                    if (qIMsgdecodedEle2.ParamValue == 14866)
+                                        qITest1.UpdateTestResult(TestResult.PASS);
                                     qITest1.UpdateTestDesc("RP packet is sent next immediate to CFG packet");
                                     qITest.AddTest(qITest1);
                                 }
@@ -167,9 +168,9 @@ namespace QiDataModel.QITestCasesV_1_3
                                 }
 
                                 QIPhaseControl qIPhase_PMC = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PMC, qIPhase.index);
-                                if (qIPhase_PMC != null)
+                                QIMsg detach_pkt = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhase_PMC, MsgType.EndPowerTransfer, 1);
+                                if (detach_pkt != null)
                                 {
-                                    QIMsg detach_pkt = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhase_PMC, MsgType.EndPowerTransfer, 1);
                                     // The termination time runs from the RP packet to the end
                                     // power transfer packet.
                                     ObjComm.objhelper.GetT_terminate(qITest2, detach_pkt, cfg_rp_pkt);
@@ -177,8 +178,9 @@ namespace QiDataModel.QITestCasesV_1_3
                                 }
                                 else
                                 {
-                                    // A missing power control phase is recorded as a failure with
-                                    // no time measured.
+                                    // A missing power control phase, or one without the end power
+                                    // transfer packet, is recorded as a failure with no time
+                                    // measured.
                                     qITest2.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
                                     qITest2.UpdateTestResult(TestResult.FAIL);
                                     qITest.AddTest(qITest2);

@@ -125,9 +125,9 @@ namespace QiDataModel.QITestCasesV_1_3
                         // error counts.
                         QIPhaseControl qiphaseID = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.PROTOCOL_ERROR, qIPhaseControlstart.index, PhaseCtrlIndex.SECOND, MsgType.COIL_TEST_READY);
                         //update tterminate result
-                        if (qiphaseID != null)
+                        QIMsg qimessagetterm = ObjComm.objhelper.GetExpectedPacketfromPhase(qiphaseID, MsgType.EndPowerTransfer, PktIdx.SECOND); // Received Packet
+                        if (qimessagetterm != null)
                         {
-                            QIMsg qimessagetterm = ObjComm.objhelper.GetExpectedPacketfromPhase(qiphaseID, MsgType.EndPowerTransfer, PktIdx.SECOND); // Received Packet
                             // T_terminate runs from the control error packet to the second
                             // end-power-transfer packet.
                             ObjComm.objhelper.GetT_terminate(tterminate, qimessagetterm, qimessagePart);
@@ -135,8 +135,9 @@ namespace QiDataModel.QITestCasesV_1_3
                         }
                         else
                         {
-                            // No protocol-error phase means the device did not end power transfer,
-                            // recorded as a failure against the 28 ms limit.
+                            // No protocol-error phase, or none with an end-power-transfer packet,
+                            // means the device did not end power transfer, recorded as a failure
+                            // against the 28 ms limit.
                             tterminate.UpdateTestDesc("BSUT failed to detach, Tterminate > 28ms");
 
                             tterminate.UpdateTestResult(TestResult.FAIL);
@@ -176,9 +177,8 @@ namespace QiDataModel.QITestCasesV_1_3
         {
             List<StatusMessageElement> ObjmsgList = new List<StatusMessageElement>();
 
-            // The wait is keyed on a configuration packet, although the texts name a control error
-            // packet.
-            StatusMessageElement ObjmsgElement0 = new StatusMessageElement(MsgType.Configuration, false, 1, MsgDecodedEnum.RECEIVED_NUM);
+            // The wait is keyed on the control error packet the texts name.
+            StatusMessageElement ObjmsgElement0 = new StatusMessageElement(MsgType.ControlError, false, 1, MsgDecodedEnum.RECEIVED_NUM);
             ObjmsgElement0.strReceivedExpData = "Tester sent Control Error packet.";
             ObjmsgElement0.strNotreceivedExpData = "Tester yet to send Control Error packet, please adjust the coil!";
             ObjmsgList.Add(ObjmsgElement0);
