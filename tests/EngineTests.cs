@@ -537,11 +537,16 @@ namespace Tests
         /// <summary>
         /// A manual run: the operator's operating frequency (110 kHz) and rectified voltage (5 V)
         /// are graded and placed at the tester's frequency measurement after the ping, which is
-        /// looked up as in an automatic run.
+        /// looked up as in an automatic run; in 6.1.2 and 6.1.3 the frequency packet 10 ms after
+        /// the signal strength packet is timed too.
         /// </summary>
         [Theory]
         [InlineData(ComplianceTestEnum.TD_5_3_2_3_Test_5)]
         [InlineData(ComplianceTestEnum.TD_5_3_2_1_Digital_Ping_Power_Signal_characteristics)]
+        [InlineData(ComplianceTestEnum.TD_6_1_1_Test_3b_Power_Signal_Characteristics)]
+        [InlineData(ComplianceTestEnum.TD_6_1_1_Test_3c_Power_Signal_Characteristics)]
+        [InlineData(ComplianceTestEnum.TD_6_1_2_Signal_Strength)]
+        [InlineData(ComplianceTestEnum.TD_6_1_3_Signal_Strength)]
         public void AManualRunGradesTheOperatorsFrequencyAndVoltage(ComplianceTestEnum testCase)
         {
             CreateEngine();
@@ -561,6 +566,45 @@ namespace Tests
                         Packet(TeldeVio.MsgType.Digital_Ping, ping, 1.000), Packet(TeldeVio.MsgType.QI_ca_Signal_Strength, ping, 1.045),
                         Packet(TeldeVio.MsgType.Unknown, id, 1.055), Packet(TeldeVio.MsgType.Identification, id, 1.060), Packet(TeldeVio.MsgType.Configuration, id, 1.100)), 110, 5);
                 }
+                else if (testCase == ComplianceTestEnum.TD_6_1_1_Test_3b_Power_Signal_Characteristics || testCase == ComplianceTestEnum.TD_6_1_1_Test_3c_Power_Signal_Characteristics)
+                {
+                    TeldeVio.QIMsg ping = Packet(TeldeVio.MsgType.BSUT_DIGITAL_PING, TeldeVio.Phase_Type.Ping_Phase, 1.000);
+                    ping.msgCategory = TeldeVio.MsgCategory.CATG_REQUEST;
+                    if (testCase == ComplianceTestEnum.TD_6_1_1_Test_3b_Power_Signal_Characteristics)
+                    {
+                        TD_6_1_1_Test_3b_Power_Signal_Characteristics test = new TD_6_1_1_Test_3b_Power_Signal_Characteristics();
+                        test.ObjComm = m_TesterComm;
+                        test.testCase = new TestCaseDetails(testCase, testCase.ToString(), TestGroup.NONE, "");
+                        test.ValidateSubtest(result, FrequencyCapture(ping), CoilType.RightCoil, 5, 110);
+                    }
+                    else
+                    {
+                        TD_6_1_1_Test_3c_Power_Signal_Characteristics test = new TD_6_1_1_Test_3c_Power_Signal_Characteristics();
+                        test.ObjComm = m_TesterComm;
+                        test.testCase = new TestCaseDetails(testCase, testCase.ToString(), TestGroup.NONE, "");
+                        test.ValidateSubtest(result, FrequencyCapture(ping), CoilType.RightCoil, 5, 110);
+                    }
+                }
+                else if (testCase == ComplianceTestEnum.TD_6_1_2_Signal_Strength)
+                {
+                    TeldeVio.Phase_Type id = TeldeVio.Phase_Type.Identification;
+                    TD_6_1_2_Signal_Strength test = new TD_6_1_2_Signal_Strength();
+                    test.ObjComm = m_TesterComm;
+                    test.testCase = new TestCaseDetails(testCase, testCase.ToString(), TestGroup.NONE, "");
+                    test.ValidateTest(result, FrequencyCapture(
+                        Packet(TeldeVio.MsgType.SignalStrength, TeldeVio.Phase_Type.Ping_Phase, 1.045), Packet(TeldeVio.MsgType.SS_New_Parameter_SS_xtime, id, 1.055),
+                        Packet(TeldeVio.MsgType.Data_EPT_for_Configuration_QOI_Auth_levels_DDD, id, 1.062), Packet(TeldeVio.MsgType.Configuration, id, 1.080)), 110, 5);
+                }
+                else if (testCase == ComplianceTestEnum.TD_6_1_3_Signal_Strength)
+                {
+                    TeldeVio.Phase_Type id = TeldeVio.Phase_Type.Expected;
+                    TD_6_1_3_Signal_Strength test = new TD_6_1_3_Signal_Strength();
+                    test.ObjComm = m_TesterComm;
+                    test.testCase = new TestCaseDetails(testCase, testCase.ToString(), TestGroup.NONE, "");
+                    test.ValidateTest(result, FrequencyCapture(
+                        Packet(TeldeVio.MsgType.SignalStrength, TeldeVio.Phase_Type.Received, 1.045), Packet(TeldeVio.MsgType.NONE, id, 1.055),
+                        Packet(TeldeVio.MsgType.Identification, id, 1.062), Packet(TeldeVio.MsgType.Configuration, id, 1.080)), 110, 5);
+                }
                 else
                 {
                     // The BSUT's ping count reported by the tester anchors the frequency lookup.
@@ -577,6 +621,8 @@ namespace Tests
                 Assert.Equal(TestResult.PASS, frequency.TestResult);
                 Assert.Contains("Operating Frequency is : 110", frequency.TestDesc);
                 Assert.Equal(TestResult.PASS, result.TestList.Single(x => x.TestName.Contains("Measure V(r)")).TestResult);
+                if (testCase == ComplianceTestEnum.TD_6_1_2_Signal_Strength || testCase == ComplianceTestEnum.TD_6_1_3_Signal_Strength)
+                    Assert.Equal(TestResult.PASS, result.TestList.Single(x => x.TestName.Contains("Measurement of Frequency packet")).TestResult);
             }
             finally
             {
@@ -1548,106 +1594,6 @@ namespace Tests
             }
             Assert.Equal(TestResult.NA, test.testCase.TestResultObject.TestResult);
             Assert.Empty(test.testCase.TestResultObject.TestList);
-        }
-
-        /// <summary>
-        /// 6.1.2 and 6.1.3 signal strength in a manual run: the operator's operating frequency
-        /// (110 kHz) and rectified voltage (5 V) are graded, and the frequency packet 10 ms after
-        /// the signal strength packet is timed, at the tester's frequency measurement, which is
-        /// looked up as in an automatic run.
-        /// </summary>
-        [Theory]
-        [InlineData(ComplianceTestEnum.TD_6_1_2_Signal_Strength)]
-        [InlineData(ComplianceTestEnum.TD_6_1_3_Signal_Strength)]
-        public void AManualSignalStrengthRunGradesTheOperatorsFrequencyAndVoltage(ComplianceTestEnum testCase)
-        {
-            CreateEngine();
-            TransmitterType transmitter = ModuleHelper.transmitterType;
-            ModuleHelper.transmitterType = TransmitterType.TPP7_0;   // 105 kHz to 115 kHz
-            ModuleHelper.IsManualMode = true;
-            try
-            {
-                QITestResult result = new QITestResult("manual run", 1);
-                if (testCase == ComplianceTestEnum.TD_6_1_2_Signal_Strength)
-                {
-                    TeldeVio.Phase_Type id = TeldeVio.Phase_Type.Identification;
-                    TD_6_1_2_Signal_Strength test = new TD_6_1_2_Signal_Strength();
-                    test.ObjComm = m_TesterComm;
-                    test.testCase = new TestCaseDetails(testCase, testCase.ToString(), TestGroup.NONE, "");
-                    test.ValidateTest(result, FrequencyCapture(
-                        Packet(TeldeVio.MsgType.SignalStrength, TeldeVio.Phase_Type.Ping_Phase, 1.045), Packet(TeldeVio.MsgType.SS_New_Parameter_SS_xtime, id, 1.055),
-                        Packet(TeldeVio.MsgType.Data_EPT_for_Configuration_QOI_Auth_levels_DDD, id, 1.062), Packet(TeldeVio.MsgType.Configuration, id, 1.080)), 110, 5);
-                }
-                else
-                {
-                    TeldeVio.Phase_Type id = TeldeVio.Phase_Type.Expected;
-                    TD_6_1_3_Signal_Strength test = new TD_6_1_3_Signal_Strength();
-                    test.ObjComm = m_TesterComm;
-                    test.testCase = new TestCaseDetails(testCase, testCase.ToString(), TestGroup.NONE, "");
-                    test.ValidateTest(result, FrequencyCapture(
-                        Packet(TeldeVio.MsgType.SignalStrength, TeldeVio.Phase_Type.Received, 1.045), Packet(TeldeVio.MsgType.NONE, id, 1.055),
-                        Packet(TeldeVio.MsgType.Identification, id, 1.062), Packet(TeldeVio.MsgType.Configuration, id, 1.080)), 110, 5);
-                }
-
-                QITestResult frequency = result.TestList.SingleOrDefault(x => x.TestName.Contains("Measure F(op)"));
-                Assert.True(frequency != null, string.Join(" | ", result.TestList.Select(x => x.TestName)));
-                Assert.Equal(TestResult.PASS, frequency.TestResult);
-                Assert.Contains("Operating Frequency is : 110", frequency.TestDesc);
-                Assert.Equal(TestResult.PASS, result.TestList.Single(x => x.TestName.Contains("Measure V(r)")).TestResult);
-                Assert.Equal(TestResult.PASS, result.TestList.Single(x => x.TestName.Contains("Measurement of Frequency packet")).TestResult);
-            }
-            finally
-            {
-                ModuleHelper.IsManualMode = false;
-                ModuleHelper.transmitterType = transmitter;
-            }
-        }
-
-        /// <summary>
-        /// 6.1.1 power signal characteristics, tests 3b and 3c, in a manual run: the operator's
-        /// operating frequency (110 kHz) and rectified voltage (5 V) are graded at the tester's
-        /// frequency measurement after the digital ping, which is looked up as in an automatic run.
-        /// </summary>
-        [Theory]
-        [InlineData(ComplianceTestEnum.TD_6_1_1_Test_3b_Power_Signal_Characteristics)]
-        [InlineData(ComplianceTestEnum.TD_6_1_1_Test_3c_Power_Signal_Characteristics)]
-        public void AManualPowerSignalRunGradesTheOperatorsFrequencyAndVoltage(ComplianceTestEnum testCase)
-        {
-            CreateEngine();
-            TransmitterType transmitter = ModuleHelper.transmitterType;
-            ModuleHelper.transmitterType = TransmitterType.TPP7_0;   // 105 kHz to 115 kHz
-            ModuleHelper.IsManualMode = true;
-            try
-            {
-                QITestResult result = new QITestResult("manual run", 1);
-                TeldeVio.QIMsg ping = Packet(TeldeVio.MsgType.BSUT_DIGITAL_PING, TeldeVio.Phase_Type.Ping_Phase, 1.000);
-                ping.msgCategory = TeldeVio.MsgCategory.CATG_REQUEST;
-                if (testCase == ComplianceTestEnum.TD_6_1_1_Test_3b_Power_Signal_Characteristics)
-                {
-                    TD_6_1_1_Test_3b_Power_Signal_Characteristics test = new TD_6_1_1_Test_3b_Power_Signal_Characteristics();
-                    test.ObjComm = m_TesterComm;
-                    test.testCase = new TestCaseDetails(testCase, testCase.ToString(), TestGroup.NONE, "");
-                    test.ValidateSubtest(result, FrequencyCapture(ping), CoilType.RightCoil, 5, 110);
-                }
-                else
-                {
-                    TD_6_1_1_Test_3c_Power_Signal_Characteristics test = new TD_6_1_1_Test_3c_Power_Signal_Characteristics();
-                    test.ObjComm = m_TesterComm;
-                    test.testCase = new TestCaseDetails(testCase, testCase.ToString(), TestGroup.NONE, "");
-                    test.ValidateSubtest(result, FrequencyCapture(ping), CoilType.RightCoil, 5, 110);
-                }
-
-                QITestResult frequency = result.TestList.SingleOrDefault(x => x.TestName.Contains("Measure F(op)"));
-                Assert.True(frequency != null, string.Join(" | ", result.TestList.Select(x => x.TestName)));
-                Assert.Equal(TestResult.PASS, frequency.TestResult);
-                Assert.Contains("Operating Frequency is : 110", frequency.TestDesc);
-                Assert.Equal(TestResult.PASS, result.TestList.Single(x => x.TestName.Contains("Measure V(r)")).TestResult);
-            }
-            finally
-            {
-                ModuleHelper.IsManualMode = false;
-                ModuleHelper.transmitterType = transmitter;
-            }
         }
 
         /// <summary>
