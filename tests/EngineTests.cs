@@ -1734,5 +1734,51 @@ namespace Tests
             Assert.True(step != null, string.Join(" | ", result.TestList.Select(x => x.TestName)));
             Assert.Equal(TestResult.FAIL, step.TestResult);
         }
+
+        public static IEnumerable<object[]> ConfigurationPhaseCaptures()
+        {
+            TeldeVio.Phase_Type cfg = TeldeVio.Phase_Type.Identification_and_Configuration;
+            int ext = (int)TeldeVio.MsgDecodedEnum.Ext;
+            yield return new object[] { ComplianceTestEnum.TD_8_2_6_TEST_PTX_CPX_CFG_S03_ILL_003, new List<TeldeVio.iMsg> {
+                Packet(TeldeVio.MsgType.Identification, cfg, 1.000, ext, 1),
+                Packet((TeldeVio.MsgType)0x7F13, cfg, 1.030),
+                Packet(TeldeVio.MsgType.EndPowerTransfer, TeldeVio.Phase_Type.DEMODULATION, 1.050, (int)TeldeVio.MsgDecodedEnum.E_PWR_EPT_Reason, 0) } };
+            yield return new object[] { ComplianceTestEnum.TD_8_2_6_TEST_PTX_CPX_CFG_S03_ILL_006, new List<TeldeVio.iMsg> {
+                Packet(TeldeVio.MsgType.Identification, cfg, 1.000, ext, 1),
+                Packet(TeldeVio.MsgType.ReceivedPower, TeldeVio.Phase_Type.Power_Transfer_Phase, 1.050),
+                Packet(TeldeVio.MsgType.PowerControlHoldOff, TeldeVio.Phase_Type.Power_Transfer_Phase, 1.080, (int)TeldeVio.MsgDecodedEnum.PowerControlHoldTime, 0xA) } };
+            yield return new object[] { ComplianceTestEnum.TD_8_2_6_TEST_PTX_CPX_CFG_S03_ILL_020, new List<TeldeVio.iMsg> {
+                Packet(TeldeVio.MsgType.Identification, cfg, 1.000, ext, 1),
+                Packet(TeldeVio.MsgType.IX_FC, cfg, 1.030),
+                Packet(TeldeVio.MsgType.Prop_2o, cfg, 1.050) } };
+            yield return new object[] { ComplianceTestEnum.TD_8_2_6_TEST_PTX_CPX_CFG_S03_ILL_023, new List<TeldeVio.iMsg> {
+                Packet(TeldeVio.MsgType.Identification, cfg, 1.000, ext, 1),
+                Packet(TeldeVio.MsgType.IX_FC, cfg, 1.030),
+                Packet(TeldeVio.MsgType.ADT_3o, TeldeVio.Phase_Type.Readiness, 1.050) } };
+            yield return new object[] { ComplianceTestEnum.TD_8_2_6_TEST_PTX_CPX_CFG_S03_ILL_030, new List<TeldeVio.iMsg> {
+                Packet(TeldeVio.MsgType.Identification, TeldeVio.Phase_Type.ID_phase, 1.000, ext, 1),
+                Packet(TeldeVio.MsgType.WirelessPowerIDPacketLSB, TeldeVio.Phase_Type.Config_phase, 1.050,
+                    (int)TeldeVio.MsgDecodedEnum.Power_Transmitter_Manufacturer_Code, 0x238EA1, (int)TeldeVio.MsgDecodedEnum.CRC, 0x53C6) } };
+            yield return new object[] { ComplianceTestEnum.TD_8_2_7_TEST_PTX_CPX_CFG_S03_XID_001, new List<TeldeVio.iMsg> {
+                Packet(TeldeVio.MsgType.Identification, cfg, 1.000, ext, 1),
+                Packet(TeldeVio.MsgType.ExtendedIdentificationPacket, cfg, 1.030),
+                Packet(TeldeVio.MsgType.Configuration, cfg, 1.060) } };
+        }
+
+        /// <summary>
+        /// 8.2.6 and 8.2.7: the tester's packets of the configuration phase (identification with
+        /// the Ext bit set, then the illegal packet, XID or configuration) are found in the
+        /// configuration phase, not looked for in a power transfer or negotiation phase, so the
+        /// Ext bit step is graded on the identification packet.
+        /// </summary>
+        [Theory]
+        [MemberData(nameof(ConfigurationPhaseCaptures))]
+        public void TheExtBitStepReadsTheIdentificationPacketOfTheConfigurationPhase(ComplianceTestEnum test, List<TeldeVio.iMsg> capture)
+        {
+            QITestResult result = Grade(test, capture);
+            QITestResult step = Step(result, "Verify Ext bit field");
+            Assert.True(step != null, string.Join(" | ", result.TestList.Select(x => x.TestName)));
+            Assert.Equal(TestResult.PASS, step.TestResult);
+        }
     }
 }

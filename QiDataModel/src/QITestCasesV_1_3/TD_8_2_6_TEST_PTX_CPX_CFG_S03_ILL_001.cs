@@ -124,7 +124,7 @@ namespace QiDataModel.QITestCasesV_1_3
 
                 // The phase lookup is keyed on a raw message type value rather than a named
                 // member, and it must succeed before any other check is made.
-                QIPhaseControl phase_idle = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 1, (MsgType)0x7F13);
+                QIPhaseControl phase_idle = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Identification_and_Configuration, 0, 1, (MsgType)0x7F13);
 
                 if (phase_idle != null)
                 {

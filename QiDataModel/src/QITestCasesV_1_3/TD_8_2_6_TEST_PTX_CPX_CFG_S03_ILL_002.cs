@@ -113,7 +113,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult s2 = new QITestResult("TD_8_2_6 : Verify Ext bit field", 2);
                 QITestResult s3 = new QITestResult("TD_8_2_6 : Measure T_terminate", 3);
 
-                QIPhaseControl phase_idle = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 1, (MsgType)0x7F13);
+                QIPhaseControl phase_idle = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Identification_and_Configuration, 0, 1, (MsgType)0x7F13);
 
                 if (phase_idle != null)
                 {
@@ -128,8 +128,8 @@ namespace QiDataModel.QITestCasesV_1_3
                     // capture instead.
                     if (sstrengthpkt_iter != null && sstrengthpkt_iter.msgType == MsgType.SignalStrength)
                     {
-                        // The communications phase is searched from the idle phase index onward,
-                        // so an earlier phase is never matched.
+                        // The communications phase is searched from the configuration phase index
+                        // onward, so an earlier phase is never matched.
                         QIPhaseControl ct_phase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.COMMUNICATIONS, phase_idle.index, 0, (MsgType)0x7f13);
                         if (ct_phase != null)
                         {

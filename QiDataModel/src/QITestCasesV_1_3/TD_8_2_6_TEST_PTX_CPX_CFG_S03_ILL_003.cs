@@ -113,12 +113,12 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult s2 = new QITestResult("TD_8_2_6 : Verify Ext bit field", 2);
                 QITestResult s3 = new QITestResult("TD_8_2_6 : Measure T_terminate", 3);
 
-                QIPhaseControl phase_idle = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 1, (MsgType)0x7F13);
+                QIPhaseControl phase_idle = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Identification_and_Configuration, 0, 1, (MsgType)0x7F13);
 
                 if (phase_idle != null)
                 {
-                    // The demodulation phase holding the EPT packet is searched from the idle
-                    // phase index onward.
+                    // The demodulation phase holding the EPT packet is searched from the
+                    // configuration phase index onward.
                     QIPhaseControl ept_error_phase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.DEMODULATION, phase_idle.index, 1, MsgType.EndPowerTransfer);
 
                     if (ept_error_phase != null)

@@ -134,10 +134,11 @@ namespace QiDataModel.QITestCasesV_1_3
                                 test1.UpdateTestDesc("Tester sent RP8 data packet with payload as 0x" + ((Int32)codeelement.ParamValue).ToString("X"));
                                 qITest.AddTest(test1);
                             }                         
-                            // The identification packet is looked up in the power transfer phase,
-                            // not the termination phase.
-                            QIMsg Identmsg_end = ObjComm.objhelper.GetExpectedPacketfromPhase(powertransphase, MsgType.Identification);
-                            ObjComm.objhelper.VerifyIdentificationPacket(test2, Identmsg_end);
+                            // The identification packet is looked up in the identification and
+                            // configuration phase before the power transfer phase; its Ext bit must
+                            // be 1.
+                            QIMsg Identmsg_end = ObjComm.objhelper.GetExpectedPacketfromPhase(ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.Identification_and_Configuration, powertransphase.index), MsgType.Identification);
+                            ObjComm.objhelper.VerifyIdentificationPacket(test2, Identmsg_end, 1);
                             qITest.AddTest(test2);
                             // The local detach phase is searched from the termination phase
                             // onward, so a ping before termination cannot be used for T_terminate.

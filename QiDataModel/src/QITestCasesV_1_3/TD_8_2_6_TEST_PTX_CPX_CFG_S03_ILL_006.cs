@@ -113,10 +113,11 @@ namespace QiDataModel.QITestCasesV_1_3
                             qITest.AddTest(test1);
                         }
 
-                        // The identification packet is searched in the same power transfer phase
-                        // that holds the PCH.
-                        QIMsg Identmsg_end = ObjComm.objhelper.GetExpectedPacketfromPhase(powertransphase, MsgType.Identification);
-                        ObjComm.objhelper.VerifyIdentificationPacket(test2, Identmsg_end);
+                        // The identification packet is searched in the identification and
+                        // configuration phase before the power transfer phase that holds the PCH;
+                        // its Ext bit must be 1.
+                        QIMsg Identmsg_end = ObjComm.objhelper.GetExpectedPacketfromPhase(ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.Identification_and_Configuration, powertransphase.index), MsgType.Identification);
+                        ObjComm.objhelper.VerifyIdentificationPacket(test2, Identmsg_end, 1);
                         qITest.AddTest(test2);
                         // With no Termination phase, the detach search starts from the power
                         // transfer phase index.

@@ -116,9 +116,11 @@ namespace QiDataModel.QITestCasesV_1_3
                                 test1.UpdateTestDesc("Tester sent GRQ data packet with payload as 0x" + ((Int32)codeelement.ParamValue).ToString("X"));
                                 qITest.AddTest(test1);
                             }
-                            // The identification packet comes from the power transfer phase.
-                            QIMsg Identmsg_end = ObjComm.objhelper.GetExpectedPacketfromPhase(powertransphase, MsgType.Identification);
-                            ObjComm.objhelper.VerifyIdentificationPacket(test2, Identmsg_end);
+                            // The identification packet comes from the identification and
+                            // configuration phase before the power transfer phase; its Ext bit must
+                            // be 1.
+                            QIMsg Identmsg_end = ObjComm.objhelper.GetExpectedPacketfromPhase(ObjComm.objhelper.GetPreviousQIPhase(qIvalidationhelper.QIPhaseControl, Phase_Type.Identification_and_Configuration, powertransphase.index), MsgType.Identification);
+                            ObjComm.objhelper.VerifyIdentificationPacket(test2, Identmsg_end, 1);
                             qITest.AddTest(test2);
                             // Detach is searched only after the negotiation phase, which keeps
                             // T_terminate measured from the GRQ onward.

@@ -110,8 +110,8 @@ namespace QiDataModel.QITestCasesV_1_3
                 QITestResult qITest3 = new QITestResult("TD_8_2_6 : Measure T_terminate", 3);
                 double dTterm = 0;
                 // Unlike the other cases, this search passes 2 and looks for the Prop/2o packet
-                // directly in the power-transfer phase, with no readiness phase in between.
-                QIPhaseControl qIPhaseControl= ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 2, MsgType.IX_FC);
+                // directly in the configuration phase, with no readiness phase in between.
+                QIPhaseControl qIPhaseControl= ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Identification_and_Configuration, 0, 2, MsgType.IX_FC);
                 if(qIPhaseControl!=null)
                 {
                     // A missing Prop/2o packet is a tester-side warning, not a fault of the
@@ -126,7 +126,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         QIMsg qiMsg1 = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControl, MsgType.Identification, 1);
                         ObjComm.objhelper.VerifyIdentificationPacket(qITest2, qiMsg1, 1);
                         qITest.AddTest(qITest2);
-                        // The terminate search starts from the power-transfer phase index, because
+                        // The terminate search starts from the configuration phase index, because
                         // there is no separate readiness phase here.
                         QIPhaseControl qIPhaseControl1 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.TerminateFallingEdge, qIPhaseControl.index, 1, MsgType.IX_FC); //here passing 1cause we are using this function only for IX6FC packet test cases
                         if (qIPhaseControl1 != null)

@@ -113,7 +113,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 double dTterm = 0;
                 // The checks nest as configuration phase, then readiness phase, then the ADT/3e
                 // packet. Each miss ends validation at that level with its own result.
-                QIPhaseControl qIPhaseControl = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 1, MsgType.IX_FC); //here passing 1cause we are using this function only for IX6FC packet test cases
+                QIPhaseControl qIPhaseControl = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Identification_and_Configuration, 0, 1, MsgType.IX_FC); //here passing 1cause we are using this function only for IX6FC packet test cases
                 if (qIPhaseControl != null)
                 {
                     QIPhaseControl qIPhase3 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Readiness, qIPhaseControl.index, 1, MsgType.ADT_3e); //here passing 1cause we are using this function only for IX6FC packet test cases

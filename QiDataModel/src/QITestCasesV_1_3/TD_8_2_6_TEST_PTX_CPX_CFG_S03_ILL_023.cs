@@ -126,10 +126,10 @@ namespace QiDataModel.QITestCasesV_1_3
                         // Results are nested: the configuration phase must be found first, then
                         // the readiness phase after it, then the ADT/3o packet inside that phase.
                         // A miss at any level ends the checks at that level.
-                        QIPhaseControl qIPhaseControl = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 1, MsgType.IX_FC ); //here passing 1cause we are using this function only for IX6FC packet test cases
+                        QIPhaseControl qIPhaseControl = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Identification_and_Configuration, 0, 1, MsgType.IX_FC ); //here passing 1cause we are using this function only for IX6FC packet test cases
                         if (qIPhaseControl != null)
                         {
-                            // The search starts from the index of the power-transfer phase, so
+                            // The search starts from the index of the configuration phase, so
                             // only a readiness phase found after that point counts.
                             QIPhaseControl qIPhase3 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Readiness, qIPhaseControl.index, 1, MsgType.ADT_3o); //here passing 1cause we are using this function only for IX6FC packet test cases
                             if (qIPhase3 != null)

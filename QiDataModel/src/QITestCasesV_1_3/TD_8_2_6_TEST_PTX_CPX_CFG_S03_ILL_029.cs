@@ -163,9 +163,10 @@ namespace QiDataModel.QITestCasesV_1_3
                 QIPhaseControl ExpectedConfigphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.ID_phase, 0, 1);
                 if (ExpectedConfigphase != null)
                 {
-                    // WPID/hi is searched in the negotiation phase starting at the identification
-                    // phase index; if none is found, the else branch judges termination.
-                    QIPhaseControl ExpectedWPIDphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_phase, ExpectedConfigphase.index, 1, MsgType.WirelessPowerIDPacketMSB);
+                    // WPID/hi is searched in the configuration phase starting at the
+                    // identification phase index; if none is found, the else branch judges
+                    // termination.
+                    QIPhaseControl ExpectedWPIDphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Config_phase, ExpectedConfigphase.index, 1, MsgType.WirelessPowerIDPacketMSB);
                     if (ExpectedWPIDphase != null)
                     {
                         QIMsg Msg_PropEvt = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpectedWPIDphase, MsgType.WirelessPowerIDPacketMSB, 1);

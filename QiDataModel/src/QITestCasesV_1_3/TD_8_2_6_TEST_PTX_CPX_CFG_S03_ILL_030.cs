@@ -166,9 +166,9 @@ namespace QiDataModel.QITestCasesV_1_3
                 QIPhaseControl ExpectedConfigphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.ID_phase, 0, 1);
                 if (ExpectedConfigphase != null)
                 {
-                    // WPID/lo is looked for in the negotiation phase, not in the configuration
-                    // phase, starting at the identification phase index.
-                    QIPhaseControl ExpectedWPIDphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Negotiation_phase, ExpectedConfigphase.index, 1, MsgType.WirelessPowerIDPacketLSB);
+                    // WPID/lo is looked for in the configuration phase, starting at the
+                    // identification phase index.
+                    QIPhaseControl ExpectedWPIDphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Config_phase, ExpectedConfigphase.index, 1, MsgType.WirelessPowerIDPacketLSB);
                     if (ExpectedWPIDphase != null)
                     {
                         QIMsg Msg_PropEvt = ObjComm.objhelper.GetExpectedPacketfromPhase(ExpectedWPIDphase, MsgType.WirelessPowerIDPacketLSB, 1);
@@ -231,8 +231,8 @@ namespace QiDataModel.QITestCasesV_1_3
                     }
                     else
                     {
-                        // When no negotiation phase holds WPID/lo, termination is judged from the
-                        // captured packets using the WPID/lo length.
+                        // When no configuration phase holds WPID/lo, termination is judged from
+                        // the captured packets using the WPID/lo length.
                         ObjComm.objhelper.ValidateIllegalPacketsTermination_CFG(Test, qIvalidationhelper, EnumHelper.GetMsgLengthfromEnum(MsgType.WirelessPowerIDPacketLSB));
                         qITest.AddTest(Test);
                     }

@@ -142,7 +142,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 
                 // The phase lookup starts at index 0 and is keyed on XID, so every packet below is
                 // searched in that phase only.
-                QIPhaseControl phase_Cfg = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 0, MsgType.ExtendedIdentificationPacket);
+                QIPhaseControl phase_Cfg = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Identification_and_Configuration, 0, 0, MsgType.ExtendedIdentificationPacket);
                 if (phase_Cfg != null)
                 {
                     QIMsg configPkt = ObjComm.objhelper.GetExpectedPacketfromPhase(phase_Cfg, MsgType.Configuration, 1);
