@@ -1734,5 +1734,29 @@ namespace Tests
             Assert.True(step != null, string.Join(" | ", result.TestList.Select(x => x.TestName)));
             Assert.Equal(TestResult.FAIL, step.TestResult);
         }
+
+        /// <summary>
+        /// 8.3.30 GRQ_008: the tester's GRQ for an unsupported proprietary packet, right after its
+        /// SRQ/rpr: the BSUT's RPR (SAID invalid) reply passes the response step, another reply
+        /// fails it.
+        /// </summary>
+        [Theory]
+        [InlineData(TeldeVio.MsgType.RPR, TestResult.PASS)]
+        [InlineData(TeldeVio.MsgType.PropRsvd1, TestResult.FAIL)]
+        public void TheGrqForAnUnsupportedProprietaryPacketExpectsAnRprReply(TeldeVio.MsgType reply, TestResult expected)
+        {
+            TeldeVio.Phase_Type neg = TeldeVio.Phase_Type.V_1_3_Negotiation;
+            List<TeldeVio.iMsg> capture = new List<TeldeVio.iMsg> {
+                Packet(TeldeVio.MsgType.RPR, neg, 1.000, (int)TeldeVio.MsgDecodedEnum.RequestedMessage, 0x02),
+                Packet(TeldeVio.MsgType.GeneralRequest, neg, 1.050, (int)TeldeVio.MsgDecodedEnum.SAID, 0x00),
+                Packet(reply, neg, 1.070) };
+            ((TeldeVio.QIMsg)capture[0]).msgCategory = TeldeVio.MsgCategory.AckNack;
+            ((TeldeVio.QIMsg)capture[2]).msgCategory = TeldeVio.MsgCategory.ResponseType_2;
+            QITestResult result = Grade(ComplianceTestEnum.TD_8_3_30_TEST_PTX_CPX_NEG_S09_GRQ_008, capture);
+
+            QITestResult step = Step(result, "Verify Response of GRQ/Prop packet");
+            Assert.True(step != null, string.Join(" | ", result.TestList.Select(x => x.TestName)));
+            Assert.Equal(expected, step.TestResult);
+        }
     }
 }

@@ -86,8 +86,8 @@ namespace QiDataModel.QITestCasesV_1_3
         }
 
         /// <summary>
-        /// Always returns false; the pass, warning or not-applicable outcome lives in the subtests
-        /// added to qITest.
+        /// Always returns false; the pass, warning, fail or not-applicable outcome lives in the
+        /// subtests added to qITest.
         /// </summary>
         public bool ValidateTest(QITestResult qITest, QIvalidationhelper qIvalidationhelper)
         {
@@ -135,13 +135,12 @@ namespace QiDataModel.QITestCasesV_1_3
                     QIMsg Resp11 = ObjComm.objhelper.GetQImessageResponse(qIvalidationhelper.qIMsgs, SrqtMsg, MsgDecodedEnum.PayloadTransmitted);
                     if (Resp11 != null)
                     {
-                        // ND passes, the three listed alerts warn, and other replies are not
-                        // applicable instead of failing.
+                        // ND passes, the three listed alerts warn, and other replies fail.
                         if (Resp11.msgType == MsgType.ND)//65513
                             QI_Res2.UpdateTestResult(TestResult.PASS);
                         else if (Resp11.msgType == MsgType.SILENT || Resp11.msgType == MsgType.PRU_ALERT || Resp11.msgType == MsgType.WPT_MALFUNCTION)
                             QI_Res2.UpdateTestResult(TestResult.WARNING);
-                        else QI_Res2.UpdateTestResult(TestResult.NA);
+                        else QI_Res2.UpdateTestResult(TestResult.FAIL);
                         QI_Res2.UpdateTestDesc("Response for Reserved packet is " + Resp11.msgType, -1);
                         ModuleHelper.Map_TestResult_Index_Timing(QI_Res2, Resp11.GlobalPktIndex, Resp11.dStartTime, Resp11.dStopTime);
                     }

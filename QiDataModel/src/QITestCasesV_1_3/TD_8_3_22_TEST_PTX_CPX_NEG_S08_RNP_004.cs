@@ -134,12 +134,12 @@ namespace QiDataModel.QITestCasesV_1_3
                     if (Resp11 != null)
                     {
                         // ND is the only passing reply; the three listed alert types give a
-                        // warning; anything else is not applicable.
+                        // warning; anything else fails.
                         if (Resp11.msgType == MsgType.ND)//65513
                             QI_Res2.UpdateTestResult(TestResult.PASS);
                         else if (Resp11.msgType == MsgType.SILENT || Resp11.msgType == MsgType.PRU_ALERT || Resp11.msgType == MsgType.WPT_MALFUNCTION)
                             QI_Res2.UpdateTestResult(TestResult.WARNING);
-                        else QI_Res2.UpdateTestResult(TestResult.NA);
+                        else QI_Res2.UpdateTestResult(TestResult.FAIL);
                         QI_Res2.UpdateTestDesc("Response for Reserved packet is " + Resp11.msgType, -1);
                         ModuleHelper.Map_TestResult_Index_Timing(QI_Res2, Resp11.GlobalPktIndex, Resp11.dStartTime, Resp11.dStopTime);
                     }

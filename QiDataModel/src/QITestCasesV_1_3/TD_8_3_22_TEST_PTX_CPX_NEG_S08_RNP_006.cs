@@ -170,12 +170,12 @@ namespace QiDataModel.QITestCasesV_1_3
                         if (Resp11 != null)
                         {
                             // ND passes; SILENT, PRU_ALERT and WPT_MALFUNCTION only warn; any
-                            // other reply is not applicable instead of failing.
+                            // other reply fails.
                             if (Resp11.msgType == MsgType.ND)//65513
                                 QI_Res2.UpdateTestResult(TestResult.PASS);
                             else if (Resp11.msgType == MsgType.SILENT || Resp11.msgType == MsgType.PRU_ALERT || Resp11.msgType == MsgType.WPT_MALFUNCTION)
                                 QI_Res2.UpdateTestResult(TestResult.WARNING);
-                            else QI_Res2.UpdateTestResult(TestResult.NA);
+                            else QI_Res2.UpdateTestResult(TestResult.FAIL);
                             QI_Res2.UpdateTestDesc("Response for Proprietary packet is " + Resp11.msgType, -1);
                             ModuleHelper.Map_TestResult_Index_Timing(QI_Res2, Resp11.GlobalPktIndex, Resp11.dStartTime, Resp11.dStopTime);
                         }

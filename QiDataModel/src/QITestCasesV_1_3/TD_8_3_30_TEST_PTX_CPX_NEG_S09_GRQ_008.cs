@@ -162,7 +162,7 @@ namespace QiDataModel.QITestCasesV_1_3
                             //[Issue Description] -> For GRQ/prop pkt BSUT should send RPR(0xFF - SAID INVALID) response (Till QI 1.3).
                             //[Comments] -In the NEG cases, even though this validation gets failed, understand it as a BSUT issue as the app understanding is GRQ/prop cmd not supported until QI1.3. 
 
-                            if ((int)srq_rprResponse.msgType == (int)MsgType.PropRsvd1) verifyCommpletionRespTest.UpdateTestResult(TestResult.PASS);
+                            if ((int)srq_rprResponse.msgType == (int)MsgType.RPR) verifyCommpletionRespTest.UpdateTestResult(TestResult.PASS);
                             else verifyCommpletionRespTest.UpdateTestResult(TestResult.FAIL);
                             verifyCommpletionRespTest.UpdateTestDesc("Response for GRQ/Prop packet is " + srq_rprResponse.msgType);
 
