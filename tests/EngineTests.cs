@@ -1734,5 +1734,36 @@ namespace Tests
             Assert.True(step != null, string.Join(" | ", result.TestList.Select(x => x.TestName)));
             Assert.Equal(TestResult.FAIL, step.TestResult);
         }
+
+        /// <summary>
+        /// 8.2.2 ILL_048: the tester's reserved packet in the main power transfer phase is found
+        /// there, and T_terminate is graded from the DUT's end power transfer that follows it.
+        /// </summary>
+        [Fact]
+        public void AReservedPacketInThePowerTransferPhaseIsFoundAndTterminateGraded()
+        {
+            CreateEngine();
+            ComplianceTestEnum id = ComplianceTestEnum.TD_8_2_2_TEST_PTX_CPX_CFG_S02_ILL_048;
+            Type type = typeof(ModuleHelper).Assembly.GetTypes().First(t => t.Name == id.ToString());
+            iTestCase test = (iTestCase)Activator.CreateInstance(type);
+            // The reserved type that ExecuteTestcase drew and sent.
+            type.GetField("randomPacket", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .SetValue(test, new List<TeldeVio.MsgType> { TeldeVio.MsgType.Reserved_E4 });
+            TeldeVio.Phase_Type pt = TeldeVio.Phase_Type.Power_Transfer_Phase;
+            test.ObjComm = m_TesterComm;
+            // Each phase carries the Illegal_packets marker that the case's phase lookups ask for.
+            test.qIvalidationhelpers = new List<QIvalidationhelper> { new QIvalidationhelper(new List<TeldeVio.iMsg> {
+                Packet(TeldeVio.MsgType.ControlError, pt, 1.000),
+                Packet(TeldeVio.MsgType.Illegal_packets, pt, 1.050),
+                Packet(TeldeVio.MsgType.Reserved_E4, pt, 1.060),
+                Packet(TeldeVio.MsgType.Illegal_packets, TeldeVio.Phase_Type.Termination, 1.070),
+                Packet(TeldeVio.MsgType.EndPowerTransfer, TeldeVio.Phase_Type.Termination, 1.080) }) };
+            test.testCase = new TestCaseDetails(id, id.ToString(), TestGroup.V_1_3_TEST_CASES, "", false, QIAppMode.CustomMode);
+            test.ValidateTest();
+
+            QITestResult result = test.testCase.TestResultObject;
+            Assert.Equal(TestResult.PASS, Step(result, "Verify Reserved packet")?.TestResult);
+            Assert.Equal(TestResult.PASS, Step(result, "Measure T_terminate")?.TestResult);
+        }
     }
 }

@@ -109,7 +109,7 @@ namespace QiDataModel.QITestCasesV_1_3
                 string strQiTest2 = "TD_8_2_2 : Measure T_terminate";
                 QITestResult Qiterminate = new QITestResult(strQiTest2);
 
-                QIPhaseControl RESERVED = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Configuration, 0, 0, MsgType.Illegal_packets);
+                QIPhaseControl RESERVED = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, 0, 0, MsgType.Illegal_packets);
 
                 if (RESERVED != null)
                 {
@@ -151,8 +151,8 @@ namespace QiDataModel.QITestCasesV_1_3
                 else
                 {
 
-                    // Fallback when no Configuration phase is found. It relies on the drawn type's
-                    // length.
+                    // Fallback when no Power Transfer phase is found. It relies on the drawn
+                    // type's length.
                     ObjComm.objhelper.ValidateIllegalPacketsTermination_ID(qiTestResult, qIvalidationhelper, randomPacket.First().GetMsgLengthfromEnum());
                     qITest.AddTest(qiTestResult);
                 }

@@ -88,9 +88,8 @@ namespace QiDataModel.QITestCasesV_1_3
                 // Section 13 with the primary coil in the negotiation section; the byte list is
                 // handed over whole, selector first.
                 ObjComm.StartTestCase_V_1_3(13, CoilType.PRIMARY_COIL, SectionID.Negotiation, false, true, itUID_List);
-                ObjComm.Pol_UserInteractions(TestAction.Start, CoilType.FieldCoil, true, true);
-                // The field coil is started, and then after 500 ms the primary coil is stopped, so
-                // the capture covers both.
+                ObjComm.Pol_UserInteractions(TestAction.Start, CoilType.PRIMARY_COIL, true, true);
+                // The primary coil is started, and then stopped after 500 ms.
                 ObjComm.WaitFor(500);
                 ObjComm.Pol_UserInteractions(TestAction.Stop, CoilType.PRIMARY_COIL, true, true);
                 // Waits for the messages listed in AddStatusMsgs, using 10 and 180 as its limits,
