@@ -1719,11 +1719,32 @@ namespace Tests
             yield return new object[] { ComplianceTestEnum.TD_8_2_2_TEST_PTX_CPX_CFG_S02_ILL_032, new List<TeldeVio.iMsg> {
                 Packet(TeldeVio.MsgType.PowerTransferUpdate, neg, 1.000),
                 Packet(TeldeVio.MsgType.V_1_3_None, response, 1.050) } };
+            // 8.3.5: a FOD phase after the tester's SS packet without the charge/operating-point packet.
+            yield return new object[] { ComplianceTestEnum.TD_8_3_5_TEST_PTX_CPX_NEG_S07_ILL_001, new List<TeldeVio.iMsg> {
+                Packet(TeldeVio.MsgType.ControlError, TeldeVio.Phase_Type.Negotiate, 1.000),
+                Packet(TeldeVio.MsgType.PowerControl, TeldeVio.Phase_Type.Power_Transfer_Phase, 1.050),
+                Packet(TeldeVio.MsgType.SignalStrength, TeldeVio.Phase_Type.Power_Transfer_Phase, 1.100, (int)TeldeVio.MsgDecodedEnum.SignalStrength, 0xE2),
+                Packet(TeldeVio.MsgType.PowerControl, TeldeVio.Phase_Type.FOD, 1.150) } };
+            // 8.3.5: a Good phase after the tester's DSR or ADC packet without the detach packet.
+            foreach (TeldeVio.MsgType tester in new[] { TeldeVio.MsgType.DataStreamResponse, TeldeVio.MsgType.AuxiliaryDataControl })
+                yield return new object[] { tester == TeldeVio.MsgType.DataStreamResponse ? ComplianceTestEnum.TD_8_3_5_TEST_PTX_CPX_NEG_S07_ILL_005 : ComplianceTestEnum.TD_8_3_5_TEST_PTX_CPX_NEG_S07_ILL_008, new List<TeldeVio.iMsg> {
+                    Packet(tester, TeldeVio.Phase_Type.Negotiation_Phase, 1.000),
+                    Packet(TeldeVio.MsgType.ControlError, TeldeVio.Phase_Type.Good, 1.050) } };
+            // 8.3.5: a power phase after the tester's ADT packet without the power-control ready packet.
+            foreach (TeldeVio.MsgType tester in new[] { TeldeVio.MsgType.ADT_1e, TeldeVio.MsgType.ADT_1o })
+                yield return new object[] { tester == TeldeVio.MsgType.ADT_1e ? ComplianceTestEnum.TD_8_3_5_TEST_PTX_CPX_NEG_S07_ILL_006 : ComplianceTestEnum.TD_8_3_5_TEST_PTX_CPX_NEG_S07_ILL_007, new List<TeldeVio.iMsg> {
+                    Packet(TeldeVio.MsgType.UNDEFINED, TeldeVio.Phase_Type.S03_NEG, 0.950),
+                    Packet(tester, TeldeVio.Phase_Type.S03_NEG, 1.000),
+                    Packet(TeldeVio.MsgType.UNDEFINED, TeldeVio.Phase_Type.S04_POW_TELDENO, 1.050) } };
+            // 8.3.5: a power transfer phase after the tester's ADT/5e packet without the configuration packet.
+            yield return new object[] { ComplianceTestEnum.TD_8_3_5_TEST_PTX_CPX_NEG_S07_ILL_016, new List<TeldeVio.iMsg> {
+                Packet(TeldeVio.MsgType.ADT_56, TeldeVio.Phase_Type.ContinuousOpMonitoring, 1.000),
+                Packet(TeldeVio.MsgType.ControlError, TeldeVio.Phase_Type.Power_Transfer_Phase, 1.050) } };
         }
 
         /// <summary>
-        /// 8.2.17 and 8.2.2: the phase after the tester's packet holds no packet of the DUT ending
-        /// power transfer: T_terminate is graded as failed, as without that phase.
+        /// 8.2.17, 8.2.2 and 8.3.5: the phase after the tester's packet holds no packet of the DUT
+        /// ending power transfer: T_terminate is graded as failed, as without that phase.
         /// </summary>
         [Theory]
         [MemberData(nameof(DetachPhasesWithoutTheirPacket))]

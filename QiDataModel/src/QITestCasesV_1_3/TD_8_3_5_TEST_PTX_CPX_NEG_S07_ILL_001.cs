@@ -253,9 +253,9 @@ namespace QiDataModel.QITestCasesV_1_3
                         QIPhaseControl FODPhaseObj = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.FOD, NextPhaseObj.index, 1, MsgType.PowerControl);
 
 
-                        if (FODPhaseObj != null)
+                        QIMsg qiMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(FODPhaseObj,MsgType.CHR_OPR,1);
+                        if (qiMsg != null)
                         {
-                            QIMsg qiMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(FODPhaseObj,MsgType.CHR_OPR,1);
                             //We saw this packet... measure timing between the start signal
                             //and end signal.
 
@@ -282,8 +282,9 @@ namespace QiDataModel.QITestCasesV_1_3
                         }
                         else
                         {
-                            // With no FOD phase the test cannot see a detach, so this step fails
-                            // with the T_terminate message.
+                            // With no FOD phase, or none with a charge/operating-point packet, the
+                            // test cannot see a detach, so this step fails with the T_terminate
+                            // message.
                             qITestResult2.UpdateTestDesc("BSUT failed to detach , Tterminate > 28ms", -1);
                             qITestResult2.UpdateTestResult(TestResult.FAIL);
                             qITest.AddTest(qITestResult2);

@@ -109,12 +109,10 @@ namespace QiDataModel.QITestCasesV_1_3
                         qITest.AddTest(_test_04);
 
                         QIPhaseControl goodQIPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Good, negobeginQIPhase.index, 1);
-                        if(goodQIPhase!=null)
+                        QIMsg detachQIMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(goodQIPhase, MsgType.Detach, 1);
+                        if(detachQIMsg!=null)
                         {
-                            QIMsg detachQIMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(goodQIPhase, MsgType.Detach, 1);
                             ObjComm.objhelper.GetT_terminate(_test_02, detachQIMsg, dsrQImsg);
-                            // A null detach from a Good phase without one throws here and ends
-                            // validation through the catch.
                             QIMsg cfgqiMsg = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.Configuration, MsgCategory.PRx, 0, detachQIMsg.iMsgInd);
 
                             double posttime = detachQIMsg.dStartTime;
@@ -134,6 +132,7 @@ namespace QiDataModel.QITestCasesV_1_3
                         }
                         else
                         {
+                            // No Good phase after negotiation, or none with a detach packet.
                             _test_02.UpdateTestDesc("BSUT failed to detach , Tterminate > 28ms", -1);
                             _test_02.UpdateTestResult(TestResult.FAIL);
                             qITest.AddTest(_test_02);

@@ -171,9 +171,9 @@ namespace QiDataModel.QITestCasesV_1_3
                         qITest.AddTest(qITestResult4);
                         //time T_terminate: transmission of ADT packet to commence communications
                         QIPhaseControl qIPhaseControlpacket1 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.S04_POW_TELDENO, qIPhaseControlpacket.index, 1, MsgType.UNDEFINED);
-                        if (qIPhaseControlpacket1 != null)
+                        QIMsg qimsg_loadmodulation = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControlpacket1, MsgType.PWRCNTRLREADY, 1);
+                        if (qimsg_loadmodulation != null)
                         {
-                            QIMsg qimsg_loadmodulation = ObjComm.objhelper.GetExpectedPacketfromPhase(qIPhaseControlpacket1, MsgType.PWRCNTRLREADY, 1);
                             ObjComm.objhelper.GetT_terminate(qITestResult2, qimsg_loadmodulation, qimsg_ADTpacket);
                             // Finds the receiver configuration packet preceding the power-control
                             // ready packet.
@@ -193,6 +193,8 @@ namespace QiDataModel.QITestCasesV_1_3
                         }
                         else
                         {
+                            // No power phase after negotiation, or none with a power-control
+                            // ready packet.
                             qITestResult2.UpdateTestDesc("BSUT failed to detach , Tterminate > 28ms");
                             qITestResult2.UpdateTestResult(TestResult.FAIL);
                         }

@@ -117,14 +117,12 @@ namespace QiDataModel.QITestCasesV_1_3
                         qITest.AddTest(_test_04);
 
                         // A Good phase after negotiation is where the detach is expected; if none
-                        // is found, step 2 fails as no termination.
+                        // is found, or it holds no detach packet, step 2 fails as no termination.
                         QIPhaseControl goodQIPhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Good, negobeginQIPhase.index, 1);
-                        if (goodQIPhase != null)
+                        QIMsg detachQIMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(goodQIPhase, MsgType.Detach, 1);
+                        if (detachQIMsg != null)
                         {
-                            QIMsg detachQIMsg = ObjComm.objhelper.GetExpectedPacketfromPhase(goodQIPhase, MsgType.Detach, 1);
                             ObjComm.objhelper.GetT_terminate(_test_02, detachQIMsg, adcQImsg);
-                            // If detachQIMsg is null, this dereference throws and lands in the
-                            // catch, which leaves step 2 unrecorded.
                             QIMsg cfgqiMsg = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.Configuration, MsgCategory.PRx, 0, detachQIMsg.iMsgInd);
 
                             double posttime = detachQIMsg.dStartTime;

@@ -191,13 +191,13 @@ namespace QiDataModel.QITestCasesV_1_3
                         // ADT/5e packet.
                         ObjComm.objhelper.ValidateConsecutivePacketTiming(Test_VerifyconsecutivepktTiming, Lstadtpckts, 60);
                         qITest.AddTest(Test_VerifyconsecutivepktTiming);
-                        // If no power transfer phase follows the monitoring phase, T_terminate is
-                        // graded Fail.
+                        // If no power transfer phase follows the monitoring phase, or it holds no
+                        // configuration packet, T_terminate is graded Fail.
                         QIPhaseControl qICOMM1 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, qIOC1.index, 1);
+                        QIMsg qmCFG1 = ObjComm.objhelper.GetExpectedPacketfromPhase(qICOMM1, MsgType.Configuration); /*FETCH CONFIGURATION PACKET*/
 
-                        if (qICOMM1 != null)
+                        if (qmCFG1 != null)
                         {
-                            QIMsg qmCFG1 = ObjComm.objhelper.GetExpectedPacketfromPhase(qICOMM1, MsgType.Configuration); /*FETCH CONFIGURATION PACKET*/
                             // qmADT5e now holds the last captured ADT/5e packet, or null, so
                             // T_terminate is measured from the final ADT packet.
                             ObjComm.objhelper.GetT_terminate(Test_MeasurementOfTterminate, qmCFG1, qmADT5e);
