@@ -705,6 +705,29 @@ namespace Tests
                 (TeldeVio.MsgType.TX_Qualification, cfg, tester), (TeldeVio.MsgType.ADT_66, cfg, tester), (TeldeVio.MsgType.TX_Qualification, reduction, tester)), TestResult.NOT_EXECUTED };
             yield return new object[] { ComplianceTestEnum.TD_8_3_5_TEST_PTX_CPX_NEG_S07_ILL_019, Capture(
                 (TeldeVio.MsgType.TX_Qualification, cfg, tester), (TeldeVio.MsgType.ADT_67, cfg, tester), (TeldeVio.MsgType.TX_Qualification, reduction, tester)), TestResult.NOT_EXECUTED };
+            // A CALIBRATION phase after the renegotiation's PCH packet without a CFG packet.
+            yield return new object[] { ComplianceTestEnum.TD_8_3_5_TEST_PTX_CPX_NEG_S07_ILL_003, new List<TeldeVio.iMsg> {
+                Packet(TeldeVio.MsgType.SignalStrength, TeldeVio.Phase_Type.SUSPEND, 1.000),
+                Packet(TeldeVio.MsgType.PowerControlHoldOff, TeldeVio.Phase_Type.Negotiation_Phase, 1.050, (int)TeldeVio.MsgDecodedEnum.PAYLOAD_PACKET_BYTE_VALUE, 10),
+                Packet(TeldeVio.MsgType.SignalStrength, TeldeVio.Phase_Type.CALIBRATION, 1.100) }, TestResult.PASS };
+            // A termination phase after the ADT/2e or ADT/2o packet without the termination packet.
+            TeldeVio.Phase_Type ue = TeldeVio.Phase_Type.QI_UE_Negotiation_Phase, termination = TeldeVio.Phase_Type.TerminationPhase;
+            yield return new object[] { ComplianceTestEnum.TD_8_3_5_TEST_PTX_CPX_NEG_S07_ILL_009, Capture(
+                (TeldeVio.MsgType.Auxillary_Data_Transport, ue, tester), (TeldeVio.MsgType.SignalStrength, termination, tester)), TestResult.MSG_SUCCESS_W_WARNING };
+            yield return new object[] { ComplianceTestEnum.TD_8_3_5_TEST_PTX_CPX_NEG_S07_ILL_010, Capture(
+                (TeldeVio.MsgType.ADT_2o, ue, tester), (TeldeVio.MsgType.SignalStrength, termination, tester)), TestResult.MSG_SUCCESS_W_WARNING };
+            // A termination phase after the CFG or ADT/7o packet without the charge status packet.
+            TeldeVio.Phase_Type dping = TeldeVio.Phase_Type.Digital_Ping, ended = TeldeVio.Phase_Type.Termination;
+            yield return new object[] { ComplianceTestEnum.TD_8_3_5_TEST_PTX_CPX_NEG_S07_ILL_015, Capture(
+                (TeldeVio.MsgType.SignalStrength, dping, tester), (TeldeVio.MsgType._MC_ALL, TeldeVio.Phase_Type.NGO, tester), (TeldeVio.MsgType.Configuration, TeldeVio.Phase_Type.NGO, tester), (TeldeVio.MsgType._MC_ALL, ended, tester)), TestResult.NA };
+            yield return new object[] { ComplianceTestEnum.TD_8_3_5_TEST_PTX_CPX_NEG_S07_ILL_022, Capture(
+                (TeldeVio.MsgType.SignalStrength, dping, tester), (TeldeVio.MsgType._MC_ALL, TeldeVio.Phase_Type.Certification, tester), (TeldeVio.MsgType.ADT_7o, TeldeVio.Phase_Type.Certification, tester), (TeldeVio.MsgType._MC_ALL, ended, tester)), TestResult.NA };
+            // A detach phase after the ID or XID packet without the CFG packet.
+            TeldeVio.Phase_Type neg = TeldeVio.Phase_Type.Negotiation_Phase, id = TeldeVio.Phase_Type.ID, detach = TeldeVio.Phase_Type.DETACH;
+            yield return new object[] { ComplianceTestEnum.TD_8_3_5_TEST_PTX_CPX_NEG_S07_ILL_020, Capture(
+                (TeldeVio.MsgType.SignalStrength, neg, tester), (TeldeVio.MsgType.Identification, id, tester), (TeldeVio.MsgType.DETACH, id, tester), (TeldeVio.MsgType.DETACH, detach, tester)), TestResult.PASS };
+            yield return new object[] { ComplianceTestEnum.TD_8_3_5_TEST_PTX_CPX_NEG_S07_ILL_023, Capture(
+                (TeldeVio.MsgType.SignalStrength, neg, tester), (TeldeVio.MsgType.ExtendedIdentificationPacket, id, tester), (TeldeVio.MsgType.DETACH, detach, tester)), TestResult.PASS };
         }
 
         [Theory]
@@ -1736,9 +1759,12 @@ namespace Tests
                     Packet(TeldeVio.MsgType.UNDEFINED, TeldeVio.Phase_Type.S03_NEG, 0.950),
                     Packet(tester, TeldeVio.Phase_Type.S03_NEG, 1.000),
                     Packet(TeldeVio.MsgType.UNDEFINED, TeldeVio.Phase_Type.S04_POW_TELDENO, 1.050) } };
-            // 8.3.5: a power transfer phase after the tester's ADT/5e packet without the configuration packet.
+            // 8.3.5: a power transfer phase after the tester's ADT/5e or ADT/5o packet without the configuration packet.
             yield return new object[] { ComplianceTestEnum.TD_8_3_5_TEST_PTX_CPX_NEG_S07_ILL_016, new List<TeldeVio.iMsg> {
                 Packet(TeldeVio.MsgType.ADT_56, TeldeVio.Phase_Type.ContinuousOpMonitoring, 1.000),
+                Packet(TeldeVio.MsgType.ControlError, TeldeVio.Phase_Type.Power_Transfer_Phase, 1.050) } };
+            yield return new object[] { ComplianceTestEnum.TD_8_3_5_TEST_PTX_CPX_NEG_S07_ILL_017, new List<TeldeVio.iMsg> {
+                Packet(TeldeVio.MsgType.ADT_5o, TeldeVio.Phase_Type.ContinuousOpMonitoring, 1.000),
                 Packet(TeldeVio.MsgType.ControlError, TeldeVio.Phase_Type.Power_Transfer_Phase, 1.050) } };
         }
 

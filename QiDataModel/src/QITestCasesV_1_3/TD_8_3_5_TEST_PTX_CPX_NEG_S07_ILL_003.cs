@@ -194,10 +194,10 @@ namespace QiDataModel.QITestCasesV_1_3
                             qITest.AddTest(Verify_Timingbw_Packetstoreplaced);
                             //Calibration or wait for command from tester
                             var QIphasecalibration = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.CALIBRATION, QInegotiationPhase.index, 1);
-                            if (QIphasecalibration != null)
+                            // Step 5 : Loop with packets that BSUT sends
+                            var qiconfigmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(QIphasecalibration, MsgType.Configuration);
+                            if (qiconfigmsg != null)
                             {
-                                // Step 5 : Loop with packets that BSUT sends 
-                                var qiconfigmsg = ObjComm.objhelper.GetExpectedPacketfromPhase(QIphasecalibration, MsgType.Configuration);
                                 //if ( power transfer is terminated with the detach condition (< 8 V)):
                                 ObjComm.objhelper.GetT_terminate(BSUT_Shouldnt_detach, qiconfigmsg, objdesc_msg);
                                 // Finds the last power DESC packet before CFG. When none exists,
@@ -227,9 +227,9 @@ namespace QiDataModel.QITestCasesV_1_3
                             }
                             else //BSUT doesnt send any Calibration or CFG packets
                             {
-                                // With no CALIBRATION phase the transmitter is taken to have
-                                // stopped power, so the check passes even though the text says
-                                // "failed".
+                                // With no CALIBRATION phase, or no CFG packet in it, the
+                                // transmitter is taken to have stopped power, so the check passes
+                                // even though the text says "failed".
                                 BSUT_Shouldnt_detach.UpdateTestDesc("BSUT failed to detach , Tterminate > 28ms");
                                 BSUT_Shouldnt_detach.UpdateTestResult(TestResult.PASS);
                                 qITest.AddTest(BSUT_Shouldnt_detach);

@@ -172,16 +172,14 @@ namespace QiDataModel.QITestCasesV_1_3
                         #region "Tterminate"
 
 
-                        // Only a termination phase after the negotiation phase counts; without one
-                        // the result is a warning rather than a failure.
+                        // Only a termination phase after the negotiation phase counts; without one,
+                        // or without a termination packet in it, the result is a warning rather
+                        // than a failure.
                         QIPhaseControl CurT_TermQIphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.TerminationPhase, CurQIphase.index, 1);
+                        QIMsg Tterm = ObjComm.objhelper.GetExpectedPacketfromPhase(CurT_TermQIphase, MsgType.ReversedPowerTermination);
 
-                        if (CurT_TermQIphase != null)
+                        if (Tterm != null)
                         {
-                            QIMsg Tterm = ObjComm.objhelper.GetExpectedPacketfromPhase(CurT_TermQIphase, MsgType.ReversedPowerTermination);
-                            // If the termination phase has no termination packet, Tterm is null
-                            // and reading iMsgInd on the next line throws, leaving the catch to
-                            // log it.
                             ObjComm.objhelper.GetT_terminate(T_terminate, Tterm, Tx_AuxMsg);
 
                             //Check for 1Minute detach afterwards, refer D-PFT-CITRH PP52

@@ -171,15 +171,13 @@ namespace QiDataModel.QITestCasesV_1_3
 
 
                         // Looks for a termination phase after the negotiation phase by its index;
-                        // if none follows, the result is only a warning, not a failure.
+                        // if none follows, or it holds no termination packet, the result is only a
+                        // warning, not a failure.
                         QIPhaseControl CurT_TermQIphase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.TerminationPhase, CurQIphase.index, 1);
+                        QIMsg Tterm = ObjComm.objhelper.GetExpectedPacketfromPhase(CurT_TermQIphase, MsgType.ReversedPowerTermination);
 
-                        if (CurT_TermQIphase != null)
+                        if (Tterm != null)
                         {
-                            QIMsg Tterm = ObjComm.objhelper.GetExpectedPacketfromPhase(CurT_TermQIphase, MsgType.ReversedPowerTermination);
-                            // Tterm may be null here if the phase holds no termination packet; the
-                            // next line reads Tterm.iMsgInd, which would then throw and end
-                            // validation in the catch below.
                             ObjComm.objhelper.GetT_terminate(T_terminate, Tterm, Tx_AuxMsg);
 
                             //Check for 1Minute detach afterwards, refer D-PFT-CITRH PP52

@@ -164,9 +164,9 @@ namespace QiDataModel.QITestCasesV_1_3
                             #region Terminate Phase
                             //Terminate Phase
                             QIPhaseControl objTerminatePhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Termination, objidentConfigPhase.index, 1, MsgType._MC_ALL);
-                            if (objTerminatePhase != null)
+                            QIMsg qiChargeStatus = ObjComm.objhelper.GetExpectedPacketfromPhase(objTerminatePhase, MsgType.CHARGE_STATUS, 1);
+                            if (qiChargeStatus != null)
                             {
-                                QIMsg qiChargeStatus = ObjComm.objhelper.GetExpectedPacketfromPhase(objTerminatePhase, MsgType.CHARGE_STATUS, 1);
                                 ObjComm.objhelper.GetT_terminate(ObjTerminate, qiChargeStatus, qiCFGPkt);
 
                                 // This may find the injected CFG packet itself. If none is found,

@@ -200,13 +200,13 @@ namespace QiDataModel.QITestCasesV_1_3
                         qITest.AddTest(Test_VerifyconsecutivepktTiming);
 
                         // Looks for a power transfer phase after the monitoring phase. If there is
-                        // none, the transmitter is taken to have ended power transfer too late,
-                        // and the result is Fail.
+                        // none, or it holds no configuration packet, the transmitter is taken to
+                        // have ended power transfer too late, and the result is Fail.
                         QIPhaseControl qICOMM1 = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Power_Transfer_Phase, qIOC1.index, 1);
+                        QIMsg qmCFG1 = ObjComm.objhelper.GetExpectedPacketfromPhase(qICOMM1, MsgType.Configuration); /*FETCH CONFIGURATION PACKET*/
 
-                        if (qICOMM1 != null)
+                        if (qmCFG1 != null)
                         {
-                            QIMsg qmCFG1 = ObjComm.objhelper.GetExpectedPacketfromPhase(qICOMM1, MsgType.Configuration); /*FETCH CONFIGURATION PACKET*/
                             // qmADT5o now holds the last captured ADT packet, or null, so
                             // T_terminate is measured from the final ADT packet rather than the
                             // first one found.

@@ -212,10 +212,10 @@ namespace QiDataModel.QITestCasesV_1_3
 
                             // The detach phase is searched from the ID phase onward.
                             var qiphase_Detach = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.DETACH, qiphase_ID.index, 1, MsgType.DETACH);
+                            var qiMsg_CFG = ObjComm.objhelper.GetExpectedPacketfromPhase(qiphase_Detach, MsgType.Configuration);
 
-                            if (qiphase_Detach != null)
+                            if (qiMsg_CFG != null)
                             {
-                                var qiMsg_CFG = ObjComm.objhelper.GetExpectedPacketfromPhase(qiphase_Detach, MsgType.Configuration);
                                 ObjComm.objhelper.GetT_terminate(qITest_Tterminte, qiMsg_CFG, qiobjID);
 
                                 // Finds the DTCT power message before the CFG packet. If none
@@ -237,8 +237,8 @@ namespace QiDataModel.QITestCasesV_1_3
                             }
                             else
                             {
-                                // If no detach phase is found, T_terminate is still reported as
-                                // Pass.
+                                // If no detach phase is found, or it holds no CFG packet,
+                                // T_terminate is still reported as Pass.
                                 qITest_Tterminte.UpdateTestDesc("BSUT failed to detach , Tterminate > 28ms");
                                 qITest_Tterminte.UpdateTestResult(TestResult.PASS);
                                 qITest.AddTest(qITest_Tterminte);

@@ -165,9 +165,9 @@ namespace QiDataModel.QITestCasesV_1_3
                         #region Terminate Phase
                         //Terminate Phase
                         QIPhaseControl objTerminatePhase = ObjComm.objhelper.GetExpectedQIphase(qIvalidationhelper.QIPhaseControl, Phase_Type.Termination, objidentConfigPhase.index, 1, MsgType._MC_ALL);
-                        if (objTerminatePhase != null)
+                        QIMsg qiChargeStatus = ObjComm.objhelper.GetExpectedPacketfromPhase(objTerminatePhase, MsgType.CHARGE_STATUS, 1);
+                        if (qiChargeStatus != null)
                         {
-                            QIMsg qiChargeStatus = ObjComm.objhelper.GetExpectedPacketfromPhase(objTerminatePhase, MsgType.CHARGE_STATUS, 1);
                             ObjComm.objhelper.GetT_terminate(ObjTerminate, qiChargeStatus, qiADTPkt);
 
                             // Looks back from the charge status packet for the most recent

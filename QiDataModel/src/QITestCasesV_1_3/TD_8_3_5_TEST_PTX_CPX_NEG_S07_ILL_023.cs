@@ -173,18 +173,28 @@ namespace QiDataModel.QITestCasesV_1_3
 
 
                             var qiMsg_CFG = ObjComm.objhelper.GetExpectedPacketfromPhase(qiphase_Detach, MsgType.Configuration);
-                            ObjComm.objhelper.GetT_terminate(qITest_Tterminte, qiMsg_CFG, qiobj_XID);
-
-                            // Finds the DTCT power message before the CFG packet. If none exists,
-                            // time stays null and the one-minute check is skipped.
-                            var qiMsg_TheDetach = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.DTCT, MsgCategory.Power, 0, qiMsg_CFG.iMsgInd);
-                            double? time = qiMsg_CFG.dStartTime - qiMsg_TheDetach?.dStartTime;
-                            double max = 60;
-                            if (time > max && time != null)
+                            if (qiMsg_CFG != null)
                             {
-                                qITest_Tterminte.UpdateTestDesc("BSUT failed to detach within 1min after the start of CFG packet");
-                                qITest_Tterminte.UpdateTestResult(TestResult.FAIL);
-                                ModuleHelper.Map_TestResult_Index_Timing(qITest_Tterminte, qiMsg_CFG.GlobalPktIndex, qiMsg_CFG.dStartTime, qiMsg_TheDetach.dStartTime);
+                                ObjComm.objhelper.GetT_terminate(qITest_Tterminte, qiMsg_CFG, qiobj_XID);
+
+                                // Finds the DTCT power message before the CFG packet. If none
+                                // exists, time stays null and the one-minute check is skipped.
+                                var qiMsg_TheDetach = ObjComm.objhelper.GetPrevQImessage(qIvalidationhelper.qIMsgs, false, MsgType.DTCT, MsgCategory.Power, 0, qiMsg_CFG.iMsgInd);
+                                double? time = qiMsg_CFG.dStartTime - qiMsg_TheDetach?.dStartTime;
+                                double max = 60;
+                                if (time > max && time != null)
+                                {
+                                    qITest_Tterminte.UpdateTestDesc("BSUT failed to detach within 1min after the start of CFG packet");
+                                    qITest_Tterminte.UpdateTestResult(TestResult.FAIL);
+                                    ModuleHelper.Map_TestResult_Index_Timing(qITest_Tterminte, qiMsg_CFG.GlobalPktIndex, qiMsg_CFG.dStartTime, qiMsg_TheDetach.dStartTime);
+                                }
+                            }
+                            else
+                            {
+                                // A detach phase without a CFG packet is graded as no detach
+                                // phase.
+                                qITest_Tterminte.UpdateTestDesc("BSUT failed to detach , Tterminate > 28ms");
+                                qITest_Tterminte.UpdateTestResult(TestResult.PASS);
                             }
 
                             qITest.AddTest(qITest_Tterminte);
