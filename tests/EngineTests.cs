@@ -466,11 +466,12 @@ namespace Tests
         /// (QI_Engine.RunUnitTestCases): the class found by its name, the capture in one
         /// QIvalidationhelper, ValidateTest.
         /// </summary>
-        private static QITestResult Grade(ComplianceTestEnum test, List<TeldeVio.iMsg> capture)
+        private static QITestResult Grade(ComplianceTestEnum test, List<TeldeVio.iMsg> capture, Action<iTestCase> prepare = null)
         {
             CreateEngine();
             Type type = typeof(ModuleHelper).Assembly.GetTypes().First(t => t.Name == test.ToString());
             iTestCase testCase = (iTestCase)Activator.CreateInstance(type);
+            prepare?.Invoke(testCase);
             testCase.ObjComm = m_TesterComm;
             testCase.qIvalidationhelpers = new List<QIvalidationhelper> { new QIvalidationhelper(capture) };
             testCase.testCase = new TestCaseDetails(test, test.ToString(), TestGroup.V_1_3_TEST_CASES, "", false, QIAppMode.CustomMode);
@@ -1859,26 +1860,18 @@ namespace Tests
         [Fact]
         public void AReservedPacketInThePowerTransferPhaseIsFoundAndTterminateGraded()
         {
-            CreateEngine();
-            ComplianceTestEnum id = ComplianceTestEnum.TD_8_2_2_TEST_PTX_CPX_CFG_S02_ILL_048;
-            Type type = typeof(ModuleHelper).Assembly.GetTypes().First(t => t.Name == id.ToString());
-            iTestCase test = (iTestCase)Activator.CreateInstance(type);
-            // The reserved type that ExecuteTestcase drew and sent.
-            type.GetField("randomPacket", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                .SetValue(test, new List<TeldeVio.MsgType> { TeldeVio.MsgType.Reserved_E4 });
             TeldeVio.Phase_Type pt = TeldeVio.Phase_Type.Power_Transfer_Phase;
-            test.ObjComm = m_TesterComm;
             // Each phase carries the Illegal_packets marker that the case's phase lookups ask for.
-            test.qIvalidationhelpers = new List<QIvalidationhelper> { new QIvalidationhelper(new List<TeldeVio.iMsg> {
+            QITestResult result = Grade(ComplianceTestEnum.TD_8_2_2_TEST_PTX_CPX_CFG_S02_ILL_048, new List<TeldeVio.iMsg> {
                 Packet(TeldeVio.MsgType.ControlError, pt, 1.000),
                 Packet(TeldeVio.MsgType.Illegal_packets, pt, 1.050),
                 Packet(TeldeVio.MsgType.Reserved_E4, pt, 1.060),
                 Packet(TeldeVio.MsgType.Illegal_packets, TeldeVio.Phase_Type.Termination, 1.070),
-                Packet(TeldeVio.MsgType.EndPowerTransfer, TeldeVio.Phase_Type.Termination, 1.080) }) };
-            test.testCase = new TestCaseDetails(id, id.ToString(), TestGroup.V_1_3_TEST_CASES, "", false, QIAppMode.CustomMode);
-            test.ValidateTest();
+                Packet(TeldeVio.MsgType.EndPowerTransfer, TeldeVio.Phase_Type.Termination, 1.080) },
+                // The reserved type that ExecuteTestcase drew and sent.
+                test => test.GetType().GetField("randomPacket", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                    .SetValue(test, new List<TeldeVio.MsgType> { TeldeVio.MsgType.Reserved_E4 }));
 
-            QITestResult result = test.testCase.TestResultObject;
             Assert.Equal(TestResult.PASS, Step(result, "Verify Reserved packet")?.TestResult);
             Assert.Equal(TestResult.PASS, Step(result, "Measure T_terminate")?.TestResult);
         }
